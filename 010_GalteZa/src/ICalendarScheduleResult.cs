@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Outcome of ScheduleCurrentEvent.
+    /// </summary>
+    public interface ICalendarScheduleResult
+    {
+        bool WasScheduled { get; }
+    }
+}

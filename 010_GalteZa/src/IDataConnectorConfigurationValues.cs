@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Configuration strings keyed by data connector name.
+    /// </summary>
+    public interface IDataConnectorConfigurationValues
+    {
+        string this[string dataConnectorName] { get; set; }
+    }
+}

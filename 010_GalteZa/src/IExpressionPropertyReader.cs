@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Evaluates the expression in the given context; the result type is not fixed.
+    /// </summary>
+    public interface IExpressionPropertyReader
+    {
+        object GetExpressionValue(IExecutionContext context);
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A named source for imported data.
+    /// </summary>
+    public interface IImportDataConnector
+    {
+        string Name { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace GalteZa
+{
+  /// <summary>
+  /// A named list whose entries are held as rows.
+  /// </summary>
+  public interface INamedList
+  {
+    string Name { get; }
+    string Description { get; set; }
+    IRows Rows { get; }
+  }
+}

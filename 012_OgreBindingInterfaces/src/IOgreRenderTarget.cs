@@ -1,0 +1,6 @@
+namespace OgreBindingInterfaces;
+
+public interface IOgreRenderTarget
+{
+    string Name { get; }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.ComponentModel;
+using System.Reflection;
+
+namespace AddInRegistry
+{
+    internal sealed partial class ExperimentRunner : PropertyGrid.IGridObject, PropertyGrid.IReselectNotifier, Dorvetec.IItemDescriptor, App.Expressions3.IUnitContext, INotifyPropertyChanged, IDisposable
+    {
+        /// <summary>
+        /// Shape of a run-time error report: the time, instance, property and run spaces locate the
+        /// error, and message holds its text.
+        /// </summary>
+        public delegate void RunOptions(double time, AutoCompleteProviders.IRunSpaceContext runSpaceContext, App.Model.ObjectInstance objectInstance, App.Model.PropertyInstance property, string message, App.Elements.ElementRunSpace elementRunSpace);
+
+        public enum ModelItem
+        {
+            First,
+            Second,
+            Third
+        }
+
+        private enum CallbackMode
+        {
+            First,
+            Second,
+            Third
+        }
+
+        public enum Priority
+        {
+            First,
+            Second
+        }
+
+        [Obfuscation(Exclude = true)]
+        public enum RunMode
+        {
+            /// <summary>
+            /// None is zero, so an unset RunMode field reads as None.
+            /// </summary>
+            None,
+            InteractiveMode,
+            ExperimentMode,
+            OperationalPlanningMode,
+            OperationalPlanningModeWithAnimation,
+            GenerateNeuralNetworkTrainingData
+        }
+
+        [Obfuscation(Exclude = true)]
+        public enum TraceType
+        {
+            /// <summary>
+            /// Everything is zero and so the default trace level.
+            /// </summary>
+            Everything,
+            JustTopLevelModel
+        }
+
+        public enum SectionKind
+        {
+            First,
+            Second
+        }
+    }
+}

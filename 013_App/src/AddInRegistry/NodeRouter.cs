@@ -1,0 +1,730 @@
+using System;
+using System.Collections.Generic;
+using App.Properties;
+using App.Storage;
+using App.Tokens;
+using App.Facility;
+using App.Containers;
+using App.Diagnostics;
+using App.Collections;
+using App.Expressions2;
+using App.FunctionBases;
+using App.Bindings;
+using AddInContexts;
+using AddInLoader;
+using AgentStatistics;
+using AutoCompleteProviders;
+using Constraints;
+using Containers;
+using Dorvetec.DorvetecEnums;
+
+namespace AddInRegistry
+{
+    /// <summary>
+    /// One routing attempt for one moving item: it filters the request's candidate destinations,
+    /// ranks them, acquires one, or queues itself and retries when constraints change. Instances
+    /// are pooled, so every field set in Start must be cleared in Reset.
+    /// </summary>
+    internal class NodeRouter : ITokenContext, IDisposable
+    {
+        private RoutingRequest request;
+        private SimulationRun simulation;
+        private ConstraintRecord availabilityInterval;
+        private ConstraintManager blocking;
+        private QueueItem<NodeRouter> queueItem;
+        private readonly List<IO> candidates = new List<IO>();
+        private readonly EventHandler<ConstraintEventArgs> constraintStatusHandler;
+        private ScheduledItem retryItem;
+        private readonly BreakpointHandler retryHandler;
+        private readonly BreakpointHandler completionHandler;
+        private readonly Dictionary<TransferNode, RankedSelection<NodeRouter>> routes = new Dictionary<TransferNode, RankedSelection<NodeRouter>>();
+        private bool primaryConstraintsEvaluated;
+        private bool isBusy;
+        private bool isFinished;
+        private readonly HashSet<int> evaluatedSecondaryIndices = new HashSet<int>();
+        private ScheduledItem completionItem;
+        private NodeRouter next;
+
+        internal NodeRouter()
+        {
+            constraintStatusHandler = OnConstraintStatusChanged;
+            retryHandler = OnRetry;
+            completionHandler = OnCompleted;
+        }
+
+        /// <summary>
+        /// Must run before any other member, since Token, AssociatedObject and Policy all read
+        /// through the request stored here.
+        /// </summary>
+        internal void Start(RoutingRequest originalMaster, RepeatGroup backgroundRunSpaceVariable, RepeatGroup governingRunSpaceVariable)
+        {
+            request = originalMaster;
+            simulation = AssociatedObject().GetRunSpaceContext();
+            // The completion item is scheduled by both Acquire and Cancel, and its handler
+            // disposes this router back to the pool.
+            completionItem = simulation.GetModelRecord().A();
+            completionItem.Handler(completionHandler);
+            SetBusy(false);
+            SetFinished(false);
+
+            // An item already held by another router is reported as an error rather than being
+            // reassigned to this policy.
+            if (AssociatedObject().ExecuteOnRunEnding() != null)
+            {
+                ErrorReporter.Report(Token(), string.Format(ResourceStrings.MR(), AssociatedObject().HierarchicalName, AssociatedObject().ExecuteOnRunEnding().HierarchicalName));
+            }
+            else
+            {
+                AssociatedObject().A(Policy());
+            }
+            SetBlocking(ConstraintManager.Create(Token(), AssociatedObject(), governingRunSpaceVariable, backgroundRunSpaceVariable));
+            Token().GetValidTimeStep()?.l();
+
+            if (simulation.HasUsageLog())
+            {
+                availabilityInterval = simulation.OpenInterval(AssociatedObject(), Token().GetValidTimeStep()?.C() ?? 0, "Destination Availability", originalMaster.b().b(), request.b().C(), string.IsNullOrWhiteSpace(request.b().D()) ? request.b().E() : request.b().D());
+                // Constraint status is only watched when the usage log and reports are both on;
+                // otherwise no retry is ever scheduled from constraint changes.
+                if ((Blocking()?.AllConstraints.Count ?? 0) > 0 &&
+                    simulation.GetReportsEnabled())
+                {
+                    Blocking().StatusChanged += constraintStatusHandler;
+                    ScheduleRetry();
+                }
+            }
+
+            // The current destination is told the item has left its input before routing begins;
+            // Acquire and Cancel later send the matching entered call.
+            if (simulation.IsDestinationClearedBeforeRoute())
+            {
+                AssociatedObject().DestinationNode = null;
+            }
+            AssociatedObject().DestinationNode?.OnInputExited(AssociatedObject());
+
+            // When bypass is off, candidates are only evaluated later through RetryRoute, so the
+            // candidate list stays empty until then.
+            if (simulation.IsRouteQueueBypassAllowed())
+            {
+                EvaluateCandidates();
+            }
+        }
+
+        public TokenRunSpace Token()
+        {
+            return request.A();
+        }
+
+        public TravelingEntity AssociatedObject()
+        {
+            return request.a();
+        }
+
+        public RouterRunSpace Policy()
+        {
+            return request.B();
+        }
+
+        public Dorvetec.DorvetecEnums.BlockedRoutingRule RoutingRule()
+        {
+            return request.E();
+        }
+
+        public ConstraintManager Blocking()
+        {
+            return blocking;
+        }
+
+        private void SetBlocking(ConstraintManager value)
+        {
+            blocking = value;
+        }
+
+        /// <summary>
+        /// Rebuilds the ranked candidate list and returns whether any candidate exists. It returns
+        /// false at once when stopped or when the primary constraints fail, leaving the list empty.
+        /// </summary>
+        private bool EvaluateCandidates()
+        {
+            if (IsStopped())
+            {
+                return false;
+            }
+
+            candidates.Clear();
+            evaluatedSecondaryIndices.Clear();
+
+            if (Blocking()?.PrimaryConstraints.Count > 0)
+            {
+                if (Token().TraceFlag)
+                {
+                    string trace = string.Format(ResourceStrings.ata(), AssociatedObject().HierarchicalName, request.b().b());
+                    Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                }
+                bool flag1 = Blocking().ArePrimaryConstraintsSatisfied();
+                // Recorded so that OnRetry does not evaluate the primary constraints a second time
+                // before a status change resets this flag.
+                primaryConstraintsEvaluated = true;
+                if (!flag1)
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.atC(), AssociatedObject().HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+
+                    return false;
+                }
+            }
+
+            if (Token().TraceFlag)
+            {
+                string trace = string.Format(ResourceStrings.aTz(), AssociatedObject().HierarchicalName, request.C().Count.ToString(), request.b().b());
+                Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+            }
+
+            for (int i = 0; i < request.C().Count; i++)
+            {
+                ConstraintFilter ld1 = request.C()[i];
+                if (IsCandidateValid(ld1, i, out bool flag1))
+                {
+                    candidates.Add(new IO(ld1, -1, flag1, i));
+                    // A valid candidate no longer needs this request waiting on its route queue.
+                    Policy().RemoveRequestFromRoute(ld1.a(), queueItem);
+                }
+            }
+
+            // Returns true even though ranking is skipped, because a stopped router has already
+            // acquired or been cancelled.
+            if (IsStopped())
+            {
+                return true;
+            }
+
+            if (Token().TraceFlag)
+            {
+                string trace = string.Format(ResourceStrings.atb(), AssociatedObject().HierarchicalName, candidates.Count.ToString(), request.b().b());
+                Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+            }
+
+            // With one candidate there is nothing to rank, so its weight stays -1.
+            if (candidates.Count > 1)
+            {
+                // -1 means no time-to-destination term; the request's own value is passed only
+                // when the goal is the shortest time to destination.
+                int minimize = (request.c() == NodeSelectionGoal.ShortestTimeToDestination) ? request.e() : -1;
+                for (int i = 0; i < candidates.Count; i++)
+                {
+                    double weight = request.A(candidates[i].A(), candidates[i].b(), minimize);
+                    candidates[i] = new IO(candidates[i].A(), weight, candidates[i].B(), candidates[i].b());
+                }
+
+                // The blocked routing rule picks which ordering is used, so the first entry is the
+                // preferred destination for Acquire and CompareRoute.
+                if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.MoveAsCloseAsPossible)
+                {
+                    candidates.Sort(IO.c());
+                }
+                else
+                {
+                    candidates.Sort(IO.C());
+                }
+            }
+
+            return candidates.Count > 0;
+        }
+
+        /// <summary>
+        /// Checks run in a fixed order and stop at the first failure. isCandidateAvailable reports
+        /// capacity only; a blocked route returns before capacity is checked, so it stays false
+        /// there.
+        /// </summary>
+        private bool IsCandidateValid(ConstraintFilter destinationCandidate, int destinationIndex, out bool isCandidateAvailable)
+        {
+            TransferNode destinationNode = destinationCandidate.a();
+            isCandidateAvailable = false;
+            if (Token().TraceFlag)
+            {
+                string trace = string.Format(ResourceStrings.aTu(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+            }
+
+            // First see if the candidate's blocked by predecessor
+            if (Policy().IsRouteBlocked(AssociatedObject(), destinationNode))
+            {
+                if (Token().TraceFlag)
+                {
+                    string trace = string.Format(ResourceStrings.aTw(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                }
+                return false;
+            }
+
+            // check candidate node capacity
+            isCandidateAvailable = Policy().CanRouteTo(AssociatedObject(), destinationNode);
+
+            // Under this rule an open node is rejected, so only full or blocked candidates stay in
+            // the list.
+            if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.MoveToOpenNodeOnlyIfOthersBlocked)
+            {
+                if (isCandidateAvailable)
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.aTX(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+                    return false;
+                }
+            }
+
+            if (!request.A(destinationCandidate))
+            {
+                if (Token().TraceFlag)
+                {
+                    string trace = string.Format(ResourceStrings.aTv(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                }
+                return false;
+            }
+
+            if (simulation.HasRoutingContext())
+            {
+                if (!simulation.CanRoute(AssociatedObject().GetHierarchicalDisplayName(), request.b().b(), request.B().HierarchicalName))
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.aTZ(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+                    return false;
+                }
+            }
+
+            if (simulation.HasNodeRoutingContext())
+            {
+                if (!simulation.CanUseNode(AssociatedObject().GetHierarchicalDisplayName(), request.b().b(), destinationNode.GetHierarchicalDisplayName(), request.B().HierarchicalName))
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.aTy(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+                    return false;
+                }
+            }
+
+            if (Blocking()?.SecondaryConstraints.Count > 0)
+            {
+                if (Token().TraceFlag)
+                {
+                    string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                }
+
+                bool flag1 = Blocking().AreConstraintsSatisfied(destinationNode, destinationCandidate);
+                // The index is recorded even when the check fails, so OnRetry skips every
+                // candidate already checked.
+                evaluatedSecondaryIndices.Add(destinationIndex);
+                if (!flag1)
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.aTY(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+
+                    return false;
+                }
+            }
+
+            if (Policy().IsDestinationSearchDone())
+            {
+                if (Token().TraceFlag)
+                {
+                    string trace = string.Format(ResourceStrings.aTW(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                }
+                if (!Policy().CanReachDestination(AssociatedObject(), destinationCandidate))
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.aTx(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+                    return false;
+                }
+            }
+
+            if (Token().TraceFlag)
+            {
+                string trace = string.Format(ResourceStrings.atB(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Creates at most one ranked selection per node and reuses it on later calls for the same
+        /// node.
+        /// </summary>
+        internal RankedSelection<NodeRouter> GetOrAddRoute(TransferNode qNode, SelectionRuleEntry token, IRunSpaceContext servingTransporter)
+        {
+            RankedSelection<NodeRouter> queueManager;
+            if (!routes.TryGetValue(qNode, out queueManager))
+            {
+                queueManager = new RankedSelection<NodeRouter>(servingTransporter, Policy(), AssociatedObject(), token.GetRunSpace(), queueItem);
+                routes.Add(qNode, queueManager);
+            }
+
+            return queueManager;
+        }
+
+        /// <summary>
+        /// Orders two nodes by which one comes first in the ranked candidates. Returns 0 when
+        /// neither node is a candidate.
+        /// </summary>
+        internal int CompareRoute(TransferNode node_one, TransferNode node_two)
+        {
+            foreach (IO potentialDestination in candidates)
+            {
+                if (ReferenceEquals(potentialDestination.A().a(), node_one))
+                {
+                    return -1;
+                }
+                if (ReferenceEquals(potentialDestination.A().a(), node_two))
+                {
+                    return 1;
+                }
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Without a node, tries the ranked candidates in order until one is confirmed. With a
+        /// node, only confirms that node. If nothing is acquired, the router queues itself once and
+        /// returns false.
+        /// </summary>
+        public bool Acquire(TransferNode desinationNode = null)
+        {
+            if (IsStopped())
+            {
+                return false;
+            }
+
+            if (desinationNode == null)
+            {
+                int i = 0;
+                // With no confirming process the first candidate is taken unchecked, so the loop
+                // exits after one pass.
+                while ((desinationNode == null) && (i < candidates.Count))
+                {
+                    desinationNode = candidates[i].A().a();
+
+                    if (Policy().HasConfirmingDestinationProcess())
+                    {
+                        if (Token().TraceFlag)
+                        {
+                            string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                            Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                        }
+                        if (!Policy().TryConfirmDestination(AssociatedObject(), candidates[i].A()))
+                        {
+                            if (Token().TraceFlag)
+                            {
+                                string trace = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                                Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                            }
+
+                            desinationNode = null;
+                            i++;
+                        }
+                    }
+                }
+            }
+            else if (Policy().HasConfirmingDestinationProcess())
+            {
+                if (Token().TraceFlag)
+                {
+                    string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                    Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                }
+                request.A(desinationNode, out ConstraintFilter balanceCandidate);
+                if (!Policy().TryConfirmDestination(AssociatedObject(), balanceCandidate))
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+                    desinationNode = null;
+                }
+            }
+
+            // Confirming a destination can stop this router, so the stop check is repeated before
+            // committing.
+            if (IsStopped())
+            {
+                return false;
+            }
+
+            if (desinationNode != null)
+            {
+                // Marking busy first makes later Acquire or EvaluateCandidates calls return at
+                // once.
+                SetBusy(true);
+                AssociatedObject().A((RouterRunSpace)null);
+                AssociatedObject().DestinationNode?.OnInputEntered(AssociatedObject());
+                if (queueItem != null)
+                {
+                    Policy().ReinsertRequest(queueItem);
+                }
+                else
+                {
+                    Policy().RouteQueue().an();
+                }
+
+                Policy().AssignDestination(Token(), AssociatedObject(), desinationNode, request.b());
+
+                if (Blocking() != null)
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.atA(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+                    request.A(desinationNode, out ConstraintFilter receivingTerm);
+                    Blocking()?.ApplyConstraints(desinationNode, receivingTerm);
+                }
+
+                Token().GetValidTimeStep()?.M();
+                simulation.CloseInterval(availabilityInterval);
+                // Scheduling the completion item makes OnCompleted release this router after
+                // routing ends.
+                simulation.GetRunClock().c(completionItem);
+                return true;
+            }
+
+            // Only the first failed attempt adds a queue entry; later failures reuse the existing
+            // one.
+            if (queueItem is null)
+            {
+                if (Token().TraceFlag)
+                {
+                    string trace = string.Format(ResourceStrings.atd(), AssociatedObject().HierarchicalName, request.b().b());
+                    Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                }
+
+                queueItem = simulation.ScheduleSet.A(this);
+                Policy().AddRequestToQueue(queueItem);
+            }
+            return false;
+        }
+
+        internal bool RetryRoute()
+        {
+            return EvaluateCandidates();
+        }
+
+        internal void AcquireFor(TransferNode node)
+        {
+            Acquire(node);
+        }
+
+        /// <summary>
+        /// Ends the request without a destination. It mirrors the release steps in Acquire, but
+        /// frees all constraints instead of applying one.
+        /// </summary>
+        internal void Cancel()
+        {
+            SetFinished(true);
+
+            if (Token().TraceFlag)
+            {
+                string trace = string.Format(ResourceStrings.aTU(), AssociatedObject().HierarchicalName, request.b().b());
+                Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+            }
+
+            Token().GetValidTimeStep()?.M();
+            simulation.CloseInterval(availabilityInterval);
+
+            AssociatedObject().A((RouterRunSpace)null);
+            AssociatedObject().DestinationNode?.OnInputEntered(AssociatedObject());
+
+            Policy().ReinsertRequest(queueItem);
+
+            Blocking()?.ReleaseAllConstraints();
+            simulation.GetRunClock().c(completionItem);
+        }
+
+        /// <summary>
+        /// A change makes earlier constraint results stale, so both caches are reset. Count-type
+        /// changes clear the caches but do not schedule a retry.
+        /// </summary>
+        private void OnConstraintStatusChanged(object sender, ConstraintEventArgs e)
+        {
+            primaryConstraintsEvaluated = false;
+            evaluatedSecondaryIndices.Clear();
+            if (e.Constraint().R() != ConstraintType.Count)
+            {
+                ScheduleRetry();
+            }
+        }
+
+        /// <summary>
+        /// At most one retry is pending at a time; OnRetry clears the field so another can be
+        /// scheduled.
+        /// </summary>
+        private void ScheduleRetry()
+        {
+            if (retryItem == null)
+            {
+                retryItem = simulation.GetRunClock().a().A();
+                retryItem.Handler(retryHandler);
+                simulation.GetRunClock().E(retryItem);
+            }
+        }
+
+        /// <summary>
+        /// Evaluates only the constraints not checked since the last status change. The results are
+        /// ignored here, since evaluating has effects inside the constraint manager.
+        /// </summary>
+        private void OnRetry(ScheduledItem value)
+        {
+            retryItem = null;
+
+            if (Blocking().PrimaryConstraints.Count > 0)
+            {
+                if (!primaryConstraintsEvaluated)
+                {
+                    if (Token().TraceFlag)
+                    {
+                        string trace = string.Format(ResourceStrings.ata(), AssociatedObject().HierarchicalName, request.b().b());
+                        Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                    }
+                    Blocking().ArePrimaryConstraintsSatisfied();
+                    primaryConstraintsEvaluated = true;
+                }
+            }
+
+            if (Blocking().SecondaryConstraints.Count > 0 && evaluatedSecondaryIndices.Count < request.C().Count)
+            {
+                for (int i = 0; i < request.C().Count; i++)
+                {
+                    if (!evaluatedSecondaryIndices.Contains(i))
+                    {
+                        if (Token().TraceFlag)
+                        {
+                            string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, request.C()[i].a().HierarchicalName, request.b().b());
+                            Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
+                        }
+                        Blocking().AreConstraintsSatisfied(request.C()[i].a(), request.C()[i]);
+                        evaluatedSecondaryIndices.Add(i);
+                    }
+                }
+            }
+        }
+
+        public bool IsBusy()
+        {
+            return isBusy;
+        }
+
+        private void SetBusy(bool value)
+        {
+            isBusy = value;
+        }
+
+        public bool IsFinished()
+        {
+            return isFinished;
+        }
+
+        private void SetFinished(bool value)
+        {
+            isFinished = value;
+        }
+
+        public bool IsStopped()
+        {
+            return (IsBusy() || IsFinished());
+        }
+
+        /// <summary>
+        /// Finished means cancelled, and that takes a different token path from a routed item.
+        /// Dispose then returns the router to the pool.
+        /// </summary>
+        private void OnCompleted(ScheduledItem value)
+        {
+            completionItem = null;
+            if (IsFinished())
+            {
+                Token().aO().d(Token());
+            }
+            else
+            {
+                Token().simulationHost.ffS.A(Token(), true);
+            }
+            Dispose();
+        }
+
+        public NodeRouter Next()
+        {
+            return next;
+        }
+
+        public void Next(NodeRouter value)
+        {
+            next = value;
+        }
+
+        /// <summary>
+        /// Called by the pool before reuse. It unhooks the handler and removes pending scheduled
+        /// items, so a reused router gets no callbacks from its previous run.
+        /// </summary>
+        internal void Reset()
+        {
+            if (Blocking() != null)
+            {
+                Blocking().StatusChanged -= constraintStatusHandler;
+                primaryConstraintsEvaluated = false;
+                evaluatedSecondaryIndices.Clear();
+                if (retryItem != null)
+                {
+                    simulation.GetRunClock().F(retryItem);
+                    simulation.GetModelRecord().A(retryItem);
+                    retryItem = null;
+                }
+                // The constraint manager is handed back to its context before the reference is
+                // dropped.
+                Blocking().Context.aq().A(Blocking());
+                SetBlocking(null);
+            }
+            if (completionItem != null)
+            {
+                simulation.GetRunClock().F(completionItem);
+                simulation.GetModelRecord().A(completionItem);
+                completionItem = null;
+            }
+
+            request.Dispose();
+            request = null;
+            availabilityInterval = null;
+            candidates.Clear();
+            routes.Clear();
+            queueItem = null;
+
+            simulation = null;
+            Next(null);
+        }
+
+        TokenRunSpace ITokenContext.TokenRunSpace => Token();
+
+        ObjectRunSpace ITokenContext.AssociatedObjectRunSpace => AssociatedObject();
+
+        public void Dispose()
+        {
+            simulation.GetTaskHelper().A(this);
+        }
+    }
+}

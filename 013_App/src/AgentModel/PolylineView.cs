@@ -1,0 +1,26 @@
+using Dorvetec.DorvetecEnums;
+
+namespace AgentModel
+{
+    class PolylineView: global::App.Drawing.DrawingViewBase
+    {
+        private global::App.Adapters.PolylineDisplayManager DisplayManager => (global::App.Adapters.PolylineDisplayManager)base.GetProject();
+
+        public PolylineView(global::App.Adapters.PolylineDisplayManager DM) : base(DM)
+        {
+        }
+
+        /// <summary>
+        /// Starts an interactive drawing of a new polygon on this view's manager.
+        /// </summary>
+        public void MoveAllObjectsToLayer()
+        {
+            this.StartDrawing(new global::Commands.PolygonFactory(this.DisplayManager));
+        }
+
+        /// <summary>
+        /// The view is always fixed.
+        /// </summary>
+        protected override bool ViewIsFixed => true;
+    }
+}

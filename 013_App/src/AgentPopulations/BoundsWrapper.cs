@@ -1,0 +1,17 @@
+using AldaLix;
+
+namespace AgentPopulations
+{
+    /// <summary>
+    /// Holds an axis-aligned box as a single value.
+    /// </summary>
+    internal struct BoundsWrapper
+    {
+        public AxisAlignedBox Bounds;
+
+        public BoundsWrapper(AxisAlignedBox bounds)
+        {
+            Bounds = bounds;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using App.Elements;
+using App.Facility;
+using App.Model;
+using AutoCompleteProviders;
+using Engine;
+
+namespace App.Bindings
+{
+	/// <summary>
+	/// Values rise with severity, Information 0 to Error 2, so a numeric maximum over several
+	/// results gives the most severe. Information is the default.
+	/// </summary>
+	internal enum RuleSeverity
+	{
+		Information = 0,
+		Warning = 1,
+		Error = 2,
+	}
+
+	internal enum RuleScope
+	{
+		Local = 0,
+		Global = 1,
+	}
+
+	internal enum RuleTarget
+	{
+		Instance = 0,
+		Definition = 1,
+	}
+
+	internal struct RuleStats
+	{
+		public int MinX;
+		public int MinY;
+		public int MaxX;
+		public int MaxY;
+	}
+
+	internal interface IRulePropertySource
+	{
+		ObjectInstance InnerRulePropertyBag { get; }
+		string GetDefaultValueOverrideForRuleProperty(PropertyInstance property);
+	}
+
+	internal enum RuleOrigin
+	{
+		BuiltIn = 0,
+		UserDefined = 1,
+	}
+
+	internal interface IRuleReporter
+	{
+		void ReportError(string message, IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace);
+		IExpressionEvaluator ExpressionEvaluator { get; }
+	}
+}

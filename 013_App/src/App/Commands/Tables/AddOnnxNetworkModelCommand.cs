@@ -1,0 +1,30 @@
+using App.Support2;
+using Commands;
+
+using Dorvetec.Subdermal;
+using Dorvetec.Subdermal.Commands;
+using Dorvetec.SubdermalExtensions;
+
+namespace App.Commands.Tables;
+
+internal class AddOnnxNetworkModelCommand : CommandBase
+{
+  public AddOnnxNetworkModelCommand() : base(DorvetecCommand.AddOnnxNeuralNetworkModel) { }
+  
+  public override string ShortDescription => LocalizedStrings.AddOnnxNeuralNetworkModelShortDescription();
+  
+  public override string LongDescription => LocalizedStrings.AddOnnxNeuralNetworkModelLongDescription();
+
+  public override CommandItem.UpdateHandler UpdateHandler =>
+    static command => command.SetEnabled(command.GetCommandManager().A()
+      .IsNeuralNetworkModelAvailable(NeuralNetworkModelType.Unspecified, false, false));
+  
+  public override CommandItem.ExecuteHandler ExecuteHandler =>
+    static command =>
+    {
+      ProjectController controller = command.GetCommandManager().A();
+      // Calls a lowercase member, which is a different member from the uppercase one the other add
+      // commands call.
+      controller.ActiveEditor2().k();
+    };
+}

@@ -1,0 +1,44 @@
+using App.Facility;
+using App.Support2;
+using Commands;
+using Dorvetec.Subdermal;
+
+namespace App.Commands2
+{
+    /// <summary>
+    /// Toggle whose checked state mirrors the facility's suspended flag.
+    /// </summary>
+    internal class EnableProcessReorderingCommand : CommandBase
+    {
+        public EnableProcessReorderingCommand()
+            : base(DorvetecCommand.EnableProcessReordering)
+        {
+        }
+
+        public override string LongDescription => LocalizedStrings.EnableProcessReordering_LongDescription();
+
+        public override CommandItem.UpdateHandler UpdateHandler => QueryProcessReordering;
+
+        public override CommandItem.ExecuteHandler ExecuteHandler => ToggleProcessReordering;
+
+        private void QueryProcessReordering(CommandItem command)
+        {
+            ProjectController projectController = command.GetCommandManager().A();
+            command.SetEnabled(projectController?.bk() != null);
+            // Yields null when there is no controller or no facility view.
+            command.SetCurrentValue(projectController?.bk()?.ejD.Eip.GetSuspended());
+        }
+
+        private void ToggleProcessReordering(CommandItem command)
+        {
+            ProjectController projectController = command.GetCommandManager().A();
+            if (projectController?.bk() != null)
+            {
+                FacilityModel facility = projectController.bk().ejD.Eip;
+                // Flips the suspended state, then refreshes the view so the change shows.
+                facility.f(!facility.GetSuspended());
+                projectController.bk().ak();
+            }
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using Commands;
+using App.Commands.Tables;
+using App.Support2;
+
+namespace App.Commands2
+{
+    /// <summary>
+    /// Runs only the decoupled lead times calculator on the current table view.
+    /// </summary>
+    class RunDdmrpDecoupledLeadTimesCalculatorCommand : CommandBase
+    {
+        public RunDdmrpDecoupledLeadTimesCalculatorCommand() : base(Dorvetec.Subdermal.DorvetecCommand.RunDdmrpDecoupledLeadTimesCalculator)
+        {
+        }
+
+        public override string LongDescription
+            => LocalizedStrings.LN();
+
+        public override CommandItem.UpdateHandler UpdateHandler
+            => (item) =>
+            {
+                // Availability follows the engine; enablement is only set while the command is
+                // available.
+                item.SetAvailable(item.GetCommandManager().A().GetEngine().BN());
+
+                if (item.IsAvailable())
+                {
+                    // With no grid view, ?? false disables the command.
+                    item.SetEnabled(((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.ShouldAutoImportDecoupledLeadTimes() ?? false);
+                }
+            };
+
+        /// <summary>
+        /// There is no null check, so this relies on the enabled state having confirmed a grid
+        /// view.
+        /// </summary>
+        public override CommandItem.ExecuteHandler ExecuteHandler
+            => (item) =>
+            ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9()).AutoImportDecoupledLeadTimes();
+    }
+}

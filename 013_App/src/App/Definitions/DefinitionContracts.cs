@@ -1,0 +1,42 @@
+using System;
+
+namespace App.Definitions
+{
+	internal enum DefinitionKind
+	{
+		Standard = 0,
+		Derived = 1,
+	}
+
+	/// <summary>
+	/// This enum is not marked [Flags], so Inherited | Overridden gives 3, which has no name and
+	/// prints as "3".
+	/// </summary>
+	internal enum DefinitionFlags
+	{
+		None = 0,
+		Inherited = 1,
+		Overridden = 2,
+	}
+
+	internal enum DefinitionStage
+	{
+		Declared = 0,
+		Loaded = 1,
+		Built = 2,
+	}
+
+	internal enum DefinitionVisibility
+	{
+		Public = 0,
+		Private = 1,
+	}
+
+	internal interface IDefinitionRegistry
+	{
+		int Count { get; }
+		ElementDefinitionInfo this[int index] { get; }
+		ElementDefinitionInfo GetDefinitionFor(Guid id);
+		ElementDefinitionInfo GetDefinitionFor(string name);
+	}
+}

@@ -1,0 +1,644 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+
+using Presentation;
+
+using App.Adapters;
+using App.Elements;
+using App.Tables;
+using App.Properties;
+using App.Storage;
+using App.Tokens;
+using App.Containers;
+using App.Facility;
+
+using Parsing;
+
+using AddInContexts;
+
+using StepDefinitions;
+using Steps;
+
+using AgentStatistics;
+
+using Containers;
+
+using App.Bindings;
+
+using AutoCompleteProviders;
+using App.Model;
+
+using AddInRegistry;
+
+using PropertyGrid;
+
+using ValueProviders;
+
+using Displays;
+using Dorvetec;
+using GalteZa.Extensions;
+using Dorvetec.DorvetecEnums;
+
+namespace App.Drawing
+{
+    /// <summary>
+    /// Model data source that adds free space steering to the default entity.
+    /// </summary>
+    internal sealed class FreeSpaceSteeringModel : AddInDataSource, IDisposable
+    {
+        /// <summary>
+        /// The symbols of this model
+        /// </summary>
+        public SymbolList ExtensionStore
+        {
+            get { return this.symbols; }
+        }
+
+        /// <summary>
+        /// The path decorators of this model
+        /// </summary>
+        public PathDecoratorList SharedStore
+        {
+            get { return this.pathDecorators; }
+        }
+
+        /// <summary>
+        /// The materials of this model
+        /// </summary>
+        public NamedItemList MaterialSet
+        {
+            get { return this.materials; }
+        }
+        /// <summary>
+        /// The sky box materials of this model
+        /// </summary>
+        public NamedItemList SkyBoxMaterialSet
+        {
+            get { return this.skyBoxMaterials; }
+        }
+
+        private readonly SymbolList symbols;
+        private PathDecoratorList pathDecorators;
+        private NamedItemList materials = new NamedItemList("Materials");
+        private NamedItemList skyBoxMaterials = new NamedItemList("SkyBoxMaterials");
+
+        /// <summary>
+        /// Messages raised before any handler subscribes are held here, one per sender, so a later
+        /// message from the same sender replaces the earlier one.
+        /// </summary>
+        private readonly Dictionary<object, Tuple<string, bool, Action<object>>> pendingNotifications = new Dictionary<object, Tuple<string, bool, Action<object>>>();
+
+		private readonly List<Action<object, string, bool, Action<object>>> notificationHandlers = new List<Action<object, string, bool, Action<object>>>();
+
+        private List<SymbolDefinition> loadedSymbols = new List<SymbolDefinition>();
+        private List<MaterialBase> loadedMaterials = new List<MaterialBase>();
+        private List<PathDecorator> loadedDecorators = new List<PathDecorator>();
+
+        public FreeSpaceSteeringModel(ModelContext context)
+            : base(context)
+        {
+            pathDecorators = new PathDecoratorList(context);
+            symbols = new SymbolList(this.ay());
+            symbols.Changed += OnSymbolsChanged;
+            pathDecorators.Changed += OnPathDecoratorsChanged;
+            BJ();
+        }
+
+        /// <summary>
+        /// The first handler to subscribe receives every held message, after which the buffer is
+        /// emptied; later subscribers receive only messages raised after they join.
+        /// </summary>
+        public event Action<object, string, bool, Action<object>> PassiveNotification
+        {
+            add
+            {
+                var fCount = this.notificationHandlers.Count;
+                this.notificationHandlers.Add(value);
+
+                // Only the step from zero handlers to one flushes the buffer, because with at
+                // least one handler present nothing is ever buffered.
+                if (fCount != 0)
+                {
+                    return;
+                }
+
+                foreach (var entry in this.pendingNotifications)
+                {
+                    this.OtherDispatch(entry.Key, entry.Value.Item1, entry.Value.Item2, entry.Value.Item3);
+                }
+
+                // Cleared after the replay so a second subscriber added after the first never sees
+                // the same messages twice.
+                this.pendingNotifications.Clear();
+            }
+			remove { this.notificationHandlers.Remove(value); }
+        }
+
+		/// <summary>
+		/// With no handlers, a null message withdraws any held message for that sender and a
+		/// non-null message stores or replaces it. With handlers present, every call is forwarded,
+		/// including null messages.
+		/// </summary>
+		private void OtherDispatch(object sender, string message, bool isError, Action<object> whenClicked = null)
+        {
+            if (this.notificationHandlers.Count == 0)
+            {
+                // A null message clears what this sender posted earlier, so a condition that
+                // resolved before anyone listened leaves no stale entry behind.
+                if (this.pendingNotifications.TryGetValue(sender, out var oldValue))
+                {
+                    if (message == null)
+                    {
+                        this.pendingNotifications.Remove(sender);
+                    }
+                }
+
+                if (message != null)
+                {
+                    this.pendingNotifications[sender] = Tuple.Create(message, isError, whenClicked);
+                }
+
+                return;
+            }
+
+
+            // Handlers run in subscription order. An exception from one handler stops the rest
+            // from running.
+            foreach (var entry in this.notificationHandlers)
+            {
+                entry.Invoke(sender, message, isError, whenClicked);
+            }
+        }
+
+        /// <inheritdoc />
+		public override void PassivelyNotify(object sender, string message, bool isError, Action<object> whenClicked = null)
+        {
+			this.OtherDispatch(sender, message, isError, whenClicked);
+        }
+
+        public event Action<string> LinkOpened;
+
+        /// <inheritdoc />
+        public override void OpenLink(string linkRepresentation)
+        {
+            LinkOpened?.Invoke(linkRepresentation);
+        }
+
+        public event Action EnvironmentChanged;
+
+        /// <summary>
+        /// Every runner receives the environment before listeners are told it changed, so a handler
+        /// of the event sees runners that are already updated.
+        /// </summary>
+        public void InitializeEnvironment(ModelAddInEnvironment environment)
+        {
+            foreach (ExperimentRunner runner in this.DXe)
+            {
+                runner.RegisterEnvironment(environment);
+            }
+
+            this.EnvironmentChanged?.Invoke();
+        }
+
+        /// <summary>
+        /// Disposes the loaded items and the lists of this model.
+        /// </summary>
+        public override void Dispose()
+        {
+            base.Dispose();
+
+            if (loadedSymbols != null)
+            {
+                // This must run before the list itself is disposed, because the set difference
+                // reads the current contents of the list.
+                foreach (var child in loadedSymbols.Except(this.symbols.GetItems()))
+                {
+                    child.Dispose();
+                }
+
+                // Nulling the tracking lists makes a second Dispose call skip these loops.
+                loadedSymbols = null;
+            }
+
+			if (symbols != null)
+            {
+                symbols.Dispose();
+            }
+
+            if (loadedMaterials != null)
+            {
+                foreach (var child in loadedMaterials.Except(this.materials.Items))
+                {
+                    child.Dispose();
+                }
+
+                loadedMaterials = null;
+            }
+
+            if (this.materials != null)
+            {
+                this.materials.Dispose();
+                this.materials = null;
+            }
+
+            if (loadedDecorators != null)
+            {
+                foreach (var child in loadedDecorators.Except(this.pathDecorators.Decorators))
+                {
+                    child.Dispose();
+                }
+
+                loadedDecorators = null;
+            }
+
+            if (pathDecorators != null)
+            {
+                pathDecorators.Dispose();
+                pathDecorators = null;
+            }
+
+            if (this.skyBoxMaterials != null)
+            {
+                this.skyBoxMaterials.Dispose();
+                this.skyBoxMaterials = null;
+            }
+        }
+
+        /// <inheritdoc />
+        public override AddInDataSource CreateNew(ModelContext context)
+        {
+            return new FreeSpaceSteeringModel(context);
+        }
+
+        #region Serialization
+
+        /// <inheritdoc />
+        public override AddInDataSource.iec ReadFromXml(string path)
+        {
+            // The reader factory depends on the file name, so an unknown extension fails before
+            // the file is opened.
+            IContainerFactory factory = DecoratorRegistry.A().GetFactoryForFileName(path);
+            if (factory == null)
+            {
+                throw new ArgumentException("Unknown file type", path);
+            }
+
+            using (var stream = Im.A(path))
+            {
+                return this.A(stream, factory, (AddInDataSource.idx)null, (AddInDataSource.CustomReaderHandler)null, false, false, false, default(ModelAddInEnvironment));
+            }
+        }
+
+        /// <inheritdoc />
+        public override LoadContext CreateReadingContext()
+        {
+            return new ModelReader(this.ay());
+        }
+
+        /// <inheritdoc />
+        public override void FinishedReading(LoadContext context, ModelAddInEnvironment env)
+        {
+            // Everything the reader loaded is recorded so that Dispose can release items later
+            // removed from the lists. Any other context type records nothing.
+            if (context is ModelReader modelReader)
+            {
+                this.loadedSymbols.AddRange(modelReader.Symbols);
+                this.loadedMaterials.AddRange(modelReader.Materials);
+                this.loadedDecorators.AddRange(modelReader.PathDecorators);
+            }
+            base.FinishedReading(context, env);
+        }
+
+        /// <inheritdoc />
+        protected override XmlWriteContext CreateWritingContext(XmlWriteContext.XmlWriteModes mode = XmlWriteContext.XmlWriteModes.DQn)
+        {
+            return new ModelWriter(mode);
+        }
+
+        /// <inheritdoc />
+        protected override void WriteBodyToXml(XmlWriter writer, XmlWriteContext context)
+        {
+            // The base content is written first, and ReadBodyFromXml tries the base reader first,
+            // so the two element orders stay in step.
+            base.WriteBodyToXml(writer, context);
+
+            // The model lists can only be written through a ModelWriter. With any other writer,
+            // only the base content is saved.
+            if (!(context is ModelWriter modelWriter))
+            {
+                return;
+            }
+
+            this.symbols.WriteXml(writer, modelWriter);
+            this.materials.A(writer, modelWriter);
+            this.skyBoxMaterials.A(writer, modelWriter);
+            this.pathDecorators.A(writer, modelWriter);
+        }
+
+        /// <inheritdoc />
+        protected override bool ReadBodyFromXml(XmlReader reader, LoadContext context)
+        {
+            // Each reader returns true once it has consumed the current element. The first reader
+            // that claims the element wins, and false means the element belongs to none of them.
+            if (base.ReadBodyFromXml(reader, context))
+            {
+                return true;
+            }
+
+            var modelReader = context as ModelReader;
+
+            // ReSharper disable ConvertIfStatementToReturnStatement
+            if (this.symbols.ReadXml(reader, modelReader))
+            {
+                return true;
+            }
+
+            if (this.materials.A(reader, modelReader))
+            {
+                return true;
+            }
+
+            if (this.skyBoxMaterials.A(reader, modelReader))
+            {
+                return true;
+            }
+            if (this.pathDecorators.A(reader, modelReader))
+            {
+                return true;
+            }
+
+            // ReSharper restore ConvertIfStatementToReturnStatement
+
+            return false;
+        }
+
+        #endregion
+
+        #region Overrides
+
+        /// <inheritdoc />
+        protected override void SetupDefaultEntityDefinition(EntityDefinition entity)
+        {
+            // Runs once for the default entity and adds steering states, properties, categories
+            // and a token process on top of what the base sets up.
+            base.SetupDefaultEntityDefinition(entity);
+
+            StateVariable2 sizeIndexState = new StateVariable2(DXK, false, false);
+            sizeIndexState.Description = BitmapFactory.z();
+
+            entity.bO().b(sizeIndexState);
+
+            StringStateDefinition textState = new StringStateDefinition(DXk, false, false);
+            textState.Description = BitmapFactory.B();
+
+            entity.bO().b(textState);
+
+            var sizeProperty = entity.Bw().A("CurrentSizeIndex", RuleOrigin.Cod);
+            // The property is absent on some entities, hence the null-conditional; its default
+            // refers to the state variable added above.
+            sizeProperty?.SetLocalDefaultString($"$(DefinitionName).{DXK}", entity.Bw());
+
+            var speedProperty = entity.Bw().A("InitialDesiredSpeed", RuleOrigin.Cod) as ExpressionPropertyDefinition;
+            // Sets the default desired speed to 1.4 in the property's own units.
+            speedProperty?.SetLocalDefaultString("1.4", entity.Bw());
+
+            // Create custom property categories
+            entity.Bw().A().Clear();
+
+        	// The category list was cleared just before this, so only these five categories
+        	// remain, in this display order.
+        	var behaviorCategory = new PropertyGroup {Name = BitmapFactory.I(), Description = BitmapFactory.I(), InitiallyExpanded = true};
+            var movementCategory = new PropertyGroup {Name = BitmapFactory.h(), Description = BitmapFactory.h(), InitiallyExpanded = true};
+        	var displayCategory = new PropertyGroup {Name = BitmapFactory.G(), Description = BitmapFactory.G(), InitiallyExpanded = false};
+        	var movementDisplayCategory = new PropertyGroup {Name = BitmapFactory.H(), Description = BitmapFactory.H(), InitiallyExpanded = false};
+        	var advancedCategory = new PropertyGroup {Name = BitmapFactory.F(), Description = BitmapFactory.F(), InitiallyExpanded = false};
+
+            entity.Bw().A().Add(behaviorCategory);
+            entity.Bw().A().Add(movementCategory);
+            entity.Bw().A().Add(displayCategory);
+            entity.Bw().A().Add(movementDisplayCategory);
+            entity.Bw().A().Add(advancedCategory);
+
+            // Add custom properties
+            var behaviorTypeList = entity.U((string)null);
+            behaviorTypeList.InstanceName ="FreeSpaceSteeringBehaviorType";
+            // These internal names are the ones the decide expression compares against through
+            // List.FreeSpaceSteeringBehaviorType.
+            behaviorTypeList.A(new[] {"DirectToDestination", "FollowNetworkPathIfPossible"});
+            var FreeSpaceSteeringBehaviorProperty = new ListPropertyDefinition("FreeSpaceSteeringBehavior", behaviorTypeList) {
+                DisplayName = ResourceStrings.jc(),
+                Description = ResourceStrings.jC(),
+                CategoryName = behaviorCategory.Name,
+                DefaultString = "Direct To Destination",
+                Gro = new[] {"Direct To Destination", "Follow Network Path If Possible"}
+            };
+            var FreeSpaceSteeringUpdateIntervalProperty = new ExpressionPropertyDefinition("FreeSpaceSteeringUpdateInterval")
+            {
+                DisplayName = ResourceStrings.jd(),
+                Description = ResourceStrings.jD(),
+                CategoryName = behaviorCategory.Name,
+                ParentProperty = FreeSpaceSteeringBehaviorProperty,
+                DefaultString = "0.1"
+            };
+            FreeSpaceSteeringUpdateIntervalProperty.SetUnitType(NumericPropertyDefinition.NumericPropertyUnitType.Time);
+            // The interval and collision settings are tied to the behaviour choice and are keyed
+            // to the FollowNetworkPathIfPossible value, since only network travel uses them.
+            FreeSpaceSteeringUpdateIntervalProperty.SetDefaultUnitSubType(2);
+            ((PropertyDefinition)FreeSpaceSteeringUpdateIntervalProperty).HXa = (NumericPropertyDefinition)FreeSpaceSteeringBehaviorProperty;
+            FreeSpaceSteeringUpdateIntervalProperty.SwitchNumericCondition = default(SwitchNumericConditions);
+            FreeSpaceSteeringUpdateIntervalProperty.HXB = "FollowNetworkPathIfPossible";
+            var FreeSpaceSteeringAvoidCollisionsProperty = new BooleanPropertyDefinition("FreeSpaceSteeringAvoidCollisions")
+            {
+                DisplayName = ResourceStrings.jb(),
+                Description = ResourceStrings.jB(),
+                CategoryName = behaviorCategory.Name,
+                ParentProperty = FreeSpaceSteeringBehaviorProperty,
+                DefaultString = "False"
+            };
+            ((PropertyDefinition)FreeSpaceSteeringAvoidCollisionsProperty).HXa = (NumericPropertyDefinition)FreeSpaceSteeringBehaviorProperty;
+            FreeSpaceSteeringAvoidCollisionsProperty.SwitchNumericCondition = default(SwitchNumericConditions);
+            FreeSpaceSteeringAvoidCollisionsProperty.HXB = "FollowNetworkPathIfPossible";
+            entity.Bw().Add(FreeSpaceSteeringBehaviorProperty);
+            entity.Bw().Add(FreeSpaceSteeringUpdateIntervalProperty);
+            entity.Bw().Add(FreeSpaceSteeringAvoidCollisionsProperty);
+
+            // Add custom entity tokens
+            
+            var tokenClassDefinition = entity.cc().AddNew();
+            tokenClassDefinition.Name = "FreeSpaceSteeringToken";
+            // Create the Token state variables
+            var token_EnteredFreeSpaceState = new StateVariable2("EnteredFreeSpaceFromNode", false, false, NumericDataType.Boolean);
+            var token_NetworkPathNextLinkState = new ElementReferenceProperty2("NetworkPathNextLink", false, false, LinkElement.GetFromContext(this.ay()));
+            var token_NetworkPathNextNodeState = new ElementReferenceProperty2("NetworkPathNextNode", false, false, NodeObject.GetFromContext(this.ay()));
+            var token_DestinationNodeState = new ElementReferenceProperty2("DestinationNode", false, false, NodeObject.GetFromContext(this.ay()));
+            tokenClassDefinition.bO().b(token_EnteredFreeSpaceState);
+            tokenClassDefinition.bO().b(token_NetworkPathNextLinkState);
+            tokenClassDefinition.bO().b(token_NetworkPathNextNodeState);
+            tokenClassDefinition.bO().b(token_DestinationNodeState);
+
+            // Create the token process
+            var tokenProcess = FlowBuilder.StartBuilder
+            (
+                entity,
+                ObjectClass.Entity,
+                4,
+                ElementScope.Private,
+                "FreeSpaceSteeringToken"
+            ).Begin
+                .Step<AssignStepInstance, AssignStep>(assign =>
+                {
+                    assign.InstanceName = "OnEnteredFreeSpaceAssignments";
+                    assign.StateVariableName().HXJ = "FreeSpaceSteeringToken.EnteredFreeSpaceFromNode";
+                    // EnteredFreeSpaceFromNode is true only when the entity sits exactly on its
+                    // previous node, a distance of 0.0. A missing previous node gives false.
+                    assign.NewValue().HXJ = "Math.If(PreviousNode != Nothing, DirectDistanceTo.Object(PreviousNode) == 0.0, False)";
+                    assign.Assignments().A(new[,] {
+                        {"FreeSpaceSteeringToken.NetworkPathNextLink", "PreviousNode.OutboundLinks.SelectItemFor(Entity)", "(DestinationNode != Nothing) || !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode"},
+                        {"FreeSpaceSteeringToken.NetworkPathNextNode", "Math.If(FreeSpaceSteeringToken.NetworkPathNextLink != Nothing, Math.If(PreviousNode == FreeSpaceSteeringToken.NetworkPathNextLink.StartingNode, FreeSpaceSteeringToken.NetworkPathNextLink.EndingNode, FreeSpaceSteeringToken.NetworkPathNextLink.StartingNode), Nothing)", "(DestinationNode != Nothing) || !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode"},
+                        {"FreeSpaceSteeringToken.DestinationNode", "Math.If(DestinationNode != Nothing, DestinationNode, !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode, Nothing, FreeSpaceSteeringToken.NetworkPathNextLink != Nothing, FreeSpaceSteeringToken.NetworkPathNextNode, PreviousNode.Nearest.InputNode != Nothing, PreviousNode.Nearest.InputNode, PreviousNode.Nearest.Node != Nothing, PreviousNode.Nearest.Node, Nothing)", string.Empty},
+                        {"Movement.Rate", "0.0", "FreeSpaceSteeringToken.DestinationNode != Nothing"}
+                    });
+                })
+                .Step<DecideStep2, DecideStep>(decide =>
+                {
+                    decide.InstanceName = "IfDestinationNode";
+                    decide.DecideTypeProperty().HXJ = DecideType.Conditions.ToString();
+                    decide.ConditionOrProbabilityProperty().HXJ = "FreeSpaceSteeringToken.DestinationNode != Nothing";
+                })
+                .Step<SetNodeInstance, SetNodeStep>(setNode =>
+                {
+                    setNode.InstanceName = "NextDestination";
+                    setNode.DestinationTypeProperty().HXJ = default(DestinationModes).ToString();
+                    setNode.NodeNameProperty().HXJ = "FreeSpaceSteeringToken.DestinationNode";
+                    // The destination is cleared automatically if the entity visits a different
+                    // node first, so a stale target does not persist.
+                    setNode.AutoClearIfVisitDifferentNodeProperty().HXJ = "True";
+                })
+                .Step<DecideStep2, DecideStep>(decide =>
+                {
+                    decide.InstanceName = "IfDirectToDestination";
+                    decide.DecideTypeProperty().HXJ = DecideType.Conditions.ToString();
+                    // Travel is direct when the behaviour is DirectToDestination, when there is no
+                    // network, when the entity did not leave from a node, or when no network path
+                    // joins the previous node to the destination. Only in the remaining case is
+                    // the network followed.
+                    decide.ConditionOrProbabilityProperty().HXJ = "Math.If(FreeSpaceSteeringBehavior == List.FreeSpaceSteeringBehaviorType.DirectToDestination || CurrentNetwork == Nothing || !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode, True, !CurrentNetwork.PathExists(PreviousNode, DestinationNode))";
+                })
+                // Branch for following the network path
+                .BranchTo(branch => branch.Step<TravelInstance, TravelStep>(travel =>
+                {
+                    travel.InstanceName = "FollowNetworkPath";
+                    travel.Q().HXJ = "Follow Network Path";
+                    travel.Q().c().A("NetworkName", "CurrentNetwork");
+                    travel.Q().c().A("StartingNode", "PreviousNode");
+                    travel.Q().c().A("EndingNode", "DestinationNode");
+                    travel.Q().c().A("UpdateTimeInterval", "FreeSpaceSteeringUpdateInterval");
+                    travel.Q().c().A("AvoidCollisions", "FreeSpaceSteeringAvoidCollisions");
+                }).GoTo("TransferToDestinationNode"))
+                // Otherwise travel directly to the destination
+                .Step<TravelInstance, TravelStep>(travel =>
+                {
+                    travel.InstanceName = "DirectToDestination";
+                    travel.Q().HXJ = "Direct To Destination";
+                    travel.R().HXJ = default(TravelDestinationType).ToString();
+                    travel.r().HXJ = "DestinationNode";
+                    travel.V().HXJ = "DesiredSpeed";
+                })
+                .Label("TransferToDestinationNode")
+                .Step<TransferStep2, TransferStep>(transfer =>
+                {
+                    transfer.InstanceName = "ToDestinationNode";
+                    transfer.GetFromType().HXJ = default(TransferFromType).ToString();
+                    transfer.GetToType().HXJ = TransferToType.Object.ToString();
+                    transfer.GetNodeName().HXJ = "FreeSpaceSteeringToken.DestinationNode";
+                })
+                .End();
+            // The token process ends after the transfer completes.
+            tokenProcess.TokenAction().HXJ = TokenProcessingAction.EndProcess.ToString();
+            tokenProcess.StartExpression().HXJ = TokenProcessingAction.EndProcess.ToString();
+            tokenProcess.SetStepsChanged(true);
+
+            var fragment = (ExternalInfo)entity.cP();
+            // The graphics container is created on first use, so later calls reuse the one already
+            // attached.
+            if (fragment == null)
+            {
+                fragment = new ExternalInfo(entity, null);
+                ((FacilityModel)entity).a((IErrorTracker)fragment);
+            }
+            SymbolDefinition.DrawFlowGraphics(fragment);
+        }
+
+        /// <inheritdoc />
+        protected override void BootstrapModel(ExperimentRunner runner, AddInDataSource.idq options)
+        {
+            // Runs only when the parent facility has a graphics container. The target container is
+            // created even when the flag below skips the copy.
+            if (runner.aY().ParentFacility?.cP() is ExternalInfo source)
+            {
+                var target = runner.aY().cP() as ExternalInfo;
+                if (target == null)
+                {
+                    target = new ExternalInfo(runner.aY(), null);
+                    runner.aY().a((IErrorTracker)target);
+                }
+
+                if (options.HasFlag(AddInDataSource.idq.FPg))
+                {
+                    return;
+                }
+
+                var modelWriter = new ModelWriter();
+                var builder = new StringBuilder();
+                using (var writer = XmlWriter.Create(builder, XmlSettings.FragmentWriterSettings))
+                {
+                    writer.WriteStartElement("Fragment");
+                    ((GraphicsContainer)source).WriteXml(writer, modelWriter);
+                    // Writer state is appended after the container so the reading context can be
+                    // primed from the same fragment.
+                    modelWriter.A(writer);
+                    writer.WriteEndElement();
+                }
+                
+                var fragmentXml = builder.ToString();
+
+                // The fragment is parsed twice: first to prime the reading context, then to fill
+                // the target container, which may refer to entries registered in the first pass.
+                var readingContext = new ModelReader(this.ay());
+                using (var reader = XmlReader.Create(new StringReader(fragmentXml), XmlSettings.ReaderSettings))
+                {
+                    reader.MoveToContent();
+                    readingContext.C(reader);
+                }
+
+                using (XmlReader reader = XmlReader.Create(new StringReader(fragmentXml), XmlSettings.ReaderSettings))
+                {
+                    reader.MoveToContent();
+                    XmlHelper.A(reader, "Fragment", null, element => (((GraphicsContainer)target).ReadXml(reader, readingContext) || readingContext.c(element)));
+                }
+            }
+
+            // The base bootstrap always runs, whether or not the fragment was copied.
+            base.BootstrapModel(runner, options);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Any change to the symbols or path decorators triggers the same refresh.
+        /// </summary>
+        private void OnSymbolsChanged(object sender, EventArgs args)
+        {
+            Bi();
+        }
+
+        private void OnPathDecoratorsChanged(object sender, EventArgs args)
+        {
+            Bi();
+        }
+    }
+}

@@ -1,0 +1,943 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using GalteZa;
+using GalteZa.Extensions;
+using Dorvetec;
+using App.Facility;
+using App.Properties;
+using App.Model;
+using App.Support2;
+using App.Expressions3;
+using App.Tables;
+using App.Bindings;
+using App.ResourceLocations;
+using App.Diagnostics;
+using App.Collections;
+using ValueProviders;
+using AddInContexts;
+using AddInLoader;
+using AddInRegistry;
+using Engine;
+using Containers;
+using Resources;
+
+namespace App.Experimentation
+{
+    internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, IList, ITypedList, ICancelAddNew, IItemDescriptor, INotifyPropertyChanged, IValueProvider2, IExperiment, IRunSetup, IExperimentControls, INamedDorvetecCollection<IExperimentControl>, IDorvetecCollection<IExperimentControl>, IEnumerable<IExperimentControl>, IExperimentResponses, INamedDorvetecCollection<IExperimentResponse>, IDorvetecCollection<IExperimentResponse>, IEnumerable<IExperimentResponse>, INamedMutableDorvetecCollection<IExperimentResponse>, IMutableDorvetecCollection<IExperimentResponse>, IExperimentConstraints, INamedDorvetecCollection<IExperimentConstraint>, IDorvetecCollection<IExperimentConstraint>, IEnumerable<IExperimentConstraint>, IScenarios, INamedDorvetecCollection<IScenario>, IDorvetecCollection<IScenario>, IEnumerable<IScenario>, INamedMutableDorvetecCollection<IScenario>, IMutableDorvetecCollection<IScenario>, IExperimentParameters, INamedDorvetecCollection<IExperimentParameter>, IDorvetecCollection<IExperimentParameter>, IEnumerable<IExperimentParameter>, IUnitContext, IDisposable, ICollectionProvider, IEditableObject
+    {
+        private int CountEntries(int index)
+        {
+            index += baseDescriptors.Count;
+            foreach (var control in Bw())
+            {
+                if (IsVisibleControl(control))
+                {
+                    index++;
+                }
+            }
+
+            index += EnumerateNodes().Count();
+            index += EnumerateResponses().Count();
+            return index;
+        }
+        public ExperimentConstraint AddConstraint()
+        {
+            var count = constraints.Count;
+            var constraint = new ExperimentConstraint(NextConstraintName(), this);
+            constraints.Add(constraint);
+            this.A(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, GetDescriptorIndex(count), new ConstraintNameDescriptor(constraint)));
+            return constraint;
+        }
+        public void InsertConstraint(ExperimentConstraint constraint, int index)
+        {
+            constraints.Insert(index, constraint);
+            this.A(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, GetDescriptorIndex(index), new ConstraintNameDescriptor(constraint)));
+        }
+        /// <summary>
+        /// Starts at count+1 and steps up until the name is free, so after deleting Constraint1 out
+        /// of two, the next name is Constraint2 if free, else Constraint3.
+        /// </summary>
+        private string NextConstraintName()
+        {
+            var count = constraints.Count;
+            string constraintName;
+            do
+            {
+                constraintName = string.Format("Constraint{0}", ++count);
+            }
+            while (((INamedDorvetecCollection<IExperimentConstraint>)((IExperiment)this).Constraints)[constraintName] != null);
+
+            return constraintName;
+        }
+        internal bool IsConstraintNameFree(string name, ref string errMsg)
+        {
+            if (((INamedDorvetecCollection<IExperimentConstraint>)((IExperiment)this).Constraints)[name] != null)
+            {
+                errMsg = string.Format(ResourceStrings.nr(), name);
+                return false;
+            }
+
+            return true;
+        }
+        /// <summary>
+        /// Constraint descriptors follow base descriptors, visible controls, nodes, importer
+        /// responses and responses, in that order; the given constraint index is offset by all of
+        /// them. CountEntries computes the same offset without the responses.
+        /// </summary>
+        private int GetDescriptorIndex(int index)
+        {
+            index += baseDescriptors.Count;
+            foreach (var control in Bw())
+            {
+                if (IsVisibleControl(control))
+                {
+                    index++;
+                }
+            }
+
+            index += EnumerateNodes().Count();
+            index += EnumerateResponses().Count();
+            index += Responses().Count;
+            return index;
+        }
+        /// <summary>
+        /// Returns -1 when the index is out of range or the control is hidden, unless it is the
+        /// given definition, which counts as visible so a control being shown gets its future slot.
+        /// The result counts only visible controls before it.
+        /// </summary>
+        private int GetVisibleIndex(int controlIndex, PropertyDefinition ycl = null)
+        {
+            var visibleIndex = -1;
+            if (controlIndex < Bw().Count)
+            {
+                var control = Bw()[controlIndex];
+                if (IsVisibleControl(control) || object.ReferenceEquals(ycl, control))
+                {
+                    visibleIndex = 0;
+                    for (var i = 0; i < controlIndex; i++)
+                    {
+                        control = Bw()[i];
+                        if (IsVisibleControl(control))
+                        {
+                            visibleIndex++;
+                        }
+                    }
+                }
+            }
+
+            return visibleIndex;
+        }
+        public ExperimentControl FindControl(string propertyName)
+        {
+            if (string.IsNullOrWhiteSpace(propertyName))
+            {
+                return null;
+            }
+
+            // A suffix is stripped only when found after position 0, so a name made of the suffix
+            // alone is looked up as is.
+            var suffixIndex = propertyName.LastIndexOf(ControlSuffix);
+            if (suffixIndex > 0)
+            {
+                propertyName = propertyName.Remove(suffixIndex);
+            }
+
+            suffixIndex = propertyName.LastIndexOf(ExperimentImporterConfigurationKey);
+            if (suffixIndex > 0)
+            {
+                propertyName = propertyName.Remove(suffixIndex);
+            }
+
+            // Controls are searched first; an importer response with the same name is only found
+            // when no control matches.
+            var control = Bw().A(propertyName, RuleOrigin.Cod);
+            if (control != null)
+            {
+                return E(control);
+            }
+
+            foreach (var importer in EnumerateResponses())
+            {
+                if (importer.Name == propertyName)
+                {
+                    return b(importer);
+                }
+            }
+
+            return null;
+        }
+        public ExperimentResponse FindResponse(string responseName)
+        {
+            if (string.IsNullOrWhiteSpace(responseName))
+            {
+                return null;
+            }
+
+            var suffixIndex = responseName.LastIndexOf(ExperimentResponseKey);
+            if (suffixIndex > 0)
+            {
+                responseName = responseName.Remove(suffixIndex);
+            }
+
+            return responses.FirstOrDefault(response => response.Name == responseName);
+        }
+        public ExperimentConstraint FindConstraint(string constraintName)
+        {
+            if (string.IsNullOrWhiteSpace(constraintName))
+            {
+                return null;
+            }
+
+            var suffixIndex = constraintName.LastIndexOf(ConstraintSuffix);
+            if (suffixIndex > 0)
+            {
+                constraintName = constraintName.Remove(suffixIndex);
+            }
+
+            return constraints.FirstOrDefault(constraint => constraint.Name == constraintName);
+        }
+        internal bool IsVisibleControl(PropertyDefinition o)
+        {
+            if (!o.c(Bw()))
+            {
+                return false;
+            }
+
+            return true;
+        }
+        public int RemoveConstraint(ExperimentConstraint constraint)
+        {
+            var index = constraints.IndexOf(constraint);
+            if (index >= 0)
+            {
+                // The removed constraint stays visible through this field only while listeners
+                // handle the delete notice, then is cleared.
+                removedConstraint = constraint;
+                constraints.RemoveAt(index);
+                // The notice carries the descriptor index of the old position, computed after
+                // removal; it sits past base descriptors, visible controls, nodes and responses.
+                this.A(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, GetDescriptorIndex(index), new ConstraintNameDescriptor(constraint)));
+                removedConstraint = null;
+            }
+
+            return index;
+        }
+        public UpdateLock DisposeGuard() { return deferredRefresh; }
+        internal void QueueRefresh(ExperimentScenario runner)
+        {
+            // No refresh is queued while updates are deferred or the experiment is closing, and
+            // never for a runner that is not one of this experiment's scenarios.
+            if (deferredRefresh.A())
+            {
+                return;
+            }
+
+            if (closeGuard.A())
+            {
+                return;
+            }
+
+            if (!BX().Contains(runner))
+            {
+                return;
+            }
+
+            var isFirst = false;
+            lock (lockObject)
+            {
+                // Only the first queued row posts a refresh to the runner's context; later rows
+                // join the same batch, which FlushPending drains under the same lock.
+                isFirst = activeRows.Count == 0;
+                activeRows.Add(runner);
+            }
+
+            // On the runner's own context the refresh is throttled instead of posted, so a burst
+            // of changes there collapses into fewer row updates.
+            if (object.ReferenceEquals(runner.GetSynchronizationContext(), SynchronizationContext.Current))
+            {
+                refreshThrottle.a();
+                return;
+            }
+
+            // With no synchronization context the row stays queued until a later flush drains it.
+            if (runner.GetSynchronizationContext() != null)
+            {
+                if (isFirst)
+                {
+                    runner.GetSynchronizationContext().Post(OnSourceChanged, null);
+                }
+            }
+        }
+        private void FlushPending()
+        {
+            // The lock is held while raising events so QueueRefresh cannot add rows between the
+            // drain and the Clear, which would lose them.
+            lock (lockObject)
+            {
+                foreach (var scenario in activeRows)
+                {
+                    RefreshRow(scenario);
+                }
+
+                activeRows.Clear();
+            }
+        }
+        private void RefreshRow(ExperimentScenario runner)
+        {
+            var index = BX().IndexOf(runner);
+            if (index != -1)
+            {
+                this.A(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
+                Model2.GetValidationErrors().A(runner, true, true);
+            }
+        }
+        internal bool IsScenarioNameFree(string newName, ref string errMsg)
+        {
+            if (string.IsNullOrWhiteSpace(newName))
+            {
+                errMsg = ResourceStrings.NT();
+                return false;
+            }
+
+            var existing = ((INamedDorvetecCollection<IScenario>)((IExperiment)this).Scenarios)[newName];
+            if (existing != null)
+            {
+                errMsg = string.Format(ResourceStrings.nu(), existing.Name);
+                return false;
+            }
+
+            return true;
+        }
+        public bool CanRun()
+        {
+            return Model2.IsEnabled() && Model2.GetValidationErrors().Count == 0 && (Model2.Model == null || Model2.Model.Bt());
+        }
+        private string RunBlockReason()
+        {
+            if (!Model2.IsEnabled())
+            {
+                return "Associated model not marked as Runnable.";
+            }
+
+            if (Model2.GetValidationErrors().Count != 0)
+            {
+                return "Associated model has one or more errors.";
+            }
+
+            if (Model2.Model != null && !Model2.Model.Bt())
+            {
+                return "Runtime limits exceeded on one more models in the experiment's parent project.";
+            }
+
+            return null;
+        }
+        public bool IsRunning() { return activeRun != null; }
+        public ExperimentRunner ModelDocument() { return Model2; }
+        public Guid Id() { return id; }
+        internal void SetId(Guid toGuid) { id = toGuid; }
+        public DateTime CreatedAt() { return createdAt; }
+        internal void SetCreatedAt(DateTime timeNow) { createdAt = timeNow; }
+        /// <summary>
+        /// Returns completed over required replications, or 0 when nothing is required. With a row
+        /// host it uses bootstrap entries: 4 replications for each of 10 entries means 40 required.
+        /// </summary>
+        public float Progress()
+        {
+            var required = 0;
+            var completed = 0;
+            if (rowHost != null)
+            {
+                var analysis = GetOrAddExperimentInput(rowHost);
+                if (analysis != null)
+                {
+                    required = analysis.GetReplicationsPerBootstrap() * analysis.GetEntries().Count;
+                    completed = analysis.GetEntries().Sum(entry => entry.GetCount());
+                }
+            }
+            else
+            {
+                foreach (ExperimentScenario scenario in BX())
+                {
+                    if (scenario.Active)
+                    {
+                        required += scenario.ReplicationsRequired;
+                        completed += scenario.ReplicationsCompleted;
+                    }
+                }
+            }
+
+            if (required == 0)
+            {
+                return 0.0f;
+            }
+
+            return (float)completed / (float)required;
+        }
+        public bool HasPendingRuns() { return BX().Any(instance => ((ExperimentScenario)instance).Active); }
+        internal SimulationRun ScratchRunspace()
+        {
+            if (runConfig == null)
+            {
+                // The scratch runspace is created once and reused for the life of the experiment.
+                var runspace = ModelDocument().aY().CreateInstance(Name + "_SCRATCH_RUNSPACE") as AttachedObjectType;
+                runConfig = new SimulationRun(ModelDocument(), null, 1, runspace, null, 1, ExperimentRunner.RunMode.InteractiveMode, false, true);
+            }
+
+            return runConfig;
+        }
+        public NamedIdentifier AddInSource() { return addInReference; }
+        public bool HasAddInSource() { return addInReference != null; }
+        /// <summary>
+        /// The old add-in is terminated and loading is re-armed, so the new reference is resolved
+        /// at once; the previous reference is returned.
+        /// </summary>
+        public NamedIdentifier SwapAddInSource(NamedIdentifier addInInfo)
+        {
+            var previous = addInReference;
+            if (addIn != null)
+            {
+                addIn.Terminate();
+            }
+
+            addIn = null;
+            addInReference = addInInfo;
+            addInLoaded = false;
+            AddIn();
+            return previous;
+        }
+        public IExperimentationAddIn AddIn()
+        {
+            if (addIn == null && addInReference != null)
+            {
+                // Loading is tried once per reference; if no definition matches, later calls do
+                // not search the registry again.
+                if (addInReference.B() == null && !addInLoaded)
+                {
+                    addInLoaded = true;
+                    IExperimentationAddInDefinition definition = null;
+                    var definitions = ExperimentationRegistry.A(HXo);
+                    if (definitions != null)
+                    {
+                        definition = definitions[addInReference.a()];
+                    }
+
+                    if (definition != null)
+                    {
+                        addInReference.A(definition.CreateExperimentationAddIn(this));
+                        addInReference.A(definition.Name);
+                    }
+                }
+
+                addIn = addInReference.B();
+                if (addIn != null)
+                {
+                    ConfigureAddIn();
+                }
+            }
+
+            return addIn;
+        }
+        internal string AddInName()
+        {
+            if (addInReference != null)
+            {
+                var definition = ExperimentationRegistry.A(HXo)[addInReference.a()];
+                if (definition != null)
+                {
+                    return definition.Name;
+                }
+            }
+
+            return string.Empty;
+        }
+        public void ConfigureAddIn()
+        {
+            var initializationContext = new ExperimentInitializationContext(addIn, this);
+            initializationContext.ApplyParameterValues();
+            var controlContext = new ControlParametersDefinitionContext(addIn);
+            foreach (var control in ((IExperiment)this).Controls)
+            {
+                controlContext.DefineControlParameters(control as ExperimentControl);
+            }
+
+            var responseContext = new ResponseParametersDefinitionContext(addIn);
+            foreach (var response in Responses())
+            {
+                responseContext.DefineResponseParameters(response);
+            }
+        }
+        /// <summary>
+        /// Lock-free add: retries the compare-exchange until no other thread replaced the handler
+        /// list in between, so no subscription is lost.
+        /// </summary>
+        public void AddStateHandler(EventHandler<fm> handler)
+        {
+            EventHandler<fm> expected;
+            EventHandler<fm> current = runStatusHandler;
+            do
+            {
+                expected = current;
+                EventHandler<fm> combined = (EventHandler<fm>)System.Delegate.Combine(expected, handler);
+                current = Interlocked.CompareExchange(ref runStatusHandler, combined, expected);
+            } while (current != expected);
+        }
+        public void RemoveStateHandler(EventHandler<fm> handler)
+        {
+            EventHandler<fm> expected;
+            EventHandler<fm> current = runStatusHandler;
+            do
+            {
+                expected = current;
+                EventHandler<fm> remaining = (EventHandler<fm>)System.Delegate.Remove(expected, handler);
+                current = Interlocked.CompareExchange(ref runStatusHandler, remaining, expected);
+            } while (current != expected);
+        }
+        /// <summary>
+        /// A handler can set the returned flag on the shared args; with no handlers the default is
+        /// returned.
+        /// </summary>
+        internal bool NotifyStateChanged(ExperimentScenario runner)
+        {
+            var args = new fm();
+            runStatusHandler?.Invoke(this, args);
+            return args.bQq;
+        }
+        public IModel Model { get { return Model2.aY(); } }
+        IRunSetup IExperiment.RunSetup { get { return this; } }
+        IExperimentControls IExperiment.Controls { get { return this; } }
+        IExperimentResponses IExperiment.Responses { get { return this; } }
+        IExperimentConstraints IExperiment.Constraints { get { return this; } }
+        IScenarios IExperiment.Scenarios { get { return this; } }
+        IExperimentParameters IExperiment.Parameters { get { return this; } }
+        // Runtime
+        void IExperiment.Run()
+        {
+            if (!CanRun())
+            {
+                throw new InvalidOperationException(RunBlockReason() ?? "Can not run experiment");
+            }
+
+            Execute(null, true);
+        }
+        public void Execute(Action<string> statsOutput = null, bool forceHighFidelityStats = false)
+        {
+            PrepareRun(null, statsOutput, forceHighFidelityStats);
+            isCancelRequested = true;
+            // Execute blocks until the run returns, so the async-running check reads false for its
+            // whole duration; the flag is reset right after so later calls see the true state.
+            activeRun.A(CancellationToken.None, null, null, 0);
+            isCancelRequested = false;
+            // Statistics come back from a background thread; this waits up to 10000 ms. The run is
+            // still finished and its handlers removed before the timeout is reported, so a
+            // timed-out run never leaves the experiment marked as running.
+            var statisticsReturned = Statistics().A(10000);
+            // FinishRun clears the active run; it must come before any throw or IsRunning would
+            // stay true and every later PrepareRun would fail with "already running".
+            FinishRun();
+            if (!statisticsReturned)
+            {
+                throw new InvalidOperationException("Time expired waiting for statistics to be returned from background thread.");
+            }
+        }
+        void IExperiment.RunAsync()
+        {
+            if (!CanRun())
+            {
+                throw new InvalidOperationException(RunBlockReason() ?? "Can not run experiment");
+            }
+
+            ExecuteAsync(null, true);
+        }
+        public Task ExecuteAsync(Action<string> statsOutput = null, bool forceHighFidelityStats = false)
+        {
+            // Only one background run at a time; the check relies on cancellation being set while
+            // a run is active.
+            if (cancellation != null)
+            {
+                throw new InvalidOperationException("The experiment is already running");
+            }
+
+            PrepareRun(null, statsOutput, forceHighFidelityStats);
+            return StartRunAsync();
+        }
+        public void RunAsyncCancel()
+        {
+            if (cancellation != null)
+            {
+                cancellation.Cancel();
+            }
+        }
+        public ReplicationState RunStatus()
+        {
+            if (cancellation == null)
+            {
+                return ReplicationState.Member4;
+            }
+
+            return ReplicationState.Member1;
+        }
+        internal bool IsAsyncRunning() { return cancellation != null && !isCancelRequested; }
+        private IEnumerable<InputParameter2> GetSamplesFor(ObjectInstance r)
+        {
+            return Model2.aY().cd().Where(rp => rp.CanBootstrapFrom(r));
+        }
+        public int Replications() { return nextId; }
+        /// <summary>
+        /// The value is kept at 1 or more; zero or negative input becomes 1.
+        /// </summary>
+        public void SetReplications(int highFideltyMinimumReps)
+        {
+            nextId = Math.Max(1, highFideltyMinimumReps);
+        }
+        /// <summary>
+        /// Bootstrap size is 2p+2+ceil(sqrt((2p+2)/0.01)); with 3 parameters that is
+        /// 8+ceil(sqrt(800)) = 8+29 = 37.
+        /// </summary>
+        public int ComputeBootstrapSize(ObjectInstance r)
+        {
+            var precision = 0.01;
+            var parameterCount = this.GetSamplesFor(r).Count();
+            return (int)(2.0 * parameterCount + 2.0 + Math.Ceiling(Math.Sqrt((2.0 * parameterCount + 2.0) / precision)));
+        }
+        /// <summary>
+        /// Earlier analysis for this scenario is dropped first so bootstrap entries do not pile up
+        /// across runs.
+        /// </summary>
+        public Task RunResponseAsync(ExperimentScenario scenario)
+        {
+            ExperimentInputList.RemoveAll(analysis => analysis.Scenario == scenario);
+            PrepareRun(scenario, null, false);
+            var inputAnalysis = GetOrAddExperimentInput(scenario);
+            GenerateBootstrapSamples(scenario, inputAnalysis, ComputeBootstrapSize(scenario));
+            inputAnalysis.SetReplicationsPerBootstrap(Replications());
+            inputAnalysis.SetInputParameterInfos(this.GetSamplesFor(scenario).Select(parameter => new InputParameterInfo(parameter, scenario)).ToArray());
+            return RunReplicationsAsync(inputAnalysis.GetEntries().Select(entry => entry.GetCollector()).ToArray(), scenario, Replications());
+        }
+        public string ValidateSampleSize(ObjectInstance runner, int replications)
+        {
+            var parameters = GetSamplesFor(runner);
+            if (parameters.Count() == 0)
+            {
+                return ResourceStrings.Le();
+            }
+
+            // At least 2p+3 replications are needed; 3 parameters require 9.
+            var minimumReplications = parameters.Count() * 2 + 3;
+            if (replications < minimumReplications)
+            {
+                return string.Format(ResourceStrings.Lf(), minimumReplications);
+            }
+
+            if (SelectedResponseName == null)
+            {
+                return ResourceStrings.Lg();
+            }
+
+            return null;
+        }
+        private void GenerateBootstrapSamples(ObjectInstance r, InputUncertaintyAnalysis analysis, int replications)
+        {
+            var validationError = this.ValidateSampleSize(r, replications);
+            if (validationError != null)
+            {
+                throw new InvalidOperationException(validationError);
+            }
+
+            var randomCache = new RandomStreamCache();
+            var random = randomCache.A(MaxRunCount);
+            // Each replication gets its own entry, and each parameter is resampled with its own
+            // sum and sum of squares of the addends, all drawn from one cached random stream.
+            for (var replication = 0; replication < replications; replication++)
+            {
+                var entry = new BootstrapEntry();
+                analysis.GetEntries().Add(entry);
+                foreach (var parameter in GetSamplesFor(r))
+                {
+                    var sum = 0.0;
+                    var sumOfSquares = 0.0;
+                    var samples = new List<double>();
+                    for (var sampleIndex = 0; sampleIndex < parameter.GetNumberOfDataSamplesForBootstrap(r); sampleIndex++)
+                    {
+                        var sample = parameter.GetBootstrapSample(r, random);
+                        var addend = parameter.GetSumOfSamplesAddend((double)sample);
+                        samples.Add((double)sample);
+                        sum += addend;
+                        sumOfSquares += addend * addend;
+                    }
+
+                    entry.GetCollector().A(parameter.Name, samples.ToArray(), sum, sumOfSquares);
+                }
+            }
+        }
+        private ExportSettings RunEnvironmentProvider() { return ExportSettings.A(HXo); }
+        private static bool IsUpdateAppendTable(Table2 table) { return table.IsAutoImportActive() && table.ImportType == Table2.TableImportType.UpdateAppend; }
+        public bool IsDeterministic()
+        {
+            return deterministic;
+        }
+        public void SetDeterministic(bool value)
+        {
+            deterministic = value;
+        }
+        /// <summary>
+        /// Rejected while the model has errors or a run is active. Row-host runs attach only stop
+        /// and completion handlers, and skip the scenario statistics reset.
+        /// </summary>
+        private void PrepareRun(ExperimentScenario r = null, Action<string> statsOutput = null, bool forceHighFidelityStats = false)
+        {
+            if (Model2.GetValidationErrors().Count > 0)
+            {
+                throw new InvalidOperationException("Cannot run experiment while model contains errors.");
+            }
+
+            if (activeRun != null)
+            {
+                throw new InvalidOperationException("Experiment is already running.");
+            }
+
+            Model2.GetSettings().d();
+            if (Cx() && !RunEnvironmentProvider().BB())
+            {
+                this.Q(ResourceStrings.Oy());
+            }
+
+            if (EnumerateNodes().Any(IsUpdateAppendTable) || EnumerateCollectionItems().Any(IsUpdateAppendTable))
+            {
+                statsOutput?.Invoke(ResourceStrings.RunExperimentUpdateAppendTableWarning());
+            }
+
+            progressReporter = ReplicationDispatcher.Create(HXo, CX(), Cx(), StatisticsCollector(), Cw(), false, null, DiscoveryState.Idle, IsDeterministic(), new IReplicationDiscovererFactory[0]);
+            activeRun = new fS(this, progressReporter, forceHighFidelityStats);
+            // The row host must be set before handlers are chosen here and kept until FinishRun,
+            // which uses it to pick which handlers to detach.
+            rowHost = r;
+            if (!activeRun.E())
+            {
+                this.Q(ResourceStrings.OZ());
+            }
+
+            activeRun.bqV += OnRunProgress;
+            activeRun.bqv += OnRunUpdate;
+            if (rowHost == null)
+            {
+                activeRun.A(new EventHandler<ft>(OnReplicationStarted));
+                activeRun.B(new EventHandler<ft>(OnReplicationCompleted));
+                activeRun.C(new EventHandler<ft>(OnReplicationCanceled));
+                activeRun.A(new EventHandler<fT>(OnRunCompleted));
+                activeRun.D(new EventHandler<ft>(OnReplicationMessage));
+                activeRun.A(new EventHandler<ProgressStatus>(OnRunFailed));
+                activeRun.A(new EventHandler<RunStartedEventArgs>(HandleRunStarted));
+                activeRun.A(new EventHandler<RunCompletedEventArgs>(HandleRunCompleted));
+                Statistics().C();
+            }
+            else
+            {
+                activeRun.A(new EventHandler<fT>(OnRunStopped));
+                activeRun.A(new EventHandler<RunCompletedEventArgs>(HandleRunCompletedSignal));
+            }
+        }
+        /// <summary>
+        /// Handlers are detached with the same row-host choice used to attach them. The selected
+        /// index is read before the row host is cleared.
+        /// </summary>
+        private void FinishRun()
+        {
+            activeRun.j();
+            if (activeRun != null)
+            {
+                activeRun.bqV = (EventHandler<StatusMessageEventArgs>)System.Delegate.Remove(activeRun.bqV, new EventHandler<StatusMessageEventArgs>(OnRunProgress));
+            }
+
+            if (rowHost == null)
+            {
+                activeRun.a(new EventHandler<ft>(OnReplicationStarted));
+                activeRun.b(new EventHandler<ft>(OnReplicationCompleted));
+                activeRun.c(new EventHandler<ft>(OnReplicationCanceled));
+                activeRun.a(new EventHandler<fT>(OnRunCompleted));
+                activeRun.d(new EventHandler<ft>(OnReplicationMessage));
+                activeRun.a(new EventHandler<ProgressStatus>(OnRunFailed));
+                activeRun.a(new EventHandler<RunStartedEventArgs>(HandleRunStarted));
+                activeRun.a(new EventHandler<RunCompletedEventArgs>(HandleRunCompleted));
+            }
+            else
+            {
+                activeRun.a(new EventHandler<fT>(OnRunStopped));
+                activeRun.a(new EventHandler<RunCompletedEventArgs>(HandleRunCompletedSignal));
+            }
+
+            activeRun.Dispose();
+            activeRun = null;
+            if (progressReporter != null)
+            {
+                progressReporter.Dispose();
+            }
+
+            progressReporter = null;
+            if (rowHost == null)
+            {
+                Statistics().c();
+                CurrentScenarioIndex = ModelDocument().aY().cl();
+            }
+            else
+            {
+                var analysis = GetOrAddExperimentInput(rowHost);
+                if (analysis != null)
+                {
+                    analysis.SetSelectedBootstrap(ModelDocument().aY().cl());
+                }
+            }
+
+            rowHost = null;
+        }
+        private void OnReplicationStarted(object sender, ft args)
+        {
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            if (scenario != null)
+            {
+                scenario.RunStatus = ExperimentationStatus.ReplicationRunning;
+            }
+        }
+        private void OnReplicationCompleted(object sender, ft args)
+        {
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            if (scenario != null)
+            {
+                if (scenario.RunStatus == ExperimentationStatus.ReplicationRunning)
+                {
+                    RaiseScenarioStarted(scenario);
+                }
+
+                scenario.RunStatus = ExperimentationStatus.ReplicationCompleted;
+                RaiseReplicationStarted(scenario, args.a());
+            }
+        }
+        private void OnReplicationCanceled(object sender, ft args)
+        {
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            if (scenario != null)
+            {
+                scenario.RunStatus = ExperimentationStatus.ReplicationCanceled;
+            }
+        }
+        private void OnReplicationMessage(object sender, ft args)
+        {
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            if (scenario != null)
+            {
+                var state = args.UserState as fw;
+                if (state != null && state.A() != null && state.A().D() != null)
+                {
+                    this.A(scenario.Name, args.a(), state.A().D());
+                }
+            }
+        }
+        private void OnRunFailed(object sender, ProgressStatus args)
+        {
+            this.Q(args.A());
+        }
+        /// <summary>
+        /// A termination reason wins over the cancel flag. The scenario only finishes when
+        /// completed reaches required; a partial count leaves its status unchanged.
+        /// </summary>
+        private void OnRunCompleted(object sender, fT args)
+        {
+            var result = args.A();
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == result.ScenarioName);
+            var status = ExperimentationStatus.ExperimentationFinished;
+            if (args.a() != null)
+            {
+                status = ExperimentationStatus.UserTerminated;
+            }
+            else if (args.B())
+            {
+                status = ExperimentationStatus.ReplicationCanceled;
+            }
+
+            scenario.IncrementReplicationsCompleted();
+            if (status == ExperimentationStatus.UserTerminated)
+            {
+                scenario.RunStatus = ExperimentationStatus.UserTerminated;
+                scenario.IsResultsStale = true;
+            }
+            else if (status == ExperimentationStatus.ReplicationCanceled)
+            {
+                scenario.RunStatus = ExperimentationStatus.ReplicationCanceled;
+            }
+            else if (scenario.ReplicationsCompleted >= scenario.ReplicationsRequired)
+            {
+                scenario.RunStatus = ExperimentationStatus.ExperimentationFinished;
+            }
+
+            scenario.SetReplicationResult(result.g(), result);
+            ApplyReplicationResponses(result, scenario);
+            ApplyInputParameterResults(result, scenario);
+            RaiseReplicationEnded(scenario, result.g(), result.e(), result.H().TotalSeconds, status, args.a());
+            if (scenario.ReplicationsCompleted >= scenario.ReplicationsRequired)
+            {
+                // Runs once the scenario has all its required replications, after results and
+                // responses have been applied.
+                this.E(scenario);
+            }
+        }
+        /// <summary>
+        /// Sample responses are applied only to runs that were neither cancelled nor terminated.
+        /// </summary>
+        private void OnRunStopped(object sender, fT args)
+        {
+            var result = args.A();
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == result.ScenarioName);
+            if (!args.B() && args.a() == null)
+            {
+                ApplySampleResponses(result, scenario);
+            }
+        }
+        private void OnRunProgress(object sender, StatusMessageEventArgs args)
+        {
+            ProgressRaised?.Invoke(this, args);
+        }
+        private void OnRunUpdate(object sender, StatusMessageEventArgs args)
+        {
+            MessagePosted?.Invoke(this, args);
+        }
+        /// <summary>
+        /// Needs at least one response with an objective and two or more active scenarios, each
+        /// with two or more completed replications.
+        /// </summary>
+        public bool IsReadyForComparison()
+        {
+            var objectiveCount = 0;
+            foreach (var response in Responses())
+            {
+                if (response.Objective != ResponseObjective.None)
+                {
+                    objectiveCount++;
+                }
+            }
+
+            if (objectiveCount == 0)
+            {
+                return false;
+            }
+
+            var activeCount = 0;
+            foreach (ExperimentScenario scenario in BX())
+            {
+                if (scenario.Active)
+                {
+                    activeCount++;
+                    if (scenario.ReplicationsCompleted < 2)
+                    {
+                        return false;
+                    }
+                }
+            }
+
+            return activeCount >= 2;
+        }
+    }
+}

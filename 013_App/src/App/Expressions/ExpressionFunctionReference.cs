@@ -1,0 +1,98 @@
+using App.Elements;
+using Engine;
+using AddInContexts;
+using App.Bindings;
+using App.ModelHelper;
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using System;
+using Csv;
+using AutoCompleteProviders;
+using ValueProviders;
+using App.Facility;
+using AddInRegistry;
+
+namespace App.Expressions
+{
+    /// <summary>
+    /// Evaluates a user-defined expression function on the element at the top of the stack and
+    /// replaces that element with the result.
+    /// </summary>
+    class ExpressionFunctionReference : ExpressionNode
+    {
+        readonly ExpressionFunctionItem _fe; // Foreign Expression
+        readonly string _name;
+
+        public ExpressionFunctionReference(ExpressionFunctionItem fe, string name, int ILoc)
+        {
+            SetPrecedence(10 * ILoc + 9);
+            SetStackEffect(0);
+            _fe = fe;
+            _name = name;
+        }
+
+        public override Handle Execute(ObjectRunSpace objectRunSpace, IRunSpaceContext runSpace, ElementRunSpace contextObject, ElementRunSpace contextObject2, ref int stackIndex, ExpressionValue[] valueStack, UnitType defaultTimeUnit, int defaultTimeExponent, UnitConversionsSet unitConversions, bool requireResultExactly, IRuleReporter errorReporter)
+        {
+            int StackPainter = stackIndex - 1;
+            ElementRunSpace ContextObject = valueStack[StackPainter].GetElement();
+
+            // Only ObjectRunSpace contexts can evaluate the expression; any other or null element
+            // is reported, and the stack slot is left unchanged.
+            if (ContextObject != null)
+            {
+                ObjectRunSpace ctx = ContextObject as ObjectRunSpace;
+                if (ctx != null)
+                {
+                    if (_fe.GetExpression() != null)
+                    {
+                        // During unit-type evaluation the expression is evaluated in the caller's
+                        // units and every real result is converted.
+                        SimulationRun rs = VariateStreamResolver.ResolveStreamSet(objectRunSpace, runSpace);
+                        if (rs != null && rs.IsUnitTypeEvaluation())
+                        {
+                            ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, defaultTimeUnit, defaultTimeExponent, unitConversions, requireResultExactly, errorReporter);
+                            if (result.ResultType == ExpressionResultType.Real)
+                                valueStack[StackPainter] = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
+                            else
+                                valueStack[StackPainter] = result;
+                        }
+                        else
+                        {
+                            // Otherwise the expression is evaluated unitless and converted only
+                            // when the function declares a unit.
+                            ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, UnitType.Unitless, 0, unitConversions, requireResultExactly, errorReporter);
+                            if (result.ResultType == ExpressionResultType.Real && _fe.GetUnitType() != UnitType.Unitless)
+                                valueStack[StackPainter] = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
+                            else
+                                valueStack[StackPainter] = result;
+                        }
+                    }
+                    else
+                        valueStack[StackPainter] = (ExpressionValue)(0.0);
+                }
+                else
+                    errorReporter.ReportError(ResourceStrings.My(), runSpace, objectRunSpace, contextObject2);
+            }
+            else
+                errorReporter.ReportError(ResourceStrings.My(), runSpace, objectRunSpace, contextObject2);
+            return Handle.Zero;
+        }
+
+        public override string ToInfixString(Func<string> popFunc, ExpressionNode next)
+        {
+            return JoinQualifiedName(popFunc, GetName);
+        }
+
+        public override bool MakesExpressionFunctionReference(ExpressionFunctionItem other)
+        {
+            if (_fe == other)
+                return true;
+            return base.MakesExpressionFunctionReference(other);
+        }
+
+        string GetName()
+        {
+            return _fe.Name;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace App.Expressions3
+{
+    using System;
+    using App.Bindings;
+    using App.Elements;
+    using App.Facility;
+    using App.Model;
+    using App.Tables;
+    using Engine;
+
+    /// <summary>
+    /// Array state of optional dates. Non-numeric initial values become 0 rather than NaN, so they
+    /// give a date instead of no date.
+    /// </summary>
+    internal class NullableDateTimeArrayTable
+        : ArrayInitializationBase<DateTime?, NullableDateTimeHandler>
+    {
+        public NullableDateTimeArrayTable(StateValueProperty property, ElementRunSpace runSpace)
+            : base(property, runSpace)
+        {
+        }
+
+        protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
+        {
+            ExpressionValue value = (ExpressionValue)property.F(null, runSpace);
+            // The fallback is 0, not NaN, so a non-numeric table cell still produces a date.
+            return (value.ResultType == ExpressionResultType.Number)
+                ? value
+                : (ExpressionValue)0.0
+                ;
+        }
+
+        protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ResolvedSlot<PropertyInstance> prop, int index, ObjectRunSpace runSpace)
+        {
+            ExpressionValue alternative = (ExpressionValue)prop.Evaluate(null, runSpace, index);
+            // Non-numeric repeat-group results also fall back to 0.
+            if (alternative.ResultType == ExpressionResultType.Number)
+            {
+                return alternative;
+            }
+            return (ExpressionValue)0.0;
+        }
+    }
+}

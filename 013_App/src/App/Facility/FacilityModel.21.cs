@@ -1,0 +1,1361 @@
+namespace App.Facility
+{
+    using AddInContexts;
+    using App.Containers;
+    using App.Definitions;
+    using App.Elements;
+    using App.Experimentation;
+    using App.Expressions2;
+    using App.Expressions3;
+    using App.FunctionBases;
+    using App.Model;
+    using App.Properties;
+    using App.Storage;
+    using App.Tables;
+    using App.Tokens;
+    using AutoCompleteProviders;
+    using Csv;
+    using Parsing;
+    using PropertyGrid;
+    using Dorvetec;
+    using Dorvetec.Containers;
+    using Dorvetec.Engine.Expressions.Instructions;
+    using GalteZa;
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Xml;
+    using ValueProviders;
+    using XmlHelper = Parsing.XmlHelper;
+
+    internal partial class FacilityModel : ElementDefinitionBase, IModel, IFacility, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, IEnumerable, IMutableDorvetecCollection<IElementObject>
+        , IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>
+        , IRunSetup, GalteZa.Extensions.IGenericQuery
+    {
+        private sealed partial class ModelHeaderReader
+        {
+            /// <summary>
+            /// Tries each header reader in turn and stops at the first that accepts the element, so
+            /// the order decides who wins when two readers could both take the same element.
+            /// Returns false when none of them accepts it. Each delegate is created once and cached
+            /// in its field by ??=, so reading many elements does not allocate a new delegate each
+            /// time.
+            /// </summary>
+            internal bool ReadHeaderElement(XmlReader reader)
+            {
+                if (XmlHelper.A(reader, "Keywords", null, gpJ ??= ReadKeyword)) { return true; }
+                if (XmlHelper.A(reader, "Categories", null, gpK ??= ReadCategory)) { return true; }
+                if (Model.ReadProtectedContent(reader, Context, Reader)) { return true; }
+                if (XmlHelper.A(reader, Context, gpk ??= ReadContentElement, false)) { return true; }
+                if (Model.ReadContent(reader, Context)) { return true; }
+                return false;
+            }
+
+            internal bool ReadKeyword(XmlReader reader)
+            {
+                return XmlHelper.A(reader, gpi ??= OnKeyword);
+            }
+
+            internal void OnKeyword(string value)
+            {
+                Model.SetName(value);
+            }
+
+            internal bool ReadCategory(XmlReader reader)
+            {
+                return XmlHelper.A(reader, gpj ??= OnCategory);
+            }
+
+            internal void OnCategory(string value)
+            {
+                Model.SetDescription(value);
+            }
+
+            internal bool ReadContentElement(XmlReader reader, LoadContext context)
+            {
+                return (Model.ReadContent(reader, context));
+            }
+
+            /// <summary>
+            /// Upgrades only instances owned directly by the model, or the model's own parent
+            /// element. Instances nested deeper are left alone here.
+            /// </summary>
+            internal void UpgradeInstance(ObjectInstance instance)
+            {
+                if (instance.Parent == Model || instance == Model.ParentElement)
+                {
+                    instance.DoVersionUpgrade(Context);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Collects values as they are read from the file. The int and flag are nullable so the
+        /// caller can tell a missing entry (null) from one that was read as 0 or false.
+        /// </summary>
+        private sealed class LibraryValueHolder
+        {
+            public int? intValue;
+
+            public bool? flagValue;
+
+            public LibraryVisibility visibility;
+
+            public FloatingPointComparisonMode comparisonMode;
+
+            public double firstNumber;
+
+            public double secondNumber;
+
+            public bool firstFlag;
+
+            public bool secondFlag;
+
+            public int count;
+
+            public ModelHeaderReader header;
+
+            internal void SetIntValue(int value)
+            {
+                intValue = value;
+            }
+
+            internal void SetFlagValue(bool value)
+            {
+                flagValue = value;
+            }
+
+            internal void SetVisibility(LibraryVisibility value)
+            {
+                visibility = value;
+            }
+
+            internal void SetComparisonMode(FloatingPointComparisonMode value)
+            {
+                comparisonMode = value;
+            }
+
+            internal void SetFirstNumber(double value)
+            {
+                firstNumber = value;
+            }
+
+            internal void SetSecondNumber(double value)
+            {
+                secondNumber = value;
+            }
+
+            internal void SetFirstFlag(bool value)
+            {
+                firstFlag = value;
+            }
+
+            internal void SetSecondFlag(bool value)
+            {
+                secondFlag = value;
+            }
+
+            internal void SetCount(int value)
+            {
+                count = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets the model's ResourceLogic right away. It also records that a value was seen, so the
+        /// caller can tell a file that sets it to false from one that omits it.
+        /// </summary>
+        private sealed class ResourceLogicHolder
+        {
+            public bool resourceLogicSet;
+
+            public ModelHeaderReader header;
+
+            /// <summary>
+            /// Both assignments must happen together, or the flag would stop matching the model's
+            /// state.
+            /// </summary>
+            internal void SetResourceLogic(bool value)
+            {
+                header.Model.ResourceLogic = value;
+                resourceLogicSet = true;
+            }
+        }
+
+        private sealed class FunctionNameNotifier
+        {
+            public string functionName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentElementFunctionHasDuplicateName(functionName);
+            }
+        }
+
+        /// <summary>
+        /// Each holder below of this shape captures one change. NotifyListener tells a dependent
+        /// object what changed, and Apply repeats the change on a model. The old name is kept so
+        /// the model can find references that still use it.
+        /// </summary>
+        private sealed class NodeRenameState
+        {
+            public PropertyDefinition property;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectPropertyChange(property, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.NotifyPropertyDefinitionRenamed(property, oldName);
+            }
+        }
+
+        private sealed class StateRenameNotifier
+        {
+            public StateVariable2 state;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.NotifyStateDefinitionRenamed(state, oldName);
+            }
+        }
+
+        private sealed class StateDimensionNotifier
+        {
+            public StateVariable2 state;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Removed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.NotifyStateDefinitionChangedDimensions(state);
+            }
+        }
+
+        private sealed class EventRenameNotifier
+        {
+            public EventDefinition eventDefinition;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectEventChange(eventDefinition, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model) 
+            {
+                model.NotifyEventDefinitionRenamed(eventDefinition, oldName);
+            }
+        }
+
+        private sealed class GroupRenameState
+        {
+            public Element element;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectMemberElementChange(element, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.RenameGroupItem(element, oldName);
+            }
+        }
+
+        private sealed class FacilityRenameState
+        {
+            public ListDefinition list;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectListChange(list, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.RenameFacilityItem(list, oldName);
+            }
+        }
+
+        private sealed class LinkRenameState
+        {
+            public Table2 table;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.RenameLinkItem(table, oldName);
+            }
+        }
+
+        private sealed class PropertyChangeState
+        {
+            public Table2 table;
+
+            public PropertyDefinition column;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.a(column, table, oldName);
+            }
+        }
+
+        private sealed class StateChangeState
+        {
+            public StateVariable2 state;
+
+            public Table2 table;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(state, table, oldName);
+            }
+        }
+
+        private sealed class GroupChangeState
+        {
+            public Table2 table;
+
+            public TableRow row;
+
+            public PropertyInstance key;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableKeyChange(table, row, key, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(row, key, table);
+            }
+        }
+
+        private sealed class ConnectionState
+        {
+            public NamedDataBinding binding;
+
+            public Table2 table;
+
+            public string oldName;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.a(binding, table, oldName);
+            }
+        }
+
+        private sealed class NodeChangeState
+        {
+
+            public WorkSchedule schedule;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectWorkScheduleChange(schedule, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(schedule, oldName);
+            }
+        }
+
+        private sealed class DayPatternChangeNotifier
+        {
+            public DayPattern2 dayPattern;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectDayPatternChange(dayPattern, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(dayPattern, oldName);
+            }
+        }
+
+        private sealed class ChangeoverMatrixChangeNotifier
+        {
+            public ChangeoverMatrix2 matrix;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectChangeoverMatrixChange(matrix, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(matrix, oldName);
+            }
+        }
+
+        private sealed class LookupTableChangeNotifier
+        {
+
+            public UserFunctionTable functionTable;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectLookupTableChange(functionTable, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(functionTable, oldName);
+            }
+        }
+
+        private sealed class EventChangeState
+        {
+            public RateTable rateTable;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectRateTableChange(rateTable, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(rateTable, oldName);
+            }
+        }
+
+        private sealed class NeuralNetworkChangeNotifier
+        {
+            public NeuralNetworkModel network;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectNeuralNetworkModelChange(network, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(network, oldName);
+            }
+        }
+
+        private sealed class ExpressionFunctionChangeNotifier
+        {
+            public ExpressionFunctionItem function;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectExpressionFunctionChange(function, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(function, oldName);
+            }
+        }
+
+        private sealed class ExpressionFunctionRemoveNotifier
+        {
+            public ExpressionFunctionItem function;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectExpressionFunctionChange(function, PropertyGrid.ChangeKind.Removed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.a(function);
+            }
+        }
+
+        private sealed class EventRemoveState
+        {
+            public InputParameter2 parameter;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectInputParameterChange(parameter, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(parameter, oldName);
+            }
+        }
+
+        private sealed class EventDeleteState
+        {
+            public InputParameter2 parameter;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectInputParameterChange(parameter, PropertyGrid.ChangeKind.Removed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.a(parameter);
+            }
+        }
+
+        private sealed class ObjectChangeState
+        {
+            public TokenDefinition token;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTokenDefinitionChange(token, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.A(token, oldName);
+            }
+        }
+
+        private sealed class StateRemoveNotifier
+        {
+            public StateVariable2 state;
+
+            public string oldName;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.a(state, oldName);
+            }
+        }
+
+        private sealed class ChildChangeState
+        {
+            public StateVariable2 state;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Removed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.b(state);
+            }
+        }
+
+        private sealed class LibraryDefinitionNotifier
+        {
+            public FacilityModel definition;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Renamed);
+            }
+        }
+
+        private sealed class LibraryDefinitionRenameNotifier
+        {
+            public FacilityModel definition;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Renamed);
+            }
+        }
+
+        private sealed class LibraryDefinitionRemoveNotifier
+        {
+            public FacilityModel definition;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Removed);
+            }
+        }
+
+        /// <summary>
+        /// Matches compares by reference, so only a node tied to this exact transfer node matches,
+        /// not one that just has the same name.
+        /// </summary>
+        private sealed class InstanceRenameState
+        {
+            public ExternalNode transferNode;
+
+            public Func<FacilityNode,bool> matchPredicate;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTransferPointChange(transferNode, PropertyGrid.ChangeKind.Renamed);
+            }
+
+            internal bool Matches(FacilityNode node)
+            {
+                return node.HIw == transferNode;
+            }
+        }
+
+        /// <summary>
+        /// Puts the table back at its recorded index. The index must still be within the current
+        /// list range when Apply runs.
+        /// </summary>
+        private sealed class ReorderContext
+        {
+            public int index;
+
+            public Table2 table;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.cC().Insert(index, table);
+            }
+        }
+
+        private sealed class DeleteContext
+        {
+            public Table2 table;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Removed);
+            }
+
+            /// <summary>
+            /// The update is requested only after the table is gone, so the refresh does not see
+            /// the deleted table.
+            /// </summary>
+            internal void Apply(FacilityModel model)
+            {
+                model.DeleteTable(table);
+                model.RequestUpdate();
+            }
+        }
+
+        private sealed class DuplicateContext
+        {
+            public Table2 table;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.cC().Remove(table);
+            }
+        }
+
+        private sealed class SwapContext
+        {
+            public Table2 oldTable;
+
+            public int index;
+
+            public Table2 newTable;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableChange(oldTable, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.cC().A(index, newTable);
+            }
+        }
+
+        /// <summary>
+        /// In this holder and the ones below, Apply broadcasts through ProcessListeners with the
+        /// same delegate NotifyListener uses. The delegate is cached, so repeated Apply calls reuse
+        /// one instance.
+        /// </summary>
+        private sealed class InsertContext
+        {
+            public Table2 table;
+
+            public Action<IParentObjectListener> listenerAction;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Removed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.gMg, true, null, null, FacilityModel.ListenerFilter.gMh);
+            }
+
+            internal void UpdateListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Removed);
+            }
+        }
+
+        private sealed class AddElementContext
+        {
+            public Table2 table;
+
+            public PropertyDefinition column;
+
+            public Action<IParentObjectListener> listenerAction;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.gMg, true, null, null, FacilityModel.ListenerFilter.gMh);
+            }
+
+            internal void UpdateListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Changed);
+            }
+        }
+
+        private sealed class RemoveElementContext
+        {
+            public Table2 table;
+
+            public PropertyDefinition column;
+
+            public Action<IParentObjectListener> listenerAction;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Removed);
+            }
+
+            /// <summary>
+            /// The update is requested after all listeners have been told, so they have already
+            /// dropped the column when the refresh runs.
+            /// </summary>
+            internal void Apply(FacilityModel model)
+            {
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.gMg, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.RequestUpdate();
+            }
+
+            internal void UpdateListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Removed);
+            }
+        }
+
+        private sealed class RemoveModelObjectContext
+        {
+            public StateVariable2 state;
+
+            public Action<IParentObjectListener> listenerAction;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.gMg, true, null, null, FacilityModel.ListenerFilter.gMh);
+            }
+
+            internal void UpdateListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Changed);
+            }
+        }
+
+        private sealed class AddModelObjectContext
+        {
+            public StateVariable2 state;
+
+            public Action<IParentObjectListener> listenerAction;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Removed);
+            }
+
+            /// <summary>
+            /// As with the column removal, listeners are told before the update is requested.
+            /// </summary>
+            internal void Apply(FacilityModel model)
+            {
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.gMg, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.RequestUpdate();
+            }
+
+            internal void UpdateListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Removed);
+            }
+        }
+
+        private sealed class MoveConnectorContext
+        {
+            public Table2 table;
+
+            public TableRow row;
+
+            public PropertyInstance key;
+
+            public Action<IParentObjectListener> listenerAction;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableKeyChange(table, row, key, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.gMg, true, null, null, FacilityModel.ListenerFilter.gMh);
+            }
+
+            internal void UpdateListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectTableKeyChange(table, row, key, PropertyGrid.ChangeKind.Changed);
+            }
+        }
+
+        private sealed class ExperimentNameFilter
+        {
+            public string name;
+
+            /// <summary>
+            /// Names are compared through NameComparer rather than ==, so its rules apply (for
+            /// example, any case handling it does).
+            /// </summary>
+            internal bool Matches(Experiment2 experiment)
+            {
+                return NameComparer.a(experiment.get_Name(), name);
+            }
+        }
+
+        private sealed class OwnerFilter
+        {
+            public HashSet<FacilityModel> models;
+
+            /// <summary>
+            /// A definition that is not a FacilityModel becomes null under "as". It then matches
+            /// only if null was added to the set.
+            /// </summary>
+            internal bool Matches(FacilityElement element)
+            {
+                return (models.Contains(element.definition as FacilityModel));
+            }
+        }
+
+        private sealed class InstanceNameFormatter
+        {
+            public FacilityElement element;
+
+            /// <summary>
+            /// Builds a dotted path, parent first. For example, element "Line1" and router "R2"
+            /// give "Line1.R2".
+            /// </summary>
+            internal string Format(RouterDefinition router)
+            {
+                return element.InstanceName + "." + router.InstanceName;
+            }
+        }
+
+        private sealed class ReaderLoader
+        {
+            public StatisticsReturnValueCollection statistics;
+
+            public LoadContext context;
+
+            internal bool ReadElement(XmlReader reader)
+            {
+                return statistics.ReadXml(reader, context);
+            }
+        }
+
+        /// <summary>
+        /// Puts the import script back at its index. The index must be within the list range when
+        /// Apply runs.
+        /// </summary>
+        private sealed class ElementInsertNotifier
+        {
+            public int index;
+
+            public ImportScriptItem script;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.EY().Insert(index, script);
+            }
+        }
+
+        private sealed class ElementRemoveNotifier
+        {
+            public ImportScriptItem script;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.EY().Remove(script);
+            }
+        }
+
+        private sealed class ElementReplaceNotifier
+        {
+            public int index;
+
+            public ImportScriptItem script;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.EY().A(index, script);
+            }
+        }
+
+        /// <summary>
+        /// Same as the import script holders, but for the export script list.
+        /// </summary>
+        private sealed class ObjectInsertNotifier
+        {
+            public int index;
+
+            public ExportScript script;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.Ey().Insert(index, script);
+            }
+        }
+
+        private sealed class ObjectRemoveNotifier
+        {
+            public ExportScript script;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.Ey().Remove(script);
+            }
+        }
+
+        private sealed class ObjectReplaceNotifier
+        {
+            public int index;
+
+            public ExportScript script;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.Ey().A(index, script);
+            }
+        }
+
+        private sealed class NameMatcher
+        {
+            public string name;
+
+            internal bool Matches(FileConnection connection)
+            {
+                // Uses an exact, case-sensitive ordinal string match on the connection name.
+                return connection.Name == name;
+            }
+        }
+
+        private sealed class HistoryReader
+        {
+            public XmlReader reader;
+
+            public FacilityModel model;
+
+            public XmlHelper.ElementReadAction saveHistoryAction;
+
+            internal bool ReadElement(XmlReader element)
+            {
+                if (XmlHelper.A(reader, "SaveHistory", saveHistoryAction ??= ReadSaveHistory, null)) { return true; }
+                return false;
+            }
+
+            /// <summary>
+            /// Defaults are set before reading. Any attribute missing from the entry keeps its
+            /// default, so an entry with no SavedDateTime is stamped with the time it was loaded.
+            /// </summary>
+            internal void ReadSaveHistory(XmlReader element)
+            {
+                HistorySnapshotReader snapshot = new HistorySnapshotReader();
+                snapshot.savedDateTime = System.DateTime.Now;
+                snapshot.productVersion = string.Empty;
+                snapshot.edition = string.Empty;
+                snapshot.savingForCopy = false;
+                XmlHelper.A(element, "SavedDateTime", snapshot.SetSavedDateTime);
+                XmlHelper.A(element, "ProductVersion", snapshot.SetProductVersion);
+                XmlHelper.A(element, "Edition", snapshot.SetEdition);
+                XmlHelper.A(element, "SavingForCopy", snapshot.SetSavingForCopy);
+                // Adds one history slot per SaveHistory element, in the order they appear in the
+                // file. Duplicate entries are all kept.
+                ModelSlot entry = new ModelSlot(snapshot.savedDateTime, snapshot.productVersion, snapshot.edition, snapshot.savingForCopy);
+                model.Modules.Add(entry);
+            }
+        }
+
+        private sealed class HistorySnapshotReader
+        {
+            public System.DateTime savedDateTime;
+
+            public string productVersion;
+
+            public string edition;
+
+            public bool savingForCopy;
+
+            internal void SetSavedDateTime(System.DateTime value)
+            {
+                savedDateTime = value;
+            }
+
+            internal void SetProductVersion(string value)
+            {
+                productVersion = value;
+            }
+
+            internal void SetEdition(string value)
+            {
+                edition = value;
+            }
+
+            internal void SetSavingForCopy(bool value)
+            {
+                savingForCopy = value;
+            }
+        }
+
+        /// <summary>
+        /// Writes one history slot. It is called once per slot, so the output order follows the
+        /// order of the collection.
+        /// </summary>
+        private sealed class HistoryWriter
+        {
+            public XmlWriter writer;
+
+            public XmlWriteContext context;
+
+            internal void Write(ModelSlot slot)
+            {
+                slot.A(writer, context);
+            }
+        }
+
+        private sealed class HistoryLoader
+        {
+            public ChangeKind kind;
+
+            public bool flag;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.ApplyUpdate(kind, flag);
+            }
+        }
+
+        private sealed class ElementScopeState
+        {
+            public ObjectClass objectClass;
+
+            public int processIndex;
+
+            public Action<ProcessElement> applyAction;
+
+            /// <summary>
+            /// The index and class kind are assigned before the final call, so that call sees the
+            /// new values.
+            /// </summary>
+            internal void Apply(ProcessElement process)
+            {
+                process.interfaceProcessIndex = processIndex;
+                process.ObjectClassKind = objectClass;
+                process.G(false);
+            }
+        }
+
+        private sealed class PropertyInsertNotifier
+        {
+            public int index;
+
+            public PropertyDefinition property;
+
+            public Dictionary<TableRow,IPropertyStringSource> values;
+
+            /// <summary>
+            /// Reinserts the property together with the per-row values saved when it was removed,
+            /// so existing rows get their old values back.
+            /// </summary>
+            internal void RestoreWithValues(FacilityModel model)
+            {
+                model.Bw().a(index, property, values);
+            }
+
+            internal void InsertProperty(FacilityModel model)
+            {
+                model.Bw().Insert(index, property);
+            }
+        }
+
+        private sealed class PropertyChangeNotifier
+        {
+            public PropertyDefinition property;
+
+            public int index;
+
+            public Dictionary<TableRow,IPropertyStringSource> values;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectPropertyChange(property, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.Bw().a(index, values, false);
+            }
+        }
+
+        private sealed class PropertyIndexNotifier
+        {
+            public int fromIndex;
+
+            public int toIndex;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.Bw().A(fromIndex, toIndex);
+            }
+        }
+
+        private sealed class PropertyRemoveNotifier
+        {
+            public PropertyDefinition oldProperty;
+
+            public int index;
+
+            public PropertyDefinition newProperty;
+
+            public PropertyDefinition.joo state;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectPropertyChange(oldProperty, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.Bw().A(index, newProperty, state);
+            }
+        }
+
+        private sealed class PropertyUpdateNotifier
+        {
+            public PropertyDefinition property;
+
+            public PropertyDefinitionSet definitions;
+
+            public string firstText;
+
+            public string secondText;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.Bw().A(property, definitions, firstText, secondText);
+            }
+        }
+
+        private sealed class PropertyMoveNotifier
+        {
+            public PropertyDefinitionSet definitions;
+
+            public FacilityModel sourceModel;
+
+            public NumericPropertyDefinition numericProperty;
+
+            public int firstIndex;
+
+            public int secondIndex;
+
+            /// <summary>
+            /// If the captured set belongs to the source model, it is redirected to this model's
+            /// own set. This lets the change be applied to a model other than the one it was
+            /// recorded on.
+            /// </summary>
+            internal void Apply(FacilityModel model)
+            {
+                PropertyDefinitionSet target = definitions;
+                if (definitions == sourceModel.Bw()) { target = model.Bw(); }
+                model.Bw().a(numericProperty, target, firstIndex, secondIndex);
+            }
+        }
+
+        private sealed class InstanceTypeNotifier
+        {
+            public ObjectReferenceProperty property;
+
+            public PropertyDefinitionSet definitions;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectPropertyChange(property, PropertyGrid.ChangeKind.Removed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.NotifyObjectInstanceObjectTypeChanged(property, definitions);
+            }
+        }
+
+        private sealed class StateInsertNotifier
+        {
+            public int index;
+
+            public StateVariable2 state;
+
+            /// <summary>
+            /// Restores the state at its original position. The index must be within the list range
+            /// when Apply runs.
+            /// </summary>
+            internal void Apply(FacilityModel model)
+            {
+                model.GetStates().A(index, state);
+            }
+        }
+
+        private sealed class StateRemoveOnlyNotifier
+        {
+            public StateVariable2 state;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.GetStates().C(state);
+            }
+        }
+
+        private sealed class StateIndexNotifier
+        {
+            public int fromIndex;
+
+            public int toIndex;
+
+            internal void Apply(FacilityModel model)
+            {
+                model.GetStates().A(fromIndex, toIndex);
+            }
+        }
+
+        private sealed class StateReplaceNotifier
+        {
+            public StateVariable2 oldState;
+
+            public int index;
+
+            public StateVariable2 newState;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectStateChange(oldState, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model)
+            {
+                model.GetStates().a(index, newState);
+            }
+        }
+
+        private sealed class EventInsertNotifier
+        {
+            public int index;
+
+            public EventDefinition eventDefinition;
+
+            /// <summary>
+            /// Restores the event at its original position. The index must be within the list range
+            /// when Apply runs.
+            /// </summary>
+            internal void Apply(FacilityModel model)
+            {
+                model.GetEvents().A(index, eventDefinition);
+            }
+        }
+
+        private sealed class EventRemoveNotifier
+        {
+            public EventDefinition eventDefinition;
+
+            internal void NotifyListener(IParentObjectListener listener)
+            {
+                listener.UpdateForParentObjectEventChange(eventDefinition, PropertyGrid.ChangeKind.Changed);
+            }
+
+            internal void Apply(FacilityModel model) 
+            {
+                model.GetEvents().b(eventDefinition);
+            }
+        }
+    }
+}

@@ -1,0 +1,438 @@
+using AddInRegistry;
+using App.Containers;
+using App.Elements;
+using App.Memory;
+using App.Model;
+using AutoCompleteProviders;
+using Dorvetec;
+using GalteZa;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Timeline;
+
+namespace App.Facility
+{
+	internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, IEnumerable, IMutableDorvetecCollection<IElementObject>, IFacility, IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>, IRunSetup, GalteZa.Extensions.IGenericQuery
+	{
+		private sealed partial class EmptyTokenEnumerator : IEnumerable<AutoCompleteChoice>, IEnumerable, IEnumerator<AutoCompleteChoice>, IDisposable, IEnumerator
+		{
+			/// <summary>
+			/// Yields the built-in namespace suggestions, nine in all, in this fixed order. Each
+			/// case sets state to -1 before building its choice, so an exception leaves the
+			/// enumerator finished instead of repeating that step.
+			/// </summary>
+			bool IEnumerator.MoveNext()
+			{
+				switch (this.state)
+				{
+				default:
+					return false;
+				case 0:
+					this.state = -1;
+					this.current = CreateChoice(NamespaceEntry.GetInstance().GetName(), 4, NamespaceEntry.GetInstance().GetDescription());
+					this.state = 1;
+					return true;
+				case 1:
+					this.state = -1;
+					this.current = CreateChoice(NamespaceObject.GetInstance().GetName(), 3, NamespaceObject.GetInstance().GetDescription());
+					this.state = 2;
+					return true;
+				case 2:
+					this.state = -1;
+					this.current = CreateChoice(NamespaceListing.GetInstance().GetName(), 17, NamespaceListing.GetInstance().GetDescription());
+					this.state = 3;
+					return true;
+				case 3:
+					this.state = -1;
+					this.current = CreateChoice(EnumProvider.GetInstance().GetName(), 15, EnumProvider.GetInstance().GetDescription());
+					this.state = 4;
+					return true;
+				case 4:
+					this.state = -1;
+					this.current = CreateChoice(NamespaceItem.GetInstance().GetName(), 11, NamespaceItem.GetInstance().GetDescription());
+					this.state = 5;
+					return true;
+				case 5:
+					this.state = -1;
+					this.current = CreateChoice(NamespaceSymbol.GetInstance().GetName(), 20, NamespaceSymbol.GetInstance().GetDescription());
+					this.state = 6;
+					return true;
+				case 6:
+					this.state = -1;
+					this.current = CreateChoice(LocationProvider.GetInstance().GetName(), 51, LocationProvider.GetInstance().GetDescription());
+					this.state = 7;
+					return true;
+				case 7:
+					this.state = -1;
+					this.current = CreateChoice(RequirementProvider.GetInstance().GetName(), 53, RequirementProvider.GetInstance().GetDescription());
+					this.state = 8;
+					return true;
+				case 8:
+					this.state = -1;
+					this.current = CreateChoice(ModelObjectReference.GetName(), 18, ModelObjectReference.GetDescription());
+					this.state = 9;
+					return true;
+				case 9:
+					this.state = -1;
+					return false;
+				}
+			}
+
+			/// <summary>
+			/// Every choice is marked as a built-in namespace. The index argument is passed through
+			/// unchanged, with no range check here.
+			/// </summary>
+			private static AutoCompleteChoice CreateChoice(string name, int index, string description)
+			{
+				AutoCompleteChoice choice = new AutoCompleteChoice(name, AutoCompleteChoiceType.Namespace, index, description, null);
+				choice.SetBuiltIn(true);
+				return choice;
+			}
+
+			AutoCompleteChoice IEnumerator<AutoCompleteChoice>.Current
+			{
+				[DebuggerHidden]
+				get
+				{
+					return this.current;
+				}
+			}
+
+			/// <summary>
+			/// Resetting is not supported; call GetEnumerator again to restart.
+			/// </summary>
+			[DebuggerHidden]
+			void IEnumerator.Reset()
+			{
+				throw new NotSupportedException();
+			}
+
+			object IEnumerator.Current
+			{
+				[DebuggerHidden]
+				get
+				{
+					return this.current;
+				}
+			}
+
+			[DebuggerHidden]
+			IEnumerator<AutoCompleteChoice> IEnumerable<AutoCompleteChoice>.GetEnumerator()
+			{
+				EmptyTokenEnumerator result;
+				// The instance returns itself only on its first GetEnumerator call (state -2) on
+				// the creating thread. Any other call gets a fresh copy starting at state 0, so
+				// concurrent or repeated loops never share a position.
+				if (this.state == -2 && this.threadId == Environment.CurrentManagedThreadId)
+				{
+					this.state = 0;
+					result = this;
+				}
+				else
+				{
+					result = new EmptyTokenEnumerator(0);
+				}
+				return result;
+			}
+
+			[DebuggerHidden]
+			IEnumerator IEnumerable.GetEnumerator()
+			{
+				return ((IEnumerable<AutoCompleteChoice>)this).GetEnumerator();
+			}
+		}
+
+		/// <summary>
+		/// Yields the facility models of the other runners in the owner's runtime model. The list
+		/// enumerator is live in state -3 (stepping) and state 1 (suspended after a yield).
+		/// </summary>
+		private sealed class ContainingFacilityEnumerator : IEnumerable<FacilityModel>, IEnumerable, IEnumerator<FacilityModel>, IDisposable, IEnumerator
+		{
+			private int state;
+
+			private FacilityModel current;
+
+			private int initialThreadId;
+
+			public FacilityModel source;
+
+			private List<ExperimentRunner>.Enumerator enumerator;
+
+			[DebuggerHidden]
+			public ContainingFacilityEnumerator(int initialState)
+			{
+				this.state = initialState;
+				this.initialThreadId = Environment.CurrentManagedThreadId;
+			}
+
+			[DebuggerHidden]
+			void IDisposable.Dispose()
+			{
+				int num = this.state;
+				// Only states -3 and 1 hold a live list enumerator that needs disposing; every
+				// path ends in state -2.
+				if (num == -3 || num == 1)
+				{
+					try
+					{
+					}
+					finally
+					{
+						this.DisposeEnumerator();
+					}
+				}
+				this.enumerator = default(List<ExperimentRunner>.Enumerator);
+				this.state = -2;
+			}
+
+			bool IEnumerator.MoveNext()
+			{
+				// When MoveNext leaves through an exception, completed stays false and the finally
+				// block disposes the enumerator.
+				bool completed = false;
+				try
+				{
+					FacilityModel owner = this.source;
+					switch (this.state)
+					{
+					case 0:
+						this.state = -1;
+						// With no runtime or no runtime model, the sequence is empty rather than
+						// throwing.
+						if (owner.Runtime == null || owner.Runtime.Model == null)
+						{
+							completed = true;
+							return false;
+						}
+						this.enumerator = owner.Runtime.Model.Runners.GetEnumerator();
+						this.state = -3;
+						break;
+					case 1:
+						this.state = -3;
+						break;
+					default:
+						completed = true;
+						return false;
+					}
+					// List enumeration throws if Runners is changed between yields, so the runner
+					// list must not be edited while this sequence is consumed.
+					while (this.enumerator.MoveNext())
+					{
+						ExperimentRunner runner = this.enumerator.Current;
+						// Skips the owner's own runner while it still holds this owner, and any
+						// runner without a facility model.
+						if ((runner == owner.Runtime && owner.Runtime.GetFacilityModel() == owner) || runner.GetFacilityModel() == null)
+						{
+							continue;
+						}
+						this.current = runner.GetFacilityModel();
+						this.state = 1;
+						completed = true;
+						return true;
+					}
+					this.DisposeEnumerator();
+					this.enumerator = default(List<ExperimentRunner>.Enumerator);
+					completed = true;
+					return false;
+				}
+				finally
+				{
+					if (!completed)
+					{
+						((IDisposable)this).Dispose();
+					}
+				}
+			}
+
+			private void DisposeEnumerator()
+			{
+				this.state = -1;
+				this.enumerator.Dispose();
+			}
+
+			FacilityModel IEnumerator<FacilityModel>.Current
+			{
+				[DebuggerHidden]
+				get
+				{
+					return this.current;
+				}
+			}
+
+			[DebuggerHidden]
+			void IEnumerator.Reset()
+			{
+				throw new NotSupportedException();
+			}
+
+			object IEnumerator.Current
+			{
+				[DebuggerHidden]
+				get
+				{
+					return this.current;
+				}
+			}
+
+			[DebuggerHidden]
+			IEnumerator<FacilityModel> IEnumerable<FacilityModel>.GetEnumerator()
+			{
+				ContainingFacilityEnumerator result;
+				if (this.state == -2 && this.initialThreadId == Environment.CurrentManagedThreadId)
+				{
+					this.state = 0;
+					result = this;
+				}
+				else
+				{
+					// A fresh instance has to copy source, because MoveNext reads the owner only
+					// from that field.
+					result = new ContainingFacilityEnumerator(0);
+					result.source = this.source;
+				}
+				return result;
+			}
+
+			[DebuggerHidden]
+			IEnumerator IEnumerable.GetEnumerator()
+			{
+				return ((IEnumerable<FacilityModel>)this).GetEnumerator();
+			}
+		}
+
+		/// <summary>
+		/// Flags can be combined with bitwise OR. Everything is 255, which sets the four named bits
+		/// and the four bits above them.
+		/// </summary>
+		[Flags]
+		public enum ChangeKind
+		{
+			None = 0,
+			Primary = 1,
+			Secondary = 2,
+			Tertiary = 4,
+			Quaternary = 8,
+			Everything = 255
+		}
+
+		public delegate TItem ItemSelector<TItem, TList>(TList list, int index);
+
+		public delegate void ItemRemover<TList>(TList list, int startIndex, int count);
+
+		public struct MatchResult<TItem, TValue>
+		{
+			public TValue Value;
+
+			public IList<TItem> Items;
+		}
+
+		public delegate bool ItemFilter<T>(T item);
+
+		public enum ElementAddMode
+		{
+			Disabled,
+			Enabled
+		}
+
+		public interface ElementHandle
+		{
+			void DoneWithObjects();
+		}
+
+		private enum ListenerScope
+		{
+			Idle,
+			Active
+		}
+
+		public enum ReadContext
+		{
+			Hidden,
+			Visible
+		}
+
+		private static class UpdateFilters
+		{
+			public static Func<PropertyDefinitionSet, bool> Filter;
+		}
+
+		public struct ResolvedInterfaceProcess
+		{
+			public ProcessElement Target;
+
+			public bool Flag;
+		}
+
+		private enum UpdateState
+		{
+			Zero,
+			One,
+			Two,
+			Three
+		}
+
+		public delegate int CountSelector<TList>(TList list);
+
+		public delegate void ItemInserter<TItem, TList>(TList list, int index, TItem item);
+
+		public delegate void ItemTruncator<TList>(TList list, int length);
+
+		/// <summary>
+		/// Compares a source item with a target item, each with its own state object. It returns a
+		/// value together with a list of items.
+		/// </summary>
+		public delegate MatchResult<TItem, TValue> ItemMatcher<TItem, TValue>(TItem source, object sourceState, TItem target, object targetState);
+
+		public enum Toggle
+		{
+			Off,
+			On
+		}
+
+		public interface ProcessUndo
+		{
+			void DoneWithObjects();
+		}
+
+		public struct NodeLink
+		{
+			public AttachedObjectType Owner;
+
+			public string Name;
+
+			public string Label;
+
+			public int Priority;
+
+			public RemovalRecord Handler;
+		}
+
+		private delegate void ConnectorHandler(NetworkLink link, FacilityNode node);
+
+		public interface RemovalRecord
+		{
+			void DoneWithObjects();
+		}
+
+		public enum Door
+		{
+			Closed,
+			Open
+		}
+
+		private enum ListenerFilter
+		{
+			Inactive,
+			Running
+		}
+
+		public enum FacilityRelation
+		{
+			Low,
+			Medium,
+			High
+		}
+	}
+}

@@ -1,0 +1,708 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using Element = App.Elements.Element;
+using ExternalNode = App.Elements.ExternalNode;
+using ListDefinition = App.Properties.ListDefinition;
+using RepeatingPropertyDefinition = App.Properties.RepeatingPropertyDefinition;
+using StateCollection = App.Model.StateCollection;
+using StateVariable2 = App.Model.StateVariable2;
+using PropertyDefinition = App.Model.PropertyDefinition;
+using PropertyInstance = App.Model.PropertyInstance;
+using ObjectInstance = App.Model.ObjectInstance;
+using PropertyDefinitionSet = App.Model.PropertyDefinitionSet;
+using EventDefinition = App.FunctionBases.EventDefinition;
+using NeuralNetworkModel = App.FunctionBases.NeuralNetworkModel;
+using EventCollection = App.Support.EventCollection;
+using ChildQuery = App.Support.ChildQuery;
+using ExpressionFunctionItem = ValueProviders.ExpressionFunctionItem;
+using InputParameter2 = ValueProviders.InputParameter2;
+using ChangeoverMatrix2 = ValueProviders.ChangeoverMatrix2;
+using PendingOperation = ValueProviders.PendingOperation;
+using NameValueProperty = ValueProviders.NameValueProperty;
+using InputParameterList = PropertyGrid.InputParameterList;
+using IDefaultsLoader = PropertyGrid.IDefaultsLoader;
+using RateTable = AutoCompleteProviders.RateTable;
+using UserFunctionTable = AutoCompleteProviders.UserFunctionTable;
+using DayPattern2 = AutoCompleteProviders.DayPattern2;
+using WorkScheduleCollection = AutoCompleteProviders.WorkScheduleCollection;
+using UserFunctionTableCollection = Engine.UserFunctionTableCollection;
+using TokenDefinition = App.Tokens.TokenDefinition;
+using TableScheduleList = Parsing.TableScheduleList;
+using FacilityNode = App.Containers.FacilityNode;
+using TableCollection = App.Definitions.TableCollection;
+using Table2 = App.Tables.Table2;
+using StepBase = App.Tables.StepBase;
+using ChangeoverMatrixCollection = Constraints.ChangeoverMatrixCollection;
+using WorkSchedule = App.Experimentation.WorkSchedule;
+using TableSchedule = App.Experimentation.TableSchedule;
+using ScriptedStep = App.Inventory.ScriptedStep;
+using ScriptedStepBinding = AgentModel.ScriptedStepBinding;
+using PlaceholderStepDefinition = App.Expressions2.PlaceholderStepDefinition;
+using UpdateLock = App.ResourceLocations.UpdateLock;
+
+namespace App.Facility;
+
+internal partial class FacilityModel : global::App.Elements.ElementDefinitionBase, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, System.Collections.Generic.IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, System.Collections.Generic.IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, System.Collections.Generic.IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
+{
+    private static void SyncNodeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        // Reconciles the current list against the source list, using the delegates for count,
+        // indexer, removal, move notification, ordering, index update, insertion and a final pass
+        // over the list. The comparer passed in sets the order used to line up the two lists.
+        global::Resources.tH.A(current.cb(), source.cb(), (global::ValueProviders.xs list) => list.Count, (global::ValueProviders.xs list, int index) => list[index], delegate(int index, ListDefinition item)
+        {
+            owner.DestroyElementInstance(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (ListDefinition x, ListDefinition y) => x.nY().CompareTo(y.nY()), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(ListDefinition item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(global::ValueProviders.xs list)
+        {
+        });
+    }
+
+    private static void SyncEdgeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        // Member changes are gathered inside this guard scope and released when it is disposed, so
+        // they are handled together once the whole state list has been synced.
+        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.a()))
+        {
+            global::Resources.tH.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states[index], delegate(int index, StateVariable2 item)
+            {
+                owner.a(item);
+            }, delegate(int from, int to)
+            {
+                owner.NotifyItemMoved(from, to);
+            }, (StateVariable2 x, StateVariable2 y) => x.dUE.Lg().CompareTo(y.dUE.Lg()), delegate(int index)
+            {
+                owner.a(index);
+            }, delegate(StateVariable2 item, int index)
+            {
+                owner.a(item, index);
+            }, delegate(StateCollection states)
+            {
+            });
+        }
+    }
+
+    private static void SyncPortCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        // Same gathering scope as the state sync, but opened through a different guard accessor,
+        // for the event list.
+        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.c()))
+        {
+            global::Resources.tH.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], delegate(int index, EventDefinition item)
+            {
+                owner.a(item);
+            }, delegate(int from, int to)
+            {
+                // Event names are compared with the current culture and ignoring case, so two
+                // events whose names differ only in case sort as equal.
+                owner.NotifyItemMoved(from, to);
+            }, (EventDefinition x, EventDefinition y) => string.Compare(x.dUy.dVe.CC(false), y.dUy.dVe.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
+            {
+                owner.a(index);
+            }, delegate(EventDefinition item, int index)
+            {
+                owner.a(item, index);
+            }, delegate(EventCollection events)
+            {
+            });
+        }
+    }
+
+    private static void SyncTokenCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], delegate(int index, ExpressionFunctionItem item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(ExpressionFunctionItem item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(ChildQuery functions)
+        {
+        });
+    }
+
+    private static void SyncServerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], delegate(int index, InputParameter2 item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (InputParameter2 x, InputParameter2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(InputParameter2 item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(InputParameterList parameters)
+        {
+        });
+    }
+
+    private static void SyncQueueCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.ca(), source.ca(), (global::Engine.Ey rates) => rates.Count, (global::Engine.Ey rates, int index) => rates[index], delegate(int index, RateTable item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (RateTable x, RateTable y) => x.dUT.CompareTo(y.dUT), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(RateTable item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(global::Engine.Ey rates)
+        {
+        });
+    }
+
+    private static void SyncTransporterCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.cB(), source.cB(), (global::App.Collections.iP networks) => networks.Count, (global::App.Collections.iP networks, int index) => networks[index], delegate(int index, NeuralNetworkModel item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.CC(), y.CC(), StringComparison.Ordinal), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(NeuralNetworkModel item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(global::App.Collections.iP networks)
+        {
+        });
+    }
+
+    private static void SyncVehicleCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.cc(), source.cc(), (global::Parsing.eq tokens) => tokens.Count, (global::Parsing.eq tokens, int index) => tokens[index], delegate(int index, TokenDefinition item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (TokenDefinition x, TokenDefinition y) => x.Lg().CompareTo(y.Lg()), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(TokenDefinition item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(global::Parsing.eq tokens)
+        {
+        });
+    }
+
+    private static void SyncResourceCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A<Element, BindingList<Element>>(current.Elements3, source.Elements3, (BindingList<Element> list) => list.Count, (BindingList<Element> list, int index) => list[index], delegate(int index, Element item)
+        {
+            owner.NotifyElementChanged(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (Element x, Element y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(Element item, int index)
+        {
+            owner.InsertElement(item, index);
+        }, delegate(BindingList<Element> list)
+        {
+            owner.K(list);
+        });
+    }
+
+    private static void SyncCrewCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.GetProcesses(), source.GetProcesses(), (IList<FacilityNode> list) => list.Count, (IList<FacilityNode> list, int index) => list[index], delegate(int index, FacilityNode item)
+        {
+            owner.NotifyNodeRemoved(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (FacilityNode x, FacilityNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(FacilityNode item, int index)
+        {
+            owner.NotifyNodeInserted(item, index);
+        }, delegate(IList<FacilityNode> list)
+        {
+            owner.Z(list);
+        });
+    }
+
+    private static void SyncSchedulerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.GetElements(), source.GetElements(), (IList<AttachedObjectType> list) => list.Count, (IList<AttachedObjectType> list, int index) => list[index], delegate(int index, AttachedObjectType item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (AttachedObjectType x, AttachedObjectType y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(AttachedObjectType item, int index)
+        {
+            owner.NotifyElementInserted(item, index);
+        }, delegate(IList<AttachedObjectType> list)
+        {
+            owner.Z(list);
+        });
+    }
+
+    private static void SyncGroupCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.GetObjects(), source.GetObjects(), (IList<ExternalNode> list) => list.Count, (IList<ExternalNode> list, int index) => list[index], delegate(int index, ExternalNode item)
+        {
+            owner.NotifyNodeAdded(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (ExternalNode x, ExternalNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(ExternalNode item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(IList<ExternalNode> list)
+        {
+            owner.Z(list);
+        });
+    }
+
+    private static void SyncSubmodelCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.Experiments2, source.Experiments2, (List<ProcessElement> list) => list.Count, (List<ProcessElement> list, int index) => list[index], delegate(int index, ProcessElement item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (ProcessElement x, ProcessElement y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(ProcessElement item, int index)
+        {
+            owner.InsertConnector(item, index);
+        }, delegate(List<ProcessElement> list)
+        {
+            owner.Z(list);
+        });
+    }
+
+    private static void SyncConnectorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.CH(), source.CH(), (UserFunctionTableCollection fi) => fi.Count, (UserFunctionTableCollection er, int t) => er.GetItem(t), delegate(int index, UserFunctionTable item)
+        {
+            owner.NotifyChildRemoved(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (UserFunctionTable x, UserFunctionTable y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(UserFunctionTable item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(UserFunctionTableCollection fi)
+        {
+        });
+    }
+
+    private static void SyncFlowCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.cC(), source.cC(), (TableCollection fi) => fi.Count, (TableCollection o, int t) => o.GetItem(t), delegate(int index, Table2 item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (Table2 x, Table2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(Table2 item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(TableCollection fi)
+        {
+            fi.RenumberTables();
+        });
+    }
+
+    private static void SyncStationCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.Cg(), source.Cg(), (ChangeoverMatrixCollection fi) => fi.Count, (ChangeoverMatrixCollection j, int t) => j.GetItem(t), delegate(int index, ChangeoverMatrix2 item)
+        {
+            owner.AddElement(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (ChangeoverMatrix2 x, ChangeoverMatrix2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(ChangeoverMatrix2 item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(ChangeoverMatrixCollection fi)
+        {
+        });
+    }
+
+    private static void SyncProcessCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.GetEnvironment().a(), source.GetEnvironment().a(), (global::Parsing.eg fi) => fi.Count, (global::Parsing.eg eg, int t) => eg.GetItem(t), delegate(int index, DayPattern2 item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (DayPattern2 x, DayPattern2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(DayPattern2 item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(global::Parsing.eg fi)
+        {
+        });
+    }
+
+    private static void SyncRouteCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.GetEnvironment().A(), source.GetEnvironment().A(), (WorkScheduleCollection fi) => fi.Count, (WorkScheduleCollection f, int t) => f.GetItem(t), delegate(int index, WorkSchedule item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (WorkSchedule x, WorkSchedule y) => x.Kg(false).CompareTo(y.Kg(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(WorkSchedule item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(WorkScheduleCollection fi)
+        {
+        });
+    }
+
+    private static void SyncSensorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        global::Resources.tH.A(current.GetEnvironment().B(), source.GetEnvironment().B(), (TableScheduleList fi) => fi.Count, (TableScheduleList schedules, int t) => schedules.GetItem(t), delegate(int index, TableSchedule item)
+        {
+            owner.a(item);
+        }, delegate(int from, int to)
+        {
+            owner.NotifyItemMoved(from, to);
+        }, (TableSchedule x, TableSchedule y) => x.Kg(false).CompareTo(y.Kg(false)), delegate(int index)
+        {
+            owner.a(index);
+        }, delegate(TableSchedule item, int index)
+        {
+            owner.a(item, index);
+        }, delegate(TableScheduleList fi)
+        {
+        });
+    }
+
+    private static void ResolveUnboundReferences(FacilityModel owner, FacilityModel source, FacilityModel current)
+    {
+        HashSet<ScriptedStep> available = new HashSet<ScriptedStep>();
+        // Walks from this model up through ParentFacility, stopping before the root class, so
+        // steps defined on the root are never offered as candidates, while steps on this model and
+        // its intermediate parents all are.
+        for (FacilityModel model = owner; model != null && !model.IsRootClass(); model = model.ParentFacility)
+        {
+            foreach (ScriptedStep item in model.Eu())
+            {
+                available.Add(item);
+            }
+        }
+        List<StepBase> unresolved = new List<StepBase>();
+        foreach (ProcessElement process in owner.Experiments2)
+        {
+            // The list is reused for each process and cleared here, so only the current process's
+            // unmatched steps get replaced.
+            unresolved.Clear();
+            foreach (StepBase step in process.Steps())
+            {
+                // Only ScriptedStepBinding steps are rebound; every other kind of step is left as
+                // it is.
+                if (step is ScriptedStepBinding binding)
+                {
+                    ScriptedStep definition = (ScriptedStep)step.definition;
+                    // Matching is by Name only, and the set is unordered, so when several
+                    // ancestors define a step with the same name, which one gets picked is not
+                    // fixed by this code.
+                    ScriptedStep match = available.FirstOrDefault((ScriptedStep candidate) => candidate.Name == definition.Name);
+                    if (match != null)
+                    {
+                        binding.SetDefinition(match);
+                    }
+                    else
+                    {
+                        unresolved.Add(step);
+                    }
+                }
+            }
+            foreach (StepBase step in unresolved)
+            {
+                // Every unresolved step is swapped for a placeholder step carrying the same
+                // instance name, so the process keeps its shape even though the original
+                // definition is gone.
+                PlaceholderStepDefinition placeholder = TypedStep<PlaceholderStepDefinition>.LoadSteps(owner.HXo);
+                StepBase replacement = process.A(placeholder, step.InstanceName);
+                // The replacement is placed relative to the old step before that step is removed,
+                // so it has to happen first; removing the old step first would leave nothing to
+                // anchor on.
+                process.A(replacement, step);
+                // Removal is deferred to this second loop because removing steps while
+                // process.Steps() is being enumerated would change the sequence under the
+                // enumerator.
+                process.RemoveStep(step, false);
+            }
+        }
+    }
+
+    public void SubscribeChild(FacilityModel model)
+    {
+        ReparentFacility(this, model);
+    }
+
+    public event EventHandler<StateChangedArgs> Changed
+    {
+        add
+        {
+            // Lock-free add: the handler is combined with a snapshot of the field and written back
+            // with CompareExchange, and the loop retries if another thread changed the field in
+            // the meantime, so concurrent subscribers are never lost.
+            EventHandler<StateChangedArgs> eventHandler = ObjectRemoved;
+            EventHandler<StateChangedArgs> previous;
+            do
+            {
+                previous = eventHandler;
+                EventHandler<StateChangedArgs> combined = (EventHandler<StateChangedArgs>)Delegate.Combine(previous, value);
+                eventHandler = Interlocked.CompareExchange(ref ObjectRemoved, combined, previous);
+            }
+            while ((object)eventHandler != previous);
+        }
+        remove
+        {
+            // Same retry loop as add, using Delegate.Remove; removing a handler that was never
+            // added leaves the list unchanged.
+            EventHandler<StateChangedArgs> eventHandler = ObjectRemoved;
+            EventHandler<StateChangedArgs> previous;
+            do
+            {
+                previous = eventHandler;
+                EventHandler<StateChangedArgs> remaining = (EventHandler<StateChangedArgs>)Delegate.Remove(previous, value);
+                eventHandler = Interlocked.CompareExchange(ref ObjectRemoved, remaining, previous);
+            }
+            while ((object)eventHandler != previous);
+        }
+    }
+
+    private void OnStateChanged(FacilityModel facility, FacilityModel other)
+    {
+        // Raises nothing when there are no subscribers. The field is read twice here, so a handler
+        // removed on another thread between the check and the call could leave a null invocation.
+        if (ObjectRemoved != null)
+        {
+            ObjectRemoved(this, new StateChangedArgs(facility, other));
+        }
+    }
+
+    /// <summary>
+    /// Takes a snapshot of the element's initial property values that differ from defaults, across
+    /// this model's instances, sub-facility instances and per-node values, so the defaults can be
+    /// put back later. Everything runs inside one update scope from ReadOnlyGuard.
+    /// </summary>
+    public object CaptureInitialValues(AttachedObjectType element)
+    {
+        using (UpdateLock.UpdateScope scope = ReadOnlyGuard.b())
+        {
+            InitialValueSnapshot snapshot = new InitialValueSnapshot();
+            snapshot.glY = element.definition as FacilityModel;
+            PropertyDefinitionSet definitions = Bw();
+            foreach (PropertyInstance item in element.propertyGroup.BY())
+            {
+                PendingOperation initialValues = new PendingOperation();
+                item.LoadInitialPropertyValue(initialValues, string.Empty, PropertyInstance.InitialValueSource.fbj);
+                // Properties that produce no initial value are skipped entirely.
+                if (initialValues.Count <= 0)
+                {
+                    continue;
+                }
+                PropertyDefinition propertyDefinition = definitions[item.Bv().dup];
+                PendingOperation defaultValues = new PendingOperation();
+                item.GetDefaultInitialPropertyValue(defaultValues);
+                string path = item.HXn;
+                // A property whose definition yields no default value is left out of the snapshot.
+                if (!(propertyDefinition.LoadDefaultValueFrom(item, definitions) is object value))
+                {
+                    continue;
+                }
+                snapshot.gly.Add(Tuple.Create(propertyDefinition, value));
+                PendingOperation initialDefaults = new PendingOperation();
+                item.GetDefaultInitialPropertyValue(initialDefaults);
+                foreach (ObjectInstance instance in BX())
+                {
+                    CaptureElementValue(instance, propertyDefinition, defaultValues, initialDefaults, snapshot);
+                }
+                foreach (FacilityModel subFacility in EnumerateSubFacilities())
+                {
+                    RepeatingPropertyDefinition repeating;
+                    // For repeating properties, the rows already in each sub-facility are compared
+                    // with the defaults, and the default is reloaded only when they differ.
+                    if ((repeating = propertyDefinition as RepeatingPropertyDefinition) != null)
+                    {
+                        PendingOperation rows = new PendingOperation();
+                        repeating.AppendRowsTo(subFacility.Bw(), rows, path);
+                        if (!rows.A(defaultValues))
+                        {
+                            repeating.LoadDefaultValueFrom(item, subFacility.Bw());
+                        }
+                    }
+                    foreach (ObjectInstance instance in subFacility.BX())
+                    {
+                        CaptureElementValue(instance, propertyDefinition, defaultValues, initialDefaults, snapshot);
+                    }
+                }
+            }
+            int index = 0;
+            foreach (FacilityNode node in element.Gqx)
+            {
+                // Node positions line up by index: the element's nth node pairs with the nth
+                // external node here and with Gqx[index] on each instance, so all these lists must
+                // share the same order.
+                ExternalNode externalNode = GetObjects()[index];
+                PendingOperation currentValues = b(externalNode, true);
+                // The original values are copied into an array before E() runs on the live set, so
+                // the record stored at the end still holds the state from before the capture.
+                NameValueProperty[] originalValues = currentValues.d().ToArray();
+                currentValues.E();
+                PendingOperation nodeDefaults = new PendingOperation();
+                foreach (PropertyInstance property in node.propertyGroup.BY())
+                {
+                    property.GetDefaultInitialPropertyValue(nodeDefaults, string.Empty);
+                }
+                // The node defaults are overlaid with the original values, so a value that was
+                // already set counts as the default in the comparisons below.
+                nodeDefaults.A(originalValues);
+                Dictionary<PropertyDefinition, PendingOperation> nodeValues = new Dictionary<PropertyDefinition, PendingOperation>();
+                foreach (PropertyInstance property in node.propertyGroup.BY())
+                {
+                    PendingOperation values = new PendingOperation();
+                    property.LoadInitialPropertyValue(values, string.Empty, PropertyInstance.InitialValueSource.fbK);
+                    nodeValues[property.Bv()] = values;
+                    property.LoadInitialPropertyValue(currentValues, string.Empty, PropertyInstance.InitialValueSource.fbj);
+                }
+                foreach (ObjectInstance instance in BX())
+                {
+                    // Instances with no parent are skipped, and the cast that follows assumes
+                    // every parented instance is an AttachedObjectType.
+                    if (instance.Parent == null)
+                    {
+                        continue;
+                    }
+                    FacilityNode instanceNode = (instance as AttachedObjectType).Gqx[index];
+                    foreach (PropertyInstance property in instanceNode.propertyGroup.BY())
+                    {
+                        PendingOperation values = new PendingOperation();
+                        property.LoadInitialPropertyValue(values, string.Empty, PropertyInstance.InitialValueSource.fbK);
+                        bool changed = false;
+                        // When a property has no current value, it counts as changed either when
+                        // it is not at the default and differs from the node defaults, or when it
+                        // is at the default but differs from them. In both cases the result comes
+                        // down to whether the values differ from the node defaults.
+                        if (currentValues.d().FirstOrDefault((NameValueProperty o) => o.B(property)) == null)
+                        {
+                            changed = property.b(instanceNode.propertyGroup.dvo) == property.HXJ;
+                            bool matchesDefaults = values.A(nodeDefaults);
+                            if (matchesDefaults && changed)
+                            {
+                                changed = false;
+                            }
+                            else if (!matchesDefaults && !changed)
+                            {
+                                changed = true;
+                            }
+                        }
+                        if (!changed)
+                        {
+                            // A value that matches the current set but not the defaults also
+                            // counts as changed, which catches values that were set on the element
+                            // and carried through to the instance.
+                            bool matchesCurrent = values.A(currentValues);
+                            bool differsFromDefaults = !values.A(nodeDefaults);
+                            if (matchesCurrent && differsFromDefaults)
+                            {
+                                changed = true;
+                            }
+                        }
+                        // A record is kept only when the node had a value for this property
+                        // definition; the tuple holds the old values, the node value and the
+                        // result returned by restoring.
+                        if (changed && nodeValues.TryGetValue(property.Bv(), out var nodeValue))
+                        {
+                            object restored = property.A(nodeValue);
+                            snapshot.glz[Tuple.Create<PropertyDefinition, ObjectInstance>(property.Bv(), instanceNode)] = Tuple.Create(values, nodeValue, restored);
+                        }
+                    }
+                }
+                // For each external node the snapshot stores the values from before and after the
+                // capture.
+                snapshot.glZ[externalNode] = Tuple.Create(originalValues, currentValues.d().ToArray());
+                index++;
+            }
+            // An extra defaults update is applied only when the secondary context can load
+            // defaults.
+            if (GetSecondaryContext() is IDefaultsLoader loader)
+            {
+                snapshot.A(loader.UpdateDefaultsFromInstance(element, null));
+            }
+            return snapshot;
+        }
+    }
+
+    /// <summary>
+    /// Records one instance's property when its initial values differ from the defaults; the
+    /// property is restored to the initial defaults, and the old values are kept so the change can
+    /// be reverted.
+    /// </summary>
+    private void CaptureElementValue(ObjectInstance instance, PropertyDefinition propertyDefinition, PendingOperation defaultValues, PendingOperation initialDefaults, InitialValueSnapshot snapshot)
+    {
+        PropertyInstance property = instance.propertyGroup[propertyDefinition.dup];
+        PendingOperation values = new PendingOperation();
+        property.LoadInitialPropertyValue(values, string.Empty, PropertyInstance.InitialValueSource.fbK);
+        if (!values.A(defaultValues))
+        {
+            object restored = property.A(initialDefaults);
+            snapshot.glz[Tuple.Create(propertyDefinition, instance)] = Tuple.Create(values, initialDefaults, restored);
+        }
+    }
+}

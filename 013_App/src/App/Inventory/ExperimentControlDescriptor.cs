@@ -1,0 +1,42 @@
+using System.ComponentModel;
+using App.Model;
+using App.Properties;
+
+namespace App.Inventory
+{
+	internal class ExperimentControlDescriptor : ExperimentDescriptorBase
+	{
+		protected ExperimentControlDescriptor(PropertyDefinition definition) : base(definition, definition.Name + "_ExperimentControl", false, true, false)
+		{
+		}
+
+		public override string Name
+		{
+			get
+			{
+				// The suffix is added again on top of the base name, which was built with the same
+				// suffix in the constructor.
+				return base.Name + "_ExperimentControl";
+			}
+		}
+
+		/// <summary>
+		/// Repeating definitions get the descriptor from the Constraints namespace, and all other
+		/// definitions get this type.
+		/// </summary>
+		public static PropertyDescriptor CreateDescriptor(PropertyDefinition definition)
+		{
+			RepeatingPropertyDefinition repeating = definition as RepeatingPropertyDefinition;
+			PropertyDescriptor result;
+			if (repeating != null)
+			{
+				result = new global::Constraints.ExperimentControlDescriptor(repeating);
+			}
+			else
+			{
+				result = new ExperimentControlDescriptor(definition);
+			}
+			return result;
+		}
+	}
+}

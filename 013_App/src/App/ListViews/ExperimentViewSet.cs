@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using App.Adapters;
+using App.Adapters2;
+using App.Containers;
+using App.Drawing;
+using App.Experimentation;
+using App.Gauges;
+using App.ResourceLogs;
+using Commands;
+using Dorvetec.DorvetecEnums;
+
+namespace App.ListViews;
+
+/// <summary>
+/// Root node for a single experiment definition in the view.
+/// </summary>
+internal class ExperimentViewSet : EnumSelectorBase<ExperimentViewType>
+{
+    public readonly ExperimentManager DesignViewModel;
+    public readonly ExperimentResponseSource ResponseView;
+    public readonly ExperimentReportSource ReportView;
+    public readonly DashboardReportBase DashboardView;
+    public readonly ExperimentResultSource ResultGridView;
+    public readonly ExperimentSensitivity SensitivityView;
+    public readonly InputUncertaintyViewModel UncertaintyView;
+    public readonly PropertyListPresenter SelectorPanel;
+    public readonly OutputLogger ViewRegistryInstance;
+    public bool IsEnabled = true;
+
+    public ExperimentViewSet(ProjectController services, Experiment2 experiment) : base(services)
+    {
+        var container = new ExperimentContainer();
+        // Created before the response item, but must exist before SetDesignEditor is called below.
+        var td = new ExperimentDesignItem(container, services, experiment);
+
+        this.DesignViewModel = td.GetDesignViewModel();
+        var td10 = new ExperimentResponseItem(container, services, experiment);
+        this.ResponseView = td10.GetResponseView();
+        // Links the design manager to the response source, so both items must be built first.
+        this.DesignViewModel.SetDesignEditor(this.ResponseView);
+
+        var td3 = new ResultGridItem(container, services, experiment);
+        this.ResultGridView = td3.GetResultGridView();
+
+        var td2 = new ExperimentReportItem(container, services, experiment);
+        this.ReportView = td2.GetReportView();
+
+        var td11 = new DashboardItem2(container, services, experiment);
+        this.DashboardView = td11.GetDashboardView();
+
+        // The analysis container is parented to the experiment container, nesting sensitivity and
+        // uncertainty one level down.
+        var container2 = new AnalysisContainer(container);
+        var td7 = new SensitivityItem(container2, services, experiment);
+        this.SensitivityView = td7.GetSensitivityView();
+
+        var td6 = new UncertaintyItem(container2, services, experiment);
+        this.UncertaintyView = td6.GetUncertaintyView();
+
+        // Order here sets the child order shown; the response tab comes before the design tab
+        // although it is built second.
+        this.ChildObjects = new List<IViewDescriptor>
+        {
+            container,
+            td10,
+            td,
+            td3,
+            td2,
+            td11,
+            td7,
+            td6
+        };
+
+        // Both selector panel and logger are taken from the experiment's model document, so
+        // experiments of one model share that model's logger.
+        this.SelectorPanel = new PropertyListPresenter(services, experiment.ModelDocument());
+        this.ViewRegistryInstance = services.GetModelViewContainerFor(experiment.ModelDocument()).Logger;
+    }
+
+    protected override int ToInt(ExperimentViewType val) => (int)val;
+
+    /// <summary>
+    /// Assumes every int passed in is a defined ExperimentViewType; the cast does not check it.
+    /// </summary>
+    protected override ExperimentViewType ToVal(int n) => (ExperimentViewType)n;
+
+    protected override ExperimentViewType NoneType => ExperimentViewType.None;
+
+    protected override ViewContainerLayout ItemType => ViewContainerLayout.Option1;
+}

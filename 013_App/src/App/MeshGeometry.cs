@@ -1,0 +1,749 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using App.ModelHelper;
+using OgreBindingInterfaces;
+using AldaLix;
+
+namespace App
+{
+    internal class MeshGeometry
+    {
+        /// <summary>
+        /// All three buffers are wrapped in ChangeTrackingList, so writes made through them mark
+        /// the bounds dirty.
+        /// </summary>
+        public MeshGeometry()
+        {
+            Vertices = new MeshGeometry.ChangeTrackingList<PNTCVert>(this, global::Resources.tO.A<PNTCVert>());
+            SkeletalVertices = new MeshGeometry.ChangeTrackingList<SkeletalVert>(this, global::Resources.tO.A<SkeletalVert>());
+            Indices = new MeshGeometry.ChangeTrackingList<UInt16>(this, global::Resources.tO.A<UInt16>());
+        }
+
+        public void MarkBoundsDirty()
+        {
+            this.boundsValid = false;
+        }
+
+        /// <summary>
+        /// Every change to the vertex, skeletal-vertex or index buffer ends up here, so the cached
+        /// bounds never outlive an edit.
+        /// </summary>
+        internal void OnBuffersChanged(object sender)
+        {
+            this.MarkBoundsDirty();
+        }
+
+        private List<AxisAlignedBox> GetBounds()
+        {
+            // The box list is rebuilt only after a buffer change has cleared boundsValid.
+            // Otherwise the cached list from the last rebuild is returned as is.
+            if (!this.boundsValid)
+            {
+                // A new list is built each time rather than cleared in place, so a list handed out
+                // by an earlier call is not changed underneath its holder.
+                this.bounds = new List<AxisAlignedBox>();
+                // Bounds are kept per group of 1500 indices, so a partial last group still gets
+                // its own box. For example, 3200 indices gives 2 full groups plus 200 left over,
+                // which makes 3 boxes.
+                int num = this.Indices.Count / 1500;
+                if (this.Indices.Count % 1500 != 0)
+                {
+                    num++;
+                }
+
+                for (int i = 0; i < num; i++)
+                {
+                    // The box is added to the list before it is filled. This is fine because Merge
+                    // changes the same object that the list holds.
+                    AxisAlignedBox axisAlignedBox = new AxisAlignedBox();
+                    this.bounds.Add(axisAlignedBox);
+                    // The upper limit is capped at Indices.Count, so the last group stops at the
+                    // real end of the buffer. Each index must point at an existing entry in
+                    // Vertices, or the lookup throws.
+                    for (int j = i * 1500; j < Math.Min(this.Indices.Count, (i + 1) * 1500); j++)
+                    {
+                        axisAlignedBox.Merge(this.Vertices[(int)this.Indices[j]].Position);
+                    }
+                }
+
+                this.boundsValid = true;
+            }
+
+            return this.bounds;
+        }
+
+        /// <summary>
+        /// The tracked wrapper is returned rather than the inner list, so callers' edits still
+        /// invalidate the bounds.
+        /// </summary>
+        public IList<PNTCVert> GetVertices()
+        {
+            return this.Vertices;
+        }
+
+        public IList<SkeletalVert> GetSkeletalVertices()
+        {
+            return this.SkeletalVertices;
+        }
+
+        public IList<UInt16> GetIndices()
+        {
+            return this.Indices;
+        }
+
+        public GeometryType GetPieceType()
+        {
+            return this.PieceType;
+        }
+
+        public void SetPieceType(GeometryType type)
+        {
+            this.PieceType = type;
+        }
+
+        public string GetMaterialName()
+        {
+            return this.MaterialName;
+        }
+
+        public void SetMaterialName(string name)
+        {
+            this.MaterialName = name;
+        }
+
+        private bool boundsValid;
+
+        private const int SmallGroupSize = 500;
+
+        private const int BoundsGroupSize = 1500;
+
+        protected IList<PNTCVert> Vertices;
+
+        protected IList<SkeletalVert> SkeletalVertices;
+
+        protected IList<ushort> Indices;
+
+        protected GeometryType PieceType;
+
+        protected string MaterialName;
+
+        private List<AxisAlignedBox> bounds = new List<AxisAlignedBox>();
+
+        /// <summary>
+        /// This wrapper forwards each call to the inner list. After every call that changes the
+        /// contents it notifies the owner, so bounds are recomputed lazily on the next request.
+        /// </summary>
+        protected class ChangeTrackingList<T0> : IList<T0>
+        {
+            public ChangeTrackingList(MeshGeometry owner, IList<T0> inner)
+            {
+                this.inner = inner;
+                this.owner = owner;
+            }
+
+            private void NotifyChanged()
+            {
+                this.owner.OnBuffersChanged(this);
+            }
+
+            public int GetFirstIndex()
+            {
+                return 0;
+            }
+
+            public int IndexOf(T0 item)
+            {
+                return this.inner.IndexOf(item);
+            }
+
+            public void Insert(int index, T0 item)
+            {
+                this.inner.Insert(index, item);
+                this.NotifyChanged();
+            }
+
+            public void RemoveAt(int index)
+            {
+                this.inner.RemoveAt(index);
+                this.NotifyChanged();
+            }
+
+            public T0 this[int index]
+            {
+                get
+                {
+                    return this.inner[index];
+                }
+                set
+                {
+                    this.inner[index] = value;
+                    this.NotifyChanged();
+                }
+            }
+
+            public void Add(T0 item)
+            {
+                this.inner.Add(item);
+                this.NotifyChanged();
+            }
+
+            /// <summary>
+            /// Clear notifies the owner even when the list was already empty.
+            /// </summary>
+            public void Clear()
+            {
+                this.inner.Clear();
+                this.NotifyChanged();
+            }
+
+            public bool Contains(T0 item)
+            {
+                return this.inner.Contains(item);
+            }
+
+            public void CopyTo(T0[] array, int arrayIndex)
+            {
+                this.inner.CopyTo(array, arrayIndex);
+            }
+
+            public int Count
+            {
+                get { return this.inner.Count; }
+            }
+
+            public bool IsReadOnly { get { return false; } }
+
+            /// <summary>
+            /// The owner is notified only when an item was really removed, so a failed Remove keeps
+            /// the cached bounds.
+            /// </summary>
+            public bool Remove(T0 item)
+            {
+                bool flag = this.inner.Remove(item);
+                if (flag)
+                    this.NotifyChanged();
+                return flag;
+            }
+
+            public IEnumerator<T0> GetEnumerator()
+            {
+                return this.inner.GetEnumerator();
+            }
+
+            IEnumerator IEnumerable.GetEnumerator()
+            {
+                return this.inner.GetEnumerator();
+            }
+
+            private readonly IList<T0> inner;
+
+            private readonly MeshGeometry owner;
+        }
+    }
+
+    /// <summary>
+    /// This class fills pooled lists from the scene object when it is constructed. It must be
+    /// disposed so the rented lists go back to the pools.
+    /// </summary>
+    internal class ProvidedPieceData : IGeometryPieceSourceData, IDisposable
+    {
+        public ProvidedPieceData(ChartHosting.SceneDisplay.ISceneObject sceneObject, int pieceIndex, Func<PNTCVert, PNTCVert> transform)
+        {
+            this.sceneObject = sceneObject;
+            this.pieceIndex = pieceIndex;
+            this.transform = transform;
+            this.vertices = ListPools.RentVertexList();
+            this.indices = ListPools.RentIndexList();
+            // The scene object must implement IGeometrySource2. If it does not, the cast yields
+            // null and this call throws.
+            this.data = (this.sceneObject as IGeometrySource2).GetGeometryData(this.pieceIndex, this.vertices, this.indices);
+            // The transform is applied once here, in place, so later reads return already
+            // transformed vertices without calling the delegate again.
+            if (this.transform != null)
+                for (int i = 0; i < this.vertices.Count; i++)
+                    this.vertices[i] = this.transform(this.vertices[i]);
+        }
+
+        public GeometryType Type { get { return this.data.Kind; } }
+
+        public string MaterialName { get { return this.data.MaterialName; } }
+
+        public int NumVertices
+        {
+            get { return this.vertices.Count; }
+        }
+
+        public IEnumerable<PNTCVert> Vertices
+        {
+            get { return this.vertices; }
+        }
+
+        public int NumTangents { get { return 0; } }
+        public IEnumerable<Vector4> Tangents { get { return Enumerable.Empty<Vector4>(); } }
+
+        public int NumSkeletalVertices
+        {
+            get
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// This returns null rather than an empty sequence, so callers must check for null before
+        /// enumerating.
+        /// </summary>
+        public IEnumerable<SkeletalVert> SkeletalVertices { get { return null; } }
+
+        public int NumIndices
+        {
+            get { return this.indices.Count; }
+        }
+
+        public IEnumerable<ushort> Indices
+        {
+            get { return this.indices; }
+        }
+
+        public ushort GetIndex(int i)
+        {
+            return this.indices[i];
+        }
+
+        public PNTCVert GetVertex(int i)
+        {
+            return this.vertices[i];
+        }
+
+        /// <summary>
+        /// Both lists are returned through ReturnIndexList. After Dispose the data must not be
+        /// read, because the lists may be rented again elsewhere.
+        /// </summary>
+        public void Dispose()
+        {
+            ListPools.ReturnIndexList(this.vertices);
+            ListPools.ReturnIndexList(this.indices);
+        }
+
+        private readonly ChartHosting.SceneDisplay.ISceneObject sceneObject;
+
+        private readonly int pieceIndex;
+
+        private readonly Func<PNTCVert, PNTCVert> transform;
+
+        private List<PNTCVert> vertices;
+
+        private List<ushort> indices;
+
+        private GeometryData data;
+    }
+
+    /// <summary>
+    /// This source only holds the arguments. Each OpenData call reads the geometry again and rents
+    /// new lists, and the caller owns the result and must dispose it.
+    /// </summary>
+    internal class ProvidedPieceSource : IGeometryPieceSource
+    {
+        public ProvidedPieceSource(ChartHosting.SceneDisplay.ISceneObject sceneObject, int pieceIndex, Func<PNTCVert, PNTCVert> transform)
+        {
+            this.sceneObject = sceneObject;
+            this.pieceIndex = pieceIndex;
+            this.transform = transform;
+        }
+
+        public IGeometryPieceSourceData OpenData()
+        {
+            return new ProvidedPieceData(this.sceneObject, this.pieceIndex, this.transform);
+        }
+
+        private readonly ChartHosting.SceneDisplay.ISceneObject sceneObject;
+
+        private readonly int pieceIndex;
+
+        private readonly Func<PNTCVert, PNTCVert> transform;
+    }
+
+    /// <summary>
+    /// This class wraps another data object lazily. The vertex transform runs on every enumeration
+    /// and every GetVertex call, and it is not cached.
+    /// </summary>
+    internal class TransformedPieceData : IGeometryPieceSourceData, IDisposable
+    {
+        public TransformedPieceData(IGeometryPieceSourceData source, Func<PNTCVert, PNTCVert> vertexTransform, Func<string, string> materialTransform)
+        {
+            this.source = source;
+            this.vertexTransform = vertexTransform;
+            this.materialTransform = materialTransform;
+        }
+
+        public GeometryType Type { get { return this.source.Type; } }
+
+        public string MaterialName
+        {
+            get
+            {
+                // A null material transform passes the source material name through unchanged.
+                if (this.materialTransform != null)
+                    return this.materialTransform(this.source.MaterialName);
+                return this.source.MaterialName;
+            }
+        }
+
+        public int NumVertices
+        {
+            get { return this.source.NumVertices; }
+        }
+
+        public IEnumerable<PNTCVert> Vertices
+        {
+            get
+            {
+                foreach (PNTCVert vertex in this.source.Vertices)
+                {
+                    if (this.vertexTransform != null)
+                    {
+                        yield return this.vertexTransform(vertex);
+                    }
+                    else
+                    {
+                        yield return vertex;
+                    }
+                }
+            }
+        }
+
+        public int NumTangents { get { return this.source.NumTangents; } }
+
+        public IEnumerable<Vector4> Tangents
+        {
+            get { return this.source.Tangents; }
+        }
+
+        public int NumSkeletalVertices
+        {
+            get { return this.source.NumSkeletalVertices; }
+        }
+
+        public IEnumerable<SkeletalVert> SkeletalVertices
+        {
+            get { return this.source.SkeletalVertices; }
+        }
+
+        public int NumIndices
+        {
+            get { return this.source.NumIndices; }
+        }
+
+        public IEnumerable<ushort> Indices
+        {
+            get { return this.source.Indices; }
+        }
+
+        public ushort GetIndex(int i)
+        {
+            return this.source.GetIndex(i);
+        }
+
+        public PNTCVert GetVertex(int i)
+        {
+            if (this.vertexTransform != null)
+                return this.vertexTransform(this.source.GetVertex(i));
+            return this.source.GetVertex(i);
+        }
+
+        /// <summary>
+        /// Disposing this object also disposes the wrapped data. The cast throws if the source does
+        /// not implement IDisposable.
+        /// </summary>
+        public void Dispose()
+        {
+            ((IDisposable)this.source).Dispose();
+        }
+
+        private readonly IGeometryPieceSourceData source;
+
+        private readonly Func<PNTCVert, PNTCVert> vertexTransform;
+
+        private readonly Func<string, string> materialTransform;
+    }
+
+    internal class TransformedPieceSource : IGeometryPieceSource
+    {
+        public TransformedPieceSource(IGeometryPieceSource source, Func<PNTCVert, PNTCVert> vertexTransform, Func<string, string> materialTransform)
+        {
+            this.source = source;
+            this.vertexTransform = vertexTransform;
+            this.materialTransform = materialTransform;
+        }
+
+        /// <summary>
+        /// Each call opens new data from the inner source, so every result owns its own inner data
+        /// and must be disposed.
+        /// </summary>
+        public IGeometryPieceSourceData OpenData()
+        {
+            return new TransformedPieceData(this.source.OpenData(), this.vertexTransform, this.materialTransform);
+        }
+
+        private readonly IGeometryPieceSource source;
+
+        private readonly Func<PNTCVert, PNTCVert> vertexTransform;
+
+        private readonly Func<string, string> materialTransform;
+    }
+
+    internal class MeshAnimation : IOgreMeshAnimation
+    {
+        public MeshAnimation(string name, double length, IEnumerable<OgreMeshAnimationFrame> frames)
+        {
+            this.name = name;
+            this.length = length;
+            this.frames = frames;
+        }
+
+        public string Name { get { return this.name; } }
+
+        public double Length { get { return this.length; } }
+
+        public IEnumerable<OgreMeshAnimationFrame> Frames { get { return this.frames; } }
+
+        private string name;
+
+        private double length;
+
+        private IEnumerable<OgreMeshAnimationFrame> frames;
+    }
+
+    internal class MeshSkeletonData
+    {
+        public ushort[] GetBoneHierarchy()
+        {
+            return this.boneHierarchy;
+        }
+
+        public OgreMeshBoneLocation[] GetBindingPose()
+        {
+            return this.bindingPose;
+        }
+
+        public IEnumerable<IOgreMeshAnimation> GetAnimations()
+        {
+            return this.animations;
+        }
+
+        public void SetSkeleton(ushort[] hierarchy, SkeletonBonePosition[] pose)
+        {
+            this.boneHierarchy = hierarchy;
+            // This copies only position and orientation into a new array. A null pose throws.
+            this.bindingPose = (from position in pose
+                select new OgreMeshBoneLocation { Position = position.Position, Orientation = position.Orientation }).ToArray<OgreMeshBoneLocation>();
+        }
+
+        public void AddAnimation(string name, double length, IEnumerable<SkeletonAnimationFrame> frames)
+        {
+            // The frame projection is deferred. It is not converted to a list, so the frames are
+            // rebuilt each time the animation's Frames are enumerated, and they reflect the source
+            // sequence as it stands at that time.
+            this.animations.Add(new MeshAnimation(name, length, from frame in frames
+                select new OgreMeshAnimationFrame
+                {
+                    Time = frame.Time,
+                    BoneLocations = (from position in frame.Positions
+                        select new OgreMeshBoneLocation { Position = position.Position, Orientation = position.Orientation }).ToArray<OgreMeshBoneLocation>(),
+                    BoneLocationsUsed = frame.PositionsUsed
+                }));
+        }
+
+        private ushort[] boneHierarchy;
+
+        private OgreMeshBoneLocation[] bindingPose;
+
+        private List<IOgreMeshAnimation> animations = new List<IOgreMeshAnimation>();
+    }
+
+    internal class GeometrySource : IGeometrySource
+    {
+        public GeometrySource(IGeometrySource2 source)
+        {
+            this.source = source;
+        }
+
+        /// <summary>
+        /// Pieces are yielded one at a time, and NumberOfGeometry is read again on each pass of the
+        /// loop.
+        /// </summary>
+        public IEnumerable<IGeometryPieceSource> Pieces
+        {
+            get
+            {
+                for (int i = 0; i < this.source.get_NumberOfGeometry(); i++)
+                {
+                    IList<PNTCVert> list = null;
+                    IList<ushort> list2 = null;
+                    GeometryData data = GeometryData.Empty;
+                    ChartHosting.IGeometrySource2 directSource = this.source as ChartHosting.IGeometrySource2;
+                    // The direct path may hand back its own lists. If it returns null for either
+                    // list, the piece is read again into new lists through the general interface.
+                    if (directSource != null)
+                        data = directSource.GetGeometryData(i, out list, out list2);
+                    // Replacing both lists together keeps the vertices and indices from the same
+                    // call, so they always match.
+                    if (list == null || list2 == null)
+                    {
+                        list = new List<PNTCVert>();
+                        list2 = new List<ushort>();
+                        data = this.source.GetGeometryData(i, list, list2);
+                    }
+
+                    yield return new BufferedPieceSource(list, list2, data);
+                }
+            }
+        }
+
+        public IEnumerable<IGeometryAnimationSource> Animations
+        {
+            get { return Enumerable.Empty<IGeometryAnimationSource>(); }
+        }
+
+        public ushort[] BoneHierarchy { get { return null; } }
+
+        public SkeletonBonePosition[] BoneBindingPose { get { return null; } }
+
+        private readonly IGeometrySource2 source;
+    }
+
+    /// <summary>
+    /// This source shares the given lists with every data object it opens. Nothing is copied, so
+    /// later changes to the lists show in every reader.
+    /// </summary>
+    internal class BufferedPieceSource : IGeometryPieceSource
+    {
+        public BufferedPieceSource(IList<PNTCVert> vertices, IList<ushort> indices, GeometryData data)
+        {
+            this.vertices = vertices;
+            this.indices = indices;
+            this.data = data;
+        }
+
+        public IGeometryPieceSourceData OpenData()
+        {
+            return new BufferedPieceData(this.vertices, this.indices, this.data);
+        }
+
+        private readonly IList<PNTCVert> vertices;
+
+        private readonly IList<ushort> indices;
+
+        private readonly GeometryData data;
+    }
+
+    internal class BufferedPieceData : IGeometryPieceSourceData, IDisposable
+    {
+        public BufferedPieceData(IList<PNTCVert> vertices, IList<ushort> indices, GeometryData data)
+        {
+            this.vertices = vertices;
+            this.indices = indices;
+            this.data = data;
+        }
+
+        public GeometryType Type { get { return this.data.Kind; } }
+
+        public string MaterialName { get { return this.data.MaterialName; } }
+
+        /// <summary>
+        /// Null lists are reported as zero counts. Enumerating Vertices or Indices still yields
+        /// null in that case.
+        /// </summary>
+        public int NumVertices
+        {
+            get
+            {
+                IList<PNTCVert> list = this.vertices;
+                if (list == null)
+                {
+                    return 0;
+                }
+
+                return list.Count;
+            }
+        }
+
+        public IEnumerable<PNTCVert> Vertices
+        {
+            get { return this.vertices; }
+        }
+
+        public int NumTangents { get { return 0; } }
+
+        public IEnumerable<Vector4> Tangents { get { return Enumerable.Empty<Vector4>(); } }
+
+        public int NumSkeletalVertices
+        {
+            get { return 0; }
+        }
+
+        public IEnumerable<SkeletalVert> SkeletalVertices { get { return null; } }
+
+        public int NumIndices
+        {
+            get
+            {
+                IList<ushort> list = this.indices;
+                if (list == null)
+                {
+                    return 0;
+                }
+
+                return list.Count;
+            }
+        }
+
+        public IEnumerable<ushort> Indices
+        {
+            get { return this.indices; }
+        }
+
+        /// <summary>
+        /// There is nothing to release here, because the lists are not rented from a pool.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
+        public ushort GetIndex(int i)
+        {
+            return this.indices[i];
+        }
+
+        public PNTCVert GetVertex(int i)
+        {
+            return this.vertices[i];
+        }
+
+        private readonly IList<PNTCVert> vertices;
+
+        private readonly IList<ushort> indices;
+
+        private readonly GeometryData data;
+    }
+
+    internal struct PlacedReference
+    {
+        public PlacedReference(IDrawingElement handle, Vector3 offset)
+        {
+            this.Handle = handle;
+            this.Offset = offset;
+        }
+
+        /// <summary>
+        /// Empty has a null handle, so callers can use it to mean that no element is placed.
+        /// </summary>
+        public static readonly PlacedReference Empty = new PlacedReference(null, Vector3.ZERO);
+
+        public readonly IDrawingElement Handle;
+
+        public readonly Vector3 Offset;
+    }
+}

@@ -1,0 +1,13 @@
+namespace App.Model2
+{
+	/// <summary>
+	/// Explicit values keep the numbers stable if members move.
+	/// </summary>
+	internal enum ConstructionMode : int
+	{
+		Option0 = 0,
+		Option1 = 1,
+		Option2 = 2,
+		Option3 = 3,
+	}
+}

@@ -1,0 +1,12 @@
+namespace App.Model2
+{
+	/// <summary>
+	/// Explicit values keep the numbers stable if members move.
+	/// </summary>
+	internal enum HandleKind : int
+	{
+		Option0 = 0,
+		Option1 = 1,
+		Option2 = 2,
+	}
+}

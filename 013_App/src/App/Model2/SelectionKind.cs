@@ -1,0 +1,14 @@
+namespace App.Model2
+{
+	/// <summary>
+	/// Explicit values keep the numbers stable if members move.
+	/// </summary>
+	internal enum SelectionKind : int
+	{
+		Option0 = 0,
+		Option1 = 1,
+		Option2 = 2,
+		Option3 = 3,
+		Option4 = 4,
+	}
+}

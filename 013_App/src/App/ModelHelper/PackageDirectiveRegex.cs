@@ -1,0 +1,14 @@
+namespace App.ModelHelper {
+    using System.Text.RegularExpressions;
+
+    internal static partial class PackageDirectiveRegex {
+        internal static readonly Regex Instance = Create();
+
+        /// <summary>
+        /// Multiline anchors ^ at every line start, so a directive on any line matches. Group 1 is
+        /// the non-whitespace token after the keyword.
+        /// </summary>
+        [GeneratedRegex("^#package\\s+([^\\s]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline)]
+        private static partial Regex Create();
+    }
+}

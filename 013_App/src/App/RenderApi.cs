@@ -1,0 +1,10 @@
+namespace App
+{
+    public enum RenderApi
+    {
+        /// <summary>
+        /// Value is 3, so default(RenderApi), which is 0, names no member.
+        /// </summary>
+        Direct3D9 = 3,
+    }
+}

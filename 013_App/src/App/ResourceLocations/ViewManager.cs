@@ -1,0 +1,548 @@
+namespace App.ResourceLocations
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Windows.Forms;
+	using App.ChartHosting;
+	using App.Dashboards;
+	using App.Editors;
+	using App.Grid.TimeEditors;
+	using App.ListViews;
+	using App.ResourceLogs;
+	using App.Resources;
+	using App.Support2;
+	using App.ViewStates;
+	using App.Views;
+	using Commands;
+	using Engine;
+	using Dorvetec.Controls;
+	using Timeline;
+
+	/// <summary>
+	/// Owns the dockable tool views and the rotating notification bar, pushing each active view's
+	/// caption to its callback whenever the application goes idle.
+	/// </summary>
+	internal class ViewManager : IViewManager, IDisposable
+	{
+		private Action<string> ActiveTraceChanged;
+		private Action<string> ActiveErrorChanged;
+		private Action<string> ActiveSearchChanged;
+		private Action<string> ActiveObjectListChanged;
+		private Action<string> ActiveOutputChanged;
+		private Action<string> ActiveEntityStatesChanged;
+		private Action<string> ActiveProfileChanged;
+		private Action<Control, bool> ActivateView;
+		private Action<Control> DeactivateView;
+		private readonly ExportSettings personalInfoHelper;
+
+		private bool flaggedPersonal;
+
+		private TraceView traceView;
+		private WatchView watchView;
+		private ErrorView errorView;
+		private SearchView searchView;
+		private BreakpointView breakpointView;
+		private ProfileView profileView;
+		private OutputView outputView;
+		private ObjectListHost objectListView;
+		private EntityStatesPanel entityStatesView;
+		private NotificationBar outputWindow;
+		private TraceSource traceUI;
+		private SelectionSynchronizer entityStatesViewUI;
+		private PropertyListPresenter errorViewUI;
+		private ProjectScriptBinder searchViewUI;
+		private NodeListBinder breakpoints;
+		private IProfileModel profileUIChoices;
+		private OutputLogger outputViewUI;
+		private ContainerItemsSynchronizer listViewUI;
+		private readonly List<NotificationItem> messageList = new List<NotificationItem>();
+		private readonly object personalInfoObject = new object();
+		private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+		private int currentMessageIndex;
+
+		public ViewManager(
+			Action<string> aCB,
+			Action<string> bCB,
+			Action<string> cCB,
+			Action<string> dCB,
+			Action<string> eCB,
+			Action<string> fCB,
+			Action<Control, bool> gCB,
+			Action<Control> hCB,
+			TraceView tv,
+			WatchView wv,
+			SearchView sv,
+			ErrorView ev,
+			BreakpointView bv,
+			ProfileView pv,
+			OutputView ov,
+			ObjectListHost olv,
+			EntityStatesPanel esv,
+			NotificationBar nb,
+			Action<string> iCB,
+			ExportSettings pih)
+		{
+			// The constructor's callback order differs from the field order, so the profile text
+			// goes to eCB, output to fCB and entity states to the trailing iCB.
+			ActiveTraceChanged = aCB;
+			ActiveErrorChanged = bCB;
+			ActiveSearchChanged = cCB;
+			ActiveObjectListChanged = dCB;
+			ActiveProfileChanged = eCB;
+			ActiveOutputChanged = fCB;
+			ActiveEntityStatesChanged = iCB;
+			ActivateView = gCB;
+			DeactivateView = hCB;
+			personalInfoHelper = pih;
+
+			traceView = tv;
+			errorView = ev;
+			watchView = wv;
+			searchView = sv;
+			breakpointView = bv;
+			profileView = pv;
+			outputView = ov;
+			objectListView = olv;
+			entityStatesView = esv;
+			outputWindow = nb;
+
+			if (outputWindow != null)
+			{
+				outputWindow.ObjectSelectedChanged(OutputView_ObjectSelectedChanged);
+			}
+
+			// Captions are polled on every idle pass rather than pushed, so each callback may fire
+			// often with an unchanged string; Dispose unsubscribes this handler.
+			Application.Idle += OnIdle;
+
+			// Rotation every 60000 ms (one minute); the timer only runs while two or more
+			// notifications are queued.
+			timer.Interval = 60000;
+			timer.Tick += Timer_Tick;
+		}
+
+		public class NotificationItem
+		{
+			public object Sender;
+			public string Text;
+			public bool KeepVisible;
+			public NotificationKind Priority;
+			public Action<object> Callback;
+			public NotificationItem()
+			{
+			}
+		}
+
+		private delegate void NotificationInvoker(object receiver, string message, bool isErrorMessage, NotificationKind type = NotificationKind.Normal, Action<object> action = null, bool flagVisible = true);
+
+		public void RegisterIdleHandler(ProjectController e)
+		{
+			e.AddViewRefreshed(OnIdle);
+		}
+
+		private void OnIdle(object sender, EventArgs e)
+		{
+			if (ActiveTraceChanged != null)
+			{
+				ActiveTraceChanged?.Invoke(traceUI?.GetStatusText());
+			}
+
+			if (ActiveErrorChanged != null)
+			{
+				ActiveErrorChanged?.Invoke(errorViewUI?.Caption());
+			}
+
+			if (ActiveSearchChanged != null)
+			{
+				ActiveSearchChanged?.Invoke(searchViewUI?.GetCountLabel());
+			}
+
+			if (ActiveOutputChanged != null)
+			{
+				ActiveOutputChanged?.Invoke(outputViewUI?.Title());
+			}
+
+			if (ActiveObjectListChanged != null)
+			{
+				ActiveObjectListChanged?.Invoke(listViewUI?.GetSummaryText());
+			}
+
+			if (ActiveEntityStatesChanged != null)
+			{
+				ActiveEntityStatesChanged?.Invoke(entityStatesViewUI?.SelectedItemLabel);
+			}
+
+			if (ActiveProfileChanged != null)
+			{
+				ActiveProfileChanged?.Invoke(profileUIChoices?.GetSelectionText());
+			}
+
+			// The flag makes the personal-info notice post once when the info appears and clear
+			// once when it goes, instead of on every idle pass.
+			if (flaggedPersonal == false && personalInfoHelper.PersonalInfo != null)
+			{
+				flaggedPersonal = true;
+				DoPassiveNotification(
+					personalInfoObject,
+					personalInfoHelper.PersonalInfo,
+					AuthTypeConverter.IsDisabled(),
+					AuthTypeConverter.ToAuthenticationKind(personalInfoHelper.GetAuthenticationType()),
+					null,
+					false);
+			}
+			else if (flaggedPersonal == true && personalInfoHelper.PersonalInfo == null)
+			{
+				flaggedPersonal = false;
+				// A null message with a non-null sender removes only the personal-info notice.
+				DoPassiveNotification(personalInfoObject, null, false, NotificationKind.Normal, null, true);
+			}
+		}
+
+		public void SetCurrentTraceView(TraceSource tui)
+		{
+			traceUI = tui;
+			if (traceView != null)
+			{
+				traceView.TraceUI = tui;
+			}
+		}
+
+		public void ActivateTraceView()
+		{
+			Activate(traceView);
+		}
+
+		public void DeactivateTraceView()
+		{
+			Deactivate(traceView);
+		}
+		public void SetCurrentWatchView(ElementListModel wui)
+		{
+			if (this.watchView != null)
+			{
+				this.watchView.WatchSource = wui;
+			}
+
+			if (this.entityStatesView != null)
+			{
+				entityStatesView.SetStateProvider(wui);
+			}
+		}
+
+		public void ActivateWatchView(bool viewZoomed = false)
+		{
+			Activate(watchView, viewZoomed);
+		}
+
+		public void DeactivateWatchView()
+		{
+			Deactivate(watchView);
+		}
+
+		public void SetCurrentEntityStatesView(SelectionSynchronizer esui)
+		{
+			entityStatesViewUI = esui;
+			if (entityStatesView != null)
+			{
+				entityStatesView.StatesSource = esui;
+				if (watchView != null)
+				{
+					entityStatesView.SetStateProvider(watchView.WatchSource);
+				}
+			}
+		}
+
+		public void ActivateEntityStatesView()
+		{
+			Activate(entityStatesView);
+		}
+
+		public void DeactivateEntityStatesView()
+		{
+			Deactivate(entityStatesView);
+		}
+
+		public void SetCurrentErrorView(PropertyListPresenter eui)
+		{
+			errorViewUI = eui;
+			if (errorView != null)
+			{
+				errorView.CurrentErrorUI = eui;
+			}
+		}
+
+		public void ActivateErrorView()
+		{
+			Activate(errorView);
+		}
+
+		public void DeactivateErrorView()
+		{
+			Deactivate(errorView);
+		}
+
+		public void SetCurrentSearchView(ProjectScriptBinder vui)
+		{
+			searchViewUI = vui;
+			if (searchView != null)
+			{
+				searchView.CurrentSearchUI = vui;
+			}
+		}
+
+		public void ActivateSearchView()
+		{
+			Activate(searchView);
+		}
+
+		public void DeactivateSearchView()
+		{
+			Deactivate(searchView);
+		}
+
+		public void SetCurrentBreakpointView(NodeListBinder bpui)
+		{
+			breakpoints = bpui;
+			if (breakpointView != null)
+			{
+				breakpointView.Presenter = bpui;
+			}
+		}
+
+		public void ActivateBreakpointView()
+		{
+			Activate(breakpointView);
+		}
+
+		public void DeactivateBreakpointView()
+		{
+			Deactivate(breakpointView);
+		}
+
+		public void SetCurrentProfileView(IProfileModel pvui)
+		{
+			profileUIChoices = pvui;
+			if (profileView != null)
+			{
+				profileView.Model = pvui;
+			}
+		}
+
+		public void ActivateProfileView()
+		{
+			Activate(profileView);
+		}
+
+		public void DeactivateProfileView()
+		{
+			Deactivate(profileView);
+		}
+
+		public void SetCurrentOutputView(OutputLogger oui)
+		{
+			outputViewUI = oui;
+			if (outputView != null)
+			{
+				outputView.ItemSource = oui;
+			}
+		}
+
+		public void ActivateOutputView()
+		{
+			Activate(outputView);
+		}
+
+		public void DeactivateOutputView()
+		{
+			Deactivate(outputView);
+		}
+
+		public void SetCurrentObjectListView(ContainerItemsSynchronizer lvui)
+		{
+			listViewUI = lvui;
+			if (objectListView != null)
+			{
+				objectListView.RowSource = lvui;
+			}
+		}
+
+		public void ActivateObjectListView()
+		{
+			Activate(objectListView);
+		}
+
+		public void DeactivateObjectListView()
+		{
+			Deactivate(objectListView);
+		}
+		/// <summary>
+		/// A view that was never supplied is null, so activation and deactivation quietly do
+		/// nothing for it.
+		/// </summary>
+		private void Activate(Control vt, bool viewZoomed = false)
+		{
+			if (vt == null)
+			{
+				return;
+			}
+
+			ActivateView?.Invoke(vt, viewZoomed);
+		}
+
+		private void Deactivate(Control vt)
+		{
+			if (vt == null)
+			{
+				return;
+			}
+
+			DeactivateView?.Invoke(vt);
+		}
+		/// <summary>
+		/// Adds, replaces or removes the notification for one sender and refreshes the bar. The
+		/// newest notice goes first and becomes current; a blank message removes entries instead of
+		/// adding.
+		/// </summary>
+		public void DoPassiveNotification(object receiver, string message, bool isErrorMessage, NotificationKind type = NotificationKind.Normal, Action<object> action = null, bool flagVisible = true)
+		{
+			ViewManager This = this;
+			if (outputWindow == null)
+			{
+				return;
+			}
+
+			// The list and bar are touched only on the bar's UI thread; calls from other threads
+			// are re-posted asynchronously with the same arguments.
+			if (outputWindow.InvokeRequired)
+			{
+				outputWindow.BeginInvoke(new NotificationInvoker(this.DoPassiveNotification), receiver, message, isErrorMessage, type, action, flagVisible);
+				return;
+			}
+
+			var change = false;
+
+			if (string.IsNullOrWhiteSpace(message))
+			{
+				// A blank message with a null sender clears everything except the personal-info
+				// notice, so that notice survives a general clear.
+				if (receiver == null)
+				{
+					This.messageList.RemoveAll(m => m.Sender != personalInfoObject);
+				}
+				else
+				{
+					This.messageList.RemoveAll(m => m.Sender == receiver);
+				}
+			}
+			else
+			{
+				var index = This.messageList.FindIndex(m => m.Sender == receiver);
+
+				if (index >= 0)
+				{
+					// Resending the same text for the same sender (ignoring case) is a no-op, so
+					// it neither jumps to the front nor flashes the bar.
+					if (string.Equals(message, messageList[index].Text, StringComparison.CurrentCultureIgnoreCase))
+					{
+						return;
+					}
+					else
+					{
+						This.messageList.RemoveAll(m => m.Sender == receiver);
+					}
+				}
+
+				This.messageList.Insert(0, new NotificationItem { Sender = receiver, Text = message, KeepVisible = isErrorMessage, Priority = type, Callback = action });
+				This.currentMessageIndex = 0;
+				change = true;
+			}
+
+			if (This.messageList.Count < 2 && This.timer.Enabled)
+			{
+				This.timer.Stop();
+			}
+
+			if (This.messageList.Count == 0)
+			{
+				outputWindow.Text = " ";
+				outputWindow.Visible = false;
+			}
+			else
+			{
+				// Removal can leave the index past the end; for example index 3 with two items
+				// left is clamped to 1.
+				if (This.currentMessageIndex >= This.messageList.Count)
+				{
+					This.currentMessageIndex = This.messageList.Count - 1;
+				}
+
+				// The bar is rewritten only when the text differs, so identical text with a
+				// different sender or action keeps the old values.
+				if (!string.Equals(outputWindow.Text, messageList[This.currentMessageIndex].Text, StringComparison.CurrentCultureIgnoreCase))
+				{
+					outputWindow.Text = messageList[This.currentMessageIndex].Text;
+					outputWindow.IsErrorMessage = messageList[This.currentMessageIndex].KeepVisible;
+					outputWindow.StatusType = messageList[This.currentMessageIndex].Priority;
+					outputWindow.Action = messageList[This.currentMessageIndex].Callback;
+					outputWindow.Receiver = messageList[This.currentMessageIndex].Sender;
+				}
+
+				if (This.messageList.Count > 1 && This.timer.Enabled == false)
+				{
+					This.timer.Start();
+				}
+			}
+
+			// The bar is shown and flashed only when a notice was added; removals just update or
+			// hide it.
+			if (change == true)
+			{
+				if (!outputWindow.Visible)
+				{
+					outputWindow.FlagVisible = flagVisible;
+					outputWindow.Visible = true;
+				}
+
+				outputWindow.SendNotification(500, 2);
+			}
+		}
+
+		private void Timer_Tick(object sender, EventArgs e)
+		{
+			ViewManager This = this;
+			// Advances to the next notice and wraps to 0 after the last; the timer only runs with
+			// two or more items, so indexing stays in range.
+			var i = ++This.currentMessageIndex;
+			if (i >= This.messageList.Count)
+			{
+				This.currentMessageIndex = 0;
+			}
+
+			if (!string.Equals(outputWindow.Text, messageList[currentMessageIndex].Text, StringComparison.CurrentCultureIgnoreCase))
+			{
+				outputWindow.Text = messageList[currentMessageIndex].Text;
+				outputWindow.IsErrorMessage = messageList[currentMessageIndex].KeepVisible;
+				outputWindow.StatusType = messageList[currentMessageIndex].Priority;
+				outputWindow.Action = messageList[currentMessageIndex].Callback;
+				outputWindow.Receiver = messageList[currentMessageIndex].Sender;
+			}
+		}
+
+		private void OutputView_ObjectSelectedChanged(object receiver)
+		{
+			// A null message clears the notification that belongs to the selected object.
+			DoPassiveNotification(receiver, null, false, NotificationKind.Normal, null, true);
+		}
+
+		public void Dispose()
+		{
+			if (timer != null)
+			{
+				timer.Dispose();
+				timer = null;
+			}
+
+			Application.Idle -= OnIdle;
+		}
+	}
+}

@@ -1,0 +1,124 @@
+using System;
+using App.Drawing;
+using Commands;
+using Engine;
+using Resources;
+
+namespace App.ResourceLogs
+{
+    /// <summary>
+    /// Holds the model document of a project together with its undo manager.
+    /// </summary>
+    internal sealed class ModelSession : IDisposable
+    {
+        /// <summary>
+        /// Constructor for internal implementation
+        /// </summary>
+        internal ModelSession(ProjectController projectController, ILogSink logSink)
+        {
+            this.projectController = projectController;
+            this.logSink = logSink;
+            // Document is created only when this check passes; otherwise it stays null, and the
+            // members below check for null.
+            if (ExportSettings.A(this.projectController.GetServices()).ac())
+            {
+                Document = new FreeSpaceSteeringModel(this.projectController.GetServices());
+            }
+
+            // The undo manager is always created, even when there is no Document.
+            CreateView();
+        }
+
+        /// <summary>
+        /// The internal Dorvetec model.
+        /// </summary>
+        public FreeSpaceSteeringModel Document
+        {
+            get { return document; }
+            set { document = value; }
+        }
+
+        public string DocumentName
+        {
+            get
+            {
+                if (this.Document != null)
+                {
+                    return this.Document.HWl;
+                }
+
+                return null;
+            }
+            set
+            {
+                if (this.Document != null)
+                {
+                    this.Document.HWl = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Current undo manager
+        /// </summary>
+        public UndoManager View
+        {
+            get
+            {
+                return undoManager;
+            }
+        }
+
+        /// <summary>
+        /// Create a new undo manager
+        /// </summary>
+        public void CreateView()
+        {
+            // Releasing first unhooks and disposes any previous manager, so a repeated call
+            // doesn't leak handlers.
+            this.ReleaseView();
+            undoManager = new UndoManager(projectController, logSink);
+            undoManager.Changed += OnUndoManagerChanged;
+        }
+
+        private void ReleaseView()
+        {
+            if (undoManager != null)
+            {
+                undoManager.Changed -= OnUndoManagerChanged;
+                undoManager.Dispose();
+                undoManager = null;
+            }
+        }
+
+        private void OnUndoManagerChanged(object sender, EventArgs e)
+        {
+            // Every undo-manager change calls Bi() on the current Document, if there is one.
+            this.Document?.Bi();
+        }
+
+        /// <summary>
+        /// Disposes the object.
+        /// </summary>
+        public void Dispose()
+        {
+            // The Document is disposed before the undo manager is released.
+            if (this.Document != null)
+            {
+                this.Document.Dispose();
+                this.Document = null;
+            }
+
+            this.ReleaseView();
+        }
+
+        /// <summary>
+        /// The internal Dorvetec model.
+        /// </summary>
+        private FreeSpaceSteeringModel document;
+
+        private readonly ProjectController projectController;
+        private readonly ILogSink logSink;
+        private UndoManager undoManager;
+    }
+}

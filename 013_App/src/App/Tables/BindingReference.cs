@@ -1,0 +1,103 @@
+using System;
+
+namespace App.Tables
+{
+    class BindingReference : Y.ObjectPropertyBase, global::PropertyGrid.IGridItemProvider
+    {
+        private App.Elements.ElementDefinitionBase resolvedToken;
+
+        public BindingReference(App.Tables.TokenClassProperty property, Y.PropertyContext context)
+            : base(property, context)
+        {
+        }
+        public override global::PropertyGrid.PropertyGridItem GetGridItemProperties(Y.PropertyDescriptorContext context)
+        {
+            return new global::PropertyGrid.PropertyGridItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(context), (System.Object)this.StoredValue, this.GetDefaultValue(context), Dorvetec.PropertyGridFeel.list, this.GetDefinition().GetDisplayName(context), this.GetDefinition().GetDescription(context, false), new x.PropertyEditor<System.String>(this, new System.Func<System.String>(this.GetStoredValue), new System.Action<System.String>(this.SetStoredValue)));
+        }
+        public override System.String StringValue
+        {
+            set
+            {
+                this.StoredValue = value;
+            }
+            get
+            {
+                // Once resolved, the element's current name is shown rather than the text as
+                // typed.
+                if (this.resolvedToken != null)
+                {
+                    return this.resolvedToken.Name;
+                }
+                return this.StoredValue;
+            }
+        }
+        public override System.String CompileValue()
+        {
+            System.String text;
+            // Cleared first, so a failed or empty compile never leaves an earlier element in place
+            // and StringValue falls back to the stored text.
+            this.resolvedToken = null;
+            text = this.ResolveText(this.RawText);
+            if (this.IsEmpty(null))
+            {
+                if (this.GetDefinition().RequiredValue)
+                {
+                    return global::AddInContexts.ResourceStrings.RequiredValueMissing();
+                }
+                return null;
+            }
+            // The default token name is tried before the model lookup, and if it does not resolve,
+            // the same text is still searched among the model's elements.
+            if (global::Csv.NameComparer.AreEqual(text, App.Tokens.TokenDefinition.DefaultTokenName))
+            {
+                this.resolvedToken = App.Tokens.TokenDefinition.Resolve(this.Context);
+            }
+            if (this.resolvedToken == null)
+            {
+                this.resolvedToken = this.Model.GetElements().Find(text);
+            }
+            if (this.resolvedToken == null)
+            {
+                return global::AddInContexts.ResourceStrings.InvalidReference();
+            }
+            return null;
+        }
+        public App.Elements.ElementDefinitionBase GetResolvedToken()
+        {
+            return this.resolvedToken;
+        }
+        public override void UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition definition, global::PropertyGrid.ChangeKind kind)
+        {
+            // Only a change to the token this property resolved to is handled here, and the match
+            // is by reference, not by name.
+            if ((object)this.resolvedToken == (object)definition)
+            {
+                global::PropertyGrid.ChangeKind changeKind = kind;
+                // Val clears the value and Cmd only raises a change notice. Any other kind on the
+                // matching token is ignored and not passed to the base.
+                if (changeKind == global::PropertyGrid.ChangeKind.Val)
+                {
+                    this.SetValue(null);
+                    return;
+                }
+                if (changeKind == global::PropertyGrid.ChangeKind.Cmd)
+                {
+                    base.NotifyChanged(null, null);
+                    return;
+                }
+            }
+            else
+            {
+                base.UpdateForParentObjectTokenDefinitionChange(definition, kind);
+            }
+        }
+        private System.String GetStoredValue()
+        {
+            return this.StoredValue;
+        }
+        private void SetStoredValue(System.String value)
+        {
+            this.StoredValue = value;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace App.Tables
+{
+    abstract partial class StepBase
+    {
+    }
+}

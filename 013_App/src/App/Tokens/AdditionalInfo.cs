@@ -1,0 +1,47 @@
+using System.Xml;
+using System.Collections.Generic;
+using App.Facility;
+using App.Drawing;
+using AldaLix;
+using App.Model2;
+using PropertyGrid;
+using AgentPopulations;
+using Displays;
+
+namespace App.Tokens {
+    internal class AdditionalInfo : ObjectHost, IErrorTracker, IRunSpaceHost {
+
+        public AdditionalInfo(FacilityModel facility, ISelectionHandler selectionHandler) : base(facility, selectionHandler) { }
+
+        public override VectorQueue CreateQueue(List<Vector3> points, bool register) {
+            return A(new VectorQueue(points, (ObjectHost)this), register);
+        }
+
+        public ObjectRunSpace ObjectRunSpace {
+            get {
+                // Null whenever no run is active, so callers must check before use.
+                if (X().IsRuntimeActive())
+                    return X().Runtime.DtE.O();
+                return null;
+            }
+        }
+
+        public static string DashboardLabel = "Dashboard";
+
+        public static AdditionalInfo ReadFromXml(XmlReader reader, ModelReader modelReader, FacilityModel facility) {
+            if (reader.Name == GraphicsElementName) {
+                // Reuse the facility's existing instance so loading a file never adds a second
+                // one; a new one is created and registered only when none exists.
+                AdditionalInfo info = facility.GetTertiaryContext() as AdditionalInfo;
+                if (info == null) {
+                    info = new AdditionalInfo(facility, null);
+                    facility.B(info);
+                }
+                ((GraphicsContainer)info).ReadXml(reader, modelReader);
+                return info;
+            }
+            // Any other element name yields null without advancing the reader.
+            return null;
+        }
+    }
+}

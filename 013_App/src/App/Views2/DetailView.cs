@@ -1,0 +1,14 @@
+using Dorvetec;
+using Dorvetec.GalteZa;
+using Dorvetec.GalteZa.Extensions;
+namespace App.Views2
+{
+    internal class DetailView : App.Containers.ChangeoverMatrixViewBase
+    {
+        public DetailView(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
+        /// <summary>
+        /// The view-type number is constant; everything else comes from the changeover base.
+        /// </summary>
+        public override int ViewType => 8;
+    }
+}

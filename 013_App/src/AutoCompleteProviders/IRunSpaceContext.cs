@@ -1,0 +1,18 @@
+using App.Elements;
+using Engine;
+using App.Facility;
+
+namespace AutoCompleteProviders
+{
+    /// <summary>
+    /// Inherits Engine.ITraceSink, so every implementer also provides the trace sink members.
+    /// </summary>
+    internal interface IRunSpaceContext : Engine.ITraceSink
+    {
+        ElementRunSpace ContextElementRunSpace { get; }
+        ObjectRunSpace AssociatedObjectRunSpace { get; }
+        ObjectRunSpace ParentObjectRunSpace { get; }
+        Element ElementState { get; }
+        App.Definitions.RefSetCache GetTableRowReferences();
+    }
+}

@@ -1,0 +1,30 @@
+using System.CodeDom.Compiler;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace AutoCompleteUi;
+
+[GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
+internal static class NativeMethods
+{
+    [DllImport("KERNEL32.dll", EntryPoint = "CloseHandle", ExactSpelling = true, SetLastError = true)]
+    [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+    [global::System.Runtime.Versioning.SupportedOSPlatform("windows5.0")]
+    internal static extern Win32Bool CloseHandle(HandleValue p0);
+
+    [DllImport("USER32.dll", EntryPoint = "FlashWindowEx", ExactSpelling = true)]
+    [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+    [global::System.Runtime.Versioning.SupportedOSPlatform("windows5.1.2600")]
+    internal static extern unsafe Win32Bool FlashWindowEx(NativeWindowInfo* p0);
+
+    [OverloadResolutionPriority(1)]
+    [global::System.Runtime.Versioning.SupportedOSPlatform("windows5.1.2600")]
+    internal static unsafe Win32Bool FlashWindowEx(in NativeWindowInfo pfwi)
+    {
+        fixed (NativeWindowInfo* ptr = &pfwi)
+        {
+            Win32Bool result = FlashWindowEx(ptr);
+            return result;
+        }
+    }
+}

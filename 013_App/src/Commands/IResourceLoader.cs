@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using Resources;
+
+namespace Commands
+{
+	/// <summary>
+	/// Lists resources, raises an event for each added file and reports cancellation.
+	/// </summary>
+	internal interface IResourceLoader
+	{
+		IEnumerable<IResourceFile> Resources { get; }
+		event Action<IResourceFile> ResourceAddedOnThread;
+		bool LoadingIsCancelled { get; }
+	}
+}

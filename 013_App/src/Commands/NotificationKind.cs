@@ -1,0 +1,14 @@
+namespace Commands
+{
+	/// <summary>
+	/// Icon kind for passive notifications. Option0 is the default there.
+	/// </summary>
+	internal enum NotificationKind : int
+	{
+		Option0 = 0,
+		Option1 = 1,
+		Option2 = 2,
+		Option3 = 3,
+		Option4 = 4,
+	}
+}

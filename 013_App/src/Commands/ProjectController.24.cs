@@ -1,0 +1,1145 @@
+using AgentModel;
+using AgentPopulations;
+using App.Adapters2;
+using App.Commands;
+using App.Containers;
+using App.Drawing;
+using App.Experimentation;
+using App.Facility;
+using App.Gauges;
+using App.Model;
+using App.Model2;
+using App.ModelHelper;
+using App.Tables;
+using App.Tokens;
+using Csv;
+using Dispatch;
+using Displays;
+using Editing;
+using Presentation;
+using Dorvetec.DorvetecEnums;
+using Dorvetec.Subdermal;
+using EvlaRex;
+using StepDefinitions;
+using ValueProviders;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Xml;
+
+namespace Commands
+{
+	internal sealed partial class ProjectController : IDisposable
+	{
+		private sealed partial class DelegateCache
+		{
+			internal bool IsPolylineArrowsEnabled(SceneView oa)
+			{
+				return oa.GetPolylineArrows();
+			}
+
+			internal bool IsPolylineArrowsChecked(SceneView oa)
+			{
+				return oa.GetPolylineArrows();
+			}
+
+			internal void ApplyNodesVisible(SceneView oa, bool ob)
+			{
+				oa.SetNodesVisible(ob);
+			}
+
+			internal bool IsVisible(SceneView oa)
+			{
+				return oa.GetNodesVisible();
+			}
+
+			internal bool IsNodesVisibleChecked(SceneView oa)
+			{
+				return oa.GetNodesVisible();
+			}
+
+			internal void SetVisible(SceneView oa, bool ob)
+			{
+				oa.SetQueuesVisible(ob);
+			}
+
+			internal bool IsLocked(SceneView oa)
+			{
+				return oa.GetQueuesVisible();
+			}
+
+			internal bool IsQueuesVisibleChecked(SceneView oa)
+			{
+				return oa.GetQueuesVisible();
+			}
+
+			internal void SetLocked(SceneView oa, bool ob)
+			{
+				oa.SetLinksVisible(ob);
+			}
+
+			internal bool IsLinksVisibleEnabled(SceneView oa)
+			{
+				return oa.GetLinksVisible();
+			}
+
+			internal bool IsLinksVisibleChecked(SceneView oa)
+			{
+				return oa.GetLinksVisible();
+			}
+
+			internal void ApplyStatusObjectsVisible(SceneView oa, bool ob)
+			{
+				oa.SetStatusObjectsVisible(ob);
+			}
+
+			internal bool IsStatusObjectsVisibleEnabled(SceneView oa)
+			{
+				return oa.GetStatusObjectsVisible();
+			}
+
+			internal bool IsStatusObjectsVisibleChecked(SceneView oa)
+			{
+				return oa.GetStatusObjectsVisible();
+			}
+
+			internal void ApplyButtonsVisible(SceneView oa, bool ob)
+			{
+				oa.SetButtonsVisible(ob);
+			}
+
+			internal bool IsButtonsVisibleEnabled(SceneView oa)
+			{
+				return oa.GetButtonsVisible();
+			}
+
+			internal bool IsButtonsVisibleChecked(SceneView oa)
+			{
+				return oa.GetButtonsVisible();
+			}
+
+			internal void ApplyShadowsVisible(SceneView oa, bool ob)
+			{
+				oa.SetShadowsVisible(ob);
+			}
+
+			internal bool IsShadowsVisibleEnabled(SceneView oa)
+			{
+				return oa.GetShadowsVisible();
+			}
+
+			internal bool IsShadowsVisibleChecked(SceneView oa)
+			{
+				return oa.GetShadowsVisible();
+			}
+
+			internal void ApplySsaoEnabled(SceneView oa, bool ob)
+			{
+				oa.SetSsaoEnabled(ob);
+			}
+
+			internal bool IsSsaoOn(SceneView oa)
+			{
+				return oa.GetSsaoEnabled();
+			}
+
+			internal bool IsSsaoChecked(SceneView oa)
+			{
+				return oa.GetSsaoEnabled();
+			}
+
+			internal void ApplyObjectDisplayEnabled(SceneView oa, bool ob)
+			{
+				oa.SetObjectDisplayEnabled(ob);
+			}
+
+			internal bool IsObjectDisplayOn(SceneView oa)
+			{
+				return oa.GetObjectDisplayEnabled();
+			}
+
+			internal bool IsObjectDisplayChecked(SceneView oa)
+			{
+				return oa.GetObjectDisplayEnabled();
+			}
+
+			internal AnimationInfo CreateAnimationInfo(Tuple<int, string> oa)
+			{
+				// Item1 and Item2 are passed to the AnimationInfo constructor in that order.
+				return new AnimationInfo(oa.Item1, oa.Item2);
+			}
+
+			internal bool IsAKaObject(IPositionedObject oa)
+			{
+				return oa is IPathSegment;
+			}
+
+			internal bool IsNodeSettingsItem(IPositionedObject oa)
+			{
+				// The is test runs first, so the as cast here never yields null. The item matches
+				// only when the chart settings belong to a FacilityNode.
+				return oa is ChartSettings && (oa as ChartSettings).Cm() is FacilityNode;
+			}
+
+			internal bool IsFilteredObject(FacilityModel oa)
+			{
+				// && binds tighter than ||. Every AgentDefinition passes, while a FixedDefinition
+				// passes only when it is neither a LinkElement nor a NodeObject.
+				return oa is AgentDefinition || oa is FixedDefinition && !(oa is LinkElement) && !(oa is NodeObject);
+			}
+
+			internal void SetRunFlag(ExperimentRunner oa, bool ob)
+			{
+				oa.d(ob);
+			}
+
+			internal void SetTraceType(ExperimentRunner oa, ExperimentRunner.TraceType ob)
+			{
+				oa.A(ob);
+			}
+
+			internal void ApplyTraceType(ExperimentRunner oa, ExperimentRunner.TraceType ob)
+			{
+				oa.A(ob);
+			}
+
+			internal void SetRunOption(ExperimentRunner oa, bool ob)
+			{
+				oa.E(ob);
+			}
+
+			internal void AssignFixedInstance(FixedDefinition oa, VolumetricEntityElement ob)
+			{
+				oa.SetFixedInstance(ob);
+			}
+
+			internal bool PassThroughFlag(bool oa)
+			{
+				return oa;
+			}
+
+			internal void WriteImageList(ImageList2 oa, XmlWriter writer)
+			{
+				// A fresh ModelWriter is created for every call.
+				oa.A(writer, new ModelWriter());
+			}
+
+			internal void SetSteeringModelName(FreeSpaceSteeringModel oa, string ob)
+			{
+				oa.Name = ob;
+			}
+
+			internal void SetRunnerName(ExperimentRunner oa, string ob)
+			{
+				oa.Name = ob;
+			}
+
+			internal void SetExperimentName(Experiment2 oa, string ob)
+			{
+				oa.Name = ob;
+			}
+
+			internal bool HasParent(ObjectInstance oa)
+			{
+				return oa.Parent != null;
+			}
+
+			internal string FormatInstanceWithParent(ObjectInstance oa)
+			{
+				// Parent must be non-null or this throws. Callers gate it with HasParent. The
+				// localized format takes the instance name first and the parent name second.
+				return string.Format(LocalizedStrings.KA(), oa.InstanceName, oa.Parent.Name);
+			}
+
+			internal string PassThroughLabel(string oa)
+			{
+				return oa;
+			}
+
+			internal bool IsRecordLocked(ElementRecord oa)
+			{
+				return oa.IsLocked;
+			}
+
+			internal bool IsRecordChanged(ElementRecord oa)
+			{
+				// A record counts as changed when either its modified flag or its version flag is
+				// set.
+				return oa.IsModified || oa.HasVersionChanged;
+			}
+
+			internal Tuple<Guid, int, string, int> ToRecordKey(ElementRecord oa)
+			{
+				// The key orders its parts as id, original version, name, then current version.
+				// Tuple equality compares all four, so two records with the same id but different
+				// versions give different keys.
+				return Tuple.Create(oa.Id2, oa.OriginalVersion, oa.Name, oa.Version);
+			}
+
+			internal string GetReferenceName(ReferenceItem oa)
+			{
+				return oa.Name;
+			}
+
+			internal FacilityModel GetReferenceOwner(ReferenceItem oa)
+			{
+				return oa.Owner;
+			}
+
+			internal string GetReferenceKey(ReferenceItem oa)
+			{
+				return oa.Name;
+			}
+
+			internal bool IsReferenceChanged(ReferenceItem oa)
+			{
+				return oa.HasReferenceChanged;
+			}
+
+			internal bool IsReferenced(ReferenceItem oa)
+			{
+				return oa.Referenced;
+			}
+
+			internal FacilityModel GetOwnerOfReferenced(ReferenceItem oa)
+			{
+				return oa.Owner;
+			}
+
+			/// <summary>
+			/// The inverse of IsReferenced, used to split the reference items into two groups.
+			/// </summary>
+			internal bool IsUnreferenced(ReferenceItem oa)
+			{
+				return !oa.Referenced;
+			}
+
+			internal FacilityModel GetOwnerOfUnreferenced(ReferenceItem oa)
+			{
+				return oa.Owner;
+			}
+
+			internal string GetAgentName(AgentInstance oa)
+			{
+				return oa.Name;
+			}
+
+			internal CommandMenuItem CreateEntityListItem(AgentInstance oa)
+			{
+				// Each entity entry shows the instance name and carries the instance itself as the
+				// command payload.
+				return new CommandMenuItem(oa.Name, DorvetecCommand.SelectEntityList, oa);
+			}
+
+			internal FacilityModel GetEntryDefinition(ReferenceStore.ReferenceEntry oa)
+			{
+				return oa.Definition();
+			}
+
+			internal bool IsNotRootClass(FacilityModel oa)
+			{
+				// Root classes are excluded from the object list menu.
+				return !oa.IsRootClass();
+			}
+
+			internal string GetFacilityModelName(FacilityModel oa)
+			{
+				return oa.Name;
+			}
+
+			internal CommandMenuItem CreateObjectListItem(FacilityModel oa)
+			{
+				// The entry shows the model name and carries the model as the command payload.
+				return new CommandMenuItem(oa.Name, DorvetecCommand.SelectObjectListType, oa);
+			}
+
+			internal IEnumerable<StepBase> GetSteps(ProcessElement oa)
+			{
+				return oa.Steps();
+			}
+
+			internal Step2 GetStepDefinition(StepBase oa)
+			{
+				// Yields null when the step's definition is not a Step2, so later filters must
+				// tolerate null.
+				return oa.definition as Step2;
+			}
+
+			internal bool IsNotBeginOrEndStep(Step2 oa)
+			{
+				// Begin and end steps are left out of the step list, so only the steps between
+				// them become menu entries.
+				return !(oa is BeginStep) && !(oa is EndStep);
+			}
+
+			internal string GetStepName(Step2 oa)
+			{
+				return oa.Name;
+			}
+
+			internal CommandMenuItem CreateStepListItem(Step2 oa)
+			{
+				// Step entries carry the same command as object-list entries, with the step
+				// definition as the payload, so one handler must accept both kinds.
+				return new CommandMenuItem(oa.Name, DorvetecCommand.SelectObjectListType, oa);
+			}
+
+			internal bool IsPathSegmentFlagSet(IPathSegment oa)
+			{
+				return oa.Cm();
+			}
+
+			internal void SetPathSegmentFlag(IPathSegment oa, bool ob)
+			{
+				oa.f(ob);
+			}
+
+			internal bool IsPathSegmentFlagChecked(IPathSegment oa)
+			{
+				return oa.Cm();
+			}
+		}
+
+		/// <summary>
+		/// Shared by the selection-driven edits. The execution scope is pushed before the run-state
+		/// event is raised, so listeners run after the push.
+		/// </summary>
+		private sealed class RefreshOnSelectionClosure
+		{
+			public ProjectController Owner;
+			public CommandManager.ExecutionScope Refresher;
+
+			internal void Run()
+			{
+				Refresher.Push();
+				Owner.RaiseRunStateChanged();
+			}
+		}
+
+		private sealed class AkcHandlerClosure
+		{
+			public Action<StatusChart2> Handler;
+
+			/// <summary>
+			/// as gives null for any object that is not a StatusChart2, and the handler is still
+			/// called with that null.
+			/// </summary>
+			internal void Invoke3(IPositionedObject oa)
+			{
+				Handler(oa as StatusChart2);
+			}
+		}
+
+		private sealed class TitleBindingClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			/// <summary>
+			/// Records a change that can be undone. The label names the edit, then come the old
+			/// value and the new value from the command item, and last a getter used to read the
+			/// property back.
+			/// </summary>
+			internal void Apply(StatusChart2 oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+			}
+		}
+
+		private sealed class StyleBindingClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChart2 oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+			}
+		}
+
+		private sealed class LegendVisibilityClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(StatusChart2 oa)
+			{
+				// The new flag is captured when the closure is built, not read from a command item
+				// at apply time.
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
+			}
+		}
+
+		private sealed class ShowZeroLegendClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(StatusChart2 oa)
+			{
+				// The label says "show zero" but the stored and compared value is the hide-zero
+				// flag, so Value is written to that flag as given.
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "show zero values in legend", oa.GetHideZeroValuesInLegend(), Value, _ => _.GetHideZeroValuesInLegend());
+			}
+		}
+
+		private sealed class TextScaleClosure
+		{
+			public ProjectController Owner;
+			public float Value;
+
+			internal void Apply(StatusChart2 oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart2>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+			}
+		}
+
+		private sealed class RefreshOnSelectionAkaClosure
+		{
+			public ProjectController Owner;
+			public CommandManager.ExecutionScope Refresher;
+
+			internal void Run()
+			{
+				Refresher.Push();
+				Owner.RaiseRunStateChanged();
+			}
+		}
+
+		private sealed class AkaHandlerClosure
+		{
+			public Action<StatusChartBar> Handler;
+
+			/// <summary>
+			/// Objects of other types reach the handler as null.
+			/// </summary>
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as StatusChartBar);
+			}
+		}
+
+		private sealed class AkaTitleBindingClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChartBar oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+			}
+		}
+
+		private sealed class AkaXAxisLabelClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChartBar oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
+			}
+		}
+
+		private sealed class AkaYAxisLabelClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChartBar oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
+			}
+		}
+
+		private sealed class AkaStyleBindingClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChartBar oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+			}
+		}
+
+		private sealed class AkaLegendVisibilityClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(StatusChartBar oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChartBar>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
+			}
+		}
+
+		private sealed class AkaTextScaleClosure
+		{
+			public ProjectController Owner;
+			public float Value;
+
+			internal void Apply(StatusChartBar oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChartBar>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+			}
+		}
+
+		private sealed class AkDHandlerClosure
+		{
+			public Action<StatusChart> Handler;
+
+			/// <summary>
+			/// Objects of other types reach the handler as null.
+			/// </summary>
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as StatusChart);
+			}
+		}
+
+		private sealed class AkDStyleBindingClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChart oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+			}
+		}
+
+		private sealed class AkDTitleBindingClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChart oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+			}
+		}
+
+		private sealed class AkDXAxisLabelClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChart oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
+			}
+		}
+
+		private sealed class AkDYAxisLabelClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChart oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
+			}
+		}
+
+		private sealed class AkDTimeRangeClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChart oa)
+			{
+				// A null current value records 0 as the new time range; any other value must be a
+				// boxed int, because unboxing a long, double or string here throws
+				// InvalidCastException.
+				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time range", oa.GetRangeInterval(), Source.GetCurrentValue() != null ? (int)Source.GetCurrentValue() : 0, _ => _.GetRangeInterval());
+			}
+		}
+
+		private sealed class AkDTimeScaleClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(StatusChart oa)
+			{
+				// Unlike the time range edit, a null current value throws NullReferenceException
+				// from ToString before any change is recorded. The text is parsed as a time unit
+				// by UnitConverter, and the resulting int is stored.
+				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time scale", oa.GetRangeUnit(), UnitConverter.A(UnitType.Time, Source.GetCurrentValue().ToString(), false), _ => _.GetRangeUnit());
+			}
+		}
+
+		private sealed class RefreshOnSelectionAkDClosure
+		{
+			public ProjectController Owner;
+			public CommandManager.ExecutionScope Refresher;
+
+			internal void Run()
+			{
+				Refresher.Push();
+				Owner.RaiseRunStateChanged();
+			}
+		}
+
+		private sealed class AkDTextScaleClosure
+		{
+			public ProjectController Owner;
+			public float Value;
+
+			internal void Apply(StatusChart oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+			}
+		}
+
+		private sealed class AkEHandlerClosure
+		{
+			public Action<StackedBarObject> Handler;
+
+			/// <summary>
+			/// Objects of other types reach the handler as null.
+			/// </summary>
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as StackedBarObject);
+			}
+		}
+
+		private sealed class StackedBarShapeClosure
+		{
+			public ProjectController Owner;
+			public StackedBarShape Value;
+
+			internal void Apply(StackedBarObject oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarShape, StackedBarObject>(oa, "shape", oa.GetShape(), Value, _ => _.GetShape());
+			}
+		}
+
+		private sealed class StackedBarScaleTypeClosure
+		{
+			public ProjectController Owner;
+			public StackedBarScaleType Value;
+
+			internal void Apply(StackedBarObject oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarScaleType, StackedBarObject>(oa, "scale type", oa.GetScaleType(), Value, _ => _.GetScaleType());
+			}
+		}
+
+		private sealed class StackedBarFloorDisplayClosure
+		{
+			public ProjectController Owner;
+			public StackedBarFloorDisplayType Value;
+
+			internal void Apply(StackedBarObject oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarFloorDisplayType, StackedBarObject>(oa, "floor display", oa.GetFloorDisplayType(), Value, _ => _.GetFloorDisplayType());
+			}
+		}
+
+		private sealed class AKyHandlerClosure
+		{
+			public Action<aKy> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as aKy);
+			}
+		}
+
+		private sealed class AKyTextScaleClosure
+		{
+			public ProjectController Owner;
+			public double Value;
+
+			internal void Apply(aKy oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<double, aKy>(oa, "text scale", oa.Cg(), Value, _ => _.Cg());
+			}
+		}
+
+		private sealed class AkdHandlerClosure
+		{
+			public Action<FloorLabel> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as FloorLabel);
+			}
+		}
+
+		/// <summary>
+		/// Collects the selected labels through Add, then writes the one captured text to every
+		/// collected label, each as its own recorded change.
+		/// </summary>
+		private sealed class AkdTextListClosure
+		{
+			public ProjectController Owner;
+			public List<FloorLabel> Items;
+			public string Text;
+
+			internal void Add(FloorLabel oa)
+			{
+				Items.Add(oa);
+			}
+
+			internal void Apply(FloorLabel oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<string, FloorLabel>(oa, "text", oa.GetText(), Text, _ => _.GetText());
+			}
+		}
+
+		private sealed class AkdLabelWidthClosure
+		{
+			public ProjectController Owner;
+			public int Value;
+
+			internal void Apply(FloorLabel oa)
+			{
+				// The new width is captured once and applied to every label passed in.
+				Owner.GetProjectContext().HUX.ChangeValue<int, FloorLabel>(oa, "label character width", oa.GetCharsPerLine(), Value, _ => _.GetCharsPerLine());
+			}
+		}
+
+		private sealed class RefreshOnSelectionAkdClosure
+		{
+			public ProjectController Owner;
+			public CommandManager.ExecutionScope Refresher;
+
+			internal void Run()
+			{
+				Refresher.Push();
+				Owner.RaiseRunStateChanged();
+			}
+		}
+
+		private sealed class AkdBackgroundColorClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(FloorLabel oa)
+			{
+				// ToArgb packs alpha into the top byte, so opaque colours come out as negative
+				// ints. The unchecked cast keeps the bits: opaque red is 0xFFFF0000, which is
+				// -65536 as an int and 4294901760 as a uint.
+				Owner.GetProjectContext().HUX.ChangeValue<uint, FloorLabel>(oa, "background color", oa.GetBackColor(), (uint)((Color)Source.GetCurrentValue()).ToArgb(), _ => _.GetBackColor());
+			}
+		}
+
+		private sealed class AkdDefaultFontClosure
+		{
+			public ProjectController Owner;
+			public RichLabelDefaultFont Value;
+
+			internal void Apply(FloorLabel oa)
+			{
+				// The captured default font applies to each label passed in.
+				Owner.GetProjectContext().HUX.ChangeValue<RichLabelDefaultFont, FloorLabel>(oa, "default font", oa.GetDefaultFont(), Value, _ => _.GetDefaultFont());
+			}
+		}
+
+		private sealed class AHHHandlerClosure
+		{
+			public Action<aHH> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as aHH);
+			}
+		}
+
+		private sealed class QueueAlignmentClosure
+		{
+			public ProjectController Owner;
+			public aHH.AlignmentType Value;
+
+			internal void Apply(aHH oa)
+			{
+				// The alignment enum is nested in aHH and is shared with the queue-set edit below.
+				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, aHH>(oa, "queue alignment", oa.CB(), Value, _ => _.CB());
+			}
+		}
+
+		/// <summary>
+		/// Only gathers the matching queue objects. Edits are applied by the separate closures.
+		/// </summary>
+		private sealed class AHHListClosure
+		{
+			public List<aHH> Items;
+
+			internal void Add(aHH oa)
+			{
+				Items.Add(oa);
+			}
+		}
+
+		private sealed class NoShiftClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(aHH oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "no shift", oa.Cb(), Value, _ => _.Cb());
+			}
+		}
+
+		private sealed class MatchAnimationSpeedClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(aHH oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "match animation speed of attached object", oa.CC(), Value, _ => _.CC());
+			}
+		}
+
+		private sealed class AjyHandlerClosure
+		{
+			public Action<ajy> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as ajy);
+			}
+		}
+
+		private sealed class QueueSetAlignmentClosure
+		{
+			public ProjectController Owner;
+			public aHH.AlignmentType Value;
+
+			internal void Apply(ajy oa)
+			{
+				// Uses aHH.AlignmentType, so queue sets and queues share the same alignment
+				// values.
+				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, _ => _.CQ());
+			}
+		}
+
+		private sealed class AjyListClosure
+		{
+			public List<ajy> Items;
+
+			internal void Add(ajy oa)
+			{
+				Items.Add(oa);
+			}
+		}
+
+		private sealed class AjyNoShiftClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(ajy oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<bool, ajy>(oa, "no shift", oa.Cq(), Value, _ => _.Cq());
+			}
+		}
+
+		private sealed class ZoHandlerClosure
+		{
+			public Action<IDisplayStyled> Handler;
+
+			/// <summary>
+			/// Objects that do not implement IDisplayStyled reach the handler as null.
+			/// </summary>
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as IDisplayStyled);
+			}
+		}
+
+		private sealed class OSHandlerClosure
+		{
+			public Action<IHeightful> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				// Objects that do not implement IHeightful reach the handler as null.
+				Handler(oa as IHeightful);
+			}
+		}
+
+		private sealed class HeightClosure
+		{
+			public ProjectController Owner;
+			public float Value;
+
+			internal void Apply(IHeightful oa)
+			{
+				// Value is a float and is widened to double for the change record, so the recorded
+				// value can differ from a decimal literal, for example 0.1f becomes
+				// 0.10000000149011612.
+				Owner.GetProjectContext().HUX.ChangeValue<double, IHeightful>(oa, "height", oa.Height, Value, _ => _.Height);
+			}
+		}
+
+		private sealed class LineWidthClosure
+		{
+			public ProjectController Owner;
+			public double Value;
+
+			internal void Apply(IDisplayStyled oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<double, IDisplayStyled>(oa, "line width", oa.LineWidth, Value, _ => _.LineWidth);
+			}
+		}
+
+		private sealed class LineStyleMatchClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal bool Matches(IDisplayStyled oa)
+			{
+				// True when the object's line style equals the style mapped from this item's
+				// command. This lets one command item both test and set the style.
+				return oa.LineStyle == Owner.LineStyleFromCommand(Source.GetCommand());
+			}
+		}
+
+		private sealed class LineStyleClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(IDisplayStyled oa)
+			{
+				// The new style comes from the command, not from a current value, so each style
+				// command sets one fixed style.
+				Owner.GetProjectContext().HUX.ChangeValue<LineStyle, IDisplayStyled>(oa, "line style", oa.LineStyle, Owner.LineStyleFromCommand(Source.GetCommand()), _ => _.LineStyle);
+			}
+		}
+
+		private sealed class EditingLockClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(ILockable oa)
+			{
+				// Applies to any ILockable in the selection with the captured flag.
+				Owner.GetProjectContext().HUX.ChangeValue<bool, ILockable>(oa, "editing lock", oa.EditsLocked, Value, _ => _.EditsLocked);
+			}
+		}
+
+		private sealed class ParentRotationLocationClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(IRotationBehavior oa)
+			{
+				// The location flag and the orientation flag are recorded as separate edits, so
+				// each can be undone on its own.
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes location", oa.ParentRotationChangesLocation, Value, _ => _.ParentRotationChangesLocation);
+			}
+		}
+
+		private sealed class ParentRotationOrientationClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(IRotationBehavior oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes orientation", oa.ParentRotationChangesOrientation, Value, _ => _.ParentRotationChangesOrientation);
+			}
+		}
+
+		private sealed class ExternallyVisibleClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(IExternalViewOption oa)
+			{
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IExternalViewOption>(oa, "externally visible", oa.UseInExternalView, Value, _ => _.UseInExternalView);
+			}
+		}
+
+		private sealed class QueueLineExternallyVisibleClosure
+		{
+			public ProjectController Owner;
+			public bool Value;
+
+			internal void Apply(aHH oa)
+			{
+				// This flag is separate from the general externally visible flag above and is
+				// recorded as its own edit.
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "queue line externally visible", oa.Ci(), Value, _ => _.Ci());
+			}
+		}
+
+		private sealed class AkBHandlerClosure
+		{
+			public Action<CircleGauge> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as CircleGauge);
+			}
+		}
+
+		private sealed class AkCHandlerClosure
+		{
+			public Action<LinearGauge2> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				Handler(oa as LinearGauge2);
+			}
+		}
+
+		private sealed class PLHandlerClosure
+		{
+			public Action<ILookSettings> Handler;
+
+			internal void Invoke(IPositionedObject oa)
+			{
+				// Objects that do not implement ILookSettings reach the handler as null.
+				Handler(oa as ILookSettings);
+			}
+		}
+
+		private sealed class GaugeStyleAkBClosure
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(CircleGauge oa)
+			{
+				// A direct cast, so a null value records null as the style, and any non-string
+				// value throws InvalidCastException.
+				Owner.GetProjectContext().HUX.ChangeValue<string, CircleGauge>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
+			}
+		}
+
+		private sealed class CompositeNodeApplier
+		{
+			public ProjectController Owner;
+			public CommandItem Source;
+
+			internal void Apply(LinearGauge2 oa)
+			{
+				// Same rule as the circle gauge: the current value must be a string or null.
+				Owner.GetProjectContext().HUX.ChangeValue<string, LinearGauge2>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
+			}
+		}
+
+		private sealed partial class FloatPropertyWriter
+		{
+			/// <summary>
+			/// Holds the controller and the float captured for a deferred property write.
+			/// </summary>
+			public ProjectController Binder;
+			public float Value;
+		}
+	}
+}

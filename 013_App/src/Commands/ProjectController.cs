@@ -1,0 +1,661 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading;
+using AddInContexts;
+using AddInRegistry;
+using AgentPopulations;
+using AgentStatistics;
+using App.Adapters;
+using App.Caching;
+using App.Diagnostics;
+using App.Drawing;
+using App.Edits;
+using App.Elements;
+using App.Experimentation;
+using App.ListViews;
+using App.Model;
+using App.Model2;
+using App.ResourceLocations;
+using App.ResourceLogs;
+using App.Support2;
+using App.ViewStates;
+using AutoCompleteProviders;
+using Csv;
+using Displays;
+using Engine;
+using Parsing;
+using Presentation;
+using PropertyGrid;
+using Dorvetec.Subdermal;
+
+namespace Commands
+{
+    internal sealed partial class ProjectController : IDisposable
+    {
+        private const Dorvetec.DorvetecEnums.AppViewType StartAppView = (Dorvetec.DorvetecEnums.AppViewType)1;
+        private const Dorvetec.DorvetecEnums.AppViewType DesignAppView = (Dorvetec.DorvetecEnums.AppViewType)2;
+        private const Dorvetec.DorvetecEnums.ProjectViewType DefaultProjectView = (Dorvetec.DorvetecEnums.ProjectViewType)1;
+
+        private EventHandler runStateChanged;
+        private IWorkbenchServices host;
+        private SynchronizationContext syncContext;
+        private readonly ModelContext services;
+        private readonly ExportSettings commandProvider;
+        private ProjectTreeModel viewState;
+        private ViewSelector selectionTracker;
+        private EventHandler<ItemEventArgs> onProjectChanged;
+        private Action<ExperimentRunner> onElementChanged;
+        private EventHandler<ElementChildEventArgs> onStatusChanged;
+        private Action<Experiment2> onRunChanged;
+        private EventHandler<SymbolList.SymbolEventArgs> onPanelChanged;
+        private EventHandler<ValueEventArgs<SymbolDefinition>> onSelectionChanged;
+        private Action<CommandManager> commandHandler;
+        private EventHandler stateChanged;
+        private CommandManager commandDispatcher;
+        private ModelSession commandHost;
+        private readonly AutoRecovery viewFactory;
+        private const int defaultViewCount = 2;
+        private object activeObject;
+        private ExperimentRunner activeElement;
+        private Experiment2 activeExperiment;
+        private SymbolDefinition activeScenario;
+        private ObjectSelectionListener optionsLink;
+        private object activeViewKey;
+        private ProjectViewRegistry primaryViewHost;
+        private EventHandler<ProgressArgs> progressChanged;
+        private object[] pendingArgs;
+        private IndexChangeCommand documentModel;
+        private int operationCount;
+        private IResourceLoader primarySnapshot;
+        private IResourceLoader secondarySnapshot;
+        private IResourceLoader tertiarySnapshot;
+        private IResourceLoader lastSnapshot;
+        private static List<IMenuItem> commandQueue;
+        private static List<IMenuItem> undoStack;
+        private static List<IMenuItem> redoStack;
+        private static List<IMenuItem> recentCommands;
+        private static List<IMenuItem> addTablePropertyItems;
+        private static List<IMenuItem> addTablePropertyItemsAlt;
+        private static List<IMenuItem> addTablePropertyItemsOther;
+        private static List<IMenuItem> changeToTablePropertyItems;
+        private static List<IMenuItem> changeToTablePropertyItemsAlt;
+        private static List<IMenuItem> bufferedActions;
+        private bool isDesignMode;
+        private string searchText;
+        private Action<FreeSpaceSteeringModel> BeforeProjectSwitch;
+        private Action<FreeSpaceSteeringModel> ProjectSwitched;
+        private Action<ExperimentRunner> onElementSelected;
+        private Action<Experiment2> experimentChanged;
+        private Action<SymbolDefinition> ExperimentRemoved;
+        private Action<FreeSpaceSteeringModel> ProjectSaved;
+        private bool isBusy;
+        private UpdateLock busyIndicator;
+        private Action<string> FileSaved;
+        private bool isClosing;
+        private System.Drawing.Image iconOpen;
+        private System.Drawing.Image iconSave;
+        private System.Drawing.Image iconRun;
+        private System.Drawing.Image iconQuaternary;
+        private System.Drawing.Image iconPause;
+        private string gcStatusText;
+        private System.Drawing.Image thumbnail;
+        private System.Drawing.Image placeholder;
+        private IObjectListView circleGaugeLook;
+        private IObjectListView linearGaugeLook;
+        private IObjectListView pieLook;
+        private IObjectListView barLook;
+        private IObjectListView plotLook;
+        private ProjectObjectList resourceLook;
+        private IObjectListView auxPanel;
+        private SymbolDefinition pendingSelection;
+        private string pendingName;
+        private System.Drawing.Image overlayImage;
+        private SM summaryView;
+        private abx layoutSettings;
+        private IObjectListView dockPanel;
+        private MaterialResourceLoader exportOptions;
+        private MaterialBase zoomPolicy;
+        private System.Drawing.Image badgeImage;
+        private SJ jobView;
+        private IObjectListView headerPanel;
+        private IObjectListView footerPanel;
+        private IObjectListView sidePanel;
+        private IObjectListView menuPanel;
+        private PathDecoratorLoader hostBinding;
+        private ViewTracker<PathDecorator, PathDecoratorEditor> resultCache;
+        private UpdateLock loadingIndicator;
+        private Tuple<IGridObject, PropertyGridContext> pairedItem;
+        private readonly PropertyGridController dataBinder;
+        private Action<IGridObject> onItemChanged;
+        private UpdateLock progressIndicator;
+        private bool isReadOnly;
+        private ScheduledItem activeRun;
+        private System.Drawing.Image previewImage;
+        private System.Drawing.Image infoImage;
+        private IHostProvider outputBuffer;
+        private const int ThumbnailSize = 64;
+        private int retryCount;
+        private System.Drawing.Image errorImage;
+        private System.Drawing.Image warningImage;
+        private bool isInitialized;
+        private bool isClosing2;
+
+        private readonly List<string> messages = new List<string>();
+        private readonly UpdateLock activityIndicator = new UpdateLock(null);
+        private Dictionary<ExperimentRunner, AutoCompleteProvider> elementViews = new Dictionary<ExperimentRunner, AutoCompleteProvider>();
+        private Dictionary<ExperimentRunner, ModelViewManager> elementStates = new Dictionary<ExperimentRunner, ModelViewManager>();
+        private Dictionary<Experiment2, ExperimentViewSet> runResults = new Dictionary<Experiment2, ExperimentViewSet>();
+        private Dictionary<SymbolDefinition, SymbolViewTabs> selectionStates = new Dictionary<SymbolDefinition, SymbolViewTabs>();
+        private NotificationKind displayDefaults = NotificationKind.Option1;
+        private DateTime lastActivity = DateTime.MinValue;
+        private ChangeTracker loadTracker = new ChangeTracker(ChangeTracker.EmptyColor);
+        private List<IImporterInfo> outputItems = new List<IImporterInfo>();
+        private int maxBufferBytes = 104857600;
+        private List<IGeometrySource2> outputLines = new List<IGeometrySource2>();
+        private readonly Dictionary<object, Dictionary<object, abJ>> bindingCache = new Dictionary<object, Dictionary<object, abJ>>();
+        private ChangeTracker saveTracker = new ChangeTracker(ChangeTracker.EmptyColor);
+        private readonly UpdateLock idleIndicator = new UpdateLock(null);
+        private ChangeTracker closeTracker = new ChangeTracker(ChangeTracker.EmptyColor);
+        private ChangeTracker exitTracker = new ChangeTracker(ChangeTracker.EmptyColor);
+
+        public void AddViewRefreshed(EventHandler handler)
+        {
+            CombineHandler(ref runStateChanged, handler);
+        }
+
+        public void RemoveViewRefreshed(EventHandler handler)
+        {
+            RemoveFromHandler(ref runStateChanged, handler);
+        }
+
+        public IWorkbenchServices GetHostWindow() => host;
+
+        public SynchronizationContext GetSyncContext() => syncContext;
+
+        public void SetSyncContext(SynchronizationContext value) => syncContext = value;
+
+        public ModelContext GetServices() => services;
+
+        public ExportSettings GetEngine() => commandProvider;
+
+        public ProjectController(IWorkbenchServices workbench, ModelContext modelContext)
+        {
+            // The completion object carries a back reference to this controller; its OnCompleted
+            // and HandleEvent are wired below, so project-change events and the release of
+            // busyIndicator both route through it to SetDefaultModelView.
+            CompletionHandler completion = new CompletionHandler();
+            completion.Owner = this;
+            host = workbench;
+            // A null model context is replaced with a fresh one, so GetServices never returns null
+            // after construction.
+            services = modelContext ?? new ModelContext();
+            // The engine settings are derived from the services, so this must follow the
+            // assignment above.
+            commandProvider = ExportSettings.A(GetServices());
+            viewFactory = new AutoRecovery(this);
+            commandDispatcher = new CommandManager(this);
+            LoadStandardIcons();
+            completion.OnCompleted = new Action(SetDefaultModelView);
+            onProjectChanged = new EventHandler<ItemEventArgs>(completion.HandleEvent);
+            busyIndicator = new UpdateLock(new Action(completion.Complete));
+            onElementChanged = new Action<ExperimentRunner>(ReleaseViewResources);
+            onStatusChanged = new EventHandler<ElementChildEventArgs>(OnLoadedModelChanged);
+            onRunChanged = new Action<Experiment2>(ReleaseExperimentResources);
+            onPanelChanged = new EventHandler<SymbolList.SymbolEventArgs>(OnSymbolSelectionChanged);
+            onSelectionChanged = new EventHandler<ValueEventArgs<SymbolDefinition>>(OnSymbolChanged);
+            // Registers a factory under a model key; each ModelContext that asks for it is handed
+            // back a Func<LogOptions> built by GetPythonDebugFactory.
+            GetServices().A<Func<LogOptions>>(ModelContext.ModelKeys.dqB, new Func<ModelContext, Func<LogOptions>>(GetPythonDebugFactory));
+            // The current document is hooked up before commands are registered and before the
+            // property grid, tree model and view tracker exist, so the event handlers created
+            // above must already be assigned at this point.
+            AttachView(GetProjectContext().Document());
+            RegisterCommands();
+            dataBinder = new PropertyGridController(this, true);
+            resultCache = new ViewTracker<PathDecorator, PathDecoratorEditor>(new ModelFactory(this), this, host);
+            viewState = new ProjectTreeModel(this);
+            // The search view is only set when a host, its static view container and a primary
+            // view host are all present; a controller built without a host skips it.
+            if (host != null && host.StaticViewContainer != null && GetPrimaryViewHost() != null)
+            {
+                host.StaticViewContainer.SetCurrentSearchView(GetPrimaryViewHost().Tree);
+            }
+            // Clears the active run, experiment and scenario and shows the start view, so a new
+            // controller always begins on the start page.
+            ResetViews();
+        }
+
+        public ProjectTreeModel GetViewState() => viewState;
+
+        /// <summary>
+        /// Creates the view selector on first use and reuses it afterwards.
+        /// </summary>
+        private ViewSelector GetViewRouter()
+        {
+            if (selectionTracker == null)
+            {
+                selectionTracker = new ViewSelector(this);
+            }
+            return selectionTracker;
+        }
+
+        /// <summary>
+        /// The active selections are cleared before switching views, so the start view is never
+        /// shown with a stale run, experiment or scenario still active.
+        /// </summary>
+        internal void ResetViews()
+        {
+            ActiveRun = null;
+            SetActiveExperiment(null);
+            SetActiveScenario(null);
+            object view = GetViewRouter().A(StartAppView, host, "Dorvetec");
+            GetViewRouter().A(view, host);
+        }
+
+        /// <summary>
+        /// Entering design mode saves the tree selection and then clears it; leaving design mode
+        /// restores the saved selection. The restore therefore relies on an earlier save made on
+        /// the way in.
+        /// </summary>
+        private void ApplyDesignMode()
+        {
+            if (isDesignMode)
+            {
+                viewState.SaveSelection();
+                viewState.ClearTreeSelection();
+                ActiveRun = null;
+                SetActiveExperiment(null);
+                SetActiveScenario(null);
+                object view = GetViewRouter().A(DesignAppView, host, "Dorvetec");
+                GetViewRouter().A(view, host);
+                return;
+            }
+            viewState.RestoreSelection();
+        }
+
+        internal bool IsRunStateActive()
+        {
+            // False whenever no primary view host exists.
+            return primaryViewHost != null && primaryViewHost.a(activeViewKey);
+        }
+
+        /// <summary>
+        /// Skip switches the primary view to the default project view and raises a state change.
+        /// Replace reports any licensing failure summary as an error and shows the engine's
+        /// information text. Merge hands off to the view factory. Any other value does nothing.
+        /// </summary>
+        public void HandleViewAction(ImportMode mode)
+        {
+            switch (mode)
+            {
+                case ImportMode.Skip:
+                    GetPrimaryViewHost()?.A(DefaultProjectView, host, string.Empty);
+                    RaiseStateChanged();
+                    return;
+                case ImportMode.Replace:
+                    // Every step of the lookup is null-conditional, so a missing settings object
+                    // or result simply gives an empty summary and no error is shown.
+                    string failureSummary = ExportSettings.A(GetServices())?.a()?.FailureSummary;
+                    if (!string.IsNullOrEmpty(failureSummary))
+                    {
+                        System.Diagnostics.Trace.WriteLine(failureSummary);
+                        host?.NotifyError(string.Format(LocalizedStrings.Error_LicensingFailure(), failureSummary), false);
+                    }
+                    if (host != null && !string.IsNullOrEmpty(GetEngine().HsB))
+                    {
+                        host.NotifyInformation(GetEngine().HsB, true);
+                    }
+                    break;
+                case ImportMode.Merge:
+                    GetViewFactory().A();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A null model is ignored. Every handler subscribed here is one of the delegates stored in
+        /// fields, so the same instances can be found again when unsubscribing.
+        /// </summary>
+        private void AttachView(FreeSpaceSteeringModel model)
+        {
+            if (model == null)
+            {
+                return;
+            }
+            ((AddInDataSource)model).A(onProjectChanged);
+            ((AddInDataSource)model).A(onElementChanged);
+            model.ExtensionStore().Changed += onPanelChanged;
+            model.ExtensionStore().Removed += onSelectionChanged;
+            model.SharedStore().Removed += new EventHandler<ValueEventArgs<PathDecorator>>(OnSymbolChanged);
+            ((AddInDataSource)model).A(new Func<object, AddInDataSource.ReferenceList, System.Threading.Tasks.Task>(ProcessMessageAsync));
+            ((AddInDataSource)model).A(new Func<Tuple<Action<string, double>, IDisposable>>(CreateProgressHandle));
+            model.A(new Action<object, string, bool, Action<object>>(ShowPassiveNotification));
+            model.A(new Action<string>(OpenLink3));
+        }
+
+        /// <summary>
+        /// Returns a progress reporter together with one disposable that releases the update scope,
+        /// the busy scope, the progress notification and the handle set in a single Dispose call.
+        /// Callers must dispose it, or the busy state stays on.
+        /// </summary>
+        private Tuple<Action<string, double>, IDisposable> CreateProgressHandle()
+        {
+            ProgressContext context = new ProgressContext();
+            context.Owner = this;
+            UpdateLock.UpdateScope scope = new UpdateLock(new Action(context.Refresh)).b();
+            IDisposable busy = BeginProgressScope();
+            // Dereferences host without a null check, unlike most other members here.
+            context.Progress = host.CreateProgressNotification();
+            HandleSet handles = new HandleSet(GetHostWindow(), GetEngine());
+            return Tuple.Create<Action<string, double>, IDisposable>(
+                new Action<string, double>(context.ReportProgress),
+                new DisposableGroup(new IDisposable[] { scope, busy, context.Progress, handles }));
+        }
+
+        /// <summary>
+        /// Does nothing for an empty list. Otherwise, when the project view reports B() as true,
+        /// the user must confirm that the update cannot be undone before the items are applied.
+        /// </summary>
+        private void ConfirmAndApply(object source, IList<AddInDataSource.ReferenceItem> items, ExportChoice choice = ExportChoice.Member0)
+        {
+            if (items.Count > 0)
+            {
+                if (!GetProjectContext().View.B() || host.AskYesNoQuestion(LocalizedStrings.UpdateIsNotUndoableQuestion()))
+                {
+                    (source as AddInDataSource).A((IEnumerable<AddInDataSource.ReferenceItem>)items, choice);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Availability, visibility and enabled state all follow the single engine flag.
+        /// </summary>
+        private void ApplyDocumentSettings(CommandItem item)
+        {
+            bool enabled = GetEngine().ao();
+            item.SetAvailable(enabled);
+            item.SetVisible(enabled);
+            item.SetEnabled(enabled);
+        }
+
+        /// <summary>
+        /// The current value is only read while the item is enabled. When the engine flag is off,
+        /// the item is hidden and disabled whatever UpdateProjectLoadedState decided; when it is
+        /// on, only visibility and availability are forced on, and the enabled state is left as
+        /// UpdateProjectLoadedState set it.
+        /// </summary>
+        private void ApplyDocumentOptions(CommandItem item)
+        {
+            UpdateProjectLoadedState(item);
+            if (item.IsEnabled())
+            {
+                item.SetCurrentValue(GetProjectContext().Document().bg());
+            }
+            if (!GetEngine().ao())
+            {
+                item.SetVisible(false);
+                item.SetAvailable(false);
+                item.SetEnabled(false);
+                return;
+            }
+            item.SetVisible(true);
+            item.SetAvailable(true);
+        }
+
+        private void PromptRename(CommandItem item)
+        {
+            // Needs an active model view with an element and a host; otherwise it returns
+            // silently.
+            if (ActiveModelView2() != null && ActiveModelView2().ad() != null && host != null)
+            {
+                ExperimentRunner runner = (object)ActiveModelView2().ad() as ExperimentRunner;
+                if (runner != null)
+                {
+                    string text = host.PromptForText(LocalizedStrings.ChangeDescriptionTitle(), LocalizedStrings.ChangeDescriptionPrompt(), runner.aY().GetCurrentText());
+                    // A cancelled prompt or an empty answer leaves the text unchanged.
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        runner.aY().AddText(text);
+                    }
+                }
+            }
+        }
+
+        private void ShowPassiveNotification(object sender, string message, bool flag, Action<object> callback = null)
+        {
+            if (host != null && host.StaticViewContainer != null)
+            {
+                host.StaticViewContainer.DoPassiveNotification(sender, message, flag, NotificationKind.Option3, callback, true);
+            }
+        }
+
+        private void OpenLink3(string url)
+        {
+            host?.OpenLink(url);
+        }
+
+        /// <summary>
+        /// Opens the path with explorer.exe. A Win32Exception from starting the process is reported
+        /// to the user instead of being thrown.
+        /// </summary>
+        private void OpenInExplorer(string path)
+        {
+            try
+            {
+                GetHostWindow()?.CreateProcess("explorer.exe", path);
+            }
+            catch (Win32Exception exception)
+            {
+                host.NotifyError(exception.Message, false);
+            }
+        }
+
+        /// <summary>
+        /// The hooks object keeps both the controller and the runner, so each runner gets its own
+        /// set of handlers.
+        /// </summary>
+        private void WireElement(ExperimentRunner runner)
+        {
+            DocumentHooks hooks = new DocumentHooks();
+            hooks.eEj = this;
+            hooks.eEK = runner;
+            hooks.eEK.AddCompleted(new Action<ExperimentRunner>(hooks.A));
+            hooks.eEK.A(new CancelEventHandler(hooks.A));
+            hooks.eEK.AddReplacementRequested(new EventHandler(hooks.A));
+            hooks.eEK.B(new EventHandler(hooks.a));
+            hooks.eEK.AddCompleted(new ExperimentHandler(hooks.A));
+            // Run-time expression errors from this runner are sent to ValidateAndRecord.
+            hooks.eEK.Dtf = new ExperimentRunner.RunOptions(ValidateAndRecord);
+            hooks.eEK.AddCompleted(new Action<string>(hooks.A));
+            hooks.eEK.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(hooks.A));
+            hooks.eEK.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ObjectTextEventArgs>(hooks.A));
+            hooks.eEK.aY().GetProjectSaver().AddInstanceCreatingHandler(new EventHandler<App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs>(hooks.A));
+            hooks.eEK.aY().GetProjectSaver().AddBeforeEnableHandler(new Action<App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs>(hooks.A));
+            hooks.eEK.AddReplacementRequested(onStatusChanged);
+            hooks.eEK.AddCompleted(onRunChanged);
+        }
+
+        private void WireRun(Experiment2 experiment)
+        {
+            experiment.RunStarted += new EventHandler<GalteZa.RunStartedEventArgs>(OnRunStarted);
+            experiment.A(new Action<Experiment2>(RefreshExperimentView));
+        }
+
+        private void WireSelection(SymbolDefinition symbol)
+        {
+            symbol.AddNameChanged(new EventHandler(OnSymbolViewChanged));
+        }
+
+        /// <summary>
+        /// When no message is built, the error is ignored. While errors are being collected, the
+        /// message is queued in messages; otherwise it is thrown as a DorvetecRuntimeException, which
+        /// stops the caller.
+        /// </summary>
+        public void ValidateAndRecord(double time, IRunSpaceContext context, ObjectInstance instance, PropertyInstance property, string expression, ElementRunSpace foreignElementRunSpace)
+        {
+            string message = null;
+            if (!global::App.Bindings.ErrorReporter.TryBuildMessage(activityIndicator, time, context, instance, property, expression, foreignElementRunSpace, out message, true))
+            {
+                return;
+            }
+            if (IsCollectingErrors())
+            {
+                messages.Add(message);
+                return;
+            }
+            throw new GalteZa.DorvetecRuntimeException(message);
+        }
+
+        /// <summary>
+        /// Replaces any earlier handler rather than adding to it, and calls it at once for both the
+        /// controller's command manager and the shell's command manager.
+        /// </summary>
+        public void AddSelectionChanged(Action<CommandManager> handler)
+        {
+            commandHandler = handler;
+            InvokeCommandHandler(GetCommandDispatcher());
+            InvokeCommandHandler(GetShell().CommandManager);
+        }
+
+        internal void InvokeCommandHandler(CommandManager manager)
+        {
+            commandHandler?.Invoke(manager);
+        }
+
+        public CommandManager GetCommandDispatcher() => commandDispatcher;
+
+        public void ExecuteCommand(DorvetecCommand command, object value)
+        {
+            ExecuteCommandWithCallback(command, value, null);
+        }
+
+        /// <summary>
+        /// Looks up the command by its identifier; an unknown command makes this lookup fail rather
+        /// than being ignored.
+        /// </summary>
+        public void ExecuteCommandWithCallback(DorvetecCommand command, object value, Action<object> callback)
+        {
+            commandDispatcher.GetCommands().A(command).GetInstances().A(value, callback);
+        }
+
+        public void QueueCommand(DorvetecCommand command, object value, Action<object> callback)
+        {
+            commandDispatcher.GetCommands().A(command).GetInstances().a(value, callback);
+        }
+
+        public void QueueCommandNoCallback(DorvetecCommand command, object value)
+        {
+            commandDispatcher.GetCommands().A(command).GetInstances().a(value);
+        }
+
+        public void RunCommand(DorvetecCommand command)
+        {
+            commandDispatcher.GetCommands().A(command).Execute();
+        }
+
+        /// <summary>
+        /// The value is set before Execute runs, so the command acts on the new value.
+        /// </summary>
+        public void SetCommandValue(DorvetecCommand command, object value)
+        {
+            commandDispatcher.GetCommands().A(command).SetCurrentValue(value);
+            commandDispatcher.GetCommands().A(command).Execute();
+        }
+
+        public object GetCommandValue(DorvetecCommand command)
+        {
+            return commandDispatcher.GetCommands().A(command).GetCurrentValue();
+        }
+
+        public object GetCommandDefault(DorvetecCommand command)
+        {
+            return commandDispatcher.GetCommands().A(command).EvaluateValue();
+        }
+
+        public bool IsCommandEnabled(DorvetecCommand command)
+        {
+            return commandDispatcher.GetCommands().A(command).IsEnabled();
+        }
+
+        /// <summary>
+        /// Returns the command's visible state.
+        /// </summary>
+        public bool IsCommandChecked(DorvetecCommand command)
+        {
+            return commandDispatcher.GetCommands().A(command).IsVisible();
+        }
+
+        /// <summary>
+        /// Returns the command's available state.
+        /// </summary>
+        public bool IsCommandVisible(DorvetecCommand command)
+        {
+            return commandDispatcher.GetCommands().A(command).IsAvailable();
+        }
+
+        public void RaiseStateChanged()
+        {
+            OnStateChanged(null, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Listeners are notified first, then the license status is updated, and then every command
+        /// refreshes its state; this ordering holds on every call.
+        /// </summary>
+        public void OnStateChanged(object sender, EventArgs e)
+        {
+            stateChanged?.Invoke(sender, e);
+            UpdateLicenseStatus();
+            if (commandDispatcher != null)
+            {
+                commandDispatcher.UpdateAll(sender, e);
+            }
+        }
+
+        public void AddStateChanged(EventHandler handler)
+        {
+            CombineHandler(ref stateChanged, handler);
+        }
+
+        public void RemoveStateChanged(EventHandler handler)
+        {
+            RemoveFromHandler(ref stateChanged, handler);
+        }
+
+        /// <summary>
+        /// Adds a handler to a shared delegate field without a lock, so AddViewRefreshed and
+        /// AddStateChanged can be called from any thread.
+        /// </summary>
+        private static void CombineHandler(ref EventHandler target, EventHandler handler)
+        {
+            EventHandler current = target;
+            EventHandler previous;
+            do
+            {
+                previous = current;
+                // Compare-and-swap loop: if another thread replaced the delegate between the read
+                // and the exchange, CompareExchange returns the newer value and the combine is
+                // retried on it, so no concurrent subscription is lost. This is the same pattern a
+                // field-like C# event uses for add.
+                current = Interlocked.CompareExchange(ref target, (EventHandler)Delegate.Combine(previous, handler), previous);
+            }
+            while (current != previous);
+        }
+
+        private static void RemoveFromHandler(ref EventHandler target, EventHandler handler)
+        {
+            EventHandler current = target;
+            EventHandler previous;
+            do
+            {
+                previous = current;
+                // Same retry loop as CombineHandler. Delegate.Remove returns null once the last
+                // handler is removed, and removing a handler that was never added leaves the list
+                // unchanged.
+                current = Interlocked.CompareExchange(ref target, (EventHandler)Delegate.Remove(previous, handler), previous);
+            }
+            while (current != previous);
+        }
+    }
+}

@@ -1,0 +1,125 @@
+#pragma warning disable 0168
+#pragma warning disable 1573
+#pragma warning disable 1591
+namespace Displays
+{
+    using System.Drawing;
+    using App.Model2;
+    using Dorvetec.Containers;
+
+    /// <summary>
+    /// Adds the alternate and second alternate exit states. Members declared with new hide the base
+    /// members only for calls made through a BranchCell-typed reference; calls through CellModel
+    /// still reach the base versions.
+    /// </summary>
+    internal class BranchCell : CellModel
+    {
+        private bool isSelected;
+        private bool isHovered;
+        private bool isLocked;
+        private bool isVisible;
+        private Color fillColor;
+        private string label;
+
+        /// <summary>
+        /// The state of the alternate exit.
+        /// </summary>
+        private readonly CellModel.ExitState alternateExit;
+
+        /// <summary>
+        /// The state of the second alternate exit.
+        /// </summary>
+        private readonly CellModel.ExitState secondAlternateExit;
+
+        public BranchCell(ConnectorGrid parent) : base(parent)
+        {
+            // Both exits take this cell as their parent, so their ComputeStatus reads this cell's
+            // layout.
+            this.alternateExit = new CellModel.ExitState(this, StepExitType.Alternate);
+            this.secondAlternateExit = new CellModel.ExitState(this, StepExitType.SecondAlternate);
+        }
+
+        public new bool GetLabel()
+        {
+            return this.isSelected;
+        }
+
+        public void SetIsSelected(bool value)
+        {
+            this.isSelected = value;
+        }
+
+        public new bool GetTooltip()
+        {
+            return this.isHovered;
+        }
+
+        public void SetIsHovered(bool value)
+        {
+            this.isHovered = value;
+        }
+
+        public new bool GetLayoutOffset()
+        {
+            return this.isLocked;
+        }
+
+        public void SetIsLocked(bool value)
+        {
+            this.isLocked = value;
+        }
+
+        /// <summary>
+        /// ExitState holds its parent as CellModel, so its status checks still call the base
+        /// HasLayoutSpan, not this isVisible flag.
+        /// </summary>
+        public new bool HasLayoutSpan()
+        {
+            return this.isVisible;
+        }
+
+        public void SetIsVisible(bool value)
+        {
+            this.isVisible = value;
+        }
+
+        public new Color GetMainExit()
+        {
+            return this.fillColor;
+        }
+
+        public void SetFillColor(Color value)
+        {
+            this.fillColor = value;
+        }
+
+        public new string GetLayout()
+        {
+            return this.label;
+        }
+
+        /// <summary>
+        /// Writes this class's own label field, which GetLayout returns. The base label read
+        /// through CellModel.GetLabel stays unchanged.
+        /// </summary>
+        public new void SetLabel(string value)
+        {
+            this.label = value;
+        }
+
+        /// <summary>
+        /// Through a BranchCell reference, GetRole returns the alternate exit state instead of the
+        /// role.
+        /// </summary>
+        public new CellModel.ExitState GetRole()
+        {
+            return this.alternateExit;
+        }
+
+        public CellModel.ExitState GetSecondAlternateExit()
+        {
+            return this.secondAlternateExit;
+        }
+
+    }
+}

@@ -1,0 +1,833 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration;
+using System.Data.Common;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using AddInLoader;
+using AddInRegistry;
+using AgentPopulations;
+using AgentStatistics;
+using App;
+using App.Adapters;
+using App.Caching;
+using App.ChartHosting;
+using App.Collections;
+using App.Dashboards;
+using App.EditHelpers;
+using App.Editors;
+using App.Elements2;
+using App.Experimentation;
+using App.FunctionBases;
+using App.Interop;
+using App.ListViews;
+using App.ResourceLocations;
+using App.ResourceLogs;
+using App.Resources;
+using App.Tables;
+using App.Tokens;
+using App.Views;
+using Commands;
+using Csv;
+using DevExpress.LookAndFeel;
+using DevExpress.Skins;
+using DevExpress.UserSkins;
+using DevExpress.Utils;
+using DevExpress.XtraBars;
+using DevExpress.XtraBars.Helpers;
+using DevExpress.XtraBars.Ribbon;
+using DevExpress.XtraBars.Ribbon.Gallery;
+using DevExpress.XtraEditors;
+using Engine;
+using Npgsql;
+using Parsing;
+using Resources;
+using Dorvetec.Subdermal;
+using Timeline;
+
+namespace Dorvetec
+{
+	public partial class DorvetecDesign : RibbonForm, IMessageFilter
+	{
+		[STAThread]
+		private static int Main()
+		{
+			StartupContext startupContext = new StartupContext();
+			if (CommandLineArgs.HasFlag("-dpiAware"))
+			{
+				DevExpress.Utils.DPI.DpiAwarenessHelper.Default.SetDpiAware(DevExpress.Utils.DPI.DpiAwarenessKind.PerMonitorV2);
+				WindowsFormsSettings.AllowDpiScale = true;
+				WindowsFormsSettings.AllowAutoScale = DefaultBoolean.True;
+			}
+
+			Application.ThreadException += OnThreadException;
+			AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
+
+			// Starts as null. Only startupContext.Configure, passed to licensing and the form as a
+			// callback, can set it, so line 130 uses ?. to skip the call when nothing set it.
+			startupContext.SyncTarget = null;
+
+			// This check runs before the logger exists, so the only report is the message box and
+			// the exception.
+			if (FolderAccessChecker.CanWrite(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) == false)
+			{
+				MessageBox.Show(string.Format(ImageResources.CannotWriteToAppDataFolderText(), Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)), "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				throw new ApplicationException("Cannot write to AppData folder.");
+			}
+
+			// Order matters here. Legacy folders go first, then the logger is created, and the
+			// previous settings file is copied before UpgradeSettings reads it.
+			CleanupLegacyFolders();
+			logger = new FileLogger(ServiceHost.GetLogFilePath());
+			CopyPreviousSettings();
+			UpgradeSettings();
+
+			using (ModelContext kh = new ModelContext())
+			{
+				// Records the current (UI) thread's managed id in the release options.
+				ReleaseOptions.Create(kh).SetEnabled(Thread.CurrentThread.ManagedThreadId);
+
+				ExportSettings ep = ExportSettings.GetInstance(kh);
+				ep.SetInitialized(true);
+				ep.DatedItem = new DefaultDatedItem();
+
+				// The -default-network-license switch has three cases. When the switch is absent,
+				// the stored value is left alone. An empty value removes DefaultLicense, and any
+				// other value overwrites it.
+				string text = CommandLineArgs.GetValue("-default-network-license");
+				if (text != null)
+				{
+					AppSettingsReader ua = new AppSettingsReader();
+					if (text.Length > 0)
+						ua.SetValue("DefaultLicense", text);
+					else
+						ua.RemoveValue("DefaultLicense");
+				}
+
+				var configCallback = new Action<ExportSettings>(startupContext.Configure);
+				// FontScalePercent is a percentage; for example, 125 gives a factor of 1.25f. It
+				// has to be set before the constructor reads FontScaling.GetFont().
+				FontScaling.SetScaleFactor((float)Settings.Default.FontScalePercent / 100f);
+
+				// When licensing does not start, Main returns the result from TryStart as the exit
+				// code and the window is never created.
+				if (LicenseStartup.TryStart(kh, configCallback, out var result, out string text2) == false)
+				{
+					if (string.IsNullOrWhiteSpace(text2) == false)
+						logger?.LogMessage(text2);
+					return result;
+				}
+
+				NativeLoader.EnsureCrtOnPath();
+				Application.EnableVisualStyles();
+
+				if (CommandLineArgs.HasFlag("-do-debug-type-loading-trace"))
+					TypeScanner.set_TraceEnabled(true);
+				if (CommandLineArgs.HasFlag("-trace-ribbon-updates"))
+					TraceControl.SetTraceEnabled(true);
+
+				DeserializationSettings.RegisterTrustedClass(typeof(Dorvetec.Containers.TableInnerJoinView));
+
+				DorvetecDesign dorvetecDesign = new DorvetecDesign(logger, kh, configCallback);
+				startupContext.SyncTarget?.SetSynchronizingObject(dorvetecDesign);
+				Application.Run(dorvetecDesign);
+
+				return 0;
+			}
+		}
+
+		private static void OnThreadException(object pp, ThreadExceptionEventArgs pq)
+		{
+			ReportException(pq.Exception);
+		}
+
+		private static void OnUnhandledException(object pp, UnhandledExceptionEventArgs pq)
+		{
+			ReportException(pq.ExceptionObject as Exception);
+		}
+
+		private static void ReportException(Exception pp)
+		{
+			if (currentController != null)
+			{
+				if (uiContext != null)
+				{
+					try
+					{
+						// The exception is posted to the UI synchronization context so the
+						// controller logs it on the UI thread. Any failure while posting is
+						// dropped so the handler itself never throws.
+						uiContext.Post(DelegateCache.uiCallback ??= DelegateCache.Instance.LogException, pp);
+					}
+					catch
+					{
+					}
+				}
+				else
+				{
+					// Without a captured UI context the controller is called directly on whatever
+					// thread raised the exception.
+					currentController.ReportException(pp);
+				}
+			}
+			else
+			{
+				// Before the constructor sets currentController, exceptions only go to Trace.
+				Trace.WriteLine("Early exception: " + ProjectController.FormatExceptionDetails(pp));
+			}
+		}
+
+		private void ShowSplash()
+		{
+			if (ShouldShowSplash())
+			{
+				DevExpress.XtraSplashScreen.SplashScreenManager.ShowForm(this, typeof(DorvetecSplashScreen), true, true, false);
+			}
+		}
+
+		private void SetSplashInfo(string pp)
+		{
+			if (ShouldShowSplash())
+			{
+				DevExpress.XtraSplashScreen.SplashScreenManager.Default.SendCommand(DorvetecSplashScreen.DorvetecSplashScreenCommand.SetInfo, pp);
+			}
+		}
+
+		private void CloseSplash()
+		{
+			if (ShouldShowSplash())
+			{
+				DevExpress.XtraSplashScreen.SplashScreenManager.CloseForm(false);
+			}
+		}
+
+		private bool ShouldShowSplash()
+		{
+			// The splash appears only when the setting allows it, -no-splash is absent and the run
+			// is not -run-and-exit. Show, update and close all check the same rule, so they stay
+			// consistent.
+			return Settings.Default.ShowSplash && CommandLineArgs.HasFlag("-no-splash") == false && runAndExit == false;
+		}
+
+		/// <summary>
+		/// Deletes the old Dorvetec and Dorvetec LLC folders under LocalApplicationData
+		/// on startup. Safe to call every launch — it's a no-op
+		/// once the folders are gone. Errors are swallowed (if a file inside is
+		/// locked, the delete will be partial and is tried again next launch).
+		/// </summary>
+		public static void CleanupLegacyFolders()
+		{
+			try
+			{
+				string pp = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+				string[] ppi = new string[2]
+				{
+					Path.Combine(pp, "Dorvetec"),
+					Path.Combine(pp, "Dorvetec LLC")
+				};
+				foreach (string ps in ppi)
+				{
+					if (!Directory.Exists(ps)) continue;
+					try { Directory.Delete(ps, true); }
+					catch { /* partial delete; will retry next launch */ }
+				}
+			}
+			catch { }
+		}
+
+		private static void UpgradeSettings()
+		{
+			try
+			{
+				if (Settings.Default.NeedToUpgradeSettings)
+				{
+					Settings.Default.Upgrade();
+					Settings.Default.NeedToUpgradeSettings = false;
+				}
+			}
+			catch (ConfigurationException pq)
+			{
+				// A corrupt user.config shows up as a ConfigurationException wrapping another one
+				// that names the file. The file is deleted, and the process restarts only when the
+				// delete really removed it; otherwise startup carries on.
+				if (pq.InnerException is ConfigurationException pp && string.IsNullOrWhiteSpace(pp.Filename) == false)
+				{
+					File.Delete(pp.Filename);
+					if (File.Exists(pp.Filename) == false)
+					{
+						Application.Restart();
+						// Exit right after Restart so this instance does not go on with settings
+						// that could not be loaded.
+						Environment.Exit(0);
+					}
+				}
+			}
+		}
+
+		private static void CopyPreviousSettings()
+		{
+			try
+			{
+				// Nothing is copied when this build already has its own user.config.
+				string pp = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
+				if (File.Exists(pp))
+					return;
+
+				string pq = Path.GetDirectoryName(pp);
+				string pr = Path.GetDirectoryName(pq);
+
+				// Nothing is copied when the parent of this build's settings folder already exists
+				// either; copying only happens when no settings tree exists yet at that level.
+				if (Directory.Exists(pr))
+					return;
+
+				DirectoryInfo ps = Directory.GetParent(pr);
+				if (ps.Exists == false)
+					return;
+
+				// Picks the user.config with the latest write time anywhere under the grandparent
+				// folder, so settings saved by the most recently used build are carried over.
+				FileSystemInfo pt = ps.EnumerateFileSystemInfos("user.config", SearchOption.AllDirectories).OrderBy(DelegateCache.getLastWriteTime ??= DelegateCache.Instance.GetLastWriteTime).LastOrDefault();
+				if (pt != null)
+				{
+					// Set before the copy. If CreateDirectory or Copy throws, the flag stays true
+					// and the error is only traced.
+					settingsCopied = true;
+					Directory.CreateDirectory(pq);
+					File.Copy(pt.FullName, pp);
+				}
+			}
+			catch (Exception pu)
+			{
+				Trace.TraceError($"Exception copying previous settings file. Message: {pu.Message}. Stack trace:{Environment.NewLine}{pu.StackTrace}");
+			}
+		}
+
+		private DorvetecDesign(FileLogger pp, ModelContext pq, Action<ExportSettings> pr)
+		{
+			cancellationTokenSource = new CancellationTokenSource();
+			pendingTasks = [];
+			pendingStates = new Stack<object>();
+			ribbonPagesByControl = [];
+			nativeHandle = IntPtr.Zero;
+
+			PluginSetupContext pluginContext = new PluginSetupContext();
+
+			string text = GetDocumentsFolderPath();
+			if (text != null)
+			{
+				string textToShow = string.Format(ImageResources.CannotWriteToMyDocumentsFolderText(), Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+				pp.LogMessage(textToShow);
+				pp.LogErrorMessage(text);
+				MessageBox.Show(textToShow, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+
+			if (RunSanityCheck(out string odbcDriverNames, out string text3) == false)
+			{
+				string msg = string.Format(ImageResources.CannotWriteToOrDeleteFromTempFolderText(), text3, odbcDriverNames);
+				pp.LogMessage(msg);
+				MessageBox.Show(msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			}
+
+			runAndExit = CommandLineArgs.HasFlag("-run-and-exit");
+			WindowsFormsSettings.AllowRoundedWindowCorners = DefaultBoolean.True;
+
+			// 96 DPI is the 100% baseline; for example, a DpiY of 144 gives a scale of 1.5.
+			SceneOverlayManager.OverlayScale.SetScale(DPISettings.DpiY / 96.0);
+			DpiHelper.SetScale(DPISettings.DpiY / 96.0);
+
+			// Captured here, on the UI thread that runs the form, and stored in the model context.
+			// ReportException uses it later.
+			uiContext = SynchronizationContext.Current;
+			pq.SetValue(ModelContext.ModelKeys.SynchronizationContextKey, uiContext);
+
+			MapProviders.LoadProviders(Settings.Default.ArcGISWorldStreetMapUrl, Settings.Default.ArcGISWorldImageryUrl);
+
+			// -language rules: when it is absent the UI culture becomes invariant. "SYSTEM" keeps
+			// the current thread culture, and any other value must be a culture name that
+			// CultureInfo accepts.
+			string text4 = CommandLineArgs.GetValue("-language");
+			if (string.IsNullOrWhiteSpace(text4) == false)
+			{
+				if (NameComparer.AreEqual(text4, "SYSTEM") == false)
+				{
+					Thread.CurrentThread.CurrentUICulture = new CultureInfo(text4);
+				}
+			}
+			else
+			{
+				Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
+			}
+
+			if (Settings.Default.AllowAddinsToCreatePropertiesWithInvalidNames)
+			{
+				pq.SetFlag(ModelContext.Options.AllowInvalidPropertyNames, true);
+			}
+
+			// Skin precedence: SkinName_v11 wins when set. Otherwise SkinName_v5 is used, except
+			// that Office2010Blue is mapped to Office2016Colorful. When neither is set,
+			// Office2016Colorful is the default.
+			string text5 = Office2016ColorfulSkinName;
+			string skinName_v = Settings.Default.SkinName_v5;
+			string skinName_v2 = Settings.Default.SkinName_v11;
+			if (string.IsNullOrWhiteSpace(skinName_v2) == false)
+			{
+				text5 = skinName_v2;
+			}
+			else if (string.IsNullOrWhiteSpace(skinName_v) == false)
+			{
+				if (skinName_v == Office2010BlueSkinName)
+				{
+					text5 = Office2016ColorfulSkinName;
+				}
+				else
+				{
+					text5 = skinName_v;
+				}
+			}
+
+			string svgPaletteName = Settings.Default.SvgPaletteName;
+			BonusSkins.Register();
+			// The application-button image is set on the skin that is active at that moment, so
+			// Office2007Blue must be selected first. Switching to Office2016Colorful straight
+			// after keeps that patched image inside Office2007Blue only.
+			UserLookAndFeel.Default.SkinName = Office2007BlueSkinName;
+
+			RibbonSkins.GetSkin(UserLookAndFeel.Default.ActiveLookAndFeel)[RibbonSkins.SkinApplicationButton2010].Image.SetImage(ImageResources.ApplicationButton2010Image(), Color.Transparent);
+			UserLookAndFeel.Default.SkinName = Office2016ColorfulSkinName;
+
+			// This patches the Office2016Colorful ContextTabCategory image and the Bars Category
+			// colours while that skin is active. That is why it has to run after line 362 and
+			// before the user's chosen skin is applied below.
+			SkinElement contextTabCategorySkinElement = SkinManager.GetSkinElement(SkinProductId.Ribbon, UserLookAndFeel.Default, "ContextTabCategory");
+			Bitmap bitmap = new Bitmap(contextTabCategorySkinElement.GetActualImage());
+
+			using (Graphics graphics = Graphics.FromImage(bitmap))
+			{
+				// Paints a grey 26x4 pixel strip starting at (2,0) on a copy of the skin image.
+				// The copy replaces the original at line 372.
+				graphics.FillRectangle(new SolidBrush(Color.FromArgb(128, 128, 128)), 2, 0, 26, 4);
+			}
+
+			contextTabCategorySkinElement.SetActualImage(bitmap, true);
+			var newBackColor = Color.FromArgb(211, 211, 211);
+			SkinElement categorySkinElement = SkinManager.GetSkinElement(SkinProductId.Bars, UserLookAndFeel.Default, "Category");
+			categorySkinElement.Border.SetBorderColor(newBackColor);
+			categorySkinElement.Color.BackColor = newBackColor;
+
+			// With no SVG palette only the skin name is applied. Otherwise skin and palette are
+			// set together.
+			if (string.IsNullOrWhiteSpace(svgPaletteName))
+			{
+				UserLookAndFeel.Default.SkinName = text5;
+			}
+			else
+			{
+				UserLookAndFeel.Default.SetSkinStyle(text5, svgPaletteName);
+			}
+
+			ShowSplash();
+			pp.SetSyncContext(SynchronizationContext.Current);
+			SetSplashInfo(ImageResources.SplashInitializingLicensing());
+
+			ExportSettings instance = ExportSettings.GetInstance(pq);
+			pr(instance);
+
+			SuspendLayout();
+
+			SetSplashInfo(ImageResources.SplashCreatingMainWindow());
+			InitializeComponent();
+
+			components ??= new Container();
+
+			// The binding writes edits back to Settings on every change. The explicit assignment
+			// sets the initial state.
+			loadRecentProjectCheck.DataBindings.Add(new Binding("EditValue", Settings.Default, "LoadRecentProject", true, DataSourceUpdateMode.OnPropertyChanged));
+			loadRecentProjectCheck.EditValue = Settings.Default.LoadRecentProject;
+
+			Ribbon.OptionsAnimation.PageCategoryShowAnimation = DefaultBoolean.False;
+
+			// The same skin and palette are applied again to the form's own look-and-feel
+			// component, which InitializeComponent has just created.
+			if (string.IsNullOrWhiteSpace(svgPaletteName))
+			{
+				defaultLookAndFeel.LookAndFeel.SkinName = text5;
+			}
+			else
+			{
+				defaultLookAndFeel.LookAndFeel.SetSkinStyle(text5, svgPaletteName);
+			}
+
+			DevExpress.XtraEditors.WindowsFormsSettings.DefaultFont = FontScaling.GetFont();
+			DevExpress.XtraEditors.WindowsFormsSettings.DefaultMenuFont = FontScaling.GetFont();
+
+			defaultLookAndFeel.LookAndFeel.StyleChanged += RefreshAppearance;
+			RefreshAppearance(this, EventArgs.Empty);
+
+			// Every ribbon page category except the default one starts hidden.
+			foreach (RibbonPageCategory rpc in ribbonControl.PageCategories)
+			{
+				if (rpc != defaultPageCategory)
+				{
+					rpc.Visible = false;
+				}
+			}
+
+			ribbonControl.Manager.ShowScreenTipsInMenus = true;
+
+			ApplyDefaultSkinGallery();
+
+			standardLibraryPanel.CustomHeaderButtons[0].Properties.Style = DevExpress.XtraBars.Docking2010.ButtonStyle.PushButton;
+			dockManager.AddClientControl(propertyGridControl);
+
+			DorvetecDesign mW = this;
+			ProcessListEditor.OwnerControl = mW;
+
+			commandExtender.SetCommand(propertyGridControl, DorvetecCommand.EnablePropertyGrid);
+
+			var paa = new ViewManager(SetStatusText, SetOutputText, SetErrorText, SetLibraryText, SetProgressText, SetPropertiesText, TrackControlShown, TrackControlHidden, traceView, chartView, messagePanel, propertyGrid, toolboxPanel, propertyPanel, objectTree, documentView, statusProgress, navigatorPanel, SetNavigatorText, instance);
+			statusPanel.ClosingPanel += OnPanelClosing;
+			ribbonControl.Manager.ItemPress += CommitActiveEditor;
+			ribbonControl.Manager.ShortcutItemClick += HandleShortcutItemClick;
+
+			pluginContext.PluginSetup = new OgrePluginSetup();
+			string str = CommandLineArgs.GetValue("-ogre-plugin");
+			if (string.IsNullOrWhiteSpace(str) == false)
+			{
+				pluginContext.PluginSetup.PluginName = str;
+			}
+
+			var pat = new RenderWindowHost(this, pluginContext.PluginSetup);
+
+			var pau = new InputControllerFactory();
+			messageHub = new RenderEngine(pat, pau);
+			messageHub.SubscribeStatus(ShowLogMessage);
+
+			if (CommandLineArgs.HasFlag("-force-software-mode"))
+			{
+				messageHub.RequestSoftwareMode();
+			}
+			else
+			{
+				var pav = new SettingsAdapter();
+				if (pav.GraphicsType == GraphicsType.SoftwareDirectX)
+					messageHub.RequestSoftwareMode();
+			}
+
+			if (Settings.Default.GraphicsRenderingDevice != null)
+				messageHub.SetRenderingDevice(Settings.Default.GraphicsRenderingDevice);
+
+			// When a setting does not parse as a GraphicOption, the matching setter is not called
+			// at all, and the engine keeps its own default.
+			GraphicOption option = GraphicOption.Auto;
+			if (Enum.TryParse(Settings.Default.HardwareDXTSupport, out option))
+				messageHub.SetTextureCompression(option);
+
+			GraphicOption option2 = GraphicOption.Auto;
+			if (Enum.TryParse(Settings.Default.HardwareInstancing, out option2))
+				messageHub.SetVSync(option2);
+
+			GraphicOption option3 = GraphicOption.Auto;
+			if (Enum.TryParse(Settings.Default.AntiAliasing, out option3))
+				messageHub.SetFsaa(option3);
+
+			GraphicOption option4 = GraphicOption.Auto;
+			if (Enum.TryParse(Settings.Default.HardwareSkeletalAnimation, out option4))
+				messageHub.SetHardwareSkinning(option4);
+
+			if (CommandLineArgs.HasFlag("-avoid-loh"))
+				MemorySettings.AvoidLargeObjectHeap = true;
+
+			if (CommandLineArgs.HasFlag("-use-min-3ddevice-memory"))
+				messageHub.MarkDeviceRestorePending();
+
+			if (CommandLineArgs.HasFlag("-dont-use-mmf-for-geometry"))
+				GeometrySettings.UseMemoryMappedFiles = false;
+
+			if (CommandLineArgs.HasFlag("-use-default-scene-manager"))
+				SceneDisplay.SetLegacyRenderer(true);
+
+			if (CommandLineArgs.HasFlag("-use-linear-table-relation-search"))
+				Table2.UseGlobalScan = true;
+
+			string stringValue = CommandLineArgs.GetValue("-shader-cache-path");
+			if (string.IsNullOrWhiteSpace(stringValue) == false)
+				messageHub.ShaderCachePath = stringValue;
+
+			// The numeric switches are parsed with the invariant culture, so "1.5" parses the same
+			// on every locale. Values of zero or below, and values that do not parse, are ignored.
+			string stringValue2 = CommandLineArgs.GetValue("-max-expression-stack-size");
+			if (string.IsNullOrWhiteSpace(stringValue2) == false)
+			{
+				int result = 0;
+				if (int.TryParse(stringValue2, NumberStyles.Any, CultureInfo.InvariantCulture, out result))
+				{
+					if (result > 0)
+						SimulationRun.BaseExpressionStack = result;
+				}
+			}
+
+			string stringValue3 = CommandLineArgs.GetValue("-max-world-size");
+			if (string.IsNullOrWhiteSpace(stringValue3) == false)
+			{
+				int result = 0;
+				if (int.TryParse(stringValue3, NumberStyles.Any, CultureInfo.InvariantCulture, out result))
+				{
+					if (result > 0)
+						messageHub.SetRenderBudget(result);
+				}
+			}
+
+			string stringValue4 = CommandLineArgs.GetValue("-camera-far-clip-distance");
+			if (string.IsNullOrWhiteSpace(stringValue4) == false)
+			{
+				double result = 0.0;
+				if (double.TryParse(stringValue4, NumberStyles.Any, CultureInfo.InvariantCulture, out result))
+				{
+					if (result > 0.0)
+						CameraViewport.MaxCameraDistance = result;
+				}
+			}
+
+			workspacePanel.Dock = DockStyle.Left;
+			workspacePanel.Dock = DockStyle.Right;
+
+			SetSplashInfo(ImageResources.SplashStartingApplicationLogic());
+			var qh = new ControlHostFactory(viewportPanel, ribbonControl, instance);
+
+			var pay = new IIdleTarget(qh, messageHub, renderTimer);
+			pay.SetActivationHandler(ActivateRibbonPageForView);
+
+			View3DControl.HostForm = this;
+
+			hostServices = new ServiceHost(this, messageHub, pay, paa, documentManager, tabbedView, pp);
+			sessionManager = new ProjectController(hostServices, pq);
+			// From this point ReportException sends unhandled exceptions to this controller
+			// instead of Trace.
+			currentController = sessionManager;
+
+			pay.Attach(sessionManager);
+			pay.Attach(hostServices);
+			paa.RegisterIdleHandler(sessionManager);
+			hostServices.Attach(sessionManager);
+
+			ReportDesignLauncher.ApplyOptions(sessionManager);
+
+			var pab = new ChartHostFactory(messageHub);
+			sessionManager.SetThumbnailSource(pab);
+
+			pq.SetValue(ModelContext.ModelKeys.ThumbnailSourceKey, pab);
+			sessionManager.SetSyncContext(SynchronizationContext.Current);
+			sessionManager.AddViewRefreshed(OnActiveViewChanged);
+			InitializeCommandHandlers();
+
+			InitializePanels();
+			propertyGridControl.Dock = DockStyle.Fill;
+			propertyGridControl.Visible = true;
+			sessionManager.SetPropertyGrid(propertyGridControl);
+
+			viewStateHost.ViewState = sessionManager.GetViewState();
+
+			popupContainer.BeforePopup += EnsureHomeControl;
+			SetSplashInfo(ImageResources.SplashBuildingGalleries());
+
+			var pac = sessionManager.ThumbnailSource();
+			primaryHost = new RibbonGalleryBinder(ribbonControl, resourceSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.ResourceLookProvider(), sessionManager.SymbolResourceLook() }), pac, true, [new("Domains", resourceDomainFilter), new("Types", resourceTypeFilter), new("Actions", resourceActionFilter)]);
+			secondaryHost = new RibbonGalleryBinder(ribbonControl, locationSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.StaticLookProvider(), sessionManager.SymbolLocationLook() }), pac, true, [new("Domains", locationDomainFilter), new("Types", locationTypeFilter), new("Actions", locationActionFilter)]);
+			tertiaryHost = new RibbonGalleryBinder(ribbonControl, linkSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.LinkLookProvider(), sessionManager.SymbolLinkLook() }), pac, true, null);
+
+			// One synchronized list feeds both label galleries, so they show the same items.
+			var pad = new SynchronizedListView(new CompositeListView(new List<IObjectListView> { sessionManager.LabelLookProvider(), sessionManager.SymbolLabelLook() }));
+			labelGalleryBinder = new RibbonGalleryBinder(ribbonControl, labelGallery.Gallery, pad, pac, true, null);
+			contextLabelGalleryBinder = new RibbonGalleryBinder(ribbonControl, contextLabelGallery.Gallery, pad, pac, true, null);
+
+			var pae = new SynchronizedListView(new CompositeListView(new List<IObjectListView> { sessionManager.TransporterLook(), sessionManager.AgentLook(), sessionManager.FixedObjectLook(), sessionManager.NodeLook() }));
+			objectGalleryBinder = new RibbonGalleryBinder(ribbonControl, objectSymbolGallery.Gallery, pae, pac, false, null);
+			barGalleryBinder = new RibbonGalleryBinder(ribbonControl, barChartGallery.Gallery, sessionManager.BarLookProvider(), pac, false, null);
+			circleGaugeGalleryBinder = new RibbonGalleryBinder(ribbonControl, circleGaugeGallery.Gallery, sessionManager.CircleGaugeLookProvider(), pac, false, null);
+			linearGaugeGalleryBinder = new RibbonGalleryBinder(ribbonControl, linearGaugeGallery.Gallery, sessionManager.LinearGaugeLookProvider(), pac, false, null);
+			pieGalleryBinder = new RibbonGalleryBinder(ribbonControl, pieChartGallery.Gallery, sessionManager.PieLookProvider(), pac, false, null);
+			plotGalleryBinder = new RibbonGalleryBinder(ribbonControl, plotChartGallery.Gallery, sessionManager.PlotLookProvider(), pac, false, null);
+
+			sessionManager.RegisterImporter(new SketchUpImporterFactory(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new VectorImporterFactory());
+			sessionManager.RegisterImporter(new RasterImporterFactory());
+			sessionManager.RegisterImporter(new ImageFileImporterFactory());
+			sessionManager.RegisterImporter(new MeshImporterFactory(pluginContext.CreatePlugin));
+			sessionManager.RegisterImporter(new ThreeDsFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new Ac3dFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new ColladaFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new LightWaveFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new Milkshape3dFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new WavefrontImporter(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new PlyFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new StlFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new FbxFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new BlenderFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new StepFileType(sessionManager.GetServices()));
+			sessionManager.RegisterImporter(new GltfFileType(sessionManager.GetServices()));
+			sessionManager.RegisterGeometrySource(new WarehouseGeometryProvider(sessionManager.GetServices()));
+
+			if (CommandLineArgs.HasFlag("-use-old-color-pickers"))
+			{
+				ColorGalleryBinder.Bind(materialColorGallery.Gallery, sessionManager, DorvetecCommand.SelectMaterialColor, false);
+				ColorGalleryBinder.Bind(labelBackColorGallery.Gallery, sessionManager, DorvetecCommand.ApplyLabelBackColor, true);
+				ColorGalleryBinder.Bind(viewBackgroundColorGallery.Gallery, sessionManager, DorvetecCommand.ApplyViewBackgroundColor, false);
+				ColorGalleryBinder.Bind(stepColorGallery.Gallery, sessionManager, DorvetecCommand.SetStepColor, false);
+			}
+			else
+			{
+				ColorPickerBinder.Bind(stopButton, ribbonControl, sessionManager, DorvetecCommand.SelectMaterialColor, false);
+				ColorPickerBinder.Bind(exportButton, ribbonControl, sessionManager, DorvetecCommand.ApplyLabelBackColor, true);
+				ColorPickerBinder.Bind(printButton, ribbonControl, sessionManager, DorvetecCommand.ApplyViewBackgroundColor, false);
+				ColorPickerBinder.Bind(viewButton, ribbonControl, sessionManager, DorvetecCommand.SetStepColor, false);
+			}
+
+			SetSplashInfo(ImageResources.SplashLoadingUserExtensions());
+
+			string pax = Path.Combine(Application.StartupPath, "UserExtensions");
+			string pay2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DorvetecUserExtensions");
+			string[] paz = [pax, pay2];
+
+			// Both provider names resolve to the Microsoft.Data.SqlClient factory, so connections
+			// configured with either name work. These registrations come before add-ins load,
+			// because add-ins may look the providers up.
+			DbProviderFactories.RegisterFactory("System.Data.SqlClient", Microsoft.Data.SqlClient.SqlClientFactory.Instance);
+			DbProviderFactories.RegisterFactory("Microsoft.Data.SqlClient", Microsoft.Data.SqlClient.SqlClientFactory.Instance);
+			DbProviderFactories.RegisterFactory("System.Data.Odbc", System.Data.Odbc.OdbcFactory.Instance);
+			DbProviderFactories.RegisterFactory("Npgsql", NpgsqlFactory.Instance);
+
+			// Add-ins are searched in the install folder's UserExtensions first, then in
+			// DorvetecUserExtensions under My Documents.
+			AddInRegistrar.RegisterAddIns(paz, hostServices.Log, sessionManager.GetServices(), new ExperimentationAddInDefinition(sessionManager.GetServices()));
+			StepSetPanel.SetStepSets(StepDefinition.LoadSteps(sessionManager.GetServices()));
+			ReplicationRunnerRegistry.SetAddresses(hostServices.AppSettingsStorage.ReplicationRunnerAddresses);
+
+			var pba = new AddInCollection(paz, hostServices.Log, sessionManager.GetServices());
+			DesignContextAccessor.SetModelViewState(pq, pba);
+
+			FinishInitialization();
+			SetSplashInfo(ImageResources.SplashDisplayingMainWindow());
+
+			AssemblyResolver.Register();
+			DisableNeuralTrainingIfUnavailable();
+
+			traceView.dorvetecCommandExtender.Dispatcher = sessionManager.GetCommandDispatcher();
+			DialogHost.SetOwner(hostServices);
+
+			sessionManager.GetEngine().AddAuthenticationHandler(OnLicenseNotification);
+			if (sessionManager.GetEngine().ShowNotificationButton())
+				notificationButton.Visibility = BarItemVisibility.Always;
+
+			// The state page moves out of the contextual category into the main ribbon when the
+			// engine asks for it.
+			if (sessionManager.GetEngine().ShowStatePageInRibbon())
+			{
+				contextCategory.Pages.Remove(statePage);
+				ribbonControl.Pages.Add(statePage);
+			}
+
+			ChangeKind.UiInvoker = RunOnUiThread;
+			AllowDrop = true;
+			// The form filters application messages from here on. This is registered last, once
+			// the form is fully built.
+			Application.AddMessageFilter(this);
+			ResumeLayout();
+		}
+
+		private readonly CancellationTokenSource cancellationTokenSource;
+
+		private readonly List<Task> pendingTasks;
+
+		private readonly Stack<object> pendingStates;
+
+		private Dictionary<Control, RibbonPage> ribbonPagesByControl;
+
+		private nint nativeHandle;
+
+		private static void DisableNeuralTrainingIfUnavailable()
+		{
+			// Neural training needs a 64-bit process and the trainer executable beside the
+			// assembly; without either, it is switched off.
+			if (Environment.Is64BitProcess == false)
+			{
+				NeuralTrainerConstants.EnableTraining = false;
+				return;
+			}
+
+			string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			if (directoryName == null || File.Exists(Path.Combine(directoryName, "NeuralNetworkTrainer", "DorvetecNeuralNetworkTrainer.exe")) == false)
+			{
+				NeuralTrainerConstants.EnableTraining = false;
+			}
+		}
+
+		private void ApplyDefaultSkinGallery()
+		{
+			var val = skinGalleryButton.DropDownControl as SkinPopupControlContainer;
+			GalleryControlGallery galleryControlGallery = val.Controls.OfType<GalleryControl>().FirstOrDefault().Gallery;
+			if (galleryControlGallery == null)
+			{
+				return;
+			}
+
+			// In the skin gallery the Standard group is relabelled, and the Dark, FunctionalDark,
+			// HighContrast, FunctionalLight and Unknown groups are hidden. Groups with no
+			// SkinCategory tag are left as they are.
+			for (int i = 0; i < galleryControlGallery.Groups.Count; i++)
+			{
+				GalleryItemGroup galleryItemGroup = galleryControlGallery.Groups[i];
+				object tag = galleryItemGroup?.Tag;
+				switch (tag)
+				{
+					case SkinCategory category:
+						{
+							SkinCategory skinCategory = category;
+							if (skinCategory != SkinCategory.Standard)
+							{
+								switch (skinCategory)
+								{
+									case SkinCategory.Dark:
+									case SkinCategory.FunctionalDark:
+									case SkinCategory.HighContrast:
+									case SkinCategory.FunctionalLight:
+									case SkinCategory.Unknown:
+										galleryItemGroup.Visible = false;
+										break;
+								}
+							}
+							else
+							{
+								galleryItemGroup.Caption = "DevExpress";
+							}
+
+							break;
+						}
+				}
+			}
+
+			// The Office2016Colorful item is moved into a new group placed first. When the gallery
+			// has no such item, no group is added.
+			var item = galleryControlGallery.GetItemByCaption(Office2016ColorfulSkinName);
+
+			if (item != null)
+			{
+				var dorvetecSkinGroup = new GalleryItemGroup()
+				{
+					Caption = "Dorvetec Default"
+				};
+				galleryControlGallery.Groups.Insert(0, dorvetecSkinGroup);
+
+				dorvetecSkinGroup.Items.Add(item);
+			}
+		}
+	}
+}

@@ -1,0 +1,71 @@
+#region 	using directives
+
+using Dorvetec.DorvetecEnums;
+
+using System;
+
+#endregion
+
+using Engine;
+
+using App.ModelHelper;
+
+using App.Facility;
+
+using AutoCompleteProviders;
+
+using App.Bindings;
+
+using App.Elements;
+
+using Dorvetec;
+
+using AddInContexts;
+
+using Csv;
+
+using Targets;
+
+namespace EntityTokens
+{
+	#region DateTimeDayOfYearInstruction
+	/// <summary>
+	/// Implements the DateTime.DayOfYear instruction
+	/// </summary>
+	[NamedInstruction(Dorvetec.Containers.Instructions.NamedInstructionNamespace.DateTime, "DayOfYear")]
+	class DateTimeDayOfYearInstruction : FunctionNode
+	{
+		#region Fields & Constructors
+
+		public DateTimeDayOfYearInstruction(int flags) : base(flags)
+		{
+			requiredParameterCount = 1;
+			this.SetStackEffect(0);
+		}
+
+		#endregion
+
+		#region Overrides
+		public override Handle Execute(ObjectRunSpace objectRunSpace, IRunSpaceContext referenceLocation, ElementRunSpace elementRunSpace, ElementRunSpace callerRunSpace, ref int indx, ExpressionValue[] valueStack, UnitType modelUnitType, int unitsPerTimeUnit, UnitConversionsSet timeUnit, bool noEvalForSRC, IRuleReporter errorReporter)
+		{
+			var sp = indx - 1;
+			// Converts from model units before mapping the time to a calendar date.
+			double time = UnitConverter.A(modelUnitType, unitsPerTimeUnit, timeUnit, valueStack[sp].GetNumber());
+			// On failure, an error is reported and the argument value is left in place.
+			if (objectRunSpace.GetTimeSource().A(time, out DateTime dateTime))
+			{
+				// Pushes the day of the year, from 1 to 366, where 366 occurs only in leap years.
+				valueStack[sp] = new ExpressionValue((double)dateTime.DayOfYear);
+			}
+			else
+			{
+				errorReporter.ReportError(string.Format(ResourceStrings.aHc(), "DateTime.DayOfYear"), referenceLocation, objectRunSpace, callerRunSpace);
+			}
+
+			return Handle.Zero;
+		}
+		#endregion
+	}
+	#endregion
+
+}

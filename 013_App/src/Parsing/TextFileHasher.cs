@@ -1,0 +1,68 @@
+using System.IO;
+
+using System.Security.Cryptography;
+using System.Text;
+
+using App.ResourceLocations;
+
+namespace Parsing
+{
+    internal class TextFileHasher
+    {
+        private const int PrefixLength = 2;
+
+        /// <summary>
+        /// Returns the SHA-1 of the text up to the first chunk that begins with "&lt;!--". That
+        /// chunk goes into commentText and is not hashed.
+        /// </summary>
+        public static byte[] ComputeContentHash(TextReader reader, out string commentText)
+        {
+            commentText = string.Empty;
+            SHA1 sha = SHA1.Create();
+            Encoding utf = Encoding.UTF8;
+            bool isFirstChunk = true;
+            char[] chars = new char[1024];
+            byte[] bytesBuffer = new byte[chars.Length * 4];
+            for (; ; )
+            {
+                int charsRead;
+                // Chunk text starts at index PrefixLength, and the two slots before it are kept
+                // for a separator.
+                if ((chars = TextChunkReader.A(reader, chars, PrefixLength, out charsRead)) == null)
+                {
+                    break;
+                }
+                if (chars[3] == '!' && chars[2] == '<' && chars[4] == '-' && chars[5] == '-')
+                {
+                    commentText = new string(chars, PrefixLength, charsRead);
+                    break;
+                }
+                int offset = 0;
+                int length = charsRead + PrefixLength;
+                if (isFirstChunk)
+                {
+                    isFirstChunk = false;
+                    offset = PrefixLength;
+                    length = charsRead;
+                }
+                else
+                {
+                    // Later chunks are joined by CRLF, so chunks "ab" and "cd" hash as "ab\r\ncd".
+                    chars[0] = '\r';
+                    chars[1] = '\n';
+                }
+                // The reader may return a larger array. Four bytes per char bounds the UTF-8
+                // output.
+                if (bytesBuffer.Length < chars.Length * 4)
+                {
+                    bytesBuffer = new byte[chars.Length * 4];
+                }
+                int bytes = utf.GetBytes(chars, offset, length, bytesBuffer, 0);
+                sha.TransformBlock(bytesBuffer, 0, bytes, null, 0);
+            }
+            // With no chunks, this yields the hash of zero bytes.
+            sha.TransformFinalBlock(new byte[1], 0, 0);
+            return sha.Hash;
+        }
+    }
+}

@@ -1,0 +1,324 @@
+using App;
+using App.Elements;
+using App.Facility;
+using App.Model;
+using App.Properties;
+using App.Storage;
+using AddInContexts;
+using AgentStatistics;
+using Dorvetec;
+using Dorvetec.Containers;
+using Dorvetec.DorvetecEnums;
+using ValueProviders;
+
+namespace ProcessSteps
+{
+  [StepCategory("Common Steps")]
+  internal class ReleaseStep : TypedStep<ReleaseStep>
+  {
+
+    /// <summary>
+    /// Builds the property schema for one Release step: owner settings, a repeating list of
+    /// resource releases, seized-resource filters and allocation options. Properties appear in the
+    /// editor in the order they are added at the end.
+    /// </summary>
+    public ReleaseStep(ModelContext baseDefinition) : base("Release", baseDefinition)
+    {
+      this.SetCategory(ResourceStrings.ReleaseStepCategory());
+
+      EnumPropertyDefinition ReleaseTypeProperty = new EnumPropertyDefinition("OwnerType", typeof(OwnerType))
+      {
+        DisplayName = ResourceStrings.ReleaseOwnerTypeDisplayName(),
+        Description = ResourceStrings.ReleaseOwnerTypeDescription(),
+        CategoryName = ResourceStrings.GeneralCategory(),
+        DefaultString = OwnerType.Node.ToString()
+      };
+
+      ElementReferenceProperty OwnerObjectProperty = new ElementReferenceProperty("OwnerObject")
+      {
+        DisplayName = ResourceStrings.ReleaseOwnerObjectDisplayName(),
+        Description = ResourceStrings.ReleaseOwnerObjectDescription(),
+        CategoryName = ResourceStrings.GeneralCategory(),
+        DefaultString = string.Empty,
+        RequiredValue = false,
+      };
+
+      // The owner object is only shown when OwnerType has numeric value 2; with the default Node
+      // owner it stays hidden, which is why it is not required.
+      OwnerObjectProperty.SwitchProperty = ReleaseTypeProperty;
+      OwnerObjectProperty.SetSwitchNumericValue(2);
+
+      RepeatingPropertyDefinition ResourceReleasesProperty = new RepeatingPropertyDefinition("ResourceReleases", this)
+      {
+        DisplayName = ResourceStrings.ReleaseResourceReleasesDisplayName(),
+        Description = ResourceStrings.ReleaseResourceReleasesDescription(),
+        CategoryName = ResourceStrings.ReleasesCategory(),
+        RequiredValue = false,
+      };
+
+      PropertyGroup ObjectResourcesGroup = new PropertyGroup()
+      {
+        Name = ResourceStrings.ObjectResourcesCategory(),
+        Description = ResourceStrings.ObjectResourcesCategory(),
+        InitiallyExpanded = true
+      };
+      PropertyGroup ReleaseDetailsGroup = new PropertyGroup()
+      {
+        Name = ResourceStrings.GeneralCategory(),
+        Description = ResourceStrings.GeneralCategory(),
+        InitiallyExpanded = false
+      };
+      ResourceReleasesProperty.ChildDefinitions.AddGroup(ObjectResourcesGroup);
+      ResourceReleasesProperty.ChildDefinitions.AddGroup(ReleaseDetailsGroup);
+
+      EnumPropertyDefinition ResourceType = new EnumPropertyDefinition("ResourceType", typeof(ObjectSeizeType))
+      {
+        DisplayName = ResourceStrings.ReleaseResourceTypeDisplayName(),
+        Description = ResourceStrings.ReleaseResourceTypeDescription(),
+        CategoryName = ObjectResourcesGroup.Name,
+        DefaultString = ObjectSeizeType.SpecificObject.ToString()
+      };
+
+      ObjectReferenceProperty ResourceName = new ObjectReferenceProperty("ResourceName")
+      {
+        DisplayName = ResourceStrings.ReleaseResourceNameDisplayName(),
+        Description = ResourceStrings.ReleaseResourceNameDescription(),
+        CategoryName = ObjectResourcesGroup.Name,
+        DefaultString = string.Empty,
+        FilterToResources = true,
+        RequiredValue = false
+      };
+      // ResourceName and ResourceListName switch on the same enum with values 0 and 1, so at most
+      // one of them is shown for any given release row.
+      ResourceName.SwitchProperty = ResourceType;
+      ResourceName.SetSwitchNumericValue(0);
+
+      ListProperty ResourceListName = new ListProperty("ResourceListName", ListType.Object)
+      {
+        DisplayName = ResourceStrings.ReleaseResourceListNameDisplayName(),
+        Description = ResourceStrings.ReleaseResourceListNameDescription(),
+        CategoryName = ObjectResourcesGroup.Name,
+        DefaultString = string.Empty,
+        RequiredValue = false
+      };
+      ResourceListName.SwitchProperty = ResourceType;
+      ResourceListName.SetSwitchNumericValue(1);
+
+      EnumPropertyDefinition QuantityType = new EnumPropertyDefinition("QuantityType", typeof(ReleaseQuantityType))
+      {
+        DisplayName = ResourceStrings.ReleaseQuantityTypeDisplayName(),
+        Description = ResourceStrings.ReleaseQuantityTypeDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = ReleaseQuantityType.PerNode.ToString()
+      };
+
+      ExpressionPropertyDefinition UnitsPerResource = new ExpressionPropertyDefinition("NumberOfResources")
+      {
+        DisplayName = ResourceStrings.ReleaseNumberOfResourcesDisplayName(),
+        Description = ResourceStrings.ReleaseNumberOfResourcesDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = "1"
+      };
+      // Both quantity expressions switch on QuantityType equal to 1, so the default PerNode hides
+      // them and their default of "1" is what is stored.
+      UnitsPerResource.SwitchProperty = QuantityType;
+      UnitsPerResource.SwitchNumericCondition = SwitchNumericConditions.Equal;
+      UnitsPerResource.SetSwitchNumericValue(1);
+
+      // The internal name "UnitsPerResource" belongs to this second expression while the variable
+      // called UnitsPerResource carries "NumberOfResources"; saved models go by the string names,
+      // so keep them as they are when renaming variables.
+      ExpressionPropertyDefinition UnitsPerUnitResource = new ExpressionPropertyDefinition("UnitsPerResource")
+      {
+        DisplayName = ResourceStrings.ReleaseUnitsPerResourceDisplayName(),
+        Description = ResourceStrings.ReleaseUnitsPerResourceDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = "1",
+        SupportForeignStates = true
+      };
+      UnitsPerUnitResource.SwitchProperty = QuantityType;
+      UnitsPerUnitResource.SwitchNumericCondition = SwitchNumericConditions.Equal;
+      UnitsPerUnitResource.SetSwitchNumericValue(1);
+
+      EnumPropertyDefinition UnitReleaseOrder = new EnumPropertyDefinition("ReleaseOrder", typeof(ObjectReleaseOrder))
+      {
+        DisplayName = ResourceStrings.ReleaseOrderDisplayName(),
+        Description = ResourceStrings.ReleaseOrderDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = ObjectReleaseOrder.FirstSeized.ToString()
+      };
+      // Release order and selection condition use NotEqual 2, so they stay visible for resource
+      // types 0 and 1 and hide only for value 2. The condition is set after the value here, while
+      // the quantity properties set it before; either order gives the same switch.
+      UnitReleaseOrder.SwitchProperty = ResourceType;
+      UnitReleaseOrder.SetSwitchNumericValue(2);
+      UnitReleaseOrder.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
+
+      ExpressionPropertyDefinition SelectionProperty = new ExpressionPropertyDefinition("SelectionCondition")
+      {
+        DisplayName = ResourceStrings.ReleaseSelectionConditionDisplayName(),
+        Description = ResourceStrings.ReleaseSelectionConditionDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = string.Empty,
+        SupportForeignStates = true,
+        RequiredValue = false
+      };
+      // A selection condition is a yes-or-no expression, so infinity is left out of its value
+      // list.
+      SelectionProperty.SetInfinityInList(false);
+      SelectionProperty.SwitchProperty = ResourceType;
+      SelectionProperty.SetSwitchNumericValue(2);
+      SelectionProperty.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
+
+      ExpressionPropertyDefinition KeepReservedCondition = new ExpressionPropertyDefinition("KeepReservedCondition")
+      {
+        DisplayName = ResourceStrings.ReleaseKeepReservedConditionDisplayName(),
+        Description = ResourceStrings.ReleaseKeepReservedConditionDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = string.Empty,
+        SupportForeignStates = true,
+        RequiredValue = false
+      };
+
+      ExpressionPropertyDefinition UnitReleaseTimeOut = new ExpressionPropertyDefinition("ReservationTimeout")
+      {
+        DisplayName = ResourceStrings.ReleaseReservationTimeoutDisplayName(),
+        Description = ResourceStrings.ReleaseReservationTimeoutDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = string.Empty,
+        SupportForeignStates = true,
+        RequiredValue = false
+      };
+
+      // Marking the timeout as a time unit lets the editor attach time units to it; empty by
+      // default, meaning no timeout is given.
+      UnitReleaseTimeOut.SetUnitType(NumericPropertyDefinition.NumericPropertyUnitType.Time);
+
+      // The follow-up process is referenced without input arguments or return values, so only
+      // processes needing neither fit here.
+      ElementReferenceProperty UnitReleasedProcessProperty = new ElementReferenceProperty("OnReleasedProcess", typeof(ProcessElement))
+      {
+        DisplayName = ResourceStrings.ReleaseOnReleasedProcessDisplayName(),
+        Description = ResourceStrings.ReleaseOnReleasedProcessDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = string.Empty,
+        AllowProcessInputArguments = false,
+        AllowProcessReturnValues = false,
+        RequiredValue = false
+      };
+
+      ExpressionPropertyDefinition SkipReleaseConditionProperty = new ExpressionPropertyDefinition("SkipReleaseCondition")
+      {
+        DisplayName = ResourceStrings.ReleaseSkipReleaseConditionDisplayName(),
+        Description = ResourceStrings.ReleaseSkipReleaseConditionDescription(),
+        CategoryName = ReleaseDetailsGroup.Name,
+        DefaultString = string.Empty,
+        RequiredValue = false
+      };
+
+      {
+        // Child order here sets the column and row order inside each release entry; group
+        // placement comes from each child's CategoryName, not from this order.
+        ResourceReleasesProperty.ChildDefinitions.Add(ResourceType);
+        ResourceReleasesProperty.ChildDefinitions.Add(ResourceName);
+        ResourceReleasesProperty.ChildDefinitions.Add(ResourceListName);
+        ResourceReleasesProperty.ChildDefinitions.Add(QuantityType);
+        ResourceReleasesProperty.ChildDefinitions.Add(UnitsPerResource);
+        ResourceReleasesProperty.ChildDefinitions.Add(UnitsPerUnitResource);
+        ResourceReleasesProperty.ChildDefinitions.Add(UnitReleaseOrder);
+        ResourceReleasesProperty.ChildDefinitions.Add(SelectionProperty);
+        ResourceReleasesProperty.ChildDefinitions.Add(KeepReservedCondition);
+        ResourceReleasesProperty.ChildDefinitions.Add(UnitReleaseTimeOut);
+        ResourceReleasesProperty.ChildDefinitions.Add(UnitReleasedProcessProperty);
+        ResourceReleasesProperty.ChildDefinitions.Add(SkipReleaseConditionProperty);
+      }
+      // nameof gives this property the internal name "SeizedResourcesFilterType", so renaming the
+      // variable changes the saved name.
+      EnumPropertyDefinition SeizedResourcesFilterType = new EnumPropertyDefinition(nameof(SeizedResourcesFilterType), typeof(ResourcesFilterType))
+      {
+        DisplayName = ResourceStrings.ReleaseSeizedResourcesFilterTypeDisplayName(),
+        Description = ResourceStrings.ReleaseSeizedResourcesFilterTypeDescription(),
+        CategoryName = ResourceStrings.GeneralCategory(),
+        DefaultString = ResourcesFilterType.None.ToString()
+      };
+
+      // Token and task filters are children of the filter type and shown only for values 1 and 2;
+      // the default None hides both.
+      ExpressionPropertyDefinition SeizedResourcesFilterStationName = new ExpressionPropertyDefinition("SeizedResourcesFilterToken")
+      {
+        DisplayName = ResourceStrings.ReleaseSeizedResourcesFilterTokenDisplayName(),
+        Description = ResourceStrings.ReleaseSeizedResourcesFilterTokenDescription(),
+        ParentProperty = SeizedResourcesFilterType,
+        DefaultString = string.Empty,
+        RequiredValue = false
+      };
+      SeizedResourcesFilterStationName.SwitchProperty = SeizedResourcesFilterType;
+      SeizedResourcesFilterStationName.SwitchNumericCondition = SwitchNumericConditions.Equal;
+      SeizedResourcesFilterStationName.SetSwitchNumericValue(1);
+
+      ExpressionPropertyDefinition SeizedResourcesFilterTaskTokenIndex = new ExpressionPropertyDefinition("SeizedResourcesFilterTask")
+      {
+        DisplayName = ResourceStrings.ReleaseSeizedResourcesFilterTaskDisplayName(),
+        Description = ResourceStrings.ReleaseSeizedResourcesFilterTaskDescription(),
+        ParentProperty = SeizedResourcesFilterType,
+        DefaultString = string.Empty,
+        RequiredValue = false
+      };
+      SeizedResourcesFilterTaskTokenIndex.SwitchProperty = SeizedResourcesFilterType;
+      SeizedResourcesFilterTaskTokenIndex.SwitchNumericCondition = SwitchNumericConditions.Equal;
+      SeizedResourcesFilterTaskTokenIndex.SetSwitchNumericValue(2);
+
+      // Strict object list
+      BooleanPropertyDefinition StrictObjectLists = new BooleanPropertyDefinition("UseStrictListReferencing")
+      {
+        DisplayName = ResourceStrings.ReleaseUseStrictListReferencingDisplayName(),
+        Description = ResourceStrings.ReleaseUseStrictListReferencingDescription(),
+        CategoryName = ResourceStrings.GeneralCategory(),
+        DefaultString = "False"
+      };
+
+      // Defaults to "True", so allocation is attempted right away unless the modeller turns it
+      // off.
+      BooleanPropertyDefinition OverrideImmediatConnectionProcessingProperty = new BooleanPropertyDefinition("ImmediatelyTryAllocate")
+      {
+        DisplayName = ResourceStrings.ReleaseImmediatelyTryAllocateDisplayName(),
+        Description = ResourceStrings.ReleaseImmediatelyTryAllocateDescription(),
+        CategoryName = ResourceStrings.GeneralCategory(),
+        DefaultString = "True"
+      };
+
+      // An enum of BooleanType rather than a BooleanPropertyDefinition; its default "False" must
+      // match one of the BooleanType names, as with the other enum defaults that use ToString.
+      EnumPropertyDefinition ReleaseOperationResources = new EnumPropertyDefinition("ReleaseOperationResources", typeof(BooleanType))
+      {
+        DisplayName = ResourceStrings.ReleaseOperationResourcesDisplayName(),
+        Description = ResourceStrings.ReleaseOperationResourcesDescription(),
+        CategoryName = ResourceStrings.OperationsCategory(),
+        DefaultString = "False"
+      };
+
+      ReleaseOperationResources.SetFlag(true);
+
+      // Top-level order sets the editor order. The immediate-allocation flag is added last, after
+      // the operations property, so it appears at the end of the list.
+      GetProperties().Add(ReleaseTypeProperty);
+      GetProperties().Add(OwnerObjectProperty);
+      GetProperties().Add(ResourceReleasesProperty);
+      GetProperties().Add(SeizedResourcesFilterType);
+      GetProperties().Add(SeizedResourcesFilterStationName);
+      GetProperties().Add(SeizedResourcesFilterTaskTokenIndex);
+      GetProperties().Add(StrictObjectLists);
+      GetProperties().Add(ReleaseOperationResources);
+
+      GetProperties().Add(OverrideImmediatConnectionProcessingProperty);
+    }
+
+    /// <summary>
+    /// Each placed step gets its own ReleaseStepInstance tied to this step's context.
+    /// </summary>
+    public override ObjectInstance CreateInstance(string name)
+    {
+      return new ReleaseStepInstance(name, Context);
+    }
+  }
+}

@@ -1,0 +1,422 @@
+using System;
+
+namespace Steps
+{
+    /// <summary>
+    /// Places this step under "Common Steps", positioned with respect to the move step type.
+    /// </summary>
+    [Dorvetec.Containers.StepCategory("Common Steps", typeof(global::ProcessSteps.MoveStep))]
+    class SeizeStep : global::App.Facility.TypedStep<SeizeStep>
+    {
+        /// <summary>
+        /// Builds the full property schema of the Seize step. Each definition is created and
+        /// configured first, then added to its parent collection at the end. Within a collection,
+        /// the order of the Add calls sets the order in which the properties are listed.
+        /// </summary>
+        public SeizeStep(global::AgentStatistics.ModelContext context) : base("Seize", context, null)
+        {
+            base.n(global::AddInContexts.ResourceStrings.alg());
+            // Chooses whose resources are seized. Entity is the default, so a plain step seizes
+            // for the entity that runs it.
+            global::App.Storage.EnumPropertyDefinition ownerTypeDefinition = new global::App.Storage.EnumPropertyDefinition("OwnerType", typeof(Dorvetec.DorvetecEnums.OwnerType))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIp(),
+                                         Description = global::AddInContexts.ResourceStrings.aIP(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cP(),
+                                         DefaultString = Dorvetec.DorvetecEnums.OwnerType.Entity
+                                                             .ToString()
+                                     };
+            global::App.Storage.EnumPropertyDefinition ownerType = ownerTypeDefinition;
+            // Object that owns the resources. It is linked to OwnerType through HXa and the value
+            // 2.0 set below. It is optional because the default owner type does not use it.
+            global::App.Elements.ElementReferenceProperty ownerObject = new global::App.Elements.ElementReferenceProperty("OwnerObject")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIo(),
+                                         Description = global::AddInContexts.ResourceStrings.aIO(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cP(),
+                                         DefaultString = string.Empty,
+                                         RequiredValue = false,
+                                         HXa = ownerType
+                                     };
+            ownerObject.d(2.0);
+            // Repeating group in which each row describes one seize. The step can therefore seize
+            // several kinds of resource at once.
+            global::App.Properties.RepeatingPropertyDefinition resourceSeizes = new global::App.Properties.RepeatingPropertyDefinition("ResourceSeizes", this);
+            global::App.Properties.RepeatingPropertyDefinition resourceSeizesDefinition = resourceSeizes;
+            resourceSeizesDefinition.DisplayName = global::AddInContexts.ResourceStrings.aIy();
+            resourceSeizesDefinition.Description = global::AddInContexts.ResourceStrings.aIY();
+            resourceSeizesDefinition.CategoryName = global::AddInContexts.ResourceStrings.cs();
+            resourceSeizesDefinition.RequiredValue = false;
+            // Rows show two sections: a basic section that starts expanded, and an advanced
+            // section that starts collapsed. Child properties name one of these sections as their
+            // CategoryName.
+            global::ValueProviders.PropertyGroup basicGroup = new global::ValueProviders.PropertyGroup();
+            basicGroup.set_Name(global::AddInContexts.ResourceStrings.Dr());
+            basicGroup.set_Description(global::AddInContexts.ResourceStrings.Dr());
+            basicGroup.set_InitiallyExpanded(true);
+            resourceSeizes.ChildDefinitions.A(basicGroup);
+            global::ValueProviders.PropertyGroup advancedGroup = new global::ValueProviders.PropertyGroup();
+            advancedGroup.set_Name(global::AddInContexts.ResourceStrings.cP());
+            advancedGroup.set_Description(global::AddInContexts.ResourceStrings.cP());
+            advancedGroup.set_InitiallyExpanded(false);
+            resourceSeizes.ChildDefinitions.A(advancedGroup);
+            // Decides whether a row names a single resource or a list. ResourceName and
+            // ResourceListName both depend on this setting through HXa, using the values 0.0 and
+            // 1.0.
+            global::App.Storage.EnumPropertyDefinition resourceTypeDefinition = new global::App.Storage.EnumPropertyDefinition("ResourceType", typeof(Dorvetec.DorvetecEnums.ObjectSeizeType))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIz(),
+                                         Description = global::AddInContexts.ResourceStrings.aIZ(),
+                                         CategoryName = basicGroup.get_Name(),
+                                         DefaultString = Dorvetec.DorvetecEnums.ObjectSeizeType.Resource.ToString()
+                                     };
+            global::App.Storage.EnumPropertyDefinition resourceType = resourceTypeDefinition;
+            global::App.Properties.ObjectReferenceProperty resourceNameDefinition = new global::App.Properties.ObjectReferenceProperty("ResourceName")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIx(),
+                                         Description = global::AddInContexts.ResourceStrings.aIX(),
+                                         CategoryName = basicGroup.get_Name(),
+                                         DefaultString = string.Empty,
+                                         HXa = resourceType
+                                     };
+            // Linked to the first ResourceType value, which is the default Resource choice.
+            resourceNameDefinition.d(0.0);
+            resourceNameDefinition.RequiredValue = false;
+            // Limits the object picker to resources.
+            resourceNameDefinition.FilterToResources = true;
+            global::App.Properties.ObjectReferenceProperty resourceName = resourceNameDefinition;
+            global::App.Facility.ListProperty resourceListNameDefinition = new global::App.Facility.ListProperty("ResourceListName", Dorvetec.ListType.Object)
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIw(),
+                                         Description = global::AddInContexts.ResourceStrings.aIW(),
+                                         CategoryName = basicGroup.get_Name(),
+                                         DefaultString = string.Empty,
+                                         HXa = resourceType
+                                     };
+            // Linked to the second ResourceType value, for seizing from a list of objects.
+            resourceListNameDefinition.d(1.0);
+            resourceListNameDefinition.RequiredValue = false;
+            global::App.Facility.ListProperty resourceListName = resourceListNameDefinition;
+            // Its default is taken from ReleaseQuantityType.Specific rather than
+            // SeizeQuantityType. The stored string only works if both enums have a member with
+            // that name.
+            global::App.Storage.EnumPropertyDefinition quantityTypeDefinition = new global::App.Storage.EnumPropertyDefinition("QuantityType", typeof(Dorvetec.DorvetecEnums.SeizeQuantityType))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIr(),
+                                         Description = global::AddInContexts.ResourceStrings.aIR(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = Dorvetec.DorvetecEnums.ReleaseQuantityType.Specific.ToString()
+                                     };
+            global::App.Storage.EnumPropertyDefinition quantityType = quantityTypeDefinition;
+            // Expression text with a default of "1", so one resource is seized unless the user
+            // changes it.
+            global::App.Storage.ExpressionPropertyDefinition numberOfResources = new global::App.Storage.ExpressionPropertyDefinition("NumberOfResources")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIl(),
+                                         Description = global::AddInContexts.ResourceStrings.aIL(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = "1"
+                                     };
+            // Expression text with a default of "1". It may refer to states of other objects
+            // because SupportForeignStates is set.
+            global::App.Storage.ExpressionPropertyDefinition unitsPerResource = new global::App.Storage.ExpressionPropertyDefinition("UnitsPerResource")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aij(),
+                                         Description = global::AddInContexts.ResourceStrings.aiJ(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = "1",
+                                         SupportForeignStates = true
+                                     };
+            // How one candidate is picked from a list. It applies through HXa with NotEqualTo and
+            // the value 2.0, so it is shown unless the resource type is at that value. The default
+            // is the enum value 2, taken by number.
+            global::App.Storage.EnumPropertyDefinition selectionGoalDefinition = new global::App.Storage.EnumPropertyDefinition("SelectionGoal", typeof(Dorvetec.DorvetecEnums.SeizeSelectionGoal))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aig(),
+                                         Description = global::AddInContexts.ResourceStrings.aiG(),
+                                         CategoryName = basicGroup.get_Name(),
+                                         DefaultString = ((Dorvetec.DorvetecEnums.SeizeSelectionGoal)2)
+                                                             .ToString(),
+                                         HXa = resourceType,
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo
+                                     };
+            selectionGoalDefinition.d(2.0);
+            global::App.Storage.EnumPropertyDefinition selectionGoal = selectionGoalDefinition;
+            // Expression ranked by the selection goal. HXB lists the two goal names it applies to,
+            // smallest value and largest value, and it is shown only when the goal equals one of
+            // them.
+            global::App.Storage.ExpressionPropertyDefinition selectionValueExpressionDefinition = new global::App.Storage.ExpressionPropertyDefinition("SelectionValueExpression")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aih(),
+                                         Description = global::AddInContexts.ResourceStrings.aiH(),
+                                         DefaultString = "Candidate.Object.Capacity.Remaining",
+                                         ParentProperty = selectionGoal,
+                                         SupportForeignStates = true,
+                                         RequiredValue = false
+                                     };
+            // Marks this expression as optional in the same way as the other expressions that set
+            // e(false).
+            selectionValueExpressionDefinition.e(false);
+            selectionValueExpressionDefinition.HXa = selectionGoal;
+            selectionValueExpressionDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo;
+            selectionValueExpressionDefinition.HXB = Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValueExpression.ToString() + ","
+                     + Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestValueExpression.ToString();
+            global::App.Storage.ExpressionPropertyDefinition selectionValueExpression = selectionValueExpressionDefinition;
+            // Optional expression used to screen candidates. Empty text means no condition.
+            global::App.Storage.ExpressionPropertyDefinition selectionConditionDefinition = new global::App.Storage.ExpressionPropertyDefinition("SelectionCondition")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aif(),
+                                         Description = global::AddInContexts.ResourceStrings.aiF(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = string.Empty,
+                                         SupportForeignStates = true,
+                                         RequiredValue = false
+                                     };
+            selectionConditionDefinition.e(false);
+            global::App.Storage.ExpressionPropertyDefinition selectionCondition = selectionConditionDefinition;
+            global::App.Storage.ExpressionPropertyDefinition resourceEfficiencyDefinition = new global::App.Storage.ExpressionPropertyDefinition("ResourceEfficiency")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIv(),
+                                         Description = global::AddInContexts.ResourceStrings.aIV(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = string.Empty,
+                                         SupportForeignStates = true,
+                                         RequiredValue = false
+                                     };
+            resourceEfficiencyDefinition.e(false);
+            global::App.Storage.ExpressionPropertyDefinition resourceEfficiency = resourceEfficiencyDefinition;
+            // Whether a resource is asked to come to a node. The default is None, so no move takes
+            // place unless the user sets one.
+            global::App.Storage.EnumPropertyDefinition requestMove = new global::App.Storage.EnumPropertyDefinition("RequestMove", typeof(Dorvetec.DorvetecEnums.SeizeRequestVisitType))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIu(),
+                                         Description = global::AddInContexts.ResourceStrings.aIU(),
+                                         CategoryName = basicGroup.get_Name(),
+                                         DefaultString = Dorvetec.DorvetecEnums.SeizeRequestVisitType.None.ToString()
+                                     };
+            // Linked to RequestMove through the value 1.0, so it appears only when that move type
+            // is chosen.
+            global::App.Facility.ContainerElement destinationNodeDefinition = new global::App.Facility.ContainerElement("DestinationNode")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIh(),
+                                         Description = global::AddInContexts.ResourceStrings.aIH(),
+                                         DefaultString = string.Empty,
+                                         ParentProperty = requestMove,
+                                         HXa = requestMove
+                                     };
+            destinationNodeDefinition.d(1.0);
+            destinationNodeDefinition.RequiredValue = false;
+            global::App.Facility.ContainerElement destinationNode = destinationNodeDefinition;
+            // Shown through NotEqualTo with the value 0.0, so it is hidden while RequestMove is at
+            // its first value.
+            global::App.Storage.ExpressionPropertyDefinition movePriorityDefinition = new global::App.Storage.ExpressionPropertyDefinition("MovePriority")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIj(),
+                                         Description = global::AddInContexts.ResourceStrings.aIJ(),
+                                         DefaultString = string.Empty,
+                                         ParentProperty = requestMove,
+                                         HXa = requestMove,
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo
+                                     };
+            movePriorityDefinition.d(0.0);
+            movePriorityDefinition.RequiredValue = false;
+            global::App.Storage.ExpressionPropertyDefinition movePriority = movePriorityDefinition;
+            // Yes/no enum with a default of "True", so resource cost is recorded unless the user
+            // turns it off.
+            global::App.Storage.EnumPropertyDefinition recordResourceCost = new global::App.Storage.EnumPropertyDefinition("RecordResourceCost", typeof(Dorvetec.DorvetecEnums.BooleanType))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIt(),
+                                         Description = global::AddInContexts.ResourceStrings.aIT(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = "True"
+                                     };
+            // Shown only when RecordResourceCost equals the value 1.0. It depends on the cost
+            // being recorded at all.
+            global::App.Storage.EnumPropertyDefinition perUseCostAccrualMethodDefinition = new global::App.Storage.EnumPropertyDefinition("PerUseCostAccrualMethod",
+                                                     typeof(Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIq(),
+                                         Description = global::AddInContexts.ResourceStrings.aIQ(),
+                                         DefaultString = Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtSeize
+                                                             .ToString(),
+                                         ParentProperty = recordResourceCost,
+                                         HXa = recordResourceCost,
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                     };
+            perUseCostAccrualMethodDefinition.d(1.0);
+            global::App.Storage.EnumPropertyDefinition perUseCostAccrualMethod = perUseCostAccrualMethodDefinition;
+            // Stream used for random selection. It is shown when SelectionGoal equals the value
+            // 5.0. The default "0" is the stream index.
+            global::App.Storage.ExpressionPropertyDefinition randomNumberStreamDefinition = new global::App.Storage.ExpressionPropertyDefinition("RandomNumberStream")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIs(),
+                                         Description = global::AddInContexts.ResourceStrings.aIS(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = "0",
+                                         HXa = selectionGoal,
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                     };
+            randomNumberStreamDefinition.d(5.0);
+            global::App.Storage.ExpressionPropertyDefinition randomNumberStream = randomNumberStreamDefinition;
+            // Optional process run once a resource is seized. It takes no input arguments and
+            // gives no return values.
+            global::App.Elements.ElementReferenceProperty onSeizedProcess = new global::App.Elements.ElementReferenceProperty("OnSeizedProcess", typeof(global::App.Facility.ProcessElement))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIn(),
+                                         Description = global::AddInContexts.ResourceStrings.aIN(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = string.Empty,
+                                         RequiredValue = false,
+                                         AllowProcessInputArguments = false,
+                                         AllowProcessReturnValues = false
+                                     };
+            // Optional process that reacts to changes in capacity. It has the same argument limits
+            // as OnSeizedProcess.
+            global::App.Elements.ElementReferenceProperty onCapacityChangedProcess = new global::App.Elements.ElementReferenceProperty("OnCapacityChangedProcess", typeof(global::App.Facility.ProcessElement))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIm(),
+                                         Description = global::AddInContexts.ResourceStrings.aIM(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = string.Empty,
+                                         RequiredValue = false,
+                                         AllowProcessInputArguments = false,
+                                         AllowProcessReturnValues = false
+                                     };
+            global::App.Storage.ExpressionPropertyDefinition skipSeizeCondition = new global::App.Storage.ExpressionPropertyDefinition("SkipSeizeCondition")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aii(),
+                                         Description = global::AddInContexts.ResourceStrings.aiI(),
+                                         CategoryName = advancedGroup.get_Name(),
+                                         DefaultString = string.Empty,
+                                         RequiredValue = false
+                                     };
+            // These rows must be added after every child definition is fully configured. The order
+            // here is the column and display order of each row.
+            resourceSeizes.ChildDefinitions.Add(resourceType);
+            resourceSeizes.ChildDefinitions.Add(resourceName);
+            resourceSeizes.ChildDefinitions.Add(resourceListName);
+            resourceSeizes.ChildDefinitions.Add(quantityType);
+            resourceSeizes.ChildDefinitions.Add(numberOfResources);
+            resourceSeizes.ChildDefinitions.Add(unitsPerResource);
+            resourceSeizes.ChildDefinitions.Add(selectionGoal);
+            resourceSeizes.ChildDefinitions.Add(selectionValueExpression);
+            resourceSeizes.ChildDefinitions.Add(selectionCondition);
+            resourceSeizes.ChildDefinitions.Add(resourceEfficiency);
+            resourceSeizes.ChildDefinitions.Add(requestMove);
+            resourceSeizes.ChildDefinitions.Add(destinationNode);
+            resourceSeizes.ChildDefinitions.Add(movePriority);
+            resourceSeizes.ChildDefinitions.Add(recordResourceCost);
+            resourceSeizes.ChildDefinitions.Add(perUseCostAccrualMethod);
+            resourceSeizes.ChildDefinitions.Add(randomNumberStream);
+            resourceSeizes.ChildDefinitions.Add(onSeizedProcess);
+            resourceSeizes.ChildDefinitions.Add(onCapacityChangedProcess);
+            resourceSeizes.ChildDefinitions.Add(skipSeizeCondition);
+            // Defaults to False, so each row may seize on its own rather than all rows waiting to
+            // seize together.
+            global::App.Storage.BooleanPropertyDefinition mustSimultaneouslySeize = new global::App.Storage.BooleanPropertyDefinition("MustSimultaneouslySeize")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIk(),
+                                         Description = global::AddInContexts.ResourceStrings.aIK(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cs(),
+                                         DefaultString = "False"
+                                     };
+            global::App.Storage.EnumPropertyDefinition seizedResourcesFilterTypeDefinition = new global::App.Storage.EnumPropertyDefinition("SeizedResourcesFilterType", typeof(Dorvetec.DorvetecEnums.ResourcesFilterType))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aid(),
+                                         Description = global::AddInContexts.ResourceStrings.aiD(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cP(),
+                                         DefaultString = Dorvetec.DorvetecEnums.ResourcesFilterType.None.ToString()
+                                     };
+            global::App.Storage.EnumPropertyDefinition seizedResourcesFilterType = seizedResourcesFilterTypeDefinition;
+            // Shown only when the filter type equals the value 1.0.
+            global::App.Storage.ExpressionPropertyDefinition filterTokenDefinition = new global::App.Storage.ExpressionPropertyDefinition("SeizedResourcesFilterToken")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aic(),
+                                         Description = global::AddInContexts.ResourceStrings.aiC(),
+                                         ParentProperty = seizedResourcesFilterType,
+                                         DefaultString = string.Empty,
+                                         RequiredValue = false,
+                                         HXa = seizedResourcesFilterType,
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                     };
+            filterTokenDefinition.d(1.0);
+            global::App.Storage.ExpressionPropertyDefinition seizedResourcesFilterToken = filterTokenDefinition;
+            // Shown only when the filter type equals the value 2.0.
+            global::App.Storage.ExpressionPropertyDefinition filterTaskDefinition = new global::App.Storage.ExpressionPropertyDefinition("SeizedResourcesFilterTask")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aib(),
+                                         Description = global::AddInContexts.ResourceStrings.aiB(),
+                                         ParentProperty = seizedResourcesFilterType,
+                                         DefaultString = string.Empty,
+                                         RequiredValue = false,
+                                         HXa = seizedResourcesFilterType,
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                     };
+            filterTaskDefinition.d(2.0);
+            global::App.Storage.ExpressionPropertyDefinition seizedResourcesFilterTask = filterTaskDefinition;
+            global::App.Storage.BooleanPropertyDefinition useStrictListReferencing = new global::App.Storage.BooleanPropertyDefinition("UseStrictListReferencing")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aik(),
+                                         Description = global::AddInContexts.ResourceStrings.aiK(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cP(),
+                                         DefaultString = "False"
+                                     };
+            // Repeating list of constraint elements checked during the seize. It is optional, and
+            // an empty list applies no constraints.
+            global::App.Properties.RepeatingPropertyDefinition seizeConstraintLogic = new global::App.Properties.RepeatingPropertyDefinition("SeizeConstraintLogic", this)
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aia(),
+                                         Description = global::AddInContexts.ResourceStrings.aiA(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cP(),
+                                         RequiredValue = false
+                                     };
+            global::App.Elements.ElementReferenceProperty constraintLogicName = new global::App.Elements.ElementReferenceProperty("ConstraintLogicName", typeof(global::App.Inventory.ConstraintElement))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIg(),
+                                         Description = global::AddInContexts.ResourceStrings.aIG(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cV(),
+                                         DefaultString = string.Empty,
+                                         RequiredValue = false
+                                     };
+            seizeConstraintLogic.ChildDefinitions.Add(constraintLogicName);
+            // Defaults to True, so the step tries to seize as soon as it runs.
+            global::App.Storage.BooleanPropertyDefinition immediatelyTrySeize = new global::App.Storage.BooleanPropertyDefinition("ImmediatelyTrySeize")
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aIi(),
+                                         Description = global::AddInContexts.ResourceStrings.aII(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cP(),
+                                         DefaultString = "True"
+                                     };
+            // Yes/no enum with a default of "False". The flag set through d(true) is particular to
+            // this property.
+            global::App.Storage.EnumPropertyDefinition seizeOperationResources = new global::App.Storage.EnumPropertyDefinition("SeizeOperationResources", typeof(Dorvetec.DorvetecEnums.BooleanType))
+                                     {
+                                         DisplayName = global::AddInContexts.ResourceStrings.aie(),
+                                         Description = global::AddInContexts.ResourceStrings.aiE(),
+                                         CategoryName = global::AddInContexts.ResourceStrings.cp(),
+                                         DefaultString = "False"
+                                     };
+            seizeOperationResources.d(true);
+            // Top-level properties are registered on the step in this order. resourceSeizes is
+            // added as a whole, and its children are reached through it.
+            base.Bw().Add(ownerType);
+            base.Bw().Add(ownerObject);
+            base.Bw().Add(resourceSeizes);
+            base.Bw().Add(mustSimultaneouslySeize);
+            base.Bw().Add(seizedResourcesFilterTypeDefinition);
+            base.Bw().Add(seizedResourcesFilterToken);
+            base.Bw().Add(seizedResourcesFilterTask);
+            base.Bw().Add(useStrictListReferencing);
+            base.Bw().Add(seizeConstraintLogic);
+            base.Bw().Add(immediatelyTrySeize);
+            base.Bw().Add(seizeOperationResources);
+        }
+        /// <summary>
+        /// Every instance created by this step is an hf built from the given name and HXo.
+        /// </summary>
+        public override global::App.Model.ObjectInstance CreateInstance(string name)
+        {
+            return new hf(name, this.HXo);
+        }
+    }
+}

@@ -1,0 +1,320 @@
+namespace a.B{
+	using System;
+	using System.Collections.Generic;
+	using System.ComponentModel;
+	using System.Xml;
+	using global::a.D;
+	using global::F;
+	using global::k;
+	using global::Q;
+	using global::R;
+	using global::s;
+	using global::t;
+	using global::x;
+	using global::Dorvetec;
+	internal abstract class aBC<T0>: Rg, Rh, IDisposable
+		where T0: class, IItemDescriptor {
+		/// <summary>
+		/// Custom change type outside the ListChangedType range; it signals that an item is about
+		/// to be deleted, so the next item can be chosen while it is still in the list.
+		/// </summary>
+		private const ListChangedType ListChangedTypeBeforeDelete = (ListChangedType)100;
+		protected Qw eFN;
+		private aDl<T0> listViewItems;
+		private T0 selectedItem;
+		private T0 itemToSelectAfterDelete;
+		private RM<T0> listView;
+		private event Action<Rm> ViewStateRequested;
+		private event Action<Rm> ViewStateRestored;
+		private Rm pendingViewState;
+		public virtual IBindingList ListViewItems {
+			get {
+				this.EnsureListViewItems();
+				return listViewItems;
+			}
+		}
+		/// <summary>
+		/// Built lazily, only when the core list exists; the wrapper routes its change events to
+		/// OnListChanged.
+		/// </summary>
+		private void EnsureListViewItems() {
+			if (listViewItems == null && this.ListViewItemsCore != null) {
+				aDl<T0> items = new aDl<T0>(this.ListViewItemsCore);
+				items.HRf = new ListChangedEventHandler(this.OnListChanged);
+				listViewItems = items;
+			}
+		}
+		protected abstract IBindingList ListViewItemsCore { get; }
+		public virtual List<string> AdditionalFieldNames => new List<string> { "ObjectType" };
+		public aBC(Qw context) {
+			eFN = context;
+		}
+		public Qw ab() {
+			return eFN;
+		}
+		protected abstract string XmlViewStateElementName { get; }
+		protected virtual bool DoGlobalSelection => true;
+		public virtual void SelectItem(T0 descriptor) {
+			T0 item;
+			item = null;
+			if (descriptor != null) {
+				item = descriptor.Item as T0;
+			}
+			// Reselecting the current item still pushes it to the app-wide selection if that has
+			// moved elsewhere, but does not touch the view.
+			if (selectedItem == item) {
+				if (eFN != null && (object)eFN.be() != item && this.DoGlobalSelection) {
+					eFN.A(item as kT, this.ObjectSelectionContext);
+				}
+				return;
+			}
+			selectedItem = item;
+			if (listView != null) {
+				listView.SelectItem(descriptor);
+			}
+			if (eFN != null && this.DoGlobalSelection) {
+				eFN.A(item as kT, this.ObjectSelectionContext);
+			}
+		}
+		protected virtual xk ObjectSelectionContext => null;
+		public T0 aC() {
+			return selectedItem;
+		}
+		public RM<T0> ac() {
+			return listView;
+		}
+		/// <summary>
+		/// Attaching a view builds the wrapper list; detaching disposes it, so it is rebuilt on the
+		/// next attach. The stored selection is then pushed to the new view.
+		/// </summary>
+		public void A(RM<T0> view) {
+			listView = view;
+			if (listView != null) {
+				this.EnsureListViewItems();
+			} else if (listViewItems != null) {
+				listViewItems.Dispose();
+				listViewItems = null;
+			}
+			if (listView != null) {
+				listView.SelectItem(selectedItem);
+			}
+		}
+		private void OnListChanged(object sender, ListChangedEventArgs e) {
+			T0 nextItem;
+			ListChangedType list_change_type = e.ListChangedType;
+			switch (list_change_type) {
+				case ListChangedType.ItemAdded: {
+					if (this.SelectWhenAdded(this.ListViewItems[e.NewIndex] as T0)) {
+						this.SelectItem(this.ListViewItems[e.NewIndex] as T0);
+						break;
+					}
+					break;
+				}
+				case ListChangedType.ItemDeleted: {
+					// The pending choice is cleared before any early exit, so it never carries
+					// over into a later delete.
+					nextItem = itemToSelectAfterDelete;
+					itemToSelectAfterDelete = null;
+					// If the deleted item was not the selected one, the selection stays as it is.
+					if (this.ListViewItems.Contains(this.aC())) {
+						break;
+					}
+					if (nextItem != null) {
+						this.SelectItem(nextItem);
+						break;
+					}
+					// Falls back to the item now at the deleted position, or the last item when
+					// the end was removed. Example: deleting index 4 of 5 leaves Count 4, so index
+					// 3 is selected; an emptied list gives -1 and clears the selection.
+					var index = Math.Min(e.NewIndex, this.ListViewItems.Count - 1);
+					if (index >= 0) {
+						this.SelectItem(this.ListViewItems[index] as T0);
+						break;
+					}
+					else if (index == -1) {
+						this.SelectItem(null);
+					}
+					break;
+				}
+				case ListChangedType.ItemMoved: {
+					throw new NotSupportedException();
+				}
+				case ListChangedTypeBeforeDelete: {
+					itemToSelectAfterDelete = listView?.NextItemAfter((e as sl).A() as T0);
+					break;
+				}
+				case ListChangedType.ItemChanged: {
+					break;
+				}
+				default: {
+					break;
+				}
+			}
+		}
+		public void A(kw item) {
+			eFN.A(item, null);
+		}
+		public string A(string caption, string message, string xslt, string inputXml) {
+			return eFN.A()?.PromptForXSLT(caption, message, xslt, inputXml);
+		}
+		public string D(string text) {
+			return eFN.A()?.PromptForText("Edit", String.Empty, text);
+		}
+		protected virtual bool SelectWhenAdded(T0 item) {
+			return true;
+		}
+		public virtual bool CanRenameItem(T0 item) {
+			return true;
+		}
+		/// <summary>
+		/// Both the item's own check and the interactive check must pass before the rename is
+		/// queued as a command; error carries the reason when either refuses.
+		/// </summary>
+		public virtual bool A(T0 item, string newName, ref string error) {
+			if (!item.CanRenameTo(newName, ref error)) {
+				return false;
+			}
+			FA renamable = item as FA;
+			if (renamable != null && !renamable.CanInteractivelyRenameTo(newName, ref error)) {
+				return false;
+			}
+			eFN.g().HNM.A(new aDa(eFN, item, newName));
+			return true;
+		}
+		public virtual IEnumerable<object> Hqf => new List<object> { this.aC() };
+		public xk SelectionContext => this.ObjectSelectionContext;
+		public virtual string Description => null;
+		/// <summary>
+		/// Only answers while a view is attached; compares the wrapped items, not the descriptors.
+		/// </summary>
+		public virtual bool OwnsObject(object value) {
+			if (value is T0 && this.ac() != null) {
+				foreach (object entry in this.ListViewItemsCore) {
+					if (((IItemDescriptor) entry ).Item == value) {
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+		public virtual bool SelectObject(object value, string propertyName) {
+			bool selected = false;
+			if (value is T0 && this.ac() != null) {
+				foreach (IItemDescriptor entry in this.ListViewItemsCore) {
+					if (entry.Item == value) {
+						this.ac().SelectItem(entry as T0);
+						selected = true;
+						break;
+					}
+				}
+			}
+			return selected;
+		}
+		public void A(Action<Rm> handler) {
+			ViewStateRequested += handler;
+		}
+		public void a(Action<Rm> handler) {
+			ViewStateRequested -= handler;
+		}
+		/// <summary>
+		/// A view state that arrived before any listener is replayed as soon as one subscribes.
+		/// </summary>
+		public void C(Action<Rm> handler) {
+			ViewStateRestored += handler;
+			if (pendingViewState != null) {
+				ApplyViewState(pendingViewState);
+			}
+		}
+		public void c(Action<Rm> handler) {
+			ViewStateRestored -= handler;
+		}
+		/// <summary>
+		/// Captures the current view state now and reapplies it when the returned scope is
+		/// disposed.
+		/// </summary>
+		internal IDisposable aD() {
+			Rm viewState = this.CreateViewState();
+			var scope = new tu(() => this.ApplyViewState(viewState));
+			return scope.b();
+		}
+		private Rm CreateViewState() {
+			if (ViewStateRequested != null) {
+				Rm viewState = new Rm();
+				ViewStateRequested(viewState);
+				return viewState;
+			}
+			return null;
+		}
+		/// <summary>
+		/// The state is kept as pending until some listener has consumed it.
+		/// </summary>
+		private void ApplyViewState(Rm viewState) {
+			pendingViewState = viewState;
+			if (ViewStateRestored != null) {
+				ViewStateRestored(viewState);
+				pendingViewState = null;
+			}
+		}
+		public void WriteToXml(XmlWriter writer, Ff context) {
+			Rm viewState = this.CreateViewState();
+			if (viewState == null) {
+				return;
+			}
+			// Nothing is written when there are no groups or the subclass gives no element name.
+			if (viewState.A() is {Length: > 0} && !String.IsNullOrWhiteSpace(this.XmlViewStateElementName)) {
+				writer.WriteStartElement(this.XmlViewStateElementName);
+				writer.WriteStartElement("Groups");
+				foreach(var group in viewState.A()) {
+					writer.WriteStartElement("Group");
+					FE.B(writer, "Name", group.A());
+					FE.a(writer, "Expanded", group.a());
+					writer.WriteEndElement();
+				}
+				writer.WriteEndElement();
+				writer.WriteEndElement();
+			}
+		}
+		public bool ReadFromXml(XmlReader reader, FG context, object parent) {
+			List<RN> groups = null;
+			bool found = FE.A(reader, this.XmlViewStateElementName, null, viewStateReader =>
+				FE.A(reader, "Groups", null, groupsReader =>
+					FE.A(reader, "Group", groupReader => {
+						string name = null;
+						// Starts as expanded when the Expanded field is absent; groups without a
+						// name are dropped.
+						bool? expanded = true;
+						FE.A(groupReader, "Name", (string value) => name = value);
+						FE.A(groupReader, "Expanded", (bool value) => expanded = value);
+						if (!String.IsNullOrWhiteSpace(name) && expanded.HasValue) {
+							if (groups == null) {
+								groups = new List<RN>();
+							}
+							RN group = new RN();
+							group.A(name);
+							group.A(expanded.Value);
+							groups.Add(group);
+						}
+					}, null)));
+			// State is applied only when the element was found and at least one valid group was
+			// read.
+			if (found && groups != null) {
+				Rm viewState = new Rm();
+				viewState.A(groups.ToArray());
+				this.ApplyViewState(viewState);
+			}
+			return found;
+		}
+		public void Dispose() {
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+		protected virtual void Dispose(bool disposing) {
+			if (disposing) {
+				if (listViewItems != null) {
+					listViewItems.Dispose();
+					listViewItems = null;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,280 @@
+using System;
+using App.Batching;
+using ExpressionSupport;
+using ModelDefinitions;
+using ObjectRuntime;
+using Packaging2;
+using ProcessSteps;
+using ReplenishmentPolicies;
+using Shapes;
+
+namespace App.Entities
+{
+    /// <summary>
+    /// Enables an entity (or sublot) to join a queue.
+    /// </summary>
+    public class BatchMember : IRunSpaceHolder
+    {
+        #region Fields and Properties
+
+        /// <summary>
+        /// A pooled, reusable record of one entity waiting in a batch members queue. Reset must
+        /// clear every field before it goes back to the pool.
+        /// </summary>
+        private Origin runSpaceToken;
+
+        private Vt location;
+
+        private os<BatchMember> listNode;
+
+        // TRUE if the queuing logic has executed.
+        private bool isQueued;
+
+        private BatchMember nextPooled;
+
+        private readonly ElementOwner owner;
+        /// <summary>
+        /// The handlers are built once per instance, so subscribing and unsubscribing across pool
+        /// reuse uses the same delegate. A fresh delegate would fail to unsubscribe.
+        /// </summary>
+        private readonly EventHandler entityRemovedHandler;
+
+        private readonly ChangeHandler releaseHandler;
+
+        private x.xF entity;
+
+        private gK releaseEvent;
+        #endregion
+
+        #region Constructors
+
+        internal BatchMember(ElementOwner olR)
+            : base()
+        {
+            owner = olR;
+            entityRemovedHandler = new EventHandler(this.OnEntityRemoved); // Cache the event handler.
+            releaseHandler = new ChangeHandler(this.OnReleaseEvent); // Cache the event handler.
+        }
+        #endregion
+
+        /// <summary>
+        /// Places an entity in the batch members queue of a batch step and adds
+        /// this member to the queue's list.
+        /// </summary>
+        /// <param name="tokenRunSpace">The token that executes the step.</param>
+        /// <param name="entity">The entity that waits to be batched.</param>
+        /// <param name="queue">The queue that the entity joins.</param>
+        internal void EnterBatch(Origin tokenRunSpace, x.xF entity, Vt queue)
+        {
+            // The token is set first because the Entity setter, the trace and the queue insert
+            // below all read state set here.
+            SetRunSpaceToken(tokenRunSpace);
+            Entity = entity;
+            // The transition state is marked before the member is added to the queue, so the
+            // entity reads as waiting once it is listed.
+            Entity.A(Dorvetec.EntityLocationTransitionState.WaitingToTransferToBatchMembersQueue);
+            SetLocation(queue);
+            if (RunSpaceToken().get_TraceFlag())
+            {
+                string message = string.Format(ErrorMessages.aqH(), Entity
+                  .get_HierarchicalName(), Location()
+                  .get_HierarchicalName());
+                RunSpaceToken().traceMethod(RunSpaceToken(), ChangeKind.aSx, message);
+            }
+            // The list node is kept so the member can be removed from the queue directly later.
+            SetListNode(owner.btU.A(this));
+            Location().A(ListNode());
+        }
+
+        #region Internal methods
+
+        [System.Runtime.CompilerServices.SpecialName]
+        internal Origin RunSpaceToken() { return runSpaceToken; }
+        [System.Runtime.CompilerServices.SpecialName]
+        private void SetRunSpaceToken(Origin value) { runSpaceToken = value; }
+
+        internal x.xF Entity
+        {
+            get { return entity; }
+            // Swapping entities moves the removal subscription, so this member never listens to an
+            // entity it no longer holds. Assigning the same entity again does nothing.
+            private set
+            {
+                if ((object)value != (object)entity)
+                {
+                    if (entity != null)
+                    {
+                        ((Curves.ObservableList)entity).b(entityRemovedHandler);
+                    }
+                    entity = value;
+                    if (entity != null)
+                    {
+                        ((Curves.ObservableList)entity).B(entityRemovedHandler);
+                    }
+                }
+            }
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        internal Vt Location() { return location; }
+        [System.Runtime.CompilerServices.SpecialName]
+        private void SetLocation(Vt value) { location = value; }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        internal os<BatchMember> ListNode() { return listNode; }
+        [System.Runtime.CompilerServices.SpecialName]
+        private void SetListNode(os<BatchMember> value) { listNode = value; }
+
+        /// <summary>
+        /// Moves this waiting member into the given batch. It returns false if the member was
+        /// already handled or if either entity is gone.
+        /// </summary>
+        internal bool TryJoinMatchingBatch(MatchingBatch batchMembersQueue)
+        {
+            // The first outcome wins: a member already joined, cancelled or orphaned is never
+            // joined a second time.
+            if (IsQueued())
+            {
+                return false;
+            }
+
+            if (RunSpaceToken().get_TraceFlag())
+            {
+                string message = string.Format(ErrorMessages.aqg(), Entity
+                  .get_HierarchicalName(), batchMembersQueue
+                  .Entity.get_HierarchicalName());
+                RunSpaceToken().traceMethod(RunSpaceToken(), ChangeKind.aSx, message);
+            }
+            // The member is marked and taken off the queue before the entity events run, so a
+            // removal raised during them finds it already handled.
+            SetIsQueued(true);
+            Location().aB().a(ListNode());
+
+            Entity?.aS().A((W.Destination)Entity);
+            Entity?.Bj();
+            Entity?.bH()?.a(Entity);
+            Entity?.bg()?.A(Entity);
+            // The waiting token resumes and the member's release is scheduled even if the join
+            // below fails, because the member has already left the queue.
+            RunSpaceToken().dSI.DOV.A(RunSpaceToken());
+            ScheduleRelease();
+
+            // The entity may have been cleared by the removal handler during the calls above. In
+            // that case the member counts as handled but not joined.
+            if (Entity != null && batchMembersQueue.Entity != null)
+            {
+                batchMembersQueue.Entity.au().A(owner.btQ.A(Entity), Location().r().d());
+                Entity?.SetNewLocation(batchMembersQueue.Entity, Dorvetec.EntityLocationType.BatchMembersQueue,
+                  BaVector.aNU);
+                Entity?.@as().A((W.Destination)Entity);
+            }
+            else
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Ends the wait without joining a batch. Like a join, it dequeues the member, resumes the
+        /// token and schedules the release.
+        /// </summary>
+        internal void CancelWait()
+        {
+            if (RunSpaceToken().get_TraceFlag())
+            {
+                string message = string.Format(ErrorMessages.aqG(), Entity
+                  .get_HierarchicalName(), Location()
+                  .get_HierarchicalName());
+                RunSpaceToken().traceMethod(RunSpaceToken(), ChangeKind.aSx, message);
+            }
+            // Marking the member queued stops any later match from picking it.
+            SetIsQueued(true);
+
+            Entity.A(Dorvetec.EntityLocationTransitionState.None);
+            Location().aB().a(ListNode());
+
+            RunSpaceToken().aO().d(RunSpaceToken());
+            ScheduleRelease();
+        }
+
+        // Is always true after the queuing logic has executed.
+        [System.Runtime.CompilerServices.SpecialName]
+        internal bool IsQueued() { return isQueued; }
+        [System.Runtime.CompilerServices.SpecialName]
+        private void SetIsQueued(bool value) { isQueued = value; }
+
+        /// <summary>
+        /// Link for the pool's free list. It is null while the member is rented.
+        /// </summary>
+        internal BatchMember NextPooled
+        {
+            get { return nextPooled; }
+            set { nextPooled = value; }
+        }
+
+        internal void Reset()
+        {
+            SetRunSpaceToken(null);
+            // Going through the property unsubscribes from the old entity, so a pooled member
+            // never reacts to it.
+            Entity = null;
+            SetLocation(null);
+            SetListNode(null);
+            SetIsQueued(false);
+        }
+
+        #endregion
+
+        #region Explicit interface implementations
+
+        Origin IRunSpaceHolder.TokenRunSpace { get { return RunSpaceToken(); } }
+
+        W.Destination IRunSpaceHolder.AssociatedObjectRunSpace { get { return Entity; } }
+        #endregion
+
+        #region Events
+
+        /// <summary>
+        /// Raised when the held entity is removed elsewhere. The member is marked handled so no
+        /// batch tries to join it, and its token still resumes.
+        /// </summary>
+        private void OnEntityRemoved(object sender, EventArgs e)
+        {
+            // The entity has been removed from the queue before the queuing step was reset.
+            SetIsQueued(true);
+            Entity = null;
+
+            RunSpaceToken().dSI.DOV.A(RunSpaceToken());
+            ScheduleRelease();
+        }
+        #endregion
+
+        /// <summary>
+        /// The record is cleared first, so ScheduleRelease can run again after the member is
+        /// reused.
+        /// </summary>
+        private void OnReleaseEvent(gK eventRecord)
+        {
+            releaseEvent = null;
+
+            owner.ab().A(this);
+        }
+
+        /// <summary>
+        /// At most one release event is pending per member. Paths that schedule again before it
+        /// fires, such as a join followed by an entity removal, do nothing.
+        /// </summary>
+        private void ScheduleRelease()
+        {
+            if (releaseEvent == null)
+            {
+                releaseEvent = owner.Z().A();
+                releaseEvent.A(releaseHandler);
+
+                owner.o().C(releaseEvent);
+            }
+        }
+    }
+}

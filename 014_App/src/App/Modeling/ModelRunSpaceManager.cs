@@ -1,0 +1,22 @@
+using CollectionWrappers;
+using Harvesting;
+using Numeric;
+
+namespace App.Modeling
+{
+    public class ModelRunSpaceManager : ModelItem
+    {
+        public ModelRunSpaceManager(ModelSpace y, HostOptions z) : base(y, z) { }
+
+        /// <summary>
+        /// When w() returns true, the alternate variant is created instead of the plain reference
+        /// state.
+        /// </summary>
+        public override ModelValue CreateStateRunSpace(EvaluationResult y)
+        {
+            if (w())
+                return new ReferenceElementRunSpaceAlt(this, y);
+            return new ReferenceElementRunSpace(this, y);
+        }
+    }
+}

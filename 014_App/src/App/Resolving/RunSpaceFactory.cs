@@ -1,0 +1,26 @@
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+
+namespace App.Resolving
+{
+    public class RunSpaceFactory : App.Validation.RunSpaceFactoryBase
+    {
+    public RunSpaceFactory(HostContext hostContext, Numeric.HostOptions t) : base(hostContext,t)
+    {
+    }
+
+        /// <summary>
+        /// Create the runspace for the state component
+        /// </summary>
+        /// <param name="flowContext">The context of the flow</param>
+        public override Harvesting.ModelValue CreateStateRunSpace(App.Modeling.EvaluationResult flowContext)
+        {
+            // Create the object state
+            CollectionWrappers.RateRunSpace objectState = new CollectionWrappers.RateRunSpace(this, flowContext);
+
+            // Returned as the general ModelValue, so callers of the factory see only the base
+            // state interface, not RateRunSpace.
+            return objectState;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using ObjectRuntime;
+using App.Modeling;
+namespace App.Resolving
+{
+    /// <summary>
+    /// Passes destination, owner and model object unchanged to the EvaluationResult constructor.
+    /// </summary>
+    internal class XmlElementContext : EvaluationResult
+    {
+        #region Construction/Destruction
+
+        public XmlElementContext(Destination destination, ElementOwner owner, ModelObject modelObject) : base(destination, owner, modelObject)
+        {
+        }
+
+        #endregion
+    }
+}

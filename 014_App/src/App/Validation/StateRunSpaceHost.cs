@@ -1,0 +1,16 @@
+namespace App.Validation
+{
+	internal class StateRunSpaceHost : Harvesting.ModelItem, GridDataImport.IGridItemSource
+	{
+      public StateRunSpaceHost (Harvesting.ModelItemBase item, Numeric.HostOptions options)
+         : base (item, options)
+      {
+      }
+
+		public override Harvesting.ModelValue CreateStateRunSpace (App.Modeling.EvaluationResult evaluationResult)
+		{
+         // Each call builds a new run space bound to this host and the given result.
+         return new EntityBehaviors.RunSpaceInstance (this, evaluationResult);
+		}
+	}
+} // namespace

@@ -1,0 +1,13 @@
+namespace Charts;
+using System.Collections.Generic;
+using AddInRegistry;
+using Curves;
+using Display;
+/// <summary>
+/// Supplies display accessors for agents in an observable list.
+/// </summary>
+internal interface IAgentDisplayProvider : IGraphicsNode
+{
+    IAddInAccessor DisplayForAgent(ObservableList agents);
+    IEnumerable<IAddInAccessor> AgentsDisplays { get; }
+}

@@ -1,0 +1,10 @@
+namespace Charts;
+using Display;
+/// <summary>
+/// Restore data is an opaque snapshot from GetRestoreData, passed back to RestoreTo.
+/// </summary>
+public interface IRestorable : IPositionable
+{
+    object GetRestoreData();
+    void RestoreTo(object data);
+}

@@ -1,0 +1,27 @@
+namespace Collections;
+using Display;
+using System.Drawing;
+using System.ComponentModel;
+using GridDataImport;
+/// <summary>
+/// Gallery entries raise both the standard PropertyChanged event and a Changed event that passes
+/// the item itself.
+/// </summary>
+public interface IGalleryItem : INotifyPropertyChanged
+{
+    string Name { get; }
+    string Description { get; }
+    Image GetOrCreateThumbnail(IDisplayHost host, int width, int height);
+    event System.Action<IGalleryItem> Changed;
+    System.Guid UniqueID { get; }
+    IGridObject PropertyGridObject { get; }
+}
+
+internal enum ItemState
+{
+    Option0,
+    Option1,
+    Option2,
+    Option3,
+    Option4,
+}

@@ -1,0 +1,17 @@
+namespace Configuration;
+/// <summary>
+/// Display strings for availability kinds; changing the text changes what users see, and also
+/// breaks any lookup that matches on these strings.
+/// </summary>
+internal static class AvailabilityLabels
+{
+    public const string ResourceAvailability = "Resource Availability";
+    public const string ResourceArrival = "Resource Arrival";
+    public const string MaterialAvailability = "Material Availability";
+    public const string TransporterPickup = "Transporter Pickup";
+    public const string DestinationAvailability = "Destination Availability";
+    public const string StationAvailability = "Station Availability";
+    public const string LinkAvailability = "Link Availability";
+    public const string NodeAvailability = "Node Availability";
+    public const string ConditionExpression = "Condition Expression";
+}

@@ -1,0 +1,24 @@
+namespace Core2 {
+    internal class QueueInitializer : App.Modeling.EvaluationResult {
+        public Shapes.QueueHandle<App.Resolving.Destination> Queue {
+            get { return Items[0] as Shapes.QueueHandle<App.Resolving.Destination>; }
+        }
+
+        public QueueInitializer(App.Resolving.Destination destination, ObjectRuntime.ElementOwner owner, App.Modeling.ModelObject parent) : base(destination, owner, parent) {
+        }
+
+        public override void Initialize(bool resetRanking, bool clearQueue) {
+            // Base initialization runs before the ranking is reset or the queue is cleared.
+            base.Initialize(resetRanking, clearQueue);
+            if (resetRanking) {
+                QueueDefinition definition = Definition as QueueDefinition;
+                // Ranking comes from evaluating the definition's rule for this object and scope,
+                // cast to QueueRanking.
+                Queue.SetRanking((Dorvetec.DorvetecEnums.QueueRanking)definition.RankingRule().Evaluate((ObjectRuntime.IObjectRunContext)this, Scope), definition.DynamicSelectionRule());
+            }
+            if (clearQueue) {
+                Queue.Clear();
+            }
+        }
+    }
+}

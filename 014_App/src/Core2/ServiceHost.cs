@@ -1,0 +1,12 @@
+using App.Modeling;
+using App.Resolving;
+using ObjectRuntime;
+namespace Core2 {
+    /// <summary>
+    /// Adds no state of its own; EvaluationResult holds all three arguments.
+    /// </summary>
+    public class ServiceHost : EvaluationResult {
+        public ServiceHost(Destination destination, ElementOwner owner, ModelObject modelObject) : base(destination, owner, modelObject) {
+        }
+    }
+}

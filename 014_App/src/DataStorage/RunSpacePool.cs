@@ -1,0 +1,48 @@
+namespace DataStorage;
+
+/// <summary>
+/// Reuses run spaces built from one definition. Released ones form a linked stack through the run
+/// space's own link, set by C and read by at, so acquiring pops and releasing pushes without a
+/// separate collection.
+/// </summary>
+public class RunSpacePool
+{
+  private ObjectRuntime.ElementOwner context;
+  private Shapes.RunSpaceFactory clileRunSpaceCreator;
+  private Shapes.Origin? runSpaceDestructionStack;
+
+  public RunSpacePool(Shapes.RunSpaceDefinition clileTableCreator, ObjectRuntime.ElementOwner context)
+  {
+    this.context = context;
+    // The factory is created once per pool and used only when the stack is empty.
+    clileRunSpaceCreator = (clileTableCreator.CreateInstance("CreatorInstance") as Shapes.RunSpaceFactory)!;
+  }
+
+  public  Shapes.Origin Acquire(Shapes.Origin parentTokenRunSpace, Elements.ArrangeContext table, Elements.Destination tableNameTok, Elements.Destination tableQueryExpr, AddInDefinitions.DataContext isQueryFilter, Allocation.StyleContext begin, Statistics.BindingContext end)
+  {
+    Shapes.Origin element;
+    if (runSpaceDestructionStack == null)
+    {
+      element = (clileRunSpaceCreator.CreateElementRunSpace(context.O(), context) as Shapes.Origin)!;
+    }
+    else
+    {
+      element = runSpaceDestructionStack;
+      runSpaceDestructionStack = element.at();
+      // The link is cleared so a handed-out run space does not keep the rest of the stack
+      // reachable.
+      element.C((Shapes.Origin)null!);
+    }
+    element.A(parentTokenRunSpace, table, tableNameTok, tableQueryExpr, isQueryFilter, begin, end);
+
+    return element;
+  }
+
+  public void Release(Shapes.Origin tableScript)
+  {
+    // Called before the run space is pushed back onto the stack.
+    tableScript.aT();
+    tableScript.C(runSpaceDestructionStack!);
+    runSpaceDestructionStack = tableScript;
+  }
+}

@@ -1,0 +1,11 @@
+namespace Dorvetec.Engine.NeuralNetworks.Optimizers
+{
+    internal enum OptimizerType
+    {
+        /// <summary>
+        /// Adam comes first, so it is 0 and the default value.
+        /// </summary>
+        Adam,
+        SGDM
+    }
+}

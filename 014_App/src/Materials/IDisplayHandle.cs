@@ -1,0 +1,11 @@
+namespace Materials;
+using System;
+using Display;
+using Charts;
+/// <summary>
+/// Handles are compared by value and know their owning display object.
+/// </summary>
+public interface IDisplayHandle : IRestorable, IPositionable, IEquatable<IDisplayHandle>
+{
+    IDisplayObject DisplayObject { get; }
+}

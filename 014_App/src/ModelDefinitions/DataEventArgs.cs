@@ -1,0 +1,34 @@
+using System;
+using TempDirectories;
+
+namespace ModelDefinitions;
+
+/// <summary>
+/// Immutable event payload pairing a session key with an item count.
+/// </summary>
+public class DataEventArgs : EventArgs
+{
+    private SessionKey key;
+
+    private int count;
+
+    /// <summary>
+    /// Internal constructor: only code in this assembly can raise these events; count is stored
+    /// unchecked.
+    /// </summary>
+    internal DataEventArgs(SessionKey key, int count)
+    {
+        this.key = key;
+        this.count = count;
+    }
+
+    public SessionKey GetKey()
+    {
+        return key;
+    }
+
+    public int GetCount()
+    {
+        return count;
+    }
+}

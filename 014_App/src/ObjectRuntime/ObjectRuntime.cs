@@ -1,0 +1,45 @@
+namespace ObjectRuntime
+{
+
+    /// <summary>
+    /// The three runspaces form a chain. ContextElementRunSpace belongs to this element,
+    /// ParentObjectRunSpace to the object holding it, and AssociatedObjectRunSpace to the child
+    /// object.
+    /// </summary>
+    public interface IObjectRunContext : Licensing.IContextElement
+    {
+        s.EvaluationResult ContextElementRunSpace { get; }
+
+        /// <summary>
+        /// gets the child object's runspace for this context element.  
+        /// In particular for the DataSource object it will be the "ContextElement.AssociatedObject.RunSpace", e.g. - the modelentity instance
+        /// </summary>
+        /// <seealso cref="ParentObjectRunSpace"/>
+        /// <seealso cref="TableRowSource"/>
+        W.Destination AssociatedObjectRunSpace { get; }
+
+        /// <summary>
+        /// The parent object runspace for this context element.
+        /// In particular, for a DataSource object, it will be the ContextElement RunSpace - e.g. - the object instance containing the ModelEntity.
+        /// </summary>
+        /// <seealso cref="AssociatedObjectRunSpace"/>
+        /// <seealso cref="TableRowSource"/>
+        W.Destination ParentObjectRunSpace { get; }
+
+        /// <summary>
+        /// The model object whose table rows are reached through GetTableRowReferences.
+        /// </summary>
+        s.ModelObject TableRowSource { get; }
+
+        Statistics.BindingContext GetTableRowReferences();
+    }
+
+    internal interface IGridPropertyProvider : GridDataImport.IGridObject
+    {
+        /// <summary>
+        /// Takes an existing list plus the property bag definition and returns the grid's property
+        /// items. The flag's effect is not visible here.
+        /// </summary>
+        EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList p0, Bindings2.ElementContext propertyBagDefinition, bool p2);
+    }
+}

@@ -1,0 +1,13 @@
+using App.Modeling;
+using ObjectRuntime;
+using App.Resolving;
+
+namespace ReplenishmentPolicies {
+    public class ServiceAdapter : EvaluationResult {
+        /// <summary>
+        /// Passes all three arguments straight to EvaluationResult; adds no behaviour itself.
+        /// </summary>
+        public ServiceAdapter(Destination destination, ElementOwner owner, ModelObject modelObject) : base(destination, owner, modelObject) {
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using App.Modeling;
+using Harvesting;
+using Numeric;
+using Statistics;
+
+namespace SequenceProperties
+{
+	internal class RunSpaceProvider : ModelItem
+	{
+		public RunSpaceProvider(HostContext2 context, HostOptions options) : base(context, options)
+		{
+		}
+
+		public override ModelValue CreateStateRunSpace(EvaluationResult evaluationResult)
+		{
+			// The base item's flag alone picks the holder; both receive this item and the result.
+			if (this.UsesActiveRunSpace())
+			{
+				return new ActiveRunSpace(this, evaluationResult);
+			}
+			return new StringStateVariable(this, evaluationResult);
+		}
+	}
+}

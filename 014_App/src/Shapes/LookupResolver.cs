@@ -1,0 +1,19 @@
+namespace Shapes
+{
+    internal class LookupResolver : App.Validation.ResolverBase
+    {
+        public LookupResolver(ItemSource source, Bindings2.ProcessItem item) : base(source, item)
+        {
+        }
+        public Runtime.States.ResolvedItem Resolve(ObjectRuntime.IObjectRunContext context, App.Resolving.Destination destination)
+        {
+            return this.Resolve(context, destination, -1);
+        }
+        public Runtime.States.ResolvedItem Resolve(ObjectRuntime.IObjectRunContext context, App.Resolving.Destination destination, int index)
+        {
+            // The as cast returns null rather than throwing when A yields anything other than a
+            // ResolvedItem.
+            return this.A(context, destination, index, (App.Modeling.EvaluationResult)null) as Runtime.States.ResolvedItem;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using U;
+
+namespace AddInDefinitions;
+
+/// <summary>
+/// Carries the run space that changed to event handlers.
+/// </summary>
+public class RunSpaceEventArgs(Token element) : EventArgs
+{
+	public readonly Token? RunSpace = element;
+}

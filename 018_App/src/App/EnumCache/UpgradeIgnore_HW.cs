@@ -1,0 +1,16 @@
+namespace App.EnumCache
+{
+    /// <summary>
+    /// Delegate used to evaluate a model function that uses run-time information in order to
+    /// return an appropriate value.
+    /// </summary>
+    /// <param name="tokenRunspace">Run-time context that should be used to evaluate the function's value</param>
+    /// <param name="arguments">Values of the arguments that were passed to the function</param>
+    /// <returns>Value for the function</returns>
+    public delegate PooledBuffers.ExpressionResult ExpressionEvaluator(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext tokenRunspace, PooledBuffers.ExpressionResult[] arguments);
+
+    /// <summary>
+    /// Form that takes an evaluation context instead of an element and token.
+    /// </summary>
+    public delegate PooledBuffers.ExpressionResult ExpressionFunction(o.EvaluationContext instanceContext, PooledBuffers.ExpressionResult[] arguments);
+}

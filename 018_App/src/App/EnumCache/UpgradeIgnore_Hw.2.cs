@@ -1,0 +1,12 @@
+namespace App.EnumCache
+{
+    /// <summary>
+    /// Numeric counterpart of ContextEvaluator.
+    /// </summary>
+    internal delegate double NumericContextEvaluator(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext tokenRunspace);
+
+    /// <summary>
+    /// Numeric counterpart of ObjectEvaluator.
+    /// </summary>
+    internal delegate double NumericObjectEvaluator(o.EvaluationContext instanceContext);
+}

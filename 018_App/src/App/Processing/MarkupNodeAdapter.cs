@@ -1,0 +1,15 @@
+using App.Sessions;
+using Grids;
+
+namespace App.Processing
+{
+    /// <summary>
+    /// Adds nothing; entity, host and element go unchanged to the base.
+    /// </summary>
+    internal class MarkupNodeAdapter : ElementRunSpaceBase
+    {
+        public MarkupNodeAdapter(Entity entity, AllocationHost host, ElementBase element) : base(entity, host, element)
+        {
+        }
+    }
+}

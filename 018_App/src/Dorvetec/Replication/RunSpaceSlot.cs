@@ -1,0 +1,16 @@
+using AddInDefinitions;
+using U;
+
+namespace Dorvetec.Replication;
+
+/// <summary>
+/// Pairs a run space with the handler to notify when it changes; Empty holds neither.
+/// </summary>
+public struct RunSpaceSlot(Token? instance, EventHandler<RunSpaceEventArgs>? callback)
+{
+	public static readonly RunSpaceSlot Empty = new(null, null);
+
+	public readonly Token? RunSpace = instance;
+
+	public readonly EventHandler<RunSpaceEventArgs>? Changed = callback;
+}

@@ -1,0 +1,29 @@
+namespace ExpressionBindings {
+    internal interface IRulePropertyDefaults {
+        Outflow.BaseElement InnerRulePropertyBag { get; }
+        string GetDefaultValueOverrideForRuleProperty(Outflow.Attachment ruleProperty);
+    }
+    /// <summary>
+    /// Receives runtime expression errors together with the run context, associated object and
+    /// element run space in which they occurred.
+    /// </summary>
+    public interface IExpressionErrorReporter {
+        void ReportError(string message, ReplicationResolution.IObjectRunContext context, App.Processing.AssociatedObject associatedObject, Q.ElementRunSpaceBase elementRunSpace);
+        PooledBuffers.IExpressionNode ExpressionEvaluator { get; }
+    }
+    public delegate void ValueCallback(o.EvaluationContext context);
+    /// <summary>
+    /// Converts between a bound value of type T and expression results; the equality comparer lets
+    /// callers detect whether a newly evaluated value differs from the current one.
+    /// </summary>
+    public interface IExpressionValueAdapter<T> : System.Collections.Generic.IEqualityComparer<T> {
+        /// <summary>
+        /// The current value is passed in so an adapter can return it unchanged when the result
+        /// does not apply at the given index.
+        /// </summary>
+        T FromExpressionResult(T currentValue, PooledBuffers.ExpressionResult result, int index, o.EvaluationContext context);
+        PooledBuffers.ExpressionResult ToExpressionResult(T value, int index, o.EvaluationContext context);
+        string FormattedValue(Statistics.IUnitStatisticsSource units, T value, int index, o.EvaluationContext context);
+        T GetInitialValue(o.EvaluationContext context, App.Processing.AssociatedObject associatedObject);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Extensibility
+{
+    /// <summary>
+    /// Exposes an entity name.
+    /// </summary>
+    internal interface IEntityNamed
+    {
+        string EntityName { get; }
+    }
+}

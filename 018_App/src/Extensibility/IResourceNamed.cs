@@ -1,0 +1,10 @@
+namespace Extensibility
+{
+    /// <summary>
+    /// Exposes a resource name.
+    /// </summary>
+    internal interface IResourceNamed
+    {
+        string ResourceName { get; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Extensibility
+{
+    /// <summary>
+    /// Option0 is 0 and is the default value.
+    /// </summary>
+    public enum SeizeState
+    {
+        Option0,
+        Option1,
+        Option2,
+        Option3
+    }
+}

@@ -1,0 +1,7 @@
+namespace Extensibility
+{
+    /// <summary>
+    /// Called with the current time as a double, the token, the run phase and a machine id.
+    /// </summary>
+    public delegate void ValueReportHandler(double currentTimeAsDouble, U.Token tokenRunSpace, ReportKind runPhase, string machineID);
+}

@@ -1,0 +1,23 @@
+using GalteZa;
+using GalteZa.Extensions;
+
+namespace GridData
+{
+    /// <summary>
+    /// Column settings where the column is identified by an untyped object from the data table.
+    /// </summary>
+    class ColumnSettings : ColumnSettingsBase<object>
+    {
+        public ColumnSettings(object column, Statistics.TableBinding owner, ConfigurationSettings config, Outflow.BaseElement settings, bool ignoreConfig = false) : base(column, owner, config, settings, ignoreConfig) {}
+
+        protected override ColumnSettingsCache GetAddInSettingsFor(Statistics.TableBinding owner, object obj)
+        {
+            return owner.GetAddInSettingsFor(obj);
+        }
+
+        /// <summary>
+        /// This returns an empty string, never null, when the binding, table or name is missing.
+        /// </summary>
+        public override string ColumnName { get { return this.GetBinding()?.GetDataTable()?.GetColumnName(this.GetSubject()) ?? string.Empty; } }
+    }
+}

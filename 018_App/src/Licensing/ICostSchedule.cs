@@ -1,0 +1,19 @@
+using System;
+
+namespace Licensing
+{
+    /// <summary>
+    /// Schedule with a start and an end; its values are read for a run context and an associated
+    /// object.
+    /// </summary>
+    public interface ICostSchedule
+    {
+        DateTime Start { get; }
+
+        DateTime End { get; }
+
+        double GetValue(ReplicationResolution.IObjectRunContext tokenRunSpace, App.Processing.AssociatedObject associatedObject);
+
+        double GetCostMultiplier(ReplicationResolution.IObjectRunContext tokenRunSpace, App.Processing.AssociatedObject associatedObject);
+    }
+}

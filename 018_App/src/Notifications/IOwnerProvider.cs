@@ -1,0 +1,10 @@
+namespace Notifications
+{
+    /// <summary>
+    /// Returns the owning attachment.
+    /// </summary>
+    internal interface IOwnerProvider
+    {
+        Outflow.Attachment GetOwner();
+    }
+}

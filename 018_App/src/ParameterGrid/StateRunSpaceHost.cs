@@ -1,0 +1,13 @@
+namespace ParameterGrid
+{
+    internal class StateRunSpaceHost : o.StateInstanceBase, GridData.IGridItemPropertyProvider
+    {
+        public StateRunSpaceHost(o.EnabledPropertyDefinition definition,
+            Statistics.ParameterContext context) : base(definition, context) { }
+
+        /// <summary>
+        /// Each call returns a new run-time instance bound to this state and run space.
+        /// </summary>
+        public override o.EvaluationContext CreateStateRunSpace(App.Sessions.ElementRunSpaceBase runSpace) { return new Notifications.StateRunSpace(this, runSpace); }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Pooling
+{
+    /// <summary>
+    /// Gives the token and the associated object for one run.
+    /// </summary>
+    internal interface ITokenContext
+    {
+        U.Token TokenRunSpace { get; }
+        App.Processing.AssociatedObject AssociatedObjectRunSpace { get; }
+    }
+}

@@ -1,0 +1,56 @@
+namespace ResourceSeizing
+{
+    internal class StoredExecutionContext<T> : PooledBuffers.ExecutionContextBase where T : class
+    {
+        /// <summary>
+        /// Set only by the ticket-taking constructor and readonly afterwards; copies made per
+        /// candidate leave it null.
+        /// </summary>
+        public readonly ResumeTicket<T> Store = null;
+
+        public StoredExecutionContext(ReplicationResolution.IObjectRunContext runContext, App.Sessions.ElementRunSpaceBase runSpace, App.Processing.AssociatedObject candidate, App.Processing.AssociatedObject associatedObject, ResumeTicket<T> ticket)
+            : base(runContext, associatedObject, runSpace.csT, runSpace)
+        {
+            // Runs before Store is assigned, so Store is still null during this call.
+            this.A(candidate);
+            Store = ticket;
+        }
+
+        public StoredExecutionContext(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+            : base(source, candidate)
+        {
+        }
+
+        /// <summary>
+        /// Returning this type keeps per-candidate copies as stored contexts, though without the
+        /// source's ticket.
+        /// </summary>
+        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+        {
+            return new StoredExecutionContext<T>(source, candidate);
+        }
+    }
+
+    /// <summary>
+    /// Counterpart of StoredExecutionContext with no ticket; copies keep this type through
+    /// CreateExecutionContextWithCandidate.
+    /// </summary>
+    internal class PlainExecutionContext : PooledBuffers.ExecutionContextBase
+    {
+        public PlainExecutionContext(ReplicationResolution.IObjectRunContext runContext, App.Sessions.ElementRunSpaceBase runSpace, App.Processing.AssociatedObject candidate, App.Processing.AssociatedObject associatedObject)
+            : base(runContext, associatedObject, runSpace.csT, runSpace)
+        {
+            this.A(candidate);
+        }
+
+        public PlainExecutionContext(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+            : base(source, candidate)
+        {
+        }
+
+        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+        {
+            return new PlainExecutionContext(source, candidate);
+        }
+    }
+}

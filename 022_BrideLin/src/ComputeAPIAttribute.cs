@@ -1,0 +1,11 @@
+using System;
+
+namespace BrideLin
+{
+    /// <summary>
+    /// Marker attribute with no data.
+    /// </summary>
+    public class ComputeAPIAttribute : Attribute
+    {
+    }
+}

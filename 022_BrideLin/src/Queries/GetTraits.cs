@@ -1,0 +1,18 @@
+using BrideLin;
+using BrideLin.DTO;
+
+namespace BrideLin.Queries
+{
+    /// <summary>
+    /// Contains the parameters to filter for Traits in the server
+    /// </summary>
+    /// <remarks>
+    /// BrideLin v1.0.0
+    /// Added: 6/21/2023
+    /// </remarks>
+    public class GetTraits : IQuery<TraitDTO>
+    {
+        /// <inheritdoc/>
+        public PermissionEnum RequiredPermission => PermissionEnum.QueryTraits; // This user can view traits
+    }
+}

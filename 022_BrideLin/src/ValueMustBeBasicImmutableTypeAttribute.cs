@@ -1,0 +1,9 @@
+namespace BrideLin
+{
+    /// <summary>
+    /// A marker attribute with no members.
+    /// </summary>
+    public class ValueMustBeBasicImmutableTypeAttribute : System.Attribute
+    {
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.ComponentModel;
+using Annotations;
+using Dorvetec.DorvetecEnums;
+using BrideLin.DTO;
+using EltaLin.FileRecords;
+
+namespace App.Tables.Columns
+{
+    /// <summary>
+    /// Adapts a stored resource record to IResourceRecord, holding its own copies of the work-day
+    /// and work-period exception lists so they can be bound and edited without touching the
+    /// record's lists.
+    /// </summary>
+    class ResourceRecordAdapter : IResourceRecord
+    {
+        readonly BindingList<ResourceRecordScheduleWorkDayException> mq = new BindingList<ResourceRecordScheduleWorkDayException>();
+        readonly BindingList<ResourceRecordScheduleWorkPeriodException> mR = new BindingList<ResourceRecordScheduleWorkPeriodException>();
+        readonly ResourceRecord mQ;
+        public ResourceRecordAdapter(ResourceRecord dimension, DayExceptionDTO[] dayExceptions, GeneralExceptionDTO[] generalExceptions)
+        {
+            mQ = dimension;
+            // A null dayExceptions array means the server sent none, so the record's own day
+            // exceptions are used; an empty array yields an empty list instead.
+            if (dayExceptions == null)
+            {
+                foreach (var i in mQ.WorkDayExceptions)
+                    mq.Add(i);
+            }
+            else
+            {
+                foreach (var i in dayExceptions)
+                    mq.Add(new ResourceRecordScheduleWorkDayException(i.Day, i.DayPattern, i.Description));
+            }
+            // Same rule for period exceptions: null falls back to the record, an empty array gives
+            // an empty list.
+            if (generalExceptions == null)
+            {
+                foreach (var i in mQ.WorkPeriodExceptions)
+                    mR.Add(i);
+            }
+            else
+            {
+                // Only OneTime maps to 1; every other exception type maps to 0.
+                foreach (var i in generalExceptions)
+                    mR.Add(new ResourceRecordScheduleWorkPeriodException(i.Start, i.End, i.Type == WorkPeriodExceptionType.OneTime ? 1 : 0, i.Value, i.CostMultiplier, i.Description));
+            }
+        }
+        public string ObjectName { get { return mQ.ObjectName; } }
+
+        public bool IsTransporter { get { return mQ.IsTransporter; } }
+
+        public string StaticDisplayName { get { return mQ.StaticDisplayName; } }
+
+        public string DisplayCategory { get { return mQ.Category; } }
+
+        public bool IsAgent { get { return mQ.IsAgent; } }
+
+        /// <summary>
+        /// Always true, since every adapted record describes a resource.
+        /// </summary>
+        public bool IsResource { get { return true; } }
+
+        public bool? CapacityTypeIsWorkSchedule { get { return mQ.UsesWorkSchedule; } }
+
+        public IBindingList WorkDayExceptions { get { return mq; } }
+
+        public IBindingList WorkPeriodExceptions { get { return mR; } }
+        /// <summary>
+        /// Node names are not exposed by this adapter and are always null.
+        /// </summary>
+        public string[] GetNodeNames() { return null; }
+    }
+
+    /// <summary>
+    /// Placeholder resource built from names alone; it has no work schedule, so the schedule flag
+    /// and both exception lists are always null.
+    /// </summary>
+    class StubResource : IResourceRecord
+    {
+        readonly string mn;
+        readonly bool mO;
+        bool mo;
+        readonly string mP;
+        readonly string mp;
+
+        /// <summary>
+        /// The transporter flag starts false and is the only value that can change after
+        /// construction.
+        /// </summary>
+        public StubResource(string objectName, string staticDisplayName, string category, bool isAgent)
+        {
+            mP = objectName;
+            mp = staticDisplayName;
+            mn = category;
+            mO = isAgent;
+            SetIsTransporter(false);
+        }
+        public string ObjectName { get { return mP; } }
+
+        public bool IsTransporter { get { return mo; } }
+
+        public void SetIsTransporter(bool value) { mo = value; }
+
+        public string StaticDisplayName { get { return mp; } }
+
+        public string DisplayCategory { get { return mn; } }
+
+        public bool IsAgent { get { return mO; } }
+
+        public bool IsResource { get { return true; } }
+
+        public bool? CapacityTypeIsWorkSchedule { get { return null; } }
+
+        public IBindingList WorkDayExceptions { get { return null; } }
+
+        public IBindingList WorkPeriodExceptions { get { return null; } }
+        public string[] GetNodeNames() { return null; }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using App.OwnerGantt;
+using RecordExport;
+using BrideLin.DTO;
+
+namespace App.Tables.Columns
+{
+    abstract class TableTargetRiskAnalysisBase : TableTargetBase
+    {
+        protected TableTargetRiskAnalysisBase(TableTargetSchemaDTO tableTargetSchemaDTO, String baseUrl)
+            : base(tableTargetSchemaDTO, baseUrl)
+        {
+        }
+
+        public override String Category
+        {
+            get
+            {
+                String name = this.TargetSchemaDTO().Name;
+                // DisplayName wins only when non-empty; a null or "" display name falls back to
+                // the internal Name.
+                if (!String.IsNullOrEmpty(this.TargetSchemaDTO().DisplayName))
+                {
+                    name = this.TargetSchemaDTO().DisplayName;
+                }
+
+                // Example: a name of "OrderDelays" gives "Order Delays - Risk Analysis".
+                return String.Format("{0} - Risk Analysis", StringExtensions.SplitCamelCase(name));
+            }
+        }
+    }
+}
