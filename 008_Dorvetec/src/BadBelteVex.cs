@@ -3,7 +3,7 @@ namespace Dorvetec
 	/// <summary>
 	/// Marked, so the run start and end settings never appear in the modeler's option lists.
 	/// </summary>
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	[System.Reflection.Obfuscation(Exclude = true)] 
 	public enum RunEndType : int
 	{
@@ -15,7 +15,7 @@ namespace Dorvetec
 	/// <summary>
 	/// Numbering starts at 1, so default(RunStartCurrentTimeType) is 0, which names no member.
 	/// </summary>
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	[System.Reflection.Obfuscation(Exclude = true)] 
 	public enum RunStartCurrentTimeType : int
 	{
@@ -28,7 +28,7 @@ namespace Dorvetec
 		Year = 7,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	[System.Reflection.Obfuscation(Exclude = true)] 
 	public enum RunStartType : int
 	{

@@ -1,4 +1,4 @@
-namespace Dorvetec.BelteVex
+namespace Dorvetec.DorvetecEnums
 {
 	//
 	// Summary:

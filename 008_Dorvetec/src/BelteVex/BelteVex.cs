@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Dorvetec.BelteVex 
+namespace Dorvetec.DorvetecEnums
 { 
 	/// <summary>
 	/// The values are stored as integers, so renumbering a member changes the meaning of values
@@ -17,7 +17,7 @@ namespace Dorvetec.BelteVex
 	/// <summary>
 	/// Every enum carrying this marker is dropped from DorvetecDefaultEnums.AllEnumTypes.
 	/// </summary>
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ActivityType : int
 	{
 		Constant = 0,
@@ -48,7 +48,7 @@ namespace Dorvetec.BelteVex
 		Specific = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum AppViewType : int
 	{
 		None = 0,
@@ -56,14 +56,14 @@ namespace Dorvetec.BelteVex
 		SimBits = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ArrayDimension : int
 	{
 		One = 0,
 		Two = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ArrayIndexType : int
 	{
 		Integer = 0,
@@ -77,7 +77,7 @@ namespace Dorvetec.BelteVex
 		SpecificObject = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum AssignType : int
 	{
 		NumericState = 0,
@@ -85,7 +85,7 @@ namespace Dorvetec.BelteVex
 		Network = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum AvailabilityType : int
 	{
 		AlwaysAvailable = 0,
@@ -132,7 +132,7 @@ namespace Dorvetec.BelteVex
 	/// Marked, so modelers pick from BooleanType instead, which holds the same False and True
 	/// values.
 	/// </summary>
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum BlockingModes : int
 	{
 		False = 0,
@@ -149,7 +149,7 @@ namespace Dorvetec.BelteVex
 		True = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum CapacityRule : int
 	{
 		Assignments = 0,
@@ -216,7 +216,7 @@ namespace Dorvetec.BelteVex
 		NumberEnroute = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum CreateLocationType : int
 	{
 		Station = 0,
@@ -258,7 +258,7 @@ namespace Dorvetec.BelteVex
 		UntilTime = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum DepartureType : int
 	{
 		ToLink = 0,
@@ -287,14 +287,14 @@ namespace Dorvetec.BelteVex
 		SequenceDependent = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum DurationUnitType : int
 	{
 		PerBatch = 0,
 		PerItem = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum DynamicSelectionRule : int
 	{
 		None = 0,
@@ -308,7 +308,7 @@ namespace Dorvetec.BelteVex
 		CellLocation = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum EntityDynamicSelectionCriteria : int
 	{
 		None = 0,
@@ -317,7 +317,7 @@ namespace Dorvetec.BelteVex
 		CriticalRatio = 3,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum EntityStaticRanking : int
 	{
 		Priority = 0,
@@ -343,7 +343,7 @@ namespace Dorvetec.BelteVex
 	/// <summary>
 	/// None is 2, not 0, so a zero value of this enum means Design.
 	/// </summary>
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ExperimentViewType : int
 	{
 		Design = 0,
@@ -428,7 +428,7 @@ namespace Dorvetec.BelteVex
 		SpecificObject = 3,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum JobCategory : int
 	{
 		Firm = 0,
@@ -512,7 +512,7 @@ namespace Dorvetec.BelteVex
 		BillOfMaterialsGroup = 3,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum MessageIndividual : int
 	{
 		Creator = 0,
@@ -520,14 +520,14 @@ namespace Dorvetec.BelteVex
 		Parent = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum MessageScope : int
 	{
 		Class = 0,
 		Instance = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum MessageType : int
 	{
 		Group = 0,
@@ -538,7 +538,7 @@ namespace Dorvetec.BelteVex
 	/// The enum's default of 0 is External, and None is last at 87; a new value added before None
 	/// would shift None's number, so add new ones after it.
 	/// </summary>
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ModelViewType : int
 	{
 		External = 0,
@@ -740,7 +740,7 @@ namespace Dorvetec.BelteVex
 		EndConstraint = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum NumericFormat : int
 	{
 		Real = 0,
@@ -760,7 +760,7 @@ namespace Dorvetec.BelteVex
 		ParentObject = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ObjectSelectionCriteria : int
 	{
 		Distance = 0,
@@ -789,7 +789,7 @@ namespace Dorvetec.BelteVex
 		SpecificObject = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ProjectViewType : int
 	{
 		None = 0,
@@ -802,7 +802,7 @@ namespace Dorvetec.BelteVex
 		PathDecorators = 7,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum PropertyType : int
 	{
 		Real = 0,
@@ -829,7 +829,7 @@ namespace Dorvetec.BelteVex
 		WorkSchedule = 21,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum PropertyValueListFilterType : int
 	{
 		None = 0,
@@ -943,7 +943,7 @@ namespace Dorvetec.BelteVex
 		FirstAvailableAtLocation = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ReserveEntityRules : int
 	{
 		Distance = 0,
@@ -974,7 +974,7 @@ namespace Dorvetec.BelteVex
 	/// <summary>
 	/// Hidden from the property option lists; zero means None.
 	/// </summary>
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum RoutingType : int
 	{
 		None = 0,
@@ -982,7 +982,7 @@ namespace Dorvetec.BelteVex
 		Job = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum RunFrequency : int
 	{
 		Always = 0,
@@ -990,7 +990,7 @@ namespace Dorvetec.BelteVex
 		ManualImportsOnly = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum ScheduleLength : int
 	{
 		Day = 0,
@@ -1045,7 +1045,7 @@ namespace Dorvetec.BelteVex
 		Specific = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum SeizeReleaseListType : int
 	{
 		StepSpecified = 0,
@@ -1068,14 +1068,14 @@ namespace Dorvetec.BelteVex
 		Random = 5,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum SeizeType : int
 	{
 		SingleUnit = 0,
 		ResourceList = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum SelectDestinationRules : int
 	{
 		Distance = 0,
@@ -1083,14 +1083,14 @@ namespace Dorvetec.BelteVex
 		ReturnValue = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum SelectionCriterion : int
 	{
 		Expression = 0,
 		ReturnValue = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum SelectionGoal : int
 	{
 		SmallestValue = 0,
@@ -1137,7 +1137,7 @@ namespace Dorvetec.BelteVex
 		NoWait = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum StateReferenceType : int
 	{
 		AnyState = 0,
@@ -1241,7 +1241,7 @@ namespace Dorvetec.BelteVex
 		BatchLogic = 3,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum SwitchNumericConditions : int
 	{
 		Equal = 0,
@@ -1250,7 +1250,7 @@ namespace Dorvetec.BelteVex
 		GreaterThan = 3,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum SymbolViewType : int
 	{
 		None = 0,
@@ -1271,7 +1271,7 @@ namespace Dorvetec.BelteVex
 		TimeBetween = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TargetExpressionDataFormat : int
 	{
 		Real = 0,
@@ -1343,7 +1343,7 @@ namespace Dorvetec.BelteVex
 		PreferDesiredDirection = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TransferActions : int
 	{
 		Continue = 0,
@@ -1392,14 +1392,14 @@ namespace Dorvetec.BelteVex
 		WaitUntilTransferred = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TransporterSelectionMethod : int
 	{
 		FirstAvailable = 0,
 		Reserve = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TransporterStopAction : int
 	{
 		ParkAtNode = 0,
@@ -1412,7 +1412,7 @@ namespace Dorvetec.BelteVex
 		FromList = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TransporterWaitingRule : int
 	{
 		ReserveClosest = 0,
@@ -1427,7 +1427,7 @@ namespace Dorvetec.BelteVex
 		RelativeCoordinates = 2,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TravelMethods : int
 	{
 		Direct = 0,
@@ -1447,7 +1447,7 @@ namespace Dorvetec.BelteVex
 		NoWait = 1,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TriggerType : int
 	{
 		Change = 0,
@@ -1463,7 +1463,7 @@ namespace Dorvetec.BelteVex
 		FirstInQueue = 4,
  	}
 
-	[Dorvetec.BelteVex.DontListAsAvailableForProperty]
+	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
 	public enum TripTypeRules : int
 	{
 		DropoffOnly = 0,

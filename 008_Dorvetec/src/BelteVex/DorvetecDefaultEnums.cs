@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Dorvetec.BelteVex
+namespace Dorvetec.DorvetecEnums
 {
 	/// <summary>
 	/// Marker attribute: an enum carrying it is left out of AllEnumTypes, so modelers cannot pick
