@@ -13,6 +13,7 @@ namespace GalteZa
         StationAvailability,
         LinkAvailability,
         NodeAvailability,
-        Custom
+        Custom,
+        Unknown
     }
 }

@@ -57,7 +57,7 @@ namespace BrideLin
     [AttributeUsage(AttributeTargets.Property)]
     public class ExpectedDateTimeKindAttribute : Attribute
     {
-        public ExpectedDateTimeKindAttribute(DateTimeKind dateTimeKind)
+        public ExpectedDateTimeKindAttribute(DateTimeKind dateTimeKind = DateTimeKind.Unspecified)
         {
             DateTimeKind = dateTimeKind;
         }

@@ -411,5 +411,11 @@ public enum PermissionEnum
 	/// IsBootstrapUser and 159 for IsLicensedUser. Inserting a numbered permission before them
 	/// would shift these values.
 	/// </summary>
-	IsLicensedUser //Special internal value to denote user can login because there are licenses available
+	IsLicensedUser, //Special internal value to denote user can login because there are licenses available
+
+	/// <summary>
+	/// Numbered after the two internal markers, so that their values 158 and 159 stay as they are.
+	/// </summary>
+	[PermissionCategory(PermissionCategoryEnum.ResultsAdministration)]
+	PublishExperimentRun = 160,
 }

@@ -1,5 +1,6 @@
 using Dorvetec.DorvetecEnums;
 using GalteZa;
+using ConstraintType = GalteZa.ConstraintType;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -110,6 +111,7 @@ namespace BrideLin.DTO
 		[ExpectedDateTimeKind(DateTimeKind.Unspecified)]
 		// End Times are currently being sent as (near) MaxValue in the rare instance that a constraint doesn't end
 		public DateTime? EndTimeDisplay => (DateTime.MaxValue - EndTime).TotalDays > 1d ? EndTime : (DateTime?)null;
+		DateTime? ILogStartEndTimeRecord<ConstraintRecordDTO>.DisplayableEndTime => EndTimeDisplay;
 
 		// timespan in hours
 		// Computed duration if we have both start and end time

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using GalteZa;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace BrideLin.DTO
 {

@@ -135,6 +135,7 @@ namespace BrideLin.DTO
         /// </summary>
         [Display(Name = "Duration (Hours)")]
         public double? Duration => (DateTime.MaxValue - EndTime).TotalDays <= 1 ? (double?)null : (EndTime - StartTime).TotalHours;
+        DateTime? ILogStartEndTimeRecord<ResourceUsageRecordDTO>.DisplayableEndTime => (DateTime.MaxValue - EndTime).TotalDays <= 1 ? (DateTime?)null : EndTime;
 
         /// <summary>
         /// Hours from the result set start, so it is negative if StartTime comes earlier.

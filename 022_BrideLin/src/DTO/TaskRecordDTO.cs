@@ -9,6 +9,7 @@ using System.Drawing;
 using System.ComponentModel;
 using BrideLin.DTO;
 using System.ComponentModel.DataAnnotations;
+using DataAnnotations = System.ComponentModel.DataAnnotations;
 
 namespace BrideLin.DTO
 {

@@ -146,6 +146,7 @@ namespace BrideLin.DTO
         [Display(Name = "End Time")]
         [ExpectedDateTimeKind(DateTimeKind.Unspecified)]
         public DateTime? EndTimeDisplay => (DateTime.MaxValue - EndTime).TotalDays > 1 ? EndTime : (DateTime?)null;
+        DateTime? ILogStartEndTimeRecord<TransporterUsageRecordDTO>.DisplayableEndTime => EndTimeDisplay;
 
         /// <summary>
         /// Null when the end time is unset; otherwise hours between start and end, e.g. 08:00 to

@@ -1,7 +1,7 @@
 using BrideLin;
 using BrideLin.DTO;
 using GalteZa;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace BrideLin.Queries
 {
