@@ -57,8 +57,8 @@ namespace App.Experimentation
 
 		/// <summary>
 		/// Rebuilds the whole network from hidden-layer sizes. For input size 4 and {8, 3}, the
-		/// layers are 4x8 ReLU, 8x3 ReLU and 3x1 Logistic. An empty array gives a single 4x1
-		/// Logistic layer.
+		/// layers are 4x8 Tanh, 8x3 Tanh and 3x1 Identity, as the trainer trains them. An empty
+		/// array gives a single 4x1 Identity layer.
 		/// </summary>
 		public void BuildLayers(int[] numberHiddenNodes)
 		{
@@ -80,7 +80,7 @@ namespace App.Experimentation
 					throw new ArgumentException("Number hidden nodes is not greater than 0.", nameof(numberHiddenNodes));
 				}
 				ActivationFunctionType activationFunction = (i < cnt - 1 ?
-					ActivationFunctionType.ReLU : ActivationFunctionType.Logistic);
+					ActivationFunctionType.Tanh : ActivationFunctionType.Identity);
 				layersList.Add(new DenseLayer(this, inputSize, outputSize, activationFunction));
 			}
 		}

@@ -1,4 +1,5 @@
-using Dorvetec.Subdermal;
+using System;
+using NeuralNetworkTrainer = Dorvetec.Subdermal.NeuralNetworkTrainer;
 
 namespace App.Support2;
 

@@ -1,5 +1,9 @@
+using System;
 using System.Diagnostics;
+using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using App.Collections;
 
 namespace App.Support2
@@ -100,7 +104,7 @@ namespace App.Support2
     {
       // The trainer is looked for next to the running executable, first in a NeuralNetworkTrainer
       // subfolder and then beside it.
-      string? directory = Path.GetDirectoryName(Environment.ProcessPath)
+      string? directory = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location)
         ?? throw new DirectoryNotFoundException(LocalizedStrings.DorvetecNeuralNetworkTrainerProcessDirectoryNotFound());
       string trainerPath = Path.Combine(directory, "NeuralNetworkTrainer", "DorvetecNeuralNetworkTrainer.exe");
       if (!File.Exists(trainerPath))
@@ -196,7 +200,7 @@ namespace App.Support2
         // The join comes after WaitForExit so every output line is handled before the exit code is
         // checked and the result is read.
         outputThread.Join();
-        registration.Unregister();
+        registration.Dispose();
         if (process.ExitCode != 0)
         {
           throw new Exception(LocalizedStrings.DorvetecNeuralNetworkTrainerTrainingFailed());
@@ -212,8 +216,9 @@ namespace App.Support2
     /// Matches a number or NaN that directly follows an equals sign, with an optional exponent. The
     /// match timeout is 5000 milliseconds.
     /// </summary>
-    [GeneratedRegex(@"(?<=\=)(\d*\.?\d+([eE][-+]?[0-9]+)?|NaN)", RegexOptions.None, 5000)]
-    private static partial Regex ProgressValueRegex();
+    private static readonly Regex progressValueRegex =
+      new(@"(?<=\=)(\d*\.?\d+([eE][-+]?[0-9]+)?|NaN)", RegexOptions.None, TimeSpan.FromMilliseconds(5000));
+    private static Regex ProgressValueRegex() => progressValueRegex;
 
     private static string WriteTrainingInput(int maxEpochs, Dorvetec.Engine.NeuralNetworks.OptimizerType optimizerType,
       float learningRate, float optimizerSetting1, float optimizerSetting2, float optimizerSetting3,
