@@ -377,7 +377,7 @@ internal static class Program
             else
             {
                 // Assume pipe
-                senderReceiver = new NamedPipeMessageTransport(NamedPipeMessageTransport.Side.Responder, pipeName, false);
+                senderReceiver = new NamedPipeMessageTransport(NamedPipeMessageTransport.Side.Server, pipeName, false);
             }
 
             // Every branch above either assigns a transport or returns, so this is a final guard.
