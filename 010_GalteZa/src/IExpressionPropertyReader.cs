@@ -3,7 +3,7 @@ namespace GalteZa
     /// <summary>
     /// Evaluates the expression in the given context; the result type is not fixed.
     /// </summary>
-    public interface IExpressionPropertyReader
+    public interface IExpressionPropertyReader : IPropertyReader
     {
         object GetExpressionValue(IExecutionContext context);
     }

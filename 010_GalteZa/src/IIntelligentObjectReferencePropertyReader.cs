@@ -3,7 +3,7 @@ namespace GalteZa
     /// <summary>
     /// Resolves an intelligent object reference within a context.
     /// </summary>
-    public interface IIntelligentObjectReferencePropertyReader
+    public interface IIntelligentObjectReferencePropertyReader : IPropertyReader
     {
         /// <summary>
         /// Used to get the referenced element object. Element objects are capable of accessing their properties, states, and events.

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of colors.
+    /// </summary>
+    public interface IColorTableColumn : ITableColumn, IColorPropertyDefinition
+    {
+    }
+}

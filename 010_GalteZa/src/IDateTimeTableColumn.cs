@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of dates and times.
+    /// </summary>
+    public interface IDateTimeTableColumn : ITableColumn, IDateTimePropertyDefinition
+    {
+    }
+}

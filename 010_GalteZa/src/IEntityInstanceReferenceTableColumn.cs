@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of entity references.
+    /// </summary>
+    public interface IEntityInstanceReferenceTableColumn : IObjectInstanceReferenceTableColumn, IEntityInstanceReferencePropertyDefinition
+    {
+    }
+}

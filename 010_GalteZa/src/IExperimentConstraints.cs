@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The constraints of an experiment, found by name.
+    /// </summary>
+    public interface IExperimentConstraints : INamedDorvetecCollection<IExperimentConstraint>
+    {
+    }
+}

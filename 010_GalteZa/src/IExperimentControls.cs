@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The controls of an experiment, found by name.
+    /// </summary>
+    public interface IExperimentControls : INamedDorvetecCollection<IExperimentControl>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The entries of a function table.
+    /// </summary>
+    public interface IFunctionTableEntries : IDorvetecCollection<IFunctionTableEntry>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of whole numbers.
+    /// </summary>
+    public interface IIntegerTableColumn : ITableColumn
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Run-time data of a network.
+    /// </summary>
+    public interface INetworkRuntimeData : IElementData
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// An object reference property definition limited to nodes.
+    /// </summary>
+    public interface INodeInstanceReferencePropertyDefinition : IObjectInstanceReferencePropertyDefinition
+    {
+    }
+}

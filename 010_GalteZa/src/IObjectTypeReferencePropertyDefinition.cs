@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A property definition whose value names an object type.
+    /// </summary>
+    public interface IObjectTypeReferencePropertyDefinition : IPropertyDefinition
+    {
+    }
+}

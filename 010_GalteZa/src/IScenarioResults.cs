@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The results of one scenario.
+    /// </summary>
+    public interface IScenarioResults : IDorvetecCollection<IScenarioResult>
+    {
+    }
+}

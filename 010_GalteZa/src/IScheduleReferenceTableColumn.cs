@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of work schedule names.
+    /// </summary>
+    public interface IScheduleReferenceTableColumn : ITableColumn, IScheduleReferencePropertyDefinition
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of selection rule names.
+    /// </summary>
+    public interface ISelectionRuleReferenceTableColumn : ITableColumn, ISelectionRuleReferencePropertyDefinition
+    {
+    }
+}

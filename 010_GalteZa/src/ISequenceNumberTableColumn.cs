@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of sequence numbers.
+    /// </summary>
+    public interface ISequenceNumberTableColumn : ITableColumn, ISequenceNumberPropertyDefinition
+    {
+    }
+}

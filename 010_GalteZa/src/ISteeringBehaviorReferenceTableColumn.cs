@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// A table column of steering behavior names.
+    /// </summary>
+    public interface ISteeringBehaviorReferenceTableColumn : ITableColumn, ISteeringBehaviorReferencePropertyDefinition
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The rows of table state values, in table order.
+    /// </summary>
+    public interface ITableStateValueRows : IDorvetecCollection<ITableStateValueRow>
+    {
+    }
+}

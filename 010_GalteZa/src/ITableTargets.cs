@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The targets of a table.
+    /// </summary>
+    public interface ITableTargets : IDorvetecCollection<ITarget>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// An object reference property definition limited to transporters.
+    /// </summary>
+    public interface ITransporterInstanceReferencePropertyDefinition : IObjectInstanceReferencePropertyDefinition
+    {
+    }
+}

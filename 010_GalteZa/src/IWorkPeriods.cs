@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The work periods of a day pattern, in order.
+    /// </summary>
+    public interface IWorkPeriods : IDorvetecCollection<IWorkPeriod>
+    {
+    }
+}

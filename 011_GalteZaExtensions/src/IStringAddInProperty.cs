@@ -1,0 +1,9 @@
+namespace GalteZa.Extensions
+{
+	/// <summary>
+	/// A text setting.
+	/// </summary>
+	public interface IStringAddInProperty : IAddInProperty
+	{
+	}
+}
