@@ -243,10 +243,10 @@ namespace PlexityHide.GTP
          Grid.RootNodes.Clear();
          if( dataSource == null )
             return;
-         IList list = ListBindingHelper.GetList( dataSource, dataMember ) as IList;
+         IList list = DataBinding.ListOf( dataSource, dataMember );
          if( list == null )
             return;
-         PropertyDescriptorCollection properties = ListBindingHelper.GetListItemProperties( dataSource, dataMember, null );
+         PropertyDescriptorCollection properties = DataBinding.PropertiesOf( list );
          if( GridProperties.AutoCreateColumnsFromDataset && Grid.Columns.Count == 0 )
          {
             foreach( PropertyDescriptor property in properties )

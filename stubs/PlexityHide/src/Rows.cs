@@ -259,10 +259,10 @@ namespace PlexityHide.GTP
 
       internal void Bind( object dataSource )
       {
-         IList list = ListBindingHelper.GetList( dataSource ) as IList;
+         IList list = DataBinding.ListOf( dataSource, null );
          if( list == null )
             return;
-         PropertyDescriptorCollection properties = ListBindingHelper.GetListItemProperties( dataSource );
+         PropertyDescriptorCollection properties = DataBinding.PropertiesOf( list );
          foreach( object listItem in list )
          {
             var item = new TimeItem();
@@ -449,7 +449,7 @@ namespace PlexityHide.GTP
          {
             dataSource = value;
             links.Clear();
-            IList list = value == null ? null : ListBindingHelper.GetList( value ) as IList;
+            IList list = DataBinding.ListOf( value, null );
             if( list != null )
             {
                foreach( object listItem in list )
