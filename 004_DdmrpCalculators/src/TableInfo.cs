@@ -29,6 +29,11 @@ namespace DdmrpCalculators
         /// The Blended calculation.
         /// </summary>
         Blended = 3,
+
+        /// <summary>
+        /// The Manual calculation: another name of None.
+        /// </summary>
+        Manual = None,
     }
 
     /// <summary>
