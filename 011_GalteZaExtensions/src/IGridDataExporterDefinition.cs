@@ -4,7 +4,7 @@ using System.Drawing;
 namespace GalteZa.Extensions
 {
 	/// <summary>
-	/// Defines a grid data exporter.
+	/// Defines a grid data exporter: its name, its settings schema and how exporters are made.
 	/// </summary>
 	public interface IGridDataExporterDefinition
 	{
@@ -12,5 +12,7 @@ namespace GalteZa.Extensions
 		string Description { get; }
 		Image Icon { get; }
 		Guid UniqueID { get; }
+		void DefineSchema(IGridDataSchema schema);
+		IGridDataExporter CreateInstance(IGridDataExporterContext context);
 	}
 }

@@ -9,6 +9,7 @@ namespace GalteZa.Extensions
 	{
 		IGridDataOverallSettings Settings { get; }
 		string TableName { get; }
+		TableImportReason Reason { get; }
 		string ProjectFileName { get; }
 		/// <summary>A cache kept while the project is open.</summary>
 		IAddInDataCache Cache { get; }

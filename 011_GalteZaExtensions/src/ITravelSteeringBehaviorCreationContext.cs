@@ -1,0 +1,9 @@
+namespace GalteZa.Extensions
+{
+	/// <summary>
+	/// The context a travel steering behavior is created in.
+	/// </summary>
+	public interface ITravelSteeringBehaviorCreationContext
+	{
+	}
+}
