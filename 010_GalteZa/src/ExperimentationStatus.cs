@@ -4,6 +4,8 @@ namespace GalteZa
 {
     /// <summary>
     /// Idle is 0 and so is the default value. Exported is obsolete and still takes value 7.
+    /// Cancelled is another name of Canceled; a submitted replication that completed, was cancelled
+    /// or failed with an exception reports Completed, Canceled or Failed.
     /// </summary>
     public enum ExperimentationStatus
     {
@@ -17,6 +19,10 @@ namespace GalteZa
 
         // Obsolete status retained for user source compatibility.
         [Obsolete]
-        Exported
+        Exported,
+        Cancelled = Canceled,
+        SubmittedReplicationComplete = Completed,
+        SubmittedReplicationCancelled = Canceled,
+        SubmittedReplicationException = Failed
     }
 }
