@@ -1,0 +1,12 @@
+// Stand-in for the reporting library's global settings (DevExpress.XtraReports.Configuration.Settings):
+// the switch that allows loading report layouts saved as code (CodeDOM), refused unless set.
+namespace DevExpress.XtraReports.Configuration
+{
+    public class Settings
+    {
+        public static Settings Default { get; } = new Settings();
+
+        /// <summary>Off by default: a CodeDOM layout is refused until a caller turns this on.</summary>
+        public bool AllowCodeDomLayoutDeserialization { get; set; }
+    }
+}
