@@ -1,0 +1,37 @@
+// Stand-in for the chart library's chart and axis titles (DevExpress.XtraCharts.ChartTitle, AxisTitle).
+using System.Collections.ObjectModel;
+using DevExpress.Utils;
+
+namespace DevExpress.XtraCharts
+{
+    public class TitleBase
+    {
+        public string Text { get; set; } = string.Empty;
+
+        public DefaultBoolean Visibility { get; set; } = DefaultBoolean.Default;
+
+        internal bool Shown(bool byDefault) => Visibility == DefaultBoolean.True || (Visibility == DefaultBoolean.Default && byDefault);
+    }
+
+    public class ChartTitle : TitleBase
+    {
+        public ChartTitleDockStyle Dock { get; set; } = ChartTitleDockStyle.Top;
+
+        public DefaultBoolean EnableAntialiasing { get; set; } = DefaultBoolean.Default;
+
+        public int TitleID { get; set; }
+    }
+
+    public class AxisTitle : TitleBase
+    {
+    }
+
+    public class ChartTitleCollection : Collection<ChartTitle>
+    {
+        public void AddRange(ChartTitle[] titles)
+        {
+            foreach (ChartTitle title in titles)
+                Add(title);
+        }
+    }
+}
