@@ -1,0 +1,69 @@
+// Stand-in for the dashboard controls' events (DevExpress.DashboardWin): an item's control made or refreshed, and the
+// designer's dashboard being created, opened, loaded, saved or closed.
+using System;
+using DevExpress.DashboardCommon;
+using DevExpress.XtraCharts;
+
+namespace DevExpress.DashboardWin
+{
+    public class DashboardItemControlEventArgs : EventArgs
+    {
+        public DashboardItemControlEventArgs(string dashboardItemName, System.Windows.Forms.Control control)
+        {
+            DashboardItemName = dashboardItemName;
+            ChartControl = control as ChartControl;
+        }
+
+        public string DashboardItemName { get; }
+
+        /// <summary>The item's chart, for a chart item; else null.</summary>
+        public ChartControl ChartControl { get; }
+    }
+
+    public class DashboardCreatingEventArgs : EventArgs
+    {
+        public bool Handled { get; set; }
+    }
+
+    public class DashboardOpeningEventArgs : EventArgs
+    {
+        public bool Handled { get; set; }
+    }
+
+    public class DashboardLoadedEventArgs : EventArgs
+    {
+        public DashboardLoadedEventArgs(Dashboard dashboard)
+        {
+            Dashboard = dashboard;
+        }
+
+        public Dashboard Dashboard { get; }
+    }
+
+    public class DashboardClosingEventArgs : EventArgs
+    {
+        public DashboardClosingEventArgs(Dashboard dashboard, bool isDashboardModified)
+        {
+            Dashboard = dashboard;
+            IsDashboardModified = isDashboardModified;
+        }
+
+        public Dashboard Dashboard { get; }
+
+        public bool IsDashboardModified { get; set; }
+    }
+
+    public class DashboardSavingEventArgs : EventArgs
+    {
+        public DashboardSavingEventArgs(Dashboard dashboard)
+        {
+            Dashboard = dashboard;
+        }
+
+        public Dashboard Dashboard { get; }
+
+        public bool Saved { get; set; }
+
+        public bool Handled { get; set; }
+    }
+}
