@@ -188,6 +188,8 @@ namespace DevExpress.XtraBars.Ribbon
             OnChanged();
         }
 
+        public void Invalidate() => OnChanged();
+
         public GalleryItem GetItemByCaption(string caption) => Groups.SelectMany(group => group.Items).FirstOrDefault(item => item.Caption == caption);
 
         public GalleryItem GetItemByValue(object value) => Groups.SelectMany(group => group.Items).FirstOrDefault(item => Equals(item.Value, value));

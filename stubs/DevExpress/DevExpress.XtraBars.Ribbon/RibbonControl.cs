@@ -59,6 +59,38 @@ namespace DevExpress.XtraBars.Ribbon
         public RibbonControl Ribbon { get; }
         public bool ShowScreenTipsInMenus { get; set; }
 
+        /// <summary>The editor of a bar edit item that has the focus, if any.</summary>
+        public DevExpress.XtraEditors.BaseEdit ActiveEditor => FindFocused(Ribbon) as DevExpress.XtraEditors.BaseEdit;
+
+        public BarItemLink ActiveEditItemLink
+        {
+            get
+            {
+                var editor = ActiveEditor;
+                if (editor == null)
+                    return null;
+                foreach (var item in Ribbon.Items)
+                    if (item is BarEditItem edit && edit.Links.Count > 0 && edit.Edit == editor.Properties.Tag)
+                        return edit.Links[0];
+                return null;
+            }
+        }
+
+        private static Control FindFocused(Control control)
+        {
+            if (control == null)
+                return null;
+            foreach (Control child in control.Controls)
+            {
+                if (child is DevExpress.XtraEditors.BaseEdit && child.ContainsFocus)
+                    return child;
+                var found = FindFocused(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
         public event ItemClickEventHandler ItemPress;
         public event ShortcutItemClickEventHandler ShortcutItemClick;
     }
@@ -95,6 +127,7 @@ namespace DevExpress.XtraBars.Ribbon
         public bool InItem => Item != null;
         public bool InPageCategory => PageCategory != null;
         public RibbonHitTest HitTest { get; internal set; }
+        public Point HitPoint { get; internal set; }
     }
 
     public enum RibbonHitTest { None, PageHeader, PageGroup, Item, PageHeaderCategory, Panel }
@@ -295,7 +328,7 @@ namespace DevExpress.XtraBars.Ribbon
 
         public RibbonHitInfo CalcHitInfo(Point point)
         {
-            var hit = new RibbonHitInfo();
+            var hit = new RibbonHitInfo { HitPoint = point };
             for (int i = 0; i < tabs.TabCount; i++)
             {
                 if (tabs.GetTabRect(i).Contains(tabs.PointToClient(PointToScreen(point))))

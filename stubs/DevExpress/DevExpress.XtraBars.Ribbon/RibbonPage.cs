@@ -82,6 +82,7 @@ namespace DevExpress.XtraBars.Ribbon
         public object Tag { get; set; }
         public RibbonPageGroupItemLinkCollection ItemLinks { get; }
         public bool ShowCaptionButton { get; set; } = true;
+        public DevExpress.Utils.DefaultBoolean CaptionButtonVisible { get; set; }
         public bool AllowTextClipping { get; set; } = true;
         public bool AllowMinimize { get; set; } = true;
         public RibbonPageGroupState State { get; set; }

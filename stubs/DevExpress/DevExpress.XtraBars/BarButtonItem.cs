@@ -148,8 +148,7 @@ namespace DevExpress.XtraBars
 
     public class BarStaticItem : BarItem
     {
-        public bool AutoSize { get; set; } = true;
-        public BarStaticItemSize AutoSizeMode { get; set; }
+        public BarStaticItemSize AutoSize { get; set; } = BarStaticItemSize.Content;
         public StringAlignment TextAlignment { get; set; }
         public bool ShowImageInToolbar { get; set; } = true;
         public int LeftIndent { get; set; }

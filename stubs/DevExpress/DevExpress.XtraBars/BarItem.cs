@@ -86,6 +86,9 @@ namespace DevExpress.XtraBars
         public object Tag { get; set; }
         public string Hint { get; set; } = string.Empty;
         public string Description { get; set; } = string.Empty;
+        public int DescriptionMaxWidth { get; set; }
+        public Guid CategoryGuid { get; set; }
+        public bool CloseSubMenuOnClick { get; set; } = true;
         public SuperToolTip SuperTip { get; set; }
         public BarShortcut ItemShortcut { get; set; } = BarShortcut.Empty;
         public bool ShowItemShortcut { get; set; } = true;

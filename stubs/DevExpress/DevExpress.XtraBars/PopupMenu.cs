@@ -103,6 +103,7 @@ namespace DevExpress.XtraBars
 
         public event EventHandler Popup;
         public event EventHandler CloseUp;
+        public event CancelEventHandler BeforePopup;
 
         public BarManager Manager { get; set; }
         public Ribbon.RibbonControl Ribbon { get; set; }
@@ -113,6 +114,10 @@ namespace DevExpress.XtraBars
 
         public void ShowPopup(Point screenPoint)
         {
+            var cancel = new CancelEventArgs();
+            BeforePopup?.Invoke(this, cancel);
+            if (cancel.Cancel)
+                return;
             HidePopup();
             Visible = true;
             dropDown = new ToolStripDropDown { Padding = Padding.Empty, AutoClose = CloseOnOuterMouseClick };

@@ -19,7 +19,6 @@ namespace DevExpress.XtraEditors.Controls
 
     public enum CheckStyles { Standard, Radio, UserDefined, Style1, Style2 }
 
-    public enum ImageLocation { Default, MiddleCenter, MiddleLeft, MiddleRight, TopCenter, TopLeft, TopRight, BottomCenter, BottomLeft, BottomRight }
 
     public class EditorButton
     {
@@ -35,7 +34,7 @@ namespace DevExpress.XtraEditors.Controls
             Caption = caption;
         }
 
-        public EditorButton(ButtonPredefines kind, string caption, int width, bool enabled, bool visible, bool isLeft, ImageLocation imageLocation, Image image) : this(kind, caption)
+        public EditorButton(ButtonPredefines kind, string caption, int width, bool enabled, bool visible, bool isLeft, DevExpress.XtraEditors.ImageLocation imageLocation, Image image) : this(kind, caption)
         {
             Width = width;
             Enabled = enabled;
@@ -53,6 +52,10 @@ namespace DevExpress.XtraEditors.Controls
             Image = imageOptions?.Image;
             SuperTip = superTip;
         }
+
+        public event EventHandler Click;
+
+        internal void RaiseClick(object sender) => Click?.Invoke(sender, EventArgs.Empty);
 
         public ButtonPredefines Kind { get; set; }
         public string Caption { get; set; } = string.Empty;
@@ -98,8 +101,9 @@ namespace DevExpress.XtraEditors.Controls
     public class EditorButtonImageOptions
     {
         public Image Image { get; set; }
-        public ImageLocation Location { get; set; }
+        public DevExpress.XtraEditors.ImageLocation Location { get; set; }
         public Utils.Svg.SvgImage SvgImage { get; set; }
+        public ImageAlignToText ImageToTextAlignment { get; set; }
     }
 
     public class EditorButtonCollection : Collection<EditorButton>
@@ -208,6 +212,13 @@ namespace DevExpress.XtraEditors.Controls
     {
         public event EventHandler CollectionChanged;
 
+        /// <summary>Adds one item per value of an enum type, described by its name.</summary>
+        public void AddEnum(Type enumType)
+        {
+            foreach (var value in Enum.GetValues(enumType))
+                Add(this is ImageComboBoxItemCollection ? new ImageComboBoxItem(value.ToString(), value) : value);
+        }
+
         public void AddRange(object[] items)
         {
             foreach (var item in items)
@@ -269,6 +280,12 @@ namespace DevExpress.XtraEditors.Controls
 
     public class ImageComboBoxItemCollection : ComboBoxItemCollection
     {
+        public new ImageComboBoxItem this[int index]
+        {
+            get => (ImageComboBoxItem)base[index];
+            set => base[index] = value;
+        }
+
         public void Add(string description, object value, int imageIndex) => Add(new ImageComboBoxItem(description, value, imageIndex));
 
         public ImageComboBoxItem GetItem(object value)
@@ -330,5 +347,35 @@ namespace DevExpress.XtraEditors.Controls
         public string Description { get; set; }
         public bool Enabled { get; set; } = true;
         public object Tag { get; set; }
+    }
+}
+
+namespace DevExpress.XtraEditors.Controls
+{
+    public enum CheckBoxStyle { Default, Custom, SvgCheckBox1, SvgToggle1, SvgStar1, SvgHeart1, SvgThumb1, SvgLock1, SvgFlag1, SvgRadio1, SvgRadio2 }
+
+    public class OpenLinkEventArgs : EventArgs
+    {
+        public OpenLinkEventArgs(object editValue)
+        {
+            EditValue = editValue;
+        }
+
+        public object EditValue { get; set; }
+        public bool Handled { get; set; }
+    }
+
+    public delegate void OpenLinkEventHandler(object sender, OpenLinkEventArgs e);
+
+    public class BaseContainerValidateEditorEventArgs : CancelEventArgs
+    {
+        public BaseContainerValidateEditorEventArgs(object value)
+        {
+            Value = value;
+        }
+
+        public object Value { get; set; }
+        public bool Valid { get => !Cancel; set => Cancel = !value; }
+        public string ErrorText { get; set; }
     }
 }

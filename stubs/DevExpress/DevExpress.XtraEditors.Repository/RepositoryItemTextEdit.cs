@@ -19,7 +19,8 @@ namespace DevExpress.XtraEditors.Repository
         public string NullValuePrompt { get; set; } = string.Empty;
         public bool NullValuePromptShowForEmptyValue { get; set; }
         public bool ShowNullValuePromptWhenFocused { get; set; }
-        public bool AllowNullInput { get; set; } = true;
+        public DevExpress.Utils.DefaultBoolean AllowNullInput { get; set; }
+        public ContextImageOptions ContextImageOptions { get; } = new ContextImageOptions();
         public bool HideSelection { get; set; } = true;
         public HorizontalAlignment TextAlignment { get; set; }
         public ContextMenuStrip ContextMenuStrip { get; set; }
@@ -42,6 +43,7 @@ namespace DevExpress.XtraEditors.Repository
 
         public EditorButtonCollection Buttons { get; } = new EditorButtonCollection();
         public TextEditStyles TextEditStyle { get; set; }
+        public DevExpress.Utils.DefaultBoolean UseAdvancedMode { get; set; }
         public BorderStyles ButtonsStyle { get; set; }
 
         internal void RaiseButtonClick(object sender, EditorButton button)
@@ -185,6 +187,8 @@ namespace DevExpress.XtraEditors.Repository
 
         public bool TimeEditStyle { get; set; }
 
+        public string EditMask { get => Mask.EditMask; set => Mask.EditMask = value; }
+
         public override BaseEdit CreateEditor() => new TimeEdit();
     }
 
@@ -198,6 +202,12 @@ namespace DevExpress.XtraEditors.Repository
         public bool IsFloatValue { get; set; } = true;
         public SpinStyles SpinStyle { get; set; }
         public bool AllowMouseWheelSpin { get; set; } = true;
+
+        public event EventHandler ValueChanged
+        {
+            add => EditValueChanged += value;
+            remove => EditValueChanged -= value;
+        }
 
         public override BaseEdit CreateEditor() => new SpinEdit();
 

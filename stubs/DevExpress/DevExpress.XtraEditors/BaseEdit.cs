@@ -34,6 +34,8 @@ namespace DevExpress.XtraEditors
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public bool IgnoreChildren => false;
         public bool IsModified { get; set; }
+        public IStyleController StyleController { get; set; }
+        public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public string ErrorText { get; set; } = string.Empty;
         public ToolTipController ToolTipController { get; set; }
         public SuperToolTip SuperTip { get; set; }

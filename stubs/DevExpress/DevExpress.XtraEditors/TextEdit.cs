@@ -23,6 +23,9 @@ namespace DevExpress.XtraEditors
 
         internal TextBox TextBox => InnerControl as TextBox;
 
+        /// <summary>The text box in which the user types.</summary>
+        public TextBox MaskBox => TextBox;
+
         protected virtual TextBox CreateTextBox()
         {
             var textBox = new TextBox { BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle };
@@ -93,7 +96,11 @@ namespace DevExpress.XtraEditors
 
         public void PerformClick(EditorButton button) => OnButtonClick(button);
 
-        protected virtual void OnButtonClick(EditorButton button) => Properties.RaiseButtonClick(this, button);
+        protected virtual void OnButtonClick(EditorButton button)
+        {
+            button.RaiseClick(this);
+            Properties.RaiseButtonClick(this, button);
+        }
 
         protected void RebuildButtons()
         {

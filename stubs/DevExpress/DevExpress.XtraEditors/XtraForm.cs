@@ -62,8 +62,8 @@ namespace DevExpress.XtraEditors
     {
         public static Font DefaultFont { get; set; }
         public static Font DefaultMenuFont { get; set; }
-        public static DefaultBoolean AllowDpiScale { get; set; }
-        public static bool AllowAutoScale { get; set; }
+        public static bool AllowDpiScale { get; set; }
+        public static DefaultBoolean AllowAutoScale { get; set; }
         public static DefaultBoolean AllowRoundedWindowCorners { get; set; }
         public static DefaultBoolean AllowDefaultSvgImages { get; set; }
         public static TouchUIMode TouchUIMode { get; set; }
