@@ -93,6 +93,18 @@ namespace DevExpress.XtraBars.Docking
         public string TabText { get; set; }
         public int Index => Parent?.Controls.GetChildIndex(this) ?? -1;
 
+        /// <summary>The focused control inside this panel, as its form sees it.</summary>
+        public Control ActiveControl
+        {
+            get => FindForm()?.ActiveControl is Control active && Contains(active) ? active : null;
+            set
+            {
+                var form = FindForm();
+                if (form != null && (value == null ? form.ActiveControl != null && Contains(form.ActiveControl) : Contains(value)))
+                    form.ActiveControl = value;
+            }
+        }
+
         public override string Text
         {
             get => captionBar.Text;

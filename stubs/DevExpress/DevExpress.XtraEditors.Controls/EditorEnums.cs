@@ -352,7 +352,7 @@ namespace DevExpress.XtraEditors.Controls
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum CheckBoxStyle { Default, Custom, SvgCheckBox1, SvgToggle1, SvgStar1, SvgHeart1, SvgThumb1, SvgLock1, SvgFlag1, SvgRadio1, SvgRadio2 }
+    public enum CheckBoxStyle { Default, Custom, SvgCheckBox1, SvgCheckBox2, SvgToggle1, SvgStar1, SvgHeart1, SvgThumb1, SvgLock1, SvgFlag1, SvgRadio1, SvgRadio2 }
 
     public class OpenLinkEventArgs : EventArgs
     {

@@ -22,6 +22,8 @@ namespace DevExpress.XtraEditors.Repository
         public DevExpress.Utils.HorzAlignment GlyphAlignment { get; set; }
         public StyleIndeterminate NullStyle { get; set; }
         public int RadioGroupIndex { get; set; } = -1;
+        public bool AutoWidth { get; set; }
+        public CheckBoxOptions CheckBoxOptions { get; } = new CheckBoxOptions();
 
         internal void RaiseCheckedChanged(object sender)
         {
@@ -32,6 +34,14 @@ namespace DevExpress.XtraEditors.Repository
         public override BaseEdit CreateEditor() => new CheckEdit();
 
         public override string GetDisplayText(DevExpress.Utils.FormatInfo format, object editValue) => Equals(editValue, ValueChecked) ? "Checked" : "Unchecked";
+    }
+
+    public class CheckBoxOptions
+    {
+        public CheckBoxStyle Style { get; set; }
+        public Color SvgColorChecked { get; set; }
+        public Color SvgColorUnchecked { get; set; }
+        public Color SvgColorGrayed { get; set; }
     }
 
     public enum StyleIndeterminate { Inactive, Unchecked, Checked }
@@ -134,6 +144,7 @@ namespace DevExpress.XtraEditors.Repository
         public int TickFrequency { get; set; } = 1;
         public System.Windows.Forms.TickStyle TickStyle { get; set; }
         public bool ShowValueToolTip { get; set; }
+        public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public System.Windows.Forms.Orientation Orientation { get; set; }
 
         public override BaseEdit CreateEditor() => new TrackBarControl();
@@ -141,6 +152,10 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemRangeTrackBar : RepositoryItemTrackBar
     {
+        public event TrackBarValueToolTipEventHandler BeforeShowValueToolTip;
+
+        internal void RaiseBeforeShowValueToolTip(object sender, TrackBarValueToolTipEventArgs args) => BeforeShowValueToolTip?.Invoke(sender, args);
+
         public override BaseEdit CreateEditor() => new RangeTrackBarControl();
     }
 
@@ -164,6 +179,10 @@ namespace DevExpress.XtraEditors.Repository
         public int DropDownRows { get; set; } = 7;
         public bool AllowMultiSelect { get; set; }
         public EditValueTypeCollection EditValueType { get; set; }
+        public bool IncrementalSearch { get; set; }
+
+        /// <summary>The values of the checked items, joined by the separator.</summary>
+        public object GetCheckedItems() => string.Join(SeparatorChar + " ", Items.GetCheckedValues());
 
         public override BaseEdit CreateEditor() => new CheckedComboBoxEdit();
     }
@@ -186,6 +205,17 @@ namespace DevExpress.XtraEditors.Repository
         {
             foreach (var item in items)
                 Add(item);
+        }
+
+        /// <summary>Removes the item of this value.</summary>
+        public void Remove(object value)
+        {
+            foreach (var item in this)
+                if (ReferenceEquals(item, value) || Equals(item.Value, value))
+                {
+                    base.Remove(item);
+                    return;
+                }
         }
 
         private CheckedListBoxItem AddItem(CheckedListBoxItem item)

@@ -282,13 +282,26 @@ namespace DevExpress.XtraEditors
         {
             panel.Controls.Add(high);
             panel.Controls.Add(low);
-            low.ValueChanged += (sender, e) => OnUserEdit(new TrackBarRange(Math.Min(low.Value, high.Value), Math.Max(low.Value, high.Value)));
-            high.ValueChanged += (sender, e) => OnUserEdit(new TrackBarRange(Math.Min(low.Value, high.Value), Math.Max(low.Value, high.Value)));
+            low.ValueChanged += (sender, e) => OnThumbMoved(low);
+            high.ValueChanged += (sender, e) => OnThumbMoved(high);
             InnerControl = panel;
             Height = 90;
         }
 
         public new RepositoryItemRangeTrackBar Properties => (RepositoryItemRangeTrackBar)base.Properties;
+
+        private readonly ToolTip valueToolTip = new ToolTip();
+
+        /// <summary>Takes the new range and shows its tooltip (the text can be set by BeforeShowValueToolTip).</summary>
+        private void OnThumbMoved(TrackBar bar)
+        {
+            OnUserEdit(new TrackBarRange(Math.Min(low.Value, high.Value), Math.Max(low.Value, high.Value)));
+            if (!Properties.ShowValueToolTip)
+                return;
+            var args = new TrackBarValueToolTipEventArgs(new ToolTipControllerShowEventArgs { ToolTip = Value.ToString() });
+            Properties.RaiseBeforeShowValueToolTip(this, args);
+            valueToolTip.Show(args.ShowArgs.ToolTip ?? string.Empty, bar, 0, -20, 1500);
+        }
 
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemRangeTrackBar();
 

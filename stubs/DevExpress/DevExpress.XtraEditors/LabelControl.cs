@@ -27,6 +27,12 @@ namespace DevExpress.XtraEditors
         public LabelControlAppearanceObject Appearance { get; } = new LabelControlAppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public bool AllowHtmlString { get; set; }
+
+        public new BorderStyles BorderStyle
+        {
+            get => base.BorderStyle == System.Windows.Forms.BorderStyle.None ? BorderStyles.NoBorder : BorderStyles.Simple;
+            set => base.BorderStyle = value == BorderStyles.NoBorder || value == BorderStyles.Default ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle;
+        }
         public LabelLineOrientation LineOrientation { get; set; }
         public bool LineVisible { get; set; }
         public LabelLineStyle LineStyle { get; set; }
@@ -151,6 +157,18 @@ namespace DevExpress.XtraEditors
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public ButtonImageOptionsHolder ImageOptions { get; } = new ButtonImageOptionsHolder();
         public BorderStyles ButtonStyle { get; set; }
+
+        public BorderStyles BorderStyle
+        {
+            get => ButtonStyle;
+            set
+            {
+                ButtonStyle = value;
+                FlatStyle = value == BorderStyles.NoBorder ? FlatStyle.Flat : FlatStyle.Standard;
+                if (value == BorderStyles.NoBorder)
+                    FlatAppearance.BorderSize = 0;
+            }
+        }
         public IStyleController StyleController { get; set; }
         public SuperToolTip SuperTip { get; set; }
         public ToolTipController ToolTipController { get; set; }
@@ -303,6 +321,12 @@ namespace DevExpress.XtraEditors
 
     public class SplitGroupPanel : Panel
     {
+        public new BorderStyles BorderStyle
+        {
+            get => base.BorderStyle == System.Windows.Forms.BorderStyle.None ? BorderStyles.NoBorder : BorderStyles.Simple;
+            set => base.BorderStyle = value == BorderStyles.NoBorder || value == BorderStyles.Default ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle;
+        }
+
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public bool ShowCaption { get; set; }
         public string Caption { get; set; }
