@@ -10,6 +10,8 @@ namespace DevExpress.XtraCharts
 
         public DefaultBoolean Visibility { get; set; } = DefaultBoolean.Default;
 
+        public int TitleID { get; set; }
+
         internal bool Shown(bool byDefault) => Visibility == DefaultBoolean.True || (Visibility == DefaultBoolean.Default && byDefault);
     }
 
@@ -18,8 +20,6 @@ namespace DevExpress.XtraCharts
         public ChartTitleDockStyle Dock { get; set; } = ChartTitleDockStyle.Top;
 
         public DefaultBoolean EnableAntialiasing { get; set; } = DefaultBoolean.Default;
-
-        public int TitleID { get; set; }
     }
 
     public class AxisTitle : TitleBase

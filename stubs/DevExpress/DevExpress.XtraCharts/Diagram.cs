@@ -26,6 +26,9 @@ namespace DevExpress.XtraCharts
         public XYDiagramPane DefaultPane { get; } = new XYDiagramPane();
 
         public SecondaryAxisYCollection SecondaryAxesY { get; } = new SecondaryAxisYCollection();
+
+        /// <summary>Whether the value axis follows only the arguments in view (the stand-in always scales to all data).</summary>
+        public DevExpress.Utils.DefaultBoolean DependentAxesYRange { get; set; } = DevExpress.Utils.DefaultBoolean.Default;
     }
 
     public class XYDiagram : XYDiagram2D

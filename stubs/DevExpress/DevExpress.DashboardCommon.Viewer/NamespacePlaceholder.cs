@@ -1,0 +1,8 @@
+// Stand-in for the namespace DevExpress.DashboardCommon.Viewer, which the dashboard designer form imports while no App code uses a type
+// of it yet; a namespace of a referenced library is only seen when it holds a type, so this empty one holds it.
+namespace DevExpress.DashboardCommon.Viewer
+{
+    public static class NamespacePlaceholder
+    {
+    }
+}
