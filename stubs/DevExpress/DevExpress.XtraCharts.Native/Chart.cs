@@ -211,6 +211,15 @@ namespace DevExpress.XtraCharts.Native
             }
             double xMin = qualitative ? -0.5 : Range.ToNumber(axisX.WholeRange.MinValue);
             double xMax = qualitative ? categories.Count - 0.5 : Range.ToNumber(axisX.WholeRange.MaxValue);
+            int arguments = Math.Max(1, all.Select(p => p.ArgumentValue).Distinct().Count());
+            bool hasBars = Series.Any(s => s.View is BarSeriesView);
+            if (!qualitative && hasBars && axisX.WholeRange.Auto && axisX.WholeRange.AutoSideMargins)
+            {
+                // Half a step beyond the first and last argument, so their bars are whole.
+                double pad = arguments > 1 ? (xMax - xMin) / (arguments - 1) / 2 : 0.5;
+                xMin -= pad;
+                xMax += pad;
+            }
             double yMin = Range.ToNumber(axisY.WholeRange.MinValue);
             double yMax = Range.ToNumber(axisY.WholeRange.MaxValue);
             if (xMax <= xMin)
@@ -241,17 +250,27 @@ namespace DevExpress.XtraCharts.Native
                 graphics.DrawString(text, font, Brushes.Black, plot.Left - size.Width - 2, y - size.Height / 2);
             }
             int xTicks = qualitative ? categories.Count : ticks;
+            bool dates = all.Any(p => p.ArgumentValue is DateTime) || axisX.WholeRange.MinValue is DateTime;
+            string dateFormat = xMax - xMin < 1 ? "t" : "d";
+            float lastRight = float.MinValue;
             for (int tick = 0; tick <= xTicks; tick++)
             {
                 if (qualitative && tick == categories.Count)
                     break;
                 object argument = qualitative ? categories[tick]
-                    : axisX.WholeRange.MinValue is DateTime ? (object)DateTime.FromOADate(xMin + (xMax - xMin) * tick / ticks)
+                    : dates ? (object)DateTime.FromOADate(xMin + (xMax - xMin) * tick / ticks)
                     : xMin + (xMax - xMin) * tick / ticks;
                 float x = X(argument);
-                string text = AxisLabel(axisX, Convert.ToString(argument, CultureInfo.CurrentCulture), argument);
+                string plain = argument is DateTime time ? time.ToString(dateFormat, CultureInfo.CurrentCulture)
+                    : argument is double number ? number.ToString("g4", CultureInfo.CurrentCulture)
+                    : Convert.ToString(argument, CultureInfo.CurrentCulture);
+                string text = AxisLabel(axisX, plain, argument);
                 SizeF size = graphics.MeasureString(text, font);
+                // A label that would overlap the one before it is left out.
+                if (x - size.Width / 2 < lastRight)
+                    continue;
                 graphics.DrawString(text, font, Brushes.Black, x - size.Width / 2, plot.Bottom + 2);
+                lastRight = x + size.Width / 2 + 4;
             }
             if (axisX.Title.Shown(false) && !string.IsNullOrEmpty(axisX.Title.Text))
                 graphics.DrawString(axisX.Title.Text, font, Brushes.Black, new RectangleF(plot.Left, plot.Bottom + font.Height + 6, plot.Width, font.Height + 2), new StringFormat { Alignment = StringAlignment.Center });
@@ -268,7 +287,7 @@ namespace DevExpress.XtraCharts.Native
             Region clip = graphics.Clip;
             graphics.SetClip(plot);
             List<Series> bars = Series.Where(s => s.View is BarSeriesView).ToList();
-            float slot = qualitative ? plot.Width / (float)Math.Max(1, categories.Count) : plot.Width / (float)Math.Max(1, all.Count);
+            float slot = plot.Width / (float)arguments;
             foreach (Series series in Series)
             {
                 List<SeriesPoint> points = shown[series];

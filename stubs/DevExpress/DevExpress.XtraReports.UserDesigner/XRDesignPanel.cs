@@ -57,8 +57,9 @@ namespace DevExpress.XtraReports.UserDesigner
             return visibility.TryGetValue(command, out CommandVisibility value) ? value : CommandVisibility.All;
         }
 
-        /// <summary>Runs a command: the latest added handler that takes it, else the designer's own handling
-        /// (a new empty report; the other commands have nothing more to do in the stand-in).</summary>
+        /// <summary>Runs a command: the latest added handler that takes it, else the designer's own handling (a new
+        /// empty report; saving writes the layout to the storage folder as &lt;report name&gt;.repx; the other commands
+        /// have nothing more to do in the stand-in).</summary>
         public void ExecCommand(ReportCommand command, params object[] args)
         {
             foreach (ICommandHandler handler in handlers.ToList())
@@ -72,6 +73,19 @@ namespace DevExpress.XtraReports.UserDesigner
             }
             if (command == ReportCommand.NewReport)
                 Open(new XtraReport { Name = "Report" });
+            else if ((command == ReportCommand.SaveFile || command == ReportCommand.SaveFileAs || command == ReportCommand.SaveAll) && Report != null)
+                SaveToStorage();
+        }
+
+        private void SaveToStorage()
+        {
+            string folder = Configuration.Settings.Default.StorageOptions.RootDirectory;
+            if (string.IsNullOrEmpty(folder))
+                return;
+            Directory.CreateDirectory(folder);
+            using (var stream = new FileStream(Path.Combine(folder, (string.IsNullOrEmpty(Report.Name) ? "Report" : Report.Name) + ".repx"), FileMode.Create, FileAccess.Write))
+                Report.SaveLayoutToXml(stream);
+            ReportState = ReportState.Saved;
         }
 
         /// <summary>Marks the open report changed (an edit in the designer).</summary>
