@@ -69,6 +69,31 @@ namespace DevExpress.Utils
             OnChanged();
         }
 
+        public void DrawString(GraphicsCache cache, string text, Rectangle bounds)
+        {
+            using (var brush = new SolidBrush(GetForeColor()))
+            using (var format = TextOptions.GetStringFormat())
+                cache.Graphics.DrawString(text ?? string.Empty, GetFont(), brush, bounds, format);
+        }
+
+        public void DrawString(GraphicsCache cache, string text, Rectangle bounds, Brush brush)
+        {
+            using (var format = TextOptions.GetStringFormat())
+                cache.Graphics.DrawString(text ?? string.Empty, GetFont(), brush, bounds, format);
+        }
+
+        public void DrawBackground(GraphicsCache cache, Rectangle bounds)
+        {
+            using (var brush = new SolidBrush(backColor.IsEmpty ? SystemColors.Window : backColor))
+                cache.Graphics.FillRectangle(brush, bounds);
+        }
+
+        public SizeF CalcTextSize(Graphics graphics, string text, int width)
+        {
+            using (var format = TextOptions.GetStringFormat())
+                return graphics.MeasureString(text ?? string.Empty, GetFont(), width, format);
+        }
+
         protected virtual void OnChanged() => Changed?.Invoke(this, EventArgs.Empty);
     }
 
