@@ -1,6 +1,6 @@
 // Stand-in for the dashboard controls' engine (what DashboardViewer and DashboardDesigner share): asks the host for each
 // data source's rows, lays the items out one per box, a chart for chart and range filter items (first field as
-// argument, second as value, else a count per argument) and a table for the others, and gives each item's data.
+// argument, second as value, else a count per argument) and a grid of the rows for the others, and gives each item's data.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -131,9 +131,7 @@ namespace DevExpress.DashboardWin
                 chart.Series.Add(series);
                 return chart;
             }
-            var grid = new DataGridView { ReadOnly = true, AllowUserToAddRows = false, AutoGenerateColumns = true };
-            grid.DataSource = rows;
-            return grid;
+            return new DevExpress.XtraGrid.GridControl { DataSource = rows };
         }
 
         private static IEnumerable<object> Rows(DataDashboardItem item)

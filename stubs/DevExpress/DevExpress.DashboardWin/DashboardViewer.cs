@@ -102,9 +102,9 @@ namespace DevExpress.DashboardWin
                 {
                     writer.WriteLine();
                     writer.WriteLine(item.Name);
-                    if (viewer.GetUnderlyingControl(item.ComponentName) is DataGridView grid)
-                        foreach (DataGridViewRow row in grid.Rows)
-                            writer.WriteLine(string.Join("\t", row.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value))));
+                    if (viewer.GetUnderlyingControl(item.ComponentName) is DevExpress.XtraGrid.GridControl grid && grid.DataSource is System.Collections.IEnumerable rows)
+                        foreach (object row in rows)
+                            writer.WriteLine(string.Join("\t", TypeDescriptor.GetProperties(row).Cast<PropertyDescriptor>().Select(p => Convert.ToString(p.GetValue(row)))));
                 }
                 writer.Flush();
             }

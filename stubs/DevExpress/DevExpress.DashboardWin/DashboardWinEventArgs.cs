@@ -12,12 +12,16 @@ namespace DevExpress.DashboardWin
         {
             DashboardItemName = dashboardItemName;
             ChartControl = control as ChartControl;
+            GridControl = control as DevExpress.XtraGrid.GridControl;
         }
 
         public string DashboardItemName { get; }
 
         /// <summary>The item's chart, for a chart item; else null.</summary>
         public ChartControl ChartControl { get; }
+
+        /// <summary>The item's grid, for a grid item; else null.</summary>
+        public DevExpress.XtraGrid.GridControl GridControl { get; }
     }
 
     public class DashboardCreatingEventArgs : EventArgs
