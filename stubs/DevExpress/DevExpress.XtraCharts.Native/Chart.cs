@@ -207,6 +207,11 @@ namespace DevExpress.XtraCharts.Native
                 if (!qualitative)
                     axisX.WholeRange.Fit(all.Select(p => p.ArgumentValue).Min(), all.Select(p => p.ArgumentValue).Max());
                 IEnumerable<double> values = all.SelectMany(p => p.Values).Concat(new[] { 0.0 });
+                List<Series> stacks = Series.Where(s => s.View is StackedBarSeriesView).ToList();
+                if (stacks.Count > 0 && stacks.All(s => s.View is FullStackedBarSeriesView))
+                    values = new[] { 0.0, 1.0 };
+                else if (stacks.Count > 0)
+                    values = values.Concat(stacks.SelectMany(s => shown[s]).GroupBy(p => p.ArgumentValue).Select(g => g.Sum(FirstValue)));
                 axisY.WholeRange.Fit(values.Min(), values.Max());
             }
             double xMin = qualitative ? -0.5 : Range.ToNumber(axisX.WholeRange.MinValue);
@@ -286,7 +291,11 @@ namespace DevExpress.XtraCharts.Native
 
             Region clip = graphics.Clip;
             graphics.SetClip(plot);
-            List<Series> bars = Series.Where(s => s.View is BarSeriesView).ToList();
+            List<Series> bars = Series.Where(s => s.View is BarSeriesView && !(s.View is StackedBarSeriesView)).ToList();
+            List<Series> stacked = Series.Where(s => s.View is StackedBarSeriesView).ToList();
+            // Stacked bars stand on the ones before them at the same argument; full-stacked bars show shares of the argument's total.
+            var stackBase = new Dictionary<object, double>();
+            Dictionary<object, double> stackTotal = stacked.SelectMany(s => shown[s]).GroupBy(p => p.ArgumentValue).ToDictionary(g => g.Key, g => g.Sum(FirstValue));
             float slot = plot.Width / (float)arguments;
             foreach (Series series in Series)
             {
@@ -294,6 +303,24 @@ namespace DevExpress.XtraCharts.Native
                 if (points.Count == 0)
                     continue;
                 Color color = colors[points[0]];
+                if (series.View is StackedBarSeriesView)
+                {
+                    bool full = series.View is FullStackedBarSeriesView;
+                    foreach (SeriesPoint point in points)
+                    {
+                        double total = stackTotal[point.ArgumentValue];
+                        double value = full ? (total == 0 ? 0 : FirstValue(point) / total) : FirstValue(point);
+                        stackBase.TryGetValue(point.ArgumentValue, out double below);
+                        stackBase[point.ArgumentValue] = below + value;
+                        float x = X(point.ArgumentValue) - slot * 0.4f;
+                        float top = Y(below + value), floor = Y(below);
+                        using (var brush = new SolidBrush(colors[point]))
+                            graphics.FillRectangle(brush, x, top, slot * 0.8f, Math.Max(1, floor - top));
+                        if (series.LabelsVisibility == DefaultBoolean.True)
+                            graphics.DrawString(FormatPattern(series.Label.TextPattern, series, point, total), font, Brushes.Black, x + 2, top + 2);
+                    }
+                    continue;
+                }
                 if (series.View is BarSeriesView)
                 {
                     float width = Math.Max(1, slot * 0.8f / Math.Max(1, bars.Count));
