@@ -119,9 +119,18 @@ namespace DevExpress.XtraGrid.Views.Base
 
         protected abstract void UpdateViewControlCore();
 
-        public virtual BaseHitInfo CalcHitInfo(Point point) => new BaseHitInfo();
+        public BaseHitInfo CalcHitInfo(Point point) => CalcHitInfoCore(point);
 
-        public virtual BaseHitInfo CalcHitInfo(int x, int y) => CalcHitInfo(new Point(x, y));
+        public BaseHitInfo CalcHitInfo(int x, int y) => CalcHitInfoCore(new Point(x, y));
+
+        protected internal virtual BaseHitInfo CalcHitInfoCore(Point point) => new BaseHitInfo { HitPoint = point, View = this };
+
+        /// <summary>Closes the in-place editor, if the view has one.</summary>
+        public virtual void CloseEditor() { }
+
+        public virtual bool PostEditor() => true;
+
+        public virtual void UpdateCurrentRow() { }
 
         protected override void Dispose(bool disposing)
         {
@@ -693,7 +702,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public void RefreshRowCell(int rowHandle, GridColumn column) => InvalidateRow(rowHandle);
 
-        public void UpdateCurrentRow() => PostEditor();
+        public override void UpdateCurrentRow() => PostEditor();
 
         public void FocusInvalidRow() => FocusedRowHandle = GridControl.InvalidRowHandle;
 
@@ -791,7 +800,7 @@ namespace DevExpress.XtraGrid.Views.Base
         protected virtual Rectangle GetCellBounds(int rowHandle, GridColumn column) => Rectangle.Empty;
 
         /// <summary>Writes the editor's value into the cell, once validated.</summary>
-        public bool PostEditor()
+        public override bool PostEditor()
         {
             if (activeEditor == null || !activeEditor.IsModified)
                 return true;
@@ -813,7 +822,7 @@ namespace DevExpress.XtraGrid.Views.Base
             return true;
         }
 
-        public void CloseEditor()
+        public override void CloseEditor()
         {
             if (activeEditor == null)
                 return;
@@ -855,6 +864,14 @@ namespace DevExpress.XtraGrid.Views.Base
         }
 
         public void ExportToText(string path) => ExportToCsv(path);
+
+        public void ExportToXlsx(string path) => ViewExporter.WriteXlsx(this, path);
+
+        public void ExportToDocx(string path) => ViewExporter.WriteDocx(this, path);
+
+        public void ExportToHtml(string path) => ViewExporter.WriteHtml(this, path);
+
+        public void ExportToPdf(string path) => ViewExporter.WritePdf(this, path);
 
         private static string Quote(string text) => text.IndexOfAny(new[] { ',', '"', '\n', '\r' }) >= 0 ? "\"" + text.Replace("\"", "\"\"") + "\"" : text;
 

@@ -257,7 +257,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public void MakeRowVisible(int rowHandle, bool invalidate) => MakeRowVisible(rowHandle);
 
-        public override BaseHitInfo CalcHitInfo(Point point) => CalcGridHitInfo(point);
+        protected internal override BaseHitInfo CalcHitInfoCore(Point point) => CalcGridHitInfo(point);
+
+        public new GridHitInfo CalcHitInfo(Point point) => CalcGridHitInfo(point);
 
         public new GridHitInfo CalcHitInfo(int x, int y) => CalcGridHitInfo(new Point(x, y));
 

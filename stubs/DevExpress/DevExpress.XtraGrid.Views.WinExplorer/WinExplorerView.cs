@@ -185,7 +185,9 @@ namespace DevExpress.XtraGrid.Views.WinExplorer
 
         private GridColumn ImageColumn => OptionsView.Style == WinExplorerViewStyle.Small || OptionsView.Style == WinExplorerViewStyle.List ? ColumnSet.SmallImageColumn ?? ColumnSet.MediumImageColumn : OptionsView.Style == WinExplorerViewStyle.Large ? ColumnSet.LargeImageColumn ?? ColumnSet.MediumImageColumn : OptionsView.Style == WinExplorerViewStyle.ExtraLarge ? ColumnSet.ExtraLargeImageColumn ?? ColumnSet.LargeImageColumn : ColumnSet.MediumImageColumn ?? ColumnSet.SmallImageColumn;
 
-        public override BaseHitInfo CalcHitInfo(Point point)
+        public new WinExplorerViewHitInfo CalcHitInfo(Point point) => (WinExplorerViewHitInfo)CalcHitInfoCore(point);
+
+        protected internal override BaseHitInfo CalcHitInfoCore(Point point)
         {
             var info = new WinExplorerViewHitInfo { HitPoint = point, View = this, RowHandle = GridControl.InvalidRowHandle };
             var item = listView?.GetItemAt(point.X, point.Y);
@@ -197,7 +199,7 @@ namespace DevExpress.XtraGrid.Views.WinExplorer
             return info;
         }
 
-        public new WinExplorerViewHitInfo CalcHitInfo(int x, int y) => (WinExplorerViewHitInfo)CalcHitInfo(new Point(x, y));
+        public new WinExplorerViewHitInfo CalcHitInfo(int x, int y) => (WinExplorerViewHitInfo)CalcHitInfoCore(new Point(x, y));
 
         protected override Control CreateViewControl()
         {
