@@ -16,6 +16,10 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 namespace DevExpress.XtraGrid.Views.Grid
 {
+    public enum DrawFocusRectStyle { None, CellFocus, RowFocus, RowFullFocus }
+
+    public enum DetailExpandButtonMode { Default, AlwaysEnabled, CheckDefaultDetail, CheckAllDetails }
+
     public enum NewItemRowPosition { None, Top, Bottom }
 
     public enum GridMultiSelectMode { RowSelect, CellSelect, CheckBoxRowSelect }

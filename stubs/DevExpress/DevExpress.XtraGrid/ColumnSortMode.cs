@@ -3,11 +3,7 @@ namespace DevExpress.XtraGrid
 {
     public enum ColumnSortMode { Default, Value, DisplayText, Custom }
 
-    public enum DrawFocusRectStyle { None, CellFocus, RowFocus, RowFullFocus }
-
     public enum GridMenuType { User, Summary, Column, Group, Row, AutoFilter }
-
-    public enum DetailExpandButtonMode { Default, AlwaysEnabled, CheckDefaultDetail, CheckAllDetails }
 
     public static class GridControlRowHandles
     {
