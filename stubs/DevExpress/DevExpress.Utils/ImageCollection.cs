@@ -5,8 +5,12 @@ using System.Drawing;
 
 namespace DevExpress.Utils
 {
-    public class ImageCollection : Component
+    public class ImageCollection : Component, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         public ImageCollection() { }
 
         public ImageCollection(IContainer container) : this()

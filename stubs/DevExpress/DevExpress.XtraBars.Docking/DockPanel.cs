@@ -54,8 +54,12 @@ namespace DevExpress.XtraBars.Docking
         public bool AllowDockAsTabbedDocument { get; set; }
     }
 
-    public class DockPanel : Panel
+    public class DockPanel : Panel, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         private readonly Label captionBar = new Label { Dock = DockStyle.Top, Height = 20, TextAlign = ContentAlignment.MiddleLeft, BackColor = SystemColors.ActiveCaption, ForeColor = SystemColors.ActiveCaptionText, Padding = new Padding(4, 0, 0, 0) };
         private readonly Button closeButton = new Button { Text = "✕", Dock = DockStyle.Right, Width = 20, FlatStyle = FlatStyle.Flat };
         private DockVisibility visibility = DockVisibility.Visible;
@@ -245,7 +249,7 @@ namespace DevExpress.XtraBars.Docking
         }
     }
 
-    public class DockManager : Component
+    public class DockManager : Component, ISupportInitialize
     {
         private ContainerControl form;
 

@@ -161,7 +161,7 @@ namespace DevExpress.XtraBars.Ribbon
     public delegate void RibbonPageChangingEventHandler(object sender, RibbonPageChangingEventArgs e);
 
     [Designer("System.Windows.Forms.Design.ControlDesigner, System.Design")]
-    public class RibbonControl : Control
+    public class RibbonControl : Control, ISupportInitialize
     {
         private readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill, Appearance = TabAppearance.Normal };
         private readonly ToolStrip quickAccess = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden, RenderMode = ToolStripRenderMode.System };

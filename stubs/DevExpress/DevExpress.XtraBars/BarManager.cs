@@ -144,7 +144,7 @@ namespace DevExpress.XtraBars
         }
     }
 
-    public class BarManager : Component
+    public class BarManager : Component, ISupportInitialize
     {
         private Control form;
         private int maxItemId;

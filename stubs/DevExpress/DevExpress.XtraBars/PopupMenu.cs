@@ -7,8 +7,12 @@ using System.Windows.Forms;
 
 namespace DevExpress.XtraBars
 {
-    public class PopupMenuBase : Component
+    public class PopupMenuBase : Component, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         private ContextMenuStrip shown;
 
         public PopupMenuBase()

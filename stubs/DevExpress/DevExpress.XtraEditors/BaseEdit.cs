@@ -11,8 +11,12 @@ using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.XtraEditors
 {
-    public class BaseEdit : Control, ISupportLookAndFeel
+    public class BaseEdit : Control, ISupportLookAndFeel, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() => UpdateInnerControl();
+
         private RepositoryItem properties;
         private object editValue;
         private bool updating;

@@ -252,8 +252,12 @@ namespace DevExpress.XtraEditors
 
     public enum DropDownArrowStyle { Default, SplitButton, Show, Hide }
 
-    public class PanelControl : Panel
+    public class PanelControl : Panel, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         private BorderStyles borderStyle = BorderStyles.Default;
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -319,8 +323,12 @@ namespace DevExpress.XtraEditors
 
     public enum GroupElementLocation2 { Default, Light, Title, Card, Inherited }
 
-    public class SplitGroupPanel : Panel
+    public class SplitGroupPanel : Panel, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         public new BorderStyles BorderStyle
         {
             get => base.BorderStyle == System.Windows.Forms.BorderStyle.None ? BorderStyles.NoBorder : BorderStyles.Simple;
@@ -332,7 +340,7 @@ namespace DevExpress.XtraEditors
         public string Caption { get; set; }
     }
 
-    public class SplitContainerControl : ContainerControl
+    public class SplitContainerControl : ContainerControl, ISupportInitialize
     {
         private readonly SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
         private SplitFixedPanel fixedPanel = SplitFixedPanel.Panel1;

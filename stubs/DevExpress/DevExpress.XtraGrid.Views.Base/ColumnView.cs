@@ -18,7 +18,7 @@ using DevExpress.XtraGrid.Columns;
 
 namespace DevExpress.XtraGrid.Views.Base
 {
-    public abstract class BaseView : Component
+    public abstract class BaseView : Component, ISupportInitialize
     {
         private int updateCount;
 

@@ -51,7 +51,7 @@ namespace DevExpress.XtraGrid
     {
     }
 
-    public class GridControl : UserControl
+    public class GridControl : UserControl, ISupportInitialize
     {
         public const int InvalidRowHandle = int.MinValue;
         public const int NewItemRowHandle = int.MinValue + 1;

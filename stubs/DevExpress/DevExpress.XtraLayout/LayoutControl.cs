@@ -28,7 +28,7 @@ namespace DevExpress.XtraLayout
         public string ToolTipTitle { get; set; }
     }
 
-    public abstract class BaseLayoutItem : Component
+    public abstract class BaseLayoutItem : Component, ISupportInitialize
     {
         private string text = string.Empty;
         private LayoutVisibility visibility;
@@ -521,7 +521,7 @@ namespace DevExpress.XtraLayout
         public bool IsGroup => Item is LayoutGroup;
     }
 
-    public class LayoutControl : ContainerControl, IStyleController
+    public class LayoutControl : ContainerControl, IStyleController, ISupportInitialize
     {
         private LayoutControlGroup root;
         private int updateCount;
