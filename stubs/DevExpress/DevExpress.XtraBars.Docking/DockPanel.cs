@@ -12,8 +12,6 @@ namespace DevExpress.XtraBars.Docking
 
     public enum DockVisibility { Visible, Hidden, AutoHide }
 
-    public enum DockingViewStyle { Default, Classic, Light }
-
     public class ControlContainer : Panel
     {
         public DockPanel Panel => Parent as DockPanel;
@@ -95,6 +93,7 @@ namespace DevExpress.XtraBars.Docking
         public bool Tabbed { get; set; }
         public Image Image { get; set; }
         public string TabText { get; set; }
+        public DevExpress.XtraTab.Buttons.CustomHeaderButtonCollection CustomHeaderButtons { get; } = new DevExpress.XtraTab.Buttons.CustomHeaderButtonCollection();
         public int Index => Parent?.Controls.GetChildIndex(this) ?? -1;
 
         /// <summary>The focused control inside this panel, as its form sees it.</summary>
@@ -268,7 +267,7 @@ namespace DevExpress.XtraBars.Docking
         public DockPanelCollection RootPanels { get; } = new DockPanelCollection();
         public DockPanelCollection HiddenPanels { get; } = new DockPanelCollection();
         public System.Collections.Specialized.StringCollection TopZIndexControls { get; } = new System.Collections.Specialized.StringCollection();
-        public DockingViewStyle Style { get; set; }
+        public DevExpress.XtraBars.Docking2010.Views.DockingViewStyle Style { get; set; }
         public BarAndDockingController Controller { get; set; }
         public DockPanel ActivePanel { get; set; }
         public bool DockingOptionsShowCaptionImage { get; set; }
@@ -294,6 +293,16 @@ namespace DevExpress.XtraBars.Docking
                 form?.Controls.Add(panel);
             panel.Dock = dock;
             return panel;
+        }
+
+        /// <summary>Puts a control in the form's client area, the space the docked panels leave.</summary>
+        public void AddClientControl(Control control)
+        {
+            if (form == null || control == null)
+                return;
+            control.Dock = DockStyle.Fill;
+            form.Controls.Add(control);
+            control.BringToFront();
         }
 
         public void RemovePanel(DockPanel panel)

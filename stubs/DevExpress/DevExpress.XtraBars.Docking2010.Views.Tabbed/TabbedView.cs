@@ -13,6 +13,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
 {
     public class Document : BaseDocument
     {
+        public DocumentGroup Parent => (View as TabbedView)?.DocumentGroups[0];
     }
 
     public class DocumentGroupProperties
@@ -27,6 +28,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
         }
 
         public XtraTabbedMdi.CloseTabOnMiddleClick CloseTabOnMiddleClick { get; set; }
+        public DefaultBoolean AllowClose { get; set; }
         public CustomHeaderButtonCollection CustomHeaderButtons { get; } = new CustomHeaderButtonCollection();
         public XtraTab.TabHeaderLocation HeaderLocation { get; set; }
         public DefaultBoolean ShowDocumentSelectorButton { get; set; }
@@ -40,7 +42,20 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
 
     public class DocumentGroup
     {
+        private bool visible = true;
+        internal Action<bool> VisibleChanged;
+
         public List<Document> Items { get; } = new List<Document>();
+
+        public bool Visible
+        {
+            get => visible;
+            set
+            {
+                visible = value;
+                VisibleChanged?.Invoke(value);
+            }
+        }
     }
 
     public class DockingContainer
@@ -60,6 +75,11 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
         public TabbedView()
         {
             DocumentGroupProperties.Changed = ApplyGroupProperties;
+            DocumentGroups[0].VisibleChanged = visible =>
+            {
+                if (tabs != null)
+                    tabs.Visible = visible;
+            };
             DocumentGroupProperties.CustomHeaderButtons.CollectionChanged += (sender, e) => RebuildButtons();
         }
 
@@ -68,7 +88,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
             container?.Add(this);
         }
 
-        public event CustomHeaderButtonEventHandler CustomHeaderButtonClick;
+        public event DevExpress.XtraBars.Docking2010.Views.CustomHeaderButtonEventHandler CustomHeaderButtonClick;
 
         public DocumentGroupProperties DocumentGroupProperties { get; } = new DocumentGroupProperties();
         public DocumentSelectorProperties DocumentSelectorProperties { get; } = new DocumentSelectorProperties();
@@ -210,7 +230,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
                 button.Click += (sender, e) =>
                 {
                     current.RaiseClick(this);
-                    CustomHeaderButtonClick?.Invoke(this, new CustomHeaderButtonEventArgs(current, ActiveDocument));
+                    CustomHeaderButtonClick?.Invoke(this, new DevExpress.XtraBars.Docking2010.Views.CustomHeaderButtonEventArgs(current, ActiveDocument));
                 };
                 buttons.Controls.Add(button);
             }

@@ -121,6 +121,20 @@ namespace DevExpress.XtraBars.Docking2010.Views
 
     public delegate void QueryControlEventHandler(object sender, QueryControlEventArgs e);
 
+    public class CustomHeaderButtonEventArgs : EventArgs
+    {
+        public CustomHeaderButtonEventArgs(DevExpress.XtraTab.Buttons.CustomHeaderButton button, object activePage)
+        {
+            Button = button;
+            ActivePage = activePage;
+        }
+
+        public DevExpress.XtraTab.Buttons.CustomHeaderButton Button { get; }
+        public object ActivePage { get; }
+    }
+
+    public delegate void CustomHeaderButtonEventHandler(object sender, CustomHeaderButtonEventArgs e);
+
     public class BaseViewControllerMenu : DXPopupMenu
     {
         private readonly Dictionary<DXMenuItem, BaseViewControllerCommand> commands = new Dictionary<DXMenuItem, BaseViewControllerCommand>();
@@ -380,6 +394,50 @@ namespace DevExpress.XtraBars.Docking2010.Views
             ShowDocument(document);
             ActivateDocument(document);
             return true;
+        }
+
+        /// <summary>Writes the documents' order, captions, floating state and the active one as XML.</summary>
+        public void SaveLayoutToStream(System.IO.Stream stream, bool acceptDefaults = false)
+        {
+            var root = new System.Xml.Linq.XElement("Layout");
+            foreach (var document in Documents)
+                root.Add(new System.Xml.Linq.XElement("Document",
+                    new System.Xml.Linq.XAttribute("ControlName", document.Control?.Name ?? document.ControlName ?? string.Empty),
+                    new System.Xml.Linq.XAttribute("Caption", document.Caption),
+                    new System.Xml.Linq.XAttribute("Floating", document.IsFloating),
+                    new System.Xml.Linq.XAttribute("Active", document == activeDocument)));
+            var writer = new System.IO.StreamWriter(stream);
+            writer.Write(new System.Xml.Linq.XDocument(root).ToString());
+            writer.Flush();
+        }
+
+        /// <summary>Puts the documents that the layout names back in its order, floats those it floated and activates its active one.</summary>
+        public void RestoreLayoutFromStream(System.IO.Stream stream, bool acceptDefaults = false)
+        {
+            var root = System.Xml.Linq.XDocument.Load(stream).Root;
+            if (root == null)
+                return;
+            var index = 0;
+            BaseDocument active = null;
+            foreach (var element in root.Elements("Document"))
+            {
+                var name = (string)element.Attribute("ControlName");
+                var document = Documents.FirstOrDefault(d => (d.Control?.Name ?? d.ControlName) == name);
+                if (document == null)
+                    continue;
+                if (Documents.IndexOf(document) != index && Host != null)
+                {
+                    HideDocument(document);
+                    ShowDocument(document);
+                }
+                index++;
+                if ((bool?)element.Attribute("Floating") == true)
+                    FloatDocument(document);
+                if ((bool?)element.Attribute("Active") == true)
+                    active = document;
+            }
+            if (active != null)
+                ActivateDocument(active);
         }
 
         /// <summary>Shows the document menu (with the view's commands) at a point of the host.</summary>

@@ -175,6 +175,7 @@ namespace DevExpress.XtraEditors.Repository
         public bool ShowClear { get; set; } = true;
         public DateTime NullDate { get; set; } = DateTime.MinValue;
         public DevExpress.XtraEditors.Repository.CalendarView CalendarView { get; set; }
+        public RepositoryItemTimeEdit CalendarTimeProperties { get; } = new RepositoryItemTimeEdit();
 
         public override BaseEdit CreateEditor() => new DateEdit();
     }

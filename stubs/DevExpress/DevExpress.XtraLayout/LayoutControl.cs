@@ -269,6 +269,7 @@ namespace DevExpress.XtraLayout
     {
         private const int CaptionHeight = 22;
         private bool expanded = true;
+        private bool enabled = true;
         private Panel header;
 
         public LayoutGroup()
@@ -283,7 +284,16 @@ namespace DevExpress.XtraLayout
         public bool GroupBordersVisible { get; set; } = true;
         public bool ExpandButtonVisible { get; set; }
         public bool ExpandOnDoubleClick { get; set; }
-        public bool EnableIndentsWithoutBorders { get; set; }
+        public DefaultBoolean EnableIndentsWithoutBorders { get; set; }
+        public bool Enabled
+        {
+            get => enabled;
+            set
+            {
+                enabled = value;
+                SetEnabled(this, value);
+            }
+        }
         public Image CaptionImage { get; set; }
         public TextAlignModeGroup TextAlignMode { get; set; }
         public GroupStyle GroupStyle { get; set; }
@@ -365,6 +375,17 @@ namespace DevExpress.XtraLayout
         public void BeginUpdate() { }
 
         public void EndUpdate() => Owner?.RequestLayout();
+
+        private static void SetEnabled(LayoutGroup group, bool value)
+        {
+            foreach (var item in group.Items)
+            {
+                if (item is LayoutControlItem controlItem && controlItem.Control != null)
+                    controlItem.Control.Enabled = value;
+                else if (item is LayoutGroup child)
+                    SetEnabled(child, value);
+            }
+        }
 
         internal void RaiseCustomButtonClick(DevExpress.XtraEditors.ButtonPanel.IBaseButton button) => CustomButtonClick?.Invoke(this, new DevExpress.XtraBars.Docking2010.BaseButtonEventArgs(button));
 
@@ -538,6 +559,7 @@ namespace DevExpress.XtraLayout
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public LookAndFeel.UserLookAndFeel LookAndFeel { get; } = new LookAndFeel.UserLookAndFeel(null);
+        public Control Control => this;
         public OptionsCustomizationForm OptionsCustomizationForm { get; } = new OptionsCustomizationForm();
         public OptionsFocus OptionsFocus { get; } = new OptionsFocus();
         public LayoutControlOptionsView OptionsView { get; } = new LayoutControlOptionsView();

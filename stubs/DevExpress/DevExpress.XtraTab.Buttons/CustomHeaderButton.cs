@@ -51,18 +51,4 @@ namespace DevExpress.XtraTab.Buttons
             CollectionChanged?.Invoke(this, EventArgs.Empty);
         }
     }
-
-    public class CustomHeaderButtonEventArgs : EventArgs
-    {
-        public CustomHeaderButtonEventArgs(CustomHeaderButton button, object activePage)
-        {
-            Button = button;
-            ActivePage = activePage;
-        }
-
-        public CustomHeaderButton Button { get; }
-        public object ActivePage { get; }
-    }
-
-    public delegate void CustomHeaderButtonEventHandler(object sender, CustomHeaderButtonEventArgs e);
 }

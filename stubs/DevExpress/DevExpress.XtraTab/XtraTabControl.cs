@@ -152,7 +152,7 @@ namespace DevExpress.XtraTab
         public event TabPageChangedEventHandler SelectedPageChanged;
         public event TabPageChangingEventHandler SelectedPageChanging;
         public event EventHandler CloseButtonClick;
-        public event CustomHeaderButtonEventHandler CustomHeaderButtonClick;
+        public event DevExpress.XtraBars.Docking2010.Views.CustomHeaderButtonEventHandler CustomHeaderButtonClick;
 
         public new XtraTabPageCollection TabPages { get; }
         internal TabControl.TabPageCollection BaseTabPages => base.TabPages;
@@ -210,7 +210,7 @@ namespace DevExpress.XtraTab
 
         public void EndUpdate() => ResumeLayout();
 
-        public void RaiseCustomHeaderButtonClick(CustomHeaderButton button) => CustomHeaderButtonClick?.Invoke(this, new CustomHeaderButtonEventArgs(button, SelectedTabPage));
+        public void RaiseCustomHeaderButtonClick(CustomHeaderButton button) => CustomHeaderButtonClick?.Invoke(this, new DevExpress.XtraBars.Docking2010.Views.CustomHeaderButtonEventArgs(button, SelectedTabPage));
 
         internal void UpdateImages()
         {
