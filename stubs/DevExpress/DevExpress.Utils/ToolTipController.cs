@@ -132,9 +132,18 @@ namespace DevExpress.Utils
             var owner = args.SelectedControl ?? Form.ActiveForm;
             if (owner == null || owner.IsDisposed)
                 return;
-            toolTip.ToolTipTitle = args.Title ?? string.Empty;
+            var text = args.GetText();
+            var title = args.Title ?? string.Empty;
+            if (string.IsNullOrEmpty(text))
+            {
+                text = title;
+                title = string.Empty;
+            }
+            if (string.IsNullOrEmpty(text))
+                return;
+            toolTip.ToolTipTitle = title;
             shownOn = owner;
-            toolTip.Show(args.GetText(), owner, owner.PointToClient(screenPoint) + new Size(12, 16), AutoPopDelay > 0 ? AutoPopDelay : 5000);
+            toolTip.Show(text, owner, owner.PointToClient(screenPoint) + new Size(12, 16), AutoPopDelay > 0 ? AutoPopDelay : 5000);
         }
 
         public void ShowHint(string text, Point screenPoint)
