@@ -92,7 +92,6 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
 
         public DocumentGroupProperties DocumentGroupProperties { get; } = new DocumentGroupProperties();
         public DocumentSelectorProperties DocumentSelectorProperties { get; } = new DocumentSelectorProperties();
-        public new DocumentProperties DocumentProperties => base.DocumentProperties;
         public List<DocumentGroup> DocumentGroups { get; } = new List<DocumentGroup> { new DocumentGroup() };
 
         /// <summary>The root of the document groups' layout: one node holding the one group of tabs.</summary>
@@ -126,7 +125,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
                     return;
                 if (e.Button == MouseButtons.Right)
                     ShowDocumentMenu(document, e.Location);
-                else if (e.Button == MouseButtons.Middle && DocumentGroupProperties.CloseTabOnMiddleClick == XtraTabbedMdi.CloseTabOnMiddleClick.OnMouseUp && (document.Properties.AllowClose != DefaultBoolean.False && DocumentProperties.AllowClose != DefaultBoolean.False))
+                else if (e.Button == MouseButtons.Middle && DocumentGroupProperties.CloseTabOnMiddleClick == XtraTabbedMdi.CloseTabOnMiddleClick.OnMouseUp && (document.Properties.AllowClose == DefaultBoolean.True || document.Properties.AllowClose == DefaultBoolean.Default && DocumentProperties.AllowClose))
                     Controller.Close(document);
             };
             host.Controls.Add(tabs);

@@ -22,7 +22,14 @@ namespace DevExpress.XtraBars.Docking2010.Views
         public DefaultBoolean AllowFloat { get; set; }
         public DefaultBoolean AllowActivate { get; set; }
         public DefaultBoolean AllowDock { get; set; }
-        public bool AllowClose2 => AllowClose != DefaultBoolean.False;
+    }
+
+    public class BaseDocumentDefaultProperties
+    {
+        public bool AllowClose { get; set; } = true;
+        public bool AllowFloat { get; set; } = true;
+        public bool AllowActivate { get; set; } = true;
+        public bool AllowDock { get; set; } = true;
     }
 
     public class BaseDocument : Component
@@ -221,7 +228,7 @@ namespace DevExpress.XtraBars.Docking2010.Views
         public List<BaseDocument> FloatDocuments { get; } = new List<BaseDocument>();
         public BaseViewController Controller { get; }
         public DocumentManager Manager { get; private set; }
-        public DocumentProperties DocumentProperties { get; } = new DocumentProperties();
+        public BaseDocumentDefaultProperties DocumentProperties { get; } = new BaseDocumentDefaultProperties();
         public DockingViewStyle Style { get; set; }
         public BaseDocument ActiveDocument => activeDocument;
         public bool IsUpdateLocked => updateCount > 0;
@@ -340,7 +347,7 @@ namespace DevExpress.XtraBars.Docking2010.Views
 
         internal bool CloseDocument(BaseDocument document)
         {
-            if (document == null)
+            if (document == null || document.Properties.AllowClose == DefaultBoolean.False || document.Properties.AllowClose == DefaultBoolean.Default && !DocumentProperties.AllowClose)
                 return false;
             var args = new DocumentCancelEventArgs(document);
             DocumentClosing?.Invoke(this, args);

@@ -366,7 +366,7 @@ namespace DevExpress.XtraNavBar
         public bool ShowLinkHint { get; set; } = true;
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public LookAndFeel.UserLookAndFeel LookAndFeel { get; } = new LookAndFeel.UserLookAndFeel(null);
-        public NavBarViewInfo ViewInfo => viewInfo ?? (viewInfo = (view ?? AvailableNavBarViews.FirstOrDefault())?.CreateViewInfo(this) ?? new NavBarViewInfo(this));
+        public NavBarViewInfo ViewInfo => viewInfo ?? (viewInfo = (view ?? AvailableNavBarViews.FirstOrDefault(v => v.ViewName == PaintStyleName) ?? AvailableNavBarViews.FirstOrDefault())?.CreateViewInfo(this) ?? new NavBarViewInfo(this));
 
         public BaseViewInfoRegistrator View
         {
@@ -395,6 +395,12 @@ namespace DevExpress.XtraNavBar
         }
 
         protected virtual void RegisterAvailableNavBarViews()
+        {
+            AvailableNavBarViews.Add(new SkinNavigationPaneViewInfoRegistrator());
+        }
+
+        /// <summary>The views a designer offers; nothing calls it while the program runs.</summary>
+        protected virtual void RegisterDesignTimeViews()
         {
             AvailableNavBarViews.Add(new SkinNavigationPaneViewInfoRegistrator());
         }

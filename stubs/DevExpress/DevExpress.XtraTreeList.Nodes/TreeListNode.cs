@@ -26,6 +26,18 @@ namespace DevExpress.XtraTreeList.Nodes
         internal object Record { get; }
         internal System.Windows.Forms.TreeNode ViewNode { get; set; }
 
+        public void Expand()
+        {
+            Expanded = true;
+            ViewNode?.Expand();
+        }
+
+        public void Collapse()
+        {
+            Expanded = false;
+            ViewNode?.Collapse();
+        }
+
         public object GetValue(object column) => TreeList.GetNodeCellValue(this, column as Columns.TreeListColumn);
 
         public string GetDisplayText(object column) => Convert.ToString(GetValue(column));
