@@ -51,7 +51,7 @@ namespace DevExpress.XtraGrid
     {
     }
 
-    public class GridControl : UserControl, ISupportInitialize
+    public class GridControl : UserControl, ISupportInitialize, ISearchControlClient
     {
         public const int InvalidRowHandle = int.MinValue;
         public const int NewItemRowHandle = int.MinValue + 1;
@@ -203,6 +203,22 @@ namespace DevExpress.XtraGrid
         }
 
         internal void OnViewRemoved(BaseView view) => ViewRemoved?.Invoke(this, new ViewOperationEventArgs(view));
+
+        private ISearchControl searchControl;
+
+        public bool IsAttachedToSearchControl => searchControl != null;
+
+        public void SetSearchControl(ISearchControl control) => searchControl = control;
+
+        public SearchControlProviderBase CreateSearchProvider() => new GridSearchProvider();
+
+        /// <summary>Shows only the main view's rows that contain the searched text.</summary>
+        public void ApplyFindFilter(SearchInfoBase searchInfo) => (mainView as ColumnView)?.ApplyFindFilter(searchInfo?.SearchText);
+
+        private sealed class GridSearchProvider : SearchControlProviderBase
+        {
+            protected override SearchInfoBase GetCriteriaInfoCore(SearchControlQueryParamsEventArgs args) => new TextSearchInfo(args.SearchText);
+        }
 
         /// <summary>Exports the main view's rows as comma-separated text.</summary>
         public void ExportToCsv(string path) => (mainView as ColumnView)?.ExportToCsv(path);
