@@ -304,3 +304,30 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 }
+
+namespace DevExpress.XtraEditors.Repository
+{
+    /// <summary>A combo box of the installed font families.</summary>
+    public class RepositoryItemFontEdit : RepositoryItemComboBox
+    {
+        public RepositoryItemFontEdit()
+        {
+            foreach (var family in System.Drawing.FontFamily.Families)
+                Items.Add(family.Name);
+        }
+
+        public bool ShowOnlyTrueTypeFonts { get; set; }
+    }
+
+    /// <summary>The clear button of a search box.</summary>
+    public class ClearButton : DevExpress.XtraEditors.Controls.EditorButton
+    {
+        public ClearButton() : base(DevExpress.XtraEditors.Controls.ButtonPredefines.Clear) { }
+    }
+
+    /// <summary>The search button of a search box.</summary>
+    public class SearchButton : DevExpress.XtraEditors.Controls.EditorButton
+    {
+        public SearchButton() : base(DevExpress.XtraEditors.Controls.ButtonPredefines.Search) { }
+    }
+}

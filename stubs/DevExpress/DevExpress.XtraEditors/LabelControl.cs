@@ -359,7 +359,7 @@ namespace DevExpress.XtraEditors
         }
 
         public event EventHandler SplitterPositionChanged;
-        public event EventHandler SplitGroupPanelCollapsed;
+        public event SplitGroupPanelCollapsedEventHandler SplitGroupPanelCollapsed;
 
         public SplitGroupPanel Panel1 { get; }
         public SplitGroupPanel Panel2 { get; }
@@ -421,7 +421,7 @@ namespace DevExpress.XtraEditors
                     split.Panel1Collapsed = value;
                 else
                     split.Panel2Collapsed = value;
-                SplitGroupPanelCollapsed?.Invoke(this, EventArgs.Empty);
+                SplitGroupPanelCollapsed?.Invoke(this, new SplitGroupPanelCollapsedEventArgs(value));
             }
         }
 
@@ -435,6 +435,18 @@ namespace DevExpress.XtraEditors
     }
 
     public enum SplitCollapsePanel { None, Panel1, Panel2 }
+
+    public class SplitGroupPanelCollapsedEventArgs : EventArgs
+    {
+        public SplitGroupPanelCollapsedEventArgs(bool collapsed)
+        {
+            Collapsed = collapsed;
+        }
+
+        public bool Collapsed { get; }
+    }
+
+    public delegate void SplitGroupPanelCollapsedEventHandler(object sender, SplitGroupPanelCollapsedEventArgs e);
 
     public class SplitterControl : Splitter
     {

@@ -223,7 +223,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public event CellValueChangedEventHandler CellValueChanging;
         public event CustomColumnDisplayTextEventHandler CustomColumnDisplayText;
         public event CustomColumnSortEventHandler CustomColumnSort;
-        public event SelectionChangedEventHandler SelectionChanged;
+        public event DevExpress.Data.SelectionChangedEventHandler SelectionChanged;
         public event CancelEventHandler ShowingEditor;
         public event EventHandler ShownEditor;
         public event EventHandler HiddenEditor;
@@ -685,13 +685,13 @@ namespace DevExpress.XtraGrid.Views.Base
                 return;
             selected.Clear();
             selected.UnionWith(next);
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
+            SelectionChanged?.Invoke(this, new DevExpress.Data.SelectionChangedEventArgs());
         }
 
         protected virtual void OnSelectionChanged(CollectionChangeAction action, int rowHandle)
         {
             SyncSelectionToControl();
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(action, rowHandle));
+            SelectionChanged?.Invoke(this, new DevExpress.Data.SelectionChangedEventArgs(action, rowHandle));
         }
 
         protected virtual void SyncSelectionToControl() { }

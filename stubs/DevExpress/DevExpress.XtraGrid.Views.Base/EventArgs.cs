@@ -98,22 +98,6 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public delegate void CustomColumnSortEventHandler(object sender, CustomColumnSortEventArgs e);
 
-    public class SelectionChangedEventArgs : EventArgs
-    {
-        public SelectionChangedEventArgs() : this(CollectionChangeAction.Refresh, int.MinValue) { }
-
-        public SelectionChangedEventArgs(CollectionChangeAction action, int controllerRow)
-        {
-            Action = action;
-            ControllerRow = controllerRow;
-        }
-
-        public CollectionChangeAction Action { get; }
-        public int ControllerRow { get; }
-    }
-
-    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
-
     public class RowCellCustomDrawEventArgs : EventArgs
     {
         public RowCellCustomDrawEventArgs(GraphicsCache cache, Rectangle bounds, AppearanceObject appearance, int rowHandle, GridColumn column, object cellValue, string displayText)
