@@ -1,4 +1,4 @@
-// Stand-in for DevExpress XtraBars.Ribbon: galleries (groups of image items the user picks from) in the ribbon, in a
+// Stand-in for DevExpress XtraBars.Ribbon and Ribbon.Gallery: galleries (groups of image items the user picks from) in the ribbon, in a
 // drop-down and in a stand-alone control; shown here as menus and a flow of buttons.
 using System;
 using System.Collections.ObjectModel;
@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Utils;
+using DevExpress.XtraBars.Ribbon.Gallery;
 
 namespace DevExpress.XtraBars.Ribbon
 {
@@ -50,37 +51,6 @@ namespace DevExpress.XtraBars.Ribbon
         public Utils.Svg.SvgImage SvgImage { get; set; }
     }
 
-    public class GalleryItemCollection : Collection<GalleryItem>
-    {
-        private readonly GalleryItemGroup group;
-
-        internal GalleryItemCollection(GalleryItemGroup group)
-        {
-            this.group = group;
-        }
-
-        public void AddRange(GalleryItem[] items)
-        {
-            foreach (var item in items)
-                Add(item);
-        }
-
-        protected override void InsertItem(int index, GalleryItem item)
-        {
-            item.GalleryGroup?.Items.Remove(item);
-            base.InsertItem(index, item);
-            item.GalleryGroup = group;
-            group.Gallery?.OnChanged();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].GalleryGroup = null;
-            base.RemoveItem(index);
-            group.Gallery?.OnChanged();
-        }
-    }
-
     public class GalleryItemGroup
     {
         private bool visible = true;
@@ -99,41 +69,6 @@ namespace DevExpress.XtraBars.Ribbon
         {
             get => visible;
             set { visible = value; Gallery?.OnChanged(); }
-        }
-    }
-
-    public class GalleryItemGroupCollection : Collection<GalleryItemGroup>
-    {
-        private readonly BaseGallery gallery;
-
-        internal GalleryItemGroupCollection(BaseGallery gallery)
-        {
-            this.gallery = gallery;
-        }
-
-        public void AddRange(GalleryItemGroup[] groups)
-        {
-            foreach (var group in groups)
-                Add(group);
-        }
-
-        protected override void InsertItem(int index, GalleryItemGroup group)
-        {
-            base.InsertItem(index, group);
-            group.Gallery = gallery;
-            gallery.OnChanged();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
-            gallery.OnChanged();
-        }
-
-        protected override void ClearItems()
-        {
-            base.ClearItems();
-            gallery.OnChanged();
         }
     }
 
@@ -365,6 +300,75 @@ namespace DevExpress.XtraBars.Ribbon
                     panel.Controls.Add(button);
                 }
             }
+        }
+    }
+}
+
+namespace DevExpress.XtraBars.Ribbon.Gallery
+{
+    public class GalleryItemCollection : Collection<GalleryItem>
+    {
+        private readonly GalleryItemGroup group;
+
+        internal GalleryItemCollection(GalleryItemGroup group)
+        {
+            this.group = group;
+        }
+
+        public void AddRange(GalleryItem[] items)
+        {
+            foreach (var item in items)
+                Add(item);
+        }
+
+        protected override void InsertItem(int index, GalleryItem item)
+        {
+            item.GalleryGroup?.Items.Remove(item);
+            base.InsertItem(index, item);
+            item.GalleryGroup = group;
+            group.Gallery?.OnChanged();
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].GalleryGroup = null;
+            base.RemoveItem(index);
+            group.Gallery?.OnChanged();
+        }
+    }
+
+    public class GalleryItemGroupCollection : Collection<GalleryItemGroup>
+    {
+        private readonly BaseGallery gallery;
+
+        internal GalleryItemGroupCollection(BaseGallery gallery)
+        {
+            this.gallery = gallery;
+        }
+
+        public void AddRange(GalleryItemGroup[] groups)
+        {
+            foreach (var group in groups)
+                Add(group);
+        }
+
+        protected override void InsertItem(int index, GalleryItemGroup group)
+        {
+            base.InsertItem(index, group);
+            group.Gallery = gallery;
+            gallery.OnChanged();
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            base.RemoveItem(index);
+            gallery.OnChanged();
+        }
+
+        protected override void ClearItems()
+        {
+            base.ClearItems();
+            gallery.OnChanged();
         }
     }
 }

@@ -250,7 +250,8 @@ namespace DevExpress.XtraBars.Ribbon
         public RibbonControl MergedRibbon { get; private set; }
         public RibbonPageCategoryCollection MergedCategories => PageCategories;
         public RibbonPageCollection MergedPages => Pages;
-        public object ViewInfo => this;
+        public ViewInfo.RibbonViewInfo ViewInfo => viewInfo ?? (viewInfo = new ViewInfo.RibbonViewInfo(this));
+        private ViewInfo.RibbonViewInfo viewInfo;
 
         public int MaxItemId
         {

@@ -378,30 +378,38 @@ namespace DevExpress.XtraEditors
 
     public class PopupContainerEdit : PopupBaseEdit
     {
-        private ToolStripDropDown dropDown;
+        private Popup.PopupContainerForm popupForm;
 
         public new RepositoryItemPopupContainerEdit Properties => (RepositoryItemPopupContainerEdit)base.Properties;
 
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemPopupContainerEdit();
 
+        /// <summary>Shows the popup control in a borderless form under the editor.</summary>
         public override void ShowPopup()
         {
             var control = Properties.PopupControl;
-            if (control == null)
+            if (control == null || popupForm != null)
                 return;
             base.ShowPopup();
             control.OwnerEdit = this;
+            popupForm = new Popup.PopupContainerForm(this) { ClientSize = control.Size, Location = PointToScreen(new Point(0, Height)) };
+            control.Dock = DockStyle.Fill;
             control.Visible = true;
-            dropDown = new ToolStripDropDown { Padding = Padding.Empty };
-            dropDown.Items.Add(new ToolStripControlHost(control) { AutoSize = false, Size = control.Size, Padding = Padding.Empty, Margin = Padding.Empty });
-            dropDown.Closed += (sender, e) => base.ClosePopup();
-            dropDown.Show(this, new Point(0, Height));
+            popupForm.Controls.Add(control);
+            popupForm.Show(FindForm());
         }
 
-        public override void ClosePopup()
+        public override void ClosePopup() => popupForm?.ClosePopup();
+
+        internal override void OnPopupFormClosed(Popup.PopupContainerForm form)
         {
-            if (dropDown != null && !dropDown.IsDisposed)
-                dropDown.Close();
+            if (form != popupForm)
+                return;
+            popupForm = null;
+            var control = Properties.PopupControl;
+            if (control != null)
+                form.Controls.Remove(control);
+            form.Dispose();
             base.ClosePopup();
         }
     }

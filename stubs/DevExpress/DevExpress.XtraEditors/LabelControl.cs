@@ -179,7 +179,19 @@ namespace DevExpress.XtraEditors
         public ImageLocation ImageLocation { get => ImageOptions.Location; set => ImageOptions.Location = value; }
         public PaintStyles PaintStyle { get; set; }
 
+        private Drawing.BaseControlPainter painter;
+
+        protected virtual Drawing.BaseControlPainter CreatePainter() => new Drawing.BaseButtonPainter();
+
         protected override void OnPaint(PaintEventArgs pevent)
+        {
+            PaintImage();
+            base.OnPaint(pevent);
+            painter = painter ?? CreatePainter();
+            painter.Draw(new Drawing.ControlGraphicsInfoArgs(this, new GraphicsCache(pevent.Graphics), ClientRectangle));
+        }
+
+        private void PaintImage()
         {
             if (Image != ImageOptions.Image)
             {
@@ -190,7 +202,6 @@ namespace DevExpress.XtraEditors
                     TextImageRelation = string.IsNullOrEmpty(Text) ? TextImageRelation.Overlay : TextImageRelation.ImageBeforeText;
                 }
             }
-            base.OnPaint(pevent);
         }
     }
 

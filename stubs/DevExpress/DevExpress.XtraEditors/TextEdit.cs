@@ -166,6 +166,9 @@ namespace DevExpress.XtraEditors
 
         public void CancelPopup() => ClosePopup();
 
+        /// <summary>Called when a popup form of this editor has closed.</summary>
+        internal virtual void OnPopupFormClosed(Popup.PopupContainerForm form) => ClosePopup();
+
         protected override void OnButtonClick(EditorButton button)
         {
             base.OnButtonClick(button);
