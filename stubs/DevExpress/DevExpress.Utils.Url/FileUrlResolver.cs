@@ -7,6 +7,13 @@ namespace DevExpress.Utils.Url
     public abstract class UrlResolver
     {
         public abstract string ResolveUrl(string url);
+
+        /// <summary>The full path of a file name, when it can be found.</summary>
+        public virtual bool TryMapPath(string url, out string path)
+        {
+            path = ResolveUrl(url);
+            return !string.IsNullOrEmpty(path) && File.Exists(path);
+        }
     }
 
     public class FileUrlResolver : UrlResolver
