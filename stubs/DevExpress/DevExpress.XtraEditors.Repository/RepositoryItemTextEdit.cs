@@ -175,6 +175,7 @@ namespace DevExpress.XtraEditors.Repository
         public bool ShowClear { get; set; } = true;
         public DateTime NullDate { get; set; } = DateTime.MinValue;
         public DevExpress.XtraEditors.Repository.CalendarView CalendarView { get; set; }
+        public RepositoryItemTimeEdit CalendarTimeProperties { get; } = new RepositoryItemTimeEdit();
 
         public override BaseEdit CreateEditor() => new DateEdit();
     }
@@ -301,5 +302,32 @@ namespace DevExpress.XtraEditors.Repository
             foreach (var column in columns)
                 Add(column);
         }
+    }
+}
+
+namespace DevExpress.XtraEditors.Repository
+{
+    /// <summary>A combo box of the installed font families.</summary>
+    public class RepositoryItemFontEdit : RepositoryItemComboBox
+    {
+        public RepositoryItemFontEdit()
+        {
+            foreach (var family in System.Drawing.FontFamily.Families)
+                Items.Add(family.Name);
+        }
+
+        public bool ShowOnlyTrueTypeFonts { get; set; }
+    }
+
+    /// <summary>The clear button of a search box.</summary>
+    public class ClearButton : DevExpress.XtraEditors.Controls.EditorButton
+    {
+        public ClearButton() : base(DevExpress.XtraEditors.Controls.ButtonPredefines.Clear) { }
+    }
+
+    /// <summary>The search button of a search box.</summary>
+    public class SearchButton : DevExpress.XtraEditors.Controls.EditorButton
+    {
+        public SearchButton() : base(DevExpress.XtraEditors.Controls.ButtonPredefines.Search) { }
     }
 }

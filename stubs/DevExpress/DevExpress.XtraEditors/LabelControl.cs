@@ -179,7 +179,19 @@ namespace DevExpress.XtraEditors
         public ImageLocation ImageLocation { get => ImageOptions.Location; set => ImageOptions.Location = value; }
         public PaintStyles PaintStyle { get; set; }
 
+        private Drawing.BaseControlPainter painter;
+
+        protected virtual Drawing.BaseControlPainter CreatePainter() => new Drawing.BaseButtonPainter();
+
         protected override void OnPaint(PaintEventArgs pevent)
+        {
+            PaintImage();
+            base.OnPaint(pevent);
+            painter = painter ?? CreatePainter();
+            painter.Draw(new Drawing.ControlGraphicsInfoArgs(this, new GraphicsCache(pevent.Graphics), ClientRectangle));
+        }
+
+        private void PaintImage()
         {
             if (Image != ImageOptions.Image)
             {
@@ -190,7 +202,6 @@ namespace DevExpress.XtraEditors
                     TextImageRelation = string.IsNullOrEmpty(Text) ? TextImageRelation.Overlay : TextImageRelation.ImageBeforeText;
                 }
             }
-            base.OnPaint(pevent);
         }
     }
 
@@ -252,8 +263,12 @@ namespace DevExpress.XtraEditors
 
     public enum DropDownArrowStyle { Default, SplitButton, Show, Hide }
 
-    public class PanelControl : Panel
+    public class PanelControl : Panel, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         private BorderStyles borderStyle = BorderStyles.Default;
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -319,8 +334,12 @@ namespace DevExpress.XtraEditors
 
     public enum GroupElementLocation2 { Default, Light, Title, Card, Inherited }
 
-    public class SplitGroupPanel : Panel
+    public class SplitGroupPanel : Panel, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         public new BorderStyles BorderStyle
         {
             get => base.BorderStyle == System.Windows.Forms.BorderStyle.None ? BorderStyles.NoBorder : BorderStyles.Simple;
@@ -332,7 +351,7 @@ namespace DevExpress.XtraEditors
         public string Caption { get; set; }
     }
 
-    public class SplitContainerControl : ContainerControl
+    public class SplitContainerControl : ContainerControl, ISupportInitialize
     {
         private readonly SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
         private SplitFixedPanel fixedPanel = SplitFixedPanel.Panel1;
@@ -351,7 +370,7 @@ namespace DevExpress.XtraEditors
         }
 
         public event EventHandler SplitterPositionChanged;
-        public event EventHandler SplitGroupPanelCollapsed;
+        public event SplitGroupPanelCollapsedEventHandler SplitGroupPanelCollapsed;
 
         public SplitGroupPanel Panel1 { get; }
         public SplitGroupPanel Panel2 { get; }
@@ -413,7 +432,7 @@ namespace DevExpress.XtraEditors
                     split.Panel1Collapsed = value;
                 else
                     split.Panel2Collapsed = value;
-                SplitGroupPanelCollapsed?.Invoke(this, EventArgs.Empty);
+                SplitGroupPanelCollapsed?.Invoke(this, new SplitGroupPanelCollapsedEventArgs(value));
             }
         }
 
@@ -427,6 +446,18 @@ namespace DevExpress.XtraEditors
     }
 
     public enum SplitCollapsePanel { None, Panel1, Panel2 }
+
+    public class SplitGroupPanelCollapsedEventArgs : EventArgs
+    {
+        public SplitGroupPanelCollapsedEventArgs(bool collapsed)
+        {
+            Collapsed = collapsed;
+        }
+
+        public bool Collapsed { get; }
+    }
+
+    public delegate void SplitGroupPanelCollapsedEventHandler(object sender, SplitGroupPanelCollapsedEventArgs e);
 
     public class SplitterControl : Splitter
     {
