@@ -12,7 +12,7 @@ using App.Experimentation;
 using App.Inventory;
 using App.Model;
 using App.Tables;
-using Dispatch;
+using AddInRegistry;
 using Editing;
 using Engine;
 

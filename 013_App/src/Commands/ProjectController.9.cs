@@ -14,7 +14,7 @@ namespace Commands
     using App.Memory;
     using App.ResourceLogs;
     using Csv;
-    using Dispatch;
+    using AddInRegistry;
     using Displays;
     using Editing;
     using Dorvetec.DorvetecEnums;

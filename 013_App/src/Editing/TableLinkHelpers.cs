@@ -6,7 +6,7 @@ using App.Tables;
 using App.Properties;
 using App.Model;
 using App.Containers;
-using Dispatch;
+using AddInRegistry;
 using GalteZa.Extensions;
 using AldaLix;
 using App.Edits;

@@ -9,7 +9,7 @@ namespace App.Adapters2
 	using App.Model2;
 	using App.ModelHelper;
 	using App.Support2;
-	using Commands;
+	using global::Commands;
 	using Csv;
 	using Displays;
 	using Parsing;

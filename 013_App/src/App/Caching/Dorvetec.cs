@@ -146,15 +146,15 @@ namespace App.Caching {
 
 namespace App.ResourceLogs {
     internal abstract class EnumSelectorBase<T0> : System.IDisposable {
-        private Commands.ProjectController controller;
+        private global::Commands.ProjectController controller;
         protected System.Collections.Generic.List<IViewDescriptor> views;
 
         [System.Runtime.CompilerServices.SpecialName]
-        protected Commands.ProjectController GetViewContainer() {
+        protected global::Commands.ProjectController GetViewContainer() {
             return controller;
         }
 
-        public EnumSelectorBase(Commands.ProjectController aa) {
+        public EnumSelectorBase(global::Commands.ProjectController aa) {
             controller = aa;
         }
 

@@ -7,7 +7,7 @@ namespace App.Caching
 	internal class InteractiveLogView3
 		: App.ViewStates.StateObservationSource
 	{
-		public InteractiveLogView3( Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner ) : base( controller, runner ) { }
+		public InteractiveLogView3( global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner ) : base( controller, runner ) { }
 		
 		/// <summary>
 		/// Logs come from the runner passed in each call; none are kept here.

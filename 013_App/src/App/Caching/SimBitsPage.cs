@@ -12,7 +12,7 @@ using App.ResourceLocations;
 using Commands;
 using Containers;
 using Csv;
-using Dispatch;
+using AddInRegistry;
 using Editing;
 using Engine;
 

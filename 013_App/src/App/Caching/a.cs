@@ -6,7 +6,7 @@ namespace App.Caching;
 /// </summary>
 internal class InteractiveLogView2 : App.ResourceLogs.ExpressionLogViewModel
 {
-	public InteractiveLogView2(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
+	public InteractiveLogView2(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
 		: base(controller, runner)
 	{
 	}
@@ -31,7 +31,7 @@ internal class InteractiveLogView2 : App.ResourceLogs.ExpressionLogViewModel
 
 internal class PlanningLogView : App.ResourceLogs.ExpressionLogViewModel
 {
-	public PlanningLogView(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
+	public PlanningLogView(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
 		: base(controller, runner)
 	{
 	}
@@ -52,7 +52,7 @@ internal class PlanningLogView : App.ResourceLogs.ExpressionLogViewModel
 
 internal class InteractiveLogPanel2 : App.ResourceLogs.StateLogViewModel
 {
-	public InteractiveLogPanel2(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
+	public InteractiveLogPanel2(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
 		: base(controller, runner)
 	{
 	}
@@ -75,7 +75,7 @@ internal class InteractiveLogPanel2 : App.ResourceLogs.StateLogViewModel
 
 internal class PlanningLogPanel : App.ResourceLogs.StateLogViewModel
 {
-	public PlanningLogPanel(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
+	public PlanningLogPanel(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
 		: base(controller, runner)
 	{
 	}

@@ -10,7 +10,7 @@ using App.Memory;
 using App.ResourceLocations;
 using App.Tokens;
 using Commands;
-using Dispatch;
+using AddInRegistry;
 using Editing;
 using Engine;
 

@@ -1,6 +1,6 @@
 using App.Support2;
 using Commands;
-using Dispatch;
+using AddInRegistry;
 using DorvetecCommand = Dorvetec.Subdermal.DorvetecCommand;
 
 namespace App.Edits

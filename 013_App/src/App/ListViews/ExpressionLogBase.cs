@@ -9,7 +9,7 @@ using Editing;
 using Csv;
 using App;
 using PropertyGrid;
-using Dispatch;
+using AddInRegistry;
 
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;

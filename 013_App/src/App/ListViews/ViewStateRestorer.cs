@@ -5,7 +5,7 @@ namespace App.ListViews {
 	using System.Collections.Generic;
 
 	using Dorvetec.DorvetecEnums;
-	using Commands;
+	using global::Commands;
 	using Containers;
 	using AddInRegistry;
 	using AddInContexts;

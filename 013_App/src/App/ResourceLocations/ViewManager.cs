@@ -13,7 +13,7 @@ namespace App.ResourceLocations
 	using App.Support2;
 	using App.ViewStates;
 	using App.Views;
-	using Commands;
+	using global::Commands;
 	using Engine;
 	using Dorvetec.Controls;
 	using Timeline;

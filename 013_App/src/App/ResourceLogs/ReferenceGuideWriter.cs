@@ -13,7 +13,7 @@ using App.Support;
 using AutoCompleteProviders;
 using Commands;
 using Csv;
-using Dispatch;
+using AddInRegistry;
 using NativeSession;
 
 namespace App.ResourceLogs

@@ -3,7 +3,7 @@ namespace App.Resources
     using System;
     using System.Windows.Forms;
     using App.ResourceLocations;
-    using Commands;
+    using global::Commands;
 
     /// <summary>
     /// Forwards application idle and view-refresh events to a target held only weakly, so this

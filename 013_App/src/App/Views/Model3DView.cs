@@ -17,7 +17,7 @@ namespace App.Views
         private System.Windows.Forms.ToolStripMenuItem parentRotationChangesLocationToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem parentRotationChangesOrientationToolStripMenuItem;
 
-        public Model3DView( Commands.ProjectController editor )
+        public Model3DView( global::Commands.ProjectController editor )
         {
             // InitializeComponent must run first, since it creates the command binder that the
             // next line assigns a dispatcher to.

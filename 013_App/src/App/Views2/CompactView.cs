@@ -8,7 +8,7 @@ namespace App.Views2
     /// </summary>
     internal class CompactView : App.Containers.ChangeoverMatrixViewBase
     {
-        public CompactView(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
+        public CompactView(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
         public override int ViewType => 76;
     }
 }

@@ -5,7 +5,7 @@ namespace App.Views2
 {
     internal class DetailView : App.Containers.ChangeoverMatrixViewBase
     {
-        public DetailView(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
+        public DetailView(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
         /// <summary>
         /// The view-type number is constant; everything else comes from the changeover base.
         /// </summary>

@@ -8,7 +8,7 @@ namespace App.Views2
     /// </summary>
     internal class GridView2 : App.Containers.ScheduleDataViewBase
     {
-        public GridView2(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
+        public GridView2(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
         public override int ViewType => 6;
     }
 }

@@ -8,7 +8,7 @@ namespace App.Views2
         /// <summary>
         /// Controller, runner and host go to the schedule data base as given.
         /// </summary>
-        public ListView2(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
+        public ListView2(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, App.Gauges.ViewHostBase host) : base(controller, runner, host) { }
         public override int ViewType => 77;
     }
 }
