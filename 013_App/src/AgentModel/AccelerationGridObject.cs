@@ -1,3 +1,4 @@
+using AgentStatistics;
 using System.Reflection;
 using System.Xml;
 using Dorvetec;

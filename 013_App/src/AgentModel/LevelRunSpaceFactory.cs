@@ -2,7 +2,7 @@ namespace AgentModel
 {
     class LevelRunSpaceFactory : App.Facility.ObjectItem
     {
-        public LevelRunSpaceFactory(AccelerationGridObject modelEntity, App.Expressions3.ModelContext modelQueueEntry)
+        public LevelRunSpaceFactory(AccelerationGridObject modelEntity, AgentStatistics.ModelContext modelQueueEntry)
             : base(modelEntity, modelQueueEntry) { }
 
         public override App.Model.StateRunSpace CreateStateRunSpace(App.Elements.ElementRunSpace stateSimulationContext)

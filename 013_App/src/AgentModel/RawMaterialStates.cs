@@ -1,3 +1,4 @@
+using AgentStatistics;
 using AddInContexts;
 using App.Containers;
 using App.Elements;

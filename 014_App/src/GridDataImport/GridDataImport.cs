@@ -1,3 +1,4 @@
+using AgentStatistics;
 using System;
 using System.Collections.Generic;
 using Bindings2;

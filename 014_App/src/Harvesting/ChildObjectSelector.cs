@@ -1,3 +1,4 @@
+using AgentStatistics;
 using s;
 
 namespace Harvesting

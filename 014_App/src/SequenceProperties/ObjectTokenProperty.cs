@@ -2,7 +2,7 @@ namespace SequenceProperties
 {
     public class ObjectTokenProperty : Bindings2.ErrorDetail, GridDataImport.IGridItemSource
     {
-        private App.Modeling.ModelContext definition;
+        private AgentStatistics.ModelContext definition;
 
         public ObjectTokenProperty(PropertyOwner y, Bindings2.ProcessItem z) : base(y, z)
         {
@@ -55,7 +55,7 @@ namespace SequenceProperties
             return definition == null ? ModelDefinitions.ErrorMessages.nx() : null;
         }
 
-        public App.Modeling.ModelContext GetDefinition()
+        public AgentStatistics.ModelContext GetDefinition()
         {
             return definition;
         }

@@ -1,4 +1,5 @@
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace AddInDefinitions;
 

@@ -159,7 +159,7 @@ this.maximumWarningIssued = false;
 /// Agents created for a regulator element are not traced or activated; the pool only records that
 /// one was made.
 /// </summary>
-public u.AgentPopulationObserver CreateAgent(U.Token v, App.Processing.AssociatedObject w, Licensing.Point3D x, Statistics.TableRowReferences y, Dorvetec.ObjectCreationReason z)
+public u.AgentPopulationObserver CreateAgent(App.Tokens.TokenRunSpace v, App.Processing.AssociatedObject w, Licensing.Point3D x, Statistics.TableRowReferences y, Dorvetec.ObjectCreationReason z)
 {
 u.AgentPopulationObserver aa = this.AcquireAgent(this);
 // Takes the index of the slot that Add fills next, so it stays equal to the list position.
@@ -196,7 +196,7 @@ return aa;
 /// before removal, because RecordExit uses the count from before the exit. The agent then goes to
 /// the free list for reuse.
 /// </summary>
-public void DestroyAgent(u.AgentPopulationObserver v, U.Token w, bool x = true)
+public void DestroyAgent(u.AgentPopulationObserver v, App.Tokens.TokenRunSpace w, bool x = true)
 {
 v.NotifyDestroying(w);
 // x controls whether time in system and cost are recorded for this exit.
@@ -204,7 +204,7 @@ this.statistics.RecordExit(v, x);
 v.Destroy();
 if (this.owner.TraceFlag)
 {
-this.owner.traceMethod((U.Token)null, global::Extensibility.ReportKind.Item0, string.Format(global::Extensibility.StringResources.AgentDestroyedTrace(), v.HierarchicalName));
+this.owner.traceMethod((App.Tokens.TokenRunSpace)null, global::Extensibility.ReportKind.Item0, string.Format(global::Extensibility.StringResources.AgentDestroyedTrace(), v.HierarchicalName));
 }
 // Example: with 5 agents, removing index 1 copies agent 4 into slot 1, gives it index 1, then
 // drops the last slot.

@@ -2,6 +2,7 @@ using App.FileTransport;
 using App.Providers;
 using Grids;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 using u;
 
 namespace Agents;

@@ -12,7 +12,7 @@ namespace Allocation
     private readonly Grids.AllocationHost host;
     private readonly List<AllocationLine> lines;
     private readonly List<AllocationLine> sortedLines;
-    private U.Token source;
+    private App.Tokens.TokenRunSpace source;
     private FacilityModels.AssociatedObject target;
     private App.FileTransport.BillOfMaterialsGroupRunSpace runSpace;
     private string key;
@@ -38,7 +38,7 @@ namespace Allocation
     /// <param name="materialNeed">The target object.</param>
     /// <param name="billOfMaterialsGroupRunSpace">The group run-space.</param>
     /// <param name="logisticsRequestName">The request key.</param>
-    internal void Assign(U.Token entity, FacilityModels.AssociatedObject materialNeed, App.FileTransport.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
+    internal void Assign(App.Tokens.TokenRunSpace entity, FacilityModels.AssociatedObject materialNeed, App.FileTransport.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
     {
       this.source = entity;
       this.target = materialNeed;
@@ -49,7 +49,7 @@ namespace Allocation
     /// <summary>
     /// Gets the source token.
     /// </summary>
-    public U.Token GetSource()
+    public App.Tokens.TokenRunSpace GetSource()
     {
       return source;
     }

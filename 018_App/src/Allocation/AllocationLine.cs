@@ -45,7 +45,7 @@ namespace Allocation
     /// <summary>
     /// Gets the source token.
     /// </summary>
-    public U.Token GetSource()
+    public App.Tokens.TokenRunSpace GetSource()
     {
       return this.parent.GetSource();
     }

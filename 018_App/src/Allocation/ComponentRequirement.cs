@@ -12,6 +12,7 @@ using Dorvetec.DorvetecEnums;
 using System;
 using u;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace Allocation
 {

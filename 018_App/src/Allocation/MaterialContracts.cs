@@ -22,7 +22,7 @@ namespace Allocation
 
     public interface IMaterialRequirement
     {
-        U.Token Material { get; }
+        App.Tokens.TokenRunSpace Material { get; }
 
         App.Processing.AssociatedObject RunSpace { get; }
 

@@ -8,6 +8,7 @@ using Q;
 using ReplicationResolution;
 using Rules;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace Allocation
 {

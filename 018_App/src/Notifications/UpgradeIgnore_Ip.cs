@@ -25,12 +25,12 @@ namespace Notifications
         /// <summary>
         /// Eligibility check for plan visit selection, which also takes a search index entry.
         /// </summary>
-        bool IsEligibleForPlanVisitSelection(U.Token tokenRunspace, u.AgentMember objectRunspace, RouteOption pSearchIndexEntry);
-        bool IsEligibleForSelectVisitSelection(U.Token tokenRunspace, u.AgentMember objectRunspace);
+        bool IsEligibleForPlanVisitSelection(App.Tokens.TokenRunSpace tokenRunspace, u.AgentMember objectRunspace, RouteOption pSearchIndexEntry);
+        bool IsEligibleForSelectVisitSelection(App.Tokens.TokenRunSpace tokenRunspace, u.AgentMember objectRunspace);
         /// <summary>
         /// Reports that the request was accepted for this token and object.
         /// </summary>
-        void NotifyVisitRequestAccepted(U.Token tokenRunspace, u.AgentMember objectRunspace);
+        void NotifyVisitRequestAccepted(App.Tokens.TokenRunSpace tokenRunspace, u.AgentMember objectRunspace);
         void NotifyVisitRequestCompleted();
         void NotifyVisitRequestCancelled();
     }

@@ -5,6 +5,7 @@ using Pooling;
 using Q;
 using u;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace Outflow;
 

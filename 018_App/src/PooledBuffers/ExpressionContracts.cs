@@ -76,17 +76,17 @@ namespace PooledBuffers
     {
         bool TraceFlag { get; }
 
-        void traceMethod(U.Token token, Extensibility.ReportKind kind, string message);
+        void traceMethod(App.Tokens.TokenRunSpace token, Extensibility.ReportKind kind, string message);
 
         /// <summary>
         /// Overloads taking time record when the event happened; the others leave the time to the
         /// listener.
         /// </summary>
-        void traceMethod(double time, U.Token token, Extensibility.ReportKind kind, string message);
+        void traceMethod(double time, App.Tokens.TokenRunSpace token, Extensibility.ReportKind kind, string message);
 
-        void runtimeWarningHandler(App.Processing.AssociatedObject objectRunSpace, Extensibility.Ct warning, U.Token token, string objectName, string propertyName, string message);
+        void runtimeWarningHandler(App.Processing.AssociatedObject objectRunSpace, Extensibility.Ct warning, App.Tokens.TokenRunSpace token, string objectName, string propertyName, string message);
 
-        void runtimeWarningHandler(App.Processing.AssociatedObject objectRunSpace, Extensibility.Ct warning, double time, U.Token token, string objectName, string propertyName, string message);
+        void runtimeWarningHandler(App.Processing.AssociatedObject objectRunSpace, Extensibility.Ct warning, double time, App.Tokens.TokenRunSpace token, string objectName, string propertyName, string message);
 
         void runtimeErrorHandler(ReplicationResolution.IObjectRunContext runSpaceContext, Outflow.BaseElement element, Outflow.Attachment attachment, string message, Q.ElementRunSpaceBase elementRunSpace);
 

@@ -5,7 +5,7 @@ namespace Pooling
     /// </summary>
     internal interface ITokenContext
     {
-        U.Token TokenRunSpace { get; }
+        App.Tokens.TokenRunSpace TokenRunSpace { get; }
         App.Processing.AssociatedObject AssociatedObjectRunSpace { get; }
     }
 }

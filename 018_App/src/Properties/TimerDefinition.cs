@@ -6,7 +6,7 @@ namespace Properties;
 /// </summary>
 class TimerDefinition : Q.ElementDefinitionBase
 {
-  public TimerDefinition(Agents.ModelContext context) : base("Timer", context)
+  public TimerDefinition(AgentStatistics.ModelContext context) : base("Timer", context)
   {
     l(Extensibility.StringResources.Jb());
     // Every interval-dependent property below points its dwx at this enum, so this definition must
@@ -151,7 +151,7 @@ class TimerDefinition : Q.ElementDefinitionBase
   /// Looks up the registered TimerDefinition for the context and casts its instance; the cast holds
   /// because CreateInstance always builds a TimerElement.
   /// </summary>
-  public static TimerElement CreateTimer(string name, Agents.ModelContext context) => (TimerElement)Q.ElementDefinitionBase.A<TimerDefinition>(context).CreateInstance(name);
+  public static TimerElement CreateTimer(string name, AgentStatistics.ModelContext context) => (TimerElement)Q.ElementDefinitionBase.A<TimerDefinition>(context).CreateInstance(name);
   [System.Runtime.CompilerServices.SpecialName]
   public o.EnabledPropertyDefinition GetEnabledProperty() => BJ().A(0);
   public override System.Type ElementType => typeof(TimerElement);

@@ -1,8 +1,10 @@
+using AgentStatistics;
 using System;
 using System.Collections.Generic;
 using Dorvetec.DorvetecEnums;
 using Q;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 using Outflow;
 using Rules;
 using Extensibility;

@@ -1,3 +1,4 @@
+using AgentStatistics;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

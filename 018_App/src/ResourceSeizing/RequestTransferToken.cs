@@ -107,7 +107,7 @@ namespace ResourceSeizing
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        public U.Token GetExecutionSpace() {
+        public App.Tokens.TokenRunSpace GetExecutionSpace() {
             return this.context.A();
         }
         [System.Runtime.CompilerServices.SpecialName]
@@ -569,7 +569,7 @@ namespace ResourceSeizing
             this.host=null;
             this.SetPoolNext((RouteSearch)null);
         }
-        U.Token ITokenContext.TokenRunSpace {
+        App.Tokens.TokenRunSpace ITokenContext.TokenRunSpace {
             get {
                 return this.GetExecutionSpace();
             }

@@ -49,7 +49,7 @@ public class ResourceRequest : Pooling.ITokenContext
 
     private bool myIsCancelled;
 
-    U.Token Pooling.ITokenContext.TokenRunSpace => GetContext().A();
+    App.Tokens.TokenRunSpace Pooling.ITokenContext.TokenRunSpace => GetContext().A();
 
     App.Processing.AssociatedObject Pooling.ITokenContext.AssociatedObjectRunSpace => GetContext().a();
 

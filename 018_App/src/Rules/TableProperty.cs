@@ -12,7 +12,7 @@ namespace Rules
     internal class TableProperty : PropertyDefinition
     {
         o.op owner;
-        public TableProperty(Agents.ModelContext project)
+        public TableProperty(AgentStatistics.ModelContext project)
             : base("Table", project)
         {
             // There is one one sub group

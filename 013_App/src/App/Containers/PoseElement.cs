@@ -1,3 +1,4 @@
+using AgentStatistics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Xml;

@@ -30,7 +30,7 @@ namespace App.Elements
     {
         public kb Events;
         private ElementScope scope;
-        public App.Expressions3.ModelContext States;
+        public AgentStatistics.ModelContext States;
         public int RunSpaceIndex;
         private const string ElementXmlName = "Element";
         public static readonly string InstanceNamePropertyName = nameof(InstanceName);
@@ -59,7 +59,7 @@ namespace App.Elements
         protected Element(ElementDefinitionBase type_definition, string instance_name, ElementScope scope) : base(type_definition, instance_name)
         {
             this.scope = scope;
-            this.States = new App.Expressions3.ModelContext(this);
+            this.States = new AgentStatistics.ModelContext(this);
             this.Events = new kb(this);
             // Index 0 is this class's own slot in the property group; subclasses bind their slots
             // after it.

@@ -1,3 +1,4 @@
+using AgentStatistics;
 using App.Model;
 using App.Expressions3;
 using App.Elements;

@@ -1,3 +1,4 @@
+using AgentStatistics;
 using System.Collections.Generic;
 using App.Elements;
 using App.Expressions3;

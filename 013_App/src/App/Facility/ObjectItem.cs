@@ -1,3 +1,4 @@
+using AgentStatistics;
 using System.Runtime.CompilerServices;
 using App.Elements;
 using App.Properties;

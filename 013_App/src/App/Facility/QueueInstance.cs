@@ -1,3 +1,4 @@
+using AgentStatistics;
 using App.Elements;
 using App.Expressions3;
 using App.Model;

@@ -766,7 +766,7 @@ namespace App.Model
             return false;
         }
 
-        public virtual StateValueProperty CreateInstance(App.Expressions3.ModelContext context)
+        public virtual StateValueProperty CreateInstance(AgentStatistics.ModelContext context)
         {
             return new StateValueProperty(this, context);
         }

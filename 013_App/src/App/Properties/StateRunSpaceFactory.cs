@@ -1,5 +1,6 @@
 namespace App.Properties;
 
+using AgentStatistics;
 using global::App.Elements;
 using global::App.Expressions3;
 using global::ValueProviders;

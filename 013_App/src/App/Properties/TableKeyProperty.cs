@@ -1,5 +1,6 @@
 namespace App.Properties
 {
+using AgentStatistics;
     using AddInContexts;
     using App.Bindings;
     using App.Expressions3;

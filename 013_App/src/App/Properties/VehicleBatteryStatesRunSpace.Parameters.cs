@@ -1,3 +1,4 @@
+using AgentStatistics;
 using System.Collections.Generic;
 using AddInContexts;
 using App.Expressions3;

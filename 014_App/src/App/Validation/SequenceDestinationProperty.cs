@@ -1,3 +1,4 @@
+using AgentStatistics;
 using Bindings2;
 using GalteZa;
 using System;

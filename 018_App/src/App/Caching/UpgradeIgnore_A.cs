@@ -6,7 +6,7 @@ namespace App.Caching;
 
 internal interface IResolverHost : IDisposable
 {
-    Agents.ModelContext ApplicationContext { get; }
+    AgentStatistics.ModelContext ApplicationContext { get; }
     Func<RunReplicationRequest, TempDirectory> RequestToResolverFunc { get; }
     void NotifyNodeFinished();
 }

@@ -21,6 +21,7 @@ using Rules;
 using Statistics;
 using u;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace App.Processing
 {

@@ -6,7 +6,7 @@ namespace App.Processing;
 /// reads properties back by position.
 /// </summary>
 public class RegulatorDefinition : Q.ElementDefinitionBase {
-	public RegulatorDefinition(Agents.ModelContext context) : base("Regulator", context) {
+	public RegulatorDefinition(AgentStatistics.ModelContext context) : base("Regulator", context) {
 		l(global::Extensibility.StringResources.iw());
 		EnumPropertyDefinition flowRateUnitType = new EnumPropertyDefinition("FlowRateUnitType", typeof(Dorvetec.DorvetecEnums.FlowRateUnitType));
 		flowRateUnitType.DisplayName = global::Extensibility.StringResources.aDu();
@@ -150,7 +150,7 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
 	/// Looks up the shared definition for this context and casts the new element; a change to
 	/// CreateInstance's return type would make this cast fail.
 	/// </summary>
-	public static RegulatorInstance CreateRegulator(string name, Agents.ModelContext context) {
+	public static RegulatorInstance CreateRegulator(string name, AgentStatistics.ModelContext context) {
 		return (RegulatorInstance)Q.ElementDefinitionBase.A(typeof(RegulatorDefinition), context).CreateInstance(name);
 	}
 

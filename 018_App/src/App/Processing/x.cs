@@ -18,6 +18,7 @@ using Rules;
 using Dorvetec.Replication;
 using Statistics;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 namespace App.Processing {
   /// <summary>
   /// Run space for one process. It works out the routing between steps, then drives tokens through

@@ -14,6 +14,7 @@ using Rules;
 using Dorvetec.DorvetecEnums;
 using Statistics;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 using u;
 
 namespace App.Providers;

@@ -8,6 +8,7 @@ using Pooling;
 using ResourceSeizing;
 using Dorvetec;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 using u;
 
 namespace App.Providers;

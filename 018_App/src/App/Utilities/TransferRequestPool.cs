@@ -4,6 +4,7 @@ using Extensibility;
 using Outflow;
 using u;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace App.Utilities;
 

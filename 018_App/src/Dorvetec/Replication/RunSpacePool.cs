@@ -4,6 +4,7 @@ using App.Processing;
 using Grids;
 using Statistics;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace Dorvetec.Replication;
 

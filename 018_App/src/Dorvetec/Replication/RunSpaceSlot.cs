@@ -1,5 +1,6 @@
 using AddInDefinitions;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 
 namespace Dorvetec.Replication;
 

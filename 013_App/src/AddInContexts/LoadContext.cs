@@ -1,0 +1,139 @@
+namespace AddInContexts
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Xml;
+    using AgentStatistics;
+    using Parsing;
+
+    /// <summary>
+    /// The state of one load (a project, a pasted fragment, a merge): the services of the model
+    /// being loaded, what kind of load it is, the version of the file being read (which older-format
+    /// branches of the readers test), and the warnings and errors met on the way.
+    /// </summary>
+    internal class LoadContext
+    {
+        private readonly ModelContext modelContext;
+        private readonly ExperimentFormat format;
+        private readonly List<LoadMessage> messages = new List<LoadMessage>();
+
+        public LoadContext(ModelContext modelContext, ExperimentFormat format)
+        {
+            this.modelContext = modelContext;
+            this.format = format;
+            FileVersion = XmlWriteContext.CurrentFileVersion;
+        }
+
+        /// <summary>What is being loaded.</summary>
+        public enum ExperimentFormat
+        {
+            Default,
+            Standard,
+            Current,
+            DQw,
+            DQv,
+            Clipboard,
+            Paste,
+            Fragment,
+            Merge,
+            Direct,
+            Serializing,
+            CreateOnlyNewObjects,
+            REPETITION_RESULTS,
+        }
+
+        /// <summary>Reads one child element; true when it was consumed.</summary>
+        public delegate bool hxf(XmlReader reader);
+
+        /// <summary>A warning or error met while loading, with the object it concerns (or null).</summary>
+        public sealed class LoadMessage
+        {
+            public LoadMessage(string text, object source, bool isError)
+            {
+                Text = text;
+                Source = source;
+                IsError = isError;
+            }
+
+            public string Text { get; }
+
+            public object Source { get; }
+
+            public bool IsError { get; }
+
+            public override string ToString() => Text;
+        }
+
+        /// <summary>The version of the file being read; documents saved before versions were written read as the current one.</summary>
+        public int FileVersion { get; set; }
+
+        public int ModelVersion => FileVersion;
+
+        public int FileFormatVersion => FileVersion;
+
+        public int L() => FileVersion;
+
+        public int k() => FileVersion;
+
+        public int GetFileVersion() => FileVersion;
+
+        public int GetVersionNumber() => FileVersion;
+
+        public ExperimentFormat GetFormat() => format;
+
+        public ExperimentFormat d() => format;
+
+        public ModelContext GetContext() => modelContext;
+
+        public ModelContext GetModelContext() => modelContext;
+
+        public IReadOnlyList<LoadMessage> Messages => messages;
+
+        public bool HasErrors => messages.Exists(message => message.IsError);
+
+        public void AddWarning(string text, object source)
+        {
+            messages.Add(new LoadMessage(text, source, false));
+        }
+
+        public void AddMessage(string text, object source) => AddWarning(text, source);
+
+        public void a(string text, object source) => AddWarning(text, source);
+
+        public void ReportError(string text, object source)
+        {
+            messages.Add(new LoadMessage(text, source, true));
+        }
+
+        /// <summary>
+        /// Reads the child elements of the element the reader is on, giving each to the reader
+        /// function; an element it does not consume is skipped. The reader ends after the element.
+        /// Returns false when the reader is not on an element.
+        /// </summary>
+        public bool A(XmlReader reader, hxf readChild)
+        {
+            if (reader.NodeType != XmlNodeType.Element)
+                return false;
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return true;
+            }
+            int depth = reader.Depth;
+            reader.Read();
+            while (!reader.EOF && reader.Depth > depth)
+            {
+                if (reader.NodeType != XmlNodeType.Element)
+                {
+                    reader.Read();
+                    continue;
+                }
+                if (!readChild(reader))
+                    reader.Skip();
+            }
+            if (reader.NodeType == XmlNodeType.EndElement)
+                reader.Read();
+            return true;
+        }
+    }
+}

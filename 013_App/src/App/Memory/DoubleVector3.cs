@@ -1,0 +1,77 @@
+namespace App.Memory
+{
+    using System;
+    using System.Globalization;
+
+    /// <summary>
+    /// A direction or offset in the model's space, in double precision (bGL along x, bGl along y
+    /// (up), bGM along z).
+    /// </summary>
+    internal struct DoubleVector3 : IEquatable<DoubleVector3>
+    {
+        public double bGL;
+        public double bGl;
+        public double bGM;
+
+        public static readonly DoubleVector3 Zero = new DoubleVector3(0.0, 0.0, 0.0);
+        public static readonly DoubleVector3 bGm = Zero;
+
+        public DoubleVector3(double x, double y, double z)
+        {
+            bGL = x;
+            bGl = y;
+            bGM = z;
+        }
+
+        public DoubleVector3(DoubleVector3 other) : this(other.bGL, other.bGl, other.bGM)
+        {
+        }
+
+        public double X => bGL;
+        public double Y => bGl;
+        public double Z => bGM;
+
+        public double Length() => Math.Sqrt(bGL * bGL + bGl * bGl + bGM * bGM);
+
+        public bool IsZero() => bGL == 0.0 && bGl == 0.0 && bGM == 0.0;
+
+        public DoubleVector3 Normalized()
+        {
+            double length = Length();
+            return length == 0.0 ? Zero : new DoubleVector3(bGL / length, bGl / length, bGM / length);
+        }
+
+        /// <summary>
+        /// The unit direction of a heading (degrees turned from the -z axis towards +x) and a pitch
+        /// (degrees up from the horizontal plane).
+        /// </summary>
+        public static DoubleVector3 FromAngles(double heading, double pitch)
+        {
+            double h = heading * Math.PI / 180.0;
+            double p = pitch * Math.PI / 180.0;
+            return new DoubleVector3(Math.Sin(h) * Math.Cos(p), Math.Sin(p), -Math.Cos(h) * Math.Cos(p));
+        }
+
+        public static DoubleVector3 A(double heading, double pitch) => FromAngles(heading, pitch);
+
+        public static DoubleVector3 operator +(DoubleVector3 a, DoubleVector3 b) => new DoubleVector3(a.bGL + b.bGL, a.bGl + b.bGl, a.bGM + b.bGM);
+
+        public static DoubleVector3 operator -(DoubleVector3 a, DoubleVector3 b) => new DoubleVector3(a.bGL - b.bGL, a.bGl - b.bGl, a.bGM - b.bGM);
+
+        public static DoubleVector3 operator -(DoubleVector3 a) => new DoubleVector3(-a.bGL, -a.bGl, -a.bGM);
+
+        public static DoubleVector3 operator *(DoubleVector3 a, double factor) => new DoubleVector3(a.bGL * factor, a.bGl * factor, a.bGM * factor);
+
+        public static bool operator ==(DoubleVector3 a, DoubleVector3 b) => a.Equals(b);
+
+        public static bool operator !=(DoubleVector3 a, DoubleVector3 b) => !a.Equals(b);
+
+        public bool Equals(DoubleVector3 other) => bGL == other.bGL && bGl == other.bGl && bGM == other.bGM;
+
+        public override bool Equals(object obj) => obj is DoubleVector3 other && Equals(other);
+
+        public override int GetHashCode() => ((bGL.GetHashCode() * 397) ^ bGl.GetHashCode()) * 397 ^ bGM.GetHashCode();
+
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", bGL, bGl, bGM);
+    }
+}

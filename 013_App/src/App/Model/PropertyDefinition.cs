@@ -1,0 +1,241 @@
+namespace App.Model
+{
+    using System;
+    using System.Xml;
+    using AddInContexts;
+    using Csv;
+    using Parsing;
+
+    /// <summary>
+    /// One property that the objects of a definition carry: its name, the text shown in the
+    /// property grid (display name, category, description), its default value and whether a value
+    /// is required. Each row of the definition set gets one instance of it, made by CreateInstance.
+    /// </summary>
+    internal class PropertyDefinition
+    {
+        private readonly string name;
+        private string displayName;
+        private string categoryName;
+        private string description;
+        private string defaultString = string.Empty;
+
+        public PropertyDefinition(string name)
+        {
+            this.name = name ?? throw new ArgumentNullException(nameof(name));
+        }
+
+        public string Name => name;
+
+        /// <summary>The name shown in the property grid; the property's name when none is set.</summary>
+        public string DisplayName
+        {
+            get => string.IsNullOrEmpty(displayName) ? name : displayName;
+            set => displayName = value;
+        }
+
+        public string CategoryName
+        {
+            get => categoryName ?? string.Empty;
+            set => categoryName = value;
+        }
+
+        public string Description
+        {
+            get => description ?? string.Empty;
+            set => description = value;
+        }
+
+        /// <summary>The value a new instance starts with; a value equal to it is not saved.</summary>
+        public string DefaultString
+        {
+            get => defaultString;
+            set => defaultString = value ?? string.Empty;
+        }
+
+        /// <summary>When set, an empty value does not compile.</summary>
+        public bool RequiredValue { get; set; }
+
+        public bool CanDisplayInPropertyGrid { get; set; } = true;
+
+        /// <summary>The set this definition belongs to (set by the set when it is added).</summary>
+        public PropertyDefinitionSet Owner { get; internal set; }
+
+        /// <summary>Lists of choices for this property are matched ignoring case unless a kind of property says otherwise.</summary>
+        public virtual bool DataFormatListSearchIsCaseSensitive => false;
+
+        /// <summary>Makes the instance of this property for a row.</summary>
+        public virtual PropertyInstance CreateInstance(TableRow row)
+        {
+            return new PropertyInstance(this, row);
+        }
+
+        public virtual string GetGridObjectClassName()
+        {
+            return "Property";
+        }
+
+        public virtual string GetCategory(PropertyDefinitionSet definitions)
+        {
+            return CategoryName;
+        }
+
+        public virtual string GetDisplayName(PropertyDefinitionSet definitions)
+        {
+            return DisplayName;
+        }
+
+        public virtual string GetDescription(PropertyDefinitionSet definitions, bool forTooltip)
+        {
+            return Description;
+        }
+
+        /// <summary>True when the given text is this property's default (names compare as the model compares names).</summary>
+        public bool IsDefaultValue(string value)
+        {
+            return string.Equals(value ?? string.Empty, DefaultString, StringComparison.Ordinal);
+        }
+
+        /// <summary>Called when something this definition's values depend on changed; a kind of property drops what it cached.</summary>
+        public virtual void Invalidate()
+        {
+        }
+
+        /// <summary>The element name a definition of this kind is saved under.</summary>
+        public virtual string XmlTypeName => "Property";
+
+        /// <summary>The display name as shown in lists (a kind of property adds its units or format).</summary>
+        public virtual string FormattedDisplayName => DisplayName;
+
+        public virtual string GetGridObjectDescription()
+        {
+            return Description;
+        }
+
+        /// <summary>The type of the value a property of this kind holds (text for the base).</summary>
+        public virtual Type NativeObjectType => typeof(string);
+
+        /// <summary>Whether an object's switch (a condition that turns part of it on or off) may name this property.</summary>
+        public virtual bool CanBeReferencedAsSwitchProperty => false;
+
+        /// <summary>True when the other definition is of the same kind as this one.</summary>
+        public virtual bool IsSamePropertyType(PropertyDefinition other)
+        {
+            return other != null && other.GetType() == GetType();
+        }
+
+        /// <summary>True when a reference to the other definition may stand where this one is expected.</summary>
+        public virtual bool QualifyAsValidReference(PropertyDefinition other)
+        {
+            return IsSamePropertyType(other);
+        }
+
+        /// <summary>Takes over the settings of another definition (not its name).</summary>
+        public virtual void CopyFrom(PropertyDefinition other)
+        {
+            if (other == null)
+                throw new ArgumentNullException(nameof(other));
+            displayName = other.displayName;
+            categoryName = other.categoryName;
+            description = other.description;
+            defaultString = other.defaultString;
+            RequiredValue = other.RequiredValue;
+            CanDisplayInPropertyGrid = other.CanDisplayInPropertyGrid;
+        }
+
+        /// <summary>The default this definition takes from an instance's value (the text of the value).</summary>
+        public virtual object LoadDefaultValueFrom(PropertyInstance defaultValue, PropertyDefinitionSet requester)
+        {
+            string previous = DefaultString;
+            DefaultString = defaultValue?.HXJ;
+            return previous;
+        }
+
+        /// <summary>Puts back a default saved by LoadDefaultValueFrom.</summary>
+        public virtual object RestoreDefaultValue(object restoreData)
+        {
+            string previous = DefaultString;
+            DefaultString = restoreData as string;
+            return previous;
+        }
+
+        /// <summary>Called after the definition was added to a set.</summary>
+        public virtual void NotifyPropertyInserted()
+        {
+        }
+
+        /// <summary>Called after the definition was read from a file.</summary>
+        public virtual void NotifyPropertyLoaded()
+        {
+        }
+
+        /// <summary>Called after the definition was removed from its set.</summary>
+        public virtual void NotifyPropertyRemoved()
+        {
+        }
+
+        /// <summary>Mends a saved value of an older file before it is given to an instance; the base keeps it.</summary>
+        internal virtual string GetPropertyValueFixup(LoadContext context, string value)
+        {
+            return value;
+        }
+
+        /// <summary>
+        /// Writes the definition as an element named by its kind: the name, the texts, the default
+        /// and whether a value is required, then what the kind adds (attributes, then body).
+        /// </summary>
+        public virtual void WriteToXml(XmlWriter writer, XmlWriteContext context, PropertyDefinitionSet definitions)
+        {
+            writer.WriteStartElement(XmlTypeName);
+            writer.WriteAttributeString("Name", name);
+            if (!string.IsNullOrEmpty(displayName))
+                writer.WriteAttributeString("DisplayName", displayName);
+            if (!string.IsNullOrEmpty(categoryName))
+                writer.WriteAttributeString("Category", categoryName);
+            if (!string.IsNullOrEmpty(description))
+                writer.WriteAttributeString("Description", description);
+            if (!string.IsNullOrEmpty(defaultString))
+                writer.WriteAttributeString("DefaultValue", defaultString);
+            if (RequiredValue)
+                writer.WriteAttributeString("Required", "True");
+            WriteXmlAttributes(writer, context, definitions);
+            WriteXmlBody(writer, context);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Reads the attributes that WriteToXml wrote (the reader is on the definition's element).</summary>
+        protected virtual void ReadXmlAttributes(XmlReader reader, LoadContext context, PropertyDefinitionSet definitions)
+        {
+            displayName = reader.GetAttribute("DisplayName");
+            categoryName = reader.GetAttribute("Category");
+            description = reader.GetAttribute("Description");
+            DefaultString = GetPropertyValueFixup(context, reader.GetAttribute("DefaultValue"));
+            RequiredValue = NameComparer.AreEqual(reader.GetAttribute("Required"), "True");
+        }
+
+        protected virtual void WriteXmlAttributes(XmlWriter writer, XmlWriteContext context, PropertyDefinitionSet definitions)
+        {
+        }
+
+        protected virtual void WriteXmlBody(XmlWriter writer, XmlWriteContext context)
+        {
+        }
+
+        /// <summary>Reads the definition's settings from its element and moves past it; the name is the definition's own.</summary>
+        public void ReadSettingsFromXml(XmlReader reader, LoadContext context, PropertyDefinitionSet definitions)
+        {
+            ReadXmlAttributes(reader, context, definitions);
+            reader.Skip();
+            NotifyPropertyLoaded();
+        }
+
+        public bool IsNamed(string candidate)
+        {
+            return NameComparer.AreEqual(name, candidate);
+        }
+
+        public override string ToString()
+        {
+            return name;
+        }
+    }
+}

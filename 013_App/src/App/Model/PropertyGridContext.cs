@@ -1,0 +1,86 @@
+namespace App.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using AgentStatistics;
+
+    /// <summary>
+    /// A definition whose instances carry properties (an object, element, step, table or list
+    /// definition): its name, the services of the model it belongs to, the definitions of its
+    /// instances' properties, and the counter that names new instances (Source1, Source2, …).
+    /// </summary>
+    internal class PropertyGridContext
+    {
+        private readonly string name;
+        private readonly ModelContext context;
+        private readonly PropertyDefinitionSet properties;
+        private int instanceCounter;
+
+        public PropertyGridContext(string name, ModelContext context)
+        {
+            this.name = name ?? throw new ArgumentNullException(nameof(name));
+            this.context = context;
+            properties = new PropertyDefinitionSet(name);
+        }
+
+        public string Name => name;
+
+        /// <summary>The services of the model this definition belongs to.</summary>
+        public ModelContext HXo => context;
+
+        /// <summary>The definitions of the properties each instance carries.</summary>
+        public PropertyDefinitionSet Bw() => properties;
+
+        /// <summary>The number of the last instance named from this definition.</summary>
+        public int BV() => instanceCounter;
+
+        public void c(int value)
+        {
+            instanceCounter = value;
+        }
+
+        /// <summary>A definition that only makes other definitions: its instances are not listed with it.</summary>
+        public virtual bool IsJustAFactory => false;
+
+        public virtual string GetGridObjectClassName()
+        {
+            return name;
+        }
+
+        /// <summary>Called when a property definition of the set was renamed; a definition that caches by name refreshes.</summary>
+        public virtual void NotifyPropertyDefinitionRenamed(PropertyDefinition property, string oldName)
+        {
+        }
+
+        public virtual void NotifyPropertyDefinitionDisplayNameChanged(PropertyDefinition property)
+        {
+        }
+
+        public virtual void NotifyPropertyMoved(PropertyDefinitionSet set, int oldIndex, int newIndex)
+        {
+        }
+
+        /// <summary>Categories the property grid shows after the standard ones, in order; the base adds none.</summary>
+        public virtual IEnumerable<string> AdditionalDisplayCategoriesInOrder => Enumerable.Empty<string>();
+
+        /// <summary>The type whose properties a spreadsheet of instances adds as columns; null when none.</summary>
+        protected virtual Type AdditionalPropertiesForSpreadsheetInstanceType => null;
+
+        /// <summary>A name for a new item based on the given one; the base takes it as it is.</summary>
+        public virtual string GetUniqueName(string candidate)
+        {
+            return candidate;
+        }
+
+        public virtual void NotifyPropertyCompileOptionsChanged(PropertyDefinitionSet set, PropertyDefinition property)
+        {
+        }
+
+        public virtual void NotifyPropertyDefinitionDisplayFormatChanged(PropertyDefinition property)
+        {
+        }
+
+        public override string ToString() => name;
+    }
+}

@@ -1,0 +1,241 @@
+namespace App.Model
+{
+    using System;
+    using System.Globalization;
+    using System.Xml;
+    using AddInContexts;
+    using Parsing;
+
+    /// <summary>
+    /// The value of one property in one row (an object's property group, a table row): the text the
+    /// user entered (HXJ), starting from the definition's default. Kinds of property derive from it
+    /// to parse, compile and evaluate that text; the base keeps and saves the text.
+    /// </summary>
+    internal class PropertyInstance
+    {
+        private readonly PropertyDefinition definition;
+        private readonly TableRow row;
+
+        /// <summary>The value as entered (an expression, a number, a name).</summary>
+        public string HXJ;
+
+        public PropertyInstance(PropertyDefinition definition, TableRow row)
+        {
+            this.definition = definition ?? throw new ArgumentNullException(nameof(definition));
+            this.row = row;
+            HXJ = definition.DefaultString;
+        }
+
+        /// <summary>Where an initial value comes from when initial values are gathered or applied.</summary>
+        public enum InitialValueSource
+        {
+            Default,
+            DefaultProperty,
+            ExportAll,
+            fbK,
+            fbj,
+        }
+
+        /// <summary>How a value is compiled.</summary>
+        [Flags]
+        public enum PropertyFlags
+        {
+            Default = 0,
+            Compile = 1,
+            Boolean = 2,
+            IncludeAll = 4,
+            fbF = 8,
+        }
+
+        /// <summary>Writes and reads the child elements that a kind of property saves inside its element.</summary>
+        public interface XmlBodyHandler
+        {
+            void WriteBodyToXML(XmlWriter writer, XmlWriteContext context);
+
+            bool ReadBodyFromXML(XmlReader reader, LoadContext loader);
+        }
+
+        /// <summary>What changed in a property, as passed to the row's change notification.</summary>
+        public sealed class ChangeArgs
+        {
+            private ChangeArgs(string what)
+            {
+                What = what;
+            }
+
+            public string What { get; }
+
+            internal static readonly ChangeArgs Value = new ChangeArgs("Value");
+            internal static readonly ChangeArgs Units = new ChangeArgs("Units");
+
+            /// <summary>The value changed.</summary>
+            public static ChangeArgs A() => Value;
+
+            public override string ToString() => What;
+        }
+
+        public static class ChangeKind
+        {
+            public static ChangeArgs ValueChanged() => ChangeArgs.Value;
+
+            public static ChangeArgs UnitsChanged() => ChangeArgs.Units;
+        }
+
+        public string Name => definition.Name;
+
+        public string DisplayName => definition.GetDisplayName(row?.dvo);
+
+        public string GetDisplayName() => DisplayName;
+
+        public PropertyDefinition GetDefinition() => definition;
+
+        public PropertyDefinition Bv() => definition;
+
+        public TableRow GetRow() => row;
+
+        public TableRow BW() => row;
+
+        /// <summary>The value's text; setting it tells the row.</summary>
+        public string StringValue
+        {
+            get => HXJ;
+            set => SetNativeObject(value);
+        }
+
+        public string Value
+        {
+            get => StringValue;
+            set => StringValue = value;
+        }
+
+        public virtual string ValueText => HXJ;
+
+        public virtual string TooltipText => definition.GetDescription(row?.dvo, true);
+
+        /// <summary>True while the value is still the definition's default.</summary>
+        public bool HasDefaultValue => definition.IsDefaultValue(HXJ);
+
+        public virtual object GetNativeObject()
+        {
+            return HXJ;
+        }
+
+        /// <summary>
+        /// Sets the value from an object (its invariant text). Returns false when the value is not
+        /// taken; the base takes every value, kinds of property refuse what they cannot parse.
+        /// </summary>
+        public virtual bool SetNativeObject(object value)
+        {
+            string text = value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (string.Equals(text, HXJ, StringComparison.Ordinal))
+                return true;
+            HXJ = text;
+            row?.RaisePropertyChanged(this, true, null, ChangeArgs.Value, true);
+            return true;
+        }
+
+        /// <summary>Checks the value; null when it is good, else the message to show.</summary>
+        public virtual string CompileValue()
+        {
+            if (definition.RequiredValue && string.IsNullOrWhiteSpace(HXJ))
+                return string.Format(CultureInfo.CurrentCulture, "A value is required for the property '{0}'.", definition.GetDisplayName(row?.dvo));
+            return null;
+        }
+
+        /// <summary>Only values that differ from the default are saved.</summary>
+        public virtual bool ShouldWriteOutToXMLUnder(PropertyDefinitionSet definitions, XmlWriteContext context)
+        {
+            return !HasDefaultValue;
+        }
+
+        /// <summary>Writes this property as a Property element of its row's Properties element.</summary>
+        public void WriteXml(XmlWriter writer, XmlWriteContext context)
+        {
+            writer.WriteStartElement("Property");
+            writer.WriteAttributeString("Name", definition.Name);
+            writer.WriteAttributeString("Value", HXJ ?? string.Empty);
+            WriteAttributesToXML(writer);
+            CreateXMLBodyHandler(null)?.WriteBodyToXML(writer, context);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Reads this property from its Property element (the reader is on it) and moves past it.</summary>
+        public void ReadXml(XmlReader reader, LoadContext context)
+        {
+            HXJ = reader.GetAttribute("Value") ?? definition.DefaultString;
+            ReadAttributesFromXML(reader);
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+            XmlBodyHandler body = CreateXMLBodyHandler(context);
+            int depth = reader.Depth;
+            reader.Read();
+            while (!reader.EOF && reader.Depth > depth)
+            {
+                if (reader.NodeType == XmlNodeType.Element && body != null && body.ReadBodyFromXML(reader, context))
+                    continue;
+                if (reader.NodeType == XmlNodeType.Element)
+                    reader.Skip();
+                else
+                    reader.Read();
+            }
+            if (reader.NodeType == XmlNodeType.EndElement)
+                reader.Read();
+        }
+
+        protected virtual void WriteAttributesToXML(XmlWriter writer)
+        {
+        }
+
+        protected virtual void ReadAttributesFromXML(XmlReader reader)
+        {
+        }
+
+        /// <summary>The handler of the child elements this kind of property saves; none for plain values.</summary>
+        protected virtual XmlBodyHandler CreateXMLBodyHandler(LoadContext loader)
+        {
+            return null;
+        }
+
+        internal virtual void CopyFrom(PropertyInstance other)
+        {
+            if (other == null)
+                throw new ArgumentNullException(nameof(other));
+            HXJ = other.HXJ;
+        }
+
+        /// <summary>The value as an object (the text for the base).</summary>
+        public virtual object GetObjectValue => GetNativeObject();
+
+        /// <summary>Whether the value compiles again when the property is given a new definition.</summary>
+        public virtual bool ShouldRecompileWhenGivenNewDefinition => false;
+
+        /// <summary>Called when the property's definition changed kind or settings; a kind of property re-reads what it cached.</summary>
+        public virtual void UpdateForNewPropertyDefinition()
+        {
+        }
+
+        /// <summary>Whether the value refers to things that change while a model runs; plain text does not.</summary>
+        protected virtual bool HasDynamicReferencesCore => false;
+
+        public bool HasDynamicReferences => HasDynamicReferencesCore;
+
+        /// <summary>
+        /// Told when the user set another property of the same row; returns what this property saved
+        /// to undo its own adjustment, or null when it made none (the base makes none).
+        /// </summary>
+        internal virtual object NotifySiblingPropertySetToNewValueByUser(PropertyInstance sibling, object newValue)
+        {
+            return null;
+        }
+
+        /// <summary>Called when the row is torn down.</summary>
+        public virtual void DestroyInstance()
+        {
+        }
+
+        public override string ToString() => definition.Name + " = " + HXJ;
+    }
+}

@@ -1,0 +1,175 @@
+namespace App.Model
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Xml;
+    using AddInContexts;
+    using Csv;
+    using Parsing;
+
+    /// <summary>
+    /// One row of property values: an object's property group or a row of a table. It holds one
+    /// instance of each definition of its set, in the set's order, and saves them as a Properties
+    /// element (only the values that differ from their defaults).
+    /// </summary>
+    internal sealed class TableRow : IEnumerable<PropertyInstance>
+    {
+        private readonly List<PropertyInstance> values = new List<PropertyInstance>();
+
+        /// <summary>The definitions of this row's values.</summary>
+        public readonly PropertyDefinitionSet dvo;
+
+        /// <summary>The object that owns the row (an object instance, a table, an element).</summary>
+        public readonly object dvn;
+
+        /// <summary>The row this one belongs under (a parent row or table), or null.</summary>
+        public readonly object dvO;
+
+        /// <summary>The row's index in its table (0 for an object's property group).</summary>
+        public int dvP;
+
+        public TableRow(PropertyDefinitionSet definitions, object owner, object parent, int index)
+        {
+            dvo = definitions ?? throw new ArgumentNullException(nameof(definitions));
+            dvn = owner;
+            dvO = parent;
+            dvP = index;
+            foreach (PropertyDefinition definition in definitions)
+                values.Add(definition.CreateInstance(this));
+        }
+
+        /// <summary>How values are applied to a row.</summary>
+        public enum ApplyMode
+        {
+            fDA,
+            Replace,
+            Reset,
+            Merge,
+        }
+
+        /// <summary>Visits each value of a row.</summary>
+        public interface jqo
+        {
+            void Visit(PropertyInstance property);
+        }
+
+        /// <summary>Raised when a value of the row changes (the value, and what changed).</summary>
+        public event Action<PropertyInstance, PropertyInstance.ChangeArgs> PropertyValueChanged;
+
+        public PropertyDefinitionSet DefinitionSet => dvo;
+
+        public object Owner => dvn;
+
+        public int RowIndex => dvP;
+
+        public int Count => values.Count;
+
+        public PropertyInstance this[int index] => values[index];
+
+        /// <summary>The value of the property with this name, or null when the row has no such property.</summary>
+        public PropertyInstance this[string name] => GetProperty(name);
+
+        public PropertyInstance GetProperty(string name)
+        {
+            int index = dvo.IndexOf(name);
+            return index < 0 || index >= values.Count ? null : values[index];
+        }
+
+        public IEnumerable<PropertyInstance> GetValues() => values;
+
+        public IEnumerator<PropertyInstance> BY() => values.GetEnumerator();
+
+        public void ForEachValue(Action<PropertyInstance> action)
+        {
+            foreach (PropertyInstance value in values)
+                action(value);
+        }
+
+        public void Accept(jqo visitor)
+        {
+            foreach (PropertyInstance value in values)
+                visitor.Visit(value);
+        }
+
+        /// <summary>Sets the value of a column; false when the column's property does not take it.</summary>
+        public bool SetColumnValue(int columnIndex, object value)
+        {
+            if (columnIndex < 0 || columnIndex >= values.Count)
+                throw new ArgumentOutOfRangeException(nameof(columnIndex), columnIndex, string.Format("The row has {0} columns.", values.Count));
+            return values[columnIndex].SetNativeObject(value);
+        }
+
+        /// <summary>Tells the row's listeners that a value changed.</summary>
+        public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, PropertyInstance.ChangeArgs change, bool notifyOwner)
+        {
+            PropertyValueChanged?.Invoke(property, change);
+        }
+
+        /// <summary>The first value (in column order) that does not compile, with its message; null when all compile.</summary>
+        public Tuple<PropertyInstance, string> FindFirstError()
+        {
+            foreach (PropertyInstance value in values)
+            {
+                string error = value.CompileValue();
+                if (error != null)
+                    return Tuple.Create(value, error);
+            }
+            return null;
+        }
+
+        /// <summary>Writes the row's Properties element: one Property element per value that is to be saved.</summary>
+        public void C(XmlWriter writer, XmlWriteContext context)
+        {
+            writer.WriteStartElement("Properties");
+            foreach (PropertyInstance value in values)
+            {
+                if (value.ShouldWriteOutToXMLUnder(dvo, context))
+                    value.WriteXml(writer, context);
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads a Properties element into the row when the reader is on one (and moves past it);
+        /// returns false, consuming nothing, for any other element. A saved property that the row
+        /// does not have is reported to the load context and skipped.
+        /// </summary>
+        public bool c(XmlReader reader, LoadContext context)
+        {
+            if (reader.NodeType != XmlNodeType.Element || !NameComparer.AreEqual(reader.Name, "Properties"))
+                return false;
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return true;
+            }
+            int depth = reader.Depth;
+            reader.Read();
+            while (!reader.EOF && reader.Depth > depth)
+            {
+                if (reader.NodeType != XmlNodeType.Element)
+                {
+                    reader.Read();
+                    continue;
+                }
+                string name = reader.GetAttribute("Name");
+                PropertyInstance property = NameComparer.AreEqual(reader.Name, "Property") ? GetProperty(name) : null;
+                if (property == null)
+                {
+                    context?.AddWarning(string.Format("The saved property '{0}' is not a property of this row; its value is ignored.", name ?? reader.Name), dvn);
+                    reader.Skip();
+                    continue;
+                }
+                property.ReadXml(reader, context);
+            }
+            if (reader.NodeType == XmlNodeType.EndElement)
+                reader.Read();
+            return true;
+        }
+
+        public IEnumerator<PropertyInstance> GetEnumerator() => values.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

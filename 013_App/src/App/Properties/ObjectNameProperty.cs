@@ -1,0 +1,43 @@
+namespace App.Properties
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using App.Facility;
+    using App.Model;
+    using Csv;
+
+    /// <summary>
+    /// A property whose value names an object instance (an entity type, a node, a link, a
+    /// dispatcher). The text is matched against the instances of the referenced definition.
+    /// </summary>
+    internal class ObjectNameProperty : PropertyInstance
+    {
+        public ObjectNameProperty(ObjectReferenceProperty definition, TableRow row)
+            : base(definition, row)
+        {
+        }
+
+        /// <summary>The definition of this property.</summary>
+        public ObjectReferenceProperty Owner => (ObjectReferenceProperty)GetDefinition();
+
+        /// <summary>The value used when the user gave none; the definition's default unless a kind of name property knows better.</summary>
+        protected virtual string GetImplicitDefault(string tableName)
+        {
+            return GetDefinition().DefaultString;
+        }
+
+        /// <summary>True when the instance is the one named (names compare as the model compares names).</summary>
+        protected virtual bool InstanceNameMatcher(AttachedObjectType instance, string name)
+        {
+            return instance != null && NameComparer.AreEqual(instance.InstanceName, name);
+        }
+
+        /// <summary>The instances of the definition whose names match the reference.</summary>
+        protected virtual IEnumerable<AttachedObjectType> GetPossibleObjectInstances(FacilityModel objectOfType, string reference)
+        {
+            if (objectOfType == null || string.IsNullOrEmpty(reference))
+                return Enumerable.Empty<AttachedObjectType>();
+            return objectOfType.FindElements2(reference);
+        }
+    }
+}

@@ -1,0 +1,169 @@
+namespace App.Properties
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Xml;
+    using AddInContexts;
+    using App.Model;
+    using Csv;
+    using Parsing;
+
+    /// <summary>
+    /// A property whose value is a list of rows (a repeat group): each row holds one value of each
+    /// child definition. The rows are saved inside the property's element, each as a Row element
+    /// holding its Properties.
+    /// </summary>
+    internal class RepeatGroup : PropertyInstance
+    {
+        private readonly PropertyDefinitionSet childDefinitions;
+        private readonly List<TableRow> rows = new List<TableRow>();
+
+        public RepeatGroup(PropertyDefinition definition, TableRow row, PropertyDefinitionSet childDefinitions)
+            : base(definition, row)
+        {
+            this.childDefinitions = childDefinitions ?? throw new ArgumentNullException(nameof(childDefinitions));
+        }
+
+        /// <summary>The definitions of each row's values (the group's columns).</summary>
+        public PropertyDefinitionSet ChildDefinitions => childDefinitions;
+
+        /// <summary>The rows, in order.</summary>
+        public IList<TableRow> Rows => rows.AsReadOnly();
+
+        public IList<TableRow> HXN => Rows;
+
+        public IList<TableRow> fdk => Rows;
+
+        public int GetRowCount() => rows.Count;
+
+        /// <summary>Adds a row at the end (its values start at their defaults) and returns it.</summary>
+        public TableRow AddRow()
+        {
+            return InsertRow(rows.Count);
+        }
+
+        public TableRow InsertRow(int index)
+        {
+            if (index < 0 || index > rows.Count)
+                throw new ArgumentOutOfRangeException(nameof(index), index, string.Format("The repeat group '{0}' has {1} rows.", Name, rows.Count));
+            var added = new TableRow(childDefinitions, this, GetRow(), index);
+            rows.Insert(index, added);
+            Renumber(index);
+            GetRow()?.RaisePropertyChanged(this, true, null, ChangeArgs.Value, true);
+            return added;
+        }
+
+        public void RemoveRowAt(int index)
+        {
+            if (index < 0 || index >= rows.Count)
+                throw new ArgumentOutOfRangeException(nameof(index), index, string.Format("The repeat group '{0}' has {1} rows.", Name, rows.Count));
+            foreach (PropertyInstance value in rows[index])
+                value.DestroyInstance();
+            rows.RemoveAt(index);
+            Renumber(index);
+            GetRow()?.RaisePropertyChanged(this, true, null, ChangeArgs.Value, true);
+        }
+
+        /// <summary>The row at the index, or null when the group has no such row.</summary>
+        public TableRow FindRow(int index) => index >= 0 && index < rows.Count ? rows[index] : null;
+
+        /// <summary>The text of the group's value: its row count.</summary>
+        public override string ValueText => rows.Count.ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>A group with rows is saved even though its own text is the default.</summary>
+        public override bool ShouldWriteOutToXMLUnder(PropertyDefinitionSet definitions, XmlWriteContext context)
+        {
+            return rows.Count > 0 || base.ShouldWriteOutToXMLUnder(definitions, context);
+        }
+
+        /// <summary>The first row value (row by row, in column order) that does not compile, with its message.</summary>
+        public override string CompileValue()
+        {
+            string own = base.CompileValue();
+            if (own != null)
+                return own;
+            foreach (TableRow groupRow in rows)
+            {
+                Tuple<PropertyInstance, string> error = groupRow.FindFirstError();
+                if (error != null)
+                    return string.Format("{0}[{1}]: {2}", Name, groupRow.dvP + 1, error.Item2);
+            }
+            return null;
+        }
+
+        public override void DestroyInstance()
+        {
+            foreach (TableRow groupRow in rows)
+            {
+                foreach (PropertyInstance value in groupRow)
+                    value.DestroyInstance();
+            }
+            rows.Clear();
+        }
+
+        protected override XmlBodyHandler CreateXMLBodyHandler(LoadContext loader)
+        {
+            return new RowsBodyHandler(this);
+        }
+
+        private void Renumber(int from)
+        {
+            for (int i = from; i < rows.Count; i++)
+                rows[i].dvP = i;
+        }
+
+        /// <summary>Saves each row as a Row element with its Properties, and reads them back in order.</summary>
+        private sealed class RowsBodyHandler : XmlBodyHandler
+        {
+            private readonly RepeatGroup owner;
+            private bool cleared;
+
+            public RowsBodyHandler(RepeatGroup owner)
+            {
+                this.owner = owner;
+            }
+
+            public void WriteBodyToXML(XmlWriter writer, XmlWriteContext context)
+            {
+                foreach (TableRow groupRow in owner.rows)
+                {
+                    writer.WriteStartElement("Row");
+                    groupRow.C(writer, context);
+                    writer.WriteEndElement();
+                }
+            }
+
+            public bool ReadBodyFromXML(XmlReader reader, LoadContext loader)
+            {
+                if (!NameComparer.AreEqual(reader.Name, "Row"))
+                    return false;
+                if (!cleared)
+                {
+                    // The saved rows replace the rows the group had.
+                    owner.rows.Clear();
+                    cleared = true;
+                }
+                TableRow added = owner.AddRow();
+                if (reader.IsEmptyElement)
+                {
+                    reader.Read();
+                    return true;
+                }
+                int depth = reader.Depth;
+                reader.Read();
+                while (!reader.EOF && reader.Depth > depth)
+                {
+                    if (reader.NodeType == XmlNodeType.Element && added.c(reader, loader))
+                        continue;
+                    if (reader.NodeType == XmlNodeType.Element)
+                        reader.Skip();
+                    else
+                        reader.Read();
+                }
+                if (reader.NodeType == XmlNodeType.EndElement)
+                    reader.Read();
+                return true;
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace App.ResourceLogs
+{
+    using System.Collections.Generic;
+    using System.Drawing;
+
+    /// <summary>
+    /// An item of the project tree (the project, its models, experiments, folders, symbols): its
+    /// name and icon, its parent and its ordered sub-items.
+    /// </summary>
+    internal interface ITreeItem
+    {
+        string Name { get; }
+
+        IList<ITreeItem> SubItems { get; }
+
+        Image Icon { get; }
+
+        ITreeItem ParentID { get; }
+
+        /// <summary>Moves one of this item's sub-items to the given position.</summary>
+        void SetSubItemIndex(ITreeItem item, int index);
+    }
+}

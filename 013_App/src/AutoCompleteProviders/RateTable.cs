@@ -1,0 +1,18 @@
+namespace AutoCompleteProviders
+{
+    /// <summary>
+    /// A rate table of a model: a named table of rates by time interval (arrivals per hour over the
+    /// day, for example) that sources and expressions name.
+    /// </summary>
+    internal class RateTable
+    {
+        public RateTable(string name)
+        {
+            Name = name ?? string.Empty;
+        }
+
+        public string Name { get; set; }
+
+        public override string ToString() => Name;
+    }
+}

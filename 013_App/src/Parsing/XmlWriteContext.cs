@@ -1,0 +1,75 @@
+namespace Parsing
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+
+    /// <summary>
+    /// What a save is for (the project file, an automatic save, the clipboard, a snapshot) and the
+    /// ids given to the definitions that saved values refer to, so each is written once and the
+    /// references name it by id.
+    /// </summary>
+    internal class XmlWriteContext
+    {
+        /// <summary>The file version that saves write (and that a document without a version is read as).</summary>
+        public const int CurrentFileVersion = 254;
+
+        private readonly Dictionary<object, string> referenceIds = new Dictionary<object, string>();
+
+        public XmlWriteContext() : this(XmlWriteModes.DQn)
+        {
+        }
+
+        public XmlWriteContext(XmlWriteModes mode)
+        {
+            Mode = mode;
+        }
+
+        public enum XmlWriteModes
+        {
+            /// <summary>The project file, saved by the user.</summary>
+            DQn,
+            /// <summary>A fragment copied to the clipboard.</summary>
+            Clipboard,
+            /// <summary>The periodic automatic save.</summary>
+            AutoSave,
+            /// <summary>A snapshot of the model kept with results.</summary>
+            Snapshot,
+        }
+
+        public XmlWriteModes Mode { get; }
+
+        public int FileVersion => CurrentFileVersion;
+
+        public int L() => CurrentFileVersion;
+
+        public int GetFileVersion() => CurrentFileVersion;
+
+        public bool IsUserSave() => Mode == XmlWriteModes.DQn;
+
+        public bool IsAutoSave() => Mode == XmlWriteModes.AutoSave;
+
+        public bool IsSnapshot() => Mode == XmlWriteModes.Snapshot;
+
+        /// <summary>True for saves that are not the project file (clipboard, automatic save, snapshot).</summary>
+        public bool IsTemporary() => Mode != XmlWriteModes.DQn;
+
+        /// <summary>The id of a referenced definition: the same object always gets the same id, in order of first use ("1", "2", …).</summary>
+        public string A(object definition)
+        {
+            if (definition == null)
+                return string.Empty;
+            if (!referenceIds.TryGetValue(definition, out string id))
+            {
+                id = (referenceIds.Count + 1).ToString(CultureInfo.InvariantCulture);
+                referenceIds.Add(definition, id);
+            }
+            return id;
+        }
+
+        public string GetReferenceId(object definition) => A(definition);
+
+        /// <summary>The definitions given ids so far, with their ids.</summary>
+        public IEnumerable<KeyValuePair<object, string>> ReferencedDefinitions => referenceIds;
+    }
+}

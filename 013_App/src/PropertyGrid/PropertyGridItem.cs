@@ -1,0 +1,128 @@
+namespace PropertyGrid
+{
+    using System;
+    using System.Collections.Generic;
+    using Dorvetec;
+
+    /// <summary>
+    /// One row of the property grid: a property (name, value and default, how it is edited, the
+    /// object that gets and sets the value) or a category that groups the rows under it.
+    /// </summary>
+    internal class PropertyGridItem
+    {
+        private PropertyGridItem parent;
+        private bool expanded = true;
+        private bool readOnly;
+        private bool generatedChild;
+
+        public PropertyGridItem(string name, PropertyGridItem parent, object value, object defaultValue, PropertyGridFeel feel, string description, object gridProperty)
+            : this(name, parent, value, defaultValue, feel, null, description, gridProperty)
+        {
+        }
+
+        public PropertyGridItem(string name, PropertyGridItem parent, object value, object defaultValue, PropertyGridFeel feel, string displayName, string description, object gridProperty)
+        {
+            Name = name ?? string.Empty;
+            this.parent = parent;
+            InitialValue = value;
+            DefaultValue = defaultValue;
+            Feel = feel;
+            DisplayName = string.IsNullOrEmpty(displayName) ? Name : displayName;
+            Description = description ?? string.Empty;
+            GridProperty = gridProperty;
+        }
+
+        public PropertyGridItem(string name, string category, object value, object defaultValue, PropertyGridFeel feel, string description, object gridProperty)
+            : this(name, category, value, defaultValue, feel, null, description, gridProperty)
+        {
+        }
+
+        public PropertyGridItem(string name, string category, object value, object defaultValue, PropertyGridFeel feel, string displayName, string description, object gridProperty)
+            : this(name, (PropertyGridItem)null, value, defaultValue, feel, displayName, description, gridProperty)
+        {
+            CategoryName = category;
+        }
+
+        /// <summary>A category row (no value): properties are put under it by naming it as their parent.</summary>
+        public static PropertyGridItem A(string name, string displayName = null, PropertyGridItem parent = null, string description = null, bool expanded = true)
+        {
+            var category = new PropertyGridItem(name, parent, null, null, default(PropertyGridFeel), displayName, description, null)
+            {
+                IsCategory = true,
+            };
+            category.expanded = expanded;
+            return category;
+        }
+
+        public static PropertyGridItem CreateCategory(string name, string displayName, PropertyGridItem parent, string description, bool expanded) => A(name, displayName, parent, description, expanded);
+
+        public string Name { get; }
+
+        public string DisplayName { get; }
+
+        public string Description { get; }
+
+        public object InitialValue { get; }
+
+        public object DefaultValue { get; }
+
+        public PropertyGridFeel Feel { get; }
+
+        /// <summary>The object the grid gets and sets the value through.</summary>
+        public object GridProperty { get; }
+
+        public bool IsCategory { get; private set; }
+
+        /// <summary>The category named by text when the item was made without a parent item.</summary>
+        public string CategoryName { get; }
+
+        /// <summary>The category this item is under: its parent's name, or the category named at construction.</summary>
+        public string GetCategoryName() => parent != null ? parent.Name : CategoryName ?? string.Empty;
+
+        /// <summary>The path of names from the top category down to this item ("General\Size\Width").</summary>
+        public string Path => parent == null ? Name : parent.Path + "\\" + Name;
+
+        public object GetGridProperty() => GridProperty;
+
+        public PropertyGridFeel GetGridFeel() => Feel;
+
+        public PropertyGridItem GetParent() => parent;
+
+        public void SetParent(PropertyGridItem value)
+        {
+            for (PropertyGridItem ancestor = value; ancestor != null; ancestor = ancestor.parent)
+            {
+                if (ReferenceEquals(ancestor, this))
+                    throw new ArgumentException("An item cannot be put under itself.", nameof(value));
+            }
+            parent = value;
+        }
+
+        public bool IsExpanded() => expanded;
+
+        public void SetExpanded(bool value)
+        {
+            expanded = value;
+        }
+
+        /// <summary>Read-only when set on the item or on any category above it.</summary>
+        public bool IsReadOnly() => readOnly || (parent != null && parent.IsReadOnly());
+
+        public void SetReadOnly(bool value)
+        {
+            readOnly = value;
+        }
+
+        /// <summary>True for items the grid made itself under another item (not saved as the user's own).</summary>
+        public bool IsGeneratedChild() => generatedChild;
+
+        public void SetGeneratedChild(bool value)
+        {
+            generatedChild = value;
+        }
+
+        public string GetName() => Name;
+
+        public override string ToString() => Path;
+    }
+}
