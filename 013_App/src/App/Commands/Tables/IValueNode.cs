@@ -1,25 +1,14 @@
 namespace App.Commands.Tables
 {
-    using System.Collections.Generic;
     using App.ViewStates;
 
     /// <summary>
-    /// A node of the watch and debug trees: a name, its current value as text, and its child nodes.
-    /// The tree asks each node to update its value when the run moves on.
+    /// A node of the watch and debug trees: a name, the kind of value it shows, and whether its value
+    /// changed. The tree asks each node to update its value when the run moves on.
     /// </summary>
     internal interface IValueNode
     {
         string Name { get; }
-
-        /// <summary>The value as shown in the value column.</summary>
-        string Value { get; }
-
-        /// <summary>The value as shown beside the name (a count, a summary).</summary>
-        string DisplayValue { get; }
-
-        IList<IValueNode> Items { get; }
-
-        IList<IValueNode> Children { get; }
 
         ColumnKind Type { get; }
 
