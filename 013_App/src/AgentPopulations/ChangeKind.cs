@@ -23,8 +23,8 @@ namespace AgentPopulations
             this.context = context;
         }
 
-        /// <summary>A change of an element (null for the container itself).</summary>
-        public event Action<object> Changed;
+        /// <summary>A change of an element (null for the container itself), with what changed when the caller tells it.</summary>
+        public event Action<object, object> Changed;
 
         public ISelectionHandler SelectionHandler => selectionHandler;
 
@@ -42,7 +42,7 @@ namespace AgentPopulations
             if (!elements.Contains(element))
                 elements.Add(element);
             if (notify)
-                NotifyChanged(element);
+                NotifyChanged(element, null, true);
             return element;
         }
 
@@ -51,13 +51,13 @@ namespace AgentPopulations
             if (!elements.Remove(element))
                 return false;
             if (notify)
-                NotifyChanged(element);
+                NotifyChanged(element, null, true);
             return true;
         }
 
-        public virtual void NotifyChanged(object changed)
+        public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
-            Changed?.Invoke(changed);
+            Changed?.Invoke(changed, detail);
         }
 
         /// <summary>True when there is anything to save (a kind of container adds its own content).</summary>

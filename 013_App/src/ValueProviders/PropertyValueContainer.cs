@@ -1,3 +1,4 @@
+using App.Model;
 using App.Definitions;
 using Csv;
 using GalteZa;

@@ -1,5 +1,6 @@
 namespace Curves
 {
+	using AutoCompleteProviders;
 	using System;
 	using System.Collections.Generic;
 	using System.Xml;

@@ -1,3 +1,4 @@
+using PropertyGrid;
 using AgentStatistics;
 using System;
 using System.Collections.Generic;

@@ -8,10 +8,10 @@ namespace SequenceProperties
         {
         }
 
-        public override EntityBehaviors.PropertyGridItem GetGridItemProperties(Bindings2.PropertyTarget y)
+        public override PropertyGrid.PropertyGridItem GetGridItemProperties(Bindings2.PropertyTarget y)
         {
             // The grid edits the raw entered text, not the resolved name.
-            return new EntityBehaviors.PropertyGridItem(BU().Name, BU().GetCategory(y), eeP, b(y), Dorvetec.PropertyGridFeel.list,
+            return new PropertyGrid.PropertyGridItem(BU().Name, BU().GetCategory(y), eeP, b(y), Dorvetec.PropertyGridFeel.list,
                 BU().GetDisplayName(y), BU().GetDescription(y, false),
                 new Bindings2.ValueAccessor<string>(this, GetText, SetText));
         }

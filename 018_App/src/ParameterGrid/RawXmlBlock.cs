@@ -1,3 +1,4 @@
+using AddInContexts;
 using System.Collections.Generic;
 using System.Xml;
 using Outflow;

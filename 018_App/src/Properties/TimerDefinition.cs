@@ -162,7 +162,7 @@ class TimerDefinition : Q.ElementDefinitionBase
   /// RepeatArrivalPattern. A file at version 150 still maps RepeatArrivalPattern, but not the other
   /// two.
   /// </summary>
-  public override Outflow.BaseProperty GetPropertyForLoad(string propertyName, Dorvetec.Packaging.LoadContext loadContext)
+  public override Outflow.BaseProperty GetPropertyForLoad(string propertyName, AddInContexts.LoadContext loadContext)
   {
     if (loadContext.k() < 79 && Native.Interop.StringUtil.a(propertyName, "TriggeringEvent"))
       return ay().A("TriggeringEventName", App.Utilities.ModeFlag.Single);

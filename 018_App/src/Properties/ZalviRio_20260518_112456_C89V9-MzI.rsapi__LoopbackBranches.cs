@@ -1,3 +1,4 @@
+using AddInContexts;
 using AgentStatistics;
 using System;
 using System.Collections.Generic;

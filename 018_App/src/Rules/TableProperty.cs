@@ -1,3 +1,4 @@
+using App.Model;
 using Dorvetec;
 using System.Collections.Generic;
 using Notifications;

@@ -1,3 +1,5 @@
+using App.Model;
+using AddInContexts;
 using Dorvetec;
 using Dorvetec.Packaging;
 using System;

@@ -1,5 +1,6 @@
 namespace App.Containers;
 
+using App.FunctionBases;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,3 +1,4 @@
+using App.Commands.Tables;
 using App.Support2;
 using App.ViewStates;
 using DevExpress.XtraEditors;

@@ -1,3 +1,4 @@
+using AutoCompleteProviders;
 using AddInContexts;
 using AddInRegistry;
 using App.Diagnostics;

@@ -1,3 +1,4 @@
+using App.ResourceLocations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,3 +1,4 @@
+using Parsing;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -12,9 +12,9 @@ namespace App.Support
     /// </summary>
     internal class PropertyValueDescriptor : PropertyDescriptor
     {
-        readonly global::App.Definitions.PropertyDefinition sourceProperty;
+        readonly App.Model.PropertyDefinition sourceProperty;
 
-        public global::App.Definitions.PropertyDefinition SourceProperty()
+        public App.Model.PropertyDefinition SourceProperty()
         {
             return sourceProperty;
         }
@@ -28,7 +28,7 @@ namespace App.Support
             get { return this.SourceProperty().GetValueType(); }
         }
 
-        public PropertyValueDescriptor(global::App.Definitions.PropertyDefinition schemaProperty, bool isReadOnly)
+        public PropertyValueDescriptor(App.Model.PropertyDefinition schemaProperty, bool isReadOnly)
             : base(schemaProperty.Name, null)
         {
             sourceProperty = schemaProperty;

@@ -1,3 +1,4 @@
+using App.Model;
 using System;
 using System.IO;
 using App.Entities;

@@ -1,3 +1,4 @@
+using PropertyGrid;
 using System;
 using System.Collections.Generic;
 using System.Linq;

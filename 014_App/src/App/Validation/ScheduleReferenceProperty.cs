@@ -78,9 +78,9 @@ public partial class ScheduleReferenceProperty : Bindings2.ErrorDetail, GridData
     }
 
 
-    public override EntityBehaviors.PropertyGridItem GetGridItemProperties(Bindings2.PropertyTarget target)
+    public override PropertyGrid.PropertyGridItem GetGridItemProperties(Bindings2.PropertyTarget target)
     {
-        return new EntityBehaviors.PropertyGridItem(BU().Name, BU().GetCategory(target), eeP, b(target), Dorvetec.PropertyGridFeel.editlist, BU().GetDisplayName(target), BU().GetDescription(target, false), new Bindings2.ValueAccessor<string>(this, GetRawValue, SetRawValue, (System.Func<string[]>)null, GetCandidatePropertyReferences));
+        return new PropertyGrid.PropertyGridItem(BU().Name, BU().GetCategory(target), eeP, b(target), Dorvetec.PropertyGridFeel.editlist, BU().GetDisplayName(target), BU().GetDescription(target, false), new Bindings2.ValueAccessor<string>(this, GetRawValue, SetRawValue, (System.Func<string[]>)null, GetCandidatePropertyReferences));
     }
 
 

@@ -162,7 +162,7 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
 		get { return typeof(Regulator); }
 	}
 
-	public override Outflow.BaseProperty GetPropertyForLoad(string propertyName, Dorvetec.Packaging.LoadContext loadContext) {
+	public override Outflow.BaseProperty GetPropertyForLoad(string propertyName, AddInContexts.LoadContext loadContext) {
 		// Files saved before format 61 used the names "InputFlowStrategy" or
 		// "InputFlowControlStrategy"; either one loads into InputFlowControlMode. Each check below
 		// is keyed to the format number at which its property was renamed, so a new rename needs

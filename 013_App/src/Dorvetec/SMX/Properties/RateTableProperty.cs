@@ -1,3 +1,4 @@
+using App.Model;
 using Dorvetec.SMX.PropertyDefinitions;
 using Dorvetec.SMX.Runs;
 using Dorvetec.SMX.Values;

@@ -1,3 +1,4 @@
+using App.Model;
 using System;
 
 using Dorvetec.SMX.Scope;

@@ -1,3 +1,4 @@
+using App.Model;
 using GalteZa;
 using Dorvetec.Containers;
 using Dorvetec.SMX;
