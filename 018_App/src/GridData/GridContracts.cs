@@ -37,12 +37,12 @@ namespace GridData
         /// <summary>
         /// Fills and returns the items collection passed in, so callers can chain providers.
         /// </summary>
-        Notifications.GridItemCollection GetGridPropertyItemList(Notifications.GridItemCollection items, App.Model.PropertyDefinition propertyBagDefinition);
+        Notifications.GridItemCollection GetGridPropertyItemList(Notifications.GridItemCollection items, Outflow.PropertyDefinition propertyBagDefinition);
     }
 
     internal interface IOwnedByProperty
     {
-        bool IsOwnedBy(App.Model.PropertyDefinition propertyDefinition);
+        bool IsOwnedBy(Outflow.PropertyDefinition propertyDefinition);
     }
 
     internal interface IDataTableEvents
@@ -86,7 +86,7 @@ namespace GridData
 
     internal interface IGridPropertyItemListProvider
     {
-        Notifications.GridItemCollection GetGridPropertyItemList(Notifications.GridItemCollection items, App.Model.PropertyDefinition propertyBagDefinition);
+        Notifications.GridItemCollection GetGridPropertyItemList(Notifications.GridItemCollection items, Outflow.PropertyDefinition propertyBagDefinition);
     }
 
     internal interface INamedObjectCreator

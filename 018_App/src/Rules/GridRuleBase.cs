@@ -12,7 +12,7 @@ namespace Rules
         private Outflow.Attachment owner;
 
         /// <summary>Initialises the rule item base.</summary>
-        public GridRuleBase(App.Model.PropertyDefinition definition, string name) : base(definition, name) { }
+        public GridRuleBase(Outflow.PropertyDefinition definition, string name) : base(definition, name) { }
 
         /// <summary>Gets the attachment that owns this item.</summary>
         public Outflow.Attachment GetOwner() => owner;

@@ -1,4 +1,3 @@
-using App.Model;
 using Dorvetec;
 using System.Collections.Generic;
 using Notifications;

@@ -1,4 +1,3 @@
-using App.Model;
 using AddInContexts;
 using Dorvetec;
 using Dorvetec.Packaging;

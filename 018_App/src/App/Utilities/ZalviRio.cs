@@ -407,6 +407,6 @@ namespace Grids
 {
     interface IGridItemListProvider : GridData.IGridObject
     {
-        Notifications.GridItemCollection GetGridPropertyItemList(Notifications.GridItemCollection items, App.Model.PropertyDefinition propertyBagDefinition, bool filtered);
+        Notifications.GridItemCollection GetGridPropertyItemList(Notifications.GridItemCollection items, Outflow.PropertyDefinition propertyBagDefinition, bool filtered);
     }
 }
