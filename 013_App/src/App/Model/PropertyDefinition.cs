@@ -11,7 +11,7 @@ namespace App.Model
     /// property grid (display name, category, description), its default value and whether a value
     /// is required. Each row of the definition set gets one instance of it, made by CreateInstance.
     /// </summary>
-    internal class PropertyDefinition
+    internal partial class PropertyDefinition
     {
         private readonly string name;
         private string displayName;

@@ -10,7 +10,7 @@ namespace App.Model
     /// definition): its name, the services of the model it belongs to, the definitions of its
     /// instances' properties, and the counter that names new instances (Source1, Source2, …).
     /// </summary>
-    internal class PropertyGridContext
+    internal partial class PropertyGridContext
     {
         private readonly string name;
         private readonly ModelContext context;

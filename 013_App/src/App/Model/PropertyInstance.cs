@@ -11,7 +11,7 @@ namespace App.Model
     /// user entered (HXJ), starting from the definition's default. Kinds of property derive from it
     /// to parse, compile and evaluate that text; the base keeps and saves the text.
     /// </summary>
-    internal class PropertyInstance
+    internal partial class PropertyInstance
     {
         private readonly PropertyDefinition definition;
         private readonly TableRow row;
@@ -55,30 +55,30 @@ namespace App.Model
             bool ReadBodyFromXML(XmlReader reader, LoadContext loader);
         }
 
-        /// <summary>What changed in a property, as passed to the row's change notification.</summary>
-        public sealed class ChangeArgs
+        /// <summary>What changed in a property (its value, its units, its owner's table), as passed to change notifications.</summary>
+        public sealed class ChangeKind
         {
-            private ChangeArgs(string what)
+            private ChangeKind(string what)
             {
                 What = what;
             }
 
             public string What { get; }
 
-            internal static readonly ChangeArgs Value = new ChangeArgs("Value");
-            internal static readonly ChangeArgs Units = new ChangeArgs("Units");
+            internal static readonly ChangeKind Value = new ChangeKind("Value");
+            internal static readonly ChangeKind Units = new ChangeKind("Units");
 
-            /// <summary>The value changed.</summary>
-            public static ChangeArgs A() => Value;
+            public static ChangeKind ValueChanged() => Value;
+
+            public static ChangeKind UnitsChanged() => Units;
 
             public override string ToString() => What;
         }
 
-        public static class ChangeKind
+        public static class ChangeArgs
         {
-            public static ChangeArgs ValueChanged() => ChangeArgs.Value;
-
-            public static ChangeArgs UnitsChanged() => ChangeArgs.Units;
+            /// <summary>The value changed.</summary>
+            public static ChangeKind A() => ChangeKind.Value;
         }
 
         public string Name => definition.Name;
@@ -130,7 +130,7 @@ namespace App.Model
             if (string.Equals(text, HXJ, StringComparison.Ordinal))
                 return true;
             HXJ = text;
-            row?.RaisePropertyChanged(this, true, null, ChangeArgs.Value, true);
+            row?.RaisePropertyChanged(this, true, null, ChangeKind.Value, true);
             return true;
         }
 

@@ -55,7 +55,7 @@ namespace App.Model
         }
 
         /// <summary>Raised when a value of the row changes (the value, and what changed).</summary>
-        public event Action<PropertyInstance, PropertyInstance.ChangeArgs> PropertyValueChanged;
+        public event Action<PropertyInstance, PropertyInstance.ChangeKind> PropertyValueChanged;
 
         public PropertyDefinitionSet DefinitionSet => dvo;
 
@@ -101,7 +101,7 @@ namespace App.Model
         }
 
         /// <summary>Tells the row's listeners that a value changed.</summary>
-        public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, PropertyInstance.ChangeArgs change, bool notifyOwner)
+        public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, PropertyInstance.ChangeKind change, bool notifyOwner)
         {
             PropertyValueChanged?.Invoke(property, change);
         }

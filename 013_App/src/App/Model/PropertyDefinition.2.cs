@@ -1,0 +1,132 @@
+namespace App.Model
+{
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Xml;
+    using AddInContexts;
+    using App.Elements;
+    using App.Expressions2;
+    using App.Facility;
+    using App.Memory;
+    using App.Tables;
+    using Dorvetec;
+    using Parsing;
+    using PropertyGrid;
+
+    /// <summary>
+    /// The rest of PropertyDefinition: what the expression editor and the property grid get from a
+    /// definition, reading it with a name check, and the changes of its owner that a kind of
+    /// property reacts to (a plain text property reacts to none).
+    /// </summary>
+    internal partial class PropertyDefinition
+    {
+        /// <summary>Converts values of this kind to and from text.</summary>
+        public virtual TypeConverter NativeObjectTypeConverter => TypeDescriptor.GetConverter(NativeObjectType);
+
+        /// <summary>The kind of list a table column of this property holds; null when it is not a list.</summary>
+        public virtual ListType? TableColumnListType => null;
+
+        /// <summary>For element references: whether any element may be named, and the definition named elements must be of.</summary>
+        public virtual bool ElementReferenceValueIsAnyElement => false;
+
+        public virtual ElementDefinitionBase ElementReferenceValueType => null;
+
+        /// <summary>Where the property's values come from when a kind of property takes them from elsewhere; null for its own values.</summary>
+        internal virtual IValueSource ValueProvider => null;
+
+        /// <summary>Adds the completion choices this property offers after its name; a plain value offers none.</summary>
+        public virtual void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, FacilityModel model)
+        {
+        }
+
+        /// <summary>The source of completion choices for what follows the name; null when nothing follows.</summary>
+        public virtual IAutoCompleteSource GetAutoCompleteObject(string name, AutoCompleteOptions options, FacilityModel model)
+        {
+            return null;
+        }
+
+        /// <summary>The property-grid row of the definition itself (its name and default value).</summary>
+        public virtual PropertyGridItem GetGridItemProperties(PropertyDefinitionSet definitions)
+        {
+            return new PropertyGridItem(Name, GetCategory(definitions), DefaultString, string.Empty, PropertyGridFeel.edit, GetDisplayName(definitions), GetDescription(definitions, false), this);
+        }
+
+        /// <summary>Adds the definition's rows to the grid items of its owner.</summary>
+        public virtual GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext owner)
+        {
+            items.Add(GetGridItemProperties(owner?.Bw()));
+            return items;
+        }
+
+        public virtual void CollectReferencedObjects(IReferenceCollector collector)
+        {
+        }
+
+        /// <summary>Whether the instances want to hear when a property of a related detail table is set; none do by default.</summary>
+        public virtual bool InstanceTakesNotifyCousinDetailTablePropertySetToNewValueByUser(PropertyInstance instance)
+        {
+            return false;
+        }
+
+        public virtual bool InstanceTakesNotifyCousinDetailTableRowsChanged(Table2 table)
+        {
+            return false;
+        }
+
+        /// <summary>Refreshes what the definition caches about the things it refers to.</summary>
+        public virtual void Refresh(ReferenceKind kind)
+        {
+        }
+
+        public virtual void UpdateForParentObjectLibraryDefinitionChange(FacilityModel definition, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectPropertyChange(PropertyDefinition property, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTableChange(Table2 table, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTableColumnChange(Table2 table, PropertyDefinition column, ChangeKind change)
+        {
+        }
+
+        /// <summary>
+        /// Reads the definition from its element (the reader is on it): the settings WriteToXml wrote,
+        /// then each child element that a kind of property reads; others are skipped.
+        /// </summary>
+        protected virtual void ReadFromXml(XmlReader reader, LoadContext context, PropertyDefinitionSet definitions, INameValidator validator)
+        {
+            ReadXmlAttributes(reader, context, definitions);
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                NotifyPropertyLoaded();
+                return;
+            }
+            int depth = reader.Depth;
+            reader.Read();
+            while (!reader.EOF && reader.Depth > depth)
+            {
+                if (reader.NodeType == XmlNodeType.Element && ReadXmlBody(reader, context, validator))
+                    continue;
+                if (reader.NodeType == XmlNodeType.Element)
+                    reader.Skip();
+                else
+                    reader.Read();
+            }
+            if (reader.NodeType == XmlNodeType.EndElement)
+                reader.Read();
+            NotifyPropertyLoaded();
+        }
+
+        /// <summary>Reads one child element of the definition; the base has none.</summary>
+        protected virtual bool ReadXmlBody(XmlReader reader, LoadContext context, INameValidator validator)
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,84 @@
+namespace App.Model
+{
+    using App.Facility;
+    using App.Tables;
+    using App.Elements;
+    using AutoCompleteProviders;
+    using Dorvetec;
+    using PropertyGrid;
+    using ValueProviders;
+
+    /// <summary>
+    /// The rest of PropertyInstance: its rows in the property grid, initial values, and the changes of
+    /// the object's parent definition that a kind of property reacts to (a plain text value reacts to none).
+    /// </summary>
+    internal partial class PropertyInstance
+    {
+        /// <summary>How the value is edited in the property grid unless a kind of property says otherwise.</summary>
+        protected virtual PropertyGridFeel DefaultFeelName => PropertyGridFeel.edit;
+
+        /// <summary>The property-grid row of this value: its name, category, value, default and help text.</summary>
+        public virtual PropertyGridItem GetGridItemProperties(PropertyDefinitionSet definitions)
+        {
+            PropertyDefinition definition = GetDefinition();
+            return new PropertyGridItem(
+                definition.Name,
+                definition.GetCategory(definitions),
+                HXJ,
+                definition.DefaultString,
+                DefaultFeelName,
+                definition.GetDisplayName(definitions),
+                definition.GetDescription(definitions, false),
+                this);
+        }
+
+        /// <summary>Adds this value's rows to a list of grid items (one row for a plain value).</summary>
+        public virtual void AlternateGetGridItemProperties(PropertyDefinitionSet definitions, GridItemList items)
+        {
+            items.Add(GetGridItemProperties(definitions));
+        }
+
+        /// <summary>Takes a saved initial value: Reset puts the default back, the other modes take the saved text.</summary>
+        public virtual void ApplyInitialPropertyValue(NameValueProperty value, string prefix, TableRow.ApplyMode mode)
+        {
+            SetNativeObject(mode == TableRow.ApplyMode.Reset ? GetDefinition().DefaultString : value.PropertyValue);
+        }
+
+        /// <summary>Tells the collector the objects the value refers to; plain text refers to none.</summary>
+        public virtual void CollectReferencedObjects(IReferenceCollector collector)
+        {
+        }
+
+        public virtual void NotifyObjectParentChanged(FacilityModel parent)
+        {
+        }
+
+        public virtual void UpdateForParentObjectDayPatternChange(DayPattern2 dayPattern, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectLibraryDefinitionChange(FacilityModel definition, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectRateTableChange(RateTable rateTable, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTableChange(Table2 table, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTableColumnChange(Table2 table, PropertyDefinition column, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTableKeyChange(Table2 table, TableRow row, PropertyInstance key, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTransferPointChange(ExternalNode transferPoint, ChangeKind change)
+        {
+        }
+    }
+}
