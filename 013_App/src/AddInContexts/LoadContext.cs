@@ -11,7 +11,7 @@ namespace AddInContexts
     /// being loaded, what kind of load it is, the version of the file being read (which older-format
     /// branches of the readers test), and the warnings and errors met on the way.
     /// </summary>
-    internal class LoadContext
+    internal partial class LoadContext
     {
         private readonly ModelContext modelContext;
         private readonly ExperimentFormat format;
@@ -103,6 +103,45 @@ namespace AddInContexts
         public void ReportError(string text, object source)
         {
             messages.Add(new LoadMessage(text, source, true));
+        }
+
+        /// <summary>
+        /// Reads the items section of a document (the reader is on its element): BeforeReadXml, then
+        /// each child element through PrepareItemsFromXml (others are skipped), then AfterReadXml.
+        /// </summary>
+        public void ReadItems(XmlReader reader)
+        {
+            BeforeReadXml();
+            try
+            {
+                A(reader, PrepareItemsFromXml);
+            }
+            finally
+            {
+                AfterReadXml();
+            }
+        }
+
+        /// <summary>Called before the items are read; a kind of load detaches what it will attach again.</summary>
+        protected virtual void BeforeReadXml()
+        {
+        }
+
+        /// <summary>Called after the items are read (also when reading failed).</summary>
+        protected virtual void AfterReadXml()
+        {
+        }
+
+        /// <summary>Reads one item element of the items section; the base knows none.</summary>
+        protected virtual bool PrepareItemsFromXml(XmlReader reader)
+        {
+            return false;
+        }
+
+        /// <summary>The scope of one object's load (references it makes are resolved when the scope ends); the base keeps none.</summary>
+        public virtual IDisposable ObjectLoadContext()
+        {
+            return null;
         }
 
         /// <summary>

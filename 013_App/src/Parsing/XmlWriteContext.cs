@@ -3,13 +3,14 @@ namespace Parsing
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.Xml;
 
     /// <summary>
     /// What a save is for (the project file, an automatic save, the clipboard, a snapshot) and the
     /// ids given to the definitions that saved values refer to, so each is written once and the
     /// references name it by id.
     /// </summary>
-    internal class XmlWriteContext
+    internal partial class XmlWriteContext
     {
         /// <summary>The file version that saves write (and that a document without a version is read as).</summary>
         public const int CurrentFileVersion = 254;
@@ -68,6 +69,31 @@ namespace Parsing
         }
 
         public string GetReferenceId(object definition) => A(definition);
+
+        /// <summary>
+        /// Writes the items section of a document: WriteItemsToXml again as long as MoreToWrite says
+        /// items were added while writing (the counts of what was written are kept between passes).
+        /// </summary>
+        public void WriteItems(XmlWriter writer)
+        {
+            var written = new Dictionary<string, int>();
+            do
+            {
+                WriteItemsToXml(writer, written);
+            }
+            while (MoreToWrite(written));
+        }
+
+        /// <summary>Writes the items not written yet, counting them in written; the base has none.</summary>
+        protected virtual void WriteItemsToXml(XmlWriter writer, Dictionary<string, int> written)
+        {
+        }
+
+        /// <summary>True while items were added beyond the written counts.</summary>
+        protected virtual bool MoreToWrite(Dictionary<string, int> written)
+        {
+            return false;
+        }
 
         /// <summary>The definitions given ids so far, with their ids.</summary>
         public IEnumerable<KeyValuePair<object, string>> ReferencedDefinitions => referenceIds;

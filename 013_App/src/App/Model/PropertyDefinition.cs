@@ -142,6 +142,14 @@ namespace App.Model
             CanDisplayInPropertyGrid = other.CanDisplayInPropertyGrid;
         }
 
+        /// <summary>Takes its default from an instance's value (a value made the default).</summary>
+        public virtual void CopyFrom(PropertyInstance source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+            DefaultString = source.HXJ;
+        }
+
         /// <summary>The default this definition takes from an instance's value (the text of the value).</summary>
         public virtual object LoadDefaultValueFrom(PropertyInstance defaultValue, PropertyDefinitionSet requester)
         {
