@@ -1,3 +1,5 @@
+using PropertyGrid;
+using AgentStatistics;
 using System;
 using System.Collections.Generic;
 using Bindings2;

@@ -2,16 +2,16 @@ namespace SequenceProperties
 {
     public class ObjectTokenProperty : Bindings2.ErrorDetail, GridDataImport.IGridItemSource
     {
-        private App.Modeling.ModelContext definition;
+        private AgentStatistics.ModelContext definition;
 
         public ObjectTokenProperty(PropertyOwner y, Bindings2.ProcessItem z) : base(y, z)
         {
         }
 
-        public override EntityBehaviors.PropertyGridItem GetGridItemProperties(Bindings2.PropertyTarget y)
+        public override PropertyGrid.PropertyGridItem GetGridItemProperties(Bindings2.PropertyTarget y)
         {
             // The grid edits the raw entered text, not the resolved name.
-            return new EntityBehaviors.PropertyGridItem(BU().Name, BU().GetCategory(y), eeP, b(y), Dorvetec.PropertyGridFeel.list,
+            return new PropertyGrid.PropertyGridItem(BU().Name, BU().GetCategory(y), eeP, b(y), Dorvetec.PropertyGridFeel.list,
                 BU().GetDisplayName(y), BU().GetDescription(y, false),
                 new Bindings2.ValueAccessor<string>(this, GetText, SetText));
         }
@@ -55,7 +55,7 @@ namespace SequenceProperties
             return definition == null ? ModelDefinitions.ErrorMessages.nx() : null;
         }
 
-        public App.Modeling.ModelContext GetDefinition()
+        public AgentStatistics.ModelContext GetDefinition()
         {
             return definition;
         }

@@ -1,8 +1,11 @@
+using AddInContexts;
+using AgentStatistics;
 using System;
 using System.Collections.Generic;
 using Dorvetec.DorvetecEnums;
 using Q;
 using U;
+using Token = App.Tokens.TokenRunSpace;
 using Outflow;
 using Rules;
 using Extensibility;

@@ -1,3 +1,4 @@
+using AddInContexts;
 using Dorvetec;
 using Dorvetec.Packaging;
 using System;

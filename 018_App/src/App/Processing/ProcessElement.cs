@@ -1,3 +1,5 @@
+using AddInContexts;
+using AgentStatistics;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
