@@ -17,7 +17,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace Commands
 {

@@ -17,7 +17,7 @@ using App.Model2;
 using App.ResourceLogs;
 using App.Tables;
 using App.ViewStates;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Dorvetec;

@@ -26,7 +26,7 @@ using App.Transporters;
 using AutoCompleteProviders;
 using Constraints;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Displays;
 using Editing;
 using Presentation;

@@ -13,7 +13,7 @@ using App.ModelHelper;
 using App.Tables;
 using App.Tokens;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Displays;
 using Editing;
 using Presentation;

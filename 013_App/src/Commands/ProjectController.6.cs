@@ -12,7 +12,7 @@ using App.Experimentation;
 using App.Inventory;
 using App.Model;
 using App.Tables;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 

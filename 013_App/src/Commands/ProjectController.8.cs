@@ -24,7 +24,7 @@ namespace Commands {
     using Constraints;
     using Containers;
     using Csv;
-    using Dispatch;
+    using ExperimentRunner = AddInRegistry.ExperimentRunner;
     using Displays;
     using Editing;
     using Engine;

@@ -14,7 +14,7 @@ namespace Commands
     using App.Memory;
     using App.ResourceLogs;
     using Csv;
-    using Dispatch;
+    using ExperimentRunner = AddInRegistry.ExperimentRunner;
     using Displays;
     using Editing;
     using Dorvetec.DorvetecEnums;

@@ -1,7 +1,7 @@
 using App.Caching;
 using App.ListViews;
 using App.ResourceLogs;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
 using Dorvetec.DorvetecEnums;

@@ -3,7 +3,7 @@ using System;
 using App.Diagnostics;
 using App.EditHelpers;
 using App.Model;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using PropertyGrid;
 using ValueProviders;
 

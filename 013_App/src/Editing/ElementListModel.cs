@@ -4,7 +4,7 @@ using App.Elements;
 using App.Elements2;
 using App.Facility;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

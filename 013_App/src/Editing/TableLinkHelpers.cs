@@ -6,7 +6,7 @@ using App.Tables;
 using App.Properties;
 using App.Model;
 using App.Containers;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using GalteZa.Extensions;
 using AldaLix;
 using App.Edits;

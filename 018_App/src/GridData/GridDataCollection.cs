@@ -1,4 +1,5 @@
 using GalteZa;
+using ConfigurationSettings = App.Support.Configuration2;
 using GalteZa.Extensions;
 using System;
 using System.Collections.Generic;

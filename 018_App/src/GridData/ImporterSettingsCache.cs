@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GalteZa;
+using ConfigurationSettings = App.Support.Configuration2;
 using System.ComponentModel;
 using GalteZa.Extensions;
 using System;

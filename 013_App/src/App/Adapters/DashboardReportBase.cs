@@ -12,7 +12,7 @@ using App.Model;
 using App.ResourceLocations;
 using Commands;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Parsing;

@@ -19,7 +19,7 @@ using App.Support;
 using App.Tables;
 using App.ViewStates;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Parsing;

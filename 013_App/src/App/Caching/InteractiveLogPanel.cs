@@ -3,7 +3,7 @@ using App.Diagnostics;
 using App.ResourceLogs;
 using App.Support2;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Dorvetec.Subdermal;
 
 namespace App.Caching

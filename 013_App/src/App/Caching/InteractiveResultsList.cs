@@ -8,11 +8,11 @@ namespace App.Caching
     /// </summary>
     internal class InteractiveResultsList :  App.ResourceLogs.FilterableLogReport
     {
-        public InteractiveResultsList(Commands.ProjectController dataSource, Dispatch.ExperimentRunner compositor) : base(dataSource, compositor)
+        public InteractiveResultsList(Commands.ProjectController dataSource, AddInRegistry.ExperimentRunner compositor) : base(dataSource, compositor)
         {
         }
 
-        protected override global::App.Diagnostics.IModelLogs GetLogsFrom(Dispatch.ExperimentRunner compositor)
+        protected override global::App.Diagnostics.IModelLogs GetLogsFrom(AddInRegistry.ExperimentRunner compositor)
         {
             // Uses ResultsWriter rather than PlanResultsWriter, which keeps these logs apart from
             // the planning list.

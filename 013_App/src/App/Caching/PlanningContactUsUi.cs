@@ -3,7 +3,7 @@ using System.Linq;
 using App.ListViews;
 using App.Model;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Engine;
 
 namespace App.Caching;

@@ -6,13 +6,13 @@ namespace App.Caching;
 internal class PlanningListView : App.ViewStates.StateObservationSource
 {
 	/// <summary>Constructor.</summary>
-	public PlanningListView(Commands.ProjectController wiObjectView, Dispatch.ExperimentRunner wiParent)
+	public PlanningListView(Commands.ProjectController wiObjectView, AddInRegistry.ExperimentRunner wiParent)
 		: base(wiObjectView, wiParent)
 	{
 	}
 	
 	/// <summary>This gets the log from given project.</summary>
-	protected override global::App.Diagnostics.IModelLogs GetLogsFrom(Dispatch.ExperimentRunner wiProject)
+	protected override global::App.Diagnostics.IModelLogs GetLogsFrom(AddInRegistry.ExperimentRunner wiProject)
 	{
 		// Planning entries are read from the project's plan results writer.
 		return wiProject.PlanResultsWriter();

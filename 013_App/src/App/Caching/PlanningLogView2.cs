@@ -4,7 +4,7 @@ using App.Diagnostics;
 using App.ResourceLogs;
 using App.Support2;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Caching
 {

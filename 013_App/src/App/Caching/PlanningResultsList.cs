@@ -8,11 +8,11 @@ namespace App.Caching
     /// </summary>
     internal class PlanningResultsList :  App.ResourceLogs.FilterableLogReport
     {
-        public PlanningResultsList(Commands.ProjectController dataSource, Dispatch.ExperimentRunner compositor) : base(dataSource, compositor)
+        public PlanningResultsList(Commands.ProjectController dataSource, AddInRegistry.ExperimentRunner compositor) : base(dataSource, compositor)
         {
         }
 
-        protected override global::App.Diagnostics.IModelLogs GetLogsFrom(Dispatch.ExperimentRunner compositor)
+        protected override global::App.Diagnostics.IModelLogs GetLogsFrom(AddInRegistry.ExperimentRunner compositor)
         {
             // PlanResultsWriter, not ResultsWriter, keeps interactive-run logs out of this list.
             return compositor.PlanResultsWriter();

@@ -12,7 +12,7 @@ using App.ResourceLocations;
 using Commands;
 using Containers;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 

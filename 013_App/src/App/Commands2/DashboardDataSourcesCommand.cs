@@ -3,7 +3,7 @@ using AgentStatistics;
 using App.EditHelpers;
 using App.Support2;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using DorvetecCommand = Dorvetec.Subdermal.DorvetecCommand;
 using DashboardDataSourceEntry = Dorvetec.Subdermal.Commands.DashboardDataSourceEntry;
 

@@ -3,7 +3,7 @@ using App.Caching;
 using App.Gauges;
 using App.ListViews;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Containers;
 

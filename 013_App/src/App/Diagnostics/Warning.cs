@@ -20,7 +20,7 @@ namespace App.Diagnostics {
 			_details = details;
 		}
 
-		public WarningEventArgs (double time, TokenRunSpace? tokenRunSpace, string heading, string content, string? details, WarningContext? context) {
+		public WarningEventArgs (double time, TokenRunSpace? tokenRunSpace, string heading, string content, string? details, RuntimeWarning? context) {
 			_time = time;
 			_runSpace = tokenRunSpace;
 			_heading = heading;
@@ -51,7 +51,7 @@ namespace App.Diagnostics {
 
 		public string? Details => _details;		// details
 
-		public WarningContext? Context => _context;
+		public RuntimeWarning? Context => _context;
 
 		public bool GetHandled () => _handled;
 
@@ -126,7 +126,7 @@ namespace App.Diagnostics {
 		private string? _details;    // optional details
 		private bool _handled;
 		private TokenRunSpace? _runSpace;									// TokenRunSpace for this warning, may be null!
-		private WarningContext? _context;			// warning context, may be null
+		private RuntimeWarning? _context;			// warning context, may be null
 	}
 
 	internal class WarningException : Exception {

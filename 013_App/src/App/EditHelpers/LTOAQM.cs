@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Commands;
 using Editing;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using AgentStatistics;
 using AutoCompleteProviders;
 using PropertyGrid;

@@ -10,7 +10,7 @@ using App.Memory;
 using App.ResourceLocations;
 using App.Tokens;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 

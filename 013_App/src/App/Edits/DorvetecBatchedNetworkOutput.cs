@@ -1,6 +1,6 @@
 using App.Support2;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using DorvetecCommand = Dorvetec.Subdermal.DorvetecCommand;
 
 namespace App.Edits

@@ -2,7 +2,7 @@ using App.Drawing;
 using App.Support2;
 using App.Tokens;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Displays;
 
 namespace App.Edits

@@ -4,7 +4,7 @@ using App.Commands.Tables;
 using App.Tables;
 using App.ViewStates;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using StepDefinitions;
 

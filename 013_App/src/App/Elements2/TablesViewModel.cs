@@ -22,7 +22,7 @@ using App.Tables;
 using App.Tokens;
 using App.ViewStates;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
 using StepDefinitions;

@@ -14,7 +14,7 @@ using App.Tables;
 using App.ViewStates;
 using AutoCompleteProviders;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Dorvetec.DorvetecEnums;
 using Targets;

@@ -6,7 +6,7 @@ using App.FunctionBases;
 using App.Memory;
 using App.Model;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
 using PropertyGrid;

@@ -9,7 +9,7 @@ using Editing;
 using Csv;
 using App;
 using PropertyGrid;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;

@@ -15,7 +15,7 @@ using App.ViewStates;
 using App.Views2;
 using Commands;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Logs;

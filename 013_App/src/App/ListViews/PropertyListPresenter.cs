@@ -1,7 +1,7 @@
 using App.Memory;
 using App.Model;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using PropertyGrid;
 using System;

@@ -3,7 +3,7 @@ using AgentStatistics;
 using App.Facility;
 using Commands;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using System;
 using System.ComponentModel;

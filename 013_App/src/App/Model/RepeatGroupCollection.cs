@@ -7,7 +7,7 @@ using App.Facility;
 using App.Memory;
 using App.Properties;
 using App.Tables;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using PropertyGrid;
 
 namespace App.Model

@@ -5,7 +5,7 @@ using App.Experimentation;
 using App.Expressions2;
 using Commands;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Logs;
 using PropertyGrid;

@@ -9,7 +9,7 @@ using System.Threading;
 using AddInContexts;
 using Commands;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Humanizer;

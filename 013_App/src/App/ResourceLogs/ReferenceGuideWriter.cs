@@ -13,7 +13,7 @@ using App.Support;
 using AutoCompleteProviders;
 using Commands;
 using Csv;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using NativeSession;
 
 namespace App.ResourceLogs

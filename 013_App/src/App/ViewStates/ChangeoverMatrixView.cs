@@ -12,7 +12,7 @@ using App.Memory;
 using App.Model;
 using AddInContexts;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
 using PropertyGrid;

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
 

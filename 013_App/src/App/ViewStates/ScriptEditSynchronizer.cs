@@ -8,7 +8,7 @@ using App.Experimentation;
 using App.Facility;
 using App.Inventory;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using WeltaNor;
 
 namespace App.ViewStates

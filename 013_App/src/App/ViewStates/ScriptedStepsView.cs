@@ -15,7 +15,7 @@ using App.Tables;
 using PropertyGrid;
 using Commands;
 using Editing;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.ViewStates
 {

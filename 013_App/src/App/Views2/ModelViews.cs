@@ -21,7 +21,7 @@ using App.ResourceLogs;
 using App.Expressions;
 using App.Views2;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Displays;
 using Editing;
 using Presentation;

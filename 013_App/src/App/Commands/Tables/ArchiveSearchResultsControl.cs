@@ -1,6 +1,6 @@
 using App.ViewStates;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Dorvetec.Subdermal;
 using Tracing;

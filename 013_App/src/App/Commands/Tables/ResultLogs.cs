@@ -4,7 +4,7 @@ using Dorvetec.Subdermal;
 using App.ViewStates;
 using App.Diagnostics;
 using Commands;
-using Dispatch;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 
 namespace App.Commands.Tables;
