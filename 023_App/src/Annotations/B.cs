@@ -1,3 +1,4 @@
+using GanttRowTree = App.Interop.IGanttControl;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

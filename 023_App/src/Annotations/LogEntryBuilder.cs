@@ -5,6 +5,7 @@ using System.Linq;
 using App.OwnerGantt;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
+using TableCellFactory = App.Interop.IModelResults;
 
 namespace Annotations
 {

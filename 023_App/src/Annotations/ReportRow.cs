@@ -1,3 +1,4 @@
+using GanttRowTree = App.Interop.IGanttControl;
 namespace Annotations
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using GanttRowTree = App.Interop.IGanttControl;
 using System;
 using System.Linq;
 using System.Collections.Generic;
