@@ -1,0 +1,57 @@
+using App.Elements;
+using App.Facility;
+using App.Properties;
+using App.Tables;
+
+namespace AddInContexts
+{
+	/// <summary>
+	/// The value of an expression that names a table or a repeat group rather than one of its
+	/// cells: the table (null for a repeat group), the repeat-group property (null for a table),
+	/// the object run space the rows are read in, and the element run space that holds the rows
+	/// when the reference was written with the table's keyword (otherwise null). A static value is
+	/// copied before it is bound to a run space, so the original is never changed.
+	/// </summary>
+	internal class RowReferenceInfo
+	{
+		private readonly Table2 table;
+		private readonly RepeatingPropertyDefinition repeatingProperty;
+		private ObjectRunSpace objectRunSpace;
+		private readonly ElementRunSpace elementRunSpace;
+
+		public RowReferenceInfo(Table2 table, RepeatingPropertyDefinition repeatingProperty, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace)
+		{
+			this.table = table;
+			this.repeatingProperty = repeatingProperty;
+			this.objectRunSpace = objectRunSpace;
+			this.elementRunSpace = elementRunSpace;
+		}
+
+		/// <summary>
+		/// The table, or null for a repeat group.
+		/// </summary>
+		public Table2 a() => this.table;
+
+		/// <summary>
+		/// The object run space the rows are read in.
+		/// </summary>
+		public ObjectRunSpace b() => this.objectRunSpace;
+
+		/// <summary>
+		/// The repeat-group property, or null for a table.
+		/// </summary>
+		public RepeatingPropertyDefinition B() => this.repeatingProperty;
+
+		/// <summary>
+		/// The element run space holding the table's rows, or null.
+		/// </summary>
+		public ElementRunSpace C() => this.elementRunSpace;
+
+		public void SetRunSpace(ObjectRunSpace runSpace)
+		{
+			this.objectRunSpace = runSpace;
+		}
+
+		public RowReferenceInfo Copy() => new RowReferenceInfo(this.table, this.repeatingProperty, this.objectRunSpace, this.elementRunSpace);
+	}
+}
