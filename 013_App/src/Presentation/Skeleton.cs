@@ -8,6 +8,7 @@ using Displays;
 using Parsing;
 using AldaLix;
 using System.Diagnostics.CodeAnalysis;
+using AnimationTrack = Presentation.AnimationClip;
 
 namespace Presentation
 {
