@@ -17,7 +17,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace Commands
 {

@@ -11,7 +11,7 @@ using App.Drawing;
 using App.ListViews;
 using Containers;
 using Csv;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 

@@ -1,7 +1,7 @@
 using App.Caching;
 using App.ListViews;
 using App.ResourceLogs;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
 using Dorvetec.DorvetecEnums;

@@ -3,7 +3,7 @@ using System;
 using App.Diagnostics;
 using App.EditHelpers;
 using App.Model;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using PropertyGrid;
 using ValueProviders;
 

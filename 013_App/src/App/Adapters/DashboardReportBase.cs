@@ -12,7 +12,7 @@ using App.Model;
 using App.ResourceLocations;
 using Commands;
 using Csv;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Parsing;

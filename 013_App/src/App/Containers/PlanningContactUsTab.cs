@@ -3,7 +3,7 @@ using App.Caching;
 using App.Gauges;
 using App.ListViews;
 using Commands;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Containers;
 

@@ -10,7 +10,7 @@ using App.Memory;
 using App.ResourceLocations;
 using App.Tokens;
 using Commands;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 

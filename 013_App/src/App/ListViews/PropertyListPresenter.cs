@@ -1,7 +1,7 @@
 using App.Memory;
 using App.Model;
 using Commands;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using PropertyGrid;
 using System;

@@ -3,7 +3,7 @@ using AgentStatistics;
 using App.Facility;
 using Commands;
 using Csv;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using System;
 using System.ComponentModel;

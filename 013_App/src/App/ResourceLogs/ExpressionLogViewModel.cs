@@ -5,7 +5,7 @@ using App.Experimentation;
 using App.Expressions2;
 using Commands;
 using Csv;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Logs;
 using PropertyGrid;

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using Commands;
-using AddInRegistry;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
 
