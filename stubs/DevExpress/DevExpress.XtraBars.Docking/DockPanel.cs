@@ -45,6 +45,7 @@ namespace DevExpress.XtraBars.Docking
     {
         public bool ShowCloseButton { get; set; } = true;
         public bool ShowMaximizeButton { get; set; }
+        public bool ShowMinimizeButton { get; set; }
         public bool ShowAutoHideButton { get; set; }
         public bool AllowFloating { get; set; } = true;
         public bool AllowDockFill { get; set; } = true;
