@@ -12,8 +12,6 @@ namespace DevExpress.XtraBars.Docking
 
     public enum DockVisibility { Visible, Hidden, AutoHide }
 
-    public enum DockingViewStyle { Default, Classic, Light }
-
     public class ControlContainer : Panel
     {
         public DockPanel Panel => Parent as DockPanel;
@@ -47,6 +45,7 @@ namespace DevExpress.XtraBars.Docking
     {
         public bool ShowCloseButton { get; set; } = true;
         public bool ShowMaximizeButton { get; set; }
+        public bool ShowMinimizeButton { get; set; }
         public bool ShowAutoHideButton { get; set; }
         public bool AllowFloating { get; set; } = true;
         public bool AllowDockFill { get; set; } = true;
@@ -54,8 +53,12 @@ namespace DevExpress.XtraBars.Docking
         public bool AllowDockAsTabbedDocument { get; set; }
     }
 
-    public class DockPanel : Panel
+    public class DockPanel : Panel, ISupportInitialize
     {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
         private readonly Label captionBar = new Label { Dock = DockStyle.Top, Height = 20, TextAlign = ContentAlignment.MiddleLeft, BackColor = SystemColors.ActiveCaption, ForeColor = SystemColors.ActiveCaptionText, Padding = new Padding(4, 0, 0, 0) };
         private readonly Button closeButton = new Button { Text = "✕", Dock = DockStyle.Right, Width = 20, FlatStyle = FlatStyle.Flat };
         private DockVisibility visibility = DockVisibility.Visible;
@@ -91,6 +94,7 @@ namespace DevExpress.XtraBars.Docking
         public bool Tabbed { get; set; }
         public Image Image { get; set; }
         public string TabText { get; set; }
+        public DevExpress.XtraTab.Buttons.CustomHeaderButtonCollection CustomHeaderButtons { get; } = new DevExpress.XtraTab.Buttons.CustomHeaderButtonCollection();
         public int Index => Parent?.Controls.GetChildIndex(this) ?? -1;
 
         /// <summary>The focused control inside this panel, as its form sees it.</summary>
@@ -245,7 +249,7 @@ namespace DevExpress.XtraBars.Docking
         }
     }
 
-    public class DockManager : Component
+    public class DockManager : Component, ISupportInitialize
     {
         private ContainerControl form;
 
@@ -264,7 +268,7 @@ namespace DevExpress.XtraBars.Docking
         public DockPanelCollection RootPanels { get; } = new DockPanelCollection();
         public DockPanelCollection HiddenPanels { get; } = new DockPanelCollection();
         public System.Collections.Specialized.StringCollection TopZIndexControls { get; } = new System.Collections.Specialized.StringCollection();
-        public DockingViewStyle Style { get; set; }
+        public DevExpress.XtraBars.Docking2010.Views.DockingViewStyle Style { get; set; }
         public BarAndDockingController Controller { get; set; }
         public DockPanel ActivePanel { get; set; }
         public bool DockingOptionsShowCaptionImage { get; set; }
@@ -290,6 +294,16 @@ namespace DevExpress.XtraBars.Docking
                 form?.Controls.Add(panel);
             panel.Dock = dock;
             return panel;
+        }
+
+        /// <summary>Puts a control in the form's client area, the space the docked panels leave.</summary>
+        public void AddClientControl(Control control)
+        {
+            if (form == null || control == null)
+                return;
+            control.Dock = DockStyle.Fill;
+            form.Controls.Add(control);
+            control.BringToFront();
         }
 
         public void RemovePanel(DockPanel panel)
