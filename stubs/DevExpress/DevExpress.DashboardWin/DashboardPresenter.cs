@@ -1,6 +1,7 @@
 // Stand-in for the dashboard controls' engine (what DashboardViewer and DashboardDesigner share): asks the host for each
 // data source's rows, lays the items out one per box, a chart for chart and range filter items (first field as
-// argument, second as value, else a count per argument) and a grid of the rows for the others, and gives each item's data.
+// argument, second as value, else a count per argument), a pivot grid for pivot items and a grid of the rows for the
+// others, and gives each item's data.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -130,6 +131,14 @@ namespace DevExpress.DashboardWin
                 }
                 chart.Series.Add(series);
                 return chart;
+            }
+            if (item.Kind == "Pivot")
+            {
+                // The first field makes the rows, the others are the values summed in them.
+                var pivot = new DevExpress.XtraPivotGrid.PivotGridControl { DataSource = rows };
+                for (int index = 0; index < data.DataMembers.Count; index++)
+                    pivot.Fields.Add(new DevExpress.XtraPivotGrid.PivotGridField(data.DataMembers[index], index == 0 ? DevExpress.XtraPivotGrid.PivotArea.RowArea : DevExpress.XtraPivotGrid.PivotArea.DataArea));
+                return pivot;
             }
             return new DevExpress.XtraGrid.GridControl { DataSource = rows };
         }

@@ -13,6 +13,7 @@ namespace DevExpress.DashboardWin
             DashboardItemName = dashboardItemName;
             ChartControl = control as ChartControl;
             GridControl = control as DevExpress.XtraGrid.GridControl;
+            PivotGridControl = control as DevExpress.XtraPivotGrid.PivotGridControl;
         }
 
         public string DashboardItemName { get; }
@@ -22,6 +23,9 @@ namespace DevExpress.DashboardWin
 
         /// <summary>The item's grid, for a grid item; else null.</summary>
         public DevExpress.XtraGrid.GridControl GridControl { get; }
+
+        /// <summary>The item's pivot grid, for a pivot item; else null.</summary>
+        public DevExpress.XtraPivotGrid.PivotGridControl PivotGridControl { get; }
     }
 
     public class DashboardCreatingEventArgs : EventArgs

@@ -76,7 +76,7 @@ namespace DevExpress.XtraCharts.Native
 
         public void DrawContent(Graphics graphics, Rectangle bounds, bool selectionMode)
         {
-            if (DataContainer.DataSource != null && !Series.Any(s => s.IsBound))
+            if (DataContainer.DataSource != null && !Series.Items.Any(s => s.IsBound))
                 RefreshData(true);
             paneBounds = Rectangle.Empty;
             graphics.FillRectangle(Brushes.White, bounds);
@@ -86,13 +86,14 @@ namespace DevExpress.XtraCharts.Native
                 Rectangle area = bounds;
                 foreach (ChartTitle title in Titles.Where(t => t.Shown(!string.IsNullOrEmpty(t.Text))))
                 {
-                    SizeF size = graphics.MeasureString(title.Text, titleFont, bounds.Width);
+                    Font ownFont = title.DXFont?.ToFont() ?? titleFont;
+                    SizeF size = graphics.MeasureString(title.Text, ownFont, bounds.Width);
                     bool atBottom = title.Dock == ChartTitleDockStyle.Bottom;
                     float top = atBottom ? area.Bottom - size.Height : area.Top;
-                    graphics.DrawString(title.Text, titleFont, Brushes.Black, new RectangleF(area.Left, top, area.Width, size.Height), new StringFormat { Alignment = StringAlignment.Center });
+                    graphics.DrawString(title.Text, ownFont, Brushes.Black, new RectangleF(area.Left, top, area.Width, size.Height), new StringFormat { Alignment = (StringAlignment)title.DXAlignment });
                     area = new Rectangle(area.Left, atBottom ? area.Top : area.Top + (int)size.Height + 2, area.Width, Math.Max(0, area.Height - (int)size.Height - 2));
                 }
-                if (!Series.Any(s => s.Points.Count > 0))
+                if (!Series.Items.Any(s => s.Points.Count > 0))
                 {
                     if (!string.IsNullOrEmpty(EmptyText))
                         graphics.DrawString(EmptyText, font, Brushes.Gray, area, new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
@@ -104,7 +105,7 @@ namespace DevExpress.XtraCharts.Native
                 bool pie = Diagram is SimpleDiagram;
                 int colorIndex = 0;
                 var pointColors = new Dictionary<SeriesPoint, Color>();
-                foreach (Series series in Series)
+                foreach (Series series in Series.Items)
                 {
                     Color seriesColor = series.View.Color.IsEmpty ? palette[colorIndex % palette.Count].Color : series.View.Color;
                     if (!pie)
@@ -149,7 +150,7 @@ namespace DevExpress.XtraCharts.Native
 
         private void DrawPies(Graphics graphics, Rectangle area, Font font, Dictionary<SeriesPoint, Color> colors)
         {
-            List<Series> pies = Series.Where(s => s.Points.Count > 0).ToList();
+            List<Series> pies = Series.Items.Where(s => s.Points.Count > 0).ToList();
             if (pies.Count == 0 || area.Width <= 4 || area.Height <= 4)
                 return;
             int cell = area.Width / pies.Count;
@@ -196,9 +197,9 @@ namespace DevExpress.XtraCharts.Native
         {
             AxisX axisX = XYDiagram.AxisX;
             AxisY axisY = XYDiagram.AxisY;
-            Dictionary<Series, List<SeriesPoint>> shown = Series.ToDictionary(s => s, s => Intervals(axisX, s.Points.ToList()));
+            Dictionary<Series, List<SeriesPoint>> shown = Series.Items.ToDictionary(s => s, s => Intervals(axisX, s.Points.ToList()));
             foreach (SeriesPoint point in shown.Values.SelectMany(p => p).Where(p => !colors.ContainsKey(p)))
-                colors[point] = colors[Series.First(s => shown[s].Contains(point)).Points.First()];
+                colors[point] = colors[Series.Items.First(s => shown[s].Contains(point)).Points.First()];
             List<SeriesPoint> all = shown.Values.SelectMany(p => p).ToList();
             List<object> categories = all.Select(p => p.ArgumentValue).Where(a => !(a is DateTime) && !IsNumber(a)).Distinct().ToList();
             bool qualitative = categories.Count > 0;
@@ -207,7 +208,7 @@ namespace DevExpress.XtraCharts.Native
                 if (!qualitative)
                     axisX.WholeRange.Fit(all.Select(p => p.ArgumentValue).Min(), all.Select(p => p.ArgumentValue).Max());
                 IEnumerable<double> values = all.SelectMany(p => p.Values).Concat(new[] { 0.0 });
-                List<Series> stacks = Series.Where(s => s.View is StackedBarSeriesView).ToList();
+                List<Series> stacks = Series.Items.Where(s => s.View is StackedBarSeriesView).ToList();
                 if (stacks.Count > 0 && stacks.All(s => s.View is FullStackedBarSeriesView))
                     values = new[] { 0.0, 1.0 };
                 else if (stacks.Count > 0)
@@ -217,7 +218,7 @@ namespace DevExpress.XtraCharts.Native
             double xMin = qualitative ? -0.5 : Range.ToNumber(axisX.WholeRange.MinValue);
             double xMax = qualitative ? categories.Count - 0.5 : Range.ToNumber(axisX.WholeRange.MaxValue);
             int arguments = Math.Max(1, all.Select(p => p.ArgumentValue).Distinct().Count());
-            bool hasBars = Series.Any(s => s.View is BarSeriesView);
+            bool hasBars = Series.Items.Any(s => s.View is BarSeriesView);
             if (!qualitative && hasBars && axisX.WholeRange.Auto && axisX.WholeRange.AutoSideMargins)
             {
                 // Half a step beyond the first and last argument, so their bars are whole.
@@ -291,13 +292,13 @@ namespace DevExpress.XtraCharts.Native
 
             Region clip = graphics.Clip;
             graphics.SetClip(plot);
-            List<Series> bars = Series.Where(s => s.View is BarSeriesView && !(s.View is StackedBarSeriesView)).ToList();
-            List<Series> stacked = Series.Where(s => s.View is StackedBarSeriesView).ToList();
+            List<Series> bars = Series.Items.Where(s => s.View is BarSeriesView && !(s.View is StackedBarSeriesView)).ToList();
+            List<Series> stacked = Series.Items.Where(s => s.View is StackedBarSeriesView).ToList();
             // Stacked bars stand on the ones before them at the same argument; full-stacked bars show shares of the argument's total.
             var stackBase = new Dictionary<object, double>();
             Dictionary<object, double> stackTotal = stacked.SelectMany(s => shown[s]).GroupBy(p => p.ArgumentValue).ToDictionary(g => g.Key, g => g.Sum(FirstValue));
             float slot = plot.Width / (float)arguments;
-            foreach (Series series in Series)
+            foreach (Series series in Series.Items)
             {
                 List<SeriesPoint> points = shown[series];
                 if (points.Count == 0)
@@ -431,7 +432,7 @@ namespace DevExpress.XtraCharts.Native
 
         public void Dispose()
         {
-            foreach (Series series in Series.ToList())
+            foreach (Series series in Series.Items.ToList())
                 series.Dispose();
             Series.Clear();
         }

@@ -30,16 +30,16 @@ namespace DevExpress.XtraCharts.Native
         public SeriesBase SeriesTemplate { get; } = new SeriesBase();
 
         /// <summary>The series made from the data source.</summary>
-        public IEnumerable<Series> Series => owner.Series.Where(s => s.IsBound);
+        public IEnumerable<Series> Series => owner.Series.Items.Where(s => s.IsBound);
 
         /// <summary>Fills each series that reads a data source (its own, or the chart's) and makes the series of
         /// the template when a series field is set; false when there was nothing to bind.</summary>
         internal bool Bind()
         {
             bool bound = false;
-            foreach (Series old in owner.Series.Where(s => s.IsBound).ToList())
+            foreach (Series old in owner.Series.Items.Where(s => s.IsBound).ToList())
                 owner.Series.Remove(old);
-            foreach (Series series in owner.Series.ToList())
+            foreach (Series series in owner.Series.Items.ToList())
             {
                 bool members = !string.IsNullOrEmpty(series.ArgumentDataMember) || series.ValueDataMembers.Count > 0;
                 if (!(series.DataSource is IEnumerable own) || series.DataSource is string)

@@ -41,6 +41,8 @@ namespace DevExpress.XtraCharts.Native
 
     public interface IChartRenderProvider
     {
+        /// <summary>An image a chart element names by path (null: none).</summary>
+        DevExpress.Drawing.DXBitmap LoadBitmap(string filePath);
     }
 
     public interface IChartInteractionProvider

@@ -1,5 +1,6 @@
 // Stand-in for the chart library's chart and axis titles (DevExpress.XtraCharts.ChartTitle, AxisTitle).
 using System.Collections.ObjectModel;
+using DevExpress.Drawing;
 using DevExpress.Utils;
 
 namespace DevExpress.XtraCharts
@@ -18,6 +19,12 @@ namespace DevExpress.XtraCharts
     public class ChartTitle : TitleBase
     {
         public ChartTitleDockStyle Dock { get; set; } = ChartTitleDockStyle.Top;
+
+        /// <summary>Where across the chart the title stands.</summary>
+        public DXStringAlignment DXAlignment { get; set; } = DXStringAlignment.Center;
+
+        /// <summary>The title's font; none: the chart's title font.</summary>
+        public DXFont DXFont { get; set; }
 
         public DefaultBoolean EnableAntialiasing { get; set; } = DefaultBoolean.Default;
     }

@@ -1,8 +1,12 @@
 // Stand-in for the chart library's series (DevExpress.XtraCharts.SeriesBase, Series, SeriesCollection): named points
 // drawn with a view; the data members say which fields of a bound data source give argument, values and colour.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
+using DevExpress.Charts.Native;
 using DevExpress.Utils;
 using DevExpress.XtraCharts.Native;
 
@@ -124,7 +128,7 @@ namespace DevExpress.XtraCharts
         }
     }
 
-    public class Series : SeriesBase, IDisposable
+    public class Series : SeriesBase, ISeries, IDisposable
     {
         public Series()
         {
@@ -148,6 +152,22 @@ namespace DevExpress.XtraCharts
         /// <summary>Made from the chart's data source rather than added by a caller.</summary>
         internal bool IsBound { get; set; }
 
+        Scale ISeries.ArgumentScaleType => ToScale(ArgumentScaleType, Points.Select(p => p.ArgumentValue).FirstOrDefault());
+
+        Scale ISeries.ValueScaleType => ToScale(ValueScaleType, 0.0);
+
+        /// <summary>The chart core's scale of a scale type; Auto takes the scale of the first value.</summary>
+        private static Scale ToScale(ScaleType scaleType, object sample)
+        {
+            switch (scaleType)
+            {
+                case ScaleType.Qualitative: return Scale.Qualitative;
+                case ScaleType.DateTime: return Scale.DateTime;
+                case ScaleType.Numerical: return Scale.Numerical;
+                default: return sample is DateTime ? Scale.DateTime : sample is string ? Scale.Qualitative : Scale.Numerical;
+            }
+        }
+
         public void Dispose()
         {
             Points.Clear();
@@ -155,7 +175,8 @@ namespace DevExpress.XtraCharts
         }
     }
 
-    public class SeriesCollection : Collection<Series>
+    /// <summary>The chart's series; enumerated as the chart core's series.</summary>
+    public class SeriesCollection : IEnumerable<ISeries>
     {
         private readonly Chart owner;
 
@@ -164,10 +185,16 @@ namespace DevExpress.XtraCharts
             this.owner = owner;
         }
 
-        protected override void InsertItem(int index, Series item)
+        internal List<Series> Items { get; } = new List<Series>();
+
+        public int Count => Items.Count;
+
+        public Series this[int index] => Items[index];
+
+        public void Add(Series item)
         {
             item.Owner = owner;
-            base.InsertItem(index, item);
+            Items.Add(item);
         }
 
         public void AddRange(Series[] items)
@@ -176,10 +203,16 @@ namespace DevExpress.XtraCharts
                 Add(item);
         }
 
-        protected override void SetItem(int index, Series item)
-        {
-            item.Owner = owner;
-            base.SetItem(index, item);
-        }
+        public bool Remove(Series item) => Items.Remove(item);
+
+        public bool Contains(Series item) => Items.Contains(item);
+
+        public void Clear() => Items.Clear();
+
+        public void CopyTo(Series[] array, int index) => Items.CopyTo(array, index);
+
+        public IEnumerator<ISeries> GetEnumerator() => Items.Cast<ISeries>().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

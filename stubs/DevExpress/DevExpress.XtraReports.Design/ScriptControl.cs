@@ -1,23 +1,17 @@
-// Stand-in for the report designer's script editor pane (DevExpress.XtraReports.Design.ScriptControl) and its text
-// editor (SyntaxEditor): the stand-in designer edits no scripts; the editor holds the services it was given.
-using System;
-using System.Collections.Generic;
+// Stand-in for the report designer's script editor pane (DevExpress.XtraReports.Design.ScriptControl): the pane that
+// holds the script text editor; the stand-in designer runs no scripts.
 using System.Windows.Forms;
+using DevExpress.XtraRichEdit;
 
 namespace DevExpress.XtraReports.Design
 {
     public class ScriptControl : UserControl
     {
-        private SyntaxEditor syntaxEditor = new SyntaxEditor();
-    }
+        private SyntaxEditor syntaxEditor = new SyntaxEditor { Dock = DockStyle.Fill };
 
-    public class SyntaxEditor : TextBox
-    {
-        private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
-
-        public void RemoveService(Type serviceType)
+        public ScriptControl()
         {
-            services.Remove(serviceType);
+            Controls.Add(syntaxEditor);
         }
     }
 }
