@@ -148,6 +148,18 @@ namespace DevExpress.XtraBars.Ribbon
 
     public delegate void RibbonCustomizationMenuEventHandler(object sender, RibbonCustomizationMenuEventArgs e);
 
+    public class CustomizeQatMenuEventArgs : EventArgs
+    {
+        public CustomizeQatMenuEventArgs(BarItemLinks itemLinks)
+        {
+            ItemLinks = itemLinks;
+        }
+
+        public BarItemLinks ItemLinks { get; }
+    }
+
+    public delegate void CustomizeQatMenuEventHandler(object sender, CustomizeQatMenuEventArgs e);
+
     public class RibbonPageChangingEventArgs : CancelEventArgs
     {
         public RibbonPageChangingEventArgs(RibbonPage page)
@@ -198,6 +210,11 @@ namespace DevExpress.XtraBars.Ribbon
             Controls.Add(quickAccess);
             tabs.SelectedIndexChanged += OnTabSelected;
             tabs.MouseDoubleClick += (sender, e) => Minimized = !Minimized;
+            quickAccess.MouseUp += (sender, e) =>
+            {
+                if (e.Button == MouseButtons.Right)
+                    ShowQatMenu(e.Location);
+            };
         }
 
         public event EventHandler SelectedPageChanged;
@@ -205,7 +222,7 @@ namespace DevExpress.XtraBars.Ribbon
         public event ItemClickEventHandler ItemClick;
         public event EventHandler MinimizedChanged;
         public event RibbonCustomizationMenuEventHandler ShowCustomizationMenu;
-        public event RibbonCustomizationMenuEventHandler CustomizeQatMenu;
+        public event CustomizeQatMenuEventHandler CustomizeQatMenu;
         public event EventHandler ApplicationButtonClick;
         public event EventHandler Merge;
         public event EventHandler UnMerge;
@@ -346,10 +363,15 @@ namespace DevExpress.XtraBars.Ribbon
 
         internal void RaiseItemClick(ItemClickEventArgs args) => ItemClick?.Invoke(this, args);
 
-        internal void RaiseCustomizeQatMenu(RibbonCustomizationMenuEventArgs args)
+        /// <summary>Shows the quick access toolbar's menu, which handlers may add links to.</summary>
+        private void ShowQatMenu(Point location)
         {
-            CustomizeQatMenu?.Invoke(this, args);
+            var menu = new PopupMenu { Ribbon = this };
+            var args = new RibbonCustomizationMenuEventArgs(menu, null) { HitInfo = CalcHitInfo(location) };
             ShowCustomizationMenu?.Invoke(this, args);
+            CustomizeQatMenu?.Invoke(this, new CustomizeQatMenuEventArgs(menu.ItemLinks));
+            if (args.ShowCustomizationMenu && menu.ItemLinks.Count > 0)
+                menu.ShowPopup(quickAccess.PointToScreen(location));
         }
 
         internal void RaiseApplicationButtonClick() => ApplicationButtonClick?.Invoke(this, EventArgs.Empty);

@@ -25,7 +25,7 @@ namespace DevExpress.XtraBars
         }
 
         public event EventHandler EditValueChanged;
-        public event ItemClickEventHandler ShowingEditor;
+        public event ItemCancelEventHandler ShowingEditor;
         public event ItemClickEventHandler HiddenEditor;
         public event ItemClickEventHandler ShownEditor;
 
@@ -83,7 +83,29 @@ namespace DevExpress.XtraBars
                 syncing = false;
             };
             Changed += changed;
-            editor.Enter += (sender, e) => { ShowingEditor?.Invoke(this, new ItemClickEventArgs(this, link)); ShownEditor?.Invoke(this, new ItemClickEventArgs(this, link)); };
+            editor.Enter += (sender, e) =>
+            {
+                var args = new ItemCancelEventArgs(this, link);
+                ShowingEditor?.Invoke(this, args);
+                if (args.Cancel)
+                {
+                    editor.Parent?.Parent?.Focus();
+                    return;
+                }
+                if (edit != null)
+                {
+                    // The handler may have changed the item's editor settings (for example a combo box's list).
+                    editor.Properties.BeginUpdate();
+                    if (editor.Properties is DevExpress.XtraEditors.Repository.RepositoryItemComboBox combo && edit is DevExpress.XtraEditors.Repository.RepositoryItemComboBox source)
+                    {
+                        combo.Items.Clear();
+                        foreach (var entry in source.Items)
+                            combo.Items.Add(entry);
+                    }
+                    editor.Properties.EndUpdate();
+                }
+                ShownEditor?.Invoke(this, new ItemClickEventArgs(this, link));
+            };
             editor.Leave += (sender, e) => HiddenEditor?.Invoke(this, new ItemClickEventArgs(this, link));
             var panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, BackColor = Color.Transparent, Margin = Padding.Empty };
             if (!string.IsNullOrEmpty(Caption))

@@ -29,6 +29,20 @@ namespace DevExpress.XtraBars
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 
+    public class ItemCancelEventArgs : System.ComponentModel.CancelEventArgs
+    {
+        public ItemCancelEventArgs(BarItem item, BarItemLink link)
+        {
+            Item = item;
+            Link = link;
+        }
+
+        public BarItem Item { get; }
+        public BarItemLink Link { get; }
+    }
+
+    public delegate void ItemCancelEventHandler(object sender, ItemCancelEventArgs e);
+
     public class BarItemAppearance
     {
         public AppearanceObject Normal { get; } = new AppearanceObject();

@@ -367,6 +367,20 @@ namespace DevExpress.XtraEditors.Controls
 
     public delegate void OpenLinkEventHandler(object sender, OpenLinkEventArgs e);
 
+    public class ItemCheckEventArgs : EventArgs
+    {
+        public ItemCheckEventArgs(int index, System.Windows.Forms.CheckState state)
+        {
+            Index = index;
+            State = state;
+        }
+
+        public int Index { get; }
+        public System.Windows.Forms.CheckState State { get; }
+    }
+
+    public delegate void ItemCheckEventHandler(object sender, ItemCheckEventArgs e);
+
     public class BaseContainerValidateEditorEventArgs : CancelEventArgs
     {
         public BaseContainerValidateEditorEventArgs(object value)

@@ -189,7 +189,7 @@ namespace DevExpress.XtraEditors.Repository
 
     public enum EditValueTypeCollection { CSV, List }
 
-    public class CheckedListBoxItemCollection : Collection<CheckedListBoxItem>
+    public class CheckedListBoxItemCollection : Collection<DevExpress.XtraEditors.Controls.CheckedListBoxItem>
     {
         public event EventHandler CollectionChanged;
 

@@ -5,6 +5,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;
@@ -450,48 +451,74 @@ namespace DevExpress.XtraEditors
         public object ImageList { get; set; }
     }
 
+    /// <summary>A list of check boxes; its items (value, description, check state) are kept in Items.</summary>
     public class CheckedListBoxControl : CheckedListBox
     {
+        private bool filling;
+
         public CheckedListBoxControl()
         {
             CheckOnClick = true;
-            ItemCheck += (sender, e) =>
+            Items = new CheckedListBoxItemCollection();
+            Items.CollectionChanged += (sender, e) => Fill();
+            base.ItemCheck += (sender, e) =>
             {
-                if (Items[e.Index] is CheckedListBoxItem item)
-                    item.CheckState = e.NewValue;
-                ItemChecking?.Invoke(this, e);
-                BeginInvoke(new Action(() => ItemCheckChanged?.Invoke(this, new ItemCheckEventArgs(e.Index, e.NewValue, e.CurrentValue))));
+                if (filling || e.Index < 0 || e.Index >= Items.Count)
+                    return;
+                ItemChecking?.Invoke(this, new ItemCheckingEventArgs(e.Index, e.NewValue, e.CurrentValue));
+                Items[e.Index].CheckState = e.NewValue;
+                var index = e.Index;
+                var state = e.NewValue;
+                BeginInvoke(new Action(() => ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(index, state))));
             };
         }
 
-        public event ItemCheckEventHandler ItemCheckChanged;
-        public event ItemCheckEventHandler ItemChecking;
+        public new event Controls.ItemCheckEventHandler ItemCheck;
+        public event ItemCheckingEventHandler ItemChecking;
 
+        public new CheckedListBoxItemCollection Items { get; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public LookAndFeel.UserLookAndFeel LookAndFeel { get; } = new LookAndFeel.UserLookAndFeel(null);
         public bool HotTrackItems { get; set; }
 
-        public void CheckAll()
+        public void CheckAll() => SetAll(CheckState.Checked);
+
+        public void UnCheckAll() => SetAll(CheckState.Unchecked);
+
+        public List<object> CheckedValues => Items.GetCheckedValues();
+
+        private void SetAll(CheckState state)
         {
-            for (int i = 0; i < Items.Count; i++)
-                SetItemChecked(i, true);
+            foreach (var item in Items)
+                item.CheckState = state;
+            Fill();
         }
 
-        public void UnCheckAll()
+        private void Fill()
         {
-            for (int i = 0; i < Items.Count; i++)
-                SetItemChecked(i, false);
-        }
-
-        public System.Collections.Generic.List<object> CheckedValues
-        {
-            get
-            {
-                var values = new System.Collections.Generic.List<object>();
-                foreach (var item in CheckedItems)
-                    values.Add(item is CheckedListBoxItem listItem ? listItem.Value : item);
-                return values;
-            }
+            filling = true;
+            BeginUpdate();
+            base.Items.Clear();
+            foreach (var item in Items)
+                base.Items.Add(item, item.CheckState);
+            EndUpdate();
+            filling = false;
         }
     }
+
+    public class ItemCheckingEventArgs : System.ComponentModel.CancelEventArgs
+    {
+        public ItemCheckingEventArgs(int index, CheckState newValue, CheckState oldValue)
+        {
+            Index = index;
+            NewValue = newValue;
+            OldValue = oldValue;
+        }
+
+        public int Index { get; }
+        public CheckState NewValue { get; set; }
+        public CheckState OldValue { get; }
+    }
+
+    public delegate void ItemCheckingEventHandler(object sender, ItemCheckingEventArgs e);
 }
