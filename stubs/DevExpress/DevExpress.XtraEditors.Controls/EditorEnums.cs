@@ -264,6 +264,8 @@ namespace DevExpress.XtraEditors.Controls
 
         public ImageComboBoxItem(string description, int imageIndex) : this(description, null, imageIndex) { }
 
+        public ImageComboBoxItem(object value, int imageIndex) : this(value?.ToString(), value, imageIndex) { }
+
         public ImageComboBoxItem(string description, object value, int imageIndex)
         {
             Description = description;

@@ -204,7 +204,12 @@ namespace DevExpress.XtraEditors
 
         public virtual void SelectAll() { }
 
-        public void SendKey(Keys key) { }
+        /// <summary>Processes a key as if the user pressed it in the editor.</summary>
+        public void SendKey(KeyEventArgs e)
+        {
+            OnKeyDown(e);
+            properties.RaiseKeyDown(this, e);
+        }
 
         public void BeginUpdate() { }
 

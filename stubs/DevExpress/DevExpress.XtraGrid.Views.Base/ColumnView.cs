@@ -37,7 +37,19 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public string Name { get; set; } = string.Empty;
         public object Tag { get; set; }
-        public GridControl GridControl { get; internal set; }
+        private GridControl gridControl;
+
+        /// <summary>The grid the view belongs to; setting it registers the view with that grid.</summary>
+        public GridControl GridControl
+        {
+            get => gridControl;
+            set
+            {
+                gridControl = value;
+                if (value != null && !value.ViewCollection.Contains(this))
+                    value.ViewCollection.Add(this);
+            }
+        }
         public string ViewCaption { get; set; } = string.Empty;
         public AppearanceObject Appearance => AppearanceEmpty;
         public AppearanceObject AppearanceEmpty { get; } = new AppearanceObject();

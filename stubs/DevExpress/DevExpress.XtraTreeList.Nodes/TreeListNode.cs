@@ -32,6 +32,14 @@ namespace DevExpress.XtraTreeList.Nodes
             ViewNode?.Expand();
         }
 
+        public void Expand(bool recursive)
+        {
+            Expand();
+            if (recursive)
+                foreach (var child in Nodes)
+                    child.Expand(true);
+        }
+
         public void Collapse()
         {
             Expanded = false;
