@@ -109,9 +109,9 @@ namespace DevExpress.XtraBars
             editor.Leave += (sender, e) => HiddenEditor?.Invoke(this, new ItemClickEventArgs(this, link));
             var panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, BackColor = Color.Transparent, Margin = Padding.Empty };
             if (!string.IsNullOrEmpty(Caption))
-                panel.Controls.Add(new Label { Text = Caption, AutoSize = true, Anchor = AnchorStyles.Left, Padding = new Padding(0, 4, 0, 0) });
+                panel.Controls.Add(new Label { Text = Caption, AutoSize = true, Anchor = AnchorStyles.Left, Margin = new Padding(3, 6, 3, 0) });
             panel.Controls.Add(editor);
-            var host = new ToolStripControlHost(panel) { AutoSize = true, Visible = IsVisible && (link == null || link.Visible), Enabled = Enabled };
+            var host = new ToolStripControlHost(panel) { AutoSize = true, Visible = IsVisible && (link == null || link.Visible), Enabled = Enabled, Text = string.Empty, DisplayStyle = ToolStripItemDisplayStyle.None };
             host.Disposed += (sender, e) => Changed -= changed;
             return host;
         }

@@ -94,6 +94,13 @@ namespace DevExpress.XtraEditors
 
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemButtonEdit();
 
+        /// <summary>Whether the editor's buttons show; editors whose WinForms control has its own drop-down button hide them.</summary>
+        protected bool ShowButtons
+        {
+            get => buttonPanel.Visible;
+            set => buttonPanel.Visible = value;
+        }
+
         public void PerformClick(EditorButton button) => OnButtonClick(button);
 
         protected virtual void OnButtonClick(EditorButton button)
@@ -189,9 +196,7 @@ namespace DevExpress.XtraEditors
             InnerControl = CreateComboBox();
             Properties.Items.CollectionChanged += (sender, e) => FillItems();
             FillItems();
-            foreach (Control child in Controls)
-                if (child is FlowLayoutPanel)
-                    child.Visible = false;
+            ShowButtons = false;
         }
 
         public event EventHandler SelectedIndexChanged { add => Properties.SelectedIndexChanged += value; remove => Properties.SelectedIndexChanged -= value; }
@@ -329,6 +334,7 @@ namespace DevExpress.XtraEditors
             };
             comboBox.DropDown += (sender, e) => Fill();
             InnerControl = comboBox;
+            ShowButtons = false;
         }
 
         public new RepositoryItemLookUpEdit Properties => (RepositoryItemLookUpEdit)base.Properties;
@@ -393,6 +399,7 @@ namespace DevExpress.XtraEditors
         {
             picker.ValueChanged += (sender, e) => OnUserEdit(picker.Value);
             InnerControl = picker;
+            ShowButtons = false;
         }
 
         public new RepositoryItemDateEdit Properties => (RepositoryItemDateEdit)base.Properties;
