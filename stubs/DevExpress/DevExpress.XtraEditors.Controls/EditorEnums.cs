@@ -264,6 +264,8 @@ namespace DevExpress.XtraEditors.Controls
 
         public ImageComboBoxItem(string description, int imageIndex) : this(description, null, imageIndex) { }
 
+        public ImageComboBoxItem(object value, int imageIndex) : this(value?.ToString(), value, imageIndex) { }
+
         public ImageComboBoxItem(string description, object value, int imageIndex)
         {
             Description = description;
@@ -366,6 +368,20 @@ namespace DevExpress.XtraEditors.Controls
     }
 
     public delegate void OpenLinkEventHandler(object sender, OpenLinkEventArgs e);
+
+    public class ItemCheckEventArgs : EventArgs
+    {
+        public ItemCheckEventArgs(int index, System.Windows.Forms.CheckState state)
+        {
+            Index = index;
+            State = state;
+        }
+
+        public int Index { get; }
+        public System.Windows.Forms.CheckState State { get; }
+    }
+
+    public delegate void ItemCheckEventHandler(object sender, ItemCheckEventArgs e);
 
     public class BaseContainerValidateEditorEventArgs : CancelEventArgs
     {
