@@ -6,7 +6,7 @@ namespace App.FunctionBases
     /// A node of a ranked linked queue: the queued value, its rank, the queue it is in and its
     /// neighbours. Nodes are rented from and returned to a NodePool, so a node is reset before reuse.
     /// </summary>
-    internal sealed class QueueItem<T0>
+    internal sealed class QueueItem<T0> where T0 : class
     {
         private T0 value;
         private double rank;

@@ -24,7 +24,7 @@ namespace App.Model
             this.name = name ?? throw new ArgumentNullException(nameof(name));
         }
 
-        public string Name => name;
+        public virtual string Name => name;
 
         /// <summary>The name shown in the property grid; the property's name when none is set.</summary>
         public string DisplayName

@@ -24,7 +24,7 @@ namespace App.Model
             properties = new PropertyDefinitionSet(name);
         }
 
-        public string Name => name;
+        public virtual string Name => name;
 
         /// <summary>The services of the model this definition belongs to.</summary>
         public ModelContext HXo => context;

@@ -75,10 +75,22 @@ namespace App.Model
             public override string ToString() => What;
         }
 
-        public static class ChangeArgs
+        /// <summary>The source of a value change, passed along with the new value to the kinds of property that set it.</summary>
+        public sealed class ChangeArgs
         {
-            /// <summary>The value changed.</summary>
-            public static ChangeKind A() => ChangeKind.Value;
+            private static readonly ChangeArgs unspecified = new ChangeArgs();
+
+            private ChangeArgs()
+            {
+            }
+
+            /// <summary>A change with no particular source.</summary>
+            public static ChangeArgs A() => unspecified;
+        }
+
+        public static class joy
+        {
+            public static ChangeArgs a() => ChangeArgs.A();
         }
 
         public string Name => definition.Name;
@@ -96,10 +108,33 @@ namespace App.Model
         public TableRow BW() => row;
 
         /// <summary>The value's text; setting it tells the row.</summary>
-        public string StringValue
+        public virtual string StringValue
         {
             get => HXJ;
-            set => SetNativeObject(value);
+            set => SetStringValue(value, null, ChangeArgs.A());
+        }
+
+        /// <summary>Sets the value's text and tells the row; returns the text it replaced (for undo).</summary>
+        public virtual object SetStringValue(string value, object instance, ChangeArgs changeSource)
+        {
+            string previous = HXJ;
+            string text = value ?? string.Empty;
+            if (string.Equals(text, HXJ, StringComparison.Ordinal))
+                return previous;
+            HXJ = text;
+            row?.RaisePropertyChanged(this, true, instance, ChangeKind.Value, true);
+            return previous;
+        }
+
+        /// <summary>The value's text as saved (independent of the user's culture); the base saves the text as entered.</summary>
+        public virtual string GetCultureInvariantStringValue()
+        {
+            return HXJ;
+        }
+
+        public virtual void SetCultureInvariantStringValue(string value, ChangeArgs changeSource)
+        {
+            SetStringValue(value, null, changeSource);
         }
 
         public string Value
@@ -126,11 +161,7 @@ namespace App.Model
         /// </summary>
         public virtual bool SetNativeObject(object value)
         {
-            string text = value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture);
-            if (string.Equals(text, HXJ, StringComparison.Ordinal))
-                return true;
-            HXJ = text;
-            row?.RaisePropertyChanged(this, true, null, ChangeKind.Value, true);
+            SetCultureInvariantStringValue(value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture), ChangeArgs.A());
             return true;
         }
 
@@ -153,7 +184,7 @@ namespace App.Model
         {
             writer.WriteStartElement("Property");
             writer.WriteAttributeString("Name", definition.Name);
-            writer.WriteAttributeString("Value", HXJ ?? string.Empty);
+            writer.WriteAttributeString("Value", GetCultureInvariantStringValue() ?? string.Empty);
             WriteAttributesToXML(writer);
             CreateXMLBodyHandler(null)?.WriteBodyToXML(writer, context);
             writer.WriteEndElement();
@@ -162,7 +193,7 @@ namespace App.Model
         /// <summary>Reads this property from its Property element (the reader is on it) and moves past it.</summary>
         public void ReadXml(XmlReader reader, LoadContext context)
         {
-            HXJ = reader.GetAttribute("Value") ?? definition.DefaultString;
+            SetCultureInvariantStringValue(reader.GetAttribute("Value") ?? definition.DefaultString, ChangeArgs.A());
             ReadAttributesFromXML(reader);
             if (reader.IsEmptyElement)
             {
