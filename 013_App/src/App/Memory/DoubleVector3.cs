@@ -7,7 +7,7 @@ namespace App.Memory
     /// A direction or offset in the model's space, in double precision (bGL along x, bGl along y
     /// (up), bGM along z).
     /// </summary>
-    internal struct DoubleVector3 : IEquatable<DoubleVector3>
+    internal partial struct DoubleVector3 : IEquatable<DoubleVector3>
     {
         public double bGL;
         public double bGl;
