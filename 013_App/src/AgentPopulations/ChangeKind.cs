@@ -23,8 +23,32 @@ namespace AgentPopulations
             this.context = context;
         }
 
-        /// <summary>A change of an element (null for the container itself), with what changed when the caller tells it.</summary>
-        public event Action<object, object> Changed;
+        private EventHandler<ChangedEventArgs> changed;
+
+        /// <summary>Tells which element changed (null for the container itself) and, when the caller says, what changed.</summary>
+        public sealed class ChangedEventArgs : EventArgs
+        {
+            public ChangedEventArgs(object element, object detail)
+            {
+                Element = element;
+                Detail = detail;
+            }
+
+            public object Element { get; }
+
+            public object Detail { get; }
+        }
+
+        /// <summary>Calls the handler after each change of the container or its elements.</summary>
+        public void AddChangedHandler(EventHandler<ChangedEventArgs> handler)
+        {
+            changed += handler;
+        }
+
+        public void RemoveChangedHandler(EventHandler<ChangedEventArgs> handler)
+        {
+            changed -= handler;
+        }
 
         public ISelectionHandler SelectionHandler => selectionHandler;
 
@@ -57,7 +81,7 @@ namespace AgentPopulations
 
         public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
-            Changed?.Invoke(changed, detail);
+            this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));
         }
 
         /// <summary>True when there is anything to save (a kind of container adds its own content).</summary>

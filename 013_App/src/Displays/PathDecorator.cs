@@ -1,3 +1,4 @@
+using ChangeKind = AgentPopulations.ChangeKind;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

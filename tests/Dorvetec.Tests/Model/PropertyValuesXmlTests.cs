@@ -103,6 +103,21 @@ namespace Dorvetec.Tests.Model
         }
 
         [Fact]
+        public void A_renamed_property_is_found_by_its_new_name_and_cannot_take_a_name_in_use()
+        {
+            var definitions = ServerProperties();
+            var row = new TableRow(definitions, null, null, 0);
+            row["InitialCapacity"].StringValue = "4";
+
+            definitions["InitialCapacity"].Name = "Capacity";
+
+            Assert.Null(row["InitialCapacity"]);
+            Assert.Equal("4", row["capacity"].HXJ);
+            Assert.Throws<System.ArgumentException>(() => definitions["Capacity"].Name = "description");
+            Assert.Equal("Capacity", definitions[1].Name);
+        }
+
+        [Fact]
         public void A_required_value_left_empty_does_not_compile_and_the_row_names_the_first_such_value()
         {
             var definitions = ServerProperties();

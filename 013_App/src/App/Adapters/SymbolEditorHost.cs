@@ -1,3 +1,4 @@
+using ChangeKind = AgentPopulations.ChangeKind;
 using AldaLix;
 
 using AgentPopulations;

@@ -1,5 +1,6 @@
 namespace App.Drawing
 {
+    using ChangeKind = AgentPopulations.ChangeKind;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,3 +1,4 @@
+using ChangeKind = AgentPopulations.ChangeKind;
 using System.Collections.Generic;
 using System.Xml;
 

@@ -13,7 +13,7 @@ namespace App.Model
     /// </summary>
     internal partial class PropertyDefinition
     {
-        private readonly string name;
+        private string name;
         private string displayName;
         private string categoryName;
         private string description;
@@ -24,7 +24,20 @@ namespace App.Model
             this.name = name ?? throw new ArgumentNullException(nameof(name));
         }
 
-        public virtual string Name => name;
+        /// <summary>The property's name; renaming it keeps the set's names unique.</summary>
+        public virtual string Name
+        {
+            get => name;
+            set
+            {
+                if (value == null)
+                    throw new ArgumentNullException(nameof(value));
+                if (string.Equals(value, name, StringComparison.Ordinal))
+                    return;
+                Owner?.Rename(this, name, value);
+                name = value;
+            }
+        }
 
         /// <summary>The name shown in the property grid; the property's name when none is set.</summary>
         public string DisplayName

@@ -45,6 +45,15 @@ namespace App.Model
             definition.Owner = this;
         }
 
+        /// <summary>Moves a definition to its new name; refused when another property has the name.</summary>
+        internal void Rename(PropertyDefinition definition, string oldName, string newName)
+        {
+            if (byName.TryGetValue(newName, out PropertyDefinition other) && !ReferenceEquals(other, definition))
+                throw new ArgumentException(string.Format("The property '{0}' is already defined.", newName), nameof(newName));
+            byName.Remove(oldName);
+            byName[newName] = definition;
+        }
+
         public bool Remove(PropertyDefinition definition)
         {
             if (definition == null || !definitions.Remove(definition))

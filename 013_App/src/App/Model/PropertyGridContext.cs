@@ -12,7 +12,7 @@ namespace App.Model
     /// </summary>
     internal partial class PropertyGridContext
     {
-        private readonly string name;
+        private string name;
         private readonly ModelContext context;
         private readonly PropertyDefinitionSet properties;
         private int instanceCounter;
@@ -24,7 +24,11 @@ namespace App.Model
             properties = new PropertyDefinitionSet(name);
         }
 
-        public virtual string Name => name;
+        public virtual string Name
+        {
+            get => name;
+            set => name = value ?? throw new ArgumentNullException(nameof(value));
+        }
 
         /// <summary>The services of the model this definition belongs to.</summary>
         public ModelContext HXo => context;
