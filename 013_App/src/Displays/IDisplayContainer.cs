@@ -1,21 +1,16 @@
 namespace Displays
 {
-    using System.Collections.Generic;
     using AgentPopulations;
     using AldaLix;
-    using App.Memory;
     using App.ModelHelper;
 
     /// <summary>
     /// A drawing element that the 2D/3D view shows and edits as one (a shape, a label, a polyline, a
-    /// link box): its bounds, the display it makes in a scene, moving and deleting it, and the
-    /// elements drawn at its top level.
+    /// link box): its bounds, the display it makes in a scene, moving and deleting it.
     /// </summary>
     internal interface IDisplayContainer
     {
         AxisAlignedBox BoundingBox { get; }
-
-        IEnumerable<IDrawingElement> TopLevelDisplays { get; }
 
         IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind changeContext, DisplayRole role, Vector3 offset);
 

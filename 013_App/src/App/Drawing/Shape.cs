@@ -1,9 +1,9 @@
-using ChangeKind = AgentPopulations.ChangeKind;
 using System.Collections.Generic;
 using System.Xml;
 
 namespace App.Drawing
 {
+	using ChangeKind = AgentPopulations.ChangeKind;
 	using PropertyGrid;
 	using App.ModelHelper;
 	using AgentPopulations;
