@@ -3,6 +3,7 @@ using System.Xml;
 
 namespace App.Drawing
 {
+	using ChangeKind = AgentPopulations.ChangeKind;
 	using PropertyGrid;
 	using App.ModelHelper;
 	using AgentPopulations;
