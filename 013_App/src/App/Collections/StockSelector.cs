@@ -64,7 +64,7 @@ namespace App.Collections
         /// Returns true with a reservation when some container or quant can take or give at least
         /// quantity; otherwise it returns false with reservation set to null.
         /// </summary>
-        internal bool TryReserveStock(ReservationRequest destinationEntity, double quantity, double rateGroupQuantity, out Reservation? reservation)
+        internal bool TryReserveStock(ReservationRequest destinationEntity, double quantity, double rateGroupQuantity, out Marker? reservation)
         {
             var entity = GetLocation().Entity();
             if (entity.TraceFlag)
@@ -585,7 +585,7 @@ namespace App.Collections
             return true;
         }
 
-        private bool TryCreateReservation(ReservationRequest destinationEntity, StorageRunSpaceBase container, StockQuant2? stockQuantRunSpace, double quantity, double rateGroupQuantity, out Reservation? reservation)
+        private bool TryCreateReservation(ReservationRequest destinationEntity, StorageRunSpaceBase container, StockQuant2? stockQuantRunSpace, double quantity, double rateGroupQuantity, out Marker? reservation)
         {
             reservation = null;
 

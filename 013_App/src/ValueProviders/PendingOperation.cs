@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using App.Facility;
+using App.Model;
+using Csv;
+
+namespace ValueProviders
+{
+	/// <summary>
+	/// A list of initial property values, each a name ("Prop" or "Group.Prop") with a value in
+	/// text, as the property grid edits them and as properties load and apply them.
+	/// </summary>
+	class PendingOperation : BindingList<NameValueProperty>
+	{
+		private readonly FacilityModel owner;
+		/// <summary>
+		/// Whether every value is taken, not only those that differ from their defaults.
+		/// </summary>
+		private readonly bool includeAll;
+		private readonly Func<PropertyDefinitionSet> nameSource;
+		private readonly Func<string, bool> nameFilter;
+
+		public PendingOperation() : this(null, false, null, null)
+		{
+		}
+
+		/// <summary>
+		/// The name source gives the property definitions whose names may be picked; the filter,
+		/// when given, keeps only the names it accepts.
+		/// </summary>
+		public PendingOperation(FacilityModel owner, bool includeAll, Func<PropertyDefinitionSet> nameSource, Func<string, bool> nameFilter)
+		{
+			this.owner = owner;
+			this.includeAll = includeAll;
+			this.nameSource = nameSource;
+			this.nameFilter = nameFilter;
+		}
+
+		/// <summary>
+		/// The model that is told when a value changes; null for a list nobody edits.
+		/// </summary>
+		public FacilityModel Hwr
+		{
+			get { return owner; }
+		}
+
+		public bool IncludesAll
+		{
+			get { return includeAll; }
+		}
+
+		protected override object AddNewCore()
+		{
+			NameValueProperty item = new NameValueProperty(this);
+			Add(item);
+			return item;
+		}
+
+		/// <summary>
+		/// The values, in list order.
+		/// </summary>
+		public IEnumerable<NameValueProperty> d()
+		{
+			return Items;
+		}
+
+		/// <summary>
+		/// Removes all values.
+		/// </summary>
+		public void E()
+		{
+			Clear();
+		}
+
+		/// <summary>
+		/// The names a value may be given.
+		/// </summary>
+		public IEnumerable<string> F()
+		{
+			if (nameSource == null)
+			{
+				return Enumerable.Empty<string>();
+			}
+			PropertyDefinitionSet definitions = nameSource();
+			if (definitions == null)
+			{
+				return Enumerable.Empty<string>();
+			}
+			IEnumerable<string> names = definitions.Select(definition => definition.Name);
+			return nameFilter == null ? names : names.Where(nameFilter);
+		}
+
+		/// <summary>
+		/// Lays the given values over this list: a value whose name is already here replaces that
+		/// value's text; any other is added.
+		/// </summary>
+		public void A(NameValueProperty[] values)
+		{
+			foreach (NameValueProperty value in values)
+			{
+				NameValueProperty existing = Items.FirstOrDefault(item => NameComparer.a(item.GetPropertyName(), value.GetPropertyName()));
+				if (existing != null)
+				{
+					existing.PropertyValue = value.PropertyValue;
+				}
+				else
+				{
+					NameValueProperty copy = new NameValueProperty(this);
+					copy.SetPropertyName(value.GetPropertyName());
+					copy.PropertyValue = value.PropertyValue;
+					Add(copy);
+				}
+			}
+		}
+
+		/// <summary>
+		/// True when the other list holds the same names with the same values, in the same order.
+		/// </summary>
+		public bool A(PendingOperation other)
+		{
+			if (other == null || other.Count != Count)
+			{
+				return false;
+			}
+			for (int i = 0; i < Count; i++)
+			{
+				if (!NameComparer.a(this[i].GetPropertyName(), other[i].GetPropertyName())
+					|| !string.Equals(this[i].PropertyValue, other[i].PropertyValue, StringComparison.Ordinal))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Applies each named value to the property of the row it names; values with a blank name
+		/// or a name no property of the row has are skipped.
+		/// </summary>
+		public void Apply(TableRow row, TableRow.ApplyMode mode)
+		{
+			foreach (NameValueProperty item in Items.Where(value => !string.IsNullOrWhiteSpace(value.GetPropertyName())).ToArray())
+			{
+				string propertyName = item.GetPropertyName().Split('.')[0];
+				PropertyInstance property = row[propertyName];
+				if (property != null)
+				{
+					property.ApplyInitialPropertyValue(item, propertyName, mode);
+				}
+			}
+		}
+	}
+}
