@@ -5,6 +5,7 @@ using ModelDefinitions;
 using ObjectRuntime;
 using Packaging2;
 using FenleVio;
+using ReplicationResult = AddInRegistry.ReplicationResult;
 
 namespace DataStorage
 {

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using App.Tables.Columns;
 using Helpers;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
 
 namespace Annotations
 {

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using App.OwnerGantt;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
 
 namespace Annotations
 {

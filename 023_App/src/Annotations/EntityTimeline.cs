@@ -4,6 +4,7 @@ using System.Linq;
 using App.OwnerGantt;
 using App.Tables.Columns;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
 
 namespace Annotations
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using App.OwnerGantt;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
+using ITargetRiskRecord = App.Interop.IResultTarget;
 
 namespace Annotations
 {

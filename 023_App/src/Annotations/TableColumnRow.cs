@@ -4,6 +4,7 @@ using GalteZa;
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using GanttHost = App.Interop.IModelResults;
 
 namespace Annotations
 {

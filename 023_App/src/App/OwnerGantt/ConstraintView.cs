@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Reflection;
 using Annotations;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
 
 namespace App.OwnerGantt
 {

@@ -9,6 +9,8 @@ using GalteZa;
 using Annotations;
 using System.Collections;
 using Dorvetec.DorvetecEnums;
+using GanttHost = App.Interop.IModelResults;
+using ITargetRiskRecord = App.Interop.IResultTarget;
 
 namespace App.OwnerGantt
 {

@@ -12,6 +12,8 @@ using App.Services;
 using App.Tables.Columns;
 using Helpers;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
+using IResourceRecord = App.Interop.IScheduleObject;
 
 namespace App.OwnerGantt
 {

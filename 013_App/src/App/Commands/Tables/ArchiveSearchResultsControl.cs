@@ -4,6 +4,7 @@ using Dispatch;
 using Editing;
 using Dorvetec.Subdermal;
 using Tracing;
+using IModelLogs = App.Diagnostics.IModelLogs;
 namespace App.Commands.Tables
 {
 /// <summary>

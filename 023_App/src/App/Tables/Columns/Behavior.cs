@@ -4,6 +4,7 @@ using Annotations;
 using Dorvetec.DorvetecEnums;
 using BrideLin.DTO;
 using EltaLin.FileRecords;
+using IResourceRecord = App.Interop.IScheduleObject;
 
 namespace App.Tables.Columns
 {

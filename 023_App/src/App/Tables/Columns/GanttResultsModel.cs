@@ -1,4 +1,5 @@
 using Annotations;
+using App.EditHelpers;
 using App.OwnerGantt;
 using App.Reports;
 using App.Services;
@@ -21,6 +22,9 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using GanttHost = App.Interop.IModelResults;
+using IResourceRecord = App.Interop.IScheduleObject;
+using ITargetRiskRecord = App.Interop.IResultTarget;
 
 namespace App.Tables.Columns
 {

@@ -6,6 +6,8 @@ using GalteZa;
 using Annotations;
 using Helpers;
 using App.OwnerGantt;
+using GanttHost = App.Interop.IModelResults;
+using IResourceRecord = App.Interop.IScheduleObject;
 
 namespace App.Tables.Columns
 {

@@ -5,6 +5,8 @@ using GalteZa;
 using Annotations;
 using Helpers;
 using App.OwnerGantt;
+using GanttHost = App.Interop.IModelResults;
+using ITargetRiskRecord = App.Interop.IResultTarget;
 
 namespace App.Tables.Columns
 {

@@ -5,6 +5,7 @@ using GalteZa;
 using Annotations;
 using Helpers;
 using App.OwnerGantt;
+using GanttHost = App.Interop.IModelResults;
 
 namespace App.Tables.Columns
 {

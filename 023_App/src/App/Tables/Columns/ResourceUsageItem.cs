@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using Annotations;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
 
 namespace App.Tables.Columns
 {

@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using Annotations;
 using App.OwnerGantt;
+using GanttHost = App.Interop.IModelResults;
+using ITargetRiskRecord = App.Interop.IResultTarget;
 
 namespace App.Tables.Columns
 {

@@ -1,6 +1,7 @@
 using Annotations;
 using BrideLin.DTO;
 using System.Drawing;
+using ITargetRiskRecord = App.Interop.IResultTarget;
 
 namespace App.Tables.Columns
 {

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Reflection;
 using GalteZa;
 using Annotations;
+using GanttHost = App.Interop.IModelResults;
 
 namespace App.Tables.Columns
 {

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using Annotations;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
 
 namespace App.Tables.Columns
 {

@@ -4,6 +4,7 @@ using System.Drawing;
 using Annotations;
 using App.Services;
 using GalteZa;
+using GanttHost = App.Interop.IModelResults;
 
 namespace App.Tables.Columns
 {

@@ -4,6 +4,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Reflection;
+using GanttHost = App.Interop.IModelResults;
 
 namespace App.Tables.Columns
 {
