@@ -1,6 +1,7 @@
 using Grids;
 using Dorvetec.Replication;
 using U;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace AddInDefinitions;
 

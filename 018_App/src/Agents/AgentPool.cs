@@ -8,25 +8,25 @@ public class AgentPool
 {
 private u.AgentDefinition definition;
 private App.Processing.FacilityModel facilityModel;
-private u.AgentPopulationObserver owner;
-public readonly Publishing.ReadOnlyList<u.AgentPopulationObserver> Agents;
+private global::AgentModel.Agent2 owner;
+public readonly Publishing.ReadOnlyList<global::AgentModel.Agent2> Agents;
 private double initialCount;
 private double maximumCount;
 private bool maximumWarningIssued;
 private bool facilityViewEnabled;
 private bool turnaround;
 private bool regulatorCreated;
-private u.AgentPopulationObserver freeList;
+private global::AgentModel.Agent2 freeList;
 private double totalEntered;
 private double totalExited;
 private double totalCost;
 private PopulationStatistics statistics;
 
-public AgentPool(u.AgentPopulationObserver v)
+public AgentPool(global::AgentModel.Agent2 v)
 {
 // Must exist before the Agents wrapper is built further down, since the wrapper is made over this
 // same list.
-this.agentList = new System.Collections.Generic.List<u.AgentPopulationObserver>(4);
+this.agentList = new System.Collections.Generic.List<global::AgentModel.Agent2>(4);
 // Default turnaround method; a transporter definition can replace it below unless its value is the
 // zero member.
 this.turnaroundMethod = (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1;
@@ -34,23 +34,23 @@ owner = v;
 definition = owner.Definition as u.AgentDefinition;
 facilityModel = owner.Parent.Definition.Model as App.Processing.FacilityModel;
 this.statistics = new PopulationStatistics(this);
-Agents = global::Publishing.ReadOnlyListFactory.Wrap<u.AgentPopulationObserver>(this.agentList);
-using (Rules.EvaluationContext w = ((Q.ElementRunSpaceBase)v).GetRun().GetContextFactory().CreateContext((App.Processing.AssociatedObject)v, (Q.ElementRunSpaceBase)v.Parent, v.Parent, facilityModel.GetNameScopes().Resolve(v.Name, ((Q.ElementRunSpaceBase)v).GetRun(), v.Parent))) {
-initialCount = (double)definition.GetInitialNumberProperty().Evaluate((ReplicationResolution.IObjectRunContext)w, w.Row, (Q.ElementRunSpaceBase)owner, (Q.ElementRunSpaceBase)null);
+Agents = global::Publishing.ReadOnlyListFactory.Wrap<global::AgentModel.Agent2>(this.agentList);
+using (Rules.EvaluationContext w = ((global::App.Elements.ElementRunSpace)v).GetRun().GetContextFactory().CreateContext((global::App.Facility.ObjectRunSpace)v, (global::App.Elements.ElementRunSpace)v.Parent, v.Parent, facilityModel.GetNameScopes().Resolve(v.Name, ((global::App.Elements.ElementRunSpace)v).GetRun(), v.Parent))) {
+initialCount = (double)definition.GetInitialNumberProperty().Evaluate((ReplicationResolution.IObjectRunContext)w, w.Row, (global::App.Elements.ElementRunSpace)owner, (global::App.Elements.ElementRunSpace)null);
 // initialCount is a double, so a fractional value rounds up: 2.5 creates three agents (y = 0, 1,
 // 2).
 for (int y = 0; y < initialCount; y++) {
-u.AgentPopulationObserver z = definition.CreateDynamicRunSpace(owner.Parent, ((Q.ElementRunSpaceBase)owner).GetRun(), this);
+global::AgentModel.Agent2 z = definition.CreateDynamicRunSpace(owner.Parent, ((global::App.Elements.ElementRunSpace)owner).GetRun(), this);
 // The index is set before Add so that it equals the agent's slot in agentList; DestroyAgent relies
 // on this.
 z.SetPoolIndex(this.agentList.Count);
 this.agentList.Add(z);
 z.NotifyCreated(Dorvetec.ObjectCreationReason.RunInitialization, owner.Parent, null);
-if (((Q.ElementRunSpaceBase)owner).GetRun() != null) {
-((Q.ElementRunSpaceBase)owner).GetRun().IncrementObjectCount();
+if (((global::App.Elements.ElementRunSpace)owner).GetRun() != null) {
+((global::App.Elements.ElementRunSpace)owner).GetRun().IncrementObjectCount();
 }
 }
-maximumCount = (double)definition.GetMaximumNumberProperty().Evaluate((ReplicationResolution.IObjectRunContext)w, w.Row, (Q.ElementRunSpaceBase)owner, (Q.ElementRunSpaceBase)null);
+maximumCount = (double)definition.GetMaximumNumberProperty().Evaluate((ReplicationResolution.IObjectRunContext)w, w.Row, (global::App.Elements.ElementRunSpace)owner, (global::App.Elements.ElementRunSpace)null);
 // Runs after the maximum is evaluated, so an initial count above the maximum warns at once.
 this.CheckMaximumExceeded();
 // Enabled only when the property is true and the definition's model does not itself support
@@ -71,11 +71,11 @@ this.turnaroundMethod = aa;
 owner.FinishInitialization();
 }
 }
-private readonly System.Collections.Generic.List<u.AgentPopulationObserver> agentList;
+private readonly System.Collections.Generic.List<global::AgentModel.Agent2> agentList;
 private Dorvetec.DorvetecEnums.NetworkTurnaroundMethod turnaroundMethod;
 
 [System.Runtime.CompilerServices.SpecialName]
-public u.AgentPopulationObserver GetOwner()
+public global::AgentModel.Agent2 GetOwner()
 {
 return owner;
 }
@@ -89,10 +89,10 @@ public void Clear(Extensibility.SeizeState v)
 if (v == global::Extensibility.SeizeState.Option1)
 {
 // Iterates over a copy, because DestroyAgent removes entries from agentList while the loop runs.
-var w = global::LibraryServices.SafeEnumerable.Create<u.AgentPopulationObserver>(new System.Collections.Generic.List<u.AgentPopulationObserver>(this.agentList)).GetEnumerator();
+var w = global::LibraryServices.SafeEnumerable.Create<global::AgentModel.Agent2>(new System.Collections.Generic.List<global::AgentModel.Agent2>(this.agentList)).GetEnumerator();
 try
 {
-u.AgentPopulationObserver y;
+global::AgentModel.Agent2 y;
 while (w.MoveNext())
 {
 y = w.Current;
@@ -106,7 +106,7 @@ w.Dispose();
 }
 else
 {
-foreach (u.AgentPopulationObserver y in agentList)
+foreach (global::AgentModel.Agent2 y in agentList)
 {
 y.Clear(v);
 }
@@ -159,9 +159,9 @@ this.maximumWarningIssued = false;
 /// Agents created for a regulator element are not traced or activated; the pool only records that
 /// one was made.
 /// </summary>
-public u.AgentPopulationObserver CreateAgent(U.Token v, App.Processing.AssociatedObject w, Licensing.Point3D x, Statistics.TableRowReferences y, Dorvetec.ObjectCreationReason z)
+public global::AgentModel.Agent2 CreateAgent(U.Token v, global::App.Facility.ObjectRunSpace w, Licensing.Point3D x, Statistics.TableRowReferences y, Dorvetec.ObjectCreationReason z)
 {
-u.AgentPopulationObserver aa = this.AcquireAgent(this);
+global::AgentModel.Agent2 aa = this.AcquireAgent(this);
 // Takes the index of the slot that Add fills next, so it stays equal to the list position.
 aa.SetPoolIndex(this.agentList.Count);
 this.agentList.Add(aa);
@@ -170,9 +170,9 @@ this.CheckMaximumExceeded();
 aa.NotifyCreated(z, w, y);
 // RecordEntry reads the count after Add and subtracts one to weight the time just ended.
 this.statistics.RecordEntry(aa);
-if (((Q.ElementRunSpaceBase)owner).GetRun() != null)
+if (((global::App.Elements.ElementRunSpace)owner).GetRun() != null)
 {
-((Q.ElementRunSpaceBase)owner).GetRun().IncrementObjectCount();
+((global::App.Elements.ElementRunSpace)owner).GetRun().IncrementObjectCount();
 }
 aa.Initialize(true, true);
 aa.SetNewLocation(w, Dorvetec.EntityLocationType.FreeSpace, x);
@@ -196,7 +196,7 @@ return aa;
 /// before removal, because RecordExit uses the count from before the exit. The agent then goes to
 /// the free list for reuse.
 /// </summary>
-public void DestroyAgent(u.AgentPopulationObserver v, U.Token w, bool x = true)
+public void DestroyAgent(global::AgentModel.Agent2 v, U.Token w, bool x = true)
 {
 v.NotifyDestroying(w);
 // x controls whether time in system and cost are recorded for this exit.
@@ -219,9 +219,9 @@ this.agentList.RemoveAt(this.agentList.Count - 1);
 }
 // -1 marks the agent as no longer in the pool.
 v.SetPoolIndex(-1);
-if (((Q.ElementRunSpaceBase)owner).GetRun() != null)
+if (((global::App.Elements.ElementRunSpace)owner).GetRun() != null)
 {
-((Q.ElementRunSpaceBase)owner).GetRun().DecrementObjectCount();
+((global::App.Elements.ElementRunSpace)owner).GetRun().DecrementObjectCount();
 }
 v.ReleaseResources();
 this.facilityModel.NotifyRemoved(v);
@@ -256,12 +256,12 @@ return this.regulatorCreated;
 /// Reuses the most recently freed agent when there is one; a reused agent is cleared and given a
 /// new id from the run so it is not mistaken for its earlier self.
 /// </summary>
-private u.AgentPopulationObserver AcquireAgent(AgentPool v)
+private global::AgentModel.Agent2 AcquireAgent(AgentPool v)
 {
-u.AgentPopulationObserver w;
+global::AgentModel.Agent2 w;
 if (this.freeList == null)
 {
-w = this.definition.CreateDynamicRunSpace(owner.Parent, ((Q.ElementRunSpaceBase)owner).GetRun(), v);
+w = this.definition.CreateDynamicRunSpace(owner.Parent, ((global::App.Elements.ElementRunSpace)owner).GetRun(), v);
 }
 else
 {
@@ -270,11 +270,11 @@ this.freeList = w.NextFree;
 // Unlinks the agent so the free list cannot be reached through an agent that is in use.
 w.NextFree = null;
 w.Clear(global::Extensibility.SeizeState.Option3);
-((App.Processing.AssociatedObject)w).SetId(((Q.ElementRunSpaceBase)owner).GetRun().GetIdGenerator().Next());
+((global::App.Facility.ObjectRunSpace)w).SetId(((global::App.Elements.ElementRunSpace)owner).GetRun().GetIdGenerator().Next());
 }
 return w;
 }
-private void ReleaseToFreeList(u.AgentPopulationObserver v)
+private void ReleaseToFreeList(global::AgentModel.Agent2 v)
 {
 v.NextFree = this.freeList;
 this.freeList = v;

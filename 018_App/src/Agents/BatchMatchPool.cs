@@ -3,6 +3,8 @@ using App.Providers;
 using Grids;
 using U;
 using u;
+using AgentMember = App.Containers.TravelingEntity;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace Agents;
 

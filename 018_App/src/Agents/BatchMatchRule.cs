@@ -10,6 +10,8 @@ using Q;
 using ReplicationResolution;
 using Rules;
 using Dorvetec.DorvetecEnums;
+using AllocationHost = AddInRegistry.SimulationRun;
+using ExpressionElementProperty = App.Properties.ExpressionProperty;
 
 namespace Agents;
 
@@ -37,9 +39,9 @@ internal class BatchMatchRule
 
 	private ExpressionResult matchValue;
 
-	private PropertyInstanceCondition<ExpressionElementProperty> memberMatchExpression;
+	private global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatchExpression;
 
-	private PropertyInstanceCondition<ExpressionElementProperty> parentMatchExpression;
+	private global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatchExpression;
 
 	private int rowIndex;
 
@@ -49,7 +51,7 @@ internal class BatchMatchRule
 		this.batch = batch;
 	}
 
-	internal void Initialize(PropertyInstanceCondition<ExpressionElementProperty> batchQuantityPropertyInstance, PropertyInstanceCondition<EnumProperty> matchingRulePropertyInstance, PropertyInstanceCondition<ExpressionElementProperty> memberMatchExpressionPropertyInstance, PropertyInstanceCondition<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int row)
+	internal void Initialize(global::App.Model.ResolvedSlot<ExpressionElementProperty> batchQuantityPropertyInstance, global::App.Model.ResolvedSlot<EnumProperty> matchingRulePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatchExpressionPropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int row)
 	{
 		using RY context = host.an().A((AssociatedObject)batch.BatchEntity, (ElementRunSpaceBase)batch.BatchEntity.CurrentLocationParent, batch.GetSpace().dxS, batch.GetRunSpace().GetTableRowReferences());
 		// The quantity is floored and clamped to the int range before the cast. For example, 3.7

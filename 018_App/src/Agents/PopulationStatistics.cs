@@ -86,7 +86,7 @@ this.lastLevel = this.pool.GetTotalCost();
 this.startTime = this.GetCurrentTime();
 }
 
-public void RecordEntry(u.AgentPopulationObserver v)
+public void RecordEntry(global::AgentModel.Agent2 v)
 {
 this.entryCount += 1d;
 // The count was already raised by one, so the interval just ended is weighted by the old count.
@@ -98,7 +98,7 @@ this.maximumCount = this.pool.GetAgentCount();
 }
 this.lastCountChangeTime = this.GetCurrentTime();
 }
-public void RecordExit(u.AgentPopulationObserver v, bool w)
+public void RecordExit(global::AgentModel.Agent2 v, bool w)
 {
 this.exitCount += 1d;
 // Called before the agent is removed, so the current count is the count for the interval just
@@ -112,7 +112,7 @@ this.lastCountChangeTime = this.GetCurrentTime();
 if (w)
 {
 // Time in system, measured from the agent's creation time.
-double x = this.GetCurrentTime() - ((App.Processing.AssociatedObject)v).GetCreationTime();
+double x = this.GetCurrentTime() - ((global::App.Facility.ObjectRunSpace)v).GetCreationTime();
 if (double.IsNaN(this.minimumTime) || x < this.minimumTime)
 {
 this.minimumTime = x;

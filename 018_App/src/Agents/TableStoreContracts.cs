@@ -15,15 +15,15 @@ namespace Agents
         /// <summary>
         /// Each query takes a run space, so validity and contents can differ between run spaces.
         /// </summary>
-        bool IsValid(Q.ElementRunSpaceBase elementRunSpace);
+        bool IsValid(global::App.Elements.ElementRunSpace elementRunSpace);
 
-        IEnumerable<PooledBuffers.ExpressionResult> GetItems(Q.ElementRunSpaceBase elementRunSpace);
+        IEnumerable<PooledBuffers.ExpressionResult> GetItems(global::App.Elements.ElementRunSpace elementRunSpace);
 
-        PooledBuffers.ExpressionResult GetFirstItem(Q.ElementRunSpaceBase elementRunSpace);
+        PooledBuffers.ExpressionResult GetFirstItem(global::App.Elements.ElementRunSpace elementRunSpace);
 
-        PooledBuffers.ExpressionResult GetLastItem(Q.ElementRunSpaceBase elementRunSpace);
+        PooledBuffers.ExpressionResult GetLastItem(global::App.Elements.ElementRunSpace elementRunSpace);
 
-        int GetItemCount(Q.ElementRunSpaceBase elementRunSpace);
+        int GetItemCount(global::App.Elements.ElementRunSpace elementRunSpace);
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace Allocation
   /// </summary>
   internal sealed class AllocationBatch
   {
-    private readonly Grids.AllocationHost host;
+    private readonly global::AddInRegistry.SimulationRun host;
     private readonly List<AllocationLine> lines;
     private readonly List<AllocationLine> sortedLines;
     private U.Token source;
@@ -22,7 +22,7 @@ namespace Allocation
     /// Creates a new instance of the <see cref="AllocationBatch"/> class.
     /// </summary>
     /// <param name="runner">The allocation host.</param>
-    public AllocationBatch(Grids.AllocationHost runner)
+    public AllocationBatch(global::AddInRegistry.SimulationRun runner)
     {
       // Starts empty rather than null so GetKey never returns null before the first Assign.
       key = string.Empty;

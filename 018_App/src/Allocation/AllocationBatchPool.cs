@@ -8,7 +8,7 @@ namespace Allocation
   /// </summary>
   internal sealed class AllocationBatchPool
   {
-    private readonly Grids.AllocationHost host;
+    private readonly global::AddInRegistry.SimulationRun host;
     private readonly Stack<AllocationBatch> pool;
 
     /// <summary>
@@ -17,7 +17,7 @@ namespace Allocation
     /// <param name="runner">
     /// The allocation host.
     /// </param>
-    public AllocationBatchPool(Grids.AllocationHost runner)
+    public AllocationBatchPool(global::AddInRegistry.SimulationRun runner)
     {
       host = runner;
       pool = new Stack<AllocationBatch>();

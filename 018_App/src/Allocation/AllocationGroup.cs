@@ -4,6 +4,7 @@ using Native.Interop;
 using Dorvetec.Engine.Materials.Inventory;
 using System.Collections.Generic;
 using U;
+using AssociatedObject = App.Facility.ObjectRunSpace;
 
 namespace Allocation
 {

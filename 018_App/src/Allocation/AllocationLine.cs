@@ -9,7 +9,7 @@ namespace Allocation
   /// </summary>
   internal sealed class AllocationLine
   {
-    private readonly Grids.AllocationHost host;
+    private readonly global::AddInRegistry.SimulationRun host;
     private readonly Dictionary<string, AllocationGroup> groupsByName;
     private readonly List<AllocationGroup> groups;
     private readonly List<AllocationGroup> allocatedGroups;
@@ -22,7 +22,7 @@ namespace Allocation
     /// Creates a new instance of the <see cref="AllocationLine"/> class.
     /// </summary>
     /// <param name="runner">The allocation host.</param>
-    public AllocationLine(Grids.AllocationHost runner)
+    public AllocationLine(global::AddInRegistry.SimulationRun runner)
     {
       host = runner;
       groupsByName = new Dictionary<string, AllocationGroup>();

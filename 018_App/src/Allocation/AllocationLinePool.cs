@@ -8,14 +8,14 @@ namespace Allocation
   /// </summary>
   internal sealed class AllocationLinePool
   {
-    private readonly Grids.AllocationHost host;
+    private readonly global::AddInRegistry.SimulationRun host;
     private readonly Stack<AllocationLine> pool;
 
     /// <summary>
     /// Creates a new instance of the <see cref="AllocationLinePool"/> class.
     /// </summary>
     /// <param name="runner">The allocation host.</param>
-    public AllocationLinePool(Grids.AllocationHost runner)
+    public AllocationLinePool(global::AddInRegistry.SimulationRun runner)
     {
       host = runner;
       pool = new Stack<AllocationLine>();

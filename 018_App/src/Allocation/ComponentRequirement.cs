@@ -12,6 +12,8 @@ using Dorvetec.DorvetecEnums;
 using System;
 using u;
 using U;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using ExpressionElementProperty = App.Properties.ExpressionProperty;
 
 namespace Allocation
 {
@@ -177,13 +179,13 @@ namespace Allocation
 
         private readonly bool hasRange;
         private readonly bool checksCondition;
-        private readonly PropertyInstanceCondition<ExpressionElementProperty> validityCondition;
+        private readonly global::App.Model.ResolvedSlot<ExpressionElementProperty> validityCondition;
         private readonly int conditionIndex;
 
         /// <summary>
         /// Constructs a component requirement.
         /// </summary>
-        public ComponentRequirement(MaterialSchedule site, string label, OwnerObject owner, SiteObjectRunSpace siteObjectRunSpace, double requestedQuantity, ComponentQuantityType quantityType, bool isCumulative, double minimumQuantity, double maximumQuantity, bool checksCondition, PropertyInstanceCondition<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
+        public ComponentRequirement(MaterialSchedule site, string label, OwnerObject owner, SiteObjectRunSpace siteObjectRunSpace, double requestedQuantity, ComponentQuantityType quantityType, bool isCumulative, double minimumQuantity, double maximumQuantity, bool checksCondition, global::App.Model.ResolvedSlot<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
         {
             this.site = site;
             this.label = label;

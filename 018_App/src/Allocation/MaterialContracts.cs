@@ -24,7 +24,7 @@ namespace Allocation
     {
         U.Token Material { get; }
 
-        App.Processing.AssociatedObject RunSpace { get; }
+        global::App.Facility.ObjectRunSpace RunSpace { get; }
 
         Dorvetec.DorvetecEnums.ConstraintScope ConstraintScope { get; }
 

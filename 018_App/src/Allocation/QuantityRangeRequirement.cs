@@ -8,6 +8,8 @@ using Q;
 using ReplicationResolution;
 using Rules;
 using U;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using ExpressionElementProperty = App.Properties.ExpressionProperty;
 
 namespace Allocation
 {
@@ -125,13 +127,13 @@ namespace Allocation
 
         private readonly bool hasRange;
         private readonly bool checksCondition;
-        private readonly PropertyInstanceCondition<ExpressionElementProperty> validityCondition;
+        private readonly global::App.Model.ResolvedSlot<ExpressionElementProperty> validityCondition;
         private readonly int conditionIndex;
 
         /// <summary>
         /// Constructs a range requirement.
         /// </summary>
-        public QuantityRangeRequirement(BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, MaterialSchedule site, double minimumQuantity, double maximumQuantity, bool checksCondition, PropertyInstanceCondition<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
+        public QuantityRangeRequirement(BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, MaterialSchedule site, double minimumQuantity, double maximumQuantity, bool checksCondition, global::App.Model.ResolvedSlot<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
         {
             groupRunSpace = billOfMaterialsGroupRunSpace;
             this.site = site;

@@ -1,14 +1,14 @@
 namespace ExpressionBindings {
     internal interface IRulePropertyDefaults {
         Outflow.BaseElement InnerRulePropertyBag { get; }
-        string GetDefaultValueOverrideForRuleProperty(Outflow.Attachment ruleProperty);
+        string GetDefaultValueOverrideForRuleProperty(global::App.Model.PropertyInstance ruleProperty);
     }
     /// <summary>
     /// Receives runtime expression errors together with the run context, associated object and
     /// element run space in which they occurred.
     /// </summary>
     public interface IExpressionErrorReporter {
-        void ReportError(string message, ReplicationResolution.IObjectRunContext context, App.Processing.AssociatedObject associatedObject, Q.ElementRunSpaceBase elementRunSpace);
+        void ReportError(string message, ReplicationResolution.IObjectRunContext context, global::App.Facility.ObjectRunSpace associatedObject, global::App.Elements.ElementRunSpace elementRunSpace);
         PooledBuffers.IExpressionNode ExpressionEvaluator { get; }
     }
     public delegate void ValueCallback(o.EvaluationContext context);
@@ -24,6 +24,6 @@ namespace ExpressionBindings {
         T FromExpressionResult(T currentValue, PooledBuffers.ExpressionResult result, int index, o.EvaluationContext context);
         PooledBuffers.ExpressionResult ToExpressionResult(T value, int index, o.EvaluationContext context);
         string FormattedValue(Statistics.IUnitStatisticsSource units, T value, int index, o.EvaluationContext context);
-        T GetInitialValue(o.EvaluationContext context, App.Processing.AssociatedObject associatedObject);
+        T GetInitialValue(o.EvaluationContext context, global::App.Facility.ObjectRunSpace associatedObject);
     }
 }

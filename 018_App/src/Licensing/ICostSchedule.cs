@@ -12,8 +12,8 @@ namespace Licensing
 
         DateTime End { get; }
 
-        double GetValue(ReplicationResolution.IObjectRunContext tokenRunSpace, App.Processing.AssociatedObject associatedObject);
+        double GetValue(ReplicationResolution.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
 
-        double GetCostMultiplier(ReplicationResolution.IObjectRunContext tokenRunSpace, App.Processing.AssociatedObject associatedObject);
+        double GetCostMultiplier(ReplicationResolution.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
     }
 }

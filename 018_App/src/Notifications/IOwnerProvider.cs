@@ -5,6 +5,6 @@ namespace Notifications
     /// </summary>
     internal interface IOwnerProvider
     {
-        Outflow.Attachment GetOwner();
+        global::App.Model.PropertyInstance GetOwner();
     }
 }

@@ -55,7 +55,7 @@ namespace Notifications
         /// <summary>
         /// Reports the table, the key definition and the column reference that changed.
         /// </summary>
-        void UpdateForParentObjectTableKeyChange(Rules.RO pTableReferenceChanged, Outflow.OS pKeyDefinitionChanged, Outflow.Attachment pColumnReferenceChanged, ChangeScope pChange);
+        void UpdateForParentObjectTableKeyChange(Rules.RO pTableReferenceChanged, Outflow.OS pKeyDefinitionChanged, global::App.Model.PropertyInstance pColumnReferenceChanged, ChangeScope pChange);
         void UpdateForParentObjectWorkScheduleChange(Grids.mf pWorkScheduleChanged, ChangeScope pChange);
         void UpdateForParentObjectDayPatternChange(Grids.mI pDayPatternChanged, ChangeScope pChange);
         void UpdateForParentObjectChangeoverMatrixChange(App.Providers.nO pChangeoverMatrix, ChangeScope pChange);

@@ -7,6 +7,8 @@ using Publishing;
 using Q;
 using u;
 using U;
+using AgentMember = App.Containers.TravelingEntity;
+using AgentPopulationObserver = AgentModel.Agent2;
 
 namespace Outflow;
 

@@ -5,6 +5,8 @@ using Extensibility;
 using Q;
 using u;
 using U;
+using AgentMember = App.Containers.TravelingEntity;
+using AgentPopulationObserver = AgentModel.Agent2;
 
 namespace Outflow;
 

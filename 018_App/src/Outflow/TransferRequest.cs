@@ -5,6 +5,8 @@ using Pooling;
 using Q;
 using u;
 using U;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
 
 namespace Outflow;
 

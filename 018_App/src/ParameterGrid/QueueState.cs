@@ -23,21 +23,21 @@ namespace ParameterGrid
         /// Adds items in the container to the list using its internal order.
         /// </summary>
         /// <param name="list">List to add items to.</param>
-        public abstract void AddInsertedObjectsToList(System.Collections.Generic.List<App.Processing.AssociatedObject> list);
+        public abstract void AddInsertedObjectsToList(System.Collections.Generic.List<global::App.Facility.ObjectRunSpace> list);
 
         /// <summary>
         /// Gives the index of an item in the queue.
         /// </summary>
         /// <param name="item">Item whose index to get.</param>
         /// <returns>Index of the item.</returns>
-        public abstract int IndexOf(App.Processing.AssociatedObject item);
+        public abstract int IndexOf(global::App.Facility.ObjectRunSpace item);
 
         /// <summary>
         /// Returns true if the item is in the queue.
         /// </summary>
         /// <param name="item">The item to search for in the queue.</param>
         /// <returns>True if the item is in the queue, otherwise false.</returns>
-        public abstract bool Contains(App.Processing.AssociatedObject item);
+        public abstract bool Contains(global::App.Facility.ObjectRunSpace item);
 
         /// <summary>
         /// Gets a flag indicating whether items can be inserted into the queue.
@@ -68,14 +68,14 @@ namespace ParameterGrid
         /// <param name="priority">The priority at which to insert.</param>
         /// <param name="insertingEntity">The context that is inserting this item into the queue.</param>
         /// <param name="insertionContainer">The container from which this insert is taking place.</param>
-        public abstract void InsertQueueItem(Pooling.InsertedItem objectInserted, double priority, ReplicationResolution.IObjectRunContext insertingEntity, App.Processing.ExpressionElementProperty insertionContainer);
+        public abstract void InsertQueueItem(Pooling.InsertedItem objectInserted, double priority, ReplicationResolution.IObjectRunContext insertingEntity, global::App.Properties.ExpressionProperty insertionContainer);
 
         /// <summary>
         /// Removes an item from the queue at the specified index.
         /// </summary>
         /// <param name="index">The index to remove the item from.</param>
         /// <returns>The item removed from the queue.</returns>
-        public abstract App.Processing.AssociatedObject RemoveQueueItem(int index);
+        public abstract global::App.Facility.ObjectRunSpace RemoveQueueItem(int index);
 
         /// <summary>
         /// Removes an item from the queue at the specified index.
@@ -83,14 +83,14 @@ namespace ParameterGrid
         /// <param name="index">The index to remove the item from.</param>
         /// <param name="bypassingEntitiesCapture">A flag indicating if the bypassing entities statistics will be captured.</param>
         /// <returns>The item removed from the queue.</returns>
-        public abstract App.Processing.AssociatedObject RemoveQueueItem(int index, bool bypassingEntitiesCapture);
+        public abstract global::App.Facility.ObjectRunSpace RemoveQueueItem(int index, bool bypassingEntitiesCapture);
 
         /// <summary>
         /// Removes an item from the queue.
         /// </summary>
         /// <param name="itemToRemove">The item to remove.</param>
         /// <returns>True if the item was removed from the queue, otherwise false.</returns>
-        public abstract bool RemoveQueueItem(App.Processing.AssociatedObject itemToRemove);
+        public abstract bool RemoveQueueItem(global::App.Facility.ObjectRunSpace itemToRemove);
 
         /// <summary>
         /// Removes an item from the queue.
@@ -98,7 +98,7 @@ namespace ParameterGrid
         /// <param name="itemToRemove">The item to remove.</param>
         /// <param name="bypassingEntitiesCapture">A flag indicating if the bypassing entities statistics are being captured.</param>
         /// <returns>True if the item was removed from the queue, otherwise false.</returns>
-        public abstract bool RemoveQueueItem(App.Processing.AssociatedObject itemToRemove, bool bypassingEntitiesCapture);
+        public abstract bool RemoveQueueItem(global::App.Facility.ObjectRunSpace itemToRemove, bool bypassingEntitiesCapture);
 
         #endregion
 
@@ -143,7 +143,7 @@ namespace ParameterGrid
         /// </summary>
         /// <param name="_facade">The object that owns this object.</param>
         /// <param name="context">The run space context.</param>
-        public QueueState(QueueStateBase _facade, App.Sessions.ElementRunSpaceBase context) : base(_facade, context) { }
+        public QueueState(QueueStateBase _facade, global::App.Elements.ElementRunSpace context) : base(_facade, context) { }
 
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace ParameterGrid
         /// <param name="index">The index to remove the item from.</param>
         /// <param name="bypassingEntitiesCapture">A flag indicating if the bypassing entities statistics will be captured.</param>
         /// <returns>The item removed from the queue.</returns>
-        public virtual App.Processing.AssociatedObject RemoveQueueItem(ReplicationResolution.IObjectRunContext context, int index, bool bypassingEntitiesCapture)
+        public virtual global::App.Facility.ObjectRunSpace RemoveQueueItem(ReplicationResolution.IObjectRunContext context, int index, bool bypassingEntitiesCapture)
         {
             // The default hands off to the abstract index-and-flag overload. The concrete queue
             // therefore decides which item comes back, whether bypassing-entities statistics are
@@ -173,7 +173,7 @@ namespace ParameterGrid
         /// <param name="itemToRemove">The item to remove.</param>
         /// <param name="bypassingEntitiesCapture">A flag indicating if the bypassing entities statistics are being captured.</param>
         /// <returns>True if the item was removed from the queue, otherwise false.</returns>
-        public virtual bool RemoveQueueItem(ReplicationResolution.IObjectRunContext context, App.Processing.AssociatedObject itemToRemove, bool bypassingEntitiesCapture)
+        public virtual bool RemoveQueueItem(ReplicationResolution.IObjectRunContext context, global::App.Facility.ObjectRunSpace itemToRemove, bool bypassingEntitiesCapture)
         {
             // The default hands off to the abstract item-and-flag overload, so the result is that
             // overload's: true when the item was removed, otherwise false. An item that is not in

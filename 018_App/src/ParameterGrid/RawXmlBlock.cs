@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 using Outflow;
 using Dorvetec.Packaging;
+using Attachment = App.Model.PropertyInstance;
 
 namespace ParameterGrid
 {

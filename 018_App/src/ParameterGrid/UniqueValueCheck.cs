@@ -4,6 +4,7 @@ using Extensibility;
 using Outflow;
 using Rules;
 using Dorvetec.Packaging;
+using Attachment = App.Model.PropertyInstance;
 
 namespace ParameterGrid
 {

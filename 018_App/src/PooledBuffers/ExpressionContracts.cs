@@ -84,17 +84,17 @@ namespace PooledBuffers
         /// </summary>
         void traceMethod(double time, U.Token token, Extensibility.ReportKind kind, string message);
 
-        void runtimeWarningHandler(App.Processing.AssociatedObject objectRunSpace, Extensibility.Ct warning, U.Token token, string objectName, string propertyName, string message);
+        void runtimeWarningHandler(global::App.Facility.ObjectRunSpace objectRunSpace, Extensibility.Ct warning, U.Token token, string objectName, string propertyName, string message);
 
-        void runtimeWarningHandler(App.Processing.AssociatedObject objectRunSpace, Extensibility.Ct warning, double time, U.Token token, string objectName, string propertyName, string message);
+        void runtimeWarningHandler(global::App.Facility.ObjectRunSpace objectRunSpace, Extensibility.Ct warning, double time, U.Token token, string objectName, string propertyName, string message);
 
-        void runtimeErrorHandler(ReplicationResolution.IObjectRunContext runSpaceContext, Outflow.BaseElement element, Outflow.Attachment attachment, string message, Q.ElementRunSpaceBase elementRunSpace);
+        void runtimeErrorHandler(ReplicationResolution.IObjectRunContext runSpaceContext, Outflow.BaseElement element, global::App.Model.PropertyInstance attachment, string message, global::App.Elements.ElementRunSpace elementRunSpace);
 
         /// <summary>
         /// This overload names its last argument foreignElementRunSpace, while the other names it
         /// elementRunSpace.
         /// </summary>
-        void runtimeErrorHandler(double time, ReplicationResolution.IObjectRunContext runSpaceContext, Outflow.BaseElement element, Outflow.Attachment attachment, string message, Q.ElementRunSpaceBase foreignElementRunSpace);
+        void runtimeErrorHandler(double time, ReplicationResolution.IObjectRunContext runSpaceContext, Outflow.BaseElement element, global::App.Model.PropertyInstance attachment, string message, global::App.Elements.ElementRunSpace foreignElementRunSpace);
     }
 
     public interface IIndexedAccessor
@@ -182,13 +182,13 @@ namespace PooledBuffers
     /// </summary>
     public interface IExpressionNode
     {
-        ExpressionResult GetExpressionValue(ReplicationResolution.IObjectRunContext runContext, App.Processing.AssociatedObject objectRunSpace, Q.ElementRunSpaceBase elementRunSpace, Dorvetec.DorvetecEnums.UnitType unitType, int unitIndex, Grids.mM unitConversions, bool strict, ExpressionBindings.IExpressionErrorReporter errorReporter);
+        ExpressionResult GetExpressionValue(ReplicationResolution.IObjectRunContext runContext, global::App.Facility.ObjectRunSpace objectRunSpace, global::App.Elements.ElementRunSpace elementRunSpace, Dorvetec.DorvetecEnums.UnitType unitType, int unitIndex, Grids.mM unitConversions, bool strict, ExpressionBindings.IExpressionErrorReporter errorReporter);
 
         /// <summary>
         /// Same as GetExpressionValue, with a second run space for values read from another
         /// element.
         /// </summary>
-        ExpressionResult GetForeignExpressionValue(ReplicationResolution.IObjectRunContext runContext, App.Processing.AssociatedObject objectRunSpace, Q.ElementRunSpaceBase elementRunSpace, Q.ElementRunSpaceBase foreignElementRunSpace, Dorvetec.DorvetecEnums.UnitType unitType, int unitIndex, Grids.mM unitConversions, bool strict, ExpressionBindings.IExpressionErrorReporter errorReporter);
+        ExpressionResult GetForeignExpressionValue(ReplicationResolution.IObjectRunContext runContext, global::App.Facility.ObjectRunSpace objectRunSpace, global::App.Elements.ElementRunSpace elementRunSpace, global::App.Elements.ElementRunSpace foreignElementRunSpace, Dorvetec.DorvetecEnums.UnitType unitType, int unitIndex, Grids.mM unitConversions, bool strict, ExpressionBindings.IExpressionErrorReporter errorReporter);
 
         string ToStringWithHighlightedInstructions(ModelAddIns.Kq instructionsToHighlight);
 

@@ -6,6 +6,6 @@ namespace Pooling
     internal interface ITokenContext
     {
         U.Token TokenRunSpace { get; }
-        App.Processing.AssociatedObject AssociatedObjectRunSpace { get; }
+        global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace { get; }
     }
 }

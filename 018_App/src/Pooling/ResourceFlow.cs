@@ -6,18 +6,18 @@ namespace Pooling;
 /// </summary>
 internal struct ResourceFlow
 {
-    private readonly App.Processing.AssociatedObject _source;
+    private readonly global::App.Facility.ObjectRunSpace _source;
 
-    private readonly App.Processing.AssociatedObject _target;
+    private readonly global::App.Facility.ObjectRunSpace _target;
 
     private readonly double _amount;
 
-    public readonly App.Processing.AssociatedObject GetSource()
+    public readonly global::App.Facility.ObjectRunSpace GetSource()
     {
         return _source;
     }
 
-    public readonly App.Processing.AssociatedObject GetTarget()
+    public readonly global::App.Facility.ObjectRunSpace GetTarget()
     {
         return _target;
     }
@@ -27,7 +27,7 @@ internal struct ResourceFlow
         return _amount;
     }
 
-    public ResourceFlow(App.Processing.AssociatedObject source, App.Processing.AssociatedObject target, double amount)
+    public ResourceFlow(global::App.Facility.ObjectRunSpace source, global::App.Facility.ObjectRunSpace target, double amount)
     {
         _source = source;
         _target = target;

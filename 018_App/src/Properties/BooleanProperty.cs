@@ -7,6 +7,7 @@ using Outflow;
 using ParameterGrid;
 using ReplicationResolution;
 using Dorvetec;
+using AssociatedObject = App.Facility.ObjectRunSpace;
 
 namespace Properties;
 public class BooleanProperty : DataElement, IGridItemPropertyProvider

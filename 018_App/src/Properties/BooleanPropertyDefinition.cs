@@ -27,7 +27,7 @@ this.OnPropertyChanged("DefaultBooleanValue", null);
 }
 }
 
-public override Outflow.Attachment CreateInstance(Outflow.AttachmentParent v)
+public override global::App.Model.PropertyInstance CreateInstance(Outflow.AttachmentParent v)
 {
 return new BooleanPropertyInstance(this, v);
 }

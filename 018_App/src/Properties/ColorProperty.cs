@@ -11,6 +11,8 @@ using GridData;
 using ParameterGrid;
 using Dorvetec;
 using ColorConverter = LibraryServices.ColorConverter;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 
 namespace Properties;
 

@@ -1,13 +1,13 @@
 namespace Properties {
-    internal class QueueRankingElement : App.Sessions.ElementRunSpaceBase {
-        public App.Processing.IQueueHost<App.Processing.AssociatedObject> CurrentQueue {
+    internal class QueueRankingElement : global::App.Elements.ElementRunSpace {
+        public App.Processing.IQueueHost<global::App.Facility.ObjectRunSpace> CurrentQueue {
             get {
                 // Null when the first entry is not such a queue host.
-                return this.csS[0] as App.Processing.IQueueHost<App.Processing.AssociatedObject>;
+                return this.csS[0] as App.Processing.IQueueHost<global::App.Facility.ObjectRunSpace>;
             }
         }
 
-        public QueueRankingElement(App.Processing.AssociatedObject associatedObject, Grids.AllocationHost host, App.Sessions.ElementBase parent)
+        public QueueRankingElement(global::App.Facility.ObjectRunSpace associatedObject, global::AddInRegistry.SimulationRun host, App.Sessions.ElementBase parent)
             : base(associatedObject, host, parent) {
         }
 

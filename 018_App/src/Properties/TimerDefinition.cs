@@ -176,5 +176,5 @@ class TimerDefinition : Q.ElementDefinitionBase
   /// TimerRunSpace or the cast throws.
   /// </summary>
   [Dorvetec.Containers.ElementFunction("EventCount")]
-  public static double EventCount(Q.ElementRunSpaceBase runSpace, ReplicationResolution.IObjectRunContext runContext) => ((TimerRunSpace)runSpace).aC();
+  public static double EventCount(global::App.Elements.ElementRunSpace runSpace, ReplicationResolution.IObjectRunContext runContext) => ((TimerRunSpace)runSpace).aC();
 }

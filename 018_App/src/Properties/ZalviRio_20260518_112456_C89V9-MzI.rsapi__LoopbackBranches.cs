@@ -16,6 +16,11 @@ using ParameterGrid;
 using Domain;
 using App.Processing;
 using Dorvetec.Packaging;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
+using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using Attachment = App.Model.PropertyInstance;
 namespace Properties {
 	[global::Dorvetec.Containers.HasUnits]
 	internal class StatisticDefinition : ElementBase {

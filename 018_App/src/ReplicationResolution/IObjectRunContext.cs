@@ -4,9 +4,9 @@ namespace ReplicationResolution {
     /// through it.
     /// </summary>
     public interface IObjectRunContext : PooledBuffers.ITraceListener {
-        Q.ElementRunSpaceBase ContextElementRunSpace { get; }
-        App.Processing.AssociatedObject AssociatedObjectRunSpace { get; }
-        App.Processing.AssociatedObject ParentObjectRunSpace { get; }
+        global::App.Elements.ElementRunSpace ContextElementRunSpace { get; }
+        global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace { get; }
+        global::App.Facility.ObjectRunSpace ParentObjectRunSpace { get; }
         Q.ElementBase ModelRunSpace { get; }
         Statistics.TableRowReferences GetTableRowReferences();
     }

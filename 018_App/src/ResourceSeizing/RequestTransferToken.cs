@@ -18,6 +18,8 @@ using Pooling;
 using Properties;
 using ReplicationResolution;
 using Rules;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace ResourceSeizing
 {
@@ -69,7 +71,7 @@ namespace ResourceSeizing
         /// </summary>
         internal void Initialize(SearchContext searchContext,ReferenceBase first,ReferenceBase second) {
             this.context=searchContext;
-            this.host=((Q.ElementRunSpaceBase)this.GetAssociatedElement()).aS();
+            this.host=((global::App.Elements.ElementRunSpace)this.GetAssociatedElement()).aS();
             // A fresh completion token is registered on every use, because Reset and OnCompleted
             // both clear the previous one.
             this.completionToken=this.host.Z().A();
@@ -246,7 +248,7 @@ namespace ResourceSeizing
                 return false;
             }
             if(this.host.Cm()) {
-                if(!this.host.a(((Q.ElementRunSpaceBase)this.GetAssociatedElement()).@as(),this.context.b().b(),this.context.B().HierarchicalName)) {
+                if(!this.host.a(((global::App.Elements.ElementRunSpace)this.GetAssociatedElement()).@as(),this.context.b().b(),this.context.B().HierarchicalName)) {
                     if(this.GetExecutionSpace().TraceFlag) {
                         String message=String.Format(StringResources.aTZ(),(object)this.GetAssociatedElement().HierarchicalName,(object)node.HierarchicalName,(object)this.context.b().b());
                         this.GetExecutionSpace().traceMethod(this.GetExecutionSpace(),ReportKind.Item0,message);
@@ -255,7 +257,7 @@ namespace ResourceSeizing
                 }
             }
             if(this.host.Cn()) {
-                if(!this.host.b(((Q.ElementRunSpaceBase)this.GetAssociatedElement()).@as(),this.context.b().b(),((Q.ElementRunSpaceBase)node).@as(),this.context.B().HierarchicalName)) {
+                if(!this.host.b(((global::App.Elements.ElementRunSpace)this.GetAssociatedElement()).@as(),this.context.b().b(),((global::App.Elements.ElementRunSpace)node).@as(),this.context.B().HierarchicalName)) {
                     if(this.GetExecutionSpace().TraceFlag) {
                         String message=String.Format(StringResources.aTy(),(object)this.GetAssociatedElement().HierarchicalName,(object)node.HierarchicalName,(object)this.context.b().b());
                         this.GetExecutionSpace().traceMethod(this.GetExecutionSpace(),ReportKind.Item0,message);
@@ -307,7 +309,7 @@ namespace ResourceSeizing
         internal RouteHandle<RouteSearch> GetOrCreateHandle(u.ModelNode node,RouteSpec spec,IObjectRunContext runContext) {
             RouteHandle<RouteSearch> handle;
             if(!this.handles.TryGetValue(node,out handle)) {
-                handle=new RouteHandle<RouteSearch>(runContext,(Q.ElementRunSpaceBase)this.GetRoutingPolicy(),(AssociatedObject)this.GetAssociatedElement(),spec.a(),this.resumeTicket);
+                handle=new RouteHandle<RouteSearch>(runContext,(global::App.Elements.ElementRunSpace)this.GetRoutingPolicy(),(AssociatedObject)this.GetAssociatedElement(),spec.a(),this.resumeTicket);
                 this.handles.Add(node,handle);
             }
             return handle;

@@ -19,15 +19,15 @@ public class ResourceRequest : Pooling.ITokenContext
 
     private Pooling.FG myRequestState;
 
-    private Grids.AllocationHost myHost;
+    private global::AddInRegistry.SimulationRun myHost;
 
     private DestinationToken myAvailabilityToken;
 
-    private readonly Dictionary<App.Processing.AssociatedObject, RouteHandle<ResourceRequest>> myAllocations = new Dictionary<App.Processing.AssociatedObject, RouteHandle<ResourceRequest>>();
+    private readonly Dictionary<global::App.Facility.ObjectRunSpace, RouteHandle<ResourceRequest>> myAllocations = new Dictionary<global::App.Facility.ObjectRunSpace, RouteHandle<ResourceRequest>>();
 
-    private readonly Dictionary<App.Processing.AssociatedObject, int> mySeizedAmounts = new Dictionary<App.Processing.AssociatedObject, int>();
+    private readonly Dictionary<global::App.Facility.ObjectRunSpace, int> mySeizedAmounts = new Dictionary<global::App.Facility.ObjectRunSpace, int>();
 
-    private readonly Dictionary<App.Processing.AssociatedObject, ResumeTicket<ResourceRequest>> myReservations = new Dictionary<App.Processing.AssociatedObject, ResumeTicket<ResourceRequest>>();
+    private readonly Dictionary<global::App.Facility.ObjectRunSpace, ResumeTicket<ResourceRequest>> myReservations = new Dictionary<global::App.Facility.ObjectRunSpace, ResumeTicket<ResourceRequest>>();
 
     private int mySeizeDepth;
 
@@ -51,7 +51,7 @@ public class ResourceRequest : Pooling.ITokenContext
 
     U.Token Pooling.ITokenContext.TokenRunSpace => GetContext().A();
 
-    App.Processing.AssociatedObject Pooling.ITokenContext.AssociatedObjectRunSpace => GetContext().a();
+    global::App.Facility.ObjectRunSpace Pooling.ITokenContext.AssociatedObjectRunSpace => GetContext().a();
 
     public ResourceRequest(Pooling.Fi context)
     {
@@ -149,7 +149,7 @@ public class ResourceRequest : Pooling.ITokenContext
         }
     }
 
-    internal bool HasReservation(App.Processing.AssociatedObject resource)
+    internal bool HasReservation(global::App.Facility.ObjectRunSpace resource)
     {
         return myReservations.ContainsKey(resource);
     }
@@ -185,7 +185,7 @@ public class ResourceRequest : Pooling.ITokenContext
             myCheckedConstraints.Clear();
             for (int i = 0; i < myRequirements.Count; i++)
             {
-                App.Processing.AssociatedObject resource = myRequirements[i].A();
+                global::App.Facility.ObjectRunSpace resource = myRequirements[i].A();
                 Notifications.RouteOption option = myRequirements[i].a();
                 if (IsResourceAvailable(resource, option, i))
                 {
@@ -214,7 +214,7 @@ public class ResourceRequest : Pooling.ITokenContext
             {
                 for (int j = 0; j < myAvailable.Count; j++)
                 {
-                    App.Processing.AssociatedObject resource = myAvailable[j].A();
+                    global::App.Facility.ObjectRunSpace resource = myAvailable[j].A();
                     Notifications.RouteOption option = myAvailable[j].a();
                     bool hasUnits = resource.BE().B(GetContext().a()) > 0.0;
                     bool isCurrentState = false;
@@ -235,7 +235,7 @@ public class ResourceRequest : Pooling.ITokenContext
             // registered.
             for (int k = 0; k < myAvailable.Count && k < GetRemainingCapacity(); k++)
             {
-                App.Processing.AssociatedObject resource = myAvailable[k].A();
+                global::App.Facility.ObjectRunSpace resource = myAvailable[k].A();
                 Notifications.RouteOption state = myAvailable[k].a();
                 GetContext().A(resource, GetRequestState().A(resource, state));
             }
@@ -250,7 +250,7 @@ public class ResourceRequest : Pooling.ITokenContext
         }
     }
 
-    private bool CheckAvailability(App.Processing.AssociatedObject resource)
+    private bool CheckAvailability(global::App.Facility.ObjectRunSpace resource)
     {
         GetRequestState().A(resource, out Notifications.RouteOption option);
         return IsResourceAvailable(resource, option, -1);
@@ -261,7 +261,7 @@ public class ResourceRequest : Pooling.ITokenContext
     /// state, the two host location rules, constraints, and the resource's own rule. The first
     /// failure returns false and leaves a trace line explaining why.
     /// </summary>
-    private bool IsResourceAvailable(App.Processing.AssociatedObject resource, Notifications.RouteOption option, int index)
+    private bool IsResourceAvailable(global::App.Facility.ObjectRunSpace resource, Notifications.RouteOption option, int index)
     {
         Publishing.lJ.gtt? recorder = resource?.r().dVN?.a("Checking resource availability (" + resource.get_HierarchicalName() + ")", resource.csT);
         try
@@ -428,7 +428,7 @@ public class ResourceRequest : Pooling.ITokenContext
     /// Returns one cached handle per resource and creates it on first use with that resource's
     /// reservation ticket, if there is one. Seize drops the cached handle together with the ticket.
     /// </summary>
-    internal RouteHandle<ResourceRequest> GetAllocation(App.Processing.AssociatedObject resource, AddInDefinitions.RouteSpec route, ReplicationResolution.IObjectRunContext runContext)
+    internal RouteHandle<ResourceRequest> GetAllocation(global::App.Facility.ObjectRunSpace resource, AddInDefinitions.RouteSpec route, ReplicationResolution.IObjectRunContext runContext)
     {
         if (!myAllocations.TryGetValue(resource, out var value))
         {
@@ -467,13 +467,13 @@ public class ResourceRequest : Pooling.ITokenContext
         return IsDone();
     }
 
-    internal bool TrySeize(App.Processing.AssociatedObject resource)
+    internal bool TrySeize(global::App.Facility.ObjectRunSpace resource)
     {
         GetRequestState().A(resource, out Notifications.RouteOption option);
         return Seize(resource, option);
     }
 
-    internal bool Seize(App.Processing.AssociatedObject resource, Notifications.RouteOption option)
+    internal bool Seize(global::App.Facility.ObjectRunSpace resource, Notifications.RouteOption option)
     {
         if (IsDone())
         {
@@ -594,7 +594,7 @@ public class ResourceRequest : Pooling.ITokenContext
         Finish();
     }
 
-    public int GetSeizedAmount(App.Processing.AssociatedObject resource)
+    public int GetSeizedAmount(global::App.Facility.ObjectRunSpace resource)
     {
         if (mySeizedAmounts.TryGetValue(resource, out var value))
         {
@@ -645,7 +645,7 @@ public class ResourceRequest : Pooling.ITokenContext
             return CanSeizeAll() || myAvailable.Count > 0;
         }
 
-        return CheckAvailability(ticket.get_ParentQueueStateRunSpace().Q() as App.Processing.AssociatedObject);
+        return CheckAvailability(ticket.get_ParentQueueStateRunSpace().Q() as global::App.Facility.ObjectRunSpace);
     }
 
     internal void Release(ResumeTicket<ResourceRequest> ticket)
@@ -660,7 +660,7 @@ public class ResourceRequest : Pooling.ITokenContext
         }
         else
         {
-            TrySeize(ticket.get_ParentQueueStateRunSpace().Q() as App.Processing.AssociatedObject);
+            TrySeize(ticket.get_ParentQueueStateRunSpace().Q() as global::App.Facility.ObjectRunSpace);
             Finish();
         }
     }
@@ -714,7 +714,7 @@ public class ResourceRequest : Pooling.ITokenContext
             myAvailabilityToken = null;
             // Returns every unused ticket to its resource before the maps are cleared. Skipping
             // this would leave stale tickets in the resources' queues.
-            foreach (KeyValuePair<App.Processing.AssociatedObject, ResumeTicket<ResourceRequest>> item in myReservations)
+            foreach (KeyValuePair<global::App.Facility.ObjectRunSpace, ResumeTicket<ResourceRequest>> item in myReservations)
             {
                 item.Key.BE().a(item.Value);
             }

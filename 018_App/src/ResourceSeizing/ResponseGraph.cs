@@ -8,7 +8,7 @@ namespace ResourceSeizing
         /// </summary>
         public readonly ResumeTicket<T> Store = null;
 
-        public StoredExecutionContext(ReplicationResolution.IObjectRunContext runContext, App.Sessions.ElementRunSpaceBase runSpace, App.Processing.AssociatedObject candidate, App.Processing.AssociatedObject associatedObject, ResumeTicket<T> ticket)
+        public StoredExecutionContext(ReplicationResolution.IObjectRunContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject, ResumeTicket<T> ticket)
             : base(runContext, associatedObject, runSpace.csT, runSpace)
         {
             // Runs before Store is assigned, so Store is still null during this call.
@@ -16,7 +16,7 @@ namespace ResourceSeizing
             Store = ticket;
         }
 
-        public StoredExecutionContext(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+        public StoredExecutionContext(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
             : base(source, candidate)
         {
         }
@@ -25,7 +25,7 @@ namespace ResourceSeizing
         /// Returning this type keeps per-candidate copies as stored contexts, though without the
         /// source's ticket.
         /// </summary>
-        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
         {
             return new StoredExecutionContext<T>(source, candidate);
         }
@@ -37,18 +37,18 @@ namespace ResourceSeizing
     /// </summary>
     internal class PlainExecutionContext : PooledBuffers.ExecutionContextBase
     {
-        public PlainExecutionContext(ReplicationResolution.IObjectRunContext runContext, App.Sessions.ElementRunSpaceBase runSpace, App.Processing.AssociatedObject candidate, App.Processing.AssociatedObject associatedObject)
+        public PlainExecutionContext(ReplicationResolution.IObjectRunContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject)
             : base(runContext, associatedObject, runSpace.csT, runSpace)
         {
             this.A(candidate);
         }
 
-        public PlainExecutionContext(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+        public PlainExecutionContext(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
             : base(source, candidate)
         {
         }
 
-        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, App.Processing.AssociatedObject candidate)
+        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
         {
             return new PlainExecutionContext(source, candidate);
         }

@@ -9,16 +9,16 @@ namespace Rules
         /// <summary>
         /// Stays null until SetOwner is called; nothing here checks or clears it.
         /// </summary>
-        private Outflow.Attachment owner;
+        private global::App.Model.PropertyInstance owner;
 
         /// <summary>Initialises the rule item base.</summary>
         public GridRuleBase(Outflow.PropertyDefinition definition, string name) : base(definition, name) { }
 
         /// <summary>Gets the attachment that owns this item.</summary>
-        public Outflow.Attachment GetOwner() => owner;
+        public global::App.Model.PropertyInstance GetOwner() => owner;
 
         /// <summary>Sets the attachment that owns this item.</summary>
-        public void SetOwner(Outflow.Attachment value) => owner = value;
+        public void SetOwner(global::App.Model.PropertyInstance value) => owner = value;
 
         /// <summary>
         /// Resolves the grid object from the owner's error-list object:
@@ -47,7 +47,7 @@ namespace Rules
         /// Gets the default value override for a rule property.
         /// Delegates to the owner's override mechanism.
         /// </summary>
-        public override string GetDefaultValueOverrideFor(Outflow.Attachment attachment)
+        public override string GetDefaultValueOverrideFor(global::App.Model.PropertyInstance attachment)
         {
             // Owners that do not supply rule property defaults give null, meaning no override.
             return (GetOwner() as ExpressionBindings.IRulePropertyDefaults)?.GetDefaultValueOverrideForRuleProperty(attachment);

@@ -5,7 +5,7 @@ internal class StateRunSpaceFactory : o.StateInstanceBase {
         : base(runtimeProvider, dataAccessSettings) {
     }
 
-    public override o.EvaluationContext CreateStateRunSpace(App.Sessions.ElementRunSpaceBase script) {
+    public override o.EvaluationContext CreateStateRunSpace(global::App.Elements.ElementRunSpace script) {
         // Evaluated on every call, so the base setting picks the run space for each script.
         if (UsePrimaryRunSpace())
             return new Statistics.PrimaryRunSpace(this, script);

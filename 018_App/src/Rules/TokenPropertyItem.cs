@@ -6,7 +6,7 @@ using Dorvetec.UserControls;
 
 namespace Rules
 {
-    public class TokenPropertyItem : Outflow.Attachment, GridData.IGridItemPropertyProvider
+    public class TokenPropertyItem : global::App.Model.PropertyInstance, GridData.IGridItemPropertyProvider
     {
         private App.Sessions.ElementDefinitionBase token;
         public TokenPropertyItem(TokenClassProperty property, Outflow.ElementOwner owner) : base(property, owner)
@@ -71,7 +71,7 @@ namespace Rules
                 }
                 if (scope == Notifications.ChangeScope.Parent)
                 {
-                    base.A(default(Outflow.Attachment.PropertyChangeKind?), null);
+                    base.A(default(global::App.Model.PropertyInstance.PropertyChangeKind?), null);
                     return;
                 }
             }

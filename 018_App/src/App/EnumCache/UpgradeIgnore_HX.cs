@@ -3,7 +3,7 @@ namespace App.EnumCache
     /// <summary>
     /// Numeric counterpart of ExpressionEvaluator; it returns a double.
     /// </summary>
-    internal delegate double NumericEvaluator(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext tokenRunspace, PooledBuffers.ExpressionResult[] arguments);
+    internal delegate double NumericEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace, PooledBuffers.ExpressionResult[] arguments);
 
     /// <summary>
     /// Numeric counterpart of ExpressionFunction.

@@ -3,7 +3,7 @@ namespace App.EnumCache
     /// <summary>
     /// Numeric counterpart of ContextEvaluator.
     /// </summary>
-    internal delegate double NumericContextEvaluator(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext tokenRunspace);
+    internal delegate double NumericContextEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace);
 
     /// <summary>
     /// Numeric counterpart of ObjectEvaluator.

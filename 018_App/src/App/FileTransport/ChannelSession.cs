@@ -1,6 +1,9 @@
 using App.Processing;
 using App.Sessions;
 using Grids;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace App.FileTransport
 {

@@ -2,7 +2,7 @@ namespace App.Hierarchy
 {
     class HierarchyNode : Q.RunContext
     {
-        public HierarchyNode(App.Processing.AssociatedObject associatedObject, Grids.AllocationHost allocationHost, NodeLoader loader): base(associatedObject, allocationHost, loader)
+        public HierarchyNode(global::App.Facility.ObjectRunSpace associatedObject, global::AddInRegistry.SimulationRun allocationHost, NodeLoader loader): base(associatedObject, allocationHost, loader)
         {
         }
 

@@ -11,6 +11,8 @@ namespace App.Processing
     using ReplicationResolution;
     using Dorvetec;
     using GalteZa;
+    using Attachment = App.Model.PropertyInstance;
+    using AssociatedObject = App.Facility.ObjectRunSpace;
 
     /// <summary>
     /// Property whose value is one option of an enum type; the typed text is kept as a raw string

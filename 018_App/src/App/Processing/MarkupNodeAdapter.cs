@@ -1,5 +1,7 @@
 using App.Sessions;
 using Grids;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace App.Processing
 {

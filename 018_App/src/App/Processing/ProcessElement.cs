@@ -19,6 +19,7 @@ using Dorvetec.Containers;
 using Dorvetec.Packaging;
 using Dorvetec.DorvetecEnums;
 using U;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 
 namespace App.Processing;
 

@@ -21,6 +21,11 @@ using Rules;
 using Statistics;
 using u;
 using U;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
+using AgentPopulationObserver = AgentModel.Agent2;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace App.Processing
 {

@@ -1,3 +1,5 @@
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using ExpressionElementProperty = App.Properties.ExpressionProperty;
 namespace App.Processing;
 
 /// <summary>
@@ -200,33 +202,33 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
 
 	[Dorvetec.Containers.FunctionNamespace("OutputFlowReceivers", 9)]
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.NumberItems")]
-    public static global::PooledBuffers.ExpressionResult CountItems(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext context) {
+    public static global::PooledBuffers.ExpressionResult CountItems(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
         Regulator regulator = (Regulator)element;
         return (global::PooledBuffers.ExpressionResult)(double)regulator.LinkAllocationCount();
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.FirstItem", ElementReferenceReturnType = typeof(u.ul))]
-    public static global::PooledBuffers.ExpressionResult GetFirstItem(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext context) {
+    public static global::PooledBuffers.ExpressionResult GetFirstItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
         Regulator regulator = (Regulator)element;
         // Without any receivers, c(0) is never called and the empty result is returned.
         if (regulator.LinkAllocationCount() > 0) {
-            return (Q.ElementRunSpaceBase)regulator.c(0);
+            return (global::App.Elements.ElementRunSpace)regulator.c(0);
         }
         return global::PooledBuffers.ExpressionResult.alJ;
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.LastItem", ElementReferenceReturnType = typeof(u.ul))]
-    public static global::PooledBuffers.ExpressionResult GetLastItem(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext context) {
+    public static global::PooledBuffers.ExpressionResult GetLastItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
         Regulator regulator = (Regulator)element;
         if (regulator.LinkAllocationCount() > 0) {
             // The last receiver sits at the count minus one, because c is 0-based.
-            return (Q.ElementRunSpaceBase)regulator.c(regulator.LinkAllocationCount() - 1);
+            return (global::App.Elements.ElementRunSpace)regulator.c(regulator.LinkAllocationCount() - 1);
         }
         return global::PooledBuffers.ExpressionResult.alJ;
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(u.ul))]
-    public static global::PooledBuffers.ExpressionResult GetItemAtIndex(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
+    public static global::PooledBuffers.ExpressionResult GetItemAtIndex(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
         Regulator regulator = (Regulator)element;
         // The argument is truncated toward zero by the int cast, so 2.9 selects the second
         // receiver.
@@ -236,17 +238,17 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
         if (regulator.LinkAllocationCount() < index || index < 1) {
             // Whether an out-of-range index throws or returns the empty result depends on the
             // run-time setting read here, so the same model can either stop or carry on.
-            if (((Q.ElementRunSpaceBase)regulator).aS().bE()) {
+            if (((global::App.Elements.ElementRunSpace)regulator).aS().bE()) {
                 throw new global::PooledBuffers.ExpressionException(string.Format(global::Extensibility.StringResources.MV(), "OutputFlowReceivers.ItemAtIndex"));
             }
             return global::PooledBuffers.ExpressionResult.alJ;
         }
         // Turns the 1-based index back into the 0-based position c expects.
-        return (Q.ElementRunSpaceBase)regulator.c(index - 1);
+        return (global::App.Elements.ElementRunSpace)regulator.c(index - 1);
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.IndexOfItem", new string[] { "entity" })]
-    public static double IndexOfItem(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
+    public static double IndexOfItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
         Regulator regulator = (Regulator)element;
         // An argument that is not an AgentMember gives null here and ends with 0 instead of an
         // exception.
@@ -265,7 +267,7 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.Contains", new string[] { "entity" })]
-    public static double ContainsItem(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
+    public static double ContainsItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
         Regulator regulator = (Regulator)element;
         u.AgentMember entity = arguments[0].g() as u.AgentMember;
         if (entity != null) {
@@ -279,7 +281,7 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
     }
 
     [Dorvetec.Containers.ElementFunction("CanMergeFlowProportionallyBasedOnLinkWeights")]
-    public static double CanMergeFlowProportionallyBasedOnLinkWeights(Q.ElementRunSpaceBase element, ReplicationResolution.IObjectRunContext context) {
+    public static double CanMergeFlowProportionallyBasedOnLinkWeights(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
         Regulator regulator = (Regulator)element;
         // Gives 1 or 0 rather than a boolean so the result can be used inside numeric expressions.
         return regulator.UsesLinkWeights() ? 1.0d : 0.0d;
@@ -384,7 +386,7 @@ public class RegulatorInstance : Q.ElementBase {
 		return index;
 	}
 
-	public override Q.ElementRunSpaceBase CreateElementRunSpace(AssociatedObject owner, Grids.AllocationHost host) {
+	public override global::App.Elements.ElementRunSpace CreateElementRunSpace(AssociatedObject owner, global::AddInRegistry.SimulationRun host) {
 		return new Regulator(owner, host, this);
 	}
 

@@ -15,6 +15,10 @@ using Dorvetec.DorvetecEnums;
 using Statistics;
 using U;
 using u;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
+using AllocationHost = AddInRegistry.SimulationRun;
+using ExpressionElementProperty = App.Properties.ExpressionProperty;
 
 namespace App.Providers;
 
@@ -83,16 +87,16 @@ public class BatchMatch : ITokenContext
 			sQ definition = (sQ)(object)GetSpace().csT;
 			// The row index -1 marks the default quantity settings. The table rows that follow add
 			// further rules.
-			AddMatchRule(new PropertyInstanceCondition<ExpressionElementProperty>(definition.Bu()), new PropertyInstanceCondition<EnumProperty>(definition.BV()), new PropertyInstanceCondition<ExpressionElementProperty>(definition.Bv()), new PropertyInstanceCondition<ExpressionElementProperty>(definition.BW()), -1);
+			AddMatchRule(new global::App.Model.ResolvedSlot<ExpressionElementProperty>(definition.Bu()), new global::App.Model.ResolvedSlot<EnumProperty>(definition.BV()), new global::App.Model.ResolvedSlot<ExpressionElementProperty>(definition.Bv()), new global::App.Model.ResolvedSlot<ExpressionElementProperty>(definition.BW()), -1);
 			int rowCount = definition.Bw().A((IObjectRunContext)context, targetSpace.dxS, (ElementRunSpaceBase)targetSpace);
 			for (int row = 0; row < rowCount; row++)
 			{
 				using (it rowValues = definition.Bw().A(row, (IObjectRunContext)context, targetSpace.dxS, (ElementRunSpaceBase)targetSpace, ReportLevel.Detailed))
 				{
-					PropertyInstanceCondition<ExpressionElementProperty> quantity = rowValues.A<ExpressionElementProperty>(0);
-					PropertyInstanceCondition<EnumProperty> matchingRule = rowValues.A<EnumProperty>(1);
-					PropertyInstanceCondition<ExpressionElementProperty> memberMatch = rowValues.A<ExpressionElementProperty>(2);
-					PropertyInstanceCondition<ExpressionElementProperty> parentMatch = rowValues.A<ExpressionElementProperty>(3);
+					global::App.Model.ResolvedSlot<ExpressionElementProperty> quantity = rowValues.A<ExpressionElementProperty>(0);
+					global::App.Model.ResolvedSlot<EnumProperty> matchingRule = rowValues.A<EnumProperty>(1);
+					global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatch = rowValues.A<ExpressionElementProperty>(2);
+					global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatch = rowValues.A<ExpressionElementProperty>(3);
 					AddMatchRule(quantity, matchingRule, memberMatch, parentMatch, row);
 				}
 			}
@@ -106,11 +110,11 @@ public class BatchMatch : ITokenContext
 				{
 					using (it rowValues = definition.Bz().A(row, (IObjectRunContext)context, targetSpace.dxS, (ElementRunSpaceBase)targetSpace, ReportLevel.Summary))
 					{
-						PropertyInstanceCondition<EnumProperty> triggerType = rowValues.A<EnumProperty>(0);
-						PropertyInstanceCondition<ExpressionElementProperty> waitDuration = rowValues.A<ExpressionElementProperty>(1);
-						PropertyInstanceCondition<EventNameHolder> triggeringEventName = rowValues.A<EventNameHolder>(2);
-						PropertyInstanceCondition<EnumProperty> releaseDecisionType = rowValues.A<EnumProperty>(3);
-						PropertyInstanceCondition<ExpressionElementProperty> releaseCondition = rowValues.A<ExpressionElementProperty>(4);
+						global::App.Model.ResolvedSlot<EnumProperty> triggerType = rowValues.A<EnumProperty>(0);
+						global::App.Model.ResolvedSlot<ExpressionElementProperty> waitDuration = rowValues.A<ExpressionElementProperty>(1);
+						global::App.Model.ResolvedSlot<EventNameHolder> triggeringEventName = rowValues.A<EventNameHolder>(2);
+						global::App.Model.ResolvedSlot<EnumProperty> releaseDecisionType = rowValues.A<EnumProperty>(3);
+						global::App.Model.ResolvedSlot<ExpressionElementProperty> releaseCondition = rowValues.A<ExpressionElementProperty>(4);
 						AddReleaseRule(triggerType, waitDuration, triggeringEventName, releaseDecisionType, releaseCondition, row);
 					}
 				}
@@ -357,7 +361,7 @@ public class BatchMatch : ITokenContext
 
 	AssociatedObject ITokenContext.AssociatedObjectRunSpace => BatchEntity;
 
-	private void AddMatchRule(PropertyInstanceCondition<ExpressionElementProperty> batchQuantityPropertyInstance, PropertyInstanceCondition<EnumProperty> matchingRulePropertyInstance, PropertyInstanceCondition<ExpressionElementProperty> memberMatchExpressionPropertyInstance, PropertyInstanceCondition<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int rowIndex)
+	private void AddMatchRule(global::App.Model.ResolvedSlot<ExpressionElementProperty> batchQuantityPropertyInstance, global::App.Model.ResolvedSlot<EnumProperty> matchingRulePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatchExpressionPropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int rowIndex)
 	{
 		BatchMatchRule rule;
 		if (ruleCount < matchRules.Count)
@@ -383,7 +387,7 @@ public class BatchMatch : ITokenContext
 		}
 	}
 
-	private void AddReleaseRule(PropertyInstanceCondition<EnumProperty> triggerTypePropertyInstance, PropertyInstanceCondition<ExpressionElementProperty> waitDurationPropertyInstance, PropertyInstanceCondition<EventNameHolder> triggeringEventNamePropertyInstance, PropertyInstanceCondition<EnumProperty> releaseDecisionTypePropertyInstance, PropertyInstanceCondition<ExpressionElementProperty> releaseConditionOrProbabilityPropertyInstance, int rowIndex)
+	private void AddReleaseRule(global::App.Model.ResolvedSlot<EnumProperty> triggerTypePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> waitDurationPropertyInstance, global::App.Model.ResolvedSlot<EventNameHolder> triggeringEventNamePropertyInstance, global::App.Model.ResolvedSlot<EnumProperty> releaseDecisionTypePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> releaseConditionOrProbabilityPropertyInstance, int rowIndex)
 	{
 		BatchReleaseRule rule;
 		if (releaseRuleCount < releaseRules.Count)

@@ -9,6 +9,9 @@ using ResourceSeizing;
 using Dorvetec;
 using U;
 using u;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace App.Providers;
 

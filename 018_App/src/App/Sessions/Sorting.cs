@@ -5,6 +5,7 @@ using o;
 using PooledBuffers;
 using Rules;
 using Statistics;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 
 namespace App.Sessions
 {
@@ -65,14 +66,14 @@ namespace App.EnumCache
                 // The old element is unsubscribed and told its reference was removed before the
                 // new one is stored. Only then is the new element subscribed and notified, so each
                 // element sees one add and one remove.
-                u.AgentPopulationObserver oldObserver = ElementObserverRegistry.GetObserver(StoredValue);
+                global::AgentModel.Agent2 oldObserver = ElementObserverRegistry.GetObserver(StoredValue);
                 if (oldObserver != null)
                 {
                     oldObserver.RemoveChangedHandler(GetObserverChangedHandler());
                 }
                 StoredValue?.NotifyReferenceRemoved();
                 StoredValue = value;
-                u.AgentPopulationObserver newObserver = ElementObserverRegistry.GetObserver(StoredValue);
+                global::AgentModel.Agent2 newObserver = ElementObserverRegistry.GetObserver(StoredValue);
                 if (newObserver != null)
                 {
                     newObserver.AddChangedHandler(GetObserverChangedHandler());

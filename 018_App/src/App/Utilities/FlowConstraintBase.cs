@@ -3,6 +3,7 @@ using Extensibility;
 using Publishing;
 using Q;
 using u;
+using AgentMember = App.Containers.TravelingEntity;
 
 namespace App.Utilities;
 

@@ -5,6 +5,7 @@ using PooledBuffers;
 using Q;
 using Rules;
 using Statistics;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 
 namespace App.Utilities;
 

@@ -4,6 +4,7 @@ using Extensibility;
 using Outflow;
 using u;
 using U;
+using AgentMember = App.Containers.TravelingEntity;
 
 namespace App.Utilities;
 

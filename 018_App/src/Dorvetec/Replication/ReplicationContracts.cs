@@ -57,7 +57,7 @@ namespace Dorvetec.Replication
         event Action<string> Message;
     }
 
-    internal delegate void ReplicationEventHandler(App.Processing.AssociatedObject objectRunSpace, object data);
+    internal delegate void ReplicationEventHandler(global::App.Facility.ObjectRunSpace objectRunSpace, object data);
 
     public interface IReplicationProjectInfo
     {

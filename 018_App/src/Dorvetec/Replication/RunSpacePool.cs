@@ -4,6 +4,8 @@ using App.Processing;
 using Grids;
 using Statistics;
 using U;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace Dorvetec.Replication;
 
