@@ -38,7 +38,7 @@ namespace Curves
         {
         }
 
-        public override Display.IGraphicsNode CreateDisplayInstance(Display.IDisplayContext context, Display.DisplayObjectBase owner, Display.GizmoMode mode, AldaLix.Vector3 location)
+        public override Display.IGraphicsNode CreateDisplayInstance(Display.IDisplayContext context, global::AgentPopulations.ChangeKind owner, Display.GizmoMode mode, AldaLix.Vector3 location)
         {
             return new ClosedCurveInstance(this, context, owner, location);
         }
@@ -55,7 +55,7 @@ namespace Curves
 
         private class ClosedCurveInstance : ReplenishmentPolicies.CurveBase.CurveInstanceBase
         {
-            public ClosedCurveInstance(ClosedCurve curve, Display.IDisplayContext context, Display.DisplayObjectBase owner, AldaLix.Vector3 location)
+            public ClosedCurveInstance(ClosedCurve curve, Display.IDisplayContext context, global::AgentPopulations.ChangeKind owner, AldaLix.Vector3 location)
                 : base(curve, context, owner, location)
             {
             }
@@ -84,14 +84,14 @@ namespace Materials
         /// colour returns the same instance. Color equality also compares the name and known-colour
         /// state, so Color.Red and an ARGB colour with the same value get separate entries.
         /// </summary>
-        public static ColorMaterial GetForColor(System.Drawing.Color color, App.Batching.CacheStore cacheStore)
+        public static ColorMaterial GetForColor(System.Drawing.Color color, global::AgentStatistics.ModelContext cacheStore)
         {
             System.Collections.Generic.Dictionary<System.Drawing.Color, ColorMaterial> materials;
             // The dictionary is created lazily by ColorCacheHolder the first time this store is
             // asked for this key. Later calls reuse it.
             materials = cacheStore.A<System.Collections.Generic.Dictionary<System.Drawing.Color, ColorMaterial>>(
-                App.Batching.CacheStore.RegistryKey.Cos,
-                new System.Func<App.Batching.CacheStore, System.Collections.Generic.Dictionary<System.Drawing.Color, ColorMaterial>>(ColorMaterial.ColorCacheHolder.Instance.CreateCache));
+                global::AgentStatistics.ModelContext.RegistryKey.Cos,
+                new System.Func<global::AgentStatistics.ModelContext, System.Collections.Generic.Dictionary<System.Drawing.Color, ColorMaterial>>(ColorMaterial.ColorCacheHolder.Instance.CreateCache));
             ColorMaterial material;
             if (!materials.TryGetValue(key: color, value: out material))
             {
@@ -176,7 +176,7 @@ namespace Materials
             return false;
         }
 
-        public override EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList items, Bindings2.ElementContext context)
+        public override EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList items, global::App.Model.PropertyGridContext context)
         {
             return items;
         }
@@ -229,7 +229,7 @@ namespace Materials
             {
             }
 
-            internal System.Collections.Generic.Dictionary<System.Drawing.Color, ColorMaterial> CreateCache(App.Batching.CacheStore cacheStore)
+            internal System.Collections.Generic.Dictionary<System.Drawing.Color, ColorMaterial> CreateCache(global::AgentStatistics.ModelContext cacheStore)
             {
                 return new System.Collections.Generic.Dictionary<System.Drawing.Color, ColorMaterial>();
             }
@@ -455,7 +455,7 @@ namespace Curves
             get { return true; }
         }
 
-        public override Display.IGraphicsNode CreateDisplayInstance(Display.IDisplayContext context, Display.DisplayObjectBase owner, Display.GizmoMode mode, AldaLix.Vector3 location)
+        public override Display.IGraphicsNode CreateDisplayInstance(Display.IDisplayContext context, global::AgentPopulations.ChangeKind owner, Display.GizmoMode mode, AldaLix.Vector3 location)
         {
             return new CurveInstance(this, context, owner, mode, location);
         }
@@ -476,7 +476,7 @@ namespace Curves
 
         private class CurveInstance : ReplenishmentPolicies.CurvedBase.CurvedInstanceBase
         {
-            public CurveInstance(Curve curve, Display.IDisplayContext context, Display.DisplayObjectBase owner, Display.GizmoMode mode, AldaLix.Vector3 location)
+            public CurveInstance(Curve curve, Display.IDisplayContext context, global::AgentPopulations.ChangeKind owner, Display.GizmoMode mode, AldaLix.Vector3 location)
                 : base(curve, context, owner, mode, location)
             {
             }
@@ -491,9 +491,9 @@ namespace Curves
 
 namespace Bindings
 {
-    internal sealed class RunSpaceBinding : global::Display.DisplayObjectBase, global::Layout.IRunSpaceHolder, System.IDisposable
+    internal sealed class RunSpaceBinding : global::AgentPopulations.ChangeKind, global::Layout.IRunSpaceHolder, System.IDisposable
     {
-        private W.LinkedElement linkedElement;
+        private global::App.Facility.AttachedObjectType linkedElement;
         private ObjectRuntime.ArchiveContext archiveContext;
         private ReplenishmentPolicies.ChartElement chartElement;
 
@@ -501,7 +501,7 @@ namespace Bindings
         /// The element, its Ctu, and the ck() result of that container must all be present, or
         /// construction fails with ArgumentException before any event is subscribed.
         /// </summary>
-        public RunSpaceBinding(ObjectRuntime.ArchiveContext context, W.LinkedElement element, global::Display.IGridUpdateHandler updateHandler)
+        public RunSpaceBinding(ObjectRuntime.ArchiveContext context, global::App.Facility.AttachedObjectType element, global::Display.IGridUpdateHandler updateHandler)
             : base(updateHandler, context.aT().eeu)
         {
             if (element == null || element.Ctu == null || ((W.ElementContainer)(object)element.Ctu).ck() == null)
@@ -553,7 +553,7 @@ namespace Bindings
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public W.LinkedElement GetRunSpace()
+        public global::App.Facility.AttachedObjectType GetRunSpace()
         {
             return linkedElement;
         }

@@ -4,6 +4,7 @@ using ElementModel;
 using MaterialRuns;
 using ReplenishmentPolicies;
 using Shapes;
+using Origin = App.Tokens.TokenRunSpace;
 
 namespace Allocation
 {

@@ -13,6 +13,9 @@ using Display;
 using EntityBehaviors;
 using Collections;
 using App.Batching;
+using DisplayObjectBase = AgentPopulations.ChangeKind;
+using CacheStore = AgentStatistics.ModelContext;
+using LinkedElement = App.Facility.AttachedObjectType;
 
 namespace Bindings
 {

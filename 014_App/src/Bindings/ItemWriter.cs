@@ -9,6 +9,7 @@ using App.Batching;
 using ReplenishmentPolicies;
 using Elements;
 using Curves;
+using LinkedElement = App.Facility.AttachedObjectType;
 
 namespace Bindings
 {

@@ -7,6 +7,7 @@ using GalteZa.Extensions;
 using ModelElements;
 using App.Validation;
 using System;
+using LinkedElement = App.Facility.AttachedObjectType;
 /// <summary>
 /// A table's data bindings: export bindings with one active export binding, an active import
 /// binding, and column access for the exporter.

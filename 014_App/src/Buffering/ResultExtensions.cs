@@ -6,8 +6,8 @@ namespace Buffering
         /// Builds the store factory once per cache under a fixed registry key and reuses it
         /// afterwards.
         /// </summary>
-        public static App.Batching.ITempDbStoreFactory GetResultRecord(this App.Batching.CacheStore store) =>
-            store.A<App.Batching.ITempDbStoreFactory>(App.Batching.CacheStore.RegistryKey.Cou, (cache) =>
+        public static App.Batching.ITempDbStoreFactory GetResultRecord(this global::AgentStatistics.ModelContext store) =>
+            store.A<App.Batching.ITempDbStoreFactory>(global::AgentStatistics.ModelContext.RegistryKey.Cou, (cache) =>
             {
                 var configuredThreadId = App.Batching.gq.A(cache)!.A();
                 // When no thread id is configured, the thread that first creates the factory is

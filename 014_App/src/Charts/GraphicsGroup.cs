@@ -6,14 +6,14 @@ namespace Charts
 	/// <summary>
 	/// Represents a group of graphics objects.
 	/// </summary>
-	public  class GraphicsGroup : Display.DisplayObjectBase
+	public  class GraphicsGroup : global::AgentPopulations.ChangeKind
 	{
 		private FlowMaterial flowMaterial;
 		protected const string GraphicsElement = "Graphics";
 		private const string DefaultFlowMaterialElement = "DefaultFlowMaterial";
 		private readonly System.Collections.Generic.List<System.Tuple<IDisplayObject, System.Int32>> pendingInsertions = new System.Collections.Generic.List<System.Tuple<IDisplayObject, System.Int32>>();
 
-		public GraphicsGroup(Display.IGridUpdateHandler gridUpdateHandler, App.Batching.CacheStore cacheStore) : base(gridUpdateHandler, cacheStore)
+		public GraphicsGroup(Display.IGridUpdateHandler gridUpdateHandler, global::AgentStatistics.ModelContext cacheStore) : base(gridUpdateHandler, cacheStore)
 		{
 		}
 

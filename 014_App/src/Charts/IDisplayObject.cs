@@ -1,6 +1,7 @@
 namespace Charts;
 using Display;
 using System.Collections.Generic;
+using DisplayObjectBase = AgentPopulations.ChangeKind;
 /// <summary>
 /// A positionable display object with handles, a bounding box and a way to create a graphics
 /// instance at a location.

@@ -3,6 +3,7 @@ using Display;
 using Bindings;
 using ModelElements;
 using Layout;
+using DisplayObjectBase = AgentPopulations.ChangeKind;
 internal interface IGraphicsUpdater : IGraphicsNode
 {
     /// <summary>

@@ -14,7 +14,7 @@ namespace Charts
 	/// <summary>
 	/// This class provides access to the graphical objects in the context in which they are currently being displayed.
 	/// </summary>
-	internal class SelectionController : Display.DisplayObjectBase, IDisposable
+	internal class SelectionController : global::AgentPopulations.ChangeKind, IDisposable
 	{
 		/// <summary>
 		/// Edits the symbol instances of one entity group through a property grid. The controller
@@ -35,7 +35,7 @@ namespace Charts
 			this.context = context;
 			this.entityGroup = entityGroup;
 			this.gridObject = new PropertyGridObject(this.entityGroup);
-			((Display.DisplayObjectBase)this.entityGroup).A(this.OnGroupChanged);
+			((global::AgentPopulations.ChangeKind)this.entityGroup).A(this.OnGroupChanged);
 			this.RefreshSymbol();
 			this.CreateAndSelect();
 		}
@@ -96,7 +96,7 @@ namespace Charts
 			}
 		}
 
-		private void OnGroupChanged(System.Object sender, Display.DisplayObjectBase.gxd e)
+		private void OnGroupChanged(System.Object sender, global::AgentPopulations.ChangeKind.gxd e)
 		{
 			// While updates are suspended, the refresh is only marked pending. It is run by
 			// EndUpdate, or by UpdateSymbol before the next AddItem.
@@ -114,7 +114,7 @@ namespace Charts
 			this.refreshPending = false;
 
 			this.UpdateSymbol();
-			base.A(this.selectedItem, Display.DisplayObjectBase.gxn.cdZ, true);
+			base.A(this.selectedItem, global::AgentPopulations.ChangeKind.gxn.cdZ, true);
 		}
 
 		private void UpdateSymbol()
@@ -179,7 +179,7 @@ namespace Charts
 		{
 			if (this.selectedItem != null)
 			{
-				this.B(this.selectedItem, Display.DisplayObjectBase.gxh.cdT);
+				this.B(this.selectedItem, global::AgentPopulations.ChangeKind.gxh.cdT);
 			}
 		}
 
@@ -270,7 +270,7 @@ namespace Charts
 		/// <exclude/>
 		public void Dispose()
 		{
-			((Display.DisplayObjectBase)this.entityGroup).a(this.OnGroupChanged);
+			((global::AgentPopulations.ChangeKind)this.entityGroup).a(this.OnGroupChanged);
 		}
 
 		/// <summary>
@@ -305,7 +305,7 @@ namespace Charts
 				return string.Empty;
 			}
 
-			public EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList itemList, Bindings2.ElementContext selected)
+			public EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList itemList, global::App.Model.PropertyGridContext selected)
 			{
 				var activeCategory = itemList.A(ModelDefinitions.ErrorMessages.cr());
 				activeCategory.A(true);

@@ -7,6 +7,7 @@ using Interop;
 using Packaging;
 using s;
 using GalteZa;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace CollectionWrappers;
 

@@ -2,6 +2,7 @@ using Harvesting;
 using App.Modeling;
 using System;
 using System.Linq;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace CollectionWrappers
 {

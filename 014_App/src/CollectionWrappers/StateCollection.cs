@@ -13,6 +13,7 @@ using s;
 using Shapes;
 using GalteZa;
 using Statistics;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace CollectionWrappers;
 

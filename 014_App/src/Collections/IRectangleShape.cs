@@ -2,6 +2,7 @@ namespace Collections;
 using Charts;
 using Display;
 using AldaLix;
+using DisplayObjectBase = AgentPopulations.ChangeKind;
 /// <summary>
 /// A rotated rectangle given by center, width, length and rotation, tied to its display context.
 /// </summary>

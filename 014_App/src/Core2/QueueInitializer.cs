@@ -1,5 +1,5 @@
 namespace Core2 {
-    internal class QueueInitializer : App.Modeling.EvaluationResult {
+    internal class QueueInitializer : global::App.Elements.ElementRunSpace {
         public Shapes.QueueHandle<App.Resolving.Destination> Queue {
             get { return Items[0] as Shapes.QueueHandle<App.Resolving.Destination>; }
         }

@@ -1,6 +1,7 @@
 using App.Modeling;
 using App.Resolving;
 using ObjectRuntime;
+using EvaluationResult = App.Elements.ElementRunSpace;
 namespace Core2 {
     /// <summary>
     /// Adds no state of its own; EvaluationResult holds all three arguments.

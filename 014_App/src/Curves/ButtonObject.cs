@@ -27,6 +27,9 @@ namespace Curves
 	using SequenceProperties;
 	using Shapes;
 	using AldaLix;
+	using LinkedElement = App.Facility.AttachedObjectType;
+	using ElementContext = App.Model.PropertyGridContext;
+	using DisplayObjectBase = AgentPopulations.ChangeKind;
 
 	/// <summary>A  Button is a flat, unanimated object, suitable for capturing mouse events.
 	/// </summary>

@@ -28,7 +28,7 @@ namespace Curves
 		}
 
 		/// <exclude/>
-		public override Display.IGraphicsNode CreateDisplayInstance(Display.IDisplayContext graphicsEnv, Display.DisplayObjectBase container, Display.GizmoMode callback, AldaLix.Vector3 offset)
+		public override Display.IGraphicsNode CreateDisplayInstance(Display.IDisplayContext graphicsEnv, global::AgentPopulations.ChangeKind container, Display.GizmoMode callback, AldaLix.Vector3 offset)
 		{
 			// A new display node is made for each call. The offset and container are passed
 			// straight through to the base display.
@@ -53,7 +53,7 @@ namespace Curves
 		private class EllipseDisplay : XK.heb
 		{
 			/// <exclude/>
-			public EllipseDisplay(EllipseShape shape, Display.IDisplayContext graphicsEnv, Display.DisplayObjectBase container, AldaLix.Vector3 offset)
+			public EllipseDisplay(EllipseShape shape, Display.IDisplayContext graphicsEnv, global::AgentPopulations.ChangeKind container, AldaLix.Vector3 offset)
 				: base(shape, graphicsEnv, container, offset)
 			{
 			}

@@ -1,5 +1,6 @@
 using App.Batching;
 using SequenceProperties;
+using CacheStore = AgentStatistics.ModelContext;
 #pragma warning disable IDE0130
 namespace Curves {
     [Dorvetec.Containers.StepNotUsed ()]

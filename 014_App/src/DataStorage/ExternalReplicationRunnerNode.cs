@@ -18,6 +18,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CacheStore = AgentStatistics.ModelContext;
 
 namespace DataStorage
 {

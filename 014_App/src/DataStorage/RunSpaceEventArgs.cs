@@ -5,9 +5,9 @@ namespace DataStorage;
 /// </summary>
 public class RunSpaceEventArgs : EventArgs
 {
-  public readonly Shapes.Origin EventRunSpace;
+  public readonly global::App.Tokens.TokenRunSpace EventRunSpace;
 
-  public RunSpaceEventArgs(Shapes.Origin runSpace)
+  public RunSpaceEventArgs(global::App.Tokens.TokenRunSpace runSpace)
   {
     EventRunSpace = runSpace;
   }

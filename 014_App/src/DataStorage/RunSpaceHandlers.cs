@@ -5,10 +5,10 @@ namespace DataStorage;
 /// </summary>
 public struct RunSpaceHandlers
 {
-  public readonly Shapes.Origin RunSpace;
+  public readonly global::App.Tokens.TokenRunSpace RunSpace;
   public readonly EventHandler<RunSpaceEventArgs>? RunSpaceChanged;
 
-  public RunSpaceHandlers(Shapes.Origin table, EventHandler<RunSpaceEventArgs>? onRowAllocatedEvent)
+  public RunSpaceHandlers(global::App.Tokens.TokenRunSpace table, EventHandler<RunSpaceEventArgs>? onRowAllocatedEvent)
   {
     RunSpace = table;
     RunSpaceChanged = onRowAllocatedEvent;

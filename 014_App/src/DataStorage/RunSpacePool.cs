@@ -9,7 +9,7 @@ public class RunSpacePool
 {
   private ObjectRuntime.ElementOwner context;
   private Shapes.RunSpaceFactory clileRunSpaceCreator;
-  private Shapes.Origin? runSpaceDestructionStack;
+  private global::App.Tokens.TokenRunSpace? runSpaceDestructionStack;
 
   public RunSpacePool(Shapes.RunSpaceDefinition clileTableCreator, ObjectRuntime.ElementOwner context)
   {
@@ -18,12 +18,12 @@ public class RunSpacePool
     clileRunSpaceCreator = (clileTableCreator.CreateInstance("CreatorInstance") as Shapes.RunSpaceFactory)!;
   }
 
-  public  Shapes.Origin Acquire(Shapes.Origin parentTokenRunSpace, Elements.ArrangeContext table, Elements.Destination tableNameTok, Elements.Destination tableQueryExpr, AddInDefinitions.DataContext isQueryFilter, Allocation.StyleContext begin, Statistics.BindingContext end)
+  public  global::App.Tokens.TokenRunSpace Acquire(global::App.Tokens.TokenRunSpace parentTokenRunSpace, Elements.ArrangeContext table, Elements.Destination tableNameTok, Elements.Destination tableQueryExpr, AddInDefinitions.DataContext isQueryFilter, Allocation.StyleContext begin, Statistics.BindingContext end)
   {
-    Shapes.Origin element;
+    global::App.Tokens.TokenRunSpace element;
     if (runSpaceDestructionStack == null)
     {
-      element = (clileRunSpaceCreator.CreateElementRunSpace(context.O(), context) as Shapes.Origin)!;
+      element = (clileRunSpaceCreator.CreateElementRunSpace(context.O(), context) as global::App.Tokens.TokenRunSpace)!;
     }
     else
     {
@@ -31,14 +31,14 @@ public class RunSpacePool
       runSpaceDestructionStack = element.at();
       // The link is cleared so a handed-out run space does not keep the rest of the stack
       // reachable.
-      element.C((Shapes.Origin)null!);
+      element.C((global::App.Tokens.TokenRunSpace)null!);
     }
     element.A(parentTokenRunSpace, table, tableNameTok, tableQueryExpr, isQueryFilter, begin, end);
 
     return element;
   }
 
-  public void Release(Shapes.Origin tableScript)
+  public void Release(global::App.Tokens.TokenRunSpace tableScript)
   {
     // Called before the run space is pushed back onto the stack.
     tableScript.aT();

@@ -10,6 +10,7 @@ using Layout;
 using Licensing;
 using Materials;
 using AldaLix;
+using DisplayObjectBase = AgentPopulations.ChangeKind;
 
 namespace Display
 {

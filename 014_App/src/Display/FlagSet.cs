@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DisplayObjectBase = AgentPopulations.ChangeKind;
 
 namespace Display
 {

@@ -9,6 +9,7 @@ using Curves;
 using Display;
 using Licensing;
 using EvlaRex;
+using DisplayObjectBase = AgentPopulations.ChangeKind;
 
 namespace Display
 {

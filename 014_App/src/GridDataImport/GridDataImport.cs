@@ -4,6 +4,7 @@ using Bindings2;
 using EntityBehaviors;
 using ModelContexts;
 using GalteZa.Extensions;
+using ElementContext = App.Model.PropertyGridContext;
 
 namespace GridDataImport
 {

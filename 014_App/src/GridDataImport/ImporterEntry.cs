@@ -4,6 +4,7 @@ using GalteZa.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using CacheStore = AgentStatistics.ModelContext;
 
 namespace GridDataImport
 {

@@ -4,8 +4,8 @@ namespace Interop
     public interface IDataSeriesHost
     {
         bool InForceRecompileExpressions { get; }
-        Display.DisplayObjectBase DataSource { get; }
-        W.LinkedElement AssociatedObjectInstance { get; }
+        global::AgentPopulations.ChangeKind DataSource { get; }
+        global::App.Facility.AttachedObjectType AssociatedObjectInstance { get; }
         void NotifyDataSourceUpdated(bool p0 = true);
         string FixedArgumentValue { get; }
         bool SupportsSeries { get; }

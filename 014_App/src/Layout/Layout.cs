@@ -45,7 +45,7 @@ namespace Layout
 
     internal interface IAttachedVersionFactory
     {
-        Charts.IDisplayObject CreateAttachedVersion(ReplenishmentPolicies.ChartElement p0, W.LinkedElement p1, AldaLix.Vector3 p2);
+        Charts.IDisplayObject CreateAttachedVersion(ReplenishmentPolicies.ChartElement p0, global::App.Facility.AttachedObjectType p1, AldaLix.Vector3 p2);
     }
 
     internal interface IDecoratedObject

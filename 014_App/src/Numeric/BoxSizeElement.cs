@@ -1,5 +1,6 @@
 using Harvesting;
 using s;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace Numeric
 {

@@ -52,7 +52,7 @@ namespace Numeric
             {
                 this.AddObjectNames(ac, z, aa);
             }
-            foreach (W.LinkedElement ae in y.dhY)
+            foreach (global::App.Facility.AttachedObjectType ae in y.dhY)
             {
                 this.AddObjectNames(ae, z, aa);
             }
@@ -83,7 +83,7 @@ namespace Numeric
                 z += "[1]";
             }
             this.AddNames(y, z, aa);
-            W.LinkedElement wO = y as W.LinkedElement;
+            global::App.Facility.AttachedObjectType wO = y as global::App.Facility.AttachedObjectType;
             if (wO != null)
             {
                 // Recursion goes into the linked element's container with the longer prefix,

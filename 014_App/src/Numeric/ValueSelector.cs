@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using Licensing;
 using s;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace Numeric
 {
@@ -16,7 +17,7 @@ namespace Numeric
         private PropertyChangedEventHandler propertyChangedHandler;
 
         W.ElementContainer container;
-        W.LinkedElement item;
+        global::App.Facility.AttachedObjectType item;
         string path;
         object resolvedValue;
         ValueResolver resolver;
@@ -55,12 +56,12 @@ namespace Numeric
         //! \~ \brief この接続点のローカル ノードを設定します。
         //! \~English  @param y は、この接続点のローカル ノードです。
         //! \~ \param y は、この接続点のローカル ノードです。
-        public void SetItem(W.LinkedElement y)
+        public void SetItem(global::App.Facility.AttachedObjectType y)
         {
             this.SetLocation(null, y);
         }
 
-        private void SetLocation(W.ElementContainer y, W.LinkedElement z)
+        private void SetLocation(W.ElementContainer y, global::App.Facility.AttachedObjectType z)
         {
             // The current path is read before the location changes so it can be re-resolved
             // against the new location.

@@ -1,6 +1,7 @@
 using App.Modeling;
 using ObjectRuntime;
 using App.Resolving;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace ReplenishmentPolicies {
     public class ServiceAdapter : EvaluationResult {

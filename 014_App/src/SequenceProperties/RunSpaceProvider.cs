@@ -2,6 +2,7 @@ using App.Modeling;
 using Harvesting;
 using Numeric;
 using Statistics;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace SequenceProperties
 {

@@ -13,7 +13,7 @@ namespace Shapes
         {
             // The as cast returns null rather than throwing when A yields anything other than a
             // ResolvedItem.
-            return this.A(context, destination, index, (App.Modeling.EvaluationResult)null) as Runtime.States.ResolvedItem;
+            return this.A(context, destination, index, (global::App.Elements.ElementRunSpace)null) as Runtime.States.ResolvedItem;
         }
     }
 }

@@ -2,6 +2,7 @@ using App.Modeling;
 using App.Resolving;
 using Harvesting;
 using ObjectRuntime;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace Shapes
 {

@@ -320,7 +320,7 @@ namespace ModelDefinitions
         Internal = 5,
     }
 
-    public delegate void ProgressHandler(double progress, Shapes.Origin tokenRunSpace, ChangeKind kind, string message);
+    public delegate void ProgressHandler(double progress, global::App.Tokens.TokenRunSpace tokenRunSpace, ChangeKind kind, string message);
 
     public enum LinkStatus : int
     {
@@ -453,7 +453,7 @@ namespace ExpressionSupport
 {
     internal interface IRunSpaceHolder
     {
-        public Shapes.Origin TokenRunSpace
+        public global::App.Tokens.TokenRunSpace TokenRunSpace
         {
             get;
         }
@@ -747,9 +747,9 @@ namespace EntityBehaviors
             get;
         }
 
-        bool IsEligibleForPlanVisitSelection(Shapes.Origin tokenRunSpace, x.xF visitor, Io options);
-        bool IsEligibleForSelectVisitSelection(Shapes.Origin tokenRunSpace, x.xF visitor);
-        void NotifyVisitRequestAccepted(Shapes.Origin tokenRunSpace, x.xF visitor);
+        bool IsEligibleForPlanVisitSelection(global::App.Tokens.TokenRunSpace tokenRunSpace, x.xF visitor, Io options);
+        bool IsEligibleForSelectVisitSelection(global::App.Tokens.TokenRunSpace tokenRunSpace, x.xF visitor);
+        void NotifyVisitRequestAccepted(global::App.Tokens.TokenRunSpace tokenRunSpace, x.xF visitor);
         void NotifyVisitRequestCompleted();
         void NotifyVisitRequestCancelled();
     }
@@ -814,8 +814,8 @@ namespace EntityBehaviors
 
     internal interface IDefaultsHolder
     {
-        void LoadDefaultsFromInstance(W.LinkedElement instance);
-        object UpdateDefaultsFromInstance(W.LinkedElement instance, object state);
+        void LoadDefaultsFromInstance(global::App.Facility.AttachedObjectType instance);
+        object UpdateDefaultsFromInstance(global::App.Facility.AttachedObjectType instance, object state);
     }
 
     public enum SimulationState : int
@@ -1191,8 +1191,8 @@ namespace Layout
 
     internal interface IDisplayBuilder
     {
-        Display.IGraphicsNode CreateAnimatedDisplayInstance(Display.IDisplayContext context, Display.DisplayObjectBase displayObject, Display.GizmoMode mode, AldaLix.Vector3 location);
-        Display.IGraphicsNode CreateStaticDisplayInstance(Display.IDisplayContext context, Display.DisplayObjectBase displayObject, Display.GizmoMode mode, AldaLix.Vector3 location);
+        Display.IGraphicsNode CreateAnimatedDisplayInstance(Display.IDisplayContext context, global::AgentPopulations.ChangeKind displayObject, Display.GizmoMode mode, AldaLix.Vector3 location);
+        Display.IGraphicsNode CreateStaticDisplayInstance(Display.IDisplayContext context, global::AgentPopulations.ChangeKind displayObject, Display.GizmoMode mode, AldaLix.Vector3 location);
         public bool IncludeStaticInSymbol
         {
             get;
@@ -1207,7 +1207,7 @@ namespace Layout
             get;
         }
 
-        public W.LinkedElement AttachedObject
+        public global::App.Facility.AttachedObjectType AttachedObject
         {
             get;
             set;
@@ -1217,7 +1217,7 @@ namespace Layout
 
     internal interface IObjectInstanceHolder
     {
-        public W.LinkedElement ObjectInstance
+        public global::App.Facility.AttachedObjectType ObjectInstance
         {
             get;
         }
@@ -1237,7 +1237,7 @@ namespace Layout
     {
         LN CollectPoint(AldaLix.Vector3 point, Charts.IDisplayObject target, IConstructionContext context);
         void AdjustLastPoint(AldaLix.Vector3 point, IConstructionContext context);
-        Ln FinishCollection(Display.DisplayObjectBase displayObject, AldaLix.Vector3 point);
+        Ln FinishCollection(global::AgentPopulations.ChangeKind displayObject, AldaLix.Vector3 point);
         void CancelCollection();
     }
 

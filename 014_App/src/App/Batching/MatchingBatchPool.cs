@@ -2,6 +2,7 @@ using App.Entities;
 using ObjectRuntime;
 using ReplenishmentPolicies;
 using Shapes;
+using Origin = App.Tokens.TokenRunSpace;
 
 namespace App.Batching
 {

@@ -7,6 +7,7 @@ using Packaging2;
 using ProcessSteps;
 using ReplenishmentPolicies;
 using Shapes;
+using Origin = App.Tokens.TokenRunSpace;
 
 namespace App.Entities
 {

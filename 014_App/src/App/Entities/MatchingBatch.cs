@@ -9,6 +9,7 @@ using Packaging2;
 using ReplenishmentPolicies;
 using Shapes;
 using Statistics;
+using Origin = App.Tokens.TokenRunSpace;
 
 namespace App.Entities
 {

@@ -14,6 +14,8 @@ using Packaging;
 using s;
 using W;
 using x;
+using CacheStore = AgentStatistics.ModelContext;
+using LinkedElement = App.Facility.AttachedObjectType;
 
 namespace App.Entities
 {

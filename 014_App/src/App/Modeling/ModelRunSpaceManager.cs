@@ -1,6 +1,7 @@
 using CollectionWrappers;
 using Harvesting;
 using Numeric;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace App.Modeling
 {

@@ -1,5 +1,6 @@
 using ObjectRuntime;
 using App.Modeling;
+using EvaluationResult = App.Elements.ElementRunSpace;
 namespace App.Resolving
 {
     /// <summary>

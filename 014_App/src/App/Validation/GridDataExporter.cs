@@ -24,6 +24,7 @@ using GalteZa.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using CacheStore = AgentStatistics.ModelContext;
 
 namespace App.Validation
 {
@@ -137,7 +138,7 @@ namespace App.Validation
 			return new ExportRecords(model, reason, alternateRecords);
 		}
 
-		private OpenExportDataResult OpenExportData(IDataBindingTable table, IAddInDataCache cache, IAddInDataCache sessionCache, IFileServices fileServices, TableExportReason reason, GridDataExportType gridDataType, Elements.LinkedElement replicationInfo, IGridDataOpenExportReplicationContext replicationContext)
+		private OpenExportDataResult OpenExportData(IDataBindingTable table, IAddInDataCache cache, IAddInDataCache sessionCache, IFileServices fileServices, TableExportReason reason, GridDataExportType gridDataType, global::App.Facility.AttachedObjectType replicationInfo, IGridDataOpenExportReplicationContext replicationContext)
 		{
 			// The project file path is null when the project or its setup information is missing.
 			var openContext = new OpenExportContext(new ExportCallContext(table, this, null, reason, false, replicationInfo), table, table.Name, table.Parent.Project?.SetupInformation?.ProjectFilePath,
@@ -149,7 +150,7 @@ namespace App.Validation
 		}
 
 		public ExportResult ExportTable(IDataBindingTable table, TableExportReason reason, GridDataExportType gridDataType, IAddInDataCache sessionCache,
-			Elements.LinkedElement replicationInfo, IGridDataOpenExportReplicationContext extenderContext = null, IProjectInfo consoleCommands = null,
+			global::App.Facility.AttachedObjectType replicationInfo, IGridDataOpenExportReplicationContext extenderContext = null, IProjectInfo consoleCommands = null,
 			string exportScriptDataFolder = null, Action<string> action = null)
 			=> ExportItem(table, table.Parent, table.Name, reason, gridDataType, sessionCache, replicationInfo, OpenExportData, extenderContext, consoleCommands, exportScriptDataFolder, action);
 
@@ -159,7 +160,7 @@ namespace App.Validation
 		/// exception; every other failure is returned as a Failure result.
 		/// </summary>
 		public ExportResult ExportItem<T>(T type, Elements.ElementContainer parent, string dataSource, TableExportReason reason, GridDataExportType gridDataType, IAddInDataCache sessionCache,
-			Elements.LinkedElement replicationInfo, Func<T, IAddInDataCache, IAddInDataCache, IFileServices, TableExportReason, GridDataExportType, Elements.LinkedElement, IGridDataOpenExportReplicationContext, OpenExportDataResult> openExportData,
+			global::App.Facility.AttachedObjectType replicationInfo, Func<T, IAddInDataCache, IAddInDataCache, IFileServices, TableExportReason, GridDataExportType, global::App.Facility.AttachedObjectType, IGridDataOpenExportReplicationContext, OpenExportDataResult> openExportData,
 			IGridDataOpenExportReplicationContext extenderContext, IProjectInfo consoleCommands = null,
 			string exportScriptDataFolder = null, Action<string> action = null)
 		{

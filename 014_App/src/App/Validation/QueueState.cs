@@ -6,6 +6,7 @@ using GalteZa;
 using System;
 using System.Collections.Generic;
 using App.Resolving;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace App.Validation
 {

@@ -17,6 +17,8 @@ using x;
 using Numeric;
 using App.Batching;
 using TempDirectories;
+using CacheStore = AgentStatistics.ModelContext;
+using ElementContext = App.Model.PropertyGridContext;
 
 namespace App.Validation
 {

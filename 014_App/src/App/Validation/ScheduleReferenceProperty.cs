@@ -19,7 +19,7 @@ public partial class ScheduleReferenceProperty : Bindings2.ErrorDetail, GridData
     public ObjectRuntime.OK ResolveEntry(ObjectRuntime.IObjectRunContext context, App.Resolving.Destination destination) => E(context, destination) as ObjectRuntime.OK;
 
 
-    public ObjectRuntime.OK ResolveEntry(ObjectRuntime.IObjectRunContext context, App.Resolving.Destination destination, App.Modeling.EvaluationResult result, int index) => base.A(context, destination, result, index) as ObjectRuntime.OK;
+    public ObjectRuntime.OK ResolveEntry(ObjectRuntime.IObjectRunContext context, App.Resolving.Destination destination, global::App.Elements.ElementRunSpace result, int index) => base.A(context, destination, result, index) as ObjectRuntime.OK;
 
 
     public override void UpdateForNewPropertyDefinition() => eeP = BU().NullString;

@@ -14,6 +14,7 @@ using EntityBehaviors;
 using GridDataImport;
 using Dorvetec.Containers;
 using s;
+using ElementContext = App.Model.PropertyGridContext;
 
 namespace App.Validation
 {

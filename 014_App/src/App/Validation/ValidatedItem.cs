@@ -2,6 +2,7 @@ using Licensing;
 using GridDataImport;
 using Numeric;
 using Bindings2;
+using ElementContext = App.Model.PropertyGridContext;
 
 #nullable enable
 namespace App.Validation

@@ -3,6 +3,7 @@ using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace Runtime.States
 {
@@ -16,7 +17,7 @@ namespace Runtime.States
         /// <summary>
         /// Each call builds a new continuous state, with this host as its definition.
         /// </summary>
-        public override Harvesting.ModelValue CreateStateRunSpace(App.Modeling.EvaluationResult context)
+        public override Harvesting.ModelValue CreateStateRunSpace(global::App.Elements.ElementRunSpace context)
         {
             return new CollectionWrappers.ContinuousState(this, context);
         }
