@@ -27,6 +27,7 @@ namespace Curves
 	using SequenceProperties;
 	using Shapes;
 	using AldaLix;
+	using NeuralNetworkModel = App.FunctionBases.NeuralNetworkModel;
 	using LinkedElement = App.Facility.AttachedObjectType;
 	using ElementContext = App.Model.PropertyGridContext;
 	using DisplayObjectBase = AgentPopulations.ChangeKind;

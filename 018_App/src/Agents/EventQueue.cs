@@ -1,3 +1,4 @@
+using IEventToken = AgentStatistics.ScheduledItem;
 namespace Agents;
 
 /// <summary>

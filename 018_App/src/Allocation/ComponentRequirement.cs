@@ -14,6 +14,7 @@ using u;
 using U;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace Allocation
 {

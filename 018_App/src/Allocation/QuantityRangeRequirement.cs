@@ -10,6 +10,7 @@ using Rules;
 using U;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace Allocation
 {

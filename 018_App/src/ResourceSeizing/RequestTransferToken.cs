@@ -20,6 +20,7 @@ using ReplicationResolution;
 using Rules;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace ResourceSeizing
 {

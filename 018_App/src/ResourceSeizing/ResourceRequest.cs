@@ -35,7 +35,7 @@ public class ResourceRequest : Pooling.ITokenContext
 
     private readonly EventHandler<Agents.ConstraintEventArgs> myConstraintChangedHandler;
 
-    private Agents.IEventToken myRefreshEvent;
+    private global::AgentStatistics.ScheduledItem myRefreshEvent;
 
     private readonly Agents.RowChangedHandler myRefreshHandler;
 
@@ -772,7 +772,7 @@ public class ResourceRequest : Pooling.ITokenContext
         }
     }
 
-    private void OnConstraintRefresh(Agents.IEventToken token)
+    private void OnConstraintRefresh(global::AgentStatistics.ScheduledItem token)
     {
         // The field is cleared first, so a change raised during this pass can schedule a new
         // refresh.

@@ -26,6 +26,7 @@ using AgentMember = App.Containers.TravelingEntity;
 using AgentPopulationObserver = AgentModel.Agent2;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace App.Processing
 {

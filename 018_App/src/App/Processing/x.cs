@@ -23,6 +23,7 @@ using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
 using ProcessNode = App.Tables.StepBase;
+using IEventToken = AgentStatistics.ScheduledItem;
 namespace App.Processing {
   /// <summary>
   /// Run space for one process. It works out the routing between steps, then drives tokens through

@@ -19,6 +19,7 @@ using AssociatedObject = App.Facility.ObjectRunSpace;
 using AgentMember = App.Containers.TravelingEntity;
 using AllocationHost = AddInRegistry.SimulationRun;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace App.Providers;
 

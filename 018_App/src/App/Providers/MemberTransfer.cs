@@ -12,6 +12,7 @@ using u;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using AgentMember = App.Containers.TravelingEntity;
 using AllocationHost = AddInRegistry.SimulationRun;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace App.Providers;
 
