@@ -12,30 +12,58 @@ namespace ValueProviders
 	/// A list of initial property values, each a name ("Prop" or "Group.Prop") with a value in
 	/// text, as the property grid edits them and as properties load and apply them.
 	/// </summary>
-	class PendingOperation : BindingList<NameValueProperty>
+	class PendingOperation : BindingList<NameValueProperty>, GalteZa.IElementReferenceInitialValuesCollection
 	{
+		/// <summary>
+		/// A name whose value differs from its default.
+		/// </summary>
+		internal readonly struct Difference
+		{
+			private readonly string name;
+			private readonly string actualValue;
+			private readonly string defaultValue;
+
+			public Difference(string name, string actualValue, string defaultValue)
+			{
+				this.name = name;
+				this.actualValue = actualValue;
+				this.defaultValue = defaultValue;
+			}
+
+			public string GetName() => name;
+
+			public string GetActualValue() => actualValue;
+
+			public string GetDefaultValue() => defaultValue;
+		}
+
 		private readonly FacilityModel owner;
 		/// <summary>
 		/// Whether every value is taken, not only those that differ from their defaults.
 		/// </summary>
 		private readonly bool includeAll;
 		private readonly Func<PropertyDefinitionSet> nameSource;
-		private readonly Func<string, bool> nameFilter;
+		private readonly Func<string> ownerName;
+
+		/// <summary>
+		/// Raised when the property that holds the values is removed, so views bound to them close.
+		/// </summary>
+		public event EventHandler Removed;
 
 		public PendingOperation() : this(null, false, null, null)
 		{
 		}
 
 		/// <summary>
-		/// The name source gives the property definitions whose names may be picked; the filter,
-		/// when given, keeps only the names it accepts.
+		/// The name source gives the property definitions whose names may be picked; the owner name
+		/// is that of the property holding the values, when a property holds them.
 		/// </summary>
-		public PendingOperation(FacilityModel owner, bool includeAll, Func<PropertyDefinitionSet> nameSource, Func<string, bool> nameFilter)
+		public PendingOperation(FacilityModel owner, bool includeAll, Func<PropertyDefinitionSet> nameSource, Func<string> ownerName)
 		{
 			this.owner = owner;
 			this.includeAll = includeAll;
 			this.nameSource = nameSource;
-			this.nameFilter = nameFilter;
+			this.ownerName = ownerName;
 		}
 
 		/// <summary>
@@ -46,9 +74,20 @@ namespace ValueProviders
 			get { return owner; }
 		}
 
-		public bool IncludesAll
+		/// <summary>
+		/// The holding property was renamed: bound views read the values again.
+		/// </summary>
+		public void f()
 		{
-			get { return includeAll; }
+			ResetBindings();
+		}
+
+		/// <summary>
+		/// The holding property was removed.
+		/// </summary>
+		public void G()
+		{
+			Removed?.Invoke(this, EventArgs.Empty);
 		}
 
 		protected override object AddNewCore()
@@ -88,8 +127,7 @@ namespace ValueProviders
 			{
 				return Enumerable.Empty<string>();
 			}
-			IEnumerable<string> names = definitions.Select(definition => definition.Name);
-			return nameFilter == null ? names : names.Where(nameFilter);
+			return definitions.Select(definition => definition.Name);
 		}
 
 		/// <summary>
@@ -116,6 +154,34 @@ namespace ValueProviders
 		}
 
 		/// <summary>
+		/// Lays the other list's values over this one, as A(values) does.
+		/// </summary>
+		public void AddValues(PendingOperation other)
+		{
+			if (other != null)
+			{
+				A(other.d().ToArray());
+			}
+		}
+
+		/// <summary>
+		/// The first value of this list that the defaults lack or hold with other text; null when
+		/// every value matches its default.
+		/// </summary>
+		public Difference? Compare(PendingOperation defaults)
+		{
+			foreach (NameValueProperty item in Items)
+			{
+				NameValueProperty match = defaults?.Items.FirstOrDefault(value => NameComparer.a(value.GetPropertyName(), item.GetPropertyName()));
+				if (match == null || !string.Equals(match.PropertyValue, item.PropertyValue, StringComparison.Ordinal))
+				{
+					return new Difference(item.GetPropertyName(), item.PropertyValue, match?.PropertyValue);
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// True when the other list holds the same names with the same values, in the same order.
 		/// </summary>
 		public bool A(PendingOperation other)
@@ -136,8 +202,9 @@ namespace ValueProviders
 		}
 
 		/// <summary>
-		/// Applies each named value to the property of the row it names; values with a blank name
-		/// or a name no property of the row has are skipped.
+		/// Applies each named value to the property of the row its name starts with ("Prop",
+		/// "Prop.Units", "Prop.Sub"); values with a blank name or a name no property of the row has
+		/// are skipped. The row's properties are at the top, so no parent prefix is passed.
 		/// </summary>
 		public void Apply(TableRow row, TableRow.ApplyMode mode)
 		{
@@ -147,7 +214,7 @@ namespace ValueProviders
 				PropertyInstance property = row[propertyName];
 				if (property != null)
 				{
-					property.ApplyInitialPropertyValue(item, propertyName, mode);
+					property.ApplyInitialPropertyValue(item, null, mode);
 				}
 			}
 		}
