@@ -21,6 +21,7 @@ using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
 using Attachment = App.Model.PropertyInstance;
+using ReferenceBase = App.Properties.RepeatGroup;
 namespace Properties {
 	[global::Dorvetec.Containers.HasUnits]
 	internal class StatisticDefinition : ElementBase {

@@ -21,6 +21,7 @@ using Rules;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
 using IEventToken = AgentStatistics.ScheduledItem;
+using ReferenceBase = App.Properties.RepeatGroup;
 
 namespace ResourceSeizing
 {
