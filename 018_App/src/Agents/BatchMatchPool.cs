@@ -4,6 +4,8 @@ using Grids;
 using U;
 using Token = App.Tokens.TokenRunSpace;
 using u;
+using AgentMember = App.Containers.TravelingEntity;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace Agents;
 

@@ -5,6 +5,7 @@ using Dorvetec.Engine.Materials.Inventory;
 using System.Collections.Generic;
 using U;
 using Token = App.Tokens.TokenRunSpace;
+using AssociatedObject = App.Facility.ObjectRunSpace;
 
 namespace Allocation
 {

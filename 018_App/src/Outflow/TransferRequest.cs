@@ -6,6 +6,8 @@ using Q;
 using u;
 using U;
 using Token = App.Tokens.TokenRunSpace;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
 
 namespace Outflow;
 

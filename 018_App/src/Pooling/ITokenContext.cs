@@ -5,7 +5,7 @@ namespace Pooling
     /// </summary>
     internal interface ITokenContext
     {
-        App.Tokens.TokenRunSpace TokenRunSpace { get; }
-        App.Processing.AssociatedObject AssociatedObjectRunSpace { get; }
+        global::App.Tokens.TokenRunSpace TokenRunSpace { get; }
+        global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace { get; }
     }
 }

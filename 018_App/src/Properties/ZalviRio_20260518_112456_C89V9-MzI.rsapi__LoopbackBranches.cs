@@ -19,6 +19,12 @@ using ParameterGrid;
 using Domain;
 using App.Processing;
 using Dorvetec.Packaging;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
+using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using Attachment = App.Model.PropertyInstance;
+using ReferenceBase = App.Properties.RepeatGroup;
 namespace Properties {
 	[global::Dorvetec.Containers.HasUnits]
 	internal class StatisticDefinition : ElementBase {

@@ -6,6 +6,7 @@ using App.OwnerGantt;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
 using TableCellFactory = App.Interop.IModelResults;
+using ITargetRiskRecord = App.Interop.IResultTarget;
 
 namespace Annotations
 {

@@ -22,6 +22,12 @@ using Statistics;
 using u;
 using U;
 using Token = App.Tokens.TokenRunSpace;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
+using AgentPopulationObserver = AgentModel.Agent2;
+using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace App.Processing
 {

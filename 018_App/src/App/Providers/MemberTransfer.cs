@@ -10,6 +10,10 @@ using Dorvetec;
 using U;
 using Token = App.Tokens.TokenRunSpace;
 using u;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
+using AllocationHost = AddInRegistry.SimulationRun;
+using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace App.Providers;
 

@@ -5,6 +5,7 @@ using Outflow;
 using u;
 using U;
 using Token = App.Tokens.TokenRunSpace;
+using AgentMember = App.Containers.TravelingEntity;
 
 namespace App.Utilities;
 

@@ -5,6 +5,8 @@ using Grids;
 using Statistics;
 using U;
 using Token = App.Tokens.TokenRunSpace;
+using AssociatedObject = App.Facility.ObjectRunSpace;
+using AllocationHost = AddInRegistry.SimulationRun;
 
 namespace Dorvetec.Replication;
 
