@@ -1,3 +1,4 @@
+using System;
 using GalteZa.Extensions;
 
 namespace AddInRegistry;

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 namespace AutoCompleteUi;
 
 internal class ViewportMapLayer {

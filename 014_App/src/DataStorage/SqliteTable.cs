@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
 using App.Batching;

@@ -1,3 +1,4 @@
+using System;
 using U;
 using Token = App.Tokens.TokenRunSpace;
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Grids;
 using Dorvetec.Replication;
 using U;

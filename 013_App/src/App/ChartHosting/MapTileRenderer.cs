@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Threading.Channels;
 using App.ModelHelper;
 using AutoCompleteUi;

@@ -1,3 +1,4 @@
+using System;
 using Dorvetec.Subdermal;
 
 namespace App.Support2;

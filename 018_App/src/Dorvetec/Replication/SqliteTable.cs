@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Agents;
 using Native.Interop;
 using Publishing;
