@@ -407,7 +407,7 @@ namespace Commands
                 }
             }
 
-            command.SetIdentifier(string.Format(LocalizedStrings.SelectSymbolIdentifier(), index + 1, count));
+            command.SetIdentifier(string.Format(LocalizedStrings.SelectSymbolIdentifier, index + 1, count));
             // If no image could be rendered, the previous preview value is shown unchanged.
             command.SetCurrentValue(placeholder);
         }

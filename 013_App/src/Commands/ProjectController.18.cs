@@ -551,11 +551,11 @@ internal sealed partial class ProjectController : IDisposable
 				// "some" form with 3, 4 and the three table names.
 				if (bindingGroup.Count() == num)
 				{
-					menuItem.SetDescription(LocalizedStrings.SelectGlobalTableDataBindingMenuItemAllLogsDescription());
+					menuItem.SetDescription(LocalizedStrings.SelectGlobalTableDataBindingMenuItemAllLogsDescription);
 				}
 				else
 				{
-					menuItem.SetDescription(string.Format(LocalizedStrings.SelectGlobalTableDataBindingMenuItemSomeLogsDescription(), bindingGroup.Count(), num, string.Join(", ", bindingGroup.Select(item => item.TableName))));
+					menuItem.SetDescription(string.Format(LocalizedStrings.SelectGlobalTableDataBindingMenuItemSomeLogsDescription, bindingGroup.Count(), num, string.Join(", ", bindingGroup.Select(item => item.TableName))));
 				}
 				return Tuple.Create(bindingGroup.Count(), bindingGroup.Count(item => item.IsNative), menuItem);
 			}));
@@ -607,11 +607,11 @@ internal sealed partial class ProjectController : IDisposable
 				// refers to objects only.
 				if (group.Count() == num)
 				{
-					menuItem.SetDescription(menuItem.Description + LocalizedStrings.SelectGlobalTableDataBindingMenuItemAllLogsDescription());
+					menuItem.SetDescription(menuItem.Description + LocalizedStrings.SelectGlobalTableDataBindingMenuItemAllLogsDescription);
 				}
 				else
 				{
-					menuItem.SetDescription(menuItem.Description + string.Format(LocalizedStrings.SelectGlobalTableDataBindingMenuItemSomeLogsDescription(), group.Count(), num, string.Join(", ", group.Select(item => item.OwnerName))));
+					menuItem.SetDescription(menuItem.Description + string.Format(LocalizedStrings.SelectGlobalTableDataBindingMenuItemSomeLogsDescription, group.Count(), num, string.Join(", ", group.Select(item => item.OwnerName))));
 				}
 			}
 			// Rebuilding the list from the dictionary loses the table-grouping order, so it is

@@ -406,7 +406,7 @@ namespace Commands
 
         // The label is one-based for the user; for example, index 2 of 5 symbols shows as "3" and
         // "5".
-        oa.SetIdentifier(string.Format(LocalizedStrings.SelectSymbolIdentifier(), (index + 1), total));
+        oa.SetIdentifier(string.Format(LocalizedStrings.SelectSymbolIdentifier, (index + 1), total));
         oa.SetCurrentValue(this.infoImage);
     }
 

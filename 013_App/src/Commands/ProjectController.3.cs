@@ -214,7 +214,7 @@ namespace Commands
                      ob.GetSettings().J().CurrencyConversions.Conversions.Select<ICurrencyConversion, CurrencyExchangeRate>(DelegateCache.Instance.ToCurrencyExchangeRate), ob.GetSettings().J().CurrencyConversions as ProjectContext);
                 // Changes are applied only when the dialog returns true; cancelling or closing
                 // leaves the conversions as they were.
-                if (host.PromptWithDataList(oc, LocalizedStrings.SetCurrencyExchangeRatesDialogTitle(), LocalizedStrings.SetCurrencyExchangeRatesDialogHeading(), true, false) == true)
+                if (host.PromptWithDataList(oc, LocalizedStrings.SetCurrencyExchangeRatesDialogTitle, LocalizedStrings.SetCurrencyExchangeRatesDialogHeading, true, false) == true)
                 {
                     // Rows without currency info and rows for the base currency are dropped before
                     // saving, so blank grid rows and a self-conversion are never stored.
@@ -849,7 +849,7 @@ namespace Commands
                 }
                 // The user is asked only when an add-in is set and undo history exists, because an
                 // add-in run can't be undone.
-                if (!GetActiveExperiment().HasAddInSource() || !GetProjectContext().HUX.CanUndo() || host == null || host.AskYesNoQuestion(LocalizedStrings.RunExperimentWithAddInNotUndoableQuestion()))
+                if (!GetActiveExperiment().HasAddInSource() || !GetProjectContext().HUX.CanUndo() || host == null || host.AskYesNoQuestion(LocalizedStrings.RunExperimentWithAddInNotUndoableQuestion))
                 {
                     try
                     {
@@ -1049,7 +1049,7 @@ namespace Commands
         {
             // The add-in change can't be undone, so the user confirms whenever undo history would
             // be lost.
-            if (GetProjectContext().HUX.CanUndo() == false || host == null || host.AskYesNoQuestion(LocalizedStrings.SetExperimentAddInNotUndoableQuestion()) == true)
+            if (GetProjectContext().HUX.CanUndo() == false || host == null || host.AskYesNoQuestion(LocalizedStrings.SetExperimentAddInNotUndoableQuestion) == true)
             {
                 // The command value is the add-in's index, set when BuildAddInMenu built the menu.
                 IExperimentationAddInDefinition ob = ExperimentationRegistry.A(GetServices())[(int)oa.GetCurrentValue()];

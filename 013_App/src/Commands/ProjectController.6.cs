@@ -510,12 +510,12 @@ namespace Commands
                         command.SetCurrentValue(category);
                     else
                         command.SetCurrentValue(EmptyChoiceText);
-                    command.SetCaption(string.Format(LocalizedStrings.SelectedTableCategoryCaption(), command.GetCurrentValue()));
+                    command.SetCaption(string.Format(LocalizedStrings.SelectedTableCategoryCaption, command.GetCurrentValue()));
                     return;
                 }
             }
             command.SetCurrentValue(NullChoiceText);
-            command.SetCaption(string.Format(LocalizedStrings.SelectedTableCategoryCaption(), command.GetCurrentValue()));
+            command.SetCaption(string.Format(LocalizedStrings.SelectedTableCategoryCaption, command.GetCurrentValue()));
         }
         void SetNoteText(CommandItem command)
         {
@@ -836,7 +836,7 @@ namespace Commands
         }
         public string GetLicenseKindLine()
         {
-            return string.Format(LocalizedStrings.SupportLicenseTypeFormatString(), GetEngine().GetLicenseTypeName(GetEngine().GetLicenseState()));
+            return string.Format(LocalizedStrings.SupportLicenseTypeFormatString, GetEngine().GetLicenseTypeName(GetEngine().GetLicenseState()));
         }
         public string GetLicenseeSummary()
         {
@@ -871,15 +871,15 @@ namespace Commands
         {
             // None and Invalid report unlicensed before any date is read.
             if (GetEngine().GetLicenseState() == ProcessState.None || GetEngine().GetLicenseState() == ProcessState.Invalid)
-                return LocalizedStrings.SupportMaintenanceExpirationUnlicensed();
+                return LocalizedStrings.SupportMaintenanceExpirationUnlicensed;
             DateTime expiration = GetEngine().GetMaintenanceExpiration();
             // MinValue means expired and MaxValue means no maintenance end. Any other date is
             // shown in short date form.
             if (expiration == DateTime.MinValue)
-                return LocalizedStrings.SupportMaintenanceExpirationExpired();
+                return LocalizedStrings.SupportMaintenanceExpirationExpired;
             if (expiration == DateTime.MaxValue)
-                return LocalizedStrings.SupportMaintenanceExpirationNone();
-            return string.Format(LocalizedStrings.SupportMaintenanceExpirationFormatString(), expiration.ToShortDateString());
+                return LocalizedStrings.SupportMaintenanceExpirationNone;
+            return string.Format(LocalizedStrings.SupportMaintenanceExpirationFormatString, expiration.ToShortDateString());
         }
 
         #endregion

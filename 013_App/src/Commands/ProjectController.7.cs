@@ -710,7 +710,7 @@ internal sealed partial class ProjectController : IDisposable
 						AddInDataSource.ieb saveResult = GetProjectContext().A().A(stream, factory, new AddInDataSource.idw(WriteModelViewInfo), new AddInDataSource.XmlWriteContext(WriteExperimentViewInfo), (AddInDataSource.iea)(shareable ? 1 : 0), new Func<XmlWriteContext.XmlWriteModes, XmlWriteContext>(closure.A), notify, false, new Func<IDisposable>(closure.A), XmlWriteContext.XmlWriteModes.DQn);
 						if (saveResult.FPO != null && host != null && notify)
 						{
-							host.NotifyInformation(string.Format(LocalizedStrings.SaveWithWarningsMessage(), string.Join("\n", saveResult.FPO)), false);
+							host.NotifyInformation(string.Format(LocalizedStrings.SaveWithWarningsMessage, string.Join("\n", saveResult.FPO)), false);
 						}
 						// The write stream is closed before verification so that the temporary
 						// file can be reopened for reading. It is never wrapped in a using, so a

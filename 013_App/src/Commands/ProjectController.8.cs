@@ -390,11 +390,11 @@ namespace Commands {
             // Icons are loaded only on Windows. Elsewhere the icon fields keep whatever values
             // they already had.
             if(OperatingSystem.IsWindows()) {
-                this.iconOpen = LocalizedStrings.StatusRun();
-                this.iconSave = LocalizedStrings.StatusPause();
-                this.iconRun = LocalizedStrings.StatusBreakpoint();
-                this.iconQuaternary = LocalizedStrings.StatusStop();
-                this.iconPause = LocalizedStrings.StatusEndOfRun();
+                this.iconOpen = LocalizedStrings.StatusRun;
+                this.iconSave = LocalizedStrings.StatusPause;
+                this.iconRun = LocalizedStrings.StatusBreakpoint;
+                this.iconQuaternary = LocalizedStrings.StatusStop;
+                this.iconPause = LocalizedStrings.StatusEndOfRun;
             }
         }
 
@@ -414,32 +414,32 @@ namespace Commands {
                 case ReplicationState.Member0:
                     command.SetCurrentValue(new object[] {
                         this.iconOpen,
-                        LocalizedStrings.StatusInitializingStr()});
+                        LocalizedStrings.StatusInitializingStr});
                     break;
                 case ReplicationState.Member1:
                     command.SetCurrentValue(new object[] {
                         this.iconOpen,
-                        LocalizedStrings.StatusRunStr()});
+                        LocalizedStrings.StatusRunStr});
                     break;
                 case ReplicationState.Member2:
                     command.SetCurrentValue(new object[] {
                         this.iconSave,
-                        LocalizedStrings.StatusPauseStr()});
+                        LocalizedStrings.StatusPauseStr});
                     break;
                 case ReplicationState.Member3:
                     command.SetCurrentValue(new object[] {
                         this.iconRun,
-                        LocalizedStrings.StatusBreakpointStr()});
+                        LocalizedStrings.StatusBreakpointStr});
                     break;
                 case ReplicationState.Member4:
                     command.SetCurrentValue(new object[] {
                         this.iconQuaternary,
-                        LocalizedStrings.StatusStoppedStr()});
+                        LocalizedStrings.StatusStoppedStr});
                     break;
                 case ReplicationState.Member5:
                     command.SetCurrentValue(new object[] {
                         this.iconPause,
-                        LocalizedStrings.StatusEndOfRunStr()});
+                        LocalizedStrings.StatusEndOfRunStr});
                     break;
                 // An unrecognised state leaves the command's previous icon and text unchanged.
                 default:
@@ -472,7 +472,7 @@ namespace Commands {
                     }
                     // "F" formats with the culture's default number of decimals. For example, 12.5
                     // gives "12.50" in en-US.
-                    command.SetCurrentValue(string.Format(LocalizedStrings.StatusTimeDateDisplayStr(),
+                    command.SetCurrentValue(string.Format(LocalizedStrings.StatusTimeDateDisplayStr,
                         timeAdvanceTime.ToString("F"),
                         timeAdvanceUnits,
                         this.ActiveRun.GetRunStartTime().ToLongDateString(),

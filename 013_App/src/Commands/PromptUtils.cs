@@ -308,7 +308,7 @@ namespace App.Drawing
             return null;
         }
 
-        protected override string ViewTitleFormat => LocalizedStrings.StartViewTitle();
+        protected override string ViewTitleFormat => LocalizedStrings.StartViewTitle;
 
         public override ViewContainerLayout ItemType => ViewContainerLayout.Option4;
         /// <summary>
@@ -339,7 +339,7 @@ namespace App.Drawing
             return null;
         }
 
-        protected override string ViewTitleFormat => LocalizedStrings.SimBitsViewTitle();
+        protected override string ViewTitleFormat => LocalizedStrings.SimBitsViewTitle;
 
         public override ViewContainerLayout ItemType => ViewContainerLayout.Option4;
 

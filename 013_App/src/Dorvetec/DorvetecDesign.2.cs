@@ -79,7 +79,7 @@ namespace Dorvetec
 			// the exception.
 			if (FolderAccessChecker.CanWrite(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) == false)
 			{
-				MessageBox.Show(string.Format(ImageResources.CannotWriteToAppDataFolderText(), Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)), "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(string.Format(ImageResources.CannotWriteToAppDataFolderText, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)), "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				throw new ApplicationException("Cannot write to AppData folder.");
 			}
 
@@ -324,7 +324,7 @@ namespace Dorvetec
 			string text = GetDocumentsFolderPath();
 			if (text != null)
 			{
-				string textToShow = string.Format(ImageResources.CannotWriteToMyDocumentsFolderText(), Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+				string textToShow = string.Format(ImageResources.CannotWriteToMyDocumentsFolderText, Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
 				pp.LogMessage(textToShow);
 				pp.LogErrorMessage(text);
 				MessageBox.Show(textToShow, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -332,7 +332,7 @@ namespace Dorvetec
 
 			if (RunSanityCheck(out string odbcDriverNames, out string text3) == false)
 			{
-				string msg = string.Format(ImageResources.CannotWriteToOrDeleteFromTempFolderText(), text3, odbcDriverNames);
+				string msg = string.Format(ImageResources.CannotWriteToOrDeleteFromTempFolderText, text3, odbcDriverNames);
 				pp.LogMessage(msg);
 				MessageBox.Show(msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
@@ -401,7 +401,7 @@ namespace Dorvetec
 			// after keeps that patched image inside Office2007Blue only.
 			UserLookAndFeel.Default.SkinName = Office2007BlueSkinName;
 
-			RibbonSkins.GetSkin(UserLookAndFeel.Default.ActiveLookAndFeel)[RibbonSkins.SkinApplicationButton2010].Image.SetImage(ImageResources.ApplicationButton2010Image(), Color.Transparent);
+			RibbonSkins.GetSkin(UserLookAndFeel.Default.ActiveLookAndFeel)[RibbonSkins.SkinApplicationButton2010].Image.SetImage(ImageResources.ApplicationButton2010Image, Color.Transparent);
 			UserLookAndFeel.Default.SkinName = Office2016ColorfulSkinName;
 
 			// This patches the Office2016Colorful ContextTabCategory image and the Bars Category

@@ -42,8 +42,8 @@ namespace Dorvetec
 		private void SetStatusText(string fileName)
 		{
 			this.statusPanel.Text = fileName != null
-				? string.Format(ImageResources.TraceWindowTitle_WithStatus(), fileName)
-				: ImageResources.TraceWindowTitle();
+				? string.Format(ImageResources.TraceWindowTitle_WithStatus, fileName)
+				: ImageResources.TraceWindowTitle;
 		}
 		private void SetOutputText(string title)
 		{
@@ -61,7 +61,7 @@ namespace Dorvetec
 		{
 			this.standardLibraryPanel.Text = func != null
 				? func
-				: ImageResources.ObjectListWindowTitle();
+				: ImageResources.ObjectListWindowTitle;
 		}
 		private void SetProgressText(string objectName)
 		{
@@ -73,7 +73,7 @@ namespace Dorvetec
 		{
 			this.propertiesPanel.Text = title != null
 				? title
-				: ImageResources.OutputWindowTitle();
+				: ImageResources.OutputWindowTitle;
 		}
 		private void TrackControlShown(Control control, bool pIsRed)
 		{

@@ -18,6 +18,6 @@ namespace App.Adapters
 		protected override string LogNamePrefix => "Interactive";
 
 		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
-		public override string EmptyListNotification => global::App.Support2.LocalizedStrings.RuntimeLogInteractiveEmptyListNotification();
+		public override string EmptyListNotification => global::App.Support2.LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
 	}
 }

@@ -17,6 +17,6 @@ namespace App.Adapters
 		/// </summary>
 		protected override string LogNamePrefix => "Planning";
 		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
-		public override string EmptyListNotification => global::App.Support2.LocalizedStrings.RuntimeLogPlanningEmptyListNotification();
+		public override string EmptyListNotification => global::App.Support2.LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
 	}
 }

@@ -192,8 +192,8 @@ namespace App.Adapters2
                 {
                     errorText = string.Join(Environment.NewLine, aggregate.InnerExceptions.Select(ex => ex.Message));
                 }
-                _app.GetHostWindow().NotifyError(string.Format(LocalizedStrings.RunErrored(), errorText), false);
-                SendExperimentMessage(string.Format(LocalizedStrings.RunErrored(), errorText));
+                _app.GetHostWindow().NotifyError(string.Format(LocalizedStrings.RunErrored, errorText), false);
+                SendExperimentMessage(string.Format(LocalizedStrings.RunErrored, errorText));
             }
             else
             {
@@ -363,7 +363,7 @@ namespace App.Adapters2
             uint? maxScenarios = _app.GetHostWindow()?.AppSettingsStorage.ScenarioGeneratorMaxScenarios;
             if (numScenariosToGenerate > maxScenarios)
             {
-                _app.GetHostWindow().NotifyInformation(string.Format(LocalizedStrings.ScenarioGeneratorTooManyScenariosMessage(), numScenariosToGenerate, _app.GetHostWindow().AppSettingsStorage.ScenarioGeneratorMaxScenarios), false);
+                _app.GetHostWindow().NotifyInformation(string.Format(LocalizedStrings.ScenarioGeneratorTooManyScenariosMessage, numScenariosToGenerate, _app.GetHostWindow().AppSettingsStorage.ScenarioGeneratorMaxScenarios), false);
                 return;
             }
 

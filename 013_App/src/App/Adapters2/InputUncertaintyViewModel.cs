@@ -378,7 +378,7 @@ internal class InputUncertaintyViewModel : ISelectionProvider
     /// <summary>
     /// Gets the name of the context helper topic.
     /// </summary>
-    public string GetHelpTopic() => LocalizedStrings.SampleErrorSMORENotAvailableMessage();
+    public string GetHelpTopic() => LocalizedStrings.SampleErrorSMORENotAvailableMessage;
 
     public string FormatValue(double value)
     {
@@ -416,10 +416,10 @@ internal class InputUncertaintyViewModel : ISelectionProvider
             switch (entryType)
             {
                 case UncertaintyChartData.ChartSeriesKey.Standard:
-                    return string.Format(LocalizedStrings.SMOREChartMeanCIDescription(), this.ConvertValue(uncertaintyInfo.AverageConfidenceIntervalStart, this._selectedResponse), this.ConvertValue(uncertaintyInfo.AverageConfidenceIntervalEnd, this._selectedResponse), this.ConvertValue(uncertaintyInfo.HalfWidth, this._selectedResponse));
+                    return string.Format(LocalizedStrings.SMOREChartMeanCIDescription, this.ConvertValue(uncertaintyInfo.AverageConfidenceIntervalStart, this._selectedResponse), this.ConvertValue(uncertaintyInfo.AverageConfidenceIntervalEnd, this._selectedResponse), this.ConvertValue(uncertaintyInfo.HalfWidth, this._selectedResponse));
 
                 case UncertaintyChartData.ChartSeriesKey.Expanded:
-                    return string.Format(LocalizedStrings.SMOREChartExpandedMeanCIDescription(), this.ConvertValue(uncertaintyInfo.ExpandedAverageConfidenceIntervalStart, this._selectedResponse), this.ConvertValue(uncertaintyInfo.ExpandedAverageConfidenceIntervalEnd, this._selectedResponse), this.ConvertValue(uncertaintyInfo.ExpandedHalfWidth, this._selectedResponse));
+                    return string.Format(LocalizedStrings.SMOREChartExpandedMeanCIDescription, this.ConvertValue(uncertaintyInfo.ExpandedAverageConfidenceIntervalStart, this._selectedResponse), this.ConvertValue(uncertaintyInfo.ExpandedAverageConfidenceIntervalEnd, this._selectedResponse), this.ConvertValue(uncertaintyInfo.ExpandedHalfWidth, this._selectedResponse));
             }
         }
 
@@ -514,7 +514,7 @@ internal class InputUncertaintyViewModel : ISelectionProvider
     /// <summary>
     /// Gets a description of this selection context
     /// </summary>
-    public string Description => LocalizedStrings.SampleSizeErrorViewDescription();
+    public string Description => LocalizedStrings.SampleSizeErrorViewDescription;
 
     /// <summary>
     /// Returns whether this selection context could select the given object

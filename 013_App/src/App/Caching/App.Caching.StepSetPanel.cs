@@ -96,7 +96,7 @@ namespace App.Caching
                 });
                 this.groups.Add(new StepGroup
                 {
-                    Name = global::App.Support2.LocalizedStrings.StepCategoryAllSteps()
+                    Name = global::App.Support2.LocalizedStrings.StepCategoryAllSteps
                 });
                 this.groups.Add(new StepGroup
                 {

@@ -25,6 +25,6 @@ namespace App.Caching
 
         protected override String LogNamePrefix { get { return "Interactive"; } }
         public override DorvetecCommand LabelUpdateCommand { get { return DorvetecCommand.InteractiveResultsStatus; } }
-        public override String EmptyListNotification { get { return LocalizedStrings.RuntimeLogInteractiveEmptyListNotification(); } }
+        public override String EmptyListNotification { get { return LocalizedStrings.RuntimeLogInteractiveEmptyListNotification; } }
     }
 }

@@ -18,6 +18,6 @@ namespace App.Caching
 		
 		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
 		
-		public override string EmptyListNotification => App.Support2.LocalizedStrings.StateObservationLogInteractiveEmptyListNotification();
+		public override string EmptyListNotification => App.Support2.LocalizedStrings.StateObservationLogInteractiveEmptyListNotification;
 	}
 }

@@ -26,6 +26,6 @@ namespace App.Caching
 
 		public override DorvetecCommand LabelUpdateCommand => DorvetecCommand.InteractiveResultsStatus;
 
-		public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification();
+		public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
 	}
 }

@@ -26,6 +26,6 @@ namespace App.Caching
 
         protected override String LogNamePrefix { get { return "Planning"; } }
         public override DorvetecCommand LabelUpdateCommand { get { return DorvetecCommand.PlanResultsStatus; } }
-        public override String EmptyListNotification { get { return LocalizedStrings.RuntimeLogPlanningEmptyListNotification(); } }
+        public override String EmptyListNotification { get { return LocalizedStrings.RuntimeLogPlanningEmptyListNotification; } }
     }
 }

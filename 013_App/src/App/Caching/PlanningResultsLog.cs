@@ -27,6 +27,6 @@ namespace App.Caching
 
 		public override DorvetecCommand LabelUpdateCommand => DorvetecCommand.PlanResultsStatus;
 
-		public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification();
+		public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
 	}
 }

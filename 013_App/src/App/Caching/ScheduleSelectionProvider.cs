@@ -139,7 +139,7 @@ namespace App.Caching
 
         public PropertyGridContext SelectionContext { get { return null; } }
 
-        public string Description { get { return LocalizedStrings.ScheduleDataViewDescription(); } }
+        public string Description { get { return LocalizedStrings.ScheduleDataViewDescription; } }
 
         /// <summary>
         /// Exceptions and work periods are owned through their parent schedule or pattern, so each

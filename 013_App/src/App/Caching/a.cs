@@ -26,7 +26,7 @@ internal class InteractiveLogView2 : App.ResourceLogs.ExpressionLogViewModel
 	/// <summary>
 	/// The localized text is fetched on every read, not stored.
 	/// </summary>
-	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogInteractiveEmptyListNotification();
+	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
 }
 
 internal class PlanningLogView : App.ResourceLogs.ExpressionLogViewModel
@@ -47,7 +47,7 @@ internal class PlanningLogView : App.ResourceLogs.ExpressionLogViewModel
 
 	public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
 
-	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogPlanningEmptyListNotification();
+	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
 }
 
 internal class InteractiveLogPanel2 : App.ResourceLogs.StateLogViewModel
@@ -70,7 +70,7 @@ internal class InteractiveLogPanel2 : App.ResourceLogs.StateLogViewModel
 
 	public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
 
-	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogInteractiveEmptyListNotification();
+	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
 }
 
 internal class PlanningLogPanel : App.ResourceLogs.StateLogViewModel
@@ -89,5 +89,5 @@ internal class PlanningLogPanel : App.ResourceLogs.StateLogViewModel
 
 	public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
 
-	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogPlanningEmptyListNotification();
+	public override string EmptyListNotification => App.Support2.LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
 }

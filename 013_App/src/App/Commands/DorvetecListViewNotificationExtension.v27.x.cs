@@ -336,8 +336,8 @@ namespace App.ListViews {
             ExperimentRunner model = this.ad()
                 ?.Item as ExperimentRunner;
             if (model != null && aD().TryPromptForName(model)) {
-                string views = aD().GetHostWindow().PromptForText(LocalizedStrings.SetProtectedViewsTitle(), LocalizedStrings.SetProtectedViewsPrompt(),
-                    model.aY().EF(), ModelViewManager.FullLayout, LocalizedStrings.SetProtectedViewsResetDescription());
+                string views = aD().GetHostWindow().PromptForText(LocalizedStrings.SetProtectedViewsTitle, LocalizedStrings.SetProtectedViewsPrompt,
+                    model.aY().EF(), ModelViewManager.FullLayout, LocalizedStrings.SetProtectedViewsResetDescription);
                 if (views != null) {
                     // The setter delegate is created once and cached in a static field, so every
                     // undo entry shares the same instance.

@@ -13,7 +13,7 @@ namespace App.Commands2
     {
         public DashboardDataSourcesCommand() : base(DorvetecCommand.SetAdditionalDashboardDataSources) { }
 
-        public override string LongDescription => LocalizedStrings.SetAdditionalDashboardDatasourcesLongDescription();
+        public override string LongDescription => LocalizedStrings.SetAdditionalDashboardDatasourcesLongDescription;
 
         public override CommandItem.UpdateHandler UpdateHandler => (ctx) =>
         {
@@ -46,7 +46,7 @@ namespace App.Commands2
 
                 // A missing host window or a cancelled dialog both count as not OK, so nothing
                 // changes.
-                bool isOk = controller.GetHostWindow()?.PromptWithDataList(d, LocalizedStrings.SetAdditionalDashboardDatasourcesTitle(), LocalizedStrings.SetAdditionalDashboardDatasourcesPrompt(), false, false) == true;
+                bool isOk = controller.GetHostWindow()?.PromptWithDataList(d, LocalizedStrings.SetAdditionalDashboardDatasourcesTitle, LocalizedStrings.SetAdditionalDashboardDatasourcesPrompt, false, false) == true;
 
                 if (isOk)
                 {

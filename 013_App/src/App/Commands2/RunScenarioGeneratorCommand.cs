@@ -42,6 +42,6 @@ namespace App.Commands2
             };
 
         public override string LongDescription
-            => LocalizedStrings.RunScenarioGeneratorLongDescription();
+            => LocalizedStrings.RunScenarioGeneratorLongDescription;
     }
 }

@@ -15,7 +15,7 @@ namespace App.Commands2
     {
         public SaveTrainingDataCommand() : base(DorvetecCommand.SaveNeuralNetworkModelTrainingDataToCSV) { }
 
-        public override string LongDescription => LocalizedStrings.SaveNeuralNetworkModelTrainingDataToCsvLongDescription();
+        public override string LongDescription => LocalizedStrings.SaveNeuralNetworkModelTrainingDataToCsvLongDescription;
 
         public override CommandItem.ExecuteHandler ExecuteHandler => (ctx) =>
         {

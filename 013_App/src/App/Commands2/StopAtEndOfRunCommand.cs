@@ -20,9 +20,9 @@ namespace App.Commands2
 
         public override CommandItem.ExecuteHandler ExecuteHandler => StopAtEndOfRun;
 
-        public override string ShortDescription => LocalizedStrings.StopAtEndOfRunShortDescription();
+        public override string ShortDescription => LocalizedStrings.StopAtEndOfRunShortDescription;
 
-        public override string LongDescription => LocalizedStrings.StopAtEndOfRunLongDescription();
+        public override string LongDescription => LocalizedStrings.StopAtEndOfRunLongDescription;
 
         private void QueryStopAtEndOfRun(CommandItem command)
         {

@@ -47,7 +47,7 @@ namespace App.Containers
         /// </summary>
         protected override string ViewTitleFormat
         {
-            get { return LocalizedStrings.SkyBoxesViewTitle(); }
+            get { return LocalizedStrings.SkyBoxesViewTitle; }
         }
 
 

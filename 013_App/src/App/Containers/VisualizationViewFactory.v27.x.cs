@@ -569,7 +569,7 @@ namespace App.Gauges {
 
         protected override System.String ViewTitleFormat {
             get {
-                return LocalizedStrings.StatesViewTitle();
+                return LocalizedStrings.StatesViewTitle;
             }
         }
 

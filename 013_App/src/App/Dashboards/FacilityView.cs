@@ -348,7 +348,7 @@ namespace App.Dashboards
             this.lockMovementToolStripMenuItem.Size = new System.Drawing.Size(300, 22);
             this.lockMovementToolStripMenuItem.Text = "Lock Edits";
 
-            this.externallyVisibleToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.ExternallyVisibleSmall;
+            this.externallyVisibleToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.ExternallyVisibleSmall();
             this.externallyVisibleToolStripMenuItem.Name = "externallyVisibleToolStripMenuItem";
             this.commandBinder.A(this.externallyVisibleToolStripMenuItem, DorvetecCommand.ShowInExternalView);
             this.externallyVisibleToolStripMenuItem.Size = new System.Drawing.Size(300, 22);
@@ -640,13 +640,13 @@ namespace App.Dashboards
             this.toolStripSeparator7.Name = "toolStripSeparator7";
             this.toolStripSeparator7.Size = new System.Drawing.Size(297, 6);
 
-            this.gridToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.ShowGridSmall;
+            this.gridToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.ShowGridSmall();
             this.gridToolStripMenuItem.Name = "gridToolStripMenuItem";
             this.commandBinder.A(this.gridToolStripMenuItem, DorvetecCommand.ViewGrid);
             this.gridToolStripMenuItem.Size = new System.Drawing.Size(300, 22);
             this.gridToolStripMenuItem.Text = "Grid";
 
-            this.snapToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.SnapToGridSmall;
+            this.snapToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.SnapToGridSmall();
             this.snapToolStripMenuItem.Name = "snapToolStripMenuItem";
             this.commandBinder.A(this.snapToolStripMenuItem, DorvetecCommand.SnapToGrid);
             this.snapToolStripMenuItem.Size = new System.Drawing.Size(300, 22);

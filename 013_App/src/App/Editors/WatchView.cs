@@ -159,7 +159,7 @@ namespace App.Editors
                     case ColumnKind.ListState:
                         return ImageResources.ListStateSmall;
                     case ColumnKind.StringState:
-                        return ImageResources.StringStateSmall;
+                        return ImageResources.StringStateSmall();
                     case ColumnKind.IntegerState:
                         return ImageResources.IntegerStateSmall;
                     case ColumnKind.DateTimeState:
@@ -178,7 +178,7 @@ namespace App.Editors
                     case ColumnKind.Element:
                         return ImageResources.Element;
                     case ColumnKind.FixedModel:
-                        return ImageResources.FixedModelSmall;
+                        return ImageResources.FixedModelSmall();
                     case ColumnKind.Function:
                         return ImageResources.FunctionSmall;
                     // Expressions share the function icon.
@@ -189,7 +189,7 @@ namespace App.Editors
                     case ColumnKind.BatchLogicElement:
                         return ImageResources.BatchLogicElementSmall;
                     case ColumnKind.FailureElement:
-                        return ImageResources.FailureElementSmall;
+                        return ImageResources.FailureElementSmall();
                     case ColumnKind.MaterialElement:
                         return ImageResources.MaterialElementSmall;
                     case ColumnKind.MonitorElement:
@@ -203,9 +203,9 @@ namespace App.Editors
                     case ColumnKind.RoutingGroupElement:
                         return ImageResources.RoutingGroupElementSmall;
                     case ColumnKind.StateStatisticElement:
-                        return ImageResources.StateStatsElementSmall;
+                        return ImageResources.StateStatsElementSmall();
                     case ColumnKind.StationElement:
-                        return ImageResources.StationElementSmall;
+                        return ImageResources.StationElementSmall();
                     case ColumnKind.TallyStatisticElement:
                         return ImageResources.TallyStatsElementSmall;
                     case ColumnKind.TimerElement:
@@ -215,7 +215,7 @@ namespace App.Editors
                     case ColumnKind.Process:
                         return ImageResources.ProcessViewSmall;
                     case ColumnKind.StorageElement:
-                        return ImageResources.StorageElementSmall;
+                        return ImageResources.StorageElementSmall();
                     case ColumnKind.CostCenterElement:
                         return ImageResources.CostCenterElementSmall;
                     case ColumnKind.ContainerElement:
@@ -239,15 +239,15 @@ namespace App.Editors
                     case ColumnKind.CounterElement:
                         return ImageResources.CounterElementSmall;
                     case ColumnKind.StorageBinElement:
-                        return ImageResources.StorageBinElementSmall;
+                        return ImageResources.StorageBinElementSmall();
                     case ColumnKind.StorageAreaElement:
-                        return ImageResources.StorageAreaElementSmall;
+                        return ImageResources.StorageAreaElementSmall();
                     case ColumnKind.BillOfMaterialsElement:
                         return ImageResources.BillOfMaterialsElementSmall;
                     case ColumnKind.BillOfMaterialsGroupElement:
                         return ImageResources.BillOfMaterialsGroupElementSmall;
                     case ColumnKind.StockQuant:
-                        return ImageResources.StockQuantSmall;
+                        return ImageResources.StockQuantSmall();
                     case ColumnKind.IndexedItems:
                         return ImageResources.IndexedItemsSmall;
                     case ColumnKind.StockReservationReferenceState:

@@ -13,7 +13,7 @@ namespace App.Edits
     {
         public DocumentationReportSettingsCommand() : base(DorvetecCommand.ShowDocumentationReportSettings) { }
 
-        public override string LongDescription => LocalizedStrings.ShowDocumentationReportSettingsLongDescription();
+        public override string LongDescription => LocalizedStrings.ShowDocumentationReportSettingsLongDescription;
 
         public override CommandItem.UpdateHandler UpdateHandler => (ctx) =>
         {
@@ -28,7 +28,7 @@ namespace App.Edits
             IWorkbenchServices graphics = controller.GetHostWindow();
             // A fresh options object each time, so earlier choices are not carried over.
             ProjectController.DocumentationOptions reportPage = new ProjectController.DocumentationOptions();
-            if (graphics.PromptWithCategorizedObject(reportPage, LocalizedStrings.ShowDocumentationReportSettingsTitle(), string.Empty))
+            if (graphics.PromptWithCategorizedObject(reportPage, LocalizedStrings.ShowDocumentationReportSettingsTitle, string.Empty))
             {
                 XmlWriteContext writeContext = new XmlWriteContext();
                 // Report is produced only on OK, with a new XML write context per run.

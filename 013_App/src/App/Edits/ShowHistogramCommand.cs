@@ -19,7 +19,7 @@ namespace App.Edits
     {
         public ShowHistogramCommand() : base(DorvetecCommand.ShowHistogramForTableColumn) { }
 
-        public override string LongDescription => LocalizedStrings.ShowHistogramForTableColumnLongDescription();
+        public override string LongDescription => LocalizedStrings.ShowHistogramForTableColumnLongDescription;
 
         /// <summary>
         /// Lists numeric columns and numeric state variables of the selected table as histogram

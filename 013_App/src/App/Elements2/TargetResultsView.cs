@@ -206,30 +206,30 @@ namespace App.Elements2
                 switch (item)
                 {
                     case SMOREViewBase.ChartSeriesKey.MinMax:
-                        return string.Format(LocalizedStrings.SMOREChartMinMaxDescription(), result.LabelFor(r => r.Minimum), result.LabelFor(r => r.Maximum));
+                        return string.Format(LocalizedStrings.SMOREChartMinMaxDescription, result.LabelFor(r => r.Minimum), result.LabelFor(r => r.Maximum));
 
                     case SMOREViewBase.ChartSeriesKey.TopBox:
-                        return string.Format(LocalizedStrings.SMOREChartTopBoxDescription(), UpperBandPercent, result.LabelFor(r => r.Median), result.LabelFor(r => r.UpperPercentile));
+                        return string.Format(LocalizedStrings.SMOREChartTopBoxDescription, UpperBandPercent, result.LabelFor(r => r.Median), result.LabelFor(r => r.UpperPercentile));
 
                     case SMOREViewBase.ChartSeriesKey.BottomBox:
-                        return string.Format(LocalizedStrings.SMOREChartBottomBoxDescription(), LowerBandPercent, result.LabelFor(r => r.LowerPercentile), result.LabelFor(r => r.Median));
+                        return string.Format(LocalizedStrings.SMOREChartBottomBoxDescription, LowerBandPercent, result.LabelFor(r => r.LowerPercentile), result.LabelFor(r => r.Median));
 
                     case SMOREViewBase.ChartSeriesKey.Mean:
-                        return string.Format(LocalizedStrings.SMOREChartMeanDescription(), result.LabelFor(r => r.Average));
+                        return string.Format(LocalizedStrings.SMOREChartMeanDescription, result.LabelFor(r => r.Average));
 
                     case SMOREViewBase.ChartSeriesKey.UpperConfidenceInterval:
-                        return string.Format(LocalizedStrings.SMOREChartUpperCIDescription(), result.LabelFor(r => r.UpperPercentileConfidenceIntervalStart), result.LabelFor(r => r.UpperPercentileConfidenceIntervalEnd));
+                        return string.Format(LocalizedStrings.SMOREChartUpperCIDescription, result.LabelFor(r => r.UpperPercentileConfidenceIntervalStart), result.LabelFor(r => r.UpperPercentileConfidenceIntervalEnd));
 
                     case SMOREViewBase.ChartSeriesKey.LowerConfidenceInterval:
-                        return string.Format(LocalizedStrings.SMOREChartLowerCIDescription(), result.LabelFor(r => r.LowerPercentileConfidenceIntervalStart), result.LabelFor(r => r.LowerPercentileConfidenceIntervalEnd));
+                        return string.Format(LocalizedStrings.SMOREChartLowerCIDescription, result.LabelFor(r => r.LowerPercentileConfidenceIntervalStart), result.LabelFor(r => r.LowerPercentileConfidenceIntervalEnd));
 
                     case SMOREViewBase.ChartSeriesKey.MeanConfidenceInterval:
                         // HalfWidth is passed unformatted, so it is shown in converted units but
                         // never as a date, even for DateTime targets.
-                        return string.Format(LocalizedStrings.SMOREChartMeanCIDescription(), result.LabelFor(r => r.AverageConfidenceIntervalStart), result.LabelFor(r => r.AverageConfidenceIntervalEnd), result.HalfWidth);
+                        return string.Format(LocalizedStrings.SMOREChartMeanCIDescription, result.LabelFor(r => r.AverageConfidenceIntervalStart), result.LabelFor(r => r.AverageConfidenceIntervalEnd), result.HalfWidth);
 
                     case SMOREViewBase.ChartSeriesKey.ExpectedValue:
-                        return string.Format(LocalizedStrings.SMOREChartExpectedValueDescription(), result.LabelFor(r => r.ExpectedValue));
+                        return string.Format(LocalizedStrings.SMOREChartExpectedValueDescription, result.LabelFor(r => r.ExpectedValue));
                 }
             }
 

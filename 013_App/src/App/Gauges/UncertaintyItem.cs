@@ -32,7 +32,7 @@ internal class UncertaintyItem : ExperimentItemBase
 
     protected override object CreateViewUsing(IViewFactory viewFactory) => viewFactory.CreateExperimentInputUncertaintyView(this._ctrl);
 
-    protected override string ViewTitleFormat => LocalizedStrings.SampleSizeErrorViewTitle();
+    protected override string ViewTitleFormat => LocalizedStrings.SampleSizeErrorViewTitle;
 
     public override int ViewType => 9;
 

@@ -40,7 +40,7 @@ internal class RibbonGalleryBinder : IObjectHost, IDisposable
         _view = view;
 
         _removalMenu = new ContextMenuStrip();
-        _removalMenu.Items.Add(ImageResources.CM(), ImageResources.SymbolViewSmall(), EditObject);
+        _removalMenu.Items.Add(ImageResources.CM(), ImageResources.SymbolViewSmall, EditObject);
         _removalMenu.Items.Add(ImageResources.bh(), ImageResources.bH(), RemoveObject);
 
         _ribbonControl = ribbonControl;

@@ -8,7 +8,7 @@ namespace App.Support2 {
     // with the /str option, or rebuild your VS project.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "18.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class LocalizedStrings {
+    internal partial class LocalizedStrings {
         
         private static global::System.Resources.ResourceManager resourceManager;
         

@@ -16,7 +16,7 @@ namespace App.Support2
         /// Falls back to the localized device-zone text when no zone is set.
         /// </summary>
         public override string ToString()
-            => GetTimeZone()?.ToString() ?? LocalizedStrings.RunStartUseCurrentDeviceTimeZone();
+            => GetTimeZone()?.ToString() ?? LocalizedStrings.RunStartUseCurrentDeviceTimeZone;
 
         public override bool Equals(object other)
             => (other as TimeZoneItem) switch { var item and not null => Equals(item), _ => false };

@@ -105,14 +105,14 @@ namespace App.Support2
       // The trainer is looked for next to the running executable, first in a NeuralNetworkTrainer
       // subfolder and then beside it.
       string? directory = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location)
-        ?? throw new DirectoryNotFoundException(LocalizedStrings.DorvetecNeuralNetworkTrainerProcessDirectoryNotFound());
+        ?? throw new DirectoryNotFoundException(LocalizedStrings.DorvetecNeuralNetworkTrainerProcessDirectoryNotFound);
       string trainerPath = Path.Combine(directory, "NeuralNetworkTrainer", "DorvetecNeuralNetworkTrainer.exe");
       if (!File.Exists(trainerPath))
       {
         trainerPath = Path.Combine(directory, "DorvetecNeuralNetworkTrainer.exe");
         if (!File.Exists(trainerPath))
         {
-          throw new FileNotFoundException(LocalizedStrings.DorvetecNeuralNetworkTrainerTrainerNotInstalled());
+          throw new FileNotFoundException(LocalizedStrings.DorvetecNeuralNetworkTrainerTrainerNotInstalled);
         }
       }
 
@@ -203,7 +203,7 @@ namespace App.Support2
         registration.Dispose();
         if (process.ExitCode != 0)
         {
-          throw new Exception(LocalizedStrings.DorvetecNeuralNetworkTrainerTrainingFailed());
+          throw new Exception(LocalizedStrings.DorvetecNeuralNetworkTrainerTrainingFailed);
         }
       }
       finally

@@ -70,7 +70,7 @@ namespace App.ViewStates
                 // in the sweep.
                 if (!_isExperimentControl)
                 {
-                    return string.Format(LocalizedStrings.ScenarioGeneratorControlNotIncludedMessage(), _contSource.DefaultValueString);
+                    return string.Format(LocalizedStrings.ScenarioGeneratorControlNotIncludedMessage, _contSource.DefaultValueString);
                 }
                 return RealDetails?.FirstOrDefault()?.ToString()
                     ?? IntegerDetails?.FirstOrDefault()?.ToString()
@@ -213,7 +213,7 @@ namespace App.ViewStates
         }
         public override string ToString()
         {
-            return string.Format(LocalizedStrings.ScenarioGeneratorRealControlSummaryMessage(), _min, _max, _levels);
+            return string.Format(LocalizedStrings.ScenarioGeneratorRealControlSummaryMessage, _min, _max, _levels);
         }
 
         /// <summary>
@@ -224,9 +224,9 @@ namespace App.ViewStates
         {
             get
             {
-                if (columnName == "Min" && Min >= Max) { return LocalizedStrings.ScenarioGeneratorMinMustBeLessThanMaxErrorMessage(); }
-                if (columnName == "Max" && Max <= Min) { return LocalizedStrings.ScenarioGeneratorMaxMustBeGreaterThanMinErrorMessage(); }
-                if (columnName == "Levels" && Levels < 2) { return LocalizedStrings.ScenarioGeneratorLevelsMustBeAtLeastTwoErrorMessage(); }
+                if (columnName == "Min" && Min >= Max) { return LocalizedStrings.ScenarioGeneratorMinMustBeLessThanMaxErrorMessage; }
+                if (columnName == "Max" && Max <= Min) { return LocalizedStrings.ScenarioGeneratorMaxMustBeGreaterThanMinErrorMessage; }
+                if (columnName == "Levels" && Levels < 2) { return LocalizedStrings.ScenarioGeneratorLevelsMustBeAtLeastTwoErrorMessage; }
                 return null;
             }
         }
@@ -267,7 +267,7 @@ namespace App.ViewStates
         public override string ToString()
         {
             // The possible values are joined with commas for the summary, in their stored order.
-            return string.Format(LocalizedStrings.ScenarioGeneratorListControlSummaryMessage(), string.Join(','.ToString(), _contSource.PossibleValues));
+            return string.Format(LocalizedStrings.ScenarioGeneratorListControlSummaryMessage, string.Join(','.ToString(), _contSource.PossibleValues));
         }
     }
 
@@ -357,15 +357,15 @@ namespace App.ViewStates
         }
         public override string ToString()
         {
-            return string.Format(LocalizedStrings.ScenarioGeneratorIntegerControlSummaryMessage(), _min, _max, _levels);
+            return string.Format(LocalizedStrings.ScenarioGeneratorIntegerControlSummaryMessage, _min, _max, _levels);
         }
         string IDataErrorInfo.this[string columnName]
         {
             get
             {
-                if (columnName == "Min" && Min >= Max) { return LocalizedStrings.ScenarioGeneratorMinMustBeLessThanMaxErrorMessage(); }
-                if (columnName == "Max" && Max <= Min) { return LocalizedStrings.ScenarioGeneratorMaxMustBeGreaterThanMinErrorMessage(); }
-                if (columnName == "Levels" && Levels < 2) { return LocalizedStrings.ScenarioGeneratorLevelsMustBeAtLeastTwoErrorMessage(); }
+                if (columnName == "Min" && Min >= Max) { return LocalizedStrings.ScenarioGeneratorMinMustBeLessThanMaxErrorMessage; }
+                if (columnName == "Max" && Max <= Min) { return LocalizedStrings.ScenarioGeneratorMaxMustBeGreaterThanMinErrorMessage; }
+                if (columnName == "Levels" && Levels < 2) { return LocalizedStrings.ScenarioGeneratorLevelsMustBeAtLeastTwoErrorMessage; }
                 return null;
             }
         }
@@ -399,7 +399,7 @@ namespace App.ViewStates
 
         public override string ToString()
         {
-            return LocalizedStrings.ScenarioGeneratorBooleanControlSummaryMessage();
+            return LocalizedStrings.ScenarioGeneratorBooleanControlSummaryMessage;
         }
     }
 }

@@ -61,7 +61,7 @@ namespace App.ViewStates
             if (GetDataSource()?.GetSearch() != null)
             {
                 // An empty search text shows no count label, rather than a count of zero.
-                return string.IsNullOrEmpty(GetDataSource().GetSearch().GetText())  ? null : string.Format(LocalizedStrings.SearchWindowTitle(), GetItems().Count);
+                return string.IsNullOrEmpty(GetDataSource().GetSearch().GetText())  ? null : string.Format(LocalizedStrings.SearchWindowTitle, GetItems().Count);
             }
             else
             {

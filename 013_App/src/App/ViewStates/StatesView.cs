@@ -49,7 +49,7 @@ namespace App.ViewStates
 			return item.Item is IOwnershipCheck && ((IOwnershipCheck) item.Item).IsOwnedBy(mContext);
 		}
 
-		public override string Description => LocalizedStrings.StateViewDescription();
+		public override string Description => LocalizedStrings.StateViewDescription;
 
 		protected override string XmlViewStateElementName => "States";
 

@@ -1220,7 +1220,7 @@ namespace App.Containers
 		{
 			get
 			{
-				return LocalizedStrings.ScheduleDataViewTitle();
+				return LocalizedStrings.ScheduleDataViewTitle;
 			}
 		}
 

@@ -36,7 +36,7 @@ get { return DorvetecCommand.InteractiveResultsStatus; }
 /// </summary>
 public override string EmptyListNotification
 {
-get { return LocalizedStrings.RuntimeLogInteractiveEmptyListNotification(); }
+get { return LocalizedStrings.RuntimeLogInteractiveEmptyListNotification; }
 }
 }
 /// <summary>
@@ -66,7 +66,7 @@ get { return DorvetecCommand.PlanResultsStatus; }
 }
 public override string EmptyListNotification
 {
-get { return LocalizedStrings.RuntimeLogPlanningEmptyListNotification(); }
+get { return LocalizedStrings.RuntimeLogPlanningEmptyListNotification; }
 }
 }
 }

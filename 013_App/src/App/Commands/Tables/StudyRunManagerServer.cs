@@ -42,7 +42,7 @@ namespace App.Commands.Tables
         /// <summary>
         /// String saying GUI is empty.
         /// </summary>
-        public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification();
+        public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
     }
 
     /// <summary>
@@ -73,7 +73,7 @@ namespace App.Commands.Tables
         /// <summary>
         /// String saying GUI is empty.
         /// </summary>
-        public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification();
+        public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
 
     }
 
@@ -105,7 +105,7 @@ namespace App.Commands.Tables
         /// <summary>
         /// String saying GUI is empty.
         /// </summary>
-        public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification();
+        public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
     }
 
     /// <summary>
@@ -137,6 +137,6 @@ namespace App.Commands.Tables
         /// <summary>
         /// String saying GUI is empty.
         /// </summary>
-        public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification();
+        public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
     }
 }

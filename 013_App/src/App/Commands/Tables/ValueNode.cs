@@ -206,7 +206,7 @@ namespace App.Commands.Tables
       }
       // Array elements show a placeholder text here, and their actual values appear in the child
       // nodes.
-      return LocalizedStrings.StateArrayWatchValue();
+      return LocalizedStrings.StateArrayWatchValue;
     }
 
     private void OnPropertyChanged(string prop)
