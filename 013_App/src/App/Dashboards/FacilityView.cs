@@ -398,7 +398,7 @@ namespace App.Dashboards
             this.toolStripSeparator6.Name = "toolStripSeparator6";
             this.toolStripSeparator6.Size = new System.Drawing.Size(297, 6);
 
-            this.breakpointToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.BreakpointSmall;
+            this.breakpointToolStripMenuItem.Image = (System.Drawing.Image)ImageResources.BreakpointSmallImage;
             this.breakpointToolStripMenuItem.Name = "breakpointToolStripMenuItem";
             this.commandBinder.A(this.breakpointToolStripMenuItem, DorvetecCommand.BreakpointSet);
             this.breakpointToolStripMenuItem.Size = new System.Drawing.Size(300, 22);

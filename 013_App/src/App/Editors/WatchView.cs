@@ -149,7 +149,7 @@ namespace App.Editors
                     case ColumnKind.LevelState:
                         return ImageResources.LevelStateSmall;
                     case ColumnKind.ContinuousState:
-                        return ImageResources.ContinuousStateSmall;
+                        return ImageResources.ContinuousStateSmallImage;
                     case ColumnKind.DirectedState:
                         return ImageResources.DirectedStateSmall;
                     case ColumnKind.QueueState:
@@ -165,7 +165,7 @@ namespace App.Editors
                     case ColumnKind.DateTimeState:
                         return ImageResources.DateTimeStateSmall;
                     case ColumnKind.BooleanState:
-                        return ImageResources.BooleanStateSmall;
+                        return ImageResources.BooleanStateSmallImage;
                     case ColumnKind.ElementReferenceState:
                         return ImageResources.ElementReferenceStateSmall;
                     case ColumnKind.ObjectReferenceState:
@@ -185,9 +185,9 @@ namespace App.Editors
                     case ColumnKind.Expression:
                         return ImageResources.FunctionSmall;
                     case ColumnKind.ActivityElement:
-                        return ImageResources.ActivityElementSmall;
+                        return ImageResources.ActivityElementSmallImage;
                     case ColumnKind.BatchLogicElement:
-                        return ImageResources.BatchLogicElementSmall;
+                        return ImageResources.BatchLogicElementSmallImage;
                     case ColumnKind.FailureElement:
                         return ImageResources.FailureElementSmall();
                     case ColumnKind.MaterialElement:
@@ -217,19 +217,19 @@ namespace App.Editors
                     case ColumnKind.StorageElement:
                         return ImageResources.StorageElementSmall();
                     case ColumnKind.CostCenterElement:
-                        return ImageResources.CostCenterElementSmall;
+                        return ImageResources.CostCenterElementSmallImage;
                     case ColumnKind.ContainerElement:
-                        return ImageResources.ContainerElementSmall;
+                        return ImageResources.ContainerElementSmallImage;
                     case ColumnKind.RegulatorElement:
                         return ImageResources.RegulatorElementSmall;
                     case ColumnKind.TaskSequenceElement:
                         return ImageResources.TaskSequenceElementSmall;
                     case ColumnKind.ChangeoverLogicElement:
-                        return ImageResources.ChangeoverLogicElementSmall;
+                        return ImageResources.ChangeoverLogicElementSmallImage;
                     case ColumnKind.InventoryElement:
                         return ImageResources.InventoryElementSmall;
                     case ColumnKind.ConstraintLogicElement:
-                        return ImageResources.ConstraintLogicElementSmall;
+                        return ImageResources.ConstraintLogicElementSmallImage;
                     case ColumnKind.PeriodicStatisticElement:
                         return ImageResources.PeriodicStatisticElementSmall;
                     case ColumnKind.NeuralNetworkElement:
@@ -237,15 +237,15 @@ namespace App.Editors
                     case ColumnKind.PathPlannerElement:
                         return ImageResources.PathPlannerElementSmall;
                     case ColumnKind.CounterElement:
-                        return ImageResources.CounterElementSmall;
+                        return ImageResources.CounterElementSmallImage;
                     case ColumnKind.StorageBinElement:
                         return ImageResources.StorageBinElementSmall();
                     case ColumnKind.StorageAreaElement:
                         return ImageResources.StorageAreaElementSmall();
                     case ColumnKind.BillOfMaterialsElement:
-                        return ImageResources.BillOfMaterialsElementSmall;
+                        return ImageResources.BillOfMaterialsElementSmallImage;
                     case ColumnKind.BillOfMaterialsGroupElement:
-                        return ImageResources.BillOfMaterialsGroupElementSmall;
+                        return ImageResources.BillOfMaterialsGroupElementSmallImage;
                     case ColumnKind.StockQuant:
                         return ImageResources.StockQuantSmall();
                     case ColumnKind.IndexedItems:
