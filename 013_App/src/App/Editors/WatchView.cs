@@ -149,7 +149,7 @@ namespace App.Editors
                     case ColumnKind.LevelState:
                         return ImageResources.LevelStateSmall;
                     case ColumnKind.ContinuousState:
-                        return ImageResources.ContinuousStateSmall;
+                        return ImageResources.ContinuousStateSmallImage;
                     case ColumnKind.DirectedState:
                         return ImageResources.DirectedStateSmall;
                     case ColumnKind.QueueState:
@@ -159,13 +159,13 @@ namespace App.Editors
                     case ColumnKind.ListState:
                         return ImageResources.ListStateSmall;
                     case ColumnKind.StringState:
-                        return ImageResources.StringStateSmall;
+                        return ImageResources.StringStateSmall();
                     case ColumnKind.IntegerState:
                         return ImageResources.IntegerStateSmall;
                     case ColumnKind.DateTimeState:
                         return ImageResources.DateTimeStateSmall;
                     case ColumnKind.BooleanState:
-                        return ImageResources.BooleanStateSmall;
+                        return ImageResources.BooleanStateSmallImage;
                     case ColumnKind.ElementReferenceState:
                         return ImageResources.ElementReferenceStateSmall;
                     case ColumnKind.ObjectReferenceState:
@@ -178,18 +178,18 @@ namespace App.Editors
                     case ColumnKind.Element:
                         return ImageResources.Element;
                     case ColumnKind.FixedModel:
-                        return ImageResources.FixedModelSmall;
+                        return ImageResources.FixedModelSmall();
                     case ColumnKind.Function:
                         return ImageResources.FunctionSmall;
                     // Expressions share the function icon.
                     case ColumnKind.Expression:
                         return ImageResources.FunctionSmall;
                     case ColumnKind.ActivityElement:
-                        return ImageResources.ActivityElementSmall;
+                        return ImageResources.ActivityElementSmallImage;
                     case ColumnKind.BatchLogicElement:
-                        return ImageResources.BatchLogicElementSmall;
+                        return ImageResources.BatchLogicElementSmallImage;
                     case ColumnKind.FailureElement:
-                        return ImageResources.FailureElementSmall;
+                        return ImageResources.FailureElementSmall();
                     case ColumnKind.MaterialElement:
                         return ImageResources.MaterialElementSmall;
                     case ColumnKind.MonitorElement:
@@ -203,9 +203,9 @@ namespace App.Editors
                     case ColumnKind.RoutingGroupElement:
                         return ImageResources.RoutingGroupElementSmall;
                     case ColumnKind.StateStatisticElement:
-                        return ImageResources.StateStatsElementSmall;
+                        return ImageResources.StateStatsElementSmall();
                     case ColumnKind.StationElement:
-                        return ImageResources.StationElementSmall;
+                        return ImageResources.StationElementSmall();
                     case ColumnKind.TallyStatisticElement:
                         return ImageResources.TallyStatsElementSmall;
                     case ColumnKind.TimerElement:
@@ -215,21 +215,21 @@ namespace App.Editors
                     case ColumnKind.Process:
                         return ImageResources.ProcessViewSmall;
                     case ColumnKind.StorageElement:
-                        return ImageResources.StorageElementSmall;
+                        return ImageResources.StorageElementSmall();
                     case ColumnKind.CostCenterElement:
-                        return ImageResources.CostCenterElementSmall;
+                        return ImageResources.CostCenterElementSmallImage;
                     case ColumnKind.ContainerElement:
-                        return ImageResources.ContainerElementSmall;
+                        return ImageResources.ContainerElementSmallImage;
                     case ColumnKind.RegulatorElement:
                         return ImageResources.RegulatorElementSmall;
                     case ColumnKind.TaskSequenceElement:
                         return ImageResources.TaskSequenceElementSmall;
                     case ColumnKind.ChangeoverLogicElement:
-                        return ImageResources.ChangeoverLogicElementSmall;
+                        return ImageResources.ChangeoverLogicElementSmallImage;
                     case ColumnKind.InventoryElement:
                         return ImageResources.InventoryElementSmall;
                     case ColumnKind.ConstraintLogicElement:
-                        return ImageResources.ConstraintLogicElementSmall;
+                        return ImageResources.ConstraintLogicElementSmallImage;
                     case ColumnKind.PeriodicStatisticElement:
                         return ImageResources.PeriodicStatisticElementSmall;
                     case ColumnKind.NeuralNetworkElement:
@@ -237,17 +237,17 @@ namespace App.Editors
                     case ColumnKind.PathPlannerElement:
                         return ImageResources.PathPlannerElementSmall;
                     case ColumnKind.CounterElement:
-                        return ImageResources.CounterElementSmall;
+                        return ImageResources.CounterElementSmallImage;
                     case ColumnKind.StorageBinElement:
-                        return ImageResources.StorageBinElementSmall;
+                        return ImageResources.StorageBinElementSmall();
                     case ColumnKind.StorageAreaElement:
-                        return ImageResources.StorageAreaElementSmall;
+                        return ImageResources.StorageAreaElementSmall();
                     case ColumnKind.BillOfMaterialsElement:
-                        return ImageResources.BillOfMaterialsElementSmall;
+                        return ImageResources.BillOfMaterialsElementSmallImage;
                     case ColumnKind.BillOfMaterialsGroupElement:
-                        return ImageResources.BillOfMaterialsGroupElementSmall;
+                        return ImageResources.BillOfMaterialsGroupElementSmallImage;
                     case ColumnKind.StockQuant:
-                        return ImageResources.StockQuantSmall;
+                        return ImageResources.StockQuantSmall();
                     case ColumnKind.IndexedItems:
                         return ImageResources.IndexedItemsSmall;
                     case ColumnKind.StockReservationReferenceState:

@@ -37,7 +37,7 @@ get { return DorvetecCommand.InteractiveResultsStatus; }
 /// </summary>
 public override string EmptyListNotification
 {
-get { return LocalizedStrings.RuntimeLogInteractiveEmptyListNotification(); }
+get { return LocalizedStrings.RuntimeLogInteractiveEmptyListNotification; }
 }
 }
 /// <summary>
@@ -67,7 +67,7 @@ get { return DorvetecCommand.PlanResultsStatus; }
 }
 public override string EmptyListNotification
 {
-get { return LocalizedStrings.RuntimeLogPlanningEmptyListNotification(); }
+get { return LocalizedStrings.RuntimeLogPlanningEmptyListNotification; }
 }
 }
 }
