@@ -7,6 +7,7 @@ using App.Containers;
 using App.Elements;
 using App.Facility;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tables;
 using App.Tokens;

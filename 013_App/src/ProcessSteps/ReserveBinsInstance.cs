@@ -6,6 +6,8 @@ using App.Elements;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tokens;
 using Logs;

@@ -10,6 +10,7 @@ using App.Facility;
 using App.FunctionBases;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using App.Storage;
 using App.Tokens;
 using Csv;

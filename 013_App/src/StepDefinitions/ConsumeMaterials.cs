@@ -12,6 +12,8 @@ using App.FunctionBases;
 using App.Inventory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tokens;
 using Csv;

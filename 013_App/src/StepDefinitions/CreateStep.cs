@@ -10,6 +10,7 @@ using App.Facility;
 using App.Inventory;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tokens;
 using Csv;

@@ -6,6 +6,7 @@ using App.Diagnostics;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tables;
 using App.Tokens;

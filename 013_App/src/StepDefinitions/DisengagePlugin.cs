@@ -7,6 +7,7 @@ using App.Diagnostics;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tokens;
 using Dorvetec.DorvetecEnums;

@@ -8,6 +8,8 @@ using App.Expressions2;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tables;
 using App.Tokens;

@@ -9,6 +9,8 @@ namespace Steps
     using App.Inventory;
     using App.Model;
     using App.Properties;
+    using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+    using ExpressionProperty = App.Storage.ExpressionProperty;
     using App.Storage;
     using App.Tokens;
     using Constraints;

@@ -11,6 +11,8 @@ namespace Steps
     using App.Tokens;
     using App.Facility;
     using App.Properties;
+    using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+    using ExpressionProperty = App.Storage.ExpressionProperty;
     using App.Model;
     using App.Diagnostics;
     using AutoCompleteProviders;

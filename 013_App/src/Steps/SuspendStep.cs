@@ -13,6 +13,8 @@ namespace Steps
     using App.Definitions;
     using App.Facility;
     using App.Properties;
+    using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+    using ExpressionProperty = App.Storage.ExpressionProperty;
     using App.Model;
     using App.Diagnostics;
     using Csv;

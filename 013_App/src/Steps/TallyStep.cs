@@ -8,6 +8,7 @@ namespace Steps
 	using App.Elements;
 	using App.Storage;
 	using App.Properties;
+	using ExpressionProperty = App.Storage.ExpressionProperty;
 	using App.Tables;
 	using App.Tokens;
 	using App.Bindings;

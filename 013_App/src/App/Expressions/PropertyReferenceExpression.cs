@@ -15,6 +15,7 @@ using App.Facility;
 using Engine;
 
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 
 using App.Model;
 

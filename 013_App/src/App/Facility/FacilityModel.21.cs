@@ -10,6 +10,7 @@ namespace App.Facility
     using App.FunctionBases;
     using App.Model;
     using App.Properties;
+    using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
     using App.Storage;
     using App.Tables;
     using App.Tokens;

@@ -5,6 +5,7 @@ using App.Elements;
 using App.Memory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using Csv;
 using Engine;
 using Parsing;

@@ -3,6 +3,7 @@ using App.Containers;
 using App.Elements;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 

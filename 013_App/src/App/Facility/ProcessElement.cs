@@ -8,6 +8,7 @@ namespace App.Facility
     using App.Memory;
     using App.Model;
     using App.Properties;
+    using ExpressionProperty = App.Storage.ExpressionProperty;
     using App.Storage;
     using App.Tables;
     using App.Tokens;

@@ -14,6 +14,7 @@ using App.FunctionBases;
 using App.Memory;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tables;
 using App.Tokens;

@@ -10,6 +10,8 @@ namespace App.Facility
   using App.FunctionBases;
   using App.Model;
   using App.Properties;
+  using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+  using ExpressionProperty = App.Storage.ExpressionProperty;
   using App.Storage;
   using Csv;
   using Dorvetec.Containers;
@@ -574,6 +576,8 @@ namespace App.Facility
   using App.Bindings;
   using App.Elements;
   using App.Properties;
+  using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+  using ExpressionProperty = App.Storage.ExpressionProperty;
   using App.Storage;
   using Dorvetec.DorvetecEnums;
 

@@ -5,6 +5,8 @@ using App.Bindings;
 using App.Elements;
 using App.Facility;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using Dorvetec.DorvetecEnums;
 /// <summary>

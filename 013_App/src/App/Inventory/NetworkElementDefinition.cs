@@ -17,6 +17,7 @@ using App.Expressions2;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using AutoCompleteProviders;
 using Csv;

@@ -9,6 +9,7 @@ using App.Experimentation;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using AutoCompleteProviders;
 using Engine;

@@ -3,6 +3,7 @@ namespace App.Inventory;
 using App.Elements;
 using App.Facility;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using AddInRegistry;
 using Dorvetec.DorvetecEnums;

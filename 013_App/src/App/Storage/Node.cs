@@ -16,6 +16,7 @@ using App.Facility;
 using App.FunctionBases;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using App.Tables;
 using App.Tokens;
 using AutoCompleteProviders;

@@ -3,6 +3,7 @@ using AgentModel;
 using App.Elements;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using Parsing;
 using PropertyGrid;
 using Dorvetec;

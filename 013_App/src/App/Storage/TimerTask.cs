@@ -11,6 +11,7 @@ using App.Expressions3;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using StateReference = App.Expressions3.StateReference;
 using App.Support;
 using App.Tables;
 using AutoCompleteProviders;

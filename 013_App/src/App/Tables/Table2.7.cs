@@ -11,6 +11,7 @@ using App.Facility;
 using App.Memory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Support;
 using Csv;
 using Engine;
