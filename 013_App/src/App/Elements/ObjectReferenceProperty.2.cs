@@ -1,37 +1,52 @@
-using App.Facility;
+using System;
+using System.Globalization;
 using App.Model;
+using Csv;
 
 namespace App.Elements
 {
     /// <summary>
-    /// The rest of ObjectReferenceProperty: the object the name refers to, looked up in the model
-    /// each time the value compiles.
+    /// The rest of ObjectReferenceProperty: the element the name refers to, looked up in the model
+    /// by name and by the element class (and unique ID) its definition (ElementReferenceProperty) allows.
     /// </summary>
     internal partial class ObjectReferenceProperty
     {
-        private AttachedObjectType referencedElement;
-
-        /// <summary>
-        /// Checks the value and finds the object it names; null when the name is empty (and not
-        /// required) or names an object of the model, else the message to show.
-        /// </summary>
-        public override string CompileValue()
+        /// <summary>True while the value names nothing: empty, or the definition's text for "no element".</summary>
+        private bool NamesNoElement
         {
-            referencedElement = null;
-            string error = base.CompileValue();
-            if (error != null || string.IsNullOrWhiteSpace(HXJ))
-                return error;
-            referencedElement = HXm?.FindElement2(HXJ.Trim());
-            return referencedElement == null ? global::AddInContexts.ResourceStrings.nx() : null;
+            get
+            {
+                return string.IsNullOrWhiteSpace(HXJ) || NameComparer.A(HXJ, GetDefinition().NullString);
+            }
         }
 
         /// <summary>
-        /// The object the value names, or null when the value is empty or named no object when it
-        /// last compiled.
+        /// The element of the model the value names now, or null when it names none.
         /// </summary>
-        public AttachedObjectType GetReferencedElement()
+        public Element bh()
         {
-            return referencedElement;
+            if (NamesNoElement || HXm == null)
+                return null;
+            ElementReferenceProperty definition = GetDefinition() as ElementReferenceProperty;
+            return HXm.FindElementById(HXJ.Trim(), definition?.GetElementClassType(), definition?.GetElementGuid() ?? Guid.Empty);
+        }
+
+        public Element GetReferencedElement()
+        {
+            return bh();
+        }
+
+        /// <summary>
+        /// Checks the value; null when it names no element (and none is required) or names an
+        /// element of the model, else the message to show.
+        /// </summary>
+        public override string CompileValue()
+        {
+            if (NamesNoElement)
+                return GetDefinition().RequiredValue ? string.Format(CultureInfo.CurrentCulture, "A value is required for the property '{0}'.", GetDisplayName()) : null;
+            if (bh() == null)
+                return string.Format(CultureInfo.CurrentCulture, "The element '{0}' named by the property '{1}' was not found.", HXJ, GetDisplayName());
+            return null;
         }
     }
 }

@@ -3,9 +3,10 @@ using App.Model;
 namespace App.Elements
 {
     /// <summary>
-    /// The value of a property that refers to an object of the model by its name. The name is saved
-    /// and read back as the property's value; finding the object in the model when the value
-    /// compiles is the other half of the class.
+    /// The value of an element reference property (ElementReferenceProperty): the name of the
+    /// element of the model it refers to (a process, a station, a cost center, …). The name is saved
+    /// and read back as the property's value; finding the element in the model is the other half
+    /// of the class.
     /// </summary>
     internal partial class ObjectReferenceProperty : PropertyInstance
     {
