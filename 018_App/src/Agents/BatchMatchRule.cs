@@ -11,7 +11,7 @@ using ReplicationResolution;
 using Rules;
 using Dorvetec.DorvetecEnums;
 using AllocationHost = AddInRegistry.SimulationRun;
-using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using ExpressionElementProperty = App.Storage.ExpressionProperty;
 
 namespace Agents;
 

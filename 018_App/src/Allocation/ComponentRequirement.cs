@@ -14,7 +14,7 @@ using u;
 using U;
 using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
-using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using ExpressionElementProperty = App.Storage.ExpressionProperty;
 using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace Allocation

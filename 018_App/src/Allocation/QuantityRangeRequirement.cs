@@ -10,7 +10,7 @@ using Rules;
 using U;
 using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
-using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using ExpressionElementProperty = App.Storage.ExpressionProperty;
 using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace Allocation

@@ -68,7 +68,7 @@ namespace ParameterGrid
         /// <param name="priority">The priority at which to insert.</param>
         /// <param name="insertingEntity">The context that is inserting this item into the queue.</param>
         /// <param name="insertionContainer">The container from which this insert is taking place.</param>
-        public abstract void InsertQueueItem(Pooling.InsertedItem objectInserted, double priority, ReplicationResolution.IObjectRunContext insertingEntity, global::App.Properties.ExpressionProperty insertionContainer);
+        public abstract void InsertQueueItem(Pooling.InsertedItem objectInserted, double priority, ReplicationResolution.IObjectRunContext insertingEntity, global::App.Storage.ExpressionProperty insertionContainer);
 
         /// <summary>
         /// Removes an item from the queue at the specified index.

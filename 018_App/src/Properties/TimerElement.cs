@@ -11,69 +11,69 @@ class TimerElement : Q.ElementBase
   [System.Runtime.CompilerServices.SpecialName]
   private void SetIntervalType(App.Processing.EnumProperty value) => _intervalType = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetTimeOffset() => this._timeOffset;
+  public global::App.Storage.ExpressionProperty GetTimeOffset() => this._timeOffset;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetTimeOffset(global::App.Properties.ExpressionProperty value) => _timeOffset = value;
+  private void SetTimeOffset(global::App.Storage.ExpressionProperty value) => _timeOffset = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetTimeInterval() => this._timeInterval;
+  public global::App.Storage.ExpressionProperty GetTimeInterval() => this._timeInterval;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetTimeInterval(global::App.Properties.ExpressionProperty value) => _timeInterval = value;
+  private void SetTimeInterval(global::App.Storage.ExpressionProperty value) => _timeInterval = value;
   [System.Runtime.CompilerServices.SpecialName]
   public U.StateVariableHolder GetStateVariableName() => this._stateVariableName;
   [System.Runtime.CompilerServices.SpecialName]
   private void SetStateVariableName(U.StateVariableHolder value) => _stateVariableName = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetStateValue() => this._stateValue;
+  public global::App.Storage.ExpressionProperty GetStateValue() => this._stateValue;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetStateValue(global::App.Properties.ExpressionProperty value) => _stateValue = value;
+  private void SetStateValue(global::App.Storage.ExpressionProperty value) => _stateValue = value;
   [System.Runtime.CompilerServices.SpecialName]
   public p.TableHolder GetRateTable() => this._rateTable;
   [System.Runtime.CompilerServices.SpecialName]
   private void SetRateTable(p.TableHolder value) => _rateTable = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetRateScaleFactor() => this._rateScaleFactor;
+  public global::App.Storage.ExpressionProperty GetRateScaleFactor() => this._rateScaleFactor;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetRateScaleFactor(global::App.Properties.ExpressionProperty value) => _rateScaleFactor = value;
+  private void SetRateScaleFactor(global::App.Storage.ExpressionProperty value) => _rateScaleFactor = value;
   [System.Runtime.CompilerServices.SpecialName]
   public ParameterGrid.EventNameHolder GetTriggeringEventName() => this._triggeringEventName;
   [System.Runtime.CompilerServices.SpecialName]
   private void SetTriggeringEventName(ParameterGrid.EventNameHolder value) => _triggeringEventName = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetTriggeringEventCount() => this._triggeringEventCount;
+  public global::App.Storage.ExpressionProperty GetTriggeringEventCount() => this._triggeringEventCount;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetTriggeringEventCount(global::App.Properties.ExpressionProperty value) => _triggeringEventCount = value;
+  private void SetTriggeringEventCount(global::App.Storage.ExpressionProperty value) => _triggeringEventCount = value;
   [System.Runtime.CompilerServices.SpecialName]
   public Rules.ArrivalTimeHolder GetArrivalTime() => this._arrivalTime;
   [System.Runtime.CompilerServices.SpecialName]
   private void SetArrivalTime(Rules.ArrivalTimeHolder value) => _arrivalTime = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetArrivalEventsPerTimeSlot() => this._arrivalEventsPerTimeSlot;
+  public global::App.Storage.ExpressionProperty GetArrivalEventsPerTimeSlot() => this._arrivalEventsPerTimeSlot;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetArrivalEventsPerTimeSlot(global::App.Properties.ExpressionProperty value) => _arrivalEventsPerTimeSlot = value;
+  private void SetArrivalEventsPerTimeSlot(global::App.Storage.ExpressionProperty value) => _arrivalEventsPerTimeSlot = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetArrivalTimeDeviation() => this._arrivalTimeDeviation;
+  public global::App.Storage.ExpressionProperty GetArrivalTimeDeviation() => this._arrivalTimeDeviation;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetArrivalTimeDeviation(global::App.Properties.ExpressionProperty value) => _arrivalTimeDeviation = value;
+  private void SetArrivalTimeDeviation(global::App.Storage.ExpressionProperty value) => _arrivalTimeDeviation = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetArrivalNoShowProbability() => this._arrivalNoShowProbability;
+  public global::App.Storage.ExpressionProperty GetArrivalNoShowProbability() => this._arrivalNoShowProbability;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetArrivalNoShowProbability(global::App.Properties.ExpressionProperty value) => _arrivalNoShowProbability = value;
+  private void SetArrivalNoShowProbability(global::App.Storage.ExpressionProperty value) => _arrivalNoShowProbability = value;
   [System.Runtime.CompilerServices.SpecialName]
   public App.Processing.EnumProperty GetRepeatingArrivalPattern() => this._repeatingArrivalPattern;
   [System.Runtime.CompilerServices.SpecialName]
   private void SetRepeatingArrivalPattern(App.Processing.EnumProperty value) => _repeatingArrivalPattern = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetMaximumEvents() => this._maximumEvents;
+  public global::App.Storage.ExpressionProperty GetMaximumEvents() => this._maximumEvents;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetMaximumEvents(global::App.Properties.ExpressionProperty value) => _maximumEvents = value;
+  private void SetMaximumEvents(global::App.Storage.ExpressionProperty value) => _maximumEvents = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetMaximumTime() => this._maximumTime;
+  public global::App.Storage.ExpressionProperty GetMaximumTime() => this._maximumTime;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetMaximumTime(global::App.Properties.ExpressionProperty value) => _maximumTime = value;
+  private void SetMaximumTime(global::App.Storage.ExpressionProperty value) => _maximumTime = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public global::App.Properties.ExpressionProperty GetRandomNumberStream() => this._randomNumberStream;
+  public global::App.Storage.ExpressionProperty GetRandomNumberStream() => this._randomNumberStream;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetRandomNumberStream(global::App.Properties.ExpressionProperty value) => _randomNumberStream = value;
+  private void SetRandomNumberStream(global::App.Storage.ExpressionProperty value) => _randomNumberStream = value;
   [System.Runtime.CompilerServices.SpecialName]
   public ParameterGrid.EventNameHolder GetResetEventName() => this._resetEventName;
   [System.Runtime.CompilerServices.SpecialName]
@@ -96,22 +96,22 @@ class TimerElement : Q.ElementBase
   {
     index = base.BindPropertyInstanceReferences(index);
     this.SetIntervalType((App.Processing.EnumProperty)this.Cov[index++]);
-    this.SetTimeOffset((global::App.Properties.ExpressionProperty)this.Cov[index++]);
-    this.SetTimeInterval((global::App.Properties.ExpressionProperty)this.Cov[index++]);
+    this.SetTimeOffset((global::App.Storage.ExpressionProperty)this.Cov[index++]);
+    this.SetTimeInterval((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetStateVariableName((U.StateVariableHolder)this.Cov[index++]);
-    this.SetStateValue((global::App.Properties.ExpressionProperty)this.Cov[index++]);
+    this.SetStateValue((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetRateTable((p.TableHolder)this.Cov[index++]);
-    this.SetRateScaleFactor((global::App.Properties.ExpressionProperty)this.Cov[index++]);
+    this.SetRateScaleFactor((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetTriggeringEventName((ParameterGrid.EventNameHolder)this.Cov[index++]);
-    this.SetTriggeringEventCount((global::App.Properties.ExpressionProperty)this.Cov[index++]);
+    this.SetTriggeringEventCount((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetArrivalTime((Rules.ArrivalTimeHolder)this.Cov[index++]);
-    this.SetArrivalEventsPerTimeSlot((global::App.Properties.ExpressionProperty)this.Cov[index++]);
-    this.SetArrivalTimeDeviation((global::App.Properties.ExpressionProperty)this.Cov[index++]);
-    this.SetArrivalNoShowProbability((global::App.Properties.ExpressionProperty)this.Cov[index++]);
+    this.SetArrivalEventsPerTimeSlot((global::App.Storage.ExpressionProperty)this.Cov[index++]);
+    this.SetArrivalTimeDeviation((global::App.Storage.ExpressionProperty)this.Cov[index++]);
+    this.SetArrivalNoShowProbability((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetRepeatingArrivalPattern((App.Processing.EnumProperty)this.Cov[index++]);
-    this.SetMaximumEvents((global::App.Properties.ExpressionProperty)this.Cov[index++]);
-    this.SetMaximumTime((global::App.Properties.ExpressionProperty)this.Cov[index++]);
-    this.SetRandomNumberStream((global::App.Properties.ExpressionProperty)this.Cov[index++]);
+    this.SetMaximumEvents((global::App.Storage.ExpressionProperty)this.Cov[index++]);
+    this.SetMaximumTime((global::App.Storage.ExpressionProperty)this.Cov[index++]);
+    this.SetRandomNumberStream((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetResetEventName((ParameterGrid.EventNameHolder)this.Cov[index++]);
     this.SetInitiallyEnabled((App.Processing.EnumProperty)this.Cov[index++]);
     return index;
@@ -124,22 +124,22 @@ class TimerElement : Q.ElementBase
   public override global::App.Elements.ElementRunSpace CreateElementRunSpace(global::App.Facility.ObjectRunSpace associatedObject, global::AddInRegistry.SimulationRun host) => new TimerRunSpace(associatedObject, host, this);
   public override int IconIndex => 12;
   private App.Processing.EnumProperty _intervalType;
-  private global::App.Properties.ExpressionProperty _timeOffset;
-  private global::App.Properties.ExpressionProperty _timeInterval;
+  private global::App.Storage.ExpressionProperty _timeOffset;
+  private global::App.Storage.ExpressionProperty _timeInterval;
   private U.StateVariableHolder _stateVariableName;
-  private global::App.Properties.ExpressionProperty _stateValue;
+  private global::App.Storage.ExpressionProperty _stateValue;
   private p.TableHolder _rateTable;
-  private global::App.Properties.ExpressionProperty _rateScaleFactor;
+  private global::App.Storage.ExpressionProperty _rateScaleFactor;
   private ParameterGrid.EventNameHolder _triggeringEventName;
-  private global::App.Properties.ExpressionProperty _triggeringEventCount;
+  private global::App.Storage.ExpressionProperty _triggeringEventCount;
   private Rules.ArrivalTimeHolder _arrivalTime;
-  private global::App.Properties.ExpressionProperty _arrivalEventsPerTimeSlot;
-  private global::App.Properties.ExpressionProperty _arrivalTimeDeviation;
-  private global::App.Properties.ExpressionProperty _arrivalNoShowProbability;
+  private global::App.Storage.ExpressionProperty _arrivalEventsPerTimeSlot;
+  private global::App.Storage.ExpressionProperty _arrivalTimeDeviation;
+  private global::App.Storage.ExpressionProperty _arrivalNoShowProbability;
   private App.Processing.EnumProperty _repeatingArrivalPattern;
-  private global::App.Properties.ExpressionProperty _maximumEvents;
-  private global::App.Properties.ExpressionProperty _maximumTime;
-  private global::App.Properties.ExpressionProperty _randomNumberStream;
+  private global::App.Storage.ExpressionProperty _maximumEvents;
+  private global::App.Storage.ExpressionProperty _maximumTime;
+  private global::App.Storage.ExpressionProperty _randomNumberStream;
   private ParameterGrid.EventNameHolder _resetEventName;
   private App.Processing.EnumProperty _initiallyEnabled;
 }

@@ -22,7 +22,7 @@ using Dorvetec.Packaging;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
-using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using ExpressionElementProperty = App.Storage.ExpressionProperty;
 using Attachment = App.Model.PropertyInstance;
 using ReferenceBase = App.Properties.RepeatGroup;
 namespace Properties {

@@ -1,5 +1,5 @@
 using AssociatedObject = App.Facility.ObjectRunSpace;
-using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using ExpressionElementProperty = App.Storage.ExpressionProperty;
 namespace App.Processing;
 
 /// <summary>

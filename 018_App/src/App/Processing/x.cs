@@ -22,7 +22,7 @@ using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
-using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using ExpressionElementProperty = App.Storage.ExpressionProperty;
 using ProcessNode = App.Tables.StepBase;
 using IEventToken = AgentStatistics.ScheduledItem;
 namespace App.Processing {

@@ -19,7 +19,7 @@ using u;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using AgentMember = App.Containers.TravelingEntity;
 using AllocationHost = AddInRegistry.SimulationRun;
-using ExpressionElementProperty = App.Properties.ExpressionProperty;
+using ExpressionElementProperty = App.Storage.ExpressionProperty;
 using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace App.Providers;
