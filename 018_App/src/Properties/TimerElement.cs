@@ -19,9 +19,9 @@ class TimerElement : Q.ElementBase
   [System.Runtime.CompilerServices.SpecialName]
   private void SetTimeInterval(global::App.Storage.ExpressionProperty value) => _timeInterval = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public U.StateVariableHolder GetStateVariableName() => this._stateVariableName;
+  public global::App.Facility.StateReference GetStateVariableName() => this._stateVariableName;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetStateVariableName(U.StateVariableHolder value) => _stateVariableName = value;
+  private void SetStateVariableName(global::App.Facility.StateReference value) => _stateVariableName = value;
   [System.Runtime.CompilerServices.SpecialName]
   public global::App.Storage.ExpressionProperty GetStateValue() => this._stateValue;
   [System.Runtime.CompilerServices.SpecialName]
@@ -35,9 +35,9 @@ class TimerElement : Q.ElementBase
   [System.Runtime.CompilerServices.SpecialName]
   private void SetRateScaleFactor(global::App.Storage.ExpressionProperty value) => _rateScaleFactor = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public ParameterGrid.EventNameHolder GetTriggeringEventName() => this._triggeringEventName;
+  public global::App.Elements.EventNameProperty GetTriggeringEventName() => this._triggeringEventName;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetTriggeringEventName(ParameterGrid.EventNameHolder value) => _triggeringEventName = value;
+  private void SetTriggeringEventName(global::App.Elements.EventNameProperty value) => _triggeringEventName = value;
   [System.Runtime.CompilerServices.SpecialName]
   public global::App.Storage.ExpressionProperty GetTriggeringEventCount() => this._triggeringEventCount;
   [System.Runtime.CompilerServices.SpecialName]
@@ -75,9 +75,9 @@ class TimerElement : Q.ElementBase
   [System.Runtime.CompilerServices.SpecialName]
   private void SetRandomNumberStream(global::App.Storage.ExpressionProperty value) => _randomNumberStream = value;
   [System.Runtime.CompilerServices.SpecialName]
-  public ParameterGrid.EventNameHolder GetResetEventName() => this._resetEventName;
+  public global::App.Elements.EventNameProperty GetResetEventName() => this._resetEventName;
   [System.Runtime.CompilerServices.SpecialName]
-  private void SetResetEventName(ParameterGrid.EventNameHolder value) => _resetEventName = value;
+  private void SetResetEventName(global::App.Elements.EventNameProperty value) => _resetEventName = value;
   [System.Runtime.CompilerServices.SpecialName]
   public App.Processing.EnumProperty GetInitiallyEnabled() => this._initiallyEnabled;
   [System.Runtime.CompilerServices.SpecialName]
@@ -98,11 +98,11 @@ class TimerElement : Q.ElementBase
     this.SetIntervalType((App.Processing.EnumProperty)this.Cov[index++]);
     this.SetTimeOffset((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetTimeInterval((global::App.Storage.ExpressionProperty)this.Cov[index++]);
-    this.SetStateVariableName((U.StateVariableHolder)this.Cov[index++]);
+    this.SetStateVariableName((global::App.Facility.StateReference)this.Cov[index++]);
     this.SetStateValue((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetRateTable((p.TableHolder)this.Cov[index++]);
     this.SetRateScaleFactor((global::App.Storage.ExpressionProperty)this.Cov[index++]);
-    this.SetTriggeringEventName((ParameterGrid.EventNameHolder)this.Cov[index++]);
+    this.SetTriggeringEventName((global::App.Elements.EventNameProperty)this.Cov[index++]);
     this.SetTriggeringEventCount((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetArrivalTime((Rules.ArrivalTimeHolder)this.Cov[index++]);
     this.SetArrivalEventsPerTimeSlot((global::App.Storage.ExpressionProperty)this.Cov[index++]);
@@ -112,7 +112,7 @@ class TimerElement : Q.ElementBase
     this.SetMaximumEvents((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetMaximumTime((global::App.Storage.ExpressionProperty)this.Cov[index++]);
     this.SetRandomNumberStream((global::App.Storage.ExpressionProperty)this.Cov[index++]);
-    this.SetResetEventName((ParameterGrid.EventNameHolder)this.Cov[index++]);
+    this.SetResetEventName((global::App.Elements.EventNameProperty)this.Cov[index++]);
     this.SetInitiallyEnabled((App.Processing.EnumProperty)this.Cov[index++]);
     return index;
   }
@@ -126,11 +126,11 @@ class TimerElement : Q.ElementBase
   private App.Processing.EnumProperty _intervalType;
   private global::App.Storage.ExpressionProperty _timeOffset;
   private global::App.Storage.ExpressionProperty _timeInterval;
-  private U.StateVariableHolder _stateVariableName;
+  private global::App.Facility.StateReference _stateVariableName;
   private global::App.Storage.ExpressionProperty _stateValue;
   private p.TableHolder _rateTable;
   private global::App.Storage.ExpressionProperty _rateScaleFactor;
-  private ParameterGrid.EventNameHolder _triggeringEventName;
+  private global::App.Elements.EventNameProperty _triggeringEventName;
   private global::App.Storage.ExpressionProperty _triggeringEventCount;
   private Rules.ArrivalTimeHolder _arrivalTime;
   private global::App.Storage.ExpressionProperty _arrivalEventsPerTimeSlot;
@@ -140,6 +140,6 @@ class TimerElement : Q.ElementBase
   private global::App.Storage.ExpressionProperty _maximumEvents;
   private global::App.Storage.ExpressionProperty _maximumTime;
   private global::App.Storage.ExpressionProperty _randomNumberStream;
-  private ParameterGrid.EventNameHolder _resetEventName;
+  private global::App.Elements.EventNameProperty _resetEventName;
   private App.Processing.EnumProperty _initiallyEnabled;
 }

@@ -23,6 +23,7 @@ using AssociatedObject = App.Facility.ObjectRunSpace;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
 using ExpressionElementProperty = App.Storage.ExpressionProperty;
+using StateVariableHolder = App.Facility.StateReference;
 using ProcessNode = App.Tables.StepBase;
 using IEventToken = AgentStatistics.ScheduledItem;
 namespace App.Processing {

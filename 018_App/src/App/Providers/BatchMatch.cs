@@ -20,6 +20,7 @@ using AssociatedObject = App.Facility.ObjectRunSpace;
 using AgentMember = App.Containers.TravelingEntity;
 using AllocationHost = AddInRegistry.SimulationRun;
 using ExpressionElementProperty = App.Storage.ExpressionProperty;
+using EventNameHolder = App.Elements.EventNameProperty;
 using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace App.Providers;
