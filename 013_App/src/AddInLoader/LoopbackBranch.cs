@@ -422,7 +422,7 @@ internal class LoopbackBranch
         routeSelector = null;
         // Tasks are removed from the lists but their handlers stay subscribed. The lists are
         // cleared in place, so the read-only views stay valid.
-        conditionOrProbability = global::App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty>.Col;
+        conditionOrProbability = global::App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty>.Empty;
         SetOrdinal(-1);
         fromTasks.Clear();
         toTasks.Clear();

@@ -349,10 +349,10 @@ internal abstract class ConstraintBase
         ConstraintHost().Context.an().A(EvaluationContext());
         
         this.SetEvaluationContext((ElementRunSpaceProxy)null);
-        loggingConstraintTypeProperty = ResolvedSlot<ExpressionProperty>.Col;
-        loggingConstraintItemProperty = ResolvedSlot<ExpressionProperty>.Col;
-        loggingConstraintDescriptionProperty = ResolvedSlot<ExpressionProperty>.Col;
-        requestedItemConditionProperty = ResolvedSlot<ExpressionProperty>.Col;
+        loggingConstraintTypeProperty = ResolvedSlot<ExpressionProperty>.Empty;
+        loggingConstraintItemProperty = ResolvedSlot<ExpressionProperty>.Empty;
+        loggingConstraintDescriptionProperty = ResolvedSlot<ExpressionProperty>.Empty;
+        requestedItemConditionProperty = ResolvedSlot<ExpressionProperty>.Empty;
 
         this.SetScopeText(string.Empty);
         this.SetTypeDefaultText(string.Empty);

@@ -51,7 +51,7 @@ namespace Constraints
 		public EventTrigger Subscribe( IRunSpaceContext context, EventHandler<EventFiredArgs> handler, bool enabled = true )
 		{
 			// Unconditioned subscription: no condition, no owner, no table and index -1.
-			return Subscribe( context, ResolvedSlot<ExpressionProperty>.NoNamesInstance, null, TableSource.Empty, -1, handler, enabled );
+			return Subscribe( context, ResolvedSlot<ExpressionProperty>.Empty, null, TableSource.Empty, -1, handler, enabled );
 		}
 
 		public EventTrigger Subscribe( IRunSpaceContext context, ResolvedSlot<ExpressionProperty> eventConditionPropertyInstance, TableSource tableSource, int index, EventHandler<EventFiredArgs> handler, bool enabled = true )

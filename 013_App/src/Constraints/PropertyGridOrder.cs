@@ -215,7 +215,7 @@ namespace Constraints
             // and singleFire are left as they are, because Initialize sets both.
             this.SetRunSpace(null);
             this.SetTrigger(null);
-            condition = ResolvedSlot<ExpressionProperty>.Col;
+            condition = ResolvedSlot<ExpressionProperty>.Empty;
             conditionRunSpace = null;
             this.SetTableSource(TableSource.Empty);
             this.SetIndex(-1);

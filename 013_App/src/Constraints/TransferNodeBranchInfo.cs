@@ -136,7 +136,7 @@ internal readonly struct ChangeoverRule
     /// <summary>
     /// Default rule has an invalid slot and argument index -1; evaluating it is not meaningful.
     /// </summary>
-    private static readonly ChangeoverRule DefaultRule = new ChangeoverRule(ResolvedSlot<ExpressionProperty>.Invalid, -1, null);
+    private static readonly ChangeoverRule DefaultRule = new ChangeoverRule(ResolvedSlot<ExpressionProperty>.Empty, -1, null);
 
     public ChangeoverRule(ResolvedSlot<ExpressionProperty> expressionPropertyInstance, int argumentIndex, ObjectRunSpace owner)
     {

@@ -226,11 +226,11 @@ namespace ProcessSteps
                     // argument positions have to match the TryEnqueueFromProperties signature
                     // exactly. The row index i is passed so that the request can trace back to its
                     // row.
-                    moveRequest.TryEnqueueFromProperties((ConstraintLogicRunSpace2)null, resourceType, resourceName, resourceListName, ResolvedSlot<EnumPropertyItem>.Col, numberOfResources,
-                        ResolvedSlot<ExpressionProperty>.Col, ResolvedSlot<EnumPropertyItem>.Col, ResolvedSlot<ExpressionProperty>.Col, selectionCondition, ResolvedSlot<ExpressionProperty>.Col, moveRequestOrder,
-                        ResolvedSlot<ExpressionProperty>.Col, ResolvedSlot<ExpressionProperty>.Col, ResolvedSlot<App.Elements.ObjectReferenceProperty>.Col, ResolvedSlot<App.Elements.ObjectReferenceProperty>.Col,
-                        ResolvedSlot<EnumPropertyItem>.Col, destinationNode, movePriority, ResolvedSlot<EnumPropertyItem>.Col, ResolvedSlot<EnumPropertyItem>.Col, ResolvedSlot<ExpressionProperty>.Col,
-                        ResolvedSlot<App.Elements.ObjectReferenceProperty>.Col, skipMoveCondition, i, true);
+                    moveRequest.TryEnqueueFromProperties((ConstraintLogicRunSpace2)null, resourceType, resourceName, resourceListName, ResolvedSlot<EnumPropertyItem>.Empty, numberOfResources,
+                        ResolvedSlot<ExpressionProperty>.Empty, ResolvedSlot<EnumPropertyItem>.Empty, ResolvedSlot<ExpressionProperty>.Empty, selectionCondition, ResolvedSlot<ExpressionProperty>.Empty, moveRequestOrder,
+                        ResolvedSlot<ExpressionProperty>.Empty, ResolvedSlot<ExpressionProperty>.Empty, ResolvedSlot<App.Elements.ObjectReferenceProperty>.Empty, ResolvedSlot<App.Elements.ObjectReferenceProperty>.Empty,
+                        ResolvedSlot<EnumPropertyItem>.Empty, destinationNode, movePriority, ResolvedSlot<EnumPropertyItem>.Empty, ResolvedSlot<EnumPropertyItem>.Empty, ResolvedSlot<ExpressionProperty>.Empty,
+                        ResolvedSlot<App.Elements.ObjectReferenceProperty>.Empty, skipMoveCondition, i, true);
                 }
             }
 

@@ -273,7 +273,7 @@ namespace StepDefinitions
 			AllocationBatch request = token.GetRunSpaceContext().aa().A(token, ownerObjectRunSpace, MustSimultaneouslyConsume().A(token, token.ParentObjectRunSpace2));
 			// The step's own properties form the first line, with row index -1 and no skip
 			// condition. Only table rows can be skipped.
-			AddConsumptionRequirements(token, ownerObjectRunSpace, request, new ResolvedSlot<EnumPropertyItem>(ConsumptionType()), new ResolvedSlot<ObjectReferenceProperty>(MaterialName()), new ResolvedSlot<EnumPropertyItem>(InventorySiteType()), new ResolvedSlot<ObjectNameProperty>(SiteObjectName()), new ResolvedSlot<ObjectReferenceProperty>(BOMName()), new ResolvedSlot<ObjectReferenceProperty>(BOMGroupName()), new ResolvedSlot<ExpressionProperty>(Quantity()), new ResolvedSlot<ExpressionProperty>(LotId()), new ResolvedSlot<EnumPropertyItem>(RecordMaterialCost()), new ResolvedSlot<ObjectReferenceProperty>(OnConsumedProcess()), ResolvedSlot<ExpressionProperty>.Col, -1);
+			AddConsumptionRequirements(token, ownerObjectRunSpace, request, new ResolvedSlot<EnumPropertyItem>(ConsumptionType()), new ResolvedSlot<ObjectReferenceProperty>(MaterialName()), new ResolvedSlot<EnumPropertyItem>(InventorySiteType()), new ResolvedSlot<ObjectNameProperty>(SiteObjectName()), new ResolvedSlot<ObjectReferenceProperty>(BOMName()), new ResolvedSlot<ObjectReferenceProperty>(BOMGroupName()), new ResolvedSlot<ExpressionProperty>(Quantity()), new ResolvedSlot<ExpressionProperty>(LotId()), new ResolvedSlot<EnumPropertyItem>(RecordMaterialCost()), new ResolvedSlot<ObjectReferenceProperty>(OnConsumedProcess()), ResolvedSlot<ExpressionProperty>.Empty, -1);
 			int num = Materials().A(token, token.ParentObjectRunSpace2, null);
 			for (int i = 0; i < num; i++)
 			{
@@ -297,7 +297,7 @@ namespace StepDefinitions
 					// Only consumption type, material, quantity and the step's cost setting are
 					// taken here. Site, BOM, lot, callback process and skip condition stay unset,
 					// so a site type of None applies.
-					AddConsumptionRequirements(token, ownerObjectRunSpace, request, new ResolvedSlot<EnumPropertyItem>(activity.GetMaterialConsumptionType()), new ResolvedSlot<ObjectReferenceProperty>(activity.GetConsumedMaterialName()), ResolvedSlot<EnumPropertyItem>.Col, ResolvedSlot<ObjectNameProperty>.Col, ResolvedSlot<ObjectReferenceProperty>.Col, ResolvedSlot<ObjectReferenceProperty>.Col, new ResolvedSlot<ExpressionProperty>(activity.GetConsumedMaterialQuantity()), ResolvedSlot<ExpressionProperty>.Col, new ResolvedSlot<EnumPropertyItem>(RecordMaterialCost()), ResolvedSlot<ObjectReferenceProperty>.Col, ResolvedSlot<ExpressionProperty>.Col);
+					AddConsumptionRequirements(token, ownerObjectRunSpace, request, new ResolvedSlot<EnumPropertyItem>(activity.GetMaterialConsumptionType()), new ResolvedSlot<ObjectReferenceProperty>(activity.GetConsumedMaterialName()), ResolvedSlot<EnumPropertyItem>.Empty, ResolvedSlot<ObjectNameProperty>.Empty, ResolvedSlot<ObjectReferenceProperty>.Empty, ResolvedSlot<ObjectReferenceProperty>.Empty, new ResolvedSlot<ExpressionProperty>(activity.GetConsumedMaterialQuantity()), ResolvedSlot<ExpressionProperty>.Empty, new ResolvedSlot<EnumPropertyItem>(RecordMaterialCost()), ResolvedSlot<ObjectReferenceProperty>.Empty, ResolvedSlot<ExpressionProperty>.Empty);
 				}
 			}
 			// Nothing was added, for example because every quantity was zero or the owner had no

@@ -116,7 +116,7 @@ namespace App.FunctionBases
             // Unsubscribe runs only when a trigger was obtained, and both fields are nulled so a
             // second Clear does nothing more. Base.Clear must follow because it may release a
             // still-open constraint record and drops the evaluation context.
-            this.SetItemType(string.Empty); conditionExpressionProperty = ResolvedSlot<ExpressionProperty>.Col;            if (monitoringEventTrigger!=null) {monitoringEvent?.Unsubscribe(monitoringEventTrigger);  monitoringEvent=null; monitoringEventTrigger=null;}
+            this.SetItemType(string.Empty); conditionExpressionProperty = ResolvedSlot<ExpressionProperty>.Empty;            if (monitoringEventTrigger!=null) {monitoringEvent?.Unsubscribe(monitoringEventTrigger);  monitoringEvent=null; monitoringEventTrigger=null;}
 
 
             //base must always be last

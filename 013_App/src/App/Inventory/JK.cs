@@ -50,7 +50,7 @@ namespace App.Inventory
             // Fallback requirement spanning the whole time axis, from negative to positive
             // infinity, with no validity condition and a row index of -1, so it can never be
             // confused with a configured table row.
-            defaultEntry = new QuantityRangeRequirement(null, this, double.NegativeInfinity, double.PositiveInfinity, false, ResolvedSlot<ExpressionProperty>.Col, -1);
+            defaultEntry = new QuantityRangeRequirement(null, this, double.NegativeInfinity, double.PositiveInfinity, false, ResolvedSlot<ExpressionProperty>.Empty, -1);
         }
 
         // ---------------------------------------------

@@ -531,7 +531,7 @@ namespace App.Inventory
                     }
 
                     subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().A( this, updateEvent,
-                        ResolvedSlot<ExpressionProperty>.Col, NetworkShortestPathsUpdateType.EndOfRun, TableSource.Empty, -1 ) );
+                        ResolvedSlot<ExpressionProperty>.Empty, NetworkShortestPathsUpdateType.EndOfRun, TableSource.Empty, -1 ) );
                 }
             }
         }

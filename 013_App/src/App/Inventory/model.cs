@@ -363,7 +363,7 @@ namespace App.Inventory
             }
             // The main row uses index -1 and has no threshold state of its own. In AddMonitor it
             // therefore falls back to the element's CurrentThresholdValue state.
-            this.AddMonitor(new ResolvedSlot<Facility.StateReference>(this.monitor.StateVariableNameProperty), new ResolvedSlot<EnumPropertyItem>(this.monitor.MonitorTypeProperty), new ResolvedSlot<EnumPropertyItem>(this.monitor.CrossingDirectionProperty), ResolvedSlot<Facility.StateReference>.None, new ResolvedSlot<ExpressionProperty>(this.monitor.InitialThresholdProperty), -1);
+            this.AddMonitor(new ResolvedSlot<Facility.StateReference>(this.monitor.StateVariableNameProperty), new ResolvedSlot<EnumPropertyItem>(this.monitor.MonitorTypeProperty), new ResolvedSlot<EnumPropertyItem>(this.monitor.CrossingDirectionProperty), ResolvedSlot<Facility.StateReference>.Empty, new ResolvedSlot<ExpressionProperty>(this.monitor.InitialThresholdProperty), -1);
             int num = this.monitor.MonitoredStateVariables.GetRowCount(this, this.ParentObjectRunSpace2, this);
             for (int i = 0; i < num; i++)
             {

@@ -491,7 +491,7 @@ namespace App.Bindings
         /// <summary>
         /// The default value has no element and no resolver, so HasValue is false.
         /// </summary>
-        public static readonly ResolvedSlot<T> Undefined;
+        public static readonly ResolvedSlot<T> Empty;
 
         #region Constructors
 

@@ -834,10 +834,10 @@ namespace App.Processing {
       return false;
     }
     public void RegisterEvent(EventRegistration registration) {
-      RegisterEventCore(registration, global::App.Bindings.ResolvedSlot<ExpressionElementProperty>.Bte, null, jY.Bwi, -1);
+      RegisterEventCore(registration, global::App.Bindings.ResolvedSlot<ExpressionElementProperty>.Empty, null, jY.Bwi, -1);
     }
     public void RegisterEventWithPriority(EventRegistration registration, jY priority, int order) {
-      RegisterEventCore(registration, global::App.Bindings.ResolvedSlot<ExpressionElementProperty>.Bte, null, priority, order);
+      RegisterEventCore(registration, global::App.Bindings.ResolvedSlot<ExpressionElementProperty>.Empty, null, priority, order);
     }
     /// <summary>
     /// The registration is unregistered first, so registering it again never adds it twice to
