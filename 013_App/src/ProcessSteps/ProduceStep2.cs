@@ -12,6 +12,8 @@ using App.Facility;
 using App.Inventory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tokens;
 using Csv;
@@ -355,7 +357,7 @@ namespace ProcessSteps
             // This is the single production from the step's own settings. It passes an empty skip
             // condition, so it is never skipped, and -1 as the row index because it is not a
             // repeated row.
-            ExecuteProduction(currentToken, ownerObjectRunSpace, new ResolvedSlot<EnumPropertyItem>(GetProductionType()), new ResolvedSlot<ObjectReferenceProperty>(GetMaterialName()), new ResolvedSlot<EnumPropertyItem>(GetInventorySiteType()), new ResolvedSlot<ObjectNameProperty>(GetSiteObjectName()), new ResolvedSlot<ObjectReferenceProperty>(GetBomName()), new ResolvedSlot<ObjectReferenceProperty>(GetBomGroupName()), new ResolvedSlot<ExpressionProperty>(GetQuantity()), new ResolvedSlot<ExpressionProperty>(GetLotId()), new ResolvedSlot<ExpressionProperty>(GetProductionDelayTime()), new ResolvedSlot<ExpressionProperty>(GetRecordAsOrderReceivedCondition()), new ResolvedSlot<ObjectReferenceProperty>(GetOnProducedProcess()), ResolvedSlot<ExpressionProperty>.Col, -1, executeInProducedProcessChild, m_HashSetActingActivitiesForOnMatch);
+            ExecuteProduction(currentToken, ownerObjectRunSpace, new ResolvedSlot<EnumPropertyItem>(GetProductionType()), new ResolvedSlot<ObjectReferenceProperty>(GetMaterialName()), new ResolvedSlot<EnumPropertyItem>(GetInventorySiteType()), new ResolvedSlot<ObjectNameProperty>(GetSiteObjectName()), new ResolvedSlot<ObjectReferenceProperty>(GetBomName()), new ResolvedSlot<ObjectReferenceProperty>(GetBomGroupName()), new ResolvedSlot<ExpressionProperty>(GetQuantity()), new ResolvedSlot<ExpressionProperty>(GetLotId()), new ResolvedSlot<ExpressionProperty>(GetProductionDelayTime()), new ResolvedSlot<ExpressionProperty>(GetRecordAsOrderReceivedCondition()), new ResolvedSlot<ObjectReferenceProperty>(GetOnProducedProcess()), ResolvedSlot<ExpressionProperty>.Empty, -1, executeInProducedProcessChild, m_HashSetActingActivitiesForOnMatch);
 
             // Each repeated row is produced after the main settings, in row order, with its own
             // row index.
@@ -393,7 +395,7 @@ namespace ProcessSteps
                     // Only the production type, material and quantity come from the activity. The
                     // delay still comes from this step. Site, lot, follow-up process and skip
                     // condition are left empty.
-                    ExecuteProduction(currentToken, ownerObjectRunSpace, new ResolvedSlot<EnumPropertyItem>(xLocationProductionControlObjectRunSpace.GetMaterialProductionType()), new ResolvedSlot<ObjectReferenceProperty>(xLocationProductionControlObjectRunSpace.GetProducedMaterialName()), ResolvedSlot<EnumPropertyItem>.Col, ResolvedSlot<ObjectNameProperty>.Col, ResolvedSlot<ObjectReferenceProperty>.Col, ResolvedSlot<ObjectReferenceProperty>.Col, new ResolvedSlot<ExpressionProperty>(xLocationProductionControlObjectRunSpace.GetProducedMaterialQuantity()), ResolvedSlot<ExpressionProperty>.Col, new ResolvedSlot<ExpressionProperty>(GetProductionDelayTime()), ResolvedSlot<ExpressionProperty>.Col, ResolvedSlot<ObjectReferenceProperty>.Col, ResolvedSlot<ExpressionProperty>.Col, -1, executeInProducedProcessChild, m_HashSetActingActivitiesForOnMatch);
+                    ExecuteProduction(currentToken, ownerObjectRunSpace, new ResolvedSlot<EnumPropertyItem>(xLocationProductionControlObjectRunSpace.GetMaterialProductionType()), new ResolvedSlot<ObjectReferenceProperty>(xLocationProductionControlObjectRunSpace.GetProducedMaterialName()), ResolvedSlot<EnumPropertyItem>.Empty, ResolvedSlot<ObjectNameProperty>.Empty, ResolvedSlot<ObjectReferenceProperty>.Empty, ResolvedSlot<ObjectReferenceProperty>.Empty, new ResolvedSlot<ExpressionProperty>(xLocationProductionControlObjectRunSpace.GetProducedMaterialQuantity()), ResolvedSlot<ExpressionProperty>.Empty, new ResolvedSlot<ExpressionProperty>(GetProductionDelayTime()), ResolvedSlot<ExpressionProperty>.Empty, ResolvedSlot<ObjectReferenceProperty>.Empty, ResolvedSlot<ExpressionProperty>.Empty, -1, executeInProducedProcessChild, m_HashSetActingActivitiesForOnMatch);
                 }
             }
             // The token completes here whether or not anything was produced.

@@ -13,6 +13,8 @@ namespace Steps
     using App.Definitions;
     using App.Facility;
     using App.Properties;
+    using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+    using ExpressionProperty = App.Storage.ExpressionProperty;
     using App.Model;
     using App.Diagnostics;
     using Csv;
@@ -362,7 +364,7 @@ namespace Steps
         {
             // The top-level entry has no skip condition, so an empty slot is passed. Its index of
             // -1 marks it as outside the repeating group.
-            this.Suspend(preemptiveContent, new ResolvedSlot<EnumPropertyItem>(this.GetSuspendTypePropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetProcessNamePropertyInstance()), new ResolvedSlot<ExpressionProperty>(this.GetTokenMatchConditionPropertyInstance()), new ResolvedSlot<EnumPropertyItem>(this.GetObjectTypePropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetObjectPropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetFlowRegulatorNamePropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetBatchLogicNamePropertyInstance()), ResolvedSlot<ExpressionProperty>.Col, -1);
+            this.Suspend(preemptiveContent, new ResolvedSlot<EnumPropertyItem>(this.GetSuspendTypePropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetProcessNamePropertyInstance()), new ResolvedSlot<ExpressionProperty>(this.GetTokenMatchConditionPropertyInstance()), new ResolvedSlot<EnumPropertyItem>(this.GetObjectTypePropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetObjectPropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetFlowRegulatorNamePropertyInstance()), new ResolvedSlot<ObjectReferenceProperty>(this.GetBatchLogicNamePropertyInstance()), ResolvedSlot<ExpressionProperty>.Empty, -1);
             // Rows are handled in order after the top-level entry, and each uses its own index for
             // property evaluation.
             int numberOfListItems = this.GetSuspendActionsPropertyInstance().A(preemptiveContent, preemptiveContent.ParentObjectRunSpace2, (ElementRunSpace)null);

@@ -11,6 +11,7 @@ using App.Elements;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using AutoCompleteProviders;
 using Engine;
@@ -49,7 +50,7 @@ namespace App.Inventory
             // Fallback requirement spanning the whole time axis, from negative to positive
             // infinity, with no validity condition and a row index of -1, so it can never be
             // confused with a configured table row.
-            defaultEntry = new QuantityRangeRequirement(null, this, double.NegativeInfinity, double.PositiveInfinity, false, ResolvedSlot<ExpressionProperty>.Col, -1);
+            defaultEntry = new QuantityRangeRequirement(null, this, double.NegativeInfinity, double.PositiveInfinity, false, ResolvedSlot<ExpressionProperty>.Empty, -1);
         }
 
         // ---------------------------------------------
