@@ -12,7 +12,7 @@ namespace AgentStatistics {
         private App.Elements.ElementRunSpace runSpace;
         private StateCollection states;
         private EventCollection events;
-        private Targets.yO executionContext;
+        private Targets.ElementExecutionContext executionContext;
         public ElementDataAdapter(App.Elements.ElementRunSpace elementRunSpace) {
             runSpace = elementRunSpace;
         }
@@ -51,7 +51,7 @@ namespace AgentStatistics {
                 // other accessors, this one performs no thread check before creating or returning
                 // the context.
                 if (executionContext == null) {
-                    executionContext = new Targets.yO(runSpace);
+                    executionContext = new Targets.ElementExecutionContext(runSpace);
                 }
                 return executionContext;
             }

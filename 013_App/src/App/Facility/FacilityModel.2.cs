@@ -93,7 +93,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return Parsing.XmlHelper.ReadElements(expressionReader.Reader, ActiveTaskLogExpressions, (Parsing.XmlHelper.ElementReadAction)null, expressionReader.Load);
 	}
 
-	public ResourceLogExpressionList GetCatalog()
+	public global::Constraints.TaskStateLogExpressionCollection GetCatalog()
 	{
 		return ResourceHelper;
 	}

@@ -125,7 +125,7 @@ namespace App.Facility
             this.ScheduleHelper = new App.Bindings.ResourceStateExpressionList(this);
             this.TokenHelper = new App.Bindings.CapacityLogExpressionCollection(this);
             this.LinkHelper = new Logs.TaskLogExpressionCollection(this);
-            this.ResourceHelper = new Constraints.jA(this);
+            this.ResourceHelper = new Constraints.TaskStateLogExpressionCollection(this);
             this.ConnectorHelper = new App.Bindings.InfoLogExpressionCollection(this);
             this.NodeHelper = new Logs.ConstraintExpressionList(this);
             this.ExperimentHelper = new App.Definitions.TransporterUsageLogExpressionList(this);

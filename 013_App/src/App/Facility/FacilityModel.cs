@@ -37,7 +37,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private App.Bindings.CapacityLogExpressionCollection TokenHelper;
     private global::Logs.TaskLogExpressionCollection LinkHelper;
     public event Action<string, App.Elements.TaskLogExpression> ElementAdded;
-    private global::Constraints.jA ResourceHelper;
+    private global::Constraints.TaskStateLogExpressionCollection ResourceHelper;
     private App.Bindings.InfoLogExpressionCollection ConnectorHelper;
     private global::Logs.ConstraintExpressionList NodeHelper;
     private App.Definitions.TransporterUsageLogExpressionList ExperimentHelper;
