@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Constraints;
+
+namespace App.Elements
+{
+    /// <summary>
+    /// The events of one element, each an event definition bound to this list
+    /// (EventDefinition.CreateBinding); every run space of the element gets one event slot per
+    /// binding, in list order.
+    /// </summary>
+    internal class kb : List<EventDefinitionBinding>
+    {
+        private readonly Element element;
+
+        public kb(Element element)
+        {
+            this.element = element;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace App.Facility
+{
+    /// <summary>
+    /// The size of an object: its length (bKX), width (bKx) and height (bKY), in model length
+    /// units. A part that is not a number means "leave that part unchanged" where a size is applied.
+    /// </summary>
+    internal struct en : IEquatable<en>
+    {
+        public double bKX;
+        public double bKx;
+        public double bKY;
+
+        public en(double length, double width, double height)
+        {
+            this.bKX = length;
+            this.bKx = width;
+            this.bKY = height;
+        }
+
+        public bool Equals(en other) => this.bKX == other.bKX && this.bKx == other.bKx && this.bKY == other.bKY;
+
+        public override bool Equals(object obj) => obj is en other && this.Equals(other);
+
+        public override int GetHashCode() => ((17 * 23 + this.bKX.GetHashCode()) * 23 + this.bKx.GetHashCode()) * 23 + this.bKY.GetHashCode();
+
+        public static bool operator ==(en left, en right) => left.Equals(right);
+
+        public static bool operator !=(en left, en right) => !left.Equals(right);
+    }
+}

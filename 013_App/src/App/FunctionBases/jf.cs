@@ -1,0 +1,48 @@
+using System;
+using System.Drawing;
+using Dorvetec.Containers;
+
+namespace App.FunctionBases
+{
+    /// <summary>
+    /// What a library tells about one of its objects before the object's definition is loaded:
+    /// name, description, icon (as an image and as the bytes it was read from), the definition's
+    /// unique ID, its update count and its visibility in the library.
+    /// </summary>
+    internal class jf
+    {
+        private string name;
+        private string description;
+        private Image icon;
+        private byte[] iconBytes;
+        private Guid modelId;
+        private int updateCount;
+        private LibraryVisibility visibility;
+
+        public string A() => this.name;
+
+        public void A(string value) => this.name = value;
+
+        public string a() => this.description;
+
+        public void a(string value) => this.description = value;
+
+        public Image B() => this.icon;
+
+        public void A(Image value) => this.icon = value;
+
+        public void A(byte[] value) => this.iconBytes = value;
+
+        public Guid C() => this.modelId;
+
+        public void A(Guid value) => this.modelId = value;
+
+        public int c() => this.updateCount;
+
+        public void A(int value) => this.updateCount = value;
+
+        public LibraryVisibility D() => this.visibility;
+
+        public void A(LibraryVisibility value) => this.visibility = value;
+    }
+}
