@@ -25,6 +25,9 @@ using AllocationHost = AddInRegistry.SimulationRun;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
 using ProcessNode = App.Tables.StepBase;
 using IEventToken = AgentStatistics.ScheduledItem;
+using Jv = App.Expressions3.BooleanStateVariable;
+using JS = App.Expressions3.DoubleState;
+using fw = Logs.LotAllocation;
 namespace App.Processing {
   /// <summary>
   /// Run space for one process. It works out the routing between steps, then drives tokens through

@@ -7,6 +7,7 @@ using U;
 using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
+using fw = Logs.LotAllocation;
 
 namespace Dorvetec.Replication;
 
