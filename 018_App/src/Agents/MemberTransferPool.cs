@@ -6,6 +6,7 @@ using Token = App.Tokens.TokenRunSpace;
 using u;
 using AgentMember = App.Containers.TravelingEntity;
 using AllocationHost = AddInRegistry.SimulationRun;
+using sq = App.Inventory.BatchLogicRunSpace;
 
 namespace Agents;
 

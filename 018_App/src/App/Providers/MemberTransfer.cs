@@ -14,6 +14,7 @@ using AssociatedObject = App.Facility.ObjectRunSpace;
 using AgentMember = App.Containers.TravelingEntity;
 using AllocationHost = AddInRegistry.SimulationRun;
 using IEventToken = AgentStatistics.ScheduledItem;
+using sq = App.Inventory.BatchLogicRunSpace;
 
 namespace App.Providers;
 
