@@ -26,6 +26,9 @@ using ExpressionElementProperty = App.Storage.ExpressionProperty;
 using StateVariableHolder = App.Facility.StateReference;
 using ProcessNode = App.Tables.StepBase;
 using IEventToken = AgentStatistics.ScheduledItem;
+using Jv = App.Expressions3.BooleanStateVariable;
+using JS = App.Expressions3.DoubleState;
+using fw = Logs.LotAllocation;
 namespace App.Processing {
   /// <summary>
   /// Run space for one process. It works out the routing between steps, then drives tokens through
