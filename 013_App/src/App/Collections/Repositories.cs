@@ -37,6 +37,14 @@ namespace App.Collections
 			_value = (float)value;
 		}
 
+		/// <summary>
+		/// A sample with no recorded time (the saved training data keeps only inputs and value).
+		/// </summary>
+		public SampleRecord(float[] values, float value)
+			: this(default(DateTime), values, value)
+		{
+		}
+
 		public SampleRecord(DateTime timestamp, float[] values, float value)
 		{
 			_timestamp = timestamp;

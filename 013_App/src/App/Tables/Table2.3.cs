@@ -90,7 +90,7 @@ namespace App.Tables
                 {
                     if (logExportResult != null)
                     {
-                        logExportResult(Name, ExportResult.Cancelled);
+                        logExportResult(Name, ExportResult.Aborted);
                     }
                     return ExportResult.Skipped;
                 }
@@ -867,7 +867,7 @@ namespace App.Tables
 
             if (exportResult.GetIncludeDetails())
             {
-                return ExportResult.Cancelled;
+                return ExportResult.Aborted;
             }
 
             return new ExportResult(exportResult.GetResult() == GridDataOperationResult.Success, exportResult.GetMessage(), null, false, exportResult.GetResult() == GridDataOperationResult.Success);
