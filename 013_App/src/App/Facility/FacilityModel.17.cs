@@ -20,6 +20,7 @@ using Engine;
 using Parsing;
 using Targets;
 using ValueProviders;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Facility
 {

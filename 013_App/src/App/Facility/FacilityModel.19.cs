@@ -1275,13 +1275,6 @@ namespace App.Facility
 
 		private partial class ObjectEnumerator : IEnumerator<IIntelligentObject>, IEnumerator, IDisposable
 		{
-			private FacilityModel owner;
-
-			private IEnumerator<AttachedObjectType> objectEnumerator;
-
-			private IEnumerator<FacilityNode> elementEnumerator;
-
-			private IIntelligentObject current;
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace App.Facility
         /// attached objects from Elements2, then the nodes from Connectors. It assumes neither
         /// collection changes during the walk.
         /// </summary>
-        private class ObjectEnumerator : IEnumerator<IIntelligentObject>, IEnumerator, IDisposable
+        private partial class ObjectEnumerator : IEnumerator<IIntelligentObject>, IEnumerator, IDisposable
         {
             private FacilityModel owner;
 

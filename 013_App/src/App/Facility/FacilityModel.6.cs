@@ -17,6 +17,7 @@ using Csv;
 using PropertyGrid;
 using Resources;
 using ValueProviders;
+using ChangeoverMatrix2 = ValueProviders.ChangeoverMatrix2;
 
 namespace App.Facility
 {

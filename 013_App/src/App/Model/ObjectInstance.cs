@@ -16,6 +16,10 @@ using Parsing;
 using PropertyGrid;
 using Resources;
 using w;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using ICaptionProvider = Publishing.ICaptionProvider;
+using IMultilineChecker = LibraryServices.IMultilineChecker;
+using IReferencePropertyResolver = Publishing.IReferencePropertyResolver;
 
 namespace App.Model
 {

@@ -32,6 +32,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using Targets;
 using ValueProviders;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Tables
 {
