@@ -21,6 +21,7 @@ using Parsing;
 using Targets;
 using ValueProviders;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using FacilityElement = App.Facility.AttachedObjectType;
 
 namespace App.Facility
 {

@@ -1,6 +1,7 @@
 namespace App.Facility
 {
     using AddInContexts;
+    using FacilityElement = App.Facility.AttachedObjectType;
     using App.Containers;
     using App.Definitions;
     using App.Elements;
