@@ -24,6 +24,8 @@ using Dorvetec;
 using Dorvetec.Containers;
 using Timeline;
 using ValueProviders;
+using EventCollection = App.Support.EventCollection;
+using StateCollection = App.Model.StateCollection;
 
 namespace App.Elements;
 
