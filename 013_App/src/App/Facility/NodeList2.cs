@@ -6,7 +6,7 @@ namespace App.Facility
     using App.Containers;
     using App.Memory;
 
-    internal class NodeList2 : ListDefinition
+    internal class NodeListObject : ListDefinition
     {
         /// <summary>
         /// The element name used by WriteToXml and ReadFromXml. Changing it stops saved node lists
@@ -14,7 +14,7 @@ namespace App.Facility
         /// </summary>
         internal const string XmlTypeNameValue = "NodeList";
 
-        public NodeList2(NodeListProperty aa, string ab) : base(aa, ab)
+        public NodeListObject(NodeListProperty aa, string ab) : base(aa, ab)
         {
         }
 

@@ -7,7 +7,7 @@ namespace App.Facility
     using App.Containers;
     using App.Memory;
 
-    internal class ObjectList2 : ListDefinition
+    internal class ObjectListObject : ListDefinition
     {
         /// <summary>
         /// The element name used by WriteToXml and ReadFromXml. Changing it stops saved object
@@ -15,7 +15,7 @@ namespace App.Facility
         /// </summary>
         internal const string XmlTypeNameValue = "ObjectList";
 
-        public ObjectList2(ObjectListProperty aa, string ab) : base(aa, ab)
+        public ObjectListObject(ObjectListProperty aa, string ab) : base(aa, ab)
         {
         }
 

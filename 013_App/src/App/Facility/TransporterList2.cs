@@ -6,7 +6,7 @@ namespace App.Facility
     using App.Containers;
     using App.Memory;
 
-    internal class TransporterList2 : ListDefinition
+    internal class TransporterListObject : ListDefinition
     {
         /// <summary>
         /// The element name used by WriteToXml and ReadFromXml. Changing it stops saved transporter
@@ -14,7 +14,7 @@ namespace App.Facility
         /// </summary>
         internal const string XmlTypeNameValue = "TransporterList";
 
-        public TransporterList2(TransporterListProperty aa, string ab) : base(aa, ab)
+        public TransporterListObject(TransporterListProperty aa, string ab) : base(aa, ab)
         {
         }
 

@@ -1,0 +1,38 @@
+namespace App.Support
+{
+    using System.ComponentModel;
+    using App.Facility;
+    using ValueProviders;
+
+    /// <summary>
+    /// The functions a model defines, in order. Views bind to it; expressions and auto-complete
+    /// look functions up by name.
+    /// </summary>
+    internal class ChildQuery : BindingList<ExpressionFunctionItem>
+    {
+        /// <summary>
+        /// The model that defines these functions.
+        /// </summary>
+        private readonly FacilityModel owner;
+
+        public ChildQuery(FacilityModel owner)
+        {
+            this.owner = owner;
+        }
+
+        /// <summary>
+        /// The function with this name (compared as model names are), or null.
+        /// </summary>
+        public ExpressionFunctionItem A(string name)
+        {
+            foreach (ExpressionFunctionItem function in this)
+            {
+                if (global::Csv.NameComparer.a(function.Name, name))
+                {
+                    return function;
+                }
+            }
+            return null;
+        }
+    }
+}
