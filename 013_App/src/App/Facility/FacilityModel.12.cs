@@ -206,7 +206,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
         valueChangedHandler?.Invoke(binding, table, value);
     }
 
-    public event Action<DataImporter, int, int> NodeMoved
+    public event Action<DataImporter, int, int> DataImporterMoved
     {
         add { nodeMovedHandler += value; }
         remove { nodeMovedHandler -= value; }
@@ -278,7 +278,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
         stateResetHandler?.Invoke(target);
     }
 
-    public event Action<DataImporter> NodeAdded
+    public event Action<DataImporter> DataImporterAdded
     {
         add { nodeAddedHandler += value; }
         remove { nodeAddedHandler -= value; }
@@ -300,7 +300,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
         nodeNamedHandler?.Invoke(importer, name);
     }
 
-    public event Action<DataImporter> NodeRemoved
+    public event Action<DataImporter> DataImporterRemoved
     {
         add { nodeRemovedHandler += value; }
         remove { nodeRemovedHandler -= value; }

@@ -179,7 +179,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	{
 		yield return GetElementCostCenters();
 		yield return GetConnectors();
-		yield return GetProcesses();
+		yield return GetProcessList();
 		yield return GetInputParameters();
 		yield return GetGridExporters();
 	}
@@ -189,7 +189,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ExportSettings.For(Project).IsQueryRunning();
 	}
 
-	public ExportableLogBase GetProcessDefinitions()
+	public ExportableLogBase GetResourceUsageLog()
 	{
 		return ProcessDefinitions;
 	}
@@ -288,7 +288,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return Tables ??= new(this);
 	}
 
-	public Parsing.ProcessList GetProcesses()
+	public Parsing.ProcessList GetProcessList()
 	{
 		return ProcessCollection ??= new(this);
 	}

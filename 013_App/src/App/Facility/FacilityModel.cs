@@ -131,20 +131,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private EventHandler<ChangeArgs> ElementActivated;
     private EventHandler<ChangeArgs> ElementUpdated;
     private EventHandler<DataRecordEventArgs> ElementDataQuerying;
-    private EventHandler<ChangeArgs> LinkAdded;
-    private EventHandler<ChangeArgs> LinkRemoved;
-    private EventHandler<ChangeArgs> LinkChanged;
-    private EventHandler<ObjectPairEventArgs> ElementConnected;
-    private EventHandler<ObjectSettingEventArgs> ElementMoving;
-    private EventHandler<ObjectSettingEventArgs> ElementMoved;
-    private EventHandler<ObjectValueEventArgs> ElementRotated;
-    private EventHandler<ObjectTextEventArgs> ElementRenamed;
-    private EventHandler<ObjectOnlyEventArgs> ElementRemoving;
-    private EventHandler<ChangeArgs> ElementRemoved2;
-    private EventHandler<ExpressionEventArgs> NodeAdded;
-    private EventHandler<ExpressionEventArgs> NodeRemoved;
-    private EventHandler<ExpressionEventArgs> NodeMoved;
-    private EventHandler<ExpressionEventArgs> NodeRefreshed;
+    // LinkAdded … NodeRefreshed stand with their Add/Remove pairs in 2aahzny4.2fj.cs.
     private EventHandler<ElementPairEventArgs> ElementReplaced;
     private EventHandler<ElementPairEventArgs> ElementSwapped;
     private EventHandler<ObjectFlagEventArgs> ElementFlagChanged;
@@ -185,7 +172,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private static Guid[] AdditionalGuids;
     private static readonly int[] InterfaceProcessOffsets;
     private bool savedInFutureVersion;
-    private const string Elements = "Elements";
+    private const string ElementsName = "Elements";
     private const string Processes = "Processes";
     public const string Objects = "Objects";
     public const string External = "External";
