@@ -29,6 +29,9 @@ using Resources;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
 using ValueProviders;
+using NodeListElement = App.Facility.NodeListObject;
+using ObjectListElement = App.Facility.ObjectListObject;
+using TransporterListElement = App.Facility.TransporterListObject;
 
 namespace Commands
 {

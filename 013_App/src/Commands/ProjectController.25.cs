@@ -63,7 +63,7 @@ namespace Commands
         /// Returns true when the project is kept open or the dialog is cancelled. Returns false
         /// only when the folder is blank or does not exist.
         /// </summary>
-        public async Task<bool> OpenLink3(string initialDirectory)
+        public async Task<bool> OpenFileAsync(string initialDirectory)
         {
             bool result;
             if (!CanCloseProject())

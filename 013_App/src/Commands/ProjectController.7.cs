@@ -360,31 +360,8 @@ internal sealed partial class ProjectController : IDisposable
 		return stateMachine.een.Task;
 	}
 
-	[AsyncStateMachine(typeof(OpenFileDialogStateMachine))]
-	private Task SaveFileAsync(FileFilterKind fileFilter, LoadOptions options)
-	{
-		OpenFileDialogStateMachine stateMachine = default(OpenFileDialogStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine.FileFilter = fileFilter;
-		stateMachine.Options = options;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(OpenDirectoryStateMachine))]
-	public Task<bool> OpenFileAsync(string initialDirectory)
-	{
-		OpenDirectoryStateMachine stateMachine = default(OpenDirectoryStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-		stateMachine.Owner = this;
-		stateMachine.InitialDirectory = initialDirectory;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
-	}
-
+	// SaveFileAsync, OpenFileAsync, LoadProjectAsync, LoadProjectFromSource, LoadProjectWithSource and
+	// ReadProjectStreamAsync stand as async methods in ProjectController.25.cs.
 	public bool TryOpenProject(string path)
 	{
 		// The task is never awaited. The result is true only when loading finished synchronously
@@ -397,32 +374,6 @@ internal sealed partial class ProjectController : IDisposable
 	{
 		Task<bool> task = LoadProjectWithSource(path, LoadOptions.Force, null, streamFactory);
 		return task.IsCompleted && task.Result;
-	}
-
-	[AsyncStateMachine(typeof(LoadFlagStateMachine))]
-	public Task<bool> LoadProjectAsync(string path, bool flag = false)
-	{
-		LoadFlagStateMachine stateMachine = default(LoadFlagStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-		stateMachine.Owner = this;
-		stateMachine.FilePath = path;
-		stateMachine.Flag = flag;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(LoadStreamStateMachine))]
-	internal Task<bool> LoadProjectFromSource(string path, LoadOptions options)
-	{
-		LoadStreamStateMachine stateMachine = default(LoadStreamStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-		stateMachine.Owner = this;
-		stateMachine.FilePath = path;
-		stateMachine.Options = options;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
 	}
 
 	private string[] ReadDependencyList(Stream stream)
@@ -547,36 +498,6 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			return false;
 		}
-	}
-
-	[AsyncStateMachine(typeof(LoadDocumentStateMachine))]
-	private Task<bool> LoadProjectWithSource(string path, LoadOptions options, string backupPath, Func<Stream> streamFactory = null)
-	{
-		LoadDocumentStateMachine stateMachine = default(LoadDocumentStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-		stateMachine.Owner = this;
-		stateMachine.FilePath = path;
-		stateMachine.Options = options;
-		stateMachine.BackupPath = backupPath;
-		stateMachine.StreamFactory = streamFactory;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(OpenContainerStateMachine))]
-	private Task<FreeSpaceSteeringModel> ReadProjectStreamAsync(string path, Stream input, IContainerFactory factory, bool runSynchronously)
-	{
-		OpenContainerStateMachine stateMachine = default(OpenContainerStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<FreeSpaceSteeringModel>.Create();
-		stateMachine.Owner = this;
-		stateMachine.FilePath = path;
-		stateMachine.Input = input;
-		stateMachine.Factory = factory;
-		stateMachine.RunSynchronously = runSynchronously;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
 	}
 
 	internal bool SaveProject(string path, bool promptForPath, bool saveCopy, string progressText = null, bool includeViewState = true, bool notify = true, bool showProgress = true)
