@@ -20,6 +20,8 @@ using Engine;
 using Parsing;
 using Targets;
 using ValueProviders;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using FacilityElement = App.Facility.AttachedObjectType;
 
 namespace App.Facility
 {
