@@ -1,6 +1,7 @@
 using App.Containers;
 using App.Facility;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace AddInContexts
 {

@@ -24,6 +24,7 @@ using GalteZa;
 using AldaLix;
 using ValueProviders;
 using XmlHelper = Parsing.XmlHelper;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace AgentModel
 {

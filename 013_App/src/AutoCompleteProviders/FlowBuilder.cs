@@ -2,6 +2,7 @@ using System;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using SE = global::Engine;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace AutoCompleteProviders
 {

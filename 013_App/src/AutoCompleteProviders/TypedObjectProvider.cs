@@ -36,9 +36,9 @@ namespace AutoCompleteProviders
                 {
                     definition = AgentModel.FixedDefinition.GetFromContext(facility.HXo);
                 }
-                else if (this.definitionType == typeof(App.Containers.LinkElement))
+                else if (this.definitionType == typeof(App.Links.LinkElement))
                 {
-                    definition = App.Containers.LinkElement.GetFromContext(facility.HXo);
+                    definition = App.Links.LinkElement.GetFromContext(facility.HXo);
                 }
                 else if (this.definitionType == typeof(App.Containers.NodeObject))
                 {

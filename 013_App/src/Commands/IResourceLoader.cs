@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Resources;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace Commands
 {

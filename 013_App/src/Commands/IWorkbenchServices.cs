@@ -8,6 +8,7 @@ using App.Memory;
 using App.ResourceLogs;
 using Presentation;
 using Resources;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace Commands
 {

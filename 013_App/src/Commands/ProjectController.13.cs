@@ -29,6 +29,7 @@ using Resources;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
 using ValueProviders;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace Commands
 {

@@ -9,6 +9,7 @@ using App.ModelHelper;
 using App.Tokens;
 using Engine;
 using AldaLix;
+using LinkElement = App.Links.LinkElement;
 
 namespace Displays
 {

@@ -1,5 +1,5 @@
 using AldaLix;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 using EvlaRex;
 using App.Drawing;
 using App.Expressions;

@@ -14,6 +14,7 @@ using AutoCompleteProviders;
 using ValueProviders;
 
 using Dorvetec.DorvetecEnums;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace Engine
 {

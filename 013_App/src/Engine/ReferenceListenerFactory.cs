@@ -9,6 +9,7 @@ using AutoCompleteProviders;
 using PropertyGrid;
 using System;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace Engine
 {

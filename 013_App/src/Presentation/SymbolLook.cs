@@ -10,7 +10,7 @@ using System.Xml;
 
 using BrideLin;
 using AldaLix;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 using AgentPopulations;
 using App.Adapters;

@@ -1,4 +1,4 @@
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace PropertyGrid
 {

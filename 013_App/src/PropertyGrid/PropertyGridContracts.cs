@@ -10,6 +10,7 @@ using App.Tables;
 using App.Tokens;
 using AutoCompleteProviders;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace PropertyGrid
 {

@@ -94,7 +94,7 @@ internal class SetWorkScheduleInstance : App.Facility.DefinitionBase<SetWorkSche
 				App.Bindings.ErrorReporter.Report((AutoCompleteProviders.IRunSpaceContext)token, string.Format(AddInContexts.ResourceStrings.mK(), resource.get_HierarchicalName()));
 			}
 			// The schedule may be null; the trace then shows "<nothing>".
-			AutoCompleteProviders.WorkSchedule schedule = this.NewWorkScheduleNameProperty().A(token, token.ParentObjectRunSpace2);
+			App.Experimentation.WorkSchedule schedule = this.NewWorkScheduleNameProperty().A(token, token.ParentObjectRunSpace2);
 			if (token.get_TraceFlag())
 			{
 				string format = AddInContexts.ResourceStrings.aUB();

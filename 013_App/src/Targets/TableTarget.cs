@@ -710,7 +710,7 @@ namespace Targets
             this.ForEachListener(listener => listener.UpdateForParentObjectTableKeyChange(table, key, keyInfo, change));
         }
 
-        public void UpdateForParentObjectWorkScheduleChange(AutoCompleteProviders.WorkSchedule schedule, PropertyGrid.ChangeKind change)
+        public void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule schedule, PropertyGrid.ChangeKind change)
         {
             this.ForEachListener(listener => listener.UpdateForParentObjectWorkScheduleChange(schedule, change));
         }

@@ -1,3 +1,4 @@
+using WorkSchedule = App.Experimentation.WorkSchedule;
 namespace Targets
 {
     using System;

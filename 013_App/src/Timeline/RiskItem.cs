@@ -5,7 +5,7 @@ using System.Drawing;
 using System.ComponentModel;
 using App.Interop;
 using GalteZa;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace Timeline
 {

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.ComponentModel;
 using App.Interop;
 using GalteZa;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace Timeline
 {

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using App.Interop;
 using GalteZa;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace Timeline
 {

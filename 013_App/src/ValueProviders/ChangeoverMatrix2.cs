@@ -22,6 +22,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Reflection;
 using System.Xml;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace ValueProviders
 {

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Xml;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace ValueProviders;
 

@@ -373,7 +373,7 @@ namespace ValueProviders
         public void UpdateForParentObjectTableKeyChange(App.Tables.Table2 aa, App.Model.TableRow ab, App.Model.PropertyInstance ac, ChangeKind ad) { this.NotifyListeners(
             listener => listener.UpdateForParentObjectTableKeyChange(aa, ab, ac, ad));
         }
-        public void UpdateForParentObjectWorkScheduleChange(AutoCompleteProviders.WorkSchedule aa, ChangeKind ab) { this.NotifyListeners(
+        public void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule aa, ChangeKind ab) { this.NotifyListeners(
             listener => listener.UpdateForParentObjectWorkScheduleChange(aa, ab));
         }
         public void UpdateForParentObjectDayPatternChange(AutoCompleteProviders.DayPattern2 aa, ChangeKind ab) { this.NotifyListeners(

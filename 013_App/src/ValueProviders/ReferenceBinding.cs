@@ -16,6 +16,7 @@ using AddInContexts;
 using AddInLoader;
 using AutoCompleteProviders;
 using Parsing;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace ValueProviders
 {

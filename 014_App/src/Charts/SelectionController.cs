@@ -6,7 +6,7 @@ using System.Linq;
 
 using GalteZa;
 using GalteZa.Extensions;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 using AldaLix;
 
 namespace Charts

@@ -32,6 +32,7 @@ namespace Curves
 	using LinkedElement = App.Facility.AttachedObjectType;
 	using ElementContext = App.Model.PropertyGridContext;
 	using DisplayObjectBase = AgentPopulations.ChangeKind;
+	using WorkSchedule = App.Experimentation.WorkSchedule;
 
 	/// <summary>A  Button is a flat, unanimated object, suitable for capturing mouse events.
 	/// </summary>

@@ -2,7 +2,7 @@ using System;
 
 using GalteZa;
 using GalteZa.Extensions;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 using AldaLix;
 using FenroTix;
 using Dorvetec.ReplicationRunner;

@@ -2,7 +2,7 @@ using System.Timers;
 using GalteZa;
 using GalteZa.Extensions;
 using GalteZa.RicherProbabilityDistributions;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 using SM = GalteZa.Extensions.DorvetecMath;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.ReplicationRunner;

@@ -89,17 +89,9 @@ namespace Publishing
         /// <summary>
         /// Handlers get the changed resource itself, so one handler can serve several files.
         /// </summary>
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_ResourceChanged(System.Action<IResourceFile> p0);
+        event System.Action<IResourceFile> ResourceChanged;
 
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_ResourceChanged(System.Action<IResourceFile> p0);
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_ResourceRemoved(System.Action<IResourceFile> p0);
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_ResourceRemoved(System.Action<IResourceFile> p0);
+        event System.Action<IResourceFile> ResourceRemoved;
     }
 
     public interface IMessageLogger

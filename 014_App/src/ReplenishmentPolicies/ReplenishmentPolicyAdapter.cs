@@ -2,7 +2,7 @@ using System;
 using GalteZa;
 using GalteZa.Extensions;
 using GalteZa.Graphics;
-using E=DorvetecEnums;
+using E=Dorvetec.DorvetecEnums;
 
 namespace ReplenishmentPolicies
 {

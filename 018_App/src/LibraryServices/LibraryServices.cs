@@ -80,11 +80,6 @@ namespace LibraryServices {
         event System.Action<ILibraryResource> ResourceChanged;
         event System.Action<ILibraryResource> ResourceRemoved;
     }
-    public interface ILogSink {
-        void LogMessage(string message);
-        void LogMessage(string format, params object[] objs);
-        void LogErrorMessage(string message);
-    }
     /// <summary>
     /// Disposing ends the keep-alive; Touch signals activity in the meantime.
     /// </summary>
@@ -111,5 +106,12 @@ namespace LibraryServices {
     }
     internal interface ICaptionProvider {
         string GetCaptionFor(string propertyName);
+    }
+}
+namespace Resources {
+    public interface ILogSink {
+        void LogMessage(string message);
+        void LogMessage(string format, params object[] objs);
+        void LogErrorMessage(string message);
     }
 }

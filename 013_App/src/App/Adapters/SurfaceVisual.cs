@@ -14,6 +14,7 @@ namespace App.Adapters
     using Presentation;
     using AldaLix;
     using WorkDays;
+    using IRunSpaceContext = AutoCompleteProviders.IRunSpaceContext;
 
     /// <summary>
     /// Animates a status table as a grid of labels on its top and, when it has a height, on its four sides.

@@ -3,6 +3,7 @@ using App.Model2;
 using App.ResourceLogs;
 using Commands;
 using Resources;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace App.Caching
 {

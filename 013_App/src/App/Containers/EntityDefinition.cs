@@ -1,6 +1,7 @@
 using Dorvetec;
 using System;
 using System.Text.RegularExpressions;
+using LinkElement = App.Links.LinkElement;
 
 namespace App.Containers
 {

@@ -33,6 +33,7 @@ using Engine;
 using Parsing;
 using Presentation;
 using PropertyGrid;
+using LinkElement = App.Links.LinkElement;
 
 namespace App.Containers
 {

@@ -32,6 +32,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using ValueProviders;
+using LinkElement = App.Links.LinkElement;
 
 
 #pragma warning disable CA2208

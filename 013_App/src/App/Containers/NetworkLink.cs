@@ -25,6 +25,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using ValueProviders;
 using XmlHelper = Parsing.XmlHelper;
+using LinkElement = App.Links.LinkElement;
 
 namespace App.Containers
 {

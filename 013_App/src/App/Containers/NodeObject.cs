@@ -23,6 +23,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Xml;
 using ValueProviders;
+using LinkElement = App.Links.LinkElement;
 
 namespace App.Containers
 {

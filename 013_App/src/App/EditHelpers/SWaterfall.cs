@@ -5,6 +5,7 @@ using Resources;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace App.EditHelpers
 {

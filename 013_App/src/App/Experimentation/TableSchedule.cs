@@ -32,7 +32,7 @@ namespace App.Experimentation
     /// A work schedule whose periods come from rows of a data table, with optional exception rows
     /// and an optional repeating cycle. Edited in a property grid and stored as XML.
     /// </summary>
-    internal class TableSchedule : AutoCompleteProviders.WorkSchedule, IGridObject, INotifyPropertyChanged, IParentObjectListener, IOwnershipCheck, IListenerSource, Dorvetec.IItemDescriptor
+    internal class TableSchedule : App.Experimentation.WorkSchedule, IGridObject, INotifyPropertyChanged, IParentObjectListener, IOwnershipCheck, IListenerSource, Dorvetec.IItemDescriptor
     {
         [Obfuscation(Exclude = true)]
         public enum RepeatStartType : int
@@ -1024,7 +1024,7 @@ namespace App.Experimentation
         {
         }
 
-        public void UpdateForParentObjectWorkScheduleChange(AutoCompleteProviders.WorkSchedule workSchedule, ChangeKind changeKind)
+        public void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule workSchedule, ChangeKind changeKind)
         {
         }
 

@@ -26,7 +26,7 @@ using GalteZa.Extensions.Table;
 using GalteZa.Extensions.Table.Entries;
 using GalteZa.Extensions.Value;
 using GalteZa.Extensions.VariableDefinition;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 using AldaLix;
 
 namespace App.Expressions3;

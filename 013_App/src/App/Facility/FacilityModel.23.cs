@@ -482,7 +482,7 @@ namespace App.Facility
             {
                 // Yields 1 or 0 so results can be summed into a count of properties whose
                 // definition, in the target's property group, is a LinkElement.
-                return !(property.GetObjectDefinition(Target.propertyGroup) is global::App.Containers.LinkElement) ? 0 : 1;
+                return !(property.GetObjectDefinition(Target.propertyGroup) is global::App.Links.LinkElement) ? 0 : 1;
             }
         }
 

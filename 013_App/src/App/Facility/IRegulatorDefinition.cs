@@ -13,6 +13,7 @@ using Csv;
 using Engine;
 using PropertyGrid;
 using W;
+using IRunSpaceContext = AutoCompleteProviders.IRunSpaceContext;
 
 namespace App.Facility
 {

@@ -16,6 +16,7 @@ namespace App.Facility
   using Dorvetec.DorvetecEnums;
   using ValueProviders;
   using WorkDays;
+  using IRunSpaceContext = AutoCompleteProviders.IRunSpaceContext;
 
   internal class StationDefinition : ElementDefinitionBase
   {

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace App.FunctionBases
 {

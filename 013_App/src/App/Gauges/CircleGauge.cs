@@ -24,6 +24,7 @@ using AldaLix;
 using ValueProviders;
 using ChangeKind = PropertyGrid.ChangeKind;
 using XmlHelper = Parsing.XmlHelper;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges
 {

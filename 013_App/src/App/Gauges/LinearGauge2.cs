@@ -22,6 +22,7 @@ using PropertyGrid;
 using GalteZa;
 using AldaLix;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges;
 

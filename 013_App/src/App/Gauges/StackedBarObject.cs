@@ -33,6 +33,7 @@ using GalteZa;
 using EvlaRex;
 using AldaLix;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges
 {

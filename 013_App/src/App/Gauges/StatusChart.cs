@@ -32,6 +32,7 @@ using App.FunctionBases;
 using Displays;
 using App.ResourceLocations;
 using AddInContexts;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges
 {

@@ -26,6 +26,7 @@ using Presentation;
 using AutoCompleteProviders;
 using Displays;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges
 {

@@ -1,3 +1,4 @@
+using WorkSchedule = App.Experimentation.WorkSchedule;
 namespace App.Gauges
 {
     using System;

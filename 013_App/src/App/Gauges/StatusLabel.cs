@@ -26,6 +26,7 @@ using Parsing;
 using Presentation;
 using PropertyGrid;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges
 {

@@ -30,6 +30,7 @@ using Dorvetec.DorvetecEnums;
 using AldaLix;
 using TransformScopes;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Timeline;
 using GalteZa;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace App.Interop
 {

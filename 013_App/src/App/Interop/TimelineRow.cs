@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using Timeline;
 using GalteZa;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 
 namespace App.Interop
 {

@@ -22,6 +22,7 @@ using AutoCompleteProviders;
 using Csv;
 using Engine;
 using Parsing;
+using LinkElement = App.Links.LinkElement;
 
 namespace App.Inventory
 {

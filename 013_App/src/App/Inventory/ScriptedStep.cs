@@ -28,6 +28,7 @@ using Dorvetec;
 using GalteZa;
 using Targets;
 using ValueProviders;
+using ILogSink = global::Resources.ILogSink;
 
 internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IOwnershipCheck, INameValidator, IScriptedObject
 {

@@ -38,7 +38,7 @@ namespace App.Inventory {
                     else if ((elementReference.Definition() is global::App.Transporters.TransporterDefinition)) {
                         definition = new global::App.Tokens.TransporterPropertyDefinition(row[0].HXJ);
                     }
-                    else if ((elementReference.Definition() is global::App.Containers.LinkElement)) {
+                    else if ((elementReference.Definition() is global::App.Links.LinkElement)) {
                         definition = new global::App.Facility.LinkPropertyDefinition(row[0].HXJ);
                     }
                     else if ((elementReference.Definition() is global::App.Containers.EntityDefinition)) {
@@ -126,7 +126,7 @@ namespace App.Inventory {
                     if ((elementReference.Definition() is global::App.Transporters.TransporterDefinition)) {
                         return !((definition is global::App.Tokens.TransporterPropertyDefinition));
                     }
-                    if ((elementReference.Definition() is global::App.Containers.LinkElement)) {
+                    if ((elementReference.Definition() is global::App.Links.LinkElement)) {
                         return !((definition is global::App.Facility.LinkPropertyDefinition));
                     }
                     if ((elementReference.Definition() is global::App.Containers.EntityDefinition)) {

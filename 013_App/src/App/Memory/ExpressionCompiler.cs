@@ -986,12 +986,12 @@ internal class ExpressionCompiler
 			return null;
 		}
 
-		private AutoCompleteProviders.WorkSchedule FindSchedule(FacilityModel facility, string name)
+		private App.Experimentation.WorkSchedule FindSchedule(FacilityModel facility, string name)
 		{
 			if (facility != null)
 			{
 				// Work schedules shadow table schedules of the same name.
-				AutoCompleteProviders.WorkSchedule schedule = facility.GetEnvironment().GetWorkSchedules().Find(s => NameComparer.NamesEqual(s.Name, name));
+				App.Experimentation.WorkSchedule schedule = facility.GetEnvironment().GetWorkSchedules().Find(s => NameComparer.NamesEqual(s.Name, name));
 				if (schedule == null)
 				{
 					schedule = facility.GetEnvironment().GetTableSchedules().Find(s => NameComparer.NamesEqual(s.Name, name));
@@ -2675,7 +2675,7 @@ internal class ExpressionCompiler
 		private bool TryResolveSchedule(string name, int nameIndex, FacilityModel ownerFacility, FacilityModel facility, bool isFirst, int depth, out ResolveResult result)
 		{
 			result = default(ResolveResult);
-			AutoCompleteProviders.WorkSchedule schedule = FindSchedule(ownerFacility, name);
+			App.Experimentation.WorkSchedule schedule = FindSchedule(ownerFacility, name);
 			if (schedule != null)
 			{
 				if (isFirst)
@@ -3361,7 +3361,7 @@ internal class ExpressionCompiler
 			return false;
 		}
 
-		public bool MakesScheduleReference(AutoCompleteProviders.WorkSchedule schedule)
+		public bool MakesScheduleReference(App.Experimentation.WorkSchedule schedule)
 		{
 			if (instructions != null)
 			{

@@ -180,7 +180,7 @@ internal abstract class ExpressionNode
     /// <summary>
     /// Returns true if this instruction makes a schedule reference.
     /// </summary>
-    public virtual bool MakesScheduleReference(AutoCompleteProviders.WorkSchedule schedule)
+    public virtual bool MakesScheduleReference(App.Experimentation.WorkSchedule schedule)
     {
         return false;
     }

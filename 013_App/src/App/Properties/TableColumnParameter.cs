@@ -20,6 +20,7 @@ using Parsing;
 using PropertyGrid;
 using Resources;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Properties
 {

@@ -7,6 +7,7 @@ using AgentPopulations;
 using Commands;
 using App.ResourceLogs;
 using Resources;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace App.ResourceLocations;
 

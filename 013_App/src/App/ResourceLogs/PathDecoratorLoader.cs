@@ -6,6 +6,7 @@ using Displays;
 using Resources;
 using System;
 using System.IO;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace App.ResourceLogs
 {

@@ -16,6 +16,7 @@ using App.Tables;
 using AutoCompleteProviders;
 using Constraints;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace App.Storage {
 	internal class TimerTask : ElementRunSpace {

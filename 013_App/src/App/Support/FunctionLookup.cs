@@ -51,9 +51,9 @@ namespace App.Support
                         {
                             definition = AgentModel.FixedDefinition.GetFromContext(context);
                         }
-                        else if (stateType == typeof(App.Containers.LinkElement))
+                        else if (stateType == typeof(App.Links.LinkElement))
                         {
-                            definition = App.Containers.LinkElement.GetFromContext(context);
+                            definition = App.Links.LinkElement.GetFromContext(context);
                         }
                         else if (stateType == typeof(App.Containers.NodeObject))
                         {
@@ -245,9 +245,9 @@ namespace App.Support
                 {
                     definition = AgentModel.FixedDefinition.GetFromContext(context);
                 }
-                else if (type == typeof(App.Containers.LinkElement))
+                else if (type == typeof(App.Links.LinkElement))
                 {
-                    definition = App.Containers.LinkElement.GetFromContext(context);
+                    definition = App.Links.LinkElement.GetFromContext(context);
                 }
                 else if (type == typeof(App.Containers.NodeObject))
                 {

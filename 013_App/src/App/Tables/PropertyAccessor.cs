@@ -8,6 +8,7 @@ using Csv;
 using ValueProviders;
 using App.Model;
 using System.Linq;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 namespace App.Tables
 {
 	internal class PropertyAccessor : PropertyInstance, IGridItemProvider

@@ -6,7 +6,7 @@ using System.Xml;
 using GalteZa;
 using GalteZa.Extensions;
 using AldaLix;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 using EvlaRex;
 using BrideLin;
 using AddInContexts;

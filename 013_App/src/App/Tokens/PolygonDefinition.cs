@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GalteZa;
 using GalteZa.Extensions;
-using DorvetecEnums;
+using Dorvetec.DorvetecEnums;
 using AldaLix;
 using Displays;
 using AgentPopulations;

@@ -1,6 +1,7 @@
 #pragma warning disable CS0612
 #pragma warning disable CS0618
 using System;
+using IRunSpaceContext = AutoCompleteProviders.IRunSpaceContext;
 
 namespace App.Tokens
 {

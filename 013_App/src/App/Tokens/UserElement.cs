@@ -2,6 +2,7 @@ using Dorvetec;
 using App.Elements;
 using App.Facility;
 using AddInRegistry;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace App.Tokens
 {

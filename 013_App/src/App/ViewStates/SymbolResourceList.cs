@@ -72,20 +72,20 @@ internal class SymbolResourceList : App.Caching.ResourceListBase<App.Adapters.Sy
 	}
 
 	/// <summary>This loads a symbol from resource.</summary>
-	protected override App.Adapters.SymbolDefinition LoadFromResource(Resources.IResourceFile resource)
+	protected override App.Adapters.SymbolDefinition LoadFromResource(Publishing.IResourceFile resource)
 	{
 		return this.LoadSymbol(resource, false);
 	}
 
 	/// <summary>This loads the symbol info from resource.</summary>
-	protected override App.Adapters.SymbolDefinition LoadInfoFromResource(Resources.IResourceFile resource)
+	protected override App.Adapters.SymbolDefinition LoadInfoFromResource(Publishing.IResourceFile resource)
 	{
 		// Reads only the summary info, not the full symbol.
 		return this.LoadSymbol(resource, true);
 	}
 
 	/// <summary>This loads a symbol from resource.</summary>
-	private App.Adapters.SymbolDefinition LoadSymbol(Resources.IResourceFile resource, bool infoOnly)
+	private App.Adapters.SymbolDefinition LoadSymbol(Publishing.IResourceFile resource, bool infoOnly)
 	{
 		// A null stream yields null. The stream is disposed on every path.
 		using (Stream stream = resource.OpenReadStream())
