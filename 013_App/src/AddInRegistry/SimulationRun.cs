@@ -318,7 +318,7 @@ namespace AddInRegistry
         private IProjection statisticsLogger;
         private int eventDepth;
         private readonly Stack<PropertyInstance> streamStack;
-        private App.Collections.StockRequirement currentStockRequirement;
+        private App.FunctionBases.StockRequirement currentStockRequirement;
 
         public static int BaseExpressionStack = 20;
         public static bool OptimizedStepsOverride = false;
@@ -3889,7 +3889,7 @@ namespace AddInRegistry
             return streamStack;
         }
 
-        internal App.Collections.StockRequirement CurrentStockRequirement
+        internal App.FunctionBases.StockRequirement CurrentStockRequirement
         {
             get
             {

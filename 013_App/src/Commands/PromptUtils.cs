@@ -11,6 +11,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ProjectController = Commands.ProjectController;
+using IWorkbenchServices = Commands.IWorkbenchServices;
+using ViewContainerLayout = Commands.ViewContainerLayout;
 
 #pragma warning disable CA1416
 

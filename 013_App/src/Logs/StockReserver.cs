@@ -20,6 +20,7 @@ using ProcessSteps;
 
 using Dorvetec.Engine.Materials.Storage;
 using Dorvetec.DorvetecEnums;
+using StockRequirement = App.FunctionBases.StockRequirement;
 
 namespace Logs;
 

@@ -39,9 +39,9 @@ internal class BatchMatchRule
 
 	private ExpressionResult matchValue;
 
-	private global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatchExpression;
+	private global::App.Bindings.ResolvedSlot<ExpressionElementProperty> memberMatchExpression;
 
-	private global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatchExpression;
+	private global::App.Bindings.ResolvedSlot<ExpressionElementProperty> parentMatchExpression;
 
 	private int rowIndex;
 
@@ -51,7 +51,7 @@ internal class BatchMatchRule
 		this.batch = batch;
 	}
 
-	internal void Initialize(global::App.Model.ResolvedSlot<ExpressionElementProperty> batchQuantityPropertyInstance, global::App.Model.ResolvedSlot<EnumProperty> matchingRulePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatchExpressionPropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int row)
+	internal void Initialize(global::App.Bindings.ResolvedSlot<ExpressionElementProperty> batchQuantityPropertyInstance, global::App.Bindings.ResolvedSlot<EnumProperty> matchingRulePropertyInstance, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> memberMatchExpressionPropertyInstance, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int row)
 	{
 		using RY context = host.an().A((AssociatedObject)batch.BatchEntity, (ElementRunSpaceBase)batch.BatchEntity.CurrentLocationParent, batch.GetSpace().dxS, batch.GetRunSpace().GetTableRowReferences());
 		// The quantity is floored and clamped to the int range before the cast. For example, 3.7

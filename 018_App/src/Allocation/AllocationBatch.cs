@@ -14,7 +14,7 @@ namespace Allocation
     private readonly List<AllocationLine> sortedLines;
     private App.Tokens.TokenRunSpace source;
     private FacilityModels.AssociatedObject target;
-    private App.FileTransport.BillOfMaterialsGroupRunSpace runSpace;
+    private App.Inventory.BillOfMaterialsGroupRunSpace runSpace;
     private string key;
     private bool sortedLinesFilled;
 
@@ -38,7 +38,7 @@ namespace Allocation
     /// <param name="materialNeed">The target object.</param>
     /// <param name="billOfMaterialsGroupRunSpace">The group run-space.</param>
     /// <param name="logisticsRequestName">The request key.</param>
-    internal void Assign(App.Tokens.TokenRunSpace entity, FacilityModels.AssociatedObject materialNeed, App.FileTransport.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
+    internal void Assign(App.Tokens.TokenRunSpace entity, FacilityModels.AssociatedObject materialNeed, App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
     {
       this.source = entity;
       this.target = materialNeed;
@@ -65,7 +65,7 @@ namespace Allocation
     /// <summary>
     /// Gets the group run-space that identifies the active bill of materials group.
     /// </summary>
-    public App.FileTransport.BillOfMaterialsGroupRunSpace RunSpace
+    public App.Inventory.BillOfMaterialsGroupRunSpace RunSpace
     {
       get { return runSpace; }
     }

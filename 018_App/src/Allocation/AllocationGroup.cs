@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using U;
 using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
+using BillOfMaterialsGroupRunSpace = App.Inventory.BillOfMaterialsGroupRunSpace;
 
 namespace Allocation
 {

@@ -61,7 +61,7 @@ namespace Allocation
     /// <summary>
     /// Gets the run-space instance that identifies the active bill of materials group.
     /// </summary>
-    public App.FileTransport.BillOfMaterialsGroupRunSpace RunSpace
+    public App.Inventory.BillOfMaterialsGroupRunSpace RunSpace
     {
       get { return this.parent.RunSpace; }
     }

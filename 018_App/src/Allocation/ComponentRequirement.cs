@@ -16,6 +16,7 @@ using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
 using IEventToken = AgentStatistics.ScheduledItem;
+using BillOfMaterialsGroupRunSpace = App.Inventory.BillOfMaterialsGroupRunSpace;
 
 namespace Allocation
 {
@@ -181,13 +182,13 @@ namespace Allocation
 
         private readonly bool hasRange;
         private readonly bool checksCondition;
-        private readonly global::App.Model.ResolvedSlot<ExpressionElementProperty> validityCondition;
+        private readonly global::App.Bindings.ResolvedSlot<ExpressionElementProperty> validityCondition;
         private readonly int conditionIndex;
 
         /// <summary>
         /// Constructs a component requirement.
         /// </summary>
-        public ComponentRequirement(MaterialSchedule site, string label, OwnerObject owner, SiteObjectRunSpace siteObjectRunSpace, double requestedQuantity, ComponentQuantityType quantityType, bool isCumulative, double minimumQuantity, double maximumQuantity, bool checksCondition, global::App.Model.ResolvedSlot<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
+        public ComponentRequirement(MaterialSchedule site, string label, OwnerObject owner, SiteObjectRunSpace siteObjectRunSpace, double requestedQuantity, ComponentQuantityType quantityType, bool isCumulative, double minimumQuantity, double maximumQuantity, bool checksCondition, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
         {
             this.site = site;
             this.label = label;

@@ -32,7 +32,7 @@ namespace Allocation
 
         u.SiteObjectRunSpace SiteObjectRunSpace { get; }
 
-        App.FileTransport.BillOfMaterialsGroupRunSpace BillOfMaterialsGroupRunSpace { get; }
+        App.Inventory.BillOfMaterialsGroupRunSpace BillOfMaterialsGroupRunSpace { get; }
 
         App.FileTransport.MaterialSchedule BillOfMaterialsRunSpace { get; }
 

@@ -12,6 +12,7 @@ using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
 using IEventToken = AgentStatistics.ScheduledItem;
+using BillOfMaterialsGroupRunSpace = App.Inventory.BillOfMaterialsGroupRunSpace;
 
 namespace Allocation
 {
@@ -129,13 +130,13 @@ namespace Allocation
 
         private readonly bool hasRange;
         private readonly bool checksCondition;
-        private readonly global::App.Model.ResolvedSlot<ExpressionElementProperty> validityCondition;
+        private readonly global::App.Bindings.ResolvedSlot<ExpressionElementProperty> validityCondition;
         private readonly int conditionIndex;
 
         /// <summary>
         /// Constructs a range requirement.
         /// </summary>
-        public QuantityRangeRequirement(BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, MaterialSchedule site, double minimumQuantity, double maximumQuantity, bool checksCondition, global::App.Model.ResolvedSlot<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
+        public QuantityRangeRequirement(BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, MaterialSchedule site, double minimumQuantity, double maximumQuantity, bool checksCondition, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> validityConditionPropertyInstance, int conditionIndex)
         {
             groupRunSpace = billOfMaterialsGroupRunSpace;
             this.site = site;

@@ -16,7 +16,7 @@ namespace App.Caching {
     internal abstract class ViewDescriptorBase : App.ResourceLogs.IViewDescriptor, System.IDisposable {
         protected object hostView;
 
-        protected abstract object CreateHostView(Commands.IWorkbenchServices p0);
+        protected abstract object CreateHostView(global::Commands.IWorkbenchServices p0);
 
         protected virtual void OnCreatedHostView() { }
 
@@ -30,7 +30,7 @@ namespace App.Caching {
             }
         }
 
-        public abstract Commands.ViewContainerLayout ItemType {
+        public abstract global::Commands.ViewContainerLayout ItemType {
             get;
         }
 
@@ -59,7 +59,7 @@ namespace App.Caching {
         /// null from CreateHostView is stored as the HostViewNotFound sentinel, so creation is
         /// never retried until CloseView or CheckCloseView clears the field.
         /// </summary>
-        public virtual object CreateViewIfNeeded(Commands.IWorkbenchServices aa) {
+        public virtual object CreateViewIfNeeded(global::Commands.IWorkbenchServices aa) {
             if (hostView == null) {
                 hostView = CreateHostView(aa);
                 if (hostView == null) {
@@ -71,25 +71,25 @@ namespace App.Caching {
             return null;
         }
 
-        protected virtual Commands.IViewFactory ViewContainerFrom(Commands.IWorkbenchServices aa) {
+        protected virtual global::Commands.IViewFactory ViewContainerFrom(global::Commands.IWorkbenchServices aa) {
             if (aa != null) {
                 return aa.PrimaryViewContainer;
             }
             return null;
         }
 
-        public virtual void ShowView(Commands.IWorkbenchServices aa) {
+        public virtual void ShowView(global::Commands.IWorkbenchServices aa) {
             CreateViewIfNeeded(aa);
-            Commands.IViewFactory ab = ViewContainerFrom(aa);
+            global::Commands.IViewFactory ab = ViewContainerFrom(aa);
             if (ab != null) {
                 ab.ShowView(HostView);
             }
         }
 
-        public virtual void CloseView(Commands.IWorkbenchServices aa) {
+        public virtual void CloseView(global::Commands.IWorkbenchServices aa) {
             if (hostView != null) {
                 if (aa != null) {
-                    Commands.IViewFactory ab = ViewContainerFrom(aa);
+                    global::Commands.IViewFactory ab = ViewContainerFrom(aa);
                     if (ab != null) {
                         ab.CloseView(hostView);
                     }
@@ -100,9 +100,9 @@ namespace App.Caching {
             }
         }
 
-        public virtual void UpdateName(Commands.IWorkbenchServices aa, string ab) {
+        public virtual void UpdateName(global::Commands.IWorkbenchServices aa, string ab) {
             if (hostView != null) {
-                Commands.IViewFactory ac = ViewContainerFrom(aa);
+                global::Commands.IViewFactory ac = ViewContainerFrom(aa);
                 if (ac != null) {
                     // ViewTitleFormat takes the name as argument {0}; for example "Log - {0}" with
                     // "Run 3" gives "Log - Run 3".
@@ -158,11 +158,11 @@ namespace App.ResourceLogs {
             controller = aa;
         }
 
-        public object OpenView(T0 aa, Commands.IWorkbenchServices ab, string ac) {
+        public object OpenView(T0 aa, global::Commands.IWorkbenchServices ab, string ac) {
             return this.OpenViewCloseIfClosed(aa, ab, ac, false);
         }
 
-        public object OpenViewCloseIfClosed(T0 aa, Commands.IWorkbenchServices ab, string ac, bool ad) {
+        public object OpenViewCloseIfClosed(T0 aa, global::Commands.IWorkbenchServices ab, string ac, bool ad) {
             EnumSelectorBase<T0>.ViewTypeMatcher ae = new EnumSelectorBase<T0>.ViewTypeMatcher();
             ae.owner = this;
             ae.viewType = aa;
@@ -191,7 +191,7 @@ namespace App.ResourceLogs {
             return null;
         }
 
-        public void ShowViewOf(object aa, Commands.IWorkbenchServices ab) {
+        public void ShowViewOf(object aa, global::Commands.IWorkbenchServices ab) {
             EnumSelectorBase<T0>.HostViewMatcher ac = new EnumSelectorBase<T0>.HostViewMatcher();
             ac.hostView = aa;
             IViewDescriptor ad = views.Find(new System.Predicate<IViewDescriptor>(ac.Matches));
@@ -206,7 +206,7 @@ namespace App.ResourceLogs {
             }
         }
 
-        public bool CloseAllViews(Commands.IWorkbenchServices aa, object ab) {
+        public bool CloseAllViews(global::Commands.IWorkbenchServices aa, object ab) {
             bool ac = false;
             // Iterates a snapshot so changes to the views list during notification or closing
             // cannot break enumeration.
@@ -225,7 +225,7 @@ namespace App.ResourceLogs {
             return ac;
         }
 
-        public void UpdateViewNames(Commands.IWorkbenchServices aa, string ab) {
+        public void UpdateViewNames(global::Commands.IWorkbenchServices aa, string ab) {
             EnumSelectorBase<T0>.ViewNameUpdater ac = new EnumSelectorBase<T0>.ViewNameUpdater();
             ac.context = aa;
             ac.title = ab;
@@ -325,12 +325,12 @@ namespace App.ResourceLogs {
             get;
         }
 
-        protected abstract Commands.ViewContainerLayout ItemType {
+        protected abstract global::Commands.ViewContainerLayout ItemType {
             get;
         }
 
         private sealed class ViewNameUpdater {
-            public Commands.IWorkbenchServices context;
+            public global::Commands.IWorkbenchServices context;
             public string title;
 
             public ViewNameUpdater() { }

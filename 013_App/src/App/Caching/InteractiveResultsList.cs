@@ -8,7 +8,7 @@ namespace App.Caching
     /// </summary>
     internal class InteractiveResultsList :  App.ResourceLogs.FilterableLogReport
     {
-        public InteractiveResultsList(Commands.ProjectController dataSource, AddInRegistry.ExperimentRunner compositor) : base(dataSource, compositor)
+        public InteractiveResultsList(global::Commands.ProjectController dataSource, AddInRegistry.ExperimentRunner compositor) : base(dataSource, compositor)
         {
         }
 

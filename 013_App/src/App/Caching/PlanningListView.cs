@@ -6,7 +6,7 @@ namespace App.Caching;
 internal class PlanningListView : App.ViewStates.StateObservationSource
 {
 	/// <summary>Constructor.</summary>
-	public PlanningListView(Commands.ProjectController wiObjectView, AddInRegistry.ExperimentRunner wiParent)
+	public PlanningListView(global::Commands.ProjectController wiObjectView, AddInRegistry.ExperimentRunner wiParent)
 		: base(wiObjectView, wiParent)
 	{
 	}

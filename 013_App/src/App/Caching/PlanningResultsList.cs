@@ -8,7 +8,7 @@ namespace App.Caching
     /// </summary>
     internal class PlanningResultsList :  App.ResourceLogs.FilterableLogReport
     {
-        public PlanningResultsList(Commands.ProjectController dataSource, AddInRegistry.ExperimentRunner compositor) : base(dataSource, compositor)
+        public PlanningResultsList(global::Commands.ProjectController dataSource, AddInRegistry.ExperimentRunner compositor) : base(dataSource, compositor)
         {
         }
 

@@ -2,7 +2,7 @@ namespace App.Elements2
 {
     internal class InteractiveResultsStatusView : global::App.Caching.TableReportController
     {
-        public InteractiveResultsStatusView(Commands.ProjectController projectController, AddInRegistry.ExperimentRunner runner) : base(projectController, runner) { }
+        public InteractiveResultsStatusView(global::Commands.ProjectController projectController, AddInRegistry.ExperimentRunner runner) : base(projectController, runner) { }
 
         public override object GetData(string name)
         {
@@ -20,7 +20,7 @@ namespace App.Elements2
 
     internal class PlanResultsStatusView : global::App.Caching.TableReportController
     {
-        public PlanResultsStatusView(Commands.ProjectController projectController, AddInRegistry.ExperimentRunner runner) : base(projectController, runner) { }
+        public PlanResultsStatusView(global::Commands.ProjectController projectController, AddInRegistry.ExperimentRunner runner) : base(projectController, runner) { }
 
         public override object GetData(string name)
         {

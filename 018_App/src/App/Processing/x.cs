@@ -582,7 +582,7 @@ namespace App.Processing {
         if (stateReference.B() == 0) {
           foreach (Cg attribute in attributes) {
             if (attribute.arT == name) {
-              JH.A(token, new global::App.Model.ResolvedSlot<StateVariableHolder>(state), stateReference, attribute.art);
+              JH.A(token, new global::App.Bindings.ResolvedSlot<StateVariableHolder>(state), stateReference, attribute.art);
               break;
             }
           }
@@ -833,16 +833,16 @@ namespace App.Processing {
       return false;
     }
     public void RegisterEvent(EventRegistration registration) {
-      RegisterEventCore(registration, global::App.Model.ResolvedSlot<ExpressionElementProperty>.Bte, null, jY.Bwi, -1);
+      RegisterEventCore(registration, global::App.Bindings.ResolvedSlot<ExpressionElementProperty>.Bte, null, jY.Bwi, -1);
     }
     public void RegisterEventWithPriority(EventRegistration registration, jY priority, int order) {
-      RegisterEventCore(registration, global::App.Model.ResolvedSlot<ExpressionElementProperty>.Bte, null, priority, order);
+      RegisterEventCore(registration, global::App.Bindings.ResolvedSlot<ExpressionElementProperty>.Bte, null, priority, order);
     }
     /// <summary>
     /// The registration is unregistered first, so registering it again never adds it twice to
     /// eventRegistrations or to the source.
     /// </summary>
-    public void RegisterEventCore(EventRegistration registration, global::App.Model.ResolvedSlot<ExpressionElementProperty> eventConditionPropertyInstance, AssociatedObject entity, jY priority, int order) {
+    public void RegisterEventCore(EventRegistration registration, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> eventConditionPropertyInstance, AssociatedObject entity, jY priority, int order) {
       if (registration != null) {
         UnregisterEvent(registration);
         registration.A(this, eventConditionPropertyInstance, entity, priority, order, entityLeftHandler, false);

@@ -89,16 +89,16 @@ public class BatchMatch : ITokenContext
 			sQ definition = (sQ)(object)GetSpace().csT;
 			// The row index -1 marks the default quantity settings. The table rows that follow add
 			// further rules.
-			AddMatchRule(new global::App.Model.ResolvedSlot<ExpressionElementProperty>(definition.Bu()), new global::App.Model.ResolvedSlot<EnumProperty>(definition.BV()), new global::App.Model.ResolvedSlot<ExpressionElementProperty>(definition.Bv()), new global::App.Model.ResolvedSlot<ExpressionElementProperty>(definition.BW()), -1);
+			AddMatchRule(new global::App.Bindings.ResolvedSlot<ExpressionElementProperty>(definition.Bu()), new global::App.Bindings.ResolvedSlot<EnumProperty>(definition.BV()), new global::App.Bindings.ResolvedSlot<ExpressionElementProperty>(definition.Bv()), new global::App.Bindings.ResolvedSlot<ExpressionElementProperty>(definition.BW()), -1);
 			int rowCount = definition.Bw().A((IObjectRunContext)context, targetSpace.dxS, (ElementRunSpaceBase)targetSpace);
 			for (int row = 0; row < rowCount; row++)
 			{
 				using (it rowValues = definition.Bw().A(row, (IObjectRunContext)context, targetSpace.dxS, (ElementRunSpaceBase)targetSpace, ReportLevel.Detailed))
 				{
-					global::App.Model.ResolvedSlot<ExpressionElementProperty> quantity = rowValues.A<ExpressionElementProperty>(0);
-					global::App.Model.ResolvedSlot<EnumProperty> matchingRule = rowValues.A<EnumProperty>(1);
-					global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatch = rowValues.A<ExpressionElementProperty>(2);
-					global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatch = rowValues.A<ExpressionElementProperty>(3);
+					global::App.Bindings.ResolvedSlot<ExpressionElementProperty> quantity = rowValues.A<ExpressionElementProperty>(0);
+					global::App.Bindings.ResolvedSlot<EnumProperty> matchingRule = rowValues.A<EnumProperty>(1);
+					global::App.Bindings.ResolvedSlot<ExpressionElementProperty> memberMatch = rowValues.A<ExpressionElementProperty>(2);
+					global::App.Bindings.ResolvedSlot<ExpressionElementProperty> parentMatch = rowValues.A<ExpressionElementProperty>(3);
 					AddMatchRule(quantity, matchingRule, memberMatch, parentMatch, row);
 				}
 			}
@@ -112,11 +112,11 @@ public class BatchMatch : ITokenContext
 				{
 					using (it rowValues = definition.Bz().A(row, (IObjectRunContext)context, targetSpace.dxS, (ElementRunSpaceBase)targetSpace, ReportLevel.Summary))
 					{
-						global::App.Model.ResolvedSlot<EnumProperty> triggerType = rowValues.A<EnumProperty>(0);
-						global::App.Model.ResolvedSlot<ExpressionElementProperty> waitDuration = rowValues.A<ExpressionElementProperty>(1);
-						global::App.Model.ResolvedSlot<EventNameHolder> triggeringEventName = rowValues.A<EventNameHolder>(2);
-						global::App.Model.ResolvedSlot<EnumProperty> releaseDecisionType = rowValues.A<EnumProperty>(3);
-						global::App.Model.ResolvedSlot<ExpressionElementProperty> releaseCondition = rowValues.A<ExpressionElementProperty>(4);
+						global::App.Bindings.ResolvedSlot<EnumProperty> triggerType = rowValues.A<EnumProperty>(0);
+						global::App.Bindings.ResolvedSlot<ExpressionElementProperty> waitDuration = rowValues.A<ExpressionElementProperty>(1);
+						global::App.Bindings.ResolvedSlot<EventNameHolder> triggeringEventName = rowValues.A<EventNameHolder>(2);
+						global::App.Bindings.ResolvedSlot<EnumProperty> releaseDecisionType = rowValues.A<EnumProperty>(3);
+						global::App.Bindings.ResolvedSlot<ExpressionElementProperty> releaseCondition = rowValues.A<ExpressionElementProperty>(4);
 						AddReleaseRule(triggerType, waitDuration, triggeringEventName, releaseDecisionType, releaseCondition, row);
 					}
 				}
@@ -363,7 +363,7 @@ public class BatchMatch : ITokenContext
 
 	AssociatedObject ITokenContext.AssociatedObjectRunSpace => BatchEntity;
 
-	private void AddMatchRule(global::App.Model.ResolvedSlot<ExpressionElementProperty> batchQuantityPropertyInstance, global::App.Model.ResolvedSlot<EnumProperty> matchingRulePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> memberMatchExpressionPropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int rowIndex)
+	private void AddMatchRule(global::App.Bindings.ResolvedSlot<ExpressionElementProperty> batchQuantityPropertyInstance, global::App.Bindings.ResolvedSlot<EnumProperty> matchingRulePropertyInstance, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> memberMatchExpressionPropertyInstance, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> parentMatchExpressionPropertyInstance, int rowIndex)
 	{
 		BatchMatchRule rule;
 		if (ruleCount < matchRules.Count)
@@ -389,7 +389,7 @@ public class BatchMatch : ITokenContext
 		}
 	}
 
-	private void AddReleaseRule(global::App.Model.ResolvedSlot<EnumProperty> triggerTypePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> waitDurationPropertyInstance, global::App.Model.ResolvedSlot<EventNameHolder> triggeringEventNamePropertyInstance, global::App.Model.ResolvedSlot<EnumProperty> releaseDecisionTypePropertyInstance, global::App.Model.ResolvedSlot<ExpressionElementProperty> releaseConditionOrProbabilityPropertyInstance, int rowIndex)
+	private void AddReleaseRule(global::App.Bindings.ResolvedSlot<EnumProperty> triggerTypePropertyInstance, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> waitDurationPropertyInstance, global::App.Bindings.ResolvedSlot<EventNameHolder> triggeringEventNamePropertyInstance, global::App.Bindings.ResolvedSlot<EnumProperty> releaseDecisionTypePropertyInstance, global::App.Bindings.ResolvedSlot<ExpressionElementProperty> releaseConditionOrProbabilityPropertyInstance, int rowIndex)
 	{
 		BatchReleaseRule rule;
 		if (releaseRuleCount < releaseRules.Count)

@@ -7,6 +7,7 @@ using App.Collections;
 using App.Support2;
 using App.ViewStates;
 using Logs;
+using StockRequirement = App.FunctionBases.StockRequirement;
 
 namespace App.Commands.Tables
 {
