@@ -41,6 +41,7 @@ using StepDefinitions;
 using Steps;
 using Targets;
 using ValueProviders;
+using RandomStreamCache = Containers.RandomStreamCache;
 
 namespace AddInRegistry
 {

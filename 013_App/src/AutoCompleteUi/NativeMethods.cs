@@ -1,6 +1,7 @@
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using Win32Bool = GridStorage.Win32Bool;
 
 namespace AutoCompleteUi;
 

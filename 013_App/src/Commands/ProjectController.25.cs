@@ -14,6 +14,7 @@ using Csv;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 
 #endregion
 

@@ -31,6 +31,7 @@ using PropertyGrid;
 using Resources;
 using Color = System.Drawing.Color;
 using MessageBox = DevExpress.XtraEditors.XtraMessageBox;
+using IFileDialogProvider = Configuration.IFileDialogHints;
 
 internal partial class BandedGridHost : ResizingUserControl {
     private void C(GridView gridView) {

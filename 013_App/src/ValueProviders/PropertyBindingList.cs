@@ -15,6 +15,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Targets;
+using IFileDialogProvider = Configuration.IFileDialogHints;
 
 namespace ValueProviders
 {

@@ -1,4 +1,4 @@
-namespace Configuration;
+namespace Resources;
 /// <summary>
 /// Returns extra strings for a property in a given context.
 /// </summary>

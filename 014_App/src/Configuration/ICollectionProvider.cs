@@ -1,4 +1,4 @@
-namespace Configuration;
+namespace Resources;
 /// <summary>
 /// Returns the collection offered for a property, typed only as object.
 /// </summary>

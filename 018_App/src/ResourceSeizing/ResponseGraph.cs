@@ -1,6 +1,6 @@
 namespace ResourceSeizing
 {
-    internal class StoredExecutionContext<T> : PooledBuffers.ExecutionContextBase where T : class
+    internal class StoredExecutionContext<T> : global::App.Memory.ExecutionContextBase where T : class
     {
         /// <summary>
         /// Set only by the ticket-taking constructor and readonly afterwards; copies made per
@@ -16,7 +16,7 @@ namespace ResourceSeizing
             Store = ticket;
         }
 
-        public StoredExecutionContext(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
+        public StoredExecutionContext(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
             : base(source, candidate)
         {
         }
@@ -25,7 +25,7 @@ namespace ResourceSeizing
         /// Returning this type keeps per-candidate copies as stored contexts, though without the
         /// source's ticket.
         /// </summary>
-        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
+        protected override global::App.Memory.ExecutionContextBase CreateExecutionContextWithCandidate(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
         {
             return new StoredExecutionContext<T>(source, candidate);
         }
@@ -35,7 +35,7 @@ namespace ResourceSeizing
     /// Counterpart of StoredExecutionContext with no ticket; copies keep this type through
     /// CreateExecutionContextWithCandidate.
     /// </summary>
-    internal class PlainExecutionContext : PooledBuffers.ExecutionContextBase
+    internal class PlainExecutionContext : global::App.Memory.ExecutionContextBase
     {
         public PlainExecutionContext(ReplicationResolution.IObjectRunContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject)
             : base(runContext, associatedObject, runSpace.csT, runSpace)
@@ -43,12 +43,12 @@ namespace ResourceSeizing
             this.A(candidate);
         }
 
-        public PlainExecutionContext(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
+        public PlainExecutionContext(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
             : base(source, candidate)
         {
         }
 
-        protected override PooledBuffers.ExecutionContextBase CreateExecutionContextWithCandidate(PooledBuffers.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
+        protected override global::App.Memory.ExecutionContextBase CreateExecutionContextWithCandidate(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
         {
             return new PlainExecutionContext(source, candidate);
         }

@@ -15,6 +15,7 @@ using Csv;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 
 namespace App.Caching
 {

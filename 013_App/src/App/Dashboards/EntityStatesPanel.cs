@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using App.ListViews;
 using App.Support2;
+using ElementListModel = Editing.ElementListModel;
 
 namespace App.Dashboards
 {

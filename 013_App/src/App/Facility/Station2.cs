@@ -32,6 +32,7 @@ using Logs;
 using Parsing;
 using Resources;
 using StepDefinitions;
+using TransferRequest = Outflow.TransferRequest;
 
 
 namespace App.Facility

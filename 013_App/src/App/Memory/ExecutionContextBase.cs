@@ -440,9 +440,9 @@ namespace App.Memory
 		#region Nested type: RandomSource
 		private class RandomSource : IRandom
 		{
-			private readonly Containers.RandomStreamCache streams;
+			private readonly global::Containers.RandomStreamCache streams;
 
-			public RandomSource(Containers.RandomStreamCache randomStreams)
+			public RandomSource(global::Containers.RandomStreamCache randomStreams)
 			{
 				streams = randomStreams;
 			}

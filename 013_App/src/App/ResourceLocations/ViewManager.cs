@@ -17,6 +17,7 @@ namespace App.ResourceLocations
 	using Engine;
 	using Dorvetec.Controls;
 	using Timeline;
+	using ElementListModel = Editing.ElementListModel;
 
 	/// <summary>
 	/// Owns the dockable tool views and the rotating notification bar, pushing each active view's

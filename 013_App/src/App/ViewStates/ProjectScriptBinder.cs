@@ -4,6 +4,7 @@ using Commands;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Parsing;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 
 namespace App.ViewStates
 {
