@@ -18,6 +18,7 @@ using Csv;
 using PropertyGrid;
 using GalteZa;
 using Targets;
+using PeriodicTallyRecordSink = LogSinks.PeriodicTallyRecordSink;
 
 namespace AddInRegistry;
 

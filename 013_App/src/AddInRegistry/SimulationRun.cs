@@ -42,6 +42,11 @@ using Steps;
 using Targets;
 using ValueProviders;
 using RandomStreamCache = Containers.RandomStreamCache;
+using RequestBatchPool = Containers.RequestBatchPool;
+using RouterPool = Containers.RouterPool;
+using ResourceSeizurePool = Containers.ResourceSeizurePool;
+using TravelRequestPool = Containers.TravelRequestPool;
+using PeriodicTallyRecordSink = LogSinks.PeriodicTallyRecordSink;
 
 namespace AddInRegistry
 {

@@ -21,6 +21,7 @@ using App.ViewStates;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace Commands
 {

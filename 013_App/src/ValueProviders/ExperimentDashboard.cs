@@ -7,6 +7,7 @@ using Dorvetec.Experimentation;
 using AddInLoader;
 using AddInRegistry;
 using App.Experimentation;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace ValueProviders
 {

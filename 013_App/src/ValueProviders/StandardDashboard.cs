@@ -15,6 +15,7 @@ using App.Experimentation;
 using App.Model;
 using AddInLoader;
 using Engine;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace ValueProviders
 {

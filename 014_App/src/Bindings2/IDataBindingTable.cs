@@ -8,6 +8,7 @@ using ModelElements;
 using App.Validation;
 using System;
 using LinkedElement = App.Facility.AttachedObjectType;
+using GridDataExporter = App.Properties.GridDataExporter;
 /// <summary>
 /// A table's data bindings: export bindings with one active export binding, an active import
 /// binding, and column access for the exporter.

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using CacheStore = AgentStatistics.ModelContext;
+using GridDataSchema = App.Support.GridDataSchema;
 
 namespace GridDataImport
 {

@@ -806,7 +806,7 @@ namespace EntityBehaviors
 
     public interface ITableExporter
     {
-        System.Collections.Generic.List<App.Validation.GridDataExporter.ExportColumnInfo> GetExportColumns(GalteZa.Extensions.TableExportReason reason);
+        System.Collections.Generic.List<App.Properties.GridDataExporter.ColumnInfo> GetExportColumns(GalteZa.Extensions.TableExportReason reason);
         System.Collections.Generic.IEnumerable<object> GetRows(GalteZa.Extensions.TableExportReason reason);
         string GetString(int columnIndex, object row, int rowIndex, GalteZa.Extensions.TableExportReason reason);
         object GetNativeObject(int columnIndex, object row, int rowIndex, GalteZa.Extensions.TableExportReason reason);

@@ -9,7 +9,7 @@ namespace Notifications
     /// </summary>
     public interface IExportable
     {
-        List<ParameterGrid.GridDataExporter.B> GetExportColumns(TableExportReason pExportReason);
+        List<global::App.Properties.GridDataExporter.ColumnInfo> GetExportColumns(TableExportReason pExportReason);
         IEnumerable<object> GetRows(TableExportReason pExportReason);
         /// <summary>
         /// The second index is for a nested row.

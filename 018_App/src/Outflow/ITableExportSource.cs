@@ -26,6 +26,6 @@ namespace Outflow {
         object SaveDataBindingsFor(App.Providers.BindingKey key);
         void RestoreImportDataBindings(object bindings);
         void RestoreExportDataBindings(object bindings);
-        void NotifyGridDataExporterRemoved(ParameterGrid.GridDataExporter exporter);
+        void NotifyGridDataExporterRemoved(global::App.Properties.GridDataExporter exporter);
     }
 }

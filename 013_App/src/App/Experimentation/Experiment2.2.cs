@@ -25,6 +25,7 @@ using AddInRegistry;
 using Engine;
 using Containers;
 using Resources;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Experimentation
 {

@@ -32,6 +32,7 @@ using Dorvetec;
 using GalteZa;
 using Dorvetec.DorvetecEnums;
 using FenleVio;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Experimentation;
 
