@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using Point2 = App.Model2.Point2;
 namespace Collections {
     /// <summary>
     /// Immutable value type: each field is set once in the constructor and exposed only through

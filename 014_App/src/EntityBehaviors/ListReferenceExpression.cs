@@ -7,6 +7,7 @@ using Licensing;
 using SequenceProperties;
 using Dorvetec;
 using Statistics;
+using ListReference2 = App.Expressions2.ListReference2;
 
 namespace EntityBehaviors
 {

@@ -46,7 +46,7 @@ namespace Notifications
         /// </summary>
         void UpdateForParentObjectPropertyChange(Outflow.BaseProperty pPropertiesChanged, ChangeScope pChange);
         void UpdateForParentObjectStateChange(o.EnabledPropertyDefinition pStatesChanged, ChangeScope pChange);
-        void UpdateForParentObjectEventChange(App.Providers.EventDefinition pEventsChanged, ChangeScope pChange);
+        void UpdateForParentObjectEventChange(global::App.FunctionBases.EventDefinition pEventsChanged, ChangeScope pChange);
         void UpdateForParentObjectMemberElementChange(Q.ElementBase pGroupedPropertyReferencesChanged, ChangeScope pChange);
         void UpdateForParentObjectListChange(ParameterGrid.qn pListReferencesChanged, ChangeScope pChange);
         void UpdateForParentObjectListTupleChange(ParameterGrid.qn pListReferencesChanged, Outflow.OS pTupleChanged, ChangeScope pChange);

@@ -6,7 +6,7 @@ namespace App.Caching;
 internal class PlanSelectionList : App.ViewStates.SymbolResourceList
 {
 	/// <summary>This constructs a PlanSelectionList.</summary>
-	public PlanSelectionList(global::Commands.ProjectController wiObjectView, Commands.IResourceLoader wiListView)
+	public PlanSelectionList(global::Commands.ProjectController wiObjectView, global::Commands.IResourceLoader wiListView)
 		: base(wiObjectView, wiListView)
 	{
 	}

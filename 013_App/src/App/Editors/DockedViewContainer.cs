@@ -149,7 +149,7 @@ namespace App.Editors
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		internal Commands.CommandManager CommandHost { private get; set; }
+		internal global::Commands.CommandManager CommandHost { private get; set; }
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && (components != null)) {

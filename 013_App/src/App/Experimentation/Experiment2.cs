@@ -344,8 +344,8 @@ namespace App.Experimentation
 			Model2.aY().A(new System.Action<global::App.Properties.DataImporter, string>(OnResponseRenamed));
 			Model2.aY().A(new System.Action<global::App.Properties.DataImporter, int, int>(OnResponseCountChanged));
 			Model2.aY().A(new System.Action<global::App.Support.Configuration2, ValueProviders.ImporterBase, string>(OnParameterChanged));
-			Model2.aY().A(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Views2.IPropertyStringSource>>(OnControlAdded));
-			Model2.aY().B(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Views2.IPropertyStringSource>>(OnControlReplaced));
+			Model2.aY().A(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlAdded));
+			Model2.aY().B(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlReplaced));
 			Model2.aY().A(new System.Action<App.Model.PropertyDefinitionSet, int, int>(OnControlMoved));
 		}
 
@@ -657,7 +657,7 @@ namespace App.Experimentation
 
 		// Mirrors an insertion in the model's definitions at the same index. Definitions not owned
 		// by the model are inserted hidden, like in the constructor.
-		private void OnControlAdded(App.Model.PropertyDefinition changed, int index, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Views2.IPropertyStringSource> values)
+		private void OnControlAdded(App.Model.PropertyDefinition changed, int index, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource> values)
 		{
 			if (changed.BT())
 			{
@@ -675,7 +675,7 @@ namespace App.Experimentation
 
 		// The visible index is read before the set is modified. After the update, the old position
 		// could no longer be mapped back to the column the grid is showing.
-		private void OnControlReplaced(App.Model.PropertyDefinition changed, int index, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Views2.IPropertyStringSource> values)
+		private void OnControlReplaced(App.Model.PropertyDefinition changed, int index, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource> values)
 		{
 			if (changed.BT())
 			{

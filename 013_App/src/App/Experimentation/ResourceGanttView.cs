@@ -13,6 +13,7 @@ namespace App.Experimentation
     using System.Drawing.Drawing2D;
     using System.Windows.Forms;
     using Timeline;
+    using CommandManager = global::Commands.CommandManager;
 
     internal class ResourceGanttView : GanttView, IResourceGanttView, IGanttControl, IViewStateful
     {

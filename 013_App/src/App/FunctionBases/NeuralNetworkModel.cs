@@ -14,6 +14,7 @@ using PropertyGrid;
 using ValueProviders;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using PropertyGridContext = App.Model.PropertyGridContext;
 
 namespace App.FunctionBases
 {

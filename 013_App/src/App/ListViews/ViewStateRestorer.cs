@@ -12,6 +12,7 @@ namespace App.ListViews {
 	using Parsing;
 	using App.Experimentation;
 	using App.ResourceLogs;
+	using IContainerStore = global::Containers.IContainerStore;
 
 	/// <summary>
 	/// Collects the raw ViewInfo XML per model and experiment during load and applies it only on

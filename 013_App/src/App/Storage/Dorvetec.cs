@@ -15,6 +15,7 @@ using App.Expressions3;
 using App.Tokens;
 using Containers;
 using Parsing;
+using IResultsIdentity = global::Containers.IResultsIdentity;
 
 
 #region Statistic

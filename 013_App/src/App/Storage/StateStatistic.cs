@@ -17,6 +17,7 @@ namespace App.Storage
     using Parsing;
     using Dorvetec.Engine.Statistics;
     using Dorvetec.DorvetecEnums;
+    using IResultsIdentity = global::Containers.IResultsIdentity;
 
     internal class StateStatisticDefinition : ElementDefinitionBase
     {

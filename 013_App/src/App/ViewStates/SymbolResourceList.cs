@@ -7,7 +7,7 @@ namespace App.ViewStates;
 internal class SymbolResourceList : App.Caching.ResourceListBase<App.Adapters.SymbolDefinition>
 {
 	/// <summary>This constructs a SymbolResourceList.</summary>
-	public SymbolResourceList(global::Commands.ProjectController wiObjectView, Commands.IResourceLoader wiListView)
+	public SymbolResourceList(global::Commands.ProjectController wiObjectView, global::Commands.IResourceLoader wiListView)
 		: base(wiObjectView, wiListView)
 	{
 	}

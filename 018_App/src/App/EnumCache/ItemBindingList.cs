@@ -3,6 +3,7 @@ namespace App.EnumCache
     using App.Providers;
     using Native.Interop;
     using System.ComponentModel;
+    using EventDefinition = App.FunctionBases.EventDefinition;
 
     public class ItemBindingList : BindingList<EventDefinition>
     {
