@@ -41,6 +41,12 @@ using StepDefinitions;
 using Steps;
 using Targets;
 using ValueProviders;
+using RandomStreamCache = Containers.RandomStreamCache;
+using RequestBatchPool = Containers.RequestBatchPool;
+using RouterPool = Containers.RouterPool;
+using ResourceSeizurePool = Containers.ResourceSeizurePool;
+using TravelRequestPool = Containers.TravelRequestPool;
+using PeriodicTallyRecordSink = LogSinks.PeriodicTallyRecordSink;
 
 namespace AddInRegistry
 {
@@ -318,7 +324,7 @@ namespace AddInRegistry
         private IProjection statisticsLogger;
         private int eventDepth;
         private readonly Stack<PropertyInstance> streamStack;
-        private App.Collections.StockRequirement currentStockRequirement;
+        private App.FunctionBases.StockRequirement currentStockRequirement;
 
         public static int BaseExpressionStack = 20;
         public static bool OptimizedStepsOverride = false;
@@ -3889,7 +3895,7 @@ namespace AddInRegistry
             return streamStack;
         }
 
-        internal App.Collections.StockRequirement CurrentStockRequirement
+        internal App.FunctionBases.StockRequirement CurrentStockRequirement
         {
             get
             {

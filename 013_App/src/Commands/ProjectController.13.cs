@@ -32,6 +32,7 @@ using ValueProviders;
 using NodeListElement = App.Facility.NodeListObject;
 using ObjectListElement = App.Facility.ObjectListObject;
 using TransporterListElement = App.Facility.TransporterListObject;
+using IResourceFile = Publishing.IResourceFile;
 
 namespace Commands
 {

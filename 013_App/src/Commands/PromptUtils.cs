@@ -11,6 +11,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ProjectController = Commands.ProjectController;
+using IWorkbenchServices = Commands.IWorkbenchServices;
+using ViewContainerLayout = Commands.ViewContainerLayout;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 
 #pragma warning disable CA1416
 

@@ -12,6 +12,7 @@ using Token = App.Tokens.TokenRunSpace;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ExpressionElementProperty = App.Storage.ExpressionProperty;
 using IEventToken = AgentStatistics.ScheduledItem;
+using BillOfMaterialsGroupRunSpace = App.Inventory.BillOfMaterialsGroupRunSpace;
 
 namespace Allocation
 {
