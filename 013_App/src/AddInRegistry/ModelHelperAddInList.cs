@@ -19,7 +19,7 @@ internal class ModelHelperAddInList : AddInLoaderBase<IModelHelperAddIn>, IModel
     #region properties
 
     public new int Count => this.loadedItems.Count;
-    public new IModelHelperAddIn this[int index] => this.loadedItems[index].Value();
+    public new IModelHelperAddIn this[int index] => this.loadedItems[index].Value;
 
     #endregion properties
 
@@ -27,7 +27,7 @@ internal class ModelHelperAddInList : AddInLoaderBase<IModelHelperAddIn>, IModel
 
     public IModelHelperAddIn GetModelHelperFor(Guid uniqueId)
     {
-        return this.loadedItems.Find(match => match.Value().UniqueID == uniqueId).Value();
+        return this.loadedItems.Find(match => match.Value.UniqueID == uniqueId).Value;
     }
 
     #endregion methods

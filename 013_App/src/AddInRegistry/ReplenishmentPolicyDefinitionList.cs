@@ -17,12 +17,12 @@ internal class ReplenishmentPolicyDefinitionList : AddInLoaderBase<IReplenishmen
 	#region properties
 
 	public new int Count => this.loadedItems.Count;
-	public new IReplenishmentPolicyDefinition this[int index] => this.loadedItems[index].Value();
+	public new IReplenishmentPolicyDefinition this[int index] => this.loadedItems[index].Value;
 	#endregion properties
 	#region methods
 	public IReplenishmentPolicyDefinition GetDefinitionFor(Guid uniqueId)
 	{
-		return this.loadedItems.Find(match => match.Value().UniqueID == uniqueId).Value();
+		return this.loadedItems.Find(match => match.Value.UniqueID == uniqueId).Value;
 	}
 	#endregion methods
 }

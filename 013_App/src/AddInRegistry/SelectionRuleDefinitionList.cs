@@ -18,14 +18,14 @@ internal class SelectionRuleDefinitionList : AddInLoaderBase<ISelectionRuleDefin
 	#region properties
 
 	public new int Count => this.loadedItems.Count;
-	public new ISelectionRuleDefinition this[int index] => this.loadedItems[index].Value();
+	public new ISelectionRuleDefinition this[int index] => this.loadedItems[index].Value;
 	#endregion properties
 
 	#region methods
 
 	public ISelectionRuleDefinition GetDefinitionFor(Guid uniqueId)
 	{
-		return this.loadedItems.Find(match => match.Value().UniqueID == uniqueId).Value();
+		return this.loadedItems.Find(match => match.Value.UniqueID == uniqueId).Value;
 	}
 	#endregion methods
 }
