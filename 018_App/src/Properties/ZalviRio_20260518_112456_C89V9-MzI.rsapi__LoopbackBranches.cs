@@ -25,6 +25,7 @@ using AllocationHost = AddInRegistry.SimulationRun;
 using ExpressionElementProperty = App.Properties.ExpressionProperty;
 using Attachment = App.Model.PropertyInstance;
 using ReferenceBase = App.Properties.RepeatGroup;
+using ElementDefinitionBase = App.Elements.ElementDefinitionBase;
 namespace Properties {
 	[global::Dorvetec.Containers.HasUnits]
 	internal class StatisticDefinition : ElementBase {

@@ -2,13 +2,14 @@
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.UserControls;
+using TokenClassProperty = App.Tables.TokenClassProperty;
 #endregion
 
 namespace Rules
 {
     public class TokenPropertyItem : global::App.Model.PropertyInstance, GridData.IGridItemPropertyProvider
     {
-        private App.Sessions.ElementDefinitionBase token;
+        private global::App.Elements.ElementDefinitionBase token;
         public TokenPropertyItem(TokenClassProperty property, Outflow.ElementOwner owner) : base(property, owner)
         {
         }
@@ -54,7 +55,7 @@ namespace Rules
                 return global::Extensibility.StringResources.nx();
             return null;
         }
-        public App.Sessions.ElementDefinitionBase GetToken()
+        public global::App.Elements.ElementDefinitionBase GetToken()
         {
             return token;
         }

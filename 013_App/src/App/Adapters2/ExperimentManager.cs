@@ -30,6 +30,9 @@ using GalteZa;
 using ValueProviders;
 using InventoryControlDescriptor = App.Inventory.ExperimentControlDescriptor;
 using ConstraintControlDescriptor = Constraints.ExperimentControlDescriptor;
+using ExperimentResponse = global::AddInRegistry.ExperimentResponse;
+using ExperimentControl = global::AddInRegistry.ExperimentControl;
+using ExperimentConstraint = global::AddInRegistry.ExperimentConstraint;
 
 namespace App.Adapters2
 {

@@ -7,6 +7,7 @@ using ValueProviders;
 using PropertyGrid;
 using App.Model;
 using AddInContexts;
+using PropertyDefinitionNameAttribute = Dorvetec.Containers.PropertyDefinitionNameAttribute;
 
 namespace App.Elements
 {

@@ -9,6 +9,7 @@ using App.Collections;
 using App.Containers;
 using ValueProviders;
 using X;
+using NetworkRuntimeData = global::App.FunctionBases.NetworkRuntimeData;
 
 /// <summary>
 /// Provides access to runtime data for the NodeDefinition element definition.

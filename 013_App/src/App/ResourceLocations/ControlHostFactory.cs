@@ -6,6 +6,7 @@ namespace App.ResourceLocations
     using App.Resources;
     using Commands;
     using Engine;
+    using ViewContainerKind = global::Commands.ViewContainerKind;
 
     /// <summary>
     /// Builds the container hosts for views: one primary host attached to the given control, and

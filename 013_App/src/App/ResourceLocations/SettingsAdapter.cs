@@ -3,7 +3,7 @@ namespace App.ResourceLocations {
     /// Maps each app setting onto the persisted user settings store; most members pass values
     /// straight through.
     /// </summary>
-    internal class SettingsAdapter : Commands.IAppSettings {
+    internal class SettingsAdapter : global::Commands.IAppSettings {
         private const uint MaxScenarioLimit = 100000u;
         public Dorvetec.Subdermal.GraphicsType GraphicsType {
             get {

@@ -22,6 +22,7 @@ using Dorvetec.Packaging;
 using Dorvetec.DorvetecEnums;
 using U;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using ElementDefinitionBase = App.Elements.ElementDefinitionBase;
 
 namespace App.Processing;
 
