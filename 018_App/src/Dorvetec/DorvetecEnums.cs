@@ -735,12 +735,12 @@ namespace Dorvetec.Engine.Libraries
 {
     /// <summary>IExternalObject — interface for library file objects supporting drag/drop.</summary>
     [Obfuscation(Exclude = true)]
-    public interface IExternalObject
+    internal interface IExternalObject
     {
         string Name { get; }
         string Description { get; }
         System.Drawing.Image Icon { get; }
-        App.Processing.FacilityModel ObjectDefinition { get; }
+        global::App.Facility.FacilityModel ObjectDefinition { get; }
         System.Guid ObjectDefinitionUniqueID { get; }
         /// <summary>
         /// The incremental version distinguishes successive revisions of the same definition, whose
