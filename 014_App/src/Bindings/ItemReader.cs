@@ -16,6 +16,7 @@ using App.Batching;
 using DisplayObjectBase = AgentPopulations.ChangeKind;
 using CacheStore = AgentStatistics.ModelContext;
 using LinkedElement = App.Facility.AttachedObjectType;
+using PathDecorator = Displays.PathDecorator;
 
 namespace Bindings
 {

@@ -10,6 +10,7 @@ using ReplenishmentPolicies;
 using Elements;
 using Curves;
 using LinkedElement = App.Facility.AttachedObjectType;
+using PathDecorator = Displays.PathDecorator;
 
 namespace Bindings
 {

@@ -132,7 +132,7 @@ namespace Charts
 		/// <param name="scale">Scale to apply to the geometry.</param>
 		/// <param name="geometry">The geometry object to wrap.</param>
 		/// <returns>Newly created geometry object.</returns>
-		public Materials.GeometryObject CreateGeometry(AldaLix.Vector3 position, System.Double scale, Display.IGeometrySource geometry)
+		public Materials.GeometryObject CreateGeometry(AldaLix.Vector3 position, System.Double scale, AldaLix.IGeometrySource geometry)
 		{
 			return this.A(new Materials.GeometryObject(position, scale, geometry, this));
 		}
@@ -146,7 +146,7 @@ namespace Charts
 		/// <param name="clone">This parameter determines whether or not to clone the geometry object</param>
 		/// <returns>Newly created geometry object.</returns>
 		/// <exclude />
-		public Materials.GeometryObject CreateGeometry(AldaLix.Vector3 position, System.Double scale, Display.IGeometrySource geometry, bool clone)
+		public Materials.GeometryObject CreateGeometry(AldaLix.Vector3 position, System.Double scale, AldaLix.IGeometrySource geometry, bool clone)
 		{
 			return this.A(new Materials.GeometryObject(position, scale, geometry, this), clone);
 		}

@@ -19,7 +19,7 @@ namespace Layout
     internal interface IReferenceVisitor
     {
         void ForEachReferencedSymbol(System.Action<Charts.Symbol> p0);
-        void ForEachReferencedPathDecorator(System.Action<Charts.PathDecorator> p0);
+        void ForEachReferencedPathDecorator(System.Action<global::Displays.PathDecorator> p0);
     }
 
     internal interface ITooltipSource
@@ -50,7 +50,7 @@ namespace Layout
 
     internal interface IDecoratedObject
     {
-        Charts.PathDecorator Decorator { get; set; }
+        global::Displays.PathDecorator Decorator { get; set; }
         System.Collections.Generic.IEnumerable<Collections.SurfaceInfo> RepeatPartSurfaceInfo { get; }
         double DecoratorWidth { get; set; }
     }
