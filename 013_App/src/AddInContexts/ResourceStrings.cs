@@ -3,6 +3,38 @@ namespace AddInContexts {
     internal partial class ResourceStrings {
 
         /// <summary>
+        /// The reason given when a license is locked to another host.
+        /// </summary>
+        public static string LicensingHostLockedMessage() {
+            return ResourceLookup2.GetString("Licensing_HostLocked", bmz);
+        }
+        
+        /// <summary>
+        /// The reason given when the license's maintenance does not cover this version.
+        /// </summary>
+        public static string LicensingMaintenanceExpiredMessage() {
+            return ResourceLookup2.GetString("Licensing_MaintenanceExpired", bmz);
+        }
+        
+        public static string LicensingOptQuestUserLimitReachedMessage() {
+            return ResourceLookup2.GetString("Licensing_OptQuestUserLimitReached", bmz);
+        }
+        
+        /// <summary>
+        /// The reason given when the license server cannot be used, which ends the checkout attempts.
+        /// </summary>
+        public static string LicensingServerFailureMessage() {
+            return ResourceLookup2.GetString("Licensing_ServerFailure", bmz);
+        }
+        
+        /// <summary>
+        /// The reason given when every user seat of the license is taken.
+        /// </summary>
+        public static string LicensingUserLimitReachedMessage() {
+            return ResourceLookup2.GetString("Licensing_UserLimitReached", bmz);
+        }
+        
+        /// <summary>
         /// Each accessor looks up its text on every call, using the resource culture held in bmz,
         /// so a culture change takes effect on the next call.
         /// </summary>

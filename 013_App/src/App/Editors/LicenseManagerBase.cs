@@ -771,13 +771,13 @@ internal abstract class LicenseManagerBase {
         QlmLicenseLib.ELicenseStatus status = licenseClient.d().GetStatus();
 
         if (status.HasFlag(QlmLicenseLib.ELicenseStatus.LicenseMayBeValid) && EndMaintenanceDate == DateTime.MinValue) {
-            failureSummary = LicenseMessages.j();
+            failureSummary = LicenseMessages.GetMaintenanceDateMissingMessage();
             hasValidLicense = false;
         }
 
         DateTime referenceDate = ExpiryInfo.ExpiryDate.Ticks > 0 ? ExpiryInfo.ExpiryDate : DateTime.Now;
         if (EndMaintenanceDate != DateTime.MinValue && EndMaintenanceDate < referenceDate) {
-            failureSummary = ResourceStrings.Ta();
+            failureSummary = ResourceStrings.LicensingMaintenanceExpiredMessage();
             hasValidLicense = false;
         }
     }
