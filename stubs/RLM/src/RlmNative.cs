@@ -25,7 +25,19 @@ namespace Timeline
 
 		public static void b(IntPtr handle) { }
 
-		public static int A(string environmentSetting) => 0;
+		/// <summary>
+		/// Sets ("NAME=value") or clears ("NAME=") a variable of the process environment.
+		/// </summary>
+		public static int A(string environmentSetting)
+		{
+			int separator = environmentSetting.IndexOf('=');
+			if (separator <= 0)
+				return -1;
+
+			string value = environmentSetting.Substring(separator + 1);
+			Environment.SetEnvironmentVariable(environmentSetting.Substring(0, separator), value.Length > 0 ? value : null);
+			return 0;
+		}
 
 		public static int A(IntPtr handle, int intervalSeconds, int count, HeartbeatCallback callback) => NoLicence;
 
