@@ -1,6 +1,7 @@
 namespace AddInRegistry
 {
     using System;
+    using System.Drawing;
     using System.Xml;
     using AddInContexts;
     using AgentStatistics;
@@ -11,7 +12,7 @@ namespace AddInRegistry
     /// and the messages and links it passes to whoever shows the project. A kind of project (the
     /// program's own) adds its lists of symbols, materials and decorators.
     /// </summary>
-    internal class AddInDataSource : IDisposable
+    internal partial class AddInDataSource : IDisposable
     {
         private readonly ModelContext context;
         private bool disposed;
@@ -47,13 +48,13 @@ namespace AddInRegistry
             return new LoadContext(context, LoadContext.ExperimentFormat.Default);
         }
 
-        protected virtual XmlWriteContext CreateWritingContext(XmlWriteContext.XmlWriteModes mode = XmlWriteContext.XmlWriteModes.DQn)
+        protected virtual global::Parsing.XmlWriteContext CreateWritingContext(global::Parsing.XmlWriteContext.XmlWriteModes mode = global::Parsing.XmlWriteContext.XmlWriteModes.DQn)
         {
-            return new XmlWriteContext(mode);
+            return new global::Parsing.XmlWriteContext(mode);
         }
 
         /// <summary>Writes the project's own content inside its element; a kind of project adds its lists.</summary>
-        protected virtual void WriteBodyToXml(XmlWriter writer, XmlWriteContext writeContext)
+        protected virtual void WriteBodyToXml(XmlWriter writer, global::Parsing.XmlWriteContext writeContext)
         {
         }
 
@@ -66,6 +67,50 @@ namespace AddInRegistry
         public virtual void Dispose()
         {
             disposed = true;
+        }
+
+        /// <summary>What a project's loading does besides reading the model (FPg: copy the parent's graphics).</summary>
+        [Flags]
+        public enum idq
+        {
+            None = 0,
+            FPg = 1,
+        }
+
+        /// <summary>A project read from a file.</summary>
+        public class iec
+        {
+        }
+
+        /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
+        public sealed class ids
+        {
+        }
+
+        /// <summary>What a project file tells of itself without being opened: its name, description and picture.</summary>
+        public sealed class ied : IDisposable
+        {
+            private readonly string name;
+            private readonly string description;
+            private readonly Image image;
+
+            public ied(string name, string description, Image image)
+            {
+                this.name = name;
+                this.description = description;
+                this.image = image;
+            }
+
+            public string A() => name;
+
+            public string a() => description;
+
+            public Image C() => image;
+
+            public void Dispose()
+            {
+                image?.Dispose();
+            }
         }
     }
 }

@@ -68,7 +68,7 @@ namespace AgentModel
             // Null is accepted. An empty text is not written to XML, so it reads back as null
             // rather than DefaultTextValue.
             text = value;
-            ChangeNotifier.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            ChangeNotifier.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public double GetTextScale()
@@ -83,7 +83,7 @@ namespace AgentModel
             if (value > 0)
             {
                 textScale = value;
-                ChangeNotifier.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+                ChangeNotifier.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
             }
         }
         #endregion Button-Specific Properties

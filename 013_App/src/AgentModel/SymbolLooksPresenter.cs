@@ -269,7 +269,7 @@ namespace AgentModel
 				if (_host != null && _host.GetEditor() != null)
 				{
 					// The editor is told about an appearance change so the view redraws.
-					_host.NotifyObjectChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ChangeKind.Appearance, true);
+					_host.NotifyObjectChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ObjectChangeKind.Appearance, true);
 				}
 			}
 
@@ -282,7 +282,7 @@ namespace AgentModel
 				_look.SetMaterial(address);
 				if (_host != null && _host.GetEditor() != null)
 				{
-					_host.NotifyObjectChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ChangeKind.Appearance, true);
+					_host.NotifyObjectChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ObjectChangeKind.Appearance, true);
 				}
 			}
 

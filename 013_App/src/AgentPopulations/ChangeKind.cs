@@ -23,6 +23,123 @@ namespace AgentPopulations
             this.context = context;
         }
 
+        /// <summary>What changed on an element, as the container's listeners are told.</summary>
+        public enum ObjectChangeKind
+        {
+            Updated,
+            Modified,
+            Display,
+            Graphics,
+            Appearance,
+            EfD,
+            Efd,
+        }
+
+        /// <summary>Why an element leaves the container: deleted, detached from the element it was attached to, or taken out (EFX) by an edit that can put it back.</summary>
+        public enum RemoveKind
+        {
+            EFX,
+            Deleted,
+            Detached,
+        }
+
+        /// <summary>One element that changed, in a batch of changes passed to a view.</summary>
+        public sealed class ObjectChange
+        {
+            public ObjectChange(IDisplayContainer changedObject)
+            {
+                Object = changedObject;
+            }
+
+            public IDisplayContainer Object { get; }
+        }
+
+        /// <summary>The changes of a container's elements; Changes is null when the listener must look at all of them.</summary>
+        public sealed class ObjectsChangedEventArgs : EventArgs
+        {
+            public ObjectsChangedEventArgs(IEnumerable<ObjectChange> changes)
+            {
+                Changes = changes;
+            }
+
+            public IEnumerable<ObjectChange> Changes { get; }
+        }
+
+        /// <summary>What a removal took away, so that undoing it can put it back.</summary>
+        public abstract class RemovalEntry
+        {
+        }
+
+        /// <summary>A removed element with the name it had and the removals of the elements attached to it.</summary>
+        public sealed class RemovedObjectEntry : RemovalEntry
+        {
+            private readonly IDisplayContainer removedObject;
+            private readonly string name;
+            private readonly IList<RemovalEntry> children;
+
+            public RemovedObjectEntry(IDisplayContainer removedObject, string name, IList<RemovalEntry> children)
+            {
+                this.removedObject = removedObject;
+                this.name = name;
+                this.children = children;
+            }
+
+            public IDisplayContainer GetObject() => removedObject;
+
+            public string GetName() => name;
+
+            public IList<RemovalEntry> GetChildren() => children;
+        }
+
+        /// <summary>The state a removal leaves (B), given back to put the element back (A).</summary>
+        public class khe
+        {
+        }
+
+        /// <summary>A layer taken out of the container, kept to put it back.</summary>
+        public class LayerRecord
+        {
+        }
+
+        /// <summary>An element about to be deleted; a listener that takes the deletion over marks it handled.</summary>
+        public sealed class khc : EventArgs
+        {
+            private readonly IDisplayContainer element;
+            private bool handled;
+
+            public khc(IDisplayContainer element)
+            {
+                this.element = element;
+            }
+
+            public IDisplayContainer A() => element;
+
+            public void A(bool handled)
+            {
+                this.handled = handled;
+            }
+        }
+
+        /// <summary>Tells a symbol's graph changed.</summary>
+        public sealed class kgz : EventArgs
+        {
+        }
+
+        /// <summary>Tells a group of elements changed.</summary>
+        public sealed class gxd : EventArgs
+        {
+        }
+
+        /// <summary>An item of merged options (see MergeableOptions).</summary>
+        public sealed class Entry
+        {
+        }
+
+        /// <summary>A changed item of merged flags (see Display.FlagSet).</summary>
+        public sealed class gxo
+        {
+        }
+
         private EventHandler<ChangedEventArgs> changed;
 
         /// <summary>Tells which element changed (null for the container itself) and, when the caller says, what changed.</summary>

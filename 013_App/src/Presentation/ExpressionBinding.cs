@@ -126,7 +126,7 @@ internal class ExpressionBinding
             {
                 if (dataSource.GetOwner() is IDisplayContainer item2)
                 {
-                    dataSource.GetOwner().Htx.A(item2, ChangeKind.ChangeKind.EfD, true);
+                    dataSource.GetOwner().Htx.A(item2, ChangeKind.ObjectChangeKind.EfD, true);
                 }
             }
             GridElementCollection elements = null;

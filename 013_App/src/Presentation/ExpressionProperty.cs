@@ -110,7 +110,7 @@ internal class ExpressionProperty
             {
                 if (owner.GetOwner() is IDisplayContainer changedDisplay)
                 {
-                    owner.GetOwner().Host.NotifyChanged(changedDisplay, ChangeKind.ChangeKind.Modified, true);
+                    owner.GetOwner().Host.NotifyChanged(changedDisplay, ChangeKind.ObjectChangeKind.Modified, true);
                 }
             }
 

@@ -60,7 +60,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		arguments.Add(argument);
 		// The notifier runs before the row event, so grid listeners see a state the owner already
 		// knows has changed.
-		changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ChangeKind.EfD, true);
+		changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 		// The new row is always last, hence index Count - 1 after the add.
 		rowInserted?.Invoke(this, new RowInsertedArgs(argument, arguments.Count - 1));
 		return argument;
@@ -75,7 +75,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		if (row is DataSourceExpressions item)
 		{
 			arguments.Insert(index, item);
-			changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ChangeKind.EfD, true);
+			changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 			rowInserted?.Invoke(this, new RowInsertedArgs(row, index));
 		}
 		return null;
@@ -90,7 +90,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		if (row is DataSourceExpressions item)
 		{
 			arguments.Remove(item);
-			changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ChangeKind.EfD, true);
+			changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 			rowRemoved?.Invoke(this, new RowRemovedArgs(row));
 		}
 		return null;
@@ -105,7 +105,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		DataSourceExpressions value = arguments[first];
 		arguments[first] = arguments[second];
 		arguments[second] = value;
-		changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ChangeKind.EfD, true);
+		changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 		rowsSwapped?.Invoke(this, new RowsSwappedArgs(first, second));
 	}
 

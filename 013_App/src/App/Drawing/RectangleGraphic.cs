@@ -516,7 +516,7 @@ namespace App.Drawing
         {
             this.definition = value;
             CacheVariables();
-            Context.A(this, ChangeKind.ChangeKind.EfD, true);
+            Context.A(this, ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         /// <summary>
@@ -626,7 +626,7 @@ namespace App.Drawing
         public void SetAnimation(AnimationClip value)
         {
             animation = value;
-            Context.A(this, ChangeKind.ChangeKind.EfD, true);
+            Context.A(this, ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         /// <summary>
@@ -687,7 +687,7 @@ namespace App.Drawing
         {
             center += off;
             boundingBoxValid = false;
-            ((ChangeKind)container).A(this, ChangeKind.ChangeKind.EfD, true);
+            ((ChangeKind)container).A(this, ChangeKind.ObjectChangeKind.EfD, true);
         }
         #endregion
 
@@ -823,7 +823,7 @@ namespace App.Drawing
                 RectangleRotation = value;
                 if (container != null)
                 {
-                    ((ChangeKind)container).A(this, ChangeKind.ChangeKind.EfD, true);
+                    ((ChangeKind)container).A(this, ChangeKind.ObjectChangeKind.EfD, true);
                 }
             }
         }
@@ -877,7 +877,7 @@ namespace App.Drawing
             // material and drops the entry.
             decorations.Add(new SurfaceAddress { SurfaceId = materialSlot, Decorator = (MaterialBase)material });
 
-            ((ChangeKind)container).A(this, ChangeKind.ChangeKind.EfD, true);
+            ((ChangeKind)container).A(this, ChangeKind.ObjectChangeKind.EfD, true);
             return (ObjectHandle)prev;
         }
 

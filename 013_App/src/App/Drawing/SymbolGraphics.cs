@@ -565,7 +565,7 @@ namespace App.Drawing
                     {
                         _entityRef.hAM.G((bool)value.Cwb);
                     }
-                    ((ChangeKind)_entityRef.gDN).A(_entityRef, ChangeKind.ChangeKind.EfD, true);
+                    ((ChangeKind)_entityRef.gDN).A(_entityRef, ChangeKind.ObjectChangeKind.EfD, true);
                     return new Nullable<ObjectHandle>(new ObjectHandle(old_c, old_intensity)); ;
                 }
 

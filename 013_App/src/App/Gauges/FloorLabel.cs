@@ -185,7 +185,7 @@ namespace App.Gauges
 		public void SetBackColor(uint value)
 		{
 			backColor = value;
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ChangeKind.Appearance, true);
+			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		public string GetText()
@@ -205,7 +205,7 @@ namespace App.Gauges
 			displayText = BuildDisplayText(null);
 			if (changed)
 			{
-				ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ChangeKind.Appearance, true);
+				ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 			}
 		}
 
@@ -405,7 +405,7 @@ namespace App.Gauges
 		{
 			// Minimum of 5, so a value of 2 is stored as 5.
 			charsPerLine = Math.Max(5, value);
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ChangeKind.Appearance, true);
+			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		public double GetYHeight()
@@ -416,7 +416,7 @@ namespace App.Gauges
 		public void SetYHeight(double value)
 		{
 			yHeight = value;
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ChangeKind.Appearance, true);
+			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		public RichLabelDefaultFont GetDefaultFont()
@@ -427,7 +427,7 @@ namespace App.Gauges
 		public void SetDefaultFont(RichLabelDefaultFont value)
 		{
 			defaultFont = value;
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ChangeKind.Appearance, true);
+			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		double IHeightful.Height

@@ -59,7 +59,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         {
             this.lookIndex = value;
             // Every setter reports a change to the context so displays redraw with the new value.
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -69,7 +69,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         set
         {
             this.minimumValue = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -79,7 +79,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         set
         {
             this.maximumValue = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -91,7 +91,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
             // Fewer than two ticks cannot mark both ends of the scale, so any smaller value is
             // raised to 2; for example, 0 or -3 becomes 2.
             this.ticks = Math.Max(2, value);
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -103,7 +103,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
     public void SetOrientation(ShapeKind value)
     {
         this.orientation = value;
-        context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+        context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
     }
 
     public double GetHeight()
@@ -114,7 +114,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
     public void SetHeight(double value)
     {
         this.height = value;
-        context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+        context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
     }
 
     double IHeightful.Height 

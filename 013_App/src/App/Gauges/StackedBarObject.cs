@@ -99,7 +99,7 @@ namespace App.Gauges
 		public void SetShape(StackedBarShape value)
 		{
 			shape = value;
-			context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 		}
 
 		public StackedBarScaleType GetScaleType()
@@ -110,7 +110,7 @@ namespace App.Gauges
 		public void SetScaleType(StackedBarScaleType value)
 		{
 			scaleType = value;
-			context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 		}
 
 		public StackedBarFloorDisplayType GetFloorDisplayType()
@@ -121,7 +121,7 @@ namespace App.Gauges
 		public void SetFloorDisplayType(StackedBarFloorDisplayType value)
 		{
 			floorDisplayType = value;
-			context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 		}
 
 		/// <summary>
@@ -155,7 +155,7 @@ namespace App.Gauges
 		public void SetQueueName(string value)
 		{
 			queueBinder.SetExpressionText(value);
-			context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 			OnPropertyChanged(BitmapFactory.QueueNameLabel());
 		}
 
@@ -181,7 +181,7 @@ namespace App.Gauges
 		public void SetContainer(string value)
 		{
 			containerBinder.SetExpressionText(value);
-			context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 			OnPropertyChanged(BitmapFactory.ContainerLabel());
 		}
 
@@ -207,7 +207,7 @@ namespace App.Gauges
 		public void SetStorageBin(string value)
 		{
 			storageBinBinder.SetExpressionText(value);
-			context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 			OnPropertyChanged(BitmapFactory.StorageBinLabel());
 		}
 
@@ -230,7 +230,7 @@ namespace App.Gauges
 		public void SetStorageArea(string value)
 		{
 			storageAreaBinder.SetExpressionText(value);
-			context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 			OnPropertyChanged(BitmapFactory.StorageAreaLabel());
 		}
 
@@ -1326,7 +1326,7 @@ namespace App.Gauges
 					}
 					if (textChanged || (expression == null && !wasInvalid) || (expression != null && wasInvalid))
 					{
-						owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+						owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 					}
 				}
 			}
@@ -1339,7 +1339,7 @@ namespace App.Gauges
 			public void SetColor(System.Drawing.Color value)
 			{
 				color = value;
-				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 			}
 
 			public string GetExpressionErrorText()
@@ -1451,7 +1451,7 @@ namespace App.Gauges
 			{
 				ExpressionValueRow row = new ExpressionValueRow(owner);
 				rows.Add(row);
-				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 				RowInserted?.Invoke(this, new RowInsertedArgs(row, rows.Count - 1));
 				return row;
 			}
@@ -1464,7 +1464,7 @@ namespace App.Gauges
 			public object Insert(int index, IGridObject item, object state)
 			{
 				rows.Insert(index, item as ExpressionValueRow);
-				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 				RowInserted?.Invoke(this, new RowInsertedArgs(item, index));
 				return null;
 			}
@@ -1472,7 +1472,7 @@ namespace App.Gauges
 			public object Remove(IGridObject item, object state)
 			{
 				rows.Remove(item as ExpressionValueRow);
-				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 				RowRemoved?.Invoke(this, new RowRemovedArgs(item));
 				return null;
 			}
@@ -1486,7 +1486,7 @@ namespace App.Gauges
 				ExpressionValueRow row = rows[first];
 				rows[first] = rows[second];
 				rows[second] = row;
-				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ChangeKind.Graphics, true);
+				owner.Context.NotifyChanged(owner, AgentPopulations.ChangeKind.ObjectChangeKind.Graphics, true);
 				RowsSwapped?.Invoke(this, new RowsSwappedArgs(first, second));
 			}
 

@@ -288,7 +288,7 @@ namespace App.Gauges
         {
             plotType = value;
 
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
 
             // Editability of summarization and aggregation depends on the plot type, so change
             // notices are raised under the same names used to create those two grid items.
@@ -306,7 +306,7 @@ namespace App.Gauges
         public void SetTitle(string value)
         {
             title = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -319,7 +319,7 @@ namespace App.Gauges
         public void SetXAxisLabel(string value)
         {
             xAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
         
         [System.Runtime.CompilerServices.SpecialName]
@@ -332,7 +332,7 @@ namespace App.Gauges
         public void SetYAxisLabel(string value)
         {
             yAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
         
         [System.Runtime.CompilerServices.SpecialName]
@@ -347,7 +347,7 @@ namespace App.Gauges
             // The interval never drops below 1, so 0 or negative input becomes 1 and
             // GetRangeDuration is never zero or negative.
             rangeInterval = Math.Max(1, value);
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -360,7 +360,7 @@ namespace App.Gauges
         public void SetSummarization(Summarization value)
         {
             summarization = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
         
         [System.Runtime.CompilerServices.SpecialName]
@@ -373,7 +373,7 @@ namespace App.Gauges
         public void SetAggregation(Aggregation value)
         {
             aggregation = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -386,7 +386,7 @@ namespace App.Gauges
         public void SetRangeUnit(int value)
         {
             rangeUnit = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         ///<summary>
@@ -419,7 +419,7 @@ namespace App.Gauges
         public void SetLook(string value)
         {
             look = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -440,7 +440,7 @@ namespace App.Gauges
             if (value > 0)
             {
                 textScale = value;
-                context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+                context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
             }
         }
 
@@ -454,7 +454,7 @@ namespace App.Gauges
         public void SetYHeight(double value)
         {
             yHeight = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         double IHeightful.Height
@@ -522,7 +522,7 @@ namespace App.Gauges
 
         public void NotifyDataSourceUpdated(bool notify = true)
         {
-            Context.A(this, AgentPopulations.ChangeKind.ChangeKind.Modified, notify);
+            Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, notify);
         }
 
         public string TimeNowKey

@@ -101,7 +101,7 @@ namespace App.Gauges
 		public void SetChartType(EvlaRex.StatusChartPieType value)
 		{
 			pieType = value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public string GetTitle()
@@ -112,7 +112,7 @@ namespace App.Gauges
 		public void SetTitle(string value)
 		{
 			title = value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public string GetLook()
@@ -123,7 +123,7 @@ namespace App.Gauges
 		public void SetLook(string value)
 		{
 			look = value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace App.Gauges
 		public void SetShowLegend(bool value)
 		{
 			hideLegend = !value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public bool GetHideZeroValuesInLegend()
@@ -148,7 +148,7 @@ namespace App.Gauges
 		public void SetHideZeroValuesInLegend(bool value)
 		{
 			hideZeroValuesInLegend = value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -170,7 +170,7 @@ namespace App.Gauges
 			if (value > 0f)
 			{
 				textScale = value;
-				context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+				context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace App.Gauges
 		public void SetYHeight(double value)
 		{
 			yHeight = value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		double IHeightful.Height
@@ -205,7 +205,7 @@ namespace App.Gauges
 		public void SetAggregation(EvlaRex.Aggregation value)
 		{
 			aggregationType = value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 		/// <summary>
 		/// Placeholder data for design view: a single slice labelled Data with value 1.0 and an
@@ -232,7 +232,7 @@ namespace App.Gauges
 		public void SetSummarization(EvlaRex.Summarization value)
 		{
 			summarizationFunction = value;
-			context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public override IDisplayInstance CreateDisplayInstance(IModelScene parent, AgentPopulations.ChangeKind runSpace, DisplayRole context, AldaLix.Vector3 offset)
@@ -481,7 +481,7 @@ namespace App.Gauges
 
 		public void NotifyDataSourceUpdated(bool affectsLayout = true)
 		{
-			base.Context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, affectsLayout);
+			base.Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, affectsLayout);
 		}
 
 		public string DataSourceName

@@ -93,7 +93,7 @@ namespace App.Gauges
         public void SetChartType(StatusChartBarType value)
         {
             _type = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetTitle()
@@ -104,7 +104,7 @@ namespace App.Gauges
         public void SetTitle(string value)
         {
             _title = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetXAxisLabel()
@@ -115,7 +115,7 @@ namespace App.Gauges
         public void SetXAxisLabel(string value)
         {
             _xAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetYAxisLabel()
@@ -126,7 +126,7 @@ namespace App.Gauges
         public void SetYAxisLabel(string value)
         {
             _yAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetLook()
@@ -137,7 +137,7 @@ namespace App.Gauges
         public void SetLook(string value)
         {
             _look = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         bool _showLegend = DefaultShowLegend;
@@ -149,7 +149,7 @@ namespace App.Gauges
         public void SetShowLegend(bool value)
         {
             _showLegend = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public float GetTextScale()
@@ -166,7 +166,7 @@ namespace App.Gauges
             if (value > 0)
             {
                 _textScale = value;
-                context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+                context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
             }
         }
 
@@ -179,7 +179,7 @@ namespace App.Gauges
         public void SetYHeight(double value)
         {
             _height = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         double IHeightful.Height
@@ -204,7 +204,7 @@ namespace App.Gauges
         public void SetSummarization(Summarization value)
         {
             _summarization = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         Aggregation _aggregationType = DefaultAggregation;
@@ -217,7 +217,7 @@ namespace App.Gauges
         public void SetAggregation(Aggregation value)
         {
             _aggregationType = value;
-            context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, true);
+            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         /// <summary>
@@ -483,7 +483,7 @@ namespace App.Gauges
 
         public void NotifyDataSourceUpdated(bool updateDependentServices = true)
         {
-            Context.A(this, AgentPopulations.ChangeKind.ChangeKind.EfD, updateDependentServices);
+            Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, updateDependentServices);
         }
 
         public string Caption => null;

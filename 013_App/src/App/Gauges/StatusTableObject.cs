@@ -104,7 +104,7 @@ namespace App.Gauges
         public void SetBackColor(Color value)
         {
             backColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace App.Gauges
         public void SetTextColor(Color value)
         {
             textColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace App.Gauges
         public void SetHeaderBackColor(Color value)
         {
             headerBackColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace App.Gauges
         public void SetHeaderTextColor(Color value)
         {
             headerTextColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace App.Gauges
         public void SetBorderColor(Color value)
         {
             borderColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
         #endregion
 
@@ -334,24 +334,24 @@ namespace App.Gauges
                 // so reassigning the same name during a refresh stays quiet.
                 if (nameChanged || hasErrorAfter && !hadErrorBefore || !hasErrorAfter && hadErrorBefore)
                 {
-                    Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                    Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
                 }
             }
         }
 
         private void Table_Changed(object sender, EventArgs e)
         {
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         private void Table_DescriptionChanged(object sender, EventArgs e)
         {
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         private void Table_Validated(object sender, EventArgs e)
         {
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
         #endregion
 
@@ -415,7 +415,7 @@ namespace App.Gauges
                     // listeners are notified on every recompile.
                     if (filterChanged || (filterExpression == null && !hadErrorBefore) || (filterExpression != null && hadErrorBefore))
                     {
-                        Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                        Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
                     }
                     ((ObjectHost)Context).NotifyInputsChanged(this);
                 }
@@ -761,7 +761,7 @@ namespace App.Gauges
                 height = value;
                 // Unlike reading from the file, setting height through this interface requests a
                 // redraw.
-                context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
             }
         }
 
@@ -821,7 +821,7 @@ namespace App.Gauges
             if (sourceTable == table)
             {
                 RefreshTransients(true);
-                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
             }
         }
 
@@ -830,7 +830,7 @@ namespace App.Gauges
             if (sourceTable == table)
             {
                 RefreshTransients(true);
-                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
             }
         }
 

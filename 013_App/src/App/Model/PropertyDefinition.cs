@@ -13,6 +13,12 @@ namespace App.Model
     /// </summary>
     internal partial class PropertyDefinition
     {
+        /// <summary>
+        /// Carries an object's value over when its property is replaced by another definition: it
+        /// is given the old value and the new one that stands in its place.
+        /// </summary>
+        public delegate void joo(PropertyInstance replacedValue, PropertyInstance replacement);
+
         private string name;
         private string displayName;
         private string categoryName;

@@ -80,5 +80,29 @@ namespace App.Model
         public virtual void UpdateForParentObjectTransferPointChange(ExternalNode transferPoint, ChangeKind change)
         {
         }
+
+        /// <summary>
+        /// What the property evaluated to while a model runs: the expression's value, read as a
+        /// number, as text or as the value itself.
+        /// </summary>
+        public struct PropertyValue
+        {
+            public readonly Engine.ExpressionValue fbH;
+
+            public PropertyValue(Engine.ExpressionValue value)
+            {
+                fbH = value;
+            }
+
+            public Engine.ExpressionValue Value => fbH;
+
+            public Engine.ExpressionValue ExpressionResult => fbH;
+
+            public static explicit operator double(PropertyValue value) => value.fbH;
+
+            public static explicit operator Engine.ExpressionValue(PropertyValue value) => value.fbH;
+
+            public override string ToString() => fbH;
+        }
     }
 }

@@ -144,7 +144,7 @@ namespace App.Model2
             this.RaiseChanged();
             // Only registered while a decorator is attached, and Attach sets target first, so
             // target is non-null here.
-            this.target.NotifyChanged(this.container, ChangeKind.ChangeKind.Appearance, true);
+            this.target.NotifyChanged(this.container, ChangeKind.ObjectChangeKind.Appearance, true);
         }
 
         public IList<Extrusion> Shapes

@@ -21,7 +21,7 @@ using Engine;
 using Presentation;
 using PropertyGrid;
 using Sim = Dorvetec;
-using ObjectChangeKind = AgentPopulations.ChangeKind.ChangeKind;
+using ObjectChangeKind = AgentPopulations.ChangeKind.ObjectChangeKind;
 using RemoveKind = AgentPopulations.ChangeKind.RemoveKind;
 
 namespace App.Tokens

@@ -1,0 +1,39 @@
+namespace AddInRegistry
+{
+    using System.Xml;
+    using AddInContexts;
+    using App.Experimentation;
+    using App.Memory;
+
+    /// <summary>
+    /// The half of the project that names the models and experiments it reads and writes, and the
+    /// libraries it refers to.
+    /// </summary>
+    internal partial class AddInDataSource
+    {
+        /// <summary>Writes a model's own extra content inside its element.</summary>
+        public delegate void ModelWriteHandler(ExperimentRunner model, XmlWriter writer, global::Parsing.XmlWriteContext context);
+
+        /// <summary>Writes an experiment's own extra content inside its element.</summary>
+        public delegate void XmlWriteContext(Experiment2 experiment, XmlWriter writer, global::Parsing.XmlWriteContext context);
+
+        /// <summary>Reads a child element of a model that the model does not know; false when the handler does not know it either.</summary>
+        public delegate bool ExtraReaderDelegate(ExperimentRunner model, XmlReader reader, LoadContext context);
+
+        /// <summary>Reads a child element of an experiment that the experiment does not know; false when the handler does not know it either.</summary>
+        public delegate bool CustomReaderHandler(Experiment2 experiment, XmlReader reader, LoadContext context);
+
+        /// <summary>A library the project refers to, with the model it is loaded as (null while it is not).</summary>
+        public class ReferenceItem
+        {
+            private readonly ILibrary2 model;
+
+            public ReferenceItem(ILibrary2 model)
+            {
+                this.model = model;
+            }
+
+            public ILibrary2 GetModel() => model;
+        }
+    }
+}
