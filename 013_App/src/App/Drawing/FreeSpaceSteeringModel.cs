@@ -314,13 +314,13 @@ namespace App.Drawing
         }
 
         /// <inheritdoc />
-        protected override XmlWriteContext CreateWritingContext(XmlWriteContext.XmlWriteModes mode = XmlWriteContext.XmlWriteModes.DQn)
+        protected override global::Parsing.XmlWriteContext CreateWritingContext(global::Parsing.XmlWriteContext.XmlWriteModes mode = global::Parsing.XmlWriteContext.XmlWriteModes.DQn)
         {
             return new ModelWriter(mode);
         }
 
         /// <inheritdoc />
-        protected override void WriteBodyToXml(XmlWriter writer, XmlWriteContext context)
+        protected override void WriteBodyToXml(XmlWriter writer, global::Parsing.XmlWriteContext context)
         {
             // The base content is written first, and ReadBodyFromXml tries the base reader first,
             // so the two element orders stay in step.

@@ -14,7 +14,7 @@ namespace Dorvetec.SMX.Properties
             return true;
         }
 
-        public override bool MakesPropertyReference(PropertyDefinitions.PropertyDefinition property)
+        public override bool MakesPropertyReference(global::App.Model.PropertyDefinition property)
         {
             // True only for the definition this property was created from.
             return property == PropertyDefinition;
