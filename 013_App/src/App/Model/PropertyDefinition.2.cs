@@ -18,8 +18,14 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition
+    internal partial class PropertyDefinition : IGridObject
     {
+        /// <summary>The name the property grid shows for this definition.</summary>
+        public string GetGridObjectInstanceName()
+        {
+            return Name;
+        }
+
         /// <summary>Converts values of this kind to and from text.</summary>
         public virtual TypeConverter NativeObjectTypeConverter => TypeDescriptor.GetConverter(NativeObjectType);
 

@@ -64,5 +64,55 @@ namespace App.Model
         public virtual void NotifyPropertyRemoved(PropertyDefinitionSet set, PropertyDefinition property, int index, Dictionary<TableRow, IPropertyStringSource> values)
         {
         }
+
+        /// <summary>
+        /// True when name may name a new member of the definition: a well-formed name that none of
+        /// its properties carries; otherwise reasonIfInvalid says why.
+        /// </summary>
+        public virtual bool IsValidIdentifier(string name, ref string reasonIfInvalid)
+        {
+            if (!global::Parsing.NameValidator.TryValidateName(name, ref reasonIfInvalid))
+            {
+                return false;
+            }
+            return global::Parsing.NameValidator.TryValidateUniqueName(name, ref reasonIfInvalid, candidate => properties[candidate]);
+        }
+
+        /// <summary>A name no property of the definition carries; with lookForCollision false a free name is kept as it is.</summary>
+        public virtual string GetUniqueName(string baseName, bool lookForCollision)
+        {
+            if (!lookForCollision && !properties.Contains(baseName))
+            {
+                return baseName;
+            }
+            return global::Parsing.NameValidator.MakeUniqueName(baseName, properties.Contains);
+        }
+
+        /// <summary>The instances of this definition and of the definitions derived from it; the base keeps no instances.</summary>
+        public virtual List<ObjectInstance> AllAssociatedInstancesOfThisPropertyBagList => new List<ObjectInstance>();
+
+        /// <summary>The name expressions refer to this definition by.</summary>
+        public virtual string ExpressionIdentifier => Name;
+
+        /// <summary>Called after the definition's description changed.</summary>
+        protected virtual void OnDescriptionChanged()
+        {
+        }
+
+        public virtual void NotifyPropertyDefaultChanged(PropertyDefinitionSet set, PropertyDefinition property, string originalDefaultValue, string value)
+        {
+        }
+
+        public virtual void NotifyPropertyReplaced(PropertyDefinitionSet set, int replaceIndex, PropertyDefinition originalProperty, PropertyDefinition replacement, PropertyDefinition.joo customPropHandler)
+        {
+        }
+
+        public virtual void NotifyObjectInstanceObjectTypeChanged(App.Properties.ObjectReferenceProperty instance, PropertyDefinitionSet hostPropertyDefinition)
+        {
+        }
+
+        public virtual void NotifyObjectInstanceAutoCreateParametersChanged(App.Properties.ObjectReferenceProperty instance, PropertyDefinitionSet hostPropertyDefinition)
+        {
+        }
     }
 }
