@@ -3,7 +3,7 @@ namespace AddInRegistry
     using System.Xml;
     using AddInContexts;
     using App.Experimentation;
-    using App.Memory;
+    using Constraints;
 
     /// <summary>
     /// The half of the project that names the models and experiments it reads and writes, and the
@@ -22,6 +22,11 @@ namespace AddInRegistry
 
         /// <summary>Reads a child element of an experiment that the experiment does not know; false when the handler does not know it either.</summary>
         public delegate bool CustomReaderHandler(Experiment2 experiment, XmlReader reader, LoadContext context);
+
+        /// <summary>Sets up a model newly added to the project; a kind of project adds what its models carry.</summary>
+        protected virtual void BootstrapModel(ExperimentRunner runner, idq options)
+        {
+        }
 
         /// <summary>A library the project refers to, with the model it is loaded as (null while it is not).</summary>
         public class ReferenceItem

@@ -69,7 +69,7 @@ namespace AddInRegistry
             disposed = true;
         }
 
-        /// <summary>What a project's loading does besides reading the model (FPg: copy the parent's graphics).</summary>
+        /// <summary>How a new model of the project is set up (FPg: without a copy of its parent's graphics).</summary>
         [Flags]
         public enum idq
         {

@@ -12,6 +12,7 @@ using App.ListViews;
 using Containers;
 using Csv;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Engine;
 

@@ -25,6 +25,7 @@ namespace Commands {
     using Containers;
     using Csv;
     using ExperimentRunner = AddInRegistry.ExperimentRunner;
+    using AddInDataSource = AddInRegistry.AddInDataSource;
     using Displays;
     using Editing;
     using Engine;

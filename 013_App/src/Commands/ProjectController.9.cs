@@ -15,6 +15,7 @@ namespace Commands
     using App.ResourceLogs;
     using Csv;
     using ExperimentRunner = AddInRegistry.ExperimentRunner;
+    using AddInDataSource = AddInRegistry.AddInDataSource;
     using Displays;
     using Editing;
     using Dorvetec.DorvetecEnums;

@@ -2,6 +2,7 @@ using App.Caching;
 using App.ListViews;
 using App.ResourceLogs;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Parsing;
 using Dorvetec.DorvetecEnums;

@@ -13,6 +13,7 @@ using Commands;
 using Containers;
 using Csv;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Engine;
 

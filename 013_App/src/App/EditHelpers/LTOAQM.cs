@@ -4,6 +4,7 @@ using System.Linq;
 using Commands;
 using Editing;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 using AgentStatistics;
 using AutoCompleteProviders;
 using PropertyGrid;

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using Commands;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
+using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Parsing;
 
