@@ -1,9 +1,11 @@
 namespace AddInRegistry
 {
+    using System.Collections.Generic;
     using System.Xml;
     using AddInContexts;
     using App.Experimentation;
     using Constraints;
+    using Parsing;
 
     /// <summary>
     /// The half of the project that names the models and experiments it reads and writes, and the
@@ -39,6 +41,46 @@ namespace AddInRegistry
             }
 
             public ILibrary2 GetModel() => model;
+        }
+
+        /// <summary>What a list of referenced libraries is passed on for.</summary>
+        public enum ReferenceKind
+        {
+            Fpc,
+        }
+
+        /// <summary>The libraries a project refers to, why they are listed, and the choice offered for them.</summary>
+        public class ReferenceList
+        {
+            private readonly IList<ReferenceItem> items;
+            private readonly ReferenceKind kind;
+            private readonly ExportChoice choice;
+
+            public ReferenceList(IList<ReferenceItem> items, ReferenceKind kind, ExportChoice choice)
+            {
+                this.items = items;
+                this.kind = kind;
+                this.choice = choice;
+            }
+
+            public IList<ReferenceItem> A() => items;
+
+            public IEnumerable<ReferenceItem> GetItems() => items;
+
+            public ReferenceKind a() => kind;
+
+            public ExportChoice B() => choice;
+        }
+
+        /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
+        public sealed class ModelRemoval
+        {
+        }
+
+        /// <summary>How a model is derived from another.</summary>
+        public enum SubclassMode
+        {
+            Default,
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace AddInRegistry
 {
     using System;
+    using System.Collections.Generic;
     using System.Drawing;
     using System.Xml;
     using AddInContexts;
@@ -84,6 +85,27 @@ namespace AddInRegistry
 
         /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
         public sealed class ids
+        {
+        }
+
+        /// <summary>The outcome of reading a project file: whether it was read, and the warnings reading it gave (null for none).</summary>
+        public sealed class LoadResult
+        {
+            private readonly bool succeeded;
+
+            public LoadResult(bool succeeded, IEnumerable<string> warnings)
+            {
+                this.succeeded = succeeded;
+                Warnings = warnings;
+            }
+
+            public bool Succeeded() => succeeded;
+
+            public IEnumerable<string> Warnings { get; }
+        }
+
+        /// <summary>An option given to reading a project file from a stream (the callers give none).</summary>
+        public class idx
         {
         }
 

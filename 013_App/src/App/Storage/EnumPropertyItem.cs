@@ -158,7 +158,7 @@ catch
 return 0;
 }
 }
-public override void SetCultureInvariantStringValue(string aa,App.Model.PropertyInstance.joy ab)
+public override void SetCultureInvariantStringValue(string aa,App.Model.PropertyInstance.ChangeArgs ab)
 {
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
 if (ab.fbC == App.Model.PropertyInstance.jox.fbB)
