@@ -71,6 +71,9 @@ namespace App.Model
             set => defaultString = value ?? string.Empty;
         }
 
+        /// <summary>The text a list of choices for this property shows first for "no value" (null: none is shown).</summary>
+        public string NullString { get; set; }
+
         /// <summary>When set, an empty value does not compile.</summary>
         public bool RequiredValue { get; set; }
 

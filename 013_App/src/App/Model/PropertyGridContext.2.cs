@@ -22,9 +22,15 @@ namespace App.Model
             throw new NotSupportedException(string.Format("The definition '{0}' does not make instances.", name));
         }
 
-        /// <summary>Called when an instance is removed; the base keeps nothing per instance.</summary>
+        private readonly List<ObjectInstance> instances = new List<ObjectInstance>();
+
+        /// <summary>The instances made from this definition (each adds itself when made, unless the definition is just a factory).</summary>
+        public List<ObjectInstance> BX() => instances;
+
+        /// <summary>Called when an instance is removed: it leaves the definition's instances.</summary>
         public virtual void DestroyInstance(ObjectInstance instance)
         {
+            instances.Remove(instance);
         }
 
         /// <summary>The definitions of one group of the instances' properties; the base has one group, its own.</summary>
@@ -88,8 +94,8 @@ namespace App.Model
             return global::Parsing.NameValidator.MakeUniqueName(baseName, properties.Contains);
         }
 
-        /// <summary>The instances of this definition and of the definitions derived from it; the base keeps no instances.</summary>
-        public virtual List<ObjectInstance> AllAssociatedInstancesOfThisPropertyBagList => new List<ObjectInstance>();
+        /// <summary>The instances of this definition and of the definitions derived from it (the base has none derived), in a new list.</summary>
+        public virtual List<ObjectInstance> AllAssociatedInstancesOfThisPropertyBagList => new List<ObjectInstance>(instances);
 
         /// <summary>The name expressions refer to this definition by.</summary>
         public virtual string ExpressionIdentifier => Name;

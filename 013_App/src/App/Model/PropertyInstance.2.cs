@@ -82,6 +82,37 @@ namespace App.Model
         }
 
         /// <summary>
+        /// The model the property's object stands in: the parent of the object whose row holds the
+        /// value, or, for a row of a repeat group, the model of the group's property; null for a
+        /// row no object holds.
+        /// </summary>
+        public FacilityModel HXm
+        {
+            get
+            {
+                object owner = GetRow()?.Owner;
+                ObjectInstance instance = owner as ObjectInstance;
+                if (instance != null)
+                    return instance.Parent;
+                PropertyInstance ownerProperty = owner as PropertyInstance;
+                return ownerProperty?.HXm;
+            }
+        }
+
+        /// <summary>The services of the model the property's object stands in.</summary>
+        public AgentStatistics.ModelContext ModelContext => HXm?.HXo;
+
+        /// <summary>
+        /// Reports a run-time error of this property: to the handler of the token's run space, else
+        /// of the object's run space; with neither it throws.
+        /// </summary>
+        public void ReportError(string message, AutoCompleteProviders.IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, App.Elements.ElementRunSpace foreignElementRunSpace)
+        {
+            AutoCompleteProviders.IRunSpaceContext context = tokenRunSpace ?? objectRunSpace;
+            App.Bindings.ErrorReporter.Report(context, GetRow()?.Owner as ObjectInstance, this, message, foreignElementRunSpace);
+        }
+
+        /// <summary>
         /// What the property evaluated to while a model runs: the expression's value, read as a
         /// number, as text or as the value itself.
         /// </summary>
