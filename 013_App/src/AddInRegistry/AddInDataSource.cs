@@ -104,6 +104,77 @@ namespace AddInRegistry
             public IEnumerable<string> Warnings { get; }
         }
 
+        /// <summary>
+        /// One reusable piece of a project file as the catalog lists it: its name (which the
+        /// catalog may rewrite), the name of the project it comes from, the file, its description,
+        /// the two keys it is matched with the file's list by, its keywords and its contributors.
+        /// </summary>
+        public sealed class SimBitEntry
+        {
+            private string name;
+            private readonly string projectName;
+            private readonly string fileName;
+            private readonly string description;
+            private readonly string key;
+            private readonly string version;
+            private readonly IEnumerable<string> keywords;
+            private readonly IEnumerable<string> contributors;
+
+            public SimBitEntry(string name, string projectName, string fileName, string description, string key, string version, IEnumerable<string> keywords, IEnumerable<string> contributors)
+            {
+                this.name = name;
+                this.projectName = projectName;
+                this.fileName = fileName;
+                this.description = description;
+                this.key = key;
+                this.version = version;
+                this.keywords = keywords;
+                this.contributors = contributors;
+            }
+
+            public string A() => name;
+
+            public void A(string value)
+            {
+                name = value;
+            }
+
+            public string a() => projectName;
+
+            public string B() => fileName;
+
+            public string b() => description;
+
+            public string C() => key;
+
+            public string c() => version;
+
+            public IEnumerable<string> e() => keywords;
+
+            public IEnumerable<string> E() => contributors;
+        }
+
+        /// <summary>An entry of a project file's list of reusable pieces: the two keys a SimBitEntry is matched by.</summary>
+        public sealed class SimBitInfo : IDisposable
+        {
+            private readonly string key;
+            private readonly string version;
+
+            public SimBitInfo(string key, string version)
+            {
+                this.key = key;
+                this.version = version;
+            }
+
+            public string A() => key;
+
+            public string a() => version;
+
+            public void Dispose()
+            {
+            }
+        }
+
         /// <summary>An option given to reading a project file from a stream (the callers give none).</summary>
         public class idx
         {
