@@ -1,6 +1,8 @@
 namespace AddInRegistry
 {
     using System;
+    using System.Collections.Generic;
+    using System.Drawing;
     using System.Xml;
     using AddInContexts;
     using AgentStatistics;
@@ -11,7 +13,7 @@ namespace AddInRegistry
     /// and the messages and links it passes to whoever shows the project. A kind of project (the
     /// program's own) adds its lists of symbols, materials and decorators.
     /// </summary>
-    internal class AddInDataSource : IDisposable
+    internal partial class AddInDataSource : IDisposable
     {
         private readonly ModelContext context;
         private bool disposed;
@@ -47,13 +49,13 @@ namespace AddInRegistry
             return new LoadContext(context, LoadContext.ExperimentFormat.Default);
         }
 
-        protected virtual XmlWriteContext CreateWritingContext(XmlWriteContext.XmlWriteModes mode = XmlWriteContext.XmlWriteModes.DQn)
+        protected virtual global::Parsing.XmlWriteContext CreateWritingContext(global::Parsing.XmlWriteContext.XmlWriteModes mode = global::Parsing.XmlWriteContext.XmlWriteModes.DQn)
         {
-            return new XmlWriteContext(mode);
+            return new global::Parsing.XmlWriteContext(mode);
         }
 
         /// <summary>Writes the project's own content inside its element; a kind of project adds its lists.</summary>
-        protected virtual void WriteBodyToXml(XmlWriter writer, XmlWriteContext writeContext)
+        protected virtual void WriteBodyToXml(XmlWriter writer, global::Parsing.XmlWriteContext writeContext)
         {
         }
 
@@ -66,6 +68,142 @@ namespace AddInRegistry
         public virtual void Dispose()
         {
             disposed = true;
+        }
+
+        /// <summary>How a new model of the project is set up (FPg: without a copy of its parent's graphics).</summary>
+        [Flags]
+        public enum idq
+        {
+            None = 0,
+            FPg = 1,
+        }
+
+        /// <summary>A project read from a file.</summary>
+        public class iec
+        {
+        }
+
+        /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
+        public sealed class ids
+        {
+        }
+
+        /// <summary>The outcome of reading a project file: whether it was read, and the warnings reading it gave (null for none).</summary>
+        public sealed class LoadResult
+        {
+            private readonly bool succeeded;
+
+            public LoadResult(bool succeeded, IEnumerable<string> warnings)
+            {
+                this.succeeded = succeeded;
+                Warnings = warnings;
+            }
+
+            public bool Succeeded() => succeeded;
+
+            public IEnumerable<string> Warnings { get; }
+        }
+
+        /// <summary>
+        /// One reusable piece of a project file as the catalog lists it: its name (which the
+        /// catalog may rewrite), the name of the project it comes from, the file, its description,
+        /// the two keys it is matched with the file's list by, its keywords and its contributors.
+        /// </summary>
+        public sealed class SimBitEntry
+        {
+            private string name;
+            private readonly string projectName;
+            private readonly string fileName;
+            private readonly string description;
+            private readonly string key;
+            private readonly string version;
+            private readonly IEnumerable<string> keywords;
+            private readonly IEnumerable<string> contributors;
+
+            public SimBitEntry(string name, string projectName, string fileName, string description, string key, string version, IEnumerable<string> keywords, IEnumerable<string> contributors)
+            {
+                this.name = name;
+                this.projectName = projectName;
+                this.fileName = fileName;
+                this.description = description;
+                this.key = key;
+                this.version = version;
+                this.keywords = keywords;
+                this.contributors = contributors;
+            }
+
+            public string A() => name;
+
+            public void A(string value)
+            {
+                name = value;
+            }
+
+            public string a() => projectName;
+
+            public string B() => fileName;
+
+            public string b() => description;
+
+            public string C() => key;
+
+            public string c() => version;
+
+            public IEnumerable<string> e() => keywords;
+
+            public IEnumerable<string> E() => contributors;
+        }
+
+        /// <summary>An entry of a project file's list of reusable pieces: the two keys a SimBitEntry is matched by.</summary>
+        public sealed class SimBitInfo : IDisposable
+        {
+            private readonly string key;
+            private readonly string version;
+
+            public SimBitInfo(string key, string version)
+            {
+                this.key = key;
+                this.version = version;
+            }
+
+            public string A() => key;
+
+            public string a() => version;
+
+            public void Dispose()
+            {
+            }
+        }
+
+        /// <summary>An option given to reading a project file from a stream (the callers give none).</summary>
+        public class idx
+        {
+        }
+
+        /// <summary>What a project file tells of itself without being opened: its name, description and picture.</summary>
+        public sealed class ied : IDisposable
+        {
+            private readonly string name;
+            private readonly string description;
+            private readonly Image image;
+
+            public ied(string name, string description, Image image)
+            {
+                this.name = name;
+                this.description = description;
+                this.image = image;
+            }
+
+            public string A() => name;
+
+            public string a() => description;
+
+            public Image C() => image;
+
+            public void Dispose()
+            {
+                image?.Dispose();
+            }
         }
     }
 }

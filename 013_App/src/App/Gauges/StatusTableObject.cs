@@ -105,7 +105,7 @@ namespace App.Gauges
         public void SetBackColor(Color value)
         {
             backColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace App.Gauges
         public void SetTextColor(Color value)
         {
             textColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace App.Gauges
         public void SetHeaderBackColor(Color value)
         {
             headerBackColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace App.Gauges
         public void SetHeaderTextColor(Color value)
         {
             headerTextColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace App.Gauges
         public void SetBorderColor(Color value)
         {
             borderColor = value;
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
         #endregion
 
@@ -335,24 +335,24 @@ namespace App.Gauges
                 // so reassigning the same name during a refresh stays quiet.
                 if (nameChanged || hasErrorAfter && !hadErrorBefore || !hasErrorAfter && hadErrorBefore)
                 {
-                    Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                    Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
                 }
             }
         }
 
         private void Table_Changed(object sender, EventArgs e)
         {
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         private void Table_DescriptionChanged(object sender, EventArgs e)
         {
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
 
         private void Table_Validated(object sender, EventArgs e)
         {
-            context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
         }
         #endregion
 
@@ -416,7 +416,7 @@ namespace App.Gauges
                     // listeners are notified on every recompile.
                     if (filterChanged || (filterExpression == null && !hadErrorBefore) || (filterExpression != null && hadErrorBefore))
                     {
-                        Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                        Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
                     }
                     ((ObjectHost)Context).NotifyInputsChanged(this);
                 }
@@ -762,7 +762,7 @@ namespace App.Gauges
                 height = value;
                 // Unlike reading from the file, setting height through this interface requests a
                 // redraw.
-                context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
             }
         }
 
@@ -822,7 +822,7 @@ namespace App.Gauges
             if (sourceTable == table)
             {
                 RefreshTransients(true);
-                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
             }
         }
 
@@ -831,7 +831,7 @@ namespace App.Gauges
             if (sourceTable == table)
             {
                 RefreshTransients(true);
-                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ChangeKind.Display, true);
+                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
             }
         }
 

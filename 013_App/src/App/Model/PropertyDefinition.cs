@@ -13,6 +13,12 @@ namespace App.Model
     /// </summary>
     internal partial class PropertyDefinition
     {
+        /// <summary>
+        /// Carries an object's value over when its property is replaced by another definition: it
+        /// is given the old value and the new one that stands in its place.
+        /// </summary>
+        public delegate void joo(PropertyInstance replacedValue, PropertyInstance replacement);
+
         private string name;
         private string displayName;
         private string categoryName;
@@ -64,6 +70,9 @@ namespace App.Model
             get => defaultString;
             set => defaultString = value ?? string.Empty;
         }
+
+        /// <summary>The text a list of choices for this property shows first for "no value" (null: none is shown).</summary>
+        public string NullString { get; set; }
 
         /// <summary>When set, an empty value does not compile.</summary>
         public bool RequiredValue { get; set; }
