@@ -1,0 +1,145 @@
+namespace Parsing
+{
+    using System;
+    using System.Xml;
+
+    /// <summary>
+    /// Reads and writes the elements of a project's XML: an element is matched by name, its
+    /// attributes are read first, then each child is handed to a handler (what no handler takes
+    /// is skipped). The typed attribute readers and writers are in XmlHelper.Values.cs.
+    /// </summary>
+    internal static partial class XmlHelper
+    {
+        /// <summary>Reads the attributes of the element the reader is on.</summary>
+        public delegate void ElementReadAction(XmlReader reader);
+
+        /// <summary>Called once the attributes are read, before the children.</summary>
+        public delegate void ElementStarter(XmlReader reader);
+
+        /// <summary>Reads one child (an element or the text of the element); true when it was consumed.</summary>
+        public delegate bool ElementHandler(XmlReader reader);
+
+        /// <summary>Called after the last child, before the reader leaves the element.</summary>
+        public delegate void ElementEnder(XmlReader reader);
+
+        /// <summary>
+        /// Reads the element named elementName when the reader is on it: readAttributes with the
+        /// reader on the element, then started, each child through readChild (a child it does not
+        /// consume is skipped), then ended; the reader ends after the element. False, and the
+        /// reader is left where it was, when the reader is not on that element.
+        /// </summary>
+        public static bool A(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementStarter started, ElementHandler readChild, ElementEnder ended)
+        {
+            if (reader == null || reader.NodeType != XmlNodeType.Element || (reader.Name != elementName && reader.LocalName != elementName))
+                return false;
+            readAttributes?.Invoke(reader);
+            reader.MoveToElement();
+            started?.Invoke(reader);
+            if (reader.IsEmptyElement)
+            {
+                ended?.Invoke(reader);
+                reader.Read();
+                return true;
+            }
+            int depth = reader.Depth;
+            reader.Read();
+            while (!reader.EOF && reader.Depth > depth)
+            {
+                bool content = reader.NodeType == XmlNodeType.Element || reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA;
+                if (!content)
+                {
+                    reader.Read();
+                    continue;
+                }
+                if (readChild == null || !readChild(reader))
+                    reader.Skip();
+            }
+            ended?.Invoke(reader);
+            if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
+                reader.Read();
+            return true;
+        }
+
+        public static bool A(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool A(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementStarter started, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, started, readChild, null);
+
+        public static bool ReadElement(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool ReadElement(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementStarter started, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, started, readChild, null);
+
+        public static bool ReadElements(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool ReadObject(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool ReadContainer(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool ReadCollection(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool ReadChildElements(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool ReadIfMatchingElement(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool HandleElement(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool Read(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
+        public static bool ReadBlock(XmlReader reader, string elementName, ElementReadAction startElementAction, ElementHandler innerElementAction)
+            => A(reader, elementName, startElementAction, null, innerElementAction, null);
+
+        /// <summary>As ReadElement, but the qualified name must match exactly (a local name alone does not).</summary>
+        public static bool ReadElementIfExactNameMatches(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+        {
+            if (reader == null || reader.NodeType != XmlNodeType.Element || reader.Name != elementName)
+                return false;
+            return A(reader, elementName, readAttributes, null, readChild, null);
+        }
+
+        /// <summary>
+        /// Reads the text the reader is on (a child handed to an element's handler); false when the
+        /// reader is not on text.
+        /// </summary>
+        public static bool A(XmlReader reader, Action<string> setter)
+        {
+            if (reader == null || (reader.NodeType != XmlNodeType.Text && reader.NodeType != XmlNodeType.CDATA))
+                return false;
+            string text = reader.Value;
+            reader.Read();
+            setter(text);
+            return true;
+        }
+
+        public static bool ReadContent(XmlReader reader, Action<string> setter) => A(reader, setter);
+
+        /// <summary>Reads base-64 text the reader is on (written by WriteBytes).</summary>
+        public static bool ReadBase64(XmlReader reader, Action<byte[]> setter)
+        {
+            byte[] bytes = null;
+            if (!A(reader, text => bytes = Convert.FromBase64String(text.Trim())))
+                return false;
+            setter(bytes);
+            return true;
+        }
+
+        public static bool ReadBytes(XmlReader reader, Action<byte[]> setter) => ReadBase64(reader, setter);
+
+        /// <summary>Writes bytes as base-64 text of the current element.</summary>
+        public static void WriteBytes(XmlWriter writer, byte[] bytes)
+        {
+            if (bytes != null)
+                writer.WriteBase64(bytes, 0, bytes.Length);
+        }
+    }
+}
