@@ -10,6 +10,9 @@ namespace Parsing
     /// culture (numbers round-trip, dates in the round-trip format, booleans as True/False, colours
     /// as their ARGB number, enums by name); a reader calls its setter only when the attribute is
     /// there and its text converts, so an absent or unreadable attribute leaves the default.
+    /// The int and float readers take the number styles as an optional last parameter, so a
+    /// setter that takes a double (which an int or a float would also convert to) picks the
+    /// double reader.
     /// </summary>
     internal static partial class XmlHelper
     {
@@ -44,11 +47,7 @@ namespace Parsing
             return false;
         }
 
-        private static bool TryParse(string text, out int value) => int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
-
         private static bool TryParse(string text, out double value) => double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
-
-        private static bool TryParse(string text, out float value) => float.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 
         private static bool TryParse(string text, out DateTime value) => DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out value);
 
@@ -95,11 +94,13 @@ namespace Parsing
 
         public static bool A(XmlReader reader, string name, Action<bool> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool A(XmlReader reader, string name, Action<int> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool A(XmlReader reader, string name, Action<int> setter, NumberStyles styles = NumberStyles.Integer)
+            => ReadAttributeValue(reader, name, setter, (string text, out int value) => int.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool A(XmlReader reader, string name, Action<double> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool A(XmlReader reader, string name, Action<float> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool A(XmlReader reader, string name, Action<float> setter, NumberStyles styles = NumberStyles.Float | NumberStyles.AllowThousands)
+            => ReadAttributeValue(reader, name, setter, (string text, out float value) => float.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool A(XmlReader reader, string name, Action<Color> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
@@ -117,11 +118,13 @@ namespace Parsing
 
         public static bool ReadAttribute(XmlReader reader, string name, Action<bool> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool ReadAttribute(XmlReader reader, string name, Action<int> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool ReadAttribute(XmlReader reader, string name, Action<int> setter, NumberStyles styles = NumberStyles.Integer)
+            => ReadAttributeValue(reader, name, setter, (string text, out int value) => int.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool ReadAttribute(XmlReader reader, string name, Action<double> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool ReadAttribute(XmlReader reader, string name, Action<float> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool ReadAttribute(XmlReader reader, string name, Action<float> setter, NumberStyles styles = NumberStyles.Float | NumberStyles.AllowThousands)
+            => ReadAttributeValue(reader, name, setter, (string text, out float value) => float.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool ReadAttribute(XmlReader reader, string name, Action<Color> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
@@ -135,7 +138,8 @@ namespace Parsing
 
         public static bool ReadValue(XmlReader reader, string name, Action<bool> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool ReadValue(XmlReader reader, string name, Action<int> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool ReadValue(XmlReader reader, string name, Action<int> setter, NumberStyles styles = NumberStyles.Integer)
+            => ReadAttributeValue(reader, name, setter, (string text, out int value) => int.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool ReadValue(XmlReader reader, string name, Action<double> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
@@ -149,7 +153,8 @@ namespace Parsing
 
         public static bool ReadElement(XmlReader reader, string name, Action<bool> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool ReadElement(XmlReader reader, string name, Action<int> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool ReadElement(XmlReader reader, string name, Action<int> setter, NumberStyles styles = NumberStyles.Integer)
+            => ReadAttributeValue(reader, name, setter, (string text, out int value) => int.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool ReadElement(XmlReader reader, string name, Action<double> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
@@ -177,7 +182,8 @@ namespace Parsing
 
         public static bool ReadDateTimeAttribute(XmlReader reader, string name, Action<DateTime> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool ReadAttributeNumber(XmlReader reader, string name, Action<int> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool ReadAttributeNumber(XmlReader reader, string name, Action<int> setter, NumberStyles styles = NumberStyles.Integer)
+            => ReadAttributeValue(reader, name, setter, (string text, out int value) => int.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool ReadAttributeNumber(XmlReader reader, string name, Action<double> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
@@ -189,9 +195,11 @@ namespace Parsing
 
         public static bool TryLoadBool(XmlReader reader, string name, Action<bool> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool ReadInt(XmlReader reader, string name, Action<int> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool ReadInt(XmlReader reader, string name, Action<int> setter, NumberStyles styles = NumberStyles.Integer)
+            => ReadAttributeValue(reader, name, setter, (string text, out int value) => int.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
-        public static bool TryLoadInt(XmlReader reader, string name, Action<int> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool TryLoadInt(XmlReader reader, string name, Action<int> setter, NumberStyles styles = NumberStyles.Integer)
+            => ReadAttributeValue(reader, name, setter, (string text, out int value) => int.TryParse(text, styles, CultureInfo.InvariantCulture, out value));
 
         public static bool ReadGuid(XmlReader reader, string name, Action<Guid> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
