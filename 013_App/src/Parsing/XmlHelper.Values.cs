@@ -4,6 +4,8 @@ namespace Parsing
     using System.Drawing;
     using System.Globalization;
     using System.Xml;
+    using App.Memory;
+    using Engine;
 
     /// <summary>
     /// The typed attribute readers and writers of XmlHelper. Values are written in the invariant
@@ -55,6 +57,22 @@ namespace Parsing
 
         private static bool TryParse(string text, out Guid value) => Guid.TryParse(text, out value);
 
+        private static bool TryParse(string text, out Location2 value) => Location2.A(text, out value);
+
+        /// <summary>A vector as its three numbers, the way DoubleVector3 writes itself.</summary>
+        private static bool TryParse(string text, out DoubleVector3 value)
+        {
+            value = DoubleVector3.Zero;
+            string[] parts = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 3
+                || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x)
+                || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y)
+                || !double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double z))
+                return false;
+            value = new DoubleVector3(x, y, z);
+            return true;
+        }
+
         /// <summary>A colour as its ARGB number, or as a colour name.</summary>
         private static bool TryParse(string text, out Color value)
         {
@@ -87,6 +105,10 @@ namespace Parsing
         private static string Format(Guid value) => value.ToString("D");
 
         private static string Format(Color value) => value.ToArgb().ToString(CultureInfo.InvariantCulture);
+
+        private static string Format(Location2 value) => value.ToString();
+
+        private static string Format(DoubleVector3 value) => value.ToString();
 
         private static string Format<TEnum>(TEnum value) where TEnum : struct, Enum => value.ToString();
 
@@ -147,6 +169,8 @@ namespace Parsing
 
         public static bool ReadValue(XmlReader reader, string name, Action<DateTime> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
+        public static bool ReadValue(XmlReader reader, string name, Action<Guid> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
         public static bool ReadValue<TEnum>(XmlReader reader, string name, Action<TEnum> setter) where TEnum : struct, Enum => ReadAttributeValue(reader, name, setter, TryParseEnum);
 
         public static bool ReadElement(XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
@@ -163,6 +187,10 @@ namespace Parsing
         public static bool ReadElement<TEnum>(XmlReader reader, string name, Action<TEnum> setter) where TEnum : struct, Enum => ReadAttributeValue(reader, name, setter, TryParseEnum);
 
         public static bool ReadValueElement(XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
+        public static bool ReadValueElement(XmlReader reader, string name, Action<double> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
+        public static bool ReadValueElement(XmlReader reader, string name, Action<DateTime> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
         public static bool ReadXmlElement(XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
@@ -208,6 +236,8 @@ namespace Parsing
         public static bool TryLoadEnum<TEnum>(XmlReader reader, string name, Action<TEnum> setter) where TEnum : struct, Enum => ReadAttributeValue(reader, name, setter, TryParseEnum);
 
         public static bool Read(XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
+        public static bool Read(XmlReader reader, string name, Action<bool> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
         public static void A(XmlWriter writer, string name, bool value) => writer.WriteAttributeString(name, Format(value));
 
@@ -426,6 +456,14 @@ namespace Parsing
             if (value != defaultValue)
                 writer.WriteAttributeString(name, Format(value));
         }
+
+        public static bool A(XmlReader reader, string name, Action<Location2> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
+        public static bool A(XmlReader reader, string name, Action<DoubleVector3> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
+        public static void A(XmlWriter writer, string name, Location2 value) => writer.WriteAttributeString(name, Format(value));
+
+        public static void A(XmlWriter writer, string name, DoubleVector3 value) => writer.WriteAttributeString(name, Format(value));
 
         /// <summary>Writes the attribute only when the value is not null.</summary>
         public static void B(XmlWriter writer, string name, string value)

@@ -1,7 +1,11 @@
 namespace Parsing
 {
     using System;
+    using System.IO;
+    using System.IO.Compression;
+    using System.Text;
     using System.Xml;
+    using AddInContexts;
 
     /// <summary>
     /// Reads and writes the elements of a project's XML: an element is matched by name, its
@@ -13,8 +17,8 @@ namespace Parsing
         /// <summary>Reads the attributes of the element the reader is on.</summary>
         public delegate void ElementReadAction(XmlReader reader);
 
-        /// <summary>Called once the attributes are read, before the children.</summary>
-        public delegate void ElementStarter(XmlReader reader);
+        /// <summary>Called once the attributes are read, before the children; what it returns (or null) is disposed when the children are read.</summary>
+        public delegate IDisposable ElementStarter(XmlReader reader);
 
         /// <summary>Reads one child (an element or the text of the element); true when it was consumed.</summary>
         public delegate bool ElementHandler(XmlReader reader);
@@ -25,8 +29,9 @@ namespace Parsing
         /// <summary>
         /// Reads the element named elementName when the reader is on it: readAttributes with the
         /// reader on the element, then started, each child through readChild (a child it does not
-        /// consume is skipped), then ended; the reader ends after the element. False, and the
-        /// reader is left where it was, when the reader is not on that element.
+        /// consume is skipped), then what started returned is disposed and ended is called; the
+        /// reader ends after the element. False, and the reader is left where it was, when the
+        /// reader is not on that element.
         /// </summary>
         public static bool A(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementStarter started, ElementHandler readChild, ElementEnder ended)
         {
@@ -34,25 +39,28 @@ namespace Parsing
                 return false;
             readAttributes?.Invoke(reader);
             reader.MoveToElement();
-            started?.Invoke(reader);
             if (reader.IsEmptyElement)
             {
+                started?.Invoke(reader)?.Dispose();
                 ended?.Invoke(reader);
                 reader.Read();
                 return true;
             }
             int depth = reader.Depth;
-            reader.Read();
-            while (!reader.EOF && reader.Depth > depth)
+            using (started?.Invoke(reader))
             {
-                bool content = reader.NodeType == XmlNodeType.Element || reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA;
-                if (!content)
+                reader.Read();
+                while (!reader.EOF && reader.Depth > depth)
                 {
-                    reader.Read();
-                    continue;
+                    bool content = reader.NodeType == XmlNodeType.Element || reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA;
+                    if (!content)
+                    {
+                        reader.Read();
+                        continue;
+                    }
+                    if (readChild == null || !readChild(reader))
+                        reader.Skip();
                 }
-                if (readChild == null || !readChild(reader))
-                    reader.Skip();
             }
             ended?.Invoke(reader);
             if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
@@ -140,6 +148,46 @@ namespace Parsing
         {
             if (bytes != null)
                 writer.WriteBase64(bytes, 0, bytes.Length);
+        }
+    
+        /// <summary>
+        /// Writes text as base-64 content of the current element: a zip holding one entry,
+        /// entryName, with the text.
+        /// </summary>
+        public static void WriteBase64Zip(XmlWriter writer, XmlWriteContext context, string entryName, string text)
+        {
+            var data = new MemoryStream();
+            using (var zip = new ZipArchive(data, ZipArchiveMode.Create, true))
+            using (var entryWriter = new StreamWriter(zip.CreateEntry(entryName).Open(), new UTF8Encoding(false)))
+            {
+                entryWriter.Write(text ?? string.Empty);
+            }
+            WriteBytes(writer, data.ToArray());
+        }
+
+        /// <summary>Reads text written by WriteBase64Zip (the reader on the content); false when it is not a zip with an entry.</summary>
+        public static bool TryLoadBase64Zip(XmlReader reader, LoadContext context, Action<string> setter)
+        {
+            byte[] bytes = null;
+            if (!ReadBase64(reader, value => bytes = value))
+                return false;
+            try
+            {
+                using (var zip = new ZipArchive(new MemoryStream(bytes), ZipArchiveMode.Read))
+                {
+                    if (zip.Entries.Count == 0)
+                        return false;
+                    using (var entryReader = new StreamReader(zip.Entries[0].Open(), Encoding.UTF8))
+                    {
+                        setter(entryReader.ReadToEnd());
+                    }
+                }
+                return true;
+            }
+            catch (InvalidDataException)
+            {
+                return false;
+            }
         }
     }
 }

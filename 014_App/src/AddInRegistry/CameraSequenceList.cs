@@ -5,6 +5,7 @@ namespace AddInRegistry
 	using System.Xml;
 	using Interop;
 	using Packaging;
+	using XmlHelper = Parsing.XmlHelper;
 
 	public class CameraSequenceList : BindingList<Bindings.CameraSequence>
 	{

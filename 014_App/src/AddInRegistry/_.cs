@@ -198,7 +198,7 @@ namespace Materials
             // The base attributes are written first and read first in ReadAttributesFromXml, so
             // the order of the two methods must match.
             base.WriteAttributesToXml(writer);
-            global::Packaging.XmlHelper.A(writer, "Color", materialColor);
+            global::Parsing.XmlHelper.A(writer, "Color", materialColor);
         }
 
         internal override void ReadAttributesFromXml(System.Xml.XmlReader reader)
@@ -206,7 +206,7 @@ namespace Materials
             base.ReadAttributesFromXml(reader);
             // The colour is applied through SetColor only when the reader supplies the attribute,
             // which keeps the colour held after a load in step with what was saved.
-            global::Packaging.XmlHelper.A(
+            global::Parsing.XmlHelper.A(
                 reader,
                 "Color",
                 new System.Action<System.Drawing.Color>(this.SetColor));

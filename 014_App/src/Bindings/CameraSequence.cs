@@ -8,6 +8,7 @@ namespace Bindings
 	using System.Xml;
 	using Interop;
 	using Packaging;
+	using XmlHelper = Parsing.XmlHelper;
 	using Publishing;
 
 	public class CameraSequence : IValueValidator

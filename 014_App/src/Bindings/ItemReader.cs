@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Packaging;
+using XmlHelper = Parsing.XmlHelper;
 using ModelDefinitions;
 using Charts;
 using Bindings;
@@ -215,7 +216,7 @@ namespace Bindings
             {
                 return true;
             }
-            if (XmlHelper.A(reader, "Materials", (XmlHelper.emm)null, new XmlHelper.emp(element =>
+            if (XmlHelper.A(reader, "Materials", (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(element =>
             {
                 if (FlowMaterial.o(reader.Name))
                 {
@@ -232,7 +233,7 @@ namespace Bindings
             {
                 return true;
             }
-            if (XmlHelper.A(reader, "PathDecorators", (XmlHelper.emm)null, new XmlHelper.emp(element =>
+            if (XmlHelper.A(reader, "PathDecorators", (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(element =>
             {
                 if (reader.Name == "PathDecorator")
                 {
@@ -249,7 +250,7 @@ namespace Bindings
             {
                 return true;
             }
-            if (XmlHelper.A(reader, "Symbols", (XmlHelper.emm)null, new XmlHelper.emp(element =>
+            if (XmlHelper.A(reader, "Symbols", (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(element =>
             {
                 if (reader.Name == "Symbol")
                 {
@@ -301,8 +302,8 @@ namespace Bindings
             {
                 return true;
             }
-            if (XmlHelper.A(reader, DecoratorRecord.dTe, (XmlHelper.emm)null,
-                new XmlHelper.emp(element => DecoratorRecord.A(reader, this, container) != null)))
+            if (XmlHelper.A(reader, DecoratorRecord.dTe, (XmlHelper.ElementReadAction)null,
+                new XmlHelper.ElementHandler(element => DecoratorRecord.A(reader, this, container) != null)))
             {
                 return true;
             }

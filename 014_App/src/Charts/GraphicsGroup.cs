@@ -319,7 +319,7 @@ namespace Charts
 
 			// A DefaultFlowMaterial element is consumed here. The material is applied through a
 			// callback once it has been read.
-			if (Packaging.XmlHelper.A(reader, DefaultFlowMaterialElement, null, materialReader => FlowMaterial.A(materialReader, itemReader, defaultFlowMaterial =>
+			if (Parsing.XmlHelper.A(reader, DefaultFlowMaterialElement, null, materialReader => FlowMaterial.A(materialReader, itemReader, defaultFlowMaterial =>
 			{
 				this.DefaultFlowMaterial = defaultFlowMaterial;
 			})))
@@ -339,7 +339,7 @@ namespace Charts
 		/// </summary>
 		public bool ReadChildrenFromXml(System.Xml.XmlReader reader, Bindings.ItemReader itemReader)
 		{
-			var result = Packaging.XmlHelper.A(reader, GraphicsElement, x =>
+			var result = Parsing.XmlHelper.A(reader, GraphicsElement, x =>
 			{
 				this.ReadAttributesFromXml(x, itemReader);
 

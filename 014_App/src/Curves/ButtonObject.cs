@@ -23,6 +23,7 @@ namespace Curves
 	using ModelDefinitions;
 	using ObjectRuntime;
 	using Packaging;
+	using XmlHelper = Parsing.XmlHelper;
 	using Packaging2;
 	using ReplenishmentPolicies;
 	using SequenceProperties;

@@ -1,4 +1,5 @@
 using Packaging;
+using XmlHelper = Parsing.XmlHelper;
 using System;
 using System.Xml;
 using App.Batching;
@@ -256,28 +257,28 @@ namespace Display
         /// </summary>
         public bool ReadSky(XmlReader xmlReader, ItemReader itemReader)
         {
-            return XmlHelper.A(xmlReader, Environment, (XmlHelper.emm)null, new XmlHelper.emp(reader =>
+            return XmlHelper.A(xmlReader, Environment, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(reader =>
             {
-                if (XmlHelper.A(reader, Skybox, (XmlHelper.emm)null,
-                    new XmlHelper.emp(skyboxReader => FlowMaterial.A(skyboxReader, itemReader, new Action<FlowMaterial>(material => this.SetStaticMaterial(material))))))
+                if (XmlHelper.A(reader, Skybox, (XmlHelper.ElementReadAction)null,
+                    new XmlHelper.ElementHandler(skyboxReader => FlowMaterial.A(skyboxReader, itemReader, new Action<FlowMaterial>(material => this.SetStaticMaterial(material))))))
                 {
                     return true;
                 }
                 if (XmlHelper.A(reader, DynamicSkybox,
-                    new XmlHelper.emm(dynamicReader => XmlHelper.A(dynamicReader, CloudCover, new Action<float>(value => this.SetDynamicCloudCover(value)))),
-                    (XmlHelper.emp)null))
+                    new XmlHelper.ElementReadAction(dynamicReader => XmlHelper.A(dynamicReader, CloudCover, new Action<float>(value => this.SetDynamicCloudCover(value)))),
+                    (XmlHelper.ElementHandler)null))
                 {
                     return true;
                 }
                 if (XmlHelper.A(reader, DayNightCycle,
-                    new XmlHelper.emm(dayNightReader => XmlHelper.A(dayNightReader, Enabled, new Action<bool>(value => this.DayNightEnabled = value))),
-                    (XmlHelper.emp)null))
+                    new XmlHelper.ElementReadAction(dayNightReader => XmlHelper.A(dayNightReader, Enabled, new Action<bool>(value => this.DayNightEnabled = value))),
+                    (XmlHelper.ElementHandler)null))
                 {
                     return true;
                 }
                 if (XmlHelper.A(reader, MapSetup,
-                    new XmlHelper.emm(mapReader => XmlHelper.A(mapReader, Name, new Action<string>(value => this.SetMapName(value)))),
-                    (XmlHelper.emp)null))
+                    new XmlHelper.ElementReadAction(mapReader => XmlHelper.A(mapReader, Name, new Action<string>(value => this.SetMapName(value)))),
+                    (XmlHelper.ElementHandler)null))
                 {
                     return true;
                 }

@@ -11,6 +11,7 @@ using Interop;
 using ModelDefinitions;
 using ObjectRuntime;
 using Packaging;
+using XmlHelper = Parsing.XmlHelper;
 using s;
 using W;
 using x;
@@ -946,9 +947,9 @@ namespace App.Entities
 
 		public bool ReadReferences(XmlReader reader, ItemReaderBase itemReader)
 		{
-			return XmlHelper.A(reader, InternalReferencesElement, null, new XmlHelper.emp(delegate(XmlReader referencesReader)
+			return XmlHelper.A(reader, InternalReferencesElement, null, new XmlHelper.ElementHandler(delegate(XmlReader referencesReader)
 			{
-				return XmlHelper.A(referencesReader, InternalReferenceElement, new XmlHelper.emm(delegate(XmlReader referenceReader)
+				return XmlHelper.A(referencesReader, InternalReferenceElement, new XmlHelper.ElementReadAction(delegate(XmlReader referenceReader)
 				{
 					string id = null;
 					string name = null;

@@ -15,6 +15,7 @@ using GridDataImport;
 using ModelDefinitions;
 
 using Packaging;
+using XmlHelper = Parsing.XmlHelper;
 
 using SequenceProperties;
 

@@ -7,6 +7,7 @@ using EntityBehaviors;
 using GridDataImport;
 using System.Xml;
 using Packaging;
+using XmlHelper = Parsing.XmlHelper;
 using Factories;
 using Harvesting;
 using Shapes;

@@ -7,6 +7,7 @@ using Harvesting;
 using x;
 using System.Xml;
 using Packaging;
+using XmlHelper = Parsing.XmlHelper;
 using Shapes;
 using Elements;
 using Dorvetec;
