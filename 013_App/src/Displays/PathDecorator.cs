@@ -1230,7 +1230,7 @@ namespace Displays
                 m_NotifyEnabled = false;
                 XmlHelper.ReadElement(aReader, RepeatPartElementName, delegate (XmlReader aAttributeReader)
                 {
-                    XmlHelper.ReadAttribute(aAttributeReader, "Spacing", SetSpacing);
+                    XmlHelper.ReadAttribute(aAttributeReader, "Spacing", new Action<float>(SetSpacing));
                 }, delegate (XmlReader aChildReader)
                 {
                     return GetContext().ReadXml(aChildReader, aLoadContext);

@@ -162,8 +162,8 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         {
             this.LookIndex = look;
         }
-        XmlHelper.A(reader, "Min", ReadMinimumValue);
-        XmlHelper.A(reader, "Max", ReadMaximumValue);
+        XmlHelper.A(reader, "Min", new Action<float>(ReadMinimumValue));
+        XmlHelper.A(reader, "Max", new Action<float>(ReadMaximumValue));
         XmlHelper.A(reader, "Ticks", ReadTicks);
         XmlHelper.A(reader, "YHeight", ReadHeight);
         // The expression is set last, so it compiles against a gauge whose other attributes are

@@ -207,9 +207,9 @@ namespace App.Gauges
                 SetTextScale(1f);
             if (modelReader.L() < 208)
                 SetTextScale(0.5f);
-            XmlHelper.A(reader, "TextScale", SetTextScaleFromXml);
+            XmlHelper.A(reader, "TextScale", new Action<float>(SetTextScaleFromXml));
 
-            XmlHelper.A(reader, "YHeight", SetYHeightFromXml);
+            XmlHelper.A(reader, "YHeight", new Action<float>(SetYHeightFromXml));
 
             XmlHelper.A<Summarization>(reader, "SummarizationFunction", SetSummarizationFromXml);
             XmlHelper.A<Aggregation>(reader, "AggregationType", SetAggregationFromXml);
