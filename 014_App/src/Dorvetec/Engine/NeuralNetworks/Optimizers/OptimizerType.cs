@@ -1,4 +1,4 @@
-namespace Dorvetec.Engine.NeuralNetworks.Optimizers
+namespace Dorvetec.Engine.NeuralNetworks
 {
     internal enum OptimizerType
     {
