@@ -20,6 +20,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
 using ValueProviders;
+using SearchResult = App.Facility.en;
 
 namespace App.Facility
 {
@@ -146,7 +147,7 @@ namespace App.Facility
             {
                 this.GpO(this, evt);
             }
-            return evt.GetResult();
+            return evt.Result();
         }
 
         /// <summary>
@@ -191,7 +192,7 @@ namespace App.Facility
             {
                 this.Gpo(this, evt);
             }
-            return evt.GetResult();
+            return evt.Result();
         }
 
         /// <summary>

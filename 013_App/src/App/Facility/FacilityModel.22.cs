@@ -283,7 +283,7 @@ namespace App.Facility {
 
 		private sealed class AddMemberWithType {
 			public AttachedObjectType Element;
-			public FacilityModel.MemberKind Kind;
+			public jas Kind;
 
 			internal void Apply(FacilityModel model) {
 				model.AttachMember(Element, Kind);

@@ -343,8 +343,14 @@ namespace App.Facility
 
 		private enum ListenerScope
 		{
-			Idle,
-			Active
+			// Every listener, whether this model owns the item or takes it from its base.
+			gMg,
+			// Only the items this model owns.
+			gMH,
+			// The same default scope under the names the other pieces call it.
+			All = gMg,
+			Derived = gMg,
+			Generic = gMg
 		}
 
 		public enum ReadContext
@@ -424,8 +430,15 @@ namespace App.Facility
 
 		private enum ListenerFilter
 		{
-			Inactive,
-			Running
+			// The model's own listeners are told as well.
+			gMh,
+			// The model's own listeners are left out.
+			gMI,
+			// The same default filter under the names the other pieces call it.
+			None = gMh,
+			All = gMh,
+			Any = gMh,
+			Default = gMh
 		}
 
 		public enum FacilityRelation

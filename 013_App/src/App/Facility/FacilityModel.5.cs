@@ -5,6 +5,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
 using AldaLix;
+using DataQueryKind = App.Facility.jas;
 namespace App.Facility
 {
     internal partial class FacilityModel :
