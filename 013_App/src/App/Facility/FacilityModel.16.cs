@@ -512,7 +512,7 @@ namespace App.Facility
             ForEachObject(new Action<FacilityModel>(ef.Apply));
         }
 
-        public void RenameWorkSchedule(AutoCompleteProviders.WorkSchedule ec, string ed)
+        public void RenameWorkSchedule(App.Experimentation.WorkSchedule ec, string ed)
         {
             NodeChangeState ee = new NodeChangeState();
             ee.Schedule = ec;

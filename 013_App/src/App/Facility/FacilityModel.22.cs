@@ -426,7 +426,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetEnvironment().GetWorkSchedules().Replace(Index, Replacement);
+				model.GetEnvironment().GetWorkSchedules().ReplaceAt(Index, Replacement);
 			}
 		}
 
@@ -504,7 +504,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetEnvironment().GetTableSchedules().Replace(Index, Replacement);
+				model.GetEnvironment().GetTableSchedules().ReplaceAt(Index, Replacement);
 			}
 		}
 

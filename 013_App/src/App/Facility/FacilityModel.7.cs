@@ -393,7 +393,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncRouteCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetEnvironment().A(), source.GetEnvironment().A(), (WorkScheduleCollection fi) => fi.Count, (WorkScheduleCollection f, int t) => f.GetItem(t), delegate(int index, WorkSchedule item)
+        global::Resources.tH.A(current.GetEnvironment().A(), source.GetEnvironment().A(), (WorkScheduleCollection fi) => fi.Count, (WorkScheduleCollection f, int t) => f[t], delegate(int index, WorkSchedule item)
         {
             owner.a(item);
         }, delegate(int from, int to)
@@ -412,7 +412,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncSensorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetEnvironment().B(), source.GetEnvironment().B(), (TableScheduleList fi) => fi.Count, (TableScheduleList schedules, int t) => schedules.GetItem(t), delegate(int index, TableSchedule item)
+        global::Resources.tH.A(current.GetEnvironment().B(), source.GetEnvironment().B(), (TableScheduleList fi) => fi.Count, (TableScheduleList schedules, int t) => schedules[t], delegate(int index, TableSchedule item)
         {
             owner.a(item);
         }, delegate(int from, int to)

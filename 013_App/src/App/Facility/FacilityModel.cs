@@ -191,7 +191,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private const string ActiveTaskLogExpressions = "ActiveTaskLogExpressions";
     private const string ActiveTaskLogExpression = "ActiveTaskLogExpression";
     private const string TableStatesDbStore = "TableStatesDbStore";
-    private global::ValueProviders.xP UsedObjectsStore;
+    private NameRegistry UsedObjectsStore;
     private PendingChange elementListener;
     private List<App.Model.PropertyInstance> ChangeHistory;
     private int suspendDepth;

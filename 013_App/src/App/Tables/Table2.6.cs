@@ -29,6 +29,7 @@ using PropertyGrid;
 using Resources;
 using Targets;
 using ValueProviders;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Tables
 {
