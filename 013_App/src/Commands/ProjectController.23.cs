@@ -28,6 +28,8 @@ using Constraints;
 using Csv;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Displays;
+using NamedView = App.Caching.NamedView;
+using ICurrencyConversion = App.Support2.ICurrencyConversion;
 using Editing;
 using Presentation;
 using Dorvetec.Engine.Libraries;

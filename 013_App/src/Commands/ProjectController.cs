@@ -26,6 +26,7 @@ using Displays;
 using Engine;
 using Parsing;
 using Presentation;
+using ItemEventArgs = App.Diagnostics.ItemEventArgs;
 using PropertyGrid;
 using Dorvetec.Subdermal;
 
