@@ -28,6 +28,9 @@ using GalteZa;
 using GalteZa.Extensions;
 using TransformScopes;
 using ValueProviders;
+using ElementCostCenterList = global::Engine.Ey;
+using ElementFactoryList = global::App.Collections.iP;
+using ConnectorList = global::ValueProviders.xs;
 
 namespace App.Facility;
 
@@ -288,7 +291,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return Tables ??= new(this);
 	}
 
-	public Parsing.ProcessList GetProcessList()
+	public Parsing.eq GetProcessList()
 	{
 		return ProcessCollection ??= new(this);
 	}
