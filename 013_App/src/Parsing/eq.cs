@@ -100,7 +100,7 @@ namespace Parsing
 
 		//================================================================================================
 		// Changes to elements are made through here, so the indexes all get handled properly.
-		public void Replace(
+		public void ReplaceAt(
 			int		index,
 			TokenDefinition	item
 			)

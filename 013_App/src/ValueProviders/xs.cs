@@ -71,7 +71,7 @@ namespace ValueProviders
 
 		//================================================================================================
 		// Changes to elements are made through here, so the indexes all get handled properly.
-		public void Replace(
+		public void ReplaceAt(
 			int		index,
 			ListDefinition	item
 			)

@@ -71,7 +71,7 @@ namespace App.Collections
 
 		//================================================================================================
 		// Changes to elements are made through here, so the indexes all get handled properly.
-		public void Replace(
+		public void ReplaceAt(
 			int		index,
 			NeuralNetworkModel	item
 			)

@@ -180,9 +180,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// </summary>
 	public IEnumerable<ITableBindings> EnumerateIntelligentObjects()
 	{
-		yield return GetElementCostCenters();
-		yield return GetConnectors();
-		yield return GetProcessList();
+		yield return GetRateTables();
+		yield return GetLists();
+		yield return GetTokenDefinitions();
 		yield return GetInputParameters();
 		yield return GetGridExporters();
 	}
@@ -271,17 +271,17 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// The collections below are created lazily on first use and then kept for the life of the
 	/// model.
 	/// </summary>
-	public ElementCostCenterList GetElementCostCenters()
+	public ElementCostCenterList GetRateTables()
 	{
 		return ElementCostCenterSet ??= new(this);
 	}
 
-	public ElementFactoryList GetElementFactories()
+	public ElementFactoryList GetNeuralNetworks()
 	{
 		return ElementFactory ??= new(this);
 	}
 
-	public ConnectorList GetConnectors()
+	public ConnectorList GetLists()
 	{
 		return ConnectorSet ??= new(this);
 	}
@@ -291,10 +291,19 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return Tables ??= new(this);
 	}
 
-	public Parsing.eq GetProcessList()
+	public Parsing.eq GetTokenDefinitions()
 	{
 		return ProcessCollection ??= new(this);
 	}
+
+	// The same four lists under the short names other callers use.
+	public ElementCostCenterList ca() => GetRateTables();
+
+	public ElementFactoryList cB() => GetNeuralNetworks();
+
+	public ConnectorList cb() => GetLists();
+
+	public Parsing.eq cc() => GetTokenDefinitions();
 
 	public ChildQuery GetChildQueries()
 	{

@@ -391,7 +391,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetChangeoverMatrices().Replace(Index, Replacement);
+				model.GetChangeoverMatrices().ReplaceAt(Index, Replacement);
 			}
 		}
 
@@ -461,7 +461,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetEnvironment().GetDayPatterns().Replace(Index, Replacement);
+				model.GetEnvironment().GetDayPatterns().ReplaceAt(Index, Replacement);
 			}
 		}
 
@@ -539,7 +539,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetRateTables().Replace(Index, Replacement);
+				model.GetRateTables().ReplaceAt(Index, Replacement);
 			}
 		}
 
@@ -574,7 +574,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetNeuralNetworks().Replace(Index, Replacement);
+				model.GetNeuralNetworks().ReplaceAt(Index, Replacement);
 			}
 		}
 
@@ -644,7 +644,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetInputParameters().Replace(Index, Replacement);
+				model.GetInputParameters().ReplaceAt(Index, Replacement);
 			}
 		}
 
@@ -679,7 +679,7 @@ namespace App.Facility {
 			}
 
 			internal void Apply(FacilityModel model) {
-				model.GetTokenDefinitions().Replace(Index, Replacement);
+				model.GetTokenDefinitions().ReplaceAt(Index, Replacement);
 			}
 		}
 
@@ -796,7 +796,7 @@ namespace App.Facility {
 			}
 
 			internal void Replace(ListDefinition list, int index) {
-				Owner.GetLists().Replace(index, list);
+				Owner.GetLists().ReplaceAt(index, list);
 			}
 		}
 
@@ -888,7 +888,7 @@ namespace App.Facility {
 			}
 
 			internal void Replace(InputParameter2 parameter, int index) {
-				Owner.GetInputParameters().Replace(index, parameter);
+				Owner.GetInputParameters().ReplaceAt(index, parameter);
 			}
 		}
 
@@ -914,7 +914,7 @@ namespace App.Facility {
 			}
 
 			internal void Replace(RateTable table, int index) {
-				Owner.GetRateTables().Replace(index, table);
+				Owner.GetRateTables().ReplaceAt(index, table);
 			}
 		}
 
@@ -940,7 +940,7 @@ namespace App.Facility {
 			}
 
 			internal void Replace(NeuralNetworkModel network, int index) {
-				Owner.GetNeuralNetworks().Replace(index, network);
+				Owner.GetNeuralNetworks().ReplaceAt(index, network);
 			}
 		}
 
@@ -966,7 +966,7 @@ namespace App.Facility {
 			}
 
 			internal void Replace(TokenDefinition token, int index) {
-				Owner.GetTokenDefinitions().Replace(index, token);
+				Owner.GetTokenDefinitions().ReplaceAt(index, token);
 			}
 		}
 
