@@ -374,7 +374,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncProcessCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetEnvironment().a(), source.GetEnvironment().a(), (global::Parsing.eg fi) => fi.Count, (global::Parsing.eg eg, int t) => eg.GetItem(t), delegate(int index, DayPattern2 item)
+        global::Resources.tH.A(current.GetEnvironment().a(), source.GetEnvironment().a(), (global::Parsing.eg fi) => fi.Count, (global::Parsing.eg eg, int t) => eg[t], delegate(int index, DayPattern2 item)
         {
             owner.a(item);
         }, delegate(int from, int to)

@@ -1,0 +1,95 @@
+using System.ComponentModel;
+using System.Linq;
+
+using App.Facility;
+
+using App.Support2;
+
+using AutoCompleteProviders;
+
+namespace Parsing
+{
+	//====================================================================================================
+	/// <summary>
+	/// Represents the day patterns of a model's work schedules, in order.
+	/// </summary>
+	//====================================================================================================
+	internal class eg : BindingList<DayPattern2>
+	{
+		//================================================================================================
+		internal eg(FacilityModel module)
+		{
+			// The owning model; every insert, remove, clear and replace is forwarded to it so its
+			// names and listeners stay in step with this list's indexes.
+			mModule = module;
+		}
+
+		//================================================================================================
+		protected override void InsertItem(int index, DayPattern2 item)
+		{
+			// The item is placed first so the model is told about an index that already holds it.
+			base.InsertItem(index, item);
+
+			mModule.RemoveWorkCenterAt(item, index);
+		}
+
+		//================================================================================================
+		protected override void RemoveItem(int index)
+		{
+			DayPattern2 item = this[index];
+
+			// Raised while the item is still in the list, so listeners can still read it at this
+			// index before it goes.
+			OnListChanged(
+				new ListItemChangedArgs(
+						item,
+						index
+				)
+			);
+
+			base.RemoveItem(index);
+
+			// The model is told only after the base removal, so it never sees a list that still
+			// holds the item.
+			mModule.DeleteWorkCenter(item);
+		}
+
+		//================================================================================================
+		protected override void ClearItems()
+		{
+			// Snapshot taken first because the base clear empties Items, and the model still has
+			// to be told about each removed item.
+			DayPattern2[] items = this.Items.ToArray();
+
+			base.ClearItems();
+
+			foreach (DayPattern2 item in items)
+			{
+				mModule.DeleteWorkCenter(item);
+			}
+		}
+
+		//================================================================================================
+		// Changes to elements are made through here, so the indexes all get handled properly.
+		public void ReplaceAt(
+			int		index,
+			DayPattern2	item
+			)
+		{
+			DayPattern2 oldItem = this[index];
+
+			// Putting the same instance back is a no-op, so the model gets no spurious replace.
+			if (!object.ReferenceEquals(oldItem, item))
+			{
+				// The indexer set goes through SetItem, not RemoveItem and InsertItem, so the
+				// model hears one replace rather than a delete and an insert.
+				this[index] = item;
+
+				mModule.ReplaceWorkCenter(index, oldItem, item);
+			}
+		}
+
+		//================================================================================================
+		private readonly FacilityModel mModule;
+	}
+}
