@@ -218,7 +218,7 @@ namespace App.Properties
 				// used.
 				if (oRemoved != null)
 				{
-					ExternalNode node = Facility().A(oRemoved as FacilityModel.NodeUndo);
+					ExternalNode node = Facility().RestoreNode(oRemoved as FacilityModel.NodeUndo);
 					if (node != null)
 						return node.InstanceName;
 				}
