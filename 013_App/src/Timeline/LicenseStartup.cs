@@ -4,6 +4,8 @@ using AgentStatistics;
 
 using App.Interop;
 
+using Engine;
+
 namespace Timeline
 {
 	/// <summary>
@@ -32,12 +34,13 @@ namespace Timeline
 		/// Returns true with exit code 0 when a license is checked out. Otherwise licensing is shut
 		/// down again and false is returned with a nonzero exit code and the reason.
 		/// </summary>
-		public static bool TryStart<TSettings>(ModelContext context, Action<TSettings> configure, out int exitCode, out string message)
+		public static bool TryStart(ModelContext context, Action<ExportSettings> configure, out int exitCode, out string message)
 		{
 			var manager = new LicenseManager(FeaturePrefix, null, null, new ActivationResults(), typeof(LicenseStartup).Assembly.GetName().Version.ToString());
 			if (manager.HasLicense)
 			{
 				licenseManager = manager;
+				ExportSettings.GetInstance(context).SetLicense(manager);
 				exitCode = 0;
 				message = null;
 				return true;

@@ -1,6 +1,7 @@
 extern alias DorvetecApp;
 
 using DorvetecApp::AgentStatistics;
+using DorvetecApp::Engine;
 using DorvetecApp::Timeline;
 using Xunit;
 
@@ -13,7 +14,7 @@ namespace Dorvetec.Tests.Licensing
         {
             bool configured = false;
 
-            bool started = LicenseStartup.TryStart(new ModelContext(), (object settings) => configured = true, out int exitCode, out string message);
+            bool started = LicenseStartup.TryStart(new ModelContext(), (ExportSettings settings) => configured = true, out int exitCode, out string message);
 
             Assert.False(started);
             Assert.NotEqual(0, exitCode);
