@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// Enumeration specifying a method of aggregarting
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum Aggregation
+	public enum Aggregation
 	{
 		/// <summary>
 		/// Indicates that no aggregation is specified

@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// Style to use when drawing lines.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum LineStyle
+	public enum LineStyle
 	{
 		/// <summary>
 		/// Draw lines as a solid line.

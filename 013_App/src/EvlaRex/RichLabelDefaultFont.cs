@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// Determines the default font that should be used for Dorvetec RichLabels.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum RichLabelDefaultFont
+	public enum RichLabelDefaultFont
 	{
 		/// <summary>
 		/// Proportional font like Verdana.

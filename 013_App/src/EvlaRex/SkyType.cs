@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// Determines how the 3D model will render the sky and floor.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum SkyType
+	public enum SkyType
 	{
 		/// <summary>
 		/// Don't draw the sky.

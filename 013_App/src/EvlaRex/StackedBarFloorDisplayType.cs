@@ -7,7 +7,7 @@ namespace EvlaRex
 	/// Enumeration specifying if the StackedBar should draw the "floor"
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum StackedBarFloorDisplayType
+	public enum StackedBarFloorDisplayType
 	{
 		/// <summary>
 		/// The floor representation of the container will not be displayed

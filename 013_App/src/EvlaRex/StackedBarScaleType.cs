@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// How to scale the representation.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum StackedBarScaleType
+	public enum StackedBarScaleType
 	{
 		/// <summary>
 		/// The representation will have a consistent scaling.

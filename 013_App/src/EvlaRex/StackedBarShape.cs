@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// Shape to use for the StackedBar or Circular StackedBar.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum StackedBarShape
+	public enum StackedBarShape
 	{
 		/// <summary>
 		/// The representation will be drawn as a rectangle (3D, box)

@@ -7,7 +7,7 @@ namespace EvlaRex
 	/// Type of argument to plot.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum StatusChartArgumentType
+	public enum StatusChartArgumentType
 	{
 		/// <summary>
 		/// Let the StatusChart determine the type of argument based on a sampling of the x value expression.

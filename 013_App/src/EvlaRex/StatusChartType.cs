@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// Specifies the type of chart to show for a StatusChart element.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum StatusChartType
+	public enum StatusChartType
 	{
 		/// <summary>
 		/// Reserved for future use.

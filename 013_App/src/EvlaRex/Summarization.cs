@@ -6,7 +6,7 @@ namespace EvlaRex
 	/// Enumeration specifying a method of summarization
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal enum Summarization
+	public enum Summarization
 	{
 		/// <summary>
 		/// Indicates that no summarization is specified

@@ -6,7 +6,7 @@ namespace AddInRegistry
 	using Interop;
 	using Packaging;
 
-	public class CameraSequenceList : BindingList<Bindings.CameraSequence>
+	internal class CameraSequenceList : BindingList<Bindings.CameraSequence>
 	{
 		private const string ElementName = "CameraSequences";
 		private readonly Curves.DataBoundChart model;
@@ -68,7 +68,7 @@ namespace AddInRegistry
 
 	public struct CameraView
 	{
-		public EvlaRex.DisplayOrientation Orientation;
+		internal EvlaRex.DisplayOrientation Orientation;
 		public AldaLix.Vector3 Location;
 		public AldaLix.Vector3 Direction;
 		public double Zoom;

@@ -29,7 +29,7 @@ namespace Curves
     /// This is a polygon shape saved under the ClosedCurve element name, which must stay stable for
     /// saved files to load.
     /// </summary>
-    public class ClosedCurve : ReplenishmentPolicies.CurveBase
+    internal class ClosedCurve : ReplenishmentPolicies.CurveBase
     {
         public const string ClosedCurveElementName = "ClosedCurve";
 
@@ -437,7 +437,7 @@ namespace AddInRegistry
 
 namespace Curves
 {
-    public class Curve : ReplenishmentPolicies.CurvedBase
+    internal class Curve : ReplenishmentPolicies.CurvedBase
     {
         public const string CurveElementName = "Curve";
 

@@ -8,7 +8,7 @@ using Origin = App.Tokens.TokenRunSpace;
 
 namespace Allocation
 {
-    public interface IMaterialRequirement
+    internal interface IMaterialRequirement
     {
         Origin OwningDefinition { get; }
         Destination OwningObject { get; }

@@ -10,7 +10,7 @@ namespace Bindings
 	using Packaging;
 	using Publishing;
 
-	public class CameraSequence : IValueValidator
+	internal class CameraSequence : IValueValidator
 	{
 		public class SequenceEntry : IDataErrorInfo
 		{

@@ -23,7 +23,7 @@ namespace Bindings
     /// <summary>
     /// XML Source used to read a Model from XML
     /// </summary>
-    public class ItemReader : ItemReaderBase
+    internal class ItemReader : ItemReaderBase
     {
         public readonly List<FlowMaterial> Materials = new List<FlowMaterial>();
         public readonly List<Symbol> Symbols = new List<Symbol>();

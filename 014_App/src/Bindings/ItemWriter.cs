@@ -18,7 +18,7 @@ namespace Bindings
     /// XML sink for model items, materials, path decorators and symbols.
     /// Used to write the Model to XML.
     /// </summary>
-    public class ItemWriter : ItemWriterBase
+    internal class ItemWriter : ItemWriterBase
     {
         #region MEMBER_VARIABLES
         public List<FlowMaterial> Materials = new List<FlowMaterial>();

@@ -13,7 +13,7 @@ using GridDataExporter = App.Properties.GridDataExporter;
 /// A table's data bindings: export bindings with one active export binding, an active import
 /// binding, and column access for the exporter.
 /// </summary>
-public interface IDataBindingTable : ITableExporter
+internal interface IDataBindingTable : ITableExporter
 {
     DataBindingInfo AddBinding(ExportDataBase table);
     DataBindingInfo GetBindingInfoFor(ExportDataBase table);

@@ -6,7 +6,7 @@ namespace Charts
 	/// <summary>
 	/// Represents a group of graphics objects.
 	/// </summary>
-	public  class GraphicsGroup : global::AgentPopulations.ChangeKind
+	internal  class GraphicsGroup : global::AgentPopulations.ChangeKind
 	{
 		private FlowMaterial flowMaterial;
 		protected const string GraphicsElement = "Graphics";

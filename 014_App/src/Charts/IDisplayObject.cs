@@ -6,7 +6,7 @@ using DisplayObjectBase = AgentPopulations.ChangeKind;
 /// A positionable display object with handles, a bounding box and a way to create a graphics
 /// instance at a location.
 /// </summary>
-public interface IDisplayObject : IPositionable
+internal interface IDisplayObject : IPositionable
 {
     void Delete(DisplayObjectBase context);
     List<Materials.IDisplayHandle> Handles { get; }

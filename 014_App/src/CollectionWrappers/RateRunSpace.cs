@@ -11,7 +11,7 @@ namespace CollectionWrappers
         /// </summary>
         /// <param name="container">Container that contains this RunSpace</param>
         /// <param name="flowContext">Indicates which part of the flow that this RunSpace represents</param>
-        public RateRunSpace(Harvesting.ModelItem container, global::App.Elements.ElementRunSpace flowContext) 
+        internal RateRunSpace(Harvesting.ModelItem container, global::App.Elements.ElementRunSpace flowContext) 
             : base(container, flowContext)
         {
         }

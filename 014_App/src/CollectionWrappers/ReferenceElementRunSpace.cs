@@ -9,7 +9,7 @@ namespace CollectionWrappers
     /// <summary>
     /// State variable which references objects in the Dorvetec facility. State value will be updated if the Dorvetec facility changed
     /// </summary>
-    public class ReferenceElementRunSpace : SequenceProperties.ExpressionBase<EvaluationResult, ReferenceElementState>
+    internal class ReferenceElementRunSpace : SequenceProperties.ExpressionBase<EvaluationResult, ReferenceElementState>
     {
         /// <summary>
         /// Create a new instance initialized to the default value

@@ -7,7 +7,7 @@ using GridDataImport;
 /// Gallery entries raise both the standard PropertyChanged event and a Changed event that passes
 /// the item itself.
 /// </summary>
-public interface IGalleryItem : INotifyPropertyChanged
+internal interface IGalleryItem : INotifyPropertyChanged
 {
     string Name { get; }
     string Description { get; }

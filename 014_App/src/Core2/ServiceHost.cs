@@ -6,7 +6,7 @@ namespace Core2 {
     /// <summary>
     /// Adds no state of its own; EvaluationResult holds all three arguments.
     /// </summary>
-    public class ServiceHost : EvaluationResult {
+    internal class ServiceHost : EvaluationResult {
         public ServiceHost(Destination destination, ElementOwner owner, ModelObject modelObject) : base(destination, owner, modelObject) {
         }
     }

@@ -36,7 +36,7 @@ namespace Curves
 
 	/// <summary>A  Button is a flat, unanimated object, suitable for capturing mouse events.
 	/// </summary>
-	public class ButtonObject : FacilityObject, IAnimatable, IGridObject, IAttachedVersionFactory, IAttachable, IChangeListener
+	internal class ButtonObject : FacilityObject, IAnimatable, IGridObject, IAttachedVersionFactory, IAttachable, IChangeListener
 	{
 		#region Constants
 		/// <summary>The XML type name of a Button.</summary>

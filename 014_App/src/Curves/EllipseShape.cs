@@ -14,7 +14,7 @@ namespace Curves
 	/// <summary>
 	/// Wraps a rendering level object as an Ellipse.
 	/// </summary>
-	public class EllipseShape : XK
+	internal class EllipseShape : XK
 	{
 		/// <summary>
 		/// This must match the name that GraphicsGroup.CreateReaderFromName switches on. Otherwise

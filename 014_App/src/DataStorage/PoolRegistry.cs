@@ -16,7 +16,7 @@ public class PoolRegistry
     this.context = context;
   }
 
-  public RunSpacePool GetPool(Shapes.RunSpaceDefinition clileTableCreator)
+  internal RunSpacePool GetPool(Shapes.RunSpaceDefinition clileTableCreator)
   {
     RunSpacePool? result = null;
     if (!clileRunSpaceForModel.TryGetValue(clileTableCreator.CB(), out result))

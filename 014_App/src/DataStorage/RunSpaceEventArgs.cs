@@ -4,7 +4,7 @@ namespace DataStorage;
 /// <summary>
 /// Carries the run space that raised the event.
 /// </summary>
-public class RunSpaceEventArgs : EventArgs
+internal class RunSpaceEventArgs : EventArgs
 {
   public readonly global::App.Tokens.TokenRunSpace EventRunSpace;
 

@@ -3,7 +3,7 @@ namespace DataStorage;
 /// <summary>
 /// Pairs a run space with the handler to raise when it changes.
 /// </summary>
-public struct RunSpaceHandlers
+internal struct RunSpaceHandlers
 {
   public readonly global::App.Tokens.TokenRunSpace RunSpace;
   public readonly EventHandler<RunSpaceEventArgs>? RunSpaceChanged;

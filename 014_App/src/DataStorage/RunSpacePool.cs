@@ -5,7 +5,7 @@ namespace DataStorage;
 /// space's own link, set by C and read by at, so acquiring pops and releasing pushes without a
 /// separate collection.
 /// </summary>
-public class RunSpacePool
+internal class RunSpacePool
 {
   private ObjectRuntime.ElementOwner context;
   private Shapes.RunSpaceFactory clileRunSpaceCreator;

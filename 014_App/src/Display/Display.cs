@@ -280,7 +280,7 @@ namespace Display
         IImportDispatcher CreateImporterFor(IProgressReporter progress);
     }
 
-    public interface IGridUpdateHandler
+    internal interface IGridUpdateHandler
     {
         void ApplyGridObjects(IGridObject[] gridObjects, ElementContainer container);
     }
@@ -307,7 +307,7 @@ namespace Display
         Scale = 2,
     }
 
-    public interface IGraphicsNode
+    internal interface IGraphicsNode
     {
         void UpdateGraphics(SelectionShape shape, IDisplayContext host, DisplayObjectBase context, Vector3 location, IObjectPlacement placement, Destination destination, ContextParams parameters);
         /// <summary>

@@ -36,7 +36,7 @@ namespace Display
         private SkyType appliedSkyType;
         private string mapName;
         private NameSet mapProvider;
-        public SkySettings(DisplayObjectBase owner)
+        internal SkySettings(DisplayObjectBase owner)
         {
             this.owner = owner;
         }
@@ -216,7 +216,7 @@ namespace Display
         /// Skybox and DynamicSkybox are written as alternatives, with static winning, which mirrors
         /// the setters' rule that only one is set.
         /// </summary>
-        public void WriteSky(XmlWriter xmlWriter, ItemWriter itemWriter)
+        internal void WriteSky(XmlWriter xmlWriter, ItemWriter itemWriter)
         {
             if (HasAnyContent)
             {
@@ -254,7 +254,7 @@ namespace Display
         /// unknown child to XmlHelper. Applying the values through the setters keeps the
         /// static/dynamic exclusion intact while reading.
         /// </summary>
-        public bool ReadSky(XmlReader xmlReader, ItemReader itemReader)
+        internal bool ReadSky(XmlReader xmlReader, ItemReader itemReader)
         {
             return XmlHelper.A(xmlReader, Environment, (XmlHelper.emm)null, new XmlHelper.emp(reader =>
             {

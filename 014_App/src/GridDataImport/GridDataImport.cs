@@ -29,7 +29,7 @@ namespace GridDataImport
         event Action<IGridObject> Reselect;
     }
 
-    public interface IGridItemSource
+    internal interface IGridItemSource
     {
         PropertyGridItem GetGridItemProperties(PropertyTarget target);
         /// <summary>
@@ -43,7 +43,7 @@ namespace GridDataImport
     /// <summary>
     /// Offers both enumeration and an int indexer with Count, so callers can walk items either way.
     /// </summary>
-    public interface IGridCollection : IEnumerable<IGridObject>
+    internal interface IGridCollection : IEnumerable<IGridObject>
     {
         IGridObject AddNew();
         /// <summary>
@@ -141,7 +141,7 @@ namespace GridDataImport
         public const string InteractiveValueColumn = "_InteractiveValue";
     }
 
-    public interface IGridObject
+    internal interface IGridObject
     {
         string GetGridObjectClassName();
         string GetGridObjectDescription();
@@ -164,7 +164,7 @@ namespace GridDataImport
         event EventHandler RowsCleared;
     }
 
-    public interface IGridPropertyDescriptor
+    internal interface IGridPropertyDescriptor
     {
         void SetProperty(object value);
         object GetProperty();

@@ -13,7 +13,7 @@ namespace GridDataImport
 	/// Holds one import add-in definition with its schema, built once, and provides a cached id
 	/// lookup of all importers.
 	/// </summary>
-	public class ImporterEntry
+	internal class ImporterEntry
 	{
 		/// <summary>
 		/// Kept as a static delegate so GetOrAdd reuses it instead of allocating a new lambda on

@@ -1,7 +1,7 @@
 namespace Interop
 {
 
-    public interface IDataSeriesHost
+    internal interface IDataSeriesHost
     {
         bool InForceRecompileExpressions { get; }
         global::AgentPopulations.ChangeKind DataSource { get; }

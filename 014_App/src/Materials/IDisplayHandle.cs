@@ -5,7 +5,7 @@ using Charts;
 /// <summary>
 /// Handles are compared by value and know their owning display object.
 /// </summary>
-public interface IDisplayHandle : IRestorable, IPositionable, IEquatable<IDisplayHandle>
+internal interface IDisplayHandle : IRestorable, IPositionable, IEquatable<IDisplayHandle>
 {
     IDisplayObject DisplayObject { get; }
 }

@@ -7,7 +7,7 @@ namespace Numeric
     //! \~ \brief このクラスは、ロジックによる参照用に、エンティティのサイズの計算プロパティ ビューを提供します。
     public class BoxSizeElement : Factories.ValueElement<BoxSize, BoxSizeHandler>
     {
-        public BoxSizeElement(ModelItem z, EvaluationResult aa) : base(z, aa)
+        internal BoxSizeElement(ModelItem z, EvaluationResult aa) : base(z, aa)
         {
             // Runs ab() once the base class has been set up.
             this.ab();

@@ -21,7 +21,7 @@ namespace Numeric
     /// Rule reference property for node rules; the GUID of the selected rule is saved under
     /// "RuleGuid".
     /// </summary>
-    public class NodeRuleReferenceProperty : RuleReferenceProperty<Vn, Sl, JH>
+    internal class NodeRuleReferenceProperty : RuleReferenceProperty<Vn, Sl, JH>
     {
         public NodeRuleReferenceProperty(JH definition, pw owner) : base(definition, owner)
         {

@@ -5,7 +5,7 @@ namespace Numeric;
 
 public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
 { 
-    public ThresholdCrossingState(Harvesting.ModelItem _project, global::App.Elements.ElementRunSpace _processTrigger)
+    internal ThresholdCrossingState(Harvesting.ModelItem _project, global::App.Elements.ElementRunSpace _processTrigger)
         : base(_project, _processTrigger) {}
 
     public double ProjectedValueFor(ThresholdCrossingState _this, double t) => DOB.A(_this.DOB, t, ClockAccess.r().d());

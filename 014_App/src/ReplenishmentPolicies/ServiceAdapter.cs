@@ -4,7 +4,7 @@ using App.Resolving;
 using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace ReplenishmentPolicies {
-    public class ServiceAdapter : EvaluationResult {
+    internal class ServiceAdapter : EvaluationResult {
         /// <summary>
         /// Passes all three arguments straight to EvaluationResult; adds no behaviour itself.
         /// </summary>

@@ -1,6 +1,6 @@
 namespace SequenceProperties
 {
-    public class ObjectTokenProperty : Bindings2.ErrorDetail, GridDataImport.IGridItemSource
+    internal class ObjectTokenProperty : Bindings2.ErrorDetail, GridDataImport.IGridItemSource
     {
         private AgentStatistics.ModelContext definition;
 

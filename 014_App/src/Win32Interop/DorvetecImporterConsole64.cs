@@ -320,7 +320,7 @@ namespace ModelDefinitions
         Internal = 5,
     }
 
-    public delegate void ProgressHandler(double progress, global::App.Tokens.TokenRunSpace tokenRunSpace, ChangeKind kind, string message);
+    internal delegate void ProgressHandler(double progress, global::App.Tokens.TokenRunSpace tokenRunSpace, ChangeKind kind, string message);
 
     public enum LinkStatus : int
     {
@@ -479,7 +479,7 @@ namespace Buffering
         public bool IsForThisMachine(string machineData);
     }
 
-    public interface ILibrary
+    internal interface ILibrary
     {
         public string Name
         {
@@ -518,7 +518,7 @@ namespace Buffering
 
     }
 
-    public interface ILibraryCollection
+    internal interface ILibraryCollection
     {
         ILibrary this[int index]
         {
@@ -730,7 +730,7 @@ namespace EntityBehaviors
 
     }
 
-    public interface IVisitRequest
+    internal interface IVisitRequest
     {
         public VisitReason VisitRequestReason
         {
@@ -804,7 +804,7 @@ namespace EntityBehaviors
         event System.EventHandler StateChanged;
     }
 
-    public interface ITableExporter
+    internal interface ITableExporter
     {
         System.Collections.Generic.List<App.Properties.GridDataExporter.ColumnInfo> GetExportColumns(GalteZa.Extensions.TableExportReason reason);
         System.Collections.Generic.IEnumerable<object> GetRows(GalteZa.Extensions.TableExportReason reason);
@@ -1122,7 +1122,7 @@ namespace AddInRegistry
 
 namespace Layout
 {
-    public interface IXmlPersistable
+    internal interface IXmlPersistable
     {
         void WriteToXml(System.Xml.XmlWriter writer, Bindings.ItemWriter itemWriter);
         void ReadFromXml(System.Xml.XmlReader reader, Bindings.ItemReader itemReader);
@@ -1166,7 +1166,7 @@ namespace Layout
 
     }
 
-    public interface IPolyline
+    internal interface IPolyline
     {
         public System.Collections.Generic.IEnumerable<LG> Segments
         {

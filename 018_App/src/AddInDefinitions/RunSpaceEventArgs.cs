@@ -7,7 +7,7 @@ namespace AddInDefinitions;
 /// <summary>
 /// Carries the run space that changed to event handlers.
 /// </summary>
-public class RunSpaceEventArgs(Token element) : EventArgs
+internal class RunSpaceEventArgs(Token element) : EventArgs
 {
 	public readonly Token? RunSpace = element;
 }

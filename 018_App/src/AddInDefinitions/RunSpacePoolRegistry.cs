@@ -10,7 +10,7 @@ namespace AddInDefinitions;
 /// <summary>
 /// Manages the <see cref="RunSpacePool"/> instances.
 /// </summary>
-public class RunSpacePoolRegistry(AllocationHost container)
+internal class RunSpacePoolRegistry(AllocationHost container)
 {
 
 	#region Private Members

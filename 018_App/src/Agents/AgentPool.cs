@@ -4,7 +4,7 @@ namespace Agents;
 /// Holds the live agents of one owner in a list where each agent stores its own index, and reuses
 /// destroyed agents through a singly linked free list.
 /// </summary>
-public class AgentPool
+internal class AgentPool
 {
 private u.AgentDefinition definition;
 private App.Processing.FacilityModel facilityModel;

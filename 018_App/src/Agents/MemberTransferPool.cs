@@ -24,7 +24,7 @@ public class MemberTransferPool
 		this.host = host;
 	}
 
-	public MemberTransfer Rent(Token token, AgentMember member, sq space)
+	internal MemberTransfer Rent(Token token, AgentMember member, sq space)
 	{
 		MemberTransfer transfer;
 		if (firstFree == null)

@@ -5,7 +5,7 @@ using IEventToken = AgentStatistics.ScheduledItem;
 
 namespace Agents
 {
-    public interface IListSource
+    internal interface IListSource
     {
         string Name { get; }
 
@@ -107,7 +107,7 @@ namespace Agents
         Type CacheType { get; }
     }
 
-    public delegate void RowChangedHandler(IEventToken token);
+    internal delegate void RowChangedHandler(IEventToken token);
 
     public enum StorageMode
     {

@@ -20,7 +20,7 @@ namespace Allocation
         public const string UnspecifiedOwner = "<unspecified>";
     }
 
-    public interface IMaterialRequirement
+    internal interface IMaterialRequirement
     {
         App.Tokens.TokenRunSpace Material { get; }
 

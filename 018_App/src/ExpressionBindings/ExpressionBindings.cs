@@ -7,7 +7,7 @@ namespace ExpressionBindings {
     /// Receives runtime expression errors together with the run context, associated object and
     /// element run space in which they occurred.
     /// </summary>
-    public interface IExpressionErrorReporter {
+    internal interface IExpressionErrorReporter {
         void ReportError(string message, ReplicationResolution.IObjectRunContext context, global::App.Facility.ObjectRunSpace associatedObject, global::App.Elements.ElementRunSpace elementRunSpace);
         PooledBuffers.IExpressionNode ExpressionEvaluator { get; }
     }
@@ -16,7 +16,7 @@ namespace ExpressionBindings {
     /// Converts between a bound value of type T and expression results; the equality comparer lets
     /// callers detect whether a newly evaluated value differs from the current one.
     /// </summary>
-    public interface IExpressionValueAdapter<T> : System.Collections.Generic.IEqualityComparer<T> {
+    internal interface IExpressionValueAdapter<T> : System.Collections.Generic.IEqualityComparer<T> {
         /// <summary>
         /// The current value is passed in so an adapter can return it unchanged when the result
         /// does not apply at the given index.

@@ -3,5 +3,5 @@ namespace Extensibility
     /// <summary>
     /// Called with the current time as a double, the token, the run phase and a machine id.
     /// </summary>
-    public delegate void ValueReportHandler(double currentTimeAsDouble, App.Tokens.TokenRunSpace tokenRunSpace, ReportKind runPhase, string machineID);
+    internal delegate void ValueReportHandler(double currentTimeAsDouble, App.Tokens.TokenRunSpace tokenRunSpace, ReportKind runPhase, string machineID);
 }

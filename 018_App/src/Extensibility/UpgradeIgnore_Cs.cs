@@ -3,5 +3,5 @@ namespace Extensibility
     /// <summary>
     /// Callback that takes an entity and a state.
     /// </summary>
-    public delegate void StateCallback(global::AddInRegistry.SimulationRun entity, CT state);
+    internal delegate void StateCallback(global::AddInRegistry.SimulationRun entity, CT state);
 }

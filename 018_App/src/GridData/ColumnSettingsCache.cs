@@ -11,7 +11,7 @@ namespace GridData
     /// <summary>
     /// Container for add-in settings
     /// </summary>
-    public class ColumnSettingsCache
+    internal class ColumnSettingsCache
     {
         private Dictionary<ConfigurationSettings, ModelAddIns.AddInPropertySettings> settingsByConfig;
         private object syncRoot;

@@ -11,7 +11,7 @@ namespace GridData
     /// <summary>
     /// Container for add-in (table export) settings
     /// </summary>
-    public class ImporterSettingsCache
+    internal class ImporterSettingsCache
     {
         private Dictionary<ConfigurationSettings, ModelAddIns.AddInPropertySettings> settingsByConfig;
         private object syncRoot;

@@ -7,7 +7,7 @@ namespace Libraries
     /// IsFullyLoaded may be false while loading continues; LoadTask lets callers wait for loading
     /// to finish.
     /// </summary>
-    public interface ILibrary
+    internal interface ILibrary
     {
         string Name { get; }
 

@@ -7,7 +7,7 @@ namespace Libraries
     /// Libraries are reached by index from zero up to NumberOfLibraries, and events report
     /// additions, changes, removals, activation and problems.
     /// </summary>
-    public interface ILibraryCollection
+    internal interface ILibraryCollection
     {
         ILibrary this[int index]
         {

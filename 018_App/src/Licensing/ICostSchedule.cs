@@ -6,7 +6,7 @@ namespace Licensing
     /// Schedule with a start and an end; its values are read for a run context and an associated
     /// object.
     /// </summary>
-    public interface ICostSchedule
+    internal interface ICostSchedule
     {
         DateTime Start { get; }
 

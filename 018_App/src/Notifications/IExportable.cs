@@ -7,7 +7,7 @@ namespace Notifications
     /// Columns and rows are chosen by the export reason, and the cell values are read through the
     /// other methods.
     /// </summary>
-    public interface IExportable
+    internal interface IExportable
     {
         List<global::App.Properties.GridDataExporter.ColumnInfo> GetExportColumns(TableExportReason pExportReason);
         IEnumerable<object> GetRows(TableExportReason pExportReason);

@@ -33,7 +33,7 @@ namespace Notifications
     /// <summary>
     /// Each update method names what changed in the parent object, along with a change scope.
     /// </summary>
-    public interface IModelListener
+    internal interface IModelListener
     {
         /// <summary>
         /// The object directly referenced by this listener has changed.  If forceRefresh is Full, all dependent

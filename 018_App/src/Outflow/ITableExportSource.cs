@@ -3,7 +3,7 @@ namespace Outflow {
     /// Tables keep separate active import and export bindings, and the bindings can be saved and
     /// restored per key.
     /// </summary>
-    public interface ITableExportSource : Notifications.IExportable {
+    internal interface ITableExportSource : Notifications.IExportable {
         Statistics.TableBinding AddBinding(App.Providers.BindingKey key);
         Statistics.TableBinding GetBindingInfoFor(App.Providers.BindingKey key);
         Statistics.TableBinding GetBindingByName(string name);

@@ -9,7 +9,7 @@ namespace ParameterGrid
     /// <summary>
     /// An abstract queue state.
     /// </summary>
-    public abstract class QueueState : o.EvaluationContext,
+    internal abstract class QueueState : o.EvaluationContext,
     GalteZa.IQueueState, GalteZa.IState
     {
         #region Queue State

@@ -72,7 +72,7 @@ namespace PooledBuffers
     /// <summary>
     /// TraceFlag lets callers skip building trace messages when tracing is off.
     /// </summary>
-    public interface ITraceListener
+    internal interface ITraceListener
     {
         bool TraceFlag { get; }
 
@@ -180,7 +180,7 @@ namespace PooledBuffers
     /// Evaluation can convert results between units, and strict is passed through along with an
     /// error reporter.
     /// </summary>
-    public interface IExpressionNode
+    internal interface IExpressionNode
     {
         ExpressionResult GetExpressionValue(ReplicationResolution.IObjectRunContext runContext, global::App.Facility.ObjectRunSpace objectRunSpace, global::App.Elements.ElementRunSpace elementRunSpace, Dorvetec.DorvetecEnums.UnitType unitType, int unitIndex, Grids.mM unitConversions, bool strict, ExpressionBindings.IExpressionErrorReporter errorReporter);
 

@@ -10,7 +10,7 @@ using Dorvetec;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 
 namespace Properties;
-public class BooleanProperty : DataElement, IGridItemPropertyProvider
+internal class BooleanProperty : DataElement, IGridItemPropertyProvider
 {
     private bool boolValue;
 

@@ -4,7 +4,7 @@ namespace Properties;
 /// A yes/no property stored as the text "True" or "False", with "False" as the default.
 /// </summary>
 [Dorvetec.Containers.PropertyDefinitionName("BooleanProperty")]
-public class BooleanPropertyDefinition : ParameterGrid.IntegerPropertyDefinition, GalteZa.IBooleanPropertyDefinition, GalteZa.IPropertyDefinition
+internal class BooleanPropertyDefinition : ParameterGrid.IntegerPropertyDefinition, GalteZa.IBooleanPropertyDefinition, GalteZa.IPropertyDefinition
 {
 public BooleanPropertyDefinition(string v) : base(v, Dorvetec.DorvetecEnums.NumericDataType.None)
 {

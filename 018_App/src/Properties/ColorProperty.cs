@@ -16,7 +16,7 @@ using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 
 namespace Properties;
 
-public class ColorProperty : DataElement
+internal class ColorProperty : DataElement
 {
     private Color DOC = Color.Empty;
 

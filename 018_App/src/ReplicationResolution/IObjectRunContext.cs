@@ -3,7 +3,7 @@ namespace ReplicationResolution {
     /// A run context is also a trace listener, so anything that holds one can send trace output
     /// through it.
     /// </summary>
-    public interface IObjectRunContext : PooledBuffers.ITraceListener {
+    internal interface IObjectRunContext : PooledBuffers.ITraceListener {
         global::App.Elements.ElementRunSpace ContextElementRunSpace { get; }
         global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace { get; }
         global::App.Facility.ObjectRunSpace ParentObjectRunSpace { get; }

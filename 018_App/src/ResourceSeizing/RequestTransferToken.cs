@@ -111,7 +111,7 @@ namespace ResourceSeizing
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        public App.Tokens.TokenRunSpace GetExecutionSpace() {
+        internal App.Tokens.TokenRunSpace GetExecutionSpace() {
             return this.context.A();
         }
         [System.Runtime.CompilerServices.SpecialName]
@@ -604,7 +604,7 @@ namespace Pooling {
         private RouteSearch pooledHead;
         public RouteSearchPool() {
         }
-        public RouteSearch Acquire(SearchContext context,ReferenceBase first,ReferenceBase second) {
+        internal RouteSearch Acquire(SearchContext context,ReferenceBase first,ReferenceBase second) {
             RouteSearch search;
             if(this.pooledHead==null) {
                 search=new RouteSearch();

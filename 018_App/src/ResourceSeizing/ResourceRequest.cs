@@ -594,7 +594,7 @@ public class ResourceRequest : Pooling.ITokenContext
         Finish();
     }
 
-    public int GetSeizedAmount(global::App.Facility.ObjectRunSpace resource)
+    internal int GetSeizedAmount(global::App.Facility.ObjectRunSpace resource)
     {
         if (mySeizedAmounts.TryGetValue(resource, out var value))
         {

@@ -7,7 +7,7 @@ using TokenClassProperty = App.Tables.TokenClassProperty;
 
 namespace Rules
 {
-    public class TokenPropertyItem : global::App.Model.PropertyInstance, GridData.IGridItemPropertyProvider
+    internal class TokenPropertyItem : global::App.Model.PropertyInstance, GridData.IGridItemPropertyProvider
     {
         private global::App.Elements.ElementDefinitionBase token;
         public TokenPropertyItem(TokenClassProperty property, Outflow.ElementOwner owner) : base(property, owner)

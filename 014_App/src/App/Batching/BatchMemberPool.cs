@@ -21,7 +21,7 @@ namespace App.Batching
             owner = model;
         }
 
-        public BatchMember Rent(Origin documentInterface, x.xF entity, Vt queue)
+        internal BatchMember Rent(Origin documentInterface, x.xF entity, Vt queue)
         {
             BatchMember queuedObject;
             // A new member is built only when the free list is empty.

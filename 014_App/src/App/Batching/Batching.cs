@@ -97,7 +97,7 @@ namespace App.Batching
         Type CacheValueType { get; }
     }
 
-    public delegate void ChangeHandler(TableRow row);
+    internal delegate void ChangeHandler(TableRow row);
 
     public enum ExportMode
     {

@@ -5,7 +5,7 @@ using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace App.Modeling
 {
-    public class ModelRunSpaceManager : ModelItem
+    internal class ModelRunSpaceManager : ModelItem
     {
         public ModelRunSpaceManager(ModelSpace y, HostOptions z) : base(y, z) { }
 

@@ -3,7 +3,7 @@ using Dorvetec.DorvetecEnums;
 
 namespace App.Resolving
 {
-    public class RunSpaceFactory : App.Validation.RunSpaceFactoryBase
+    internal class RunSpaceFactory : App.Validation.RunSpaceFactoryBase
     {
     public RunSpaceFactory(HostContext hostContext, Numeric.HostOptions t) : base(hostContext,t)
     {

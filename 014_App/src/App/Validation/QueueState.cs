@@ -16,7 +16,7 @@ namespace App.Validation
     /// </summary>
     public abstract class QueueState : ModelValue, IQueueState
     {
-        public QueueState(QueueHost host, EvaluationResult result) : base(host, result) { }
+        internal QueueState(QueueHost host, EvaluationResult result) : base(host, result) { }
 
         /// <summary>
         /// Drops the context and passes index and notify on to the context-free overload. Override

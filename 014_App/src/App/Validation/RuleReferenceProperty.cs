@@ -27,7 +27,7 @@ namespace App.Validation
     /// Base for a property that names a rule and owns one live instance of it. The instance's own
     /// properties are shown, saved and restored under this property's name.
     /// </summary>
-    public abstract class RuleReferenceProperty<TInstance, TDefinition, TPropertyDefinition> : ErrorDetail, IGridItemSource, IListenerHolder, IRuleOverride where TInstance : ValidatedItem where TDefinition : ElementContext where TPropertyDefinition : pr
+    internal abstract class RuleReferenceProperty<TInstance, TDefinition, TPropertyDefinition> : ErrorDetail, IGridItemSource, IListenerHolder, IRuleOverride where TInstance : ValidatedItem where TDefinition : ElementContext where TPropertyDefinition : pr
     {
         private TInstance selectedRule;
 

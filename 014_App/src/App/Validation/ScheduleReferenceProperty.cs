@@ -2,7 +2,7 @@ using System.Linq;
 
 namespace App.Validation;
 
-public partial class ScheduleReferenceProperty : Bindings2.ErrorDetail, GridDataImport.IGridItemSource
+internal partial class ScheduleReferenceProperty : Bindings2.ErrorDetail, GridDataImport.IGridItemSource
 {
     private ObjectRuntime.OK schedule;
 

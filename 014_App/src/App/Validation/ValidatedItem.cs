@@ -14,7 +14,7 @@ public abstract class ValidatedItem : ElementInstance, IErrorListProvider
 	{
 		private ErrorDetail propertyDescriptor;
 
-		public ValidatedItem(ElementContext context, string name)
+		internal ValidatedItem(ElementContext context, string name)
 			: base(context, name)
 		{
 		}

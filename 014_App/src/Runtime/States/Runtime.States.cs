@@ -42,7 +42,7 @@ namespace CollectionWrappers
     /// </summary>
     public class ContinuousState : ValueElement<StateOwner, StateData>
     {        
-        public ContinuousState(ModelItem stateDefinition, EvaluationResult context) : base(stateDefinition, context)
+        internal ContinuousState(ModelItem stateDefinition, EvaluationResult context) : base(stateDefinition, context)
         {
            
         }

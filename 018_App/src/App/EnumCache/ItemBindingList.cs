@@ -5,7 +5,7 @@ namespace App.EnumCache
     using System.ComponentModel;
     using EventDefinition = App.FunctionBases.EventDefinition;
 
-    public class ItemBindingList : BindingList<EventDefinition>
+    internal class ItemBindingList : BindingList<EventDefinition>
     {
         protected override void RemoveItem(int index)
         {

@@ -6,7 +6,7 @@ namespace App.EnumCache
     /// </summary>
     /// <param name="tokenRunspace">Run-time context that should be used to evaluate the function's value</param>
     /// <returns>Value for the function</returns>
-    public delegate PooledBuffers.ExpressionResult ContextEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace);
+    internal delegate PooledBuffers.ExpressionResult ContextEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace);
 
     /// <summary>
     /// Form that takes an evaluation context and no arguments.

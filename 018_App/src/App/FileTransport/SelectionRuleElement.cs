@@ -2,7 +2,7 @@ using System;
 
 namespace App.FileTransport
 {
-    public class SelectionRuleElement : Rules.GridRuleBase
+    internal class SelectionRuleElement : Rules.GridRuleBase
     {
         internal SelectionRuleElement(Domain.ISelectionRuleProvider provider, string name)
             : base(provider, name)

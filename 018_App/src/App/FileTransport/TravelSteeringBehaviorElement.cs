@@ -2,7 +2,7 @@ using System;
 
 namespace App.FileTransport
 {
-    public class TravelSteeringBehaviorElement : Rules.GridRuleBase
+    internal class TravelSteeringBehaviorElement : Rules.GridRuleBase
     {
         internal TravelSteeringBehaviorElement(Domain.ITravelSteeringProvider provider, string name)
             : base(provider, name)

@@ -36,7 +36,7 @@ namespace App.Processing {
   /// The count must change on every append or removal so that TokenAt and the enumerator stay
   /// consistent.
   /// </summary>
-  public class ProcessBlock: ElementRunSpaceBase, IEnumerable<Token>, IEnumerable {
+  internal class ProcessBlock: ElementRunSpaceBase, IEnumerable<Token>, IEnumerable {
     readonly ElementDefinition definition;
     StepRunSpace[] stepRunSpaces;
     ExitRouting[] exitRoutings;

@@ -9,7 +9,7 @@ using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 
 namespace App.Sessions
 {
-    public class RunSpaceFactory : StateInstanceBase
+    internal class RunSpaceFactory : StateInstanceBase
     {
         public RunSpaceFactory(EntityTypeState master, ParameterContext parent)
             : base(master, parent)
@@ -28,7 +28,7 @@ namespace App.Sessions
 }
 namespace App.EnumCache
 {
-    public class ElementReferenceState : ParameterRegistryBase<ElementRunSpaceBase, ElementReferenceDescriptor>
+    internal class ElementReferenceState : ParameterRegistryBase<ElementRunSpaceBase, ElementReferenceDescriptor>
     {
         private EventHandler observerChangedHandler;
 

@@ -9,7 +9,7 @@ using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 
 namespace App.Utilities;
 
-public abstract class ParameterBinder<A, T1> : ParameterRegistryBase<A, T1> where T1 : IExpressionValueAdapter<A>, new()
+internal abstract class ParameterBinder<A, T1> : ParameterRegistryBase<A, T1> where T1 : IExpressionValueAdapter<A>, new()
 {
     public ParameterBinder(StateInstanceBase instance, ElementRunSpaceBase runSpace) : base(instance, runSpace)
     {

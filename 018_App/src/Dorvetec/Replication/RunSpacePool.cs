@@ -14,7 +14,7 @@ namespace Dorvetec.Replication;
 /// <summary>
 /// Creator for pooling <see cref="Token"/>.
 /// </summary>
-public class RunSpacePool(TokenReferenceType definition, AllocationHost container)
+internal class RunSpacePool(TokenReferenceType definition, AllocationHost container)
 {
 	#region Private Members
 

@@ -7,7 +7,7 @@ namespace Dorvetec.Replication;
 /// <summary>
 /// Pairs a run space with the handler to notify when it changes; Empty holds neither.
 /// </summary>
-public struct RunSpaceSlot(Token? instance, EventHandler<RunSpaceEventArgs>? callback)
+internal struct RunSpaceSlot(Token? instance, EventHandler<RunSpaceEventArgs>? callback)
 {
 	public static readonly RunSpaceSlot Empty = new(null, null);
 

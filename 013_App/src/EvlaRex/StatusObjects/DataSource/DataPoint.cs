@@ -8,7 +8,7 @@ namespace EvlaRex.StatusObjects.DataSource
 	/// Object representing a point on a chart status object.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	internal class DataPoint : IEquatable<DataPoint>
+	public class DataPoint : IEquatable<DataPoint>
 	{
 		/// <summary>
 		/// Gets the data series.
