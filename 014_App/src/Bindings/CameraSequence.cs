@@ -11,7 +11,7 @@ namespace Bindings
 	using XmlHelper = Parsing.XmlHelper;
 	using Publishing;
 
-	public class CameraSequence : IValueValidator
+	internal class CameraSequence : IValueValidator
 	{
 		public class SequenceEntry : IDataErrorInfo
 		{
