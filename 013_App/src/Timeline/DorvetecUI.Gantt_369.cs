@@ -9,6 +9,7 @@ using App.Experimentation;
 using App.Interop;
 using Csv;
 using GalteZa;
+using TooltipBuilder = Annotations.LogEntryBuilder;
 
 namespace Timeline;
 

@@ -1,3 +1,4 @@
+using TooltipBuilder = Annotations.LogEntryBuilder;
 namespace Timeline;
 
 using Resources;

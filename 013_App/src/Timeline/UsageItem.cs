@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using App.Interop;
 using GalteZa;
 using Dorvetec.DorvetecEnums;
+using TooltipBuilder = Annotations.LogEntryBuilder;
 
 namespace Timeline
 {

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using App.Interop;
 using GalteZa;
 using Dorvetec.DorvetecEnums;
+using TooltipBuilder = Annotations.LogEntryBuilder;
 
 namespace Timeline
 {

@@ -504,7 +504,7 @@ namespace Bindings
         public RunSpaceBinding(ObjectRuntime.ArchiveContext context, global::App.Facility.AttachedObjectType element, global::Display.IGridUpdateHandler updateHandler)
             : base(updateHandler, context.aT().eeu)
         {
-            if (element == null || element.Ctu == null || ((W.ElementContainer)(object)element.Ctu).ck() == null)
+            if (element == null || element.Ctu == null || ((global::App.Facility.FacilityModel)(object)element.Ctu).ck() == null)
             {
                 throw new System.ArgumentException();
             }
@@ -512,7 +512,7 @@ namespace Bindings
             linkedElement = element;
             archiveContext = context;
             Curves.DecoratorRecord decorator;
-            decorator = (object)((object)element.Ctu as W.ElementContainer).ck() as Curves.DecoratorRecord;
+            decorator = (object)((object)element.Ctu as global::App.Facility.FacilityModel).ck() as Curves.DecoratorRecord;
             chartElement = decorator;
             // Subscription comes last so that a failed check never leaves handlers attached to the
             // archive context.
@@ -569,8 +569,8 @@ namespace Bindings
                 return;
             }
 
-            W.Destination destination;
-            destination = (W.Destination)((s.ModelObject)linkedElement).C(((ObjectRuntime.ArchiveContext)sender).bSA.O());
+            global::App.Facility.ObjectRunSpace destination;
+            destination = (global::App.Facility.ObjectRunSpace)((s.ModelObject)linkedElement).C(((ObjectRuntime.ArchiveContext)sender).bSA.O());
             foreach (global::Display.IGraphicsNode node in this.x())
             {
                 // Changed and updated both redraw with Lasso and the resolved destination. The two
@@ -593,8 +593,8 @@ namespace Bindings
                 return;
             }
 
-            W.Destination destination;
-            destination = (W.Destination)((s.ModelObject)linkedElement).C(((ObjectRuntime.ArchiveContext)sender).bSA.O());
+            global::App.Facility.ObjectRunSpace destination;
+            destination = (global::App.Facility.ObjectRunSpace)((s.ModelObject)linkedElement).C(((ObjectRuntime.ArchiveContext)sender).bSA.O());
             foreach (global::Display.IGraphicsNode node in this.x())
             {
                 node.UpdateGraphics(
@@ -632,7 +632,7 @@ namespace Bindings
             }
         }
 
-        public W.Destination ObjectRunSpace
+        public global::App.Facility.ObjectRunSpace ObjectRunSpace
         {
             get
             {
@@ -640,7 +640,7 @@ namespace Bindings
                 // and yields null rather than throwing when any of them is missing.
                 if (linkedElement != null && archiveContext != null && archiveContext.az() && linkedElement.eeV != null)
                 {
-                    return (W.Destination)((s.ModelObject)linkedElement).C(archiveContext.bSA.O());
+                    return (global::App.Facility.ObjectRunSpace)((s.ModelObject)linkedElement).C(archiveContext.bSA.O());
                 }
 
                 return null;

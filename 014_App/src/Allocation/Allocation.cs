@@ -5,6 +5,7 @@ using MaterialRuns;
 using ReplenishmentPolicies;
 using Shapes;
 using Origin = App.Tokens.TokenRunSpace;
+using Destination = App.Facility.ObjectRunSpace;
 
 namespace Allocation
 {

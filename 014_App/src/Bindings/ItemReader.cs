@@ -18,6 +18,7 @@ using DisplayObjectBase = AgentPopulations.ChangeKind;
 using CacheStore = AgentStatistics.ModelContext;
 using LinkedElement = App.Facility.AttachedObjectType;
 using PathDecorator = Displays.PathDecorator;
+using ElementContainer = App.Facility.FacilityModel;
 
 namespace Bindings
 {

@@ -11,6 +11,7 @@ using Elements;
 using Curves;
 using LinkedElement = App.Facility.AttachedObjectType;
 using PathDecorator = Displays.PathDecorator;
+using ElementContainer = App.Facility.FacilityModel;
 
 namespace Bindings
 {

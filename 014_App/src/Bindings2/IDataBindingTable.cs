@@ -1,3 +1,4 @@
+using ElementContainer = App.Facility.FacilityModel;
 namespace Bindings2;
 using System.Collections.Generic;
 using EntityBehaviors;

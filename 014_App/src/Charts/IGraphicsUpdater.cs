@@ -1,3 +1,4 @@
+using Destination = App.Facility.ObjectRunSpace;
 namespace Charts;
 using Display;
 using Bindings;

@@ -21,7 +21,7 @@ namespace Charts
 		/// subscribes to the group's change event in the constructor and unsubscribes in Dispose.
 		/// It always starts with one newly created item selected.
 		/// </summary>
-		private readonly W.ElementContainer context;
+		private readonly global::App.Facility.FacilityModel context;
 		private readonly Curves.ExternalDecorations entityGroup;
 		private ReplenishmentPolicies.GroupItem selectedItem;
 		private Symbol symbol;
@@ -30,7 +30,7 @@ namespace Charts
 		private readonly System.Collections.Generic.List<ReplenishmentPolicies.GroupItem> items = new System.Collections.Generic.List<ReplenishmentPolicies.GroupItem>();
 		private readonly Conversion.nb updateSuspender = new Conversion.nb(null);
 
-		public SelectionController(W.ElementContainer context, Curves.ExternalDecorations entityGroup) : base(null, context.eeu)
+		public SelectionController(global::App.Facility.FacilityModel context, Curves.ExternalDecorations entityGroup) : base(null, context.eeu)
 		{
 			this.context = context;
 			this.entityGroup = entityGroup;
@@ -88,7 +88,7 @@ namespace Charts
 		}
 
 		/// <exclude/>
-		public override W.ElementContainer SelectionContext
+		public override global::App.Facility.FacilityModel SelectionContext
 		{
 			get
 			{

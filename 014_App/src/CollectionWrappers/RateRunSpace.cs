@@ -29,7 +29,7 @@ namespace CollectionWrappers
         public void SetRate(double value)
         {
             ContinuousStateStore.SetValue(value, ClockAccess.Current().GetTime());
-            UpdateCrossListening(Harvesting.ModelValue.ChangeKind.ValueChanged, -1);
+            UpdateCrossListening(global::App.Model.StateRunSpace.ChangeKind.ValueChanged, -1);
         }
 
         public double GetInitialRate()
@@ -44,7 +44,7 @@ namespace CollectionWrappers
             if (value != ContinuousStateStore.GetRate())
             {
                 ContinuousStateStore.SetRate(value, ClockAccess.Current().GetTime());
-                UpdateCrossListening(Harvesting.ModelValue.ChangeKind.ValueChanged, 0);
+                UpdateCrossListening(global::App.Model.StateRunSpace.ChangeKind.ValueChanged, 0);
             }
         }
 
@@ -88,7 +88,7 @@ namespace CollectionWrappers
             // The last two arguments carry the value and rate in force just before replacement;
             // they are read before the store is overwritten.
             ContinuousStateStore = new RateState(value, rate, ClockAccess.Current().GetTime(), ContinuousStateStore.GetValue(ClockAccess.Current().GetTime()), ContinuousStateStore.GetRate());
-            UpdateCrossListening(Harvesting.ModelValue.ChangeKind.ValueChanged, -1);
+            UpdateCrossListening(global::App.Model.StateRunSpace.ChangeKind.ValueChanged, -1);
         }
         public void ApplyInitialRate(double value)
         {

@@ -3,6 +3,7 @@ using App.Modeling;
 using System;
 using System.Linq;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace CollectionWrappers
 {

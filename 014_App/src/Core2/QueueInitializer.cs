@@ -1,10 +1,10 @@
 namespace Core2 {
     internal class QueueInitializer : global::App.Elements.ElementRunSpace {
-        public Shapes.QueueHandle<App.Resolving.Destination> Queue {
-            get { return Items[0] as Shapes.QueueHandle<App.Resolving.Destination>; }
+        public Shapes.QueueHandle<global::App.Facility.ObjectRunSpace> Queue {
+            get { return Items[0] as Shapes.QueueHandle<global::App.Facility.ObjectRunSpace>; }
         }
 
-        public QueueInitializer(App.Resolving.Destination destination, ObjectRuntime.ElementOwner owner, App.Modeling.ModelObject parent) : base(destination, owner, parent) {
+        public QueueInitializer(global::App.Facility.ObjectRunSpace destination, ObjectRuntime.ElementOwner owner, App.Modeling.ModelObject parent) : base(destination, owner, parent) {
         }
 
         public override void Initialize(bool resetRanking, bool clearQueue) {

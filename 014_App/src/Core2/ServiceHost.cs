@@ -2,6 +2,7 @@ using App.Modeling;
 using App.Resolving;
 using ObjectRuntime;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using Destination = App.Facility.ObjectRunSpace;
 namespace Core2 {
     /// <summary>
     /// Adds no state of its own; EvaluationResult holds all three arguments.

@@ -1,3 +1,5 @@
+using Destination = App.Facility.ObjectRunSpace;
+using ElementContainer = App.Facility.FacilityModel;
 namespace Curves
 {
 	using AutoCompleteProviders;

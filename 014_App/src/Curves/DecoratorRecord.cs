@@ -2,7 +2,7 @@ namespace Curves
 {
 	internal class DecoratorRecord : global::ReplenishmentPolicies.ChartElement, global::EntityBehaviors.IContextBinder, global::Layout.IRunSpaceHolder
 	{
-		public DecoratorRecord(global::App.Resolving.ElementContainer container, global::Display.IGridUpdateHandler gridUpdateHandler) : base(container, gridUpdateHandler)
+		public DecoratorRecord(global::App.Facility.FacilityModel container, global::Display.IGridUpdateHandler gridUpdateHandler) : base(container, gridUpdateHandler)
 		{
 		}
 
@@ -11,7 +11,7 @@ namespace Curves
 			return this.A<global::ReplenishmentPolicies.ElementQueue>(new global::ReplenishmentPolicies.ElementQueue(points, (global::ReplenishmentPolicies.ChartElement)this), insert);
 		}
 
-		public global::App.Resolving.Destination ObjectRunSpace
+		public global::App.Facility.ObjectRunSpace ObjectRunSpace
 		{
 			get
 			{
@@ -24,7 +24,7 @@ namespace Curves
 			}
 		}
 
-		public static DecoratorRecord ReadFromXml(System.Xml.XmlReader reader, global::Bindings.ItemReader itemReader, global::App.Resolving.ElementContainer container)
+		public static DecoratorRecord ReadFromXml(System.Xml.XmlReader reader, global::Bindings.ItemReader itemReader, global::App.Facility.FacilityModel container)
 		{
 			// Any other element name returns null and leaves the reader where it is.
 			if (reader.Name == GraphicsElement)

@@ -9,7 +9,7 @@ internal class StateRunSpaceProvider : App.Resolving.RunSpaceFactory
     /// Every run space this provider creates is a ThresholdCrossingState bound to it and the
     /// trigger.
     /// </summary>
-    public override Harvesting.ModelValue CreateStateRunSpace(global::App.Elements.ElementRunSpace processTrigger)
+    public override global::App.Model.StateRunSpace CreateStateRunSpace(global::App.Elements.ElementRunSpace processTrigger)
     {
         return new Numeric.ThresholdCrossingState(this, processTrigger);
     }  

@@ -6,6 +6,7 @@ using ObjectRuntime;
 using Packaging2;
 using FenleVio;
 using ReplicationResult = AddInRegistry.ReplicationResult;
+using Destination = App.Facility.ObjectRunSpace;
 
 namespace DataStorage
 {

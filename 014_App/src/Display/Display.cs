@@ -11,6 +11,8 @@ using Licensing;
 using Materials;
 using AldaLix;
 using DisplayObjectBase = AgentPopulations.ChangeKind;
+using Destination = App.Facility.ObjectRunSpace;
+using ElementContainer = App.Facility.FacilityModel;
 
 namespace Display
 {

@@ -8,6 +8,7 @@ using SequenceProperties;
 using Dorvetec;
 using Statistics;
 using ListReference2 = App.Expressions2.ListReference2;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace EntityBehaviors
 {
@@ -15,7 +16,7 @@ namespace EntityBehaviors
     {
         private EventHandler listChangedHandler;
 
-        public ListReferenceExpression(ExpressionHost y, s.EvaluationResult z)
+        public ListReferenceExpression(ExpressionHost y, global::App.Elements.ElementRunSpace z)
             : base(y, z)
         {
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Bindings2;
 using ElementModel;
+using ElementContainer = App.Facility.FacilityModel;
 
 namespace Factories
 {

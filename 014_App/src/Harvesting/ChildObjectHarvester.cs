@@ -7,7 +7,7 @@ namespace Harvesting
     {
         protected override string[] HarvestNamesFrom(ModelObject y)
         {
-            W.ElementContainer wn = y.Ctu as W.ElementContainer;
+            global::App.Facility.FacilityModel wn = y.Ctu as global::App.Facility.FacilityModel;
             if (wn != null)
             {
                 // Only children of type TElement are listed, by instance name.

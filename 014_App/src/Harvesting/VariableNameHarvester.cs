@@ -7,7 +7,7 @@ namespace Harvesting
     {
         protected override string[] HarvestNamesFrom(ModelObject y)
         {
-            W.ElementContainer wn = y.Ctu as W.ElementContainer;
+            global::App.Facility.FacilityModel wn = y.Ctu as global::App.Facility.FacilityModel;
             if (wn != null)
             {
                 // Variables matching CM() are not offered, matching the check in

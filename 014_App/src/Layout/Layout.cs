@@ -84,7 +84,7 @@ namespace Layout
 
     internal interface IRunSpaceHolder
     {
-        W.Destination ObjectRunSpace { get; }
+        global::App.Facility.ObjectRunSpace ObjectRunSpace { get; }
     }
 
     public interface IConstructionLineProvider

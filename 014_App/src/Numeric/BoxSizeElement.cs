@@ -1,6 +1,7 @@
 using Harvesting;
 using s;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace Numeric
 {
@@ -141,7 +142,7 @@ namespace Numeric
 
         private void NotifySizeChanging(double y, double z, double aa)
         {
-            W.Destination wo = this.Q() as W.Destination;
+            global::App.Facility.ObjectRunSpace wo = this.Q() as global::App.Facility.ObjectRunSpace;
             if (wo != null)
             {
                 wo.NotifySizeChanging(y, z, aa);
@@ -153,7 +154,7 @@ namespace Numeric
             // the base.
             if (y == ModelValue.ChangeKind.DnV)
             {
-                (this.Q() as W.Destination).NotifySizeChanged(this);
+                (this.Q() as global::App.Facility.ObjectRunSpace).NotifySizeChanged(this);
             }
             base.NotifyRunSpaceSubscribersOfChangeCore(y, z, aa);
         }

@@ -14,12 +14,12 @@ namespace Numeric
         //! \param aa これは、変更される要素のインデックスです
         //! \param ab これは実行空間の値です
         //! \returns Numeric.BoxSizeを返します
-        public BoxSize FromExpressionResult(BoxSize y, Licensing.ExpressionNumber z, int aa, Harvesting.ModelValue ab)
+        public BoxSize FromExpressionResult(BoxSize y, Licensing.ExpressionNumber z, int aa, global::App.Model.StateRunSpace ab)
         {
             // Index aa chooses the target: -1 is volume, 0 to 2 are length, width and height.
             double size = z.G();
             BoxSizeElement element = ab as BoxSizeElement;
-            W.Destination destination = ab.Q() as W.Destination;
+            global::App.Facility.ObjectRunSpace destination = ab.Q() as global::App.Facility.ObjectRunSpace;
             switch (aa)
             {
                 // Volume writes keep length and width and adjust height.
@@ -35,8 +35,8 @@ namespace Numeric
                     }
                     // The other two sides are reloaded from the destination's current state before
                     // the edited side is written.
-                    y.SetWidth(destination.GetSize(element, W.Destination.fyv.EJQ));
-                    y.SetHeight(destination.GetSize(element, W.Destination.fyv.EJq));
+                    y.SetWidth(destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJQ));
+                    y.SetHeight(destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJq));
                     y.SetLength(size);
                     break;
                 case 1:
@@ -44,8 +44,8 @@ namespace Numeric
                     {
                         ab.Q().runtimeErrorHandler(ab.Q().r().d(), null, ab.Q().DFj, null, string.Format(ModelDefinitions.ErrorMessages.mk(), size, ab.Name, "Width"), null);
                     }
-                    y.SetLength(destination.GetSize(element, W.Destination.fyv.EJp));
-                    y.SetHeight(destination.GetSize(element, W.Destination.fyv.EJq));
+                    y.SetLength(destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJp));
+                    y.SetHeight(destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJq));
                     y.SetWidth(size);
                     break;
                 case 2:
@@ -53,8 +53,8 @@ namespace Numeric
                     {
                         ab.Q().runtimeErrorHandler(ab.Q().r().d(), null, ab.Q().DFj, null, string.Format(ModelDefinitions.ErrorMessages.mk(), size, ab.Name, "Height"), null);
                     }
-                    y.SetLength(destination.GetSize(element, W.Destination.fyv.EJp));
-                    y.SetWidth(destination.GetSize(element, W.Destination.fyv.EJQ));
+                    y.SetLength(destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJp));
+                    y.SetWidth(destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJQ));
                     y.SetHeight(size);
                     break;
             }
@@ -66,27 +66,27 @@ namespace Numeric
         //! \param z これは、取得する要素のインデックスです
         //! \param aa これは実行空間の値です
         //! \returns Licensing.ExpressionNumberを返します
-        public Licensing.ExpressionNumber ToExpressionResult(BoxSize y, int z, Harvesting.ModelValue aa)
+        public Licensing.ExpressionNumber ToExpressionResult(BoxSize y, int z, global::App.Model.StateRunSpace aa)
         {
             BoxSizeElement element = aa as BoxSizeElement;
-            W.Destination destination = aa.Q() as W.Destination;
+            global::App.Facility.ObjectRunSpace destination = aa.Q() as global::App.Facility.ObjectRunSpace;
             // Reads go to the destination's live state, not to y; indices 3 to 5 are rates.
             switch (z)
             {
                 case -1:
                     return destination.GetSizeVolume(element);
                 case 0:
-                    return destination.GetSize(element, W.Destination.fyv.EJp);
+                    return destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJp);
                 case 1:
-                    return destination.GetSize(element, W.Destination.fyv.EJQ);
+                    return destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJQ);
                 case 2:
-                    return destination.GetSize(element, W.Destination.fyv.EJq);
+                    return destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJq);
                 case 3:
-                    return destination.GetSizeRateOfChange(element, W.Destination.fyv.EJp);
+                    return destination.GetSizeRateOfChange(element, global::App.Facility.ObjectRunSpace.fyv.EJp);
                 case 4:
-                    return destination.GetSizeRateOfChange(element, W.Destination.fyv.EJQ);
+                    return destination.GetSizeRateOfChange(element, global::App.Facility.ObjectRunSpace.fyv.EJQ);
                 case 5:
-                    return destination.GetSizeRateOfChange(element, W.Destination.fyv.EJq);
+                    return destination.GetSizeRateOfChange(element, global::App.Facility.ObjectRunSpace.fyv.EJq);
                 default:
                     // Unknown indices give the ald default value instead of throwing.
                     return Licensing.ExpressionNumber.ald;
@@ -99,10 +99,10 @@ namespace Numeric
         //! \param aa これは、表示する要素のインデックスです
         //! \param ab これは実行空間の値です
         //! \returns Stringを返します
-        public string FormattedValue(Statistics.IStatisticsSettings y, BoxSize z, int aa, Harvesting.ModelValue ab)
+        public string FormattedValue(Statistics.IStatisticsSettings y, BoxSize z, int aa, global::App.Model.StateRunSpace ab)
         {
             BoxSizeElement element = ab as BoxSizeElement;
-            W.Destination destination = ab.Q() as W.Destination;
+            global::App.Facility.ObjectRunSpace destination = ab.Q() as global::App.Facility.ObjectRunSpace;
             // Unknown indices format 0 with no unit.
             Dorvetec.DorvetecEnums.UnitType unitType = Dorvetec.DorvetecEnums.UnitType.Unspecified;
             double num = 0.0;
@@ -114,27 +114,27 @@ namespace Numeric
                     break;
                 case 0:
                     unitType = Dorvetec.DorvetecEnums.UnitType.Length;
-                    num = destination.GetSize(element, W.Destination.fyv.EJp);
+                    num = destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJp);
                     break;
                 case 1:
                     unitType = Dorvetec.DorvetecEnums.UnitType.Length;
-                    num = destination.GetSize(element, W.Destination.fyv.EJQ);
+                    num = destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJQ);
                     break;
                 case 2:
                     unitType = Dorvetec.DorvetecEnums.UnitType.Length;
-                    num = destination.GetSize(element, W.Destination.fyv.EJq);
+                    num = destination.GetSize(element, global::App.Facility.ObjectRunSpace.fyv.EJq);
                     break;
                 case 3:
                     unitType = Dorvetec.DorvetecEnums.UnitType.TravelRate;
-                    num = destination.GetSizeRateOfChange(element, W.Destination.fyv.EJp);
+                    num = destination.GetSizeRateOfChange(element, global::App.Facility.ObjectRunSpace.fyv.EJp);
                     break;
                 case 4:
                     unitType = Dorvetec.DorvetecEnums.UnitType.TravelRate;
-                    num = destination.GetSizeRateOfChange(element, W.Destination.fyv.EJQ);
+                    num = destination.GetSizeRateOfChange(element, global::App.Facility.ObjectRunSpace.fyv.EJQ);
                     break;
                 case 5:
                     unitType = Dorvetec.DorvetecEnums.UnitType.TravelRate;
-                    num = destination.GetSizeRateOfChange(element, W.Destination.fyv.EJq);
+                    num = destination.GetSizeRateOfChange(element, global::App.Facility.ObjectRunSpace.fyv.EJq);
                     break;
             }
             return Statistics.UnitFormatter.A(num, y, unitType);
@@ -144,7 +144,7 @@ namespace Numeric
         //! \param y これは実行空間の値です
         //! \param z これは宛先のオブジェクトです
         //! \returns Numeric.BoxSizeを返します
-        public BoxSize GetInitialValue(Harvesting.ModelValue y, W.Destination z)
+        public BoxSize GetInitialValue(global::App.Model.StateRunSpace y, global::App.Facility.ObjectRunSpace z)
         {
             BoxInstance instance = y.p() as BoxInstance;
             // The initial size comes from the box instance's t, u and V.

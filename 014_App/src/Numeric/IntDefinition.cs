@@ -2,7 +2,7 @@ namespace Numeric
 {
     public class NumericCell : CellBase<NumberState, CellProperties>
     {
-        public NumericCell(Harvesting.ModelItem y, s.EvaluationResult z) : base(y, z)
+        public NumericCell(Harvesting.ModelItem y, global::App.Elements.ElementRunSpace z) : base(y, z)
         {
         }
         protected override double CoreDoubleValue
@@ -33,7 +33,7 @@ namespace Numeric
             // A fresh state replaces any infinite flag, so setting a whole number always clears
             // infinity.
             DOB = new NumberState(y);
-            A(global::Harvesting.ModelValue.ChangeKind.DnX, -1);
+            A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
         }
         [System.Runtime.CompilerServices.SpecialName]
         public double GetDoubleValue()
@@ -56,7 +56,7 @@ namespace Numeric
             if (num != (double)y && double.IsInfinity(y))
             {
                 DOB = NumberState.Buz;
-                A(global::Harvesting.ModelValue.ChangeKind.DnX, -1);
+                A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
             }
             else
             {
@@ -87,7 +87,7 @@ namespace Numeric
     
     internal class ArrayInitializer : SequenceProperties.tb<NumberState, CellProperties>
     {
-        public ArrayInitializer(Harvesting.ModelItem y, s.EvaluationResult z)
+        public ArrayInitializer(Harvesting.ModelItem y, global::App.Elements.ElementRunSpace z)
             : base(y, z)
         {
         }

@@ -16,7 +16,7 @@ namespace Numeric
         //! \param y これは空間です
         //! \param z これは、空間内の子オブジェクトの名前も含めるかどうかです
         //! \returns 並べ替えた名前の一覧を返します
-        public List<string> HarvestNames(W.ElementContainer y, bool z)
+        public List<string> HarvestNames(global::App.Facility.FacilityModel y, bool z)
         {
             // Names of the container's own object come first with no prefix; child names follow
             // only when z is true.
@@ -44,7 +44,7 @@ namespace Numeric
             }
         }
 
-        private void AddContainerNames(W.ElementContainer y, string z, List<string> aa)
+        private void AddContainerNames(global::App.Facility.FacilityModel y, string z, List<string> aa)
         {
             // Children, linked elements and extra references are walked in that order, all with
             // the same prefix.
@@ -88,7 +88,7 @@ namespace Numeric
             {
                 // Recursion goes into the linked element's container with the longer prefix,
                 // giving paths like "a.b.c".
-                this.AddContainerNames(wO.Ctu as W.ElementContainer, z, aa);
+                this.AddContainerNames(wO.Ctu as global::App.Facility.FacilityModel, z, aa);
             }
         }
     }

@@ -1,4 +1,5 @@
 using Harvesting;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace Numeric
 {

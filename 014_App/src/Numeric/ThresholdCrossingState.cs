@@ -38,7 +38,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
         this.DOB = new JF(minVal, maxVal, ClockAccess.r().d(), rate, acceleration,
             acceleration > 0 ? ClockAccess.r().d() + acceleration : -1, this.DOB.A(ClockAccess.r().d()), this.DOB.b(ClockAccess.r().d()));
 
-        this.A(Harvesting.ModelValue.ChangeKind.DnX, -1);
+        this.A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
     }
 
     public double CurrentValue
@@ -48,7 +48,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
         {
             DOB.A(value, ClockAccess.r().d());
 
-            this.A(Harvesting.ModelValue.ChangeKind.DnX, -1);
+            this.A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
         }
     }
 
@@ -64,7 +64,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
             {
                 DOB.a(value, time);
 
-                this.A(Harvesting.ModelValue.ChangeKind.DnX, -1);
+                this.A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
             }
         }
     }
@@ -76,7 +76,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
         {
             DOB.B(value, ClockAccess.r().d());
 
-            this.A(Harvesting.ModelValue.ChangeKind.DnX, -1);
+            this.A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
         }
     }
 
@@ -87,7 +87,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
         {
             DOB.b(value, ClockAccess.r().d());
 
-            this.A(Harvesting.ModelValue.ChangeKind.DnX, -1);
+            this.A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
         }
     }
 
@@ -96,7 +96,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
     public void UpdateState(double targetValue, double driftRate)
     {
         DOB.A(targetValue , driftRate , ClockAccess.r().d());
-        this.A(Harvesting.ModelValue.ChangeKind.DnX, -1);
+        this.A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
     }
 
     /// <summary>
@@ -129,7 +129,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
             DOB.a(rate, time);
             DOB.B(driftRate, time);
             DOB.b(targetValue, time);
-            this.A(Harvesting.ModelValue.ChangeKind.DnX, -1);
+            this.A(global::App.Model.StateRunSpace.ChangeKind.DnX, -1);
         }
     }
 

@@ -17,7 +17,7 @@ namespace Numeric
         //! \~ \brief 名前の変更を受けて参照文字列を更新するハンドラです。
         private PropertyChangedEventHandler propertyChangedHandler;
 
-        W.ElementContainer container;
+        global::App.Facility.FacilityModel container;
         global::App.Facility.AttachedObjectType item;
         string path;
         object resolvedValue;
@@ -34,12 +34,12 @@ namespace Numeric
 
         //! \~English 参照元となるコンテナを取得します
         //! \~ \brief 参照元となるコンテナを取得します
-        public W.ElementContainer Container()
+        public global::App.Facility.FacilityModel Container()
         {
             // A linked item takes precedence; its own container is used instead of the stored one.
             if (item != null)
             {
-                return item.Ctu as W.ElementContainer;
+                return item.Ctu as global::App.Facility.FacilityModel;
             }
             return container;
         }
@@ -48,7 +48,7 @@ namespace Numeric
         //! \~ \brief この接続点のローカル空間を設定します。
         //! \~English  @param y はローカル空間です。
         //! \~ \param y はローカル空間です。
-        public void SetContainer(W.ElementContainer y)
+        public void SetContainer(global::App.Facility.FacilityModel y)
         {
             this.SetLocation(y, null);
         }
@@ -62,7 +62,7 @@ namespace Numeric
             this.SetLocation(null, y);
         }
 
-        private void SetLocation(W.ElementContainer y, global::App.Facility.AttachedObjectType z)
+        private void SetLocation(global::App.Facility.FacilityModel y, global::App.Facility.AttachedObjectType z)
         {
             // The current path is read before the location changes so it can be re-resolved
             // against the new location.
@@ -89,7 +89,7 @@ namespace Numeric
             return resolver;
         }
 
-        public EvaluationResult EvaluateValue(W.Destination y)
+        public EvaluationResult EvaluateValue(global::App.Facility.ObjectRunSpace y)
         {
             return resolver.A(null, y, new ObjectRuntime.EvalContextFactory());
         }

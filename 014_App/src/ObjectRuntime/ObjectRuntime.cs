@@ -8,7 +8,7 @@ namespace ObjectRuntime
     /// </summary>
     public interface IObjectRunContext : Licensing.IContextElement
     {
-        s.EvaluationResult ContextElementRunSpace { get; }
+        global::App.Elements.ElementRunSpace ContextElementRunSpace { get; }
 
         /// <summary>
         /// gets the child object's runspace for this context element.  
@@ -16,7 +16,7 @@ namespace ObjectRuntime
         /// </summary>
         /// <seealso cref="ParentObjectRunSpace"/>
         /// <seealso cref="TableRowSource"/>
-        W.Destination AssociatedObjectRunSpace { get; }
+        global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace { get; }
 
         /// <summary>
         /// The parent object runspace for this context element.
@@ -24,7 +24,7 @@ namespace ObjectRuntime
         /// </summary>
         /// <seealso cref="AssociatedObjectRunSpace"/>
         /// <seealso cref="TableRowSource"/>
-        W.Destination ParentObjectRunSpace { get; }
+        global::App.Facility.ObjectRunSpace ParentObjectRunSpace { get; }
 
         /// <summary>
         /// The model object whose table rows are reached through GetTableRowReferences.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using ElementModel;
+using ElementContainer = App.Facility.FacilityModel;
 
 namespace Packaging
 {

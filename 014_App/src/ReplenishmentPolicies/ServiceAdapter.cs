@@ -2,6 +2,7 @@ using App.Modeling;
 using ObjectRuntime;
 using App.Resolving;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using Destination = App.Facility.ObjectRunSpace;
 
 namespace ReplenishmentPolicies {
     public class ServiceAdapter : EvaluationResult {

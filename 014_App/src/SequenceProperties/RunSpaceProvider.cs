@@ -3,6 +3,7 @@ using Harvesting;
 using Numeric;
 using Statistics;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace SequenceProperties
 {

@@ -3,6 +3,7 @@ using App.Resolving;
 using Harvesting;
 using ObjectRuntime;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using Destination = App.Facility.ObjectRunSpace;
 
 namespace Shapes
 {

@@ -71,7 +71,7 @@ namespace TempDirectories
         /// <param name="info">The destination.</param>
         /// <param name="index">The index.</param>
         /// <returns></returns>
-        public new int[] ResolveValues(ObjectRuntime.IObjectRunContext owner, App.Resolving.Destination info, int index)
+        public new int[] ResolveValues(ObjectRuntime.IObjectRunContext owner, global::App.Facility.ObjectRunSpace info, int index)
         {
             // Return result
             return (int[])base.ResolveValues(owner, info, index);

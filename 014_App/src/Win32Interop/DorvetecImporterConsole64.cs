@@ -160,8 +160,8 @@ namespace ProcessSteps
             get;
         }
 
-        double GetValue(ObjectRuntime.IObjectRunContext tokenRunSpace, W.Destination associatedObject);
-        double GetCostMultiplier(ObjectRuntime.IObjectRunContext tokenRunSpace, W.Destination associatedObject);
+        double GetValue(ObjectRuntime.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
+        double GetCostMultiplier(ObjectRuntime.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
     }
 
     public interface ISearchableItem
@@ -458,7 +458,7 @@ namespace ExpressionSupport
             get;
         }
 
-        public W.Destination AssociatedObjectRunSpace
+        public global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace
         {
             get;
         }
@@ -537,8 +537,8 @@ namespace Buffering
         public event System.Action<ILibrary> LibraryRemoved;
         public event System.Action<ILibrary> LibraryActivated;
         public event System.Action<ILibrary, string> LibraryProblem;
-        W.ElementContainer ObjectDefinitionFor(string name);
-        System.Collections.Generic.IEnumerable<T> ListOfAll<T>(bool includeInternal = false, bool includeHidden = false) where T : W.ElementContainer;
+        global::App.Facility.FacilityModel ObjectDefinitionFor(string name);
+        System.Collections.Generic.IEnumerable<T> ListOfAll<T>(bool includeInternal = false, bool includeHidden = false) where T : global::App.Facility.FacilityModel;
     }
 
     public interface IFileStore
@@ -660,31 +660,31 @@ namespace Buffering
             get;
         }
 
-        bool IsValid(s.EvaluationResult context);
-        System.Collections.Generic.IEnumerable<Licensing.ExpressionNumber> GetItems(s.EvaluationResult context);
-        Licensing.ExpressionNumber GetFirstItem(s.EvaluationResult context);
-        Licensing.ExpressionNumber GetLastItem(s.EvaluationResult context);
-        int GetItemCount(s.EvaluationResult context);
+        bool IsValid(global::App.Elements.ElementRunSpace context);
+        System.Collections.Generic.IEnumerable<Licensing.ExpressionNumber> GetItems(global::App.Elements.ElementRunSpace context);
+        Licensing.ExpressionNumber GetFirstItem(global::App.Elements.ElementRunSpace context);
+        Licensing.ExpressionNumber GetLastItem(global::App.Elements.ElementRunSpace context);
+        int GetItemCount(global::App.Elements.ElementRunSpace context);
     }
 }
 
 namespace CollectionWrappers
 {
-    public delegate Licensing.ExpressionNumber ItemSelector(s.EvaluationResult context, ObjectRuntime.IObjectRunContext tokenRunspace);
-    internal delegate double ValueSelector(s.EvaluationResult context, ObjectRuntime.IObjectRunContext tokenRunspace);
-    public delegate Licensing.ExpressionNumber ItemSelectorFromToken(Harvesting.ModelValue value);
-    internal delegate double ValueSelectorFromToken(Harvesting.ModelValue value);
-    public delegate Licensing.ExpressionNumber ItemFunctionWithArgs(s.EvaluationResult context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
-    internal delegate double ValueFunctionWithArgs(s.EvaluationResult context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
-    public delegate Licensing.ExpressionNumber ItemFunctionFromTokenWithArgs(Harvesting.ModelValue value, Licensing.ExpressionNumber[] arguments);
-    internal delegate double ValueFunctionFromTokenWithArgs(Harvesting.ModelValue value, Licensing.ExpressionNumber[] arguments);
+    public delegate Licensing.ExpressionNumber ItemSelector(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace);
+    internal delegate double ValueSelector(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace);
+    public delegate Licensing.ExpressionNumber ItemSelectorFromToken(global::App.Model.StateRunSpace value);
+    internal delegate double ValueSelectorFromToken(global::App.Model.StateRunSpace value);
+    public delegate Licensing.ExpressionNumber ItemFunctionWithArgs(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
+    internal delegate double ValueFunctionWithArgs(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
+    public delegate Licensing.ExpressionNumber ItemFunctionFromTokenWithArgs(global::App.Model.StateRunSpace value, Licensing.ExpressionNumber[] arguments);
+    internal delegate double ValueFunctionFromTokenWithArgs(global::App.Model.StateRunSpace value, Licensing.ExpressionNumber[] arguments);
 }
 
 namespace EntityBehaviors
 {
     public interface IObjectReferenceVisitor
     {
-        void ObjectReferenced(W.ElementContainer referencedObject);
+        void ObjectReferenced(global::App.Facility.FacilityModel referencedObject);
     }
 
     internal interface IListRestorer
@@ -782,7 +782,7 @@ namespace EntityBehaviors
         void UpdateForParentObjectExpressionFunctionChange(Bindings2.pb function, GridDataImport.SelectionScope scope);
         void UpdateForParentObjectInputParameterChange(Bindings2.pi inputParameter, GridDataImport.SelectionScope scope);
         void UpdateForParentElementFunctionHasDuplicateName(string name);
-        void UpdateForParentObjectLibraryDefinitionChange(W.ElementContainer definition, GridDataImport.SelectionScope scope);
+        void UpdateForParentObjectLibraryDefinitionChange(global::App.Facility.FacilityModel definition, GridDataImport.SelectionScope scope);
         void CollectReferencedObjects(IObjectReferenceVisitor visitor);
     }
 
@@ -849,7 +849,7 @@ namespace Numeric
 {
     public interface IErrorReporter
     {
-        void ReportError(string message, ObjectRuntime.IObjectRunContext tokenRunSpace, W.Destination associatedObject, s.EvaluationResult context);
+        void ReportError(string message, ObjectRuntime.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject, global::App.Elements.ElementRunSpace context);
         public Licensing.aL ExpressionEvaluator
         {
             get;
@@ -857,14 +857,14 @@ namespace Numeric
 
     }
 
-    public delegate void ErrorHandler(Harvesting.ModelValue value);
+    public delegate void ErrorHandler(global::App.Model.StateRunSpace value);
 
     public interface IValueComparer<TValue> : System.Collections.Generic.IEqualityComparer<TValue>
     {
-        TValue FromExpressionResult(TValue current, Licensing.ExpressionNumber result, int index, Harvesting.ModelValue owner);
-        Licensing.ExpressionNumber ToExpressionResult(TValue value, int index, Harvesting.ModelValue owner);
-        string FormattedValue(Statistics.IStatisticsSettings settings, TValue value, int index, Harvesting.ModelValue owner);
-        TValue GetInitialValue(Harvesting.ModelValue owner, W.Destination associatedObject);
+        TValue FromExpressionResult(TValue current, Licensing.ExpressionNumber result, int index, global::App.Model.StateRunSpace owner);
+        Licensing.ExpressionNumber ToExpressionResult(TValue value, int index, global::App.Model.StateRunSpace owner);
+        string FormattedValue(Statistics.IStatisticsSettings settings, TValue value, int index, global::App.Model.StateRunSpace owner);
+        TValue GetInitialValue(global::App.Model.StateRunSpace owner, global::App.Facility.ObjectRunSpace associatedObject);
     }
 
     public enum StatisticKind : int

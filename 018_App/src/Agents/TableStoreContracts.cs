@@ -18,11 +18,11 @@ namespace Agents
         /// </summary>
         bool IsValid(global::App.Elements.ElementRunSpace elementRunSpace);
 
-        IEnumerable<PooledBuffers.ExpressionResult> GetItems(global::App.Elements.ElementRunSpace elementRunSpace);
+        IEnumerable<global::Engine.ExpressionValue> GetItems(global::App.Elements.ElementRunSpace elementRunSpace);
 
-        PooledBuffers.ExpressionResult GetFirstItem(global::App.Elements.ElementRunSpace elementRunSpace);
+        global::Engine.ExpressionValue GetFirstItem(global::App.Elements.ElementRunSpace elementRunSpace);
 
-        PooledBuffers.ExpressionResult GetLastItem(global::App.Elements.ElementRunSpace elementRunSpace);
+        global::Engine.ExpressionValue GetLastItem(global::App.Elements.ElementRunSpace elementRunSpace);
 
         int GetItemCount(global::App.Elements.ElementRunSpace elementRunSpace);
     }

@@ -1,6 +1,6 @@
 namespace ExpressionBindings {
     internal interface IRulePropertyDefaults {
-        Outflow.BaseElement InnerRulePropertyBag { get; }
+        global::App.Model.ObjectInstance InnerRulePropertyBag { get; }
         string GetDefaultValueOverrideForRuleProperty(global::App.Model.PropertyInstance ruleProperty);
     }
     /// <summary>
@@ -11,7 +11,7 @@ namespace ExpressionBindings {
         void ReportError(string message, ReplicationResolution.IObjectRunContext context, global::App.Facility.ObjectRunSpace associatedObject, global::App.Elements.ElementRunSpace elementRunSpace);
         PooledBuffers.IExpressionNode ExpressionEvaluator { get; }
     }
-    public delegate void ValueCallback(o.EvaluationContext context);
+    public delegate void ValueCallback(global::App.Model.StateRunSpace context);
     /// <summary>
     /// Converts between a bound value of type T and expression results; the equality comparer lets
     /// callers detect whether a newly evaluated value differs from the current one.
@@ -21,9 +21,9 @@ namespace ExpressionBindings {
         /// The current value is passed in so an adapter can return it unchanged when the result
         /// does not apply at the given index.
         /// </summary>
-        T FromExpressionResult(T currentValue, PooledBuffers.ExpressionResult result, int index, o.EvaluationContext context);
-        PooledBuffers.ExpressionResult ToExpressionResult(T value, int index, o.EvaluationContext context);
-        string FormattedValue(Statistics.IUnitStatisticsSource units, T value, int index, o.EvaluationContext context);
-        T GetInitialValue(o.EvaluationContext context, global::App.Facility.ObjectRunSpace associatedObject);
+        T FromExpressionResult(T currentValue, global::Engine.ExpressionValue result, int index, global::App.Model.StateRunSpace context);
+        global::Engine.ExpressionValue ToExpressionResult(T value, int index, global::App.Model.StateRunSpace context);
+        string FormattedValue(Statistics.IUnitStatisticsSource units, T value, int index, global::App.Model.StateRunSpace context);
+        T GetInitialValue(global::App.Model.StateRunSpace context, global::App.Facility.ObjectRunSpace associatedObject);
     }
 }

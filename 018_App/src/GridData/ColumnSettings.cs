@@ -9,7 +9,7 @@ namespace GridData
     /// </summary>
     class ColumnSettings : ColumnSettingsBase<object>
     {
-        public ColumnSettings(object column, Statistics.TableBinding owner, ConfigurationSettings config, Outflow.BaseElement settings, bool ignoreConfig = false) : base(column, owner, config, settings, ignoreConfig) {}
+        public ColumnSettings(object column, Statistics.TableBinding owner, ConfigurationSettings config, global::App.Model.ObjectInstance settings, bool ignoreConfig = false) : base(column, owner, config, settings, ignoreConfig) {}
 
         protected override ColumnSettingsCache GetAddInSettingsFor(Statistics.TableBinding owner, object obj)
         {

@@ -13,15 +13,15 @@ namespace GridData
         private T subject;
         private Statistics.TableBinding binding;
         private ConfigurationSettings config;
-        private Outflow.BaseElement element;
+        private global::App.Model.ObjectInstance element;
         private GalteZa.INamedDorvetecCollection<GalteZa.Extensions.IAddInPropertyValue> properties;
 
         protected T GetSubject() { return this.subject; }
         protected Statistics.TableBinding GetBinding() { return this.binding; }
         protected ConfigurationSettings GetConfig() { return this.config; }
-        private Outflow.BaseElement GetElement() { return this.element; }
+        private global::App.Model.ObjectInstance GetElement() { return this.element; }
 
-        public ColumnSettingsBase(T data, Statistics.TableBinding owner, ConfigurationSettings config, Outflow.BaseElement settings, bool ignoreConfig = false)
+        public ColumnSettingsBase(T data, Statistics.TableBinding owner, ConfigurationSettings config, global::App.Model.ObjectInstance settings, bool ignoreConfig = false)
         {
             this.subject = data;
             this.binding = owner;

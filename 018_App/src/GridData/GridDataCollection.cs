@@ -18,20 +18,20 @@ namespace GridData
         private ConfigurationSettings config;
         private System.Nullable<GalteZa.Extensions.TableExportReason> exportReason;
         private bool ignoreConfig;
-        private Outflow.BaseElement element;
+        private global::App.Model.ObjectInstance element;
 
         public Outflow.ITableExportSource GetTable() { return this.table; }
         public App.Providers.BindingKey GetImporter() { return this.importer; }
         public ConfigurationSettings GetConfig() { return this.config; }
         private System.Nullable<GalteZa.Extensions.TableExportReason> GetExportReason() { return this.exportReason; }
         private bool GetIgnoreConfig() { return this.ignoreConfig; }
-        private Outflow.BaseElement GetElement() { return this.element; }
+        private global::App.Model.ObjectInstance GetElement() { return this.element; }
 
         /// <summary>
         /// A null reason or config is stored as is. A null config makes each entry fall back to the
         /// importer's active configuration unless ignoreConfig is set.
         /// </summary>
-        public GridDataCollection(Outflow.ITableExportSource owner, App.Providers.BindingKey schema, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> reason, Outflow.BaseElement settings, bool ignoreConfig = false)
+        public GridDataCollection(Outflow.ITableExportSource owner, App.Providers.BindingKey schema, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> reason, global::App.Model.ObjectInstance settings, bool ignoreConfig = false)
         {
             this.table = owner;
             this.importer = schema;

@@ -15,14 +15,14 @@ namespace GridData
         private Statistics.TableBinding binding;
         private ConfigurationSettings config;
         private bool ignoreConfig;
-        private Outflow.BaseElement element;
+        private global::App.Model.ObjectInstance element;
 
         private Statistics.TableBinding GetBinding() { return this.binding; }
         private ConfigurationSettings GetConfig() { return this.config; }
         private bool GetIgnoreConfig() { return this.ignoreConfig; }
-        private Outflow.BaseElement GetElement() { return this.element; }
+        private global::App.Model.ObjectInstance GetElement() { return this.element; }
 
-        public GridDataColumnCollection(Statistics.TableBinding binding, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> forReason, Outflow.BaseElement settings, bool ignoreConfig = false)
+        public GridDataColumnCollection(Statistics.TableBinding binding, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> forReason, global::App.Model.ObjectInstance settings, bool ignoreConfig = false)
         {
             this.binding = binding;
             this.config = config;

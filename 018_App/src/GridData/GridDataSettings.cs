@@ -15,16 +15,16 @@ namespace GridData
         private ConfigurationSettings config;
         private System.Nullable<GalteZa.Extensions.TableExportReason> exportReason;
         private GalteZa.INamedDorvetecCollection<GalteZa.Extensions.IAddInPropertyValue> properties;
-        private Outflow.BaseElement element;
+        private global::App.Model.ObjectInstance element;
         private GridDataColumnCollection columnSettings;
 
         private Statistics.TableBinding GetBinding() { return this.binding; }
         private ConfigurationSettings GetConfig() { return this.config; }
         private System.Nullable<GalteZa.Extensions.TableExportReason> GetExportReason() { return this.exportReason; }
         private GalteZa.INamedDorvetecCollection<GalteZa.Extensions.IAddInPropertyValue> GetProperties() { return this.properties; }
-        private Outflow.BaseElement GetElement() { return this.element; }
+        private global::App.Model.ObjectInstance GetElement() { return this.element; }
 
-        public GridDataSettings(Statistics.TableBinding binding, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> forReason, Outflow.BaseElement settings, bool ignoreConfig = false)
+        public GridDataSettings(Statistics.TableBinding binding, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> forReason, global::App.Model.ObjectInstance settings, bool ignoreConfig = false)
         {
             this.binding = binding;
             this.exportReason = forReason;

@@ -9,7 +9,7 @@ namespace ParameterGrid
     /// <summary>
     /// An abstract queue state.
     /// </summary>
-    public abstract class QueueState : o.EvaluationContext,
+    public abstract class QueueState : global::App.Model.StateRunSpace,
     GalteZa.IQueueState, GalteZa.IState
     {
         #region Queue State

@@ -8,6 +8,6 @@ namespace ParameterGrid
         /// <summary>
         /// Each call returns a new run-time instance bound to this state and run space.
         /// </summary>
-        public override o.EvaluationContext CreateStateRunSpace(global::App.Elements.ElementRunSpace runSpace) { return new Notifications.StateRunSpace(this, runSpace); }
+        public override global::App.Model.StateRunSpace CreateStateRunSpace(global::App.Elements.ElementRunSpace runSpace) { return new Notifications.StateRunSpace(this, runSpace); }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using ExpressionResult = Engine.ExpressionValue;
 
 namespace PooledBuffers
 {
@@ -88,13 +89,13 @@ namespace PooledBuffers
 
         void runtimeWarningHandler(global::App.Facility.ObjectRunSpace objectRunSpace, Extensibility.Ct warning, double time, global::App.Tokens.TokenRunSpace token, string objectName, string propertyName, string message);
 
-        void runtimeErrorHandler(ReplicationResolution.IObjectRunContext runSpaceContext, Outflow.BaseElement element, global::App.Model.PropertyInstance attachment, string message, global::App.Elements.ElementRunSpace elementRunSpace);
+        void runtimeErrorHandler(ReplicationResolution.IObjectRunContext runSpaceContext, global::App.Model.ObjectInstance element, global::App.Model.PropertyInstance attachment, string message, global::App.Elements.ElementRunSpace elementRunSpace);
 
         /// <summary>
         /// This overload names its last argument foreignElementRunSpace, while the other names it
         /// elementRunSpace.
         /// </summary>
-        void runtimeErrorHandler(double time, ReplicationResolution.IObjectRunContext runSpaceContext, Outflow.BaseElement element, global::App.Model.PropertyInstance attachment, string message, global::App.Elements.ElementRunSpace foreignElementRunSpace);
+        void runtimeErrorHandler(double time, ReplicationResolution.IObjectRunContext runSpaceContext, global::App.Model.ObjectInstance element, global::App.Model.PropertyInstance attachment, string message, global::App.Elements.ElementRunSpace foreignElementRunSpace);
     }
 
     public interface IIndexedAccessor

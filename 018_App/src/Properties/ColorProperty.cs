@@ -13,6 +13,7 @@ using Dorvetec;
 using ColorConverter = LibraryServices.ColorConverter;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using ExpressionResult = Engine.ExpressionValue;
 
 namespace Properties;
 

@@ -146,7 +146,7 @@ class TimerDefinition : Q.ElementDefinitionBase
   /// <summary>
   /// New instances are always private in scope.
   /// </summary>
-  public override Outflow.BaseElement CreateInstance(string name) => new TimerElement(this, name, Dorvetec.DorvetecEnums.ElementScope.Private);
+  public override global::App.Model.ObjectInstance CreateInstance(string name) => new TimerElement(this, name, Dorvetec.DorvetecEnums.ElementScope.Private);
   /// <summary>
   /// Looks up the registered TimerDefinition for the context and casts its instance; the cast holds
   /// because CreateInstance always builds a TimerElement.

@@ -4,7 +4,7 @@ namespace Rules
     /// Base class for rule items. Provides access to the owning attachment
     /// and error-list context information.
     /// </summary>
-    public abstract class GridRuleBase : Outflow.BaseElement, PooledBuffers.IErrorListItem
+    public abstract class GridRuleBase : global::App.Model.ObjectInstance, PooledBuffers.IErrorListItem
     {
         /// <summary>
         /// Stays null until SetOwner is called; nothing here checks or clears it.

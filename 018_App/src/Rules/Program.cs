@@ -5,7 +5,7 @@ internal class StateRunSpaceFactory : o.StateInstanceBase {
         : base(runtimeProvider, dataAccessSettings) {
     }
 
-    public override o.EvaluationContext CreateStateRunSpace(global::App.Elements.ElementRunSpace script) {
+    public override global::App.Model.StateRunSpace CreateStateRunSpace(global::App.Elements.ElementRunSpace script) {
         // Evaluated on every call, so the base setting picks the run space for each script.
         if (UsePrimaryRunSpace())
             return new Statistics.PrimaryRunSpace(this, script);

@@ -14,6 +14,7 @@ using Parsing;
 using PropertyGrid;
 using Dorvetec.Subdermal;
 using Timeline;
+using TooltipBuilder = Annotations.LogEntryBuilder;
 
 namespace App.Adapters2;
 

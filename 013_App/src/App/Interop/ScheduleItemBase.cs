@@ -1,3 +1,4 @@
+using TooltipBuilder = Annotations.LogEntryBuilder;
 namespace App.Interop
 {
     using global::System.Drawing;

@@ -4,6 +4,7 @@ using System.IO;
 using App.Entities;
 using ElementModel;
 using ObjectRuntime;
+using ElementContainer = App.Facility.FacilityModel;
 
 namespace App.Batching
 {

@@ -39,7 +39,7 @@ namespace App.Batching
           ip<W.Wk> memberMatchExpressionPropertyInstance,
           ip<W.Wk> parentMatchExpressionPropertyInstance, int instanceIndex)
         {
-            SequenceProperties.tQ variables = owner.an().A((W.Destination)batch.Entity, (s.EvaluationResult)batch
+            SequenceProperties.tQ variables = owner.an().A((global::App.Facility.ObjectRunSpace)batch.Entity, (global::App.Elements.ElementRunSpace)batch
               .Entity.get_CurrentLocationParent(), batch.Location().efe, batch.RunSpaceToken().GetTableRowReferences());
             using (variables)
             {
@@ -306,8 +306,8 @@ namespace App.Batching
 
         private ExpressionNumber EvaluateMemberMatch(BatchMember queuedObject)
         {
-            using (SequenceProperties.tQ variables = owner.an().A((W.Destination)queuedObject
-                .Entity, (s.EvaluationResult)queuedObject.Entity.get_CurrentLocationParent(),
+            using (SequenceProperties.tQ variables = owner.an().A((global::App.Facility.ObjectRunSpace)queuedObject
+                .Entity, (global::App.Elements.ElementRunSpace)queuedObject.Entity.get_CurrentLocationParent(),
               queuedObject.Location().efe, queuedObject.RunSpaceToken().GetTableRowReferences()))
             {
                 // Each candidate is evaluated in its own entity's context, not the parent's.
@@ -317,7 +317,7 @@ namespace App.Batching
 
         private ExpressionNumber EvaluateParentMatch()
         {
-            using (SequenceProperties.tQ variables = owner.an().A((W.Destination)batch.Entity, (s.EvaluationResult)batch
+            using (SequenceProperties.tQ variables = owner.an().A((global::App.Facility.ObjectRunSpace)batch.Entity, (global::App.Elements.ElementRunSpace)batch
               .Entity.get_CurrentLocationParent(), batch.Location().efe, batch.RunSpaceToken().GetTableRowReferences()))
             {
                 return parentMatchExpression.A((IObjectRunContext)variables, batch.Location().efe, expressionIndex).DKK;

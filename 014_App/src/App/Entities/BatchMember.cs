@@ -151,7 +151,7 @@ namespace App.Entities
             SetIsQueued(true);
             Location().aB().a(ListNode());
 
-            Entity?.aS().A((W.Destination)Entity);
+            Entity?.aS().A((global::App.Facility.ObjectRunSpace)Entity);
             Entity?.Bj();
             Entity?.bH()?.a(Entity);
             Entity?.bg()?.A(Entity);
@@ -167,7 +167,7 @@ namespace App.Entities
                 batchMembersQueue.Entity.au().A(owner.btQ.A(Entity), Location().r().d());
                 Entity?.SetNewLocation(batchMembersQueue.Entity, Dorvetec.EntityLocationType.BatchMembersQueue,
                   BaVector.aNU);
-                Entity?.@as().A((W.Destination)Entity);
+                Entity?.@as().A((global::App.Facility.ObjectRunSpace)Entity);
             }
             else
             {
@@ -232,7 +232,7 @@ namespace App.Entities
 
         Origin IRunSpaceHolder.TokenRunSpace { get { return RunSpaceToken(); } }
 
-        W.Destination IRunSpaceHolder.AssociatedObjectRunSpace { get { return Entity; } }
+        global::App.Facility.ObjectRunSpace IRunSpaceHolder.AssociatedObjectRunSpace { get { return Entity; } }
         #endregion
 
         #region Events

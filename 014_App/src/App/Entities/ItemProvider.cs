@@ -10,14 +10,14 @@ namespace App.Entities
     /// the selector again, so each result reflects the source's state at the time of the call.
     /// </summary>
     internal sealed class ItemProvider<TItem> : Buffering.IExpressionSource
-        where TItem : s.EvaluationResult?
+        where TItem : global::App.Elements.ElementRunSpace?
     {
-        private readonly Func<s.EvaluationResult, ExpressionSupport.FM<TItem>?> itemsSelector;
+        private readonly Func<global::App.Elements.ElementRunSpace, ExpressionSupport.FM<TItem>?> itemsSelector;
         private readonly string name;
         private readonly ExpressionResultType resultTypeHint;
         private readonly ElementIconIndex iconIndex;
 
-        public ItemProvider(string name, ElementIconIndex iconIndex, Func<s.EvaluationResult, ExpressionSupport.FM<TItem>?> itemsSelector)
+        public ItemProvider(string name, ElementIconIndex iconIndex, Func<global::App.Elements.ElementRunSpace, ExpressionSupport.FM<TItem>?> itemsSelector)
         {
             this.itemsSelector = itemsSelector;
             this.name = name;
@@ -32,10 +32,10 @@ namespace App.Entities
         /// Every source is accepted; a selector that yields nothing produces an empty list instead
         /// of an invalid one.
         /// </summary>
-        public bool IsValid(s.EvaluationResult source) =>
+        public bool IsValid(global::App.Elements.ElementRunSpace source) =>
             true;
 
-        public IEnumerable<Licensing.ExpressionNumber> GetItems(s.EvaluationResult source)
+        public IEnumerable<Licensing.ExpressionNumber> GetItems(global::App.Elements.ElementRunSpace source)
         {
             // A null selector or a null result from it gives an empty sequence rather than an
             // exception.
@@ -47,25 +47,25 @@ namespace App.Entities
                 // changes how far the loop runs.
                 while (index < items!.a())
                 {
-                    yield return (Licensing.ExpressionNumber)(s.EvaluationResult)items!.a(index).E();
+                    yield return (Licensing.ExpressionNumber)(global::App.Elements.ElementRunSpace)items!.a(index).E();
                     index = index + 1;
                 }
             }
         }
-        public Licensing.ExpressionNumber GetFirstItem(s.EvaluationResult source)
+        public Licensing.ExpressionNumber GetFirstItem(global::App.Elements.ElementRunSpace source)
         {
             // A null list, or a null first entry, maps to the default expression number instead of
             // throwing.
             var item = this.itemsSelector?.Invoke(source)?.B()?.E();
-            return item == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(s.EvaluationResult)item;
+            return item == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(global::App.Elements.ElementRunSpace)item;
         }
-        public Licensing.ExpressionNumber GetLastItem(s.EvaluationResult source)
+        public Licensing.ExpressionNumber GetLastItem(global::App.Elements.ElementRunSpace source)
         {
             // Same null handling as the first item, applied to the last entry.
             var item = this.itemsSelector?.Invoke(source)?.b()?.E();
-            return item == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(s.EvaluationResult)item;
+            return item == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(global::App.Elements.ElementRunSpace)item;
         }
-        public int GetItemCount(s.EvaluationResult source)
+        public int GetItemCount(global::App.Elements.ElementRunSpace source)
         {
             var items = this.itemsSelector?.Invoke(source);
             // A null list counts as zero items, which matches the empty sequence that GetItems

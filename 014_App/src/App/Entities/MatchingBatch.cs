@@ -88,22 +88,22 @@ namespace App.Entities
             SetLocation(queue);
             // The evaluation context is disposed at the end of the block, so every expression must
             // be evaluated inside it.
-            using (SequenceProperties.tQ variables = owner.an().A((W.Destination)entity,
-              (s.EvaluationResult)entity.get_CurrentLocationParent(), queue.efe, RunSpaceToken().GetTableRowReferences()))
+            using (SequenceProperties.tQ variables = owner.an().A((global::App.Facility.ObjectRunSpace)entity,
+              (global::App.Elements.ElementRunSpace)entity.get_CurrentLocationParent(), queue.efe, RunSpaceToken().GetTableRowReferences()))
             {
                 VT queuePropertyValues = (VT)(object)Location().DFj;
                 // The step's own properties form the first rule, with index -1. Repeating rows are
                 // added after it with indexes from 0.
                 AddMatchRule(new ip<W.Wk>(queuePropertyValues.bv()), new ip<W.WJ>(queuePropertyValues.bW()),
                   new ip<W.Wk>(queuePropertyValues.bw()), new ip<W.Wk>(queuePropertyValues.bX()), -1);
-                int c = queuePropertyValues.bx().A((IObjectRunContext)variables, queue.efe, (s.EvaluationResult)queue);
+                int c = queuePropertyValues.bx().A((IObjectRunContext)variables, queue.efe, (global::App.Elements.ElementRunSpace)queue);
                 for (int i = 0; i < c; i++)
                 {
                     using (iQ stepPropertyValues = queuePropertyValues.bx().A(
                       i
                       , (IObjectRunContext)variables
                       , queue.efe
-                      , (s.EvaluationResult)queue
+                      , (global::App.Elements.ElementRunSpace)queue
                       , SeriesKind.Line
                     ))
                     {
@@ -121,14 +121,14 @@ namespace App.Entities
                 if (matchRuleCount > 0)
                 {
                     requireAllRules = queuePropertyValues.CA().A(variables, queue.efe);
-                    c = queuePropertyValues.Ca().A((IObjectRunContext)variables, queue.efe, (s.EvaluationResult)queue);
+                    c = queuePropertyValues.Ca().A((IObjectRunContext)variables, queue.efe, (global::App.Elements.ElementRunSpace)queue);
                     for (int i = 0; i < c; i++)
                     {
                         using (iQ stepPropertyValues = queuePropertyValues.Ca().A(
                           i
                           , (IObjectRunContext)variables
                           , queue.efe
-                          , (s.EvaluationResult)queue
+                          , (global::App.Elements.ElementRunSpace)queue
                           , SeriesKind.Bar
                         ))
                         {
@@ -397,7 +397,7 @@ namespace App.Entities
 
         Origin IRunSpaceHolder.TokenRunSpace { get { return RunSpaceToken(); } }
 
-        W.Destination IRunSpaceHolder.AssociatedObjectRunSpace { get { return Entity; } }
+        global::App.Facility.ObjectRunSpace IRunSpaceHolder.AssociatedObjectRunSpace { get { return Entity; } }
         #endregion
 
         #region Private methods

@@ -18,10 +18,10 @@ namespace App.Entities
         public ExpressionResultType ExpressionResultTypeHint { get => this.resultTypeHint; }
         public ElementIconIndex ElementIconIndex { get => this.iconIndex; }
 
-        public bool IsValid(s.EvaluationResult source) =>
+        public bool IsValid(global::App.Elements.ElementRunSpace source) =>
             true;
 
-        public IEnumerable<Licensing.ExpressionNumber> GetItems(s.EvaluationResult source)
+        public IEnumerable<Licensing.ExpressionNumber> GetItems(global::App.Elements.ElementRunSpace source)
         {
             // The enumerator is disposed in the finally block, so stopping the iteration early
             // still releases it.
@@ -36,7 +36,7 @@ namespace App.Entities
                     // with the enumerated items.
                     if (token.dSI != null)
                     {
-                        yield return (Licensing.ExpressionNumber)(s.EvaluationResult)token;
+                        yield return (Licensing.ExpressionNumber)(global::App.Elements.ElementRunSpace)token;
                     }
                 }
             }
@@ -45,18 +45,18 @@ namespace App.Entities
                 enumerator.Dispose();
             }
         }
-        public Licensing.ExpressionNumber GetFirstItem(s.EvaluationResult source)
+        public Licensing.ExpressionNumber GetFirstItem(global::App.Elements.ElementRunSpace source)
         {
             var token = ((Elements.ArrangeContext)(object)source!).aR();
             // A missing token maps to the default expression number.
-            return token == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(s.EvaluationResult)token;
+            return token == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(global::App.Elements.ElementRunSpace)token;
         }
-        public Licensing.ExpressionNumber GetLastItem(s.EvaluationResult source)
+        public Licensing.ExpressionNumber GetLastItem(global::App.Elements.ElementRunSpace source)
         {
             var token = ((Elements.ArrangeContext)(object)source!).ar();
-            return token == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(s.EvaluationResult)token;
+            return token == null ? Licensing.ExpressionNumber.alE : (Licensing.ExpressionNumber)(global::App.Elements.ElementRunSpace)token;
         }
-        public int GetItemCount(s.EvaluationResult source) =>
+        public int GetItemCount(global::App.Elements.ElementRunSpace source) =>
             ((Elements.ArrangeContext)(object)source!).aq();
     }
 }

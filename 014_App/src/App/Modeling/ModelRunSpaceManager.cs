@@ -2,6 +2,7 @@ using CollectionWrappers;
 using Harvesting;
 using Numeric;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace App.Modeling
 {

@@ -3,6 +3,7 @@ using ObjectRuntime;
 using App.Modeling;
 using App.Validation;
 using Runtime.States;
+using Destination = App.Facility.ObjectRunSpace;
 
 namespace App.Resolving
 {

@@ -13,7 +13,7 @@ namespace App.Resolving
         /// Create the runspace for the state component
         /// </summary>
         /// <param name="flowContext">The context of the flow</param>
-        public override Harvesting.ModelValue CreateStateRunSpace(global::App.Elements.ElementRunSpace flowContext)
+        public override global::App.Model.StateRunSpace CreateStateRunSpace(global::App.Elements.ElementRunSpace flowContext)
         {
             // Create the object state
             CollectionWrappers.RateRunSpace objectState = new CollectionWrappers.RateRunSpace(this, flowContext);

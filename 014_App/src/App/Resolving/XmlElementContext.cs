@@ -1,6 +1,7 @@
 using ObjectRuntime;
 using App.Modeling;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using Destination = App.Facility.ObjectRunSpace;
 namespace App.Resolving
 {
     /// <summary>

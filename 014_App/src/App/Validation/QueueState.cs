@@ -7,6 +7,8 @@ using System;
 using System.Collections.Generic;
 using App.Resolving;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using Destination = App.Facility.ObjectRunSpace;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace App.Validation
 {

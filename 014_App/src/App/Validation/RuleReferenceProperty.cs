@@ -21,6 +21,7 @@ using App.Batching;
 using TempDirectories;
 using CacheStore = AgentStatistics.ModelContext;
 using ElementContext = App.Model.PropertyGridContext;
+using ElementContainer = App.Facility.FacilityModel;
 
 namespace App.Validation
 {

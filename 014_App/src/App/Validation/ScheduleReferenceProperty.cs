@@ -16,10 +16,10 @@ public partial class ScheduleReferenceProperty : Bindings2.ErrorDetail, GridData
     public override object GetObjectValue => schedule;
 
 
-    public ObjectRuntime.OK ResolveEntry(ObjectRuntime.IObjectRunContext context, App.Resolving.Destination destination) => E(context, destination) as ObjectRuntime.OK;
+    public ObjectRuntime.OK ResolveEntry(ObjectRuntime.IObjectRunContext context, global::App.Facility.ObjectRunSpace destination) => E(context, destination) as ObjectRuntime.OK;
 
 
-    public ObjectRuntime.OK ResolveEntry(ObjectRuntime.IObjectRunContext context, App.Resolving.Destination destination, global::App.Elements.ElementRunSpace result, int index) => base.A(context, destination, result, index) as ObjectRuntime.OK;
+    public ObjectRuntime.OK ResolveEntry(ObjectRuntime.IObjectRunContext context, global::App.Facility.ObjectRunSpace destination, global::App.Elements.ElementRunSpace result, int index) => base.A(context, destination, result, index) as ObjectRuntime.OK;
 
 
     public override void UpdateForNewPropertyDefinition() => eeP = BU().NullString;
@@ -54,7 +54,7 @@ public partial class ScheduleReferenceProperty : Bindings2.ErrorDetail, GridData
         }
 
         Dorvetec.ScheduleType scheduleType = ((TW)BU()).TypeOfSchedule;
-        App.Resolving.ElementContainer container = ees;
+        global::App.Facility.FacilityModel container = ees;
         if (container != null)
         {
             FilterContext context = new FilterContext();

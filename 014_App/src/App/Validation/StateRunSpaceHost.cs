@@ -7,7 +7,7 @@ namespace App.Validation
       {
       }
 
-		public override Harvesting.ModelValue CreateStateRunSpace (global::App.Elements.ElementRunSpace evaluationResult)
+		public override global::App.Model.StateRunSpace CreateStateRunSpace (global::App.Elements.ElementRunSpace evaluationResult)
 		{
          // Each call builds a new run space bound to this host and the given result.
          return new EntityBehaviors.RunSpaceInstance (this, evaluationResult);

@@ -4,6 +4,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
 using EvaluationResult = App.Elements.ElementRunSpace;
+using ModelValue = App.Model.StateRunSpace;
 
 namespace Runtime.States
 {
@@ -17,7 +18,7 @@ namespace Runtime.States
         /// <summary>
         /// Each call builds a new continuous state, with this host as its definition.
         /// </summary>
-        public override Harvesting.ModelValue CreateStateRunSpace(global::App.Elements.ElementRunSpace context)
+        public override global::App.Model.StateRunSpace CreateStateRunSpace(global::App.Elements.ElementRunSpace context)
         {
             return new CollectionWrappers.ContinuousState(this, context);
         }

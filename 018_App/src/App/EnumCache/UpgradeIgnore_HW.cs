@@ -7,10 +7,10 @@ namespace App.EnumCache
     /// <param name="tokenRunspace">Run-time context that should be used to evaluate the function's value</param>
     /// <param name="arguments">Values of the arguments that were passed to the function</param>
     /// <returns>Value for the function</returns>
-    public delegate PooledBuffers.ExpressionResult ExpressionEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace, PooledBuffers.ExpressionResult[] arguments);
+    public delegate global::Engine.ExpressionValue ExpressionEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace, global::Engine.ExpressionValue[] arguments);
 
     /// <summary>
     /// Form that takes an evaluation context instead of an element and token.
     /// </summary>
-    public delegate PooledBuffers.ExpressionResult ExpressionFunction(o.EvaluationContext instanceContext, PooledBuffers.ExpressionResult[] arguments);
+    public delegate global::Engine.ExpressionValue ExpressionFunction(global::App.Model.StateRunSpace instanceContext, global::Engine.ExpressionValue[] arguments);
 }

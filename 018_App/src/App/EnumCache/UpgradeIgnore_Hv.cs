@@ -6,10 +6,10 @@ namespace App.EnumCache
     /// </summary>
     /// <param name="tokenRunspace">Run-time context that should be used to evaluate the function's value</param>
     /// <returns>Value for the function</returns>
-    public delegate PooledBuffers.ExpressionResult ContextEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace);
+    public delegate global::Engine.ExpressionValue ContextEvaluator(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext tokenRunspace);
 
     /// <summary>
     /// Form that takes an evaluation context and no arguments.
     /// </summary>
-    public delegate PooledBuffers.ExpressionResult ObjectEvaluator(o.EvaluationContext instanceContext);
+    public delegate global::Engine.ExpressionValue ObjectEvaluator(global::App.Model.StateRunSpace instanceContext);
 }

@@ -8,5 +8,5 @@ namespace App.EnumCache
     /// <summary>
     /// Numeric counterpart of ObjectEvaluator.
     /// </summary>
-    internal delegate double NumericObjectEvaluator(o.EvaluationContext instanceContext);
+    internal delegate double NumericObjectEvaluator(global::App.Model.StateRunSpace instanceContext);
 }

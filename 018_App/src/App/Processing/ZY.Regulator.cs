@@ -144,7 +144,7 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
 		currentMaximumFlowRate.Refresh(Notifications.RefreshKind.Full);
 	}
 
-	public override Outflow.BaseElement CreateInstance(string name) {
+	public override global::App.Model.ObjectInstance CreateInstance(string name) {
 		return new RegulatorInstance(this, name, Dorvetec.DorvetecEnums.ElementScope.Private);
 	}
 
@@ -202,33 +202,33 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
 
 	[Dorvetec.Containers.FunctionNamespace("OutputFlowReceivers", 9)]
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.NumberItems")]
-    public static global::PooledBuffers.ExpressionResult CountItems(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
+    public static global::Engine.ExpressionValue CountItems(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
         Regulator regulator = (Regulator)element;
-        return (global::PooledBuffers.ExpressionResult)(double)regulator.LinkAllocationCount();
+        return (global::Engine.ExpressionValue)(double)regulator.LinkAllocationCount();
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.FirstItem", ElementReferenceReturnType = typeof(u.ul))]
-    public static global::PooledBuffers.ExpressionResult GetFirstItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
+    public static global::Engine.ExpressionValue GetFirstItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
         Regulator regulator = (Regulator)element;
         // Without any receivers, c(0) is never called and the empty result is returned.
         if (regulator.LinkAllocationCount() > 0) {
             return (global::App.Elements.ElementRunSpace)regulator.c(0);
         }
-        return global::PooledBuffers.ExpressionResult.alJ;
+        return global::Engine.ExpressionValue.alJ;
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.LastItem", ElementReferenceReturnType = typeof(u.ul))]
-    public static global::PooledBuffers.ExpressionResult GetLastItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
+    public static global::Engine.ExpressionValue GetLastItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context) {
         Regulator regulator = (Regulator)element;
         if (regulator.LinkAllocationCount() > 0) {
             // The last receiver sits at the count minus one, because c is 0-based.
             return (global::App.Elements.ElementRunSpace)regulator.c(regulator.LinkAllocationCount() - 1);
         }
-        return global::PooledBuffers.ExpressionResult.alJ;
+        return global::Engine.ExpressionValue.alJ;
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(u.ul))]
-    public static global::PooledBuffers.ExpressionResult GetItemAtIndex(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
+    public static global::Engine.ExpressionValue GetItemAtIndex(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::Engine.ExpressionValue[] arguments) {
         Regulator regulator = (Regulator)element;
         // The argument is truncated toward zero by the int cast, so 2.9 selects the second
         // receiver.
@@ -241,14 +241,14 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
             if (((global::App.Elements.ElementRunSpace)regulator).aS().bE()) {
                 throw new global::PooledBuffers.ExpressionException(string.Format(global::Extensibility.StringResources.MV(), "OutputFlowReceivers.ItemAtIndex"));
             }
-            return global::PooledBuffers.ExpressionResult.alJ;
+            return global::Engine.ExpressionValue.alJ;
         }
         // Turns the 1-based index back into the 0-based position c expects.
         return (global::App.Elements.ElementRunSpace)regulator.c(index - 1);
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.IndexOfItem", new string[] { "entity" })]
-    public static double IndexOfItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
+    public static double IndexOfItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::Engine.ExpressionValue[] arguments) {
         Regulator regulator = (Regulator)element;
         // An argument that is not an AgentMember gives null here and ends with 0 instead of an
         // exception.
@@ -267,7 +267,7 @@ public class RegulatorDefinition : Q.ElementDefinitionBase {
     }
 
     [Dorvetec.Containers.ElementFunction("OutputFlowReceivers.Contains", new string[] { "entity" })]
-    public static double ContainsItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::PooledBuffers.ExpressionResult[] arguments) {
+    public static double ContainsItem(global::App.Elements.ElementRunSpace element, ReplicationResolution.IObjectRunContext context, global::Engine.ExpressionValue[] arguments) {
         Regulator regulator = (Regulator)element;
         u.AgentMember entity = arguments[0].g() as u.AgentMember;
         if (entity != null) {

@@ -29,6 +29,7 @@ using IEventToken = AgentStatistics.ScheduledItem;
 using Jv = App.Expressions3.BooleanStateVariable;
 using JS = App.Expressions3.DoubleState;
 using fw = Logs.LotAllocation;
+using ExpressionResult = Engine.ExpressionValue;
 namespace App.Processing {
   /// <summary>
   /// Run space for one process. It works out the routing between steps, then drives tokens through

@@ -6,6 +6,8 @@ using PooledBuffers;
 using Rules;
 using Statistics;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using EvaluationContext = App.Model.StateRunSpace;
+using ExpressionResult = Engine.ExpressionValue;
 
 namespace App.Sessions
 {

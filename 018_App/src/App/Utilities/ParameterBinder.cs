@@ -6,6 +6,7 @@ using Q;
 using Rules;
 using Statistics;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
+using ExpressionResult = Engine.ExpressionValue;
 
 namespace App.Utilities;
 

@@ -1968,15 +1968,15 @@ namespace App.Grid.TimeEditors {
             if (item == null) {
                 return;
             }
-            App.Interop.TooltipBuilder tooltip = this.controller.GetTooltip(item.UserReference);
+            global::Annotations.LogEntryBuilder tooltip = this.controller.GetTooltip(item.UserReference);
             if (tooltip == null) {
                 return;
             }
             DevExpress.Utils.SuperToolTip superToolTip = new DevExpress.Utils.SuperToolTip();
             DevExpress.Utils.ToolTipControllerShowEventArgs showArgs;
-            foreach (App.Interop.TooltipBuilder.TooltipRow row in tooltip.Rows) {
-                this.AddToolTipItem(superToolTip, row.Title, true, row.Emphasized);
-                this.AddToolTipItem(superToolTip, row.Body, false, row.Emphasized);
+            foreach (global::Annotations.LogEntryBuilder.LogItem row in tooltip.Items) {
+                this.AddToolTipItem(superToolTip, row.Title, true, row.IsPrimary);
+                this.AddToolTipItem(superToolTip, row.Body, false, row.IsPrimary);
             }
             showArgs = this.ToolTipController.CreateShowArgs();
             showArgs.SuperTip = superToolTip;
