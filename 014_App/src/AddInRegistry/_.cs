@@ -176,7 +176,7 @@ namespace Materials
             return false;
         }
 
-        public override EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList items, global::App.Model.PropertyGridContext context)
+        public override global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList items, global::App.Model.PropertyGridContext context)
         {
             return items;
         }

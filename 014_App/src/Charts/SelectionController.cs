@@ -305,7 +305,7 @@ namespace Charts
 				return string.Empty;
 			}
 
-			public EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList itemList, global::App.Model.PropertyGridContext selected)
+			public global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList itemList, global::App.Model.PropertyGridContext selected)
 			{
 				var activeCategory = itemList.A(ModelDefinitions.ErrorMessages.cr());
 				activeCategory.A(true);

@@ -1,5 +1,6 @@
 using Destination = App.Facility.ObjectRunSpace;
 using ElementContainer = App.Facility.FacilityModel;
+using PropertyItemList = PropertyGrid.GridItemList;
 namespace Curves
 {
 	using AutoCompleteProviders;

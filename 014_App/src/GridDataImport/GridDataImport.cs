@@ -7,6 +7,7 @@ using EntityBehaviors;
 using ModelContexts;
 using GalteZa.Extensions;
 using ElementContext = App.Model.PropertyGridContext;
+using PropertyItemList = PropertyGrid.GridItemList;
 
 namespace GridDataImport
 {

@@ -40,6 +40,6 @@ namespace ObjectRuntime
         /// Takes an existing list plus the property bag definition and returns the grid's property
         /// items. The flag's effect is not visible here.
         /// </summary>
-        EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList p0, global::App.Model.PropertyGridContext propertyBagDefinition, bool p2);
+        global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList p0, global::App.Model.PropertyGridContext propertyBagDefinition, bool p2);
     }
 }

@@ -119,7 +119,7 @@ namespace Shapes
         //! \param y これは、プロパティ グリッドに表示されるプロパティの一覧です。
         //! \param z これは、表示される要素のコンテキストです。
         //! \returns プロパティの一覧を返します
-        public override EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList y, p.ElementContext z)
+        public override global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList y, p.ElementContext z)
         {
             base.GetGridPropertyItemList(y, z);
             EntityBehaviors.PropertyGridItem category = y.A(ModelDefinitions.ErrorMessages.df());

@@ -22,6 +22,7 @@ using TempDirectories;
 using CacheStore = AgentStatistics.ModelContext;
 using ElementContext = App.Model.PropertyGridContext;
 using ElementContainer = App.Facility.FacilityModel;
+using PropertyItemList = PropertyGrid.GridItemList;
 
 namespace App.Validation
 {
