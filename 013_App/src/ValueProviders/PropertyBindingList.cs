@@ -87,7 +87,7 @@ namespace ValueProviders
 			{
 				if (schema.Name == propertyName)
 				{
-					ListProperty schemaCombo = schema as ListProperty;
+					ListSchemaProperty schemaCombo = schema as ListSchemaProperty;
 					if (schemaCombo != null)
 					{
 						T0 item = source as T0;

@@ -426,7 +426,7 @@ namespace App.Definitions
 
             public string[] DisplayedValuesNeeded()
             {
-                if (this.GetDefinition() is ListProperty listProperty)
+                if (this.GetDefinition() is ListSchemaProperty listProperty)
                 {
                     return listProperty.GetValues(_properties, _hierarchicalProperties, _dataCache, new EditorContext(_model));
                 }

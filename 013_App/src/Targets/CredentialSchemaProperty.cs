@@ -1,0 +1,19 @@
+using App.Model;
+using GalteZa.Extensions;
+
+namespace Targets
+{
+    /// <summary>A setting that holds a secret (a password or key) for an add-in.</summary>
+    internal class CredentialSchemaProperty : PropertyDefinition, ICredentialAddInProperty
+    {
+        public CredentialSchemaProperty(string name) : base(name)
+        {
+        }
+
+        string IAddInProperty.DefaultValue
+        {
+            get => DefaultString;
+            set => DefaultString = value;
+        }
+    }
+}
