@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using App.Interop;
 using App.ResourceLocations;
+using TooltipBuilder = Annotations.LogEntryBuilder;
 
 namespace Timeline
 {
