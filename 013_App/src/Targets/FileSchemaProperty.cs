@@ -55,17 +55,17 @@ namespace Targets
         }
 
         /// <summary>
-        /// The folder of the file this setting names, when that folder exists; otherwise null, so
-        /// the dialog picks its own start.
+        /// The folder of the file this setting names, when the name is a full path and that folder
+        /// exists; otherwise null, so the dialog picks its own start.
         /// </summary>
         public string GetInitialDirectory(INamedDorvetecCollection<IAddInPropertyValue> properties, INamedDorvetecCollection<IAddInPropertyValue>[] hierarchicalProperties, IAddInDataCache cache, AddInDataSource project)
         {
             string path = properties?.FirstOrDefault(value => value != null && value.Name == Name)?.Value?.ToString();
-            if (string.IsNullOrWhiteSpace(path) || path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+            if (string.IsNullOrWhiteSpace(path) || path.IndexOfAny(Path.GetInvalidPathChars()) >= 0 || !Path.IsPathRooted(path))
             {
                 return null;
             }
-            string directory = Path.GetDirectoryName(Path.GetFullPath(path));
+            string directory = Path.GetDirectoryName(path);
             return directory != null && Directory.Exists(directory) ? directory : null;
         }
 
