@@ -36,10 +36,10 @@ namespace GridData
                 // The configuration is chosen with the same precedence as the table settings:
                 // explicit config, then null when ignoreConfig is set, then the active
                 // configuration.
-                ModelAddIns.AddInPropertySettings settingsFor = owner.Importer != null ? addInSettingsFor.GetSettingsFor(this.GetConfig() != null || ignoreConfig ? this.GetConfig() : owner.Importer.GetActiveConfiguration()) : null;
+                global::App.Definitions.PropertyValueStore settingsFor = owner.Importer != null ? addInSettingsFor.GetSettingsFor(this.GetConfig() != null || ignoreConfig ? this.GetConfig() : owner.Importer.GetActiveConfiguration()) : null;
                 if (settingsFor == null)
                 {
-                    this.properties = addInSettingsFor.GetSettings().GetPropertyValues(settings);
+                    this.properties = addInSettingsFor.GetSettings().GetCollection(settings);
                     // Without a configuration, the shared column values are used directly.
                     return;
                 }

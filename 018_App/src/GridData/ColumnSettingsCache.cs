@@ -13,7 +13,7 @@ namespace GridData
     /// </summary>
     public class ColumnSettingsCache
     {
-        private Dictionary<ConfigurationSettings, ModelAddIns.AddInPropertySettings> settingsByConfig;
+        private Dictionary<ConfigurationSettings, global::App.Definitions.PropertyValueStore> settingsByConfig;
         private object syncRoot;
         private App.Providers.BindingKey importer;
         private App.Providers.BindingKey GetImporter() { return this.importer; }
@@ -23,15 +23,15 @@ namespace GridData
         private object GetColumn() { return this.column; }
         private ImporterSettingsCache tableSettings;
         private ImporterSettingsCache GetTableSettings() { return this.tableSettings; }
-        private ModelAddIns.AddInPropertySettings settings;
+        private global::App.Definitions.PropertyValueStore settings;
         /// <summary>
         /// Column Settings for global configuration
         /// </summary>
-        public ModelAddIns.AddInPropertySettings GetSettings() { return this.settings; }
+        public global::App.Definitions.PropertyValueStore GetSettings() { return this.settings; }
         /// <summary>
         /// Column Settings for global configuration
         /// </summary>
-        public void SetSettings(ModelAddIns.AddInPropertySettings value) { this.settings = value; }
+        public void SetSettings(global::App.Definitions.PropertyValueStore value) { this.settings = value; }
 
         /// <summary>
         /// Same scheme as ImporterSettingsCache, but for one column. The table settings are stored
@@ -39,14 +39,14 @@ namespace GridData
         /// </summary>
         public ColumnSettingsCache(App.Providers.BindingKey schema, Outflow.ITableExportSource element, object Column, ImporterSettingsCache Settings)
         {
-            this.settingsByConfig = new Dictionary<ConfigurationSettings, ModelAddIns.AddInPropertySettings>();
+            this.settingsByConfig = new Dictionary<ConfigurationSettings, global::App.Definitions.PropertyValueStore>();
             this.syncRoot = new object();
             this.importer = schema;
             this.table = element;
             this.column = Column;
             this.tableSettings = Settings;
             // This is built from the schema's column properties, not its table properties.
-            this.SetSettings(new ModelAddIns.AddInPropertySettings(schema.Schema?.GetColumnProperties(), schema.GetPropertyDefinitions(), schema.GetAddIn(), schema.GetAddIn().Descriptor?.Details, true));
+            this.SetSettings(new global::App.Definitions.PropertyValueStore(schema.Schema?.GetColumnProperties(), schema.GetPropertyDefinitions(), schema.GetAddIn(), schema.GetAddIn().Descriptor?.Details, true));
             this.GetSettings().PropertyChanged += (sender, input) =>
             {
                 // The null configuration marks this as a change to the shared column values.
@@ -60,7 +60,7 @@ namespace GridData
             };
         }
 
-        public ModelAddIns.AddInPropertySettings GetSettingsFor(ConfigurationSettings config)
+        public global::App.Definitions.PropertyValueStore GetSettingsFor(ConfigurationSettings config)
         {
             // Null means the shared column settings. Callers fall back to GetSettings.
             if (config == null)
@@ -74,12 +74,12 @@ namespace GridData
             }
             lock (this.syncRoot)
             {
-                ModelAddIns.AddInPropertySettings value;
+                global::App.Definitions.PropertyValueStore value;
                 // This is created lazily under the lock, so there is one instance per
                 // configuration.
                 if (!this.settingsByConfig.TryGetValue(config, out value))
                 {
-                    value = new ModelAddIns.AddInPropertySettings(this.GetImporter().Schema?.GetColumnProperties(), this.GetImporter().GetPropertyDefinitions(), this.GetImporter().GetAddIn(), this.GetImporter().GetAddIn().Descriptor?.Details, false);
+                    value = new global::App.Definitions.PropertyValueStore(this.GetImporter().Schema?.GetColumnProperties(), this.GetImporter().GetPropertyDefinitions(), this.GetImporter().GetAddIn(), this.GetImporter().GetAddIn().Descriptor?.Details, false);
                     value.PropertyChanged += (sender, input) =>
                     {
                         this.GetImporter().RaiseSettingsChanged(config, this.GetTable(), this.GetColumn(), input.PropertyName);
@@ -96,7 +96,7 @@ namespace GridData
             }
         }
 
-        public void SetSettingsFor(ConfigurationSettings config, ModelAddIns.AddInPropertySettings settings)
+        public void SetSettingsFor(ConfigurationSettings config, global::App.Definitions.PropertyValueStore settings)
         {
             // A null config is ignored silently.
             if (config == null)
@@ -115,12 +115,12 @@ namespace GridData
             }
         }
 
-        public System.Collections.Generic.IEnumerable<global::System.Tuple<ConfigurationSettings, ModelAddIns.AddInPropertySettings>> GetAllSettings()
+        public System.Collections.Generic.IEnumerable<global::System.Tuple<ConfigurationSettings, global::App.Definitions.PropertyValueStore>> GetAllSettings()
         {
             return this.SelectSettings();
         }
 
-        private System.Collections.Generic.IEnumerable<global::System.Tuple<ConfigurationSettings, ModelAddIns.AddInPropertySettings>> SelectSettings()
+        private System.Collections.Generic.IEnumerable<global::System.Tuple<ConfigurationSettings, global::App.Definitions.PropertyValueStore>> SelectSettings()
         {
             lock (this.syncRoot)
             {

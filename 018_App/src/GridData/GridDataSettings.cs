@@ -33,11 +33,11 @@ namespace GridData
             // The configuration is chosen in this order: an explicit config, then null when
             // ignoreConfig is set, then the importer's active configuration. With no importer, or
             // with a null choice, there are no per-configuration settings.
-            ModelAddIns.AddInPropertySettings addInSettings = this.GetBinding().Importer != null ? this.GetBinding().GetImporterSettings().GetSettingsFor(this.GetConfig() != null || ignoreConfig ? this.GetConfig() : this.GetBinding().Importer.GetActiveConfiguration()) : null;
+            global::App.Definitions.PropertyValueStore addInSettings = this.GetBinding().Importer != null ? this.GetBinding().GetImporterSettings().GetSettingsFor(this.GetConfig() != null || ignoreConfig ? this.GetConfig() : this.GetBinding().Importer.GetActiveConfiguration()) : null;
             if (addInSettings == null)
             {
                 // Without per-configuration settings, the shared values are exposed directly.
-                this.properties = this.GetBinding().GetImporterSettings().GetSettings().GetPropertyValues(this.GetElement());
+                this.properties = this.GetBinding().GetImporterSettings().GetSettings().GetCollection(this.GetElement());
             }
             else
             {

@@ -13,21 +13,21 @@ namespace GridData
     /// </summary>
     public class ImporterSettingsCache
     {
-        private Dictionary<ConfigurationSettings, ModelAddIns.AddInPropertySettings> settingsByConfig;
+        private Dictionary<ConfigurationSettings, global::App.Definitions.PropertyValueStore> settingsByConfig;
         private object syncRoot;
         private App.Providers.BindingKey importer;
         private App.Providers.BindingKey GetImporter() { return this.importer; }
         private Outflow.ITableExportSource table;
         private Outflow.ITableExportSource GetTable() { return this.table; }
-        private ModelAddIns.AddInPropertySettings settings;
+        private global::App.Definitions.PropertyValueStore settings;
         /// <summary>
         /// Table Settings for global configuration
         /// </summary>
-        public ModelAddIns.AddInPropertySettings GetSettings() { return this.settings; }
+        public global::App.Definitions.PropertyValueStore GetSettings() { return this.settings; }
         /// <summary>
         /// Table Settings for global configuration
         /// </summary>
-        public void SetSettings(ModelAddIns.AddInPropertySettings value) { this.settings = value; }
+        public void SetSettings(global::App.Definitions.PropertyValueStore value) { this.settings = value; }
 
         /// <summary>
         /// Constructor
@@ -37,13 +37,13 @@ namespace GridData
 
             // Shared table settings plus lazily created settings for each configuration, all
             // scoped to one importer and one table.
-            settingsByConfig = new Dictionary<ConfigurationSettings, ModelAddIns.AddInPropertySettings>();
+            settingsByConfig = new Dictionary<ConfigurationSettings, global::App.Definitions.PropertyValueStore>();
             syncRoot = new object();
             importer = schema;
             table = element;
             // The final argument, true, marks these as the shared settings. Per-configuration
             // copies pass false.
-            SetSettings(new ModelAddIns.AddInPropertySettings(schema.Schema?.GetTableProperties(), schema.GetPropertyDefinitions(), schema.GetAddIn(), schema.GetAddIn().Descriptor?.Details, true));
+            SetSettings(new global::App.Definitions.PropertyValueStore(schema.Schema?.GetTableProperties(), schema.GetPropertyDefinitions(), schema.GetAddIn(), schema.GetAddIn().Descriptor?.Details, true));
             GetSettings().PropertyChanged += (sender, input) =>
             {
                 // The null configuration marks this as a change to the shared values.
@@ -61,7 +61,7 @@ namespace GridData
         /// Get the setting for a specified configuration
         /// </summary>
         /// <param name="config">Configuration to get properties for, or null, which returns null</param>
-        public ModelAddIns.AddInPropertySettings GetSettingsFor(ConfigurationSettings config)
+        public global::App.Definitions.PropertyValueStore GetSettingsFor(ConfigurationSettings config)
         {
             // Null means the shared settings. Callers use that null as a signal to fall back to
             // GetSettings.
@@ -77,12 +77,12 @@ namespace GridData
             }
             lock (syncRoot)
             {
-                ModelAddIns.AddInPropertySettings value;
+                global::App.Definitions.PropertyValueStore value;
                 // Settings are created once per configuration under the lock, so concurrent
                 // callers get the same instance.
                 if (!settingsByConfig.TryGetValue(config, out value))
                 {
-                    value = new ModelAddIns.AddInPropertySettings(GetImporter().Schema?.GetTableProperties(), GetImporter().GetPropertyDefinitions(), GetImporter().GetAddIn(), GetImporter().GetAddIn().Descriptor?.Details, false);
+                    value = new global::App.Definitions.PropertyValueStore(GetImporter().Schema?.GetTableProperties(), GetImporter().GetPropertyDefinitions(), GetImporter().GetAddIn(), GetImporter().GetAddIn().Descriptor?.Details, false);
                     value.PropertyChanged += delegate (object sender, PropertyChangedEventArgs input)
                     {
                         GetImporter().RaiseSettingsChanged(config, GetTable(), input.PropertyName);
@@ -104,7 +104,7 @@ namespace GridData
         /// </summary>
         /// <param name="config">Config settings</param>
         /// <param name="settings">Settings</param>
-        public void SetSettingsFor(ConfigurationSettings config, ModelAddIns.AddInPropertySettings settings)
+        public void SetSettingsFor(ConfigurationSettings config, global::App.Definitions.PropertyValueStore settings)
         {
             // A null config is ignored silently, because the shared settings are set through
             // SetSettings.
@@ -128,12 +128,12 @@ namespace GridData
         /// <summary>
         /// Get all configurations that hold property values
         /// </summary>
-        public IEnumerable<global::System.Tuple<ConfigurationSettings, ModelAddIns.AddInPropertySettings>> GetAllSettings()
+        public IEnumerable<global::System.Tuple<ConfigurationSettings, global::App.Definitions.PropertyValueStore>> GetAllSettings()
         {
             return this.SelectSettings();
         }
 
-        private IEnumerable<global::System.Tuple<ConfigurationSettings, ModelAddIns.AddInPropertySettings>> SelectSettings()
+        private IEnumerable<global::System.Tuple<ConfigurationSettings, global::App.Definitions.PropertyValueStore>> SelectSettings()
         {
             lock (syncRoot)
             {
