@@ -8,7 +8,7 @@ namespace ObjectRuntime
     /// </summary>
     public interface IObjectRunContext : Licensing.IContextElement
     {
-        s.EvaluationResult ContextElementRunSpace { get; }
+        global::App.Elements.ElementRunSpace ContextElementRunSpace { get; }
 
         /// <summary>
         /// gets the child object's runspace for this context element.  
@@ -16,7 +16,7 @@ namespace ObjectRuntime
         /// </summary>
         /// <seealso cref="ParentObjectRunSpace"/>
         /// <seealso cref="TableRowSource"/>
-        W.Destination AssociatedObjectRunSpace { get; }
+        global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace { get; }
 
         /// <summary>
         /// The parent object runspace for this context element.
@@ -24,7 +24,7 @@ namespace ObjectRuntime
         /// </summary>
         /// <seealso cref="AssociatedObjectRunSpace"/>
         /// <seealso cref="TableRowSource"/>
-        W.Destination ParentObjectRunSpace { get; }
+        global::App.Facility.ObjectRunSpace ParentObjectRunSpace { get; }
 
         /// <summary>
         /// The model object whose table rows are reached through GetTableRowReferences.
@@ -40,6 +40,6 @@ namespace ObjectRuntime
         /// Takes an existing list plus the property bag definition and returns the grid's property
         /// items. The flag's effect is not visible here.
         /// </summary>
-        EntityBehaviors.PropertyItemList GetGridPropertyItemList(EntityBehaviors.PropertyItemList p0, global::App.Model.PropertyGridContext propertyBagDefinition, bool p2);
+        global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList p0, global::App.Model.PropertyGridContext propertyBagDefinition, bool p2);
     }
 }

@@ -15,16 +15,16 @@ namespace GridData
         private ConfigurationSettings config;
         private System.Nullable<GalteZa.Extensions.TableExportReason> exportReason;
         private GalteZa.INamedDorvetecCollection<GalteZa.Extensions.IAddInPropertyValue> properties;
-        private Outflow.BaseElement element;
+        private global::App.Model.ObjectInstance element;
         private GridDataColumnCollection columnSettings;
 
         private Statistics.TableBinding GetBinding() { return this.binding; }
         private ConfigurationSettings GetConfig() { return this.config; }
         private System.Nullable<GalteZa.Extensions.TableExportReason> GetExportReason() { return this.exportReason; }
         private GalteZa.INamedDorvetecCollection<GalteZa.Extensions.IAddInPropertyValue> GetProperties() { return this.properties; }
-        private Outflow.BaseElement GetElement() { return this.element; }
+        private global::App.Model.ObjectInstance GetElement() { return this.element; }
 
-        public GridDataSettings(Statistics.TableBinding binding, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> forReason, Outflow.BaseElement settings, bool ignoreConfig = false)
+        public GridDataSettings(Statistics.TableBinding binding, ConfigurationSettings config, System.Nullable<GalteZa.Extensions.TableExportReason> forReason, global::App.Model.ObjectInstance settings, bool ignoreConfig = false)
         {
             this.binding = binding;
             this.exportReason = forReason;
@@ -33,11 +33,11 @@ namespace GridData
             // The configuration is chosen in this order: an explicit config, then null when
             // ignoreConfig is set, then the importer's active configuration. With no importer, or
             // with a null choice, there are no per-configuration settings.
-            ModelAddIns.AddInPropertySettings addInSettings = this.GetBinding().Importer != null ? this.GetBinding().GetImporterSettings().GetSettingsFor(this.GetConfig() != null || ignoreConfig ? this.GetConfig() : this.GetBinding().Importer.GetActiveConfiguration()) : null;
+            global::App.Definitions.PropertyValueStore addInSettings = this.GetBinding().Importer != null ? this.GetBinding().GetImporterSettings().GetSettingsFor(this.GetConfig() != null || ignoreConfig ? this.GetConfig() : this.GetBinding().Importer.GetActiveConfiguration()) : null;
             if (addInSettings == null)
             {
                 // Without per-configuration settings, the shared values are exposed directly.
-                this.properties = this.GetBinding().GetImporterSettings().GetSettings().GetPropertyValues(this.GetElement());
+                this.properties = this.GetBinding().GetImporterSettings().GetSettings().GetCollection(this.GetElement());
             }
             else
             {

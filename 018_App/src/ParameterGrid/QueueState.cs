@@ -9,7 +9,7 @@ namespace ParameterGrid
     /// <summary>
     /// An abstract queue state.
     /// </summary>
-    internal abstract class QueueState : o.EvaluationContext,
+    internal abstract class QueueState : global::App.Model.StateRunSpace,
     GalteZa.IQueueState, GalteZa.IState
     {
         #region Queue State

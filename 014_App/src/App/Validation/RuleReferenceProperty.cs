@@ -21,6 +21,8 @@ using App.Batching;
 using TempDirectories;
 using CacheStore = AgentStatistics.ModelContext;
 using ElementContext = App.Model.PropertyGridContext;
+using ElementContainer = App.Facility.FacilityModel;
+using PropertyItemList = PropertyGrid.GridItemList;
 
 namespace App.Validation
 {
