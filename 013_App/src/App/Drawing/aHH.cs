@@ -1,0 +1,84 @@
+namespace App.Drawing
+{
+	/// <summary>
+	/// A queue drawn in the facility view: the line along which the objects waiting in a queue are
+	/// placed, with how they are aligned on it and the options the property panel and menus edit.
+	/// </summary>
+	internal class aHH
+	{
+		/// <summary>
+		/// How the waiting objects are placed: not turned, in a line along the queue, on the queue's
+		/// points, on the points and turned to each point's direction, or attached to the parent.
+		/// </summary>
+		internal enum AlignmentType
+		{
+			None,
+			Inline,
+			Point,
+			OrientedPoint,
+			AttachedToParent,
+		}
+
+		private AlignmentType alignment;
+		private bool noShift;
+		private bool matchAnimationSpeed;
+		private bool externallyVisible;
+
+		/// <summary>
+		/// The object this queue is attached to, when it is attached to one.
+		/// </summary>
+		public App.Facility.AttachedObjectType AttachedObject { get; set; }
+
+		/// <summary>
+		/// The alignment of the waiting objects on the queue.
+		/// </summary>
+		public AlignmentType CB()
+		{
+			return alignment;
+		}
+
+		public void A(AlignmentType value)
+		{
+			alignment = value;
+		}
+
+		/// <summary>
+		/// True when the waiting objects keep their places as others leave ("no shift").
+		/// </summary>
+		public bool Cb()
+		{
+			return noShift;
+		}
+
+		public void f(bool value)
+		{
+			noShift = value;
+		}
+
+		/// <summary>
+		/// True when the objects move along the queue at the animation speed of the attached object.
+		/// </summary>
+		public bool CC()
+		{
+			return matchAnimationSpeed;
+		}
+
+		public void G(bool value)
+		{
+			matchAnimationSpeed = value;
+		}
+
+		/// <summary>
+		/// True when the queue line is shown in external views.
+		/// </summary>
+		public bool Ci()
+		{
+			return externallyVisible;
+		}
+
+		public void H(bool value)
+		{
+			externallyVisible = value;
+		}
+	}
+}

@@ -1,0 +1,38 @@
+namespace App.Drawing
+{
+	/// <summary>
+	/// A queue set's label in the facility view: the alignment its queues use, shared with the
+	/// queue's own alignment type, and its "no shift" option.
+	/// </summary>
+	internal class ajy
+	{
+		private aHH.AlignmentType alignment;
+		private bool noShift;
+
+		/// <summary>
+		/// The alignment of the objects in the queue set.
+		/// </summary>
+		public aHH.AlignmentType CQ()
+		{
+			return alignment;
+		}
+
+		public void A(aHH.AlignmentType value)
+		{
+			alignment = value;
+		}
+
+		/// <summary>
+		/// True when the objects keep their places as others leave ("no shift").
+		/// </summary>
+		public bool Cq()
+		{
+			return noShift;
+		}
+
+		public void f(bool value)
+		{
+			noShift = value;
+		}
+	}
+}
