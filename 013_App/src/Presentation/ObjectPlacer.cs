@@ -1,5 +1,5 @@
 using App.Properties;
-using App.Drawing.aHH;
+using static App.Drawing.aHH;
 using App.Facility;
 using App.Tokens;
 using AgentModel;

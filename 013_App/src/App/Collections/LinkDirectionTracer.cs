@@ -12,7 +12,7 @@ namespace App.Collections
     using App.FunctionBases;
     using App.Inventory;
     using App.Model;
-    using Resources;
+    using global::Resources;
     using Dorvetec.DorvetecEnums;
 
     /// <summary>

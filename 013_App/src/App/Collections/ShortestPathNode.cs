@@ -8,7 +8,7 @@ namespace App.Collections
     using App.Facility;
     using App.Inventory;
     using Csv;
-    using Resources;
+    using global::Resources;
     using Dorvetec.DorvetecEnums;
 
     /// <summary>
