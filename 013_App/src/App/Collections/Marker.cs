@@ -1,4 +1,5 @@
 using AddInRegistry;
+using App.Inventory;
 using App.Facility;
 using App.FunctionBases;
 using App.Storage;
