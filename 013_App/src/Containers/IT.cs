@@ -18,6 +18,7 @@ using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using ExpressionProperty = App.Storage.ExpressionProperty;
+using Entity2 = StepDefinitions.Entity2;
 using App.Storage;
 using App.Tokens;
 using AutoCompleteProviders;
