@@ -7,7 +7,6 @@ using AldaLix;
 using FenroTix;
 using Dorvetec.ReplicationRunner;
 using sp = Dorvetec.ReplicationRunner.ScenarioParameters;
-using grids = GalteZa.Extensions.GridView;
 
 namespace Curves
 {

@@ -1,9 +1,7 @@
 using System.Timers;
 using GalteZa;
 using GalteZa.Extensions;
-using GalteZa.RicherProbabilityDistributions;
 using Dorvetec.DorvetecEnums;
-using SM = GalteZa.Extensions.DorvetecMath;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.ReplicationRunner;
 using SA = FenroTix;

@@ -18,6 +18,7 @@ namespace App.FunctionBases
     using Dorvetec.Containers;
     using Dorvetec.DorvetecEnums;
     using Dorvetec.Utils;
+    using ConstraintType = GalteZa.ConstraintType;
     using GalteZa;
     using System;
     using System.ComponentModel;

@@ -1,6 +1,6 @@
 using Dorvetec;
-using Dorvetec.GalteZa;
-using Dorvetec.GalteZa.Extensions;
+using GalteZa;
+using GalteZa.Extensions;
 namespace App.Views2
 {
     internal class ListView2 : App.Containers.ScheduleDataViewBase
