@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
@@ -7,6 +8,8 @@ using App.Support2;
 
 using AutoCompleteProviders;
 
+using GalteZa;
+
 namespace Parsing
 {
 	//====================================================================================================
@@ -14,7 +17,7 @@ namespace Parsing
 	/// Represents the day patterns of a model's work schedules, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class eg : BindingList<DayPattern2>
+	internal class eg : BindingList<DayPattern2>, IDayPatterns
 	{
 		//================================================================================================
 		internal eg(FacilityModel module)
@@ -87,6 +90,57 @@ namespace Parsing
 
 				mModule.ReplaceWorkCenter(index, oldItem, item);
 			}
+		}
+
+		//================================================================================================
+		/// <summary>
+		/// The pattern whose work periods match the given ones (same start, end and value, in order);
+		/// when none does, a new pattern of them is added under the first free name.
+		/// </summary>
+		public DayPattern2 GetOrCreate(IEnumerable<WorkPeriod> periods)
+		{
+			WorkPeriod[] wanted = periods.ToArray();
+			foreach (DayPattern2 pattern in this)
+			{
+				if (pattern.WorkPeriods.Count == wanted.Length
+					&& pattern.WorkPeriods.Zip(wanted, (have, want) => have.Start == want.Start && have.End == want.End && have.Value == want.Value).All(same => same))
+				{
+					return pattern;
+				}
+			}
+
+			string name;
+			int number = this.Count;
+			do
+			{
+				number++;
+				name = "DayPattern" + number;
+			}
+			while (this[name] != null);
+
+			DayPattern2 created = new DayPattern2(mModule, name);
+			foreach (WorkPeriod period in wanted)
+			{
+				created.WorkPeriods.Add(period);
+			}
+			Add(created);
+			return created;
+		}
+
+		//================================================================================================
+		/// <summary>
+		/// The pattern of the given name, compared as names are; null if no pattern has it.
+		/// </summary>
+		public DayPattern2 this[string name] => this.FirstOrDefault(pattern => Csv.NameComparer.NamesEqual(pattern.Name, name));
+
+		IDayPattern INamedDorvetecCollection<IDayPattern>.this[string name] => this[name];
+
+		IDayPattern IDorvetecCollection<IDayPattern>.this[int index] => this[index];
+
+		IEnumerator<IDayPattern> IEnumerable<IDayPattern>.GetEnumerator()
+		{
+			foreach (DayPattern2 pattern in this)
+				yield return pattern;
 		}
 
 		//================================================================================================

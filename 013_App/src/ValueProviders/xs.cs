@@ -90,6 +90,15 @@ namespace ValueProviders
 		}
 
 		//================================================================================================
+		/// <summary>
+		/// The list of the given name, compared as names are; null if no list has it.
+		/// </summary>
+		public ListDefinition d(string category)
+		{
+			return this.FirstOrDefault(list => Csv.NameComparer.NamesEqual(list.Name, category));
+		}
+
+		//================================================================================================
 		private readonly FacilityModel mModule;
 	}
 }
