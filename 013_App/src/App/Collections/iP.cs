@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
 using App.Facility;
 
 using App.Support2;
+
+using GalteZa;
 
 using NeuralNetworkModel = App.FunctionBases.NeuralNetworkModel;
 
@@ -14,7 +17,7 @@ namespace App.Collections
 	/// Represents the neural network models of a model, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class iP : BindingList<NeuralNetworkModel>
+	internal class iP : BindingList<NeuralNetworkModel>, INeuralNetworkModels
 	{
 		//================================================================================================
 		internal iP(FacilityModel module)
@@ -87,6 +90,19 @@ namespace App.Collections
 
 				mModule.ReplaceLane(index, oldItem, item);
 			}
+		}
+
+		//================================================================================================
+		// The models as the add-in interface (IModel.NeuralNetworkModels) sees them; a name is
+		// compared as names are, and an unknown name gives null.
+		INeuralNetworkModel INamedDorvetecCollection<INeuralNetworkModel>.this[string name] => this.FirstOrDefault(model => Csv.NameComparer.NamesEqual(model.Name, name));
+
+		INeuralNetworkModel IDorvetecCollection<INeuralNetworkModel>.this[int index] => this[index];
+
+		IEnumerator<INeuralNetworkModel> IEnumerable<INeuralNetworkModel>.GetEnumerator()
+		{
+			foreach (NeuralNetworkModel model in this)
+				yield return model;
 		}
 
 		//================================================================================================

@@ -305,6 +305,10 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public Parsing.eq cc() => GetTokenDefinitions();
 
+	public ElementFactoryList GetNeuralNetworkModels() => GetNeuralNetworks();
+
+	public ConnectorList GetListDefinitions() => GetLists();
+
 	public ChildQuery GetChildQueries()
 	{
 		return ResourceCollection ??= new(this);
