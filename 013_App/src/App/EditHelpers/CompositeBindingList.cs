@@ -15,6 +15,8 @@ public class CompositeBindingList<T> : IBindingList, IEnumerable<T>, IDisposable
 {
     private readonly List<IBindingList> lists = new List<IBindingList>();
 
+    private int ownChangeDepth;
+
     public event ListChangedEventHandler ListChanged;
 
     /// <summary>
@@ -79,8 +81,41 @@ public class CompositeBindingList<T> : IBindingList, IEnumerable<T>, IDisposable
         list.ListChanged += OnInnerListChanged;
     }
 
+    /// <summary>
+    /// Opens a scope in which the view raises a change of its own; changes the inner lists raise
+    /// meanwhile are not passed on, as the view's own change already tells of them. Scopes nest.
+    /// </summary>
+    public IDisposable c()
+    {
+        ownChangeDepth++;
+        return new OwnChangeScope(this);
+    }
+
+    private sealed class OwnChangeScope : IDisposable
+    {
+        private CompositeBindingList<T> owner;
+
+        public OwnChangeScope(CompositeBindingList<T> owner)
+        {
+            this.owner = owner;
+        }
+
+        public void Dispose()
+        {
+            if (owner != null)
+            {
+                owner.ownChangeDepth--;
+                owner = null;
+            }
+        }
+    }
+
     private void OnInnerListChanged(object sender, ListChangedEventArgs e)
     {
+        if (ownChangeDepth > 0)
+        {
+            return;
+        }
         int offset = 0;
         foreach (IBindingList list in lists)
         {

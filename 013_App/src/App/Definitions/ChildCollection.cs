@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using App.Model;
+using App.Tables;
+
+namespace App.Definitions
+{
+	/// <summary>
+	/// The values of a table's state columns, row by row: the stored (initial) value of each cell,
+	/// and the current value a run has given it. A run starts from the stored values and drops its
+	/// own when it ends.
+	/// </summary>
+	internal class ChildCollection
+	{
+		internal ChildCollection(Table2 table)
+		{
+			owner = table;
+		}
+
+		/// <summary>The table whose state values these are.</summary>
+		public Table2 a()
+		{
+			return owner;
+		}
+
+		/// <summary>
+		/// The stored value of a cell; null for a row or column that has none.
+		/// </summary>
+		public object A(int row, StateVariable2 state)
+		{
+			lock (lockObject)
+			{
+				return Cell(storedValues, row, state);
+			}
+		}
+
+		/// <summary>
+		/// The current value of a cell: the run's value while a run has one, else the stored value.
+		/// </summary>
+		public object a(int row, StateVariable2 state)
+		{
+			lock (lockObject)
+			{
+				List<object> values;
+				if (runValues != null && runValues.TryGetValue(state, out values) && row >= 0 && row < values.Count)
+				{
+					return values[row];
+				}
+				return Cell(storedValues, row, state);
+			}
+		}
+
+		public object GetValue(int row, StateVariable2 state)
+		{
+			return A(row, state);
+		}
+
+		public object GetTargetValue(int row, StateVariable2 state)
+		{
+			return a(row, state);
+		}
+
+		/// <summary>A state column was added: it starts with no values.</summary>
+		public void A(StateVariable2 state, int index)
+		{
+			lock (lockObject)
+			{
+				if (!storedValues.ContainsKey(state))
+				{
+					storedValues.Add(state, new List<object>());
+				}
+			}
+		}
+
+		/// <summary>A state column was removed: its values go with it.</summary>
+		public void A(StateVariable2 state)
+		{
+			lock (lockObject)
+			{
+				storedValues.Remove(state);
+				runValues?.Remove(state);
+			}
+		}
+
+		public void a(StateVariable2 state)
+		{
+			A(state);
+		}
+
+		/// <summary>
+		/// Moves count rows from fromIndex to toIndex in every column. Returns true when any column
+		/// held values, so the rows' indexes must be refreshed.
+		/// </summary>
+		public bool A(int fromIndex, int toIndex, int count)
+		{
+			bool moved = false;
+			lock (lockObject)
+			{
+				moved |= MoveRows(storedValues, fromIndex, toIndex, count);
+				if (runValues != null)
+				{
+					moved |= MoveRows(runValues, fromIndex, toIndex, count);
+				}
+			}
+			return moved;
+		}
+
+		/// <summary>A run starts: the current values start as copies of the stored ones.</summary>
+		public void E()
+		{
+			lock (lockObject)
+			{
+				runValues = new Dictionary<StateVariable2, List<object>>();
+				foreach (KeyValuePair<StateVariable2, List<object>> column in storedValues)
+				{
+					runValues.Add(column.Key, new List<object>(column.Value));
+				}
+			}
+		}
+
+		/// <summary>The run has ended: its values are dropped.</summary>
+		public void d()
+		{
+			lock (lockObject)
+			{
+				runValues = null;
+			}
+		}
+
+		private static object Cell(Dictionary<StateVariable2, List<object>> columns, int row, StateVariable2 state)
+		{
+			List<object> values;
+			if (state != null && columns.TryGetValue(state, out values) && row >= 0 && row < values.Count)
+			{
+				return values[row];
+			}
+			return null;
+		}
+
+		private static bool MoveRows(Dictionary<StateVariable2, List<object>> columns, int fromIndex, int toIndex, int count)
+		{
+			bool moved = false;
+			foreach (List<object> values in columns.Values)
+			{
+				if (fromIndex < 0 || count <= 0 || fromIndex >= values.Count)
+				{
+					continue;
+				}
+				int taken = Math.Min(count, values.Count - fromIndex);
+				List<object> block = values.GetRange(fromIndex, taken);
+				values.RemoveRange(fromIndex, taken);
+				int target = Math.Max(0, Math.Min(toIndex, values.Count));
+				values.InsertRange(target, block);
+				moved = true;
+			}
+			return moved;
+		}
+
+		private readonly Table2 owner;
+
+		private readonly object lockObject = new object();
+
+		private readonly Dictionary<StateVariable2, List<object>> storedValues = new Dictionary<StateVariable2, List<object>>();
+
+		private Dictionary<StateVariable2, List<object>> runValues;
+	}
+}

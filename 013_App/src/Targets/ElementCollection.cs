@@ -1,0 +1,611 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using App.Bindings;
+using App.Expressions3;
+using App.Model;
+using App.Properties;
+using App.Tables;
+using Csv;
+using Dorvetec.Engine.Tables;
+
+namespace Targets
+{
+    /// <summary>
+    /// The column set of a table: its property columns (definitions), its state columns and its
+    /// targets, in column order, with lookups by name and index and the per-column settings the
+    /// table editor shows. Adding, removing or moving a state column tells the table, which passes
+    /// the change on to its values, rows and bindings.
+    /// </summary>
+    internal class ElementCollection
+    {
+        private readonly ColumnList<PropertyDefinition> properties = new ColumnList<PropertyDefinition>();
+
+        private readonly ColumnList<StateVariable2> states = new ColumnList<StateVariable2>();
+
+        private readonly TargetList targets = new TargetList();
+
+        private readonly Dictionary<PropertyDefinition, PropertySettings> propertySettings = new Dictionary<PropertyDefinition, PropertySettings>();
+
+        private readonly Dictionary<StateVariable2, StateSettings> stateSettings = new Dictionary<StateVariable2, StateSettings>();
+
+        private Table2 owner;
+
+        /// <summary>
+        /// True for a table whose values are defined as input data; false once it is marked output
+        /// only.
+        /// </summary>
+        private bool input;
+
+        private Action<PropertyDescriptor, bool, bool> hiddenToggled;
+
+        private Action<PropertyDescriptor, bool, bool> flagChanged;
+
+        public ElementCollection(bool input, Table2 owner)
+        {
+            this.input = input;
+            this.owner = owner;
+        }
+
+        /// <summary>The table that owns the columns.</summary>
+        public void A(Table2 table)
+        {
+            owner = table;
+        }
+
+        public Table2 ax()
+        {
+            return owner;
+        }
+
+        /// <summary>Whether the table's values are input data (not output only).</summary>
+        public bool q()
+        {
+            return input;
+        }
+
+        public void MarkOutputOnly()
+        {
+            input = false;
+        }
+
+        #region Columns
+
+        /// <summary>The property columns, in column order.</summary>
+        public ColumnList<PropertyDefinition> Q()
+        {
+            return properties;
+        }
+
+        /// <summary>The state columns, in column order.</summary>
+        public ColumnList<StateVariable2> be()
+        {
+            return states;
+        }
+
+        public int bF()
+        {
+            return states.Count;
+        }
+
+        /// <summary>The table's targets.</summary>
+        public TargetList bG()
+        {
+            return targets;
+        }
+
+        public TargetList GetTargets()
+        {
+            return targets;
+        }
+
+        public int GetPropertyDefinitionCount()
+        {
+            return properties.Count;
+        }
+
+        public PropertyDefinition GetPropertyDefinition(int index)
+        {
+            return properties[index];
+        }
+
+        public IEnumerable<PropertyDefinition> GetPropertyDefinitions()
+        {
+            return properties;
+        }
+
+        public List<PropertyDefinition> GetPropertyDefinitionList()
+        {
+            return new List<PropertyDefinition>(properties);
+        }
+
+        public IEnumerable<StateVariable2> GetStates()
+        {
+            return states;
+        }
+
+        public int GetStateCount()
+        {
+            return states.Count;
+        }
+
+        /// <summary>The state column at an index among the state columns.</summary>
+        public StateVariable2 GetColumn(int index)
+        {
+            return states[index];
+        }
+
+        public int GetColumnCount()
+        {
+            return states.Count;
+        }
+
+        public bool HasProperty(PropertyDefinition property)
+        {
+            return property != null && properties.Contains(property);
+        }
+
+        /// <summary>The property column of that name, or null.</summary>
+        public PropertyDefinition G(string name)
+        {
+            return properties.Find(name);
+        }
+
+        public PropertyDefinition FindPropertyDefinition(string name)
+        {
+            return G(name);
+        }
+
+        /// <summary>The state column of that name, or null.</summary>
+        public StateVariable2 FindState(string name)
+        {
+            return states.FirstOrDefault(state => NameComparer.Get().Equals(state.Name, name));
+        }
+
+        /// <summary>The key state column, or null when the table has none.</summary>
+        public StateVariable2 BD()
+        {
+            return states.OfType<TableKeyProperty>().FirstOrDefault();
+        }
+
+        /// <summary>Whether the state column is the table's key.</summary>
+        public bool b(StateVariable2 state)
+        {
+            return state != null && BD() == state;
+        }
+
+        public void AddPropertyDefinition(PropertyDefinition property)
+        {
+            properties.Add(property);
+        }
+
+        public void AddState(StateVariable2 state)
+        {
+            InsertState(state, states.Count);
+        }
+
+        /// <summary>Inserts a state column; the table adds its values and tells its bindings.</summary>
+        public void InsertState(StateVariable2 state, int index)
+        {
+            states.Insert(index, state);
+            Renumber();
+            owner?.OnColumnAddedAt(state, index);
+        }
+
+        /// <summary>Removes a state column; the table drops its values and tells its bindings.</summary>
+        public void RemoveState(StateVariable2 state)
+        {
+            if (states.Remove(state))
+            {
+                stateSettings.Remove(state);
+                Renumber();
+                owner?.OnColumnRemoved(state);
+            }
+        }
+
+        /// <summary>Moves a state column to a new index; the other columns close up.</summary>
+        public void MoveState(int index, StateVariable2 state)
+        {
+            if (states.Remove(state))
+            {
+                states.Insert(Math.Max(0, Math.Min(index, states.Count)), state);
+                Renumber();
+            }
+        }
+
+        /// <summary>Moves a property column to a new index; the other columns close up.</summary>
+        public void MoveProperty(int index, PropertyDefinition property)
+        {
+            if (properties.Remove(property))
+            {
+                properties.Insert(Math.Max(0, Math.Min(index, properties.Count)), property);
+            }
+        }
+
+        /// <summary>A state's IntegerValue is its index among the state columns.</summary>
+        private void Renumber()
+        {
+            for (int index = 0; index < states.Count; index++)
+            {
+                states[index].IntegerValue = index;
+            }
+        }
+
+        #endregion
+
+        #region Visiting columns
+
+        public void ForEach(Action<PropertyDefinition> action)
+        {
+            foreach (PropertyDefinition property in properties.ToArray())
+            {
+                action(property);
+            }
+        }
+
+        public void ForEach(Action<StateVariable2> action)
+        {
+            foreach (StateVariable2 state in states.ToArray())
+            {
+                action(state);
+            }
+        }
+
+        public void A(Action<PropertyDefinition> action)
+        {
+            ForEach(action);
+        }
+
+        public void A(Action<StateVariable2> action)
+        {
+            ForEach(action);
+        }
+
+        public void A(Action<ForeignKeyProperty> action)
+        {
+            foreach (ForeignKeyProperty key in properties.OfType<ForeignKeyProperty>().ToArray())
+            {
+                action(key);
+            }
+        }
+
+        public void A(Action<TableKeyProperty> action)
+        {
+            foreach (TableKeyProperty key in states.OfType<TableKeyProperty>().ToArray())
+            {
+                action(key);
+            }
+        }
+
+        public void A(Action<TableTarget> action)
+        {
+            foreach (TableTarget target in targets.ToArray())
+            {
+                action(target);
+            }
+        }
+
+        /// <summary>
+        /// The row list's columns for a state: its stored (initial) value and its plan (current)
+        /// value.
+        /// </summary>
+        public static void A(StateVariable2 state, IUnitContext units, Action<PropertyDescriptor> add)
+        {
+            add(new PrimaryValueDescriptor(state, units));
+            add(new PlanValueDescriptor(state, units));
+        }
+
+        #endregion
+
+        #region Column settings
+
+        /// <summary>Raised when a column is hidden (false to true) or shown again (true to false).</summary>
+        public void A(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            hiddenToggled += handler;
+        }
+
+        public void a(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            hiddenToggled -= handler;
+        }
+
+        /// <summary>Raised when a column turns editable or read-only.</summary>
+        public void B(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            flagChanged += handler;
+        }
+
+        public void b(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            flagChanged -= handler;
+        }
+
+        private PropertySettings SettingsOf(PropertyDefinition property)
+        {
+            if (!propertySettings.TryGetValue(property, out PropertySettings settings))
+            {
+                settings = new PropertySettings();
+                propertySettings.Add(property, settings);
+            }
+            return settings;
+        }
+
+        private StateSettings SettingsOf(StateVariable2 state)
+        {
+            if (!stateSettings.TryGetValue(state, out StateSettings settings))
+            {
+                settings = new StateSettings();
+                stateSettings.Add(state, settings);
+            }
+            return settings;
+        }
+
+        /// <summary>The column the table's row list shows for a property, or null.</summary>
+        private PropertyDescriptor DescriptorOf(PropertyDefinition property)
+        {
+            IBindingList rows = owner?.GetNameStore().d();
+            return rows == null ? null : ListBindingHelper.GetListItemProperties(rows).Find(property.Name, true);
+        }
+
+        /// <summary>Whether the property column is hidden in the table's view.</summary>
+        public bool m(PropertyDefinition property)
+        {
+            return SettingsOf(property).Hidden;
+        }
+
+        public void A(PropertyDefinition property, bool hidden)
+        {
+            PropertySettings settings = SettingsOf(property);
+            bool old = settings.Hidden;
+            settings.Hidden = hidden;
+            if (old != hidden)
+            {
+                hiddenToggled?.Invoke(DescriptorOf(property), old, hidden);
+            }
+        }
+
+        /// <summary>Whether the property column's values can be edited in the table's view.</summary>
+        public bool N(PropertyDefinition property)
+        {
+            return SettingsOf(property).Editable;
+        }
+
+        public void a(PropertyDefinition property, bool editable)
+        {
+            PropertySettings settings = SettingsOf(property);
+            bool old = settings.Editable;
+            settings.Editable = editable;
+            if (old != editable)
+            {
+                flagChanged?.Invoke(DescriptorOf(property), old, editable);
+            }
+        }
+
+        public bool O(PropertyDefinition property)
+        {
+            return SettingsOf(property).Imported;
+        }
+
+        public void b(PropertyDefinition property, bool value)
+        {
+            SettingsOf(property).Imported = value;
+        }
+
+        public bool o(PropertyDefinition property)
+        {
+            return SettingsOf(property).Source;
+        }
+
+        public void C(PropertyDefinition property, bool value)
+        {
+            SettingsOf(property).Source = value;
+        }
+
+        public string P(PropertyDefinition property)
+        {
+            return SettingsOf(property).OwnerName;
+        }
+
+        public void B(PropertyDefinition property, string value)
+        {
+            SettingsOf(property).OwnerName = value ?? string.Empty;
+        }
+
+        public bool n(PropertyDefinition property)
+        {
+            return SettingsOf(property).Named;
+        }
+
+        public void B(PropertyDefinition property, bool value)
+        {
+            SettingsOf(property).Named = value;
+        }
+
+        public bool k(PropertyDefinition property)
+        {
+            return SettingsOf(property).Binding;
+        }
+
+        public void j(PropertyDefinition property)
+        {
+            SettingsOf(property).Binding = true;
+        }
+
+        public void K(PropertyDefinition property)
+        {
+            SettingsOf(property).Binding = false;
+        }
+
+        /// <summary>Whether the state's plan column is hidden in the table's view.</summary>
+        public bool e(StateVariable2 state)
+        {
+            return SettingsOf(state).PlanHidden;
+        }
+
+        public void A(StateVariable2 state, bool hidden)
+        {
+            StateSettings settings = SettingsOf(state);
+            bool old = settings.PlanHidden;
+            settings.PlanHidden = hidden;
+            if (old != hidden)
+            {
+                hiddenToggled?.Invoke(new PlanValueDescriptor(state, (IUnitContext)owner?.Parent?.Runtime), old, hidden);
+            }
+        }
+
+        /// <summary>Whether the state's values are kept from one run to the next.</summary>
+        public KeepValuesBetweenRunsOption d(StateVariable2 state)
+        {
+            return SettingsOf(state).KeepValues;
+        }
+
+        public void A(StateVariable2 state, KeepValuesBetweenRunsOption option)
+        {
+            SettingsOf(state).KeepValues = option;
+        }
+
+        /// <summary>Whether any state column keeps its values with that option.</summary>
+        public bool A(KeepValuesBetweenRunsOption option)
+        {
+            return states.Any(state => d(state) == option);
+        }
+
+        private sealed class PropertySettings
+        {
+            public bool Hidden;
+
+            public bool Editable = true;
+
+            public bool Imported;
+
+            public bool Source;
+
+            public string OwnerName = string.Empty;
+
+            public bool Named;
+
+            public bool Binding;
+        }
+
+        private sealed class StateSettings
+        {
+            public bool PlanHidden;
+
+            public KeepValuesBetweenRunsOption KeepValues = KeepValuesBetweenRunsOption.Never;
+        }
+
+        #endregion
+
+        /// <summary>Columns of one kind, in column order.</summary>
+        internal class ColumnList<T> : IReadOnlyList<T> where T : class
+        {
+            private readonly List<T> items = new List<T>();
+
+            public int Count => items.Count;
+
+            public T this[int index] => items[index];
+
+            public List<T>.Enumerator a()
+            {
+                return items.GetEnumerator();
+            }
+
+            public bool Contains(T item)
+            {
+                return items.Contains(item);
+            }
+
+            /// <summary>The column of that name, or null; names compare as the model compares them.</summary>
+            public T A(string name, RuleOrigin origin)
+            {
+                return Find(name);
+            }
+
+            internal T Find(string name)
+            {
+                return items.FirstOrDefault(item => NameComparer.Get().Equals(NameOf(item), name));
+            }
+
+            private static string NameOf(T item)
+            {
+                return item is PropertyDefinition property ? property.Name : (item as StateVariable2)?.Name;
+            }
+
+            internal void Add(T item)
+            {
+                items.Add(item);
+            }
+
+            internal void Insert(int index, T item)
+            {
+                items.Insert(index, item);
+            }
+
+            internal bool Remove(T item)
+            {
+                return items.Remove(item);
+            }
+
+            public IEnumerator<T> GetEnumerator()
+            {
+                return items.GetEnumerator();
+            }
+
+            IEnumerator IEnumerable.GetEnumerator()
+            {
+                return GetEnumerator();
+            }
+        }
+
+        /// <summary>The table's targets, in order, with lookups by index and name.</summary>
+        internal class TargetList : IReadOnlyList<TableTarget>
+        {
+            private readonly List<TableTarget> items = new List<TableTarget>();
+
+            public int Count => items.Count;
+
+            public TableTarget this[int index] => items[index];
+
+            /// <summary>The target at an index.</summary>
+            public TableTarget A(int index)
+            {
+                return items[index];
+            }
+
+            /// <summary>The index of a target, or -1.</summary>
+            public int B(TableTarget target)
+            {
+                return items.IndexOf(target);
+            }
+
+            public int IndexOf(TableTarget target)
+            {
+                return items.IndexOf(target);
+            }
+
+            public TableTarget GetTargetFromName(string name)
+            {
+                return items.FirstOrDefault(target => NameComparer.Get().Equals(target.Name, name));
+            }
+
+            public TableTarget FindByName(string name)
+            {
+                return GetTargetFromName(name);
+            }
+
+            public IEnumerator<TableTarget> GetEnumerator()
+            {
+                return items.GetEnumerator();
+            }
+
+            IEnumerator IEnumerable.GetEnumerator()
+            {
+                return GetEnumerator();
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace TransformScopes
+{
+    using System;
+
+    /// <summary>
+    /// Turns a model time in hours into a TimeSpan (an offset from a run's start time).
+    /// </summary>
+    internal static class TimeSpanConverter
+    {
+        /// <summary>Hours as a TimeSpan; throws OverflowException when the hours are out of range.</summary>
+        public static TimeSpan A(double hours) => TimeSpan.FromHours(hours);
+    }
+}
