@@ -8,6 +8,7 @@ using App.Bindings;
 using App.Expressions3;
 using App.Model;
 using App.Properties;
+using Parsing;
 using App.Tables;
 using Csv;
 using Dorvetec.Engine.Tables;
@@ -33,6 +34,8 @@ namespace Targets
         private readonly Dictionary<StateVariable2, StateSettings> stateSettings = new Dictionary<StateVariable2, StateSettings>();
 
         private Table2 owner;
+
+        private PropertyDefinition keyProperty;
 
         /// <summary>
         /// True for a table whose values are defined as input data; false once it is marked output
@@ -165,6 +168,53 @@ namespace Targets
             return states.FirstOrDefault(state => NameComparer.Get().Equals(state.Name, name));
         }
 
+        /// <summary>The state column at an index among the state columns.</summary>
+        public StateVariable2 d(int index)
+        {
+            return states[index];
+        }
+
+        /// <summary>Whether any column (property, state or target) carries the name.</summary>
+        private bool IsNameTaken(string name)
+        {
+            return G(name) != null || FindState(name) != null || targets.GetTargetFromName(name) != null;
+        }
+
+        /// <summary>The name if no column carries it yet, else its first free numbered variant.</summary>
+        public string GetUniqueName(string name)
+        {
+            if (!string.IsNullOrEmpty(name) && !IsNameTaken(name))
+            {
+                return name;
+            }
+            return NameValidator.MakeUniqueName(name, IsNameTaken);
+        }
+
+        /// <summary>Whether the property column is the table's key.</summary>
+        public bool J(PropertyDefinition property)
+        {
+            return property != null && keyProperty == property;
+        }
+
+        public bool IsKeyProperty(PropertyDefinition property)
+        {
+            return J(property);
+        }
+
+        public void SetKeyProperty(PropertyDefinition property)
+        {
+            keyProperty = property;
+        }
+
+        /// <summary>Drops the key, if that property is it.</summary>
+        public void ClearKeyProperty(PropertyDefinition property)
+        {
+            if (keyProperty == property)
+            {
+                keyProperty = null;
+            }
+        }
+
         /// <summary>The key state column, or null when the table has none.</summary>
         public StateVariable2 BD()
         {
@@ -285,6 +335,20 @@ namespace Targets
             foreach (TableTarget target in targets.ToArray())
             {
                 action(target);
+            }
+        }
+
+        /// <summary>Visits every column the table's row list shows.</summary>
+        public void A(Action<PropertyDescriptor> action)
+        {
+            IBindingList rows = owner?.GetNameStore().d();
+            if (rows == null)
+            {
+                return;
+            }
+            foreach (PropertyDescriptor descriptor in ListBindingHelper.GetListItemProperties(rows))
+            {
+                action(descriptor);
             }
         }
 
