@@ -162,6 +162,22 @@ namespace Targets
             return G(name);
         }
 
+        public PropertyDefinition FindPropertyByName(string name)
+        {
+            return G(name);
+        }
+
+        public PropertyDefinition FindColumn(string name)
+        {
+            return G(name);
+        }
+
+        /// <summary>Whether any property column matches.</summary>
+        public bool Exists(Predicate<PropertyDefinition> match)
+        {
+            return properties.Any(property => match(property));
+        }
+
         /// <summary>The state column of that name, or null.</summary>
         public StateVariable2 FindState(string name)
         {
@@ -230,6 +246,17 @@ namespace Targets
         public void AddPropertyDefinition(PropertyDefinition property)
         {
             properties.Add(property);
+        }
+
+        /// <summary>Drops every property column with its settings; state columns and targets stay.</summary>
+        public void Clear()
+        {
+            foreach (PropertyDefinition property in properties.ToArray())
+            {
+                properties.Remove(property);
+            }
+            propertySettings.Clear();
+            keyProperty = null;
         }
 
         public void AddState(StateVariable2 state)
