@@ -12,7 +12,7 @@ namespace AutoCompleteProviders
         ElementRunSpace ContextElementRunSpace { get; }
         ObjectRunSpace AssociatedObjectRunSpace { get; }
         ObjectRunSpace ParentObjectRunSpace { get; }
-        Element ElementState { get; }
+        Element MyElementInstance { get; }
         App.Definitions.RefSetCache GetTableRowReferences();
     }
 }

@@ -28,7 +28,7 @@ internal class TableCallNode : App.ModelHelper.ExpressionNode, App.ModelHelper.I
         int top = sp - 1;
         // Stack layout from the top: [top-2] object reference, [top-1] first index, [top] second
         // index.
-        using (AddInContexts.ElementResolver resolver = valueStack[top - 2].ResolveRow(engineOptions, objectRunSpace, contextElementInstance, this._table.dup, errorReporter))
+        using (App.Bindings.ElementResolver resolver = valueStack[top - 2].ResolveRow(engineOptions, objectRunSpace, contextElementInstance, this._table.dup, errorReporter))
         {
             // Indices are cast to int, so fractional values are truncated toward zero.
             int arg4 = (int)valueStack[top - 1].GetNumber();

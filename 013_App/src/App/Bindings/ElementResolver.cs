@@ -31,7 +31,7 @@ namespace App.Bindings
     /// and matrices they point to, reporting unresolved or mismatched references as model errors.
     /// Each method returns null, default or an empty value on failure rather than throwing.
     /// </summary>
-    internal static class ElementResolver
+    internal partial class ElementResolver
     {
         /// <summary>
         /// Member names are kept as they stand; the values are read back by casting enum property

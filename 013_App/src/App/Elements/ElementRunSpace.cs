@@ -406,11 +406,19 @@ namespace App.Elements
             return this.ParentObjectRunSpace2;
         }
 
-        public virtual ObjectRunSpace Parent { get { return this.ParentObjectRunSpace2; } }
+        public virtual ObjectRunSpace ContextObjectRunSpace { get { return this.ParentObjectRunSpace2; } }
+
+        public ObjectRunSpace Parent { get { return this.ContextObjectRunSpace; } }
+
+        public virtual ElementRunSpace ContextElementRunSpace { get { return this.ContextObjectRunSpace; } }
+
+        public virtual ObjectRunSpace ParentObjectRunSpace { get { return this.ParentObjectRunSpace2; } }
 
         public ElementRunSpace ParentAlias { get { return this.Parent; } }
 
-        public virtual ObjectRunSpace ParentLink { get { return null; } set { } }
+        public virtual ObjectRunSpace AssociatedObjectRunSpace { get { return null; } set { } }
+
+        public ObjectRunSpace ParentLink { get { return this.AssociatedObjectRunSpace; } set { this.AssociatedObjectRunSpace = value; } }
 
         public virtual ObjectRunSpace ParentObjectRunSpace2 { get { return this.parentObjectRunSpace; } }
 

@@ -162,7 +162,7 @@ internal
     /// The parent link is the buffer's stock run space, not the structural parent. It has whatever
     /// value that property holds at the time of the call.
     /// </summary>
-    public override ObjectRunSpace ParentLink
+    public override ObjectRunSpace AssociatedObjectRunSpace
     {
         get
         {
