@@ -1,6 +1,9 @@
 using App.Bindings;
 using App.Elements;
 using App.Facility;
+using App.Model;
+using App.Properties;
+using App.Tables;
 using AutoCompleteProviders;
 using Engine;
 
@@ -30,16 +33,41 @@ namespace AddInContexts
 		public int Row() => row;
 
 		/// <summary>
-		/// Reads the row through the table reference, with this row in place of the caller's.
+		/// The row's property values, read in the table reference's run space when it has one. Rows
+		/// are numbered from 1 in expressions, as columns are; a row out of range gives a resolver
+		/// with no row, which the caller reports.
 		/// </summary>
-		public ElementResolver ResolveRow(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, int? rowIndex, IRuleReporter errorReporter)
+		public ElementResolver ResolveRow(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, int? column, IRuleReporter errorReporter)
 		{
-			return info.ResolveRow(tokenRunSpace, objectRunSpace, tableElementRunSpace, row, errorReporter);
+			int index = row - 1;
+			ObjectRunSpace owner = info.b() ?? objectRunSpace;
+			TableRow found = null;
+			if (info.a() != null)
+			{
+				if (index >= 0 && index < info.a().GetNameStore().d().Count)
+				{
+					found = info.a().GetNameStore().d()[index];
+				}
+			}
+			else if (owner != null)
+			{
+				found = ((RepeatGroup)owner.Definition.propertyGroup[info.B().dup]).FindRow(index);
+			}
+			return found != null ? new ElementResolver(found, owner, index) : new ElementResolver(null, null);
 		}
 
+		/// <summary>
+		/// The run space that holds the row's states; a repeat group row has none.
+		/// </summary>
 		public ElementRunSpace ResolveElement(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, IRuleReporter errorReporter)
 		{
-			return info.ResolveElement(tokenRunSpace, objectRunSpace, tableElementRunSpace, errorReporter);
+			Table2 table = info.a();
+			ObjectRunSpace owner = info.b() ?? objectRunSpace;
+			if (table == null || owner?.ObjectProcesses == null || row < 1)
+			{
+				return null;
+			}
+			return owner.ObjectProcesses[table.Parent.cC().IndexOf(table)].GetRunSpace(row - 1);
 		}
 
 		public override bool Equals(object obj)

@@ -2,6 +2,9 @@ using App.Elements;
 using App.Facility;
 using App.Properties;
 using App.Tables;
+using App.Bindings;
+using App.Definitions;
+using AutoCompleteProviders;
 
 namespace AddInContexts
 {
@@ -53,5 +56,35 @@ namespace AddInContexts
 		}
 
 		public RowReferenceInfo Copy() => new RowReferenceInfo(this.table, this.repeatingProperty, this.objectRunSpace, this.elementRunSpace);
+
+		/// <summary>
+		/// The row the context references now, found by the table's reference search (only in the
+		/// keyword's element run space when the reference was written with it). A repeat group has
+		/// no referenced row: the resolver then holds none, which the caller reports.
+		/// </summary>
+		public ElementResolver ResolveRow(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, int? column, IRuleReporter errorReporter)
+		{
+			ObjectRunSpace owner = this.objectRunSpace ?? objectRunSpace;
+			if (this.table == null || owner == null)
+			{
+				return new ElementResolver(null, null);
+			}
+			RowLookup lookup = this.table.ResolveReference(tokenRunSpace, owner, tableElementRunSpace, this.elementRunSpace, this.elementRunSpace != null, ((ElementRunSpace)owner).GetRunSpaceContext(), errorReporter);
+			return new ElementResolver(lookup.found, owner, lookup.index);
+		}
+
+		/// <summary>
+		/// The run space that holds the states of the row the context references now.
+		/// </summary>
+		public ElementRunSpace ResolveElement(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, IRuleReporter errorReporter)
+		{
+			ObjectRunSpace owner = this.objectRunSpace ?? objectRunSpace;
+			if (this.table == null || owner?.ObjectProcesses == null)
+			{
+				return null;
+			}
+			RowLookup lookup = this.table.ResolveReference(tokenRunSpace, owner, tableElementRunSpace, this.elementRunSpace, this.elementRunSpace != null, ((ElementRunSpace)owner).GetRunSpaceContext(), errorReporter);
+			return lookup.index < 0 ? null : owner.ObjectProcesses[this.table.Parent.cC().IndexOf(this.table)].GetRunSpace(lookup.index);
+		}
 	}
 }

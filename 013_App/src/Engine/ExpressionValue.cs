@@ -760,7 +760,7 @@ namespace Engine
 				// Uses the element's parent object run space when one is set. Otherwise it uses
 				// the element itself, but only when it is an ObjectRunSpace, and null if it is
 				// not.
-				return new ElementResolver(element.Definition.TableData, element.ParentObjectRunSpace2??(object)element as ObjectRunSpace);
+				return new ElementResolver(element.Definition.propertyGroup, element.ParentObjectRunSpace2??(object)element as ObjectRunSpace);
 			}
 			// A Nothing value, or an element reference without an element, gives a resolver with
 			// no table data and no object.

@@ -89,7 +89,7 @@ namespace App.Inventory {
             if (columnIndex < this.Table.GetScopeContext().BG()) {
                 // Property columns are read through the resolved row's element set; the resolver
                 // is disposed after the read.
-                using (ElementResolver resolver = explicitRow.A(tokenRunSpace, callerRunSpace, callerElement, new System.Nullable<int>(columnIndex), errorReporter)) {
+                using (ElementResolver resolver = explicitRow.ResolveRow(tokenRunSpace, callerRunSpace, callerElement, new System.Nullable<int>(columnIndex), errorReporter)) {
                     if (resolver.A() != null) {
                         return (ExpressionValue)resolver.A()[columnIndex].A(tokenRunSpace, objectRunSpace, callerElement, elementRunSpace, flag, resolver.B());
                     }
@@ -98,7 +98,7 @@ namespace App.Inventory {
                     errorReporter.ReportError($"Could not resolve row {row} to a valid row in table '{this.Table.Name}'", tokenRunSpace, callerRunSpace, elementRunSpace);
                 }
             } else if (columnIndex < this.Table.GetScopeContext().BG() + this.Table.GetScopeContext().bF() && objectRunSpace != null) {
-                ElementRunSpace rowRunSpace = explicitRow.A(tokenRunSpace, callerRunSpace, callerElement, errorReporter);
+                ElementRunSpace rowRunSpace = explicitRow.ResolveElement(tokenRunSpace, callerRunSpace, callerElement, errorReporter);
                 // Shifts into the state range; with 3 property columns, column 5 (index 4) reads
                 // state index 1.
                 int stateIndex = columnIndex - this.Table.GetScopeContext().BG();
