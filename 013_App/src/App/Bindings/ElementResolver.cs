@@ -13,6 +13,7 @@ using App.Facility;
 using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+using ChangeoverMatrix2 = ValueProviders.ChangeoverMatrix2;
 using App.Storage;
 using App.Tables;
 using App.Tokens;
