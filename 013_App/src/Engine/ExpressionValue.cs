@@ -302,7 +302,7 @@ namespace Engine
 					text=AsSchedule()!=null?AsSchedule().Name():NothingText;
 					break;
 				case ExpressionResultType.TaskReference:
-					text=AsTask()!=null?AsTask().Name():NothingText;
+					text=AsTask()!=null?AsTask().GetName():NothingText;
 					break;
 				case ExpressionResultType.StockReplenishmentOrderReference:
 					text=AsStockOrder()!=null?AsStockOrder().ToString():NothingText;
@@ -310,7 +310,7 @@ namespace Engine
 				case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference:
 					// A table row shows the table name if there is one, otherwise the repeat group
 					// name.
-					text=AsTableRow()!=null?(AsTableRow().Table()?.Name??AsTableRow().RepeatGroup()?.Name):NothingText;
+					text=AsTableRow()!=null?(AsTableRow().a()?.Name??AsTableRow().B()?.Name):NothingText;
 					break;
 				case ExpressionResultType.ExplicitRowReference:
 					text=(AsExplicitRow()!=null)?AsExplicitRow().Row().ToString():NothingText;
@@ -322,7 +322,7 @@ namespace Engine
 					text=AsInventoryReservation()!=null?AsInventoryReservation().BuildKey():NothingText;
 					break;
 				case ExpressionResultType.StorageStockReservationReference:
-					text=AsStorageReservation()!=null?AsStorageReservation().Name():NothingText;
+					text=AsStorageReservation()!=null?AsStorageReservation().a():NothingText;
 					break;
 				// Any, and every type not listed, leaves the text empty in the message.
 				case ExpressionResultType.Nothing:
@@ -1141,7 +1141,7 @@ namespace Engine
 				case ExpressionResultType.StockReplenishmentOrderReference:
 					return AsStockOrder()?.ToString()??PropertyNames.NothingName;
 				case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference:
-					return AsTableRow()?.Table()?.Name??AsTableRow()?.RepeatGroup()?.Name??PropertyNames.NothingName;
+					return AsTableRow()?.a()?.Name??AsTableRow()?.B()?.Name??PropertyNames.NothingName;
 				case ExpressionResultType.ExplicitRowReference:
 					return AsExplicitRow()?.Row().ToString()??PropertyNames.NothingName;
 				case ExpressionResultType.StockRequirementReference:
@@ -1149,7 +1149,7 @@ namespace Engine
 				case ExpressionResultType.InventoryStockReservationReference:
 					return AsInventoryReservation()?.BuildKey()??PropertyNames.NothingName;
 				case ExpressionResultType.StorageStockReservationReference:
-					return AsStorageReservation()?.Name()??PropertyNames.NothingName;
+					return AsStorageReservation()?.a()??PropertyNames.NothingName;
 				case ExpressionResultType.Nothing:
 					return PropertyNames.NothingName;
 			}
