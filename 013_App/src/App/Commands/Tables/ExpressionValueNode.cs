@@ -15,6 +15,7 @@ using Engine;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
 using ValueProviders;
+using ExperimentPhase = App.Diagnostics.ExperimentPhase;
 
 namespace App.Commands.Tables
 {
@@ -141,14 +142,14 @@ namespace App.Commands.Tables
         this.rowReferences = new RefSetCache(((ElementRunSpace)this.runSpace).GetRunSpaceContext(), null);
       }
 
-      public ElementRunSpace SourceElement => this.runSpace;
+      public ElementRunSpace ContextElementRunSpace => this.runSpace;
 
       /// <summary>
       /// The evaluation has no owner element.
       /// </summary>
-      public ObjectRunSpace OwnerElement => null;
+      public ObjectRunSpace AssociatedObjectRunSpace => null;
 
-      public ObjectRunSpace CurrentElement => this.runSpace;
+      public ObjectRunSpace ParentObjectRunSpace => this.runSpace;
 
       public Element MyElementInstance => this.runSpace.Definition;
 
