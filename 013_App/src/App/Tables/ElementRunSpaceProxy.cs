@@ -31,7 +31,7 @@ namespace App.Tables
         public void Initialize(ObjectRunSpace objectRunSpace, ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RefSetCache tableRows)
         {
             SetAssociatedObjectRunSpace(objectRunSpace);
-            ContextElementRunSpace2 = contextElementRunSpace;
+            ContextElementRunSpace = contextElementRunSpace;
             ParentRunSpace = parentObjectRunSpace;
             tableRowReferences.Clear();
             tableRowReferences.CopyFrom(tableRows);
@@ -42,7 +42,7 @@ namespace App.Tables
         internal void Clear()
         {
             SetAssociatedObjectRunSpace(null);
-            ContextElementRunSpace2 = null;
+            ContextElementRunSpace = null;
             ParentRunSpace = null;
             SetNextPooled(null);
         }
@@ -51,9 +51,9 @@ namespace App.Tables
 
         private void SetAssociatedObjectRunSpace(ObjectRunSpace objectRunSpace) => associatedObjectRunSpace = objectRunSpace;
 
-        public ObjectRunSpace GetContextObjectRunSpace() => ContextElementRunSpace2 as ObjectRunSpace;
+        public ObjectRunSpace GetContextObjectRunSpace() => ContextElementRunSpace as ObjectRunSpace;
 
-        public ElementRunSpace ContextElementRunSpace2
+        public ElementRunSpace ContextElementRunSpace
         {
             get => contextElementRunSpace;
             private set => contextElementRunSpace = value;
@@ -64,6 +64,8 @@ namespace App.Tables
             get => parentRunSpace;
             private set => parentRunSpace = value;
         }
+
+        public ObjectRunSpace ParentObjectRunSpace => ParentRunSpace;
 
         public Element MyElementInstance => AssociatedObjectRunSpace?.Definition;
 
