@@ -150,6 +150,11 @@ namespace App.Tables
         }
         public override void SetExpressionValueWithoutRunSpaceNotifications(ExpressionValue value) { }
 
+        /// <summary>
+        /// The initial value the helper gives, read in the object run space as for a single value.
+        /// </summary>
+        public override ExpressionValue InitialValue => helper.ToExpressionResult(helper.GetInitialValue(this, RunSpace as ObjectRunSpace ?? RunSpace.ParentObjectRunSpace2), -1, this);
+
         public override string FormattedValue(IUnitContext Context) => null;
 
         public override object TableValue(IUnitContext Context) => null;
