@@ -13,6 +13,7 @@ using App.Facility;
 using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
+using ChangeoverMatrix2 = ValueProviders.ChangeoverMatrix2;
 using App.Storage;
 using App.Tables;
 using App.Tokens;
@@ -31,7 +32,7 @@ namespace App.Bindings
     /// and matrices they point to, reporting unresolved or mismatched references as model errors.
     /// Each method returns null, default or an empty value on failure rather than throwing.
     /// </summary>
-    internal static class ElementResolver
+    internal partial class ElementResolver
     {
         /// <summary>
         /// Member names are kept as they stand; the values are read back by casting enum property
