@@ -1,3 +1,5 @@
+using ItemReader = Displays.ModelReader;
+using ItemWriter = Displays.ModelWriter;
 using System.Linq;
 
 namespace Charts
@@ -227,7 +229,7 @@ namespace Charts
 		/// two for open ones). The false passed to A distinguishes these from the public Create
 		/// methods. Unknown names return null, so the caller treats the element as not handled.
 		/// </summary>
-		protected override Layout.IXmlPersistable CreateReaderFromName(System.String name, System.Xml.XmlReader reader, Bindings.ItemReader itemReader)
+		protected override Layout.IXmlPersistable CreateReaderFromName(System.String name, System.Xml.XmlReader reader, ItemReader itemReader)
 		{
 			switch (name)
 			{
@@ -260,7 +262,7 @@ namespace Charts
 
 		protected virtual System.Boolean HasAdditionalContentToWriteToXml => false;
 
-		protected override void WriteBodyToXml(System.Xml.XmlWriter writer, Bindings.ItemWriter itemWriter)
+		protected override void WriteBodyToXml(System.Xml.XmlWriter writer, ItemWriter itemWriter)
 		{
 			base.WriteBodyToXml(writer, itemWriter);
 
@@ -283,7 +285,7 @@ namespace Charts
 		/// own body. Children that report IsAttached are skipped, and nothing at all is written
 		/// when HasXMLToWrite is false.
 		/// </summary>
-		public void WriteChildrenToXml(System.Xml.XmlWriter writer, Bindings.ItemWriter itemWriter)
+		public void WriteChildrenToXml(System.Xml.XmlWriter writer, ItemWriter itemWriter)
 		{
 			if (this.HasXMLToWrite)
 			{
@@ -312,7 +314,7 @@ namespace Charts
 			}
 		}
 
-		protected override System.Boolean ReadBodyFromXml(System.Xml.XmlReader reader, Bindings.ItemReader itemReader)
+		protected override System.Boolean ReadBodyFromXml(System.Xml.XmlReader reader, ItemReader itemReader)
 		{
 			if (base.ReadBodyFromXml(reader, itemReader))
 				return true;
@@ -328,7 +330,7 @@ namespace Charts
 			return false;
 		}
 
-		protected virtual void ReadAttributesFromXml(System.Xml.XmlReader reader, Bindings.ItemReader itemReader)
+		protected virtual void ReadAttributesFromXml(System.Xml.XmlReader reader, ItemReader itemReader)
 		{
 		}
 
@@ -337,7 +339,7 @@ namespace Charts
 		/// object creation. Queued reorders are applied only when the whole element has been read
 		/// successfully.
 		/// </summary>
-		public bool ReadChildrenFromXml(System.Xml.XmlReader reader, Bindings.ItemReader itemReader)
+		public bool ReadChildrenFromXml(System.Xml.XmlReader reader, ItemReader itemReader)
 		{
 			var result = Parsing.XmlHelper.A(reader, GraphicsElement, x =>
 			{

@@ -1,3 +1,4 @@
+using ItemReader = Displays.ModelReader;
 namespace Curves
 {
 	internal class DecoratorRecord : global::ReplenishmentPolicies.ChartElement, global::EntityBehaviors.IContextBinder, global::Layout.IRunSpaceHolder
@@ -24,7 +25,7 @@ namespace Curves
 			}
 		}
 
-		public static DecoratorRecord ReadFromXml(System.Xml.XmlReader reader, global::Bindings.ItemReader itemReader, global::App.Facility.FacilityModel container)
+		public static DecoratorRecord ReadFromXml(System.Xml.XmlReader reader, ItemReader itemReader, global::App.Facility.FacilityModel container)
 		{
 			// Any other element name returns null and leaves the reader where it is.
 			if (reader.Name == GraphicsElement)

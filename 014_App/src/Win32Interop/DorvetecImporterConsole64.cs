@@ -1,3 +1,5 @@
+using ItemReader = Displays.ModelReader;
+using ItemWriter = Displays.ModelWriter;
 #pragma warning disable CS1591, CS0108, CS0162, CS8073, CS1957
 
 namespace Win32Interop
@@ -1124,8 +1126,8 @@ namespace Layout
 {
     internal interface IXmlPersistable
     {
-        void WriteToXml(System.Xml.XmlWriter writer, Bindings.ItemWriter itemWriter);
-        void ReadFromXml(System.Xml.XmlReader reader, Bindings.ItemReader itemReader);
+        void WriteToXml(System.Xml.XmlWriter writer, ItemWriter itemWriter);
+        void ReadFromXml(System.Xml.XmlReader reader, ItemReader itemReader);
     }
 
     internal interface ISelectionListener
