@@ -12,6 +12,7 @@ namespace App.Model
     using Dorvetec;
     using Parsing;
     using PropertyGrid;
+    using ValueProviders;
 
     /// <summary>
     /// The rest of PropertyDefinition: what the expression editor and the property grid get from a
@@ -24,6 +25,17 @@ namespace App.Model
         public string GetGridObjectInstanceName()
         {
             return Name;
+        }
+
+        /// <summary>
+        /// The bag node the given set keeps for the property at this position (the defaults that
+        /// set gives it); null when the set keeps none there.
+        /// </summary>
+        public BagNode A(int index, PropertyDefinitionSet context)
+        {
+            if (context == null || index < 0 || index >= context.Bags.Count)
+                return null;
+            return context.Bags[index];
         }
 
         /// <summary>Converts values of this kind to and from text.</summary>

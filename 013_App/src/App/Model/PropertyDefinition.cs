@@ -71,6 +71,21 @@ namespace App.Model
             set => defaultString = value ?? string.Empty;
         }
 
+        /// <summary>The default as a value (its text); an add-in's values start at it, converted to GetValueType().</summary>
+        public string DefaultValue => DefaultString;
+
+        /// <summary>The type of the value a property of this kind holds.</summary>
+        public Type GetValueType()
+        {
+            return NativeObjectType;
+        }
+
+        /// <summary>When set, the property's values are kept and saved encrypted (an add-in's secret setting).</summary>
+        public bool ValueShouldBeEncrypted { get; set; }
+
+        /// <summary>The property's position in its set (the column of its values in each row); -1 when it is in none.</summary>
+        public int dup => Owner == null ? -1 : Owner.IndexOf(this);
+
         /// <summary>The text a list of choices for this property shows first for "no value" (null: none is shown).</summary>
         public string NullString { get; set; }
 

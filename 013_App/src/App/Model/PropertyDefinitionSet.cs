@@ -9,7 +9,7 @@ namespace App.Model
     /// The ordered property definitions of an object definition or a table: the columns of every
     /// row made from it. Names are unique (compared as the model compares names).
     /// </summary>
-    internal sealed class PropertyDefinitionSet : IEnumerable<PropertyDefinition>
+    internal sealed partial class PropertyDefinitionSet : IEnumerable<PropertyDefinition>
     {
         private readonly List<PropertyDefinition> definitions = new List<PropertyDefinition>();
         private readonly Dictionary<string, PropertyDefinition> byName = new Dictionary<string, PropertyDefinition>(NameComparer.Get());
