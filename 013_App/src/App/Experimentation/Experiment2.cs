@@ -156,19 +156,19 @@ namespace App.Experimentation
 
 
 
-		private System.EventHandler<GalteZa.RunStartedEventArgs> RunStarted;
+		public event System.EventHandler<GalteZa.RunStartedEventArgs> RunStarted;
 
 		private System.DateTime RunStartTime;
 
-		private System.EventHandler<GalteZa.RunCompletedEventArgs> RunCompleted;
+		public event System.EventHandler<GalteZa.RunCompletedEventArgs> RunCompleted;
 
-		private System.EventHandler<GalteZa.RunProgressChangedEventArgs> RunProgressChanged;
+		public event System.EventHandler<GalteZa.RunProgressChangedEventArgs> RunProgressChanged;
 
-		private System.EventHandler<GalteZa.ScenarioStartedEventArgs> ScenarioStarted;
+		public event System.EventHandler<GalteZa.ScenarioStartedEventArgs> ScenarioStarted;
 
-		private System.EventHandler<GalteZa.ReplicationStartedEventArgs> ReplicationStarted;
+		public event System.EventHandler<GalteZa.ReplicationStartedEventArgs> ReplicationStarted;
 
-		private System.EventHandler<GalteZa.ReplicationEndedEventArgs> ReplicationEnded;
+		public event System.EventHandler<GalteZa.ReplicationEndedEventArgs> ReplicationEnded;
 
 		private System.EventHandler<global::App.Diagnostics.ProgressStatus> StatusChanged;
 
