@@ -191,7 +191,7 @@ namespace App.Experimentation
 				return true;
 			}
 
-			public Type PropertyType
+			public Type ValueType
 			{
 				get
 				{
