@@ -239,10 +239,20 @@ namespace App.Experimentation
 		private int lastSelectedIndex = -1;
 
 
-		private System.ComponentModel.ListChangedEventHandler listChangedHandler;
+		public event System.ComponentModel.ListChangedEventHandler ListChanged;
 
 
-		private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+		private void A(System.ComponentModel.ListChangedEventArgs e)
+		{
+			ListChanged?.Invoke(this, e);
+		}
+
+		private void OnPropertyChanged(string propertyName)
+		{
+			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+		}
 
 
 		private Dictionary<App.Model.ObjectInstance, ExperimentDataLists> SampleCache = new Dictionary<App.Model.ObjectInstance, ExperimentDataLists>();
