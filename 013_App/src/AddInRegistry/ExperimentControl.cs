@@ -596,7 +596,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 			return true;
 		}
 
-		public System.Type PropertyType => typeof(string);
+		public System.Type ValueType => typeof(string);
 
 		public bool IsVisible()
 		{
