@@ -2,36 +2,24 @@ namespace AddInContexts {
 
     internal partial class ResourceStrings {
 
-        /// <summary>
-        /// The reason given when a license is locked to another host.
-        /// </summary>
-        public static string LicensingHostLockedMessage() {
-            return ResourceLookup2.GetString("Licensing_HostLocked", bmz);
+        public static string TA() {
+            return ResourceLookup2.GetString("TA", bmz);
         }
         
-        /// <summary>
-        /// The reason given when the license's maintenance does not cover this version.
-        /// </summary>
-        public static string LicensingMaintenanceExpiredMessage() {
-            return ResourceLookup2.GetString("Licensing_MaintenanceExpired", bmz);
+        public static string Ta() {
+            return ResourceLookup2.GetString("Ta", bmz);
         }
         
-        public static string LicensingOptQuestUserLimitReachedMessage() {
-            return ResourceLookup2.GetString("Licensing_OptQuestUserLimitReached", bmz);
+        public static string TC() {
+            return ResourceLookup2.GetString("TC", bmz);
         }
         
-        /// <summary>
-        /// The reason given when the license server cannot be used, which ends the checkout attempts.
-        /// </summary>
-        public static string LicensingServerFailureMessage() {
-            return ResourceLookup2.GetString("Licensing_ServerFailure", bmz);
+        public static string TB() {
+            return ResourceLookup2.GetString("TB", bmz);
         }
         
-        /// <summary>
-        /// The reason given when every user seat of the license is taken.
-        /// </summary>
-        public static string LicensingUserLimitReachedMessage() {
-            return ResourceLookup2.GetString("Licensing_UserLimitReached", bmz);
+        public static string Tb() {
+            return ResourceLookup2.GetString("Tb", bmz);
         }
         
         /// <summary>

@@ -16,6 +16,7 @@ using Csv;
 using App.ResourceLocations;
 
 using App.Editors;
+using LicenseMessages = App.Interop.LicenseMessages;
 
 using App.Memory;
 
@@ -133,9 +134,9 @@ namespace Timeline
 							var licenseText = fi.Label;
 
 							if (f.IsPerpetual)
-								licenseText = string.Format(LicenseMessages.GetPerpetualLicenseOptionFormat(), fi.Label, f.EndDate, f.StartDate2);
+								licenseText = string.Format(LicenseMessages.d(), fi.Label, f.EndDate, f.StartDate2);
 							else if (f.IsShareable || f.IsTrial)
-								licenseText = string.Format(LicenseMessages.GetTermLicenseOptionFormat(), fi.Label, f.EndDate);
+								licenseText = string.Format(LicenseMessages.E(), fi.Label, f.EndDate);
 							else continue;
 							tlics.Add(new LicenseOption("dorvetec-" + fi.Code, licenseText));
 						}
@@ -596,7 +597,7 @@ namespace Timeline
 					var errText = new byte[INTERNAL_ERROR_TEXT_LEN+1];
 					errbuf = RlmNative.aY(RlmNative.A(status, errText));
 				}
-				this.licenseSelector.ShowInformation(LicenseMessages.GetLicensingStartFailedTitle(), LicenseMessages.GetLicensingStartFailedDescription(), LicenseMessages.GetLicensingStartFailedMessage() + Environment.NewLine + Environment.NewLine + errbuf, null);
+				this.licenseSelector.ShowInformation(LicenseMessages.J(), LicenseMessages.h(), LicenseMessages.H() + Environment.NewLine + Environment.NewLine + errbuf, null);
 			}
 
 			softCheckoutLicense();
@@ -1252,7 +1253,7 @@ namespace Timeline
 				{
 					if (status == -70)
 						_failureSummary += "RLMCloud returned RLM_EL_BADHANDSHAKE";
-					_failureSummary += ResourceStrings.LicensingServerFailureMessage();
+					_failureSummary += ResourceStrings.TB();
 					return status;
 				}
 
@@ -1267,16 +1268,16 @@ namespace Timeline
 			}
 
 			if (hostLockedCount > 0)
-				_failureSummary += ResourceStrings.LicensingHostLockedMessage();
+				_failureSummary += ResourceStrings.TA();
 
 			if (attemptCount > 0)
-				_failureSummary += ResourceStrings.LicensingMaintenanceExpiredMessage();
+				_failureSummary += ResourceStrings.Ta();
 
 			if (dorvetecUserCount > 0)
-				_failureSummary += ResourceStrings.LicensingUserLimitReachedMessage();
+				_failureSummary += ResourceStrings.Tb();
 
 			if (optQuestUserCount > 0)
-				_failureSummary += ResourceStrings.LicensingOptQuestUserLimitReachedMessage();
+				_failureSummary += ResourceStrings.TC();
 
 			// Reached when no edition could be checked out, including when the edition table
 			// yields no attempt.
@@ -1348,7 +1349,7 @@ namespace Timeline
 					Trace.WriteLine($"Licensing still in error after {seconds:F0}s; status = {status} '{m}'. Now in grace period.");
 					if (!graceStartedEventPosted)
 					{
-						postStatusMessage(LicenseMessages.GetGracePeriodMessage(), string.Empty, sticky: true, requiresLicense: true);
+						postStatusMessage(LicenseMessages.c(), string.Empty, sticky: true, requiresLicense: true);
 						graceStartedEventPosted = true;
 					}
 				}
@@ -1363,7 +1364,7 @@ namespace Timeline
 				Trace.WriteLine("Licensing restored.");
 				if (graceStartedEventPosted)
 				{
-					postStatusMessage(LicenseMessages.GetLicensingRestoredMessage(), string.Empty, sticky: true, requiresLicense: false);
+					postStatusMessage(LicenseMessages.D(), string.Empty, sticky: true, requiresLicense: false);
 					// Requires SetSyncInvoker to have been called before a restored heartbeat
 					// follows a posted grace message; optionalInvokeTarget is never assigned
 					// anywhere else.

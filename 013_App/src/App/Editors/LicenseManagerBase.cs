@@ -8,6 +8,7 @@ using App.Memory;
 using Csv;
 using Engine;
 using Timeline;
+using LicenseMessages = App.Interop.LicenseMessages;
 
 namespace App.Editors;
 
@@ -771,13 +772,13 @@ internal abstract class LicenseManagerBase {
         QlmLicenseLib.ELicenseStatus status = licenseClient.d().GetStatus();
 
         if (status.HasFlag(QlmLicenseLib.ELicenseStatus.LicenseMayBeValid) && EndMaintenanceDate == DateTime.MinValue) {
-            failureSummary = LicenseMessages.GetMaintenanceDateMissingMessage();
+            failureSummary = LicenseMessages.j();
             hasValidLicense = false;
         }
 
         DateTime referenceDate = ExpiryInfo.ExpiryDate.Ticks > 0 ? ExpiryInfo.ExpiryDate : DateTime.Now;
         if (EndMaintenanceDate != DateTime.MinValue && EndMaintenanceDate < referenceDate) {
-            failureSummary = ResourceStrings.LicensingMaintenanceExpiredMessage();
+            failureSummary = ResourceStrings.Ta();
             hasValidLicense = false;
         }
     }

@@ -19,7 +19,7 @@ namespace App.Interop {
     // with the /str option, or rebuild your VS project.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class LicenseMessages {
+    internal partial class LicenseMessages {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
