@@ -65,15 +65,6 @@ namespace Dorvetec.Packaging
         void WriteToXml(XmlWriter writer);
     }
 
-    internal enum PackageFileKind
-    {
-        Unknown,
-        Project,
-        Library,
-        Results,
-        Template
-    }
-
     /// <summary>
     /// None is the default value, so an unset compression means no compression.
     /// </summary>

@@ -1,0 +1,11 @@
+namespace Dorvetec.Packaging
+{
+    internal enum PackageFileKind
+    {
+        Unknown,
+        Project,
+        Library,
+        Results,
+        Template
+    }
+}
