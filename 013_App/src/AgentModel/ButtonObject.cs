@@ -25,6 +25,7 @@ using AldaLix;
 using ValueProviders;
 using XmlHelper = Parsing.XmlHelper;
 using WorkSchedule = App.Experimentation.WorkSchedule;
+using ChangeoverMatrix2 = ValueProviders.ChangeoverMatrix2;
 
 namespace AgentModel
 {

@@ -229,7 +229,7 @@ namespace Charts
 		/// two for open ones). The false passed to A distinguishes these from the public Create
 		/// methods. Unknown names return null, so the caller treats the element as not handled.
 		/// </summary>
-		protected override Layout.IXmlPersistable CreateReaderFromName(System.String name, System.Xml.XmlReader reader, ItemReader itemReader)
+		protected override global::AgentPopulations.IXmlPersistable CreateReaderFromName(System.String name, System.Xml.XmlReader reader, ItemReader itemReader)
 		{
 			switch (name)
 			{
@@ -294,7 +294,7 @@ namespace Charts
 				// Write all children 
 				foreach (IDisplayObject renderable in this.M())
 				{
-					Layout.IXmlPersistable node = renderable as Layout.IXmlPersistable;
+					global::AgentPopulations.IXmlPersistable node = renderable as global::AgentPopulations.IXmlPersistable;
 					System.Boolean shouldWrite = true;
 
 					var attachedObject = renderable as Layout.IAttachable;

@@ -171,6 +171,17 @@ namespace App.Elements
             get { return this.bindings; }
         }
 
+        public IEnumerable<NamedDataBinding> GetExportBindings()
+        {
+            return this.bindings;
+        }
+
+        /// <summary>A log is only exported, so it has no import bindings (as ActiveImportBinding is null).</summary>
+        public IEnumerable<NamedDataBinding> GetImportBindings()
+        {
+            return Enumerable.Empty<NamedDataBinding>();
+        }
+
         /// <summary>
         /// Each importer gets at most one binding. A new binding becomes the active one, and a
         /// duplicate request returns null. While the update lock is held, as when reading bindings

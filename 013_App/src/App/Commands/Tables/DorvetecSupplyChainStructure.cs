@@ -270,6 +270,8 @@ namespace App.Commands.Tables
             get { return propName; }
         }
 
+        string IValueNode.Name => PropertyName;
+
         public IList<IValueNode> SubItems
         {
             get { return null; }
@@ -584,6 +586,8 @@ namespace App.Commands.Tables
         {
             get { return kind; }
         }
+
+        string IValueNode.Name => DisplayName;
 
         public string DisplayName
         {

@@ -133,6 +133,8 @@ internal abstract class TreeItemBase : IValueNode, INotifyPropertyChanged
 
 	public abstract string Title { get; }
 
+	string IValueNode.Name => Title;
+
 	public virtual string Value => GetRunSpace()?.ToString();
 
 	protected virtual bool HasEmptyValue => true;
