@@ -15,7 +15,6 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Engine;
-using AddInDataSource = AddInRegistry.AddInDataSource;
 
 #endregion
 

@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using ProjectController = Commands.ProjectController;
 using IWorkbenchServices = Commands.IWorkbenchServices;
 using ViewContainerLayout = Commands.ViewContainerLayout;
-using AddInDataSource = AddInRegistry.AddInDataSource;
 
 #pragma warning disable CA1416
 

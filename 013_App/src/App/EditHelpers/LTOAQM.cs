@@ -12,7 +12,6 @@ using AddInContexts;
 using App.Facility;
 using App.Experimentation;
 using App.Drawing;
-using AddInDataSource = AddInRegistry.AddInDataSource;
 
 namespace App.EditHelpers;
 

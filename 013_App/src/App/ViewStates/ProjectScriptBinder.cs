@@ -5,7 +5,6 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Parsing;
-using AddInDataSource = AddInRegistry.AddInDataSource;
 
 namespace App.ViewStates
 {
