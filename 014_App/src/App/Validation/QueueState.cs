@@ -9,6 +9,7 @@ using App.Resolving;
 using EvaluationResult = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
 using ModelValue = App.Model.StateRunSpace;
+using QueueItem = App.Collections.IQueueItem;
 
 namespace App.Validation
 {
