@@ -4,14 +4,14 @@ using System.IO;
 using System.Linq;
 using Configuration;
 using Containers;
-using Packaging;
+using Parsing;
 
 namespace Packaging2
 {
     /// <summary>
     /// A handle to an open structured file.
     /// </summary>
-    internal class FileSystemContainer : IContainer, IDisposable
+    internal class FileSystemContainer : IContainerStore, IDisposable
     {
         /// <summary>
         /// Kept as given; OpenMainStream may bypass it and reopen the file by path when it cannot
@@ -19,12 +19,12 @@ namespace Packaging2
         /// </summary>
         private readonly Stream mainStream;
         private readonly bool isReadMode;
-        private readonly ContainerAccess access;
+        private readonly ContainerSigningMode access;
         private readonly string mainFilePath;
         private readonly ContainerSlot slot;
         private DirectoryStore streamStore;
 
-        public FileSystemContainer(Stream mainFileStream, string mainFilePath, ContainerSlot privilegeLevel, bool isReadMode, ContainerAccess keyInfo)
+        public FileSystemContainer(Stream mainFileStream, string mainFilePath, ContainerSlot privilegeLevel, bool isReadMode, ContainerSigningMode keyInfo)
         {
             this.mainStream = mainFileStream;
             this.isReadMode = isReadMode;
@@ -33,7 +33,7 @@ namespace Packaging2
             this.access = keyInfo;
         }
 
-        public IArchiveContents StreamStore
+        public IArchive StreamStore
         {
             get
             {
@@ -74,9 +74,9 @@ namespace Packaging2
                 return StreamWrappers.a(File.OpenRead(mainFilePath));
             }
 
-            // Only write mode with Write access wraps the output; other write requests get the raw
+            // Only a signed write wraps the output; other write requests get the raw
             // stream.
-            if (!isReadMode && ContainerAccess.Write == access)
+            if (!isReadMode && ContainerSigningMode.Signed == access)
             {
                 return StreamWrappers.A(this.mainStream);
             }
@@ -91,14 +91,14 @@ namespace Packaging2
 
         public void Dispose() { }
 
-        private class DirectoryStore : IArchiveContents
+        private class DirectoryStore : IArchive
         {
             private string directoryPath;
-            private ContainerAccess access;
+            private ContainerSigningMode access;
             private List<string> entryNames = new List<string>();
             private readonly Dictionary<string, TempFileBackedStream> cachedStreams = new Dictionary<string, TempFileBackedStream>();
 
-            public DirectoryStore(string backupDirectoryPath, ContainerAccess EncryptionScheme)
+            public DirectoryStore(string backupDirectoryPath, ContainerSigningMode EncryptionScheme)
             {
                 this.directoryPath = backupDirectoryPath;
                 access = EncryptionScheme;
@@ -179,9 +179,9 @@ namespace Packaging2
             {
                 private string name;
                 private string directoryPath;
-                private ContainerAccess access;
+                private ContainerSigningMode access;
 
-                public DirectoryEntry(string backupFilePath, string streamFriendlyName, ContainerAccess EncryptionType)
+                public DirectoryEntry(string backupFilePath, string streamFriendlyName, ContainerSigningMode EncryptionType)
                 {
                     this.name = streamFriendlyName;
                     this.directoryPath = backupFilePath;
@@ -211,9 +211,8 @@ namespace Packaging2
 
                     Stream s = File.Open(backupFile, FileMode.Create, FileAccess.Write, FileShare.None);
 
-                    // Only ".xml" entries are wrapped, case-insensitively, and only under Write
-                    // access.
-                    bool doEncrypt = (ContainerAccess.Write == access) && this.name.EndsWith(".xml", StringComparison.InvariantCultureIgnoreCase);
+                    // Only ".xml" entries are wrapped, case-insensitively, and only when signed.
+                    bool doEncrypt = (ContainerSigningMode.Signed == access) && this.name.EndsWith(".xml", StringComparison.InvariantCultureIgnoreCase);
 
                     return doEncrypt ? StreamWrappers.A(s) : s;
                 }

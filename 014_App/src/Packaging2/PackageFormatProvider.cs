@@ -8,7 +8,7 @@ namespace Packaging2
     /// <summary>
     /// Factory of structured file interface
     /// </summary>
-    internal class PackageFormatProvider : IContainerFactoryProvider
+    internal class PackageFormatProvider : IContainerFactoryResolver
     {
         /// <summary>
         /// Extension checks below go through ExtensionMatcher, not plain string comparison.
@@ -20,13 +20,13 @@ namespace Packaging2
         public const string PathDecoratorExtension = ".spdfx";
         public const string SimProjectExtension = ".simproj";
 
-        private static IContainerFactoryProvider defaultProvider = new PackageFormatProvider();
+        private static IContainerFactoryResolver defaultProvider = new PackageFormatProvider();
 
         /// <summary>
         /// Get the instance
         /// </summary>
         /// <returns>Instance</returns>
-        public static IContainerFactoryProvider GetDefault()
+        public static IContainerFactoryResolver GetDefault()
         {
             return defaultProvider;
         }
@@ -36,7 +36,7 @@ namespace Packaging2
         /// </summary>
         private bool defaultToProject = true;
 
-        public static IContainerFactoryProvider CreateRaw()
+        public static IContainerFactoryResolver CreateRaw()
         {
             var infoFactory = new PackageFormatProvider();
             infoFactory.defaultToProject = false;

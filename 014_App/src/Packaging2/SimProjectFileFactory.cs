@@ -22,12 +22,12 @@ namespace Packaging2
             this.slot = compressionLevel;
         }
 
-        public IContainer OpenContainerForRead(Stream stream)
+        public IContainerStore OpenContainerForRead(Stream stream)
         {
-            return new FileSystemContainer(stream, this.path, this.slot, true, ContainerAccess.Read);
+            return new FileSystemContainer(stream, this.path, this.slot, true, ContainerSigningMode.Unsigned);
         }
 
-        public IContainer OpenContainerForWrite(Stream stream, ContainerAccess level)
+        public IContainerStore OpenContainerForWrite(Stream stream, ContainerSigningMode level)
         {
             return new FileSystemContainer(stream, this.path, this.slot, false, level);
         }
@@ -35,9 +35,9 @@ namespace Packaging2
         /// <summary>
         /// Query is treated exactly like read.
         /// </summary>
-        public IContainer OpenContainerForQuery(Stream stream)
+        public IContainerStore OpenContainerForQuery(Stream stream)
         {
-            return new FileSystemContainer(stream, this.path, this.slot, true, ContainerAccess.Read);
+            return new FileSystemContainer(stream, this.path, this.slot, true, ContainerSigningMode.Unsigned);
         }
 
         public bool VerifyContainer(Stream stream, out string error)

@@ -2,7 +2,7 @@ using System.IO;
 using Configuration;
 using Containers;
 using ObjectRuntime;
-using Packaging;
+using Parsing;
 
 namespace Packaging2
 {
@@ -38,19 +38,19 @@ namespace Packaging2
             this.temporaryDirectory = path;
         }
 
-        public IContainer OpenContainerForRead(Stream stream)
+        public IContainerStore OpenContainerForRead(Stream stream)
         {
-            return new XmlContainer(stream, this.fullPathContainer, AccessMode.Read, ContainerAccess.Read, this.GetContainerName());
+            return new XmlContainer(stream, this.fullPathContainer, AccessMode.Read, ContainerSigningMode.Unsigned, this.GetContainerName());
         }
 
-        public IContainer OpenContainerForWrite(Stream stream, ContainerAccess securityLevel)
+        public IContainerStore OpenContainerForWrite(Stream stream, ContainerSigningMode securityLevel)
         {
             return new XmlContainer(stream, this.fullPathContainer, AccessMode.Write, securityLevel, this.GetContainerName());
         }
 
-        public IContainer OpenContainerForQuery(Stream stream)
+        public IContainerStore OpenContainerForQuery(Stream stream)
         {
-            return new XmlContainer(stream, this.fullPathContainer, AccessMode.Query, ContainerAccess.Read, this.GetContainerName());
+            return new XmlContainer(stream, this.fullPathContainer, AccessMode.Query, ContainerSigningMode.Unsigned, this.GetContainerName());
         }
 
         public bool VerifyContainer(Stream stream, out string error)
@@ -70,18 +70,18 @@ namespace Packaging2
             get { return false; }
         }
 
-        private class XmlContainer : IContainer, System.IDisposable
+        private class XmlContainer : IContainerStore, System.IDisposable
         {
             private readonly Stream mainStream;
             private readonly bool isTempDirectory;
             private readonly AccessMode mode;
-            private readonly ContainerAccess access;
+            private readonly ContainerSigningMode access;
             private readonly string temporaryDirectory;
 
             private XmlStore streamStore;
             private byte [] bufferedContent;
 
-            public XmlContainer(Stream stream, bool isTempDirectory, AccessMode actionType, ContainerAccess privilegeLevel, string temporaryDirectory)
+            public XmlContainer(Stream stream, bool isTempDirectory, AccessMode actionType, ContainerSigningMode privilegeLevel, string temporaryDirectory)
             {
                 this.mainStream = stream;
                 this.isTempDirectory = isTempDirectory;
@@ -90,7 +90,7 @@ namespace Packaging2
                 this.temporaryDirectory = temporaryDirectory;
             }
 
-            public IArchiveContents StreamStore
+            public IArchive StreamStore
             {
                 get
                 {
@@ -129,11 +129,11 @@ namespace Packaging2
                     }
                 }
 
-                // Write mode with Write access wraps the stream, other write requests get it
+                // A signed write wraps the stream, other write requests get it
                 // unwrapped, and read and query always wrap it.
                 if (this.mode == AccessMode.Write)
                 {
-                    if (this.access == ContainerAccess.Write)
+                    if (this.access == ContainerSigningMode.Signed)
                     {
                         return StreamWrappers.A(currentStream);
                     }
