@@ -44,6 +44,31 @@ namespace App.Model
             SetNativeObject(mode == TableRow.ApplyMode.Reset ? GetDefinition().DefaultString : value.PropertyValue);
         }
 
+        /// <summary>
+        /// Adds this value to a list of initial values under the given prefix when it differs from
+        /// its default, or always when every value is exported.
+        /// </summary>
+        public virtual void LoadInitialPropertyValue(PendingOperation values, string prefix, InitialValueSource source)
+        {
+            if (!HasDefaultValue || source == InitialValueSource.ExportAll)
+                AddInitialValue(values, prefix, Name, GetCultureInvariantStringValue());
+        }
+
+        /// <summary>Adds this property's default to a list of initial values under the given prefix.</summary>
+        public virtual void GetDefaultInitialPropertyValue(PendingOperation values, string prefix = null)
+        {
+            AddInitialValue(values, prefix, Name, GetDefinition().DefaultString);
+        }
+
+        /// <summary>Adds a named value to a list of initial values; the name is "prefix.name", or the name alone with no prefix.</summary>
+        internal static void AddInitialValue(PendingOperation values, string prefix, string name, string value)
+        {
+            NameValueProperty item = new NameValueProperty(values);
+            item.SetPropertyName(string.IsNullOrEmpty(prefix) ? name : prefix + "." + name);
+            item.PropertyValue = value;
+            values.Add(item);
+        }
+
         /// <summary>Tells the collector the objects the value refers to; plain text refers to none.</summary>
         public virtual void CollectReferencedObjects(IReferenceCollector collector)
         {
@@ -78,6 +103,14 @@ namespace App.Model
         }
 
         public virtual void UpdateForParentObjectTransferPointChange(ExternalNode transferPoint, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule workSchedule, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change)
         {
         }
 

@@ -237,6 +237,15 @@ namespace App.Model
             HXJ = other.HXJ;
         }
 
+        /// <summary>
+        /// Whether this value can be copied onto the other property: only onto a property of the
+        /// same kind (kinds of property add their own conditions).
+        /// </summary>
+        internal virtual bool IsEquivalentForCopyTo(PropertyInstance other)
+        {
+            return other != null && other.GetType() == GetType();
+        }
+
         /// <summary>The value as an object (the text for the base).</summary>
         public virtual object GetObjectValue => GetNativeObject();
 

@@ -264,7 +264,7 @@ namespace App.Tables
                 {
                     string key = String.IsNullOrWhiteSpace( parentName ) ? Name : parentName + "." + Name;
 
-                    PropertyInstance.A( xmlToAddTo , key , output.Name , output.Value );
+                    PropertyInstance.AddInitialValue( xmlToAddTo , key , output.Name , output.Value );
                 }
             }
         }
