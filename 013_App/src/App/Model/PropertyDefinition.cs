@@ -24,6 +24,8 @@ namespace App.Model
         private string categoryName;
         private string description;
         private string defaultString = string.Empty;
+        private PropertyDefinition parentProperty;
+        private string parentPropertyName;
 
         public PropertyDefinition(string name)
         {
@@ -91,6 +93,58 @@ namespace App.Model
 
         /// <summary>When set, an empty value does not compile.</summary>
         public bool RequiredValue { get; set; }
+
+        /// <summary>Whether a value is required (RequiredValue, as add-ins name it).</summary>
+        public bool Required
+        {
+            get => RequiredValue;
+            set => RequiredValue = value;
+        }
+
+        /// <summary>The default in the context of the given definitions; one default serves every context here.</summary>
+        public string GetDefaultString(GalteZa.IPropertyDefinitions context)
+        {
+            return DefaultString;
+        }
+
+        public void SetDefaultString(GalteZa.IPropertyDefinitions context, string defaultString)
+        {
+            DefaultString = defaultString;
+        }
+
+        /// <summary>The property this one is shown under in the property grid; null for a top-level property.</summary>
+        public PropertyDefinition ParentProperty
+        {
+            get => parentProperty;
+            set
+            {
+                parentProperty = value;
+                parentPropertyName = value?.Name;
+            }
+        }
+
+        /// <summary>The name of ParentProperty, found in the set; a name the set has no property of is still kept and given back.</summary>
+        public string ParentPropertyName
+        {
+            get => parentProperty?.Name ?? parentPropertyName;
+            set
+            {
+                parentPropertyName = value;
+                parentProperty = value == null ? null : Owner?[value];
+            }
+        }
+
+        /// <summary>Whether the property is shown in the property grid (CanDisplayInPropertyGrid, as add-ins name it).</summary>
+        public bool Visible
+        {
+            get => CanDisplayInPropertyGrid;
+            set => CanDisplayInPropertyGrid = value;
+        }
+
+        /// <summary>The property whose value decides whether this one applies, and the values (a list of texts) for which it does.</summary>
+        public string SwitchPropertyName { get; set; }
+
+        public string SwitchValues { get; set; }
 
         public bool CanDisplayInPropertyGrid { get; set; } = true;
 
@@ -224,6 +278,24 @@ namespace App.Model
             return value;
         }
 
+        /// <summary>The default as saved (a kind of property may save it culture-independent); the base saves it as entered.</summary>
+        public virtual string TransformDefaultValueForSave(string defaultValue)
+        {
+            return defaultValue;
+        }
+
+        /// <summary>The saved default as it is taken back (the reverse of TransformDefaultValueForSave); the base takes it as saved.</summary>
+        public virtual string TransformLoadedDefaultValue(string defaultValue, LoadContext context)
+        {
+            return defaultValue;
+        }
+
+        /// <summary>A value as a key of a table keyed on this property, so values meaning the same give one key; the base keeps the text.</summary>
+        internal virtual string ToKeyValue(string value)
+        {
+            return value;
+        }
+
         /// <summary>
         /// Writes the definition as an element named by its kind: the name, the texts, the default
         /// and whether a value is required, then what the kind adds (attributes, then body).
@@ -239,7 +311,7 @@ namespace App.Model
             if (!string.IsNullOrEmpty(description))
                 writer.WriteAttributeString("Description", description);
             if (!string.IsNullOrEmpty(defaultString))
-                writer.WriteAttributeString("DefaultValue", defaultString);
+                writer.WriteAttributeString("DefaultValue", TransformDefaultValueForSave(defaultString));
             if (RequiredValue)
                 writer.WriteAttributeString("Required", "True");
             WriteXmlAttributes(writer, context, definitions);
@@ -253,7 +325,7 @@ namespace App.Model
             displayName = reader.GetAttribute("DisplayName");
             categoryName = reader.GetAttribute("Category");
             description = reader.GetAttribute("Description");
-            DefaultString = GetPropertyValueFixup(context, reader.GetAttribute("DefaultValue"));
+            DefaultString = TransformLoadedDefaultValue(GetPropertyValueFixup(context, reader.GetAttribute("DefaultValue")), context);
             RequiredValue = NameComparer.AreEqual(reader.GetAttribute("Required"), "True");
         }
 
