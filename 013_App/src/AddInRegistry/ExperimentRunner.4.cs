@@ -80,7 +80,51 @@ namespace AddInRegistry {
             this.Name = name;
         }
 
+        /// <summary>
+        /// The model's name; setting it renames the model and tells the views bound to this runner.
+        /// </summary>
+        public string Name {
+            get { return this.GetFacilityModel().Name; }
+            set {
+                if (value == this.GetFacilityModel().Name) { return; }
+                this.GetFacilityModel().Name = value;
+                this.OnPropertyChanged(nameof(Name));
+            }
+        }
+
+        /// <summary>
+        /// The model's icon (saved with the model's settings); setting it tells the views bound to this runner.
+        /// </summary>
+        public System.Drawing.Image Icon {
+            get { return this.GetFacilityModel().IconImage; }
+            set {
+                this.GetFacilityModel().IconImage = value;
+                this.OnPropertyChanged(nameof(Icon));
+            }
+        }
+
+        /// <summary>
+        /// A model may take a valid name that no other model of the project has; keeping its own
+        /// name passes.
+        /// </summary>
+        public bool CanRenameTo(string newName, ref string failureReason) {
+            if (!global::Parsing.NameValidator.TryValidateName(newName, ref failureReason)) {
+                return false;
+            }
+            if (!global::Csv.NameComparer.AreEqual(newName, this.Name) && this.Model != null && this.Model.FindModel(newName) != null) {
+                failureReason = string.Format(global::AddInContexts.ResourceStrings.ns(), newName);
+                return false;
+            }
+            return true;
+        }
+
         #endregion
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string propertyName) {
+            this.PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
 
         /// <summary>
         /// Gets the plan results file.
