@@ -61,7 +61,7 @@ namespace App.Properties
 
         public abstract void InsertQueueItem(IQueueItem item, double ranking);
 
-        public abstract void InsertQueueItem(IQueueItem item, double ranking, IRunSpaceContext context, ExpressionProperty expression);
+        public abstract void InsertQueueItem(IQueueItem item, double ranking, IRunSpaceContext context, global::App.Storage.ExpressionProperty expression);
 
         public abstract ObjectRunSpace RemoveQueueItem(int index);
 
