@@ -49,6 +49,9 @@ namespace App.Model
 
         public virtual ElementDefinitionBase ElementReferenceValueType => null;
 
+        /// <summary>For element references: whether a value names one element of a list, picked with an index in brackets.</summary>
+        public virtual bool ElementReferenceValueIsIndexed => false;
+
         /// <summary>Where the property's values come from when a kind of property takes them from elsewhere; null for its own values.</summary>
         internal virtual IValueSource ValueProvider => null;
 

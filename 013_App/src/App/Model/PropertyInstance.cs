@@ -237,6 +237,24 @@ namespace App.Model
             HXJ = other.HXJ;
         }
 
+        /// <summary>Whether a change of the definition's default may change this value's meaning (a kind that reads the default); the base keeps its text.</summary>
+        public virtual bool CanChangeValueDueToDefaultChange => false;
+
+        /// <summary>True when the value's text is the given default's text, so the value follows a change of that default.</summary>
+        public virtual bool HasEquivalentStringValueToDefaultString(string defaultValueString)
+        {
+            return string.Equals(HXJ ?? string.Empty, defaultValueString ?? string.Empty, StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// Takes a table import's text as the value, without telling the row (an import sets many
+        /// values at once). Kinds of property with an import format parse it unless forceImport is set.
+        /// </summary>
+        public virtual void SetImportValue(string importValue, bool forceImport = false)
+        {
+            HXJ = importValue ?? string.Empty;
+        }
+
         /// <summary>
         /// Whether this value can be copied onto the other property: only onto a property of the
         /// same kind (kinds of property add their own conditions).
