@@ -107,6 +107,14 @@ namespace App.Model
         {
         }
 
+        public virtual void UpdateForParentObjectListChange(App.Properties.ListDefinition list, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectListTupleChange(App.Properties.ListDefinition list, TableRow row, ChangeKind change)
+        {
+        }
+
         public virtual void UpdateForParentObjectTableChange(Table2 table, ChangeKind change)
         {
         }
