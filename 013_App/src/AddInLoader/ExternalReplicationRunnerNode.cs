@@ -297,7 +297,7 @@ namespace AddInLoader
                 {
                     void TraceInfoAction(string s) => TraceInfo(s);
 
-                    Task ImportDataAction(ExperimentRunner runner) => ImportDataAsync(runner, tableData, request, client);
+                    Task ImportDataAction(AddInRegistry.ExperimentRunner runner) => ImportDataAsync(runner, tableData, request, client);
 
                     return ReplicationResult.Create(() => GetModelStream(modelFileName), request.ModelName, GetArchiveFactory(),
                        modelFileName, request.ActiveTableExportBindings, request.ActiveExportDataConnectorConfigurations,
@@ -522,7 +522,7 @@ namespace AddInLoader
         /// Waits for all table data files in parallel, then imports them one table at a time. Any
         /// import failure throws, which fails the runner creation for this cache key.
         /// </summary>
-        private async Task ImportDataAsync(ExperimentRunner runner, RunReplicationRequestTableData[] tableData, RunReplicationRequest request, IExternalReplicationRunnerNodeClient client)
+        private async Task ImportDataAsync(AddInRegistry.ExperimentRunner runner, RunReplicationRequestTableData[] tableData, RunReplicationRequest request, IExternalReplicationRunnerNodeClient client)
         {
             TableDataInfo[] tables = await Task.WhenAll(tableData.Select(td => WaitForTableDataToBeAvailable(request, td, client)).ToArray());
 
@@ -720,7 +720,7 @@ namespace AddInLoader
         protected abstract Task<TableDataInfo> WaitForTableDataToBeAvailable(RunReplicationRequest request, RunReplicationRequestTableData table, IExternalReplicationRunnerNodeClient client);
          
 
-        protected abstract Stream GetTableDataStream(string dataFileName, ExperimentRunner runner);
+        protected abstract Stream GetTableDataStream(string dataFileName, AddInRegistry.ExperimentRunner runner);
         
         /// <summary>
         /// Pairs a requested table with the data file name resolved for it; a blank name makes the
