@@ -38,6 +38,15 @@ namespace App.Model
             items.Add(GetGridItemProperties(definitions));
         }
 
+        /// <summary>
+        /// The values the property grid offers for this property: those its definition's value
+        /// source gives under the model the property stands in; null when it offers none.
+        /// </summary>
+        public virtual string[] GetListValues()
+        {
+            return GetDefinition().ValueProvider?.GetValuesUnder(HXm);
+        }
+
         /// <summary>Takes a saved initial value: Reset puts the default back, the other modes take the saved text.</summary>
         public virtual void ApplyInitialPropertyValue(NameValueProperty value, string prefix, TableRow.ApplyMode mode)
         {
