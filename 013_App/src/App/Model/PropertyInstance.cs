@@ -1,6 +1,7 @@
 namespace App.Model
 {
     using System;
+    using System.Collections.Generic;
     using System.Globalization;
     using System.Xml;
     using AddInContexts;
@@ -179,8 +180,11 @@ namespace App.Model
             return !HasDefaultValue;
         }
 
-        /// <summary>Writes this property as a Property element of its row's Properties element.</summary>
-        public void WriteXml(XmlWriter writer, XmlWriteContext context)
+        /// <summary>
+        /// Writes this property as a Property element of its row's Properties element and adds its
+        /// name to the names that element holds so far.
+        /// </summary>
+        public virtual void WriteToXml(XmlWriter writer, XmlWriteContext context, HashSet<string> writtenNames)
         {
             writer.WriteStartElement("Property");
             writer.WriteAttributeString("Name", definition.Name);
@@ -188,10 +192,11 @@ namespace App.Model
             WriteAttributesToXML(writer);
             CreateXMLBodyHandler(null)?.WriteBodyToXML(writer, context);
             writer.WriteEndElement();
+            writtenNames?.Add(definition.Name);
         }
 
         /// <summary>Reads this property from its Property element (the reader is on it) and moves past it.</summary>
-        public void ReadXml(XmlReader reader, LoadContext context)
+        public virtual void ReadFromXml(XmlReader reader, LoadContext context)
         {
             SetCultureInvariantStringValue(reader.GetAttribute("Value") ?? definition.DefaultString, ChangeArgs.A());
             ReadAttributesFromXML(reader);

@@ -122,10 +122,11 @@ namespace App.Model
         public void C(XmlWriter writer, XmlWriteContext context)
         {
             writer.WriteStartElement("Properties");
+            HashSet<string> writtenNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (PropertyInstance value in values)
             {
                 if (value.ShouldWriteOutToXMLUnder(dvo, context))
-                    value.WriteXml(writer, context);
+                    value.WriteToXml(writer, context, writtenNames);
             }
             writer.WriteEndElement();
         }
@@ -161,7 +162,7 @@ namespace App.Model
                     reader.Skip();
                     continue;
                 }
-                property.ReadXml(reader, context);
+                property.ReadFromXml(reader, context);
             }
             if (reader.NodeType == XmlNodeType.EndElement)
                 reader.Read();
