@@ -38,10 +38,44 @@ namespace App.Model
             items.Add(GetGridItemProperties(definitions));
         }
 
+        /// <summary>
+        /// The values the property grid offers for this property: those its definition's value
+        /// source gives under the model the property stands in; null when it offers none.
+        /// </summary>
+        public virtual string[] GetListValues()
+        {
+            return GetDefinition().ValueProvider?.GetValuesUnder(HXm);
+        }
+
         /// <summary>Takes a saved initial value: Reset puts the default back, the other modes take the saved text.</summary>
         public virtual void ApplyInitialPropertyValue(NameValueProperty value, string prefix, TableRow.ApplyMode mode)
         {
             SetNativeObject(mode == TableRow.ApplyMode.Reset ? GetDefinition().DefaultString : value.PropertyValue);
+        }
+
+        /// <summary>
+        /// Adds this value to a list of initial values under the given prefix when it differs from
+        /// its default, or always when every value is exported.
+        /// </summary>
+        public virtual void LoadInitialPropertyValue(PendingOperation values, string prefix, InitialValueSource source)
+        {
+            if (!HasDefaultValue || source == InitialValueSource.ExportAll)
+                AddInitialValue(values, prefix, Name, GetCultureInvariantStringValue());
+        }
+
+        /// <summary>Adds this property's default to a list of initial values under the given prefix.</summary>
+        public virtual void GetDefaultInitialPropertyValue(PendingOperation values, string prefix = null)
+        {
+            AddInitialValue(values, prefix, Name, GetDefinition().DefaultString);
+        }
+
+        /// <summary>Adds a named value to a list of initial values; the name is "prefix.name", or the name alone with no prefix.</summary>
+        internal static void AddInitialValue(PendingOperation values, string prefix, string name, string value)
+        {
+            NameValueProperty item = new NameValueProperty(values);
+            item.SetPropertyName(string.IsNullOrEmpty(prefix) ? name : prefix + "." + name);
+            item.PropertyValue = value;
+            values.Add(item);
         }
 
         /// <summary>Tells the collector the objects the value refers to; plain text refers to none.</summary>
@@ -78,6 +112,14 @@ namespace App.Model
         }
 
         public virtual void UpdateForParentObjectTransferPointChange(ExternalNode transferPoint, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule workSchedule, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change)
         {
         }
 

@@ -1,6 +1,7 @@
 namespace App.Model
 {
     using System;
+    using System.Collections.Generic;
     using System.Globalization;
     using System.Xml;
     using AddInContexts;
@@ -179,8 +180,11 @@ namespace App.Model
             return !HasDefaultValue;
         }
 
-        /// <summary>Writes this property as a Property element of its row's Properties element.</summary>
-        public void WriteXml(XmlWriter writer, XmlWriteContext context)
+        /// <summary>
+        /// Writes this property as a Property element of its row's Properties element and adds its
+        /// name to the names that element holds so far.
+        /// </summary>
+        public virtual void WriteToXml(XmlWriter writer, XmlWriteContext context, HashSet<string> writtenNames)
         {
             writer.WriteStartElement("Property");
             writer.WriteAttributeString("Name", definition.Name);
@@ -188,10 +192,11 @@ namespace App.Model
             WriteAttributesToXML(writer);
             CreateXMLBodyHandler(null)?.WriteBodyToXML(writer, context);
             writer.WriteEndElement();
+            writtenNames?.Add(definition.Name);
         }
 
         /// <summary>Reads this property from its Property element (the reader is on it) and moves past it.</summary>
-        public void ReadXml(XmlReader reader, LoadContext context)
+        public virtual void ReadFromXml(XmlReader reader, LoadContext context)
         {
             SetCultureInvariantStringValue(reader.GetAttribute("Value") ?? definition.DefaultString, ChangeArgs.A());
             ReadAttributesFromXML(reader);
@@ -235,6 +240,33 @@ namespace App.Model
             if (other == null)
                 throw new ArgumentNullException(nameof(other));
             HXJ = other.HXJ;
+        }
+
+        /// <summary>Whether a change of the definition's default may change this value's meaning (a kind that reads the default); the base keeps its text.</summary>
+        public virtual bool CanChangeValueDueToDefaultChange => false;
+
+        /// <summary>True when the value's text is the given default's text, so the value follows a change of that default.</summary>
+        public virtual bool HasEquivalentStringValueToDefaultString(string defaultValueString)
+        {
+            return string.Equals(HXJ ?? string.Empty, defaultValueString ?? string.Empty, StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// Takes a table import's text as the value, without telling the row (an import sets many
+        /// values at once). Kinds of property with an import format parse it unless forceImport is set.
+        /// </summary>
+        public virtual void SetImportValue(string importValue, bool forceImport = false)
+        {
+            HXJ = importValue ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Whether this value can be copied onto the other property: only onto a property of the
+        /// same kind (kinds of property add their own conditions).
+        /// </summary>
+        internal virtual bool IsEquivalentForCopyTo(PropertyInstance other)
+        {
+            return other != null && other.GetType() == GetType();
         }
 
         /// <summary>The value as an object (the text for the base).</summary>
