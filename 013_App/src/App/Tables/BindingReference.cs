@@ -2,15 +2,15 @@ using System;
 
 namespace App.Tables
 {
-    class BindingReference : Y.ObjectPropertyBase, global::PropertyGrid.IGridItemProvider
+    class BindingReference : App.Model.PropertyInstance, global::PropertyGrid.IGridItemProvider
     {
         private App.Elements.ElementDefinitionBase resolvedToken;
 
-        public BindingReference(App.Tables.TokenClassProperty property, Y.PropertyContext context)
+        public BindingReference(App.Tables.TokenClassProperty property, App.Model.TableRow context)
             : base(property, context)
         {
         }
-        public override global::PropertyGrid.PropertyGridItem GetGridItemProperties(Y.PropertyDescriptorContext context)
+        public override global::PropertyGrid.PropertyGridItem GetGridItemProperties(App.Model.PropertyDefinitionSet context)
         {
             return new global::PropertyGrid.PropertyGridItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(context), (System.Object)this.StoredValue, this.GetDefaultValue(context), Dorvetec.PropertyGridFeel.list, this.GetDefinition().GetDisplayName(context), this.GetDefinition().GetDescription(context, false), new x.PropertyEditor<System.String>(this, new System.Func<System.String>(this.GetStoredValue), new System.Action<System.String>(this.SetStoredValue)));
         }
