@@ -1,8 +1,13 @@
+using ModelItem = App.Model.StateValueProperty;
+using ModelItemBase = App.Model.StateVariable2;
+using HostOptions = AgentStatistics.ModelContext;
+using IGridItemSource = PropertyGrid.IGridItemProvider;
+
 namespace App.Validation
 {
-	internal class StateRunSpaceHost : Harvesting.ModelItem, GridDataImport.IGridItemSource
+	internal class StateRunSpaceHost : ModelItem, IGridItemSource
 	{
-      public StateRunSpaceHost (Harvesting.ModelItemBase item, Numeric.HostOptions options)
+      public StateRunSpaceHost (ModelItemBase item, HostOptions options)
          : base (item, options)
       {
       }
