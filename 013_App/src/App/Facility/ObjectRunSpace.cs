@@ -1367,6 +1367,20 @@ namespace App.Facility
             }
         }
 
+        private global::Engine.Location2 location;
+
+        /// <summary>The location the object holds itself, as last set; kinds that keep it elsewhere override it.</summary>
+        protected virtual global::Engine.Location2 LocationCore
+        {
+            get { return this.location; }
+        }
+
+        /// <summary>Places the object; the base keeps the location whatever the mode.</summary>
+        public virtual void SetLocation(global::Engine.Location2 newLocation, LocationAssignmentMode mode)
+        {
+            this.location = newLocation;
+        }
+
         /// <summary>
         /// Given two objectRunSpace objects, compute the as the crow flies distance between them when they are on the same facility
         /// </summary>
