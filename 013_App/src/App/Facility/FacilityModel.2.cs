@@ -346,6 +346,16 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return connection;
 	}
 
+	/// <summary>Writes the attributes a kind of definition saves on its element; the base saves none of its own.</summary>
+	protected virtual void WriteAttributesToXml(XmlWriter writer, Parsing.XmlWriteContext context)
+	{
+	}
+
+	/// <summary>Reads the attributes a kind of definition saved on its element; the base reads none of its own.</summary>
+	protected virtual void ReadAttributesFromXml(XmlReader reader, LoadContext context)
+	{
+	}
+
 	private bool ReadSaveHistories(XmlReader reader)
 	{
 		HistoryReader historyReader = new HistoryReader();
