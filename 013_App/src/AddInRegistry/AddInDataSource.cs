@@ -49,6 +49,11 @@ namespace AddInRegistry
             return new LoadContext(context, LoadContext.ExperimentFormat.Default);
         }
 
+        /// <summary>Called once the project file has been read with the context; a kind of project keeps what its context loaded, the base keeps nothing.</summary>
+        public virtual void FinishedReading(LoadContext context, GalteZa.Extensions.ModelAddInEnvironment environment)
+        {
+        }
+
         protected virtual global::Parsing.XmlWriteContext CreateWritingContext(global::Parsing.XmlWriteContext.XmlWriteModes mode = global::Parsing.XmlWriteContext.XmlWriteModes.DQn)
         {
             return new global::Parsing.XmlWriteContext(mode);

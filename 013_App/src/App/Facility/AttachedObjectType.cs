@@ -49,6 +49,17 @@ namespace App.Facility
         /// <summary>Whether the property grid shows the object's size list index; kinds without one hide it.</summary>
         protected virtual bool ShowSizeListIndex => true;
 
+        /// <summary>The location an object set in the facility takes for the one asked for; the base places it where asked.</summary>
+        protected virtual global::Engine.Location2 TransformSetFacilityLocation(global::Engine.Location2 location, global::PropertyGrid.ValueMode mode)
+        {
+            return location;
+        }
+
+        /// <summary>Hears that the object's facility location and orientation were set up; the base has nothing to refresh.</summary>
+        protected virtual void OnInitializeFacilityLocation(double x, double y, double z, global::App.Memory.DoubleVector3 orientation)
+        {
+        }
+
         /// <summary>The run space of the object inside its parent's run space.</summary>
         public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace parentObjectRunSpace, SimulationRun runContext)
         {
