@@ -146,6 +146,13 @@ internal sealed partial class ProjectController : IDisposable
 		ForceGarbageCollection();
 	}
 
+	/// <summary>Closes the open project without asking: its views are released, then the project itself.</summary>
+	public void Dispose()
+	{
+		ResetProject(false);
+		GetProjectContext().A()?.Dispose();
+	}
+
 	private void ForceGarbageCollection()
 	{
 		using (host?.NotifyInLongOperation())
