@@ -47,6 +47,11 @@ namespace App.Commands.Tables
       }
     }
 
+    string IValueNode.Value => DisplayValue9;
+    string IValueNode.DisplayValue => DisplayValue9;
+    IList<IValueNode> IValueNode.Items => SubItems;
+    IList<IValueNode> IValueNode.Children => SubItems;
+
     public IList<IValueNode> SubItems => null;
 
     public ColumnKind Type => ColumnKind.cmR;

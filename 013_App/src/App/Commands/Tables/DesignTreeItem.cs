@@ -68,6 +68,8 @@ namespace App.Commands.Tables
 
         String IValueNode.Value => Tooltip;
         IList<IValueNode> IValueNode.Items => Children11;
+        String IValueNode.DisplayValue => Tooltip;
+        IList<IValueNode> IValueNode.Children => Children11;
 
         private void buildItems(Boolean forceUpdate)
         {
@@ -181,6 +183,8 @@ namespace App.Commands.Tables
 
         String IValueNode.Name => QualifiedName;
         IList<IValueNode> IValueNode.Items => Children2;
+        String IValueNode.DisplayValue => Value;
+        IList<IValueNode> IValueNode.Children => Children2;
 
         private Int32 lastUpdateCount = -1;
 
@@ -296,6 +300,8 @@ namespace App.Commands.Tables
 
         String IValueNode.Value => Tooltip;
         IList<IValueNode> IValueNode.Items => Tables;
+        String IValueNode.DisplayValue => Tooltip;
+        IList<IValueNode> IValueNode.Children => Tables;
 
         public IList<IValueNode> Tables
         {
@@ -556,6 +562,8 @@ namespace App.Commands.Tables
 
         public IList<IValueNode> Details => this.items;
         IList<IValueNode> IValueNode.Items => Details;
+        String IValueNode.DisplayValue => Value;
+        IList<IValueNode> IValueNode.Children => Details;
         public ColumnKind Type => ColumnKind.Model;
 
         public Boolean ValueChanged => this.hasChanged;
@@ -608,6 +616,8 @@ namespace App.Commands.Tables
         }
 
         String IValueNode.Value => TotalCount;
+        String IValueNode.DisplayValue => TotalCount;
+        IList<IValueNode> IValueNode.Children => Items;
 
         public IList<IValueNode> Items
         {
@@ -670,6 +680,8 @@ namespace App.Commands.Tables
 
         String IValueNode.Value => Tooltip;
         IList<IValueNode> IValueNode.Items => Children3;
+        String IValueNode.DisplayValue => Tooltip;
+        IList<IValueNode> IValueNode.Children => Children3;
 
         private Int32 lastUpdateCount = -1;
         private void buildItems(Boolean forceUpdate)

@@ -138,6 +138,10 @@ namespace App.Commands.Tables
                 PropertyChanged(this, new PropertyChangedEventArgs(info));
         }
 
+        string IValueNode.DisplayValue => Value;
+        IList<IValueNode> IValueNode.Items => SubItems;
+        IList<IValueNode> IValueNode.Children => SubItems;
+
         public IList<IValueNode> SubItems
         {
             get 
@@ -213,6 +217,10 @@ namespace App.Commands.Tables
 
         #region IValueNode Members
 
+        string IValueNode.DisplayValue => Value;
+        IList<IValueNode> IValueNode.Items => Children4;
+        IList<IValueNode> IValueNode.Children => Children4;
+
         public IList<IValueNode> Children4
         {
             get {
@@ -271,6 +279,10 @@ namespace App.Commands.Tables
         }
 
         string IValueNode.Name => PropertyName;
+
+        string IValueNode.DisplayValue => Value;
+        IList<IValueNode> IValueNode.Items => SubItems;
+        IList<IValueNode> IValueNode.Children => SubItems;
 
         public IList<IValueNode> SubItems
         {
@@ -386,6 +398,11 @@ namespace App.Commands.Tables
 
         #region IValueNode Members
 
+        string IValueNode.Value => ItemText;
+        string IValueNode.DisplayValue => ItemText;
+        IList<IValueNode> IValueNode.Items => Children5;
+        IList<IValueNode> IValueNode.Children => Children5;
+
         public IList<IValueNode> Children5
         {
             get {
@@ -455,6 +472,11 @@ namespace App.Commands.Tables
 
         #region IValueNode Members
 
+        string IValueNode.Value => ItemText;
+        string IValueNode.DisplayValue => ItemText;
+        IList<IValueNode> IValueNode.Items => Children12;
+        IList<IValueNode> IValueNode.Children => Children12;
+
         public IList<IValueNode> Children12
         {
             get
@@ -523,6 +545,11 @@ namespace App.Commands.Tables
         }
 
         #region IValueNode Members
+
+        string IValueNode.Value => ItemText;
+        string IValueNode.DisplayValue => ItemText;
+        IList<IValueNode> IValueNode.Items => Children6;
+        IList<IValueNode> IValueNode.Children => Children6;
 
         public IList<IValueNode> Children6
         {
@@ -791,6 +818,10 @@ namespace App.Commands.Tables
         {
             get { return false; }
         }
+
+        string IValueNode.DisplayValue => Value;
+        IList<IValueNode> IValueNode.Items => SubItems;
+        IList<IValueNode> IValueNode.Children => SubItems;
 
         public IList<IValueNode> SubItems
         {

@@ -98,6 +98,11 @@ namespace App.Commands.Tables
       }
     }
 
+    string IValueNode.Value => DisplayValue10;
+    string IValueNode.DisplayValue => DisplayValue10;
+    IList<IValueNode> IValueNode.Items => SubItems;
+    IList<IValueNode> IValueNode.Children => SubItems;
+
     public IList<IValueNode> SubItems => null;
 
     public ColumnKind Type => ColumnKind.cmy;

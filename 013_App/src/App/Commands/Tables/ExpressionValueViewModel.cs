@@ -119,6 +119,8 @@ namespace App.Commands.Tables
 
         string IValueNode.DisplayValue => DisplayValue6;
         System.Collections.Generic.IList<IValueNode> IValueNode.Children => Children8;
+        string IValueNode.Value => DisplayValue6;
+        System.Collections.Generic.IList<IValueNode> IValueNode.Items => Children8;
 
         public ColumnKind Type => type;
 

@@ -73,6 +73,8 @@ namespace App.Commands.Tables
 
         string IValueNode.DisplayValue => ItemCount;
         System.Collections.Generic.IList<IValueNode> IValueNode.Children => Children7;
+        string IValueNode.Value => ItemCount;
+        System.Collections.Generic.IList<IValueNode> IValueNode.Items => Children7;
 
         public ColumnKind Type
         {

@@ -69,6 +69,11 @@ namespace App.Commands.Tables
       }
     }
 
+    string IValueNode.Value => DisplayValue8;
+    string IValueNode.DisplayValue => DisplayValue8;
+    IList<IValueNode> IValueNode.Items => SubItems;
+    IList<IValueNode> IValueNode.Children => SubItems;
+
     public virtual IList<IValueNode> SubItems => null;
 
     protected virtual void UpdateSubItems(bool forceUpdate)

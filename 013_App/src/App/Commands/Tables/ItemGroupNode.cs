@@ -24,6 +24,11 @@ namespace App.Commands.Tables
 
     public string DisplayValue5 => null;
 
+    string IValueNode.Value => DisplayValue5;
+    string IValueNode.DisplayValue => DisplayValue5;
+    IList<IValueNode> IValueNode.Items => SubItems;
+    IList<IValueNode> IValueNode.Children => SubItems;
+
     public IList<IValueNode> SubItems => this.items;
 
     public ColumnKind Type => ColumnKind.cNB;

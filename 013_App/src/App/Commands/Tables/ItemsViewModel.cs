@@ -70,6 +70,8 @@ namespace App.Commands.Tables
 
         string IValueNode.DisplayValue => ItemCount;
         System.Collections.Generic.IList<IValueNode> IValueNode.Children => Children13;
+        string IValueNode.Value => ItemCount;
+        System.Collections.Generic.IList<IValueNode> IValueNode.Items => Children13;
 
         /// <summary>
         /// The node always shows as Property, whatever the item type passed in.

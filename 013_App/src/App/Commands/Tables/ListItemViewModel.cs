@@ -44,6 +44,8 @@ namespace App.Commands.Tables
 
         string IValueNode.DisplayValue => DisplayValue7;
         System.Collections.Generic.IList<IValueNode> IValueNode.Children => Children9;
+        string IValueNode.Value => DisplayValue7;
+        System.Collections.Generic.IList<IValueNode> IValueNode.Items => Children9;
 
         /// <summary>
         /// Rows without an object show as Button.

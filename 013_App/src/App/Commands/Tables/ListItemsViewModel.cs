@@ -80,6 +80,7 @@ namespace App.Commands.Tables
         string IValueNode.Name => ItemsLabel;
         string IValueNode.DisplayValue => Value;
         System.Collections.Generic.IList<IValueNode> IValueNode.Children => Children14;
+        System.Collections.Generic.IList<IValueNode> IValueNode.Items => Children14;
 
         public ColumnKind Type => ColumnKind.Property;
 

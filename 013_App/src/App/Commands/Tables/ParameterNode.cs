@@ -49,6 +49,11 @@ namespace App.Commands.Tables
       }
     }
 
+    string IValueNode.Value => DisplayValue3;
+    string IValueNode.DisplayValue => DisplayValue3;
+    IList<IValueNode> IValueNode.Items => SubItems;
+    IList<IValueNode> IValueNode.Children => SubItems;
+
     public IList<IValueNode> SubItems => null;
 
     public ColumnKind Type => ColumnKind.cmR;

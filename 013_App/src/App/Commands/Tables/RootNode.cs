@@ -23,6 +23,11 @@ namespace App.Commands.Tables
 
     public string DisplayValue4 => null;
 
+    string IValueNode.Value => DisplayValue4;
+    string IValueNode.DisplayValue => DisplayValue4;
+    IList<IValueNode> IValueNode.Items => SubItems;
+    IList<IValueNode> IValueNode.Children => SubItems;
+
     public IList<IValueNode> SubItems
     {
       get

@@ -359,6 +359,10 @@ internal abstract class TreeItemBase : IValueNode, INotifyPropertyChanged
 		}
 	}
 
+	string IValueNode.DisplayValue => Value;
+	IList<IValueNode> IValueNode.Items => Children10;
+	IList<IValueNode> IValueNode.Children => Children10;
+
 	/// <summary>
 	/// Rebuilds only when the run space instance changes by reference. A new run after reset
 	/// therefore gets fresh children, while repeated reads reuse the cached list.

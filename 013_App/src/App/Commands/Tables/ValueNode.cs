@@ -74,6 +74,11 @@ namespace App.Commands.Tables
       }
     }
 
+    string IValueNode.Value => DisplayValue2;
+    string IValueNode.DisplayValue => DisplayValue2;
+    IList<IValueNode> IValueNode.Items => SubItems2;
+    IList<IValueNode> IValueNode.Children => SubItems2;
+
     public virtual IList<IValueNode> SubItems2
     {
       get
