@@ -56,26 +56,6 @@ namespace App.Model
             bool ReadBodyFromXML(XmlReader reader, LoadContext loader);
         }
 
-        /// <summary>What changed in a property (its value, its units, its owner's table), as passed to change notifications.</summary>
-        public sealed class ChangeKind
-        {
-            private ChangeKind(string what)
-            {
-                What = what;
-            }
-
-            public string What { get; }
-
-            internal static readonly ChangeKind Value = new ChangeKind("Value");
-            internal static readonly ChangeKind Units = new ChangeKind("Units");
-
-            public static ChangeKind ValueChanged() => Value;
-
-            public static ChangeKind UnitsChanged() => Units;
-
-            public override string ToString() => What;
-        }
-
         /// <summary>The source of a value change, passed along with the new value to the kinds of property that set it.</summary>
         public sealed class ChangeArgs
         {
@@ -123,7 +103,7 @@ namespace App.Model
             if (string.Equals(text, HXJ, StringComparison.Ordinal))
                 return previous;
             HXJ = text;
-            row?.RaisePropertyChanged(this, true, instance, ChangeKind.Value, true);
+            row?.RaisePropertyChanged(this, true, instance, TableRow.ChangeKind.Value, true);
             return previous;
         }
 

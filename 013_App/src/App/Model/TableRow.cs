@@ -54,8 +54,28 @@ namespace App.Model
             void Visit(PropertyInstance property);
         }
 
+        /// <summary>What changed in a property (its value, its units, its owner's table), as passed to change notifications.</summary>
+        public sealed class ChangeKind
+        {
+            private ChangeKind(string what)
+            {
+                What = what;
+            }
+
+            public string What { get; }
+
+            internal static readonly ChangeKind Value = new ChangeKind("Value");
+            internal static readonly ChangeKind Units = new ChangeKind("Units");
+
+            public static ChangeKind ValueChanged() => Value;
+
+            public static ChangeKind UnitsChanged() => Units;
+
+            public override string ToString() => What;
+        }
+
         /// <summary>Raised when a value of the row changes (the value, and what changed).</summary>
-        public event Action<PropertyInstance, PropertyInstance.ChangeKind> PropertyValueChanged;
+        public event Action<PropertyInstance, ChangeKind> PropertyValueChanged;
 
         public PropertyDefinitionSet DefinitionSet => dvo;
 
@@ -101,7 +121,7 @@ namespace App.Model
         }
 
         /// <summary>Tells the row's listeners that a value changed.</summary>
-        public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, PropertyInstance.ChangeKind change, bool notifyOwner)
+        public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, ChangeKind change, bool notifyOwner)
         {
             PropertyValueChanged?.Invoke(property, change);
         }

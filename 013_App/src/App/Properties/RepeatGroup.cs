@@ -49,7 +49,7 @@ namespace App.Properties
             var added = new TableRow(childDefinitions, this, GetRow(), index);
             rows.Insert(index, added);
             Renumber(index);
-            GetRow()?.RaisePropertyChanged(this, true, null, ChangeKind.Value, true);
+            GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
             return added;
         }
 
@@ -61,7 +61,7 @@ namespace App.Properties
                 value.DestroyInstance();
             rows.RemoveAt(index);
             Renumber(index);
-            GetRow()?.RaisePropertyChanged(this, true, null, ChangeKind.Value, true);
+            GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
         }
 
         /// <summary>The row at the index, or null when the group has no such row.</summary>
