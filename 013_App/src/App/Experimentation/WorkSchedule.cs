@@ -609,6 +609,7 @@ namespace App.Experimentation
 		public void UpdateForParentObjectWorkScheduleChange(WorkDays.WorkSchedule tp, ChangeKind changedBy)
 		{
 		}
+		void IParentObjectListener.UpdateForParentObjectWorkScheduleChange(WorkSchedule tp, ChangeKind changedBy) => UpdateForParentObjectWorkScheduleChange(tp, changedBy);
 		/// <summary>
 		/// Only a modification of a pattern refreshes the entries that point to it. Other change
 		/// kinds leave the references untouched.
