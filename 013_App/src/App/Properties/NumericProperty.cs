@@ -49,7 +49,7 @@ namespace App.Properties
     {
       this.integerValue = aa;
       this.GetDefinition().Invalidate();
-      this.GetRow().RaisePropertyChanged(this, Owner != null, null, PropertyInstance.ChangeKind.UnitsChanged(), true);
+      this.GetRow().RaisePropertyChanged(this, Owner != null, null, TableRow.ChangeKind.UnitsChanged(), true);
     }
 
     public double GetRealValue()
@@ -115,7 +115,7 @@ namespace App.Properties
         this.SetReferencedProperty(null);
         this.RealValue = double.PositiveInfinity;
         Expression = "Infinity";
-        GetRow().RaisePropertyChanged(this, false, null, PropertyInstance.ChangeKind.ValueChanged(), true);
+        GetRow().RaisePropertyChanged(this, false, null, TableRow.ChangeKind.ValueChanged(), true);
         return true;
       }
 
