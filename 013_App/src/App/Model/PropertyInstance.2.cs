@@ -115,6 +115,10 @@ namespace App.Model
         {
         }
 
+        public virtual void UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition token, ChangeKind change)
+        {
+        }
+
         public virtual void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule workSchedule, ChangeKind change)
         {
         }
