@@ -1,25 +1,25 @@
 using System;
 
-namespace App.FileTransport
+namespace App.Inventory
 {
-    internal class SelectionRuleElement : Rules.GridRuleBase
+    internal class ReferencedItem : global::App.Tables.RulePropertyBase
     {
-        internal SelectionRuleElement(Domain.ISelectionRuleProvider provider, string name)
+        internal ReferencedItem(global::App.Experimentation.SelectionRuleType provider, string name)
             : base(provider, name)
         {
         }
 
-        public GalteZa.Extensions.ISelectionRule GetOwner()
+        public GalteZa.Extensions.ISelectionRule GetSelectionRule()
         {
-            // The 'as' cast yields null for a non-ISelectionRuleProvider, so this call then throws
+            // The 'as' cast yields null for a non-SelectionRuleType, so this call then throws
             // NullReferenceException.
-            return (this.Cou as Domain.ISelectionRuleProvider).a(this.Cov);
+            return (this.definition as global::App.Experimentation.SelectionRuleType).CreateRule2(this.propertyGroup);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public new System.Guid ElementId()
+        public System.Guid CB()
         {
-            return (this.Cou as Domain.ISelectionRuleProvider).at();
+            return (this.definition as global::App.Experimentation.SelectionRuleType).UniqueId;
         }
     }
 }

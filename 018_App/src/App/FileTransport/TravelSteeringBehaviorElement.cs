@@ -1,25 +1,25 @@
 using System;
 
-namespace App.FileTransport
+namespace App.Inventory
 {
-    internal class TravelSteeringBehaviorElement : Rules.GridRuleBase
+    internal class BehaviorRule : global::App.Tables.RulePropertyBase
     {
-        internal TravelSteeringBehaviorElement(Domain.ITravelSteeringProvider provider, string name)
+        internal BehaviorRule(global::App.Experimentation.TravelSteeringType provider, string name)
             : base(provider, name)
         {
         }
 
-        public GalteZa.Extensions.ITravelSteeringBehavior CreateTravelSteeringBehavior(GalteZa.Extensions.ITravelSteeringBehaviorCreationContext context)
+        public GalteZa.Extensions.ITravelSteeringBehavior CreateBehavior(GalteZa.Extensions.ITravelSteeringBehaviorCreationContext context)
         {
-            // The 'as' cast yields null when the held object is not an ITravelSteeringProvider, so
+            // The 'as' cast yields null when the held object is not a TravelSteeringType, so
             // this call then throws NullReferenceException.
-            return (this.Cou as Domain.ITravelSteeringProvider).A(this.Cov, context);
+            return (this.definition as global::App.Experimentation.TravelSteeringType).CreateBehavior(this.propertyGroup, context);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public new System.Guid GetOwner()
+        public System.Guid GetGuid()
         {
-            return (this.Cou as Domain.ITravelSteeringProvider).at();
+            return (this.definition as global::App.Experimentation.TravelSteeringType).UniqueId;
         }
     }
 }
