@@ -1080,35 +1080,6 @@ namespace App.Utilities {
 }
 
 
-namespace Dorvetec.Containers {
-  [System.Reflection.Obfuscation(Exclude=true)]
-  internal sealed class PropertyDefinitionFactoryAttribute: System.Attribute {
-    System.Type _factoryType;
-    public PropertyDefinitionFactoryAttribute(System.Type factoryType){
-      _factoryType = factoryType;
-    }
-    public System.Type FactoryType {
-      get {
-        return _factoryType;
-      }
-    }
-  }
-
-  [System.Reflection.Obfuscation(Exclude=true)]
-  internal sealed class PropertyDefinitionNameAttribute: System.Attribute {
-    string _name;
-    public PropertyDefinitionNameAttribute(string name){
-      _name = name;
-    }
-    public string Name {
-      get {
-        return _name;
-      }
-    }
-  }
-}
-
-
 namespace App.Utilities {
   internal class NullableFlagPair {
     System.Nullable<bool> first;
