@@ -96,12 +96,12 @@ namespace Win32Interop
 
 		public static unsafe explicit operator PointerHandle(nint aa)
 		{
-			return new PointerHandle(aa.ToPointer());
+			return new PointerHandle(((global::System.IntPtr)aa).ToPointer());
 		}
 
 		public static unsafe explicit operator PointerHandle(nuint aa)
 		{
-			return new PointerHandle(aa.ToPointer());
+			return new PointerHandle(((global::System.UIntPtr)aa).ToPointer());
 		}
 	}
 	/// <summary>
@@ -192,12 +192,12 @@ namespace Win32Interop
 
 		public static unsafe explicit operator NativeHandle(nint aa)
 		{
-			return new NativeHandle(aa.ToPointer());
+			return new NativeHandle(((global::System.IntPtr)aa).ToPointer());
 		}
 
 		public static unsafe explicit operator NativeHandle(nuint aa)
 		{
-			return new NativeHandle(aa.ToPointer());
+			return new NativeHandle(((global::System.UIntPtr)aa).ToPointer());
 		}
 	}
 	/// <summary>
@@ -287,12 +287,12 @@ namespace Win32Interop
 
 		public static unsafe explicit operator ResourceHandle(nint aa)
 		{
-			return new ResourceHandle(aa.ToPointer());
+			return new ResourceHandle(((global::System.IntPtr)aa).ToPointer());
 		}
 
 		public static unsafe explicit operator ResourceHandle(nuint aa)
 		{
-			return new ResourceHandle(aa.ToPointer());
+			return new ResourceHandle(((global::System.UIntPtr)aa).ToPointer());
 		}
 	}
 	/// <summary>

@@ -25,7 +25,7 @@ namespace App.Interop
 
 		protected override bool ReleaseHandle()
 		{
-			return (bool)NativeMethods.A( (NativeHandle2)this.handle );
+			return (bool)NativeMethods.A( (global::Win32Interop.ResourceHandle)this.handle );
 		}
 	}
 }
