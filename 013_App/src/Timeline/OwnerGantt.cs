@@ -54,7 +54,7 @@ namespace Timeline
         /// the task state log.
         /// </summary>
         private static readonly Func<ITaskStateRecord, bool> taskStateFilter =
-            state => state.StateName == TaskStateNames.b() || state.StateName == TaskStateNames.C();
+            state => state.StateName == Helpers.TaskStateNames.SuspendedName || state.StateName == Helpers.TaskStateNames.ConstrainedName;
 
         public OwnerGantt(IModelResults model) : base(model)
         {
@@ -925,7 +925,7 @@ namespace Timeline
             string header = expression.get_Name();
             if (expression.get_UnitType() != default(DorvetecUnitType))
             {
-                header = expression.get_Name() + " (" + UnitConverter.A(expression.get_UnitType(), model?.GetDisplayUnitsForType(expression.get_UnitType()) ?? 0) + ")";
+                header = expression.get_Name() + " (" + UnitConverter.GetUnitName(expression.get_UnitType(), model?.GetDisplayUnitsForType(expression.get_UnitType()) ?? 0) + ")";
             }
 
             renderer.DefineColumn(FirstExpressionColumn + index, header, width, comparer);
@@ -982,11 +982,11 @@ namespace Timeline
                     {
                         if (value is int intValue)
                         {
-                            value = UnitConverter.a(unitType, model?.GetDisplayUnitsForType(unitType) ?? 0, null, (double)intValue);
+                            value = UnitConverter.ConvertFromBase(unitType, model?.GetDisplayUnitsForType(unitType) ?? 0, null, (double)intValue);
                         }
                         else if (value is double doubleValue)
                         {
-                            value = UnitConverter.a(unitType, model?.GetDisplayUnitsForType(unitType) ?? 0, null, doubleValue);
+                            value = UnitConverter.ConvertFromBase(unitType, model?.GetDisplayUnitsForType(unitType) ?? 0, null, doubleValue);
                         }
                     }
 

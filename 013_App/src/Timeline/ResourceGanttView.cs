@@ -52,7 +52,7 @@ namespace Timeline
             createdRow => createdRow.ClearAllLayers();
 
         private static readonly Func<GalteZa.ITaskStateRecord, bool> SkippedTaskStateFilter =
-            taskState => taskState.StateName == Csv.TaskStateNames.b() || taskState.StateName == Csv.TaskStateNames.C();
+            taskState => taskState.StateName == Helpers.TaskStateNames.SuspendedName || taskState.StateName == Helpers.TaskStateNames.ConstrainedName;
 
         private static char[] IndexBrackets = new char[] { '[', ']' };
 
@@ -2140,7 +2140,7 @@ namespace Timeline
             if (expression.get_UnitType() != GalteZa.DorvetecUnitType.Unspecified)
             {
                 var unitType = expression.get_UnitType();
-                columnName = expression.get_Name() + " (" + Csv.UnitConverter.A(unitType, model?.GetDisplayUnitsForType(expression.get_UnitType()) ?? 0) + ")";
+                columnName = expression.get_Name() + " (" + Csv.UnitConverter.GetUnitName(unitType, model?.GetDisplayUnitsForType(expression.get_UnitType()) ?? 0) + ")";
             }
 
             grid.DefineColumn(1 + index, columnName, columnWidth, sorter);
@@ -2224,11 +2224,11 @@ namespace Timeline
                 {
                     if (value is int)
                     {
-                        value = Csv.UnitConverter.a(typeToDisplay, model?.GetDisplayUnitsForType(unitType) ?? 0, null, (int)value);
+                        value = Csv.UnitConverter.ConvertFromBase(typeToDisplay, model?.GetDisplayUnitsForType(unitType) ?? 0, null, (int)value);
                     }
                     else if (value is double)
                     {
-                        value = Csv.UnitConverter.a(typeToDisplay, model?.GetDisplayUnitsForType(unitType) ?? 0, null, (double)value);
+                        value = Csv.UnitConverter.ConvertFromBase(typeToDisplay, model?.GetDisplayUnitsForType(unitType) ?? 0, null, (double)value);
                     }
                 }
 

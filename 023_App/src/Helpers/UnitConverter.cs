@@ -1,4 +1,4 @@
-namespace Helpers
+namespace Csv
 {
     using System;
     using System.Collections.Generic;
@@ -6,9 +6,13 @@ namespace Helpers
 
     using GridStorage;
 
+    using Helpers;
+
     using GalteZa;
 
     using UnitType = Dorvetec.DorvetecEnums.UnitType;
+    using UnitFormat = Csv.IUnitFilterSource;
+    using UnitDisplayFilter = Csv.IUnitFilterHolder;
 
     /// <summary>
     /// Unit names, packed ids and conversion factors for every unit type. Simple types are read

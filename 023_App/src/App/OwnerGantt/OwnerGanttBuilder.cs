@@ -12,6 +12,7 @@ using System.Collections;
 using Dorvetec.DorvetecEnums;
 using GanttHost = App.Interop.IModelResults;
 using ITargetRiskRecord = App.Interop.IResultTarget;
+using UnitConverter = Csv.UnitConverter;
 
 namespace App.OwnerGantt
 {

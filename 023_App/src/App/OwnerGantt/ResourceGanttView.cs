@@ -15,6 +15,7 @@ using Helpers;
 using GalteZa;
 using GanttHost = App.Interop.IModelResults;
 using IResourceRecord = App.Interop.IScheduleObject;
+using UnitConverter = Csv.UnitConverter;
 
 namespace App.OwnerGantt
 {

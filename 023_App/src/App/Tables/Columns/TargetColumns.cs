@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using UnitConverter = Csv.UnitConverter;
 
 namespace App.Tables.Columns
 {
