@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Csv;
 using App.ResourceLocations;
+using PathResolver = App.OwnerGantt.TempFileLockManager;
 
 namespace App.EditHelpers
 {

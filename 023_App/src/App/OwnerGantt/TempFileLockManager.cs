@@ -22,7 +22,7 @@ namespace App.OwnerGantt
 		protected TempFileLockManager(string lockName, string tempDir = null)
 		{
 			this.lockName = lockName;
-			this.tempFolder = ((tempDir != null) ? TempFolder.Create(tempDir) : TempFolder.Default());
+			this.tempFolder = ((tempDir != null) ? TempFolder.Create(tempDir) : TempFolder.Default);
 		}
 
 		private readonly string lockName;
