@@ -90,7 +90,7 @@ internal readonly unsafe struct NativeHandle : IEquatable<NativeHandle>
     }
 
     internal NativeHandle(nint value)
-        : this(value.ToPointer())
+        : this(((IntPtr)value).ToPointer())
     {
     }
 
@@ -154,12 +154,12 @@ internal readonly unsafe struct NativeHandle : IEquatable<NativeHandle>
 
     public static explicit operator NativeHandle(nint value)
     {
-        return new NativeHandle(value.ToPointer());
+        return new NativeHandle(((IntPtr)value).ToPointer());
     }
 
     public static explicit operator NativeHandle(nuint value)
     {
-        return new NativeHandle(value.ToPointer());
+        return new NativeHandle(((UIntPtr)value).ToPointer());
     }
 }
 #pragma warning restore SA1649 // File name should match first type name

@@ -1,0 +1,6 @@
+using System;
+
+namespace GridStorage;
+
+internal sealed class TagMarkerAttribute : Attribute {
+}
