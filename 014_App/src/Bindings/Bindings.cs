@@ -1,4 +1,4 @@
-namespace Bindings
+namespace Displays
 {
 
     /// <summary>
@@ -24,7 +24,7 @@ namespace Bindings
     /// <summary>
     /// These accessor-style methods form a get and set pair for the path style transform.
     /// </summary>
-    public interface IPathRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayStaticFormation : AddInRegistry.IAddInAccessor
     {
         [System.Runtime.CompilerServices.SpecialName]
         Display.IDisplayTransform GetPathStyle();
@@ -33,7 +33,7 @@ namespace Bindings
         void DrawSegment(AldaLix.Vector3 p0, AldaLix.Vector3 p1);
     }
 
-    public interface IBoundsRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayDefinitionHost : AddInRegistry.IAddInAccessor
     {
         /// <summary>
         /// The getter is called GetPathStyle while the setter is SetBoundsStyle. Search for both
@@ -48,7 +48,7 @@ namespace Bindings
         void DrawBoundsLabel(string p0, double p1, bool p2);
     }
 
-    public interface ILabelRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayRichLabel : AddInRegistry.IAddInAccessor
     {
         void DrawLabel(double p0, double p1, double p2, uint p3, int p4, double p5, EvlaRex.RichLabelDefaultFont p6);
 
@@ -59,7 +59,7 @@ namespace Bindings
         void SetLabelText(string p0);
     }
 
-    public interface IChartRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayPlotChart : AddInRegistry.IAddInAccessor
     {
         /// <summary>
         /// The last two parameters default to None, so callers get unsummarized, unaggregated data
@@ -79,7 +79,7 @@ namespace Bindings
         void ClearChartSeries();
     }
 
-    public interface IGaugeRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayGaugeValue : AddInRegistry.IAddInAccessor
     {
         void DrawGauge(double p0, double p1, double p2, double p3, double p4, int p5, string p6, Display.SubpartMode p7, double p8);
 
@@ -90,7 +90,7 @@ namespace Bindings
         void SetGaugeValue(double p0);
     }
 
-    public interface IStatusChartRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayStatusChart : AddInRegistry.IAddInAccessor
     {
         /// <summary>
         /// Nullable date and integer arguments may be left unset, and the last two parameters
@@ -112,7 +112,7 @@ namespace Bindings
         void GetPathStyle();
     }
 
-    public interface IStackedBarRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayStackedBar : AddInRegistry.IAddInAccessor
     {
         void SetBarStyle(double p0, double p1, double p2, EvlaRex.StackedBarShape p3, EvlaRex.StackedBarScaleType p4, EvlaRex.StackedBarFloorDisplayType p5);
         /// <summary>
@@ -155,7 +155,7 @@ namespace Bindings
         AldaLix.Quaternion GetPathStyle();
     }
 
-    public interface IShapeRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayFormation : AddInRegistry.IAddInAccessor
     {
         [System.Runtime.CompilerServices.SpecialName]
         Display.IDisplayTransform GetPathStyle();
@@ -165,12 +165,12 @@ namespace Bindings
         void DrawShape(double p0, bool p1, double p2);
     }
 
-    public interface IArcRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayLine : AddInRegistry.IAddInAccessor
     {
         void DrawArc(AldaLix.Vector3 p0, AldaLix.Vector3 p1, double p2);
     }
 
-    public interface ITextBlockRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayText : AddInRegistry.IAddInAccessor
     {
         void DrawTextBlock(double p0, double p1, double p2, uint p3, uint p4, double p5);
 
@@ -181,7 +181,7 @@ namespace Bindings
         void SetTextBlockText(string p0);
     }
 
-    public interface IMeterRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayGauge : AddInRegistry.IAddInAccessor
     {
         void DrawMeter(double p0, double p1, double p2, double p3, double p4, int p5, string p6, double p7);
 
@@ -192,7 +192,7 @@ namespace Bindings
         void SetMeterValue(double p0);
     }
 
-    public interface ITableRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplaySlicedChart : AddInRegistry.IAddInAccessor
     {
         void DrawTable(double p0, double p1, double p2, string p3, string p4, bool p5, double p6, double p7);
 
@@ -203,7 +203,7 @@ namespace Bindings
         int GetPathStyle();
     }
 
-    public interface IAnimatedRenderer : AddInRegistry.IAddInAccessor
+    public interface IDisplayClickable : AddInRegistry.IAddInAccessor
     {
         void DrawAnimation(double p0, double p1, double p2, string p3, double p4);
         void SetVisible(bool p0);
@@ -213,10 +213,10 @@ namespace Bindings
         /// handler.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        void AddAnimationCompletedHandler(global::System.Action<IAnimatedRenderer> p0);
+        void AddAnimationCompletedHandler(global::System.Action<IDisplayClickable> p0);
 
         [System.Runtime.CompilerServices.SpecialName]
-        void RemoveAnimationCompletedHandler(global::System.Action<IAnimatedRenderer> p0);
+        void RemoveAnimationCompletedHandler(global::System.Action<IDisplayClickable> p0);
     }
 
     internal interface IAnimationStyleRenderer : AddInRegistry.IAddInAccessor

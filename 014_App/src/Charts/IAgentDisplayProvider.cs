@@ -1,4 +1,4 @@
-namespace Charts;
+namespace Displays;
 using System.Collections.Generic;
 using AddInRegistry;
 using Curves;
@@ -6,7 +6,7 @@ using Display;
 /// <summary>
 /// Supplies display accessors for agents in an observable list.
 /// </summary>
-internal interface IAgentDisplayProvider : IGraphicsNode
+internal interface IDisplayAgentSource : IGraphicsNode
 {
     IAddInAccessor DisplayForAgent(ObservableList agents);
     IEnumerable<IAddInAccessor> AgentsDisplays { get; }

@@ -1,11 +1,10 @@
 using Destination = App.Facility.ObjectRunSpace;
-namespace Charts;
+namespace Displays;
 using Display;
-using Bindings;
 using ModelElements;
 using Layout;
 using DisplayObjectBase = AgentPopulations.ChangeKind;
-internal interface IGraphicsUpdater : IGraphicsNode
+internal interface IDisplayUpdater : IGraphicsNode
 {
     /// <summary>
     /// Rebuilds graphics from selection, placement, destination, layout and display state together.
