@@ -1,4 +1,4 @@
-using App.Entities;
+using ValueProviders;
 using ObjectRuntime;
 using ReplenishmentPolicies;
 using Shapes;
@@ -7,27 +7,27 @@ using Origin = App.Tokens.TokenRunSpace;
 namespace App.Batching
 {
     /// <summary>
-    /// Free list of reusable BatchMember records, linked through NextPooled in last-in, first-out
+    /// Free list of reusable MemberEntity records, linked through NextPooled in last-in, first-out
     /// order.
     /// </summary>
     public class BatchMemberPool
     {
         private readonly ElementOwner owner;
 
-        private BatchMember firstFree = null;
+        private MemberEntity firstFree = null;
 
         internal BatchMemberPool(ElementOwner model)
         {
             owner = model;
         }
 
-        internal BatchMember Rent(Origin documentInterface, x.xF entity, Vt queue)
+        internal MemberEntity Rent(Origin documentInterface, x.xF entity, Vt queue)
         {
-            BatchMember queuedObject;
+            MemberEntity queuedObject;
             // A new member is built only when the free list is empty.
             if (firstFree == null)
             {
-                queuedObject = new BatchMember(owner);
+                queuedObject = new MemberEntity(owner);
             }
             else
             {
@@ -41,7 +41,7 @@ namespace App.Batching
             return queuedObject;
         }
 
-        public void Return(BatchMember queuedObject)
+        public void Return(MemberEntity queuedObject)
         {
             // The member is reset before it is linked back, so no entity, token or queue reference
             // survives in the pool.

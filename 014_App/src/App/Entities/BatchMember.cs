@@ -9,12 +9,12 @@ using ReplenishmentPolicies;
 using Shapes;
 using Origin = App.Tokens.TokenRunSpace;
 
-namespace App.Entities
+namespace ValueProviders
 {
     /// <summary>
     /// Enables an entity (or sublot) to join a queue.
     /// </summary>
-    public class BatchMember : IRunSpaceHolder
+    public class MemberEntity : IRunSpaceHolder
     {
         #region Fields and Properties
 
@@ -26,12 +26,12 @@ namespace App.Entities
 
         private Vt location;
 
-        private os<BatchMember> listNode;
+        private os<MemberEntity> listNode;
 
         // TRUE if the queuing logic has executed.
         private bool isQueued;
 
-        private BatchMember nextPooled;
+        private MemberEntity nextPooled;
 
         private readonly ElementOwner owner;
         /// <summary>
@@ -49,7 +49,7 @@ namespace App.Entities
 
         #region Constructors
 
-        internal BatchMember(ElementOwner olR)
+        internal MemberEntity(ElementOwner olR)
             : base()
         {
             owner = olR;
@@ -122,9 +122,9 @@ namespace App.Entities
         private void SetLocation(Vt value) { location = value; }
 
         [System.Runtime.CompilerServices.SpecialName]
-        internal os<BatchMember> ListNode() { return listNode; }
+        internal os<MemberEntity> ListNode() { return listNode; }
         [System.Runtime.CompilerServices.SpecialName]
-        private void SetListNode(os<BatchMember> value) { listNode = value; }
+        private void SetListNode(os<MemberEntity> value) { listNode = value; }
 
         /// <summary>
         /// Moves this waiting member into the given batch. It returns false if the member was
@@ -209,7 +209,7 @@ namespace App.Entities
         /// <summary>
         /// Link for the pool's free list. It is null while the member is rented.
         /// </summary>
-        internal BatchMember NextPooled
+        internal MemberEntity NextPooled
         {
             get { return nextPooled; }
             set { nextPooled = value; }
