@@ -5,25 +5,25 @@ using SQLitePCL;
 using App.Batching;
 using Conversion;
 using Interop;
-namespace DataStorage;
+namespace App.FunctionBases;
 
 /// <summary>
 /// Thin wrapper over one open connection; every table it touches has an integer __RowIndex primary
 /// key that orders rows and is managed here rather than by SQLite.
 /// </summary>
-internal readonly struct SqliteTable
+internal readonly struct SqlExecutor
 {
   SqliteConnection Handle => handle;
   readonly SqliteConnection handle;
 
-  private SqliteTable(SqliteConnection handle)
+  private SqlExecutor(SqliteConnection handle)
   {
     this.handle = handle;
   }
 
-  public static SqliteTable Wrap(SqliteConnection handle)
+  public static SqlExecutor Wrap(SqliteConnection handle)
   {
-    return new SqliteTable(handle);
+    return new SqlExecutor(handle);
   }
 
   /// <summary>
@@ -31,7 +31,7 @@ internal readonly struct SqliteTable
   /// already at each index, all in one transaction. Returns the last index written, so startingRow
   /// - 1 when no row is generated.
   /// </summary>
-  public int InsertRows(string tableName, ColumnDefinition[] columns, int startingRow, RowMatcher rowGenerator)
+  public int InsertRows(string tableName, ColumnDefinition[] columns, int startingRow, Constraints.RowVisitor rowGenerator)
   {
     // -1 signals that the connection has no native handle, which happens when it is not open.
     if (Handle.Handle == null) return -1;
