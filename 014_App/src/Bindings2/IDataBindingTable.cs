@@ -1,11 +1,14 @@
 using ElementContainer = App.Facility.FacilityModel;
-namespace Bindings2;
+using DataBindingInfo = App.Definitions.NamedDataBinding;
+using ExportDataBase = ValueProviders.ImporterBase;
+using RunCompletion = PropertyGrid.ExportResult;
+using IProjectInfo = AddInLoader.IReplicationInfo;
+namespace ValueProviders;
 using System.Collections.Generic;
-using EntityBehaviors;
+using PropertyGrid;
 using Statistics;
 using DataStorage;
 using GalteZa.Extensions;
-using ModelElements;
 using App.Validation;
 using System;
 using LinkedElement = App.Facility.AttachedObjectType;
@@ -14,12 +17,14 @@ using GridDataExporter = App.Properties.GridDataExporter;
 /// A table's data bindings: export bindings with one active export binding, an active import
 /// binding, and column access for the exporter.
 /// </summary>
-internal interface IDataBindingTable : ITableExporter
+internal interface ITableBindings : ITableExporter
 {
     DataBindingInfo AddBinding(ExportDataBase table);
     DataBindingInfo GetBindingInfoFor(ExportDataBase table);
     DataBindingInfo GetBindingByName(string name);
     IEnumerable<DataBindingInfo> ExportBindings { get; }
+    IEnumerable<DataBindingInfo> GetImportBindings();
+    IEnumerable<DataBindingInfo> GetExportBindings();
     DataBindingInfo ActiveExportBinding { get; }
     void SetActiveExportBinding(DataBindingInfo binding);
     DataBindingInfo ActiveImportBinding { get; }
