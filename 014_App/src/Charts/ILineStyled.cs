@@ -1,9 +1,9 @@
-namespace Charts;
-using Layout;
+namespace Displays;
+using AgentPopulations;
 /// <summary>
 /// Line appearance: width, dash style and whether the texture is tiled.
 /// </summary>
-internal interface ILineStyled : IHasHeight, IEditLock
+internal interface IDisplayStyled : IHeightful, ILockable
 {
     double LineWidth { get; set; }
     EvlaRex.LineStyle LineStyle { get; set; }
