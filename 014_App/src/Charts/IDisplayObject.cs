@@ -1,15 +1,15 @@
-namespace Charts;
-using Display;
+namespace Displays;
+using AgentPopulations;
 using System.Collections.Generic;
 using DisplayObjectBase = AgentPopulations.ChangeKind;
 /// <summary>
 /// A positionable display object with handles, a bounding box and a way to create a graphics
 /// instance at a location.
 /// </summary>
-internal interface IDisplayObject : IPositionable
+internal interface IDisplayContainer : IPositionedObject
 {
     void Delete(DisplayObjectBase context);
-    List<Materials.IDisplayHandle> Handles { get; }
-    IGraphicsNode CreateDisplayInstance(IDisplayContext displayContext, DisplayObjectBase context, GizmoMode mode, AldaLix.Vector3 location);
+    List<App.Drawing.ILinkNode> Handles { get; }
+    IDisplayInstance CreateDisplayInstance(App.ModelHelper.IModelScene displayContext, DisplayObjectBase context, DisplayRole mode, AldaLix.Vector3 location);
     AldaLix.AxisAlignedBox BoundingBox { get; }
 }
