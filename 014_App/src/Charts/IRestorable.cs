@@ -1,9 +1,9 @@
 namespace Displays;
-using Display;
+using AgentPopulations;
 /// <summary>
 /// Restore data is an opaque snapshot from GetRestoreData, passed back to RestoreTo.
 /// </summary>
-public interface IDisplayRestorable : IPositionable
+internal interface IDisplayRestorable : IPositionedObject
 {
     object GetRestoreData();
     void RestoreTo(object data);
