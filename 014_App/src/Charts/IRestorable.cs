@@ -1,9 +1,9 @@
-namespace Charts;
-using Display;
+namespace Displays;
+using AgentPopulations;
 /// <summary>
 /// Restore data is an opaque snapshot from GetRestoreData, passed back to RestoreTo.
 /// </summary>
-public interface IRestorable : IPositionable
+internal interface IDisplayRestorable : IPositionedObject
 {
     object GetRestoreData();
     void RestoreTo(object data);
