@@ -201,6 +201,8 @@ namespace App.Tables
             }
         }
 
+        NamedDataBinding ITableBindings.ActiveImportBinding => ImportBinding;
+
         public IEnumerable<NamedDataBinding> GetImportBindings()
         {
             return importBindings;

@@ -40,14 +40,12 @@ namespace App.Tables
     {
         private void AssignActiveExportBinding(NamedDataBinding value)
         {
-            activeExportBinding = value;
+            exportBinding = value;
         }
 
         private void AssignActiveImportBinding(NamedDataBinding value)
         {
-            // This assigns exportBinding, not activeExportBinding, even though the method is named
-            // for the import binding.
-            exportBinding = value;
+            activeExportBinding = value;
         }
 
         private string GetTableName() { return this.Name; }
