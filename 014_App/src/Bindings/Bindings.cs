@@ -22,103 +22,77 @@ namespace Displays
     }
 
     /// <summary>
-    /// These accessor-style methods form a get and set pair for the path style transform.
+    /// StaticFormation gets and sets the shared formation that this reference places.
     /// </summary>
-    public interface IDisplayStaticFormation : AddInRegistry.IAddInAccessor
+    internal interface IDisplayStaticFormation : App.ModelHelper.IDrawingElement
     {
-        [System.Runtime.CompilerServices.SpecialName]
-        Display.IDisplayTransform GetPathStyle();
-        [System.Runtime.CompilerServices.SpecialName]
-        void SetPathStyle(Display.IDisplayTransform p0);
-        void DrawSegment(AldaLix.Vector3 p0, AldaLix.Vector3 p1);
+        App.ModelHelper.IStaticFormation StaticFormation { get; set; }
+        void SetParameters(AldaLix.Vector3 p0, AldaLix.Vector3 p1);
     }
 
-    public interface IDisplayDefinitionHost : AddInRegistry.IAddInAccessor
+    internal interface IDisplayDefinitionHost : App.ModelHelper.IDrawingElement
     {
-        /// <summary>
-        /// The getter is called GetPathStyle while the setter is SetBoundsStyle. Search for both
-        /// names when renaming.
-        /// </summary>
-        [System.Runtime.CompilerServices.SpecialName]
-        Display.BoundsStyle GetPathStyle();
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void SetBoundsStyle(Display.BoundsStyle p0);
-        void SetBoundsSize(double p0, double p1);
-        void DrawBoundsLabel(string p0, double p1, bool p2);
+        App.ModelHelper.DefinitionBase Definition { get; set; }
+        void SetParameters(double p0, double p1);
+        void SetAnimation(string p0, double p1, bool p2);
     }
 
-    public interface IDisplayRichLabel : AddInRegistry.IAddInAccessor
+    internal interface IDisplayRichLabel : App.ModelHelper.IDrawingElement
     {
-        void DrawLabel(double p0, double p1, double p2, uint p3, int p4, double p5, EvlaRex.RichLabelDefaultFont p6);
+        void SetParameters(double p0, double p1, double p2, uint p3, int p4, double p5, EvlaRex.RichLabelDefaultFont p6);
 
-        [System.Runtime.CompilerServices.SpecialName]
-        string GetPathStyle();
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void SetLabelText(string p0);
+        string Text { get; set; }
     }
 
-    public interface IDisplayPlotChart : AddInRegistry.IAddInAccessor
+    internal interface IDisplayPlotChart : App.ModelHelper.IDrawingElement
     {
         /// <summary>
         /// The last two parameters default to None, so callers get unsummarized, unaggregated data
         /// unless they ask for more.
         /// </summary>
-        void AddChartSeries(double p0, double p1, double p2, string p3, string p4, string p5, int p6, int p7, System.DateTime p8, string p9, double p10, EvlaRex.Summarization p11 = EvlaRex.Summarization.None, EvlaRex.Aggregation p12 = EvlaRex.Aggregation.None);
+        void SetParameters(double p0, double p1, double p2, string p3, string p4, string p5, int p6, int p7, System.DateTime p8, string p9, double p10, EvlaRex.Summarization p11 = EvlaRex.Summarization.None, EvlaRex.Aggregation p12 = EvlaRex.Aggregation.None);
         /// <summary>
         /// Series are addressed by integer position. Removing one may shift the positions of those
         /// after it.
         /// </summary>
-        Display.INamedDisplay GetChartSeries(int p0);
-        void RemoveChartSeries(int p0);
+        App.ModelHelper.IPlotSeries GetOrCreatePlotLine(int p0);
+        void RemovePlotLine(int p0);
 
-        [System.Runtime.CompilerServices.SpecialName]
-        int GetPathStyle();
-
-        void ClearChartSeries();
+        void ClearValues();
     }
 
-    public interface IDisplayGaugeValue : AddInRegistry.IAddInAccessor
+    internal interface IDisplayGaugeValue : App.ModelHelper.IDrawingElement
     {
-        void DrawGauge(double p0, double p1, double p2, double p3, double p4, int p5, string p6, Display.SubpartMode p7, double p8);
+        void SetParameters(double p0, double p1, double p2, double p3, double p4, int p5, string p6, App.ModelHelper.ShapeKind p7, double p8);
 
-        [System.Runtime.CompilerServices.SpecialName]
-        double GetPathStyle();
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void SetGaugeValue(double p0);
+        double Value { get; set; }
     }
 
-    public interface IDisplayStatusChart : AddInRegistry.IAddInAccessor
+    internal interface IDisplayStatusChart : App.ModelHelper.IDrawingElement
     {
         /// <summary>
         /// Nullable date and integer arguments may be left unset, and the last two parameters
         /// default to None.
         /// </summary>
-        void AddStatusSeries(double p0, double p1, double p2, string p3, string p4, bool p5, bool p6, double p7, double p8, EvlaRex.StatusChartType p9, EvlaRex.StatusChartArgumentType p10, System.Nullable<System.DateTime> p11, System.Nullable<int> p12, System.Nullable<int> p13, string p14, string p15, EvlaRex.Summarization p16 = EvlaRex.Summarization.None, EvlaRex.Aggregation p17 = EvlaRex.Aggregation.None);
+        void SetParameters(double p0, double p1, double p2, string p3, string p4, bool p5, bool p6, double p7, double p8, EvlaRex.StatusChartType p9, EvlaRex.StatusChartArgumentType p10, System.Nullable<System.DateTime> p11, System.Nullable<int> p12, System.Nullable<int> p13, string p14, string p15, EvlaRex.Summarization p16 = EvlaRex.Summarization.None, EvlaRex.Aggregation p17 = EvlaRex.Aggregation.None);
         /// <summary>
-        /// Returns the index that SetDataPoint, UpdateDataPoint and RemoveDataPoint later take.
+        /// Returns the index that InsertData, UpdateData and RemoveData later take.
         /// </summary>
-        int AddDataPoint(EvlaRex.StatusObjects.DataSource.DataPoint p0);
-        void SetDataPoint(int p0, EvlaRex.StatusObjects.DataSource.DataPoint p1);
-        void UpdateDataPoint(int p0, EvlaRex.StatusObjects.DataSource.DataPoint p1);
-        /// <summary>
-        /// Looks up a data point by two integers and a time and returns its index for the other
-        /// data point calls.
-        /// </summary>
-        int FindDataPointIndex(int p0, int p1, System.DateTime p2);
-        void RemoveDataPoint(int p0);
-        void GetPathStyle();
+        int AddData(EvlaRex.StatusObjects.DataSource.DataPoint p0);
+        void InsertData(int p0, EvlaRex.StatusObjects.DataSource.DataPoint p1);
+        void UpdateData(int p0, EvlaRex.StatusObjects.DataSource.DataPoint p1);
+        int RemoveDataWithArgumentOlderThan(int p0, int p1, System.DateTime p2);
+        void RemoveData(int p0);
+        void ClearData();
     }
 
-    public interface IDisplayStackedBar : AddInRegistry.IAddInAccessor
+    internal interface IDisplayStackedBar : App.ModelHelper.IDrawingElement
     {
-        void SetBarStyle(double p0, double p1, double p2, EvlaRex.StackedBarShape p3, EvlaRex.StackedBarScaleType p4, EvlaRex.StackedBarFloorDisplayType p5);
+        void SetParameters(double p0, double p1, double p2, EvlaRex.StackedBarShape p3, EvlaRex.StackedBarScaleType p4, EvlaRex.StackedBarFloorDisplayType p5);
         /// <summary>
-        /// Sets each bar segment's material weight along with one scalar shared by all segments.
+        /// Sets each bar segment's material fraction along with one scalar shared by all segments.
         /// </summary>
-        void SetBarSegments(Display.MaterialWeight[] p0, double p1);
+        void SetData(App.ModelHelper.MaterialFraction[] p0, double p1);
     }
 
     public interface IPolylineRenderer : AddInRegistry.IAddInAccessor
@@ -155,68 +129,52 @@ namespace Displays
         AldaLix.Quaternion GetPathStyle();
     }
 
-    public interface IDisplayFormation : AddInRegistry.IAddInAccessor
+    internal interface IDisplayFormation : App.ModelHelper.IDrawingElement
     {
-        [System.Runtime.CompilerServices.SpecialName]
-        Display.IDisplayTransform GetPathStyle();
-        [System.Runtime.CompilerServices.SpecialName]
-        void SetShapeStyle(Display.IDisplayTransform p0);
-        void SetShapePoints(System.Collections.Generic.IList<AldaLix.Vector3> p0);
-        void DrawShape(double p0, bool p1, double p2);
+        App.ModelHelper.IStaticFormation StaticFormation { get; set; }
+        void SetVertices(System.Collections.Generic.IList<AldaLix.Vector3> p0);
+        void SetParameters(double p0, bool p1, double p2);
     }
 
-    public interface IDisplayLine : AddInRegistry.IAddInAccessor
+    internal interface IDisplayLine : App.ModelHelper.IDrawingElement
     {
-        void DrawArc(AldaLix.Vector3 p0, AldaLix.Vector3 p1, double p2);
+        void SetParameters(AldaLix.Vector3 p0, AldaLix.Vector3 p1, double p2);
     }
 
-    public interface IDisplayText : AddInRegistry.IAddInAccessor
+    internal interface IDisplayText : App.ModelHelper.IDrawingElement
     {
-        void DrawTextBlock(double p0, double p1, double p2, uint p3, uint p4, double p5);
+        void SetParameters(double p0, double p1, double p2, uint p3, uint p4, double p5);
 
-        [System.Runtime.CompilerServices.SpecialName]
-        string GetPathStyle();
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void SetTextBlockText(string p0);
+        string Text { get; set; }
     }
 
-    public interface IDisplayGauge : AddInRegistry.IAddInAccessor
+    internal interface IDisplayGauge : App.ModelHelper.IDrawingElement
     {
-        void DrawMeter(double p0, double p1, double p2, double p3, double p4, int p5, string p6, double p7);
+        void SetParameters(double p0, double p1, double p2, double p3, double p4, int p5, string p6, double p7);
 
-        [System.Runtime.CompilerServices.SpecialName]
-        double GetPathStyle();
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void SetMeterValue(double p0);
+        double Value { get; set; }
     }
 
-    public interface IDisplaySlicedChart : AddInRegistry.IAddInAccessor
+    internal interface IDisplaySlicedChart : App.ModelHelper.IDrawingElement
     {
-        void DrawTable(double p0, double p1, double p2, string p3, string p4, bool p5, double p6, double p7);
+        void SetParameters(double p0, double p1, double p2, string p3, string p4, bool p5, double p6, double p7);
 
-        Display.IDisplayProperties GetTableRow(int p0);
-        void RemoveTableRow(int p0);
+        App.ModelHelper.ILegendEntry GetOrCreateSlice(int p0);
+        void RemoveSlice(int p0);
 
-        [System.Runtime.CompilerServices.SpecialName]
-        int GetPathStyle();
+        int SliceCount { get; }
     }
 
-    public interface IDisplayClickable : AddInRegistry.IAddInAccessor
+    internal interface IDisplayClickable : App.ModelHelper.IDrawingElement
     {
-        void DrawAnimation(double p0, double p1, double p2, string p3, double p4);
-        void SetVisible(bool p0);
+        void SetParameters(double p0, double p1, double p2, string p3, double p4);
+        void EnableClicking(bool p0);
 
         /// <summary>
         /// Register and unregister the same delegate instance, or removal will not find the
         /// handler.
         /// </summary>
-        [System.Runtime.CompilerServices.SpecialName]
-        void AddAnimationCompletedHandler(global::System.Action<IDisplayClickable> p0);
-
-        [System.Runtime.CompilerServices.SpecialName]
-        void RemoveAnimationCompletedHandler(global::System.Action<IDisplayClickable> p0);
+        event global::System.Action<IDisplayClickable> Clicked;
     }
 
     internal interface IAnimationStyleRenderer : AddInRegistry.IAddInAccessor

@@ -1,8 +1,8 @@
 namespace Displays;
 using System.Collections.Generic;
-using AddInRegistry;
-using Curves;
-using Display;
+using IAddInAccessor = App.ModelHelper.IDrawingElement;
+using ObservableList = AgentModel.Agent2;
+using IGraphicsNode = AgentPopulations.IDisplayInstance;
 /// <summary>
 /// Supplies display accessors for agents in an observable list.
 /// </summary>

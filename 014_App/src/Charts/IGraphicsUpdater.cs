@@ -1,13 +1,15 @@
 using Destination = App.Facility.ObjectRunSpace;
 namespace Displays;
-using Display;
-using ModelElements;
-using Layout;
 using DisplayObjectBase = AgentPopulations.ChangeKind;
+using SelectionShape = AgentPopulations.DisplayGroupKind;
+using IDisplayContext = App.ModelHelper.IModelScene;
+using ILayoutInfo = AgentPopulations.PlacementContext;
+using DisplayState = AgentPopulations.AnimationTarget;
+using IGraphicsNode = AgentPopulations.IDisplayInstance;
 internal interface IDisplayUpdater : IGraphicsNode
 {
     /// <summary>
     /// Rebuilds graphics from selection, placement, destination, layout and display state together.
     /// </summary>
-    void UpdateGraphics(SelectionShape shape, IDisplayContext host, DisplayObjectBase context, AldaLix.Vector3 location, IObjectPlacement placement, Destination destination, ILayoutInfo layout, DisplayState state);
+    void UpdateGraphics(SelectionShape shape, IDisplayContext host, DisplayObjectBase context, AldaLix.Vector3 location, IDisplayTransform placement, Destination destination, ILayoutInfo layout, DisplayState state);
 }
