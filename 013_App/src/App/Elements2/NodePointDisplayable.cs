@@ -13,7 +13,7 @@ namespace App.Elements2
     /// One clickable node point. Its colour is gray by default, doubled channels when selected, and
     /// red when highlighted.
     /// </summary>
-    class NodePointDisplayable : DisplayItem, IColorable, IDrawingElement, IHighlightable, SceneDisplay.ISceneObject, GeometryProvider
+    class NodePointDisplayable : DisplayItem, IColorable, IDrawingElement, IHighlightable, SceneDisplay.ISceneObject, IGeometrySource2
     {
         public NodePointDisplayable(NodeBillboardSet owner, Vector3 position) : base(owner, position)
         {

@@ -12,7 +12,7 @@ using App.ModelHelper;
 
 namespace App.Elements2
 {
-	internal class PolygonShape : ILineStyled, IDrawingElement, SceneDisplay.ISceneObject, GeometryProvider, IMaterialAssigner
+	internal class PolygonShape : ILineStyled, IDrawingElement, SceneDisplay.ISceneObject, IGeometrySource2, IMaterialAssigner
 	{
 		#region Member Data
 

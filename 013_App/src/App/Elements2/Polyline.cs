@@ -21,7 +21,7 @@ namespace App.Elements2
 	/// GeometrySource and keeping a per-geometry vertex cache so that a pure translation of the
 	/// whole path can shift cached vertices instead of rebuilding.
 	/// </summary>
-	internal class Polyline : ILinkConnector, ILineVertices, IDrawingElement, IHighlightable, SceneDisplay.ISceneObject, GeometryProvider, IMaterialAssigner, SceneDisplay.IRegionBounded, App.ChartHosting.IGeometrySource2
+	internal class Polyline : ILinkConnector, ILineVertices, IDrawingElement, IHighlightable, SceneDisplay.ISceneObject, IGeometrySource2, IMaterialAssigner, SceneDisplay.IRegionBounded, App.ChartHosting.IGeometrySource2
 	{
 		/// <summary>
 		/// Shared by all instances so that each gets a distinct entity and mesh name; it is not

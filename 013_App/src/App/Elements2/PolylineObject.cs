@@ -14,7 +14,7 @@ namespace App.Elements2
 	/// Scene polyline with optional per-vertex direction arrows; vertices are stored relative to
 	/// their average, which becomes the scene node position.
 	/// </summary>
-	internal class PolylineObject : SceneDisplay.ISceneObject, GeometryProvider, ILinkPolyline, ILineVertices, IDrawingElement, SceneDisplay.IRegionBounded
+	internal class PolylineObject : SceneDisplay.ISceneObject, IGeometrySource2, ILinkPolyline, ILineVertices, IDrawingElement, SceneDisplay.IRegionBounded
 	{
 		/// <summary>
 		/// A very simple class representing a line drawn from one point to another.

@@ -422,7 +422,7 @@ internal class SceneGroup : IDisplayTransform, IDrawingElement, SceneDisplay.ISc
                 num++;
             }
         }
-        else if (element is GeometryProvider geometryProvider)
+        else if (element is IGeometrySource2 geometryProvider)
         {
             for (int i = 0; i < geometryProvider.NumberOfGeometry; i++)
             {

@@ -15,7 +15,7 @@ namespace App.Elements2
     /// Displays a floating text label that is created lazily. It has no geometry, is never hit by
     /// ray picking, and reports an identity transform.
     /// </summary>
-    internal class SceneObjectDisplay : ITextBounds, IDrawingElement, SceneDisplay.ISceneObject, GeometryProvider
+    internal class SceneObjectDisplay : ITextBounds, IDrawingElement, SceneDisplay.ISceneObject, IGeometrySource2
     {
         readonly SceneDisplay scene;
         ILabel _augment;

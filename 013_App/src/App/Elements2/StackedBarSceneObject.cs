@@ -18,7 +18,7 @@ namespace App.Elements2
     /// floor strip per fraction, and a translucent total outline. Everything hangs off one scene
     /// node, so moving or rotating the node moves every piece together.
     /// </summary>
-    internal class StackedBarSceneObject : IDisplayStackedBar, IDrawingElement, SceneDisplay.ISceneObject, GeometryProvider, IMaterialAssigner
+    internal class StackedBarSceneObject : IDisplayStackedBar, IDrawingElement, SceneDisplay.ISceneObject, IGeometrySource2, IMaterialAssigner
     {
         #region Static State
 
