@@ -10,6 +10,7 @@ using Parsing;
 using Presentation;
 
 using Resources;
+using IInputValidator = LibraryServices.IPromptValidator;
 
 namespace Displays
 {

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
+using IInputValidator = LibraryServices.IPromptValidator;
 
 namespace App.Caching
 {

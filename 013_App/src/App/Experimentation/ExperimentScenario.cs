@@ -22,6 +22,7 @@ using PropertyGrid;
 using ValueProviders;
 using AutoCompleteProviders;
 using Resources;
+using IInputValidator = LibraryServices.IPromptValidator;
 
 namespace App.Experimentation
 {

@@ -28,6 +28,7 @@ using GalteZa;
 using Dorvetec.Containers;
 using ValueProviders;
 using WorkDays;
+using IInputValidator = LibraryServices.IPromptValidator;
 namespace App.Experimentation
 {
 	internal class WorkSchedule : WorkDays.WorkSchedule, INotifyPropertyChanged, IWorkSchedule, IDayPatternReferences, IDorvetecCollection<IDayPattern>, IEnumerable<IDayPattern>, IEnumerable, IItemDescriptor, IDataErrorInfo, IInputValidator, IFieldEditability, IParentObjectListener, IGridObject, IOwnershipCheck, ISearchable

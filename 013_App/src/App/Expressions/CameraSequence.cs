@@ -11,6 +11,7 @@ using Displays;
 using Parsing;
 using Presentation;
 using Resources;
+using IInputValidator = LibraryServices.IPromptValidator;
 
 namespace App.Expressions
 {
