@@ -827,7 +827,7 @@ namespace App.Diagnostics
                 var resultSetsCount = reader.ReadInt32();
                 for (int i = 0; i < resultSetsCount; i++)
                 {
-                    this.StoreSummary(StatisticsReturnValue.CreateFromByteStream(reader, indexToLine, lineToIndex, this.unitContext));
+                    this.Summarize(StatisticsReturnValue.CreateFromByteStream(reader, indexToLine, lineToIndex, this.unitContext));
                 }
             }
             catch

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Reflection;
+using Dorvetec.DorvetecEnums;
+using GalteZa;
+using App.Expressions3;
+using Csv;
+
+namespace Dorvetec.Containers
+{
+
+/// <summary>
+/// One value a statistic returned in one replication. The identifying columns come from the
+/// result key, as in StatisticsReturnValueSummary; the summary columns of a single value are the
+/// value itself, with no spread.
+/// </summary>
+[Obfuscation( Exclude = true )]
+internal class StatisticsReturnValue : IScenarioResult, IComparable< StatisticsReturnValue >
+{
+    private readonly ResultKey _identifier;
+    private readonly IUnitContext? _calculationContext;
+
+    public StatisticsReturnValue( ResultKey identifier, int replicationNumber, double value, UnitType unitType, IUnitContext? statisticsCalculationContext )
+    {
+        _identifier = identifier;
+        ReplicationNumber = replicationNumber;
+        Value = value;
+        UnitType = unitType;
+        _calculationContext = statisticsCalculationContext;
+    }
+
+    /// <summary>
+    /// The value of one observation of a summary: the summary's key, units, context and scenario,
+    /// with the observation's sequence as the replication number.
+    /// </summary>
+    public static StatisticsReturnValue ObservationFrom( StatisticsReturnValueSummary summary, int sequence, double value )
+    {
+        return new StatisticsReturnValue( summary.Identifier, sequence, value, summary.UnitType, summary.CalculationContext )
+        {
+            Scenario = summary.Scenario,
+            IsInteresting = summary.IsInteresting
+        };
+    }
+
+    #region Identifying Properties
+
+    [Browsable( false )]
+    internal ResultKey Identifier => _identifier;
+
+    [Browsable( false )]
+    public IScenario? Scenario { get; private set; }
+
+    [DisplayName( "Scenario" )]
+    public string? ScenarioName => _identifier.CQY;
+
+    [DisplayName( "Replication" )]
+    public int ReplicationNumber { get; }
+
+    [DisplayName( "Object Type" )]
+    public string ObjectType => _identifier.CQy;
+
+    [DisplayName( "Object Name" )]
+    public string ObjectName => _identifier.CQZ;
+
+    [DisplayName( "Display Name" )]
+    public string? DisplayName => _identifier.A();
+
+    [DisplayName( "Data Source" )]
+    public string DataSource => _identifier.CqA;
+
+    [DisplayName( "Time Period" )]
+    public string TimePeriod => _identifier.Cqa;
+
+    public string TimePeriodForDisplay => string.IsNullOrWhiteSpace( TimePeriod ) ? "Run" : TimePeriod;
+
+    [DisplayName( "Category" )]
+    public string StatisticCategory => _identifier.CqB;
+
+    [DisplayName( "Statistic" )]
+    public string StatisticType => _identifier.Cqb;
+
+    [DisplayName( "Data Item" )]
+    public string DataItem => _identifier.CqC;
+
+    [Browsable( false )]
+    public UnitType UnitType { get; }
+
+    /// <summary>
+    /// A value starts interesting; a summary's observation carries the summary's flag.
+    /// </summary>
+    [Browsable( false )]
+    public bool IsInteresting { get; private set; } = true;
+
+    #endregion
+
+    #region Values
+
+    /// <summary>
+    /// The value as returned, in the statistic's base units.
+    /// </summary>
+    [DisplayName( "Value" )]
+    public double Value { get; }
+
+    [Browsable( false )]
+    public double Average => CorrectedForUnits( Value );
+
+    [Browsable( false )]
+    public double Minimum => CorrectedForUnits( Value );
+
+    [Browsable( false )]
+    public double Maximum => CorrectedForUnits( Value );
+
+    /// <summary>
+    /// A single value has no spread, so half width and standard deviation are NaN.
+    /// </summary>
+    [Browsable( false )]
+    public double HalfWidth => double.NaN;
+
+    [Browsable( false )]
+    public double StandardDeviation => double.NaN;
+
+    /// <summary>
+    /// The same conversion as the summary's: into the display units the context chooses, NaN and
+    /// infinity untouched.
+    /// </summary>
+    private double CorrectedForUnits( double val )
+    {
+        if ( this.UnitType != default( UnitType ) && !double.IsNaN( val ) && !double.IsInfinity( val ) )
+            return UnitConverter.ConvertFromBase( this.UnitType, _calculationContext?.GetUnitsFor( this.UnitType ) ?? 0, _calculationContext?.UnitConversions, val );
+
+        return val;
+    }
+
+    #endregion
+
+    #region Byte stream
+
+    /// <summary>
+    /// Writes the record against the name table its caller built: the table index of each of the
+    /// nine names the caller entered (a name not in the table is written as index 0, the empty
+    /// slot), then the replication number, the value, the unit type and the interesting flag.
+    /// </summary>
+    public void WriteToByteStream( BinaryWriter writer, Dictionary< string, int > indices )
+    {
+        WriteIndex( writer, DataItem, indices );
+        WriteIndex( writer, DataSource, indices );
+        WriteIndex( writer, ObjectName, indices );
+        WriteIndex( writer, ObjectType, indices );
+        WriteIndex( writer, ScenarioName, indices );
+        WriteIndex( writer, StatisticCategory, indices );
+        WriteIndex( writer, StatisticType, indices );
+        WriteIndex( writer, TimePeriod, indices );
+        WriteIndex( writer, ResultKey.SeriesDisplayString( StatisticType, TimePeriod, DisplayName ), indices );
+        writer.Write( ReplicationNumber );
+        writer.Write( Value );
+        writer.Write( (int)UnitType );
+        writer.Write( IsInteresting );
+    }
+
+    private static void WriteIndex( BinaryWriter writer, string? name, Dictionary< string, int > indices )
+    {
+        int index;
+        if ( name == null || !indices.TryGetValue( name, out index ) )
+            index = 0;
+        writer.Write( index );
+    }
+
+    /// <summary>
+    /// Reads a record that WriteToByteStream wrote, taking the names from the table read before
+    /// it. The record holds the series display string where the key takes its display name.
+    /// </summary>
+    public static StatisticsReturnValue CreateFromByteStream( BinaryReader reader, string[] names, Dictionary< string, int > indices, IUnitContext context )
+    {
+        var dataItem = names[ reader.ReadInt32() ];
+        var dataSource = names[ reader.ReadInt32() ];
+        var objectName = names[ reader.ReadInt32() ];
+        var objectType = names[ reader.ReadInt32() ];
+        var scenarioName = names[ reader.ReadInt32() ];
+        var statisticCategory = names[ reader.ReadInt32() ];
+        var statisticType = names[ reader.ReadInt32() ];
+        var timePeriod = names[ reader.ReadInt32() ];
+        var displayName = names[ reader.ReadInt32() ];
+        var replicationNumber = reader.ReadInt32();
+        var value = reader.ReadDouble();
+        var unitType = (UnitType)reader.ReadInt32();
+        var isInteresting = reader.ReadBoolean();
+
+        var identifier = new ResultKey( scenarioName, dataItem, statisticType, statisticCategory, timePeriod, dataSource, objectName, objectType, displayName );
+        return new StatisticsReturnValue( identifier, replicationNumber, value, unitType, context ) { IsInteresting = isInteresting };
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Ordered by the key, then by replication.
+    /// </summary>
+    public int CompareTo( StatisticsReturnValue other )
+    {
+        int result = this.Identifier.CompareTo( other.Identifier );
+        return result != 0 ? result : this.ReplicationNumber.CompareTo( other.ReplicationNumber );
+    }
+}
+
+}
