@@ -1,0 +1,244 @@
+using System;
+using System.Globalization;
+
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using GalteZa;
+
+namespace App.Diagnostics
+{
+    /// <summary>
+    /// A model's run setup: when a run starts and ends, the time zone its current time is read in,
+    /// how an interactive run is paced and the run's switches. The experiment runner hands it out
+    /// through GetSettings.
+    /// </summary>
+    internal class DateParser
+    {
+        private DateTime startTime;
+        private DateTime endTime;
+        private double runLengthHours;
+        private RunStartCurrentTimeType runStartCurrentTimeType;
+        private string timeZoneId;
+        private StatisticConfidenceIntervalType confidenceIntervalType;
+        private double latitude;
+        private double longitude;
+
+        /// <summary>
+        /// The date of a date and time, its time of day dropped.
+        /// </summary>
+        public static DateTime ToDate(DateTime dateTime)
+        {
+            return dateTime.Date;
+        }
+
+        #region Start and end
+
+        public RunStartType RunStartType { get; set; }
+
+        /// <summary>
+        /// The unit the current time is cut down to when the run starts at the current time.
+        /// </summary>
+        public void SetRunStartCurrentTimeType(RunStartCurrentTimeType value)
+        {
+            runStartCurrentTimeType = value;
+        }
+
+        /// <summary>
+        /// The start type as the add-in API names it: Specific, or the current time cut down to
+        /// one of the units Second to Year (both enums list the units in the same order).
+        /// </summary>
+        public RunStartingTimeType GetStartingTimeType()
+        {
+            if (RunStartType == RunStartType.Specific)
+            {
+                return RunStartingTimeType.Specific;
+            }
+            return (RunStartingTimeType)(int)runStartCurrentTimeType;
+        }
+
+        public void SetStartingTimeType(RunStartingTimeType value)
+        {
+            if (value == RunStartingTimeType.Specific)
+            {
+                RunStartType = RunStartType.Specific;
+            }
+            else
+            {
+                RunStartType = RunStartType.UseCurrent;
+                runStartCurrentTimeType = (RunStartCurrentTimeType)(int)value;
+            }
+        }
+
+        /// <summary>
+        /// The time zone id the current time is read in; null or empty means the machine's own zone.
+        /// </summary>
+        public string b()
+        {
+            return timeZoneId;
+        }
+
+        public void A(string value)
+        {
+            timeZoneId = value;
+        }
+
+        /// <summary>
+        /// The run's start: the specific time set, or, when the run starts at the current time,
+        /// the current time in the run's time zone cut down to the chosen unit. Setting it sets the
+        /// specific time.
+        /// </summary>
+        public DateTime StartTime
+        {
+            get
+            {
+                if (RunStartType == RunStartType.UseCurrent)
+                {
+                    return CutDown(CurrentTime(), runStartCurrentTimeType);
+                }
+                return startTime;
+            }
+            set
+            {
+                startTime = value;
+            }
+        }
+
+        private DateTime CurrentTime()
+        {
+            TimeZoneInfo zone = !String.IsNullOrEmpty(timeZoneId) ? TimeZoneInfo.FindSystemTimeZoneById(timeZoneId) : TimeZoneInfo.Local;
+            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, zone);
+        }
+
+        /// <summary>
+        /// The time with every part below the unit dropped; a week starts on the current culture's
+        /// first day of the week.
+        /// </summary>
+        private static DateTime CutDown(DateTime time, RunStartCurrentTimeType unit)
+        {
+            switch (unit)
+            {
+                case RunStartCurrentTimeType.Second:
+                    return new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, time.Kind);
+                case RunStartCurrentTimeType.Minute:
+                    return new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind);
+                case RunStartCurrentTimeType.Hour:
+                    return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0, time.Kind);
+                case RunStartCurrentTimeType.Day:
+                    return time.Date;
+                case RunStartCurrentTimeType.Week:
+                    int daysIntoWeek = ((int)time.DayOfWeek - (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek + 7) % 7;
+                    return time.Date.AddDays(-daysIntoWeek);
+                case RunStartCurrentTimeType.Month:
+                    return new DateTime(time.Year, time.Month, 1, 0, 0, 0, time.Kind);
+                case RunStartCurrentTimeType.Year:
+                    return new DateTime(time.Year, 1, 1, 0, 0, 0, time.Kind);
+                default:
+                    return time;
+            }
+        }
+
+        public RunEndType RunEndType { get; set; }
+
+        public int EndTimeUnitSubType { get; set; }
+
+        /// <summary>
+        /// The run's end: for a run limited by its length, the start plus the run length; else
+        /// the ending time set. A run reads this whatever its end type, so it always holds the
+        /// time the run would end at.
+        /// </summary>
+        public DateTime EndTime
+        {
+            get
+            {
+                if (RunEndType == RunEndType.RunLength)
+                {
+                    return StartTime.AddHours(runLengthHours);
+                }
+                return endTime;
+            }
+            set
+            {
+                endTime = value;
+            }
+        }
+
+        /// <summary>
+        /// The run length in hours: for a run ending at a set time, the hours from the start to
+        /// it; else the run length set.
+        /// </summary>
+        public double EndTimeHours
+        {
+            get
+            {
+                if (RunEndType == RunEndType.EndingTime)
+                {
+                    return (endTime - StartTime).TotalHours;
+                }
+                return runLengthHours;
+            }
+            set
+            {
+                runLengthHours = value;
+            }
+        }
+
+        #endregion
+
+        #region Running
+
+        /// <summary>
+        /// The replication an interactive run executes. Replications are numbered from 1.
+        /// </summary>
+        public int SpecificReplicationNumber { get; set; } = 1;
+
+        public bool RealTimeClock { get; set; }
+
+        public bool StopAtEndOfRun { get; set; }
+
+        public bool DisableRandomness { get; set; }
+
+        public bool LogInteractiveRuntimeData { get; set; }
+
+        public bool GenerateProfileReport { get; set; }
+
+        /// <summary>
+        /// The simulated time between animation frames of an interactive run.
+        /// </summary>
+        public double FrameInterval { get; set; }
+
+        /// <summary>
+        /// The fewest callbacks an interactive run makes per second; zero or less sets no interval.
+        /// </summary>
+        public double MinCallbacksPerSecond { get; set; }
+
+        public int CalendarEventsBetweenCallbacksForInteractiveRun { get; set; }
+
+        public ModelLoadAction LoadAction { get; set; }
+
+        #endregion
+
+        #region Statistics and location
+
+        public StatisticConfidenceIntervalType GetConfidenceIntervalType()
+        {
+            return confidenceIntervalType;
+        }
+
+        public void SetConfidenceIntervalType(StatisticConfidenceIntervalType value)
+        {
+            confidenceIntervalType = value;
+        }
+
+        public void SetLatitude(double value)
+        {
+            latitude = value;
+        }
+
+        public void SetLongitude(double value)
+        {
+            longitude = value;
+        }
+
+        #endregion
+    }
+}
