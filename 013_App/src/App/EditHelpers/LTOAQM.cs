@@ -102,19 +102,19 @@ internal class SetTagsCommand : IUndoableAction
     /// </summary>
     public void Do()
     {
-        Store.GetDataSourceNames().Clear();
+        Store.GetSelectedDataSourceNames().Clear();
         foreach (string name in NewValues)
         {
-            Store.GetDataSourceNames().Add(name);
+            Store.GetSelectedDataSourceNames().Add(name);
         }
     }
 
     public void Undo()
     {
-        Store.GetDataSourceNames().Clear();
+        Store.GetSelectedDataSourceNames().Clear();
         foreach (string name in OriginalValues)
         {
-            Store.GetDataSourceNames().Add(name);
+            Store.GetSelectedDataSourceNames().Add(name);
         }
     }
 
