@@ -22,6 +22,20 @@ namespace App.Diagnostics
         private StatisticConfidenceIntervalType confidenceIntervalType;
         private double latitude;
         private double longitude;
+        private double scale;
+        private int precision;
+        private int distanceDisplayUnits;
+        private double valueE;
+        private bool enabled2;
+        private string statusAreaFlowRateUnits;
+        private string statusAreaUnits;
+        private string statusLengthUnits;
+        private string statusMassFlowRateUnits;
+        private string statusMassUnits;
+        private string statusRateUnits;
+        private string statusTimeUnits;
+        private string statusVolumeFlowRateUnits;
+        private string statusVolumeUnits;
 
         /// <summary>
         /// The date of a date and time, its time of day dropped.
@@ -237,6 +251,156 @@ namespace App.Diagnostics
         public void SetLongitude(double value)
         {
             longitude = value;
+        }
+
+        #endregion
+
+        #region Display
+
+        public double GetScale()
+        {
+            return scale;
+        }
+
+        public void SetScale(double value)
+        {
+            scale = value;
+        }
+
+        public int GetPrecision()
+        {
+            return precision;
+        }
+
+        public void SetPrecision(int value)
+        {
+            precision = value;
+        }
+
+        /// <summary>
+        /// The index of the distance unit distances are shown in.
+        /// </summary>
+        public int GetDistanceDisplayUnits()
+        {
+            return distanceDisplayUnits;
+        }
+
+        public void SetDistanceDisplayUnits(int value)
+        {
+            distanceDisplayUnits = value;
+        }
+
+        public double GetValueE()
+        {
+            return valueE;
+        }
+
+        public void SetValueE(double value)
+        {
+            valueE = value;
+        }
+
+        public bool IsEnabled2()
+        {
+            return enabled2;
+        }
+
+        public void SetEnabled2(bool value)
+        {
+            enabled2 = value;
+        }
+
+        /// <summary>
+        /// The names of the units the status views show each kind of value in.
+        /// </summary>
+        public string GetStatusAreaFlowRateUnits()
+        {
+            return statusAreaFlowRateUnits;
+        }
+
+        public void SetStatusAreaFlowRateUnits(string value)
+        {
+            statusAreaFlowRateUnits = value;
+        }
+
+        public string GetStatusAreaUnits()
+        {
+            return statusAreaUnits;
+        }
+
+        public void SetStatusAreaUnits(string value)
+        {
+            statusAreaUnits = value;
+        }
+
+        public string GetStatusLengthUnits()
+        {
+            return statusLengthUnits;
+        }
+
+        public void SetStatusLengthUnits(string value)
+        {
+            statusLengthUnits = value;
+        }
+
+        public string GetStatusMassFlowRateUnits()
+        {
+            return statusMassFlowRateUnits;
+        }
+
+        public void SetStatusMassFlowRateUnits(string value)
+        {
+            statusMassFlowRateUnits = value;
+        }
+
+        public string GetStatusMassUnits()
+        {
+            return statusMassUnits;
+        }
+
+        public void SetStatusMassUnits(string value)
+        {
+            statusMassUnits = value;
+        }
+
+        public string GetStatusRateUnits()
+        {
+            return statusRateUnits;
+        }
+
+        public void SetStatusRateUnits(string value)
+        {
+            statusRateUnits = value;
+        }
+
+        public string GetStatusTimeUnits()
+        {
+            return statusTimeUnits;
+        }
+
+        public void SetStatusTimeUnits(string value)
+        {
+            statusTimeUnits = value;
+        }
+
+        public string GetStatusVolumeFlowRateUnits()
+        {
+            return statusVolumeFlowRateUnits;
+        }
+
+        public void SetStatusVolumeFlowRateUnits(string value)
+        {
+            statusVolumeFlowRateUnits = value;
+        }
+
+        public string GetStatusVolumeUnits()
+        {
+            return statusVolumeUnits;
+        }
+
+        public void SetStatusVolumeUnits(string value)
+        {
+            statusVolumeUnits = value;
         }
 
         #endregion
