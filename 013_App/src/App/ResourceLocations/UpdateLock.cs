@@ -26,6 +26,10 @@ namespace App.ResourceLocations
 
         public bool IsActive() => A();
 
+        public bool IsHeld() => A();
+
+        public bool IsNested() => A();
+
         /// <summary>Takes the lock; the release action runs when the matching B() brings the count back to zero.</summary>
         public void a()
         {
@@ -42,6 +46,10 @@ namespace App.ResourceLocations
                 onReleased?.Invoke();
         }
 
+        public void Release() => B();
+
+        public void Exit() => B();
+
         /// <summary>Takes the lock for the life of the returned scope (use it in a using block).</summary>
         public UpdateScope b()
         {
@@ -54,6 +62,12 @@ namespace App.ResourceLocations
         public UpdateScope BeginUpdate() => b();
 
         public UpdateScope Enter() => b();
+
+        public UpdateScope Begin() => b();
+
+        public UpdateScope Lock() => b();
+
+        public UpdateScope CreateNest() => b();
 
         /// <summary>Holds an <see cref="UpdateLock"/> until disposed.</summary>
         public sealed class UpdateScope : IDisposable
