@@ -7,8 +7,9 @@ namespace AgentStatistics
     /// The services of one open model (or of the program): values kept under a key, each built by
     /// its factory on first request (the model's list properties, step and steering definitions,
     /// caches, the UI synchronization context), and on/off flags that loading and running consult.
+    /// Disposing it disposes the values it keeps that are disposable.
     /// </summary>
-    internal sealed class ModelContext
+    internal sealed class ModelContext : IDisposable
     {
         private readonly Dictionary<ModelKeys, object> values = new Dictionary<ModelKeys, object>();
         private readonly HashSet<a> switches = new HashSet<a>();
@@ -128,7 +129,14 @@ namespace AgentStatistics
             return created;
         }
 
+        /// <summary>Keeps the value under the key; a null value clears it, so the next request builds it anew.</summary>
+        public void A(ModelKeys key, object value) => A<object>(key, value);
+
         public T Get<T>(ModelKeys key) => A<T>(key);
+
+        public T Find<T>(ModelKeys key) => A<T>(key);
+
+        public T GetValue<T>(ModelKeys key) => A<T>(key);
 
         public T GetExtraInfo<T>(ModelKeys key) => A<T>(key);
 
@@ -139,6 +147,10 @@ namespace AgentStatistics
         public T GetOrCreate<T>(ModelKeys key, Func<ModelContext, T> factory) => A(key, factory);
 
         public T GetOrAdd<T>(ModelKeys key, Func<ModelContext, T> factory) => A(key, factory);
+
+        public T GetLibraryElements<T>(ModelKeys key, Func<ModelContext, T> factory) => A(key, factory);
+
+        public T FindOrCreateDefinition<T>(ModelKeys key, Func<ModelContext, T> factory) => A(key, factory);
 
         /// <summary>True when the switch is on.</summary>
         public bool A(a key)
@@ -196,6 +208,22 @@ namespace AgentStatistics
             {
                 return options.Contains(option);
             }
+        }
+
+        public void Dispose()
+        {
+            List<IDisposable> disposables = new List<IDisposable>();
+            lock (syncRoot)
+            {
+                foreach (object value in values.Values)
+                {
+                    if (value is IDisposable disposable)
+                        disposables.Add(disposable);
+                }
+                values.Clear();
+            }
+            foreach (IDisposable disposable in disposables)
+                disposable.Dispose();
         }
     }
 }
