@@ -14,7 +14,7 @@ namespace AddInContexts
     internal partial class LoadContext
     {
         private readonly ModelContext modelContext;
-        private readonly ExperimentFormat format;
+        private ExperimentFormat format;
         private readonly List<LoadMessage> messages = new List<LoadMessage>();
 
         public LoadContext(ModelContext modelContext, ExperimentFormat format)
@@ -79,13 +79,39 @@ namespace AddInContexts
 
         public int GetVersionNumber() => FileVersion;
 
+        public int LibraryVersion() => FileVersion;
+
+        public int GetFolderVersion() => FileVersion;
+
+        public int ReadInt32() => FileVersion;
+
+        public int BuildNumber => FileVersion;
+
         public ExperimentFormat GetFormat() => format;
 
         public ExperimentFormat d() => format;
 
+        public ExperimentFormat GetExperimentFormat() => format;
+
+        public ExperimentFormat SourceFormat => format;
+
+        /// <summary>Sets what is being loaded (a paste, a fragment, a merge…), which the readers then test.</summary>
+        public void SetFormat(ExperimentFormat format)
+        {
+            this.format = format;
+        }
+
+        public void SetPersistenceContext(ExperimentFormat format) => SetFormat(format);
+
+        public void AddFormat(ExperimentFormat format) => SetFormat(format);
+
+        public void A(ExperimentFormat format) => SetFormat(format);
+
         public ModelContext GetContext() => modelContext;
 
         public ModelContext GetModelContext() => modelContext;
+
+        public ModelContext C() => modelContext;
 
         public IReadOnlyList<LoadMessage> Messages => messages;
 
