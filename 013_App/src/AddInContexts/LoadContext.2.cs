@@ -2,10 +2,28 @@ namespace AddInContexts
 {
     using System.Xml;
     using App.Facility;
+    using Parsing;
 
     /// <summary>The rest of LoadContext: what a kind of load reads beside an object or a definition.</summary>
     internal partial class LoadContext
     {
+        private IArchive archive;
+
+        /// <summary>The archive of the document being read, where the entries beside the main XML are opened (results, data files).</summary>
+        public IArchive GetArchive() => archive;
+
+        public IArchive b() => GetArchive();
+
+        public IArchive TheProjectReference => GetArchive();
+
+        /// <summary>Ties the context to the archive of the container being read, before any content is read.</summary>
+        public void SetStreamStore(IArchive archive)
+        {
+            this.archive = archive;
+        }
+
+        public void A(IArchive archive) => SetStreamStore(archive);
+
         /// <summary>Reads an element that a kind of load saves beside an object; false for elements it does not know.</summary>
         public virtual bool ReadAdditionalInformationFor(XmlReader reader, AttachedObjectType instance)
         {

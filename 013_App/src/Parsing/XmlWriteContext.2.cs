@@ -6,6 +6,23 @@ namespace Parsing
     /// <summary>The rest of XmlWriteContext: what a kind of save writes beside an object or a definition.</summary>
     internal partial class XmlWriteContext
     {
+        private IArchive archive;
+
+        /// <summary>The archive of the document being written, where a save puts what goes beside the main XML (results, data files).</summary>
+        public IArchive GetArchive() => archive;
+
+        public IArchive g() => GetArchive();
+
+        public IArchive Archive => GetArchive();
+
+        /// <summary>Ties the context to the archive of the container being written, before any content is written.</summary>
+        public void SetStreamStore(IArchive archive)
+        {
+            this.archive = archive;
+        }
+
+        public void A(IArchive archive) => SetStreamStore(archive);
+
         /// <summary>Writes what a kind of save keeps beside an object; the base keeps nothing.</summary>
         public virtual void WriteAdditionalInformationFor(XmlWriter writer, AttachedObjectType instance)
         {
