@@ -16,6 +16,8 @@ namespace AddInContexts
 
         public IArchive TheProjectReference => GetArchive();
 
+        public IArchive GetResourceStore() => GetArchive();
+
         /// <summary>Ties the context to the archive of the container being read, before any content is read.</summary>
         public void SetStreamStore(IArchive archive)
         {

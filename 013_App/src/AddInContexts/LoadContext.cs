@@ -148,6 +148,17 @@ namespace AddInContexts
             }
         }
 
+        public void C(XmlReader reader) => ReadItems(reader);
+
+        public void LoadFromReader(XmlReader reader) => ReadItems(reader);
+
+        public void PreloadDefinitions(XmlReader reader) => ReadItems(reader);
+
+        public void ReadReferences(XmlReader reader) => ReadItems(reader);
+
+        /// <summary>Consumes an item element of the items section met again while the document's content is read; false for other elements.</summary>
+        public bool c(XmlReader reader) => PrepareItemsFromXml(reader);
+
         /// <summary>Called before the items are read; a kind of load detaches what it will attach again.</summary>
         protected virtual void BeforeReadXml()
         {

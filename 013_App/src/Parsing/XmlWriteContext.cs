@@ -84,6 +84,14 @@ namespace Parsing
             while (MoreToWrite(written));
         }
 
+        public void WriteDefinitions(XmlWriter writer) => WriteItems(writer);
+
+        public void WriteReferences(XmlWriter writer) => WriteItems(writer);
+
+        public void EndDocument(XmlWriter writer) => WriteItems(writer);
+
+        public void A(XmlWriter writer) => WriteItems(writer);
+
         /// <summary>Writes the items not written yet, counting them in written; the base has none.</summary>
         protected virtual void WriteItemsToXml(XmlWriter writer, Dictionary<string, int> written)
         {
