@@ -26,6 +26,8 @@ namespace AddInContexts
 
         public void A(IArchive archive) => SetStreamStore(archive);
 
+        public void BeginLoadDocument(IArchive archive) => SetStreamStore(archive);
+
         /// <summary>Reads an element that a kind of load saves beside an object; false for elements it does not know.</summary>
         public virtual bool ReadAdditionalInformationFor(XmlReader reader, AttachedObjectType instance)
         {
