@@ -1,9 +1,12 @@
 namespace App.Model
 {
     using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Xml;
     using AddInContexts;
     using Csv;
+    using Dorvetec.DorvetecEnums;
     using Parsing;
 
     /// <summary>
@@ -11,7 +14,7 @@ namespace App.Model
     /// property grid (display name, category, description), its default value and whether a value
     /// is required. Each row of the definition set gets one instance of it, made by CreateInstance.
     /// </summary>
-    internal partial class PropertyDefinition
+    internal partial class PropertyDefinition : INotifyPropertyChanged
     {
         /// <summary>
         /// Carries an object's value over when its property is replaced by another definition: it
@@ -26,6 +29,9 @@ namespace App.Model
         private string defaultString = string.Empty;
         private PropertyDefinition parentProperty;
         private string parentPropertyName;
+        private PropertyDefinition switchProperty;
+        private string switchPropertyName;
+        private readonly Dictionary<PropertyDefinitionSet, bool> localVisible = new Dictionary<PropertyDefinitionSet, bool>();
 
         public PropertyDefinition(string name)
         {
@@ -44,6 +50,7 @@ namespace App.Model
                     return;
                 Owner?.Rename(this, name, value);
                 name = value;
+                OnPropertyChanged(nameof(Name));
             }
         }
 
@@ -51,7 +58,19 @@ namespace App.Model
         public string DisplayName
         {
             get => string.IsNullOrEmpty(displayName) ? name : displayName;
-            set => displayName = value;
+            set
+            {
+                displayName = value;
+                OnPropertyChanged(nameof(DisplayName));
+            }
+        }
+
+        /// <summary>Raised after the name or the display name changed (the property's name is given).</summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public string CategoryName
@@ -87,6 +106,13 @@ namespace App.Model
 
         /// <summary>The property's position in its set (the column of its values in each row); -1 when it is in none.</summary>
         public int dup => Owner == null ? -1 : Owner.IndexOf(this);
+
+        /// <summary>The property's position in its set, as the rows' columns, the tables' editors and the column moves name it (dup).</summary>
+        public int Index => dup;
+
+        public int ColumnIndex => dup;
+
+        public int RowIndex => dup;
 
         /// <summary>The text a list of choices for this property shows first for "no value" (null: none is shown).</summary>
         public string NullString { get; set; }
@@ -142,11 +168,98 @@ namespace App.Model
         }
 
         /// <summary>The property whose value decides whether this one applies, and the values (a list of texts) for which it does.</summary>
-        public string SwitchPropertyName { get; set; }
+        public string SwitchPropertyName
+        {
+            get => switchProperty?.Name ?? switchPropertyName;
+            set
+            {
+                switchPropertyName = value;
+                switchProperty = value == null ? null : Owner?[value];
+            }
+        }
 
         public string SwitchValues { get; set; }
 
+        public string HXB
+        {
+            get => SwitchValues;
+            set => SwitchValues = value;
+        }
+
+        /// <summary>The property whose value decides whether this one applies (the one SwitchPropertyName names).</summary>
+        public PropertyDefinition SwitchProperty
+        {
+            get => switchProperty ?? (switchPropertyName == null ? null : Owner?[switchPropertyName]);
+            set
+            {
+                switchProperty = value;
+                switchPropertyName = value?.Name;
+            }
+        }
+
+        public PropertyDefinition HXa
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        /// <summary>How the switch property's number is compared with SwitchNumericValue for this property to apply.</summary>
+        public SwitchNumericConditions SwitchNumericCondition { get; set; }
+
+        public double SwitchNumericValue { get; set; }
+
+        public void SetSwitchNumericValue(double value)
+        {
+            SwitchNumericValue = value;
+        }
+
+        public void SetSwitchValue(double value) => SetSwitchNumericValue(value);
+
+        public void d(double value) => SetSwitchNumericValue(value);
+
+        /// <summary>The switch property, as the statistics' definitions name it.</summary>
+        public PropertyDefinition DependsOn
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        public void SetDependsOnValue(double value) => SetSwitchNumericValue(value);
+
         public bool CanDisplayInPropertyGrid { get; set; } = true;
+
+        public void SetShowInGrid(bool value) => CanDisplayInPropertyGrid = value;
+
+        public void SetHidden(bool value) => CanDisplayInPropertyGrid = !value;
+
+        /// <summary>When set, the property's values are shown but not edited.</summary>
+        public bool IsReadOnly { get; private set; }
+
+        public void SetIsReadOnly(bool value) => IsReadOnly = value;
+
+        public void SetEditable(bool value) => IsReadOnly = !value;
+
+        /// <summary>
+        /// Whether the property is shown among the given definitions: a set that shares the
+        /// definition may hide or show it on its own (SetLocalVisible); otherwise Visible holds.
+        /// </summary>
+        public bool GetVisiblitySetting(PropertyDefinitionSet definitions)
+        {
+            return definitions != null && localVisible.TryGetValue(definitions, out bool visible) ? visible : Visible;
+        }
+
+        public bool c(PropertyDefinitionSet definitions) => GetVisiblitySetting(definitions);
+
+        /// <summary>Hides or shows the property among the given definitions only; null takes the setting back to Visible.</summary>
+        public void SetLocalVisible(bool? visible, PropertyDefinitionSet definitions)
+        {
+            if (definitions == null)
+                throw new ArgumentNullException(nameof(definitions));
+            if (visible.HasValue)
+                localVisible[definitions] = visible.Value;
+            else
+                localVisible.Remove(definitions);
+        }
 
         /// <summary>The set this definition belongs to (set by the set when it is added).</summary>
         public PropertyDefinitionSet Owner { get; internal set; }
@@ -169,6 +282,8 @@ namespace App.Model
         {
             return CategoryName;
         }
+
+        public string GetCategoryCore(PropertyDefinitionSet definitions) => GetCategory(definitions);
 
         public virtual string GetDisplayName(PropertyDefinitionSet definitions)
         {
