@@ -17,6 +17,8 @@ namespace PropertyGrid
 
         public PropertyGridItem FindByName(string name) => Find(name);
 
+        public PropertyGridItem FindItem(string name) => Find(name);
+
         /// <summary>The top-level category with this name, or null.</summary>
         public PropertyGridItem GetCategory(string name)
         {
@@ -36,6 +38,35 @@ namespace PropertyGrid
         }
 
         public PropertyGridItem A(string name) => AddCategory(name);
+
+        public PropertyGridItem FindCategory(string name) => GetCategory(name);
+
+        public PropertyGridItem AddDefaultOwner(string name) => AddCategory(name);
+
+        /// <summary>
+        /// Orders the items so that each one comes after its parent (the grid adds a row under its
+        /// parent's row, which must be there already); the order is otherwise kept.
+        /// </summary>
+        public void Arrange()
+        {
+            var members = new HashSet<PropertyGridItem>(this);
+            var placed = new HashSet<PropertyGridItem>();
+            var arranged = new List<PropertyGridItem>(Count);
+            var chain = new Stack<PropertyGridItem>();
+            foreach (PropertyGridItem item in this)
+            {
+                for (PropertyGridItem current = item; current != null && members.Contains(current) && !placed.Contains(current); current = current.GetParent())
+                    chain.Push(current);
+                while (chain.Count > 0)
+                {
+                    PropertyGridItem next = chain.Pop();
+                    placed.Add(next);
+                    arranged.Add(next);
+                }
+            }
+            Clear();
+            AddRange(arranged);
+        }
 
         /// <summary>The items directly under the given item.</summary>
         public IEnumerable<PropertyGridItem> GetChildren(PropertyGridItem parent)

@@ -10,6 +10,7 @@ namespace App.Model
     using App.Memory;
     using App.Tables;
     using Dorvetec;
+    using Engine;
     using Parsing;
     using PropertyGrid;
     using ValueProviders;
@@ -49,6 +50,14 @@ namespace App.Model
 
         public virtual ElementDefinitionBase ElementReferenceValueType => null;
 
+        public ElementDefinitionBase HXE => ElementReferenceValueType;
+
+        /// <summary>The element definition the property's values refer to, as the expression compiler names it.</summary>
+        public ElementDefinitionBase ElementDefinition => ElementReferenceValueType;
+
+        /// <summary>The scope an expression continues in after this property's name, when the property declares one; null otherwise.</summary>
+        public virtual EvalCursor? ExpressionScope => null;
+
         /// <summary>For element references: whether a value names one element of a list, picked with an index in brackets.</summary>
         public virtual bool ElementReferenceValueIsIndexed => false;
 
@@ -74,6 +83,12 @@ namespace App.Model
 
         /// <summary>Adds the definition's rows to the grid items of its owner.</summary>
         public virtual GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext owner)
+        {
+            return a(items, owner);
+        }
+
+        /// <summary>The base's rows (what a kind of property adds its own rows to): the definition's own row.</summary>
+        public GridItemList a(GridItemList items, PropertyGridContext owner)
         {
             items.Add(GetGridItemProperties(owner?.Bw()));
             return items;

@@ -264,6 +264,14 @@ namespace App.Model
         /// <summary>The set this definition belongs to (set by the set when it is added).</summary>
         public PropertyDefinitionSet Owner { get; internal set; }
 
+        public PropertyDefinitionSet duy => Owner;
+
+        /// <summary>True when the given definition defines this property itself (it is in that definition's own set, not inherited).</summary>
+        public bool IsOwnedBy(PropertyGridContext definition)
+        {
+            return definition != null && ReferenceEquals(Owner, definition.Bw());
+        }
+
         /// <summary>Lists of choices for this property are matched ignoring case unless a kind of property says otherwise.</summary>
         public virtual bool DataFormatListSearchIsCaseSensitive => false;
 
@@ -284,6 +292,9 @@ namespace App.Model
         }
 
         public string GetCategoryCore(PropertyDefinitionSet definitions) => GetCategory(definitions);
+
+        /// <summary>The category, as the lists that sort definitions by category read it.</summary>
+        public string HXd => CategoryName;
 
         public virtual string GetDisplayName(PropertyDefinitionSet definitions)
         {

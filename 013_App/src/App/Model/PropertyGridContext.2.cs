@@ -27,6 +27,8 @@ namespace App.Model
         /// <summary>The instances made from this definition (each adds itself when made, unless the definition is just a factory).</summary>
         public List<ObjectInstance> BX() => instances;
 
+        public List<ObjectInstance> GetInstances() => instances;
+
         /// <summary>Called when an instance is removed: it leaves the definition's instances.</summary>
         public virtual void DestroyInstance(ObjectInstance instance)
         {
@@ -99,6 +101,19 @@ namespace App.Model
 
         /// <summary>The name expressions refer to this definition by.</summary>
         public virtual string ExpressionIdentifier => Name;
+
+        private string description;
+
+        /// <summary>The definition's description (the text its instances show in the property grid).</summary>
+        public string Description
+        {
+            get => description ?? string.Empty;
+            set
+            {
+                description = value;
+                OnDescriptionChanged();
+            }
+        }
 
         /// <summary>Called after the definition's description changed.</summary>
         protected virtual void OnDescriptionChanged()

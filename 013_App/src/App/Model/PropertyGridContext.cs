@@ -2,8 +2,10 @@ namespace App.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Linq;
     using AgentStatistics;
+    using Dorvetec.Containers;
 
     /// <summary>
     /// A definition whose instances carry properties (an object, element, step, table or list
@@ -33,8 +35,14 @@ namespace App.Model
         /// <summary>The services of the model this definition belongs to.</summary>
         public ModelContext HXo => context;
 
+        public ModelContext ModelContext => context;
+
         /// <summary>The definitions of the properties each instance carries.</summary>
         public PropertyDefinitionSet Bw() => properties;
+
+        public PropertyDefinitionSet GetProperties() => properties;
+
+        public PropertyDefinitionSet GetPropertyDefinitions() => properties;
 
         /// <summary>The number of the last instance named from this definition.</summary>
         public int BV() => instanceCounter;
@@ -70,6 +78,18 @@ namespace App.Model
 
         /// <summary>The type whose properties a spreadsheet of instances adds as columns; null when none.</summary>
         protected virtual Type AdditionalPropertiesForSpreadsheetInstanceType => null;
+
+        /// <summary>
+        /// The extra columns of a spreadsheet of instances: the properties of
+        /// AdditionalPropertiesForSpreadsheetInstanceType marked to be listed with the instance's own; null when there is no such type.
+        /// </summary>
+        public IEnumerable<PropertyDescriptor> Bx()
+        {
+            Type type = AdditionalPropertiesForSpreadsheetInstanceType;
+            if (type == null)
+                return null;
+            return TypeDescriptor.GetProperties(type, new Attribute[] { new AdditionalPropertyBagInstanceTypeListPropertyAttribute() }).Cast<PropertyDescriptor>();
+        }
 
         /// <summary>A name for a new item based on the given one; the base takes it as it is.</summary>
         public virtual string GetUniqueName(string candidate)

@@ -1353,7 +1353,7 @@ namespace App.Properties {
     public override sealed ElementDefinitionBase ElementReferenceValueType {
       get {
         if ( this.objectDefinition != null ) return this.objectDefinition;
-        return this.ElementReferenceValueTypeCore ?? base.HXE;
+        return this.ElementReferenceValueTypeCore ?? base.ElementReferenceValueType;
       }
     }
 
