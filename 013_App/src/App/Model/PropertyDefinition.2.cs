@@ -144,6 +144,12 @@ namespace App.Model
         /// </summary>
         protected virtual void ReadFromXml(XmlReader reader, LoadContext context, PropertyDefinitionSet definitions, INameValidator validator)
         {
+            a(reader, context, definitions, validator);
+        }
+
+        /// <summary>The base's read (what a kind of property that reads more calls first).</summary>
+        protected void a(XmlReader reader, LoadContext context, PropertyDefinitionSet definitions, INameValidator validator)
+        {
             ReadXmlAttributes(reader, context, definitions);
             if (reader.IsEmptyElement)
             {
