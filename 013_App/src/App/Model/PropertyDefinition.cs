@@ -92,6 +92,16 @@ namespace App.Model
             set => defaultString = value ?? string.Empty;
         }
 
+        /// <summary>The default text, as the kinds of property set it.</summary>
+        public string duQ
+        {
+            get => DefaultString;
+            set => DefaultString = value;
+        }
+
+        /// <summary>The kind of data the property's values are (a kind of property sets its own; text for the base).</summary>
+        public global::Dorvetec.DataFormat duY { get; set; } = global::Dorvetec.DataFormat.String;
+
         /// <summary>The default as a value (its text); an add-in's values start at it, converted to GetValueType().</summary>
         public string DefaultValue => DefaultString;
 
