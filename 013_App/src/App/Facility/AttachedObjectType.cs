@@ -17,6 +17,16 @@ namespace App.Facility
     internal class AttachedObjectType : Element
     {
         private readonly FacilityModel definition;
+        private global::Engine.Location2 location;
+        private double yaw;
+        private global::GalteZa.FacilitySize size;
+        private readonly List<RuntimeWarning> runtimeWarnings = new List<RuntimeWarning>();
+
+        /// <summary>The nodes placed with the object (its connectors); they move and turn with it.</summary>
+        public readonly List<App.Containers.FacilityNode> AttachedNodes = new List<App.Containers.FacilityNode>();
+
+        /// <summary>The objects placed on the object; they move and turn with it and are removed with it.</summary>
+        public readonly List<AttachedObjectType> AttachedObjects = new List<AttachedObjectType>();
 
         public AttachedObjectType(FacilityModel definition, string name, ElementScope scope)
             : base(definition, name, scope)
@@ -32,6 +42,88 @@ namespace App.Facility
         {
             get => GetScope();
             set => SetScope(value);
+        }
+
+        /// <summary>The definition under the name the table and ride-log code use for the model holding the property definitions.</summary>
+        public FacilityModel Model => definition;
+
+        /// <summary>The definition under the name the resource-usage code uses for the model holding the property definitions.</summary>
+        public FacilityModel Container => definition;
+
+        /// <summary>The definition under the name the allocation code uses.</summary>
+        public FacilityModel GetObjectDefinition() => definition;
+
+        /// <summary>The object's property values, one for each of its definition's property definitions, by index.</summary>
+        public global::App.Model.TableRow Values => propertyGroup;
+
+        /// <summary>The object's property values under the name the resource-usage code uses.</summary>
+        public global::App.Model.TableRow Properties => propertyGroup;
+
+        /// <summary>The objects placed on the object, under the name the move and rotate code uses.</summary>
+        public List<AttachedObjectType> AttachedElements => AttachedObjects;
+
+        /// <summary>The objects placed on the object, under the name the scaling code uses.</summary>
+        public List<AttachedObjectType> Children => AttachedObjects;
+
+        /// <summary>Where the object stands in the facility.</summary>
+        public global::Engine.Location2 Location => location;
+
+        /// <summary>The object's location under its short name (the old location a kind's transform is given).</summary>
+        public global::Engine.Location2 GRb => location;
+
+        /// <summary>The location a run space of the object starts at: where the object stands.</summary>
+        public global::Engine.Location2 InitialLocation => location;
+
+        /// <summary>
+        /// Places the object: the kind's transform gives the location it takes, and the facility then
+        /// moves what is attached to the object by the same offset.
+        /// </summary>
+        public void SetLocation(global::Engine.Location2 newLocation, global::PropertyGrid.ValueMode mode)
+        {
+            global::Engine.Location2 placed = TransformSetFacilityLocation(newLocation, mode);
+            global::App.Memory.DoubleVector3 offset = placed - location;
+            location = placed;
+            Parent?.TransferElement(this, placed, offset, mode);
+        }
+
+        /// <summary>Places the object at a location (as <see cref="SetLocation"/>).</summary>
+        public void MoveTo(global::Engine.Location2 newLocation, global::PropertyGrid.ValueMode mode)
+        {
+            SetLocation(newLocation, mode);
+        }
+
+        /// <summary>The object's turn about the vertical axis, in degrees.</summary>
+        public double Yaw => yaw;
+
+        public void SetYaw(double value)
+        {
+            yaw = value;
+        }
+
+        /// <summary>The object's length, width and height.</summary>
+        public global::GalteZa.FacilitySize Size => size;
+
+        public void SetSize(double length, double width, double height)
+        {
+            size = new global::GalteZa.FacilitySize(length, width, height);
+        }
+
+        /// <summary>Forgets the warnings the last run gave about the object.</summary>
+        public void ClearRuntimeWarnings()
+        {
+            runtimeWarnings.Clear();
+        }
+
+        /// <summary>Keeps a warning a run gave about the object.</summary>
+        public void AddRuntimeWarning(RuntimeWarning warning)
+        {
+            runtimeWarnings.Add(warning);
+        }
+
+        /// <summary>Adds the object's run warnings to a list.</summary>
+        public void CollectRuntimeWarnings(List<RuntimeWarning> warnings)
+        {
+            warnings.AddRange(runtimeWarnings);
         }
 
         /// <summary>An object has no element icon of its own (lists show it by its kind).</summary>
