@@ -14,7 +14,7 @@ namespace App.Facility
     /// whose definition is itself a model, so while a run goes it has a run space of its own, kept
     /// among its parent run space's child run spaces.
     /// </summary>
-    internal class AttachedObjectType : Element
+    internal class AttachedObjectType : Element, global::GalteZa.IIntelligentObject
     {
         private readonly FacilityModel definition;
         private global::Engine.Location2 location;
@@ -65,10 +65,14 @@ namespace App.Facility
         /// <summary>The objects placed on the object, under the name the scaling code uses.</summary>
         public List<AttachedObjectType> Children => AttachedObjects;
 
-        /// <summary>Where the object stands in the facility.</summary>
-        public global::Engine.Location2 Location => location;
+        /// <summary>Where the object stands in the facility; setting it places the object as <see cref="SetLocation"/> does.</summary>
+        public global::GalteZa.FacilityLocation Location
+        {
+            get => new global::GalteZa.FacilityLocation(location.X, location.Y, location.Z);
+            set => SetLocation(new global::Engine.Location2(value.X, value.Y, value.Z), global::PropertyGrid.ValueMode.Standard);
+        }
 
-        /// <summary>The object's location under its short name (the old location a kind's transform is given).</summary>
+        /// <summary>Where the object stands, as the model's own location (the old location a kind's transform is given).</summary>
         public global::Engine.Location2 GRb => location;
 
         /// <summary>The location a run space of the object starts at: where the object stands.</summary>
@@ -93,7 +97,11 @@ namespace App.Facility
         }
 
         /// <summary>The object's turn about the vertical axis, in degrees.</summary>
-        public double Yaw => yaw;
+        public double Yaw
+        {
+            get => yaw;
+            set => SetYaw(value);
+        }
 
         public void SetYaw(double value)
         {
@@ -101,7 +109,11 @@ namespace App.Facility
         }
 
         /// <summary>The object's length, width and height.</summary>
-        public global::GalteZa.FacilitySize Size => size;
+        public global::GalteZa.FacilitySize Size
+        {
+            get => size;
+            set => SetSize(value.Length, value.Width, value.Height);
+        }
 
         public void SetSize(double length, double width, double height)
         {
