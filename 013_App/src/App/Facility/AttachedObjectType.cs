@@ -21,6 +21,8 @@ namespace App.Facility
         private double yaw;
         private global::GalteZa.FacilitySize size;
         private readonly List<RuntimeWarning> runtimeWarnings = new List<RuntimeWarning>();
+        private readonly global::App.ResourceLocations.UpdateLock updateLock = new global::App.ResourceLocations.UpdateLock(null);
+        private AttachedObjectType attachmentParent;
 
         /// <summary>The nodes placed with the object (its connectors); they move and turn with it.</summary>
         public readonly List<App.Containers.FacilityNode> AttachedNodes = new List<App.Containers.FacilityNode>();
@@ -59,6 +61,28 @@ namespace App.Facility
         /// <summary>The object's property values under the name the resource-usage code uses.</summary>
         public global::App.Model.TableRow Properties => propertyGroup;
 
+        /// <summary>The object's nodes, one for each external node of its definition and in the same order.</summary>
+        public List<App.Containers.FacilityNode> LocalNodes => AttachedNodes;
+
+        /// <summary>The object's nodes under their short name (indexed as the definition's external nodes).</summary>
+        public List<App.Containers.FacilityNode> Gqx => AttachedNodes;
+
+        /// <summary>The object this one is placed on; null when it stands on the facility itself.</summary>
+        public AttachedObjectType GetAttachmentParent() => attachmentParent;
+
+        /// <summary>Places the object on another (null: on the facility itself); that object keeps it among its attached objects.</summary>
+        public void B(AttachedObjectType parent)
+        {
+            attachmentParent = parent;
+            parent?.AttachedObjects.Add(this);
+        }
+
+        /// <summary>Held while the object is being registered or restored, so that refreshes of it wait.</summary>
+        public global::App.ResourceLocations.UpdateLock GetUpdateLock() => updateLock;
+
+        /// <summary>The object's update lock under its short name.</summary>
+        public global::App.ResourceLocations.UpdateLock Cu() => updateLock;
+
         /// <summary>The objects placed on the object, under the name the move and rotate code uses.</summary>
         public List<AttachedObjectType> AttachedElements => AttachedObjects;
 
@@ -90,6 +114,12 @@ namespace App.Facility
             Parent?.TransferElement(this, placed, offset, mode);
         }
 
+        /// <summary>Places the object at a location (as <see cref="SetLocation"/>), under its short name.</summary>
+        public void a(global::Engine.Location2 newLocation, global::PropertyGrid.ValueMode mode)
+        {
+            SetLocation(newLocation, mode);
+        }
+
         /// <summary>Places the object at a location (as <see cref="SetLocation"/>).</summary>
         public void MoveTo(global::Engine.Location2 newLocation, global::PropertyGrid.ValueMode mode)
         {
@@ -108,6 +138,12 @@ namespace App.Facility
             yaw = value;
         }
 
+        /// <summary>Turns the object (as <see cref="SetYaw"/>), under its short name.</summary>
+        public void E(double value)
+        {
+            SetYaw(value);
+        }
+
         /// <summary>The object's length, width and height.</summary>
         public global::GalteZa.FacilitySize Size
         {
@@ -118,6 +154,15 @@ namespace App.Facility
         public void SetSize(double length, double width, double height)
         {
             size = new global::GalteZa.FacilitySize(length, width, height);
+        }
+
+        /// <summary>The object's length, width and height, as the model's own size.</summary>
+        public en Cv() => new en(size.Length, size.Width, size.Height);
+
+        /// <summary>Sizes the object (as <see cref="SetSize"/>), under its short name.</summary>
+        public void A(double length, double width, double height)
+        {
+            SetSize(length, width, height);
         }
 
         /// <summary>Forgets the warnings the last run gave about the object.</summary>
