@@ -58,6 +58,9 @@ namespace App.Facility
         /// <summary>The object's property values, one for each of its definition's property definitions, by index.</summary>
         public global::App.Model.TableRow Values => propertyGroup;
 
+        /// <summary>The object's property values under the name the move and rotate code uses.</summary>
+        public global::App.Model.TableRow GetPropertyValues() => propertyGroup;
+
         /// <summary>The object's property values under the name the resource-usage code uses.</summary>
         public global::App.Model.TableRow Properties => propertyGroup;
 
@@ -69,6 +72,18 @@ namespace App.Facility
 
         /// <summary>The object this one is placed on; null when it stands on the facility itself.</summary>
         public AttachedObjectType GetAttachmentParent() => attachmentParent;
+
+        /// <summary>
+        /// The object this one was placed with (the owner whose object-reference properties name it
+        /// and hear when it moves): the object it is placed on.
+        /// </summary>
+        public AttachedObjectType GetParentInstance() => attachmentParent;
+
+        /// <summary>The object's nodes, matched by index to its definition's external nodes.</summary>
+        public List<App.Containers.FacilityNode> ExternalNodes => AttachedNodes;
+
+        /// <summary>The facility the object stands in; null while it stands in none.</summary>
+        public FacilityModel Facility => Parent;
 
         /// <summary>Places the object on another (null: on the facility itself); that object keeps it among its attached objects.</summary>
         public void B(AttachedObjectType parent)
