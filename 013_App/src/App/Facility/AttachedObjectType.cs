@@ -58,6 +58,9 @@ namespace App.Facility
         /// <summary>The object's property values, one for each of its definition's property definitions, by index.</summary>
         public global::App.Model.TableRow Values => propertyGroup;
 
+        /// <summary>The definition the property grid lists the object's properties by (the grid's property-bag definition).</summary>
+        public global::App.Model.PropertyGridContext GridContext => ((global::App.Model.ObjectInstance)this).definition;
+
         /// <summary>The object's property values under the name the move and rotate code uses.</summary>
         public global::App.Model.TableRow GetPropertyValues() => propertyGroup;
 
