@@ -268,7 +268,7 @@ namespace App.Facility
         /// </summary>
         public override void AddNewRunSpace(ObjectRunSpace parentObjectRunSpace)
         {
-            ObjectRunSpace added = (ObjectRunSpace)CreateElementRunSpace(parentObjectRunSpace, parentObjectRunSpace.GetRunSpaceContext());
+            ObjectRunSpace added = (ObjectRunSpace)CreateElementRunSpace(parentObjectRunSpace, ((ElementRunSpace)parentObjectRunSpace).GetRunSpaceContext());
             if (parentObjectRunSpace.ChildRunSpaces != null)
             {
                 parentObjectRunSpace.ChildRunSpaces = InsertItem(parentObjectRunSpace.ChildRunSpaces, added, RunSpaceIndex);
@@ -277,7 +277,7 @@ namespace App.Facility
             {
                 parentObjectRunSpace.ChildRunSpaces = new[] { added };
             }
-            added.Initialize(doPositioning: true, calledDuringRuntimeAdded: true);
+            ((ElementRunSpace)added).Initialize(doPositioning: true, calledDuringRuntimeAdded: true);
         }
 
         /// <summary>
