@@ -117,6 +117,9 @@ namespace App.Facility
         /// <summary>Where the object stands, as the model's own location (the old location a kind's transform is given).</summary>
         public global::Engine.Location2 GRb => location;
 
+        /// <summary>Where the object stands, as the model's own location (the point the rotate code turns objects about).</summary>
+        public global::Engine.Location2 Position => location;
+
         /// <summary>The location a run space of the object starts at: where the object stands.</summary>
         public global::Engine.Location2 InitialLocation => location;
 
