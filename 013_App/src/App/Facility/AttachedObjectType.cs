@@ -14,9 +14,21 @@ namespace App.Facility
     /// whose definition is itself a model, so while a run goes it has a run space of its own, kept
     /// among its parent run space's child run spaces.
     /// </summary>
-    internal class AttachedObjectType : Element
+    internal class AttachedObjectType : Element, global::GalteZa.IIntelligentObject
     {
         private readonly FacilityModel definition;
+        private global::Engine.Location2 location;
+        private double yaw;
+        private global::GalteZa.FacilitySize size;
+        private readonly List<RuntimeWarning> runtimeWarnings = new List<RuntimeWarning>();
+        private readonly global::App.ResourceLocations.UpdateLock updateLock = new global::App.ResourceLocations.UpdateLock(null);
+        private AttachedObjectType attachmentParent;
+
+        /// <summary>The nodes placed with the object (its connectors); they move and turn with it.</summary>
+        public readonly List<App.Containers.FacilityNode> AttachedNodes = new List<App.Containers.FacilityNode>();
+
+        /// <summary>The objects placed on the object; they move and turn with it and are removed with it.</summary>
+        public readonly List<AttachedObjectType> AttachedObjects = new List<AttachedObjectType>();
 
         public AttachedObjectType(FacilityModel definition, string name, ElementScope scope)
             : base(definition, name, scope)
@@ -32,6 +44,164 @@ namespace App.Facility
         {
             get => GetScope();
             set => SetScope(value);
+        }
+
+        /// <summary>The definition under the name the table and ride-log code use for the model holding the property definitions.</summary>
+        public FacilityModel Model => definition;
+
+        /// <summary>The definition under the name the resource-usage code uses for the model holding the property definitions.</summary>
+        public FacilityModel Container => definition;
+
+        /// <summary>The definition under the name the allocation code uses.</summary>
+        public FacilityModel GetObjectDefinition() => definition;
+
+        /// <summary>The object's property values, one for each of its definition's property definitions, by index.</summary>
+        public global::App.Model.TableRow Values => propertyGroup;
+
+        /// <summary>The definition the property grid lists the object's properties by (the grid's property-bag definition).</summary>
+        public global::App.Model.PropertyGridContext GridContext => ((global::App.Model.ObjectInstance)this).definition;
+
+        /// <summary>The object's property values under the name the move and rotate code uses.</summary>
+        public global::App.Model.TableRow GetPropertyValues() => propertyGroup;
+
+        /// <summary>The object's property values under the name the resource-usage code uses.</summary>
+        public global::App.Model.TableRow Properties => propertyGroup;
+
+        /// <summary>The object's nodes, one for each external node of its definition and in the same order.</summary>
+        public List<App.Containers.FacilityNode> LocalNodes => AttachedNodes;
+
+        /// <summary>The object's nodes under their short name (indexed as the definition's external nodes).</summary>
+        public List<App.Containers.FacilityNode> Gqx => AttachedNodes;
+
+        /// <summary>The object this one is placed on; null when it stands on the facility itself.</summary>
+        public AttachedObjectType GetAttachmentParent() => attachmentParent;
+
+        /// <summary>
+        /// The object this one was placed with (the owner whose object-reference properties name it
+        /// and hear when it moves): the object it is placed on.
+        /// </summary>
+        public AttachedObjectType GetParentInstance() => attachmentParent;
+
+        /// <summary>The object's nodes, matched by index to its definition's external nodes.</summary>
+        public List<App.Containers.FacilityNode> ExternalNodes => AttachedNodes;
+
+        /// <summary>The facility the object stands in; null while it stands in none.</summary>
+        public FacilityModel Facility => Parent;
+
+        /// <summary>Places the object on another (null: on the facility itself); that object keeps it among its attached objects.</summary>
+        public void B(AttachedObjectType parent)
+        {
+            attachmentParent = parent;
+            parent?.AttachedObjects.Add(this);
+        }
+
+        /// <summary>Held while the object is being registered or restored, so that refreshes of it wait.</summary>
+        public global::App.ResourceLocations.UpdateLock GetUpdateLock() => updateLock;
+
+        /// <summary>The object's update lock under its short name.</summary>
+        public global::App.ResourceLocations.UpdateLock Cu() => updateLock;
+
+        /// <summary>The objects placed on the object, under the name the move and rotate code uses.</summary>
+        public List<AttachedObjectType> AttachedElements => AttachedObjects;
+
+        /// <summary>The objects placed on the object, under the name the scaling code uses.</summary>
+        public List<AttachedObjectType> Children => AttachedObjects;
+
+        /// <summary>Where the object stands in the facility; setting it places the object as <see cref="SetLocation"/> does.</summary>
+        public global::GalteZa.FacilityLocation Location
+        {
+            get => new global::GalteZa.FacilityLocation(location.X, location.Y, location.Z);
+            set => SetLocation(new global::Engine.Location2(value.X, value.Y, value.Z), global::PropertyGrid.ValueMode.Standard);
+        }
+
+        /// <summary>Where the object stands, as the model's own location (the old location a kind's transform is given).</summary>
+        public global::Engine.Location2 GRb => location;
+
+        /// <summary>Where the object stands, as the model's own location (the point the rotate code turns objects about).</summary>
+        public global::Engine.Location2 Position => location;
+
+        /// <summary>The location a run space of the object starts at: where the object stands.</summary>
+        public global::Engine.Location2 InitialLocation => location;
+
+        /// <summary>
+        /// Places the object: the kind's transform gives the location it takes, and the facility then
+        /// moves what is attached to the object by the same offset.
+        /// </summary>
+        public void SetLocation(global::Engine.Location2 newLocation, global::PropertyGrid.ValueMode mode)
+        {
+            global::Engine.Location2 placed = TransformSetFacilityLocation(newLocation, mode);
+            global::App.Memory.DoubleVector3 offset = placed - location;
+            location = placed;
+            Parent?.TransferElement(this, placed, offset, mode);
+        }
+
+        /// <summary>Places the object at a location (as <see cref="SetLocation"/>), under its short name.</summary>
+        public void a(global::Engine.Location2 newLocation, global::PropertyGrid.ValueMode mode)
+        {
+            SetLocation(newLocation, mode);
+        }
+
+        /// <summary>Places the object at a location (as <see cref="SetLocation"/>).</summary>
+        public void MoveTo(global::Engine.Location2 newLocation, global::PropertyGrid.ValueMode mode)
+        {
+            SetLocation(newLocation, mode);
+        }
+
+        /// <summary>The object's turn about the vertical axis, in degrees.</summary>
+        public double Yaw
+        {
+            get => yaw;
+            set => SetYaw(value);
+        }
+
+        public void SetYaw(double value)
+        {
+            yaw = value;
+        }
+
+        /// <summary>Turns the object (as <see cref="SetYaw"/>), under its short name.</summary>
+        public void E(double value)
+        {
+            SetYaw(value);
+        }
+
+        /// <summary>The object's length, width and height.</summary>
+        public global::GalteZa.FacilitySize Size
+        {
+            get => size;
+            set => SetSize(value.Length, value.Width, value.Height);
+        }
+
+        public void SetSize(double length, double width, double height)
+        {
+            size = new global::GalteZa.FacilitySize(length, width, height);
+        }
+
+        /// <summary>The object's length, width and height, as the model's own size.</summary>
+        public en Cv() => new en(size.Length, size.Width, size.Height);
+
+        /// <summary>Sizes the object (as <see cref="SetSize"/>), under its short name.</summary>
+        public void A(double length, double width, double height)
+        {
+            SetSize(length, width, height);
+        }
+
+        /// <summary>Forgets the warnings the last run gave about the object.</summary>
+        public void ClearRuntimeWarnings()
+        {
+            runtimeWarnings.Clear();
+        }
+
+        /// <summary>Keeps a warning a run gave about the object.</summary>
+        public void AddRuntimeWarning(RuntimeWarning warning)
+        {
+            runtimeWarnings.Add(warning);
+        }
+
+        /// <summary>Adds the object's run warnings to a list.</summary>
+        public void CollectRuntimeWarnings(List<RuntimeWarning> warnings)
+        {
+            warnings.AddRange(runtimeWarnings);
         }
 
         /// <summary>An object has no element icon of its own (lists show it by its kind).</summary>
@@ -101,7 +271,7 @@ namespace App.Facility
         /// </summary>
         public override void AddNewRunSpace(ObjectRunSpace parentObjectRunSpace)
         {
-            ObjectRunSpace added = (ObjectRunSpace)CreateElementRunSpace(parentObjectRunSpace, parentObjectRunSpace.GetRunSpaceContext());
+            ObjectRunSpace added = (ObjectRunSpace)CreateElementRunSpace(parentObjectRunSpace, ((ElementRunSpace)parentObjectRunSpace).GetRunSpaceContext());
             if (parentObjectRunSpace.ChildRunSpaces != null)
             {
                 parentObjectRunSpace.ChildRunSpaces = InsertItem(parentObjectRunSpace.ChildRunSpaces, added, RunSpaceIndex);
@@ -110,7 +280,7 @@ namespace App.Facility
             {
                 parentObjectRunSpace.ChildRunSpaces = new[] { added };
             }
-            added.Initialize(doPositioning: true, calledDuringRuntimeAdded: true);
+            ((ElementRunSpace)added).Initialize(doPositioning: true, calledDuringRuntimeAdded: true);
         }
 
         /// <summary>
