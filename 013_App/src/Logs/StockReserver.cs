@@ -11,6 +11,7 @@ using App.Diagnostics;
 using App.Elements;
 using App.Facility;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tokens;

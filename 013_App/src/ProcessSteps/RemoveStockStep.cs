@@ -15,6 +15,8 @@ using App.Facility;
 using App.Inventory;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using App.Storage;
 using App.Tokens;
 using Engine;

@@ -11,6 +11,7 @@ using App.Facility;
 using App.Inventory;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tables;
 using App.Tokens;

@@ -7,6 +7,8 @@ using App.Elements;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using App.Storage;
 using App.Tokens;
 using ValueProviders;

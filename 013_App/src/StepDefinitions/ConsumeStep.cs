@@ -6,6 +6,7 @@ using App.Facility;
 using App.Inventory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Storage;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;

@@ -10,6 +10,7 @@ using App.Expressions2;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Tables;
 using App.Tokens;
 

@@ -1,5 +1,6 @@
 using System;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Model;
 using PropertyGrid;

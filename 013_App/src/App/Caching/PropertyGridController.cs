@@ -16,6 +16,7 @@ using App.Experimentation;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.ResourceLocations;
 using App.ResourceLogs;
 using App.Storage;

@@ -15,6 +15,7 @@ using App.Inventory;
 using App.Memory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Transporters;

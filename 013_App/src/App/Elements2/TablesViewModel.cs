@@ -18,6 +18,7 @@ using App.ListViews;
 using App.Memory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Tables;
 using App.Tokens;
 using App.ViewStates;

@@ -14,6 +14,7 @@ using App.Tokens;
 using App.Containers;
 using App.Experimentation;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Storage;
 using App.Model;
 using App.Diagnostics;

@@ -12,6 +12,7 @@ using App.Expressions2;
 using App.FunctionBases;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.ResourceLocations;
 using App.Tables;
 using App.Tokens;

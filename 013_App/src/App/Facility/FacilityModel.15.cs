@@ -11,6 +11,7 @@ using App.Experimentation;
 using App.Memory;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Tables;
 using App.Tokens;
 using AutoCompleteProviders;

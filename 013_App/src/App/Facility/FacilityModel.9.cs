@@ -10,6 +10,7 @@ namespace App.Facility
     using App.Inventory;
     using App.Model;
     using App.Properties;
+    using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
     using Engine;
     using LinkElement = App.Links.LinkElement;
 

@@ -18,6 +18,7 @@ using App.Model;
 using App.Model2;
 using App.ModelHelper;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using App.Tables;
 using App.Tokens;

@@ -10,6 +10,7 @@ namespace App.Inventory
 	using App.FunctionBases;
 	using App.Model;
 	using App.Properties;
+	using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 	using App.Storage;
 	using AutoCompleteProviders;
 	using Constraints;

@@ -15,6 +15,8 @@ using App.Expressions3;
 using App.Facility;
 using App.FunctionBases;
 using App.Properties;
+using ExpressionProperty = App.Storage.ExpressionProperty;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using App.Storage;
 using App.Tokens;
 using AutoCompleteProviders;

@@ -11,6 +11,7 @@ using App.Elements;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using ExpressionProperty = App.Storage.ExpressionProperty;
 using App.Storage;
 using AutoCompleteProviders;

@@ -6,6 +6,7 @@ using App.Elements;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Storage;
 using AddInContexts;
 using AgentStatistics;

@@ -19,6 +19,7 @@ using App.Inventory;
 using App.Model;
 using App.ModelHelper;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.ResourceLocations;
 using App.Support;
 using App.Tables;

@@ -16,6 +16,7 @@ using App.Expressions2;
 using App.Facility;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using App.Storage;
 using App.Tables;
 using AutoCompleteProviders;
