@@ -13,6 +13,7 @@ using App.Facility;
 using App.FunctionBases;
 using App.Model;
 using App.Properties;
+using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.ResourceLocations;
 using App.Storage;
 using App.Tables;
