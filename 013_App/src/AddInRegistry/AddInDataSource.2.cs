@@ -1,9 +1,12 @@
 namespace AddInRegistry
 {
+    using System;
     using System.Collections.Generic;
     using System.Xml;
     using AddInContexts;
+    using App.Diagnostics;
     using App.Experimentation;
+    using App.ResourceLocations;
     using Constraints;
     using Parsing;
 
@@ -13,6 +16,52 @@ namespace AddInRegistry
     /// </summary>
     internal partial class AddInDataSource
     {
+        private readonly List<ExperimentRunner> models = new List<ExperimentRunner>();
+        private readonly UpdateLock updateLock = new UpdateLock(null);
+        private Action<ExperimentRunner> runnerAdded;
+        private Action<ExperimentRunner> runnerRemoved;
+        private Action<ExperimentRunner, string> runnerRenamed;
+        private EventHandler<ItemEventArgs> itemsChanged;
+
+        /// <summary>The project's models, in the order they were added.</summary>
+        public List<ExperimentRunner> Models => models;
+
+        public List<ExperimentRunner> Runners => models;
+
+        public int GetCount() => models.Count;
+
+        public ExperimentRunner GetAt(int index) => models[index];
+
+        /// <summary>Holds the project's update lock for the life of the returned scope (a stretch of reading or adding models).</summary>
+        public UpdateLock.UpdateScope BeginUpdate() => updateLock.BeginUpdate();
+
+        /// <summary>Adds a model to the project and tells those listening for added models and for changes of the list.</summary>
+        public void AddModel(ExperimentRunner model)
+        {
+            models.Add(model);
+            runnerAdded?.Invoke(model);
+            itemsChanged?.Invoke(this, new ItemEventArgs(model, models.Count - 1));
+        }
+
+        public void AddRunnerAdded(Action<ExperimentRunner> handler) => runnerAdded += handler;
+
+        public void RemoveRunnerAdded(Action<ExperimentRunner> handler) => runnerAdded -= handler;
+
+        public void AddRunnerRemoved(Action<ExperimentRunner> handler) => runnerRemoved += handler;
+
+        public void RemoveRunnerRemoved(Action<ExperimentRunner> handler) => runnerRemoved -= handler;
+
+        /// <summary>A handler of a removed model given as a change of the list: it is told the model and the index it had.</summary>
+        public void AddRunnerRemoved(EventHandler<ItemEventArgs> handler) => runnerRemoved += runner => handler(this, new ItemEventArgs(runner, models.IndexOf(runner)));
+
+        public void AddRunnerRenamed(Action<ExperimentRunner, string> handler) => runnerRenamed += handler;
+
+        public void RemoveRunnerRenamed(Action<ExperimentRunner, string> handler) => runnerRenamed -= handler;
+
+        public void AddItemsChanged(EventHandler<ItemEventArgs> handler) => itemsChanged += handler;
+
+        public void RemoveItemsChanged(EventHandler<ItemEventArgs> handler) => itemsChanged -= handler;
+
         /// <summary>Writes a model's own extra content inside its element.</summary>
         public delegate void ModelWriteHandler(ExperimentRunner model, XmlWriter writer, global::Parsing.XmlWriteContext context);
 

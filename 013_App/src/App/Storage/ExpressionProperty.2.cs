@@ -1,10 +1,15 @@
+using App.Elements;
+using App.Facility;
 using App.Memory;
+using AutoCompleteProviders;
+using Dorvetec.DorvetecEnums;
 using Engine;
 
 namespace App.Storage
 {
     /// <summary>
-    /// The rest of ExpressionProperty: the text compiled against the model when the value compiles.
+    /// The rest of ExpressionProperty: the text compiled against the model when the value compiles,
+    /// and its value while a model runs.
     /// </summary>
     internal partial class ExpressionProperty
     {
@@ -23,5 +28,41 @@ namespace App.Storage
             compiledExpression = ExpressionCompiler.Compile(HXJ, HXm, true, true, true, out error);
             return compiledExpression == null ? error : null;
         }
+
+        /// <summary>
+        /// The expression's value for the run context and object run space, evaluated for an
+        /// element run space and, when given, a foreign one. An empty expression (nothing compiled)
+        /// is 0; an evaluation error stops it with an ExpressionException.
+        /// </summary>
+        public ExpressionValue Evaluate(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace foreignElement, bool evaluationFlag = false)
+        {
+            if (compiledExpression == null)
+                return 0.0;
+            return foreignElement == null
+                ? compiledExpression.GetExpressionValue(context, objectRunSpace, element, UnitType.Unspecified, 0, null, evaluationFlag, new ThrowingErrorSink())
+                : compiledExpression.GetForeignExpressionValue(context, objectRunSpace, element, foreignElement, UnitType.Unspecified, 0, null, evaluationFlag, new ThrowingErrorSink());
+        }
+
+        public ExpressionValue Evaluate(IRunSpaceContext context, ObjectRunSpace objectRunSpace, bool evaluationFlag = false)
+        {
+            return Evaluate(context, objectRunSpace, null, null, evaluationFlag);
+        }
+
+        public ExpressionValue GetValue(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        public ExpressionValue EvaluateValue(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        public double EvaluateDouble(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        public double EvaluateNumber(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        public double GetNumericValue(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        public double NumberAsDouble(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        public double GetReal(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        /// <summary>True when the expression's value is 0 for the run context and object run space.</summary>
+        public bool IsZero(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => (double)Evaluate(context, objectRunSpace) == 0.0;
     }
 }
