@@ -46,6 +46,8 @@ internal class ExpressionProperty
     /// </summary>
     public string? ExpressionString() => expression?.ToString() ?? expressionText;
 
+    public void SetExpression(string? value) => SetExpressionString(value);
+
     /// <summary>
     /// Set the value. The expression is parsed and converted to an <see cref="IExpressionEvaluator"/>. If this changes the value, UI is refreshed and recompile expression is forced.
     /// </summary>

@@ -14,5 +14,17 @@ namespace App.Elements
             : base(definition, row)
         {
         }
+
+        /// <summary>The definition of the property that owns the element (an element's Owner reference).</summary>
+        public PropertyDefinition GetProperty() => GetDefinition();
+
+        public PropertyDefinition GetReferenceProperty() => GetDefinition();
+
+        /// <summary>The name the value holds, as entered.</summary>
+        public string Expression
+        {
+            get => StringValue;
+            set => StringValue = value;
+        }
     }
 }

@@ -22,6 +22,15 @@ namespace App.Storage
             return HXJ;
         }
 
+        public string GetSourceText() => GetExpressionText();
+
+        public string ExpressionText => GetExpressionText();
+
+        public string Expression => GetExpressionText();
+
+        /// <summary>True while the expression's text is the definition's default.</summary>
+        public bool IsDefault() => HasDefaultValue;
+
         /// <summary>
         /// The expression's text as named in run-time error messages.
         /// </summary>
