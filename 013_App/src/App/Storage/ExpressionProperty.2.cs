@@ -48,6 +48,12 @@ namespace App.Storage
             return Evaluate(context, objectRunSpace, null, null, evaluationFlag);
         }
 
+        public ExpressionValue F(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+
+        public ExpressionValue A(IRunSpaceContext context, ObjectRunSpace objectRunSpace, bool evaluationFlag = false) => Evaluate(context, objectRunSpace, evaluationFlag);
+
+        public ExpressionValue A(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace foreignElement) => Evaluate(context, objectRunSpace, element, foreignElement);
+
         public ExpressionValue GetValue(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
 
         public ExpressionValue EvaluateValue(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
