@@ -28,9 +28,15 @@ namespace AddInRegistry
 
         public List<ExperimentRunner> Runners => models;
 
+        public List<ExperimentRunner> DXe => models;
+
         public int GetCount() => models.Count;
 
+        public int Bh() => GetCount();
+
         public ExperimentRunner GetAt(int index) => models[index];
+
+        public ExperimentRunner c(int index) => GetAt(index);
 
         /// <summary>Holds the project's update lock for the life of the returned scope (a stretch of reading or adding models).</summary>
         public UpdateLock.UpdateScope BeginUpdate() => updateLock.BeginUpdate();
@@ -61,6 +67,13 @@ namespace AddInRegistry
         public void AddItemsChanged(EventHandler<ItemEventArgs> handler) => itemsChanged += handler;
 
         public void RemoveItemsChanged(EventHandler<ItemEventArgs> handler) => itemsChanged -= handler;
+
+        /// <summary>Listens for a model added (with its index), a model removed, a model renamed (with its old name).</summary>
+        public void A(EventHandler<ItemEventArgs> handler) => AddItemsChanged(handler);
+
+        public void A(Action<ExperimentRunner> handler) => AddRunnerRemoved(handler);
+
+        public void A(Action<ExperimentRunner, string> handler) => AddRunnerRenamed(handler);
 
         /// <summary>Writes a model's own extra content inside its element.</summary>
         public delegate void ModelWriteHandler(ExperimentRunner model, XmlWriter writer, global::Parsing.XmlWriteContext context);
