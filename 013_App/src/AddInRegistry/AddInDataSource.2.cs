@@ -49,6 +49,43 @@ namespace AddInRegistry
             itemsChanged?.Invoke(this, new ItemEventArgs(model, models.Count - 1));
         }
 
+        /// <summary>
+        /// Takes a model out of the project, telling those listening for removed models first (while
+        /// it still has its index); null when the project does not hold it. What it returns puts the
+        /// model back where it was.
+        /// </summary>
+        public ModelRemoval RemoveModel(ExperimentRunner model)
+        {
+            int index = models.IndexOf(model);
+            if (index < 0)
+                return null;
+            runnerRemoved?.Invoke(model);
+            models.RemoveAt(index);
+            return new ModelRemoval { Model = model, Index = index };
+        }
+
+        /// <summary>Puts a removed model back at the index it had (or last, when the list is shorter now) and tells those listening for added models.</summary>
+        public ExperimentRunner RestoreModel(ModelRemoval removal)
+        {
+            int index = Math.Min(removal.Index, models.Count);
+            models.Insert(index, removal.Model);
+            runnerAdded?.Invoke(removal.Model);
+            itemsChanged?.Invoke(this, new ItemEventArgs(removal.Model, index));
+            return removal.Model;
+        }
+
+        public ids E(ExperimentRunner model)
+        {
+            ModelRemoval removal = RemoveModel(model);
+            return removal == null ? null : new ids { Model = removal.Model, Index = removal.Index };
+        }
+
+        /// <summary>Undoes a removal E recorded; nothing for no record.</summary>
+        public ExperimentRunner A(ids removal)
+        {
+            return removal == null ? null : RestoreModel(new ModelRemoval { Model = removal.Model, Index = removal.Index });
+        }
+
         public void AddRunnerAdded(Action<ExperimentRunner> handler) => runnerAdded += handler;
 
         public void RemoveRunnerAdded(Action<ExperimentRunner> handler) => runnerAdded -= handler;
@@ -137,6 +174,14 @@ namespace AddInRegistry
         /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
         public sealed class ModelRemoval
         {
+            internal ExperimentRunner Model;
+            internal int Index;
+        }
+
+        public sealed partial class ids
+        {
+            internal ExperimentRunner Model;
+            internal int Index;
         }
 
         /// <summary>How a model is derived from another.</summary>
