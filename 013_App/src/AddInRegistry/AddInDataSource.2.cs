@@ -1,9 +1,12 @@
 namespace AddInRegistry
 {
+    using System;
     using System.Collections.Generic;
     using System.Xml;
     using AddInContexts;
+    using App.Diagnostics;
     using App.Experimentation;
+    using App.ResourceLocations;
     using Constraints;
     using Parsing;
 
@@ -13,6 +16,102 @@ namespace AddInRegistry
     /// </summary>
     internal partial class AddInDataSource
     {
+        private readonly List<ExperimentRunner> models = new List<ExperimentRunner>();
+        private readonly UpdateLock updateLock = new UpdateLock(null);
+        private Action<ExperimentRunner> runnerAdded;
+        private Action<ExperimentRunner> runnerRemoved;
+        private Action<ExperimentRunner, string> runnerRenamed;
+        private EventHandler<ItemEventArgs> itemsChanged;
+
+        /// <summary>The project's models, in the order they were added.</summary>
+        public List<ExperimentRunner> Models => models;
+
+        public List<ExperimentRunner> Runners => models;
+
+        public List<ExperimentRunner> DXe => models;
+
+        public int GetCount() => models.Count;
+
+        public int Bh() => GetCount();
+
+        public ExperimentRunner GetAt(int index) => models[index];
+
+        public ExperimentRunner c(int index) => GetAt(index);
+
+        /// <summary>Holds the project's update lock for the life of the returned scope (a stretch of reading or adding models).</summary>
+        public UpdateLock.UpdateScope BeginUpdate() => updateLock.BeginUpdate();
+
+        /// <summary>Adds a model to the project and tells those listening for added models and for changes of the list.</summary>
+        public void AddModel(ExperimentRunner model)
+        {
+            models.Add(model);
+            runnerAdded?.Invoke(model);
+            itemsChanged?.Invoke(this, new ItemEventArgs(model, models.Count - 1));
+        }
+
+        /// <summary>
+        /// Takes a model out of the project, telling those listening for removed models first (while
+        /// it still has its index); null when the project does not hold it. What it returns puts the
+        /// model back where it was.
+        /// </summary>
+        public ModelRemoval RemoveModel(ExperimentRunner model)
+        {
+            int index = models.IndexOf(model);
+            if (index < 0)
+                return null;
+            runnerRemoved?.Invoke(model);
+            models.RemoveAt(index);
+            return new ModelRemoval { Model = model, Index = index };
+        }
+
+        /// <summary>Puts a removed model back at the index it had (or last, when the list is shorter now) and tells those listening for added models.</summary>
+        public ExperimentRunner RestoreModel(ModelRemoval removal)
+        {
+            int index = Math.Min(removal.Index, models.Count);
+            models.Insert(index, removal.Model);
+            runnerAdded?.Invoke(removal.Model);
+            itemsChanged?.Invoke(this, new ItemEventArgs(removal.Model, index));
+            return removal.Model;
+        }
+
+        public ids E(ExperimentRunner model)
+        {
+            ModelRemoval removal = RemoveModel(model);
+            return removal == null ? null : new ids { Model = removal.Model, Index = removal.Index };
+        }
+
+        /// <summary>Undoes a removal E recorded; nothing for no record.</summary>
+        public ExperimentRunner A(ids removal)
+        {
+            return removal == null ? null : RestoreModel(new ModelRemoval { Model = removal.Model, Index = removal.Index });
+        }
+
+        public void AddRunnerAdded(Action<ExperimentRunner> handler) => runnerAdded += handler;
+
+        public void RemoveRunnerAdded(Action<ExperimentRunner> handler) => runnerAdded -= handler;
+
+        public void AddRunnerRemoved(Action<ExperimentRunner> handler) => runnerRemoved += handler;
+
+        public void RemoveRunnerRemoved(Action<ExperimentRunner> handler) => runnerRemoved -= handler;
+
+        /// <summary>A handler of a removed model given as a change of the list: it is told the model and the index it had.</summary>
+        public void AddRunnerRemoved(EventHandler<ItemEventArgs> handler) => runnerRemoved += runner => handler(this, new ItemEventArgs(runner, models.IndexOf(runner)));
+
+        public void AddRunnerRenamed(Action<ExperimentRunner, string> handler) => runnerRenamed += handler;
+
+        public void RemoveRunnerRenamed(Action<ExperimentRunner, string> handler) => runnerRenamed -= handler;
+
+        public void AddItemsChanged(EventHandler<ItemEventArgs> handler) => itemsChanged += handler;
+
+        public void RemoveItemsChanged(EventHandler<ItemEventArgs> handler) => itemsChanged -= handler;
+
+        /// <summary>Listens for a model added (with its index), a model removed, a model renamed (with its old name).</summary>
+        public void A(EventHandler<ItemEventArgs> handler) => AddItemsChanged(handler);
+
+        public void A(Action<ExperimentRunner> handler) => AddRunnerRemoved(handler);
+
+        public void A(Action<ExperimentRunner, string> handler) => AddRunnerRenamed(handler);
+
         /// <summary>Writes a model's own extra content inside its element.</summary>
         public delegate void ModelWriteHandler(ExperimentRunner model, XmlWriter writer, global::Parsing.XmlWriteContext context);
 
@@ -75,6 +174,14 @@ namespace AddInRegistry
         /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
         public sealed class ModelRemoval
         {
+            internal ExperimentRunner Model;
+            internal int Index;
+        }
+
+        public sealed partial class ids
+        {
+            internal ExperimentRunner Model;
+            internal int Index;
         }
 
         /// <summary>How a model is derived from another.</summary>
