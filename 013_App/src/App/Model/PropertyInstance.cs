@@ -88,6 +88,22 @@ namespace App.Model
 
         public TableRow BW() => row;
 
+        /// <summary>Whether a property definition is of the given kind.</summary>
+        public static bool IsOfType<T>(PropertyDefinition definition) => definition is T;
+
+        public string GetName() => Name;
+
+        /// <summary>The error shown for this value in the property grid; null when it has none.</summary>
+        public string HXi;
+
+        public string ErrorText => HXi;
+
+        /// <summary>Marks the value with an error message for the property grid.</summary>
+        public void H(string errorText)
+        {
+            HXi = errorText;
+        }
+
         /// <summary>The value's text; setting it tells the row.</summary>
         public virtual string StringValue
         {
@@ -116,6 +132,25 @@ namespace App.Model
         public virtual void SetCultureInvariantStringValue(string value, ChangeArgs changeSource)
         {
             SetStringValue(value, null, changeSource);
+        }
+
+        /// <summary>The value's text as entered (the expression of an expression property).</summary>
+        public string ExpressionText => HXJ;
+
+        public string RawValue => HXJ;
+
+        public string Text => StringValue;
+
+        /// <summary>The definition's default as this property holds it, under the given definitions.</summary>
+        public virtual string b(PropertyDefinitionSet definitions)
+        {
+            return definition.DefaultString;
+        }
+
+        /// <summary>A saved (culture-invariant) value as this property holds it; the base holds the text as saved.</summary>
+        public virtual string K(string invariantValue)
+        {
+            return invariantValue;
         }
 
         public string Value
