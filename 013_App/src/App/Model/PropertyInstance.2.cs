@@ -145,6 +145,119 @@ namespace App.Model
             }
         }
 
+        /// <summary>The object whose row holds the value; null for a row no object holds.</summary>
+        public ObjectInstance Owner => GetRow()?.Owner as ObjectInstance;
+
+        public FacilityModel ParentModel => HXm;
+
+        /// <summary>
+        /// The property as named in run-time error messages: its name under the name of the object
+        /// (or the property of a repeat group) whose row holds it.
+        /// </summary>
+        public string GetHierarchicalName()
+        {
+            object owner = GetRow()?.Owner;
+            ObjectInstance instance = owner as ObjectInstance;
+            if (instance != null)
+                return instance.InstanceName + "." + Name;
+            PropertyInstance ownerProperty = owner as PropertyInstance;
+            return ownerProperty != null ? ownerProperty.GetHierarchicalName() + "." + Name : Name;
+        }
+
+        /// <summary>The value as an object (the referenced object of a reference).</summary>
+        public object ValueObject => GetObjectValue;
+
+        /// <summary>Told when the rows of a detail table of the same master changed; a plain value shows none.</summary>
+        public virtual void NotifyCousinDetailTableRowsChanged(Table2 detailTable)
+        {
+        }
+
+        /// <summary>
+        /// The value while a model runs, in the given run spaces: the base gives the value's text;
+        /// kinds of property compute theirs (a number, a reference, an expression's result).
+        /// </summary>
+        protected virtual Engine.ExpressionValue GetValueCore(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict)
+        {
+            return new Engine.ExpressionValue(HXJ);
+        }
+
+        /// <summary>Evaluates the property in the given run spaces (the row index of the value's scope, -1 for none).</summary>
+        public PropertyValue EvaluateValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict, int index)
+        {
+            return new PropertyValue(GetValueCore(context, objectRunSpace, element, otherElement, strict));
+        }
+
+        public PropertyValue A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict, int index)
+        {
+            return EvaluateValue(context, objectRunSpace, element, otherElement, strict, index);
+        }
+
+        public PropertyValue A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict)
+        {
+            return EvaluateValue(context, objectRunSpace, element, otherElement, strict, -1);
+        }
+
+        public PropertyValue A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, int index)
+        {
+            return EvaluateValue(context, objectRunSpace, element, otherElement, false, index);
+        }
+
+        public PropertyValue F(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
+        {
+            return EvaluateValue(context, objectRunSpace, null, null, false, -1);
+        }
+
+        public Engine.ExpressionValue GetValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
+        {
+            return (Engine.ExpressionValue)F(context, objectRunSpace);
+        }
+
+        public double GetDoubleValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
+        {
+            return (double)F(context, objectRunSpace);
+        }
+
+        public double A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => GetDoubleValue(context, objectRunSpace);
+
+        public double Eval(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => GetDoubleValue(context, objectRunSpace);
+
+        /// <summary>The value as a number in the run spaces an add-in's execution context gives.</summary>
+        public virtual double GetDoubleValue(GalteZa.IExecutionContext context)
+        {
+            App.Memory.ExecutionContextBase executionContext = context as App.Memory.ExecutionContextBase;
+            if (executionContext == null)
+                return (double)EvaluateValue(null, null, null, null, false, -1);
+            executionContext.ThrowIfCrossThread();
+            return (double)EvaluateValue(executionContext.GetModelObject(), executionContext.GetParentObject(), null, executionContext.GetForeignObject(), false, executionContext.GetScopeLevel());
+        }
+
+        public string EvaluateString(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
+        {
+            return GetValue(context, objectRunSpace);
+        }
+
+        public string GetStringValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
+
+        public string e(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
+
+        /// <summary>The value as an object while a model runs; the base gives its object value, kinds that refer to objects resolve theirs.</summary>
+        public virtual object A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, int index)
+        {
+            return GetObjectValue;
+        }
+
+        public object A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int index) => A(context, objectRunSpace, null, index);
+
+        public object E(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => A(context, objectRunSpace, null, -1);
+
+        /// <summary>Whether the value is the same for every run of the given object: it refers to nothing that changes while a model runs.</summary>
+        public bool IsConstantFor(ObjectRunSpace objectRunSpace)
+        {
+            return !HasDynamicReferences;
+        }
+
+        public bool A(ObjectRunSpace objectRunSpace) => IsConstantFor(objectRunSpace);
+
         /// <summary>The services of the model the property's object stands in.</summary>
         public AgentStatistics.ModelContext ModelContext => HXm?.HXo;
 
