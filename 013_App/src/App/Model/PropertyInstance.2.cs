@@ -258,6 +258,54 @@ namespace App.Model
 
         public bool A(ObjectRunSpace objectRunSpace) => IsConstantFor(objectRunSpace);
 
+        /// <summary>
+        /// The property of the model the object stands in that the value names instead of a value
+        /// of its own (a property of the same kind); null when the value names none.
+        /// </summary>
+        private PropertyDefinition ReferencedDefinition
+        {
+            get
+            {
+                PropertyDefinition referenced = HXm?.Bw()[HXJ];
+                return referenced != null && GetDefinition().QualifyAsValidReference(referenced) ? referenced : null;
+            }
+        }
+
+        /// <summary>Whether the value names a property of the model the object stands in.</summary>
+        public bool IsAReference()
+        {
+            return ReferencedDefinition != null;
+        }
+
+        /// <summary>The property of the given object (the model instance the object stands in) that the value names.</summary>
+        public PropertyInstance ResolveReference(ObjectInstance context)
+        {
+            return context?.propertyGroup[HXJ];
+        }
+
+        /// <summary>The properties of the model the object stands in that this value may name.</summary>
+        public virtual PropertyReference[] GetCandidatePropertyReferences()
+        {
+            return FindCandidateReferences(GetDefinition().GetType(), GetDefinition().QualifyAsValidReference);
+        }
+
+        /// <summary>The properties of the model the object stands in of the given kind of definition that match.</summary>
+        protected PropertyReference[] FindCandidateReferences(System.Type definitionType, System.Predicate<PropertyDefinition> match)
+        {
+            System.Collections.Generic.List<PropertyReference> references = new System.Collections.Generic.List<PropertyReference>();
+            FacilityModel model = HXm;
+            if (model == null)
+                return references.ToArray();
+            foreach (PropertyDefinition candidate in model.Bw())
+            {
+                if (definitionType.IsInstanceOfType(candidate) && match(candidate))
+                    references.Add(new PropertyReference { ReferenceName = candidate.Name });
+            }
+            return references.ToArray();
+        }
+
+        protected PropertyReference[] A(System.Type definitionType, System.Predicate<PropertyDefinition> match) => FindCandidateReferences(definitionType, match);
+
         /// <summary>The services of the model the property's object stands in.</summary>
         public AgentStatistics.ModelContext ModelContext => HXm?.HXo;
 
