@@ -283,6 +283,12 @@ namespace App.Model
             return context?.propertyGroup[HXJ];
         }
 
+        /// <summary>The given object's value of the given property; null with no object.</summary>
+        public static PropertyInstance GetInstance(PropertyDefinition definition, ObjectInstance context)
+        {
+            return context?.propertyGroup[definition.Name];
+        }
+
         /// <summary>The properties of the model the object stands in that this value may name.</summary>
         public virtual PropertyReference[] GetCandidatePropertyReferences()
         {

@@ -123,6 +123,12 @@ namespace App.Model
             return previous;
         }
 
+        /// <summary>Tells the row that the value changed though its text stayed (what it stands for changed).</summary>
+        protected void NotifyChanged(object instance, ChangeArgs changeSource)
+        {
+            row?.RaisePropertyChanged(this, false, instance, TableRow.ChangeKind.Value, true);
+        }
+
         /// <summary>The value's text as saved (independent of the user's culture); the base saves the text as entered.</summary>
         public virtual string GetCultureInvariantStringValue()
         {
