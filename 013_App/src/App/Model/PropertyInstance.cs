@@ -143,6 +143,9 @@ namespace App.Model
         /// <summary>The value's text as entered (the expression of an expression property).</summary>
         public string ExpressionText => HXJ;
 
+        /// <summary>The value's text as run-time error messages name it (as an expression property names its expression).</summary>
+        public string bD() => ExpressionText;
+
         public string RawValue => HXJ;
 
         public string Text => StringValue;
