@@ -207,9 +207,9 @@ namespace App.Model
             return EvaluateValue(context, objectRunSpace, null, null, false, -1);
         }
 
-        public Engine.ExpressionValue GetValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
+        public PropertyValue GetValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
-            return (Engine.ExpressionValue)F(context, objectRunSpace);
+            return F(context, objectRunSpace);
         }
 
         public double GetDoubleValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
@@ -233,7 +233,7 @@ namespace App.Model
 
         public string EvaluateString(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
-            return GetValue(context, objectRunSpace);
+            return (string)F(context, objectRunSpace);
         }
 
         public string GetStringValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
@@ -342,9 +342,22 @@ namespace App.Model
 
             public Engine.ExpressionValue ExpressionResult => fbH;
 
-            public static explicit operator double(PropertyValue value) => value.fbH;
+            public Engine.ExpressionValue ResultValue => fbH;
 
-            public static explicit operator Engine.ExpressionValue(PropertyValue value) => value.fbH;
+            /// <summary>The value as a number.</summary>
+            public double GetResultDouble() => fbH;
+
+            public double A() => GetResultDouble();
+
+            public double ToDouble() => GetResultDouble();
+
+            public static implicit operator double(PropertyValue value) => value.fbH;
+
+            public static implicit operator Engine.ExpressionValue(PropertyValue value) => value.fbH;
+
+            public static explicit operator string(PropertyValue value) => value.fbH;
+
+            public static explicit operator ElementRunSpace(PropertyValue value) => value.fbH;
 
             public override string ToString() => fbH;
         }
