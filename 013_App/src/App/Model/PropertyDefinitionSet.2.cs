@@ -1,16 +1,29 @@
 namespace App.Model
 {
     using System.Collections.Generic;
+    using App.Bindings;
+    using App.Properties;
     using ValueProviders;
 
     /// <summary>
     /// The rest of PropertyDefinitionSet: the bag nodes it keeps for its properties, by the
-    /// properties' positions (the defaults this set gives each property in place of its own).
+    /// properties' positions (the defaults this set gives each property in place of its own),
+    /// its lookups by name, and the repeating property it belongs to.
     /// </summary>
     internal sealed partial class PropertyDefinitionSet
     {
         private readonly List<BagNode> bags = new List<BagNode>();
 
         public List<BagNode> Bags => bags;
+
+        /// <summary>The repeating property whose rows these definitions are the columns of, or null.</summary>
+        public RepeatingPropertyDefinition RepeatingParent => repeatingParent as RepeatingPropertyDefinition;
+
+        /// <summary>The definition with this name, or null.</summary>
+        public PropertyDefinition FindPropertyDefinition(string name, RuleOrigin origin) => this[name];
+
+        public PropertyDefinition A(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
+
+        public PropertyDefinition Find(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
     }
 }

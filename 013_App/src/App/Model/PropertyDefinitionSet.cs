@@ -3,7 +3,9 @@ namespace App.Model
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using Csv;
+    using ValueProviders;
 
     /// <summary>
     /// The ordered property definitions of an object definition or a table: the columns of every
@@ -13,13 +15,36 @@ namespace App.Model
     {
         private readonly List<PropertyDefinition> definitions = new List<PropertyDefinition>();
         private readonly Dictionary<string, PropertyDefinition> byName = new Dictionary<string, PropertyDefinition>(NameComparer.Get());
+        private readonly List<PropertyGroup> groups = new List<PropertyGroup>();
+        private readonly PropertyDefinition repeatingParent;
+        private EventHandler schemaChanged;
 
         public PropertyDefinitionSet(string name = null)
         {
             Name = name ?? string.Empty;
         }
 
+        /// <summary>The child definitions of a repeating property: owned by the definition the property is on.</summary>
+        public PropertyDefinitionSet(PropertyGridContext owner, PropertyDefinition repeatingParent)
+            : this(repeatingParent?.Name)
+        {
+            Owner = owner;
+            this.repeatingParent = repeatingParent;
+        }
+
+        /// <summary>Raised when a definition is added, removed or moved (by its position).</summary>
+        public event ListChangedEventHandler ListChanged;
+
         public string Name { get; }
+
+        /// <summary>The definition (an object, element, step or table definition) whose properties these are.</summary>
+        public PropertyGridContext Owner { get; private set; }
+
+        /// <summary>Sets the definition whose properties these are.</summary>
+        public void a(PropertyGridContext owner)
+        {
+            Owner = owner;
+        }
 
         public int Count => definitions.Count;
 
@@ -43,6 +68,16 @@ namespace App.Model
             definitions.Insert(index, definition);
             byName.Add(definition.Name, definition);
             definition.Owner = this;
+            OnChanged(ListChangedType.ItemAdded, index, -1);
+        }
+
+        /// <summary>Moves the definition at oldIndex to newIndex.</summary>
+        public void A(int oldIndex, int newIndex)
+        {
+            PropertyDefinition moved = definitions[oldIndex];
+            definitions.RemoveAt(oldIndex);
+            definitions.Insert(newIndex, moved);
+            OnChanged(ListChangedType.ItemMoved, newIndex, oldIndex);
         }
 
         /// <summary>Moves a definition to its new name; refused when another property has the name.</summary>
@@ -52,15 +87,66 @@ namespace App.Model
                 throw new ArgumentException(string.Format("The property '{0}' is already defined.", newName), nameof(newName));
             byName.Remove(oldName);
             byName[newName] = definition;
+            OnChanged(ListChangedType.ItemChanged, definitions.IndexOf(definition), -1);
         }
 
         public bool Remove(PropertyDefinition definition)
         {
-            if (definition == null || !definitions.Remove(definition))
+            int index = definition == null ? -1 : definitions.IndexOf(definition);
+            if (index < 0)
                 return false;
+            RemoveAt(index);
+            return true;
+        }
+
+        public void RemoveAt(int index)
+        {
+            PropertyDefinition definition = definitions[index];
+            definitions.RemoveAt(index);
             byName.Remove(definition.Name);
             definition.Owner = null;
-            return true;
+            OnChanged(ListChangedType.ItemDeleted, index, -1);
+        }
+
+        /// <summary>Adds a group (category) that definitions of the set are shown under.</summary>
+        public void AddGroup(PropertyGroup group)
+        {
+            if (group == null)
+                throw new ArgumentNullException(nameof(group));
+            groups.Add(group);
+        }
+
+        public void A(PropertyGroup group) => AddGroup(group);
+
+        /// <summary>The groups (categories) of the set, in the order they were added.</summary>
+        public List<PropertyGroup> Categories() => groups;
+
+        public List<PropertyGroup> A() => groups;
+
+        public IEnumerable<PropertyDefinition> Properties() => definitions;
+
+        public List<PropertyDefinition>.Enumerator GetListEnumerator() => definitions.GetEnumerator();
+
+        public List<PropertyDefinition>.Enumerator a() => GetListEnumerator();
+
+        public void ForEach(Action<PropertyDefinition> action) => definitions.ForEach(action);
+
+        /// <summary>The definitions with this name (names are unique, so none or one).</summary>
+        public IEnumerable<PropertyDefinition> FindAllByName(string name)
+        {
+            PropertyDefinition found = this[name];
+            return found == null ? new PropertyDefinition[0] : new[] { found };
+        }
+
+        /// <summary>Listens for any change to the set's definitions (added, removed, moved, renamed).</summary>
+        public void AddSchemaChanged(EventHandler handler) => schemaChanged += handler;
+
+        public void RemoveSchemaChanged(EventHandler handler) => schemaChanged -= handler;
+
+        private void OnChanged(ListChangedType change, int newIndex, int oldIndex)
+        {
+            ListChanged?.Invoke(this, new ListChangedEventArgs(change, newIndex, oldIndex));
+            schemaChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public int IndexOf(PropertyDefinition definition) => definitions.IndexOf(definition);

@@ -83,6 +83,8 @@ namespace App.Model
 
         public int RowIndex => dvP;
 
+        public int Row => dvP;
+
         public int Count => values.Count;
 
         public PropertyInstance this[int index] => values[index];
@@ -96,7 +98,25 @@ namespace App.Model
             return index < 0 || index >= values.Count ? null : values[index];
         }
 
+        /// <summary>Puts a value at a column position (the row's values follow its set's definitions slot for slot).</summary>
+        public void Insert(int index, PropertyInstance value)
+        {
+            if (value == null)
+                throw new ArgumentNullException(nameof(value));
+            values.Insert(index, value);
+        }
+
+        /// <summary>Takes the value at a column position out of the row.</summary>
+        public void RemoveAt(int index)
+        {
+            values.RemoveAt(index);
+        }
+
         public IEnumerable<PropertyInstance> GetValues() => values;
+
+        public IEnumerable<PropertyInstance> GetProperties() => values;
+
+        public List<PropertyInstance>.Enumerator GetValuesEnumerator() => values.GetEnumerator();
 
         public IEnumerator<PropertyInstance> BY() => values.GetEnumerator();
 
@@ -124,6 +144,13 @@ namespace App.Model
         public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, ChangeKind change, bool notifyOwner)
         {
             PropertyValueChanged?.Invoke(property, change);
+        }
+
+        /// <summary>Tells the row's listeners that each of its values changed (after values were set together).</summary>
+        public void NotifyValuesChanged()
+        {
+            foreach (PropertyInstance value in values)
+                RaisePropertyChanged(value, false, null, ChangeKind.Value, true);
         }
 
         /// <summary>The first value (in column order) that does not compile, with its message; null when all compile.</summary>
