@@ -34,6 +34,11 @@ namespace App.Properties
 
         public IList<TableRow> fdk => Rows;
 
+        /// <summary>The rows themselves, for callers that empty the group before applying saved rows.</summary>
+        public List<TableRow> Items => rows;
+
+        public PropertyDefinition Definition => GetDefinition();
+
         public int GetRowCount() => rows.Count;
 
         /// <summary>Adds a row at the end (its values start at their defaults) and returns it.</summary>
@@ -61,6 +66,17 @@ namespace App.Properties
                 value.DestroyInstance();
             rows.RemoveAt(index);
             Renumber(index);
+            GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
+        }
+
+        /// <summary>Exchanges two rows (each takes the other's index).</summary>
+        public void SwapRows(int index1, int index2)
+        {
+            TableRow first = rows[index1];
+            rows[index1] = rows[index2];
+            rows[index2] = first;
+            rows[index1].dvP = index1;
+            rows[index2].dvP = index2;
             GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
         }
 
