@@ -5,6 +5,7 @@ namespace App.Model
     using System.Collections.Generic;
     using System.Xml;
     using AddInContexts;
+    using AgentStatistics;
     using Csv;
     using Parsing;
 
@@ -111,6 +112,21 @@ namespace App.Model
         {
             values.RemoveAt(index);
         }
+
+        /// <summary>The text of the named property's value, or null when the row has no such property.</summary>
+        public LabelValue O(string name) => GetProperty(name)?.StringValue;
+
+        /// <summary>Sets the text of the named property's value.</summary>
+        public void A(string name, LabelValue value)
+        {
+            PropertyInstance property = GetProperty(name);
+            if (property == null)
+                throw new KeyNotFoundException();
+            property.StringValue = value;
+        }
+
+        /// <summary>The default of the named property (its definition's default text), or null when the row has no such property.</summary>
+        public object GetDefaultValueFor(string name) => GetProperty(name)?.GetDefinition().DefaultValue;
 
         public IEnumerable<PropertyInstance> GetValues() => values;
 
