@@ -1,0 +1,46 @@
+extern alias DorvetecApp;
+
+using System.Collections.Generic;
+using DorvetecApp::App.Model;
+using DorvetecApp::App.Properties;
+using Xunit;
+
+namespace Dorvetec.Tests.Model
+{
+    public class RowOrderTests
+    {
+        private sealed class StopsDefinition : PropertyDefinition
+        {
+            private readonly PropertyDefinitionSet columns;
+
+            public StopsDefinition(PropertyDefinitionSet columns) : base("Stops")
+            {
+                this.columns = columns;
+            }
+
+            public override PropertyInstance CreateInstance(TableRow row) => new RepeatGroup(this, row, columns);
+        }
+
+        [Fact]
+        public void Swapped_rows_take_each_others_index_and_a_value_set_by_name_needs_the_property()
+        {
+            var columns = new PropertyDefinitionSet("Stops");
+            columns.Add(new PropertyDefinition("Station"));
+            var definitions = new PropertyDefinitionSet("Vehicle");
+            definitions.Add(new StopsDefinition(columns));
+            var stops = (RepeatGroup)new TableRow(definitions, null, null, 0)["Stops"];
+            TableRow first = stops.AddRow();
+            TableRow second = stops.AddRow();
+            first.A("Station", "Dock");
+            second.A("Station", "Yard");
+
+            stops.SwapRows(0, 1);
+
+            Assert.Same(second, stops.FindRow(0));
+            Assert.Equal(new[] { 0, 1 }, new[] { second.dvP, first.dvP });
+            Assert.Equal(new[] { "Yard", "Dock" }, new string[] { stops.Rows[0].O("Station"), stops.Rows[1].O("Station") });
+            Assert.Null((string)first.O("Berth"));
+            Assert.Throws<KeyNotFoundException>(() => first.A("Berth", "B1"));
+        }
+    }
+}
