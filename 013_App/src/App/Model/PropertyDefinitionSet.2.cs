@@ -16,6 +16,8 @@ namespace App.Model
 
         public List<BagNode> Bags => bags;
 
+        public List<BagNode> dvF => Bags;
+
         /// <summary>The repeating property whose rows these definitions are the columns of, or null.</summary>
         public RepeatingPropertyDefinition RepeatingParent => repeatingParent as RepeatingPropertyDefinition;
 

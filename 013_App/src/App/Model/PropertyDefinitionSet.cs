@@ -40,6 +40,8 @@ namespace App.Model
         /// <summary>The definition (an object, element, step or table definition) whose properties these are.</summary>
         public PropertyGridContext Owner { get; private set; }
 
+        public PropertyGridContext dvG => Owner;
+
         /// <summary>Sets the definition whose properties these are.</summary>
         public void a(PropertyGridContext owner)
         {
