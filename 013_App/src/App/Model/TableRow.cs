@@ -86,6 +86,8 @@ namespace App.Model
 
         public int Row => dvP;
 
+        public int Index => dvP;
+
         public int Count => values.Count;
 
         public PropertyInstance this[int index] => values[index];
