@@ -5,6 +5,7 @@ namespace App.Model
     using System.Collections.Generic;
     using System.Xml;
     using AddInContexts;
+    using AgentStatistics;
     using Csv;
     using Parsing;
 
@@ -83,6 +84,10 @@ namespace App.Model
 
         public int RowIndex => dvP;
 
+        public int Row => dvP;
+
+        public int Index => dvP;
+
         public int Count => values.Count;
 
         public PropertyInstance this[int index] => values[index];
@@ -96,7 +101,40 @@ namespace App.Model
             return index < 0 || index >= values.Count ? null : values[index];
         }
 
+        /// <summary>Puts a value at a column position (the row's values follow its set's definitions slot for slot).</summary>
+        public void Insert(int index, PropertyInstance value)
+        {
+            if (value == null)
+                throw new ArgumentNullException(nameof(value));
+            values.Insert(index, value);
+        }
+
+        /// <summary>Takes the value at a column position out of the row.</summary>
+        public void RemoveAt(int index)
+        {
+            values.RemoveAt(index);
+        }
+
+        /// <summary>The text of the named property's value, or null when the row has no such property.</summary>
+        public LabelValue O(string name) => GetProperty(name)?.StringValue;
+
+        /// <summary>Sets the text of the named property's value.</summary>
+        public void A(string name, LabelValue value)
+        {
+            PropertyInstance property = GetProperty(name);
+            if (property == null)
+                throw new KeyNotFoundException();
+            property.StringValue = value;
+        }
+
+        /// <summary>The default of the named property (its definition's default text), or null when the row has no such property.</summary>
+        public object GetDefaultValueFor(string name) => GetProperty(name)?.GetDefinition().DefaultValue;
+
         public IEnumerable<PropertyInstance> GetValues() => values;
+
+        public IEnumerable<PropertyInstance> GetProperties() => values;
+
+        public List<PropertyInstance>.Enumerator GetValuesEnumerator() => values.GetEnumerator();
 
         public IEnumerator<PropertyInstance> BY() => values.GetEnumerator();
 
@@ -124,6 +162,13 @@ namespace App.Model
         public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, ChangeKind change, bool notifyOwner)
         {
             PropertyValueChanged?.Invoke(property, change);
+        }
+
+        /// <summary>Tells the row's listeners that each of its values changed (after values were set together).</summary>
+        public void NotifyValuesChanged()
+        {
+            foreach (PropertyInstance value in values)
+                RaisePropertyChanged(value, false, null, ChangeKind.Value, true);
         }
 
         /// <summary>The first value (in column order) that does not compile, with its message; null when all compile.</summary>
