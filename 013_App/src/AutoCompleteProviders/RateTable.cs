@@ -13,6 +13,9 @@ namespace AutoCompleteProviders
 
         public string Name { get; set; }
 
+        /// <summary>The length of each of the table's intervals, in the table's time unit; interval n starts at n times it.</summary>
+        public double IntervalSize { get; set; }
+
         public override string ToString() => Name;
     }
 }

@@ -44,6 +44,9 @@ namespace Engine
 
         public DoubleVector3 ToVector() => new DoubleVector3(x, y, z);
 
+        /// <summary>The location as the renderer's vector (its vertices and positions).</summary>
+        public AldaLix.Vector3 ToVector3() => new AldaLix.Vector3(x, y, z);
+
         public double DistanceTo(Location2 other) => (this - other).Length();
 
         /// <summary>Reads "x y z" (invariant culture, separated by blanks or commas).</summary>

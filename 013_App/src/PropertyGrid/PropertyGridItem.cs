@@ -56,6 +56,10 @@ namespace PropertyGrid
 
         public static PropertyGridItem CreateCategory(string name, string displayName, PropertyGridItem parent, string description, bool expanded) => A(name, displayName, parent, description, expanded);
 
+        public static PropertyGridItem Create(string name, string displayName, PropertyGridItem parent, string description, bool expanded) => A(name, displayName, parent, description, expanded);
+
+        public static PropertyGridItem Category(string name, string displayName, PropertyGridItem parent, string description, bool expanded) => A(name, displayName, parent, description, expanded);
+
         public string Name { get; }
 
         public string DisplayName { get; }
@@ -71,10 +75,14 @@ namespace PropertyGrid
         /// <summary>The object the grid gets and sets the value through.</summary>
         public object GridProperty { get; }
 
+        public string PropertyName => Name;
+
         public bool IsCategory { get; private set; }
 
         /// <summary>The category named by text when the item was made without a parent item.</summary>
         public string CategoryName { get; }
+
+        public string myCategory => CategoryName;
 
         /// <summary>The category this item is under: its parent's name, or the category named at construction.</summary>
         public string GetCategoryName() => parent != null ? parent.Name : CategoryName ?? string.Empty;
@@ -98,12 +106,16 @@ namespace PropertyGrid
             parent = value;
         }
 
+        public void SetCategory(PropertyGridItem value) => SetParent(value);
+
         public bool IsExpanded() => expanded;
 
         public void SetExpanded(bool value)
         {
             expanded = value;
         }
+
+        public void SetExpandedState(bool value) => SetExpanded(value);
 
         /// <summary>Read-only when set on the item or on any category above it.</summary>
         public bool IsReadOnly() => readOnly || (parent != null && parent.IsReadOnly());

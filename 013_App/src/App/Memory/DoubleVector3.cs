@@ -41,6 +41,26 @@ namespace App.Memory
             return length == 0.0 ? Zero : new DoubleVector3(bGL / length, bGl / length, bGM / length);
         }
 
+        public DoubleVector3 Normalize() => Normalized();
+
+        /// <summary>
+        /// The heading of the direction in degrees, as FromAngles takes it (turned from the -z axis
+        /// towards +x); a vertical or zero vector has heading 0.
+        /// </summary>
+        public double GetHeading()
+        {
+            if (bGL == 0.0 && bGM == 0.0)
+                return 0.0;
+            return Math.Atan2(bGL, -bGM) * 180.0 / Math.PI;
+        }
+
+        /// <summary>The pitch of the direction in degrees (up from the horizontal plane), as FromAngles takes it; 0 for a zero vector.</summary>
+        public double GetPitch()
+        {
+            double length = Length();
+            return length == 0.0 ? 0.0 : Math.Asin(Math.Max(-1.0, Math.Min(1.0, bGl / length))) * 180.0 / Math.PI;
+        }
+
         /// <summary>
         /// The unit direction of a heading (degrees turned from the -z axis towards +x) and a pitch
         /// (degrees up from the horizontal plane).
