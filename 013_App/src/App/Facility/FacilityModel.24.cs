@@ -314,7 +314,12 @@ namespace App.Facility
 			Secondary = 2,
 			Tertiary = 4,
 			Quaternary = 8,
-			Everything = 255
+			Everything = 255,
+			// The four named bits under the names Update tests them by, in the same order.
+			Definitions = Primary,
+			Objects = Secondary,
+			Properties = Tertiary,
+			Tables = Quaternary
 		}
 
 		public delegate TItem ItemSelector<TItem, TList>(TList list, int index);
