@@ -175,6 +175,17 @@ namespace AgentPopulations
         /// <summary>The elements, in drawing order.</summary>
         public IList<IDisplayContainer> l() => elements.AsReadOnly();
 
+        public IList<IDisplayContainer> GetItems() => l();
+
+        /// <summary>What shows the elements (a 3D scene, a symbol editor's view), set by whoever shows the container.</summary>
+        public global::App.ModelHelper.IModelScene Host { get; set; }
+
+        /// <summary>The 3D scene the elements are shown in (sky, map, materials); null while the host is not a scene.</summary>
+        public global::App.ChartHosting.SceneDisplay Scene => Host as global::App.ChartHosting.SceneDisplay;
+
+        /// <summary>The change of an element's look, as listeners are told it.</summary>
+        public const ObjectChangeKind Appearance = ObjectChangeKind.Appearance;
+
         /// <summary>Adds an element at the top of the drawing order and returns it; notify tells listeners.</summary>
         public T A<T>(T element, bool notify) where T : IDisplayContainer
         {

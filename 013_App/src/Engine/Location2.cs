@@ -36,6 +36,10 @@ namespace Engine
         public double Y { get => y; set => y = value; }
         public double Z { get => z; set => z = value; }
 
+        public double biE => x;
+        public double bie => y;
+        public double biF => z;
+
         public bool IsUnset() => double.IsNaN(x) || double.IsNaN(y) || double.IsNaN(z);
 
         public bool IsZero() => x == 0.0 && y == 0.0 && z == 0.0;

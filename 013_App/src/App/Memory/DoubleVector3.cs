@@ -43,6 +43,10 @@ namespace App.Memory
 
         public DoubleVector3 Normalize() => Normalized();
 
+        public double A() => Length();
+
+        public DoubleVector3 B() => Normalized();
+
         /// <summary>
         /// The heading of the direction in degrees, as FromAngles takes it (turned from the -z axis
         /// towards +x); a vertical or zero vector has heading 0.
