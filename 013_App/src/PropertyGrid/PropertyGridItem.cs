@@ -77,12 +77,22 @@ namespace PropertyGrid
 
         public string PropertyName => Name;
 
+        public string Cmf => Name;
+
+        public object Cmg => InitialValue;
+
+        public object CmH => DefaultValue;
+
+        public string Cmi => Description;
+
         public bool IsCategory { get; private set; }
 
         /// <summary>The category named by text when the item was made without a parent item.</summary>
         public string CategoryName { get; }
 
         public string myCategory => CategoryName;
+
+        public string B() => CategoryName;
 
         /// <summary>The category this item is under: its parent's name, or the category named at construction.</summary>
         public string GetCategoryName() => parent != null ? parent.Name : CategoryName ?? string.Empty;
@@ -94,7 +104,13 @@ namespace PropertyGrid
 
         public PropertyGridFeel GetGridFeel() => Feel;
 
+        public PropertyGridFeel a() => Feel;
+
         public PropertyGridItem GetParent() => parent;
+
+        public PropertyGridItem GetHeader() => parent;
+
+        public PropertyGridItem d() => parent;
 
         public void SetParent(PropertyGridItem value)
         {
@@ -107,6 +123,8 @@ namespace PropertyGrid
         }
 
         public void SetCategory(PropertyGridItem value) => SetParent(value);
+
+        public void A(PropertyGridItem value) => SetParent(value);
 
         public bool IsExpanded() => expanded;
 
@@ -124,6 +142,8 @@ namespace PropertyGrid
         {
             readOnly = value;
         }
+
+        public void a(bool value) => SetReadOnly(value);
 
         /// <summary>True for items the grid made itself under another item (not saved as the user's own).</summary>
         public bool IsGeneratedChild() => generatedChild;
