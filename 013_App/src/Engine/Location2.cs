@@ -51,6 +51,8 @@ namespace Engine
         /// <summary>The location as the renderer's vector (its vertices and positions).</summary>
         public AldaLix.Vector3 ToVector3() => new AldaLix.Vector3(x, y, z);
 
+        public AldaLix.Vector3 B() => ToVector3();
+
         public double DistanceTo(Location2 other) => (this - other).Length();
 
         /// <summary>Reads "x y z" (invariant culture, separated by blanks or commas).</summary>

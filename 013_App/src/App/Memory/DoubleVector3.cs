@@ -86,6 +86,8 @@ namespace App.Memory
 
         public static DoubleVector3 operator *(DoubleVector3 a, double factor) => new DoubleVector3(a.bGL * factor, a.bGl * factor, a.bGM * factor);
 
+        public static DoubleVector3 operator /(DoubleVector3 a, double divisor) => new DoubleVector3(a.bGL / divisor, a.bGl / divisor, a.bGM / divisor);
+
         public static bool operator ==(DoubleVector3 a, DoubleVector3 b) => a.Equals(b);
 
         public static bool operator !=(DoubleVector3 a, DoubleVector3 b) => !a.Equals(b);
