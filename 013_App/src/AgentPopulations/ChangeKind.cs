@@ -172,6 +172,8 @@ namespace AgentPopulations
         /// <summary>The services of the model the graphics belong to.</summary>
         public ModelContext C() => context;
 
+        public ModelContext GetModelContext() => C();
+
         /// <summary>The elements, in drawing order.</summary>
         public IList<IDisplayContainer> l() => elements.AsReadOnly();
 

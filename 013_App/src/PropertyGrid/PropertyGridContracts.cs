@@ -209,6 +209,8 @@ namespace PropertyGrid
 		CmB = 18,
 		CgB = 19,
 		vkl = 20,
+		// An element taken off the object it was attached to, not removed from the model.
+		Detached = 21,
 	}
 
 	internal interface IReferenceCollector
