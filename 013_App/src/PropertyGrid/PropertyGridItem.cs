@@ -77,6 +77,8 @@ namespace PropertyGrid
 
         public string PropertyName => Name;
 
+        public string Identifier => Name;
+
         public string Cmf => Name;
 
         public object Cmg => InitialValue;
@@ -111,6 +113,16 @@ namespace PropertyGrid
         public PropertyGridItem GetHeader() => parent;
 
         public PropertyGridItem d() => parent;
+
+        /// <summary>The items above this one, from its parent up to the top category.</summary>
+        public IEnumerable<PropertyGridItem> Ancestors
+        {
+            get
+            {
+                for (PropertyGridItem ancestor = parent; ancestor != null; ancestor = ancestor.parent)
+                    yield return ancestor;
+            }
+        }
 
         public void SetParent(PropertyGridItem value)
         {
