@@ -36,6 +36,10 @@ namespace Engine
         public double Y { get => y; set => y = value; }
         public double Z { get => z; set => z = value; }
 
+        public double biE => x;
+        public double bie => y;
+        public double biF => z;
+
         public bool IsUnset() => double.IsNaN(x) || double.IsNaN(y) || double.IsNaN(z);
 
         public bool IsZero() => x == 0.0 && y == 0.0 && z == 0.0;
@@ -43,6 +47,11 @@ namespace Engine
         public static Location2 FromVector(DoubleVector3 vector) => new Location2(vector.bGL, vector.bGl, vector.bGM);
 
         public DoubleVector3 ToVector() => new DoubleVector3(x, y, z);
+
+        /// <summary>The location as the renderer's vector (its vertices and positions).</summary>
+        public AldaLix.Vector3 ToVector3() => new AldaLix.Vector3(x, y, z);
+
+        public AldaLix.Vector3 B() => ToVector3();
 
         public double DistanceTo(Location2 other) => (this - other).Length();
 

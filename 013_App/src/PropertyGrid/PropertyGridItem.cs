@@ -56,6 +56,10 @@ namespace PropertyGrid
 
         public static PropertyGridItem CreateCategory(string name, string displayName, PropertyGridItem parent, string description, bool expanded) => A(name, displayName, parent, description, expanded);
 
+        public static PropertyGridItem Create(string name, string displayName, PropertyGridItem parent, string description, bool expanded) => A(name, displayName, parent, description, expanded);
+
+        public static PropertyGridItem Category(string name, string displayName, PropertyGridItem parent, string description, bool expanded) => A(name, displayName, parent, description, expanded);
+
         public string Name { get; }
 
         public string DisplayName { get; }
@@ -71,10 +75,26 @@ namespace PropertyGrid
         /// <summary>The object the grid gets and sets the value through.</summary>
         public object GridProperty { get; }
 
+        public string PropertyName => Name;
+
+        public string Identifier => Name;
+
+        public string Cmf => Name;
+
+        public object Cmg => InitialValue;
+
+        public object CmH => DefaultValue;
+
+        public string Cmi => Description;
+
         public bool IsCategory { get; private set; }
 
         /// <summary>The category named by text when the item was made without a parent item.</summary>
         public string CategoryName { get; }
+
+        public string myCategory => CategoryName;
+
+        public string B() => CategoryName;
 
         /// <summary>The category this item is under: its parent's name, or the category named at construction.</summary>
         public string GetCategoryName() => parent != null ? parent.Name : CategoryName ?? string.Empty;
@@ -86,7 +106,23 @@ namespace PropertyGrid
 
         public PropertyGridFeel GetGridFeel() => Feel;
 
+        public PropertyGridFeel a() => Feel;
+
         public PropertyGridItem GetParent() => parent;
+
+        public PropertyGridItem GetHeader() => parent;
+
+        public PropertyGridItem d() => parent;
+
+        /// <summary>The items above this one, from its parent up to the top category.</summary>
+        public IEnumerable<PropertyGridItem> Ancestors
+        {
+            get
+            {
+                for (PropertyGridItem ancestor = parent; ancestor != null; ancestor = ancestor.parent)
+                    yield return ancestor;
+            }
+        }
 
         public void SetParent(PropertyGridItem value)
         {
@@ -98,12 +134,18 @@ namespace PropertyGrid
             parent = value;
         }
 
+        public void SetCategory(PropertyGridItem value) => SetParent(value);
+
+        public void A(PropertyGridItem value) => SetParent(value);
+
         public bool IsExpanded() => expanded;
 
         public void SetExpanded(bool value)
         {
             expanded = value;
         }
+
+        public void SetExpandedState(bool value) => SetExpanded(value);
 
         /// <summary>Read-only when set on the item or on any category above it.</summary>
         public bool IsReadOnly() => readOnly || (parent != null && parent.IsReadOnly());
@@ -112,6 +154,8 @@ namespace PropertyGrid
         {
             readOnly = value;
         }
+
+        public void a(bool value) => SetReadOnly(value);
 
         /// <summary>True for items the grid made itself under another item (not saved as the user's own).</summary>
         public bool IsGeneratedChild() => generatedChild;
