@@ -321,7 +321,7 @@ namespace App.Model
                     {
                         // Child properties are placed under the category item named after their
                         // parent property.
-                        myProp.SetCategory( items.Find(delegate(PropertyGridItem gpi) { return gpi.myCategory == dorvetecProp.ParentProperty.Name; }) );
+                        myProp.SetCategory( items.Find(delegate(PropertyGridItem gpi) { return gpi.Cmf == dorvetecProp.ParentProperty.Name; }) );
                     }
                     else
                     {
