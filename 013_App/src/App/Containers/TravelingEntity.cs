@@ -2,26 +2,21 @@ namespace App.Containers
 {
     using System;
     using AddInRegistry;
+    using AgentModel;
     using AgentStatistics;
     using App.Facility;
 
     /// <summary>
     /// The run-time state of an object that travels through the network (an entity, a worker, a
-    /// transporter): a run space of its object, tied to the manager that keeps the run spaces of its
-    /// kind. A traveler that carries others (a transporter) hears when riders enter and leave stations.
+    /// transporter): an agent, tied to the manager that keeps the run spaces of its kind. A traveler
+    /// that carries others (a transporter) hears when riders enter and leave stations.
     /// </summary>
-    internal class TravelingEntity : ObjectRunSpace
+    internal class TravelingEntity : Agent2
     {
-        private readonly RunSpaceManager manager;
-
         public TravelingEntity(ObjectRunSpace parentObject, SimulationRun run, AttachedObjectType instance, RunSpaceManager manager)
-            : base(parentObject, run, instance)
+            : base(parentObject, run, instance, manager)
         {
-            this.manager = manager;
         }
-
-        /// <summary>The manager of the run spaces of this traveler's kind.</summary>
-        public RunSpaceManager Manager => manager;
 
         /// <summary>Tells which link a traveler entered or left.</summary>
         public sealed class LinkEventArgs : EventArgs
