@@ -1,10 +1,13 @@
 namespace App.Containers
 {
     using System;
+    using System.Collections.Generic;
     using AddInRegistry;
     using AgentModel;
     using AgentStatistics;
+    using App.Collections;
     using App.Facility;
+    using Dorvetec;
 
     /// <summary>
     /// The run-time state of an object that travels through the network (an entity, a worker, a
@@ -13,10 +16,76 @@ namespace App.Containers
     /// </summary>
     internal class TravelingEntity : Agent2
     {
+        /// <summary>The links this traveler lies on.</summary>
+        internal readonly List<LinkRuntime> linkList = new List<LinkRuntime>();
+
+        /// <summary>The segment of its link the traveler has reached.</summary>
+        internal int linkIndex;
+
+        private Station2 currentStation;
+        private bool reneging;
+        private bool regulatorOutput;
+        private EntityLocationTransitionState locationState;
+
         public TravelingEntity(ObjectRunSpace parentObject, SimulationRun run, AttachedObjectType instance, RunSpaceManager manager)
             : base(parentObject, run, instance, manager)
         {
         }
+
+        /// <summary>The node the traveler is headed for; null when it has none.</summary>
+        public TransferNode DestinationNode { get; set; }
+
+        /// <summary>The node the traveler is leaving by.</summary>
+        public TransferNode OutgoingNode { get; set; }
+
+        /// <summary>The tracer that follows this traveler along its planned path.</summary>
+        public LinkDirectionTracer TraversalHandler { get; set; }
+
+        /// <summary>The station the traveler is in; null when it is in none.</summary>
+        public Station2 CurrentStation()
+        {
+            return currentStation;
+        }
+
+        public void SetCurrentStation(Station2 station)
+        {
+            currentStation = station;
+        }
+
+        /// <summary>True while the traveler is leaving a station's queue before its turn.</summary>
+        public bool IsReneging()
+        {
+            return reneging;
+        }
+
+        public void SetReneging(bool value)
+        {
+            reneging = value;
+        }
+
+        /// <summary>True when the traveler is the output a flow regulator made.</summary>
+        public bool IsRegulatorOutput()
+        {
+            return regulatorOutput;
+        }
+
+        public void SetRegulatorOutput(bool value)
+        {
+            regulatorOutput = value;
+        }
+
+        /// <summary>The transfer the traveler is in or waits for between locations.</summary>
+        public EntityLocationTransitionState LocationState()
+        {
+            return locationState;
+        }
+
+        public void SetLocationState(EntityLocationTransitionState state)
+        {
+            locationState = state;
+        }
+
+        public void SetTransitionState(EntityLocationTransitionState state) => SetLocationState(state);
 
         /// <summary>Tells which link a traveler entered or left.</summary>
         public sealed class LinkEventArgs : EventArgs
