@@ -8,6 +8,7 @@ namespace App.Containers
     using App.Collections;
     using App.Facility;
     using Dorvetec;
+    using Engine;
 
     /// <summary>
     /// The run-time state of an object that travels through the network (an entity, a worker, a
@@ -26,10 +27,23 @@ namespace App.Containers
         private bool reneging;
         private bool regulatorOutput;
         private EntityLocationTransitionState locationState;
+        private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
 
         public TravelingEntity(ObjectRunSpace parentObject, SimulationRun run, AttachedObjectType instance, RunSpaceManager manager)
             : base(parentObject, run, instance, manager)
         {
+        }
+
+        /// <summary>
+        /// Where the traveler is: unlike a plain agent, always in free space, a traveler is at a node,
+        /// in a station, on a link or in a batch's members queue, as its last new location said.
+        /// </summary>
+        public override EntityLocationType CurrentLocationType => currentLocationType;
+
+        public override void SetNewLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location)
+        {
+            currentLocationType = newLocationType;
+            base.SetNewLocation(parent, newLocationType, location);
         }
 
         /// <summary>The node the traveler is headed for; null when it has none.</summary>
