@@ -8,7 +8,7 @@ namespace AddInRegistry {
         /// <returns>Returns the decrypted string</returns>
         public static string DecryptString(string encrypted, string Password = null) {
             if (Password == null) {
-                Password = global::Parsing.StringHolder.get_ComposedValue();
+                Password = global::Parsing.StringHolder.ComposedValue;
             }
             using (System.Security.Cryptography.RijndaelManaged encryptor = new System.Security.Cryptography.RijndaelManaged()) {
                 byte[] rawData = System.Convert.FromBase64String(encrypted);
@@ -239,7 +239,7 @@ namespace AddInRegistry {
                     global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "ResultSetId", this.GetInteractiveRunId());
                     global::Parsing.XmlHelper.WriteAttribute(settingsWriter.writer, "ResultSetTimeStampUtc", this.GetInteractiveStart());
                     settingsWriter.writer.WriteStartElement("FileRef");
-                    global::Parsing.XmlHelper.WriteAttribute(settingsWriter.writer, "Name", entry.get_Name());
+                    global::Parsing.XmlHelper.WriteAttribute(settingsWriter.writer, "Name", entry.Name);
                     settingsWriter.writer.WriteEndElement();
                     settingsWriter.writer.WriteEndElement();
                 }
@@ -298,7 +298,7 @@ namespace AddInRegistry {
 
                 settingsWriter.writer.WriteStartElement("SchedulerViewConfig");
                 settingsWriter.writer.WriteStartElement("FileRef");
-                global::Parsing.XmlHelper.WriteAttribute(settingsWriter.writer, "Name", fileEntry.get_Name());
+                global::Parsing.XmlHelper.WriteAttribute(settingsWriter.writer, "Name", fileEntry.Name);
                 settingsWriter.writer.WriteEndElement();
                 settingsWriter.writer.WriteEndElement();
             }
@@ -332,7 +332,7 @@ namespace AddInRegistry {
                         global::Parsing.XmlHelper.WriteElement(writer, "ResultSetId", this.GetPlanningRunId());
                         global::Parsing.XmlHelper.WriteAttribute(writer, "ResultSetTimeStampUtc", this.GetPlanningStart());
                         writer.WriteStartElement("FileRef");
-                        global::Parsing.XmlHelper.WriteAttribute(writer, "Name", greaseStream.get_Name());
+                        global::Parsing.XmlHelper.WriteAttribute(writer, "Name", greaseStream.Name);
                         writer.WriteEndElement();
                         writer.WriteEndElement();
                     }

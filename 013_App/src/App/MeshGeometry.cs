@@ -578,7 +578,7 @@ namespace App
         {
             get
             {
-                for (int i = 0; i < this.source.get_NumberOfGeometry(); i++)
+                for (int i = 0; i < this.source.NumberOfGeometry; i++)
                 {
                     IList<PNTCVert> list = null;
                     IList<ushort> list2 = null;

@@ -37,7 +37,7 @@ namespace Commands {
         /// exposes a return-on-exit preference. A null preference hides it.
         /// </summary>
         void UpdateReturnLicenseState(CommandItem command) {
-            bool hasReturnOption = this.GetEngine().a().get_ReturnLicenseOnExit().HasValue;
+            bool hasReturnOption = this.GetEngine().a().ReturnLicenseOnExit.HasValue;
             command.SetAvailable(hasReturnOption);
             command.SetEnabled(hasReturnOption);
             command.SetVisible(hasReturnOption);
@@ -45,20 +45,20 @@ namespace Commands {
 
         void ToggleReturnLicenseOnExit(CommandItem command) {
             // No preference means there is nothing to override, so the command does nothing.
-            if(!this.GetEngine().a().get_ReturnLicenseOnExit().HasValue) {
+            if(!this.GetEngine().a().ReturnLicenseOnExit.HasValue) {
                 return;
             }
             // The stored preference is saved before exiting and restored afterwards. It is forced
             // to false only for the length of ExitApplication. If the exit does not end the
             // process, the user's saved choice is unchanged.
-            bool returnLicense = this.GetEngine().a().get_ReturnLicenseOnExit().Value;
+            bool returnLicense = this.GetEngine().a().ReturnLicenseOnExit.Value;
             // This must be set before ExitApplication runs, because the exit path reads the
             // preference while it shuts down.
-            this.GetEngine().a().set_ReturnLicenseOnExit(false);
+            this.GetEngine().a().ReturnLicenseOnExit = false;
             this.ExitApplication(command);
             // This restore runs only if ExitApplication returns normally. An exception during exit
             // would leave the preference at false.
-            this.GetEngine().a().set_ReturnLicenseOnExit(returnLicense);
+            this.GetEngine().a().ReturnLicenseOnExit = returnLicense;
         }
 
         #region Methods
@@ -83,13 +83,13 @@ namespace Commands {
                 if(!string.IsNullOrWhiteSpace(statusMessge)) {
                     // A non-blank status message is shown as a passive notification for the
                     // current project.
-                    this.host.get_StaticViewContainer()?.DoPassiveNotification(this.GetProjectContext().A(), statusMessge,
+                    this.host.StaticViewContainer?.DoPassiveNotification(this.GetProjectContext().A(), statusMessge,
                         false, NotificationKind.Option0, null, true);
                 }
                 else {
                     // A blank or whitespace status message is passed as null, so the previous
                     // notification is replaced by an empty one and does not stay on screen.
-                    this.host.get_StaticViewContainer()?.DoPassiveNotification(this.GetProjectContext().A(), null,
+                    this.host.StaticViewContainer?.DoPassiveNotification(this.GetProjectContext().A(), null,
                         false, NotificationKind.Option0, null, true);
                 }
 
@@ -144,7 +144,7 @@ namespace Commands {
 
             // No message is produced without a view container, or while the engine is in its
             // default or Invalid state.
-            if(this.host != null && this.host.get_StaticViewContainer() != null &&
+            if(this.host != null && this.host.StaticViewContainer != null &&
                 this.GetEngine().f() != default(ProcessState) && this.GetEngine().f() != ProcessState.Invalid) {
                 DateTime expiration = this.GetEngine().L();
                 // When this flag is set, the notification always gets the highest priority,
@@ -166,7 +166,7 @@ namespace Commands {
                     // The warning window is 60 days or fewer. Later dates produce no license text
                     // and fall through to the maintenance check.
                     if(days <= 60) {
-                        bool isRoamedLicense = this.GetEngine().a().get_IsRoamedLicense();
+                        bool isRoamedLicense = this.GetEngine().a().IsRoamedLicense;
                         // Special message for roaming licenses
                         if(isRoamedLicense) {
                             // Roamed licenses show a fractional value instead of whole days. For
@@ -240,7 +240,7 @@ namespace Commands {
 
             //Provide an ApplicationSettings object to prompt with
             if(this.host != null) {
-                IAppSettings applicationSettings = this.host.get_AppSettingsStorage();
+                IAppSettings applicationSettings = this.host.AppSettingsStorage;
                 if(applicationSettings != null) {
                     // A plain settings object is used for the editor by default. In the Cancelled
                     // engine state the ApplicationSettingsInternal variant is used instead.
@@ -251,86 +251,86 @@ namespace Commands {
 
                     // Every value is copied from storage into a separate editing object. The user
                     // edits only the copy, so cancelling the dialog leaves storage untouched.
-                    settings.GraphicsType = applicationSettings.get_GraphicsType();
-                    settings.GraphicsRenderingDevice = applicationSettings.get_GraphicsRenderingDevice();
-                    settings.CompressedTextureHardwareSupport = applicationSettings.get_CompressedTextureHardwareSupport();
-                    settings.HardwareInstancingDrawSupport = applicationSettings.get_HardwareInstancingDrawSupport();
-                    settings.AntiAliasedSupport = applicationSettings.get_AntiAliasingSupport();
-                    settings.HardwareSkeletalAnimationSupport = applicationSettings.get_HardwareSkeletalAnimationSupport();
-                    settings.LoadStandardLibrary = applicationSettings.get_LoadStandardLibrary();
-                    settings.LoadFlowLibrary = applicationSettings.get_LoadFlowLibrary();
-                    settings.LoadExtrasLibrary = applicationSettings.get_LoadExtrasLibrary();
-                    settings.AdditionalLibrariesToLoad = applicationSettings.get_AdditionalLibrariesToLoad();
-                    settings.ReplicationRunnerAddresses = applicationSettings.get_ReplicationRunnerAddresses();
-                    settings.ScenarioGeneratorMaxScenarios = applicationSettings.get_ScenarioGeneratorMaxScenarios();
-                    settings.ShowVersionInTitleBar = applicationSettings.get_ShowVersionInTitleBar();
-                    settings.RestoreDockingWindowLocations = applicationSettings.get_RestoreDockingWindowLocations();
-                    settings.ActAsScheduling = applicationSettings.get_ActAsScheduling();
-                    settings.DisplayDeprecatedSteps = applicationSettings.get_DisplayDeprecatedSteps();
-                    settings.DisplayDeprecatedProperties = applicationSettings.get_DisplayDeprecatedProperties();
-                    settings.DisplayDeprecatedObjectOrElementTypes = applicationSettings.get_DisplayDeprecatedObjectOrElementTypes();
-                    settings.AllowAddinsToCreatePropertiesWithInvalidNames = applicationSettings.get_AllowAddinsToCreatePropertiesWithInvalidNames();
-                    settings.ShowObsoleteTableBindings = applicationSettings.get_ShowObsoleteTableBindings();
-                    settings.ShowObsoleteDesignAddIns = applicationSettings.get_ShowObsoleteDesignAddIns();
-                    settings.MinutesBetweenAutoRecoverySave = applicationSettings.get_MinutesBetweenAutoRecoverySave();
-                    settings.SaveAutoRecoveryBeforeRun = applicationSettings.get_SaveAutoRecoveryBeforeRun();
+                    settings.GraphicsType = applicationSettings.GraphicsType;
+                    settings.GraphicsRenderingDevice = applicationSettings.GraphicsRenderingDevice;
+                    settings.CompressedTextureHardwareSupport = applicationSettings.CompressedTextureHardwareSupport;
+                    settings.HardwareInstancingDrawSupport = applicationSettings.HardwareInstancingDrawSupport;
+                    settings.AntiAliasedSupport = applicationSettings.AntiAliasingSupport;
+                    settings.HardwareSkeletalAnimationSupport = applicationSettings.HardwareSkeletalAnimationSupport;
+                    settings.LoadStandardLibrary = applicationSettings.LoadStandardLibrary;
+                    settings.LoadFlowLibrary = applicationSettings.LoadFlowLibrary;
+                    settings.LoadExtrasLibrary = applicationSettings.LoadExtrasLibrary;
+                    settings.AdditionalLibrariesToLoad = applicationSettings.AdditionalLibrariesToLoad;
+                    settings.ReplicationRunnerAddresses = applicationSettings.ReplicationRunnerAddresses;
+                    settings.ScenarioGeneratorMaxScenarios = applicationSettings.ScenarioGeneratorMaxScenarios;
+                    settings.ShowVersionInTitleBar = applicationSettings.ShowVersionInTitleBar;
+                    settings.RestoreDockingWindowLocations = applicationSettings.RestoreDockingWindowLocations;
+                    settings.ActAsScheduling = applicationSettings.ActAsScheduling;
+                    settings.DisplayDeprecatedSteps = applicationSettings.DisplayDeprecatedSteps;
+                    settings.DisplayDeprecatedProperties = applicationSettings.DisplayDeprecatedProperties;
+                    settings.DisplayDeprecatedObjectOrElementTypes = applicationSettings.DisplayDeprecatedObjectOrElementTypes;
+                    settings.AllowAddinsToCreatePropertiesWithInvalidNames = applicationSettings.AllowAddinsToCreatePropertiesWithInvalidNames;
+                    settings.ShowObsoleteTableBindings = applicationSettings.ShowObsoleteTableBindings;
+                    settings.ShowObsoleteDesignAddIns = applicationSettings.ShowObsoleteDesignAddIns;
+                    settings.MinutesBetweenAutoRecoverySave = applicationSettings.MinutesBetweenAutoRecoverySave;
+                    settings.SaveAutoRecoveryBeforeRun = applicationSettings.SaveAutoRecoveryBeforeRun;
                     // The portal property maps to the stored default publish-results URL. The
                     // names differ, but these two members are one setting.
-                    settings.DorvetecPortalURL = applicationSettings.get_DefaultPublishResultsUrl();
-                    settings.FontScalePercent = applicationSettings.get_FontScalePercent();
-                    settings.CacheDashboardDatasources = applicationSettings.get_CacheDashboardDatasources();
-                    settings.PythonIDEPath = applicationSettings.get_PythonIDEPath();
-                    settings.PythonIDEArgs = applicationSettings.get_PythonIDEArgs();
-                    settings.PythonDebuggingPort = applicationSettings.get_PythonDebuggingPort();
-                    settings.ArcGISTokenUrl = applicationSettings.get_ArcGISTokenUrl();
-                    settings.ArcGISUseAuthentication = applicationSettings.get_ArcGISUseAuthentication();
-                    settings.ArcGISFindAddressCandidatesUrl = applicationSettings.get_ArcGISFindAddressCandidatesUrl();
-                    settings.ArcGISSolveUrl = applicationSettings.get_ArcGISSolveUrl();
-                    settings.ArcGISSuggestUrl = applicationSettings.get_ArcGISSuggestUrl();
-                    settings.ArcGISWorldStreetMapUrl = applicationSettings.get_ArcGISWorldStreetMapUrl();
-                    settings.ArcGISWorldImageryUrl = applicationSettings.get_ArcGISWorldImageryUrl();
+                    settings.DorvetecPortalURL = applicationSettings.DefaultPublishResultsUrl;
+                    settings.FontScalePercent = applicationSettings.FontScalePercent;
+                    settings.CacheDashboardDatasources = applicationSettings.CacheDashboardDatasources;
+                    settings.PythonIDEPath = applicationSettings.PythonIDEPath;
+                    settings.PythonIDEArgs = applicationSettings.PythonIDEArgs;
+                    settings.PythonDebuggingPort = applicationSettings.PythonDebuggingPort;
+                    settings.ArcGISTokenUrl = applicationSettings.ArcGISTokenUrl;
+                    settings.ArcGISUseAuthentication = applicationSettings.ArcGISUseAuthentication;
+                    settings.ArcGISFindAddressCandidatesUrl = applicationSettings.ArcGISFindAddressCandidatesUrl;
+                    settings.ArcGISSolveUrl = applicationSettings.ArcGISSolveUrl;
+                    settings.ArcGISSuggestUrl = applicationSettings.ArcGISSuggestUrl;
+                    settings.ArcGISWorldStreetMapUrl = applicationSettings.ArcGISWorldStreetMapUrl;
+                    settings.ArcGISWorldImageryUrl = applicationSettings.ArcGISWorldImageryUrl;
                     // Values are written back only when the prompt returns true. Each field copied
                     // in above must also be written here, or edits to it are silently dropped.
                     if(this.host.PromptWithCategorizedObject(settings, LocalizedStrings.ApplicationSettingsTitle(), LocalizedStrings.ApplicationSettingsHint())) {
-                        applicationSettings.set_GraphicsType(settings.GraphicsType);
-                        applicationSettings.set_GraphicsRenderingDevice(settings.GraphicsRenderingDevice);
-                        applicationSettings.set_CompressedTextureHardwareSupport(settings.CompressedTextureHardwareSupport);
-                        applicationSettings.set_HardwareInstancingDrawSupport(settings.HardwareInstancingDrawSupport);
-                        applicationSettings.set_AntiAliasingSupport(settings.AntiAliasedSupport);
-                        applicationSettings.set_HardwareSkeletalAnimationSupport(settings.HardwareSkeletalAnimationSupport);
-                        applicationSettings.set_LoadStandardLibrary(settings.LoadStandardLibrary);
-                        applicationSettings.set_LoadFlowLibrary(settings.LoadFlowLibrary);
-                        applicationSettings.set_LoadExtrasLibrary(settings.LoadExtrasLibrary);
-                        applicationSettings.set_AdditionalLibrariesToLoad(settings.AdditionalLibrariesToLoad);
-                        applicationSettings.set_ReplicationRunnerAddresses(settings.ReplicationRunnerAddresses);
-                        applicationSettings.set_ScenarioGeneratorMaxScenarios(settings.ScenarioGeneratorMaxScenarios);
-                        applicationSettings.set_ShowVersionInTitleBar(settings.ShowVersionInTitleBar);
-                        applicationSettings.set_RestoreDockingWindowLocations(settings.RestoreDockingWindowLocations);
-                        applicationSettings.set_ActAsScheduling(settings.ActAsScheduling);
-                        applicationSettings.set_DisplayDeprecatedSteps(settings.DisplayDeprecatedSteps);
-                        applicationSettings.set_DisplayDeprecatedProperties(settings.DisplayDeprecatedProperties);
-                        applicationSettings.set_DisplayDeprecatedObjectOrElementTypes(settings.DisplayDeprecatedObjectOrElementTypes);
-                        applicationSettings.set_AllowAddinsToCreatePropertiesWithInvalidNames(settings.AllowAddinsToCreatePropertiesWithInvalidNames);
-                        applicationSettings.set_ShowObsoleteTableBindings(settings.ShowObsoleteTableBindings);
-                        applicationSettings.set_ShowObsoleteDesignAddIns(settings.ShowObsoleteDesignAddIns);
-                        applicationSettings.set_MinutesBetweenAutoRecoverySave(settings.MinutesBetweenAutoRecoverySave);
-                        applicationSettings.set_SaveAutoRecoveryBeforeRun(settings.SaveAutoRecoveryBeforeRun);
-                        applicationSettings.set_DefaultPublishResultsUrl(settings.DorvetecPortalURL);
-                        applicationSettings.set_FontScalePercent(settings.FontScalePercent);
-                        applicationSettings.set_CacheDashboardDatasources(settings.CacheDashboardDatasources);
-                        applicationSettings.set_PythonIDEPath(settings.PythonIDEPath);
-                        applicationSettings.set_PythonIDEArgs(settings.PythonIDEArgs);
-                        applicationSettings.set_PythonDebuggingPort(settings.PythonDebuggingPort);
-                        applicationSettings.set_ArcGISTokenUrl(settings.ArcGISTokenUrl);
-                        applicationSettings.set_ArcGISUseAuthentication(settings.ArcGISUseAuthentication);
-                        applicationSettings.set_ArcGISFindAddressCandidatesUrl(settings.ArcGISFindAddressCandidatesUrl);
-                        applicationSettings.set_ArcGISSolveUrl(settings.ArcGISSolveUrl);
-                        applicationSettings.set_ArcGISSuggestUrl(settings.ArcGISSuggestUrl);
-                        applicationSettings.set_ArcGISWorldStreetMapUrl(settings.ArcGISWorldStreetMapUrl);
-                        applicationSettings.set_ArcGISWorldImageryUrl(settings.ArcGISWorldImageryUrl);
+                        applicationSettings.GraphicsType = settings.GraphicsType;
+                        applicationSettings.GraphicsRenderingDevice = settings.GraphicsRenderingDevice;
+                        applicationSettings.CompressedTextureHardwareSupport = settings.CompressedTextureHardwareSupport;
+                        applicationSettings.HardwareInstancingDrawSupport = settings.HardwareInstancingDrawSupport;
+                        applicationSettings.AntiAliasingSupport = settings.AntiAliasedSupport;
+                        applicationSettings.HardwareSkeletalAnimationSupport = settings.HardwareSkeletalAnimationSupport;
+                        applicationSettings.LoadStandardLibrary = settings.LoadStandardLibrary;
+                        applicationSettings.LoadFlowLibrary = settings.LoadFlowLibrary;
+                        applicationSettings.LoadExtrasLibrary = settings.LoadExtrasLibrary;
+                        applicationSettings.AdditionalLibrariesToLoad = settings.AdditionalLibrariesToLoad;
+                        applicationSettings.ReplicationRunnerAddresses = settings.ReplicationRunnerAddresses;
+                        applicationSettings.ScenarioGeneratorMaxScenarios = settings.ScenarioGeneratorMaxScenarios;
+                        applicationSettings.ShowVersionInTitleBar = settings.ShowVersionInTitleBar;
+                        applicationSettings.RestoreDockingWindowLocations = settings.RestoreDockingWindowLocations;
+                        applicationSettings.ActAsScheduling = settings.ActAsScheduling;
+                        applicationSettings.DisplayDeprecatedSteps = settings.DisplayDeprecatedSteps;
+                        applicationSettings.DisplayDeprecatedProperties = settings.DisplayDeprecatedProperties;
+                        applicationSettings.DisplayDeprecatedObjectOrElementTypes = settings.DisplayDeprecatedObjectOrElementTypes;
+                        applicationSettings.AllowAddinsToCreatePropertiesWithInvalidNames = settings.AllowAddinsToCreatePropertiesWithInvalidNames;
+                        applicationSettings.ShowObsoleteTableBindings = settings.ShowObsoleteTableBindings;
+                        applicationSettings.ShowObsoleteDesignAddIns = settings.ShowObsoleteDesignAddIns;
+                        applicationSettings.MinutesBetweenAutoRecoverySave = settings.MinutesBetweenAutoRecoverySave;
+                        applicationSettings.SaveAutoRecoveryBeforeRun = settings.SaveAutoRecoveryBeforeRun;
+                        applicationSettings.DefaultPublishResultsUrl = settings.DorvetecPortalURL;
+                        applicationSettings.FontScalePercent = settings.FontScalePercent;
+                        applicationSettings.CacheDashboardDatasources = settings.CacheDashboardDatasources;
+                        applicationSettings.PythonIDEPath = settings.PythonIDEPath;
+                        applicationSettings.PythonIDEArgs = settings.PythonIDEArgs;
+                        applicationSettings.PythonDebuggingPort = settings.PythonDebuggingPort;
+                        applicationSettings.ArcGISTokenUrl = settings.ArcGISTokenUrl;
+                        applicationSettings.ArcGISUseAuthentication = settings.ArcGISUseAuthentication;
+                        applicationSettings.ArcGISFindAddressCandidatesUrl = settings.ArcGISFindAddressCandidatesUrl;
+                        applicationSettings.ArcGISSolveUrl = settings.ArcGISSolveUrl;
+                        applicationSettings.ArcGISSuggestUrl = settings.ArcGISSuggestUrl;
+                        applicationSettings.ArcGISWorldStreetMapUrl = settings.ArcGISWorldStreetMapUrl;
+                        applicationSettings.ArcGISWorldImageryUrl = settings.ArcGISWorldImageryUrl;
 
                         // Now update replication addresses and ArcGIS Urls.
-                        AddInLoader.Gg.A(applicationSettings.get_ReplicationRunnerAddresses());
+                        AddInLoader.Gg.A(applicationSettings.ReplicationRunnerAddresses);
                         // Map providers are reloaded with the edited URLs, so new map tiles take
                         // effect without a restart.
                         MapProviders.LoadProviders(settings.ArcGISWorldStreetMapUrl, settings.ArcGISWorldImageryUrl);
@@ -605,7 +605,7 @@ namespace Commands {
             // buffer and the host exist.
             if(this.GetEngine().f() == ProcessState.Cancelled) {
                 if(this.outputBuffer != null && this.host != null) {
-                    this.host.NotifyInformation(this.outputBuffer.get_StatusMessageDetail(), false);
+                    this.host.NotifyInformation(this.outputBuffer.StatusMessageDetail, false);
                 }
 
             }
@@ -762,15 +762,15 @@ namespace Commands {
                 this.GetProjectContext().A().bd().get_NumberOfLibraries() > 0) {
                 var scts = new List<IMenuItem>();
                 ILibraryCollection libs = this.GetProjectContext().A().bd();
-                for(int i = 0; i < libs.get_NumberOfLibraries(); i++) {
-                    ILibrary2 lib = libs.get_Item(i);
+                for(int i = 0; i < libs.NumberOfLibraries; i++) {
+                    ILibrary2 lib = libs[i];
                     // Internal libraries are skipped, so only external library models appear in
                     // the menu.
-                    if(lib.get_IsInternal()) {
+                    if(lib.IsInternal) {
                         // Skip internal libraries (Standard, etc.)
                         continue;
                     }
-                    foreach(IExternalObject elementType in lib.get_Objects()) {
+                    foreach(IExternalObject elementType in lib.Objects) {
                         // Objects that are not available are left out of the menu.
                         if(elementType.Available) {
                             Dorvetec.Subdermal.DorvetecCommand cmd = Dorvetec.Subdermal.DorvetecCommand.None;

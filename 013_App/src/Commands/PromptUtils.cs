@@ -306,8 +306,8 @@ namespace App.Drawing
         {
             // The container is fetched twice; a view is created only when both the services and
             // their primary container exist, otherwise null is returned.
-            if (viewHost != null && viewHost.get_PrimaryViewContainer() != null)
-                return viewHost.get_PrimaryViewContainer().CreateStartView(_view);
+            if (viewHost != null && viewHost.PrimaryViewContainer != null)
+                return viewHost.PrimaryViewContainer.CreateStartView(_view);
 
             return null;
         }
@@ -337,8 +337,8 @@ namespace App.Drawing
         {
             // Same guard as the start view: no services or no primary container means no host
             // view.
-            if (viewHost != null && viewHost.get_PrimaryViewContainer() != null)
-                return viewHost.get_PrimaryViewContainer().CreateSimBitsView(_view);
+            if (viewHost != null && viewHost.PrimaryViewContainer != null)
+                return viewHost.PrimaryViewContainer.CreateSimBitsView(_view);
 
             return null;
         }

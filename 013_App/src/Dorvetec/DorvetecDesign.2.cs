@@ -130,7 +130,7 @@ namespace Dorvetec
 				Application.EnableVisualStyles();
 
 				if (CommandLineArgs.HasFlag("-do-debug-type-loading-trace"))
-					TypeScanner.set_TraceEnabled(true);
+					TypeScanner.TraceEnabled = true;
 				if (CommandLineArgs.HasFlag("-trace-ribbon-updates"))
 					TraceControl.SetTraceEnabled(true);
 

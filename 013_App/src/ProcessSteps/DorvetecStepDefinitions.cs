@@ -157,7 +157,7 @@ namespace ProcessSteps
 
 			Dorvetec.DorvetecEnums.FindSearchType findType = (Dorvetec.DorvetecEnums.FindSearchType) SearchType().GetEnumValue((IRunSpaceContext)token, token.ParentObjectRunSpace2);
 
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
 				switch (findType)
 				{
@@ -188,7 +188,7 @@ namespace ProcessSteps
 				if (found)
 				{
 					// Return true
-					if (token.get_TraceFlag())
+					if (token.TraceFlag)
 					{
 						token.traceMethod(token, ExperimentPhase.Member0, ResourceStrings.arJ());
 					}
@@ -197,7 +197,7 @@ namespace ProcessSteps
 				else
 				{
 					// Return false
-					if (token.get_TraceFlag())
+					if (token.TraceFlag)
 					{
 						token.traceMethod(token, ExperimentPhase.Member0, ResourceStrings.arj());
 					}
@@ -214,7 +214,7 @@ namespace ProcessSteps
 				if (found)
 				{
 					// Return true
-					if (token.get_TraceFlag())
+					if (token.TraceFlag)
 					{
 						if (findType == Dorvetec.DorvetecEnums.FindSearchType.Minimize)
 						{
@@ -232,7 +232,7 @@ namespace ProcessSteps
 				else
 				{
 					// Return false
-					if (token.get_TraceFlag())
+					if (token.TraceFlag)
 					{
 						if (findType == Dorvetec.DorvetecEnums.FindSearchType.Minimize)
 						{
@@ -251,7 +251,7 @@ namespace ProcessSteps
 			// search sets all index states to 0.
 			for (int index = 0; index < ranges.Count; index++)
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
 					token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.arI(), ranges[index].GetDisplayText(token), foundValues[index]));
 				}
@@ -262,7 +262,7 @@ namespace ProcessSteps
 			// Report the result of the finder
 			if (found)
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
 					string message = ResourceStrings.arN();
 					token.traceMethod(token, ExperimentPhase.Member0, message);
@@ -272,7 +272,7 @@ namespace ProcessSteps
 			}
 			else
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
 					string message = ResourceStrings.arn();
 					token.traceMethod(token, ExperimentPhase.Member0, message);
@@ -588,7 +588,7 @@ namespace ProcessSteps
 			// token still takes the primary exit.
 			if (elementEvent != null)
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
 					string message = string.Format(ResourceStrings.aro(), elementEvent.GetHierarchicalName());
 					token.traceMethod(token, ExperimentPhase.Member0, message);
@@ -720,7 +720,7 @@ namespace ProcessSteps
 			Entity2 queue = ElementResolver.ResolveStateReference((IRunSpaceContext)token, this.QueueStateName());
 			if (queue != null)
 			{
-				if (queue.get_CanInsert())
+				if (queue.CanInsert)
 				{
 					ObjectRunSpace item = ElementResolver.ResolveElementFromObject<ObjectRunSpace>((IRunSpaceContext)token, ObjectType(), (PropertyInstance)Object(), false, false);
 					if (item != null)
@@ -742,17 +742,17 @@ namespace ProcessSteps
 							}
 
 							
-							if (token.get_TraceFlag())
+							if (token.TraceFlag)
 							{
 								// IndexOf is read after the insert, so the trace shows the
 								// position the item ended up at.
-								string message = string.Format(ResourceStrings.arP(), item.get_HierarchicalName(), queue.V(), queue.IndexOf(item));
+								string message = string.Format(ResourceStrings.arP(), item.HierarchicalName, queue.V(), queue.IndexOf(item));
 								token.traceMethod(token, ExperimentPhase.Member0, message);
 							}
 						}
 						else
 						{
-							ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.Lh(), item.get_HierarchicalName(), queue.V()));
+							ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.Lh(), item.HierarchicalName, queue.V()));
 						}
 					}
 				}

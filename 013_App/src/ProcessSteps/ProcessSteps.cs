@@ -23,48 +23,48 @@ namespace ProcessSteps {
 				RequiredValue = false
 			};
 			ValueProviders.PropertyGroup mainGroupInit = new ValueProviders.PropertyGroup();
-			mainGroupInit.set_Name(AddInContexts.ResourceStrings.Dv());
-			mainGroupInit.set_Description(AddInContexts.ResourceStrings.Dv());
-			mainGroupInit.set_InitiallyExpanded(true);
+			mainGroupInit.Name = AddInContexts.ResourceStrings.Dv();
+			mainGroupInit.Description = AddInContexts.ResourceStrings.Dv();
+			mainGroupInit.InitiallyExpanded = true;
 			ValueProviders.PropertyGroup mainGroup = mainGroupInit;
 			// Main and advanced groups are added to the rule's children before the properties,
 			// which name these groups as their categories.
 			selectionRules.ChildDefinitions.A(mainGroup);
 			ValueProviders.PropertyGroup advancedGroupInit = new ValueProviders.PropertyGroup();
-			advancedGroupInit.set_Name(AddInContexts.ResourceStrings.cP());
-			advancedGroupInit.set_Description(AddInContexts.ResourceStrings.cP());
-			advancedGroupInit.set_InitiallyExpanded(false);
+			advancedGroupInit.Name = AddInContexts.ResourceStrings.cP();
+			advancedGroupInit.Description = AddInContexts.ResourceStrings.cP();
+			advancedGroupInit.InitiallyExpanded = false;
 			ValueProviders.PropertyGroup advancedGroup = advancedGroupInit;
 			selectionRules.ChildDefinitions.A(advancedGroup);
 			global::App.Storage.ExpressionPropertyDefinition phaseNumber = new global::App.Storage.ExpressionPropertyDefinition("PhaseNumber") {
 				DisplayName = AddInContexts.ResourceStrings.aFV(),
 				Description = AddInContexts.ResourceStrings.aFu(),
-				CategoryName = mainGroup.get_Name(),
+				CategoryName = mainGroup.Name,
 				DefaultString = "1"
 			};
 			global::App.Elements.ElementReferenceProperty startingStorageAreaName = new global::App.Elements.ElementReferenceProperty("StartingStorageAreaName", typeof(global::App.Storage.ChildStorageLocation)) {
 				DisplayName = AddInContexts.ResourceStrings.afF(),
 				Description = AddInContexts.ResourceStrings.afe(),
-				CategoryName = mainGroup.get_Name(),
+				CategoryName = mainGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
 			global::App.Storage.EnumPropertyDefinition ruleType = new global::App.Storage.EnumPropertyDefinition("RuleType", typeof(Dorvetec.DorvetecEnums.StockSelectionRuleType)) {
 				DisplayName = AddInContexts.ResourceStrings.aFW(),
 				Description = AddInContexts.ResourceStrings.aFv(),
-				CategoryName = mainGroup.get_Name(),
+				CategoryName = mainGroup.Name,
 				DefaultString = ((Dorvetec.DorvetecEnums.StockSelectionRuleType)2).ToString()
 			};
 			global::App.Storage.EnumPropertyDefinition subRuleType = new global::App.Storage.EnumPropertyDefinition("SubRuleType", typeof(Dorvetec.DorvetecEnums.StockSelectionSubRuleType)) {
 				DisplayName = AddInContexts.ResourceStrings.afH(),
 				Description = AddInContexts.ResourceStrings.afg(),
-				CategoryName = mainGroup.get_Name(),
+				CategoryName = mainGroup.Name,
 				DefaultString = ((Dorvetec.DorvetecEnums.StockSelectionSubRuleType)0).ToString()
 			};
 			global::App.Storage.ExpressionPropertyDefinition selectionConditionInit = new global::App.Storage.ExpressionPropertyDefinition("SelectionCondition") {
 				DisplayName = AddInContexts.ResourceStrings.afA(),
 				Description = AddInContexts.ResourceStrings.aFz(),
-				CategoryName = mainGroup.get_Name(),
+				CategoryName = mainGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SupportForeignStates = true
@@ -76,7 +76,7 @@ namespace ProcessSteps {
 			global::App.Storage.ExpressionPropertyDefinition sortValueExpressionInit = new global::App.Storage.ExpressionPropertyDefinition("SortValueExpression") {
 				DisplayName = AddInContexts.ResourceStrings.afE(),
 				Description = AddInContexts.ResourceStrings.afd(),
-				CategoryName = mainGroup.get_Name(),
+				CategoryName = mainGroup.Name,
 				DefaultString = "0.0",
 				RequiredValue = false,
 				SupportForeignStates = true
@@ -88,7 +88,7 @@ namespace ProcessSteps {
 			global::App.Storage.EnumPropertyDefinition sortOrderInit = new global::App.Storage.EnumPropertyDefinition("SortOrder", typeof(Dorvetec.DorvetecEnums.SortOrder)) {
 				DisplayName = AddInContexts.ResourceStrings.afD(),
 				Description = AddInContexts.ResourceStrings.afc(),
-				CategoryName = mainGroup.get_Name(),
+				CategoryName = mainGroup.Name,
 				DefaultString = ((Dorvetec.DorvetecEnums.SortOrder)0).ToString()
 			};
 			((App.Model.PropertyDefinition)sortOrderInit).HXa = (global::App.Properties.NumericPropertyDefinition)subRuleType;
@@ -98,21 +98,21 @@ namespace ProcessSteps {
 			global::App.Storage.ExpressionPropertyDefinition skipSelectionRuleCondition = new global::App.Storage.ExpressionPropertyDefinition("SkipSelectionRuleCondition") {
 				DisplayName = AddInContexts.ResourceStrings.aFK(),
 				Description = AddInContexts.ResourceStrings.aFj(),
-				CategoryName = advancedGroup.get_Name(),
+				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
 			global::App.Storage.ExpressionPropertyDefinition stockRequirementCondition = new global::App.Storage.ExpressionPropertyDefinition("StockRequirementCondition") {
 				DisplayName = AddInContexts.ResourceStrings.afG(),
 				Description = AddInContexts.ResourceStrings.aff(),
-				CategoryName = advancedGroup.get_Name(),
+				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
 			global::App.Storage.ExpressionPropertyDefinition parentStorageAreaCondition = new global::App.Storage.ExpressionPropertyDefinition("ParentStorageAreaCondition") {
 				DisplayName = AddInContexts.ResourceStrings.aFU(),
 				Description = AddInContexts.ResourceStrings.aFt(),
-				CategoryName = advancedGroup.get_Name(),
+				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SupportForeignStates = true
@@ -364,7 +364,7 @@ namespace ProcessSteps {
 			// Without permission nothing is reset; the warning is raised and the token still moves
 			// on.
 			if(((App.Elements.ElementRunSpace) token).GetRunSpaceContext().BT()) {
-				if(token.get_TraceFlag()) {
+				if(token.TraceFlag) {
 					// The trace message gives the current time in the unit chosen by unit type 1,
 					// and the next run number as the current count plus one.
 					string message = string.Format(AddInContexts.ResourceStrings.aTO(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A(token.GetTimeSource().d(), (Dorvetec.DorvetecEnums.UnitType) 1).ToString(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A((Dorvetec.DorvetecEnums.UnitType) 1), (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().BL() + 1).ToString());
@@ -476,14 +476,14 @@ namespace ProcessSteps {
 				RequiredValue = false
 			};
 			ValueProviders.PropertyGroup mainGroupInit = new ValueProviders.PropertyGroup();
-			mainGroupInit.set_Name(AddInContexts.ResourceStrings.cs());
-			mainGroupInit.set_Description(AddInContexts.ResourceStrings.cs());
-			mainGroupInit.set_InitiallyExpanded(true);
+			mainGroupInit.Name = AddInContexts.ResourceStrings.cs();
+			mainGroupInit.Description = AddInContexts.ResourceStrings.cs();
+			mainGroupInit.InitiallyExpanded = true;
 			ValueProviders.PropertyGroup mainGroup = mainGroupInit;
 			ValueProviders.PropertyGroup advancedGroupInit = new ValueProviders.PropertyGroup();
-			advancedGroupInit.set_Name(AddInContexts.ResourceStrings.cP());
-			advancedGroupInit.set_Description(AddInContexts.ResourceStrings.cP());
-			advancedGroupInit.set_InitiallyExpanded(false);
+			advancedGroupInit.Name = AddInContexts.ResourceStrings.cP();
+			advancedGroupInit.Description = AddInContexts.ResourceStrings.cP();
+			advancedGroupInit.InitiallyExpanded = false;
 			ValueProviders.PropertyGroup advancedGroup = advancedGroupInit;
 			// Each resume action row mirrors the top-level properties, plus a skip condition in
 			// the advanced group.

@@ -82,7 +82,7 @@ internal class PooledStepRun : IDisposable
 		// its own.
 		if (Connector() != null)
 		{
-			Connector().add_StatusChanged(constraintStatusHandler);
+			Connector().StatusChanged += constraintStatusHandler;
 		}
 	}
 
@@ -130,18 +130,18 @@ internal class PooledStepRun : IDisposable
 	{
 		// Primary constraints are checked before any destination is resolved, so a blocked entity
 		// costs no node lookup.
-		if (Connector()?.get_PrimaryConstraints().Count > 0)
+		if (Connector()?.PrimaryConstraints.Count > 0)
 		{
-			if (Token().get_TraceFlag())
+			if (Token().TraceFlag)
 			{
-				string message = string.Format(AddInContexts.ResourceStrings.atx(), Element().get_HierarchicalName());
+				string message = string.Format(AddInContexts.ResourceStrings.atx(), Element().HierarchicalName);
 				Token().traceMethod(Token(), App.Diagnostics.ExperimentPhase.Member0, message);
 			}
 			if (!Connector().ArePrimaryConstraintsSatisfied())
 			{
-				if (Token().get_TraceFlag())
+				if (Token().TraceFlag)
 				{
-					string message2 = string.Format(AddInContexts.ResourceStrings.atY(), Element().get_HierarchicalName());
+					string message2 = string.Format(AddInContexts.ResourceStrings.atY(), Element().HierarchicalName);
 					Token().traceMethod(Token(), App.Diagnostics.ExperimentPhase.Member0, message2);
 				}
 				return false;
@@ -160,7 +160,7 @@ internal class PooledStepRun : IDisposable
 			App.Definitions.RefSetCache tableRows = Element().TableRows;
 			if (tableRows.PrimaryTable() == null)
 			{
-				App.Bindings.ErrorReporter.Report(Token(), string.Format(AddInContexts.ResourceStrings.mf(), Element().get_HierarchicalName()));
+				App.Bindings.ErrorReporter.Report(Token(), string.Format(AddInContexts.ResourceStrings.mf(), Element().HierarchicalName));
 			}
 			// Sequence mode advances one row past the current one and wraps to row 0 at the end of
 			// the table, e.g. with 4 rows, current 3 gives 4, which wraps to 0.
@@ -183,18 +183,18 @@ internal class PooledStepRun : IDisposable
 		}
 		}
 		// Secondary constraints are checked against the chosen node; a null node skips them.
-		if (node != null && Connector()?.get_SecondaryConstraints().Count > 0)
+		if (node != null && Connector()?.SecondaryConstraints.Count > 0)
 		{
-			if (Token().get_TraceFlag())
+			if (Token().TraceFlag)
 			{
-				string message3 = string.Format(AddInContexts.ResourceStrings.atW(), Element().get_HierarchicalName(), node.get_HierarchicalName());
+				string message3 = string.Format(AddInContexts.ResourceStrings.atW(), Element().HierarchicalName, node.HierarchicalName);
 				Token().traceMethod(Token(), App.Diagnostics.ExperimentPhase.Member0, message3);
 			}
 			if (!Connector().AreConstraintsSatisfied(node, App.Expressions2.ConstraintFilter.CNp))
 			{
-				if (Token().get_TraceFlag())
+				if (Token().TraceFlag)
 				{
-					string message4 = string.Format(AddInContexts.ResourceStrings.atw(), Element().get_HierarchicalName(), node.get_HierarchicalName());
+					string message4 = string.Format(AddInContexts.ResourceStrings.atw(), Element().HierarchicalName, node.HierarchicalName);
 					Token().traceMethod(Token(), App.Diagnostics.ExperimentPhase.Member0, message4);
 				}
 				return false;
@@ -208,11 +208,11 @@ internal class PooledStepRun : IDisposable
 			Element().SetRank(rowIndex);
 			Element().TableRows.FormatFence(previousRows.PrimaryTable(), previousRows.PrimaryRunSpace(), (App.Definitions.FenceSpec)Element().ExecuteOnRunInitialized(), (AutoCompleteProviders.IRunSpaceContext)Token());
 		}
-		if (Token().get_TraceFlag())
+		if (Token().TraceFlag)
 		{
 			string format = AddInContexts.ResourceStrings.aty();
-			string elementName = Element().get_HierarchicalName();
-			string nodeName = node?.get_HierarchicalName();
+			string elementName = Element().HierarchicalName;
+			string nodeName = node?.HierarchicalName;
 			if (nodeName == null)
 			{
 				nodeName = "Nothing";
@@ -228,11 +228,11 @@ internal class PooledStepRun : IDisposable
 		// node.
 		if (node != null && Connector() != null)
 		{
-			if (Token().get_TraceFlag())
+			if (Token().TraceFlag)
 			{
 				string format2 = AddInContexts.ResourceStrings.atX();
-				string elementName2 = Element().get_HierarchicalName();
-				string nodeName2 = node?.get_HierarchicalName();
+				string elementName2 = Element().HierarchicalName;
+				string nodeName2 = node?.HierarchicalName;
 				if (nodeName2 == null)
 				{
 					nodeName2 = "Nothing";
@@ -275,7 +275,7 @@ internal class PooledStepRun : IDisposable
 	{
 		// With no id and no match condition every node qualifies, so the first node found wins.
 		bool filtered = nodeId.HasValue || !(instance.MatchConditionProperty().A(Token(), Token().ParentObjectRunSpace2) == 0.0);
-		for (App.Facility.ObjectRunSpace facility = Element().get_CurrentFacilityRunSpace(); facility != null; facility = facility.get_CurrentFacilityRunSpace())
+		for (App.Facility.ObjectRunSpace facility = Element().CurrentFacilityRunSpace; facility != null; facility = facility.CurrentFacilityRunSpace)
 		{
 			if (facility.NodeRunSpaces == null)
 			{
@@ -341,8 +341,8 @@ internal class PooledStepRun : IDisposable
 		SetElement(null);
 		if (Connector() != null)
 		{
-			Connector().remove_StatusChanged(constraintStatusHandler);
-			Connector().get_Context().aq().A(Connector());
+			Connector().StatusChanged -= constraintStatusHandler;
+			Connector().Context.aq().A(Connector());
 			SetConnector(null);
 		}
 		SetNextPooled(null);

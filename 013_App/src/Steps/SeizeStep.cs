@@ -51,14 +51,14 @@ namespace Steps
             // section that starts collapsed. Child properties name one of these sections as their
             // CategoryName.
             global::ValueProviders.PropertyGroup basicGroup = new global::ValueProviders.PropertyGroup();
-            basicGroup.set_Name(global::AddInContexts.ResourceStrings.Dr());
-            basicGroup.set_Description(global::AddInContexts.ResourceStrings.Dr());
-            basicGroup.set_InitiallyExpanded(true);
+            basicGroup.Name = global::AddInContexts.ResourceStrings.Dr();
+            basicGroup.Description = global::AddInContexts.ResourceStrings.Dr();
+            basicGroup.InitiallyExpanded = true;
             resourceSeizes.ChildDefinitions.A(basicGroup);
             global::ValueProviders.PropertyGroup advancedGroup = new global::ValueProviders.PropertyGroup();
-            advancedGroup.set_Name(global::AddInContexts.ResourceStrings.cP());
-            advancedGroup.set_Description(global::AddInContexts.ResourceStrings.cP());
-            advancedGroup.set_InitiallyExpanded(false);
+            advancedGroup.Name = global::AddInContexts.ResourceStrings.cP();
+            advancedGroup.Description = global::AddInContexts.ResourceStrings.cP();
+            advancedGroup.InitiallyExpanded = false;
             resourceSeizes.ChildDefinitions.A(advancedGroup);
             // Decides whether a row names a single resource or a list. ResourceName and
             // ResourceListName both depend on this setting through HXa, using the values 0.0 and
@@ -67,7 +67,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIz(),
                                          Description = global::AddInContexts.ResourceStrings.aIZ(),
-                                         CategoryName = basicGroup.get_Name(),
+                                         CategoryName = basicGroup.Name,
                                          DefaultString = Dorvetec.DorvetecEnums.ObjectSeizeType.Resource.ToString()
                                      };
             global::App.Storage.EnumPropertyDefinition resourceType = resourceTypeDefinition;
@@ -75,7 +75,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIx(),
                                          Description = global::AddInContexts.ResourceStrings.aIX(),
-                                         CategoryName = basicGroup.get_Name(),
+                                         CategoryName = basicGroup.Name,
                                          DefaultString = string.Empty,
                                          HXa = resourceType
                                      };
@@ -89,7 +89,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIw(),
                                          Description = global::AddInContexts.ResourceStrings.aIW(),
-                                         CategoryName = basicGroup.get_Name(),
+                                         CategoryName = basicGroup.Name,
                                          DefaultString = string.Empty,
                                          HXa = resourceType
                                      };
@@ -104,7 +104,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIr(),
                                          Description = global::AddInContexts.ResourceStrings.aIR(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = Dorvetec.DorvetecEnums.ReleaseQuantityType.Specific.ToString()
                                      };
             global::App.Storage.EnumPropertyDefinition quantityType = quantityTypeDefinition;
@@ -114,7 +114,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIl(),
                                          Description = global::AddInContexts.ResourceStrings.aIL(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = "1"
                                      };
             // Expression text with a default of "1". It may refer to states of other objects
@@ -123,7 +123,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aij(),
                                          Description = global::AddInContexts.ResourceStrings.aiJ(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = "1",
                                          SupportForeignStates = true
                                      };
@@ -134,7 +134,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aig(),
                                          Description = global::AddInContexts.ResourceStrings.aiG(),
-                                         CategoryName = basicGroup.get_Name(),
+                                         CategoryName = basicGroup.Name,
                                          DefaultString = ((Dorvetec.DorvetecEnums.SeizeSelectionGoal)2)
                                                              .ToString(),
                                          HXa = resourceType,
@@ -167,7 +167,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aif(),
                                          Description = global::AddInContexts.ResourceStrings.aiF(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = string.Empty,
                                          SupportForeignStates = true,
                                          RequiredValue = false
@@ -178,7 +178,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIv(),
                                          Description = global::AddInContexts.ResourceStrings.aIV(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = string.Empty,
                                          SupportForeignStates = true,
                                          RequiredValue = false
@@ -191,7 +191,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIu(),
                                          Description = global::AddInContexts.ResourceStrings.aIU(),
-                                         CategoryName = basicGroup.get_Name(),
+                                         CategoryName = basicGroup.Name,
                                          DefaultString = Dorvetec.DorvetecEnums.SeizeRequestVisitType.None.ToString()
                                      };
             // Linked to RequestMove through the value 1.0, so it appears only when that move type
@@ -227,7 +227,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIt(),
                                          Description = global::AddInContexts.ResourceStrings.aIT(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = "True"
                                      };
             // Shown only when RecordResourceCost equals the value 1.0. It depends on the cost
@@ -251,7 +251,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIs(),
                                          Description = global::AddInContexts.ResourceStrings.aIS(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = "0",
                                          HXa = selectionGoal,
                                          SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
@@ -264,7 +264,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIn(),
                                          Description = global::AddInContexts.ResourceStrings.aIN(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = string.Empty,
                                          RequiredValue = false,
                                          AllowProcessInputArguments = false,
@@ -276,7 +276,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aIm(),
                                          Description = global::AddInContexts.ResourceStrings.aIM(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = string.Empty,
                                          RequiredValue = false,
                                          AllowProcessInputArguments = false,
@@ -286,7 +286,7 @@ namespace Steps
                                      {
                                          DisplayName = global::AddInContexts.ResourceStrings.aii(),
                                          Description = global::AddInContexts.ResourceStrings.aiI(),
-                                         CategoryName = advancedGroup.get_Name(),
+                                         CategoryName = advancedGroup.Name,
                                          DefaultString = string.Empty,
                                          RequiredValue = false
                                      };

@@ -154,9 +154,9 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 		}
 		if (this.UnsetAllRowsFirstProperty().A(token, token.ParentObjectRunSpace2))
 		{
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
-				string message = string.Format((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.atz() : AddInContexts.ResourceStrings.atZ(), element.get_HierarchicalName());
+				string message = string.Format((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.atz() : AddInContexts.ResourceStrings.atZ(), element.HierarchicalName);
 				token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
 			}
 			// Clearing happens before the table is resolved, so rows are cleared even if the step
@@ -173,14 +173,14 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 		// An empty table is reported, but execution continues into the range check.
 		if (rowCount == 0)
 		{
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
-				App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.get_HierarchicalName() + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
+				App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.HierarchicalName + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
 			}
 			string format = ((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.mI() : AddInContexts.ResourceStrings.mG());
 			App.Bindings.ErrorReporter.Report(token, (App.Model.PropertyInstance)(object)this.TableNameProperty(), string.Format(format, new object[2]
 			{
-				element.get_HierarchicalName(),
+				element.HierarchicalName,
 				table.QualifiedName
 			}));
 		}
@@ -191,14 +191,14 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 		int firstRow = ((!table.IsSharedTable()) ? 1 : 0);
 		if (rowNumber < firstRow || rowNumber > rowCount)
 		{
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
-				App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.get_HierarchicalName() + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
+				App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.HierarchicalName + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
 			}
 			string format2 = ((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.mJ() : AddInContexts.ResourceStrings.mH());
 			App.Bindings.ErrorReporter.Report(token, (App.Model.PropertyInstance)(object)this.RowNumberProperty(), string.Format(format2, new object[5]
 			{
-				element.get_HierarchicalName(),
+				element.HierarchicalName,
 				rowNumber,
 				table.QualifiedName,
 				firstRow,
@@ -212,25 +212,25 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 			// Shared tables can only be set on a dynamic entity; other targets are reported here,
 			// but the code still goes on to use entity.
 			App.Containers.TravelingEntity entity = element as App.Containers.TravelingEntity;
-			if (entity == null || entity.get_IsAgentPopulationStaticParent())
+			if (entity == null || entity.IsAgentPopulationStaticParent)
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
-					App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.get_HierarchicalName() + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
+					App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.HierarchicalName + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
 				}
 
 				string format3 = ((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.mi() : AddInContexts.ResourceStrings.mg());
 				App.Bindings.ErrorReporter.Report(token, (App.Model.PropertyInstance)(object)this.ObjectTypeProperty(), string.Format(format3, new object[3]
 				{
-					element.get_HierarchicalName(),
+					element.HierarchicalName,
 					(rowNumber == 0) ? "<BeforeFirst>" : rowNumber.ToString(),
 					table.QualifiedName
 				}));
 			}
 
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
-				string message2 = string.Format(AddInContexts.ResourceStrings.aUA(), entity.get_HierarchicalName(), (rowNumber == 0) ? "<BeforeFirst>" : rowNumber.ToString(), table.QualifiedName);
+				string message2 = string.Format(AddInContexts.ResourceStrings.aUA(), entity.HierarchicalName, (rowNumber == 0) ? "<BeforeFirst>" : rowNumber.ToString(), table.QualifiedName);
 				token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message2);
 			}
 
@@ -240,15 +240,15 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 			// configured to throw sequence errors.
 			if (error != null && ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().IsSequenceErrorThrown())
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
-					App.Tables.Table2.TraceReferences(entity.TableRows, "Entity (" + entity.get_HierarchicalName() + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
+					App.Tables.Table2.TraceReferences(entity.TableRows, "Entity (" + entity.HierarchicalName + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
 				}
 
 				string format4 = AddInContexts.ResourceStrings.mh();
 				object[] args = new object[4]
 				{
-					entity.get_HierarchicalName(),
+					entity.HierarchicalName,
 					rowNumber,
 					table.QualifiedName,
 					error
@@ -284,24 +284,24 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 		}
 		else
 		{
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
-				string message3 = string.Format((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.aUa() : AddInContexts.ResourceStrings.aUA(), element.get_HierarchicalName(), rowNumber.ToString(), table.QualifiedName);
+				string message3 = string.Format((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.aUa() : AddInContexts.ResourceStrings.aUA(), element.HierarchicalName, rowNumber.ToString(), table.QualifiedName);
 				token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message3);
 			}
 
 			string error2 = element.TableRows.FormatFenceByLink(table, table.RunSpace, (App.Definitions.FenceSpec)(rowNumber - 1), (AutoCompleteProviders.IRunSpaceContext)token);
 			if (error2 != null)
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
-					App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.get_HierarchicalName() + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
+					App.Tables.Table2.TraceReferences(element.TableRows, ((setTableObjectType != Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? "Object/Element" : "Token") + " (" + element.HierarchicalName + ")", token, ((App.Elements.ElementRunSpace)token).GetRunSpaceContext(), null);
 				}
 
 				string format5 = ((setTableObjectType == Dorvetec.DorvetecEnums.SetTableObjectType.Token) ? AddInContexts.ResourceStrings.mj() : AddInContexts.ResourceStrings.mh());
 				object[] args2 = new object[4]
 				{
-					element.get_HierarchicalName(),
+					element.HierarchicalName,
 					rowNumber,
 					table.QualifiedName,
 					error2

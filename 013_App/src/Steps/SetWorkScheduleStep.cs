@@ -91,11 +91,11 @@ internal class SetWorkScheduleInstance : App.Facility.DefinitionBase<SetWorkSche
 			// schedule is still applied below.
 			if (resource.GetResourceState().B() != Dorvetec.DorvetecEnums.CapacityType.Fixed)
 			{
-				App.Bindings.ErrorReporter.Report((AutoCompleteProviders.IRunSpaceContext)token, string.Format(AddInContexts.ResourceStrings.mK(), resource.get_HierarchicalName()));
+				App.Bindings.ErrorReporter.Report((AutoCompleteProviders.IRunSpaceContext)token, string.Format(AddInContexts.ResourceStrings.mK(), resource.HierarchicalName));
 			}
 			// The schedule may be null; the trace then shows "<nothing>".
 			App.Experimentation.WorkSchedule schedule = this.NewWorkScheduleNameProperty().A(token, token.ParentObjectRunSpace2);
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
 				string format = AddInContexts.ResourceStrings.aUB();
 				string scheduleName = schedule?.GetName();
@@ -103,7 +103,7 @@ internal class SetWorkScheduleInstance : App.Facility.DefinitionBase<SetWorkSche
 				{
 					scheduleName = "<nothing>";
 				}
-				string message = string.Format(format, scheduleName, resource.get_HierarchicalName());
+				string message = string.Format(format, scheduleName, resource.HierarchicalName);
 				token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
 			}
 			resource.GetResourceState().A(schedule);

@@ -264,7 +264,7 @@ namespace Steps
                 if(fromType == Dorvetec.DorvetecEnums.TransferFromType.ItemsCurrentLocation)
                 {
                     // Resolve the current location
-                    switch (j.get_CurrentLocationType())
+                    switch (j.CurrentLocationType)
                     {
                         case Dorvetec.EntityLocationType.FreeSpace:
                             fromType = Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject;
@@ -293,7 +293,7 @@ namespace Steps
                 // simply has no case for the combinations rejected here.
                 if(!this.AreFromAndToTypesValid(fromType, toType))
                 {
-                    ErrorReporter.Report(exc, string.Format(ResourceStrings.Nd(), j.get_HierarchicalName(), fromType, toType));
+                    ErrorReporter.Report(exc, string.Format(ResourceStrings.Nd(), j.HierarchicalName, fromType, toType));
                 }
 
                 // The traversal handler is kept only for a node to outbound link move, which
@@ -350,7 +350,7 @@ namespace Steps
         {
             if (movable.bG() != 0)
             {
-                ErrorReporter.Report(exc, this.GetFromType(), string.Format(ResourceStrings.Ne(), movable.get_HierarchicalName(), movable.bG()));
+                ErrorReporter.Report(exc, this.GetFromType(), string.Format(ResourceStrings.Ne(), movable.HierarchicalName, movable.bG()));
                 return;
             }
 
@@ -379,10 +379,10 @@ namespace Steps
                     expectedLocationType = Dorvetec.EntityLocationType.Container;
                     break;
             }
-            if (movable.get_CurrentLocationType() != expectedLocationType)
+            if (movable.CurrentLocationType != expectedLocationType)
             {
-                ErrorReporter.Report(exc, this.GetFromType(), string.Format(ResourceStrings.NF(), movable.get_HierarchicalName(),
-                    movable.get_CurrentLocationDescriptionString(), this.GetFromType().Name));
+                ErrorReporter.Report(exc, this.GetFromType(), string.Format(ResourceStrings.NF(), movable.HierarchicalName,
+                    movable.CurrentLocationDescriptionString, this.GetFromType().Name));
             }
         }
 
@@ -495,9 +495,9 @@ namespace Steps
                     ApplyOutboundTravelMode(exc, itemToTransfer);
                     if (itemToTransfer.RaiseInitialized() != null && itemToTransfer.ReleaseChildrenOnRun().N() == 1)
                     {
-                        if (exc.get_TraceFlag())
+                        if (exc.TraceFlag)
                         {
-                            string partialTraceMessage = string.Format(ResourceStrings.avG(), itemToTransfer.get_HierarchicalName(), itemToTransfer.get_CurrentLocationDescriptionString());
+                            string partialTraceMessage = string.Format(ResourceStrings.avG(), itemToTransfer.HierarchicalName, itemToTransfer.CurrentLocationDescriptionString);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                         }
                         AlternateExit.A(exc, false);
@@ -615,13 +615,13 @@ namespace Steps
                 transferToLocation = ElementResolver.ResolveSpecificElement<ObjectRunSpace>(exc, this.GetFacilityName(), false, false);
                 if (!transferToLocation.GetSupportsFacilityView())
                 {
-                    ErrorReporter.Report(exc, this.GetFacilityName(), string.Format(ResourceStrings.NG(), entity.get_HierarchicalName(),
-                        transferToLocation.get_HierarchicalName(), transferToLocation.get_MyElementInstance().definition.get_Name()));
+                    ErrorReporter.Report(exc, this.GetFacilityName(), string.Format(ResourceStrings.NG(), entity.HierarchicalName,
+                        transferToLocation.HierarchicalName, transferToLocation.MyElementInstance.definition.Name));
                 }
             }
             else
             {
-                transferToLocation = exc.ParentObjectRunSpace2.GetSupportsFacilityView() ? exc.ParentObjectRunSpace2 : exc.ParentObjectRunSpace2.get_CurrentFacilityRunSpace();
+                transferToLocation = exc.ParentObjectRunSpace2.GetSupportsFacilityView() ? exc.ParentObjectRunSpace2 : exc.ParentObjectRunSpace2.CurrentFacilityRunSpace;
             }
 
             Location2 travelEndpoint;
@@ -629,12 +629,12 @@ namespace Steps
             // token by the primary exit. This avoids removing the entity and adding it back in the
             // same place.
             if (fromType == Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject && 
-                entity.get_CurrentFacilityRunSpace() == transferToLocation)
+                entity.CurrentFacilityRunSpace == transferToLocation)
             {
                 // Already in the free space of that facility
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avD(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), transferToLocation.get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avD(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, transferToLocation.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
 
@@ -644,10 +644,10 @@ namespace Steps
 
             // The entity keeps the position of its logical location only when that location is
             // already in the target facility. Otherwise it is placed at Location2.bif.
-            ObjectRunSpace executionLocEntity = entity.get_ObjectUsedAsMyLogicalLocation();
-            if (executionLocEntity.get_CurrentFacilityRunSpace() == transferToLocation)
+            ObjectRunSpace executionLocEntity = entity.ObjectUsedAsMyLogicalLocation;
+            if (executionLocEntity.CurrentFacilityRunSpace == transferToLocation)
             {
-                travelEndpoint = executionLocEntity.get_Location();
+                travelEndpoint = executionLocEntity.Location;
             }
             else
             {
@@ -659,9 +659,9 @@ namespace Steps
             // can see that a move is in progress.
             entity.A(Dorvetec.EntityLocationTransitionState.TransferringToFreeSpace);
 
-            if (exc.get_TraceFlag())
+            if (exc.TraceFlag)
             {
-                string partialTraceMessage = string.Format(ResourceStrings.ava(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), transferToLocation.get_HierarchicalName());
+                string partialTraceMessage = string.Format(ResourceStrings.ava(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, transferToLocation.HierarchicalName);
                 exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
             }
             this.LeaveCurrentLocation(fromType, entity, exc);
@@ -675,7 +675,7 @@ namespace Steps
 
             // An agent population member put back on the free list by the removal above is not
             // placed anywhere. The method returns with its transition state still set.
-            if (entity.get_IsAgentPopulationMemberOnFreeList())
+            if (entity.IsAgentPopulationMemberOnFreeList)
             {
                 return;
             }
@@ -724,9 +724,9 @@ namespace Steps
                         // resolve.
                         if (((ElementRunSpace)exc.ParentObjectRunSpace2).IsRoot() && this.GetExternalNodeName().A(exc, exc.ParentObjectRunSpace2) == 1d)
                         {
-                            if (exc.get_TraceFlag())
+                            if (exc.TraceFlag)
                             {
-                                string partialTraceMessage = string.Format(ResourceStrings.avl(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), this.GetExternalNodeName().e(exc, exc.ParentObjectRunSpace2));
+                                string partialTraceMessage = string.Format(ResourceStrings.avl(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, this.GetExternalNodeName().e(exc, exc.ParentObjectRunSpace2));
                                 exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                             }
                             AlternateExit.A(exc, false);
@@ -767,9 +767,9 @@ namespace Steps
             if (toType == Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode && !entity.a(loc.IsTracked().A()))
             {
                 // Entry constraint for the entity failed.
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avP(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), loc.get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avP(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, loc.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
                     if (loc.IsTracked().A().GetHierarchicalDisplayName() == Dorvetec.DorvetecEnums.TransferConstraintsType.EntityType)
@@ -781,7 +781,7 @@ namespace Steps
                         partialTraceMessage = string.Format(ResourceStrings.aVv(), loc.IsTracked().A().IsReportable().Ch().e(exc, exc.ParentObjectRunSpace2));
                     }
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
-                    partialTraceMessage = string.Format(ResourceStrings.avL(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), loc.get_HierarchicalName());
+                    partialTraceMessage = string.Format(ResourceStrings.avL(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, loc.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 AlternateExit.A(exc, false);
@@ -854,10 +854,10 @@ namespace Steps
 
             // A static agent population parent is reported as an error but the transfer still goes
             // on.
-            if (stationObject.ParentObjectRunSpace2 != null && stationObject.ParentObjectRunSpace2.get_IsAgentPopulationStaticParent())
+            if (stationObject.ParentObjectRunSpace2 != null && stationObject.ParentObjectRunSpace2.IsAgentPopulationStaticParent)
             {
-                ErrorReporter.Report(exc, this.GetStationName(), string.Format(ResourceStrings.Nf(), entity.get_HierarchicalName(),
-                    stationObject.get_HierarchicalName(), stationObject.ParentObjectRunSpace2.get_HierarchicalName()));
+                ErrorReporter.Report(exc, this.GetStationName(), string.Format(ResourceStrings.Nf(), entity.HierarchicalName,
+                    stationObject.HierarchicalName, stationObject.ParentObjectRunSpace2.HierarchicalName));
             }
 
             // A blocked entity is still registered as an entry, so the station counts the attempt
@@ -890,10 +890,10 @@ namespace Steps
                 PrimaryExit.A(exc, false);
                 return;
             }
-            if (container.ParentObjectRunSpace2 != null && container.ParentObjectRunSpace2.get_IsAgentPopulationStaticParent())
+            if (container.ParentObjectRunSpace2 != null && container.ParentObjectRunSpace2.IsAgentPopulationStaticParent)
             {
-                ErrorReporter.Report(exc, this.GetContainerName(), string.Format(ResourceStrings.NE(), entity.get_HierarchicalName(),
-                    container.get_HierarchicalName(), container.ParentObjectRunSpace2.get_HierarchicalName()));
+                ErrorReporter.Report(exc, this.GetContainerName(), string.Format(ResourceStrings.NE(), entity.HierarchicalName,
+                    container.HierarchicalName, container.ParentObjectRunSpace2.HierarchicalName));
             }
             RegulatorBlock regulator = ElementResolver.ResolveSpecificElement<RegulatorBlock>(exc, this.GetFlowRegulatorName(), false, false);
 
@@ -939,9 +939,9 @@ namespace Steps
             // cannot use outbound links here, so it takes the alternate exit.
             if (itemToTransfer.ReleaseChildrenOnRun().N() == 0)
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avH(), itemToTransfer.get_HierarchicalName(), itemToTransfer.get_CurrentLocationDescriptionString());
+                    string partialTraceMessage = string.Format(ResourceStrings.avH(), itemToTransfer.HierarchicalName, itemToTransfer.CurrentLocationDescriptionString);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 AlternateExit.A(exc, false);
@@ -950,9 +950,9 @@ namespace Steps
 
             if (itemToTransfer.RaiseInitialized() == null)
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avh(), itemToTransfer.get_HierarchicalName(), itemToTransfer.get_CurrentLocationDescriptionString());
+                    string partialTraceMessage = string.Format(ResourceStrings.avh(), itemToTransfer.HierarchicalName, itemToTransfer.CurrentLocationDescriptionString);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
 
@@ -1027,8 +1027,8 @@ namespace Steps
                         }
                         else // It is blocked
                         {
-                            ErrorReporter.Report(exc, this.GetOutboundLinkName(), string.Format(ResourceStrings.Ng(), itemToTransfer.get_HierarchicalName(),
-                                itemToTransfer.get_CurrentLocationDescriptionString(), selectionUsed.SpecificLink.get_HierarchicalName(),
+                            ErrorReporter.Report(exc, this.GetOutboundLinkName(), string.Format(ResourceStrings.Ng(), itemToTransfer.HierarchicalName,
+                                itemToTransfer.CurrentLocationDescriptionString, selectionUsed.SpecificLink.HierarchicalName,
                                 itemToTransfer.RaiseInitialized().get_HierarchicalName()));
                         }
                     }
@@ -1036,17 +1036,17 @@ namespace Steps
                     {
                         // With no specific link, finding no usable link is not an error: it is
                         // traced, and the token takes the alternate exit.
-                        if (exc.get_TraceFlag())
+                        if (exc.TraceFlag)
                         {
                             string partialTraceMessage = string.Format(ResourceStrings.avF(),
-                                itemToTransfer.get_HierarchicalName(), itemToTransfer.get_CurrentLocationDescriptionString(),
-                                destinationNode == null ? NodeObject.NoDestinationLabel : destinationNode.get_HierarchicalName(),
+                                itemToTransfer.HierarchicalName, itemToTransfer.CurrentLocationDescriptionString,
+                                destinationNode == null ? NodeObject.NoDestinationLabel : destinationNode.HierarchicalName,
                                 itemToTransfer.RaiseInitialized().get_HierarchicalName());
 
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                            partialTraceMessage = string.Format(ResourceStrings.avg(), itemToTransfer.get_HierarchicalName(),
-                                itemToTransfer.get_CurrentLocationDescriptionString());
+                            partialTraceMessage = string.Format(ResourceStrings.avg(), itemToTransfer.HierarchicalName,
+                                itemToTransfer.CurrentLocationDescriptionString);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                         }
 
@@ -1120,9 +1120,9 @@ namespace Steps
             // alternate exit.
             if (!entity.OutgoingNode.NeedsDefaultCostCenter())
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avK(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString());
+                    string partialTraceMessage = string.Format(ResourceStrings.avK(), entity.HierarchicalName, entity.CurrentLocationDescriptionString);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 AlternateExit.A(exc, false);
@@ -1143,9 +1143,9 @@ namespace Steps
             if (!entity.a(associatedObject))
             {
                 // Entry constraint for the entity failed.
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avn(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), associatedObject.get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avn(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
                     if (associatedObject.GetRunSpaceContext() == Dorvetec.DorvetecEnums.TransferConstraintsType.EntityType)
@@ -1157,7 +1157,7 @@ namespace Steps
                         partialTraceMessage = string.Format(ResourceStrings.aVV(), associatedObject.IsReportable().Cg().e(exc, exc.ParentObjectRunSpace2));
                     }
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
-                    partialTraceMessage = string.Format(ResourceStrings.avj(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), associatedObject.get_HierarchicalName());
+                    partialTraceMessage = string.Format(ResourceStrings.avj(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 AlternateExit.A(exc, false);
@@ -1225,7 +1225,7 @@ namespace Steps
                 int targetValue = (int)travelMode - 1;
                 if (entity.ReleaseChildrenOnRun().N() != targetValue)
                 {
-                    if (exc.get_TraceFlag())
+                    if (exc.TraceFlag)
                     {
                         string partialTraceMessage = string.Format(ResourceStrings.aVu(), entity.ReleaseChildrenOnRun().V(), targetValue);
                         exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
@@ -1349,10 +1349,10 @@ namespace Steps
         {
             if (splits == null)
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avI(), movable.get_HierarchicalName(),
-                        movable.get_CurrentLocationDescriptionString(), movable.RaiseInitialized().get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avI(), movable.HierarchicalName,
+                        movable.CurrentLocationDescriptionString, movable.RaiseInitialized().get_HierarchicalName());
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 AlternateExit.A(exc, false);
@@ -1380,14 +1380,14 @@ namespace Steps
             // every Blocked check passes and the destination must deal with the entity.
             if (this.GetFailIfBlocked().F(exc, exc.ParentObjectRunSpace2) > 0d && !itemToTransfer.OutgoingNode.IsTracked().A(itemToTransfer))
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avN(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), blockedDest.get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avN(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, blockedDest.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    partialTraceMessage = string.Format(ResourceStrings.avj(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), blockedDest.get_HierarchicalName());
+                    partialTraceMessage = string.Format(ResourceStrings.avj(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, blockedDest.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 return true;
@@ -1399,14 +1399,14 @@ namespace Steps
         {
             if (this.GetFailIfBlocked().F(exc, exc.ParentObjectRunSpace2) > 0d && !stationObject.CanAcceptEntity(itemToTransfer))
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avo(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), stationObject.get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avo(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, stationObject.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    partialTraceMessage = string.Format(ResourceStrings.avk(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), stationObject.get_HierarchicalName());
+                    partialTraceMessage = string.Format(ResourceStrings.avk(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, stationObject.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 return true;
@@ -1418,14 +1418,14 @@ namespace Steps
         {
             if (this.GetFailIfBlocked().F(exc, exc.ParentObjectRunSpace2) > 0d && !loc.ComputeForwardDistance(itemToTransfer))
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avO(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), loc.get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avO(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, loc.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    partialTraceMessage = string.Format(ResourceStrings.avJ(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), loc.get_HierarchicalName());
+                    partialTraceMessage = string.Format(ResourceStrings.avJ(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, loc.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 return true;
@@ -1437,14 +1437,14 @@ namespace Steps
         {
             if (this.GetFailIfBlocked().F(exc, exc.ParentObjectRunSpace2) > 0d && !process.CanAccept(itemToTransfer))
             {
-                if (exc.get_TraceFlag())
+                if (exc.TraceFlag)
                 {
-                    string partialTraceMessage = string.Format(ResourceStrings.avm(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), process.get_HierarchicalName());
+                    string partialTraceMessage = string.Format(ResourceStrings.avm(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, process.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    partialTraceMessage = string.Format(ResourceStrings.avi(), itemToTransfer.get_HierarchicalName(),
-                        itemToTransfer.get_CurrentLocationDescriptionString(), process.get_HierarchicalName());
+                    partialTraceMessage = string.Format(ResourceStrings.avi(), itemToTransfer.HierarchicalName,
+                        itemToTransfer.CurrentLocationDescriptionString, process.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 return true;
@@ -1460,26 +1460,26 @@ namespace Steps
                 // other case is judged by whether the link can take the entity in.
                 if (movable.By() && movable.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.IgnoreRule ? !movable.GetNominalSize() : !someLink.CanTransferIn(movable))
                 {
-                    if (exc.get_TraceFlag())
+                    if (exc.TraceFlag)
                     {
                         if (movable.By())
                         {
-                            string partialTraceMessage = string.Format(ResourceStrings.avE(), movable.get_HierarchicalName(),
-                                movable.get_CurrentLocationDescriptionString());
+                            string partialTraceMessage = string.Format(ResourceStrings.avE(), movable.HierarchicalName,
+                                movable.CurrentLocationDescriptionString);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                            partialTraceMessage = string.Format(ResourceStrings.avd(), movable.get_HierarchicalName(),
-                                movable.get_CurrentLocationDescriptionString());
+                            partialTraceMessage = string.Format(ResourceStrings.avd(), movable.HierarchicalName,
+                                movable.CurrentLocationDescriptionString);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                         }
                         else
                         {
-                            string partialTraceMessage = string.Format(ResourceStrings.avM(), movable.get_HierarchicalName(),
-                                movable.get_CurrentLocationDescriptionString(), someLink.get_HierarchicalName());
+                            string partialTraceMessage = string.Format(ResourceStrings.avM(), movable.HierarchicalName,
+                                movable.CurrentLocationDescriptionString, someLink.HierarchicalName);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                            partialTraceMessage = string.Format(ResourceStrings.avg(), movable.get_HierarchicalName(),
-                                movable.get_CurrentLocationDescriptionString());
+                            partialTraceMessage = string.Format(ResourceStrings.avg(), movable.HierarchicalName,
+                                movable.CurrentLocationDescriptionString);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                         }
                     }
@@ -1497,24 +1497,24 @@ namespace Steps
             {
                 if (((ObjectRunSpace)blockedLink).GetHierarchicalNameWithDisplay().N() <= 0d || ((ObjectRunSpace)blockedLink).GetHierarchicalNameWithDisplay().m() <= 0d)
                 {
-                    if (exc.get_TraceFlag())
+                    if (exc.TraceFlag)
                     {
                         string partialTraceMessage;
                         if (transferRouteForNode != null)
                         {
-                            partialTraceMessage = string.Format(ResourceStrings.avc(), itemToTransfer.get_HierarchicalName(),
-                                blockedLink.get_HierarchicalName(), transferRouteForNode.get_HierarchicalName());
+                            partialTraceMessage = string.Format(ResourceStrings.avc(), itemToTransfer.HierarchicalName,
+                                blockedLink.HierarchicalName, transferRouteForNode.HierarchicalName);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                         }
                         else if (itemToTransfer.bD())
                         {
-                            partialTraceMessage = string.Format(ResourceStrings.aVX(), itemToTransfer.get_HierarchicalName(),
-                                blockedLink.get_HierarchicalName());
+                            partialTraceMessage = string.Format(ResourceStrings.aVX(), itemToTransfer.HierarchicalName,
+                                blockedLink.HierarchicalName);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                         }
 
-                        partialTraceMessage = string.Format(ResourceStrings.avg(), itemToTransfer.get_HierarchicalName(),
-                            itemToTransfer.get_CurrentLocationDescriptionString());
+                        partialTraceMessage = string.Format(ResourceStrings.avg(), itemToTransfer.HierarchicalName,
+                            itemToTransfer.CurrentLocationDescriptionString);
                         exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                     }
                     return true;

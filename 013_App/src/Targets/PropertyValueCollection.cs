@@ -225,7 +225,7 @@ namespace Targets
             {
                 return;
             }
-            this.Store.add_Changed(new EventHandler(this.OnStoreChanged));
+            this.Store.Changed += new EventHandler(this.OnStoreChanged);
             this.AddDeletedHandler(value);
         }
 
@@ -238,7 +238,7 @@ namespace Targets
             }
             // Unhooking uses a new delegate for the same instance method, which matches the one
             // added earlier by equality.
-            this.Store.remove_Changed(new EventHandler(this.OnStoreChanged));
+            this.Store.Changed -= new EventHandler(this.OnStoreChanged);
             this.RemoveDeletedHandler(value);
         }
 

@@ -43,7 +43,7 @@ namespace Timeline
         /// An open constraint (EndTime of MaxValue) is drawn up to the model end time instead.
         /// </summary>
         [Obfuscation(Exclude = true)]
-        public DateTime EndTime => this.constraintRecord.EndTime == DateTime.MaxValue ? this.model.get_ModelEndTime() : this.constraintRecord.EndTime;
+        public DateTime EndTime => this.constraintRecord.EndTime == DateTime.MaxValue ? this.model.ModelEndTime : this.constraintRecord.EndTime;
         [Obfuscation(Exclude = true), Browsable(false)]
         public override bool IsCompleted => this.constraintRecord.EndTime != DateTime.MaxValue;
 

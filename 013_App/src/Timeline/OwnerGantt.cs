@@ -107,7 +107,7 @@ namespace Timeline
                 renderer.DefineColumn(EntityColumn, "Entity", 150, Comparer<string>.Default);
                 renderer.DefineColumn(CountColumn, "#", 50, Comparer<int>.Default);
 
-                foreach (IResultExpression expression in model.get_UsageLogExpressionsOwner())
+                foreach (IResultExpression expression in model.UsageLogExpressionsOwner)
                 {
                     this.AddExpressionColumn(expression);
                 }
@@ -136,9 +136,9 @@ namespace Timeline
         /// </summary>
         private IResourceUsageRecord FindUsageRecordByOwner(string ownerName)
         {
-            if (usageByOwner.Count == 0 && model.get_ResourceUsageLog().Any())
+            if (usageByOwner.Count == 0 && model.ResourceUsageLog.Any())
             {
-                foreach (IResourceUsageRecord record in model.get_ResourceUsageLog())
+                foreach (IResourceUsageRecord record in model.ResourceUsageLog)
                 {
                     usageByOwner[record.OwnerName] = record;
                 }
@@ -155,9 +155,9 @@ namespace Timeline
 
         private ITransporterUsageRecord FindTransporterRecordByRider(string riderName)
         {
-            if (transporterByRider.Count == 0 && model.get_TransporterUsageLog().Any())
+            if (transporterByRider.Count == 0 && model.TransporterUsageLog.Any())
             {
-                foreach (ITransporterUsageRecord record in model.get_TransporterUsageLog())
+                foreach (ITransporterUsageRecord record in model.TransporterUsageLog)
                 {
                     transporterByRider[record.RiderName] = record;
                 }
@@ -172,9 +172,9 @@ namespace Timeline
         {
             // Records whose EndTime is DateTime.MaxValue are left out, so an entity whose only
             // constraint has no recorded end is not found here.
-            if (constraintByEntity.Count == 0 && model.get_ConstraintLog().Any())
+            if (constraintByEntity.Count == 0 && model.ConstraintLog.Any())
             {
-                foreach (IConstraintRecord record in model.get_ConstraintLog())
+                foreach (IConstraintRecord record in model.ConstraintLog)
                 {
                     if (record.EndTime != DateTime.MaxValue)
                     {
@@ -204,7 +204,7 @@ namespace Timeline
                 // A grouping expression puts the owner under a shared category row; a null or
                 // blank group value, or no matching record, leaves it as a root row (see the
                 // riskLayer null check below).
-                if (model.get_ActiveOwnerGanttGroupingExpression() != null)
+                if (model.ActiveOwnerGanttGroupingExpression != null)
                 {
                     // The usage log is checked first; fallbackLookup lets constraint and
                     // transporter owners take their group value from their own log when the owner
@@ -217,7 +217,7 @@ namespace Timeline
 
                     if (record != null)
                     {
-                        object groupValue = record.GetLogExpressionValue(model.get_ActiveOwnerGanttGroupingExpression());
+                        object groupValue = record.GetLogExpressionValue(model.ActiveOwnerGanttGroupingExpression);
                         if (groupValue != null)
                         {
                             string groupName = groupValue.ToString();
@@ -261,7 +261,7 @@ namespace Timeline
                 // The constraints sub-row exists only with advanced logs; without them stateLayer
                 // and constraintLayer stay unset, and ApplyOwnerConstraintRowVisibility is called
                 // only when the row exists.
-                if (model.get_CanUseAdvancedLogs())
+                if (model.CanUseAdvancedLogs)
                 {
                     owner.stateLayer = renderer.AddSubRowTo(owner.riskLayer, ConstraintsRowName, null, false);
                     owner.constraintLayer = renderer.DefineLayerOn(owner.stateLayer, 7);
@@ -294,11 +294,11 @@ namespace Timeline
 
             if (string.IsNullOrWhiteSpace(childName))
             {
-                owner.AddUsage(usage, ranges, model.get_UseCachedRecords());
+                owner.AddUsage(usage, ranges, model.UseCachedRecords);
                 return;
             }
 
-            this.GetOrCreateChild(owner, childName).AddUsage(usage, ranges, model.get_UseCachedRecords());
+            this.GetOrCreateChild(owner, childName).AddUsage(usage, ranges, model.UseCachedRecords);
         }
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace Timeline
                 ChildTimeline child = this.GetOrCreateChild(owner, childName);
                 // Without advanced logs a child constraint is dropped: it is added neither to the
                 // child nor to the owner.
-                if (child.capacityLayer != null && model.get_CanUseAdvancedLogs())
+                if (child.capacityLayer != null && model.CanUseAdvancedLogs)
                 {
                     // The child's constraints sub-row is created the first time one of its
                     // constraints arrives, not when the child is made.
@@ -349,13 +349,13 @@ namespace Timeline
                         child.constraintLayer = renderer.DefineLayerOn(child.transporterLayer, 7);
                     }
 
-                    child.AddConstraint(constraint, model.get_UseCachedRecords());
+                    child.AddConstraint(constraint, model.UseCachedRecords);
                     this.ApplyChildConstraintRowVisibility(child);
                 }
             }
             else
             {
-                owner.AddConstraint(constraint, model.get_UseCachedRecords());
+                owner.AddConstraint(constraint, model.UseCachedRecords);
             }
         }
 
@@ -375,14 +375,14 @@ namespace Timeline
                 ChildTimeline child = this.GetOrCreateChild(owner, childName);
                 // Without advanced logs a child's transporter record is dropped, in the same way
                 // as constraints.
-                if (child.capacityLayer != null && model.get_CanUseAdvancedLogs())
+                if (child.capacityLayer != null && model.CanUseAdvancedLogs)
                 {
-                    child.AddTransporter(transport, model.get_UseCachedRecords());
+                    child.AddTransporter(transport, model.UseCachedRecords);
                 }
             }
             else
             {
-                owner.AddTransporterUsage(transport, model.get_UseCachedRecords());
+                owner.AddTransporterUsage(transport, model.UseCachedRecords);
             }
         }
 
@@ -525,7 +525,7 @@ namespace Timeline
 
             taskCollection.SetTaskLayer(renderer.DefineLayerOn(taskCollection.GetLayerSlotA(), 8));
 
-            if (model.get_CanUseAdvancedLogs())
+            if (model.CanUseAdvancedLogs)
             {
                 taskCollection.SetLayerSlotC(renderer.AddSubRowTo(taskCollection.GetLayerSlotA(), "Resource Usage", null, false));
                 taskCollection.SetResourceLayer(renderer.DefineLayerOn(taskCollection.GetLayerSlotC(), 3));
@@ -600,12 +600,12 @@ namespace Timeline
         /// </summary>
         private bool AllLogsEmpty()
         {
-            return !model.get_ConstraintLog().Any() &&
-            !model.get_TaskLog().Any() &&
-            !model.get_TransporterUsageLog().Any() &&
-            !model.get_ResourceStateLog().Any() &&
-            !model.get_ResourceCapacityLog().Any() &&
-            !model.get_ResourceUsageLog().Any();
+            return !model.ConstraintLog.Any() &&
+            !model.TaskLog.Any() &&
+            !model.TransporterUsageLog.Any() &&
+            !model.ResourceStateLog.Any() &&
+            !model.ResourceCapacityLog.Any() &&
+            !model.ResourceUsageLog.Any();
         }
 
         //Clears the cached values on these objects, completing the removal of all cached variables
@@ -671,9 +671,9 @@ namespace Timeline
             // Skips all work when none of the three result versions changed since the last
             // finished load, unless force is set. The versions are stored only at the end of a
             // full run, so a run cut short is redone next time.
-            if (model.get_InteractiveResultsVersion() == interactiveVersion
-                && model.get_PlanResultsVersion() == planVersion
-                && model.get_RiskResultsVersion() == riskVersion
+            if (model.InteractiveResultsVersion == interactiveVersion
+                && model.PlanResultsVersion == planVersion
+                && model.RiskResultsVersion == riskVersion
                 && !force)
             {
                 yield break;
@@ -714,7 +714,7 @@ namespace Timeline
                 var transportUsageLookup = new Dictionary<string, ITransporterUsageRecord>();
 
                 //Create the new list of tasks
-                foreach (ITaskRecord taskRecord in model.get_TaskLog())
+                foreach (ITaskRecord taskRecord in model.TaskLog)
                 {
                     if (!taskRecord.ShowEntityInGantt)
                     {
@@ -725,7 +725,7 @@ namespace Timeline
                     // the same name under the same owner, child or category is reused, so several
                     // tasks can share one row.
                     ItemCollection newTask = GetOrCreateTaskCollection(taskRecord, true);
-                    newTask.AddTaskItem(taskRecord, model.get_UseCachedRecords());
+                    newTask.AddTaskItem(taskRecord, model.UseCachedRecords);
                     taskCollections.Add(newTask);
                     taskLayers.SetAt(taskRecord.TaskId, newTask);
                     yield return CheckVersion(currentVersion, ++step);
@@ -734,9 +734,9 @@ namespace Timeline
                 DateTime resourceUsageFetchStart = DateTime.Now;
                 // The index holds only the task states that pass TaskStateFilter; each usage
                 // record gets the time ranges of the overlapping states as its owner entries.
-                var stateIndex = new TaskStateIndex(model.get_TaskStateLog(), TaskStateFilter);
+                var stateIndex = new TaskStateIndex(model.TaskStateLog, TaskStateFilter);
 
-                foreach (IResourceUsageRecord usageRecord in model.get_ResourceUsageLog())
+                foreach (IResourceUsageRecord usageRecord in model.ResourceUsageLog)
                 {
                     if (!usageRecord.ShowOwnerInGantt)
                     {
@@ -754,7 +754,7 @@ namespace Timeline
                     ItemCollection taskToAttachTo = taskLayers.GetAt(usageRecord.TaskId);
                     if (taskToAttachTo != null)
                     {
-                        taskToAttachTo.AddResourceItem(usageRecord, model.get_UseCachedRecords());
+                        taskToAttachTo.AddResourceItem(usageRecord, model.UseCachedRecords);
                     }
 
                     yield return CheckVersion(currentVersion, ++step);
@@ -763,7 +763,7 @@ namespace Timeline
                 Trace.WriteLine($"Owner Gantt Resource Usage Log load time: {DateTime.Now - resourceUsageFetchStart}");
                 Trace.WriteLine($"Owner Gantt Task state log window stats: {stateIndex.GetCallCount()}, {stateIndex.GetAddCount()}, {stateIndex.GetRemoveCount()}");
 
-                foreach (ITransporterUsageRecord transportUsageRecord in model.get_TransporterUsageLog())
+                foreach (ITransporterUsageRecord transportUsageRecord in model.TransporterUsageLog)
                 {
                     if (!transportUsageRecord.ShowRiderInGantt)
                     {
@@ -777,7 +777,7 @@ namespace Timeline
                     yield return CheckVersion(currentVersion, ++step);
                 }
 
-                foreach (IConstraintRecord constraintRecord in model.get_ConstraintLog())
+                foreach (IConstraintRecord constraintRecord in model.ConstraintLog)
                 {
                     if (!constraintRecord.ShowEntityInGantt)
                     {
@@ -789,7 +789,7 @@ namespace Timeline
                     ItemCollection taskToAttachTo = taskLayers.GetAt(constraintRecord.TaskId);
                     if (taskToAttachTo != null)
                     {
-                        taskToAttachTo.AddConstraintItem(constraintRecord, GanttRangeMode.On, model.get_UseCachedRecords());
+                        taskToAttachTo.AddConstraintItem(constraintRecord, GanttRangeMode.On, model.UseCachedRecords);
                     }
 
                     yield return CheckVersion(currentVersion, ++step);
@@ -809,8 +809,8 @@ namespace Timeline
 
                 // Targets are grouped by their owner string and looked up with OwnerId and
                 // RiderId, so the two must use the same identifier form.
-                Dictionary<string, IResultTarget[]> usageTargets = model.get_ResourceUsageLogTargetResults()
-                    .GroupBy(target => target.get_Owner())
+                Dictionary<string, IResultTarget[]> usageTargets = model.ResourceUsageLogTargetResults
+                    .GroupBy(target => target.Owner)
                     .ToDictionary(group => group.Key, group => group.ToArray());
                 yield return CheckVersion(currentVersion, ++step);
 
@@ -824,8 +824,8 @@ namespace Timeline
                     }
                 }
 
-                Dictionary<string, IResultTarget[]> transportTargets = model.get_TransporterUsageLogTargetResults()
-                    .GroupBy(target => target.get_Owner())
+                Dictionary<string, IResultTarget[]> transportTargets = model.TransporterUsageLogTargetResults
+                    .GroupBy(target => target.Owner)
                     .ToDictionary(group => group.Key, group => group.ToArray());
                 yield return CheckVersion(currentVersion, ++step);
 
@@ -854,9 +854,9 @@ namespace Timeline
 
                 // Stored only after every step has run, so an interrupted or superseded load does
                 // not count as done.
-                this.interactiveVersion = model.get_InteractiveResultsVersion();
-                this.planVersion = model.get_PlanResultsVersion();
-                this.riskVersion = model.get_RiskResultsVersion();
+                this.interactiveVersion = model.InteractiveResultsVersion;
+                this.planVersion = model.PlanResultsVersion;
+                this.riskVersion = model.RiskResultsVersion;
             }
         }
 
@@ -886,7 +886,7 @@ namespace Timeline
         public void AddExpressionColumn(IResultExpression expression)
         {
             int width = -1;
-            int index = SequenceHelper.A(expressions, existing => existing.get_Key() == expression.get_Key());
+            int index = SequenceHelper.A(expressions, existing => existing.Key == expression.Key);
 
             if (index < 0)
             {
@@ -898,7 +898,7 @@ namespace Timeline
             IComparer comparer = Comparer<object>.Default;
             // The comparer follows the data format so the column sorts by value, not by text;
             // COLOR and unknown formats keep the object comparer.
-            switch (expression.get_DataFormat())
+            switch (expression.DataFormat)
             {
                 case ExpressionDataFormat.REAL:
                     comparer = Comparer<double>.Default;
@@ -922,10 +922,10 @@ namespace Timeline
                     break;
             }
 
-            string header = expression.get_Name();
-            if (expression.get_UnitType() != default(DorvetecUnitType))
+            string header = expression.Name;
+            if (expression.UnitType != default(DorvetecUnitType))
             {
-                header = expression.get_Name() + " (" + UnitConverter.GetUnitName(expression.get_UnitType(), model?.GetDisplayUnitsForType(expression.get_UnitType()) ?? 0) + ")";
+                header = expression.Name + " (" + UnitConverter.GetUnitName(expression.UnitType, model?.GetDisplayUnitsForType(expression.UnitType) ?? 0) + ")";
             }
 
             renderer.DefineColumn(FirstExpressionColumn + index, header, width, comparer);
@@ -937,12 +937,12 @@ namespace Timeline
         {
             // Removes the column first, then every expression with that key, so the columns after
             // it move down by one index.
-            if (!expressions.Any(existing => existing.get_Key() == expression.get_Key()))
+            if (!expressions.Any(existing => existing.Key == expression.Key))
             {
                 return;
             }
 
-            int index = SequenceHelper.A(expressions, existing => existing.get_Key() == expression.get_Key());
+            int index = SequenceHelper.A(expressions, existing => existing.Key == expression.Key);
 
             if (index < 0)
             {
@@ -951,7 +951,7 @@ namespace Timeline
 
             renderer.RemoveColumn(FirstExpressionColumn + index);
 
-            expressions.RemoveAll(existing => existing.get_Key() == expression.get_Key());
+            expressions.RemoveAll(existing => existing.Key == expression.Key);
         }
 
         private void UpdateExpressionCells()
@@ -974,11 +974,11 @@ namespace Timeline
 
                 for (int index = 0; index < expressions.Count; index++)
                 {
-                    object value = usageRecord?.GetLogExpressionValue(expressions[index].get_Name());
-                    var unitType = expressions[index].get_UnitType();
+                    object value = usageRecord?.GetLogExpressionValue(expressions[index].Name);
+                    var unitType = expressions[index].UnitType;
                     // Numbers with a unit are converted to the model's display units before they
                     // are shown; an int is widened to double for this.
-                    if (expressions[index].get_UnitType() != default(DorvetecUnitType))
+                    if (expressions[index].UnitType != default(DorvetecUnitType))
                     {
                         if (value is int intValue)
                         {
@@ -1252,14 +1252,14 @@ namespace Timeline
         internal void SetUsageCell(object row, IResultTarget target, double percent, Color color)
         {
             int column;
-            if (!usageColumns.TryGetValue(target.get_TargetFullPathName(), out column))
+            if (!usageColumns.TryGetValue(target.TargetFullPathName, out column))
             {
                 //Add a new column to the grid
                 column = this.FirstUsageColumn() + usageColumns.Count;
 
-                string header = target.get_TargetDisplayName() ?? target.get_TargetName();
+                string header = target.TargetDisplayName ?? target.TargetName;
                 renderer.DefineColumn(column, header, 100, Comparer<UsagePercent>.Default);
-                usageColumns[target.get_TargetFullPathName()] = column;
+                usageColumns[target.TargetFullPathName] = column;
             }
 
             renderer.SetCellValue(row, column, new UsagePercent(percent));
@@ -1280,7 +1280,7 @@ namespace Timeline
         /// </summary>
         public bool OwnerConstraintsVisible()
         {
-            return ownerConstraintsVisible && model.get_CanUseAdvancedLogs();
+            return ownerConstraintsVisible && model.CanUseAdvancedLogs;
         }
 
         public void SetOwnerConstraintsVisible(bool visible)
@@ -1290,7 +1290,7 @@ namespace Timeline
 
         public bool TaskRowsVisible()
         {
-            return taskRowsVisible || !model.get_CanUseAdvancedLogs();
+            return taskRowsVisible || !model.CanUseAdvancedLogs;
         }
 
         public void SetTaskRowsVisible(bool visible)
@@ -1300,7 +1300,7 @@ namespace Timeline
 
         public bool GanttOptionsEnabled()
         {
-            return ganttOptionsEnabled && model.get_CanUseAdvancedLogs();
+            return ganttOptionsEnabled && model.CanUseAdvancedLogs;
         }
 
         public void SetGanttOptionsEnabled(bool enabled)
@@ -1310,7 +1310,7 @@ namespace Timeline
 
         public bool OwnerLayerVisible()
         {
-            return ownerLayerVisible && model.get_CanUseAdvancedLogs();
+            return ownerLayerVisible && model.CanUseAdvancedLogs;
         }
 
         public void SetOwnerLayerVisible(bool visible)
@@ -1320,7 +1320,7 @@ namespace Timeline
 
         public bool TaskSubRowsVisible()
         {
-            return taskSubRowsVisible && model.get_CanUseAdvancedLogs();
+            return taskSubRowsVisible && model.CanUseAdvancedLogs;
         }
 
         public void SetTaskSubRowsVisible(bool visible)
@@ -1330,7 +1330,7 @@ namespace Timeline
 
         public bool TaskLayersVisible()
         {
-            return taskLayersVisible && model.get_CanUseAdvancedLogs();
+            return taskLayersVisible && model.CanUseAdvancedLogs;
         }
 
         public void SetTaskLayersVisible(bool visible)

@@ -225,7 +225,7 @@ namespace Timeline
             // bound, so no time-indexed column stays registered on the old one.
             if (grid != null)
             {
-                foreach (var table in model.get_ExistingTables())
+                foreach (var table in model.ExistingTables)
                 {
                     clearTable?.Invoke(table);
                     RemoveVisibleColumns(table);
@@ -244,7 +244,7 @@ namespace Timeline
 
             grid.DefineColumn(0, "Resource", 150, Comparer<string>.Default);
 
-            foreach (var table in model.get_ExistingTables())
+            foreach (var table in model.ExistingTables)
             {
                 AddTimeIndexedColumns(table);
                 associateTable?.Invoke(table);
@@ -268,7 +268,7 @@ namespace Timeline
 
             // Rows are created without loading records. SetAllVisibility below does the single
             // full load.
-            foreach (var resourceObject in model.get_ExistingResourceObjects())
+            foreach (var resourceObject in model.ExistingResourceObjects)
             {
                 GetOrCreateResource(resourceObject, false);
             }
@@ -278,7 +278,7 @@ namespace Timeline
                 yield return loadingStep;
             }
 
-            foreach (var expression in model.get_UsageLogExpressionsResource())
+            foreach (var expression in model.UsageLogExpressionsResource)
             {
                 AddUsageExpressionColumn(expression);
             }
@@ -304,12 +304,12 @@ namespace Timeline
 
         public void HandleResourceRemoved(object sender, IScheduleObject scheduleObject)
         {
-            RemoveResource(scheduleObject.get_ObjectName());
+            RemoveResource(scheduleObject.ObjectName);
         }
 
         public void HandleResourceUpdated(object sender, IScheduleObject scheduleObject)
         {
-            if (scheduleObject.get_IsResource())
+            if (scheduleObject.IsResource)
             {
                 var shouldResort = false;
                 var newResource = TryAddResource(scheduleObject);
@@ -319,7 +319,7 @@ namespace Timeline
                     shouldResort = true;
                 }
 
-                if (resources.TryGetValue(scheduleObject.get_ObjectName(), out var resourceModel))
+                if (resources.TryGetValue(scheduleObject.ObjectName, out var resourceModel))
                 {
                     ApplyExceptionVisibility(resourceModel);
                 }
@@ -344,7 +344,7 @@ namespace Timeline
             }
             else
             {
-                RemoveResource(scheduleObject.get_ObjectName());
+                RemoveResource(scheduleObject.ObjectName);
             }
         }
 
@@ -353,7 +353,7 @@ namespace Timeline
         /// </summary>
         public void HandleResourceRenamed(object sender, IScheduleObject scheduleObject, string oldName, string newName)
         {
-            if (scheduleObject.get_IsResource() && resources.TryGetValue(oldName, out var resourceModel))
+            if (scheduleObject.IsResource && resources.TryGetValue(oldName, out var resourceModel))
             {
                 resources.Remove(oldName);
                 resources[newName] = resourceModel;
@@ -363,7 +363,7 @@ namespace Timeline
 
         private bool UpdateDisplayName(ResourceRow row)
         {
-            var newDisplayName = row.GetResource()?.get_StaticDisplayName();
+            var newDisplayName = row.GetResource()?.StaticDisplayName;
             if (newDisplayName != null && newDisplayName != row.displayName)
             {
                 row.displayName = newDisplayName;
@@ -396,7 +396,7 @@ namespace Timeline
             resourceCategories.TryGetValue(row.Label, out nextCategoryName);
             if (String.IsNullOrWhiteSpace(nextCategoryName))
             {
-                nextCategoryName = row.GetResource()?.get_DisplayCategory();
+                nextCategoryName = row.GetResource()?.DisplayCategory;
             }
 
             if (nextCategoryName != null)
@@ -593,7 +593,7 @@ namespace Timeline
         private bool TryAddResource(IScheduleObject scheduleObject)
         {
             // If the resource is already here, then return
-            if (resources.TryGetValue(scheduleObject.get_ObjectName(), out var existingResource))
+            if (resources.TryGetValue(scheduleObject.ObjectName, out var existingResource))
             {
                 return false;
             }
@@ -614,33 +614,33 @@ namespace Timeline
         /// </summary>
         private ResourceRow GetOrCreateResource(IScheduleObject scheduleObject, bool loadRecords = true)
         {
-            if (!scheduleObject.get_IsResource())
+            if (!scheduleObject.IsResource)
             {
                 return null;
             }
 
             // If displayedResources is null, then no filtering will occur against the ResourceInfo log.
-            if (displayedResources?.Contains(scheduleObject.get_ObjectName()) == false)
+            if (displayedResources?.Contains(scheduleObject.ObjectName) == false)
             {
                 return null;
             }
 
-            if (resources.TryGetValue(scheduleObject.get_ObjectName(), out var existingResource))
+            if (resources.TryGetValue(scheduleObject.ObjectName, out var existingResource))
             {
                 return existingResource;
             }
 
             var resource = new ResourceRow(scheduleObject, model, grid, this);
-            resources.Add(scheduleObject.get_ObjectName(), resource);
+            resources.Add(scheduleObject.ObjectName, resource);
 
             BuildResourceRows(
                 resource,
-                scheduleObject.get_ObjectName(),
-                scheduleObject.get_DisplayCategory(),
+                scheduleObject.ObjectName,
+                scheduleObject.DisplayCategory,
                 loadRecords,
-                scheduleObject.get_IsTransporter() || IsTransporterName(scheduleObject.get_ObjectName()),
-                scheduleObject.get_IsAgent() || GetHighestIndex(scheduleObject.get_ObjectName()) > 0,
-                !scheduleObject.get_IsAgent() || GetHighestIndex(scheduleObject.get_ObjectName()) == 0);
+                scheduleObject.IsTransporter || IsTransporterName(scheduleObject.ObjectName),
+                scheduleObject.IsAgent || GetHighestIndex(scheduleObject.ObjectName) > 0,
+                !scheduleObject.IsAgent || GetHighestIndex(scheduleObject.ObjectName) == 0);
 
             return resource;
         }
@@ -698,7 +698,7 @@ namespace Timeline
                 ApplyRidersVisibility(row);
             }
 
-            if (model.get_CanUseAdvancedLogs())
+            if (model.CanUseAdvancedLogs)
             {
                 if (isPopulation)
                 {
@@ -731,7 +731,7 @@ namespace Timeline
             row.utilizationLayer = grid.AddSubRowTo(row.workDayLayer, TasksRowLabel, null, false);
             ApplyTaskRowVisibility(row);
 
-            if (model.get_CanUseAdvancedLogs())
+            if (model.CanUseAdvancedLogs)
             {
                 row.goalLayer = grid.AddSubRowTo(row.utilizationLayer, ResourceUsageRowLabel, null, false);
                 ApplyUsageVisibility(row);
@@ -867,7 +867,7 @@ namespace Timeline
 
             // A member is treated as a transporter when its object is one, or when the parent was
             // built as a transporter.
-            if ((resourceObject != null && resourceObject.get_IsTransporter()) || (parent?.GetWorkScheduleFlag() == true))
+            if ((resourceObject != null && resourceObject.IsTransporter) || (parent?.GetWorkScheduleFlag() == true))
             {
                 row.resourceLayer = parentRowForLayer;
                 rowTopLayer = row.isExpanded ? GanttCellKind.IndexedTransporterUsage : GanttCellKind.TransporterUsage;
@@ -880,7 +880,7 @@ namespace Timeline
                 ApplyRidersVisibility(row);
             }
 
-            if (model.get_CanUseAdvancedLogs())
+            if (model.CanUseAdvancedLogs)
             {
                 ApplyPopulationVisibility(parent);
 
@@ -915,7 +915,7 @@ namespace Timeline
                 row.utilizationLayer = grid.AddSubRowTo(row.workDayLayer, TasksRowLabel, null, false);
                 ApplyTaskRowVisibility(row);
 
-                if (model.get_CanUseAdvancedLogs())
+                if (model.CanUseAdvancedLogs)
                 {
                     row.goalLayer = grid.AddSubRowTo(row.utilizationLayer, ResourceUsageRowLabel, null, false);
                     ApplyUsageVisibility(row);
@@ -925,7 +925,7 @@ namespace Timeline
                 }
             }
 
-            if (model.get_CanUseAdvancedLogs())
+            if (model.CanUseAdvancedLogs)
             {
                 if (row.isExpanded)
                 {
@@ -1085,7 +1085,7 @@ namespace Timeline
         /// </summary>
         private IEnumerable<int> LoadStateObservations(int step)
         {
-            if (!model.get_CanUseAdvancedLogs())
+            if (!model.CanUseAdvancedLogs)
             {
                 yield break;
             }
@@ -1097,7 +1097,7 @@ namespace Timeline
 
             var lastValues = new Dictionary<TimelineRow, double>();
 
-            foreach (var observation in model.get_StateObservationLog())
+            foreach (var observation in model.StateObservationLog)
             {
                 var stateRow = GetOrCreateStateRow(observation, model);
                 if (stateRow == null)
@@ -1115,7 +1115,7 @@ namespace Timeline
 
                 var valueItem = new ValueItem(observation, stateRow, model);
                 valueItem.SetOffset(lastValue);
-                stateRow.AddItem(valueItem, model.get_UseCachedRecords());
+                stateRow.AddItem(valueItem, model.UseCachedRecords);
                 lastValues[stateRow] = valueItem.GetRecord().Value;
 
                 yield return ++step;
@@ -1146,8 +1146,8 @@ namespace Timeline
             TimelineRow stateRecord;
             if (!stateObservationRows.TryGetValue(stateRecordKey, out stateRecord))
             {
-                if (Csv.NameComparer.a(objectName, results.get_ModelName()) &&
-                    Csv.NameComparer.a(objectType, results.get_ModelName()))
+                if (Csv.NameComparer.a(objectName, results.ModelName) &&
+                    Csv.NameComparer.a(objectType, results.ModelName))
                 {
                     // Model/Local object.
 
@@ -1510,13 +1510,13 @@ namespace Timeline
         private bool AreLogsEmpty()
         {
             return
-                !model.get_ConstraintLog().Any() &&
-                !model.get_TaskLog().Any() &&
-                !model.get_StateObservationLog().Any() &&
-                !model.get_TransporterUsageLog().Any() &&
-                !model.get_ResourceStateLog().Any() &&
-                !model.get_ResourceCapacityLog().Any() &&
-                !model.get_ResourceUsageLog().Any();
+                !model.ConstraintLog.Any() &&
+                !model.TaskLog.Any() &&
+                !model.StateObservationLog.Any() &&
+                !model.TransporterUsageLog.Any() &&
+                !model.ResourceStateLog.Any() &&
+                !model.ResourceCapacityLog.Any() &&
+                !model.ResourceUsageLog.Any();
         }
 
         /// <summary>
@@ -1595,13 +1595,13 @@ namespace Timeline
                 taskLookup = filteredTasks;
             }
 
-            foreach (var taskLog in model.get_TaskLog())
+            foreach (var taskLog in model.TaskLog)
             {
                 var resourceTaskModel = GetOrCreateTaskItem(taskLog, true, ResourceCreatedAction, filter);
 
                 if (resourceTaskModel != null)
                 {
-                    resourceTaskModel.AddTaskItem(taskLog, model.get_UseCachedRecords());
+                    resourceTaskModel.AddTaskItem(taskLog, model.UseCachedRecords);
                     taskItems.Add(resourceTaskModel);
                     taskIndex.SetAt(taskLog.TaskId, resourceTaskModel);
                     filteredTasks?.SetAt(taskLog.TaskId, resourceTaskModel);
@@ -1611,9 +1611,9 @@ namespace Timeline
             }
 
             var usageLoadStartTime = DateTime.Now;
-            var taskStates = new TaskStateIndex(model.get_TaskStateLog(), SkippedTaskStateFilter);
+            var taskStates = new TaskStateIndex(model.TaskStateLog, SkippedTaskStateFilter);
 
-            foreach (var usage in model.get_ResourceUsageLog())
+            foreach (var usage in model.ResourceUsageLog)
             {
                 // The name check comes first so a filtered reload never creates rows for other
                 // resources as a side effect.
@@ -1627,14 +1627,14 @@ namespace Timeline
                     // Collects the task-state windows that overlap this usage; states named by
                     // SkippedTaskStateFilter are left out of the index.
                     taskStates.ForEachOverlapping(usage, taskStateRecord => { windows.Add(new TimeRange(taskStateRecord.StartTime, taskStateRecord.EndTime)); });
-                    resourceModel.AddUsage(usage, windows.ToArray(), model.get_UseCachedRecords());
+                    resourceModel.AddUsage(usage, windows.ToArray(), model.UseCachedRecords);
 
                     yield return ++step;
                 }
 
                 // The usage is also attached to its task's item, whether or not a resource row
                 // matched it.
-                taskLookup.GetAt(usage.TaskId)?.AddResourceItem(usage, model.get_UseCachedRecords());
+                taskLookup.GetAt(usage.TaskId)?.AddResourceItem(usage, model.UseCachedRecords);
             }
 
             Trace.WriteLine($"Resource Gantt Resource Usage Log load time: {DateTime.Now - usageLoadStartTime}");
@@ -1645,7 +1645,7 @@ namespace Timeline
             // new plain rows.
             using (updateLock.b())
             {
-                foreach (var stateRecord in model.get_ResourceStateLog())
+                foreach (var stateRecord in model.ResourceStateLog)
                 {
                     var resourceModel = filter != null && filter.GetObjectName() != stateRecord.ResourceId
                         ? null
@@ -1653,14 +1653,14 @@ namespace Timeline
 
                     if (resourceModel != null && (filter == null || resourceModel == filter))
                     {
-                        resourceModel.AddStateBlock(stateRecord, model.get_UseCachedRecords());
-                        resourceModel.AddNamedStateBlock(stateRecord, model.get_UseCachedRecords());
+                        resourceModel.AddStateBlock(stateRecord, model.UseCachedRecords);
+                        resourceModel.AddNamedStateBlock(stateRecord, model.UseCachedRecords);
                     }
 
                     yield return ++step;
                 }
 
-                foreach (var capacityRecord in model.get_ResourceCapacityLog())
+                foreach (var capacityRecord in model.ResourceCapacityLog)
                 {
                     var resourceModel = filter != null && filter.GetObjectName() != capacityRecord.ResourceId
                         ? null
@@ -1668,13 +1668,13 @@ namespace Timeline
 
                     if (resourceModel != null && (filter == null || resourceModel == filter))
                     {
-                        resourceModel.AddCapacityBlock(capacityRecord, model.get_UseCachedRecords());
+                        resourceModel.AddCapacityBlock(capacityRecord, model.UseCachedRecords);
                     }
 
                     yield return ++step;
                 }
 
-                foreach (var constraintRecord in model.get_ConstraintLog())
+                foreach (var constraintRecord in model.ConstraintLog)
                 {
                     // Only these three constraint types are placed on a resource row. Every
                     // constraint still goes to its task item below.
@@ -1688,16 +1688,16 @@ namespace Timeline
 
                         if (resourceModel != null && (filter == null || resourceModel == filter))
                         {
-                            resourceModel.AddConstraint(constraintRecord, model.get_UseCachedRecords());
+                            resourceModel.AddConstraint(constraintRecord, model.UseCachedRecords);
                         }
                     }
 
-                    taskLookup.GetAt(constraintRecord.TaskId)?.AddConstraintItem(constraintRecord, GanttRangeMode.Off, model.get_UseCachedRecords());
+                    taskLookup.GetAt(constraintRecord.TaskId)?.AddConstraintItem(constraintRecord, GanttRangeMode.Off, model.UseCachedRecords);
 
                     yield return ++step;
                 }
 
-                foreach (var transporterUsageRecord in model.get_TransporterUsageLog())
+                foreach (var transporterUsageRecord in model.TransporterUsageLog)
                 {
                     var transporterModel = filter != null && filter.GetObjectName() != transporterUsageRecord.TransporterId
                         ? null
@@ -1705,7 +1705,7 @@ namespace Timeline
 
                     if (transporterModel != null && (filter == null || transporterModel == filter))
                     {
-                        transporterModel.AddTransporter(transporterUsageRecord, model.get_UseCachedRecords());
+                        transporterModel.AddTransporter(transporterUsageRecord, model.UseCachedRecords);
                     }
 
                     yield return ++step;
@@ -1732,9 +1732,9 @@ namespace Timeline
             // Skips the whole reload when none of the interactive, plan or risk result versions
             // changed since the last full load, unless includeAll forces it. ResetAll sets all
             // three back to -1, so the next call after a reset always reloads.
-            if (model.get_InteractiveResultsVersion() == interactiveResultsVersion &&
-                model.get_PlanResultsVersion() == planResultsVersion &&
-                model.get_RiskResultsVersion() == riskResultsVersion &&
+            if (model.InteractiveResultsVersion == interactiveResultsVersion &&
+                model.PlanResultsVersion == planResultsVersion &&
+                model.RiskResultsVersion == riskResultsVersion &&
                 !includeAll)
             {
                 yield break;
@@ -1831,34 +1831,34 @@ namespace Timeline
 
                 // Versions are stored only after a complete pass. An abandoned load leaves the old
                 // values in place, so the next call loads again.
-                interactiveResultsVersion = model.get_InteractiveResultsVersion();
-                planResultsVersion = model.get_PlanResultsVersion();
-                riskResultsVersion = model.get_RiskResultsVersion();
+                interactiveResultsVersion = model.InteractiveResultsVersion;
+                planResultsVersion = model.PlanResultsVersion;
+                riskResultsVersion = model.RiskResultsVersion;
             }
         }
 
         private IEnumerable<int> CollectResourceNames(int step)
         {
-            foreach (GalteZa.IResourceStateRecord resourceStateRecord in model.get_ResourceStateLog())
+            foreach (GalteZa.IResourceStateRecord resourceStateRecord in model.ResourceStateLog)
             {
                 RecordIndexedName(resourceStateRecord.ResourceName);
                 yield return ++step;
             }
 
-            foreach (GalteZa.IResourceCapacityRecord capacityRecord in model.get_ResourceCapacityLog())
+            foreach (GalteZa.IResourceCapacityRecord capacityRecord in model.ResourceCapacityLog)
             {
                 RecordIndexedName(capacityRecord.ResourceName);
                 RecordScheduledCapacity(capacityRecord.ResourceId, capacityRecord.CapacityScheduled);
                 yield return ++step;
             }
 
-            foreach (GalteZa.IResourceUsageRecord resourceUsageRecord in model.get_ResourceUsageLog())
+            foreach (GalteZa.IResourceUsageRecord resourceUsageRecord in model.ResourceUsageLog)
             {
                 RecordIndexedName(resourceUsageRecord.ResourceName);
                 yield return ++step;
             }
 
-            foreach (var constraintRecord in model.get_ConstraintLog())
+            foreach (var constraintRecord in model.ConstraintLog)
             {
                 if (Csv.NameComparer.A(constraintRecord.ConstraintTypeId, "Resource Arrival")
                     || Csv.NameComparer.A(constraintRecord.ConstraintTypeId, "Resource Availability"))
@@ -1868,7 +1868,7 @@ namespace Timeline
                 }
             }
 
-            foreach (var transporterUsageRecord in model.get_TransporterUsageLog())
+            foreach (var transporterUsageRecord in model.TransporterUsageLog)
             {
                 RecordIndexedName(transporterUsageRecord.TransporterName);
                 RecordTransporterName(transporterUsageRecord.TransporterId);
@@ -1990,7 +1990,7 @@ namespace Timeline
         {
             resourceCategories.Clear();
 
-            foreach (GalteZa.IResourceInfoRecord resourceInfo in model.get_ResourceInfoLog() ?? Enumerable.Empty<GalteZa.IResourceInfoRecord>())
+            foreach (GalteZa.IResourceInfoRecord resourceInfo in model.ResourceInfoLog ?? Enumerable.Empty<GalteZa.IResourceInfoRecord>())
             {
                 if (!resourceCategories.Keys.Contains(resourceInfo.ResourceId) && !String.IsNullOrWhiteSpace(resourceInfo.DisplayCategory))
                 {
@@ -1999,7 +1999,7 @@ namespace Timeline
                 yield return ++step;
             }
 
-            foreach (GalteZa.IResourceStateRecord resourceStateRecord in model.get_ResourceStateLog())
+            foreach (GalteZa.IResourceStateRecord resourceStateRecord in model.ResourceStateLog)
             {
                 if (!resourceCategories.Keys.Contains(resourceStateRecord.ResourceId) && !String.IsNullOrWhiteSpace(resourceStateRecord.ResourceCategory))
                 {
@@ -2008,7 +2008,7 @@ namespace Timeline
                 yield return ++step;
             }
 
-            foreach (GalteZa.IResourceUsageRecord resourceUsageRecord in model.get_ResourceUsageLog())
+            foreach (GalteZa.IResourceUsageRecord resourceUsageRecord in model.ResourceUsageLog)
             {
                 if (!resourceCategories.Keys.Contains(resourceUsageRecord.ResourceId))
                 {
@@ -2025,13 +2025,13 @@ namespace Timeline
         /// </summary>
         private void LoadDisplayedResources()
         {
-            if (!model.get_FilterResourceGanttToResourceInfoLog() || model.get_ResourceInfoLog() == null)
+            if (!model.FilterResourceGanttToResourceInfoLog || model.ResourceInfoLog == null)
             {
                 displayedResources = null;
                 return;
             }
 
-            displayedResources = new HashSet<string>(model.get_ResourceInfoLog().SelectMany(resourceInfo => GetResourceNames(resourceInfo)));
+            displayedResources = new HashSet<string>(model.ResourceInfoLog.SelectMany(resourceInfo => GetResourceNames(resourceInfo)));
         }
 
         public static Regex InstanceSuffixPattern()
@@ -2101,7 +2101,7 @@ namespace Timeline
         {
             int columnWidth = -1;
 
-            int index = Csv.SequenceHelper.A(usageExpressions, existing => existing.get_Key() == expression.get_Key());
+            int index = Csv.SequenceHelper.A(usageExpressions, existing => existing.Key == expression.Key);
             // If the index is < 0, then add the expression and its column
             if (index < 0)
             {
@@ -2112,7 +2112,7 @@ namespace Timeline
                 columnWidth = 50;
             }
             IComparer sorter = Comparer<object>.Default;
-            switch (expression.get_DataFormat())
+            switch (expression.DataFormat)
             {
                 case GalteZa.ExpressionDataFormat.Real:
                     sorter = Comparer<double>.Default;
@@ -2136,11 +2136,11 @@ namespace Timeline
                     break;
             }
 
-            string columnName = expression.get_Name();
-            if (expression.get_UnitType() != GalteZa.DorvetecUnitType.Unspecified)
+            string columnName = expression.Name;
+            if (expression.UnitType != GalteZa.DorvetecUnitType.Unspecified)
             {
-                var unitType = expression.get_UnitType();
-                columnName = expression.get_Name() + " (" + Csv.UnitConverter.GetUnitName(unitType, model?.GetDisplayUnitsForType(expression.get_UnitType()) ?? 0) + ")";
+                var unitType = expression.UnitType;
+                columnName = expression.Name + " (" + Csv.UnitConverter.GetUnitName(unitType, model?.GetDisplayUnitsForType(expression.UnitType) ?? 0) + ")";
             }
 
             grid.DefineColumn(1 + index, columnName, columnWidth, sorter);
@@ -2153,12 +2153,12 @@ namespace Timeline
         /// </summary>
         public void RemoveUsageExpressionColumn(IResultExpression expression)
         {
-            if (!usageExpressions.Any(existing => existing.get_Key() == expression.get_Key()))
+            if (!usageExpressions.Any(existing => existing.Key == expression.Key))
             {
                 return;
             }
 
-            int index = Csv.SequenceHelper.A(usageExpressions, existing => existing.get_Key() == expression.get_Key());
+            int index = Csv.SequenceHelper.A(usageExpressions, existing => existing.Key == expression.Key);
 
             if (index < 0)
             {
@@ -2167,7 +2167,7 @@ namespace Timeline
 
             grid.RemoveColumn(1 + index);
 
-            usageExpressions.RemoveAll(existing => existing.get_Key() == expression.get_Key());
+            usageExpressions.RemoveAll(existing => existing.Key == expression.Key);
         }
 
         private void RefreshExpressionValues()
@@ -2193,9 +2193,9 @@ namespace Timeline
         {
             if (latestUsageRecords.Count == 0)
             {
-                if (model.get_ResourceUsageLog().Any())
+                if (model.ResourceUsageLog.Any())
                 {
-                    foreach (var usageRecord in model.get_ResourceUsageLog())
+                    foreach (var usageRecord in model.ResourceUsageLog)
                     {
                         latestUsageRecords[usageRecord.ResourceId] = usageRecord;
                     }
@@ -2216,11 +2216,11 @@ namespace Timeline
             var latestUsageRecord = GetLatestUsageRecord(row.Label);
             for (int index = 0; index < usageExpressions.Count; index++)
             {
-                var value = latestUsageRecord?.GetLogExpressionValue(usageExpressions[index].get_Name());
+                var value = latestUsageRecord?.GetLogExpressionValue(usageExpressions[index].Name);
 
-                var unitType = usageExpressions[index].get_UnitType();
+                var unitType = usageExpressions[index].UnitType;
                 var typeToDisplay = unitType;
-                if (usageExpressions[index].get_UnitType() != GalteZa.DorvetecUnitType.Unspecified)
+                if (usageExpressions[index].UnitType != GalteZa.DorvetecUnitType.Unspecified)
                 {
                     if (value is int)
                     {
@@ -2836,7 +2836,7 @@ namespace Timeline
         /// </summary>
         public override void BeginCreatingCompleted(object item, DateTime start, DateTime end)
         {
-            if (item is CreationRequest request && resources.TryGetValue(request.ResourceObject().get_ObjectName(), out var resourceRow))
+            if (item is CreationRequest request && resources.TryGetValue(request.ResourceObject().ObjectName, out var resourceRow))
             {
                 switch (request.Kind())
                 {
@@ -3068,7 +3068,7 @@ namespace Timeline
 
         public bool IsResourceStateRowsShown()
         {
-            return resourceStateRowsShown && model.get_CanUseAdvancedLogs();
+            return resourceStateRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetResourceStateRowsShown(bool value)
@@ -3078,7 +3078,7 @@ namespace Timeline
 
         public bool IsExceptionRowsShown()
         {
-            return exceptionRowsShown && model.get_CanUseAdvancedLogs();
+            return exceptionRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetExceptionRowsShown(bool value)
@@ -3092,7 +3092,7 @@ namespace Timeline
         /// </summary>
         public bool IsTaskRowsShown()
         {
-            return taskRowsShown || !model.get_CanUseAdvancedLogs();
+            return taskRowsShown || !model.CanUseAdvancedLogs;
         }
 
         public void SetTaskRowsShown(bool value)
@@ -3102,7 +3102,7 @@ namespace Timeline
 
         public bool IsConstrainedEntityRowsShown()
         {
-            return constrainedEntityRowsShown && model.get_CanUseAdvancedLogs();
+            return constrainedEntityRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetConstrainedEntityRowsShown(bool value)
@@ -3112,7 +3112,7 @@ namespace Timeline
 
         public bool IsCapacityRowsShown()
         {
-            return capacityRowsShown && model.get_CanUseAdvancedLogs();
+            return capacityRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetCapacityRowsShown(bool value)
@@ -3122,7 +3122,7 @@ namespace Timeline
 
         public bool IsPopulationRowsShown()
         {
-            return populationRowsShown || !model.get_CanUseAdvancedLogs();
+            return populationRowsShown || !model.CanUseAdvancedLogs;
         }
 
         public void SetPopulationRowsShown(bool value)
@@ -3132,7 +3132,7 @@ namespace Timeline
 
         public bool IsSummaryLayersShown()
         {
-            return summaryLayersShown && model.get_CanUseAdvancedLogs();
+            return summaryLayersShown && model.CanUseAdvancedLogs;
         }
 
         public void SetSummaryLayersShown(bool value)
@@ -3142,7 +3142,7 @@ namespace Timeline
 
         public bool IsTableRowsShown()
         {
-            return tableRowsShown && model.get_CanUseAdvancedLogs();
+            return tableRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetTableRowsShown(bool value)
@@ -3152,7 +3152,7 @@ namespace Timeline
 
         public bool IsStateRowsShown()
         {
-            return stateRowsShown && model.get_CanUseAdvancedLogs();
+            return stateRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetStateRowsShown(bool value)
@@ -3162,7 +3162,7 @@ namespace Timeline
 
         public bool IsResourceUsageRowsShown()
         {
-            return resourceUsageRowsShown && model.get_CanUseAdvancedLogs();
+            return resourceUsageRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetResourceUsageRowsShown(bool value)
@@ -3172,7 +3172,7 @@ namespace Timeline
 
         public bool IsTaskConstraintRowsShown()
         {
-            return taskConstraintRowsShown && model.get_CanUseAdvancedLogs();
+            return taskConstraintRowsShown && model.CanUseAdvancedLogs;
         }
 
         public void SetTaskConstraintRowsShown(bool value)
@@ -3185,7 +3185,7 @@ namespace Timeline
         /// </summary>
         public GanttViewTransporterRidersVisibility TransporterRidersMode()
         {
-            if (!model.get_CanUseAdvancedLogs())
+            if (!model.CanUseAdvancedLogs)
             {
                 return GanttViewTransporterRidersVisibility.MainRow;
             }

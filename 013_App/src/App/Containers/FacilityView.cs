@@ -669,7 +669,7 @@ namespace App.Containers
           }
         }
 
-        if ( target != null && target.get_CanChangeName() )
+        if ( target != null && target.CanChangeName )
         {
           if ( bounds != null )
           {
@@ -1240,8 +1240,8 @@ namespace App.Containers
     {
       // Auto-created nodes or links, nodes with HIX set, and nodes already joined to an
       // auto-created link are left unmerged.
-      if ( node.get_AutoCreated() || node.HIX != null ||
-          link.get_AutoCreated() || node.EnumerateLinks().Any( existing => existing.get_AutoCreated() ) )
+      if ( node.AutoCreated || node.HIX != null ||
+          link.AutoCreated || node.EnumerateLinks().Any( existing => existing.AutoCreated ) )
       {
         return;
       }
@@ -1411,7 +1411,7 @@ namespace App.Containers
             externalNode.InstanceName = name;
             externalNode.GetInputLogicTypeProperty().HXJ = NodeInputLogicType.Explicit.ToString();
             externalNode.GetNodeProperty().HXJ = node.InstanceName;
-            externalNode.GetNodeClassProperty().HXJ = node.definition.get_Name();
+            externalNode.GetNodeClassProperty().HXJ = node.definition.Name;
 
             this.EditorContext.GetProjectContext().HUX.Record( new CreateNodeCommand( node , externalNode , this.GetFacilityHost() , null , null ) , null , null );
           }
@@ -1455,7 +1455,7 @@ namespace App.Containers
             externalNode.SetLocation( node.GRb );
             externalNode.InstanceName = name;
             externalNode.GetInputLogicTypeProperty().HXJ = NodeInputLogicType.Implicit.ToString();
-            externalNode.GetNodeClassProperty().HXJ = node.definition.get_Name();
+            externalNode.GetNodeClassProperty().HXJ = node.definition.Name;
 
             var property = node.propertyGroup.OfType<ExternalNodeProperty>().FirstOrDefault();
             if ( property != null )
@@ -1574,7 +1574,7 @@ namespace App.Containers
       }
       public override string ToString()
       {
-        return string.Format( LocalizedStrings.AddObjectInstance() , this.instance.definition.get_Name() , this.instance.Name , this.facility.Runtime.Name );
+        return string.Format( LocalizedStrings.AddObjectInstance() , this.instance.definition.Name , this.instance.Name , this.facility.Runtime.Name );
       }
     }
 
@@ -1629,7 +1629,7 @@ namespace App.Containers
 
       public override string ToString()
       {
-        return string.Format( LocalizedStrings.AddObjectInstance() , this.link.definition.get_Name() , this.link.Name , this.facility.get_Name() );
+        return string.Format( LocalizedStrings.AddObjectInstance() , this.link.definition.Name , this.link.Name , this.facility.Name );
       }
     }
 
@@ -1697,7 +1697,7 @@ namespace App.Containers
 
       public override string ToString()
       {
-        return string.Format( LocalizedStrings.RemoveObjectInstance() , this.instance.definition.get_Name() , this.instance.Name , this.facility.get_Name() );
+        return string.Format( LocalizedStrings.RemoveObjectInstance() , this.instance.definition.Name , this.instance.Name , this.facility.Name );
       }
     }
 

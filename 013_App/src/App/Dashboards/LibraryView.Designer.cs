@@ -194,8 +194,8 @@ namespace App.Dashboards {
         }
 
         private void AddLibrary(ILibrary2 library, bool expanded) {
-            var isInternal = library.get_IsInternal();
-            var libraryName = library.get_Name();
+            var isInternal = library.IsInternal;
+            var libraryName = library.Name;
             var gridControl = new DevExpress.XtraGrid.GridControl {Name = $"{libraryName}_GridControl", ToolTipController = toolTipController};
 
             gridControl.MouseDown += OnGridMouseDown;
@@ -223,7 +223,7 @@ namespace App.Dashboards {
             {
                 var itemWidth = -1;
 
-                foreach (Dorvetec.Engine.Libraries.IExternalObject externalObject in library.get_Objects()) {
+                foreach (Dorvetec.Engine.Libraries.IExternalObject externalObject in library.Objects) {
                     var size = TextRenderer.MeasureText(graphics, externalObject.Name, Font);
                     itemWidth = Math.Max(itemWidth, size.Width);
                 }
@@ -234,9 +234,9 @@ namespace App.Dashboards {
             explorerView.OptionsSelection.MultiSelect = true;
             explorerView.OptionsSelection.ItemSelectionMode = DevExpress.XtraGrid.Views.WinExplorer.IconItemSelectionMode.Click;
 
-            gridControl.DataSource = library.get_Objects();
+            gridControl.DataSource = library.Objects;
 
-            explorerView.PopulateColumns(library.get_Objects());
+            explorerView.PopulateColumns(library.Objects);
 
             explorerView.ColumnSet.TextColumn = explorerView.Columns["Name"];
             explorerView.ColumnSet.DescriptionColumn = explorerView.Columns["Description"];
@@ -264,7 +264,7 @@ namespace App.Dashboards {
             var group = new DevExpress.XtraLayout.LayoutControlGroup
             {
                 Name = libraryName,
-                CaptionImage = library.get_Icon(),
+                CaptionImage = library.Icon,
                 ExpandButtonVisible = true,
                 ExpandOnDoubleClick = !isInternal,
                 Padding = new DevExpress.XtraLayout.Utils.Padding(0, 0, 0, 0)
@@ -314,7 +314,7 @@ namespace App.Dashboards {
             libraryGroups[library] = groupHost;
 
             BeginInvoke(new MethodInvoker(() => {
-                if (!library.get_IsFullyLoaded()) {
+                if (!library.IsFullyLoaded) {
                     groupHost.ShowLoadingPanel(gridControl);
                 }
             }));
@@ -389,7 +389,7 @@ namespace App.Dashboards {
             externalLibraryLayoutControl.BeginUpdate();
 
             foreach (var kvp in libraryGroups) {
-                if (kvp.Key.get_IsInternal()) continue;
+                if (kvp.Key.IsInternal) continue;
                 
                 kvp.Value.GetGroup().Expanded = kvp.Key == library;
             }
@@ -408,9 +408,9 @@ namespace App.Dashboards {
             var grid = gridItem?.Control as DevExpress.XtraGrid.GridControl;
 
             if (grid != null)
-                grid.DataSource = library.get_Objects();
+                grid.DataSource = library.Objects;
 
-            if (library.get_IsFullyLoaded()) {
+            if (library.IsFullyLoaded) {
                 libraryGroup.HideLoadingPanel();
                 return;
             }
@@ -543,9 +543,9 @@ namespace App.Dashboards {
             var savedGroups = new List<LibraryManager.SavedGroupState>();
 
             foreach (var kvp in libraryGroups) {
-                if (kvp.Key.get_IsInternal()) continue;
+                if (kvp.Key.IsInternal) continue;
 
-                savedGroups.Add(new LibraryManager.SavedGroupState { ehk = kvp.Key.get_Name(), ehL = kvp.Value.GetGroup().Height, ehl = kvp.Value.GetGroup().Expanded });
+                savedGroups.Add(new LibraryManager.SavedGroupState { ehk = kvp.Key.Name, ehL = kvp.Value.GetGroup().Height, ehl = kvp.Value.GetGroup().Expanded });
             }
 
             return new LibraryManager.LayoutState { ehj = Width, ehK = savedGroups.ToArray() };
@@ -570,7 +570,7 @@ namespace App.Dashboards {
                 }
             }
 
-            if (!libraryGroups.Any(pair => !pair.Key.get_IsInternal())) return false;
+            if (!libraryGroups.Any(pair => !pair.Key.IsInternal)) return false;
 
             if (pendingLayout.ehK != null) {
                 foreach (var savedGroup in pendingLayout.ehK) {
@@ -743,7 +743,7 @@ namespace App.Dashboards {
         protected override void OnVisibleChanged(EventArgs e) {
             if (Visible) {
                 foreach (var key in libraryGroups.Keys) {
-                    if (key.get_IsInternal()) {
+                    if (key.IsInternal) {
                         OnLibraryChanged(key);
                     }
                 }

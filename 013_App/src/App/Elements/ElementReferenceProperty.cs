@@ -158,7 +158,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 			ElementDefinitionBase definition = GetCachedDefinition();
 			if (definition != null)
 			{
-				definitionName = definition.get_Name();
+				definitionName = definition.Name;
 			}
 		}
 		return definitionName;
@@ -568,12 +568,12 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 
 	private bool IsElementClassTypeMatch(ElementDefinitionBase definition)
 	{
-		return definition.get_ElementType() == elementClassType;
+		return definition.ElementType == elementClassType;
 	}
 
 	private bool HasElementClassType(ElementDefinitionBase definition)
 	{
-		return definition.get_ElementType() == elementClassType;
+		return definition.ElementType == elementClassType;
 	}
 
 	private bool GetAllowProcessInputArguments()
@@ -706,7 +706,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 
 		internal bool MatchesDefinitionName(ElementDefinitionBase definition)
 		{
-			return definition.get_Name() == ElementTypeName;
+			return definition.Name == ElementTypeName;
 		}
 
 		internal void SetAllowProcessInputArgumentsValue(bool value)

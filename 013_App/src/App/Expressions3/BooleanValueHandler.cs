@@ -19,7 +19,7 @@ namespace App.Expressions3
             {
                 // RuntimeErrorText for invalid number
                 state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetTimeSource().d(), state.GetRunSpace(), state.GetRunSpace().Definition, null, 
-                    string.Format(ResourceStrings.kB(), value, state.get_Name()),
+                    string.Format(ResourceStrings.kB(), value, state.Name),
                     null
                     );
             }

@@ -31,7 +31,7 @@ namespace App.Expressions3
                 }
                 // RuntimeErrorText for bounds err
                 state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetTimeSource().d(), state.GetRunSpace(), state.GetRunSpace().Definition, null, 
-                    string.Format(ResourceStrings.LI(), (value).ToString("G17"), state.get_Name()),
+                    string.Format(ResourceStrings.LI(), (value).ToString("G17"), state.Name),
                     null
                     );
             }

@@ -30,7 +30,7 @@ namespace App.Expressions3
             {
                 // RuntimeErrorText for bounds err
                 state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetTimeSource().d(), state.GetRunSpace(), state.GetRunSpace().Definition, null, 
-                    string.Format(ResourceStrings.kk(), value, state.get_Name()),
+                    string.Format(ResourceStrings.kk(), value, state.Name),
                     null
                     );
             }
@@ -49,7 +49,7 @@ namespace App.Expressions3
                 )
             {
                 state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetTimeSource().d(), (IRunSpaceContext)state.GetRunSpace(), (ObjectInstance)state.GetRunSpace().Definition, null, 
-                    string.Format(ResourceStrings.kL(), value, state.get_Name()),
+                    string.Format(ResourceStrings.kL(), value, state.Name),
                     null
                     );
             }

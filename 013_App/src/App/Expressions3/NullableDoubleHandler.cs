@@ -27,7 +27,7 @@ namespace App.Expressions3
             {
                 // RuntimeErrorText for bounds err
                 state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetTimeSource().d(), state.GetRunSpace(), state.GetRunSpace().Definition, null, 
-                    string.Format(ResourceStrings.kk(), value, state.get_Name()),
+                    string.Format(ResourceStrings.kk(), value, state.Name),
                     null
                     );
             }
@@ -46,7 +46,7 @@ namespace App.Expressions3
             {
                 // RuntimeErrorText for bounds err
                 state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetTimeSource().d(), state.GetRunSpace(), state.GetRunSpace().Definition, null, 
-                    string.Format(ResourceStrings.kL(), value, state.get_Name()),
+                    string.Format(ResourceStrings.kL(), value, state.Name),
                     null
                     );
             }

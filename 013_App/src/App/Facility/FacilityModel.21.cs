@@ -889,7 +889,7 @@ namespace App.Facility
             /// </summary>
             internal bool Matches(Experiment2 experiment)
             {
-                return NameComparer.a(experiment.get_Name(), name);
+                return NameComparer.a(experiment.Name, name);
             }
         }
 

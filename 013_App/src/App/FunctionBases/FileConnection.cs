@@ -214,9 +214,9 @@ namespace App.FunctionBases
 
             // Falls back to the name read from XML when no connector was found, so a connection
             // whose connector is missing still writes back its name and ID unchanged.
-            XmlHelper.B(awriter, "DefinitionName", this.Definition?.get_Name() ?? this.definitionName);
+            XmlHelper.B(awriter, "DefinitionName", this.Definition?.Name ?? this.definitionName);
             // definitionId is Guid.Empty when the loaded element carried no DefinitionID.
-            XmlHelper.A(awriter, "DefinitionID", this.Definition?.get_UniqueID() ?? definitionId);
+            XmlHelper.A(awriter, "DefinitionID", this.Definition?.UniqueID ?? definitionId);
 
             // Property values are nested as a child element inside FileConnection; ReadElement
             // reads them back.
@@ -380,7 +380,7 @@ namespace Constraints
         public FileConnection CreateConnection(System.Guid apKeyID)
         {
             var caai = new FileConnection(apKeyID, this.GetOwner(), this.GetOwner().HXo);
-            var name = NameValidator.MakeUniqueName(caai.Definition?.get_Name() ?? "FileConnection", (ag) => this.ContainsName(ag));
+            var name = NameValidator.MakeUniqueName(caai.Definition?.Name ?? "FileConnection", (ag) => this.ContainsName(ag));
             caai.Name = name;
             this.Add(caai);
 

@@ -71,10 +71,10 @@ namespace App.Interop
         {
             // End starts at MinValue so any finished record raises it; records still open (EndTime
             // of MaxValue) are skipped so they cannot stretch the range to infinity.
-            start = model.get_ModelStartTime();
+            start = model.ModelStartTime;
             end = DateTime.MinValue;
 
-            foreach (GalteZa.IResourceUsageRecord rUR in model.get_ResourceUsageLog())
+            foreach (GalteZa.IResourceUsageRecord rUR in model.ResourceUsageLog)
             {
                 if (end < rUR.EndTime && rUR.EndTime != DateTime.MaxValue)
                 {
@@ -82,7 +82,7 @@ namespace App.Interop
                 }
             }
 
-            foreach (GalteZa.IResourceStateRecord rSR in model.get_ResourceStateLog())
+            foreach (GalteZa.IResourceStateRecord rSR in model.ResourceStateLog)
             {
                 if (end < rSR.EndTime && rSR.EndTime != DateTime.MaxValue)
                 {
@@ -90,7 +90,7 @@ namespace App.Interop
                 }
             }
 
-            foreach (GalteZa.IResourceCapacityRecord rCR in model.get_ResourceCapacityLog())
+            foreach (GalteZa.IResourceCapacityRecord rCR in model.ResourceCapacityLog)
             {
                 if (end < rCR.EndTime && rCR.EndTime != DateTime.MaxValue)
                 {
@@ -98,7 +98,7 @@ namespace App.Interop
                 }
             }
 
-            foreach (GalteZa.IConstraintRecord cR in model.get_ConstraintLog())
+            foreach (GalteZa.IConstraintRecord cR in model.ConstraintLog)
             {
                 if (end < cR.EndTime && cR.EndTime != DateTime.MaxValue)
                 {
@@ -106,7 +106,7 @@ namespace App.Interop
                 }
             }
 
-            foreach (GalteZa.ITransporterUsageRecord iTUR in model.get_TransporterUsageLog())
+            foreach (GalteZa.ITransporterUsageRecord iTUR in model.TransporterUsageLog)
             {
                 if (end < iTUR.EndTime && iTUR.EndTime != DateTime.MaxValue)
                 {
@@ -114,7 +114,7 @@ namespace App.Interop
                 }
             }
 
-            foreach (GalteZa.ITaskRecord tR in model.get_TaskLog())
+            foreach (GalteZa.ITaskRecord tR in model.TaskLog)
             {
                 if (end < tR.EndTime && tR.EndTime != DateTime.MaxValue)
                 {
@@ -122,7 +122,7 @@ namespace App.Interop
                 }
             }
 
-            foreach (GalteZa.ITaskStateRecord tSR in model.get_TaskStateLog())
+            foreach (GalteZa.ITaskStateRecord tSR in model.TaskStateLog)
             {
                 if (end < tSR.EndTime && tSR.EndTime != DateTime.MaxValue)
                 {
@@ -134,10 +134,10 @@ namespace App.Interop
             // configured model end.
             if (end == DateTime.MinValue)
             {
-                if (model.get_ModelRunInfinite())
+                if (model.ModelRunInfinite)
                     end = start + TimeSpan.FromDays(1);
                 else
-                    end = model.get_ModelEndTime();
+                    end = model.ModelEndTime;
             }
         }
 
@@ -147,8 +147,8 @@ namespace App.Interop
         public DateTime GetFreezeTime()
         {
             // A freeze time of zero or less means not frozen, reported as MinValue.
-            if (model.get_ModelFreezeTime() > TimeSpan.Zero)
-                return model.get_ModelStartTime() + model.get_ModelFreezeTime();
+            if (model.ModelFreezeTime > TimeSpan.Zero)
+                return model.ModelStartTime + model.ModelFreezeTime;
             else
                 return DateTime.MinValue;
         }

@@ -58,7 +58,7 @@ namespace App.Inventory {
                         filter.targetElement = elementReference.Definition();
                         global::App.Elements.ElementDefinitionBase kvpModelType = global::System.Linq.Enumerable.FirstOrDefault(global::System.Linq.Enumerable.Where(global::App.Elements.ElementDefinitionBase.GetAllDefinitions(HXo), filter.MatchesElementType)) ;
                         if ((kvpModelType != null)) {
-                            definition = new global::App.Elements.ElementReferenceProperty(row[0].HXJ, kvpModelType.get_ElementType());
+                            definition = new global::App.Elements.ElementReferenceProperty(row[0].HXJ, kvpModelType.ElementType);
                         }
                     }
                 }

@@ -21,14 +21,14 @@ namespace App.Memory {
 			get {
 				// Objects implementing IErrorListItem supply their own type label; any other
 				// object falls back to its grid class name.
-				return (this.gridObject as IErrorListItem)?.get_ErrorListObjectType() ?? gridObject.GetGridObjectClassName();
+				return (this.gridObject as IErrorListItem)?.ErrorListObjectType ?? gridObject.GetGridObjectClassName();
 			}
 		}
 
 		[System.ComponentModel.DisplayName("Object Name")]
 		public string ObjectName {
 			get {
-				return (this.gridObject as IErrorListItem)?.get_ErrorListObjectName() ?? this.gridObject.GetGridObjectInstanceName();
+				return (this.gridObject as IErrorListItem)?.ErrorListObjectName ?? this.gridObject.GetGridObjectInstanceName();
 			}
 		}
 
@@ -45,8 +45,8 @@ namespace App.Memory {
 				IErrorListItem errorItem = this.gridObject as IErrorListItem;
 				// A non-null prefix is joined with a dot, so prefix "Vehicle1" and name "Speed"
 				// show as "Vehicle1.Speed".
-				if (errorItem != null && errorItem.get_PropertyNamePrefix() != null)
-					return errorItem.get_PropertyNamePrefix() + "." + this.propertyItem.HtD;
+				if (errorItem != null && errorItem.PropertyNamePrefix != null)
+					return errorItem.PropertyNamePrefix + "." + this.propertyItem.HtD;
 				return this.propertyItem.HtD;
 			}
 		}

@@ -58,9 +58,9 @@ namespace App.Memory
 			if (objectInstance != null)
 				text += string.Format("Object: {0} ", objectInstance.InstanceName);
 			if (parentObject != null)
-				text += string.Format("Parent: {0} ", parentObject.get_Name());
+				text += string.Format("Parent: {0} ", parentObject.Name);
 			if (foreignObject != null)
-				text += string.Format("Foreign: {0} ", foreignObject.get_Name());
+				text += string.Format("Foreign: {0} ", foreignObject.Name);
 			if (text.Length > 0)
 				return text;
 			return base.ToString();
@@ -265,7 +265,7 @@ namespace App.Memory
 			public void TraceInformation(string message)
 			{
 				// Checking the flag first skips building the trace call when tracing is off.
-				if (owner.GetTraceSink().get_TraceFlag())
+				if (owner.GetTraceSink().TraceFlag)
 					owner.GetTraceSink().traceMethod(owner.GetParentObject().GetTimeSource().d(), owner.GetComponentObject(), App.Diagnostics.ExperimentPhase.Member0, message);
 			}
 

@@ -28,9 +28,9 @@ namespace App.Storage
             RequiredValue = false
          };
          newGroup = new global::ValueProviders.PropertyGroup();
-         newGroup.set_Name(global::AddInContexts.ResourceStrings.cT());
-         newGroup.set_Description(global::AddInContexts.ResourceStrings.cT());
-         newGroup.set_InitiallyExpanded(true);
+         newGroup.Name = global::AddInContexts.ResourceStrings.cT();
+         newGroup.Description = global::AddInContexts.ResourceStrings.cT();
+         newGroup.InitiallyExpanded = true;
          locationGroup = newGroup;
          childLocations.ChildDefinitions.A(locationGroup);
          // Enum selector that decides which of the two name references applies; it defaults to an
@@ -39,14 +39,14 @@ namespace App.Storage
          {
             DisplayName = global::AddInContexts.ResourceStrings.aMY(),
             Description = global::AddInContexts.ResourceStrings.aMx(),
-            CategoryName = locationGroup.get_Name(),
+            CategoryName = locationGroup.Name,
             DefaultString = Dorvetec.DorvetecEnums.StorageLocationType.StorageArea.ToString()
          };
          newAreaName = new global::App.Elements.ElementReferenceProperty("ChildStorageAreaName", typeof(ChildStorageLocation))
          {
             DisplayName = global::AddInContexts.ResourceStrings.aMV(),
             Description = global::AddInContexts.ResourceStrings.aMu(),
-            CategoryName = locationGroup.get_Name(),
+            CategoryName = locationGroup.Name,
             DefaultString = string.Empty,
             RequiredValue = false
          };
@@ -58,7 +58,7 @@ namespace App.Storage
          {
             DisplayName = global::AddInContexts.ResourceStrings.aMW(),
             Description = global::AddInContexts.ResourceStrings.aMv(),
-            CategoryName = locationGroup.get_Name(),
+            CategoryName = locationGroup.Name,
             DefaultString = string.Empty,
             RequiredValue = false
          };
@@ -284,7 +284,7 @@ namespace App.Storage
          if (storage.Transfers().Count() < index || index < 1)
          {
             throw new global::Engine.ExpressionException(string.Format(global::AddInContexts.ResourceStrings.MV(), (object)string.Concat(new object[] {
-            storage.get_HierarchicalName(),
+            storage.HierarchicalName,
             ".",
             "CurrentStock.Quants.ItemAtIndex"
             })));

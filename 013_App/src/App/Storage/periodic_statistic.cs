@@ -66,13 +66,13 @@ namespace App.Storage {
             periodLengthsProperty.CategoryName = global::AddInContexts.ResourceStrings.db();
             periodLengthsProperty.RequiredValue = false;
             global::ValueProviders.PropertyGroup periodsGroup = new global::ValueProviders.PropertyGroup();
-            periodsGroup.set_Name(global::AddInContexts.ResourceStrings.db());
-            periodsGroup.set_Description(global::AddInContexts.ResourceStrings.db());
-            periodsGroup.set_InitiallyExpanded(true);
+            periodsGroup.Name = global::AddInContexts.ResourceStrings.db();
+            periodsGroup.Description = global::AddInContexts.ResourceStrings.db();
+            periodsGroup.InitiallyExpanded = true;
             global::ValueProviders.PropertyGroup offsetsGroup = new global::ValueProviders.PropertyGroup();
-            offsetsGroup.set_Name(global::AddInContexts.ResourceStrings.dB());
-            offsetsGroup.set_Description(global::AddInContexts.ResourceStrings.dB());
-            offsetsGroup.set_InitiallyExpanded(false);
+            offsetsGroup.Name = global::AddInContexts.ResourceStrings.dB();
+            offsetsGroup.Description = global::AddInContexts.ResourceStrings.dB();
+            offsetsGroup.InitiallyExpanded = false;
             // The two groups are added with A before the child properties below are added with
             // Add; each child's CategoryName picks the periods or offsets group, so the group
             // names must stay equal to those category strings.

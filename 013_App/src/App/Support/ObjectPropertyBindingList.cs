@@ -38,7 +38,7 @@ namespace App.Support
 
         protected override AddInPropertySet GetPropertySchema()
         {
-			return GetImporter().get_Schema().A();
+			return GetImporter().Schema.A();
         }
         protected override INamedDorvetecCollection<IAddInPropertyValue> GetOtherProperties(ImporterConfigurationView source)
         {

@@ -44,7 +44,7 @@ namespace App.Support
 
         protected override AddInPropertySet GetPropertySchema()
         {
-			return GetSchemaSource().get_Schema().a();
+			return GetSchemaSource().Schema.a();
         }
 
         protected override INamedDorvetecCollection<IAddInPropertyValue> GetOtherProperties(TableConfigurationView source)

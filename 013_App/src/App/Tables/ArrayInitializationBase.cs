@@ -214,7 +214,7 @@ namespace App.Tables
         public override ExpressionValue GetValueAt(StateRunSpace.ArrayIndex index, int unitIndex)
         {
             if (Values == null)
-                throw new GalteZa.DorvetecRuntimeException(string.Format(ResourceStrings.kC(), this.get_Name()));
+                throw new GalteZa.DorvetecRuntimeException(string.Format(ResourceStrings.kC(), this.Name));
 
             return helper.ToExpressionResult(Values.A(index.Index), unitIndex, this);
         }
@@ -223,7 +223,7 @@ namespace App.Tables
         {
             // The array may not have been initialized yet, so error if we make it here and the values are null.
             if (Values == null)
-                throw new GalteZa.DorvetecRuntimeException(string.Format(ResourceStrings.kD(), this.get_Name()));
+                throw new GalteZa.DorvetecRuntimeException(string.Format(ResourceStrings.kD(), this.Name));
 
             // Base the conversion of the specific type
             TValue currentVal = Values.A(index.Index);

@@ -65,7 +65,7 @@ namespace App.Tables
             Value = helper.FromExpressionResult(Value, value, -1, this);
         }
 
-        public override String ToString() => String.Format("{0}: {1}", get_Name(), Value);
+        public override String ToString() => String.Format("{0}: {1}", Name, Value);
 
         /// <summary>
         /// Assigns only when the helper reports a difference, and raises no notification.

@@ -78,12 +78,12 @@ namespace App.Tables
             // or both inactive does not notify.
             if (IsImportActive(oldValue, IsImportEnabled()) != IsImportActive(newValue, IsImportEnabled()))
             {
-                get_Parent().NotifyItemDeleted(this);
+                Parent.NotifyItemDeleted(this);
             }
 
             // Any import mode change asks the parent for a full rebuild, even when the active
             // state is unchanged.
-            get_Parent().Update(FacilityModel.ChangeKind.FullRebuild);
+            Parent.Update(FacilityModel.ChangeKind.FullRebuild);
         }
 
         public bool IsImportEnabled()
@@ -99,13 +99,13 @@ namespace App.Tables
             // active state changes.
             if (IsImportActive(ImportMode, oldValue) != IsImportActive(ImportMode, importEnabled))
             {
-                get_Parent().NotifyItemDeleted(this);
+                Parent.NotifyItemDeleted(this);
             }
         }
 
         public void RefreshBindingState()
         {
-            if (get_Parent()?.Runtime == null)
+            if (Parent?.Runtime == null)
             {
                 return;
             }
@@ -117,7 +117,7 @@ namespace App.Tables
                 string bindingName = ImportBinding.Name;
 
                 foreach (ExperimentScenario scenario in Enumerable.SelectMany<Experiment2, ExperimentScenario>(
-                    get_Parent().Runtime.GetExperiments(), CachedCallbacks.Instance.GetEnumerableItems))
+                    Parent.Runtime.GetExperiments(), CachedCallbacks.Instance.GetEnumerableItems))
                 {
                     string scenarioBinding = scenario.GetTableBindingValue(this);
                     // Any scenario that names a binding other than the active one forces import
@@ -140,7 +140,7 @@ namespace App.Tables
                 DataImporter importer = (DataImporter)ImportBinding.AddIn;
 
                 foreach (ExperimentScenario scenario in Enumerable.SelectMany<Experiment2, ExperimentScenario>(
-                    get_Parent().Runtime.GetExperiments(), CachedCallbacks.Instance.GetEnumerableItemsAlt))
+                    Parent.Runtime.GetExperiments(), CachedCallbacks.Instance.GetEnumerableItemsAlt))
                 {
                     // Scenarios with no configuration value count as "[Default]", so they match an
                     // active configuration that is also unset.
@@ -537,7 +537,7 @@ namespace App.Tables
 
                 // The parent is notified with the old and new counts even when the binding was not
                 // in the list; then both counts are equal.
-                table.get_Parent().NotifyPositionChanged(table, count, bindings.Count);
+                table.Parent.NotifyPositionChanged(table, count, bindings.Count);
             }
 
             if (removingActiveBinding)
@@ -581,7 +581,7 @@ namespace App.Tables
 
                 savedBinding.BindingContext.AddIn?.AddItemLink(savedBinding.BindingContext);
 
-                table.get_Parent()
+                table.Parent
                     .NotifyPositionChanged(table, count, bindings.Count);
             }
         }
@@ -660,9 +660,9 @@ namespace App.Tables
 
             string message = null;
 
-            ModelHelperAddInManager addInManager = get_Parent().GetProjectSaver();
-            AddInDataSource project = get_Parent().Runtime?.Model;
-            FacilityModel facility = get_Parent();
+            ModelHelperAddInManager addInManager = Parent.GetProjectSaver();
+            AddInDataSource project = Parent.Runtime?.Model;
+            FacilityModel facility = Parent;
             ITable[] tables = new Table2[] { this };
 
             using (ModelHelperAddInManager.TableImportScope importScope = addInManager.BeginTablesImport(
@@ -697,7 +697,7 @@ namespace App.Tables
                 message = importOutcome.Key;
             }
 
-            get_Parent().NotifyPositionChanged(this, originalCount, importBindings.Count);
+            Parent.NotifyPositionChanged(this, originalCount, importBindings.Count);
             return new ImportAttemptResult(message == null, false, message, activeExportBinding, false);
         }
 
@@ -843,7 +843,7 @@ namespace App.Tables
                 lastUpdate = val switch
                 {
                     Dorvetec.Engine.Tables.TableStartTimeType.SameAsRun => DateTime.MinValue,
-                    _ => get_Parent()?.Runtime?.GetSettings().StartTime ?? DateParser.A()
+                    _ => Parent?.Runtime?.GetSettings().StartTime ?? DateParser.A()
                 };
             }
         }
@@ -860,9 +860,9 @@ namespace App.Tables
                 // time is read on every get and follows later changes to it.
                 if (lastUpdate == DateTime.MinValue)
                 {
-                    if (get_Parent() != null && get_Parent().Runtime != null)
+                    if (Parent != null && Parent.Runtime != null)
                     {
-                        return get_Parent().Runtime.GetSettings().StartTime;
+                        return Parent.Runtime.GetSettings().StartTime;
                     }
                     return DateTime.Now; // Nothing more legit to return in this case. We shouldn't be here ever.
                 }
@@ -872,7 +872,7 @@ namespace App.Tables
             {
                 DateTime valueToSet = value;
                 // Special case: if value is same as model start time, then use MinValue.
-                if (get_Parent() != null && get_Parent().Runtime != null && get_Parent().Runtime.GetSettings().StartTime == value)
+                if (Parent != null && Parent.Runtime != null && Parent.Runtime.GetSettings().StartTime == value)
                 {
                     valueToSet = DateTime.MinValue;
                 }
@@ -941,9 +941,9 @@ namespace App.Tables
 
             UnitConversionsSet unitConversions = null;
 
-            if (get_Parent() != null && get_Parent().Runtime != null)
+            if (Parent != null && Parent.Runtime != null)
             {
-                unitConversions = get_Parent().Runtime.get_UnitConversions();
+                unitConversions = Parent.Runtime.UnitConversions;
             }
 
             // Interval length converted to hours from the size and unit sub-type. Interval n
@@ -970,9 +970,9 @@ namespace App.Tables
 
             UnitConversionsSet unitConversions = null;
 
-            if (get_Parent() != null && get_Parent().Runtime != null)
+            if (Parent != null && Parent.Runtime != null)
             {
-                unitConversions = get_Parent().Runtime.get_UnitConversions();
+                unitConversions = Parent.Runtime.UnitConversions;
             }
 
             // Interval n ends where interval n+1 starts, so with 30-minute intervals index 4 ends

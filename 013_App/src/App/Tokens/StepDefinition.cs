@@ -71,7 +71,7 @@ namespace App.Tokens
                             catch (Exception exception)
                             {
                                 result = this;
-                                Trace.WriteLine("Problem loading " + this.get_Name() + " step for DefaultDefinition...");
+                                Trace.WriteLine("Problem loading " + this.Name + " step for DefaultDefinition...");
                                 Trace.WriteLine(exception.Message);
                                 Trace.WriteLine(exception.StackTrace);
                             }

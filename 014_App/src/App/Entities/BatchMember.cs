@@ -75,7 +75,7 @@ namespace ValueProviders
             // entity reads as waiting once it is listed.
             Entity.A(Dorvetec.EntityLocationTransitionState.WaitingToTransferToBatchMembersQueue);
             SetLocation(queue);
-            if (RunSpaceToken().get_TraceFlag())
+            if (RunSpaceToken().TraceFlag)
             {
                 string message = string.Format(ErrorMessages.aqH(), Entity
                   .get_HierarchicalName(), Location()
@@ -139,7 +139,7 @@ namespace ValueProviders
                 return false;
             }
 
-            if (RunSpaceToken().get_TraceFlag())
+            if (RunSpaceToken().TraceFlag)
             {
                 string message = string.Format(ErrorMessages.aqg(), Entity
                   .get_HierarchicalName(), batchMembersQueue
@@ -183,7 +183,7 @@ namespace ValueProviders
         /// </summary>
         internal void CancelWait()
         {
-            if (RunSpaceToken().get_TraceFlag())
+            if (RunSpaceToken().TraceFlag)
             {
                 string message = string.Format(ErrorMessages.aqG(), Entity
                   .get_HierarchicalName(), Location()

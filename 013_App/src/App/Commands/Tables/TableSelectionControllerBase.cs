@@ -533,7 +533,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         (ProjectController app, IEnumerable<Table2> tables, IEnumerable<string>? tableImportExportSequence = null)
     {
         return TableCollection.OrderTablesBySequence(tables, tableImportExportSequence)
-            .GroupBy(table => table.get_Parent())
+            .GroupBy(table => table.Parent)
             .OrderBy(group => group.Key, Comparer<FacilityModel>.Create((FacilityModel model1, FacilityModel model2) =>
             {
                 // compare parents of two models
@@ -596,7 +596,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             {
                 foreach (IGrouping<FacilityModel, Table2> element in GroupTablesByModel(app, atbles, tableImportExportSequence))
                 {
-                    var model = element.First().get_Parent();
+                    var model = element.First().Parent;
 
                     // The scope receives every importable table from the whole input, not just
                     // this group, so it sees the full import set for each model.
@@ -765,7 +765,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] ExportTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
     {
         Func<Table2, bool> exportFilter =
-            it => it.get_ActiveExportBinding()?.AddIn == fileBinding.AddIn;
+            it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI, app,
             astNode.aY().cC().Where(exportFilter), astNode.aY(), astNode.aY()?.cC()?.d(), CallInDiarectionOfNode);
@@ -785,7 +785,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] SaveTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
     {
         Func<Table2, bool> exportFilter =
-            it => it.get_ActiveExportBinding()?.AddIn == fileBinding.AddIn;
+            it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI_CsvWithData, app,
             astNode.aY().cC().Where(exportFilter), astNode.aY(), astNode.aY()?.cC()?.d(), CallInDiarectionOfNode);
@@ -827,7 +827,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                                 alltables.Key.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
                             }
 
-                            var model = alltables.First().get_Parent();
+                            var model = alltables.First().Parent;
 
                             foreach (var table in alltables)
                             {
@@ -947,7 +947,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     internal static void SetExportBinding(ProjectController app, Table2 sT_, NamedDataBinding file)
     {
-        app.GetProjectContext().HUX.ChangeValue(sT_, "active export binding", sT_.get_ActiveExportBinding(), file, (Table2 atble_, NamedDataBinding tbi) => atble_.SetActiveExportBinding(tbi));
+        app.GetProjectContext().HUX.ChangeValue(sT_, "active export binding", sT_.ActiveExportBinding, file, (Table2 atble_, NamedDataBinding tbi) => atble_.SetActiveExportBinding(tbi));
     }
     #endregion
 
@@ -965,22 +965,22 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             return; // Model is not loaded
         }
 
-        using (ExportRunContext cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.get_Parent()))
+        using (ExportRunContext cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.Parent))
         {
             if (ReadOnlyGuard.A(GetModel().aY()))
             {
                 return; // Table are not enabled for the primary data source.
             }
 
-            if (t.get_Parent().EW())
+            if (t.Parent.EW())
             {
                 // Uses the first script entry whose frequency is not Hourly; if every entry is
                 // Hourly, no entry is attached and the runtime mode is left unchanged.
-                ImportScriptItem jY = t.get_Parent().EY().FirstOrDefault(it => it.GetRunFrequency() != RunFrequency.Hourly);
+                ImportScriptItem jY = t.Parent.EY().FirstOrDefault(it => it.GetRunFrequency() != RunFrequency.Hourly);
                 if (jY != null)
                 {
                     cc.A(jY);
-                    t.get_Parent().Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
+                    t.Parent.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
                 }
             }
 
@@ -993,7 +993,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                     var previousRows = exportWith ? new List<TableRow>(t.GetNameStore().d()) : null;
                     var hasErrors = t.GetScopeContext().BG() > 0;
 
-                    var model = t.get_Parent();
+                    var model = t.Parent;
 
                     Table2.ImportAttemptResult importState = default;
 
@@ -1087,13 +1087,13 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 ExportRunContext? cc = null;
                 try
                 {
-                    if (t.get_Parent().EW() && t.get_Parent().Ey().Count > 0)
+                    if (t.Parent.EW() && t.Parent.Ey().Count > 0)
                     {
-                        cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.get_Parent());
-                        cc.A(t.get_Parent().Ey()[0]);
-                        t.get_Parent().Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
+                        cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.Parent);
+                        cc.A(t.Parent.Ey()[0]);
+                        t.Parent.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
                     }
-                    string err = t.get_Parent().A(exportType, [t.Name], null, cc);
+                    string err = t.Parent.A(exportType, [t.Name], null, cc);
 
                     if (!string.IsNullOrEmpty(err))
                         aD().GetHostWindow()?.NotifyError(err, false);
