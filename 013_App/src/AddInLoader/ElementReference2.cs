@@ -285,7 +285,7 @@ namespace AddInLoader
             if (parsed.GetError() == null && parsed.GetTokens()?.Length >= minTokenCount)
             {
                 Token2 nextToken = parsed.GetTokens()[parsed.GetTokens().Length - 1];
-                if (nextToken.Kind() == ItemState.Member1 && nextToken.Text != null)
+                if (nextToken.Kind == ItemState.Member1 && nextToken.Text != null)
                 {
                     // All tokens except the last two are compiled as the table expression; the
                     // last two are taken as a separator and the member name that follows it.

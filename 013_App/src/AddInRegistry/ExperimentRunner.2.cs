@@ -1059,21 +1059,21 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     {
         // A restore is rejected when the descriptor belongs to another runner or the experiment is
         // already present.
-        if (experimentDescriptor.Owner() != this)
+        if (experimentDescriptor.Owner != this)
             throw new ArgumentException();
 
-        if (GetExperiments().Contains(experimentDescriptor.Target()))
+        if (GetExperiments().Contains(experimentDescriptor.Target))
             throw new ArgumentException();
 
         // The stored index is capped at the current count, so restoring into a shorter list
         // appends instead of throwing.
-        GetExperiments().Insert(Math.Min(GetExperiments().Count, experimentDescriptor.Index()), experimentDescriptor.Target());
+        GetExperiments().Insert(Math.Min(GetExperiments().Count, experimentDescriptor.Index), experimentDescriptor.Target);
 
         if (Model != null)
             Model.Bi();
 
-        Experiment2 result = experimentDescriptor.Target();
-        SubscribeTable(result, experimentDescriptor.Index());
+        Experiment2 result = experimentDescriptor.Target;
+        SubscribeTable(result, experimentDescriptor.Index);
 
         foreach (ObjectInstance wrapper in result.BX())
             GetValidationErrors().A((IGridObject)wrapper, true, true);

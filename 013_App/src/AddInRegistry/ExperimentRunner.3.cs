@@ -163,7 +163,7 @@ namespace AddInRegistry
 				{
 					// The action => action() delegate runs UI notifications inline, because this
 					// overload stays on the caller's thread.
-					this.ProcessResults(GetSettings().GetReplicationCount(), GetFacility().GetPendingCountD(), set.Queue(), aa, action => action(), token);
+					this.ProcessResults(GetSettings().GetReplicationCount(), GetFacility().GetPendingCountD(), set.Queue, aa, action => action(), token);
 					FinishRun();
 				}
 			}

@@ -421,7 +421,7 @@ namespace AddInRegistry
                 {
                     desinationNode = candidates[i].A().a();
 
-                    if (Policy().HasConfirmingDestinationProcess())
+                    if (Policy().HasConfirmingDestinationProcess)
                     {
                         if (Token().TraceFlag)
                         {
@@ -442,7 +442,7 @@ namespace AddInRegistry
                     }
                 }
             }
-            else if (Policy().HasConfirmingDestinationProcess())
+            else if (Policy().HasConfirmingDestinationProcess)
             {
                 if (Token().TraceFlag)
                 {
@@ -481,7 +481,7 @@ namespace AddInRegistry
                 }
                 else
                 {
-                    Policy().RouteQueue().an();
+                    Policy().RouteQueue.an();
                 }
 
                 Policy().AssignDestination(Token(), AssociatedObject(), desinationNode, request.b());

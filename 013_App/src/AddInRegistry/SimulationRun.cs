@@ -2047,7 +2047,7 @@ namespace AddInRegistry
                     continue;
                 }
 
-                if (process.TokenCount() == 0)
+                if (process.TokenCount == 0)
                 {
                     continue;
                 }
@@ -2060,14 +2060,14 @@ namespace AddInRegistry
                     count1 = 0;
                 }
 
-                countsByHierarchicalName[processDefinition] = count1 + process.TokenCount();
+                countsByHierarchicalName[processDefinition] = count1 + process.TokenCount;
 
                 if (!countsByDefinition.TryGetValue(processRuntime, out var count2))
                 {
                     count2 = 0;
                 }
 
-                countsByDefinition[processRuntime] = count2 + process.TokenCount();
+                countsByDefinition[processRuntime] = count2 + process.TokenCount;
             }
 
             var definitionCounts = FormatTopCounts(countsByDefinition);
@@ -2657,7 +2657,7 @@ namespace AddInRegistry
             // limit still be stored before the error is reported.
             stepStack[stepDepth] = process;
             // With no step to resume from, the frame starts at the process's primary exit step.
-            stepResumeStack[stepDepth] = (resumingFromStep != null) ? resumingFromStep.InstanceId : process.PrimaryExitStep().InstanceId;
+            stepResumeStack[stepDepth] = (resumingFromStep != null) ? resumingFromStep.InstanceId : process.PrimaryExitStep.InstanceId;
             stepDepth++;
 
             // The error is reported once the depth reaches 200, but the frame stays pushed. The
@@ -3810,7 +3810,7 @@ namespace AddInRegistry
                 while (enumerator.MoveNext())
                 {
                     QueueItem<ConditionWatcher> item = enumerator.Current;
-                    if (item.E().Context() == token)
+                    if (item.E().Context == token)
                     {
                         found = item;
                         break;
@@ -3842,14 +3842,14 @@ namespace AddInRegistry
                         {
                             if (TraceFlag)
                             {
-                                traceMethod(watcher.Context(), ExperimentPhase.Member0, ResourceStrings.atI());
+                                traceMethod(watcher.Context, ExperimentPhase.Member0, ResourceStrings.atI());
                             }
 
                             // The item is removed and returned to the pool before the token
                             // resumes at the primary exit.
                             candidateQueue.Remove(item);
                             candidateQueue.Pool.Return(item);
-                            watcher.Context().simulationHost.PrimaryExit.A(watcher.Context());
+                            watcher.Context.simulationHost.PrimaryExit.A(watcher.Context);
                             GetTableLinkManager().Release(watcher);
                             return true;
                         }

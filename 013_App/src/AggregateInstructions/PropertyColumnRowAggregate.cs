@@ -76,7 +76,7 @@ namespace AggregateInstructions
 
 			// The fence translates the 1-based drawn row into the index passed to the name store.
 			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
-				eb = ( ExpressionValue )fj.a().GetNameStore().d()[objstatus.Count()][this.property.dup].A( runSpaceContext, fj.b(), elementRunSpace, contextElement, isEquationEvaluation );
+				eb = ( ExpressionValue )fj.a().GetNameStore().d()[objstatus.Count][this.property.dup].A( runSpaceContext, fj.b(), elementRunSpace, contextElement, isEquationEvaluation );
 
 			//if equation evaluation Then do aggregation
 			if( isEquationEvaluation && eb.ResultType == ExpressionResultType.Number )

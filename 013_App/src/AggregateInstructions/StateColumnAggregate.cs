@@ -96,7 +96,7 @@ namespace AggregateInstructions
 			// disposed before the next access.
 			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
 			{
-				var sf = objRef.GetRunSpace( objstatus.Count() ).StateRunSpaces[this.state.IntegerValue];
+				var sf = objRef.GetRunSpace( objstatus.Count ).StateRunSpaces[this.state.IntegerValue];
 				eb = sf.ExpressionValue;
 			}
 

@@ -203,7 +203,7 @@ namespace App
 					BuildQuad(m_manual);
 					m_manual.End();
 				}
-				Vector3 vector = b.Center();
+				Vector3 vector = b.Center;
 				vector.y = FloorHeight;
 				// Height stays fixed at FloorHeight while the quad follows the view centre.
 				m_node.Position = vector;

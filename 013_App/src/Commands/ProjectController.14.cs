@@ -575,7 +575,7 @@ namespace Commands
             cmd.SetEnabled(false);
             if (this.ActiveHierarchyView() != null)
             {
-                cmd.SetEnabled(this.ActiveHierarchyView().CanEditSelection());
+                cmd.SetEnabled(this.ActiveHierarchyView().CanEditSelection);
             }
         }
 
@@ -598,7 +598,7 @@ namespace Commands
             cmd.SetCurrentValue(null);
             if (this.ActiveHierarchyView() != null)
             {
-                cmd.SetEnabled(this.ActiveHierarchyView().HasConfigurations());
+                cmd.SetEnabled(this.ActiveHierarchyView().HasConfigurations);
                 cmd.SetCurrentValue(this.ActiveHierarchyView().GetConfigurationName());
             }
         }
@@ -622,7 +622,7 @@ namespace Commands
             cmd.SetEnabled(false);
             if (this.ActiveHierarchyView() != null)
             {
-                cmd.SetEnabled(this.ActiveHierarchyView().CanDeleteConfiguration());
+                cmd.SetEnabled(this.ActiveHierarchyView().CanDeleteConfiguration);
             }
         }
 
@@ -639,7 +639,7 @@ namespace Commands
             cmd.SetEnabled(false);
             if (this.ActiveHierarchyView() != null)
             {
-                cmd.SetEnabled(this.ActiveHierarchyView().CanRenameConfiguration());
+                cmd.SetEnabled(this.ActiveHierarchyView().CanRenameConfiguration);
             }
         }
 
@@ -675,7 +675,7 @@ namespace Commands
                 cmd.SetAvailable(false);
                 return;
             }
-            cmd.SetEnabled(this.ActiveHierarchyView()?.HasImportBindings() ?? false);
+            cmd.SetEnabled(this.ActiveHierarchyView()?.HasImportBindings ?? false);
         }
 
         private void ExecuteTreeCommandU(CommandItem cmd)
@@ -708,7 +708,7 @@ namespace Commands
                 return;
             }
             // Reached only after the engine checks pass. A missing view yields disabled.
-            cmd.SetEnabled(this.ActiveHierarchyView()?.HasExportBindings() ?? false);
+            cmd.SetEnabled(this.ActiveHierarchyView()?.HasExportBindings ?? false);
         }
 
         private void ExecuteTreeCommandV(CommandItem cmd)

@@ -865,7 +865,7 @@ namespace Commands
 
     private void EnableWhenSelectionOwned(CommandItem oa)
     {
-        oa.SetEnabled((((this.ActiveEditor() != null) && (this.ActiveEditor().TokenStates().n() != null)) && (this.ActiveEditor().TokenStates().n().IsOwnedBy(this.ActiveEditor().SelectionContext))));
+        oa.SetEnabled((((this.ActiveEditor() != null) && (this.ActiveEditor().TokenStates.n() != null)) && (this.ActiveEditor().TokenStates.n().IsOwnedBy(this.ActiveEditor().SelectionContext))));
     }
 
     /// <summary>
@@ -874,12 +874,12 @@ namespace Commands
     /// </summary>
     private void ExecuteEditCommand(IDataItemFactory cnS)
     {
-        if (ActiveEditor() == null || ActiveEditor().TokenStates().n() == null)
+        if (ActiveEditor() == null || ActiveEditor().TokenStates.n() == null)
         {
             return;
         }
 
-        ActiveEditor().TokenStates().A(cnS);
+        ActiveEditor().TokenStates.A(cnS);
     }
 
     private void AddDefaultElement(CommandItem oa)
@@ -953,7 +953,7 @@ namespace Commands
         var objToDeleteFrom = (this.bG() as StateVariable2);
         // Deletion requires the selected state variable to belong to the selected token state, and
         // that token state to belong to the selection context.
-        oa.SetEnabled(((this.IsModelViewActive(ActiveEditorViewType) == true) && (this.ActiveEditor() != null)) && ((this.ActiveEditor().TokenStates().n() != null) && (objToDeleteFrom != null) && objToDeleteFrom.IsOwnedBy(ActiveEditor().TokenStates().n()) && this.ActiveEditor().TokenStates().n().IsOwnedBy(ActiveEditor().SelectionContext)));
+        oa.SetEnabled(((this.IsModelViewActive(ActiveEditorViewType) == true) && (this.ActiveEditor() != null)) && ((this.ActiveEditor().TokenStates.n() != null) && (objToDeleteFrom != null) && objToDeleteFrom.IsOwnedBy(ActiveEditor().TokenStates.n()) && this.ActiveEditor().TokenStates.n().IsOwnedBy(ActiveEditor().SelectionContext)));
     }
 
     private void BeginRenameInPlace2(CommandItem oa)
@@ -973,7 +973,7 @@ namespace Commands
             return;
         }
 
-        ActiveEditor().TokenStates().O();
+        ActiveEditor().TokenStates.O();
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]

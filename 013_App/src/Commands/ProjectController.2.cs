@@ -41,7 +41,7 @@ namespace Commands
         public bool RunAllRuns(Action<string> oa, bool ob)
         {
             bool oc = true;
-            foreach (var od in GetProjectContext().Document().DXe.Where(DelegateCache.Instance.CanBeShown))
+            foreach (var od in GetProjectContext().Document.DXe.Where(DelegateCache.Instance.CanBeShown))
             {
                 var of = od.Model.Name + "." + od.Name;
                 try
@@ -452,7 +452,7 @@ namespace Commands
 
         private bool CanRunPlan()
         {
-            return GetProjectContext().Document() != null && GetProjectContext().Document().BU() && ActiveRun != null && ActiveRun.CanResumeRun() && !ActiveRun.IsRunning2();
+            return GetProjectContext().Document != null && GetProjectContext().Document.BU() && ActiveRun != null && ActiveRun.CanResumeRun() && !ActiveRun.IsRunning2();
         }
 
         private void UpdateRunPlanState(CommandItem oa)
@@ -721,7 +721,7 @@ namespace Commands
                     else if (of == ExceptionResult.Option2)
                     {
                         string oj = null;
-                        if (GetProjectContext().Document().Bp() && host.AskYesNoQuestion(LocalizedStrings.AskSaveProjectToHelpDebug()))
+                        if (GetProjectContext().Document.Bp() && host.AskYesNoQuestion(LocalizedStrings.AskSaveProjectToHelpDebug()))
                         {
                             try
                             {
@@ -778,7 +778,7 @@ namespace Commands
         {
             try
             {
-                var ob = GetProjectContext()?.Document()?.Name ?? "New Project";
+                var ob = GetProjectContext()?.Document?.Name ?? "New Project";
                 var oc = ActiveRun?.aY()?.Name ?? "Unknown Model";
                 if (GetActiveExperiment() != null)
                 {
@@ -828,7 +828,7 @@ namespace Commands
                     return null;
                 }
 
-                if (GetProjectContext().Document() == null)
+                if (GetProjectContext().Document == null)
                 {
                     return null;
                 }
@@ -912,7 +912,7 @@ namespace Commands
         /// <exception cref="ArgumentException"><i>oa</i> is in another project.</exception>
         public void SetActiveRun(ExperimentRunner oa)
         {
-            if ((GetProjectContext().Document() == null && oa != null) || (GetProjectContext().Document() != null && !GetProjectContext().Document().F(oa)))
+            if ((GetProjectContext().Document == null && oa != null) || (GetProjectContext().Document != null && !GetProjectContext().Document.F(oa)))
             {
                 throw new ArgumentException();
             }
@@ -930,7 +930,7 @@ namespace Commands
                 return null;
             }
 
-            if (GetProjectContext().Document() == null)
+            if (GetProjectContext().Document == null)
             {
                 return null;
             }
@@ -991,7 +991,7 @@ namespace Commands
         {
             var ob = new ExclusionFilter();
             ob.Excluded = oa;
-            if (GetProjectContext().Document() == null && ob.Excluded != null || (GetProjectContext().Document() != null && GetProjectContext().Document().DXe.TrueForAll(ob.IsNotExcluded)))
+            if (GetProjectContext().Document == null && ob.Excluded != null || (GetProjectContext().Document != null && GetProjectContext().Document.DXe.TrueForAll(ob.IsNotExcluded)))
             {
                 throw new ArgumentException();
             }
@@ -1009,7 +1009,7 @@ namespace Commands
                 return null;
             }
 
-            if (GetProjectContext().Document() == null)
+            if (GetProjectContext().Document == null)
             {
                 return null;
             }
@@ -1047,7 +1047,7 @@ namespace Commands
         /// <exception cref="ArgumentException"><i>oa</i> is in another project.</exception>
         public void SelectScenario(SymbolDefinition oa)
         {
-            if ((GetProjectContext().Document() == null && oa != null) || (GetProjectContext().Document() != null && GetProjectContext().Document().bz().A(oa) == null))
+            if ((GetProjectContext().Document == null && oa != null) || (GetProjectContext().Document != null && GetProjectContext().Document.bz().A(oa) == null))
             {
                 throw new ArgumentException();
             }
@@ -1244,7 +1244,7 @@ namespace Commands
         /// </summary>
         private ProjectViewRegistry GetPrimaryViewHost()
         {
-            if (primaryViewHost == null && GetProjectContext().Document() != null)
+            if (primaryViewHost == null && GetProjectContext().Document != null)
             {
                 primaryViewHost = new ProjectViewRegistry(this);
             }
@@ -1278,7 +1278,7 @@ namespace Commands
             SetActiveScenario(null);
             SetActiveExperiment(null);
             ActiveRun = null;
-            var ob = GetPrimaryViewHost().A(oa, host, GetProjectContext().Document().Name);
+            var ob = GetPrimaryViewHost().A(oa, host, GetProjectContext().Document.Name);
             ShowView2(ob);
         }
 

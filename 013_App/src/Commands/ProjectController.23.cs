@@ -331,7 +331,7 @@ namespace Commands
 	
 			internal FacilityModel GetDefinitionFromTable(ReferenceStore.ReferenceEntry entry)
 			{
-				return entry.Definition();
+				return entry.Definition;
 			}
 	
 			internal string GetExpressionKey(FacilityModel model)
@@ -348,7 +348,7 @@ namespace Commands
 			{
 				// Unlike the table-report commands, the parameter here is the schema definition
 				// and not a name, so the handler receives the object itself.
-				return new CommandMenuItem(entry.Name(), DorvetecCommand.AddDataTableFromSchema, entry.Definition());
+				return new CommandMenuItem(entry.Name, DorvetecCommand.AddDataTableFromSchema, entry.Definition);
 			}
 	
 			internal string GetTextValue(IMenuItem item)

@@ -333,7 +333,7 @@ namespace Commands
 
 			internal FacilityModel GetEntryDefinition(ReferenceStore.ReferenceEntry oa)
 			{
-				return oa.Definition();
+				return oa.Definition;
 			}
 
 			internal bool IsNotRootClass(FacilityModel oa)

@@ -508,7 +508,7 @@ namespace Commands
         private void AddGridRowForElement(CommandItem state)
         {
             ScheduleSelectionProvider context = GetGridViewController();
-            IBindingList scheduleList = context.WorkScheduleList();
+            IBindingList scheduleList = context.WorkScheduleList;
             // AddNew on an IBindingList starts a pending row that a later CancelNew could roll
             // back; EndNew on the last index commits it before it is selected, so selecting an
             // uncommitted row is avoided.
@@ -527,7 +527,7 @@ namespace Commands
         private void AddGridRowForObject(CommandItem state)
         {
             ScheduleSelectionProvider context = GetGridViewController();
-            IBindingList dayPatternList = context.DayPatternList();
+            IBindingList dayPatternList = context.DayPatternList;
             // Same add-then-commit sequence as for work schedules, applied to the day pattern
             // list.
             DayPattern2 dayPattern = dayPatternList.AddNew() as DayPattern2;
@@ -576,21 +576,21 @@ namespace Commands
         {
             if (GetGridViewController() != null)
             {
-                GetGridViewController().TableSchedules().DeleteSelected();
+                GetGridViewController().TableSchedules.DeleteSelected();
             }
         }
         private void CopyGridRow(CommandItem state)
         {
             if (GetGridViewController() != null)
             {
-                GetGridViewController().TableSchedules().CopySelected();
+                GetGridViewController().TableSchedules.CopySelected();
             }
         }
         private void BeginRenameGridRow(CommandItem state)
         {
             if (GetGridViewController() != null)
             {
-                GetGridViewController().TableSchedules().GetSelectionControl().BeginRenameItemInPlace();
+                GetGridViewController().TableSchedules.GetSelectionControl().BeginRenameItemInPlace();
             }
         }
         private void SetSelectionActionsEnabled(CommandItem state)

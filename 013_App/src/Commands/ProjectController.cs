@@ -211,7 +211,7 @@ namespace Commands
             // The current document is hooked up before commands are registered and before the
             // property grid, tree model and view tracker exist, so the event handlers created
             // above must already be assigned at this point.
-            AttachView(GetProjectContext().Document());
+            AttachView(GetProjectContext().Document);
             RegisterCommands();
             dataBinder = new PropertyGridController(this, true);
             resultCache = new ViewTracker<PathDecorator, PathDecoratorEditor>(new ModelFactory(this), this, host);
@@ -326,9 +326,9 @@ namespace Commands
             }
             ((AddInDataSource)model).A(onProjectChanged);
             ((AddInDataSource)model).A(onElementChanged);
-            model.ExtensionStore().Changed += onPanelChanged;
-            model.ExtensionStore().Removed += onSelectionChanged;
-            model.SharedStore().Removed += new EventHandler<ValueEventArgs<PathDecorator>>(OnSymbolChanged);
+            model.ExtensionStore.Changed += onPanelChanged;
+            model.ExtensionStore.Removed += onSelectionChanged;
+            model.SharedStore.Removed += new EventHandler<ValueEventArgs<PathDecorator>>(OnSymbolChanged);
             ((AddInDataSource)model).A(new Func<object, AddInDataSource.ReferenceList, System.Threading.Tasks.Task>(ProcessMessageAsync));
             ((AddInDataSource)model).A(new Func<Tuple<Action<string, double>, IDisposable>>(CreateProgressHandle));
             model.A(new Action<object, string, bool, Action<object>>(ShowPassiveNotification));
@@ -391,7 +391,7 @@ namespace Commands
             UpdateProjectLoadedState(item);
             if (item.IsEnabled())
             {
-                item.SetCurrentValue(GetProjectContext().Document().bg());
+                item.SetCurrentValue(GetProjectContext().Document.bg());
             }
             if (!GetEngine().ao())
             {

@@ -724,7 +724,7 @@ namespace Constraints
       ++this.resourceConstraintCount;
       // Binds to the entry just enqueued, which TryEnqueueFromProperties leaves at PoolIndex()
       // minus 1. The lookup must stay directly after the enqueue.
-      constraint.Initialize(constraintLogicRunSpace, ownerObjectRunSpace, this.seizeRequest!.Requests[this.seizeRequest!.PoolIndex() - 1], loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
+      constraint.Initialize(constraintLogicRunSpace, ownerObjectRunSpace, this.seizeRequest!.Requests[this.seizeRequest!.PoolIndex - 1], loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
       this.allConstraints.Add((ConstraintBase) constraint);
       if (constraint.ConstraintScope == ConstraintScope.Run)
         this.runConstraints.Add((ConstraintBase) constraint);

@@ -20,7 +20,7 @@ namespace Constraints
 
 		protected override ProcessCollection CreateFromXml(XmlReader xR, LoadContext StV)
 		{
-			return ProcessCollection.FromXml(xR, StV, Model());
+			return ProcessCollection.FromXml(xR, StV, Model);
 		}
 
 		protected override ProcessCollection CreateLogExpression(FacilityModel nmf)
@@ -34,12 +34,12 @@ namespace Constraints
 		/// </summary>
 		protected override void NotifyLogExpressionChanged(ProcessCollection logExpression, int index)
 		{
-			Model()?.TaskStates.ProcessRemoval(logExpression, index);
+			Model?.TaskStates.ProcessRemoval(logExpression, index);
 		}
 
 		protected override void NotifyLogExpressionInserted(ProcessCollection logExpression, int insertIndex, object removalState)
 		{
-			Model()?.TaskStates.ProcessInsertion(logExpression, insertIndex, removalState);
+			Model?.TaskStates.ProcessInsertion(logExpression, insertIndex, removalState);
 		}
 
 		/// <summary>
@@ -48,7 +48,7 @@ namespace Constraints
 		/// </summary>
 		protected override object NotifyLogExpressionRemoved(ProcessCollection logExpression)
 		{
-			return Model()?.TaskStates.ProcessChange(logExpression);
+			return Model?.TaskStates.ProcessChange(logExpression);
 		}
 	}
 }

@@ -920,7 +920,7 @@ internal class CapacityTracker
 					}
 					break;
 				}
-				if (evaluatingSeizeProcess != null && (!evaluatingSeizeProcess.HasRoutableExits() || !evaluatingSeizeProcess.RunStateValue().N()) && evaluatingSeizeProcess.WaitStateValue().N() <= 0.0)
+				if (evaluatingSeizeProcess != null && (!evaluatingSeizeProcess.HasRoutableExits || !evaluatingSeizeProcess.RunStateValue.N()) && evaluatingSeizeProcess.WaitStateValue.N() <= 0.0)
 				{
 					if (Owner.TraceFlag)
 					{
@@ -1043,7 +1043,7 @@ internal class CapacityTracker
 
 	internal bool IsSeizeBlocked()
 	{
-		if (evaluatingSeizeProcess != null && (evaluatingSeizeProcess.HasRoutableExits() && evaluatingSeizeProcess.RunStateValue().N() || evaluatingSeizeProcess.WaitStateValue().N() <= 0.0))
+		if (evaluatingSeizeProcess != null && (evaluatingSeizeProcess.HasRoutableExits && evaluatingSeizeProcess.RunStateValue.N() || evaluatingSeizeProcess.WaitStateValue.N() <= 0.0))
 		{
 			return true;
 		}
@@ -1109,7 +1109,7 @@ internal class CapacityTracker
 		List<VisitRequest> cancelled = new List<VisitRequest>();
 		for (int i = 0; i < visitRequests.Count; i++)
 		{
-			if (visitRequests[i].Batch().a() == seized)
+			if (visitRequests[i].Batch.a() == seized)
 			{
 				cancelled.Add(visitRequests[i]);
 			}
@@ -1250,10 +1250,10 @@ internal class CapacityTracker
 	{
 		if (Owner.TraceFlag && !silent)
 		{
-			string text = string.Format(ResourceStrings.asU(), reservation.Origin().HierarchicalName, reservation.Distance.ToString(), Owner.HierarchicalName);
+			string text = string.Format(ResourceStrings.asU(), reservation.Origin.HierarchicalName, reservation.Distance.ToString(), Owner.HierarchicalName);
 			Owner.traceMethod((TokenRunSpace)null, ExperimentPhase.Member0, text);
 		}
-		ObjectRunSpace reserver = reservation.Origin();
+		ObjectRunSpace reserver = reservation.Origin;
 		reservations.Remove(reservation);
 		ReservedAmount = ReservedAmount - reservation.Distance;
 		AdjustReservedFor(reserver, 0.0 - reservation.Distance);
@@ -1290,7 +1290,7 @@ internal class CapacityTracker
 		while (index <= reservations.Count - 1)
 		{
 			TravelRequest reservation = reservations[index];
-			if (reservation.Origin() == reserver)
+			if (reservation.Origin == reserver)
 			{
 				if (reservation.Distance <= amount)
 				{
@@ -1378,7 +1378,7 @@ internal class CapacityTracker
 		reservation = null;
 		for (int i = 0; i < reservations.Count; i++)
 		{
-			if (reservations[i].Origin() == reserver)
+			if (reservations[i].Origin == reserver)
 			{
 				reservation = reservations[i];
 				return i;
@@ -1783,7 +1783,7 @@ internal class CapacityTracker
 		}
 		for (int i = 0; i < reservations.Count; i++)
 		{
-			if (reservations[i].Origin() == reserver)
+			if (reservations[i].Origin == reserver)
 			{
 				reservation = reservations[i];
 				return true;

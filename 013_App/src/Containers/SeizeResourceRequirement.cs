@@ -105,15 +105,15 @@ namespace Containers
 			// A seizure must belong to the same requesting node and, for the Specific and Subnet
 			// filter types, to the same holder or selection. Only then are the resource rules
 			// checked.
-			if (!object.ReferenceEquals(seizure.SeizedResource(), this.Context().Node()))
+			if (!object.ReferenceEquals(seizure.SeizedResource(), this.Context().Node))
 			{
 				return false;
 			}
-			if (this.Context().FilterType() == Dorvetec.DorvetecEnums.ResourcesFilterType.Specific && !object.ReferenceEquals(seizure.Queue(), this.Context().Holder()))
+			if (this.Context().FilterType == Dorvetec.DorvetecEnums.ResourcesFilterType.Specific && !object.ReferenceEquals(seizure.Queue(), this.Context().Holder))
 			{
 				return false;
 			}
-			if (this.Context().FilterType() == Dorvetec.DorvetecEnums.ResourcesFilterType.Subnet && !object.ReferenceEquals(seizure.ValidEntity(), this.Context().Selection()))
+			if (this.Context().FilterType == Dorvetec.DorvetecEnums.ResourcesFilterType.Subnet && !object.ReferenceEquals(seizure.ValidEntity(), this.Context().Selection))
 			{
 				return false;
 			}
@@ -157,7 +157,7 @@ namespace Containers
 				}
 				// When the request waits for capacity, the seizure must also have been made
 				// against this same resource list.
-				if (this.Context().WaitsForCapacity() && !seizure.State().Equals(this.ResourceList()))
+				if (this.Context().WaitsForCapacity && !seizure.State().Equals(this.ResourceList()))
 				{
 					return false;
 				}
@@ -286,7 +286,7 @@ namespace Containers
 					{
 						// Random ranking draws a uniform value from the configured stream. The
 						// run's randomness-disabled flag is passed through to the draw.
-						AddInRegistry.SimulationRun run = ((App.Elements.ElementRunSpace)this.Context().Node()).GetRunSpaceContext();
+						AddInRegistry.SimulationRun run = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext();
 						num = run.GetRandomStreams().A(this.RandomStreamNumber()).A(0.0, 1.0, run.GetRandomnessDisabled());
 					}
 				}
@@ -294,7 +294,7 @@ namespace Containers
 				{
 					// Without a destination node the distance is measured to the requesting node.
 					// With one, it is the shortest path distance to that node.
-					num = ((this.DestinationNode() == null) ? resource.DistanceToRunSpace(this.Context().Node()) : resource.GetShortestPathDistanceToNode(this.DestinationNode()));
+					num = ((this.DestinationNode() == null) ? resource.DistanceToRunSpace(this.Context().Node) : resource.GetShortestPathDistanceToNode(this.DestinationNode()));
 					if (this.SelectionGoal() == Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestDistance)
 					{
 						num *= -1.0;
@@ -378,7 +378,7 @@ namespace Containers
 			// reservation.
 			if (timeout < 0.0)
 			{
-				AddInRegistry.SimulationRun run = ((App.Elements.ElementRunSpace)this.Context().Node()).GetRunSpaceContext();
+				AddInRegistry.SimulationRun run = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext();
 				ErrorReporter.Report(this.runSpaceContext, string.Format(AddInContexts.ResourceStrings.ln(), run.ConvertUnits(timeout, Dorvetec.DorvetecEnums.UnitType.Time).ToString(), run.GetUnitLabel(Dorvetec.DorvetecEnums.UnitType.Time) + " ", this.reservationTimeout.GetValue().bD()));
 			}
 			return timeout > 0.0;
@@ -397,7 +397,7 @@ namespace Containers
 			// fallback is used below when the priority does not apply to the given row.
 			if (applies.GetValueOrDefault() == flag && applies.HasValue)
 			{
-				App.Containers.TravelingEntity entity = this.Context().Node() as App.Containers.TravelingEntity;
+				App.Containers.TravelingEntity entity = this.Context().Node as App.Containers.TravelingEntity;
 				if (entity == null)
 				{
 					return 0.0;
@@ -410,7 +410,7 @@ namespace Containers
 				{
 					return (double)this.movePriority.Evaluate(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, resource, filter, this.referenceId);
 				}
-				App.Containers.TravelingEntity entity2 = this.Context().Node() as App.Containers.TravelingEntity;
+				App.Containers.TravelingEntity entity2 = this.Context().Node as App.Containers.TravelingEntity;
 				if (entity2 == null)
 				{
 					return 0.0;
@@ -427,11 +427,11 @@ namespace Containers
 				// With a seize step, expressions are evaluated in a route-manager context tied to
 				// the node's current location and the step's parent. Reset hands that proxy back
 				// to the route manager. Without a seize step, the request's own context is used.
-				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node()).GetRunSpaceContext().GetRouteManager().A(this.Context().Node(), (App.Elements.ElementRunSpace)this.Context().Node().CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource().TableRows);
+				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRouteManager().A(this.Context().Node, (App.Elements.ElementRunSpace)this.Context().Node.CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource.TableRows);
 			}
 			else
 			{
-				this.runSpaceContext = this.Context().Resource();
+				this.runSpaceContext = this.Context().Resource;
 			}
 			// Missing properties default to SingleResource, Specific quantity, PreferredOrder,
 			// SameOrder, cost recording on, and Time accrual.
@@ -547,11 +547,11 @@ namespace Containers
 			this.SetSeizeStep(resource);
 			if (this.SeizeStep() != null)
 			{
-				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node()).GetRunSpaceContext().GetRouteManager().A(this.Context().Node(), (App.Elements.ElementRunSpace)this.Context().Node().CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource().TableRows);
+				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRouteManager().A(this.Context().Node, (App.Elements.ElementRunSpace)this.Context().Node.CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource.TableRows);
 			}
 			else
 			{
-				this.runSpaceContext = this.Context().Resource();
+				this.runSpaceContext = this.Context().Resource;
 			}
 			this.SetSeizeType(seizeType);
 			this.SetParentObject(resourceStationParent);
@@ -714,7 +714,7 @@ namespace Containers
 		{
 			// Evaluation is done under the run's error lock. Any exception is swallowed and turned
 			// into false, with units left at 0.
-			using (App.ResourceLocations.UpdateLock.UpdateScope scope = ((App.Elements.ElementRunSpace)this.Context().Node()).GetRunSpaceContext().AcquireErrorLock())
+			using (App.ResourceLocations.UpdateLock.UpdateScope scope = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().AcquireErrorLock())
 			{
 				units = 0;
 				bool result;
@@ -935,7 +935,7 @@ namespace Containers
 			// outgoing node. Other requesters get null.
 			if (this.destinationNode == null)
 			{
-				App.Containers.TravelingEntity entity = this.Context().Node() as App.Containers.TravelingEntity;
+				App.Containers.TravelingEntity entity = this.Context().Node as App.Containers.TravelingEntity;
 				if (entity != null)
 				{
 					return entity.OutgoingNode;
@@ -1064,7 +1064,7 @@ namespace Containers
 			App.Tables.ElementRunSpaceProxy proxy = this.runSpaceContext as App.Tables.ElementRunSpaceProxy;
 			if (proxy != null)
 			{
-				((App.Elements.ElementRunSpace)this.Context().Node()).GetRunSpaceContext().GetRouteManager().A(proxy);
+				((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRouteManager().A(proxy);
 			}
 			this.runSpaceContext = null;
 		}
@@ -1118,9 +1118,9 @@ namespace Containers
 			// heldUnits is rebuilt from scratch by summing the units of every matching seizure
 			// record for each resource, so repeated seizures of the same resource add up.
 			this.heldUnits.Clear();
-			for (int i = 0; i < this.Context().Node().SeizeRecordsView.Count; i++)
+			for (int i = 0; i < this.Context().Node.SeizeRecordsView.Count; i++)
 			{
-				ResourceSeizure seizure = this.Context().Node().SeizeRecordsView[i];
+				ResourceSeizure seizure = this.Context().Node.SeizeRecordsView[i];
 				if (this.IsMatchingAllocation(seizure, checkCondition))
 				{
 					int units;

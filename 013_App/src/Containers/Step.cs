@@ -453,7 +453,7 @@ namespace Containers
             ProcessFlow process = entity.GetVisitProcess();
             // The visit process runs only when it exists and has routable exits; otherwise the
             // step just advances.
-            if (process != null && process.HasRoutableExits())
+            if (process != null && process.HasRoutableExits)
             {
                 // The new token carries the entity's table rows, so the visit logic sees the same
                 // row references.

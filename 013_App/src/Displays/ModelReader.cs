@@ -49,9 +49,9 @@ namespace Displays
             : base(ab.GetModelContext(), AddInContexts.LoadContext.ExperimentFormat.Default)
         {
             IsInMemory = true;
-            Materials = CopyItems(ab.MaterialSet());
-            Symbols = CopyItems(ab.ExtensionStore());
-            PathDecorators = CopyItems(ab.SharedStore());
+            Materials = CopyItems(ab.MaterialSet);
+            Symbols = CopyItems(ab.ExtensionStore);
+            PathDecorators = CopyItems(ab.SharedStore);
         }
 
         public static ModelReader Create(App.Drawing.FreeSpaceSteeringModel ab)

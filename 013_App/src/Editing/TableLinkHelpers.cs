@@ -106,7 +106,7 @@ namespace Editing
 					}
 					// Returns before clearing rows, so a table without a parent key or without geo
 					// tools keeps its vertices.
-					if (parentKey == null || !routeCache.HasGeoTools())
+					if (parentKey == null || !routeCache.HasGeoTools)
 					{
 						return;
 					}
@@ -156,9 +156,9 @@ namespace Editing
 								// 0.001.
 								tolerance = maxSpan / 500.0;
 							}
-							if (route.Points() != null)
+							if (route.Points != null)
 							{
-								foreach (GeographicPoint point in route.Points().Densify(tolerance))
+								foreach (GeographicPoint point in route.Points.Densify(tolerance))
 								{
 									// Each kept point is turned back into model coordinates so the
 									// stored values match the node locations.

@@ -133,7 +133,7 @@ namespace Engine
                         token = tokens[nextIndex];
                         // A bracket directly after the name is allowed only on agent definitions.
                         // Any other definition rejects it rather than leaving it for the caller.
-                        if (token.Kind() == ItemState.Member22)
+                        if (token.Kind == ItemState.Member22)
                         {
                             if (definition is AgentDefinition)
                             {
@@ -439,12 +439,12 @@ namespace Engine
                 bool afterParen = true;
 
                 Token2 next = tokens[nextTokenIdx];
-                if (next.Kind() == ItemState.Member6)
+                if (next.Kind == ItemState.Member6)
                 {
                     return new TableReferenceResult(inferenceResult, nextTokenIdx, "Table indexing must be done using brackets [], not parentheses ()", true);
                 }
 
-                if (next.Kind() == ItemState.Member22)
+                if (next.Kind == ItemState.Member22)
                 {
                     ExpressionParser.BracketGroup[] parenGroups = ExpressionParser.GetBracketGroups(tokens, nextTokenIdx, ItemState.Member22);
                     // Because the call above started at a bracket, zero groups can only mean a
@@ -512,7 +512,7 @@ namespace Engine
 
                 // The property is looked up in the table's columns when a table was found;
                 // otherwise it comes from the repeat group's child definitions.
-                if (afterParen && next.Kind() == ItemState.Member1)
+                if (afterParen && next.Kind == ItemState.Member1)
                 {
                     PropertyDefinition propertyDefinition = null;
                     if (inferenceResult.foundTableReference != null)
@@ -545,7 +545,7 @@ namespace Engine
                             if (allowMember)
                                 flags |= ReferenceFlags.Member;
 
-                            if (nextTokenIdx < tokens.Length && tokens[nextTokenIdx].Kind() == ItemState.Member22)
+                            if (nextTokenIdx < tokens.Length && tokens[nextTokenIdx].Kind == ItemState.Member22)
                             {
                                 SubscriptResult indexInfo = ResolveSubscript(owner, flags, tokens, ref indexedAtIdx);
                                 if (indexInfo.Subscript != null)

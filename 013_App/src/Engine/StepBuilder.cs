@@ -136,22 +136,22 @@ namespace Engine
         /// </summary>
         protected void AddDecide(string DecisionConditionByName) => AddStep<DecideStep2, DecideStep>(stepObj =>
         {
-            stepObj.DecideTypeProperty().HXJ = DecideType.IfCondition.ToString();
-            stepObj.ConditionOrProbabilityProperty().HXJ = DecisionConditionByName;
+            stepObj.DecideTypeProperty.HXJ = DecideType.IfCondition.ToString();
+            stepObj.ConditionOrProbabilityProperty.HXJ = DecisionConditionByName;
         });
         protected void AddAssign(string propertyBySetVariableName, string expression) => AddStep<AssignStepInstance, AssignStep>(stepObj =>
         {
-            stepObj.StateVariableName().HXJ = propertyBySetVariableName;
-            stepObj.NewValue().HXJ = expression;
+            stepObj.StateVariableName.HXJ = propertyBySetVariableName;
+            stepObj.NewValue.HXJ = expression;
         });
         /// <summary>
         /// Same as AddAssign, but also passes the rank to the new-value property.
         /// </summary>
         protected void AddAssignWithValue(string propertyBySetVariableName, string expression, int rank) => AddStep<AssignStepInstance, AssignStep>(stepObj =>
         {
-            stepObj.StateVariableName().HXJ = propertyBySetVariableName;
-            stepObj.NewValue().HXJ = expression;
-            stepObj.NewValue().D( rank);
+            stepObj.StateVariableName.HXJ = propertyBySetVariableName;
+            stepObj.NewValue.HXJ = expression;
+            stepObj.NewValue.D( rank);
         });
         /// <summary>
         /// Only DelayForTime and DelayUntilCondition store the expression; for any other delay type
@@ -159,14 +159,14 @@ namespace Engine
         /// </summary>
         protected void AddDelay(DelayType delayType, string delayValueExpressionValue) => AddStep<DelayStep, DelayStepDefinition>(stepObj =>
         {
-            stepObj.DelayTypeProperty().HXJ = delayType.ToString();
+            stepObj.DelayTypeProperty.HXJ = delayType.ToString();
             switch ( delayType)
             {
                 case DelayType.DelayForTime:
-                    stepObj.DelayTimeProperty().HXJ = delayValueExpressionValue;
+                    stepObj.DelayTimeProperty.HXJ = delayValueExpressionValue;
                     break;
                 case DelayType.DelayUntilCondition:
-                    stepObj.DelayEndTimeProperty().HXJ = delayValueExpressionValue;
+                    stepObj.DelayEndTimeProperty.HXJ = delayValueExpressionValue;
                     break;
             }
         });
@@ -180,8 +180,8 @@ namespace Engine
         });
         protected void AddDestroy(DestroyType destroyType, string objectOrElementName) => AddStep<DestroyStep, DestroyStepDefinition>(stepObj =>
         {
-            stepObj.DestroyTypeProperty().HXJ = destroyType.ToString();
-            stepObj.EntityObjectProperty().HXJ = objectOrElementName;
+            stepObj.DestroyTypeProperty.HXJ = destroyType.ToString();
+            stepObj.EntityObjectProperty.HXJ = objectOrElementName;
         });
         /// <summary>
         /// The object name is kept only for Element; for CurrentObject it is ignored. SequenceNext
@@ -189,20 +189,20 @@ namespace Engine
         /// </summary>
         protected void AddSetNode(SetValueObjectType objectType, string objectTypeName, DestinationModes destinationMode, string destinationModeValue) => AddStep<SetNodeInstance, SetNodeStep>(stepObj =>
 		{
-            stepObj.EntityTypeProperty().HXJ = objectType.ToString();
+            stepObj.EntityTypeProperty.HXJ = objectType.ToString();
             if (objectType == SetValueObjectType.Element)
-                stepObj.EntityObjectProperty().HXJ = objectTypeName;
-            stepObj.DestinationTypeProperty().HXJ = destinationMode.ToString();
+                stepObj.EntityObjectProperty.HXJ = objectTypeName;
+            stepObj.DestinationTypeProperty.HXJ = destinationMode.ToString();
             switch(destinationMode)
             {
                 case DestinationModes.SpecificNode:
-                    stepObj.NodeNameProperty().HXJ = destinationModeValue;
+                    stepObj.NodeNameProperty.HXJ = destinationModeValue;
                     break;
                 case DestinationModes.NodeWithCondition:
-                    stepObj.MatchConditionProperty().HXJ = destinationModeValue;
+                    stepObj.MatchConditionProperty.HXJ = destinationModeValue;
                     break;
                 case DestinationModes.NodeWithId:
-                    stepObj.NodeIdNumberProperty().HXJ = destinationModeValue;
+                    stepObj.NodeIdNumberProperty.HXJ = destinationModeValue;
                     break;
             }
         });
@@ -222,10 +222,10 @@ namespace Engine
         });
         protected void AddRemoveRows(string tableName, RemoveRowsType removeRowsType, RemoveRowsObjectType specifyAs, string objectOrElementName) => AddStep<RemoveRowsLogic, RemoveRowsElement>(stepObj =>
         {
-            stepObj.TableNameProperty().HXJ = tableName;
-            stepObj.RemovalTypeProperty().HXJ = removeRowsType.ToString();
-            stepObj.ObjectTypeProperty().HXJ = specifyAs.ToString();
-            stepObj.ObjectElementProperty().HXJ = objectOrElementName;
+            stepObj.TableNameProperty.HXJ = tableName;
+            stepObj.RemovalTypeProperty.HXJ = removeRowsType.ToString();
+            stepObj.ObjectTypeProperty.HXJ = specifyAs.ToString();
+            stepObj.ObjectElementProperty.HXJ = objectOrElementName;
         });
         protected void AddEndTransfer() => AddStep<EndTransferStepInstance, EndTransferStep>(null);
         /// <summary>
@@ -287,7 +287,7 @@ namespace Engine
         });
         public void AddWait(string waitCondition) => AddStep<WaitInstance, WaitStep>(stepObj =>
 		{
-            stepObj.EventName().HXJ = waitCondition;
+            stepObj.EventName.HXJ = waitCondition;
         });
         /// <summary>
         /// The row passed to Q().A has a different shape for each target type: two cells for a

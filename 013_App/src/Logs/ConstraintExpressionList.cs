@@ -26,7 +26,7 @@ namespace Logs
 
 		protected override ConstraintLogExpression CreateFromXml(XmlReader reader, LoadContext context)
 		{
-			return ConstraintLogExpression.ReadFromXml(reader, context, this.Model());
+			return ConstraintLogExpression.ReadFromXml(reader, context, this.Model);
 		}
 
 		protected override ConstraintLogExpression CreateLogExpression(FacilityModel model)
@@ -38,19 +38,19 @@ namespace Logs
 		{
 			// Changes are passed on as removals, and removals as changes below; this crossing
 			// matches the handler wiring in ConstraintLogList, so change both sides together.
-			this.Model()?.Constraints.ProcessRemoval(logExpression, index);
+			this.Model?.Constraints.ProcessRemoval(logExpression, index);
 		}
 
 		protected override void NotifyLogExpressionInserted(ConstraintLogExpression logExpression, int index, object item)
 		{
-			this.Model()?.Constraints.ProcessInsertion(logExpression, index, item);
+			this.Model?.Constraints.ProcessInsertion(logExpression, index, item);
 		}
 
 		protected override object NotifyLogExpressionRemoved(ConstraintLogExpression logExpression)
 		{
 			// Returns the value captured on removal (null without a model), which an insert can
 			// later restore.
-			return this.Model()?.Constraints.ProcessChange(logExpression);
+			return this.Model?.Constraints.ProcessChange(logExpression);
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace Logs
 
 		protected override InventoryReviewExpression CreateFromXml(XmlReader reader, LoadContext context)
 		{
-			return InventoryReviewExpression.ReadFromXml(reader, context, this.Model());
+			return InventoryReviewExpression.ReadFromXml(reader, context, this.Model);
 		}
 
 		protected override InventoryReviewExpression CreateLogExpression(FacilityModel model)
@@ -41,12 +41,12 @@ namespace Logs
 		/// </summary>
 		protected override void NotifyLogExpressionChanged(InventoryReviewExpression expression, int index)
 		{
-			this.Model()?.InventoryReviews.ProcessRemoval(expression, index);
+			this.Model?.InventoryReviews.ProcessRemoval(expression, index);
 		}
 
 		protected override void NotifyLogExpressionInserted(InventoryReviewExpression expression, int index, object state)
 		{
-			this.Model()?.InventoryReviews.ProcessInsertion(expression, index, state);
+			this.Model?.InventoryReviews.ProcessInsertion(expression, index, state);
 		}
 
 		/// <summary>
@@ -55,7 +55,7 @@ namespace Logs
 		/// </summary>
 		protected override object NotifyLogExpressionRemoved(InventoryReviewExpression expression)
 		{
-			return this.Model()?.InventoryReviews.ProcessChange(expression);
+			return this.Model?.InventoryReviews.ProcessChange(expression);
 		}
 	}
 }

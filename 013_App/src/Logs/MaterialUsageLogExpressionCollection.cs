@@ -16,7 +16,7 @@ namespace Logs {
         }
 
         protected override global::App.Experimentation.MaterialUsageExpression CreateFromXml(XmlReader reader, global::AddInContexts.LoadContext context) {
-            return global::App.Experimentation.MaterialUsageExpression.ReadFromXml(reader, context, this.Model());
+            return global::App.Experimentation.MaterialUsageExpression.ReadFromXml(reader, context, this.Model);
         }
 
         protected override global::App.Experimentation.MaterialUsageExpression CreateLogExpression(global::App.Facility.FacilityModel model) {
@@ -27,11 +27,11 @@ namespace Logs {
         /// A change is passed to ProcessRemoval; when no model is attached, the call is skipped.
         /// </summary>
         protected override void NotifyLogExpressionChanged(global::App.Experimentation.MaterialUsageExpression expression, int index) {
-            this.Model()?.MaterialUsages.ProcessRemoval(expression, index);
+            this.Model?.MaterialUsages.ProcessRemoval(expression, index);
         }
 
         protected override void NotifyLogExpressionInserted(global::App.Experimentation.MaterialUsageExpression expression, int index, object state) {
-            this.Model()?.MaterialUsages.ProcessInsertion(expression, index, state);
+            this.Model?.MaterialUsages.ProcessInsertion(expression, index, state);
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace Logs {
         /// later reinsertion gets back.
         /// </summary>
         protected override object NotifyLogExpressionRemoved(global::App.Experimentation.MaterialUsageExpression expression) {
-            return this.Model()?.MaterialUsages.ProcessChange(expression);
+            return this.Model?.MaterialUsages.ProcessChange(expression);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Logs {
         }
 
         protected override void NotifyLogExpressionInserted(PeriodicOutputStatisticLogExpression expression, int index, object state) {
-            this.Model()?.PeriodicOutputStatistics.ProcessInsertion(expression, index, state);
+            this.Model?.PeriodicOutputStatistics.ProcessInsertion(expression, index, state);
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace Logs {
         /// lets the log restore row values.
         /// </summary>
         protected override object NotifyLogExpressionRemoved(PeriodicOutputStatisticLogExpression expression) {
-            return this.Model()?.PeriodicOutputStatistics.ProcessChange(expression);
+            return this.Model?.PeriodicOutputStatistics.ProcessChange(expression);
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Logs {
         /// handles as OnExpressionRemoved.
         /// </summary>
         protected override void NotifyLogExpressionChanged(PeriodicOutputStatisticLogExpression expression, int index) {
-            this.Model()?.PeriodicOutputStatistics.ProcessRemoval(expression, index);
+            this.Model?.PeriodicOutputStatistics.ProcessRemoval(expression, index);
         }
 
         protected override string LogExpressionsXmlElement {
@@ -43,7 +43,7 @@ namespace Logs {
         }
 
         protected override PeriodicOutputStatisticLogExpression CreateFromXml(XmlReader reader, LoadContext context) {
-            return PeriodicOutputStatisticLogExpression.FromXml(reader, context, this.Model());
+            return PeriodicOutputStatisticLogExpression.FromXml(reader, context, this.Model);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Logs
         /// </summary>
         protected override void NotifyLogExpressionInserted(PeriodicStateLogExpression expression, int index, object state)
         {
-            Model()?.PeriodicStateStatistics.ProcessInsertion(expression, index, state);
+            Model?.PeriodicStateStatistics.ProcessInsertion(expression, index, state);
         }
         
         /// <summary>
@@ -31,12 +31,12 @@ namespace Logs
         /// </summary>
         protected override object NotifyLogExpressionRemoved(PeriodicStateLogExpression expression)
         {
-            return Model()?.PeriodicStateStatistics.ProcessChange(expression);
+            return Model?.PeriodicStateStatistics.ProcessChange(expression);
         }
         
         protected override void NotifyLogExpressionChanged(PeriodicStateLogExpression expression, int index)
         {
-            Model()?.PeriodicStateStatistics.ProcessRemoval(expression, index);
+            Model?.PeriodicStateStatistics.ProcessRemoval(expression, index);
         }
         
         protected override string LogExpressionsXmlElement
@@ -47,7 +47,7 @@ namespace Logs
         
         protected override PeriodicStateLogExpression CreateFromXml(XmlReader reader, LoadContext context)
         {
-            return PeriodicStateLogExpression.Read(reader, context, Model());
+            return PeriodicStateLogExpression.Read(reader, context, Model);
         }
     }
 }

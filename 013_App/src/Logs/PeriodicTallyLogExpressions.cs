@@ -26,25 +26,25 @@ namespace Logs
         protected override void NotifyLogExpressionInserted(PeriodicTallyLogExpression expression, int position, object? data)
         {
             // Without a model nothing is notified, so the log's column handlers never fire.
-            this.Model()?.PeriodicTallyStatistics.ProcessInsertion(expression, position, data);
+            this.Model?.PeriodicTallyStatistics.ProcessInsertion(expression, position, data);
         }
 
         protected override object? NotifyLogExpressionRemoved(PeriodicTallyLogExpression expression)
         {
             // The returned value is what the log later gets back to restore removed rows.
-            return this.Model()?.PeriodicTallyStatistics.ProcessChange(expression);
+            return this.Model?.PeriodicTallyStatistics.ProcessChange(expression);
         }
 
         protected override void NotifyLogExpressionChanged(PeriodicTallyLogExpression expression, int oldPosition)
         {
-            this.Model()?.PeriodicTallyStatistics.ProcessRemoval(expression, oldPosition);
+            this.Model?.PeriodicTallyStatistics.ProcessRemoval(expression, oldPosition);
         }
 
         protected override string LogExpressionsXmlElement => "PeriodicTallyStatisticLogExpressions";
 
         protected override PeriodicTallyLogExpression? CreateFromXml(XmlReader reader, LoadContext errCtx)
         {
-            return PeriodicTallyLogExpression.FromXml(reader, errCtx, Model());
+            return PeriodicTallyLogExpression.FromXml(reader, errCtx, Model);
         }
     }
 }

@@ -33,7 +33,7 @@ public
         /// </summary>
         protected override StateObservationLogExpression CreateFromXml(XmlReader reader, LoadContext loadContext)
         {
-            return StateObservationLogExpression.ReadFromXml(reader, loadContext, this.Model());
+            return StateObservationLogExpression.ReadFromXml(reader, loadContext, this.Model);
         }
         protected override StateObservationLogExpression CreateLogExpression(FacilityModel owner)
         {
@@ -45,7 +45,7 @@ public
         /// </summary>
         protected override void NotifyLogExpressionChanged(StateObservationLogExpression newLogExpression, int index)
         {
-            FacilityModel ownerReference = this.Model();
+            FacilityModel ownerReference = this.Model;
             // Without an owning model there is nowhere to send the notification, so it is dropped
             // silently.
             if (ownerReference != null)
@@ -55,7 +55,7 @@ public
         }
         protected override void NotifyLogExpressionInserted(StateObservationLogExpression newLogExpression, int index, object loggerTableInstance)
         {
-            FacilityModel ownerReference = this.Model();
+            FacilityModel ownerReference = this.Model;
             if (ownerReference != null)
             {
                 ownerReference.StateObservations.ProcessInsertion(newLogExpression, index, loggerTableInstance);
@@ -67,7 +67,7 @@ public
         /// </summary>
         protected override object NotifyLogExpressionRemoved(StateObservationLogExpression logExpression)
         {
-            FacilityModel ownerReference = this.Model();
+            FacilityModel ownerReference = this.Model;
             if (ownerReference != null)
             {
                 return ownerReference.StateObservations.ProcessChange(logExpression);

@@ -28,7 +28,7 @@ namespace Logs
         }
         protected override TallyObservationLogExpression CreateFromXml(XmlReader reader, LoadContext loadContext)
         {
-            return TallyObservationLogExpression.ReadFromXml(reader, loadContext, this.Model());
+            return TallyObservationLogExpression.ReadFromXml(reader, loadContext, this.Model);
         }
         protected override TallyObservationLogExpression CreateLogExpression(FacilityModel owner)
         {
@@ -40,7 +40,7 @@ namespace Logs
         /// </summary>
         protected override void NotifyLogExpressionChanged(TallyObservationLogExpression newLogExpression, int index)
         {
-            FacilityModel ownerReference = this.Model();
+            FacilityModel ownerReference = this.Model;
             if (ownerReference != null)
             {
                 ownerReference.TallyObservations.ProcessRemoval(newLogExpression, index);
@@ -48,7 +48,7 @@ namespace Logs
         }
         protected override void NotifyLogExpressionInserted(TallyObservationLogExpression newLogExpression, int index, object tableInstance)
         {
-            FacilityModel ownerReference = this.Model();
+            FacilityModel ownerReference = this.Model;
             // Without an owning model the notification is dropped, so open logs do not see the new
             // column.
             if (ownerReference != null)
@@ -58,7 +58,7 @@ namespace Logs
         }
         protected override object NotifyLogExpressionRemoved(TallyObservationLogExpression newLogExpression)
         {
-            FacilityModel ownerReference = this.Model();
+            FacilityModel ownerReference = this.Model;
             if (ownerReference != null)
             {
                 // The returned object carries the captured row values used to restore them if the

@@ -20,7 +20,7 @@ namespace Logs
 
         protected override TaskLogExpression CreateFromXml(XmlReader reader, LoadContext context)
         {
-            return TaskLogExpression.FromXml(reader, context, this.Model());
+            return TaskLogExpression.FromXml(reader, context, this.Model);
         }
 
         protected override TaskLogExpression CreateLogExpression(FacilityModel facility)
@@ -34,19 +34,19 @@ namespace Logs
         /// </summary>
         protected override void NotifyLogExpressionChanged(TaskLogExpression expression, int index)
         {
-            var item = this.Model();
+            var item = this.Model;
             item?.Tasks.ProcessRemoval(expression, index);
         }
 
         protected override void NotifyLogExpressionInserted(TaskLogExpression expression, int index, object state)
         {
-            var item = this.Model();
+            var item = this.Model;
             item?.Tasks.ProcessInsertion(expression, index, state);
         }
 
         protected override object NotifyLogExpressionRemoved(TaskLogExpression expression)
         {
-            var item = this.Model();
+            var item = this.Model;
             return item?.Tasks.ProcessChange(expression);
         }
     }

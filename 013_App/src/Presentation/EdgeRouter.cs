@@ -38,12 +38,12 @@ internal class EdgeRouter
                   // further out: 0, +s, -s, +2s, -2s.
                   offset = -offset;
 
-                  offset += (int)renderer.SmallScaleFactor();
+                  offset += (int)renderer.SmallScaleFactor;
                   flip = false;
 
                   // Giving up returns 0 without recording the interval, so the segment stays on
                   // its original line.
-                  if (Math.Abs(offset) > renderer.ThinScaleFactor())
+                  if (Math.Abs(offset) > renderer.ThinScaleFactor)
                      return 0;
                }
                else

@@ -203,7 +203,7 @@ namespace ProcessSteps
             // Candidates are collected and selected only when the processor allows at least one
             // interrupt. With a limit of zero or less, the pending list is expected to stay empty.
             // The count saved afterward is then zero.
-            if (processor.MaxInterrupts() > 0)
+            if (processor.MaxInterrupts > 0)
             {
                 // The single ProcessName is collected with row index -1, which keeps it apart from
                 // the ProcessNames rows, indexed 0 and up.
@@ -220,24 +220,24 @@ namespace ProcessSteps
             }
 
             // Loop through all interruptions, and tell the associated processes.
-            foreach (PendingInterrupt interrupt in processor.PendingInterrupts())
+            foreach (PendingInterrupt interrupt in processor.PendingInterrupts)
             {
                 if (context.TraceFlag)
                 {
                     string traceMessage = string.Format(ResourceStrings.arp(),
-                        interrupt.ProcessElement().aO().HierarchicalName,
-                        interrupt.ProcessElement().Name,
-                        interrupt.ProcessElement().ParentLink != null ? interrupt.ProcessElement().ParentLink.HierarchicalName : "<nothing>",
-                        ((ElementRunSpace)context).GetRunSpaceContext().A(interrupt.Delay(), UnitType.Time).ToString(),
+                        interrupt.ProcessElement.aO().HierarchicalName,
+                        interrupt.ProcessElement.Name,
+                        interrupt.ProcessElement.ParentLink != null ? interrupt.ProcessElement.ParentLink.HierarchicalName : "<nothing>",
+                        ((ElementRunSpace)context).GetRunSpaceContext().A(interrupt.Delay, UnitType.Time).ToString(),
                         ((ElementRunSpace)context).GetRunSpaceContext().A(UnitType.Time));
                     context.traceMethod(context, ExperimentPhase.Member0, traceMessage);
                 }
                 // Each interrupted process gets a new token. It carries its remaining delay into
                 // SaveRemainingTime and a completion handler, then is scheduled to leave by the
                 // alternate exit.
-                TokenRunSpace interruptedToken = context.aO().A(context, (StepBase)this, interrupt.ProcessElement().ParentLink, context.ParentLink, context.GetValidTimeStep(), context.ActiveResource, context.TableRows);
+                TokenRunSpace interruptedToken = context.aO().A(context, (StepBase)this, interrupt.ProcessElement.ParentLink, context.ParentLink, context.GetValidTimeStep(), context.ActiveResource, context.TableRows);
 
-                CreateTempProperty(interruptedToken, SaveRemainingTimeProperty, interrupt.Delay(), ElementResolver.StateValueDataType.DateTime, ResourceStrings.arq());
+                CreateTempProperty(interruptedToken, SaveRemainingTimeProperty, interrupt.Delay, ElementResolver.StateValueDataType.DateTime, ResourceStrings.arq());
 
                 // The handler is added before the item is scheduled, so it is in place before the
                 // token runs.
@@ -252,14 +252,14 @@ namespace ProcessSteps
 
             if (context.TraceFlag)
             {
-                string traceMessage = string.Format(ResourceStrings.arR(), processor.PendingInterrupts().Count.ToString());
+                string traceMessage = string.Format(ResourceStrings.arR(), processor.PendingInterrupts.Count.ToString());
                 context.traceMethod(context, ExperimentPhase.Member0, traceMessage);
             }
 
             // The count is saved after the loop so that it reflects every pending interrupt. The
             // processor goes back to the pool only after its pending list has been read for the
             // last time.
-            CreateTempProperty(context, SaveNumberInterruptedProperty, processor.PendingInterrupts().Count, ElementResolver.StateValueDataType.UnitlessNumber, ResourceStrings.arQ());
+            CreateTempProperty(context, SaveNumberInterruptedProperty, processor.PendingInterrupts.Count, ElementResolver.StateValueDataType.UnitlessNumber, ResourceStrings.arQ());
 
             // The processor is not used after this call.
             processorPool.Release(processor);

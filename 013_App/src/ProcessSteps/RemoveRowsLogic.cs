@@ -143,7 +143,7 @@ namespace ProcessSteps
                         RowLookup row = owner.TableRows.A(tableSource.Table, token, tableSource.RunSpace, null);
                         // A missing row is reported, yet the removal call below still runs with
                         // whatever index the lookup returned.
-                        if (row.IsMissing())
+                        if (row.IsMissing)
                         {
                             ErrorReporter.Report(token, TableNameProperty, string.Format(ResourceStrings.TheElementStepAttemptedToRemoveRowFromTableObjectTypeTableNameTheRowHadRelationshipsToRowsInOtherTables, text));
                         }

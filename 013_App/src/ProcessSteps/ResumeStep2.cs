@@ -231,7 +231,7 @@ namespace ProcessSteps
 
                         if (token.TraceFlag)
                         {
-                            string message = string.Format(ResumeFlowRegulatorTraceFormat(), regulator.HierarchicalName, Math.Max(regulator.SuspensionCount() - 1, 0).ToString());
+                            string message = string.Format(ResumeFlowRegulatorTraceFormat(), regulator.HierarchicalName, Math.Max(regulator.SuspensionCount - 1, 0).ToString());
                             token.traceMethod(token, ExperimentPhase.Member0, message);
                         }
                         // Each resume removes one suspension from the regulator. The trace shows
@@ -249,7 +249,7 @@ namespace ProcessSteps
                         {
                             // Unlike the other traces, this count is not clamped, so a batch count
                             // of 0 prints -1.
-                            string message = string.Format(ResumeBatchLogicTraceFormat(), batchLogic.HierarchicalName, (batchLogic.BatchCount() - 1).ToString());
+                            string message = string.Format(ResumeBatchLogicTraceFormat(), batchLogic.HierarchicalName, (batchLogic.BatchCount - 1).ToString());
                             token.traceMethod(token, ExperimentPhase.Member0, message);
                         }
                         batchLogic.DecrementBatchCount();

@@ -259,7 +259,7 @@ namespace ProcessSteps
 
             // With no queued requirements, the request is disposed here and the caller continues
             // at once.
-            if (moveRequest.PoolIndex() == 0)
+            if (moveRequest.PoolIndex == 0)
             {
                 moveRequest.Dispose();
                 return true;
@@ -267,7 +267,7 @@ namespace ProcessSteps
 
             RequestBatch requestBatch = ((ElementRunSpace)owner).GetRunSpaceContext().ac().A(moveRequest);
 
-            for (int i = 0; i < moveRequest.PoolIndex(); i++)
+            for (int i = 0; i < moveRequest.PoolIndex; i++)
             {
                 SeizeResourceRequirement moveAction = moveRequest.Requests[i];
                 // The argument is false only for SeizeType 2.

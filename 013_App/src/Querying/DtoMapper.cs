@@ -70,9 +70,9 @@ namespace Querying
                     if (binding.IdProperty != null && dto != null)
                     {
                         QueryKeyInfo keyInfo = QueryKeyInfo.FromType(dto.GetType());
-                        if (keyInfo.KeyProperty() != null)
+                        if (keyInfo.KeyProperty != null)
                         {
-                            object value = keyInfo.KeyProperty().GetValue(dto);
+                            object value = keyInfo.KeyProperty.GetValue(dto);
                             binding.IdProperty.SetValue(query, value);
                         }
                     }
@@ -98,7 +98,7 @@ namespace Querying
                     if (binding.IdProperty != null && dto != null)
                     {
                         QueryKeyInfo keyInfo = QueryKeyInfo.FromType(dto.GetType());
-                        if (keyInfo.KeyProperty() != null)
+                        if (keyInfo.KeyProperty != null)
                         {
                             // Published experiment runs bind by the target's property type rather
                             // than by their key. A string target gets Name and an int target gets
@@ -116,7 +116,7 @@ namespace Querying
                             }
                             else
                             {
-                                object value = keyInfo.KeyProperty().GetValue(dto);
+                                object value = keyInfo.KeyProperty.GetValue(dto);
                                 binding.IdProperty.SetValue(command, value);
                             }
                         }
@@ -216,7 +216,7 @@ namespace Querying
             }
 
             QueryKeyInfo dtoIdQProp = QueryKeyInfo.FromType(dtoType);
-            DtoIdBinding[] bindings = candidateTypes.SelectMany((Type type) => DtoMapper.GetIdBindings(type, dtoTypeName, dtoIdQProp.KeyProperty())).ToArray();
+            DtoIdBinding[] bindings = candidateTypes.SelectMany((Type type) => DtoMapper.GetIdBindings(type, dtoTypeName, dtoIdQProp.KeyProperty)).ToArray();
             // Only non-empty results are cached. A type with no matches is scanned again on every
             // call and gives null, which makes GetQueries and GetCommands yield nothing.
             if (bindings.Length != 0)

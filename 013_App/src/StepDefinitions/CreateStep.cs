@@ -488,7 +488,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                     location = logicalLocation.Location;
                 }
             }
-            if (token.TableRows != null && !token.TableRows.IsEmpty())
+            if (token.TableRows != null && !token.TableRows.IsEmpty)
             {
                 tableRows = token.TableRows;
             }

@@ -147,25 +147,25 @@ internal class PooledStepRun : IDisposable
 				return false;
 			}
 		}
-		Dorvetec.DorvetecEnums.DestinationModes destinationModes = (Dorvetec.DorvetecEnums.DestinationModes)(object)instance.DestinationTypeProperty().GetEnumValue(Token(), Token().ParentObjectRunSpace2);
+		Dorvetec.DorvetecEnums.DestinationModes destinationModes = (Dorvetec.DorvetecEnums.DestinationModes)(object)instance.DestinationTypeProperty.GetEnumValue(Token(), Token().ParentObjectRunSpace2);
 		App.Containers.TransferNode node = null;
 		int rowIndex = 0;
 		switch (destinationModes)
 		{
 		case Dorvetec.DorvetecEnums.DestinationModes.WorkStation:
-			node = App.Bindings.ElementResolver.ResolveSpecificElement<App.Containers.TransferNode>((AutoCompleteProviders.IRunSpaceContext)Token(), (App.Model.PropertyInstance)(object)instance.NodeNameProperty(), false, false);
+			node = App.Bindings.ElementResolver.ResolveSpecificElement<App.Containers.TransferNode>((AutoCompleteProviders.IRunSpaceContext)Token(), (App.Model.PropertyInstance)(object)instance.NodeNameProperty, false, false);
 			break;
 		case Dorvetec.DorvetecEnums.DestinationModes.Sequence:
 		{
 			App.Definitions.RefSetCache tableRows = Element().TableRows;
-			if (tableRows.PrimaryTable() == null)
+			if (tableRows.PrimaryTable == null)
 			{
 				App.Bindings.ErrorReporter.Report(Token(), string.Format(AddInContexts.ResourceStrings.mf(), Element().HierarchicalName));
 			}
 			// Sequence mode advances one row past the current one and wraps to row 0 at the end of
 			// the table, e.g. with 4 rows, current 3 gives 4, which wraps to 0.
 			rowIndex = Element().ExecuteOnRunInitialized() + 1;
-			if (rowIndex >= tableRows.CountRowsOf(tableRows.PrimaryTable(), tableRows.PrimaryRunSpace()))
+			if (rowIndex >= tableRows.CountRowsOf(tableRows.PrimaryTable, tableRows.PrimaryRunSpace))
 			{
 				rowIndex = 0;
 			}
@@ -177,7 +177,7 @@ internal class PooledStepRun : IDisposable
 			break;
 		case Dorvetec.DorvetecEnums.DestinationModes.Count:
 		{
-			int nodeId = (int)(double)instance.NodeIdNumberProperty().F(Token(), Token().ParentObjectRunSpace2);
+			int nodeId = (int)(double)instance.NodeIdNumberProperty.F(Token(), Token().ParentObjectRunSpace2);
 			node = FindNode(nodeId);
 			break;
 		}
@@ -206,7 +206,7 @@ internal class PooledStepRun : IDisposable
 		{
 			App.Definitions.RefSetCache previousRows = Element().TableRows;
 			Element().SetRank(rowIndex);
-			Element().TableRows.FormatFence(previousRows.PrimaryTable(), previousRows.PrimaryRunSpace(), (App.Definitions.FenceSpec)Element().ExecuteOnRunInitialized(), (AutoCompleteProviders.IRunSpaceContext)Token());
+			Element().TableRows.FormatFence(previousRows.PrimaryTable, previousRows.PrimaryRunSpace, (App.Definitions.FenceSpec)Element().ExecuteOnRunInitialized(), (AutoCompleteProviders.IRunSpaceContext)Token());
 		}
 		if (Token().TraceFlag)
 		{
@@ -223,7 +223,7 @@ internal class PooledStepRun : IDisposable
 		Element().DestinationNode = node;
 		// Auto-clear is enabled only when a destination exists and the property evaluates above
 		// zero.
-		Element().L(Element().DestinationNode != null && (double)instance.AutoClearIfVisitDifferentNodeProperty().F(Token(), Token().ParentObjectRunSpace2) > 0.0);
+		Element().L(Element().DestinationNode != null && (double)instance.AutoClearIfVisitDifferentNodeProperty.F(Token(), Token().ParentObjectRunSpace2) > 0.0);
 		// Constraints are applied only after the destination is stored, and only for a non-null
 		// node.
 		if (node != null && Connector() != null)
@@ -274,7 +274,7 @@ internal class PooledStepRun : IDisposable
 	private App.Containers.TransferNode FindNode(int? nodeId = null)
 	{
 		// With no id and no match condition every node qualifies, so the first node found wins.
-		bool filtered = nodeId.HasValue || !(instance.MatchConditionProperty().A(Token(), Token().ParentObjectRunSpace2) == 0.0);
+		bool filtered = nodeId.HasValue || !(instance.MatchConditionProperty.A(Token(), Token().ParentObjectRunSpace2) == 0.0);
 		for (App.Facility.ObjectRunSpace facility = Element().CurrentFacilityRunSpace; facility != null; facility = facility.CurrentFacilityRunSpace)
 		{
 			if (facility.NodeRunSpaces == null)
@@ -283,7 +283,7 @@ internal class PooledStepRun : IDisposable
 			}
 			foreach (App.Containers.TransferNode candidate in facility.NodeRunSpaces)
 			{
-				if (!filtered || (nodeId.HasValue && ((App.Facility.ObjectRunSpace)candidate).IsReportable() == nodeId.Value) || (!nodeId.HasValue && (double)instance.MatchConditionProperty().A(Token(), Token().ParentObjectRunSpace2, null, candidate) > 0.0))
+				if (!filtered || (nodeId.HasValue && ((App.Facility.ObjectRunSpace)candidate).IsReportable() == nodeId.Value) || (!nodeId.HasValue && (double)instance.MatchConditionProperty.A(Token(), Token().ParentObjectRunSpace2, null, candidate) > 0.0))
 				{
 					return candidate;
 				}

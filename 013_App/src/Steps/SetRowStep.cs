@@ -259,11 +259,11 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 
 			// The rank follows the new row when sets are tied to the sequence or the set table is
 			// the entity's primary table.
-			if (((App.Elements.ElementRunSpace)entity).GetRunSpaceContext().IsJobStepSetOnSequence() || entity.TableRows.PrimaryTable() == table.Table)
+			if (((App.Elements.ElementRunSpace)entity).GetRunSpaceContext().IsJobStepSetOnSequence() || entity.TableRows.PrimaryTable == table.Table)
 			{
 				if (((App.Elements.ElementRunSpace)entity).GetRunSpaceContext().IsJobStepSetOnSequence())
 				{
-					int jobStepRow = entity.TableRows.PrimaryTable().FindRowIndex(token, table.Element, table.RunSpace);
+					int jobStepRow = entity.TableRows.PrimaryTable.FindRowIndex(token, table.Element, table.RunSpace);
 					// Moving beyond the current job step row raises a warning rather than an
 					// error.
 					if (rowNumber > jobStepRow)
@@ -271,7 +271,7 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 						((App.Elements.ElementRunSpace)entity).GetRunSpaceContext().runtimeWarningHandler(token.ParentObjectRunSpace2, new App.Diagnostics.RuntimeWarning("SetRow_InvalidCurrentJobStepRow"), token, AddInContexts.ResourceStrings.InvalidCurrentJobStepRowHeading(), string.Format(AddInContexts.ResourceStrings.InvalidCurrentJobStepRowBody(), new object[5]
 						{
 							((App.Elements.ElementRunSpace)entity).GetHierarchicalDisplayName(),
-							entity.TableRows.PrimaryTable().Name,
+							entity.TableRows.PrimaryTable.Name,
 							jobStepRow,
 							rowNumber,
 							table.Table.Name

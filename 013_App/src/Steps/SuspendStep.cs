@@ -456,7 +456,7 @@ namespace Steps
                     if (null != regulator)
                     {
                         if (token.TraceFlag)
-                            token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.aVa(), regulator.HierarchicalName, (regulator.SuspensionCount() + 1).ToString()));
+                            token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.aVa(), regulator.HierarchicalName, (regulator.SuspensionCount + 1).ToString()));
                         // The regulator keeps a suspension count that this increments by one. The
                         // trace shows the count plus one before the call.
                         regulator.IncrementSuspensions();
@@ -467,7 +467,7 @@ namespace Steps
                     if (null != batchLogic)
                     {
                         if (token.TraceFlag)
-                            token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.auZ(), batchLogic.HierarchicalName, (batchLogic.BatchCount() + 1).ToString()));
+                            token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.auZ(), batchLogic.HierarchicalName, (batchLogic.BatchCount + 1).ToString()));
                         // Batch logic likewise has its count incremented by one. An unresolved
                         // reference in this branch or the others is skipped without error.
                         batchLogic.IncrementBatchCount();

@@ -900,7 +900,7 @@ namespace Steps
             // Blocking is checked only without a regulator or when the regulator's output yield is
             // above zero. With a zero yield the entity goes to the regulator even if the container
             // is full.
-            if (regulator == null || regulator.OutputYieldFactor().N() > 0d)
+            if (regulator == null || regulator.OutputYieldFactor.N() > 0d)
             {
                 if (this.IsBlockedByContainer(container, exc, entity))
                 {

@@ -87,7 +87,7 @@ namespace Targets
 			else
 			{
 				RowLookup activeRows = this.table.ResolveReference( runSpaceContext, objectRunSpace, elementRunSpace, contextElement, this.referenceName != null, objectRunSpace.GetRunSpaceContext(), errorReporter, "LoadTableRow Instruction Get Active Row" );
-				if( activeRows.IsMissing() )
+				if( activeRows.IsMissing )
 					errorReporter.ReportError( string.Format( ResourceStrings.aHH(), this.table.Name, string.Empty, Table2.GetTraceText( runSpaceContext, elementRunSpace, objectRunSpace.GetRunSpaceContext() ) ), runSpaceContext, objectRunSpace, contextElement );
 				rowId = activeRows.index;
 

@@ -94,15 +94,15 @@ namespace ValueProviders
                 // The first match rule comes from the base properties
                 this.AddMatchRule
                 (
-                    new ResolvedSlot<ExpressionProperty>(element.BatchQuantity()),
-                    new ResolvedSlot<EnumPropertyItem>(element.MatchingRule()),
-                    new ResolvedSlot<ExpressionProperty>(element.MemberMatchExpression()),
-                    new ResolvedSlot<ExpressionProperty>(element.ParentMatchExpression()),
+                    new ResolvedSlot<ExpressionProperty>(element.BatchQuantity),
+                    new ResolvedSlot<EnumPropertyItem>(element.MatchingRule),
+                    new ResolvedSlot<ExpressionProperty>(element.MemberMatchExpression),
+                    new ResolvedSlot<ExpressionProperty>(element.ParentMatchExpression),
                     -1
                 );
 
                 // The other hierarchy levels come from the batch quantity rows
-                int rowCount = element.BatchQuantities().A(proxy, batchRunSpace.ParentObjectRunSpace2, batchRunSpace);
+                int rowCount = element.BatchQuantities.A(proxy, batchRunSpace.ParentObjectRunSpace2, batchRunSpace);
                 // Each row becomes one level, and its row index is used as that level's value.
                 for (int row = 0; row < rowCount; row++)
                 {
@@ -110,7 +110,7 @@ namespace ValueProviders
                     (
                         TableCellCursor cursor
                         =
-                        element.BatchQuantities()
+                        element.BatchQuantities
                             .A
                             (
                                 row,
@@ -136,16 +136,16 @@ namespace ValueProviders
                 // Otherwise there is nothing to release early.
                 if (this.matchRuleCount > 0)
                 {
-                    this.mustSimultaneouslyBatch = element.MustSimultaneouslyBatch().A(proxy, batchRunSpace.ParentObjectRunSpace2);
+                    this.mustSimultaneouslyBatch = element.MustSimultaneouslyBatch.A(proxy, batchRunSpace.ParentObjectRunSpace2);
 
-                    rowCount = element.ReleaseBatchEarlyTriggers().A(proxy, batchRunSpace.ParentObjectRunSpace2, batchRunSpace);
+                    rowCount = element.ReleaseBatchEarlyTriggers.A(proxy, batchRunSpace.ParentObjectRunSpace2, batchRunSpace);
                     for (int row = 0; row < rowCount; row++)
                     {
                         using
                         (
                             TableCellCursor cursor
                             =
-                            element.ReleaseBatchEarlyTriggers()
+                            element.ReleaseBatchEarlyTriggers
                                 .A
                                 (
                                     row,
@@ -170,7 +170,7 @@ namespace ValueProviders
 
                     // While the run space reports a batch count above zero, the triggers are
                     // passed straight through StartReleaseRules, which suspends them.
-                    if (this.GetRunSpace().BatchCount() > 0)
+                    if (this.GetRunSpace().BatchCount > 0)
                     {
                         this.StartReleaseRules();
                     }
@@ -413,7 +413,7 @@ namespace ValueProviders
                 // The stage is marked completed before its token leaves the parent queue and the
                 // token is handed on, so reentrant calls see it as done.
                 this.SetCompleted(true);
-                this.GetRunSpace().ParentQueue().a(this.GetCompletionToken());
+                this.GetRunSpace().ParentQueue.a(this.GetCompletionToken());
                 this.GetToken().simulationHost.ffS.A(this.GetToken());
                 this.ScheduleReevaluation();
                 return true;
@@ -439,7 +439,7 @@ namespace ValueProviders
             }
 
             this.SetCompleted(true);
-            this.GetRunSpace().ParentQueue().a(this.GetCompletionToken());
+            this.GetRunSpace().ParentQueue.a(this.GetCompletionToken());
             this.GetToken().aO().d(this.GetToken());
             this.ScheduleReevaluation();
         }

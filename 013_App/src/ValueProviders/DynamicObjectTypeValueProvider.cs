@@ -51,7 +51,7 @@ namespace ValueProviders
             // reference names added below.
             list.Sort();
             list.AddRange(model.bO().OfType<ElementReferenceProperty2>().Where(IsMatchingReference).OrderBy(property => property.Name).Select(QualifyName));
-            list.AddRange(model.GetDefinitionRegistry().AllReferences().Where(entry =>
+            list.AddRange(model.GetDefinitionRegistry().AllReferences.Where(entry =>
             {
                 if (entry.Definition() is AgentDefinition)
                 {
@@ -122,7 +122,7 @@ namespace ValueProviders
         /// </summary>
         private IEnumerable<string> GetAgentReferenceNames(ReferenceStore.ReferenceEntry entry)
         {
-            var definition = entry.Definition();
+            var definition = entry.Definition;
             if (definition.GetAllAssociatedInstances().Count == 0)
             {
                 return Enumerable.Empty<string>();
@@ -131,7 +131,7 @@ namespace ValueProviders
             // sorted per agent entry.
             return from propDef in definition.bO().OfType<ElementReferenceProperty2>()
                    where IsMatchingAgentReference(propDef)
-                   select entry.Name() + "." + propDef.Name + ((_propertyDef.GetObjectDefinition(_instance) != null) ? ("." + _propertyDef.GetObjectDefinition(_instance).Name) : "") into names
+                   select entry.Name + "." + propDef.Name + ((_propertyDef.GetObjectDefinition(_instance) != null) ? ("." + _propertyDef.GetObjectDefinition(_instance).Name) : "") into names
                    orderby names
                    select names;
         }

@@ -18,7 +18,7 @@ internal class NodeClassValueProvider(string nullString) : IValueSource
 
         var names = new List<string>();
         var registry = model.GetDefinitionRegistry();
-        foreach (var reference in registry.AllReferences())
+        foreach (var reference in registry.AllReferences)
         {
             if (reference.Definition() is NodeObject)
             {

@@ -75,7 +75,7 @@ internal class ComputeWorkListener(
         // A fresh stream client per query is disposed once the items are read, so nothing is held
         // between polls.
         using var queryClient = Client.CreateStreamClient(GetListenerUri()!, GetListenerName()!, null);
-        return new QueryResult<TResult>((await queryClient.ExecuteAsync(query)).Items(), (int?)null, (RequestStatus?)null);
+        return new QueryResult<TResult>((await queryClient.ExecuteAsync(query)).Items, (int?)null, (RequestStatus?)null);
     }
 
     protected override async Task<ICommandResult> DoCommand<T0>(T0 command)

@@ -400,7 +400,7 @@ namespace App.Adapters2
 				// Groups the rows the usage record refers to by table, e.g. refs
 				// (T1,3),(T1,5),(T2,1) give T1→{3,5}, T2→{1}. Without a usage record the map is
 				// empty and no row is filtered out.
-				Dictionary<Table2, HashSet<int>> rowsByTable = usageRecord?.GetNodes()?.GroupBy((RowRef id) => id.Table())?.ToDictionary((IGrouping<Table2, RowRef> group) => group.Key, (IGrouping<Table2, RowRef> group) => new HashSet<int>(group.Select((RowRef id) => id.Row())));
+				Dictionary<Table2, HashSet<int>> rowsByTable = usageRecord?.GetNodes()?.GroupBy((RowRef id) => id.Table)?.ToDictionary((IGrouping<Table2, RowRef> group) => group.Key, (IGrouping<Table2, RowRef> group) => new HashSet<int>(group.Select((RowRef id) => id.Row)));
 				Dictionary<Table2, HashSet<int>> dictionary = rowsByTable ?? new Dictionary<Table2, HashSet<int>>();
 				ForeignKeyProperty[] foreignKeys = table.GetScopeContext().Q().OfType<ForeignKeyProperty>().ToArray();
 				List<string> list = new List<string>();

@@ -40,11 +40,11 @@ namespace App.Adapters2
             get
             {
                 // A referenced owner gets no category, so an empty string is shown.
-                if (subject.Owner().IsAReference())
+                if (subject.Owner.IsAReference())
                 {
                     return string.Empty;
                 }
-                return subject.Owner().Category;
+                return subject.Owner.Category;
             }
         }
 
@@ -55,7 +55,7 @@ namespace App.Adapters2
 
         public string StaticDisplayName
         {
-            get { return subject.DisplayName(); }
+            get { return subject.DisplayName; }
         }
 
         /// <summary>

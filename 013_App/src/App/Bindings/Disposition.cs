@@ -744,7 +744,7 @@ namespace App.Model
         LinkRuntime currentLink;
         public TravelingEntity BeginScope()
         {
-            return regulator.SoleAllocatedEntity();
+            return regulator.SoleAllocatedEntity;
         }
         public bool HasDonorFlow()
         {

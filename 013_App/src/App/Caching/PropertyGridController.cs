@@ -961,7 +961,7 @@ namespace App.Caching
                 return;
             }
 
-            if (item.GetGridProperty() is IFlagSource flagSource && flagSource.Flag())
+            if (item.GetGridProperty() is IFlagSource flagSource && flagSource.Flag)
             {
                 EditText(item);
                 return;

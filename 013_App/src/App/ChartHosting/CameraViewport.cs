@@ -165,12 +165,12 @@ namespace App.ChartHosting
 
         public int Width
         {
-            get { return Host.ViewportWidth(); }
+            get { return Host.ViewportWidth; }
         }
 
         public int Height
         {
-            get { return Host.ViewportHeight(); }
+            get { return Host.ViewportHeight; }
         }
 
         [Browsable(false)]
@@ -373,7 +373,7 @@ namespace App.ChartHosting
 
         public Vector3 GetCameraTarget()
         {
-            if (Host.IsVisible())
+            if (Host.IsVisible)
             {
                 return Vector3.ZERO;
             }
@@ -650,7 +650,7 @@ namespace App.ChartHosting
 
         private void RenderFrame()
         {
-            if (renderWindow != null && !Host.IsVisible())
+            if (renderWindow != null && !Host.IsVisible)
             {
                 // A device already flagged as lost by an earlier render exception goes through
                 // recovery even if the engine reports it as fine.
@@ -695,9 +695,9 @@ namespace App.ChartHosting
                 // Shrinking the host by one pixel and restoring it makes the render window resize
                 // twice. This rebuilds its buffers after the device has come back. The net size is
                 // unchanged.
-                Host.SetSize(Host.ViewportWidth() - 1, Host.ViewportHeight());
+                Host.SetSize(Host.ViewportWidth - 1, Host.ViewportHeight);
                 renderWindow.WindowMovedOrResized();
-                Host.SetSize(Host.ViewportWidth() + 1, Host.ViewportHeight());
+                Host.SetSize(Host.ViewportWidth + 1, Host.ViewportHeight);
                 renderWindow.WindowMovedOrResized();
                 Invalidate();
             }
@@ -731,7 +731,7 @@ namespace App.ChartHosting
 
         public bool TryRenderFrame()
         {
-            if (renderWindow != null && !Host.IsVisible())
+            if (renderWindow != null && !Host.IsVisible)
             {
                 RenderFrame();
                 return true;
@@ -742,7 +742,7 @@ namespace App.ChartHosting
         [Browsable(false)]
         private float WindowAspectRatio
         {
-            get { return (float)Host.ViewportWidth() / (float)Host.ViewportHeight(); }
+            get { return (float)Host.ViewportWidth / (float)Host.ViewportHeight; }
         }
 
         [Browsable(false)]
@@ -795,7 +795,7 @@ namespace App.ChartHosting
 
         public void HandleResize()
         {
-            if (renderWindow != null && Host.ViewportWidth() != 0 && Host.ViewportHeight() != 0)
+            if (renderWindow != null && Host.ViewportWidth != 0 && Host.ViewportHeight != 0)
             {
                 try
                 {
@@ -807,14 +807,14 @@ namespace App.ChartHosting
                 // When both width and height changed, the aspect is applied in two steps, width
                 // first at the old height. This lets the top-down centre and ortho height logic in
                 // UpdateAspect handle one dimension at a time.
-                if (lastHeight == -1 || Host.ViewportHeight() == lastHeight || Host.ViewportWidth() == lastWidth)
+                if (lastHeight == -1 || Host.ViewportHeight == lastHeight || Host.ViewportWidth == lastWidth)
                 {
-                    UpdateAspect(Host.ViewportWidth(), Host.ViewportHeight());
+                    UpdateAspect(Host.ViewportWidth, Host.ViewportHeight);
                 }
                 else
                 {
-                    UpdateAspect(Host.ViewportWidth(), lastHeight);
-                    UpdateAspect(Host.ViewportWidth(), Host.ViewportHeight());
+                    UpdateAspect(Host.ViewportWidth, lastHeight);
+                    UpdateAspect(Host.ViewportWidth, Host.ViewportHeight);
                 }
             }
             Invalidate();
@@ -1037,7 +1037,7 @@ namespace App.ChartHosting
 
         private Ray GetRay(double x, double y)
         {
-            return GetRay(x, y, Host.ViewportWidth(), Host.ViewportHeight());
+            return GetRay(x, y, Host.ViewportWidth, Host.ViewportHeight);
         }
 
         private Vector3 GroundPoint(double x, double y, int width, int height)
@@ -1053,7 +1053,7 @@ namespace App.ChartHosting
 
         private Vector3 GroundPoint(int x, int y)
         {
-            return GroundPoint((double)x, (double)y, Host.ViewportWidth(), Host.ViewportHeight());
+            return GroundPoint((double)x, (double)y, Host.ViewportWidth, Host.ViewportHeight);
         }
 
         private SelectionModifiers GetSelectionModifiers(MouseButtonState button, ColumnFlags modifiers)
@@ -1165,7 +1165,7 @@ namespace App.ChartHosting
 
         private Vector3 ViewCenterOnGround
         {
-            get { return GroundPoint(Host.ViewportWidth() / 2, Host.ViewportHeight() / 2); }
+            get { return GroundPoint(Host.ViewportWidth / 2, Host.ViewportHeight / 2); }
         }
 
         private ITimer GetAutoScrollTimer()
@@ -1186,7 +1186,7 @@ namespace App.ChartHosting
         private void UpdateAutoScroll(System.Drawing.Point point)
         {
             bool scroll = false;
-            System.Drawing.Rectangle bounds = new System.Drawing.Rectangle(0, 0, Host.ViewportWidth(), Host.ViewportHeight());
+            System.Drawing.Rectangle bounds = new System.Drawing.Rectangle(0, 0, Host.ViewportWidth, Host.ViewportHeight);
             // Auto-scroll runs only while the cursor is outside the viewport and the scene view
             // asks for it.
             if (!bounds.Contains(point) && sceneView != null && sceneView.ShouldAutoScroll)
@@ -1673,7 +1673,7 @@ namespace App.ChartHosting
         {
             get
             {
-                if (Host.IsVisible())
+                if (Host.IsVisible)
                 {
                     return null;
                 }
@@ -1693,7 +1693,7 @@ namespace App.ChartHosting
             }
             set
             {
-                if (Host.IsVisible())
+                if (Host.IsVisible)
                 {
                     return;
                 }
@@ -2138,7 +2138,7 @@ namespace App.ChartHosting
             }
             // Rapid repaint is forwarded to the scheduler only when the host is active, the value
             // changed and a scene exists.
-            if (Host.IsActive() & changed && scene != null)
+            if (Host.IsActive & changed && scene != null)
             {
                 scene.GetEngine().GetRepaintScheduler().SetRapidRepaint(scene, enable);
             }
@@ -2297,17 +2297,17 @@ namespace App.ChartHosting
             ApplyCameraSettings(settings);
             int width = 128;
             int height = 128;
-            if (Host.ViewportWidth() > Host.ViewportHeight())
+            if (Host.ViewportWidth > Host.ViewportHeight)
             {
                 width = 128;
                 // Scales the shorter side by the view aspect. For 800x600 this is 600/800*128 =
                 // 96.
-                height = (int)((double)Host.ViewportHeight() / (double)Host.ViewportWidth() * 128d);
+                height = (int)((double)Host.ViewportHeight / (double)Host.ViewportWidth * 128d);
             }
             else
             {
                 height = 128;
-                width = (int)((double)Host.ViewportWidth() / (double)Host.ViewportHeight() * 128d);
+                width = (int)((double)Host.ViewportWidth / (double)Host.ViewportHeight * 128d);
             }
             // The thumbnail camera copies the live camera. The grid renderer made for the
             // thumbnail viewport is disposed by the last callback.

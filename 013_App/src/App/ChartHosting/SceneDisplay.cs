@@ -1527,7 +1527,7 @@ namespace App.ChartHosting
 		{
 			get
 			{
-				return this.viewportManager.QueryFactory();
+				return this.viewportManager.QueryFactory;
 			}
 		}
 

@@ -117,7 +117,7 @@ namespace App.Collections
                                 // matched. anySelection is then null, and TryCreateReservation
                                 // makes a new quant for a delivery; for a removal it returns
                                 // false.
-                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants(), freeSelection), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
+                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
                                 {
                                     if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, anySelection as StockQuant2, quantity, rateGroupQuantity, out reservation))
                                         return true;
@@ -178,7 +178,7 @@ namespace App.Collections
                             // free match first, then an any match within it
                             if (SelectCandidate(destinationEntity, currentStorageArea.ConnectedItems(), quantity, StockSelectionRuleType.Free, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection, true) && freeSelection != null)
                             {
-                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants(), freeSelection), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
+                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
                                 {
                                     if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, anySelection as StockQuant2, quantity, rateGroupQuantity, out reservation))
                                     {

@@ -1128,7 +1128,7 @@ namespace App.Caching
                 int nextViewOrder = 1000;
                 foreach (App.Definitions.RowRef t in rows)
                 {
-                    t.Table().bz().AttachValueHandlers(returnPropertyList, selectionContext, t.Row(), (string)null, App.Definitions.TableGridBinder.ValueMode.Plan, ref nextViewOrder);
+                    t.Table.bz().AttachValueHandlers(returnPropertyList, selectionContext, t.Row, (string)null, App.Definitions.TableGridBinder.ValueMode.Plan, ref nextViewOrder);
                 }
             }
             return returnPropertyList;

@@ -1323,9 +1323,9 @@ namespace App.Containers
       // the route's interior points.
       var points = new List<GeographicPoint>();
       points.Add( start );
-      points.AddRange( route.Points() );
+      points.AddRange( route.Points );
       points.Add( end );
-      var interiorPoints = route.Points().Select( point => settings.W().B( point ) ).Select( vector => new Location2( vector.x , vector.y , vector.z ) ).ToArray();
+      var interiorPoints = route.Points.Select( point => settings.W().B( point ) ).Select( vector => new Location2( vector.x , vector.y , vector.z ) ).ToArray();
 
       link.A( interiorPoints );
 

@@ -2215,43 +2215,43 @@ internal class LinkRuntime : BreakpointRunSpace
 
     internal void FireOnEntered(TravelingEntity traveler)
     {
-        if (onEnteredProcess != null && onEnteredProcess.HasRoutableExits())
+        if (onEnteredProcess != null && onEnteredProcess.HasRoutableExits)
             onEnteredProcess.ExecuteProcess(traveler, null, null, null, null, default(ConstraintFilter), false, false);
     }
 
     internal void FireOnExited(TravelingEntity traveler)
     {
-        if (onExitedProcess != null && onExitedProcess.HasRoutableExits())
+        if (onExitedProcess != null && onExitedProcess.HasRoutableExits)
             onExitedProcess.ExecuteProcess(traveler, null, null, null, null, default(ConstraintFilter), false, false);
     }
 
     internal void FireOnReachedEnd(TravelingEntity traveler)
     {
-        if (onReachedEndProcess != null && onReachedEndProcess.HasRoutableExits())
+        if (onReachedEndProcess != null && onReachedEndProcess.HasRoutableExits)
             onReachedEndProcess.ExecuteProcess(traveler, null, null, null, null, default(ConstraintFilter), false, false);
     }
 
     internal void FireOnCollided(TravelingEntity traveler)
     {
-        if (onCollidedProcess != null && onCollidedProcess.HasRoutableExits())
+        if (onCollidedProcess != null && onCollidedProcess.HasRoutableExits)
             onCollidedProcess.ExecuteProcess(traveler, null, null, null, null, default(ConstraintFilter), false, false);
     }
 
     internal void FireOnCollisionCleared(TravelingEntity traveler)
     {
-        if (onCollisionClearedProcess != null && onCollisionClearedProcess.HasRoutableExits())
+        if (onCollisionClearedProcess != null && onCollisionClearedProcess.HasRoutableExits)
             onCollisionClearedProcess.ExecuteProcess(traveler, null, null, null, null, default(ConstraintFilter), false, false);
     }
 
     internal void FireOnTrailingEdgeEntered(TravelingEntity traveler)
     {
-        if (onTrailingEdgeEnteredProcess != null && onTrailingEdgeEnteredProcess.HasRoutableExits())
+        if (onTrailingEdgeEnteredProcess != null && onTrailingEdgeEnteredProcess.HasRoutableExits)
             onTrailingEdgeEnteredProcess.ExecuteProcess(traveler, null, null, null, null, default(ConstraintFilter), false, false);
     }
 
     internal void FireOnTurnedAround(TravelingEntity traveler)
     {
-        if (onTurnedAroundProcess != null && onTurnedAroundProcess.HasRoutableExits())
+        if (onTurnedAroundProcess != null && onTurnedAroundProcess.HasRoutableExits)
             onTurnedAroundProcess.ExecuteProcess(traveler, null, null, null, null, default(ConstraintFilter), false, false);
     }
 

@@ -496,7 +496,7 @@ internal class TransferNode : BreakpointRunSpace
     internal void FireOnEntered(TravelingEntity entity)
     {
         // A process with no routable exits is skipped instead of executed.
-        if (_onEnteredProcess is not null && _onEnteredProcess.HasRoutableExits())
+        if (_onEnteredProcess is not null && _onEnteredProcess.HasRoutableExits)
         {
             _onEnteredProcess.ExecuteProcess(entity, null, null, (LotAllocation?) null, null, default, false, false);
         }
@@ -504,7 +504,7 @@ internal class TransferNode : BreakpointRunSpace
 
     internal void FireOnExited(TravelingEntity entity)
     {
-        if (_onExitedProcess is not null && _onExitedProcess.HasRoutableExits())
+        if (_onExitedProcess is not null && _onExitedProcess.HasRoutableExits)
         {
             _onExitedProcess.ExecuteProcess(entity, null, null, (LotAllocation?) null, null, default, false, false);
         }
@@ -514,7 +514,7 @@ internal class TransferNode : BreakpointRunSpace
 
     internal void FireOnEnteredToAssociated(TravelingEntity entity)
     {
-        if (_onEnteredToAssociatedProcess is not null && _onEnteredToAssociatedProcess.HasRoutableExits())
+        if (_onEnteredToAssociatedProcess is not null && _onEnteredToAssociatedProcess.HasRoutableExits)
         {
             _onEnteredToAssociatedProcess.ExecuteProcess(entity, null, null, (LotAllocation?) null, null, default, false, false);
         }
@@ -524,7 +524,7 @@ internal class TransferNode : BreakpointRunSpace
 
     internal void FireOnEnteredFromAssociated(TravelingEntity entity)
     {
-        if (_onEnteredFromAssociatedProcess is not null && _onEnteredFromAssociatedProcess.HasRoutableExits())
+        if (_onEnteredFromAssociatedProcess is not null && _onEnteredFromAssociatedProcess.HasRoutableExits)
         {
             _onEnteredFromAssociatedProcess.ExecuteProcess(entity, null, null, (LotAllocation?) null, null, default, false, false);
         }
@@ -532,7 +532,7 @@ internal class TransferNode : BreakpointRunSpace
 
     internal void FireOnEnteredParking(TravelingEntity entity)
     {
-        if (_onEnteredParkingProcess is not null && _onEnteredParkingProcess.HasRoutableExits())
+        if (_onEnteredParkingProcess is not null && _onEnteredParkingProcess.HasRoutableExits)
         {
             _onEnteredParkingProcess.ExecuteProcess(entity, null, null, (LotAllocation?) null, null, default, false, false);
         }
@@ -540,7 +540,7 @@ internal class TransferNode : BreakpointRunSpace
 
     internal void FireOnExitedParking(TravelingEntity entity)
     {
-        if (_onExitedParkingProcess is not null && _onExitedParkingProcess.HasRoutableExits())
+        if (_onExitedParkingProcess is not null && _onExitedParkingProcess.HasRoutableExits)
         {
             _onExitedParkingProcess.ExecuteProcess(entity, null, null, (LotAllocation?) null, null, default, false, false);
         }

@@ -388,8 +388,8 @@ namespace App.Dashboards
                     // once; OnDashboardItemControlUpdated reapplies it on later rebuilds.
                     if (XtraDialog.Show(args) == DialogResult.OK) {
 						this.SetDashboardModified(true);
-						this.chartItems[dashboardItem.ComponentName] = chartOptionsControl.ChartItem();
-						DashboardChartHelpers.ApplyAxisSettings(chartOptionsControl.ChartItem(), chartControl, list);
+						this.chartItems[dashboardItem.ComponentName] = chartOptionsControl.ChartItem;
+						DashboardChartHelpers.ApplyAxisSettings(chartOptionsControl.ChartItem, chartControl, list);
 					}
 				}
 			}

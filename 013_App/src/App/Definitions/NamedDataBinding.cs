@@ -152,14 +152,14 @@ namespace App.Definitions
 			// generic levels count.
 			if (this.AddIn.GetUserPropertyValues().HasExpressions() || (this.AddIn.GetConfigurationPropertyValues(config)?.HasExpressions() ?? false))
 				return true;
-			if (this.GetTableSettings().Settings().HasExpressions() || (this.GetTableSettings().GetSettingsFor(config)?.HasExpressions() ?? false))
+			if (this.GetTableSettings().Settings.HasExpressions() || (this.GetTableSettings().GetSettingsFor(config)?.HasExpressions() ?? false))
 				return true;
 			// Column settings are checked only for a concrete table, not for a bare host.
 			if (this.GetDataSource() == null)
 				return false;
 			foreach (PropertyDefinition column in this.GetDataSource().GetScopeContext().GetPropertyDefinitions())
 			{
-				if ((this.GetColumnSettings(column)?.Settings().HasExpressions() ?? false) || (this.GetColumnSettings(column)?.GetSettingsFor(config)?.HasExpressions() ?? false))
+				if ((this.GetColumnSettings(column)?.Settings.HasExpressions() ?? false) || (this.GetColumnSettings(column)?.GetSettingsFor(config)?.HasExpressions() ?? false))
 					return true;
 			}
 			return false;
@@ -338,14 +338,14 @@ namespace App.Definitions
 				// The generic table settings are written only when non-empty; each configuration
 				// gets its own element carrying ConfigName, which is how the reader tells them
 				// apart.
-				if (this.GetTableSettings().Settings().GetValues().Count > 0)
+				if (this.GetTableSettings().Settings.GetValues().Count > 0)
 				{
 					writer.WriteStartElement(arrayItemElementName + "TableSettings");
-					this.GetTableSettings().Settings().WriteXml(writer);
+					this.GetTableSettings().Settings.WriteXml(writer);
 					writer.WriteEndElement();
 				}
 
-				foreach (Tuple<Configuration2, PropertyValueStore> pair in this.GetTableSettings().AllSettings())
+				foreach (Tuple<Configuration2, PropertyValueStore> pair in this.GetTableSettings().AllSettings)
 				{
 					writer.WriteStartElement(arrayItemElementName + "TableSettings");
 					XmlHelper.WriteElement(writer, "ConfigName", pair.Item1.GetName());
@@ -379,20 +379,20 @@ namespace App.Definitions
 			// Nothing is written unless at least one column has generic values; in that case
 			// configuration-specific entries are also written for every column, including those
 			// without generic values.
-			if (dictionary.Count > 0 && dictionary.Values.Any(x => x.Settings().GetValues().Count > 0))
+			if (dictionary.Count > 0 && dictionary.Values.Any(x => x.Settings.GetValues().Count > 0))
 			{
 				foreach (KeyValuePair<T, ColumnImporterSettingsCache> pair in dictionary)
 				{
 					string name = translate(pair.Key);
-					if (pair.Value.Settings().GetValues().Count > 0)
+					if (pair.Value.Settings.GetValues().Count > 0)
 					{
 						writer.WriteStartElement(arrayItemElementName + prefix + "ColumnSettings");
 						XmlHelper.WriteElement(writer, "ColumnName", name);
-						pair.Value.Settings().WriteXml(writer);
+						pair.Value.Settings.WriteXml(writer);
 						writer.WriteEndElement();
 					}
 
-					foreach (Tuple<Configuration2, PropertyValueStore> p in pair.Value.AllSettings())
+					foreach (Tuple<Configuration2, PropertyValueStore> p in pair.Value.AllSettings)
 					{
 						writer.WriteStartElement(arrayItemElementName + prefix + "ColumnSettings");
 						XmlHelper.WriteElement(writer, "ColumnName", name);

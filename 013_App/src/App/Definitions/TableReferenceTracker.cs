@@ -222,7 +222,7 @@ namespace App.Definitions
             if (flag)
             {
                 var item = pending[num2];
-                num = item.Spec.Value();
+                num = item.Spec.Value;
             }
             string runTimeError = null;
 
@@ -248,9 +248,9 @@ namespace App.Definitions
             if (num != -1 && !flag)
             {
                 RemoveRowReference(table, num);
-                if (spec.Kind() == default)
+                if (spec.Kind == default)
                 {
-                    spec = (FenceSpec)MapRowIndex(table, spec.Value());
+                    spec = (FenceSpec)MapRowIndex(table, spec.Value);
                 }
                 AddRowReference(table, spec, runSpace);
             }
@@ -309,7 +309,7 @@ namespace App.Definitions
                 var anchoredTable = currentTable;
                 if (spec.HasValue && !PushReference(table, runSpace, spec.Value, context, false))
                 {
-                    return string.Format(ResourceStrings.mt(), spec?.Value() + 1, table.Name);
+                    return string.Format(ResourceStrings.mt(), spec?.Value + 1, table.Name);
                 }
                 var tableAchanged = currentTable != anchoredTable;
                 var mainTable = currentTable;
@@ -341,8 +341,8 @@ namespace App.Definitions
                         .FindIndex(m => m.Element == table);
                     if (num2 != -1)
                     {
-                        return string.Format(ResourceStrings.MS(), spec?.Value() + 1, table.Name,
-                            item.Matches()[num2].Index + 1, item.Spec.Value() + 1, item.Table.Name);
+                        return string.Format(ResourceStrings.MS(), spec?.Value + 1, table.Name,
+                            item.Matches()[num2].Index + 1, item.Spec.Value + 1, item.Table.Name);
                     }
                 }
                 return string.Format(ResourceStrings.Mr(), table.Name);
@@ -351,7 +351,7 @@ namespace App.Definitions
             {
                 if (!PushReference(table, runSpace, spec.Value, context, true))
                 {
-                    return string.Format(ResourceStrings.mt(), spec?.Value() + 1, table.Name);
+                    return string.Format(ResourceStrings.mt(), spec?.Value + 1, table.Name);
                 }
             }
             else if (!spec.HasValue && currentTable == table)
@@ -453,7 +453,7 @@ namespace App.Definitions
             }
             foreach (var pair in item.Matchers())
             {
-                RecordExpectedRange(pair.Second(), item.RunSpace);
+                RecordExpectedRange(pair.Second, item.RunSpace);
             }
         }
 
@@ -465,10 +465,10 @@ namespace App.Definitions
         /// </summary>
         private bool PushReference(Table2 table, ObjectRunSpace runSpace, FenceSpec spec, IRunSpaceContext context, bool defer = false)
         {
-            var num = MapRowIndex(table, spec.Value());
-            if (spec.Kind() == DefinitionKind.CRH)
+            var num = MapRowIndex(table, spec.Value);
+            if (spec.Kind == DefinitionKind.CRH)
             {
-                num = spec.Value();
+                num = spec.Value;
             }
             if (TryAnchor(table, runSpace, true) && num == -1)
             {
@@ -600,7 +600,7 @@ namespace App.Definitions
             {
                 foreach (var pair in item.Matchers())
                 {
-                    AddPotentialRows(table, rowIndex, runSpace, pair.First(), pair.Second(), pair.Rows, ReferenceMode.Untracked);
+                    AddPotentialRows(table, rowIndex, runSpace, pair.First(), pair.Second, pair.Rows, ReferenceMode.Untracked);
                 }
             }
         }
@@ -641,15 +641,15 @@ namespace App.Definitions
             RowRefCount value;
             if (references.TryGetValue(table, out value))
             {
-                if (value.RowIndex() == spec.Value())
+                if (value.RowIndex() == spec.Value)
                 {
                     value = value.Increment();
                 }
             }
             else
             {
-                var info = (RunSpaceInfo)(runSpace?.ObjectProcesses?[table.GetRunIndex()].A(spec.Value()));
-                value = new RowRefCount(spec.Value(), info, 1);
+                var info = (RunSpaceInfo)(runSpace?.ObjectProcesses?[table.GetRunIndex()].A(spec.Value));
+                value = new RowRefCount(spec.Value, info, 1);
             }
             references[table] = value;
             RecordExpectedRange(table, runSpace);
@@ -733,11 +733,11 @@ namespace App.Definitions
                 {
                     if (run == null || !run.IsHarvestUnionEnabled())
                     {
-                        RemovePotentialRow(pair.First(), rowIndex, pair.Second());
+                        RemovePotentialRow(pair.First(), rowIndex, pair.Second);
                     }
                     else
                     {
-                        RemovePotentialRow(table, rowIndex, pair.Second());
+                        RemovePotentialRow(table, rowIndex, pair.Second);
                     }
                 }
             }
@@ -996,7 +996,7 @@ namespace App.Definitions
             {
                 binding = bindings[num];
             }
-            AddBinding(group, spec.Value());
+            AddBinding(group, spec.Value);
             BindingScope scope;
             if (pool != null)
             {
@@ -1006,7 +1006,7 @@ namespace App.Definitions
             {
                 scope = new(this, binding, null);
             }
-            return new CacheLease(scope, spec.Value(), null);
+            return new CacheLease(scope, spec.Value, null);
         }
 
         public RowRef[] GetReferences()
@@ -1122,8 +1122,8 @@ namespace App.Definitions
             // A item is marked A when its row was taken as a raw index (CRH) or its table has no
             // candidate set, and R otherwise.
             return from item in pending
-                select prefix + item.Table.Name + "[" + (item.Spec.Value() + 1) + "] (" +
-                       ((item.Spec.Kind() == DefinitionKind.CRH || !referenceSets.ContainsKey(item.Table)) ? "A" : "R") + ")";
+                select prefix + item.Table.Name + "[" + (item.Spec.Value + 1) + "] (" +
+                       ((item.Spec.Kind == DefinitionKind.CRH || !referenceSets.ContainsKey(item.Table)) ? "A" : "R") + ")";
         }
 
         public Dictionary<Table2, int> GetPendingRowCounts()
@@ -1133,7 +1133,7 @@ namespace App.Definitions
             {
                 return null;
             }
-            return pending.ToDictionary(item => item.Table, item => item.Spec.Value() + 1);
+            return pending.ToDictionary(item => item.Table, item => item.Spec.Value + 1);
         }
 
         public IEnumerable<string> FormatReferenceNames(string prefix)
@@ -1542,20 +1542,20 @@ namespace App.Definitions
                     {
                         for (var j = 0; j < count; j++)
                         {
-                            if (earlier[j].Table == pair.Second())
+                            if (earlier[j].Table == pair.Second)
                             {
                                 flag = true;
                                 break;
                             }
                         }
                     }
-                    if (flag || pair.Second() == Table)
+                    if (flag || pair.Second == Table)
                     {
                         lookup.dependencies.RemoveAt(num);
                     }
                     else if (pair.Rows.Count == 0)
                     {
-                        lookup.visited.Add(pair.Second());
+                        lookup.visited.Add(pair.Second);
                     }
                 }
             }

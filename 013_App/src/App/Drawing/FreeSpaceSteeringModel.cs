@@ -492,11 +492,11 @@ namespace App.Drawing
                 .Step<AssignStepInstance, AssignStep>(assign =>
                 {
                     assign.InstanceName = "OnEnteredFreeSpaceAssignments";
-                    assign.StateVariableName().HXJ = "FreeSpaceSteeringToken.EnteredFreeSpaceFromNode";
+                    assign.StateVariableName.HXJ = "FreeSpaceSteeringToken.EnteredFreeSpaceFromNode";
                     // EnteredFreeSpaceFromNode is true only when the entity sits exactly on its
                     // previous node, a distance of 0.0. A missing previous node gives false.
-                    assign.NewValue().HXJ = "Math.If(PreviousNode != Nothing, DirectDistanceTo.Object(PreviousNode) == 0.0, False)";
-                    assign.Assignments().A(new[,] {
+                    assign.NewValue.HXJ = "Math.If(PreviousNode != Nothing, DirectDistanceTo.Object(PreviousNode) == 0.0, False)";
+                    assign.Assignments.A(new[,] {
                         {"FreeSpaceSteeringToken.NetworkPathNextLink", "PreviousNode.OutboundLinks.SelectItemFor(Entity)", "(DestinationNode != Nothing) || !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode"},
                         {"FreeSpaceSteeringToken.NetworkPathNextNode", "Math.If(FreeSpaceSteeringToken.NetworkPathNextLink != Nothing, Math.If(PreviousNode == FreeSpaceSteeringToken.NetworkPathNextLink.StartingNode, FreeSpaceSteeringToken.NetworkPathNextLink.EndingNode, FreeSpaceSteeringToken.NetworkPathNextLink.StartingNode), Nothing)", "(DestinationNode != Nothing) || !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode"},
                         {"FreeSpaceSteeringToken.DestinationNode", "Math.If(DestinationNode != Nothing, DestinationNode, !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode, Nothing, FreeSpaceSteeringToken.NetworkPathNextLink != Nothing, FreeSpaceSteeringToken.NetworkPathNextNode, PreviousNode.Nearest.InputNode != Nothing, PreviousNode.Nearest.InputNode, PreviousNode.Nearest.Node != Nothing, PreviousNode.Nearest.Node, Nothing)", string.Empty},
@@ -506,27 +506,27 @@ namespace App.Drawing
                 .Step<DecideStep2, DecideStep>(decide =>
                 {
                     decide.InstanceName = "IfDestinationNode";
-                    decide.DecideTypeProperty().HXJ = DecideType.Conditions.ToString();
-                    decide.ConditionOrProbabilityProperty().HXJ = "FreeSpaceSteeringToken.DestinationNode != Nothing";
+                    decide.DecideTypeProperty.HXJ = DecideType.Conditions.ToString();
+                    decide.ConditionOrProbabilityProperty.HXJ = "FreeSpaceSteeringToken.DestinationNode != Nothing";
                 })
                 .Step<SetNodeInstance, SetNodeStep>(setNode =>
                 {
                     setNode.InstanceName = "NextDestination";
-                    setNode.DestinationTypeProperty().HXJ = default(DestinationModes).ToString();
-                    setNode.NodeNameProperty().HXJ = "FreeSpaceSteeringToken.DestinationNode";
+                    setNode.DestinationTypeProperty.HXJ = default(DestinationModes).ToString();
+                    setNode.NodeNameProperty.HXJ = "FreeSpaceSteeringToken.DestinationNode";
                     // The destination is cleared automatically if the entity visits a different
                     // node first, so a stale target does not persist.
-                    setNode.AutoClearIfVisitDifferentNodeProperty().HXJ = "True";
+                    setNode.AutoClearIfVisitDifferentNodeProperty.HXJ = "True";
                 })
                 .Step<DecideStep2, DecideStep>(decide =>
                 {
                     decide.InstanceName = "IfDirectToDestination";
-                    decide.DecideTypeProperty().HXJ = DecideType.Conditions.ToString();
+                    decide.DecideTypeProperty.HXJ = DecideType.Conditions.ToString();
                     // Travel is direct when the behaviour is DirectToDestination, when there is no
                     // network, when the entity did not leave from a node, or when no network path
                     // joins the previous node to the destination. Only in the remaining case is
                     // the network followed.
-                    decide.ConditionOrProbabilityProperty().HXJ = "Math.If(FreeSpaceSteeringBehavior == List.FreeSpaceSteeringBehaviorType.DirectToDestination || CurrentNetwork == Nothing || !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode, True, !CurrentNetwork.PathExists(PreviousNode, DestinationNode))";
+                    decide.ConditionOrProbabilityProperty.HXJ = "Math.If(FreeSpaceSteeringBehavior == List.FreeSpaceSteeringBehaviorType.DirectToDestination || CurrentNetwork == Nothing || !FreeSpaceSteeringToken.EnteredFreeSpaceFromNode, True, !CurrentNetwork.PathExists(PreviousNode, DestinationNode))";
                 })
                 // Branch for following the network path
                 .BranchTo(branch => branch.Step<TravelInstance, TravelStep>(travel =>

@@ -36,12 +36,12 @@ namespace App.Editors
                 tokenListView.ExtraColumnFields = _model.AdditionalFieldNames;
                 // The state list comes from TokenStates(), called again for each use, so it
                 // follows whatever token the model has selected.
-                stateListView.DataSource = _model.TokenStates().ListViewItems;
+                stateListView.DataSource = _model.TokenStates.ListViewItems;
                 stateListView.PrimaryFieldName = "Name";
                 stateListView.GroupFieldName = "Group";
                 stateListView.IconIndexFieldName = "IconIndex";
                 stateListView.FlagIndexFieldName = "StateIconIndex";
-                stateListView.ExtraColumnFields = _model.TokenStates().AdditionalFieldNames;
+                stateListView.ExtraColumnFields = _model.TokenStates.AdditionalFieldNames;
                 // Menu commands run through the parent view's command manager, so rename and
                 // delete act on the model selection set below.
                 subdermalLinker.CommandManager = _model.GetParentView().GetCommandManager();
@@ -74,7 +74,7 @@ namespace App.Editors
 
         private void OnTokenStateEditing(object sender, ValueEventArgs e)
         {
-            e.IsReadOnly = !_model.TokenStates().CanRenameItem(e.Value as IItemDescriptor);
+            e.IsReadOnly = !_model.TokenStates.CanRenameItem(e.Value as IItemDescriptor);
         }
 
         private void OnRenameTokenState(object sender, ValueEventArgs e)
@@ -86,7 +86,7 @@ namespace App.Editors
 
             IItemDescriptor item = e.Value as IItemDescriptor;
             string error = null;
-            if (!_model.TokenStates().ValidateRename(item, e.Title, ref error))
+            if (!_model.TokenStates.ValidateRename(item, e.Title, ref error))
             {
                 e.Text = error;
                 e.IsReadOnly = true;
@@ -167,10 +167,10 @@ namespace App.Editors
             if (stateListView.HasFocusedDataRow())
             {
                 IItemDescriptor item = stateListView.GetFocusedRow() as IItemDescriptor;
-                _model.TokenStates().SelectItem(item);
+                _model.TokenStates.SelectItem(item);
                 return;
             }
-            _model.TokenStates().SelectItem(null);
+            _model.TokenStates.SelectItem(null);
         }
     }
 }

@@ -289,12 +289,12 @@ namespace App.Edits
 
         public void Do()
         {
-            model.MaterialSet().A(material);
+            model.MaterialSet.A(material);
         }
 
         public void Undo()
         {
-            model.MaterialSet().Remove(material);
+            model.MaterialSet.Remove(material);
         }
 
         public override string ToString()
@@ -474,17 +474,17 @@ namespace App.Edits
         {
             if (symbol == null)
             {
-                symbol = model.ExtensionStore().AddSymbol();
+                symbol = model.ExtensionStore.AddSymbol();
             }
             else
             {
-                model.ExtensionStore().Add(symbol, global::Presentation.SymbolList.InsertOrigin.Default);
+                model.ExtensionStore.Add(symbol, global::Presentation.SymbolList.InsertOrigin.Default);
             }
         }
 
         public void Undo()
         {
-            model.ExtensionStore().Remove(symbol);
+            model.ExtensionStore.Remove(symbol);
         }
 
         public override string ToString()

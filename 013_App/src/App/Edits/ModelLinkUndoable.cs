@@ -44,7 +44,7 @@ namespace App.Edits
 
         public void Do()
         {
-            GetLinkedElementContainer().SkyBoxMaterialSet().Add(GetLinkedElement());
+            GetLinkedElementContainer().SkyBoxMaterialSet.Add(GetLinkedElement());
             if (ModelOwner != null)
             {
                 ModelOwner.GetSkyBoxSetting().SetValue(GetLinkedElement());
@@ -61,7 +61,7 @@ namespace App.Edits
             }
             // Applied value is restored before the material is removed, so the setting never
             // points at a removed entry.
-            GetLinkedElementContainer().SkyBoxMaterialSet().Remove(GetLinkedElement());
+            GetLinkedElementContainer().SkyBoxMaterialSet.Remove(GetLinkedElement());
         }
 
         public override string ToString()

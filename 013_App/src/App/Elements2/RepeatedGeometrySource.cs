@@ -518,7 +518,7 @@ namespace App.Elements2
                         // has none.
                         this.SetMaterialAssignment(pieceIndex, (LocalMaterial)material);
                         string defaultMaterial = MaterialNames.LitColorMaterial;
-                        string meshMaterial = this.scene.GetEngine().GetMeshCreator().GetMaterialForSubMeshOfMesh(this.staticGroup.MeshName(), pieceIndex);
+                        string meshMaterial = this.scene.GetEngine().GetMeshCreator().GetMaterialForSubMeshOfMesh(this.staticGroup.MeshName, pieceIndex);
                         if (meshMaterial != null)
                         {
                             defaultMaterial = meshMaterial;

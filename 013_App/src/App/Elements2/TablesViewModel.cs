@@ -1092,7 +1092,7 @@ namespace App.Elements2
 
         private bool IsForeignReference(ReferenceStore.ReferenceEntry entry)
         {
-            return entry.Definition() != GetModel().GetFacility();
+            return entry.Definition != GetModel().GetFacility();
         }
 
         private IDisposable CreateLongOperationScope()

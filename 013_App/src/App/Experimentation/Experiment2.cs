@@ -934,7 +934,7 @@ namespace App.Experimentation
 
 		public global::App.Expressions3.IArchiveFactory StatisticsCollector()
 		{
-			return Statistics().ArchiveFactory();
+			return Statistics().ArchiveFactory;
 		}
 
 		public BindingList<AddInRegistry.ExperimentResponse> Responses()

@@ -173,7 +173,7 @@ namespace App.Expressions3
 
     private void OnVariableChanged(ValueSlot obj)
     {
-      this.Recompute(obj.Index());
+      this.Recompute(obj.Index);
     }
 
     /// <summary>

@@ -270,7 +270,7 @@ namespace App.Facility
 			}
 			internal ExpressionValue GetOriginValue(TravelRequest ec)
 			{
-				return (ExpressionValue)(ElementRunSpace)ec.Origin();
+				return (ExpressionValue)(ElementRunSpace)ec.Origin;
 			}
 			internal bool HasResourceStateForSeizures(ElementRunSpace ec)
 			{

@@ -829,13 +829,13 @@ namespace App.Facility {
 				// definition survives per name.
 				var combined = new Dictionary<string, FacilityModel>(StringComparer.OrdinalIgnoreCase);
 
-				foreach (var entry in GetDefinitionRegistry().AllReferencesIncludingDefinitions())
+				foreach (var entry in GetDefinitionRegistry().AllReferencesIncludingDefinitions)
 				if (filter == null || filter(entry.Definition()))
 					combined[entry.Name()] = entry.Definition();
 
 				// Sibling references are added second, so they overwrite any earlier entry with
 				// the same name.
-				foreach (var entry in GetDefinitionRegistry().SiblingReferences())
+				foreach (var entry in GetDefinitionRegistry().SiblingReferences)
 				if (filter == null || filter(entry.Definition()))
 					combined[entry.Name()] = entry.Definition();
 

@@ -83,7 +83,7 @@ namespace App.Facility
         [ElementFunction("Active")]
         public static double IsActive(ElementRunSpace runSpace, IRunSpaceContext context)
             => 
-            ((((TokenWaitBehavior) runSpace).IsBusy() ? 1.0 : 0.0));
+            ((((TokenWaitBehavior) runSpace).IsBusy ? 1.0 : 0.0));
 
         /// <summary>
         /// Kept under its old name and delegates to LastOccurrenceStartTime, so both names always

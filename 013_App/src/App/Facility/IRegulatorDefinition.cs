@@ -278,7 +278,7 @@ namespace App.Facility
         public static ExpressionValue CountItems(ElementRunSpace instance, IRunSpaceContext iInvocationContext)
         {
             // The count is returned as a double, because expression values are numeric.
-            return (ExpressionValue)(double)((RegulatorBlock)instance).BranchCount();
+            return (ExpressionValue)(double)((RegulatorBlock)instance).BranchCount;
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace App.Facility
         public static ExpressionValue GetFirstItem(ElementRunSpace instance, IRunSpaceContext iInvocationContext)
         {
             RegulatorBlock runSpace = (RegulatorBlock)instance;
-            if (runSpace.BranchCount() > 0)
+            if (runSpace.BranchCount > 0)
             {
                 return (ExpressionValue)(ElementRunSpace)runSpace.c(0);
             }
@@ -303,11 +303,11 @@ namespace App.Facility
         public static ExpressionValue GetLastItem(ElementRunSpace instance, IRunSpaceContext iInvocationContext)
         {
             RegulatorBlock runSpace = (RegulatorBlock)instance;
-            if (runSpace.BranchCount() > 0)
+            if (runSpace.BranchCount > 0)
             {
                 // BranchCount() - 1 is the last 0-based position. The count check above keeps this
                 // from becoming -1.
-                return (ExpressionValue)(ElementRunSpace)runSpace.c(runSpace.BranchCount() - 1);
+                return (ExpressionValue)(ElementRunSpace)runSpace.c(runSpace.BranchCount - 1);
             }
             else
                 return ExpressionValue.ElementReferenceValue;
@@ -323,7 +323,7 @@ namespace App.Facility
             int index = (int)flowReceiver[0].GetNumber();
             // An out-of-range index either throws or yields an empty element reference, depending
             // on the run's index-range setting.
-            if (index > runSpace.BranchCount() || index < 1)
+            if (index > runSpace.BranchCount || index < 1)
             {
                 if (((ElementRunSpace)runSpace).GetRunSpaceContext().IsIndexRangeErrorThrown())
                 {
@@ -346,7 +346,7 @@ namespace App.Facility
             var runSpaceItem = flowReceiver[0].GetElement() as TravelingEntity;
             if ((object)runSpaceItem != null)
             {
-                for (int index = 0; index < runSpace.BranchCount(); index++)
+                for (int index = 0; index < runSpace.BranchCount; index++)
                 {
                     if (object.ReferenceEquals(runSpace.c(index), runSpaceItem))
                     {
@@ -368,7 +368,7 @@ namespace App.Facility
             var runSpaceItem = flowReceiver[0].GetElement() as TravelingEntity;
             if ((object)runSpaceItem != null)
             {
-                for (int index = 0; index < runSpace.BranchCount(); index++)
+                for (int index = 0; index < runSpace.BranchCount; index++)
                 {
                     if (object.ReferenceEquals(runSpace.c(index), runSpaceItem))
                     {
@@ -386,7 +386,7 @@ namespace App.Facility
         public static double CanMergeProportionally(ElementRunSpace instance, IRunSpaceContext iInvocationContext)
         {
             // Returns 1 or 0 so the result can be used in numeric expressions.
-            return ((RegulatorBlock)instance).UsesLinkWeights() ? 1 : 0;
+            return ((RegulatorBlock)instance).UsesLinkWeights ? 1 : 0;
         }
         #endregion
     }

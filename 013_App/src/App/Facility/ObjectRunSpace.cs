@@ -576,43 +576,43 @@ namespace App.Facility
                 // Add in resource summary reports if I've captured resource information
                 if (this.GetResourceState() != null)
                 {
-                    aHadActivity = (global::App.Expressions3.StatisticFlag)(this.GetResourceState().CumulativeAllocation() > 0.0 ? 1 : 0);
+                    aHadActivity = (global::App.Expressions3.StatisticFlag)(this.GetResourceState().CumulativeAllocation > 0.0 ? 1 : 0);
                     string aCategoryName = global::Parsing.StatisticSubject.bJe, aObjTypeName = global::Engine.StatisticsLabels.biZ;
                     string aStatCategory = global::Parsing.QueueStatisticNames.bJL;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjH, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().AverageUtilized(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().AverageUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjI, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MinUtilized(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MinUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjh, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MaxUtilized(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MaxUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
 
                     aStatCategory = global::Parsing.QueueStatisticNames.bJl;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjk, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().UtilizationPercent(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().UtilizationPercent, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
 
                     aStatCategory = global::Parsing.QueueStatisticNames.bJK;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjj, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().CumulativeAllocation(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().CumulativeAllocation, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
 
                     aStatCategory = global::Parsing.QueueStatisticNames.bJk;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjH, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().AverageCapacity(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().AverageCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjI, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MinCapacity(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MinCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjh, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MaxCapacity(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MaxCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
 
                     // The category changes to cost, while aObjTypeName stays the resource label
                     // set above.
                     aCategoryName = global::Parsing.StatisticSubject.bJf; // Now objectType Cost
-                    aHadActivity = (global::App.Expressions3.StatisticFlag)(this.GetResourceState().TotalCost() > 0.0 ? 1 : 0);
+                    aHadActivity = (global::App.Expressions3.StatisticFlag)(this.GetResourceState().TotalCost > 0.0 ? 1 : 0);
                     aStatCategory = global::Parsing.QueueStatisticNames.bJX;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjj, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().TotalCost(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Currency);
-                    aHadActivity = (global::App.Expressions3.StatisticFlag)(this.GetResourceState().TotalSecondaryCost() > 0.0 ? 1 : 0);
+                        this.GetResourceState().TotalCost, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Currency);
+                    aHadActivity = (global::App.Expressions3.StatisticFlag)(this.GetResourceState().TotalSecondaryCost > 0.0 ? 1 : 0);
                     aStatCategory = global::Parsing.QueueStatisticNames.bJx;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjj, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().TotalSecondaryCost(), aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Currency);
+                        this.GetResourceState().TotalSecondaryCost, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Currency);
                 }
 
                 if (null != this.ElementRunSpaces)
@@ -750,25 +750,25 @@ namespace App.Facility
         internal void ExecuteOnRunInitialized()
         {
             // Each lifecycle process runs only if it exists and has a routable exit.
-            if (onRunInitializedProcess != null && onRunInitializedProcess.HasRoutableExits())
+            if (onRunInitializedProcess != null && onRunInitializedProcess.HasRoutableExits)
                 onRunInitializedProcess.ExecuteProcess(this, null, default(global::StepDefinitions.Entity2), null, null, default(global::App.Expressions2.ConstraintFilter), false, false);
         }
 
         internal void ExecuteOnCreated()
         {
-            if (onCreatedProcess != null && onCreatedProcess.HasRoutableExits())
+            if (onCreatedProcess != null && onCreatedProcess.HasRoutableExits)
                 onCreatedProcess.ExecuteProcess(this, null, default(global::StepDefinitions.Entity2), null, null, default(global::App.Expressions2.ConstraintFilter), false, false);
         }
 
         internal void ExecuteOnDestroying()
         {
-            if (onDestroyingProcess != null && onDestroyingProcess.HasRoutableExits())
+            if (onDestroyingProcess != null && onDestroyingProcess.HasRoutableExits)
                 onDestroyingProcess.ExecuteProcess(this, null, default(global::StepDefinitions.Entity2), null, null, default(global::App.Expressions2.ConstraintFilter), false, false);
         }
 
         internal void ExecuteOnWarmUpEnding()
         {
-            if (onRunWarmUpEndingProcess != null && onRunWarmUpEndingProcess.HasRoutableExits())
+            if (onRunWarmUpEndingProcess != null && onRunWarmUpEndingProcess.HasRoutableExits)
                 onRunWarmUpEndingProcess.ExecuteProcess(this, null, default(global::StepDefinitions.Entity2), null, null, default(global::App.Expressions2.ConstraintFilter), false, false);
         }
 
@@ -776,15 +776,15 @@ namespace App.Facility
         {
             // Skipped when the time source reports s(). The run-ending process is the only one
             // started with the true flag.
-            if (onRunEndingProcess != null && onRunEndingProcess.HasRoutableExits() && !this.GetTimeSource().s())
+            if (onRunEndingProcess != null && onRunEndingProcess.HasRoutableExits && !this.GetTimeSource().s())
             {
                 onRunEndingProcess.ExecuteProcess(this, null, default(global::StepDefinitions.Entity2), null, null, default(global::App.Expressions2.ConstraintFilter), true, false);
                 // Tokens left in the process mean it did not finish before run end. The
                 // subscription chain is followed to the innermost token so the error can name
                 // where it waits.
-                if (onRunEndingProcess.TokenCount() > 0) // The ending process was suspended, e.g. waiting for an event.
+                if (onRunEndingProcess.TokenCount > 0) // The ending process was suspended, e.g. waiting for an event.
                 {
-                    var stackHead = onRunEndingProcess.HeadToken();
+                    var stackHead = onRunEndingProcess.HeadToken;
                     while (stackHead.Subscriptions.Count > 0) stackHead = stackHead.Subscriptions[0].bsi;
                     global::App.Bindings.ErrorReporter.Report((global::AutoCompleteProviders.IRunSpaceContext)this, string.Format(global::AddInContexts.ResourceStrings.lW(), onRunEndingProcess.HierarchicalName, stackHead.Name, stackHead.simulationHost.TraceName, stackHead.aO().HierarchicalName));
                 }
@@ -1105,7 +1105,7 @@ namespace App.Facility
             // or after the user operations. Compatibility mode swaps which object is passed first.
             if (!base.GetRunSpaceContext().IsCapacityAllocatedProcessRun())
             {
-                aTargetNode.GetResourceState().OnCapacityAllocatedProcess()?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityAllocatedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
                 if (null != userOperations)
                     userOperations.ExecuteProcess(base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
@@ -1114,7 +1114,7 @@ namespace App.Facility
                 // Swap the order that they are executed
                 if (null != userOperations)
                     userOperations.ExecuteProcess(base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
-                aTargetNode.GetResourceState().OnCapacityAllocatedProcess()?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityAllocatedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
 
             if (aTargetNode.IsTracked())
@@ -1271,7 +1271,7 @@ namespace App.Facility
 
             if (!base.GetRunSpaceContext().IsCapacityReleasedProcessRun())
             {
-                aTargetNode.GetResourceState().OnCapacityReleasedProcess()?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityReleasedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
                 if (null != userOperations)
                     userOperations.ExecuteProcess(base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
@@ -1279,7 +1279,7 @@ namespace App.Facility
             {
                 if (null != userOperations)
                     userOperations.ExecuteProcess(base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
-                aTargetNode.GetResourceState().OnCapacityReleasedProcess()?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityReleasedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
 
             if (aTargetNode.IsTracked())
@@ -1547,11 +1547,11 @@ namespace App.Facility
             switch (ab)
             {
                 case SizeDimension.Maximum:
-                    return aa.Width();
+                    return aa.Width;
                 case SizeDimension.Minimum:
-                    return aa.Height();
+                    return aa.Height;
                 case SizeDimension.Nominal:
-                    return aa.Depth();
+                    return aa.Depth;
                 default:
                     // Only the three SizeDimension values are handled.
                     throw (new System.ArgumentException());
@@ -1563,7 +1563,7 @@ namespace App.Facility
         }
         internal virtual double GetSizeVolume(global::App.Expressions3.DimensionModel aa)
         {
-            return aa.Offset();
+            return aa.Offset;
         }
         internal virtual void NotifySizeChanging(double aa, double ab, double ac)
         {

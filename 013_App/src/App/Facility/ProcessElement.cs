@@ -173,7 +173,7 @@ namespace App.Facility
             ProcessFlow processFlow = Parent?.Runtime?.DtE?.O().InterfaceProcessRunSpaces[RunSpaceIndex];
             if (processFlow != null)
             {
-                return processFlow.TokenCount();
+                return processFlow.TokenCount;
             }
             return 0;
         }

@@ -275,7 +275,7 @@ namespace App.Facility
 		[ElementFunction("TokensInProcess.NumberItems")]
 		public static double NumberOfItems(ElementRunSpace elementInstance, IRunSpaceContext context)
 		{
-			return ((ProcessFlow)elementInstance).TokenCount();
+			return ((ProcessFlow)elementInstance).TokenCount;
 		}
 
 		/// <summary>
@@ -284,7 +284,7 @@ namespace App.Facility
 		[ElementFunction("TokensInProcess.FirstItem", ElementReferenceReturnType = typeof(TokenDefinition))]
 		public static ExpressionValue FirstItem(ElementRunSpace elementInstance, IRunSpaceContext context)
 		{
-			return (ExpressionValue)((ProcessFlow)elementInstance).HeadToken();
+			return (ExpressionValue)((ProcessFlow)elementInstance).HeadToken;
 		}
 
 		/// <summary>
@@ -308,7 +308,7 @@ namespace App.Facility
 			// second token.
 			int index = (int)args[0].GetNumber();
 			// For a valid index, 1 <= index <= TokenCount.
-			if (process.TokenCount() >= index && index > 0)
+			if (process.TokenCount >= index && index > 0)
 			{
 				return (ExpressionValue)process.TokenAt(index - 1);
 			}
@@ -394,7 +394,7 @@ namespace App.Facility
 
 			// Unlike ItemAtIndex, an out-of-range startIndex always throws, whatever the
 			// error-checking setting.
-			if (process.TokenCount() >= startIndex && startIndex > 0)
+			if (process.TokenCount >= startIndex && startIndex > 0)
 			{
 				TokenRunSpace token = process.TokenAt(startIndex - 1);
 				// Scans forward from startIndex, including the token there, until both the
@@ -428,7 +428,7 @@ namespace App.Facility
 			Entity2 task = args[1].GetTask();
 			int startIndex = (int)args[2].GetNumber();
 
-			if (process.TokenCount() >= startIndex && startIndex > 0)
+			if (process.TokenCount >= startIndex && startIndex > 0)
 			{
 				TokenRunSpace token = process.TokenAt(startIndex - 1);
 				// Scans backward from startIndex toward the head, so "last" means the nearest
@@ -455,7 +455,7 @@ namespace App.Facility
 		[DeprecatedElementFunction("NumberTokensInProcess")]
 		public static double CountTokensInProcess(ElementRunSpace elementInstance, IRunSpaceContext context)
 		{
-			return ((ProcessFlow)elementInstance).TokenCount();
+			return ((ProcessFlow)elementInstance).TokenCount;
 		}
 
 

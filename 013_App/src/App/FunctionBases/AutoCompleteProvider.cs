@@ -61,8 +61,8 @@ namespace App.FunctionBases
 			list3.Sort();
 			list.AddRange(list3);
 			List<string> list4 = new List<string>();
-			list4.AddRange(facility.GetDefinitionRegistry().AllReferences()
-				.Where((ReferenceStore.ReferenceEntry entry) => entry.Definition() is AgentDefinition)
+			list4.AddRange(facility.GetDefinitionRegistry().AllReferences
+				.Where((ReferenceStore.ReferenceEntry entry) => entry.Definition is AgentDefinition)
 				.SelectMany((ReferenceStore.ReferenceEntry entry) => AutoCompleteProvider.GetReferenceEntryNames(entry)));
 			list4.Sort();
 			list.AddRange(list4);
@@ -77,10 +77,10 @@ namespace App.FunctionBases
 		private static IEnumerable<string> GetReferenceEntryNames(ReferenceStore.ReferenceEntry entry)
 		{
 			// Agent definitions with no instances add no names.
-			if (entry.Definition().GetAllAssociatedInstances().Count > 0)
+			if (entry.Definition.GetAllAssociatedInstances().Count > 0)
 			{
-				return entry.Definition().bO().OfType<ExpressionVariable>()
-					.Select((ExpressionVariable variable) => entry.Name() + "." + variable.Name)
+				return entry.Definition.bO().OfType<ExpressionVariable>()
+					.Select((ExpressionVariable variable) => entry.Name + "." + variable.Name)
 					.OrderBy((string c) => c);
 			}
 			return Enumerable.Empty<string>();

@@ -279,7 +279,7 @@ namespace App.FunctionBases
             {
                 foreach (RowRef t in colorRules)
                 {
-                    Color colorLabel = t.Table().A(t.Row(), facilityLocation);
+                    Color colorLabel = t.Table.A(t.Row, facilityLocation);
                     if (!colorLabel.IsEmpty)
                     {
                         return colorLabel;

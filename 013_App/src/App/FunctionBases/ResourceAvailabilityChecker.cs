@@ -276,7 +276,7 @@ namespace App.FunctionBases
                         resource.GetResourceState().TryGetRequest(this.Context().AssociatedObject(), out request);
                         // Runs only when units are already allocated to this object. The
                         // TryGetRequest result is not checked before request is used.
-                        sameMode = request.MoveMode().Equals(this.RequestState().ResourceList());
+                        sameMode = request.MoveMode.Equals(this.RequestState().ResourceList());
                     }
                     this.availableCandidates[i] = new ConstraintCandidate(resource, filter, this.RequestState().GetSelectionValue(resource, filter), allocated, sameMode, this.availableCandidates[i].Index(), 0);
                 }

@@ -270,12 +270,12 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
 
     public int ReportedCount()
     {
-        return this._accumulator.Count();
+        return this._accumulator.Count;
     }
 
     public double TotalValue()
     {
-        return this._accumulator.WeightedTotal();
+        return this._accumulator.WeightedTotal;
     }
 
     public override void GetReportedStatistics(IStatisticsArchive archive)

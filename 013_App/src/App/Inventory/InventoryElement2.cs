@@ -703,7 +703,7 @@ namespace App.Inventory
             // A missing value is reported as NaN because element functions must return a double.
             // NaN is not equal to itself, so a caller testing for "no value" cannot rely on an
             // equality comparison.
-            return ((InventoryElementRunSpace2)context).InventoryLogic().QualifiedSpikeDemand() ?? double.NaN;
+            return ((InventoryElementRunSpace2)context).InventoryLogic().QualifiedSpikeDemand ?? double.NaN;
         }
 
         #endregion
@@ -731,7 +731,7 @@ namespace App.Inventory
         public static double RedZoneSize(ElementRunSpace context, IRunSpaceContext invocationContext)
         {
             // The red, yellow and green zone sizes all map a missing value to NaN in the same way.
-            return ((InventoryElementRunSpace2)context).InventoryLogic().RedZoneSize() ?? double.NaN;
+            return ((InventoryElementRunSpace2)context).InventoryLogic().RedZoneSize ?? double.NaN;
         }
 
         #endregion
@@ -744,7 +744,7 @@ namespace App.Inventory
         [ElementFunction("YellowZoneSize")]
         public static double YellowZoneSize(ElementRunSpace context, IRunSpaceContext invocationContext)
         {
-            return ((InventoryElementRunSpace2)context).InventoryLogic().YellowZoneSize() ?? double.NaN;
+            return ((InventoryElementRunSpace2)context).InventoryLogic().YellowZoneSize ?? double.NaN;
         }
 
         #endregion
@@ -757,7 +757,7 @@ namespace App.Inventory
         [ElementFunction("GreenZoneSize")]
         public static double GreenZoneSize(ElementRunSpace context, IRunSpaceContext invocationContext)
         {
-            return ((InventoryElementRunSpace2)context).InventoryLogic().GreenZoneSize() ?? double.NaN;
+            return ((InventoryElementRunSpace2)context).InventoryLogic().GreenZoneSize ?? double.NaN;
         }
 
         #endregion

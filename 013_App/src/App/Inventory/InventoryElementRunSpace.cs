@@ -280,34 +280,34 @@ namespace App.Inventory
 		{
 			if (IsReportable())
 			{
-				archive.ReportStatistic(QueueStatisticNames.bjA, StatisticGroup.bjH, StatisticSubject.bJF, this, GetRunLogic().AverageOnHand(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjA, StatisticGroup.bjI, StatisticSubject.bJF, this, GetRunLogic().PeakLevel(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjA, StatisticGroup.bjh, StatisticSubject.bJF, this, GetRunLogic().TroughLevel(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjB, StatisticGroup.bjj, StatisticSubject.bJF, this, GetRunLogic().TotalReceived(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bja, StatisticGroup.bjj, StatisticSubject.bJF, this, GetRunLogic().TotalWithdrawn(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjL, StatisticSubject.bJF, this, (System.Double)GetRunLogic().FillCycleCount(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjj, StatisticSubject.bJF, this, GetRunLogic().FillCycleExposure(), null, StatisticFlag.Member1, UnitType.Time);
-				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjk, StatisticSubject.bJF, this, GetRunLogic().FillCycleRate(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjH, StatisticSubject.bJF, this, GetRunLogic().AverageFillCycleTime(), null, StatisticFlag.Member1, UnitType.Time);
-				archive.ReportStatistic(QueueStatisticNames.bjb, StatisticGroup.bjH, StatisticSubject.bJI, this, GetRunLogic().TimeAverageDemand(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjb, StatisticGroup.bjI, StatisticSubject.bJI, this, GetRunLogic().FulfilledDemand(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjb, StatisticGroup.bjh, StatisticSubject.bJI, this, GetRunLogic().FulfillmentFloor(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjE, StatisticGroup.bjj, StatisticSubject.bJI, this, (System.Double)GetRunLogic().ReceivedOrderCount(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bje, StatisticGroup.bjj, StatisticSubject.bJI, this, GetRunLogic().ReceivedQuantity(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjG, StatisticGroup.bjk, StatisticSubject.bJI, this, GetRunLogic().ImmediateFillPercent(), null, StatisticFlag.Member1, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjg, StatisticGroup.bjk, StatisticSubject.bJI, this, GetRunLogic().BackorderFillPercent(), null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjA, StatisticGroup.bjH, StatisticSubject.bJF, this, GetRunLogic().AverageOnHand, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjA, StatisticGroup.bjI, StatisticSubject.bJF, this, GetRunLogic().PeakLevel, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjA, StatisticGroup.bjh, StatisticSubject.bJF, this, GetRunLogic().TroughLevel, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjB, StatisticGroup.bjj, StatisticSubject.bJF, this, GetRunLogic().TotalReceived, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bja, StatisticGroup.bjj, StatisticSubject.bJF, this, GetRunLogic().TotalWithdrawn, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjL, StatisticSubject.bJF, this, (System.Double)GetRunLogic().FillCycleCount, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjj, StatisticSubject.bJF, this, GetRunLogic().FillCycleExposure, null, StatisticFlag.Member1, UnitType.Time);
+				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjk, StatisticSubject.bJF, this, GetRunLogic().FillCycleRate, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjd, StatisticGroup.bjH, StatisticSubject.bJF, this, GetRunLogic().AverageFillCycleTime, null, StatisticFlag.Member1, UnitType.Time);
+				archive.ReportStatistic(QueueStatisticNames.bjb, StatisticGroup.bjH, StatisticSubject.bJI, this, GetRunLogic().TimeAverageDemand, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjb, StatisticGroup.bjI, StatisticSubject.bJI, this, GetRunLogic().FulfilledDemand, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjb, StatisticGroup.bjh, StatisticSubject.bJI, this, GetRunLogic().FulfillmentFloor, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjE, StatisticGroup.bjj, StatisticSubject.bJI, this, (System.Double)GetRunLogic().ReceivedOrderCount, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bje, StatisticGroup.bjj, StatisticSubject.bJI, this, GetRunLogic().ReceivedQuantity, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjG, StatisticGroup.bjk, StatisticSubject.bJI, this, GetRunLogic().ImmediateFillPercent, null, StatisticFlag.Member1, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjg, StatisticGroup.bjk, StatisticSubject.bJI, this, GetRunLogic().BackorderFillPercent, null, StatisticFlag.Member1, UnitType.Unspecified);
 				// The flag is 1 only when there were backordered orders, and it covers both the
 				// count and the quantity; the same pattern applies to allocated orders and accrued
 				// cost below.
-				StatisticFlag flag = GetRunLogic().BackorderedOrderCount() > 0 ? (StatisticFlag)1 : (StatisticFlag)0;
-				archive.ReportStatistic(QueueStatisticNames.bJR, StatisticGroup.bjj, StatisticSubject.bJI, this, (System.Double)GetRunLogic().BackorderedOrderCount(), null, flag, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjF, StatisticGroup.bjj, StatisticSubject.bJI, this, GetRunLogic().BackorderedQuantity(), null, flag, UnitType.Unspecified);
-				flag = GetRunLogic().AllocatedOrderCount() > 0 ? (StatisticFlag)1 : (StatisticFlag)0;
-				archive.ReportStatistic(QueueStatisticNames.bJr, StatisticGroup.bjj, StatisticSubject.bJI, this, (System.Double)GetRunLogic().AllocatedOrderCount(), null, flag, UnitType.Unspecified);
-				archive.ReportStatistic(QueueStatisticNames.bjf, StatisticGroup.bjj, StatisticSubject.bJI, this, GetRunLogic().AllocatedQuantity(), null, flag, UnitType.Unspecified);
-				flag = GetRunLogic().AccruedCost() > 0.0 ? (StatisticFlag)1 : (StatisticFlag)0;
+				StatisticFlag flag = GetRunLogic().BackorderedOrderCount > 0 ? (StatisticFlag)1 : (StatisticFlag)0;
+				archive.ReportStatistic(QueueStatisticNames.bJR, StatisticGroup.bjj, StatisticSubject.bJI, this, (System.Double)GetRunLogic().BackorderedOrderCount, null, flag, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjF, StatisticGroup.bjj, StatisticSubject.bJI, this, GetRunLogic().BackorderedQuantity, null, flag, UnitType.Unspecified);
+				flag = GetRunLogic().AllocatedOrderCount > 0 ? (StatisticFlag)1 : (StatisticFlag)0;
+				archive.ReportStatistic(QueueStatisticNames.bJr, StatisticGroup.bjj, StatisticSubject.bJI, this, (System.Double)GetRunLogic().AllocatedOrderCount, null, flag, UnitType.Unspecified);
+				archive.ReportStatistic(QueueStatisticNames.bjf, StatisticGroup.bjj, StatisticSubject.bJI, this, GetRunLogic().AllocatedQuantity, null, flag, UnitType.Unspecified);
+				flag = GetRunLogic().AccruedCost > 0.0 ? (StatisticFlag)1 : (StatisticFlag)0;
 				// The statistic name depends on whether the context reports material cost.
-				archive.ReportStatistic(GetRunSpaceContext().IsMaterialCostReported() ? QueueStatisticNames.bJx : "MaterialCostCharged", StatisticGroup.bjj, StatisticSubject.bJf, this, GetRunLogic().AccruedCost(), null, flag, UnitType.Currency);
+				archive.ReportStatistic(GetRunSpaceContext().IsMaterialCostReported() ? QueueStatisticNames.bJx : "MaterialCostCharged", StatisticGroup.bjj, StatisticSubject.bJf, this, GetRunLogic().AccruedCost, null, flag, UnitType.Currency);
 				base.GetReportedStatistics(archive);
 			}
 		}

@@ -114,38 +114,38 @@ internal
         {
             if (this.InventoryLogic().MaterialRunSpace != null)
             {
-                archive.ReportStatistic( QueueStatisticNames.bjA,  StatisticGroup.bjH,  StatisticSubject.bJF,  this, this.InventoryLogic().AverageOnHand(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjA,  StatisticGroup.bjI,  StatisticSubject.bJF,  this, this.InventoryLogic().PeakLevel(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjA,  StatisticGroup.bjh,  StatisticSubject.bJF,  this, this.InventoryLogic().TroughLevel(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjB,  StatisticGroup.bjj,  StatisticSubject.bJF,  this, this.InventoryLogic().TotalReceived(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bja,  StatisticGroup.bjj,  StatisticSubject.bJF,  this, this.InventoryLogic().TotalWithdrawn(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjL,  StatisticSubject.bJF,  this, ( double)this.InventoryLogic().FillCycleCount(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjj,  StatisticSubject.bJF,  this, this.InventoryLogic().FillCycleExposure(), null, StatisticFlag.Member1, UnitType.Time);
-                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjk,  StatisticSubject.bJF,  this, this.InventoryLogic().FillCycleRate(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjH,  StatisticSubject.bJF,  this, this.InventoryLogic().AverageFillCycleTime(), null, StatisticFlag.Member1, UnitType.Time);
-                archive.ReportStatistic( QueueStatisticNames.bjb,  StatisticGroup.bjH,  StatisticSubject.bJI,  this, this.InventoryLogic().TimeAverageDemand(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjb,  StatisticGroup.bjI,  StatisticSubject.bJI,  this, this.InventoryLogic().FulfilledDemand(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjb,  StatisticGroup.bjh,  StatisticSubject.bJI,  this, this.InventoryLogic().FulfillmentFloor(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjE,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, ( double)this.InventoryLogic().ReceivedOrderCount(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bje,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, this.InventoryLogic().ReceivedQuantity(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjG,  StatisticGroup.bjk,  StatisticSubject.bJI,  this, this.InventoryLogic().ImmediateFillPercent(), null, StatisticFlag.Member1, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjg,  StatisticGroup.bjk,  StatisticSubject.bJI,  this, this.InventoryLogic().BackorderFillPercent(), null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjA,  StatisticGroup.bjH,  StatisticSubject.bJF,  this, this.InventoryLogic().AverageOnHand, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjA,  StatisticGroup.bjI,  StatisticSubject.bJF,  this, this.InventoryLogic().PeakLevel, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjA,  StatisticGroup.bjh,  StatisticSubject.bJF,  this, this.InventoryLogic().TroughLevel, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjB,  StatisticGroup.bjj,  StatisticSubject.bJF,  this, this.InventoryLogic().TotalReceived, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bja,  StatisticGroup.bjj,  StatisticSubject.bJF,  this, this.InventoryLogic().TotalWithdrawn, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjL,  StatisticSubject.bJF,  this, ( double)this.InventoryLogic().FillCycleCount, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjj,  StatisticSubject.bJF,  this, this.InventoryLogic().FillCycleExposure, null, StatisticFlag.Member1, UnitType.Time);
+                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjk,  StatisticSubject.bJF,  this, this.InventoryLogic().FillCycleRate, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjd,  StatisticGroup.bjH,  StatisticSubject.bJF,  this, this.InventoryLogic().AverageFillCycleTime, null, StatisticFlag.Member1, UnitType.Time);
+                archive.ReportStatistic( QueueStatisticNames.bjb,  StatisticGroup.bjH,  StatisticSubject.bJI,  this, this.InventoryLogic().TimeAverageDemand, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjb,  StatisticGroup.bjI,  StatisticSubject.bJI,  this, this.InventoryLogic().FulfilledDemand, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjb,  StatisticGroup.bjh,  StatisticSubject.bJI,  this, this.InventoryLogic().FulfillmentFloor, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjE,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, ( double)this.InventoryLogic().ReceivedOrderCount, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bje,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, this.InventoryLogic().ReceivedQuantity, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjG,  StatisticGroup.bjk,  StatisticSubject.bJI,  this, this.InventoryLogic().ImmediateFillPercent, null, StatisticFlag.Member1, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjg,  StatisticGroup.bjk,  StatisticSubject.bJI,  this, this.InventoryLogic().BackorderFillPercent, null, StatisticFlag.Member1, UnitType.Unspecified);
                 // The flag is 1 only when at least one order was backordered. It is shared by the
                 // count and the quantity below, so both are marked together.
-                StatisticFlag flag = ( StatisticFlag)(this.InventoryLogic().BackorderedOrderCount() > 0 ? 1 : 0);
-                archive.ReportStatistic( QueueStatisticNames.bJR,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, ( double)this.InventoryLogic().BackorderedOrderCount(), null, flag, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjF,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, this.InventoryLogic().BackorderedQuantity(), null, flag, UnitType.Unspecified);
+                StatisticFlag flag = ( StatisticFlag)(this.InventoryLogic().BackorderedOrderCount > 0 ? 1 : 0);
+                archive.ReportStatistic( QueueStatisticNames.bJR,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, ( double)this.InventoryLogic().BackorderedOrderCount, null, flag, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjF,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, this.InventoryLogic().BackorderedQuantity, null, flag, UnitType.Unspecified);
                 // Same rule for allocations: the flag is set only when the allocated order count
                 // is above zero.
-                flag = ( StatisticFlag)(this.InventoryLogic().AllocatedOrderCount() > 0 ? 1 : 0);
-                archive.ReportStatistic( QueueStatisticNames.bJr,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, ( double)this.InventoryLogic().AllocatedOrderCount(), null, flag, UnitType.Unspecified);
-                archive.ReportStatistic( QueueStatisticNames.bjf,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, this.InventoryLogic().AllocatedQuantity(), null, flag, UnitType.Unspecified);
+                flag = ( StatisticFlag)(this.InventoryLogic().AllocatedOrderCount > 0 ? 1 : 0);
+                archive.ReportStatistic( QueueStatisticNames.bJr,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, ( double)this.InventoryLogic().AllocatedOrderCount, null, flag, UnitType.Unspecified);
+                archive.ReportStatistic( QueueStatisticNames.bjf,  StatisticGroup.bjj,  StatisticSubject.bJI,  this, this.InventoryLogic().AllocatedQuantity, null, flag, UnitType.Unspecified);
                 // The cost flag is set only for a positive accrued cost. A zero or negative cost
                 // is reported with flag 0.
-                flag = ( StatisticFlag)(this.InventoryLogic().AccruedCost() > ( double)0 ? 1 : 0);
+                flag = ( StatisticFlag)(this.InventoryLogic().AccruedCost > ( double)0 ? 1 : 0);
                 // The statistic name depends on whether the run context reports material cost.
                 // Otherwise the literal name "MaterialCostCharged" is used.
-                archive.ReportStatistic( (this.GetRunSpaceContext().IsMaterialCostReported() ? QueueStatisticNames.bJx : "MaterialCostCharged"),  StatisticGroup.bjj,  StatisticSubject.bJf,  this, this.InventoryLogic().AccruedCost(), null, flag, UnitType.Currency);
+                archive.ReportStatistic( (this.GetRunSpaceContext().IsMaterialCostReported() ? QueueStatisticNames.bJx : "MaterialCostCharged"),  StatisticGroup.bjj,  StatisticSubject.bJf,  this, this.InventoryLogic().AccruedCost, null, flag, UnitType.Currency);
             }
             base.GetReportedStatistics(archive);
         }

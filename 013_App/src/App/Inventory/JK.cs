@@ -125,11 +125,11 @@ namespace App.Inventory
         {
             // Row count of the component table as evaluated for this run space and its parent
             // object; Capacity is set up front so the list grows at most once.
-            int count = element.Components().A(this, ParentObjectRunSpace2, this);
+            int count = element.Components.A(this, ParentObjectRunSpace2, this);
             components.Capacity = count;
             for (int row = 0; row < count; row++)
             {
-                using (TableCellCursor cursor = element.Components().A(row, this, ParentObjectRunSpace2, this, DefinitionKind.CRg))
+                using (TableCellCursor cursor = element.Components.A(row, this, ParentObjectRunSpace2, this, DefinitionKind.CRg))
                 {
                     ResolvedSlot<PropertyInstance> nameSlot = cursor.GetSlot<PropertyInstance>(0);
                     ResolvedSlot<ObjectReferenceProperty> inventorySlot = cursor.GetSlot<ObjectReferenceProperty>(1);

@@ -30,7 +30,7 @@ internal class GanttViewState
 	{
 		SetStateName(tag);
 		SetModelName(obj.Name);
-		SetShowFilteredOutItems(gantt.IsEnabled());
+		SetShowFilteredOutItems(gantt.IsEnabled);
 	}
 
 	public string ModelName() { return modelName; }

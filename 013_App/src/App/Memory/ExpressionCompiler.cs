@@ -349,12 +349,12 @@ internal class ExpressionCompiler
 					ItemState previous = ItemState.Member0;
 					if (i > start)
 					{
-						previous = tokens[i - 1].Kind();
+						previous = tokens[i - 1].Kind;
 					}
-					switch (token.Kind())
+					switch (token.Kind)
 					{
 					case ItemState.Member2:
-						AddInstruction(new NumberLiteralNode(token.NumericValue(), token.Text, parenDepth + bracketDepth));
+						AddInstruction(new NumberLiteralNode(token.NumericValue, token.Text, parenDepth + bracketDepth));
 						lastWasOperand = true;
 						break;
 					case ItemState.Member1:
@@ -1178,7 +1178,7 @@ internal class ExpressionCompiler
 		/// </summary>
 		private ResolveResult? CompileArguments(Token2[] tokens, string message, int index, FacilityModel facility, bool specifiers, bool tokenReferences, bool modelReferences, ItemState openKind, ItemState closeKind, Func<int, bool> isValidCount, Action<List<IExpressionEvaluator>> addInstruction)
 		{
-			if (index >= tokens.Length || tokens[index].Kind() != openKind)
+			if (index >= tokens.Length || tokens[index].Kind != openKind)
 			{
 				return new ResolveResult(message);
 			}
@@ -1206,7 +1206,7 @@ internal class ExpressionCompiler
 			// Relies on SplitArguments returning at least one range. The closing token is consumed
 			// only if it really is there.
 			int next = arguments.Last().EndIndex + 1;
-			if (next < tokens.Length && tokens[next].Kind() == closeKind)
+			if (next < tokens.Length && tokens[next].Kind == closeKind)
 			{
 				next++;
 			}
@@ -1402,7 +1402,7 @@ internal class ExpressionCompiler
 					if (range.StartIndex + 3 < tokens.Length && tokens[range.StartIndex + 2].Kind() == ItemState.Member1)
 					{
 						Token2 member = tokens[range.StartIndex + 3];
-						if (member.Kind() == ItemState.Member1)
+						if (member.Kind == ItemState.Member1)
 						{
 							if (member.Text == PropertyNames.RandomRowName || member.Text == PropertyNames.RandomValueName)
 							{
@@ -1470,7 +1470,7 @@ internal class ExpressionCompiler
 						int lastIndex = arguments[arguments.Length - 1].EndIndex;
 						// "T[row]" with nothing after it is incomplete, because a column or state
 						// must follow.
-						if (tokens[lastIndex + 1].Kind() == ItemState.Member23 && range.EndIndex == lastIndex + 1)
+						if (tokens[lastIndex + 1].Kind == ItemState.Member23 && range.EndIndex == lastIndex + 1)
 						{
 							result = new ResolveResult(ResourceStrings.IncompleteRowReference());
 							return true;
@@ -1654,7 +1654,7 @@ internal class ExpressionCompiler
 						bool hasBracket = false;
 						if (index <= range.EndIndex)
 						{
-							hasBracket = tokens[index].Kind() == ItemState.Member22;
+							hasBracket = tokens[index].Kind == ItemState.Member22;
 						}
 						EvalCursor resultScope = EvalCursor.Empty();
 						if (isIndexed && !hasBracket)
@@ -1711,7 +1711,7 @@ internal class ExpressionCompiler
 			if (allowSpecifiers && IsSpecifierName(name))
 			{
 				nameIndex++;
-				if (nameIndex <= range.LastIndex && tokens[nameIndex].Kind() == ItemState.Member1)
+				if (nameIndex <= range.LastIndex && tokens[nameIndex].Kind == ItemState.Member1)
 				{
 					FacilityModel definition = lookup.GetDefinitionByName(tokens[nameIndex].Text);
 					if (definition != null)
@@ -1735,7 +1735,7 @@ internal class ExpressionCompiler
 			if (allowSpecifiers && IsSpecifierName(name))
 			{
 				nameIndex++;
-				if (nameIndex <= range.LastIndex && tokens[nameIndex].Kind() == ItemState.Member1)
+				if (nameIndex <= range.LastIndex && tokens[nameIndex].Kind == ItemState.Member1)
 				{
 					TokenDefinition tokenDefinition = ownerFacility.GetTokenDefinitions().FindAllByName(tokens[nameIndex].Text).Where(t => (object)t.GetOwner() == ownerFacility || (object)t == TokenDefinition.Resolve(context)).FirstOrDefault();
 					if (tokenDefinition != null)
@@ -1762,7 +1762,7 @@ internal class ExpressionCompiler
 			if (allowSpecifiers && IsSpecifierName(name))
 			{
 				nameIndex++;
-				if (nameIndex <= range.LastIndex && tokens[nameIndex].Kind() == ItemState.Member1 && NameComparer.EqualsIgnoreCase(tokens[nameIndex].Text, PropertyNames.IsName))
+				if (nameIndex <= range.LastIndex && tokens[nameIndex].Kind == ItemState.Member1 && NameComparer.EqualsIgnoreCase(tokens[nameIndex].Text, PropertyNames.IsName))
 				{
 					FacilityModel definition = FacilityModel.Get(context);
 					AddInstruction(new Targets.ObjectReferenceInstruction(definition, name, lookup, depth));
@@ -1802,7 +1802,7 @@ internal class ExpressionCompiler
 			if (NameComparer.EqualsIgnoreCase(name, PropertyNames.IsName) && facility != null)
 			{
 				int typeIndex = nameIndex + 1;
-				if (typeIndex <= range.LastIndex && tokens[typeIndex].Kind() == ItemState.Member1)
+				if (typeIndex <= range.LastIndex && tokens[typeIndex].Kind == ItemState.Member1)
 				{
 					string typeName = tokens[typeIndex].Text;
 					FacilityModel definition = lookup.GetDefinitionByName(typeName);
@@ -1981,7 +1981,7 @@ internal class ExpressionCompiler
 						result = new ResolveResult(Math.Min(++index, range.EndIndex + 1));
 						return true;
 					}
-					if (index >= tokens.Length || tokens[index].Kind() != ItemState.Member22)
+					if (index >= tokens.Length || tokens[index].Kind != ItemState.Member22)
 					{
 						result = new ResolveResult(string.Format(ResourceStrings.IndexRequiredForMatrix(), property.Name + "." + PropertyNames.MatrixName));
 						return true;
@@ -2018,7 +2018,7 @@ internal class ExpressionCompiler
 						result = new ResolveResult(Math.Min(index, range.EndIndex + 1));
 						return true;
 					}
-					if (tokens[index].Kind() == ItemState.Member22)
+					if (tokens[index].Kind == ItemState.Member22)
 					{
 						if (isFirst)
 						{
@@ -2033,7 +2033,7 @@ internal class ExpressionCompiler
 				bool hasBracket = false;
 				if (index <= range.EndIndex)
 				{
-					hasBracket = tokens[index].Kind() == ItemState.Member22;
+					hasBracket = tokens[index].Kind == ItemState.Member22;
 				}
 				if (isFirst)
 				{
@@ -2181,7 +2181,7 @@ internal class ExpressionCompiler
 							return true;
 						}
 					}
-					if (tokens[index].Kind() == ItemState.Member1 && HasStateFunction(state, tokens[index].Text))
+					if (tokens[index].Kind == ItemState.Member1 && HasStateFunction(state, tokens[index].Text))
 					{
 						if (isFirst)
 						{
@@ -2254,7 +2254,7 @@ internal class ExpressionCompiler
 					// A dimensioned state must be followed by '[' for its index.
 					if (state.GetDimensions() > 0u)
 					{
-						if (index >= tokens.Length || tokens[index].Kind() != ItemState.Member22)
+						if (index >= tokens.Length || tokens[index].Kind != ItemState.Member22)
 						{
 							result = new ResolveResult(string.Format(ResourceStrings.IndexRequired(), token.Text));
 							return true;
@@ -2388,13 +2388,13 @@ internal class ExpressionCompiler
 					{
 						AddInstruction(new RunSpaceNode(facility, depth, null));
 					}
-					AddInstruction(new ElementReferenceNode(element, depth, tokens[nameIndex].IsQuoted(), tokens[nameIndex].Text));
+					AddInstruction(new ElementReferenceNode(element, depth, tokens[nameIndex].IsQuoted, tokens[nameIndex].Text));
 					EvalCursor resultScope = EvalCursor.FromSourceNodeWithRole(element.definition as ElementDefinitionBase, element);
 					// For agents, volumetric entities and transporters, using the name without an
 					// index means the whole population.
 					if (element is AgentInstance || element is VolumetricEntityElement || element is TransporterInstance)
 					{
-						if (nameIndex + 1 < tokens.Length && tokens[nameIndex + 1].Kind() != ItemState.Member22)
+						if (nameIndex + 1 < tokens.Length && tokens[nameIndex + 1].Kind != ItemState.Member22)
 						{
 							resultScope = EvalCursor.FromSourceNodeWithKind(element.definition as ElementDefinitionBase, element);
 						}
@@ -2539,7 +2539,7 @@ internal class ExpressionCompiler
 				{
 					// "SeizedResources.X" needs a recognised member. An unknown one returns false
 					// without emitting anything, and bare SeizedResources gives the list function.
-					if (index < range.LastIndex && tokens[index + 1].Kind() == ItemState.Member1)
+					if (index < range.LastIndex && tokens[index + 1].Kind == ItemState.Member1)
 					{
 						index++;
 						name = tokens[index].Text;
@@ -3416,7 +3416,7 @@ internal class ExpressionCompiler
 		{
 			if (instructions != null && instructions.Length == 2 && instructions[0].GetType() == typeof(RunSpaceNode))
 			{
-				if (instructions[1] is ElementReferenceExpression reference && PropertyInstance.IsOfType<TProperty>(reference.Element()))
+				if (instructions[1] is ElementReferenceExpression reference && PropertyInstance.IsOfType<TProperty>(reference.Element))
 				{
 					return true;
 				}
@@ -3428,7 +3428,7 @@ internal class ExpressionCompiler
 		{
 			if (instructions != null && instructions.Length == 3 && instructions[0].GetType() == typeof(RunSpaceNode) && instructions[1].GetType() == typeof(TableReference))
 			{
-				if (instructions[2] is ElementReferenceExpression reference && PropertyInstance.IsOfType<TProperty>(reference.Element()))
+				if (instructions[2] is ElementReferenceExpression reference && PropertyInstance.IsOfType<TProperty>(reference.Element))
 				{
 					return true;
 				}

@@ -269,17 +269,17 @@ namespace App.Model
       // model states.
       if (!this.onlyModelStates)
       {
-        foreach (ReferenceStore.ReferenceEntry entry in model.GetDefinitionRegistry().AllReferences().Where<ReferenceStore.ReferenceEntry>(reference => reference.Definition() is AgentDefinition))
+        foreach (ReferenceStore.ReferenceEntry entry in model.GetDefinitionRegistry().AllReferences.Where<ReferenceStore.ReferenceEntry>(reference => reference.Definition is AgentDefinition))
         {
           // Only agent definitions that have at least one instance contribute.
-          if (entry.Definition().GetAllAssociatedInstances().Count > 0)
+          if (entry.Definition.GetAllAssociatedInstances().Count > 0)
           {
-            foreach (StateVariable2 state in entry.Definition().GetStates())
+            foreach (StateVariable2 state in entry.Definition.GetStates())
             {
               if (!state.GetIsPrivate())
-                this.AddQualifiedStateNames(names, entry.Name(), state);
+                this.AddQualifiedStateNames(names, entry.Name, state);
             }
-            agents.Add(entry.Definition() as AgentDefinition);
+            agents.Add(entry.Definition as AgentDefinition);
           }
         }
         AddInDataSource dataSource = model.Runtime.Model;

@@ -46,7 +46,7 @@ namespace App.Properties
 			ColumnImporterSettingsCache settings = GetBindingInfo().GetColumnSettings(GetItem());
 			// For the shared row the shared settings are the values themselves, so there is
 			// nothing further to fall back to.
-			return GetColumn() == null ? settings?.Settings() : settings?.GetSettingsFor(GetColumn());
+			return GetColumn() == null ? settings?.Settings : settings?.GetSettingsFor(GetColumn());
 		}
 
 		protected override PropertyValueStore GetDefaultUserAddInPropertyValues()
@@ -54,7 +54,7 @@ namespace App.Properties
 			ColumnImporterSettingsCache settings = GetBindingInfo().GetColumnSettings(GetItem());
 			// Only per-configuration rows have defaults, namely the shared settings, so resetting
 			// a value there reverts to the shared value.
-			return GetColumn() == null ? null : settings?.Settings();
+			return GetColumn() == null ? null : settings?.Settings;
 		}
 
         public override INamedDorvetecCollection<IAddInPropertyValue> GetUserAddInPropertyValuesWithDefaults()
@@ -63,9 +63,9 @@ namespace App.Properties
 			// The shared row reads its settings directly. A configuration row layers its own
 			// values over the shared ones, so lookups see the inherited values.
 			if (GetColumn() == null)
-				return settings?.Settings().GetCollection((ObjectInstance)GetContext()?.ParentElement);
+				return settings?.Settings.GetCollection((ObjectInstance)GetContext()?.ParentElement);
 			else
-				return new PropertyValueCollection2(settings?.GetSettingsFor(GetColumn()), settings?.Settings(), GetContext()?.ParentElement);
+				return new PropertyValueCollection2(settings?.GetSettingsFor(GetColumn()), settings?.Settings, GetContext()?.ParentElement);
         }
 
         /// <summary>

@@ -321,7 +321,7 @@ namespace App.Properties {
       var model = this.duy.dvG as FacilityModel;
       if ( model == null )
         if ( this.duy.dvG is TableDefinition tableDefinition )
-          model = tableDefinition.Engine().ax().Parent;
+          model = tableDefinition.Engine.ax().Parent;
       if ( model == null ) return null;
 
       var names = new List<string>();
@@ -353,7 +353,7 @@ namespace App.Properties {
       var model = this.duy.dvG as FacilityModel;
       if ( model == null )
         if ( this.duy.dvG is TableDefinition tableDefinition )
-          model = tableDefinition.Engine().ax().Parent;
+          model = tableDefinition.Engine.ax().Parent;
       if ( model == null ) return null;
 
       return this.duy
@@ -376,7 +376,7 @@ namespace App.Properties {
       var model = this.duy.dvG as FacilityModel;
       if ( model == null )
         if ( this.duy.dvG is TableDefinition tableDefinition )
-          model = tableDefinition.Engine().ax().Parent;
+          model = tableDefinition.Engine.ax().Parent;
       if ( model == null ) return null;
 
       if ( this.HXb == null ) return null;

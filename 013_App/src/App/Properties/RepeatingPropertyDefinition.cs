@@ -62,7 +62,7 @@ namespace App.Properties {
             ls_collections.b(true);
             // The zero-tuples switch can be edited only while the group has no default rows. If
             // GetTuples returns null, the check reports that it cannot be edited.
-            var repeating_groups_enabled = new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.acn(), ls_collections, this.GetTuples(group).UseZeroTuples(), false, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.acN(), new global::ValueProviders.GridPropertyBase<bool>(() => this.GetTuples(group).UseZeroTuples(), value => this.GetTuples(group).UseZeroTuples(value), null, null, null, () => this.GetTuples(group) != null && this.GetTuples(group).Count == 0, null, null, null));
+            var repeating_groups_enabled = new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.acn(), ls_collections, this.GetTuples(group).UseZeroTuples, false, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.acN(), new global::ValueProviders.GridPropertyBase<bool>(() => this.GetTuples(group).UseZeroTuples, value => this.GetTuples(group).UseZeroTuples(value), null, null, null, () => this.GetTuples(group) != null && this.GetTuples(group).Count == 0, null, null, null));
             repeating_groups_enabled.b(true);
             items.Add(repeating_groups_enabled);
             // The collection button is placed right after the item whose HtD matches acA. If no
@@ -273,7 +273,7 @@ namespace App.Properties {
                 // An owner with an empty tuple list counts as defining defaults only if it uses
                 // zero tuples. Without that check, a deliberately empty list would fall through to
                 // an ancestor's rows.
-                if (owner.aG() != null && (owner.aG().Count > 0 || owner.aG().UseZeroTuples())) {
+                if (owner.aG() != null && (owner.aG().Count > 0 || owner.aG().UseZeroTuples)) {
                     return owner.aG();
                 }
 
@@ -321,7 +321,7 @@ namespace App.Properties {
                 defaultTuples.Add(tuple_local);
             }
 
-            bool useZeroTuples = defaultTuples.UseZeroTuples();
+            bool useZeroTuples = defaultTuples.UseZeroTuples;
             // An instance with no rows turns on zero tuples, so the empty default is kept instead
             // of being replaced by inherited rows.
             if (!System.Linq.Enumerable.Any(loadedTuples)) {
@@ -348,7 +348,7 @@ namespace App.Properties {
                     }
                 }
 
-                var currentUseZeroTuples = defaultTuples.UseZeroTuples();
+                var currentUseZeroTuples = defaultTuples.UseZeroTuples;
                 defaultTuples.UseZeroTuples(savedUseZeroTuples);
                 baseState = base.RestoreDefaultValue(baseState);
                 // The old and new row arrays change places and the current zero-tuples flag is

@@ -151,7 +151,7 @@ namespace App.Properties
                 return new RowRef[1] { entry };
             foreach (RowRef existing in entryArray)
             {
-                if ((object) existing.Table() == (object) entry.Table() && existing.Row() == entry.Row())
+                if ((object) existing.Table == (object) entry.Table && existing.Row == entry.Row)
                     return entryArray;
             }
             RowRef[] extended = new RowRef[entryArray.Length + 1];
@@ -604,7 +604,7 @@ namespace App.Properties
             {
                 foreach (RowRef node in this.nodes)
                 {
-                    Color rowColor = node.Table().GetCellColor(node.Row(), context);
+                    Color rowColor = node.Table.GetCellColor(node.Row, context);
                     if (!rowColor.IsEmpty)
                         return rowColor;
                 }
@@ -787,8 +787,8 @@ namespace App.Properties
             {
                 foreach (RowRef node in this.nodes)
                 {
-                    foreach (TableTarget target in node.Table().GetScopeContext().GetTargets())
-                        yield return node.Table().GetExportTracker().GetTargetResult(node.Row(), target);
+                    foreach (TableTarget target in node.Table.GetScopeContext().GetTargets())
+                        yield return node.Table.GetExportTracker().GetTargetResult(node.Row, target);
                 }
             }
         }
@@ -802,7 +802,7 @@ namespace App.Properties
                     // Checks that the row index is within the table's current rows before
                     // comparing references, because rows may have been removed after this record
                     // was taken.
-                    if (node.Table() != null && node.Table().GetScopeContext().HasRows() && node.Row() < node.Table().GetNameStore().Rows().Count && (object) node.Table().GetNameStore().Rows()[node.Row()] == (object) row)
+                    if (node.Table != null && node.Table.GetScopeContext().HasRows() && node.Row < node.Table.GetNameStore().Rows().Count && (object) node.Table.GetNameStore().Rows()[node.Row] == (object) row)
                         return true;
                 }
             }
@@ -845,7 +845,7 @@ namespace App.Properties
             if (this.nodes != null)
             {
                 foreach (RowRef node in this.nodes)
-                    node.Table().GetNameStore().AttachValueHandlers(items, propertyBagDefinition, node.Row(), this.OwnerName, editable ? TableGridBinder.ValueMode.Editable : TableGridBinder.ValueMode.ReadOnly, ref sortOrder);
+                    node.Table.GetNameStore().AttachValueHandlers(items, propertyBagDefinition, node.Row, this.OwnerName, editable ? TableGridBinder.ValueMode.Editable : TableGridBinder.ValueMode.ReadOnly, ref sortOrder);
             }
             FacilityModel facility = propertyBagDefinition as FacilityModel;
             if (facility != null)
@@ -858,7 +858,7 @@ namespace App.Properties
                         // Rows already added through nodes are skipped, so the same row is not
                         // listed twice.
                         if (this.nodes == null || !this.nodes.Contains(row))
-                            row.Table().GetNameStore().AttachValueHandlers(items, propertyBagDefinition, row.Row(), this.ResourceName, editable ? TableGridBinder.ValueMode.Editable : TableGridBinder.ValueMode.ReadOnly, ref sortOrder);
+                            row.Table.GetNameStore().AttachValueHandlers(items, propertyBagDefinition, row.Row, this.ResourceName, editable ? TableGridBinder.ValueMode.Editable : TableGridBinder.ValueMode.ReadOnly, ref sortOrder);
                     }
                 }
             }
@@ -896,8 +896,8 @@ namespace App.Properties
                 foreach (RowRef node in this.nodes)
                 {
                     writer.WriteStartElement("TableRow");
-                    XmlHelper.WriteStringAttribute(writer, "Table", node.Table().Name);
-                    XmlHelper.WriteAttributeNumber(writer, "Row", node.Row(), 0);
+                    XmlHelper.WriteStringAttribute(writer, "Table", node.Table.Name);
+                    XmlHelper.WriteAttributeNumber(writer, "Row", node.Row, 0);
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
@@ -1099,8 +1099,8 @@ namespace App.Properties
                 {
                     // Rows are stored by name and index. A null name is written as empty because
                     // BinaryWriter cannot write a null string.
-                    writer.Write(node.Name() ?? string.Empty);
-                    writer.Write(node.Row());
+                    writer.Write(node.Name ?? string.Empty);
+                    writer.Write(node.Row);
                 }
             }
             this.logRecord.WriteBinary(writer, logExpressions);

@@ -76,7 +76,7 @@ namespace App.Properties
             {
                 // With no configuration, the table's base settings are edited directly and have no
                 // defaults.
-                return settingsCache.Settings();
+                return settingsCache.Settings;
             }
             return settingsCache.GetSettingsFor(this.GetConfiguration());
         }
@@ -86,7 +86,7 @@ namespace App.Properties
             if (this.GetConfiguration() != null)
             {
                 // The base settings act as defaults only under a named configuration.
-                return settingsCache.Settings();
+                return settingsCache.Settings;
             }
             return null;
         }
@@ -96,10 +96,10 @@ namespace App.Properties
             ImporterSettingsCache settingsCache = this.GetItemLink().GetTableSettings();
             if (this.GetConfiguration() == null)
             {
-                return settingsCache.Settings().GetCollection((ObjectInstance)this.GetItem()?.Parent?.ParentElement);
+                return settingsCache.Settings.GetCollection((ObjectInstance)this.GetItem()?.Parent?.ParentElement);
             }
             // Configuration values layered over the table's base settings for display.
-            return new PropertyValueCollection2(settingsCache.GetSettingsFor(this.GetConfiguration()), settingsCache.Settings(), this.GetItem()?.Parent?.ParentElement);
+            return new PropertyValueCollection2(settingsCache.GetSettingsFor(this.GetConfiguration()), settingsCache.Settings, this.GetItem()?.Parent?.ParentElement);
         }
 
         internal void RaiseTableNameChanged()

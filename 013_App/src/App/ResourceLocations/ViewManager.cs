@@ -160,7 +160,7 @@ namespace App.ResourceLocations
 
 			if (ActiveOutputChanged != null)
 			{
-				ActiveOutputChanged?.Invoke(outputViewUI?.Title());
+				ActiveOutputChanged?.Invoke(outputViewUI?.Title);
 			}
 
 			if (ActiveObjectListChanged != null)

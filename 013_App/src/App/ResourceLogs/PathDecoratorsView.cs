@@ -136,12 +136,12 @@ namespace App.ResourceLogs
 
             public void Do()
             {
-                model.SharedStore().Restore(location);
+                model.SharedStore.Restore(location);
             }
 
             public void Undo()
             {
-                location = model.SharedStore().Remove(pathDecorator);
+                location = model.SharedStore.Remove(pathDecorator);
             }
 
             public override string ToString()
@@ -168,12 +168,12 @@ namespace App.ResourceLogs
             /// </summary>
             public void Do()
             {
-                location = model.SharedStore().Remove(removePathDecorator);
+                location = model.SharedStore.Remove(removePathDecorator);
             }
 
             public void Undo()
             {
-                model.SharedStore().Restore(location);
+                model.SharedStore.Restore(location);
             }
 
             public override string ToString()
@@ -192,7 +192,7 @@ namespace App.ResourceLogs
 
         public PathDecoratorBindingList(FreeSpaceSteeringModel model)
         {
-            decorators = model.SharedStore();
+            decorators = model.SharedStore;
             decorators.Inserted += OnInserted;
             decorators.Removed += OnRemoved;
             for (int i = 0; i < decorators.Number; i++)

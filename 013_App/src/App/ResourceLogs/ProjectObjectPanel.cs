@@ -22,7 +22,7 @@ namespace App.ResourceLogs
 		protected override ICollectionTracker<PathDecorator> GetProjectObjectListFrom(FreeSpaceSteeringModel project)
 		{
 			if (project != null)
-				return project.SharedStore();
+				return project.SharedStore;
 			return null;
 		}
 

@@ -325,10 +325,10 @@ namespace App.ResourceLogs
 				((AddInDataSource)model).A(new Action<ExperimentRunner, int>(OnRunMoved));
 				((AddInDataSource)model).A(new Action<ExperimentRunner>(OnRunRemoved));
 				((AddInDataSource)model).A(new Action<AddInDataSource>(OnSourceChanged));
-				if (model.ExtensionStore() != null)
+				if (model.ExtensionStore != null)
 				{
-					model.ExtensionStore().Inserted += OnSymbolInserted;
-					model.ExtensionStore().Removed += OnSymbolRemoved;
+					model.ExtensionStore.Inserted += OnSymbolInserted;
+					model.ExtensionStore.Removed += OnSymbolRemoved;
 				}
 				projectTree = tree;
 				subItems = new BindingList<ITreeItem>();
@@ -352,7 +352,7 @@ namespace App.ResourceLogs
 				}
 				// The Symbols folder is added only when the engine flag allows it and the store
 				// holds at least one symbol. Otherwise it is created later by OnSymbolInserted.
-				if (!projectTree.Project.GetEngine().aK() || model.ExtensionStore() == null || model.ExtensionStore().Number <= 0)
+				if (!projectTree.Project.GetEngine().aK() || model.ExtensionStore == null || model.ExtensionStore.Number <= 0)
 				{
 					return;
 				}
@@ -367,10 +367,10 @@ namespace App.ResourceLogs
 				model.a(new Action<ExperimentRunner, int>(OnRunMoved));
 				model.a(new Action<ExperimentRunner>(OnRunRemoved));
 				((AddInDataSource)model).a(new Action<AddInDataSource>(OnSourceChanged));
-				if (model.ExtensionStore() != null)
+				if (model.ExtensionStore != null)
 				{
-					model.ExtensionStore().Inserted -= OnSymbolInserted;
-					model.ExtensionStore().Removed -= OnSymbolRemoved;
+					model.ExtensionStore.Inserted -= OnSymbolInserted;
+					model.ExtensionStore.Removed -= OnSymbolRemoved;
 				}
 				if (subItems != null)
 				{
@@ -392,7 +392,7 @@ namespace App.ResourceLogs
 				// The Symbols folder is created when the first symbol arrives, and then expanded
 				// and scrolled to that symbol. A count of exactly 1 is the transition from none to
 				// one.
-				if (model.ExtensionStore().Number == 1)
+				if (model.ExtensionStore.Number == 1)
 				{
 					SymbolsFolder symbolsFolder = new SymbolsFolder(this, model, projectTree);
 					subItems.Add(symbolsFolder);
@@ -407,7 +407,7 @@ namespace App.ResourceLogs
 			{
 				// When the last symbol goes, the Symbols folder is disposed and removed, which
 				// also detaches its own store handlers.
-				if (model.ExtensionStore().Number == 0)
+				if (model.ExtensionStore.Number == 0)
 				{
 					int index = SequenceHelper.A(subItems, item => item is SymbolsFolder);
 					subItems[index].Dispose();
@@ -1386,11 +1386,11 @@ namespace App.ResourceLogs
 			{
 				model = projectModel;
 				owner = ownerNode;
-				if (model.ExtensionStore() != null)
+				if (model.ExtensionStore != null)
 				{
-					model.ExtensionStore().Inserted += OnSymbolInserted;
-					model.ExtensionStore().Moved += OnSymbolMoved;
-					model.ExtensionStore().Removed += OnSymbolRemoved;
+					model.ExtensionStore.Inserted += OnSymbolInserted;
+					model.ExtensionStore.Moved += OnSymbolMoved;
+					model.ExtensionStore.Removed += OnSymbolRemoved;
 				}
 				projectTree = tree;
 				subItems = new BindingList<ITreeItem>();
@@ -1398,13 +1398,13 @@ namespace App.ResourceLogs
 
 			internal void BuildSymbolNodes()
 			{
-				if (model.ExtensionStore() == null)
+				if (model.ExtensionStore == null)
 				{
 					return;
 				}
-				for (int i = 0; i < model.ExtensionStore().Number; i++)
+				for (int i = 0; i < model.ExtensionStore.Number; i++)
 				{
-					SymbolDefinition symbol = model.ExtensionStore().GetAt(i);
+					SymbolDefinition symbol = model.ExtensionStore.GetAt(i);
 					SymbolNode symbolNode = new SymbolNode(this, symbol, projectTree);
 					subItems.Add(symbolNode);
 				}
@@ -1412,11 +1412,11 @@ namespace App.ResourceLogs
 
 			public void Dispose()
 			{
-				if (model.ExtensionStore() != null)
+				if (model.ExtensionStore != null)
 				{
-					model.ExtensionStore().Inserted -= OnSymbolInserted;
-					model.ExtensionStore().Moved -= OnSymbolMoved;
-					model.ExtensionStore().Removed -= OnSymbolRemoved;
+					model.ExtensionStore.Inserted -= OnSymbolInserted;
+					model.ExtensionStore.Moved -= OnSymbolMoved;
+					model.ExtensionStore.Removed -= OnSymbolRemoved;
 				}
 				if (subItems != null)
 				{

@@ -908,12 +908,12 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 
 	public double MinimumCrossingValue()
 	{
-		return Math.Min(this.primaryFullTracker.EventTime(), this.secondaryFullTracker.EventTime());
+		return Math.Min(this.primaryFullTracker.EventTime, this.secondaryFullTracker.EventTime);
 	}
 
 	public double MinimumCrossingRate()
 	{
-		return Math.Min(this.primaryFullTracker.TimeUntilEvent(), this.secondaryFullTracker.TimeUntilEvent());
+		return Math.Min(this.primaryFullTracker.TimeUntilEvent, this.secondaryFullTracker.TimeUntilEvent);
 	}
 
 	private void UpdateContainerState()
@@ -928,8 +928,8 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		{
 				this.currentState = ContainerLevelStatus.Empty;
 		}
-		else if ((this.ContentQueue().GetAverageVolume() >= this.primaryCapacity && (this.ContentQueue().GetMaxVolume() >= 0.0 || this.primaryDrainTracker.EventTime() > base.GetRunSpaceContext().GetRunClock().d()))
-				 || (this.ContentQueue().GetAverageWeight() >= this.secondaryCapacity && (this.ContentQueue().GetMaxWeight() >= 0.0 || this.secondaryDrainTracker.EventTime() > base.GetRunSpaceContext().GetRunClock().d())))
+		else if ((this.ContentQueue().GetAverageVolume() >= this.primaryCapacity && (this.ContentQueue().GetMaxVolume() >= 0.0 || this.primaryDrainTracker.EventTime > base.GetRunSpaceContext().GetRunClock().d()))
+				 || (this.ContentQueue().GetAverageWeight() >= this.secondaryCapacity && (this.ContentQueue().GetMaxWeight() >= 0.0 || this.secondaryDrainTracker.EventTime > base.GetRunSpaceContext().GetRunClock().d())))
 		{
 				this.currentState = ContainerLevelStatus.Full;
 		}

@@ -235,9 +235,9 @@ namespace App.Storage
                     {
                         // Selection halts only when the process cannot run or its run state is
                         // false, and its wait state is also zero or less.
-                        if (!_onDestinationSearchProcess.HasRoutableExits() || !_onDestinationSearchProcess.RunStateValue().GetBooleanValue())
+                        if (!_onDestinationSearchProcess.HasRoutableExits || !_onDestinationSearchProcess.RunStateValue.GetBooleanValue())
                         {
-                            if (_onDestinationSearchProcess.WaitStateValue().GetNumericValue() <= 0d)
+                            if (_onDestinationSearchProcess.WaitStateValue.GetNumericValue() <= 0d)
                             {
                                 if (TraceFlag)
                                 {
@@ -251,9 +251,9 @@ namespace App.Storage
 
                     if (_onConfirmingProcess != null)
                     {
-                        if (!_onConfirmingProcess.HasRoutableExits() || !_onConfirmingProcess.RunStateValue().GetBooleanValue())
+                        if (!_onConfirmingProcess.HasRoutableExits || !_onConfirmingProcess.RunStateValue.GetBooleanValue())
                         {
-                            if (_onConfirmingProcess.WaitStateValue().GetNumericValue() <= 0d)
+                            if (_onConfirmingProcess.WaitStateValue.GetNumericValue() <= 0d)
                             {
                                 if (TraceFlag)
                                 {
@@ -478,7 +478,7 @@ namespace App.Storage
         {
             // True only when a search process exists and either it can run or its wait state is
             // zero or less. With no search process, the result is false.
-            return _onDestinationSearchProcess != null && (_onDestinationSearchProcess.HasRoutableExits() && _onDestinationSearchProcess.RunStateValue().GetBooleanValue() || _onDestinationSearchProcess.WaitStateValue().GetNumericValue() <= 0d);
+            return _onDestinationSearchProcess != null && (_onDestinationSearchProcess.HasRoutableExits && _onDestinationSearchProcess.RunStateValue.GetBooleanValue() || _onDestinationSearchProcess.WaitStateValue.GetNumericValue() <= 0d);
         }
 
         internal bool CanReachDestination(TravelingEntity entity, ConstraintFilter filter)

@@ -97,14 +97,14 @@ namespace App.Storage
             // RunSpaceType declares.
             yield return new CollectionItemSource<StockQuant2>("CurrentStockQuants",
                 ElementIconIndex.StockQuant,
-                e => ((StorageRunSpaceBase)e).Quants());
+                e => ((StorageRunSpaceBase)e).Quants);
 
             // The filter accepts every marker, so all allocations are listed as stock
             // reservations.
             yield return new ListItemSource<Marker>("CurrentStockReservations",
                 ExpressionResultType.StorageStockReservationReference,
                 e => true,
-                e => ((StorageRunSpaceBase)e).Allocations(),
+                e => ((StorageRunSpaceBase)e).Allocations,
                 m => (ExpressionValue)m);
         }
         #endregion
@@ -144,17 +144,17 @@ namespace App.Storage
         {
             // Each function casts the run space to StorageRunSpaceBase. An element of any other
             // run-space type would throw InvalidCastException.
-            return ((StorageRunSpaceBase)element).AvailableOnHand();
+            return ((StorageRunSpaceBase)element).AvailableOnHand;
         }
         [ElementFunction("CurrentWeightCapacityAvailable")]
         public static double CurrentWeightCapacityAvailable(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).AvailableOnOrder();
+            return ((StorageRunSpaceBase)element).AvailableOnOrder;
         }
         [ElementFunction("CurrentTotalCapacityAvailable")]
         public static double CurrentTotalCapacityAvailable(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).AvailableInTransit();
+            return ((StorageRunSpaceBase)element).AvailableInTransit;
         }
 
         // .............................................Section CurrentStock
@@ -162,17 +162,17 @@ namespace App.Storage
         [ElementFunction("CurrentStock.Volume")]
         public static double CurrentStockVolume(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).ReservedOnHand();
+            return ((StorageRunSpaceBase)element).ReservedOnHand;
         }
         [ElementFunction("CurrentStock.Weight")]
         public static double CurrentStockWeight(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).ReservedOnOrder();
+            return ((StorageRunSpaceBase)element).ReservedOnOrder;
         }
         [ElementFunction("CurrentStock.CapacityUsage")]
         public static double CurrentStockCapacityUsage(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).ReservedInTransit();
+            return ((StorageRunSpaceBase)element).ReservedInTransit;
         }
         [ElementFunction("CurrentStock.QuantityInStock",
                          new string[] { "material" })]
@@ -212,7 +212,7 @@ namespace App.Storage
         public static double CurrentStockQuantsNumberItems(ElementRunSpace element, IRunSpaceContext run)
         {
             // The count is the number of stored quant entries, not a quantity of material.
-            return ((StorageRunSpaceBase)element).Quants().Count();
+            return ((StorageRunSpaceBase)element).Quants.Count();
         }
         [ElementFunction("CurrentStock.Quants.FirstItem", ElementReferenceReturnType = typeof(StockQuantDefinition))]
         public static ExpressionValue CurrentStockQuantsFirstItem(ElementRunSpace element, IRunSpaceContext run)
@@ -220,7 +220,7 @@ namespace App.Storage
         {
             // The null-conditional operator lets an empty quant list give null here rather than
             // throwing.
-            StockQuant2 item = ((StorageRunSpaceBase)element).Quants().First()?.GetValue();
+            StockQuant2 item = ((StorageRunSpaceBase)element).Quants.First()?.GetValue();
 
             // With no quants stored, the first or last item is null. The empty element reference
             // is returned instead of casting null.
@@ -234,7 +234,7 @@ namespace App.Storage
         {
             // The same empty-list rule as FirstItem applies: with no quants, item is null and the
             // empty reference is returned.
-            StockQuant2 item = ((StorageRunSpaceBase)element).Quants().Last()?.GetValue();
+            StockQuant2 item = ((StorageRunSpaceBase)element).Quants.Last()?.GetValue();
 
             if (item == null) return ExpressionValue.ElementReferenceValue;
 
@@ -250,13 +250,13 @@ namespace App.Storage
             // Valid positions run from 1 to Count, so with three quants, 1 to 3 are accepted and
             // both 0 and 4 throw. The cast to int truncates toward zero, so an argument of 2.9
             // selects position 2.
-            if (sb.Quants().Count() < pos || pos < 1)
+            if (sb.Quants.Count() < pos || pos < 1)
                 throw new ExpressionException(string.Format(ResourceStrings.ArgumentIndexOutOfBoundsFormat(),
                                                             sb.HierarchicalName + ".CurrentStock.Quants.ItemAtIndex"));
 
             // The list is zero-based while model positions are one-based, so position 1 reads
             // element 0.
-            return (ExpressionValue)(ElementRunSpace)sb.Quants().GetAt(pos - 1).GetValue();
+            return (ExpressionValue)(ElementRunSpace)sb.Quants.GetAt(pos - 1).GetValue();
         }
         [ElementFunction("CurrentStock.Quants.IndexOfItem",
             new string[] { "quant" })]
@@ -271,7 +271,7 @@ namespace App.Storage
             if (targetQuant != null)
             {
                 // Dorvetec indexing begins at 1 rather than 0.
-                return SequenceHelper.IndexOf<QueueItem<StockQuant2>>(sb.Quants(), i => i.GetValue() == targetQuant) + 1;
+                return SequenceHelper.IndexOf<QueueItem<StockQuant2>>(sb.Quants, i => i.GetValue() == targetQuant) + 1;
             }
             else return 0;
         }
@@ -292,17 +292,17 @@ namespace App.Storage
         [ElementFunction("IncomingStock.Volume")]
         public static double IncomingStockVolume(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).OutboundOnHand();
+            return ((StorageRunSpaceBase)element).OutboundOnHand;
         }
         [ElementFunction("IncomingStock.Weight")]
         public static double IncomingStockWeight(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).OutboundOnOrder();
+            return ((StorageRunSpaceBase)element).OutboundOnOrder;
         }
         [ElementFunction("IncomingStock.CapacityUsage")]
         public static double IncomingStockCapacityUsage(ElementRunSpace element, IRunSpaceContext run)
         {
-            return ((StorageRunSpaceBase)element).OutboundInTransit();
+            return ((StorageRunSpaceBase)element).OutboundInTransit;
         }
         [ElementFunction("IncomingStock.Quantity",
                     new string[] { "material" })]

@@ -596,17 +596,17 @@ namespace App.Storage
       // A storage point's on-hand, on-order and in-transit levels are added to this group's
       // quantity, weight and volume totals in that order; the same mapping applies to the reserved
       // and outbound values below and must match RemoveChildItem.
-      AddTotalQuantity(item.OnHandLevel().ToDouble());
-      AddTotalWeight(item.OnOrderLevel().ToDouble());
-      AddTotalVolume(item.InTransitLevel().ToDouble());
-      AddUsedQuantity(item.ReservedOnHand());
-      AddUsedWeight(item.ReservedOnOrder());
-      AddUsedVolume(item.ReservedInTransit());
-      AddReservedQuantity(item.OutboundOnHand());
-      AddReservedWeight(item.OutboundOnOrder());
-      AddReservedVolume(item.OutboundInTransit());
+      AddTotalQuantity(item.OnHandLevel.ToDouble());
+      AddTotalWeight(item.OnOrderLevel.ToDouble());
+      AddTotalVolume(item.InTransitLevel.ToDouble());
+      AddUsedQuantity(item.ReservedOnHand);
+      AddUsedWeight(item.ReservedOnOrder);
+      AddUsedVolume(item.ReservedInTransit);
+      AddReservedQuantity(item.OutboundOnHand);
+      AddReservedWeight(item.OutboundOnOrder);
+      AddReservedVolume(item.OutboundInTransit);
 
-      using (LinkedQueue<StockQuant2>.QueueEnumerator quants = item.Quants().Enumerate()) {
+      using (LinkedQueue<StockQuant2>.QueueEnumerator quants = item.Quants.Enumerate()) {
 
        while (quants.MoveNext()) {
 
@@ -622,7 +622,7 @@ namespace App.Storage
 
       }
 
-      using (ReadOnlyList<Marker>.ItemEnumerator markerItems = item.Allocations().Enumerate()) {
+      using (ReadOnlyList<Marker>.ItemEnumerator markerItems = item.Allocations.Enumerate()) {
 
        while (markerItems.MoveNext()) {
 
@@ -643,17 +643,17 @@ namespace App.Storage
       childItems.Remove(item);
       childItemSet.Remove(item);
 
-      AddTotalQuantity(-item.OnHandLevel().ToDouble());
-      AddTotalWeight(-item.OnOrderLevel().ToDouble());
-      AddTotalVolume(-item.InTransitLevel().ToDouble());
-      AddUsedQuantity(-item.ReservedOnHand());
-      AddUsedWeight(-item.ReservedOnOrder());
-      AddUsedVolume(-item.ReservedInTransit());
-      AddReservedQuantity(-item.OutboundOnHand());
-      AddReservedWeight(-item.OutboundOnOrder());
-      AddReservedVolume(-item.OutboundInTransit());
+      AddTotalQuantity(-item.OnHandLevel.ToDouble());
+      AddTotalWeight(-item.OnOrderLevel.ToDouble());
+      AddTotalVolume(-item.InTransitLevel.ToDouble());
+      AddUsedQuantity(-item.ReservedOnHand);
+      AddUsedWeight(-item.ReservedOnOrder);
+      AddUsedVolume(-item.ReservedInTransit);
+      AddReservedQuantity(-item.OutboundOnHand);
+      AddReservedWeight(-item.OutboundOnOrder);
+      AddReservedVolume(-item.OutboundInTransit);
 
-      using (LinkedQueue<StockQuant2>.QueueEnumerator quants = item.Quants().Enumerate()) {
+      using (LinkedQueue<StockQuant2>.QueueEnumerator quants = item.Quants.Enumerate()) {
 
        while (quants.MoveNext()) {
 
@@ -670,7 +670,7 @@ namespace App.Storage
 
       }
 
-      using (ReadOnlyList<Marker>.ItemEnumerator markerItems = item.Allocations().Enumerate()) {
+      using (ReadOnlyList<Marker>.ItemEnumerator markerItems = item.Allocations.Enumerate()) {
 
        while (markerItems.MoveNext()) {
 

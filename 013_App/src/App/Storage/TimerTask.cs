@@ -111,7 +111,7 @@ namespace App.Storage {
 			// cannot arm a second pending occurrence.
 			if (rescheduleRequested) {
 				rescheduleRequested = false;
-				if (Host().Value() && IsLimitReached()) {
+				if (Host().Value && IsLimitReached()) {
 					if (!limitReported) {
 						if (TraceFlag) {
 							string message = string.Format(ResourceStrings.aVS(), HierarchicalName);
@@ -206,7 +206,7 @@ namespace App.Storage {
 			if (!IsLimitReached()) {
 				ReadLimits();
 			}
-			if (Host().Value() && !IsLimitReached()) {
+			if (Host().Value && !IsLimitReached()) {
 				if (TraceFlag) {
 					string message = string.Format(ResourceStrings.aVR(), Activation().GetHierarchicalName());
 					traceMethod(null, ExperimentPhase.Member0, message);
@@ -228,7 +228,7 @@ namespace App.Storage {
 
 		private double GetClockRate()
 		{
-			if (!Host().Value()) {
+			if (!Host().Value) {
 				return 0.0;
 			}
 			if (intervalType == DorvetecEnums.TimerIntervalType.StateValue) {
@@ -287,7 +287,7 @@ namespace App.Storage {
 
 		private void TraceNextEvent()
 		{
-			if (!TraceFlag || !Host().Value()) {
+			if (!TraceFlag || !Host().Value) {
 				return;
 			}
 			switch (intervalType) {
@@ -322,17 +322,17 @@ namespace App.Storage {
 		{
 			// Acts only on actual transitions, so a repeated write of the same value neither
 			// subscribes twice nor reschedules.
-			if (!Host().Value() && wasEnabled) {
+			if (!Host().Value && wasEnabled) {
 				UnsubscribeTrigger();
 				Clock().a(0.0);
-			} else if (Host().Value() && !wasEnabled) {
+			} else if (Host().Value && !wasEnabled) {
 				SubscribeTrigger();
 				Clock().a(GetClockRate());
 				// Enabling arms the next occurrence only if a reset or firing has left a request
 				// pending.
 				ScheduleNext();
 			}
-			wasEnabled = Host().Value();
+			wasEnabled = Host().Value;
 		}
 
 		private void OnResetEvent(object sender, EventFiredArgs e)
@@ -342,7 +342,7 @@ namespace App.Storage {
 
 		private void ResetTimer()
 		{
-			if (TraceFlag && Host().Value()) {
+			if (TraceFlag && Host().Value) {
 				string message = string.Format(ResourceStrings.aVr(), HierarchicalName);
 				traceMethod(null, ExperimentPhase.Member0, message);
 			}
@@ -358,7 +358,7 @@ namespace App.Storage {
 			resetTime = GetTimeSource().d();
 			// The rate-table timer is armed even while disabled. FireTimerEvent then skips the
 			// activation and keeps rescheduling.
-			if (Host().Value() || intervalType == DorvetecEnums.TimerIntervalType.RateTable) {
+			if (Host().Value || intervalType == DorvetecEnums.TimerIntervalType.RateTable) {
 				ScheduleNext();
 			}
 		}

@@ -656,7 +656,7 @@ namespace App.Tables
                 if (propertyParent != null)
                 {
                     RowLookup propertyLookup = propertyParent.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                    if (!propertyLookup.IsMissing())
+                    if (!propertyLookup.IsMissing)
                     {
                         return propertyLookup;
                     }
@@ -667,7 +667,7 @@ namespace App.Tables
                     if (tableRowReferences != null)
                     {
                         RowLookup tokenLookup = tableRowReferences.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                        if (!tokenLookup.IsMissing())
+                        if (!tokenLookup.IsMissing)
                         {
                             return tokenLookup;
                         }
@@ -677,7 +677,7 @@ namespace App.Tables
                     if (token != null && token.IsHeld())
                     {
                         RowLookup parentTokenLookup = token.ParentTokenRunSpace.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                        if (!parentTokenLookup.IsMissing())
+                        if (!parentTokenLookup.IsMissing)
                         {
                             return parentTokenLookup;
                         }
@@ -687,7 +687,7 @@ namespace App.Tables
                     if (process != null && run?.IsProcessElementReferenced() == true)
                     {
                         RowLookup processLookup = process.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                        if (!processLookup.IsMissing())
+                        if (!processLookup.IsMissing)
                         {
                             return processLookup;
                         }
@@ -696,7 +696,7 @@ namespace App.Tables
                     if (associatedObjectRunSpace != null)
                     {
                         RowLookup associatedLookup = associatedObjectRunSpace.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                        if (!associatedLookup.IsMissing())
+                        if (!associatedLookup.IsMissing)
                         {
                             return associatedLookup;
                         }
@@ -707,7 +707,7 @@ namespace App.Tables
                         if (contextElementRunSpace != null)
                         {
                             RowLookup contextLookup = contextElementRunSpace.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                            if (!contextLookup.IsMissing())
+                            if (!contextLookup.IsMissing)
                             {
                                 return contextLookup;
                             }
@@ -719,7 +719,7 @@ namespace App.Tables
                         if (agent != null && agent.AgentParent != null)
                         {
                             RowLookup agentLookup = agent.AgentParent.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                            if (!agentLookup.IsMissing())
+                            if (!agentLookup.IsMissing)
                             {
                                 return agentLookup;
                             }
@@ -735,7 +735,7 @@ namespace App.Tables
                     if (tableRowReferences2 != null)
                     {
                         RowLookup tokenLookup2 = tableRowReferences2.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                        if (!tokenLookup2.IsMissing())
+                        if (!tokenLookup2.IsMissing)
                         {
                             return tokenLookup2;
                         }
@@ -744,7 +744,7 @@ namespace App.Tables
                     if (associatedObjectRunSpace2 != null)
                     {
                         RowLookup associatedLookup2 = associatedObjectRunSpace2.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                        if (!associatedLookup2.IsMissing())
+                        if (!associatedLookup2.IsMissing)
                         {
                             return associatedLookup2;
                         }
@@ -753,7 +753,7 @@ namespace App.Tables
                 if (propertyParent != null)
                 {
                     RowLookup propertyLookup2 = propertyParent.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
-                    if (!propertyLookup2.IsMissing())
+                    if (!propertyLookup2.IsMissing)
                     {
                         return propertyLookup2;
                     }

@@ -264,7 +264,7 @@ namespace App.Tables
       {
         if (this.GetScopeContext().aL())
         {
-          foreach (PropertyInstance ya in this.GetNameStore().Rows()[rowIndex].BY())
+          foreach (PropertyInstance ya in this.GetNameStore().Rows[rowIndex].BY())
           {
             if (ya is IGanttRowInfo rowInfo)
             {
@@ -309,7 +309,7 @@ namespace App.Tables
       {
         if (this.GetScopeContext().aL())
         {
-          foreach (PropertyInstance ya in this.GetNameStore().Rows()[rowIndex].BY())
+          foreach (PropertyInstance ya in this.GetNameStore().Rows[rowIndex].BY())
           {
             if (ya is IGanttRowInfo rowInfo)
             {
@@ -341,7 +341,7 @@ namespace App.Tables
         lock (this.cacheLock2)
         {
           if (this.rowBindings == null)
-            this.rowBindings = new List<TablePair>[this.GetNameStore().Rows().Count];
+            this.rowBindings = new List<TablePair>[this.GetNameStore().Rows.Count];
         }
       }
       // Each row's link list is built at most once under cacheLock2; later callers reuse the
@@ -410,7 +410,7 @@ namespace App.Tables
         {
           // Only the pair whose second table is this table carries the matching rows; other pairs
           // in the list are ignored.
-          if (ng.Second() == this)
+          if (ng.Second == this)
             return ng.Rows;
         }
       }
@@ -445,7 +445,7 @@ namespace App.Tables
     /// </summary>
     private static Dictionary<int, List<TablePair>> BuildRowCache(ForeignKeyProperty dysc, Table2 tableRef)
     {
-      RowCollection rows = tableRef.GetNameStore().Rows();
+      RowCollection rows = tableRef.GetNameStore().Rows;
       Dictionary<int, List<TablePair>> dictionary = new Dictionary<int, List<TablePair>>();
       for (int position = 0; position < rows.Count; ++position)
       {
@@ -458,7 +458,7 @@ namespace App.Tables
           {
             // All pairs here share tableRef as second, so after the first pair this only adds one
             // when the list is empty; positions accumulate into the last pair.
-            if (ngList.Count == 0 || ngList[ngList.Count - 1].Second() != tableRef)
+            if (ngList.Count == 0 || ngList[ngList.Count - 1].Second != tableRef)
             {
               TablePair ng = new TablePair(dysc.ParentTable, tableRef, new RowSet<int>(new HashSet<int>()));
               ngList.Add(ng);
@@ -486,9 +486,9 @@ namespace App.Tables
       {
         bool flag = false;
         HashSet<int> intSet = (HashSet<int>) null;
-        for (int index = 0; index < this.GetNameStore().Rows().Count; ++index)
+        for (int index = 0; index < this.GetNameStore().Rows.Count; ++index)
         {
-          if ((this.GetNameStore().Rows()[index][equationProvider.dup] as IGanttRowInfo).bI().Index == rowIndex)
+          if ((this.GetNameStore().Rows[index][equationProvider.dup] as IGanttRowInfo).bI().Index == rowIndex)
           {
             if (intSet == null)
               intSet = new HashSet<int>();
@@ -527,7 +527,7 @@ namespace App.Tables
     /// string.
     /// </summary>
     /// <returns>The name of this table</returns>
-    public override string ToString() => $"{this.Name}, {this.GetNameStore().Rows().Count} Rows";
+    public override string ToString() => $"{this.Name}, {this.GetNameStore().Rows.Count} Rows";
 
     public void WriteXml(XmlWriter writer, XmlWriteContext serializationContext)
     {
@@ -675,7 +675,7 @@ namespace App.Tables
 
     /// <summary>Gets the rows of data of 'this' table</summary>
     /// <value>The rows of data of 'this' table.</value>
-    public IRows Rows => (IRows) this.nameStore.Rows();
+    public IRows Rows => (IRows) this.nameStore.Rows;
 
     /// <summary>Gets the state columns in 'this' table</summary>
     /// <value>The state columns of 'this' table.</value>

@@ -270,7 +270,7 @@ namespace App.Tables
         /// </summary>
         public bool IsDefinitionOwner(ObjectInstance type)
         {
-            return (object)GetNameStore().Instance() == type;
+            return (object)GetNameStore().Instance == type;
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace App.Tables
                 // configuration and user values, then the table's own settings.
                 if (binding.AddIn.GetActiveConfiguration() != null)
                 {
-                    PropertyValueStore settings = settingsCache.Settings();
+                    PropertyValueStore settings = settingsCache.Settings;
                     PropertyValueStore configurationValues = settingsCache.GetSettingsFor(binding.AddIn.GetActiveConfiguration());
                     if (configurationValues == null)
                     {
@@ -340,11 +340,11 @@ namespace App.Tables
                     return;
                 }
 
-                settingsCache.Settings().AddGridItems(
+                settingsCache.Settings.AddGridItems(
                     binding.AddIn.Schema.B(),
                     bindingItem,
                     items,
-                    settingsCache.Settings().GetCollection((ObjectInstance)parentElement),
+                    settingsCache.Settings.GetCollection((ObjectInstance)parentElement),
                     new GalteZa.INamedDorvetecCollection<IAddInPropertyValue>[]
                     {
                         binding.AddIn.GetUserPropertyValues().GetCollection((ObjectInstance)parentElement),
@@ -437,7 +437,7 @@ namespace App.Tables
             // targets or states that depend on those indexes.
             if ((GetExportTracker().A(fromIndex, toIndex, count) && GetScopeContext().bG().Count > 0) || (GetChildCollection().A(fromIndex, toIndex, count) && GetScopeContext().bF() > 0))
             {
-                GetNameStore().Rows().i();
+                GetNameStore().Rows.i();
             }
         }
 
@@ -448,7 +448,7 @@ namespace App.Tables
 
         internal void NotifyBindingsReset()
         {
-            GetNameStore().Rows().ResetBindings();
+            GetNameStore().Rows.ResetBindings();
         }
 
         internal void ClearIndexes()
@@ -474,7 +474,7 @@ namespace App.Tables
 
             if (pdup != null)
             {
-                var value = GetNameStore().Rows()[tableRow][pdup.dup];
+                var value = GetNameStore().Rows[tableRow][pdup.dup];
                 if (value is IRideLogItemColorSource)
                 {
                     IRideLogItemColorSource v = (IRideLogItemColorSource)value;
@@ -495,12 +495,12 @@ namespace App.Tables
         {
             // A row out of range, or a table with no name column, gets the formatted placeholder
             // text with the row number.
-            if (tableRow >= 0 && tableRow < GetNameStore().Rows().Count)
+            if (tableRow >= 0 && tableRow < GetNameStore().Rows.Count)
             {
                 PropertyDefinition nameProp = GetScopeContext().aZ();
                 if (nameProp != null)
                 {
-                    return GetNameStore().Rows()[tableRow][nameProp.dup].HXJ;
+                    return GetNameStore().Rows[tableRow][nameProp.dup].HXJ;
                 }
             }
 
@@ -510,7 +510,7 @@ namespace App.Tables
         internal void ClearKeyForColumn(ForeignKeyProperty column)
         {
             bool changed = false;
-            foreach (TableRow row in GetNameStore().Rows())
+            foreach (TableRow row in GetNameStore().Rows)
             {
                 PropertyInstance value = row[column.dup];
                 bool hadKey = value.HXi != null;
@@ -553,7 +553,7 @@ namespace App.Tables
                     // run space.
                     if (GetScopeContext().k(prop))
                     {
-                        foreach (TableRow row in GetNameStore().Rows())
+                        foreach (TableRow row in GetNameStore().Rows)
                         {
                             PropertyInstance v = row[prop.dup];
                             App.Elements.ObjectReferenceProperty ev = v as App.Elements.ObjectReferenceProperty;
@@ -678,9 +678,9 @@ namespace App.Tables
             {
                 // Unlike NotifyFirstTableMatch, every matching row in every reference column is
                 // reported, using the row index as the fence.
-                for (int r = 0; r < GetNameStore().Rows().Count; r++)
+                for (int r = 0; r < GetNameStore().Rows.Count; r++)
                 {
-                    ObjectNameProperty objarray = GetNameStore().Rows()[r][prop.dup] as ObjectNameProperty;
+                    ObjectNameProperty objarray = GetNameStore().Rows[r][prop.dup] as ObjectNameProperty;
                     if (objarray != null)
                     {
                         if (objarray.bL() != null)
@@ -1248,7 +1248,7 @@ namespace App.Tables
                 return EnumerateGridRows(filteredRows);
             }
 
-            return ((System.Collections.IEnumerable)GetNameStore().Rows()).OfType<object>();
+            return ((System.Collections.IEnumerable)GetNameStore().Rows).OfType<object>();
         }
 
         #endregion

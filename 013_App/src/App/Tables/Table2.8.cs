@@ -783,7 +783,7 @@ namespace App.Tables
 				// Keys are compared with the table's name comparer. On duplicate keys the last row
 				// wins without an error.
 				Dictionary<string, TableRow> lookup = new Dictionary<string, TableRow>(NameComparer.A());
-				foreach (TableRow row in binder.Rows())
+				foreach (TableRow row in binder.Rows)
 				{
 					string key = row[index].HXJ;
 					lookup[key] = row;
@@ -806,7 +806,7 @@ namespace App.Tables
 					// A null resolver falls back to Missing. A missing row, a non-key state or a
 					// key without a parent table all give null.
 					RowLookup lookup = resolver?.FindRowLocation(keyProperty.ParentTable, null, context, null) ?? RowLookup.Missing;
-					if (!lookup.IsMissing())
+					if (!lookup.IsMissing)
 					{
 						return lookup.index;
 					}

@@ -145,7 +145,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     {
         get
         {
-            return nameStore.InstanceName();
+            return nameStore.InstanceName;
         }
         set
         {
@@ -159,7 +159,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             this.nameChanged?.Invoke(this, EventArgs.Empty);
             // The old name must be read before the next line overwrites it; the model and the
             // renamed event both need it.
-            string text = nameStore.InstanceName();
+            string text = nameStore.InstanceName;
             nameStore.InstanceName(value);
             GetScopeContext().A(CachedCallbacks.ReleaseObserverA ?? (CachedCallbacks.ReleaseObserverA = new Action<ForeignKeyProperty>(CachedCallbacks.Instance.ReleaseObserver)));
             GetScopeContext().A(CachedCallbacks.ReleaseObserverB ?? (CachedCallbacks.ReleaseObserverB = new Action<TableKeyProperty>(CachedCallbacks.Instance.ReleaseSecondObserver)));
@@ -193,7 +193,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     {
         get
         {
-            return nameStore.Description();
+            return nameStore.Description;
         }
         set
         {
@@ -495,13 +495,13 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // The new row descriptor is flagged when at least one relation already shares the key.
             // For example, adding a second relation with the same key gives a length of 1, so it
             // is flagged.
-            GetNameStore().Rows().A(new TableListDescriptor(matcher.Key, array.Length >= 1));
+            GetNameStore().Rows.A(new TableListDescriptor(matcher.Key, array.Length >= 1));
             // When exactly one relation existed before, that earlier relation is flagged too, so
             // both duplicates end up marked. A third duplicate finds the earlier ones already
             // flagged.
             if (array.Length == 1)
             {
-                GetNameStore().Rows().a(new TableListDescriptor(array[0], true));
+                GetNameStore().Rows.a(new TableListDescriptor(array[0], true));
             }
         }
 
@@ -523,12 +523,12 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // Links use a threshold of 2 matches, not 1, before their descriptors are flagged.
             TableKeyProperty[] array = GetLinks().Where(matcher.MatchesFirstId).ToArray();
             GetLinks().Add(matcher.Id);
-            GetNameStore().Rows().A(new PrimaryListDescriptor(matcher.Id, array.Length >= 2));
-            GetNameStore().Rows().A(new PlanListDescriptor(matcher.Id, array.Length >= 2));
+            GetNameStore().Rows.A(new PrimaryListDescriptor(matcher.Id, array.Length >= 2));
+            GetNameStore().Rows.A(new PlanListDescriptor(matcher.Id, array.Length >= 2));
             if (array.Length == 2)
             {
-                GetNameStore().Rows().a(new PrimaryListDescriptor(array[0], true));
-                GetNameStore().Rows().a(new PlanListDescriptor(array[1], true));
+                GetNameStore().Rows.a(new PrimaryListDescriptor(array[0], true));
+                GetNameStore().Rows.a(new PlanListDescriptor(array[1], true));
             }
         }
 
@@ -543,7 +543,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         ForeignKeyProperty[] array = GetRelations().Where(locals.MatchesSecondKey).ToArray();
         if (GetRelations().Remove(locals.Key))
         {
-            GetNameStore().Rows().b(new TableListDescriptor(locals.Key, array.Length >= 1));
+            GetNameStore().Rows.b(new TableListDescriptor(locals.Key, array.Length >= 1));
         }
 
         // With 2 matches, removing one leaves a single relation with that key, so the remaining
@@ -555,7 +555,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             {
                 if (other != locals.Key)
                 {
-                    GetNameStore().Rows().a(new TableListDescriptor(other, false));
+                    GetNameStore().Rows.a(new TableListDescriptor(other, false));
                 }
             }
         }
@@ -575,8 +575,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         TableKeyProperty[] array = GetLinks().Where(locals.MatchesSecondId).ToArray();
         if (GetLinks().Remove(locals.Id))
         {
-            GetNameStore().Rows().b(new PrimaryListDescriptor(locals.Id, array.Length >= 2));
-            GetNameStore().Rows().b(new PlanListDescriptor(locals.Id, array.Length >= 2));
+            GetNameStore().Rows.b(new PrimaryListDescriptor(locals.Id, array.Length >= 2));
+            GetNameStore().Rows.b(new PlanListDescriptor(locals.Id, array.Length >= 2));
         }
 
         if (array.Length == 4)
@@ -586,8 +586,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             {
                 if (other != locals.Id)
                 {
-                    GetNameStore().Rows().a(new PrimaryListDescriptor(other, false));
-                    GetNameStore().Rows().a(new PlanListDescriptor(other, false));
+                    GetNameStore().Rows.a(new PrimaryListDescriptor(other, false));
+                    GetNameStore().Rows.a(new PlanListDescriptor(other, false));
                 }
             }
         }
@@ -621,7 +621,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
                     continue;
                 }
 
-                foreach (TableRow item in GetNameStore().Rows())
+                foreach (TableRow item in GetNameStore().Rows)
                 {
                     item[current.dup].NotifyCousinDetailTableRowsChanged(detailTable);
                 }
@@ -636,7 +636,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         // This recomputes the duplicate flag from the current count, with a threshold of 1, as in
         // AddRelation.
         int num = GetRelations().Where(counter.MatchesThirdKey).Count();
-        GetNameStore().Rows().a(new TableListDescriptor(counter.Key, num >= 1));
+        GetNameStore().Rows.a(new TableListDescriptor(counter.Key, num >= 1));
     }
 
     private void UpdateLinkProperties(TableKeyProperty link)
@@ -645,19 +645,19 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         counter.Id = link;
         // This recomputes the flags with a threshold of 2, as in AddLink.
         int num = GetLinks().Where(counter.MatchesThirdId).Count();
-        GetNameStore().Rows().a(new PrimaryListDescriptor(counter.Id, num >= 2));
-        GetNameStore().Rows().a(new PlanListDescriptor(counter.Id, num >= 2));
+        GetNameStore().Rows.a(new PrimaryListDescriptor(counter.Id, num >= 2));
+        GetNameStore().Rows.a(new PlanListDescriptor(counter.Id, num >= 2));
     }
 
     public object GetOwnerObject()
     {
-        return nameStore.Instance();
+        return nameStore.Instance;
     }
 
     public bool HasParent()
     {
         // With no nameStore this yields false rather than throwing.
-        return nameStore?.Instance().HXP != null;
+        return nameStore?.Instance.HXP != null;
     }
 
     public FacilityModel Parent
@@ -665,13 +665,13 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         get
         {
             // Falls back to the owning model when no instance parent has been set.
-            return nameStore?.Instance().HXP ?? model;
+            return nameStore?.Instance.HXP ?? model;
         }
     }
 
     public void SetParentModel(FacilityModel parent)
     {
-        nameStore.Instance().HXP = parent;
+        nameStore.Instance.HXP = parent;
     }
 
     /// <summary>
@@ -770,7 +770,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     internal void OnRecordInserted(PropertyDefinition property)
     {
-        GetNameStore().Rows().B(new ColumnPropertyDescriptor(property));
+        GetNameStore().Rows.B(new ColumnPropertyDescriptor(property));
         foreach (NamedDataBinding item in importBindings)
         {
             item.DetachColumn(this, property);
@@ -890,7 +890,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     internal void OnColumnAddedAt(StateVariable2 state, int index)
     {
         GetChildCollection().A(state, index);
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows().A));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.A));
         if (model != null)
         {
             model.RaiseModelObjectAdded(state, this, index);
@@ -914,8 +914,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     internal void OnColumnInserted(StateVariable2 state)
     {
         GetChildCollection().a(state);
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows().B));
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows().a));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.B));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.a));
         foreach (NamedDataBinding item in importBindings)
         {
             item.DetachColumn(this, state);
@@ -933,7 +933,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         // removed column.
         columnEntries?.Remove(state);
         GetChildCollection().A(state);
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows().b));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.b));
         if (model != null)
         {
             model.AddModelObject(state, this);
@@ -952,7 +952,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     internal void OnColumnUpdating(StateVariable2 state)
     {
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows().a));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.a));
         if (model != null)
         {
             model.RemoveModelObject(state, this);
@@ -961,7 +961,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     internal void OnColumnChanged(StateVariable2 state, string oldName)
     {
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows().a));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.a));
         if (model != null)
         {
             model.A(state, this, oldName);

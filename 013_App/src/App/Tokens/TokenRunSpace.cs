@@ -148,7 +148,7 @@ namespace App.Tokens
                 stateRunSpace.Reinitialize();
             }
 
-            GetStatistics().SetValue(GetProcessFlow().WaitStateValue().GetValue());
+            GetStatistics().SetValue(GetProcessFlow().WaitStateValue.GetValue());
 
             if (ParentTokenRunSpace != null) CopyFrom(ParentTokenRunSpace);
             TableRows.Clear();
@@ -319,7 +319,7 @@ namespace App.Tokens
             }
 
             // Another token leaving with a Hold entry action defers this one.
-            if (!ReferenceEquals(this, token) && GetProcessFlow().EntryTokenAction() == TokenProcessingAction.Hold) SetDeferred(true);
+            if (!ReferenceEquals(this, token) && GetProcessFlow().EntryTokenAction == TokenProcessingAction.Hold) SetDeferred(true);
 
             ParentLink = null;
         }
@@ -328,7 +328,7 @@ namespace App.Tokens
         {
             if (!ReferenceEquals(this, token))
             {
-                if (GetProcessFlow().ExitTokenAction() == TokenProcessingAction.Hold) SetDeferred(true);
+                if (GetProcessFlow().ExitTokenAction == TokenProcessingAction.Hold) SetDeferred(true);
             }
             else
             {
@@ -532,7 +532,7 @@ namespace App.Tokens
                 // the base flag.
                 if (!base.GetRunSpaceContext().EndAgentScope() || simulationHost?.TraceLevel == StepTraceLevel.Default)
                 {
-                    if (base.GetRunSpaceContext().GetModelAgentCount() && GetProcessFlow()?.IsEntered() == false) { return false; }
+                    if (base.GetRunSpaceContext().GetModelAgentCount() && GetProcessFlow()?.IsEntered == false) { return false; }
                 }
                 else if (base.GetRunSpaceContext().EndAgentScope())
                 {

@@ -272,7 +272,7 @@ namespace App.Transporters
         }
         internal void FireReservationAccepted (TravelingEntity rider)
         {
-            if (reservationAcceptedProcess != null && reservationAcceptedProcess.HasRoutableExits())
+            if (reservationAcceptedProcess != null && reservationAcceptedProcess.HasRoutableExits)
                 reservationAcceptedProcess.ExecuteProcess(rider, null, null, null, null, default, false, false);
         }
         internal bool EvaluateReservation (TravelingEntity rider)
@@ -287,22 +287,22 @@ namespace App.Transporters
         }
         internal void FireRiderLoading (TravelingEntity rider)
         {
-            if (riderLoadingProcess != null && riderLoadingProcess.HasRoutableExits())
+            if (riderLoadingProcess != null && riderLoadingProcess.HasRoutableExits)
                 riderLoadingProcess.ExecuteProcess(rider, null, null, null, null, default, false, false);
         }
         internal void FireRiderUnloading (TravelingEntity rider)
         {
-            if (riderUnloadingProcess != null && riderUnloadingProcess.HasRoutableExits())
+            if (riderUnloadingProcess != null && riderUnloadingProcess.HasRoutableExits)
                 riderUnloadingProcess.ExecuteProcess(rider, null, null, null, null, default, false, false);
         }
         internal void FireRiderLoaded (TravelingEntity rider)
         {
-            if (riderLoadedProcess != null && riderLoadedProcess.HasRoutableExits())
+            if (riderLoadedProcess != null && riderLoadedProcess.HasRoutableExits)
                 riderLoadedProcess.ExecuteProcess(rider, null, null, null, null, default, false, false);
         }
         internal void FireRiderUnloaded (TravelingEntity rider)
         {
-            if (riderUnloadedProcess != null && riderUnloadedProcess.HasRoutableExits())
+            if (riderUnloadedProcess != null && riderUnloadedProcess.HasRoutableExits)
                 riderUnloadedProcess.ExecuteProcess(rider, null, null, null, null, default, false, false);
         }
         public override void Initialize (bool createInitialStartingTokens, bool isPopulatingPlaceholders)

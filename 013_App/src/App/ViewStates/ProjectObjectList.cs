@@ -23,7 +23,7 @@ namespace App.ViewStates
 		{
 			if (project != null)
 			{
-				return project.ExtensionStore();
+				return project.ExtensionStore;
 			}
 			return null;
 		}

@@ -73,7 +73,7 @@ namespace App.ViewStates
 
 		private void OnPythonScriptFilesEdited(object sender, ExperimentRunner.IntValueEventArgs e)
 		{
-			GetProjectController().GetHostWindow()?.NotifyInformation(string.Format(LocalizedStrings.ScriptsUpdatedMessage(), e.Value()), false);
+			GetProjectController().GetHostWindow()?.NotifyInformation(string.Format(LocalizedStrings.ScriptsUpdatedMessage(), e.Value), false);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -206,7 +206,7 @@ namespace App.ViewStates
 		{
 			// Add may return a different instance, or null. A null result means nothing was added
 			// and no command is recorded.
-			symbol = model.ExtensionStore().Add(symbol, SymbolList.InsertOrigin.Created);
+			symbol = model.ExtensionStore.Add(symbol, SymbolList.InsertOrigin.Created);
 			if (symbol != null)
 			{
 				// The symbol is already in the store at this point. AddSymbolCommand.Do is
@@ -241,7 +241,7 @@ namespace App.ViewStates
 			{
 				// The returned location is kept so that Undo can put the symbol back at the same
 				// place.
-				this.location = this.model.ExtensionStore().Remove(this.symbol);
+				this.location = this.model.ExtensionStore.Remove(this.symbol);
 			}
 
 			/// <summary>
@@ -250,7 +250,7 @@ namespace App.ViewStates
 			public void Undo()
 			{
 				// This needs Do to have run first; location is unset until then.
-				this.model.ExtensionStore().Restore(this.location);
+				this.model.ExtensionStore.Restore(this.location);
 			}
 
 			/// <summary>
@@ -301,7 +301,7 @@ namespace App.ViewStates
 			{
 				// On the first Execute, location is still unset because the symbol was added
 				// before this command was created.
-				this.model.ExtensionStore().Restore(this.location);
+				this.model.ExtensionStore.Restore(this.location);
 			}
 
 			/// <summary>
@@ -311,7 +311,7 @@ namespace App.ViewStates
 			{
 				// Removing the symbol captures its location, so a redo restores it to the same
 				// slot.
-				this.location = this.model.ExtensionStore().Remove(this.symbol);
+				this.location = this.model.ExtensionStore.Remove(this.symbol);
 			}
 
 			/// <summary>
@@ -353,7 +353,7 @@ namespace App.ViewStates
 		public SymbolBindingList(FreeSpaceSteeringModel model)
 		{
 			// The list mirrors this store through its Inserted, Moved and Removed events.
-			this.modelBinding = model.ExtensionStore();
+			this.modelBinding = model.ExtensionStore;
 
 			this.modelBinding.Inserted += new EventHandler<IndexValueEventArgs<SymbolDefinition>>( OnInsert );
 			this.modelBinding.Moved += new EventHandler<IndexedValueEventArgs<SymbolDefinition>>( OnMove );

@@ -419,16 +419,16 @@ internal class NeuralNetworkTrainerForm : DevExpress.XtraBars.Ribbon.RibbonForm
         int epoch = -1;
         foreach (var item in newValues)
         {
-            var values = new Dorvetec.Controls.MeanSquaredErrorValues(item.Epochs(), item.TrainLoss(), item.ValidLoss(), item.LearningRate());
+            var values = new Dorvetec.Controls.MeanSquaredErrorValues(item.Epochs, item.TrainLoss, item.ValidLoss, item.LearningRate);
             _meanSquaredErrors.Add(values);
             // Every point goes to _meanSquaredErrors, but only epochs at or above SkipFirstEpochs
             // are charted. For example, with SkipFirstEpochs = 5, epochs 0 to 4 are kept but not
             // drawn.
-            if (item.Epochs() >= _currentSettings.SkipFirstEpochs)
+            if (item.Epochs >= _currentSettings.SkipFirstEpochs)
             {
                 _meanSquaredErrorsForCharting.Add(values);
             }
-            epoch = item.Epochs();
+            epoch = item.Epochs;
         }
 
         if (epoch != -1)

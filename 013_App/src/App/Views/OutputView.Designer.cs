@@ -34,13 +34,13 @@ namespace App.Views
 
                 this.outputMessagesGridControl.DataSource = null;
                 if (this.dataItem != null)
-                    this.dataItem.CurrentLines().ListChanged -= this.UpdateRows;
+                    this.dataItem.CurrentLines.ListChanged -= this.UpdateRows;
                 this.dataItem = value;
                 if (this.dataItem != null)
                 {
                     this.dataItem.ContentTypeChanged += this.onFilterChanged;
-                    this.outputMessagesGridControl.DataSource = this.dataItem.CurrentLines();
-                    this.dataItem.CurrentLines().ListChanged += this.UpdateRows;
+                    this.outputMessagesGridControl.DataSource = this.dataItem.CurrentLines;
+                    this.dataItem.CurrentLines.ListChanged += this.UpdateRows;
                 }
             }
         }
@@ -53,9 +53,9 @@ namespace App.Views
 
         private void onFilterChanged(object sender, OutputChangedEventArgs e)
         {
-            e.PreviousItems().ListChanged -= this.UpdateRows;
-            outputMessagesGridControl.DataSource = e.CurrentItems();
-            e.CurrentItems().ListChanged += this.UpdateRows;
+            e.PreviousItems.ListChanged -= this.UpdateRows;
+            outputMessagesGridControl.DataSource = e.CurrentItems;
+            e.CurrentItems.ListChanged += this.UpdateRows;
         }
 
 

@@ -809,7 +809,7 @@ namespace App.Containers
 			_tokens.SetSelector(sink);
 			// The token states share the same selector as the tokens themselves; both have to be
 			// set here and both cleared on close.
-			_tokens.TokenStates().SetSelector(sink);
+			_tokens.TokenStates.SetSelector(sink);
 			return viewObject;
 		}
 
@@ -843,7 +843,7 @@ namespace App.Containers
 			{
 				// The token states are cleared before the tokens, in the reverse order of
 				// CreateViewUsing.
-				_tokens.TokenStates().SetSelector(null);
+				_tokens.TokenStates.SetSelector(null);
 				_tokens.SetSelector(null);
 				return true;
 			}

@@ -608,7 +608,7 @@ namespace App.Commands.Tables
                 {
                     if (obj != null)
                     {
-                        total += obj.TokenCount();
+                        total += obj.TokenCount;
                     }
                 }
                 return String.Format(LocalizedStrings.WatchViewProcessesNodeValue(), total);

@@ -12,7 +12,7 @@ namespace App.Commands.Tables
     /// </summary>
     internal class TextureMaterialView : MaterialsView
     {
-        public TextureMaterialView(ProjectController controller, FreeSpaceSteeringModel model) : base(controller, model, model.MaterialSet())
+        public TextureMaterialView(ProjectController controller, FreeSpaceSteeringModel model) : base(controller, model, model.MaterialSet)
         {
         }
 
