@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using App.Diagnostics;
+using App.Experimentation;
+using App.Facility;
+using PropertyGrid;
+
+namespace AddInRegistry;
+
+internal sealed partial class ExperimentRunner
+{
+	private readonly FacilityModel editTarget;
+
+	private readonly global::AgentStatistics.ModelContext modelContext;
+
+	private readonly DateParser itemDescriptor = new DateParser();
+
+	private Action<IGridObject> reselectHandlers;
+
+	private EventHandler modelChangedHandler;
+
+	private EventHandler displayUnitsChangedHandler;
+
+	private EventHandler stateChanged;
+
+	private EventHandler stateChanged3;
+
+	private EventHandler<MessageEventArgs> statusChanged;
+
+	private EventHandler refreshed;
+
+	private EventHandler<ElementEventArgs> replacementRequested;
+
+	private EventHandler<IntValueEventArgs> changedHandlers;
+
+	private EventHandler<ElementChildEventArgs> tableAdded;
+
+	private Action<Experiment2, int> tableChanged;
+
+	private Action<Experiment2> tableRemoved;
+
+	private Action completed;
+
+	private ExperimentRunner parentRun;
+
+	private ExperimentRunner nextRun;
+
+	private string masterModelName;
+
+	private string compareToModelName;
+
+	private string label;
+
+	private string interactiveDetail;
+
+	private string resourceDispatchList;
+
+	private string resourceUsage;
+
+	private CancellationTokenSource cancelSource;
+
+	private List<RuntimeWarning> pendingItems;
+
+	private CallbackMode callbackMode;
+
+	private int replicationIndex;
+
+	private int completedReplications;
+
+	private int selectedIndex = -1;
+
+	private int previousIndex = -1;
+
+	private int currentIndex = -1;
+
+	private bool runAborted;
+
+	private bool? isReadOnlyCache;
+
+	private double cachedFrameInterval = -1;
+
+	private global::App.Expressions3.StatisticsReturnValueCollection primaryDispatcher;
+
+	private global::App.Expressions3.StatisticsReturnValueCollection secondaryDispatcher;
+
+	private IModelLogs resultsWriter;
+
+	private IModelLogs planResultsWriter;
+
+	private global::App.Definitions.TableReportStore resourceConstraints;
+
+	private global::ValueProviders.StandardDashboard firstSectionView;
+
+	private global::ValueProviders.ExperimentDashboard secondSectionView;
+
+	/// <summary>
+	/// Creates the runtime of the specified definition in the specified model context.
+	/// </summary>
+	public ExperimentRunner(FacilityModel definition, global::AgentStatistics.ModelContext context)
+	{
+		this.editTarget = definition;
+		this.modelContext = context;
+	}
+
+	/// <summary>
+	/// The project that holds this model.
+	/// </summary>
+	public AddInDataSource Model { get; set; }
+
+	/// <summary>
+	/// The run in progress, or null when none is.
+	/// </summary>
+	public SimulationRun ActiveModel { get; set; }
+
+	/// <summary>
+	/// The definition this runtime runs.
+	/// </summary>
+	public FacilityModel GetFacilityModel() => this.editTarget;
+
+	public FacilityModel GetFacility() => this.GetFacilityModel();
+
+	public FacilityModel aY() => this.GetFacilityModel();
+}
