@@ -76,6 +76,8 @@ internal sealed partial class ExperimentRunner
 
 	private bool runAborted;
 
+	private bool runnable;
+
 	private bool? isReadOnlyCache;
 
 	private double cachedFrameInterval = -1;
@@ -101,6 +103,7 @@ internal sealed partial class ExperimentRunner
 	{
 		this.editTarget = definition;
 		this.modelContext = context;
+		this.runnable = definition.DefaultRunnable;
 	}
 
 	/// <summary>
@@ -121,4 +124,33 @@ internal sealed partial class ExperimentRunner
 	public FacilityModel GetFacility() => this.GetFacilityModel();
 
 	public FacilityModel aY() => this.GetFacilityModel();
+
+	public FacilityModel GetModel() => this.GetFacilityModel();
+
+	public FacilityModel GetDefinition() => this.GetFacilityModel();
+
+	public AddInDataSource Project => this.Model;
+
+	public global::AgentStatistics.ModelContext GetModelContext() => this.modelContext;
+
+	public global::AgentStatistics.ModelContext GetProject() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetProjectDefinition() => this.GetModelContext();
+
+	/// <summary>
+	/// The mode of the run in progress; None when no run is.
+	/// </summary>
+	public RunMode GetRunMode() => this.ActiveModel?.GetRunMode() ?? RunMode.None;
+
+	/// <summary>
+	/// Whether this model can be run (written as Runnable="False" when it can't).
+	/// </summary>
+	public bool IsEnabled() => this.runnable;
+
+	public bool GetRunnable() => this.IsEnabled();
+
+	public void SetEnabled(bool value)
+	{
+		this.runnable = value;
+	}
 }
