@@ -78,6 +78,64 @@ internal sealed partial class ExperimentRunner
 
 	private bool runnable;
 
+	private bool isLocked;
+
+	private bool isNested;
+
+	private bool endRequested;
+
+	private bool interactionEnabled;
+
+	private bool autoRun;
+
+	private bool verboseMode;
+
+	private int frameCount;
+
+	private int minItems;
+
+	private string haltReason;
+
+	private string publishUrl;
+
+	private string publishName;
+
+	private string publishDescription;
+
+	private DateTime? resultsTimeStamp;
+
+	private DateTime? planTimeStamp;
+
+	private DateTime interactiveStartTime;
+
+	private DateTime planningStartTime;
+
+	private Guid interactiveRunId;
+
+	private Guid planningRunId;
+
+	private EventHandler<System.ComponentModel.CancelEventArgs> runStarting;
+
+	private EventHandler runFinished;
+
+	private EventHandler stopping;
+
+	private EventHandler stopped;
+
+	private readonly global::App.ResourceLocations.UpdateLock closeGate = new global::App.ResourceLocations.UpdateLock(null);
+
+	private readonly global::App.ResourceLocations.UpdateLock inputCollection = new global::App.ResourceLocations.UpdateLock(null);
+
+	private global::AgentStatistics.BreakpointList bindingItems;
+
+	private global::App.Collections.PerformanceRecorder outputSettings;
+
+	private global::App.Definitions.TargetPerformanceBindingList resourceStatistics;
+
+	private global::App.Definitions.TableRowList statisticsCollector;
+
+	private global::App.Model.DependencyBindingList entityLayers;
+
 	private bool? isReadOnlyCache;
 
 	private double cachedFrameInterval = -1;
@@ -115,6 +173,11 @@ internal sealed partial class ExperimentRunner
 	/// The run in progress, or null when none is.
 	/// </summary>
 	public SimulationRun ActiveModel { get; set; }
+
+	/// <summary>
+	/// Whether the run in progress animates (an interactive run does).
+	/// </summary>
+	public bool AnimationEnabled { get; private set; }
 
 	/// <summary>
 	/// The definition this runtime runs.
