@@ -80,6 +80,10 @@ internal sealed partial class ExperimentRunner
 
 	private bool isLocked;
 
+	private bool useStepLevelTrace = true;
+
+	private bool useProcessLevelTrace = true;
+
 	private bool isNested;
 
 	private bool endRequested;
@@ -192,6 +196,19 @@ internal sealed partial class ExperimentRunner
 
 	public FacilityModel GetDefinition() => this.GetFacilityModel();
 
+	public FacilityModel GetModelDefinition() => this.GetFacilityModel();
+
+	public global::App.Model.PropertyGridContext GetPropertyGridContext() => this.GetFacilityModel();
+
+	/// <summary>
+	/// Whether the specified definition is the one this runtime edits.
+	/// </summary>
+	public bool IsEditingModel(FacilityModel definition) => object.ReferenceEquals(this.editTarget, definition);
+
+	public bool IsActiveModel(FacilityModel definition) => this.IsEditingModel(definition);
+
+	public bool SupportsFacilityView() => this.GetSupportsFacilityView();
+
 	public AddInDataSource Project => this.Model;
 
 	public global::AgentStatistics.ModelContext GetModelContext() => this.modelContext;
@@ -215,5 +232,29 @@ internal sealed partial class ExperimentRunner
 	public void SetEnabled(bool value)
 	{
 		this.runnable = value;
+	}
+
+	/// <summary>
+	/// Whether runs trace step level detail (written as UseStepLevelTrace only when off).
+	/// </summary>
+	public bool GetUseStepLevelTrace() => this.useStepLevelTrace;
+
+	public bool UseStepLevelTrace() => this.GetUseStepLevelTrace();
+
+	public void SetUseStepLevelTrace(bool value)
+	{
+		this.useStepLevelTrace = value;
+	}
+
+	/// <summary>
+	/// Whether runs trace process level detail (written as UseProcessLevelTrace only when off).
+	/// </summary>
+	public bool GetUseProcessLevelTrace() => this.useProcessLevelTrace;
+
+	public bool UseProcessLevelTrace() => this.GetUseProcessLevelTrace();
+
+	public void SetUseProcessLevelTrace(bool value)
+	{
+		this.useProcessLevelTrace = value;
 	}
 }
