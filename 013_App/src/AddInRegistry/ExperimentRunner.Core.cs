@@ -198,7 +198,15 @@ internal sealed partial class ExperimentRunner
 
 	public FacilityModel GetModelDefinition() => this.GetFacilityModel();
 
+	public FacilityModel GetUserDataSource() => this.GetFacilityModel();
+
+	public FacilityModel Facility => this.GetFacilityModel();
+
 	public global::App.Model.PropertyGridContext GetPropertyGridContext() => this.GetFacilityModel();
+
+	public global::App.Model.PropertyGridContext GetRootContext() => this.GetPropertyGridContext();
+
+	public global::App.Model.PropertyGridContext GetGridContext() => this.GetPropertyGridContext();
 
 	/// <summary>
 	/// Whether the specified definition is the one this runtime edits.
@@ -213,7 +221,15 @@ internal sealed partial class ExperimentRunner
 
 	public global::AgentStatistics.ModelContext GetModelContext() => this.modelContext;
 
+	public global::AgentStatistics.ModelContext ModelContext => this.GetModelContext();
+
 	public global::AgentStatistics.ModelContext GetProject() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetExportScope() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetExportOptions() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetSystemRequirements() => this.GetModelContext();
 
 	public global::AgentStatistics.ModelContext GetProjectDefinition() => this.GetModelContext();
 
