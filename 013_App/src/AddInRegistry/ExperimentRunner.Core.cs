@@ -96,6 +96,16 @@ internal sealed partial class ExperimentRunner
 
 	private int frameCount;
 
+	private System.Drawing.Color errorColor;
+
+	private System.Drawing.Color secondaryColor;
+
+	private System.Drawing.Color accentColor;
+
+	private Action<ExperimentRunner> deleted;
+
+	private readonly System.ComponentModel.BindingList<Experiment2> elementList = new System.ComponentModel.BindingList<Experiment2>();
+
 	private int minItems;
 
 	private string haltReason;
@@ -273,4 +283,6 @@ internal sealed partial class ExperimentRunner
 	{
 		this.useProcessLevelTrace = value;
 	}
+
+	private void RaiseRefreshed() => this.RaiseRefreshed2();
 }
