@@ -285,4 +285,38 @@ internal sealed partial class ExperimentRunner
 	}
 
 	private void RaiseRefreshed() => this.RaiseRefreshed2();
+
+	private string GetModelName() => this.GetObjectName();
+
+	private System.Drawing.Image GetIconValue() => this.GetIcon();
+
+	private bool GetModelLocked() => this.GetLocked();
+
+	private void SetModelLocked(bool value) => this.SetLocked2(value);
+
+	private bool GetHasFacilityView() => this.GetSupportsFacilityView();
+
+	private void SetHasFacilityView(bool value) => this.SetSupportsFacilityView(value);
+
+	private bool GetReadOnlyFlag() => this.GetUseDefault();
+
+	private void SetReadOnlyFlag(bool value) => this.SetUseDefault(value);
+
+	private bool GetHiddenFlag() => this.GetAllowZero();
+
+	private void SetHiddenFlag(bool value) => this.SetAllowZero(value);
+
+	private bool GetPinnedFlag() => this.GetHideInactive();
+
+	private void SetPinnedFlag(bool value) => this.SetHideInactive(value);
+
+	private bool GetSealedFlag() => this.GetShowLabels();
+
+	private void SetSealedFlag(bool value) => this.SetShowLabels(value);
+
+	private bool GetFrozenFlag() => this.GetIsActive();
+
+	private void SetFrozenFlag(bool value) => this.SetIsActive(value);
+
+	private void SetModelName(string name) => this.SetName(name);
 }
