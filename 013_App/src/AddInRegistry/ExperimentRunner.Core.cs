@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using App.Diagnostics;
+using App.Experimentation;
+using App.Facility;
+using PropertyGrid;
+
+namespace AddInRegistry;
+
+internal sealed partial class ExperimentRunner
+{
+	private readonly FacilityModel editTarget;
+
+	private readonly global::AgentStatistics.ModelContext modelContext;
+
+	private readonly DateParser itemDescriptor = new DateParser();
+
+	private Action<IGridObject> reselectHandlers;
+
+	private EventHandler modelChangedHandler;
+
+	private EventHandler displayUnitsChangedHandler;
+
+	private EventHandler stateChanged;
+
+	private EventHandler stateChanged3;
+
+	private EventHandler<MessageEventArgs> statusChanged;
+
+	private EventHandler refreshed;
+
+	private EventHandler<ElementEventArgs> replacementRequested;
+
+	private EventHandler<IntValueEventArgs> changedHandlers;
+
+	private EventHandler<ElementChildEventArgs> tableAdded;
+
+	private Action<Experiment2, int> tableChanged;
+
+	private Action<Experiment2> tableRemoved;
+
+	private Action completed;
+
+	private ExperimentRunner parentRun;
+
+	private ExperimentRunner nextRun;
+
+	private string masterModelName;
+
+	private string compareToModelName;
+
+	private string label;
+
+	private string interactiveDetail;
+
+	private string resourceDispatchList;
+
+	private string resourceUsage;
+
+	private CancellationTokenSource cancelSource;
+
+	private List<RuntimeWarning> pendingItems;
+
+	private CallbackMode callbackMode;
+
+	private int replicationIndex;
+
+	private int completedReplications;
+
+	private int selectedIndex = -1;
+
+	private int previousIndex = -1;
+
+	private int currentIndex = -1;
+
+	private bool runAborted;
+
+	private bool runnable;
+
+	private bool isLocked;
+
+	private bool useStepLevelTrace = true;
+
+	private bool useProcessLevelTrace = true;
+
+	private bool isNested;
+
+	private bool endRequested;
+
+	private bool interactionEnabled;
+
+	private bool autoRun;
+
+	private bool verboseMode;
+
+	private int frameCount;
+
+	private System.Drawing.Color errorColor;
+
+	private System.Drawing.Color secondaryColor;
+
+	private System.Drawing.Color accentColor;
+
+	private Action<ExperimentRunner> deleted;
+
+	private readonly System.ComponentModel.BindingList<Experiment2> elementList = new System.ComponentModel.BindingList<Experiment2>();
+
+	private int minItems;
+
+	private string haltReason;
+
+	private string publishUrl;
+
+	private string publishName;
+
+	private string publishDescription;
+
+	private DateTime? resultsTimeStamp;
+
+	private DateTime? planTimeStamp;
+
+	private DateTime interactiveStartTime;
+
+	private DateTime planningStartTime;
+
+	private Guid interactiveRunId;
+
+	private Guid planningRunId;
+
+	private EventHandler<System.ComponentModel.CancelEventArgs> runStarting;
+
+	private EventHandler runFinished;
+
+	private EventHandler stopping;
+
+	private EventHandler stopped;
+
+	private readonly global::App.ResourceLocations.UpdateLock closeGate = new global::App.ResourceLocations.UpdateLock(null);
+
+	private readonly global::App.ResourceLocations.UpdateLock inputCollection = new global::App.ResourceLocations.UpdateLock(null);
+
+	private global::AgentStatistics.BreakpointList bindingItems;
+
+	private global::App.Collections.PerformanceRecorder outputSettings;
+
+	private global::App.Definitions.TargetPerformanceBindingList resourceStatistics;
+
+	private global::App.Definitions.TableRowList statisticsCollector;
+
+	private global::App.Model.DependencyBindingList entityLayers;
+
+	private bool? isReadOnlyCache;
+
+	private double cachedFrameInterval = -1;
+
+	private global::App.Expressions3.StatisticsReturnValueCollection primaryDispatcher;
+
+	private global::App.Expressions3.StatisticsReturnValueCollection secondaryDispatcher;
+
+	private IModelLogs resultsWriter;
+
+	private IModelLogs planResultsWriter;
+
+	private global::App.Definitions.TableReportStore resourceConstraints;
+
+	private global::ValueProviders.StandardDashboard firstSectionView;
+
+	private global::ValueProviders.ExperimentDashboard secondSectionView;
+
+	/// <summary>
+	/// Creates the runtime of the specified definition in the specified model context.
+	/// </summary>
+	public ExperimentRunner(FacilityModel definition, global::AgentStatistics.ModelContext context)
+	{
+		this.editTarget = definition;
+		this.modelContext = context;
+		this.runnable = definition.DefaultRunnable;
+	}
+
+	/// <summary>
+	/// The project that holds this model.
+	/// </summary>
+	public AddInDataSource Model { get; set; }
+
+	/// <summary>
+	/// The run in progress, or null when none is.
+	/// </summary>
+	public SimulationRun ActiveModel { get; set; }
+
+	/// <summary>
+	/// Whether the run in progress animates (an interactive run does).
+	/// </summary>
+	public bool AnimationEnabled { get; private set; }
+
+	/// <summary>
+	/// The definition this runtime runs.
+	/// </summary>
+	public FacilityModel GetFacilityModel() => this.editTarget;
+
+	public FacilityModel GetFacility() => this.GetFacilityModel();
+
+	public FacilityModel aY() => this.GetFacilityModel();
+
+	public FacilityModel GetModel() => this.GetFacilityModel();
+
+	public FacilityModel GetDefinition() => this.GetFacilityModel();
+
+	public FacilityModel GetModelDefinition() => this.GetFacilityModel();
+
+	public FacilityModel GetUserDataSource() => this.GetFacilityModel();
+
+	public FacilityModel Facility => this.GetFacilityModel();
+
+	public global::App.Model.PropertyGridContext GetPropertyGridContext() => this.GetFacilityModel();
+
+	public global::App.Model.PropertyGridContext GetRootContext() => this.GetPropertyGridContext();
+
+	public global::App.Model.PropertyGridContext GetGridContext() => this.GetPropertyGridContext();
+
+	/// <summary>
+	/// Whether the specified definition is the one this runtime edits.
+	/// </summary>
+	public bool IsEditingModel(FacilityModel definition) => object.ReferenceEquals(this.editTarget, definition);
+
+	public bool IsActiveModel(FacilityModel definition) => this.IsEditingModel(definition);
+
+	public bool SupportsFacilityView() => this.GetSupportsFacilityView();
+
+	public AddInDataSource Project => this.Model;
+
+	public global::AgentStatistics.ModelContext GetModelContext() => this.modelContext;
+
+	public global::AgentStatistics.ModelContext ModelContext => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetProject() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetExportScope() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetExportOptions() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetSystemRequirements() => this.GetModelContext();
+
+	public global::AgentStatistics.ModelContext GetProjectDefinition() => this.GetModelContext();
+
+	/// <summary>
+	/// The mode of the run in progress; None when no run is.
+	/// </summary>
+	public RunMode GetRunMode() => this.ActiveModel?.GetRunMode() ?? RunMode.None;
+
+	/// <summary>
+	/// Whether this model can be run (written as Runnable="False" when it can't).
+	/// </summary>
+	public bool IsEnabled() => this.runnable;
+
+	public bool GetRunnable() => this.IsEnabled();
+
+	public void SetEnabled(bool value)
+	{
+		this.runnable = value;
+	}
+
+	/// <summary>
+	/// Whether runs trace step level detail (written as UseStepLevelTrace only when off).
+	/// </summary>
+	public bool GetUseStepLevelTrace() => this.useStepLevelTrace;
+
+	public bool UseStepLevelTrace() => this.GetUseStepLevelTrace();
+
+	public void SetUseStepLevelTrace(bool value)
+	{
+		this.useStepLevelTrace = value;
+	}
+
+	/// <summary>
+	/// Whether runs trace process level detail (written as UseProcessLevelTrace only when off).
+	/// </summary>
+	public bool GetUseProcessLevelTrace() => this.useProcessLevelTrace;
+
+	public bool UseProcessLevelTrace() => this.GetUseProcessLevelTrace();
+
+	public void SetUseProcessLevelTrace(bool value)
+	{
+		this.useProcessLevelTrace = value;
+	}
+
+	private void RaiseRefreshed() => this.RaiseRefreshed2();
+
+	private string GetModelName() => this.GetObjectName();
+
+	private System.Drawing.Image GetIconValue() => this.GetIcon();
+
+	private bool GetModelLocked() => this.GetLocked();
+
+	private void SetModelLocked(bool value) => this.SetLocked2(value);
+
+	private bool GetHasFacilityView() => this.GetSupportsFacilityView();
+
+	private void SetHasFacilityView(bool value) => this.SetSupportsFacilityView(value);
+
+	private bool GetReadOnlyFlag() => this.GetUseDefault();
+
+	private void SetReadOnlyFlag(bool value) => this.SetUseDefault(value);
+
+	private bool GetHiddenFlag() => this.GetAllowZero();
+
+	private void SetHiddenFlag(bool value) => this.SetAllowZero(value);
+
+	private bool GetPinnedFlag() => this.GetHideInactive();
+
+	private void SetPinnedFlag(bool value) => this.SetHideInactive(value);
+
+	private bool GetSealedFlag() => this.GetShowLabels();
+
+	private void SetSealedFlag(bool value) => this.SetShowLabels(value);
+
+	private bool GetFrozenFlag() => this.GetIsActive();
+
+	private void SetFrozenFlag(bool value) => this.SetIsActive(value);
+
+	private void SetModelName(string name) => this.SetName(name);
+}
