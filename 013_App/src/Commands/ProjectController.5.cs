@@ -777,7 +777,7 @@ namespace Commands
             // and the "no schemas" fallback below cannot trigger.
             activeObjects.Add(new CommandMenuItem());
             batchingList = new List<IMenuItem>();
-            projectObjects = Enumerable.Where<ReferenceStore.ReferenceEntry>(ActiveRun.GetFacilityModel().GetDefinitionRegistry().AllReferences(), new Func<ReferenceStore.ReferenceEntry, bool>(this.ContainsLocalSchema));
+            projectObjects = Enumerable.Where<ReferenceStore.ReferenceEntry>(ActiveRun.GetFacilityModel().GetDefinitionRegistry().AllReferences, new Func<ReferenceStore.ReferenceEntry, bool>(this.ContainsLocalSchema));
             if (projectObjects != null)
             {
                 batchingList.AddRange(Enumerable.Select<ReferenceStore.ReferenceEntry, CommandMenuItem>(projectObjects, new Func<ReferenceStore.ReferenceEntry, CommandMenuItem>(DelegateCache.Instance.CreateAddDataTableCommand)));

@@ -149,7 +149,7 @@ namespace ValueProviders
             List<string> names = CollectNames(model, string.Empty, true);
             // An agent definition contributes names only if it has at least one associated
             // instance. See GetReferenceNames.
-            names.AddRange(model.GetDefinitionRegistry().AllReferences.Where(reference => reference.Definition() is AgentDefinition)
+            names.AddRange(model.GetDefinitionRegistry().AllReferences.Where(reference => reference.Definition is AgentDefinition)
                 .SelectMany(GetReferenceNames));
             if (propertyDescriptorImpl.duy != null && propertyDescriptorImpl.duy.dvG is Step2)
             {

@@ -53,7 +53,7 @@ namespace ValueProviders
             list.AddRange(model.bO().OfType<ElementReferenceProperty2>().Where(IsMatchingReference).OrderBy(property => property.Name).Select(QualifyName));
             list.AddRange(model.GetDefinitionRegistry().AllReferences.Where(entry =>
             {
-                if (entry.Definition() is AgentDefinition)
+                if (entry.Definition is AgentDefinition)
                 {
                     return true;
                 }

@@ -20,9 +20,9 @@ internal class NodeClassValueProvider(string nullString) : IValueSource
         var registry = model.GetDefinitionRegistry();
         foreach (var reference in registry.AllReferences)
         {
-            if (reference.Definition() is NodeObject)
+            if (reference.Definition is NodeObject)
             {
-                var name = reference.Definition().Name;
+                var name = reference.Definition.Name;
                 // Names are deduplicated across definitions and the library. Property names are
                 // added without a check, so they can repeat or duplicate a node name.
                 if (!names.Contains(name))

@@ -474,7 +474,7 @@ internal abstract class GanttControllerBase : ISelectionProvider, IViewPersistab
 
 			// The flag for filtered-out items is stored on the state as well as restored on the
 			// view, so it is applied to the grid separately.
-			Gantt.IsEnabled(pendingViewState.ShowFilteredOutItems());
+			Gantt.IsEnabled = pendingViewState.ShowFilteredOutItems();
 
 			// Cleared so a later write takes the state from the live view.
 			pendingViewState = null;

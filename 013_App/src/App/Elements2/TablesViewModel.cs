@@ -484,7 +484,7 @@ namespace App.Elements2
 
         public IEnumerable<Tuple<string, PropertyDefinitionSet>> SaveTables()
         {
-            return (from x in GetModel().GetFacility().GetDefinitionRegistry().AllReferences()
+            return (from x in GetModel().GetFacility().GetDefinitionRegistry().AllReferences
                     where IsForeignReference(x)
                     orderby x.Name()
                     select x).SelectMany(z => from x in z.Definition().GetProperties().OfType<RepeatingPropertyDefinition>()

@@ -830,14 +830,14 @@ namespace App.Facility {
 				var combined = new Dictionary<string, FacilityModel>(StringComparer.OrdinalIgnoreCase);
 
 				foreach (var entry in GetDefinitionRegistry().AllReferencesIncludingDefinitions)
-				if (filter == null || filter(entry.Definition()))
-					combined[entry.Name()] = entry.Definition();
+				if (filter == null || filter(entry.Definition))
+					combined[entry.Name] = entry.Definition;
 
 				// Sibling references are added second, so they overwrite any earlier entry with
 				// the same name.
 				foreach (var entry in GetDefinitionRegistry().SiblingReferences)
-				if (filter == null || filter(entry.Definition()))
-					combined[entry.Name()] = entry.Definition();
+				if (filter == null || filter(entry.Definition))
+					combined[entry.Name] = entry.Definition;
 
 				return combined.Values;
 			}

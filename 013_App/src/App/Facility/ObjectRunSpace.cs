@@ -1530,17 +1530,17 @@ namespace App.Facility
         /// dimension model, matching GetSize.
         /// </summary>
         [System.Runtime.CompilerServices.CompilerGenerated()]
-        public void SetMaximumSize(double aa) { this.GetHierarchicalNameWithDisplay().Width(aa); }
+        public void SetMaximumSize(double aa) { this.GetHierarchicalNameWithDisplay().Width = aa; }
 
         [System.Runtime.CompilerServices.CompilerGenerated()]
         public double GetMinimumSize() { return GetSize(this.GetHierarchicalNameWithDisplay(), SizeDimension.Minimum); }
         [System.Runtime.CompilerServices.CompilerGenerated()]
-        public void SetMinimumSize(double aa) { this.GetHierarchicalNameWithDisplay().Height(aa); }
+        public void SetMinimumSize(double aa) { this.GetHierarchicalNameWithDisplay().Height = aa; }
 
         [System.Runtime.CompilerServices.CompilerGenerated()]
         public double GetNominalSize() { return GetSize(this.GetHierarchicalNameWithDisplay(), SizeDimension.Nominal); }
         [System.Runtime.CompilerServices.CompilerGenerated()]
-        public void SetNominalSize(double aa) { this.GetHierarchicalNameWithDisplay().Depth(aa); }
+        public void SetNominalSize(double aa) { this.GetHierarchicalNameWithDisplay().Depth = aa; }
 
         internal virtual double GetSize(global::App.Expressions3.DimensionModel aa, SizeDimension ab)
         {

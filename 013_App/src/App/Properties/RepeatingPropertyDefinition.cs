@@ -325,7 +325,7 @@ namespace App.Properties {
             // An instance with no rows turns on zero tuples, so the empty default is kept instead
             // of being replaced by inherited rows.
             if (!System.Linq.Enumerable.Any(loadedTuples)) {
-                defaultTuples.UseZeroTuples(true);
+                defaultTuples.UseZeroTuples = true;
             }
 
             // The order of the tuple fields must match the cast in RestoreDefaultValue.
@@ -349,7 +349,7 @@ namespace App.Properties {
                 }
 
                 var currentUseZeroTuples = defaultTuples.UseZeroTuples;
-                defaultTuples.UseZeroTuples(savedUseZeroTuples);
+                defaultTuples.UseZeroTuples = savedUseZeroTuples;
                 baseState = base.RestoreDefaultValue(baseState);
                 // The old and new row arrays change places and the current zero-tuples flag is
                 // returned, so calling this method again with the result redoes the change.

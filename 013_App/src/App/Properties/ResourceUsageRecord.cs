@@ -802,7 +802,7 @@ namespace App.Properties
                     // Checks that the row index is within the table's current rows before
                     // comparing references, because rows may have been removed after this record
                     // was taken.
-                    if (node.Table != null && node.Table.GetScopeContext().HasRows() && node.Row < node.Table.GetNameStore().Rows().Count && (object) node.Table.GetNameStore().Rows()[node.Row] == (object) row)
+                    if (node.Table != null && node.Table.GetScopeContext().HasRows() && node.Row < node.Table.GetNameStore().Rows.Count && (object) node.Table.GetNameStore().Rows[node.Row] == (object) row)
                         return true;
                 }
             }

@@ -300,7 +300,7 @@ namespace App.ResourceLogs
         private void WriteObjectDefinitions(StreamWriter writer)
         {
             var definitions = new HashSet<FacilityModel>();
-            foreach (var reference in _runner.aY().GetDefinitionRegistry().AllReferencesIncludingDefinitions())
+            foreach (var reference in _runner.aY().GetDefinitionRegistry().AllReferencesIncludingDefinitions)
             {
                 // Walks from each referenced definition up through ParentFacility until null, so
                 // every ancestor gets documented even if nothing references it directly.

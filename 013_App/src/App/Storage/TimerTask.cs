@@ -447,7 +447,7 @@ namespace App.Storage {
 			// The reset runs before the enabled state is set, so limits, resetTime and the pending
 			// request exist when OnEnabledChanged reacts to the write below.
 			ResetTimer();
-			Host().Value((instance.InitiallyEnabled().F(this, ParentObjectRunSpace2).A() > 0.0) ? true : false);
+			Host().Value = (instance.InitiallyEnabled().F(this, ParentObjectRunSpace2).A() > 0.0) ? true : false;
 		}
 
 		public override void Clear(ResultKind kind)

@@ -160,7 +160,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // The old name must be read before the next line overwrites it; the model and the
             // renamed event both need it.
             string text = nameStore.InstanceName;
-            nameStore.InstanceName(value);
+            nameStore.InstanceName = value;
             GetScopeContext().A(CachedCallbacks.ReleaseObserverA ?? (CachedCallbacks.ReleaseObserverA = new Action<ForeignKeyProperty>(CachedCallbacks.Instance.ReleaseObserver)));
             GetScopeContext().A(CachedCallbacks.ReleaseObserverB ?? (CachedCallbacks.ReleaseObserverB = new Action<TableKeyProperty>(CachedCallbacks.Instance.ReleaseSecondObserver)));
             if (model != null)
@@ -197,7 +197,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         }
         set
         {
-            nameStore.Description(value);
+            nameStore.Description = value;
             OnPropertyChanged("Description");
         }
     }
