@@ -33,6 +33,7 @@ using NodeListElement = App.Facility.NodeListObject;
 using ObjectListElement = App.Facility.ObjectListObject;
 using TransporterListElement = App.Facility.TransporterListObject;
 using IResourceFile = Publishing.IResourceFile;
+using ChangeKind = AgentPopulations.ChangeKind;
 
 namespace Commands
 {

@@ -19,6 +19,7 @@ using Targets;
 using ValueProviders;
 using PropertyGrid;
 using GalteZa;
+using ChangeKind = AgentPopulations.ChangeKind;
 
 namespace Presentation;
 

@@ -13,6 +13,7 @@ using App.Memory;
 using PropertyGrid;
 using ValueProviders;
 using Displays;
+using ChangeKind = AgentPopulations.ChangeKind;
 
 namespace Presentation;
 

@@ -34,6 +34,7 @@ using Parsing;
 using Presentation;
 using PropertyGrid;
 using LinkElement = App.Links.LinkElement;
+using ChangeKind = AgentPopulations.ChangeKind;
 
 namespace App.Containers
 {

@@ -15,6 +15,7 @@ using Commands;
 using Constraints;
 using Engine;
 using PropertyGrid;
+using ChangeKind = AgentPopulations.ChangeKind;
 
 namespace App.Containers {
     /// <summary>
