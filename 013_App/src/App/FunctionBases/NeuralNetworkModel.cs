@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Xml;
 using AddInContexts;
 using AddInRegistry;
+using AutoCompleteProviders;
 using App.Collections;
 using App.Experimentation;
 using App.Facility;

@@ -10,6 +10,7 @@ namespace App.Tables
     using System.Xml;
 
     using AddInContexts;
+    using AutoCompleteProviders;
     using AddInRegistry;
     using AgentStatistics;
     using App.Bindings;
