@@ -56,10 +56,10 @@ internal class RemoveRowsElement : TypedStep<RemoveRowsElement>
 		prop4.SetUIUpdateFrequency(3.0);
 
 		// Options are added in display order; prop3 and prop4 refer to earlier ones.
-		PropertyDefinitions().Add(prop1);
-		PropertyDefinitions().Add(prop2);
-		PropertyDefinitions().Add(prop3);
-		PropertyDefinitions().Add(prop4);
+		PropertyDefinitions.Add(prop1);
+		PropertyDefinitions.Add(prop2);
+		PropertyDefinitions.Add(prop3);
+		PropertyDefinitions.Add(prop4);
 	}
 
 	/// <summary>

@@ -116,14 +116,14 @@ namespace ProcessSteps
                 DefaultString = TransferTokenWaitAction.VacateParent.ToString()
             };
 
-            PropertyDefinitions().Add(transporterTypeProperty);
-            PropertyDefinitions().Add(transporterNameProperty);
-            PropertyDefinitions().Add(transporterListNameProperty);
-            PropertyDefinitions().Add(reservationMethodProperty);
-            PropertyDefinitions().Add(selectionGoalProperty);
-            PropertyDefinitions().Add(selectionValueExpressionProperty);
-            PropertyDefinitions().Add(selectionConditionProperty);
-            PropertyDefinitions().Add(tokenWaitActionProperty);
+            PropertyDefinitions.Add(transporterTypeProperty);
+            PropertyDefinitions.Add(transporterNameProperty);
+            PropertyDefinitions.Add(transporterListNameProperty);
+            PropertyDefinitions.Add(reservationMethodProperty);
+            PropertyDefinitions.Add(selectionGoalProperty);
+            PropertyDefinitions.Add(selectionValueExpressionProperty);
+            PropertyDefinitions.Add(selectionConditionProperty);
+            PropertyDefinitions.Add(tokenWaitActionProperty);
         }
 
         /// <summary>

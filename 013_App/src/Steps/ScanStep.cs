@@ -25,7 +25,7 @@ namespace Steps
                 CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = "0.0", RequiredValue = false,
             };
 
-            PropertyDefinitions().Add(conditionruneProp);
+            PropertyDefinitions.Add(conditionruneProp);
         }
 
         public override ObjectInstance CreateInstance(string name) => new ScanStepInstance(name, Kernel);

@@ -226,33 +226,33 @@ namespace Steps
             };
 
             // Properties are added in this order; it sets the order they are listed in.
-            PropertyDefinitions().Add(collectionTypeProp);
-            PropertyDefinitions().Add(entityTypeProp);
-            PropertyDefinitions().Add(objInstanceNameProp);
-            PropertyDefinitions().Add(objectListNameProp);
-            PropertyDefinitions().Add(queueStateNameProp);
-            PropertyDefinitions().Add(tableNameProp);
-            PropertyDefinitions().Add(searchRelatedRowsOnlyProp);
-            PropertyDefinitions().Add(ownerTypeProp);
-            PropertyDefinitions().Add(ownerObjectProp);
-            PropertyDefinitions().Add(nodeListNameProp);
-            PropertyDefinitions().Add(transporterListNameProp);
-            PropertyDefinitions().Add(nodeNameProp);
-            PropertyDefinitions().Add(networkNameProp);
-            PropertyDefinitions().Add(resourceTypeProp);
-            PropertyDefinitions().Add(resourceObjProp);
-            PropertyDefinitions().Add(searchTypeProp);
-            PropertyDefinitions().Add(matchCondProp);
-            PropertyDefinitions().Add(searchExprProp);
-            PropertyDefinitions().Add(saveSearchExpressionSumProp);
-            PropertyDefinitions().Add(limitProp);
-            PropertyDefinitions().Add(startingIndexProp);
-            PropertyDefinitions().Add(endingIndexProp);
-            PropertyDefinitions().Add(saveIndexFoundProp);
-            PropertyDefinitions().Add(saveNumberFoundProp);
-            PropertyDefinitions().Add(copyRowRefProp);
-            PropertyDefinitions().Add(setRowResolutionProp);
-            PropertyDefinitions().Add(tokenWaitActionProp);
+            PropertyDefinitions.Add(collectionTypeProp);
+            PropertyDefinitions.Add(entityTypeProp);
+            PropertyDefinitions.Add(objInstanceNameProp);
+            PropertyDefinitions.Add(objectListNameProp);
+            PropertyDefinitions.Add(queueStateNameProp);
+            PropertyDefinitions.Add(tableNameProp);
+            PropertyDefinitions.Add(searchRelatedRowsOnlyProp);
+            PropertyDefinitions.Add(ownerTypeProp);
+            PropertyDefinitions.Add(ownerObjectProp);
+            PropertyDefinitions.Add(nodeListNameProp);
+            PropertyDefinitions.Add(transporterListNameProp);
+            PropertyDefinitions.Add(nodeNameProp);
+            PropertyDefinitions.Add(networkNameProp);
+            PropertyDefinitions.Add(resourceTypeProp);
+            PropertyDefinitions.Add(resourceObjProp);
+            PropertyDefinitions.Add(searchTypeProp);
+            PropertyDefinitions.Add(matchCondProp);
+            PropertyDefinitions.Add(searchExprProp);
+            PropertyDefinitions.Add(saveSearchExpressionSumProp);
+            PropertyDefinitions.Add(limitProp);
+            PropertyDefinitions.Add(startingIndexProp);
+            PropertyDefinitions.Add(endingIndexProp);
+            PropertyDefinitions.Add(saveIndexFoundProp);
+            PropertyDefinitions.Add(saveNumberFoundProp);
+            PropertyDefinitions.Add(copyRowRefProp);
+            PropertyDefinitions.Add(setRowResolutionProp);
+            PropertyDefinitions.Add(tokenWaitActionProp);
         }
 
         /// <summary>

@@ -85,13 +85,13 @@ namespace Steps
             // matching Block name.
             tokenWaitAction.DefaultString = SearchTokenWaitAction.Block.ToString();
             // Properties are added in this order, which fixes the order they are listed in.
-            PropertyDefinitions().Add( parentEntityType );
-            PropertyDefinitions().Add( parentEntityObject );
-            PropertyDefinitions().Add( desiredQuantity );
-            PropertyDefinitions().Add( removalOrder );
-            PropertyDefinitions().Add( matchCondition );
-            PropertyDefinitions().Add( freeSpaceProcess );
-            PropertyDefinitions().Add( tokenWaitAction );
+            PropertyDefinitions.Add( parentEntityType );
+            PropertyDefinitions.Add( parentEntityObject );
+            PropertyDefinitions.Add( desiredQuantity );
+            PropertyDefinitions.Add( removalOrder );
+            PropertyDefinitions.Add( matchCondition );
+            PropertyDefinitions.Add( freeSpaceProcess );
+            PropertyDefinitions.Add( tokenWaitAction );
         }
 
         #endregion
@@ -144,10 +144,10 @@ namespace Steps
             tokenWaitAction.Description = ResourceStrings.TravelTokenWaitActionDescription();
             tokenWaitAction.CategoryName = ResourceStrings.StandardPropertyCategory();
             tokenWaitAction.DefaultString = TravelTokenWaitAction.Block.ToString();
-            PropertyDefinitions().Add( entityType );
-            PropertyDefinitions().Add( entityObject );
-            PropertyDefinitions().Add( steeringBehavior );
-            PropertyDefinitions().Add( tokenWaitAction );
+            PropertyDefinitions.Add( entityType );
+            PropertyDefinitions.Add( entityObject );
+            PropertyDefinitions.Add( steeringBehavior );
+            PropertyDefinitions.Add( tokenWaitAction );
         }
 
         #endregion

@@ -44,6 +44,8 @@ namespace App.Model
 
         public PropertyDefinitionSet GetPropertyDefinitions() => properties;
 
+        public PropertyDefinitionSet PropertyDefinitions => properties;
+
         /// <summary>The number of the last instance named from this definition.</summary>
         public int BV() => instanceCounter;
 
