@@ -34,9 +34,32 @@ internal static class FloatComparer
     return AreEqual(a, b, relativeTolerance, absoluteTolerance);
   }
 
-  /// <summary>Zero when the value's magnitude is below the tolerance, else the value.</summary>
+  public static bool A(double a, double b, double relativeTolerance, double absoluteTolerance)
+  {
+    return AreEqual(a, b, relativeTolerance, absoluteTolerance);
+  }
+
+  /// <summary>
+  /// Zero when the value's magnitude is below the tolerance, else the value, so a running total
+  /// that is added to and subtracted from returns to exactly zero rather than a tiny residue.
+  /// </summary>
   public static double ZeroIfNegligible(double value, double tolerance)
   {
     return Math.Abs(value) < tolerance ? 0.0 : value;
+  }
+
+  public static double Snap(double value, double tolerance)
+  {
+    return ZeroIfNegligible(value, tolerance);
+  }
+
+  public static double Round(double value, double tolerance)
+  {
+    return ZeroIfNegligible(value, tolerance);
+  }
+
+  public static double A(double value, double tolerance)
+  {
+    return ZeroIfNegligible(value, tolerance);
   }
 }
