@@ -186,7 +186,7 @@ namespace App.OwnerGantt
 		{
 			if (context != null)
 			{
-				return context.A(value);
+				return context.Intern(value);
 			}
 			return value;
 		}
