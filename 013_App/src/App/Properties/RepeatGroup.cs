@@ -75,8 +75,7 @@ namespace App.Properties
             TableRow first = rows[index1];
             rows[index1] = rows[index2];
             rows[index2] = first;
-            rows[index1].dvP = index1;
-            rows[index2].dvP = index2;
+            Renumber(Math.Min(index1, index2));
             GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
         }
 
