@@ -4,6 +4,7 @@ using App.ListViews;
 using Commands;
 using Editing;
 using Dorvetec.Subdermal;
+using App.Support2;
 
 namespace AgentModel
 {

@@ -6,6 +6,7 @@ using Commands;
 using Editing;
 using Dorvetec.Subdermal;
 using Timeline;
+using App.Support2;
 
 namespace AgentModel
 {

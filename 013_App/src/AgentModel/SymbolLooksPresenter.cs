@@ -8,6 +8,7 @@ using Commands;
 using Displays;
 using Editing;
 using Presentation;
+using App.Support2;
 
 namespace AgentModel
 {

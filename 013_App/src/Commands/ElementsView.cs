@@ -17,6 +17,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
+using App.Support2;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace Commands

@@ -1,3 +1,4 @@
+using App.Support2;
 namespace Commands
 {
     using System;

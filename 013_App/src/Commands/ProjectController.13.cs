@@ -29,6 +29,7 @@ using Resources;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
 using ValueProviders;
+using App.Support2;
 using NodeListElement = App.Facility.NodeListObject;
 using ObjectListElement = App.Facility.ObjectListObject;
 using TransporterListElement = App.Facility.TransporterListObject;

@@ -21,6 +21,7 @@ using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
 using GalteZa.Extensions;
 using ValueProviders;
+using App.Support2;
 
 namespace Commands
 {

@@ -31,6 +31,7 @@ using App.Model;
 using App.ViewStates;
 using App.Expressions3;
 using App.ResourceLogs;
+using App.Support2;
 
 namespace Commands
 {

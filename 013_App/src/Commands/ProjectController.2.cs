@@ -22,6 +22,7 @@ using Editing;
 using Engine;
 using Dorvetec;
 using GalteZa;
+using App.Support2;
 
 namespace Commands
 {

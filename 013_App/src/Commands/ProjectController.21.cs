@@ -19,6 +19,7 @@ using Displays;
 using Editing;
 using Engine;
 using Resources;
+using App.Support2;
 
 namespace Commands
 {

@@ -37,6 +37,7 @@ using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
 using EvlaRex;
 using ValueProviders;
+using App.Support2;
 
 
 namespace Commands

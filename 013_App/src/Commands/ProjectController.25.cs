@@ -15,6 +15,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Engine;
+using App.Support2;
 
 #endregion
 

@@ -15,6 +15,7 @@ using App.Tables;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
+using App.Support2;
 
 namespace Commands
 {

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using App.Support2;
 using ProjectController = Commands.ProjectController;
 using IWorkbenchServices = Commands.IWorkbenchServices;
 using ViewContainerLayout = Commands.ViewContainerLayout;

@@ -2,6 +2,7 @@ using App.FunctionBases;
 using App.Facility;
 using App.Commands;
 using System.ComponentModel;
+using App.Support2;
 
 namespace Editing;
 

@@ -12,6 +12,7 @@ using AldaLix;
 using App.Edits;
 using Commands;
 using App.Facility;
+using App.Support2;
 using GeoRouteCache = App.Support2.GeoRouteCache;
 
 namespace Editing

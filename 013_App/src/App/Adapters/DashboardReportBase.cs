@@ -16,6 +16,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Parsing;
+using App.Support2;
 
 namespace App.Adapters
 {

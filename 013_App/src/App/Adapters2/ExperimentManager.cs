@@ -28,6 +28,7 @@ using PropertyGrid;
 using Dorvetec.Containers;
 using GalteZa;
 using ValueProviders;
+using App.Support2;
 using InventoryControlDescriptor = App.Inventory.ExperimentControlDescriptor;
 using ConstraintControlDescriptor = Constraints.ExperimentControlDescriptor;
 using ExperimentResponse = global::AddInRegistry.ExperimentResponse;

@@ -17,6 +17,7 @@ using Editing;
 using Dorvetec.Experimentation;
 using Dorvetec.Subdermal;
 using GalteZa;
+using App.Support2;
 
 namespace App.Adapters2;
 

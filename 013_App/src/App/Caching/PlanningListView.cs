@@ -43,7 +43,7 @@ internal class PlanningListView : App.ViewStates.StateObservationSource
 	{
 		get
 		{
-			return Editing.LocalizedStrings.StateObservationLogPlanningEmptyListNotification;
+			return App.Support2.LocalizedStrings.StateObservationLogPlanningEmptyListNotification;
 		}
 	}
 }

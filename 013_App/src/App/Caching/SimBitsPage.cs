@@ -16,6 +16,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Engine;
+using App.Support2;
 
 namespace App.Caching
 {

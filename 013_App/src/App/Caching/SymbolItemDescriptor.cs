@@ -5,6 +5,7 @@ using App.Definitions;
 using AgentStatistics;
 using Editing;
 using Dorvetec;
+using App.Support2;
 
 namespace App.Caching
 {

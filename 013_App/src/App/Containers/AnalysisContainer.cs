@@ -1,5 +1,6 @@
 using App.Gauges;
 using Editing;
+using App.Support2;
 
 namespace App.Containers;
 

@@ -1,6 +1,7 @@
 using App.Gauges;
 using Commands;
 using Editing;
+using App.Support2;
 
 namespace App.Containers;
 

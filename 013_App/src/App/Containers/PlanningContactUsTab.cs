@@ -37,7 +37,7 @@ internal class PlanningContactUsTab :
         viewFactory.CreatePlanningContactUsView(viewUi);
        
     protected override string ViewTitleFormat =>
-        global::Editing.LocalizedStrings.jR();
+        global::App.Support2.LocalizedStrings.jR();
 
     /// <summary>
     /// Fixed view type number identifying this tab kind to the host.

@@ -8,6 +8,7 @@ using App.Views2;
 using Commands;
 using Displays;
 using Editing;
+using App.Support2;
 
 namespace App.Containers
 {

@@ -2,6 +2,7 @@ using App.Containers;
 using App.Inventory;
 using Commands;
 using Editing;
+using App.Support2;
 
 namespace App.EditHelpers;
 

@@ -12,6 +12,7 @@ using AddInContexts;
 using App.Facility;
 using App.Experimentation;
 using App.Drawing;
+using App.Support2;
 
 namespace App.EditHelpers;
 

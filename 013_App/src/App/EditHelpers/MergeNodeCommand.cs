@@ -5,6 +5,7 @@ using Engine;
 using Editing;
 using App.Facility;
 using App.Containers;
+using App.Support2;
 
 namespace App.EditHelpers;
 

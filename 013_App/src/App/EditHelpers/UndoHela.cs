@@ -4,6 +4,7 @@ using App.Inventory;
 using App.Facility;
 using App.Support;
 using ValueProviders;
+using App.Support2;
 
 namespace App.EditHelpers;
 

@@ -13,6 +13,7 @@ using Commands;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
+using App.Support2;
 
 namespace App.EditHelpers;
 

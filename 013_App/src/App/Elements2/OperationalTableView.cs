@@ -7,6 +7,7 @@ using Commands;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using StepDefinitions;
+using App.Support2;
 
 namespace App.Elements2
 {

@@ -29,6 +29,7 @@ using Parsing;
 using StepDefinitions;
 using Targets;
 using ValueProviders;
+using App.Support2;
 
 namespace App.Elements2
 {

@@ -18,6 +18,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Dorvetec.DorvetecEnums;
 using Targets;
+using App.Support2;
 using ProjectController = Commands.ProjectController;
 
 namespace App.Elements2

@@ -6,6 +6,7 @@ using App.Experimentation;
 using App.ListViews;
 using Commands;
 using Editing;
+using App.Support2;
 
 namespace App.Gauges;
 

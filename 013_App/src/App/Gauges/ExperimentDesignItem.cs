@@ -5,6 +5,7 @@ using App.Experimentation;
 using App.ListViews;
 using Commands;
 using Editing;
+using App.Support2;
 
 namespace App.Gauges;
 

@@ -17,6 +17,7 @@ using Displays;
 using Editing;
 using Parsing;
 using Dorvetec;
+using App.Support2;
 
 namespace App.ListViews;
 

@@ -6,6 +6,7 @@ using Editing;
 using PropertyGrid;
 using System;
 using System.ComponentModel;
+using App.Support2;
 
 namespace App.ListViews
 {

@@ -8,6 +8,7 @@ using Editing;
 using System;
 using System.ComponentModel;
 using System.Linq;
+using App.Support2;
 
 namespace App.ListViews
 {

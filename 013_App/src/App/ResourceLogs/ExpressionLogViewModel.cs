@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using App.Support2;
 
 namespace App.ResourceLogs
 {

@@ -14,6 +14,7 @@ using Editing;
 using Engine;
 using Humanizer;
 using Dorvetec.Subdermal;
+using App.Support2;
 
 namespace App.ResourceLogs
 {

@@ -12,6 +12,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Xml;
+using App.Support2;
 
 namespace App.ResourceLogs
 {

@@ -13,6 +13,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Logs;
 using PropertyGrid;
+using App.Support2;
 
 namespace App.ResourceLogs;
 

@@ -17,6 +17,7 @@ using Editing;
 using Parsing;
 using PropertyGrid;
 using ValueProviders;
+using App.Support2;
 
 namespace App.ViewStates
 {

@@ -5,6 +5,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using AddInDataSource = AddInRegistry.AddInDataSource;
 using Editing;
 using Parsing;
+using App.Support2;
 
 namespace App.ViewStates
 {

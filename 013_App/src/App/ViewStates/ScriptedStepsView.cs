@@ -15,6 +15,7 @@ using App.Tables;
 using PropertyGrid;
 using Commands;
 using Editing;
+using App.Support2;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.ViewStates

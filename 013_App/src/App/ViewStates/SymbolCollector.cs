@@ -14,6 +14,7 @@ using Editing;
 using Parsing;
 using Presentation;
 using Dorvetec;
+using App.Support2;
 
 namespace App.ViewStates
 {

@@ -25,6 +25,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Displays;
 using Editing;
 using Presentation;
+using App.Support2;
 
 
 

@@ -1,6 +1,7 @@
 using App.Containers;
 using Commands;
 using Editing;
+using App.Support2;
 
 namespace App.Views2
 {

@@ -6,6 +6,7 @@ using App.Diagnostics;
 using Commands;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
+using App.Support2;
 
 namespace App.Commands.Tables;
 
