@@ -43,7 +43,7 @@ namespace AgentModel
             EnumPropertyDefinition transferInType = new EnumPropertyDefinition("TransferInConstraintsType", typeof(TransferConstraintsType));
             transferInType.DisplayName = ResourceStrings.TransferInConstraintsTypeDisplayName;
             transferInType.Description = ResourceStrings.TransferInConstraintsTypeDescription;
-            transferInType.CategoryName = ResourceStrings.AdvancedOptionsCategory;
+            transferInType.CategoryName = ResourceStrings.AdvancedOptionsCategory();
             transferInType.DefaultString = TransferConstraintsType.Default.ToString();
             // Display names follow the order of TransferConstraintsType values; the condition
             // below is shown only when the value is 2, the third name.
@@ -54,7 +54,7 @@ namespace AgentModel
             transferInCondition.Description = ResourceStrings.TransferInConditionDescription;
             transferInCondition.ParentProperty = transferInType;
             transferInCondition.DefaultString = string.Empty;
-            transferInCondition.CategoryName = ResourceStrings.AdvancedOptionsCategory;
+            transferInCondition.CategoryName = ResourceStrings.AdvancedOptionsCategory();
             transferInCondition.RequiredValue = false;
             transferInCondition.SwitchNumericProperty = transferInType;
             transferInCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -64,14 +64,14 @@ namespace AgentModel
             EnumPropertyDefinition transferOutType = new EnumPropertyDefinition("TransferOutConstraintsType", typeof(TransferConstraintsType));
             transferOutType.DisplayName = ResourceStrings.TransferOutConstraintsTypeDisplayName;
             transferOutType.Description = ResourceStrings.TransferOutConstraintsTypeDescription;
-            transferOutType.CategoryName = ResourceStrings.AdvancedOptionsCategory;
+            transferOutType.CategoryName = ResourceStrings.AdvancedOptionsCategory();
             transferOutType.DefaultString = TransferConstraintsType.Default.ToString();
             transferOutType.SetDisplayNames(new string[] { "Disable", "Default", "Custom Condition" });
 
             ExpressionPropertyDefinition transferOutCondition = new ExpressionPropertyDefinition("TransferOutCondition");
             transferOutCondition.DisplayName = ResourceStrings.TransferOutConditionDisplayName;
             transferOutCondition.Description = ResourceStrings.TransferOutConditionDescription;
-            transferOutCondition.CategoryName = ResourceStrings.AdvancedOptionsCategory;
+            transferOutCondition.CategoryName = ResourceStrings.AdvancedOptionsCategory();
             transferOutCondition.DefaultString = string.Empty;
             transferOutCondition.ParentProperty = transferOutType;
             transferOutCondition.RequiredValue = false;
@@ -82,7 +82,7 @@ namespace AgentModel
             ExpressionPropertyDefinition expectedSetupTime = new ExpressionPropertyDefinition("ExpectedSetupTimeExpression");
             expectedSetupTime.DisplayName = ResourceStrings.ExpectedSetupTimeExpressionDisplayName;
             expectedSetupTime.Description = ResourceStrings.ExpectedSetupTimeExpressionDescription;
-            expectedSetupTime.CategoryName = ResourceStrings.AdvancedOptionsCategory;
+            expectedSetupTime.CategoryName = ResourceStrings.AdvancedOptionsCategory();
             // The defaults are the text 0.0 so an unset expected time evaluates to zero.
             expectedSetupTime.DefaultString = "0.0";
             expectedSetupTime.SetUnitType(NumericPropertyDefinition.NumericPropertyUnitType.Time);
@@ -91,7 +91,7 @@ namespace AgentModel
             ExpressionPropertyDefinition expectedOperationTime = new ExpressionPropertyDefinition("ExpectedOperationTimeExpression");
             expectedOperationTime.DisplayName = ResourceStrings.ExpectedOperationTimeExpressionDisplayName;
             expectedOperationTime.Description = ResourceStrings.ExpectedOperationTimeExpressionDescription;
-            expectedOperationTime.CategoryName = ResourceStrings.AdvancedOptionsCategory;
+            expectedOperationTime.CategoryName = ResourceStrings.AdvancedOptionsCategory();
             expectedOperationTime.DefaultString = "0.0";
             expectedOperationTime.SetUnitType(NumericPropertyDefinition.NumericPropertyUnitType.Time);
             expectedOperationTime.SetDefaultUnitSubType(0);

@@ -89,7 +89,7 @@ namespace ProcessSteps
             ElementReferenceProperty materialName = new("MaterialName", typeof(InventoryElement3))
             {
                 DisplayName = ResourceStrings.MaterialNamePropertyDisplayName,
-                Description = ResourceStrings.MaterialNamePropertyDescription,
+                Description = ResourceStrings.MaterialNamePropertyDescription(),
                 CategoryName = basicGroup.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false

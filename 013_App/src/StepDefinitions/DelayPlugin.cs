@@ -45,8 +45,8 @@ namespace StepDefinitions
             DelayEndTime.PropertyDefinitionLinkToSetProperty = DelayType;
             DelayEndTime.SetPropertyValue = 1;
 
-            ExpressionPropertyDefinition DelayMultiplier = new ExpressionPropertyDefinition("DelayMultiplier") { DisplayName = ResourceStrings.DelayMultiplierDisplayName, Description = ResourceStrings.DelayMultiplierDescription, CategoryName = ResourceStrings.CategoryAdvanced, DefaultString = "1.0" };
-            BooleanPropertyDefinition Interruptible = new BooleanPropertyDefinition("Interruptible") { DisplayName = ResourceStrings.InterruptibleDisplayName, Description = ResourceStrings.InterruptibleDescription, CategoryName = ResourceStrings.CategoryAdvanced, DefaultString = "False" };
+            ExpressionPropertyDefinition DelayMultiplier = new ExpressionPropertyDefinition("DelayMultiplier") { DisplayName = ResourceStrings.DelayMultiplierDisplayName, Description = ResourceStrings.DelayMultiplierDescription, CategoryName = ResourceStrings.CategoryAdvanced(), DefaultString = "1.0" };
+            BooleanPropertyDefinition Interruptible = new BooleanPropertyDefinition("Interruptible") { DisplayName = ResourceStrings.InterruptibleDisplayName, Description = ResourceStrings.InterruptibleDescription, CategoryName = ResourceStrings.CategoryAdvanced(), DefaultString = "False" };
 
             GetPropertyDefinitions().Add(DelayType);
             GetPropertyDefinitions().Add(DelayTime);

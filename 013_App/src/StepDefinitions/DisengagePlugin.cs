@@ -29,7 +29,7 @@ namespace StepDefinitions
             EntityMovementRate.DisplayName = ResourceStrings.EntityMovementRateDisplayName;
             EntityMovementRate.Description = ResourceStrings.EntityMovementRateDescription;
             EntityMovementRate.DefaultString = "Entity.DesiredSpeed";
-            EntityMovementRate.CategoryName = ResourceStrings.CategoryAdvanced;
+            EntityMovementRate.CategoryName = ResourceStrings.CategoryAdvanced();
             EntityMovementRate.SetUnitType(NumericPropertyDefinition.NumericPropertyUnitType.TravelRate);
             EntityMovementRate.SetDefaultUnitSubType(0);
 

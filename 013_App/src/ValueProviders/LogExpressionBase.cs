@@ -291,7 +291,7 @@ namespace ValueProviders
         public GridItemList GetGridPropertyItemList(GridItemList aa, App.Model.PropertyGridContext ab) {
             PropertyGridItem ac = aa.AddCategory(ResourceStrings.ExpressionCategory());
             PropertyGridItem ad = aa.AddCategory(ResourceStrings.GeneralCategory());
-            PropertyGridItem ae = aa.AddCategory(ResourceStrings.AdvancedCategory());
+            PropertyGridItem ae = aa.AddCategory(ResourceStrings.AdvancedCategory);
             aa.Add(new PropertyGridItem(ResourceStrings.NameProperty(), ad, GetName(), GetName(), Dorvetec.PropertyGridFeel.edit, ResourceStrings.NameHelp(), new GridPropertyBase<string>(GetNameValue, SetNameValue, ValidateName, null, null, null, null, null, null)));
             aa.Add(new PropertyGridItem(ResourceStrings.DescriptionProperty(), ae, Description, string.Empty, Dorvetec.PropertyGridFeel.multilineedit, ResourceStrings.DescriptionHelp(), new GridPropertyBase<string>(GetDescriptionValue, SetDescriptionValue, null, null, null, null, null, null, null)));
             PropertyGridItem af = new PropertyGridItem(ResourceStrings.ExpressionProperty(), ac, Expression, string.Empty, Dorvetec.PropertyGridFeel.editWithAutoComplete, ExpressionPropertyDescription, new GridPropertyBase<string>(GetExpressionValue, SetExpressionValue, null, null, GetExpressionErrorValue, null, null, null, null));

@@ -44,7 +44,7 @@ class ChangeoverMatrixPropertyDefinition : PropertyDefinition, IChangeoverMatrix
 
     public override string GetGridObjectDescription()
     {
-        return ResourceStrings.ChangeoverMatrixDescription;
+        return ResourceStrings.ChangeoverMatrixDescription();
     }
 
     public override void GetAutoCompleteChoices(List<AutoCompleteChoice> autoCompleteChoices, AutoCompleteOptions flags, FacilityModel mvd)

@@ -914,7 +914,7 @@ namespace App.Gauges
             grid.AddCategory(ResourceStrings.GeneralCategory());
             PropertyGridItem mainCategory = grid.AddCategory(ResourceStrings.MainCategory());
             PropertyGridItem statusCategory = grid.AddCategory(ResourceStrings.GeneralCategory() + "/" + BitmapFactory.StatusCategory());
-            PropertyGridItem displayCategory = grid.AddCategory(ResourceStrings.GeneralCategory() + "/" + ResourceStrings.DisplayCategory());
+            PropertyGridItem displayCategory = grid.AddCategory(ResourceStrings.GeneralCategory() + "/" + ResourceStrings.DisplayCategory);
             PropertyGridItem dataCategory = grid.AddCategory(ResourceStrings.GeneralCategory() + "/" + BitmapFactory.TableCategory());
 
             // The name row appears only for attached copies. Its setter ignores input, so the row

@@ -129,7 +129,7 @@ namespace App.Inventory
             EnumPropertyDefinition initiallyEnabled = new EnumPropertyDefinition("InitiallyEnabled",typeof(BooleanType));
             initiallyEnabled.DisplayName = ResourceStrings.InitiallyEnabledDisplayName();
             initiallyEnabled.Description = ResourceStrings.InitiallyEnabledDescription();
-            initiallyEnabled.CategoryName = ResourceStrings.AdvancedCategory();
+            initiallyEnabled.CategoryName = ResourceStrings.AdvancedCategory;
             initiallyEnabled.DefaultString = "True";
             // The order of these additions fixes the slot order that
             // BindPropertyInstanceReferences reads by offset. Reordering, inserting or removing

@@ -867,7 +867,7 @@ namespace App.Model
             PropertyGridItem generalCategory = items.GetCategory(ResourceStrings.GeneralCategory());
             PropertyGridItem initialCategory = items.GetCategory(ResourceStrings.InitialStateCategory());
             PropertyGridItem otherCategory = items.GetCategory(ResourceStrings.OtherCategory());
-            PropertyGridItem advancedCategory = items.GetCategory(ResourceStrings.AdvancedCategory());
+            PropertyGridItem advancedCategory = items.GetCategory(ResourceStrings.AdvancedCategory);
             generalCategory.SetExpanded(false);
             initialCategory.SetExpanded(true);
             otherCategory.SetExpanded(false);

@@ -719,7 +719,7 @@ namespace App.Storage
 	{
 		public RoutingGroupDefinition(ModelContext model) : base("RoutingGroup", model)
 		{
-			this.SetDescription(ResourceStrings.RoutingGroupDescription);
+			this.SetDescription(ResourceStrings.RoutingGroupDescription());
 			DocumentModel nodeListName = new DocumentModel("DestinationNodeListName")
 			{
 				DisplayName = ResourceStrings.DestinationNodeList, Description = ResourceStrings.DestinationNodeListDescription, CategoryName = ResourceStrings.Setup, DefaultString = string.Empty, RequiredValue = false
