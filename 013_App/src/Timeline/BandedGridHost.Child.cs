@@ -29,6 +29,7 @@ using App.Expressions2;
 using Csv;
 using PropertyGrid;
 using Resources;
+using App.Resources;
 using Color = System.Drawing.Color;
 using MessageBox = DevExpress.XtraEditors.XtraMessageBox;
 using IFileDialogProvider = Configuration.IFileDialogHints;

@@ -19,6 +19,7 @@ using App.Tables;
 using App.ViewStates;
 using Presentation;
 using Dorvetec.Subdermal;
+using App.Resources;
 
 namespace Timeline
 {

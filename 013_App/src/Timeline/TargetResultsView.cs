@@ -7,6 +7,7 @@ using App.Editors;
 using App.ViewStates;
 using Commands;
 using Targets;
+using App.Resources;
 using TargetSMOREResult = App.Elements2.TargetResultsView.TargetSMOREResult;
 
 namespace Timeline

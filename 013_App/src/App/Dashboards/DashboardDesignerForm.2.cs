@@ -22,6 +22,7 @@
     using App.Grid.TimeEditors;
     using App.Editors;
 using DevExpress.Drawing;
+using App.Resources;
 
 #endregion
 

@@ -8,6 +8,7 @@ using App.Containers;
 using App.Editors;
 using App.Support2;
 using Timeline;
+using App.Resources;
 using ElementListModel = Editing.ElementListModel;
 
 namespace App.Dashboards

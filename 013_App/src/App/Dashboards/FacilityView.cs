@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Timeline;
+using App.Resources;
 
 
 namespace App.Dashboards

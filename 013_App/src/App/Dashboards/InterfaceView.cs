@@ -12,6 +12,7 @@ using DevExpress.XtraBars;
 using App.Commands;
 using Dorvetec.Subdermal;
 using Dorvetec;
+using App.Resources;
 
 namespace App.Dashboards;
 

@@ -10,6 +10,7 @@ namespace App.Dashboards {
     using Constraints;
     using Csv;
     using Timeline;
+    using App.Resources;
 
     internal class LibraryView : DevExpress.XtraEditors.XtraUserControl {
         private System.Windows.Forms.IMessageFilter messageFilter;

@@ -8,6 +8,7 @@ namespace App.Dashboards
     using DevExpress.Utils;
     using DevExpress.XtraEditors;
     using DevExpress.XtraEditors.Controls;
+    using App.Resources;
 
     internal class ResponseSelector : XtraUserControl
     {

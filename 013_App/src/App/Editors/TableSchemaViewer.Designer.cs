@@ -10,6 +10,7 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 using Dorvetec.Subdermal;
 using App.ViewStates;
+using App.Resources;
 
 namespace App.Editors
 {

@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using App.Dashboards;
+using App.Resources;
 
 namespace App.Editors
 {

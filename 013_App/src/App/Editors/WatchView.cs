@@ -8,6 +8,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using App.Resources;
 using ElementListModel = Editing.ElementListModel;
 
 namespace App.Editors

@@ -21,6 +21,7 @@ using Timeline;
 using Resources;
 using Csv;
 using DevExpress.XtraEditors;
+using App.Resources;
 namespace App.Experimentation {
 	/// <summary>
 	/// UI for displaying experiment details.

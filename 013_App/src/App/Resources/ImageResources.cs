@@ -879,5 +879,350 @@ namespace App.Resources {
             return ((global::System.Drawing.Bitmap)(obj));
         }
 
+            internal static string CM() {
+            return Manager.GetString("CM", resourceCulture);
+        }
+
+        internal static global::System.Drawing.Bitmap CR() {
+            object obj = Manager.GetObject("CR", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap Co() {
+            object obj = Manager.GetObject("Co", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static string ErrorPanelTitle() {
+            return Manager.GetString("ErrorPanelTitle", resourceCulture);
+        }
+
+        internal static global::System.Drawing.Bitmap GA() {
+            object obj = Manager.GetObject("GA", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap GC() {
+            object obj = Manager.GetObject("GC", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap GO() {
+            object obj = Manager.GetObject("GO", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap Gc() {
+            object obj = Manager.GetObject("Gc", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap Go() {
+            object obj = Manager.GetObject("Go", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap HI() {
+            object obj = Manager.GetObject("HI", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap HJ() {
+            object obj = Manager.GetObject("HJ", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap Hi() {
+            object obj = Manager.GetObject("Hi", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap Hj() {
+            object obj = Manager.GetObject("Hj", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static string NavigatorPanelTitle() {
+            return Manager.GetString("NavigatorPanelTitle", resourceCulture);
+        }
+
+        internal static string OutputPanelTitle() {
+            return Manager.GetString("OutputPanelTitle", resourceCulture);
+        }
+
+        internal static global::System.Drawing.Bitmap PointChartLargeImage() {
+            object obj = Manager.GetObject("PointChartLargeImage", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap PointChartSmallImage() {
+            object obj = Manager.GetObject("PointChartSmallImage", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static string ProgressPanelTitle() {
+            return Manager.GetString("ProgressPanelTitle", resourceCulture);
+        }
+
+        internal static string ProgressPanelTitleFormat() {
+            return Manager.GetString("ProgressPanelTitleFormat", resourceCulture);
+        }
+
+        internal static string QuickAccessToolbarRestoreDefaultCaption() {
+            return Manager.GetString("QuickAccessToolbarRestoreDefaultCaption", resourceCulture);
+        }
+
+        internal static global::System.Drawing.Bitmap bB() {
+            object obj = Manager.GetObject("bB", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bC() {
+            object obj = Manager.GetObject("bC", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bD() {
+            object obj = Manager.GetObject("bD", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bG() {
+            object obj = Manager.GetObject("bG", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bH() {
+            object obj = Manager.GetObject("bH", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bJ() {
+            object obj = Manager.GetObject("bJ", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap ba() {
+            object obj = Manager.GetObject("ba", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bb() {
+            object obj = Manager.GetObject("bb", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bc() {
+            object obj = Manager.GetObject("bc", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap bf() {
+            object obj = Manager.GetObject("bf", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static string bh() {
+            return Manager.GetString("bh", resourceCulture);
+        }
+
+        internal static global::System.Drawing.Bitmap cB() {
+            object obj = Manager.GetObject("cB", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap cF() {
+            object obj = Manager.GetObject("cF", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap cG() {
+            object obj = Manager.GetObject("cG", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap cH() {
+            object obj = Manager.GetObject("cH", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap cI() {
+            object obj = Manager.GetObject("cI", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap ca() {
+            object obj = Manager.GetObject("ca", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap ce() {
+            object obj = Manager.GetObject("ce", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap cf() {
+            object obj = Manager.GetObject("cf", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap cg() {
+            object obj = Manager.GetObject("cg", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap ch() {
+            object obj = Manager.GetObject("ch", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fO() {
+            object obj = Manager.GetObject("fO", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fP() {
+            object obj = Manager.GetObject("fP", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fQ() {
+            object obj = Manager.GetObject("fQ", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fS() {
+            object obj = Manager.GetObject("fS", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fT() {
+            object obj = Manager.GetObject("fT", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fV() {
+            object obj = Manager.GetObject("fV", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fW() {
+            object obj = Manager.GetObject("fW", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fo() {
+            object obj = Manager.GetObject("fo", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fp() {
+            object obj = Manager.GetObject("fp", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fr() {
+            object obj = Manager.GetObject("fr", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fs() {
+            object obj = Manager.GetObject("fs", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap ft() {
+            object obj = Manager.GetObject("ft", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fv() {
+            object obj = Manager.GetObject("fv", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap fw() {
+            object obj = Manager.GetObject("fw", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gH() {
+            object obj = Manager.GetObject("gH", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gM() {
+            object obj = Manager.GetObject("gM", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gN() {
+            object obj = Manager.GetObject("gN", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gO() {
+            object obj = Manager.GetObject("gO", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gP() {
+            object obj = Manager.GetObject("gP", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gR() {
+            object obj = Manager.GetObject("gR", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static string gV() {
+            return Manager.GetString("gV", resourceCulture);
+        }
+
+        internal static global::System.Drawing.Bitmap gX() {
+            object obj = Manager.GetObject("gX", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gg() {
+            object obj = Manager.GetObject("gg", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gl() {
+            object obj = Manager.GetObject("gl", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gm() {
+            object obj = Manager.GetObject("gm", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gn() {
+            object obj = Manager.GetObject("gn", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap go() {
+            object obj = Manager.GetObject("go", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static global::System.Drawing.Bitmap gr() {
+            object obj = Manager.GetObject("gr", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
+        internal static string gv() {
+            return Manager.GetString("gv", resourceCulture);
+        }
+
+        internal static global::System.Drawing.Bitmap gz() {
+            object obj = Manager.GetObject("gz", resourceCulture);
+            return ((global::System.Drawing.Bitmap)(obj));
+        }
+
     }
 }

@@ -920,5 +920,433 @@ namespace App.Support2 {
         internal static string OperationalPlanningsReportViewTitle() {
             return ResourceManager.GetString("OperationalPlanningsReportViewTitle", resourceCulture);
         }
+        
+        internal static string BindingEditorTitleFormat() {
+            return ResourceManager.GetString("BindingEditorTitleFormat", resourceCulture);
+        }
+        
+        internal static string DeleteConfigurationQuestion() {
+            return ResourceManager.GetString("DeleteConfigurationQuestion", resourceCulture);
+        }
+        
+        internal static string EmptyInteractiveList() {
+            return ResourceManager.GetString("EmptyInteractiveList", resourceCulture);
+        }
+        
+        internal static string EmptyPlanningList() {
+            return ResourceManager.GetString("EmptyPlanningList", resourceCulture);
+        }
+        
+        internal static string ExperimentReportViewTitle() {
+            return ResourceManager.GetString("ExperimentReportViewTitle", resourceCulture);
+        }
+        
+        internal static string ExperimentViewTitleFormat() {
+            return ResourceManager.GetString("ExperimentViewTitleFormat", resourceCulture);
+        }
+        
+        internal static string ExportingBindingProgress() {
+            return ResourceManager.GetString("ExportingBindingProgress", resourceCulture);
+        }
+        
+        internal static string ExportingLogStatus() {
+            return ResourceManager.GetString("ExportingLogStatus", resourceCulture);
+        }
+        
+        internal static string FailedToOpenProjectUnexpected() {
+            return ResourceManager.GetString("FailedToOpenProjectUnexpected", resourceCulture);
+        }
+        
+        internal static string FailedToOpenProjectUnhandled() {
+            return ResourceManager.GetString("FailedToOpenProjectUnhandled", resourceCulture);
+        }
+        
+        internal static string ImportingBindingProgress() {
+            return ResourceManager.GetString("ImportingBindingProgress", resourceCulture);
+        }
+        
+        internal static string InputSensitivityViewTitle() {
+            return ResourceManager.GetString("InputSensitivityViewTitle", resourceCulture);
+        }
+        
+        internal static string InteractiveResultsListEmpty() {
+            return ResourceManager.GetString("InteractiveResultsListEmpty", resourceCulture);
+        }
+        
+        internal static string JZ() {
+            return ResourceManager.GetString("JZ", resourceCulture);
+        }
+        
+        internal static string Jx() {
+            return ResourceManager.GetString("Jx", resourceCulture);
+        }
+        
+        internal static string Jy() {
+            return ResourceManager.GetString("Jy", resourceCulture);
+        }
+        
+        internal static string Jz() {
+            return ResourceManager.GetString("Jz", resourceCulture);
+        }
+        
+        internal static string KA() {
+            return ResourceManager.GetString("KA", resourceCulture);
+        }
+        
+        internal static string KB() {
+            return ResourceManager.GetString("KB", resourceCulture);
+        }
+        
+        internal static string KD() {
+            return ResourceManager.GetString("KD", resourceCulture);
+        }
+        
+        internal static string KE() {
+            return ResourceManager.GetString("KE", resourceCulture);
+        }
+        
+        internal static string KF() {
+            return ResourceManager.GetString("KF", resourceCulture);
+        }
+        
+        internal static string KM() {
+            return ResourceManager.GetString("KM", resourceCulture);
+        }
+        
+        internal static string KP() {
+            return ResourceManager.GetString("KP", resourceCulture);
+        }
+        
+        internal static string KQ() {
+            return ResourceManager.GetString("KQ", resourceCulture);
+        }
+        
+        internal static string KR() {
+            return ResourceManager.GetString("KR", resourceCulture);
+        }
+        
+        internal static string KS() {
+            return ResourceManager.GetString("KS", resourceCulture);
+        }
+        
+        internal static string KX() {
+            return ResourceManager.GetString("KX", resourceCulture);
+        }
+        
+        internal static string Kc() {
+            return ResourceManager.GetString("Kc", resourceCulture);
+        }
+        
+        internal static string Kd() {
+            return ResourceManager.GetString("Kd", resourceCulture);
+        }
+        
+        internal static string Ke() {
+            return ResourceManager.GetString("Ke", resourceCulture);
+        }
+        
+        internal static string Ko() {
+            return ResourceManager.GetString("Ko", resourceCulture);
+        }
+        
+        internal static string Kp() {
+            return ResourceManager.GetString("Kp", resourceCulture);
+        }
+        
+        internal static string Kq() {
+            return ResourceManager.GetString("Kq", resourceCulture);
+        }
+        
+        internal static string Kr() {
+            return ResourceManager.GetString("Kr", resourceCulture);
+        }
+        
+        internal static string Kx() {
+            return ResourceManager.GetString("Kx", resourceCulture);
+        }
+        
+        internal static string LB() {
+            return ResourceManager.GetString("LB", resourceCulture);
+        }
+        
+        internal static string LC() {
+            return ResourceManager.GetString("LC", resourceCulture);
+        }
+        
+        internal static string LI() {
+            return ResourceManager.GetString("LI", resourceCulture);
+        }
+        
+        internal static string LK() {
+            return ResourceManager.GetString("LK", resourceCulture);
+        }
+        
+        internal static string LL() {
+            return ResourceManager.GetString("LL", resourceCulture);
+        }
+        
+        internal static string LM() {
+            return ResourceManager.GetString("LM", resourceCulture);
+        }
+        
+        internal static string LN() {
+            return ResourceManager.GetString("LN", resourceCulture);
+        }
+        
+        internal static string LO() {
+            return ResourceManager.GetString("LO", resourceCulture);
+        }
+        
+        internal static string Lj() {
+            return ResourceManager.GetString("Lj", resourceCulture);
+        }
+        
+        internal static string Lk() {
+            return ResourceManager.GetString("Lk", resourceCulture);
+        }
+        
+        internal static string Ll() {
+            return ResourceManager.GetString("Ll", resourceCulture);
+        }
+        
+        internal static string Lm() {
+            return ResourceManager.GetString("Lm", resourceCulture);
+        }
+        
+        internal static string Ln() {
+            return ResourceManager.GetString("Ln", resourceCulture);
+        }
+        
+        internal static string Lo() {
+            return ResourceManager.GetString("Lo", resourceCulture);
+        }
+        
+        internal static string LoadGISLinkVertexDataReduceVerticesDescription() {
+            return ResourceManager.GetString("LoadGISLinkVertexDataReduceVerticesDescription", resourceCulture);
+        }
+        
+        internal static string LoadGISLinkVertexDataReduceVerticesName() {
+            return ResourceManager.GetString("LoadGISLinkVertexDataReduceVerticesName", resourceCulture);
+        }
+        
+        internal static string ModelExportTimeFormat {
+            get {
+                return ResourceManager.GetString("ModelExportTimeFormat", resourceCulture);
+            }
+        }
+        
+        internal static string ModelRunCompletionTimeFormat {
+            get {
+                return ResourceManager.GetString("ModelRunCompletionTimeFormat", resourceCulture);
+            }
+        }
+        
+        internal static string PathDecoratorsViewDescription() {
+            return ResourceManager.GetString("PathDecoratorsViewDescription", resourceCulture);
+        }
+        
+        internal static string PeriodicOutputStatisticLogViewTitle() {
+            return ResourceManager.GetString("PeriodicOutputStatisticLogViewTitle", resourceCulture);
+        }
+        
+        internal static string PeriodicStateStatisticLogViewTitle() {
+            return ResourceManager.GetString("PeriodicStateStatisticLogViewTitle", resourceCulture);
+        }
+        
+        internal static string PeriodicTallyStatisticLogViewTitle() {
+            return ResourceManager.GetString("PeriodicTallyStatisticLogViewTitle", resourceCulture);
+        }
+        
+        internal static string PlanAndRiskGanttViewEmptyNotification() {
+            return ResourceManager.GetString("PlanAndRiskGanttViewEmptyNotification", resourceCulture);
+        }
+        
+        internal static string PlanningResultsListEmpty() {
+            return ResourceManager.GetString("PlanningResultsListEmpty", resourceCulture);
+        }
+        
+        internal static string ProcessListViewTitle() {
+            return ResourceManager.GetString("ProcessListViewTitle", resourceCulture);
+        }
+        
+        internal static string RateTableViewTitle() {
+            return ResourceManager.GetString("RateTableViewTitle", resourceCulture);
+        }
+        
+        internal static string RenameBindingPrompt() {
+            return ResourceManager.GetString("RenameBindingPrompt", resourceCulture);
+        }
+        
+        internal static string RenameBindingTitle() {
+            return ResourceManager.GetString("RenameBindingTitle", resourceCulture);
+        }
+        
+        internal static string RenameConfigurationPrompt() {
+            return ResourceManager.GetString("RenameConfigurationPrompt", resourceCulture);
+        }
+        
+        internal static string RenameConfigurationTitle() {
+            return ResourceManager.GetString("RenameConfigurationTitle", resourceCulture);
+        }
+        
+        internal static string ReplicationCanceledMessage() {
+            return ResourceManager.GetString("ReplicationCanceledMessage", resourceCulture);
+        }
+        
+        internal static string ReplicationCompletedMessage() {
+            return ResourceManager.GetString("ReplicationCompletedMessage", resourceCulture);
+        }
+        
+        internal static string ReplicationErrorMessage() {
+            return ResourceManager.GetString("ReplicationErrorMessage", resourceCulture);
+        }
+        
+        internal static string ResourceInfoLogViewTitle() {
+            return ResourceManager.GetString("ResourceInfoLogViewTitle", resourceCulture);
+        }
+        
+        internal static string RunCanceledMessage() {
+            return ResourceManager.GetString("RunCanceledMessage", resourceCulture);
+        }
+        
+        internal static string RunCompletedMessage() {
+            return ResourceManager.GetString("RunCompletedMessage", resourceCulture);
+        }
+        
+        internal static string RuntimeLogInteractiveStateEmptyListNotification() {
+            return ResourceManager.GetString("RuntimeLogInteractiveStateEmptyListNotification", resourceCulture);
+        }
+        
+        internal static string RuntimeLogPlanningStateEmptyListNotification() {
+            return ResourceManager.GetString("RuntimeLogPlanningStateEmptyListNotification", resourceCulture);
+        }
+        
+        internal static string ScriptsUpdatedMessage() {
+            return ResourceManager.GetString("ScriptsUpdatedMessage", resourceCulture);
+        }
+        
+        internal static string SelectNeuralNetworkModelsForGenerateTrainingDataLongDescription() {
+            return ResourceManager.GetString("SelectNeuralNetworkModelsForGenerateTrainingDataLongDescription", resourceCulture);
+        }
+        
+        internal static string UnlockModelPromptText() {
+            return ResourceManager.GetString("UnlockModelPromptText", resourceCulture);
+        }
+        
+        internal static string UnlockModelPromptTitle() {
+            return ResourceManager.GetString("UnlockModelPromptTitle", resourceCulture);
+        }
+        
+        internal static string jA() {
+            return ResourceManager.GetString("jA", resourceCulture);
+        }
+        
+        internal static string jB() {
+            return ResourceManager.GetString("jB", resourceCulture);
+        }
+        
+        internal static string jC() {
+            return ResourceManager.GetString("jC", resourceCulture);
+        }
+        
+        internal static string jD() {
+            return ResourceManager.GetString("jD", resourceCulture);
+        }
+        
+        internal static string jM() {
+            return ResourceManager.GetString("jM", resourceCulture);
+        }
+        
+        internal static string jN() {
+            return ResourceManager.GetString("jN", resourceCulture);
+        }
+        
+        internal static string jP() {
+            return ResourceManager.GetString("jP", resourceCulture);
+        }
+        
+        internal static string jQ() {
+            return ResourceManager.GetString("jQ", resourceCulture);
+        }
+        
+        internal static string jR() {
+            return ResourceManager.GetString("jR", resourceCulture);
+        }
+        
+        internal static string jU() {
+            return ResourceManager.GetString("jU", resourceCulture);
+        }
+        
+        internal static string jW() {
+            return ResourceManager.GetString("jW", resourceCulture);
+        }
+        
+        internal static string jY() {
+            return ResourceManager.GetString("jY", resourceCulture);
+        }
+        
+        internal static string jc() {
+            return ResourceManager.GetString("jc", resourceCulture);
+        }
+        
+        internal static string jk() {
+            return ResourceManager.GetString("jk", resourceCulture);
+        }
+        
+        internal static string jl() {
+            return ResourceManager.GetString("jl", resourceCulture);
+        }
+        
+        internal static string jr() {
+            return ResourceManager.GetString("jr", resourceCulture);
+        }
+        
+        internal static string jt() {
+            return ResourceManager.GetString("jt", resourceCulture);
+        }
+        
+        internal static string jx() {
+            return ResourceManager.GetString("jx", resourceCulture);
+        }
+        
+        internal static string jy() {
+            return ResourceManager.GetString("jy", resourceCulture);
+        }
+        
+        internal static string kC() {
+            return ResourceManager.GetString("kC", resourceCulture);
+        }
+        
+        internal static string kI() {
+            return ResourceManager.GetString("kI", resourceCulture);
+        }
+        
+        internal static string kL() {
+            return ResourceManager.GetString("kL", resourceCulture);
+        }
+        
+        internal static string kQ() {
+            return ResourceManager.GetString("kQ", resourceCulture);
+        }
+        
+        internal static string kU() {
+            return ResourceManager.GetString("kU", resourceCulture);
+        }
+        
+        internal static string kZ() {
+            return ResourceManager.GetString("kZ", resourceCulture);
+        }
+        
+        internal static string kb() {
+            return ResourceManager.GetString("kb", resourceCulture);
+        }
+        
+        internal static string kl() {
+            return ResourceManager.GetString("kl", resourceCulture);
+        }
+        
+        internal static string kq() {
+            return ResourceManager.GetString("kq", resourceCulture);
+        }
     }
 }

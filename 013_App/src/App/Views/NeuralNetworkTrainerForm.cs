@@ -21,6 +21,7 @@ using Humanizer;
 using Dorvetec.Controls;
 using Dorvetec.Engine.NeuralNetworks;
 using Dorvetec.Subdermal.NeuralNetworkTrainer;
+using App.Resources;
 
 namespace App.Views;
 

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using App.Editors;
 using App.ResourceLogs;
+using App.Resources;
 
 namespace App.Views
 {

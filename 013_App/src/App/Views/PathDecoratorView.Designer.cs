@@ -9,6 +9,7 @@ using App.Dashboards;
 using App.Editors;
 using App.ResourceLogs;
 using Timeline;
+using App.Resources;
 
 namespace App.Views;
 

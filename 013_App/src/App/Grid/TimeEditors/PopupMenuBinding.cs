@@ -14,6 +14,7 @@ using App.Dashboards;
 using App.Editors;
 using Commands;
 using Presentation;
+using App.Resources;
 
 namespace App.Grid.TimeEditors
 {

@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Timeline;
+using App.Resources;
 using Color = System.Drawing.Color;
 
 namespace App.Grid.TimeEditors;

@@ -11,6 +11,7 @@ using DevExpress.XtraTab;
 using App.ListViews;
 using App.Dashboards;
 using Timeline;
+using App.Resources;
 
 namespace App.Grid.TimeEditors;
 
