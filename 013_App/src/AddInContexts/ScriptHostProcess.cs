@@ -17,6 +17,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using GalteZa.Graphics;
 using WeltaNor;
+using App.OwnerGantt;
 
 namespace AddInContexts;
 

@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using App.OwnerGantt;
 
 namespace AddInLoader
 {

@@ -19,6 +19,9 @@ using Engine;
 using Parsing;
 using GalteZa;
 using FenleVio;
+using App.Elements;
+using App.FunctionBases;
+using Helpers;
 
 namespace AddInRegistry
 {

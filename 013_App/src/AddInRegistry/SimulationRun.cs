@@ -41,6 +41,7 @@ using StepDefinitions;
 using Steps;
 using Targets;
 using ValueProviders;
+using App.Adapters;
 using RandomStreamCache = Containers.RandomStreamCache;
 using RequestBatchPool = Containers.RequestBatchPool;
 using RouterPool = Containers.RouterPool;

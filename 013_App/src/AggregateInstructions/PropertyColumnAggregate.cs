@@ -10,6 +10,7 @@ using Csv;
 using Engine;
 using Dorvetec.DorvetecEnums;
 using Targets;
+using Dorvetec;
 
 namespace AggregateInstructions
 {

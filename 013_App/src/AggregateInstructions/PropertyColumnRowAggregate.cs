@@ -11,6 +11,7 @@ using Csv;
 using Engine;
 using Dorvetec.DorvetecEnums;
 using Targets;
+using Dorvetec;
 
 namespace AggregateInstructions
 {

@@ -11,6 +11,7 @@ namespace App
     using App.Model2;
     using Resources;
     using EvlaRex;
+    using Commands;
 
     internal class LineMeshBuilder
     {

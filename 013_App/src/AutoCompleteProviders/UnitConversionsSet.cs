@@ -10,6 +10,7 @@ using Csv;
 using Parsing;
 
 using GalteZa;
+using Native.Interop;
 
 using NumericPropertyUnitType = App.Properties.NumericPropertyDefinition.NumericPropertyUnitType;
 

@@ -8,6 +8,8 @@ using App.Memory;
 using App.ResourceLogs;
 using Presentation;
 using Resources;
+using AgentPopulations;
+using Libraries;
 using IResourceFile = Publishing.IResourceFile;
 
 namespace Commands

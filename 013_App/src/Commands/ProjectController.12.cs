@@ -33,6 +33,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ValueProviders;
+using App.Bindings;
 using App.Support2;
 
 namespace Commands

@@ -22,6 +22,8 @@ using Editing;
 using Engine;
 using Dorvetec;
 using GalteZa;
+using App.Interop;
+using App.Links;
 using App.Support2;
 
 namespace Commands

@@ -24,6 +24,7 @@ using Editing;
 using Parsing;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
+using App.Links;
 using App.Support2;
 
 #endregion

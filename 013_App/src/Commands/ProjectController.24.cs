@@ -26,6 +26,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Xml;
+using App.Links;
 using App.Support2;
 
 namespace Commands

@@ -31,6 +31,7 @@ using ValueProviders;
 using Dorvetec.Engine.Libraries;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
+using App.Links;
 using App.Support2;
 
 namespace Commands

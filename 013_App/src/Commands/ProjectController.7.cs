@@ -23,6 +23,7 @@ using Parsing;
 using Presentation;
 using PropertyGrid;
 using GalteZa.Extensions;
+using App.Caching;
 
 namespace Commands;
 

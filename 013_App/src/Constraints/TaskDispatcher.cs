@@ -4,6 +4,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using App.ResourceLocations;
+using App.OwnerGantt;
 
 namespace Constraints {
    /// <summary>

@@ -18,6 +18,7 @@ using PropertyGrid;
 using ValueProviders;
 using Dorvetec.DorvetecEnums;
 using AldaLix;
+using Dorvetec;
 using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace Displays

@@ -9,6 +9,7 @@ using App.ModelHelper;
 using App.Tokens;
 using Engine;
 using AldaLix;
+using App.Links;
 
 namespace Displays
 {

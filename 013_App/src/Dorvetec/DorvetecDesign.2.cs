@@ -52,6 +52,8 @@ using Parsing;
 using Resources;
 using Dorvetec.Subdermal;
 using Timeline;
+using App.Facility;
+using Core2;
 
 namespace Dorvetec
 {

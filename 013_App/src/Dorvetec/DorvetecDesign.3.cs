@@ -40,6 +40,7 @@ using App.ResourceLogs;
 using App.ChartHosting;
 using Timeline;
 using AddInRegistry;
+using Core2;
 
 namespace Dorvetec
 {

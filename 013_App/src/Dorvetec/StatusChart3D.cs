@@ -1,5 +1,6 @@
 using System;
 using Dorvetec.SMX.StatusObjects;
+using App.Gauges;
 
 namespace Dorvetec
 {

@@ -20,6 +20,7 @@ namespace Logs
     using Csv;
     using Engine;
     using Parsing;
+    using Helpers;
 
     /// <summary>
     /// Binding list of task records for the grid. It builds the columns itself so that log

@@ -20,6 +20,7 @@ using Resources;
 using GalteZa;
 using GalteZa.Extensions;
 using ValueProviders;
+using Helpers;
 
 namespace Logs
 {

@@ -9,6 +9,7 @@ using App.Gauges;
 using App.ModelHelper;
 using Displays;
 using Engine;
+using Csv;
 using Support3;
 
 namespace Presentation

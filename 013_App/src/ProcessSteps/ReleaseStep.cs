@@ -11,6 +11,7 @@ using Dorvetec;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;
+using App.Definitions;
 
 namespace ProcessSteps
 {

@@ -7,6 +7,7 @@ using App.Model;
 using App.Storage;
 using App.Tables;
 using Dorvetec.DorvetecEnums;
+using App.Tokens;
 
 namespace ProcessSteps;
 

@@ -19,6 +19,7 @@ using Containers;
 using Csv;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;
+using AutoCompleteProviders;
 
 namespace ProcessSteps
 {

@@ -9,6 +9,7 @@ using App.Tables;
 using App.Tokens;
 using ProcessSteps;
 using Dorvetec.DorvetecEnums;
+using App.Definitions;
 
 namespace Steps
 {

@@ -10,6 +10,7 @@ using App.Model;
 using App.Storage;
 using App.Tokens;
 using Engine;
+using App.Definitions;
 
 namespace Steps
 {

@@ -14,6 +14,7 @@ using AgentStatistics;
 using Csv;
 using Dorvetec.DorvetecEnums;
 using WorkDays;
+using AutoCompleteProviders;
 namespace Steps
 {
 	/// <summary>

@@ -8,6 +8,7 @@ using App.Containers;
 using App.Facility;
 using App.FunctionBases;
 using Engine;
+using Dorvetec;
 
 namespace ValueProviders
 {

@@ -15,6 +15,7 @@ using App.ResourceLocations;
 using App.Transporters;
 using Csv;
 using Parsing;
+using App.Links;
 
 namespace ValueProviders
 {

@@ -7,6 +7,7 @@ using Layout;
 using ReplenishmentPolicies;
 using Runtime.States;
 using AldaLix;
+using Displays;
 using DisplayObjectBase = AgentPopulations.ChangeKind;
 
 namespace Charts

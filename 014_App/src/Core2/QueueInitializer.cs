@@ -1,3 +1,4 @@
+using App.Facility;
 namespace Core2 {
     internal class QueueInitializer : global::App.Elements.ElementRunSpace {
         public Shapes.QueueHandle<global::App.Facility.ObjectRunSpace> Queue {

@@ -1,6 +1,7 @@
 using App.Modeling;
 using App.Resolving;
 using ObjectRuntime;
+using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
 namespace Core2 {

@@ -1,6 +1,7 @@
 using App.Modeling;
 using ObjectRuntime;
 using App.Resolving;
+using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
 

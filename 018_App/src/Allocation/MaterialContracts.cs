@@ -1,4 +1,5 @@
 using System;
+using App.Diagnostics;
 
 namespace Allocation
 {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using App.Services;
 using Helpers;
 using BrideLin.DTO;
+using Querying;
 
 namespace RecordExport
 {

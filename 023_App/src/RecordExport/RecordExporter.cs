@@ -5,6 +5,7 @@ using BrideLin.DTO;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Dorvetec.Engine.TaskSequences;
 
 namespace RecordExport
 {

@@ -24,6 +24,7 @@ using Engine;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;
+using App.Links;
 
 namespace App.Bindings
 {

@@ -6,6 +6,7 @@ using App.Facility;
 using App.Model;
 using App.Properties;
 using AutoCompleteProviders;
+using App.Tables;
 
 namespace App.Bindings
 {

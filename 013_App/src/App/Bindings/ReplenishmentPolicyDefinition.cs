@@ -6,6 +6,7 @@ using App.Experimentation;
 using App.Tables;
 using App.Expressions2;
 using App.Model;
+using Dorvetec;
 
 namespace App.Bindings
 {

@@ -13,6 +13,7 @@ using Resources;
 using Dorvetec;
 using Dorvetec.Containers;
 using ValueProviders;
+using AgentModel;
 
 namespace App.Bindings
 {

@@ -28,6 +28,8 @@ using Csv;
 using Parsing;
 using PropertyGrid;
 using ValueProviders;
+using Libraries;
+using Properties;
 using DorvetecCommand = Dorvetec.Subdermal.DorvetecCommand;
 
 namespace App.Caching

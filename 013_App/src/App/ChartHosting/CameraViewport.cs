@@ -17,6 +17,7 @@ using OgreBindingInterfaces;
 using MibeRix;
 using EvlaRex;
 using AldaLix;
+using PropertyGrid;
 
 namespace App.ChartHosting
 {

@@ -2,6 +2,7 @@ using System;
 using App.ModelHelper;
 using OgreBindingInterfaces;
 using AldaLix;
+using App.Facility;
 
 namespace App.ChartHosting
 {

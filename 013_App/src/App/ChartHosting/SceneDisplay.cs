@@ -7,6 +7,7 @@ using App.Expressions;
 using App.ModelHelper;
 using AutoCompleteUi;
 using Displays;
+using App.Facility;
 
 namespace App.ChartHosting
 {

@@ -5,6 +5,7 @@ using Commands;
 using Displays;
 using Dorvetec.Subdermal;
 using System.Collections.Generic;
+using App.Links;
 
 namespace App.Commands2
 {

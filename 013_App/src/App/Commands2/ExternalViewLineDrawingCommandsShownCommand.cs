@@ -2,6 +2,7 @@ using App.Containers;
 using App.Support2;
 using Commands;
 using Dorvetec.Subdermal;
+using App.Links;
 
 namespace App.Commands2
 {

@@ -6,6 +6,7 @@ using App.Support2;
 using App.Tables;
 using Commands;
 using Dorvetec.Subdermal;
+using Editing;
 
 namespace App.Commands2
 {

@@ -5,6 +5,7 @@ using App.Tables;
 using Commands;
 using Dorvetec.Subdermal;
 using Dorvetec.Subdermal.Commands;
+using Editing;
 
 namespace App.Commands2
 {

@@ -33,6 +33,7 @@ using Engine;
 using Parsing;
 using Presentation;
 using PropertyGrid;
+using App.FunctionBases;
 using App.Support2;
 using LinkElement = App.Links.LinkElement;
 using ChangeKind = AgentPopulations.ChangeKind;

@@ -11,6 +11,7 @@ namespace App.Dashboards {
     using Csv;
     using Timeline;
     using App.Resources;
+    using App.FunctionBases;
 
     internal class LibraryView : DevExpress.XtraEditors.XtraUserControl {
         private System.Windows.Forms.IMessageFilter messageFilter;

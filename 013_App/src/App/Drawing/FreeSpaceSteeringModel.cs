@@ -42,6 +42,7 @@ using Displays;
 using Dorvetec;
 using GalteZa.Extensions;
 using Dorvetec.DorvetecEnums;
+using App.Links;
 
 namespace App.Drawing
 {

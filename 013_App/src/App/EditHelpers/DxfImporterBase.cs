@@ -11,6 +11,7 @@ using AgentPopulations;
 using Presentation;
 using WW;
 using WW.Math;
+using App.Interop;
 
 namespace App.EditHelpers
 {

@@ -8,6 +8,7 @@ using Dorvetec.DorvetecEnums;
 using AldaLix;
 using System;
 using System.Linq;
+using App.Links;
 
 namespace App.Edits
 {

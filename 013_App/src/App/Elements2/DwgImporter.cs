@@ -5,6 +5,7 @@ namespace App.Elements2
 	using WW.Cad.Model;
 	using Presentation;
 	using App.ResourceLocations;
+	using App.Interop;
 
 	internal class DwgImporter : global::App.EditHelpers.DxfImporterBase
 	{

@@ -6,6 +6,7 @@ namespace App.Elements2
 	using WW.Cad.Model;
 	using Presentation;
 	using App.ResourceLocations;
+	using App.Interop;
 
 	internal class DxfImporter : global::App.EditHelpers.DxfImporterBase
 	{

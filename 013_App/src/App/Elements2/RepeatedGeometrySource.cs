@@ -10,6 +10,7 @@ namespace App.Elements2
     using Displays;
     using AldaLix;
     using OgreBindingInterfaces;
+    using App.Services;
 
     /// <summary>
     /// Repeats the geometry of a shared static group along a polyline, one scene node and one

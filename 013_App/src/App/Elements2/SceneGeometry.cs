@@ -6,6 +6,7 @@ using App.ModelHelper;
 using Displays;
 using OgreBindingInterfaces;
 using AldaLix;
+using App.Facility;
 
 namespace App.Elements2
 {

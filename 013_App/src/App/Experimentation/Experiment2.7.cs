@@ -27,6 +27,8 @@ using Resources;
 using Dorvetec;
 using Dorvetec.Containers;
 using GalteZa;
+using App.Adapters;
+using App.OwnerGantt;
 
 namespace App.Experimentation
 {

@@ -11,6 +11,7 @@ using Dorvetec.DorvetecEnums;
 using System;
 using AutoCompleteProviders;
 using App.Model;
+using App.Experimentation;
 
 namespace App.Expressions
 {

@@ -6,6 +6,7 @@ namespace App.Expressions3
     using App.Model;
     using App.Tables;
     using Engine;
+    using Dorvetec;
 
     /// <summary>
     /// Array state of yes/no values. Initial values that are not numbers become 0, which reads as

@@ -7,6 +7,7 @@ namespace App.Expressions3
     using App.Model;
     using App.Tables;
     using Engine;
+    using Dorvetec;
 
     /// <summary>
     /// Array state of optional dates. Non-numeric initial values become 0 rather than NaN, so they

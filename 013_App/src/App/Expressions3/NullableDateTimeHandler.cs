@@ -7,6 +7,7 @@ namespace App.Expressions3
     using App.ResourceLocations;
     using AutoCompleteProviders;
     using Engine;
+    using TransformScopes;
 
     internal class NullableDateTimeHandler
         : IValueComparer<DateTime?>, System.Collections.Generic.IEqualityComparer<DateTime?>

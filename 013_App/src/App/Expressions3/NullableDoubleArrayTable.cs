@@ -8,6 +8,7 @@ namespace App.Expressions3
     using App.Model;
     using App.Tables;
     using Engine;
+    using Dorvetec;
 
     /// <summary>
     /// Array state of numeric dates. Non-numeric initial values become 0 rather than NaN.

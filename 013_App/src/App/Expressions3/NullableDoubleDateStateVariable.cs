@@ -6,6 +6,7 @@ namespace App.Expressions3
     using App.Model;
     using App.ResourceLocations;
     using App.Tables;
+    using TransformScopes;
 
     /// <summary>
     /// Stores a number but exposes it as a date. The getter and setter convert through the time

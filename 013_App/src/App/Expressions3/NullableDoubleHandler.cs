@@ -7,6 +7,7 @@ namespace App.Expressions3
     using App.Model;
     using App.ResourceLocations;
     using Engine;
+    using TransformScopes;
 
     internal class NullableDoubleHandler
         : IValueComparer<Nullable>, System.Collections.Generic.IEqualityComparer<Nullable>

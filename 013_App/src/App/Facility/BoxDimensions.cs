@@ -9,6 +9,7 @@ using AddInContexts;
 using PropertyGrid;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;
+using App.Links;
 
 namespace App.Facility
 {

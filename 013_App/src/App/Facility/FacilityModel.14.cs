@@ -11,6 +11,7 @@ using AutoCompleteProviders;
 using Containers;
 using Engine;
 using Dorvetec.DorvetecEnums;
+using App.Interop;
 
 namespace App.Facility {
 

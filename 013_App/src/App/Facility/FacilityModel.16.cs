@@ -23,6 +23,7 @@ using Csv;
 using Parsing;
 using PropertyGrid;
 using ValueProviders;
+using App.Links;
 
 namespace App.Facility
 {

@@ -25,6 +25,8 @@ using AutoCompleteProviders;
 using Csv;
 using Engine;
 using Parsing;
+using App.Links;
+using TransformScopes;
 using ExportResult = PropertyGrid.ExportResult;
 
 namespace App.Facility

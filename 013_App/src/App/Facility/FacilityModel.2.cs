@@ -28,6 +28,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using TransformScopes;
 using ValueProviders;
+using Properties;
 using ElementCostCenterList = global::Engine.Ey;
 using ElementFactoryList = global::App.Collections.iP;
 using ConnectorList = global::ValueProviders.xs;

@@ -22,6 +22,7 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using ValueProviders;
+using App.Links;
 
 namespace App.Facility
 {

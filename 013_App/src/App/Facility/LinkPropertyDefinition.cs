@@ -6,6 +6,7 @@ using App.Properties;
 using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
+using App.Links;
 
 namespace App.Facility
 {

@@ -27,6 +27,7 @@ namespace App.FunctionBases
     using System.IO;
     using System.Reflection;
     using System.Xml;
+    using Properties;
 
     /// <summary>
     /// One logged wait of an entity on a constraint. An end time of DateTime.MaxValue marks a wait

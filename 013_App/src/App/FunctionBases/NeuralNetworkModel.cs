@@ -15,6 +15,7 @@ using PropertyGrid;
 using ValueProviders;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using Csv;
 using PropertyGridContext = App.Model.PropertyGridContext;
 
 namespace App.FunctionBases

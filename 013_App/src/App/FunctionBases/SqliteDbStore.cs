@@ -5,6 +5,7 @@ using System.Diagnostics;
 using AddInLoader;
 using App.ResourceLocations;
 using Constraints;
+using Querying;
 
 namespace App.FunctionBases;
 

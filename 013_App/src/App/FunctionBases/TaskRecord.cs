@@ -25,6 +25,7 @@ using App.Storage;
 using Csv;
 using Logs;
 using Parsing;
+using Helpers;
 
 namespace App.FunctionBases
 {

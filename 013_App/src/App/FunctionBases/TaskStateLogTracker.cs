@@ -6,6 +6,7 @@ using App.Facility;
 using Constraints;
 using Csv;
 using Logs;
+using Helpers;
 using TaskState = Dorvetec.Engine.TaskSequences.TaskState;
 
 namespace App.FunctionBases

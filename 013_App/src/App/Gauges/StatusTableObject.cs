@@ -31,6 +31,7 @@ using Dorvetec.DorvetecEnums;
 using AldaLix;
 using TransformScopes;
 using ValueProviders;
+using Dorvetec;
 using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Gauges

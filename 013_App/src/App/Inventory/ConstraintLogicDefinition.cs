@@ -10,6 +10,7 @@ using App.Storage;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;
+using App.Definitions;
 
 namespace App.Inventory;
 

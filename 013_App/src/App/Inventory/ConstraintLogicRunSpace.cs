@@ -15,6 +15,7 @@ using Engine;
 using Parsing;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using App.Tables;
 
 namespace App.Inventory;
 

@@ -21,6 +21,7 @@ namespace App.Inventory
   using Csv;
   using Engine;
   using Logs;
+  using Properties;
 
   /// <summary>
   /// Element definition for Material. It declares the properties in the order they are added to

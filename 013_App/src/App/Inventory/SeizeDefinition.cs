@@ -18,6 +18,7 @@ using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Utils;
 using ValueProviders;
+using App.Definitions;
 
 /// <summary>
 /// Definition of the deprecated seize element: a quantity, a maximum makespan, a list of activities

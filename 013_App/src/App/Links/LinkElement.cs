@@ -25,6 +25,7 @@ using Csv;
 using Engine;
 using PropertyGrid;
 using ValueProviders;
+using App.Containers;
 using NodeObject = App.Containers.NodeObject;
 
 namespace App.Links

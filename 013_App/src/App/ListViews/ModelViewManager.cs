@@ -23,6 +23,7 @@ using Dorvetec.DorvetecEnums;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using App.Links;
 using GeoRouteCache = App.Support2.GeoRouteCache;
 
 namespace App.ListViews

@@ -36,6 +36,7 @@ using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using Targets;
 using ValueProviders;
+using Helpers;
 
 namespace App.Memory;
 

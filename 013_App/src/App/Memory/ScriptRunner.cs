@@ -7,6 +7,7 @@ using System.Threading;
 using System.Runtime;
 using WeltaNor;
 using Timeline;
+using App.Adapters;
 
 namespace App.Memory
 {

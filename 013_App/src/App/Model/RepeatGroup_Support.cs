@@ -26,6 +26,7 @@ using Parsing;
 using PropertyGrid;
 using StepDefinitions;
 using ValueProviders;
+using App.Validation;
 
 // ReSharper disable once CheckNamespace
 namespace App.Model

@@ -30,6 +30,7 @@ using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using Timeline;
 using ValueProviders;
+using Csv;
 
 namespace App.Model
 {

@@ -13,6 +13,7 @@ using Presentation;
 using Resources;
 using Dorvetec.Containers;
 using StepDefinitions;
+using ExpressionBindings;
 
 namespace App.Model2
 {

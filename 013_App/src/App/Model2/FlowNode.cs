@@ -14,6 +14,7 @@ namespace App.Model2
     using Engine;
     using StepDefinitions;
     using Dorvetec.Containers;
+    using Csv;
 
     /// <summary>
     /// A graph node for a step or for a bare endpoint. exitMain, exitAlternate and

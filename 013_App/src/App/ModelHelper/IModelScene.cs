@@ -4,6 +4,7 @@ using AgentPopulations;
 using App.Drawing;
 using App.Expressions;
 using Displays;
+using App.Facility;
 
 namespace App.ModelHelper
 {

@@ -17,6 +17,7 @@ using Parsing;
 using PropertyGrid;
 using TransformScopes;
 using ValueProviders;
+using App.ResourceLocations;
 
 namespace App.Properties
 {

@@ -25,6 +25,7 @@ using Engine;
 using Parsing;
 using PropertyGrid;
 using ValueProviders;
+using App.Links;
 
 namespace App.Properties {
   [Dorvetec.Containers.PropertyDefinitionName( "ObjectInstanceProperty" )]

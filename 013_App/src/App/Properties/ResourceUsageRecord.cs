@@ -35,6 +35,7 @@ using Dorvetec.Utils;
 using GalteZa;
 using Targets;
 using ValueProviders;
+using Properties;
 
 namespace App.Properties
 {

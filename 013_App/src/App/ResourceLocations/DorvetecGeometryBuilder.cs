@@ -12,6 +12,7 @@ using WW.Math.Geometry;
 using System.Linq;
 using Displays;
 using Presentation;
+using App.Interop;
 
 namespace App.ResourceLocations
 {

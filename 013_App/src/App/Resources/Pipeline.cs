@@ -1,5 +1,6 @@
 using System;
 using Resources;
+using App.Diagnostics;
 
 namespace App.Resources
 {

@@ -8,6 +8,7 @@ using Csv;
 using AddInContexts;
 using ValueProviders;
 using AutoCompleteProviders;
+using App.Elements;
 
 namespace App.Storage
 {

@@ -9,6 +9,7 @@ using ValueProviders;
 using App.Model;
 using Dorvetec;
 using Engine;
+using Properties;
 using ColorConverter = Csv.ColorConverter;
 
 namespace App.Storage

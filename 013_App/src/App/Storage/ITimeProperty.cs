@@ -14,6 +14,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Reflection;
 using ValueProviders;
+using TransformScopes;
 
 namespace App.Storage {
 	/// <summary>

@@ -20,6 +20,7 @@ using Containers;
 using Csv;
 using Parsing;
 using ValueProviders;
+using App.Collections;
 
 namespace App.Storage
 {

@@ -1,6 +1,7 @@
 using AddInContexts;
 using App.Expressions2;
 using App.Model;
+using SequenceProperties;
 
 namespace App.Tables
 {

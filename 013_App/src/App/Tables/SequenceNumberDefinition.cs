@@ -1,5 +1,6 @@
 using AddInContexts;
 using App.Model;
+using App.Validation;
 
 namespace App.Tables
 {

@@ -29,6 +29,8 @@ using PropertyGrid;
 using Resources;
 using Targets;
 using ValueProviders;
+using Helpers;
+using Properties;
 using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace App.Tables

@@ -19,6 +19,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using System.Xml;
+using Properties;
 
 internal partial class Table2 : IAutoCompleteSource, Dorvetec.IItemDescriptor, IGridObject, INotifyPropertyChanged, GalteZa.ITable, GalteZa.ITableImportBindings, GalteZa.INamedDorvetecCollection<GalteZa.ITableImportBinding>, GalteZa.IDorvetecCollection<GalteZa.ITableImportBinding>, IEnumerable<GalteZa.ITableImportBinding>, IEnumerable, GalteZa.IDataExportBindings, GalteZa.INamedDorvetecCollection<GalteZa.IDataExportBinding>, GalteZa.IDorvetecCollection<GalteZa.IDataExportBinding>, IEnumerable<GalteZa.IDataExportBinding>, ISearchable, IOwnershipCheck, IParentObjectListener, ITableBindings, ITableExporter
 {

@@ -30,6 +30,7 @@ using Logs;
 using Parsing;
 using PropertyGrid;
 using Targets;
+using Properties;
 
 namespace App.Tables {
   /// <summary>

@@ -20,6 +20,7 @@ using Displays;
 using Engine;
 using Presentation;
 using PropertyGrid;
+using App.Links;
 using Sim = Dorvetec;
 using ObjectChangeKind = AgentPopulations.ChangeKind.ObjectChangeKind;
 using RemoveKind = AgentPopulations.ChangeKind.RemoveKind;

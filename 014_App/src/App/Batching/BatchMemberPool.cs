@@ -2,6 +2,7 @@ using ValueProviders;
 using ObjectRuntime;
 using ReplenishmentPolicies;
 using Shapes;
+using Dorvetec;
 using Origin = App.Tokens.TokenRunSpace;
 
 namespace App.Batching

@@ -7,6 +7,8 @@ using Packaging2;
 using ProcessSteps;
 using ReplenishmentPolicies;
 using Shapes;
+using App.Entities;
+using Dorvetec;
 using Origin = App.Tokens.TokenRunSpace;
 
 namespace ValueProviders

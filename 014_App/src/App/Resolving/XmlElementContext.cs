@@ -1,5 +1,6 @@
 using ObjectRuntime;
 using App.Modeling;
+using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
 namespace App.Resolving

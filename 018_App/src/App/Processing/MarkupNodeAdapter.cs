@@ -1,5 +1,7 @@
 using App.Sessions;
 using Grids;
+using App.Facility;
+using Engine;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
 using AllocationHost = AddInRegistry.SimulationRun;
 

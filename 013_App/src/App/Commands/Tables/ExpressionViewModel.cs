@@ -1,5 +1,6 @@
 using App.Support2;
 using App.ViewStates;
+using Editing;
 
 namespace App.Commands.Tables
 {

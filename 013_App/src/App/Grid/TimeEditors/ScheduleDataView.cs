@@ -12,6 +12,7 @@ using App.ListViews;
 using App.Dashboards;
 using Timeline;
 using App.Resources;
+using App.Caching;
 
 namespace App.Grid.TimeEditors;
 

@@ -11,6 +11,9 @@ using Dorvetec.SMX.Interfaces;
 using Dorvetec.SMX.PropertyDefinitions;
 using Dorvetec.SMX.Time;
 using Dorvetec.SMX.Updateable;
+using App.Bindings;
+using App.Facility;
+using PropertyGrid;
 
 namespace Dorvetec.SMX.Properties
 {
