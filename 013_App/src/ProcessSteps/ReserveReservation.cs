@@ -57,21 +57,21 @@ namespace ProcessSteps
 
 		protected override void BindToPropertyInstances()
 		{
-			OwnerType = (EnumPropertyItem)PropertyResolver.A(item => item.Name == "OwnerType", RuleOrigin.Cod);
-			OwnerObject = (ObjectReferenceProperty)PropertyResolver.A(item => item.Name == "OwnerObject", RuleOrigin.Cod);
-			ReservationType = (EnumPropertyItem)PropertyResolver.A(item => item.Name == "ReservationType", RuleOrigin.Cod);
-			ResourceName = (ObjectNameProperty)PropertyResolver.A(item => item.Name == "ResourceName", RuleOrigin.Cod);
-			NumberCapacityUnits = (ExpressionProperty)PropertyResolver.A(item => item.Name == "NumberCapacityUnits", RuleOrigin.Cod);
-			MaterialConsumptionType = (EnumPropertyItem)PropertyResolver.A(item => item.Name == "MaterialConsumptionType", RuleOrigin.Cod);
-			MaterialName = (ObjectReferenceProperty)PropertyResolver.A(item => item.Name == "MaterialName", RuleOrigin.Cod);
-			InventorySiteType = (EnumPropertyItem)PropertyResolver.A(item => item.Name == "InventorySiteType", RuleOrigin.Cod);
-			InventorySiteObjectName = (ObjectNameProperty)PropertyResolver.A(item => item.Name == "InventorySiteObjectName", RuleOrigin.Cod);
-			BOMName = (ObjectReferenceProperty)PropertyResolver.A(item => item.Name == "BOMName", RuleOrigin.Cod);
-			BOMGroupName = (ObjectReferenceProperty)PropertyResolver.A(item => item.Name == "BOMGroupName", RuleOrigin.Cod);
-			MaterialQuantity = (ExpressionProperty)PropertyResolver.A(item => item.Name == "MaterialQuantity", RuleOrigin.Cod);
-			MaterialLotID = (ExpressionProperty)PropertyResolver.A(item => item.Name == "MaterialLotID", RuleOrigin.Cod);
-			ReservationTimeout = (ExpressionProperty)PropertyResolver.A(item => item.Name == "ReservationTimeout", RuleOrigin.Cod);
-			Reservations = (RepeatGroup)PropertyResolver.A(item => item.Name == "Reservations", RuleOrigin.Cod);
+			OwnerType = (EnumPropertyItem)propertyGroup.A(item => item.Name == "OwnerType", RuleOrigin.Cod);
+			OwnerObject = (ObjectReferenceProperty)propertyGroup.A(item => item.Name == "OwnerObject", RuleOrigin.Cod);
+			ReservationType = (EnumPropertyItem)propertyGroup.A(item => item.Name == "ReservationType", RuleOrigin.Cod);
+			ResourceName = (ObjectNameProperty)propertyGroup.A(item => item.Name == "ResourceName", RuleOrigin.Cod);
+			NumberCapacityUnits = (ExpressionProperty)propertyGroup.A(item => item.Name == "NumberCapacityUnits", RuleOrigin.Cod);
+			MaterialConsumptionType = (EnumPropertyItem)propertyGroup.A(item => item.Name == "MaterialConsumptionType", RuleOrigin.Cod);
+			MaterialName = (ObjectReferenceProperty)propertyGroup.A(item => item.Name == "MaterialName", RuleOrigin.Cod);
+			InventorySiteType = (EnumPropertyItem)propertyGroup.A(item => item.Name == "InventorySiteType", RuleOrigin.Cod);
+			InventorySiteObjectName = (ObjectNameProperty)propertyGroup.A(item => item.Name == "InventorySiteObjectName", RuleOrigin.Cod);
+			BOMName = (ObjectReferenceProperty)propertyGroup.A(item => item.Name == "BOMName", RuleOrigin.Cod);
+			BOMGroupName = (ObjectReferenceProperty)propertyGroup.A(item => item.Name == "BOMGroupName", RuleOrigin.Cod);
+			MaterialQuantity = (ExpressionProperty)propertyGroup.A(item => item.Name == "MaterialQuantity", RuleOrigin.Cod);
+			MaterialLotID = (ExpressionProperty)propertyGroup.A(item => item.Name == "MaterialLotID", RuleOrigin.Cod);
+			ReservationTimeout = (ExpressionProperty)propertyGroup.A(item => item.Name == "ReservationTimeout", RuleOrigin.Cod);
+			Reservations = (RepeatGroup)propertyGroup.A(item => item.Name == "Reservations", RuleOrigin.Cod);
 			base.BindToPropertyInstances();
 		}
 

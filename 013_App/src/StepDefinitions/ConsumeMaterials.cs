@@ -70,22 +70,22 @@ namespace StepDefinitions
 
 		protected override void BindToPropertyInstances()
 		{
-			SetOwnerType((EnumPropertyItem)PropertyResolver.A((PropertyInstance property) => property.Name == "OwnerType", RuleOrigin.Cod));
-			SetOwnerObject((ObjectReferenceProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "OwnerObject", RuleOrigin.Cod));
-			SetConsumptionType((EnumPropertyItem)PropertyResolver.A((PropertyInstance property) => property.Name == "ConsumptionType", RuleOrigin.Cod));
-			SetMaterialName((ObjectReferenceProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "MaterialName", RuleOrigin.Cod));
-			SetInventorySiteType((EnumPropertyItem)PropertyResolver.A((PropertyInstance property) => property.Name == "InventorySiteType", RuleOrigin.Cod));
-			SetSiteObjectName((ObjectNameProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "SiteObjectName", RuleOrigin.Cod));
-			SetBOMName((ObjectReferenceProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "BOMName", RuleOrigin.Cod));
-			SetBOMGroupName((ObjectReferenceProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "BOMGroupName", RuleOrigin.Cod));
-			SetQuantity((ExpressionProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "Quantity", RuleOrigin.Cod));
-			SetLotId((ExpressionProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "LotID", RuleOrigin.Cod));
-			SetRecordMaterialCost((EnumPropertyItem)PropertyResolver.A((PropertyInstance property) => property.Name == "RecordMaterialCost", RuleOrigin.Cod));
-			SetOnConsumedProcess((ObjectReferenceProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "OnConsumedProcess", RuleOrigin.Cod));
-			SetMaterials((RepeatGroup)PropertyResolver.A((PropertyInstance property) => property.Name == "Materials", RuleOrigin.Cod));
-			SetMustSimultaneouslyConsume((BooleanProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "MustSimultaneouslyConsume", RuleOrigin.Cod));
-			SetImmediatelyTryConsume((BooleanProperty)PropertyResolver.A((PropertyInstance property) => property.Name == "ImmediatelyTryConsume", RuleOrigin.Cod));
-			SetConsumeOperationMaterials((EnumPropertyItem)PropertyResolver.A((PropertyInstance property) => property.Name == "ConsumeOperationMaterials", RuleOrigin.Cod));
+			SetOwnerType((EnumPropertyItem)propertyGroup.A((PropertyInstance property) => property.Name == "OwnerType", RuleOrigin.Cod));
+			SetOwnerObject((ObjectReferenceProperty)propertyGroup.A((PropertyInstance property) => property.Name == "OwnerObject", RuleOrigin.Cod));
+			SetConsumptionType((EnumPropertyItem)propertyGroup.A((PropertyInstance property) => property.Name == "ConsumptionType", RuleOrigin.Cod));
+			SetMaterialName((ObjectReferenceProperty)propertyGroup.A((PropertyInstance property) => property.Name == "MaterialName", RuleOrigin.Cod));
+			SetInventorySiteType((EnumPropertyItem)propertyGroup.A((PropertyInstance property) => property.Name == "InventorySiteType", RuleOrigin.Cod));
+			SetSiteObjectName((ObjectNameProperty)propertyGroup.A((PropertyInstance property) => property.Name == "SiteObjectName", RuleOrigin.Cod));
+			SetBOMName((ObjectReferenceProperty)propertyGroup.A((PropertyInstance property) => property.Name == "BOMName", RuleOrigin.Cod));
+			SetBOMGroupName((ObjectReferenceProperty)propertyGroup.A((PropertyInstance property) => property.Name == "BOMGroupName", RuleOrigin.Cod));
+			SetQuantity((ExpressionProperty)propertyGroup.A((PropertyInstance property) => property.Name == "Quantity", RuleOrigin.Cod));
+			SetLotId((ExpressionProperty)propertyGroup.A((PropertyInstance property) => property.Name == "LotID", RuleOrigin.Cod));
+			SetRecordMaterialCost((EnumPropertyItem)propertyGroup.A((PropertyInstance property) => property.Name == "RecordMaterialCost", RuleOrigin.Cod));
+			SetOnConsumedProcess((ObjectReferenceProperty)propertyGroup.A((PropertyInstance property) => property.Name == "OnConsumedProcess", RuleOrigin.Cod));
+			SetMaterials((RepeatGroup)propertyGroup.A((PropertyInstance property) => property.Name == "Materials", RuleOrigin.Cod));
+			SetMustSimultaneouslyConsume((BooleanProperty)propertyGroup.A((PropertyInstance property) => property.Name == "MustSimultaneouslyConsume", RuleOrigin.Cod));
+			SetImmediatelyTryConsume((BooleanProperty)propertyGroup.A((PropertyInstance property) => property.Name == "ImmediatelyTryConsume", RuleOrigin.Cod));
+			SetConsumeOperationMaterials((EnumPropertyItem)propertyGroup.A((PropertyInstance property) => property.Name == "ConsumeOperationMaterials", RuleOrigin.Cod));
 			base.BindToPropertyInstances();
 		}
 

@@ -39,13 +39,13 @@ namespace Steps
 		/// </summary>
 		protected override void BindToPropertyInstances()
 		{
-			this.SetParentEntityType(PropertyResolver.A(p => p.Name == "ParentEntityType", RuleOrigin.Cod) as EnumPropertyItem);
-			this.SetParentEntityObject(PropertyResolver.A(p => p.Name == "ParentEntityObject", RuleOrigin.Cod) as ObjectReferenceProperty);
-			this.SetDesiredQuantity(PropertyResolver.A(p => p.Name == "DesiredQuantity", RuleOrigin.Cod) as ExpressionProperty);
-			this.SetRemovalOrder(PropertyResolver.A(p => p.Name == "RemovalOrder", RuleOrigin.Cod) as EnumPropertyItem);
-			this.SetMatchCondition(PropertyResolver.A(p => p.Name == "MatchCondition", RuleOrigin.Cod) as ExpressionProperty);
-			this.SetOnEnteredFreeSpaceProcess(PropertyResolver.A(p => p.Name == "OnEnteredFreeSpaceProcess", RuleOrigin.Cod) as BooleanProperty);
-			this.SetTokenWaitAction(PropertyResolver.A(p => p.Name == "TokenWaitAction", RuleOrigin.Cod) as EnumPropertyItem);
+			this.SetParentEntityType(propertyGroup.A(p => p.Name == "ParentEntityType", RuleOrigin.Cod) as EnumPropertyItem);
+			this.SetParentEntityObject(propertyGroup.A(p => p.Name == "ParentEntityObject", RuleOrigin.Cod) as ObjectReferenceProperty);
+			this.SetDesiredQuantity(propertyGroup.A(p => p.Name == "DesiredQuantity", RuleOrigin.Cod) as ExpressionProperty);
+			this.SetRemovalOrder(propertyGroup.A(p => p.Name == "RemovalOrder", RuleOrigin.Cod) as EnumPropertyItem);
+			this.SetMatchCondition(propertyGroup.A(p => p.Name == "MatchCondition", RuleOrigin.Cod) as ExpressionProperty);
+			this.SetOnEnteredFreeSpaceProcess(propertyGroup.A(p => p.Name == "OnEnteredFreeSpaceProcess", RuleOrigin.Cod) as BooleanProperty);
+			this.SetTokenWaitAction(propertyGroup.A(p => p.Name == "TokenWaitAction", RuleOrigin.Cod) as EnumPropertyItem);
 			base.BindToPropertyInstances();
 		}
 		public EnumPropertyItem GetParentEntityType()

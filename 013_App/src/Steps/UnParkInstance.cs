@@ -26,9 +26,9 @@ namespace Steps
 		}
 		protected override void BindToPropertyInstances()
 		{
-			this.entityType = PropertyResolver.A(p => p.Name == "EntityType", RuleOrigin.Cod) as EnumPropertyItem;
-			this.entityObject = PropertyResolver.A(p => p.Name == "EntityObject", RuleOrigin.Cod) as ObjectReferenceProperty;
-			this.tokenWaitAction = PropertyResolver.A(p => p.Name == "TokenWaitAction", RuleOrigin.Cod) as EnumPropertyItem;
+			this.entityType = propertyGroup.A(p => p.Name == "EntityType", RuleOrigin.Cod) as EnumPropertyItem;
+			this.entityObject = propertyGroup.A(p => p.Name == "EntityObject", RuleOrigin.Cod) as ObjectReferenceProperty;
+			this.tokenWaitAction = propertyGroup.A(p => p.Name == "TokenWaitAction", RuleOrigin.Cod) as EnumPropertyItem;
 			base.BindToPropertyInstances();
 		}
 		public EnumPropertyItem GetEntityType()

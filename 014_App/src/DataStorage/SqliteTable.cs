@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
 using App.Batching;
 using Conversion;
 using Interop;
+using Identifier = Querying.SqlIdentifier;
 namespace App.FunctionBases;
 
 /// <summary>
