@@ -20,6 +20,7 @@ using App.Model;
 using App.ModelHelper;
 using App.Properties;
 using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
+using ParsedPath = Parsing.ExpressionParser.ParsedPath;
 using App.ResourceLocations;
 using App.Support;
 using App.Tables;
