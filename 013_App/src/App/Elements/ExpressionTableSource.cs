@@ -35,9 +35,10 @@ namespace App.Elements
         }
 
         /// <summary>
-        /// A property column reads the record's property; a log expression column asks the record
-        /// for the expression's value in the units of the parent's run. A column index past the
-        /// columns, or a record that does not evaluate this expression type, gives null.
+        /// The first argument is the column index and input the record, as the exporter passes
+        /// them. A property column reads the record's property; a log expression column asks the
+        /// record for the expression's value in the units of the parent's run. A column index past
+        /// the columns, or a record that does not evaluate this expression type, gives null.
         /// </summary>
         public override object GetNativeObject(int nRecord, object input, int nColumn, TableExportReason autorun)
         {
