@@ -10,6 +10,7 @@ namespace AddInLoader
     using App.Tables;
     using Engine;
     using Parsing;
+    using ParsedPath = Parsing.ExpressionParser.ParsedPath;
     using Targets;
     using System.Diagnostics.CodeAnalysis;
 
