@@ -23,8 +23,20 @@ namespace App.Containers
         /// <summary>The segment of its link the traveler has reached.</summary>
         internal int linkIndex;
 
+        /// <summary>The nodes this traveler occupies.</summary>
+        internal readonly List<TransferNode> nodeQueue = new List<TransferNode>();
+
+        private TransferNode destinationNode;
+        private LinkRuntime currentLink;
+        private Action<TravelingEntity> destinationChanged;
+        private EventHandler<LinkEventArgs> linkChanged;
         private Station2 currentStation;
+        private Station2 lastStationBalked;
+        private Station2 lastStationReneged;
+        private global::App.Storage.ContainerRunSpace currentContainer;
         private bool reneging;
+        private bool loadingOntoTransporter;
+        private bool unloadingFromTransporter;
         private bool regulatorOutput;
         private EntityLocationTransitionState locationState;
         private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
@@ -46,8 +58,102 @@ namespace App.Containers
             base.SetNewLocation(parent, newLocationType, location);
         }
 
-        /// <summary>The node the traveler is headed for; null when it has none.</summary>
-        public TransferNode DestinationNode { get; set; }
+        /// <summary>True while the traveler is on a link.</summary>
+        public bool IsOnLink()
+        {
+            return CurrentLocationType == EntityLocationType.Link;
+        }
+
+        /// <summary>The link the traveler has engaged with (a conveyor it rides); null when none.</summary>
+        public LinkRuntime EngagedObject { get; set; }
+
+        /// <summary>
+        /// The traveler's priority state: the first of the states an entity adds to an agent's (the
+        /// movement and the desired speed), as its definition registers them.
+        /// </summary>
+        public global::App.Expressions3.DoubleState GetPriority()
+        {
+            return (global::App.Expressions3.DoubleState)StateRunSpaces[7];
+        }
+
+        /// <summary>Takes on the priority another traveler's state holds.</summary>
+        public void SetPriority(global::App.Expressions3.DoubleState priority)
+        {
+            GetPriority().SetValue(priority.GetValue());
+        }
+
+        /// <summary>The speed the traveler wants to move at, as its desired speed state holds it.</summary>
+        public double GetDesiredSpeed()
+        {
+            return ((Agent2)this).GetRunSpaceContext().GetValue();
+        }
+
+        /// <summary>The density of the traveler's volumetric definition, relating its weight to its volume.</summary>
+        public double GetDensity()
+        {
+            return (Definition as VolumetricEntityElement).GetDensity();
+        }
+
+        public double br() => GetDensity();
+
+        /// <summary>
+        /// The node the traveler is headed for; null when it has none. Those following the traveler
+        /// hear when it changes.
+        /// </summary>
+        public TransferNode DestinationNode
+        {
+            get => destinationNode;
+            set
+            {
+                if (destinationNode != value)
+                {
+                    destinationNode = value;
+                    destinationChanged?.Invoke(this);
+                }
+            }
+        }
+
+        /// <summary>Adds a handler that hears when the traveler's destination node changes.</summary>
+        public void A(Action<TravelingEntity> handler)
+        {
+            destinationChanged += handler;
+        }
+
+        public void a(Action<TravelingEntity> handler)
+        {
+            destinationChanged -= handler;
+        }
+
+        /// <summary>The link the traveler is on; null when it is on none.</summary>
+        public LinkRuntime bj() => currentLink;
+
+        public LinkRuntime CurrentLink() => currentLink;
+
+        public LinkRuntime GetLink() => currentLink;
+
+        /// <summary>The link the traveler's head is on: its current link.</summary>
+        public LinkRuntime GetHeadLink() => currentLink;
+
+        /// <summary>
+        /// The traveler is now on the given link. Those watching its link hear of it first, and may
+        /// send it on to another link before this returns.
+        /// </summary>
+        public void A(LinkRuntime link)
+        {
+            currentLink = link;
+            linkChanged?.Invoke(this, new LinkEventArgs(this, link));
+        }
+
+        /// <summary>Adds a handler that hears when the traveler moves onto another link.</summary>
+        public void A(EventHandler<LinkEventArgs> handler)
+        {
+            linkChanged += handler;
+        }
+
+        public void a(EventHandler<LinkEventArgs> handler)
+        {
+            linkChanged -= handler;
+        }
 
         /// <summary>The node the traveler is leaving by.</summary>
         public TransferNode OutgoingNode { get; set; }
@@ -66,6 +172,43 @@ namespace App.Containers
             currentStation = station;
         }
 
+        public Station2 bH() => CurrentStation();
+
+        /// <summary>The transporter the traveler rides: the owner of the ride station it is in; null when it rides none.</summary>
+        public global::App.Transporters.TransporterRunSpace GetTransporter()
+        {
+            return currentStation?.ParentObjectRunSpace2 as global::App.Transporters.TransporterRunSpace;
+        }
+
+        public bool IsRiding()
+        {
+            return GetTransporter() != null;
+        }
+
+        /// <summary>A station turned the traveler away: it is the last station the traveler balked at entering.</summary>
+        public void OnBalked(Station2 station)
+        {
+            lastStationBalked = station;
+        }
+
+        public Station2 bh() => lastStationBalked;
+
+        /// <summary>The traveler left a station's queue before its turn: it is the last station it reneged from.</summary>
+        public void OnReneged(Station2 station)
+        {
+            lastStationReneged = station;
+        }
+
+        public Station2 bI() => lastStationReneged;
+
+        /// <summary>The container the traveler is in; null when it is in none.</summary>
+        public global::App.Storage.ContainerRunSpace bg() => currentContainer;
+
+        public void A(global::App.Storage.ContainerRunSpace container)
+        {
+            currentContainer = container;
+        }
+
         /// <summary>True while the traveler is leaving a station's queue before its turn.</summary>
         public bool IsReneging()
         {
@@ -75,6 +218,22 @@ namespace App.Containers
         public void SetReneging(bool value)
         {
             reneging = value;
+        }
+
+        /// <summary>True from the start of loading onto a transporter until the traveler is in its ride station.</summary>
+        public bool bb() => loadingOntoTransporter;
+
+        public void i(bool value)
+        {
+            loadingOntoTransporter = value;
+        }
+
+        /// <summary>True from the start of unloading from a transporter until the traveler has left its ride station.</summary>
+        public bool bC() => unloadingFromTransporter;
+
+        public void J(bool value)
+        {
+            unloadingFromTransporter = value;
         }
 
         /// <summary>True when the traveler is the output a flow regulator made.</summary>
@@ -101,10 +260,14 @@ namespace App.Containers
 
         public void SetTransitionState(EntityLocationTransitionState state) => SetLocationState(state);
 
+        public EntityLocationTransitionState bG() => LocationState();
+
+        public void A(EntityLocationTransitionState state) => SetLocationState(state);
+
         /// <summary>Tells which link a traveler entered or left.</summary>
         public sealed class LinkEventArgs : EventArgs
         {
-            public LinkEventArgs(TravelingEntity entity, NetworkLink link)
+            public LinkEventArgs(TravelingEntity entity, LinkRuntime link)
             {
                 Entity = entity;
                 Link = link;
@@ -112,7 +275,9 @@ namespace App.Containers
 
             public TravelingEntity Entity { get; }
 
-            public NetworkLink Link { get; }
+            public LinkRuntime Link { get; }
+
+            public LinkRuntime GetLink() => Link;
         }
 
         /// <summary>A rider of this traveler entered a station; a plain traveler carries no riders and does nothing.</summary>
