@@ -82,6 +82,15 @@ namespace App.Containers
             GetPriority().SetValue(priority.GetValue());
         }
 
+        /// <summary>The traveler's current network state, the last of the states an entity adds.</summary>
+        new public global::App.Model.StateRunSpace ResetStateFlags() => StateRunSpaces[14];
+
+        /// <summary>Puts the traveler on the given network, or on none.</summary>
+        public void SetCurrentNetwork(global::App.Inventory.NetworkRunSpace network)
+        {
+            ResetStateFlags().ExpressionValue = network;
+        }
+
         /// <summary>The speed the traveler wants to move at, as its desired speed state holds it.</summary>
         public double GetDesiredSpeed()
         {
