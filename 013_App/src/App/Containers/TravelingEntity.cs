@@ -64,7 +64,7 @@ namespace App.Containers
             return CurrentLocationType == EntityLocationType.Link;
         }
 
-        /// <summary>The link the traveler has engaged with (a conveyor it rides); null when none.</summary>
+        /// <summary>The link the traveler has engaged with; null when none.</summary>
         public LinkRuntime EngagedObject { get; set; }
 
         /// <summary>
