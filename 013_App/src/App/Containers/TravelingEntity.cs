@@ -37,6 +37,7 @@ namespace App.Containers
         private bool reneging;
         private bool loadingOntoTransporter;
         private bool unloadingFromTransporter;
+        private bool routingInToEnter;
         private bool regulatorOutput;
         private EntityLocationTransitionState locationState;
         private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
@@ -183,6 +184,8 @@ namespace App.Containers
 
         public Station2 bH() => CurrentStation();
 
+        public Station2 GetCurrentElement() => CurrentStation();
+
         /// <summary>The transporter the traveler rides: the owner of the ride station it is in; null when it rides none.</summary>
         public global::App.Transporters.TransporterRunSpace GetTransporter()
         {
@@ -243,6 +246,17 @@ namespace App.Containers
         public void J(bool value)
         {
             unloadingFromTransporter = value;
+        }
+
+        /// <summary>
+        /// True while the traveler, routed into a node's input logic, counts among those routed in to
+        /// enter; the node sets it on the traveler's input entry and clears it on its exit.
+        /// </summary>
+        public bool bA() => routingInToEnter;
+
+        public void H(bool value)
+        {
+            routingInToEnter = value;
         }
 
         /// <summary>True when the traveler is the output a flow regulator made.</summary>
