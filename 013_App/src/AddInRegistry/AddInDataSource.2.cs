@@ -2,10 +2,12 @@ namespace AddInRegistry
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Xml;
     using AddInContexts;
     using App.Diagnostics;
     using App.Experimentation;
+    using App.FunctionBases;
     using App.ResourceLocations;
     using Constraints;
     using Parsing;
@@ -22,6 +24,9 @@ namespace AddInRegistry
         private Action<ExperimentRunner> runnerRemoved;
         private Action<ExperimentRunner, string> runnerRenamed;
         private EventHandler<ItemEventArgs> itemsChanged;
+        private Action<ExperimentRunner, int> runnerMoved;
+        private readonly ProjectSearch search = new ProjectSearch();
+        private LibraryManager libraries;
 
         /// <summary>The project's models, in the order they were added.</summary>
         public List<ExperimentRunner> Models => models;
@@ -29,6 +34,44 @@ namespace AddInRegistry
         public List<ExperimentRunner> Runners => models;
 
         public List<ExperimentRunner> DXe => models;
+
+        public List<ExperimentRunner> Runs => models;
+
+        public List<ExperimentRunner> Children => models;
+
+        /// <summary>The project's model of the name (names compare as the model compares names); null when it has none.</summary>
+        public ExperimentRunner FindModel(string name) => models.Find(model => global::Csv.NameComparer.AreEqual(model.Name, name));
+
+        /// <summary>Moves one of the project's models to the index and tells those listening for moved models.</summary>
+        public void B(ExperimentRunner model, int index)
+        {
+            int current = models.IndexOf(model);
+            if (current < 0)
+                return;
+            models.RemoveAt(current);
+            models.Insert(index, model);
+            runnerMoved?.Invoke(model, index);
+        }
+
+        /// <summary>The project's libraries: its own (the built-in one) and those it refers to.</summary>
+        public LibraryManager GetModel() => libraries ??= new LibraryManager(this);
+
+        public LibraryManager bd() => GetModel();
+
+        public LibraryManager GetExternalLibraries() => GetModel();
+
+        partial void DisposeLibraries()
+        {
+            libraries?.Dispose();
+            libraries = null;
+        }
+
+        /// <summary>The index of the project's searchable values, with the search the user typed.</summary>
+        public ProjectSearch GetSearch() => search;
+
+        public ProjectSearch GetSearchIndex() => search;
+
+        public ProjectSearch bc() => search;
 
         public int GetCount() => models.Count;
 
@@ -112,6 +155,15 @@ namespace AddInRegistry
 
         public void A(Action<ExperimentRunner, string> handler) => AddRunnerRenamed(handler);
 
+        /// <summary>Listens for a model moved to another index (with its new index).</summary>
+        public void A(Action<ExperimentRunner, int> handler) => runnerMoved += handler;
+
+        public void a(EventHandler<ItemEventArgs> handler) => RemoveItemsChanged(handler);
+
+        public void a(Action<ExperimentRunner> handler) => RemoveRunnerRemoved(handler);
+
+        public void a(Action<ExperimentRunner, int> handler) => runnerMoved -= handler;
+
         /// <summary>Writes a model's own extra content inside its element.</summary>
         public delegate void ModelWriteHandler(ExperimentRunner model, XmlWriter writer, global::Parsing.XmlWriteContext context);
 
@@ -182,6 +234,121 @@ namespace AddInRegistry
         {
             internal ExperimentRunner Model;
             internal int Index;
+        }
+
+        /// <summary>
+        /// The project's searchable values: each item hands in its values by key (with the model it
+        /// belongs to) as they change, and takes them out when it goes. The results are the values
+        /// that hold the search text, ignoring case; an empty text finds nothing.
+        /// </summary>
+        public sealed class ProjectSearch : ISearchSink
+        {
+            private readonly Dictionary<ISearchable, Dictionary<object, ExperimentRunner>> items = new Dictionary<ISearchable, Dictionary<object, ExperimentRunner>>();
+            private readonly BindingList<ISearchItem> results = new BindingList<ISearchItem>();
+            private string text;
+
+            public void SetSearchItem(ISearchable searchable, object key, ExperimentRunner runner)
+            {
+                if (!items.TryGetValue(searchable, out Dictionary<object, ExperimentRunner> keys))
+                {
+                    keys = new Dictionary<object, ExperimentRunner>();
+                    items.Add(searchable, keys);
+                }
+                keys[key] = runner;
+                SearchResult found = Find(searchable, key);
+                bool matches = Matches(searchable.SearchableValueFor(key));
+                if (found != null && !matches)
+                    results.Remove(found);
+                else if (found != null)
+                    found.Refresh();
+                else if (matches)
+                    results.Add(new SearchResult(searchable, key));
+            }
+
+            /// <summary>Takes all the values of an item out of the index and the results.</summary>
+            public void RemoveSearchItem(ISearchable searchable)
+            {
+                items.Remove(searchable);
+                for (int index = results.Count - 1; index >= 0; index--)
+                {
+                    if (ReferenceEquals(results[index].GetSearchableObject(), searchable))
+                        results.RemoveAt(index);
+                }
+            }
+
+            public string GetText() => text;
+
+            /// <summary>Sets the search text and finds the values that hold it.</summary>
+            public void SetText(string value)
+            {
+                text = value;
+                results.RaiseListChangedEvents = false;
+                results.Clear();
+                foreach (KeyValuePair<ISearchable, Dictionary<object, ExperimentRunner>> item in items)
+                {
+                    foreach (object key in item.Value.Keys)
+                    {
+                        if (Matches(item.Key.SearchableValueFor(key)))
+                            results.Add(new SearchResult(item.Key, key));
+                    }
+                }
+                results.RaiseListChangedEvents = true;
+                results.ResetBindings();
+            }
+
+            public BindingList<ISearchItem> GetResults() => results;
+
+            private bool Matches(string value)
+            {
+                return !string.IsNullOrEmpty(text) && value != null && value.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+            }
+
+            private SearchResult Find(ISearchable searchable, object key)
+            {
+                foreach (ISearchItem result in results)
+                {
+                    if (result is SearchResult found && ReferenceEquals(found.GetSearchableObject(), searchable) && Equals(found.Key, key))
+                        return found;
+                }
+                return null;
+            }
+
+            /// <summary>One value found: the item, the key it is kept under, and what the item says of both.</summary>
+            private sealed class SearchResult : ISearchItem
+            {
+                private readonly ISearchable searchable;
+
+                public SearchResult(ISearchable searchable, object key)
+                {
+                    this.searchable = searchable;
+                    Key = key;
+                }
+
+                public event PropertyChangedEventHandler PropertyChanged;
+
+                public object Key { get; }
+
+                public string Value => searchable.SearchableValueFor(Key);
+
+                public string Property => searchable.GetDisplayNameForKey(Key);
+
+                public string ItemName => searchable.ItemName();
+
+                public string ItemType => searchable.ItemTypeName();
+
+                public string ProjectItem => searchable.ProjectItemName();
+
+                public ISearchable GetSearchableObject() => searchable;
+
+                public string GetKeyName() => searchable.GetNameForKey(Key);
+
+                /// <summary>Tells the views that the item's value (and its name) may have changed.</summary>
+                public void Refresh()
+                {
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ItemName)));
+                }
+            }
         }
 
         /// <summary>How a model is derived from another.</summary>

@@ -3,6 +3,7 @@ namespace AddInRegistry
     using System;
     using System.Collections.Generic;
     using System.Drawing;
+    using System.IO;
     using System.Xml;
     using AddInContexts;
     using AgentStatistics;
@@ -16,7 +17,12 @@ namespace AddInRegistry
     internal partial class AddInDataSource : IDisposable
     {
         private readonly ModelContext context;
+        private readonly AddInDataCache addInDataCache = new AddInDataCache();
         private bool disposed;
+        private string name;
+        private string filePath;
+        private bool modified;
+        private Action<AddInDataSource> sourceChanged;
 
         public AddInDataSource(ModelContext context)
         {
@@ -27,6 +33,54 @@ namespace AddInRegistry
         public ModelContext ay() => context;
 
         public bool IsDisposed => disposed;
+
+        /// <summary>The project's name; setting it tells those listening for changes of the project.</summary>
+        public string Name
+        {
+            get => name;
+            set
+            {
+                name = value;
+                sourceChanged?.Invoke(this);
+            }
+        }
+
+        /// <summary>The full path of the project's file; null while the project has no file.</summary>
+        public string HWl
+        {
+            get => filePath;
+            set => filePath = value;
+        }
+
+        public string FilePath => HWl;
+
+        public string FileName => HWl;
+
+        /// <summary>The project name a file path gives: the file's name without its extension.</summary>
+        public static string l(string path) => Path.GetFileNameWithoutExtension(path);
+
+        /// <summary>Whether the project changed since it was read or written.</summary>
+        public bool IsModified => modified;
+
+        /// <summary>Records that the project changed (a model, an experiment or a setting of it).</summary>
+        public void MarkModified()
+        {
+            modified = true;
+        }
+
+        public void NotifyModified() => MarkModified();
+
+        public void Invalidate() => MarkModified();
+
+        public void Bi() => MarkModified();
+
+        /// <summary>Listens for changes of the project itself (its name).</summary>
+        public void A(Action<AddInDataSource> handler) => sourceChanged += handler;
+
+        public void a(Action<AddInDataSource> handler) => sourceChanged -= handler;
+
+        /// <summary>The values add-ins keep for the project while it is open.</summary>
+        public GalteZa.Extensions.IAddInDataCache GetAddInDataCache() => addInDataCache;
 
         /// <summary>A message for the user that does not stop anything (a warning while running, a finished import); the base shows none.</summary>
         public virtual void PassivelyNotify(object sender, string message, bool isError, Action<object> whenClicked = null)
@@ -73,6 +127,32 @@ namespace AddInRegistry
         public virtual void Dispose()
         {
             disposed = true;
+            DisposeLibraries();
+        }
+
+        /// <summary>Disposes the project's libraries, where the half that names them holds them.</summary>
+        partial void DisposeLibraries();
+
+        /// <summary>Values kept under a name for the add-ins of one open project.</summary>
+        private sealed class AddInDataCache : GalteZa.Extensions.IAddInDataCache
+        {
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+            public object GetNamedValue(string name)
+            {
+                lock (values)
+                {
+                    return values.TryGetValue(name, out object value) ? value : null;
+                }
+            }
+
+            public void SetNamedValue(string name, object value)
+            {
+                lock (values)
+                {
+                    values[name] = value;
+                }
+            }
         }
 
         /// <summary>How a new model of the project is set up (FPg: without a copy of its parent's graphics).</summary>

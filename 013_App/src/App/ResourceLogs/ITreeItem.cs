@@ -1,13 +1,14 @@
 namespace App.ResourceLogs
 {
+    using System;
     using System.Collections.Generic;
     using System.Drawing;
 
     /// <summary>
     /// An item of the project tree (the project, its models, experiments, folders, symbols): its
-    /// name and icon, its parent and its ordered sub-items.
+    /// name and icon, its parent and its ordered sub-items. Disposing it lets go of what it listens to.
     /// </summary>
-    internal interface ITreeItem
+    internal interface ITreeItem : IDisposable
     {
         string Name { get; }
 
