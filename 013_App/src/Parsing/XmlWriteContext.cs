@@ -55,6 +55,13 @@ namespace Parsing
         /// <summary>True for saves that are not the project file (clipboard, automatic save, snapshot).</summary>
         public bool IsTemporary() => Mode != XmlWriteModes.DQn;
 
+        /// <summary>True when the save keeps the results of runs with the model: the project file saved by the user.</summary>
+        public bool WritesResults() => Mode == XmlWriteModes.DQn;
+
+        public bool IncludesResults() => WritesResults();
+
+        public bool ShouldWriteExperimentResults() => WritesResults();
+
         /// <summary>The id of a referenced definition: the same object always gets the same id, in order of first use ("1", "2", …).</summary>
         public string A(object definition)
         {

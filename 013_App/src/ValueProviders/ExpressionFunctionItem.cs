@@ -26,6 +26,21 @@ namespace ValueProviders
 
         public ExpressionResultType GetResultType() => ResultType;
 
+        /// <summary>The unit the function's real value is in (Unitless for none).</summary>
+        public Dorvetec.DorvetecEnums.UnitType UnitType { get; set; }
+
+        public Dorvetec.DorvetecEnums.UnitType GetUnitType() => UnitType;
+
+        /// <summary>Whether expressions may call the function on another object; one not public is called from its own object only.</summary>
+        public bool IsPublic { get; set; }
+
+        public bool GetIsPublic() => IsPublic;
+
+        /// <summary>Whether the function is kept only for older models and no longer offered for new expressions.</summary>
+        public bool IsDeprecated { get; set; }
+
+        public bool GetIsDeprecated() => IsDeprecated;
+
         public override string ToString() => Name;
     }
 }
