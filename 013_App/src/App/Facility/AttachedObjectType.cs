@@ -55,6 +55,9 @@ namespace App.Facility
         /// <summary>The definition under the name the allocation code uses.</summary>
         public FacilityModel GetObjectDefinition() => definition;
 
+        /// <summary>The definition under its short name.</summary>
+        public FacilityModel dVy => definition;
+
         /// <summary>The object's property values, one for each of its definition's property definitions, by index.</summary>
         public global::App.Model.TableRow Values => propertyGroup;
 
@@ -66,6 +69,9 @@ namespace App.Facility
 
         /// <summary>The object's property values under the name the resource-usage code uses.</summary>
         public global::App.Model.TableRow Properties => propertyGroup;
+
+        /// <summary>The object's property values under their short name (indexed as its definition's property definitions).</summary>
+        public global::App.Model.TableRow dVz => propertyGroup;
 
         /// <summary>The object's nodes, one for each external node of its definition and in the same order.</summary>
         public List<App.Containers.FacilityNode> LocalNodes => AttachedNodes;
@@ -88,6 +94,9 @@ namespace App.Facility
         /// <summary>The facility the object stands in; null while it stands in none.</summary>
         public FacilityModel Facility => Parent;
 
+        /// <summary>The facility the object stands in, under its short name.</summary>
+        public FacilityModel HXP => Parent;
+
         /// <summary>Places the object on another (null: on the facility itself); that object keeps it among its attached objects.</summary>
         public void B(AttachedObjectType parent)
         {
@@ -106,6 +115,9 @@ namespace App.Facility
 
         /// <summary>The objects placed on the object, under the name the scaling code uses.</summary>
         public List<AttachedObjectType> Children => AttachedObjects;
+
+        /// <summary>The objects placed on the object, under their short name (where the object's reference properties add the objects they create).</summary>
+        public List<AttachedObjectType> GqY => AttachedObjects;
 
         /// <summary>Where the object stands in the facility; setting it places the object as <see cref="SetLocation"/> does.</summary>
         public global::GalteZa.FacilityLocation Location

@@ -20,6 +20,21 @@ namespace App.Properties
         /// <summary>The definition of this property.</summary>
         public ObjectReferenceProperty Owner => (ObjectReferenceProperty)GetDefinition();
 
+        /// <summary>
+        /// The object the value names, among the objects of the model the property's object stands
+        /// in; null for no name, the definition's null text, or a name no object has.
+        /// </summary>
+        public AttachedObjectType bL()
+        {
+            if (string.IsNullOrWhiteSpace(HXJ) || NameComparer.A(HXJ, GetDefinition().NullString) || HXm == null)
+                return null;
+            string reference = HXJ.Trim();
+            return GetPossibleObjectInstances(HXm, reference).FirstOrDefault(instance => InstanceNameMatcher(instance, reference));
+        }
+
+        /// <summary>The object the value names (as <see cref="bL"/>).</summary>
+        public AttachedObjectType HzA => bL();
+
         /// <summary>The value used when the user gave none; the definition's default unless a kind of name property knows better.</summary>
         protected virtual string GetImplicitDefault(string tableName)
         {
