@@ -181,6 +181,11 @@ namespace AddInRegistry
         {
         }
 
+        /// <summary>Sets up the entity definition a new model starts with; a kind of project adds its own properties to it, the base adds none.</summary>
+        protected virtual void SetupDefaultEntityDefinition(global::App.Containers.EntityDefinition entity)
+        {
+        }
+
         /// <summary>A library the project refers to, with the model it is loaded as (null while it is not).</summary>
         public class ReferenceItem
         {

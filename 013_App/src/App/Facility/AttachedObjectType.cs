@@ -73,6 +73,27 @@ namespace App.Facility
         /// <summary>The object's property values under their short name (indexed as its definition's property definitions).</summary>
         public global::App.Model.TableRow dVz => propertyGroup;
 
+        /// <summary>The object's capacity type (fixed or by work schedule), under its short name.</summary>
+        public global::App.Model.PropertyInstance Cl() => propertyGroup["CapacityType"];
+
+        /// <summary>The object's initial capacity (used with a fixed capacity type), under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Cn() => propertyGroup[FacilityModel.InitialCapacity] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The rule the object ranks the requests waiting for it by, under its short name.</summary>
+        public global::App.Model.PropertyInstance CO() => propertyGroup["RankingRule"];
+
+        /// <summary>The expression the ranking rule ranks the waiting requests by, under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Co() => propertyGroup["RankingExpression"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The rule the object chooses among waiting requests by while it runs, under its short name.</summary>
+        public global::App.Bindings.RuleReferenceProperty CP() => propertyGroup["DynamicSelectionRule"] as global::App.Bindings.RuleReferenceProperty;
+
+        /// <summary>The cost the object starts a run with, under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Cg() => propertyGroup["InitialCost"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The cost rate the object starts a run with, under its short name.</summary>
+        public global::App.Storage.ExpressionProperty CH() => propertyGroup["InitialCostRate"] as global::App.Storage.ExpressionProperty;
+
         /// <summary>The object's nodes, one for each external node of its definition and in the same order.</summary>
         public List<App.Containers.FacilityNode> LocalNodes => AttachedNodes;
 
