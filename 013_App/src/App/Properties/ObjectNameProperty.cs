@@ -35,6 +35,9 @@ namespace App.Properties
         /// <summary>The object the value names (as <see cref="bL"/>).</summary>
         public AttachedObjectType HzA => bL();
 
+        /// <summary>The object whose row holds the value; null for a row no placed object holds.</summary>
+        public AttachedObjectType HXk => GetRow()?.Owner as AttachedObjectType;
+
         /// <summary>The value used when the user gave none; the definition's default unless a kind of name property knows better.</summary>
         protected virtual string GetImplicitDefault(string tableName)
         {
