@@ -87,6 +87,9 @@ namespace AddInContexts
 
         public int BuildNumber => FileVersion;
 
+        /// <summary>Sets the version of the file being read (a reader that captured it gives it to the context it makes).</summary>
+        public void A(int fileVersion) => FileVersion = fileVersion;
+
         public ExperimentFormat GetFormat() => format;
 
         public ExperimentFormat d() => format;

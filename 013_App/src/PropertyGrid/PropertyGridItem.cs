@@ -14,6 +14,7 @@ namespace PropertyGrid
         private bool expanded = true;
         private bool readOnly;
         private bool generatedChild;
+        private bool header;
 
         public PropertyGridItem(string name, PropertyGridItem parent, object value, object defaultValue, PropertyGridFeel feel, string description, object gridProperty)
             : this(name, parent, value, defaultValue, feel, null, description, gridProperty)
@@ -62,9 +63,16 @@ namespace PropertyGrid
 
         public string Name { get; }
 
-        public string DisplayName { get; }
+        /// <summary>The label the grid shows; the name unless set otherwise.</summary>
+        public string DisplayName { get; set; }
 
-        public string Description { get; }
+        public string HtD
+        {
+            get => DisplayName;
+            set => DisplayName = value;
+        }
+
+        public string Description { get; set; }
 
         public object InitialValue { get; }
 
@@ -102,6 +110,8 @@ namespace PropertyGrid
         /// <summary>The path of names from the top category down to this item ("General\Size\Width").</summary>
         public string Path => parent == null ? Name : parent.Path + "\\" + Name;
 
+        public string HtE => Path;
+
         public object GetGridProperty() => GridProperty;
 
         public PropertyGridFeel GetGridFeel() => Feel;
@@ -137,6 +147,16 @@ namespace PropertyGrid
         public void SetCategory(PropertyGridItem value) => SetParent(value);
 
         public void A(PropertyGridItem value) => SetParent(value);
+
+        /// <summary>True for a primary property placed under its category, which heads the rows below it (a sub-property sits directly under another item).</summary>
+        public bool i() => header;
+
+        public void SetHeader(bool value)
+        {
+            header = value;
+        }
+
+        public void D(bool value) => SetHeader(value);
 
         public bool IsExpanded() => expanded;
 

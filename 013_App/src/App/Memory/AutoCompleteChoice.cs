@@ -24,11 +24,24 @@ namespace App.Memory
             Detail = detail;
         }
 
+        public AutoCompleteChoice(string text, AutoCompleteChoiceType type, int iconIndex, string description)
+            : this(text, type, iconIndex, description, null)
+        {
+        }
+
         public string Text { get; }
+
+        /// <summary>The text the choice is found by among the others.</summary>
+        public string Id => Text;
+
+        public string A() => Text;
 
         public AutoCompleteChoiceType Type { get; }
 
         public int IconIndex { get; private set; }
+
+        /// <summary>The icon index, which tells the kind of entry (-1 for a namespace not yet given one).</summary>
+        public int B() => IconIndex;
 
         public string Description { get; }
 
@@ -53,6 +66,17 @@ namespace App.Memory
         public bool IsExpressionItem => isExpressionItem;
 
         public bool HasMembers => hasMembers;
+
+        public bool D() => HasMembers;
+
+        /// <summary>True for a choice listed as an entry of its own (a namespace only leads to its members).</summary>
+        public bool c() => IsExpressionItem;
+
+        /// <summary>True when the choice refers back to what is being edited (a value that names its own table).</summary>
+        public bool CreatesSelfReferenceLoop { get; set; }
+
+        /// <summary>True for a choice the editor offers but the reference of the public interface leaves out.</summary>
+        public bool ExcludeFromPublicInterface { get; set; }
 
         public bool HasStatisticMembers => hasStatisticMembers;
 

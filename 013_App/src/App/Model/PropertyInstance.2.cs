@@ -150,6 +150,31 @@ namespace App.Model
 
         public FacilityModel ParentModel => HXm;
 
+        /// <summary>Where a value is held: the object whose row holds it, and the repeat group whose row it is in (null for a value of the object's own row).</summary>
+        public sealed class PropertyContainer
+        {
+            public PropertyContainer(ObjectInstance instance, App.Properties.RepeatGroup repeatGroup)
+            {
+                Instance = instance;
+                RepeatGroup = repeatGroup;
+            }
+
+            public ObjectInstance Instance { get; }
+
+            public App.Properties.RepeatGroup RepeatGroup { get; }
+        }
+
+        /// <summary>The object holding the value (through the rows of the repeat groups it is in) and the repeat group whose row holds it.</summary>
+        public PropertyContainer GetContainer()
+        {
+            PropertyInstance holder = this;
+            while (holder.GetRow()?.Owner is PropertyInstance ownerProperty)
+                holder = ownerProperty;
+            return new PropertyContainer(holder.Owner, GetRow()?.Owner as App.Properties.RepeatGroup);
+        }
+
+        public PropertyContainer GetContext() => GetContainer();
+
         /// <summary>
         /// The property as named in run-time error messages: its name under the name of the object
         /// (or the property of a repeat group) whose row holds it.

@@ -69,6 +69,12 @@ namespace App.Properties
             GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
         }
 
+        /// <summary>Removes the row (one of the group's own) as RemoveRowAt does at its index.</summary>
+        public void B(TableRow row)
+        {
+            RemoveRowAt(rows.IndexOf(row));
+        }
+
         /// <summary>Exchanges two rows (each takes the other's index).</summary>
         public void SwapRows(int index1, int index2)
         {

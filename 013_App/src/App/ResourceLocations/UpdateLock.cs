@@ -69,8 +69,8 @@ namespace App.ResourceLocations
 
         public UpdateScope CreateNest() => b();
 
-        /// <summary>Holds an <see cref="UpdateLock"/> until disposed.</summary>
-        public sealed class UpdateScope : IDisposable
+        /// <summary>Holds an <see cref="UpdateLock"/> until disposed (a value: callers keep an optional one as UpdateScope?).</summary>
+        public struct UpdateScope : IDisposable
         {
             private UpdateLock owner;
 

@@ -10,6 +10,9 @@ namespace App.ResourceLogs
     {
         string ListName { get; }
 
+        /// <summary>Attaches the view that shows the list's items; the list adds its items to it.</summary>
+        void SetView(IObjectHost view);
+
         void SelectObject(IBrowsableObject item);
 
         void EditObject(IBrowsableObject item);
