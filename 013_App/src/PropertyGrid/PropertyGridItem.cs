@@ -15,6 +15,11 @@ namespace PropertyGrid
         private bool readOnly;
         private bool generatedChild;
         private bool header;
+        private bool dynamic;
+        private bool bolded;
+        private bool allowReset = true;
+        private bool showAsDeprecated;
+        private PropertyGridItem linkedItem;
 
         public PropertyGridItem(string name, PropertyGridItem parent, object value, object defaultValue, PropertyGridFeel feel, string description, object gridProperty)
             : this(name, parent, value, defaultValue, feel, null, description, gridProperty)
@@ -176,6 +181,43 @@ namespace PropertyGrid
         }
 
         public void a(bool value) => SetReadOnly(value);
+
+        /// <summary>Read-only as set on the item itself (not through a category above it).</summary>
+        public bool C() => readOnly;
+
+        /// <summary>True when the other item stands for the same row (the same path), though it may be another instance.</summary>
+        public bool a(PropertyGridItem other) => other != null && other.Path == Path;
+
+        /// <summary>Marks the row as dynamic (as the name row of an attached instance is).</summary>
+        public void SetDynamic(bool value)
+        {
+            dynamic = value;
+        }
+
+        public void SetBoldedState(bool value)
+        {
+            bolded = value;
+        }
+
+        /// <summary>Whether the grid offers to reset the value to its default (it does unless told otherwise).</summary>
+        public void SetAllowReset(bool value)
+        {
+            allowReset = value;
+        }
+
+        public void SetShowAsDeprecated(bool value)
+        {
+            showAsDeprecated = value;
+        }
+
+        /// <summary>The row this one goes with (a units row with its value row).</summary>
+        public void SetLinkedItem(PropertyGridItem value)
+        {
+            linkedItem = value;
+        }
+
+        /// <summary>The caption shown for the linked part of the row (the back or text colour of a header).</summary>
+        public string LinkedCaption { get; set; }
 
         /// <summary>True for items the grid made itself under another item (not saved as the user's own).</summary>
         public bool IsGeneratedChild() => generatedChild;

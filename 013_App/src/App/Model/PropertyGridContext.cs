@@ -37,6 +37,9 @@ namespace App.Model
 
         public ModelContext ModelContext => context;
 
+        /// <summary>The services of the model the definition belongs to, as the model-wide settings are found by.</summary>
+        public ModelContext RootModel => context;
+
         /// <summary>The definitions of the properties each instance carries.</summary>
         public PropertyDefinitionSet Bw() => properties;
 

@@ -180,6 +180,9 @@ namespace App.Model
             return HXJ;
         }
 
+        /// <summary>The value as an object (the object a reference names).</summary>
+        public object HXK => GetNativeObject();
+
         /// <summary>
         /// Sets the value from an object (its invariant text). Returns false when the value is not
         /// taken; the base takes every value, kinds of property refuse what they cannot parse.
