@@ -188,11 +188,15 @@ namespace PropertyGrid
         /// <summary>True when the other item stands for the same row (the same path), though it may be another instance.</summary>
         public bool a(PropertyGridItem other) => other != null && other.Path == Path;
 
-        /// <summary>Marks the row as dynamic (as the name row of an attached instance is).</summary>
+        /// <summary>Marks a row whose shown value or state is read again through its delegates each time (a button counting rows, the name of an attached instance).</summary>
         public void SetDynamic(bool value)
         {
             dynamic = value;
         }
+
+        public void b(bool value) => SetDynamic(value);
+
+        public bool D() => dynamic;
 
         public void SetBoldedState(bool value)
         {

@@ -146,7 +146,15 @@ namespace App.Model
         /// <summary>The value's text as run-time error messages name it (as an expression property names its expression).</summary>
         public string bD() => ExpressionText;
 
-        public string RawValue => HXJ;
+        /// <summary>The stored text itself (a load sets it as read, with no change told).</summary>
+        public string RawValue
+        {
+            get => HXJ;
+            set => HXJ = value;
+        }
+
+        /// <summary>The value's text as entered, which the kinds of property compile.</summary>
+        public string HXF => HXJ;
 
         public string Text => StringValue;
 
