@@ -296,6 +296,15 @@ namespace App.Model
             }
         }
 
+        /// <summary>
+        /// True when the text names a property of the model the object stands in whose definition is
+        /// of the kind T: the value then refers to that property and has no value of its own to compile.
+        /// </summary>
+        protected bool A<T>(string text, PropertyFlags flags)
+        {
+            return text != null && HXm?.Bw()[text] is T;
+        }
+
         /// <summary>Whether the value names a property of the model the object stands in.</summary>
         public bool IsAReference()
         {

@@ -156,6 +156,9 @@ namespace App.Model
         /// <summary>The value's text as entered, which the kinds of property compile.</summary>
         public string HXF => HXJ;
 
+        /// <summary>A name as compiled and compared: without the blanks around it.</summary>
+        protected string o(string text) => text?.Trim();
+
         public string Text => StringValue;
 
         /// <summary>The definition's default as this property holds it, under the given definitions.</summary>
