@@ -119,6 +119,11 @@ namespace PropertyGrid
 
         public object GetGridProperty() => GridProperty;
 
+        /// <summary>The object behind the row (the property value itself where a value gives its own row).</summary>
+        public object Source => GridProperty;
+
+        public object GetValueSource() => GridProperty;
+
         public PropertyGridFeel GetGridFeel() => Feel;
 
         public PropertyGridFeel a() => Feel;

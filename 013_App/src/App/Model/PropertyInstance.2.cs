@@ -127,6 +127,11 @@ namespace App.Model
         {
         }
 
+        /// <summary>Gives each listener the value holds of its own (beside itself) to the action; a plain value holds none.</summary>
+        public virtual void ForEachListener(System.Action<IParentObjectListener> action)
+        {
+        }
+
         /// <summary>
         /// The model the property's object stands in: the parent of the object whose row holds the
         /// value, or, for a row of a repeat group, the model of the group's property; null for a
