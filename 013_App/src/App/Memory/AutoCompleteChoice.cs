@@ -36,14 +36,14 @@ namespace App.Memory
 
         public string A() => Text;
 
-        public AutoCompleteChoiceType Type { get; }
+        public AutoCompleteChoiceType Type { get; private set; }
 
         public int IconIndex { get; private set; }
 
         /// <summary>The icon index, which tells the kind of entry (-1 for a namespace not yet given one).</summary>
         public int B() => IconIndex;
 
-        public string Description { get; }
+        public string Description { get; private set; }
 
         /// <summary>Further help (a signature, the description of what the choice names), or null.</summary>
         public string Detail { get; }
@@ -61,7 +61,19 @@ namespace App.Memory
 
         public void B(bool value) => SetIsBuiltIn(value);
 
-        public string C() => Detail;
+        public string C() => Description;
+
+        /// <summary>Gives the choice a kind (a namespace entry taking over the function of the same name).</summary>
+        public void A(AutoCompleteChoiceType type)
+        {
+            Type = type;
+        }
+
+        /// <summary>Gives the choice a description (one left blank takes the function's of the same name).</summary>
+        public void a(string description)
+        {
+            Description = description ?? string.Empty;
+        }
 
         public bool IsExpressionItem => isExpressionItem;
 
