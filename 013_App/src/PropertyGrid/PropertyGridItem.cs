@@ -14,6 +14,12 @@ namespace PropertyGrid
         private bool expanded = true;
         private bool readOnly;
         private bool generatedChild;
+        private bool header;
+        private bool dynamic;
+        private bool bolded;
+        private bool allowReset = true;
+        private bool showAsDeprecated;
+        private PropertyGridItem linkedItem;
 
         public PropertyGridItem(string name, PropertyGridItem parent, object value, object defaultValue, PropertyGridFeel feel, string description, object gridProperty)
             : this(name, parent, value, defaultValue, feel, null, description, gridProperty)
@@ -62,9 +68,16 @@ namespace PropertyGrid
 
         public string Name { get; }
 
-        public string DisplayName { get; }
+        /// <summary>The label the grid shows; the name unless set otherwise.</summary>
+        public string DisplayName { get; set; }
 
-        public string Description { get; }
+        public string HtD
+        {
+            get => DisplayName;
+            set => DisplayName = value;
+        }
+
+        public string Description { get; set; }
 
         public object InitialValue { get; }
 
@@ -102,7 +115,14 @@ namespace PropertyGrid
         /// <summary>The path of names from the top category down to this item ("General\Size\Width").</summary>
         public string Path => parent == null ? Name : parent.Path + "\\" + Name;
 
+        public string HtE => Path;
+
         public object GetGridProperty() => GridProperty;
+
+        /// <summary>The object behind the row (the property value itself where a value gives its own row).</summary>
+        public object Source => GridProperty;
+
+        public object GetValueSource() => GridProperty;
 
         public PropertyGridFeel GetGridFeel() => Feel;
 
@@ -138,6 +158,16 @@ namespace PropertyGrid
 
         public void A(PropertyGridItem value) => SetParent(value);
 
+        /// <summary>True for a primary property placed under its category, which heads the rows below it (a sub-property sits directly under another item).</summary>
+        public bool i() => header;
+
+        public void SetHeader(bool value)
+        {
+            header = value;
+        }
+
+        public void D(bool value) => SetHeader(value);
+
         public bool IsExpanded() => expanded;
 
         public void SetExpanded(bool value)
@@ -156,6 +186,47 @@ namespace PropertyGrid
         }
 
         public void a(bool value) => SetReadOnly(value);
+
+        /// <summary>Read-only as set on the item itself (not through a category above it).</summary>
+        public bool C() => readOnly;
+
+        /// <summary>True when the other item stands for the same row (the same path), though it may be another instance.</summary>
+        public bool a(PropertyGridItem other) => other != null && other.Path == Path;
+
+        /// <summary>Marks a row whose shown value or state is read again through its delegates each time (a button counting rows, the name of an attached instance).</summary>
+        public void SetDynamic(bool value)
+        {
+            dynamic = value;
+        }
+
+        public void b(bool value) => SetDynamic(value);
+
+        public bool D() => dynamic;
+
+        public void SetBoldedState(bool value)
+        {
+            bolded = value;
+        }
+
+        /// <summary>Whether the grid offers to reset the value to its default (it does unless told otherwise).</summary>
+        public void SetAllowReset(bool value)
+        {
+            allowReset = value;
+        }
+
+        public void SetShowAsDeprecated(bool value)
+        {
+            showAsDeprecated = value;
+        }
+
+        /// <summary>The row this one goes with (a units row with its value row).</summary>
+        public void SetLinkedItem(PropertyGridItem value)
+        {
+            linkedItem = value;
+        }
+
+        /// <summary>The caption shown for the linked part of the row (the back or text colour of a header).</summary>
+        public string LinkedCaption { get; set; }
 
         /// <summary>True for items the grid made itself under another item (not saved as the user's own).</summary>
         public bool IsGeneratedChild() => generatedChild;

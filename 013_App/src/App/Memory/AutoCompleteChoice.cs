@@ -24,13 +24,26 @@ namespace App.Memory
             Detail = detail;
         }
 
+        public AutoCompleteChoice(string text, AutoCompleteChoiceType type, int iconIndex, string description)
+            : this(text, type, iconIndex, description, null)
+        {
+        }
+
         public string Text { get; }
 
-        public AutoCompleteChoiceType Type { get; }
+        /// <summary>The text the choice is found by among the others.</summary>
+        public string Id => Text;
+
+        public string A() => Text;
+
+        public AutoCompleteChoiceType Type { get; private set; }
 
         public int IconIndex { get; private set; }
 
-        public string Description { get; }
+        /// <summary>The icon index, which tells the kind of entry (-1 for a namespace not yet given one).</summary>
+        public int B() => IconIndex;
+
+        public string Description { get; private set; }
 
         /// <summary>Further help (a signature, the description of what the choice names), or null.</summary>
         public string Detail { get; }
@@ -48,11 +61,34 @@ namespace App.Memory
 
         public void B(bool value) => SetIsBuiltIn(value);
 
-        public string C() => Detail;
+        public string C() => Description;
+
+        /// <summary>Gives the choice a kind (a namespace entry taking over the function of the same name).</summary>
+        public void A(AutoCompleteChoiceType type)
+        {
+            Type = type;
+        }
+
+        /// <summary>Gives the choice a description (one left blank takes the function's of the same name).</summary>
+        public void a(string description)
+        {
+            Description = description ?? string.Empty;
+        }
 
         public bool IsExpressionItem => isExpressionItem;
 
         public bool HasMembers => hasMembers;
+
+        public bool D() => HasMembers;
+
+        /// <summary>True for a choice listed as an entry of its own (a namespace only leads to its members).</summary>
+        public bool c() => IsExpressionItem;
+
+        /// <summary>True when the choice refers back to what is being edited (a value that names its own table).</summary>
+        public bool CreatesSelfReferenceLoop { get; set; }
+
+        /// <summary>True for a choice the editor offers but the reference of the public interface leaves out.</summary>
+        public bool ExcludeFromPublicInterface { get; set; }
 
         public bool HasStatisticMembers => hasStatisticMembers;
 

@@ -127,6 +127,11 @@ namespace App.Model
         {
         }
 
+        /// <summary>Gives each listener the value holds of its own (beside itself) to the action; a plain value holds none.</summary>
+        public virtual void ForEachListener(System.Action<IParentObjectListener> action)
+        {
+        }
+
         /// <summary>
         /// The model the property's object stands in: the parent of the object whose row holds the
         /// value, or, for a row of a repeat group, the model of the group's property; null for a
@@ -149,6 +154,31 @@ namespace App.Model
         public ObjectInstance Owner => GetRow()?.Owner as ObjectInstance;
 
         public FacilityModel ParentModel => HXm;
+
+        /// <summary>Where a value is held: the object whose row holds it, and the repeat group whose row it is in (null for a value of the object's own row).</summary>
+        public sealed class PropertyContainer
+        {
+            public PropertyContainer(ObjectInstance instance, App.Properties.RepeatGroup repeatGroup)
+            {
+                Instance = instance;
+                RepeatGroup = repeatGroup;
+            }
+
+            public ObjectInstance Instance { get; }
+
+            public App.Properties.RepeatGroup RepeatGroup { get; }
+        }
+
+        /// <summary>The object holding the value (through the rows of the repeat groups it is in) and the repeat group whose row holds it.</summary>
+        public PropertyContainer GetContainer()
+        {
+            PropertyInstance holder = this;
+            while (holder.GetRow()?.Owner is PropertyInstance ownerProperty)
+                holder = ownerProperty;
+            return new PropertyContainer(holder.Owner, GetRow()?.Owner as App.Properties.RepeatGroup);
+        }
+
+        public PropertyContainer GetContext() => GetContainer();
 
         /// <summary>
         /// The property as named in run-time error messages: its name under the name of the object
@@ -269,6 +299,15 @@ namespace App.Model
                 PropertyDefinition referenced = HXm?.Bw()[HXJ];
                 return referenced != null && GetDefinition().QualifyAsValidReference(referenced) ? referenced : null;
             }
+        }
+
+        /// <summary>
+        /// True when the text names a property of the model the object stands in whose definition is
+        /// of the kind T: the value then refers to that property and has no value of its own to compile.
+        /// </summary>
+        protected bool A<T>(string text, PropertyFlags flags)
+        {
+            return text != null && HXm?.Bw()[text] is T;
         }
 
         /// <summary>Whether the value names a property of the model the object stands in.</summary>

@@ -146,7 +146,18 @@ namespace App.Model
         /// <summary>The value's text as run-time error messages name it (as an expression property names its expression).</summary>
         public string bD() => ExpressionText;
 
-        public string RawValue => HXJ;
+        /// <summary>The stored text itself (a load sets it as read, with no change told).</summary>
+        public string RawValue
+        {
+            get => HXJ;
+            set => HXJ = value;
+        }
+
+        /// <summary>The value's text as entered, which the kinds of property compile.</summary>
+        public string HXF => HXJ;
+
+        /// <summary>A name as compiled and compared: without the blanks around it.</summary>
+        protected string o(string text) => text?.Trim();
 
         public string Text => StringValue;
 
@@ -179,6 +190,9 @@ namespace App.Model
         {
             return HXJ;
         }
+
+        /// <summary>The value as an object (the object a reference names).</summary>
+        public object HXK => GetNativeObject();
 
         /// <summary>
         /// Sets the value from an object (its invariant text). Returns false when the value is not
