@@ -486,7 +486,7 @@ namespace AddInRegistry {
                     return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().get_CurrencyFilter().get_DefaultCurrencyCode(), this.GetSettings().GetDistanceUnits());
                 case Dorvetec.DorvetecEnums.UnitType.Velocity:
                     return this.GetSettings().GetVelocityUnits();
-                case Dorvetec.DorvetecEnums.UnitType.Acceleration:
+                case Dorvetec.DorvetecEnums.UnitType.TravelAcceleration:
                     return this.GetSettings().GetAccelerationUnits();
                 case Dorvetec.DorvetecEnums.UnitType.Angle:
                     return this.GetSettings().GetAngleUnits();

@@ -212,12 +212,12 @@ namespace AgentStatistics {
                 Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)rateUnit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
             }
             public void SetTravelAccelerationValue(double amount, LengthUnit lengthUnit, TimeUnit timeUnit) {
-                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Acceleration) {
+                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.TravelAcceleration) {
                     throw new InvalidOperationException();
                 }
                 // Acceleration has no single enum. The length and time units are combined into one
                 // unit code, which is then used for the conversion.
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Acceleration, Csv.UnitConverter.A((int)lengthUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelAcceleration, Csv.UnitConverter.A((int)lengthUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
             }
             [Obsolete("Use SetVolumeValue")]
             public void SetValue(double amount, VolumeUnit unit) {

@@ -81,12 +81,12 @@ namespace Csv
                 list.AddRange(LevelSet.Levels.SelectMany(index => GetPrefixedNames(GetUnitName(UnitType.Volume, index))));
 
             }
-            else if (unitType == UnitType.AreaFlowRate)
+            else if (unitType == UnitType.AreaRate)
             {
                 list.AddRange(FlagSet.Flags.SelectMany(index => GetPrefixedNames(GetUnitName(UnitType.Area, index))));
 
             }
-            else if (unitType == UnitType.Acceleration)
+            else if (unitType == UnitType.TravelAcceleration)
             {
                 string lengthName = GetUnitName(UnitType.Length, 0);
                 list.Add(FormatPerTimeSquared(lengthName, 0));
@@ -139,7 +139,7 @@ namespace Csv
                 {
                     return ParseUnitId(name, UnitType.Currency, false, requireKnown);
                 }
-                if (unitType == UnitType.AreaFlowRate)
+                if (unitType == UnitType.AreaRate)
                 {
                     return ParseUnitId(name, UnitType.Area, false, requireKnown);
                 }
@@ -151,7 +151,7 @@ namespace Csv
                 {
                     return ParseUnitId(name, UnitType.Weight, false, requireKnown);
                 }
-                if (unitType == UnitType.Acceleration)
+                if (unitType == UnitType.TravelAcceleration)
                 {
                     return ParseUnitId(name, UnitType.Length, true, requireKnown);
                 }
@@ -180,7 +180,7 @@ namespace Csv
             {
                 return GetCompoundName(index, UnitType.Currency, false);
             }
-            if (unitType == UnitType.AreaFlowRate)
+            if (unitType == UnitType.AreaRate)
             {
                 return GetCompoundName(index, UnitType.Area, false);
             }
@@ -192,7 +192,7 @@ namespace Csv
             {
                 return GetCompoundName(index, UnitType.Weight, false);
             }
-            if (unitType == UnitType.Acceleration)
+            if (unitType == UnitType.TravelAcceleration)
             {
                 return GetCompoundName(index, UnitType.Length, true);
             }
@@ -221,7 +221,7 @@ namespace Csv
             {
                 return TryGetRatio(UnitType.Currency, index, format, out factor, false);
             }
-            if (unitType == UnitType.AreaFlowRate)
+            if (unitType == UnitType.AreaRate)
             {
                 return TryGetRatio(UnitType.Area, index, format, out factor, false);
             }
@@ -233,7 +233,7 @@ namespace Csv
             {
                 return TryGetRatio(UnitType.Weight, index, format, out factor, false);
             }
-            if (unitType == UnitType.Acceleration)
+            if (unitType == UnitType.TravelAcceleration)
             {
                 return TryGetRatio(UnitType.Length, index, format, out factor, true);
             }
@@ -524,13 +524,13 @@ namespace Csv
                 case UnitType.Length:
                     return UnitType.TravelRate;
                 case UnitType.Area:
-                    return UnitType.AreaFlowRate;
+                    return UnitType.AreaRate;
                 case UnitType.Volume:
                     return UnitType.VolumeFlowRate;
                 case UnitType.Weight:
                     return UnitType.WeightFlowRate;
                 case UnitType.TravelRate:
-                    return UnitType.Acceleration;
+                    return UnitType.TravelAcceleration;
                 default:
                     return UnitType.Unspecified;
             }
@@ -542,7 +542,7 @@ namespace Csv
             {
                 return UnitType.Unspecified;
             }
-            return UnitType.Acceleration;
+            return UnitType.TravelAcceleration;
         }
 
         /// <summary>

@@ -1188,7 +1188,7 @@ internal class ExpressionCompiler
 			List<IExpressionEvaluator> list = new List<IExpressionEvaluator>(arguments.Length);
 			// Drops ranges that are a lone comma, which appear when the splitter reports
 			// separators. They are not arguments.
-			foreach (ExpressionParser.TokenRange argument in arguments.Where(r => r.StartIndex != r.EndIndex || tokens[r.StartIndex].Kind() != ItemState.Member12))
+			foreach (ExpressionParser.TokenRange argument in arguments.Where(r => r.StartIndex != r.EndIndex || tokens[r.StartIndex].Kind != ItemState.Member12))
 			{
 				string argumentError = null;
 				// Each argument is compiled separately with no definition lookup, so it falls back
@@ -1230,7 +1230,7 @@ internal class ExpressionCompiler
 				int argumentIndex = range.StartIndex + 2;
 				if (range.StartIndex + 2 < tokens.Length)
 				{
-					following = tokens[range.StartIndex + 2].Kind();
+					following = tokens[range.StartIndex + 2].Kind;
 				}
 				// Two-part built-ins such as Math.X come from the registry first. Anything that
 				// counts parameters must be followed by '(' or it is rejected.
@@ -1390,7 +1390,7 @@ internal class ExpressionCompiler
 				Table2 foreignTable = FindTable(ownerFacility, foreignTableName);
 				if (foreignTable != null)
 				{
-					if (range.StartIndex + 2 < tokens.Length && tokens[range.StartIndex + 2].Kind() == ItemState.Member6)
+					if (range.StartIndex + 2 < tokens.Length && tokens[range.StartIndex + 2].Kind == ItemState.Member6)
 					{
 						result = new ResolveResult(ResourceStrings.TableNotCallable());
 						return true;
@@ -1401,7 +1401,7 @@ internal class ExpressionCompiler
 					}
 					AddInstruction(new TableReference(foreignTable, tokens[range.StartIndex].Text, depth));
 					// Random row or random value is not allowed on a foreign table.
-					if (range.StartIndex + 3 < tokens.Length && tokens[range.StartIndex + 2].Kind() == ItemState.Member1)
+					if (range.StartIndex + 3 < tokens.Length && tokens[range.StartIndex + 2].Kind == ItemState.Member1)
 					{
 						Token2 member = tokens[range.StartIndex + 3];
 						if (member.Kind == ItemState.Member1)
@@ -1421,7 +1421,7 @@ internal class ExpressionCompiler
 			Table2 table = FindTable(ownerFacility, tableName);
 			if (table != null)
 			{
-				if (range.StartIndex + 1 < tokens.Length && tokens[range.StartIndex + 1].Kind() == ItemState.Member6)
+				if (range.StartIndex + 1 < tokens.Length && tokens[range.StartIndex + 1].Kind == ItemState.Member6)
 				{
 					result = new ResolveResult(ResourceStrings.TableNotCallable());
 					return true;
@@ -1438,14 +1438,14 @@ internal class ExpressionCompiler
 				RepeatingPropertyDefinition repeatGroup = ownerFacility.GetPropertyDefinitions().Find(tableName, RuleOrigin.Any) as RepeatingPropertyDefinition;
 				if (repeatGroup != null)
 				{
-					if (range.StartIndex + 1 < tokens.Length && tokens[range.StartIndex + 1].Kind() == ItemState.Member6)
+					if (range.StartIndex + 1 < tokens.Length && tokens[range.StartIndex + 1].Kind == ItemState.Member6)
 					{
 						result = new ResolveResult(ResourceStrings.RepeatGroupNotCallable());
 						return true;
 					}
 					// "Group.HasValue" is left to the property resolver so it tests the group's
 					// value instead of referencing the rows.
-					if (range.EndIndex == range.StartIndex + 1 && range.EndIndex < tokens.Length && tokens[range.EndIndex].Kind() == ItemState.Member1 && NameComparer.EqualsIgnoreCase(tokens[range.EndIndex].Text, PropertyNames.HasValueName))
+					if (range.EndIndex == range.StartIndex + 1 && range.EndIndex < tokens.Length && tokens[range.EndIndex].Kind == ItemState.Member1 && NameComparer.EqualsIgnoreCase(tokens[range.EndIndex].Text, PropertyNames.HasValueName))
 					{
 						result = default(ResolveResult);
 						return false;
@@ -1463,7 +1463,7 @@ internal class ExpressionCompiler
 				EvalCursor resultScope = EvalCursor.FromObject(target);
 				// With an index, one argument ("T[row]") gives a row scope that needs a member.
 				// Two arguments ("T[row, col]") give an untyped value.
-				if (range.GetTokenCount() >= offset + 1 && tokens[range.StartIndex + offset].Kind() == ItemState.Member22)
+				if (range.GetTokenCount() >= offset + 1 && tokens[range.StartIndex + offset].Kind == ItemState.Member22)
 				{
 					ExpressionParser.TokenRange[] arguments = ExpressionParser.SplitArguments(tokens, range.StartIndex + offset, ItemState.Member22);
 					if (arguments.Length == 1)
@@ -1876,7 +1876,7 @@ internal class ExpressionCompiler
 				if (function != null)
 				{
 					// A user function must be indexed, as in Name[...].
-					if (range.StartIndex + 1 >= tokens.Length || tokens[range.StartIndex + 1].Kind() != ItemState.Member22)
+					if (range.StartIndex + 1 >= tokens.Length || tokens[range.StartIndex + 1].Kind != ItemState.Member22)
 					{
 						result = new ResolveResult(string.Format(ResourceStrings.IndexRequired(), name));
 						return true;
@@ -1915,7 +1915,7 @@ internal class ExpressionCompiler
 				{
 					// A changeover matrix must be indexed. The resume index points at the '[' so
 					// Translate compiles the index.
-					if (range.StartIndex + 1 >= tokens.Length || tokens[range.StartIndex + 1].Kind() != ItemState.Member22)
+					if (range.StartIndex + 1 >= tokens.Length || tokens[range.StartIndex + 1].Kind != ItemState.Member22)
 					{
 						result = new ResolveResult(string.Format(ResourceStrings.IndexRequiredForMatrix(), name));
 						return true;

@@ -303,7 +303,7 @@ namespace App.Properties
                 case NumericPropertyUnitType.TravelRate:
                     return Dorvetec.DorvetecEnums.UnitType.Speed;
                 case NumericPropertyUnitType.TravelAcceleration:
-                    return Dorvetec.DorvetecEnums.UnitType.Acceleration;
+                    return Dorvetec.DorvetecEnums.UnitType.TravelAcceleration;
                 case NumericPropertyUnitType.Length:
                     return Dorvetec.DorvetecEnums.UnitType.Length;
                 case NumericPropertyUnitType.Currency:
@@ -313,7 +313,7 @@ namespace App.Properties
                 case NumericPropertyUnitType.Area:
                     return Dorvetec.DorvetecEnums.UnitType.Area;
                 case NumericPropertyUnitType.AreaRate:
-                    return Dorvetec.DorvetecEnums.UnitType.AreaFlowRate;
+                    return Dorvetec.DorvetecEnums.UnitType.AreaRate;
                 case NumericPropertyUnitType.Volume:
                     return Dorvetec.DorvetecEnums.UnitType.Volume;
                 case NumericPropertyUnitType.VolumeFlowRate:

@@ -2540,7 +2540,7 @@ namespace App.Properties {
             if ( this.allowsRelatedTable && this.owner.ba() ) {
               var path = ExpressionParser.A( this.text, (List<Token2>)null );
               if ( path.a() == null ) {
-                if ( path.A()?.Length == 2 && path.A()[ 0 ].Kind() == ItemState.Member1 && path.A()[ 1 ].Kind() == ItemState.Member1 ) {
+                if ( path.A()?.Length == 2 && path.A()[ 0 ].Kind == ItemState.Member1 && path.A()[ 1 ].Kind == ItemState.Member1 ) {
                   var table = this.owner.HXb?.Parent.cC().A( path.A()[ 0 ].Text );
                   if ( table != null )
                     this.linkedProperty = table.GetScopeContext().Q().A( path.A()[ 1 ].Text, RuleOrigin.Cod ) as TDefinition;
