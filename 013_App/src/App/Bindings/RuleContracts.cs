@@ -43,10 +43,25 @@ namespace App.Bindings
 		string GetDefaultValueOverrideForRuleProperty(PropertyInstance property);
 	}
 
+	/// <summary>The mode a lookup of a property by name or by a test is asked in; the lookups take it and pass it on.</summary>
 	internal enum RuleOrigin
 	{
 		BuiltIn = 0,
 		UserDefined = 1,
+		Cod = 2,
+		Default = 3,
+		Definition = 4,
+		Code = 5,
+		Standard = 6,
+		Local = 7,
+		UsePropertyName = 8,
+		All = 9,
+		Own = 10,
+		Loaded = 11,
+		Any = 12,
+		Legacy = 13,
+		Inherited = 14,
+		Exact = 15,
 	}
 
 	internal interface IRuleReporter

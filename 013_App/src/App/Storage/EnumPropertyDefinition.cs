@@ -1,0 +1,101 @@
+using System;
+using App.Expressions2;
+using App.Model;
+using App.Properties;
+using Csv;
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using ValueProviders;
+
+namespace App.Storage {
+    /// <summary>
+    /// A property whose value is one of an enum's values. Its labels (the texts offered and shown
+    /// for the values) and the enum's numeric values are parallel arrays: the label at a position
+    /// names the value at the same position. The labels are the enum's names unless other texts
+    /// are given for them.
+    /// </summary>
+    internal class EnumPropertyDefinition : NumericPropertyDefinition {
+        private readonly Type enumType;
+        private readonly int[] values;
+        private string[] labelsOverride;
+        private bool[] allowDependenciesContext;
+
+        public EnumPropertyDefinition(string name, Type enumType) : base(name, NumericDataType.None) {
+            this.enumType = enumType ?? throw new ArgumentNullException(nameof(enumType));
+            Array enumValues = Enum.GetValues(enumType);
+            values = new int[enumValues.Length];
+            for (int i = 0; i < enumValues.Length; i++)
+                values[i] = Convert.ToInt32(enumValues.GetValue(i));
+            duY = DataFormat.List;
+        }
+
+        public Type GetEnumType() {
+            return enumType;
+        }
+
+        public Type Ca() => GetEnumType();
+
+        /// <summary>The texts shown for the enum's values in place of their names (one per value, in the enum's order); null when the names are shown.</summary>
+        public string[] ValidEnumValuesStringsOverride {
+            get {
+                return labelsOverride;
+            }
+            set {
+                labelsOverride = value;
+            }
+        }
+
+        public void SetDisplayValues(string[] labels) => ValidEnumValuesStringsOverride = labels;
+
+        public void AddEnumValues(string[] labels) => ValidEnumValuesStringsOverride = labels;
+
+        public void SetDisplayNames(string[] labels) => ValidEnumValuesStringsOverride = labels;
+
+        public void SetAllowedValues(string[] labels) => ValidEnumValuesStringsOverride = labels;
+
+        /// <summary>The labels of the values, parallel to Cc().</summary>
+        public string[] Cb() {
+            return labelsOverride ?? Enum.GetNames(enumType);
+        }
+
+        /// <summary>The texts the property offers (its labels).</summary>
+        public string[] CD() => Cb();
+
+        /// <summary>The enum's numeric values, in the enum's order, parallel to Cb().</summary>
+        public int[] Cc() {
+            return values;
+        }
+
+        /// <summary>
+        /// The value the default text names: a label, else an enum name; the enum's zero value when
+        /// it names neither.
+        /// </summary>
+        public Enum CB() {
+            string[] labels = Cb();
+            for (int i = 0; i < labels.Length && i < values.Length; i++) {
+                if (NameComparer.AreEqual(DefaultString, labels[i]))
+                    return (Enum)Enum.ToObject(enumType, values[i]);
+            }
+            foreach (string name in Enum.GetNames(enumType)) {
+                if (NameComparer.AreEqual(DefaultString, name))
+                    return (Enum)Enum.Parse(enumType, name);
+            }
+            return (Enum)Enum.ToObject(enumType, 0);
+        }
+
+        /// <summary>Per value (in the enum's order), whether properties that depend on this one may be shown for it.</summary>
+        public void SetAllowDependenciesContext(bool[] allowed) {
+            allowDependenciesContext = allowed;
+        }
+
+        public override PropertyInstance CreateInstance(TableRow row) {
+            return new EnumPropertyItem(this, row);
+        }
+
+        internal override IValueSource ValueProvider {
+            get {
+                return new EnumValueProvider(this);
+            }
+        }
+    }
+}
