@@ -27,5 +27,13 @@ namespace App.Model
         public PropertyDefinition A(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
 
         public PropertyDefinition Find(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
+
+        public PropertyDefinition FindByName(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
+
+        public PropertyDefinition FindProperty(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
+
+        public PropertyDefinition GetProperty(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
+
+        public PropertyDefinition GetOwnProperty(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
     }
 }

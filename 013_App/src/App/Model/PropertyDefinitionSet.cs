@@ -42,6 +42,9 @@ namespace App.Model
 
         public PropertyGridContext dvG => Owner;
 
+        /// <summary>The repeating property whose rows these definitions are the columns of; null for a definition's own properties.</summary>
+        public PropertyDefinition dvg => repeatingParent;
+
         /// <summary>Sets the definition whose properties these are.</summary>
         public void a(PropertyGridContext owner)
         {
@@ -81,6 +84,8 @@ namespace App.Model
             definitions.Insert(newIndex, moved);
             OnChanged(ListChangedType.ItemMoved, newIndex, oldIndex);
         }
+
+        public void Move(int oldIndex, int newIndex) => A(oldIndex, newIndex);
 
         /// <summary>Moves a definition to its new name; refused when another property has the name.</summary>
         internal void Rename(PropertyDefinition definition, string oldName, string newName)
@@ -125,9 +130,21 @@ namespace App.Model
 
         public List<PropertyGroup> A() => groups;
 
+        public List<PropertyGroup> GetGroups() => groups;
+
         public IEnumerable<PropertyDefinition> Properties() => definitions;
 
+        public IEnumerable<PropertyDefinition> GetProperties() => definitions;
+
+        public IEnumerable<PropertyDefinition> GetItems() => definitions;
+
+        public IEnumerable<PropertyDefinition> GetList() => definitions;
+
+        public IEnumerable<PropertyDefinition> Items() => definitions;
+
         public List<PropertyDefinition>.Enumerator GetListEnumerator() => definitions.GetEnumerator();
+
+        public List<PropertyDefinition>.Enumerator EnumerateDefinitions() => GetListEnumerator();
 
         public List<PropertyDefinition>.Enumerator a() => GetListEnumerator();
 
@@ -161,6 +178,9 @@ namespace App.Model
         }
 
         public bool Contains(string name) => this[name] != null;
+
+        /// <summary>The definition with this name when it is a T, else null.</summary>
+        public T FindByName<T>(string name) where T : class => this[name] as T;
 
         public IEnumerator<PropertyDefinition> GetEnumerator() => definitions.GetEnumerator();
 

@@ -14,7 +14,7 @@ namespace App.Model
     /// instance of each definition of its set, in the set's order, and saves them as a Properties
     /// element (only the values that differ from their defaults).
     /// </summary>
-    internal sealed class TableRow : IEnumerable<PropertyInstance>
+    internal sealed partial class TableRow : IEnumerable<PropertyInstance>
     {
         private readonly List<PropertyInstance> values = new List<PropertyInstance>();
 
