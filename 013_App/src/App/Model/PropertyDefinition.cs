@@ -190,6 +190,18 @@ namespace App.Model
 
         public string SwitchValues { get; set; }
 
+        public string SwitchConditions
+        {
+            get => SwitchValues;
+            set => SwitchValues = value;
+        }
+
+        public string RuleWindowTokenList
+        {
+            get => SwitchValues;
+            set => SwitchValues = value;
+        }
+
         public string HXB
         {
             get => SwitchValues;
@@ -227,6 +239,12 @@ namespace App.Model
 
         public void d(double value) => SetSwitchNumericValue(value);
 
+        public void RequiredWhenPropertyHasValue(double value) => SetSwitchNumericValue(value);
+
+        public void SetUIUpdateFrequency(double value) => SetSwitchNumericValue(value);
+
+        public void SetPickWindowGroupList(int value) => SetSwitchNumericValue(value);
+
         /// <summary>The switch property, as the statistics' definitions name it.</summary>
         public PropertyDefinition DependsOn
         {
@@ -235,6 +253,24 @@ namespace App.Model
         }
 
         public void SetDependsOnValue(double value) => SetSwitchNumericValue(value);
+
+        public PropertyDefinition DependsOnProperty
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        public PropertyDefinition PropertyType
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        public PropertyDefinition HiddenExpression
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
 
         public bool CanDisplayInPropertyGrid { get; set; } = true;
 
@@ -275,6 +311,8 @@ namespace App.Model
         public PropertyDefinitionSet Owner { get; internal set; }
 
         public PropertyDefinitionSet duy => Owner;
+
+        public PropertyDefinitionSet DefinitionSet => Owner;
 
         /// <summary>True when the given definition defines this property itself (it is in that definition's own set, not inherited).</summary>
         public bool IsOwnedBy(PropertyGridContext definition)
