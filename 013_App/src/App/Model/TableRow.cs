@@ -134,6 +134,8 @@ namespace App.Model
 
         public IEnumerable<PropertyInstance> GetProperties() => values;
 
+        public IEnumerable<PropertyInstance> GetItems() => values;
+
         public List<PropertyInstance>.Enumerator GetValuesEnumerator() => values.GetEnumerator();
 
         public IEnumerator<PropertyInstance> BY() => values.GetEnumerator();
@@ -195,6 +197,8 @@ namespace App.Model
             }
             writer.WriteEndElement();
         }
+
+        public void WriteXml(XmlWriter writer, XmlWriteContext context) => C(writer, context);
 
         /// <summary>
         /// Reads a Properties element into the row when the reader is on one (and moves past it);
