@@ -32,6 +32,7 @@ namespace App.Model
         private PropertyDefinition switchProperty;
         private string switchPropertyName;
         private readonly Dictionary<PropertyDefinitionSet, bool> localVisible = new Dictionary<PropertyDefinitionSet, bool>();
+        private readonly Dictionary<PropertyDefinitionSet, string> localDescription = new Dictionary<PropertyDefinitionSet, string>();
 
         public PropertyDefinition(string name)
         {
@@ -307,6 +308,17 @@ namespace App.Model
                 localVisible.Remove(definitions);
         }
 
+        /// <summary>Gives the property another description among the given definitions only; null takes it back to Description.</summary>
+        public void SetLocalDescription(string description, PropertyDefinitionSet definitions)
+        {
+            if (definitions == null)
+                throw new ArgumentNullException(nameof(definitions));
+            if (description != null)
+                localDescription[definitions] = description;
+            else
+                localDescription.Remove(definitions);
+        }
+
         /// <summary>The set this definition belongs to (set by the set when it is added).</summary>
         public PropertyDefinitionSet Owner { get; internal set; }
 
@@ -351,7 +363,7 @@ namespace App.Model
 
         public virtual string GetDescription(PropertyDefinitionSet definitions, bool forTooltip)
         {
-            return Description;
+            return definitions != null && localDescription.TryGetValue(definitions, out string local) ? local : Description;
         }
 
         /// <summary>True when the given text is this property's default (names compare as the model compares names).</summary>
