@@ -64,6 +64,9 @@ namespace App.Model
         /// <summary>Where the property's values come from when a kind of property takes them from elsewhere; null for its own values.</summary>
         internal virtual IValueSource ValueProvider => null;
 
+        /// <summary>The values the property offers in the given model (its value provider's); null when it takes no values from elsewhere.</summary>
+        public System.Collections.IList GetValueList(FacilityModel model) => ValueProvider?.GetValuesUnder(model);
+
         /// <summary>Adds the completion choices this property offers after its name; a plain value offers none.</summary>
         public virtual void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, FacilityModel model)
         {

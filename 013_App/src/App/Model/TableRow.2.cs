@@ -1,12 +1,14 @@
 namespace App.Model
 {
     using System;
+    using System.Collections.Generic;
+    using System.Linq;
     using App.Bindings;
 
     /// <summary>
-    /// The rest of TableRow: the object instance that owns it, and its lookups of a value by a
-    /// test, which take the lookup's mode and pass it on (a row holds one value per definition,
-    /// so every mode looks at the same values).
+    /// The rest of TableRow: the object instance that owns it, its lookups of a value by a test,
+    /// which take the lookup's mode and pass it on (a row holds one value per definition, so every
+    /// mode looks at the same values), and which of its values name a property of the model.
     /// </summary>
     internal sealed partial class TableRow
     {
@@ -31,5 +33,15 @@ namespace App.Model
         public PropertyInstance GetProperty(Predicate<PropertyInstance> match, RuleOrigin origin) => A(match, origin);
 
         public PropertyInstance BindToPropertyInstance(Predicate<PropertyInstance> match, RuleOrigin origin) => A(match, origin);
+
+        /// <summary>Whether the named property's value names a property of the model (false when the row has no such property).</summary>
+        public bool IsAReferenceProperty(string name) => GetProperty(name)?.IsAReference() ?? false;
+
+        /// <summary>The names of the model's properties that the named property's value may name (none when the row has no such property).</summary>
+        public IEnumerable<string> ReferencePropertyChoicesFor(string name)
+        {
+            PropertyInstance property = GetProperty(name);
+            return property == null ? Enumerable.Empty<string>() : property.GetCandidatePropertyReferences().Select(reference => reference.ReferenceName);
+        }
     }
 }
