@@ -67,6 +67,9 @@ namespace App.Model
         /// <summary>The values the property offers in the given model (its value provider's); null when it takes no values from elsewhere.</summary>
         public System.Collections.IList GetValueList(FacilityModel model) => ValueProvider?.GetValuesUnder(model);
 
+        /// <summary>The values the property offers among the given definitions (under the model they belong to).</summary>
+        public string[] a(PropertyDefinitionSet definitions) => ValueProvider?.GetValuesUnder(definitions?.Owner as FacilityModel);
+
         /// <summary>Adds the completion choices this property offers after its name; a plain value offers none.</summary>
         public virtual void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, FacilityModel model)
         {

@@ -74,6 +74,9 @@ namespace App.Model
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Tells listeners that the named setting of the definition changed (as the kinds of property raise it; the set is not used).</summary>
+        public void A(string propertyName, PropertyDefinitionSet definitions) => OnPropertyChanged(propertyName);
+
         public string CategoryName
         {
             get => categoryName ?? string.Empty;
@@ -102,6 +105,12 @@ namespace App.Model
 
         /// <summary>The kind of data the property's values are (a kind of property sets its own; text for the base).</summary>
         public global::Dorvetec.DataFormat duY { get; set; } = global::Dorvetec.DataFormat.String;
+
+        public global::Dorvetec.DataFormat DataFormat
+        {
+            get => duY;
+            set => duY = value;
+        }
 
         /// <summary>The default as a value (its text); an add-in's values start at it, converted to GetValueType().</summary>
         public string DefaultValue => DefaultString;

@@ -150,6 +150,8 @@ namespace App.Model
 
         public void ForEach(Action<PropertyDefinition> action) => definitions.ForEach(action);
 
+        public void A(Action<PropertyDefinition> action) => ForEach(action);
+
         /// <summary>The definitions with this name (names are unique, so none or one).</summary>
         public IEnumerable<PropertyDefinition> FindAllByName(string name)
         {

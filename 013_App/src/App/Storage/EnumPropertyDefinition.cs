@@ -53,6 +53,8 @@ namespace App.Storage {
 
         public void SetAllowedValues(string[] labels) => ValidEnumValuesStringsOverride = labels;
 
+        public void A(string[] labels) => ValidEnumValuesStringsOverride = labels;
+
         /// <summary>The labels of the values, parallel to Cc().</summary>
         public string[] Cb() {
             return labelsOverride ?? Enum.GetNames(enumType);
@@ -87,6 +89,8 @@ namespace App.Storage {
         public void SetAllowDependenciesContext(bool[] allowed) {
             allowDependenciesContext = allowed;
         }
+
+        public void A(bool[] allowed) => SetAllowDependenciesContext(allowed);
 
         public override PropertyInstance CreateInstance(TableRow row) {
             return new EnumPropertyItem(this, row);
