@@ -21,8 +21,22 @@ namespace App.Model
         /// <summary>The repeating property whose rows these definitions are the columns of, or null.</summary>
         public RepeatingPropertyDefinition RepeatingParent => repeatingParent as RepeatingPropertyDefinition;
 
-        /// <summary>The definition with this name, or null.</summary>
-        public PropertyDefinition FindPropertyDefinition(string name, RuleOrigin origin) => this[name];
+        /// <summary>
+        /// The definition with this name, or null. Names compare as the model compares them, except
+        /// in Exact mode, where the case must match too; in Own mode only a definition this set
+        /// owns (not one it shares with another set) is found. Other modes are passed on unused.
+        /// </summary>
+        public PropertyDefinition FindPropertyDefinition(string name, RuleOrigin origin)
+        {
+            PropertyDefinition found = this[name];
+            if (found == null)
+                return null;
+            if (origin == RuleOrigin.Exact && !string.Equals(found.Name, name, System.StringComparison.Ordinal))
+                return null;
+            if (origin == RuleOrigin.Own && !ReferenceEquals(found.Owner, this))
+                return null;
+            return found;
+        }
 
         public PropertyDefinition A(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
 

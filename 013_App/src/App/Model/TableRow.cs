@@ -80,6 +80,9 @@ namespace App.Model
 
         public PropertyDefinitionSet DefinitionSet => dvo;
 
+        /// <summary>The repeating property this is a row of; null for an object's own property group.</summary>
+        public PropertyDefinition Definition => dvo.dvg;
+
         public object Owner => dvn;
 
         public int RowIndex => dvP;
