@@ -32,6 +32,7 @@ namespace App.Model
         private PropertyDefinition switchProperty;
         private string switchPropertyName;
         private readonly Dictionary<PropertyDefinitionSet, bool> localVisible = new Dictionary<PropertyDefinitionSet, bool>();
+        private readonly Dictionary<PropertyDefinitionSet, string> localDescription = new Dictionary<PropertyDefinitionSet, string>();
 
         public PropertyDefinition(string name)
         {
@@ -73,6 +74,9 @@ namespace App.Model
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Tells listeners that the named setting of the definition changed (as the kinds of property raise it; the set is not used).</summary>
+        public void A(string propertyName, PropertyDefinitionSet definitions) => OnPropertyChanged(propertyName);
+
         public string CategoryName
         {
             get => categoryName ?? string.Empty;
@@ -101,6 +105,12 @@ namespace App.Model
 
         /// <summary>The kind of data the property's values are (a kind of property sets its own; text for the base).</summary>
         public global::Dorvetec.DataFormat duY { get; set; } = global::Dorvetec.DataFormat.String;
+
+        public global::Dorvetec.DataFormat DataFormat
+        {
+            get => duY;
+            set => duY = value;
+        }
 
         /// <summary>The default as a value (its text); an add-in's values start at it, converted to GetValueType().</summary>
         public string DefaultValue => DefaultString;
@@ -190,6 +200,18 @@ namespace App.Model
 
         public string SwitchValues { get; set; }
 
+        public string SwitchConditions
+        {
+            get => SwitchValues;
+            set => SwitchValues = value;
+        }
+
+        public string RuleWindowTokenList
+        {
+            get => SwitchValues;
+            set => SwitchValues = value;
+        }
+
         public string HXB
         {
             get => SwitchValues;
@@ -227,6 +249,12 @@ namespace App.Model
 
         public void d(double value) => SetSwitchNumericValue(value);
 
+        public void RequiredWhenPropertyHasValue(double value) => SetSwitchNumericValue(value);
+
+        public void SetUIUpdateFrequency(double value) => SetSwitchNumericValue(value);
+
+        public void SetPickWindowGroupList(int value) => SetSwitchNumericValue(value);
+
         /// <summary>The switch property, as the statistics' definitions name it.</summary>
         public PropertyDefinition DependsOn
         {
@@ -235,6 +263,24 @@ namespace App.Model
         }
 
         public void SetDependsOnValue(double value) => SetSwitchNumericValue(value);
+
+        public PropertyDefinition DependsOnProperty
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        public PropertyDefinition PropertyType
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        public PropertyDefinition HiddenExpression
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
 
         public bool CanDisplayInPropertyGrid { get; set; } = true;
 
@@ -271,10 +317,23 @@ namespace App.Model
                 localVisible.Remove(definitions);
         }
 
+        /// <summary>Gives the property another description among the given definitions only; null takes it back to Description.</summary>
+        public void SetLocalDescription(string description, PropertyDefinitionSet definitions)
+        {
+            if (definitions == null)
+                throw new ArgumentNullException(nameof(definitions));
+            if (description != null)
+                localDescription[definitions] = description;
+            else
+                localDescription.Remove(definitions);
+        }
+
         /// <summary>The set this definition belongs to (set by the set when it is added).</summary>
         public PropertyDefinitionSet Owner { get; internal set; }
 
         public PropertyDefinitionSet duy => Owner;
+
+        public PropertyDefinitionSet DefinitionSet => Owner;
 
         /// <summary>True when the given definition defines this property itself (it is in that definition's own set, not inherited).</summary>
         public bool IsOwnedBy(PropertyGridContext definition)
@@ -313,7 +372,7 @@ namespace App.Model
 
         public virtual string GetDescription(PropertyDefinitionSet definitions, bool forTooltip)
         {
-            return Description;
+            return definitions != null && localDescription.TryGetValue(definitions, out string local) ? local : Description;
         }
 
         /// <summary>True when the given text is this property's default (names compare as the model compares names).</summary>

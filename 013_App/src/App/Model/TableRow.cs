@@ -14,7 +14,7 @@ namespace App.Model
     /// instance of each definition of its set, in the set's order, and saves them as a Properties
     /// element (only the values that differ from their defaults).
     /// </summary>
-    internal sealed class TableRow : IEnumerable<PropertyInstance>
+    internal sealed partial class TableRow : IEnumerable<PropertyInstance>
     {
         private readonly List<PropertyInstance> values = new List<PropertyInstance>();
 
@@ -80,6 +80,9 @@ namespace App.Model
 
         public PropertyDefinitionSet DefinitionSet => dvo;
 
+        /// <summary>The repeating property this is a row of; null for an object's own property group.</summary>
+        public PropertyDefinition Definition => dvo.dvg;
+
         public object Owner => dvn;
 
         public int RowIndex => dvP;
@@ -133,6 +136,8 @@ namespace App.Model
         public IEnumerable<PropertyInstance> GetValues() => values;
 
         public IEnumerable<PropertyInstance> GetProperties() => values;
+
+        public IEnumerable<PropertyInstance> GetItems() => values;
 
         public List<PropertyInstance>.Enumerator GetValuesEnumerator() => values.GetEnumerator();
 
@@ -195,6 +200,8 @@ namespace App.Model
             }
             writer.WriteEndElement();
         }
+
+        public void WriteXml(XmlWriter writer, XmlWriteContext context) => C(writer, context);
 
         /// <summary>
         /// Reads a Properties element into the row when the reader is on one (and moves past it);
