@@ -319,4 +319,54 @@ internal sealed partial class ExperimentRunner
 	private void SetFrozenFlag(bool value) => this.SetIsActive(value);
 
 	private void SetModelName(string name) => this.SetName(name);
+
+	public FacilityModel GetActiveModel() => this.GetFacilityModel();
+
+	public FacilityModel GetLogs() => this.GetFacilityModel();
+
+	public FacilityModel GetLogExpressions() => this.GetFacilityModel();
+
+	public bool A(FacilityModel definition) => this.IsEditingModel(definition);
+
+	public AddInDataSource HWG => this.Model;
+
+	public global::AgentStatistics.ModelContext aZ() => this.GetModelContext();
+
+	/// <summary>
+	/// Whether a run exists (built and not yet released), whatever its state.
+	/// </summary>
+	public bool Be() => this.ActiveModel != null;
+
+	public SimulationRun DtE => this.ActiveModel;
+
+	public bool IsBusy() => this.IsRunEnding();
+
+	public DateParser Bp() => this.GetSettings();
+
+	public global::AutoCompleteProviders.UnitFilter CT() => this.GetCurrencyOptions();
+
+	public global::AutoCompleteProviders.UnitFilter GetUnitFilterHolder() => this.GetCurrencyOptions();
+
+	/// <summary>
+	/// The logs of planning runs; Cs holds those of interactive runs.
+	/// </summary>
+	public IModelLogs CS() => this.PlanResultsWriter();
+
+	public IModelLogs GetPlanLogs() => this.PlanResultsWriter();
+
+	public IModelLogs GetPlanningLogs() => this.PlanResultsWriter();
+
+	public IModelLogs Cs() => this.ResultsWriter();
+
+	public IModelLogs GetInteractiveLogs() => this.ResultsWriter();
+
+	public global::App.Definitions.TableReportStore Cv() => this.ResourceConstraints();
+
+	public global::AgentStatistics.DashboardDataStore A(SectionKind kind) => this.GetSectionView(kind);
+
+	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode) => this.RunUntilPaused(callback, runMode);
+
+	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks) => this.RunInteractive(callback, runMode, calendarEventsBetweenCallbacks);
+
+	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks, bool moveBeforeEndingRun, bool skipInteractiveInitializationOfClonedItems) => this.RunFast(callback, runMode, calendarEventsBetweenCallbacks, moveBeforeEndingRun, skipInteractiveInitializationOfClonedItems);
 }
