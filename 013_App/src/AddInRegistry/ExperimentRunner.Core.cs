@@ -84,6 +84,12 @@ internal sealed partial class ExperimentRunner
 
 	private bool useProcessLevelTrace = true;
 
+	private bool traceOn;
+
+	private TraceType traceType;
+
+	private bool traceResolveTableRow;
+
 	private bool isNested;
 
 	private bool endRequested;
@@ -369,4 +375,81 @@ internal sealed partial class ExperimentRunner
 	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks) => this.RunInteractive(callback, runMode, calendarEventsBetweenCallbacks);
 
 	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks, bool moveBeforeEndingRun, bool skipInteractiveInitializationOfClonedItems) => this.RunFast(callback, runMode, calendarEventsBetweenCallbacks, moveBeforeEndingRun, skipInteractiveInitializationOfClonedItems);
+
+	/// <summary>
+	/// Whether runs write a trace (the model's Trace element).
+	/// </summary>
+	public bool IsTraceOn() => this.traceOn;
+
+	public bool Bb() => this.IsTraceOn();
+
+	public void d(bool value)
+	{
+		this.traceOn = value;
+	}
+
+	/// <summary>
+	/// What a trace covers (the model's TypeOfTrace element).
+	/// </summary>
+	public TraceType GetTraceType() => this.traceType;
+
+	public TraceType BC() => this.GetTraceType();
+
+	public void A(TraceType value)
+	{
+		this.traceType = value;
+	}
+
+	/// <summary>
+	/// Whether a trace tells how table rows were resolved (the model's TraceResolveTableRow element).
+	/// </summary>
+	public bool GetTraceResolveTableRow() => this.traceResolveTableRow;
+
+	public bool Bc() => this.GetTraceResolveTableRow();
+
+	public void E(bool value)
+	{
+		this.traceResolveTableRow = value;
+	}
+
+	/// <summary>
+	/// Whether breakpoints set from outside the program stop runs (written only when on).
+	/// </summary>
+	public bool EnableExternalBreakpoints { get; set; }
+
+	public bool DUk
+	{
+		get => this.EnableExternalBreakpoints;
+		set => this.EnableExternalBreakpoints = value;
+	}
+
+	private string GetSecondaryName() => this.GetDetails();
+
+	private void SetSecondaryName(string value) => this.SetDetails(value);
+
+	private string GetSecondaryDescription() => this.GetNotes();
+
+	private void SetSecondaryDescription(string value) => this.SetNotes(value);
+
+	private double GetEpsilon() => this.GetMinimumValue();
+
+	private void SetEpsilon(double value) => this.SetMinimumValue(value);
+
+	private bool IsToleranceVisible() => this.IsExactComparison();
+
+	private bool IsEpsilonVisible() => this.IsInexactComparison();
+
+	private bool CanEditResourceLogic() => this.IsEditable2();
+
+	private bool IsInteractionDisabled() => this.IsNotTraced();
+
+	private int GetUpdateCountValue() => this.GetRevision();
+
+	private bool IsLoadActionVisible() => this.CanRunInstance();
+
+	private bool IsLoadActionEnabled() => this.CanRunModel();
+
+	private string GetPortalLink() => this.PublishUrl();
+
+	private string GetPortalDescription() => this.PublishDescription();
 }
