@@ -452,4 +452,48 @@ internal sealed partial class ExperimentRunner
 	private string GetPortalLink() => this.PublishUrl();
 
 	private string GetPortalDescription() => this.PublishDescription();
+
+	public void a(RunMode runMode) => this.NotifyRunModeChanged(runMode);
+
+	/// <summary>
+	/// Messages of table imports and runs; Default opens an operation, CSharp ends it.
+	/// </summary>
+	public event EventHandler<global::AddInContexts.StatusMessageEventArgs> DebugModelOutputEvent;
+
+	/// <summary>
+	/// Messages of table and log exports; Default opens an export, CSharp ends it.
+	/// </summary>
+	public event EventHandler<global::AddInContexts.StatusMessageEventArgs> ResultsModelOutputEvent;
+
+	/// <summary>
+	/// Messages that the model's scripts log.
+	/// </summary>
+	public event EventHandler<global::Engine.StringEventArgs> AutomationScriptLogEvent;
+
+	/// <summary>
+	/// Reports the state of an import to the import output.
+	/// </summary>
+	public void A(string message, global::AddInContexts.ScriptLanguage messageType)
+	{
+		this.DebugModelOutputEvent?.Invoke(this, new global::AddInContexts.StatusMessageEventArgs(message, messageType));
+	}
+
+	/// <summary>
+	/// Reports the state of an export to the export output.
+	/// </summary>
+	public void a(string message, global::AddInContexts.ScriptLanguage messageType)
+	{
+		this.ResultsModelOutputEvent?.Invoke(this, new global::AddInContexts.StatusMessageEventArgs(message, messageType));
+	}
+
+	public void ReportProgress(string message, global::AddInContexts.ScriptLanguage messageType) => this.A(message, messageType);
+
+	public void ReportStatus(string message, global::AddInContexts.ScriptLanguage messageType) => this.a(message, messageType);
+
+	public void SetStatus(string message, global::AddInContexts.ScriptLanguage messageType) => this.a(message, messageType);
+
+	private void RaiseLogged(string message)
+	{
+		this.AutomationScriptLogEvent?.Invoke(this, new global::Engine.StringEventArgs(message));
+	}
 }
