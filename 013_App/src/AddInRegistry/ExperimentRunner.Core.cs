@@ -142,6 +142,14 @@ internal sealed partial class ExperimentRunner
 
 	private EventHandler stopped;
 
+	private EventHandler frameStarting;
+
+	private EventHandler frameUpdating;
+
+	private EventHandler frameFinished;
+
+	private global::Dorvetec.WarningNotificationLevel warningLevel;
+
 	private readonly global::App.ResourceLocations.UpdateLock closeGate = new global::App.ResourceLocations.UpdateLock(null);
 
 	private readonly global::App.ResourceLocations.UpdateLock inputCollection = new global::App.ResourceLocations.UpdateLock(null);
@@ -495,5 +503,67 @@ internal sealed partial class ExperimentRunner
 	private void RaiseLogged(string message)
 	{
 		this.AutomationScriptLogEvent?.Invoke(this, new global::Engine.StringEventArgs(message));
+	}
+
+	/// <summary>
+	/// Adds a handler told as a run is being released, before it is disposed.
+	/// </summary>
+	public void AddRunEnding(EventHandler value)
+	{
+		this.stopping += value;
+	}
+
+	/// <summary>
+	/// Adds a handler told once a run has been released.
+	/// </summary>
+	public void AddRunReset(EventHandler value)
+	{
+		this.stopped += value;
+	}
+
+	public void AddMoved(Action<ExperimentRunner> value)
+	{
+		this.deleted += value;
+	}
+
+	public void RemoveMoved(Action<ExperimentRunner> value)
+	{
+		this.deleted -= value;
+	}
+
+	public void AddFrameStarting(EventHandler value)
+	{
+		this.frameStarting += value;
+	}
+
+	public void AddFrameUpdating(EventHandler value)
+	{
+		this.frameUpdating += value;
+	}
+
+	public void AddFrameFinished(EventHandler value)
+	{
+		this.frameFinished += value;
+	}
+
+	/// <summary>
+	/// Shows the run's current state as one frame: the frame starts, the views update, and the frame
+	/// finishes, in that order.
+	/// </summary>
+	private void NotifyUpdated()
+	{
+		this.frameStarting?.Invoke(this, EventArgs.Empty);
+		this.frameUpdating?.Invoke(this, EventArgs.Empty);
+		this.frameFinished?.Invoke(this, EventArgs.Empty);
+	}
+
+	/// <summary>
+	/// How warnings of a run are reported (as warnings, or as run-time errors).
+	/// </summary>
+	public global::Dorvetec.WarningNotificationLevel BE() => this.warningLevel;
+
+	public void A(global::Dorvetec.WarningNotificationLevel value)
+	{
+		this.warningLevel = value;
 	}
 }
