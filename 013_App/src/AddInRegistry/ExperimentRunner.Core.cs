@@ -566,4 +566,16 @@ internal sealed partial class ExperimentRunner
 	{
 		this.warningLevel = value;
 	}
+
+	public FacilityModel GetModelData() => this.GetFacilityModel();
+
+	public bool Contains(FacilityModel definition) => this.IsEditingModel(definition);
+
+	public AddInDataSource DataSource => this.Model;
+
+	public global::AgentStatistics.ModelContext GetFrameworkSymbolTable() => this.GetModelContext();
+
+	public global::AgentStatistics.DashboardDataStore GetDashboardDataStore(SectionKind kind) => this.GetSectionView(kind);
+
+	public static string Decrypt(string encrypted, string password) => DecryptString(encrypted, password);
 }
