@@ -14,16 +14,16 @@ namespace AddInRegistry
 
         public enum ModelItem
         {
-            First,
-            Second,
-            Third
+            Interactive,
+            Fast,
+            Silent
         }
 
         private enum CallbackMode
         {
-            First,
-            Second,
-            Third
+            None,
+            PauseRequested,
+            Paused
         }
 
         public enum Priority
@@ -53,7 +53,8 @@ namespace AddInRegistry
             /// Everything is zero and so the default trace level.
             /// </summary>
             Everything,
-            JustTopLevelModel
+            JustTopLevelModel,
+            DoNotRecord
         }
 
         public enum SectionKind

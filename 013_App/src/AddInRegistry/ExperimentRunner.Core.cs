@@ -168,6 +168,18 @@ internal sealed partial class ExperimentRunner
 
 	private double cachedFrameInterval = -1;
 
+	/// <summary>
+	/// Seconds in one hour of simulated time, the unit the settings keep the frame interval in.
+	/// </summary>
+	private const double FrameIntervalScale = 3600.0;
+
+	/// <summary>
+	/// The top of the frame interval slider, whose values run from 0 to 100.
+	/// </summary>
+	private const int FrameSliderMaximum = 100;
+
+	private global::AgentStatistics.ScheduledItem animationEvent;
+
 	private global::App.Expressions3.StatisticsReturnValueCollection primaryDispatcher;
 
 	private global::App.Expressions3.StatisticsReturnValueCollection secondaryDispatcher;
