@@ -590,4 +590,12 @@ internal sealed partial class ExperimentRunner
 	public global::AgentStatistics.DashboardDataStore GetDashboardDataStore(SectionKind kind) => this.GetSectionView(kind);
 
 	public static string Decrypt(string encrypted, string password) => DecryptString(encrypted, password);
+
+	public bool BD() => this.GetUseStepLevelTrace();
+
+	public bool Bd() => this.GetUseProcessLevelTrace();
+
+	public string Cy() => this.SchedulerViewConfig();
+
+	public void Dtf(double time, global::AutoCompleteProviders.IRunSpaceContext runSpaceContext, global::App.Model.ObjectInstance instance, global::App.Model.PropertyInstance property, string message, global::App.Elements.ElementRunSpace elementRunSpace) => this.ReportError(time, runSpaceContext, instance, property, message, elementRunSpace);
 }
