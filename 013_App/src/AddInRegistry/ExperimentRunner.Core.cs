@@ -598,4 +598,12 @@ internal sealed partial class ExperimentRunner
 	public string Cy() => this.SchedulerViewConfig();
 
 	public void Dtf(double time, global::AutoCompleteProviders.IRunSpaceContext runSpaceContext, global::App.Model.ObjectInstance instance, global::App.Model.PropertyInstance property, string message, global::App.Elements.ElementRunSpace elementRunSpace) => this.ReportError(time, runSpaceContext, instance, property, message, elementRunSpace);
+
+	public void N(EventHandler handler) => this.AddModelChanged(handler);
+
+	public void n(EventHandler handler) => this.RemoveModelChanged(handler);
+
+	public void E(EventHandler handler) => this.AddRefreshed(handler);
+
+	public void e(EventHandler handler) => this.RemoveRefreshed(handler);
 }
