@@ -606,4 +606,14 @@ internal sealed partial class ExperimentRunner
 	public void E(EventHandler handler) => this.AddRefreshed(handler);
 
 	public void e(EventHandler handler) => this.RemoveRefreshed(handler);
+
+	/// <summary>
+	/// The high risk threshold of targets (written as TargetSettings/HighRiskThreshold).
+	/// </summary>
+	public int bt() => this.GetFrameCount();
+
+	/// <summary>
+	/// The medium risk threshold of targets (written as TargetSettings/MediumRiskThreshold).
+	/// </summary>
+	public int bU() => this.GetRowCount();
 }
