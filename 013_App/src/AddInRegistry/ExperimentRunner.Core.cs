@@ -581,6 +581,8 @@ internal sealed partial class ExperimentRunner
 
 	public FacilityModel GetModelData() => this.GetFacilityModel();
 
+	public FacilityModel GetContext() => this.GetFacilityModel();
+
 	public bool Contains(FacilityModel definition) => this.IsEditingModel(definition);
 
 	public AddInDataSource DataSource => this.Model;
