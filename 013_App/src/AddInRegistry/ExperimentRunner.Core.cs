@@ -618,4 +618,8 @@ internal sealed partial class ExperimentRunner
 	/// The medium risk threshold of targets (written as TargetSettings/MediumRiskThreshold).
 	/// </summary>
 	public int bU() => this.GetRowCount();
+
+	public void A(System.Xml.XmlWriter xmlWriter, global::Parsing.XmlWriteContext context, AddInDataSource.ModelWriteHandler writeModel, AddInDataSource.XmlWriteContext experimentContext) => this.WriteXml(xmlWriter, context, writeModel, experimentContext);
+
+	public static ExperimentRunner A(System.Xml.XmlReader reader, global::AddInContexts.LoadContext context, AddInDataSource project, ExperimentRunner parent, Priority priority, AddInDataSource.ExtraReaderDelegate readModelDel, AddInDataSource.CustomReaderHandler readExperimentDel, global::AgentStatistics.ModelContext modelContext) => ReadModel(reader, context, project, parent, priority, readModelDel, readExperimentDel, modelContext);
 }
