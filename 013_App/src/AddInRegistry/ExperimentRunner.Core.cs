@@ -84,6 +84,12 @@ internal sealed partial class ExperimentRunner
 
 	private bool useProcessLevelTrace = true;
 
+	private bool traceOn;
+
+	private TraceType traceType;
+
+	private bool traceResolveTableRow;
+
 	private bool isNested;
 
 	private bool endRequested;
@@ -136,6 +142,14 @@ internal sealed partial class ExperimentRunner
 
 	private EventHandler stopped;
 
+	private EventHandler frameStarting;
+
+	private EventHandler frameUpdating;
+
+	private EventHandler frameFinished;
+
+	private global::Dorvetec.WarningNotificationLevel warningLevel;
+
 	private readonly global::App.ResourceLocations.UpdateLock closeGate = new global::App.ResourceLocations.UpdateLock(null);
 
 	private readonly global::App.ResourceLocations.UpdateLock inputCollection = new global::App.ResourceLocations.UpdateLock(null);
@@ -153,6 +167,18 @@ internal sealed partial class ExperimentRunner
 	private bool? isReadOnlyCache;
 
 	private double cachedFrameInterval = -1;
+
+	/// <summary>
+	/// Seconds in one hour of simulated time, the unit the settings keep the frame interval in.
+	/// </summary>
+	private const double FrameIntervalScale = 3600.0;
+
+	/// <summary>
+	/// The top of the frame interval slider, whose values run from 0 to 100.
+	/// </summary>
+	private const int FrameSliderMaximum = 100;
+
+	private global::AgentStatistics.ScheduledItem animationEvent;
 
 	private global::App.Expressions3.StatisticsReturnValueCollection primaryDispatcher;
 
@@ -319,4 +345,281 @@ internal sealed partial class ExperimentRunner
 	private void SetFrozenFlag(bool value) => this.SetIsActive(value);
 
 	private void SetModelName(string name) => this.SetName(name);
+
+	public FacilityModel GetActiveModel() => this.GetFacilityModel();
+
+	public FacilityModel GetLogs() => this.GetFacilityModel();
+
+	public FacilityModel GetLogExpressions() => this.GetFacilityModel();
+
+	public bool A(FacilityModel definition) => this.IsEditingModel(definition);
+
+	public AddInDataSource HWG => this.Model;
+
+	public global::AgentStatistics.ModelContext aZ() => this.GetModelContext();
+
+	/// <summary>
+	/// Whether a run exists (built and not yet released), whatever its state.
+	/// </summary>
+	public bool Be() => this.ActiveModel != null;
+
+	public SimulationRun DtE => this.ActiveModel;
+
+	public bool IsBusy() => this.IsRunEnding();
+
+	public DateParser Bp() => this.GetSettings();
+
+	public global::AutoCompleteProviders.UnitFilter CT() => this.GetCurrencyOptions();
+
+	public global::AutoCompleteProviders.UnitFilter GetUnitFilterHolder() => this.GetCurrencyOptions();
+
+	/// <summary>
+	/// The logs of planning runs; Cs holds those of interactive runs.
+	/// </summary>
+	public IModelLogs CS() => this.PlanResultsWriter();
+
+	public IModelLogs GetPlanLogs() => this.PlanResultsWriter();
+
+	public IModelLogs GetPlanningLogs() => this.PlanResultsWriter();
+
+	public IModelLogs Cs() => this.ResultsWriter();
+
+	public IModelLogs GetInteractiveLogs() => this.ResultsWriter();
+
+	public global::App.Definitions.TableReportStore Cv() => this.ResourceConstraints();
+
+	public global::AgentStatistics.DashboardDataStore A(SectionKind kind) => this.GetSectionView(kind);
+
+	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode) => this.RunUntilPaused(callback, runMode);
+
+	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks) => this.RunInteractive(callback, runMode, calendarEventsBetweenCallbacks);
+
+	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks, bool moveBeforeEndingRun, bool skipInteractiveInitializationOfClonedItems) => this.RunFast(callback, runMode, calendarEventsBetweenCallbacks, moveBeforeEndingRun, skipInteractiveInitializationOfClonedItems);
+
+	/// <summary>
+	/// Whether runs write a trace (the model's Trace element).
+	/// </summary>
+	public bool IsTraceOn() => this.traceOn;
+
+	public bool Bb() => this.IsTraceOn();
+
+	public void d(bool value)
+	{
+		this.traceOn = value;
+	}
+
+	/// <summary>
+	/// What a trace covers (the model's TypeOfTrace element).
+	/// </summary>
+	public TraceType GetTraceType() => this.traceType;
+
+	public TraceType BC() => this.GetTraceType();
+
+	public void A(TraceType value)
+	{
+		this.traceType = value;
+	}
+
+	/// <summary>
+	/// Whether a trace tells how table rows were resolved (the model's TraceResolveTableRow element).
+	/// </summary>
+	public bool GetTraceResolveTableRow() => this.traceResolveTableRow;
+
+	public bool Bc() => this.GetTraceResolveTableRow();
+
+	public void E(bool value)
+	{
+		this.traceResolveTableRow = value;
+	}
+
+	/// <summary>
+	/// Whether breakpoints set from outside the program stop runs (written only when on).
+	/// </summary>
+	public bool EnableExternalBreakpoints { get; set; }
+
+	public bool DUk
+	{
+		get => this.EnableExternalBreakpoints;
+		set => this.EnableExternalBreakpoints = value;
+	}
+
+	private string GetSecondaryName() => this.GetDetails();
+
+	private void SetSecondaryName(string value) => this.SetDetails(value);
+
+	private string GetSecondaryDescription() => this.GetNotes();
+
+	private void SetSecondaryDescription(string value) => this.SetNotes(value);
+
+	private double GetEpsilon() => this.GetMinimumValue();
+
+	private void SetEpsilon(double value) => this.SetMinimumValue(value);
+
+	private bool IsToleranceVisible() => this.IsExactComparison();
+
+	private bool IsEpsilonVisible() => this.IsInexactComparison();
+
+	private bool CanEditResourceLogic() => this.IsEditable2();
+
+	private bool IsInteractionDisabled() => this.IsNotTraced();
+
+	private int GetUpdateCountValue() => this.GetRevision();
+
+	private bool IsLoadActionVisible() => this.CanRunInstance();
+
+	private bool IsLoadActionEnabled() => this.CanRunModel();
+
+	private string GetPortalLink() => this.PublishUrl();
+
+	private string GetPortalDescription() => this.PublishDescription();
+
+	public void a(RunMode runMode) => this.NotifyRunModeChanged(runMode);
+
+	/// <summary>
+	/// Messages of table imports and runs; Default opens an operation, CSharp ends it.
+	/// </summary>
+	public event EventHandler<global::AddInContexts.StatusMessageEventArgs> DebugModelOutputEvent;
+
+	/// <summary>
+	/// Messages of table and log exports; Default opens an export, CSharp ends it.
+	/// </summary>
+	public event EventHandler<global::AddInContexts.StatusMessageEventArgs> ResultsModelOutputEvent;
+
+	/// <summary>
+	/// Messages that the model's scripts log.
+	/// </summary>
+	public event EventHandler<global::Engine.StringEventArgs> AutomationScriptLogEvent;
+
+	/// <summary>
+	/// Reports the state of an import to the import output.
+	/// </summary>
+	public void A(string message, global::AddInContexts.ScriptLanguage messageType)
+	{
+		this.DebugModelOutputEvent?.Invoke(this, new global::AddInContexts.StatusMessageEventArgs(message, messageType));
+	}
+
+	/// <summary>
+	/// Reports the state of an export to the export output.
+	/// </summary>
+	public void a(string message, global::AddInContexts.ScriptLanguage messageType)
+	{
+		this.ResultsModelOutputEvent?.Invoke(this, new global::AddInContexts.StatusMessageEventArgs(message, messageType));
+	}
+
+	public void ReportProgress(string message, global::AddInContexts.ScriptLanguage messageType) => this.A(message, messageType);
+
+	public void ReportStatus(string message, global::AddInContexts.ScriptLanguage messageType) => this.a(message, messageType);
+
+	public void SetStatus(string message, global::AddInContexts.ScriptLanguage messageType) => this.a(message, messageType);
+
+	private void RaiseLogged(string message)
+	{
+		this.AutomationScriptLogEvent?.Invoke(this, new global::Engine.StringEventArgs(message));
+	}
+
+	/// <summary>
+	/// Adds a handler told as a run is being released, before it is disposed.
+	/// </summary>
+	public void AddRunEnding(EventHandler value)
+	{
+		this.stopping += value;
+	}
+
+	/// <summary>
+	/// Adds a handler told once a run has been released.
+	/// </summary>
+	public void AddRunReset(EventHandler value)
+	{
+		this.stopped += value;
+	}
+
+	public void AddMoved(Action<ExperimentRunner> value)
+	{
+		this.deleted += value;
+	}
+
+	public void RemoveMoved(Action<ExperimentRunner> value)
+	{
+		this.deleted -= value;
+	}
+
+	public void AddFrameStarting(EventHandler value)
+	{
+		this.frameStarting += value;
+	}
+
+	public void AddFrameUpdating(EventHandler value)
+	{
+		this.frameUpdating += value;
+	}
+
+	public void AddFrameFinished(EventHandler value)
+	{
+		this.frameFinished += value;
+	}
+
+	/// <summary>
+	/// Shows the run's current state as one frame: the frame starts, the views update, and the frame
+	/// finishes, in that order.
+	/// </summary>
+	private void NotifyUpdated()
+	{
+		this.frameStarting?.Invoke(this, EventArgs.Empty);
+		this.frameUpdating?.Invoke(this, EventArgs.Empty);
+		this.frameFinished?.Invoke(this, EventArgs.Empty);
+	}
+
+	/// <summary>
+	/// How warnings of a run are reported (as warnings, or as run-time errors).
+	/// </summary>
+	public global::Dorvetec.WarningNotificationLevel BE() => this.warningLevel;
+
+	public void A(global::Dorvetec.WarningNotificationLevel value)
+	{
+		this.warningLevel = value;
+	}
+
+	public FacilityModel GetModelData() => this.GetFacilityModel();
+
+	public FacilityModel GetContext() => this.GetFacilityModel();
+
+	public bool Contains(FacilityModel definition) => this.IsEditingModel(definition);
+
+	public AddInDataSource DataSource => this.Model;
+
+	public global::AgentStatistics.ModelContext GetFrameworkSymbolTable() => this.GetModelContext();
+
+	public global::AgentStatistics.DashboardDataStore GetDashboardDataStore(SectionKind kind) => this.GetSectionView(kind);
+
+	public static string Decrypt(string encrypted, string password) => DecryptString(encrypted, password);
+
+	public bool BD() => this.GetUseStepLevelTrace();
+
+	public bool Bd() => this.GetUseProcessLevelTrace();
+
+	public string Cy() => this.SchedulerViewConfig();
+
+	public void Dtf(double time, global::AutoCompleteProviders.IRunSpaceContext runSpaceContext, global::App.Model.ObjectInstance instance, global::App.Model.PropertyInstance property, string message, global::App.Elements.ElementRunSpace elementRunSpace) => this.ReportError(time, runSpaceContext, instance, property, message, elementRunSpace);
+
+	public void N(EventHandler handler) => this.AddModelChanged(handler);
+
+	public void n(EventHandler handler) => this.RemoveModelChanged(handler);
+
+	public void E(EventHandler handler) => this.AddRefreshed(handler);
+
+	public void e(EventHandler handler) => this.RemoveRefreshed(handler);
+
+	/// <summary>
+	/// The high risk threshold of targets (written as TargetSettings/HighRiskThreshold).
+	/// </summary>
+	public int bt() => this.GetFrameCount();
+
+	/// <summary>
+	/// The medium risk threshold of targets (written as TargetSettings/MediumRiskThreshold).
+	/// </summary>
+	public int bU() => this.GetRowCount();
+
+	public void A(System.Xml.XmlWriter xmlWriter, global::Parsing.XmlWriteContext context, AddInDataSource.ModelWriteHandler writeModel, AddInDataSource.XmlWriteContext experimentContext) => this.WriteXml(xmlWriter, context, writeModel, experimentContext);
+
+	public static ExperimentRunner A(System.Xml.XmlReader reader, global::AddInContexts.LoadContext context, AddInDataSource project, ExperimentRunner parent, Priority priority, AddInDataSource.ExtraReaderDelegate readModelDel, AddInDataSource.CustomReaderHandler readExperimentDel, global::AgentStatistics.ModelContext modelContext) => ReadModel(reader, context, project, parent, priority, readModelDel, readExperimentDel, modelContext);
 }
