@@ -13,9 +13,10 @@ namespace AgentPopulations
     /// </summary>
     internal abstract class ChangeKind
     {
-        private readonly ISelectionHandler selectionHandler;
+        private ISelectionHandler selectionHandler;
         private readonly ModelContext context;
         private readonly List<IDisplayContainer> elements = new List<IDisplayContainer>();
+        private readonly Dictionary<IDisplayContainer, string> names = new Dictionary<IDisplayContainer, string>();
 
         protected ChangeKind(ISelectionHandler selectionHandler, ModelContext context)
         {
@@ -94,6 +95,17 @@ namespace AgentPopulations
         /// <summary>The state a removal leaves (B), given back to put the element back (A).</summary>
         public class khe
         {
+            internal khe(int index, string name)
+            {
+                Index = index;
+                Name = name;
+            }
+
+            /// <summary>Where the element stood in the drawing order.</summary>
+            internal int Index { get; }
+
+            /// <summary>The name it went by, or null.</summary>
+            internal string Name { get; }
         }
 
         /// <summary>A layer taken out of the container, kept to put it back.</summary>
@@ -142,6 +154,25 @@ namespace AgentPopulations
 
         private EventHandler<ChangedEventArgs> changed;
 
+        private EventHandler<ObjectsChangedEventArgs> objectsChanged;
+
+        private EventHandler<IDisplayContainer> deleted;
+
+        /// <summary>Calls the handler with each element taken out of the container.</summary>
+        public void AddDeletedHandler(EventHandler<IDisplayContainer> handler)
+        {
+            deleted += handler;
+        }
+
+        public void RemoveDeletedHandler(EventHandler<IDisplayContainer> handler)
+        {
+            deleted -= handler;
+        }
+
+        public void A(EventHandler<IDisplayContainer> handler) => AddDeletedHandler(handler);
+
+        public void a(EventHandler<IDisplayContainer> handler) => RemoveDeletedHandler(handler);
+
         /// <summary>Tells which element changed (null for the container itself) and, when the caller says, what changed.</summary>
         public sealed class ChangedEventArgs : EventArgs
         {
@@ -167,7 +198,63 @@ namespace AgentPopulations
             changed -= handler;
         }
 
+        /// <summary>Calls the handler with the changed element after each change the container is told of (Changes null for the container itself).</summary>
+        public void AddObjectsChanged(EventHandler<ObjectsChangedEventArgs> handler)
+        {
+            objectsChanged += handler;
+        }
+
+        public void RemoveObjectsChanged(EventHandler<ObjectsChangedEventArgs> handler)
+        {
+            objectsChanged -= handler;
+        }
+
         public ISelectionHandler SelectionHandler => selectionHandler;
+
+        public void SetSelectionHandler(ISelectionHandler handler)
+        {
+            selectionHandler = handler;
+        }
+
+        /// <summary>Whether the selected elements may be deleted, moved or resized; a kind of container that holds fixed elements says no.</summary>
+        public virtual bool SelectedObjectsCanBeDeleted => true;
+
+        public virtual bool SelectedObjectsCanBeMoved => true;
+
+        public virtual bool SelectedObjectsCanBeResized => true;
+
+        /// <summary>What the property grid shows while nothing is selected; none in the base.</summary>
+        protected virtual global::PropertyGrid.IGridObject DefaultSelectedObject => null;
+
+        /// <summary>The facility model the selected elements belong to; none in the base.</summary>
+        public virtual global::App.Facility.FacilityModel SelectionContext => null;
+
+        /// <summary>Whether an element may be copied, or cut, to the clipboard.</summary>
+        public virtual bool CanCopy(IXmlPersistable element) => true;
+
+        public virtual bool CanCut(IXmlPersistable element) => true;
+
+        /// <summary>Every element shown in the container; a kind of container adds the ones it keeps elsewhere.</summary>
+        internal virtual IEnumerable<IDisplayContainer> ExistingObjects => elements;
+
+        /// <summary>The role an element's display is made in: the default one in the base.</summary>
+        internal virtual DisplayRole CreateReasonFor(IDisplayContainer element) => default(DisplayRole);
+
+        /// <summary>The name an element goes by in the container, or null.</summary>
+        public string GetObjectName(IDisplayContainer element)
+        {
+            names.TryGetValue(element, out string name);
+            return name;
+        }
+
+        /// <summary>Names an element; null takes its name away.</summary>
+        public void SetObjectName(IDisplayContainer element, string name)
+        {
+            if (name == null)
+                names.Remove(element);
+            else
+                names[element] = name;
+        }
 
         /// <summary>The services of the model the graphics belong to.</summary>
         public ModelContext C() => context;
@@ -179,8 +266,12 @@ namespace AgentPopulations
 
         public IList<IDisplayContainer> GetItems() => l();
 
+        public IList<IDisplayContainer> GetComponents() => l();
+
         /// <summary>What shows the elements (a 3D scene, a symbol editor's view), set by whoever shows the container.</summary>
         public global::App.ModelHelper.IModelScene Host { get; set; }
+
+        public global::App.ModelHelper.IModelScene Htr => Host;
 
         /// <summary>The 3D scene the elements are shown in (sky, map, materials); null while the host is not a scene.</summary>
         public global::App.ChartHosting.SceneDisplay Scene => Host as global::App.ChartHosting.SceneDisplay;
@@ -188,30 +279,90 @@ namespace AgentPopulations
         /// <summary>The change of an element's look, as listeners are told it.</summary>
         public const ObjectChangeKind Appearance = ObjectChangeKind.Appearance;
 
+        public const ObjectChangeKind EfD = ObjectChangeKind.EfD;
+
         /// <summary>Adds an element at the top of the drawing order and returns it; notify tells listeners.</summary>
-        public T A<T>(T element, bool notify) where T : IDisplayContainer
+        public T A<T>(T element, bool notify = true) where T : IDisplayContainer
         {
             if (element == null)
                 throw new ArgumentNullException(nameof(element));
             if (!elements.Contains(element))
+            {
                 elements.Add(element);
+                OnObjectAdded(element);
+            }
             if (notify)
                 NotifyChanged(element, null, true);
             return element;
         }
 
+        public T AddObject<T>(T element, bool notify = true) where T : IDisplayContainer => A(element, notify);
+
         public bool Remove(IDisplayContainer element, bool notify)
         {
-            if (!elements.Remove(element))
+            if (!elements.Contains(element))
                 return false;
+            OnObjectRemoving(element, RemoveKind.Deleted);
+            elements.Remove(element);
+            deleted?.Invoke(this, element);
             if (notify)
                 NotifyChanged(element, null, true);
             return true;
         }
 
+        public bool RemoveObject(IDisplayContainer element, bool notify) => Remove(element, notify);
+
+        /// <summary>Takes an element out; the state returned puts it back where it was, under its name (see A). Null when the element is not in the container.</summary>
+        public khe B(IDisplayContainer element, RemoveKind kind)
+        {
+            int index = elements.IndexOf(element);
+            if (index < 0)
+                return null;
+            string name = GetObjectName(element);
+            OnObjectRemoving(element, kind);
+            elements.RemoveAt(index);
+            SetObjectName(element, null);
+            deleted?.Invoke(this, element);
+            NotifyChanged(element, null, true);
+            return new khe(index, name);
+        }
+
+        /// <summary>Puts an element in: back at its place and under its name when given the state B left, else on top.</summary>
+        public void A(IDisplayContainer element, khe state)
+        {
+            if (element == null)
+                throw new ArgumentNullException(nameof(element));
+            if (elements.Contains(element))
+                return;
+            elements.Insert(state == null ? elements.Count : Math.Min(state.Index, elements.Count), element);
+            if (state?.Name != null)
+                SetObjectName(element, state.Name);
+            OnObjectAdded(element);
+            NotifyChanged(element, null, true);
+        }
+
+        /// <summary>Takes an element out, keeping what puts it back: the element and its name.</summary>
+        public RemovalEntry DetachObject(IDisplayContainer element, RemoveKind kind)
+        {
+            string name = GetObjectName(element);
+            return B(element, kind) == null ? null : new RemovedObjectEntry(element, name, new List<RemovalEntry>());
+        }
+
+        /// <summary>Called once an element is in the container.</summary>
+        protected virtual void OnObjectAdded(IDisplayContainer element)
+        {
+        }
+
+        /// <summary>Called while an element is still in the container, before it leaves.</summary>
+        protected virtual void OnObjectRemoving(IDisplayContainer element, RemoveKind kind)
+        {
+        }
+
         public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
             this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));
+            IDisplayContainer element = changed as IDisplayContainer;
+            objectsChanged?.Invoke(this, new ObjectsChangedEventArgs(element == null ? null : new[] { new ObjectChange(element) }));
         }
 
         /// <summary>True when there is anything to save (a kind of container adds its own content).</summary>
@@ -223,12 +374,12 @@ namespace AgentPopulations
             return null;
         }
 
-        /// <summary>Reads the element the reader is on as a new drawing element; null when its name is not known.</summary>
-        protected IXmlPersistable CreateObjectFromXml(XmlReader reader, ModelReader context)
+        /// <summary>Reads the element the reader is on as a new drawing element (a load, or a paste); null when its name is not known.</summary>
+        internal IDisplayContainer CreateObjectFromXml(XmlReader reader, ModelReader context)
         {
             IXmlPersistable created = CreateReaderFromName(reader.Name, reader, context);
             created?.ReadFromXml(reader, context);
-            return created;
+            return created as IDisplayContainer;
         }
 
         protected virtual void WriteBodyToXml(XmlWriter writer, ModelWriter context)

@@ -315,11 +315,35 @@ namespace App.Facility
 			Tertiary = 4,
 			Quaternary = 8,
 			Everything = 255,
-			// The four named bits under the names Update tests them by, in the same order.
+			// The four named bits under the names ApplyUpdate tests them by. No caller names
+			// Primary..Quaternary, so only their being four distinct bits counts, each bumping its
+			// own pending count.
 			Definitions = Primary,
 			Objects = Secondary,
 			Properties = Tertiary,
-			Tables = Quaternary
+			Tables = Quaternary,
+			// What the model holds: its definitions and its objects (inserted, removed, moved,
+			// renamed). Callers send Modified and glt at the same points (an owned item added or
+			// removed, a parameter or matrix changed) as Structure.
+			Structure = Definitions | Objects,
+			Modified = Structure,
+			glt = Structure,
+			// The model's own name, description and settings: callers send glR where the same
+			// setters elsewhere send Properties.
+			glR = Properties,
+			Renamed = Properties,
+			Settings = Properties,
+			// Frozen, visibility, locked and enabled report more than Modified: what others see of
+			// the library, and the library's own properties.
+			LibraryChanged = Modified | Properties,
+			// Content of a work schedule, a function table or a resource's dependency list.
+			WorkSchedules = Definitions,
+			FunctionTables = Definitions,
+			UsedReferences = Definitions,
+			AnyReferences = Definitions,
+			// A cleared run changes nothing the model holds; a full rebuild counts every kind.
+			RunCleared = None,
+			FullRebuild = Everything
 		}
 
 		public delegate TItem ItemSelector<TItem, TList>(TList list, int index);

@@ -20,7 +20,9 @@ internal abstract class StateRunSpace : ITraceSink
     protected enum ChangeKind
     {
         None,
-        Changed
+        Changed,
+        // A parameter assignment is sent as None with the parameter's index (ParameterElementBase.AssignParameter).
+        ParameterValueChange = None
     }
 
     internal enum InitializationKind

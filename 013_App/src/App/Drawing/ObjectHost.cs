@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AddInRegistry;
+using AgentModel;
+using AgentPopulations;
+using AldaLix;
+using App.Facility;
+using App.Gauges;
+using Displays;
+using PropertyGrid;
+
+namespace App.Drawing
+{
+	/// <summary>
+	/// A graphics container that belongs to a facility model: the facility view's graphics and the
+	/// dashboard's, drawn together with the graphics of the model's objects, which the container
+	/// keeps beside its own elements.
+	/// </summary>
+	internal abstract class ObjectHost : GraphicsContainer, IDisposable
+	{
+		private readonly FacilityModel facility;
+
+		/// <summary>The graphics of the model's objects and links, shown but not among the container's own elements.</summary>
+		private readonly List<IDisplayContainer> registeredObjects = new List<IDisplayContainer>();
+
+		private ExperimentRunner runner;
+
+		private int bulkChangeDepth;
+
+		private bool refreshPending;
+
+		protected ObjectHost(FacilityModel facility, ISelectionHandler selectionHandler)
+			: base(selectionHandler, facility?.ModelContext)
+		{
+			this.facility = facility;
+			// The facility tells the object graphics (and what a kind of host adds) of changes to
+			// the objects they show.
+			facility?.ForEachObject(new Action<Action<IParentObjectListener>>(ForEachChildObjectChangeListener));
+		}
+
+		/// <summary>The facility model whose graphics these are.</summary>
+		public FacilityModel GetFacility()
+		{
+			return facility;
+		}
+
+		public FacilityModel X()
+		{
+			return GetFacility();
+		}
+
+		public FacilityModel GetFacilityModel()
+		{
+			return GetFacility();
+		}
+
+		public FacilityModel GetModel()
+		{
+			return GetFacility();
+		}
+
+		/// <summary>The run the graphics are shown for: the one attached, else the facility's own.</summary>
+		public ExperimentRunner GetHostView()
+		{
+			return runner ?? facility?.Runtime;
+		}
+
+		public void AttachRunner(ExperimentRunner runner)
+		{
+			this.runner = runner;
+		}
+
+		public void AttachRuntime(ExperimentRunner runtime)
+		{
+			AttachRunner(runtime);
+		}
+
+		/// <summary>The animation context animated graphics are placed with; none in the base.</summary>
+		protected virtual PlacementContext AnimationUpdateContext => null;
+
+		/// <summary>Shows the graphic of a model object (or link) in the container.</summary>
+		protected void RegisterObject(IDisplayContainer item)
+		{
+			if (!registeredObjects.Contains(item))
+			{
+				registeredObjects.Add(item);
+			}
+		}
+
+		protected void UnregisterObject(IDisplayContainer item)
+		{
+			registeredObjects.Remove(item);
+		}
+
+		internal override IEnumerable<IDisplayContainer> ExistingObjects
+		{
+			get { return registeredObjects.Concat(base.ExistingObjects); }
+		}
+
+		/// <summary>Drops the graphics of the model's objects, with their names.</summary>
+		protected virtual void ClearExistingObjects()
+		{
+			foreach (IDisplayContainer item in registeredObjects)
+			{
+				SetObjectName(item, null);
+			}
+			registeredObjects.Clear();
+		}
+
+		/// <summary>Calls the action for each shown graphic that listens to its object, then for what a kind of host adds.</summary>
+		private void ForEachChildObjectChangeListener(Action<IParentObjectListener> act)
+		{
+			foreach (IParentObjectListener listener in ExistingObjects.OfType<IParentObjectListener>().ToList())
+			{
+				act(listener);
+			}
+			AdditionalForEachChildObjectChangeListener(act);
+		}
+
+		protected virtual void AdditionalForEachChildObjectChangeListener(Action<IParentObjectListener> act)
+		{
+		}
+
+		/// <summary>Starts a change of many objects: the display is refreshed once, when the outermost change ends.</summary>
+		protected void BeginBulkChange()
+		{
+			bulkChangeDepth++;
+		}
+
+		protected void EndBulkChange()
+		{
+			if (bulkChangeDepth > 0 && --bulkChangeDepth == 0 && refreshPending)
+			{
+				RefreshDisplay();
+			}
+		}
+
+		/// <summary>Tells whoever shows the container that it changed as a whole.</summary>
+		protected void RefreshDisplay()
+		{
+			if (bulkChangeDepth > 0)
+			{
+				refreshPending = true;
+				return;
+			}
+			refreshPending = false;
+			NotifyChanged(null, null, true);
+		}
+
+		/// <summary>Tells whoever shows the container that one element's look changed.</summary>
+		public void RefreshDisplay(IDisplayContainer element)
+		{
+			NotifyChanged(element, null, true);
+		}
+
+		public StatusLabel CreateStatusLabel(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new StatusLabel(minCorner, maxCorner, this), notify);
+		}
+
+		public StatusLabel CreateStatusShape(Vector3 minCorner, Vector3 maxCorner)
+		{
+			return CreateStatusLabel(minCorner, maxCorner);
+		}
+
+		public StatusTableObject CreateStatusTable(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new StatusTableObject(minCorner, maxCorner, this), notify);
+		}
+
+		public StatusChart CreateStatusChartObject(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new StatusChart(minCorner, maxCorner, this), notify);
+		}
+
+		public StatusChartBar CreateStatusChart(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new StatusChartBar(minCorner, maxCorner, this), notify);
+		}
+
+		public StatusChartBar c(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return CreateStatusChart(minCorner, maxCorner, notify);
+		}
+
+		public StackedBarObject CreateStackedBar(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new StackedBarObject(minCorner, maxCorner, this), notify);
+		}
+
+		public StackedBarObject E(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return CreateStackedBar(minCorner, maxCorner, notify);
+		}
+
+		public CircleGauge D(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new CircleGauge(minCorner, maxCorner, this), notify);
+		}
+
+		public LinearGauge2 d(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new LinearGauge2(minCorner, maxCorner, this), notify);
+		}
+
+		public ButtonObject e(Vector3 location, Vector3 size, bool notify = true)
+		{
+			return A(new ButtonObject(location, size, this), notify);
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				facility?.DetachListenerSource(new Action<Action<IParentObjectListener>>(ForEachChildObjectChangeListener));
+			}
+		}
+	}
+}
