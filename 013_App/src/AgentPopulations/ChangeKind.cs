@@ -2,6 +2,7 @@ namespace AgentPopulations
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Xml;
     using AgentStatistics;
     using Displays;
@@ -95,10 +96,11 @@ namespace AgentPopulations
         /// <summary>The state a removal leaves (B), given back to put the element back (A).</summary>
         public class khe
         {
-            internal khe(int index, string name)
+            internal khe(int index, string name, string layer)
             {
                 Index = index;
                 Name = name;
+                Layer = layer;
             }
 
             /// <summary>Where the element stood in the drawing order.</summary>
@@ -106,11 +108,38 @@ namespace AgentPopulations
 
             /// <summary>The name it went by, or null.</summary>
             internal string Name { get; }
+
+            /// <summary>The layer it was on; null for the default layer.</summary>
+            internal string Layer { get; }
         }
 
         /// <summary>A layer taken out of the container, kept to put it back.</summary>
         public class LayerRecord
         {
+            internal LayerRecord(string name, int index, bool hidden, bool locked, bool active, List<KeyValuePair<IDisplayContainer, khe>> removed)
+            {
+                Name = name;
+                Index = index;
+                Hidden = hidden;
+                Locked = locked;
+                Active = active;
+                Removed = removed;
+            }
+
+            internal string Name { get; }
+
+            /// <summary>Where the layer stood in the list of layers.</summary>
+            internal int Index { get; }
+
+            internal bool Hidden { get; }
+
+            internal bool Locked { get; }
+
+            /// <summary>Whether it was the active layer.</summary>
+            internal bool Active { get; }
+
+            /// <summary>Its elements, in the order they were taken out, each with the state that puts it back.</summary>
+            internal List<KeyValuePair<IDisplayContainer, khe>> Removed { get; }
         }
 
         /// <summary>An element about to be deleted; a listener that takes the deletion over marks it handled.</summary>
@@ -289,6 +318,7 @@ namespace AgentPopulations
             if (!elements.Contains(element))
             {
                 elements.Add(element);
+                SetLayer(element, activeLayer);
                 OnObjectAdded(element);
             }
             if (notify)
@@ -304,6 +334,7 @@ namespace AgentPopulations
                 return false;
             OnObjectRemoving(element, RemoveKind.Deleted);
             elements.Remove(element);
+            SetLayer(element, null);
             deleted?.Invoke(this, element);
             if (notify)
                 NotifyChanged(element, null, true);
@@ -319,12 +350,14 @@ namespace AgentPopulations
             if (index < 0)
                 return null;
             string name = GetObjectName(element);
+            string layer = E(element);
             OnObjectRemoving(element, kind);
             elements.RemoveAt(index);
             SetObjectName(element, null);
+            SetLayer(element, null);
             deleted?.Invoke(this, element);
             NotifyChanged(element, null, true);
-            return new khe(index, name);
+            return new khe(index, name, layer);
         }
 
         /// <summary>Puts an element in: back at its place and under its name when given the state B left, else on top.</summary>
@@ -337,6 +370,7 @@ namespace AgentPopulations
             elements.Insert(state == null ? elements.Count : Math.Min(state.Index, elements.Count), element);
             if (state?.Name != null)
                 SetObjectName(element, state.Name);
+            SetLayer(element, state == null ? activeLayer : state.Layer);
             OnObjectAdded(element);
             NotifyChanged(element, null, true);
         }
@@ -346,6 +380,161 @@ namespace AgentPopulations
         {
             string name = GetObjectName(element);
             return B(element, kind) == null ? null : new RemovedObjectEntry(element, name, new List<RemovalEntry>());
+        }
+
+        private readonly List<string> layerNames = new List<string>();
+        private readonly HashSet<string> hiddenLayers = new HashSet<string>();
+        private readonly HashSet<string> lockedLayers = new HashSet<string>();
+        private readonly Dictionary<IDisplayContainer, string> elementLayers = new Dictionary<IDisplayContainer, string>();
+        private string activeLayer;
+
+        /// <summary>The layer new elements go on; null for the default layer.</summary>
+        public string x() => activeLayer;
+
+        public string GetActiveLayerName() => x();
+
+        public void C(string layerName)
+        {
+            activeLayer = layerName;
+        }
+
+        /// <summary>Whether the active layer may be changed; a kind of container that has no layers of its own says no.</summary>
+        public virtual bool CanChangeActiveLayer() => true;
+
+        /// <summary>The names of the layers, in the order they were added; the default layer is not among them.</summary>
+        public IList<string> X() => layerNames.AsReadOnly();
+
+        public IList<string> GetLayerNames() => X();
+
+        /// <summary>Adds a layer; a name already there is left as it is.</summary>
+        public void A(string layerName)
+        {
+            if (layerName == null || layerNames.Contains(layerName))
+                return;
+            layerNames.Add(layerName);
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Takes a layer out with its elements; the record puts both back (see A). Null when there is no such layer.</summary>
+        public LayerRecord a(string layerName)
+        {
+            int index = layerNames.IndexOf(layerName);
+            if (index < 0)
+                return null;
+            List<KeyValuePair<IDisplayContainer, khe>> removed = new List<KeyValuePair<IDisplayContainer, khe>>();
+            foreach (IDisplayContainer element in B(layerName).ToList())
+                removed.Add(new KeyValuePair<IDisplayContainer, khe>(element, B(element, RemoveKind.EFX)));
+            LayerRecord record = new LayerRecord(layerName, index, hiddenLayers.Remove(layerName), lockedLayers.Remove(layerName), activeLayer == layerName, removed);
+            layerNames.RemoveAt(index);
+            if (record.Active)
+                activeLayer = null;
+            NotifyChanged(null, null, true);
+            return record;
+        }
+
+        /// <summary>Puts a layer taken out back, with its elements where they were.</summary>
+        public void A(LayerRecord record)
+        {
+            if (record == null || layerNames.Contains(record.Name))
+                return;
+            layerNames.Insert(Math.Min(record.Index, layerNames.Count), record.Name);
+            if (record.Hidden)
+                hiddenLayers.Add(record.Name);
+            if (record.Locked)
+                lockedLayers.Add(record.Name);
+            if (record.Active)
+                activeLayer = record.Name;
+            // Last taken out, first put back, so that each goes back to the place it left.
+            for (int i = record.Removed.Count - 1; i >= 0; i--)
+                A(record.Removed[i].Key, record.Removed[i].Value);
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Renames a layer, with what is on it and its flags.</summary>
+        public void A(string oldName, string newName)
+        {
+            int index = layerNames.IndexOf(oldName);
+            if (index < 0 || newName == null || layerNames.Contains(newName))
+                return;
+            layerNames[index] = newName;
+            if (hiddenLayers.Remove(oldName))
+                hiddenLayers.Add(newName);
+            if (lockedLayers.Remove(oldName))
+                lockedLayers.Add(newName);
+            if (activeLayer == oldName)
+                activeLayer = newName;
+            foreach (IDisplayContainer element in B(oldName).ToList())
+                elementLayers[element] = newName;
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Whether a layer (null: the default one) is shown; false when there is no such layer.</summary>
+        public bool TryGetLayerVisible(string layerName, out bool visible)
+        {
+            visible = !hiddenLayers.Contains(layerName);
+            return layerName == null || layerNames.Contains(layerName);
+        }
+
+        public void A(string layerName, out bool visible)
+        {
+            TryGetLayerVisible(layerName, out visible);
+        }
+
+        public void A(string layerName, bool visible)
+        {
+            if (visible ? !hiddenLayers.Remove(layerName) : !hiddenLayers.Add(layerName))
+                return;
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Whether a layer (null: the default one) is locked; false when there is no such layer.</summary>
+        public bool TryGetLayerLocked(string layerName, out bool locked)
+        {
+            locked = lockedLayers.Contains(layerName);
+            return layerName == null || layerNames.Contains(layerName);
+        }
+
+        public void a(string layerName, out bool locked)
+        {
+            TryGetLayerLocked(layerName, out locked);
+        }
+
+        /// <summary>The elements on a layer (null: the default one), in drawing order.</summary>
+        public IEnumerable<IDisplayContainer> B(string layerName)
+        {
+            return elements.Where(element => E(element) == layerName);
+        }
+
+        /// <summary>The layer an element is on; null for the default layer.</summary>
+        public string E(IDisplayContainer element)
+        {
+            elementLayers.TryGetValue(element, out string layerName);
+            return layerName;
+        }
+
+        /// <summary>Moves elements to a layer (null: the default one), adding the layer when it is new.</summary>
+        public void A(Tuple<IDisplayContainer, string>[] items, string layerName)
+        {
+            A(layerName);
+            foreach (Tuple<IDisplayContainer, string> item in items)
+                SetLayer(item.Item1, layerName);
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Puts each element back on the layer paired with it.</summary>
+        public void A(Tuple<IDisplayContainer, string>[] items)
+        {
+            foreach (Tuple<IDisplayContainer, string> item in items)
+                SetLayer(item.Item1, item.Item2);
+            NotifyChanged(null, null, true);
+        }
+
+        private void SetLayer(IDisplayContainer element, string layerName)
+        {
+            if (layerName == null)
+                elementLayers.Remove(element);
+            else
+                elementLayers[element] = layerName;
         }
 
         /// <summary>Called once an element is in the container.</summary>
