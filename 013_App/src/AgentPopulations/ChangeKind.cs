@@ -187,6 +187,19 @@ namespace AgentPopulations
 
         private EventHandler<IDisplayContainer> deleted;
 
+        private EventHandler<kgz> graphChanged;
+
+        /// <summary>Calls the handler after each change of the container or its elements (see NotifyChanged).</summary>
+        public void A(EventHandler<kgz> handler)
+        {
+            graphChanged += handler;
+        }
+
+        public void a(EventHandler<kgz> handler)
+        {
+            graphChanged -= handler;
+        }
+
         /// <summary>Calls the handler with each element taken out of the container.</summary>
         public void AddDeletedHandler(EventHandler<IDisplayContainer> handler)
         {
@@ -244,6 +257,12 @@ namespace AgentPopulations
         {
             selectionHandler = handler;
         }
+
+        public void SetOptionsLink(ISelectionHandler handler) => SetSelectionHandler(handler);
+
+        public void ResetTranslate(ISelectionHandler handler) => SetSelectionHandler(handler);
+
+        public void A(ISelectionHandler handler) => SetSelectionHandler(handler);
 
         /// <summary>Whether the selected elements may be deleted, moved or resized; a kind of container that holds fixed elements says no.</summary>
         public virtual bool SelectedObjectsCanBeDeleted => true;
@@ -552,6 +571,7 @@ namespace AgentPopulations
             this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));
             IDisplayContainer element = changed as IDisplayContainer;
             objectsChanged?.Invoke(this, new ObjectsChangedEventArgs(element == null ? null : new[] { new ObjectChange(element) }));
+            graphChanged?.Invoke(this, new kgz());
         }
 
         /// <summary>True when there is anything to save (a kind of container adds its own content).</summary>
