@@ -518,6 +518,9 @@ namespace AgentPopulations
             TryGetLayerLocked(layerName, out locked);
         }
 
+        /// <summary>Whether an element is on a locked layer, which locks its edits.</summary>
+        public bool F(IDisplayContainer element) => lockedLayers.Contains(E(element));
+
         /// <summary>The elements on a layer (null: the default one), in drawing order.</summary>
         public IEnumerable<IDisplayContainer> B(string layerName)
         {

@@ -174,6 +174,11 @@ namespace App.Drawing
 			return A(new StatusChart(minCorner, maxCorner, this), notify);
 		}
 
+		public StatusChart b(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return CreateStatusChartObject(minCorner, maxCorner, notify);
+		}
+
 		public StatusChartBar CreateStatusChart(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
 		{
 			return A(new StatusChartBar(minCorner, maxCorner, this), notify);
