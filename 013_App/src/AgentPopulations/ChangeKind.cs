@@ -285,6 +285,9 @@ namespace AgentPopulations
         /// <summary>Every element shown in the container; a kind of container adds the ones it keeps elsewhere.</summary>
         internal virtual IEnumerable<IDisplayContainer> ExistingObjects => elements;
 
+        /// <summary>Whether the container belongs to the given model, so that its elements are that model's own; a container of no model belongs to none.</summary>
+        public virtual bool IsAssociatedWith(global::App.Model.PropertyGridContext context) => false;
+
         /// <summary>The role an element's display is made in: the default one in the base.</summary>
         internal virtual DisplayRole CreateReasonFor(IDisplayContainer element) => default(DisplayRole);
 

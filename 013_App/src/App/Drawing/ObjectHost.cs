@@ -60,6 +60,12 @@ namespace App.Drawing
 			return GetFacility();
 		}
 
+		/// <summary>The graphics belong to their facility model alone (not to a model derived from it).</summary>
+		public override bool IsAssociatedWith(App.Model.PropertyGridContext context)
+		{
+			return facility != null && ReferenceEquals(facility, context);
+		}
+
 		/// <summary>The run the graphics are shown for: the one attached, else the facility's own.</summary>
 		public ExperimentRunner GetHostView()
 		{
