@@ -45,7 +45,8 @@ namespace App.Drawing
 			return facility;
 		}
 
-		public FacilityModel X()
+		/// <summary>The facility model, under the short name callers reach it by (it hides the container's list of layers).</summary>
+		public new FacilityModel X()
 		{
 			return GetFacility();
 		}
