@@ -2,6 +2,7 @@ namespace AgentPopulations
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Xml;
     using AgentStatistics;
     using Displays;
@@ -13,9 +14,10 @@ namespace AgentPopulations
     /// </summary>
     internal abstract class ChangeKind
     {
-        private readonly ISelectionHandler selectionHandler;
+        private ISelectionHandler selectionHandler;
         private readonly ModelContext context;
         private readonly List<IDisplayContainer> elements = new List<IDisplayContainer>();
+        private readonly Dictionary<IDisplayContainer, string> names = new Dictionary<IDisplayContainer, string>();
 
         protected ChangeKind(ISelectionHandler selectionHandler, ModelContext context)
         {
@@ -94,11 +96,50 @@ namespace AgentPopulations
         /// <summary>The state a removal leaves (B), given back to put the element back (A).</summary>
         public class khe
         {
+            internal khe(int index, string name, string layer)
+            {
+                Index = index;
+                Name = name;
+                Layer = layer;
+            }
+
+            /// <summary>Where the element stood in the drawing order.</summary>
+            internal int Index { get; }
+
+            /// <summary>The name it went by, or null.</summary>
+            internal string Name { get; }
+
+            /// <summary>The layer it was on; null for the default layer.</summary>
+            internal string Layer { get; }
         }
 
         /// <summary>A layer taken out of the container, kept to put it back.</summary>
         public class LayerRecord
         {
+            internal LayerRecord(string name, int index, bool hidden, bool locked, bool active, List<KeyValuePair<IDisplayContainer, khe>> removed)
+            {
+                Name = name;
+                Index = index;
+                Hidden = hidden;
+                Locked = locked;
+                Active = active;
+                Removed = removed;
+            }
+
+            internal string Name { get; }
+
+            /// <summary>Where the layer stood in the list of layers.</summary>
+            internal int Index { get; }
+
+            internal bool Hidden { get; }
+
+            internal bool Locked { get; }
+
+            /// <summary>Whether it was the active layer.</summary>
+            internal bool Active { get; }
+
+            /// <summary>Its elements, in the order they were taken out, each with the state that puts it back.</summary>
+            internal List<KeyValuePair<IDisplayContainer, khe>> Removed { get; }
         }
 
         /// <summary>An element about to be deleted; a listener that takes the deletion over marks it handled.</summary>
@@ -142,6 +183,38 @@ namespace AgentPopulations
 
         private EventHandler<ChangedEventArgs> changed;
 
+        private EventHandler<ObjectsChangedEventArgs> objectsChanged;
+
+        private EventHandler<IDisplayContainer> deleted;
+
+        private EventHandler<kgz> graphChanged;
+
+        /// <summary>Calls the handler after each change of the container or its elements (see NotifyChanged).</summary>
+        public void A(EventHandler<kgz> handler)
+        {
+            graphChanged += handler;
+        }
+
+        public void a(EventHandler<kgz> handler)
+        {
+            graphChanged -= handler;
+        }
+
+        /// <summary>Calls the handler with each element taken out of the container.</summary>
+        public void AddDeletedHandler(EventHandler<IDisplayContainer> handler)
+        {
+            deleted += handler;
+        }
+
+        public void RemoveDeletedHandler(EventHandler<IDisplayContainer> handler)
+        {
+            deleted -= handler;
+        }
+
+        public void A(EventHandler<IDisplayContainer> handler) => AddDeletedHandler(handler);
+
+        public void a(EventHandler<IDisplayContainer> handler) => RemoveDeletedHandler(handler);
+
         /// <summary>Tells which element changed (null for the container itself) and, when the caller says, what changed.</summary>
         public sealed class ChangedEventArgs : EventArgs
         {
@@ -167,7 +240,72 @@ namespace AgentPopulations
             changed -= handler;
         }
 
+        /// <summary>Calls the handler with the changed element after each change the container is told of (Changes null for the container itself).</summary>
+        public void AddObjectsChanged(EventHandler<ObjectsChangedEventArgs> handler)
+        {
+            objectsChanged += handler;
+        }
+
+        public void RemoveObjectsChanged(EventHandler<ObjectsChangedEventArgs> handler)
+        {
+            objectsChanged -= handler;
+        }
+
         public ISelectionHandler SelectionHandler => selectionHandler;
+
+        public void SetSelectionHandler(ISelectionHandler handler)
+        {
+            selectionHandler = handler;
+        }
+
+        public void SetOptionsLink(ISelectionHandler handler) => SetSelectionHandler(handler);
+
+        public void ResetTranslate(ISelectionHandler handler) => SetSelectionHandler(handler);
+
+        public void A(ISelectionHandler handler) => SetSelectionHandler(handler);
+
+        /// <summary>Whether the selected elements may be deleted, moved or resized; a kind of container that holds fixed elements says no.</summary>
+        public virtual bool SelectedObjectsCanBeDeleted => true;
+
+        public virtual bool SelectedObjectsCanBeMoved => true;
+
+        public virtual bool SelectedObjectsCanBeResized => true;
+
+        /// <summary>What the property grid shows while nothing is selected; none in the base.</summary>
+        protected virtual global::PropertyGrid.IGridObject DefaultSelectedObject => null;
+
+        /// <summary>The facility model the selected elements belong to; none in the base.</summary>
+        public virtual global::App.Facility.FacilityModel SelectionContext => null;
+
+        /// <summary>Whether an element may be copied, or cut, to the clipboard.</summary>
+        public virtual bool CanCopy(IXmlPersistable element) => true;
+
+        public virtual bool CanCut(IXmlPersistable element) => true;
+
+        /// <summary>Every element shown in the container; a kind of container adds the ones it keeps elsewhere.</summary>
+        internal virtual IEnumerable<IDisplayContainer> ExistingObjects => elements;
+
+        /// <summary>Whether the container belongs to the given model, so that its elements are that model's own; a container of no model belongs to none.</summary>
+        public virtual bool IsAssociatedWith(global::App.Model.PropertyGridContext context) => false;
+
+        /// <summary>The role an element's display is made in: the default one in the base.</summary>
+        internal virtual DisplayRole CreateReasonFor(IDisplayContainer element) => default(DisplayRole);
+
+        /// <summary>The name an element goes by in the container, or null.</summary>
+        public string GetObjectName(IDisplayContainer element)
+        {
+            names.TryGetValue(element, out string name);
+            return name;
+        }
+
+        /// <summary>Names an element; null takes its name away.</summary>
+        public void SetObjectName(IDisplayContainer element, string name)
+        {
+            if (name == null)
+                names.Remove(element);
+            else
+                names[element] = name;
+        }
 
         /// <summary>The services of the model the graphics belong to.</summary>
         public ModelContext C() => context;
@@ -179,8 +317,12 @@ namespace AgentPopulations
 
         public IList<IDisplayContainer> GetItems() => l();
 
+        public IList<IDisplayContainer> GetComponents() => l();
+
         /// <summary>What shows the elements (a 3D scene, a symbol editor's view), set by whoever shows the container.</summary>
         public global::App.ModelHelper.IModelScene Host { get; set; }
+
+        public global::App.ModelHelper.IModelScene Htr => Host;
 
         /// <summary>The 3D scene the elements are shown in (sky, map, materials); null while the host is not a scene.</summary>
         public global::App.ChartHosting.SceneDisplay Scene => Host as global::App.ChartHosting.SceneDisplay;
@@ -188,30 +330,254 @@ namespace AgentPopulations
         /// <summary>The change of an element's look, as listeners are told it.</summary>
         public const ObjectChangeKind Appearance = ObjectChangeKind.Appearance;
 
+        public const ObjectChangeKind EfD = ObjectChangeKind.EfD;
+
         /// <summary>Adds an element at the top of the drawing order and returns it; notify tells listeners.</summary>
-        public T A<T>(T element, bool notify) where T : IDisplayContainer
+        public T A<T>(T element, bool notify = true) where T : IDisplayContainer
         {
             if (element == null)
                 throw new ArgumentNullException(nameof(element));
             if (!elements.Contains(element))
+            {
                 elements.Add(element);
+                SetLayer(element, activeLayer);
+                OnObjectAdded(element);
+            }
             if (notify)
                 NotifyChanged(element, null, true);
             return element;
         }
 
+        public T AddObject<T>(T element, bool notify = true) where T : IDisplayContainer => A(element, notify);
+
         public bool Remove(IDisplayContainer element, bool notify)
         {
-            if (!elements.Remove(element))
+            if (!elements.Contains(element))
                 return false;
+            OnObjectRemoving(element, RemoveKind.Deleted);
+            elements.Remove(element);
+            SetLayer(element, null);
+            deleted?.Invoke(this, element);
             if (notify)
                 NotifyChanged(element, null, true);
             return true;
         }
 
+        public bool RemoveObject(IDisplayContainer element, bool notify) => Remove(element, notify);
+
+        /// <summary>Takes an element out; the state returned puts it back where it was, under its name (see A). Null when the element is not in the container.</summary>
+        public khe B(IDisplayContainer element, RemoveKind kind)
+        {
+            int index = elements.IndexOf(element);
+            if (index < 0)
+                return null;
+            string name = GetObjectName(element);
+            string layer = E(element);
+            OnObjectRemoving(element, kind);
+            elements.RemoveAt(index);
+            SetObjectName(element, null);
+            SetLayer(element, null);
+            deleted?.Invoke(this, element);
+            NotifyChanged(element, null, true);
+            return new khe(index, name, layer);
+        }
+
+        /// <summary>Puts an element in: back at its place and under its name when given the state B left, else on top.</summary>
+        public void A(IDisplayContainer element, khe state)
+        {
+            if (element == null)
+                throw new ArgumentNullException(nameof(element));
+            if (elements.Contains(element))
+                return;
+            elements.Insert(state == null ? elements.Count : Math.Min(state.Index, elements.Count), element);
+            if (state?.Name != null)
+                SetObjectName(element, state.Name);
+            SetLayer(element, state == null ? activeLayer : state.Layer);
+            OnObjectAdded(element);
+            NotifyChanged(element, null, true);
+        }
+
+        /// <summary>Takes an element out, keeping what puts it back: the element and its name.</summary>
+        public RemovalEntry DetachObject(IDisplayContainer element, RemoveKind kind)
+        {
+            string name = GetObjectName(element);
+            return B(element, kind) == null ? null : new RemovedObjectEntry(element, name, new List<RemovalEntry>());
+        }
+
+        private readonly List<string> layerNames = new List<string>();
+        private readonly HashSet<string> hiddenLayers = new HashSet<string>();
+        private readonly HashSet<string> lockedLayers = new HashSet<string>();
+        private readonly Dictionary<IDisplayContainer, string> elementLayers = new Dictionary<IDisplayContainer, string>();
+        private string activeLayer;
+
+        /// <summary>The layer new elements go on; null for the default layer.</summary>
+        public string x() => activeLayer;
+
+        public string GetActiveLayerName() => x();
+
+        public void C(string layerName)
+        {
+            activeLayer = layerName;
+        }
+
+        /// <summary>Whether the active layer may be changed; a kind of container that has no layers of its own says no.</summary>
+        public virtual bool CanChangeActiveLayer() => true;
+
+        /// <summary>The names of the layers, in the order they were added; the default layer is not among them.</summary>
+        public IList<string> X() => layerNames.AsReadOnly();
+
+        public IList<string> GetLayerNames() => X();
+
+        /// <summary>Adds a layer; a name already there is left as it is.</summary>
+        public void A(string layerName)
+        {
+            if (layerName == null || layerNames.Contains(layerName))
+                return;
+            layerNames.Add(layerName);
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Takes a layer out with its elements; the record puts both back (see A). Null when there is no such layer.</summary>
+        public LayerRecord a(string layerName)
+        {
+            int index = layerNames.IndexOf(layerName);
+            if (index < 0)
+                return null;
+            List<KeyValuePair<IDisplayContainer, khe>> removed = new List<KeyValuePair<IDisplayContainer, khe>>();
+            foreach (IDisplayContainer element in B(layerName).ToList())
+                removed.Add(new KeyValuePair<IDisplayContainer, khe>(element, B(element, RemoveKind.EFX)));
+            LayerRecord record = new LayerRecord(layerName, index, hiddenLayers.Remove(layerName), lockedLayers.Remove(layerName), activeLayer == layerName, removed);
+            layerNames.RemoveAt(index);
+            if (record.Active)
+                activeLayer = null;
+            NotifyChanged(null, null, true);
+            return record;
+        }
+
+        /// <summary>Puts a layer taken out back, with its elements where they were.</summary>
+        public void A(LayerRecord record)
+        {
+            if (record == null || layerNames.Contains(record.Name))
+                return;
+            layerNames.Insert(Math.Min(record.Index, layerNames.Count), record.Name);
+            if (record.Hidden)
+                hiddenLayers.Add(record.Name);
+            if (record.Locked)
+                lockedLayers.Add(record.Name);
+            if (record.Active)
+                activeLayer = record.Name;
+            // Last taken out, first put back, so that each goes back to the place it left.
+            for (int i = record.Removed.Count - 1; i >= 0; i--)
+                A(record.Removed[i].Key, record.Removed[i].Value);
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Renames a layer, with what is on it and its flags.</summary>
+        public void A(string oldName, string newName)
+        {
+            int index = layerNames.IndexOf(oldName);
+            if (index < 0 || newName == null || layerNames.Contains(newName))
+                return;
+            layerNames[index] = newName;
+            if (hiddenLayers.Remove(oldName))
+                hiddenLayers.Add(newName);
+            if (lockedLayers.Remove(oldName))
+                lockedLayers.Add(newName);
+            if (activeLayer == oldName)
+                activeLayer = newName;
+            foreach (IDisplayContainer element in B(oldName).ToList())
+                elementLayers[element] = newName;
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Whether a layer (null: the default one) is shown; false when there is no such layer.</summary>
+        public bool TryGetLayerVisible(string layerName, out bool visible)
+        {
+            visible = !hiddenLayers.Contains(layerName);
+            return layerName == null || layerNames.Contains(layerName);
+        }
+
+        public void A(string layerName, out bool visible)
+        {
+            TryGetLayerVisible(layerName, out visible);
+        }
+
+        public void A(string layerName, bool visible)
+        {
+            if (visible ? !hiddenLayers.Remove(layerName) : !hiddenLayers.Add(layerName))
+                return;
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Whether a layer (null: the default one) is locked; false when there is no such layer.</summary>
+        public bool TryGetLayerLocked(string layerName, out bool locked)
+        {
+            locked = lockedLayers.Contains(layerName);
+            return layerName == null || layerNames.Contains(layerName);
+        }
+
+        public void a(string layerName, out bool locked)
+        {
+            TryGetLayerLocked(layerName, out locked);
+        }
+
+        /// <summary>Whether an element is on a locked layer, which locks its edits.</summary>
+        public bool F(IDisplayContainer element) => lockedLayers.Contains(E(element));
+
+        /// <summary>The elements on a layer (null: the default one), in drawing order.</summary>
+        public IEnumerable<IDisplayContainer> B(string layerName)
+        {
+            return elements.Where(element => E(element) == layerName);
+        }
+
+        /// <summary>The layer an element is on; null for the default layer.</summary>
+        public string E(IDisplayContainer element)
+        {
+            elementLayers.TryGetValue(element, out string layerName);
+            return layerName;
+        }
+
+        /// <summary>Moves elements to a layer (null: the default one), adding the layer when it is new.</summary>
+        public void A(Tuple<IDisplayContainer, string>[] items, string layerName)
+        {
+            A(layerName);
+            foreach (Tuple<IDisplayContainer, string> item in items)
+                SetLayer(item.Item1, layerName);
+            NotifyChanged(null, null, true);
+        }
+
+        /// <summary>Puts each element back on the layer paired with it.</summary>
+        public void A(Tuple<IDisplayContainer, string>[] items)
+        {
+            foreach (Tuple<IDisplayContainer, string> item in items)
+                SetLayer(item.Item1, item.Item2);
+            NotifyChanged(null, null, true);
+        }
+
+        private void SetLayer(IDisplayContainer element, string layerName)
+        {
+            if (layerName == null)
+                elementLayers.Remove(element);
+            else
+                elementLayers[element] = layerName;
+        }
+
+        /// <summary>Called once an element is in the container.</summary>
+        protected virtual void OnObjectAdded(IDisplayContainer element)
+        {
+        }
+
+        /// <summary>Called while an element is still in the container, before it leaves.</summary>
+        protected virtual void OnObjectRemoving(IDisplayContainer element, RemoveKind kind)
+        {
+        }
+
         public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
             this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));
+            IDisplayContainer element = changed as IDisplayContainer;
+            objectsChanged?.Invoke(this, new ObjectsChangedEventArgs(element == null ? null : new[] { new ObjectChange(element) }));
+            graphChanged?.Invoke(this, new kgz());
         }
 
         /// <summary>True when there is anything to save (a kind of container adds its own content).</summary>
@@ -223,12 +589,12 @@ namespace AgentPopulations
             return null;
         }
 
-        /// <summary>Reads the element the reader is on as a new drawing element; null when its name is not known.</summary>
-        protected IXmlPersistable CreateObjectFromXml(XmlReader reader, ModelReader context)
+        /// <summary>Reads the element the reader is on as a new drawing element (a load, or a paste); null when its name is not known.</summary>
+        internal IDisplayContainer CreateObjectFromXml(XmlReader reader, ModelReader context)
         {
             IXmlPersistable created = CreateReaderFromName(reader.Name, reader, context);
             created?.ReadFromXml(reader, context);
-            return created;
+            return created as IDisplayContainer;
         }
 
         protected virtual void WriteBodyToXml(XmlWriter writer, ModelWriter context)
