@@ -119,7 +119,7 @@ namespace App.Dashboards
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.RotateObjectBack1, this.ExecuteRotate, (global::Commands.CommandItem.UpdateHandler)null, (global::Commands.CommandItem.ExecutedHandler)null));
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.StandupObjectX, this.ExecuteStandupX, (global::Commands.CommandItem.UpdateHandler)null, (global::Commands.CommandItem.ExecutedHandler)null));
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.StandupObjectZ, this.ExecuteStandupZ, (global::Commands.CommandItem.UpdateHandler)null, (global::Commands.CommandItem.ExecutedHandler)null));
-            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.UseBackfaces, this.ExecuteUseBackfaces, this.UpdateUseBackfaces, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Editors.ImageResources.UseBackfacesLongDesc);
+            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.UseBackfaces, this.ExecuteUseBackfaces, this.UpdateUseBackfaces, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Resources.ImageResources.UseBackfacesLongDesc);
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.AnimationsAvailable, (global::Commands.CommandItem.ExecuteAsyncHandler)null, this.UpdateAnimationsAvailable, (global::Commands.CommandItem.ExecutedHandler)null));
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.SelectActiveAnimation, this.ExecuteSelectAnimation, (global::Commands.CommandItem.UpdateHandler)null, this.GetAnimationChoices));
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.PlayActiveAnimation, this.ExecutePlayAnimation, this.UpdatePlayAnimation, (global::Commands.CommandItem.ExecutedHandler)null));
@@ -135,9 +135,9 @@ namespace App.Dashboards
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.RemoveBoneInfluences, this.ExecuteRemoveBoneInfluences, this.UpdateRemoveBoneInfluences, (global::Commands.CommandItem.ExecutedHandler)null));
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.AdjustBindPoseBoneOrientations, this.ExecuteAdjustBindPose, this.UpdateAdjustBindPose, (global::Commands.CommandItem.ExecutedHandler)null));
             this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationSetFramesPerSecond, this.ExecuteFramesPerSecond, this.UpdateFramesPerSecond, (global::Commands.CommandItem.ExecutedHandler)null));
-            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationIsDefaultForwardAnimation, this.ExecuteDefaultForward, this.UpdateDefaultForward, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Editors.ImageResources.ActiveAnimationIsDefaultForwardAnimationLongDesc);
-            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationIsDefaultIdleAnimation, this.ExecuteDefaultIdle, this.UpdateDefaultIdle, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Editors.ImageResources.ActiveAnimationIsDefaultIdleAnimationLongDesc);
-            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationSetAsNewBindingPose, this.ExecuteSetBindPose, this.UpdateSetBindPose, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Editors.ImageResources.ActiveAnimationSetAsNewBindingPoseLongDesc);
+            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationIsDefaultForwardAnimation, this.ExecuteDefaultForward, this.UpdateDefaultForward, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Resources.ImageResources.ActiveAnimationIsDefaultForwardAnimationLongDesc);
+            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationIsDefaultIdleAnimation, this.ExecuteDefaultIdle, this.UpdateDefaultIdle, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Resources.ImageResources.ActiveAnimationIsDefaultIdleAnimationLongDesc);
+            this.commandManager.GetCommands().A(new global::Commands.CommandItem(global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationSetAsNewBindingPose, this.ExecuteSetBindPose, this.UpdateSetBindPose, (global::Commands.CommandItem.ExecutedHandler)null)).WithShortDescription(global::App.Resources.ImageResources.ActiveAnimationSetAsNewBindingPoseLongDesc);
             this.commandBinder.Hrm = this.commandManager;
 
             this.idleHandler = new global::System.EventHandler(this.OnApplicationIdle);
@@ -1236,8 +1236,8 @@ namespace App.Dashboards
             this.viewTopDownButton.ButtonStyle = global::DevExpress.XtraBars.BarButtonStyle.Check;
             this.viewTopDownButton.Caption = "2D";
             this.viewTopDownButton.Id = 1;
-            this.viewTopDownButton.ImageOptions.Image = global::App.Editors.ImageResources.ViewAspectTopSmall;
-            this.viewTopDownButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.ViewAspectTopLarge;
+            this.viewTopDownButton.ImageOptions.Image = global::App.Resources.ImageResources.ViewAspectTopSmall;
+            this.viewTopDownButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.ViewAspectTopLarge;
             this.viewTopDownButton.Name = "viewTopDownButton";
             this.viewTopDownButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText;
             this.commandBinder.A(this.viewTopDownButton, global::Dorvetec.Subdermal.DorvetecCommand.ViewOrientationTopDown);
@@ -1247,8 +1247,8 @@ namespace App.Dashboards
             this.viewPerspectiveButton.ButtonStyle = global::DevExpress.XtraBars.BarButtonStyle.Check;
             this.viewPerspectiveButton.Caption = "3D";
             this.viewPerspectiveButton.Id = 3;
-            this.viewPerspectiveButton.ImageOptions.Image = global::App.Editors.ImageResources.ViewAspectPerspectiveSmall;
-            this.viewPerspectiveButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.ViewAspectPerspectiveLarge;
+            this.viewPerspectiveButton.ImageOptions.Image = global::App.Resources.ImageResources.ViewAspectPerspectiveSmall;
+            this.viewPerspectiveButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.ViewAspectPerspectiveLarge;
             this.viewPerspectiveButton.Name = "viewPerspectiveButton";
             this.viewPerspectiveButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText;
             this.commandBinder.A(this.viewPerspectiveButton, global::Dorvetec.Subdermal.DorvetecCommand.ViewOrientationPerspective);
@@ -1258,8 +1258,8 @@ namespace App.Dashboards
             this.showSizeHintButton.ButtonStyle = global::DevExpress.XtraBars.BarButtonStyle.Check;
             this.showSizeHintButton.Caption = "Size Hint";
             this.showSizeHintButton.Id = 4;
-            this.showSizeHintButton.ImageOptions.Image = global::App.Editors.ImageResources.ShowSizeHintSmall;
-            this.showSizeHintButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.ShowSizeHintLarge;
+            this.showSizeHintButton.ImageOptions.Image = global::App.Resources.ImageResources.ShowSizeHintSmall;
+            this.showSizeHintButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.ShowSizeHintLarge;
             this.showSizeHintButton.Name = "showSizeHintButton";
             this.showSizeHintButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText;
             this.commandBinder.A(this.showSizeHintButton, global::Dorvetec.Subdermal.DorvetecCommand.ViewSizeHint);
@@ -1268,8 +1268,8 @@ namespace App.Dashboards
             // 
             this.viewAllButton.Caption = "View All";
             this.viewAllButton.Id = 5;
-            this.viewAllButton.ImageOptions.Image = global::App.Editors.ImageResources.ViewAllSmall;
-            this.viewAllButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.ViewAllLarge;
+            this.viewAllButton.ImageOptions.Image = global::App.Resources.ImageResources.ViewAllSmall;
+            this.viewAllButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.ViewAllLarge;
             this.viewAllButton.Name = "viewAllButton";
             this.commandBinder.A(this.viewAllButton, global::Dorvetec.Subdermal.DorvetecCommand.ViewAll3DObjects);
             // 
@@ -1326,8 +1326,8 @@ namespace App.Dashboards
             // 
             this.rotate90Button.Caption = "Rotate 90";
             this.rotate90Button.Id = 12;
-            this.rotate90Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateCCSmall;
-            this.rotate90Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateCCLarge;
+            this.rotate90Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateCCSmall;
+            this.rotate90Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateCCLarge;
             this.rotate90Button.Name = "rotate90Button";
             this.commandBinder.A(this.rotate90Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObject90);
             // 
@@ -1335,8 +1335,8 @@ namespace App.Dashboards
             // 
             this.rotateBack90Button.Caption = "Rotate -90";
             this.rotateBack90Button.Id = 13;
-            this.rotateBack90Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateClockwiseSmall;
-            this.rotateBack90Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateClockwiseLarge;
+            this.rotateBack90Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateClockwiseSmall;
+            this.rotateBack90Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateClockwiseLarge;
             this.rotateBack90Button.Name = "rotateBack90Button";
             this.commandBinder.A(this.rotateBack90Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObjectBack90);
             // 
@@ -1344,8 +1344,8 @@ namespace App.Dashboards
             // 
             this.rotateBack10Button.Caption = "Rotate -10";
             this.rotateBack10Button.Id = 15;
-            this.rotateBack10Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateClockwiseSmall;
-            this.rotateBack10Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateClockwiseLarge;
+            this.rotateBack10Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateClockwiseSmall;
+            this.rotateBack10Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateClockwiseLarge;
             this.rotateBack10Button.Name = "rotateBack10Button";
             this.commandBinder.A(this.rotateBack10Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObjectBack10);
             // 
@@ -1353,8 +1353,8 @@ namespace App.Dashboards
             // 
             this.rotate1Button.Caption = "Rotate 1";
             this.rotate1Button.Id = 16;
-            this.rotate1Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateCCSmall;
-            this.rotate1Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateCCLarge;
+            this.rotate1Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateCCSmall;
+            this.rotate1Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateCCLarge;
             this.rotate1Button.Name = "rotate1Button";
             this.commandBinder.A(this.rotate1Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObject1);
             // 
@@ -1362,8 +1362,8 @@ namespace App.Dashboards
             // 
             this.rotateBack1Button.Caption = "Rotate -1";
             this.rotateBack1Button.Id = 17;
-            this.rotateBack1Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateClockwiseSmall;
-            this.rotateBack1Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateClockwiseLarge;
+            this.rotateBack1Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateClockwiseSmall;
+            this.rotateBack1Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateClockwiseLarge;
             this.rotateBack1Button.Name = "rotateBack1Button";
             this.commandBinder.A(this.rotateBack1Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObjectBack1);
             // 
@@ -1371,8 +1371,8 @@ namespace App.Dashboards
             // 
             this.rotate10Button.Caption = "Rotate 10";
             this.rotate10Button.Id = 18;
-            this.rotate10Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateCCSmall;
-            this.rotate10Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateCCLarge;
+            this.rotate10Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateCCSmall;
+            this.rotate10Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateCCLarge;
             this.rotate10Button.Name = "rotate10Button";
             this.commandBinder.A(this.rotate10Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObject10);
             // 
@@ -1380,8 +1380,8 @@ namespace App.Dashboards
             // 
             this.rotateMenu.Caption = "Rotate";
             this.rotateMenu.Id = 19;
-            this.rotateMenu.ImageOptions.Image = global::App.Editors.ImageResources.RotateObjectSmall;
-            this.rotateMenu.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateObjectLarge;
+            this.rotateMenu.ImageOptions.Image = global::App.Resources.ImageResources.RotateObjectSmall;
+            this.rotateMenu.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateObjectLarge;
             this.rotateMenu.LinksPersistInfo.AddRange(new global::DevExpress.XtraBars.LinkPersistInfo[] {
             new global::DevExpress.XtraBars.LinkPersistInfo(this.rotate180Button),
             new global::DevExpress.XtraBars.LinkPersistInfo(this.rotateBack180Button),
@@ -1399,8 +1399,8 @@ namespace App.Dashboards
             // 
             this.rotate180Button.Caption = "Rotate 180";
             this.rotate180Button.Id = 37;
-            this.rotate180Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateCCSmall;
-            this.rotate180Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateCCLarge;
+            this.rotate180Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateCCSmall;
+            this.rotate180Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateCCLarge;
             this.rotate180Button.Name = "rotate180Button";
             this.commandBinder.A(this.rotate180Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObject180);
             // 
@@ -1408,8 +1408,8 @@ namespace App.Dashboards
             // 
             this.rotateBack180Button.Caption = "Rotate -180";
             this.rotateBack180Button.Id = 38;
-            this.rotateBack180Button.ImageOptions.Image = global::App.Editors.ImageResources.RotateClockwiseSmall;
-            this.rotateBack180Button.ImageOptions.LargeImage = global::App.Editors.ImageResources.RotateClockwiseLarge;
+            this.rotateBack180Button.ImageOptions.Image = global::App.Resources.ImageResources.RotateClockwiseSmall;
+            this.rotateBack180Button.ImageOptions.LargeImage = global::App.Resources.ImageResources.RotateClockwiseLarge;
             this.rotateBack180Button.Name = "rotateBack180Button";
             this.commandBinder.A(this.rotateBack180Button, global::Dorvetec.Subdermal.DorvetecCommand.RotateObjectBack180);
             // 
@@ -1464,8 +1464,8 @@ namespace App.Dashboards
             this.showDirHintButton.ButtonStyle = global::DevExpress.XtraBars.BarButtonStyle.Check;
             this.showDirHintButton.Caption = "Direction Hint";
             this.showDirHintButton.Id = 23;
-            this.showDirHintButton.ImageOptions.Image = global::App.Editors.ImageResources.ShowDirectionSmall;
-            this.showDirHintButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.ShowDirectionLarge;
+            this.showDirHintButton.ImageOptions.Image = global::App.Resources.ImageResources.ShowDirectionSmall;
+            this.showDirHintButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.ShowDirectionLarge;
             this.showDirHintButton.Name = "showDirHintButton";
             this.showDirHintButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText;
             this.commandBinder.A(this.showDirHintButton, global::Dorvetec.Subdermal.DorvetecCommand.ViewDirectionHint);
@@ -1474,8 +1474,8 @@ namespace App.Dashboards
             // 
             this.useBackfaceButton.Caption = "Use Backfaces";
             this.useBackfaceButton.Id = 24;
-            this.useBackfaceButton.ImageOptions.Image = global::App.Editors.ImageResources.UseBackfacesSmall;
-            this.useBackfaceButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.UseBackfacesLarge;
+            this.useBackfaceButton.ImageOptions.Image = global::App.Resources.ImageResources.UseBackfacesSmall;
+            this.useBackfaceButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.UseBackfacesLarge;
             this.useBackfaceButton.Name = "useBackfaceButton";
             this.commandBinder.A(this.useBackfaceButton, global::Dorvetec.Subdermal.DorvetecCommand.UseBackfaces);
             // 
@@ -1486,8 +1486,8 @@ namespace App.Dashboards
             this.selectionAnimationButtonItem.Caption = "Select Animation";
             this.selectionAnimationButtonItem.DropDownControl = this.selectAnimationPopupMenu;
             this.selectionAnimationButtonItem.Id = 25;
-            this.selectionAnimationButtonItem.ImageOptions.Image = global::App.Editors.ImageResources.SelectAnimationSmall;
-            this.selectionAnimationButtonItem.ImageOptions.LargeImage = global::App.Editors.ImageResources.SelectAnimationLarge;
+            this.selectionAnimationButtonItem.ImageOptions.Image = global::App.Resources.ImageResources.SelectAnimationSmall;
+            this.selectionAnimationButtonItem.ImageOptions.LargeImage = global::App.Resources.ImageResources.SelectAnimationLarge;
             this.selectionAnimationButtonItem.Name = "selectionAnimationButtonItem";
             this.commandBinder.A(this.selectionAnimationButtonItem, global::Dorvetec.Subdermal.DorvetecCommand.SelectActiveAnimation);
             // 
@@ -1501,8 +1501,8 @@ namespace App.Dashboards
             // 
             this.playAnimationButtonItem.Caption = "Play";
             this.playAnimationButtonItem.Id = 26;
-            this.playAnimationButtonItem.ImageOptions.Image = global::App.Editors.ImageResources.PlayAnimationSmall;
-            this.playAnimationButtonItem.ImageOptions.LargeImage = global::App.Editors.ImageResources.PlayAnimationLarge;
+            this.playAnimationButtonItem.ImageOptions.Image = global::App.Resources.ImageResources.PlayAnimationSmall;
+            this.playAnimationButtonItem.ImageOptions.LargeImage = global::App.Resources.ImageResources.PlayAnimationLarge;
             this.playAnimationButtonItem.Name = "playAnimationButtonItem";
             this.commandBinder.A(this.playAnimationButtonItem, global::Dorvetec.Subdermal.DorvetecCommand.PlayActiveAnimation);
             // 
@@ -1510,8 +1510,8 @@ namespace App.Dashboards
             // 
             this.stopAnimationButtonItem.Caption = "Stop";
             this.stopAnimationButtonItem.Id = 27;
-            this.stopAnimationButtonItem.ImageOptions.Image = global::App.Editors.ImageResources.StopAnimationSmall;
-            this.stopAnimationButtonItem.ImageOptions.LargeImage = global::App.Editors.ImageResources.StopAnimationLarge;
+            this.stopAnimationButtonItem.ImageOptions.Image = global::App.Resources.ImageResources.StopAnimationSmall;
+            this.stopAnimationButtonItem.ImageOptions.LargeImage = global::App.Resources.ImageResources.StopAnimationLarge;
             this.stopAnimationButtonItem.Name = "stopAnimationButtonItem";
             this.commandBinder.A(this.stopAnimationButtonItem, global::Dorvetec.Subdermal.DorvetecCommand.StopActiveAnimation);
             // 
@@ -1548,8 +1548,8 @@ namespace App.Dashboards
             this.defaultForwardAnimationButtonItem.ButtonStyle = global::DevExpress.XtraBars.BarButtonStyle.Check;
             this.defaultForwardAnimationButtonItem.Caption = "Default Forward Animation";
             this.defaultForwardAnimationButtonItem.Id = 33;
-            this.defaultForwardAnimationButtonItem.ImageOptions.Image = global::App.Editors.ImageResources.DefaultForwardAnimationSmall;
-            this.defaultForwardAnimationButtonItem.ImageOptions.LargeImage = global::App.Editors.ImageResources.DefaultForwardAnimationLarge;
+            this.defaultForwardAnimationButtonItem.ImageOptions.Image = global::App.Resources.ImageResources.DefaultForwardAnimationSmall;
+            this.defaultForwardAnimationButtonItem.ImageOptions.LargeImage = global::App.Resources.ImageResources.DefaultForwardAnimationLarge;
             this.defaultForwardAnimationButtonItem.Name = "defaultForwardAnimationButtonItem";
             this.defaultForwardAnimationButtonItem.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText | global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithoutText;
             this.commandBinder.A(this.defaultForwardAnimationButtonItem, global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationIsDefaultForwardAnimation);
@@ -1559,8 +1559,8 @@ namespace App.Dashboards
             this.defaultIdleAnimationButtonItem.ButtonStyle = global::DevExpress.XtraBars.BarButtonStyle.Check;
             this.defaultIdleAnimationButtonItem.Caption = "Default Idle Animation";
             this.defaultIdleAnimationButtonItem.Id = 34;
-            this.defaultIdleAnimationButtonItem.ImageOptions.Image = global::App.Editors.ImageResources.DefaultIdleAnimationSmall;
-            this.defaultIdleAnimationButtonItem.ImageOptions.LargeImage = global::App.Editors.ImageResources.DefaultIdleAnimationLarge;
+            this.defaultIdleAnimationButtonItem.ImageOptions.Image = global::App.Resources.ImageResources.DefaultIdleAnimationSmall;
+            this.defaultIdleAnimationButtonItem.ImageOptions.LargeImage = global::App.Resources.ImageResources.DefaultIdleAnimationLarge;
             this.defaultIdleAnimationButtonItem.Name = "defaultIdleAnimationButtonItem";
             this.defaultIdleAnimationButtonItem.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText | global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithoutText;
             this.commandBinder.A(this.defaultIdleAnimationButtonItem, global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationIsDefaultIdleAnimation);
@@ -1589,8 +1589,8 @@ namespace App.Dashboards
             this.poseAnimationButtonItem.Caption = "Set As Bind Pose";
             this.poseAnimationButtonItem.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.poseAnimationButtonItem.Id = 39;
-            this.poseAnimationButtonItem.ImageOptions.Image = global::App.Editors.ImageResources.PoseAnimationSmall;
-            this.poseAnimationButtonItem.ImageOptions.LargeImage = global::App.Editors.ImageResources.PoseAnimationLarge;
+            this.poseAnimationButtonItem.ImageOptions.Image = global::App.Resources.ImageResources.PoseAnimationSmall;
+            this.poseAnimationButtonItem.ImageOptions.LargeImage = global::App.Resources.ImageResources.PoseAnimationLarge;
             this.poseAnimationButtonItem.Name = "poseAnimationButtonItem";
             this.commandBinder.A(this.poseAnimationButtonItem, global::Dorvetec.Subdermal.DorvetecCommand.ActiveAnimationSetAsNewBindingPose);
             // 
@@ -1599,8 +1599,8 @@ namespace App.Dashboards
             this.removeFirstAnimationFrameButtonItem.Caption = "Remove First Frame";
             this.removeFirstAnimationFrameButtonItem.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.removeFirstAnimationFrameButtonItem.Id = 40;
-            this.removeFirstAnimationFrameButtonItem.ImageOptions.Image = global::App.Editors.ImageResources.DeleteFirstAnimationFrameSmall;
-            this.removeFirstAnimationFrameButtonItem.ImageOptions.LargeImage = global::App.Editors.ImageResources.DeleteFirstAnimationFrameLarge;
+            this.removeFirstAnimationFrameButtonItem.ImageOptions.Image = global::App.Resources.ImageResources.DeleteFirstAnimationFrameSmall;
+            this.removeFirstAnimationFrameButtonItem.ImageOptions.LargeImage = global::App.Resources.ImageResources.DeleteFirstAnimationFrameLarge;
             this.removeFirstAnimationFrameButtonItem.Name = "removeFirstAnimationFrameButtonItem";
             this.commandBinder.A(this.removeFirstAnimationFrameButtonItem, global::Dorvetec.Subdermal.DorvetecCommand.RemoveFirstAnimationFrame);
             // 
@@ -1609,8 +1609,8 @@ namespace App.Dashboards
             this.removeAnimationButton.Caption = "Remove Animation";
             this.removeAnimationButton.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.removeAnimationButton.Id = 43;
-            this.removeAnimationButton.ImageOptions.Image = global::App.Editors.ImageResources.RemoveAnimationSmall;
-            this.removeAnimationButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.RemoveAnimationLarge;
+            this.removeAnimationButton.ImageOptions.Image = global::App.Resources.ImageResources.RemoveAnimationSmall;
+            this.removeAnimationButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.RemoveAnimationLarge;
             this.removeAnimationButton.Name = "removeAnimationButton";
             this.removeAnimationButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText | global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithoutText;
             this.commandBinder.A(this.removeAnimationButton, global::Dorvetec.Subdermal.DorvetecCommand.RemoveAnimation);
@@ -1620,8 +1620,8 @@ namespace App.Dashboards
             this.addAnimationButton.Caption = "Add Animation";
             this.addAnimationButton.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.addAnimationButton.Id = 44;
-            this.addAnimationButton.ImageOptions.Image = global::App.Editors.ImageResources.AddAnimationSmall;
-            this.addAnimationButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.AddAnimationLarge;
+            this.addAnimationButton.ImageOptions.Image = global::App.Resources.ImageResources.AddAnimationSmall;
+            this.addAnimationButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.AddAnimationLarge;
             this.addAnimationButton.Name = "addAnimationButton";
             this.addAnimationButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText | global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithoutText;
             this.commandBinder.A(this.addAnimationButton, global::Dorvetec.Subdermal.DorvetecCommand.AddAnimation);
@@ -1631,8 +1631,8 @@ namespace App.Dashboards
             this.removeRootMovementButton.Caption = "Animate In Place";
             this.removeRootMovementButton.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.removeRootMovementButton.Id = 45;
-            this.removeRootMovementButton.ImageOptions.Image = global::App.Editors.ImageResources.RemoveRootMovementSmall;
-            this.removeRootMovementButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.RemoveRootMovementLarge;
+            this.removeRootMovementButton.ImageOptions.Image = global::App.Resources.ImageResources.RemoveRootMovementSmall;
+            this.removeRootMovementButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.RemoveRootMovementLarge;
             this.removeRootMovementButton.Name = "removeRootMovementButton";
             this.removeRootMovementButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText | global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithoutText;
             this.commandBinder.A(this.removeRootMovementButton, global::Dorvetec.Subdermal.DorvetecCommand.RemoveRootMovement);
@@ -1645,8 +1645,8 @@ namespace App.Dashboards
             this.rootBoneEditsButton.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.rootBoneEditsButton.DropDownControl = this.popupMenu1;
             this.rootBoneEditsButton.Id = 47;
-            this.rootBoneEditsButton.ImageOptions.Image = global::App.Editors.ImageResources.RootBoneEditSmall;
-            this.rootBoneEditsButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.RootBoneEditLarge;
+            this.rootBoneEditsButton.ImageOptions.Image = global::App.Resources.ImageResources.RootBoneEditSmall;
+            this.rootBoneEditsButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.RootBoneEditLarge;
             this.rootBoneEditsButton.Name = "rootBoneEditsButton";
             this.rootBoneEditsButton.RibbonStyle = global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithText | global::DevExpress.XtraBars.Ribbon.RibbonItemStyles.SmallWithoutText;
             // 
@@ -1669,8 +1669,8 @@ namespace App.Dashboards
             this.reorderAnimationsButton.Caption = "Reorder Animations";
             this.reorderAnimationsButton.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.reorderAnimationsButton.Id = 48;
-            this.reorderAnimationsButton.ImageOptions.Image = global::App.Editors.ImageResources.ReorderAnimationsSmall;
-            this.reorderAnimationsButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.ReorderAnimationsLarge;
+            this.reorderAnimationsButton.ImageOptions.Image = global::App.Resources.ImageResources.ReorderAnimationsSmall;
+            this.reorderAnimationsButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.ReorderAnimationsLarge;
             this.reorderAnimationsButton.Name = "reorderAnimationsButton";
             this.commandBinder.A(this.reorderAnimationsButton, global::Dorvetec.Subdermal.DorvetecCommand.ReorderAnimations);
             // 
@@ -1679,8 +1679,8 @@ namespace App.Dashboards
             this.removeBoneInfluencesButton.Caption = "Remove Bone Influences";
             this.removeBoneInfluencesButton.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.removeBoneInfluencesButton.Id = 49;
-            this.removeBoneInfluencesButton.ImageOptions.Image = global::App.Editors.ImageResources.RemoveBoneInfluencesSmall;
-            this.removeBoneInfluencesButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.RemoveBoneInfluencesLarge;
+            this.removeBoneInfluencesButton.ImageOptions.Image = global::App.Resources.ImageResources.RemoveBoneInfluencesSmall;
+            this.removeBoneInfluencesButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.RemoveBoneInfluencesLarge;
             this.removeBoneInfluencesButton.Name = "removeBoneInfluencesButton";
             this.commandBinder.A(this.removeBoneInfluencesButton, global::Dorvetec.Subdermal.DorvetecCommand.RemoveBoneInfluences);
             // 
@@ -1692,8 +1692,8 @@ namespace App.Dashboards
             this.geometryEditsButton.CategoryGuid = new global::System.Guid("6ffddb2b-9015-4d97-a4c1-91613e0ef537");
             this.geometryEditsButton.DropDownControl = this.popupMenu2;
             this.geometryEditsButton.Id = 50;
-            this.geometryEditsButton.ImageOptions.Image = global::App.Editors.ImageResources.PoseAnimationSmall;
-            this.geometryEditsButton.ImageOptions.LargeImage = global::App.Editors.ImageResources.PoseAnimationLarge;
+            this.geometryEditsButton.ImageOptions.Image = global::App.Resources.ImageResources.PoseAnimationSmall;
+            this.geometryEditsButton.ImageOptions.LargeImage = global::App.Resources.ImageResources.PoseAnimationLarge;
             this.geometryEditsButton.Name = "geometryEditsButton";
             // 
             // popupMenu2

@@ -454,7 +454,7 @@ namespace App.Experimentation {
             // 
             // layoutControlGroup1
             // 
-            buttonImageOptions1.Image = global::App.Editors.ImageResources.Delete12x12;
+            buttonImageOptions1.Image = global::App.Resources.ImageResources.Delete12x12;
             this.layoutControlGroup1.CustomHeaderButtons.AddRange(new DevExpress.XtraEditors.ButtonPanel.IBaseButton[] {
             new DevExpress.XtraEditors.ButtonsPanelControl.GroupBoxButton("Delete All", true, buttonImageOptions1, global::DevExpress.XtraBars.Docking2010.ButtonStyle.PushButton, "", -1, true, null, true, false, true, null, -1)});
             this.layoutControlGroup1.HeaderButtonsLocation = global::DevExpress.Utils.GroupElementLocation.AfterText;

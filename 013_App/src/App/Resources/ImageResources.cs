@@ -1224,5 +1224,437 @@ namespace App.Resources {
             return ((global::System.Drawing.Bitmap)(obj));
         }
 
+        internal static string ActiveAnimationIsDefaultForwardAnimationLongDesc {
+            get { return Manager.GetString("ActiveAnimationIsDefaultForwardAnimationLongDesc", resourceCulture); }
+        }
+
+        internal static string ActiveAnimationIsDefaultIdleAnimationLongDesc {
+            get { return Manager.GetString("ActiveAnimationIsDefaultIdleAnimationLongDesc", resourceCulture); }
+        }
+
+        internal static string ActiveAnimationSetAsNewBindingPoseLongDesc {
+            get { return Manager.GetString("ActiveAnimationSetAsNewBindingPoseLongDesc", resourceCulture); }
+        }
+
+        internal static global::System.Drawing.Bitmap AddAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("AddAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap AddAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("AddAnimationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap AddToTrackWithCameraListSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("AddToTrackWithCameraListSmall", resourceCulture))); }
+        }
+
+        internal static string AddWatchHelpText {
+            get { return Manager.GetString("AddWatchHelpText", resourceCulture); }
+        }
+
+        internal static global::System.Drawing.Bitmap ArrowDown {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ArrowDown", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ArrowUp {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ArrowUp", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap BindToInputNodeSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("BindToInputNodeSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap BindToOutputNodeSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("BindToOutputNodeSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DashboardViewSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DashboardViewSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DateTimeStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DateTimeStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DefaultForwardAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DefaultForwardAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DefaultForwardAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DefaultForwardAnimationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DefaultIdleAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DefaultIdleAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DefaultIdleAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DefaultIdleAnimationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap Delete12x12 {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("Delete12x12", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DeleteFirstAnimationFrameLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DeleteFirstAnimationFrameLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DeleteFirstAnimationFrameSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DeleteFirstAnimationFrameSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DirectedStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DirectedStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DiscreteStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DiscreteStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap DrawExtrusionSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("DrawExtrusionSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap Element {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("Element", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ElementReferenceStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ElementReferenceStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap Filter {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("Filter", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap FunctionSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("FunctionSmall", resourceCulture))); }
+        }
+
+        internal static string GanttView_ShowLessColumns_TooltipText {
+            get { return Manager.GetString("GanttView_ShowLessColumns_TooltipText", resourceCulture); }
+        }
+
+        internal static string GanttView_ShowMoreColumns_ToolipText {
+            get { return Manager.GetString("GanttView_ShowMoreColumns_ToolipText", resourceCulture); }
+        }
+
+        internal static string Grid_ExportView_MenuItem {
+            get { return Manager.GetString("Grid_ExportView_MenuItem", resourceCulture); }
+        }
+
+        internal static global::System.Drawing.Bitmap IndexedItemsSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("IndexedItemsSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap InheritedStateImage {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("InheritedStateImage", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap InterfaceProcess {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("InterfaceProcess", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap InventoryStockReservationReferenceStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("InventoryStockReservationReferenceStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap LoadLibrarySmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("LoadLibrarySmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap LockEdits {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("LockEdits", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap MoveObjectSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("MoveObjectSmall", resourceCulture))); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_BestValidationMessage {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_BestValidationMessage", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_CloseWithoutSavingPrompt {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_CloseWithoutSavingPrompt", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_EpochsCompletedFormat {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_EpochsCompletedFormat", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_StartStopTrainingButton_StartText {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_StartStopTrainingButton_StartText", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_StartStopTrainingButton_StopText {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_StartStopTrainingButton_StopText", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_StatusStopped {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_StatusStopped", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_StatusTraining {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_StatusTraining", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_StopReason_Cancelled {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_StopReason_Cancelled", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_StopReason_EarlyStoppingPatienceLimitReached {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_StopReason_EarlyStoppingPatienceLimitReached", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_StopReason_MaxEpochLimitReached {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_StopReason_MaxEpochLimitReached", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainerForm_TitleFormat {
+            get { return Manager.GetString("NeuralNetworkTrainerForm_TitleFormat", resourceCulture); }
+        }
+
+        internal static string NeuralNetworkTrainer_TrainingAlgorithm_CategoryName {
+            get { return Manager.GetString("NeuralNetworkTrainer_TrainingAlgorithm_CategoryName", resourceCulture); }
+        }
+
+        internal static string NoResponsesDefined {
+            get { return Manager.GetString("NoResponsesDefined", resourceCulture); }
+        }
+
+        internal static string NoTargetsDefined {
+            get { return Manager.GetString("NoTargetsDefined", resourceCulture); }
+        }
+
+        internal static string OutputView_FindPanel_FindNullPrompt {
+            get { return Manager.GetString("OutputView_FindPanel_FindNullPrompt", resourceCulture); }
+        }
+
+        internal static global::System.Drawing.Bitmap ParentRotateChangesLocationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ParentRotateChangesLocationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ParentRotateChangesOrientationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ParentRotateChangesOrientationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap PeriodicStatisticElementSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("PeriodicStatisticElementSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap PlayAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("PlayAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap PlayAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("PlayAnimationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap PoseAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("PoseAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap PoseAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("PoseAnimationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap PrimaryResponseSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("PrimaryResponseSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ProcessViewSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ProcessViewSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap PropertySmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("PropertySmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap QueueStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("QueueStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RegulatorElementSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RegulatorElementSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap Remove {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("Remove", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RemoveAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RemoveAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RemoveAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RemoveAnimationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RemoveBoneInfluencesLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RemoveBoneInfluencesLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RemoveBoneInfluencesSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RemoveBoneInfluencesSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RemoveRootMovementLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RemoveRootMovementLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RemoveRootMovementSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RemoveRootMovementSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RenameModel {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RenameModel", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ReorderAnimationsLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ReorderAnimationsLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ReorderAnimationsSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ReorderAnimationsSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ResizeInstanceToGraphicSizeSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ResizeInstanceToGraphicSizeSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RootBoneEditLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RootBoneEditLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RootBoneEditSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RootBoneEditSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RotateCCLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RotateCCLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RotateCCSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RotateCCSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RotateClockwiseLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RotateClockwiseLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RotateClockwiseSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RotateClockwiseSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RotateObjectLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RotateObjectLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RotateObjectSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RotateObjectSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap RoutingGroupElementSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("RoutingGroupElementSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ScheduleViewCycleTab {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ScheduleViewCycleTab", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ScheduleViewTableBasedTab {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ScheduleViewTableBasedTab", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap SelectAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("SelectAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap SelectAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("SelectAnimationSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ShowDirectionLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ShowDirectionLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ShowDirectionSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ShowDirectionSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ShowLessSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ShowLessSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ShowMoreSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ShowMoreSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ShowSizeHintLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ShowSizeHintLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap ShowSizeHintSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("ShowSizeHintSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap SizeStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("SizeStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap StockRequirementSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("StockRequirementSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap StockReservationReferenceStateSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("StockReservationReferenceStateSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap StopAnimationLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("StopAnimationLarge", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap StopAnimationSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("StopAnimationSmall", resourceCulture))); }
+        }
+
+        internal static string TargetResultsComboBoxLabel {
+            get { return Manager.GetString("TargetResultsComboBoxLabel", resourceCulture); }
+        }
+
+        internal static global::System.Drawing.Bitmap UnloadLibrarySmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("UnloadLibrarySmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap UseBackfacesLarge {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("UseBackfacesLarge", resourceCulture))); }
+        }
+
+        internal static string UseBackfacesLongDesc {
+            get { return Manager.GetString("UseBackfacesLongDesc", resourceCulture); }
+        }
+
+        internal static global::System.Drawing.Bitmap UseBackfacesSmall {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("UseBackfacesSmall", resourceCulture))); }
+        }
+
+        internal static global::System.Drawing.Bitmap UserProcess {
+            get { return ((global::System.Drawing.Bitmap)(Manager.GetObject("UserProcess", resourceCulture))); }
+        }
+
+        internal static string WatchDisabledHelpText {
+            get { return Manager.GetString("WatchDisabledHelpText", resourceCulture); }
+        }
+
+        internal static string WatchView_Remove {
+            get { return Manager.GetString("WatchView_Remove", resourceCulture); }
+        }
+
+        internal static string grid_ContextMenu_Watch {
+            get { return Manager.GetString("grid_ContextMenu_Watch", resourceCulture); }
+        }
+
     }
 }

@@ -79,7 +79,7 @@ namespace App.Views
             // 
             // lockMovementToolStripMenuItem
             // 
-            this.lockMovementToolStripMenuItem.Image = global::App.Editors.ImageResources.LockEdits;
+            this.lockMovementToolStripMenuItem.Image = global::App.Resources.ImageResources.LockEdits;
             this.lockMovementToolStripMenuItem.Name = "lockMovementToolStripMenuItem";
             this.commands.SetCommand( this.lockMovementToolStripMenuItem, Dorvetec.Subdermal.DorvetecCommand.LockEdits );
             this.lockMovementToolStripMenuItem.Size = new System.Drawing.Size( 268, 22 );
@@ -87,7 +87,7 @@ namespace App.Views
             // 
             // parentRotationChangesLocationToolStripMenuItem
             // 
-            this.parentRotationChangesLocationToolStripMenuItem.Image = global::App.Editors.ImageResources.ParentRotateChangesLocationSmall;
+            this.parentRotationChangesLocationToolStripMenuItem.Image = global::App.Resources.ImageResources.ParentRotateChangesLocationSmall;
             this.parentRotationChangesLocationToolStripMenuItem.Name = "parentRotationChangesLocationToolStripMenuItem";
             this.commands.SetCommand( this.parentRotationChangesLocationToolStripMenuItem, Dorvetec.Subdermal.DorvetecCommand.ParentRotationChangesLocation );
             this.parentRotationChangesLocationToolStripMenuItem.Size = new System.Drawing.Size( 268, 22 );
@@ -95,7 +95,7 @@ namespace App.Views
             // 
             // parentRotationChangesOrientationToolStripMenuItem
             // 
-            this.parentRotationChangesOrientationToolStripMenuItem.Image = global::App.Editors.ImageResources.ParentRotateChangesOrientationSmall;
+            this.parentRotationChangesOrientationToolStripMenuItem.Image = global::App.Resources.ImageResources.ParentRotateChangesOrientationSmall;
             this.parentRotationChangesOrientationToolStripMenuItem.Name = "parentRotationChangesOrientationToolStripMenuItem";
             this.commands.SetCommand( this.parentRotationChangesOrientationToolStripMenuItem, Dorvetec.Subdermal.DorvetecCommand.ParentRotationChangesOrientation );
             this.parentRotationChangesOrientationToolStripMenuItem.Size = new System.Drawing.Size( 268, 22 );

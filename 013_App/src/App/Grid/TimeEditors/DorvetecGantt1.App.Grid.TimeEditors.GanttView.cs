@@ -646,8 +646,8 @@ namespace App.Grid.TimeEditors {
         /// Refreshes the more/less button image and tooltip.
         /// </summary>
         private void RefreshMoreLessButton() {
-            this.moreLessButton.Image = this.moreLessButtonState ? global::App.Editors.ImageResources.ShowLessSmall : global::App.Editors.ImageResources.ShowMoreSmall;
-            this.moreLessButton.ToolTip = this.moreLessButtonState ? global::App.Editors.ImageResources.GanttView_ShowLessColumns_TooltipText : global::App.Editors.ImageResources.GanttView_ShowMoreColumns_ToolipText;
+            this.moreLessButton.Image = this.moreLessButtonState ? global::App.Resources.ImageResources.ShowLessSmall : global::App.Resources.ImageResources.ShowMoreSmall;
+            this.moreLessButton.ToolTip = this.moreLessButtonState ? global::App.Resources.ImageResources.GanttView_ShowLessColumns_TooltipText : global::App.Resources.ImageResources.GanttView_ShowMoreColumns_ToolipText;
         }
 
         /// <summary>
