@@ -98,7 +98,7 @@ namespace Containers
 			ObjectRunSpace owner = ElementResolver.ResolveElementFromObject<ObjectRunSpace>(token, OwnerTypeInstance, OwnerObjectInstance, false, false);
 			if (owner == null)
 			{
-				StepCompletion.A(token, false);
+				PrimaryExit.A(token, false);
 				return;
 			}
 
@@ -142,7 +142,7 @@ namespace Containers
 				}
 			}
 
-			StepCompletion.A(token, false);
+			PrimaryExit.A(token, false);
 		}
 
 		/// <summary>

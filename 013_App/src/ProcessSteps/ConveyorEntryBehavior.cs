@@ -53,7 +53,7 @@ namespace ProcessSteps
 					string message = String.Format(ResourceStrings.arD(), entity.HierarchicalName, link.HierarchicalName);
 					token.traceMethod(token, ExperimentPhase.Member0, message);
 				}
-				StepCompletion.A(token, false);
+				PrimaryExit.A(token, false);
 				return;
 			}
 		
@@ -98,7 +98,7 @@ namespace ProcessSteps
 					entity.A(disToNext, -link.GetHierarchicalDisplayName().K(), (object)token);
 					// Completion here depends on the entity's own state, not on a fixed false,
 					// because the entity is still moving the remaining distance.
-					StepCompletion.A(token, entity.IsReportable());
+					PrimaryExit.A(token, entity.IsReportable());
 					return;
 				}
 			}
@@ -132,7 +132,7 @@ namespace ProcessSteps
 			((Agent2)entity).IsReportable().a(link.GetHierarchicalDisplayName().K());
 			entity.IsReportable().A((ObjectRunSpace)entity);
 
-			StepCompletion.A(token, false);
+			PrimaryExit.A(token, false);
 
 		}
 	}

@@ -84,7 +84,7 @@ namespace ProcessSteps
 			// An unresolved process reference is skipped and the token continues.
 			if (process == null)
 			{
-				StepCompletion.A(token, false);
+				PrimaryExit.A(token, false);
 				return;
 			}
 
@@ -127,7 +127,7 @@ namespace ProcessSteps
 
 			// The step completes the same way in both branches; any waiting is handled through the
 			// subscription, not here.
-			StepCompletion.A(token, false);
+			PrimaryExit.A(token, false);
 		}
 
 		// Private event handler

@@ -58,14 +58,14 @@ namespace ProcessSteps
 			// If the failure reference does not resolve, the token simply continues.
 			if (failure == null)
 			{
-				StepCompletion.A(token, false);
+				PrimaryExit.A(token, false);
 				return;
 			}
 
 			// Get method parameters
 			FailTokenWaitAction action = (FailTokenWaitAction)TokenWaitActionProperty().GetEnumValue(token, token.ParentObjectRunSpace2);
 
-			// Completion is left to the failure, so this branch never calls StepCompletion itself.
+			// Completion is left to the failure, so this branch never calls PrimaryExit itself.
 			failure.ArriveFailToken(token, action);
 		}
 	}

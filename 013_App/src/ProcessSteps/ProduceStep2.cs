@@ -346,7 +346,7 @@ namespace ProcessSteps
             ObjectRunSpace ownerObjectRunSpace = ElementResolver.ResolveElementFromObject<ObjectRunSpace>(currentToken, GetOwnerType(), GetOwnerObject(), false, false);
             if (ownerObjectRunSpace == null)
             {
-                StepCompletion.A(currentToken, false);
+                PrimaryExit.A(currentToken, false);
                 return;
             }
 
@@ -399,7 +399,7 @@ namespace ProcessSteps
                 }
             }
             // The token completes here whether or not anything was produced.
-            StepCompletion.A(currentToken, false);
+            PrimaryExit.A(currentToken, false);
         }
 
         public override PropertyInstance GetPropertyForLoad(string xPropertyName, LoadContext lStream)

@@ -331,7 +331,7 @@ namespace ProcessSteps
                 }
             }
 
-            StepCompletion.A(execution, false);
+            PrimaryExit.A(execution, false);
         }
         #endregion
     }

@@ -68,7 +68,7 @@ namespace ProcessSteps
         }
 
         /// <summary>
-        /// Every path ends in StepCompletion.A(token, false), including the early returns, so the
+        /// Every path ends in PrimaryExit.A(token, false), including the early returns, so the
         /// token is never left parked in this step.
         /// </summary>
         public override void Execute(TokenRunSpace token)
@@ -78,7 +78,7 @@ namespace ProcessSteps
             // so the token moves on without a report.
             if (!tableSource.IsOwned())
             {
-                StepCompletion.A(token, false);
+                PrimaryExit.A(token, false);
                 return;
             }
             // The table name is read from whichever of the two sources is present; it is only used
@@ -135,7 +135,7 @@ namespace ProcessSteps
                             owner = ElementResolver.ResolveElementFromObject<ElementRunSpace>(token, ObjectTypeProperty, ObjectElementProperty, true, false);
                             if (owner == null)
                             {
-                                StepCompletion.A(token, false);
+                                PrimaryExit.A(token, false);
                                 return;
                             }
                         }
@@ -169,7 +169,7 @@ namespace ProcessSteps
                     }
             }
 
-            StepCompletion.A(token, false);
+            PrimaryExit.A(token, false);
         }
     }
 

@@ -217,7 +217,7 @@ namespace ProcessSteps
         #region Execution Methods
 
         /// <summary>
-        /// The original token always leaves with StepCompletion.A(token, true); tokens for removed
+        /// The original token always leaves with PrimaryExit.A(token, true); tokens for removed
         /// quants are started separately through ContinueWithStockReference.
         /// </summary>
         public override void Execute(TokenRunSpace token)
@@ -291,7 +291,7 @@ namespace ProcessSteps
                 }
             }
 
-            StepCompletion.A(token, true);
+            PrimaryExit.A(token, true);
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace ProcessSteps
 			// If no owner object is found, the step completes without reserving anything.
 			if (elementContaining is null)
 			{
-				StepCompletion.A(context, false);
+				PrimaryExit.A(context, false);
 				return;
 			}
 			// The main properties run first with index -1. The listed rows follow in order, each
@@ -101,7 +101,7 @@ namespace ProcessSteps
 			}
 			// The step always completes and continues immediately; reservations do not block the
 			// token here.
-			StepCompletion.A(context, false);
+			PrimaryExit.A(context, false);
 		}
 
 		public override PropertyInstance GetPropertyForLoad(String propertyName, LoadContext premises)

@@ -234,7 +234,7 @@ namespace ProcessSteps
                     {
                         // The specific transporter could not be resolved. The token completes at
                         // once and nothing is queued.
-                        StepCompletion.A(iet, false);
+                        PrimaryExit.A(iet, false);
                         return;
                     }
 
@@ -244,7 +244,7 @@ namespace ProcessSteps
                     transferList = ElementResolver.ResolveList(iet, TransporterListNameProperty(), Dorvetec.ListType.Transporter);
                     if (transferList.IsUnbound())
                     {
-                        StepCompletion.A(iet, false);
+                        PrimaryExit.A(iet, false);
                         return;
                     }
 
@@ -258,7 +258,7 @@ namespace ProcessSteps
                             iet.traceMethod(iet, ExperimentPhase.Member0, message);
                         }
 
-                        StepCompletion.A(iet, false);
+                        PrimaryExit.A(iet, false);
                         return;
                     }
 
@@ -280,11 +280,11 @@ namespace ProcessSteps
             // after a transporter has been reserved or queued.
             if (waitAction == TransferTokenWaitAction.WaitForRetract)
             {
-                StepCompletion.A(iet, et.GetRunSpaceContext());
+                PrimaryExit.A(iet, et.GetRunSpaceContext());
             }
             else if (waitAction == TransferTokenWaitAction.WaitAtStart)
             {
-                StepCompletion.A(iet, et.GetHierarchicalDisplayName());
+                PrimaryExit.A(iet, et.GetHierarchicalDisplayName());
             }
 
             et.A(Dorvetec.EntityLocationTransitionState.WaitingToTransferToStation);
@@ -377,7 +377,7 @@ namespace ProcessSteps
 
             if (waitAction == TransferTokenWaitAction.Continue)
             {
-                StepCompletion.A(iet, false);
+                PrimaryExit.A(iet, false);
             }
         }
 

@@ -92,7 +92,7 @@ namespace StepDefinitions
             // rather than stopping the step.
             if (entity == null || batchLogic == null)
             {
-                StepCompletion.A(token, false);
+                PrimaryExit.A(token, false);
                 return;
             }
             // Category zero routes the entity straight to the first batch handler. It skips the
@@ -182,7 +182,7 @@ namespace StepDefinitions
             }
             // The non-root path completes with false. The delayed path completes with true, so
             // callers can tell the two apart.
-            StepCompletion.A(token, false);
+            PrimaryExit.A(token, false);
         }
         private void OnDelayElapsed(AgentStatistics.ScheduledItem item)
         {
@@ -195,7 +195,7 @@ namespace StepDefinitions
                 string message = string.Format(AddInContexts.ResourceStrings.aqk(), (object)token.aO().HierarchicalName);
                 token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
             }
-            StepCompletion.A(token, true);
+            PrimaryExit.A(token, true);
         }
         public override string TraceName
         {

@@ -185,7 +185,7 @@ namespace StepDefinitions
             // setup time is saved.
             if (resource == null || changeoverLogic == null || entity == null)
             {
-                StepCompletion.A(token, false);
+                PrimaryExit.A(token, false);
                 return;
             }
             double delay = changeoverLogic.GetConstraintValue(token, resource, entity);
@@ -245,7 +245,7 @@ namespace StepDefinitions
                 return;
             }
             SaveSetupTime(token, this.SaveSetupTimeProperty, delay);
-            StepCompletion.A(token, false);
+            PrimaryExit.A(token, false);
         }
         /// <summary>
         /// Re-evaluates the multiplier expression for the token in the snapshot. Negative values
@@ -327,7 +327,7 @@ namespace StepDefinitions
             // The recorded setup time is the accumulated running time across interruptions, not
             // the span from first start to finish.
             SaveSetupTime(token, this.SaveSetupTimeProperty, elapsed);
-            StepCompletion.A(token);
+            PrimaryExit.A(token);
         }
         /// <summary>
         /// Writes the setup time only when the state resolves with Kind 0. It is resolved as a

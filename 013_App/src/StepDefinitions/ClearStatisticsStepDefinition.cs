@@ -117,7 +117,7 @@ namespace StepDefinitions
                     }
                 }
             }
-            StepCompletion.A(token, false);
+            PrimaryExit.A(token, false);
         }
         private void ClearElementStatistics(App.Tokens.TokenRunSpace token, App.Bindings.ResolvedSlot<App.Elements.ObjectReferenceProperty> objectOrElementPropertyInstance, int index)
         {

@@ -267,7 +267,7 @@ namespace StepDefinitions
 			ObjectRunSpace ownerObjectRunSpace = ElementResolver.ResolveElementFromObject<ObjectRunSpace>(token, OwnerType(), OwnerObject(), false, false);
 			if (ownerObjectRunSpace == null)
 			{
-				StepCompletion.A(token, false);
+				PrimaryExit.A(token, false);
 				return;
 			}
 			AllocationBatch request = token.GetRunSpaceContext().aa().A(token, ownerObjectRunSpace, MustSimultaneouslyConsume().A(token, token.ParentObjectRunSpace2));
@@ -305,7 +305,7 @@ namespace StepDefinitions
 			if (request.ItemCount() == 0)
 			{
 				token.GetRunSpaceContext().aa().A(request);
-				StepCompletion.A(token, false);
+				PrimaryExit.A(token, false);
 			}
 			else if (ImmediatelyTryConsume().A(token, token.ParentObjectRunSpace2) || token.GetRunSpaceContext().bq())
 			{

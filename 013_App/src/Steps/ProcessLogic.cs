@@ -81,7 +81,7 @@ namespace Steps
                 context.traceMethod(context, ExperimentPhase.Member0, msg);
             }
             // Reached only when the segment moved to a nonzero stage.
-            StepCompletion.NextStep(context, false);
+            PrimaryExit.NextStep(context, false);
         }
     }
 
@@ -151,7 +151,7 @@ namespace Steps
             // is rented or started.
             if (op == null)
             {
-                StepCompletion.NextStep(context, false);
+                PrimaryExit.NextStep(context, false);
                 return;
             }
             var sch = ((ElementRunSpace)context).GetRunSpaceContext().GetProcessingSegmentPool();
@@ -166,7 +166,7 @@ namespace Steps
                 string msg = string.Format(ResourceStrings.StartOperationTrace(), process.HierarchicalName, op.HierarchicalName, op.GetModelContext().HierarchicalName, process.NeedsDefaultCostCenter().GetStartIndex());
                 context.traceMethod(context, ExperimentPhase.Member0, msg);
             }
-            StepCompletion.NextStep(context, false);
+            PrimaryExit.NextStep(context, false);
         }
         #endregion
     }
@@ -290,7 +290,7 @@ namespace Steps
             var token = ElementResolver.ResolveElementFromObject<ObjectRunSpace>(context, this._objectTypeProperty, this._objectNameProperty, false, false);
             if (process == null || token == null)
             {
-                StepCompletion.NextStep(context, false);
+                PrimaryExit.NextStep(context, false);
                 return;
             }
 
@@ -313,7 +313,7 @@ namespace Steps
             // continue it twice.
             if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.None)
             {
-                StepCompletion.NextStep(context, false);
+                PrimaryExit.NextStep(context, false);
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Steps
             // With nothing to route, the token moves on at once instead of waiting.
             if (entity == null || routingGroup == null)
             {
-                StepCompletion.TransferTokenTo(context, false);
+                PrimaryExit.TransferTokenTo(context, false);
                 return;
             }
 
@@ -76,7 +76,7 @@ namespace Steps
             if (request.GetCandidateNodes().Count == 0)
             {
                 request.Dispose();
-                StepCompletion.TransferTokenTo(context, false);
+                PrimaryExit.TransferTokenTo(context, false);
                 return;
             }
 
@@ -90,7 +90,7 @@ namespace Steps
             if (router.Acquire(null))
             {
                 router.Dispose();
-                StepCompletion.TransferTokenTo(context, false);
+                PrimaryExit.TransferTokenTo(context, false);
                 return;
             }
 

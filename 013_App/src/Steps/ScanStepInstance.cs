@@ -47,7 +47,7 @@ namespace Steps
 
                 // When the condition already holds, the token passes straight through without
                 // registering a watcher.
-                StepCompletion.TransferTokenTo(context, false);
+                PrimaryExit.TransferTokenTo(context, false);
                 return;
             }
 

@@ -446,7 +446,7 @@ namespace Steps
 
             // Every stipulation type, valid or not, continues the token here; no error is reported
             // through ErrorReporter.
-            StepCompletion.NextStep(context, false);
+            PrimaryExit.NextStep(context, false);
         }
     }
 }
