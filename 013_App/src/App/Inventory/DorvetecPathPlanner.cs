@@ -5,6 +5,7 @@ namespace App.Inventory
     using App.Storage;
     using global::AddInContexts;
     using global::AgentStatistics;
+    using global::Parsing;
     using global::AutoCompleteProviders;
     using DorvetecEnums = Dorvetec.DorvetecEnums;
 
