@@ -38,13 +38,13 @@ namespace AgentStatistics
 		/// </summary>
 		public void SetPointTracked(DoubleVector3 value, bool removeTime)
 		{
-			this.State.SetVelocity(value, removeTime, SimClock.Current().Time());
+			this.State.SetVelocity(value, removeTime, RunSpace.GetTimeSource().GetCurrentTime());
 			base.NotifySubscribers(StateRunSpace.ChangeKind.None, -1);
 		}
 
 		public void SetVector(Location2 value)
 		{
-			this.State.SetPositionFixed(value, SimClock.Current().Time());
+			this.State.SetPositionFixed(value, RunSpace.GetTimeSource().GetCurrentTime());
 			base.NotifySubscribers(StateRunSpace.ChangeKind.None, -1);
 		}
 
@@ -74,23 +74,23 @@ namespace AgentStatistics
 
 		public double Level()
 		{
-			return this.State.GetProfileValue(SimClock.Current().Time());
+			return this.State.GetProfileValue(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public void SetLevel(double value)
 		{
-			this.State.SetPositionAt(value, SimClock.Current().Time());
+			this.State.SetPositionAt(value, RunSpace.GetTimeSource().GetCurrentTime());
 			base.NotifySubscribers(StateRunSpace.ChangeKind.None, -1);
 		}
 
 		public double Speed()
 		{
-			return this.State.GetProfileExtent(SimClock.Current().Time());
+			return this.State.GetProfileExtent(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public double Amount()
 		{
-			return this.State.GetOrientationRateAt(SimClock.Current().Time());
+			return this.State.GetOrientationRateAt(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public void SetAmount(double value)
@@ -104,7 +104,7 @@ namespace AgentStatistics
 		/// </summary>
 		internal void ApplyAmount(double value)
 		{
-			double now = SimClock.Current().Time();
+			double now = RunSpace.GetTimeSource().GetCurrentTime();
 			if (this.State.GetOrientationRateAt(now) != value)
 			{
 				this.State.SetVelocityAt(value, now);
@@ -119,12 +119,12 @@ namespace AgentStatistics
 
 		public double Offset()
 		{
-			return this.State.GetProfileAccelerationAt(SimClock.Current().Time());
+			return this.State.GetProfileAccelerationAt(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public double Duration()
 		{
-			return this.State.GetProfileSpeedAt(SimClock.Current().Time());
+			return this.State.GetProfileSpeedAt(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public double Capacity()
@@ -134,7 +134,7 @@ namespace AgentStatistics
 
 		public void SetDuration(double value)
 		{
-			this.State.SetDecelerationAt(value, SimClock.Current().Time());
+			this.State.SetDecelerationAt(value, RunSpace.GetTimeSource().GetCurrentTime());
 			base.NotifySubscribers(StateRunSpace.ChangeKind.None, -1);
 		}
 
@@ -150,7 +150,7 @@ namespace AgentStatistics
 
 		public DoubleVector3 CurrentAnchor()
 		{
-			return this.State.VelocityAt(SimClock.Current().Time());
+			return this.State.VelocityAt(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public Quaternion Orientation()
@@ -185,7 +185,7 @@ namespace AgentStatistics
 
 		public void SetVectorAt(Location2 v)
 		{
-			this.State.SetPositionHold(v, SimClock.Current().Time());
+			this.State.SetPositionHold(v, RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		/// <summary>
@@ -194,9 +194,9 @@ namespace AgentStatistics
 		/// </summary>
 		public void SetXyz(double p, double v, double acceleration)
 		{
-			this.State.SetVelocityAt(p, SimClock.Current().Time());
-			this.State.SetAccelerationAt(v, SimClock.Current().Time());
-			this.State.SetDecelerationAt(acceleration, SimClock.Current().Time());
+			this.State.SetVelocityAt(p, RunSpace.GetTimeSource().GetCurrentTime());
+			this.State.SetAccelerationAt(v, RunSpace.GetTimeSource().GetCurrentTime());
+			this.State.SetDecelerationAt(acceleration, RunSpace.GetTimeSource().GetCurrentTime());
 			base.NotifySubscribers(StateRunSpace.ChangeKind.None, -1);
 		}
 
@@ -208,12 +208,12 @@ namespace AgentStatistics
 			var physicalPosition = p.SplitTime(out elapsedTime);
 			if (!double.IsNaN(physicalPosition.X))
 			{
-				this.State.SetVelocity(physicalPosition, hasTime, SimClock.Current().Time());
+				this.State.SetVelocity(physicalPosition, hasTime, RunSpace.GetTimeSource().GetCurrentTime());
 			}
-			this.State.SetVelocityAt(v, SimClock.Current().Time());
-			this.State.SetAccelerationAt(acceleration, SimClock.Current().Time());
-			this.State.SetDecelerationAt(jerk, SimClock.Current().Time());
-			this.State.SetDirection(s, SimClock.Current().Time(), !hasTime);
+			this.State.SetVelocityAt(v, RunSpace.GetTimeSource().GetCurrentTime());
+			this.State.SetAccelerationAt(acceleration, RunSpace.GetTimeSource().GetCurrentTime());
+			this.State.SetDecelerationAt(jerk, RunSpace.GetTimeSource().GetCurrentTime());
+			this.State.SetDirection(s, RunSpace.GetTimeSource().GetCurrentTime(), !hasTime);
 			base.NotifySubscribers(StateRunSpace.ChangeKind.None, -1);
 		}
 
@@ -223,17 +223,17 @@ namespace AgentStatistics
 		/// </summary>
 		public void SetRate(double newPosition)
 		{
-			this.State.SetPositionAt(newPosition, SimClock.Current().Time());
+			this.State.SetPositionAt(newPosition, RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public void SetSpan(double newVelocity)
 		{
-			this.State.SetVelocityAt(newVelocity, SimClock.Current().Time());
+			this.State.SetVelocityAt(newVelocity, RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public void SetRange(double newAcceleration, double newJerk)
 		{
-			this.State.SetPositionWithRate(newAcceleration, newJerk, SimClock.Current().Time());
+			this.State.SetPositionWithRate(newAcceleration, newJerk, RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public void Touch()
@@ -247,14 +247,14 @@ namespace AgentStatistics
 		/// </summary>
 		public void Advance(double delta)
 		{
-			double originalPosition = this.State.GetProfileValue(SimClock.Current().Time());
-			this.State.SetPositionAt(delta, SimClock.Current().Time());
+			double originalPosition = this.State.GetProfileValue(RunSpace.GetTimeSource().GetCurrentTime());
+			this.State.SetPositionAt(delta, RunSpace.GetTimeSource().GetCurrentTime());
 			this.State.SetProfileStart(delta - originalPosition);
 		}
 
 		public double ComputeDelta(ScalarElement other, double after)
 		{
-			return this.State.GetSeparation(other.State, after, SimClock.Current().Time());
+			return this.State.GetSeparation(other.State, after, RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		/// <summary>
@@ -265,9 +265,9 @@ namespace AgentStatistics
 			switch (stateIndex)
 			{
 				case -1:
-					return this.State.GetCrossingTime(value, direction, SimClock.Current().Time());
+					return this.State.GetCrossingTime(value, direction, RunSpace.GetTimeSource().GetCurrentTime());
 				case 0:
-					return this.State.GetCrossingDistance(value, direction, SimClock.Current().Time());
+					return this.State.GetCrossingDistance(value, direction, RunSpace.GetTimeSource().GetCurrentTime());
 				default:
 					return -1;
 			}
@@ -275,17 +275,17 @@ namespace AgentStatistics
 
 		public Location2 Vector()
 		{
-			return this.State.PositionAt(SimClock.Current().Time());
+			return this.State.PositionAt(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public override object TableValue(IUnitContext state)
 		{
-			return this.State.GetProfileValue(SimClock.Current().Time());
+			return this.State.GetProfileValue(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		public override void SetTableValue(object value, IUnitContext state)
 		{
-			this.State.SetPositionAt((double)value, SimClock.Current().Time());
+			this.State.SetPositionAt((double)value, RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		/// <summary>
@@ -369,7 +369,7 @@ namespace AgentStatistics
 
 		internal void Sync()
 		{
-			this.State.RescaleProfile(SimClock.Current().Time());
+			this.State.RescaleProfile(RunSpace.GetTimeSource().GetCurrentTime());
 		}
 
 		internal void Finish()
@@ -382,42 +382,42 @@ namespace AgentStatistics
 			switch(index)
 			{
 				case -1:
-					return new BoxSpec(SimClock.Current().Time(), this.State.GetProfileValue(SimClock.Current().Time()), this.State.ProfileDuration(), this.State.GetOrientationRateAt(SimClock.Current().Time()),
-						this.State.ProfileAcceleration(), SimClock.Current().Time() < this.State.ProfileFinish());
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.GetProfileValue(RunSpace.GetTimeSource().GetCurrentTime()), this.State.ProfileDuration(), this.State.GetOrientationRateAt(RunSpace.GetTimeSource().GetCurrentTime()),
+						this.State.ProfileAcceleration(), RunSpace.GetTimeSource().GetCurrentTime() < this.State.ProfileFinish());
 				// Acceleration is reported only before ProfileFinish and is 0 afterwards, matching
 				// TimeOfNextImplicitStateChange.
 				case 0:
-					return new BoxSpec(SimClock.Current().Time(), this.State.GetOrientationRateAt(SimClock.Current().Time()), this.State.ProfileRate(),
-						SimClock.Current().Time() < this.State.ProfileFinish() ? this.State.ProfileAcceleration() : 0, 0, false);
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.GetOrientationRateAt(RunSpace.GetTimeSource().GetCurrentTime()), this.State.ProfileRate(),
+						RunSpace.GetTimeSource().GetCurrentTime() < this.State.ProfileFinish() ? this.State.ProfileAcceleration() : 0, 0, false);
 				// Indices 1 to 5 are constant snapshots, with equal start and end values and zero
 				// rates.
 				case 1:
-					return new BoxSpec(SimClock.Current().Time(), this.State.ProfileAcceleration(), this.State.ProfileAcceleration(), 0, 0, false);
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.ProfileAcceleration(), this.State.ProfileAcceleration(), 0, 0, false);
 				case 2:
-					return new BoxSpec(SimClock.Current().Time(), this.State.ProfileStart(), this.State.ProfileStart(), 0, 0, false);
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.ProfileStart(), this.State.ProfileStart(), 0, 0, false);
 				case 3:
-					return new BoxSpec(SimClock.Current().Time(), this.State.Heading(), this.State.Heading(), 0, 0, false);
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.Heading(), this.State.Heading(), 0, 0, false);
 				case 4:
-					return new BoxSpec(SimClock.Current().Time(), this.State.Pitch(), this.State.Pitch(), 0, 0, false);
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.Pitch(), this.State.Pitch(), 0, 0, false);
 				case 5:
-					return new BoxSpec(SimClock.Current().Time(), this.State.Roll(), this.State.Roll(), 0, 0, false);
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.Roll(), this.State.Roll(), 0, 0, false);
 				// This projects the scalar onto the X axis as Position plus Velocity times value.
 				// For example, a Position.X of 1, a Velocity.X of 2 and a value of 3 give 7.
 				case 6:
-					return new BoxSpec(SimClock.Current().Time(), this.State.Position().X + this.State.Velocity().X * this.State.GetProfileValue(SimClock.Current().Time()), 
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.Position().X + this.State.Velocity().X * this.State.GetProfileValue(RunSpace.GetTimeSource().GetCurrentTime()), 
 						this.State.Position().X + this.State.Velocity().X * this.State.ProfileDuration(),
-						this.State.Velocity().X * this.State.GetOrientationRateAt(SimClock.Current().Time()),
-						this.State.Velocity().X * this.State.ProfileAcceleration(), SimClock.Current().Time() < this.State.ProfileFinish());
+						this.State.Velocity().X * this.State.GetOrientationRateAt(RunSpace.GetTimeSource().GetCurrentTime()),
+						this.State.Velocity().X * this.State.ProfileAcceleration(), RunSpace.GetTimeSource().GetCurrentTime() < this.State.ProfileFinish());
 				case 7:
-					return new BoxSpec(SimClock.Current().Time(), this.State.Position().Y + this.State.Velocity().Y * this.State.GetProfileValue(SimClock.Current().Time()), 
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.Position().Y + this.State.Velocity().Y * this.State.GetProfileValue(RunSpace.GetTimeSource().GetCurrentTime()), 
 						this.State.Position().Y + this.State.Velocity().Y * this.State.ProfileDuration(),
-						this.State.Velocity().Y * this.State.GetOrientationRateAt(SimClock.Current().Time()),
-						this.State.Velocity().Y * this.State.ProfileAcceleration(), SimClock.Current().Time() < this.State.ProfileFinish());
+						this.State.Velocity().Y * this.State.GetOrientationRateAt(RunSpace.GetTimeSource().GetCurrentTime()),
+						this.State.Velocity().Y * this.State.ProfileAcceleration(), RunSpace.GetTimeSource().GetCurrentTime() < this.State.ProfileFinish());
 				case 8:
-					return new BoxSpec(SimClock.Current().Time(), this.State.Position().Z + this.State.Velocity().Z * this.State.GetProfileValue(SimClock.Current().Time()),
+					return new BoxSpec(RunSpace.GetTimeSource().GetCurrentTime(), this.State.Position().Z + this.State.Velocity().Z * this.State.GetProfileValue(RunSpace.GetTimeSource().GetCurrentTime()),
 						this.State.Position().Z + this.State.Velocity().Z * this.State.ProfileDuration(),
-						this.State.Velocity().Z * this.State.GetOrientationRateAt(SimClock.Current().Time()),
-						this.State.Velocity().Z * this.State.ProfileAcceleration(), SimClock.Current().Time() < this.State.ProfileFinish());
+						this.State.Velocity().Z * this.State.GetOrientationRateAt(RunSpace.GetTimeSource().GetCurrentTime()),
+						this.State.Velocity().Z * this.State.ProfileAcceleration(), RunSpace.GetTimeSource().GetCurrentTime() < this.State.ProfileFinish());
 			}
 
 			return base.GetStateSnapshot(index);
