@@ -134,14 +134,14 @@ namespace Commands
 
             // The element is created inside this scope, but recorded as an undoable add only after
             // the scope ends.
-            using (AppServices.be())
+            using (GetController().be())
             {
                 newElement = this.facility.A(elementType, this.facility.GetUniqueName(elementType.Name), ElementScope.Public, false);
             }
 
             // AddElementCommand.Do restores a removed-element handle; here the element already
             // exists, so Do is expected to run with a null handle on this first call.
-            AppServices.g().HUX.A(new AddElementCommand(this.facility, newElement), null, null);
+            GetController().g().HUX.A(new AddElementCommand(this.facility, newElement), null, null);
         }
 
         public bool CanDeleteSelectedElement()
@@ -271,7 +271,7 @@ namespace Commands
                                 Element el = Element.CreateFromXml(xmlReader,
                                     reader,
                                     this.facility,
-                                    AppServices.B());
+                                    GetController().B());
 
                                 if (el != null)
                                 {

@@ -223,7 +223,7 @@ namespace App.ResourceLogs
 
         public void ImportFromFile()
         {
-            string openFileName = AppServices.A().GetOpenFileName(global::Commands.FileDialogMode.Option12, global::Commands.FileFilterKind.Option0);
+            string openFileName = GetController().A().GetOpenFileName(global::Commands.FileDialogMode.Option12, global::Commands.FileFilterKind.Option0);
             if (openFileName != null)
             {
                 try
@@ -289,13 +289,13 @@ namespace App.ResourceLogs
                 // Default name is built from the project location, owner name, model name and a
                 // "TrainingData" suffix, with the extension forced to csv.
                 string defaultFileName = Path.ChangeExtension(
-                    AppServices.A(
-                        AppServices.g().a(),
+                    GetController().A(
+                        GetController().g().a(),
                         nnm.HWs.Name,
                         nnm.Name,
                         "TrainingData"),
                     "csv");
-                string saveFileName = AppServices.A().GetSaveFileName(global::Commands.FileDialogMode.Option5, defaultFileName, global::Commands.FileFilterKind.Option0);
+                string saveFileName = GetController().A().GetSaveFileName(global::Commands.FileDialogMode.Option5, defaultFileName, global::Commands.FileFilterKind.Option0);
                 if (!string.IsNullOrEmpty(saveFileName))
                 {
                     try
@@ -303,7 +303,7 @@ namespace App.ResourceLogs
                         // Uses the configured separator for both header and rows. Values are
                         // appended with current-culture formatting, so a comma decimal separator
                         // together with a comma separator gives ambiguous columns.
-                        char csvSeparator = AppServices.g().A().bB();
+                        char csvSeparator = GetController().g().A().bB();
 
                         using (StreamWriter sw = System.IO.File.CreateText(saveFileName))
                         {
@@ -340,11 +340,11 @@ namespace App.ResourceLogs
                         }
                         // Opens the file only after the writer is disposed, so the content is
                         // flushed first.
-                        AppServices.A().OpenLink(saveFileName);
+                        GetController().A().OpenLink(saveFileName);
                     }
                     catch (Exception ex)
                     {
-                        AppServices.A().NotifyError(ex.Message, false);
+                        GetController().A().NotifyError(ex.Message, false);
                     }
                 }
             }
@@ -356,13 +356,13 @@ namespace App.ResourceLogs
             if (nnm != null)
             {
                 string defaultFileName = Path.ChangeExtension(
-                    AppServices.A(
-                        AppServices.g().a(),
+                    GetController().A(
+                        GetController().g().a(),
                         nnm.HWs.Name,
                         nnm.Name,
                         "Model"),
                     "onnx");
-                string saveFileName = AppServices.A().GetSaveFileName(global::Commands.FileDialogMode.Option12, defaultFileName, global::Commands.FileFilterKind.Option0);
+                string saveFileName = GetController().A().GetSaveFileName(global::Commands.FileDialogMode.Option12, defaultFileName, global::Commands.FileFilterKind.Option0);
                 if (!string.IsNullOrEmpty(saveFileName))
                 {
                     try
@@ -376,7 +376,7 @@ namespace App.ResourceLogs
                     }
                     catch (Exception ex)
                     {
-                        AppServices.A().NotifyError(ex.Message, false);
+                        GetController().A().NotifyError(ex.Message, false);
                     }
                 }
             }
@@ -387,7 +387,7 @@ namespace App.ResourceLogs
             App.FunctionBases.NeuralNetworkModel nnm = this.ad() as App.FunctionBases.NeuralNetworkModel;
             if (nnm != null)
             {
-                string openFileName = AppServices.A().GetOpenFileName(global::Commands.FileDialogMode.Option12, global::Commands.FileFilterKind.Option0);
+                string openFileName = GetController().A().GetOpenFileName(global::Commands.FileDialogMode.Option12, global::Commands.FileFilterKind.Option0);
                 if (!string.IsNullOrEmpty(openFileName))
                 {
                     // Parsing happens outside the try, so a bad file is not caught here.
@@ -493,7 +493,7 @@ namespace App.ResourceLogs
             {
                 try
                 {
-                    AddInContexts.LoadContext loadContext = new AddInContexts.LoadContext(AppServices.B(), AddInContexts.LoadContext.ExperimentFormat.DQw);
+                    AddInContexts.LoadContext loadContext = new AddInContexts.LoadContext(GetController().B(), AddInContexts.LoadContext.ExperimentFormat.DQw);
                     using (StringReader sr = new StringReader(nnms))
                     {
                         using (XmlReader xr = XmlReader.Create(sr, Parsing.XmlSettings.ReaderSettings))

@@ -264,7 +264,7 @@ namespace App.Elements2
             }
             // The prompt edits the Create flags on the options in place. A false result cancels
             // everything, and no tables are built.
-            if (!AppServices.GetHostWindow().PromptWithDataList(list, LocalizedStrings.AddDataTablesFromSchemaTitle(), String.Format(LocalizedStrings.AddDataTablesFromSchemaPrompt()), false, false))
+            if (!GetController().GetHostWindow().PromptWithDataList(list, LocalizedStrings.AddDataTablesFromSchemaTitle(), String.Format(LocalizedStrings.AddDataTablesFromSchemaPrompt()), false, false))
             {
                 return;
             }
@@ -391,7 +391,7 @@ namespace App.Elements2
             {
                 schema.WriteXml(xmlWriter, context, null, true);
             }
-            using (AppServices.GetProjectContext().UndoManager.CreateScope(null, null))
+            using (GetController().GetProjectContext().UndoManager.CreateScope(null, null))
             {
                 if (isParent)
                 {
@@ -454,7 +454,7 @@ namespace App.Elements2
                 using (XmlReader xmlReader = XmlReader.Create(new MemoryStream(memoryStream.ToArray()), XmlSettings.ReaderSettings))
                 {
                     xmlReader.MoveToContent();
-                    LoadContext loadContext = new LoadContext(AppServices.GetServices(), LoadContext.ExperimentFormat.Current);
+                    LoadContext loadContext = new LoadContext(GetController().GetServices(), LoadContext.ExperimentFormat.Current);
                     tableForInsert.GetScopeContext().GetDefinitions().ReadXml(xmlReader, loadContext, tableForInsert.GetScopeContext(), false);
                 }
                 // A child table gets a foreign key named "Parent" + key name, for example
@@ -558,7 +558,7 @@ namespace App.Elements2
                             using (XmlReader xmlReader = XmlReader.Create(new MemoryStream(memoryStream.ToArray()), XmlSettings.ReaderSettings))
                             {
                                 xmlReader.MoveToContent();
-                                LoadContext loadContext = new LoadContext(AppServices.GetServices(), LoadContext.ExperimentFormat.Current);
+                                LoadContext loadContext = new LoadContext(GetController().GetServices(), LoadContext.ExperimentFormat.Current);
                                 repeatGroup.ChildDefinitions.ReadXml(xmlReader, loadContext, parent, true);
                             }
                         }
@@ -669,7 +669,7 @@ namespace App.Elements2
         {
             if (GetSelectedTable() != null)
             {
-                GetController().GetProjectContext().UndoManager.Execute(new AddRelationCommand(AppServices, GetSelectedTable(), factory.Create(GetSelectedTable().GetScopeContext()), GetModel()));
+                GetController().GetProjectContext().UndoManager.Execute(new AddRelationCommand(GetController(), GetSelectedTable(), factory.Create(GetSelectedTable().GetScopeContext()), GetModel()));
             }
         }
 
@@ -736,7 +736,7 @@ namespace App.Elements2
         {
             if (GetSelectedTable() != null)
             {
-                GetController().GetProjectContext().UndoManager.Execute(new AddBindingCommand(AppServices, GetSelectedTable(), GetModel()));
+                GetController().GetProjectContext().UndoManager.Execute(new AddBindingCommand(GetController(), GetSelectedTable(), GetModel()));
             }
         }
 
@@ -776,7 +776,7 @@ namespace App.Elements2
                     .SelectMany((Table2 y) => y.GetImportBindings().Select((NamedDataBinding x) => x.Name))
                     .Distinct()
                     .ToArray();
-                text = AppServices.GetHostWindow().PromptForAutocompleteString(
+                text = GetController().GetHostWindow().PromptForAutocompleteString(
                     LocalizedStrings.CreateBindingTitle(), LocalizedStrings.CreateBindingPrompt(), text, source,
                     sourceValue => table.GetImportBindings().Any((NamedDataBinding x) => string.Compare(x.Name, sourceValue, true) == 0)
                         ? LocalizedStrings.CreateBindingValidationError()
@@ -792,20 +792,20 @@ namespace App.Elements2
             // includes the provider's reason when one is given.
             if (!result.Complete)
             {
-                if (AppServices.GetHostWindow() != null)
+                if (GetController().GetHostWindow() != null)
                 {
                     if (string.IsNullOrWhiteSpace(result.Message))
                     {
-                        AppServices.GetHostWindow().NotifyError(LocalizedStrings.GridDataBindFailed(), false);
+                        GetController().GetHostWindow().NotifyError(LocalizedStrings.GridDataBindFailed(), false);
                         return;
                     }
-                    AppServices.GetHostWindow().NotifyError(string.Format(LocalizedStrings.GridDataBindFailedWithReason(), result.Message), false);
+                    GetController().GetHostWindow().NotifyError(string.Format(LocalizedStrings.GridDataBindFailedWithReason(), result.Message), false);
                     return;
                 }
             }
             else if (!result.Success && !result.Cancelled)
             {
-                AppServices.GetProjectContext().UndoManager.Record(new ReparentCommand(AppServices, table, cachedRowList, needsResolution, bindingUsedForCommit, null), null, null);
+                GetController().GetProjectContext().UndoManager.Record(new ReparentCommand(GetController(), table, cachedRowList, needsResolution, bindingUsedForCommit, null), null, null);
             }
         }
 
@@ -831,14 +831,14 @@ namespace App.Elements2
                 .SelectMany((Table2 y) => getBindingsFunc(y).Select((NamedDataBinding x) => x.Name))
                 .Distinct()
                 .ToArray();
-            string text = AppServices.GetHostWindow().PromptForAutocompleteString(
+            string text = GetController().GetHostWindow().PromptForAutocompleteString(
                 LocalizedStrings.RenameBindingTitle(), LocalizedStrings.RenameBindingPrompt(), binding.Name, source,
                 newName => getBindingsFunc(table).Except(Enumerable.Repeat(binding, 1)).Any((NamedDataBinding x) => string.Compare(x.Name, newName, true) == 0)
                     ? LocalizedStrings.RenameBindingValidationError()
                     : null);
             if (text != null && text != binding.Name)
             {
-                AppServices.GetProjectContext().UndoManager.ChangeValue<string, NamedDataBinding>(binding, "Name", binding.Name, text, (target, value) => target.Name = value);
+                GetController().GetProjectContext().UndoManager.ChangeValue<string, NamedDataBinding>(binding, "Name", binding.Name, text, (target, value) => target.Name = value);
             }
         }
 
@@ -858,17 +858,17 @@ namespace App.Elements2
         /// </summary>
         private void ResetTableBinding(Table2 table)
         {
-            if (AppServices.ActiveRun != null && table.IsOwnedBy(AppServices.ActiveRun.GetFacility()))
+            if (GetController().ActiveRun != null && table.IsOwnedBy(GetController().ActiveRun.GetFacility()))
             {
-                AppServices.GetProjectContext().UndoManager.Record(new ReparentCommand(AppServices, table, new List<TableRow>(table.GetNameStore().GetRows()), table.GetScopeContext().GetStateCount() > 0, table.ImportBinding, table.SaveBindingState()), null, null);
+                GetController().GetProjectContext().UndoManager.Record(new ReparentCommand(GetController(), table, new List<TableRow>(table.GetNameStore().GetRows()), table.GetScopeContext().GetStateCount() > 0, table.ImportBinding, table.SaveBindingState()), null, null);
             }
         }
 
         private void UnbindTable(Table2 table)
         {
-            if (AppServices.ActiveRun != null && table.IsOwnedBy(AppServices.ActiveRun.GetFacility()))
+            if (GetController().ActiveRun != null && table.IsOwnedBy(GetController().ActiveRun.GetFacility()))
             {
-                AppServices.GetProjectContext().UndoManager.Execute(new UnbindTableCommand(table));
+                GetController().GetProjectContext().UndoManager.Execute(new UnbindTableCommand(table));
             }
         }
 
@@ -879,7 +879,7 @@ namespace App.Elements2
         /// </summary>
         private void ForSelectedOrAllTables(Action<Table2> action)
         {
-            if (!(AppServices?.GetHostWindow()?.InputHelper?.CurrentModifierKeys.HasFlag(ColumnFlags.Shift) ?? false))
+            if (!(GetController()?.GetHostWindow()?.InputHelper?.CurrentModifierKeys.HasFlag(ColumnFlags.Shift) ?? false))
             {
                 Table2 table;
                 if (GetSelectedTable() != null && (table = GetSelectedTable()) != null)
@@ -887,9 +887,9 @@ namespace App.Elements2
                     action(table);
                 }
             }
-            else if (AppServices.GetHostWindow() != null && AppServices.GetHostWindow().AskYesNoQuestion(LocalizedStrings.UnbindAllTablesInModelPrompt()))
+            else if (GetController().GetHostWindow() != null && GetController().GetHostWindow().AskYesNoQuestion(LocalizedStrings.UnbindAllTablesInModelPrompt()))
             {
-                using (AppServices.GetProjectContext().UndoManager.CreateScope(null, null))
+                using (GetController().GetProjectContext().UndoManager.CreateScope(null, null))
                 {
                     foreach (Table2 current in GetTables())
                     {
@@ -916,7 +916,7 @@ namespace App.Elements2
         /// </summary>
         public void SelectBindingByName(string bindingName)
         {
-            AppServices.GetProjectContext().UndoManager.BeginGroup();
+            GetController().GetProjectContext().UndoManager.BeginGroup();
             foreach (Table2 current in GetTables())
             {
                 NamedDataBinding binding = current.GetImportBindings().FirstOrDefault((NamedDataBinding x) => x.Name == bindingName);
@@ -925,7 +925,7 @@ namespace App.Elements2
                     SetActiveBindingOf(current, binding);
                 }
             }
-            AppServices.GetProjectContext().UndoManager.EndGroup(null, null, null);
+            GetController().GetProjectContext().UndoManager.EndGroup(null, null, null);
         }
 
         public bool ImportTablesBoundToBinding()
@@ -1097,7 +1097,7 @@ namespace App.Elements2
 
         private IDisposable CreateLongOperationScope()
         {
-            return AppServices?.GetHostWindow()?.NotifyInLongOperation();
+            return GetController()?.GetHostWindow()?.NotifyInLongOperation();
         }
 
         private void RemoveTable(Table2 table)

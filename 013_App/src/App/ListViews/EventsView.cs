@@ -91,12 +91,12 @@ namespace App.ListViews
         private bool CanModifyEvents()
         {
             // A non-empty list blocks editing events and names each entry in the error.
-            IEnumerable<String> numerable = AppServices.bl();
+            IEnumerable<String> numerable = GetController().bl();
             if(numerable != null && numerable.Count() > 0)
             {
-                if (AppServices.A() != null)
+                if (GetController().A() != null)
                 {
-                    AppServices.A().NotifyError(
+                    GetController().A().NotifyError(
                         string.Format(
                             LocalizedStrings.Error_ModifyEventListWhileRunningModels(),
                             string.Join(", ", numerable.Select(name => "'" + name + "'"))),
@@ -216,7 +216,7 @@ namespace App.ListViews
                             xmlReader.MoveToContent();
                             // Unlike element paste this path is not wrapped in a long-operation
                             // notice; parse failures are only traced.
-                            LoadContext reader = new LoadContext(AppServices.B(), LoadContext.ExperimentFormat.DQw);
+                            LoadContext reader = new LoadContext(GetController().B(), LoadContext.ExperimentFormat.DQw);
                             EventDefinition eventDefinition = EventDefinition.ReadEventDefinition(xmlReader, reader, (ElementDefinitionBase)this.facility);
                             if (eventDefinition != null)
                             {

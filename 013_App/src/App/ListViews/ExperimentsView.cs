@@ -107,7 +107,7 @@ internal class ExperimentsView : ListViewBase<IItemDescriptor>
             {
                 // The XML is read twice: once to load references, then again for the fragment,
                 // since the experiment refers to them.
-                var context = new LoadContext(AppServices.GetDefault(), LoadContext.ExperimentFormat.Clipboard);
+                var context = new LoadContext(GetController().GetDefault(), LoadContext.ExperimentFormat.Clipboard);
                 using (var stringReader = new StringReader(xml))
                 {
                     using (var reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings))

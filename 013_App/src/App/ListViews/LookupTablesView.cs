@@ -177,7 +177,7 @@ namespace App.ListViews
                     {
                         xmlReader.MoveToContent();
                         // Loading uses the clipboard format with the application's entity paster.
-                        global::AddInContexts.LoadContext context = new global::AddInContexts.LoadContext(global::AppServices.GetEntityPaster(), global::AddInContexts.LoadContext.ExperimentFormat.Clipboard);
+                        global::AddInContexts.LoadContext context = new global::AddInContexts.LoadContext(GetController().GetEntityPaster(), global::AddInContexts.LoadContext.ExperimentFormat.Clipboard);
                         global::AutoCompleteProviders.UserFunctionTable table = global::AutoCompleteProviders.UserFunctionTable.Load(xmlReader, context, this.facility);
                         if (table != null)
                         {

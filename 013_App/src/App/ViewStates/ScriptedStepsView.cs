@@ -121,32 +121,32 @@ namespace App.ViewStates
 				return;
 			}
 
-			if (AppServices.GetApplication() == null)
+			if (GetProjectController().GetApplication() == null)
 			{
 				return;
 			}
 
 			ideProcess = null;
 			var directory = visualizationModule.GetActiveModel().GetScriptsFolderPath();
-			var storage = AppServices.GetApplication().AppSettingsStorage;
+			var storage = GetProjectController().GetApplication().AppSettingsStorage;
 			// Asks for an IDE only while none is stored; if the dialog is cancelled, the path
 			// stays empty and the existence check below stops the launch.
 			if (string.IsNullOrEmpty(storage.PythonIDEPath))
 			{
 				// First time it's never been set before
-				AppServices.GetApplication().NotifyInformation("No IDE for editing scripts has been set. Please select one now", false);
+				GetProjectController().GetApplication().NotifyInformation("No IDE for editing scripts has been set. Please select one now", false);
 
-				var path = AppServices.GetApplication().GetFileName(System.Environment.GetEnvironmentVariable("ProgramFiles"), "Executables (*.exe)|*.*");
+				var path = GetProjectController().GetApplication().GetFileName(System.Environment.GetEnvironmentVariable("ProgramFiles"), "Executables (*.exe)|*.*");
 				if (path != null && path != "")
 				{
 					storage.PythonIDEPath = path;
 				}
 			}
 
-			if (!AppServices.GetApplication().FileExists(storage.PythonIDEPath ?? String.Empty))
+			if (!GetProjectController().GetApplication().FileExists(storage.PythonIDEPath ?? String.Empty))
 			{
 				// this can happen after a user switches workstations
-				AppServices.GetApplication().NotifyInformation(
+				GetProjectController().GetApplication().NotifyInformation(
 					"IDE executable not found: " + storage.PythonIDEPath + ".\nPlease confirm your settings are correct.", false);
 				return;
 			}
@@ -154,14 +154,14 @@ namespace App.ViewStates
 			visualizationModule.GetActiveModel().GetScriptEnvironment();
 			// The scripts folder is passed quoted after the user's arguments, so paths with spaces
 			// arrive as one argument.
-			ideProcess = AppServices.GetApplication().CreateProcess(storage.PythonIDEPath, $"{storage.PythonIDEArgs} \"{directory}\"");
+			ideProcess = GetProjectController().GetApplication().CreateProcess(storage.PythonIDEPath, $"{storage.PythonIDEArgs} \"{directory}\"");
 		}
 
 		internal void OpenFolder()
 		{
 			visualizationModule.GetActiveModel().GetScriptEnvironment();
 
-			AppServices.GetApplication()?.CreateProcess("explorer.exe", visualizationModule.GetActiveModel().GetScriptsFolderPath());
+			GetProjectController().GetApplication()?.CreateProcess("explorer.exe", visualizationModule.GetActiveModel().GetScriptsFolderPath());
 		}
 
 		protected override PropertyGridContext ObjectSelectionContext

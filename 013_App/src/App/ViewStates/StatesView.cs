@@ -59,12 +59,12 @@ namespace App.ViewStates
 		/// </summary>
 		bool CanCreateState()
 		{
-			IEnumerable<string> errors = AppServices.GetRunningModelNames();
+			IEnumerable<string> errors = GetController().GetRunningModelNames();
 			if (errors != null && errors.Count() > 0)
 			{
-				if (AppServices.GetLocalEditor() != null)
+				if (GetController().GetLocalEditor() != null)
 				{
-					AppServices.GetLocalEditor().NotifyError(string.Format(LocalizedStrings.Error_ModifyStateListWhileRunningModels(),
+					GetController().GetLocalEditor().NotifyError(string.Format(LocalizedStrings.Error_ModifyStateListWhileRunningModels(),
 					String.Join(", ", errors.Select(s => "'" + s + "'")))
 						, false);
 				}
