@@ -75,7 +75,7 @@ namespace App.ResourceLocations
         /// The confidence level of an interval type: 90, 98 or 99 percent, any other type 95
         /// percent, as the experiment's pairwise comparison reads it.
         /// </summary>
-        private static double Level(StatisticConfidenceIntervalType type)
+        internal static double Level(StatisticConfidenceIntervalType type)
         {
             switch (type)
             {

@@ -1,0 +1,131 @@
+using System;
+using Dorvetec.Engine.Statistics;
+using App.Expressions3;
+
+namespace App.Storage
+{
+	/// <summary>
+	/// Collects the time-weighted statistics of a state statistic's state since the last restart:
+	/// each snapshot closes the interval since the one before. A continuous state runs straight
+	/// from its value after the last snapshot to its value just before this one; any other state
+	/// holds its value until it changes.
+	/// </summary>
+	internal class StateCollector
+	{
+		private readonly StateStatisticRunSpace owner;
+
+		private double startTime; // Start of the observation period
+		private double startValue; // Value at the first snapshot of the period
+		private double area; // Time-weighted sum of the value
+		private double minimum; // Lowest value
+		private double maximum; // Highest value
+		private BoxSpec lastObservation = BoxSpec.Empty; // Time (Left) and value (Top) of the last snapshot
+
+		public StateCollector(StateStatisticRunSpace owner)
+		{
+			this.owner = owner;
+		}
+
+		/// <summary>
+		/// Drops the collected figures and starts a new period at the current time.
+		/// </summary>
+		public void Reset()
+		{
+			this.area = 0.0;
+			this.minimum = double.NaN;
+			this.maximum = double.NaN;
+			this.startValue = double.NaN;
+			this.Restart();
+		}
+
+		public void Reset(Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType intervalType)
+		{
+			this.Reset();
+		}
+
+		/// <summary>
+		/// Starts the period at the current time; the next snapshot gives its first value.
+		/// </summary>
+		public void Restart()
+		{
+			this.startTime = this.owner.GetTimeSource().GetCurrentTime();
+			this.lastObservation = BoxSpec.Empty;
+		}
+
+		/// <summary>
+		/// Records the state's value now, adding the area of the interval since the last snapshot.
+		/// </summary>
+		public void RecordSnapshot(RecordStateSnapshotReason reason)
+		{
+			StateReference statistic = this.owner.GetStatistic();
+			BoxSpec snapshot = statistic.TakeSnapshot();
+			double now = this.owner.GetTimeSource().GetCurrentTime();
+			double value = double.IsNaN(snapshot.Top) ? statistic.NumericValue : snapshot.Top;
+			if (!double.IsNaN(this.lastObservation.Left))
+			{
+				double previous = this.lastObservation.Top;
+				double before = statistic.IsContinuous2 && !double.IsNaN(snapshot.Right) ? snapshot.Right : previous;
+				this.area += (previous + before) / 2.0 * (now - this.lastObservation.Left);
+				this.Include(before);
+			}
+			else
+			{
+				this.startValue = value;
+			}
+			this.Include(value);
+			this.lastObservation = new BoxSpec(now, value, value, snapshot.Bottom, snapshot.Depth, snapshot.IsValid);
+		}
+
+		private void Include(double value)
+		{
+			if (double.IsNaN(this.minimum) || value < this.minimum)
+				this.minimum = value;
+			if (double.IsNaN(this.maximum) || value > this.maximum)
+				this.maximum = value;
+		}
+
+		/// <summary>
+		/// The time-weighted average up to the last snapshot; with no time elapsed, the last value.
+		/// </summary>
+		public double GetAverage()
+		{
+			double elapsed = this.lastObservation.Left - this.startTime;
+			if (double.IsNaN(elapsed) || elapsed <= 0.0)
+				return this.lastObservation.Top;
+			return this.area / elapsed;
+		}
+
+		public double GetMinimum()
+		{
+			return this.minimum;
+		}
+
+		public double GetMaximum()
+		{
+			return this.maximum;
+		}
+
+		public BoxSpec GetLastObservation()
+		{
+			return this.lastObservation;
+		}
+
+		public double GetStartValue()
+		{
+			return this.startValue;
+		}
+
+		public double GetEndValue()
+		{
+			return this.lastObservation.Top;
+		}
+
+		/// <summary>
+		/// The time the period started: the last restart.
+		/// </summary>
+		public double GetElapsedTime()
+		{
+			return this.startTime;
+		}
+	}
+}
