@@ -38,6 +38,9 @@ namespace App.Storage
 			this.Restart();
 		}
 
+		/// <summary>
+		/// As Reset(); the interval type is not kept, as this collector gives no half width.
+		/// </summary>
 		public void Reset(Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType intervalType)
 		{
 			this.Reset();
