@@ -1,13 +1,13 @@
 using System.ComponentModel;
 
-namespace GridStorage
+namespace App.Support2
 {
-    internal class ItemListChangedEventArgs :
+    internal class ListItemChangedArgs :
         ListChangedEventArgs
     {
         private readonly object expandedRow;
 
-        public ItemListChangedEventArgs(
+        public ListItemChangedArgs(
             object expandedRow,
             int rowIndex)
             :
