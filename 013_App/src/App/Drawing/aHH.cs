@@ -80,5 +80,37 @@ namespace App.Drawing
 		{
 			externallyVisible = value;
 		}
+
+		public AlignmentType Alignment
+		{
+			get { return CB(); }
+			set { A(value); }
+		}
+
+		public bool NoShift
+		{
+			get { return Cb(); }
+			set { f(value); }
+		}
+
+		public bool MatchAnimationSpeed
+		{
+			get { return CC(); }
+			set { G(value); }
+		}
+
+		/// <summary>
+		/// True when the queue is attached to an object.
+		/// </summary>
+		public bool IsAttached
+		{
+			get { return AttachedObject != null; }
+		}
+
+		public bool QueueLineExternallyVisible
+		{
+			get { return Ci(); }
+			set { H(value); }
+		}
 	}
 }
