@@ -222,7 +222,7 @@ namespace App.Commands
         /// <summary>
         /// The view attached to this model, if any.
         /// </summary>
-        public IItemSelector<T> ac()
+        public IItemSelector<T> GetViewState()
         {
             return listView;
         }
@@ -341,7 +341,7 @@ namespace App.Commands
             {
                 return false;
             }
-            eIB.GetProjectContext().HUX.A(new RenameItemCommand(eIB, item, newName));
+            eIB.GetProjectContext().View.Execute(new RenameItemCommand(eIB, item, newName));
             return true;
         }
 
@@ -356,7 +356,7 @@ namespace App.Commands
         /// </summary>
         public virtual bool OwnsObject(object value)
         {
-            if (value is T && this.ac() != null)
+            if (value is T && this.GetViewState() != null)
             {
                 foreach (object entry in this.ListViewItemsCore)
                 {
@@ -372,13 +372,13 @@ namespace App.Commands
         public virtual bool SelectObject(object value, string propertyName)
         {
             bool selected = false;
-            if (value is T && this.ac() != null)
+            if (value is T && this.GetViewState() != null)
             {
                 foreach (IItemDescriptor entry in this.ListViewItemsCore)
                 {
                     if (entry.Item == value)
                     {
-                        this.ac().SelectItem(entry as T);
+                        this.GetViewState().SelectItem(entry as T);
                         selected = true;
                         break;
                     }

@@ -44,6 +44,16 @@ internal struct GridCoord : IEquatable<GridCoord>
 		return column;
 	}
 
+	public int Row()
+	{
+		return row;
+	}
+
+	public int Column()
+	{
+		return column;
+	}
+
 	public bool Equals(GridCoord other)
 	{
 		return row == other.row && column == other.column;
