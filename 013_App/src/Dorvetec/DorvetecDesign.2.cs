@@ -54,6 +54,7 @@ using Dorvetec.Subdermal;
 using Timeline;
 using App.Facility;
 using Core2;
+using CommandLineArgs = Helpers.CommandLineArgs;
 
 namespace Dorvetec
 {

@@ -41,6 +41,7 @@ using App.ChartHosting;
 using Timeline;
 using AddInRegistry;
 using Core2;
+using CommandLineArgs = Helpers.CommandLineArgs;
 
 namespace Dorvetec
 {

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using CommandLineArgs = Helpers.CommandLineArgs;
 
 namespace Win32Interop
 {

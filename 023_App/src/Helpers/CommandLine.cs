@@ -6,17 +6,17 @@ namespace Helpers
     /// <summary>
     /// Dead simple helper to get command-line arguments.
     /// </summary>
-    internal static class CommandLine
+    internal static class CommandLineArgs
     {
         private static Dictionary<string, string> arguments;
 
         /// <summary>
         /// Runs once, on first use, so later changes to the process arguments are not seen.
         /// </summary>
-        static CommandLine()
+        static CommandLineArgs()
         {
 
-            CommandLine.arguments = new Dictionary<string, string>();
+            CommandLineArgs.arguments = new Dictionary<string, string>();
             var args = Environment.GetCommandLineArgs();
             for (var idx = 1; idx < args.Length; idx++) // skip exe name at 0
             {
@@ -37,16 +37,16 @@ namespace Helpers
 
                 // A repeated key keeps its last value. Keys are case-sensitive and include any "-"
                 // or "/" prefix.
-                CommandLine.arguments[argPair[0]] = val;
+                CommandLineArgs.arguments[argPair[0]] = val;
             }
         }
 
         /// <summary>
         /// Gets the value of a key provided. Returns Empty if it is flag, null if not found.
         /// </summary>
-        public static string GetArgument(string key)
+        public static string GetValue(string key)
         {
-            if (CommandLine.arguments.TryGetValue(key, out var val))
+            if (CommandLineArgs.arguments.TryGetValue(key, out var val))
             {
                 return val;
             }
@@ -57,9 +57,9 @@ namespace Helpers
         /// <summary>
         /// Returns true if an argument was provided at all.
         /// </summary>
-        public static bool HasArgument(string key)
+        public static bool HasFlag(string key)
         {
-            return CommandLine.arguments.ContainsKey(key);
+            return CommandLineArgs.arguments.ContainsKey(key);
         }
     }
 }
