@@ -1,4 +1,4 @@
-namespace Helpers
+namespace Csv
 {
     using System;
     using System.Collections.Generic;
@@ -6,11 +6,11 @@ namespace Helpers
     /// <summary>
     /// Disposes a fixed group of resources as one unit.
     /// </summary>
-    internal sealed class CompositeDisposable : IDisposable
+    internal sealed class DisposableGroup : IDisposable
     {
         #region 构造函数和析构函数
 
-        public CompositeDisposable(params IDisposable[] disposeables)
+        public DisposableGroup(params IDisposable[] disposeables)
         {
             _disposables = disposeables;
         }
