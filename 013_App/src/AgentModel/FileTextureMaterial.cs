@@ -67,7 +67,7 @@ namespace AgentModel
 		/// <param name="name">The texture name.</param>
 		public static FileTextureMaterial FromBitmap(Bitmap bitmap, string name)
 		{
-			string tempFileName = TempFileService.a().C(".png");
+			string tempFileName = global::App.OwnerGantt.TempFolder.Default.GetTempFileWithExtension(".png");
 			bitmap.Save(tempFileName, ImageFormat.Png);
 			FileTextureMaterial result = new FileTextureMaterial(tempFileName, name);
 			try

@@ -88,7 +88,7 @@ namespace Dorvetec
          path = null;
          try
          {
-            path = TempFileService.GetDefault().CreateTempFolder(@"sanitycheck-");
+            path = global::App.OwnerGantt.TempFolder.Default.CreateUniqueDirectory(@"sanitycheck-");
             message = DirectoryWriteCheck.GetWriteError(path);
             try
             {

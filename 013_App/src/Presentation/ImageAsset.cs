@@ -61,7 +61,7 @@ namespace Presentation
 				extension = ".jpg";
 				format = ImageFormat.Jpeg;
 			}
-			string tempFileName = TempFileService.a().C(extension);
+			string tempFileName = global::App.OwnerGantt.TempFolder.Default.GetTempFileWithExtension(extension);
 			bitmap.Save(tempFileName, format);
 			ImageAsset result = FromFile(tempFileName, false);
 			try

@@ -64,7 +64,7 @@ namespace Timeline
 			using ( ConsoleImporter.ProgressDispatcher dispatcher = new ConsoleImporter.ProgressDispatcher( reporter, SynchronizationContext.Current ) )
 			{
 				ImportResult result = ImportResult.Empty;
-				string tempFile = TempFileService.a().C( ".zip" );
+				string tempFile = global::App.OwnerGantt.TempFolder.Default.GetTempFileWithExtension( ".zip" );
 				// CreateNew reserves the temp file, and DeleteOnClose removes it when this stream
 				// closes on every return path. FileShare.ReadWrite lets the converter write to it
 				// and lets the later read open it.

@@ -307,7 +307,7 @@ namespace App.Adapters
         private async Task CopyTargetDatabasesAsync(GanttDataPlanResultsDTO planResults, GanttDataPlanRiskResultsDTO riskResults, GanttDataDTO ganttData,
             Func<Task<Stream>> openResourceUsageRecords, Func<Task<Stream>> openTransporterUsageRecords)
         {
-            using (var tempDirectory = TempFileService.GetInstance().CreateTempDirectory(""))
+            using (var tempDirectory = global::App.OwnerGantt.TempFolder.Default.CreateTempDirectory(""))
             {
                 FileInfoDTO planValuesFile = ganttData.AssociatedFiles.FirstOrDefault(file => file.RelativePath == planResults.TableTargetPlanValuesAccessPath);
                 if (planValuesFile != null)

@@ -79,7 +79,7 @@ namespace App.Commands2
 
                             // Each import gets its own temporary directory so outputs of earlier
                             // runs cannot be picked up.
-                            string outTempPath = TempFileService.GetInstance().CreateTempDirectory("cubemap_");
+                            string outTempPath = global::App.OwnerGantt.TempFolder.Default.CreateUniqueDirectory("cubemap_");
 
                             // Clean up the temp directory after running the cubemap tool
                             try

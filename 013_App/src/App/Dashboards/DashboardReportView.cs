@@ -553,7 +553,7 @@ namespace App.Dashboards
                 return Task.FromResult(dataCacheInfo);
             }
 
-            dataCacheInfo = TempFileService.a().A(CsvEscaping.a(dataSourceName.Replace(".", "_")) + "_" + CsvEscaping.a(model.DashboardIdPrefix), ".tmp");
+            dataCacheInfo = global::App.OwnerGantt.TempFolder.Default.GetTempFileWithPrefix(CsvEscaping.a(dataSourceName.Replace(".", "_")) + "_" + CsvEscaping.a(model.DashboardIdPrefix), ".tmp");
             if (Extractor?.TryExtractSourceFile(dataSource, dataCacheInfo, model, null) ?? false)
             {
                 model.SetDataCacheInfo(dataSourceName, dataCacheInfo);

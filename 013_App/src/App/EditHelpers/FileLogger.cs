@@ -48,7 +48,7 @@ namespace App.EditHelpers
 				traceFile.WriteLine("CommonApplicationData: {0}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
 				traceFile.WriteLine("LocalApplicationData: {0}", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
 				traceFile.WriteLine("GetTempPath(): {0}", Path.GetTempPath());
-				traceFile.WriteLine("Dorvetec temp path for 'test': {0}", TempFileService.Get().GetTempFilePath("test"));
+				traceFile.WriteLine("Dorvetec temp path for 'test': {0}", global::App.OwnerGantt.TempFolder.Default.GetPath("test"));
 				traceFile.WriteLine("Switch.System.IO.UseLegacyPathHandling: '{0}'", GetRuntimeSwitch("Switch.System.IO.UseLegacyPathHandling"));
 				traceFile.WriteLine("Switch.System.IO.BlockLongPaths: '{0}'", GetRuntimeSwitch("Switch.System.IO.BlockLongPaths"));
 

@@ -135,7 +135,7 @@ namespace App.ResourceLocations
                 // The name from the previous download is cleared, so that a stale name is never
                 // reused.
                 downloadedFileName = null;
-                destinationPath = TempFileService.a().B();
+                destinationPath = global::App.OwnerGantt.TempFolder.Default.GetTempFile();
                 webClient = new WebClient();
                 webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(webClient_DownloadProgressChanged);
                 webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);

@@ -176,7 +176,7 @@ namespace App.Tokens
 
                 // The packed result goes to a new temporary .png, and the returned path is what
                 // the caller loads.
-                string path = TempFileService.a().C(".png");
+                string path = global::App.OwnerGantt.TempFolder.Default.GetTempFileWithExtension(".png");
                 packedImage.Save(path, System.Drawing.Imaging.ImageFormat.Png);
                 return path;
             }

@@ -26,13 +26,13 @@ internal class CodeDomReportConverter : IDisposable
                 return false;
             }
 
-            TempFileService.Instance.GetTempFilePath();
+            global::App.OwnerGantt.TempFolder.Default.GetTempFile();
             // The output file stays open with DeleteOnClose until Dispose, so OpenXmlStream can
             // reopen it by name meanwhile; the share flags let the converter process open it for
             // writing.
-            TempFile = new FileStream(TempFileService.Instance.GetTempFilePath(), FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read | FileShare.Write | FileShare.Delete, 4096, FileOptions.DeleteOnClose);
+            TempFile = new FileStream(global::App.OwnerGantt.TempFolder.Default.GetTempFile(), FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read | FileShare.Write | FileShare.Delete, 4096, FileOptions.DeleteOnClose);
 
-            using var tempFileToConvert = new FileStream(TempFileService.Instance.GetTempFilePath(), FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read | FileShare.Write | FileShare.Delete, 4096, FileOptions.DeleteOnClose);
+            using var tempFileToConvert = new FileStream(global::App.OwnerGantt.TempFolder.Default.GetTempFile(), FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read | FileShare.Write | FileShare.Delete, 4096, FileOptions.DeleteOnClose);
 
             // The input is written through a second handle to the same path and is deleted when
             // tempFileToConvert is closed at the end of the method.

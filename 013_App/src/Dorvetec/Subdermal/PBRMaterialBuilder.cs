@@ -14,7 +14,7 @@ namespace Dorvetec.Subdermal
     internal class PBRMaterialBuilder : IDisposable
     {
         private readonly string _zipFilePath;
-        private readonly TempFileService.TempDirectory _tempDirectoryDisposer;
+        private readonly global::App.OwnerGantt.TempFolder.TempDirectoryHandle _tempDirectoryDisposer;
         private readonly string[] _allFiles;
 
         internal const string NoneSelection = "[None]";
@@ -50,17 +50,17 @@ namespace Dorvetec.Subdermal
         public PBRMaterialBuilder(string zipFilePath)
         {
             _zipFilePath = zipFilePath;
-            _tempDirectoryDisposer = TempFileService.Instance().CreateTempDirectory(null);
-            ZipFile.ExtractToDirectory(zipFilePath, _tempDirectoryDisposer.GetPath());
+            _tempDirectoryDisposer = global::App.OwnerGantt.TempFolder.Default.CreateTempDirectory(null);
+            ZipFile.ExtractToDirectory(zipFilePath, _tempDirectoryDisposer.DirectoryPath);
             // Only .jpg and .png files are kept, stored relative to the temp directory so they
             // read well in the dropdown.
-            _allFiles = Directory.GetFiles(_tempDirectoryDisposer.GetPath(), "*.*", SearchOption.AllDirectories)
+            _allFiles = Directory.GetFiles(_tempDirectoryDisposer.DirectoryPath, "*.*", SearchOption.AllDirectories)
                 .Where(p =>
                 {
                     string extension = Path.GetExtension(p).ToLower();
                     return extension != null && (extension == ".jpg" || extension == ".png");
                 })
-                .Select(p => p.Substring(_tempDirectoryDisposer.GetPath().Length + 1))
+                .Select(p => p.Substring(_tempDirectoryDisposer.DirectoryPath.Length + 1))
                 .ToArray();
 
             foreach (string file in _allFiles)
@@ -143,7 +143,7 @@ namespace Dorvetec.Subdermal
         {
             if (path == null || path == NoneSelection)
                 return null;
-            return Path.Combine(_tempDirectoryDisposer.GetPath(), path);
+            return Path.Combine(_tempDirectoryDisposer.DirectoryPath, path);
         }
 
         public PbrTextureMaterial Build(IWorkbenchServices host)
