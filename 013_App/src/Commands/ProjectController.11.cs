@@ -1333,7 +1333,7 @@ namespace Commands
                     // The factory is looked up by file name on both the write and the read side,
                     // so both use the same container format. If no factory matches, nothing is
                     // written and the returned symbol is left unread.
-                    var factory = DecoratorRegistry.A().GetFactoryForFileName(fileName);
+                    var factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(fileName);
                     if (factory != null)
                     {
                         symbol.WriteContainer(stream, factory);
@@ -1346,7 +1346,7 @@ namespace Commands
 
                 using (var stream = host.CreateReadStream(fileName))
                 {
-                    var factory = DecoratorRegistry.A().GetFactoryForFileName(fileName);
+                    var factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(fileName);
                     if (factory != null)
                     {
                         temp.ReadContainer(stream, factory, GetServices(), false);

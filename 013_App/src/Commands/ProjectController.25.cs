@@ -168,7 +168,7 @@ namespace Commands
                     FreeSpaceSteeringModel project = null;
                     try
                     {
-                        IContainerFactory factory = DecoratorRegistry.GetInstance().GetFactoryForFileName(text);
+                        IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(text);
                         if (factory == null)
                         {
                             if (host != null)

@@ -304,7 +304,7 @@ internal sealed partial class ProjectController : IDisposable
 		List<AddInDataSource.ied> templates = new List<AddInDataSource.ied>();
 		foreach (string templatePath in host.AvailableProjectTemplates)
 		{
-			IContainerFactory factory = DecoratorRegistry.a().GetFactoryForFileName(templatePath);
+			IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(templatePath);
 			if (factory != null)
 			{
 				using (Stream stream = host.CreateReadStream(templatePath))
@@ -586,7 +586,7 @@ internal sealed partial class ProjectController : IDisposable
 			// When the registry asks for it, the project is written to a temporary file first and
 			// copied over the target only after it verifies. A failed save then leaves the
 			// existing file with its old contents.
-			if (DecoratorRegistry.a(path))
+			if (global::Packaging2.PackageFormatProvider.IsPackageFile(path))
 			{
 				tempPath = host.GetTemporaryFileName(FileDialogMode.Option9);
 			}
@@ -602,7 +602,7 @@ internal sealed partial class ProjectController : IDisposable
 			{
 				tempPath = path;
 			}
-			IContainerFactory factory = DecoratorRegistry.A().GetFactoryForFileName(tempPath);
+			IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(tempPath);
 			if (factory == null)
 			{
 				if (host != null && notify)

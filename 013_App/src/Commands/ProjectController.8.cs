@@ -991,9 +991,9 @@ namespace Commands {
                         // The writer is chosen by the file extension. If the user typed a name
                         // without a known extension, ".ssfx" is appended for the lookup only; the
                         // file on disk keeps the name the user typed.
-                        IContainerFactory factory = DecoratorRegistry.A().GetFactoryForFileName(fileName);
+                        IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(fileName);
                         if(factory == null) {
-                            factory = DecoratorRegistry.A().GetFactoryForFileName(fileName + ".ssfx");
+                            factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(fileName + ".ssfx");
                         }
 
                         // If neither lookup finds a factory, the stream is still created and is
@@ -1111,9 +1111,9 @@ namespace Commands {
                     using(Stream stream = this.host.CreateWriteStream(fileName)) {
                         // This works like the symbol export, but the fallback lookup appends
                         // ".spdfx".
-                        IContainerFactory factory = DecoratorRegistry.A().GetFactoryForFileName(fileName);
+                        IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(fileName);
                         if(factory == null) {
-                            factory = DecoratorRegistry.A().GetFactoryForFileName(fileName + ".spdfx");
+                            factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(fileName + ".spdfx");
                         }
 
                         if(factory != null) {

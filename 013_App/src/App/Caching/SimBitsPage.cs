@@ -82,7 +82,7 @@ namespace App.Caching
             {
                 foreach (string fileName in controller.GetHostWindow().AvailableSimBits)
                 {
-                    IContainerFactory factory = DecoratorRegistry.a().GetFactoryForFileName(fileName);
+                    IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(fileName);
                     if (factory != null)
                     {
                         using (Stream stream = controller.GetHostWindow().CreateReadStream(fileName))

@@ -282,7 +282,7 @@ namespace App.Drawing
         {
             // The reader factory depends on the file name, so an unknown extension fails before
             // the file is opened.
-            IContainerFactory factory = DecoratorRegistry.A().GetFactoryForFileName(path);
+            IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path);
             if (factory == null)
             {
                 throw new ArgumentException("Unknown file type", path);

@@ -482,7 +482,7 @@ namespace App.FunctionBases
             // already loaded.
             WaitForLoadTasks();
             // Loads synchronously; a refused duplicate yields null rather than an exception.
-            return LoadLibraryAsync(new LibraryLoadRequest(fileName, System.Threading.SynchronizationContext.Current), DecoratorRegistry.A(), false, options.SuppressUserUpdateNotification).Result.CHB as GalteZa.ILibrary;
+            return LoadLibraryAsync(new LibraryLoadRequest(fileName, System.Threading.SynchronizationContext.Current), global::Packaging2.PackageFormatProvider.GetDefault(), false, options.SuppressUserUpdateNotification).Result.CHB as GalteZa.ILibrary;
         }
 
         internal void WaitForLoadTasks()

@@ -39,7 +39,7 @@ namespace App.ResourceLogs
                     {
                         // The reader is chosen from the file name; an unrecognized name gives no
                         // factory and the file loads as null.
-                        IContainerFactory factory = DecoratorRegistry.A().GetFactoryForFileName(resourceFile.FullyQualifiedPathName);
+                        IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(resourceFile.FullyQualifiedPathName);
                         if (factory != null)
                         {
                             PathDecorator decorator = new PathDecorator(base.GetHost().GetServices());
