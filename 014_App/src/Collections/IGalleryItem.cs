@@ -2,7 +2,7 @@ namespace Collections;
 using Display;
 using System.Drawing;
 using System.ComponentModel;
-using GridDataImport;
+using IGridObject = PropertyGrid.IGridObject;
 /// <summary>
 /// Gallery entries raise both the standard PropertyChanged event and a Changed event that passes
 /// the item itself.

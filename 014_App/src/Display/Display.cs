@@ -5,7 +5,7 @@ using Bindings;
 using Charts;
 using Collections;
 using ElementModel;
-using GridDataImport;
+using IGridObject = PropertyGrid.IGridObject;
 using Layout;
 using Licensing;
 using Materials;

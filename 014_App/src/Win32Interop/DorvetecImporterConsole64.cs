@@ -763,28 +763,28 @@ namespace EntityBehaviors
 
     public interface IChangeListener
     {
-        void Refresh(GridDataImport.GridVisibility visibility);
-        void UpdateForParentObjectPropertyChange(Bindings2.pr property, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectStateChange(Harvesting.ModelItemBase state, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectEventChange(App.Entities.NamedProperty eventProperty, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectMemberElementChange(s.ModelObject element, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectListChange(App.Validation.Tf list, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectListTupleChange(App.Validation.Tf list, Bindings2.pw tuple, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectTableChange(SequenceProperties.DataTable table, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectTableColumnChange(SequenceProperties.DataTable table, Bindings2.pr column, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectTableKeyChange(SequenceProperties.DataTable table, Bindings2.pw key, Bindings2.ErrorDetail keyProperty, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectWorkScheduleChange(ObjectRuntime.OK workSchedule, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectDayPatternChange(ObjectRuntime.Om dayPattern, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectChangeoverMatrixChange(App.Entities.Ps changeoverMatrix, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectLookupTableChange(ObjectRuntime.OF lookupTable, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectRateTableChange(ObjectRuntime.Oi rateTable, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectNeuralNetworkModelChange(Packaging2.ou model, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectTokenDefinitionChange(Shapes.RunSpaceDefinition tokenDefinition, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectTransferPointChange(s.sV transferPoint, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectExpressionFunctionChange(Bindings2.pb function, GridDataImport.SelectionScope scope);
-        void UpdateForParentObjectInputParameterChange(Bindings2.pi inputParameter, GridDataImport.SelectionScope scope);
+        void Refresh(PropertyGrid.ReferenceKind visibility);
+        void UpdateForParentObjectPropertyChange(Bindings2.pr property, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectStateChange(Harvesting.ModelItemBase state, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectEventChange(App.Entities.NamedProperty eventProperty, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectMemberElementChange(s.ModelObject element, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectListChange(App.Validation.Tf list, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectListTupleChange(App.Validation.Tf list, Bindings2.pw tuple, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTableChange(SequenceProperties.DataTable table, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTableColumnChange(SequenceProperties.DataTable table, Bindings2.pr column, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTableKeyChange(SequenceProperties.DataTable table, Bindings2.pw key, Bindings2.ErrorDetail keyProperty, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectWorkScheduleChange(ObjectRuntime.OK workSchedule, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectDayPatternChange(ObjectRuntime.Om dayPattern, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectChangeoverMatrixChange(App.Entities.Ps changeoverMatrix, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectLookupTableChange(ObjectRuntime.OF lookupTable, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectRateTableChange(ObjectRuntime.Oi rateTable, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectNeuralNetworkModelChange(Packaging2.ou model, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTokenDefinitionChange(Shapes.RunSpaceDefinition tokenDefinition, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTransferPointChange(s.sV transferPoint, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectExpressionFunctionChange(Bindings2.pb function, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectInputParameterChange(Bindings2.pi inputParameter, PropertyGrid.ChangeKind scope);
         void UpdateForParentElementFunctionHasDuplicateName(string name);
-        void UpdateForParentObjectLibraryDefinitionChange(global::App.Facility.FacilityModel definition, GridDataImport.SelectionScope scope);
+        void UpdateForParentObjectLibraryDefinitionChange(global::App.Facility.FacilityModel definition, PropertyGrid.ChangeKind scope);
         void CollectReferencedObjects(IObjectReferenceVisitor visitor);
     }
 
