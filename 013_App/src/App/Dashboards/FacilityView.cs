@@ -85,7 +85,7 @@ namespace App.Dashboards
         private void _hoverTimer_Tick(object sender, EventArgs e)
         {
             #region Updated Hover
-            NativeUser32.TrackMouseInfo trackMouseInfo = default(NativeUser32.TrackMouseInfo);
+            global::LibraryServices.NativeMethods.TrackMouseEventData trackMouseInfo = default(global::LibraryServices.NativeMethods.TrackMouseEventData);
             //set TRACKMOUSEEVENT flag on the hovered control
             //	  in this case flag is  TME_HOVER (0x00000001)
             //Needed set eventmask too
@@ -101,7 +101,7 @@ namespace App.Dashboards
             trackMouseInfo.Size = (UInt32)Marshal.SizeOf(trackMouseInfo);
 
             //All is set now - call it.-in winuser.h file
-            NativeUser32.TrackMouseEvent(ref trackMouseInfo);
+            global::LibraryServices.NativeMethods.TrackMouseEvent(ref trackMouseInfo);
 
             // The tooltip lookup runs only when the cursor has moved since the last hover. This
             // stops repeated hover events at one spot from rebuilding the same hint.

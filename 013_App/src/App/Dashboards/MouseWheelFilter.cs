@@ -21,9 +21,9 @@ internal class MouseWheelFilter : IMessageFilter
     if (message.Msg == 522 && control.CanFocus && !control.Focused && control.Visible) {
       Rectangle bounds = control.RectangleToScreen(control.ClientRectangle);
       Point cursor = new Point();
-      NativeUser32.GetCursorPos(ref cursor);
+      global::LibraryServices.NativeMethods.GetCursorPos(ref cursor);
       if (bounds.Contains(cursor)) {
-        NativeUser32.SendMessage(control.Handle, (uint)message.Msg, message.WParam, message.LParam);
+        global::LibraryServices.NativeMethods.SendMessage(control.Handle, (uint)message.Msg, message.WParam, message.LParam);
         // Returning true swallows the original message so it is not handled twice.
         return true;
       }

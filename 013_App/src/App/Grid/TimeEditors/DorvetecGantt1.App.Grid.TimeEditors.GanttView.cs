@@ -1954,14 +1954,14 @@ namespace App.Grid.TimeEditors {
 
         private void OnTimeItemArea_MouseHover(object sender, System.EventArgs e) {
             // Re-arm hover tracking so the next hover is reported too.
-            global::Resources.NativeUser32.TrackMouseInfo trackInfo;
-            trackInfo = default(global::Resources.NativeUser32.TrackMouseInfo);
+            global::LibraryServices.NativeMethods.TrackMouseEventData trackInfo;
+            trackInfo = default(global::LibraryServices.NativeMethods.TrackMouseEventData);
             trackInfo.WindowHandle = ((System.Windows.Forms.Control)sender).Handle;
             trackInfo.Flags = 1u;
             // uint.MaxValue asks Win32 for the system's default hover time.
             trackInfo.HoverTime = uint.MaxValue;
             trackInfo.Size = (uint)System.Runtime.InteropServices.Marshal.SizeOf(trackInfo);
-            global::Resources.NativeUser32.TrackMouseEvent(ref trackInfo);
+            global::LibraryServices.NativeMethods.TrackMouseEvent(ref trackInfo);
             // The hit test uses the current mouse position, because the hover event has no
             // coordinates.
             PlexityHide.GTP.TimeItem item = this.GanttControl.TimeItemFromPoint(this.GanttControl.TimeItemArea.PointToClient(System.Windows.Forms.Control.MousePosition));
