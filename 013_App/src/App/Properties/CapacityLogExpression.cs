@@ -67,6 +67,7 @@ namespace App.Bindings
     using Parsing;
     using PropertyGrid;
     using Resources;
+    using BinaryLogIO = global::Resources.BinaryLogIO;
     using Dorvetec.Containers;
     using GalteZa;
     using GalteZa.Extensions;
