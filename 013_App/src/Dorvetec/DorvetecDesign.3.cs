@@ -41,6 +41,7 @@ using App.ChartHosting;
 using Timeline;
 using AddInRegistry;
 using Core2;
+using CommandLineArgs = Helpers.CommandLineArgs;
 
 namespace Dorvetec
 {
@@ -87,7 +88,7 @@ namespace Dorvetec
          path = null;
          try
          {
-            path = TempFileService.GetDefault().CreateTempFolder(@"sanitycheck-");
+            path = global::App.OwnerGantt.TempFolder.Default.CreateUniqueDirectory(@"sanitycheck-");
             message = DirectoryWriteCheck.GetWriteError(path);
             try
             {
