@@ -371,7 +371,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 			itemList.Add(descriptionItem);
 			if (propertyDefinition is NumericPropertyDefinition numericDefinition)
 			{
-				UnitType unitType = UnitType.None;
+				UnitType unitType = UnitType.Unspecified;
 				// A failure while resolving the unit type is only traced. The units row is then
 				// left out, because unitType stays None.
 				try

@@ -281,7 +281,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 	{
 		get
 		{
-			if (UnitType == UnitType.None)
+			if (UnitType == UnitType.Unspecified)
 			{
 				return DisplayName;
 			}
@@ -525,7 +525,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 	{
 		PropertyGridItem item = PropertyGridItem.A(ResourceStrings.cR(), null, null, null, true);
 		propertyList.Add(item);
-		propertyList.Add(new PropertyGridItem(ResourceStrings.oS(), item, UnitType, UnitType.None, PropertyGridFeel.list, ResourceStrings.@or(), new GridPropertyBase<UnitType>(() => UnitType, delegate(UnitType value)
+		propertyList.Add(new PropertyGridItem(ResourceStrings.oS(), item, UnitType, UnitType.Unspecified, PropertyGridFeel.list, ResourceStrings.@or(), new GridPropertyBase<UnitType>(() => UnitType, delegate(UnitType value)
 		{
 			UnitType = value;
 		}, null, null, null, null, null, null, null)));
@@ -538,7 +538,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		PropertyGridItem unitsItem = new PropertyGridItem(ResourceStrings.oN(), expressionItem, UnitConverter.A(UnitType, UnitSubType), UnitConverter.A(UnitType, 0), PropertyGridFeel.list, ResourceStrings.om(), new GridPropertyBase<string>(() => UnitConverter.A(UnitType, UnitSubType), delegate(string value)
 		{
 			UnitSubType = UnitConverter.A(UnitType, value, false);
-		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.None, null, null, null));
+		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.Unspecified, null, null, null));
 		unitsItem.a(true);
 		unitsList.Add(unitsItem);
 		propertyList.Add(new PropertyGridItem(ResourceStrings.oR(), item, Objective, default(ResponseObjective), PropertyGridFeel.none, ResourceStrings.oq(), new GridPropertyBase<ResponseObjective>(() => Objective, delegate(ResponseObjective value)
@@ -553,7 +553,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		propertyList.Add(new PropertyGridItem(ResourceStrings.oP(), lowerBoundItem, UnitConverter.A(UnitType, LowerBoundUnitSubType), UnitConverter.A(UnitType, 0), PropertyGridFeel.list, ResourceStrings.oo(), new GridPropertyBase<string>(() => UnitConverter.A(UnitType, LowerBoundUnitSubType), delegate(string value)
 		{
 			LowerBoundUnitSubType = UnitConverter.A(UnitType, value, false);
-		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.None, null, null, null)));
+		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.Unspecified, null, null, null)));
 		PropertyGridItem upperBoundItem = new PropertyGridItem(ResourceStrings.oT(), item, UpperBound, double.PositiveInfinity, PropertyGridFeel.none, ResourceStrings.os(), new GridPropertyBase<double?>(() => UpperBound, delegate(double? value)
 		{
 			UpperBound = value;
@@ -562,7 +562,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		propertyList.Add(new PropertyGridItem(ResourceStrings.oU(), upperBoundItem, UnitConverter.A(UnitType, UpperBoundUnitSubType), UnitConverter.A(UnitType, 0), PropertyGridFeel.list, ResourceStrings.ot(), new GridPropertyBase<string>(() => UnitConverter.A(UnitType, UpperBoundUnitSubType), delegate(string value)
 		{
 			UpperBoundUnitSubType = UnitConverter.A(UnitType, value, false);
-		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.None, null, null, null)));
+		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.Unspecified, null, null, null)));
 		propertyList.Add(new PropertyGridItem(ResourceStrings.oL(), item, ExcludeNaN, false, PropertyGridFeel.none, ResourceStrings.ok(), new GridPropertyBase<bool>(() => ExcludeNaN, delegate(bool value)
 		{
 			ExcludeNaN = value;
@@ -576,7 +576,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		propertyList.Add(new PropertyGridItem(ResourceStrings.oK(), displayItem, UnitConverter.A(UnitType, DisplayUnitSubType), UnitConverter.A(UnitType, 0), PropertyGridFeel.list, ResourceStrings.oj(), new GridPropertyBase<string>(() => UnitConverter.A(UnitType, DisplayUnitSubType), delegate(string value)
 		{
 			DisplayUnitSubType = UnitConverter.A(UnitType, value, false);
-		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.None, null, null, null)));
+		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.Unspecified, null, null, null)));
 		GridItemList displayList = propertyList;
 		// The number format is fixed at G6, and edits to it are discarded.
 		PropertyGridItem formatItem = new PropertyGridItem(ResourceStrings.oI(), displayItem, "G6", "G6", PropertyGridFeel.none, ResourceStrings.oh(), new GridPropertyBase<string>(() => "G6", delegate
@@ -656,7 +656,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		}
 		XmlHelper.a(writer, "Description", Description);
 		XmlHelper.a(writer, "Expression", Expression);
-		if (UnitType != UnitType.None)
+		if (UnitType != UnitType.Unspecified)
 		{
 			XmlHelper.A(writer, "UnitType", UnitType);
 			// The Units attribute stores the display unit. The bound elements carry their own
@@ -678,7 +678,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		if (LowerBound.HasValue)
 		{
 			writer.WriteStartElement("LowerBound");
-			if (UnitType != UnitType.None)
+			if (UnitType != UnitType.Unspecified)
 			{
 				XmlHelper.B(writer, "Units", UnitConverter.A(UnitType, LowerBoundUnitSubType));
 			}
@@ -690,7 +690,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		if (UpperBound.HasValue)
 		{
 			writer.WriteStartElement("UpperBound");
-			if (UnitType != UnitType.None)
+			if (UnitType != UnitType.Unspecified)
 			{
 				XmlHelper.B(writer, "Units", UnitConverter.A(UnitType, UpperBoundUnitSubType));
 			}

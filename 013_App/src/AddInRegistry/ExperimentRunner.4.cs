@@ -472,7 +472,7 @@ namespace AddInRegistry {
         /// <returns></returns>
         public int GetUnitsFor(Dorvetec.DorvetecEnums.UnitType unitType) {
             switch (unitType) {
-                case Dorvetec.DorvetecEnums.UnitType.Distance:
+                case Dorvetec.DorvetecEnums.UnitType.Length:
                     return this.GetSettings().GetDistanceUnits();
                 case Dorvetec.DorvetecEnums.UnitType.Duration:
                     return this.GetSettings().GetDurationUnits();
@@ -981,19 +981,19 @@ namespace AddInRegistry {
         /// </summary>
         /// <value>The display distance units.</value>
         private string GetDisplayUnits() {
-            return global::Csv.UnitConverter.GetUnitName(Dorvetec.DorvetecEnums.UnitType.Distance, this.GetSettings().GetDistanceDisplayUnits());
+            return global::Csv.UnitConverter.GetUnitName(Dorvetec.DorvetecEnums.UnitType.Length, this.GetSettings().GetDistanceDisplayUnits());
         }
         /// <summary>
         /// Sets the display distance units.
         /// </summary>
         /// <value>The display distance units.</value>
         private void SetDisplayUnitsText(string units) {
-            this.GetSettings().SetDistanceDisplayUnits(global::Csv.UnitConverter.ParseUnit(Dorvetec.DorvetecEnums.UnitType.Distance, units, false));
+            this.GetSettings().SetDistanceDisplayUnits(global::Csv.UnitConverter.ParseUnit(Dorvetec.DorvetecEnums.UnitType.Length, units, false));
             this.MarkDirty();
         }
 
         private string[] GetUnitsList() {
-            return global::Csv.UnitConverter.GetUnitNames(Dorvetec.DorvetecEnums.UnitType.Distance, GetCurrencyOptions(), global::Csv.UnitConverter.ListMode.All);
+            return global::Csv.UnitConverter.GetUnitNames(Dorvetec.DorvetecEnums.UnitType.Length, GetCurrencyOptions(), global::Csv.UnitConverter.ListMode.All);
         }
 
         private bool IsEnabled2() {

@@ -234,32 +234,32 @@ namespace AgentStatistics {
                 SetVolumeRateValue(amount, volumeUnit, timeUnit);
             }
             public void SetVolumeRateValue(double amount, VolumeUnit volumeUnit, TimeUnit timeUnit) {
-                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.VolumeRate) {
+                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate) {
                     throw new InvalidOperationException();
                 }
                 // Same combining step as acceleration: the volume and time units become one
                 // volume-rate unit code.
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.VolumeRate, Csv.UnitConverter.A((int)volumeUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate, Csv.UnitConverter.A((int)volumeUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
             }
             [Obsolete("Use SetMassValue")]
             public void SetValue(double amount, MassUnit unit) {
                 SetMassValue(amount, unit);
             }
             public void SetMassValue(double amount, MassUnit unit) {
-                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Mass) {
+                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Weight) {
                     throw new InvalidOperationException();
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Mass, (int)unit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Weight, (int)unit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
             }
             [Obsolete("Use SetMassRateValue")]
             public void SetValue(double amount, MassUnit massUnit, TimeUnit timeUnit) {
                 SetMassRateValue(amount, massUnit, timeUnit);
             }
             public void SetMassRateValue(double amount, MassUnit massUnit, TimeUnit timeUnit) {
-                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.MassRate) {
+                if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.WeightFlowRate) {
                     throw new InvalidOperationException();
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.MassRate, Csv.UnitConverter.A((int)massUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.WeightFlowRate, Csv.UnitConverter.A((int)massUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
             }
             public string Name {
                 get {

@@ -132,7 +132,7 @@ namespace AggregateInstructions
 		/// </summary>
 		private double ToDisplayUnits( double n, Dorvetec.DorvetecEnums.UnitType unitType, int unitSubType, UnitConversionsSet unitConversions )
 		{
-			if( this.state != null && this.state.GetUnitTypeForParameter( -1 ) != Dorvetec.DorvetecEnums.UnitType.None )
+			if( this.state != null && this.state.GetUnitTypeForParameter( -1 ) != Dorvetec.DorvetecEnums.UnitType.Unspecified )
 				n = UnitConverter.a( unitType, unitSubType, ( IUnitFilterSource )unitConversions, n );
 
 			return n;

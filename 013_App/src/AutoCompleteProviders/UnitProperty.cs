@@ -163,7 +163,7 @@ namespace AutoCompleteProviders
       PropertyGridItem ls1 = new PropertyGridItem(text, parent, (object) this.ExpressionSource, (object) this.GetDisplayLabel(), PropertyGridFeel.textMemoWithEllipses, description, (IGridProperty) editor);
       items.Add(ls1);
       // With no unit type, only the expression row is shown and no unit row is added.
-      if (this.unitTypeGetter() == UnitType.None)
+      if (this.unitTypeGetter() == UnitType.Unspecified)
         return;
       items.Add(new PropertyGridItem(unitsText, ls1, (object) this.FormatUnitValue(this.unitTypeGetter()), (object) UnitConverter.A(this.unitTypeGetter(), 0), PropertyGridFeel.list, unitsDescription, (IGridProperty) new GridPropertyBase<string>(new Func<string>(this.GetUnitText), new Action<string>(this.SetUnitText), (PropertyValidator<string>) null, new Func<string[]>(this.GetUnitNames), (Func<string>) null, new Func<bool>(this.HasUnitType), (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
     }
@@ -174,7 +174,7 @@ namespace AutoCompleteProviders
       Predicate<PropertyDefinition> predicate = (Predicate<PropertyDefinition>) null;
       // Without a unit, plain properties are offered as well as numeric ones; subclasses of
       // PropertyDefinition that are not numeric stay excluded by the exact type check.
-      if (this.unitTypeGetter() == UnitType.None)
+      if (this.unitTypeGetter() == UnitType.Unspecified)
       {
         type = typeof (PropertyDefinition);
         predicate = (Predicate<PropertyDefinition>) (property =>
@@ -194,7 +194,7 @@ namespace AutoCompleteProviders
       if (string.IsNullOrWhiteSpace(this.ExpressionSource))
         return;
       writer.WriteStartElement(elementName);
-      if (unitType != UnitType.None)
+      if (unitType != UnitType.Unspecified)
         XmlHelper.B(writer, "Units", UnitConverter.A(unitType, this.GetUnitCode()));
       writer.WriteString(this.ExpressionSource);
       writer.WriteEndElement();
@@ -249,7 +249,7 @@ namespace AutoCompleteProviders
 
     private string[] GetUnitNames() => UnitConverter.A(this.unitTypeGetter(), (IUnitFilterHolder) this.facility.GetEventHub(), UnitConverter.lxo.eTW);
 
-    private bool HasUnitType() => this.unitTypeGetter() != UnitType.None;
+    private bool HasUnitType() => this.unitTypeGetter() != UnitType.Unspecified;
 
     private sealed class ExpressionEditor : GridPropertyBase<string>, IReferenceProvider
     {

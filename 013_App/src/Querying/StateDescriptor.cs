@@ -32,7 +32,7 @@ namespace Querying
 				// Date-time states never get a unit suffix, even when the schema gives a unit.
 				if (this.GetStateSchema().UnitType != DorvetecUnitType.None && this.GetStateSchema().DataType != TableStateDataType.DateTime)
 				{
-					UnitType displayunits = App.ResourceLocations.UnitConverter.A(this.GetStateSchema().UnitType);
+					UnitType displayunits = global::TransformScopes.UnitConverter.A(this.GetStateSchema().UnitType);
 					name += string.Format(" ({0})", Csv.UnitConverter.A(displayunits, 0));
 				}
 				return name;

@@ -318,7 +318,7 @@ namespace Steps
 					var recordMessage = string.Format(format,
 						((ElementRunSpace)token).GetRunSpaceContext().A(value, statistic.UnitType),
 						((ElementRunSpace)token).GetRunSpaceContext().A(statistic.UnitType),
-						(statistic.UnitType == UnitType.NoUnits) ? string.Empty : " ",
+						(statistic.UnitType == UnitType.Unspecified) ? string.Empty : " ",
 						statistic.HierarchicalName);
 					token.traceMethod(token, ExperimentPhase.Member0, recordMessage);
 				}

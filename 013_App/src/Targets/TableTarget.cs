@@ -220,7 +220,7 @@ namespace Targets
             this.dataFormat = format;
             if (this.dataFormat != Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric && this.dataFormat != Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Integer)
             {
-                this.SetUnitType(Dorvetec.DorvetecEnums.UnitType.None);
+                this.SetUnitType(Dorvetec.DorvetecEnums.UnitType.Unspecified);
                 return;
             }
             this.parentTable.RefreshDescriptors(this);
@@ -251,7 +251,7 @@ namespace Targets
         /// </summary>
         public string GetUnitsSuffix()
         {
-            if (this.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.None)
+            if (this.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)
             {
                 return string.Format(" ({0})", global::Csv.UnitConverter.A(this.GetUnitType(), this.valueExpression.GetUnitCode()));
             }
@@ -523,7 +523,7 @@ namespace Targets
             // The grid reads and writes the format through SetDataFormat, so picking a non-numeric
             // format in the grid also clears the unit type.
             items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.anZ(), valueGroup, this.GetDataFormat(), Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.any(), new ValueProviders.GridPropertyBase<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(new System.Func<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(this.GetDataFormatForGrid), new System.Action<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(this.SetDataFormatFromGrid), null, null, null, null, null, null, null)));
-            items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.aOI(), valueGroup, this.GetUnitType(), Dorvetec.DorvetecEnums.UnitType.None, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.aOh(), new ValueProviders.GridPropertyBase<Dorvetec.DorvetecEnums.UnitType>(this.GetUnitTypeForGrid, this.SetUnitTypeFromGrid, null, null, null, null, null, null, null)));
+            items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.aOI(), valueGroup, this.GetUnitType(), Dorvetec.DorvetecEnums.UnitType.Unspecified, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.aOh(), new ValueProviders.GridPropertyBase<Dorvetec.DorvetecEnums.UnitType>(this.GetUnitTypeForGrid, this.SetUnitTypeFromGrid, null, null, null, null, null, null, null)));
             this.lowerBoundExpression.AddPropertyItems(items, valueGroup, global::AddInContexts.ResourceStrings.aOD(), global::AddInContexts.ResourceStrings.aOc(), global::AddInContexts.ResourceStrings.aOH(), global::AddInContexts.ResourceStrings.aOg(), new Func<bool>(this.IsLowerBoundVisible));
             this.upperBoundExpression.AddPropertyItems(items, valueGroup, global::AddInContexts.ResourceStrings.aOJ(), global::AddInContexts.ResourceStrings.aOi(), global::AddInContexts.ResourceStrings.aOH(), global::AddInContexts.ResourceStrings.aOg(), new Func<bool>(this.IsUpperBoundVisible));
             items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.aOK(), labelGroup, this.WithinBoundsLabel, (object)null, Dorvetec.PropertyGridFeel.edit, global::AddInContexts.ResourceStrings.aOj(), new ValueProviders.GridPropertyBase<string>(GetWithinBoundsLabelForGrid, this.SetWithinBoundsLabelFromGrid, null, null, null, new Func<bool>(this.IsWithinBoundsLabelVisible), null, null, null)));

@@ -19,5 +19,11 @@ namespace TransformScopes
         public static DorvetecUnitType A(UnitType unitType) => ToApiUnitType(unitType);
 
         public static UnitType A(DorvetecUnitType unitType) => ToLocalUnitType(unitType);
+
+        public static DorvetecUnitType Convert(UnitType unitType) => ToApiUnitType(unitType);
+
+        public static UnitType Convert(DorvetecUnitType unitType) => ToLocalUnitType(unitType);
+
+        public static UnitType ToSchemaUnitType(DorvetecUnitType unitType) => ToLocalUnitType(unitType);
     }
 }

@@ -242,7 +242,7 @@ abstract class InputParameter2 : IItemDescriptor, PropertyGrid.IOwnershipCheck, 
 			// Only settable when there's correlated historical data
 			() => GetNumberOfDataSamplesForBootstrap(GetOwner().ParentElement) > 0)));
 
-		gridItemList.Add(new PropertyGrid.PropertyGridItem(AddInContexts.ResourceStrings.RB(), unitsGroup, UnitType, DorvetecEnums.UnitType.Unitless, PropertyGridFeel.list, AddInContexts.ResourceStrings.Rb(), new GridPropertyBase<DorvetecEnums.UnitType>(
+		gridItemList.Add(new PropertyGrid.PropertyGridItem(AddInContexts.ResourceStrings.RB(), unitsGroup, UnitType, DorvetecEnums.UnitType.Unspecified, PropertyGridFeel.list, AddInContexts.ResourceStrings.Rb(), new GridPropertyBase<DorvetecEnums.UnitType>(
 			() => UnitType,
 			value => UnitType = value, null, null, null, () => ShowUnitType)));
 
@@ -427,7 +427,7 @@ abstract class InputParameter2 : IItemDescriptor, PropertyGrid.IOwnershipCheck, 
 
 		// Units are stored by name, not index, and only when they differ from the first unit of a
 		// non-unitless type.
-		if (GetUnitsIndex() != 0 && UnitType != DorvetecEnums.UnitType.Unitless)
+		if (GetUnitsIndex() != 0 && UnitType != DorvetecEnums.UnitType.Unspecified)
 		{
 			Parsing.XmlHelper.a(writer, "Units", Csv.UnitConverter.A(UnitType, GetUnitsIndex()));
 		}

@@ -321,7 +321,7 @@ namespace ValueProviders
         /// InvalidOperationException that carries the duplicate-name message.
         /// </summary>
         string GalteZa.ILogExpression.DisplayName { get { return GetName(); } set { string aa = null; if (!this.ValidateName(value, ref aa)) { throw new System.InvalidOperationException(aa); } this.SetName(value); } }
-        GalteZa.DorvetecUnitType GalteZa.ILogExpression.UnitType { get { return App.ResourceLocations.UnitConverter.Convert(GetUnitType()); } set { this.SetUnitType(App.ResourceLocations.UnitConverter.Convert(value)); } }
+        GalteZa.DorvetecUnitType GalteZa.ILogExpression.UnitType { get { return global::TransformScopes.UnitConverter.Convert(GetUnitType()); } set { this.SetUnitType(global::TransformScopes.UnitConverter.Convert(value)); } }
         /// <summary>
         /// Setting this to false clears the display type to None, even when the resource Gantt was
         /// selected.

@@ -655,6 +655,88 @@ namespace Csv
 
         #endregion
 
+        #region 调用方使用的其他名称
+
+        // Callers reach the members above under these names as well; each forwards to its member.
+
+        public static string[] A(UnitType unitType, UnitDisplayFilter filter, lxo form) => GetUnitNames(unitType, filter, (NameForm)form);
+
+        public static string A(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static string ToName(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static string ToDescription(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static string GetAbbreviation(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static string GetUnitString(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static string GetUnitSuffix(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static string GetUnitsName(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static string UnitTypeStrings(UnitType unitType, int index) => GetUnitName(unitType, index);
+
+        public static int A(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
+
+        public static int FromName(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
+
+        public static int GetUnitIndex(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
+
+        public static int GetUnitCode(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
+
+        public static int ParseUnit(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
+
+        public static int ParseUnitSubType(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
+
+        public static bool A(UnitType unitType, int index, UnitFormat format, out double factor) => TryGetFactor(unitType, index, format, out factor);
+
+        public static double A(UnitType unitType, int index, UnitFormat format, double value) => ConvertToBase(unitType, index, format, value);
+
+        public static double ToBaseUnits(UnitType unitType, int index, UnitFormat format, double value) => ConvertToBase(unitType, index, format, value);
+
+        public static double ToHours(UnitType unitType, int index, UnitFormat format, double value) => ConvertToBase(unitType, index, format, value);
+
+        public static double a(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static double ConvertValue(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static double ConvertTo(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static double ConvertToDisplayUnits(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static double ConvertToTarget(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static double FromBase(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static double FromBaseUnits(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static double FromHours(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
+
+        public static int A(int highId, int lowId) => PackUnitIds(highId, lowId);
+
+        public static int Combine(int highId, int lowId) => PackUnitIds(highId, lowId);
+
+        public static int CombineUnits(int highId, int lowId) => PackUnitIds(highId, lowId);
+
+        public static int GetRateUnitCode(int highId, int lowId) => PackUnitIds(highId, lowId);
+
+        public static int GetNumerator(int packed) => UnpackHighId(packed);
+
+        public static int GetDenominator(int packed) => UnpackLowId(packed);
+
+        public static UnitType A(UnitType unitType) => GetRateType(unitType);
+
+        public static UnitType GetRateUnitType(UnitType unitType) => GetRateType(unitType);
+
+        public static UnitType a(UnitType unitType) => GetSquaredType(unitType);
+
+        public static UnitType GetAccelerationUnitType(UnitType unitType) => GetSquaredType(unitType);
+
+        public static bool A(LengthUnit lengthUnit, TimeUnit timeUnit, out TravelRateUnit travelRateUnit) => TryGetTravelRate(lengthUnit, timeUnit, out travelRateUnit);
+
+        #endregion
+
         /// <summary>
         /// Units are grouped by type in the order the offset constants assume. Index values within
         /// each block run 0..n with no gaps. Each factor converts to the block's base unit: Hours,
@@ -730,6 +812,15 @@ namespace Csv
         {
             Singular,
             Plural
+        }
+
+        /// <summary>
+        /// The name form under the name callers pass it by; the values keep NameForm's order.
+        /// </summary>
+        public enum lxo
+        {
+            eTW,
+            eTw
         }
     }
 }

@@ -59,7 +59,7 @@ namespace App.Bindings
                     // The old value is read before the assignment at the end, so the trace shows
                     // both sides of the change.
                     oldText = token.GetRunSpaceContext().ConvertToDisplayUnit(state.ToExpressionValue().GetNumber(), unit).ToString();
-                    if (unit != UnitType.None)
+                    if (unit != UnitType.Unspecified)
                     {
                         unitText = " " + token.GetRunSpaceContext().GetDisplayUnitName(unit);
                     }

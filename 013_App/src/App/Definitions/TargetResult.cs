@@ -387,7 +387,7 @@ namespace App.Definitions {
                 var units = string.Empty;
 
                 //Is this a measurable unit type ?
-                if (target.GetUnitType() != UnitType.None) {
+                if (target.GetUnitType() != UnitType.Unspecified) {
 
                     //Does the plan units match the target units?
                     if (target.GetDataFormat() == TargetExpressionDataFormat.Units_TargetUnits || target.GetDataFormat() == TargetExpressionDataFormat.Term_TargetUnits) {

@@ -24,7 +24,7 @@ namespace App.Drawing
             get
             {
                 if(GetTargetSchema().UnitType != GalteZa.DorvetecUnitType.None)
-                    return $"Value ({Csv.UnitConverter.ToDescription(global::App.ResourceLocations.UnitConverter.ToSchemaUnitType(GetTargetSchema().UnitType), 0)})";
+                    return $"Value ({Csv.UnitConverter.ToDescription(global::TransformScopes.UnitConverter.ToSchemaUnitType(GetTargetSchema().UnitType), 0)})";
                 return "Value";
             }
         }
@@ -95,7 +95,7 @@ namespace App.Drawing
             get
             {
                 if (GetTargetSchema().UnitType != GalteZa.DorvetecUnitType.None)
-                    return $"Expected ({Csv.UnitConverter.ToDescription(global::App.ResourceLocations.UnitConverter.ToSchemaUnitType(GetTargetSchema().UnitType), 0)})";
+                    return $"Expected ({Csv.UnitConverter.ToDescription(global::TransformScopes.UnitConverter.ToSchemaUnitType(GetTargetSchema().UnitType), 0)})";
                 return "Expected";
             }
         }

@@ -60,8 +60,8 @@ namespace App.Expressions
                         {
                             // Otherwise the expression is evaluated unitless and converted only
                             // when the function declares a unit.
-                            ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, UnitType.Unitless, 0, unitConversions, requireResultExactly, errorReporter);
-                            if (result.ResultType == ExpressionResultType.Real && _fe.GetUnitType() != UnitType.Unitless)
+                            ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, UnitType.Unspecified, 0, unitConversions, requireResultExactly, errorReporter);
+                            if (result.ResultType == ExpressionResultType.Real && _fe.GetUnitType() != UnitType.Unspecified)
                                 valueStack[StackPainter] = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
                             else
                                 valueStack[StackPainter] = result;

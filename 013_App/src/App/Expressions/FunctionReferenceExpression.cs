@@ -153,7 +153,7 @@ namespace App.Expressions
         {
             // Conversion applies for a fixed unit, or for a unit-dependent function whose context
             // carries dynamic units.
-            return PropertyUnitType != UnitType.Unitless || (TimeDependentOrNegativeType && context.DynamicUnits != UnitType.Unitless);
+            return PropertyUnitType != UnitType.Unspecified || (TimeDependentOrNegativeType && context.DynamicUnits != UnitType.Unspecified);
         }
 
         ExpressionValue EnterOrFuncResult(ElementRunSpace context, ExpressionValue result, UnitType defaultTimeUnit, int defaultTimeExponent, UnitConversionsSet unitConversions)

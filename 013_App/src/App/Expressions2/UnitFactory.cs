@@ -40,7 +40,7 @@ namespace App.Expressions2
         ae = new CurrencyUnitWrapper(ab, ac, ad);
         break;
 
-        case UnitType.CurrencyPerTime:
+        case UnitType.CurrencyPerTimeUnit:
         ae = new CurrencyPerTimeUnitWrapper(ab, ac, ad);
         break;
 
@@ -52,15 +52,15 @@ namespace App.Expressions2
         ae = new VolumeFlowRateUnitWrapper(ab, ac, ad);
         break;
 
-        case UnitType.Mass:
+        case UnitType.Weight:
         ae = new MassUnitWrapper(ab, ac, ad);
         break;
 
-        case UnitType.MassFlowRate:
+        case UnitType.WeightFlowRate:
         ae = new MassFlowRateUnitWrapper(ab, ac, ad);
         break;
 
-        case UnitType.None:
+        case UnitType.Unspecified:
         break;
       }
 
@@ -232,12 +232,12 @@ namespace App.Expressions2
       {
         get
         {
-          return UnitConverter.ToName(UnitType.CurrencyPerTime, this.GetValue());
+          return UnitConverter.ToName(UnitType.CurrencyPerTimeUnit, this.GetValue());
         }
 
         set
         {
-          this.SetValue(UnitConverter.FromName(UnitType.CurrencyPerTime, value, false));
+          this.SetValue(UnitConverter.FromName(UnitType.CurrencyPerTimeUnit, value, false));
         }
       }
     }

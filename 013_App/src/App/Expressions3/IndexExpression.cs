@@ -74,7 +74,7 @@ namespace App.Expressions3
     {
       if (!string.IsNullOrEmpty(this.expression) && this.CompiledValue != null)
       {
-        ExpressionValue expressionValue = this.CompiledValue.GetExpressionValue(existingModelContext, instanceContext, null, UnitType.None, 0, instanceContext?.GetRunSpaceContext().GetUnitConversions(), false, bindingExtensionContext);
+        ExpressionValue expressionValue = this.CompiledValue.GetExpressionValue(existingModelContext, instanceContext, null, UnitType.Unspecified, 0, instanceContext?.GetRunSpaceContext().GetUnitConversions(), false, bindingExtensionContext);
         int num = -1;
         if (expressionValue.ResultType == ExpressionResultType.Number)
           num = (int) (double) expressionValue;

@@ -150,7 +150,7 @@ namespace App.Expressions3
     {
       get
       {
-        return this.stateRunSpace != null ? (this.parameterIndex >= 0 ? this.stateRunSpace.GetElementState().Element.GetUnitTypeForParameter(this.parameterIndex) : this.stateRunSpace.GetElementState().GetUnitType()) : UnitType.None;
+        return this.stateRunSpace != null ? (this.parameterIndex >= 0 ? this.stateRunSpace.GetElementState().Element.GetUnitTypeForParameter(this.parameterIndex) : this.stateRunSpace.GetElementState().GetUnitType()) : UnitType.Unspecified;
       }
     }
 

@@ -580,27 +580,27 @@ namespace App.Facility
                     string aCategoryName = global::Parsing.StatisticSubject.bJe, aObjTypeName = global::Engine.StatisticsLabels.biZ;
                     string aStatCategory = global::Parsing.QueueStatisticNames.bJL;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjH, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().AverageUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().AverageUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjI, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MinUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MinUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjh, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MaxUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MaxUtilized, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
                     aStatCategory = global::Parsing.QueueStatisticNames.bJl;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjk, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().UtilizationPercent, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().UtilizationPercent, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
                     aStatCategory = global::Parsing.QueueStatisticNames.bJK;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjj, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().CumulativeAllocation, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().CumulativeAllocation, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
                     aStatCategory = global::Parsing.QueueStatisticNames.bJk;
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjH, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().AverageCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().AverageCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjI, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MinCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MinCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
                     aa.ReportStatistic(aStatCategory, global::Parsing.StatisticGroup.bjh, aCategoryName, (global::App.Expressions3.IDataSourceInfoProvider)this,
-                        this.GetResourceState().MaxCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.NotSpecified);
+                        this.GetResourceState().MaxCapacity, aObjTypeName, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
                     // The category changes to cost, while aObjTypeName stays the resource label
                     // set above.

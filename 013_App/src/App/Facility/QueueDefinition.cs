@@ -144,19 +144,19 @@ namespace App.Facility
             return ( state as QueueState<T> ).AverageNumberWaiting;
         }
 
-        [StateFunction( "MinimumTimeWaiting", IsStatisticFunction = true, UnitType=UnitType.TimeDuration )]
+        [StateFunction( "MinimumTimeWaiting", IsStatisticFunction = true, UnitType=UnitType.Time )]
         public static double GetMinimumTimeWaiting( StateRunSpace state )
         {
             return ( state as QueueState<T> ).MinimumTimeWaiting;
         }
 
-        [StateFunction( "MaximumTimeWaiting" , IsStatisticFunction = true , UnitType = UnitType.TimeDuration)]
+        [StateFunction( "MaximumTimeWaiting" , IsStatisticFunction = true , UnitType = UnitType.Time)]
         public static double GetMaximumTimeWaiting( StateRunSpace state )
         {
             return ( state as QueueState<T> ).MaximumTimeWaiting;
         }
 
-        [StateFunction( "AverageTimeWaiting" , IsStatisticFunction = true , UnitType = UnitType.TimeDuration)]
+        [StateFunction( "AverageTimeWaiting" , IsStatisticFunction = true , UnitType = UnitType.Time)]
         public static double GetAverageTimeWaiting( StateRunSpace state )
         {
             return ( state as QueueState<T> ).AverageTimeWaiting;
@@ -220,19 +220,19 @@ namespace App.Facility
             return 0;
         }
 
-        [StateFunction( "MinimumCostWaiting" , IsStatisticFunction = true , UnitType = UnitType.Money )]
+        [StateFunction( "MinimumCostWaiting" , IsStatisticFunction = true , UnitType = UnitType.Currency )]
         public static double GetMinimumCostWaiting( StateRunSpace state )
         {
             return ( state as QueueState<T> ).MinimumCostWaiting;
         }
 
-        [StateFunction( "MaximumCostWaiting" , IsStatisticFunction = true , UnitType = UnitType.Money )]
+        [StateFunction( "MaximumCostWaiting" , IsStatisticFunction = true , UnitType = UnitType.Currency )]
         public static double GetMaximumCostWaiting( StateRunSpace state )
         {
             return ( state as QueueState<T> ).MaximumCostWaiting;
         }
 
-        [StateFunction( "AverageCostWaiting" , IsStatisticFunction = true , UnitType = UnitType.Money )]
+        [StateFunction( "AverageCostWaiting" , IsStatisticFunction = true , UnitType = UnitType.Currency )]
         public static double GetAverageCostWaiting( StateRunSpace state )
         {
             return ( state as QueueState<T> ).AverageCostWaiting;
@@ -247,7 +247,7 @@ namespace App.Facility
             return ( objectRunSpace != null && queueState.Contains( objectRunSpace ) ) ? 1 : 0;
         }
 
-        [StateFunction( "TimeWaiting" , new string[] { "object" } , UnitType = UnitType.TimeDuration)]
+        [StateFunction( "TimeWaiting" , new string[] { "object" } , UnitType = UnitType.Time)]
         public static double GetTimeWaiting( StateRunSpace state , ExpressionValue[] args )
         {
             QueueState<T> queueState = state as QueueState<T>;

@@ -442,12 +442,12 @@ namespace App.Facility
                 // With a zero average, statistics are flagged as having no value.
                 StatisticFlag isInitialized = AverageNumberWaiting > 0 ? StatisticFlag.HasValue : StatisticFlag.None;
 
-                archive.ReportStatistic( mgmt_Container , StatisticGroup.bjH , name_Container, RunSpace, AverageNumberWaiting , unitTypeId, isInitialized, UnitType.Dimensionless );
-                archive.ReportStatistic( mgmt_Container , StatisticGroup.bjI , name_Container, RunSpace, MinimumNumberWaiting , unitTypeId, isInitialized, UnitType.Dimensionless );
-                archive.ReportStatistic( mgmt_Container , StatisticGroup.bjh , name_Container, RunSpace, MaximumNumberWaiting , unitTypeId, isInitialized, UnitType.Dimensionless );
-                archive.ReportStatistic( mgmt_Object , StatisticGroup.bjH , name_Object , RunSpace , AverageTimeWaiting , unitTypeId , isInitialized, UnitType.TimeDuration );
-                archive.ReportStatistic( mgmt_Object , StatisticGroup.bjI , name_Object , RunSpace , MinimumTimeWaiting , unitTypeId , isInitialized, UnitType.TimeDuration );
-                archive.ReportStatistic( mgmt_Object , StatisticGroup.bjh , name_Object , RunSpace , MaximumTimeWaiting , unitTypeId , isInitialized, UnitType.TimeDuration );
+                archive.ReportStatistic( mgmt_Container , StatisticGroup.bjH , name_Container, RunSpace, AverageNumberWaiting , unitTypeId, isInitialized, UnitType.Unspecified );
+                archive.ReportStatistic( mgmt_Container , StatisticGroup.bjI , name_Container, RunSpace, MinimumNumberWaiting , unitTypeId, isInitialized, UnitType.Unspecified );
+                archive.ReportStatistic( mgmt_Container , StatisticGroup.bjh , name_Container, RunSpace, MaximumNumberWaiting , unitTypeId, isInitialized, UnitType.Unspecified );
+                archive.ReportStatistic( mgmt_Object , StatisticGroup.bjH , name_Object , RunSpace , AverageTimeWaiting , unitTypeId , isInitialized, UnitType.Time );
+                archive.ReportStatistic( mgmt_Object , StatisticGroup.bjI , name_Object , RunSpace , MinimumTimeWaiting , unitTypeId , isInitialized, UnitType.Time );
+                archive.ReportStatistic( mgmt_Object , StatisticGroup.bjh , name_Object , RunSpace , MaximumTimeWaiting , unitTypeId , isInitialized, UnitType.Time );
             }
         }
 

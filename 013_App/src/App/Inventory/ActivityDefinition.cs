@@ -227,7 +227,7 @@ namespace App.Inventory
 		/// Expected duration of this single step for the entity, or NaN when the entity is missing
 		/// or no batch is current.
 		/// </summary>
-		[ElementFunction( "ExpectedTotalDurationFor", new string[] { "entity" }, UnitType = Dorvetec.DorvetecEnums.UnitType.TIME )]
+		[ElementFunction( "ExpectedTotalDurationFor", new string[] { "entity" }, UnitType = Dorvetec.DorvetecEnums.UnitType.Time )]
 		public static double ExpectedTotalDurationFor( ElementRunSpace elementRunSpace, IRunSpaceContext context, ExpressionValue[] arguments )
 		{
 			ActivityRunSpace runSpace = ( ActivityRunSpace )elementRunSpace;
@@ -292,7 +292,7 @@ namespace App.Inventory
 			}
 		}
 
-		[ElementFunction( "CurrentBatchDurationFor", new string[] { "entity" }, UnitType = Dorvetec.DorvetecEnums.UnitType.TIME )]
+		[ElementFunction( "CurrentBatchDurationFor", new string[] { "entity" }, UnitType = Dorvetec.DorvetecEnums.UnitType.Time )]
 		public static double CurrentBatchDurationFor( ElementRunSpace elementRunSpace, IRunSpaceContext context, ExpressionValue[] arguments )
 		{
 			ActivityRunSpace runSpace = ( ActivityRunSpace )elementRunSpace;
@@ -320,7 +320,7 @@ namespace App.Inventory
 			return NumberBatchesRequiredFor( elementRunSpace, context, arguments );
 		}
 
-		[DeprecatedElementFunction( "ActualDurationFor", new string[] { "entity" }, UnitType = Dorvetec.DorvetecEnums.UnitType.TIME )]
+		[DeprecatedElementFunction( "ActualDurationFor", new string[] { "entity" }, UnitType = Dorvetec.DorvetecEnums.UnitType.Time )]
 		public static double ActualDurationFor( ElementRunSpace elementRunSpace, IRunSpaceContext context, ExpressionValue[] arguments )
 		{
 			ActivityRunSpace runSpace = ( ActivityRunSpace )elementRunSpace;

@@ -320,12 +320,12 @@ namespace App.Memory
 
 			public string GetDisplayUnitLabel(DorvetecUnitType unitType)
 			{
-				return ((App.Elements.ElementRunSpace)owner.GetParentObject()).GetRunSpaceContext().GetUnitLabel(App.ResourceLocations.UnitConverter.A(unitType));
+				return ((App.Elements.ElementRunSpace)owner.GetParentObject()).GetRunSpaceContext().GetUnitLabel(global::TransformScopes.UnitConverter.A(unitType));
 			}
 
 			public double ConvertToDisplayUnits(double value, DorvetecUnitType unitType)
 			{
-				return ((App.Elements.ElementRunSpace)owner.GetParentObject()).GetRunSpaceContext().ConvertUnits(value, App.ResourceLocations.UnitConverter.A(unitType));
+				return ((App.Elements.ElementRunSpace)owner.GetParentObject()).GetRunSpaceContext().ConvertUnits(value, global::TransformScopes.UnitConverter.A(unitType));
 			}
 		}
 		#endregion

@@ -391,7 +391,7 @@ namespace App.Model
             global::GalteZa.DorvetecUnitType unitType
             ) {
             StateVariable2 state = new StateVariable2(name, false, false);
-            state.SetUnitType(global::App.ResourceLocations.UnitConverter.A(unitType));
+            state.SetUnitType(global::TransformScopes.UnitConverter.A(unitType));
             Append(state);
             return state;
         } 

@@ -103,7 +103,7 @@ namespace App.Model
 
         internal double GetConvertedValue()
         {
-            if (GetUnitType() != UnitType.NoUnits)
+            if (GetUnitType() != UnitType.Unspecified)
             {
                 UnitConversionsSet conversions = null;
                 FacilityModel facility = Owner.Model as FacilityModel;
@@ -373,7 +373,7 @@ namespace App.Model
                         return resolved;
                     }
                 }
-                return UnitType.NoUnits;
+                return UnitType.Unspecified;
             }
             return GetUnitType();
         }
@@ -384,7 +384,7 @@ namespace App.Model
             {
                 return GetUnitType();
             }
-            return UnitType.NoUnits;
+            return UnitType.Unspecified;
         }
 
         internal UnitType ResolveUnitTypeForParameter(int parameterIndex, TableRow row)
@@ -888,10 +888,10 @@ namespace App.Model
             }
             if (SupportsUnitType)
             {
-                items.Add(new PropertyGridItem(ResourceStrings.UnitTypeLabel(), initialCategory, GetUnitType(), UnitType.NoUnits, PropertyGridFeel.none, ResourceStrings.UnitTypeHelp(),
+                items.Add(new PropertyGridItem(ResourceStrings.UnitTypeLabel(), initialCategory, GetUnitType(), UnitType.Unspecified, PropertyGridFeel.none, ResourceStrings.UnitTypeHelp(),
                     new GridPropertyBase<UnitType>(() => GetUnitType(), value => SetUnitType(value), null, null, null, null, null, null, null)));
                 items.Add(new PropertyGridItem(ResourceStrings.UnitTypePropertyLabel(), advancedCategory, GetUnitTypePropertyName(), string.Empty, PropertyGridFeel.none, ResourceStrings.UnitTypePropertyHelp(),
-                    new GridPropertyBase<string>(() => GetUnitTypePropertyName(), value => SetUnitTypePropertyName(value), null, null, () => GetUnitTypeError(), () => GetUnitType() == UnitType.NoUnits, null, null, null)));
+                    new GridPropertyBase<string>(() => GetUnitTypePropertyName(), value => SetUnitTypePropertyName(value), null, null, () => GetUnitTypeError(), () => GetUnitType() == UnitType.Unspecified, null, null, null)));
             }
             valueItem = null;
             switch (DataType)
@@ -919,7 +919,7 @@ namespace App.Model
             if (SupportsUnitType)
             {
                 PropertyGridItem unitsItem = new PropertyGridItem("Units", initialCategory, GetUnitsString(), Csv.UnitConverter.GetUnitName(GetUnitType(), GetDefaultUnitCode()), PropertyGridFeel.list, "Units for the value",
-                    new GridPropertyBase<string>(() => GetUnitsString(), value => SetUnitsFromString(value), null, () => GetUnitsChoices(), null, () => GetUnitType() != UnitType.NoUnits, null, null, null));
+                    new GridPropertyBase<string>(() => GetUnitsString(), value => SetUnitsFromString(value), null, () => GetUnitsChoices(), null, () => GetUnitType() != UnitType.Unspecified, null, null, null));
                 unitsItem.SetReadOnly(!IsRealNumeric());
                 unitsItem.SetLinkedItem(valueItem);
                 items.Add(unitsItem);
@@ -1766,7 +1766,7 @@ namespace App.Model
                 {
                     // The value is written with DefaultInitialValue passed as the default.
                     XmlHelper.WriteDoubleAttribute(writer, "InitialValue", Value, DefaultInitialValue);
-                    if (SupportsUnitType && IsRealNumeric() && GetUnitType() != UnitType.NoUnits)
+                    if (SupportsUnitType && IsRealNumeric() && GetUnitType() != UnitType.Unspecified)
                     {
                         XmlHelper.WriteAttribute(writer, "InitialValueUnits", GetUnitsString());
                     }
@@ -1811,7 +1811,7 @@ namespace App.Model
                     XmlHelper.WriteAttribute(writer, "BoundTable", GetBoundName());
                 }
             }
-            if (SupportsUnitType && GetUnitType() != UnitType.NoUnits)
+            if (SupportsUnitType && GetUnitType() != UnitType.Unspecified)
             {
                 XmlHelper.WriteAttribute(writer, "UnitType", GetUnitType().ToString());
             }

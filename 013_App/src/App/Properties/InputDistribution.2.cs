@@ -1223,7 +1223,7 @@ namespace App.Properties
 			public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
 			{
 				UnitType unitType = owner.UnitType;
-				if (unitType != UnitType.Unitless)
+				if (unitType != UnitType.Unspecified)
 				{
 					PropertyGridItem unitsItem = new PropertyGridItem(ResourceStrings.aXp(), (PropertyGridItem)null,
 						UnitConverter.A(unitType, getUnits()), UnitConverter.A(unitType, 0),

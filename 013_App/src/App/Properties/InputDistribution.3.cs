@@ -86,7 +86,7 @@ namespace App.Properties
 		/// </summary>
 		private bool ShowDistributionUnits()
 		{
-			return (UnitType != UnitType.Unitless && distributionType == DistributionType.LogNormal);
+			return (UnitType != UnitType.Unspecified && distributionType == DistributionType.LogNormal);
 		}
 
 		#endregion
@@ -787,7 +787,7 @@ namespace App.Properties
 		/// </summary>
 		private string FormatWithUnits(double value, int units)
 		{
-			if (UnitType == UnitType.Unitless)
+			if (UnitType == UnitType.Unspecified)
 			{
 				return value.ToString();
 			}

@@ -98,7 +98,7 @@ namespace App.Properties
 		/// </summary>
 		private void WriteUnitsAttribute(XmlWriter w, string attributeName, int unitType)
 		{
-			if (unitType != 0 && UnitType != UnitType.Unitless)
+			if (unitType != 0 && UnitType != UnitType.Unspecified)
 			{
 				XmlHelper.B(w, attributeName, UnitConverter.A(UnitType, unitType));
 			}

@@ -137,7 +137,7 @@ namespace App.Properties
         {
           // With no fixed unit type the unit name is tried against each type in unitSearchOrder;
           // the result stays null when no type recognises it.
-          if (this.GetUnitType() == UnitType.None)
+          if (this.GetUnitType() == UnitType.Unspecified)
           {
             int? content = default(int? );
             this.FindUnits(obj, delegate(int value)
@@ -172,7 +172,7 @@ namespace App.Properties
             return UnitConverter.FromName(UnitType.Currency, z, false);
           }
 
-          if (this.GetUnitType() == UnitType.CurrencyPerTime)
+          if (this.GetUnitType() == UnitType.CurrencyPerTimeUnit)
           {
             return CurrencyConverter.WithCurrency(defaultUnits, z);
           }
@@ -207,7 +207,7 @@ namespace App.Properties
     {
       UnitType unitType = (GetDefinition() as NumericPropertyDefinition).ResolveUnitType(GetRow());
       int defaultUnits = this.GetDefaultIntegerValue();
-      if (unitType != UnitType.None)
+      if (unitType != UnitType.Unspecified)
       {
         // The units row is shown only when the property has a unit type, and is editable only for
         // non-reference, editable properties whose definition allows unit edits.
@@ -322,7 +322,7 @@ namespace App.Properties
       get
       {
         UnitType aa = (GetDefinition() as NumericPropertyDefinition).ResolveUnitType(GetRow());
-        if (aa == UnitType.None || IsAReference())
+        if (aa == UnitType.Unspecified || IsAReference())
           return base.TooltipText;
 
         return string.Format("{0}: <b>{1} {2}</b>", DisplayName, DisplayValue, UnitConverter.ToName(aa, this.GetIntegerValue()));
@@ -355,7 +355,7 @@ namespace App.Properties
       if (ab.GetDataType() == NumericDataType.Real)
       {
         UnitType ac = ab.ResolveUnitType(GetRow());
-        if (ac != UnitType.None)
+        if (ac != UnitType.Unspecified)
         {
           UnitConversionsSet ad = null;
           // A run space supplies its own conversion set; without one the facility runtime's set is
@@ -410,14 +410,14 @@ namespace App.Properties
     {
       // Currency units are always written because the default currency depends on the facility and
       // may differ where the file is loaded.
-      return this.GetIntegerValue() != this.GetDefaultIntegerValue() || this.GetUnitType() == UnitType.Currency || this.GetUnitType() == UnitType.CurrencyPerTime;
+      return this.GetIntegerValue() != this.GetDefaultIntegerValue() || this.GetUnitType() == UnitType.Currency || this.GetUnitType() == UnitType.CurrencyPerTimeUnit;
     }
 
     public override bool ShouldWriteOutToXMLUnder(PropertyDefinitionSet aa, global::Parsing.XmlWriteContext ab)
     {
       // In temporary writes a currency property with nothing else to write is skipped even though
       // ShouldWriteUnits would force it out.
-      if (ab.IsTemporary() && (this.GetUnitType() == UnitType.Currency || this.GetUnitType() == UnitType.CurrencyPerTime) && !base.ShouldWriteOutToXMLUnder(aa, ab))
+      if (ab.IsTemporary() && (this.GetUnitType() == UnitType.Currency || this.GetUnitType() == UnitType.CurrencyPerTimeUnit) && !base.ShouldWriteOutToXMLUnder(aa, ab))
         return false;
 
       if (this.ShouldWriteUnits())
@@ -461,7 +461,7 @@ namespace App.Properties
       string ab = aa.GetAttribute("Units");
       if (ab != null)
       {
-        if (t == UnitType.None)
+        if (t == UnitType.Unspecified)
         {
           this.FindUnits(ab, new Action<int>(this.OnUnitsRead));
         }
@@ -501,7 +501,7 @@ namespace App.Properties
     public override void GetDefaultInitialPropertyValue(PendingOperation aa, string ab)
     {
       base.GetDefaultInitialPropertyValue(aa, ab);
-      if (this.GetUnitType() != UnitType.None)
+      if (this.GetUnitType() != UnitType.Unspecified)
       {
         PropertyInstance.AddInitialValue(aa, ab, $"{Name}.Units", UnitConverter.ToName(this.GetUnitType(), this.GetDefaultIntegerValue()));
       }
@@ -526,7 +526,7 @@ namespace App.Properties
         {
           this.SetIntegerValue(this.GetDefaultIntegerValue());
         }
-        else if (this.GetUnitType() == UnitType.None)
+        else if (this.GetUnitType() == UnitType.Unspecified)
         {
           this.FindUnits(aa.PropertyValue, new Action<int>(this.OnUnitsApplied));
         }
@@ -543,7 +543,7 @@ namespace App.Properties
     /// Order matters for unit names shared by several types: the first type that recognises a name
     /// wins.
     /// </summary>
-    private static readonly UnitType[] unitSearchOrder = new UnitType[] { UnitType.Length, UnitType.Time, UnitType.TravelRate, UnitType.TravelAcceleration, UnitType.Volume, UnitType.VolumeFlowRate, UnitType.Mass, UnitType.MassFlowRate, UnitType.Currency, UnitType.CurrencyPerTime };
+    private static readonly UnitType[] unitSearchOrder = new UnitType[] { UnitType.Length, UnitType.Time, UnitType.TravelRate, UnitType.TravelAcceleration, UnitType.Volume, UnitType.VolumeFlowRate, UnitType.Weight, UnitType.WeightFlowRate, UnitType.Currency, UnitType.CurrencyPerTimeUnit };
 
     private string GetDisplayValue()
     {

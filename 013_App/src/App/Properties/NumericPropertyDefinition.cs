@@ -18,6 +18,7 @@ using PropertyGrid;
 using TransformScopes;
 using ValueProviders;
 using App.ResourceLocations;
+using UnitConverter = Csv.UnitConverter;
 
 namespace App.Properties
 {
@@ -297,11 +298,11 @@ namespace App.Properties
             switch (unitType)
             {
                 case NumericPropertyUnitType.Unspecified:
-                    return Dorvetec.DorvetecEnums.UnitType.Dimensionless;
+                    return Dorvetec.DorvetecEnums.UnitType.Unspecified;
                 case NumericPropertyUnitType.Time:
                     return Dorvetec.DorvetecEnums.UnitType.Time;
                 case NumericPropertyUnitType.TravelRate:
-                    return Dorvetec.DorvetecEnums.UnitType.Speed;
+                    return Dorvetec.DorvetecEnums.UnitType.TravelRate;
                 case NumericPropertyUnitType.TravelAcceleration:
                     return Dorvetec.DorvetecEnums.UnitType.TravelAcceleration;
                 case NumericPropertyUnitType.Length:
@@ -309,7 +310,7 @@ namespace App.Properties
                 case NumericPropertyUnitType.Currency:
                     return Dorvetec.DorvetecEnums.UnitType.Currency;
                 case NumericPropertyUnitType.CurrencyPerTimeUnit:
-                    return Dorvetec.DorvetecEnums.UnitType.CurrencyRate;
+                    return Dorvetec.DorvetecEnums.UnitType.CurrencyPerTimeUnit;
                 case NumericPropertyUnitType.Area:
                     return Dorvetec.DorvetecEnums.UnitType.Area;
                 case NumericPropertyUnitType.AreaRate:
@@ -319,13 +320,13 @@ namespace App.Properties
                 case NumericPropertyUnitType.VolumeFlowRate:
                     return Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate;
                 case NumericPropertyUnitType.Weight:
-                    return Dorvetec.DorvetecEnums.UnitType.Mass;
+                    return Dorvetec.DorvetecEnums.UnitType.Weight;
                 case NumericPropertyUnitType.WeightFlowRate:
-                    return Dorvetec.DorvetecEnums.UnitType.MassFlowRate;
+                    return Dorvetec.DorvetecEnums.UnitType.WeightFlowRate;
             }
             // Any value without a mapping, including PropertyReferenced, resolves as
             // dimensionless.
-            return Dorvetec.DorvetecEnums.UnitType.Dimensionless;
+            return Dorvetec.DorvetecEnums.UnitType.Unspecified;
         }
 
         public int GetDefaultUnitSubType()

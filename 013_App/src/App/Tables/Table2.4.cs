@@ -23,6 +23,7 @@ using GalteZa.Extensions;
 using StepDefinitions;
 using TransformScopes;
 using ValueProviders;
+using UnitConverter = Csv.UnitConverter;
 
 namespace App.Tables
 {

@@ -410,7 +410,7 @@ namespace App.Commands.Tables
                     // When units apply, the raw value is converted into the unit chosen for this
                     // unit type and the unit's label is appended, for example "2.5 Hours". Without
                     // units, the plain ToString text from above is kept.
-                    if (this.theUnitType() != UnitType.NoUnits)
+                    if (this.theUnitType() != UnitType.Unspecified)
                     {
                         var enumValue = memberDefinitions.GetUnitsFor(this.theUnitType());
                         result =
