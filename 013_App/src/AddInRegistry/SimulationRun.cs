@@ -3011,7 +3011,7 @@ namespace AddInRegistry
                         return GetModelObject().GetSettings().B(value);
                     case UnitType.Currency:
                         return GetModelObject().GetSettings().b(value);
-                    case UnitType.Length:
+                    case UnitType.Distance:
                         return GetModelObject().GetSettings().C(value);
                     case UnitType.EnergyConsumptionRate:
                         return GetModelObject().GetSettings().c(value);
@@ -3023,9 +3023,9 @@ namespace AddInRegistry
                         return GetModelObject().GetSettings().E(value);
                     case UnitType.LengthUnitlessRate:
                         return GetModelObject().GetSettings().e(value);
-                    case UnitType.Weight:
+                    case UnitType.Mass:
                         return GetModelObject().GetSettings().F(value);
-                    case UnitType.WeightFlowRate:
+                    case UnitType.MassRate:
                         return GetModelObject().GetSettings().f(value);
                     case UnitType.Time:
                         return GetModelObject().GetSettings().G(value);
@@ -3050,7 +3050,7 @@ namespace AddInRegistry
                         return GetModelObject().GetSettings().p();
                     case UnitType.Currency:
                         return GetModelObject().GetSettings().Q();
-                    case UnitType.Length:
+                    case UnitType.Distance:
                         return GetModelObject().GetSettings().q();
                     case UnitType.EnergyConsumptionRate:
                         return GetModelObject().GetSettings().R();
@@ -3062,9 +3062,9 @@ namespace AddInRegistry
                         return GetModelObject().GetSettings().s();
                     case UnitType.LengthUnitlessRate:
                         return GetModelObject().GetSettings().T();
-                    case UnitType.Weight:
+                    case UnitType.Mass:
                         return GetModelObject().GetSettings().t();
-                    case UnitType.WeightFlowRate:
+                    case UnitType.MassRate:
                         return GetModelObject().GetSettings().U();
                     case UnitType.Time:
                         return GetModelObject().GetSettings().u();
@@ -3082,8 +3082,8 @@ namespace AddInRegistry
                     return UnitConverter.A(UnitType.Angle, 0);
                 case UnitType.Currency:
                     return UnitConverter.A(UnitType.Currency, 0);
-                case UnitType.Length:
-                    return UnitConverter.A(UnitType.Length, 0);
+                case UnitType.Distance:
+                    return UnitConverter.A(UnitType.Distance, 0);
                 case UnitType.EnergyConsumptionRate:
                     return UnitConverter.A(UnitType.EnergyConsumptionRate, UnitConverter.A(0, 0));
                 case UnitType.RateOfRate:
@@ -3094,10 +3094,10 @@ namespace AddInRegistry
                     return UnitConverter.A(UnitType.LengthUnitless, 0);
                 case UnitType.LengthUnitlessRate:
                     return UnitConverter.A(UnitType.LengthUnitlessRate, UnitConverter.A(0, 0));
-                case UnitType.Weight:
-                    return UnitConverter.A(UnitType.Weight, 0);
-                case UnitType.WeightFlowRate:
-                    return UnitConverter.A(UnitType.WeightFlowRate, UnitConverter.A(0, 0));
+                case UnitType.Mass:
+                    return UnitConverter.A(UnitType.Mass, 0);
+                case UnitType.MassRate:
+                    return UnitConverter.A(UnitType.MassRate, UnitConverter.A(0, 0));
                 case UnitType.Time:
                     return UnitConverter.A(UnitType.Time, 0);
                 case UnitType.TimeRate:

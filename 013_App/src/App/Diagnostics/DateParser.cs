@@ -243,6 +243,10 @@ namespace App.Diagnostics
             confidenceIntervalType = value;
         }
 
+        public StatisticConfidenceIntervalType e() => GetConfidenceIntervalType();
+
+        public StatisticConfidenceIntervalType GetIntervalType() => GetConfidenceIntervalType();
+
         public void SetLatitude(double value)
         {
             latitude = value;
@@ -289,6 +293,8 @@ namespace App.Diagnostics
         {
             distanceDisplayUnits = value;
         }
+
+        public int GetDistanceUnits() => GetDistanceDisplayUnits();
 
         public double GetValueE()
         {
