@@ -6,6 +6,13 @@ namespace App.Definitions
 	{
 		Standard = 0,
 		Derived = 1,
+
+		// A row index that is still mapped through the table's candidate rows is a Row, under its short
+		// name CRg; an index already resolved, taken as it is, is a Fence, short name CRH.
+		Row = Standard,
+		CRg = Standard,
+		Fence = Derived,
+		CRH = Derived,
 	}
 
 	/// <summary>
