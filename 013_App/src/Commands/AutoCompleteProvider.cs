@@ -49,7 +49,7 @@ namespace Commands
         /// <param name="excludedFlags"></param>
         /// <param name="callingView"></param>
         /// <returns></returns>
-        public System.Collections.Generic.List<AutoCompleteChoice>? GetCompletions(string fullLine, int index, CompletionScope kind = CompletionScope.Objects, AutoCompleteOptions excludedFlags = default, ModelViewType callingView = ModelViewType.Unknown)
+        public System.Collections.Generic.List<AutoCompleteChoice>? GetCompletions(string fullLine, int index, CompletionScope kind = CompletionScope.Objects, AutoCompleteOptions excludedFlags = default, ModelViewType callingView = ModelViewType.None)
         {
             // Only the text left of the cursor is looked at; an index past the end of the line
             // throws.
@@ -97,7 +97,7 @@ namespace Commands
         /// <param name="callingView"></param>
         /// <returns></returns>
         AutoCompleteOptions UpdateExcludedFlags(string[] components, CompletionScope kind = CompletionScope.Objects, 
-            AutoCompleteOptions prevFlags = default,  ModelViewType callingView = ModelViewType.Unknown)
+            AutoCompleteOptions prevFlags = default,  ModelViewType callingView = ModelViewType.None)
         {
             // Member9 starts set and is cleared only below, when the raw member switch of the
             // current scope is on.

@@ -59,7 +59,7 @@ namespace Commands
                 // Each clause must hold before the next runs. ActiveTypeThirteen() is checked for
                 // null before its SelectionContext is read. A rate table owned by any other
                 // selection context leaves the command disabled.
-                bool enabled = this.IsModelViewActive(ModelViewType.RateTables)
+                bool enabled = this.IsModelViewActive(ModelViewType.RateTable)
                     && this.ActiveTypeThirteen() != null
                     && obj != null
                     && obj is RateTable rateTable
@@ -110,7 +110,7 @@ namespace Commands
         {
             if (this.activeViewKey != null)
             {
-                if (this.activeViewKey == this.GetModelViewContainer()?.GetView(ModelViewType.NeuralNetworks))
+                if (this.activeViewKey == this.GetModelViewContainer()?.GetView(ModelViewType.NeuralNetworkModel))
                 {
                     return this.GetModelViewContainer().NeuralNetworkModels;
                 }
@@ -126,7 +126,7 @@ namespace Commands
         /// <param name="trained">Indicates if the model must be trained.</param>
         internal bool IsNeuralNetworkModelAvailable(NeuralNetworkModelType type = NeuralNetworkModelType.Unspecified, bool designable = false, bool trained = false)
         {
-            if (!this.IsModelViewActive(ModelViewType.NeuralNetworks))
+            if (!this.IsModelViewActive(ModelViewType.NeuralNetworkModel))
             {
                 return false;
             }
@@ -180,7 +180,7 @@ namespace Commands
         /// </summary>
         internal bool HasModelTrainingData()
         {
-            if (!this.IsModelViewActive(ModelViewType.NeuralNetworks))
+            if (!this.IsModelViewActive(ModelViewType.NeuralNetworkModel))
             {
                 return false;
             }

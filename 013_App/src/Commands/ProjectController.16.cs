@@ -155,7 +155,7 @@ namespace Commands
                 {
                     return GetModelViewContainer().cJZ;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.MaterialUsageLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractiveMaterialUsageLog))
                 {
                     return GetModelViewContainer().cJz;
                 }
@@ -218,7 +218,7 @@ namespace Commands
                 {
                     return GetModelViewContainer().cjA;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InventoryReviewLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractiveInventoryReviewLog))
                 {
                     return GetModelViewContainer().cja;
                 }
@@ -281,7 +281,7 @@ namespace Commands
                 {
                     return GetModelViewContainer().cjB;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.StateObservationLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractiveStateObservationLog))
                 {
                     return GetModelViewContainer().cjb;
                 }
@@ -344,7 +344,7 @@ namespace Commands
                 {
                     return GetModelViewContainer().cjC;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.TaskStateLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractiveTaskStateLog))
                 {
                     return GetModelViewContainer().cjc;
                 }
@@ -470,7 +470,7 @@ namespace Commands
                 {
                     return GetModelViewContainer().cjE;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.PeriodicOutputStatisticLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractivePeriodicOutputStatisticLog))
                 {
                     return GetModelViewContainer().cje;
                 }
@@ -533,7 +533,7 @@ namespace Commands
                 {
                     return GetModelViewContainer().cjF;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.PeriodicStateStatisticLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractivePeriodicStateStatisticLog))
                 {
                     return GetModelViewContainer().cjf;
                 }
@@ -596,7 +596,7 @@ namespace Commands
                 {
                     return GetModelViewContainer().cjG;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.PeriodicTallyStatisticLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractivePeriodicTallyStatisticLog))
                 {
                     return GetModelViewContainer().cjg;
                 }
@@ -661,7 +661,7 @@ namespace Commands
             if (GetViewForType42() == null && !(GetActiveTaskGanttView() is PlanAndRiskGanttView) && !(GetResourceGanttView() is PlanRiskResultsPresenter) && GetViewForType45() == null && GetViewForType46() == null && !(FindTaskExpressionView() is abn) && !(FindRowExpressionView() is abK) && !(FindResourceExpressionView() is abo) && !(FindCategoryExpressionView() is aAY) && !(FindGroupingExpressionView() is aCG) && !(GetSecondExpressionSet() is aBY) && !(GetThirdExpressionNetwork() is aBU) && !(FindSummaryExpressionView() is abW) && !(GetFirstExpressionList() is aCb) && !(GetFourthExpressionSet() is aCd) && !(GetFifthExpressionSet() is aCe) && !(GetSixthExpressionSet() is abm) && !(GetSeventhExpressionSet() is abC) && !(GetEighthExpressionSet() is abD) && !(GetNinthExpressionSet() is abE) && GetViewForType47() == null && GetViewForType48() == null && aB() == null && !(CurrentPivotTable() is aHS))
             {
                 // A changeover matrix view counts only while the planning variant is active.
-                if (GetViewForType8() == null || !IsModelViewActive(ModelViewType.PlanningChangeoverMatrices))
+                if (GetViewForType8() == null || !IsModelViewActive(ModelViewType.PlanningChangeoverMatrix))
                 {
                     return GetGridViewController() != null && IsModelViewActive(ModelViewType.PlanningDataGrid);
                 }
@@ -761,7 +761,7 @@ namespace Commands
 
         private PerformanceSummaryProvider GetViewForType45()
         {
-            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.PerformanceSummary))
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.TargetPerformanceSummary))
             {
                 return GetModelViewContainer().cjH;
             }
@@ -776,7 +776,7 @@ namespace Commands
 
         private PerformanceDetailProvider GetViewForType46()
         {
-            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.PerformanceDetails))
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.TargetPerformanceDetail))
             {
                 return GetModelViewContainer().cjh;
             }
@@ -979,11 +979,11 @@ namespace Commands
         {
             if (activeViewKey != null && GetModelViewContainer() != null)
             {
-                if (activeViewKey == GetModelViewContainer().A(ModelViewType.ChangeoverMatrices))
+                if (activeViewKey == GetModelViewContainer().A(ModelViewType.ChangeoverMatrix))
                 {
                     return GetModelViewContainer().cJl;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningChangeoverMatrices))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningChangeoverMatrix))
                 {
                     return GetModelViewContainer().cJM;
                 }
@@ -998,7 +998,7 @@ namespace Commands
         /// </summary>
         private void SetViewType8Available(CommandItem context)
         {
-            context.SetEnabled(IsModelViewActive(ModelViewType.ChangeoverMatrices) || IsModelViewActive(ModelViewType.PlanningChangeoverMatrices));
+            context.SetEnabled(IsModelViewActive(ModelViewType.ChangeoverMatrix) || IsModelViewActive(ModelViewType.PlanningChangeoverMatrix));
         }
 
         private void ExecuteViewCommand(CommandItem context)
@@ -1323,7 +1323,7 @@ namespace Commands
 
         public TablesViewModel GetGridDataViewForType9()
         {
-            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.Tables))
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.Table))
             {
                 return GetModelViewContainer().cJm;
             }
@@ -1341,7 +1341,7 @@ namespace Commands
             {
                 if (activeViewKey != null && GetModelViewContainer() != null)
                 {
-                    if (activeViewKey == GetModelViewContainer().A(ModelViewType.Tables))
+                    if (activeViewKey == GetModelViewContainer().A(ModelViewType.Table))
                     {
                         return GetModelViewContainer().cJm;
                     }

@@ -271,7 +271,7 @@ namespace Commands
         /// </summary>
         private EventsView GetPrimaryViewController()
         {
-            if (activeViewKey != null && this.GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.Events))
+            if (activeViewKey != null && this.GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.Event))
             {
                 return this.GetModelViewContainer().EventsView;
             }
@@ -281,7 +281,7 @@ namespace Commands
         {
             // Unlike the function and parameter views, the enablement check goes through
             // IsModelViewActive rather than the controller lookup.
-            state.SetEnabled(this.IsModelViewActive(ModelViewType.Events));
+            state.SetEnabled(this.IsModelViewActive(ModelViewType.Event));
         }
         private void RefreshPrimaryView(CommandItem state)
         {
@@ -403,7 +403,7 @@ namespace Commands
         }
         private InputParameterSource GetSecondaryViewController()
         {
-            if (activeViewKey != null && this.GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.InputParameters))
+            if (activeViewKey != null && this.GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.InputParameter))
             {
                 return this.GetModelViewContainer().InputParametersView;
             }
@@ -488,11 +488,11 @@ namespace Commands
         {
             if (activeViewKey != null && this.GetModelViewContainer() != null)
             {
-                if (activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.Schedules))
+                if (activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.Schedule))
                 {
                     return this.GetModelViewContainer().SchedulesView;
                 }
-                if (activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.PlanningSchedules))
+                if (activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.PlanningSchedule))
                 {
                     return this.GetModelViewContainer().PlanningSchedulesView;
                 }
@@ -501,7 +501,7 @@ namespace Commands
         }
         private void SetGridViewEnabled(CommandItem state)
         {
-            state.SetEnabled(this.IsModelViewActive(ModelViewType.Schedules) || this.IsModelViewActive(ModelViewType.PlanningSchedules));
+            state.SetEnabled(this.IsModelViewActive(ModelViewType.Schedule) || this.IsModelViewActive(ModelViewType.PlanningSchedule));
         }
         /// <summary>
         /// The controller is used without a null check, so this handler relies on the command being

@@ -833,7 +833,7 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			XmlHelper.a(closure.eEs, "ActiveModel", "True");
 			Dorvetec.DorvetecEnums.ModelViewType activeView = closure.eES.b(this.activeViewKey);
-			if (activeView != Dorvetec.DorvetecEnums.ModelViewType.Uninitialized)
+			if (activeView != Dorvetec.DorvetecEnums.ModelViewType.None)
 			{
 				XmlHelper.a(closure.eEs, "ActiveView", activeView.ToString());
 			}

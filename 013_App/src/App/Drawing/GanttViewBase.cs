@@ -314,7 +314,7 @@ namespace App.Drawing
 			if (clickedRow != null)
 			{
 				// Target view depends on whether this gantt is interactive or not
-				fProjectController.ShowModelView(IsInteractive ? ModelViewType.OwnerGanttInteractive : ModelViewType.OwnerGanttAnalysis);
+				fProjectController.ShowModelView(IsInteractive ? ModelViewType.InteractiveOwnerGantt : ModelViewType.PlanningOwnerGantt);
 
 				DateTime startTime, endTime;
 				// The time range visible here is captured so the resource gantt can open on the
