@@ -12,6 +12,7 @@ using App.Interop;
 using App.Model;
 using App.Properties;
 using App.ResourceLocations;
+using UnitConverter = TransformScopes.UnitConverter;
 using App.Storage;
 using App.Tables;
 using App.ViewStates;

@@ -7,6 +7,7 @@ using App.Facility;
 using App.Interop;
 using App.Model;
 using App.ResourceLocations;
+using UnitConverter = TransformScopes.UnitConverter;
 using App.Tables;
 using App.Transporters;
 using PropertyGrid;
