@@ -338,7 +338,7 @@ namespace Commands
         }
         private ExpressionFunctionSource GetTertiaryViewController()
         {
-            if (activeViewKey != null && this.GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.Functions))
+            if (activeViewKey != null && this.GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).GetView(ModelViewType.ExpressionFunction))
             {
                 return this.GetModelViewContainer().ExpressionFunctionsView;
             }
