@@ -735,6 +735,12 @@ namespace Csv
 
         public static bool A(LengthUnit lengthUnit, TimeUnit timeUnit, out TravelRateUnit travelRateUnit) => TryGetTravelRate(lengthUnit, timeUnit, out travelRateUnit);
 
+        // The Gantt views pass the add-in API's unit kind; it is the model's kind under the same number.
+
+        public static string GetUnitName(DorvetecUnitType unitType, int index) => GetUnitName(TransformScopes.UnitConverter.ToLocalUnitType(unitType), index);
+
+        public static double ConvertFromBase(DorvetecUnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(TransformScopes.UnitConverter.ToLocalUnitType(unitType), index, format, value);
+
         #endregion
 
         /// <summary>
