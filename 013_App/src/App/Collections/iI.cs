@@ -250,11 +250,6 @@ namespace App.Collections {
 			IsBlocked = isBlocked;
 		}
 	}
-	internal static class MathHelper {
-		public static float Tanh(float value) {
-			return System.MathF.Tanh(value);
-		}
-	}
 }
 namespace App.Collections {
 	internal static class NeuralTrainerConstants {

@@ -25,7 +25,7 @@ namespace App.FunctionBases
 	/// value from InputSize inputs, keeps the training samples that runs collect, and is saved in the
 	/// project's XML.
 	/// </summary>
-	internal abstract class NeuralNetworkModel : GalteZa.INeuralNetworkModel, IItemDescriptor, IGridObject, IOwnershipCheck, INotifyPropertyChanged, ISearchable
+	internal abstract partial class NeuralNetworkModel : GalteZa.INeuralNetworkModel, IItemDescriptor, IGridObject, IOwnershipCheck, INotifyPropertyChanged
 	{
 		private const string TrainingDataElement = "TrainingData";
 		private const string SampleElement = "Sample";
@@ -418,15 +418,6 @@ namespace App.FunctionBases
 				return Description;
 			}
 			return null;
-		}
-
-		public void SubmitToSearch(ISearchSink sink, ExperimentRunner runner)
-		{
-			sink.SetSearchItem(this, SearchKeys.DPu, runner);
-			if (IsOwnedBy(runner.aY()))
-			{
-				sink.SetSearchItem(this, SearchKeys.DPV, runner);
-			}
 		}
 
 		#endregion

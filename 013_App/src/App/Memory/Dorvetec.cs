@@ -427,15 +427,6 @@ namespace Parsing
         bool CanInteractivelyRenameTo(string newName, ref string reason);
     }
 
-    internal interface IArchive
-    {
-        IArchiveEntry CreateEntry(string name);
-        global::System.IO.Stream OpenReadStream(string name);
-        global::System.Collections.Generic.IEnumerable<string> AvailableStreams { get; }
-        bool PrepareFromXml(global::System.Xml.XmlReader reader);
-        void WriteToXml(global::System.Xml.XmlWriter writer);
-    }
-
     internal interface ICostWindow
     {
         global::System.DateTime Start { get; }
@@ -513,12 +504,6 @@ namespace Parsing
         public const string DefinitionRefElement = "DefinitionRef";
         public const string FragmentElement = "Fragment";
         public const string NameElement = "Name";
-    }
-
-    internal interface IArchiveEntry
-    {
-        string Name { get; }
-        global::System.IO.Stream OpenWriteStream();
     }
 }
 namespace App.Diagnostics

@@ -1,0 +1,8 @@
+namespace Parsing
+{
+    internal interface IArchiveEntry
+    {
+        string Name { get; }
+        global::System.IO.Stream OpenWriteStream();
+    }
+}
