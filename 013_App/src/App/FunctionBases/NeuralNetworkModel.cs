@@ -374,11 +374,6 @@ namespace App.FunctionBases
 
 		#region Search
 
-		public string ProjectItemName()
-		{
-			return facility.Runtime.Name;
-		}
-
 		public string ItemName()
 		{
 			return Name;
