@@ -57,6 +57,8 @@ namespace App.ChartHosting
             return Create( context, materialName, opacity );
         }
 
+        public static MaterialBuilder A( SceneDisplay context, string baseMaterialName, double opacity ) => Create( context, baseMaterialName, opacity );
+
         /// <summary>
         /// Loads the material in the engine now rather than when it is first drawn.
         /// </summary>
@@ -64,6 +66,8 @@ namespace App.ChartHosting
         {
             context.GetEngine().GetMaterialManager().ForceLoadMaterial( materialName );
         }
+
+        public void a() => Load();
 
         /// <summary>
         /// The engine's name of this material.
@@ -76,6 +80,8 @@ namespace App.ChartHosting
         {
             return materialName;
         }
+
+        public string A() => materialName;
 
         public string GetMaterialName()
         {

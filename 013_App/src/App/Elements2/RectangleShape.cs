@@ -9,6 +9,7 @@ namespace App.Elements2
     using AldaLix;
     using System;
     using System.Collections.Generic;
+    using LocalMaterial = App.ChartHosting.MaterialBuilder;
 
     /// <summary>
     /// Builds one mesh with three sub-geometries: index 0 holds the top and bottom faces, 1 the

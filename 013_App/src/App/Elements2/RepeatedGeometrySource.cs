@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using LocalMaterial = App.ChartHosting.MaterialBuilder;
 
 namespace App.Elements2
 {

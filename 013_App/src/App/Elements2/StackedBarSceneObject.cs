@@ -9,6 +9,7 @@ using AgentPopulations;
 using App.ChartHosting;
 using App.ModelHelper;
 using Displays;
+using LocalMaterial = App.ChartHosting.MaterialBuilder;
 
 namespace App.Elements2
 {
