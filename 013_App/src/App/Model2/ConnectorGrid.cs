@@ -17,6 +17,8 @@ using ExpressionBindings;
 
 namespace App.Model2
 {
+    using RouteState = App.Model2.FlowNode;
+
     internal class ConnectorGrid
     {
         private readonly SelectionManager selectionManager;
@@ -314,7 +316,7 @@ namespace App.Model2
         {
             if (cell.c().A().A() == ConstructionMode.Option3)
             {
-                RouteState.Segment segment = cell.c().A().E()[0];
+                RouteState.FlowLink segment = cell.c().A().E()[0];
                 RouteState.a(root, target, segment.E().C(), segment.e());
                 return;
             }
@@ -328,7 +330,7 @@ namespace App.Model2
         {
             if (cell.c().A().A() == ConstructionMode.Option3)
             {
-                RouteState.Segment segment = cell.c().A().E()[0];
+                RouteState.FlowLink segment = cell.c().A().E()[0];
                 outcome.Kind(RouteKind.Segment);
                 outcome.Exit(segment.e());
                 outcome.Source(segment.E().C());

@@ -503,6 +503,25 @@ namespace App.Model2
             return this.color;
         }
 
+        // The short names are the same members under the names the process grid calls them by.
+        public ConstructionMode A() => GetRole();
+
+        public StepBase C() => GetModel();
+
+        public List<FlowLink> E() => GetExits();
+
+        public bool CxG => this.isSmooth;
+
+        public static FlowNode A(Step2 step, Color color) => Create(step, color);
+
+        public static bool A(FlowNode parent, FlowNode newNode, StepBase step, StepExitType exitType) => RelinkMain(parent, newNode, step, exitType);
+
+        public static bool a(FlowNode parent, FlowNode newNode, StepBase step, StepExitType exitType) => RelinkExit(parent, newNode, step, exitType);
+
+        public static FlowNode A(FlowNode parent, StepBase step) => DetachNode(parent, step);
+
+        public static FlowNode A(FlowNode parent, StepBase step, StepExitType exitType, StepBase futureStep) => ReplaceExitTarget(parent, step, exitType, futureStep);
+
         /// <summary>
         /// Represents an edge between two nodes
         /// </summary>
@@ -552,6 +571,10 @@ namespace App.Model2
             {
                 return this.exitType;
             }
+
+            public FlowNode E() => GetSource();
+
+            public StepExitType e() => GetExitType();
 
             /// <summary>
             /// Gets the name of the exit.
