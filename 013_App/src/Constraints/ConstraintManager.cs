@@ -24,6 +24,7 @@ using Logs;
 using Resources;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;
+using BomGroupAllocation = Allocation.AllocationBatch;
 
 #nullable enable
 namespace Constraints

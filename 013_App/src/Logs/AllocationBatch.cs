@@ -11,6 +11,7 @@ using App.Inventory;
 using App.Tokens;
 using Dorvetec.Engine.Materials.Inventory;
 using Dorvetec.DorvetecEnums;
+using BomGroupAllocation = Allocation.AllocationBatch;
 
 namespace Logs
 {

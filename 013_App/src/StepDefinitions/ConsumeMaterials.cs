@@ -21,6 +21,7 @@ using Logs;
 using Resources;
 using GalteZa;
 using GalteZa.Extensions;
+using BomGroupAllocation = Allocation.AllocationBatch;
 
 namespace StepDefinitions
 {

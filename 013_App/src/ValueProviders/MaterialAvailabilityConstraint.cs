@@ -16,6 +16,7 @@ using Constraints;
 using Logs;
 using Dorvetec.Engine.Materials.Inventory;
 using Dorvetec.DorvetecEnums;
+using BomGroupAllocation = global::Allocation.AllocationBatch;
 
 #nullable disable
 /// <summary>

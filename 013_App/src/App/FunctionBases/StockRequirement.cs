@@ -13,6 +13,7 @@ using App.Tokens;
 using App.Diagnostics;
 using App.Collections;
 using App.Support2;
+using BomGroupAllocation = Allocation.AllocationBatch;
 #endregion Using directives
 
 namespace App.FunctionBases
