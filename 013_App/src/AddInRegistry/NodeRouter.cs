@@ -17,6 +17,7 @@ using AutoCompleteProviders;
 using Constraints;
 using Containers;
 using Dorvetec.DorvetecEnums;
+using ResourceSeizing;
 
 namespace AddInRegistry
 {

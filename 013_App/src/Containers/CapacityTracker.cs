@@ -32,6 +32,7 @@ using Dorvetec.Engine.Resources;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
+using ResourceSeizing;
 using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace Containers;

@@ -1,14 +1,14 @@
 namespace ResourceSeizing
 {
-    internal class StoredExecutionContext<T> : global::App.Memory.ExecutionContextBase where T : class
+    internal class RankedSelection<T> : global::App.Memory.ExecutionContextBase where T : class
     {
         /// <summary>
         /// Set only by the ticket-taking constructor and readonly afterwards; copies made per
         /// candidate leave it null.
         /// </summary>
-        public readonly ResumeTicket<T> Store = null;
+        public readonly global::App.FunctionBases.QueueItem<T> Store = null;
 
-        public StoredExecutionContext(ReplicationResolution.IObjectRunContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject, ResumeTicket<T> ticket)
+        public RankedSelection(global::AutoCompleteProviders.IRunSpaceContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject, global::App.FunctionBases.QueueItem<T> ticket)
             : base(runContext, associatedObject, runSpace.csT, runSpace)
         {
             // Runs before Store is assigned, so Store is still null during this call.
@@ -16,10 +16,19 @@ namespace ResourceSeizing
             Store = ticket;
         }
 
-        public StoredExecutionContext(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
+        public RankedSelection(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
             : base(source, candidate)
         {
         }
+
+        /// <summary>
+        /// The queue entry this candidate stands for, under the names the selection's users read it by.
+        /// </summary>
+        public global::App.FunctionBases.QueueItem<T> Item => Store;
+
+        public global::App.FunctionBases.QueueItem<T> SelectedItem => Store;
+
+        public global::App.FunctionBases.QueueItem<T> dcv => Store;
 
         /// <summary>
         /// Returning this type keeps per-candidate copies as stored contexts, though without the
@@ -27,17 +36,17 @@ namespace ResourceSeizing
         /// </summary>
         protected override global::App.Memory.ExecutionContextBase CreateExecutionContextWithCandidate(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
         {
-            return new StoredExecutionContext<T>(source, candidate);
+            return new RankedSelection<T>(source, candidate);
         }
     }
 
     /// <summary>
-    /// Counterpart of StoredExecutionContext with no ticket; copies keep this type through
+    /// Counterpart of RankedSelection with no ticket; copies keep this type through
     /// CreateExecutionContextWithCandidate.
     /// </summary>
     internal class PlainExecutionContext : global::App.Memory.ExecutionContextBase
     {
-        public PlainExecutionContext(ReplicationResolution.IObjectRunContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject)
+        public PlainExecutionContext(global::AutoCompleteProviders.IRunSpaceContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject)
             : base(runContext, associatedObject, runSpace.csT, runSpace)
         {
             this.A(candidate);

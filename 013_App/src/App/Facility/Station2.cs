@@ -32,6 +32,7 @@ using Logs;
 using Parsing;
 using Resources;
 using StepDefinitions;
+using ResourceSeizing;
 using TransferRequest = Outflow.TransferRequest;
 
 

@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 
 using Dorvetec.DorvetecEnums;
+using ResourceSeizing;
 
 namespace App.FunctionBases
 {

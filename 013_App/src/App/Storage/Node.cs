@@ -28,6 +28,7 @@ using Resources;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
+using ResourceSeizing;
 
 namespace App.Storage
 {
