@@ -13,6 +13,15 @@ namespace App.Elements
         }
 
         /// <summary>
+        /// A row's value of an event name property is an EventNameProperty, which the steps and
+        /// processes read the named event through.
+        /// </summary>
+        public override PropertyInstance CreateInstance(TableRow row)
+        {
+            return new EventNameProperty(this, row);
+        }
+
+        /// <summary>
         /// Whether the value may be edited; read only when not.
         /// </summary>
         public void SetIsEditable(bool value) => SetEditable(value);
