@@ -41,7 +41,8 @@ namespace Parsing
 
 		//================================================================================================
 		/// <summary>
-		/// Sets the name and resolves the pattern; true when the name is not the one held before.
+		/// Sets the name and resolves the pattern; true, and DayPatternName raised as changed, when
+		/// the name is not the one held before.
 		/// </summary>
 		internal bool SetDayPatternName(string name)
 		{
@@ -50,7 +51,10 @@ namespace Parsing
 			mDayPattern = (mModel != null && !string.IsNullOrWhiteSpace(name))
 							? mModel.GetEnvironment().GetDayPatterns()[name]
 							: null;
-			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DayPatternName"));
+			if (changed)
+			{
+				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DayPatternName"));
+			}
 			return changed;
 		}
 
