@@ -316,8 +316,8 @@ internal class TrapezoidalSteering : GalteZa.Extensions.ITravelSteeringBehavior
             var format = Math.Abs(profile.startVelocity) < Math.Abs(profile.cruiseVelocity) ? AddInContexts.ResourceStrings.SpeedUpTrace() : AddInContexts.ResourceStrings.SlowDownTrace();
             var message = string.Format(format,
                 context.EntityData.HierarchicalDisplayName,
-                context.ExecutionInformation.ConvertToDisplayUnits(Math.Abs(profile.startAcceleration), GalteZa.DorvetecUnitType.Acceleration),
-                context.ExecutionInformation.GetDisplayUnitLabel(GalteZa.DorvetecUnitType.Acceleration),
+                context.ExecutionInformation.ConvertToDisplayUnits(Math.Abs(profile.startAcceleration), GalteZa.DorvetecUnitType.TravelAcceleration),
+                context.ExecutionInformation.GetDisplayUnitLabel(GalteZa.DorvetecUnitType.TravelAcceleration),
                 context.ExecutionInformation.ConvertToDisplayUnits(profile.accelerationDuration, GalteZa.DorvetecUnitType.Time),
                 context.ExecutionInformation.GetDisplayUnitLabel(GalteZa.DorvetecUnitType.Time),
                 context.ExecutionInformation.ConvertToDisplayUnits(profile.cruiseVelocity, GalteZa.DorvetecUnitType.TravelRate),
@@ -379,8 +379,8 @@ internal class TrapezoidalSteering : GalteZa.Extensions.ITravelSteeringBehavior
             var format = Math.Abs(profile.cruiseVelocity) < Math.Abs(profile.endVelocity) ? AddInContexts.ResourceStrings.SpeedUpTrace() : AddInContexts.ResourceStrings.SlowDownTrace();
             var message = string.Format(format,
                 context.EntityData.HierarchicalDisplayName,
-                context.ExecutionInformation.ConvertToDisplayUnits(Math.Abs(profile.decelerationAcceleration), GalteZa.DorvetecUnitType.Acceleration),
-                context.ExecutionInformation.GetDisplayUnitLabel(GalteZa.DorvetecUnitType.Acceleration),
+                context.ExecutionInformation.ConvertToDisplayUnits(Math.Abs(profile.decelerationAcceleration), GalteZa.DorvetecUnitType.TravelAcceleration),
+                context.ExecutionInformation.GetDisplayUnitLabel(GalteZa.DorvetecUnitType.TravelAcceleration),
                 context.ExecutionInformation.ConvertToDisplayUnits(profile.decelerationDuration, GalteZa.DorvetecUnitType.Time),
                 context.ExecutionInformation.GetDisplayUnitLabel(GalteZa.DorvetecUnitType.Time),
                 context.ExecutionInformation.ConvertToDisplayUnits(profile.endVelocity, GalteZa.DorvetecUnitType.TravelRate),

@@ -87,13 +87,13 @@ namespace AutoCompleteProviders
                     return NumericPropertyUnitType.Area;
                 case DorvetecUnitType.Volume:
                     return NumericPropertyUnitType.Volume;
-                case DorvetecUnitType.Weight:
+                case DorvetecUnitType.Mass:
                     return NumericPropertyUnitType.Weight;
                 case DorvetecUnitType.VolumeFlowRate:
                     return NumericPropertyUnitType.VolumeFlowRate;
                 case DorvetecUnitType.AreaRate:
                     return NumericPropertyUnitType.AreaRate;
-                case DorvetecUnitType.WeightFlowRate:
+                case DorvetecUnitType.MassFlowRate:
                     return NumericPropertyUnitType.WeightFlowRate;
                 case DorvetecUnitType.TravelAcceleration:
                     return NumericPropertyUnitType.TravelAcceleration;
@@ -132,9 +132,9 @@ namespace AutoCompleteProviders
                 case NumericPropertyUnitType.VolumeFlowRate:
                     return DorvetecUnitType.VolumeFlowRate;
                 case NumericPropertyUnitType.Weight:
-                    return DorvetecUnitType.Weight;
+                    return DorvetecUnitType.Mass;
                 case NumericPropertyUnitType.WeightFlowRate:
-                    return DorvetecUnitType.WeightFlowRate;
+                    return DorvetecUnitType.MassFlowRate;
                 case NumericPropertyUnitType.PropertyReferenced:
                     return DorvetecUnitType.PropertyReferenced;
                 default:

@@ -30,7 +30,7 @@ namespace Querying
 				string name = App.ResourceLocations.CsvEscaping.A(this.GetStateSchema().Name);
 
 				// Date-time states never get a unit suffix, even when the schema gives a unit.
-				if (this.GetStateSchema().UnitType != DorvetecUnitType.None && this.GetStateSchema().DataType != TableStateDataType.DateTime)
+				if (this.GetStateSchema().UnitType != DorvetecUnitType.Unspecified && this.GetStateSchema().DataType != TableStateDataType.DateTime)
 				{
 					UnitType displayunits = global::TransformScopes.UnitConverter.A(this.GetStateSchema().UnitType);
 					name += string.Format(" ({0})", Csv.UnitConverter.A(displayunits, 0));

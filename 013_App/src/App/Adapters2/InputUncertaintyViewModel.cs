@@ -396,7 +396,7 @@ internal class InputUncertaintyViewModel : ISelectionProvider
 
     private string ConvertValue(double value, ExperimentResponse? ws)
     {
-        if (ws != null && ws.UnitType != DorvetecUnitType.None)
+        if (ws != null && ws.UnitType != DorvetecUnitType.Unspecified)
         {
             // Passes no filter source, so the conversion here ignores the experiment's unit
             // settings that FormatValue applies.

@@ -23,7 +23,7 @@ namespace App.Drawing
         {
             get
             {
-                if(GetTargetSchema().UnitType != GalteZa.DorvetecUnitType.None)
+                if(GetTargetSchema().UnitType != GalteZa.DorvetecUnitType.Unspecified)
                     return $"Value ({Csv.UnitConverter.ToDescription(global::TransformScopes.UnitConverter.ToSchemaUnitType(GetTargetSchema().UnitType), 0)})";
                 return "Value";
             }
@@ -94,7 +94,7 @@ namespace App.Drawing
         {
             get
             {
-                if (GetTargetSchema().UnitType != GalteZa.DorvetecUnitType.None)
+                if (GetTargetSchema().UnitType != GalteZa.DorvetecUnitType.Unspecified)
                     return $"Expected ({Csv.UnitConverter.ToDescription(global::TransformScopes.UnitConverter.ToSchemaUnitType(GetTargetSchema().UnitType), 0)})";
                 return "Expected";
             }

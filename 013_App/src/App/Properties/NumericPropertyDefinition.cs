@@ -866,7 +866,7 @@ namespace App.Properties
                 // Setting the type clears the referenced-property name for every value except
                 // PropertyReferenced, so when switching to None the previous UnitTypeProperty is
                 // read first and written back afterwards.
-                if (value == GalteZa.DorvetecUnitType.None)
+                if (value == GalteZa.DorvetecUnitType.Unspecified)
                 {
                     ((GalteZa.IUnitizedPropertyDefinition)this).UnitTypeProperty = curPropVal;
                 }

@@ -82,7 +82,7 @@ namespace App.OwnerGantt
 				case Dorvetec.DorvetecEnums.UnitType.Milliseconds:
 					return GalteZa.DorvetecUnitType.Millisecond;
 				default:
-					return GalteZa.DorvetecUnitType.None;
+					return GalteZa.DorvetecUnitType.Unspecified;
 			}
 		}
 	}
