@@ -190,7 +190,7 @@ namespace Dorvetec
 		{
 			// The panel may only close when IsTraceDisabled returns true. Otherwise the close is
 			// cancelled.
-			e.Cancel = !this.sessionManager.IsTraceDisabled();
+			e.Cancel = !this.sessionManager.IsTraceDisabled;
 		}
 		private void ShowLogMessage(object sender, RenderEngine.StatusEventArgs e)
 		{

@@ -198,13 +198,13 @@ internal class StockReserver
             {
                 var rankStateValue = ElementResolver.ResolveStateOfType(Entity(), rankState, ElementResolver.StateValueDataType.UnitlessNumber);
                 // The state is assigned only when resolving it reports the default kind.
-                if (rankStateValue.Kind() == default)
+                if (rankStateValue.Kind == default)
                 {
                     StateVariableAssigner.Assign(Entity(), new ResolvedSlot<StateReference>(rankState), rankStateValue, (ExpressionValue)(double)selector.GetRank());
                 }
 
                 var storageAreaStateValue = ElementResolver.ResolveStateOfType(Entity(), storageAreaState, ElementResolver.StateValueDataType.ObjectOrElementReference);
-                if (storageAreaStateValue.Kind() == default)
+                if (storageAreaStateValue.Kind == default)
                 {
                     StateVariableAssigner.Assign(Entity(), new ResolvedSlot<StateReference>(storageAreaState), storageAreaStateValue, (ExpressionValue)selector.GetStorageArea());
                 }

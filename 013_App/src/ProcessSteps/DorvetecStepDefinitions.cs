@@ -472,12 +472,12 @@ namespace ProcessSteps
 			/// </summary>
 			public bool IsActive()
 			{
-				return state.Kind() == App.Expressions3.StateReference.IndexKind.Scalar;
+				return state.Kind == App.Expressions3.StateReference.IndexKind.Scalar;
 			}
 
 			public double GetValue()
 			{
-				return state.NumericValue();
+				return state.NumericValue;
 			}
 
 			public void SetValue(double value)

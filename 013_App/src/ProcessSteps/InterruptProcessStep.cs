@@ -281,7 +281,7 @@ namespace ProcessSteps
             App.Expressions3.StateReference resolvedState = ElementResolver.ResolveStateOfType(context, state, type);
             // The value is assigned only when the resolved state reports kind 0. For any other
             // kind the state is left as it was and no trace is written.
-            if ((int)resolvedState.Kind() == 0)
+            if ((int)resolvedState.Kind == 0)
             {
                 if (context.TraceFlag)
                 {

@@ -333,7 +333,7 @@ namespace ProcessSteps {
 			App.Expressions3.StateReference state = App.Bindings.ElementResolver.ResolveStateOfType(token, SaveReservationReference(), App.Bindings.ElementResolver.StateValueDataType.StorageStockReservationReference);
 			// The reservation is assigned only when the state resolves with kind zero; any other
 			// kind leaves the state unchanged but the copy is still sent.
-			if((int) state.Kind() == 0) {
+			if((int) state.Kind == 0) {
 				App.Bindings.StateVariableAssigner.Assign(token, new App.Bindings.ResolvedSlot<App.Facility.StateReference>(SaveReservationReference()), state, (Engine.ExpressionValue) reservation);
 			}
 			if(AlternateExit.bI()) {

@@ -290,7 +290,7 @@ namespace ProcessSteps
                     App.Expressions3.StateReference state = ElementResolver.ResolveStateOfType(execution, SaveNumberRemovedProperty, ElementResolver.StateValueDataType.UnitlessNumber);
                     // The count is assigned only when the state resolves to kind 0; an empty or
                     // unresolved SaveNumberRemoved is skipped without any error.
-                    if ((int)state.Kind() == 0)
+                    if ((int)state.Kind == 0)
                     {
                         StateVariableAssigner.Assign(execution, new ResolvedSlot<StateReference>(SaveNumberRemovedProperty), state, (ExpressionValue)(double)numberRemoved);
                     }

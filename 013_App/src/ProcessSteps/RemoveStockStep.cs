@@ -301,7 +301,7 @@ namespace ProcessSteps
         {
             //save the state
             App.Expressions3.StateReference state = ElementResolver.ResolveStateOfType(token, SaveStockQuantReferenceProperty, ElementResolver.StateValueDataType.ObjectOrElementReference);
-            if ((int)state.Kind() == 0)
+            if ((int)state.Kind == 0)
             {
                 StateVariableAssigner.Assign(token, new ResolvedSlot<StateReference>(SaveStockQuantReferenceProperty), state, (ExpressionValue)(ElementRunSpace)quant);
             }

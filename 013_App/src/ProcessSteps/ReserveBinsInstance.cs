@@ -178,7 +178,7 @@ class ReserveBinsInstance : DefinitionBase<ReserveBinsDefinition>
     {
         App.Expressions3.StateReference AdConnectorPhaseNumber = ElementResolver.ResolveStateOfType(context, SaveStockReservationReference(), ElementResolver.StateValueDataType.StorageStockReservationReference);
         // The value is assigned only when the resolved state's Kind() is 0.
-        if (AdConnectorPhaseNumber.Kind() == 0)
+        if (AdConnectorPhaseNumber.Kind == 0)
         {
             StateVariableAssigner.Assign(context, new ResolvedSlot<StateReference>(SaveStockReservationReference()), AdConnectorPhaseNumber, stockReservation);
         }

@@ -57,7 +57,7 @@ namespace ProcessSteps
             // Files saved before version 56 may store two resume types that no longer exist. Each
             // is split into Movement plus an object type: the associated object becomes Object,
             // and the parent object becomes ParentObject.
-            if (dorvetecModel.FileVersion() < 56)
+            if (dorvetecModel.FileVersion < 56)
             {
                 // A failed upgrade is traced and swallowed, so the model still loads with the old
                 // value left in place.

@@ -126,12 +126,12 @@ namespace StepDefinitions
 					while (enumerator.MoveNext())
 					{
 						var currentStep = enumerator.Current;
-						if (currentStep.Value().VisitRequestReason == VisitRequestReason.Member1 && (object) currentStep.Value().VisitTarget == (object) entityObj.OutgoingNode)
+						if (currentStep.Value.VisitRequestReason == VisitRequestReason.Member1 && (object) currentStep.Value.VisitTarget == (object) entityObj.OutgoingNode)
 							pendingWaitsAndRouteSteps.Add(currentStep);
 					}
 				}
 				foreach (var waitAndRouteStep in pendingWaitsAndRouteSteps)
-					waitAndRouteStep.Value().NotifyVisitRequestCompleted();
+					waitAndRouteStep.Value.NotifyVisitRequestCompleted();
 			}
 			this.PrimaryExit.Proceed(token, false);
 		}

@@ -200,7 +200,7 @@ namespace StepDefinitions
 			sa = ElementResolver.ResolveChangeoverMatrixByProperty(token, stateVariableNamePropertyInstance, repeatGroupIndex);
 			// Only a resolved reference whose kind is 0 is assigned; any other kind leaves the
 			// variable unchanged without an error.
-			if ((int) sa.Kind() != 0)
+			if ((int) sa.Kind != 0)
 				return;
 			nv = newValuePropertyInstance.Evaluate(token, token.ParentObjectRunSpace2, repeatGroupIndex);
 			StateVariableAssigner.Assign(token, stateVariableNamePropertyInstance, sa, (ExpressionValue) nv);

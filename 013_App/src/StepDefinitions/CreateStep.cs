@@ -541,7 +541,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
             if (i == count - 1)
             {
                 App.Expressions3.StateReference state = ElementResolver.ResolveStateOfType(token, SaveCreatedEntityReferenceProperty(), ElementResolver.StateValueDataType.ObjectOrElementReference);
-                if ((int)state.Kind() == 0)
+                if ((int)state.Kind == 0)
                 {
                     if (token.TraceFlag)
                     {

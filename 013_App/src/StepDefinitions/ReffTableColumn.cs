@@ -841,7 +841,7 @@ namespace StepDefinitions
         internal void ApplyStockAdditionState(TokenRunSpace token, StockQuant2 quant)
         {
             App.Expressions3.StateReference state = ElementResolver.ResolveStateOfType(token, SaveStockQuantReference(), ElementResolver.StateValueDataType.ObjectOrElementReference);
-            if (state.Kind() == 0)
+            if (state.Kind == 0)
             {
                 StateVariableAssigner.Assign(token, new ResolvedSlot<App.Facility.StateReference>(SaveStockQuantReference()), state, (ExpressionValue)(ElementRunSpace)quant);
             }

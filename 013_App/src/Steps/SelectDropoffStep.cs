@@ -198,7 +198,7 @@ namespace Steps
                 {
                     while (riders.MoveNext())
                     {
-                        rider = riders.Current.Value();
+                        rider = riders.Current.Value;
                         if (!IsEligible(transporter, rider, pToken))
                         {
                             continue;

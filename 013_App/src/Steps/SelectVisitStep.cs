@@ -197,7 +197,7 @@ namespace Steps
                 {
                     while (requests.MoveNext())
                     {
-                        item = requests.Current.Value();
+                        item = requests.Current.Value;
                         if (!item.IsEligibleForSelectVisitSelection(pToken, entity))
                         {
                             continue;

@@ -476,14 +476,14 @@ namespace App.Bindings
         private static Expressions3.StateReference GetState(IRunSpaceContext executionContext, ResolvedSlot<Facility.StateReference> statePropertyInstance, int index, ObjectRunSpace referenceRunSpace, StateValueDataType expectedDataType, UnitType? expectedUnitType)
         {
             Expressions3.StateReference state = statePropertyInstance.EvaluateMode(executionContext, referenceRunSpace, index);
-            if (state.Kind() == Expressions3.StateReference.IndexKind.Unbound)
+            if (state.Kind == Expressions3.StateReference.IndexKind.Unbound)
             {
                 if (statePropertyInstance.TestCondition(executionContext, referenceRunSpace, index))
                 {
                     ErrorReporter.Report(executionContext, statePropertyInstance.GetValue(), string.Format(ResourceStrings.ExpressionNotResolved(), statePropertyInstance.EvaluateText(executionContext, referenceRunSpace, index, true, false), statePropertyInstance.GetValue().GetHierarchicalName()));
                 }
             }
-            else if (state.Kind() == Expressions3.StateReference.IndexKind.WholeArray)
+            else if (state.Kind == Expressions3.StateReference.IndexKind.WholeArray)
             {
                 // A whole state array is reported regardless of the property's condition, since a
                 // single indexed element is required here.
@@ -509,24 +509,24 @@ namespace App.Bindings
         /// </summary>
         private static bool IsStateResultIncompatible(Expressions3.StateReference state, StateValueDataType expectedDataType)
         {
-            if (state.Kind() == Expressions3.StateReference.IndexKind.Resolved)
+            if (state.Kind == Expressions3.StateReference.IndexKind.Resolved)
             {
                 switch (expectedDataType)
                 {
                     case StateValueDataType.Number:
-                        return state.ResultType() != 0;
+                        return state.ResultType != 0;
                     case StateValueDataType.UnitlessNumber:
-                        return state.ResultType() != 0 || state.Unit() != 0;
+                        return state.ResultType != 0 || state.Unit != 0;
                     case StateValueDataType.DateTime:
                         // DateTime is checked by unit only: a state whose unit is Time passes
                         // whatever its result type.
-                        return state.Unit() != UnitType.Time;
+                        return state.Unit != UnitType.Time;
                     case StateValueDataType.String:
-                        return state.ResultType() != ExpressionResultType.String;
+                        return state.ResultType != ExpressionResultType.String;
                     case StateValueDataType.ObjectOrElementReference:
-                        return state.ResultType() != ExpressionResultType.ElementReference;
+                        return state.ResultType != ExpressionResultType.ElementReference;
                     case StateValueDataType.StorageStockReservationReference:
-                        return state.ResultType() != ExpressionResultType.StorageStockReservationReference;
+                        return state.ResultType != ExpressionResultType.StorageStockReservationReference;
                 }
             }
 
@@ -539,9 +539,9 @@ namespace App.Bindings
         /// </summary>
         private static bool IsStateResultIncompatible(Expressions3.StateReference state, UnitType? expectedUnitType)
         {
-            if (state.Kind() == Expressions3.StateReference.IndexKind.Resolved && expectedUnitType.HasValue)
+            if (state.Kind == Expressions3.StateReference.IndexKind.Resolved && expectedUnitType.HasValue)
             {
-                UnitType unitType = state.Unit();
+                UnitType unitType = state.Unit;
                 UnitType? unitType2 = expectedUnitType;
                 return ((unitType == unitType2.GetValueOrDefault()) & unitType2.HasValue) != true;
             }

@@ -20,27 +20,27 @@ namespace App.Bindings
         {
             // Only states of kind 0 are assigned. Any other kind returns silently, with no error,
             // trace or change.
-            if ((state.Kind() != 0))
+            if ((state.Kind != 0))
             {
                 return;
             }
 
             // On a type mismatch the error is reported and the state keeps its old value.
-            if (!ExpressionValue.IsCompatible(value.ResultType, state.ResultType()))
+            if (!ExpressionValue.IsCompatible(value.ResultType, state.ResultType))
             {
-                ErrorReporter.Report(token, statePropertyInstance.GetValue(), string.Format(ResourceStrings.StateAssignmentTypeMismatch(), state.QualifiedName(token), state.ResultType().ToString(), value.ToString(), value.ResultType.ToString()));
+                ErrorReporter.Report(token, statePropertyInstance.GetValue(), string.Format(ResourceStrings.StateAssignmentTypeMismatch(), state.QualifiedName(token), state.ResultType.ToString(), value.ToString(), value.ResultType.ToString()));
                 return;
             }
 
             // Compatible result types are not enough for element references; the element's
             // definition must also match the state's element type. A null element, or a state with
             // no element type, skips this check.
-            if ((state.ResultType() == ExpressionResultType.ElementReference))
+            if ((state.ResultType == ExpressionResultType.ElementReference))
             {
                 ElementRunSpace e = value.GetElement();
-                if ((e is not null && state.ElementType() is not null && !DefinitionMatcher.Matches(e, state.ElementType())))
+                if ((e is not null && state.ElementType is not null && !DefinitionMatcher.Matches(e, state.ElementType)))
                 {
-                    ErrorReporter.Report(token, statePropertyInstance.GetValue(), string.Format(ResourceStrings.StateAssignmentTypeMismatch(), state.QualifiedName(token), state.ElementType().Name, value.ToString(), e.Definition.definition.Name));
+                    ErrorReporter.Report(token, statePropertyInstance.GetValue(), string.Format(ResourceStrings.StateAssignmentTypeMismatch(), state.QualifiedName(token), state.ElementType.Name, value.ToString(), e.Definition.definition.Name));
                     return;
                 }
             }
@@ -54,7 +54,7 @@ namespace App.Bindings
                 // name is appended only when the unit is not None.
                 if (value.ResultType == ExpressionResultType.Number)
                 {
-                    UnitType unit = state.Unit();
+                    UnitType unit = state.Unit;
                     newText = token.GetRunSpaceContext().ConvertToDisplayUnit(value.GetNumber(), unit).ToString();
                     // The old value is read before the assignment at the end, so the trace shows
                     // both sides of the change.
@@ -77,7 +77,7 @@ namespace App.Bindings
             // Assigning to a state owned by a population's static parent gives a warning but is
             // still carried out. The warning id includes the parent's name, so each parent gets
             // its own warning.
-            Agent2 parent = state.Variable().GetParent() as Agent2;
+            Agent2 parent = state.Variable.GetParent() as Agent2;
             if ((parent is not null && parent.IsAgentPopulationStaticParent))
             {
                 token.GetRunSpaceContext().runtimeWarningHandler(token.ParentObjectRunSpace2, new RuntimeWarning("RuntimeStateAssignment_StateVariableParentIsEntityTypeInstance_" + parent.HierarchicalName), token, ResourceStrings.StateVariableParentEntityInstanceHeading(), string.Format(ResourceStrings.StateVariableParentEntityInstanceBody(), parent.HierarchicalName, state.QualifiedName(token)), null);

@@ -62,7 +62,7 @@ namespace App.Commands2
                         ProcessElement process = controller.GetWatchChain().ActiveItem.GetProcess();
                         if (process != null)
                         {
-                            controller.GetViewSettings().SelectProcess(process);
+                            controller.GetViewSettings.SelectProcess(process);
                             // The watch view is brought forward only when a host window and static
                             // view container exist and the engine is set to show the model on
                             // watch.

@@ -212,12 +212,12 @@ namespace App.Facility
 		/// </summary>
 		public override PropertyDefinition GetPropertyForLoad(string propertyName, LoadContext loadOptions)
 		{
-			if (loadOptions.ModelVersion() < 15 && NameComparer.AreEqual(propertyName, "TokenAssociatedObjectDestroyedAction"))
+			if (loadOptions.ModelVersion < 15 && NameComparer.AreEqual(propertyName, "TokenAssociatedObjectDestroyedAction"))
 			{
 				return PropertyDefinitions.GetProperty("TokenActionOnAssociatedObjectDestroyed", RuleOrigin.Default);
 			}
 
-			if (loadOptions.ModelVersion() < 77)
+			if (loadOptions.ModelVersion < 77)
 			{
 				if (NameComparer.AreEqual(propertyName, "OnAssociatedObjectDestroyed"))
 				{
@@ -229,7 +229,7 @@ namespace App.Facility
 				}
 			}
 
-			if (loadOptions.ModelVersion() < 79 && NameComparer.AreEqual(propertyName, "TriggeringEvent"))
+			if (loadOptions.ModelVersion < 79 && NameComparer.AreEqual(propertyName, "TriggeringEvent"))
 			{
 				return PropertyDefinitions.GetProperty("TriggeringEventName", RuleOrigin.Default);
 			}

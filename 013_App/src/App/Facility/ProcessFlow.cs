@@ -761,7 +761,7 @@ namespace App.Facility
 				App.Expressions3.StateReference state = ElementResolver.ResolveStateOfType(token, stateReference, ElementResolver.StateValueDataType.Any);
 				// Assignments are applied only to states whose kind is still the default, by
 				// matching the row's first column against the label.
-				if (state.Kind() == default)
+				if (state.Kind == default)
 				{
 					foreach (LabelAndKind assignment in assignments)
 					{

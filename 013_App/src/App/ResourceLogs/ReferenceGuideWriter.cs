@@ -304,7 +304,7 @@ namespace App.ResourceLogs
             {
                 // Walks from each referenced definition up through ParentFacility until null, so
                 // every ancestor gets documented even if nothing references it directly.
-                foreach (var element in SequenceHelper.A(reference.Definition(), m => m.ParentFacility, m => m != null))
+                foreach (var element in SequenceHelper.A(reference.Definition, m => m.ParentFacility, m => m != null))
                 {
                     definitions.Add(element);
                 }

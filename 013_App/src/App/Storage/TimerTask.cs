@@ -234,7 +234,7 @@ namespace App.Storage {
 			if (intervalType == DorvetecEnums.TimerIntervalType.StateValue) {
 				// The clock runs only while the resolved state equals StateValue exactly, with no
 				// tolerance.
-				if (stateReference.Kind() == default && stateReference.NumericValue() == (double)instance.StateValue().F(this, ParentObjectRunSpace2)) {
+				if (stateReference.Kind == default && stateReference.NumericValue == (double)instance.StateValue().F(this, ParentObjectRunSpace2)) {
 					return 1.0;
 				}
 				return 0.0;
@@ -310,8 +310,8 @@ namespace App.Storage {
 				break;
 			}
 			case DorvetecEnums.TimerIntervalType.StateValue:
-				if (stateReference.Kind() == default && Clock().K() > 0.0) {
-					string message = (interval != double.Epsilon) ? string.Format(ResourceStrings.aVs(), stateReference.QualifiedName(this), stateReference.NumericValue().ToString(), HierarchicalName, GetRunSpaceContext().ConvertUnits(interval, DorvetecEnums.UnitType.Time).ToString(), GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time)) : string.Format(ResourceStrings.aVQ(), stateReference.QualifiedName(this), stateReference.NumericValue().ToString(), HierarchicalName, GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time));
+				if (stateReference.Kind == default && Clock().K() > 0.0) {
+					string message = (interval != double.Epsilon) ? string.Format(ResourceStrings.aVs(), stateReference.QualifiedName(this), stateReference.NumericValue.ToString(), HierarchicalName, GetRunSpaceContext().ConvertUnits(interval, DorvetecEnums.UnitType.Time).ToString(), GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time)) : string.Format(ResourceStrings.aVQ(), stateReference.QualifiedName(this), stateReference.NumericValue.ToString(), HierarchicalName, GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time));
 					traceMethod(null, ExperimentPhase.Member0, message);
 				}
 				break;
@@ -369,9 +369,9 @@ namespace App.Storage {
 			case DorvetecEnums.TimerIntervalType.StateValue:
 				// Resolution happens only while no reference is held. A Kind() of default is what
 				// the rest of this class treats as a resolved reference.
-				if (stateReference.Kind() != default) {
+				if (stateReference.Kind != default) {
 					stateReference = ElementResolver.ResolveStateOfType(this, instance.StateVariableName(), ElementResolver.StateValueDataType.Number);
-					if (stateReference.Kind() == default) {
+					if (stateReference.Kind == default) {
 						stateReference.AddObserver(stateChangedAction);
 					}
 				}
@@ -391,7 +391,7 @@ namespace App.Storage {
 		{
 			switch (intervalType) {
 			case DorvetecEnums.TimerIntervalType.StateValue:
-				if (stateReference.Kind() == default) {
+				if (stateReference.Kind == default) {
 					stateReference.RemoveObserver(stateChangedAction);
 					// Clearing the reference lets the next enable resolve it again.
 					stateReference = StateReference.Empty;

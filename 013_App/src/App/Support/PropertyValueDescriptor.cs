@@ -53,7 +53,7 @@ namespace App.Support
                 var sp = this.SourceProperty() as global::Targets.FileSchemaProperty;
                 if (sp != null)
                 {
-                    if (sp.IsSaveFile())
+                    if (sp.IsSaveFile)
                     {
                         return new AttributeCollection(new Attribute[] { new SpecialEditorAttribute(VisitStage.Member8) });
                     }

@@ -46,11 +46,11 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 		set
 		{
 			model = value;
-			workSchedulesGrid.BoundDataSource = model.WorkScheduleList();
-			dayPatternsGrid.BoundDataSource = model.DayPatternList();
+			workSchedulesGrid.BoundDataSource = model.WorkScheduleList;
+			dayPatternsGrid.BoundDataSource = model.DayPatternList;
 			// This cast throws if TableSchedules does not return a ListViewBase<IItemDescriptor>.
-			tableSchedulesView.CurrentItems = (ListViewBase<IItemDescriptor>)model.TableSchedules();
-			model.TableSchedules().A((IItemSelector<IItemDescriptor>)tableSchedulesView);
+			tableSchedulesView.CurrentItems = (ListViewBase<IItemDescriptor>)model.TableSchedules;
+			model.TableSchedules.A((IItemSelector<IItemDescriptor>)tableSchedulesView);
 			workSchedulesGrid.h();
 			dayPatternsGrid.h();
 		}
