@@ -47,6 +47,19 @@ namespace Resources
 
         public delegate T TaskStateSource<T>(DateTime startTime, DateTime endTime, int taskId, string stateName, string entityId, string entityName);
 
+        public delegate T TransporterUsageSource<T>(string transporterId, string transporterName, string riderId, string riderName, int taskId, string fromNodeName, string toNodeName, DateTime startTime, DateTime startRideTime, DateTime endRideTime, DateTime endTime, bool resourceLogic, bool showRiderInGantt, Color transporterColor, Color riderColor);
+
+        public delegate T ResourceUsageSource<T>(string resourceId, string resourceName, string displayCategory, string ownerId, string ownerName, int taskId, bool showInGantt, bool showOwnerInGantt, DateTime startTime, DateTime endTime, Color ownerColor, Color ownerBorderColor, string ownerItemText, double averageUnitsOwned, double maximumUnitsOwned, double minimumUnitsOwned, Color resourceColor, int currentUnitsOwned, double timeWeightedCumulativeUnits, DateTime lastUpdateTime, string resourceListName, string nodeListName, string routingGroupName, string seizeLocationName, bool includeInPlanResourceConstraints);
+
+        /// <summary>Makes the list a record's table rows are collected in.</summary>
+        public delegate TRows lym<T, TRows>(T record);
+
+        /// <summary>Adds one stored table row (table name and row number) to the record's list.</summary>
+        public delegate void lyl<T, TRows>(T record, TRows rows, string tableName, int row);
+
+        /// <summary>Hands the record its collected rows.</summary>
+        public delegate void lyn<T, TRows>(T record, TRows rows);
+
         private const byte NoValue = 0xFF;
 
         #region Tally and state observations
@@ -183,6 +196,125 @@ namespace Resources
         public static IEnumerable<T> A<T>(BinaryReader reader, Func<string, string, string, T> createRecord, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return ReadRecordsAfterHeader(reader, false, null, r => createRecord(r.ReadString(), r.ReadString(), r.ReadString()), null, onExpressionValue, filter, copyTo);
+        }
+
+        #endregion
+
+        #region Resource usage and transporter rides, with their table rows
+
+        public static IEnumerable<T> Read<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        {
+            return A(reader, onStartTime, createRecord, onStateChange, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
+        }
+
+        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        {
+            return A(reader, onStartTime, createRecord, onStateChange, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
+        }
+
+        /// <summary>
+        /// Resource usage records: their times, resource, owner and unit fields, the five optional
+        /// names (a presence flag, then the name), the state intervals (a marker, the count, and per
+        /// interval a marker, start, end, state, automatic state and state value), then the table
+        /// rows (a marker, the count, and per row the table name and row number).
+        /// </summary>
+        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        {
+            return ReadLog(reader, onStartTime, r =>
+            {
+                DateTime start = ReadTime(r);
+                DateTime end = ReadTime(r);
+                DateTime lastUpdate = ReadTime(r);
+                string resourceId = r.ReadString();
+                string resourceName = r.ReadString();
+                string displayCategory = r.ReadString();
+                Color resourceColor = Color.FromArgb(r.ReadInt32());
+                int taskId = r.ReadInt32();
+                string ownerId = r.ReadString();
+                string ownerName = r.ReadString();
+                Color ownerColor = Color.FromArgb(r.ReadInt32());
+                Color ownerBorderColor = Color.FromArgb(r.ReadInt32());
+                int currentUnitsOwned = r.ReadInt32();
+                double averageUnitsOwned = r.ReadDouble();
+                double minimumUnitsOwned = r.ReadDouble();
+                double maximumUnitsOwned = r.ReadDouble();
+                double timeWeightedCumulativeUnits = r.ReadDouble();
+                bool showInGantt = r.ReadBoolean();
+                bool showOwnerInGantt = r.ReadBoolean();
+                bool includeInPlanResourceConstraints = r.ReadBoolean();
+                string resourceListName = ReadOptionalString(r);
+                string nodeListName = ReadOptionalString(r);
+                string routingGroupName = ReadOptionalString(r);
+                string seizeLocationName = ReadOptionalString(r);
+                string ownerItemText = ReadOptionalString(r);
+                return createRecord(resourceId, resourceName, displayCategory, ownerId, ownerName, taskId, showInGantt, showOwnerInGantt, start, end, ownerColor, ownerBorderColor, ownerItemText, averageUnitsOwned, maximumUnitsOwned, minimumUnitsOwned, resourceColor, currentUnitsOwned, timeWeightedCumulativeUnits, lastUpdate, resourceListName, nodeListName, routingGroupName, seizeLocationName, includeInPlanResourceConstraints);
+            },
+            (r, record) =>
+            {
+                r.ReadInt32();
+                int count = r.ReadInt32();
+                for (int i = 0; i < count; i++)
+                {
+                    r.ReadInt32();
+                    DateTime start = ReadTime(r);
+                    DateTime end = ReadTime(r);
+                    string state = r.ReadString();
+                    string autoState = r.ReadString();
+                    int stateValue = r.ReadInt32();
+                    onStateChange?.Invoke(record, start, end, state, autoState, stateValue);
+                }
+                ReadRows(r, record, createRows, addRow, setRows);
+            },
+            onExpressionValue, filter, copyTo);
+        }
+
+        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        {
+            return A(reader, onStartTime, createRecord, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
+        }
+
+        /// <summary>
+        /// Transporter ride records: the four times, transporter and rider with their colours, task,
+        /// resource logic, from and to nodes and the Gantt flag, then the table rows.
+        /// </summary>
+        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        {
+            return ReadLog(reader, onStartTime, r =>
+            {
+                DateTime start = ReadTime(r);
+                DateTime startRide = ReadTime(r);
+                DateTime endRide = ReadTime(r);
+                DateTime end = ReadTime(r);
+                string transporterId = r.ReadString();
+                string transporterName = r.ReadString();
+                Color transporterColor = Color.FromArgb(r.ReadInt32());
+                string riderId = r.ReadString();
+                string riderName = r.ReadString();
+                Color riderColor = Color.FromArgb(r.ReadInt32());
+                int taskId = r.ReadInt32();
+                bool resourceLogic = r.ReadBoolean();
+                string fromNodeName = r.ReadString();
+                string toNodeName = r.ReadString();
+                bool showRiderInGantt = r.ReadBoolean();
+                return createRecord(transporterId, transporterName, riderId, riderName, taskId, fromNodeName, toNodeName, start, startRide, endRide, end, resourceLogic, showRiderInGantt, transporterColor, riderColor);
+            },
+            (r, record) => ReadRows(r, record, createRows, addRow, setRows),
+            onExpressionValue, filter, copyTo);
+        }
+
+        /// <summary>A marker, the row count, then per row its table name and row number.</summary>
+        private static void ReadRows<T, TRows>(BinaryReader reader, T record, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows)
+        {
+            reader.ReadInt32();
+            int count = reader.ReadInt32();
+            TRows rows = createRows != null ? createRows(record) : default(TRows);
+            for (int i = 0; i < count; i++)
+            {
+                string tableName = reader.ReadString();
+                int row = reader.ReadInt32();
+                addRow?.Invoke(record, rows, tableName, row);
+            }
+            setRows?.Invoke(record, rows);
         }
 
         #endregion

@@ -33,7 +33,7 @@ namespace Resources
 
         public ProfilerScope BeginScope(string name, object definition) => Open(name, definition);
 
-        public ProfilerScope StartScope(string name, object definition) => Open(name, definition);
+        public ProfilerScope StartScope(string name, object definition = null) => Open(name, definition);
 
         public ProfilerScope StartDetail(string name, object definition) => Open(name, definition);
 

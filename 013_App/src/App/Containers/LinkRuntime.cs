@@ -24,6 +24,7 @@ using AutoCompleteProviders;
 using Engine;
 using Parsing;
 using Resources;
+using PerformanceMonitor = global::Resources.PerformanceMonitor;
 using Dorvetec;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
