@@ -46,6 +46,12 @@ namespace Csv
         }
 
         /// <summary>
+        /// NormalizePath, as the grid's folder and file browsing calls it (the property grid's
+        /// browsing, its copy, calls NormalizePath at the same places).
+        /// </summary>
+        public static string B(string path) => NormalizePath(path);
+
+        /// <summary>
         /// True when the path, split at the separator, stays inside the folder it is unpacked or
         /// packed under: it is not rooted, and no part of it is empty, "." or "..", or holds a
         /// character a file name cannot have.
