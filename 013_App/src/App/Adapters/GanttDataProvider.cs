@@ -313,7 +313,7 @@ namespace App.Adapters
                 if (planValuesFile != null)
                 {
                     using (Stream source = await planValuesFile.OpenReadAsync.Invoke())
-                    using (FileStream destination = File.OpenWrite(Path.Combine(tempDirectory.GetPath(), "TableTargetPlanValues.sqlite")))
+                    using (FileStream destination = File.OpenWrite(Path.Combine(tempDirectory.DirectoryPath, "TableTargetPlanValues.sqlite")))
                         await source.CopyToAsync(destination);
                 }
 
@@ -321,13 +321,13 @@ namespace App.Adapters
                 if (riskAnalysisFile != null)
                 {
                     using (Stream source = await riskAnalysisFile.OpenReadAsync.Invoke())
-                    using (FileStream destination = File.OpenWrite(Path.Combine(tempDirectory.GetPath(), "TableTargetRiskAnalysis.sqlite")))
+                    using (FileStream destination = File.OpenWrite(Path.Combine(tempDirectory.DirectoryPath, "TableTargetRiskAnalysis.sqlite")))
                         await source.CopyToAsync(destination);
                 }
 
                 string planConnectionString = new SqliteConnectionStringBuilder
                 {
-                    DataSource = Path.Combine(tempDirectory.GetPath(), "TableTargetPlanValues.sqlite"),
+                    DataSource = Path.Combine(tempDirectory.DirectoryPath, "TableTargetPlanValues.sqlite"),
                     Mode = SqliteOpenMode.ReadOnly,
                     Pooling = false
                 }.ToString();
@@ -337,7 +337,7 @@ namespace App.Adapters
                     planConnection?.Open();
                     string riskConnectionString = new SqliteConnectionStringBuilder
                     {
-                        DataSource = Path.Combine(tempDirectory.GetPath(), "TableTargetRiskAnalysis.sqlite"),
+                        DataSource = Path.Combine(tempDirectory.DirectoryPath, "TableTargetRiskAnalysis.sqlite"),
                         Mode = SqliteOpenMode.ReadOnly,
                         Pooling = false
                     }.ToString();
