@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using AddInRegistry;
 using App.Drawing;
 using Commands;
 using Engine;
@@ -59,6 +61,36 @@ namespace App.ResourceLogs
         }
 
         /// <summary>
+        /// The internal Dorvetec model, under the other names its callers use.
+        /// </summary>
+        public FreeSpaceSteeringModel A() => this.Document;
+
+        public void A(FreeSpaceSteeringModel document) => this.Document = document;
+
+        public FreeSpaceSteeringModel GetProject() => this.Document;
+
+        public FreeSpaceSteeringModel GetDocument() => this.Document;
+
+        public FreeSpaceSteeringModel GetModel() => this.Document;
+
+        public FreeSpaceSteeringModel GetActiveProject() => this.Document;
+
+        public FreeSpaceSteeringModel GetPreferences() => this.Document;
+
+        public AddInDataSource GetDataSource() => this.Document;
+
+        /// <summary>
+        /// The path of the project file, held as the document's name.
+        /// </summary>
+        public string a() => this.DocumentName;
+
+        public void A(string path) => this.DocumentName = path;
+
+        public string GetFilePath() => this.DocumentName;
+
+        public string GetFileName() => Path.GetFileName(this.DocumentName);
+
+        /// <summary>
         /// Current undo manager
         /// </summary>
         public UndoManager View
@@ -68,6 +100,30 @@ namespace App.ResourceLogs
                 return undoManager;
             }
         }
+
+        /// <summary>
+        /// The current undo manager, under the other names its callers use.
+        /// </summary>
+        public UndoManager HUX => this.View;
+
+        public UndoManager UndoManager => this.View;
+
+        public UndoManager UndoStack => this.View;
+
+        public UndoManager EditBatches => this.View;
+
+        public UndoManager Commands => this.View;
+
+        public UndoManager History => this.View;
+
+        public UndoManager CommandManager => this.View;
+
+        public UndoManager AppActions => this.View;
+
+        /// <summary>
+        /// A new undo manager for a switched project.
+        /// </summary>
+        public void b() => this.CreateView();
 
         /// <summary>
         /// Create a new undo manager
