@@ -186,6 +186,121 @@ namespace App.ListViews
 
 			private ExportSettings Settings() => settings;
 
+			#region Other Names Callers Use
+
+				// The view host of a view type, the window a view type is shown in, and the
+				// views themselves, under the names callers reach them by.
+				public object A(ModelViewType viewType) => FindViewByType(viewType);
+
+				public object GetViewKey(ModelViewType viewType) => FindViewByType(viewType);
+
+				public object GetView(ModelViewType viewType) => FindViewByType(viewType);
+
+				public bool a(object hostView) => HasView(hostView);
+
+				public ModelViewType b(object hostView) => GetViewType(hostView);
+
+				public void A(object hostView, IWorkbenchServices services) => ShowViewOf(hostView, services);
+
+				public object A(ModelViewType viewType, IWorkbenchServices services, string name, bool closeIfNotFound) => OpenViewCloseIfClosed(viewType, services, name, closeIfNotFound);
+
+				public bool A(IWorkbenchServices services, object hostView) => CloseAllViews(services, hostView);
+
+				public object A(AttachedObjectType objectType, ProjectController controller, ExperimentRunner experimentRunner, IWorkbenchServices services) => GetOrCreateView(objectType, controller, experimentRunner, services);
+
+				internal GeoRouteCache GetFileManager() => GetGeographicTools();
+
+				public FacilityView cJe => FacilityModelView;
+				public ExternalSource cJf => ExternalView;
+				public ExternalSymbolSource cJG => ExternalAdditionalSymbolsView;
+				public TablesViewModel SelectionController => TablesView;
+				public TablesViewModel cJm => TablesView;
+				public OperationalTableView cJP => PlanningTablesView;
+				public OperationalFacilityView cJp => PlanningFacilityView;
+				public TableBindingsProvider TableBindings => TableBindingsView;
+				public RateTableSource RateTables => RateTablesView;
+				public NeuralNetworkModelsView NeuralNetworkModels => NeuralNetworkView;
+				public ChangeoverMatrixView cJl => ChangeoversView;
+				public ChangeoverMatrixView cJM => PlanningChangeoversView;
+				public ElementsView ElementsView => ResultsDataSource;
+				public ObjectTokenView cjN => TableBindingsSource;
+				public ElementListModel cjP => GeographicView;
+				public OutputLogger Logger => ResourceCapacityTracker;
+				public ContainerItemsSynchronizer ItemsSynchronizer => ResourceGanttTracker;
+				public SelectionSynchronizer SelectionSynchronizer => ResourceInfoTracker;
+				public TargetResultsView cjI => TargetResultsView;
+				public PerformanceSummaryProvider cjH => PlanningTargetSummaryView;
+				public PerformanceDetailProvider cjh => PlanningTargetDetailView;
+				public NamedViewsHolder cji => DetailedResultsView;
+
+				public GanttViewBase InteractiveGanttView => InteractiveOwnerGanttView;
+				public GanttViewBase InteractiveTaskGantt => InteractiveOwnerGanttView;
+				public GanttViewBase PlanningGanttView => PlanningOwnerGanttView;
+				public GanttViewBase PlanTaskGantt => PlanningOwnerGanttView;
+				public ResourceGanttBase InteractiveResourceGantt => InteractiveResourceGanttView;
+				public ResourceGanttBase PlanningResourceGantt => PlanningResourceGanttView;
+				public ResourceGanttBase PlanResourceGantt => PlanningResourceGanttView;
+
+				public FilterableLogReport InteractiveResourceUsageLog => InteractiveResourceUsageLogView;
+				public FilterableLogReport InteractiveLogReport => InteractiveResourceUsageLogView;
+				public FilterableLogReport PlanResourceUsageLog => PlanningResourceUsageLogView;
+				public FilterableLogReport PlanningLogReport => PlanningResourceUsageLogView;
+				public ResourceStateLogPresenter InteractiveResourceStateLog => InteractiveResourceStateLogView;
+				public ResourceStateLogPresenter PlanResourceStateLog => PlanningResourceStateLogView;
+				public ResourceStateLogPresenter PlanningResourceStateLog => PlanningResourceStateLogView;
+				public ResourceCapacitySource InteractiveResourceCapacityLog => InteractiveResourceCapacityLogView;
+				public ResourceCapacitySource PlanResourceCapacityLog => PlanningResourceCapacityLogView;
+				public ResourceCapacitySource PlanningResourceCapacityLog => PlanningResourceCapacityLogView;
+				public ConstraintLogGrid InteractiveConstraintLog => InteractiveConstraintLogView;
+				public ConstraintLogGrid PlanConstraintLog => PlanningConstraintLogView;
+				public ConstraintLogGrid PlanningConstraintLog => PlanningConstraintLogView;
+				public GroupingExpressionView InteractiveGroupingLog => InteractiveTransporterUsageLogView;
+				public GroupingExpressionView InteractiveGroupingView => InteractiveTransporterUsageLogView;
+				public GroupingExpressionView PlanGroupingLog => PlanningTransporterUsageLogView;
+				public GroupingExpressionView PlanningGroupingView => PlanningTransporterUsageLogView;
+				public MaterialUsageLogView InteractiveMaterialUsageLog => InteractiveMaterialUsageLogView;
+				public MaterialUsageLogView PlanMaterialUsageLog => PlanningMaterialUsageLogView;
+				public MaterialUsageLogView cJz => InteractiveMaterialUsageLogView;
+				public MaterialUsageLogView cJZ => PlanningMaterialUsageLogView;
+				public ExpressionLogBase PlanExpressionLog => PlanningInventoryReviewLogView;
+				public ExpressionLogBase cja => InteractiveInventoryReviewLogView;
+				public ExpressionLogBase cjA => PlanningInventoryReviewLogView;
+				public ExpressionLogView InteractiveTaskLog => InteractiveTaskLogView;
+				public ExpressionLogView PlanTaskLog => PlanningTaskLogView;
+				public ExpressionLogView PlanningExpressionLog => PlanningTaskLogView;
+				public ExpressionLogView cjb => InteractiveTaskLogView;
+				public ExpressionLogView cjB => PlanningTaskLogView;
+				public App.ViewStates.TaskStateLogView InteractiveTaskStateLog => InteractiveTaskStateLogView;
+				public App.ViewStates.TaskStateLogView PlanTaskStateLog => PlanningTaskStateLogView;
+				public App.ViewStates.TaskStateLogView cjc => InteractiveTaskStateLogView;
+				public App.ViewStates.TaskStateLogView cjC => PlanningTaskStateLogView;
+				public ResourceInfoLogPresenter InteractiveResourceInfoLog => InteractiveResourceInfoLogView;
+				public ResourceInfoLogPresenter PlanResourceInfoLog => PlanningResourceInfoLogView;
+				public ResourceInfoLogPresenter PlanningResourceInfoLog => PlanningResourceInfoLogView;
+				public ResourceInfoLogPresenter cjd => InteractiveResourceInfoLogView;
+				public ResourceInfoLogPresenter cjD => PlanningResourceInfoLogView;
+				public StateObservationSource InteractiveStateObservationLog => InteractiveStateObservationLogView;
+				public StateObservationSource PlanStateObservationLog => PlanningStateObservationLogView;
+				public ExpressionLogViewBase InteractiveExpressionValueLog => InteractiveTallyObservationLogView;
+				public ExpressionLogViewBase PlanExpressionValueLog => PlanningTallyObservationLogView;
+				public ExpressionLogViewBase cJy => InteractiveTallyObservationLogView;
+				public ExpressionLogViewBase cJY => PlanningTallyObservationLogView;
+				public ExpressionLogViewModel InteractiveOutputStatisticsLog => InteractivePeriodicOutputStatisticLogView;
+				public ExpressionLogViewModel PlanOutputStatisticsLog => PlanningPeriodicOutputStatisticLogView;
+				public ExpressionLogViewModel cje => InteractivePeriodicOutputStatisticLogView;
+				public ExpressionLogViewModel cjE => PlanningPeriodicOutputStatisticLogView;
+				public StateLogViewModel InteractiveStateStatisticsLog => InteractivePeriodicStateStatisticLogView;
+				public StateLogViewModel PlanStateStatisticsLog => PlanningPeriodicStateStatisticLogView;
+				public StateLogViewModel cjf => InteractivePeriodicStateStatisticLogView;
+				public StateLogViewModel cjF => PlanningPeriodicStateStatisticLogView;
+				public TallyLogViewBase InteractiveTallyLog => InteractivePeriodicTallyStatisticLogView;
+				public TallyLogViewBase PlanTallyLog => PlanningPeriodicTallyStatisticLogView;
+				public TallyLogViewBase cjg => InteractivePeriodicTallyStatisticLogView;
+				public TallyLogViewBase cjG => PlanningPeriodicTallyStatisticLogView;
+
+			#endregion
+
+
 			private ModelContainerView GetRootContainer()
 			{
 				// Relies on the root being inserted first in the constructor; returns null if that
