@@ -36,6 +36,15 @@ namespace Commands
             }
 
             public CommandItem this[DorvetecCommand message] => this.commands[message];
+
+            // The same add and lookup under the names callers use.
+            public CommandItem A(CommandItem command) => this.Add(command);
+
+            public CommandItem A(DorvetecCommand message) => this[message];
+
+            public CommandItem Find(DorvetecCommand message) => this[message];
+
+            public CommandItem Get(DorvetecCommand message) => this[message];
         }
 
         public class ExecutionScope : IDisposable
@@ -86,6 +95,22 @@ namespace Commands
         private CommandCollection commands;
 
         public CommandCollection GetCommands() => this.commands;
+
+        // The controller, the commands, the active command and a new scope under the names
+        // callers use.
+        public ProjectController A() => this.GetContext();
+
+        public ProjectController GetController() => this.GetContext();
+
+        public CommandCollection a() => this.GetCommands();
+
+        public CommandCollection GetCommandSet() => this.GetCommands();
+
+        public Dorvetec.Subdermal.DorvetecCommand B() => this.GetActiveCommand();
+
+        internal ExecutionScope C() => this.BeginScope();
+
+        internal ExecutionScope CreateScope() => this.BeginScope();
 
         private Dictionary<Type, ControlAdapter> adapters;
         public void RegisterAdapter(Type type, ControlAdapter value) => this.adapters.Add(type, value);
