@@ -24,5 +24,16 @@ namespace Presentation
             Bitmap enabled = UiStrings.BreakpointSmallImage;
             return new Bitmap(enabled.Width, enabled.Height);
         }
+
+        /// <summary>
+        /// The units caption of an expression row, the one other property rows take from
+        /// ResourceStrings.UnitsLabel.
+        /// </summary>
+        internal static string ExpressionImageKey() => AddInContexts.ResourceStrings.UnitsLabel();
+
+        /// <summary>
+        /// The units description of an expression row, as ResourceStrings.UnitsDescription gives it.
+        /// </summary>
+        internal static string ExpressionSelectedImageKey() => AddInContexts.ResourceStrings.UnitsDescription();
     }
 }
