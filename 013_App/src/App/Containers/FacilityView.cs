@@ -99,6 +99,15 @@ namespace App.Containers
       return (ObjectView) (object) this.Project;
     }
 
+    // The object view hosting this view, under the names callers use.
+    public ObjectView GetObjectHost() => this.GetFacilityHost();
+
+    public ObjectView GetObjectView() => this.GetFacilityHost();
+
+    public ObjectView V() => this.GetFacilityHost();
+
+    public ObjectView ao() => this.GetFacilityHost();
+
     /// <summary>
     /// Called prior to anything else on the mouse-down event.
     /// </summary>
@@ -1039,6 +1048,12 @@ namespace App.Containers
       return this.GetFacilityHost().O().A().OfType<aKB>().Select( item => item.Cm() ).Concat( this.GetFacilityHost().O().A().OfType<IPathSegment>().Select( segment => segment.CG() ) );
     }
 
+    public IEnumerable<AttachedObjectType> GetSelectedObjects() => this.SelectedInstances();
+
+    public IEnumerable<AttachedObjectType> aZ() => this.SelectedInstances();
+
+    public IEnumerable<ListDefinition> GetSelectedLists() => this.EnumerateAvailableObjects();
+
     /// <summary>
     /// Enumerates the lists that contain every object instance of this view.
     /// </summary>
@@ -1362,6 +1377,8 @@ namespace App.Containers
     {
       return this.GetEditorContext();
     }
+
+    public ProjectController v() => this.ProvideEditorContext();
 
     private void OnCollectorChanged( object sender , EventArgs e )
     {
