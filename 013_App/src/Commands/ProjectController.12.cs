@@ -649,6 +649,20 @@ namespace Commands
 			return this.GetSelectionLock().Lock();
 		}
 
+		/// <summary>
+		/// Runs when the selection lock is released: the request stored while it was held is
+		/// applied, and cleared first so a selection it causes is not applied twice.
+		/// </summary>
+		private void ApplyPendingSelection()
+		{
+			if (this.pairedItem != null)
+			{
+				Tuple<IGridObject, PropertyGridContext> pending = this.pairedItem;
+				this.pairedItem = null;
+				this.SetCurrentObject(pending.Item1, pending.Item2, default(bool?));
+			}
+		}
+
 		private bool IsExperimentObject(IGridObject gridObject)
 		{
 			return gridObject is Experiment2 || gridObject is ExperimentScenario || gridObject is ExperimentControl || gridObject is ExperimentResponse || gridObject is ExperimentConstraint || gridObject is ExperimentRunner;
@@ -753,6 +767,38 @@ namespace Commands
 			}
 			while ((object)action != (object)action2);
 		}
+
+		// The current object of the property grid and its listeners, under the names callers
+		// use.
+		public void A(IGridObject gridObject, PropertyGridContext context, bool? editable = default) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void A(IEnumerable<object> newObjects, PropertyGridContext context) => this.SetCurrentObjects(newObjects, context);
+
+		public void SelectGridObject(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void SetSelection(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void ActivateObject(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void ShowProperties(IGridObject gridObject, PropertyGridContext context, string propertyName) => this.SetCurrentObject(gridObject, context, propertyName);
+
+		public void ShowProperties(IEnumerable<object> newObjects, PropertyGridContext context) => this.SetCurrentObjects(newObjects, context);
+
+		public void A(Action<IGridObject> handler) => this.AddCurrentObjectChanged(handler);
+
+		public void AddObjectActivatedHandler(Action<IGridObject> handler) => this.AddCurrentObjectChanged(handler);
+
+		public void a(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
+
+		public void RemoveObjectActivatedHandler(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
+
+		public void RemoveSelectionChanged(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
+
+		public IGridObject GetSelectedGridObject() => this.GetCurrentObject();
+
+		internal void RefreshPropertyWindows() => this.RefreshPropertyGrid();
+
+		internal IPropertyEditorHost CreatePropertyEditorHost(PropertyGridController controller) => this.CreatePropertyGridEditor(controller);
 
 		public IGridObject GetCurrentObject()
 		{
@@ -972,6 +1018,11 @@ namespace Commands
 			}
 			return this.progressIndicator;
 		}
+
+		/// <summary>
+		/// Runs when the refresh lock is released, carrying out what was deferred under it.
+		/// </summary>
+		private void ReloadState() => this.ProcessPendingRefresh();
 
 		private bool IsRefreshLocked()
 		{

@@ -814,6 +814,11 @@ internal sealed partial class ProjectController : IDisposable
 		}
 	}
 
+	// The same toggle and query of a per-view setting under the name callers use.
+	private void A(Action<SceneView, bool> setValue, Func<SceneView, bool> getValue, bool includeExternalView) => ToggleViewSetting(setValue, getValue, includeExternalView);
+
+	private void A(CommandItem command, Func<SceneView, bool> getValue) => QueryViewSetting(command, getValue);
+
 	private void QueryViewSetting(CommandItem command, Func<SceneView, bool> getValue)
 	{
 		// The command starts disabled and unchecked, and is enabled only for views supporting

@@ -822,6 +822,11 @@ namespace Commands
         /// <value>
         /// The currently displayed model, <c>null</c> if no model is displayed.
         /// </value>
+        // The active run under the names callers use.
+        internal ExperimentRunner GetActiveModel() => ActiveRun;
+
+        internal ExperimentRunner r() => ActiveRun;
+
         internal ExperimentRunner ActiveRun
         {
             get

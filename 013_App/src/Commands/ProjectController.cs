@@ -172,6 +172,10 @@ namespace Commands
 
         public IWorkbenchServices GetHostWindow() => host;
 
+        public IWorkbenchServices A() => this.GetHostWindow();
+
+        public ModelSession g() => this.GetProjectContext();
+
         public SynchronizationContext GetSyncContext() => syncContext;
 
         public void SetSyncContext(SynchronizationContext value) => syncContext = value;
