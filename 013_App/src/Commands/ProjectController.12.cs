@@ -796,6 +796,8 @@ namespace Commands
 
 		public IGridObject GetSelectedGridObject() => this.GetCurrentObject();
 
+		public IGridObject bG() => this.GetCurrentObject();
+
 		internal void RefreshPropertyWindows() => this.RefreshPropertyGrid();
 
 		internal IPropertyEditorHost CreatePropertyEditorHost(PropertyGridController controller) => this.CreatePropertyGridEditor(controller);
@@ -1123,6 +1125,26 @@ namespace Commands
 				return this.GetModelViewContainer().ProcessView;
 			}
 			return null;
+		}
+
+		// The process panels under the names callers use.
+		internal StepSetPanel GetWatchChain() => this.CurrentStepSetPanel();
+
+		internal StepSetPanel f(ExperimentRunner run) => this.GetStepSetPanelFor(run);
+
+		/// <summary>
+		/// Returns the scripted steps view only when it is the active view of the model container.
+		/// </summary>
+		internal App.ViewStates.ScriptedStepsView ActiveSelectionSet
+		{
+			get
+			{
+				if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.ScriptedSteps))
+				{
+					return this.GetModelViewContainer().ScriptedStepsView;
+				}
+				return null;
+			}
 		}
 
 		internal StepSetPanel GetStepSetPanelFor(ExperimentRunner run)

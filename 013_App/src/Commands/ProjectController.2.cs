@@ -1403,6 +1403,58 @@ namespace Commands
         }
 
         /// <summary>
+        /// Gets the views for the current scenario, creating them on first use.
+        /// </summary>
+        private SymbolViewTabs p()
+        {
+            SymbolViewTabs views = null;
+            if (GetActiveScenario() != null)
+            {
+                if (!selectionStates.TryGetValue(GetActiveScenario(), out views))
+                {
+                    if (!isBusy)
+                    {
+                        views = new SymbolViewTabs(this);
+                        selectionStates[GetActiveScenario()] = views;
+                    }
+                }
+            }
+
+            return views;
+        }
+
+        /// <summary>
+        /// Brings back a view that GetCurrentView described: its owner (a model, an experiment, a
+        /// scenario, or none for a project view) is made active and the view of the saved type
+        /// shown. Anything else is left as it is.
+        /// </summary>
+        internal void ApplyViewType(object owner, object viewType)
+        {
+            if (owner is ExperimentRunner run && viewType is Dorvetec.DorvetecEnums.ModelViewType modelViewType)
+            {
+                SetActiveRun(run);
+                ShowModelView(modelViewType);
+            }
+            else if (owner is Experiment2 experiment && viewType is Dorvetec.DorvetecEnums.ExperimentViewType experimentViewType)
+            {
+                SetActiveExperiment(experiment);
+                ShowExperimentView(experimentViewType);
+            }
+            else if (owner is SymbolDefinition scenario && viewType is Dorvetec.DorvetecEnums.SymbolViewType symbolViewType)
+            {
+                SetActiveScenario(scenario);
+                if (host != null && p() != null)
+                {
+                    ShowView2(p().OpenView(symbolViewType, host, scenario.Name));
+                }
+            }
+            else if (owner == null && viewType is Dorvetec.DorvetecEnums.ProjectViewType projectViewType)
+            {
+                ShowProjectView(projectViewType);
+            }
+        }
+
+        /// <summary>
         /// Gets the view for the current experiment.
         /// </summary>
         private ExperimentViewSet GetExperimentViewContainer()

@@ -176,6 +176,8 @@ namespace Commands
 
         public ModelSession g() => this.GetProjectContext();
 
+        public FreeSpaceSteeringModel b() => this.GetProjectContext().Document;
+
         public SynchronizationContext GetSyncContext() => syncContext;
 
         public void SetSyncContext(SynchronizationContext value) => syncContext = value;
