@@ -1036,6 +1036,8 @@ namespace Commands
 			return this.GetRefreshLock().Lock();
 		}
 
+		public IDisposable SuspendRefresh() => this.BeginRefreshBatch();
+
 		public void EnterRefreshLock()
 		{
 			this.GetRefreshLock().Enter();

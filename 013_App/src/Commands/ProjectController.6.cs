@@ -905,6 +905,11 @@ namespace Commands
             add { UpdateHandler(ref ProjectSwitched, value, true); }
             remove { UpdateHandler(ref ProjectSwitched, value, false); }
         }
+
+        // The same subscriptions under the names callers use.
+        public void AddModelChanging(Action<FreeSpaceSteeringModel> handler) => ProjectSwitching += handler;
+
+        public void AddModelChanged(Action<FreeSpaceSteeringModel> handler) => ProjectSwitchCompleted += handler;
         public event Action<ExperimentRunner> ElementSelected
         {
             add { UpdateHandler(ref onElementSelected, value, true); }
