@@ -1048,6 +1048,14 @@ namespace Commands
 			this.GetRefreshLock().Exit();
 		}
 
+		// The refresh lock's pair and the error view update under the names the edits of a
+		// list and the error list use.
+		internal void bi() => this.EnterRefreshLock();
+
+		internal void bJ() => this.ExitRefreshLock();
+
+		internal void bK() => this.UpdateErrorView();
+
 		/// <summary>
 		/// While refresh is locked, nothing happens and both the deferred error-view update and the
 		/// queued messages are kept. Messages are copied before being cleared, so the deferred
