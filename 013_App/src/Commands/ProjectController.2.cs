@@ -1424,6 +1424,27 @@ namespace Commands
         }
 
         /// <summary>
+        /// Displays the specified view for the current scenario.
+        /// </summary>
+        /// <param name="oa">The view type to display.</param>
+        internal object A(Dorvetec.DorvetecEnums.SymbolViewType oa)
+        {
+            if (GetActiveScenario() == null || p() == null)
+            {
+                return null;
+            }
+
+            object ob = null;
+            if (host != null && CanShowView(ViewContainerLayout.Option2, (int)oa))
+            {
+                ob = p().OpenView(oa, host, GetActiveScenario().Name);
+                ShowView2(ob);
+            }
+
+            return ob;
+        }
+
+        /// <summary>
         /// Brings back a view that GetCurrentView described: its owner (a model, an experiment, a
         /// scenario, or none for a project view) is made active and the view of the saved type
         /// shown. Anything else is left as it is.
@@ -1443,10 +1464,7 @@ namespace Commands
             else if (owner is SymbolDefinition scenario && viewType is Dorvetec.DorvetecEnums.SymbolViewType symbolViewType)
             {
                 SetActiveScenario(scenario);
-                if (host != null && p() != null)
-                {
-                    ShowView2(p().OpenView(symbolViewType, host, scenario.Name));
-                }
+                A(symbolViewType);
             }
             else if (owner == null && viewType is Dorvetec.DorvetecEnums.ProjectViewType projectViewType)
             {
