@@ -210,6 +210,11 @@ namespace App.ListViews
 
 				internal GeoRouteCache GetFileManager() => GetGeographicTools();
 
+				// The run's user scripts, which both open-scripts commands reach.
+				internal ScriptEditSynchronizer UserScripts => scriptEditSynchronizer;
+
+				internal ScriptEditSynchronizer cjO => scriptEditSynchronizer;
+
 				public FacilityView cJe => FacilityModelView;
 				public ExternalSource cJf => ExternalView;
 				public ExternalSymbolSource cJG => ExternalAdditionalSymbolsView;
