@@ -649,6 +649,20 @@ namespace Commands
 			return this.GetSelectionLock().Lock();
 		}
 
+		/// <summary>
+		/// Runs when the selection lock is released: the request stored while it was held is
+		/// applied, and cleared first so a selection it causes is not applied twice.
+		/// </summary>
+		private void ApplyPendingSelection()
+		{
+			if (this.pairedItem != null)
+			{
+				Tuple<IGridObject, PropertyGridContext> pending = this.pairedItem;
+				this.pairedItem = null;
+				this.SetCurrentObject(pending.Item1, pending.Item2, default(bool?));
+			}
+		}
+
 		private bool IsExperimentObject(IGridObject gridObject)
 		{
 			return gridObject is Experiment2 || gridObject is ExperimentScenario || gridObject is ExperimentControl || gridObject is ExperimentResponse || gridObject is ExperimentConstraint || gridObject is ExperimentRunner;
@@ -753,6 +767,40 @@ namespace Commands
 			}
 			while ((object)action != (object)action2);
 		}
+
+		// The current object of the property grid and its listeners, under the names callers
+		// use.
+		public void A(IGridObject gridObject, PropertyGridContext context, bool? editable = default) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void A(IEnumerable<object> newObjects, PropertyGridContext context) => this.SetCurrentObjects(newObjects, context);
+
+		public void SelectGridObject(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void SetSelection(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void ActivateObject(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
+
+		public void ShowProperties(IGridObject gridObject, PropertyGridContext context, string propertyName) => this.SetCurrentObject(gridObject, context, propertyName);
+
+		public void ShowProperties(IEnumerable<object> newObjects, PropertyGridContext context) => this.SetCurrentObjects(newObjects, context);
+
+		public void A(Action<IGridObject> handler) => this.AddCurrentObjectChanged(handler);
+
+		public void AddObjectActivatedHandler(Action<IGridObject> handler) => this.AddCurrentObjectChanged(handler);
+
+		public void a(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
+
+		public void RemoveObjectActivatedHandler(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
+
+		public void RemoveSelectionChanged(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
+
+		public IGridObject GetSelectedGridObject() => this.GetCurrentObject();
+
+		public IGridObject bG() => this.GetCurrentObject();
+
+		internal void RefreshPropertyWindows() => this.RefreshPropertyGrid();
+
+		internal IPropertyEditorHost CreatePropertyEditorHost(PropertyGridController controller) => this.CreatePropertyGridEditor(controller);
 
 		public IGridObject GetCurrentObject()
 		{
@@ -973,6 +1021,11 @@ namespace Commands
 			return this.progressIndicator;
 		}
 
+		/// <summary>
+		/// Runs when the refresh lock is released, carrying out what was deferred under it.
+		/// </summary>
+		private void ReloadState() => this.ProcessPendingRefresh();
+
 		private bool IsRefreshLocked()
 		{
 			return this.GetRefreshLock().IsLocked();
@@ -983,6 +1036,8 @@ namespace Commands
 			return this.GetRefreshLock().Lock();
 		}
 
+		public IDisposable SuspendRefresh() => this.BeginRefreshBatch();
+
 		public void EnterRefreshLock()
 		{
 			this.GetRefreshLock().Enter();
@@ -992,6 +1047,14 @@ namespace Commands
 		{
 			this.GetRefreshLock().Exit();
 		}
+
+		// The refresh lock's pair and the error view update under the names the edits of a
+		// list and the error list use.
+		internal void bi() => this.EnterRefreshLock();
+
+		internal void bJ() => this.ExitRefreshLock();
+
+		internal void bK() => this.UpdateErrorView();
 
 		/// <summary>
 		/// While refresh is locked, nothing happens and both the deferred error-view update and the
@@ -1072,6 +1135,26 @@ namespace Commands
 				return this.GetModelViewContainer().ProcessView;
 			}
 			return null;
+		}
+
+		// The process panels under the names callers use.
+		internal StepSetPanel GetWatchChain() => this.CurrentStepSetPanel();
+
+		internal StepSetPanel f(ExperimentRunner run) => this.GetStepSetPanelFor(run);
+
+		/// <summary>
+		/// Returns the scripted steps view only when it is the active view of the model container.
+		/// </summary>
+		internal App.ViewStates.ScriptedStepsView ActiveSelectionSet
+		{
+			get
+			{
+				if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.ScriptedSteps))
+				{
+					return this.GetModelViewContainer().ScriptedStepsView;
+				}
+				return null;
+			}
 		}
 
 		internal StepSetPanel GetStepSetPanelFor(ExperimentRunner run)

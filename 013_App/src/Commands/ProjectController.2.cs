@@ -822,6 +822,11 @@ namespace Commands
         /// <value>
         /// The currently displayed model, <c>null</c> if no model is displayed.
         /// </value>
+        // The active run under the names callers use.
+        internal ExperimentRunner GetActiveModel() => ActiveRun;
+
+        internal ExperimentRunner r() => ActiveRun;
+
         internal ExperimentRunner ActiveRun
         {
             get
@@ -1395,6 +1400,76 @@ namespace Commands
             DisposeModelView(oa);
             SetActiveRun(oa);
             ShowModelView((Dorvetec.DorvetecEnums.ModelViewType)25);
+        }
+
+        /// <summary>
+        /// Gets the views for the current scenario, creating them on first use.
+        /// </summary>
+        private SymbolViewTabs p()
+        {
+            SymbolViewTabs views = null;
+            if (GetActiveScenario() != null)
+            {
+                if (!selectionStates.TryGetValue(GetActiveScenario(), out views))
+                {
+                    if (!isBusy)
+                    {
+                        views = new SymbolViewTabs(this);
+                        selectionStates[GetActiveScenario()] = views;
+                    }
+                }
+            }
+
+            return views;
+        }
+
+        /// <summary>
+        /// Displays the specified view for the current scenario.
+        /// </summary>
+        /// <param name="oa">The view type to display.</param>
+        internal object A(Dorvetec.DorvetecEnums.SymbolViewType oa)
+        {
+            if (GetActiveScenario() == null || p() == null)
+            {
+                return null;
+            }
+
+            object ob = null;
+            if (host != null && CanShowView(ViewContainerLayout.Option2, (int)oa))
+            {
+                ob = p().OpenView(oa, host, GetActiveScenario().Name);
+                ShowView2(ob);
+            }
+
+            return ob;
+        }
+
+        /// <summary>
+        /// Brings back a view that GetCurrentView described: its owner (a model, an experiment, a
+        /// scenario, or none for a project view) is made active and the view of the saved type
+        /// shown. Anything else is left as it is.
+        /// </summary>
+        internal void ApplyViewType(object owner, object viewType)
+        {
+            if (owner is ExperimentRunner run && viewType is Dorvetec.DorvetecEnums.ModelViewType modelViewType)
+            {
+                SetActiveRun(run);
+                ShowModelView(modelViewType);
+            }
+            else if (owner is Experiment2 experiment && viewType is Dorvetec.DorvetecEnums.ExperimentViewType experimentViewType)
+            {
+                SetActiveExperiment(experiment);
+                ShowExperimentView(experimentViewType);
+            }
+            else if (owner is SymbolDefinition scenario && viewType is Dorvetec.DorvetecEnums.SymbolViewType symbolViewType)
+            {
+                SetActiveScenario(scenario);
+                A(symbolViewType);
+            }
+            else if (owner == null && viewType is Dorvetec.DorvetecEnums.ProjectViewType projectViewType)
+            {
+                ShowProjectView(projectViewType);
+            }
         }
 
         /// <summary>

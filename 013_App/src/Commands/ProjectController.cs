@@ -172,6 +172,12 @@ namespace Commands
 
         public IWorkbenchServices GetHostWindow() => host;
 
+        public IWorkbenchServices A() => this.GetHostWindow();
+
+        public ModelSession g() => this.GetProjectContext();
+
+        public FreeSpaceSteeringModel b() => this.GetProjectContext().Document;
+
         public SynchronizationContext GetSyncContext() => syncContext;
 
         public void SetSyncContext(SynchronizationContext value) => syncContext = value;
