@@ -1,29 +1,30 @@
-namespace a.B{
+namespace App.Commands{
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Xml;
-	using global::a.D;
-	using global::F;
-	using global::k;
-	using global::Q;
-	using global::R;
-	using global::s;
-	using global::t;
-	using global::x;
+	using global::AddInContexts;
+	using global::App.EditHelpers;
+	using global::App.ListViews;
+	using global::App.Model;
+	using global::App.ResourceLocations;
+	using global::App.Support2;
+	using global::Commands;
+	using global::Parsing;
+	using global::PropertyGrid;
 	using global::Dorvetec;
-	internal abstract class aBC<T0>: Rg, Rh, IDisposable
+	internal abstract class ListViewBase<T0>: ISelectionProvider, IViewPersistable, IDisposable
 		where T0: class, IItemDescriptor {
 		/// <summary>
 		/// Custom change type outside the ListChangedType range; it signals that an item is about
 		/// to be deleted, so the next item can be chosen while it is still in the list.
 		/// </summary>
 		private const ListChangedType ListChangedTypeBeforeDelete = (ListChangedType)100;
-		protected Qw eFN;
-		private aDl<T0> listViewItems;
+		protected ProjectController eIB;
+		private DescriptorBindingList<T0> listViewItems;
 		private T0 selectedItem;
 		private T0 itemToSelectAfterDelete;
-		private RM<T0> listView;
+		private IItemSelector<T0> listView;
 		private event Action<Rm> ViewStateRequested;
 		private event Action<Rm> ViewStateRestored;
 		private Rm pendingViewState;
@@ -39,19 +40,25 @@ namespace a.B{
 		/// </summary>
 		private void EnsureListViewItems() {
 			if (listViewItems == null && this.ListViewItemsCore != null) {
-				aDl<T0> items = new aDl<T0>(this.ListViewItemsCore);
-				items.HRf = new ListChangedEventHandler(this.OnListChanged);
+				DescriptorBindingList<T0> items = new DescriptorBindingList<T0>(this.ListViewItemsCore);
+				items.ListChanged += new ListChangedEventHandler(this.OnListChanged);
 				listViewItems = items;
 			}
 		}
 		protected abstract IBindingList ListViewItemsCore { get; }
 		public virtual List<string> AdditionalFieldNames => new List<string> { "ObjectType" };
-		public aBC(Qw context) {
-			eFN = context;
+		public ListViewBase(ProjectController context) {
+			eIB = context;
 		}
-		public Qw ab() {
-			return eFN;
+		public ProjectController ab() {
+			return eIB;
 		}
+		// The names the list views call for the controller.
+		public ProjectController aD() => this.ab();
+		public ProjectController GetController() => this.ab();
+		public ProjectController GetProjectController() => this.ab();
+		public ProjectController GetApp() => this.ab();
+		public ProjectController Controller => this.ab();
 		protected abstract string XmlViewStateElementName { get; }
 		protected virtual bool DoGlobalSelection => true;
 		public virtual void SelectItem(T0 descriptor) {
@@ -63,8 +70,8 @@ namespace a.B{
 			// Reselecting the current item still pushes it to the app-wide selection if that has
 			// moved elsewhere, but does not touch the view.
 			if (selectedItem == item) {
-				if (eFN != null && (object)eFN.be() != item && this.DoGlobalSelection) {
-					eFN.A(item as kT, this.ObjectSelectionContext);
+				if (eIB != null && (object)eIB.GetCurrentObject() != item && this.DoGlobalSelection) {
+					eIB.SetCurrentObject(item as IGridObject, this.ObjectSelectionContext);
 				}
 				return;
 			}
@@ -72,22 +79,31 @@ namespace a.B{
 			if (listView != null) {
 				listView.SelectItem(descriptor);
 			}
-			if (eFN != null && this.DoGlobalSelection) {
-				eFN.A(item as kT, this.ObjectSelectionContext);
+			if (eIB != null && this.DoGlobalSelection) {
+				eIB.SetCurrentObject(item as IGridObject, this.ObjectSelectionContext);
 			}
 		}
-		protected virtual xk ObjectSelectionContext => null;
+		protected virtual PropertyGridContext ObjectSelectionContext => null;
 		public T0 aC() {
 			return selectedItem;
 		}
-		public RM<T0> ac() {
+		// The names the list views call for the selected item.
+		public T0 ad() => this.aC();
+		public T0 GetSelectedItem() => this.aC();
+		public T0 GetSelectedDescriptor() => this.aC();
+		public T0 GetCurrentItemDescriptor() => this.aC();
+		public T0 GetCurrentlySelectedItemDescriptor() => this.aC();
+		public T0 SelectedObject() => this.aC();
+		public T0 ActiveItem => this.aC();
+		public IItemSelector<T0> ac() {
 			return listView;
 		}
+		public IItemSelector<T0> GetViewState() => this.ac();
 		/// <summary>
 		/// Attaching a view builds the wrapper list; detaching disposes it, so it is rebuilt on the
 		/// next attach. The stored selection is then pushed to the new view.
 		/// </summary>
-		public void A(RM<T0> view) {
+		public void A(IItemSelector<T0> view) {
 			listView = view;
 			if (listView != null) {
 				this.EnsureListViewItems();
@@ -140,7 +156,7 @@ namespace a.B{
 					throw new NotSupportedException();
 				}
 				case ListChangedTypeBeforeDelete: {
-					itemToSelectAfterDelete = listView?.NextItemAfter((e as sl).A() as T0);
+					itemToSelectAfterDelete = listView?.NextItemAfter((e as ListItemChangedArgs).GetItem() as T0);
 					break;
 				}
 				case ListChangedType.ItemChanged: {
@@ -151,14 +167,14 @@ namespace a.B{
 				}
 			}
 		}
-		public void A(kw item) {
-			eFN.A(item, null);
+		public void A(IGridObject item) {
+			eIB.SetCurrentObject(item, null);
 		}
 		public string A(string caption, string message, string xslt, string inputXml) {
-			return eFN.A()?.PromptForXSLT(caption, message, xslt, inputXml);
+			return eIB.GetHostWindow()?.PromptForXSLT(caption, message, xslt, inputXml);
 		}
 		public string D(string text) {
-			return eFN.A()?.PromptForText("Edit", String.Empty, text);
+			return eIB.GetHostWindow()?.PromptForText("Edit", String.Empty, text);
 		}
 		protected virtual bool SelectWhenAdded(T0 item) {
 			return true;
@@ -174,15 +190,16 @@ namespace a.B{
 			if (!item.CanRenameTo(newName, ref error)) {
 				return false;
 			}
-			FA renamable = item as FA;
+			IRenameValidator renamable = item as IRenameValidator;
 			if (renamable != null && !renamable.CanInteractivelyRenameTo(newName, ref error)) {
 				return false;
 			}
-			eFN.g().HNM.A(new aDa(eFN, item, newName));
+			eIB.GetProjectContext().View.Execute(new RenameItemCommand(eIB, item, newName));
 			return true;
 		}
-		public virtual IEnumerable<object> Hqf => new List<object> { this.aC() };
-		public xk SelectionContext => this.ObjectSelectionContext;
+		public bool RenameItem(T0 item, string newName, ref string error) => this.A(item, newName, ref error);
+		public virtual IEnumerable<object> SelectedObjects => new List<object> { this.aC() };
+		public PropertyGridContext SelectionContext => this.ObjectSelectionContext;
 		public virtual string Description => null;
 		/// <summary>
 		/// Only answers while a view is attached; compares the wrapped items, not the descriptors.
@@ -232,9 +249,9 @@ namespace a.B{
 		/// Captures the current view state now and reapplies it when the returned scope is
 		/// disposed.
 		/// </summary>
-		internal IDisposable aD() {
+		internal IDisposable PreserveViewState() {
 			Rm viewState = this.CreateViewState();
-			var scope = new tu(() => this.ApplyViewState(viewState));
+			var scope = new UpdateLock(() => this.ApplyViewState(viewState));
 			return scope.b();
 		}
 		private Rm CreateViewState() {
@@ -255,7 +272,7 @@ namespace a.B{
 				pendingViewState = null;
 			}
 		}
-		public void WriteToXml(XmlWriter writer, Ff context) {
+		public void WriteToXml(XmlWriter writer, XmlWriteContext context) {
 			Rm viewState = this.CreateViewState();
 			if (viewState == null) {
 				return;
@@ -266,25 +283,25 @@ namespace a.B{
 				writer.WriteStartElement("Groups");
 				foreach(var group in viewState.A()) {
 					writer.WriteStartElement("Group");
-					FE.B(writer, "Name", group.A());
-					FE.a(writer, "Expanded", group.a());
+					XmlHelper.B(writer, "Name", group.A());
+					XmlHelper.a(writer, "Expanded", group.a());
 					writer.WriteEndElement();
 				}
 				writer.WriteEndElement();
 				writer.WriteEndElement();
 			}
 		}
-		public bool ReadFromXml(XmlReader reader, FG context, object parent) {
+		public bool ReadFromXml(XmlReader reader, LoadContext context, object parent) {
 			List<RN> groups = null;
-			bool found = FE.A(reader, this.XmlViewStateElementName, null, viewStateReader =>
-				FE.A(reader, "Groups", null, groupsReader =>
-					FE.A(reader, "Group", groupReader => {
+			bool found = XmlHelper.A(reader, this.XmlViewStateElementName, null, viewStateReader =>
+				XmlHelper.A(reader, "Groups", null, groupsReader =>
+					XmlHelper.A(reader, "Group", groupReader => {
 						string name = null;
 						// Starts as expanded when the Expanded field is absent; groups without a
 						// name are dropped.
 						bool? expanded = true;
-						FE.A(groupReader, "Name", (string value) => name = value);
-						FE.A(groupReader, "Expanded", (bool value) => expanded = value);
+						XmlHelper.A(groupReader, "Name", (string value) => name = value);
+						XmlHelper.A(groupReader, "Expanded", (bool value) => expanded = value);
 						if (!String.IsNullOrWhiteSpace(name) && expanded.HasValue) {
 							if (groups == null) {
 								groups = new List<RN>();

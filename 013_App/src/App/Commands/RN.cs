@@ -1,0 +1,32 @@
+namespace App.Commands
+{
+    /// <summary>
+    /// One group of a list view, by name, and whether it is expanded.
+    /// </summary>
+    internal sealed class RN
+    {
+        private string name;
+
+        private bool expanded;
+
+        public string A()
+        {
+            return name;
+        }
+
+        public void A(string value)
+        {
+            name = value;
+        }
+
+        public bool a()
+        {
+            return expanded;
+        }
+
+        public void A(bool value)
+        {
+            expanded = value;
+        }
+    }
+}

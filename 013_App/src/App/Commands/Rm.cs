@@ -1,0 +1,20 @@
+namespace App.Commands
+{
+    /// <summary>
+    /// The view state of a list view: its groups, each with whether it is expanded.
+    /// </summary>
+    internal sealed class Rm
+    {
+        private RN[] groups;
+
+        public RN[] A()
+        {
+            return groups;
+        }
+
+        public void A(RN[] value)
+        {
+            groups = value;
+        }
+    }
+}
