@@ -373,7 +373,7 @@ namespace App.Containers
 
     FacilityNode HitTestNode( Ray ray , IConstructionHost host )
     {
-      DisplayPlacement hit = ((SymbolEditor) this).ToggleLayerLock().Htr.HitTest( new RayHit( ray , host ) );
+      DisplayPlacement hit = ((AgentModel.SymbolEditor) this).ToggleLayerLock().Htr.HitTest( new RayHit( ray , host ) );
       if ( hit.CWQ != null )
       {
         var item = hit.CWQ.get_Object() as aKB;
@@ -1246,7 +1246,7 @@ namespace App.Containers
         return;
       }
 
-      var placer = new PathNodePlacer( ((SymbolEditor) this).ToggleLayerLock() , segments[ 0 ].Instance , segments[ 0 ].SimLink , node );
+      var placer = new PathNodePlacer( ((AgentModel.SymbolEditor) this).ToggleLayerLock() , segments[ 0 ].Instance , segments[ 0 ].SimLink , node );
       placer.AddPointCollected( new Action<NetworkLink, NodeObject, Vector3, int>( this.OnPathNodePlaced ) );
       base.StartDrawing( placer );
     }
