@@ -1615,7 +1615,7 @@ namespace App.Drawing
 			this.EditorContext.g().HUX.A(command, null, null);
 		}
 
-		protected ExportSettings GetLicenseInfo()
+		protected internal ExportSettings GetLicenseInfo()
 		{
 			return ExportSettings.A(this.Project.C());
 		}
