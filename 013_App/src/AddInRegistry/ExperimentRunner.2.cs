@@ -730,7 +730,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
                 {
                     var start = DateTime.Now;
                     if (ActiveModel.GetRootRunSpace().ObjectProcesses != null)
-                        foreach (RunSpaceManager s in ActiveModel.GetRootRunSpace().ObjectProcesses)
+                        foreach (global::App.Expressions3.RunSpaceManager s in ActiveModel.GetRootRunSpace().ObjectProcesses)
                             if (s is not null)
                             {
                                 s.GetModel().A(s, GetRunMode());

@@ -646,9 +646,9 @@ namespace AddInRegistry
 		/// </summary>
 		private void ApplyEndingCondition()
 		{
-			if (animationEvent != null && ActiveModel != null && animationEvent.IsLinked)
+			if (animationEvent != null && ActiveModel != null && animationEvent.IsLinked())
 			{
-				animationEvent.DueTime = ActiveModel.GetRunClock().NextFrameTime();
+				animationEvent.DueTime(ActiveModel.GetRunClock().NextFrameTime());
 				ActiveModel.GetRunClock().Reschedule(animationEvent);
 			}
 		}
@@ -715,14 +715,14 @@ namespace AddInRegistry
 			if (animationEvent == null)
 			{
 				animationEvent = ActiveModel.GetModelRecord().CreateAnimationEvent();
-				animationEvent.IsActive = false;
-				animationEvent.Status = BreakpointKind.Temporary;
+				animationEvent.IsActive(false);
+				animationEvent.Status(BreakpointKind.Temporary);
 				if (GetSettings().GetAnimationOptions().AnimationOfActiveAgentsShouldPreventRunEnding)
 				{
-					animationEvent.Status = BreakpointKind.Conditional;
+					animationEvent.Status(BreakpointKind.Conditional);
 				}
 
-				animationEvent.Handler = new BreakpointHandler(OnAnimationTick);
+				animationEvent.Handler(new BreakpointHandler(OnAnimationTick));
 			}
 			ActiveModel.GetRunClock().Schedule(animationEvent);
 		}
@@ -819,7 +819,7 @@ namespace AddInRegistry
 					return num.Target;
 				}
 
-				if (num.IsFlagged())
+				if (num.IsFlagged)
 				{
 					return null;
 				}
@@ -1127,6 +1127,107 @@ namespace AddInRegistry
 						}
 					}
 				}
+			}
+		}
+
+		/// <summary>
+		/// Puts the events of every replication of a batch into the batch's one queue.
+		/// </summary>
+		private sealed class QueueAdder
+		{
+			public BlockingCollection<RunnerEvent> queue;
+
+			public void Enqueue(RunnerEvent item)
+			{
+				queue.Add(item);
+			}
+		}
+
+		/// <summary>
+		/// Collects the results of an asynchronous risk analysis and finishes it on the scheduler it
+		/// was started from.
+		/// </summary>
+		private sealed class RiskAnalysisRunner
+		{
+			public ExperimentRunner model;
+
+			public CalendarCore.Callback callback;
+
+			public CancellationToken cancelToken;
+
+			public QueueWorker worker;
+
+			public System.Threading.Tasks.TaskScheduler scheduler;
+
+			public void RunAnalysis()
+			{
+				model.ProcessResults(model.GetSettings().GetReplicationCount(), model.GetFacility().GetPendingCountD(), worker.Queue, callback, Report, cancelToken);
+			}
+
+			/// <summary>
+			/// Notifications go to the scheduler the run was started from, so they reach the UI thread
+			/// when it had one.
+			/// </summary>
+			private void Report(Action action)
+			{
+				System.Threading.Tasks.Task.Factory.StartNew(action, CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.None, scheduler);
+			}
+
+			/// <summary>
+			/// Finishes the run unless collecting failed, then releases the replications and the
+			/// token source; a failure or cancellation of the run is passed on to the caller.
+			/// </summary>
+			public void WaitAndFinish(System.Threading.Tasks.Task[] tasks)
+			{
+				try
+				{
+					if (!tasks[0].IsFaulted)
+						model.FinishRun();
+				}
+				finally
+				{
+					worker.Dispose();
+					model.DisposeCancellation();
+				}
+				System.Threading.Tasks.Task.WaitAll(tasks);
+			}
+		}
+
+		/// <summary>
+		/// The progress of one risk analysis: the replications halted and aborted so far, and the
+		/// failure messages not yet reported.
+		/// </summary>
+		private sealed class ProgressReporter
+		{
+			public ExperimentRunner model;
+
+			public CalendarCore.Callback callback;
+
+			public int count;
+
+			public int extraCount;
+
+			public string message;
+
+			public void ReportProgress()
+			{
+				callback?.Invoke();
+			}
+		}
+
+		/// <summary>
+		/// Reports the failure messages gathered since the last notification.
+		/// </summary>
+		private sealed class StatusMessageWriter
+		{
+			public ProgressReporter reporter;
+
+			public string message;
+
+			public void Execute()
+			{
+				reporter.model.RaiseStatus(message);
+				reporter.callback?.Invoke();
 			}
 		}
 	}

@@ -59,12 +59,12 @@ namespace AddInRegistry {
 
         public object Item { get { return this; } }
 
-        public string Group { get { return this.GetFacilityModel().get_MyObjectClass().ToString(); } }
+        public string Group { get { return this.GetFacilityModel().MyObjectClass.ToString(); } }
 
         public int GroupImportance { get { return 0; } }
 
         public string DisplayName { get { return this.Name; } }
-        public string Description { get { return this.GetFacilityModel().get_Description(); } }
+        public string Description { get { return this.GetFacilityModel().Description; } }
 
         public string ObjectType { get { return this.GetFacilityModel().GetParentName(); } }
 
@@ -387,9 +387,9 @@ namespace AddInRegistry {
 
                         if (nameMatcher.definition != null) {
                             int num = 1;
-                            string text = nameMatcher.definition.get_Name();
+                            string text = nameMatcher.definition.Name;
                             while ((project2 != null ? project2.Models.Find(nameMatcher.predicate ?? (nameMatcher.predicate = nameMatcher.MatchesName)) : null) != null) {
-                                nameMatcher.definition.set_Name(text + num.ToString());
+                                nameMatcher.definition.Name = text + num.ToString();
                                 num++;
                             }
                         }
@@ -481,9 +481,9 @@ namespace AddInRegistry {
                 case Dorvetec.DorvetecEnums.UnitType.TravelRate:
                     return ConvertTravelRate(this.GetSettings().GetTimeUnits());
                 case Dorvetec.DorvetecEnums.UnitType.Currency:
-                    return this.GetFacilityModel().GetEventHub().get_CurrencyFilter().get_DefaultCurrencyCode();
+                    return this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode;
                 case Dorvetec.DorvetecEnums.UnitType.CurrencyPerDistance:
-                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().get_CurrencyFilter().get_DefaultCurrencyCode(), this.GetSettings().GetDistanceUnits());
+                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode, this.GetSettings().GetDistanceUnits());
                 case Dorvetec.DorvetecEnums.UnitType.Velocity:
                     return this.GetSettings().GetVelocityUnits();
                 case Dorvetec.DorvetecEnums.UnitType.TravelAcceleration:
@@ -802,7 +802,7 @@ namespace AddInRegistry {
         /// Gets the name of the model.
         /// </summary>
         private string GetObjectName() {
-            return this.GetFacilityModel().get_Name();
+            return this.GetFacilityModel().Name;
         }
 
         private void SetName(string name) {
@@ -828,7 +828,7 @@ namespace AddInRegistry {
         /// Gets the object class.
         /// </summary>
         private Dorvetec.ObjectClass GetObjectClass() {
-            return this.GetFacilityModel().get_MyObjectClass();
+            return this.GetFacilityModel().MyObjectClass;
         }
 
         /// <summary>
@@ -836,7 +836,7 @@ namespace AddInRegistry {
         /// </summary>
         private string GetParentName() {
             if (this.GetFacilityModel().ParentFacility == null) { return "null"; }
-            return this.GetFacilityModel().ParentFacility.get_Name();
+            return this.GetFacilityModel().ParentFacility.Name;
         }
 
         /// <summary>
@@ -874,7 +874,7 @@ namespace AddInRegistry {
         /// Gets the description.
         /// </summary>
         private string GetDescription() {
-            return this.GetFacilityModel().get_Description();
+            return this.GetFacilityModel().Description;
         }
         /// <summary>
         /// Sets the description.
@@ -938,10 +938,10 @@ namespace AddInRegistry {
         }
 
         private bool GetSupportsFacilityView() {
-            return this.GetFacilityModel().get_SupportsFacilityView();
+            return this.GetFacilityModel().SupportsFacilityView;
         }
         private void SetSupportsFacilityView(bool value) {
-            this.GetFacilityModel().set_SupportsFacilityView(value);
+            this.GetFacilityModel().SupportsFacilityView = value;
         }
 
         /// <summary>

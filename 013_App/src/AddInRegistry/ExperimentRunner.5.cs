@@ -113,7 +113,7 @@ namespace AddInRegistry
             {
                 // The next refresh is due one frame interval after the current simulation time, so
                 // frames follow the simulation clock rather than wall time.
-                animationEvent.DueTime = ActiveModel.GetRunClock().GetCurrentTime() + GetSettings().FrameInterval;
+                animationEvent.DueTime(ActiveModel.GetRunClock().GetCurrentTime() + GetSettings().FrameInterval);
                 ActiveModel.GetRunClock().Schedule(animationEvent);
             }
         }

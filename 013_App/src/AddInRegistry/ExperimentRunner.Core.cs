@@ -166,6 +166,8 @@ internal sealed partial class ExperimentRunner
 
 	private bool? isReadOnlyCache;
 
+	private bool isDirty;
+
 	private double cachedFrameInterval = -1;
 
 	/// <summary>
@@ -205,6 +207,16 @@ internal sealed partial class ExperimentRunner
 	}
 
 	/// <summary>
+	/// Creates the runtime of the specified definition, read into the specified project.
+	/// </summary>
+	public ExperimentRunner(AddInDataSource project, global::AgentStatistics.ModelContext context, ExperimentRunner parent, FacilityModel definition)
+		: this(definition, context)
+	{
+		this.Model = project;
+		this.parentRun = parent;
+	}
+
+	/// <summary>
 	/// The project that holds this model.
 	/// </summary>
 	public AddInDataSource Model { get; set; }
@@ -238,7 +250,7 @@ internal sealed partial class ExperimentRunner
 
 	public FacilityModel Facility => this.GetFacilityModel();
 
-	public global::App.Model.PropertyGridContext GetPropertyGridContext() => this.GetFacilityModel();
+	public FacilityModel GetPropertyGridContext() => this.GetFacilityModel();
 
 	public global::App.Model.PropertyGridContext GetRootContext() => this.GetPropertyGridContext();
 
@@ -622,4 +634,39 @@ internal sealed partial class ExperimentRunner
 	public void A(System.Xml.XmlWriter xmlWriter, global::Parsing.XmlWriteContext context, AddInDataSource.ModelWriteHandler writeModel, AddInDataSource.XmlWriteContext experimentContext) => this.WriteXml(xmlWriter, context, writeModel, experimentContext);
 
 	public static ExperimentRunner A(System.Xml.XmlReader reader, global::AddInContexts.LoadContext context, AddInDataSource project, ExperimentRunner parent, Priority priority, AddInDataSource.ExtraReaderDelegate readModelDel, AddInDataSource.CustomReaderHandler readExperimentDel, global::AgentStatistics.ModelContext modelContext) => ReadModel(reader, context, project, parent, priority, readModelDel, readExperimentDel, modelContext);
+
+	/// <summary>
+	/// Marks the runner changed since it was last read, so the change is saved.
+	/// </summary>
+	public void MarkDirty()
+	{
+		this.isDirty = true;
+	}
+
+	private void ClearDirty()
+	{
+		this.isDirty = false;
+	}
+
+	private double GetUpdateIntervalValue() => this.GetSettings().GetUpdateInterval();
+
+	private void SetUpdateInterval(double value) => this.GetSettings().SetUpdateInterval(value);
+
+	private string GetTimeUnits() => global::Csv.UnitConverter.GetUnitName(global::Dorvetec.DorvetecEnums.UnitType.Time, this.GetSettings().GetTimeUnitIndex());
+
+	private void SetTimeUnits(string units) => this.GetSettings().SetTimeUnitIndex(global::Csv.UnitConverter.GetUnitIndex(global::Dorvetec.DorvetecEnums.UnitType.Time, units, false));
+
+	private string[] GetTimeUnitNames() => global::Csv.UnitConverter.GetUnitNames(global::Dorvetec.DorvetecEnums.UnitType.Time, this.GetUnitFilterHolder());
+
+	private bool GetUpdateEnabled() => this.GetSettings().IsUpdateEnabled();
+
+	private void SetUpdateEnabled(bool value) => this.GetSettings().SetUpdateEnabled(value);
+
+	private int GetReplicationLimit() => this.GetSettings().GetReplicationLimit();
+
+	private void SetReplicationLimit(int value) => this.GetSettings().SetReplicationLimit(value);
+
+	private double GetStartOffset() => this.GetSettings().GetStartOffset();
+
+	private void SetStartOffset(double value) => this.GetSettings().SetStartOffset(value);
 }
