@@ -171,7 +171,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         // Planning runs, with or without animation, pass the model to a separate step before the
         // run is finished and released.
         if (ActiveModel?.GetRunMode() == RunMode.OperationalPlanningMode || ActiveModel?.GetRunMode() == RunMode.OperationalPlanningModeWithAnimation)
-            aY().dW().B(model, aY());
+            aY().dW().B(Model, aY());
 
         DetachEndingCondition();
 
@@ -923,6 +923,22 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         while (current != pluggedDelegate);
     }
 
+    /// <summary>
+    /// Passes an experiment's run progress on to the runner's run messages.
+    /// </summary>
+    void A(object sender, global::AddInContexts.StatusMessageEventArgs e)
+    {
+        DebugModelOutputEvent?.Invoke(this, e);
+    }
+
+    /// <summary>
+    /// Passes an experiment's messages on to the runner's results messages.
+    /// </summary>
+    void a(object sender, global::AddInContexts.StatusMessageEventArgs e)
+    {
+        ResultsModelOutputEvent?.Invoke(this, e);
+    }
+
     void SubscribeTable(Experiment2 experiment, int index)
     {
         experiment.ProgressRaised += A;
@@ -1323,5 +1339,26 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
             ExportBeforeRun();
 
         return operationalPlanSucceded;
+    }
+
+    /// <summary>
+    /// Passes a run's callback on to the run clock, refreshing the runner's views after each call.
+    /// </summary>
+    private sealed class ActionRunner
+    {
+        public CalendarCore.Callback callback;
+
+        public ExperimentRunner owner;
+
+        public void InvokeCallback()
+        {
+            callback?.Invoke();
+        }
+
+        public void InvokeAndRefresh()
+        {
+            callback?.Invoke();
+            owner.RaiseRefreshed();
+        }
     }
 }

@@ -64,7 +64,7 @@ namespace AddInRegistry {
         public int GroupImportance { get { return 0; } }
 
         public string DisplayName { get { return this.Name; } }
-        public string Description { get { return this.GetFacilityModel().Description; } }
+        public string Description { get { return ((global::App.Model.PropertyGridContext)this.GetFacilityModel()).Description; } }
 
         public string ObjectType { get { return this.GetFacilityModel().GetParentName(); } }
 
@@ -874,7 +874,7 @@ namespace AddInRegistry {
         /// Gets the description.
         /// </summary>
         private string GetDescription() {
-            return this.GetFacilityModel().Description;
+            return ((global::App.Model.PropertyGridContext)this.GetFacilityModel()).Description;
         }
         /// <summary>
         /// Sets the description.
@@ -1120,6 +1120,80 @@ namespace AddInRegistry {
 
         private bool IsNotTraced() {
             return !this.GetInteractionEnabled();
+        }
+
+        /// <summary>
+        /// The default icon of a model of the specified object class.
+        /// </summary>
+        private System.Drawing.Image GetIcon(global::Dorvetec.ObjectClass objectClass) {
+            return itemSelector(this.modelContext).GetImage(objectClass);
+        }
+
+        /// <summary>
+        /// Finds the models of a project that have the name of the definition being read.
+        /// </summary>
+        private sealed class NameMatcher {
+            public global::App.Facility.FacilityModel definition;
+
+            public System.Predicate<ExperimentRunner> predicate;
+
+            public bool MatchesName(ExperimentRunner model) {
+                return global::Csv.NameComparer.AreEqual(model.Name, this.definition.Name);
+            }
+        }
+
+        /// <summary>
+        /// Finds the models of a project whose definition has the id being read.
+        /// </summary>
+        private sealed class IdMatcher {
+            public System.Guid id;
+
+            public bool MatchesId(ExperimentRunner model) {
+                return model.GetFacilityModel().GetModelId() == this.id;
+            }
+        }
+
+        /// <summary>
+        /// The writer and write context of one save of the model's settings.
+        /// </summary>
+        private sealed class XmlSettingsWriter {
+            public System.Xml.XmlWriter writer;
+
+            public global::Parsing.XmlWriteContext options;
+        }
+
+        /// <summary>
+        /// The delegates the model's property items share.
+        /// </summary>
+        private sealed class DelegateCache {
+            public static readonly DelegateCache Instance = new DelegateCache();
+
+            // The setters of read-only items: the grid never changes these values.
+            internal void IgnoreName(string value) {
+            }
+
+            internal void IgnoreLabel(string value) {
+            }
+
+            internal void IgnoreClass(global::Dorvetec.ObjectClass value) {
+            }
+
+            internal void IgnoreText(string value) {
+            }
+
+            internal void IgnoreCount(int value) {
+            }
+
+            /// <summary>
+            /// A replication limit may not be negative; 0 lets the program choose it.
+            /// </summary>
+            internal bool ValidateCount(int newValue, ref string invalidityExplanation) {
+                return newValue >= 0;
+            }
+
+            internal ObjectClassImages CreateImages(global::AgentStatistics.ModelContext context) {
+                return new ObjectClassImages();
+            }
         }
     }
 }

@@ -154,6 +154,8 @@ internal sealed partial class ExperimentRunner
 
 	private readonly global::App.ResourceLocations.UpdateLock inputCollection = new global::App.ResourceLocations.UpdateLock(null);
 
+	private readonly global::App.ResourceLocations.UpdateLock messageSink = new global::App.ResourceLocations.UpdateLock(null);
+
 	private global::AgentStatistics.BreakpointList bindingItems;
 
 	private global::App.Collections.PerformanceRecorder outputSettings;

@@ -475,11 +475,34 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 			}
 		}
 		// Other run modes never consult the project saver here.
-		if ((requestedRunMode == RunMode.OperationalPlanningMode || requestedRunMode == RunMode.OperationalPlanningModeWithAnimation) && !this.GetFacility().GetProjectSaver().AutosavingStartingCallback((IDravoTra)this.model, (IModel)this.GetFacility()))
+		if ((requestedRunMode == RunMode.OperationalPlanningMode || requestedRunMode == RunMode.OperationalPlanningModeWithAnimation) && !this.GetFacility().GetProjectSaver().AutosavingStartingCallback((IDravoTra)this.Model, (IModel)this.GetFacility()))
 		{
 			return false;
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// Adds a handler told each time a new run has been built and reset.
+	/// </summary>
+	public void AddReplacementRequested(EventHandler value)
+	{
+		this.runFinished += value;
+	}
+
+	public void RemoveReplacementRequested(EventHandler value)
+	{
+		this.runFinished -= value;
+	}
+
+	public void AddReplacementRequested(EventHandler<IntValueEventArgs> value)
+	{
+		this.ReplacementRequested += value;
+	}
+
+	public void RemoveReplacementRequested(EventHandler<IntValueEventArgs> value)
+	{
+		this.ReplacementRequested -= value;
 	}
 
 	private void RaiseRunCompleted()
