@@ -16,7 +16,11 @@ namespace AddInRegistry
         {
             Interactive,
             Fast,
-            Silent
+            Silent,
+            /// <summary>
+            /// The animated (interactive) kind of run, under the name the run recorder reads.
+            /// </summary>
+            Fni = Interactive
         }
 
         private enum CallbackMode
@@ -60,7 +64,18 @@ namespace AddInRegistry
         public enum SectionKind
         {
             First,
-            Second
+            Second,
+            /// <summary>
+            /// The dashboards of a single run (the first section).
+            /// </summary>
+            Dashboards = First,
+            /// <summary>
+            /// The dashboards of an experiment's runs (the second section).
+            /// </summary>
+            Interactive = Second,
+            // The two sections under the names the model validator sums them by.
+            Fnr = First,
+            FnS = Second
         }
     }
 }
