@@ -819,7 +819,7 @@ namespace AddInRegistry
 					return num.Target;
 				}
 
-				if (num.IsFlagged)
+				if (num.IsFlagged())
 				{
 					return null;
 				}

@@ -286,7 +286,7 @@ namespace AddInRegistry
         }
 
         /// <summary>
-        /// Target and IsFlagged can be set by handlers, so the raiser can read them back after the
+        /// Target and the flag can be set by handlers, so the raiser can read them back after the
         /// event.
         /// </summary>
         public class ElementEventArgs : EventArgs
@@ -300,7 +300,7 @@ namespace AddInRegistry
                 this.source = source;
             }
 
-            public IGridObject Source => source;
+            public IGridObject Source() => source;
 
             public IGridObject Target
             {
@@ -308,11 +308,9 @@ namespace AddInRegistry
                 set => target = value;
             }
 
-            public bool IsFlagged
-            {
-                get => flagged;
-                set => flagged = value;
-            }
+            public bool IsFlagged() => flagged;
+
+            public void SetFlag(bool value) => flagged = value;
         }
     }
 }
