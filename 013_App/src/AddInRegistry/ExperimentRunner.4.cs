@@ -508,23 +508,23 @@ namespace AddInRegistry {
         /// <returns></returns>
         private static int ConvertTravelRate(int travelRateUnit) {
             switch ((GalteZa.TravelRateUnit)travelRateUnit) {
-                case GalteZa.TravelRateUnit.Percent:
+                case GalteZa.TravelRateUnit.MetersPerHour:
                     return global::Csv.UnitConverter.CombineUnits(0, 0);
-                case GalteZa.TravelRateUnit.PercentPerHour:
+                case GalteZa.TravelRateUnit.MetersPerSecond:
                     return global::Csv.UnitConverter.CombineUnits(0, 2);
-                case GalteZa.TravelRateUnit.PercentPerMinute:
+                case GalteZa.TravelRateUnit.KilometersPerHour:
                     return global::Csv.UnitConverter.CombineUnits(1, 0);
-                case GalteZa.TravelRateUnit.PercentPerSecondSquared:
+                case GalteZa.TravelRateUnit.FeetPerSecond:
                     return global::Csv.UnitConverter.CombineUnits(4, 2);
-                case GalteZa.TravelRateUnit.PercentPerSecond:
+                case GalteZa.TravelRateUnit.FeetPerMinute:
                     return global::Csv.UnitConverter.CombineUnits(4, 1);
-                case GalteZa.TravelRateUnit.RPM:
+                case GalteZa.TravelRateUnit.MilesPerHour:
                     return global::Csv.UnitConverter.CombineUnits(6, 0);
-                case GalteZa.TravelRateUnit.PercentPerHour2:
+                case GalteZa.TravelRateUnit.MetersPerMinute:
                     return global::Csv.UnitConverter.CombineUnits(0, 1);
-                case GalteZa.TravelRateUnit.PercentPerMinute2:
+                case GalteZa.TravelRateUnit.FeetPerHour:
                     return global::Csv.UnitConverter.CombineUnits(4, 0);
-                case GalteZa.TravelRateUnit.PercentPerSecond2:
+                case GalteZa.TravelRateUnit.NauticalMilesPerHour:
                     return global::Csv.UnitConverter.CombineUnits(7, 0);
                 default:
                     return 0;
@@ -537,7 +537,7 @@ namespace AddInRegistry {
         /// <returns></returns>
         public Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType ConfidenceLevel {
             get {
-                return Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Percent99;
+                return Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point99;
             }
         }
 
