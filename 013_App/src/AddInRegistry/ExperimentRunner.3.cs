@@ -1131,6 +1131,30 @@ namespace AddInRegistry
 		}
 
 		/// <summary>
+		/// The confidence level of a replication request, in percent as the replication reads it
+		/// back (90, 95, 98 or 99); any other interval type gives 0, which it reads as none.
+		/// </summary>
+		private static class ConfidenceIntervalConverter
+		{
+			public static double ToContract(Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType type)
+			{
+				switch (type)
+				{
+					case Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point90:
+						return 90d;
+					case Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point95:
+						return 95d;
+					case Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point98:
+						return 98d;
+					case Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point99:
+						return 99d;
+					default:
+						return 0d;
+				}
+			}
+		}
+
+		/// <summary>
 		/// Puts the events of every replication of a batch into the batch's one queue.
 		/// </summary>
 		private sealed class QueueAdder
