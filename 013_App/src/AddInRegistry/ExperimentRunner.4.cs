@@ -59,12 +59,12 @@ namespace AddInRegistry {
 
         public object Item { get { return this; } }
 
-        public string Group { get { return this.GetFacilityModel().get_MyObjectClass().ToString(); } }
+        public string Group { get { return this.GetFacilityModel().MyObjectClass.ToString(); } }
 
         public int GroupImportance { get { return 0; } }
 
         public string DisplayName { get { return this.Name; } }
-        public string Description { get { return this.GetFacilityModel().get_Description(); } }
+        public string Description { get { return ((global::App.Model.PropertyGridContext)this.GetFacilityModel()).Description; } }
 
         public string ObjectType { get { return this.GetFacilityModel().GetParentName(); } }
 
@@ -387,9 +387,9 @@ namespace AddInRegistry {
 
                         if (nameMatcher.definition != null) {
                             int num = 1;
-                            string text = nameMatcher.definition.get_Name();
+                            string text = nameMatcher.definition.Name;
                             while ((project2 != null ? project2.Models.Find(nameMatcher.predicate ?? (nameMatcher.predicate = nameMatcher.MatchesName)) : null) != null) {
-                                nameMatcher.definition.set_Name(text + num.ToString());
+                                nameMatcher.definition.Name = text + num.ToString();
                                 num++;
                             }
                         }
@@ -481,9 +481,9 @@ namespace AddInRegistry {
                 case Dorvetec.DorvetecEnums.UnitType.TravelRate:
                     return ConvertTravelRate(this.GetSettings().GetTimeUnits());
                 case Dorvetec.DorvetecEnums.UnitType.Currency:
-                    return this.GetFacilityModel().GetEventHub().get_CurrencyFilter().get_DefaultCurrencyCode();
+                    return this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode;
                 case Dorvetec.DorvetecEnums.UnitType.CurrencyPerDistance:
-                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().get_CurrencyFilter().get_DefaultCurrencyCode(), this.GetSettings().GetDistanceUnits());
+                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode, this.GetSettings().GetDistanceUnits());
                 case Dorvetec.DorvetecEnums.UnitType.Velocity:
                     return this.GetSettings().GetVelocityUnits();
                 case Dorvetec.DorvetecEnums.UnitType.TravelAcceleration:
@@ -508,23 +508,23 @@ namespace AddInRegistry {
         /// <returns></returns>
         private static int ConvertTravelRate(int travelRateUnit) {
             switch ((GalteZa.TravelRateUnit)travelRateUnit) {
-                case GalteZa.TravelRateUnit.Percent:
+                case GalteZa.TravelRateUnit.MetersPerHour:
                     return global::Csv.UnitConverter.CombineUnits(0, 0);
-                case GalteZa.TravelRateUnit.PercentPerHour:
+                case GalteZa.TravelRateUnit.MetersPerSecond:
                     return global::Csv.UnitConverter.CombineUnits(0, 2);
-                case GalteZa.TravelRateUnit.PercentPerMinute:
+                case GalteZa.TravelRateUnit.KilometersPerHour:
                     return global::Csv.UnitConverter.CombineUnits(1, 0);
-                case GalteZa.TravelRateUnit.PercentPerSecondSquared:
+                case GalteZa.TravelRateUnit.FeetPerSecond:
                     return global::Csv.UnitConverter.CombineUnits(4, 2);
-                case GalteZa.TravelRateUnit.PercentPerSecond:
+                case GalteZa.TravelRateUnit.FeetPerMinute:
                     return global::Csv.UnitConverter.CombineUnits(4, 1);
-                case GalteZa.TravelRateUnit.RPM:
+                case GalteZa.TravelRateUnit.MilesPerHour:
                     return global::Csv.UnitConverter.CombineUnits(6, 0);
-                case GalteZa.TravelRateUnit.PercentPerHour2:
+                case GalteZa.TravelRateUnit.MetersPerMinute:
                     return global::Csv.UnitConverter.CombineUnits(0, 1);
-                case GalteZa.TravelRateUnit.PercentPerMinute2:
+                case GalteZa.TravelRateUnit.FeetPerHour:
                     return global::Csv.UnitConverter.CombineUnits(4, 0);
-                case GalteZa.TravelRateUnit.PercentPerSecond2:
+                case GalteZa.TravelRateUnit.NauticalMilesPerHour:
                     return global::Csv.UnitConverter.CombineUnits(7, 0);
                 default:
                     return 0;
@@ -537,7 +537,7 @@ namespace AddInRegistry {
         /// <returns></returns>
         public Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType ConfidenceLevel {
             get {
-                return Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Percent99;
+                return Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point99;
             }
         }
 
@@ -802,7 +802,7 @@ namespace AddInRegistry {
         /// Gets the name of the model.
         /// </summary>
         private string GetObjectName() {
-            return this.GetFacilityModel().get_Name();
+            return this.GetFacilityModel().Name;
         }
 
         private void SetName(string name) {
@@ -828,7 +828,7 @@ namespace AddInRegistry {
         /// Gets the object class.
         /// </summary>
         private Dorvetec.ObjectClass GetObjectClass() {
-            return this.GetFacilityModel().get_MyObjectClass();
+            return this.GetFacilityModel().MyObjectClass;
         }
 
         /// <summary>
@@ -836,7 +836,7 @@ namespace AddInRegistry {
         /// </summary>
         private string GetParentName() {
             if (this.GetFacilityModel().ParentFacility == null) { return "null"; }
-            return this.GetFacilityModel().ParentFacility.get_Name();
+            return this.GetFacilityModel().ParentFacility.Name;
         }
 
         /// <summary>
@@ -874,7 +874,7 @@ namespace AddInRegistry {
         /// Gets the description.
         /// </summary>
         private string GetDescription() {
-            return this.GetFacilityModel().get_Description();
+            return ((global::App.Model.PropertyGridContext)this.GetFacilityModel()).Description;
         }
         /// <summary>
         /// Sets the description.
@@ -938,10 +938,10 @@ namespace AddInRegistry {
         }
 
         private bool GetSupportsFacilityView() {
-            return this.GetFacilityModel().get_SupportsFacilityView();
+            return this.GetFacilityModel().SupportsFacilityView;
         }
         private void SetSupportsFacilityView(bool value) {
-            this.GetFacilityModel().set_SupportsFacilityView(value);
+            this.GetFacilityModel().SupportsFacilityView = value;
         }
 
         /// <summary>
@@ -1120,6 +1120,80 @@ namespace AddInRegistry {
 
         private bool IsNotTraced() {
             return !this.GetInteractionEnabled();
+        }
+
+        /// <summary>
+        /// The default icon of a model of the specified object class.
+        /// </summary>
+        private System.Drawing.Image GetIcon(global::Dorvetec.ObjectClass objectClass) {
+            return itemSelector(this.modelContext).GetImage(objectClass);
+        }
+
+        /// <summary>
+        /// Finds the models of a project that have the name of the definition being read.
+        /// </summary>
+        private sealed class NameMatcher {
+            public global::App.Facility.FacilityModel definition;
+
+            public System.Predicate<ExperimentRunner> predicate;
+
+            public bool MatchesName(ExperimentRunner model) {
+                return global::Csv.NameComparer.AreEqual(model.Name, this.definition.Name);
+            }
+        }
+
+        /// <summary>
+        /// Finds the models of a project whose definition has the id being read.
+        /// </summary>
+        private sealed class IdMatcher {
+            public System.Guid id;
+
+            public bool MatchesId(ExperimentRunner model) {
+                return model.GetFacilityModel().GetModelId() == this.id;
+            }
+        }
+
+        /// <summary>
+        /// The writer and write context of one save of the model's settings.
+        /// </summary>
+        private sealed class XmlSettingsWriter {
+            public System.Xml.XmlWriter writer;
+
+            public global::Parsing.XmlWriteContext options;
+        }
+
+        /// <summary>
+        /// The delegates the model's property items share.
+        /// </summary>
+        private sealed class DelegateCache {
+            public static readonly DelegateCache Instance = new DelegateCache();
+
+            // The setters of read-only items: the grid never changes these values.
+            internal void IgnoreName(string value) {
+            }
+
+            internal void IgnoreLabel(string value) {
+            }
+
+            internal void IgnoreClass(global::Dorvetec.ObjectClass value) {
+            }
+
+            internal void IgnoreText(string value) {
+            }
+
+            internal void IgnoreCount(int value) {
+            }
+
+            /// <summary>
+            /// A replication limit may not be negative; 0 lets the program choose it.
+            /// </summary>
+            internal bool ValidateCount(int newValue, ref string invalidityExplanation) {
+                return newValue >= 0;
+            }
+
+            internal ObjectClassImages CreateImages(global::AgentStatistics.ModelContext context) {
+                return new ObjectClassImages();
+            }
         }
     }
 }
