@@ -1218,7 +1218,7 @@ namespace Commands
             {
                 // The run mode follows the view, interactive or planning, so the breakpoint lands
                 // in the matching model.
-                this.ActiveRun.PrepareRun(view.IsInteractive ? ExperimentRunner.RunMode.Interactive : ExperimentRunner.RunMode.Planning, true);
+                this.ActiveRun.PrepareRun(view.IsInteractive ? ExperimentRunner.RunMode.InteractiveMode : ExperimentRunner.RunMode.OperationalPlanningMode, true);
                 // Hours from the run start to the view's current time. For example, a start of
                 // 06:00 and a current time of 10:30 on the same day give 4.5.
                 double hours = (view.GetCurrentTime() - this.ActiveRun.GetSettings().StartTime).TotalHours;
