@@ -58,7 +58,7 @@ namespace AgentModel
       }
       #endregion
 
-      public override StateValueProperty CreateInstance(ModelContext host)
+      public override StateValueProperty CreateInstance(StateValueList host)
       {
          return new aKU(this, host);
       }

@@ -17,7 +17,7 @@ namespace AgentModel
     /// </summary>
     internal class VolumeStatistic : ObjectItem
     {
-        public VolumeStatistic(PrimaryUnitDefinition representation, ModelContext context)
+        public VolumeStatistic(PrimaryUnitDefinition representation, StateValueList context)
             : base(representation, context)
         {
         }
@@ -131,7 +131,7 @@ namespace AgentModel
     /// </summary>
     internal class DensityStatistic : ObjectItem
     {
-        public DensityStatistic(SecondaryUnitDefinition representation, ModelContext context)
+        public DensityStatistic(SecondaryUnitDefinition representation, StateValueList context)
             : base(representation, context)
         {
         }

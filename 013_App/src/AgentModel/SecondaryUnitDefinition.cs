@@ -20,7 +20,7 @@ namespace AgentModel
 
         // Instance methods
 
-        public override StateValueProperty CreateInstance(ModelContext context)
+        public override StateValueProperty CreateInstance(StateValueList context)
         {
             return new DensityStatistic(this, context);
         }

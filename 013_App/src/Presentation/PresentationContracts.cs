@@ -57,8 +57,8 @@ namespace Presentation
 	{
 		public int Row;
 		public int Column;
-		public CellModel.StepDirection Direction;
-		public GridRenderer.AnchorSide Anchor;
+		public CellModel.Link Link;
+		public GridRenderer.AnchorSide Side;
 	}
 
 	internal interface IRemoteCaller

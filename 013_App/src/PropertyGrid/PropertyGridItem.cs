@@ -177,6 +177,8 @@ namespace PropertyGrid
 
         public void SetExpandedState(bool value) => SetExpanded(value);
 
+        public void A(bool value) => SetExpanded(value);
+
         /// <summary>Read-only when set on the item or on any category above it.</summary>
         public bool IsReadOnly() => readOnly || (parent != null && parent.IsReadOnly());
 

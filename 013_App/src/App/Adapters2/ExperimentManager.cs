@@ -45,7 +45,7 @@ namespace App.Adapters2
         private Experiment2 _experiment;
         private readonly ProjectController _app;
         private IViewCommands _selectionPanel;
-        private DesignLayout _experimentDesign;
+        private TableLayout _experimentDesign;
         private ExperimentResponseSource _designEditor;
         private ExperimentControl _selectedControls;
         private ExperimentResponse _selectedResponses;
@@ -499,14 +499,14 @@ namespace App.Adapters2
             }
             else if (_selectionPanel != null)
             {
-                DesignLayout selectionPanel = new DesignLayout();
+                TableLayout selectionPanel = new TableLayout();
                 this._selectionPanel.SaveDesign(selectionPanel);
 
                 this.WriteProperties(xmlWriter, selectionPanel);
             }
         }
 
-        private void WriteProperties(XmlWriter xmlWriter, DesignLayout scenarioProperties)
+        private void WriteProperties(XmlWriter xmlWriter, TableLayout scenarioProperties)
         {
             xmlWriter.WriteStartElement("ExperimentDesign");
             scenarioProperties.WriteXml(xmlWriter);
@@ -515,7 +515,7 @@ namespace App.Adapters2
 
         public bool ReadFromXml(XmlReader reader, LoadContext context, object tag)
         {
-            DesignLayout scenarioProperties = new DesignLayout();
+            TableLayout scenarioProperties = new TableLayout();
             if (XmlHelper.ReadElement(reader, "ExperimentDesign", (ElementReadAction)null, (XmlReader r) => scenarioProperties.ReadXml(r)))
             {
                 _experimentDesign = scenarioProperties;

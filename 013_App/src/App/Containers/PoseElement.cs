@@ -118,7 +118,7 @@ namespace App.Containers
 
 		#region Overrides
 
-		public override StateValueProperty CreateInstance(ModelContext Context)
+		public override StateValueProperty CreateInstance(StateValueList Context)
 		{
 			return new PoseElementInstance(this, Context);
 		}

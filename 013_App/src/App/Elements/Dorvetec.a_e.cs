@@ -184,7 +184,7 @@ namespace App.Elements
             return items;
         }
 
-        public override StateValueProperty CreateInstance(ModelContext context)
+        public override StateValueProperty CreateInstance(StateValueList context)
         {
             return new ElementTable(this, context);
         }

@@ -30,7 +30,7 @@ namespace App.Elements
     {
         public kb Events;
         private ElementScope scope;
-        public AgentStatistics.ModelContext States;
+        public StateValueList States;
         public int RunSpaceIndex;
         private const string ElementXmlName = "Element";
         public static readonly string InstanceNamePropertyName = nameof(InstanceName);
@@ -59,7 +59,7 @@ namespace App.Elements
         protected Element(ElementDefinitionBase type_definition, string instance_name, ElementScope scope) : base(type_definition, instance_name)
         {
             this.scope = scope;
-            this.States = new AgentStatistics.ModelContext(this);
+            this.States = new StateValueList(this);
             this.Events = new kb(this);
             // Index 0 is this class's own slot in the property group; subclasses bind their slots
             // after it.
@@ -199,7 +199,7 @@ namespace App.Elements
         {
             // Created against the parent's run context, then placed at RunSpaceIndex so later
             // lookups by index find it.
-            ElementRunSpace newItem = this.CreateElementRunSpace(pro, pro.GetRunSpaceContext());
+            ElementRunSpace newItem = this.CreateElementRunSpace(pro, ((ElementRunSpace)pro).GetRunSpaceContext());
             if (pro.ElementRunSpaces != null)
             {
                 pro.ElementRunSpaces = Element.InsertItem<ElementRunSpace>(pro.ElementRunSpaces, newItem, this.RunSpaceIndex);
@@ -287,6 +287,10 @@ namespace App.Elements
         protected partial class InstanceNameProperty : GridPropertyBase<string>, IRestorableProperty
         {
             private readonly Element element;
+            public InstanceNameProperty(Element element) : base(() => element.InstanceName, value => element.InstanceName = value)
+            {
+                this.element = element;
+            }
             public object SetRestorableProperty(object value, object restorehandle)
             {
                 // Returns null, leaving the name as it was, when the element has no parent or the

@@ -230,7 +230,7 @@ namespace App.Elements
         {
             get
             {
-                if (this.ParentObjectRunSpace2 == null || this.ParentObjectRunSpace2.IsRoot())
+                if (this.ParentObjectRunSpace2 == null || ((ElementRunSpace)this.ParentObjectRunSpace2).IsRoot())
                 {
                     return this.Name;
                 }
@@ -246,7 +246,7 @@ namespace App.Elements
         [SpecialName]
         public virtual string GetHierarchicalDisplayName()
         {
-            if (this.ParentObjectRunSpace2 == null || this.ParentObjectRunSpace2.IsRoot())
+            if (this.ParentObjectRunSpace2 == null || ((ElementRunSpace)this.ParentObjectRunSpace2).IsRoot())
             {
                 return this.DisplayName;
             }

@@ -5,7 +5,7 @@ namespace App.Elements
 {
 	internal class ElementTable : App.Model.StateValueProperty
 	{
-		public ElementTable(ElementReferenceProperty2 property, AgentStatistics.ModelContext context) : base(property, context)
+		public ElementTable(ElementReferenceProperty2 property, App.Model.StateValueList context) : base(property, context)
 		{
 		}
 

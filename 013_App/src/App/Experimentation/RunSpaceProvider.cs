@@ -6,7 +6,7 @@ using App.Collections;
 
 namespace App.Experimentation {
 	class RunSpaceProvider:StateValueProperty {
-		public RunSpaceProvider(StateVariable2 variable, ModelContext context) : base(variable, context) { }
+		public RunSpaceProvider(StateVariable2 variable, StateValueList context) : base(variable, context) { }
 
 		/// <summary>
 		/// Builds new storage on every call, tied to this property and element.

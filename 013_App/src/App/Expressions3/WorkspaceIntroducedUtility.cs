@@ -51,7 +51,7 @@ internal struct BoxSpec {
 
 	public readonly bool IsValid;
 
-	public BoxSpec(double left, double top, double right, double bottom, double depth, bool isValid) {
+	public BoxSpec(double left, double top, double right, double bottom, double depth, bool isValid = false) {
 		Left = left;
 		Top = top;
 		Right = right;

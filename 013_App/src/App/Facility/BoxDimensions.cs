@@ -85,7 +85,7 @@ namespace App.Facility
 
         #region User Entity overrides
 
-        public override StateValueProperty CreateInstance(ModelContext view)
+        public override StateValueProperty CreateInstance(StateValueList view)
         {
             return new DimensionState(this, view);
         }

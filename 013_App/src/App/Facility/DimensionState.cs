@@ -10,7 +10,7 @@ namespace App.Facility
 {
 	internal class DimensionState : ParameterGridItem
 	{
-		public DimensionState(BoxDimensions aa, ModelContext ab)
+		public DimensionState(BoxDimensions aa, StateValueList ab)
 			: base(aa, ab)
 		{
 		}

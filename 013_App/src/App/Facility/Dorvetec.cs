@@ -523,7 +523,7 @@ namespace App.Properties
 {
     internal class StateRunSpaceFactory2 : App.Model.StateValueProperty
     {
-        public StateRunSpaceFactory2(ObjectModelContext context, AgentStatistics.ModelContext modelContext) : base(context, modelContext)
+        public StateRunSpaceFactory2(ObjectModelContext context, App.Model.StateValueList modelContext) : base(context, modelContext)
         {
         }
         public override App.Model.StateRunSpace CreateStateRunSpace(global::App.Elements.ElementRunSpace runSpace)

@@ -13,7 +13,7 @@ namespace App.Facility
 {
 	internal class ObjectItem : ParameterGridItem
 	{
-		public ObjectItem(RateProperties A_0, ModelContext A_1) : base(A_0, A_1)
+		public ObjectItem(RateProperties A_0, StateValueList A_1) : base(A_0, A_1)
 		{
 		}
 

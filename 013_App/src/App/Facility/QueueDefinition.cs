@@ -33,7 +33,7 @@ namespace App.Facility
             this.QueueStateType = QueueStateType.Undefined;
         }
 
-        public override StateValueProperty CreateInstance( ModelContext context )
+        public override StateValueProperty CreateInstance( StateValueList context )
         {
             return new QueueInstance<T>( this, context );
         }

@@ -11,7 +11,7 @@ namespace App.Facility
     /// </summary>
     class QueueInstance<T> : QueueInstanceBase where T : class
     {
-        public QueueInstance( QueueDefinition<T> definition, ModelContext context ) : base( definition, context )
+        public QueueInstance( QueueDefinition<T> definition, StateValueList context ) : base( definition, context )
         {
         }
 

@@ -42,7 +42,7 @@ namespace App.Facility
             }
         }
 
-        public override StateValueProperty CreateInstance(ModelContext context)
+        public override StateValueProperty CreateInstance(StateValueList context)
         {
             return new ObjectItem(this, context);
         }

@@ -20,8 +20,8 @@ namespace App.ListViews
 		/// null whatever default an implementation declares.
 		/// </summary>
 		void SelectScenario(ExperimentScenario scenario, string propertyName = null);
-		void SaveDesignState(ExperimentDesignState state);
-		void RestoreDesignState(ExperimentDesignState state);
+		void SaveDesign(TableLayout state);
+		void LoadDesign(TableLayout state);
 		/// <summary>
 		/// Because changed is passed by ref, the caller must assign it before the call, and the
 		/// implementation's write to it is what the caller sees.

@@ -117,7 +117,7 @@ namespace App.Model
             // The definition is inserted first. Each instance then gets a value at the same index,
             // so positions stay aligned.
             Items.Insert(index, state);
-            AgentStatistics.ModelContext states;
+            StateValueList states;
             foreach(ObjectInstance instance in Model.BX())
             {
                 states = ((global::App.Elements.Element)instance).States;
@@ -177,7 +177,7 @@ namespace App.Model
             // aligned.
             foreach (ObjectInstance instance in Model.BX())
             {
-                AgentStatistics.ModelContext states = ((global::App.Elements.Element)instance).States;
+                StateValueList states = ((global::App.Elements.Element)instance).States;
                 StateValueProperty value = states[fromIndex];
                 states.RemoveAt(fromIndex);
                 states.Insert(toIndex, value);
@@ -229,7 +229,7 @@ namespace App.Model
             }
             foreach (ObjectInstance instance in Model.BX())
             {
-                AgentStatistics.ModelContext states = ((global::App.Elements.Element)instance).States;
+                StateValueList states = ((global::App.Elements.Element)instance).States;
                 // Uses the state's old IntegerValue as the instance index, so renumbering must
                 // come after this loop.
                 states[state.IntegerValue].Owner = null;   // Make sure it's been detached

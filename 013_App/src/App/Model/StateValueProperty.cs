@@ -21,14 +21,14 @@ namespace App.Model
     internal class StateValueProperty : IGridItemProvider, IAutoCompleteSource
     {
         public StateVariable2 Element;
-        public ModelContext Owner;
+        public StateValueList Owner;
 
         protected string TextValue;
 
         private Double? fixedValue;
         public NumericPropertyDefinition LinkedVariable;
 
-        public StateValueProperty(StateVariable2 element, ModelContext owner)
+        public StateValueProperty(StateVariable2 element, StateValueList owner)
         {
             Owner = owner;
             Element = element;

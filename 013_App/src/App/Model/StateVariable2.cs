@@ -767,7 +767,7 @@ namespace App.Model
             return false;
         }
 
-        public virtual StateValueProperty CreateInstance(AgentStatistics.ModelContext context)
+        public virtual StateValueProperty CreateInstance(StateValueList context)
         {
             return new StateValueProperty(this, context);
         }

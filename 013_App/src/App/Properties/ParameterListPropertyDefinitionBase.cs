@@ -20,7 +20,7 @@ namespace App.Properties
             numericValues = new List<double>(2);
         }
 
-        public override StateValueProperty CreateInstance(ModelContext context)
+        public override StateValueProperty CreateInstance(StateValueList context)
         {
             return new ParameterGridItem(this, context);
         }

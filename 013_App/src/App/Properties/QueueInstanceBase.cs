@@ -10,7 +10,7 @@ namespace App.Properties
         /// Only a QueueDefinitionBase is accepted, so queue properties stay tied to queue
         /// definitions.
         /// </summary>
-        public QueueInstanceBase(QueueDefinitionBase definition, ModelContext context) : base(definition, context)
+        public QueueInstanceBase(QueueDefinitionBase definition, StateValueList context) : base(definition, context)
         {
         }
     }

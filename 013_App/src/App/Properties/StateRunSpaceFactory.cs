@@ -10,7 +10,7 @@ using global::App.Model;
 
 internal class StateRunSpaceFactory : StateValueProperty
 {
-    public StateRunSpaceFactory(TableKeyProperty keyProperty, ModelContext context) : base(keyProperty, context)
+    public StateRunSpaceFactory(TableKeyProperty keyProperty, StateValueList context) : base(keyProperty, context)
     {
     }
 

@@ -387,7 +387,7 @@ using AgentStatistics;
             }
         }
 
-        public override StateValueProperty CreateInstance(ModelContext context)
+        public override StateValueProperty CreateInstance(StateValueList context)
         {
             return new aFD(this, context);
         }

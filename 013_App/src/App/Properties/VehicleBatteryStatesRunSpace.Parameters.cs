@@ -16,7 +16,7 @@ namespace App.Properties
 	{
 		public double[] ParameterValues;
 
-		public ParameterGridItem(ParameterListPropertyDefinitionBase definition, ModelContext context) : base(definition, context)
+		public ParameterGridItem(ParameterListPropertyDefinitionBase definition, StateValueList context) : base(definition, context)
 		{
 			// The array is sized from Parameters but filled from numericValues, so slots past
 			// numericValues.Count stay at 0.

@@ -7,7 +7,7 @@ namespace App.Tables
 {
     internal class StateRunSpaceFactory : StateValueProperty
     {
-        public StateRunSpaceFactory(StringStateDefinition definition, ModelContext context) : base(definition, context)
+        public StateRunSpaceFactory(StringStateDefinition definition, StateValueList context) : base(definition, context)
         {
         }
 

@@ -111,7 +111,7 @@ namespace App.Tables
         {
             this.initialValue = value;
         }
-        public override StateValueProperty CreateInstance(ModelContext filtrationCriteria)
+        public override StateValueProperty CreateInstance(StateValueList filtrationCriteria)
         {
             return new afi(this, filtrationCriteria);
         }

@@ -1,6 +1,6 @@
 using ModelItem = App.Model.StateValueProperty;
 using ModelItemBase = App.Model.StateVariable2;
-using HostOptions = AgentStatistics.ModelContext;
+using HostOptions = App.Model.StateValueList;
 using IGridItemSource = PropertyGrid.IGridItemProvider;
 
 namespace App.Validation
