@@ -2,7 +2,7 @@ namespace AgentModel
 {
     class LevelRunSpaceFactory : App.Facility.ObjectItem
     {
-        public LevelRunSpaceFactory(AccelerationGridObject modelEntity, AgentStatistics.ModelContext modelQueueEntry)
+        public LevelRunSpaceFactory(AccelerationGridObject modelEntity, App.Model.StateValueList modelQueueEntry)
             : base(modelEntity, modelQueueEntry) { }
 
         public override App.Model.StateRunSpace CreateStateRunSpace(App.Elements.ElementRunSpace stateSimulationContext)

@@ -31,5 +31,17 @@ namespace AgentStatistics {
 
          items.Push(item);
       }
+
+      public ScheduledItem A() => Rent();
+
+      public ScheduledItem Acquire() => Rent();
+
+      public ScheduledItem CreateScheduledItem() => Rent();
+
+      public ScheduledItem RentScheduledItem() => Rent();
+
+      public void A(ScheduledItem item) => Return(item);
+
+      public void Release(ScheduledItem item) => Return(item);
    }
 }

@@ -20,6 +20,12 @@ namespace ValueProviders
 			return ParentGroup;
 		}
 
+		public PropertyGroup a() => GetParentGroup();
+
+		public PropertyGroup Property() => GetParentGroup();
+
+		public void A(PropertyGroup parentGroup) => ParentGroup = parentGroup;
+
 		/// <summary>
 		/// Groups are named with their display text, so the name is what the grid shows.
 		/// </summary>
@@ -27,5 +33,9 @@ namespace ValueProviders
 		{
 			return Name;
 		}
+
+		public string A() => GetDisplayName();
+
+		public string DisplayName() => GetDisplayName();
 	}
 }
