@@ -52,6 +52,10 @@ namespace App.Bindings
             this.SetRoot((FacilityModel)null!, node);
         }
 
+        public void A(FacilityModel model) => SetRootObject(model);
+
+        public void A(AttachedObjectType node) => SetRootNode(node);
+
         /// <summary>
         /// The text is built before the root changes, then parsed again against the new root, so a
         /// rename of the root keeps the same path text.
@@ -83,6 +87,8 @@ namespace App.Bindings
         {
             return evalState.ResolveElement(null, runSpace, new ThrowingErrorSink());
         }
+
+        public ElementRunSpace A(ObjectRunSpace runSpace) => EvaluateFor(runSpace);
 
         private void OnInstanceChanged(Object? sender, PropertyChangedEventArgs e)
         {
@@ -120,6 +126,10 @@ namespace App.Bindings
             return text;
         }
 
+        public String c() => BuildExpressionText();
+
+        public void A(String newReferenceText) => SetExpressionText(newReferenceText);
+
         // stores reference text, then resolves it
         public void SetExpressionText(String newReferenceText)
         {
@@ -140,6 +150,8 @@ namespace App.Bindings
             // Throws if no root model or root node has been set.
             return this.ReferenceHarvester.HarvestNames(this.GetRootObject()!, this.ShowChildrenInPossibleValues).ToArray();
         }
+
+        public String[] D() => GetPossibleValues();
 
         // clear all the cached info
         public void Reset()
@@ -220,6 +232,8 @@ namespace App.Bindings
         {
             return warningMessage;
         }
+
+        public String? F() => GetErrorText();
 
         protected void ClearResolvedTarget()
         {
