@@ -562,6 +562,58 @@ namespace Commands
             ClearHistory();
         }
 
+        #region Other names
+
+        // The operations above under the other names their callers use.
+
+        public void A(IUndoableAction command) => Execute(command);
+
+        public void Enqueue(IUndoableAction command) => Execute(command);
+
+        public void Do(IUndoableAction command) => Execute(command);
+
+        public void AddChange(IUndoableAction command) => Execute(command);
+
+        public void A(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
+
+        public void Enqueue(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
+
+        public void A() => Undo2();
+
+        public void a() => Redo();
+
+        public bool B() => CanUndo();
+
+        public bool b() => CanRedo();
+
+        public String C() => UndoText();
+
+        public String c() => RedoText();
+
+        public String d() => Description();
+
+        public bool D() => IsExecuting();
+
+        public bool e() => IsGrouping();
+
+        public void F() => BeginGroup();
+
+        public void f() => CancelGroup();
+
+        public void A(Func<IDisposable> executeScope, Func<IDisposable> commandScope, String description) => EndGroup(executeScope, commandScope, description);
+
+        public IUndoScope A(Func<IDisposable> scopeFactory, String description) => CreateScope(scopeFactory, description);
+
+        public IUndoScope Begin(Func<IDisposable> scopeFactory, String description) => CreateScope(scopeFactory, description);
+
+        public IUndoScope BeginBatch(Func<IDisposable> scopeFactory, String description) => CreateScope(scopeFactory, description);
+
+        public IUndoableAction G() => GetLastCommand();
+
+        internal void I() => Clear();
+
+        #endregion
+
         #region Nested Types
 
         private class ValueChangeCommand<TValue, TTarget> : IUndoableAction
