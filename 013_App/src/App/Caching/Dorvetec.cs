@@ -296,6 +296,25 @@ namespace App.ResourceLogs {
             return NoneType;
         }
 
+        // The lookups above under the other names callers use.
+        public object A(T0 aa) => FindViewByType(aa);
+
+        public object GetViewKey(T0 aa) => FindViewByType(aa);
+
+        public object GetView(T0 aa) => FindViewByType(aa);
+
+        public bool a(object aa) => HasView(aa);
+
+        public T0 b(object aa) => GetViewType(aa);
+
+        public void A(object aa, global::Commands.IWorkbenchServices ab) => ShowViewOf(aa, ab);
+
+        public object A(T0 aa, global::Commands.IWorkbenchServices ab, string ac, bool ad) => OpenViewCloseIfClosed(aa, ab, ac, ad);
+
+        public bool A(global::Commands.IWorkbenchServices aa, object ab) => CloseAllViews(aa, ab);
+
+        public void A(System.Action<App.ListViews.ISelectionProvider> aa) => ForEachView(aa);
+
         public void Dispose() {
             Dispose(true);
             System.GC.SuppressFinalize((object)this);
