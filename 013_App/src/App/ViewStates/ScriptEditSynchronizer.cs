@@ -71,6 +71,23 @@ namespace App.ViewStates
 			traceEnabled = value;
 		}
 
+		/// <summary>
+		/// Opens the run's scripts folder in the user's script IDE, through the run's scripts view,
+		/// which keeps the IDE process.
+		/// </summary>
+		public void OpenInEditor()
+		{
+			document.GetModelViewContainerFor(visualizationModule)?.ScriptedStepsView?.OpenInIde();
+		}
+
+		/// <summary>
+		/// Opens the run's scripts folder in the file explorer.
+		/// </summary>
+		public void O()
+		{
+			document.GetModelViewContainerFor(visualizationModule)?.ScriptedStepsView?.OpenFolder();
+		}
+
 		public void Shutdown()
 		{
 			if (scriptsWatcher != null)
