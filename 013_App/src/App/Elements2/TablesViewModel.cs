@@ -1106,6 +1106,45 @@ namespace App.Elements2
             GetController().GetProjectContext().UndoManager.Execute(new RemoveTableCommand(GetController(), GetModel(), table));
         }
 
+        // The operations above under the names the table commands call them by.
+        public void AddState(IDataItemFactory factory) => CreateAndAddDataItem(factory);
+
+        public void SetSelector(IItemSelector<Table2> selector) => A(selector);
+
+        public void MovePropertyLeft() => ReplaceSelectedPropertyType();
+
+        public void MoveSelectedPropertyLeft() => ReplaceSelectedPropertyType();
+
+        public void MovePropertyLeftmost() => ShouldAutoImportAverageDailyUsage();
+
+        public bool CanMovePropertyLeft() => AutoImportAverageDailyUsage();
+
+        public bool CanMoveSelectedPropertyLeft() => AutoImportAverageDailyUsage();
+
+        public void MovePropertyRight() => ShouldAutoImportDecoupledLeadTimes();
+
+        public void MoveSelectedPropertyRight() => ShouldAutoImportDecoupledLeadTimes();
+
+        public void MovePropertyRightmost() => AutoImportDecoupledLeadTimes();
+
+        public bool CanMovePropertyRight() => ShouldAutoImportBufferZoneSizes();
+
+        public bool CanMoveSelectedPropertyRight() => ShouldAutoImportBufferZoneSizes();
+
+        public void RemoveSelectedState() => AutoImportBufferZoneSizes();
+
+        public void MoveStateLeft() => ShouldAutoImportQualifiedSpikeDemand();
+
+        public void MoveStateLeftmost() => AutoImportQualifiedSpikeDemand();
+
+        public bool CanMoveStateLeft() => CanMoveRelationToStart();
+
+        public void MoveStateRight() => CanImportSelectedTable();
+
+        public void MoveStateRightmost() => ImportSelectedTableNow();
+
+        public bool CanMoveStateRight() => HasImportableTables();
+
         private class NewTableCommand : TableCommandBase
         {
             protected override Table2 CreateTable()

@@ -102,6 +102,8 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     public TableCollection GetTables() => tables;
 
+    public Table2 GetSelectedTable() => GetSelectedItem();
+
     protected override IBindingList ListViewItemsCore => GetTables();
 
     #region Data Binding
@@ -381,6 +383,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     internal PropertyDefinition SelectedProperty => selectedProperty;
     internal StateVariable2 SelectedDataItem => selectedDataItem;
+    internal StateVariable2 SelectedState => selectedDataItem;
     internal TableTarget SelectedTarget => selectedTarget;
     internal object[] ResolvedSelection => resolvedSelection;
 
@@ -478,6 +481,8 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         return new EditableBindingList(sT_.CreateBindingList(TableViewType), eIB, null);
     }
+
+    public IDisposable BeginTableImport(Table2 table) => BeginBulkDataLoad(table);
 
     public IDisposable BeginBulkDataLoad(Table2 table)
     {
