@@ -113,6 +113,17 @@ namespace App.Definitions
                 return rows;
             }
         }
+
+        // The rows and the reading of the table's XML under the other names callers use.
+        public RowCollection d() => Rows;
+
+        public RowCollection GetRows() => Rows;
+
+        public RowCollection GetBindingList() => Rows;
+
+        public RowCollection GetItems() => Rows;
+
+        public bool ReadElement(XmlReader Reader, LoadContext XmlContext, Table2 ParentElement) => ReadXml(Reader, XmlContext, ParentElement);
         #endregion
 
         #region Internal methods.
