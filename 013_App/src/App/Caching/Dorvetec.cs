@@ -309,6 +309,8 @@ namespace App.ResourceLogs {
 
         public void A(object aa, global::Commands.IWorkbenchServices ab) => ShowViewOf(aa, ab);
 
+        public object A(T0 aa, global::Commands.IWorkbenchServices ab, string ac) => OpenView(aa, ab, ac);
+
         public object A(T0 aa, global::Commands.IWorkbenchServices ab, string ac, bool ad) => OpenViewCloseIfClosed(aa, ab, ac, ad);
 
         public bool A(global::Commands.IWorkbenchServices aa, object ab) => CloseAllViews(aa, ab);
