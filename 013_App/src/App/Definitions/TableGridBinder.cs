@@ -704,6 +704,9 @@ namespace App.Definitions
         {
             Plan = 0,
             Interactive = 1,
+            // The same modes under the names callers use.
+            BrowseMode = Plan,
+            EditMode = Interactive,
         }
         #endregion
     }
