@@ -612,6 +612,8 @@ namespace Commands
 
         internal void I() => Clear();
 
+        internal bool J() => IsLocked();
+
         #endregion
 
         #region Nested Types
