@@ -123,6 +123,9 @@ namespace App.Definitions
 
         public RowCollection GetItems() => Rows;
 
+        // The instance the rows belong to, which a row added to the table takes as its owner.
+        public ObjectInstance D() => Instance;
+
         public bool ReadElement(XmlReader Reader, LoadContext XmlContext, Table2 ParentElement) => ReadXml(Reader, XmlContext, ParentElement);
         #endregion
 
