@@ -113,6 +113,20 @@ namespace App.Definitions
                 return rows;
             }
         }
+
+        // The rows and the reading of the table's XML under the other names callers use.
+        public RowCollection d() => Rows;
+
+        public RowCollection GetRows() => Rows;
+
+        public RowCollection GetBindingList() => Rows;
+
+        public RowCollection GetItems() => Rows;
+
+        // The instance the rows belong to, which a row added to the table takes as its owner.
+        public ObjectInstance D() => Instance;
+
+        public bool ReadElement(XmlReader Reader, LoadContext XmlContext, Table2 ParentElement) => ReadXml(Reader, XmlContext, ParentElement);
         #endregion
 
         #region Internal methods.
@@ -693,6 +707,9 @@ namespace App.Definitions
         {
             Plan = 0,
             Interactive = 1,
+            // The same modes under the names callers use.
+            BrowseMode = Plan,
+            EditMode = Interactive,
         }
         #endregion
     }
