@@ -481,7 +481,7 @@ namespace App.Facility
 
 			// When the context flag is set, the whole removal is skipped: no notification, update
 			// or per-model pass.
-			if (this.GetFlag(this.Context))
+			if (GetFlag(this.Context))
 			{
 				return;
 			}

@@ -62,7 +62,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
         // The suppress flag is checked only after the context is built, and it silences both the
         // local listeners and the forwarding to related models; deletions have no such check, so
         // they are always announced and forwarded.
-        if (GetFlag(SuppressObjectEventsFlag))
+        if (GetFlag(Context))
         {
             return;
         }

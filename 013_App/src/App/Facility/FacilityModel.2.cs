@@ -315,6 +315,48 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ResourceCollection ??= new(this);
 	}
 
+	// The same collections under the names other callers use.
+	public AgentStatistics.ModelContext Context => ModelContext;
+
+	public TableCollection GetTableList() => GetTables();
+
+	public ChildQuery cD() => GetChildQueries();
+
+	public ChildQuery GetFunctions() => GetChildQueries();
+
+	public UserFunctionTableCollection GetLookupTables() => GetUserFunctionTables();
+
+	public UserFunctionTableCollection GetUserFunctions() => GetUserFunctionTables();
+
+	public ChangeoverMatrixCollection GetChangeovers() => GetChangeoverMatrices();
+
+	public ConnectorList GetListRegistry() => GetLists();
+
+	public AddInContexts.ScriptedStepList GetScriptedSteps() => ShapeCache;
+
+	public AddInContexts.ScriptedStepList GetSteps() => ShapeCache;
+
+	public ResourceLogExpressionList GetResourceUsageLogExpressions() => GetResourceLogExpressions();
+
+	public ResourceLogExpressionList GetResourceUsageSchema() => GetResourceLogExpressions();
+
+	public CapacityLogExpressionCollection GetResourceCapacitySchema() => GetCapacityLogExpressions();
+
+	public StateObservationLogExpressionList GetStateObservationExpressions() => GetTaskSet();
+
+	public PeriodicStateLogExpressions GetStateStatisticExpressions() => GetWorkSet();
+
+	public PeriodicOutputStatisticLogExpressionCollection GetOutputStatisticExpressions() => GetDelaySet();
+
+	public ExperimentRunner Runner => Runtime;
+
+	/// <summary>
+	/// An object whose resource logic is on can be seized as a resource.
+	/// </summary>
+	public bool IsResource() => ResourceLogic;
+
+	public Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode GetComparisonMode() => floatingPointComparisonMode;
+
 	public InputParameterList GetInputParameters()
 	{
 		return ArrivalCollection ??= new(this);

@@ -310,7 +310,7 @@ namespace App.Facility
 
         public override global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList items, global::App.Model.PropertyGridContext context)
         {
-            foreach (var current in this.propertyDefinitions.GetGroups())
+            foreach (var current in this.PropertyDefinitions.GetGroups())
             {
                 global::PropertyGrid.PropertyGridItem parent = null;
                 // Groups are added in list order, so a parent group must come before its children
@@ -321,16 +321,16 @@ namespace App.Facility
                 }
                 items.Add(global::PropertyGrid.PropertyGridItem.Create(current.Name, current.GetDisplayName(), parent, current.Description, current.InitiallyExpanded));
             }
-            foreach (var current in this.propertyDefinitions.GetProperties())
+            foreach (var current in this.PropertyDefinitions.GetProperties())
             {
-                if (current.IsVisibleIn(this.propertyDefinitions))
+                if (current.IsVisibleIn(this.PropertyDefinitions))
                 {
                     // The resource usage logging property is shown only when there is no runtime
                     // model or when that model has resource usage logging enabled. Every other
                     // visible property is always shown.
                     if (!global::Csv.NameComparer.AreEqual(current.Name, "LogResourceUsage") || (this.Runtime.Model == null || this.Runtime.Model.IsResourceUsageLogEnabled()))
                     {
-                        var gridItemProperties = current.GetGridItemProperties(this.propertyDefinitions);
+                        var gridItemProperties = current.GetGridItemProperties(this.PropertyDefinitions);
                         gridItemProperties.SetExpanded(current.Expanded);
                         if (current.ParentProperty != null)
                         {

@@ -22,7 +22,7 @@ internal partial class FacilityModel
         public EmptyTokenEnumerator(int state)
         {
             this.state = state;
-            this.threadId = Environment.CurrentManagedThreadId;
+            this.threadId = System.Environment.CurrentManagedThreadId;
         }
 
         /// <summary>

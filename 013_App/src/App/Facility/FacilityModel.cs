@@ -418,14 +418,28 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     {
         XmlPropertyReader propertyReader = new XmlPropertyReader();
         propertyReader.Reader = reader;
-        propertyReader.Model = this;
-        return global::Parsing.XmlHelper.A(propertyReader.Reader, ActiveResourceUsageLogExpressions, (global::Parsing.XmlHelper.ElementReadAction)null, new global::Parsing.XmlHelper.ElementHandler(propertyReader.ReadElement));
+        propertyReader.Owner = this;
+        return global::Parsing.XmlHelper.A(propertyReader.Reader, ActiveResourceUsageLogExpressions, (global::Parsing.XmlHelper.ElementReadAction)null, new global::Parsing.XmlHelper.ElementHandler(propertyReader.ReadLogExpression));
     }
 
     public App.Tables.ResourceUsageLogExpression GetCurrentDefinition()
     {
         return CurrentDefinition;
     }
+
+    // The three log-expression events, subscribed by handler type: the current resource usage
+    // expression, a resource usage purpose and a task log purpose.
+    public void Subscribe(Action<App.Tables.ResourceUsageLogExpression> handler) => DefinitionChanged += handler;
+
+    public void Subscribe(Action<string, App.Tables.ResourceUsageLogExpression> handler) => ObjectAdded += handler;
+
+    public void Subscribe(Action<string, App.Elements.TaskLogExpression> handler) => ElementAdded += handler;
+
+    public void Unsubscribe(Action<App.Tables.ResourceUsageLogExpression> handler) => DefinitionChanged -= handler;
+
+    public void Unsubscribe(Action<string, App.Tables.ResourceUsageLogExpression> handler) => ObjectAdded -= handler;
+
+    public void Unsubscribe(Action<string, App.Elements.TaskLogExpression> handler) => ElementAdded -= handler;
 
     /// <summary>
     /// Every change, including setting null or the same value again, raises DefinitionChanged.
