@@ -41,6 +41,83 @@ namespace App.Facility
 	{
 		private sealed partial class DelegateCache
 		{
+			// The one instance whose methods the cached delegates point at, and the delegates
+			// made once from it and reused.
+			public static readonly DelegateCache Instance = new DelegateCache();
+			public static Action<IParentObjectListener> refreshAction;
+			public static Converter<ChangeDescription, string> textConverter;
+			public static ConnectorHandler gof;
+			public static ConnectorHandler goG;
+			public static Func<FacilityNode, bool> gog;
+			public static Func<ExternalNode, bool> goH;
+			public static Func<ExternalNode, bool> goh;
+			public static Func<FacilityNode, ExternalNode> goI;
+			public static Func<FacilityNode, ExternalNode> goi;
+			public static Func<AttachedObjectType, bool> goJ;
+
+			// Each of the fifteen logs, by the letter the model's constructors give it: the model's
+			// log expressions of that log, and the log itself in a set of run logs. A derived
+			// model's constructor selects the same collections.
+			internal App.Bindings.ResourceLogExpressionList SelectCollectionA(FacilityModel model) => model.GetResourceLogExpressions();
+			internal object SelectCollectionA(IModelLogs logs) => logs.C();
+			internal App.Bindings.ResourceLogExpressionList SelectDerivedCollectionA(FacilityModel model) => SelectCollectionA(model);
+			internal object SelectDerivedCollectionA(IModelLogs logs) => SelectCollectionA(logs);
+			internal App.Bindings.ResourceStateExpressionList SelectCollectionB(FacilityModel model) => model.GetProcessDefinitions();
+			internal object SelectCollectionB(IModelLogs logs) => logs.c();
+			internal App.Bindings.ResourceStateExpressionList SelectDerivedCollectionB(FacilityModel model) => SelectCollectionB(model);
+			internal object SelectDerivedCollectionB(IModelLogs logs) => SelectCollectionB(logs);
+			internal App.Bindings.CapacityLogExpressionCollection SelectCollectionC(FacilityModel model) => model.GetCapacityLogExpressions();
+			internal object SelectCollectionC(IModelLogs logs) => logs.D();
+			internal App.Bindings.CapacityLogExpressionCollection SelectDerivedCollectionC(FacilityModel model) => SelectCollectionC(model);
+			internal object SelectDerivedCollectionC(IModelLogs logs) => SelectCollectionC(logs);
+			internal global::Logs.TaskLogExpressionCollection SelectCollectionD(FacilityModel model) => model.GetExperimentsStore();
+			internal object SelectCollectionD(IModelLogs logs) => logs.g();
+			internal global::Logs.TaskLogExpressionCollection SelectDerivedCollectionD(FacilityModel model) => SelectCollectionD(model);
+			internal object SelectDerivedCollectionD(IModelLogs logs) => SelectCollectionD(logs);
+			internal global::Constraints.TaskStateLogExpressionCollection SelectCollectionE(FacilityModel model) => model.GetCatalog();
+			internal object SelectCollectionE(IModelLogs logs) => logs.H();
+			internal global::Constraints.TaskStateLogExpressionCollection SelectDerivedCollectionE(FacilityModel model) => SelectCollectionE(model);
+			internal object SelectDerivedCollectionE(IModelLogs logs) => SelectCollectionE(logs);
+			internal App.Bindings.InfoLogExpressionCollection SelectCollectionF(FacilityModel model) => model.GetObjectRegistry();
+			internal object SelectCollectionF(IModelLogs logs) => logs.h();
+			internal App.Bindings.InfoLogExpressionCollection SelectDerivedCollectionF(FacilityModel model) => SelectCollectionF(model);
+			internal object SelectDerivedCollectionF(IModelLogs logs) => SelectCollectionF(logs);
+			internal global::Logs.ConstraintExpressionList SelectCollectionG(FacilityModel model) => model.GetInitialSetup();
+			internal object SelectCollectionG(IModelLogs logs) => logs.d();
+			internal global::Logs.ConstraintExpressionList SelectDerivedCollectionG(FacilityModel model) => SelectCollectionG(model);
+			internal object SelectDerivedCollectionG(IModelLogs logs) => SelectCollectionG(logs);
+			internal App.Definitions.TransporterUsageLogExpressionList SelectCollectionH(FacilityModel model) => model.GetRunSetup();
+			internal object SelectCollectionH(IModelLogs logs) => logs.E();
+			internal App.Definitions.TransporterUsageLogExpressionList SelectDerivedCollectionH(FacilityModel model) => SelectCollectionH(model);
+			internal object SelectDerivedCollectionH(IModelLogs logs) => SelectCollectionH(logs);
+			internal global::Logs.MaterialUsageLogExpressionCollection SelectCollectionI(FacilityModel model) => model.GetQueueSet();
+			internal object SelectCollectionI(IModelLogs logs) => logs.f();
+			internal global::Logs.MaterialUsageLogExpressionCollection SelectDerivedCollectionI(FacilityModel model) => SelectCollectionI(model);
+			internal object SelectDerivedCollectionI(IModelLogs logs) => SelectCollectionI(logs);
+			internal global::Logs.InventoryReviewExpressions SelectCollectionJ(FacilityModel model) => model.GetStateSet();
+			internal object SelectCollectionJ(IModelLogs logs) => logs.G();
+			internal global::Logs.InventoryReviewExpressions SelectDerivedCollectionJ(FacilityModel model) => SelectCollectionJ(model);
+			internal object SelectDerivedCollectionJ(IModelLogs logs) => SelectCollectionJ(logs);
+			internal global::Logs.StateObservationLogExpressionList SelectCollectionK(FacilityModel model) => model.GetTaskSet();
+			internal object SelectCollectionK(IModelLogs logs) => logs.e();
+			internal global::Logs.StateObservationLogExpressionList SelectDerivedCollectionK(FacilityModel model) => SelectCollectionK(model);
+			internal object SelectDerivedCollectionK(IModelLogs logs) => SelectCollectionK(logs);
+			internal global::Logs.TallyObservationLogExpressionList SelectCollectionL(FacilityModel model) => model.GetCapacitySet();
+			internal object SelectCollectionL(IModelLogs logs) => logs.F();
+			internal global::Logs.TallyObservationLogExpressionList SelectDerivedCollectionL(FacilityModel model) => SelectCollectionL(model);
+			internal object SelectDerivedCollectionL(IModelLogs logs) => SelectCollectionL(logs);
+			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectCollectionM(FacilityModel model) => model.GetDelaySet();
+			internal object SelectCollectionM(IModelLogs logs) => logs.I();
+			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectDerivedCollectionM(FacilityModel model) => SelectCollectionM(model);
+			internal object SelectDerivedCollectionM(IModelLogs logs) => SelectCollectionM(logs);
+			internal global::Logs.PeriodicStateLogExpressions SelectCollectionN(FacilityModel model) => model.GetWorkSet();
+			internal object SelectCollectionN(IModelLogs logs) => logs.i();
+			internal global::Logs.PeriodicStateLogExpressions SelectDerivedCollectionN(FacilityModel model) => SelectCollectionN(model);
+			internal object SelectDerivedCollectionN(IModelLogs logs) => SelectCollectionN(logs);
+			internal global::Logs.PeriodicTallyLogExpressions SelectCollectionO(FacilityModel model) => model.GetElementSet();
+			internal object SelectCollectionO(IModelLogs logs) => logs.J();
+			internal global::Logs.PeriodicTallyLogExpressions SelectDerivedCollectionO(FacilityModel model) => SelectCollectionO(model);
+			internal object SelectDerivedCollectionO(IModelLogs logs) => SelectCollectionO(logs);
 			internal int CountEntities(IList<ExternalNode> ec)
 			{
 				return ec.Count;

@@ -28,6 +28,14 @@ namespace App.Facility
 	{
 		private partial class CleanupWrapper : RemovalRecord
 		{
+			// What the replacement removed (restored on undo), the object put in its place, and
+			// the (old node, new node) pairs whose links were moved.
+			public RemovalRecord Inner;
+
+			public AttachedObjectType HHh;
+
+			public List<Tuple<FacilityNode, FacilityNode>> HHI;
+
 			public void DoneWithObjects()
 			{
 				Inner.DoneWithObjects();
@@ -809,6 +817,46 @@ namespace App.Facility
 			public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel context)
 			{
 				return AutoCompleteHelper.FindAutoCompleteObject(null, identifier, flags, context, true);
+			}
+		}
+
+		/// <summary>
+		/// A name that is both a namespace and a function: the choices of every source, in order,
+		/// and for a member name the sources that know it (one alone, or again a composite).
+		/// </summary>
+		private class CompositeObject : IAutoCompleteSource
+		{
+			private readonly IAutoCompleteSource[] sources;
+
+			public CompositeObject(IAutoCompleteSource[] sources)
+			{
+				this.sources = sources;
+			}
+
+			public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel context)
+			{
+				foreach (IAutoCompleteSource source in sources)
+				{
+					source.GetAutoCompleteChoices(choices, flags, context);
+				}
+			}
+
+			public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel context)
+			{
+				List<IAutoCompleteSource> found = new List<IAutoCompleteSource>();
+				foreach (IAutoCompleteSource source in sources)
+				{
+					IAutoCompleteSource member = source.GetAutoCompleteObject(identifier, flags, context);
+					if (member != null)
+					{
+						found.Add(member);
+					}
+				}
+				if (found.Count == 0)
+				{
+					return null;
+				}
+				return found.Count == 1 ? found[0] : new CompositeObject(found.ToArray());
 			}
 		}
 

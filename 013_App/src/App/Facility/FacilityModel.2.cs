@@ -318,6 +318,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	// The same collections under the names other callers use.
 	public AgentStatistics.ModelContext Context => ModelContext;
 
+	public AgentStatistics.ModelContext Project => ModelContext;
+
 	public TableCollection GetTableList() => GetTables();
 
 	public ChildQuery cD() => GetChildQueries();
@@ -389,6 +391,16 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return connection;
 	}
 
+	/// <summary>
+	/// True when a file connection of this model already has the name (compared exactly).
+	/// </summary>
+	private bool IsNameInUse(string name)
+	{
+		NameMatcher matcher = new NameMatcher();
+		matcher.name = name;
+		return GetFileConnections().Any(matcher.Matches);
+	}
+
 	/// <summary>Writes the attributes a kind of definition saves on its element; the base saves none of its own.</summary>
 	protected virtual void WriteAttributesToXml(XmlWriter writer, Parsing.XmlWriteContext context)
 	{
@@ -402,16 +414,16 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	private bool ReadSaveHistories(XmlReader reader)
 	{
 		HistoryReader historyReader = new HistoryReader();
-		historyReader.Reader = reader;
-		historyReader.Model = this;
-		return Parsing.XmlHelper.ReadElements(historyReader.Reader, "SaveHistories", (Parsing.XmlHelper.ElementReadAction)null, historyReader.Read);
+		historyReader.reader = reader;
+		historyReader.model = this;
+		return Parsing.XmlHelper.ReadElements(historyReader.reader, "SaveHistories", (Parsing.XmlHelper.ElementReadAction)null, historyReader.ReadElement);
 	}
 
 	private void WriteSaveHistories(XmlWriter writer, Parsing.XmlWriteContext context)
 	{
 		HistoryWriter historyWriter = new HistoryWriter();
-		historyWriter.Writer = writer;
-		historyWriter.Context = context;
+		historyWriter.writer = writer;
+		historyWriter.context = context;
 		writer.WriteStartElement("SaveHistories");
 		// The entry for this save records the time in UTC, the assembly version, the author state
 		// name and whether this is a snapshot.
@@ -557,8 +569,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	private void ApplyUpdate(ChangeKind kind, bool notify)
 	{
 		HistoryLoader state = new HistoryLoader();
-		state.Kind = kind;
-		state.Notify = notify;
+		state.kind = kind;
+		state.flag = notify;
 
 		if (ExecutionGuard.IsLocked())
 		{
@@ -1061,11 +1073,11 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	protected void DefineObjectElements(ObjectClass objectClass)
 	{
 		ElementScopeState state = new ElementScopeState();
-		state.ObjectClass = objectClass;
-		int count = System.Enum.GetValues(GetInterfaceProcessType(state.ObjectClass)).Length;
-		for (state.Index = 0; state.Index < count; state.Index++)
+		state.objectClass = objectClass;
+		int count = System.Enum.GetValues(GetInterfaceProcessType(state.objectClass)).Length;
+		for (state.processIndex = 0; state.processIndex < count; state.processIndex++)
 		{
-			AddProcess(GetInterfaceProcessName(state.ObjectClass, state.Index), ElementScope.Private, state.Callback ??= state.Apply, false);
+			AddProcess(GetInterfaceProcessName(state.objectClass, state.processIndex), ElementScope.Private, state.applyAction ??= state.Apply, false);
 		}
 	}
 
