@@ -322,6 +322,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TableCollection GetTableList() => GetTables();
 
+	public TableCollection cC() => GetTables();
+
 	public ChildQuery cD() => GetChildQueries();
 
 	public ChildQuery GetFunctions() => GetChildQueries();

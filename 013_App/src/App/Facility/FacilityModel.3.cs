@@ -114,7 +114,7 @@ namespace App.Facility
       this.PeriodicTallyStatisticLog = new ExpressionTableSource<PeriodicTallyLogExpression>("Periodic Tally Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionO), this.GetElementSet(), this.PeriodicTallyStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionO));
       // Every root definition starts with one public network element at the global scope name. Its
       // links type is set from the enum value cast from 1, stored as that value's name.
-      NetworkElementInstance network = this.CreateElement<NetworkElementInstance>(NetworkElementDefinition.CreateNetworkElement(NetworkElementDefinition.GlobalScopeName, this.Context), Dorvetec.DorvetecEnums.ElementScope.Public);
+      NetworkElementInstance network = this.AddElement<NetworkElementInstance>(NetworkElementDefinition.CreateNetworkElement(NetworkElementDefinition.GlobalScopeName, this.Context), Dorvetec.DorvetecEnums.ElementScope.Public);
       network.Description = ResourceStrings.DefaultNetworkDescription();
       network.GetLinksType().Value = ((Dorvetec.DorvetecEnums.NetworkLinksType)1).ToString();
       // The schema is defined while change notifications are suspended, so building it does not

@@ -156,6 +156,8 @@ namespace App.Facility
             return (T)AddCreatedElement(element, scope, false);
         }
 
+        public T A<T>(T element, Dorvetec.DorvetecEnums.ElementScope scope) where T : Element => AddElement<T>(element, scope);
+
         public T CreateElement<T>(string name, Dorvetec.DorvetecEnums.ElementScope scope) where T : Element
         {
             var element = (T)(object)ElementDefinitionBase.GetCachedDefinition(GetDefinitionType<T>(HXo), HXo).CreateInstance(name);
@@ -210,6 +212,8 @@ namespace App.Facility
             var element = (Element)definition.CreateInstance(name);
             return AddCreatedElement(element, scope, autoCreated);
         }
+
+        public Element A(ElementDefinitionBase definition, string name, Dorvetec.DorvetecEnums.ElementScope scope, bool autoCreated = false) => CreateElement(definition, name, scope, autoCreated);
 
         Element AddCreatedElement(Element element, Dorvetec.DorvetecEnums.ElementScope scope, bool autoCreated = false)
         {
@@ -959,6 +963,8 @@ namespace App.Facility
             NotifyNodeInserted(instance, GetProcesses().Count - 1);
             return instance;
         }
+
+        public AttachedObjectType A(FacilityModel definition, Dorvetec.DorvetecEnums.ElementScope scope, Location2 location, AttachedObjectType owner = null) => PlaceObject(definition, scope, location, owner);
 
         public AttachedObjectType PlaceObject(FacilityModel definition, Dorvetec.DorvetecEnums.ElementScope scope, Location2 location, AttachedObjectType owner = null)
         {
