@@ -324,6 +324,46 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TableCollection cC() => GetTables();
 
+	public ResourceLogExpressionList Ci() => GetResourceLogExpressions();
+
+	public ResourceStateExpressionList CK() => GetProcessDefinitions();
+
+	public ConstraintExpressionList CN() => GetInitialSetup();
+
+	public ChangeoverMatrixCollection Cg() => GetChangeoverMatrices();
+
+	public InputParameterList cd() => GetInputParameters();
+
+	public ImportDataConnectorCollection cE() => GetImportDataConnectors();
+
+	public GridExporterCollection ce() => GetGridExporters();
+
+	public FileConnectionList cF() => GetFileConnections();
+
+	public AddInContexts.ScriptedStepList Eu() => ShapeCache;
+
+	public ImportScriptCollection GetImportScripts()
+	{
+		return importScripts ??= new(this);
+	}
+
+	public ExportScriptCollection GetExportScripts()
+	{
+		return exportScripts ??= new(this);
+	}
+
+	public ImportScriptCollection EY() => GetImportScripts();
+
+	public ExportScriptCollection Ey() => GetExportScripts();
+
+	public Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode Eo() => GetComparisonMode();
+
+	/// <summary>The relative tolerance of approximate floating-point comparisons.</summary>
+	public double EP() => tolerance;
+
+	/// <summary>The absolute tolerance of approximate floating-point comparisons.</summary>
+	public double Ep() => epsilon;
+
 	public ChildQuery cD() => GetChildQueries();
 
 	public ChildQuery GetFunctions() => GetChildQueries();
