@@ -61,46 +61,46 @@ namespace App.Facility
         }
 
         /// <summary>
-        /// Adds a handler to Gpn using the same compare-and-swap loop as the remove methods. Adding
+        /// Adds a handler to styleAppliedHandler using the same compare-and-swap loop as the remove methods. Adding
         /// the same handler twice subscribes it twice, and it is then invoked twice.
         /// </summary>
         public void ForEachObject(Action<Configuration2, ImporterBase, string> handler)
         {
-            Action<Configuration2, ImporterBase, string> current = this.Gpn;
+            Action<Configuration2, ImporterBase, string> current = this.styleAppliedHandler;
             Action<Configuration2, ImporterBase, string> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (Action<Configuration2, ImporterBase, string>)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpn, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.styleAppliedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         /// <summary>
-        /// Removes one subscription of the handler from Gpn. If it was added twice, one
+        /// Removes one subscription of the handler from styleAppliedHandler. If it was added twice, one
         /// subscription remains.
         /// </summary>
         public void DetachListenerSource(Action<Configuration2, ImporterBase, string> handler)
         {
-            Action<Configuration2, ImporterBase, string> current = this.Gpn;
+            Action<Configuration2, ImporterBase, string> current = this.styleAppliedHandler;
             Action<Configuration2, ImporterBase, string> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (Action<Configuration2, ImporterBase, string>)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpn, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.styleAppliedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         /// <summary>
-        /// Passes the configuration, importer and name to every handler on Gpn. Nothing happens
+        /// Passes the configuration, importer and name to every handler on styleAppliedHandler. Nothing happens
         /// when no handler is subscribed.
         /// </summary>
         internal void RaiseConfigurationChanged(Configuration2 configuration, ImporterBase importer, string name)
         {
-            this.Gpn?.Invoke(configuration, importer, name);
+            this.styleAppliedHandler?.Invoke(configuration, importer, name);
         }
 
         /// <summary>
@@ -109,26 +109,26 @@ namespace App.Facility
         /// </summary>
         public void AddChangedHandler(EventHandler<ElementEventArgs> handler)
         {
-            EventHandler<ElementEventArgs> current = this.GpO;
+            EventHandler<ElementEventArgs> current = this.elementEventHandler;
             EventHandler<ElementEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<ElementEventArgs>)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpO, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.elementEventHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         public void RemoveChangedHandler(EventHandler<ElementEventArgs> handler)
         {
-            EventHandler<ElementEventArgs> current = this.GpO;
+            EventHandler<ElementEventArgs> current = this.elementEventHandler;
             EventHandler<ElementEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<ElementEventArgs>)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpO, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.elementEventHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
@@ -143,9 +143,9 @@ namespace App.Facility
             ElementEventArgs evt = new ElementEventArgs(node);
             // The field is checked and then read again for the call. A handler removed on another
             // thread between the two reads could leave the second read null.
-            if ((this.GpO != null))
+            if ((this.elementEventHandler != null))
             {
-                this.GpO(this, evt);
+                this.elementEventHandler(this, evt);
             }
             return evt.Result();
         }
@@ -157,26 +157,26 @@ namespace App.Facility
         /// </summary>
         public void AddChangedHandler(EventHandler<ObjectResultEventArgs> handler)
         {
-            EventHandler<ObjectResultEventArgs> current = this.Gpo;
+            EventHandler<ObjectResultEventArgs> current = this.objectResultHandler;
             EventHandler<ObjectResultEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<ObjectResultEventArgs>)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpo, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.objectResultHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         public void RemoveChangedHandler(EventHandler<ObjectResultEventArgs> handler)
         {
-            EventHandler<ObjectResultEventArgs> current = this.Gpo;
+            EventHandler<ObjectResultEventArgs> current = this.objectResultHandler;
             EventHandler<ObjectResultEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<ObjectResultEventArgs>)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpo, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.objectResultHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
@@ -188,80 +188,80 @@ namespace App.Facility
         internal SearchResult QueryObjectResult(AttachedObjectType element)
         {
             ObjectResultEventArgs evt = new ObjectResultEventArgs(element);
-            if ((this.Gpo != null))
+            if ((this.objectResultHandler != null))
             {
-                this.Gpo(this, evt);
+                this.objectResultHandler(this, evt);
             }
             return evt.Result();
         }
 
         /// <summary>
-        /// The untyped EventHandler overload feeds GpP. The PropertyEventArgs overload of the same
-        /// name feeds GpQ, a separate list.
+        /// The untyped EventHandler overload feeds notifyHandler. The PropertyEventArgs overload of the same
+        /// name feeds propertyRemovedHandler, a separate list.
         /// </summary>
         public void AddConnectorRemoved(EventHandler handler)
         {
-            EventHandler current = this.GpP;
+            EventHandler current = this.notifyHandler;
             EventHandler oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpP, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.notifyHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         public void RemoveConnectorRemoved(EventHandler handler)
         {
-            EventHandler current = this.GpP;
+            EventHandler current = this.notifyHandler;
             EventHandler oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpP, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.notifyHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         /// <summary>
-        /// Notifies GpP subscribers with EventArgs.Empty. No data is carried, only the fact that
+        /// Notifies notifyHandler subscribers with EventArgs.Empty. No data is carried, only the fact that
         /// the event occurred.
         /// </summary>
         private void OnConnectorRemoved()
         {
-            if ((this.GpP != null))
+            if ((this.notifyHandler != null))
             {
-                this.GpP(this, EventArgs.Empty);
+                this.notifyHandler(this, EventArgs.Empty);
             }
         }
 
         /// <summary>
-        /// This overload of AddChangedHandler feeds Gpp, which RaiseListChanged raises.
+        /// This overload of AddChangedHandler feeds propertyAddedHandler, which RaiseListChanged raises.
         /// </summary>
         public void AddChangedHandler(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.Gpp;
+            EventHandler<PropertyEventArgs> current = this.propertyAddedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpp, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyAddedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         public void RemoveChangedHandler(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.Gpp;
+            EventHandler<PropertyEventArgs> current = this.propertyAddedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpp, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyAddedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
@@ -272,121 +272,121 @@ namespace App.Facility
         /// </summary>
         private void RaiseListChanged(ListDefinition list)
         {
-            if ((this.Gpp != null))
+            if ((this.propertyAddedHandler != null))
             {
-                this.Gpp(this, new PropertyEventArgs(list));
+                this.propertyAddedHandler(this, new PropertyEventArgs(list));
             }
         }
 
         /// <summary>
-        /// This overload of AddConnectorRemoved feeds GpQ, which RaiseListRemoved raises, and not
-        /// the untyped GpP.
+        /// This overload of AddConnectorRemoved feeds propertyRemovedHandler, which RaiseListRemoved raises, and not
+        /// the untyped notifyHandler.
         /// </summary>
         public void AddConnectorRemoved(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.GpQ;
+            EventHandler<PropertyEventArgs> current = this.propertyRemovedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpQ, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyRemovedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         public void RemoveConnectorRemoved(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.GpQ;
+            EventHandler<PropertyEventArgs> current = this.propertyRemovedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpQ, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyRemovedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         private void RaiseListRemoved(ListDefinition list)
         {
-            if ((this.GpQ != null))
+            if ((this.propertyRemovedHandler != null))
             {
-                this.GpQ(this, new PropertyEventArgs(list));
+                this.propertyRemovedHandler(this, new PropertyEventArgs(list));
             }
         }
 
         /// <summary>
-        /// Feeds Gpq, which RaiseListModified raises.
+        /// Feeds propertyMovedHandler, which RaiseListModified raises.
         /// </summary>
         public void AddModifiedHandler(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.Gpq;
+            EventHandler<PropertyEventArgs> current = this.propertyMovedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpq, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyMovedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         public void RemoveModifiedHandler(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.Gpq;
+            EventHandler<PropertyEventArgs> current = this.propertyMovedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.Gpq, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyMovedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         private void RaiseListModified(ListDefinition list)
         {
-            if ((this.Gpq != null))
+            if ((this.propertyMovedHandler != null))
             {
-                this.Gpq(this, new PropertyEventArgs(list));
+                this.propertyMovedHandler(this, new PropertyEventArgs(list));
             }
         }
 
         /// <summary>
-        /// Feeds GpR, which RaiseListRefreshed raises.
+        /// Feeds propertyUpdatedHandler, which RaiseListRefreshed raises.
         /// </summary>
         public void AddRefreshedHandler(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.GpR;
+            EventHandler<PropertyEventArgs> current = this.propertyUpdatedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Combine(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpR, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyUpdatedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         public void RemoveRefreshedHandler(EventHandler<PropertyEventArgs> handler)
         {
-            EventHandler<PropertyEventArgs> current = this.GpR;
+            EventHandler<PropertyEventArgs> current = this.propertyUpdatedHandler;
             EventHandler<PropertyEventArgs> oldEvent;
             do
             {
                 oldEvent = current;
                 var newEvent = (EventHandler<PropertyEventArgs>)Delegate.Remove(oldEvent, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref this.GpR, newEvent, oldEvent);
+                current = System.Threading.Interlocked.CompareExchange(ref this.propertyUpdatedHandler, newEvent, oldEvent);
             }
             while (!ReferenceEquals(current, oldEvent));
         }
 
         private void RaiseListRefreshed(ListDefinition list)
         {
-            if ((this.GpR != null))
+            if ((this.propertyUpdatedHandler != null))
             {
-                this.GpR(this, new PropertyEventArgs(list));
+                this.propertyUpdatedHandler(this, new PropertyEventArgs(list));
             }
         }
 

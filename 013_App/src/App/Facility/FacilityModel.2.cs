@@ -364,6 +364,100 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// <summary>The absolute tolerance of approximate floating-point comparisons.</summary>
 	public double Ep() => epsilon;
 
+	public double GetTolerance() => tolerance;
+
+	public double GetEpsilon() => epsilon;
+
+	public double GetComparisonTolerance() => tolerance;
+
+	public double GetComparisonLimit() => epsilon;
+
+	public void SetComparisonMode(Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode mode)
+	{
+		floatingPointComparisonMode = mode;
+	}
+
+	public void SetComparisonTolerance(double value)
+	{
+		tolerance = value;
+	}
+
+	public void SetComparisonLimit(double value)
+	{
+		epsilon = value;
+	}
+
+	public UserFunctionTableCollection GetFunctionTables() => GetUserFunctionTables();
+
+	public ChildQuery GetExpressionFunctions() => GetChildQueries();
+
+	public ImportDataConnectorCollection GetDataImporters() => GetImportDataConnectors();
+
+	public ImportDataConnectorCollection GetImporters() => GetImportDataConnectors();
+
+	public ImportDataConnectorCollection GetImportBindings() => GetImportDataConnectors();
+
+	public GridExporterCollection GetGridDataExporters() => GetGridExporters();
+
+	public GridExporterCollection GetExporters() => GetGridExporters();
+
+	public GridExporterCollection GetExportDataConnectors() => GetGridExporters();
+
+	public ConnectorList GetNamedLists() => GetLists();
+
+	public Parsing.eq GetTokenClasses() => GetTokenDefinitions();
+
+	public ResourceLogExpressionList GetResourceUsageLogs() => GetResourceLogExpressions();
+
+	public CapacityLogExpressionCollection GetCapacityLogs() => GetCapacityLogExpressions();
+
+	public TransporterUsageLogExpressionList GetExpressions() => GetRunSetup();
+
+	public ExportableLogBase GetStateStatisticLog() => GetPeriodicStateStatisticLog();
+
+	public ExportableLogBase GetOutputStatisticLog() => GetPeriodicOutputStatisticLog();
+
+	public ExportableLogBase GetTaskLogTable() => GetTaskLog();
+
+	public ExportableLogBase GetTaskStateLogTable() => GetTaskStateLog();
+
+	/// <summary>The model's creation time (null when a loaded model gave none).</summary>
+	public void SetCreationTime(DateTime? time) => SetLastModified(time);
+
+	public void A(DateTime? time) => SetLastModified(time);
+
+	public void IncrementModificationCount()
+	{
+		modificationCount++;
+	}
+
+	/// <summary>The model's icon; setting it tells the icon's listeners.</summary>
+	public System.Drawing.Image IconImage
+	{
+		get => image;
+		set
+		{
+			image = value;
+			imageChangedHandler?.Invoke(this, EventArgs.Empty);
+		}
+	}
+
+	/// <summary>The icon read with the model.</summary>
+	public System.Drawing.Image hAd
+	{
+		set => IconImage = value;
+	}
+
+	/// <summary>The icon's file bytes read with it.</summary>
+	public byte[] hAE
+	{
+		set => imageData = value;
+	}
+
+	private void NotifyListChanged(ListDefinition list) => RaiseListChanged(list);
+
+	private void NotifyListRemoved(ListDefinition list) => RaiseListRemoved(list);
+
 	public ChildQuery cD() => GetChildQueries();
 
 	public ChildQuery GetFunctions() => GetChildQueries();
