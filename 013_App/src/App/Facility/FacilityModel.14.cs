@@ -310,37 +310,37 @@ namespace App.Facility {
 		[Dorvetec.Containers.DeprecatedElementFunction("Capacity.CurrentOwners", IsResourceFunction = true)]
 		public static double CapacityCurrentOwners(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return N(element, context);
+			return ResourceOwners_NumberItems(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("Capacity.CurrentOwners.NumberItems", IsResourceFunction = true)]
 		public static double CapacityCurrentOwnersCount(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return N(element, context);
+			return ResourceOwners_NumberItems(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("Capacity.CurrentOwners.FirstItem", IsResourceFunction = true, ElementReferenceReturnType = typeof(FacilityModel))]
 		public static ExpressionValue CapacityCurrentOwnersFirst(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return n(element, context);
+			return ResourceOwners_FirstItem(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("Capacity.CurrentOwners.LastItem", IsResourceFunction = true, ElementReferenceReturnType = typeof(FacilityModel))]
 		public static ExpressionValue CapacityCurrentOwnersLast(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return O(element, context);
+			return ResourceOwners_LastItem(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("Capacity.CurrentOwners.ItemAtIndex", new string[] { "index" }, IsResourceFunction = true, ElementReferenceReturnType = typeof(FacilityModel))]
 		public static ExpressionValue CapacityCurrentOwnersAtIndex(ElementRunSpace element, IRunSpaceContext context, ExpressionValue[] arguments)
 		{
-			return B(element, context, arguments);
+			return ResourceOwners_ItemAtIndex(element, context, arguments);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("Capacity.CurrentOwners.IndexOfItem", new string[] { "owner" }, IsResourceFunction = true)]
 		public static double CapacityCurrentOwnersIndexOf(ElementRunSpace element, IRunSpaceContext context, ExpressionValue[] arguments)
 		{
-			return b(element, context, arguments);
+			return ResourceOwners_IndexOfItem(element, context, arguments);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("Capacity.UnitsOwned", IsResourceFunction = true)]
@@ -472,7 +472,7 @@ namespace App.Facility {
 		[Dorvetec.Containers.DeprecatedElementFunction("LastCapacity", IsResourceFunction = true)]
 		public static double LastCapacity(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return B(element, context);
+			return GetPreviousCapacity(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("NumberWaitingAllocation", IsResourceFunction = true)]
@@ -516,7 +516,7 @@ namespace App.Facility {
 		[Dorvetec.Containers.DeprecatedElementFunction("RemainingCapacity", IsResourceFunction = true)]
 		public static double RemainingCapacity(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return G(element, context);
+			return Capacity_NumberRemaining(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("SeizedListCount")]
@@ -640,7 +640,7 @@ namespace App.Facility {
 
 				private static bool IsImplicitSpecialGuid(Guid objectDefinitionId)
 				{
-					return Array.IndexOf(Gps, objectDefinitionId) != -1;
+					return Array.IndexOf(AdditionalGuids, objectDefinitionId) != -1;
 				}
 
 			[global::System.Runtime.CompilerServices.SpecialName]

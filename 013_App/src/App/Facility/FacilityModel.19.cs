@@ -1132,6 +1132,25 @@ namespace App.Facility
 			}
 		}
 
+		private class UpdateScope : IDisposable
+		{
+			private FacilityModel model;
+
+			/// <summary>
+			/// The model and its ancestors hold their updates from construction until Dispose.
+			/// </summary>
+			public UpdateScope(FacilityModel ec)
+			{
+				model = ec;
+				model.IncrementSuspend();
+			}
+
+			public void Dispose()
+			{
+				model.DecrementSuspend();
+			}
+		}
+
 		public class ElementRenamedArgs : EventArgs
 		{
 			private IGridObject gmM;

@@ -125,7 +125,7 @@ namespace App.Facility
 				// The instance returns itself only on its first GetEnumerator call (state -2) on
 				// the creating thread. Any other call gets a fresh copy starting at state 0, so
 				// concurrent or repeated loops never share a position.
-				if (this.state == -2 && this.threadId == Environment.CurrentManagedThreadId)
+				if (this.state == -2 && this.threadId == System.Environment.CurrentManagedThreadId)
 				{
 					this.state = 0;
 					result = this;
@@ -164,7 +164,7 @@ namespace App.Facility
 			public ContainingFacilityEnumerator(int initialState)
 			{
 				this.state = initialState;
-				this.initialThreadId = Environment.CurrentManagedThreadId;
+				this.initialThreadId = System.Environment.CurrentManagedThreadId;
 			}
 
 			[DebuggerHidden]
@@ -280,7 +280,7 @@ namespace App.Facility
 			IEnumerator<FacilityModel> IEnumerable<FacilityModel>.GetEnumerator()
 			{
 				ContainingFacilityEnumerator result;
-				if (this.state == -2 && this.initialThreadId == Environment.CurrentManagedThreadId)
+				if (this.state == -2 && this.initialThreadId == System.Environment.CurrentManagedThreadId)
 				{
 					this.state = 0;
 					result = this;
@@ -472,9 +472,16 @@ namespace App.Facility
 
 		public enum FacilityRelation
 		{
-			Low,
-			Medium,
-			High
+			// The same class (same id and update count), or a class that is implicitly
+			// subclassed from it.
+			Exact,
+			// The same id with a different update count.
+			SameClassOnlyByImplication,
+			// No match anywhere along the parent chain.
+			Incompatible,
+			// The same outcomes under the names other callers use.
+			gMZ = Exact,
+			Unrelated = Incompatible
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace App.Facility
                 new System.Guid("{0BCE0296-AA3F-43DE-8186-AC134A46588F}"),
                 new System.Guid("{684860AE-DAE1-4F44-B182-41F2895B984E}")
             };
-            Gps = new System.Guid[]
+            AdditionalGuids = new System.Guid[]
             {
                 new System.Guid("{9f03c63a-37fc-40c7-b19e-cacc916f9ee9}"),
                 new System.Guid("{d272f7ff-9ecf-4b3f-b6ec-e43e0537dd71}"),
