@@ -320,6 +320,32 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public AgentStatistics.ModelContext Project => ModelContext;
 
+	public AgentStatistics.ModelContext UnitContext => ModelContext;
+
+	public AgentStatistics.ModelContext DefinitionContext => ModelContext;
+
+	public ExperimentRunner GoR => Runtime;
+
+	public ExportableLogBase GetDataExport() => GetTallyObservationLog();
+
+	public App.Expressions2.LogExpressionContainer<ResourceUsageLogExpression> ResourceUsageLogExpressions => ResourceUsages;
+
+	public App.Expressions2.LogExpressionContainer<ResourceUsageLogExpression> ResourceUsageExpressionContainer => ResourceUsages;
+
+	public App.Expressions2.LogExpressionContainer<App.Properties.CapacityLogExpression> CapacityLogExpressionEvents => ResourceCapacities;
+
+	public App.Expressions2.LogExpressionContainer<App.Experimentation.StateObservationLogExpression> StateObservationExpressionEvents => StateObservations;
+
+	public Parsing.eq GetTokens() => GetTokenDefinitions();
+
+	public ExportableLogBase GetResourceUsageExportBindings() => GetResourceUsageLog();
+
+	public ExportableLogBase GetStateObservationExportBindings() => GetStateObservationLog();
+
+	public ExportableLogBase GetMaterialUsageExportBindings() => GetMaterialUsageLog();
+
+	public ExportableLogBase GetInventoryReviewExportBindings() => GetInventoryReviewLog();
+
 	public TableCollection GetTableList() => GetTables();
 
 	public TableCollection cC() => GetTables();
