@@ -324,6 +324,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public AgentStatistics.ModelContext DefinitionContext => ModelContext;
 
+	public AgentStatistics.ModelContext Library => ModelContext;
+
 	public ExperimentRunner GoR => Runtime;
 
 	public ExportableLogBase GetDataExport() => GetTallyObservationLog();
@@ -355,6 +357,32 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public ResourceStateExpressionList CK() => GetProcessDefinitions();
 
 	public ConstraintExpressionList CN() => GetInitialSetup();
+
+	public InfoLogExpressionCollection Cm() => GetObjectRegistry();
+
+	public CapacityLogExpressionCollection Ck() => GetCapacityLogExpressions();
+
+	public TallyObservationLogExpressionList Cp() => GetCapacitySet();
+
+	public InventoryReviewExpressions Co() => GetStateSet();
+
+	public PeriodicTallyLogExpressions CR() => GetElementSet();
+
+	public ExportableLogBase Ct() => GetResourceStateLog();
+
+	public ExportableLogBase Cv() => GetResourceInfoLog();
+
+	public ExportableLogBase CW() => GetConstraintLog();
+
+	public ExportableLogBase cA() => GetPeriodicTallyStatisticLog();
+
+	public ExportableLogBase Cz() => GetPeriodicStateStatisticLog();
+
+	public ExportableLogBase CZ() => GetPeriodicOutputStatisticLog();
+
+	public ExportableLogBase CV() => GetTaskStateLog();
+
+	public App.ModelHelper.ModelHelperAddInManager dW() => GetProjectSaver();
 
 	public ChangeoverMatrixCollection Cg() => GetChangeoverMatrices();
 
