@@ -384,6 +384,29 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public App.ModelHelper.ModelHelperAddInManager dW() => GetProjectSaver();
 
+	public TaskLogExpressionCollection CL() => GetExperimentsStore();
+
+	public UserFunctionTableCollection CH() => GetUserFunctionTables();
+
+	public IList<AttachedObjectType> CE() => GetElements();
+
+	public IList<App.Containers.FacilityNode> Ce() => GetProcesses();
+
+	public Parsing.eC CG() => GetEnvironment();
+
+	public IEnumerable<ExportableLogBase> Cr() => EnumerateElements();
+
+	// The three views bound to the model, under the short names their callers use.
+	public IErrorTracker co() => GetPrimaryContext();
+
+	public void A(IErrorTracker context) => SetPrimaryContext(context);
+
+	public IErrorTracker cP() => GetSecondaryContext();
+
+	public void a(IErrorTracker context) => SetSecondaryContext(context);
+
+	public void B(IErrorTracker context) => SetTertiaryContext(context);
+
 	public ChangeoverMatrixCollection Cg() => GetChangeoverMatrices();
 
 	public InputParameterList cd() => GetInputParameters();
