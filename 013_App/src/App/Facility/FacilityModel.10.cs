@@ -92,6 +92,17 @@ namespace App.Facility
 			this.RegisterName(element.InstanceName, element);
 		}
 
+		/// <summary>
+		/// Runs the action on each element of this model, in order.
+		/// </summary>
+		public void ForEachElement(Action<Element> action)
+		{
+			foreach (Element element in this.Elements3)
+			{
+				action(element);
+			}
+		}
+
 		private void InsertElement(Element element, int index)
 		{
 			this.Elements3.Insert(index, element);

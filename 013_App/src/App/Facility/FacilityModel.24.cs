@@ -145,6 +145,24 @@ namespace App.Facility
 		}
 
 		/// <summary>
+		/// The built-in function namespaces offered as auto-complete choices.
+		/// </summary>
+		public static IEnumerable<AutoCompleteChoice> GetStandardChoices()
+		{
+			return new EmptyTokenEnumerator(-2);
+		}
+
+		/// <summary>
+		/// The facility models of the other runners in this model's runtime model.
+		/// </summary>
+		public IEnumerable<FacilityModel> EnumerateChildModels()
+		{
+			ContainingFacilityEnumerator models = new ContainingFacilityEnumerator(-2);
+			models.source = this;
+			return models;
+		}
+
+		/// <summary>
 		/// Yields the facility models of the other runners in the owner's runtime model. The list
 		/// enumerator is live in state -3 (stepping) and state 1 (suspended after a yield).
 		/// </summary>

@@ -516,6 +516,9 @@ namespace App.Facility
             suspended = value;
         }
 
+        /// <summary>Whether the processes may be reordered, as read with the model and toggled by its command.</summary>
+        public void f(bool value) => SetSuspended(value);
+
         /// <summary>
         /// Node names come from a counter that only grows, so a deleted node's name is not handed
         /// out again by this method.
