@@ -54,6 +54,10 @@ namespace App.Facility
 			public static Func<FacilityNode, ExternalNode> goI;
 			public static Func<FacilityNode, ExternalNode> goi;
 			public static Func<AttachedObjectType, bool> goJ;
+			internal string A(ChangeDescription change)
+			{
+				return change.GetDescription();
+			}
 
 			// Each of the fifteen logs, by the letter the model's constructors give it: the model's
 			// log expressions of that log, and the log itself in a set of run logs. A derived

@@ -879,12 +879,12 @@ namespace App.Facility
 
     public void AddConnectorRemoved(EventHandler<ChangeArgs> handler)
     {
-      GPS += handler;
+      ElementDeactivated += handler;
     }
 
     public void RemoveConnectorRemoved(EventHandler<ChangeArgs> handler)
     {
-      GPS -= handler;
+      ElementDeactivated -= handler;
     }
 
     public void AddChangedHandler(EventHandler<DataRecordEventArgs> handler)

@@ -129,7 +129,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private EventHandler<CommitArgs> objectRemovedHandler;
     private EventHandler<CreateArgs> ElementSelected;
     private EventHandler<ChangeArgs> ElementActivated;
-    private EventHandler<ChangeArgs> ElementUpdated;
+    private EventHandler<ChangeArgs> ElementDeactivated;
     private EventHandler<DataRecordEventArgs> ElementDataQuerying;
     // LinkAdded … NodeRefreshed stand with their Add/Remove pairs in 2aahzny4.2fj.cs.
     private EventHandler<ElementPairEventArgs> ElementReplaced;
