@@ -384,6 +384,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public App.ModelHelper.ModelHelperAddInManager dW() => GetProjectSaver();
 
+	public PackageScanner GetDependencyHandler() => ConnectionRegistry;
+
 	public TaskLogExpressionCollection CL() => GetExperimentsStore();
 
 	public UserFunctionTableCollection CH() => GetUserFunctionTables();

@@ -884,6 +884,8 @@ namespace App.Facility
             return false;
         }
 
+        public PendingOperation b(ExternalNode node, bool create) => GetInitialValues(node, create);
+
         /// <summary>
         /// With create set, an inherited node always gets its own list in this model; without it,
         /// an empty override is skipped and the parent's values are used.
