@@ -281,8 +281,8 @@ namespace App.Facility
         public override void NotifyPropertyDefinitionRenamed(PropertyDefinition ec, string ed)
         {
             NodeRenameState ee = new NodeRenameState();
-            ee.Property = ec;
-            ee.OldName = ed;
+            ee.property = ec;
+            ee.oldName = ed;
             if (!ec.IsBuiltIn())
             {
                 RenameEntry(ed, ec.Name, ec);
@@ -315,8 +315,8 @@ namespace App.Facility
         public override void NotifyStateDefinitionRenamed(StateVariable2 ec, string ed)
         {
             StateRenameNotifier ee = new StateRenameNotifier();
-            ee.State = ec;
-            ee.OldName = ed;
+            ee.state = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -328,7 +328,7 @@ namespace App.Facility
         public override void NotifyStateDefinitionChangedDimensions(StateVariable2 ec)
         {
             StateDimensionNotifier ed = new StateDimensionNotifier();
-            ed.State = ec;
+            ed.state = ec;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -340,7 +340,7 @@ namespace App.Facility
         {
             EventRenameNotifier ee = new EventRenameNotifier();
             ee.Event = ec;
-            ee.OldName = ed;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -418,8 +418,8 @@ namespace App.Facility
         public void RenameGroupItem(Element ec, string ed)
         {
             GroupRenameState ee = new GroupRenameState();
-            ee.Element = ec;
-            ee.OldName = ed;
+            ee.element = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.InstanceName, ec);
             if (CanNotify())
             {
@@ -431,8 +431,8 @@ namespace App.Facility
         public void RenameFacilityItem(ListDefinition ec, string ed)
         {
             FacilityRenameState ee = new FacilityRenameState();
-            ee.List = ec;
-            ee.OldName = ed;
+            ee.list = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.InstanceName, ec);
             if (CanNotify())
             {
@@ -446,8 +446,8 @@ namespace App.Facility
         public void RenameLinkItem(Table2 ec, string ed)
         {
             LinkRenameState ee = new LinkRenameState();
-            ee.Table = ec;
-            ee.OldName = ed;
+            ee.table = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec.GetOwnerObject());
             if (CanNotify())
             {
@@ -461,9 +461,9 @@ namespace App.Facility
         public void OnTablePropertyRenamed(PropertyDefinition ec, Table2 ed, string ee)
         {
             PropertyChangeState ef = new PropertyChangeState();
-            ef.Table = ed;
+            ef.table = ed;
             ef.Property = ec;
-            ef.OldName = ee;
+            ef.oldName = ee;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -477,9 +477,9 @@ namespace App.Facility
         public void OnTableStateRenamed(StateVariable2 ec, Table2 ed, string ee)
         {
             StateChangeState ef = new StateChangeState();
-            ef.State = ec;
-            ef.Table = ed;
-            ef.OldName = ee;
+            ef.state = ec;
+            ef.table = ed;
+            ef.oldName = ee;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -492,7 +492,7 @@ namespace App.Facility
         public void OnTableRowValueChanged(TableRow ec, PropertyInstance ed, Table2 ee)
         {
             GroupChangeState ef = new GroupChangeState();
-            ef.Table = ee;
+            ef.table = ee;
             ef.Row = ec;
             ef.Value = ed;
             if (CanNotify())
@@ -506,8 +506,8 @@ namespace App.Facility
         public void OnTableBindingChanged(NamedDataBinding ec, Table2 ed, string ee)
         {
             ConnectionState ef = new ConnectionState();
-            ef.Binding = ec;
-            ef.Table = ed;
+            ef.binding = ec;
+            ef.table = ed;
             ef.PropertyName = ee;
             RaiseValueChanged(ec, ed, ee);
             ForEachObject(new Action<FacilityModel>(ef.Apply));
@@ -516,8 +516,8 @@ namespace App.Facility
         public void RenameWorkSchedule(App.Experimentation.WorkSchedule ec, string ed)
         {
             NodeChangeState ee = new NodeChangeState();
-            ee.Schedule = ec;
-            ee.OldName = ed;
+            ee.schedule = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.GetName(), ec);
             if (CanNotify())
             {
@@ -529,8 +529,8 @@ namespace App.Facility
         public void RenameDayPattern(DayPattern2 ec, string ed)
         {
             DayPatternChangeNotifier ee = new DayPatternChangeNotifier();
-            ee.DayPattern = ec;
-            ee.OldName = ed;
+            ee.dayPattern = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -542,8 +542,8 @@ namespace App.Facility
         public void RenameChangeoverMatrix(ChangeoverMatrix2 ec, string ed)
         {
             ChangeoverMatrixChangeNotifier ee = new ChangeoverMatrixChangeNotifier();
-            ee.Matrix = ec;
-            ee.OldName = ed;
+            ee.matrix = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -556,7 +556,7 @@ namespace App.Facility
         {
             LookupTableChangeNotifier ee = new LookupTableChangeNotifier();
             ee.Table = ec;
-            ee.OldName = ed;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -568,8 +568,8 @@ namespace App.Facility
         public void RenameRateTable(RateTable ec, string ed)
         {
             EventChangeState ee = new EventChangeState();
-            ee.RateTable = ec;
-            ee.OldName = ed;
+            ee.rateTable = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -581,8 +581,8 @@ namespace App.Facility
         public void RenameNeuralNetwork(NeuralNetworkModel ec, string ed)
         {
             NeuralNetworkChangeNotifier ee = new NeuralNetworkChangeNotifier();
-            ee.Network = ec;
-            ee.OldName = ed;
+            ee.network = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -594,8 +594,8 @@ namespace App.Facility
         public void RenameExpressionFunction(ExpressionFunctionItem ec, string ed)
         {
             ExpressionFunctionChangeNotifier ee = new ExpressionFunctionChangeNotifier();
-            ee.Function = ec;
-            ee.OldName = ed;
+            ee.function = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -607,7 +607,7 @@ namespace App.Facility
         public void OnExpressionFunctionChanged(ExpressionFunctionItem ec)
         {
             ExpressionFunctionRemoveNotifier ed = new ExpressionFunctionRemoveNotifier();
-            ed.Function = ec;
+            ed.function = ec;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -618,8 +618,8 @@ namespace App.Facility
         public void RenameInputParameter(InputParameter2 ec, string ed)
         {
             EventRemoveState ee = new EventRemoveState();
-            ee.Parameter = ec;
-            ee.OldName = ed;
+            ee.parameter = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -631,7 +631,7 @@ namespace App.Facility
         public void OnInputParameterChanged(InputParameter2 ec)
         {
             EventDeleteState ed = new EventDeleteState();
-            ed.Parameter = ec;
+            ed.parameter = ec;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -642,8 +642,8 @@ namespace App.Facility
         public void RenameTokenDefinition(TokenDefinition ec, string ed)
         {
             ObjectChangeState ee = new ObjectChangeState();
-            ee.Token = ec;
-            ee.OldName = ed;
+            ee.token = ec;
+            ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
@@ -655,8 +655,8 @@ namespace App.Facility
         public void OnStateDefinitionRemoved(StateVariable2 ec, string ed)
         {
             StateRemoveNotifier ee = new StateRemoveNotifier();
-            ee.State = ec;
-            ee.OldName = ed;
+            ee.state = ec;
+            ee.oldName = ed;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -671,7 +671,7 @@ namespace App.Facility
         public void OnStateDefinitionChanged(StateVariable2 ec)
         {
             ChildChangeState ed = new ChildChangeState();
-            ed.State = ec;
+            ed.state = ec;
             ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
@@ -683,7 +683,7 @@ namespace App.Facility
         public void OnLibraryDefinitionChanged(FacilityModel ec, string ed)
         {
             LibraryDefinitionNotifier ee = new LibraryDefinitionNotifier();
-            ee.Model = ec;
+            ee.definition = ec;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -694,7 +694,7 @@ namespace App.Facility
         public void OnLibraryDefinitionRenamed(FacilityModel ec, string ed)
         {
             LibraryDefinitionRenameNotifier ee = new LibraryDefinitionRenameNotifier();
-            ee.Model = ec;
+            ee.definition = ec;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -705,7 +705,7 @@ namespace App.Facility
         public void OnLibraryDefinitionRemoved(FacilityModel ec)
         {
             LibraryDefinitionRemoveNotifier ed = new LibraryDefinitionRemoveNotifier();
-            ed.Model = ec;
+            ed.definition = ec;
             if (CanNotify())
             {
                 ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
@@ -719,7 +719,7 @@ namespace App.Facility
         public void RenameExternalNode(ExternalNode ec, string ed)
         {
             InstanceRenameState ee = new InstanceRenameState();
-            ee.Node = ec;
+            ee.transferNode = ec;
             RenameEntry(ed, ec.InstanceName, ec);
 
             if (CanNotify())

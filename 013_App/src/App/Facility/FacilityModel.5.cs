@@ -35,7 +35,7 @@ namespace App.Facility
 
         public override void NotifyEventAdded(global::App.Support.EventCollection collection, global::App.FunctionBases.EventDefinition eventObj, int index)
         {
-            var notifier = new EventInsertNotifier { Index = index, Event = eventObj };
+            var notifier = new EventInsertNotifier { index = index, eventDefinition = eventObj };
             base.NotifyEventAdded(collection, eventObj, index);
             // The name is registered before objects are notified, so handlers can already resolve
             // the new event by name.
@@ -52,7 +52,7 @@ namespace App.Facility
 
         public override void NotifyEventRemoved(global::App.Support.EventCollection collection, global::App.FunctionBases.EventDefinition eventObj)
         {
-            var notifier = new EventRemoveNotifier { Event = eventObj };
+            var notifier = new EventRemoveNotifier { eventDefinition = eventObj };
             // The name is unregistered and listeners are notified while the base still holds the
             // event, and the base removal runs last.
             this.UnregisterName(eventObj.Name, eventObj);
@@ -74,7 +74,7 @@ namespace App.Facility
 
         public override void NotifyEventReplaced(global::App.Support.EventCollection collection, int index, global::App.FunctionBases.EventDefinition oldEvent, global::App.FunctionBases.EventDefinition newEvent)
         {
-            var change = new ParentObjectChange { OldEvent = oldEvent, Index = index, NewEvent = newEvent };
+            var change = new ParentObjectChange { Previous = oldEvent, Index = index, Replacement = newEvent };
             // The old name must be released before the new one is registered, because the two may
             // be equal.
             this.UnregisterName(oldEvent.Name, oldEvent);
@@ -1082,7 +1082,7 @@ namespace App.Facility
 
         internal void InsertChildEntry(global::AutoCompleteProviders.UserFunctionTable entry, int index)
         {
-            var change = new InsertLookupEntry { Index = index, Entry = entry };
+            var change = new InsertLookupEntry { Index = index, Item = entry };
             this.RegisterName(entry.Name, entry);
             this.ForEachObject(change.Apply);
             this.RequestUpdate();
@@ -1102,7 +1102,7 @@ namespace App.Facility
 
         internal void ReplaceChildEntry(int index, global::AutoCompleteProviders.UserFunctionTable oldEntry, global::AutoCompleteProviders.UserFunctionTable newEntry)
         {
-            var change = new LookupTableReplace { OldEntry = oldEntry, Index = index, NewEntry = newEntry };
+            var change = new LookupTableReplace { Previous = oldEntry, Index = index, Replacement = newEntry };
             // The old name is unregistered before the new one is registered, so a replacement that
             // keeps the same name stays registered.
             this.UnregisterName(oldEntry.Name, oldEntry);
@@ -1128,7 +1128,7 @@ namespace App.Facility
 
         internal void InsertLinkEntry(global::ValueProviders.ChangeoverMatrix2 matrix, int index)
         {
-            var change = new InsertChangeover { Index = index, Matrix = matrix };
+            var change = new InsertChangeover { Index = index, Item = matrix };
             this.RegisterName(matrix.Name, matrix);
             this.ForEachObject(change.Apply);
             // The removed-element event fires only for matrices owned by this model.

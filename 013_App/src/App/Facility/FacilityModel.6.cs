@@ -30,12 +30,12 @@ namespace App.Facility
     internal void AddElement( ChangeoverMatrix2 matrix )
     {
       ChangeoverMatrixChange state = new ChangeoverMatrixChange();
-      state.Matrix = matrix;
-      UnregisterName( state.Matrix.Name, state.Matrix );
-      RaiseElementRemovedNotify( state.Matrix );
+      state.Item = matrix;
+      UnregisterName( state.Item.Name, state.Item );
+      RaiseElementRemovedNotify( state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
-      Runtime.GetValidationErrors().Remove( state.Matrix );
+      Runtime.GetValidationErrors().Remove( state.Item );
       Update( ChangeKind.Modified );
     }
 
@@ -46,11 +46,11 @@ namespace App.Facility
     internal void InsertElement( int index, ChangeoverMatrix2 oldMatrix, ChangeoverMatrix2 newMatrix )
     {
       ChangeoverMatrixReplace state = new ChangeoverMatrixReplace();
-      state.OldItem = oldMatrix;
+      state.Previous = oldMatrix;
       state.Index = index;
-      state.NewItem = newMatrix;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
+      state.Replacement = newMatrix;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
@@ -233,13 +233,13 @@ namespace App.Facility
     {
       InsertWorkSchedule state = new InsertWorkSchedule();
       state.Index = index;
-      state.Schedule = schedule;
-      RegisterName( state.Schedule.Name, state.Schedule );
+      state.Item = schedule;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       RequestUpdate();
-      if ( state.Schedule.IsOwnedBy( this ) )
+      if ( state.Item.IsOwnedBy( this ) )
       {
-        RaiseElementRemoved( state.Schedule );
+        RaiseElementRemoved( state.Item );
         Update( ChangeKind.Modified );
       }
     }
@@ -247,28 +247,28 @@ namespace App.Facility
     internal void RemoveElement( App.Experimentation.WorkSchedule schedule )
     {
       WorkScheduleChange state = new WorkScheduleChange();
-      state.Schedule = schedule;
+      state.Item = schedule;
       // Validation errors are cleared for every schedule, but only an owned schedule triggers a
       // Modified update.
-      UnregisterName( state.Schedule.Name, state.Schedule );
+      UnregisterName( state.Item.Name, state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
-      Runtime.GetValidationErrors().Remove( state.Schedule );
-      if ( state.Schedule.IsOwnedBy( this ) )
+      Runtime.GetValidationErrors().Remove( state.Item );
+      if ( state.Item.IsOwnedBy( this ) )
         Update( ChangeKind.Modified );
     }
 
     internal void ReplaceElement( int index, App.Experimentation.WorkSchedule oldSchedule, App.Experimentation.WorkSchedule newSchedule )
     {
       WorkScheduleReplace state = new WorkScheduleReplace();
-      state.OldItem = oldSchedule;
+      state.Previous = oldSchedule;
       state.Index = index;
-      state.NewItem = newSchedule;
+      state.Replacement = newSchedule;
       // Validation errors for the old schedule are cleared before listeners run, so they never see
       // errors for an item that is being replaced.
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
-      Runtime.GetValidationErrors().Remove( state.OldItem );
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
+      Runtime.GetValidationErrors().Remove( state.Previous );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
@@ -278,15 +278,15 @@ namespace App.Facility
     {
       InsertDayPattern state = new InsertDayPattern();
       state.Index = index;
-      state.Pattern = pattern;
-      RegisterName( state.Pattern.Name, state.Pattern );
+      state.Item = pattern;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       RequestUpdate();
       // Each work period in the pattern gets its own notice after the pattern's notice.
-      if ( state.Pattern.IsOwnedBy( this ) )
+      if ( state.Item.IsOwnedBy( this ) )
       {
-        RaiseElementRemoved( state.Pattern );
-        foreach ( WorkPeriod period in state.Pattern.WorkPeriods )
+        RaiseElementRemoved( state.Item );
+        foreach ( WorkPeriod period in state.Item.WorkPeriods )
           RaiseElementRemoved( period );
         Update( ChangeKind.Modified );
       }
@@ -295,30 +295,30 @@ namespace App.Facility
     internal void DeleteWorkCenter( DayPattern2 pattern )
     {
       DayPatternChange state = new DayPatternChange();
-      state.Pattern = pattern;
-      UnregisterName( state.Pattern.Name, state.Pattern );
+      state.Item = pattern;
+      UnregisterName( state.Item.Name, state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
-      Runtime.GetValidationErrors().Remove( state.Pattern );
+      Runtime.GetValidationErrors().Remove( state.Item );
       // The errors of each nested work period are cleared too, because they are tracked apart from
       // the pattern.
-      foreach ( WorkPeriod period in state.Pattern.WorkPeriods )
+      foreach ( WorkPeriod period in state.Item.WorkPeriods )
         Runtime.GetValidationErrors().Remove( period );
-      if ( state.Pattern.IsOwnedBy( this ) )
+      if ( state.Item.IsOwnedBy( this ) )
         Update( ChangeKind.Modified );
     }
 
     internal void ReplaceWorkCenter( int index, DayPattern2 oldPattern, DayPattern2 newPattern )
     {
       DayPatternReplace state = new DayPatternReplace();
-      state.OldItem = oldPattern;
+      state.Previous = oldPattern;
       state.Index = index;
-      state.NewItem = newPattern;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
-      Runtime.GetValidationErrors().Remove( state.OldItem );
+      state.Replacement = newPattern;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
+      Runtime.GetValidationErrors().Remove( state.Previous );
       // The old pattern's work periods have their errors cleared along with the pattern.
-      foreach ( WorkPeriod period in state.OldItem.WorkPeriods )
+      foreach ( WorkPeriod period in state.Previous.WorkPeriods )
         Runtime.GetValidationErrors().Remove( period );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
@@ -384,13 +384,13 @@ namespace App.Facility
     {
       InsertWorkScheduleEntry state = new InsertWorkScheduleEntry();
       state.Index = index;
-      state.Entry = schedule;
-      RegisterName( state.Entry.Name, state.Entry );
+      state.Item = schedule;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       RequestUpdate();
-      if ( state.Entry.IsOwnedBy( this ) )
+      if ( state.Item.IsOwnedBy( this ) )
       {
-        RaiseElementRemoved( state.Entry );
+        RaiseElementRemoved( state.Item );
         Update( ChangeKind.Modified );
       }
     }
@@ -398,24 +398,24 @@ namespace App.Facility
     internal void DeleteProcess( TableSchedule schedule )
     {
       WorkScheduleEntryChange state = new WorkScheduleEntryChange();
-      state.Entry = schedule;
-      UnregisterName( state.Entry.Name, state.Entry );
+      state.Item = schedule;
+      UnregisterName( state.Item.Name, state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
-      Runtime.GetValidationErrors().Remove( state.Entry );
-      if ( state.Entry.IsOwnedBy( this ) )
+      Runtime.GetValidationErrors().Remove( state.Item );
+      if ( state.Item.IsOwnedBy( this ) )
         Update( ChangeKind.Modified );
     }
 
     internal void ReplaceProcess( int index, TableSchedule oldSchedule, TableSchedule newSchedule )
     {
       WorkScheduleEntryReplace state = new WorkScheduleEntryReplace();
-      state.OldItem = oldSchedule;
+      state.Previous = oldSchedule;
       state.Index = index;
-      state.NewItem = newSchedule;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
-      Runtime.GetValidationErrors().Remove( state.OldItem );
+      state.Replacement = newSchedule;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
+      Runtime.GetValidationErrors().Remove( state.Previous );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
@@ -425,8 +425,8 @@ namespace App.Facility
     {
       InsertRateTable state = new InsertRateTable();
       state.Index = index;
-      state.Table = table;
-      RegisterName( state.Table.Name, state.Table );
+      state.Item = table;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       RequestUpdate();
       Update( ChangeKind.Modified );
@@ -438,8 +438,8 @@ namespace App.Facility
     internal void DeleteCrew( RateTable table )
     {
       RateTableChange state = new RateTableChange();
-      state.Table = table;
-      UnregisterName( state.Table.Name, state.Table );
+      state.Item = table;
+      UnregisterName( state.Item.Name, state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
       Update( ChangeKind.Modified );
@@ -448,11 +448,11 @@ namespace App.Facility
     internal void ReplaceCrew( int index, RateTable oldTable, RateTable newTable )
     {
       RateTableReplace state = new RateTableReplace();
-      state.OldItem = oldTable;
+      state.Previous = oldTable;
       state.Index = index;
-      state.NewItem = newTable;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
+      state.Replacement = newTable;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
@@ -462,8 +462,8 @@ namespace App.Facility
     {
       InsertNeuralNetwork state = new InsertNeuralNetwork();
       state.Index = index;
-      state.Network = network;
-      RegisterName( state.Network.Name, state.Network );
+      state.Item = network;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       RequestUpdate();
       Update( ChangeKind.Modified );
@@ -472,22 +472,22 @@ namespace App.Facility
     internal void DeleteLane( NeuralNetworkModel network )
     {
       NeuralNetworkChange state = new NeuralNetworkChange();
-      state.Network = network;
-      UnregisterName( state.Network.Name, state.Network );
+      state.Item = network;
+      UnregisterName( state.Item.Name, state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
-      Runtime.GetValidationErrors().Remove( state.Network );
+      Runtime.GetValidationErrors().Remove( state.Item );
       Update( ChangeKind.Modified );
     }
 
     internal void ReplaceLane( int index, NeuralNetworkModel oldNetwork, NeuralNetworkModel newNetwork )
     {
       NeuralNetworkReplace state = new NeuralNetworkReplace();
-      state.OldItem = oldNetwork;
+      state.Previous = oldNetwork;
       state.Index = index;
-      state.NewItem = newNetwork;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
+      state.Replacement = newNetwork;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
@@ -502,8 +502,8 @@ namespace App.Facility
     {
       InsertExpressionFunction state = new InsertExpressionFunction();
       state.Index = index;
-      state.Function = function;
-      RegisterName( state.Function.Name, state.Function );
+      state.Item = function;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       RequestUpdate();
       Update( ChangeKind.Modified );
@@ -512,22 +512,22 @@ namespace App.Facility
     internal void DeletePath( ExpressionFunctionItem function )
     {
       ExpressionFunctionChange state = new ExpressionFunctionChange();
-      state.Function = function;
-      UnregisterName( state.Function.Name, state.Function );
+      state.Item = function;
+      UnregisterName( state.Item.Name, state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
-      Runtime.GetValidationErrors().Remove( state.Function );
+      Runtime.GetValidationErrors().Remove( state.Item );
       Update( ChangeKind.Modified );
     }
 
     internal void ReplacePath( int index, ExpressionFunctionItem oldFunction, ExpressionFunctionItem newFunction )
     {
       ExpressionFunctionReplace state = new ExpressionFunctionReplace();
-      state.OldItem = oldFunction;
+      state.Previous = oldFunction;
       state.Index = index;
-      state.NewItem = newFunction;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
+      state.Replacement = newFunction;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
@@ -561,12 +561,12 @@ namespace App.Facility
     {
       InsertInputParameter state = new InsertInputParameter();
       state.Index = index;
-      state.Parameter = parameter;
-      RegisterName( state.Parameter.Name, state.Parameter );
+      state.Item = parameter;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       // Only table-column parameters refresh their column binding. The refresh runs after the
       // objects have been visited and before the update.
-      TableColumnParameter columnParameter = state.Parameter as TableColumnParameter;
+      TableColumnParameter columnParameter = state.Item as TableColumnParameter;
       if ( columnParameter != null )
         columnParameter.RefreshColumnBinding();
       RequestUpdate();
@@ -576,11 +576,11 @@ namespace App.Facility
     internal void DeleteMarker( InputParameter2 parameter )
     {
       InputParameterChange state = new InputParameterChange();
-      state.Parameter = parameter;
-      UnregisterName( state.Parameter.Name, state.Parameter );
+      state.Item = parameter;
+      UnregisterName( state.Item.Name, state.Item );
       // The removal notice fires after the name is unregistered and before listeners in derived
       // models are processed.
-      RaiseElementRemovedNotify( state.Parameter );
+      RaiseElementRemovedNotify( state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
       Update( ChangeKind.Modified );
@@ -589,11 +589,11 @@ namespace App.Facility
     internal void ReplaceMarker( int index, InputParameter2 oldParameter, InputParameter2 newParameter )
     {
       InputParameterReplace state = new InputParameterReplace();
-      state.OldItem = oldParameter;
+      state.Previous = oldParameter;
       state.Index = index;
-      state.NewItem = newParameter;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
+      state.Replacement = newParameter;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
@@ -673,8 +673,8 @@ namespace App.Facility
     {
       InsertTokenDefinition state = new InsertTokenDefinition();
       state.Index = index;
-      state.Token = token;
-      RegisterName( state.Token.Name, state.Token );
+      state.Item = token;
+      RegisterName( state.Item.Name, state.Item );
       ForEachObject( state.Apply );
       RequestUpdate();
       Update( ChangeKind.Modified );
@@ -683,8 +683,8 @@ namespace App.Facility
     internal void DeleteProperty( TokenDefinition token )
     {
       TokenDefinitionChange state = new TokenDefinitionChange();
-      state.Token = token;
-      UnregisterName( state.Token.Name, state.Token );
+      state.Item = token;
+      UnregisterName( state.Item.Name, state.Item );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       ForEachObject( state.Apply );
       Update( ChangeKind.Modified );
@@ -693,11 +693,11 @@ namespace App.Facility
     internal void ReplaceProperty( int index, TokenDefinition oldToken, TokenDefinition newToken )
     {
       TokenDefinitionReplace state = new TokenDefinitionReplace();
-      state.OldItem = oldToken;
+      state.Previous = oldToken;
       state.Index = index;
-      state.NewItem = newToken;
-      UnregisterName( state.OldItem.Name, state.OldItem );
-      RegisterName( state.NewItem.Name, state.NewItem );
+      state.Replacement = newToken;
+      UnregisterName( state.Previous.Name, state.Previous );
+      RegisterName( state.Replacement.Name, state.Replacement );
       ProcessListeners( state.Notify, ListenerScope.Derived, true, null, null, ListenerFilter.All );
       RequestUpdate();
       ForEachObject( state.Apply );
