@@ -394,6 +394,8 @@ namespace App.Facility
 				return gML;
 			}
 
+			public AttachedObjectType Object() => Element();
+
 			public Location2 Location()
 			{
 				return gMl;
@@ -447,6 +449,12 @@ namespace App.Facility
 			{
 				return gMn;
 			}
+
+			public AttachedObjectType Object() => Element();
+
+			public string OldText() => OldName();
+
+			public string NewText() => NewName();
 
 			public string OldName()
 			{
@@ -532,6 +540,8 @@ namespace App.Facility
 				return gMR;
 			}
 
+			public AttachedObjectType Object() => Element();
+
 			public en Mode()
 			{
 				return gMr;
@@ -569,6 +579,10 @@ namespace App.Facility
 			{
 				return gMt;
 			}
+
+			public Agent2 Object() => Agent();
+
+			public Agent2 A() => Agent();
 		}
 
 		public class PairChangedArgs : EventArgs
@@ -607,6 +621,8 @@ namespace App.Facility
 			{
 				return gMV;
 			}
+
+			public StepBase A() => Step();
 		}
 
 		public class ElementEventArgs : EventArgs

@@ -420,10 +420,14 @@ namespace App.Facility
 
 		private enum UpdateState
 		{
-			Zero,
-			One,
-			Two,
-			Three
+			// No update pass is running.
+			Idle,
+			// An update pass is running.
+			Running,
+			// Another pass was asked for while one was running.
+			Pending,
+			// A forced pass was asked for while one was running.
+			PendingForced
 		}
 
 		public delegate int CountSelector<TList>(TList list);
