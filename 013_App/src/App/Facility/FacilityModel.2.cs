@@ -435,6 +435,14 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ExportScriptCollection Ey() => GetExportScripts();
 
+	public bool HasImportScripts() => GetImportScripts().Count > 0;
+
+	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();
+
+	public GridExporterCollection GetDataSources() => GetGridExporters();
+
+	public IList<AttachedObjectType> GetAttachedObjects() => GetElements();
+
 	public Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode Eo() => GetComparisonMode();
 
 	/// <summary>The relative tolerance of approximate floating-point comparisons.</summary>

@@ -45,17 +45,17 @@ namespace App.Facility
             /// </summary>
             internal bool ReadHeaderElement(XmlReader reader)
             {
-                if (XmlHelper.A(reader, "Keywords", null, gpJ ??= ReadKeyword)) { return true; }
-                if (XmlHelper.A(reader, "Categories", null, gpK ??= ReadCategory)) { return true; }
+                if (XmlHelper.A(reader, "Keywords", null, FirstElementHandler ??= ReadKeyword)) { return true; }
+                if (XmlHelper.A(reader, "Categories", null, SecondElementHandler ??= ReadCategory)) { return true; }
                 if (Model.ReadProtectedContent(reader, Context, Reader)) { return true; }
-                if (XmlHelper.A(reader, Context, gpk ??= ReadContentElement, false)) { return true; }
+                if (XmlHelper.A(reader, Context, ContentReader ??= ReadContentElement, false)) { return true; }
                 if (Model.ReadContent(reader, Context)) { return true; }
                 return false;
             }
 
             internal bool ReadKeyword(XmlReader reader)
             {
-                return XmlHelper.A(reader, gpi ??= OnKeyword);
+                return XmlHelper.A(reader, FirstTextSetter ??= OnKeyword);
             }
 
             internal void OnKeyword(string value)
@@ -65,7 +65,7 @@ namespace App.Facility
 
             internal bool ReadCategory(XmlReader reader)
             {
-                return XmlHelper.A(reader, gpj ??= OnCategory);
+                return XmlHelper.A(reader, SecondTextSetter ??= OnCategory);
             }
 
             internal void OnCategory(string value)
