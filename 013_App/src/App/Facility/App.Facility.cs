@@ -199,11 +199,11 @@ namespace App.Facility
 			{
 				return ec.Count;
 			}
-			internal ChangeoverMatrix2 LinkAt(ChangeoverMatrixCollection ec, int ed)
+			internal global::Constraints.ChangeoverMatrix2 LinkAt(ChangeoverMatrixCollection ec, int ed)
 			{
 				return ec[ed];
 			}
-			internal int CompareLinkNames(ChangeoverMatrix2 ec, ChangeoverMatrix2 ed)
+			internal int CompareLinkNames(global::Constraints.ChangeoverMatrix2 ec, global::Constraints.ChangeoverMatrix2 ed)
 			{
 				return ec.Name.CompareTo(ed.Name);
 			}

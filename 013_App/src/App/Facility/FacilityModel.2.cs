@@ -513,6 +513,11 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public void A(DateTime? time) => SetLastModified(time);
 
+	public void SetSavedInFutureVersion(bool value)
+	{
+		savedInFutureVersion = value;
+	}
+
 	public void IncrementModificationCount()
 	{
 		modificationCount++;
