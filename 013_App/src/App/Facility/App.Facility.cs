@@ -1135,15 +1135,15 @@ namespace App.Facility
 				}
 				XmlHelper.A(reader, "Version", this.VersionSetter ?? (this.VersionSetter = new Action<double>(this.SetVersion)));
 				// ResourceLogic is read only for models with no parent facility or a root parent.
-				// If the attribute is absent or false, the holder leaves gpQ false and
+				// If the attribute is absent or false, the holder leaves resourceLogicSet false and
 				// ResourceLogic is turned off.
 				if (this.Model.ParentFacility == null || this.Model.ParentFacility.IsRootClass())
 				{
 					ResourceLogicHolder holder = new ResourceLogicHolder();
-					holder.gpq = this;
-					holder.gpQ = false;
-					XmlHelper.A(reader, "ResourceLogic", new Action<bool>(holder.A));
-					if (!holder.gpQ)
+					holder.header = this;
+					holder.resourceLogicSet = false;
+					XmlHelper.A(reader, "ResourceLogic", new Action<bool>(holder.SetResourceLogic));
+					if (!holder.resourceLogicSet)
 					{
 						this.Model.ResourceLogic = false;
 					}
