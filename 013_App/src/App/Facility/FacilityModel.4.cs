@@ -380,9 +380,9 @@ namespace App.Facility
         public override void NotifyPropertyInserted(App.Model.PropertyDefinitionSet propertyDefinition, App.Model.PropertyDefinition propertyHolder, int insertedIndex, System.Collections.Generic.Dictionary<App.Model.TableRow, App.Expressions2.IPropertyStringSource> insertedCategories)
         {
             PropertyInsertNotifier notifier = new PropertyInsertNotifier();
-            notifier.gqs = insertedIndex;
-            notifier.gqT = propertyHolder;
-            notifier.gqt = insertedCategories;
+            notifier.index = insertedIndex;
+            notifier.property = propertyHolder;
+            notifier.values = insertedCategories;
             base.NotifyPropertyInserted(propertyDefinition, propertyHolder, insertedIndex, insertedCategories);
             // Names are registered only for definitions where ba() is false. The removal and
             // replacement paths test the same flag before unregistering, which keeps the name
@@ -400,14 +400,14 @@ namespace App.Facility
             {
                 // The notifier is given two entry points, and which one is used depends on whether
                 // category data came with the insert. A null insertedCategories goes through
-                // notifier.a instead of notifier.A.
+                // notifier.InsertProperty instead of notifier.RestoreWithValues.
                 if (insertedCategories != null)
                 {
-                    this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+                    this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.RestoreWithValues));
                 }
                 else
                 {
-                    this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.a));
+                    this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.InsertProperty));
                 }
             }
             // RequestUpdate is called a second time here, after derived models have handled the
@@ -457,17 +457,17 @@ namespace App.Facility
         public override void NotifyPropertyRemoved(App.Model.PropertyDefinitionSet propertyDefinition, App.Model.PropertyDefinition propertyHolder, int removedIndex, System.Collections.Generic.Dictionary<App.Model.TableRow, App.Expressions2.IPropertyStringSource> removedCategories)
         {
             PropertyChangeNotifier notifier = new PropertyChangeNotifier();
-            notifier.gqU = propertyHolder;
-            notifier.gqu = removedIndex;
-            notifier.gqV = removedCategories;
+            notifier.property = propertyHolder;
+            notifier.index = removedIndex;
+            notifier.values = removedCategories;
             if (!propertyHolder.ba())
             {
                 this.UnregisterName(propertyHolder.Name, propertyHolder);
             }
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.A), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
             if (propertyDefinition.C())
             {
-                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             }
             base.NotifyPropertyRemoved(propertyDefinition, propertyHolder, removedIndex, removedCategories);
             this.PropertyRemovedHandlers?.Invoke(propertyHolder, removedIndex, removedCategories);
@@ -517,13 +517,13 @@ namespace App.Facility
         public override void NotifyPropertyMoved(App.Model.PropertyDefinitionSet propertyDefinition, int originalIndex, int destinationIndex)
         {
             PropertyIndexNotifier notifier = new PropertyIndexNotifier();
-            notifier.gqv = originalIndex;
-            notifier.gqW = destinationIndex;
+            notifier.fromIndex = originalIndex;
+            notifier.toIndex = destinationIndex;
             base.NotifyPropertyMoved(propertyDefinition, originalIndex, destinationIndex);
             this.PropertyMovedHandlers?.Invoke(propertyDefinition, originalIndex, destinationIndex);
             if (propertyDefinition.C())
             {
-                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             }
             if (ReferenceEquals(propertyDefinition.dvG, this))
             {
@@ -538,10 +538,10 @@ namespace App.Facility
         public override void NotifyPropertyReplaced(App.Model.PropertyDefinitionSet propertyDefinition, int replaceIndex, App.Model.PropertyDefinition originalPropertyHolder, App.Model.PropertyDefinition propertyHolder, App.Model.PropertyDefinition.joo customPropHandler)
         {
             PropertyRemoveNotifier notifier = new PropertyRemoveNotifier();
-            notifier.gqw = originalPropertyHolder;
-            notifier.gqX = replaceIndex;
-            notifier.gqx = propertyHolder;
-            notifier.gqY = customPropHandler;
+            notifier.oldProperty = originalPropertyHolder;
+            notifier.index = replaceIndex;
+            notifier.newProperty = propertyHolder;
+            notifier.state = customPropHandler;
             // The ba() flag of the original definition decides whether both names are swapped. The
             // replacement's own flag is not checked.
             if (!originalPropertyHolder.ba())
@@ -549,12 +549,12 @@ namespace App.Facility
                 this.UnregisterName(originalPropertyHolder.Name, originalPropertyHolder);
                 this.RegisterName(propertyHolder.Name, propertyHolder);
             }
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.A), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
             this.RefreshOwner(propertyHolder);
             this.RequestUpdate();
             if (propertyDefinition.C())
             {
-                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             }
             if (ReferenceEquals(propertyDefinition.dvG, this))
             {
@@ -566,10 +566,10 @@ namespace App.Facility
         public override void NotifyPropertyDefaultChanged(App.Model.PropertyDefinitionSet propertyDefinition, App.Model.PropertyDefinition property, string originalDefaultValue, string value)
         {
             PropertyUpdateNotifier notifier = new PropertyUpdateNotifier();
-            notifier.gqy = property;
-            notifier.gqZ = propertyDefinition;
-            notifier.gqz = originalDefaultValue;
-            notifier.gRA = value;
+            notifier.property = property;
+            notifier.definitions = propertyDefinition;
+            notifier.firstText = originalDefaultValue;
+            notifier.secondText = value;
             base.NotifyPropertyDefaultChanged(propertyDefinition, property, originalDefaultValue, value);
             // When the default changes, the parent element's own value follows it, but only if
             // that value still matched the old default. For example, with an old default of "5"
@@ -585,7 +585,7 @@ namespace App.Facility
             }
             if (propertyDefinition.C())
             {
-                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             }
             if (ReferenceEquals(propertyDefinition.dvG, this))
             {
@@ -596,11 +596,11 @@ namespace App.Facility
         public override void NotifyNumericPropertyDefaultUnitSubTypeChanged(App.Properties.NumericPropertyDefinition unitReferenceType, App.Model.PropertyDefinitionSet propertyDefinition, int originalUnitSubtype, int value)
         {
             PropertyMoveNotifier notifier = new PropertyMoveNotifier();
-            notifier.gRa = propertyDefinition;
-            notifier.gRB = this;
-            notifier.gRb = unitReferenceType;
-            notifier.gRC = originalUnitSubtype;
-            notifier.gRc = value;
+            notifier.definitions = propertyDefinition;
+            notifier.sourceModel = this;
+            notifier.numericProperty = unitReferenceType;
+            notifier.firstIndex = originalUnitSubtype;
+            notifier.secondIndex = value;
             base.NotifyNumericPropertyDefaultUnitSubTypeChanged(unitReferenceType, propertyDefinition, originalUnitSubtype, value);
             // A changed default unit subtype is copied into the parent element and into every
             // instance of every experiment. Each copy is changed only if it still holds the old
@@ -627,7 +627,7 @@ namespace App.Facility
             }
             if (propertyDefinition.C())
             {
-                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+                this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             }
             if (ReferenceEquals(propertyDefinition.dvG, this))
             {
@@ -642,11 +642,11 @@ namespace App.Facility
         public override void NotifyObjectInstanceObjectTypeChanged(App.Properties.ObjectReferenceProperty instance, App.Model.PropertyDefinitionSet hostPropertyDefinition)
         {
             InstanceTypeNotifier notifier = new InstanceTypeNotifier();
-            notifier.gRD = instance;
-            notifier.gRd = hostPropertyDefinition;
+            notifier.property = instance;
+            notifier.definitions = hostPropertyDefinition;
             base.NotifyObjectInstanceObjectTypeChanged(instance, hostPropertyDefinition);
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.A), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
-            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             this.RequestUpdate();
             if (ReferenceEquals(hostPropertyDefinition.dvG, this))
             {
@@ -700,11 +700,11 @@ namespace App.Facility
         public override void NotifyStateAdded(App.Model.StateCollection hostEntity, App.Model.StateVariable2 state, int insertedIndex)
         {
             StateInsertNotifier notifier = new StateInsertNotifier();
-            notifier.gRE = insertedIndex;
-            notifier.gRe = state;
+            notifier.index = insertedIndex;
+            notifier.state = state;
             base.NotifyStateAdded(hostEntity, state, insertedIndex);
             this.RegisterName(state.Name, state);
-            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             this.RequestUpdate();
             if (hostEntity != null && ReferenceEquals(hostEntity.Model, this))
             {
@@ -718,10 +718,10 @@ namespace App.Facility
         public override void NotifyStateRemoved(App.Model.StateCollection hostEntity, App.Model.StateVariable2 state)
         {
             StateRemoveOnlyNotifier notifier = new StateRemoveOnlyNotifier();
-            notifier.gRF = state;
+            notifier.state = state;
             this.UnregisterName(state.Name, state);
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.A), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
-            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             base.NotifyStateRemoved(hostEntity, state);
             this.Runtime.GetValidationErrors().a(state);
             if (hostEntity != null && ReferenceEquals(hostEntity.Model, this))
@@ -736,9 +736,9 @@ namespace App.Facility
         public override void NotifyStateMoved(App.Model.StateCollection hostEntity, App.Model.StateVariable2 state, int originalIndex, int destinationIndex)
         {
             StateIndexNotifier notifier = new StateIndexNotifier();
-            notifier.gRf = originalIndex;
-            notifier.gRG = destinationIndex;
-            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+            notifier.fromIndex = originalIndex;
+            notifier.toIndex = destinationIndex;
+            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             base.NotifyStateMoved(hostEntity, state, originalIndex, destinationIndex);
         }
         /// <summary>
@@ -748,14 +748,14 @@ namespace App.Facility
         public override void NotifyStateReplaced(App.Model.StateCollection hostEntity, int replaceIndex, App.Model.StateVariable2 originalState, App.Model.StateVariable2 state)
         {
             StateReplaceNotifier notifier = new StateReplaceNotifier();
-            notifier.gRg = originalState;
-            notifier.gRH = replaceIndex;
-            notifier.gRh = state;
+            notifier.oldState = originalState;
+            notifier.index = replaceIndex;
+            notifier.newState = state;
             this.UnregisterName(originalState.Name, originalState);
             this.RegisterName(state.Name, state);
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.A), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
             this.RequestUpdate();
-            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.A));
+            this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             base.NotifyStateReplaced(hostEntity, replaceIndex, originalState, state);
         }
     }
