@@ -606,6 +606,15 @@ namespace App.Facility
 			{
 				return gMu;
 			}
+
+			// The replaced process is the first of the pair, its replacement the second.
+			public ProcessElement OldProcess() => First();
+
+			public ProcessElement NewProcess() => Second();
+
+			public ProcessElement A() => First();
+
+			public ProcessElement a() => Second();
 		}
 
 		public class FunctionEventArgs : EventArgs

@@ -934,18 +934,18 @@ namespace App.Facility
     private static void TransferRelations( FacilityModel derived, FacilityModel newBase, FacilityModel oldBase )
     {
       ProcessListEditor editor = new ProcessListEditor();
-      editor.Derived = derived;
-      editor.NewBase = newBase;
-      editor.OldBase = oldBase;
+      editor.Target = derived;
+      editor.Destination = newBase;
+      editor.Source = oldBase;
       // The member scope is opened outside the instance scope, so it closes last and stays open
       // for the whole definition sync.
-      using ( editor.Derived.CollectNamedMembers( DelegateCache.Instance.GetDisposableB ) )
+      using ( editor.Target.CollectNamedMembers( DelegateCache.Instance.GetDisposableB ) )
       {
         // The instance scope covers every associated instance of the derived model while
         // definitions are matched by type and name from the old base to the new base.
-        using ( new InstanceUpdateScope( editor.OldBase, editor.NewBase, editor.Derived.AllAssociatedInstancesOfThisPropertyBagList.Cast<AttachedObjectType>() ) )
+        using ( new InstanceUpdateScope( editor.Source, editor.Destination, editor.Target.AllAssociatedInstancesOfThisPropertyBagList.Cast<AttachedObjectType>() ) )
         {
-          ListSynchronizer.Synchronize<PropertyDefinition, PropertyDefinitionSet>( editor.OldBase.GetPropertyDefinitions(), editor.NewBase.GetPropertyDefinitions(), DelegateCache.Instance.CountDefinitions, DelegateCache.Instance.DefinitionAt, editor.Insert, editor.Move, DelegateCache.Instance.CompareByTypeName, editor.RemoveAt, editor.Replace, DelegateCache.Instance.NoOpDefinitions );
+          ListSynchronizer.Synchronize<PropertyDefinition, PropertyDefinitionSet>( editor.Source.GetPropertyDefinitions(), editor.Destination.GetPropertyDefinitions(), DelegateCache.Instance.CountDefinitions, DelegateCache.Instance.DefinitionAt, editor.Insert, editor.Move, DelegateCache.Instance.CompareByTypeName, editor.Remove, editor.Replace, DelegateCache.Instance.NoOpDefinitions );
         }
       }
     }
