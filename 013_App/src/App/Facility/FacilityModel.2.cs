@@ -326,6 +326,12 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public AgentStatistics.ModelContext Library => ModelContext;
 
+	public AgentStatistics.ModelContext GetLibrary() => ModelContext;
+
+	public AgentStatistics.ModelContext Host => ModelContext;
+
+	public Constraints.ExpressionValueCache GetExpressionCache() => LinkManager;
+
 	public ExperimentRunner GoR => Runtime;
 
 	public ExportableLogBase GetDataExport() => GetTallyObservationLog();
