@@ -699,6 +699,10 @@ namespace App.Facility
       ApplyUpdate(ChangeKind.glR, false);
     }
 
+    public void n(string value) => SetDescription(value);
+
+    public void SetDescriptionText(string value) => SetDescription(value);
+
     public string Localize(string text) => GetNameRegistry().d(text);
 
     public UpdateLock.UpdateScope BeginSuspendListChanges()
@@ -879,12 +883,12 @@ namespace App.Facility
 
     public void AddConnectorRemoved(EventHandler<ChangeArgs> handler)
     {
-      GPS += handler;
+      ElementDeactivated += handler;
     }
 
     public void RemoveConnectorRemoved(EventHandler<ChangeArgs> handler)
     {
-      GPS -= handler;
+      ElementDeactivated -= handler;
     }
 
     public void AddChangedHandler(EventHandler<DataRecordEventArgs> handler)

@@ -28,6 +28,14 @@ namespace App.Facility
 	{
 		private partial class CleanupWrapper : RemovalRecord
 		{
+			// What the replacement removed (restored on undo), the object put in its place, and
+			// the (old node, new node) pairs whose links were moved.
+			public RemovalRecord Inner;
+
+			public AttachedObjectType HHh;
+
+			public List<Tuple<FacilityNode, FacilityNode>> HHI;
+
 			public void DoneWithObjects()
 			{
 				Inner.DoneWithObjects();
@@ -386,6 +394,8 @@ namespace App.Facility
 				return gML;
 			}
 
+			public AttachedObjectType Object() => Element();
+
 			public Location2 Location()
 			{
 				return gMl;
@@ -439,6 +449,12 @@ namespace App.Facility
 			{
 				return gMn;
 			}
+
+			public AttachedObjectType Object() => Element();
+
+			public string OldText() => OldName();
+
+			public string NewText() => NewName();
 
 			public string OldName()
 			{
@@ -524,6 +540,8 @@ namespace App.Facility
 				return gMR;
 			}
 
+			public AttachedObjectType Object() => Element();
+
 			public en Mode()
 			{
 				return gMr;
@@ -561,6 +579,10 @@ namespace App.Facility
 			{
 				return gMt;
 			}
+
+			public Agent2 Object() => Agent();
+
+			public Agent2 A() => Agent();
 		}
 
 		public class PairChangedArgs : EventArgs
@@ -584,6 +606,15 @@ namespace App.Facility
 			{
 				return gMu;
 			}
+
+			// The replaced process is the first of the pair, its replacement the second.
+			public ProcessElement OldProcess() => First();
+
+			public ProcessElement NewProcess() => Second();
+
+			public ProcessElement A() => First();
+
+			public ProcessElement a() => Second();
 		}
 
 		public class FunctionEventArgs : EventArgs
@@ -599,6 +630,8 @@ namespace App.Facility
 			{
 				return gMV;
 			}
+
+			public StepBase A() => Step();
 		}
 
 		public class ElementEventArgs : EventArgs
@@ -809,6 +842,46 @@ namespace App.Facility
 			public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel context)
 			{
 				return AutoCompleteHelper.FindAutoCompleteObject(null, identifier, flags, context, true);
+			}
+		}
+
+		/// <summary>
+		/// A name that is both a namespace and a function: the choices of every source, in order,
+		/// and for a member name the sources that know it (one alone, or again a composite).
+		/// </summary>
+		private class CompositeObject : IAutoCompleteSource
+		{
+			private readonly IAutoCompleteSource[] sources;
+
+			public CompositeObject(IAutoCompleteSource[] sources)
+			{
+				this.sources = sources;
+			}
+
+			public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel context)
+			{
+				foreach (IAutoCompleteSource source in sources)
+				{
+					source.GetAutoCompleteChoices(choices, flags, context);
+				}
+			}
+
+			public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel context)
+			{
+				List<IAutoCompleteSource> found = new List<IAutoCompleteSource>();
+				foreach (IAutoCompleteSource source in sources)
+				{
+					IAutoCompleteSource member = source.GetAutoCompleteObject(identifier, flags, context);
+					if (member != null)
+					{
+						found.Add(member);
+					}
+				}
+				if (found.Count == 0)
+				{
+					return null;
+				}
+				return found.Count == 1 ? found[0] : new CompositeObject(found.ToArray());
 			}
 		}
 
@@ -1081,6 +1154,25 @@ namespace App.Facility
 			public void Dispose()
 			{
 				model.EndSuspend();
+			}
+		}
+
+		private class UpdateScope : IDisposable
+		{
+			private FacilityModel model;
+
+			/// <summary>
+			/// The model and its ancestors hold their updates from construction until Dispose.
+			/// </summary>
+			public UpdateScope(FacilityModel ec)
+			{
+				model = ec;
+				model.IncrementSuspend();
+			}
+
+			public void Dispose()
+			{
+				model.DecrementSuspend();
 			}
 		}
 

@@ -315,6 +315,284 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ResourceCollection ??= new(this);
 	}
 
+	// The same collections under the names other callers use.
+	public AgentStatistics.ModelContext Context => ModelContext;
+
+	public AgentStatistics.ModelContext Project => ModelContext;
+
+	public AgentStatistics.ModelContext UnitContext => ModelContext;
+
+	public AgentStatistics.ModelContext DefinitionContext => ModelContext;
+
+	public AgentStatistics.ModelContext Library => ModelContext;
+
+	public AgentStatistics.ModelContext GetLibrary() => ModelContext;
+
+	public AgentStatistics.ModelContext Host => ModelContext;
+
+	public Constraints.ExpressionValueCache GetExpressionCache() => LinkManager;
+
+	public ExperimentRunner GoR => Runtime;
+
+	public ExportableLogBase GetDataExport() => GetTallyObservationLog();
+
+	public App.Expressions2.LogExpressionContainer<ResourceUsageLogExpression> ResourceUsageLogExpressions => ResourceUsages;
+
+	public App.Expressions2.LogExpressionContainer<ResourceUsageLogExpression> ResourceUsageExpressionContainer => ResourceUsages;
+
+	public App.Expressions2.LogExpressionContainer<App.Properties.CapacityLogExpression> CapacityLogExpressionEvents => ResourceCapacities;
+
+	public App.Expressions2.LogExpressionContainer<App.Experimentation.StateObservationLogExpression> StateObservationExpressionEvents => StateObservations;
+
+	public Parsing.eq GetTokens() => GetTokenDefinitions();
+
+	public ExportableLogBase GetResourceUsageExportBindings() => GetResourceUsageLog();
+
+	public ExportableLogBase GetStateObservationExportBindings() => GetStateObservationLog();
+
+	public ExportableLogBase GetMaterialUsageExportBindings() => GetMaterialUsageLog();
+
+	public ExportableLogBase GetInventoryReviewExportBindings() => GetInventoryReviewLog();
+
+	public TableCollection GetTableList() => GetTables();
+
+	public TableCollection cC() => GetTables();
+
+	public ResourceLogExpressionList Ci() => GetResourceLogExpressions();
+
+	public ResourceStateExpressionList CK() => GetProcessDefinitions();
+
+	public ConstraintExpressionList CN() => GetInitialSetup();
+
+	public InfoLogExpressionCollection Cm() => GetObjectRegistry();
+
+	public CapacityLogExpressionCollection Ck() => GetCapacityLogExpressions();
+
+	public TallyObservationLogExpressionList Cp() => GetCapacitySet();
+
+	public InventoryReviewExpressions Co() => GetStateSet();
+
+	public PeriodicTallyLogExpressions CR() => GetElementSet();
+
+	public ExportableLogBase Ct() => GetResourceStateLog();
+
+	public ExportableLogBase Cv() => GetResourceInfoLog();
+
+	public ExportableLogBase CW() => GetConstraintLog();
+
+	public ExportableLogBase cA() => GetPeriodicTallyStatisticLog();
+
+	public ExportableLogBase Cz() => GetPeriodicStateStatisticLog();
+
+	public ExportableLogBase CZ() => GetPeriodicOutputStatisticLog();
+
+	public ExportableLogBase CV() => GetTaskStateLog();
+
+	public App.ModelHelper.ModelHelperAddInManager dW() => GetProjectSaver();
+
+	public PackageScanner GetDependencyHandler() => ConnectionRegistry;
+
+	public TaskLogExpressionCollection CL() => GetExperimentsStore();
+
+	public UserFunctionTableCollection CH() => GetUserFunctionTables();
+
+	public IList<AttachedObjectType> CE() => GetElements();
+
+	public IList<App.Containers.FacilityNode> Ce() => GetProcesses();
+
+	public Parsing.eC CG() => GetEnvironment();
+
+	public IEnumerable<ExportableLogBase> Cr() => EnumerateElements();
+
+	// The three views bound to the model, under the short names their callers use.
+	public IErrorTracker co() => GetPrimaryContext();
+
+	public void A(IErrorTracker context) => SetPrimaryContext(context);
+
+	public IErrorTracker cP() => GetSecondaryContext();
+
+	public void a(IErrorTracker context) => SetSecondaryContext(context);
+
+	public void B(IErrorTracker context) => SetTertiaryContext(context);
+
+	public ChangeoverMatrixCollection Cg() => GetChangeoverMatrices();
+
+	public InputParameterList cd() => GetInputParameters();
+
+	public ImportDataConnectorCollection cE() => GetImportDataConnectors();
+
+	public GridExporterCollection ce() => GetGridExporters();
+
+	public FileConnectionList cF() => GetFileConnections();
+
+	public AddInContexts.ScriptedStepList Eu() => ShapeCache;
+
+	public ImportScriptCollection GetImportScripts()
+	{
+		return importScripts ??= new(this);
+	}
+
+	public ExportScriptCollection GetExportScripts()
+	{
+		return exportScripts ??= new(this);
+	}
+
+	public ImportScriptCollection EY() => GetImportScripts();
+
+	public ExportScriptCollection Ey() => GetExportScripts();
+
+	public bool HasImportScripts() => GetImportScripts().Count > 0;
+
+	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();
+
+	public GridExporterCollection GetDataSources() => GetGridExporters();
+
+	public IList<AttachedObjectType> GetAttachedObjects() => GetElements();
+
+	public Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode Eo() => GetComparisonMode();
+
+	/// <summary>The relative tolerance of approximate floating-point comparisons.</summary>
+	public double EP() => tolerance;
+
+	/// <summary>The absolute tolerance of approximate floating-point comparisons.</summary>
+	public double Ep() => epsilon;
+
+	public double GetTolerance() => tolerance;
+
+	public double GetEpsilon() => epsilon;
+
+	public double GetComparisonTolerance() => tolerance;
+
+	public double GetComparisonLimit() => epsilon;
+
+	public void SetComparisonMode(Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode mode)
+	{
+		floatingPointComparisonMode = mode;
+	}
+
+	public void SetComparisonTolerance(double value)
+	{
+		tolerance = value;
+	}
+
+	public void SetComparisonLimit(double value)
+	{
+		epsilon = value;
+	}
+
+	public UserFunctionTableCollection GetFunctionTables() => GetUserFunctionTables();
+
+	public ChildQuery GetExpressionFunctions() => GetChildQueries();
+
+	public ImportDataConnectorCollection GetDataImporters() => GetImportDataConnectors();
+
+	public ImportDataConnectorCollection GetImporters() => GetImportDataConnectors();
+
+	public ImportDataConnectorCollection GetImportBindings() => GetImportDataConnectors();
+
+	public GridExporterCollection GetGridDataExporters() => GetGridExporters();
+
+	public GridExporterCollection GetExporters() => GetGridExporters();
+
+	public GridExporterCollection GetExportDataConnectors() => GetGridExporters();
+
+	public ConnectorList GetNamedLists() => GetLists();
+
+	public Parsing.eq GetTokenClasses() => GetTokenDefinitions();
+
+	public ResourceLogExpressionList GetResourceUsageLogs() => GetResourceLogExpressions();
+
+	public CapacityLogExpressionCollection GetCapacityLogs() => GetCapacityLogExpressions();
+
+	public TransporterUsageLogExpressionList GetExpressions() => GetRunSetup();
+
+	public ExportableLogBase GetStateStatisticLog() => GetPeriodicStateStatisticLog();
+
+	public ExportableLogBase GetOutputStatisticLog() => GetPeriodicOutputStatisticLog();
+
+	public ExportableLogBase GetTaskLogTable() => GetTaskLog();
+
+	public ExportableLogBase GetTaskStateLogTable() => GetTaskStateLog();
+
+	/// <summary>The model's creation time (null when a loaded model gave none).</summary>
+	public void SetCreationTime(DateTime? time) => SetLastModified(time);
+
+	public void A(DateTime? time) => SetLastModified(time);
+
+	public void SetSavedInFutureVersion(bool value)
+	{
+		savedInFutureVersion = value;
+	}
+
+	public void IncrementModificationCount()
+	{
+		modificationCount++;
+	}
+
+	/// <summary>The model's icon; setting it tells the icon's listeners.</summary>
+	public System.Drawing.Image IconImage
+	{
+		get => image;
+		set
+		{
+			image = value;
+			imageChangedHandler?.Invoke(this, EventArgs.Empty);
+		}
+	}
+
+	/// <summary>The icon read with the model.</summary>
+	public System.Drawing.Image hAd
+	{
+		set => IconImage = value;
+	}
+
+	/// <summary>The icon's file bytes read with it.</summary>
+	public byte[] hAE
+	{
+		set => imageData = value;
+	}
+
+	private void NotifyListChanged(ListDefinition list) => RaiseListChanged(list);
+
+	private void NotifyListRemoved(ListDefinition list) => RaiseListRemoved(list);
+
+	public ChildQuery cD() => GetChildQueries();
+
+	public ChildQuery GetFunctions() => GetChildQueries();
+
+	public UserFunctionTableCollection GetLookupTables() => GetUserFunctionTables();
+
+	public UserFunctionTableCollection GetUserFunctions() => GetUserFunctionTables();
+
+	public ChangeoverMatrixCollection GetChangeovers() => GetChangeoverMatrices();
+
+	public ConnectorList GetListRegistry() => GetLists();
+
+	public AddInContexts.ScriptedStepList GetScriptedSteps() => ShapeCache;
+
+	public AddInContexts.ScriptedStepList GetSteps() => ShapeCache;
+
+	public ResourceLogExpressionList GetResourceUsageLogExpressions() => GetResourceLogExpressions();
+
+	public ResourceLogExpressionList GetResourceUsageSchema() => GetResourceLogExpressions();
+
+	public CapacityLogExpressionCollection GetResourceCapacitySchema() => GetCapacityLogExpressions();
+
+	public StateObservationLogExpressionList GetStateObservationExpressions() => GetTaskSet();
+
+	public PeriodicStateLogExpressions GetStateStatisticExpressions() => GetWorkSet();
+
+	public PeriodicOutputStatisticLogExpressionCollection GetOutputStatisticExpressions() => GetDelaySet();
+
+	public ExperimentRunner Runner => Runtime;
+
+	/// <summary>
+	/// An object whose resource logic is on can be seized as a resource.
+	/// </summary>
+	public bool IsResource() => ResourceLogic;
+
+	public Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode GetComparisonMode() => floatingPointComparisonMode;
+
 	public InputParameterList GetInputParameters()
 	{
 		return ArrivalCollection ??= new(this);
@@ -347,6 +625,16 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return connection;
 	}
 
+	/// <summary>
+	/// True when a file connection of this model already has the name (compared exactly).
+	/// </summary>
+	private bool IsNameInUse(string name)
+	{
+		NameMatcher matcher = new NameMatcher();
+		matcher.name = name;
+		return GetFileConnections().Any(matcher.Matches);
+	}
+
 	/// <summary>Writes the attributes a kind of definition saves on its element; the base saves none of its own.</summary>
 	protected virtual void WriteAttributesToXml(XmlWriter writer, Parsing.XmlWriteContext context)
 	{
@@ -360,16 +648,16 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	private bool ReadSaveHistories(XmlReader reader)
 	{
 		HistoryReader historyReader = new HistoryReader();
-		historyReader.Reader = reader;
-		historyReader.Model = this;
-		return Parsing.XmlHelper.ReadElements(historyReader.Reader, "SaveHistories", (Parsing.XmlHelper.ElementReadAction)null, historyReader.Read);
+		historyReader.reader = reader;
+		historyReader.model = this;
+		return Parsing.XmlHelper.ReadElements(historyReader.reader, "SaveHistories", (Parsing.XmlHelper.ElementReadAction)null, historyReader.ReadElement);
 	}
 
 	private void WriteSaveHistories(XmlWriter writer, Parsing.XmlWriteContext context)
 	{
 		HistoryWriter historyWriter = new HistoryWriter();
-		historyWriter.Writer = writer;
-		historyWriter.Context = context;
+		historyWriter.writer = writer;
+		historyWriter.context = context;
 		writer.WriteStartElement("SaveHistories");
 		// The entry for this save records the time in UTC, the assembly version, the author state
 		// name and whether this is a snapshot.
@@ -515,8 +803,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	private void ApplyUpdate(ChangeKind kind, bool notify)
 	{
 		HistoryLoader state = new HistoryLoader();
-		state.Kind = kind;
-		state.Notify = notify;
+		state.kind = kind;
+		state.flag = notify;
 
 		if (ExecutionGuard.IsLocked())
 		{
@@ -1019,11 +1307,11 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	protected void DefineObjectElements(ObjectClass objectClass)
 	{
 		ElementScopeState state = new ElementScopeState();
-		state.ObjectClass = objectClass;
-		int count = System.Enum.GetValues(GetInterfaceProcessType(state.ObjectClass)).Length;
-		for (state.Index = 0; state.Index < count; state.Index++)
+		state.objectClass = objectClass;
+		int count = System.Enum.GetValues(GetInterfaceProcessType(state.objectClass)).Length;
+		for (state.processIndex = 0; state.processIndex < count; state.processIndex++)
 		{
-			AddProcess(GetInterfaceProcessName(state.ObjectClass, state.Index), ElementScope.Private, state.Callback ??= state.Apply, false);
+			AddProcess(GetInterfaceProcessName(state.objectClass, state.processIndex), ElementScope.Private, state.applyAction ??= state.Apply, false);
 		}
 	}
 

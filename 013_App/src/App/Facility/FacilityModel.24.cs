@@ -125,7 +125,7 @@ namespace App.Facility
 				// The instance returns itself only on its first GetEnumerator call (state -2) on
 				// the creating thread. Any other call gets a fresh copy starting at state 0, so
 				// concurrent or repeated loops never share a position.
-				if (this.state == -2 && this.threadId == Environment.CurrentManagedThreadId)
+				if (this.state == -2 && this.threadId == System.Environment.CurrentManagedThreadId)
 				{
 					this.state = 0;
 					result = this;
@@ -142,6 +142,24 @@ namespace App.Facility
 			{
 				return ((IEnumerable<AutoCompleteChoice>)this).GetEnumerator();
 			}
+		}
+
+		/// <summary>
+		/// The built-in function namespaces offered as auto-complete choices.
+		/// </summary>
+		public static IEnumerable<AutoCompleteChoice> GetStandardChoices()
+		{
+			return new EmptyTokenEnumerator(-2);
+		}
+
+		/// <summary>
+		/// The facility models of the other runners in this model's runtime model.
+		/// </summary>
+		public IEnumerable<FacilityModel> EnumerateChildModels()
+		{
+			ContainingFacilityEnumerator models = new ContainingFacilityEnumerator(-2);
+			models.source = this;
+			return models;
 		}
 
 		/// <summary>
@@ -164,7 +182,7 @@ namespace App.Facility
 			public ContainingFacilityEnumerator(int initialState)
 			{
 				this.state = initialState;
-				this.initialThreadId = Environment.CurrentManagedThreadId;
+				this.initialThreadId = System.Environment.CurrentManagedThreadId;
 			}
 
 			[DebuggerHidden]
@@ -280,7 +298,7 @@ namespace App.Facility
 			IEnumerator<FacilityModel> IEnumerable<FacilityModel>.GetEnumerator()
 			{
 				ContainingFacilityEnumerator result;
-				if (this.state == -2 && this.initialThreadId == Environment.CurrentManagedThreadId)
+				if (this.state == -2 && this.initialThreadId == System.Environment.CurrentManagedThreadId)
 				{
 					this.state = 0;
 					result = this;
@@ -402,10 +420,14 @@ namespace App.Facility
 
 		private enum UpdateState
 		{
-			Zero,
-			One,
-			Two,
-			Three
+			// No update pass is running.
+			Idle,
+			// An update pass is running.
+			Running,
+			// Another pass was asked for while one was running.
+			Pending,
+			// A forced pass was asked for while one was running.
+			PendingForced
 		}
 
 		public delegate int CountSelector<TList>(TList list);
@@ -472,9 +494,16 @@ namespace App.Facility
 
 		public enum FacilityRelation
 		{
-			Low,
-			Medium,
-			High
+			// The same class (same id and update count), or a class that is implicitly
+			// subclassed from it.
+			Exact,
+			// The same id with a different update count.
+			SameClassOnlyByImplication,
+			// No match anywhere along the parent chain.
+			Incompatible,
+			// The same outcomes under the names other callers use.
+			gMZ = Exact,
+			Unrelated = Incompatible
 		}
 	}
 }

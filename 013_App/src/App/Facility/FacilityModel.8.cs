@@ -156,6 +156,8 @@ namespace App.Facility
             return (T)AddCreatedElement(element, scope, false);
         }
 
+        public T A<T>(T element, Dorvetec.DorvetecEnums.ElementScope scope) where T : Element => AddElement<T>(element, scope);
+
         public T CreateElement<T>(string name, Dorvetec.DorvetecEnums.ElementScope scope) where T : Element
         {
             var element = (T)(object)ElementDefinitionBase.GetCachedDefinition(GetDefinitionType<T>(HXo), HXo).CreateInstance(name);
@@ -210,6 +212,8 @@ namespace App.Facility
             var element = (Element)definition.CreateInstance(name);
             return AddCreatedElement(element, scope, autoCreated);
         }
+
+        public Element A(ElementDefinitionBase definition, string name, Dorvetec.DorvetecEnums.ElementScope scope, bool autoCreated = false) => CreateElement(definition, name, scope, autoCreated);
 
         Element AddCreatedElement(Element element, Dorvetec.DorvetecEnums.ElementScope scope, bool autoCreated = false)
         {
@@ -511,6 +515,9 @@ namespace App.Facility
         {
             suspended = value;
         }
+
+        /// <summary>Whether the processes may be reordered, as read with the model and toggled by its command.</summary>
+        public void f(bool value) => SetSuspended(value);
 
         /// <summary>
         /// Node names come from a counter that only grows, so a deleted node's name is not handed
@@ -877,6 +884,8 @@ namespace App.Facility
             return false;
         }
 
+        public PendingOperation b(ExternalNode node, bool create) => GetInitialValues(node, create);
+
         /// <summary>
         /// With create set, an inherited node always gets its own list in this model; without it,
         /// an empty override is skipped and the parent's values are used.
@@ -959,6 +968,8 @@ namespace App.Facility
             NotifyNodeInserted(instance, GetProcesses().Count - 1);
             return instance;
         }
+
+        public AttachedObjectType A(FacilityModel definition, Dorvetec.DorvetecEnums.ElementScope scope, Location2 location, AttachedObjectType owner = null) => PlaceObject(definition, scope, location, owner);
 
         public AttachedObjectType PlaceObject(FacilityModel definition, Dorvetec.DorvetecEnums.ElementScope scope, Location2 location, AttachedObjectType owner = null)
         {
