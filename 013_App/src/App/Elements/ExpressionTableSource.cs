@@ -8,6 +8,7 @@ using AddInContexts;
 using AddInLoader;
 using PropertyGrid;
 using App.Expressions2;
+using App.Diagnostics;
 using App.Definitions;
 using ValueProviders;
 
