@@ -402,9 +402,9 @@ namespace App.ViewStates
         private void UpdateEmptyScript(IScriptedObject extensionScript, IProgress<string> progressReporter = null)
 		{
 			Trace("Invalidating dependency setup...");
-			// Reset first, so that ResolveDependencies below installs packages again for the
+			// Reset first, so that BuildPackageSetup below installs packages again for the
 			// edited file.
-			extensionScript.ParentObjDef.GetDependencyHandler().ResetDependencySetup();
+			extensionScript.ParentObjDef.GetDependencyHandler().ResetState();
 
 			// Cleanup any previous script allocation (i.e. in Python) that we recompiled so as not to memory leak
 			if (extensionScript.EvaluateScriptId != null
@@ -421,7 +421,7 @@ namespace App.ViewStates
 				if (GetScriptRunner() != null)
 				{
 					progressReporter?.Report("Setting up package dependencies...");
-					var restoreLog = extensionScript.ParentObjDef.GetDependencyHandler().ResolveDependencies(extensionScript.ParentObjDef.GetScriptEnvironment(), progressReporter);
+					var restoreLog = extensionScript.ParentObjDef.GetDependencyHandler().BuildPackageSetup(extensionScript.ParentObjDef.GetScriptEnvironment(), progressReporter);
 					// A non-empty log means package install failed. The script is not compiled and
 					// its id becomes -1, so it is picked up again when the next project opens.
 					if (restoreLog != "")
