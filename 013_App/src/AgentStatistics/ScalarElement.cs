@@ -18,6 +18,11 @@ namespace AgentStatistics
 		}
 
 		/// <summary>
+		/// The motion profile this state holds.
+		/// </summary>
+		private ref MotionState State => ref Value;
+
+		/// <summary>
 		/// The base copy runs first so that CompleteProfile acts on the copied profile rather than
 		/// on the state held before the copy.
 		/// </summary>
@@ -422,6 +427,52 @@ namespace AgentStatistics
 
 			return base.GetStateSnapshot(index);
 		}
+
+		public void A(DoubleVector3 value) => this.SetPoint(value);
+
+		public void A(Location2 value) => this.SetVector(value);
+
+		public void SetLocation(Location2 value) => this.SetVector(value);
+
+		public double i() => this.Level();
+
+		public void A(double value) => this.SetLevel(value);
+
+		public double J() => this.Speed();
+
+		public double GetDistanceTraveled() => this.Speed();
+
+		public double j() => this.Amount();
+
+		public double GetVelocity() => this.Amount();
+
+		public void a(double value) => this.SetAmount(value);
+
+		public void SetVelocity(double value) => this.SetAmount(value);
+
+		public double k() => this.Offset();
+
+		public double GetAcceleration() => this.Offset();
+
+		public DoubleVector3 m() => this.Anchor();
+
+		public Quaternion GetOrientation(double when) => this.OrientationAt(when);
+
+		public double GetYaw() => this.Weight();
+
+		public double GetRoll() => this.Inertia();
+
+		public DoubleVector3 GetDirectionVector() => this.Heading();
+
+		public void a(DoubleVector3 value) => this.SetAnchor(value);
+
+		public void a(Location2 value) => this.SetVectorAt(value);
+
+		public void SetMovingState(double p, double v, double acceleration) => this.SetXyz(p, v, acceleration);
+
+		public Location2 GetFrontEdgeLocation() => this.Vector();
+
+		public Location2 GetVector() => this.Vector();
 
 		public override double TimeOfNextImplicitStateChange => this.State.ProfileFinish();
 	}
