@@ -3908,6 +3908,52 @@ namespace AddInRegistry
             }
         }
 
+        public RunSpacePool GetProxyPool() => GetRouteManager();
+
+        public ItemPool GetItemPool() => GetModelRecord();
+
+        public CalendarCore GetCalendar() => GetRunClock();
+
+        public FencePool GetFenceFactory() => GetStateAccessor();
+
+        public Steps.SeizeRequestPool GetSeizeRequestPool() => GetStationHelper();
+
+        public ProcessingSegmentPool GetProcessingSegmentPool() => GetChangeoverManager();
+
+        public PerformanceMonitor GetPerformanceMonitor() => GetProfileTimer();
+
+        public ExperimentRunner GetModel() => GetModelObject();
+
+        public ExperimentRunner.RunMode SupportsFacilityView() => GetRunMode();
+
+        public bool IsTracing() => TraceFlag;
+
+        public bool ReportsIndexErrors() => IsIndexRangeErrorThrown();
+
+        public bool UsesNumericDateTimes() => IsDoubleStorageUsed();
+
+        internal BreakpointHitState GetState(Breakpoint breakpoint) => GetKeyedCounter(breakpoint);
+
+        public double ToDisplayValue(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public double ConvertToDisplayUnit(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public double FormatValue(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public string GetDisplayUnitName(UnitType unitType) => GetUnitLabel(unitType);
+
+        public void StipulateOffset(string resourceOrListName, string candidateEntity, string followsEntity, int priorUsageCount, string seizeLocation)
+            => AddSeizeRule(resourceOrListName, candidateEntity, followsEntity, priorUsageCount, seizeLocation);
+
+        public void StipulateArrival(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation)
+            => AddReleaseRule(candidateEntity, resourceListName, requiredResource, seizeLocation);
+
+        public void StipulateBatch(string nodeListName, string candidateEntity, string followsEntity, int priorUsageCount, string routingGroup)
+            => AddRouteRule(nodeListName, candidateEntity, followsEntity, priorUsageCount, routingGroup);
+
+        public void StipulateDownstream(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
+            => AddNodeRule(candidateEntity, nodeListName, requiredNode, routingGroup);
+
         public void Dispose()
         {
             GetExecutionHost().Dispose();

@@ -31,5 +31,19 @@ namespace AgentStatistics {
 
          items.Push(item);
       }
+
+      public ScheduledItem A() => Rent();
+
+      public ScheduledItem Acquire() => Rent();
+
+      public ScheduledItem CreateScheduledItem() => Rent();
+
+      public ScheduledItem RentScheduledItem() => Rent();
+
+      public ScheduledItem CreateAnimationEvent() => Rent();
+
+      public void A(ScheduledItem item) => Return(item);
+
+      public void Release(ScheduledItem item) => Return(item);
    }
 }
