@@ -74,6 +74,8 @@ namespace AddInRegistry
                 // never hands out 0.
                 return value++;
             }
+
+            public int A() => Next();
         }
 
         public enum RunPhase
@@ -3909,6 +3911,48 @@ namespace AddInRegistry
         }
 
         public RunSpacePool GetProxyPool() => GetRouteManager();
+
+        public RunSpacePool an() => GetRouteManager();
+
+        public BreakpointRunSpace O() => GetRootRunSpace();
+
+        public CalendarCore o() => GetRunClock();
+
+        public UnitConversionsSet p() => GetUnitConversions();
+
+        public RandomStreamCache Y() => GetRandomStreams();
+
+        public bool y() => GetRandomnessDisabled();
+
+        public ExperimentRunner.RunMode Bl() => GetRunMode();
+
+        public PerformanceMonitor CK() => GetProfileTimer();
+
+        public PendingInterruptPool aF() => GetLinkHelper();
+
+        public RidePickupVisitPool aC() => GetResourceAllocator();
+
+        public TravelRequestPool ai() => GetTimeEventQueue();
+
+        internal StockReserverPool aW() => GetMoveTracker();
+
+        internal ExpressionValue[] A(int length, IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, IRuleReporter reporter)
+            => AcquireExpressionStack(length, tokenRunSpace, objectRunSpace, reporter);
+
+        internal void A(ExpressionValue[] stack) => ReleaseExpressionStack(stack);
+
+        public ConstraintRecord A(ObjectRunSpace runSpace, int index, string name, string category, string detail, string state)
+            => OpenInterval(runSpace, index, name, category, detail, state);
+
+        public void A(ConstraintRecord record) => CloseInterval(record);
+
+        public bool A(TravelingEntity entity, ElementRunSpace element, string state, int index) => BeginStateInterval(entity, element, state, index);
+
+        public bool A(TravelingEntity entity, ElementRunSpace element, string state) => EndStateInterval(entity, element, state);
+
+        public double A(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public string A(UnitType unitType) => GetUnitLabel(unitType);
 
         public ItemPool GetItemPool() => GetModelRecord();
 
