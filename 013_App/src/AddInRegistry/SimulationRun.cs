@@ -3914,6 +3914,8 @@ namespace AddInRegistry
 
         public RunSpacePool an() => GetRouteManager();
 
+        public ItemPool Z() => GetModelRecord();
+
         public BreakpointRunSpace O() => GetRootRunSpace();
 
         public CalendarCore o() => GetRunClock();

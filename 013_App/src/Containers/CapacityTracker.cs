@@ -1797,6 +1797,153 @@ internal class CapacityTracker
 	/// The selection rule sees the eligible queue items as execution contexts, each one created or
 	/// fetched per item by GetOrCreateAllocation.
 	/// </summary>
+	public double GetCapacity() => Capacity;
+
+	public double GetScheduledCapacity() => Capacity;
+
+	public double GetInitialCapacity() => InitialCapacity;
+
+	public double GetPreviousCapacity() => PreviousCapacity;
+
+	public double GetNextCapacity() => EffectiveCapacity();
+
+	public double GetAverageCapacity() => AverageCapacity;
+
+	public double GetMinimumCapacity() => MinCapacity;
+
+	public double GetMaximumCapacity() => MaxCapacity;
+
+	public double GetAllocated() => AllocatedCapacity;
+
+	public double GetAllocatedCapacity() => AllocatedCapacity;
+
+	public double GetAverageAllocated() => AverageAllocatedCapacity;
+
+	public double GetMinimumAllocated() => MinAllocated;
+
+	public double GetMaximumAllocated() => MaxAllocated;
+
+	public double GetTotalAllocated() => CumulativeAllocation;
+
+	public double GetRemaining() => UnallocatedCapacity;
+
+	public double GetIdleUnits() => UnallocatedCapacity;
+
+	public double l() => UnallocatedCapacity;
+
+	public double GetUtilized() => Utilized;
+
+	public double GetUtilizedCapacity() => Utilized;
+
+	public double GetAverageUtilized() => AverageUtilized;
+
+	public double GetMinimumUtilized() => MinUtilized;
+
+	public double GetMaximumUtilized() => MaxUtilized;
+
+	public double GetScheduledUtilization() => UtilizationPercent;
+
+	public double GetIdleCost() => TotalCost;
+
+	public double GetUsageCostCharged() => TotalSecondaryCost;
+
+	public double GetTimeOfLastChange() => LastCapacity;
+
+	public double GetTimeOfNextChange() => CapacityDeadline();
+
+	public double GetTimeSinceLastChange() => TimeSinceLastCapacity;
+
+	public double GetTimeUntilNextChange() => TimeUntilDeadline();
+
+	public double GetReserved() => ReservedAmount;
+
+	public double GetReservedTo(ObjectRunSpace reserver) => GetReservedAmount(reserver);
+
+	public double GetAllocatedAmount(ObjectRunSpace reserver) => GetReservedAmount(reserver);
+
+	public double B(ObjectRunSpace reserver) => GetReservedAmount(reserver);
+
+	public double GetAvailableAmount(ObjectRunSpace reserver) => GetAvailableCapacityFor(reserver);
+
+	public double C(ObjectRunSpace reserver) => GetAvailableCapacityFor(reserver);
+
+	public ReadOnlyList<ResourceSeizure> GetOwners() => SeizeRequests;
+
+	public ReadOnlyList<ResourceSeizure> U() => SeizeRequests;
+
+	public ReadOnlyList<TravelRequest> GetReservationOwners() => Reservations;
+
+	public ReadOnlyList<TravelRequest> FixedReservations() => Reservations;
+
+	public ReadOnlyList<TravelRequest> aA() => Reservations;
+
+	public int IndexOfReservationOwner(ObjectRunSpace reserver) => GetReservationIndex(reserver);
+
+	public int b(ObjectRunSpace reserver) => GetReservationIndex(reserver);
+
+	public bool TryGetRequest(ObjectRunSpace reserver, out TravelRequest reservation) => TryGetReservation(reserver, out reservation);
+
+	public bool a(ObjectRunSpace reserver, out TravelRequest reservation) => TryGetReservation(reserver, out reservation);
+
+	public void A(double amount, double duration, ObjectRunSpace reserver, TokenRunSpace tokenRunSpace, ListReference2 list)
+		=> AddReservation(amount, duration, reserver, tokenRunSpace, list);
+
+	public void A(ObjectRunSpace reserver, double amount, TokenRunSpace token, bool notify, bool reschedule, bool silent)
+		=> ReleaseReservedAmount(reserver, amount, token, notify, reschedule, silent);
+
+	public void CompleteTravel(TravelRequest reservation, bool notify, bool reschedule, bool silent) => RemoveReservation(reservation, notify, reschedule, silent);
+
+	public void CancelReservation(TravelRequest reservation, bool notify, bool reschedule, bool silent) => RemoveReservation(reservation, notify, reschedule, silent);
+
+	internal void AddWaitState(QueueItem<ResourceAvailabilityChecker> item) => RequestAllocation(item);
+
+	internal void RemoveWaitState(QueueItem<ResourceAvailabilityChecker> item) => CancelAllocationRequest(item);
+
+	/// <summary>
+	/// True when the resource runs its own process while a seize request is evaluated.
+	/// </summary>
+	internal bool HasAvailabilityCheck() => evaluatingSeizeProcess != null;
+
+	internal bool t() => HasAvailabilityCheck();
+
+	internal bool CheckAvailable(ObjectRunSpace entity, ConstraintFilter filter) => CanSeize(entity, filter);
+
+	internal bool A(ObjectRunSpace entity, ConstraintFilter filter) => CanSeize(entity, filter);
+
+	public int CurrentValue() => CurrentStateValue();
+
+	public string CurrentName() => CurrentStateName();
+
+	public ResourceStateMachine CurrentAutoState() => ResourceState;
+
+	public CapacityType B() => CapacityType;
+
+	public Schedule2 ae() => CapacityDefinition;
+
+	public void A(WorkSchedule schedule) => AssignCapacityDefinition(schedule);
+
+	internal void A(bool resetAvailability) => UpdateUtilization(resetAvailability);
+
+	internal void Refresh() => UpdateUtilization();
+
+	public int w() => ActiveCount;
+
+	public void X() => IncrementActiveCount();
+
+	public void x() => DecrementActiveCount();
+
+	public void Y() => IncrementPending();
+
+	public void y() => DecrementPending();
+
+	public void A(EventHandler<ResourceStateChangeArgs> handler) => AddAvailableCapacityChangedHandler(handler);
+
+	public void a(EventHandler<ResourceStateChangeArgs> handler) => RemoveAvailableCapacityChangedHandler(handler);
+
+	public void A(EventHandler<RouteCostEventArgs> handler) => AddAvailableCapacityChangedHandler(handler);
+
+	public void a(EventHandler<RouteCostEventArgs> handler) => RemoveAvailableCapacityChangedHandler(handler);
+
 	private class CandidateSet : IEnumerable<IExecutionContext>, IEnumerable
 	{
 		public readonly ObjectRunSpace Owner2;
