@@ -64,6 +64,10 @@ namespace Targets
             return owner;
         }
 
+        public Table2 GetParentTable() => ax();
+
+        public Table2 GetTable() => ax();
+
         /// <summary>Whether the table's values are input data (not output only).</summary>
         public bool q()
         {
@@ -82,6 +86,8 @@ namespace Targets
         {
             return properties;
         }
+
+        public ColumnList<PropertyDefinition> GetColumns() => Q();
 
         /// <summary>The state columns, in column order.</summary>
         public ColumnList<StateVariable2> be()
@@ -115,10 +121,14 @@ namespace Targets
             return properties[index];
         }
 
+        public PropertyDefinition GetPropertyAt(int index) => GetPropertyDefinition(index);
+
         public IEnumerable<PropertyDefinition> GetPropertyDefinitions()
         {
             return properties;
         }
+
+        public IEnumerable<PropertyDefinition> Bw() => GetPropertyDefinitions();
 
         public List<PropertyDefinition> GetPropertyDefinitionList()
         {
@@ -171,6 +181,8 @@ namespace Targets
         {
             return G(name);
         }
+
+        public PropertyDefinition Find(string name) => G(name);
 
         /// <summary>Whether any property column matches.</summary>
         public bool Exists(Predicate<PropertyDefinition> match)
@@ -243,10 +255,14 @@ namespace Targets
             return state != null && BD() == state;
         }
 
+        public bool IsKeyState(StateVariable2 state) => b(state);
+
         public void AddPropertyDefinition(PropertyDefinition property)
         {
             properties.Add(property);
         }
+
+        public void AddProperty(PropertyDefinition property) => AddPropertyDefinition(property);
 
         /// <summary>Drops every property column with its settings; state columns and targets stay.</summary>
         public void Clear()
@@ -365,6 +381,8 @@ namespace Targets
             }
         }
 
+        public void ForEachTarget(Action<TableTarget> action) => A(action);
+
         /// <summary>Visits every column the table's row list shows.</summary>
         public void A(Action<PropertyDescriptor> action)
         {
@@ -403,6 +421,14 @@ namespace Targets
         {
             hiddenToggled -= handler;
         }
+
+        public void SubscribeToggled(Action<PropertyDescriptor, bool, bool> handler) => A(handler);
+
+        public void UnsubscribeToggled(Action<PropertyDescriptor, bool, bool> handler) => a(handler);
+
+        public void AddVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => A(handler);
+
+        public void RemoveVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => a(handler);
 
         /// <summary>Raised when a column turns editable or read-only.</summary>
         public void B(Action<PropertyDescriptor, bool, bool> handler)

@@ -102,6 +102,8 @@ internal class TransferNode : BreakpointRunSpace
         return (QueueState<NodeRidePickupVisit>) StateRunSpaces[5];
     }
 
+    public QueueState<NodeRidePickupVisit> GetInboundQueue() => GetRunSpaceContext();
+
     public QueueState<EntryTraveler> GetHierarchicalDisplayName()
     {
         return (QueueState<EntryTraveler>) StateRunSpaces[6];
@@ -132,6 +134,12 @@ internal class TransferNode : BreakpointRunSpace
     }
 
     internal ShortestPathNode? GetHierarchicalNameWithDisplay() => GetShortestPathNode(CurrentFacilityRunSpace.GetHierarchicalDisplayName());
+
+    internal void A(ShortestPathNode node) => AddShortestPathNode(node);
+
+    internal void a(ShortestPathNode node) => RemoveShortestPathNode(node);
+
+    internal ShortestPathNode? A(NetworkRunSpace network) => GetShortestPathNode(network);
 
     public void AcceptEntity(TravelingEntity entity, TokenRunSpace token)
     {
@@ -349,6 +357,8 @@ internal class TransferNode : BreakpointRunSpace
 
     public int GetRunSpaceOwner() => _occupantCount;
 
+    public int aV() => GetRunSpaceOwner();
+
     public int GetStartingCost() => _uncountedOccupantCount;
 
     internal override void NotifyEntityEnteredStation(TravelingEntity entity, Station2? station) { if (ReferenceEquals(station, IsReportable())) { FireOnEnteredParking(entity); } }
@@ -394,9 +404,13 @@ internal class TransferNode : BreakpointRunSpace
 
     public int ReleaseChildrenOnRun() => _routingInCount;
 
+    public int aW() => ReleaseChildrenOnRun();
+
     private void SetRoutingInCount(int count) => _routingInCount = count;
 
     public int ResetStateFlags() => _routingInToEnterCount;
+
+    public int aw() => ResetStateFlags();
 
     private void SetRoutingInToEnterCount(int count) => _routingInToEnterCount = count;
 
@@ -472,11 +486,17 @@ internal class TransferNode : BreakpointRunSpace
 
     public NodeInput? IsTracked() => _nodeInput;
 
+    public NodeInput? aX() => IsTracked();
+
     private void SetNodeInput(NodeInput input) => _nodeInput = input;
 
     public bool NeedsDefaultCostCenter() => IsTracked() is not null && IsTracked()!.IsReady();
 
+    public bool ax() => NeedsDefaultCostCenter();
+
     public bool IsParentCostCenterStale() => IsTracked() is not null && IsTracked()!.IsConnected();
+
+    public bool aY() => IsParentCostCenterStale();
 
     protected override void CacheInterfaceProcessRunSpaces()
     {
