@@ -297,6 +297,132 @@ internal sealed class StockBuffer
         }
     }
 
+    public double AverageQuantityInStock() => AverageOnHand;
+
+    public double C() => AverageOnHand;
+
+    public double MinimumQuantityInStock() => TroughLevel;
+
+    public double c() => TroughLevel;
+
+    public double MaximumQuantityInStock() => PeakLevel;
+
+    public double D() => PeakLevel;
+
+    public double QuantityConsumed() => TotalWithdrawn;
+
+    public double d() => TotalWithdrawn;
+
+    public double QuantityProduced() => TotalReceived;
+
+    public double E() => TotalReceived;
+
+    public double QuantityReserved() => BackorderQuantity;
+
+    public double F() => BackorderQuantity;
+
+    public double QuantityReservedTo(ObjectRunSpace owner) => OnHandByOwner(owner);
+
+    public double A(ObjectRunSpace owner) => OnHandByOwner(owner);
+
+    public double PeggedQuantityInStock(string lotId) => OnHandByName(lotId);
+
+    public double A(string lotId) => OnHandByName(lotId);
+
+    public double PeggedQuantityReserved(string lotId) => BackorderByName(lotId);
+
+    public double a(string lotId) => BackorderByName(lotId);
+
+    public double PeggedQuantityReservedTo(ObjectRunSpace owner, string lotId) => SumByOwnerAndName(owner, lotId);
+
+    public double A(ObjectRunSpace owner, string lotId) => SumByOwnerAndName(owner, lotId);
+
+    public double QuantityBackordered() => DemandTotal;
+
+    public double h() => DemandTotal;
+
+    public double AverageQuantityBackordered() => TimeAverageDemand;
+
+    public double I() => TimeAverageDemand;
+
+    public double MinimumQuantityBackordered() => FulfilledDemand;
+
+    public double i() => FulfilledDemand;
+
+    public double MaximumQuantityBackordered() => FulfillmentFloor;
+
+    public double J() => FulfillmentFloor;
+
+    public double NumberOrders() => ReceivedOrderCount;
+
+    public double N() => ReceivedOrderCount;
+
+    public double QuantityDemanded() => ReceivedQuantity;
+
+    public double n() => ReceivedQuantity;
+
+    public double NumberBalked() => BackorderedOrderCount;
+
+    public double O() => BackorderedOrderCount;
+
+    public double QuantityBalked() => BackorderedQuantity;
+
+    public double o() => BackorderedQuantity;
+
+    public double NumberReneged() => AllocatedOrderCount;
+
+    public double P() => AllocatedOrderCount;
+
+    public double QuantityReneged() => AllocatedQuantity;
+
+    public double p() => AllocatedQuantity;
+
+    public double OrderFillRate() => ImmediateFillPercent;
+
+    public double Q() => ImmediateFillPercent;
+
+    public double QuantityFillRate() => BackorderFillPercent;
+
+    public double q() => BackorderFillPercent;
+
+    public double StockoutTotalTime() => FillCycleExposure;
+
+    public double S() => FillCycleExposure;
+
+    public double StockoutPercentTime() => FillCycleRate;
+
+    public double s() => FillCycleRate;
+
+    public double StockoutNumberOccurrences() => FillCycleCount;
+
+    public double R() => FillCycleCount;
+
+    public double StockoutAverageTime() => AverageFillCycleTime;
+
+    public double r() => AverageFillCycleTime;
+
+    public double UsageCostCharged() => AccruedCost;
+
+    public double e() => AccruedCost;
+
+    public double K() => InventoryPosition();
+
+    public double? k() => QualifiedSpikeDemand;
+
+    public double? L() => NetFlowPosition();
+
+    public double? l() => RedZoneSize;
+
+    public double? M() => YellowZoneSize;
+
+    public double? m() => GreenZoneSize;
+
+    public ReadOnlyList<StockReservation> GetStockReservations() => ProductionEvents;
+
+    public void AddLevelChanged(EventHandler<LevelChangedEventArgs> handler) => LevelChanged += handler;
+
+    public void RemoveLevelChanged(EventHandler<LevelChangedEventArgs> handler) => LevelChanged -= handler;
+
     /// <summary>
     /// The three enable flags are evaluated once here, against the parent object, and are on only
     /// when the expression equals exactly 1. Each process is resolved only when the chosen policy
