@@ -97,6 +97,8 @@ internal class TransferNode : BreakpointRunSpace
         return (Station2) ElementRunSpaces[1];
     }
 
+    public Station2 ar() => IsReportable();
+
     public QueueState<NodeRidePickupVisit> GetRunSpaceContext()
     {
         return (QueueState<NodeRidePickupVisit>) StateRunSpaces[5];
@@ -134,6 +136,8 @@ internal class TransferNode : BreakpointRunSpace
     }
 
     internal ShortestPathNode? GetHierarchicalNameWithDisplay() => GetShortestPathNode(CurrentFacilityRunSpace.GetHierarchicalDisplayName());
+
+    internal ShortestPathNode? at() => GetHierarchicalNameWithDisplay();
 
     internal void A(ShortestPathNode node) => AddShortestPathNode(node);
 
@@ -582,17 +586,23 @@ internal class TransferNode : BreakpointRunSpace
         return _nearestNode;
     }
 
+    public TransferNode? az() => ExecuteOnCreated();
+
     public TransferNode? ExecuteOnDestroying()
     {
         if (_nearestNodesDepth < CurrentFacilityRunSpace.GetDepthLevel()) { RefreshNearestNodes(); }
         return _nearestInputNode;
     }
 
+    public TransferNode? BA() => ExecuteOnDestroying();
+
     public TransferNode? ExecuteOnWarmUpEnding()
     {
         if (_nearestNodesDepth < CurrentFacilityRunSpace.GetDepthLevel()) { RefreshNearestNodes(); }
         return _nearestOutputNode;
     }
+
+    public TransferNode? Ba() => ExecuteOnWarmUpEnding();
 
     private void RefreshNearestNodes()
     {
