@@ -229,6 +229,8 @@ namespace Targets
             return J(property);
         }
 
+        public bool IsKeyColumn(PropertyDefinition property) => J(property);
+
         public void SetKeyProperty(PropertyDefinition property)
         {
             keyProperty = property;
@@ -256,6 +258,10 @@ namespace Targets
         }
 
         public bool IsKeyState(StateVariable2 state) => b(state);
+
+        public StateVariable2 GetKeyColumn() => BD();
+
+        public bool HasNoKey() => BD() == null;
 
         public void AddPropertyDefinition(PropertyDefinition property)
         {
@@ -346,6 +352,17 @@ namespace Targets
                 action(state);
             }
         }
+
+        public void ForEachProperty(Action<PropertyDefinition> action) => ForEach(action);
+
+        public void ForEachState(Action<StateVariable2> action) => ForEach(action);
+
+        /// <summary>The foreign key columns, in column order.</summary>
+        public IEnumerable<ForeignKeyProperty> GetForeignKeys() => properties.OfType<ForeignKeyProperty>();
+
+        public IEnumerable<ForeignKeyProperty> ay() => GetForeignKeys();
+
+        public bool HasForeignKeys() => GetForeignKeys().Any();
 
         public void A(Action<PropertyDefinition> action)
         {
