@@ -3803,6 +3803,8 @@ namespace AddInRegistry
             candidateQueue.Enqueue(item, GetRunClock().d());
         }
 
+        public void WaitForCondition(TokenRunSpace token, ExpressionProperty condition) => SubmitCandidate(token, condition);
+
         public void RemoveCandidate(TokenRunSpace token)
         {
             QueueItem<ConditionWatcher> found = null;
@@ -3973,6 +3975,16 @@ namespace AddInRegistry
         public ExperimentRunner.RunMode SupportsFacilityView() => GetRunMode();
 
         public bool IsTracing() => TraceFlag;
+
+        public bool GetTraceSink() => TraceFlag;
+
+        public bool GetExpressionServices() => TraceFlag;
+
+        public UnitConversionsSet GetProject() => GetUnitConversions();
+
+        public UnitConversionsSet GetExecutionContext() => GetUnitConversions();
+
+        public UnitConversionsSet GetExpressionSettings() => GetUnitConversions();
 
         public bool ReportsIndexErrors() => IsIndexRangeErrorThrown();
 
