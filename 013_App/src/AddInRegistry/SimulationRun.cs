@@ -76,6 +76,8 @@ namespace AddInRegistry
                 // never hands out 0.
                 return value++;
             }
+
+            public int A() => Next();
         }
 
         public enum RunPhase
@@ -3803,6 +3805,8 @@ namespace AddInRegistry
             candidateQueue.Enqueue(item, GetRunClock().d());
         }
 
+        public void WaitForCondition(TokenRunSpace token, ExpressionProperty condition) => SubmitCandidate(token, condition);
+
         public void RemoveCandidate(TokenRunSpace token)
         {
             QueueItem<ConditionWatcher> found = null;
@@ -3909,6 +3913,106 @@ namespace AddInRegistry
                 currentStockRequirement = value;
             }
         }
+
+        public RunSpacePool GetProxyPool() => GetRouteManager();
+
+        public RunSpacePool an() => GetRouteManager();
+
+        public ItemPool Z() => GetModelRecord();
+
+        public BreakpointRunSpace O() => GetRootRunSpace();
+
+        public CalendarCore o() => GetRunClock();
+
+        public UnitConversionsSet p() => GetUnitConversions();
+
+        public RandomStreamCache Y() => GetRandomStreams();
+
+        public bool y() => GetRandomnessDisabled();
+
+        public ExperimentRunner.RunMode Bl() => GetRunMode();
+
+        public PerformanceMonitor CK() => GetProfileTimer();
+
+        public PendingInterruptPool aF() => GetLinkHelper();
+
+        public RidePickupVisitPool aC() => GetResourceAllocator();
+
+        public TravelRequestPool ai() => GetTimeEventQueue();
+
+        internal StockReserverPool aW() => GetMoveTracker();
+
+        internal ExpressionValue[] A(int length, IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, IRuleReporter reporter)
+            => AcquireExpressionStack(length, tokenRunSpace, objectRunSpace, reporter);
+
+        internal void A(ExpressionValue[] stack) => ReleaseExpressionStack(stack);
+
+        public ConstraintRecord A(ObjectRunSpace runSpace, int index, string name, string category, string detail, string state)
+            => OpenInterval(runSpace, index, name, category, detail, state);
+
+        public void A(ConstraintRecord record) => CloseInterval(record);
+
+        public bool A(TravelingEntity entity, ElementRunSpace element, string state, int index) => BeginStateInterval(entity, element, state, index);
+
+        public bool A(TravelingEntity entity, ElementRunSpace element, string state) => EndStateInterval(entity, element, state);
+
+        public double A(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public string A(UnitType unitType) => GetUnitLabel(unitType);
+
+        public ItemPool GetItemPool() => GetModelRecord();
+
+        public CalendarCore GetCalendar() => GetRunClock();
+
+        public FencePool GetFenceFactory() => GetStateAccessor();
+
+        public Steps.SeizeRequestPool GetSeizeRequestPool() => GetStationHelper();
+
+        public ProcessingSegmentPool GetProcessingSegmentPool() => GetChangeoverManager();
+
+        public PerformanceMonitor GetPerformanceMonitor() => GetProfileTimer();
+
+        public ExperimentRunner GetModel() => GetModelObject();
+
+        public ExperimentRunner.RunMode SupportsFacilityView() => GetRunMode();
+
+        public bool IsTracing() => TraceFlag;
+
+        public bool GetTraceSink() => TraceFlag;
+
+        public bool GetExpressionServices() => TraceFlag;
+
+        public UnitConversionsSet GetProject() => GetUnitConversions();
+
+        public UnitConversionsSet GetExecutionContext() => GetUnitConversions();
+
+        public UnitConversionsSet GetExpressionSettings() => GetUnitConversions();
+
+        public bool ReportsIndexErrors() => IsIndexRangeErrorThrown();
+
+        public bool UsesNumericDateTimes() => IsDoubleStorageUsed();
+
+        internal BreakpointHitState GetState(Breakpoint breakpoint) => GetKeyedCounter(breakpoint);
+
+        public double ToDisplayValue(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public double ConvertToDisplayUnit(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public double FormatValue(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public string GetDisplayUnitName(UnitType unitType) => GetUnitLabel(unitType);
+
+        public void StipulateOffset(string resourceOrListName, string candidateEntity, string followsEntity, int priorUsageCount, string seizeLocation)
+            => AddSeizeRule(resourceOrListName, candidateEntity, followsEntity, priorUsageCount, seizeLocation);
+
+        public void StipulateArrival(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation)
+            => AddReleaseRule(candidateEntity, resourceListName, requiredResource, seizeLocation);
+
+        public void StipulateBatch(string nodeListName, string candidateEntity, string followsEntity, int priorUsageCount, string routingGroup)
+            => AddRouteRule(nodeListName, candidateEntity, followsEntity, priorUsageCount, routingGroup);
+
+        public void StipulateDownstream(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
+            => AddNodeRule(candidateEntity, nodeListName, requiredNode, routingGroup);
 
         public void Dispose()
         {

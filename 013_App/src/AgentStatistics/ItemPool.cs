@@ -40,6 +40,8 @@ namespace AgentStatistics {
 
       public ScheduledItem RentScheduledItem() => Rent();
 
+      public ScheduledItem CreateAnimationEvent() => Rent();
+
       public void A(ScheduledItem item) => Return(item);
 
       public void Release(ScheduledItem item) => Return(item);

@@ -97,10 +97,14 @@ internal class TransferNode : BreakpointRunSpace
         return (Station2) ElementRunSpaces[1];
     }
 
+    public Station2 ar() => IsReportable();
+
     public QueueState<NodeRidePickupVisit> GetRunSpaceContext()
     {
         return (QueueState<NodeRidePickupVisit>) StateRunSpaces[5];
     }
+
+    public QueueState<NodeRidePickupVisit> GetInboundQueue() => GetRunSpaceContext();
 
     public QueueState<EntryTraveler> GetHierarchicalDisplayName()
     {
@@ -132,6 +136,14 @@ internal class TransferNode : BreakpointRunSpace
     }
 
     internal ShortestPathNode? GetHierarchicalNameWithDisplay() => GetShortestPathNode(CurrentFacilityRunSpace.GetHierarchicalDisplayName());
+
+    internal ShortestPathNode? at() => GetHierarchicalNameWithDisplay();
+
+    internal void A(ShortestPathNode node) => AddShortestPathNode(node);
+
+    internal void a(ShortestPathNode node) => RemoveShortestPathNode(node);
+
+    internal ShortestPathNode? A(NetworkRunSpace network) => GetShortestPathNode(network);
 
     public void AcceptEntity(TravelingEntity entity, TokenRunSpace token)
     {
@@ -349,6 +361,8 @@ internal class TransferNode : BreakpointRunSpace
 
     public int GetRunSpaceOwner() => _occupantCount;
 
+    public int aV() => GetRunSpaceOwner();
+
     public int GetStartingCost() => _uncountedOccupantCount;
 
     internal override void NotifyEntityEnteredStation(TravelingEntity entity, Station2? station) { if (ReferenceEquals(station, IsReportable())) { FireOnEnteredParking(entity); } }
@@ -394,9 +408,13 @@ internal class TransferNode : BreakpointRunSpace
 
     public int ReleaseChildrenOnRun() => _routingInCount;
 
+    public int aW() => ReleaseChildrenOnRun();
+
     private void SetRoutingInCount(int count) => _routingInCount = count;
 
     public int ResetStateFlags() => _routingInToEnterCount;
+
+    public int aw() => ResetStateFlags();
 
     private void SetRoutingInToEnterCount(int count) => _routingInToEnterCount = count;
 
@@ -472,11 +490,17 @@ internal class TransferNode : BreakpointRunSpace
 
     public NodeInput? IsTracked() => _nodeInput;
 
+    public NodeInput? aX() => IsTracked();
+
     private void SetNodeInput(NodeInput input) => _nodeInput = input;
 
     public bool NeedsDefaultCostCenter() => IsTracked() is not null && IsTracked()!.IsReady();
 
+    public bool ax() => NeedsDefaultCostCenter();
+
     public bool IsParentCostCenterStale() => IsTracked() is not null && IsTracked()!.IsConnected();
+
+    public bool aY() => IsParentCostCenterStale();
 
     protected override void CacheInterfaceProcessRunSpaces()
     {
@@ -562,17 +586,23 @@ internal class TransferNode : BreakpointRunSpace
         return _nearestNode;
     }
 
+    public TransferNode? az() => ExecuteOnCreated();
+
     public TransferNode? ExecuteOnDestroying()
     {
         if (_nearestNodesDepth < CurrentFacilityRunSpace.GetDepthLevel()) { RefreshNearestNodes(); }
         return _nearestInputNode;
     }
 
+    public TransferNode? BA() => ExecuteOnDestroying();
+
     public TransferNode? ExecuteOnWarmUpEnding()
     {
         if (_nearestNodesDepth < CurrentFacilityRunSpace.GetDepthLevel()) { RefreshNearestNodes(); }
         return _nearestOutputNode;
     }
+
+    public TransferNode? Ba() => ExecuteOnWarmUpEnding();
 
     private void RefreshNearestNodes()
     {
