@@ -349,7 +349,7 @@ internal class StatisticCollector : INotifyPropertyChanged, IDisposable
 
     private StatisticConfidenceIntervalType GetConfidenceLevel()
     {
-        return this.GetExperiment()?.ConfidenceLevel ?? StatisticConfidenceIntervalType.Confidence95;
+        return this.GetExperiment()?.ConfidenceLevel ?? StatisticConfidenceIntervalType.Point95;
     }
 
     private double GetUpperPercentile()

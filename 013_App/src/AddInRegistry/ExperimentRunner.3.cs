@@ -69,7 +69,7 @@ namespace AddInRegistry
 
 			String experimentName = "Risk";
 			String scenarioName = "Analysis";
-			Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType iCT = Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.TDistribution99;
+			Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType iCT = Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point99;
 			int upper = 75;
 			int lower = 25;
 			var startTime = GetSettings().StartTime;

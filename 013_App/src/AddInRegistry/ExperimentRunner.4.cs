@@ -537,7 +537,7 @@ namespace AddInRegistry {
         /// <returns></returns>
         public Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType ConfidenceLevel {
             get {
-                return Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Percent99;
+                return Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point99;
             }
         }
 

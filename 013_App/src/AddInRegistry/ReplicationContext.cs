@@ -136,19 +136,19 @@ internal class ReplicationContext : IReplicationInfo {
             // Exact floating-point equality, so only the values 90, 95, 98 and 99 map to a level.
             // Something like 94.9 or 0.95 falls through to None.
             if (request.ConfidenceInterval == 90d) {
-                return DorvetecEnums.StatisticConfidenceIntervalType._90;
+                return DorvetecEnums.StatisticConfidenceIntervalType.Point90;
             }
 
             if (request.ConfidenceInterval == 95d) {
-                return DorvetecEnums.StatisticConfidenceIntervalType._95;
+                return DorvetecEnums.StatisticConfidenceIntervalType.Point95;
             }
 
             if (request.ConfidenceInterval == 98d) {
-                return DorvetecEnums.StatisticConfidenceIntervalType._98;
+                return DorvetecEnums.StatisticConfidenceIntervalType.Point98;
             }
 
             if (request.ConfidenceInterval == 99d) {
-                return DorvetecEnums.StatisticConfidenceIntervalType._99;
+                return DorvetecEnums.StatisticConfidenceIntervalType.Point99;
             }
 
             // Every other value yields None rather than throwing.

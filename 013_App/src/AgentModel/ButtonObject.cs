@@ -458,7 +458,7 @@ namespace AgentModel
                 button.Clicked += OnClicked;
                 // The initial draw passes no run space, so the button has a position and size
                 // before the first real update.
-                UpdateGraphics(DisplayGroupKind.CWY, scene, context, Vector3.UNIT_SCALE, null, null, null);
+                UpdateGraphics(DisplayGroupKind.Static, scene, context, Vector3.UNIT_SCALE, null, null, null);
             }
 
             private void OnClicked(IDisplayClickable sender)
@@ -490,7 +490,7 @@ namespace AgentModel
 
                 // clickingEnabled mirrors the button state, so EnableClicking runs only on a
                 // change. Groups other than these two leave it as it is.
-                if (group == DisplayGroupKind.CWy && !clickingEnabled)
+                if (group == DisplayGroupKind.Animated && !clickingEnabled)
                 {
                     button.EnableClicking(true);
                     clickingEnabled = true;

@@ -489,8 +489,8 @@ namespace Constraints
     }
 
     /// <summary>
-    /// Consumption type None adds nothing. Only SpecifiedMaterial, SpecifiedBOM and
-    /// SpecifiedBOMGroup create constraints.
+    /// Consumption type None adds nothing. Only Material, BillOfMaterials and
+    /// BillOfMaterialsGroup create constraints.
     /// </summary>
     private void AddMaterialConstraints(
       IRunSpaceContext context,
@@ -514,12 +514,12 @@ namespace Constraints
       BOMActionRules bomActionRules = (BOMActionRules) consumptionTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace, repeatGroupIndex);
       if (bomActionRules == BOMActionRules.None)
         return;
-      // The single material is resolved for SpecifiedMaterial, or for SpecifiedBOM when no group
+      // The single material is resolved for Material, or for BillOfMaterials when no group
       // name is set or the BOM name condition tests false. In every other case it stays null, and
-      // the SpecifiedBOM supplier-link loop below then adds nothing.
-      InventoryElementRunSpace? inventoryElement = bomActionRules == BOMActionRules.SpecifiedMaterial || bomActionRules == BOMActionRules.SpecifiedBOM && (!bomGroupNamePropertyInstance.HasValue() || !bomNamePropertyInstance.TestCondition(context, context.ParentObjectRunSpace, repeatGroupIndex)) ? (!materialNamePropertyInstance.HasValue() ? (InventoryElementRunSpace?) null : ElementResolver.ResolveSpecificElementProperty<InventoryElementRunSpace, ObjectReferenceProperty>(context, materialNamePropertyInstance, repeatGroupIndex, false, false)) : (InventoryElementRunSpace?) null;
-      BillOfMaterialsRunSpace? billOfMaterials = bomActionRules != BOMActionRules.SpecifiedBOM || !bomNamePropertyInstance.HasValue() ? (BillOfMaterialsRunSpace?) null : ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsRunSpace, ObjectReferenceProperty>(context, bomNamePropertyInstance, repeatGroupIndex, false, false);
-      BillOfMaterialsGroupRunSpace? billOfMaterialsGroup = bomActionRules != BOMActionRules.SpecifiedBOMGroup || !bomGroupNamePropertyInstance.HasValue() ? (BillOfMaterialsGroupRunSpace?) null : ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(context, bomGroupNamePropertyInstance, repeatGroupIndex, false, false);
+      // the BillOfMaterials supplier-link loop below then adds nothing.
+      InventoryElementRunSpace? inventoryElement = bomActionRules == BOMActionRules.Material || bomActionRules == BOMActionRules.BillOfMaterials && (!bomGroupNamePropertyInstance.HasValue() || !bomNamePropertyInstance.TestCondition(context, context.ParentObjectRunSpace, repeatGroupIndex)) ? (!materialNamePropertyInstance.HasValue() ? (InventoryElementRunSpace?) null : ElementResolver.ResolveSpecificElementProperty<InventoryElementRunSpace, ObjectReferenceProperty>(context, materialNamePropertyInstance, repeatGroupIndex, false, false)) : (InventoryElementRunSpace?) null;
+      BillOfMaterialsRunSpace? billOfMaterials = bomActionRules != BOMActionRules.BillOfMaterials || !bomNamePropertyInstance.HasValue() ? (BillOfMaterialsRunSpace?) null : ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsRunSpace, ObjectReferenceProperty>(context, bomNamePropertyInstance, repeatGroupIndex, false, false);
+      BillOfMaterialsGroupRunSpace? billOfMaterialsGroup = bomActionRules != BOMActionRules.BillOfMaterialsGroup || !bomGroupNamePropertyInstance.HasValue() ? (BillOfMaterialsGroupRunSpace?) null : ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(context, bomGroupNamePropertyInstance, repeatGroupIndex, false, false);
       // An empty site type defaults to the current location object, which takes the default branch
       // below and leaves the site null, so the stock buffer resolves without an explicit site.
       InventorySiteType type = !inventorySiteTypePropertyInstance.HasValue() ? InventorySiteType.CurrentLocationObject : (InventorySiteType) inventorySiteTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace, repeatGroupIndex);
@@ -556,10 +556,10 @@ namespace Constraints
       string lotID = str;
       switch (bomActionRules)
       {
-        case BOMActionRules.SpecifiedMaterial:
+        case BOMActionRules.Material:
           this.AddMaterialConstraint(context, constraintLogicRunSpace, ownerObjectRunSpace, inventoryElement, inventorySite, (QuantityRangeRequirement?) null, (ComponentRequirement?) null, lotID, num, loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
           break;
-        case BOMActionRules.SpecifiedBOM:
+        case BOMActionRules.BillOfMaterials:
           if (billOfMaterials != null)
           {
             AllocationRequest request = this.CreateMaterialRequest(repeatGroupIndex, this.OwnerRunSpace!, ownerObjectRunSpace, (BillOfMaterialsGroupRunSpace?) null, lotID).AddRequest(billOfMaterials.GetDefaultEntry());
@@ -586,7 +586,7 @@ namespace Constraints
           for (int index = 0; index < inventoryElement.SupplierLinks.Count; ++index)
             this.AddMaterialConstraint(context, constraintLogicRunSpace, ownerObjectRunSpace, inventoryElement.SupplierLinks[index].Item1, inventorySite, (QuantityRangeRequirement?) null, (ComponentRequirement?) null, lotID, inventoryElement.SupplierLinks[index].Item2 * num, loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
           break;
-        case BOMActionRules.SpecifiedBOMGroup:
+        case BOMActionRules.BillOfMaterialsGroup:
           if (billOfMaterialsGroup == null)
             break;
           {

@@ -255,7 +255,7 @@ namespace Containers
 		static void HandleMaterialReservations(TokenRunSpace token, ObjectRunSpace entityInstance, ReserveUnReserveReservationType reservationType, ResolvedSlot<EnumPropertyItem> consumptionTypePropertyInstance, ResolvedSlot<ObjectReferenceProperty> materialNamePropertyInstance, ResolvedSlot<EnumPropertyItem> inventorySiteTypePropertyInstance, ResolvedSlot<ObjectNameProperty> siteObjectNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomGroupNamePropertyInstance, ResolvedSlot<ExpressionProperty> quantityPropertyInstance, ResolvedSlot<ExpressionProperty> lotIDPropertyInstance, int row)
 		{
 			// Need to forgo checking the consumption rule if ReservationType is AcquistionUnReserve.
-			BOMActionRules consumptionType = (reservationType == ReserveUnReserveReservationType.AcquistionUnReserve) ? BOMActionRules.UsageRuleOrForceParentMaterialInBOM : (BOMActionRules)consumptionTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, row);
+			BOMActionRules consumptionType = (reservationType == ReserveUnReserveReservationType.AcquistionUnReserve) ? BOMActionRules.BillOfMaterials : (BOMActionRules)consumptionTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, row);
 
 			// With NA nothing is reserved, so the method returns before resolving anything.
 			if (consumptionType == BOMActionRules.NA)
@@ -264,15 +264,15 @@ namespace Containers
 			// By operator precedence, && binds tighter than ||. The material is resolved for the
 			// single-material rule, or for the parent-BOM rule when there is no BOM group name or
 			// the BOM name condition is false. In both cases a material name must also be present.
-			InventoryElementRunSpace materialOriginatingRunSpace = (consumptionType == BOMActionRules.UsageRuleOrForceMaterialsInBOM ||
-				consumptionType == BOMActionRules.UsageRuleOrForceParentMaterialInBOM &&
+			InventoryElementRunSpace materialOriginatingRunSpace = (consumptionType == BOMActionRules.Material ||
+				consumptionType == BOMActionRules.BillOfMaterials &&
 				(!bomGroupNamePropertyInstance.HasValue() || !bomNamePropertyInstance.TestCondition(token, token.ParentObjectRunSpace2, row))) &&
 				materialNamePropertyInstance.HasValue() ? ElementResolver.ResolveSpecificElementProperty<InventoryElementRunSpace, ObjectReferenceProperty>(token,
 					materialNamePropertyInstance, row, false, false) : null;
-			BillOfMaterialsRunSpace bomOriginatingRunSpace = (consumptionType == BOMActionRules.UsageRuleOrForceParentMaterialInBOM && bomNamePropertyInstance.HasValue()) ?
+			BillOfMaterialsRunSpace bomOriginatingRunSpace = (consumptionType == BOMActionRules.BillOfMaterials && bomNamePropertyInstance.HasValue()) ?
 				ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsRunSpace, ObjectReferenceProperty>(token,
 					bomNamePropertyInstance, row, false, false) : null;
-			BillOfMaterialsGroupRunSpace bomGroupOriginatingRunSpace = (consumptionType == BOMActionRules.UsageRuleOrForceSubBillOfMaterials && bomGroupNamePropertyInstance.HasValue()) ?
+			BillOfMaterialsGroupRunSpace bomGroupOriginatingRunSpace = (consumptionType == BOMActionRules.BillOfMaterialsGroup && bomGroupNamePropertyInstance.HasValue()) ?
 				ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(token,
 					bomGroupNamePropertyInstance, row, false, false) : null;
 
@@ -304,12 +304,12 @@ namespace Containers
 
 			switch (consumptionType)
 			{
-				case BOMActionRules.UsageRuleOrForceMaterialsInBOM:
+				case BOMActionRules.Material:
 				{
 					ReservationAction(token, entityInstance, materialOriginatingRunSpace, siteObjectRunSpace, null, null, string.Empty, lotIDString, quantity);
 					break;
 				}
-				case BOMActionRules.UsageRuleOrForceParentMaterialInBOM:
+				case BOMActionRules.BillOfMaterials:
 				{
 					if (bomOriginatingRunSpace != null)
 					{
@@ -335,7 +335,7 @@ namespace Containers
 					}
 					break;
 				}
-				case BOMActionRules.UsageRuleOrForceSubBillOfMaterials:
+				case BOMActionRules.BillOfMaterialsGroup:
 				{
 					if (bomGroupOriginatingRunSpace != null)
 					{

@@ -50,7 +50,7 @@ namespace Displays
 				IsInitializing = true;
 				// IsInitializing is raised only around this first update, so subclasses can skip
 				// work that needs fully built graphics; it is always cleared afterwards.
-				this.UpdateGraphics(DisplayGroupKind.CWY, view_node, process_view_context, AldaLix.Vector3.UNIT_SCALE, null, null, null);
+				this.UpdateGraphics(DisplayGroupKind.Static, view_node, process_view_context, AldaLix.Vector3.UNIT_SCALE, null, null, null);
 				IsInitializing = false;
 			}
 		}
@@ -144,7 +144,7 @@ namespace Displays
 		{
 			// Run-time location is used only while animating or when a run space is given;
 			// otherwise the design location applies.
-			if (animation != DisplayGroupKind.Normal || run_space != null)
+			if (animation != DisplayGroupKind.Static || run_space != null)
 				{
 				ObjectRunSpace r;
 				if ((r = GetRunSpace(run_space)) != null)

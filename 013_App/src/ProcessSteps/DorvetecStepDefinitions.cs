@@ -618,7 +618,7 @@ namespace ProcessSteps
 			queueStateName.DisplayName = ResourceStrings.Re();
 			queueStateName.Description = ResourceStrings.RE();
 			queueStateName.CategoryName = ResourceStrings.cs();
-			queueStateName.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.Queue);
+			queueStateName.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.QueueState);
 			queueStateName.DefaultString = string.Empty;
 			queueStateName.RequiredValue = false;
 			EnumPropertyDefinition objectType = new EnumPropertyDefinition("ObjectType", typeof(Dorvetec.DorvetecEnums.InsertObjectType));
@@ -835,7 +835,7 @@ namespace ProcessSteps
 			limit.CategoryName = ResourceStrings.cP();
 			limit.RequiredValue = false;
 			StateReferenceProperty saveNumberInterrupted = new StateReferenceProperty("SaveNumberInterrupted");
-			saveNumberInterrupted.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.Discrete);
+			saveNumberInterrupted.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.DiscreteState);
 			saveNumberInterrupted.Description = ResourceStrings.Sd();
 			saveNumberInterrupted.DisplayName = ResourceStrings.SE();
 			saveNumberInterrupted.DefaultString = string.Empty;
@@ -846,7 +846,7 @@ namespace ProcessSteps
 			saveNumberInterrupted.SetIsAssignable(true);
 
 			StateReferenceProperty saveRemainingTime = new StateReferenceProperty("SaveRemainingTime");
-			saveRemainingTime.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.Discrete);
+			saveRemainingTime.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.DiscreteState);
 			saveRemainingTime.Description = ResourceStrings.Se();
 			saveRemainingTime.DisplayName = ResourceStrings.SF();
 			saveRemainingTime.DefaultString = string.Empty;

@@ -49,7 +49,7 @@ namespace ProcessSteps
 				ProductionTypeProperty.DisplayName = ResourceStrings.Produce_ProductionType;
 				ProductionTypeProperty.Description = ResourceStrings.PropertyOf_Produce_ProductionType;
 				ProductionTypeProperty.CategoryName = ResourceStrings.Category_Behavior;
-				ProductionTypeProperty.DefaultString = BOMActionRules.SingleMaterial.ToString();
+				ProductionTypeProperty.DefaultString = BOMActionRules.Material.ToString();
 				// Each flag allows or denies dependencies for one production type option; only the
 				// third option is denied.
 				ProductionTypeProperty.SetAllowDependenciesContext(new bool[] { true, true, false, true });
@@ -65,7 +65,7 @@ namespace ProcessSteps
 				// Material name shows only when the production type is a single material.
 				MaterialNameProperty.PropertyType = ProductionTypeProperty;
 				MaterialNameProperty.SwitchNumericCondition = SwitchNumericConditions.Equal;
-				MaterialNameProperty.SwitchConditions = BOMActionRules.SingleMaterial.ToString();
+				MaterialNameProperty.SwitchConditions = BOMActionRules.Material.ToString();
 			}
 
 			var FromSiteType = new EnumPropertyDefinition("InventorySiteType", typeof(InventorySiteType));
@@ -77,7 +77,7 @@ namespace ProcessSteps
 				// The site type shows only for a single material.
 				FromSiteType.PropertyType = ProductionTypeProperty;
 				FromSiteType.SwitchNumericCondition = SwitchNumericConditions.Equal;
-				FromSiteType.SwitchConditions = BOMActionRules.SingleMaterial.ToString();
+				FromSiteType.SwitchConditions = BOMActionRules.Material.ToString();
 			}
 
 			var FromSiteObject = new App.Properties.ObjectReferenceProperty("SiteObjectName")
@@ -203,7 +203,7 @@ namespace ProcessSteps
 				MaterialsListProductionTypeProperty.DisplayName = ResourceStrings.Produce_ProductionType;
 				MaterialsListProductionTypeProperty.Description = ResourceStrings.PropertyOf_Produce_ProductionType;
 				MaterialsListProductionTypeProperty.CategoryName = ResourceStrings.Category_Behavior;
-				MaterialsListProductionTypeProperty.DefaultString = BOMActionRules.SingleMaterial.ToString();
+				MaterialsListProductionTypeProperty.DefaultString = BOMActionRules.Material.ToString();
 				// Must match the top-level production type flags so list rows allow the same
 				// dependencies.
 				MaterialsListProductionTypeProperty.SetAllowDependenciesContext(new bool[] { true, true, false, true });
@@ -218,7 +218,7 @@ namespace ProcessSteps
 				MaterialsListMaterialNameProperty.RequiredValue = false;
 				MaterialsListMaterialNameProperty.PropertyType = MaterialsListProductionTypeProperty;
 				MaterialsListMaterialNameProperty.SwitchNumericCondition = SwitchNumericConditions.Equal;
-				MaterialsListMaterialNameProperty.SwitchConditions = BOMActionRules.SingleMaterial.ToString();
+				MaterialsListMaterialNameProperty.SwitchConditions = BOMActionRules.Material.ToString();
 			}
 
 			var MaterialsListFromSiteType = new EnumPropertyDefinition("MaterialsInventorySiteType", typeof(InventorySiteType));
@@ -229,7 +229,7 @@ namespace ProcessSteps
 				MaterialsListFromSiteType.DefaultString = InventorySiteType.Cell.ToString();
 				MaterialsListFromSiteType.PropertyType = MaterialsListProductionTypeProperty;
 				MaterialsListFromSiteType.SwitchNumericCondition = SwitchNumericConditions.Equal;
-				MaterialsListFromSiteType.SwitchConditions = BOMActionRules.SingleMaterial.ToString();
+				MaterialsListFromSiteType.SwitchConditions = BOMActionRules.Material.ToString();
 			}
 
 			var MaterialsListFromSiteObject = new App.Properties.ObjectReferenceProperty("MaterialsSiteObjectName")

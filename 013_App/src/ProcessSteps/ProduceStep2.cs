@@ -423,7 +423,7 @@ namespace ProcessSteps
             // the default that applied to those files instead of the current one.
             if (lStream.L() < 93)
             {
-                GetProductionType().HXJ = BOMActionRules.UseBom.ToString();
+                GetProductionType().HXJ = BOMActionRules.BillOfMaterials.ToString();
             }
 
             if (lStream.L() < 235)
@@ -475,17 +475,17 @@ namespace ProcessSteps
             {
                 switch ((BOMActionRules) lProductionType)
                 {
-                    case BOMActionRules.BOMProductionControl:
-                        lProductionTypeActionRule = MaterialOptions.UseDirect;
+                    case BOMActionRules.Material:
+                        lProductionTypeActionRule = MaterialOptions.Material;
                         break;
-                    case BOMActionRules.UseBom:
-                        lProductionTypeActionRule = MaterialOptions.UseBill;
+                    case BOMActionRules.BillOfMaterials:
+                        lProductionTypeActionRule = MaterialOptions.BillOfMaterials;
                         break;
-                    case BOMActionRules.UseBomGroup:
-                        lProductionTypeActionRule = MaterialOptions.UseBillGroup;
+                    case BOMActionRules.BillOfMaterialsGroup:
+                        lProductionTypeActionRule = MaterialOptions.BillOfMaterialsGroup;
                         break;
                     default:
-                        lProductionTypeActionRule = MaterialOptions.UseNone;
+                        lProductionTypeActionRule = MaterialOptions.None;
                         break;
                 }
             }
@@ -494,20 +494,20 @@ namespace ProcessSteps
                 lProductionTypeActionRule = (MaterialOptions) lProductionType;
             }
 
-            // UseNone, including any unmapped BOMActionRules value, produces nothing.
-            if (lProductionTypeActionRule == MaterialOptions.UseNone)
+            // None, including any unmapped BOMActionRules value, produces nothing.
+            if (lProductionTypeActionRule == MaterialOptions.None)
             {
                 return;
             }
 
             // get the material, BOMs, and Inventory
-            InventoryElementRunSpace lMaterialRunSpace = ((lProductionTypeActionRule == MaterialOptions.UseDirect || (lProductionTypeActionRule == MaterialOptions.UseBill && (!bomGroupNamePropertyInstance.HasValue() || !bomNamePropertyInstance.TestCondition(tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2, associatedTokenIndex)))) && materialNamePropertyInstance.HasValue())
+            InventoryElementRunSpace lMaterialRunSpace = ((lProductionTypeActionRule == MaterialOptions.Material || (lProductionTypeActionRule == MaterialOptions.BillOfMaterials && (!bomGroupNamePropertyInstance.HasValue() || !bomNamePropertyInstance.TestCondition(tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2, associatedTokenIndex)))) && materialNamePropertyInstance.HasValue())
                 ? ElementResolver.ResolveSpecificElementProperty<InventoryElementRunSpace, ObjectReferenceProperty>(tokenRunSpace, materialNamePropertyInstance, associatedTokenIndex, false, false) : null;
 
-            BillOfMaterialsRunSpace lBomRunSpace = (lProductionTypeActionRule == MaterialOptions.UseBill && bomNamePropertyInstance.HasValue())
+            BillOfMaterialsRunSpace lBomRunSpace = (lProductionTypeActionRule == MaterialOptions.BillOfMaterials && bomNamePropertyInstance.HasValue())
                 ? ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsRunSpace, ObjectReferenceProperty>(tokenRunSpace, bomNamePropertyInstance, associatedTokenIndex, false, false) : null;
 
-            BillOfMaterialsGroupRunSpace lBomGroupRunSpace = (lProductionTypeActionRule == MaterialOptions.UseBillGroup && bomGroupNamePropertyInstance.HasValue())
+            BillOfMaterialsGroupRunSpace lBomGroupRunSpace = (lProductionTypeActionRule == MaterialOptions.BillOfMaterialsGroup && bomGroupNamePropertyInstance.HasValue())
                 ? ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(tokenRunSpace, bomGroupNamePropertyInstance, associatedTokenIndex, false, false) : null;
 
             // With no site type set, the site resolves to null. ProduceQuantity passes a null site
@@ -561,13 +561,13 @@ namespace ProcessSteps
 
             switch (lProductionTypeActionRule)
             {
-                case MaterialOptions.UseDirect:
+                case MaterialOptions.Material:
                     // Direct production puts the whole quantity of the material at the resolved
                     // site, with no bill and no component name.
                     ProduceQuantity(tokenRunSpace, ownerObjectRunSpace, lMaterialRunSpace, topLevelLocation, null, null, string.Empty, lotID, quantity, productionDelayTime, lPerformRecordAsOrderReceivedOnProducedToken, lOnProducedProcessRunSpace, lPropertyTemporaryContextCollection, executeInProducedProcessChild);
                     break;
 
-                case MaterialOptions.UseBill:
+                case MaterialOptions.BillOfMaterials:
                     if (lBomRunSpace != null)
                     {
                         // Each component name is produced at most once per bill; later rows with
@@ -605,7 +605,7 @@ namespace ProcessSteps
                         }
                     }
 
-                    // Under UseBill, the material's supplier links are also produced, each scaled
+                    // Under BillOfMaterials, the material's supplier links are also produced, each scaled
                     // by quantity. For example, a link factor of 3 with quantity 4 gives 12 at the
                     // resolved site.
                     if (lMaterialRunSpace != null)
@@ -617,7 +617,7 @@ namespace ProcessSteps
                     }
                     break;
 
-                case MaterialOptions.UseBillGroup:
+                case MaterialOptions.BillOfMaterialsGroup:
                     if (lBomGroupRunSpace != null)
                     {
                         using (ReadOnlyList<QuantityRangeRequirement>.ItemEnumerator lBomAssociations = lBomGroupRunSpace.Groups.A())

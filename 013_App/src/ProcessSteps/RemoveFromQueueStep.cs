@@ -83,7 +83,7 @@ namespace ProcessSteps
                 DefaultString = "1"
             };
             rankIndex.HXa = objectType;
-            rankIndex.SwitchNumericCondition = SwitchNumericConditions.EqualValue;
+            rankIndex.SwitchNumericCondition = SwitchNumericConditions.Equal;
             rankIndex.d(3.0);
 
             EnumPropertyDefinition tokenWaitAction = new("TokenWaitAction", typeof(RemoveTokenWaitAction))
@@ -101,7 +101,7 @@ namespace ProcessSteps
                 CategoryName = ResourceStrings.DorvetecStepLogicName,
                 DefaultString = string.Empty
             };
-            saveNumberRemoved.SetReferenceType(StateReferenceType.Real);
+            saveNumberRemoved.SetReferenceType(StateReferenceType.DiscreteState);
             saveNumberRemoved.RequiredValue = false;
             // The removed count is written into this state, so it has to be assignable and of type
             // Real.

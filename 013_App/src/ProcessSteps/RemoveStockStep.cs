@@ -83,7 +83,7 @@ namespace ProcessSteps
             // The bin, the material, the quantity and the selection condition are shown only for
             // the UsePosition choice (value 0), and the reservation reference only for value 1.
             storageBinName.HXa = stockRemovalType;
-            storageBinName.SwitchNumericCondition = SwitchNumericConditions.EqualValue;
+            storageBinName.SwitchNumericCondition = SwitchNumericConditions.Equal;
             storageBinName.d(0.0);
 
             ElementReferenceProperty materialName = new("MaterialName", typeof(InventoryElement3))
@@ -95,7 +95,7 @@ namespace ProcessSteps
                 RequiredValue = false
             };
             materialName.HXa = stockRemovalType;
-            materialName.SwitchNumericCondition = SwitchNumericConditions.EqualValue;
+            materialName.SwitchNumericCondition = SwitchNumericConditions.Equal;
             materialName.d(0.0);
 
             ExpressionPropertyDefinition quantity = new("Quantity")
@@ -106,7 +106,7 @@ namespace ProcessSteps
                 DefaultString = "1.0"
             };
             quantity.HXa = stockRemovalType;
-            quantity.SwitchNumericCondition = SwitchNumericConditions.EqualValue;
+            quantity.SwitchNumericCondition = SwitchNumericConditions.Equal;
             quantity.d(0.0);
 
             ExpressionPropertyDefinition stockQuantSelection = new("StockQuantSelectionCondition")
@@ -119,7 +119,7 @@ namespace ProcessSteps
                 SupportForeignStates = true
             };
             stockQuantSelection.HXa = stockRemovalType;
-            stockQuantSelection.SwitchNumericCondition = SwitchNumericConditions.EqualValue;
+            stockQuantSelection.SwitchNumericCondition = SwitchNumericConditions.Equal;
             stockQuantSelection.d(0.0);
 
             ContextEntry stockReservationReference = new("StockReservationReference")
@@ -130,7 +130,7 @@ namespace ProcessSteps
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 HXa = stockRemovalType,
-                SwitchNumericCondition = SwitchNumericConditions.EqualValue
+                SwitchNumericCondition = SwitchNumericConditions.Equal
             };
             stockReservationReference.d(1.0);
 
@@ -161,7 +161,7 @@ namespace ProcessSteps
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
-            saveStockQuantReference.SetReferenceType(StateReferenceType.ElementReference);
+            saveStockQuantReference.SetReferenceType(StateReferenceType.StockQuantReferenceState);
             saveStockQuantReference.SetIsAssignable(true);
 
             Bw().Add(stockRemovals);

@@ -82,7 +82,7 @@ namespace ProcessSteps
             // The child area field is shown only for location-type value 0 and the child bin field
             // only for value 1.
             childStorageAreaName.HXa = childStorageLocationType;
-            childStorageAreaName.SwitchNumericCondition = SwitchNumericConditions.EqualValue;
+            childStorageAreaName.SwitchNumericCondition = SwitchNumericConditions.Equal;
             childStorageAreaName.d(0.0);
 
             ElementReferenceProperty childStorageBinName = new("ChildStorageBinName", typeof(StorageBinInstance))
@@ -94,7 +94,7 @@ namespace ProcessSteps
                 RequiredValue = false
             };
             childStorageBinName.HXa = childStorageLocationType;
-            childStorageBinName.SwitchNumericCondition = SwitchNumericConditions.EqualValue;
+            childStorageBinName.SwitchNumericCondition = SwitchNumericConditions.Equal;
             childStorageBinName.d(1.0);
 
             ExpressionPropertyDefinition skipCondition = new("SkipStorageLocationRemovalCondition")

@@ -167,7 +167,7 @@ class ReserveBinsDefinition : TypedStep<ReserveBinsDefinition>
             DefaultString = string.Empty,
             RequiredValue = false
         };
-        saveReservationReferenceExpression.SetReferenceType(StateReferenceType.StorageStockReservationReference);
+        saveReservationReferenceExpression.SetReferenceType(StateReferenceType.StockReservationReferenceState);
         // Save targets must be assignable because the step writes its results into them.
         saveReservationReferenceExpression.SetIsAssignable(true);
         StateReferenceProperty savePhaseNumberReference = new("SavePhaseNumber")
@@ -178,7 +178,7 @@ class ReserveBinsDefinition : TypedStep<ReserveBinsDefinition>
             DefaultString = string.Empty,
             RequiredValue = false
         };
-        savePhaseNumberReference.SetReferenceType(StateReferenceType.Integer);
+        savePhaseNumberReference.SetReferenceType(StateReferenceType.DiscreteState);
         savePhaseNumberReference.SetIsAssignable(true);
         StateReferenceProperty saveStartingStorageAreaReference = new("SaveStartingStorageAreaReference")
         {
@@ -188,7 +188,7 @@ class ReserveBinsDefinition : TypedStep<ReserveBinsDefinition>
             DefaultString = string.Empty,
             RequiredValue = false
         };
-        saveStartingStorageAreaReference.SetReferenceType(StateReferenceType.ObjectReference);
+        saveStartingStorageAreaReference.SetReferenceType(StateReferenceType.ObjectOrElementReferenceState);
         saveStartingStorageAreaReference.SetIsAssignable(true);
         // The default minimum of 0 and maximum of Infinity put no bound on the reserved quantity
         // unless the model sets one.

@@ -43,7 +43,7 @@ namespace ProcessSteps {
             materialConsumptionType.DisplayName = AddInContexts.ResourceStrings.aeN();
             materialConsumptionType.Description = AddInContexts.ResourceStrings.aem();
             materialConsumptionType.CategoryName = AddInContexts.ResourceStrings.cs();
-            materialConsumptionType.DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.BOM.ToString();
+            materialConsumptionType.DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
             // Four flags, one per BOMActionRules member in declaration order, kept in step with
             // the enum just like the ReservationType array.
             materialConsumptionType.A(new bool[] { true, true, false, true });
@@ -57,15 +57,15 @@ namespace ProcessSteps {
             var materialName = new global::App.Elements.ElementReferenceProperty("MaterialName", typeof(global::App.Inventory.InventoryElement3)) { DisplayName = AddInContexts.ResourceStrings.aeP(), Description = AddInContexts.ResourceStrings.aeo(), CategoryName = AddInContexts.ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false };
             materialName.HXa = materialConsumptionType;
             materialName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-            // MaterialName and InventorySiteType are keyed by HXB with the BOM member's name
+            // MaterialName and InventorySiteType are keyed by HXB with the Material member's name
             // instead of a numeric index through d, so renaming that enum member changes which
             // option they follow.
-            materialName.HXB = Dorvetec.DorvetecEnums.BOMActionRules.BOM.ToString();
+            materialName.HXB = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
 
             var inventorySiteType = new global::App.Storage.EnumPropertyDefinition("InventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType)) { DisplayName = AddInContexts.ResourceStrings.aeM(), Description = AddInContexts.ResourceStrings.ael(), CategoryName = AddInContexts.ResourceStrings.cs(), DefaultString = Dorvetec.DorvetecEnums.InventorySiteType.StoredInBOM.ToString() };
             inventorySiteType.HXa = materialConsumptionType;
             inventorySiteType.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-            inventorySiteType.HXB = Dorvetec.DorvetecEnums.BOMActionRules.BOM.ToString();
+            inventorySiteType.HXB = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
 
             var inventorySiteObjectName = new global::App.Properties.ObjectReferenceProperty("InventorySiteObjectName") { DisplayName = AddInContexts.ResourceStrings.aeL(), Description = AddInContexts.ResourceStrings.aek(), CategoryName = AddInContexts.ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false };
             // Third level of the chain: the site object is asked for only when InventorySiteType
@@ -142,7 +142,7 @@ namespace ProcessSteps {
             rowMaterialConsumptionType.DisplayName = AddInContexts.ResourceStrings.aeN();
             rowMaterialConsumptionType.Description = AddInContexts.ResourceStrings.aem();
             rowMaterialConsumptionType.CategoryName = AddInContexts.ResourceStrings.cs();
-            rowMaterialConsumptionType.DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.BOM.ToString();
+            rowMaterialConsumptionType.DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
             rowMaterialConsumptionType.A(new bool[] { true, true, false, true });
             rowMaterialConsumptionType.HXa = rowReservationType;
             rowMaterialConsumptionType.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
@@ -151,12 +151,12 @@ namespace ProcessSteps {
             var rowMaterialName = new global::App.Elements.ElementReferenceProperty("ReservationsMaterialName", typeof(global::App.Inventory.InventoryElement3)) { DisplayName = AddInContexts.ResourceStrings.aeP(), Description = AddInContexts.ResourceStrings.aeo(), CategoryName = AddInContexts.ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false };
             rowMaterialName.HXa = rowMaterialConsumptionType;
             rowMaterialName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-            rowMaterialName.HXB = Dorvetec.DorvetecEnums.BOMActionRules.BOM.ToString();
+            rowMaterialName.HXB = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
 
             var rowInventorySiteType = new global::App.Storage.EnumPropertyDefinition("ReservationsInventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType)) { DisplayName = AddInContexts.ResourceStrings.aeM(), Description = AddInContexts.ResourceStrings.ael(), CategoryName = AddInContexts.ResourceStrings.cs(), DefaultString = Dorvetec.DorvetecEnums.InventorySiteType.StoredInBOM.ToString() };
             rowInventorySiteType.HXa = rowMaterialConsumptionType;
             rowInventorySiteType.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-            rowInventorySiteType.HXB = Dorvetec.DorvetecEnums.BOMActionRules.BOM.ToString();
+            rowInventorySiteType.HXB = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
 
             var rowInventorySiteObjectName = new global::App.Properties.ObjectReferenceProperty("ReservationsInventorySiteObjectName") { DisplayName = AddInContexts.ResourceStrings.aeL(), Description = AddInContexts.ResourceStrings.aek(), CategoryName = AddInContexts.ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false };
             rowInventorySiteObjectName.HXa = rowInventorySiteType;

@@ -88,13 +88,13 @@ internal class ExpressionLogView<T> : List<T>, ITypedList where T : ILogExpressi
 					case ExpressionDataFormat.DateTime:
 						propertyDescriptorCollection.Add( new ExpressionProperty<DateTime>(propertyName, this ) );
 						break;
-					case ExpressionDataFormat.CaptureColor:
+					case ExpressionDataFormat.Color:
 						propertyDescriptorCollection.Add( new ExpressionProperty<Color>(propertyName, this ) );
 						break;
 					case ExpressionDataFormat.Boolean:
 						propertyDescriptorCollection.Add( new ExpressionProperty<bool>(propertyName, this ) );
 						break;
-					case ExpressionDataFormat.Time:
+					case ExpressionDataFormat.TimeSpan:
 						propertyDescriptorCollection.Add( new ExpressionProperty<TimeSpan>(propertyName, this ) );
 						break;
 					// NoValue and any unknown format get no column, so the column count can be

@@ -74,7 +74,7 @@ namespace StepDefinitions
 			// Shown only while the location type's numeric value equals 0, which Execute treats as
 			// the StorageArea branch.
 			childStorageAreaName.SwitchProperty = (NumericPropertyDefinition) childStorageLocationType;
-			childStorageAreaName.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.EqualTo;
+			childStorageAreaName.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
 			childStorageAreaName.SetSwitchNumericValue(0.0);
 			ElementReferenceProperty childStorageBinName;
 			childStorageBinName = new ElementReferenceProperty("ChildStorageBinName", typeof(StorageBinInstance));
@@ -86,7 +86,7 @@ namespace StepDefinitions
 			// Shown only while the location type's numeric value equals 1; every value other than
 			// StorageArea takes the bin branch in Execute.
 			childStorageBinName.SwitchProperty = (NumericPropertyDefinition) childStorageLocationType;
-			childStorageBinName.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.EqualTo;
+			childStorageBinName.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
 			childStorageBinName.SetSwitchNumericValue(1.0);
 			ExpressionPropertyDefinition skipCondition;
 			skipCondition = new ExpressionPropertyDefinition("SkipStorageLocationAdditionCondition");

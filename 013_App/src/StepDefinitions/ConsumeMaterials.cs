@@ -286,7 +286,7 @@ namespace StepDefinitions
 			// Operation materials come from the owner's default cost center entry. The owner must
 			// be a TravelingEntity whose entry exists and whose value is above zero. Otherwise an
 			// error is reported and nothing is added for the operation.
-			if ((Dorvetec.DorvetecEnums.BOMActionRules)ConsumptionType().GetEnumValue(token, token.ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.BOMActionRules.ConsumeSpecificBOM || (double)ConsumeOperationMaterials().F(token, token.ParentObjectRunSpace2) > 0.0)
+			if ((Dorvetec.DorvetecEnums.BOMActionRules)ConsumptionType().GetEnumValue(token, token.ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.BOMActionRules.OperationSpecified || (double)ConsumeOperationMaterials().F(token, token.ParentObjectRunSpace2) > 0.0)
 			{
 				if (!(ownerObjectRunSpace is TravelingEntity entity) || entity.NeedsDefaultCostCenter() == null || entity.NeedsDefaultCostCenter().e() <= 0)
 				{
@@ -359,7 +359,7 @@ namespace StepDefinitions
 			// so a value saved in the file still takes precedence.
 			if (context.L() < 93)
 			{
-				ConsumptionType().HXJ = Dorvetec.DorvetecEnums.BOMActionRules.ConsumeDefaultBOM.ToString();
+				ConsumptionType().HXJ = Dorvetec.DorvetecEnums.BOMActionRules.BillOfMaterials.ToString();
 			}
 			if (context.L() < 235)
 			{
@@ -386,11 +386,11 @@ namespace StepDefinitions
 			{
 				Dorvetec.DorvetecEnums.BOMActionRules bomActionRule = (Dorvetec.DorvetecEnums.BOMActionRules)consumptionValue;
 				// Maps the BOM action rule onto a material option. The rule whose value is zero
-				// becomes Material, ConsumeDefaultBOM becomes BOM and ConsumeBOMGroup becomes
-				// BOMGroup. Any other rule, ConsumeSpecificBOM included, becomes None, so the row
+				// becomes Material, BillOfMaterials becomes BillOfMaterials and BillOfMaterialsGroup becomes
+				// BillOfMaterialsGroup. Any other rule, OperationSpecified included, becomes None, so the row
 				// adds nothing here. The specific-BOM case is handled separately in Execute,
 				// through the activity's own material settings.
-				materialOptions = ((bomActionRule != 0) ? ((bomActionRule == Dorvetec.DorvetecEnums.BOMActionRules.ConsumeDefaultBOM) ? Dorvetec.DorvetecEnums.MaterialOptions.BOM : ((bomActionRule != Dorvetec.DorvetecEnums.BOMActionRules.ConsumeBOMGroup) ? Dorvetec.DorvetecEnums.MaterialOptions.None : Dorvetec.DorvetecEnums.MaterialOptions.BOMGroup)) : Dorvetec.DorvetecEnums.MaterialOptions.Material);
+				materialOptions = ((bomActionRule != 0) ? ((bomActionRule == Dorvetec.DorvetecEnums.BOMActionRules.BillOfMaterials) ? Dorvetec.DorvetecEnums.MaterialOptions.BillOfMaterials : ((bomActionRule != Dorvetec.DorvetecEnums.BOMActionRules.BillOfMaterialsGroup) ? Dorvetec.DorvetecEnums.MaterialOptions.None : Dorvetec.DorvetecEnums.MaterialOptions.BillOfMaterialsGroup)) : Dorvetec.DorvetecEnums.MaterialOptions.Material);
 			}
 			else
 			{
@@ -404,9 +404,9 @@ namespace StepDefinitions
 			// group name is set or the BOM name condition fails. In the BOM case it feeds the
 			// supplier-link loop below, so a BOM row can consume through both the bill and the
 			// material.
-			InventoryElementRunSpace material = ((materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.Material || (materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.BOM && (!bomGroupNamePropertyInstance.HasValue() || !bomNamePropertyInstance.TestCondition(token, token.ParentObjectRunSpace2, rowIndex)))) && materialNamePropertyInstance.HasValue()) ? ElementResolver.ResolveSpecificElementProperty<InventoryElementRunSpace, ObjectReferenceProperty>(token, materialNamePropertyInstance, rowIndex, false, false) : null;
-			BillOfMaterialsRunSpace billOfMaterials = (materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.BOM && bomNamePropertyInstance.HasValue()) ? ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsRunSpace, ObjectReferenceProperty>(token, bomNamePropertyInstance, rowIndex, false, false) : null;
-			BillOfMaterialsGroupRunSpace billOfMaterialsGroup = (materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.BOMGroup && bomGroupNamePropertyInstance.HasValue()) ? ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(token, bomGroupNamePropertyInstance, rowIndex, false, false) : null;
+			InventoryElementRunSpace material = ((materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.Material || (materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.BillOfMaterials && (!bomGroupNamePropertyInstance.HasValue() || !bomNamePropertyInstance.TestCondition(token, token.ParentObjectRunSpace2, rowIndex)))) && materialNamePropertyInstance.HasValue()) ? ElementResolver.ResolveSpecificElementProperty<InventoryElementRunSpace, ObjectReferenceProperty>(token, materialNamePropertyInstance, rowIndex, false, false) : null;
+			BillOfMaterialsRunSpace billOfMaterials = (materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.BillOfMaterials && bomNamePropertyInstance.HasValue()) ? ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsRunSpace, ObjectReferenceProperty>(token, bomNamePropertyInstance, rowIndex, false, false) : null;
+			BillOfMaterialsGroupRunSpace billOfMaterialsGroup = (materialOptions == Dorvetec.DorvetecEnums.MaterialOptions.BillOfMaterialsGroup && bomGroupNamePropertyInstance.HasValue()) ? ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(token, bomGroupNamePropertyInstance, rowIndex, false, false) : null;
 			// Without a site type the site stays null, and the material's stock buffer is resolved
 			// without a site.
 			Dorvetec.DorvetecEnums.InventorySiteType inventorySiteType = inventorySiteTypePropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.InventorySiteType)inventorySiteTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, rowIndex)) : Dorvetec.DorvetecEnums.InventorySiteType.None;
@@ -431,7 +431,7 @@ namespace StepDefinitions
 			case Dorvetec.DorvetecEnums.MaterialOptions.Material:
 				AddStockRequirement(token, ownerObject, stockConsumptionRequest, material, site, null, null, lotID, quantity, recordMaterialCost, onConsumedProcess, onConsumedProcessInstance, rowIndex);
 				break;
-			case Dorvetec.DorvetecEnums.MaterialOptions.BOM:
+			case Dorvetec.DorvetecEnums.MaterialOptions.BillOfMaterials:
 			{
 				if (billOfMaterials != null)
 				{
@@ -471,7 +471,7 @@ namespace StepDefinitions
 				}
 				break;
 			}
-			case Dorvetec.DorvetecEnums.MaterialOptions.BOMGroup:
+			case Dorvetec.DorvetecEnums.MaterialOptions.BillOfMaterialsGroup:
 			{
 				if (billOfMaterialsGroup == null)
 				{

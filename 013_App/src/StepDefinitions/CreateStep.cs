@@ -166,7 +166,7 @@ internal class CreateStep2 : TypedStep<CreateStep2>
         };
         // Assignable state that receives the last created entity; it is hidden for NewToken
         // because no entity is created there.
-        saveCreatedEntityReference.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.ObjectOrElementReference);
+        saveCreatedEntityReference.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.ObjectOrElementReferenceState);
         saveCreatedEntityReference.SetIsAssignable(true);
         saveCreatedEntityReference.HXa = createType;
         saveCreatedEntityReference.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;

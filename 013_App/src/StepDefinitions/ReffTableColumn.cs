@@ -745,7 +745,7 @@ namespace StepDefinitions
             saveReference.CategoryName = ResourceStrings.cs();
             saveReference.DefaultString = string.Empty;
             saveReference.RequiredValue = false;
-            saveReference.SetReferenceType(StateReferenceType.ObjectOrElementReference);
+            saveReference.SetReferenceType(StateReferenceType.ObjectOrElementReferenceState);
             saveReference.SetIsAssignable(true);
             Bw().Add((PropertyDefinition)stockAdditions);
             Bw().Add((PropertyDefinition)saveReference);

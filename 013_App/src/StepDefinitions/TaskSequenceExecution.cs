@@ -262,7 +262,7 @@ namespace StepDefinitions
 				this.SetStatus(global::App.Bindings.ElementResolver.ResolvePathFromElement(context, element.PredecessorsExpression, this.GetTaskSequence()));
 				// When the path resolves to nothing, the owner's own table rows are used as the
 				// failure target.
-				App.Definitions.RefSetCache rows = global::App.Definitions.ReferenceResolver.Resolve(this.GetStatus().Table, this.GetStatus().RunSpace, this.GetOwnerObject(), this.GetStatus().Element, this.simulationRun, global::App.Definitions.DefinitionFlags.Default, "BuildTaskSequence") ?? this.GetOwnerObject().TableRows;
+				App.Definitions.RefSetCache rows = global::App.Definitions.ReferenceResolver.Resolve(this.GetStatus().Table, this.GetStatus().RunSpace, this.GetOwnerObject(), this.GetStatus().Element, this.simulationRun, global::App.Definitions.DefinitionFlags.None, "BuildTaskSequence") ?? this.GetOwnerObject().TableRows;
 				this.SetFailureTarget(rows);
 				this.SetIsCancelled(element.LoopbackFlagSetting.GetValue(context, this.GetTaskSequence().ParentObjectRunSpace2));
 				this.SetNotificationType((Dorvetec.DorvetecEnums.NotificationType)element.ProcessNameSetting.GetEnumValue(context, this.GetTaskSequence().ParentObjectRunSpace2));

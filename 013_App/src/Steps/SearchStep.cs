@@ -57,7 +57,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.ElementObjUI_Queue_State_Name(), Description = ResourceStrings.ParametersToolTip_ElementObjUI_Queue_State_Name(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(),
             };
-            queueStateNameProp.SetReferenceType(StateReferenceType.Queue);
+            queueStateNameProp.SetReferenceType(StateReferenceType.QueueState);
             queueStateNameProp.DefaultString = string.Empty;
             queueStateNameProp.RequiredValue = false;
             queueStateNameProp.SwitchProperty = collectionTypeProp;

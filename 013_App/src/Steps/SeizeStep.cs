@@ -138,7 +138,7 @@ namespace Steps
                                          DefaultString = ((Dorvetec.DorvetecEnums.SeizeSelectionGoal)2)
                                                              .ToString(),
                                          HXa = resourceType,
-                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual
                                      };
             selectionGoalDefinition.d(2.0);
             global::App.Storage.EnumPropertyDefinition selectionGoal = selectionGoalDefinition;
@@ -158,7 +158,7 @@ namespace Steps
             // e(false).
             selectionValueExpressionDefinition.e(false);
             selectionValueExpressionDefinition.HXa = selectionGoal;
-            selectionValueExpressionDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo;
+            selectionValueExpressionDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
             selectionValueExpressionDefinition.HXB = Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValueExpression.ToString() + ","
                      + Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestValueExpression.ToString();
             global::App.Storage.ExpressionPropertyDefinition selectionValueExpression = selectionValueExpressionDefinition;
@@ -216,7 +216,7 @@ namespace Steps
                                          DefaultString = string.Empty,
                                          ParentProperty = requestMove,
                                          HXa = requestMove,
-                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual
                                      };
             movePriorityDefinition.d(0.0);
             movePriorityDefinition.RequiredValue = false;
@@ -241,7 +241,7 @@ namespace Steps
                                                              .ToString(),
                                          ParentProperty = recordResourceCost,
                                          HXa = recordResourceCost,
-                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
                                      };
             perUseCostAccrualMethodDefinition.d(1.0);
             global::App.Storage.EnumPropertyDefinition perUseCostAccrualMethod = perUseCostAccrualMethodDefinition;
@@ -254,7 +254,7 @@ namespace Steps
                                          CategoryName = advancedGroup.Name,
                                          DefaultString = "0",
                                          HXa = selectionGoal,
-                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
                                      };
             randomNumberStreamDefinition.d(5.0);
             global::App.Storage.ExpressionPropertyDefinition randomNumberStream = randomNumberStreamDefinition;
@@ -337,7 +337,7 @@ namespace Steps
                                          DefaultString = string.Empty,
                                          RequiredValue = false,
                                          HXa = seizedResourcesFilterType,
-                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
                                      };
             filterTokenDefinition.d(1.0);
             global::App.Storage.ExpressionPropertyDefinition seizedResourcesFilterToken = filterTokenDefinition;
@@ -350,7 +350,7 @@ namespace Steps
                                          DefaultString = string.Empty,
                                          RequiredValue = false,
                                          HXa = seizedResourcesFilterType,
-                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo
+                                         SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
                                      };
             filterTaskDefinition.d(2.0);
             global::App.Storage.ExpressionPropertyDefinition seizedResourcesFilterTask = filterTaskDefinition;

@@ -56,7 +56,7 @@ namespace Steps
             pd1.DefaultString = string.Empty;
             pd1.RequiredValue = false;
             ((PropertyDefinition)pd1).HXa = (NumericPropertyDefinition)pd0;
-            pd1.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd1.SwitchNumericCondition = SwitchNumericConditions.Equal;
             // 0 is the value the process name and token match condition are switched on. The
             // default SuspendType is ProcessActions, so these two appear first.
             pd1.d(0d);
@@ -72,7 +72,7 @@ namespace Steps
             pd2.RequiredValue = false;
             pd2.SupportForeignStates = true;
             ((PropertyDefinition)pd2).HXa = (NumericPropertyDefinition)pd0;
-            pd2.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd2.SwitchNumericCondition = SwitchNumericConditions.Equal;
             ((PropertyDefinition)pd2).d(0d);
 
             EnumPropertyDefinition pd3 = new EnumPropertyDefinition("ObjectType", typeof(SuspendResumeObjectType));
@@ -81,7 +81,7 @@ namespace Steps
             pd3.CategoryName = ResourceStrings.cs();
             pd3.DefaultString = SuspendResumeObjectType.AssociatedObject.ToString();
             ((PropertyDefinition)pd3).HXa = (NumericPropertyDefinition)pd0;
-            pd3.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd3.SwitchNumericCondition = SwitchNumericConditions.Equal;
             ((PropertyDefinition)pd3).d((double)SuspendResumeType.ModelObjectMovement);
 
             ElementReferenceProperty pd4 = new ElementReferenceProperty("Object");
@@ -100,7 +100,7 @@ namespace Steps
             pd5.DefaultString = string.Empty;
             pd5.RequiredValue = false;
             ((PropertyDefinition)pd5).HXa = (NumericPropertyDefinition)pd0;
-            pd5.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd5.SwitchNumericCondition = SwitchNumericConditions.Equal;
             // The flow regulator and batch logic references each appear only for their own
             // SuspendType value.
             pd5.d((double)SuspendResumeType.FlowRegulatorResume);
@@ -112,7 +112,7 @@ namespace Steps
             pd6.DefaultString = string.Empty;
             pd6.RequiredValue = false;
             ((PropertyDefinition)pd6).HXa = (NumericPropertyDefinition)pd0;
-            pd6.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd6.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pd6.d((double)SuspendResumeType.BatchLogicSuspend);
 
             // The repeating group mirrors the top-level properties with a "SuspendActions" prefix
@@ -152,7 +152,7 @@ namespace Steps
             pd9.DefaultString = string.Empty;
             pd9.RequiredValue = false;
             ((PropertyDefinition)pd9).HXa = (NumericPropertyDefinition)pd8;
-            pd9.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd9.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pd9.d(0d);
             ((PropertyDefinition)pd9).A(Dorvetec.DorvetecEnums.PropertyValueListFilterType.ProcessNameActiveProcesses);
             pd9.AllowProcessInputArguments = false;
@@ -166,7 +166,7 @@ namespace Steps
             pd10.RequiredValue = false;
             pd10.SupportForeignStates = true;
             ((PropertyDefinition)pd10).HXa = (NumericPropertyDefinition)pd8;
-            pd10.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd10.SwitchNumericCondition = SwitchNumericConditions.Equal;
             ((PropertyDefinition)pd10).d(0d);
 
             EnumPropertyDefinition pd11 = new EnumPropertyDefinition("SuspendActionsObjectType", typeof(SuspendResumeObjectType));
@@ -175,7 +175,7 @@ namespace Steps
             pd11.CategoryName = ResourceStrings.cs();
             pd11.DefaultString = SuspendResumeObjectType.AssociatedObject.ToString();
             ((PropertyDefinition)pd11).HXa = (NumericPropertyDefinition)pd8;
-            pd11.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd11.SwitchNumericCondition = SwitchNumericConditions.Equal;
             ((PropertyDefinition)pd11).d((double)SuspendResumeType.ModelObjectMovement);
 
             ElementReferenceProperty pd12 = new ElementReferenceProperty("SuspendActionsObject");
@@ -194,7 +194,7 @@ namespace Steps
             pd13.DefaultString = string.Empty;
             pd13.RequiredValue = false;
             ((PropertyDefinition)pd13).HXa = (NumericPropertyDefinition)pd8;
-            pd13.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd13.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pd13.d((double)SuspendResumeType.FlowRegulatorResume);
 
             ElementReferenceProperty pd14 = new ElementReferenceProperty("SuspendActionsBatchLogicName", typeof(BatchLogicElement));
@@ -204,7 +204,7 @@ namespace Steps
             pd14.DefaultString = string.Empty;
             pd14.RequiredValue = false;
             ((PropertyDefinition)pd14).HXa = (NumericPropertyDefinition)pd8;
-            pd14.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd14.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pd14.d((double)SuspendResumeType.BatchLogicSuspend);
 
             ExpressionPropertyDefinition pd15 = new ExpressionPropertyDefinition("SuspendActionsSkipSuspendCondition");

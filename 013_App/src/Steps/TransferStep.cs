@@ -55,7 +55,7 @@ namespace Steps
 				DisplayName = ResourceStrings.aWO(),
 				Description = ResourceStrings.aWn(),
 				CategoryName = ResourceStrings.cs(),
-				DefaultString = TransferFromType.Node.ToString()
+				DefaultString = TransferFromType.CurrentNode.ToString()
 			};
 			// The destination choices depend on fromType, using a NotEqual condition, so the To
 			// list changes when the From type changes.

@@ -259,27 +259,27 @@ namespace Steps
             {
                 Dorvetec.DorvetecEnums.TransferFromType fromType = (Dorvetec.DorvetecEnums.TransferFromType)this.GetFromType().GetEnumValue(exc, exc.ParentObjectRunSpace2);
                 // "Current location" is mapped to a concrete source type. A location with no case
-                // here (for example the end of a link) keeps the value ItemsCurrentLocation,
+                // here (for example the end of a link) keeps the value Any,
                 // matches no case in the later dispatch, and nothing moves.
-                if(fromType == Dorvetec.DorvetecEnums.TransferFromType.ItemsCurrentLocation)
+                if(fromType == Dorvetec.DorvetecEnums.TransferFromType.Any)
                 {
                     // Resolve the current location
                     switch (j.CurrentLocationType)
                     {
                         case Dorvetec.EntityLocationType.FreeSpace:
-                            fromType = Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject;
+                            fromType = Dorvetec.DorvetecEnums.TransferFromType.FreeSpace;
                             break;
 
                         case Dorvetec.EntityLocationType.Station:
-                            fromType = Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject;
+                            fromType = Dorvetec.DorvetecEnums.TransferFromType.CurrentStation;
                             break;
 
                         case Dorvetec.EntityLocationType.Container:
-                            fromType = Dorvetec.DorvetecEnums.TransferFromType.Container;
+                            fromType = Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer;
                             break;
 
                         case Dorvetec.EntityLocationType.Node:
-                            fromType = Dorvetec.DorvetecEnums.TransferFromType.NetworkNode;
+                            fromType = Dorvetec.DorvetecEnums.TransferFromType.CurrentNode;
                             break;
                     }
                 }
@@ -301,7 +301,7 @@ namespace Steps
                 // that path. Every other move calls D() on the handler before leaving.
                 if (j.TraversalHandler != null)
                 {
-                    if (fromType != Dorvetec.DorvetecEnums.TransferFromType.NetworkNode ||
+                    if (fromType != Dorvetec.DorvetecEnums.TransferFromType.CurrentNode ||
                         toType != Dorvetec.DorvetecEnums.TransferToType.OutboundLink)
                     {
                         if (fromType != Dorvetec.DorvetecEnums.TransferFromType.EndOfLink)
@@ -313,11 +313,11 @@ namespace Steps
 
                 switch (fromType)
                 {
-                    case Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject:
+                    case Dorvetec.DorvetecEnums.TransferFromType.FreeSpace:
                         this.TransferFromFreeSpace(toType, exc, j);
                         break;
 
-                    case Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject:
+                    case Dorvetec.DorvetecEnums.TransferFromType.CurrentStation:
                         this.TransferFromStation(toType, exc, j);
                         break;
 
@@ -325,11 +325,11 @@ namespace Steps
                         this.TransferFromEndOfLink(exc, j);
                         break;
 
-                    case Dorvetec.DorvetecEnums.TransferFromType.NetworkNode:
+                    case Dorvetec.DorvetecEnums.TransferFromType.CurrentNode:
                         this.TransferFromNode(toType, exc, j);
                         break;
 
-                    case Dorvetec.DorvetecEnums.TransferFromType.Container:
+                    case Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer:
                         this.TransferFromContainer(toType, exc, j);
                         break;
                 }
@@ -359,11 +359,11 @@ namespace Steps
             Dorvetec.EntityLocationType expectedLocationType = Dorvetec.EntityLocationType.None;
             switch (fromType)
             {
-                case Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject:
+                case Dorvetec.DorvetecEnums.TransferFromType.FreeSpace:
                     expectedLocationType = Dorvetec.EntityLocationType.FreeSpace;
                     break;
 
-                case Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject:
+                case Dorvetec.DorvetecEnums.TransferFromType.CurrentStation:
                     expectedLocationType = Dorvetec.EntityLocationType.Station;
                     break;
 
@@ -371,11 +371,11 @@ namespace Steps
                     expectedLocationType = Dorvetec.EntityLocationType.EndOfLink;
                     break;
 
-                case Dorvetec.DorvetecEnums.TransferFromType.NetworkNode:
+                case Dorvetec.DorvetecEnums.TransferFromType.CurrentNode:
                     expectedLocationType = Dorvetec.EntityLocationType.Node;
                     break;
 
-                case Dorvetec.DorvetecEnums.TransferFromType.Container:
+                case Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer:
                     expectedLocationType = Dorvetec.EntityLocationType.Container;
                     break;
             }
@@ -394,9 +394,9 @@ namespace Steps
         {
             switch (fromType)
             {
-                case Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject:
-                case Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject:
-                case Dorvetec.DorvetecEnums.TransferFromType.Container:
+                case Dorvetec.DorvetecEnums.TransferFromType.FreeSpace:
+                case Dorvetec.DorvetecEnums.TransferFromType.CurrentStation:
+                case Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer:
                     if (toType == Dorvetec.DorvetecEnums.TransferToType.AssociatedObject ||
                         toType == Dorvetec.DorvetecEnums.TransferToType.OutboundLink)
                     {
@@ -420,23 +420,23 @@ namespace Steps
             switch (toType)
             {
                 case Dorvetec.DorvetecEnums.TransferToType.Station:
-                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject, exc, itemToTransfer);
+                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Node:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.FreeSpace:
-                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject, exc, itemToTransfer);
+                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Container:
-                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject, exc, itemToTransfer);
+                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, exc, itemToTransfer);
                     break;
             }
         }
@@ -452,23 +452,23 @@ namespace Steps
             switch (toType)
             {
                 case Dorvetec.DorvetecEnums.TransferToType.Station:
-                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject, exc, itemToTransfer);
+                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.CurrentStation, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Node:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.CurrentStation, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.CurrentStation, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.FreeSpace:
-                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject, exc, itemToTransfer);
+                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.CurrentStation, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Container:
-                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject, exc, itemToTransfer);
+                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.CurrentStation, exc, itemToTransfer);
                     break;
             }
         }
@@ -484,7 +484,7 @@ namespace Steps
             switch (toType)
             {
                 case Dorvetec.DorvetecEnums.TransferToType.Station:
-                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, exc, itemToTransfer);
+                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, exc, itemToTransfer);
                     break;
 
                 // The travel mode is applied before the check because it can change
@@ -503,23 +503,23 @@ namespace Steps
                         AlternateExit.A(exc, false);
                         return;
                     }
-                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, exc, itemToTransfer);
+                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Node:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Container:
-                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, exc, itemToTransfer);
+                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.OutboundLink:
-                    DispatchFromNode(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, exc, itemToTransfer);
+                    DispatchFromNode(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.AssociatedObject:
@@ -549,23 +549,23 @@ namespace Steps
             switch (toType)
             {
                 case Dorvetec.DorvetecEnums.TransferToType.Station:
-                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.Container, exc, itemToTransfer);
+                    TransferToStation(Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Node:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.Container, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer, Dorvetec.DorvetecEnums.TransferToType.Node, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode:
-                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.Container, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
+                    TransferToNode(Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.FreeSpace:
-                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.Container, exc, itemToTransfer);
+                    TransferToFreeSpace(Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer, exc, itemToTransfer);
                     break;
 
                 case Dorvetec.DorvetecEnums.TransferToType.Container:
-                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.Container, exc, itemToTransfer);
+                    TransferToContainer(Dorvetec.DorvetecEnums.TransferFromType.CurrentContainer, exc, itemToTransfer);
                     break;
             }
         }
@@ -592,7 +592,7 @@ namespace Steps
         private void LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType fromType, TravelingEntity entity, TokenRunSpace exc, bool throughRegulator)
         {
             entity.A(exc, throughRegulator, false);
-            if (fromType == Dorvetec.DorvetecEnums.TransferFromType.FixedStationObject)
+            if (fromType == Dorvetec.DorvetecEnums.TransferFromType.CurrentStation)
             {
                 entity.bH().b(entity);
             }
@@ -628,7 +628,7 @@ namespace Steps
             // Transferring from free space into the same facility does nothing and passes the
             // token by the primary exit. This avoids removing the entity and adding it back in the
             // same place.
-            if (fromType == Dorvetec.DorvetecEnums.TransferFromType.FreeSpaceObject && 
+            if (fromType == Dorvetec.DorvetecEnums.TransferFromType.FreeSpace && 
                 entity.CurrentFacilityRunSpace == transferToLocation)
             {
                 // Already in the free space of that facility
@@ -1100,7 +1100,7 @@ namespace Steps
                 return;
             }
 
-            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, entity, exc);
+            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, entity, exc);
             this.ApplyTokenWaitAction(exc, entity);
             entity.A(someLink, targetNode);
             targetNode.AcceptEntity(entity, exc);
@@ -1183,7 +1183,7 @@ namespace Steps
                 return;
             }
 
-            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, entity, exc, regulator != null);
+            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, entity, exc, regulator != null);
             this.ApplyTokenWaitAction(exc, entity);
             entity.OutgoingNode.RouteEntity(exc, entity, regulator);
         }
@@ -1298,7 +1298,7 @@ namespace Steps
                 return;
             }
 
-            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, entity, exc, false);
+            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, entity, exc, false);
 
             this.ApplyTokenWaitAction(exc, entity);
 
@@ -1332,7 +1332,7 @@ namespace Steps
                 return;
             }
 
-            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, movable, exc, true);
+            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, movable, exc, true);
 
             this.ApplyTokenWaitAction(exc, movable);
 
@@ -1368,7 +1368,7 @@ namespace Steps
                 }
             }
 
-            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.NetworkNode, movable, exc, true);
+            this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, movable, exc, true);
             this.ApplyTokenWaitAction(exc, movable);
             transferRouteForNode.RequestTransferWithRules(exc, movable, Dorvetec.DorvetecEnums.TransferToType.OutboundLink, splits,
                 nodeOutputFlowStrategy, splitAllocationRule);

@@ -897,28 +897,28 @@ namespace Timeline
 
             IComparer comparer = Comparer<object>.Default;
             // The comparer follows the data format so the column sorts by value, not by text;
-            // COLOR and unknown formats keep the object comparer.
+            // Color and unknown formats keep the object comparer.
             switch (expression.DataFormat)
             {
-                case ExpressionDataFormat.REAL:
+                case ExpressionDataFormat.Real:
                     comparer = Comparer<double>.Default;
                     break;
-                case ExpressionDataFormat.INTEGER:
+                case ExpressionDataFormat.Integer:
                     comparer = Comparer<int>.Default;
                     break;
-                case ExpressionDataFormat.BOOLEAN:
+                case ExpressionDataFormat.Boolean:
                     comparer = Comparer<bool>.Default;
                     break;
-                case ExpressionDataFormat.DATETIME:
+                case ExpressionDataFormat.DateTime:
                     comparer = Comparer<DateTime>.Default;
                     break;
-                case ExpressionDataFormat.TIMESPAN:
+                case ExpressionDataFormat.TimeSpan:
                     comparer = Comparer<TimeSpan>.Default;
                     break;
-                case ExpressionDataFormat.STRING:
+                case ExpressionDataFormat.String:
                     comparer = Comparer<string>.Default;
                     break;
-                case ExpressionDataFormat.COLOR:
+                case ExpressionDataFormat.Color:
                     break;
             }
 

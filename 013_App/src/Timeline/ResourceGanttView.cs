@@ -2123,7 +2123,7 @@ namespace Timeline
                 case GalteZa.ExpressionDataFormat.Boolean:
                     sorter = Comparer<Boolean>.Default;
                     break;
-                case GalteZa.ExpressionDataFormat.Time:
+                case GalteZa.ExpressionDataFormat.DateTime:
                     sorter = Comparer<DateTime>.Default;
                     break;
                 case GalteZa.ExpressionDataFormat.TimeSpan:
@@ -2132,7 +2132,7 @@ namespace Timeline
                 case GalteZa.ExpressionDataFormat.String:
                     sorter = Comparer<String>.Default;
                     break;
-                case GalteZa.ExpressionDataFormat.Table:
+                case GalteZa.ExpressionDataFormat.Color:
                     break;
             }
 

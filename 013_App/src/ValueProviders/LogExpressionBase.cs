@@ -94,21 +94,21 @@ namespace ValueProviders
         {
             switch (dataFormat)
             {
-                case GalteZa.ExpressionDataFormat.Number:
+                case GalteZa.ExpressionDataFormat.Real:
                     return typeof(double);
                 case GalteZa.ExpressionDataFormat.Integer:
                     return typeof(int);
                 case GalteZa.ExpressionDataFormat.Boolean:
                     return typeof(bool);
-                case GalteZa.ExpressionDataFormat.Time:
-                    // For the interval-over-time evaluation type, the Time format reports TimeSpan
+                case GalteZa.ExpressionDataFormat.DateTime:
+                    // For the interval-over-time evaluation type, the DateTime format reports TimeSpan
                     // instead of DateTime.
                     if (EvaluationType == GalteZa.LogExpressionEvaluationType.EntityIntervalOverTime)
                     {
                         return typeof(TimeSpan);
                     }
                     return typeof(DateTime);
-                case GalteZa.ExpressionDataFormat.Duration:
+                case GalteZa.ExpressionDataFormat.TimeSpan:
                     return typeof(TimeSpan);
                 case GalteZa.ExpressionDataFormat.String:
                     return typeof(string);
@@ -154,11 +154,11 @@ namespace ValueProviders
                     Engine.ExpressionValue ag = evaluator.GetForeignExpressionValue(ac ?? new ExpressionContext(parentRunSpace, aa), parentRunSpace, ad, ab, unitType, unitCount, ((App.Elements.ElementRunSpace)parentRunSpace)?.GetRunSpaceContext().GetExecutionContext(), true, new AutoCompleteProviders.ThrowingErrorSink());
                     switch (dataFormat)
                     {
-                        case GalteZa.ExpressionDataFormat.Number:
+                        case GalteZa.ExpressionDataFormat.Real:
                         case GalteZa.ExpressionDataFormat.Integer:
                         case GalteZa.ExpressionDataFormat.Boolean:
-                        case GalteZa.ExpressionDataFormat.Time:
-                        case GalteZa.ExpressionDataFormat.Duration:
+                        case GalteZa.ExpressionDataFormat.DateTime:
+                        case GalteZa.ExpressionDataFormat.TimeSpan:
                         case GalteZa.ExpressionDataFormat.Color:
                             // Numeric, time and color formats accept only a result type that is
                             // the default or Any. Any other type gives a warning and null instead
@@ -169,7 +169,7 @@ namespace ValueProviders
                     }
                     switch (dataFormat)
                     {
-                        case GalteZa.ExpressionDataFormat.Number:
+                        case GalteZa.ExpressionDataFormat.Real:
                             return new DoubleValue(ag.GetNumber());
                         case GalteZa.ExpressionDataFormat.Integer:
                             // The cast truncates toward zero: 2.9 becomes 2 and -2.9 becomes -2.
@@ -178,12 +178,12 @@ namespace ValueProviders
                             // Only strictly positive results are true; 0 and negative values are
                             // false.
                             return new BooleanValue(ag.GetNumber() > 0d);
-                        case GalteZa.ExpressionDataFormat.Time:
+                        case GalteZa.ExpressionDataFormat.DateTime:
                             // A time result counts hours from the run start. For example, 1.5
                             // gives start plus 1 hour 30 minutes. With no run space the base is
                             // DateTime.MinValue.
                             return new DateTimeValue(((ac as App.Elements.ElementRunSpace ?? parentRunSpace)?.GetTimeSource().GetRunStartTime() ?? DateTime.MinValue) + App.ResourceLocations.TimeSpanConverter.FromHours(ag.GetNumber()));
-                        case GalteZa.ExpressionDataFormat.Duration:
+                        case GalteZa.ExpressionDataFormat.TimeSpan:
                             // A duration result is read as hours, so 0.25 gives 15 minutes.
                             return new TimeSpanValue(App.ResourceLocations.TimeSpanConverter.FromHours(ag.GetNumber()));
                         case GalteZa.ExpressionDataFormat.Color:
@@ -212,7 +212,7 @@ namespace ValueProviders
         {
             switch (this.dataFormat)
             {
-                case GalteZa.ExpressionDataFormat.Number:
+                case GalteZa.ExpressionDataFormat.Real:
                     // Random values fill preview displays: numbers fall in [0, 100) and durations
                     // in [0, 24) hours.
                     return new DoubleValue(random.NextDouble() * 100);
@@ -220,9 +220,9 @@ namespace ValueProviders
                     return new IntegerValue((int)(random.NextDouble() * 100));
                 case GalteZa.ExpressionDataFormat.Boolean:
                     return new BooleanValue(random.NextDouble() > 0.5);
-                case GalteZa.ExpressionDataFormat.Time:
+                case GalteZa.ExpressionDataFormat.DateTime:
                     return new DateTimeValue(DateTime.Now);
-                case GalteZa.ExpressionDataFormat.Duration:
+                case GalteZa.ExpressionDataFormat.TimeSpan:
                     return new TimeSpanValue(App.ResourceLocations.TimeSpanConverter.FromHours(random.NextDouble() * 24));
                 case GalteZa.ExpressionDataFormat.Color:
                     // Random.Next's upper bound is exclusive, so each channel falls in 0–254, and
@@ -247,7 +247,7 @@ namespace ValueProviders
         {
             switch (aa)
             {
-                case GalteZa.ExpressionDataFormat.Number:
+                case GalteZa.ExpressionDataFormat.Real:
                     return new DoubleValue(ab);
                 case GalteZa.ExpressionDataFormat.Integer:
                     // Convert.ToInt32 throws OverflowException for a long outside the int range.
@@ -255,10 +255,10 @@ namespace ValueProviders
                 case GalteZa.ExpressionDataFormat.Boolean:
                     // Any nonzero long reads as true.
                     return new BooleanValue(System.Convert.ToBoolean(ac));
-                case GalteZa.ExpressionDataFormat.Time:
+                case GalteZa.ExpressionDataFormat.DateTime:
                     // This mirrors DateTimeValue.WriteToBinary, which stores DateTime.ToBinary.
                     return new DateTimeValue(DateTime.FromBinary(ac));
-                case GalteZa.ExpressionDataFormat.Duration:
+                case GalteZa.ExpressionDataFormat.TimeSpan:
                     // This mirrors TimeSpanValue.WriteToBinary, which stores ticks.
                     return new TimeSpanValue(TimeSpan.FromTicks(ac));
                 case GalteZa.ExpressionDataFormat.String:
@@ -299,7 +299,7 @@ namespace ValueProviders
             // The units item is nested under the expression item and is enabled only once a unit
             // type is chosen.
             aa.Add(new PropertyGridItem(ResourceStrings.UnitsProperty(), af, GetUnitsText(), GetUnitsText(), Dorvetec.PropertyGridFeel.list, ResourceStrings.UnitsHelp(), new GridPropertyBase<string>(GetUnitsValue, SetUnitsValue, null, GetUnitsList, null, IsUnitsEnabled, null, null, null)));
-            aa.Add(new PropertyGridItem(ResourceStrings.DataFormatProperty(), ac, DataFormat, GalteZa.ExpressionDataFormat.Number, Dorvetec.PropertyGridFeel.list, ResourceStrings.DataFormatHelp(), new GridPropertyBase<GalteZa.ExpressionDataFormat>(GetDataFormatValue, SetDataFormatValue, null, null, null, null, null, null, null)));
+            aa.Add(new PropertyGridItem(ResourceStrings.DataFormatProperty(), ac, DataFormat, GalteZa.ExpressionDataFormat.Real, Dorvetec.PropertyGridFeel.list, ResourceStrings.DataFormatHelp(), new GridPropertyBase<GalteZa.ExpressionDataFormat>(GetDataFormatValue, SetDataFormatValue, null, null, null, null, null, null, null)));
             aa.Add(new PropertyGridItem(ResourceStrings.UnitTypeProperty(), ac, GetUnitType(), default(Dorvetec.DorvetecEnums.UnitType), Dorvetec.PropertyGridFeel.list, ResourceStrings.UnitTypeHelp(), new GridPropertyBase<Dorvetec.DorvetecEnums.UnitType>(GetUnitTypeValue, SetUnitTypeValue, null, null, null, IsUnitTypeEnabled, null, null, null)));
             if (SupportsEvaluationType) { aa.Add(new PropertyGridItem(ResourceStrings.EvaluationTypeProperty(), ac, EvaluationType, default(GalteZa.LogExpressionEvaluationType), Dorvetec.PropertyGridFeel.list, ResourceStrings.EvaluationTypeHelp(), new GridPropertyBase<GalteZa.LogExpressionEvaluationType>(GetEvaluationTypeValue, SetEvaluationTypeValue, null, null, null, null, null, null, null))); }
             // The three Gantt items appear together only for subclasses that support Gantt
@@ -310,7 +310,7 @@ namespace ValueProviders
             if (SupportsGanttShowInDropdowns) { aa.Add(new PropertyGridItem(ResourceStrings.ShowInDropdownsProperty(), ad, GetShowInDropdowns(), false, Dorvetec.PropertyGridFeel.list, ResourceStrings.ShowInDropdownsHelp(), new GridPropertyBase<bool>(GetShowInDropdownsValue, SetShowInDropdownsValue, null, null, null, null, null, null, null))); }
             aa.Add(new PropertyGridItem(ResourceStrings.TraitFilterProperty(), ad, GetTraitFilter(), string.Empty, Dorvetec.PropertyGridFeel.edit, ResourceStrings.TraitFilterHelp(), new GridPropertyBase<string>(GetTraitFilterValue, SetTraitFilterValue, null, null, null, null, null, null, null))); return aa;
         }
-        private bool IsNumericFormat() { return DataFormat == GalteZa.ExpressionDataFormat.Number || DataFormat == GalteZa.ExpressionDataFormat.Integer; }
+        private bool IsNumericFormat() { return DataFormat == GalteZa.ExpressionDataFormat.Real || DataFormat == GalteZa.ExpressionDataFormat.Integer; }
         /// <summary>
         /// Keeping the current name, as judged by NameComparer, is always allowed. Without an owner
         /// no duplicate check is possible, so any name passes.

@@ -53,7 +53,7 @@ namespace App.Adapters
             this.table = table;
             Offset = offset;
             topRenderer = new GridLabelRenderer(table, scene);
-            UpdateGraphics(DisplayGroupKind.Initial, scene, context, Vector3.UNIT_SCALE, null, null, null);
+            UpdateGraphics(DisplayGroupKind.Static, scene, context, Vector3.UNIT_SCALE, null, null, null);
         }
 
         public void UpdateGraphics(DisplayGroupKind kind, IModelScene host, ChangeKind context, Vector3 scale, IDisplayTransform parentGroup, ObjectRunSpace runSpace, PlacementContext placement)

@@ -74,12 +74,12 @@ namespace App.Collections
 
                 if (tNode == l.StartNode())
                 {
-                    l.AdmitTraveler(TrafficDirection.OneWay);
+                    l.AdmitTraveler(TrafficDirection.Forward);
                     tNode = l.EndNode();
                 }
                 else
                 {
-                    l.AdmitTraveler(TrafficDirection.TwoWay);
+                    l.AdmitTraveler(TrafficDirection.Reverse);
                     tNode = l.StartNode();
                 }
             }

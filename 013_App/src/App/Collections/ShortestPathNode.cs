@@ -640,14 +640,14 @@ namespace App.Collections
 
                 if (link.StartNode() == nNode.GetNode())
                 {
-                    if ((link.CurrentTrafficDirection() == TrafficDirection.OneWay) || (link.CurrentTrafficDirection() == TrafficDirection.Bidirectional))
+                    if ((link.CurrentTrafficDirection() == TrafficDirection.Forward) || (link.CurrentTrafficDirection() == TrafficDirection.Either))
                     {
                         return true;
                     }
                 }
                 else if (link.EndNode() == nNode.GetNode())
                 {
-                    if ((link.CurrentTrafficDirection() == TrafficDirection.TwoWay) || (link.CurrentTrafficDirection() == TrafficDirection.Bidirectional))
+                    if ((link.CurrentTrafficDirection() == TrafficDirection.Reverse) || (link.CurrentTrafficDirection() == TrafficDirection.Either))
                     {
                         return true;
                     }

@@ -107,17 +107,17 @@ namespace App.Collections
                             // all three rule types exist (best, free, any)
 
                             // best match first; a matching child storage area is resolved next
-                            if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Best, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
+                            if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
                                 continue;
 
                             // if a best match does not exist, try a free match and then an any match within it
-                            if (SelectCandidate(destinationEntity, currentStorageArea.Items(), quantity, StockSelectionRuleType.Free, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection) && freeSelection != null)
+                            if (SelectCandidate(destinationEntity, currentStorageArea.Items(), quantity, StockSelectionRuleType.Bin, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection) && freeSelection != null)
                             {
                                 // When CJ() is true, the reservation goes ahead even if no quant
                                 // matched. anySelection is then null, and TryCreateReservation
                                 // makes a new quant for a delivery; for a removal it returns
                                 // false.
-                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
+                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
                                 {
                                     if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, anySelection as StockQuant2, quantity, rateGroupQuantity, out reservation))
                                         return true;
@@ -129,11 +129,11 @@ namespace App.Collections
                             // best, free rules exist (not any)
 
                             // best match first
-                            if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Best, isDelivery ? AreaCanFulfill : AreaCanReserve, out parentStorage, true))
+                            if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? AreaCanFulfill : AreaCanReserve, out parentStorage, true))
                                 continue;
 
                             // if a best match does not exist, assign to a free matching container
-                            if (SelectCandidate(destinationEntity, currentStorageArea.Items(), quantity, StockSelectionRuleType.Free, isDelivery ? ObjectCanFulfill : ObjectCanReserve, out freeSelection) && freeSelection != null)
+                            if (SelectCandidate(destinationEntity, currentStorageArea.Items(), quantity, StockSelectionRuleType.Bin, isDelivery ? ObjectCanFulfill : ObjectCanReserve, out freeSelection) && freeSelection != null)
                             {
                                 if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, null, quantity, rateGroupQuantity, out reservation))
                                 {
@@ -147,11 +147,11 @@ namespace App.Collections
                         // best, any rules exist (not free)
 
                         // best match first
-                        if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Best, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
+                        if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
                             continue;
 
                         // if a best match does not exist, try an any match among the quants of this storage area's own containers
-                        if (SelectCandidate(destinationEntity, new FilteredCandidates(currentStorageArea.Transfers(), currentStorageArea, AreaAcceptsRunSpace), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) && anySelection != null)
+                        if (SelectCandidate(destinationEntity, new FilteredCandidates(currentStorageArea.Transfers(), currentStorageArea, AreaAcceptsRunSpace), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) && anySelection != null)
                         {
                             // For a lone any match the container is the quant's own owner, taken
                             // from the selected quant.
@@ -164,7 +164,7 @@ namespace App.Collections
                     else
                     {
                         // best rule only exists
-                        SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Best, isDelivery ? AreaCanFulfill : AreaCanReserve, out parentStorage, true);
+                        SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? AreaCanFulfill : AreaCanReserve, out parentStorage, true);
                     }
                 }
                 else
@@ -176,9 +176,9 @@ namespace App.Collections
                             // free, any rules exist (not best)
 
                             // free match first, then an any match within it
-                            if (SelectCandidate(destinationEntity, currentStorageArea.ConnectedItems(), quantity, StockSelectionRuleType.Free, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection, true) && freeSelection != null)
+                            if (SelectCandidate(destinationEntity, currentStorageArea.ConnectedItems(), quantity, StockSelectionRuleType.Bin, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection, true) && freeSelection != null)
                             {
-                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
+                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
                                 {
                                     if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, anySelection as StockQuant2, quantity, rateGroupQuantity, out reservation))
                                     {
@@ -190,7 +190,7 @@ namespace App.Collections
                         else
                         {
                             // free rule only exists
-                            if (SelectCandidate(destinationEntity, currentStorageArea.ConnectedItems(), quantity, StockSelectionRuleType.Free, isDelivery ? ObjectCanFulfill : ObjectCanReserve, out freeSelection, true) && freeSelection != null)
+                            if (SelectCandidate(destinationEntity, currentStorageArea.ConnectedItems(), quantity, StockSelectionRuleType.Bin, isDelivery ? ObjectCanFulfill : ObjectCanReserve, out freeSelection, true) && freeSelection != null)
                             {
                                 if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, null, quantity, rateGroupQuantity, out reservation))
                                 {
@@ -202,7 +202,7 @@ namespace App.Collections
                     else if (hasAnyMatch)
                     {
                         // any rule only exists
-                        if (SelectCandidate(destinationEntity, new FilteredCandidates(currentStorageArea.Transfers(), currentStorageArea), quantity, StockSelectionRuleType.Any, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection, true) && anySelection != null)
+                        if (SelectCandidate(destinationEntity, new FilteredCandidates(currentStorageArea.Transfers(), currentStorageArea), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection, true) && anySelection != null)
                         {
                             if (TryCreateReservation(destinationEntity, ((StockQuant2)anySelection).aB(), anySelection as StockQuant2, quantity, rateGroupQuantity, out reservation))
                             {
@@ -278,13 +278,13 @@ namespace App.Collections
                 resolvedRules.Add(new(rule.GetRepeatGroupRowIndex(), rule.GetRuleType(), rule.GetSubRuleType(), rule.GetHasSelectionCondition(), rule.SelectionConditionInstance, rule.SortValueExpressionInstance, rule.GetSortOrder()));
                 switch (rule.GetRuleType())
                 {
-                    case StockSelectionRuleType.Best:
+                    case StockSelectionRuleType.Area:
                         ++bestRuleCount;
                         break;
-                    case StockSelectionRuleType.Free:
+                    case StockSelectionRuleType.Bin:
                         ++freeRuleCount;
                         break;
-                    case StockSelectionRuleType.Any:
+                    case StockSelectionRuleType.Quant:
                         ++anyRuleCount;
                         break;
                 }
@@ -323,12 +323,12 @@ namespace App.Collections
                 bool hasAnyMatch = anyRuleCount > 0;
 
                 string message;
-                if (ruleType == StockSelectionRuleType.Best && hasBestMatch)
+                if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                 {
                     message = string.Format(isDelivery ? ResourceStrings.aUS() : ResourceStrings.auD(),
                         destinationEntity.A().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
                 }
-                else if (ruleType == StockSelectionRuleType.Free && hasFreeMatch)
+                else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                 {
                     string format = hasBestMatch
                         ? isDelivery ? ResourceStrings.aUT() : ResourceStrings.auE()
@@ -336,7 +336,7 @@ namespace App.Collections
                     message = string.Format(format,
                         destinationEntity.A().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
                 }
-                else if (ruleType == StockSelectionRuleType.Any && hasAnyMatch && hasFreeMatch)
+                else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch && hasFreeMatch)
                 {
                     // Both casts assume that this pass of the any rule received a
                     // FilteredCandidates. The branch is reached only when free rules also exist,
@@ -349,7 +349,7 @@ namespace App.Collections
                     message = string.Format(format,
                         destinationEntity.A().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
                 }
-                else if (ruleType == StockSelectionRuleType.Any && hasAnyMatch)
+                else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                 {
                     string format = hasBestMatch
                         ? isDelivery ? ResourceStrings.aUt() : ResourceStrings.aue()
@@ -460,12 +460,12 @@ namespace App.Collections
                     // applied.
                     string reason = candidates.Any() ? ResourceStrings.auO() : ResourceStrings.aun();
 
-                    if (ruleType == StockSelectionRuleType.Best && hasBestMatch)
+                    if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                     {
                         message = string.Format(isDelivery ? ResourceStrings.aUv() : ResourceStrings.aug(),
                             destinationEntity.A().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName, reason);
                     }
-                    else if (ruleType == StockSelectionRuleType.Free && hasFreeMatch)
+                    else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                     {
                         string format = hasBestMatch
                             ? isDelivery ? ResourceStrings.aUw() : ResourceStrings.auh()
@@ -473,7 +473,7 @@ namespace App.Collections
                         message = string.Format(format,
                             destinationEntity.A().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName, reason);
                     }
-                    else if (ruleType == StockSelectionRuleType.Any && hasAnyMatch && hasFreeMatch)
+                    else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch && hasFreeMatch)
                     {
                         var container = (StorageRunSpaceBase)((FilteredCandidates)(object)candidates).Candidate;
                         string format = isDelivery
@@ -482,7 +482,7 @@ namespace App.Collections
                         message = string.Format(format,
                             destinationEntity.A().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName, reason);
                     }
-                    else if (ruleType == StockSelectionRuleType.Any && hasAnyMatch)
+                    else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                     {
                         string format = hasBestMatch
                             ? isDelivery ? ResourceStrings.aUX() : ResourceStrings.auI()
@@ -497,12 +497,12 @@ namespace App.Collections
                 }
                 else
                 {
-                    if (ruleType == StockSelectionRuleType.Best && hasBestMatch)
+                    if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                     {
                         message = string.Format(isDelivery ? ResourceStrings.aUz() : ResourceStrings.auk(),
                             destinationEntity.A().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
                     }
-                    else if (ruleType == StockSelectionRuleType.Free && hasFreeMatch)
+                    else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                     {
                         string format = hasBestMatch
                             ? isDelivery ? ResourceStrings.auA() : ResourceStrings.auL()
@@ -512,7 +512,7 @@ namespace App.Collections
                         message = string.Format(format,
                             destinationEntity.A().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
                     }
-                    else if (ruleType == StockSelectionRuleType.Any && hasAnyMatch)
+                    else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                     {
                         // for any rules, the selection is a stock quant within a container
                         var quant = (StockQuant2)selection;

@@ -361,7 +361,7 @@ internal class LinkRuntime : BreakpointRunSpace
     /// <summary>
     /// Records a traveller entering the link. It counts the entry, inserts the traveller into the
     /// occupancy queue at the current time, and turns a pending admission into occupancy. Direction
-    /// follows the end it came from: from the start node it is DirectionOut.
+    /// follows the end it came from: from the start node it is Forward.
     /// </summary>
     public void ComputeForwardDistance(TravelingEntity t)
     {
@@ -383,8 +383,8 @@ internal class LinkRuntime : BreakpointRunSpace
         this.SetAvailableCapacity(this.ComputeAvailableCapacity());
 
         this.SetTrafficDirection(t.OutgoingNode == StartNode()
-            ? TrafficDirection.DirectionOut
-            : TrafficDirection.DirectionIn);
+            ? TrafficDirection.Forward
+            : TrafficDirection.Reverse);
 
         if (t.bc())
             this.SetTransferBlocked(true);
@@ -404,12 +404,12 @@ internal class LinkRuntime : BreakpointRunSpace
         this.SetAvailableCapacity(this.ComputeAvailableCapacity());
 
         if (PendingCount() + this.IsTracked().NumberInQueue == 0)
-            this.SetTrafficDirection(TrafficDirection.DirectionNone);
+            this.SetTrafficDirection(TrafficDirection.None);
     }
 
     /// <summary>
     /// A traveller with a handler only gives back its pending slot. Any other traveller reverses
-    /// the current traffic direction; anything that is not DirectionOut becomes DirectionOut.
+    /// the current traffic direction; anything that is not Forward becomes Forward.
     /// </summary>
     public void FlipDirection(TravelingEntity t)
     {
@@ -422,9 +422,9 @@ internal class LinkRuntime : BreakpointRunSpace
         }
         else
         {
-            this.SetTrafficDirection(CurrentTrafficDirection() == TrafficDirection.DirectionOut
-                ? TrafficDirection.DirectionIn
-                : TrafficDirection.DirectionOut);
+            this.SetTrafficDirection(CurrentTrafficDirection() == TrafficDirection.Forward
+                ? TrafficDirection.Reverse
+                : TrafficDirection.Forward);
         }
     }
 
@@ -488,7 +488,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         this.SetAvailableCapacity(this.ComputeAvailableCapacity());
         if (PendingCount() + this.IsTracked().NumberInQueue == 0)
-            this.SetTrafficDirection(TrafficDirection.DirectionNone);
+            this.SetTrafficDirection(TrafficDirection.None);
     }
 
     #region Transfer flags
@@ -665,15 +665,15 @@ internal class LinkRuntime : BreakpointRunSpace
     /// </summary>
     public bool CanTransferIn(TravelingEntity t)
     {
-        TrafficDirection direction = TrafficDirection.DirectionNone;
+        TrafficDirection direction = TrafficDirection.None;
         if (t.OutgoingNode == StartNode())
-            direction = TrafficDirection.DirectionOut;
+            direction = TrafficDirection.Forward;
         else if (t.OutgoingNode == EndNode())
-            direction = TrafficDirection.DirectionIn;
+            direction = TrafficDirection.Reverse;
 
         bool isTrafficOwner = ConnectionType() == Dorvetec.DorvetecEnums.LinkType.DiscreteCell
             && t.bj() == this
-            && direction != TrafficDirection.DirectionNone
+            && direction != TrafficDirection.None
             && direction != CurrentTrafficDirection();
 
         return this.CanAccept(t, direction, isTrafficOwner);
@@ -702,10 +702,10 @@ internal class LinkRuntime : BreakpointRunSpace
             return false;
         }
 
-        // && binds tighter than ||, so DirectionNone is rejected regardless of TraversalHandler.
+        // && binds tighter than ||, so None is rejected regardless of TraversalHandler.
         if (t.TraversalHandler == null
             && this.IsRoot().GetIntegerValue() == 3
-            || direction == TrafficDirection.DirectionNone)
+            || direction == TrafficDirection.None)
         {
             return false;
         }
@@ -717,10 +717,10 @@ internal class LinkRuntime : BreakpointRunSpace
             return false;
         }
 
-        // Continuous links accept only DirectionOut traffic.
+        // Continuous links accept only Forward traffic.
         if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Continuous) // Continuous Link
         {
-            return direction == TrafficDirection.DirectionOut;
+            return direction == TrafficDirection.Forward;
         }
         else
         {
@@ -1168,7 +1168,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
             int hops = link.SegmentCount - 1;
             Location2 newLocation;
-            if (CurrentTrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.DirectionOut)
+            if (CurrentTrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward)
             {
                 t.linkIndex = 0;
                 double nextHopLength = this.CumulativeDistances()[0];
@@ -1374,7 +1374,7 @@ internal class LinkRuntime : BreakpointRunSpace
             return;
         }
 
-        if (CurrentTrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.DirectionOut)
+        if (CurrentTrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward)
             t.OutgoingNode = EndNode();
         else
             t.OutgoingNode = StartNode();
@@ -1555,7 +1555,7 @@ internal class LinkRuntime : BreakpointRunSpace
         }
 
         {
-            var newLocation = CurrentTrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.DirectionOut
+            var newLocation = CurrentTrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward
                               ? StartNode()
                               : EndNode();
 
@@ -1601,35 +1601,35 @@ internal class LinkRuntime : BreakpointRunSpace
     }
 
     /// <summary>
-    /// Rule value 3 allows only DirectionNone, 2 forbids DirectionOut and 1 forbids DirectionIn.
+    /// Rule value 3 allows only None, 2 forbids Forward and 1 forbids Reverse.
     /// Any other direction value is refused.
     /// </summary>
     public bool CanUseDirection(Dorvetec.DorvetecEnums.TrafficDirection direction)
     {
         switch (direction)
         {
-            case Dorvetec.DorvetecEnums.TrafficDirection.DirectionNone:
+            case Dorvetec.DorvetecEnums.TrafficDirection.None:
             {
                 if (this.IsRoot().GetIntegerValue() != 3)
                     return false;
 
                 break;
             }
-            case Dorvetec.DorvetecEnums.TrafficDirection.DirectionPerNetworkControlRules:
+            case Dorvetec.DorvetecEnums.TrafficDirection.Either:
             {
                 if (this.IsRoot().GetIntegerValue() == 3)
                     return false;
 
                 break;
             }
-            case Dorvetec.DorvetecEnums.TrafficDirection.DirectionOut:
+            case Dorvetec.DorvetecEnums.TrafficDirection.Forward:
             {
                 if (this.IsRoot().GetIntegerValue() == 2 || this.IsRoot().GetIntegerValue() == 3)
                     return false;
 
                 break;
             }
-            case Dorvetec.DorvetecEnums.TrafficDirection.DirectionIn:
+            case Dorvetec.DorvetecEnums.TrafficDirection.Reverse:
             {
                 if (this.IsRoot().GetIntegerValue() == 1 || this.IsRoot().GetIntegerValue() == 3)
                     return false;
@@ -2298,7 +2298,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
             this.SetNumberInFlow(0);
 
-            this.SetTrafficDirection(Dorvetec.DorvetecEnums.TrafficDirection.DirectionNone);
+            this.SetTrafficDirection(Dorvetec.DorvetecEnums.TrafficDirection.None);
 
             this.SetTransferBlocked(false);
         }

@@ -988,7 +988,7 @@ namespace App.Containers
 			DoubleVector3 exitDirection;
 			// The exit node, segment and direction depend on the traffic direction. Going toward
 			// the begin node, the exit direction is the negated first-segment direction.
-			if (runtime.CurrentTrafficDirection() == TrafficDirection.TowardEnd)
+			if (runtime.CurrentTrafficDirection() == TrafficDirection.Forward)
 			{
 				exitNode = this.EndNode;
 				exitSegment = this.SegmentCount - 1;
@@ -1038,7 +1038,7 @@ namespace App.Containers
 							double segmentFraction;
 							Location2 segmentStart;
 							Location2 segmentEnd;
-							if (runtime.CurrentTrafficDirection() == TrafficDirection.TowardEnd)
+							if (runtime.CurrentTrafficDirection() == TrafficDirection.Forward)
 							{
 								segment = 0;
 								// Segments are searched by comparing the fraction with each

@@ -71,10 +71,10 @@ namespace App.Containers
       aiz2.CategoryName = ResourceStrings.cx();
       aiz2.ParentProperty = (PropertyDefinition) aix1;
       aiz2.DefaultString = "Entity.Priority";
-      // The ranking expression shows only when the ranking rule's selected index is not zero,
-      // meaning it is hidden for First In First Out.
+      // The ranking expression shows only when the ranking rule's value is greater than 1,
+      // meaning it is hidden for First In First Out and Last In First Out.
       aiz2.HXa = (NumericPropertyDefinition) aix1;
-      aiz2.SwitchNumericCondition = SwitchNumericConditions.LastIndexNotZero;
+      aiz2.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
       aiz2.d(1.0);
       ExpressionPropertyDefinition aiz3 = new ExpressionPropertyDefinition("EntryExemptionCondition");
       aiz3.DisplayName = ResourceStrings.XX();
@@ -107,7 +107,7 @@ namespace App.Containers
       // Allocation rules apply only when split flow is selected. Both this property and the flow
       // mode are forced hidden further down regardless of that switch.
       aix3.HXa = (NumericPropertyDefinition) aix2;
-      aix3.SwitchNumericCondition = SwitchNumericConditions.FirstIndexZero;
+      aix3.SwitchNumericCondition = SwitchNumericConditions.Equal;
       aix3.d(1.0);
       EnumPropertyDefinition aix4 = new EnumPropertyDefinition("OutboundTravelMode", typeof (NodeOutboundTravelMode));
       aix4.DisplayName = ResourceStrings.xV();
@@ -136,7 +136,7 @@ namespace App.Containers
         true
       });
       aix5.HXa = (NumericPropertyDefinition) aix4;
-      aix5.SwitchNumericCondition = SwitchNumericConditions.FirstIndexNotZero;
+      aix5.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
       aix5.d(1.0);
       EnumPropertyDefinition aix6 = new EnumPropertyDefinition("OutboundLinkRule", typeof (LinkSelectionRule));
       aix6.DisplayName = ResourceStrings.xQ();
@@ -149,7 +149,7 @@ namespace App.Containers
         "By Link Weight"
       });
       aix6.HXa = (NumericPropertyDefinition) aix5;
-      aix6.SwitchNumericCondition = SwitchNumericConditions.FirstIndexZero;
+      aix6.SwitchNumericCondition = SwitchNumericConditions.Equal;
       // This comma-separated list names the preference values under which the link rule is
       // switched in addition to the index condition. The names come from ToString, so renaming an
       // enum member changes what is matched.
@@ -162,7 +162,7 @@ namespace App.Containers
       // A named outbound link only makes sense for the first preference value; the random stream
       // below is used for every other value.
       ajE.HXa = (NumericPropertyDefinition) aix5;
-      ajE.SwitchNumericCondition = SwitchNumericConditions.FirstIndexZero;
+      ajE.SwitchNumericCondition = SwitchNumericConditions.Equal;
       ajE.d(3.0);
       ExpressionPropertyDefinition aiz4 = new ExpressionPropertyDefinition("OutboundLinkRandomNumberStream");
       aiz4.DisplayName = ResourceStrings.xP();
@@ -170,7 +170,7 @@ namespace App.Containers
       aiz4.CategoryName = ResourceStrings.cP();
       aiz4.DefaultString = "0";
       aiz4.HXa = (NumericPropertyDefinition) aix5;
-      aiz4.SwitchNumericCondition = SwitchNumericConditions.FirstIndexNotZero;
+      aiz4.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
       aiz4.d(3.0);
       ExpressionPropertyDefinition aiz5 = new ExpressionPropertyDefinition("SequenceExpectedOperationTime");
       aiz5.DisplayName = ResourceStrings.xY();

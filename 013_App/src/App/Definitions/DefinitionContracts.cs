@@ -24,6 +24,12 @@ namespace App.Definitions
 		None = 0,
 		Inherited = 1,
 		Overridden = 2,
+
+		// The table kinds a tracker is asked about: a table held either way (CRB), only by a
+		// direct reference (CRb), or only by a reference set (CRC).
+		CRB = 3,
+		CRb = 4,
+		CRC = 5,
 	}
 
 	internal enum DefinitionStage

@@ -222,7 +222,7 @@ namespace App.Drawing
                 Offset = offset;
                 textBounds = scene.CreateLabel();
                 textBounds.Object = this.label;
-                UpdateGraphics(DisplayGroupKind.CWY, scene, owner, Vector3.UNIT_SCALE, null, null, null);
+                UpdateGraphics(DisplayGroupKind.Static, scene, owner, Vector3.UNIT_SCALE, null, null, null);
             }
 
             public void UpdateGraphics(DisplayGroupKind kind, IModelScene scene, ChangeKind owner, Vector3 scale, IDisplayTransform transform, global::App.Facility.ObjectRunSpace runSpace, PlacementContext context)

@@ -147,7 +147,7 @@ namespace App.Drawing
                 this.objClassInstance = objClassInstance;
                 this.Offset = offset;
                 this.polyGon = gridItemProvider.CreatePolygon();
-                this.UpdateGraphics(global::AgentPopulations.DisplayGroupKind.CWY, gridItemProvider, customPlacement, AldaLix.Vector3.UNIT_SCALE, null, null, null);
+                this.UpdateGraphics(global::AgentPopulations.DisplayGroupKind.Static, gridItemProvider, customPlacement, AldaLix.Vector3.UNIT_SCALE, null, null, null);
             }
 
             public void UpdateGraphics(global::AgentPopulations.DisplayGroupKind selectMode, global::App.ModelHelper.IModelScene gridItemProvider, global::AgentPopulations.ChangeKind customPlacement, AldaLix.Vector3 scale, global::Displays.IDisplayTransform parentDisplay, global::App.Facility.ObjectRunSpace drawInformation, global::AgentPopulations.PlacementContext customPlacementController)

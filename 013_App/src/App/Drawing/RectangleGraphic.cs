@@ -51,7 +51,7 @@ namespace App.Drawing
                 owner = rectangle;
                 display = graphicContext.CreateGeometry();
                 display.Object = owner;
-                UpdateGraphics(DisplayGroupKind.CWY, graphicContext, context, Vector3.UNIT_SCALE);
+                UpdateGraphics(DisplayGroupKind.Static, graphicContext, context, Vector3.UNIT_SCALE);
             }
 
             public void UpdateGraphics(DisplayGroupKind transform, IModelScene graphicContext, ChangeKind context, Vector3 scale, IDisplayTransform parentGroup = null, ObjectRunSpace proc = null, PlacementContext overr = null)

@@ -327,7 +327,7 @@ namespace App.Drawing
             _symbolDefUserData = ModelObject.Cm().cA();
             // Design-time branch: run-time extras and instance count are dropped and the symbol
             // follows the definition again.
-            if (run_space == null && animation == DisplayGroupKind.Normal)
+            if (run_space == null && animation == DisplayGroupKind.Static)
             {
                 _instanceCount = -1;
                 if (_extra != null)

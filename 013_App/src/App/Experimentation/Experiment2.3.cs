@@ -87,13 +87,13 @@ namespace App.Experimentation
             double p;
             switch (ConfidenceLevel)
             {
-                case StatisticConfidenceIntervalType.Interval90Percent:
+                case StatisticConfidenceIntervalType.Point90:
                     p = 0.90;
                     break;
-                case StatisticConfidenceIntervalType.Interval98Percent:
+                case StatisticConfidenceIntervalType.Point98:
                     p = 0.98;
                     break;
-                case StatisticConfidenceIntervalType.Interval99Percent:
+                case StatisticConfidenceIntervalType.Point99:
                     p = 0.99;
                     break;
                 default:

@@ -964,11 +964,11 @@ namespace App.Experimentation
                 // Any internal level outside the four listed is reported as 95 percent.
                 return FNb switch
                 {
-                    StatisticConfidenceIntervalType.Level99 => ExperimentConfidenceLevelType.ConfidenceLevel99,
-                    StatisticConfidenceIntervalType.Level95 => ExperimentConfidenceLevelType.ConfidenceLevel95,
-                    StatisticConfidenceIntervalType.Level90 => ExperimentConfidenceLevelType.ConfidenceLevel90,
+                    StatisticConfidenceIntervalType.Point99 => ExperimentConfidenceLevelType.Point99,
+                    StatisticConfidenceIntervalType.Point95 => ExperimentConfidenceLevelType.Point95,
+                    StatisticConfidenceIntervalType.Point90 => ExperimentConfidenceLevelType.Point90,
                     StatisticConfidenceIntervalType.Level80 => ExperimentConfidenceLevelType.ConfidenceLevel80,
-                    _ => ExperimentConfidenceLevelType.ConfidenceLevel95,
+                    _ => ExperimentConfidenceLevelType.Point95,
                 };
             }
             set
@@ -977,14 +977,14 @@ namespace App.Experimentation
                 // collectors, unlike SetConfidenceLevelType.
                 switch (value)
                 {
-                    case ExperimentConfidenceLevelType.ConfidenceLevel99:
-                        FNb = StatisticConfidenceIntervalType.Level99;
+                    case ExperimentConfidenceLevelType.Point99:
+                        FNb = StatisticConfidenceIntervalType.Point99;
                         break;
-                    case ExperimentConfidenceLevelType.ConfidenceLevel95:
-                        FNb = StatisticConfidenceIntervalType.Level95;
+                    case ExperimentConfidenceLevelType.Point95:
+                        FNb = StatisticConfidenceIntervalType.Point95;
                         break;
-                    case ExperimentConfidenceLevelType.ConfidenceLevel90:
-                        FNb = StatisticConfidenceIntervalType.Level90;
+                    case ExperimentConfidenceLevelType.Point90:
+                        FNb = StatisticConfidenceIntervalType.Point90;
                         break;
                     case ExperimentConfidenceLevelType.ConfidenceLevel80:
                         FNb = StatisticConfidenceIntervalType.Level80;

@@ -227,7 +227,7 @@ namespace App.Experimentation
 		private string confidenceLevelText = DefaultConfidenceLabel;
 
 
-		private Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType confidenceIntervalType = Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.TDistribution;
+		private Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType confidenceIntervalType = Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Point95;
 
 
 		private int upperPercentile = 75;

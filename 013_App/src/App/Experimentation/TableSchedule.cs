@@ -700,9 +700,9 @@ namespace App.Experimentation
                     {
                         FKName = foreignKey.Name ?? "",
                         Table = foreignKey.ParentTable,
-                        Ref = ReferenceResolver.Resolve(foreignKey.ParentTable, owner, tokenRunSpace, null, ((ElementRunSpace)owner)?.GetRunSpaceContext(), DefinitionFlags.Default, "GetPeriodsFromTable")
+                        Ref = ReferenceResolver.Resolve(foreignKey.ParentTable, owner, tokenRunSpace, null, ((ElementRunSpace)owner)?.GetRunSpaceContext(), DefinitionFlags.None, "GetPeriodsFromTable")
                     })
-                    .Where(reference => reference.Ref == null || !reference.Ref.ContainsTable(reference.Table, owner, DefinitionFlags.Default));
+                    .Where(reference => reference.Ref == null || !reference.Ref.ContainsTable(reference.Table, owner, DefinitionFlags.None));
                 if (unresolvedReferences.Any())
                 {
                     var diagnosticMessage = string.Format(ResourceStrings.TableScheduleForeignKeyNoRefBody(), table.Name, scheduleName, ((ElementRunSpace)tokenRunSpace.AssociatedObjectRunSpace).GetHierarchicalDisplayName(), string.Join(Environment.NewLine, from reference in unresolvedReferences

@@ -86,7 +86,7 @@ namespace App.Expressions
 			foreach (IDisplayInstance tile in this.y())
 			{
 				tile.UpdateGraphics(
-					DisplayGroupKind.CWy,
+					DisplayGroupKind.Animated,
 					Htr,
 					this,
 					Vector3.UNIT_SCALE,
@@ -103,7 +103,7 @@ namespace App.Expressions
 			foreach (IDisplayInstance tile in this.y())
 			{
 				tile.UpdateGraphics(
-					DisplayGroupKind.CWy,
+					DisplayGroupKind.Animated,
 					Htr,
 					this,
 					Vector3.UNIT_SCALE,
@@ -122,7 +122,7 @@ namespace App.Expressions
 			foreach (IDisplayInstance tile in this.y())
 			{
 				tile.UpdateGraphics(
-					DisplayGroupKind.CWY,
+					DisplayGroupKind.Static,
 					Htr,
 					this,
 					Vector3.UNIT_SCALE,

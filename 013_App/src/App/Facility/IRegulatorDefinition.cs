@@ -71,7 +71,7 @@ namespace App.Facility
             pInputFlowQueueRankingRule.CategoryName = ResourceStrings.Df();
 
             // Visible or active only when the ranking rule's numeric value meets the switch
-            // condition set on the following lines (>= 1). FirstInFirstOut, the default, is
+            // condition set on the following lines (> 1). FirstInFirstOut, the default, is
             // therefore expected to sit below that value.
             var pInputFlowQueueRankingCustomExpression = new ExpressionPropertyDefinition("FlowRequestRankingExpression");
             pInputFlowQueueRankingCustomExpression.DisplayName = ResourceStrings.aDW();
@@ -80,7 +80,7 @@ namespace App.Facility
             pInputFlowQueueRankingCustomExpression.DefaultString = "Entity.Priority";
             pInputFlowQueueRankingCustomExpression.ParentProperty = pInputFlowQueueRankingRule;
             pInputFlowQueueRankingCustomExpression.HXa = pInputFlowQueueRankingRule;
-            pInputFlowQueueRankingCustomExpression.SwitchNumericCondition = SwitchNumericConditions.GreaterThanOrEqualTo;
+            pInputFlowQueueRankingCustomExpression.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
             pInputFlowQueueRankingCustomExpression.d(1d);
             pInputFlowQueueRankingCustomExpression.RequiredValue = false;
 
@@ -98,7 +98,7 @@ namespace App.Facility
             pInputFlowMergeMatchingRule.DefaultString = RegulatorMergeMatchingRule.MatchAll.ToString();
             pInputFlowMergeMatchingRule.ParentProperty = pInputFlowControlStrategy;
             pInputFlowMergeMatchingRule.HXa = pInputFlowControlStrategy;
-            pInputFlowMergeMatchingRule.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pInputFlowMergeMatchingRule.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pInputFlowMergeMatchingRule.d(1d);
 
             var pInputFlowMergeAllocationRule = new EnumPropertyDefinition("FlowMergeAllocationRule", typeof(RegulatorMergeAllocationRule));
@@ -107,7 +107,7 @@ namespace App.Facility
             pInputFlowMergeAllocationRule.DefaultString = RegulatorMergeAllocationRule.Proportional.ToString();
             pInputFlowMergeAllocationRule.ParentProperty = pInputFlowControlStrategy;
             pInputFlowMergeAllocationRule.HXa = pInputFlowControlStrategy;
-            pInputFlowMergeAllocationRule.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pInputFlowMergeAllocationRule.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pInputFlowMergeAllocationRule.d(1d);
 
             // Its parent is the strategy, but its switch is the allocation rule with value 2. It
@@ -119,7 +119,7 @@ namespace App.Facility
             pInputFlowMergeProportionalExpression.DefaultString = string.Empty;
             pInputFlowMergeProportionalExpression.ParentProperty = pInputFlowControlStrategy;
             pInputFlowMergeProportionalExpression.HXa = pInputFlowMergeAllocationRule;
-            pInputFlowMergeProportionalExpression.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pInputFlowMergeProportionalExpression.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pInputFlowMergeProportionalExpression.d(2d);
 
             var pInitiallyEnabled = new EnumPropertyDefinition("InitiallyEnabled", typeof(BooleanType));

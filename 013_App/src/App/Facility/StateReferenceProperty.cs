@@ -45,7 +45,7 @@ namespace App.Facility
 			this.StatePropertyIndexDefaultValue = new DefaultIndexCollection(this);
 
 			// Initialize properties
-			this._stateReferenceType = StateReferenceType.All;
+			this._stateReferenceType = StateReferenceType.AnyState;
 			duQ = NullString;
 			duY = DataFormat.List;
 			this._isAssignable = false;
@@ -123,14 +123,14 @@ namespace App.Facility
 		{
 			if (base.QualifyAsValidReference(property))
 			{
-				//All - Any type of state reference
-				if (_stateReferenceType == StateReferenceType.All)
+				//AnyState - Any type of state reference
+				if (_stateReferenceType == StateReferenceType.AnyState)
 					return true;
 
 				//Check Object of certain type
 				var obj = property as StateReferenceProperty;
 				// A State reference accepts StateVariable and Task properties. StateVariable and
-				// Task accept each other, and any kind accepts its own kind. Only All accepts
+				// Task accept each other, and any kind accepts its own kind. Only AnyState accepts
 				// everything.
 				if (this.GetReferenceType() == StateReferenceType.State
 					&& obj.GetReferenceType() == StateReferenceType.StateVariable)
@@ -167,7 +167,7 @@ namespace App.Facility
 		{
 			base.GetGridPropertyItemList(itemList, propBagDef);
 			PropertyGridItem lsVar = itemList.A(ResourceStrings.df());
-			itemList.Add(new PropertyGridItem(ResourceStrings.aKI(), lsVar, (object)this.GetReferenceType(), (object)StateReferenceType.All, PropertyGridFeel.none, ResourceStrings.aKh(), (IGridProperty)new GridPropertyBase<StateReferenceType>(new Func<StateReferenceType>(this.GetReferenceType), new Action<StateReferenceType>(this.SetReferenceType), (PropertyValidator<StateReferenceType>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IObjectCollection>)null, (Func<Color>)null)));
+			itemList.Add(new PropertyGridItem(ResourceStrings.aKI(), lsVar, (object)this.GetReferenceType(), (object)StateReferenceType.AnyState, PropertyGridFeel.none, ResourceStrings.aKh(), (IGridProperty)new GridPropertyBase<StateReferenceType>(new Func<StateReferenceType>(this.GetReferenceType), new Action<StateReferenceType>(this.SetReferenceType), (PropertyValidator<StateReferenceType>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IObjectCollection>)null, (Func<Color>)null)));
 			itemList.Add(new PropertyGridItem(ResourceStrings.YM(), lsVar, (object)this.NumericDataFormat, (object)NumericFormat.Number, PropertyGridFeel.none, ResourceStrings.Yl(), (IGridProperty)new GridPropertyBase<NumericFormat>(new Func<NumericFormat>(() => this.NumericDataFormat), new Action<NumericFormat>(value => this.NumericDataFormat = value), (PropertyValidator<NumericFormat>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IObjectCollection>)null, (Func<Color>)null)));
 			PropertyDefinitionSet propertyGroup = null;
 			if (propBagDef != null)
@@ -195,7 +195,7 @@ namespace App.Facility
 			base.WriteXmlAttributes(writer, context, propertyBagDefinition);
 			// All is the default and is not written. A missing attribute on load leaves the value
 			// set by the constructor.
-			if (this.GetReferenceType() != StateReferenceType.All)
+			if (this.GetReferenceType() != StateReferenceType.AnyState)
 				XmlHelper.a(writer, "ReferenceType", this.GetReferenceType().ToString());
 			// Assignability is always written. It is read back without raising the change
 			// notification that SetIsAssignable sends.

@@ -435,7 +435,7 @@ namespace App.Gauges
                 Offset = offset;
                 display = rep.CreateCircularStatusGauge();
                 display.Object = this.gauge;
-                UpdateGraphics(DisplayGroupKind.CWY, rep, defaultProperties, Vector3.UNIT_SCALE, null, null, null);
+                UpdateGraphics(DisplayGroupKind.Static, rep, defaultProperties, Vector3.UNIT_SCALE, null, null, null);
             }
 
             public void UpdateGraphics(DisplayGroupKind group, IModelScene rep, AgentPopulations.ChangeKind defaultProperties, Vector3 scale, IDisplayTransform transform, ObjectRunSpace runSpace, PlacementContext placement)

@@ -42,7 +42,7 @@ namespace App.Gauges
 				Offset = offset;
 				richLabel = scene.CreateRichLabel();
 				richLabel.Object = this.label;
-				UpdateGraphics(DisplayGroupKind.Initial, scene, kind, Vector3.UNIT_SCALE, null, null, null);
+				UpdateGraphics(DisplayGroupKind.Static, scene, kind, Vector3.UNIT_SCALE, null, null, null);
 			}
 
 			public IEnumerable<IDrawingElement> TopLevelDisplays

@@ -500,7 +500,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
             this.Offset = offset;
             this.gaugeDisplay = scene.CreateLinearStatusGauge();
             this.gaugeDisplay.Object = this.gauge;
-            this.UpdateGraphics(DisplayGroupKind.CWY, scene, change, Vector3.UNIT_SCALE, null, null, null);
+            this.UpdateGraphics(DisplayGroupKind.Static, scene, change, Vector3.UNIT_SCALE, null, null, null);
         }
 
         public void UpdateGraphics(DisplayGroupKind group, IModelScene scene, AgentPopulations.ChangeKind change, Vector3 scale, IDisplayTransform transform, ObjectRunSpace runSpace, PlacementContext placement)

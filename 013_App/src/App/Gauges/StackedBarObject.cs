@@ -894,7 +894,7 @@ namespace App.Gauges
 				Offset = offset;
 				stackedBar = scene.CreateStatusStackedBar();
 				stackedBar.Object = this.owner;
-				UpdateGraphics(DisplayGroupKind.All, scene, view, Vector3.UNIT_SCALE, null, null, null);
+				UpdateGraphics(DisplayGroupKind.Static, scene, view, Vector3.UNIT_SCALE, null, null, null);
 			}
 
 			/// <summary>

@@ -869,7 +869,7 @@ namespace App.Gauges
                 statusChart = scene.CreateStatusChart();
                 statusChart.Object = chart;
                 objectView = displayContext as ObjectView;
-                this.UpdateGraphics(DisplayGroupKind.Full, scene, displayContext, Vector3.UNIT_SCALE, null, null, null);
+                this.UpdateGraphics(DisplayGroupKind.Static, scene, displayContext, Vector3.UNIT_SCALE, null, null, null);
             }
             
             private List<DataPoint> dataPoints = new List<DataPoint>();
@@ -1028,10 +1028,10 @@ namespace App.Gauges
                     }
                 }
 
-                bool firstAnimationUpdate = (updateKind == DisplayGroupKind.Animation && !lastUpdateWasAnimation);
+                bool firstAnimationUpdate = (updateKind == DisplayGroupKind.Animated && !lastUpdateWasAnimation);
                 // History is dropped on a full update, on the first animation frame when nothing
                 // was stored, and whenever that binder value is set.
-                if (updateKind == DisplayGroupKind.Full || (firstAnimationUpdate && !hasStoredPoints) || this.chart.GetGridBinder().HtV != null)
+                if (updateKind == DisplayGroupKind.Static || (firstAnimationUpdate && !hasStoredPoints) || this.chart.GetGridBinder().HtV != null)
                     this.dataPoints.Clear();
 
                 foreach (var point in newPoints)
@@ -1066,7 +1066,7 @@ namespace App.Gauges
                 else
                     this.UpdateChart(updateKind, scene, scale, transform, runSpace, displayOffset, dataPoints);
 
-                lastUpdateWasAnimation = (updateKind == DisplayGroupKind.Animation);
+                lastUpdateWasAnimation = (updateKind == DisplayGroupKind.Animated);
             }
 
             private void UpdatePlot(DisplayGroupKind updateKind, IModelScene scene, Vector3 scale, IDisplayTransform transform, ObjectRunSpace runSpace, Vector3 displayOffset, List<DataPoint> newPoints, AgentPopulations.ChangeKind displayContext, bool firstAnimationUpdate)
@@ -1100,7 +1100,7 @@ namespace App.Gauges
                                            this.chart.GetLook(), this.chart.GetTextScale(),
                                            this.chart.GetSummarization(), this.chart.GetAggregation());
 
-                bool firstAnimation = (updateKind == DisplayGroupKind.Animation && !lastUpdateWasAnimation);
+                bool firstAnimation = (updateKind == DisplayGroupKind.Animated && !lastUpdateWasAnimation);
                 if (runSpace == null || firstAnimation)
                 {
                     // Outside a run, or on the first animation frame, lines are rebuilt only when
@@ -1119,7 +1119,7 @@ namespace App.Gauges
                     this.AddPlotValues(runSpace, 0, newPoints);
 
                 // Values are cleared when leaving animation for any other update kind.
-                if (lastUpdateWasAnimation && updateKind != DisplayGroupKind.Animation)
+                if (lastUpdateWasAnimation && updateKind != DisplayGroupKind.Animated)
                     this.plotChart.ClearValues();
             }
             private void AddPlotValues(ObjectRunSpace runSpace, int startIndex, List<DataPoint> points)

@@ -847,7 +847,7 @@ namespace App.Gauges
 				// sample data.
 				this.pieChart = guis.CreateStatusChart();
 				this.pieChart.Object = this.pieDataSource;
-				this.UpdateGraphics(DisplayGroupKind.CWY, guis, runSpace, AldaLix.Vector3.UNIT_SCALE, null, null, null);
+				this.UpdateGraphics(DisplayGroupKind.Static, guis, runSpace, AldaLix.Vector3.UNIT_SCALE, null, null, null);
 			}
 
 			/// <summary>

@@ -657,7 +657,7 @@ namespace App.Gauges
                 Offset = offset;
                 _chart = viewRoot.CreateStatusChart();
                 _chart.Object = mStatusChartObject;
-                UpdateGraphics(DisplayGroupKind.CWY, viewRoot, bindingContext, Vector3.UNIT_SCALE, null, null, null);
+                UpdateGraphics(DisplayGroupKind.Static, viewRoot, bindingContext, Vector3.UNIT_SCALE, null, null, null);
             }
 
             /// <summary>

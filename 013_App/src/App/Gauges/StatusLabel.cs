@@ -647,7 +647,7 @@ namespace App.Gauges
 				labelText.Object = label;
 				// The first update is built with unit scale and no run space, so the label starts
 				// with its static text.
-				UpdateGraphics(DisplayGroupKind.All, scene, change, AldaLix.Vector3.UNIT_SCALE, null, null, null);
+				UpdateGraphics(DisplayGroupKind.Static, scene, change, AldaLix.Vector3.UNIT_SCALE, null, null, null);
 			}
 
 			public void UpdateGraphics(DisplayGroupKind groupKind, IModelScene scene, global::AgentPopulations.ChangeKind change, AldaLix.Vector3 scale, IDisplayTransform transform, ObjectRunSpace runSpace, PlacementContext placement)

@@ -481,7 +481,7 @@ namespace App.Gauges
                         // The lease scopes row references to row i - 1 while the filter and the
                         // cells are evaluated. It must stay open until the row is filled, so it is
                         // disposed either on skip or by the using block below.
-                        CacheLease lease = (ReferenceResolver.Resolve(Table, objectRunSpace, runContext, null, ((ElementRunSpace)objectRunSpace).GetRunSpaceContext(), DefinitionFlags.Default, "GetTableValues")
+                        CacheLease lease = (ReferenceResolver.Resolve(Table, objectRunSpace, runContext, null, ((ElementRunSpace)objectRunSpace).GetRunSpaceContext(), DefinitionFlags.None, "GetTableValues")
                                 ?? runContext.GetTableRowReferences())
                                 .Capture(Table, objectRunSpace, (FenceSpec)(i - 1), runContext, ((ElementRunSpace)contextRunSpace)?.GetRunSpaceContext().GetReferenceContext());
                         rowScope = lease.GetDisposable();

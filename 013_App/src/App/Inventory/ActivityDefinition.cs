@@ -59,9 +59,9 @@ namespace App.Inventory
 				SwitchProperty = durationTypeDef
 			};
 			comparisonExpressionDef.SetSwitchValue( 0 );
-			// With BOTH, the comparison expression stays tied to switch value 0 like Duration, not
+			// With Equal, the comparison expression stays tied to switch value 0 like Duration, not
 			// to the other duration types.
-			comparisonExpressionDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.BOTH;
+			comparisonExpressionDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 
 			ExpressionPropertyDefinition durationIfSameDef = new ExpressionPropertyDefinition( "DurationIfSame" )
 			{
@@ -110,7 +110,7 @@ namespace App.Inventory
 				DisplayName = ResourceStrings.MaterialConsumptionTypeDisplayName(),
 				Description = ResourceStrings.MaterialConsumptionTypeDescription(),
 				CategoryName = ResourceStrings.MaterialsCategoryName(),
-				DefaultString = Dorvetec.DorvetecEnums.MaterialOptions.DONTUSE.ToString()
+				DefaultString = Dorvetec.DorvetecEnums.MaterialOptions.None.ToString()
 			};
 
 			// Material name and quantity hang under their option enum and are shown by switch
@@ -124,7 +124,7 @@ namespace App.Inventory
 				SwitchProperty = consumedMaterialTypeBasedOnDef
 			};
 			consumedMaterialMaterialDef.SetSwitchValue( 0 );
-			consumedMaterialMaterialDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.BOTH;
+			consumedMaterialMaterialDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 			consumedMaterialMaterialDef.DefaultString = string.Empty;
 
 			ExpressionPropertyDefinition consumedMaterialQuantityDef = new ExpressionPropertyDefinition( "ConsumedMaterialQuantity" )
@@ -137,14 +137,14 @@ namespace App.Inventory
 				SwitchProperty = consumedMaterialTypeBasedOnDef
 			};
 			consumedMaterialQuantityDef.SetSwitchValue( 0 );
-			consumedMaterialQuantityDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.BOTH;
+			consumedMaterialQuantityDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 
 			EnumPropertyDefinition producedMaterialTypeBasedOnDef = new EnumPropertyDefinition( "MaterialProductionType", typeof( Dorvetec.DorvetecEnums.MaterialOptions ) )
 			{
 				DisplayName = ResourceStrings.MaterialProductionTypeDisplayName(),
 				Description = ResourceStrings.MaterialProductionTypeDescription(),
 				CategoryName = ResourceStrings.MaterialsCategoryName(),
-				DefaultString = Dorvetec.DorvetecEnums.MaterialOptions.DONTUSE.ToString()
+				DefaultString = Dorvetec.DorvetecEnums.MaterialOptions.None.ToString()
 			};
 
 			ElementReferenceProperty producedMaterialMaterialDef = new ElementReferenceProperty( "ProducedMaterialName", typeof( InventoryElement3 ) )
@@ -156,7 +156,7 @@ namespace App.Inventory
 				SwitchProperty = producedMaterialTypeBasedOnDef
 			};
 			producedMaterialMaterialDef.SetSwitchValue( 0 );
-			producedMaterialMaterialDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.BOTH;
+			producedMaterialMaterialDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 			producedMaterialMaterialDef.DefaultString = string.Empty;
 
 			ExpressionPropertyDefinition producedMaterialQuantityDef = new ExpressionPropertyDefinition( "ProducedMaterialQuantity" )
@@ -169,7 +169,7 @@ namespace App.Inventory
 				SwitchProperty = producedMaterialTypeBasedOnDef
 			};
 			producedMaterialQuantityDef.SetSwitchValue( 0 );
-			producedMaterialQuantityDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.BOTH;
+			producedMaterialQuantityDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 
 			ExpressionPropertyDefinition resourceUsageCostRateDef = new ExpressionPropertyDefinition( "ResourceUsageCostRate" )
 			{

@@ -59,12 +59,12 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DisplayName = ResourceStrings.ei(),
             Description = ResourceStrings.eI(),
             CategoryName = mainGroup.Name,
-            DefaultString = BOMActionRules.Consume.ToString()
+            DefaultString = BOMActionRules.Material.ToString()
         };
         // The flags follow the order of BOMActionRules values.
         materialConsumptionType.A(new bool[4] { true, true, false, true });
         ((PropertyDefinition)materialConsumptionType).HXa = (NumericPropertyDefinition)constraintType;
-        materialConsumptionType.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        materialConsumptionType.SwitchNumericCondition = SwitchNumericConditions.Equal;
         ((PropertyDefinition)materialConsumptionType).d(0.0);
         var materialName = new ElementReferenceProperty("MaterialName", typeof(InventoryElement3))
         {
@@ -75,9 +75,9 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             RequiredValue = false
         };
         ((PropertyDefinition)materialName).HXa = (NumericPropertyDefinition)materialConsumptionType;
-        materialName.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-        // Switched on by name instead of numeric value, shown only for Consume.
-        materialName.HXB = BOMActionRules.Consume.ToString();
+        materialName.SwitchNumericCondition = SwitchNumericConditions.Equal;
+        // Switched on by name instead of numeric value, shown only for Material.
+        materialName.HXB = BOMActionRules.Material.ToString();
         var inventorySiteType = new EnumPropertyDefinition("InventorySiteType", typeof(InventorySiteType))
         {
             DisplayName = ResourceStrings.ee(),
@@ -86,8 +86,8 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DefaultString = InventorySiteType.Object.ToString()
         };
         ((PropertyDefinition)inventorySiteType).HXa = (NumericPropertyDefinition)materialConsumptionType;
-        inventorySiteType.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-        inventorySiteType.HXB = BOMActionRules.Consume.ToString();
+        inventorySiteType.SwitchNumericCondition = SwitchNumericConditions.Equal;
+        inventorySiteType.HXB = BOMActionRules.Material.ToString();
         var inventorySiteObjectName = new ObjectReferenceProperty("InventorySiteObjectName")
         {
             DisplayName = ResourceStrings.ed(),
@@ -97,7 +97,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             RequiredValue = false
         };
         ((PropertyDefinition)inventorySiteObjectName).HXa = (NumericPropertyDefinition)inventorySiteType;
-        inventorySiteObjectName.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        inventorySiteObjectName.SwitchNumericCondition = SwitchNumericConditions.Equal;
         // Shown only when the site type has value 3.
         inventorySiteObjectName.d(3.0);
         var bomName = new ElementReferenceProperty("BOMName", typeof(BillOfMaterialsElement))
@@ -109,7 +109,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             RequiredValue = false
         };
         ((PropertyDefinition)bomName).HXa = (NumericPropertyDefinition)materialConsumptionType;
-        bomName.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        bomName.SwitchNumericCondition = SwitchNumericConditions.Equal;
         bomName.d(1.0);
         var bomGroupName = new ElementReferenceProperty("BOMGroupName", typeof(BillOfMaterialsGroup2))
         {
@@ -120,7 +120,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             RequiredValue = false
         };
         ((PropertyDefinition)bomGroupName).HXa = (NumericPropertyDefinition)materialConsumptionType;
-        bomGroupName.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        bomGroupName.SwitchNumericCondition = SwitchNumericConditions.Equal;
         bomGroupName.d(3.0);
         var materialQuantity = new ExpressionPropertyDefinition("MaterialQuantity")
         {
@@ -131,7 +131,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
         };
         ((PropertyDefinition)materialQuantity).HXa = (NumericPropertyDefinition)materialConsumptionType;
         // NotEqualTo: quantity and lot ID show for every consumption type except value 2.
-        materialQuantity.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
+        materialQuantity.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
         ((PropertyDefinition)materialQuantity).d(2.0);
         var materialLotId = new ExpressionPropertyDefinition("MaterialLotID")
         {
@@ -142,7 +142,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             RequiredValue = false
         };
         ((PropertyDefinition)materialLotId).HXa = (NumericPropertyDefinition)materialConsumptionType;
-        materialLotId.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
+        materialLotId.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
         ((PropertyDefinition)materialLotId).d(2.0);
         var resourceType = new EnumPropertyDefinition("ResourceType", typeof(ObjectSeizeType))
         {
@@ -152,7 +152,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DefaultString = ObjectSeizeType.Resource.ToString()
         };
         ((PropertyDefinition)resourceType).HXa = (NumericPropertyDefinition)constraintType;
-        resourceType.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        resourceType.SwitchNumericCondition = SwitchNumericConditions.Equal;
         ((PropertyDefinition)resourceType).d(1.0);
         var resourceName = new ObjectReferenceProperty("ResourceName")
         {
@@ -185,7 +185,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DefaultString = SeizeSelectionGoal.First.ToString()
         };
         ((PropertyDefinition)resourceSelectionGoal).HXa = (NumericPropertyDefinition)resourceType;
-        resourceSelectionGoal.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
+        resourceSelectionGoal.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
         ((PropertyDefinition)resourceSelectionGoal).d(2.0);
         var resourceSelectionValueExpression = new ExpressionPropertyDefinition("ResourceSelectionValueExpression")
         {
@@ -198,7 +198,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
         };
         resourceSelectionValueExpression.e(false);
         ((PropertyDefinition)resourceSelectionValueExpression).HXa = (NumericPropertyDefinition)resourceSelectionGoal;
-        resourceSelectionValueExpression.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        resourceSelectionValueExpression.SwitchNumericCondition = SwitchNumericConditions.Equal;
         // A comma-separated list of names: the value expression applies to both the highest and
         // lowest value goals.
         resourceSelectionValueExpression.HXB = SeizeSelectionGoal.HighestValue.ToString() + "," + SeizeSelectionGoal.LowestValue.ToString();
@@ -210,7 +210,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DefaultString = "1"
         };
         ((PropertyDefinition)numberOfResources).HXa = (NumericPropertyDefinition)constraintType;
-        numberOfResources.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        numberOfResources.SwitchNumericCondition = SwitchNumericConditions.Equal;
         ((PropertyDefinition)numberOfResources).d(1.0);
         var unitsPerResource = new ExpressionPropertyDefinition("UnitsPerResource")
         {
@@ -221,7 +221,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             SupportForeignStates = true
         };
         ((PropertyDefinition)unitsPerResource).HXa = (NumericPropertyDefinition)constraintType;
-        unitsPerResource.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        unitsPerResource.SwitchNumericCondition = SwitchNumericConditions.Equal;
         ((PropertyDefinition)unitsPerResource).d(1.0);
         var resourceSelectionCondition = new ExpressionPropertyDefinition("ResourceSelectionCondition")
         {
@@ -234,7 +234,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
         };
         resourceSelectionCondition.e(false);
         ((PropertyDefinition)resourceSelectionCondition).HXa = (NumericPropertyDefinition)constraintType;
-        resourceSelectionCondition.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        resourceSelectionCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
         ((PropertyDefinition)resourceSelectionCondition).d(1.0);
         var conditionExpression = new ExpressionPropertyDefinition("ConditionExpression")
         {
@@ -246,7 +246,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
         };
         conditionExpression.e(false);
         ((PropertyDefinition)conditionExpression).HXa = (NumericPropertyDefinition)constraintType;
-        conditionExpression.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        conditionExpression.SwitchNumericCondition = SwitchNumericConditions.Equal;
         ((PropertyDefinition)conditionExpression).d(2.0);
         // The switch settings are given in the initializer here, unlike the other properties.
         var monitoringEventName = new ElementEventDefinition("MonitoringEventName")
@@ -257,7 +257,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DefaultString = string.Empty,
             RequiredValue = false,
             HXa = (NumericPropertyDefinition)constraintType,
-            SwitchNumericCondition = SwitchNumericConditions.EqualTo
+            SwitchNumericCondition = SwitchNumericConditions.Equal
         };
         monitoringEventName.d(2.0);
         // The logging expressions have no switch and always show.
@@ -306,7 +306,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
         };
         requestedItemCondition.e(false);
         ((PropertyDefinition)requestedItemCondition).HXa = (NumericPropertyDefinition)constraintScope;
-        requestedItemCondition.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        requestedItemCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
         ((PropertyDefinition)requestedItemCondition).d(1.0);
         // Has no switch and shows for every scope.
         var skipConstraintCondition = new ExpressionPropertyDefinition("SkipConstraintCondition")

@@ -44,9 +44,9 @@ namespace App.Inventory
       al.CategoryName = ResourceStrings.cs();
       al.DefaultString = string.Empty;
       al.RequiredValue = false;
-      al.SetReferenceType(StateReferenceType.Queue);
+      al.SetReferenceType(StateReferenceType.QueueState);
       ((PropertyDefinition) al).HXa = (NumericPropertyDefinition) ac;
-      al.SwitchNumericCondition = SwitchNumericConditions.DoesNotMatter;
+      al.SwitchNumericCondition = SwitchNumericConditions.Equal;
       ((PropertyDefinition) al).d(0.0);
       StateReferenceProperty ad = al;
       this.Bw().Add((PropertyDefinition) ad);
@@ -57,7 +57,7 @@ namespace App.Inventory
       am.DefaultString = string.Empty;
       am.RequiredValue = false;
       ((PropertyDefinition) am).HXa = (NumericPropertyDefinition) ac;
-      am.SwitchNumericCondition = SwitchNumericConditions.DoesNotMatter;
+      am.SwitchNumericCondition = SwitchNumericConditions.Equal;
       // Pairs the node reference with CounterType value 1.0, the one under which the run space
       // resolves a TransferNode.
       am.d(1.0);

@@ -71,7 +71,7 @@ namespace App.Inventory
 				RequiredValue = false
 			};
 			((PropertyDefinition)MemberLinksProp).HXa = LinksTypeProp;
-			MemberLinksProp.SwitchNumericCondition = SwitchNumericConditions.IsEqual;
+			MemberLinksProp.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			MemberLinksProp.d(0d);
 
 			LinkPropertyDefinition MemberLinkNameProp = new LinkPropertyDefinition("MemberLinkName")
@@ -165,7 +165,7 @@ namespace App.Inventory
 			};
 			((PropertyDefinition)AutoUpdateShortestPathProp).HXa = UpdateShortestPathOnProp;
 			((PropertyDefinition)AutoUpdateShortestPathProp).d(0d);
-			AutoUpdateShortestPathProp.SwitchNumericCondition = SwitchNumericConditions.IsGreaterThan;
+			AutoUpdateShortestPathProp.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
 
 			EnumPropertyDefinition TurnaroundMethodProp = new EnumPropertyDefinition("TurnaroundMethod", typeof(NetworkTurnaroundMethod))
 			{
@@ -187,7 +187,7 @@ namespace App.Inventory
 				HXa = AutoUpdateShortestPathProp
 			};
 			UpdateShortestPathsEventProp.d(0d);
-			UpdateShortestPathsEventProp.SwitchNumericCondition = SwitchNumericConditions.IsEqual;
+			UpdateShortestPathsEventProp.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			UpdateShortestPathsEventProp.RequiredValue = false;
 			UpdateShortestPathsEventProp.d(true);
 

@@ -110,7 +110,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         numberOfObjects.d(2d);
         // NotEqualTo inverts the switch, so the object count is hidden at position 2 of the object
         // type and shown otherwise; selection goal below follows the same rule.
-        numberOfObjects.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
+        numberOfObjects.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 
         ExpressionPropertyDefinition unitsPerObject = new ExpressionPropertyDefinition("UnitsPerObject");
         unitsPerObject.DisplayName = ResourceStrings.zj();
@@ -126,7 +126,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         selectionGoal.CategoryName = category1.Name;
         selectionGoal.HXa = objectType;
         selectionGoal.d(2d);
-        selectionGoal.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
+        selectionGoal.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 
         //  Only if selection goal is min/max value
         ExpressionPropertyDefinition selectionExpression = new ExpressionPropertyDefinition("SelectionExpression");
@@ -141,7 +141,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         // Visible only when the selection goal is MinimumExpression or MaximumExpression, joined
         // as a comma list and matched with EqualTo.
         selectionExpression.HXB = string.Concat(Dorvetec.DorvetecEnums.SeizeSelectionGoal.MinimumExpression.ToString(), ",", Dorvetec.DorvetecEnums.SeizeSelectionGoal.MaximumExpression.ToString());
-        selectionExpression.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        selectionExpression.SwitchNumericCondition = SwitchNumericConditions.Equal;
 
         ExpressionPropertyDefinition selectionCondition = new ExpressionPropertyDefinition("SelectionCondition");
         selectionCondition.Description = ResourceStrings.zG();
@@ -186,7 +186,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         activityIndex.d(0.0);
         // The activity index is hidden when the activity range is at position 0 and shown for any
         // other range.
-        activityIndex.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
+        activityIndex.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 
         EnumPropertyDefinition requestMove = new EnumPropertyDefinition("RequestMove", typeof(Dorvetec.DorvetecEnums.SeizeRequestVisitType));
         requestMove.DisplayName = ResourceStrings.zf();
@@ -212,7 +212,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         movePriority.ParentProperty = requestMove;
         movePriority.HXa = requestMove;
         movePriority.d(0.0);
-        movePriority.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
+        movePriority.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
         movePriority.RequiredValue = false;
 
 
@@ -230,7 +230,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         perUseCostAccrualMethod.HXa = recordResourceCost;
         perUseCostAccrualMethod.d(1.0);
         // The accrual method appears only when the record cost switch is at position 1.
-        perUseCostAccrualMethod.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+        perUseCostAccrualMethod.SwitchNumericCondition = SwitchNumericConditions.Equal;
 
         //  Add the regular properties.
         activityResources.ChildDefinitions.Add(objectType);

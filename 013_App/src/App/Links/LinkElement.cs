@@ -81,7 +81,7 @@ namespace App.Links
                 DisplayName = ResourceStrings.Property_InitialDesiredDirection_DisplayName,
                 Description = ResourceStrings.Property_InitialDesiredDirection_Description,
                 ParentProperty = typeProperty,
-                DefaultString = TrafficDirection.Default.ToString()
+                DefaultString = TrafficDirection.Either.ToString()
             };
             initialDesiredDirectionProperty.SwitchProperty = typeProperty;
             initialDesiredDirectionProperty.SetSwitchValue(1.0);

@@ -64,17 +64,17 @@ namespace App.Model
           if (state is PoseElement)
             return true;
           break;
-        case StateReferenceType.AnyListState:
+        case StateReferenceType.QueueState:
           if (state is QueueDefinitionBase)
             return true;
           break;
         // A modifiable list must allow both insert and remove. A removable list only needs remove.
-        case StateReferenceType.ModifiableListState:
+        case StateReferenceType.QueueStateModifyable:
           QueueDefinitionBase modifiableList = state as QueueDefinitionBase;
           if (modifiableList != null && modifiableList.CanInsert && modifiableList.CanRemove)
             return true;
           break;
-        case StateReferenceType.RemovableListState:
+        case StateReferenceType.QueueStateRemovable:
           QueueDefinitionBase removableList = state as QueueDefinitionBase;
           if (removableList != null && removableList.CanRemove)
             return true;

@@ -412,9 +412,9 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 				// one, the interval here is always None.
 				if(ParentObjectRunSpace2.GetRunSpaceContext().GetReplicationsRequired() <= 1)
 				{
-					if(interval == StatisticConfidenceIntervalType.DorvetecDefined)
+					if(interval == StatisticConfidenceIntervalType.Default)
 					{
-						// DorvetecDefined resolves to None for zero replications, and to the run
+						// Default resolves to None for zero replications, and to the run
 						// context's confidence level for one. Explicit choices pass through
 						// unchanged.
 						if(ParentObjectRunSpace2.GetRunSpaceContext().GetReplicationsRequired() == 0)

@@ -155,12 +155,12 @@ namespace App.Storage
 					this.tallyCollector.Restart();
 					break;
 				case StatisticElementType.StateStatistic:
-					this.stateCollector.Reset(StatisticConfidenceIntervalType.Unspecified);
+					this.stateCollector.Reset(StatisticConfidenceIntervalType.None);
 					this.stateCollector.Restart();
 					this.stateCollector.RecordSnapshot(RecordStateSnapshotReason.Unspecified);
 					break;
 				case StatisticElementType.TallyStatistic:
-					this.timeCollector.Reset(StatisticConfidenceIntervalType.Unspecified);
+					this.timeCollector.Reset(StatisticConfidenceIntervalType.None);
 					break;
 			}
 			this.SetStatisticName(this.FormatValue(this.SampleCount()));
@@ -613,7 +613,7 @@ namespace App.Storage
 								this.tallyCollector.Restart();
 							break;
 						case StatisticElementType.StateStatistic:
-							this.stateCollector.Reset(StatisticConfidenceIntervalType.Unspecified);
+							this.stateCollector.Reset(StatisticConfidenceIntervalType.None);
 							if (!(initialRun && !this.GetRunSpaceContext().GetRootRunSpace().GetIsInitialized()))
 							{
 								this.stateCollector.Restart();
@@ -621,7 +621,7 @@ namespace App.Storage
 							}
 							break;
 						case StatisticElementType.TallyStatistic:
-							this.timeCollector.Reset(StatisticConfidenceIntervalType.Unspecified);
+							this.timeCollector.Reset(StatisticConfidenceIntervalType.None);
 							break;
 					}
 				}

@@ -51,7 +51,7 @@ namespace App.Storage
             RequiredValue = false
          };
          ((global::App.Model.PropertyDefinition)newAreaName).HXa = (global::App.Properties.NumericPropertyDefinition)locationTypeProperty;
-         newAreaName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo;
+         newAreaName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
          newAreaName.d(0d);
          areaNameProperty = newAreaName;
          newBinName = new global::App.Elements.ElementReferenceProperty("ChildStorageBinName", typeof(StorageBinInstance))
@@ -63,7 +63,7 @@ namespace App.Storage
             RequiredValue = false
          };
          ((global::App.Model.PropertyDefinition)newBinName).HXa = (global::App.Properties.NumericPropertyDefinition)locationTypeProperty;
-         newBinName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo;
+         newBinName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
          newBinName.d(1d);
          binNameProperty = newBinName;
          // Child order here gives the order of properties in a repeat entry, so the selector comes

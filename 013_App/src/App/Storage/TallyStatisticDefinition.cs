@@ -71,10 +71,10 @@ namespace App.Storage
 				DisplayName = ResourceStrings.StatisticConfidenceLevel_DisplayName,
 				Description = ResourceStrings.StatisticConfidenceLevel_DefinitionDescription,
 				CategoryName = ResourceStrings._Reporting,
-				DefaultString = StatisticConfidenceIntervalType.DefaultLevel.ToString()
+				DefaultString = StatisticConfidenceIntervalType.Default.ToString()
 			};
 			// Allowed values are the display strings listed here; "Default" matches the
-			// DefaultLevel default.
+			// default value, Default.
 			confidenceLevelDefinition.SetAllowedValues(new string[] { "None", "90%", "95%", "98%", "99%", "Default" });
 
 			ExpressionPropertyDefinition stoppingConditionDefinition = new ExpressionPropertyDefinition("StoppingCondition")

@@ -370,7 +370,7 @@ namespace App.Tokens
 				this.graphic.Object = this.shape;
 				// The initial update configures the new graphic immediately, so it never shows
 				// uninitialized parameters.
-				UpdateGraphics(AgentPopulations.DisplayGroupKind.CWY, scene, changeContext, AldaLix.Vector3.UNIT_SCALE, null, null, null);
+				UpdateGraphics(AgentPopulations.DisplayGroupKind.Static, scene, changeContext, AldaLix.Vector3.UNIT_SCALE, null, null, null);
 			}
 
 			/// <summary>

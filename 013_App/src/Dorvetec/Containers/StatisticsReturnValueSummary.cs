@@ -205,7 +205,7 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
     /// Without a context the half width uses the 95 percent confidence level.
     /// </summary>
     private DorvetecEnums.StatisticConfidenceIntervalType ConfidenceLevel => 
-                                            _calculationContext?.ConfidenceLevel ?? DorvetecEnums.StatisticConfidenceIntervalType.ConfidenceLevel95;
+                                            _calculationContext?.ConfidenceLevel ?? DorvetecEnums.StatisticConfidenceIntervalType.Point95;
 
     #region Internal Methods
 

@@ -306,7 +306,7 @@ namespace App.OwnerGantt
 			// IndexOutOfRange.
 			switch (confidenceIntervalType)
 			{
-				case StatisticConfidenceIntervalType.Percentile90:
+				case StatisticConfidenceIntervalType.Point90:
 					{
 						// Index 0 holds 9999.9, so a single sample gives an effectively unbounded
 						// half-width. Index k holds the entry at k degrees of freedom, so val
@@ -326,7 +326,7 @@ namespace App.OwnerGantt
 							return 1.65;
 						return 1.645;
 					}
-				case StatisticConfidenceIntervalType.Percentile95:
+				case StatisticConfidenceIntervalType.Point95:
 					{
 						if (val < 31.0)
 							return tValues95[(int)val - 1];
@@ -342,7 +342,7 @@ namespace App.OwnerGantt
 							return 1.97;
 						return 1.96;
 					}
-				case StatisticConfidenceIntervalType.Percentile99:
+				case StatisticConfidenceIntervalType.Point98:
 					{
 						if (val < 31.0)
 							return tValues99[(int)val - 1];
@@ -358,7 +358,7 @@ namespace App.OwnerGantt
 							return 2.35;
 						return 2.33;
 					}
-				case StatisticConfidenceIntervalType.Percentile999:
+				case StatisticConfidenceIntervalType.Point99:
 					{
 						if (val < 31.0)
 							return tValues999[(int)val - 1];
@@ -386,13 +386,13 @@ namespace App.OwnerGantt
 		{
 			switch (confidenceIntervalType)
 			{
-				case StatisticConfidenceIntervalType.Percentile90:
+				case StatisticConfidenceIntervalType.Point90:
 					return 1.645;
-				case StatisticConfidenceIntervalType.Percentile95:
+				case StatisticConfidenceIntervalType.Point95:
 					return 1.96;
-				case StatisticConfidenceIntervalType.Percentile99:
+				case StatisticConfidenceIntervalType.Point98:
 					return 2.33;
-				case StatisticConfidenceIntervalType.Percentile999:
+				case StatisticConfidenceIntervalType.Point99:
 					return 2.58;
 				default:
 					return double.NaN;
@@ -400,7 +400,7 @@ namespace App.OwnerGantt
 		}
 
 		/// <summary>
-		/// A null input gives null; any level not listed maps to ExperimentValue rather than None.
+		/// A null input gives null; any level not listed maps to Default rather than None.
 		/// </summary>
 		public static StatisticConfidenceIntervalType? ToStatisticConfidenceInterval(ExperimentConfidenceLevelType? confidenceLevel)
         {
@@ -410,27 +410,27 @@ namespace App.OwnerGantt
 			switch (confidenceLevel)
 			{
 				case ExperimentConfidenceLevelType.None: return StatisticConfidenceIntervalType.None;
-				case ExperimentConfidenceLevelType.Percent90: return StatisticConfidenceIntervalType.Percentile90;
-				case ExperimentConfidenceLevelType.Percent95: return StatisticConfidenceIntervalType.Percentile95;
-				case ExperimentConfidenceLevelType.Percent99: return StatisticConfidenceIntervalType.Percentile99;
-				case ExperimentConfidenceLevelType.Percent999: return StatisticConfidenceIntervalType.Percentile999;
+				case ExperimentConfidenceLevelType.Point90: return StatisticConfidenceIntervalType.Point90;
+				case ExperimentConfidenceLevelType.Point95: return StatisticConfidenceIntervalType.Point95;
+				case ExperimentConfidenceLevelType.Point98: return StatisticConfidenceIntervalType.Point98;
+				case ExperimentConfidenceLevelType.Point99: return StatisticConfidenceIntervalType.Point99;
 			}
 
-			return StatisticConfidenceIntervalType.ExperimentValue;
+			return StatisticConfidenceIntervalType.Default;
         }
 
 		/// <summary>
-		/// Non-percentile types, including ExperimentValue, collapse to None, so this does not
+		/// Non-percentile types, including Default, collapse to None, so this does not
 		/// round-trip with the method above.
 		/// </summary>
 		public static ExperimentConfidenceLevelType ToExperimentConfidenceLevel(StatisticConfidenceIntervalType confidenceCenterType)
 		{
 			switch (confidenceCenterType)
 			{
-				case StatisticConfidenceIntervalType.Percentile90: return ExperimentConfidenceLevelType.Percent90;
-				case StatisticConfidenceIntervalType.Percentile95: return ExperimentConfidenceLevelType.Percent95;
-				case StatisticConfidenceIntervalType.Percentile99: return ExperimentConfidenceLevelType.Percent99;
-				case StatisticConfidenceIntervalType.Percentile999: return ExperimentConfidenceLevelType.Percent999;
+				case StatisticConfidenceIntervalType.Point90: return ExperimentConfidenceLevelType.Point90;
+				case StatisticConfidenceIntervalType.Point95: return ExperimentConfidenceLevelType.Point95;
+				case StatisticConfidenceIntervalType.Point98: return ExperimentConfidenceLevelType.Point98;
+				case StatisticConfidenceIntervalType.Point99: return ExperimentConfidenceLevelType.Point99;
 			}
 
 			return ExperimentConfidenceLevelType.None;
