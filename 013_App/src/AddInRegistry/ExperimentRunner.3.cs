@@ -241,7 +241,7 @@ namespace AddInRegistry
 					// Only these three statuses count toward completion. Failed is not counted
 					// here, although it is still reported to the callback below.
 					if (dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Aborted ||
-					    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Ended ||
+					    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Completed ||
 					    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Halted)
 						completedReplications++;
 

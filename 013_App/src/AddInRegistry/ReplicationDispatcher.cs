@@ -641,7 +641,7 @@ namespace AddInRegistry
             {
                 RunReplicationRequest request = pending.Request;
                 ReplicationResult result = new ReplicationResult(request.ExperimentName, request.ScenarioName, request.ReplicationNumber);
-                result.A(ExperimentationStatus.Faulted);
+                result.A(ExperimentationStatus.Failed);
                 result.A(pending.UserState);
                 result.HWO = errorMessage;
                 pending.FinalResult.Set(result);

@@ -119,7 +119,7 @@ namespace Containers
 			}
 			switch (this.SeizeType())
 			{
-			case Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceReference:
+			case Dorvetec.DorvetecEnums.ObjectSeizeType.ParentObject:
 				if (!object.ReferenceEquals(seizure.TargetResource(), this.ParentObject()))
 				{
 					return false;
@@ -129,8 +129,8 @@ namespace Containers
 					return false;
 				}
 				break;
-			case Dorvetec.DorvetecEnums.ObjectSeizeType.SingleResource:
-				// A SingleResource requirement also matches seizures of population members whose
+			case Dorvetec.DorvetecEnums.ObjectSeizeType.Specific:
+				// A Specific requirement also matches seizures of population members whose
 				// population parent is the configured object.
 				if (!object.ReferenceEquals(seizure.TargetResource(), this.ParentObject()))
 				{
@@ -148,7 +148,7 @@ namespace Containers
 					return false;
 				}
 				break;
-			case Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceList:
+			case Dorvetec.DorvetecEnums.ObjectSeizeType.FromList:
 			{
 				App.Expressions2.ConstraintFilter filter;
 				if (!this.TryGetResourceItem(seizure.TargetResource(), out filter))
@@ -191,11 +191,11 @@ namespace Containers
 			candidates.Clear();
 			switch (this.SeizeType())
 			{
-			case Dorvetec.DorvetecEnums.ObjectSeizeType.SingleResource:
-			case Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceReference:
+			case Dorvetec.DorvetecEnums.ObjectSeizeType.Specific:
+			case Dorvetec.DorvetecEnums.ObjectSeizeType.ParentObject:
 				this.AddCandidates(ref candidates, this.ParentObject(), global::App.Expressions2.ConstraintFilter.Empty);
 				return;
-			case Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceList:
+			case Dorvetec.DorvetecEnums.ObjectSeizeType.FromList:
 				// List candidates follow the order of valid list rows, which preferred-order
 				// selection depends on.
 				using (Resources.ReadOnlyList<App.Expressions2.ConstraintFilter>.ItemEnumerator enumerator = this.ResourceItems().A())
@@ -433,18 +433,18 @@ namespace Containers
 			{
 				this.runSpaceContext = this.Context().Resource;
 			}
-			// Missing properties default to SingleResource, Specific quantity, PreferredOrder,
+			// Missing properties default to Specific, Specific quantity, PreferredOrder,
 			// SameOrder, cost recording on, and Time accrual.
-			this.SetSeizeType(resourceTypePropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.ObjectSeizeType)resourceTypePropertyInstance.EvaluateEnum(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, referenceID)) : Dorvetec.DorvetecEnums.ObjectSeizeType.SingleResource);
-			if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceReference)
+			this.SetSeizeType(resourceTypePropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.ObjectSeizeType)resourceTypePropertyInstance.EvaluateEnum(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, referenceID)) : Dorvetec.DorvetecEnums.ObjectSeizeType.Specific);
+			if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.ParentObject)
 			{
 				this.SetParentObject(ElementResolver.ResolveObject<App.Facility.ObjectRunSpace>(this.runSpaceContext, ElementResolver.ObjectType.ParentObject, resourceTypePropertyInstance.GetValue() as App.Storage.EnumPropertyItem, false));
 			}
-			else if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.SingleResource)
+			else if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.Specific)
 			{
 				this.SetParentObject(resourceNamePropertyInstance.HasValue() ? ElementResolver.ResolveObjectByProperty<App.Facility.ObjectRunSpace, App.Properties.ObjectNameProperty>(this.runSpaceContext, resourceNamePropertyInstance, referenceID, true) : null);
 			}
-			else if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceList)
+			else if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.FromList)
 			{
 				this.SetResourceList(resourceListNamePropertyInstance.HasValue() ? ElementResolver.ResolveListByProperty(this.runSpaceContext, resourceListNamePropertyInstance, referenceID, Dorvetec.ListType.Object) : global::App.Expressions2.ListReference2.Empty);
 				if (!this.ResourceList().IsUnbound())
@@ -557,7 +557,7 @@ namespace Containers
 			this.SetParentObject(resourceStationParent);
 			// A list is resolved only for the ResourceList type, so other types keep the unbound
 			// empty list and add no rows.
-			this.SetResourceList((this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceList) ? ElementResolver.ResolveListByProperty(this.runSpaceContext, resourceListNamePropertyInstance, 0, Dorvetec.ListType.Object) : global::App.Expressions2.ListReference2.Empty);
+			this.SetResourceList((this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.FromList) ? ElementResolver.ResolveListByProperty(this.runSpaceContext, resourceListNamePropertyInstance, 0, Dorvetec.ListType.Object) : global::App.Expressions2.ListReference2.Empty);
 			if (!this.ResourceList().IsUnbound())
 			{
 				using (App.Expressions2.ListReference2.ColumnEnumerator enumerator = this.ResourceList().EnumerateColumns(this.runSpaceContext, this.ResourceList().Scope()).A())
@@ -814,7 +814,7 @@ namespace Containers
 			if (!this.rawResourceCount.HasValue)
 			{
 				// A resource reference always counts as exactly one resource.
-				if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.ResourceReference)
+				if (this.SeizeType() == Dorvetec.DorvetecEnums.ObjectSeizeType.ParentObject)
 				{
 					this.rawResourceCount = new System.Nullable<int>(1);
 				}

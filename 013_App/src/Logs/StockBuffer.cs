@@ -322,7 +322,7 @@ internal sealed class StockBuffer
         backorderPolicy = policy;
         backorderPolicyExpression = policyExpression;
         backorderProcessProperty = backorderProperty;
-        backorderProcess = policy != AllowBackorderPolicy.NoBackorders && backorderProperty != null ? ElementResolver.ResolveSpecificElement<ProcessFlow>(runSpace, backorderProperty, false, false) : null;
+        backorderProcess = policy != AllowBackorderPolicy.Never && backorderProperty != null ? ElementResolver.ResolveSpecificElement<ProcessFlow>(runSpace, backorderProperty, false, false) : null;
         backorderLimitExpression = limitExpression;
         releaseProcessProperty = releaseProperty;
         releaseProcess = policy != AllowBackorderPolicy.Always && releaseProperty != null ? ElementResolver.ResolveSpecificElement<ProcessFlow>(runSpace, releaseProperty, false, false) : null;
@@ -925,7 +925,7 @@ internal sealed class StockBuffer
     }
 
     /// <summary>
-    /// Returns true when the remaining quantity must not be backordered. NoBackorders gives true
+    /// Returns true when the remaining quantity must not be backordered. Never gives true
     /// and Always gives false. Conditional refuses when the expression is 0 or less. Probabilistic
     /// backorders when a draw from stream 0 is at or below the probability.
     /// </summary>
@@ -957,7 +957,7 @@ internal sealed class StockBuffer
         }
         switch (backorderPolicy)
         {
-            case AllowBackorderPolicy.NoBackorders:
+            case AllowBackorderPolicy.Never:
                 result = true;
                 break;
             case AllowBackorderPolicy.Always:

@@ -64,7 +64,7 @@ namespace Logs
         internal TaskStateRecord(int taskId, string stateName, ObjectRunSpace entity, DateTime startTime, TaskStateExpressionCollection expressions, ObjectRunSpace owner, TaskStateRecord parent, ConversionContext context)
             : this(taskId, stateName, entity != null ? entity.HierarchicalName : null, entity != null ? entity.GetHierarchicalDisplayName() : null, startTime, parent, context)
         {
-            myExpressionHandler.Evaluate(LogExpressionEvaluationType.State, expressions, owner, entity, null, null, null);
+            myExpressionHandler.Evaluate(LogExpressionEvaluationType.StartTimeValue, expressions, owner, entity, null, null, null);
         }
 
         internal TaskStateRecord WithStartTime(DateTime startTime)
@@ -162,7 +162,7 @@ namespace Logs
         internal void Finish(DateTime endTime, TaskStateExpressionCollection expressions, ObjectRunSpace owner, ObjectRunSpace entity)
         {
             myEndTime = endTime;
-            myExpressionHandler.Evaluate(LogExpressionEvaluationType.Action, expressions, owner, entity, null, null, null);
+            myExpressionHandler.Evaluate(LogExpressionEvaluationType.EndTimeValue, expressions, owner, entity, null, null, null);
         }
 
         internal void ClearEndTime()

@@ -127,6 +127,12 @@ namespace Presentation
 		Normal = 2,
 		Large = 3,
 		Largest = 4,
+
+		// The part of a chart's data an expression binding feeds.
+		Series = 5,
+		Argument = 6,
+		Value = 7,
+		Color = 8,
 	}
 
 	internal interface IViewHost

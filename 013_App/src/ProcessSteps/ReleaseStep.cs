@@ -78,7 +78,7 @@ namespace ProcessSteps
         DisplayName = ResourceStrings.ReleaseResourceTypeDisplayName(),
         Description = ResourceStrings.ReleaseResourceTypeDescription(),
         CategoryName = ObjectResourcesGroup.Name,
-        DefaultString = ObjectSeizeType.SpecificObject.ToString()
+        DefaultString = ObjectSeizeType.Specific.ToString()
       };
 
       ObjectReferenceProperty ResourceName = new ObjectReferenceProperty("ResourceName")

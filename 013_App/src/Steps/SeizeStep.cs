@@ -68,7 +68,7 @@ namespace Steps
                                          DisplayName = global::AddInContexts.ResourceStrings.aIz(),
                                          Description = global::AddInContexts.ResourceStrings.aIZ(),
                                          CategoryName = basicGroup.Name,
-                                         DefaultString = Dorvetec.DorvetecEnums.ObjectSeizeType.Resource.ToString()
+                                         DefaultString = Dorvetec.DorvetecEnums.ObjectSeizeType.Specific.ToString()
                                      };
             global::App.Storage.EnumPropertyDefinition resourceType = resourceTypeDefinition;
             global::App.Properties.ObjectReferenceProperty resourceNameDefinition = new global::App.Properties.ObjectReferenceProperty("ResourceName")

@@ -15,8 +15,8 @@ using App.Definitions;
 namespace Steps
 {
     /// <summary>
-    /// Defines the Stipulate step. StipulationType chooses among Batch, Downstream, Offset and
-    /// Arrival, and each property below is shown only for the types that use it.
+    /// Defines the Stipulate step. StipulationType chooses among NodeListRoutingDependency, NodeListRequirement, ResourceAllocationDependency and
+    /// ResourceListRequirement, and each property below is shown only for the types that use it.
     /// </summary>
     internal class StipulateStep : TypedStep<StipulateStep>
     {
@@ -28,7 +28,7 @@ namespace Steps
                 DisplayName = ResourceStrings.StipulationTypeDisplayName(),
                 Description = ResourceStrings.StipulationTypeDescription(),
                 CategoryName = ResourceStrings.BasicLogicCategory(),
-                DefaultString = Dorvetec.DorvetecEnums.StipulationType.Batch.ToString()
+                DefaultString = Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency.ToString()
             };
 
             var stepRefEntityBehavior = new ExpressionPropertyDefinition("Entity")
@@ -48,7 +48,7 @@ namespace Steps
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 RequiredPropertyInfo = stipulationTypeNameBehavior,
-                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.Downstream.ToString()},{Dorvetec.DorvetecEnums.StipulationType.Batch.ToString()}"
+                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.NodeListRequirement.ToString()},{Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency.ToString()}"
 
             };
 
@@ -71,7 +71,7 @@ namespace Steps
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 RequiredPropertyInfo = stipulationTypeNameBehavior,
-                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.Batch},{Dorvetec.DorvetecEnums.StipulationType.Offset}"
+                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency},{Dorvetec.DorvetecEnums.StipulationType.ResourceAllocationDependency}"
             };
 
             var priorUsageBehavior = new ExpressionPropertyDefinition("PriorUsageCount")
@@ -80,7 +80,7 @@ namespace Steps
                 Description = ResourceStrings.PriorUsageCountDescription(),
                 CategoryName = ResourceStrings.BasicLogicCategory(),
                 RequiredPropertyInfo = stipulationTypeNameBehavior,
-                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.Batch},{Dorvetec.DorvetecEnums.StipulationType.Offset}"
+                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency},{Dorvetec.DorvetecEnums.StipulationType.ResourceAllocationDependency}"
             };
 
             var nodeRefBehavior = new ContainerElement("RequiredNode")
@@ -125,7 +125,7 @@ namespace Steps
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 RequiredPropertyInfo = stipulationTypeNameBehavior,
-                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.Downstream},{Dorvetec.DorvetecEnums.StipulationType.Batch}"
+                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.NodeListRequirement},{Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency}"
             };
 
             var seizeLocBehavior = new App.Properties.ObjectReferenceProperty("SeizeLocation")
@@ -136,7 +136,7 @@ namespace Steps
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 RequiredPropertyInfo = stipulationTypeNameBehavior,
-                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.Offset},{Dorvetec.DorvetecEnums.StipulationType.Arrival}"
+                RequiredValues = $"{Dorvetec.DorvetecEnums.StipulationType.ResourceAllocationDependency},{Dorvetec.DorvetecEnums.StipulationType.ResourceListRequirement}"
             };
 
             StepPropertyInfos.Add(stipulationTypeNameBehavior);
@@ -265,19 +265,19 @@ namespace Steps
             string listNameValue = null;
             // The node list is resolved only for types whose NodeList is shown; for the other
             // types listNameValue stays null.
-            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Batch ||
-                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Downstream)
+            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency ||
+                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.NodeListRequirement)
             {
                 var location = ElementResolver.ResolveListInParent(context, this._nodeListProperty, context.ParentObjectRunSpace2, Dorvetec.ListType.Node);
                 listNameValue = location.Name();
             }
 
-            // These defaults apply to Downstream and Arrival. For Batch and Offset, the zero is
+            // These defaults apply to NodeListRequirement and ResourceListRequirement. For NodeListRoutingDependency and ResourceAllocationDependency, the zero is
             // replaced by the evaluated count and then must be at least 1.
             var priorUsage = 0;
             string followEntityName = null;
-            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Batch ||
-                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Offset)
+            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency ||
+                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.ResourceAllocationDependency)
             {
                 // Floors the count, so 2.7 gives 2 and 0.9 gives 0, which fails the priorUsage < 1
                 // check.
@@ -286,8 +286,8 @@ namespace Steps
             }
 
             var pathGroupName = string.Empty;
-            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Downstream ||
-                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Batch)
+            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.NodeListRequirement ||
+                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency)
             {
                 // The null-conditional and the empty-string fallback make a missing routing group
                 // an empty name, which the validity checks never test.
@@ -295,8 +295,8 @@ namespace Steps
             }
 
             var seizeLocName = string.Empty;
-            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Arrival ||
-                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.Offset)
+            if (enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.ResourceListRequirement ||
+                enteredStipulationType == Dorvetec.DorvetecEnums.StipulationType.ResourceAllocationDependency)
             {
                 seizeLocName = this._seizeLocNameProperty.GetReferencedObject(context, context.ParentObjectRunSpace2, null)?.HierarchicalName ?? string.Empty;
             }
@@ -306,9 +306,9 @@ namespace Steps
             // message when tracing is on, registers nothing, and lets the token continue.
             switch (enteredStipulationType)
             {
-                case Dorvetec.DorvetecEnums.StipulationType.Batch:
+                case Dorvetec.DorvetecEnums.StipulationType.NodeListRoutingDependency:
                     {
-                        // Batch needs a node list, an entity and an entity to follow, plus a prior
+                        // NodeListRoutingDependency needs a node list, an entity and an entity to follow, plus a prior
                         // usage count of at least 1; the routing group may be empty.
                         bool errorCondition = string.IsNullOrWhiteSpace(listNameValue) ||
                                               string.IsNullOrWhiteSpace(entityName) ||
@@ -334,9 +334,9 @@ namespace Steps
                         }
                         break;
                     }
-                case Dorvetec.DorvetecEnums.StipulationType.Downstream:
+                case Dorvetec.DorvetecEnums.StipulationType.NodeListRequirement:
                     {
-                        // The required node is read only for Downstream, and an unresolved
+                        // The required node is read only for NodeListRequirement, and an unresolved
                         // reference yields a null name, which makes the stipulation invalid.
                         var nodeName = this._nodeNameProperty.GetValue(context, context.ParentObjectRunSpace2).GetReferencedElement()?.MyElementInstance.InstanceName;
                         bool errorCondition = string.IsNullOrWhiteSpace(listNameValue) ||
@@ -364,7 +364,7 @@ namespace Steps
                         }
                         break;
                     }
-                case Dorvetec.DorvetecEnums.StipulationType.Offset:
+                case Dorvetec.DorvetecEnums.StipulationType.ResourceAllocationDependency:
                     {
                         string locName = null;
                         // ResourceOrList is evaluated as an ExpressionValue and may name a single
@@ -381,7 +381,7 @@ namespace Steps
                             locName = ln.Name();
                         }
 
-                        // Offset has the same count and follow rules as Batch, but it checks the
+                        // ResourceAllocationDependency has the same count and follow rules as NodeListRoutingDependency, but it checks the
                         // resource or list instead of the node list and passes the seize location
                         // instead of the routing group.
                         bool errorCondition = string.IsNullOrWhiteSpace(locName) ||
@@ -409,14 +409,14 @@ namespace Steps
                         }
                         break;
                     }
-                case Dorvetec.DorvetecEnums.StipulationType.Arrival:
+                case Dorvetec.DorvetecEnums.StipulationType.ResourceListRequirement:
                     {
-                        // The resource list is resolved for Arrival only, in the parent object's
+                        // The resource list is resolved for ResourceListRequirement only, in the parent object's
                         // context as an object list.
                         var resList = ElementResolver.ResolveListInParent(context, this._resListProperty, context.ParentObjectRunSpace2, Dorvetec.ListType.Object);
                         var resListName = resList.Name();
                         var reqResName = this._reqResourceNameProperty.GetValue(context, context.ParentObjectRunSpace2).GetReferencedElement()?.MyElementInstance.InstanceName;
-                        // Arrival needs a resource list, an entity and a required resource; the
+                        // ResourceListRequirement needs a resource list, an entity and a required resource; the
                         // seize location may be empty.
                         bool errorCondition = string.IsNullOrWhiteSpace(resListName) ||
                                               string.IsNullOrWhiteSpace(entityName) ||

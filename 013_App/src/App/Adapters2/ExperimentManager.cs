@@ -141,7 +141,7 @@ namespace App.Adapters2
                 case ExperimentationStatus.Canceled:
                     format = LocalizedStrings.ReplicationCanceledMessage();
                     break;
-                case ExperimentationStatus.Error:
+                case ExperimentationStatus.Failed:
                     format = LocalizedStrings.ReplicationErrorMessage();
                     break;
             }

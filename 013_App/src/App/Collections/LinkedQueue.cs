@@ -160,13 +160,13 @@ namespace App.Collections
 			var flag = 1.0;
 			switch (this.Ranking())
 			{
-				case QueueRanking.FIFO:
+				case QueueRanking.FirstInFirstOut:
 					// FIFO always appends after the tail, and LIFO always reports no element so
 					// the new item goes to the head.
 					return this.tail;
-				case QueueRanking.LIFO:
+				case QueueRanking.LastInFirstOut:
 					return null;
-				case QueueRanking.LargestToSmallest:
+				case QueueRanking.LargestValueFirst:
 					flag = -1.0;
 					break;
 			}
@@ -397,7 +397,7 @@ namespace App.Collections
 		{
 			// Only the ranked orders are rebuilt; FIFO and LIFO depend on arrival order, not on a
 			// key.
-			if (this.Ranking() == QueueRanking.LargestToSmallest || this.Ranking() == QueueRanking.SmallestToLargest)
+			if (this.Ranking() == QueueRanking.LargestValueFirst || this.Ranking() == QueueRanking.SmallestValueFirst)
 			{
 				// The queue is emptied into an array, then refilled with each item's rank from
 				// e(), so changed ranks take effect.

@@ -765,10 +765,10 @@ internal class LinkRuntime : BreakpointRunSpace
                                     case Dorvetec.DorvetecEnums.QueueRanking.LastInFirstOut:
                                         return true;
 
-                                    /* HighestRankFirst: */
-                                    /* LowestRankFirst: */
-                                    case Dorvetec.DorvetecEnums.QueueRanking.HighestRankFirst:
-                                    case Dorvetec.DorvetecEnums.QueueRanking.LowestRankFirst:
+                                    /* LargestValueFirst: */
+                                    /* SmallestValueFirst: */
+                                    case Dorvetec.DorvetecEnums.QueueRanking.LargestValueFirst:
+                                    case Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst:
                                     {
                                         using (ElementRunSpaceProxy inputs = ((ElementRunSpace)this).GetRunSpaceContext().GetRouteManager().A(t, this, ParentObjectRunSpace2, null))
                                         {
@@ -777,7 +777,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
                                             // Example: HighestRankFirst, newcomer rank 3 and head
                                             // rank 5 gives 3 < 5, so the newcomer is admitted.
-                                            return this.GetNameWithDisplay().GetItemList().Ranking() == Dorvetec.DorvetecEnums.QueueRanking.HighestRankFirst
+                                            return this.GetNameWithDisplay().GetItemList().Ranking() == Dorvetec.DorvetecEnums.QueueRanking.LargestValueFirst
                                                 ? tRank < sRank
                                                 : tRank > sRank;
                                         }

@@ -218,10 +218,10 @@ internal class TransferNode : BreakpointRunSpace
             var ranking = GetHierarchicalDisplayName().GetItemList()!.A();
             switch (ranking) {
                 // First-in-first-out: a newcomer can't overtake anyone already waiting.
-                case QueueRanking.First: return false;
-                case QueueRanking.Last: return true;
-                case QueueRanking.LowestAttribute:
-                case QueueRanking.HighestAttribute:
+                case QueueRanking.FirstInFirstOut: return false;
+                case QueueRanking.LastInFirstOut: return true;
+                case QueueRanking.SmallestValueFirst:
+                case QueueRanking.LargestValueFirst:
                     using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null))
                     {
                         var entityValue = (double) _definition.GetOutputDistanceSource()!.F(proxy, ParentObjectRunSpace2)!;
@@ -229,7 +229,7 @@ internal class TransferNode : BreakpointRunSpace
                         // Lowest ranking admits the newcomer only when its value is strictly below
                         // the head's value, highest only when it is strictly above. A tie stays
                         // behind the queue.
-                        return GetHierarchicalDisplayName().GetItemList()!.A() is QueueRanking.LowestAttribute ? entityValue < firstValue : entityValue > firstValue;
+                        return GetHierarchicalDisplayName().GetItemList()!.A() is QueueRanking.SmallestValueFirst ? entityValue < firstValue : entityValue > firstValue;
                     }
                 default: break;
             }
@@ -637,7 +637,7 @@ internal class TransferNode : BreakpointRunSpace
             {
                 SetNodeInput(new NodeInput(this, ((Element) _definition.HIX).GetRunSpace(ParentObjectRunSpace2) as BreakpointRunSpace));
             }
-            GetRunSpaceContext()!.SetRanking(QueueRanking.First, null);
+            GetRunSpaceContext()!.SetRanking(QueueRanking.FirstInFirstOut, null);
             // The waiting queue's ranking and ranking expression come from the definition. Removal
             // through the queue uses ReleaseQueuedTraveler so the entity is detached.
             GetHierarchicalDisplayName()!.SetRanking((QueueRanking) _definition.GetOutputConstraintSource()!.A(this, ParentObjectRunSpace2)!, _definition.GetOutputDistanceSource(), (context, item) => ReleaseQueuedTraveler(context, item));

@@ -800,7 +800,7 @@ namespace App.Experimentation
             var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
             if (scenario != null)
             {
-                scenario.RunStatus = ExperimentationStatus.ReplicationRunning;
+                scenario.RunStatus = ExperimentationStatus.Running;
             }
         }
         private void OnReplicationCompleted(object sender, ft args)
@@ -808,12 +808,12 @@ namespace App.Experimentation
             var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
             if (scenario != null)
             {
-                if (scenario.RunStatus == ExperimentationStatus.ReplicationRunning)
+                if (scenario.RunStatus == ExperimentationStatus.Running)
                 {
                     RaiseScenarioStarted(scenario);
                 }
 
-                scenario.RunStatus = ExperimentationStatus.ReplicationCompleted;
+                scenario.RunStatus = ExperimentationStatus.Completed;
                 RaiseReplicationStarted(scenario, args.a());
             }
         }
@@ -822,7 +822,7 @@ namespace App.Experimentation
             var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
             if (scenario != null)
             {
-                scenario.RunStatus = ExperimentationStatus.ReplicationCanceled;
+                scenario.RunStatus = ExperimentationStatus.Canceled;
             }
         }
         private void OnReplicationMessage(object sender, ft args)
@@ -849,14 +849,14 @@ namespace App.Experimentation
         {
             var result = args.A();
             var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == result.ScenarioName);
-            var status = ExperimentationStatus.ExperimentationFinished;
+            var status = ExperimentationStatus.Completed;
             if (args.a() != null)
             {
                 status = ExperimentationStatus.UserTerminated;
             }
             else if (args.B())
             {
-                status = ExperimentationStatus.ReplicationCanceled;
+                status = ExperimentationStatus.Canceled;
             }
 
             scenario.IncrementReplicationsCompleted();
@@ -865,13 +865,13 @@ namespace App.Experimentation
                 scenario.RunStatus = ExperimentationStatus.UserTerminated;
                 scenario.IsResultsStale = true;
             }
-            else if (status == ExperimentationStatus.ReplicationCanceled)
+            else if (status == ExperimentationStatus.Canceled)
             {
-                scenario.RunStatus = ExperimentationStatus.ReplicationCanceled;
+                scenario.RunStatus = ExperimentationStatus.Canceled;
             }
             else if (scenario.ReplicationsCompleted >= scenario.ReplicationsRequired)
             {
-                scenario.RunStatus = ExperimentationStatus.ExperimentationFinished;
+                scenario.RunStatus = ExperimentationStatus.Completed;
             }
 
             scenario.SetReplicationResult(result.g(), result);

@@ -196,7 +196,7 @@ namespace App.Experimentation
                         "Time expired waiting for statistics to be returned from background thread.");
                 }
             }
-            // On cancellation, scenarios that did not complete are marked Aborted, and completed
+            // On cancellation, scenarios that did not complete are marked Canceled, and completed
             // ones keep their status.
             if (e.Cancelled)
             {
@@ -205,7 +205,7 @@ namespace App.Experimentation
                     if (scenario.RunStatus != 
                         ExperimentationStatus.Completed)
                         scenario.RunStatus = 
-                            ExperimentationStatus.Aborted;
+                            ExperimentationStatus.Canceled;
                 }
             }
             FinishRun(

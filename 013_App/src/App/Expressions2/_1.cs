@@ -238,23 +238,23 @@ internal class LogExpressionResultStore<T, TCollection> where T: LogExpressionBa
         {
             return;
         }
-        // Expressions whose type is neither the requested one nor Both are skipped.
+        // Expressions whose type is neither the requested one nor ValueChange are skipped.
         foreach (var logExpression in logExpressions)
         {
-            if (logExpression.EvaluationType != type && logExpression.EvaluationType != LogExpressionEvaluationType.Both)
+            if (logExpression.EvaluationType != type && logExpression.EvaluationType != LogExpressionEvaluationType.ValueChange)
             {
                 continue;
             }
             var logExpressionValue = logExpression.EvaluateValue(ioPortRunSpace, processParameterRunSpace, resourceParameterRunSpace, runSpaceSizeModifier, extenderElementRunSpace);
             if (logExpressionValue != null)
             {
-                if (logExpression.EvaluationType == LogExpressionEvaluationType.Both)
+                if (logExpression.EvaluationType == LogExpressionEvaluationType.ValueChange)
                 {
-                    if (type == LogExpressionEvaluationType.EnteredProcess)
+                    if (type == LogExpressionEvaluationType.StartTimeValue)
                     {
                         results[logExpression] = logExpressionValue;
                     }
-                    else if (type == LogExpressionEvaluationType.ExitedProcess)
+                    else if (type == LogExpressionEvaluationType.EndTimeValue)
                     {
                         // An exit with no recorded entry value leaves the result unchanged.
                         LogExpressionBase.IExpressionValue enteredLogExpressionValue = null;
@@ -274,7 +274,7 @@ internal class LogExpressionResultStore<T, TCollection> where T: LogExpressionBa
     public Object GetValue(T logExpression, IUnitContext runSpaceSearchData, bool force)
     {
         // Non-entry expressions only return a value when force is set; otherwise null.
-        if (logExpression.EvaluationType == LogExpressionEvaluationType.EnteredProcess | force)
+        if (logExpression.EvaluationType == LogExpressionEvaluationType.StartTimeValue | force)
         {
             LogExpressionBase.IExpressionValue cachedLogExpressionValue = null;
             if (results.TryGetValue(logExpression, out cachedLogExpressionValue))

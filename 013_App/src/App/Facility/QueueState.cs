@@ -99,7 +99,7 @@ namespace App.Facility
             {
                 // Only attribute-value rankings use the expression; FIFO and LIFO order is
                 // positional and never re-ranked.
-                if( GetItemList().Ranking() == QueueRanking.LowestAttributeValue || GetItemList().Ranking() == QueueRanking.HighestAttributeValue )
+                if( GetItemList().Ranking() == QueueRanking.SmallestValueFirst || GetItemList().Ranking() == QueueRanking.LargestValueFirst )
                 {
                     bool bolValuesChanged = false;
                     using( var queueItemEnumerator = GetItemList().Enumerate() )
@@ -135,7 +135,7 @@ namespace App.Facility
             double rank;
             if ( _rankingExpression != null )
             {
-                if ( GetItemList().Ranking() == QueueRanking.LowestAttributeValue || GetItemList().Ranking() == QueueRanking.HighestAttributeValue )
+                if ( GetItemList().Ranking() == QueueRanking.SmallestValueFirst || GetItemList().Ranking() == QueueRanking.LargestValueFirst )
                 {
                     // Table rows from the token are passed only when the context's CA() is true;
                     // otherwise null.
@@ -202,8 +202,8 @@ namespace App.Facility
                         GetItemList().InsertAt( allocInstance , index - 1 , rankValue );
                         break;
 
-                    case QueueRanking.HighestAttributeValue:
-                    case QueueRanking.LowestAttributeValue:
+                    case QueueRanking.LargestValueFirst:
+                    case QueueRanking.SmallestValueFirst:
                         allocInstance.B( rank );
                         GetItemList().Enqueue( allocInstance , rankValue );
                         break;

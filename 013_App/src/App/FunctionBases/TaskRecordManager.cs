@@ -45,7 +45,7 @@ namespace App.FunctionBases
             var parent = owner;
 
             TaskRecord record = new TaskRecord(taskId, entity, parent, entity?.GetCurrentElement(), taskSequence, taskName, time, myOptions, context);
-            record.CustomColumnValues.Evaluate(LogExpressionEvaluationType.State, myTaskLogExpressions, taskSequence.GetRunSpaceContext().GetObjectRunSpace(), objectRunSpace, null, token, null);
+            record.CustomColumnValues.Evaluate(LogExpressionEvaluationType.StartTimeValue, myTaskLogExpressions, taskSequence.GetRunSpaceContext().GetObjectRunSpace(), objectRunSpace, null, token, null);
 
             myTaskLog.Add(record);
             myCurrentRecords.Add(record);
@@ -81,7 +81,7 @@ namespace App.FunctionBases
             }
             else
             {
-                record.CustomColumnValues.Evaluate(LogExpressionEvaluationType.Action, myTaskLogExpressions, taskSequence?.GetRunSpaceContext().GetObjectRunSpace(), objectRunSpace, null, token, null);
+                record.CustomColumnValues.Evaluate(LogExpressionEvaluationType.EndTimeValue, myTaskLogExpressions, taskSequence?.GetRunSpaceContext().GetObjectRunSpace(), objectRunSpace, null, token, null);
             }
 
             // The record leaves the open set in both branches, so a later state change for its

@@ -149,7 +149,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DisplayName = ResourceStrings.ew(),
             Description = ResourceStrings.eW(),
             CategoryName = mainGroup.Name,
-            DefaultString = ObjectSeizeType.Resource.ToString()
+            DefaultString = ObjectSeizeType.Specific.ToString()
         };
         ((PropertyDefinition)resourceType).HXa = (NumericPropertyDefinition)constraintType;
         resourceType.SwitchNumericCondition = SwitchNumericConditions.Equal;

@@ -147,7 +147,7 @@ namespace App.Inventory
                 DisplayName = ResourceStrings.AllocationRankingRulePropertyTitle(),
                 Description = ResourceStrings.AllocationRankingRulePropertyDescription(),
                 CategoryName = ResourceStrings.AllocationCategoryName(),
-                DefaultString = QueueRanking.FIFO.ToString(),
+                DefaultString = QueueRanking.FirstInFirstOut.ToString(),
             };
 			this.GetPropertyDefinitions().Add(allocationRankingRuleProperty);
 
@@ -186,14 +186,14 @@ namespace App.Inventory
                 RequiredValue = false,
             });
 
-			// Backorder policy defaults to AlwaysBackorder. The four properties that follow are
+			// Backorder policy defaults to Always. The four properties that follow are
 			// its children.
 			EnumPropertyDefinition allowBackorderPolicyProperty = new EnumPropertyDefinition("AllowBackorderPolicy", typeof(AllowBackorderPolicy))
             {
                 DisplayName = ResourceStrings.AllowBackorderPolicyPropertyTitle(),
                 Description = ResourceStrings.AllowBackorderPolicyPropertyDescription(),
                 CategoryName = ResourceStrings.AllocationCategoryName(),
-                DefaultString = AllowBackorderPolicy.AlwaysBackorder.ToString(),
+                DefaultString = AllowBackorderPolicy.Always.ToString(),
             };
 			this.GetPropertyDefinitions().Add(allowBackorderPolicyProperty);
 
@@ -207,11 +207,11 @@ namespace App.Inventory
 				ParentProperty = allowBackorderPolicyProperty,
 				DefaultString = "0.0",
 				RequiredValueSwitchNumericProperty = allowBackorderPolicyProperty,
-				RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.BalkWhenStockTooLow},{AllowBackorderPolicy.BalkUsingProbability}",
+				RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.Conditional},{AllowBackorderPolicy.Probabilistic}",
 			});
 
-			// The balk process is required under NeverBackorder and both balk policies, but not
-			// under AlwaysBackorder. Under AlwaysBackorder a request is never turned away.
+			// The balk process is required under Never and both balk policies, but not
+			// under Always. Under Always a request is never turned away.
 			this.GetPropertyDefinitions().Add(new ElementReferenceProperty("OnBalkedAtBackorderProcess", typeof(ProcessElement))
 			{
 				DisplayName = ResourceStrings.OnBalkedAtBackorderProcessPropertyTitle(),
@@ -220,7 +220,7 @@ namespace App.Inventory
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				RequiredValueSwitchNumericProperty = allowBackorderPolicyProperty,
-				RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.NeverBackorder},{AllowBackorderPolicy.BalkWhenStockTooLow},{AllowBackorderPolicy.BalkUsingProbability}",
+				RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.Never},{AllowBackorderPolicy.Conditional},{AllowBackorderPolicy.Probabilistic}",
 				AllowProcessReturnValues = false,
 			});
 
@@ -238,9 +238,9 @@ namespace App.Inventory
 			backorderMaxWaitTimeProperty.DefaultString = "Infinity";
 			backorderMaxWaitTimeProperty.RequiredValueSwitchNumericProperty = allowBackorderPolicyProperty;
 			// The max wait and reneging process are required for every policy that can leave a
-			// request on backorder, which excludes NeverBackorder. Reneging needs a waiting
+			// request on backorder, which excludes Never. Reneging needs a waiting
 			// request.
-			backorderMaxWaitTimeProperty.RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.AlwaysBackorder},{AllowBackorderPolicy.BalkWhenStockTooLow},{AllowBackorderPolicy.BalkUsingProbability}";
+			backorderMaxWaitTimeProperty.RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.Always},{AllowBackorderPolicy.Conditional},{AllowBackorderPolicy.Probabilistic}";
 			this.GetPropertyDefinitions().Add(backorderMaxWaitTimeProperty);
 
 			this.GetPropertyDefinitions().Add(new ElementReferenceProperty("OnRenegedBackorderProcess", typeof(ProcessElement))
@@ -251,7 +251,7 @@ namespace App.Inventory
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				RequiredValueSwitchNumericProperty = allowBackorderPolicyProperty,
-				RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.AlwaysBackorder},{AllowBackorderPolicy.BalkWhenStockTooLow},{AllowBackorderPolicy.BalkUsingProbability}",
+				RequiredValueSwitchNumericConditionText = $"{AllowBackorderPolicy.Always},{AllowBackorderPolicy.Conditional},{AllowBackorderPolicy.Probabilistic}",
 				AllowProcessReturnValues = false,
 			});
 

@@ -225,7 +225,7 @@ namespace App.Inventory
         DisplayName = ResourceStrings.uk(),
         Description = ResourceStrings.uK(),
         CategoryName = ResourceStrings.cP(),
-        DefaultString = QueueRanking.FIFO.ToString()
+        DefaultString = QueueRanking.FirstInFirstOut.ToString()
       };
       ((PropertyDefinition) allocationRankingRule).HXa = (NumericPropertyDefinition) locationBasedInventory;
       allocationRankingRule.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -285,7 +285,7 @@ namespace App.Inventory
       ((PropertyDefinition) balkConditionOrProbability).HXa = (NumericPropertyDefinition) allowBackorderPolicy;
       // HXB is a comma-separated list of AllowBackorderPolicy member names built with ToString().
       // Renaming those members changes the list, so it must stay in step with the enum.
-      balkConditionOrProbability.HXB = AllowBackorderPolicy.BasedOnCondition.ToString() + "," + AllowBackorderPolicy.BasedOnProbability.ToString();
+      balkConditionOrProbability.HXB = AllowBackorderPolicy.Conditional.ToString() + "," + AllowBackorderPolicy.Probabilistic.ToString();
       // The balked process lists Never along with the two conditional policies, but not Always.
       ElementReferenceProperty onBalkedAtBackorderProcess = new ElementReferenceProperty("OnBalkedAtBackorderProcess", typeof (ProcessElement))
       {
@@ -301,9 +301,9 @@ namespace App.Inventory
       {
         AllowBackorderPolicy.Never.ToString(),
         ",",
-        AllowBackorderPolicy.BasedOnCondition.ToString(),
+        AllowBackorderPolicy.Conditional.ToString(),
         ",",
-        AllowBackorderPolicy.BasedOnProbability.ToString()
+        AllowBackorderPolicy.Probabilistic.ToString()
       });
       // Like the other process references, this one is used without process return values.
       onBalkedAtBackorderProcess.AllowProcessReturnValues = false;
@@ -324,9 +324,9 @@ namespace App.Inventory
       {
         AllowBackorderPolicy.Always.ToString(),
         ",",
-        AllowBackorderPolicy.BasedOnCondition.ToString(),
+        AllowBackorderPolicy.Conditional.ToString(),
         ",",
-        AllowBackorderPolicy.BasedOnProbability.ToString()
+        AllowBackorderPolicy.Probabilistic.ToString()
       });
       // This shares its HXB list with BackorderMaxWaitTime.
       ElementReferenceProperty onRenegedBackorderProcess = new ElementReferenceProperty("OnRenegedBackorderProcess", typeof (ProcessElement))
@@ -342,9 +342,9 @@ namespace App.Inventory
       {
         AllowBackorderPolicy.Always.ToString(),
         ",",
-        AllowBackorderPolicy.BasedOnCondition.ToString(),
+        AllowBackorderPolicy.Conditional.ToString(),
         ",",
-        AllowBackorderPolicy.BasedOnProbability.ToString()
+        AllowBackorderPolicy.Probabilistic.ToString()
       });
       onRenegedBackorderProcess.AllowProcessReturnValues = false;
       BooleanPropertyDefinition logMaterialUsage = new BooleanPropertyDefinition("LogMaterialUsage")

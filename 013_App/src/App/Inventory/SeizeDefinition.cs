@@ -75,7 +75,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         activityResources.ChildDefinitions.A(category2);
 
         EnumPropertyDefinition objectType = new EnumPropertyDefinition("ObjectType", typeof(Dorvetec.DorvetecEnums.ObjectSeizeType));
-        objectType.DefaultString = ObjectSeizeType.Explicit.ToString();
+        objectType.DefaultString = ObjectSeizeType.Specific.ToString();
         objectType.Description = ResourceStrings.ZZ();
         objectType.DisplayName = ResourceStrings.Zz();
         objectType.CategoryName = category1.Name;

@@ -79,9 +79,9 @@ namespace App.Model
            this.endTime = DateTime.MaxValue;
            this.parentRecord = parent;
            
-           // DuringRecord expressions are evaluated when the record opens. OnRemove expressions
+           // StartTimeValue expressions are evaluated when the record opens. EndTimeValue expressions
            // are evaluated later, in SetEndTime.
-           this.expressionValues.Evaluate(LogExpressionEvaluationType.DuringRecord, expressions, source, resource, null, null, null);
+           this.expressionValues.Evaluate(LogExpressionEvaluationType.StartTimeValue, expressions, source, resource, null, null, null);
        }
 
        internal void A(ResourceCapacityLog owner)
@@ -151,9 +151,9 @@ namespace App.Model
        }
        internal void SetEndTime(DateTime end, CapacityLogExpressionCollection expressions, ObjectRunSpace source, ObjectRunSpace resource)
        {
-           // OnRemove expressions are evaluated before the end time is set, while the record is
+           // EndTimeValue expressions are evaluated before the end time is set, while the record is
            // still open.
-           expressionValues.Evaluate(LogExpressionEvaluationType.OnRemove, expressions, source, resource, null, null, null);
+           expressionValues.Evaluate(LogExpressionEvaluationType.EndTimeValue, expressions, source, resource, null, null, null);
            endTime = end;
        }
        

@@ -123,9 +123,9 @@ namespace App.Properties
             }
             else
                 this.showOwnerInGantt = true;
-            // Start expressions have to be evaluated before the color and item-text lookups below,
+            // StartTimeValue expressions have to be evaluated before the color and item-text lookups below,
             // which read their results from logRecord.
-            this.logRecord.Evaluate(LogExpressionEvaluationType.Start, logExpressions, context, resource, owner, (IRunSpaceContext) null, (ElementRunSpace) null);
+            this.logRecord.Evaluate(LogExpressionEvaluationType.StartTimeValue, logExpressions, context, resource, owner, (IRunSpaceContext) null, (ElementRunSpace) null);
             this.ownerColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, model, LogExpressionGanttColorType.Color);
             this.ownerBorderColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, model, LogExpressionGanttColorType.BorderColor);
             this.resourceColor = this.GetColorFromEntity(resource);
@@ -557,9 +557,9 @@ namespace App.Properties
             // DateTime.MaxValue and returns false.
             if (this.currentUnitsOwned == 0)
             {
-                // The End log expressions are evaluated before the colors and item text are
+                // The EndTimeValue log expressions are evaluated before the colors and item text are
                 // recomputed, because those lookups read results out of this.Expressions.
-                this.logRecord.Evaluate(LogExpressionEvaluationType.End, logExpressions, context, resource, owner, (IRunSpaceContext) null, (ElementRunSpace) null);
+                this.logRecord.Evaluate(LogExpressionEvaluationType.EndTimeValue, logExpressions, context, resource, owner, (IRunSpaceContext) null, (ElementRunSpace) null);
                 this.endTime = time;
                 this.ownerColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, this.stateChanges.GetModel(), LogExpressionGanttColorType.Color);
                 this.ownerBorderColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, this.stateChanges.GetModel(), LogExpressionGanttColorType.BorderColor);

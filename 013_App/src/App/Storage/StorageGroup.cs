@@ -104,7 +104,7 @@ namespace App.Storage
        reservedWeight = 0;
        reservedVolume = 0;
 
-       Transfers().Drain(Dorvetec.DorvetecEnums.QueueRanking.Fifo);
+       Transfers().Drain(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut);
 
        // Each configured row links either a fixed storage group from slot 1 or a storage point
        // from slot 2; rows whose reference resolves to null are skipped.
