@@ -181,31 +181,31 @@ namespace AutoCompleteProviders
 		{
 			// An empty object name targets the entered state's node logic rather than a named
 			// object.
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.StaticNode, nodeNameExpression);
+			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.Specific, nodeNameExpression);
 			return this;
 		}
 
 		public global::Engine.IStepChain SetNode(string objectName, string nodeNameExpression)
 		{
-			this.AddSetNode(SetValueObjectType.ObjectStateStateNodeName, objectName, DestinationModes.StaticNode, nodeNameExpression);
+			this.AddSetNode(SetValueObjectType.SpecificObject, objectName, DestinationModes.Specific, nodeNameExpression);
 			return this;
 		}
 
 		public global::Engine.IStepChain SetNodeById(string nodeIdExpression)
 		{
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.NodeById, nodeIdExpression);
+			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.IDNumber, nodeIdExpression);
 			return this;
 		}
 
 		public global::Engine.IStepChain SetNodeByCondition(string expression)
 		{
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.NodeByLogic, expression);
+			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.Condition, expression);
 			return this;
 		}
 
 		public global::Engine.IStepChain SetNodeBySequence()
 		{
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.NodeBySequence, string.Empty);
+			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.BySequence, string.Empty);
 			return this;
 		}
 

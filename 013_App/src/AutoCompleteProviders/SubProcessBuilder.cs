@@ -130,31 +130,31 @@ namespace AutoCompleteProviders
 
         public IStepBuilder SetNode(string nodeName)
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.SpecificNode, nodeName);
+            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.Specific, nodeName);
             return this;
         }
 
         public IStepBuilder SetNode(string objectTypeName, string fromName)
         {
-            AddSetNode(SetValueObjectType.Element, objectTypeName, DestinationModes.SpecificNode, fromName);
+            AddSetNode(SetValueObjectType.SpecificObject, objectTypeName, DestinationModes.Specific, fromName);
             return this;
         }
 
         public IStepBuilder SetNodeById(string idValue)
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.NodeWithId, idValue);
+            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.IDNumber, idValue);
             return this;
         }
 
         public IStepBuilder SetNodeByCondition(string logicalExpressionValue)
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.NodeWithCondition, logicalExpressionValue);
+            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.Condition, logicalExpressionValue);
             return this;
         }
 
         public IStepBuilder SetNodeBySequence()
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.SequenceNext, string.Empty);
+            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.BySequence, string.Empty);
             return this;
         }
 

@@ -522,7 +522,7 @@ namespace Constraints
       BillOfMaterialsGroupRunSpace? billOfMaterialsGroup = bomActionRules != BOMActionRules.BillOfMaterialsGroup || !bomGroupNamePropertyInstance.HasValue() ? (BillOfMaterialsGroupRunSpace?) null : ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(context, bomGroupNamePropertyInstance, repeatGroupIndex, false, false);
       // An empty site type defaults to the current location object, which takes the default branch
       // below and leaves the site null, so the stock buffer resolves without an explicit site.
-      InventorySiteType type = !inventorySiteTypePropertyInstance.HasValue() ? InventorySiteType.CurrentLocationObject : (InventorySiteType) inventorySiteTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace, repeatGroupIndex);
+      InventorySiteType type = !inventorySiteTypePropertyInstance.HasValue() ? InventorySiteType.None : (InventorySiteType) inventorySiteTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace, repeatGroupIndex);
       BreakpointRunSpace? resolvedSite;
       switch (type)
       {

@@ -276,9 +276,9 @@ namespace Containers
 				ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(token,
 					bomGroupNamePropertyInstance, row, false, false) : null;
 
-			// A site type without a value falls back to NoSpecifiedSite, which leaves the site
+			// A site type without a value falls back to None, which leaves the site
 			// null.
-			InventorySiteType inventorySiteType = inventorySiteTypePropertyInstance.HasValue() ? (InventorySiteType)inventorySiteTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, row) : InventorySiteType.NoSpecifiedSite;
+			InventorySiteType inventorySiteType = inventorySiteTypePropertyInstance.HasValue() ? (InventorySiteType)inventorySiteTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, row) : InventorySiteType.None;
 			BreakpointRunSpace siteObjectRunSpace;
 			switch (inventorySiteType)
 			{

@@ -190,18 +190,18 @@ namespace Engine
         protected void AddSetNode(SetValueObjectType objectType, string objectTypeName, DestinationModes destinationMode, string destinationModeValue) => AddStep<SetNodeInstance, SetNodeStep>(stepObj =>
 		{
             stepObj.EntityTypeProperty.HXJ = objectType.ToString();
-            if (objectType == SetValueObjectType.Element)
+            if (objectType == SetValueObjectType.SpecificObject)
                 stepObj.EntityObjectProperty.HXJ = objectTypeName;
             stepObj.DestinationTypeProperty.HXJ = destinationMode.ToString();
             switch(destinationMode)
             {
-                case DestinationModes.SpecificNode:
+                case DestinationModes.Specific:
                     stepObj.NodeNameProperty.HXJ = destinationModeValue;
                     break;
-                case DestinationModes.NodeWithCondition:
+                case DestinationModes.Condition:
                     stepObj.MatchConditionProperty.HXJ = destinationModeValue;
                     break;
-                case DestinationModes.NodeWithId:
+                case DestinationModes.IDNumber:
                     stepObj.NodeIdNumberProperty.HXJ = destinationModeValue;
                     break;
             }

@@ -515,7 +515,7 @@ namespace ProcessSteps
             InventorySiteType lInventorySiteType
                 = (inventorySiteTypePropertyInstance.HasValue())
                     ? (InventorySiteType)inventorySiteTypePropertyInstance.EvaluateEnum(tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2, associatedTokenIndex)
-                    : InventorySiteType.UndefinedSiteType;
+                    : InventorySiteType.None;
 
             BreakpointRunSpace topLevelLocation = lInventorySiteType switch
             {

@@ -213,14 +213,14 @@ namespace ProcessSteps
 			BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace = (consumptionType is BOMActionRules.BillOfMaterialsGroup) && bomGroupNamePropertyInstance.HasValue() ? 
 				ElementResolver.ResolveSpecificElementProperty<BillOfMaterialsGroupRunSpace, ObjectReferenceProperty>(context, bomGroupNamePropertyInstance, executeIndex, false, false) : null;
 
-			// If no site type is set, InSystem is used, which maps to a null site object in the
+			// If no site type is set, None is used, which maps to a null site object in the
 			// switch below.
-			Dorvetec.DorvetecEnums.InventorySiteType inventorySiteType = inventorySiteTypePropertyInstance.HasValue() ? (Dorvetec.DorvetecEnums.InventorySiteType)inventorySiteTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace2, executeIndex) : Dorvetec.DorvetecEnums.InventorySiteType.InSystem;
+			Dorvetec.DorvetecEnums.InventorySiteType inventorySiteType = inventorySiteTypePropertyInstance.HasValue() ? (Dorvetec.DorvetecEnums.InventorySiteType)inventorySiteTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace2, executeIndex) : Dorvetec.DorvetecEnums.InventorySiteType.None;
 			BreakpointRunSpace siteObjectRunSpace = inventorySiteType switch
 			{
-				Dorvetec.DorvetecEnums.InventorySiteType.AssociatedObjectExpression => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(context, ElementResolver.ObjectType.AssociatedObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, executeIndex, false, false),
+				Dorvetec.DorvetecEnums.InventorySiteType.AssociatedObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(context, ElementResolver.ObjectType.AssociatedObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, executeIndex, false, false),
 				Dorvetec.DorvetecEnums.InventorySiteType.ParentObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(context, ElementResolver.ObjectType.ParentObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, executeIndex, false, false),
-				Dorvetec.DorvetecEnums.InventorySiteType.Specific => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(context, ElementResolver.ObjectType.SpecificObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, executeIndex, false, false),
+				Dorvetec.DorvetecEnums.InventorySiteType.SpecificObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(context, ElementResolver.ObjectType.SpecificObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, executeIndex, false, false),
 				_ => null
 			};
 			Double quantity = (Double)quantityPropertyInstance.Evaluate(context, context.ParentObjectRunSpace2, executeIndex);

@@ -65,12 +65,12 @@ namespace ProcessSteps
                 {
                     if (NameComparer.AreEqual(ResumeTypeProperty.OriginalValueString, "AssociatedObjectMovement"))
                     {
-                        ResumeTypeProperty.ValueString = SuspendResumeType.Movement.ToString();
+                        ResumeTypeProperty.ValueString = SuspendResumeType.ObjectMovement.ToString();
                         ObjectTypeProperty.ValueString = SuspendResumeObjectType.Object.ToString();
                     }
                     else if (NameComparer.AreEqual(ResumeTypeProperty.OriginalValueString, "ParentObjectMovement"))
                     {
-                        ResumeTypeProperty.ValueString = SuspendResumeType.Movement.ToString();
+                        ResumeTypeProperty.ValueString = SuspendResumeType.ObjectMovement.ToString();
                         ObjectTypeProperty.ValueString = SuspendResumeObjectType.ParentObject.ToString();
                     }
                 }
@@ -200,7 +200,7 @@ namespace ProcessSteps
                         }
                         break;
                     }
-                case SuspendResumeType.Movement:
+                case SuspendResumeType.ObjectMovement:
                     {
                         ObjectRunSpace targetObject = ElementResolver.ResolveElementByProperty<ObjectRunSpace, ObjectReferenceProperty>(token, objectTypePropertyInstance, objectPropertyInstance, rowIndex, false, false);
                         if (targetObject == null)
@@ -223,7 +223,7 @@ namespace ProcessSteps
                         ErrorReporter.Report(token, objectTypePropertyInstance.GetValue(), string.Format(NoMovementCharacteristicsErrorFormat(), targetObject.HierarchicalName));
                         break;
                     }
-                case SuspendResumeType.FlowRegulator:
+                case SuspendResumeType.RegulatorFlow:
                     {
                         RegulatorBlock regulator = ElementResolver.ResolveSpecificElementProperty<RegulatorBlock, ObjectReferenceProperty>(token, flowRegulatorNamePropertyInstance, rowIndex, false, false);
                         if (regulator == null)

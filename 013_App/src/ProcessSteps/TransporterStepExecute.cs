@@ -35,7 +35,7 @@ namespace ProcessSteps
 			var EntityTypeProperty = new EnumPropertyDefinition("EntityType", typeof(SetValueObjectType));
 			EntityTypeProperty.DisplayName = ResourceStrings.ProductionObject_EntityPropertyName;
 			EntityTypeProperty.Description = ResourceStrings.Property_ProductionObject_EntityPropertyName;
-			EntityTypeProperty.DefaultString = SetValueObjectType.Entity.ToString();
+			EntityTypeProperty.DefaultString = SetValueObjectType.AssociatedObject.ToString();
 			EntityTypeProperty.CategoryName = ResourceStrings.Category_General;
 
 			var EntityObjectProperty = new ElementReferenceProperty("EntityObject");

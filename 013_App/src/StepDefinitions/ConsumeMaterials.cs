@@ -412,9 +412,9 @@ namespace StepDefinitions
 			Dorvetec.DorvetecEnums.InventorySiteType inventorySiteType = inventorySiteTypePropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.InventorySiteType)inventorySiteTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, rowIndex)) : Dorvetec.DorvetecEnums.InventorySiteType.None;
 			BreakpointRunSpace site = inventorySiteType switch
 			{
-				Dorvetec.DorvetecEnums.InventorySiteType.Associated => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(token, ElementResolver.ObjectType.AssociatedObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, rowIndex, false, false), 
-				Dorvetec.DorvetecEnums.InventorySiteType.Parent => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(token, ElementResolver.ObjectType.ParentObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, rowIndex, false, false), 
-				Dorvetec.DorvetecEnums.InventorySiteType.Specific => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(token, ElementResolver.ObjectType.SpecificObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, rowIndex, false, false), 
+				Dorvetec.DorvetecEnums.InventorySiteType.AssociatedObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(token, ElementResolver.ObjectType.AssociatedObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, rowIndex, false, false), 
+				Dorvetec.DorvetecEnums.InventorySiteType.ParentObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(token, ElementResolver.ObjectType.ParentObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, rowIndex, false, false), 
+				Dorvetec.DorvetecEnums.InventorySiteType.SpecificObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(token, ElementResolver.ObjectType.SpecificObject, inventorySiteTypePropertyInstance, siteObjectNamePropertyInstance, rowIndex, false, false), 
 				_ => null, 
 			};
 			// Without a quantity expression the quantity is 0. A Material row then requests

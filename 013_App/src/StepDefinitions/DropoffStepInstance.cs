@@ -234,9 +234,9 @@ namespace StepDefinitions
                             token.traceMethod(token, ExperimentPhase.Member0, blockedMessage);
                             token.traceMethod(token, ExperimentPhase.Member0, failedMessage);
                         }
-                        // Reservable node inputs still register the rider with the reserved
+                        // Station node inputs still register the rider with the reserved
                         // station before the failure exit.
-                        if (node.NeedsDefaultCostCenter() && (node.IsTracked().b() == NodeInputLogicType.Reservable))
+                        if (node.NeedsDefaultCostCenter() && (node.IsTracked().b() == NodeInputLogicType.Station))
                         {
                             station = node.IsTracked().c();
                             station.RegisterEntry(selected);

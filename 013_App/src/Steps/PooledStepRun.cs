@@ -152,17 +152,17 @@ internal class PooledStepRun : IDisposable
 		int rowIndex = 0;
 		switch (destinationModes)
 		{
-		case Dorvetec.DorvetecEnums.DestinationModes.WorkStation:
+		case Dorvetec.DorvetecEnums.DestinationModes.Specific:
 			node = App.Bindings.ElementResolver.ResolveSpecificElement<App.Containers.TransferNode>((AutoCompleteProviders.IRunSpaceContext)Token(), (App.Model.PropertyInstance)(object)instance.NodeNameProperty, false, false);
 			break;
-		case Dorvetec.DorvetecEnums.DestinationModes.Sequence:
+		case Dorvetec.DorvetecEnums.DestinationModes.BySequence:
 		{
 			App.Definitions.RefSetCache tableRows = Element().TableRows;
 			if (tableRows.PrimaryTable == null)
 			{
 				App.Bindings.ErrorReporter.Report(Token(), string.Format(AddInContexts.ResourceStrings.mf(), Element().HierarchicalName));
 			}
-			// Sequence mode advances one row past the current one and wraps to row 0 at the end of
+			// BySequence mode advances one row past the current one and wraps to row 0 at the end of
 			// the table, e.g. with 4 rows, current 3 gives 4, which wraps to 0.
 			rowIndex = Element().ExecuteOnRunInitialized() + 1;
 			if (rowIndex >= tableRows.CountRowsOf(tableRows.PrimaryTable, tableRows.PrimaryRunSpace))
@@ -172,10 +172,10 @@ internal class PooledStepRun : IDisposable
 			node = Element().D(rowIndex);
 			break;
 		}
-		case Dorvetec.DorvetecEnums.DestinationModes.Named:
+		case Dorvetec.DorvetecEnums.DestinationModes.Condition:
 			node = FindNode();
 			break;
-		case Dorvetec.DorvetecEnums.DestinationModes.Count:
+		case Dorvetec.DorvetecEnums.DestinationModes.IDNumber:
 		{
 			int nodeId = (int)(double)instance.NodeIdNumberProperty.F(Token(), Token().ParentObjectRunSpace2);
 			node = FindNode(nodeId);
@@ -202,7 +202,7 @@ internal class PooledStepRun : IDisposable
 		}
 		// The sequence row is committed only after every constraint has passed, so a blocked
 		// attempt does not advance the sequence.
-		if (destinationModes == Dorvetec.DorvetecEnums.DestinationModes.Sequence)
+		if (destinationModes == Dorvetec.DorvetecEnums.DestinationModes.BySequence)
 		{
 			App.Definitions.RefSetCache previousRows = Element().TableRows;
 			Element().SetRank(rowIndex);

@@ -29,7 +29,7 @@ namespace Steps
                 DisplayName = ResourceStrings.aGO(),
                 Description = ResourceStrings.aGn(),
                 CategoryName = ResourceStrings.cP(),
-                DefaultString = SetValueObjectType.Entity.ToString()
+                DefaultString = SetValueObjectType.AssociatedObject.ToString()
             };
 
             var ep2 = new aet("EntityObject")

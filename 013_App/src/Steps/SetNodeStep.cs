@@ -69,7 +69,7 @@ namespace Steps
                 DisplayName = ResourceStrings.SetNodeDestinationTypeDisplayName(),
                 Description = ResourceStrings.SetNodeDestinationTypeDescription(),
                 CategoryName = ResourceStrings.AdvancedOptionsCategory(),
-                DefaultString = DestinationModes.Choose_Node_Object.ToString()
+                DefaultString = DestinationModes.Specific.ToString()
             };
 
             // node object
@@ -259,11 +259,11 @@ namespace Steps
         {
             // The summary shows the node name or the node number, depending on the destination
             // mode. Any other mode falls back to the base summary.
-            if (NameComparer.AreEqual(this.DestinationTypeProperty.Expression, DestinationModes.Choose_Node_Object.ToString()))
+            if (NameComparer.AreEqual(this.DestinationTypeProperty.Expression, DestinationModes.Specific.ToString()))
             {
                 return this.NodeNameProperty.Expression;
             }
-            else if (NameComparer.AreEqual(this.DestinationTypeProperty.Expression, DestinationModes.Choose_Node_Comparison.ToString()))
+            else if (NameComparer.AreEqual(this.DestinationTypeProperty.Expression, DestinationModes.IDNumber.ToString()))
             {
                 return this.NodeIdNumberProperty.Expression;
             }

@@ -46,7 +46,7 @@ namespace Steps
             pd0.DisplayName = ResourceStrings.aNP();
             pd0.Description = ResourceStrings.aNo();
             pd0.CategoryName = ResourceStrings.cs();
-            pd0.DefaultString = SuspendResumeType.ProcessActions.ToString();
+            pd0.DefaultString = SuspendResumeType.Process.ToString();
             pd0.RequiredValue = true;
 
             ElementReferenceProperty pd1 = new ElementReferenceProperty("ProcessName", typeof(ProcessElement));
@@ -58,7 +58,7 @@ namespace Steps
             ((PropertyDefinition)pd1).HXa = (NumericPropertyDefinition)pd0;
             pd1.SwitchNumericCondition = SwitchNumericConditions.Equal;
             // 0 is the value the process name and token match condition are switched on. The
-            // default SuspendType is ProcessActions, so these two appear first.
+            // default SuspendType is Process, so these two appear first.
             pd1.d(0d);
             ((PropertyDefinition)pd1).A(Dorvetec.DorvetecEnums.PropertyValueListFilterType.ProcessNameActiveProcesses);
             pd1.AllowProcessInputArguments = false;
@@ -82,7 +82,7 @@ namespace Steps
             pd3.DefaultString = SuspendResumeObjectType.AssociatedObject.ToString();
             ((PropertyDefinition)pd3).HXa = (NumericPropertyDefinition)pd0;
             pd3.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            ((PropertyDefinition)pd3).d((double)SuspendResumeType.ModelObjectMovement);
+            ((PropertyDefinition)pd3).d((double)SuspendResumeType.ObjectMovement);
 
             ElementReferenceProperty pd4 = new ElementReferenceProperty("Object");
             pd4.DisplayName = ResourceStrings.aNK();
@@ -103,7 +103,7 @@ namespace Steps
             pd5.SwitchNumericCondition = SwitchNumericConditions.Equal;
             // The flow regulator and batch logic references each appear only for their own
             // SuspendType value.
-            pd5.d((double)SuspendResumeType.FlowRegulatorResume);
+            pd5.d((double)SuspendResumeType.RegulatorFlow);
 
             ElementReferenceProperty pd6 = new ElementReferenceProperty("BatchLogicName", typeof(BatchLogicElement));
             pd6.DisplayName = ResourceStrings.aNI();
@@ -113,7 +113,7 @@ namespace Steps
             pd6.RequiredValue = false;
             ((PropertyDefinition)pd6).HXa = (NumericPropertyDefinition)pd0;
             pd6.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            pd6.d((double)SuspendResumeType.BatchLogicSuspend);
+            pd6.d((double)SuspendResumeType.BatchLogic);
 
             // The repeating group mirrors the top-level properties with a "SuspendActions" prefix
             // and adds a skip condition. The skip condition exists only per row.
@@ -142,7 +142,7 @@ namespace Steps
             pd8.DisplayName = ResourceStrings.aNP();
             pd8.Description = ResourceStrings.aNo();
             pd8.CategoryName = ResourceStrings.cs();
-            pd8.DefaultString = SuspendResumeType.ProcessActions.ToString();
+            pd8.DefaultString = SuspendResumeType.Process.ToString();
             pd8.RequiredValue = true;
 
             ElementReferenceProperty pd9 = new ElementReferenceProperty("SuspendActionsProcessName", typeof(ProcessElement));
@@ -176,7 +176,7 @@ namespace Steps
             pd11.DefaultString = SuspendResumeObjectType.AssociatedObject.ToString();
             ((PropertyDefinition)pd11).HXa = (NumericPropertyDefinition)pd8;
             pd11.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            ((PropertyDefinition)pd11).d((double)SuspendResumeType.ModelObjectMovement);
+            ((PropertyDefinition)pd11).d((double)SuspendResumeType.ObjectMovement);
 
             ElementReferenceProperty pd12 = new ElementReferenceProperty("SuspendActionsObject");
             pd12.DisplayName = ResourceStrings.aNK();
@@ -195,7 +195,7 @@ namespace Steps
             pd13.RequiredValue = false;
             ((PropertyDefinition)pd13).HXa = (NumericPropertyDefinition)pd8;
             pd13.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            pd13.d((double)SuspendResumeType.FlowRegulatorResume);
+            pd13.d((double)SuspendResumeType.RegulatorFlow);
 
             ElementReferenceProperty pd14 = new ElementReferenceProperty("SuspendActionsBatchLogicName", typeof(BatchLogicElement));
             pd14.DisplayName = ResourceStrings.aNI();
@@ -205,7 +205,7 @@ namespace Steps
             pd14.RequiredValue = false;
             ((PropertyDefinition)pd14).HXa = (NumericPropertyDefinition)pd8;
             pd14.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            pd14.d((double)SuspendResumeType.BatchLogicSuspend);
+            pd14.d((double)SuspendResumeType.BatchLogic);
 
             ExpressionPropertyDefinition pd15 = new ExpressionPropertyDefinition("SuspendActionsSkipSuspendCondition");
             pd15.DisplayName = ResourceStrings.aNN();
@@ -329,7 +329,7 @@ namespace Steps
 
         /// <summary>
         /// Models saved before load version 56 used two movement values that are now split into
-        /// ModelObjectMovement plus an object type. AssociatedObjectMovement becomes
+        /// ObjectMovement plus an object type. AssociatedObjectMovement becomes
         /// AssociatedObject and ParentObjectMovement becomes ParentObject.
         /// </summary>
         public override void DoVersionUpgrade(LoadContext originalModelVersion)
@@ -342,13 +342,13 @@ namespace Steps
                 {
                     if (NameComparer.A(this.GetSuspendTypePropertyInstance().HXF, "AssociatedObjectMovement"))
                     {
-                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ModelObjectMovement.ToString();
+                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ObjectMovement.ToString();
                         this.GetObjectTypePropertyInstance().HXJ = SuspendResumeObjectType.AssociatedObject.ToString();
 
                     }
                     else if (NameComparer.A(this.GetSuspendTypePropertyInstance().HXF, "ParentObjectMovement"))
                     {
-                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ModelObjectMovement.ToString();
+                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ObjectMovement.ToString();
                         this.GetObjectTypePropertyInstance().HXJ = SuspendResumeObjectType.ParentObject.ToString();
                     }
                 }
@@ -393,7 +393,7 @@ namespace Steps
             SuspendResumeType chosenType = (SuspendResumeType)suspendTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, ndx);
             switch (chosenType)
             {
-                case SuspendResumeType.ProcessActions:
+                case SuspendResumeType.Process:
                     ProcessFlow process = ElementResolver.ResolveSpecificElementProperty<ProcessFlow, ObjectReferenceProperty>(token, processNamePropertyInstance, ndx, false, false);
                     if (null != process)
                     {
@@ -432,7 +432,7 @@ namespace Steps
                             token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.auy(), numberIdle.ToString(), process.HierarchicalName));
                     }
                     break;
-                case SuspendResumeType.ModelObjectMovement:
+                case SuspendResumeType.ObjectMovement:
                     // An unresolved object is ignored. An object that resolves but has no movement
                     // characteristics is reported as an error rather than suspended.
                     ObjectRunSpace targetObject = ElementResolver.ResolveElementByProperty<ObjectRunSpace, ObjectReferenceProperty>(token, objectTypePropertyInstance, objectPropertyInstance, ndx, false, false);
@@ -451,7 +451,7 @@ namespace Steps
                         }
                     }
                     break;
-                case SuspendResumeType.FlowRegulatorResume:
+                case SuspendResumeType.RegulatorFlow:
                     RegulatorBlock regulator = ElementResolver.ResolveSpecificElementProperty<RegulatorBlock, ObjectReferenceProperty>(token, flowRegulatorNamePropertyInstance, ndx, false, false);
                     if (null != regulator)
                     {
@@ -462,7 +462,7 @@ namespace Steps
                         regulator.IncrementSuspensions();
                     }
                     break;
-                case SuspendResumeType.BatchLogicSuspend:
+                case SuspendResumeType.BatchLogic:
                     BatchLogicRunSpace batchLogic = ElementResolver.ResolveSpecificElementProperty<BatchLogicRunSpace, ObjectReferenceProperty>(token, batchLogicNamePropertyInstance, ndx, false, false);
                     if (null != batchLogic)
                     {

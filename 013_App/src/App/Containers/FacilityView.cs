@@ -930,7 +930,7 @@ namespace App.Containers
           {
             // True only when no explicit external node already refers to the selected node; an
             // empty list gives true.
-            return ((ObjectHost) this.GetFacilityHost()).X().GetObjects().All( external => external.GetInputLogicType() != NodeInputLogicType.Explicit || external.GetNode() != node );
+            return ((ObjectHost) this.GetFacilityHost()).X().GetObjects().All( external => external.GetInputLogicType() != NodeInputLogicType.Node || external.GetNode() != node );
           }
         }
 
@@ -1429,7 +1429,7 @@ namespace App.Containers
             var externalNode = ((ObjectHost) this.GetFacilityHost()).X().AddNode();
             externalNode.SetLocation( node.GRb );
             externalNode.InstanceName = name;
-            externalNode.GetInputLogicTypeProperty().HXJ = NodeInputLogicType.Explicit.ToString();
+            externalNode.GetInputLogicTypeProperty().HXJ = NodeInputLogicType.Node.ToString();
             externalNode.GetNodeProperty().HXJ = node.InstanceName;
             externalNode.GetNodeClassProperty().HXJ = node.definition.Name;
 

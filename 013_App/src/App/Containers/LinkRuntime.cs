@@ -1271,7 +1271,7 @@ internal class LinkRuntime : BreakpointRunSpace
     {
         this.GetHierarchicalNameWithDisplay().B(start, rate);
 
-        this.MovementScheduler().Start(0, CrossDirection.Decreasing, movementHandler, csAgentItem, movementPriority, null, false);
+        this.MovementScheduler().Start(0, CrossDirection.Negative, movementHandler, csAgentItem, movementPriority, null, false);
     }
 
     /// <summary>
@@ -1834,7 +1834,7 @@ internal class LinkRuntime : BreakpointRunSpace
             cellTracker = new CrossTimeTracker(GetHierarchicalDisplayName(), false);
             // The first boundary is the link length rounded up to a whole number of cells.
             // Example: 10 with cell length 3 gives 12.
-            cellTracker.Start(System.Math.Ceiling(base.GetMaximumSize() / CellLength()) * CellLength(), CrossDirection.Increasing, new BreakpointHandler(this.OnCellBoundaryReached), this, false);
+            cellTracker.Start(System.Math.Ceiling(base.GetMaximumSize() / CellLength()) * CellLength(), CrossDirection.Positive, new BreakpointHandler(this.OnCellBoundaryReached), this, false);
         }
         else
         {
@@ -1999,7 +1999,7 @@ internal class LinkRuntime : BreakpointRunSpace
         {
             // A statistic is marked active only when there was traffic and transfer is not
             // blocked.
-            StatisticFlag flag = RunInitializationSequence() > 0 && IsTransferBlocked() == false ? StatisticFlag.Active : StatisticFlag.Inactive;
+            StatisticFlag flag = RunInitializationSequence() > 0 && IsTransferBlocked() == false ? StatisticFlag.Member1 : StatisticFlag.Member0;
             string label = StatisticsLabels.biz;
             string subject = StatisticSubject.bJF;
 
@@ -2055,7 +2055,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 flag,
                 UnitType.Unspecified);
 
-            flag = UpdateLogResourceUsage() > 0 && IsTransferBlocked() == false ? StatisticFlag.Active : StatisticFlag.Inactive;
+            flag = UpdateLogResourceUsage() > 0 && IsTransferBlocked() == false ? StatisticFlag.Member1 : StatisticFlag.Member0;
             subject = StatisticSubject.bJF;
 
             observationStatisticsCollector.ReportStatistic(
@@ -2088,7 +2088,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 flag,
                 UnitType.Unspecified);
 
-            flag = RaiseInitialized() > 0 && IsTransferBlocked() == false ? StatisticFlag.Active : StatisticFlag.Inactive;
+            flag = RaiseInitialized() > 0 && IsTransferBlocked() == false ? StatisticFlag.Member1 : StatisticFlag.Member0;
             subject = StatisticSubject.bJD;
 
             observationStatisticsCollector.ReportStatistic(
@@ -2121,7 +2121,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 flag,
                 UnitType.Time);
 
-            flag = IsTransferBlocked() ? StatisticFlag.Active : StatisticFlag.Inactive;
+            flag = IsTransferBlocked() ? StatisticFlag.Member1 : StatisticFlag.Member0;
             label = StatisticsLabels.bJC;
             subject = StatisticSubject.bJc;
             observationStatisticsCollector.ReportStatistic(

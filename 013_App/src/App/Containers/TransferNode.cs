@@ -192,10 +192,10 @@ internal class TransferNode : BreakpointRunSpace
         if (entity.BY()) { entity.DestinationNode = null; }
         switch (IsTracked()!.GetLogicType())
         {
-        case NodeInputLogicType.Route: IsTracked()!.GetLogicNode()!.A(entity, token); break;
-        case NodeInputLogicType.Reject: IsTracked()!.GetLogicQueue()!.A(entity, token); break;
-        case NodeInputLogicType.Decide:
-            // Decide logic needs a regulator to request the transfer itself; without one it falls
+        case NodeInputLogicType.Node: IsTracked()!.GetLogicNode()!.A(entity, token); break;
+        case NodeInputLogicType.Station: IsTracked()!.GetLogicQueue()!.A(entity, token); break;
+        case NodeInputLogicType.Container:
+            // Container logic needs a regulator to request the transfer itself; without one it falls
             // back to the logic store.
             if (regulator is null) { IsTracked()!.GetLogicStore()!.A(entity, token); }
             else { regulator.RequestTransferWithContext(token, entity, TransferToType.Other, IsTracked()!); }

@@ -85,7 +85,7 @@ namespace App.Expressions
                 }
                 // Only real results of numeric properties with a time unit are converted into the
                 // caller's default time unit and exponent; unitless values pass through unchanged.
-                if (r.ResultType == ExpressionResultType.Real && m_userProperty != null)
+                if (r.ResultType == ExpressionResultType.Number && m_userProperty != null)
                 {
                     if (m_userProperty.ResolveUnitType(PropDef.BW()) != TimeUnitType.Unitless)
                         r = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, r.GetNumber());

@@ -51,7 +51,7 @@ namespace App.Expressions
                         if (rs != null && rs.IsUnitTypeEvaluation())
                         {
                             ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, defaultTimeUnit, defaultTimeExponent, unitConversions, requireResultExactly, errorReporter);
-                            if (result.ResultType == ExpressionResultType.Real)
+                            if (result.ResultType == ExpressionResultType.Number)
                                 valueStack[StackPainter] = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
                             else
                                 valueStack[StackPainter] = result;
@@ -61,7 +61,7 @@ namespace App.Expressions
                             // Otherwise the expression is evaluated unitless and converted only
                             // when the function declares a unit.
                             ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, UnitType.Unspecified, 0, unitConversions, requireResultExactly, errorReporter);
-                            if (result.ResultType == ExpressionResultType.Real && _fe.GetUnitType() != UnitType.Unspecified)
+                            if (result.ResultType == ExpressionResultType.Number && _fe.GetUnitType() != UnitType.Unspecified)
                                 valueStack[StackPainter] = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
                             else
                                 valueStack[StackPainter] = result;

@@ -97,7 +97,7 @@ namespace App.Expressions
                 if (contextPos != null)
                 {
                     ExpressionValue r = EnterF(contextPos, runSpace);
-                    if (r.ResultType == ExpressionResultType.Real)
+                    if (r.ResultType == ExpressionResultType.Number)
                     {
                         SimulationRun rs = VariateStreamResolver.ResolveStreamSet(objectRunSpace, runSpace);
                         // NaN becomes 0 when there is no run or the run enables it; e.g. a NaN
@@ -158,7 +158,7 @@ namespace App.Expressions
 
         ExpressionValue EnterOrFuncResult(ElementRunSpace context, ExpressionValue result, UnitType defaultTimeUnit, int defaultTimeExponent, UnitConversionsSet unitConversions)
         {
-            if (result.ResultType == ExpressionResultType.Real && RequiresEnteredPropertyConversion(context))
+            if (result.ResultType == ExpressionResultType.Number && RequiresEnteredPropertyConversion(context))
                 result = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, (double)result);
             return result;
         }

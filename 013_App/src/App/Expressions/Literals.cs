@@ -142,7 +142,7 @@ namespace AggregateInstructions
         /// </summary>
         private int GetValidValue(ExpressionValue value, string color, IRuleReporter errorReporter, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace)
         {
-            if (value.ResultType != ExpressionResultType.Real)
+            if (value.ResultType != ExpressionResultType.Number)
             {
                 errorReporter.ReportError(string.Format(ResourceStrings.aHC(), color, value.GetString()), tokenRunSpace, objectRunSpace, null);
             }
@@ -298,7 +298,7 @@ namespace App.Expressions
             // string concatenation.
             if (operand1.ResultType == operand2.ResultType || (operand1.ResultType != ExpressionResultType.Any && operand2.ResultType == ExpressionResultType.Any))
             {
-                if (operand1.ResultType == ExpressionResultType.Real)
+                if (operand1.ResultType == ExpressionResultType.Number)
                 {
                     valueStack[stackPointer - 1] = (ExpressionValue)(operand1.GetNumber() + operand2.GetNumber());
                 }
@@ -309,7 +309,7 @@ namespace App.Expressions
             }
             else if (operand1.ResultType == ExpressionResultType.Any && operand2.ResultType != ExpressionResultType.Any)
             {
-                if (operand2.ResultType == ExpressionResultType.Real)
+                if (operand2.ResultType == ExpressionResultType.Number)
                 {
                     valueStack[stackPointer - 1] = (ExpressionValue)(operand1.GetNumber() + operand2.GetNumber());
                 }
@@ -756,8 +756,8 @@ namespace App.Expressions
             // floating point round-off errors, so real operands are
             // compared according to the configured floating point
             // comparison mode.
-            if (operand1.ResultType == ExpressionResultType.Real
-                && operand2.ResultType == ExpressionResultType.Real)
+            if (operand1.ResultType == ExpressionResultType.Number
+                && operand2.ResultType == ExpressionResultType.Number)
             {
                 double operand1Val = operand1.GetNumber(), operand2Val = operand2.GetNumber();
                 // The comparison mode and the two tolerances come from the model that owns this
@@ -863,8 +863,8 @@ namespace App.Expressions
                 errorReporter.ReportError(ResourceStrings.nk(), tokenRunSpace, objectRunSpace, tokenRun);
             }
 
-            if (operand1.ResultType == ExpressionResultType.Real
-                && operand2.ResultType == ExpressionResultType.Real)
+            if (operand1.ResultType == ExpressionResultType.Number
+                && operand2.ResultType == ExpressionResultType.Number)
             {
                 double operand1Val = operand1.GetNumber(), operand2Val = operand2.GetNumber();
                 var exprRoot = (FacilityModel)(object)objectRunSpace.Definition.dVy;

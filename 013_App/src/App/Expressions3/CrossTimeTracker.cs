@@ -261,7 +261,7 @@ namespace App.Expressions3
             return;
           // An event due now is kept while the rate still moves the value toward the threshold in
           // the chosen direction.
-          if (timeUntilCross != -1.0 && this.scheduledItem.DueTime == this.calendar.CurrentTime() && (this.Direction == CrossDirection.Up && this.variable.GetRateValue(this.variableParameterIndex) > 0.0 || this.Direction == CrossDirection.Down && this.variable.GetRateValue(this.variableParameterIndex) < 0.0))
+          if (timeUntilCross != -1.0 && this.scheduledItem.DueTime == this.calendar.CurrentTime() && (this.Direction == CrossDirection.Positive && this.variable.GetRateValue(this.variableParameterIndex) > 0.0 || this.Direction == CrossDirection.Negative && this.variable.GetRateValue(this.variableParameterIndex) < 0.0))
             return;
           // With local recompute enabled, an event due now is kept when the changed parameter is
           // the rate and that rate is zero.

@@ -222,7 +222,7 @@ namespace App.Facility
 			}
 			internal bool IsInputLogicUnset(ExternalNode ec)
 			{
-				return ec.GetInputLogicType() == global::Dorvetec.DorvetecEnums.NodeInputLogicType.Blank;
+				return ec.GetInputLogicType() == global::Dorvetec.DorvetecEnums.NodeInputLogicType.None;
 			}
 			internal ExternalNode SelectExternalNode(FacilityNode ec)
 			{

@@ -1475,7 +1475,7 @@ namespace App.Facility
 
         private bool TryGetSizeData(global::App.Model.StateRunSpace aa, out global::Engine.ValueKey ab)
         {
-            if (aa.ExpressionValue.ResultType == Dorvetec.ExpressionResultType.Real)
+            if (aa.ExpressionValue.ResultType == Dorvetec.ExpressionResultType.Number)
             {
                 // The index is truncated to an int and clamped to 0..Count-1, so an out-of-range
                 // value such as 7 with 3 entries uses entry 2 and -4 uses entry 0. The range test

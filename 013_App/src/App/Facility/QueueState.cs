@@ -440,7 +440,7 @@ namespace App.Facility
             if( _timeMonitor != null )
             {
                 // With a zero average, statistics are flagged as having no value.
-                StatisticFlag isInitialized = AverageNumberWaiting > 0 ? StatisticFlag.HasValue : StatisticFlag.None;
+                StatisticFlag isInitialized = AverageNumberWaiting > 0 ? StatisticFlag.Member1 : StatisticFlag.Member0;
 
                 archive.ReportStatistic( mgmt_Container , StatisticGroup.bjH , name_Container, RunSpace, AverageNumberWaiting , unitTypeId, isInitialized, UnitType.Unspecified );
                 archive.ReportStatistic( mgmt_Container , StatisticGroup.bjI , name_Container, RunSpace, MinimumNumberWaiting , unitTypeId, isInitialized, UnitType.Unspecified );

@@ -202,7 +202,7 @@ namespace App.Facility
             {
                 // Without entries every statistic is flagged as having no observations, matching
                 // the NaN values returned by the getters.
-                StatisticFlag flag = GetEntryCount() > 0 ? StatisticFlag.HasObservations : StatisticFlag.None;
+                StatisticFlag flag = GetEntryCount() > 0 ? StatisticFlag.Member1 : StatisticFlag.Member0;
                 string subject = StatisticSubject.Failure;
                 string category = QueueStatisticNames.FailureTime;
                 archive.ReportStatistic(category, StatisticGroup.NumberEntered, subject, this, (double)GetEntryCount(), null, flag, UnitType.Unspecified);

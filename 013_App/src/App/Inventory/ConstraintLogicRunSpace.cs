@@ -287,7 +287,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
         }
         // The flag marks whether any constraint was counted, so a zero count is reported apart
         // from real data.
-        var flag = ((ReportedCount() <= 0) ? StatisticFlag.bmy : StatisticFlag.bmx);
+        var flag = ((ReportedCount() <= 0) ? StatisticFlag.Member0 : StatisticFlag.Member1);
         archive.ReportStatistic(QueueStatisticNames.bjc, StatisticGroup.bjj, StatisticSubject.bJh, this, ReportedCount(), null, flag, UnitType.Unspecified);
         archive.ReportStatistic(QueueStatisticNames.bjD, StatisticGroup.bjj, StatisticSubject.bJh, this, TotalValue(), null, flag, UnitType.Time);
         base.GetReportedStatistics(archive);

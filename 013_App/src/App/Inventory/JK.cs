@@ -161,9 +161,9 @@ namespace App.Inventory
                     // and the requirement is still added if an inventory exists.
                     BreakpointRunSpace site = siteType switch
                     {
-                        InventorySiteType.AssociatedObtainable => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(this, ElementResolver.ObjectType.AssociatedObject, siteTypeSlot, siteObjectSlot, row, false, false),
-                        InventorySiteType.ParentObtainable => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(this, ElementResolver.ObjectType.ParentObject, siteTypeSlot, siteObjectSlot, row, false, false),
-                        InventorySiteType.SpecificObtainable => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(this, ElementResolver.ObjectType.SpecificObject, siteTypeSlot, siteObjectSlot, row, false, false),
+                        InventorySiteType.AssociatedObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(this, ElementResolver.ObjectType.AssociatedObject, siteTypeSlot, siteObjectSlot, row, false, false),
+                        InventorySiteType.ParentObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(this, ElementResolver.ObjectType.ParentObject, siteTypeSlot, siteObjectSlot, row, false, false),
+                        InventorySiteType.SpecificObject => ElementResolver.ResolveElementOfType<BreakpointRunSpace, ObjectNameProperty>(this, ElementResolver.ObjectType.SpecificObject, siteTypeSlot, siteObjectSlot, row, false, false),
                         _ => null,
                     };
 

@@ -44,7 +44,7 @@ namespace App.Inventory
             crossingDirectionDefinition.DisplayName = ResourceStrings.CrossingDirectionDisplayName();
             crossingDirectionDefinition.Description = ResourceStrings.CrossingDirectionDescription();
             crossingDirectionDefinition.CategoryName = ResourceStrings.MainCategory();
-            crossingDirectionDefinition.DefaultString = CrossDirection.Increasing.ToString();
+            crossingDirectionDefinition.DefaultString = CrossDirection.Positive.ToString();
             crossingDirectionDefinition.DependsOnProperty = monitorType;
             // The direction is required only when MonitorType holds the numeric value 1.
             crossingDirectionDefinition.RequiredWhenPropertyHasValue(1d);
@@ -80,7 +80,7 @@ namespace App.Inventory
             monitoredCrossingDirectionDefinition.DisplayName = ResourceStrings.CrossingDirectionDisplayName();
             monitoredCrossingDirectionDefinition.Description = ResourceStrings.CrossingDirectionDescription();
             monitoredCrossingDirectionDefinition.CategoryName = ResourceStrings.MainCategory();
-            monitoredCrossingDirectionDefinition.DefaultString = CrossDirection.Increasing.ToString();
+            monitoredCrossingDirectionDefinition.DefaultString = CrossDirection.Positive.ToString();
             monitoredCrossingDirectionDefinition.DependsOnProperty = monitoredMonitorType;
             monitoredCrossingDirectionDefinition.RequiredWhenPropertyHasValue(1d);
             EnumPropertyDefinition monitoredCrossingDirection = monitoredCrossingDirectionDefinition;
@@ -407,7 +407,7 @@ namespace App.Inventory
             }
             // A value monitor has no threshold. The direction is a placeholder, the threshold is
             // NaN, and the empty reference means no threshold observer is added.
-            this.StartCrossing(stateValue, monitorType, CrossDirection.Increasing, Expressions3.StateReference.Empty, double.NaN);
+            this.StartCrossing(stateValue, monitorType, CrossDirection.Positive, Expressions3.StateReference.Empty, double.NaN);
         }
 
         /// <summary>
@@ -566,7 +566,7 @@ namespace App.Inventory
                 // discrete case.
                 switch (this.Direction)
                 {
-                    case CrossDirection.Increasing:
+                    case CrossDirection.Positive:
                         if (this.StateValue.NumericValue > this.Threshold)
                         {
                             // The continuous test uses a strict less-than against the extrapolated
@@ -578,7 +578,7 @@ namespace App.Inventory
                             }
                         }
                         break;
-                    case CrossDirection.Decreasing:
+                    case CrossDirection.Negative:
                         if (this.StateValue.NumericValue < this.Threshold)
                         {
                             if ((!this.isContinuous && this.lastValue >= this.lastThreshold) || (this.isContinuous && this.ExtrapolatedValue() > this.lastThreshold))
@@ -631,7 +631,7 @@ namespace App.Inventory
                 int futurePriority = 3;
                 if (this.container != null)
                 {
-                    if (this.Direction == CrossDirection.Increasing)
+                    if (this.Direction == CrossDirection.Positive)
                     {
                         // The raised priority applies only to a container's content queue. It is
                         // used for an increasing threshold equal to the matching capacity (primary

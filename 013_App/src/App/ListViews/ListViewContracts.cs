@@ -68,6 +68,13 @@ namespace App.ListViews
 		NameDescending = 2,
 		TypeAscending = 3,
 		TypeDescending = 4,
+
+		// The time scales a Gantt view is shown at.
+		Hour = 5,
+		Day = 6,
+		Week = 7,
+		Month = 8,
+		Year = 9,
 	}
 
 	internal interface IFilterableRows

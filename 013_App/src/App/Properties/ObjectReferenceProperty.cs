@@ -968,11 +968,11 @@ namespace App.Properties {
                                                        null,
                                                        () => this.ba()
                                                            ? new[] { GalteZa.DefaultValueInstantiation.None.ToString(),
-                                                                     GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer.ToString() }
+                                                                     GalteZa.DefaultValueInstantiation.AutoCreateInstance.ToString() }
                                                            : new[] { GalteZa.DefaultValueInstantiation.None.ToString(),
                                                                      GalteZa.DefaultValueInstantiation.Auto.ToString(),
-                                                                     GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer.ToString(),
-                                                                     GalteZa.DefaultValueInstantiation.AutoCreateWithProcessContainer.ToString() },
+                                                                     GalteZa.DefaultValueInstantiation.AutoCreateInstance.ToString(),
+                                                                     GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance.ToString() },
                                                        null,
                                                        null,
                                                        null,
@@ -1172,15 +1172,15 @@ namespace App.Properties {
              && !( this.objectDefinition is NodeObject )
              && !( this.objectDefinition is LinkElement ) )
             ||   this.objectTypeProperty != null )
-          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer
-            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithProcessContainer );
+          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateInstance
+            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance );
     }
 
     private bool IsLocationTypeEnabled() {
       return ( this.objectDefinition != null
             || this.objectTypeProperty != null )
-          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer
-            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithProcessContainer );
+          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateInstance
+            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance );
     }
 
     /// <summary>
@@ -1191,16 +1191,16 @@ namespace App.Properties {
       return ( this.objectDefinition != null
             && !( this.objectDefinition is LinkElement )
             || this.objectTypeProperty != null )
-          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer
-            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithProcessContainer );
+          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateInstance
+            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance );
     }
 
     private bool IsLinkPlacementEnabled() {
       return ( this.objectDefinition != null
             && ( this.objectDefinition is LinkElement )
             || this.objectTypeProperty != null )
-          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer
-            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithProcessContainer );
+          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateInstance
+            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance );
     }
 
     /// <summary>
@@ -1210,8 +1210,8 @@ namespace App.Properties {
       return ( this.objectDefinition != null
             && this.objectDefinition.GetType() == typeof( FixedDefinition )
             || this.objectTypeProperty != null )
-          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer
-            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithProcessContainer );
+          && ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateInstance
+            || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance );
     }
 
     internal override IValueSource ValueProvider {
@@ -1531,8 +1531,8 @@ namespace App.Properties {
     /// as model scope.
     /// </summary>
     public BreakpointScope GetCreationState() {
-      if ( ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithElementContainer
-          || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateWithProcessContainer )
+      if ( ( this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.AutoCreateInstance
+          || this.DefaultValueInstantiation == GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance )
       &&   this.ba() )
         return BreakpointScope.Element;
       return BreakpointScope.Model;

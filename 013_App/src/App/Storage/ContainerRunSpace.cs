@@ -316,8 +316,8 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 
 		// The trackers restart on every notification, even when the value is unchanged, so
 		// crossing times follow the current content rates.
-		this.primaryFullTracker.Start(this.PrimaryCapacity().GetValue(), CrossDirection.Up, this.OnPrimaryFull, this, false);
-		this.primaryDrainTracker.Start(this.PrimaryCapacity().GetValue(), CrossDirection.Down, this.OnPrimaryDrained, this, false);
+		this.primaryFullTracker.Start(this.PrimaryCapacity().GetValue(), CrossDirection.Positive, this.OnPrimaryFull, this, false);
+		this.primaryDrainTracker.Start(this.PrimaryCapacity().GetValue(), CrossDirection.Negative, this.OnPrimaryDrained, this, false);
 
 		// An equal capacity skips the status refresh, avoiding a redundant full or empty
 		// evaluation.
@@ -343,8 +343,8 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			this.SecondaryCapacity().A(0.0);
 		}
 
-		this.secondaryFullTracker.Start(this.SecondaryCapacity().GetValue(), CrossDirection.Up, this.OnSecondaryFull, this, false);
-		this.secondaryDrainTracker.Start(this.SecondaryCapacity().GetValue(), CrossDirection.Down, this.OnSecondaryDrained, this, false);
+		this.secondaryFullTracker.Start(this.SecondaryCapacity().GetValue(), CrossDirection.Positive, this.OnSecondaryFull, this, false);
+		this.secondaryDrainTracker.Start(this.SecondaryCapacity().GetValue(), CrossDirection.Negative, this.OnSecondaryDrained, this, false);
 
 		if (this.SecondaryCapacity().GetValue() == this.secondaryCapacity)
 		{
@@ -551,11 +551,11 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			// due now, the full state ends and the up tracker is rearmed.
 			if (this.ContentQueue().GetMaxVolume() < 0.0)
 			{
-					double timeActualNow = this.GetTimeSource().d() + this.ContentQueue().GetVolumeTimeUntilCross(this.primaryCapacity, CrossDirection.Down);
+					double timeActualNow = this.GetTimeSource().d() + this.ContentQueue().GetVolumeTimeUntilCross(this.primaryCapacity, CrossDirection.Negative);
 					if (timeActualNow == this.GetTimeSource().d())
 					{
 						flag = true;
-						this.primaryFullTracker.Start(this.PrimaryCapacity().GetValue(), CrossDirection.Up, this.OnPrimaryFull, this, false);
+						this.primaryFullTracker.Start(this.PrimaryCapacity().GetValue(), CrossDirection.Positive, this.OnPrimaryFull, this, false);
 					}
 			}
 
@@ -623,11 +623,11 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 
 			if (this.ContentQueue().GetMaxWeight() < 0.0)
 			{
-				var timeActualNow = this.GetTimeSource().d() + this.ContentQueue().GetWeightTimeUntilCross(this.secondaryCapacity, CrossDirection.Down);
+				var timeActualNow = this.GetTimeSource().d() + this.ContentQueue().GetWeightTimeUntilCross(this.secondaryCapacity, CrossDirection.Negative);
 				if (timeActualNow == this.GetTimeSource().d())
 				{
 					flag = true;
-					this.secondaryFullTracker.Start(this.SecondaryCapacity().GetValue(), CrossDirection.Up, this.OnSecondaryFull, this, false);
+					this.secondaryFullTracker.Start(this.SecondaryCapacity().GetValue(), CrossDirection.Positive, this.OnSecondaryFull, this, false);
 				}
 			}
 

@@ -355,7 +355,7 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 		{
 			if(IsReportable())
 			{
-				StatisticFlag flag = Count() > 0.0 ? StatisticFlag.HasObservations : StatisticFlag.None;
+				StatisticFlag flag = Count() > 0.0 ? StatisticFlag.Member1 : StatisticFlag.Member0;
 				archive.ReportStatistic(ResultsDataItem, StatisticGroup.Observations, ResultsCategory, this, Count(), ResultsDataSource, flag, UnitType.Unspecified);
 				archive.ReportStatistic(ResultsDataItem, StatisticGroup.Average, ResultsCategory, this, Average(), ResultsDataSource, flag, UnitType);
 				archive.ReportStatistic(ResultsDataItem, StatisticGroup.Minimum, ResultsCategory, this, Minimum(), ResultsDataSource, flag, UnitType);

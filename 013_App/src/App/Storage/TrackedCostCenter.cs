@@ -177,11 +177,11 @@ namespace App.Storage
 				// A cost of exactly zero is reported without the NonZero flag.
 				if (Cost.j() == 0.0)
 				{
-					flag = StatisticFlag.None;
+					flag = StatisticFlag.Member0;
 				}
 				else
 				{
-					flag = StatisticFlag.NonZero;
+					flag = StatisticFlag.Member1;
 				}
 				archive.ReportStatistic(dataItem, StatisticGroup.bjj, category, (IDataSourceInfoProvider)this, Cost.j(), dataSource, flag, UnitType.Currency);
 				base.GetReportedStatistics(archive);

@@ -60,7 +60,7 @@ namespace App.Support
             this.SetLogicType((NodeInputLogicType) this.externalNode.GetInputLogicTypeProperty().A(this.GetParentElement(), this.GetParentElement().ParentObjectRunSpace2));
             switch (this.GetLogicType())
             {
-                case NodeInputLogicType.FacilityNode:
+                case NodeInputLogicType.Node:
                     // The target is resolved and cached here only when the property evaluates to
                     // exactly 1.0. Otherwise the getters resolve it again on every call.
                     if (((PropertyInstance) this.externalNode.GetNodeProperty()).A(this.nodeRunSpace, this.GetParentElement()) == 1.0)
@@ -73,7 +73,7 @@ namespace App.Support
                     }
                     break;
                     
-                    case NodeInputLogicType.ProcessingStation:
+                    case NodeInputLogicType.Station:
                     if (((PropertyInstance) this.externalNode.GetStationProperty()).A(this.nodeRunSpace, this.GetParentElement()) == 1.0)
                     {
                         this.SetReady(true);
@@ -148,7 +148,7 @@ namespace App.Support
         {
             switch (this.GetLogicType())
             {
-                case NodeInputLogicType.FacilityNode:
+                case NodeInputLogicType.Node:
                 {
                     TransferNode targetNode = this.GetLogicNode();
                     if (targetNode == null)
@@ -163,7 +163,7 @@ namespace App.Support
                     }
                     return targetNode.ComputeForwardDistance(entity);
                 }
-                case NodeInputLogicType.ProcessingStation:
+                case NodeInputLogicType.Station:
                 {
                     Station2 station = this.GetLogicQueue();
                     if (station != null)
@@ -187,7 +187,7 @@ namespace App.Support
 
         public TransferNode GetLogicNode()
         {
-            if (this.GetLogicType() != NodeInputLogicType.FacilityNode)
+            if (this.GetLogicType() != NodeInputLogicType.Node)
             {
                 return null;
             }
@@ -208,7 +208,7 @@ namespace App.Support
         {
             switch (this.GetLogicType())
             {
-                case NodeInputLogicType.FacilityNode:
+                case NodeInputLogicType.Node:
                 {
                     if (followNode)
                     {
@@ -226,7 +226,7 @@ namespace App.Support
                     }
                     return null;
                 }
-                case NodeInputLogicType.ProcessingStation:
+                case NodeInputLogicType.Station:
                 {
                     Station2 station = this.logicStation ?? ElementResolver.ResolveSpecificElementInParent<Station2>(this.nodeRunSpace, (PropertyInstance)this.externalNode.GetStationProperty(), this.GetParentElement(), false, false);
                     if (followChain && (station != null))
@@ -250,7 +250,7 @@ namespace App.Support
         {
             switch (this.GetLogicType())
             {
-                case NodeInputLogicType.FacilityNode:
+                case NodeInputLogicType.Node:
                 {
                     if (followNode)
                     {
@@ -281,10 +281,10 @@ namespace App.Support
         {
             switch (this.GetLogicType())
             {
-                case NodeInputLogicType.FacilityNode:
+                case NodeInputLogicType.Node:
                     return this.GetLogicNode();
 
-                case NodeInputLogicType.ProcessingStation:
+                case NodeInputLogicType.Station:
                     return this.GetLogicQueue();
 
                 case NodeInputLogicType.Container:

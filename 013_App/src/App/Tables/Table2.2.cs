@@ -352,7 +352,7 @@ namespace App.Tables
             {
                 if (keyState.DataType == NumericDataType.Real)
                 {
-                    if (value.ResultType != ExpressionResultType.Numeric)
+                    if (value.ResultType != ExpressionResultType.Number)
                     {
                         text = string.Format("Attempting to initialize real key state '{0}' to non-numeric value: {1}", keyState.Name, value);
                     }
@@ -367,7 +367,7 @@ namespace App.Tables
                 }
                 else if (keyState.DataType == NumericDataType.Integer)
                 {
-                    if (value.ResultType != ExpressionResultType.Numeric)
+                    if (value.ResultType != ExpressionResultType.Number)
                     {
                         text = string.Format("Attempting to initialize integer key state '{0}' to non-integer value: {1}", keyState.Name, value);
                     }
