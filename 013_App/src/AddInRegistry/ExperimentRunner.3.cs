@@ -240,7 +240,7 @@ namespace AddInRegistry
 
 					// Only these three statuses count toward completion. Failed is not counted
 					// here, although it is still reported to the callback below.
-					if (dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Aborted ||
+					if (dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Canceled ||
 					    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Completed ||
 					    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Halted)
 						completedReplications++;
@@ -250,9 +250,9 @@ namespace AddInRegistry
 					    case GalteZa.ExperimentationStatus.Halted:
 					        ag.count++;
 					        break;
-					    // An aborted replication both counts as extra and sets endRequested.
+					    // A canceled replication both counts as extra and sets endRequested.
 					    // CreateReplicationBatch resets that flag at the start of each run.
-					    case GalteZa.ExperimentationStatus.Aborted:
+					    case GalteZa.ExperimentationStatus.Canceled:
 					        ag.extraCount++;
 					        endRequested = true;
 					        break;
@@ -277,7 +277,7 @@ namespace AddInRegistry
 					if (ag.callback != null)
 					{
 						if (dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Failed ||
-						    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Aborted ||
+						    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Canceled ||
 						    dataMessage.GetStatus() == GalteZa.ExperimentationStatus.Halted)
 						{
 							var failMsg = dataMessage.GetMessage();

@@ -290,8 +290,8 @@ namespace Engine
             stepObj.EventName.HXJ = waitCondition;
         });
         /// <summary>
-        /// The row passed to Q().A has a different shape for each target type: two cells for a
-        /// station, three for a worker pool with the middle one empty, and one for a conveyor.
+        /// The row passed to Q().A has a different shape for each target type: two cells for
+        /// Specific, three for FromList with the middle one empty, and one for ParentObject.
         /// Other target types add no row.
         /// </summary>
         public void AddSeize(OwnerType ownerType, ObjectSeizeType objectType, string seizeTargetName) => AddStep<hf, SeizeStep>(stepObj =>
@@ -299,13 +299,13 @@ namespace Engine
             stepObj.P().HXJ = ownerType.ToString();
             switch( objectType)
             {
-                case ObjectSeizeType.StationType:
+                case ObjectSeizeType.Specific:
                     stepObj.Q().A(new string[,] { { objectType.ToString(), seizeTargetName } });
                     break;
-                case ObjectSeizeType.WorkerPoolType:
+                case ObjectSeizeType.FromList:
                     stepObj.Q().A(new string[,] { { objectType.ToString(), string.Empty, seizeTargetName } });
                     break;
-                case ObjectSeizeType.ConveyorType:
+                case ObjectSeizeType.ParentObject:
                     stepObj.Q().A(new string[,] { { objectType.ToString() } });
                     break;
             }
@@ -319,13 +319,13 @@ namespace Engine
             stepObj.P().HXJ = ownerType.ToString();
             switch (objectType)
             {
-                case ObjectSeizeType.StationType:
+                case ObjectSeizeType.Specific:
                     stepObj.Q().A(new string[,] { { objectType.ToString(), seizeTargetName } });
                     break;
-                case ObjectSeizeType.WorkerPoolType:
+                case ObjectSeizeType.FromList:
                     stepObj.Q().A(new string[,] { { objectType.ToString(), string.Empty, seizeTargetName } });
                     break;
-                case ObjectSeizeType.ConveyorType:
+                case ObjectSeizeType.ParentObject:
                     stepObj.Q().A(new string[,] { { objectType.ToString() } });
                     break;
             }
