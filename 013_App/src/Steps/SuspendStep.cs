@@ -46,7 +46,7 @@ namespace Steps
             pd0.DisplayName = ResourceStrings.aNP();
             pd0.Description = ResourceStrings.aNo();
             pd0.CategoryName = ResourceStrings.cs();
-            pd0.DefaultString = SuspendResumeType.ProcessActions.ToString();
+            pd0.DefaultString = SuspendResumeType.Process.ToString();
             pd0.RequiredValue = true;
 
             ElementReferenceProperty pd1 = new ElementReferenceProperty("ProcessName", typeof(ProcessElement));
@@ -56,9 +56,9 @@ namespace Steps
             pd1.DefaultString = string.Empty;
             pd1.RequiredValue = false;
             ((PropertyDefinition)pd1).HXa = (NumericPropertyDefinition)pd0;
-            pd1.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd1.SwitchNumericCondition = SwitchNumericConditions.Equal;
             // 0 is the value the process name and token match condition are switched on. The
-            // default SuspendType is ProcessActions, so these two appear first.
+            // default SuspendType is Process, so these two appear first.
             pd1.d(0d);
             ((PropertyDefinition)pd1).A(Dorvetec.DorvetecEnums.PropertyValueListFilterType.ProcessNameActiveProcesses);
             pd1.AllowProcessInputArguments = false;
@@ -72,7 +72,7 @@ namespace Steps
             pd2.RequiredValue = false;
             pd2.SupportForeignStates = true;
             ((PropertyDefinition)pd2).HXa = (NumericPropertyDefinition)pd0;
-            pd2.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd2.SwitchNumericCondition = SwitchNumericConditions.Equal;
             ((PropertyDefinition)pd2).d(0d);
 
             EnumPropertyDefinition pd3 = new EnumPropertyDefinition("ObjectType", typeof(SuspendResumeObjectType));
@@ -81,8 +81,8 @@ namespace Steps
             pd3.CategoryName = ResourceStrings.cs();
             pd3.DefaultString = SuspendResumeObjectType.AssociatedObject.ToString();
             ((PropertyDefinition)pd3).HXa = (NumericPropertyDefinition)pd0;
-            pd3.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-            ((PropertyDefinition)pd3).d((double)SuspendResumeType.ModelObjectMovement);
+            pd3.SwitchNumericCondition = SwitchNumericConditions.Equal;
+            ((PropertyDefinition)pd3).d((double)SuspendResumeType.ObjectMovement);
 
             ElementReferenceProperty pd4 = new ElementReferenceProperty("Object");
             pd4.DisplayName = ResourceStrings.aNK();
@@ -100,10 +100,10 @@ namespace Steps
             pd5.DefaultString = string.Empty;
             pd5.RequiredValue = false;
             ((PropertyDefinition)pd5).HXa = (NumericPropertyDefinition)pd0;
-            pd5.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd5.SwitchNumericCondition = SwitchNumericConditions.Equal;
             // The flow regulator and batch logic references each appear only for their own
             // SuspendType value.
-            pd5.d((double)SuspendResumeType.FlowRegulatorResume);
+            pd5.d((double)SuspendResumeType.RegulatorFlow);
 
             ElementReferenceProperty pd6 = new ElementReferenceProperty("BatchLogicName", typeof(BatchLogicElement));
             pd6.DisplayName = ResourceStrings.aNI();
@@ -112,8 +112,8 @@ namespace Steps
             pd6.DefaultString = string.Empty;
             pd6.RequiredValue = false;
             ((PropertyDefinition)pd6).HXa = (NumericPropertyDefinition)pd0;
-            pd6.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-            pd6.d((double)SuspendResumeType.BatchLogicSuspend);
+            pd6.SwitchNumericCondition = SwitchNumericConditions.Equal;
+            pd6.d((double)SuspendResumeType.BatchLogic);
 
             // The repeating group mirrors the top-level properties with a "SuspendActions" prefix
             // and adds a skip condition. The skip condition exists only per row.
@@ -142,7 +142,7 @@ namespace Steps
             pd8.DisplayName = ResourceStrings.aNP();
             pd8.Description = ResourceStrings.aNo();
             pd8.CategoryName = ResourceStrings.cs();
-            pd8.DefaultString = SuspendResumeType.ProcessActions.ToString();
+            pd8.DefaultString = SuspendResumeType.Process.ToString();
             pd8.RequiredValue = true;
 
             ElementReferenceProperty pd9 = new ElementReferenceProperty("SuspendActionsProcessName", typeof(ProcessElement));
@@ -152,7 +152,7 @@ namespace Steps
             pd9.DefaultString = string.Empty;
             pd9.RequiredValue = false;
             ((PropertyDefinition)pd9).HXa = (NumericPropertyDefinition)pd8;
-            pd9.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd9.SwitchNumericCondition = SwitchNumericConditions.Equal;
             pd9.d(0d);
             ((PropertyDefinition)pd9).A(Dorvetec.DorvetecEnums.PropertyValueListFilterType.ProcessNameActiveProcesses);
             pd9.AllowProcessInputArguments = false;
@@ -166,7 +166,7 @@ namespace Steps
             pd10.RequiredValue = false;
             pd10.SupportForeignStates = true;
             ((PropertyDefinition)pd10).HXa = (NumericPropertyDefinition)pd8;
-            pd10.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
+            pd10.SwitchNumericCondition = SwitchNumericConditions.Equal;
             ((PropertyDefinition)pd10).d(0d);
 
             EnumPropertyDefinition pd11 = new EnumPropertyDefinition("SuspendActionsObjectType", typeof(SuspendResumeObjectType));
@@ -175,8 +175,8 @@ namespace Steps
             pd11.CategoryName = ResourceStrings.cs();
             pd11.DefaultString = SuspendResumeObjectType.AssociatedObject.ToString();
             ((PropertyDefinition)pd11).HXa = (NumericPropertyDefinition)pd8;
-            pd11.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-            ((PropertyDefinition)pd11).d((double)SuspendResumeType.ModelObjectMovement);
+            pd11.SwitchNumericCondition = SwitchNumericConditions.Equal;
+            ((PropertyDefinition)pd11).d((double)SuspendResumeType.ObjectMovement);
 
             ElementReferenceProperty pd12 = new ElementReferenceProperty("SuspendActionsObject");
             pd12.DisplayName = ResourceStrings.aNK();
@@ -194,8 +194,8 @@ namespace Steps
             pd13.DefaultString = string.Empty;
             pd13.RequiredValue = false;
             ((PropertyDefinition)pd13).HXa = (NumericPropertyDefinition)pd8;
-            pd13.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-            pd13.d((double)SuspendResumeType.FlowRegulatorResume);
+            pd13.SwitchNumericCondition = SwitchNumericConditions.Equal;
+            pd13.d((double)SuspendResumeType.RegulatorFlow);
 
             ElementReferenceProperty pd14 = new ElementReferenceProperty("SuspendActionsBatchLogicName", typeof(BatchLogicElement));
             pd14.DisplayName = ResourceStrings.aNI();
@@ -204,8 +204,8 @@ namespace Steps
             pd14.DefaultString = string.Empty;
             pd14.RequiredValue = false;
             ((PropertyDefinition)pd14).HXa = (NumericPropertyDefinition)pd8;
-            pd14.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-            pd14.d((double)SuspendResumeType.BatchLogicSuspend);
+            pd14.SwitchNumericCondition = SwitchNumericConditions.Equal;
+            pd14.d((double)SuspendResumeType.BatchLogic);
 
             ExpressionPropertyDefinition pd15 = new ExpressionPropertyDefinition("SuspendActionsSkipSuspendCondition");
             pd15.DisplayName = ResourceStrings.aNN();
@@ -329,7 +329,7 @@ namespace Steps
 
         /// <summary>
         /// Models saved before load version 56 used two movement values that are now split into
-        /// ModelObjectMovement plus an object type. AssociatedObjectMovement becomes
+        /// ObjectMovement plus an object type. AssociatedObjectMovement becomes
         /// AssociatedObject and ParentObjectMovement becomes ParentObject.
         /// </summary>
         public override void DoVersionUpgrade(LoadContext originalModelVersion)
@@ -342,13 +342,13 @@ namespace Steps
                 {
                     if (NameComparer.A(this.GetSuspendTypePropertyInstance().HXF, "AssociatedObjectMovement"))
                     {
-                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ModelObjectMovement.ToString();
+                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ObjectMovement.ToString();
                         this.GetObjectTypePropertyInstance().HXJ = SuspendResumeObjectType.AssociatedObject.ToString();
 
                     }
                     else if (NameComparer.A(this.GetSuspendTypePropertyInstance().HXF, "ParentObjectMovement"))
                     {
-                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ModelObjectMovement.ToString();
+                        this.GetSuspendTypePropertyInstance().HXJ = SuspendResumeType.ObjectMovement.ToString();
                         this.GetObjectTypePropertyInstance().HXJ = SuspendResumeObjectType.ParentObject.ToString();
                     }
                 }
@@ -393,7 +393,7 @@ namespace Steps
             SuspendResumeType chosenType = (SuspendResumeType)suspendTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, ndx);
             switch (chosenType)
             {
-                case SuspendResumeType.ProcessActions:
+                case SuspendResumeType.Process:
                     ProcessFlow process = ElementResolver.ResolveSpecificElementProperty<ProcessFlow, ObjectReferenceProperty>(token, processNamePropertyInstance, ndx, false, false);
                     if (null != process)
                     {
@@ -432,7 +432,7 @@ namespace Steps
                             token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.auy(), numberIdle.ToString(), process.HierarchicalName));
                     }
                     break;
-                case SuspendResumeType.ModelObjectMovement:
+                case SuspendResumeType.ObjectMovement:
                     // An unresolved object is ignored. An object that resolves but has no movement
                     // characteristics is reported as an error rather than suspended.
                     ObjectRunSpace targetObject = ElementResolver.ResolveElementByProperty<ObjectRunSpace, ObjectReferenceProperty>(token, objectTypePropertyInstance, objectPropertyInstance, ndx, false, false);
@@ -451,7 +451,7 @@ namespace Steps
                         }
                     }
                     break;
-                case SuspendResumeType.FlowRegulatorResume:
+                case SuspendResumeType.RegulatorFlow:
                     RegulatorBlock regulator = ElementResolver.ResolveSpecificElementProperty<RegulatorBlock, ObjectReferenceProperty>(token, flowRegulatorNamePropertyInstance, ndx, false, false);
                     if (null != regulator)
                     {
@@ -462,7 +462,7 @@ namespace Steps
                         regulator.IncrementSuspensions();
                     }
                     break;
-                case SuspendResumeType.BatchLogicSuspend:
+                case SuspendResumeType.BatchLogic:
                     BatchLogicRunSpace batchLogic = ElementResolver.ResolveSpecificElementProperty<BatchLogicRunSpace, ObjectReferenceProperty>(token, batchLogicNamePropertyInstance, ndx, false, false);
                     if (null != batchLogic)
                     {

@@ -204,10 +204,10 @@ internal class TransferNode : BreakpointRunSpace
         if (entity.BY()) { entity.DestinationNode = null; }
         switch (IsTracked()!.GetLogicType())
         {
-        case NodeInputLogicType.Route: IsTracked()!.GetLogicNode()!.A(entity, token); break;
-        case NodeInputLogicType.Reject: IsTracked()!.GetLogicQueue()!.A(entity, token); break;
-        case NodeInputLogicType.Decide:
-            // Decide logic needs a regulator to request the transfer itself; without one it falls
+        case NodeInputLogicType.Node: IsTracked()!.GetLogicNode()!.A(entity, token); break;
+        case NodeInputLogicType.Station: IsTracked()!.GetLogicQueue()!.A(entity, token); break;
+        case NodeInputLogicType.Container:
+            // Container logic needs a regulator to request the transfer itself; without one it falls
             // back to the logic store.
             if (regulator is null) { IsTracked()!.GetLogicStore()!.A(entity, token); }
             else { regulator.RequestTransferWithContext(token, entity, TransferToType.Other, IsTracked()!); }
@@ -230,10 +230,10 @@ internal class TransferNode : BreakpointRunSpace
             var ranking = GetHierarchicalDisplayName().GetItemList()!.A();
             switch (ranking) {
                 // First-in-first-out: a newcomer can't overtake anyone already waiting.
-                case QueueRanking.First: return false;
-                case QueueRanking.Last: return true;
-                case QueueRanking.LowestAttribute:
-                case QueueRanking.HighestAttribute:
+                case QueueRanking.FirstInFirstOut: return false;
+                case QueueRanking.LastInFirstOut: return true;
+                case QueueRanking.SmallestValueFirst:
+                case QueueRanking.LargestValueFirst:
                     using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null))
                     {
                         var entityValue = (double) _definition.GetOutputDistanceSource()!.F(proxy, ParentObjectRunSpace2)!;
@@ -241,7 +241,7 @@ internal class TransferNode : BreakpointRunSpace
                         // Lowest ranking admits the newcomer only when its value is strictly below
                         // the head's value, highest only when it is strictly above. A tie stays
                         // behind the queue.
-                        return GetHierarchicalDisplayName().GetItemList()!.A() is QueueRanking.LowestAttribute ? entityValue < firstValue : entityValue > firstValue;
+                        return GetHierarchicalDisplayName().GetItemList()!.A() is QueueRanking.SmallestValueFirst ? entityValue < firstValue : entityValue > firstValue;
                     }
                 default: break;
             }
@@ -667,7 +667,7 @@ internal class TransferNode : BreakpointRunSpace
             {
                 SetNodeInput(new NodeInput(this, ((Element) _definition.HIX).GetRunSpace(ParentObjectRunSpace2) as BreakpointRunSpace));
             }
-            GetRunSpaceContext()!.SetRanking(QueueRanking.First, null);
+            GetRunSpaceContext()!.SetRanking(QueueRanking.FirstInFirstOut, null);
             // The waiting queue's ranking and ranking expression come from the definition. Removal
             // through the queue uses ReleaseQueuedTraveler so the entity is detached.
             GetHierarchicalDisplayName()!.SetRanking((QueueRanking) _definition.GetOutputConstraintSource()!.A(this, ParentObjectRunSpace2)!, _definition.GetOutputDistanceSource(), (context, item) => ReleaseQueuedTraveler(context, item));

@@ -87,13 +87,13 @@ namespace App.Experimentation
             double p;
             switch (ConfidenceLevel)
             {
-                case StatisticConfidenceIntervalType.Interval90Percent:
+                case StatisticConfidenceIntervalType.Point90:
                     p = 0.90;
                     break;
-                case StatisticConfidenceIntervalType.Interval98Percent:
+                case StatisticConfidenceIntervalType.Point98:
                     p = 0.98;
                     break;
-                case StatisticConfidenceIntervalType.Interval99Percent:
+                case StatisticConfidenceIntervalType.Point99:
                     p = 0.99;
                     break;
                 default:
@@ -196,7 +196,7 @@ namespace App.Experimentation
                         "Time expired waiting for statistics to be returned from background thread.");
                 }
             }
-            // On cancellation, scenarios that did not complete are marked Aborted, and completed
+            // On cancellation, scenarios that did not complete are marked Canceled, and completed
             // ones keep their status.
             if (e.Cancelled)
             {
@@ -205,7 +205,7 @@ namespace App.Experimentation
                     if (scenario.RunStatus != 
                         ExperimentationStatus.Completed)
                         scenario.RunStatus = 
-                            ExperimentationStatus.Aborted;
+                            ExperimentationStatus.Canceled;
                 }
             }
             FinishRun(

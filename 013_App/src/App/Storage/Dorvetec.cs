@@ -355,7 +355,7 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 		{
 			if(IsReportable())
 			{
-				StatisticFlag flag = Count() > 0.0 ? StatisticFlag.HasObservations : StatisticFlag.None;
+				StatisticFlag flag = Count() > 0.0 ? StatisticFlag.Member1 : StatisticFlag.Member0;
 				archive.ReportStatistic(ResultsDataItem, StatisticGroup.Observations, ResultsCategory, this, Count(), ResultsDataSource, flag, UnitType.Unspecified);
 				archive.ReportStatistic(ResultsDataItem, StatisticGroup.Average, ResultsCategory, this, Average(), ResultsDataSource, flag, UnitType);
 				archive.ReportStatistic(ResultsDataItem, StatisticGroup.Minimum, ResultsCategory, this, Minimum(), ResultsDataSource, flag, UnitType);
@@ -412,9 +412,9 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 				// one, the interval here is always None.
 				if(ParentObjectRunSpace2.GetRunSpaceContext().GetReplicationsRequired() <= 1)
 				{
-					if(interval == StatisticConfidenceIntervalType.DorvetecDefined)
+					if(interval == StatisticConfidenceIntervalType.Default)
 					{
-						// DorvetecDefined resolves to None for zero replications, and to the run
+						// Default resolves to None for zero replications, and to the run
 						// context's confidence level for one. Explicit choices pass through
 						// unchanged.
 						if(ParentObjectRunSpace2.GetRunSpaceContext().GetReplicationsRequired() == 0)
