@@ -36,6 +36,11 @@ namespace App.Diagnostics
         private string statusTimeUnits;
         private string statusVolumeFlowRateUnits;
         private string statusVolumeUnits;
+        private double updateInterval = 1.0;
+        private int timeUnitIndex;
+        private bool updateEnabled = true;
+        private int replicationLimit;
+        private double startOffset;
 
         /// <summary>
         /// The date of a date and time, its time of day dropped.
@@ -228,6 +233,69 @@ namespace App.Diagnostics
         public int CalendarEventsBetweenCallbacksForInteractiveRun { get; set; }
 
         public ModelLoadAction LoadAction { get; set; }
+
+        /// <summary>
+        /// The interval between updates, in the time unit at GetTimeUnitIndex.
+        /// </summary>
+        public double GetUpdateInterval()
+        {
+            return updateInterval;
+        }
+
+        public void SetUpdateInterval(double value)
+        {
+            updateInterval = value;
+        }
+
+        /// <summary>
+        /// The index of the time unit the update interval is given in.
+        /// </summary>
+        public int GetTimeUnitIndex()
+        {
+            return timeUnitIndex;
+        }
+
+        public void SetTimeUnitIndex(int value)
+        {
+            timeUnitIndex = value;
+        }
+
+        public int GetTimeUnits() => GetTimeUnitIndex();
+
+        public bool IsUpdateEnabled()
+        {
+            return updateEnabled;
+        }
+
+        public void SetUpdateEnabled(bool value)
+        {
+            updateEnabled = value;
+        }
+
+        /// <summary>
+        /// The most replications run at once; 0 leaves the number to the replication dispatcher.
+        /// </summary>
+        public int GetReplicationLimit()
+        {
+            return replicationLimit;
+        }
+
+        public void SetReplicationLimit(int value)
+        {
+            replicationLimit = value;
+        }
+
+        public int GetMaxConcurrentReplications() => GetReplicationLimit();
+
+        public double GetStartOffset()
+        {
+            return startOffset;
+        }
+
+        public void SetStartOffset(double value)
+        {
+            startOffset = value;
+        }
 
         #endregion
 
