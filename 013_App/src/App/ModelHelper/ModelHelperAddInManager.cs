@@ -197,6 +197,8 @@ internal class ModelHelperAddInManager
         }
     }
 
+    public void AfterBuildGridPropertyItemsCallback(GridItemList items) => ApplyAddInProperties(items);
+
     public void RaiseModelNotified(IDravoTra project, IModel model, string message) => modelNotified?.Invoke(project, model, message);
 
     public void AddBeforeEnableHandler(Action<IDravoTra, IModel, string> handler) => modelNotified += handler;
@@ -241,6 +243,8 @@ internal class ModelHelperAddInManager
         }
         return true;
     }
+
+    public bool AutosavingStartingCallback(IDravoTra project, IModel model) => CanEnableModel(project, model);
 
     public void AddBeforeEnableHandler(Action<IDravoTra, IModel, ImportCancelArgs> value) => beforeEnable += value;
 
@@ -331,6 +335,8 @@ internal class ModelHelperAddInManager
 
     private void SetEnvironment(GalteZa.Extensions.ModelAddInEnvironment value) => this.environment = value;
 
+    public void EnteringModelCallback(GalteZa.Extensions.ModelAddInEnvironment environment) => SetEnvironment(environment);
+
     /// <summary>
     /// Restores placeholders read from XML into real instances; only a missing helper is reported
     /// to the load context, other failures stay silent and keep the placeholder.
@@ -345,6 +351,8 @@ internal class ModelHelperAddInManager
                 loadContext.a(string.Format(ResourceStrings.Ul(), (object) selectedProperties.Name, (object) selectedProperties.Id, (object) this.GetContext().Name), (string) null);
         }
     }
+
+    internal void ResolveReferences(GalteZa.Extensions.ModelAddInEnvironment environment, LoadContext loadContext) => StartAddIns(environment, loadContext);
 
     /// <summary>
     /// The environment argument is not used; every instance is disposed regardless and the list

@@ -406,6 +406,15 @@ internal class StatisticsReturnValueCollection( IUnitContext context )
         return _returnValues;
     }
 
+    public BindingList< StatisticsReturnValue > a() => GetReturnValues();
+
+    /// <summary>
+    /// True once the binding list exists, so there are bound views to reset.
+    /// </summary>
+    public bool HasBindingSource() => _returnValues != null;
+
+    public BindingList< StatisticsReturnValue > GetBindingSource() => GetReturnValues();
+
     public void ClearAll()
     {
         // A pending stream is dropped unread, so its values are lost rather than loaded.
@@ -503,6 +512,8 @@ internal class StatisticsReturnValueCollection( IUnitContext context )
         foreach ( var returnValue in GetReturnValues() )
             returnValue.WriteToByteStream( writer, indices );
     }
+
+    public void WriteStatistics( Stream stream ) => WriteBinary( stream );
 
     public void SetSourceStream( Stream stream )
     {
