@@ -1256,7 +1256,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		rankingExpression.CategoryName = ResourceStrings.ProcessLogicCategory();
 		((PropertyDefinition)rankingExpression).SwitchProperty = (NumericPropertyDefinition)rankingRule;
 		((PropertyDefinition)rankingExpression).SetSwitchNumericValue(1.0);
-		rankingExpression.SwitchNumericCondition = SwitchNumericConditions.GreaterThanOrEqual;
+		rankingExpression.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
 		rankingExpression.RequiredValue = false;
 		GetProperties().Add(rankingExpression);
 		SelectionRulePropertyDefinition selectionRule = new("DynamicSelectionRule");

@@ -1022,15 +1022,15 @@ namespace App.Facility
                 }
                 switch (property.DefaultValueInstantiation)
                 {
-                    // Nodal only links to an existing element, Always always creates one, and
-                    // BehindLink creates one only when no existing element matches.
-                    case GalteZa.DefaultValueInstantiation.Nodal:
+                    // FirstInstance only links to an existing element, AutoCreateInstance always creates one, and
+                    // FirstOrAutoCreateInstance creates one only when no existing element matches.
+                    case GalteZa.DefaultValueInstantiation.FirstInstance:
                         LinkExistingDefault(defaults.Target, property);
                         break;
-                    case GalteZa.DefaultValueInstantiation.Always:
+                    case GalteZa.DefaultValueInstantiation.AutoCreateInstance:
                         CreateDefaultReference(scope, location, defaults.Target, property);
                         break;
-                    case GalteZa.DefaultValueInstantiation.BehindLink:
+                    case GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance:
                         if (!LinkExistingDefault(defaults.Target, property))
                         {
                             CreateDefaultReference(scope, location, defaults.Target, property);
