@@ -407,10 +407,10 @@ internal class ExpressionBinding
                 default:
                     result = (ExpressionValue)this.GetCompiledExpression().StaticValue;
                     break;
-                case PortKind.CZe:
+                case PortKind.Numeric:
                     result = (ExpressionValue)this.GetCompiledExpression().StaticValue;
                     break;
-                case PortKind.CZF:
+                case PortKind.Text:
                     result = ((ExpressionValue)(this.GetCompiledExpression().HSX ?? this.GetExpressionText() ?? string.Empty));
                     break;
             }

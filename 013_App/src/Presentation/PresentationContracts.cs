@@ -51,6 +51,8 @@ namespace Presentation
 	{
 		Input = 0,
 		Output = 1,
+		Numeric = 2,
+		Text = 3,
 	}
 
 	internal struct LayoutCell

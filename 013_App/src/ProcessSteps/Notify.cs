@@ -605,7 +605,7 @@ namespace ProcessSteps
 			EnumPropertyDefinition selectionGoalDP = new("SelectionGoal", typeof(TripSelectionGoal));
 			selectionGoalDP.Description = ResourceStrings.aBf();
 			selectionGoalDP.DisplayName = ResourceStrings.aBG();
-			selectionGoalDP.DefaultString = TripSelectionGoal.DistanceFromTransporter.ToString();
+			selectionGoalDP.DefaultString = TripSelectionGoal.SmallestDistance.ToString();
 			selectionGoalDP.CategoryName = ResourceStrings.cs();
 
 			ExpressionPropertyDefinition loadTimeNumericDP = new ExpressionPropertyDefinition("LoadTime");

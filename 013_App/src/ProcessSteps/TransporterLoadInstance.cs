@@ -136,7 +136,7 @@ namespace ProcessSteps
 
 				// Visits already assigned to this transporter are searched first; unassigned
 				// visits are tried only if none of those qualifies.
-				if (SelectionGoal == TripSelectionGoal.QueueOrder)
+				if (SelectionGoal == TripSelectionGoal.FirstInQueue)
 				{
 					var QueueEnumerator = TargetNode.GetInboundQueue().GetItemList().Enumerate();
 					try
@@ -184,7 +184,7 @@ namespace ProcessSteps
 				// best score carries over unchanged from the first pass, which found nothing.
 				if (BestVisit == null)
 				{
-					if (SelectionGoal == TripSelectionGoal.QueueOrder)
+					if (SelectionGoal == TripSelectionGoal.FirstInQueue)
 					{
 						var QueueEnumerator = TargetNode.GetInboundQueue().GetItemList().Enumerate();
 						try
@@ -302,7 +302,7 @@ namespace ProcessSteps
 				var Destination = Visit.GetVisitedObject();
 
 				double CandidateValue;
-				if (SelectionGoal == TripSelectionGoal.ClosestDistance || SelectionGoal == TripSelectionGoal.FurthestDistance)
+				if (SelectionGoal == TripSelectionGoal.SmallestDistance || SelectionGoal == TripSelectionGoal.LargestDistance)
 				{
 					// A rider with no destination node scores a distance of 0, so it wins for
 					// closest and loses for furthest against any positive distance.
@@ -316,7 +316,7 @@ namespace ProcessSteps
 				// Furthest and highest goals negate the score so that one lower-is-better
 				// comparison serves all goals. Example: priorities 2 and 5 become -2 and -5, and
 				// -5 wins.
-				if (SelectionGoal == TripSelectionGoal.FurthestDistance || SelectionGoal == TripSelectionGoal.HighestPriority)
+				if (SelectionGoal == TripSelectionGoal.LargestDistance || SelectionGoal == TripSelectionGoal.LargestPriority)
 					CandidateValue = -CandidateValue;
 
 				if (CandidateValue < CurrentBestValue)

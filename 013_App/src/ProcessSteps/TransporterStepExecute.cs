@@ -51,7 +51,7 @@ namespace ProcessSteps
 			var SelectionGoalProperty = new EnumPropertyDefinition("SelectionGoal", typeof(TripSelectionGoal));
 			SelectionGoalProperty.Description = ResourceStrings.Property_Plan_VisitSelectionGoal;
 			SelectionGoalProperty.DisplayName = ResourceStrings.Plan_VisitSelectionGoal;
-			SelectionGoalProperty.DefaultString = TripSelectionGoal.QueueOrder.ToString();
+			SelectionGoalProperty.DefaultString = TripSelectionGoal.FirstInQueue.ToString();
 			SelectionGoalProperty.CategoryName = ResourceStrings.Category_Behavior;
 
 			this.Properties.Add(EntityTypeProperty);
@@ -137,7 +137,7 @@ namespace ProcessSteps
 				double BestScore = double.PositiveInfinity;
 
 				// Queue order accepts the first eligible visit; other goals scan the whole list.
-				if (SelectionGoal == TripSelectionGoal.QueueOrder)
+				if (SelectionGoal == TripSelectionGoal.FirstInQueue)
 				{
 					var QueueEnumerator = QueueStorage.GetItemList().Enumerate();
 					try
@@ -171,7 +171,7 @@ namespace ProcessSteps
 							{
 								// Compute the best score for this PlanVisit
 								double CandidateValue;
-								if (SelectionGoal == TripSelectionGoal.ClosestDistance || SelectionGoal == TripSelectionGoal.FurthestDistance)
+								if (SelectionGoal == TripSelectionGoal.SmallestDistance || SelectionGoal == TripSelectionGoal.LargestDistance)
 								{
 									// Distance is the entity's shortest path to the visit target.
 									CandidateValue = EntityOrBatch.GetShortestPathDistanceToNode(Visit.VisitTarget);
@@ -184,7 +184,7 @@ namespace ProcessSteps
 								// Negated for furthest and highest so the lower-is-better check
 								// below picks the maximum. Example: distances 10 and 30 become -10
 								// and -30, and 30 wins.
-								if (SelectionGoal == TripSelectionGoal.FurthestDistance || SelectionGoal == TripSelectionGoal.HighestPriority)
+								if (SelectionGoal == TripSelectionGoal.LargestDistance || SelectionGoal == TripSelectionGoal.LargestPriority)
 									CandidateValue = -CandidateValue;
 
 								// Is this score the best score so far?

@@ -71,7 +71,7 @@ namespace App.Caching
                 {
                     return _pageController.VisiblePage;
                 }
-                return PageKind.None;
+                return PageKind.WorkSchedules;
             }
         }
 
@@ -89,7 +89,7 @@ namespace App.Caching
                 {
                     return _pageController.CanRemoveRows();
                 }
-                if (_pageController.VisiblePage == PageKind.TableWorkSchedules)
+                if (_pageController.VisiblePage == PageKind.TableSchedules)
                 {
                     // On the table page only schedules owned by the current selection context can
                     // be removed, not ones inherited from elsewhere.
@@ -101,7 +101,7 @@ namespace App.Caching
 
         internal bool IsSelectedTableScheduleOwned()
         {
-            if (_pageController?.VisiblePage == PageKind.TableWorkSchedules && TableSchedules.GetSelectedItem() != null)
+            if (_pageController?.VisiblePage == PageKind.TableSchedules && TableSchedules.GetSelectedItem() != null)
             {
                 var schedule = TableSchedules.GetSelectedItem().Item as Experimentation.TableSchedule;
                 // Ownership is by reference to the parent, so an equal schedule under another
@@ -123,7 +123,7 @@ namespace App.Caching
                     _pageController.RemoveSelectedRows();
                     return;
                 }
-                if (_pageController.VisiblePage == PageKind.TableWorkSchedules)
+                if (_pageController.VisiblePage == PageKind.TableSchedules)
                 {
                     TableSchedules.DeleteSelectedTableSchedule();
                 }
@@ -230,7 +230,7 @@ namespace App.Caching
                 }
                 if (item is Experimentation.TableSchedule)
                 {
-                    _pageController.VisiblePage = PageKind.TableWorkSchedules;
+                    _pageController.VisiblePage = PageKind.TableSchedules;
                     _pageController.SelectTableWorkSchedule(item as Experimentation.TableSchedule);
                     return true;
                 }
@@ -263,7 +263,7 @@ namespace App.Caching
         {
             if (PageController != null)
             {
-                PageController.VisiblePage = PageKind.TableWorkSchedules;
+                PageController.VisiblePage = PageKind.TableSchedules;
             }
         }
     }

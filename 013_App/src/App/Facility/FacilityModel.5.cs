@@ -487,7 +487,7 @@ namespace App.Facility
                     // Owner properties hear about a node move only when the node's parent element
                     // has an instance and the move was not made in Default mode. Rotated nodes are
                     // moved in Default mode, so they do not trigger this.
-                    if (node.ParentElement?.GetParentInstance() != null && mode != global::PropertyGrid.ValueMode.Default)
+                    if (node.ParentElement?.GetParentInstance() != null && mode != global::PropertyGrid.ValueMode.Standard)
                     {
                         foreach (var current2 in node.ParentElement.GetParentInstance().GetPropertyValues().GetItems())
                         {
@@ -525,7 +525,7 @@ namespace App.Facility
                 {
                     if (IsRotatable(element, current2))
                     {
-                        this.RotateElement(element, current2, angle, rotation, global::PropertyGrid.ValueMode.Default);
+                        this.RotateElement(element, current2, angle, rotation, global::PropertyGrid.ValueMode.Standard);
                     }
                 }
             }

@@ -117,27 +117,27 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 	{
 		get
 		{
-			// Any page other than the two known ones maps to PageKind.clc.
+			// Any page other than the two known ones maps to PageKind.DayPatterns.
 			if (scheduleDataTabControl.SelectedTabPage == workSchedulesTabPage)
 			{
-				return PageKind.clD;
+				return PageKind.WorkSchedules;
 			}
 			if (scheduleDataTabControl.SelectedTabPage == tableBasedWorkSchedulesTabPage)
 			{
-				return PageKind.cld;
+				return PageKind.TableSchedules;
 			}
-			return PageKind.clc;
+			return PageKind.DayPatterns;
 		}
 		set
 		{
-			// Values other than clD and cld are ignored, leaving the selected tab unchanged.
+			// Values other than WorkSchedules and TableSchedules are ignored, leaving the selected tab unchanged.
 			switch (value)
 			{
-			case PageKind.clD:
+			case PageKind.WorkSchedules:
 				scheduleDataTabControl.SelectedTabPage = workSchedulesTabPage;
 				workSchedulesGrid.Focus();
 				break;
-			case PageKind.cld:
+			case PageKind.TableSchedules:
 				scheduleDataTabControl.SelectedTabPage = tableBasedWorkSchedulesTabPage;
 				// Selecting the table-based tab focuses dayPatternsGrid, which sits on the work
 				// schedules tab, not on the selected page.
@@ -151,7 +151,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 	{
 		// Rows can only be removed on the work schedules tab, from either grid, whichever reports
 		// ad().
-		if (ActiveTab == PageKind.clD)
+		if (ActiveTab == PageKind.WorkSchedules)
 		{
 			if (!workSchedulesGrid.ad())
 			{
@@ -164,7 +164,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 
 	public void RemoveSelectedRows()
 	{
-		if (ActiveTab == PageKind.clD)
+		if (ActiveTab == PageKind.WorkSchedules)
 		{
 			// Removes only from the grid that has focus, either directly or through its active
 			// child; if neither has focus, nothing is removed.
