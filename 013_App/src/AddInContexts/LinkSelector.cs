@@ -176,9 +176,9 @@ namespace AddInContexts {
         public static global::AddInContexts.LinkSelector.SelectionCriteria CreateSelectionFromPreferences(global::AddInContexts.LinkSelector.SelectionReason reason, global::AutoCompleteProviders.IRunSpaceContext context, global::App.Facility.ObjectRunSpace runSpace, global::App.Storage.EnumPropertyItem preferenceProperty, global::App.Storage.EnumPropertyItem ruleProperty, global::App.Facility.LinkNameProperty linkProperty, global::App.Storage.ExpressionProperty rankProperty, global::App.Containers.TransferNode origin) {
 			SelectionPreference selectionPreference = global::AddInContexts.LinkSelector.SelectionPreference.Any;
 			LinkSelectionPreference linkSelectionPreference = (global::Dorvetec.DorvetecEnums.LinkSelectionPreference)preferenceProperty.GetEnumValue(context, runSpace);
-			if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.PreferAvailable) {
+			if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.Available) {
 				selectionPreference = global::AddInContexts.LinkSelector.SelectionPreference.Available;
-			} else if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.FromEntityProcess) {
+			} else if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.Specific) {
 				selectionPreference = global::AddInContexts.LinkSelector.SelectionPreference.Specific;
 			}
 			global::AddInContexts.LinkSelector.SelectionRule selectionRule = global::AddInContexts.LinkSelector.SelectionRule.ShortestPath;

@@ -179,11 +179,11 @@ internal class ChangeoverMatrix2
         _name = string.IsNullOrEmpty(name) ? "<unspecified>" : name;
         _explicitMatrix = true;
         _changeoverMatrix = changeoverMatrix;
-        _fromValueType = ChangeoverFromValueType.SpecificValue;
+        _fromValueType = ChangeoverFromValueType.Specific;
         // Bounds are unused in matrix mode and set to NaN.
         _fromValueLowerBound = double.NaN;
         _fromValueUpperBound = double.NaN;
-        _toValueType = ChangeoverToValueType.SpecificValue;
+        _toValueType = ChangeoverToValueType.Specific;
         _toValueLowerBound = double.NaN;
         _toValueUpperBound = double.NaN;
         _argumentIndex = argumentIndex;
@@ -258,7 +258,7 @@ internal class ChangeoverMatrix2
 
         // Matrix indices and range checks need a number, so the attribute is converted to double;
         // otherwise the raw value is kept for equality matching.
-        if (_explicitMatrix || _fromValueType == ChangeoverFromValueType.ValueRange || _toValueType == ChangeoverToValueType.ValueRange)
+        if (_explicitMatrix || _fromValueType == ChangeoverFromValueType.Range || _toValueType == ChangeoverToValueType.Range)
             changeoverToState = new ExpressionValue(_operationAttributeExpressionPropertyInstance.Evaluate(valueContext, _logic.ParentObjectRunSpace2, null, waitForValue, _argumentIndex).GetResultDouble());
         else
             changeoverToState = _operationAttributeExpressionPropertyInstance.Evaluate(valueContext, _logic.ParentObjectRunSpace2, null, waitForValue, _argumentIndex).ResultValue;
@@ -278,7 +278,7 @@ internal class ChangeoverMatrix2
         else
         {
             var fromMatch = true;
-            if (_fromValueType == ChangeoverFromValueType.ValueRange)
+            if (_fromValueType == ChangeoverFromValueType.Range)
             {
                 if (_changeoverToState.Equals(ExpressionValue.AnyValue) || _changeoverToState.GetNumber() < _fromValueLowerBound || _changeoverToState.GetNumber() > _fromValueUpperBound)
                     fromMatch = false; // not within the "from" range
@@ -287,38 +287,38 @@ internal class ChangeoverMatrix2
             var toMatch = true;
             switch (_toValueType)
             {
-                case ChangeoverToValueType.ValueRange:
+                case ChangeoverToValueType.Range:
                     if (changeoverToState.Equals(ExpressionValue.AnyValue) || changeoverToState.GetNumber() < _toValueLowerBound || changeoverToState.GetNumber() > _toValueUpperBound)
                         toMatch = false;
                     break;
-                case ChangeoverToValueType.SameAsFrom:
+                case ChangeoverToValueType.Same:
                     // With no previous value neither SameAsFrom nor DifferentFromFrom can match.
                     if (_changeoverToState.Equals(ExpressionValue.AnyValue))
                         toMatch = false;
-                    else if (_fromValueType == ChangeoverFromValueType.ValueRange)
+                    else if (_fromValueType == ChangeoverFromValueType.Range)
                     {
                         // With a from range, "same" means the new value lies in that range, not
                         // that it equals the previous value.
                         if (changeoverToState.GetNumber() < _fromValueLowerBound || changeoverToState.GetNumber() > _fromValueUpperBound)
                             toMatch = false;
                     }
-                    else if (_fromValueType == ChangeoverFromValueType.Any || _fromValueType == ChangeoverFromValueType.SpecificValue)
+                    else if (_fromValueType == ChangeoverFromValueType.Any || _fromValueType == ChangeoverFromValueType.Specific)
                     {
                         if (!changeoverToState.Equals(_changeoverToState))
                             toMatch = false;
                     }
                     break;
-                case ChangeoverToValueType.DifferentFromFrom:
+                case ChangeoverToValueType.Different:
                     if (_changeoverToState.Equals(ExpressionValue.AnyValue))
                         toMatch = false;
-                    else if (_fromValueType == ChangeoverFromValueType.ValueRange)
+                    else if (_fromValueType == ChangeoverFromValueType.Range)
                     {
                         // With a from range, "different" means the new value lies outside that
                         // range.
                         if (changeoverToState.GetNumber() >= _fromValueLowerBound && changeoverToState.GetNumber() <= _fromValueUpperBound)
                             toMatch = false;
                     }
-                    else if (_fromValueType == ChangeoverFromValueType.Any || _fromValueType == ChangeoverFromValueType.SpecificValue)
+                    else if (_fromValueType == ChangeoverFromValueType.Any || _fromValueType == ChangeoverFromValueType.Specific)
                     {
                         if (changeoverToState.Equals(_changeoverToState))
                             toMatch = false;
@@ -330,12 +330,12 @@ internal class ChangeoverMatrix2
             {
                 // Rules were registered with AnyValue for non-specific sides, so the key is built
                 // the same way for lookup.
-                var changeoverFromState = _fromValueType == ChangeoverFromValueType.SpecificValue ? _changeoverToState : ExpressionValue.AnyValue;
+                var changeoverFromState = _fromValueType == ChangeoverFromValueType.Specific ? _changeoverToState : ExpressionValue.AnyValue;
                 // An empty string counts as AnyValue on either side of the key.
                 if (changeoverFromState.ResultType == ExpressionResultType.String && string.IsNullOrEmpty(changeoverFromState.GetString()))
                     changeoverFromState = ExpressionValue.AnyValue;
 
-                var changeoverToValue = _toValueType == ChangeoverToValueType.SpecificValue ? changeoverToState : ExpressionValue.AnyValue;
+                var changeoverToValue = _toValueType == ChangeoverToValueType.Specific ? changeoverToState : ExpressionValue.AnyValue;
                 if (changeoverToValue.ResultType == ExpressionResultType.String && string.IsNullOrEmpty(changeoverToValue.GetString()))
                     changeoverToValue = ExpressionValue.AnyValue;
 

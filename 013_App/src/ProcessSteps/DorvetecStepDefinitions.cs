@@ -161,13 +161,13 @@ namespace ProcessSteps
 			{
 				switch (findType)
 				{
-					case Dorvetec.DorvetecEnums.FindSearchType.First :
+					case Dorvetec.DorvetecEnums.FindSearchType.Condition :
 						token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.ari(), SearchExpression().e(token, token.ParentObjectRunSpace2)));
 						break;
-					case Dorvetec.DorvetecEnums.FindSearchType.Minimize :
+					case Dorvetec.DorvetecEnums.FindSearchType.MinimizeExpression :
 						token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.arl(), SearchExpression().e(token, token.ParentObjectRunSpace2)));
 						break;
-					case Dorvetec.DorvetecEnums.FindSearchType.Maximize :
+					case Dorvetec.DorvetecEnums.FindSearchType.MaximizeExpression :
 						token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.arK(), SearchExpression().e(token, token.ParentObjectRunSpace2)));
 						break;
 				}
@@ -181,7 +181,7 @@ namespace ProcessSteps
 			// Initialize
 			double[] foundValues = new double[ranges.Count];
 			bool found = false;
-			if (findType == Dorvetec.DorvetecEnums.FindSearchType.First)
+			if (findType == Dorvetec.DorvetecEnums.FindSearchType.Condition)
 			{
 				found = FindFirst(token, SearchExpression(), ranges, ref foundValues, 0);
 
@@ -204,11 +204,11 @@ namespace ProcessSteps
 					token.GetStatistics().a(0.0);
 				}
 			}
-			else if (findType == Dorvetec.DorvetecEnums.FindSearchType.Minimize || findType == Dorvetec.DorvetecEnums.FindSearchType.Maximize)
+			else if (findType == Dorvetec.DorvetecEnums.FindSearchType.MinimizeExpression || findType == Dorvetec.DorvetecEnums.FindSearchType.MaximizeExpression)
 			{
 				// The starting best is the value every real result beats, so the first evaluation
 				// always replaces it unless it is NaN.
-				double bestValue = (findType == Dorvetec.DorvetecEnums.FindSearchType.Minimize) ? double.PositiveInfinity : double.NegativeInfinity;
+				double bestValue = (findType == Dorvetec.DorvetecEnums.FindSearchType.MinimizeExpression) ? double.PositiveInfinity : double.NegativeInfinity;
 				found = FindExtreme(token, findType, SearchExpression(), ranges, ref foundValues, ref bestValue, 0);
 
 				if (found)
@@ -216,7 +216,7 @@ namespace ProcessSteps
 					// Return true
 					if (token.TraceFlag)
 					{
-						if (findType == Dorvetec.DorvetecEnums.FindSearchType.Minimize)
+						if (findType == Dorvetec.DorvetecEnums.FindSearchType.MinimizeExpression)
 						{
 							token.traceMethod(token, ExperimentPhase.Member0, string.Format(ResourceStrings.arM(), bestValue));
 						}
@@ -234,7 +234,7 @@ namespace ProcessSteps
 					// Return false
 					if (token.TraceFlag)
 					{
-						if (findType == Dorvetec.DorvetecEnums.FindSearchType.Minimize)
+						if (findType == Dorvetec.DorvetecEnums.FindSearchType.MinimizeExpression)
 						{
 							token.traceMethod(token, ExperimentPhase.Member0, ResourceStrings.arm());
 						}
@@ -369,7 +369,7 @@ namespace ProcessSteps
 						double value = (double)expression.F(token, token.ParentObjectRunSpace2);
 						// NaN compares false both ways, so a NaN result never becomes the best
 						// value and never marks a match.
-						if ((findType == Dorvetec.DorvetecEnums.FindSearchType.Minimize && value < bestValue) || (findType == Dorvetec.DorvetecEnums.FindSearchType.Maximize && value > bestValue))
+						if ((findType == Dorvetec.DorvetecEnums.FindSearchType.MinimizeExpression && value < bestValue) || (findType == Dorvetec.DorvetecEnums.FindSearchType.MaximizeExpression && value > bestValue))
 						{
 							bestValue = value;
 							for (int valueIndex = 0; valueIndex < ranges.Count; valueIndex++)

@@ -89,7 +89,7 @@ namespace ProcessSteps
 			searchType.DisplayName = ResourceStrings.ps();
 			searchType.Description = ResourceStrings.pS();
 			searchType.CategoryName = ResourceStrings.cs();
-			searchType.DefaultString = FindSearchType.Search.ToString();
+			searchType.DefaultString = FindSearchType.Condition.ToString();
 
 			ExpressionPropertyDefinition searchExpression = new ExpressionPropertyDefinition("SearchExpression");
 			searchExpression.DisplayName = ResourceStrings.pr();

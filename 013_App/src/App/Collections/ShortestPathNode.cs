@@ -102,17 +102,17 @@ namespace App.Collections
         internal ReadOnlyList<LinkRuntime> GetOutboundLinks() => this.traversingIn;
 
         /// <summary>
-        /// A Temporary link is listed both ways whatever its ends; a link from this node to itself
+        /// A Bidirectional link is listed both ways whatever its ends; a link from this node to itself
         /// also lands in both lists.
         /// </summary>
         internal void AddLink(LinkRuntime link)
         {
-            if ((link.ConnectionType() == LinkType.Temporary) || (link.EndNode() == this.GetNode()))
+            if ((link.ConnectionType() == LinkType.Bidirectional) || (link.EndNode() == this.GetNode()))
             {
                 this.traversingOutMT.Add(link);
             }
 
-            if ((link.ConnectionType() == LinkType.Temporary) || (link.StartNode() == this.GetNode()))
+            if ((link.ConnectionType() == LinkType.Bidirectional) || (link.StartNode() == this.GetNode()))
             {
                 this.traversingInMT.Add(link);
             }
@@ -124,12 +124,12 @@ namespace App.Collections
         /// </summary>
         internal void RemoveLink(LinkRuntime link)
         {
-            if ((link.ConnectionType() == LinkType.Temporary) || (link.EndNode() == this.GetNode()))
+            if ((link.ConnectionType() == LinkType.Bidirectional) || (link.EndNode() == this.GetNode()))
             {
                 this.traversingOutMT.Remove(link);
             }
 
-            if ((link.ConnectionType() == LinkType.Temporary) || (link.StartNode() == this.GetNode()))
+            if ((link.ConnectionType() == LinkType.Bidirectional) || (link.StartNode() == this.GetNode()))
             {
                 this.traversingInMT.Remove(link);
             }
@@ -625,7 +625,7 @@ namespace App.Collections
 
             if (this.GetNetwork().GraphType() == NetworkShortestPathsGraphType.Directed)
             {
-                if (link.ConnectionType() == LinkType.Dynamic)
+                if (link.ConnectionType() == LinkType.Bidirectional)
                 {
                     return true;
                 }

@@ -312,7 +312,7 @@ namespace App.Elements2
 					// Indices are ushort, so geometry beyond 65536 vertices would wrap.
 					pointListOut.Add( (ushort)i );
 				}
-				return new GeometryData( MaterialNormal, GeometryType.LineStrip );
+				return new GeometryData( MaterialNormal, GeometryType.Lines );
 			case 1:
 			{
 				// directions geometry

@@ -69,7 +69,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
                 ResolvedSlot<ExpressionProperty> fromValueSlot = cursor.GetSlot<ExpressionProperty>(4);
                 // The from-value is only evaluated for Location rows whose condition holds; every
                 // other row matches any value.
-                ExpressionValue fromValue = ((fromType == ChangeoverFromValueType.Location && fromValueSlot.TestCondition(objectRunSpace, ParentObjectRunSpace2, row)) ? fromValueSlot.Evaluate(objectRunSpace, ParentObjectRunSpace2, row).fbH : ExpressionValue.AnyValue);
+                ExpressionValue fromValue = ((fromType == ChangeoverFromValueType.Specific && fromValueSlot.TestCondition(objectRunSpace, ParentObjectRunSpace2, row)) ? fromValueSlot.Evaluate(objectRunSpace, ParentObjectRunSpace2, row).fbH : ExpressionValue.AnyValue);
                 // An empty or null string value is treated as a wildcard, so a blank cell matches
                 // anything rather than only empty strings.
                 if (fromValue.ResultType == ExpressionResultType.String && string.IsNullOrEmpty(fromValue.GetString()))
@@ -78,17 +78,17 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
                 }
                 // Minimum and maximum are only read for SetupCode rows; otherwise they stay NaN
                 // and take part in the key as NaN.
-                double fromMinimum = ((fromType != ChangeoverFromValueType.SetupCode) ? double.NaN : cursor.GetSlot<ExpressionProperty>(5).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
-                double fromMaximum = ((fromType != ChangeoverFromValueType.SetupCode) ? double.NaN : cursor.GetSlot<ExpressionProperty>(6).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
+                double fromMinimum = ((fromType != ChangeoverFromValueType.Range) ? double.NaN : cursor.GetSlot<ExpressionProperty>(5).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
+                double fromMaximum = ((fromType != ChangeoverFromValueType.Range) ? double.NaN : cursor.GetSlot<ExpressionProperty>(6).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
                 ChangeoverToValueType toType = (ChangeoverToValueType)cursor.GetSlot<EnumPropertyItem>(7).EvaluateEnum(objectRunSpace, ParentObjectRunSpace2, row);
                 ResolvedSlot<ExpressionProperty> toValueSlot = cursor.GetSlot<ExpressionProperty>(8);
-                ExpressionValue toValue = ((toType == ChangeoverToValueType.Location && toValueSlot.TestCondition(objectRunSpace, ParentObjectRunSpace2, row)) ? toValueSlot.Evaluate(objectRunSpace, ParentObjectRunSpace2, row).fbH : ExpressionValue.AnyValue);
+                ExpressionValue toValue = ((toType == ChangeoverToValueType.Specific && toValueSlot.TestCondition(objectRunSpace, ParentObjectRunSpace2, row)) ? toValueSlot.Evaluate(objectRunSpace, ParentObjectRunSpace2, row).fbH : ExpressionValue.AnyValue);
                 if (toValue.ResultType == ExpressionResultType.String && string.IsNullOrEmpty(toValue.GetString()))
                 {
                     toValue = ExpressionValue.AnyValue;
                 }
-                double toMinimum = ((toType != ChangeoverToValueType.SetupCode) ? double.NaN : cursor.GetSlot<ExpressionProperty>(9).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
-                double toMaximum = ((toType != ChangeoverToValueType.SetupCode) ? double.NaN : cursor.GetSlot<ExpressionProperty>(10).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
+                double toMinimum = ((toType != ChangeoverToValueType.Range) ? double.NaN : cursor.GetSlot<ExpressionProperty>(9).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
+                double toMaximum = ((toType != ChangeoverToValueType.Range) ? double.NaN : cursor.GetSlot<ExpressionProperty>(10).Evaluate(objectRunSpace, ParentObjectRunSpace2, row).A());
                 ChangeoverRule rule = new ChangeoverRule(cursor.GetSlot<ExpressionProperty>(11), row, ParentObjectRunSpace2);
                 // Rows with the same name, types and ranges share one matrix, and each row adds
                 // its from/to rule to it. For example, two rows named "Color" with the same

@@ -447,7 +447,7 @@ namespace App.Inventory
                 DisplayName = ResourceStrings.du(),
                 Description = ResourceStrings.dU(),
                 CategoryName = group.Name,
-                DefaultString = ChangeoverFromValueType.Value.ToString(),
+                DefaultString = ChangeoverFromValueType.Specific.ToString(),
                 HXa = useMatrix,
                 SwitchNumericCondition = SwitchNumericConditions.Equal,
             };
@@ -493,7 +493,7 @@ namespace App.Inventory
                 DisplayName = ResourceStrings.Ea(),
                 Description = ResourceStrings.EA(),
                 CategoryName = group.Name,
-                DefaultString = ChangeoverToValueType.Value.ToString(),
+                DefaultString = ChangeoverToValueType.Specific.ToString(),
                 HXa = useMatrix,
                 SwitchNumericCondition = SwitchNumericConditions.Equal,
             };

@@ -274,7 +274,7 @@ namespace App.ResourceLocations
                 return;
             }
 
-            var dataSource = DataFor(AldaLix.GeometryType.Polyline, worldVList.Length);
+            var dataSource = DataFor(AldaLix.GeometryType.LineList, worldVList.Length);
             var indexBase = dataSource.Vertices.Count;
             // The normal is fixed at straight up, because lines have no surface.
             dataSource.Vertices.Add(new AldaLix.PNTCVert(worldVList[0], AldaLix.Vector3.UNIT_Y, colour, AldaLix.Vector2.ZERO));
@@ -312,7 +312,7 @@ namespace App.ResourceLocations
             var v3 = AsVec3(vertices[3]);
 
             // 4 corners times 2 sides gives 8 vertices.
-            var dataSource = DataFor(AldaLix.GeometryType.Triangle, vertices.Count * 2);
+            var dataSource = DataFor(AldaLix.GeometryType.Triangles, vertices.Count * 2);
 
             var n = (v1 - v0);
             n = n.NormalisedCopy;
@@ -415,7 +415,7 @@ namespace App.ResourceLocations
                 return;
             }
 
-            var dataSource = DataFor(AldaLix.GeometryType.Polyline, 2);
+            var dataSource = DataFor(AldaLix.GeometryType.LineList, 2);
 
             dataSource.Indices.Add((ushort)dataSource.Vertices.Count);
             dataSource.Indices.Add((ushort)(dataSource.Vertices.Count + 1));
@@ -436,7 +436,7 @@ namespace App.ResourceLocations
                 return;
             }
 
-            var dataSource = DataForInternal(AldaLix.GeometryType.Triangle, vertices.Count, new ByteBuffer()
+            var dataSource = DataForInternal(AldaLix.GeometryType.Triangles, vertices.Count, new ByteBuffer()
             {
                 Payload = rgbaData,
                 PayloadOffset = imageWidth,
@@ -477,7 +477,7 @@ namespace App.ResourceLocations
                 return;
             }
 
-            var dataSource = DataForInternal(AldaLix.GeometryType.Triangle, vertices.Count, new ByteBuffer()
+            var dataSource = DataForInternal(AldaLix.GeometryType.Triangles, vertices.Count, new ByteBuffer()
             {
                 Payload = image.GetRgbaBytes(),
                 PayloadOffset = image.Width,
@@ -517,7 +517,7 @@ namespace App.ResourceLocations
             var v2 = AsVec3(vertex2);
 
             // 3 corners times 2 sides gives 6 vertices.
-            var dataSource = DataFor(AldaLix.GeometryType.Triangle, 6);
+            var dataSource = DataFor(AldaLix.GeometryType.Triangles, 6);
 
             dataSource.Indices.Add((ushort)dataSource.Vertices.Count);
             dataSource.Indices.Add((ushort)(dataSource.Vertices.Count + 1));
