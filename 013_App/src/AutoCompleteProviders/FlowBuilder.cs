@@ -135,13 +135,13 @@ namespace AutoCompleteProviders
 
 		public global::Engine.IStepChain Delay(string expression)
 		{
-			this.AddDelay(DelayType.TimeDelay, expression);
+			this.AddDelay(DelayType.ForTime, expression);
 			return this;
 		}
 
 		public global::Engine.IStepChain DelayUntil(string expression)
 		{
-			this.AddDelay(DelayType.DelayUntil, expression);
+			this.AddDelay(DelayType.UntilTime, expression);
 			return this;
 		}
 

@@ -94,13 +94,13 @@ namespace AutoCompleteProviders
 
         public IStepBuilder Delay(string delayValueExpressionValue)
         {
-            AddDelay(DelayType.DelayForTime, delayValueExpressionValue);
+            AddDelay(DelayType.ForTime, delayValueExpressionValue);
             return this;
         }
 
         public IStepBuilder DelayUntil(string delayValueExpressionValue)
         {
-            AddDelay(DelayType.DelayUntilCondition, delayValueExpressionValue);
+            AddDelay(DelayType.UntilTime, delayValueExpressionValue);
             return this;
         }
 

@@ -207,7 +207,7 @@ namespace Commands
 		/// Returns the pivot source only while the experiment's Arrangement view is the active one.
 		/// Commands that depend on it are disabled in every other view.
 		/// </summary>
-		private ExperimentResponseSource CurrentPivotView() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.Arrangement) ? GetExperimentViewContainer().cGQ : null;
+		private ExperimentResponseSource CurrentPivotView() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.Responses) ? GetExperimentViewContainer().cGQ : null;
 
 
 
@@ -349,7 +349,7 @@ namespace Commands
 			}
 		}
 
-		private ExperimentSensitivity CurrentStatisticsView() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.OptQuest) ? GetExperimentViewContainer().cGS : null;
+		private ExperimentSensitivity CurrentStatisticsView() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.ResponseSensitivity) ? GetExperimentViewContainer().cGS : null;
 
 		private void UpdateHasStatisticsView(CommandItem command)
 		{
@@ -398,7 +398,7 @@ namespace Commands
 			}
 		}
 
-		private InputUncertaintyViewModel CurrentDataView() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.Stochastic) ? GetExperimentViewContainer().cGs : null;
+		private InputUncertaintyViewModel CurrentDataView() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.InputAnalysis) ? GetExperimentViewContainer().cGs : null;
 
 
 		private void UpdateHasDataView(CommandItem command)
@@ -528,7 +528,7 @@ namespace Commands
 
 
 
-		private ExperimentResultSource CurrentExperimentView2() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.Summary) ? GetExperimentViewContainer().cGr : null;
+		private ExperimentResultSource CurrentExperimentView2() => activeViewKey != null && GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.ResultGrid) ? GetExperimentViewContainer().cGr : null;
 
 
 		/// <summary>

@@ -876,7 +876,7 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			XmlHelper.a(closure.eEV, "ActiveExperiment", "True");
 			Dorvetec.DorvetecEnums.ExperimentViewType experimentViewType = viewSet.b(this.activeViewKey);
-			if (experimentViewType != Dorvetec.DorvetecEnums.ExperimentViewType.Uninitialized)
+			if (experimentViewType != Dorvetec.DorvetecEnums.ExperimentViewType.None)
 			{
 				XmlHelper.a(closure.eEV, "ActiveView", experimentViewType.ToString());
 			}

@@ -906,7 +906,7 @@ namespace Commands {
                 // A selection that is not an Experiment2 is passed on as null.
                 Experiment2 experiment = activeQuadView.ad().Item as Experiment2;
                 this.SelectExperiment(experiment);
-                this.ShowExperimentView(ExperimentViewType.Control);
+                this.ShowExperimentView(ExperimentViewType.Design);
             }
         }
 

@@ -162,10 +162,10 @@ namespace Engine
             stepObj.DelayTypeProperty.HXJ = delayType.ToString();
             switch ( delayType)
             {
-                case DelayType.DelayForTime:
+                case DelayType.ForTime:
                     stepObj.DelayTimeProperty.HXJ = delayValueExpressionValue;
                     break;
-                case DelayType.DelayUntilCondition:
+                case DelayType.UntilTime:
                     stepObj.DelayEndTimeProperty.HXJ = delayValueExpressionValue;
                     break;
             }

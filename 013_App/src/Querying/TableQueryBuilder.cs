@@ -511,8 +511,8 @@ namespace Querying
                 ColumnValueComparison.LessThanOrEqual => "<=",
                 ColumnValueComparison.GreaterThan => ">",
                 ColumnValueComparison.GreaterThanOrEqual => ">=",
-                ColumnValueComparison.ContainsOperation or ColumnValueComparison.StartsWithOperation or ColumnValueComparison.EndsWithOperation => "LIKE",
-                ColumnValueComparison.DoesntContainOperation => "NOT LIKE",
+                ColumnValueComparison.Contains or ColumnValueComparison.StartsWith or ColumnValueComparison.EndsWith => "LIKE",
+                ColumnValueComparison.DoesNotContain => "NOT LIKE",
                 _ => null,
             };
 
@@ -527,9 +527,9 @@ namespace Querying
             string parameterName = $"$FilterParam{cmd.Parameters.Count + 1}";
             param.ParameterName = parameterName;
 
-            if (comparison.Comparison is ColumnValueComparison.ContainsOperation
-                or ColumnValueComparison.DoesntContainOperation or ColumnValueComparison.StartsWithOperation
-                or ColumnValueComparison.EndsWithOperation)
+            if (comparison.Comparison is ColumnValueComparison.Contains
+                or ColumnValueComparison.DoesNotContain or ColumnValueComparison.StartsWith
+                or ColumnValueComparison.EndsWith)
             {
                 string specifier = string.Empty;
                 object queryVal = comparison.Value;
@@ -548,7 +548,7 @@ namespace Querying
 
                 // Starts-with appends the wildcard, ends-with prepends it, and contains or
                 // doesn't-contain wraps the value in both.
-                param.Value = comparison.Comparison == ColumnValueComparison.StartsWithOperation ? $"{queryVal}%" : comparison.Comparison == ColumnValueComparison.EndsWithOperation ? $"%{queryVal}" : $"%{queryVal}%";
+                param.Value = comparison.Comparison == ColumnValueComparison.StartsWith ? $"{queryVal}%" : comparison.Comparison == ColumnValueComparison.EndsWith ? $"%{queryVal}" : $"%{queryVal}%";
                 cmd.Parameters.Add(param);
 
                 return $"[{columnName}] {op} {parameterName}{specifier}";

@@ -28,7 +28,7 @@ namespace StepDefinitions
         public DelayStepDefinition(ModelContext context) : base("Delay", context, default((string, string, string)?))
         {
             SetDescription(ResourceStrings.DelayStepDescription);
-            EnumPropertyDefinition DelayType = new EnumPropertyDefinition("DelayType", typeof(Dorvetec.DorvetecEnums.DelayType)) { DisplayName = ResourceStrings.DelayTypeDisplayName, Description = ResourceStrings.DelayTypeDescription, CategoryName = ResourceStrings.CategoryBasic, DefaultString = Dorvetec.DorvetecEnums.DelayType.Time.ToString() };
+            EnumPropertyDefinition DelayType = new EnumPropertyDefinition("DelayType", typeof(Dorvetec.DorvetecEnums.DelayType)) { DisplayName = ResourceStrings.DelayTypeDisplayName, Description = ResourceStrings.DelayTypeDescription, CategoryName = ResourceStrings.CategoryBasic, DefaultString = Dorvetec.DorvetecEnums.DelayType.ForTime.ToString() };
 
             ExpressionPropertyDefinition DelayTime = new ExpressionPropertyDefinition("DelayTime") { DisplayName = ResourceStrings.DelayTimeDisplayName, Description = ResourceStrings.DelayTimeDescription, CategoryName = ResourceStrings.CategoryBasic };
             DelayTime.SetUnitType(NumericPropertyDefinition.NumericPropertyUnitType.Time);
@@ -140,7 +140,7 @@ namespace StepDefinitions
 
             switch (delayType)
             {
-                case DelayType.Time:
+                case DelayType.ForTime:
 
                     delay = (double)DelayTimeProperty.Evaluate(token, token.ParentObjectRunSpace2);
                     // A negative delay is reported, but the value is kept. It then falls into the
@@ -151,7 +151,7 @@ namespace StepDefinitions
                     endTime = token.GetTimeSource().GetCurrentTime() + delay;
                     break;
 
-                case DelayType.EndTime:
+                case DelayType.UntilTime:
 
                     endTime = (double)DelayEndTimeProperty.Evaluate(token, token.ParentObjectRunSpace2);
                     // An end time already in the past is clamped to a delay of 0 rather than a
@@ -240,7 +240,7 @@ namespace StepDefinitions
             // model can throw. Any failure falls back to the base routing.
             try
             {
-                if ((DelayType)DelayTypeProperty.GetEnumValue(null, context) == DelayType.Time)
+                if ((DelayType)DelayTypeProperty.GetEnumValue(null, context) == DelayType.ForTime)
                 {
                     // Only a Time delay whose value is 0 is known, before running, to always pass
                     // straight through the main exit.

@@ -159,8 +159,8 @@ namespace Steps
             selectionValueExpressionDefinition.e(false);
             selectionValueExpressionDefinition.HXa = selectionGoal;
             selectionValueExpressionDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo;
-            selectionValueExpressionDefinition.HXB = Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValueExpression.ToString() + ","
-                     + Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestValueExpression.ToString();
+            selectionValueExpressionDefinition.HXB = Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValue.ToString() + ","
+                     + Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestValue.ToString();
             global::App.Storage.ExpressionPropertyDefinition selectionValueExpression = selectionValueExpressionDefinition;
             // Optional expression used to screen candidates. Empty text means no condition.
             global::App.Storage.ExpressionPropertyDefinition selectionConditionDefinition = new global::App.Storage.ExpressionPropertyDefinition("SelectionCondition")

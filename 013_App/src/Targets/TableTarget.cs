@@ -121,7 +121,7 @@ namespace Targets
         internal object GetValueForFormat(double value)
         {
             Dorvetec.DorvetecEnums.TargetExpressionDataFormat evalFormat = this.GetDataFormat();
-            if (evalFormat == Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric)
+            if (evalFormat == Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real)
             {
                 return global::Csv.UnitConverter.a(this.GetUnitType(), this.valueExpression.GetUnitCode(), (Csv.IUnitFilterSource)this.GetStatisticsProvider(), value);
             }
@@ -218,7 +218,7 @@ namespace Targets
         public void SetDataFormat(Dorvetec.DorvetecEnums.TargetExpressionDataFormat format)
         {
             this.dataFormat = format;
-            if (this.dataFormat != Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric && this.dataFormat != Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Integer)
+            if (this.dataFormat != Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real && this.dataFormat != Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Integer)
             {
                 this.SetUnitType(Dorvetec.DorvetecEnums.UnitType.Unspecified);
                 return;
@@ -522,7 +522,7 @@ namespace Targets
             this.valueExpression.AddPropertyItems(items, valueGroup, global::AddInContexts.ResourceStrings.aOB(), global::AddInContexts.ResourceStrings.aOa(), global::AddInContexts.ResourceStrings.aOH(), global::AddInContexts.ResourceStrings.aOg(), null);
             // The grid reads and writes the format through SetDataFormat, so picking a non-numeric
             // format in the grid also clears the unit type.
-            items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.anZ(), valueGroup, this.GetDataFormat(), Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.any(), new ValueProviders.GridPropertyBase<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(new System.Func<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(this.GetDataFormatForGrid), new System.Action<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(this.SetDataFormatFromGrid), null, null, null, null, null, null, null)));
+            items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.anZ(), valueGroup, this.GetDataFormat(), Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.any(), new ValueProviders.GridPropertyBase<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(new System.Func<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(this.GetDataFormatForGrid), new System.Action<Dorvetec.DorvetecEnums.TargetExpressionDataFormat>(this.SetDataFormatFromGrid), null, null, null, null, null, null, null)));
             items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.aOI(), valueGroup, this.GetUnitType(), Dorvetec.DorvetecEnums.UnitType.Unspecified, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.aOh(), new ValueProviders.GridPropertyBase<Dorvetec.DorvetecEnums.UnitType>(this.GetUnitTypeForGrid, this.SetUnitTypeFromGrid, null, null, null, null, null, null, null)));
             this.lowerBoundExpression.AddPropertyItems(items, valueGroup, global::AddInContexts.ResourceStrings.aOD(), global::AddInContexts.ResourceStrings.aOc(), global::AddInContexts.ResourceStrings.aOH(), global::AddInContexts.ResourceStrings.aOg(), new Func<bool>(this.IsLowerBoundVisible));
             this.upperBoundExpression.AddPropertyItems(items, valueGroup, global::AddInContexts.ResourceStrings.aOJ(), global::AddInContexts.ResourceStrings.aOi(), global::AddInContexts.ResourceStrings.aOH(), global::AddInContexts.ResourceStrings.aOg(), new Func<bool>(this.IsUpperBoundVisible));
@@ -911,7 +911,7 @@ namespace Targets
             get
             {
                 Dorvetec.DorvetecEnums.TargetExpressionDataFormat evalFormat = this.GetDataFormat();
-                if (evalFormat == Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric)
+                if (evalFormat == Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real)
                 {
                     return GalteZa.TargetType.Real;
                 }
@@ -935,7 +935,7 @@ namespace Targets
                 GalteZa.TargetType targetType = value;
                 if (targetType == GalteZa.TargetType.Real)
                 {
-                    this.SetDataFormat(Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric);
+                    this.SetDataFormat(Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real);
                     return;
                 }
                 if (targetType == GalteZa.TargetType.Integer)
@@ -1143,7 +1143,7 @@ namespace Targets
         }
         private bool IsDisplayFormatVisible()
         {
-            return this.GetDataFormat() == Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Numeric;
+            return this.GetDataFormat() == Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real;
         }
         private string GetNameForGrid()
         {

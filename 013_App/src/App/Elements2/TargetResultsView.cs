@@ -355,7 +355,7 @@ namespace App.Elements2
                 {
                     switch (_target.GetDataFormat())
                     {
-                        case TargetExpressionDataFormat.Double:
+                        case TargetExpressionDataFormat.Real:
                             return UnitConverter.FromBase(_target.GetUnitType(), _target.valueExpression.GetUnit(), _unitConversions, dVal);
 
                         case TargetExpressionDataFormat.Integer:

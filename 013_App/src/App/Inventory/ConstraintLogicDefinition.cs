@@ -182,7 +182,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DisplayName = ResourceStrings.eu(),
             Description = ResourceStrings.eU(),
             CategoryName = mainGroup.Name,
-            DefaultString = SeizeSelectionGoal.First.ToString()
+            DefaultString = SeizeSelectionGoal.PreferredOrder.ToString()
         };
         ((PropertyDefinition)resourceSelectionGoal).HXa = (NumericPropertyDefinition)resourceType;
         resourceSelectionGoal.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
@@ -201,7 +201,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
         resourceSelectionValueExpression.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
         // A comma-separated list of names: the value expression applies to both the highest and
         // lowest value goals.
-        resourceSelectionValueExpression.HXB = SeizeSelectionGoal.HighestValue.ToString() + "," + SeizeSelectionGoal.LowestValue.ToString();
+        resourceSelectionValueExpression.HXB = SeizeSelectionGoal.LargestValue.ToString() + "," + SeizeSelectionGoal.SmallestValue.ToString();
         var numberOfResources = new ExpressionPropertyDefinition("NumberOfResources")
         {
             DisplayName = ResourceStrings.en(),

@@ -59,7 +59,7 @@ namespace App.Inventory
 				DisplayName = ResourceStrings.wG(),
 				Description = ResourceStrings.wf(),
 				CategoryName = ResourceStrings.cs(),
-				DefaultString = NetworkLinksType.TwoWay.ToString()
+				DefaultString = NetworkLinksType.Specific.ToString()
 			};
 
 			RepeatingPropertyDefinition MemberLinksProp = new RepeatingPropertyDefinition("MemberLinks", this)
@@ -579,7 +579,7 @@ namespace App.Inventory
 		/// Whether the links of this network are given by reference.
 		/// </summary>
 		/// <returns>Whether the links are given by reference.</returns>
-		public bool IsLinksReference() { return GetLinksType().IsAReference() || (NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.TwoWay && GetMemberLinks().IsAReference(); }
+		public bool IsLinksReference() { return GetLinksType().IsAReference() || (NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.Specific && GetMemberLinks().IsAReference(); }
 
 		#endregion
 
@@ -594,7 +594,7 @@ namespace App.Inventory
 			// Only an explicit two-way member list is edited here. A referenced list is not
 			// written to, a one-way network derives its links from the parent facility, and a link
 			// already in the list is not added twice.
-			if (!GetMemberLinks().IsAReference() && (NetworkLinksType)GetLinksType().GetRealValue() != NetworkLinksType.OneWay && !ContainsLink(link))
+			if (!GetMemberLinks().IsAReference() && (NetworkLinksType)GetLinksType().GetRealValue() != NetworkLinksType.All && !ContainsLink(link))
 				GetMemberLinks().A(RepeatGroup.jrr.GUY)[0].HXJ = link.Name;
 
 			// The parent is told about the new link whether or not a row was added, so one-way
@@ -629,7 +629,7 @@ namespace App.Inventory
 		{
 			// This mirrors OnLinkAdded: only a two-way member list that holds the link has rows
 			// removed, and the parent and the running copy are told either way.
-			if (!GetMemberLinks().IsAReference() && (NetworkLinksType)GetLinksType().GetRealValue() != NetworkLinksType.OneWay && ContainsLink(link))
+			if (!GetMemberLinks().IsAReference() && (NetworkLinksType)GetLinksType().GetRealValue() != NetworkLinksType.All && ContainsLink(link))
 				RemoveMemberLink(link);
 
 			Parent?.a(this, link);
@@ -669,7 +669,7 @@ namespace App.Inventory
 			if (LinksTypeProp.IsAReference())
 				return new List<NetworkLink>();
 
-			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.OneWay)
+			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.All)
 				return parentObjectDefinition?.Links ?? Parent.Links;
 
 			var list = new List<NetworkLink>();
@@ -696,7 +696,7 @@ namespace App.Inventory
 
 			// In a one-way network every link counts as a member, so any non-null link returns
 			// true.
-			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.OneWay)
+			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.All)
 				return true;
 
 			foreach (TableRow entry in GetMemberLinks().fdk)
@@ -737,7 +737,7 @@ namespace App.Inventory
 		public override void DestroyInstance()
 		{
 			// Remove every member link
-			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.TwoWay)
+			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.Specific)
 			{
 				// The links are copied into a separate list first, because OnLinkRemoved deletes
 				// rows from the member list that ForEachLink walks.
@@ -759,7 +759,7 @@ namespace App.Inventory
 			List<NetworkLink> links = new List<NetworkLink>();
 			// Only a two-way network returns links. In other cases the list stays empty, so a
 			// restore adds nothing back.
-			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.TwoWay)
+			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.Specific)
 			{
 				ForEachLink(links.Add);
 				foreach(var link in links)
@@ -771,7 +771,7 @@ namespace App.Inventory
         /// <inheritdoc />
         public override void NotifyRestored(object savedValue)
 		{
-			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.TwoWay)
+			if ((NetworkLinksType)GetLinksType().GetRealValue() == NetworkLinksType.Specific)
 			{
 				// Any saved value that is not a link list is ignored, so nothing is added back.
 				var links = savedValue as List<NetworkLink>;

@@ -189,9 +189,9 @@ namespace App.Inventory
 
             NetworkElementInstance definition = (NetworkElementInstance)Definition;
             List<LinkRuntime> netLinks;
-            // Aggregated mode takes every link from the parent context; otherwise each row of the
+            // All mode takes every link from the parent context; otherwise each row of the
             // member-links table is evaluated and rows that do not resolve to a link are skipped.
-            if ( (NetworkLinksType)definition.GetLinksType().A( this, ParentObjectRunSpace2 ) == NetworkLinksType.Aggregated )
+            if ( (NetworkLinksType)definition.GetLinksType().A( this, ParentObjectRunSpace2 ) == NetworkLinksType.All )
             {
                 netLinks = ParentObjectRunSpace2.GetRunSpaceContext().ToList();
             }

@@ -140,7 +140,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         selectionExpression.HXa = selectionGoal;
         // Visible only when the selection goal is MinimumExpression or MaximumExpression, joined
         // as a comma list and matched with EqualTo.
-        selectionExpression.HXB = string.Concat(Dorvetec.DorvetecEnums.SeizeSelectionGoal.MinimumExpression.ToString(), ",", Dorvetec.DorvetecEnums.SeizeSelectionGoal.MaximumExpression.ToString());
+        selectionExpression.HXB = string.Concat(Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValue.ToString(), ",", Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestValue.ToString());
         selectionExpression.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
 
         ExpressionPropertyDefinition selectionCondition = new ExpressionPropertyDefinition("SelectionCondition");

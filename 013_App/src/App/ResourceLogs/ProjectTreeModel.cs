@@ -1125,7 +1125,7 @@ namespace App.ResourceLogs
 			public void NavigateTo()
 			{
 				projectTree.Project.SelectExperiment(experiment);
-				projectTree.Project.ShowExperimentView(ExperimentViewType.Experiment);
+				projectTree.Project.ShowExperimentView(ExperimentViewType.Design);
 			}
 		}
 
