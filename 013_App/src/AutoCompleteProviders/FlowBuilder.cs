@@ -285,7 +285,7 @@ namespace AutoCompleteProviders
 
 		public global::Engine.IStepChain Tally(string statisticDataName, string tallyValueLogic, int? category = null, string numberOfObservations = null)
 		{
-			this.AddTally(statisticDataName, TallyValueType.TallyValue, tallyValueLogic, category, numberOfObservations);
+			this.AddTally(statisticDataName, TallyValueType.Expression, tallyValueLogic, category, numberOfObservations);
 			return this;
 		}
 

@@ -238,7 +238,7 @@ namespace AutoCompleteProviders
 
         public IStepBuilder Tally(string tallyName, string addValue, int? resultIntervals = default, string numberOfObservations = null)
         {
-            AddTally(tallyName, TallyValueType.Value, addValue, resultIntervals, numberOfObservations);
+            AddTally(tallyName, TallyValueType.Expression, addValue, resultIntervals, numberOfObservations);
             return this;
         }
 

@@ -476,13 +476,13 @@ namespace Constraints
       // nothing.
       switch ((ConstraintType) constraintTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace, repeatGroupIndex))
       {
-        case ConstraintType.Material:
+        case ConstraintType.MaterialAvailability:
           this.AddMaterialConstraints(context, constraintLogicRunSpace, ownerObjectRunSpace, materialConsumptionTypePropertyInstance, materialNamePropertyInstance, inventorySiteTypePropertyInstance, inventorySiteObjectNamePropertyInstance, bomNamePropertyInstance, bomGroupNamePropertyInstance, materialQuantityPropertyInstance, materialLotIDPropertyInstance, loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
           break;
-        case ConstraintType.Resource:
+        case ConstraintType.ResourceAvailability:
           this.AddResourceConstraint(constraintLogicRunSpace, ownerObjectRunSpace, resourceTypePropertyInstance, resourceNamePropertyInstance, resourceListNamePropertyInstance, resourceSelectionGoalPropertyInstance, resourceSelectionValueExpressionPropertyInstance, numberOfResourcesPropertyInstance, unitsPerResourcePropertyInstance, resourceSelectionConditionPropertyInstance, loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
           break;
-        case ConstraintType.Condition:
+        case ConstraintType.ConditionExpression:
           this.AddConditionConstraint(context, constraintLogicRunSpace, ownerObjectRunSpace, conditionExpressionPropertyInstance, monitoringEventNamePropertyInstance, loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
           break;
       }

@@ -321,7 +321,7 @@ namespace Containers
 								// A per-unit component is scaled by the row quantity, so 2 per
 								// unit times a quantity of 5 reserves 10. Any other quantity type
 								// is reserved as stated, whatever the row quantity.
-								ReservationAction(token, entityInstance, matRunSpaceBomComponent.GetSourceRunSpace(), matRunSpaceBomComponent.SiteRunSpace, null, bomOriginatingRunSpace, matRunSpaceBomComponent.GetComponentName(), lotIDString, matRunSpaceBomComponent.GetQuantityType() == ComponentQuantityType.QuantityPerUnit ? (matRunSpaceBomComponent.GetQuantity() * quantity) : matRunSpaceBomComponent.GetQuantity());
+								ReservationAction(token, entityInstance, matRunSpaceBomComponent.GetSourceRunSpace(), matRunSpaceBomComponent.SiteRunSpace, null, bomOriginatingRunSpace, matRunSpaceBomComponent.GetComponentName(), lotIDString, matRunSpaceBomComponent.GetQuantityType() == ComponentQuantityType.Proportional ? (matRunSpaceBomComponent.GetQuantity() * quantity) : matRunSpaceBomComponent.GetQuantity());
 							}
 						}
 					}
@@ -351,7 +351,7 @@ namespace Containers
 										ComponentRequirement matRunSpaceBomComponent = bomComponents.Hyi;
 										// Unlike the parent-BOM route, both the group and the
 										// component's own bill are passed on with the reservation.
-										ReservationAction(token, entityInstance, matRunSpaceBomComponent.GetSourceRunSpace(), matRunSpaceBomComponent.SiteRunSpace, bomGroupOriginatingRunSpace, bomGroup.Component, matRunSpaceBomComponent.GetComponentName(), lotIDString, matRunSpaceBomComponent.GetQuantityType() == ComponentQuantityType.QuantityPerUnit ? (matRunSpaceBomComponent.GetQuantity() * quantity) : matRunSpaceBomComponent.GetQuantity());
+										ReservationAction(token, entityInstance, matRunSpaceBomComponent.GetSourceRunSpace(), matRunSpaceBomComponent.SiteRunSpace, bomGroupOriginatingRunSpace, bomGroup.Component, matRunSpaceBomComponent.GetComponentName(), lotIDString, matRunSpaceBomComponent.GetQuantityType() == ComponentQuantityType.Proportional ? (matRunSpaceBomComponent.GetQuantity() * quantity) : matRunSpaceBomComponent.GetQuantity());
 									}
 								}
 							}

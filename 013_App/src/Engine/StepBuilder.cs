@@ -339,7 +339,7 @@ namespace Engine
         {
             stepObj.TallyStatisticNameProperty().HXJ = tallyName;
             stepObj.ValueTypeProperty().HXJ = addAs.ToString();
-            if (addAs == TallyValueType.Value)
+            if (addAs == TallyValueType.Expression)
             {
                 stepObj.ValueExpressionProperty().HXJ = addValue ?? (string.Empty);
                 if (resultIntervals != default)

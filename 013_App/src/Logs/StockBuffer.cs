@@ -311,7 +311,7 @@ internal sealed class StockBuffer
         policyBinding = binding;
         logReplenishment = logReplenishmentRuns;
         replenishProcessProperty = replenishProperty;
-        replenishProcess = period != InventoryReviewPeriod.NoReview && replenishProperty != null ? ElementResolver.ResolveSpecificElement<ProcessFlow>(runSpace, replenishProperty, false, false) : null;
+        replenishProcess = period != InventoryReviewPeriod.None && replenishProperty != null ? ElementResolver.ResolveSpecificElement<ProcessFlow>(runSpace, replenishProperty, false, false) : null;
         orderQueue.SetRanking(ranking, rankingExpression, CompleteRankedItem);
         backorderAllowedExpression = allowedExpression;
         backorderAllowedEnabled = backorderAllowedExpression != null && backorderAllowedExpression.A(runSpace, runSpace.ParentObjectRunSpace2) == 1d;
@@ -335,7 +335,7 @@ internal sealed class StockBuffer
             case InventoryReviewPeriod.Continuous:
                 ScheduleReview();
                 break;
-            case InventoryReviewPeriod.FixedTime:
+            case InventoryReviewPeriod.Timer:
                 reviewTimer?.Activation().A(runSpace, new EventHandler<EventFiredArgs>(OnReviewTimer), false);
                 break;
         }
@@ -1380,7 +1380,7 @@ internal sealed class StockBuffer
     {
         MaterialRunSpace = null;
         StockRunSpace = null;
-        reviewPeriod = InventoryReviewPeriod.NoReview;
+        reviewPeriod = InventoryReviewPeriod.None;
         reviewTimer = null;
         policyBinding = PolicyBinding.Empty;
         replenishProcessProperty = null;

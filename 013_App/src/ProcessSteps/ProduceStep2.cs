@@ -595,7 +595,7 @@ namespace ProcessSteps
                                     // other rows use their own fixed quantity. For example, a
                                     // per-unit 2 with quantity 5 gives 10, and a fixed 2 gives 2.
                                     // Each row uses its own site, not topLevelLocation.
-                                    ProduceQuantity(tokenRunSpace, ownerObjectRunSpace, lBomRecord.GetSourceRunSpace(), lBomRecord.SiteRunSpace, null, lBomRunSpace, lBomRecord.GetComponentName(), lotID, lBomRecord.GetQuantityType() == ComponentQuantityType.PerUnit ? lBomRecord.GetQuantity() * quantity : lBomRecord.GetQuantity(), productionDelayTime, lPerformRecordAsOrderReceivedOnProducedToken, lOnProducedProcessRunSpace, lPropertyTemporaryContextCollection, executeInProducedProcessChild);
+                                    ProduceQuantity(tokenRunSpace, ownerObjectRunSpace, lBomRecord.GetSourceRunSpace(), lBomRecord.SiteRunSpace, null, lBomRunSpace, lBomRecord.GetComponentName(), lotID, lBomRecord.GetQuantityType() == ComponentQuantityType.Proportional ? lBomRecord.GetQuantity() * quantity : lBomRecord.GetQuantity(), productionDelayTime, lPerformRecordAsOrderReceivedOnProducedToken, lOnProducedProcessRunSpace, lPropertyTemporaryContextCollection, executeInProducedProcessChild);
                                     // A name is recorded only after CanAllocate passes. A row that
                                     // fails allocation does not block a later row with the same
                                     // name.
@@ -650,7 +650,7 @@ namespace ProcessSteps
                                                 // The group and the entry's bill are both passed,
                                                 // and quantity scaling follows the same per-unit
                                                 // rule as a single bill.
-                                                ProduceQuantity(tokenRunSpace, ownerObjectRunSpace, lBomRecord.GetSourceRunSpace(), lBomRecord.SiteRunSpace, lBomGroupRunSpace, lBomAssociationRunSpace.Component, lBomRecord.GetComponentName(), lotID, lBomRecord.GetQuantityType() == ComponentQuantityType.PerUnit ? lBomRecord.GetQuantity() * quantity : lBomRecord.GetQuantity(), productionDelayTime, lPerformRecordAsOrderReceivedOnProducedToken, lOnProducedProcessRunSpace, lPropertyTemporaryContextCollection, executeInProducedProcessChild);
+                                                ProduceQuantity(tokenRunSpace, ownerObjectRunSpace, lBomRecord.GetSourceRunSpace(), lBomRecord.SiteRunSpace, lBomGroupRunSpace, lBomAssociationRunSpace.Component, lBomRecord.GetComponentName(), lotID, lBomRecord.GetQuantityType() == ComponentQuantityType.Proportional ? lBomRecord.GetQuantity() * quantity : lBomRecord.GetQuantity(), productionDelayTime, lPerformRecordAsOrderReceivedOnProducedToken, lOnProducedProcessRunSpace, lPropertyTemporaryContextCollection, executeInProducedProcessChild);
                                                 hashSetBOMComponentAdded.Add(lBomRecord.GetComponentName());
                                             }
                                         }

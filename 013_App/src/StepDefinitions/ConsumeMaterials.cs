@@ -448,7 +448,7 @@ namespace StepDefinitions
 							// uses its own quantity unchanged. For example, a component quantity
 							// of 2 as a proportion with a step quantity of 5 requests 10. As a
 							// fixed quantity it requests 2 whatever the step quantity is.
-							if (AddStockRequirement(token, ownerObject, stockConsumptionRequest, component.GetSourceRunSpace(), component.SiteRunSpace, billOfMaterials.GetDefaultEntry(), component, lotID, (component.GetQuantityType() == Dorvetec.DorvetecEnums.ComponentQuantityType.Proportion) ? (component.GetQuantity() * quantity) : component.GetQuantity(), recordMaterialCost, onConsumedProcess, onConsumedProcessInstance, rowIndex) is StockRequirement requirement)
+							if (AddStockRequirement(token, ownerObject, stockConsumptionRequest, component.GetSourceRunSpace(), component.SiteRunSpace, billOfMaterials.GetDefaultEntry(), component, lotID, (component.GetQuantityType() == Dorvetec.DorvetecEnums.ComponentQuantityType.Proportional) ? (component.GetQuantity() * quantity) : component.GetQuantity(), recordMaterialCost, onConsumedProcess, onConsumedProcessInstance, rowIndex) is StockRequirement requirement)
 							{
 								allocationRequest.A(requirement);
 							}
@@ -491,7 +491,7 @@ namespace StepDefinitions
 						while (groupComponents.MoveNext())
 						{
 							ComponentRequirement groupComponent = groupComponents.Hyi;
-							if (AddStockRequirement(token, ownerObject, stockConsumptionRequest, groupComponent.GetSourceRunSpace(), groupComponent.SiteRunSpace, group, groupComponent, lotID, (groupComponent.GetQuantityType() == Dorvetec.DorvetecEnums.ComponentQuantityType.Proportion) ? (groupComponent.GetQuantity() * quantity) : groupComponent.GetQuantity(), recordMaterialCost, onConsumedProcess, onConsumedProcessInstance, rowIndex) is StockRequirement groupRequirement)
+							if (AddStockRequirement(token, ownerObject, stockConsumptionRequest, groupComponent.GetSourceRunSpace(), groupComponent.SiteRunSpace, group, groupComponent, lotID, (groupComponent.GetQuantityType() == Dorvetec.DorvetecEnums.ComponentQuantityType.Proportional) ? (groupComponent.GetQuantity() * quantity) : groupComponent.GetQuantity(), recordMaterialCost, onConsumedProcess, onConsumedProcessInstance, rowIndex) is StockRequirement groupRequirement)
 							{
 								groupRequest.A(groupRequirement);
 							}

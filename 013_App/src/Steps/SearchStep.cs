@@ -134,7 +134,7 @@ namespace Steps
             resourceObjProp.SetPickWindowGroupList(2);
             var searchTypeProp = new EnumPropertyDefinition("SearchType", typeof(SearchType))
             {
-                DisplayName = ResourceStrings.Search_Search_Method(), Description = ResourceStrings.ParametersToolTip_Search_Search_Method(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = SearchType.First.ToString(),
+                DisplayName = ResourceStrings.Search_Search_Method(), Description = ResourceStrings.ParametersToolTip_Search_Search_Method(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = SearchType.Forward.ToString(),
             };
             var matchCondProp = new ExpressionPropertyDefinition("MatchCondition")
             {
@@ -150,12 +150,12 @@ namespace Steps
             };
             searchExprProp.SwitchProperty = searchTypeProp;
             // The token list joins enum names with commas, giving
-            // "Maximum,Minimum,NthMaximum,NthMinimum".
+            // "MaximizeExpression,MinimizeExpression,NthMaximum,NthMinimum".
             searchExprProp.RuleWindowTokenList = string.Concat(new[]
             {
-                SearchType.Maximum.ToString(),
+                SearchType.MaximizeExpression.ToString(),
                 ",",
-                SearchType.Minimum.ToString(),
+                SearchType.MinimizeExpression.ToString(),
                 ",",
                 SearchType.NthMaximum.ToString(),
                 ",",
@@ -174,9 +174,9 @@ namespace Steps
             saveSearchExpressionSumProp.SwitchProperty = searchTypeProp;
             saveSearchExpressionSumProp.RuleWindowTokenList = string.Concat(new[]
             {
-                SearchType.Maximum.ToString(),
+                SearchType.MaximizeExpression.ToString(),
                 ",",
-                SearchType.Minimum.ToString(),
+                SearchType.MinimizeExpression.ToString(),
                 ",",
                 SearchType.NthMaximum.ToString(),
                 ",",

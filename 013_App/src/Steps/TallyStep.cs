@@ -48,7 +48,7 @@ namespace Steps
 				DisplayName = ResourceStrings.aoQ(),
 				Description = ResourceStrings.aop(),
 				CategoryName = ResourceStrings.cs(),
-				DefaultString = TallyValueType.Statistic.ToString()
+				DefaultString = TallyValueType.Expression.ToString()
 			};
 
 			var valueExpression = new ExpressionPropertyDefinition("ValueExpression")
@@ -112,7 +112,7 @@ namespace Steps
 				DisplayName = ResourceStrings.aoQ(),
 				Description = ResourceStrings.aop(),
 				CategoryName = mainOptions.Name,
-				DefaultString = TallyValueType.Statistic.ToString()
+				DefaultString = TallyValueType.Expression.ToString()
 			};
 
 			var talliesValueExpression = new ExpressionPropertyDefinition("TalliesValueExpression")
@@ -273,7 +273,7 @@ namespace Steps
 			var valueType = (TallyValueType)valueTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, rowIndex);
 			// A time-between tally on a statistic whose unit is not Time is reported, but the
 			// values are still recorded.
-			if (valueType == TallyValueType.TimeBetweenInclusive && statistic.UnitType != UnitType.Time)
+			if (valueType == TallyValueType.TimeBetween && statistic.UnitType != UnitType.Time)
 			{
 				ErrorReporter.Report(token, tallyStatisticNamePropertyInstance.GetValue(), string.Format(ResourceStrings.mV(), statistic.HierarchicalName, UnitType.Time.ToString()));
 			}
@@ -299,7 +299,7 @@ namespace Steps
 				// A Statistic value type re-evaluates the expression for every observation. Any
 				// other value type records the current time minus the statistic's last
 				// observation.
-				var value = valueType == TallyValueType.Statistic ? valueExpressionPropertyInstance.Evaluate(token, token.ParentObjectRunSpace2, rowIndex) : token.GetTimeSource().d() - statistic.LastObservation();
+				var value = valueType == TallyValueType.Expression ? valueExpressionPropertyInstance.Evaluate(token, token.ParentObjectRunSpace2, rowIndex) : token.GetTimeSource().d() - statistic.LastObservation();
 				// A NaN value is traced and dropped on its own, and the statistic still gets its
 				// last observation updated afterward.
 				if (double.IsNaN(value))
@@ -356,7 +356,7 @@ namespace Steps
 			{
 				try
 				{
-					if ((TallyValueType)ValueTypeProperty().GetEnumValue(null, null) == TallyValueType.TimeBetweenInclusive)
+					if ((TallyValueType)ValueTypeProperty().GetEnumValue(null, null) == TallyValueType.TimeBetween)
 					{
 						var element = TallyStatisticNameProperty().bh();
 						var statisticElement = element as StatisticElement;

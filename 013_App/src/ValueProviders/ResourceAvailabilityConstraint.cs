@@ -35,7 +35,7 @@ namespace ValueProviders
         /// The handlers are stored in fields so that Clear can detach exactly the same delegate
         /// instances that Initialize attached.
         /// </summary>
-        public ResourceAvailabilityConstraint(ConstraintManager manager) : base(manager, ConstraintType.Resource) { resourceStateChangedHandler = this.OnResourceStateChanged; routeCostChangedHandler = this.OnRouteCostChanged; departureHandler = this.OnDeparture; }
+        public ResourceAvailabilityConstraint(ConstraintManager manager) : base(manager, ConstraintType.ResourceAvailability) { resourceStateChangedHandler = this.OnResourceStateChanged; routeCostChangedHandler = this.OnRouteCostChanged; departureHandler = this.OnDeparture; }
 
         private readonly EventHandler<ResourceStateChangeArgs> resourceStateChangedHandler;
         private readonly EventHandler<RouteCostEventArgs> routeCostChangedHandler;

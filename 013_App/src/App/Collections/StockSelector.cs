@@ -69,7 +69,7 @@ namespace App.Collections
             var entity = GetLocation().Entity();
             if (entity.TraceFlag)
             {
-                string message = GetLocation().ReservationType() == StockReservationType.Delivery ? ResourceStrings.aUr() : ResourceStrings.auc();
+                string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.aUr() : ResourceStrings.auc();
                 ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
                     destinationEntity.A().A().HierarchicalName, GetStorageArea().HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName));
             }
@@ -96,7 +96,7 @@ namespace App.Collections
                 bool hasBestMatch = bestRuleCount > 0;
                 bool hasFreeMatch = freeRuleCount > 0;
                 bool hasAnyMatch = anyRuleCount > 0;
-                bool isDelivery = GetLocation().ReservationType() == StockReservationType.Delivery;
+                bool isDelivery = GetLocation().ReservationType() == StockReservationType.Putaway;
 
                 if (hasBestMatch)
                 {
@@ -217,10 +217,10 @@ namespace App.Collections
             {
                 // The final trace is written only in the cases listed here. Its format is chosen
                 // by reservation type.
-                if ((GetLocation().ReservationType() == StockReservationType.Delivery && freeRuleCount == 0 && anyRuleCount == 0) ||
+                if ((GetLocation().ReservationType() == StockReservationType.Putaway && freeRuleCount == 0 && anyRuleCount == 0) ||
                     (GetLocation().ReservationType() == StockReservationType.Removal && (freeRuleCount == 0 || freeSelection != null) && anyRuleCount == 0))
                 {
-                    string message = GetLocation().ReservationType() == StockReservationType.Delivery ? ResourceStrings.auo() : ResourceStrings.auP();
+                    string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.auo() : ResourceStrings.auP();
                     ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
                         destinationEntity.A().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName));
                 }
@@ -292,7 +292,7 @@ namespace App.Collections
 
             if (entity.TraceFlag)
             {
-                string message = GetLocation().ReservationType() == StockReservationType.Delivery ? ResourceStrings.aUZ() : ResourceStrings.auK();
+                string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.aUZ() : ResourceStrings.auK();
                 ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
                     destinationEntity.A().A().HierarchicalName, currentStorageArea!.HierarchicalName, bestRuleCount + freeRuleCount + anyRuleCount, destinationEntity.a(), destinationEntity.c(), destinationEntity.b().HierarchicalName, bestRuleCount, freeRuleCount, anyRuleCount));
             }
@@ -314,7 +314,7 @@ namespace App.Collections
             selection = null;
 
             var entity = GetLocation().Entity();
-            bool isDelivery = GetLocation().ReservationType() == StockReservationType.Delivery;
+            bool isDelivery = GetLocation().ReservationType() == StockReservationType.Putaway;
 
             if (entity.TraceFlag)
             {
@@ -596,7 +596,7 @@ namespace App.Collections
             var entity = GetLocation().Entity();
 
             // determine how much can be delivered to the container or removed from the stock quant
-            double corrected = Math.Min((GetLocation().ReservationType() == StockReservationType.Delivery) ?
+            double corrected = Math.Min((GetLocation().ReservationType() == StockReservationType.Putaway) ?
                             (container.CanReserveOnHand(destinationEntity.b(), destinationEntity.c(), out double maxNotExceeding, 0d, 0d, 0d))
                             ? destinationEntity.c() : maxNotExceeding :
                             Math.Min(destinationEntity.c(), stockQuantRunSpace?.aD() ?? double.PositiveInfinity), rateGroupQuantity);
@@ -618,7 +618,7 @@ namespace App.Collections
             {
                 if (entity.TraceFlag)
                 {
-                    string message = GetLocation().ReservationType() == StockReservationType.Delivery ? ResourceStrings.auC() : ResourceStrings.auN();
+                    string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.auC() : ResourceStrings.auN();
                     ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message, destinationEntity.A().A().HierarchicalName, destinationEntity.a(), corrected, destinationEntity.b().HierarchicalName, stockQuantRunSpace?.aa().ToString() ?? "<unspecified>", container.HierarchicalName));
                 }
 

@@ -1646,7 +1646,7 @@ namespace App.Facility
         {
             var cOwningDefinition = this.Definition.definition as FacilityModel;
             if (aActiveElement.Parent == cOwningDefinition)
-                (aActiveElement.GetRunSpace(this) as global::App.Inventory.NetworkRunSpace).Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.ReferenceObjectAdded, true);
+                (aActiveElement.GetRunSpace(this) as global::App.Inventory.NetworkRunSpace).Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.Deferred, true);
             else
                 foreach (var cRunSpace in this.EnumerateChildRunSpaces())
                     cRunSpace.ApplyNetworkPathUpdate(aActiveElement);
@@ -1662,7 +1662,7 @@ namespace App.Facility
             foreach (var anActiveStation in cOwningDefinition.Attachments.Where(a => a.GetLinksType().A(null, (ObjectRunSpace)anExternalRunSpace, null, a.GetRunSpace(this)).A() == 1).Select(a => a.GetRunSpace(this)).Cast<global::App.Inventory.NetworkRunSpace>())
             {
                 anActiveStation.AddLink(anExternalRunSpace);
-                anActiveStation.Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.ReferenceObjectAdded, true);
+                anActiveStation.Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.Deferred, true);
             }
         }
 

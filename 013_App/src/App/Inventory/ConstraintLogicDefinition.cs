@@ -52,7 +52,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DisplayName = ResourceStrings.ec(),
             Description = ResourceStrings.eC(),
             CategoryName = mainGroup.Name,
-            DefaultString = ConstraintType.Material.ToString()
+            DefaultString = ConstraintType.MaterialAvailability.ToString()
         };
         var materialConsumptionType = new EnumPropertyDefinition("MaterialConsumptionType", typeof(BOMActionRules))
         {

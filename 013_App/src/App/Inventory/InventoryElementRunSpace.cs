@@ -230,8 +230,8 @@ namespace App.Inventory
 					// A review timer is resolved only for a fixed-interval review period, and an
 					// order policy only when the period is not continuous on demand; otherwise
 					// null and an empty policy are passed.
-					TimerTask reviewTimer = reviewPeriod == InventoryReviewPeriod.FixedInterval ? ElementResolver.ResolveSpecificElement<TimerTask>(this, inventoryElement.GetReviewSchedule(), false, false) : null;
-					PolicyBinding policy = reviewPeriod != InventoryReviewPeriod.ContinuousOnDemand ? PolicyBinding.Create(this, inventoryElement.GetOrderPolicy()) : PolicyBinding.Empty;
+					TimerTask reviewTimer = reviewPeriod == InventoryReviewPeriod.Timer ? ElementResolver.ResolveSpecificElement<TimerTask>(this, inventoryElement.GetReviewSchedule(), false, false) : null;
+					PolicyBinding policy = reviewPeriod != InventoryReviewPeriod.Continuous ? PolicyBinding.Create(this, inventoryElement.GetOrderPolicy()) : PolicyBinding.Empty;
 					AllowBackorderPolicy backorderPolicy = (AllowBackorderPolicy)inventoryElement.GetBackorderPolicy().GetEnumValue(this, ParentObjectRunSpace2);
 					GetRunLogic().A(this, (BreakpointRunSpace)null, reviewPeriod, reviewTimer, policy, inventoryElement.GetInitialLevel().A(this, ParentObjectRunSpace2), inventoryElement.GetReplenishmentSource(), (QueueRanking)inventoryElement.GetQueueRanking().GetEnumValue(this, ParentObjectRunSpace2), inventoryElement.GetBackorderLimit(), inventoryElement.GetShortageCost(), inventoryElement.GetHoldingCost(), inventoryElement.GetReorderQuantity(), backorderPolicy, inventoryElement.GetLeadTime(), inventoryElement.GetReplenishmentTarget(), inventoryElement.GetIssueCost(), inventoryElement.GetReturnSource(), inventoryElement.GetInitialBacklog().A(this, ParentObjectRunSpace2));
 					// Initial stock is received before the line items, so it is added first and
@@ -250,7 +250,7 @@ namespace App.Inventory
 				{
 					// When IsActive is true only the cost settings and reorder quantity are
 					// passed; review, backorder and replenishment settings are left empty.
-					GetRunLogic().A(this, (BreakpointRunSpace)null, InventoryReviewPeriod.ContinuousOnDemand, (TimerTask)null, PolicyBinding.Empty, false, (ObjectReferenceProperty)null, default(QueueRanking), (ExpressionProperty)null, inventoryElement.GetShortageCost(), inventoryElement.GetHoldingCost(), inventoryElement.GetReorderQuantity(), default(AllowBackorderPolicy), (ExpressionProperty)null, (ObjectReferenceProperty)null, (ExpressionProperty)null, (ObjectReferenceProperty)null, false);
+					GetRunLogic().A(this, (BreakpointRunSpace)null, InventoryReviewPeriod.Continuous, (TimerTask)null, PolicyBinding.Empty, false, (ObjectReferenceProperty)null, default(QueueRanking), (ExpressionProperty)null, inventoryElement.GetShortageCost(), inventoryElement.GetHoldingCost(), inventoryElement.GetReorderQuantity(), default(AllowBackorderPolicy), (ExpressionProperty)null, (ObjectReferenceProperty)null, (ExpressionProperty)null, (ObjectReferenceProperty)null, false);
 				}
 				// Forces each level to be evaluated and validated at initialize rather than on
 				// first use.

@@ -54,7 +54,7 @@ internal
             }
             InventoryReviewPeriod reviewPeriod = ( InventoryReviewPeriod)element.ReviewPeriod().GetEnumValue(this, ParentObjectRunSpace2);
             // A timer is looked up only for periodic review. For any other period it is null.
-            TimerTask timer = (reviewPeriod == InventoryReviewPeriod.Periodic ? ElementResolver.ResolveSpecificElement<TimerTask>(this,  element.ReviewInterval(), false, false) : null);
+            TimerTask timer = (reviewPeriod == InventoryReviewPeriod.Timer ? ElementResolver.ResolveSpecificElement<TimerTask>(this,  element.ReviewInterval(), false, false) : null);
             // When the review period is None, the stored schedule is ignored and the empty binding
             // is used instead.
             PolicyBinding policy = (reviewPeriod != InventoryReviewPeriod.None ? PolicyBinding.Create(this,  element.ReviewSchedule()) : PolicyBinding.Empty);

@@ -615,7 +615,7 @@ namespace App.Inventory
 						// The link is added before the update, so the recalculated shortest paths
 						// already include it.
 						member.AddLink(networkLink);
-						member.Update(NetworkShortestPathsUpdateType.Link, true);
+						member.Update(NetworkShortestPathsUpdateType.Deferred, true);
 					}
 				}
 			}

@@ -141,7 +141,7 @@ namespace App.Inventory
         {
             if ( autoUpdate && GraphType() == NetworkShortestPathsGraphType.SP_Map_Length )
             {
-                Update( NetworkShortestPathsUpdateType.AutomaticResume, true );
+                Update( NetworkShortestPathsUpdateType.Deferred, true );
             }
         }
 
@@ -152,7 +152,7 @@ namespace App.Inventory
             if ( link.ConnectionType() == LinkType.connection && autoUpdate
                 && GraphType() == NetworkShortestPathsGraphType.SP_Queue_Weighted )
             {
-                Update( NetworkShortestPathsUpdateType.AutomaticResume, true );
+                Update( NetworkShortestPathsUpdateType.Deferred, true );
             }
         }
 
@@ -166,7 +166,7 @@ namespace App.Inventory
                 && GraphType() == NetworkShortestPathsGraphType.SP_Queue_Weighted 
                 && link.IsTracked().NumberInQueue == 1 )
             {
-                Update( NetworkShortestPathsUpdateType.AutomaticResume, false );
+                Update( NetworkShortestPathsUpdateType.Deferred, false );
             }
         }
 
@@ -416,9 +416,9 @@ namespace App.Inventory
 
         public void Update( NetworkShortestPathsUpdateType updateType, bool signalNetworkChanged = true )
         {
-            // End-of-run recomputes every node; other update types only advance the version, and
+            // Immediate recomputes every node; other update types only advance the version, and
             // only when the network is marked dirty.
-            if ( updateType == NetworkShortestPathsUpdateType.EndOfRun )
+            if ( updateType == NetworkShortestPathsUpdateType.Immediate )
             {
                 // Full recompute on all nodes
                 foreach ( ShortestPathNode node in nodes )
@@ -531,7 +531,7 @@ namespace App.Inventory
                     }
 
                     subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().A( this, updateEvent,
-                        ResolvedSlot<ExpressionProperty>.Empty, NetworkShortestPathsUpdateType.EndOfRun, TableSource.Empty, -1 ) );
+                        ResolvedSlot<ExpressionProperty>.Empty, NetworkShortestPathsUpdateType.Immediate, TableSource.Empty, -1 ) );
                 }
             }
         }

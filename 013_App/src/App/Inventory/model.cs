@@ -39,7 +39,7 @@ namespace App.Inventory
             monitorType.DisplayName = ResourceStrings.MonitorTypeDisplayName();
             monitorType.Description = ResourceStrings.MonitorTypeDescription();
             monitorType.CategoryName = ResourceStrings.MainCategory();
-            monitorType.DefaultString = MonitorType.Value.ToString();
+            monitorType.DefaultString = MonitorType.DiscreteStateChange.ToString();
             EnumPropertyDefinition crossingDirectionDefinition = new EnumPropertyDefinition("CrossingDirection",typeof(CrossDirection));
             crossingDirectionDefinition.DisplayName = ResourceStrings.CrossingDirectionDisplayName();
             crossingDirectionDefinition.Description = ResourceStrings.CrossingDirectionDescription();
@@ -75,7 +75,7 @@ namespace App.Inventory
             monitoredMonitorType.DisplayName = ResourceStrings.MonitorTypeDisplayName();
             monitoredMonitorType.Description = ResourceStrings.MonitorTypeDescription();
             monitoredMonitorType.CategoryName = ResourceStrings.MainCategory();
-            monitoredMonitorType.DefaultString = MonitorType.Value.ToString();
+            monitoredMonitorType.DefaultString = MonitorType.DiscreteStateChange.ToString();
             EnumPropertyDefinition monitoredCrossingDirectionDefinition = new EnumPropertyDefinition("MonitoredStateVariablesCrossingDirection",typeof(CrossDirection));
             monitoredCrossingDirectionDefinition.DisplayName = ResourceStrings.CrossingDirectionDisplayName();
             monitoredCrossingDirectionDefinition.Description = ResourceStrings.CrossingDirectionDescription();
@@ -313,7 +313,7 @@ namespace App.Inventory
             {
                 if (this.TraceFlag)
                 {
-                    if (crossing.MonitorKind == MonitorType.Value)
+                    if (crossing.MonitorKind == MonitorType.DiscreteStateChange)
                     {
                         this.traceMethod(null, ExperimentPhase.Member0, string.Format(ResourceStrings.MonitorValueChangeTrace(), this.HierarchicalName, crossing.StateValue.QualifiedName(this)));
                     }
@@ -394,7 +394,7 @@ namespace App.Inventory
                 return;
             }
             MonitorType monitorType = (MonitorType)monitorTypePropertyInstance.EvaluateEnum(this, this.ParentObjectRunSpace2, index);
-            if (monitorType == MonitorType.Threshold)
+            if (monitorType == MonitorType.CrossingStateChange)
             {
                 CrossDirection crossDirection = (CrossDirection)crossingDirectionPropertyInstance.EvaluateEnum(this, this.ParentObjectRunSpace2, index);
                 double num = (double)initialThresholdValuePropertyInstance.Evaluate(this, this.ParentObjectRunSpace2, index);
@@ -541,7 +541,7 @@ namespace App.Inventory
                 // The value is recorded in both branches. On the firing branch it is recorded
                 // before FireMonitor, so any state change made by the event or process is compared
                 // against the value that caused the firing.
-                if ((this.MonitorKind == MonitorType.Value && this.HasValueChanged()) || (this.MonitorKind == MonitorType.Threshold && this.HasCrossedThreshold()))
+                if ((this.MonitorKind == MonitorType.DiscreteStateChange && this.HasValueChanged()) || (this.MonitorKind == MonitorType.CrossingStateChange && this.HasCrossedThreshold()))
                 {
                     this.RecordValue();
                     this.owner.FireMonitor(this);
@@ -692,7 +692,7 @@ namespace App.Inventory
                 this.Direction = crossingDirection;
                 this.thresholdState = thresholdObject;
                 this.initialThreshold = threshold;
-                if (this.MonitorKind == MonitorType.Threshold)
+                if (this.MonitorKind == MonitorType.CrossingStateChange)
                 {
                     if ((int)this.thresholdState.Kind == 0)
                     {
@@ -725,7 +725,7 @@ namespace App.Inventory
                 }
                 // Scheduled crossing is used only for continuous threshold monitors. Discrete ones
                 // rely only on value notifications.
-                if (this.MonitorKind == MonitorType.Threshold && this.isContinuous)
+                if (this.MonitorKind == MonitorType.CrossingStateChange && this.isContinuous)
                 {
                     ContainerRunSpace candidate = this.StateValue.Variable.GetRunSpace() as ContainerRunSpace;
                     if (candidate != null)

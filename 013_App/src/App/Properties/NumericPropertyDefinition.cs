@@ -408,7 +408,7 @@ namespace App.Properties
         [System.Reflection.Obfuscation(Exclude = true)]
         public Dorvetec.DorvetecEnums.NumericFormat NumericDataFormat
         {
-            get { return GetDataType() == Dorvetec.DorvetecEnums.NumericDataType.Integer ? Dorvetec.DorvetecEnums.NumericFormat.Integer : Dorvetec.DorvetecEnums.NumericFormat.Float; }
+            get { return GetDataType() == Dorvetec.DorvetecEnums.NumericDataType.Integer ? Dorvetec.DorvetecEnums.NumericFormat.Integer : Dorvetec.DorvetecEnums.NumericFormat.Real; }
             set
             {
                 if (value == Dorvetec.DorvetecEnums.NumericFormat.Integer)
@@ -422,7 +422,7 @@ namespace App.Properties
                 A("NumericDataFormat", null);
             }
         }
-        public virtual bool FormatDisplayNameWithUnits { get { return NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Float; } }
+        public virtual bool FormatDisplayNameWithUnits { get { return NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Real; } }
 
         [System.Reflection.Obfuscation(Exclude = true)]
         public override string FormattedDisplayName
@@ -449,7 +449,7 @@ namespace App.Properties
                     null,
                     null,
                     null,
-                    () => NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Float,
+                    () => NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Real,
                     null,
                     null,
                     null)));
@@ -518,7 +518,7 @@ namespace App.Properties
                         return UnitConverter.A(GetUnitTypeEnum(), (IUnitFilterHolder)overrideMask, UnitConverter.lxo.eTw);
                     },
                     null,
-                    () => NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Float && GetUnitType() != NumericPropertyUnitType.Unspecified && GetUnitType() != NumericPropertyUnitType.PropertyReferenced,
+                    () => NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Real && GetUnitType() != NumericPropertyUnitType.Unspecified && GetUnitType() != NumericPropertyUnitType.PropertyReferenced,
                     () => true,
                     null,
                     null));
@@ -536,7 +536,7 @@ namespace App.Properties
                     null,
                     () => GetUnitTypePropertyCandidates(),
                     () => HasUnresolvedUnitTypeProperty() ? "Invalid property" : null,
-                    () => NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Float && GetUnitType() == NumericPropertyUnitType.PropertyReferenced,
+                    () => NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Real && GetUnitType() == NumericPropertyUnitType.PropertyReferenced,
                     null,
                     null,
                     null)));
@@ -546,7 +546,7 @@ namespace App.Properties
             base.a(results, requestingProject);
 
             var gp_DataProperties = results.A(ResourceStrings.df());
-            results.Add(new PropertyGridItem(ResourceStrings.YM(), gp_DataProperties, NumericDataFormat, Dorvetec.DorvetecEnums.NumericFormat.Float, Dorvetec.PropertyGridFeel.none, ResourceStrings.Yl(),
+            results.Add(new PropertyGridItem(ResourceStrings.YM(), gp_DataProperties, NumericDataFormat, Dorvetec.DorvetecEnums.NumericFormat.Real, Dorvetec.PropertyGridFeel.none, ResourceStrings.Yl(),
         new GridPropertyBase<Dorvetec.DorvetecEnums.NumericFormat>(
                     () => NumericDataFormat,
                     value => NumericDataFormat = value,
@@ -669,7 +669,7 @@ namespace App.Properties
             {
                 XmlHelper.a(writer, "DefaultUnits", UnitConverter.A(GetUnitTypeEnum(), GetDefaultUnitSubType()));
             }
-            if (NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Float && !string.IsNullOrEmpty(DisplayFormat))
+            if (NumericDataFormat == Dorvetec.DorvetecEnums.NumericFormat.Real && !string.IsNullOrEmpty(DisplayFormat))
             {
                 XmlHelper.B(writer, "DisplayFormat", DisplayFormat.ToString());
             }
