@@ -22,14 +22,14 @@ namespace AddInContexts
 
         public StationRedirect( Station2 station )
         {
-            LocationType = DorvetecEnums.StationRedirectLocationType.LocalStation;
+            LocationType = DorvetecEnums.StationRedirectLocationType.Station;
             StationTarget = station;
             FacilityTarget = null;
         }
 
         public StationRedirect( TransferNode node )
         {
-            LocationType = DorvetecEnums.StationRedirectLocationType.FullPath;
+            LocationType = DorvetecEnums.StationRedirectLocationType.ParentExternalNode;
             StationTarget = null;
             FacilityTarget = node;
         }

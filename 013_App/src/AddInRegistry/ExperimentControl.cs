@@ -139,8 +139,8 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 
 	/// <summary>
 	/// Real controls qualify only when they are plain numeric, not state-reference or expression
-	/// properties. Integer and Boolean controls always qualify. String controls need at least two
-	/// possible values. Enumeration and any other type return false.
+	/// properties. Integer and Boolean controls always qualify. List controls need at least two
+	/// possible values. Enum and any other type return false.
 	/// </summary>
 	[SpecialName]
 	public bool SupportsScenarioGeneration()
@@ -158,7 +158,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 		case ExperimentControlType.Integer:
 		case ExperimentControlType.Boolean:
 			return true;
-		case ExperimentControlType.String:
+		case ExperimentControlType.List:
 			break;
 		}
 		string[] possibleValues = PossibleValues;
@@ -187,7 +187,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 
 	/// <summary>
 	/// Checks run in order. A numeric definition that is neither Real nor Integer falls through to
-	/// the importer check and then to Unspecified.
+	/// the importer check and then to None.
 	/// </summary>
 	public ExperimentControlType Type
 	{
@@ -195,11 +195,11 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 		{
 			if (propertyDefinition is EnumPropertyDefinition)
 			{
-				return ExperimentControlType.Enumeration;
+				return ExperimentControlType.Enum;
 			}
 			if (propertyDefinition is ListPropertyDefinition)
 			{
-				return ExperimentControlType.String;
+				return ExperimentControlType.List;
 			}
 			if (propertyDefinition is BooleanPropertyDefinition)
 			{
@@ -217,9 +217,9 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 			}
 			if (importer != null)
 			{
-				return ExperimentControlType.String;
+				return ExperimentControlType.List;
 			}
-			return ExperimentControlType.Unspecified;
+			return ExperimentControlType.None;
 		}
 	}
 

@@ -105,7 +105,7 @@ namespace ProcessSteps
             RemoveRowsType removeRowsType = (RemoveRowsType)RemovalTypeProperty.GetEnumValue(token, token.ParentObjectRunSpace2);
             switch (removeRowsType)
             {
-                case RemoveRowsType.EntireTable:
+                case RemoveRowsType.RemoveAllRows:
                     {
                         // The row count is taken before the table is cleared, because afterwards
                         // it would always read zero in the trace.
@@ -119,7 +119,7 @@ namespace ProcessSteps
 
                         break;
                     }
-                case RemoveRowsType.SingleRow:
+                case RemoveRowsType.RemoveActiveRow:
                     {
                         RemoveRowsObjectType rowsObjectType = (RemoveRowsObjectType)ObjectTypeProperty.GetEnumValue(token, token.ParentObjectRunSpace2);
                         ElementRunSpace owner = null;

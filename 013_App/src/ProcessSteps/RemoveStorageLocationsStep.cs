@@ -68,7 +68,7 @@ namespace ProcessSteps
                 DisplayName = ResourceStrings.ChildStorageLocationTypePropertyDisplayName,
                 Description = ResourceStrings.ChildStorageLocationTypePropertyDescription,
                 CategoryName = locationsGroup.Name,
-                DefaultString = StorageLocationType.StoragePosition.ToString()
+                DefaultString = StorageLocationType.Bin.ToString()
             };
 
             ElementReferenceProperty childStorageAreaName = new("ChildStorageAreaName", typeof(ChildStorageLocation))

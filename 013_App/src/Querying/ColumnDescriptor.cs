@@ -24,7 +24,7 @@ namespace Querying
 			this.columnSchema = aa;
 			// Only integer columns get the special converter; all others fall back to the default
 			// converter.
-			if (this.GetColumnSchema().DataType == BrideLin.DTO.TableColumnDataType.Integer)
+			if (this.GetColumnSchema().DataType == BrideLin.DTO.TableColumnDataType.IntegerOrInfinity)
 			{
 				this.converter = IntegerConverter;
 			}
@@ -76,9 +76,9 @@ namespace Querying
 			{
 				switch (this.GetColumnSchema().DataType)
 				{
-					case BrideLin.DTO.TableColumnDataType.Double: return typeof(double);
-					case BrideLin.DTO.TableColumnDataType.Integer: return typeof(int);
-					case BrideLin.DTO.TableColumnDataType.Bool: return typeof(bool);
+					case BrideLin.DTO.TableColumnDataType.Real: return typeof(double);
+					case BrideLin.DTO.TableColumnDataType.IntegerOrInfinity: return typeof(int);
+					case BrideLin.DTO.TableColumnDataType.Boolean: return typeof(bool);
 					case BrideLin.DTO.TableColumnDataType.DateTime: return typeof(DateTime?);
 					case BrideLin.DTO.TableColumnDataType.Color: return typeof(Color);
 					case BrideLin.DTO.TableColumnDataType.String: return typeof(string);
@@ -105,7 +105,7 @@ namespace Querying
 					string value = firstValue.Value;
 					switch (this.GetColumnSchema().DataType)
 					{
-						case BrideLin.DTO.TableColumnDataType.Double:
+						case BrideLin.DTO.TableColumnDataType.Real:
 							double doubleValue = 0.0;
 							// Invariant culture keeps a decimal point meaning the same on every
 							// machine; bad text becomes 0.0.
@@ -114,7 +114,7 @@ namespace Querying
 								return doubleValue;
 							}
 							return 0.0;
-						case BrideLin.DTO.TableColumnDataType.Integer:
+						case BrideLin.DTO.TableColumnDataType.IntegerOrInfinity:
 							int intValue = 0;
 							if (int.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out intValue))
 							{
@@ -125,7 +125,7 @@ namespace Querying
 								return "Infinity";
 							}
 							return 0;
-						case BrideLin.DTO.TableColumnDataType.Bool:
+						case BrideLin.DTO.TableColumnDataType.Boolean:
 							bool boolValue = false;
 							if (bool.TryParse(value, out boolValue))
 							{

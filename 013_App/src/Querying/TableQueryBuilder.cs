@@ -408,12 +408,12 @@ namespace Querying
         {
             return columnType switch
             {
-                TableColumnKindType.NumberColumn => GridTable.StatusColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.StringColumn => GridTable.ValueColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.DateTimeColumn => GridTable.LowerBoundColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.IntegerColumn => GridTable.UpperBoundColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.BooleanColumn => SqliteGridTable.ExpectedValueColumn((SqlIdentifier)columnName),
-                TableColumnKindType.ExpressionColumn => SqliteGridTable.WithinBoundsProbabilityColumn((SqlIdentifier)columnName),
+                TableColumnKindType.PlanStatus => GridTable.StatusColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.PlanValue => GridTable.ValueColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.PlanLowerBound => GridTable.LowerBoundColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.PlanUpperBound => GridTable.UpperBoundColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.RiskAverage => SqliteGridTable.ExpectedValueColumn((SqlIdentifier)columnName),
+                TableColumnKindType.RiskProbability => SqliteGridTable.WithinBoundsProbabilityColumn((SqlIdentifier)columnName),
                 _ => columnName
             };
         }

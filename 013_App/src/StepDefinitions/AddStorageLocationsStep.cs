@@ -63,7 +63,7 @@ namespace StepDefinitions
 			childStorageLocationType.DisplayName = ResourceStrings.ChildStorageLocationTypeDisplayName();
 			childStorageLocationType.Description = ResourceStrings.ChildStorageLocationTypeDescription();
 			childStorageLocationType.CategoryName = generalGroup.Name;
-			childStorageLocationType.DefaultString = DorvetecEnums.StorageLocationType.StorageArea.ToString();
+			childStorageLocationType.DefaultString = DorvetecEnums.StorageLocationType.Area.ToString();
 			ElementReferenceProperty childStorageAreaName;
 			childStorageAreaName = new ElementReferenceProperty("ChildStorageAreaName", typeof(ChildStorageLocation));
 			childStorageAreaName.DisplayName = ResourceStrings.ChildStorageAreaNameDisplayName();
@@ -169,7 +169,7 @@ namespace StepDefinitions
 						continue;
 					}
 					tmp = rowProps.GetSlot<EnumPropertyItem>(1);
-					if ((DorvetecEnums.StorageLocationType) tmp.EvaluateEnum(token, token.ParentObjectRunSpace2, idx) == DorvetecEnums.StorageLocationType.StorageArea)
+					if ((DorvetecEnums.StorageLocationType) tmp.EvaluateEnum(token, token.ParentObjectRunSpace2, idx) == DorvetecEnums.StorageLocationType.Area)
 					{
 						ResolvedSlot<ObjectReferenceProperty> childStorageAreaNamePropertyInstance;
 						string logMessage;

@@ -846,7 +846,7 @@ namespace Steps
             {
                 stationObject = g.StationTarget;
             }
-            else if (g.LocationType == Dorvetec.DorvetecEnums.StationRedirectLocationType.ExternalNode)
+            else if (g.LocationType == Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentExternalNode)
             {
                 this.TransferToNode(fromType, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, entity, g.FacilityTarget);
                 return;

@@ -801,7 +801,7 @@ namespace App.Facility
 				return StationRedirect.Empty;
 			}
 
-			if (IsRoot().LocationType == global::Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentStation && IsRoot().StationTarget.CapacityCounter().GetDoubleValue() == 0 && IsRoot().StationTarget.IsRoot().LocationType != global::Dorvetec.DorvetecEnums.StationRedirectLocationType.None)
+			if (IsRoot().LocationType == global::Dorvetec.DorvetecEnums.StationRedirectLocationType.Station && IsRoot().StationTarget.CapacityCounter().GetDoubleValue() == 0 && IsRoot().StationTarget.IsRoot().LocationType != global::Dorvetec.DorvetecEnums.StationRedirectLocationType.None)
 			{
 				return IsRoot().StationTarget.GetHierarchicalNameWithDisplay();
 			}
@@ -981,14 +981,14 @@ namespace App.Facility
 				balkedProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>( this, stationElement.OnBalkedEnteringProcess(), false, false);
 				switch ((global::Dorvetec.DorvetecEnums.StationRedirectLocationType) stationElement.RedirectLocationType().GetEnumValue( this, ParentObjectRunSpace2))
 				{
-					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentStation:
+					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.Station:
 						Station2 parentStation = ElementResolver.ResolveSpecificElement<Station2>( this, stationElement.RedirectStationName(), false, false);
 						if (parentStation != null)
 						{
 							SetRedirect( new StationRedirect( parentStation));
 						}
 						break;
-					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.EnteredStationSubNetpath:
+					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentExternalNode:
 						// A subnetwork redirect is only resolved for a non-root parent object.
 						if (!((ElementRunSpace) ParentObjectRunSpace2).IsRoot())
 						{

@@ -40,7 +40,7 @@ namespace App.Storage
             DisplayName = global::AddInContexts.ResourceStrings.aMY(),
             Description = global::AddInContexts.ResourceStrings.aMx(),
             CategoryName = locationGroup.Name,
-            DefaultString = Dorvetec.DorvetecEnums.StorageLocationType.StorageArea.ToString()
+            DefaultString = Dorvetec.DorvetecEnums.StorageLocationType.Area.ToString()
          };
          newAreaName = new global::App.Elements.ElementReferenceProperty("ChildStorageAreaName", typeof(ChildStorageLocation))
          {

@@ -121,7 +121,7 @@ namespace App.Storage {
 					}
 					// When the limit is reached the crossing watch is stopped so the clock no
 					// longer fires the handler.
-					if (intervalType == DorvetecEnums.TimerIntervalType.Time || intervalType == DorvetecEnums.TimerIntervalType.StateValue) {
+					if (intervalType == DorvetecEnums.TimerIntervalType.Time || intervalType == DorvetecEnums.TimerIntervalType.TimeInState) {
 						crossTracker.Reset();
 					}
 				} else {
@@ -165,7 +165,7 @@ namespace App.Storage {
 						}
 						break;
 					case DorvetecEnums.TimerIntervalType.Time:
-					case DorvetecEnums.TimerIntervalType.StateValue:
+					case DorvetecEnums.TimerIntervalType.TimeInState:
 						// The first interval after a reset uses TimeOffset and later ones use
 						// TimeInterval.
 						interval = (double)((Count() == 0) ? instance.TimeOffset().F(this, ParentObjectRunSpace2) : instance.TimeInterval().F(this, ParentObjectRunSpace2));
@@ -231,7 +231,7 @@ namespace App.Storage {
 			if (!Host().Value) {
 				return 0.0;
 			}
-			if (intervalType == DorvetecEnums.TimerIntervalType.StateValue) {
+			if (intervalType == DorvetecEnums.TimerIntervalType.TimeInState) {
 				// The clock runs only while the resolved state equals StateValue exactly, with no
 				// tolerance.
 				if (stateReference.Kind == default && stateReference.NumericValue == (double)instance.StateValue().F(this, ParentObjectRunSpace2)) {
@@ -309,7 +309,7 @@ namespace App.Storage {
 				traceMethod(null, ExperimentPhase.Member0, timeMessage);
 				break;
 			}
-			case DorvetecEnums.TimerIntervalType.StateValue:
+			case DorvetecEnums.TimerIntervalType.TimeInState:
 				if (stateReference.Kind == default && Clock().K() > 0.0) {
 					string message = (interval != double.Epsilon) ? string.Format(ResourceStrings.aVs(), stateReference.QualifiedName(this), stateReference.NumericValue.ToString(), HierarchicalName, GetRunSpaceContext().ConvertUnits(interval, DorvetecEnums.UnitType.Time).ToString(), GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time)) : string.Format(ResourceStrings.aVQ(), stateReference.QualifiedName(this), stateReference.NumericValue.ToString(), HierarchicalName, GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time));
 					traceMethod(null, ExperimentPhase.Member0, message);
@@ -366,7 +366,7 @@ namespace App.Storage {
 		private void SubscribeTrigger()
 		{
 			switch (intervalType) {
-			case DorvetecEnums.TimerIntervalType.StateValue:
+			case DorvetecEnums.TimerIntervalType.TimeInState:
 				// Resolution happens only while no reference is held. A Kind() of default is what
 				// the rest of this class treats as a resolved reference.
 				if (stateReference.Kind != default) {
@@ -390,7 +390,7 @@ namespace App.Storage {
 		private void UnsubscribeTrigger()
 		{
 			switch (intervalType) {
-			case DorvetecEnums.TimerIntervalType.StateValue:
+			case DorvetecEnums.TimerIntervalType.TimeInState:
 				if (stateReference.Kind == default) {
 					stateReference.RemoveObserver(stateChangedAction);
 					// Clearing the reference lets the next enable resolve it again.
@@ -436,7 +436,7 @@ namespace App.Storage {
 				scheduledItem.Handler(timerHandler);
 				break;
 			case DorvetecEnums.TimerIntervalType.Time:
-			case DorvetecEnums.TimerIntervalType.StateValue:
+			case DorvetecEnums.TimerIntervalType.TimeInState:
 				crossTracker = new CrossTimeTracker(Clock());
 				break;
 			}

@@ -38,8 +38,8 @@ namespace App.ViewStates
 						levelSweeps.Add(new RealLevelSweep(control));
 						break;
 					case ExperimentControlType.Boolean:
-					case ExperimentControlType.SelectionList:
-					case ExperimentControlType.String:
+					case ExperimentControlType.Enum:
+					case ExperimentControlType.List:
 						levelSweeps.Add(new ListLevelSweep(control, control.PossibleValues));
 						break;
 					}
