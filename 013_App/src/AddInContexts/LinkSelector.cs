@@ -229,7 +229,7 @@ namespace AddInContexts {
 				while (linkEnumerator.MoveNext()) {
 					global::App.Containers.LinkRuntime link = linkEnumerator.Hyi;
 					double weight = double.NaN;
-					if ((rule != global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.Equally)) {
+					if ((rule != global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.EvenlyIfPossible)) {
 						weight = link.GetTravelDelay(entity, true);
 						if ((rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ByLinkWeight 
 									|| rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ByOutboundDistribution)) {

@@ -55,7 +55,7 @@ internal class LoopbackBranch
         // integer ID under precedence methods 1 and 2. Under any other method no tasks are
         // collected and the name stays null.
         Dorvetec.DorvetecEnums.TaskPrecedenceMethod precedenceMethod = Owner().GetPrecedenceMethod();
-        if (precedenceMethod == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.DependentSequenceNumber)
+        if (precedenceMethod == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod)
         {
             StepDefinitions.SequenceNumber? fromNumber = loopbackFromTaskSequenceNumberPropertyInstance.EvaluateOptional(runSpace, runSpace.ParentRunSpace, index);
             StepDefinitions.SequenceNumber? toNumber = loopbackToTaskSequenceNumberPropertyInstance.EvaluateOptional(runSpace, runSpace.ParentRunSpace, index);
@@ -236,7 +236,7 @@ internal class LoopbackBranch
     /// </summary>
     private RouteSelector GetRouteSelector()
     {
-        if (BranchType() != Dorvetec.DorvetecEnums.LoopbackBranchType.ConditionalProbabilistic)
+        if (BranchType() != Dorvetec.DorvetecEnums.LoopbackBranchType.Probabilistic)
         {
             return null;
         }
@@ -253,7 +253,7 @@ internal class LoopbackBranch
     /// </summary>
     internal double EvaluateProbability()
     {
-        if (BranchType() != Dorvetec.DorvetecEnums.LoopbackBranchType.ConditionalProbabilistic)
+        if (BranchType() != Dorvetec.DorvetecEnums.LoopbackBranchType.Probabilistic)
         {
             return double.NaN;
         }
@@ -352,7 +352,7 @@ internal class LoopbackBranch
         {
             switch (BranchType())
             {
-            case Dorvetec.DorvetecEnums.LoopbackBranchType.Deterministic:
+            case Dorvetec.DorvetecEnums.LoopbackBranchType.Conditional:
             {
                 if (Owner().GetTaskSequence().TraceFlag)
                 {
@@ -376,7 +376,7 @@ internal class LoopbackBranch
                 }
                 break;
             }
-            case Dorvetec.DorvetecEnums.LoopbackBranchType.ConditionalProbabilistic:
+            case Dorvetec.DorvetecEnums.LoopbackBranchType.Probabilistic:
                 // The selector is shared by routes with the same sources, so the draw is made once
                 // and each loopback asks whether it was the winner.
                 if (GetRouteSelector().SelectRoute().WrapsLoopback(this))

@@ -171,7 +171,7 @@ namespace Containers
 		}
 
 		/// <summary>
-		/// Dispatches on the reservation type. Material and AcquistionUnReserve share the material
+		/// Dispatches on the reservation type. Material and BillOfMaterials share the material
 		/// path, and any other value does nothing.
 		/// </summary>
 		static void HandleReservation(TokenRunSpace token, ObjectRunSpace owner, ResolvedSlot<EnumPropertyItem> reservationTypePropertyInstance, ResolvedSlot<ObjectNameProperty> resourceNamePropertyInstance, ResolvedSlot<ExpressionProperty> numberCapacityUnitsPropertyInstance, ResolvedSlot<EnumPropertyItem> materialConsumptionTypePropertyInstance, ResolvedSlot<ObjectReferenceProperty> materialNamePropertyInstance, ResolvedSlot<EnumPropertyItem> inventorySiteTypePropertyInstance, ResolvedSlot<ObjectNameProperty> inventorySiteObjectNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomGroupNamePropertyInstance, ResolvedSlot<ExpressionProperty> materialQuantityPropertyInstance, ResolvedSlot<ExpressionProperty> materialLotIDPropertyInstance, int row)
@@ -179,11 +179,11 @@ namespace Containers
 			ReserveUnReserveReservationType reservationType = (ReserveUnReserveReservationType)reservationTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, row);
 			switch (reservationType)
 			{
-				case ReserveUnReserveReservationType.Machine:
+				case ReserveUnReserveReservationType.Resource:
 					HandleResourceReservation(token, owner, resourceNamePropertyInstance, numberCapacityUnitsPropertyInstance, row);
 					break;
 				case ReserveUnReserveReservationType.Material:
-				case ReserveUnReserveReservationType.AcquistionUnReserve:
+				case ReserveUnReserveReservationType.BillOfMaterials:
 					HandleMaterialReservations(token, owner, reservationType, materialConsumptionTypePropertyInstance, materialNamePropertyInstance, inventorySiteTypePropertyInstance, inventorySiteObjectNamePropertyInstance, bomNamePropertyInstance, bomGroupNamePropertyInstance, materialQuantityPropertyInstance, materialLotIDPropertyInstance, row);
 					break;
 			}
@@ -254,8 +254,8 @@ namespace Containers
 		/// </summary>
 		static void HandleMaterialReservations(TokenRunSpace token, ObjectRunSpace entityInstance, ReserveUnReserveReservationType reservationType, ResolvedSlot<EnumPropertyItem> consumptionTypePropertyInstance, ResolvedSlot<ObjectReferenceProperty> materialNamePropertyInstance, ResolvedSlot<EnumPropertyItem> inventorySiteTypePropertyInstance, ResolvedSlot<ObjectNameProperty> siteObjectNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomGroupNamePropertyInstance, ResolvedSlot<ExpressionProperty> quantityPropertyInstance, ResolvedSlot<ExpressionProperty> lotIDPropertyInstance, int row)
 		{
-			// Need to forgo checking the consumption rule if ReservationType is AcquistionUnReserve.
-			BOMActionRules consumptionType = (reservationType == ReserveUnReserveReservationType.AcquistionUnReserve) ? BOMActionRules.UsageRuleOrForceParentMaterialInBOM : (BOMActionRules)consumptionTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, row);
+			// Need to forgo checking the consumption rule if ReservationType is BillOfMaterials.
+			BOMActionRules consumptionType = (reservationType == ReserveUnReserveReservationType.BillOfMaterials) ? BOMActionRules.UsageRuleOrForceParentMaterialInBOM : (BOMActionRules)consumptionTypePropertyInstance.EvaluateEnum(token, token.ParentObjectRunSpace2, row);
 
 			// With NA nothing is reserved, so the method returns before resolving anything.
 			if (consumptionType == BOMActionRules.NA)

@@ -558,7 +558,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                 TokenRunSpace newToken = token.aO().A(token, this, (ObjectRunSpace)created, token.ParentLink, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
                 switch (waitAction)
                 {
-                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.ImmediateExecutionBlocking:
+                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NewTokensExitFirst:
                         if (token.TraceFlag)
                         {
                             string message = string.Format(ResourceStrings.aRk(), newToken.HierarchicalName, created.HierarchicalName);
@@ -566,7 +566,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                         }
                         AlternateExit.A(newToken);
                         break;
-                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitAndContinue:
+                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NoWait:
                         // The deferred modes start the new token only when there is no run-space
                         // context or when u() holds; otherwise the token is created but not
                         // started.
@@ -575,7 +575,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                             AlternateExit.A(newToken, true);
                         }
                         break;
-                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.BacktrackImmediateAndContinue:
+                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
                         if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
                         {
                             // Here the original token subscribes to the new token before it
@@ -689,7 +689,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                     }
                     switch (createTokenWaitAction)
                     {
-                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.ImmediateExecutionBlocking:
+                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NewTokensExitFirst:
                             if (token.TraceFlag)
                             {
                                 string message = string.Format(ResourceStrings.aRk(), newToken.HierarchicalName, associatedObject?.HierarchicalName);
@@ -697,13 +697,13 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                             }
                             AlternateExit.A(newToken);
                             break;
-                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitAndContinue:
+                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NoWait:
                             if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
                             {
                                 AlternateExit.A(newToken, true);
                             }
                             break;
-                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.BacktrackImmediateAndContinue:
+                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
                             if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
                             {
                                 token.Subscribe(newToken, (System.EventHandler<AddInLoader.ElementEventArgs>)null);

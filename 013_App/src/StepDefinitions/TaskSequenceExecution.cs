@@ -286,7 +286,7 @@ namespace StepDefinitions
 				// Ordered linking walks neighbours by sequence number, and the ID searches in the
 				// other modes expect equal IDs to sit next to each other. Each mode therefore
 				// needs its own sort order.
-				if (this.GetPrecedenceMethod() == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.Ordered)
+				if (this.GetPrecedenceMethod() == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod)
 				{
 					this.tasks.Sort(Entity2.SequenceNumberComparer());
 				}
@@ -497,7 +497,7 @@ namespace StepDefinitions
 		{
 			switch (this.GetPrecedenceMethod())
 			{
-				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.Ordered:
+				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod:
 				{
 					for (int i = 0; i < this.GetTaskCursor(); i++)
 					{
@@ -587,7 +587,7 @@ namespace StepDefinitions
 					}
 					break;
 				}
-				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ByTaskPred:
+				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediatePredecessorsMethod:
 				{
 					for (int l = 0; l < this.GetTaskCursor(); l++)
 					{
@@ -636,7 +636,7 @@ namespace StepDefinitions
 					}
 					break;
 				}
-				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ByTaskSuc:
+				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediateSuccessorsMethod:
 				{
 					for (int n = 0; n < this.GetTaskCursor(); n++)
 					{

@@ -61,10 +61,10 @@ namespace ValueProviders
                     {
                         switch (filterType)
                         {
-                            case PropertyValueListFilterType.Always:
+                            case PropertyValueListFilterType.None:
                                 names.Add(prefix + process.InstanceName);
                                 break;
-                            case PropertyValueListFilterType.ReRun:
+                            case PropertyValueListFilterType.UserExecutableProcessesOnly:
                                 if (process.ShowAsUserExecutableProcess())
                                 {
                                     names.Add(prefix + process.InstanceName);

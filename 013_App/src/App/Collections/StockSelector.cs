@@ -404,7 +404,7 @@ namespace App.Collections
                         {
                             if (resolvedRules[i].GetRuleType() == ruleType)
                             {
-                                if (resolvedRules[i].GetSubRuleType() == StockSelectionSubRuleType.HighestScore)
+                                if (resolvedRules[i].GetSubRuleType() == StockSelectionSubRuleType.Sort)
                                 {
                                     candidateValues[i] = (double)resolvedRules[i].SortValueExpression.Evaluate((IRunSpaceContext)entity, entity.ParentObjectRunSpace2, container, resolvedRules[i].GetRepeatGroupRowIndex());
                                 }
@@ -540,7 +540,7 @@ namespace App.Collections
             {
                 if (rule.GetRuleType() == ruleType)
                 {
-                    if (rule.GetSubRuleType() == StockSelectionSubRuleType.FirstMatch)
+                    if (rule.GetSubRuleType() == StockSelectionSubRuleType.Condition)
                     {
                         return true;
                     }
@@ -555,7 +555,7 @@ namespace App.Collections
             {
                 if (rule.GetRuleType() == ruleType)
                 {
-                    if (rule.GetSubRuleType() == StockSelectionSubRuleType.HighestScore)
+                    if (rule.GetSubRuleType() == StockSelectionSubRuleType.Sort)
                     {
                         return true;
                     }
@@ -569,7 +569,7 @@ namespace App.Collections
             var entity = GetLocation().Entity();
             foreach (var rule in resolvedRules)
             {
-                if (rule.GetRuleType() == ruleType && rule.GetSubRuleType() == StockSelectionSubRuleType.FirstMatch)
+                if (rule.GetRuleType() == ruleType && rule.GetSubRuleType() == StockSelectionSubRuleType.Condition)
                 {
                     if (rule.GetHasSelectionCondition())
                     {

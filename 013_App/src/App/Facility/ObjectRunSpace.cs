@@ -1085,9 +1085,9 @@ namespace App.Facility
                 // A per-use cost for quantity q is charged at once on seize as rate × q. With the
                 // on-arrival method it is only queued for a TravelingEntity and charged by
                 // ApplyPendingCostTransfers; other objects are not charged.
-                if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnSeize)
+                if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtSeize)
                     aTargetNode.GetResourceState().ChargeCost(this, aPerUseCost * aTokenQuantity);
-                else if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnEntityArrival)
+                else if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtNextStation)
                 {
                     if (this is global::App.Containers.TravelingEntity aNode)
                         ((ObjectRunSpace)aNode).AddPendingCostTransfer(aTargetNode, aPerUseCost * aTokenQuantity);
@@ -1219,7 +1219,7 @@ namespace App.Facility
                         aTokenQuantityReleased += aReleasedNow;
 
                         // Do perRelease/perUse cost on demand
-                        if (aRA.IsAccruing() && aRA.CostAccrualMethod() == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnRelease)
+                        if (aRA.IsAccruing() && aRA.CostAccrualMethod() == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtRelease)
                         {
                             double aPerUseCost = aTargetNode.GetResourceState().ComputeSecondaryCost(aRA.Claim()); // Cost per use for that specific target node
                             // Per-use cost accrued on release is charged for only the units

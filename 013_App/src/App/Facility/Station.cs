@@ -192,7 +192,7 @@ namespace App.Facility
         DisplayName = ResourceStrings.StationRenegeTriggerTypeDisplayName(),
         Description = ResourceStrings.StationRenegeTriggerTypeDescription(),
         CategoryName = basicGroup.Name,
-        DefaultString = RenegeTriggerType.WaitDuration.ToString()
+        DefaultString = RenegeTriggerType.TimeBased.ToString()
       };
 
       ExpressionPropertyDefinition renegeWaitDuration = new ExpressionPropertyDefinition("RenegeWaitDuration")
@@ -264,7 +264,7 @@ namespace App.Facility
         DisplayName = ResourceStrings.StationRenegeTriggerStartBoundaryDisplayName(),
         Description = ResourceStrings.StationRenegeTriggerStartBoundaryDescription(),
         CategoryName = advancedGroup.Name,
-        DefaultString = RenegeTriggerStartBoundary.StationEntry.ToString()
+        DefaultString = RenegeTriggerStartBoundary.Entered.ToString()
       };
 
       renegeTriggers.ChildDefinitions.Add(renegeTriggerType);

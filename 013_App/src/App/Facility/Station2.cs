@@ -1099,21 +1099,21 @@ namespace App.Facility
 			}
 			public void StartOnEnter( TravelingEntity entity)
 			{
-				if (triggerType == RenegeTriggerType.EntityEntersRoute && startBoundary == RenegeTriggerStartBoundary.StartEntityEnterWaitQueue)
+				if (triggerType == RenegeTriggerType.TimeBased && startBoundary == RenegeTriggerStartBoundary.Entered)
 				{
 					StartWaitTimer( entity);
 				}
 			}
 			public void StartOnExit( TravelingEntity entity)
 			{
-				if (triggerType == RenegeTriggerType.EntityEntersRoute && startBoundary == RenegeTriggerStartBoundary.StartEntityLeavesWaitQueue)
+				if (triggerType == RenegeTriggerType.TimeBased && startBoundary == RenegeTriggerStartBoundary.EndedTransferIn)
 				{
 					StartWaitTimer( entity);
 				}
 			}
 			public void RenegeOnAnyTrigger( TravelingEntity entity)
 			{
-				if (triggerType == RenegeTriggerType.EntityEntersRoute)
+				if (triggerType == RenegeTriggerType.TimeBased)
 				{
 					StartWaitTimer( entity);
 				}
@@ -1159,7 +1159,7 @@ namespace App.Facility
 						{
 							// In leave-queue mode the reserved entity is skipped, because it is
 							// being admitted.
-							if (startBoundary == RenegeTriggerStartBoundary.StartEntityEnterWaitQueue || station.ReservedEntity() != entity)
+							if (startBoundary == RenegeTriggerStartBoundary.Entered || station.ReservedEntity() != entity)
 							{
 								if (entity.CurrentLocationType == global::Dorvetec.EntityLocationType.Node || entity.CurrentLocationType == global::Dorvetec.EntityLocationType.Station)
 								{

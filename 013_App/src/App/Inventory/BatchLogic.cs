@@ -66,7 +66,7 @@ namespace App.Inventory
             releaseBatchEarlyTriggersDef.ChildDefinitions.AddGroup(releaseBatchEarlyTriggerCategoryDef);
             // Trigger type 0 shows the wait duration and type 1 shows the triggering event name.
             // The condition or probability is shown only when the decision type is nonzero.
-            EnumPropertyDefinition releaseBatchEarlyTriggerTypeDef = new EnumPropertyDefinition("ReleaseBatchEarlyTriggerType", typeof(ReleaseBatchEarlyTriggerType)) { DisplayName = ResourceStrings.ReleaseBatchEarlyTriggerType(), Description = ResourceStrings.ReleaseBatchEarlyTriggerType_Description(), CategoryName = releaseBatchEarlyTriggerCategoryDef.Name, DefaultString = RenegeTriggerType.Wait.ToString() };
+            EnumPropertyDefinition releaseBatchEarlyTriggerTypeDef = new EnumPropertyDefinition("ReleaseBatchEarlyTriggerType", typeof(ReleaseBatchEarlyTriggerType)) { DisplayName = ResourceStrings.ReleaseBatchEarlyTriggerType(), Description = ResourceStrings.ReleaseBatchEarlyTriggerType_Description(), CategoryName = releaseBatchEarlyTriggerCategoryDef.Name, DefaultString = ReleaseBatchEarlyTriggerType.TimeBased.ToString() };
             ExpressionPropertyDefinition releaseBatchEarlyWaitDurationDef = new ExpressionPropertyDefinition("ReleaseBatchEarlyWaitDuration") { DisplayName = ResourceStrings.ReleaseBatchEarlyWaitDuration(), Description = ResourceStrings.ReleaseBatchEarlyWaitDuration_Description(), CategoryName = releaseBatchEarlyTriggerCategoryDef.Name, DefaultString = "0.0" };
             releaseBatchEarlyWaitDurationDef.SetUnitType(NumericPropertyDefinition.NumericPropertyUnitType.Time);
             releaseBatchEarlyWaitDurationDef.SetDefaultUnitSubType(0);

@@ -225,7 +225,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         EnumPropertyDefinition perUseCostAccrualMethod = new EnumPropertyDefinition("PerUseCostAccrualMethod", typeof(Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod));
         perUseCostAccrualMethod.DisplayName = ResourceStrings.zc();
         perUseCostAccrualMethod.Description = ResourceStrings.zC();
-        perUseCostAccrualMethod.DefaultString = (SeizePerUseCostAccrualMethod.WhenReleased).ToString();
+        perUseCostAccrualMethod.DefaultString = (SeizePerUseCostAccrualMethod.AtRelease).ToString();
         perUseCostAccrualMethod.ParentProperty = recordResourceCost;
         perUseCostAccrualMethod.HXa = recordResourceCost;
         perUseCostAccrualMethod.d(1.0);

@@ -246,7 +246,7 @@ namespace App.Storage {
 
 		public override PropertyGridItem GetGridItemProperties(PropertyDefinitionSet currentSelection)
 		{
-			PropertyGridFeel feel = ((DateTimePropertyDefinition)Bv()).GetShowTime() ? PropertyGridFeel.datetime : PropertyGridFeel.date;
+			PropertyGridFeel feel = ((DateTimePropertyDefinition)Bv()).GetShowTime() ? PropertyGridFeel.dateTime : PropertyGridFeel.date;
 			PropertyGridItem result = new PropertyGridItem(Bv().Name, Bv().GetCategory(currentSelection), HXJ, b(currentSelection), feel, Bv().GetDisplayName(currentSelection), Bv().GetDescription(currentSelection, false), new ReferencePropertyItem<string>(this, GetEditText, SetEditText, null, GetCandidatePropertyReferences));
 			return result;
 		}
