@@ -298,7 +298,7 @@ namespace Logs
             // Stock is consumed when no check is requested, when the check passes, or when partial
             // is not allowed. A failed check skips consumption only when partial is allowed. The
             // return value reports whether every requirement has been either fulfilled or failed.
-            if (!checkAllocations || (this.AllAllocationsSucceed(this.AllowPartial() ? AllowPartialAllocationType.DontAllow : AllowPartialAllocationType.Conditional) || !this.AllowPartial()))
+            if (!checkAllocations || (this.AllAllocationsSucceed(this.AllowPartial() ? AllowPartialAllocationType.Never : AllowPartialAllocationType.Conditional) || !this.AllowPartial()))
             {
                 for (int i = 0; i < this.ItemCount(); ++i)
                 {

@@ -97,7 +97,7 @@ namespace Logs
             // on a conditional basis and the stock accepts the demand of the requirement's owner.
             if (allocated > 0 && allocated < remaining &&
                 (
-                    partialType == AllowPartialAllocationType.DontAllow ||
+                    partialType == AllowPartialAllocationType.Never ||
                     (
                         partialType == AllowPartialAllocationType.Conditional &&
                         stockBuffer.AcceptsDemandFor(token, requirement.ParentObjectDef) == false

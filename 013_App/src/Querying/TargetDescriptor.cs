@@ -32,13 +32,13 @@ namespace Querying
 		{
 			switch(this.GetTargetSchema().DataType)
 			{
-				case BrideLin.DTO.TableTargetDataType.Double:
+				case BrideLin.DTO.TableTargetDataType.Real:
 					return typeof(double);
 				case BrideLin.DTO.TableTargetDataType.Integer:
 					return typeof(int);
 				case BrideLin.DTO.TableTargetDataType.DateTime:
 					return typeof(DateTime);
-				case BrideLin.DTO.TableTargetDataType.Bool:
+				case BrideLin.DTO.TableTargetDataType.Boolean:
 					return typeof(bool);
 				default:
 					return typeof(string);

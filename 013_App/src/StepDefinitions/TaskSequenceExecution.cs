@@ -578,7 +578,7 @@ namespace StepDefinitions
 							this.AddTaskRoute(task);
 						}
 						// Tasks left with no predecessors are the ones Start launches directly. In
-						// ByTaskSuc mode this relies on AddSuccessor also recording the reverse
+						// ImmediateSuccessorsMethod mode this relies on AddSuccessor also recording the reverse
 						// link.
 						if (task.GetPredecessors().Count == 0)
 						{

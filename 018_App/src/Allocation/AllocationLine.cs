@@ -149,7 +149,7 @@ namespace Allocation
       allocatedGroups.Clear();
       // Without partial allocation, the loop stops at the first failure unless the host enables
       // both full scan and deferred rollback.
-      bool fastFail = allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.None && (!this.host.IsFullScanEnabled() || !this.host.IsDeferredRollbackEnabled());
+      bool fastFail = allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.Never && (!this.host.IsFullScanEnabled() || !this.host.IsDeferredRollbackEnabled());
       for (int i = 0; i < elementCount; i++)
       {
         var element = this.groups[i];
@@ -165,7 +165,7 @@ namespace Allocation
       int aln = allocatedGroups.Count;
       // Without partial allocation, a line that is only partly allocated undoes its allocated
       // groups, so no stock stays assigned.
-      if (allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.None && aln < elementCount)
+      if (allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.Never && aln < elementCount)
       {
         for (int i = 0; i < aln; i++)
         {
@@ -173,7 +173,7 @@ namespace Allocation
           allocatedGroups[i].ApplyStockResults(null, false);
         }
       }
-      if (allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.None)
+      if (allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.Never)
         return aln == elementCount;
       // With partial allocation, one allocated group is enough for the line to count as allocated.
       return aln > 0;

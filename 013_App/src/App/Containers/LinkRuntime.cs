@@ -634,7 +634,7 @@ internal class LinkRuntime : BreakpointRunSpace
                     if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Continuous)
                         break;
 
-                    if (DirectionRule() == Dorvetec.DorvetecEnums.TrafficDirectionRule.FIFO)
+                    if (DirectionRule() == Dorvetec.DorvetecEnums.TrafficDirectionRule.FirstInEntryQueue)
                         break;
                 }
             }
@@ -738,7 +738,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 // compare against the inbound queue rule
                 switch (DirectionRule())
                 {
-                    case Dorvetec.DorvetecEnums.TrafficDirectionRule.FIFO:
+                    case Dorvetec.DorvetecEnums.TrafficDirectionRule.FirstInEntryQueue:
                     {
                         // With an empty inbound queue nothing can be bypassed, so FIFO admits
                         // directly.

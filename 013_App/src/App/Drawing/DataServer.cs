@@ -69,7 +69,7 @@ namespace App.Drawing
                 var attributes = new List<Attribute>(base.AttributeArray);
                 // Only double targets get a number format; without a schema format they show four
                 // decimals, e.g. 3.14159 as 3.1416.
-                if (this.GetTargetSchema().DataType == TableTargetDataType.Double)
+                if (this.GetTargetSchema().DataType == TableTargetDataType.Real)
                     attributes.Add(new DisplayFormatAttribute{DataFormatString = (String.IsNullOrEmpty(this.GetTargetSchema().DisplayFormat) ? "{0:N4}" : this.GetTargetSchema().DisplayFormat )});
                 return attributes.ToArray();
             }

@@ -36,7 +36,7 @@ namespace App.Inventory
 				DisplayName = ResourceStrings.DurationTypeDisplayName(),
 				Description = ResourceStrings.DurationTypeDescription(),
 				CategoryName = ResourceStrings.ProcessLogicCategoryName(),
-				DefaultString = Dorvetec.DorvetecEnums.DurationType.FIXED.ToString()
+				DefaultString = Dorvetec.DorvetecEnums.DurationType.Specific.ToString()
 			};
 
 			ExpressionPropertyDefinition durationDef = new ExpressionPropertyDefinition( "Duration" )

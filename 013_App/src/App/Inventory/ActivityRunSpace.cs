@@ -111,11 +111,11 @@ namespace App.Inventory
 		{
 			switch( durationType )
 			{
-				case Dorvetec.DorvetecEnums.DurationType.FIXED:
+				case Dorvetec.DorvetecEnums.DurationType.Specific:
 					return GetSpecificDuration( context, processor, validate );
-				case Dorvetec.DorvetecEnums.DurationType.PROPORTIONAL:
+				case Dorvetec.DorvetecEnums.DurationType.ChangeDependent:
 					return GetSameOrDifferentDuration( context, processor, validate );
-				case Dorvetec.DorvetecEnums.DurationType.TABLEDBASEDONCHANGEOVER:
+				case Dorvetec.DorvetecEnums.DurationType.SequenceDependent:
 					return GetChangeoverDuration( context, processor, validate );
 				default:
 					// Unknown duration types give zero duration.
@@ -158,7 +158,7 @@ namespace App.Inventory
 			if( ab )
 			{
 				durationType = ( Dorvetec.DorvetecEnums.DurationType )state.GetDurationType().GetEnumValue( this, ParentObjectRunSpace2 );
-				if( durationType == Dorvetec.DorvetecEnums.DurationType.TABLEDBASEDONCHANGEOVER )
+				if( durationType == Dorvetec.DorvetecEnums.DurationType.SequenceDependent )
 				{
 					changeoverMatrix = ElementResolver.ResolveChangeoverMatrix( this, state.GetChangeoverMatrix() );
 				}

@@ -75,9 +75,9 @@ using AddInRegistry;
 			branchType.DisplayName = ResourceStrings.TaskBranchTypeDisplayName();
 			branchType.Description = ResourceStrings.TaskBranchTypeDescription();
 			branchType.CategoryName = taskGroup.Name;
-			branchType.DefaultString = TaskBranchType.None.ToString();
+			branchType.DefaultString = TaskBranchType.Always.ToString();
 			// The condition or probability is hidden while the branch type is 0, which is the
-			// default None, so the expression only matters once a branch type is chosen. Its
+			// default Always, so the expression only matters once a branch type is chosen. Its
 			// default "0.0" then means a zero condition or probability.
 			global::App.Model.PropertyDefinition conditionOrProbability = new ExpressionPropertyDefinition("TaskConditionOrProbability");
 			conditionOrProbability.DisplayName = ResourceStrings.TaskConditionOrProbabilityDisplayName();

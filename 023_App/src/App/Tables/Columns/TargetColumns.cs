@@ -102,7 +102,7 @@ namespace App.Tables.Columns
                 var list = new List<Attribute>(base.AttributeArray);
                 // Only float values get a display format; with no format set they show four
                 // decimals, so 3.14159 shows as 3.1416.
-                if (Target.DataType == TableTargetDataType.Float)
+                if (Target.DataType == TableTargetDataType.Real)
                 {
                     list.Add(
                         new DisplayFormatAttribute()
