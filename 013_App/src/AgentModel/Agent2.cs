@@ -667,7 +667,7 @@ namespace AgentModel
         {
             // Initial objects add their capacity to one accumulated value, and agents created
             // later add it to the accumulated count.
-            if (creationReason == ObjectCreationReason.InitialObject)
+            if (creationReason == ObjectCreationReason.RunInitialization)
             {
                 this.GetHierarchicalDisplayName().AddAccumulatedValue(initialCapacity);
                 return;
@@ -845,7 +845,7 @@ namespace AgentModel
                 // processes; the warm-up and ending processes below go to all members.
                 for (int i = 0, n = GetHierarchicalDisplayName().RunSpaces.Count; i < n; i++)
                 {
-                    if (GetHierarchicalDisplayName().RunSpaces[i].CreationReason == ObjectCreationReason.InitialObject)
+                    if (GetHierarchicalDisplayName().RunSpaces[i].CreationReason == ObjectCreationReason.RunInitialization)
                     {
                         GetHierarchicalDisplayName().RunSpaces[i].InitiateAllOnRunInitializedProcesses();
                     }
@@ -863,7 +863,7 @@ namespace AgentModel
             {
                 for (int i = 0, n = GetHierarchicalDisplayName().RunSpaces.Count; i < n; i++)
                 {
-                    if (GetHierarchicalDisplayName().RunSpaces[i].CreationReason == ObjectCreationReason.InitialObject)
+                    if (GetHierarchicalDisplayName().RunSpaces[i].CreationReason == ObjectCreationReason.RunInitialization)
                     {
                         GetHierarchicalDisplayName().RunSpaces[i].InitiateAllOnCreatedProcesses();
                     }
@@ -956,7 +956,7 @@ namespace AgentModel
                     // the population owner's parent; agents created later are placed by whatever
                     // creates them.
                     GetRunSpaceContext().SetInitialValue((double)agentType.ParentCostCenterProperty().Evaluate(this, ParentObjectRunSpace2));
-                    if (this.creationReason == ObjectCreationReason.InitialObject)
+                    if (this.creationReason == ObjectCreationReason.RunInitialization)
                     {
                         SetNewLocation(GetHierarchicalDisplayName().GetOwner().ParentObjectRunSpace2, EntityLocationType.FreeSpace, new Location2(agentType.Location.X, agentType.Location.Y, agentType.Location.Z));
                     }

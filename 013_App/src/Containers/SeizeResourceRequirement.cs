@@ -528,9 +528,9 @@ namespace Containers
 			{
 				// With no explicit visit setting, the entity visits the resource only when a
 				// destination node is given.
-				this.SetRequestVisitType((destinationNodePropertyInstance.HasValue() ? Dorvetec.DorvetecEnums.SeizeRequestVisitType.Yes : Dorvetec.DorvetecEnums.SeizeRequestVisitType.No));
+				this.SetRequestVisitType((destinationNodePropertyInstance.HasValue() ? Dorvetec.DorvetecEnums.SeizeRequestVisitType.ToNode : Dorvetec.DorvetecEnums.SeizeRequestVisitType.None));
 			}
-			if (this.RequestVisitType() == Dorvetec.DorvetecEnums.SeizeRequestVisitType.Yes)
+			if (this.RequestVisitType() == Dorvetec.DorvetecEnums.SeizeRequestVisitType.ToNode)
 			{
 				this.destinationNode = ElementResolver.ResolveChangeoverMatrixByProperty(this.runSpaceContext, destinationNodePropertyInstance, referenceID);
 			}

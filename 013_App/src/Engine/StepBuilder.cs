@@ -274,12 +274,12 @@ namespace Engine
         protected void AddExecute(string executeProcessExpression) => AddStep<ExecuteStepInstance, ExecuteStep>(stepObj =>
 		{
             stepObj.ProcessNameProperty().HXJ = executeProcessExpression;
-            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.WaitForProcessToFinish.ToString();
+            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.WaitUntilProcessCompleted.ToString();
         });
         protected void AddExecuteWithoutWait(string executeProcessExpression) => AddStep<ExecuteStepInstance, ExecuteStep>(stepObj =>
         {
             stepObj.ProcessNameProperty().HXJ = executeProcessExpression;
-            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.ContinueWithoutWaiting.ToString();
+            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.NoWait.ToString();
         });
         public void AddFire(string eventExpressionValue) => AddStep<FireBehavior, FireStep>(stepObj =>
 		{

@@ -32,7 +32,7 @@ namespace ProcessSteps
 			tokenWaitAction.Description = ResourceStrings.OM();
 			tokenWaitAction.CategoryName = ResourceStrings.cP();
 			// By default the parent token waits for the sub-process token to finish.
-			tokenWaitAction.DefaultString = ExecuteStepAction.CreateProcessToken.ToString();
+			tokenWaitAction.DefaultString = ExecuteStepAction.WaitUntilProcessCompleted.ToString();
 
 			BooleanPropertyDefinition copyTableRowReferences = new BooleanPropertyDefinition("CopyTableRowReferencesFromCreatedToken");
 			copyTableRowReferences.DisplayName = ResourceStrings.Ok();

@@ -102,7 +102,7 @@ namespace ProcessSteps
 
 			// When waiting, subscribe before executing so that a sub-process that finishes at once
 			// still raises the handler.
-			if (action == ExecuteStepAction.CreateProcessToken)
+			if (action == ExecuteStepAction.WaitUntilProcessCompleted)
 			{
 				// Subscribe to the completed event of the newly created token
 				token.Subscribe(createdToken, completedHandler);

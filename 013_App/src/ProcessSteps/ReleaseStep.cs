@@ -147,7 +147,7 @@ namespace ProcessSteps
         DisplayName = ResourceStrings.ReleaseOrderDisplayName(),
         Description = ResourceStrings.ReleaseOrderDescription(),
         CategoryName = ReleaseDetailsGroup.Name,
-        DefaultString = ObjectReleaseOrder.FirstSeized.ToString()
+        DefaultString = ObjectReleaseOrder.FirstSeizedFirst.ToString()
       };
       // Release order and selection condition use NotEqual 2, so they stay visible for resource
       // types 0 and 1 and hide only for value 2. The condition is set after the value here, while

@@ -46,7 +46,7 @@ namespace Querying
 
 				// Double states without their own display format show four decimals, for example
 				// 1.5 as 1.5000.
-				if (this.GetStateSchema().DataType == TableStateDataType.Double)
+				if (this.GetStateSchema().DataType == TableStateDataType.Real)
 				{
 					attrs.Add(new DisplayFormatAttribute()
 					{
@@ -64,9 +64,9 @@ namespace Querying
 			{
 				switch (this.GetStateSchema().DataType)
 				{
-					case BrideLin.DTO.TableStateDataType.Double: return typeof(double);
+					case BrideLin.DTO.TableStateDataType.Real: return typeof(double);
 					case BrideLin.DTO.TableStateDataType.Integer: return typeof(int);
-					case BrideLin.DTO.TableStateDataType.Bool: return typeof(bool);
+					case BrideLin.DTO.TableStateDataType.Boolean: return typeof(bool);
 					case BrideLin.DTO.TableStateDataType.DateTime: return typeof(DateTime?);
 					case BrideLin.DTO.TableStateDataType.String: return typeof(string);
 					default: throw new InvalidOperationException();

@@ -173,13 +173,13 @@ internal class CreateStep2 : TypedStep<CreateStep2>
         saveCreatedEntityReference.d(4.0);
         // The default is named from SearchTokenWaitAction while the enum type is
         // CreateTokenWaitAction, so the default relies on both enums sharing the member name
-        // WaitUntilCompleted.
+        // WaitUntilNewTokenProcessingCompleted.
         EnumPropertyDefinition tokenWaitAction = new EnumPropertyDefinition("TokenWaitAction", typeof(Dorvetec.DorvetecEnums.CreateTokenWaitAction))
         {
             DisplayName = ResourceStrings.GH(),
             Description = ResourceStrings.Gg(),
             CategoryName = ResourceStrings.cP(),
-            DefaultString = Dorvetec.DorvetecEnums.SearchTokenWaitAction.WaitUntilCompleted.ToString()
+            DefaultString = Dorvetec.DorvetecEnums.SearchTokenWaitAction.WaitUntilNewTokenProcessingCompleted.ToString()
         };
         // The insertion order here is the order shown in the property grid.
         base.Bw().Add(createType);

@@ -703,7 +703,7 @@ namespace StepDefinitions
 			}
 			// With no wait action the token is dropped right after launch, so completion will not
 			// resume it, and ReportMessage's Warning and Trace paths cannot be used afterwards.
-			if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.None)
+			if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.NoWait)
 			{
 				this.SetToken(null);
 			}

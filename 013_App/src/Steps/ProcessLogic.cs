@@ -220,7 +220,7 @@ namespace Steps
                 DisplayName = ResourceStrings.TokenWaitActionDisplayName(),
                 Description = ResourceStrings.TokenWaitActionDescription(),
                 CategoryName = ResourceStrings.AdvancedOptionsCategory(),
-                DefaultString = Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.WaitBeforeExecutingTasks.ToString()
+                DefaultString = Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.WaitUntilTaskSequenceCompleted.ToString()
             };
             StepPropertyInfos.Add(stepRefTaskSeqBehavior);
             StepPropertyInfos.Add(stepRefObjTypeBehavior);
@@ -308,10 +308,10 @@ namespace Steps
             info.BuildTaskSequence();
             var waitAction = (Dorvetec.DorvetecEnums.StartTasksTokenWaitAction)this._waitActionProperty.GetEnumValue(context, context.ParentObjectRunSpace2);
             info.Start(waitAction);
-            // Only with None does this step advance the token. For any other wait action the token
+            // Only with NoWait does this step advance the token. For any other wait action the token
             // is left for the task execution to resume later, so calling NextStep here would
             // continue it twice.
-            if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.None)
+            if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.NoWait)
             {
                 PrimaryExit.NextStep(context, false);
             }

@@ -223,7 +223,7 @@ namespace Steps
             setRowResolutionProp.SetPickWindowGroupList(2);
             var tokenWaitActionProp = new EnumPropertyDefinition("TokenWaitAction", typeof(SearchTokenWaitAction))
             {
-                DisplayName = ResourceStrings.Search_Token_Wait_Action(), Description = ResourceStrings.ParametersToolTip_Search_Token_Wait_Action(), CategoryName = ResourceStrings.GroupName_Table_Name(), DefaultString = SearchTokenWaitAction.ContinueProcessing.ToString(),
+                DisplayName = ResourceStrings.Search_Token_Wait_Action(), Description = ResourceStrings.ParametersToolTip_Search_Token_Wait_Action(), CategoryName = ResourceStrings.GroupName_Table_Name(), DefaultString = SearchTokenWaitAction.NoWait.ToString(),
             };
 
             // Properties are added in this order; it sets the order they are listed in.

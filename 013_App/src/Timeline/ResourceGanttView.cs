@@ -1446,7 +1446,7 @@ namespace Timeline
                     var exceptionType = rowObject["WorkPeriodExceptionsExceptionType"];
                     if (exceptionType != null)
                     {
-                        var propName = exceptionType.Value == Dorvetec.DorvetecEnums.WorkPeriodExceptionType.DayOff.ToString() ? "WorkPeriodExceptionsDescription" : "WorkPeriodExceptionsValue";
+                        var propName = exceptionType.Value == Dorvetec.DorvetecEnums.WorkPeriodExceptionType.OffShift.ToString() ? "WorkPeriodExceptionsDescription" : "WorkPeriodExceptionsValue";
                         var propValue = rowObject[propName];
                         if (propValue != null)
                         {

@@ -94,7 +94,7 @@ namespace ValueProviders
 							QueueItem<EdgeNode> item = items.Current;
 							// Only the leading edge node of each traveler is yielded, so an entity
 							// that spans several edge nodes on a link is reported once.
-							if (item.E().GetEdgeType() != TravelerEdgeType.Leading)
+							if (item.E().GetEdgeType() != TravelerEdgeType.LeadingEdge)
 							{
 								continue;
 							}

@@ -403,8 +403,8 @@ namespace Annotations
                 var title = string.Empty;
                 var state = string.Empty;
                 // Exception type is compared as the enum's name text, so anything other than
-                // Downtime, including null, is shown as a work period exception.
-                if (events["WorkPeriodExceptionsExceptionType"].Value == WorkPeriodExceptionType.Downtime.ToString())
+                // OffShift, including null, is shown as a work period exception.
+                if (events["WorkPeriodExceptionsExceptionType"].Value == WorkPeriodExceptionType.OffShift.ToString())
                 {
                     title = "<size=+2>Downtime<size=-2>";
                     state = string.Format(

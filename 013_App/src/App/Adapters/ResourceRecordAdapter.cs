@@ -76,7 +76,7 @@ namespace App.Adapters
                     _workPeriodExceptions.Add(
                         new EltaLin.FileRecords.ResourceRecordScheduleWorkPeriodException(
                             item.Start, item.End,
-                            item.Type == Dorvetec.DorvetecEnums.WorkPeriodExceptionType.Unavailable ? 1 : 0,
+                            item.Type == Dorvetec.DorvetecEnums.WorkPeriodExceptionType.OffShift ? 1 : 0,
                             item.Value, item.CostMultiplier, item.Description));
                 }
             }

@@ -94,7 +94,7 @@ namespace App.Adapters2
 			}
 		}
 
-		public bool ModelRunInfinite => runner.GetSettings().RunEndType == Dorvetec.RunEndType.Continuous;
+		public bool ModelRunInfinite => runner.GetSettings().RunEndType == Dorvetec.RunEndType.Infinite;
 
 		public IEnumerable<IConstraintRecord> ConstraintLog
 		{

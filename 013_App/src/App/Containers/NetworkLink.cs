@@ -936,7 +936,7 @@ namespace App.Containers
 			{
 				for (QueueItem<EdgeNode> item = runtime.MovementItems().b(); item != null; item = item.G())
 				{
-					if (item.E().GetEdgeType() == TravelerEdgeType.FrontEdge)
+					if (item.E().GetEdgeType() == TravelerEdgeType.LeadingEdge)
 					{
 						TravelingEntity traveler = item.E().GetEntity();
 						Location2 frontEdgeLocation = traveler.FrontEdgeLocation;
@@ -1003,7 +1003,7 @@ namespace App.Containers
 			QueueItem<EdgeNode> item = runtime.MovementItems().b();
 			while (item != null)
 			{
-				if (item.E().GetEdgeType() == TravelerEdgeType.FrontEdge)
+				if (item.E().GetEdgeType() == TravelerEdgeType.LeadingEdge)
 				{
 					TravelingEntity traveler = item.E().GetEntity();
 					if (traveler.BX())

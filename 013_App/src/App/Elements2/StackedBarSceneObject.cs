@@ -326,7 +326,7 @@ namespace App.Elements2
                     // Segments stack: each part starts where the previous part's height ended.
                     baseHeight += partHeight;
 
-                    if (floorDisplayType != StackedBarFloorDisplayType.NoFloor)
+                    if (floorDisplayType != StackedBarFloorDisplayType.None)
                     {
                         double floorWidth = width * FloorWidthScale;
                         double floorLength = this.GetFloorLength(fraction.Fraction);
@@ -513,7 +513,7 @@ namespace App.Elements2
 
             IOgreManualObject mesh2D = null;
 
-            if (floorDisplayType != StackedBarFloorDisplayType.NoFloor)
+            if (floorDisplayType != StackedBarFloorDisplayType.None)
             {
                 mesh2D = display.GetSceneManager().CreateManualObject(this.GetKindName() + "::ManualPart2D::" + (NextId()).ToString());
                 this.InitializeManualObject(mesh2D, materialName);
@@ -880,7 +880,7 @@ namespace App.Elements2
                 );
             }
 
-            if (floorDisplayType != StackedBarFloorDisplayType.NoFloor)
+            if (floorDisplayType != StackedBarFloorDisplayType.None)
             {
                 double offsetX = width / 2.0 + width * FloorWidthScale / 2.0;
                 if (floorDisplayType == StackedBarFloorDisplayType.Left)

@@ -37,8 +37,8 @@ namespace App.Experimentation
             {
                 // Only responses with a Maximum or Minimum objective can be ranked. Other
                 // responses leave their IsBadResponse flags as they were.
-                if (response.Objective == ResponseObjective.Maximum ||
-                    response.Objective == ResponseObjective.Minimum)
+                if (response.Objective == ResponseObjective.Maximize ||
+                    response.Objective == ResponseObjective.Minimize)
                 {
                     List<StatisticCollector> list = new List<StatisticCollector>(BX().Count);
                     foreach (ExperimentScenario scenario in BX())
@@ -150,7 +150,7 @@ namespace App.Experimentation
                     if (index != index3)
                     {
                         StatisticCollector other = statistics[index3];
-                        if (response.Objective == ResponseObjective.Minimum)
+                        if (response.Objective == ResponseObjective.Minimize)
                         {
                             // For a minimum objective, a scenario is bad when some other
                             // scenario's average plus the pair half-width is still below its own
@@ -161,7 +161,7 @@ namespace App.Experimentation
                                 isGood = false;
                             }
                         }
-                        else if (response.Objective == ResponseObjective.Maximum
+                        else if (response.Objective == ResponseObjective.Maximize
                               && current.Average - other.Average
                                + halfWidths[index, index3] < 0.0)
                         {

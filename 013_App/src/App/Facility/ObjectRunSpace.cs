@@ -1181,7 +1181,7 @@ namespace App.Facility
         {
             // Releases up to the quantity in FIFO order with no filter, no process, no recorded
             // transfer, and a TryAllocate afterwards.
-            this.ReleaseSeizedUnits(null, aTargetNode, aTokenQuantity, null, Dorvetec.DorvetecEnums.ObjectReleaseOrder.FIFO, null, theReferenceObjectToAllocate, false, double.NaN, true);
+            this.ReleaseSeizedUnits(null, aTargetNode, aTokenQuantity, null, Dorvetec.DorvetecEnums.ObjectReleaseOrder.FirstSeizedFirst, null, theReferenceObjectToAllocate, false, double.NaN, true);
         }
 
         /// <summary>
@@ -1207,7 +1207,7 @@ namespace App.Facility
             // other targets, or rejected by the filter, are left unchanged.
             for (int i = 0; i < this.seizeRecords.Count; i++)
             {
-                var aRA = this.seizeRecords[(releaseOrder == Dorvetec.DorvetecEnums.ObjectReleaseOrder.FIFO) ? i : this.seizeRecords.Count - 1 - i];
+                var aRA = this.seizeRecords[(releaseOrder == Dorvetec.DorvetecEnums.ObjectReleaseOrder.FirstSeizedFirst) ? i : this.seizeRecords.Count - 1 - i];
                 if (aRA.TargetResource() == aTargetNode)
                 {
                     if (canRelease is null || canRelease.IsMatchingAllocation(aRA, false))

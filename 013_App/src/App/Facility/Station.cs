@@ -228,7 +228,7 @@ namespace App.Facility
         DisplayName = ResourceStrings.StationRenegeDecisionTypeDisplayName(),
         Description = ResourceStrings.StationRenegeDecisionTypeDescription(),
         CategoryName = basicGroup.Name,
-        DefaultString = RenegeDecisionType.Unconditional.ToString()
+        DefaultString = RenegeDecisionType.Always.ToString()
       };
 
       ExpressionPropertyDefinition renegeConditionOrProbability = new ExpressionPropertyDefinition("RenegeConditionOrProbability")

@@ -494,7 +494,7 @@ namespace App.Facility
 			ScheduledItem item;
 			switch (balkDecisionType)
 			{
-				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.ContinueBalkingEnteringRule:
+				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Blocked:
 					// In the continue-balking mode no decision is made now. A trigger on the
 					// entity is checked later in the same time step by CheckForBalk, so this call
 					// returns false.
@@ -504,7 +504,7 @@ namespace App.Facility
 					item.Handler( balkCheckHandler);
 					GetTimeSource().ScheduleNow( item);
 					break;
-				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.CustomCondition:
+				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Conditional:
 					if (token.TraceFlag)
 					{
 						string message = string.Format( ResourceStrings.EvaluatingBalkCondition(), entity.HierarchicalName, HierarchicalName);
@@ -518,7 +518,7 @@ namespace App.Facility
 					}
 
 					break;
-				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.CustomProbability:
+				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Probabilistic:
 					if (token.TraceFlag)
 					{
 						string message = string.Format( ResourceStrings.EvaluatingBalkProbability(), entity.HierarchicalName, HierarchicalName);
@@ -1045,7 +1045,7 @@ namespace App.Facility
 			SetReservedEntity( (TravelingEntity) null);
 			SetTransferCount( 0);
 			entrySelectionRule = SelectionRuleEntry.Empty;
-			balkDecisionType = global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.DoNotBalk;
+			balkDecisionType = global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.None;
 			balkedProcess = null;
 			SetRedirect( StationRedirect.Empty);
 			foreach ( RenegeHandler handler in renegeHandlers)
@@ -1193,16 +1193,16 @@ namespace App.Facility
 				bool reneges = false;
 				switch (decisionType)
 				{
-					case RenegeDecisionType.AlwaysReneges:
+					case RenegeDecisionType.Always:
 						reneges = true;
 						break;
-					case RenegeDecisionType.Probability:
+					case RenegeDecisionType.Probabilistic:
 						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
 						{
 							reneges = (double) renegeConditionOrProbability.Evaluate( proxy, station.ParentObjectRunSpace2, rowIndex) > 0;
 						}
 						break;
-					case RenegeDecisionType.CustomConditionOrProbability:
+					case RenegeDecisionType.Conditional:
 						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
 						{
 							double probability = (double) renegeConditionOrProbability.Evaluate( proxy, station.ParentObjectRunSpace2, rowIndex);

@@ -191,7 +191,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         EnumPropertyDefinition requestMove = new EnumPropertyDefinition("RequestMove", typeof(Dorvetec.DorvetecEnums.SeizeRequestVisitType));
         requestMove.DisplayName = ResourceStrings.zf();
         requestMove.Description = ResourceStrings.zF();
-        requestMove.DefaultString = (SeizeRequestVisitType.DoNotVisit).ToString();
+        requestMove.DefaultString = (SeizeRequestVisitType.None).ToString();
         requestMove.CategoryName = category1.Name;
 
         ContainerElement destinationNode = new ContainerElement("DestinationNode");

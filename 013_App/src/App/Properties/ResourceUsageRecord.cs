@@ -126,8 +126,8 @@ namespace App.Properties
             // Start expressions have to be evaluated before the color and item-text lookups below,
             // which read their results from logRecord.
             this.logRecord.Evaluate(LogExpressionEvaluationType.Start, logExpressions, context, resource, owner, (IRunSpaceContext) null, (ElementRunSpace) null);
-            this.ownerColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, model, LogExpressionGanttColorType.Color);
-            this.ownerBorderColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, model, LogExpressionGanttColorType.BorderColor);
+            this.ownerColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, model, LogExpressionGanttColorType.OwnerItemFillColor);
+            this.ownerBorderColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, model, LogExpressionGanttColorType.OwnerItemBorderColor);
             this.resourceColor = this.GetColorFromEntity(resource);
             this.ownerItemText = this.GetItemTextFromColorProperty(logExpressions, model);
             this.includeInPlanResourceConstraints = true;
@@ -561,8 +561,8 @@ namespace App.Properties
                 // recomputed, because those lookups read results out of this.Expressions.
                 this.logRecord.Evaluate(LogExpressionEvaluationType.End, logExpressions, context, resource, owner, (IRunSpaceContext) null, (ElementRunSpace) null);
                 this.endTime = time;
-                this.ownerColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, this.stateChanges.GetModel(), LogExpressionGanttColorType.Color);
-                this.ownerBorderColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, this.stateChanges.GetModel(), LogExpressionGanttColorType.BorderColor);
+                this.ownerColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, this.stateChanges.GetModel(), LogExpressionGanttColorType.OwnerItemFillColor);
+                this.ownerBorderColor = this.GetColorFromLogExpressionColorProperty(logExpressions, context, owner, this.stateChanges.GetModel(), LogExpressionGanttColorType.OwnerItemBorderColor);
                 this.resourceColor = this.GetColorFromEntity(resource);
                 this.ownerItemText = this.GetItemTextFromColorProperty(logExpressions, this.stateChanges.GetModel());
                 // A state entered at the same instant as the release has zero length, so it is

@@ -174,7 +174,7 @@ namespace App.ResourceLogs
 		/// </summary>
 		public DateTime GetEndTime()
 		{
-			if (Model.GetSettings().RunEndType == RunEndType.AtSpecificTime || Model.GetSettings().RunEndType == RunEndType.RepetitionCount)
+			if (Model.GetSettings().RunEndType == RunEndType.EndingTime || Model.GetSettings().RunEndType == RunEndType.RunLength)
 			{
 				return Model.GetSettings().EndTime;
 			}
