@@ -183,12 +183,12 @@ namespace AddInContexts {
 			}
 			global::AddInContexts.LinkSelector.SelectionRule selectionRule = global::AddInContexts.LinkSelector.SelectionRule.ShortestPath;
 			// Weight-based rules only apply to the Any and Available preferences; Specific always
-			// keeps ShortestPath. ByDistance with no origin falls back to weights.
+			// keeps ShortestPath. ShortestPath with no origin falls back to weights.
 			if ((selectionPreference == global::AddInContexts.LinkSelector.SelectionPreference.Any 
 						|| selectionPreference == global::AddInContexts.LinkSelector.SelectionPreference.Available)) {
 				Dorvetec.DorvetecEnums.LinkSelectionRule linkSelectorRule = (Dorvetec.DorvetecEnums.LinkSelectionRule)ruleProperty.GetEnumValue(context, runSpace);
 				if ((linkSelectorRule == global::Dorvetec.DorvetecEnums.LinkSelectionRule.ByLinkWeight 
-							|| (linkSelectorRule == global::Dorvetec.DorvetecEnums.LinkSelectionRule.ByDistance 
+							|| (linkSelectorRule == global::Dorvetec.DorvetecEnums.LinkSelectionRule.ShortestPath 
 							&& origin == null))) {
 					// Discrete transfers pick at random by weight, and flow transfers take the
 					// largest weight.

@@ -223,12 +223,12 @@ namespace AgentStatistics
                         this.SetReleasing(true);
                         return;
                     }
-                case ReleaseBatchEarlyDecisionType.Condition:
+                case ReleaseBatchEarlyDecisionType.Conditional:
                     {
                         this.SetReleasing(this.EvaluateCondition());
                         return;
                     }
-                case ReleaseBatchEarlyDecisionType.Probability:
+                case ReleaseBatchEarlyDecisionType.Probabilistic:
                     {
                         double prob = this.EvaluateProbability();
                         double num = this.simulationRun.GetRandomStreams().A(0).A(0.0, 1.0, this.simulationRun.GetRandomnessDisabled());

@@ -446,14 +446,14 @@ namespace App
 			{
 				root = platformServices.CreateRootFunc.Invoke(GetOgrePluginsPath(), new PostCallbackAdapter(this), GetRenderApi());
 				// A zero handle means no host window, so a hidden 128x128 window is created later
-				// and logging stays at Normal.
+				// and logging stays at Low.
 				if (windowHandle == 0)
 				{
-					root.SetLogLevel(OgreLogLevel.Normal);
+					root.SetLogLevel(OgreLogLevel.Low);
 				}
 				else
 				{
-					root.SetLogLevel(OgreLogLevel.Verbose);
+					root.SetLogLevel(OgreLogLevel.BoreMe);
 				}
 				IOgreRenderSystem[] availableRenderSystems = root.AvailableRenderSystems;
 				foreach (IOgreRenderSystem renderSystem in availableRenderSystems)

@@ -109,7 +109,7 @@ namespace Containers
 			{
 				return false;
 			}
-			if (this.Context().FilterType == Dorvetec.DorvetecEnums.ResourcesFilterType.Specific && !object.ReferenceEquals(seizure.Queue(), this.Context().Holder))
+			if (this.Context().FilterType == Dorvetec.DorvetecEnums.ResourcesFilterType.Token && !object.ReferenceEquals(seizure.Queue(), this.Context().Holder))
 			{
 				return false;
 			}

@@ -110,7 +110,7 @@ namespace Containers
             }
 
             // Remove all table rows held by the token or object
-            if ((UnSetRowTableType)TableType.GetEnumValue(token, token.ParentObjectRunSpace2) == UnSetRowTableType.AllTables)
+            if ((UnSetRowTableType)TableType.GetEnumValue(token, token.ParentObjectRunSpace2) == UnSetRowTableType.All)
             {
                 if (token.TraceFlag)
                 {

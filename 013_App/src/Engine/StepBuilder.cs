@@ -136,7 +136,7 @@ namespace Engine
         /// </summary>
         protected void AddDecide(string DecisionConditionByName) => AddStep<DecideStep2, DecideStep>(stepObj =>
         {
-            stepObj.DecideTypeProperty.HXJ = DecideType.IfCondition.ToString();
+            stepObj.DecideTypeProperty.HXJ = DecideType.ConditionBased.ToString();
             stepObj.ConditionOrProbabilityProperty.HXJ = DecisionConditionByName;
         });
         protected void AddAssign(string propertyBySetVariableName, string expression) => AddStep<AssignStepInstance, AssignStep>(stepObj =>

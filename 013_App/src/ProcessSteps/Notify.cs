@@ -286,7 +286,7 @@ namespace ProcessSteps
 							}
 						}
 						break;
-					case Dorvetec.DorvetecEnums.NotificationType.RuntimeWarning:
+					case Dorvetec.DorvetecEnums.NotificationType.Warning:
 						{
 							// The warning identity combines the owning object's hierarchical name
 							// with this step's instance name, so each Notify step placement
@@ -295,7 +295,7 @@ namespace ProcessSteps
 							token.runtimeWarningHandler(token.ParentObjectRunSpace2, warningID, token, messageHeading, messageContent, null);
 						}
 						break;
-					case Dorvetec.DorvetecEnums.NotificationType.RuntimeError:
+					case Dorvetec.DorvetecEnums.NotificationType.Error:
 						string runtimeErrorMessage = messageHeading;
 						// The blank-line separator is added only when both parts are present, so a
 						// lone heading or a lone content becomes the whole error message without
@@ -329,7 +329,7 @@ namespace ProcessSteps
 
 				// A runtime warning is short-circuited to the main exit only when the context
 				// object exists and its state reads as zero.
-				if (NameComparer.A(notificationType, Dorvetec.DorvetecEnums.NotificationType.RuntimeWarning.ToString()) && ((ElementRunSpace)runSpace).GetRunSpaceContext().n() != null && (int)((ElementRunSpace)runSpace).GetRunSpaceContext().n().GetResourceState() == 0)
+				if (NameComparer.A(notificationType, Dorvetec.DorvetecEnums.NotificationType.Warning.ToString()) && ((ElementRunSpace)runSpace).GetRunSpaceContext().n() != null && (int)((ElementRunSpace)runSpace).GetRunSpaceContext().n().GetResourceState() == 0)
 				{
 					return ExitRouting.MainExit;
 				}

@@ -442,13 +442,13 @@ namespace ProcessSteps
         {
             // With no selection goal the current candidate count is used, so values rise 0, 1,
             // 2... and the value comparer keeps the order in which candidates were added.
-            if (sg == ExtendedSelectionGoal.NoSelectionGoal)
+            if (sg == ExtendedSelectionGoal.PreferredOrder)
             {
                 return ssv.Count;
             }
 
             double sslcv = (double)SelectionValueExpressionProperty().A(iet, iet.ParentObjectRunSpace2, (ElementRunSpace)pv, pve);
-            if (sg == ExtendedSelectionGoal.HighestExpressionValue)
+            if (sg == ExtendedSelectionGoal.LargestValue)
             {
                 // The value is negated so the ascending sort puts the highest value first. For
                 // example, 7 and 3 become -7 and -3, so 7 wins.

@@ -470,8 +470,8 @@ namespace Querying
             // An unrecognised combinator falls back to AND.
             string combinator = expression.Combinator switch
             {
-                ColumnValueFilterCombinator.AndCombinator => " AND ",
-                ColumnValueFilterCombinator.OrCombinator => " OR ",
+                ColumnValueFilterCombinator.And => " AND ",
+                ColumnValueFilterCombinator.Or => " OR ",
                 _ => " AND "
             };
 

@@ -976,7 +976,7 @@ namespace Steps
             // Otherwise the selection runs as if there were no destination.
             TransferNode destinationNode = itemToTransfer.DestinationNode != null && !itemToTransfer.BY() ? itemToTransfer.DestinationNode : null;
 
-            Dorvetec.DorvetecEnums.NodeOutputFlowStrategy flowStrategy = Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.ApplyConditionToEachLink;
+            Dorvetec.DorvetecEnums.NodeOutputFlowStrategy flowStrategy = Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SingleFlow;
             Dorvetec.DorvetecEnums.NodeSplitAllocationRule flowAllocationRule = Dorvetec.DorvetecEnums.NodeSplitAllocationRule.Percentage;
 
             // Flow strategy and allocation are read from the node only when there is a regulator.
@@ -985,7 +985,7 @@ namespace Steps
             if (regulator != null)
             {
                 flowStrategy = itemToTransfer.OutgoingNode.GetOutputFlowStrategy(itemToTransfer);
-                if (flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SplitToAllLinks)
+                if (flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SplitFlow)
                 {
                     flowAllocationRule = itemToTransfer.OutgoingNode.GetSplitAllocationRule(itemToTransfer);
                 }
@@ -993,7 +993,7 @@ namespace Steps
                 itemToTransfer.TraversalHandler?.D();
             }
 
-            if (regulator == null || flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.ApplyConditionToEachLink)
+            if (regulator == null || flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SingleFlow)
             {
                 LinkSelector.SelectionCriteria selectionUsed = LinkSelector.SelectionCriteria.Default;
                 LinkRuntime forcedLink = itemToTransfer.TraversalHandler?.c();
@@ -1006,7 +1006,7 @@ namespace Steps
                 }
                 else
                 {
-                    LinkSelector.SelectionReason selectionReason = regulator == null ? LinkSelector.SelectionReason.Outbound : LinkSelector.SelectionReason.OutboundToServer;
+                    LinkSelector.SelectionReason selectionReason = regulator == null ? LinkSelector.SelectionReason.DiscreteTransfer : LinkSelector.SelectionReason.FlowTransfer;
                     selectionUsed = (Dorvetec.DorvetecEnums.LinkSelectionPreference)this.GetOutboundLinkPreference().GetEnumValue(exc, exc.ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkSelectionPreference.BestMetric ?
                         LinkSelector.CreateSelection(selectionReason, itemToTransfer, itemToTransfer.OutgoingNode, destinationNode) :
                         LinkSelector.CreateSelectionFromPreferences(selectionReason, exc, exc.ParentObjectRunSpace2, this.GetOutboundLinkPreference(), this.GetOutboundLinkRule(), this.GetOutboundLinkName(), this.GetRandomNumberStream(), destinationNode);

@@ -94,7 +94,7 @@ namespace App.ChartHosting
 			// members, Dispose included, then throw on null.
 			if (ackRoot != null)
 			{
-				OgreBindingInterfaces.OgreSceneManagerType ackSceneType = OgreBindingInterfaces.OgreSceneManagerType.OctreeSceneManager;
+				OgreBindingInterfaces.OgreSceneManagerType ackSceneType = OgreBindingInterfaces.OgreSceneManagerType.Octree;
 
 				// The legacy renderer flag is static and read only here. Changing it affects only
 				// scenes created afterwards.

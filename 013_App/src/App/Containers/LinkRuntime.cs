@@ -1852,7 +1852,7 @@ internal class LinkRuntime : BreakpointRunSpace
         {
             cellsAligned = true;
 
-            if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)link.AutoAlignCellsProperty().A(this, ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption.Yes)
+            if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)link.AutoAlignCellsProperty().A(this, ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption.WithFirstEntity)
                 GetHierarchicalDisplayName().A(((Agent2)traveler).IsReportable().i());
         }
     }

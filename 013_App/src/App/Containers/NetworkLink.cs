@@ -1268,7 +1268,7 @@ namespace App.Containers
 			if (context.L() <= 15)
 			{
 				this.CellSpacingTypeProperty().HXJ = LinkCellSpacingType.ByLinearVelocity.ToString();
-				this.AutoAlignCellsProperty().HXJ = LinkAutoAlignCellsOption.AutoAlignActiveObjects.ToString();
+				this.AutoAlignCellsProperty().HXJ = LinkAutoAlignCellsOption.WithFirstEntity.ToString();
 			}
 			base.LoadOldDefaultValuesForLoadFrom(context);
 		}

@@ -507,7 +507,7 @@ namespace App.Drawing
                 .Step<DecideStep2, DecideStep>(decide =>
                 {
                     decide.InstanceName = "IfDestinationNode";
-                    decide.DecideTypeProperty.HXJ = DecideType.Conditions.ToString();
+                    decide.DecideTypeProperty.HXJ = DecideType.ConditionBased.ToString();
                     decide.ConditionOrProbabilityProperty.HXJ = "FreeSpaceSteeringToken.DestinationNode != Nothing";
                 })
                 .Step<SetNodeInstance, SetNodeStep>(setNode =>
@@ -522,7 +522,7 @@ namespace App.Drawing
                 .Step<DecideStep2, DecideStep>(decide =>
                 {
                     decide.InstanceName = "IfDirectToDestination";
-                    decide.DecideTypeProperty.HXJ = DecideType.Conditions.ToString();
+                    decide.DecideTypeProperty.HXJ = DecideType.ConditionBased.ToString();
                     // Travel is direct when the behaviour is DirectToDestination, when there is no
                     // network, when the entity did not leave from a node, or when no network path
                     // joins the previous node to the destination. Only in the remaining case is

@@ -97,7 +97,7 @@ namespace App.Facility
             if (failureProcess != null)
             {
                 TokenRunSpace processToken = failureProcess.CreateToken(token, null, token.ParentLink, token.Parent, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
-                if (waitAction == FailTokenWaitAction.WaitUntilCompleted)
+                if (waitAction == FailTokenWaitAction.WaitUntilOnFailedProcessCompleted)
                 {
                     // With WaitUntilCompleted the fail token is subscribed to the process token,
                     // so it waits for the failure process to finish rather than running alongside
@@ -162,7 +162,7 @@ namespace App.Facility
                 if (repairProcess != null)
                 {
                     TokenRunSpace processToken = repairProcess.CreateToken(token, null, token.ParentLink, token.Parent, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
-                    if (waitAction == RepairTokenWaitAction.WaitUntilCompleted)
+                    if (waitAction == RepairTokenWaitAction.WaitUntilOnRepairedProcessCompleted)
                     {
                         token.Subscribe(processToken, null);
                     }

@@ -36,7 +36,7 @@ namespace App.Inventory
       ac.DisplayName = ResourceStrings.fl();
       ac.Description = ResourceStrings.fL();
       ac.CategoryName = ResourceStrings.cs();
-      ac.DefaultString = CounterType.Level.ToString();
+      ac.DefaultString = CounterType.NumberWaiting.ToString();
       this.Bw().Add((PropertyDefinition) ac);
       StateReferenceProperty al = new StateReferenceProperty("QueueStateName");
       al.DisplayName = ResourceStrings.fQ();

@@ -156,10 +156,10 @@ namespace App.Inventory
         this.SetCounterType((CounterType) this.counter.CounterTypeExpression().GetEnumValue((IRunSpaceContext) this, this.ParentObjectRunSpace2));
         switch (this.CounterType())
         {
-          case Dorvetec.DorvetecEnums.CounterType.Level:
+          case Dorvetec.DorvetecEnums.CounterType.NumberWaiting:
             this.TrackedQueue = ElementResolver.ResolveStateReference((IRunSpaceContext) this, this.counter.QueueStateName());
             break;
-          case Dorvetec.DorvetecEnums.CounterType.Rate:
+          case Dorvetec.DorvetecEnums.CounterType.NumberEnroute:
             this.TrackedNodes = ElementResolver.ResolveSpecificElement<TransferNode>((IRunSpaceContext) this, (PropertyInstance) this.counter.NodeName(), false, false);
             break;
         }

@@ -604,7 +604,7 @@ namespace App.ResourceLogs
 				// The project view is opened only while this engine flag holds.
 				if (projectTree.Project.GetEngine().aM())
 				{
-					projectTree.Project.ShowProjectView(ProjectViewType.Model);
+					projectTree.Project.ShowProjectView(ProjectViewType.Models);
 				}
 			}
 

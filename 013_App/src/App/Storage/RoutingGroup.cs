@@ -551,8 +551,8 @@ namespace App.Storage
 				}
 				if (this.resultsSource != null)
 				{
-					// With no anchor date type, periods are anchored at time 0.
-					double anchorTimeValue = (AnchorDateType)this.periodicDefinition.AnchorDateTypeProperty().GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2) == AnchorDateType.None ? 0d : (double)this.periodicDefinition.AnchorDateTimeProperty().Evaluate(this, this.ParentObjectRunSpace2);
+					// With a RunStart anchor date type, periods are anchored at time 0.
+					double anchorTimeValue = (AnchorDateType)this.periodicDefinition.AnchorDateTypeProperty().GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2) == AnchorDateType.RunStart ? 0d : (double)this.periodicDefinition.AnchorDateTimeProperty().Evaluate(this, this.ParentObjectRunSpace2);
 					int periodCount = this.periodicDefinition.PeriodLengths().GetRowCount((IRunSpaceContext)this, this.ParentObjectRunSpace2, this);
 					List<SampleRecord> periodList = new List<SampleRecord>(periodCount);
 					for (int i = 0; i < periodCount; i++)

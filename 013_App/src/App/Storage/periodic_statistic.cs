@@ -47,7 +47,7 @@ namespace App.Storage {
             anchorDateTypeProperty.DisplayName = global::AddInContexts.ResourceStrings.aaF();
             anchorDateTypeProperty.Description = global::AddInContexts.ResourceStrings.aae();
             anchorDateTypeProperty.CategoryName = global::AddInContexts.ResourceStrings.db();
-            anchorDateTypeProperty.DefaultString = global::Dorvetec.DorvetecEnums.AnchorDateType.StartOfModel.ToString();
+            anchorDateTypeProperty.DefaultString = global::Dorvetec.DorvetecEnums.AnchorDateType.RunStart.ToString();
             DateTimePropertyDefinition anchorDateTimeProperty = new DateTimePropertyDefinition("AnchorDateTime");
             anchorDateTimeProperty.DisplayName = global::AddInContexts.ResourceStrings.aaE();
             anchorDateTimeProperty.Description = global::AddInContexts.ResourceStrings.aad();
