@@ -6,5 +6,6 @@ namespace App
         /// Value is 3, so default(RenderApi), which is 0, names no member.
         /// </summary>
         Direct3D9 = 3,
+        Direct3D11 = 4,
     }
 }

@@ -717,7 +717,7 @@ namespace AutoCompleteUi
                 flag = true;
             }
 
-            bool parallel = camera.ProjectionType == OgreCameraProjection.Parallel;
+            bool parallel = camera.ProjectionType == OgreCameraProjection.Orthographic;
             if (parallel != lastParallel)
             {
                 lastParallel = parallel;

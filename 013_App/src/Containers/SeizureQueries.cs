@@ -83,7 +83,7 @@ namespace Containers
                         {
                         return dMin;
                         }
-                case AggregateEfficiencyType.Total:
+                case AggregateEfficiencyType.Sum:
                     if(nFound == 0)
                         {
                         return System.Double.NaN;

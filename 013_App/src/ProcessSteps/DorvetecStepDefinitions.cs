@@ -625,7 +625,7 @@ namespace ProcessSteps
 			objectType.DisplayName = ResourceStrings.Rd();
 			objectType.Description = ResourceStrings.RD();
 			objectType.CategoryName = ResourceStrings.cP();
-			objectType.DefaultString = Dorvetec.DorvetecEnums.InsertObjectType.Specific.ToString();
+			objectType.DefaultString = Dorvetec.DorvetecEnums.InsertObjectType.SpecificObject.ToString();
 			ElementReferenceProperty objectProperty = new ElementReferenceProperty("Object");
 			objectProperty.DisplayName = ResourceStrings.Rc();
 			objectProperty.Description = ResourceStrings.RC();

@@ -87,8 +87,8 @@ namespace ProcessSteps
 			// the constraint type is empty; the token still leaves by the primary exit.
 			if (entity != null && constrainingElement != null && !string.IsNullOrEmpty(text))
 			{
-				// Any notification value other than Start is treated as an end notification.
-				if ((NotifyConstraintType)NotificationType.A((IRunSpaceContext)token, token.ParentObjectRunSpace2) == NotifyConstraintType.Start)
+				// Any notification value other than StartConstraint is treated as an end notification.
+				if ((NotifyConstraintType)NotificationType.A((IRunSpaceContext)token, token.ParentObjectRunSpace2) == NotifyConstraintType.StartConstraint)
 				{
 					if (token.TraceFlag)
 					{

@@ -26,7 +26,7 @@ internal static class WindowsAppContainerDetector
 		try
 		{
 			SafeFileHandle tokenHandle;
-			if (!WindowsTokenNative.OpenProcessTokenHandle(WindowsTokenNative.CurrentProcessHandle(), NativeAccessFlags.TokenQuery, out tokenHandle))
+			if (!WindowsTokenNative.OpenProcessTokenHandle(WindowsTokenNative.CurrentProcessHandle(), NativeAccessFlags.Flag4, out tokenHandle))
 			{
 				result = false;
 			}
@@ -35,7 +35,7 @@ internal static class WindowsAppContainerDetector
 				// The token answer is a 32-bit value; any nonzero value means true.
 				byte[] buffer = new byte[4];
 				uint returnLength;
-				if (!WindowsTokenNative.GetTokenInformationSafe(tokenHandle, NativeCode.TokenIsAppContainer, buffer.AsSpan(), out returnLength))
+				if (!WindowsTokenNative.GetTokenInformationSafe(tokenHandle, NativeCode.Code29, buffer.AsSpan(), out returnLength))
 				{
 					result = false;
 				}

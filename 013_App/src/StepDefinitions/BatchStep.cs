@@ -54,8 +54,8 @@ namespace StepDefinitions
 			batchQueueType.DisplayName = ResourceStrings.BatchQueueTypeDisplayName();
 			batchQueueType.Description = ResourceStrings.BatchQueueTypeDescription();
 			batchQueueType.CategoryName = ResourceStrings.CategoryBehavior();
-			// Batching defaults to the Members category.
-			batchQueueType.DefaultString = DorvetecEnums.BatchCategories.Members.ToString();
+			// Batching defaults to the MemberQueue category.
+			batchQueueType.DefaultString = DorvetecEnums.BatchCategories.MemberQueue.ToString();
 			GetPropertyDefinitions().Add(robd);
 			GetPropertyDefinitions().Add(robp);
 			GetPropertyDefinitions().Add(batchLogicName);

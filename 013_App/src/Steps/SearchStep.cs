@@ -217,7 +217,7 @@ namespace Steps
             var setRowResolutionProp = new EnumPropertyDefinition("SetTableRowConflictResolution", typeof(SetTableRowConflictResolution))
             {
                 DisplayName = ResourceStrings.Tables_Set_Table_Row_Conflict_Resolution(), Description = ResourceStrings.ParametersToolTip_Tables_Set_Table_Row_Conflict_Resolution(), CategoryName = ResourceStrings.GroupName_Table_Name(),
-                DefaultString = SetTableRowConflictResolution.AbortTokenSetTable.ToString(),
+                DefaultString = SetTableRowConflictResolution.Abort.ToString(),
             };
             setRowResolutionProp.SwitchProperty = collectionTypeProp;
             setRowResolutionProp.SetPickWindowGroupList(2);

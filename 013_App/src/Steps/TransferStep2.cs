@@ -1218,7 +1218,7 @@ namespace Steps
         private void ApplyOutboundTravelMode(TokenRunSpace exc, TravelingEntity entity)
         {
             Dorvetec.DorvetecEnums.NodeOutboundTravelMode travelMode = entity.OutgoingNode.GetOutboundTravelMode(entity);
-            if (travelMode != Dorvetec.DorvetecEnums.NodeOutboundTravelMode.Unchanged)
+            if (travelMode != Dorvetec.DorvetecEnums.NodeOutboundTravelMode.Continue)
             {
                 // Enum values are shifted down by one, since the value 0 means Unchanged. For
                 // example, the mode with value 2 sets the entity's value to 1.

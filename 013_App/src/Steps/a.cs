@@ -61,7 +61,7 @@ namespace Steps
             removalOrder.DisplayName = ResourceStrings.RemovalOrderName();
             removalOrder.Description = ResourceStrings.RemovalOrderDescription();
             removalOrder.CategoryName = ResourceStrings.ControlsCategory();
-            removalOrder.DefaultString = UnBatchRemovalOrder.FirstInFirstOut.ToString();
+            removalOrder.DefaultString = UnBatchRemovalOrder.FirstBatchedFirst.ToString();
             ExpressionPropertyDefinition matchCondition = new( "MatchCondition" );
             matchCondition.DisplayName = ResourceStrings.MatchConditionName();
             matchCondition.Description = ResourceStrings.MatchConditionDescription();

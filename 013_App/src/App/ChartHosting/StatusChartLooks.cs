@@ -35,7 +35,7 @@ namespace App.ChartHosting
                 {
                     // Column chart with text arguments, an empty title, no legend and a scale of
                     // 1.0. Only the palette varies between iterations.
-                    model.SetupChart(string.Empty, paletteName, false, false, 1.0, EvlaRex.StatusChartType.Column, EvlaRex.StatusChartArgumentType.Text, null, null, null, "Argument", "Value", EvlaRex.Summarization.None, EvlaRex.Aggregation.None);
+                    model.SetupChart(string.Empty, paletteName, false, false, 1.0, EvlaRex.StatusChartType.Bar, EvlaRex.StatusChartArgumentType.String, null, null, null, "Argument", "Value", EvlaRex.Summarization.None, EvlaRex.Aggregation.None);
                     // The generator is disposed when enumeration continues past the yield. The
                     // bitmap passes to the entry.
                     using (IChartImageGenerator generator = model.CreateImageGenerator(128.0, 128.0))

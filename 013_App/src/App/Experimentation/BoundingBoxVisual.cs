@@ -31,7 +31,7 @@ namespace App.Experimentation
             // BuildGeometry.
             manualObject.EstimateIndexCount(24);
             manualObject.EstimateVertexCount(8);
-            manualObject.Begin(MaterialNames.BoundingBoxMaterial, OgreRenderOperation.OT_LINE_LIST);
+            manualObject.Begin(MaterialNames.BoundingBoxMaterial, OgreRenderOperation.LineList);
             // Geometry is built once with a degenerate box so the section exists; SetParameters
             // later rewrites section 0 in place.
             BuildGeometry(Vector3.ZERO, Vector3.ZERO, 0);

@@ -460,7 +460,7 @@ namespace App.Expressions2
 					this.ProcessElement.A(this.Candidate);
 					// Only ResumeProcess keeps the remaining delay. Any other non-ending action
 					// restarts with no delay.
-					double num = (this.interruptAction == Dorvetec.DorvetecEnums.InterruptedProcessAction.ResumeProcess) ? this.delay : 0.0;
+					double num = (this.interruptAction == Dorvetec.DorvetecEnums.InterruptedProcessAction.ResumeDelay) ? this.delay : 0.0;
 					if (this.ProcessElement.IsActive() || this.ProcessElement.aO().IsRoot())
 					{
 						this.Candidate.DueTime = num;

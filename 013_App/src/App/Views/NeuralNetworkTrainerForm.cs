@@ -147,7 +147,7 @@ internal class NeuralNetworkTrainerForm : DevExpress.XtraBars.Ribbon.RibbonForm
     private void UpdateOptimizerTypeSpecificSettingsVisibility()
     {
         var optimzerSettings = _propertyGridControl.GetRowByCaption(ImageResources.NeuralNetworkTrainer_TrainingAlgorithm_CategoryName).ChildRows;
-        if (_currentSettings.OptimizerType == OptimizerType.ADAM)
+        if (_currentSettings.OptimizerType == OptimizerType.Adam)
         {
             optimzerSettings.GetRowByFieldName(nameof(TrainingSettings.Momentum)).Visible = false;
             optimzerSettings.GetRowByFieldName(nameof(TrainingSettings.Beta1)).Visible = true;
