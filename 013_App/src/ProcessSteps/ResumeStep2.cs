@@ -66,7 +66,7 @@ namespace ProcessSteps
                     if (NameComparer.AreEqual(ResumeTypeProperty.OriginalValueString, "AssociatedObjectMovement"))
                     {
                         ResumeTypeProperty.ValueString = SuspendResumeType.Movement.ToString();
-                        ObjectTypeProperty.ValueString = SuspendResumeObjectType.Object.ToString();
+                        ObjectTypeProperty.ValueString = SuspendResumeObjectType.AssociatedObject.ToString();
                     }
                     else if (NameComparer.AreEqual(ResumeTypeProperty.OriginalValueString, "ParentObjectMovement"))
                     {

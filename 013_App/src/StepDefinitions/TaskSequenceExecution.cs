@@ -573,7 +573,7 @@ namespace StepDefinitions
 								}
 							}
 						}
-						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.OnCompletion)
+						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic)
 						{
 							this.AddTaskRoute(task);
 						}
@@ -625,7 +625,7 @@ namespace StepDefinitions
 								}
 							}
 						}
-						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.OnCompletion)
+						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic)
 						{
 							this.AddTaskRoute(task);
 						}
@@ -666,7 +666,7 @@ namespace StepDefinitions
 								}
 							}
 						}
-						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.OnCompletion)
+						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic)
 						{
 							this.AddTaskRoute(task);
 						}
