@@ -397,7 +397,7 @@ namespace ProcessSteps
 			EnumPropertyDefinition tokenWaitActionDP = new("TokenWaitAction", typeof(TransferTokenWaitAction));
 			tokenWaitActionDP.DisplayName = ResourceStrings.aAq();
 			tokenWaitActionDP.Description = ResourceStrings.aAQ();
-			tokenWaitActionDP.DefaultString = TransferTokenWaitAction.KeepValueAndWait.ToString();
+			tokenWaitActionDP.DefaultString = TransferTokenWaitAction.WaitUntilTransferred.ToString();
 			// The flags array has one entry per wait-action value, in enum order; the first value
 			// is flagged false.
 			tokenWaitActionDP.A(new bool[]
@@ -486,7 +486,7 @@ namespace ProcessSteps
 			// value and waiting.
 			if (saveVersion.L() < 28)
 			{
-				this.TokenWaitAction.HXJ = TransferTokenWaitAction.RemoveAndWait.ToString();
+				this.TokenWaitAction.HXJ = TransferTokenWaitAction.WaitUntilTransferring.ToString();
 			}
 			base.LoadOldDefaultValuesForLoadFrom(saveVersion);
 		}
@@ -541,13 +541,14 @@ namespace ProcessSteps
 				// receives it, so the token is positioned before the node acts on the entity.
 				theThing.EnqueueEntity(token);
 				TransferTokenWaitAction transferTokenWaitAction = (TransferTokenWaitAction)this.TokenWaitAction.A((IRunSpaceContext)token, token.ParentObjectRunSpace2);
-				// RemoveAndWait exits with the entity's run-space context while KeepValueAndWait
-				// exits with its display name; any other wait action takes no primary exit here.
-				if (transferTokenWaitAction == TransferTokenWaitAction.RemoveAndWait)
+				// WaitUntilTransferring exits with the entity's run-space context while
+				// WaitUntilTransferred exits with its display name; any other wait action takes no
+				// primary exit here.
+				if (transferTokenWaitAction == TransferTokenWaitAction.WaitUntilTransferring)
 				{
 					PrimaryExit.A(token, theThing.GetRunSpaceContext());
 				}
-				else if (transferTokenWaitAction == TransferTokenWaitAction.KeepValueAndWait)
+				else if (transferTokenWaitAction == TransferTokenWaitAction.WaitUntilTransferred)
 				{
 					PrimaryExit.A(token, theThing.GetHierarchicalDisplayName());
 				}

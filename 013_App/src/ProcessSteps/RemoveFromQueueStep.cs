@@ -91,7 +91,7 @@ namespace ProcessSteps
                 DisplayName = ResourceStrings.RemoveFromQueueStepTokenWaitActionPropertyName,
                 Description = ResourceStrings.RemoveFromQueueStepTokenWaitActionPropertyDescription,
                 CategoryName = ResourceStrings.DorvetecStepLogicName,
-                DefaultString = RemoveTokenWaitAction.TokenIsTerminated.ToString()
+                DefaultString = RemoveTokenWaitAction.NoWait.ToString()
             };
 
             StateReferenceProperty saveNumberRemoved = new("SaveNumberRemoved")
@@ -304,7 +304,7 @@ namespace ProcessSteps
                         TokenRunSpace token = execution.aO().A(execution, this, removed, execution.ParentLink, execution.GetValidTimeStep(), execution.ActiveResource, execution.TableRows);
                         switch (waitAction)
                         {
-                            case RemoveTokenWaitAction.TokenIsWaitedUntilActionIsSignaled:
+                            case RemoveTokenWaitAction.NewTokenExitsFirst:
                                 if (execution.TraceFlag)
                                 {
                                     string message = string.Format(ResourceStrings.AskedObjectTokenToContinueAndAskedTokenToWaitForActionToSignalTokenObjectObjectObjectHierarchicalName, token.HierarchicalName, removed.HierarchicalName);
@@ -313,12 +313,12 @@ namespace ProcessSteps
 
                                 DebugFlags.A(token);
                                 break;
-                            case RemoveTokenWaitAction.TokenIsTerminated:
+                            case RemoveTokenWaitAction.NoWait:
                                 DebugFlags.A(token, true);
                                 break;
                             // Before the new token is ended it is subscribed, so the kill of its
                             // object raises the event.
-                            case RemoveTokenWaitAction.TerminateTokenTriggerObjectKilledEvent:
+                            case RemoveTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
                                 execution.Subscribe(token, null);
                                 DebugFlags.A(token, true);
                                 break;

@@ -275,14 +275,14 @@ namespace ProcessSteps
             }
 
             TransferTokenWaitAction waitAction = (TransferTokenWaitAction)TokenWaitActionProperty().GetEnumValue(iet, iet.ParentObjectRunSpace2);
-            // The wait action decides how the token completes. WaitForRetract and WaitAtStart hand
-            // over a context object. Continue completes the token with false only at the very end,
-            // after a transporter has been reserved or queued.
-            if (waitAction == TransferTokenWaitAction.WaitForRetract)
+            // The wait action decides how the token completes. WaitUntilTransferring and
+            // WaitUntilTransferred hand over a context object. NoWait completes the token with false
+            // only at the very end, after a transporter has been reserved or queued.
+            if (waitAction == TransferTokenWaitAction.WaitUntilTransferring)
             {
                 PrimaryExit.A(iet, et.GetRunSpaceContext());
             }
-            else if (waitAction == TransferTokenWaitAction.WaitAtStart)
+            else if (waitAction == TransferTokenWaitAction.WaitUntilTransferred)
             {
                 PrimaryExit.A(iet, et.GetHierarchicalDisplayName());
             }
@@ -375,7 +375,7 @@ namespace ProcessSteps
                 pr.NotifyVisitRequestAccepted(iet, cbelm.Node);
             }
 
-            if (waitAction == TransferTokenWaitAction.Continue)
+            if (waitAction == TransferTokenWaitAction.NoWait)
             {
                 PrimaryExit.A(iet, false);
             }
@@ -461,10 +461,10 @@ namespace ProcessSteps
         #region Deprecated - only used to upgrade old models
         public override void LoadOldDefaultValuesForLoadFrom(LoadContext iv)
         {
-            // Models older than format 114 get Continue as the wait action default.
+            // Models older than format 114 get NoWait as the wait action default.
             if (iv.L() < 114)
             {
-                TokenWaitActionProperty().HXJ = TransferTokenWaitAction.Continue.ToString();
+                TokenWaitActionProperty().HXJ = TransferTokenWaitAction.NoWait.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(iv);

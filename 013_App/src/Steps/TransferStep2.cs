@@ -241,7 +241,7 @@ namespace Steps
         {
             // Older model files didn't save their TransferTokenWaitAction.
             if(p.L() < 28)
-                GetTokenWaitAction().HXJ = Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitForAvailableMovable.ToString();
+                GetTokenWaitAction().HXJ = Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferring.ToString();
 
             // The base call comes after the local default so both are applied. Any default the
             // base sets for this property would overwrite the one set here.
@@ -1199,7 +1199,7 @@ namespace Steps
             // Other wait actions release the token with no hold. The value is re-evaluated on
             // every call, so it can depend on the current state.
             Dorvetec.DorvetecEnums.TransferTokenWaitAction waitAction = (Dorvetec.DorvetecEnums.TransferTokenWaitAction)this.GetTokenWaitAction().GetEnumValue(exc, exc.ParentObjectRunSpace2);
-            if (waitAction == Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitForAvailableMovable)
+            if (waitAction == Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferring)
             {
                 PrimaryExit.A(exc, entity.GetRunSpaceContext());
             }
