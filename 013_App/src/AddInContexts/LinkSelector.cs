@@ -176,19 +176,19 @@ namespace AddInContexts {
         public static global::AddInContexts.LinkSelector.SelectionCriteria CreateSelectionFromPreferences(global::AddInContexts.LinkSelector.SelectionReason reason, global::AutoCompleteProviders.IRunSpaceContext context, global::App.Facility.ObjectRunSpace runSpace, global::App.Storage.EnumPropertyItem preferenceProperty, global::App.Storage.EnumPropertyItem ruleProperty, global::App.Facility.LinkNameProperty linkProperty, global::App.Storage.ExpressionProperty rankProperty, global::App.Containers.TransferNode origin) {
 			SelectionPreference selectionPreference = global::AddInContexts.LinkSelector.SelectionPreference.Any;
 			LinkSelectionPreference linkSelectionPreference = (global::Dorvetec.DorvetecEnums.LinkSelectionPreference)preferenceProperty.GetEnumValue(context, runSpace);
-			if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.PreferAvailable) {
+			if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.Available) {
 				selectionPreference = global::AddInContexts.LinkSelector.SelectionPreference.Available;
-			} else if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.FromEntityProcess) {
+			} else if (linkSelectionPreference == global::Dorvetec.DorvetecEnums.LinkSelectionPreference.Specific) {
 				selectionPreference = global::AddInContexts.LinkSelector.SelectionPreference.Specific;
 			}
 			global::AddInContexts.LinkSelector.SelectionRule selectionRule = global::AddInContexts.LinkSelector.SelectionRule.ShortestPath;
 			// Weight-based rules only apply to the Any and Available preferences; Specific always
-			// keeps ShortestPath. ByDistance with no origin falls back to weights.
+			// keeps ShortestPath. ShortestPath with no origin falls back to weights.
 			if ((selectionPreference == global::AddInContexts.LinkSelector.SelectionPreference.Any 
 						|| selectionPreference == global::AddInContexts.LinkSelector.SelectionPreference.Available)) {
 				Dorvetec.DorvetecEnums.LinkSelectionRule linkSelectorRule = (Dorvetec.DorvetecEnums.LinkSelectionRule)ruleProperty.GetEnumValue(context, runSpace);
 				if ((linkSelectorRule == global::Dorvetec.DorvetecEnums.LinkSelectionRule.ByLinkWeight 
-							|| (linkSelectorRule == global::Dorvetec.DorvetecEnums.LinkSelectionRule.ByDistance 
+							|| (linkSelectorRule == global::Dorvetec.DorvetecEnums.LinkSelectionRule.ShortestPath 
 							&& origin == null))) {
 					// Discrete transfers pick at random by weight, and flow transfers take the
 					// largest weight.
@@ -229,7 +229,7 @@ namespace AddInContexts {
 				while (linkEnumerator.MoveNext()) {
 					global::App.Containers.LinkRuntime link = linkEnumerator.Hyi;
 					double weight = double.NaN;
-					if ((rule != global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.Equally)) {
+					if ((rule != global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.EvenlyIfPossible)) {
 						weight = link.GetTravelDelay(entity, true);
 						if ((rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ByLinkWeight 
 									|| rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ByOutboundDistribution)) {

@@ -94,13 +94,13 @@ namespace AutoCompleteProviders
 
         public IStepBuilder Delay(string delayValueExpressionValue)
         {
-            AddDelay(DelayType.DelayForTime, delayValueExpressionValue);
+            AddDelay(DelayType.ForTime, delayValueExpressionValue);
             return this;
         }
 
         public IStepBuilder DelayUntil(string delayValueExpressionValue)
         {
-            AddDelay(DelayType.DelayUntilCondition, delayValueExpressionValue);
+            AddDelay(DelayType.UntilTime, delayValueExpressionValue);
             return this;
         }
 
@@ -238,7 +238,7 @@ namespace AutoCompleteProviders
 
         public IStepBuilder Tally(string tallyName, string addValue, int? resultIntervals = default, string numberOfObservations = null)
         {
-            AddTally(tallyName, TallyValueType.Value, addValue, resultIntervals, numberOfObservations);
+            AddTally(tallyName, TallyValueType.Expression, addValue, resultIntervals, numberOfObservations);
             return this;
         }
 

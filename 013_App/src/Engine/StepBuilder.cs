@@ -136,7 +136,7 @@ namespace Engine
         /// </summary>
         protected void AddDecide(string DecisionConditionByName) => AddStep<DecideStep2, DecideStep>(stepObj =>
         {
-            stepObj.DecideTypeProperty.HXJ = DecideType.IfCondition.ToString();
+            stepObj.DecideTypeProperty.HXJ = DecideType.ConditionBased.ToString();
             stepObj.ConditionOrProbabilityProperty.HXJ = DecisionConditionByName;
         });
         protected void AddAssign(string propertyBySetVariableName, string expression) => AddStep<AssignStepInstance, AssignStep>(stepObj =>
@@ -162,10 +162,10 @@ namespace Engine
             stepObj.DelayTypeProperty.HXJ = delayType.ToString();
             switch ( delayType)
             {
-                case DelayType.DelayForTime:
+                case DelayType.ForTime:
                     stepObj.DelayTimeProperty.HXJ = delayValueExpressionValue;
                     break;
-                case DelayType.DelayUntilCondition:
+                case DelayType.UntilTime:
                     stepObj.DelayEndTimeProperty.HXJ = delayValueExpressionValue;
                     break;
             }
@@ -274,12 +274,12 @@ namespace Engine
         protected void AddExecute(string executeProcessExpression) => AddStep<ExecuteStepInstance, ExecuteStep>(stepObj =>
 		{
             stepObj.ProcessNameProperty().HXJ = executeProcessExpression;
-            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.WaitForProcessToFinish.ToString();
+            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.WaitUntilProcessCompleted.ToString();
         });
         protected void AddExecuteWithoutWait(string executeProcessExpression) => AddStep<ExecuteStepInstance, ExecuteStep>(stepObj =>
         {
             stepObj.ProcessNameProperty().HXJ = executeProcessExpression;
-            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.ContinueWithoutWaiting.ToString();
+            stepObj.TokenWaitActionProperty().HXJ = ExecuteStepAction.NoWait.ToString();
         });
         public void AddFire(string eventExpressionValue) => AddStep<FireBehavior, FireStep>(stepObj =>
 		{
@@ -339,7 +339,7 @@ namespace Engine
         {
             stepObj.TallyStatisticNameProperty().HXJ = tallyName;
             stepObj.ValueTypeProperty().HXJ = addAs.ToString();
-            if (addAs == TallyValueType.Value)
+            if (addAs == TallyValueType.Expression)
             {
                 stepObj.ValueExpressionProperty().HXJ = addValue ?? (string.Empty);
                 if (resultIntervals != default)

@@ -87,8 +87,8 @@ namespace ProcessSteps
 			// the constraint type is empty; the token still leaves by the primary exit.
 			if (entity != null && constrainingElement != null && !string.IsNullOrEmpty(text))
 			{
-				// Any notification value other than Start is treated as an end notification.
-				if ((NotifyConstraintType)NotificationType.A((IRunSpaceContext)token, token.ParentObjectRunSpace2) == NotifyConstraintType.Start)
+				// Any notification value other than StartConstraint is treated as an end notification.
+				if ((NotifyConstraintType)NotificationType.A((IRunSpaceContext)token, token.ParentObjectRunSpace2) == NotifyConstraintType.StartConstraint)
 				{
 					if (token.TraceFlag)
 					{
@@ -286,7 +286,7 @@ namespace ProcessSteps
 							}
 						}
 						break;
-					case Dorvetec.DorvetecEnums.NotificationType.RuntimeWarning:
+					case Dorvetec.DorvetecEnums.NotificationType.Warning:
 						{
 							// The warning identity combines the owning object's hierarchical name
 							// with this step's instance name, so each Notify step placement
@@ -295,7 +295,7 @@ namespace ProcessSteps
 							token.runtimeWarningHandler(token.ParentObjectRunSpace2, warningID, token, messageHeading, messageContent, null);
 						}
 						break;
-					case Dorvetec.DorvetecEnums.NotificationType.RuntimeError:
+					case Dorvetec.DorvetecEnums.NotificationType.Error:
 						string runtimeErrorMessage = messageHeading;
 						// The blank-line separator is added only when both parts are present, so a
 						// lone heading or a lone content becomes the whole error message without
@@ -329,7 +329,7 @@ namespace ProcessSteps
 
 				// A runtime warning is short-circuited to the main exit only when the context
 				// object exists and its state reads as zero.
-				if (NameComparer.A(notificationType, Dorvetec.DorvetecEnums.NotificationType.RuntimeWarning.ToString()) && ((ElementRunSpace)runSpace).GetRunSpaceContext().n() != null && (int)((ElementRunSpace)runSpace).GetRunSpaceContext().n().GetResourceState() == 0)
+				if (NameComparer.A(notificationType, Dorvetec.DorvetecEnums.NotificationType.Warning.ToString()) && ((ElementRunSpace)runSpace).GetRunSpaceContext().n() != null && (int)((ElementRunSpace)runSpace).GetRunSpaceContext().n().GetResourceState() == 0)
 				{
 					return ExitRouting.MainExit;
 				}
@@ -397,7 +397,7 @@ namespace ProcessSteps
 			EnumPropertyDefinition tokenWaitActionDP = new("TokenWaitAction", typeof(TransferTokenWaitAction));
 			tokenWaitActionDP.DisplayName = ResourceStrings.aAq();
 			tokenWaitActionDP.Description = ResourceStrings.aAQ();
-			tokenWaitActionDP.DefaultString = TransferTokenWaitAction.KeepValueAndWait.ToString();
+			tokenWaitActionDP.DefaultString = TransferTokenWaitAction.WaitUntilTransferred.ToString();
 			// The flags array has one entry per wait-action value, in enum order; the first value
 			// is flagged false.
 			tokenWaitActionDP.A(new bool[]
@@ -486,7 +486,7 @@ namespace ProcessSteps
 			// value and waiting.
 			if (saveVersion.L() < 28)
 			{
-				this.TokenWaitAction.HXJ = TransferTokenWaitAction.RemoveAndWait.ToString();
+				this.TokenWaitAction.HXJ = TransferTokenWaitAction.WaitUntilTransferring.ToString();
 			}
 			base.LoadOldDefaultValuesForLoadFrom(saveVersion);
 		}
@@ -541,13 +541,14 @@ namespace ProcessSteps
 				// receives it, so the token is positioned before the node acts on the entity.
 				theThing.EnqueueEntity(token);
 				TransferTokenWaitAction transferTokenWaitAction = (TransferTokenWaitAction)this.TokenWaitAction.A((IRunSpaceContext)token, token.ParentObjectRunSpace2);
-				// RemoveAndWait exits with the entity's run-space context while KeepValueAndWait
-				// exits with its display name; any other wait action takes no primary exit here.
-				if (transferTokenWaitAction == TransferTokenWaitAction.RemoveAndWait)
+				// WaitUntilTransferring exits with the entity's run-space context while
+				// WaitUntilTransferred exits with its display name; any other wait action takes no
+				// primary exit here.
+				if (transferTokenWaitAction == TransferTokenWaitAction.WaitUntilTransferring)
 				{
 					PrimaryExit.A(token, theThing.GetRunSpaceContext());
 				}
-				else if (transferTokenWaitAction == TransferTokenWaitAction.KeepValueAndWait)
+				else if (transferTokenWaitAction == TransferTokenWaitAction.WaitUntilTransferred)
 				{
 					PrimaryExit.A(token, theThing.GetHierarchicalDisplayName());
 				}
@@ -605,7 +606,7 @@ namespace ProcessSteps
 			EnumPropertyDefinition selectionGoalDP = new("SelectionGoal", typeof(TripSelectionGoal));
 			selectionGoalDP.Description = ResourceStrings.aBf();
 			selectionGoalDP.DisplayName = ResourceStrings.aBG();
-			selectionGoalDP.DefaultString = TripSelectionGoal.DistanceFromTransporter.ToString();
+			selectionGoalDP.DefaultString = TripSelectionGoal.SmallestDistance.ToString();
 			selectionGoalDP.CategoryName = ResourceStrings.cs();
 
 			ExpressionPropertyDefinition loadTimeNumericDP = new ExpressionPropertyDefinition("LoadTime");

@@ -408,12 +408,12 @@ namespace Querying
         {
             return columnType switch
             {
-                TableColumnKindType.NumberColumn => GridTable.StatusColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.StringColumn => GridTable.ValueColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.DateTimeColumn => GridTable.LowerBoundColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.IntegerColumn => GridTable.UpperBoundColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.BooleanColumn => SqliteGridTable.ExpectedValueColumn((SqlIdentifier)columnName),
-                TableColumnKindType.ExpressionColumn => SqliteGridTable.WithinBoundsProbabilityColumn((SqlIdentifier)columnName),
+                TableColumnKindType.PlanStatus => GridTable.StatusColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.PlanValue => GridTable.ValueColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.PlanLowerBound => GridTable.LowerBoundColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.PlanUpperBound => GridTable.UpperBoundColumnName((SqlIdentifier)columnName),
+                TableColumnKindType.RiskAverage => SqliteGridTable.ExpectedValueColumn((SqlIdentifier)columnName),
+                TableColumnKindType.RiskProbability => SqliteGridTable.WithinBoundsProbabilityColumn((SqlIdentifier)columnName),
                 _ => columnName
             };
         }
@@ -470,8 +470,8 @@ namespace Querying
             // An unrecognised combinator falls back to AND.
             string combinator = expression.Combinator switch
             {
-                ColumnValueFilterCombinator.AndCombinator => " AND ",
-                ColumnValueFilterCombinator.OrCombinator => " OR ",
+                ColumnValueFilterCombinator.And => " AND ",
+                ColumnValueFilterCombinator.Or => " OR ",
                 _ => " AND "
             };
 
@@ -511,8 +511,8 @@ namespace Querying
                 ColumnValueComparison.LessThanOrEqual => "<=",
                 ColumnValueComparison.GreaterThan => ">",
                 ColumnValueComparison.GreaterThanOrEqual => ">=",
-                ColumnValueComparison.ContainsOperation or ColumnValueComparison.StartsWithOperation or ColumnValueComparison.EndsWithOperation => "LIKE",
-                ColumnValueComparison.DoesntContainOperation => "NOT LIKE",
+                ColumnValueComparison.Contains or ColumnValueComparison.StartsWith or ColumnValueComparison.EndsWith => "LIKE",
+                ColumnValueComparison.DoesNotContain => "NOT LIKE",
                 _ => null,
             };
 
@@ -527,9 +527,9 @@ namespace Querying
             string parameterName = $"$FilterParam{cmd.Parameters.Count + 1}";
             param.ParameterName = parameterName;
 
-            if (comparison.Comparison is ColumnValueComparison.ContainsOperation
-                or ColumnValueComparison.DoesntContainOperation or ColumnValueComparison.StartsWithOperation
-                or ColumnValueComparison.EndsWithOperation)
+            if (comparison.Comparison is ColumnValueComparison.Contains
+                or ColumnValueComparison.DoesNotContain or ColumnValueComparison.StartsWith
+                or ColumnValueComparison.EndsWith)
             {
                 string specifier = string.Empty;
                 object queryVal = comparison.Value;
@@ -548,7 +548,7 @@ namespace Querying
 
                 // Starts-with appends the wildcard, ends-with prepends it, and contains or
                 // doesn't-contain wraps the value in both.
-                param.Value = comparison.Comparison == ColumnValueComparison.StartsWithOperation ? $"{queryVal}%" : comparison.Comparison == ColumnValueComparison.EndsWithOperation ? $"%{queryVal}" : $"%{queryVal}%";
+                param.Value = comparison.Comparison == ColumnValueComparison.StartsWith ? $"{queryVal}%" : comparison.Comparison == ColumnValueComparison.EndsWith ? $"%{queryVal}" : $"%{queryVal}%";
                 cmd.Parameters.Add(param);
 
                 return $"[{columnName}] {op} {parameterName}{specifier}";

@@ -173,13 +173,13 @@ internal class CreateStep2 : TypedStep<CreateStep2>
         saveCreatedEntityReference.d(4.0);
         // The default is named from SearchTokenWaitAction while the enum type is
         // CreateTokenWaitAction, so the default relies on both enums sharing the member name
-        // WaitUntilCompleted.
+        // WaitUntilNewTokenProcessingCompleted.
         EnumPropertyDefinition tokenWaitAction = new EnumPropertyDefinition("TokenWaitAction", typeof(Dorvetec.DorvetecEnums.CreateTokenWaitAction))
         {
             DisplayName = ResourceStrings.GH(),
             Description = ResourceStrings.Gg(),
             CategoryName = ResourceStrings.cP(),
-            DefaultString = Dorvetec.DorvetecEnums.SearchTokenWaitAction.WaitUntilCompleted.ToString()
+            DefaultString = Dorvetec.DorvetecEnums.SearchTokenWaitAction.WaitUntilNewTokenProcessingCompleted.ToString()
         };
         // The insertion order here is the order shown in the property grid.
         base.Bw().Add(createType);
@@ -558,7 +558,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                 TokenRunSpace newToken = token.aO().A(token, this, (ObjectRunSpace)created, token.ParentLink, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
                 switch (waitAction)
                 {
-                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.ImmediateExecutionBlocking:
+                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NewTokensExitFirst:
                         if (token.TraceFlag)
                         {
                             string message = string.Format(ResourceStrings.aRk(), newToken.HierarchicalName, created.HierarchicalName);
@@ -566,7 +566,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                         }
                         AlternateExit.A(newToken);
                         break;
-                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitAndContinue:
+                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NoWait:
                         // The deferred modes start the new token only when there is no run-space
                         // context or when u() holds; otherwise the token is created but not
                         // started.
@@ -575,7 +575,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                             AlternateExit.A(newToken, true);
                         }
                         break;
-                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.BacktrackImmediateAndContinue:
+                    case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
                         if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
                         {
                             // Here the original token subscribes to the new token before it
@@ -689,7 +689,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                     }
                     switch (createTokenWaitAction)
                     {
-                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.ImmediateExecutionBlocking:
+                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NewTokensExitFirst:
                             if (token.TraceFlag)
                             {
                                 string message = string.Format(ResourceStrings.aRk(), newToken.HierarchicalName, associatedObject?.HierarchicalName);
@@ -697,13 +697,13 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                             }
                             AlternateExit.A(newToken);
                             break;
-                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitAndContinue:
+                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NoWait:
                             if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
                             {
                                 AlternateExit.A(newToken, true);
                             }
                             break;
-                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.BacktrackImmediateAndContinue:
+                        case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
                             if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
                             {
                                 token.Subscribe(newToken, (System.EventHandler<AddInLoader.ElementEventArgs>)null);

@@ -286,7 +286,7 @@ namespace StepDefinitions
 				// Ordered linking walks neighbours by sequence number, and the ID searches in the
 				// other modes expect equal IDs to sit next to each other. Each mode therefore
 				// needs its own sort order.
-				if (this.GetPrecedenceMethod() == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.Ordered)
+				if (this.GetPrecedenceMethod() == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod)
 				{
 					this.tasks.Sort(Entity2.SequenceNumberComparer());
 				}
@@ -497,7 +497,7 @@ namespace StepDefinitions
 		{
 			switch (this.GetPrecedenceMethod())
 			{
-				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.Ordered:
+				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod:
 				{
 					for (int i = 0; i < this.GetTaskCursor(); i++)
 					{
@@ -573,12 +573,12 @@ namespace StepDefinitions
 								}
 							}
 						}
-						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.OnCompletion)
+						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic)
 						{
 							this.AddTaskRoute(task);
 						}
 						// Tasks left with no predecessors are the ones Start launches directly. In
-						// ByTaskSuc mode this relies on AddSuccessor also recording the reverse
+						// ImmediateSuccessorsMethod mode this relies on AddSuccessor also recording the reverse
 						// link.
 						if (task.GetPredecessors().Count == 0)
 						{
@@ -587,7 +587,7 @@ namespace StepDefinitions
 					}
 					break;
 				}
-				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ByTaskPred:
+				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediatePredecessorsMethod:
 				{
 					for (int l = 0; l < this.GetTaskCursor(); l++)
 					{
@@ -625,7 +625,7 @@ namespace StepDefinitions
 								}
 							}
 						}
-						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.OnCompletion)
+						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic)
 						{
 							this.AddTaskRoute(task);
 						}
@@ -636,7 +636,7 @@ namespace StepDefinitions
 					}
 					break;
 				}
-				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ByTaskSuc:
+				case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediateSuccessorsMethod:
 				{
 					for (int n = 0; n < this.GetTaskCursor(); n++)
 					{
@@ -666,7 +666,7 @@ namespace StepDefinitions
 								}
 							}
 						}
-						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.OnCompletion)
+						if (task.GetBranchType() == Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic)
 						{
 							this.AddTaskRoute(task);
 						}
@@ -703,7 +703,7 @@ namespace StepDefinitions
 			}
 			// With no wait action the token is dropped right after launch, so completion will not
 			// resume it, and ReportMessage's Warning and Trace paths cannot be used afterwards.
-			if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.None)
+			if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.NoWait)
 			{
 				this.SetToken(null);
 			}

@@ -134,7 +134,7 @@ namespace Steps
             resourceObjProp.SetPickWindowGroupList(2);
             var searchTypeProp = new EnumPropertyDefinition("SearchType", typeof(SearchType))
             {
-                DisplayName = ResourceStrings.Search_Search_Method(), Description = ResourceStrings.ParametersToolTip_Search_Search_Method(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = SearchType.First.ToString(),
+                DisplayName = ResourceStrings.Search_Search_Method(), Description = ResourceStrings.ParametersToolTip_Search_Search_Method(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = SearchType.Forward.ToString(),
             };
             var matchCondProp = new ExpressionPropertyDefinition("MatchCondition")
             {
@@ -150,12 +150,12 @@ namespace Steps
             };
             searchExprProp.SwitchProperty = searchTypeProp;
             // The token list joins enum names with commas, giving
-            // "Maximum,Minimum,NthMaximum,NthMinimum".
+            // "MaximizeExpression,MinimizeExpression,NthMaximum,NthMinimum".
             searchExprProp.RuleWindowTokenList = string.Concat(new[]
             {
-                SearchType.Maximum.ToString(),
+                SearchType.MaximizeExpression.ToString(),
                 ",",
-                SearchType.Minimum.ToString(),
+                SearchType.MinimizeExpression.ToString(),
                 ",",
                 SearchType.NthMaximum.ToString(),
                 ",",
@@ -174,9 +174,9 @@ namespace Steps
             saveSearchExpressionSumProp.SwitchProperty = searchTypeProp;
             saveSearchExpressionSumProp.RuleWindowTokenList = string.Concat(new[]
             {
-                SearchType.Maximum.ToString(),
+                SearchType.MaximizeExpression.ToString(),
                 ",",
-                SearchType.Minimum.ToString(),
+                SearchType.MinimizeExpression.ToString(),
                 ",",
                 SearchType.NthMaximum.ToString(),
                 ",",
@@ -217,13 +217,13 @@ namespace Steps
             var setRowResolutionProp = new EnumPropertyDefinition("SetTableRowConflictResolution", typeof(SetTableRowConflictResolution))
             {
                 DisplayName = ResourceStrings.Tables_Set_Table_Row_Conflict_Resolution(), Description = ResourceStrings.ParametersToolTip_Tables_Set_Table_Row_Conflict_Resolution(), CategoryName = ResourceStrings.GroupName_Table_Name(),
-                DefaultString = SetTableRowConflictResolution.AbortTokenSetTable.ToString(),
+                DefaultString = SetTableRowConflictResolution.Abort.ToString(),
             };
             setRowResolutionProp.SwitchProperty = collectionTypeProp;
             setRowResolutionProp.SetPickWindowGroupList(2);
             var tokenWaitActionProp = new EnumPropertyDefinition("TokenWaitAction", typeof(SearchTokenWaitAction))
             {
-                DisplayName = ResourceStrings.Search_Token_Wait_Action(), Description = ResourceStrings.ParametersToolTip_Search_Token_Wait_Action(), CategoryName = ResourceStrings.GroupName_Table_Name(), DefaultString = SearchTokenWaitAction.ContinueProcessing.ToString(),
+                DisplayName = ResourceStrings.Search_Token_Wait_Action(), Description = ResourceStrings.ParametersToolTip_Search_Token_Wait_Action(), CategoryName = ResourceStrings.GroupName_Table_Name(), DefaultString = SearchTokenWaitAction.NoWait.ToString(),
             };
 
             // Properties are added in this order; it sets the order they are listed in.

@@ -241,7 +241,7 @@ namespace Steps
         {
             // Older model files didn't save their TransferTokenWaitAction.
             if(p.L() < 28)
-                GetTokenWaitAction().HXJ = Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitForAvailableMovable.ToString();
+                GetTokenWaitAction().HXJ = Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferring.ToString();
 
             // The base call comes after the local default so both are applied. Any default the
             // base sets for this property would overwrite the one set here.
@@ -846,7 +846,7 @@ namespace Steps
             {
                 stationObject = g.StationTarget;
             }
-            else if (g.LocationType == Dorvetec.DorvetecEnums.StationRedirectLocationType.ExternalNode)
+            else if (g.LocationType == Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentExternalNode)
             {
                 this.TransferToNode(fromType, Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode, exc, entity, g.FacilityTarget);
                 return;
@@ -976,7 +976,7 @@ namespace Steps
             // Otherwise the selection runs as if there were no destination.
             TransferNode destinationNode = itemToTransfer.DestinationNode != null && !itemToTransfer.BY() ? itemToTransfer.DestinationNode : null;
 
-            Dorvetec.DorvetecEnums.NodeOutputFlowStrategy flowStrategy = Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.ApplyConditionToEachLink;
+            Dorvetec.DorvetecEnums.NodeOutputFlowStrategy flowStrategy = Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SingleFlow;
             Dorvetec.DorvetecEnums.NodeSplitAllocationRule flowAllocationRule = Dorvetec.DorvetecEnums.NodeSplitAllocationRule.Percentage;
 
             // Flow strategy and allocation are read from the node only when there is a regulator.
@@ -985,7 +985,7 @@ namespace Steps
             if (regulator != null)
             {
                 flowStrategy = itemToTransfer.OutgoingNode.GetOutputFlowStrategy(itemToTransfer);
-                if (flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SplitToAllLinks)
+                if (flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SplitFlow)
                 {
                     flowAllocationRule = itemToTransfer.OutgoingNode.GetSplitAllocationRule(itemToTransfer);
                 }
@@ -993,7 +993,7 @@ namespace Steps
                 itemToTransfer.TraversalHandler?.D();
             }
 
-            if (regulator == null || flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.ApplyConditionToEachLink)
+            if (regulator == null || flowStrategy == Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SingleFlow)
             {
                 LinkSelector.SelectionCriteria selectionUsed = LinkSelector.SelectionCriteria.Default;
                 LinkRuntime forcedLink = itemToTransfer.TraversalHandler?.c();
@@ -1006,7 +1006,7 @@ namespace Steps
                 }
                 else
                 {
-                    LinkSelector.SelectionReason selectionReason = regulator == null ? LinkSelector.SelectionReason.Outbound : LinkSelector.SelectionReason.OutboundToServer;
+                    LinkSelector.SelectionReason selectionReason = regulator == null ? LinkSelector.SelectionReason.DiscreteTransfer : LinkSelector.SelectionReason.FlowTransfer;
                     selectionUsed = (Dorvetec.DorvetecEnums.LinkSelectionPreference)this.GetOutboundLinkPreference().GetEnumValue(exc, exc.ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkSelectionPreference.BestMetric ?
                         LinkSelector.CreateSelection(selectionReason, itemToTransfer, itemToTransfer.OutgoingNode, destinationNode) :
                         LinkSelector.CreateSelectionFromPreferences(selectionReason, exc, exc.ParentObjectRunSpace2, this.GetOutboundLinkPreference(), this.GetOutboundLinkRule(), this.GetOutboundLinkName(), this.GetRandomNumberStream(), destinationNode);
@@ -1199,7 +1199,7 @@ namespace Steps
             // Other wait actions release the token with no hold. The value is re-evaluated on
             // every call, so it can depend on the current state.
             Dorvetec.DorvetecEnums.TransferTokenWaitAction waitAction = (Dorvetec.DorvetecEnums.TransferTokenWaitAction)this.GetTokenWaitAction().GetEnumValue(exc, exc.ParentObjectRunSpace2);
-            if (waitAction == Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitForAvailableMovable)
+            if (waitAction == Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferring)
             {
                 PrimaryExit.A(exc, entity.GetRunSpaceContext());
             }
@@ -1218,7 +1218,7 @@ namespace Steps
         private void ApplyOutboundTravelMode(TokenRunSpace exc, TravelingEntity entity)
         {
             Dorvetec.DorvetecEnums.NodeOutboundTravelMode travelMode = entity.OutgoingNode.GetOutboundTravelMode(entity);
-            if (travelMode != Dorvetec.DorvetecEnums.NodeOutboundTravelMode.Unchanged)
+            if (travelMode != Dorvetec.DorvetecEnums.NodeOutboundTravelMode.Continue)
             {
                 // Enum values are shifted down by one, since the value 0 means Unchanged. For
                 // example, the mode with value 2 sets the entity's value to 1.

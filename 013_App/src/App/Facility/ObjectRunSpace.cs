@@ -1085,9 +1085,9 @@ namespace App.Facility
                 // A per-use cost for quantity q is charged at once on seize as rate × q. With the
                 // on-arrival method it is only queued for a TravelingEntity and charged by
                 // ApplyPendingCostTransfers; other objects are not charged.
-                if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnSeize)
+                if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtSeize)
                     aTargetNode.GetResourceState().ChargeCost(this, aPerUseCost * aTokenQuantity);
-                else if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnEntityArrival)
+                else if (seizePerUseCostAccrualMethod == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtNextStation)
                 {
                     if (this is global::App.Containers.TravelingEntity aNode)
                         ((ObjectRunSpace)aNode).AddPendingCostTransfer(aTargetNode, aPerUseCost * aTokenQuantity);
@@ -1181,7 +1181,7 @@ namespace App.Facility
         {
             // Releases up to the quantity in FIFO order with no filter, no process, no recorded
             // transfer, and a TryAllocate afterwards.
-            this.ReleaseSeizedUnits(null, aTargetNode, aTokenQuantity, null, Dorvetec.DorvetecEnums.ObjectReleaseOrder.FIFO, null, theReferenceObjectToAllocate, false, double.NaN, true);
+            this.ReleaseSeizedUnits(null, aTargetNode, aTokenQuantity, null, Dorvetec.DorvetecEnums.ObjectReleaseOrder.FirstSeizedFirst, null, theReferenceObjectToAllocate, false, double.NaN, true);
         }
 
         /// <summary>
@@ -1207,7 +1207,7 @@ namespace App.Facility
             // other targets, or rejected by the filter, are left unchanged.
             for (int i = 0; i < this.seizeRecords.Count; i++)
             {
-                var aRA = this.seizeRecords[(releaseOrder == Dorvetec.DorvetecEnums.ObjectReleaseOrder.FIFO) ? i : this.seizeRecords.Count - 1 - i];
+                var aRA = this.seizeRecords[(releaseOrder == Dorvetec.DorvetecEnums.ObjectReleaseOrder.FirstSeizedFirst) ? i : this.seizeRecords.Count - 1 - i];
                 if (aRA.TargetResource() == aTargetNode)
                 {
                     if (canRelease is null || canRelease.IsMatchingAllocation(aRA, false))
@@ -1219,7 +1219,7 @@ namespace App.Facility
                         aTokenQuantityReleased += aReleasedNow;
 
                         // Do perRelease/perUse cost on demand
-                        if (aRA.IsAccruing() && aRA.CostAccrualMethod() == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnRelease)
+                        if (aRA.IsAccruing() && aRA.CostAccrualMethod() == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtRelease)
                         {
                             double aPerUseCost = aTargetNode.GetResourceState().ComputeSecondaryCost(aRA.Claim()); // Cost per use for that specific target node
                             // Per-use cost accrued on release is charged for only the units
@@ -1646,7 +1646,7 @@ namespace App.Facility
         {
             var cOwningDefinition = this.Definition.definition as FacilityModel;
             if (aActiveElement.Parent == cOwningDefinition)
-                (aActiveElement.GetRunSpace(this) as global::App.Inventory.NetworkRunSpace).Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.ReferenceObjectAdded, true);
+                (aActiveElement.GetRunSpace(this) as global::App.Inventory.NetworkRunSpace).Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.Deferred, true);
             else
                 foreach (var cRunSpace in this.EnumerateChildRunSpaces())
                     cRunSpace.ApplyNetworkPathUpdate(aActiveElement);
@@ -1662,7 +1662,7 @@ namespace App.Facility
             foreach (var anActiveStation in cOwningDefinition.Attachments.Where(a => a.GetLinksType().A(null, (ObjectRunSpace)anExternalRunSpace, null, a.GetRunSpace(this)).A() == 1).Select(a => a.GetRunSpace(this)).Cast<global::App.Inventory.NetworkRunSpace>())
             {
                 anActiveStation.AddLink(anExternalRunSpace);
-                anActiveStation.Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.ReferenceObjectAdded, true);
+                anActiveStation.Update(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.Deferred, true);
             }
         }
 

@@ -494,7 +494,7 @@ namespace App.Facility
 			ScheduledItem item;
 			switch (balkDecisionType)
 			{
-				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.ContinueBalkingEnteringRule:
+				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Blocked:
 					// In the continue-balking mode no decision is made now. A trigger on the
 					// entity is checked later in the same time step by CheckForBalk, so this call
 					// returns false.
@@ -504,7 +504,7 @@ namespace App.Facility
 					item.Handler( balkCheckHandler);
 					GetTimeSource().ScheduleNow( item);
 					break;
-				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.CustomCondition:
+				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Conditional:
 					if (token.TraceFlag)
 					{
 						string message = string.Format( ResourceStrings.EvaluatingBalkCondition(), entity.HierarchicalName, HierarchicalName);
@@ -518,7 +518,7 @@ namespace App.Facility
 					}
 
 					break;
-				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.CustomProbability:
+				case global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Probabilistic:
 					if (token.TraceFlag)
 					{
 						string message = string.Format( ResourceStrings.EvaluatingBalkProbability(), entity.HierarchicalName, HierarchicalName);
@@ -801,7 +801,7 @@ namespace App.Facility
 				return StationRedirect.Empty;
 			}
 
-			if (IsRoot().LocationType == global::Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentStation && IsRoot().StationTarget.CapacityCounter().GetDoubleValue() == 0 && IsRoot().StationTarget.IsRoot().LocationType != global::Dorvetec.DorvetecEnums.StationRedirectLocationType.None)
+			if (IsRoot().LocationType == global::Dorvetec.DorvetecEnums.StationRedirectLocationType.Station && IsRoot().StationTarget.CapacityCounter().GetDoubleValue() == 0 && IsRoot().StationTarget.IsRoot().LocationType != global::Dorvetec.DorvetecEnums.StationRedirectLocationType.None)
 			{
 				return IsRoot().StationTarget.GetHierarchicalNameWithDisplay();
 			}
@@ -981,14 +981,14 @@ namespace App.Facility
 				balkedProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>( this, stationElement.OnBalkedEnteringProcess(), false, false);
 				switch ((global::Dorvetec.DorvetecEnums.StationRedirectLocationType) stationElement.RedirectLocationType().GetEnumValue( this, ParentObjectRunSpace2))
 				{
-					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentStation:
+					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.Station:
 						Station2 parentStation = ElementResolver.ResolveSpecificElement<Station2>( this, stationElement.RedirectStationName(), false, false);
 						if (parentStation != null)
 						{
 							SetRedirect( new StationRedirect( parentStation));
 						}
 						break;
-					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.EnteredStationSubNetpath:
+					case global::Dorvetec.DorvetecEnums.StationRedirectLocationType.ParentExternalNode:
 						// A subnetwork redirect is only resolved for a non-root parent object.
 						if (!((ElementRunSpace) ParentObjectRunSpace2).IsRoot())
 						{
@@ -1045,7 +1045,7 @@ namespace App.Facility
 			SetReservedEntity( (TravelingEntity) null);
 			SetTransferCount( 0);
 			entrySelectionRule = SelectionRuleEntry.Empty;
-			balkDecisionType = global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.DoNotBalk;
+			balkDecisionType = global::Dorvetec.DorvetecEnums.BalkEnteringDecisionType.None;
 			balkedProcess = null;
 			SetRedirect( StationRedirect.Empty);
 			foreach ( RenegeHandler handler in renegeHandlers)
@@ -1099,21 +1099,21 @@ namespace App.Facility
 			}
 			public void StartOnEnter( TravelingEntity entity)
 			{
-				if (triggerType == RenegeTriggerType.EntityEntersRoute && startBoundary == RenegeTriggerStartBoundary.StartEntityEnterWaitQueue)
+				if (triggerType == RenegeTriggerType.TimeBased && startBoundary == RenegeTriggerStartBoundary.Entered)
 				{
 					StartWaitTimer( entity);
 				}
 			}
 			public void StartOnExit( TravelingEntity entity)
 			{
-				if (triggerType == RenegeTriggerType.EntityEntersRoute && startBoundary == RenegeTriggerStartBoundary.StartEntityLeavesWaitQueue)
+				if (triggerType == RenegeTriggerType.TimeBased && startBoundary == RenegeTriggerStartBoundary.EndedTransferIn)
 				{
 					StartWaitTimer( entity);
 				}
 			}
 			public void RenegeOnAnyTrigger( TravelingEntity entity)
 			{
-				if (triggerType == RenegeTriggerType.EntityEntersRoute)
+				if (triggerType == RenegeTriggerType.TimeBased)
 				{
 					StartWaitTimer( entity);
 				}
@@ -1159,7 +1159,7 @@ namespace App.Facility
 						{
 							// In leave-queue mode the reserved entity is skipped, because it is
 							// being admitted.
-							if (startBoundary == RenegeTriggerStartBoundary.StartEntityEnterWaitQueue || station.ReservedEntity() != entity)
+							if (startBoundary == RenegeTriggerStartBoundary.Entered || station.ReservedEntity() != entity)
 							{
 								if (entity.CurrentLocationType == global::Dorvetec.EntityLocationType.Node || entity.CurrentLocationType == global::Dorvetec.EntityLocationType.Station)
 								{
@@ -1193,16 +1193,16 @@ namespace App.Facility
 				bool reneges = false;
 				switch (decisionType)
 				{
-					case RenegeDecisionType.AlwaysReneges:
+					case RenegeDecisionType.Always:
 						reneges = true;
 						break;
-					case RenegeDecisionType.Probability:
+					case RenegeDecisionType.Probabilistic:
 						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
 						{
 							reneges = (double) renegeConditionOrProbability.Evaluate( proxy, station.ParentObjectRunSpace2, rowIndex) > 0;
 						}
 						break;
-					case RenegeDecisionType.CustomConditionOrProbability:
+					case RenegeDecisionType.Conditional:
 						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
 						{
 							double probability = (double) renegeConditionOrProbability.Evaluate( proxy, station.ParentObjectRunSpace2, rowIndex);

@@ -140,7 +140,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         selectionExpression.HXa = selectionGoal;
         // Visible only when the selection goal is MinimumExpression or MaximumExpression, joined
         // as a comma list and matched with EqualTo.
-        selectionExpression.HXB = string.Concat(Dorvetec.DorvetecEnums.SeizeSelectionGoal.MinimumExpression.ToString(), ",", Dorvetec.DorvetecEnums.SeizeSelectionGoal.MaximumExpression.ToString());
+        selectionExpression.HXB = string.Concat(Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValue.ToString(), ",", Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestValue.ToString());
         selectionExpression.SwitchNumericCondition = SwitchNumericConditions.Equal;
 
         ExpressionPropertyDefinition selectionCondition = new ExpressionPropertyDefinition("SelectionCondition");
@@ -191,7 +191,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         EnumPropertyDefinition requestMove = new EnumPropertyDefinition("RequestMove", typeof(Dorvetec.DorvetecEnums.SeizeRequestVisitType));
         requestMove.DisplayName = ResourceStrings.zf();
         requestMove.Description = ResourceStrings.zF();
-        requestMove.DefaultString = (SeizeRequestVisitType.DoNotVisit).ToString();
+        requestMove.DefaultString = (SeizeRequestVisitType.None).ToString();
         requestMove.CategoryName = category1.Name;
 
         ContainerElement destinationNode = new ContainerElement("DestinationNode");
@@ -225,7 +225,7 @@ internal class SeizeDefinition : ElementDefinitionBase
         EnumPropertyDefinition perUseCostAccrualMethod = new EnumPropertyDefinition("PerUseCostAccrualMethod", typeof(Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod));
         perUseCostAccrualMethod.DisplayName = ResourceStrings.zc();
         perUseCostAccrualMethod.Description = ResourceStrings.zC();
-        perUseCostAccrualMethod.DefaultString = (SeizePerUseCostAccrualMethod.WhenReleased).ToString();
+        perUseCostAccrualMethod.DefaultString = (SeizePerUseCostAccrualMethod.AtRelease).ToString();
         perUseCostAccrualMethod.ParentProperty = recordResourceCost;
         perUseCostAccrualMethod.HXa = recordResourceCost;
         perUseCostAccrualMethod.d(1.0);
