@@ -192,6 +192,15 @@ namespace Resources
             return ReadLog(reader, onStartTime, r => createRecord(ReadTime(r), ReadTime(r), r.ReadString(), r.ReadString(), r.ReadDouble(), r.ReadDouble(), r.ReadDouble()), null, onExpressionValue, filter, copyTo);
         }
 
+        /// <summary>
+        /// Resource state records: start, end, resource id, name and category, state and automatic
+        /// state names, then the state value.
+        /// </summary>
+        public static IEnumerable<T> A<T>(BinaryReader reader, Action<DateTime> onStartTime, Func<DateTime, DateTime, string, string, string, string, string, int, T> createRecord, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        {
+            return ReadLog(reader, onStartTime, r => createRecord(ReadTime(r), ReadTime(r), r.ReadString(), r.ReadString(), r.ReadString(), r.ReadString(), r.ReadString(), r.ReadInt32()), null, onExpressionValue, filter, copyTo);
+        }
+
         /// <summary>The resource information log: its header has no start time; each record holds the resource's id, name and display category.</summary>
         public static IEnumerable<T> A<T>(BinaryReader reader, Func<string, string, string, T> createRecord, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
