@@ -121,6 +121,50 @@ namespace App.Diagnostics {
             return periodicStateStatisticLog;
         }
 
+        /// <summary>The resource usage log.</summary>
+        public ResourceUsageLog ResourceUsageLog() => resourceUsageLog;
+
+        /// <summary>The resource state log.</summary>
+        public ResourceStateLog ResourceStateLog() => resourceStateLog;
+
+        /// <summary>The resource capacity log.</summary>
+        public ResourceCapacityLog ResourceCapacityLog() => resourceCapacityLog;
+
+        /// <summary>The constraint log.</summary>
+        public ConstraintLogList ConstraintLog() => constraintLog;
+
+        /// <summary>The task log.</summary>
+        public TaskLog TaskLog() => taskLog;
+
+        /// <summary>The transporter usage log.</summary>
+        public TransporterUsageLog TransporterUsageLog() => transporterUsageLog;
+
+        /// <summary>The state observation log.</summary>
+        public StateLog StateObservationLog() => stateObservationLog;
+
+        /// <summary>The task log, as the owner Gantt watches it.</summary>
+        public TaskLog GetTasks() => taskLog;
+
+        /// <summary>The constraint log, as the owner Gantt watches it.</summary>
+        public ConstraintLogList GetConstraintTargets() => constraintLog;
+
+        /// <summary>The task log, as its log view binds it.</summary>
+        public TaskLog GetTaskLogs() => taskLog;
+
+        /// <summary>The task state log, as its log view binds it.</summary>
+        public TaskStateLog GetTaskStateLogs() => taskStateLog;
+
+        /// <summary>The periodic output statistic log, as its log view binds it.</summary>
+        public PeriodicStatisticLog GetOutputStatisticRecords() => periodicOutputStatisticLog;
+
+        /// <summary>The periodic state statistic log, as its log view binds it.</summary>
+        public PeriodicStateStatisticLog GetStateStatisticRecords() => periodicStateStatisticLog;
+
+        /// <summary>
+        /// Refreshes the bound views of every log (the run does this on each change of its state).
+        /// </summary>
+        public void A() => Refresh();
+
         /// <summary>
         /// Tells every log to refresh its bound views, e.g. after the display units changed.
         /// </summary>

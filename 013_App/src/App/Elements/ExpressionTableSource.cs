@@ -9,6 +9,7 @@ using AddInLoader;
 using PropertyGrid;
 using App.Expressions2;
 using App.Definitions;
+using App.Diagnostics;
 using ValueProviders;
 
 namespace App.Elements

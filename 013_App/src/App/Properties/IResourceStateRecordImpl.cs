@@ -176,7 +176,7 @@ namespace App.Properties
                     XmlHelper.ReadValueElement(reader, "ResourceCategory", v => category = v);
                     XmlHelper.ReadValueElement(reader, "State", v => state = v);
                     XmlHelper.ReadValueElement(reader, "AutoState", v => autoState = v);
-                    XmlHelper.ReadValueElement(reader, "StateValue", v => { value = v; });
+                    XmlHelper.ReadValueElement(reader, "StateValue", (string v) => { if (int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int parsed)) value = parsed; });
                 }, null) &&
                     resource != null && start != null)
             {
