@@ -10,6 +10,7 @@ using PropertyGrid;
 using App.Expressions2;
 using App.Diagnostics;
 using App.Definitions;
+using App.Diagnostics;
 using ValueProviders;
 
 namespace App.Elements
