@@ -32,10 +32,10 @@ namespace App.ViewStates
 					switch (control.Type)
 					{
 					case ExperimentControlType.Real:
-						levelSweeps.Add(new IntegerLevelSweep(control));
+						levelSweeps.Add(new RealLevelSweep(control));
 						break;
 					case ExperimentControlType.Integer:
-						levelSweeps.Add(new RealLevelSweep(control));
+						levelSweeps.Add(new IntegerLevelSweep(control));
 						break;
 					case ExperimentControlType.Boolean:
 					case ExperimentControlType.Enum:
