@@ -1,7 +1,11 @@
 namespace App.Elements
 {
+    using AddInRegistry;
+    using AgentStatistics;
+    using App.Facility;
     using App.Model;
     using App.Tables;
+    using App.Tokens;
 
     /// <summary>
     /// An exit of a process step: the property instance that links the step to the entry point of
@@ -58,5 +62,131 @@ namespace App.Elements
                 FXK = null;
             }
         }
+
+        /// <summary>
+        /// The entry point this exit leads to; null when the exit is open.
+        /// </summary>
+        public EntryPointPropertyInstance GetEntryPoint()
+        {
+            return FXK;
+        }
+
+        public EntryPointPropertyInstance Destination
+        {
+            get { return FXK; }
+        }
+
+        /// <summary>
+        /// True when the exit leads to an entry point, so a token sent through it has a step to go to.
+        /// </summary>
+        public bool IsConnected()
+        {
+            return FXK != null;
+        }
+
+        public bool bI() => IsConnected();
+
+        /// <summary>
+        /// Hands the token on to the step this exit leads to. A step running inside its flow's step
+        /// loop passes false: the loop runs the next step. A token resumed later (from a scheduled
+        /// item or a wait) passes true, and the next step runs now.
+        /// </summary>
+        public void A(TokenRunSpace token, bool resumed)
+        {
+            ProcessFlow flow = token.GetProcessFlow();
+            StepBase step = FXN;
+            StepBase next;
+            if (step != null && ReferenceEquals(step.PrimaryExit, this))
+            {
+                next = flow.GetExitStep(step, Dorvetec.ExitLocation.PrimaryExit);
+            }
+            else if (step != null && ReferenceEquals(step.AlternateExit, this))
+            {
+                next = flow.GetExitStep(step, Dorvetec.ExitLocation.FirstAlternate);
+            }
+            else
+            {
+                next = FXK?.Source;
+            }
+
+            // An open exit ends the token: it goes to the process's end step.
+            if (next == null)
+            {
+                next = flow.AlternateExitStep;
+            }
+
+            token.simulationHost = next;
+            token.Phase = next.ReferenceCount;
+            if (resumed)
+            {
+                flow.StepToken(token, true);
+            }
+        }
+
+        /// <summary>
+        /// Hands the token on and queues it to run its next step later, after the tokens already
+        /// ready; the caller goes on first.
+        /// </summary>
+        public void A(TokenRunSpace token)
+        {
+            A(token, false);
+            ProcessFlow flow = token.GetProcessFlow();
+            SimulationRun run = flow.GetRunSpaceContext();
+            if (run.TrackPendingToken(token))
+            {
+                ScheduledItem item = run.GetModelRecord().CreateScheduledItem();
+                item.Handler = ReadyTokenHandler;
+                item.State = run;
+                flow.GetTimeSource().ScheduleDeferred(item);
+            }
+        }
+
+        private static readonly BreakpointHandler ReadyTokenHandler = new BreakpointHandler(RunNextReadyToken);
+
+        private static void RunNextReadyToken(ScheduledItem item)
+        {
+            SimulationRun run = item.State as SimulationRun;
+            using (run.BeginBatchScope())
+            {
+                TokenRunSpace token = run.DequeueReadyToken();
+                token.GetProcessFlow().StepToken(token, false);
+            }
+        }
+
+        /// <summary>
+        /// A handler for a scheduled item whose State is a token: when the item fires, the token
+        /// leaves through this exit.
+        /// </summary>
+        public BreakpointHandler bk()
+        {
+            return item =>
+            {
+                TokenRunSpace token = (TokenRunSpace)item.State;
+                token.RemoveScheduledItem(item);
+                A(token, true);
+            };
+        }
+
+        public BreakpointHandler GetHandler() => bk();
+
+        public void Advance(TokenRunSpace token, bool resumed) => A(token, resumed);
+
+        public void Advance(TokenRunSpace token) => A(token);
+
+        public void Continue(TokenRunSpace token, bool resumed) => A(token, resumed);
+
+        public void Proceed(TokenRunSpace token, bool resumed) => A(token, resumed);
+
+        public void NextStep(TokenRunSpace token, bool resumed) => A(token, resumed);
+
+        public void TransferTokenTo(TokenRunSpace token, bool resumed) => A(token, resumed);
+
+        public void Transfer(TokenRunSpace token, bool resumed) => A(token, resumed);
+
+        public void Transfer(TokenRunSpace token) => A(token);
+
+        public void ExecuteStep(TokenRunSpace token, bool resumed) => A(token, resumed);
+
+        public void ReceiveToken(TokenRunSpace token, bool resumed) => A(token, resumed);
     }
 }
