@@ -895,7 +895,7 @@ internal class LinkRuntime : BreakpointRunSpace
     {
         if (requiresDelayAtNodeA)
         {
-            traveler.A(EntityLocationTransitionState.BlockingTransferAtNode);
+            traveler.A(EntityLocationTransitionState.WaitingToTransferToLink);
 
             if (token.TraceFlag)
             {

@@ -318,8 +318,8 @@ namespace App.Tokens
                 ErrorReporter.Report(this, string.Format(ResourceStrings.kM(), GetProcessFlow().HierarchicalName, ParentLink.HierarchicalName));
             }
 
-            // Another token leaving with a Hold entry action defers this one.
-            if (!ReferenceEquals(this, token) && GetProcessFlow().EntryTokenAction == TokenProcessingAction.Hold) SetDeferred(true);
+            // Another token leaving with an EndProcess entry action defers this one.
+            if (!ReferenceEquals(this, token) && GetProcessFlow().EntryTokenAction == TokenProcessingAction.EndProcess) SetDeferred(true);
 
             ParentLink = null;
         }
@@ -328,7 +328,7 @@ namespace App.Tokens
         {
             if (!ReferenceEquals(this, token))
             {
-                if (GetProcessFlow().ExitTokenAction == TokenProcessingAction.Hold) SetDeferred(true);
+                if (GetProcessFlow().ExitTokenAction == TokenProcessingAction.EndProcess) SetDeferred(true);
             }
             else
             {
