@@ -76,6 +76,10 @@ namespace Resources
 
             public T Current => items[index];
 
+            public T CurrentItem => Current;
+
+            public T Hyi => Current;
+
             object IEnumerator.Current => Current;
 
             public bool MoveNext()

@@ -52,6 +52,8 @@ namespace StepDefinitions
 
         private int executionId;
 
+        private int constraintCount;
+
         private double timeStarted = double.NaN;
 
         private App.Tokens.TokenRunSpace primaryToken;
@@ -140,6 +142,7 @@ namespace StepDefinitions
             ordinal = -1;
             state = Dorvetec.Engine.TaskSequences.TaskState.Inactive;
             timeStarted = double.NaN;
+            constraintCount = 0;
             routeSelector = null;
             // The execution id is not reset: a stale token or seizure must never match a later
             // use of this slot.
@@ -172,6 +175,12 @@ namespace StepDefinitions
 
         public int GetVersion() => executionId;
 
+        public int GetAnimationId() => executionId;
+
+        public int GetVisitLevel() => executionId;
+
+        public int GetStatisticsIndex() => executionId;
+
         public Dorvetec.DorvetecEnums.TaskBranchType GetBranchType() => branchType;
 
         public int[] GetPredecessorIds() => predecessorIds;
@@ -196,6 +205,8 @@ namespace StepDefinitions
         /// The time the current run started, NaN before the first start.
         /// </summary>
         public double J() => timeStarted;
+
+        public double GetTimeStarted() => timeStarted;
 
         /// <summary>
         /// The token running the task's process, null when none runs.
@@ -222,6 +233,8 @@ namespace StepDefinitions
             }
             return seizures;
         }
+
+        public List<Containers.ResourceSeizure> GetSeizedResources() => N();
 
         public void A(EventHandler<TaskStateChangedEventArgs> handler)
         {
@@ -404,6 +417,46 @@ namespace StepDefinitions
         /// The token running the task moves again.
         /// </summary>
         public void L() => Resume();
+
+        /// <summary>
+        /// The token running the task starts to wait on a constraint (an availability, a visit, a
+        /// link): an executing task becomes Constrained until every such wait has ended.
+        /// </summary>
+        public void l()
+        {
+            constraintCount++;
+            if (state == Dorvetec.Engine.TaskSequences.TaskState.Executing)
+            {
+                SetState(Dorvetec.Engine.TaskSequences.TaskState.Constrained);
+            }
+        }
+
+        /// <summary>
+        /// One wait begun by l() has ended; after the last one a Constrained task executes again.
+        /// </summary>
+        public void M()
+        {
+            if (constraintCount > 0)
+            {
+                constraintCount--;
+            }
+            if (constraintCount == 0 && state == Dorvetec.Engine.TaskSequences.TaskState.Constrained)
+            {
+                SetState(Dorvetec.Engine.TaskSequences.TaskState.Executing);
+            }
+        }
+
+        public void Attach() => l();
+
+        public void Detach() => M();
+
+        public void BeginVisit() => l();
+
+        public void EndVisit() => M();
+
+        public void DefineDimensions() => l();
+
+        public void LeaveBalk() => M();
 
         /// <summary>
         /// Always runs; Conditional runs when the condition is strictly positive; Probabilistic

@@ -92,5 +92,17 @@ namespace App.Properties
         public Entity2(QueueInstanceBase property, ElementRunSpace element) : base(property, element)
         {
         }
+
+        /// <summary>
+        /// The element this queue state belongs to.
+        /// </summary>
+        public ElementRunSpace Q() => GetRunSpace();
+
+        public ElementRunSpace GetOwner() => GetRunSpace();
+
+        /// <summary>
+        /// The queue's name as messages show it.
+        /// </summary>
+        public string V() => GetHierarchicalName();
     }
 }
