@@ -176,6 +176,9 @@ namespace App.Facility
 		{
 			return reservedEntity;
 		}
+		public  TravelingEntity aR() => ReservedEntity();
+		public  void aS() => GetRunSpaceContext();
+		public  void b( TravelingEntity entity) => BeginEntityTransfer( entity);
 		private  void SetReservedEntity( TravelingEntity entity)
 		{
 			reservedEntity = entity;

@@ -379,6 +379,8 @@ namespace App.FunctionBases
 
         public InventoryElementRunSpace SourceItem => GetStockData().MaterialRunSpace;
 
+        public InventoryElementRunSpace b() => SourceItem;
+
         public BreakpointRunSpace StockLocation => GetStockData().StockRunSpace;
 
         public BillOfMaterialsGroupRunSpace ComponentItem => Holder?.GetBomGroupRunSpace();
@@ -443,6 +445,8 @@ namespace App.FunctionBases
             get { return m_Quantity; }
             private set { m_Quantity = value; }
         }
+
+        public double C() => Quantity;
 
         public double QuantityAllocated
         {

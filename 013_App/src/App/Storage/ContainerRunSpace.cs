@@ -401,6 +401,10 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		}
 	}
 
+	public void A(TravelingEntity entity, TokenRunSpace debugContext) => Enter(entity, debugContext);
+
+	public void A(TravelingEntity entity) => Leave(entity);
+
 	/// <summary>
 	/// Whether another entity can enter this container load-out point.
 	/// </summary>

@@ -118,6 +118,10 @@ namespace ValueProviders
             }
         }
 
+        internal x.xF HwJ => Entity;
+
+        internal Origin V() => RunSpaceToken();
+
         [System.Runtime.CompilerServices.SpecialName]
         internal Vt Location() { return location; }
         [System.Runtime.CompilerServices.SpecialName]
@@ -201,6 +205,8 @@ namespace ValueProviders
             RunSpaceToken().aO().d(RunSpaceToken());
             ScheduleRelease();
         }
+
+        internal void CompleteWithoutMatch() => CancelWait();
 
         // Is always true after the queuing logic has executed.
         [System.Runtime.CompilerServices.SpecialName]
