@@ -263,8 +263,8 @@ namespace AgentModel
         private void ScheduleActivation(TokenRunSpace token)
         {
             ScheduledItem item = ((ElementRunSpace)token).GetRunSpaceContext().GetModelRecord().Acquire();
-            item.Handler = new BreakpointHandler(ActivateBreakpoint);
-            item.State = new ExecutionState { Token = token, Breakpoint2 = breakpoint };
+            item.Handler(new BreakpointHandler(ActivateBreakpoint));
+            item.State(new ExecutionState { Token = token, Breakpoint2 = breakpoint });
             token.GetTimeSource().Schedule(item);
             token.AttachScheduledItem(item);
         }

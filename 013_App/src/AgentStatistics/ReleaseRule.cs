@@ -65,12 +65,12 @@ namespace AgentStatistics
                         // Each Configure takes a new item from the model record. Reset hands it
                         // back.
                         this.waitItem = this.simulationRun.GetModelRecord().A();
-                        this.waitItem.Handler = this.elapsedHandler;
+                        this.waitItem.Handler(this.elapsedHandler);
                         // Only a positive wait gets a due time of now plus the duration. Zero or
                         // negative waits go through D instead.
                         if (this.waitDuration > double.Epsilon)
                         {
-                            this.waitItem.DueTime = this.simulationRun.GetRunClock().d() + this.waitDuration;
+                            this.waitItem.DueTime(this.simulationRun.GetRunClock().d() + this.waitDuration);
                             this.simulationRun.GetRunClock().a(this.waitItem);
                         }
                         else

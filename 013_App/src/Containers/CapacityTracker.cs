@@ -112,8 +112,8 @@ internal class CapacityTracker
 		ResourceState.StateChanged += OnResourceStateChanged;
 		Owner.GetElementData().A(new ContextAction(OnCapacityStateChanged), (StateRunSpace.ArrayIndex?)null);
 		allocationEvent = ((ElementRunSpace)Owner).GetRunSpaceContext().Z().A();
-		allocationEvent.IsActive = false;
-		allocationEvent.Handler = new BreakpointHandler(OnAllocationEvent);
+		allocationEvent.IsActive(false);
+		allocationEvent.Handler(new BreakpointHandler(OnAllocationEvent));
 		seizeRequestsView = ItemSetFactory.A<ResourceSeizure>(seizeRequests);
 		visitRequestsView = ItemSetFactory.A<VisitRequest>(visitRequests);
 		reservationsView = ItemSetFactory.A<TravelRequest>(reservations);

@@ -356,14 +356,14 @@ namespace Containers
             if (!double.IsPositiveInfinity(Duration))
             {
                 scheduledItem = simulationRun.GetModelRecord().Rent();
-                scheduledItem.Handler = arrivalHandler;
+                scheduledItem.Handler(arrivalHandler);
                 // Durations at or below double.Epsilon count as zero and arrive in the current
                 // time step through ScheduleNow, not at now plus a tiny amount. For example, a
                 // duration of 2.5 at time 10 gives a due time of 12.5.
                 if (Duration > double.Epsilon)
                 {
                     // The due time is taken from the destination's time source, not the origin's.
-                    scheduledItem.DueTime = Destination.GetTimeSource().GetCurrentTime() + Duration;
+                    scheduledItem.DueTime(Destination.GetTimeSource().GetCurrentTime() + Duration);
                     simulationRun.GetRunClock().Schedule(scheduledItem);
                     return;
                 }

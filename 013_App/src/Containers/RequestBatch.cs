@@ -49,8 +49,8 @@ namespace Containers
             this.executionRunSpace = ((ElementRunSpace)seizeRequest.Node).GetRunSpaceContext();
             this.EventQueueActionNode = this.executionRunSpace.GetModelRecord().Rent();
             // The rented node stays inactive until Close or a visitor finishing schedules it.
-            this.EventQueueActionNode.IsActive = false;
-            this.EventQueueActionNode.Handler = this.onTokenQueueDrained;
+            this.EventQueueActionNode.IsActive(false);
+            this.EventQueueActionNode.Handler(this.onTokenQueueDrained);
         }
 
         public TokenRunSpace Token => this.seizeRequest.Resource;

@@ -458,7 +458,7 @@ namespace Logs
             if (scheduledItem == null)
             {
                 scheduledItem = simulationRun.GetModelRecord().Acquire();
-                scheduledItem.Handler = scheduledCallback;
+                scheduledItem.Handler(scheduledCallback);
                 // Queue up the action as high as possible.
                 simulationRun.GetRunClock().EnqueueFirst(scheduledItem);
             }

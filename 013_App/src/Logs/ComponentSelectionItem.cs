@@ -52,15 +52,15 @@ internal sealed class QuantityRangeRequirement
         if (minimum > currentTime && !double.IsPositiveInfinity(minimum))
         {
             ScheduledItem item = calendar.GetItemPool().Acquire();
-            item.DueTime = minimum;
-            item.Handler = new BreakpointHandler(OnMinimumReached);
+            item.DueTime(minimum);
+            item.Handler(new BreakpointHandler(OnMinimumReached));
             calendar.Schedule(item);
         }
         if (maximum > currentTime && !double.IsPositiveInfinity(maximum))
         {
             ScheduledItem item = calendar.GetItemPool().Acquire();
-            item.DueTime = maximum;
-            item.Handler = new BreakpointHandler(OnMaximumReached);
+            item.DueTime(maximum);
+            item.Handler(new BreakpointHandler(OnMaximumReached));
             calendar.Schedule(item);
         }
 
@@ -259,15 +259,15 @@ internal sealed class ComponentRequirement
         if (minimum > currentTime && !double.IsPositiveInfinity(minimum))
         {
             ScheduledItem item = calendar.GetItemPool().Acquire();
-            item.DueTime = minimum;
-            item.Handler = new BreakpointHandler(OnMinimumReached);
+            item.DueTime(minimum);
+            item.Handler(new BreakpointHandler(OnMinimumReached));
             calendar.Schedule(item);
         }
         if (maximum > currentTime && !double.IsPositiveInfinity(maximum))
         {
             ScheduledItem item = calendar.GetItemPool().Acquire();
-            item.DueTime = maximum;
-            item.Handler = new BreakpointHandler(OnMaximumReached);
+            item.DueTime(maximum);
+            item.Handler(new BreakpointHandler(OnMaximumReached));
             calendar.Schedule(item);
         }
 

@@ -147,7 +147,7 @@ namespace Logs
 			if (!double.IsPositiveInfinity(timeout))
 			{
 				timeoutItem = run.GetModelRecord().A();
-				timeoutItem.Handler = timeoutHandler;
+				timeoutItem.Handler(timeoutHandler);
 
 				var simulatedTimeKeeper = run.GetRunClock();
 				// A timeout no larger than double.Epsilon, including zero or a negative value, is
@@ -156,7 +156,7 @@ namespace Logs
 				{
 					// The due time is the current simulated time plus the timeout, for example 120
 					// + 30 gives 150.
-					timeoutItem.DueTime = simulatedTimeKeeper.d() + timeout;
+					timeoutItem.DueTime(simulatedTimeKeeper.d() + timeout);
 					simulatedTimeKeeper.B(timeoutItem);
 				}
 				else

@@ -244,8 +244,8 @@ namespace ProcessSteps
                 interruptedToken.AddCompletedHandler(new EventHandler<ElementEventArgs>(interrupt.OnDelayElapsed));
 
                 ScheduledItem scheduledItem = ((ElementRunSpace)context).GetRunSpaceContext().Z().A();
-                scheduledItem.Handler = AlternateExit.bk();
-                scheduledItem.State = interruptedToken;
+                scheduledItem.Handler(AlternateExit.bk());
+                scheduledItem.State(interruptedToken);
                 interruptedToken.A(scheduledItem);
                 context.GetTimeSource().e(scheduledItem);
             }

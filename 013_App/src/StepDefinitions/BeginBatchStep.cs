@@ -165,11 +165,11 @@ namespace StepDefinitions
                 }
                 token.GetValidTimeStep()?.k();
                 AgentStatistics.ScheduledItem item = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().Z().A();
-                item.Handler = this.delayElapsedHandler;
-                item.State = token;
+                item.Handler(this.delayElapsedHandler);
+                item.State(token);
                 // Due time is the absolute time 0.0, not an offset. The continuation is therefore
                 // ordered among the other time-zero events.
-                item.DueTime = 0.0;
+                item.DueTime(0.0);
                 // The token keeps track of the scheduled item. OnDelayElapsed detaches it again
                 // before completing.
                 token.A(item);

@@ -203,16 +203,16 @@ namespace StepDefinitions
             if (delay > 0.0)
             {
                 AgentStatistics.ScheduledItem item = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().Z().A();
-                item.DueTime = token.GetTimeSource().d() + delay;
+                item.DueTime(token.GetTimeSource().d() + delay);
                 // The snapshot starts with 0 accumulated duration. Each interruption adds the time
                 // run so far.
-                item.State = new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, 0.0);
-                item.Handler = this.delayFinishedHandler;
+                item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, 0.0));
+                item.Handler(this.delayFinishedHandler);
                 // The delay curve keeps the initial multiplier as its base. The multiplier
                 // function can re-evaluate it while the delay runs.
-                item.DelayCurve = new AgentStatistics.DelayCurve(multiplier, this.delayMultiplierFunc);
-                item.CompletedHandler = this.interruptedHandler;
-                item.StartedHandler = this.resumedHandler;
+                item.DelayCurve(new AgentStatistics.DelayCurve(multiplier, this.delayMultiplierFunc));
+                item.CompletedHandler(this.interruptedHandler);
+                item.StartedHandler(this.resumedHandler);
                 token.A(item);
                 // Delays no larger than double.Epsilon are positive but tiny. They go through D
                 // instead of the normal timed scheduling.
@@ -280,7 +280,7 @@ namespace StepDefinitions
             changeoverLogic.EndConstraint(resource);
             // A fresh snapshot is built so its start time resets. Elapsed time is then counted
             // again from the next resumption.
-            item.State = new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, elapsed);
+            item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, elapsed));
             if (token.TraceFlag)
             {
                 string message = string.Format(AddInContexts.ResourceStrings.aqR(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime, (UnitType)1).ToString(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1));
@@ -300,7 +300,7 @@ namespace StepDefinitions
             App.Facility.ObjectRunSpace entity = snapshot.ToOperation;
             double value = snapshot.Duration;
             changeoverLogic.BeginSkipConstraint(resource);
-            item.State = new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, value);
+            item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, value));
             if (token.TraceFlag)
             {
                 double remaining = item.DueTime - token.GetTimeSource().d();

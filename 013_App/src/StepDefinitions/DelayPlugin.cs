@@ -181,12 +181,12 @@ namespace StepDefinitions
             if (delay > 0)
             {
                 ScheduledItem data = token.GetRunSpaceContext().GetScheduledItemPool().Acquire();
-                data.DueTime = endTime;
-                data.State = token;
-                data.Handler = PrimaryExit.GetHandler();
-                data.DelayCurve = new DelayCurve(multiplier, _getRemainingTime);
-                data.CompletedHandler = _beginInterruptActivity;
-                data.StartedHandler = _endInterruptActivity;
+                data.DueTime(endTime);
+                data.State(token);
+                data.Handler(PrimaryExit.GetHandler());
+                data.DelayCurve(new DelayCurve(multiplier, _getRemainingTime));
+                data.CompletedHandler(_beginInterruptActivity);
+                data.StartedHandler(_endInterruptActivity);
                 // The Interruptible property decides whether this pending item may be interrupted.
                 token.SetTraced(InterruptibleProperty.GetValue(token, token.ParentObjectRunSpace2));
                 token.SetPendingItem(data);

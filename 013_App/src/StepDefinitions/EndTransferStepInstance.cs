@@ -222,8 +222,8 @@ namespace StepDefinitions
             pending.Owner = run;
             pending.Text = text;
             ScheduledItem item = pending.Owner.GetModelRecord().A();
-            item.Handler = new BreakpointHandler(pending.Deliver);
-            item.State = this;
+            item.Handler(new BreakpointHandler(pending.Deliver));
+            item.State(this);
             pending.Owner.GetRunClock().e(item);
         }
 

@@ -87,8 +87,8 @@ namespace StepDefinitions
 			// The completion check item starts inactive and is scheduled only by Start or by a
 			// task state change. Reset returns it to the clock's pool.
 			this.checkItem = this.simulationRun.GetModelRecord().RentScheduledItem();
-			this.checkItem.IsActive = false;
-			this.checkItem.Handler = this.checkHandler;
+			this.checkItem.IsActive(false);
+			this.checkItem.Handler(this.checkHandler);
 		}
 
 

@@ -685,7 +685,7 @@ namespace ValueProviders
             if (this.reevaluateItem == null)
             {
                 this.reevaluateItem = this.simulationRun.GetModelRecord().A();
-                this.reevaluateItem.Handler = this.reevaluateHandler;
+                this.reevaluateItem.Handler(this.reevaluateHandler);
                 this.simulationRun.GetRunClock().C(this.reevaluateItem);
             }
         }

@@ -59,8 +59,8 @@ internal sealed class MaterialAvailabilityConstraint : ConstraintBase, IMaterial
     // The scheduled item is rented once per constraint and reused across pooled lives; it starts
     // inactive until a wait is signalled.
     backorderPolicyItem = base.ConstraintHost().Context.GetRunClock().GetItemPool().Rent();
-    backorderPolicyItem.IsActive = false;
-    backorderPolicyItem.Handler = new BreakpointHandler(OnBackorderPolicyCheck);
+    backorderPolicyItem.IsActive(false);
+    backorderPolicyItem.Handler(new BreakpointHandler(OnBackorderPolicyCheck));
   }
 
   public event EventHandler<QuantityChangedEventArgs> QuantityAllocatedChanged;

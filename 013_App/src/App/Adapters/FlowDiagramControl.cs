@@ -67,7 +67,7 @@ namespace App.Adapters
                 // Painted with the Highlighted cell kind, unlike the Normal kind used on screen.
                 renderer.PaintCell(gfx, new System.Drawing.Rectangle(System.Drawing.Point.Empty, bmp.Size), Presentation.GridRenderer.CellKind.Highlighted);
             }
-            rdArgs.Image = bmp;
+            rdArgs.Image(bmp);
         }
 
         public App.Model2.ConnectorGrid GetContext()

@@ -88,8 +88,8 @@ internal class TransferNode : BreakpointRunSpace
         _capacityRecheck = run.GetModelRecord()!.A()!;
         // Starts inactive; it is only placed on the timer when an occupant leaves a node with
         // finite capacity.
-        _capacityRecheck.IsActive = false;
-        _capacityRecheck.Handler = new BreakpointHandler(OnCapacityRecheck);
+        _capacityRecheck.IsActive(false);
+        _capacityRecheck.Handler(new BreakpointHandler(OnCapacityRecheck));
     }
 
     public Station2 IsReportable()

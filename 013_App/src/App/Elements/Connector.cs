@@ -135,8 +135,8 @@ namespace App.Elements
             if (run.TrackPendingToken(token))
             {
                 ScheduledItem item = run.GetModelRecord().CreateScheduledItem();
-                item.Handler = ReadyTokenHandler;
-                item.State = run;
+                item.Handler(ReadyTokenHandler);
+                item.State(run);
                 flow.GetTimeSource().ScheduleDeferred(item);
             }
         }

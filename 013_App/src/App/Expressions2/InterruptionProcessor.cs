@@ -463,7 +463,7 @@ namespace App.Expressions2
 					double num = (this.interruptAction == Dorvetec.DorvetecEnums.InterruptedProcessAction.ResumeDelay) ? this.delay : 0.0;
 					if (this.ProcessElement.IsActive() || this.ProcessElement.aO().IsRoot())
 					{
-						this.Candidate.DueTime = num;
+						this.Candidate.DueTime(num);
 					}
 					else
 					{
@@ -471,12 +471,12 @@ namespace App.Expressions2
 						// delay schedules it at the current time through a separate call.
 						if (num > 0.0)
 						{
-							this.Candidate.DueTime = this.ProcessElement.GetTimeSource().d() + num;
+							this.Candidate.DueTime(this.ProcessElement.GetTimeSource().d() + num);
 							this.ProcessElement.GetTimeSource().A(this.Candidate);
 						}
 						else
 						{
-							this.Candidate.DueTime = this.ProcessElement.GetTimeSource().d();
+							this.Candidate.DueTime(this.ProcessElement.GetTimeSource().d());
 							this.ProcessElement.GetTimeSource().c(this.Candidate);
 						}
 					}

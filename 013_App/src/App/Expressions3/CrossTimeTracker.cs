@@ -53,8 +53,8 @@ namespace App.Expressions3
       this.calendar = variable.GetRunSpace().GetTimeSource();
       this.scheduledItem = this.variable.GetRunSpace().GetRunSpaceContext().GetScheduledItemPool().Create();
       // The item starts inactive and unscheduled until Start is called.
-      this.scheduledItem.IsActive = false;
-      this.scheduledItem.Status = onlyRecomputeCrossEventsWhenRateZero ? BreakpointKind.WhenRateZero : BreakpointKind.Always;
+      this.scheduledItem.IsActive(false);
+      this.scheduledItem.Status(onlyRecomputeCrossEventsWhenRateZero ? BreakpointKind.WhenRateZero : BreakpointKind.Always);
     }
 
     public void Start(double thresholdValue, CrossDirection direction, BreakpointHandler eventFunction, object eventPayload, bool recomputeLocalCrossEventsOnVariableChange = false)
@@ -93,8 +93,8 @@ namespace App.Expressions3
     {
       this.CrossValue = thresholdValue;
       this.Direction = direction;
-      this.scheduledItem.Handler = eventFunction;
-      this.scheduledItem.State = eventPayload;
+      this.scheduledItem.Handler(eventFunction);
+      this.scheduledItem.State(eventPayload);
       this.currentEventPriority = currentEventPriority;
       this.futureEventPriority = futureEventPriority;
       this.getCurrentEventPriorityFunc = getCurrentEventPriorityFunc;
@@ -215,13 +215,13 @@ namespace App.Expressions3
               // Prevents firing a second time at the same instant.
               if (this.lastEventTime == this.calendar.CurrentTime())
                 return;
-              this.scheduledItem.Phase = this.CurrentPriority();
+              this.scheduledItem.Phase(this.CurrentPriority());
               this.calendar.ScheduleNow(this.scheduledItem);
             }
             else
             {
-              this.scheduledItem.DueTime = this.calendar.CurrentTime() + timeUntilCross;
-              this.scheduledItem.Phase = this.FuturePriority();
+              this.scheduledItem.DueTime(this.calendar.CurrentTime() + timeUntilCross);
+              this.scheduledItem.Phase(this.FuturePriority());
               this.calendar.Schedule(this.scheduledItem);
             }
           }
@@ -230,26 +230,26 @@ namespace App.Expressions3
             this.calendar.Unschedule(this.scheduledItem);
             if (flag)
             {
-              this.scheduledItem.Phase = this.CurrentPriority();
+              this.scheduledItem.Phase(this.CurrentPriority());
               this.calendar.ScheduleNow(this.scheduledItem);
             }
             else
             {
-              this.scheduledItem.DueTime = this.calendar.CurrentTime() + timeUntilCross;
-              this.scheduledItem.Phase = this.FuturePriority();
+              this.scheduledItem.DueTime(this.calendar.CurrentTime() + timeUntilCross);
+              this.scheduledItem.Phase(this.FuturePriority());
               this.calendar.Schedule(this.scheduledItem);
             }
           }
           else if (flag)
           {
             this.calendar.Unschedule(this.scheduledItem);
-            this.scheduledItem.Phase = this.CurrentPriority();
+            this.scheduledItem.Phase(this.CurrentPriority());
             this.calendar.ScheduleNow(this.scheduledItem);
           }
           else
           {
             // For an item in the heap, only its due time moves.
-            this.scheduledItem.DueTime = this.calendar.CurrentTime() + timeUntilCross;
+            this.scheduledItem.DueTime(this.calendar.CurrentTime() + timeUntilCross);
             this.calendar.Reschedule(this.scheduledItem);
           }
           // Recorded so that IsScheduled and the same-instant check above can see it.
@@ -280,8 +280,8 @@ namespace App.Expressions3
     public void Reset()
     {
       this.CrossValue = double.NaN;
-      this.scheduledItem.Handler = null;
-      this.scheduledItem.State = null;
+      this.scheduledItem.Handler(null);
+      this.scheduledItem.State(null);
       this.lastEventTime = double.NaN;
       this.getCurrentEventPriorityFunc = (Func<object, int>) null;
       this.getFutureEventPriorityFunc = (Func<object, int>) null;

@@ -366,8 +366,8 @@ namespace App.Facility
 					token = this.CreateToken(null, this.processElement.BeginStep(), associatedObject, contextObject ?? this.ParentObjectRunSpace2, null, null, null);
 				}
 				ScheduledItem item = this.GetRunSpaceContext().GetModelRecord().CreateScheduledItem();
-				item.Handler = this.startHandler;
-				item.State = token;
+				item.Handler(this.startHandler);
+				item.State(token);
 				token.AddScheduledItem(item);
 				this.GetTimeSource().Schedule(item);
 				return token;
@@ -906,8 +906,8 @@ namespace App.Facility
 		private void PostLoopback(TokenRunSpace token, int loopbackCount)
 		{
 			ScheduledItem item = this.GetRunSpaceContext().GetModelRecord().CreateScheduledItem();
-			item.Handler = new BreakpointHandler(this.OnLoopbackResumed);
-			item.State = Tuple.Create(token, loopbackCount);
+			item.Handler(new BreakpointHandler(this.OnLoopbackResumed));
+			item.State(Tuple.Create(token, loopbackCount));
 			this.GetTimeSource().ScheduleDeferred(item);
 		}
 
@@ -924,8 +924,8 @@ namespace App.Facility
 				ScheduledItem item = this.GetRunSpaceContext().GetModelRecord().CreateScheduledItem();
 				// TrackPendingToken decides when a drain item is needed. Each item runs one ready
 				// token, inside a batch scope.
-				item.Handler = new BreakpointHandler(ProcessFlow.RunNextReadyToken);
-				item.State = this.GetRunSpaceContext();
+				item.Handler(new BreakpointHandler(ProcessFlow.RunNextReadyToken));
+				item.State(this.GetRunSpaceContext());
 				this.GetTimeSource().ScheduleDeferred(item);
 			}
 		}

@@ -305,8 +305,8 @@ namespace App.Facility
                 if (starvationItem == null)
                 {
                     starvationItem = GetTimeSource().GetItemPool().Acquire();
-                    starvationItem.IsActive = false;
-                    starvationItem.Handler = new BreakpointHandler(OnStarvationUpdate);
+                    starvationItem.IsActive(false);
+                    starvationItem.Handler(new BreakpointHandler(OnStarvationUpdate));
                 }
                 return starvationItem;
             }
@@ -321,7 +321,7 @@ namespace App.Facility
         {
             if (!StarvationItem.IsLinked)
             {
-                StarvationItem.DueTime = GetTimeSource().CurrentTime();
+                StarvationItem.DueTime(GetTimeSource().CurrentTime());
                 if (starvationLock.IsLocked())
                 {
                     GetTimeSource().ScheduleWithPriority(StarvationItem, CalendarCore.EventPriority.Late);
@@ -338,8 +338,8 @@ namespace App.Facility
                 if (branchRefreshItem == null)
                 {
                     branchRefreshItem = GetTimeSource().GetItemPool().Acquire();
-                    branchRefreshItem.IsActive = false;
-                    branchRefreshItem.Handler = new BreakpointHandler(OnBranchRefresh);
+                    branchRefreshItem.IsActive(false);
+                    branchRefreshItem.Handler(new BreakpointHandler(OnBranchRefresh));
                 }
                 return branchRefreshItem;
             }
@@ -353,7 +353,7 @@ namespace App.Facility
         {
             if (!BranchRefreshItem.IsLinked && GetTimeSource().CurrentTime() != BranchRefreshItem.DueTime)
             {
-                BranchRefreshItem.DueTime = GetTimeSource().CurrentTime();
+                BranchRefreshItem.DueTime(GetTimeSource().CurrentTime());
                 GetTimeSource().Schedule(BranchRefreshItem);
             }
         }
@@ -418,9 +418,9 @@ namespace App.Facility
                 if (mergeCheckItem == null)
                 {
                     mergeCheckItem = GetRunSpaceContext().GetModelRecord().Acquire();
-                    mergeCheckItem.IsActive = false;
-                    mergeCheckItem.Handler = new BreakpointHandler(OnMergeCheck);
-                    mergeCheckItem.DueTime = GetTimeSource().CurrentTime();
+                    mergeCheckItem.IsActive(false);
+                    mergeCheckItem.Handler(new BreakpointHandler(OnMergeCheck));
+                    mergeCheckItem.DueTime(GetTimeSource().CurrentTime());
                 }
                 return mergeCheckItem;
             }
@@ -799,8 +799,8 @@ namespace App.Facility
                 if (finishTransferItem == null)
                 {
                     finishTransferItem = GetRunSpaceContext().GetModelRecord().Acquire();
-                    finishTransferItem.IsActive = false;
-                    finishTransferItem.Handler = new BreakpointHandler(OnFinishTransfer);
+                    finishTransferItem.IsActive(false);
+                    finishTransferItem.Handler(new BreakpointHandler(OnFinishTransfer));
                 }
                 return finishTransferItem;
             }
@@ -1694,9 +1694,9 @@ namespace App.Facility
                 if (outflowUpdateItem == null)
                 {
                     outflowUpdateItem = GetRunSpaceContext().GetModelRecord().Acquire();
-                    outflowUpdateItem.IsActive = false;
-                    outflowUpdateItem.Handler = new BreakpointHandler(OnOutflowUpdate);
-                    outflowUpdateItem.DueTime = GetTimeSource().CurrentTime();
+                    outflowUpdateItem.IsActive(false);
+                    outflowUpdateItem.Handler(new BreakpointHandler(OnOutflowUpdate));
+                    outflowUpdateItem.DueTime(GetTimeSource().CurrentTime());
                 }
                 return outflowUpdateItem;
             }
@@ -2355,8 +2355,8 @@ namespace App.Facility
             if (stopped && !stopCheckScheduled)
             {
                 ScheduledItem item = GetTimeSource().GetItemPool().Acquire();
-                item.State = this;
-                item.Handler = stopCheckHandler;
+                item.State(this);
+                item.Handler(stopCheckHandler);
                 GetTimeSource().ScheduleAtEnd(item, CalendarCore.EventPriority.Late);
             }
             stopCheckScheduled = stopped;

@@ -45,8 +45,8 @@ namespace App.Facility
             resumeItem = GetRunSpaceContext().GetModelRecord().CreateScheduledItem();
             // Starts inactive; it is only scheduled by CompleteRepair when tokens are waiting, so
             // it never fires with an empty queue.
-            resumeItem.IsActive = false;
-            resumeItem.Handler = new BreakpointHandler(OnResumeItemFired);
+            resumeItem.IsActive(false);
+            resumeItem.Handler(new BreakpointHandler(OnResumeItemFired));
         }
 
         public void ArriveFailToken(TokenRunSpace token, FailTokenWaitAction waitAction)

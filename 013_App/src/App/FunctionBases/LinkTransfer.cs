@@ -525,7 +525,7 @@ namespace App.FunctionBases {
 		void ScheduleRetry() {
 			if (retryItem == null) {
 				retryItem = simulationRun.GetModelRecord().A();
-				retryItem.Handler = retryHandler;
+				retryItem.Handler(retryHandler);
 				simulationRun.GetRunClock().C(retryItem);
 			}
 		}
@@ -546,7 +546,7 @@ namespace App.FunctionBases {
 		void ScheduleRelease() {
 			if (releaseItem == null) {
 				releaseItem = simulationRun.GetModelRecord().A();
-				releaseItem.Handler = releaseHandler;
+				releaseItem.Handler(releaseHandler);
 				simulationRun.GetRunClock().C(releaseItem);
 			}
 		}

@@ -83,11 +83,11 @@ namespace App.FunctionBases
             // Both scheduled items are rented once per instance and reused. They start inactive
             // and are only cancelled, never returned, in Reset.
             m_queueCheckItem = run.GetRunClock().GetItemPool().Rent();
-            m_queueCheckItem.IsActive = false;
-            m_queueCheckItem.Handler = new BreakpointHandler(OnQueueCheckDue);
+            m_queueCheckItem.IsActive(false);
+            m_queueCheckItem.Handler(new BreakpointHandler(OnQueueCheckDue));
             m_backorderCheckItem = run.GetRunClock().GetItemPool().Rent();
-            m_backorderCheckItem.IsActive = false;
-            m_backorderCheckItem.Handler = new BreakpointHandler(OnBackorderCheckDue);
+            m_backorderCheckItem.IsActive(false);
+            m_backorderCheckItem.Handler(new BreakpointHandler(OnBackorderCheckDue));
         }
 
         #endregion StockRequirement Constructor
@@ -539,8 +539,8 @@ namespace App.FunctionBases
                         {
                             if (stockChangedInterval > (double.Epsilon))
                             {
-                                m_backorderCheckItem.DueTime
-                                    = m_run.GetRunClock().GetCurrentTime() + stockChangedInterval;
+                                m_backorderCheckItem.DueTime(
+                                    m_run.GetRunClock().GetCurrentTime() + stockChangedInterval);
                                 m_run.GetRunClock().Schedule(m_backorderCheckItem);
                             }
                             else

@@ -272,8 +272,8 @@ namespace App.Inventory
             // One reusable scheduled item per run space. It starts inactive and is only linked
             // into the clock by RequestReevaluation.
             releaseItem = run.GetModelRecord().CreateScheduledItem();
-            releaseItem.IsActive = false;
-            releaseItem.Handler = new BreakpointHandler(OnReleaseScheduled);
+            releaseItem.IsActive(false);
+            releaseItem.Handler(new BreakpointHandler(OnReleaseScheduled));
         }
 
         public override void Initialize(bool clearElementLevelStatistics, bool clearModelLevelStatistics)

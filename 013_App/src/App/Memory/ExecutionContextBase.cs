@@ -407,9 +407,9 @@ namespace App.Memory
 				// The handler and data travel in State so ExecuteScheduledItem can recover them
 				// when the item fires.
 				AgentStatistics.ScheduledItem item = core.a().A();
-				item.Handler = new AgentStatistics.BreakpointHandler(this.ExecuteScheduledItem);
-				item.State = new EventHandlerHolder(handler, data);
-				item.DueTime = time;
+				item.Handler(new AgentStatistics.BreakpointHandler(this.ExecuteScheduledItem));
+				item.State(new EventHandlerHolder(handler, data));
+				item.DueTime(time);
 				// An event due exactly now is queued apart from future events.
 				if (time == TimeNow) {
 					core.e(item);

@@ -135,8 +135,8 @@ namespace App.Storage
         {
             _definition = Definition as RouterDefinition;
             _selectionEvent = run.GetModelRecord().CreateScheduledItem();
-            _selectionEvent.IsActive = false;
-            _selectionEvent.Handler = new BreakpointHandler(OnSelectionEvent);
+            _selectionEvent.IsActive(false);
+            _selectionEvent.Handler(new BreakpointHandler(OnSelectionEvent));
             _constraintChangedHandler = new EventHandler<ConstraintEventArgs>(OnConstraintChanged);
         }
 

@@ -141,8 +141,8 @@ namespace App.Storage
             // The scheduled item is created inactive and reused for every processing pass, so at
             // most one pass is pending at a time.
             mScheduledItem = GetRunSpaceContext().GetModelRecord().CreateScheduledItem();
-            mScheduledItem.IsActive = false;
-            mScheduledItem.Handler = new BreakpointHandler(RemoveEligibleEntities);
+            mScheduledItem.IsActive(false);
+            mScheduledItem.Handler(new BreakpointHandler(RemoveEligibleEntities));
         }
 
         public override void Initialize(bool isInStartElement, bool isInEndElement)

@@ -374,10 +374,10 @@ namespace App.Storage
                     if (_implicitChangeItem == null)
                     {
                         _implicitChangeItem = GetRunSpaceContext().GetModelRecord().CreateScheduledItem();
-                        _implicitChangeItem.IsActive = false;
-                        _implicitChangeItem.Handler = new BreakpointHandler(OnImplicitStateChange);
+                        _implicitChangeItem.IsActive(false);
+                        _implicitChangeItem.Handler(new BreakpointHandler(OnImplicitStateChange));
                     }
-                    _implicitChangeItem.DueTime = GetStatistic().Variable.TimeOfNextImplicitStateChange;
+                    _implicitChangeItem.DueTime(GetStatistic().Variable.TimeOfNextImplicitStateChange);
                     // A linked item is already on the run clock, so it is moved to the new due
                     // time instead of being added a second time.
                     if (!_implicitChangeItem.IsLinked)

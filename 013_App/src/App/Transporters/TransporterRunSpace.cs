@@ -66,12 +66,12 @@ namespace App.Transporters
             if (transfer.GetDelay() > 0d)
             {
                 ScheduledItem item = ((ElementRunSpace)this).GetRunSpaceContext().GetModelRecord().A();
-                item.Handler = this.loadingHandler;
-                item.State = transfer;
+                item.Handler(this.loadingHandler);
+                item.State(transfer);
                 transfer.GetTokenRunSpace().A(item);
                 if (transfer.GetDelay() > double.Epsilon)
                 {
-                    item.DueTime = this.GetTimeSource().d() + transfer.GetDelay();
+                    item.DueTime(this.GetTimeSource().d() + transfer.GetDelay());
                     this.GetTimeSource().A(item);
                 }
                 else this.GetTimeSource().D(item);
@@ -132,12 +132,12 @@ namespace App.Transporters
             if (transfer.GetDelay() > 0d)
             {
                 ScheduledItem item = ((ElementRunSpace)this).GetRunSpaceContext().GetModelRecord().A();
-                item.Handler = this.unloadingHandler;
-                item.State = transfer;
+                item.Handler(this.unloadingHandler);
+                item.State(transfer);
                 transfer.GetTokenRunSpace().A(item);
                 if (transfer.GetDelay() > double.Epsilon)
                 {
-                    item.DueTime = this.GetTimeSource().d() + transfer.GetDelay();
+                    item.DueTime(this.GetTimeSource().d() + transfer.GetDelay());
                     this.GetTimeSource().A(item);
                 }
                 else this.GetTimeSource().D(item);
