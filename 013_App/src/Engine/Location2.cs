@@ -53,6 +53,11 @@ namespace Engine
 
         public AldaLix.Vector3 B() => ToVector3();
 
+        /// <summary>The same point as the add-in API's facility location, and back.</summary>
+        public static explicit operator GalteZa.FacilityLocation(Location2 location) => new GalteZa.FacilityLocation(location.x, location.y, location.z);
+
+        public static explicit operator Location2(GalteZa.FacilityLocation location) => new Location2(location.X, location.Y, location.Z);
+
         public double DistanceTo(Location2 other) => (this - other).Length();
 
         /// <summary>Reads "x y z" (invariant culture, separated by blanks or commas).</summary>

@@ -119,6 +119,16 @@ namespace PropertyGrid
 
         public object GetGridProperty() => GridProperty;
 
+        /// <summary>The object that gets and sets the row's value, where it is one (a category has none).</summary>
+        public IGridProperty F() => GridProperty as IGridProperty;
+
+        public Type ValueType => F()?.ValueType;
+
+        /// <summary>The error text of the row's value, as its grid property reports it.</summary>
+        public string g() => F()?.ErrorText;
+
+        public string GetError() => g();
+
         /// <summary>The object behind the row (the property value itself where a value gives its own row).</summary>
         public object Source => GridProperty;
 

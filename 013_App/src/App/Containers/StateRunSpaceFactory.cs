@@ -2,7 +2,7 @@ namespace App.Containers
 {
     internal class StateRunSpaceFactory : global::AgentModel.LevelRunSpaceFactory
     {
-        public StateRunSpaceFactory(global::App.Containers.PoseElement element, AgentStatistics.ModelContext context) : base(element, context)
+        public StateRunSpaceFactory(global::App.Containers.PoseElement element, global::App.Model.StateValueList context) : base(element, context)
         {
         }
 
