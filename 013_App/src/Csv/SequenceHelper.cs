@@ -23,5 +23,27 @@ namespace Csv
 
             return -1;
         }
+
+        /// <summary>
+        /// Returns the position of the first item that matches, or -1 when none does.
+        /// </summary>
+        public static int FindIndex<T>(IEnumerable<T> items, Func<T, bool> match)
+        {
+            return A(items, match);
+        }
+
+        /// <summary>
+        /// Returns the items from the given position on; a position past the end gives none.
+        /// </summary>
+        public static IEnumerable<T> FromIndex<T>(IEnumerable<T> items, int start)
+        {
+            int index = 0;
+            foreach (T item in items)
+            {
+                if (index >= start)
+                    yield return item;
+                index++;
+            }
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace Csv
     using UnitType = Dorvetec.DorvetecEnums.UnitType;
     using UnitFormat = Csv.IUnitFilterSource;
     using UnitDisplayFilter = Csv.IUnitFilterHolder;
+    using EnumerableIndexer = Csv.SequenceHelper;
 
     /// <summary>
     /// Unit names, packed ids and conversion factors for every unit type. Simple types are read

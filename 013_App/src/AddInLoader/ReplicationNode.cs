@@ -1,0 +1,9 @@
+namespace AddInLoader
+{
+	/// <summary>
+	/// A replication node that a discoverer has found; discoverers deliver them through their Nodes stream.
+	/// </summary>
+	internal sealed class ReplicationNode
+	{
+	}
+}
