@@ -17,7 +17,8 @@ namespace GalteZa
       MassFlowRate,
       TravelAcceleration,
       Area,
-      AreaRate
+      AreaRate,
+      PropertyReferenced
 
    }
 }
