@@ -20,6 +20,7 @@ using System.Collections.Generic;
 
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using RunSpaceManager = AgentStatistics.RunSpaceManager;
 
 namespace AgentModel
 {

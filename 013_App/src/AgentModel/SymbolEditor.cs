@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using App.Support2;
+using PointCollector2 = Displays.PointCollector2;
 
 namespace AgentModel
 {

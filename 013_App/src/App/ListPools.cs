@@ -1,6 +1,7 @@
 using AldaLix;
 using System.Collections.Generic;
 using System.Numerics;
+using Vector3 = AldaLix.Vector3;
 
 namespace App
 {

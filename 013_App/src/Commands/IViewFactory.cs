@@ -10,6 +10,8 @@ using App.ListViews;
 using App.ResourceLogs;
 using App.Tables;
 using App.ViewStates;
+using SymbolEditor = App.Containers.SymbolEditor;
+using ScriptedStepsView = App.ViewStates.ScriptedStepsView;
 
 namespace Commands
 {

@@ -25,6 +25,7 @@ namespace Commands
     using Dorvetec.DorvetecEnums;
     using Dorvetec.Subdermal;
     using EvlaRex;
+    using SymbolEditor = AgentModel.SymbolEditor;
 
     internal sealed partial class ProjectController : System.IDisposable
     {

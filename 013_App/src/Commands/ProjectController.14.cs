@@ -36,6 +36,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using Timeline;
 using ValueProviders;
+using ResourceGanttView = Timeline.ResourceGanttView;
 
 namespace Commands
 {

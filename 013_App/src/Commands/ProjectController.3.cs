@@ -30,6 +30,8 @@ using App.Tables;
 using AutoCompleteProviders;
 using Csv;
 using PropertyGrid;
+using CreateObjectCommand = App.Adapters.CreateObjectCommand;
+using AddObjectCommand = App.Edits.AddObjectCommand;
 
 namespace Commands
 {

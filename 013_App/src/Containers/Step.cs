@@ -25,6 +25,7 @@ using Logs;
 using Resources;
 using StepDefinitions;
 using FT = AddInContexts.ResourceStrings;
+using Entity2 = StepDefinitions.Entity2;
 
 namespace Containers
 {

@@ -19,6 +19,7 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using ValueProviders;
+using ChangeEventArgs = Presentation.ChangeEventArgs;
 
 namespace Displays
 {

@@ -55,6 +55,7 @@ using Timeline;
 using App.Facility;
 using Core2;
 using CommandLineArgs = Helpers.CommandLineArgs;
+using AppSettingsReader = App.ResourceLocations.AppSettingsReader;
 
 namespace Dorvetec
 {

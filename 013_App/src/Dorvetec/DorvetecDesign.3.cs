@@ -42,6 +42,11 @@ using Timeline;
 using AddInRegistry;
 using Core2;
 using CommandLineArgs = Helpers.CommandLineArgs;
+using ResourceGanttView = App.Experimentation.ResourceGanttView;
+using FacilityView = App.Dashboards.FacilityView;
+using TokensView = App.Editors.TokensView;
+using TableView = Timeline.TableView;
+using TargetResultsView = Timeline.TargetResultsView;
 
 namespace Dorvetec
 {

@@ -30,6 +30,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Targets;
 using ValueProviders;
+using RunSpaceManager = App.Expressions3.RunSpaceManager;
 
 namespace StepDefinitions
 {

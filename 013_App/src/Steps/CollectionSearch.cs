@@ -19,6 +19,7 @@ using App.Tokens;
 using Engine;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using ReferenceResolver = App.Definitions.ReferenceResolver;
 
 namespace Steps
 {

@@ -10,6 +10,8 @@ using App.ModelHelper;
 using AutoCompleteProviders;
 using Engine;
 using Dorvetec.DorvetecEnums;
+using ReferenceResolver = App.Definitions.ReferenceResolver;
+using IParameterCounter = App.ModelHelper.IParameterCounter;
 
 namespace Targets
 {

@@ -8,6 +8,7 @@ using App.ModelHelper;
 using App.Tables;
 using AutoCompleteProviders;
 using Engine;
+using ReferenceResolver = App.Definitions.ReferenceResolver;
 
 namespace Targets
 {

@@ -59,6 +59,7 @@ namespace App.Expressions
     using Engine;
     using Parsing;
     using PropertyGrid;
+    using IParameterCounter = App.ModelHelper.IParameterCounter;
 
     internal class TransferPointElementNode : ExpressionNode
     {
@@ -489,6 +490,7 @@ namespace App.Expressions
     using Csv;
     using Engine;
     using PropertyGrid;
+    using IParameterCounter = App.ModelHelper.IParameterCounter;
 
     internal class DefinitionReferenceNode : ExpressionNode
     {

@@ -8,6 +8,7 @@ using global::App.Expressions3;
 using global::App.Model;
 using global::App.Support;
 using global::App.Tables;
+using StateRunSpaceFactory = global::App.Properties.StateRunSpaceFactory;
 
 #nullable disable
 

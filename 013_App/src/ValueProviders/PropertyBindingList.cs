@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using Targets;
 using IFileDialogProvider = Configuration.IFileDialogHints;
+using PropertyValueCollection = Targets.PropertyValueCollection;
 
 namespace ValueProviders
 {

@@ -17,6 +17,7 @@ using Displays;
 using DisplayObjectBase = AgentPopulations.ChangeKind;
 using Destination = App.Facility.ObjectRunSpace;
 using ElementContainer = App.Facility.FacilityModel;
+using IPolylineRenderer = Materials.IPolylineRenderer;
 
 namespace Display
 {

@@ -22,6 +22,7 @@ using GalteZa;
 using BrideLin.DTO;
 using EltaLin.FileRecords;
 using Timeline;
+using SqliteGridTable = Commands.SqliteGridTable;
 
 namespace App.Adapters
 {

@@ -8,6 +8,7 @@ using App.ModelHelper;
 using AutoCompleteUi;
 using Displays;
 using App.Facility;
+using PolylineObject = App.Elements2.PolylineObject;
 
 namespace App.ChartHosting
 {

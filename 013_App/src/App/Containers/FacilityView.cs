@@ -37,6 +37,8 @@ using App.FunctionBases;
 using App.Support2;
 using LinkElement = App.Links.LinkElement;
 using ChangeKind = AgentPopulations.ChangeKind;
+using PointCollector = App.Adapters.PointCollector;
+using CreateObjectCommand = App.Edits.CreateObjectCommand;
 
 namespace App.Containers
 {

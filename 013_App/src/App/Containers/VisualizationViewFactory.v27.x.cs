@@ -16,6 +16,7 @@ using Constraints;
 using Engine;
 using PropertyGrid;
 using ChangeKind = AgentPopulations.ChangeKind;
+using ItemViewBase = AgentModel.ItemViewBase;
 
 namespace App.Containers {
     /// <summary>

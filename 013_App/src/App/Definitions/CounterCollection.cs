@@ -21,6 +21,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using Targets;
 using PropertyGridFeel = Dorvetec.PropertyGridFeel;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Definitions
 {

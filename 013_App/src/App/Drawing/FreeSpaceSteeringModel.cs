@@ -43,6 +43,7 @@ using Dorvetec;
 using GalteZa.Extensions;
 using Dorvetec.DorvetecEnums;
 using App.Links;
+using NamedItemList = Presentation.NamedItemList;
 
 namespace App.Drawing
 {

@@ -26,6 +26,7 @@ using PropertyGrid;
 using ValueProviders;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
 using XmlHelper = Parsing.XmlHelper;
+using ReferenceResolver = App.Definitions.ReferenceResolver;
 
 namespace App.Experimentation
 {

@@ -13,6 +13,7 @@ using Csv;
 using AutoCompleteProviders;
 using App.Facility;
 using AddInRegistry;
+using IParameterCounter = App.ModelHelper.IParameterCounter;
 
 namespace App.Expressions
 {

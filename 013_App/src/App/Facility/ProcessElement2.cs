@@ -17,6 +17,7 @@ using Engine;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using StepDefinitions;
+using Entity2 = StepDefinitions.Entity2;
 
 namespace App.Facility
 {

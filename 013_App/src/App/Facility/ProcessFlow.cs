@@ -22,6 +22,7 @@ using StepDefinitions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using ExperimentRunner = AddInRegistry.ExperimentRunner;
 
 namespace App.Facility
 {

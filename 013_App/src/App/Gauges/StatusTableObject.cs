@@ -33,6 +33,7 @@ using TransformScopes;
 using ValueProviders;
 using Dorvetec;
 using WorkSchedule = App.Experimentation.WorkSchedule;
+using ReferenceResolver = App.Definitions.ReferenceResolver;
 
 namespace App.Gauges
 {

@@ -38,6 +38,13 @@ using Dorvetec.DorvetecEnums;
 using Targets;
 using ValueProviders;
 using Helpers;
+using ReferenceResolver = Engine.ReferenceResolver;
+using IParameterCounter = App.ModelHelper.IParameterCounter;
+using ChangeoverMatrix2 = ValueProviders.ChangeoverMatrix2;
+using StateCollection = App.Model.StateCollection;
+using ListReferenceNode = App.Expressions.ListReferenceNode;
+using LessThanOperator = App.Expressions.LessThanOperator;
+using GreaterThanOperator = App.Expressions.GreaterThanOperator;
 
 namespace App.Memory;
 

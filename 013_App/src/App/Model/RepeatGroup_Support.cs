@@ -27,6 +27,7 @@ using PropertyGrid;
 using StepDefinitions;
 using ValueProviders;
 using App.Validation;
+using ChangeoverMatrix2 = ValueProviders.ChangeoverMatrix2;
 
 // ReSharper disable once CheckNamespace
 namespace App.Model

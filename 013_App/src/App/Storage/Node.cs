@@ -29,6 +29,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
 using ResourceSeizing;
+using TriggerSubscription = Containers.TriggerSubscription;
 
 namespace App.Storage
 {

@@ -24,6 +24,7 @@ using StepDefinitions;
 using TransformScopes;
 using ValueProviders;
 using UnitConverter = Csv.UnitConverter;
+using TimeSpanConverter = TransformScopes.TimeSpanConverter;
 
 namespace App.Tables
 {

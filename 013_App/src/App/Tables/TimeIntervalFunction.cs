@@ -20,6 +20,7 @@ namespace App.Tables
 	using Engine;
 	using Dorvetec.DorvetecEnums;
 	using Targets;
+	using ReferenceResolver = App.Definitions.ReferenceResolver;
 
     #endregion
 

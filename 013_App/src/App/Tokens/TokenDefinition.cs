@@ -24,6 +24,7 @@ using Engine;
 using Parsing;
 using PropertyGrid;
 using ValueProviders;
+using StateCollection = App.Model.StateCollection;
 
 namespace App.Tokens
 {

@@ -15,6 +15,7 @@ using Parsing;
 using Presentation;
 using Dorvetec;
 using App.Support2;
+using FragmentSerializer = Presentation.FragmentSerializer;
 
 namespace App.ViewStates
 {

@@ -26,6 +26,7 @@ using Displays;
 using Editing;
 using Presentation;
 using App.Support2;
+using ItemViewBase = AgentModel.ItemViewBase;
 
 
 
