@@ -17,7 +17,7 @@ namespace Constraints
     /// Holds the model's changeover matrices. Every insert, replace and remove is also reported to
     /// the facility, so the model's element bookkeeping follows the list.
     /// </summary>
-    internal class ChangeoverMatrixCollection : BindingList<ChangeoverMatrix2>, IChangeoverMatrices, INamedDorvetecCollection<IChangeoverMatrix>, IDorvetecCollection<IChangeoverMatrix>, IEnumerable<IChangeoverMatrix>, IEnumerable, INamedMutableDorvetecCollection<IChangeoverMatrix>, IMutableDorvetecCollection<IChangeoverMatrix>
+    internal class ChangeoverMatrixCollection : BindingList<ValueProviders.ChangeoverMatrix2>, IChangeoverMatrices, INamedDorvetecCollection<IChangeoverMatrix>, IDorvetecCollection<IChangeoverMatrix>, IEnumerable<IChangeoverMatrix>, IEnumerable, INamedMutableDorvetecCollection<IChangeoverMatrix>, IMutableDorvetecCollection<IChangeoverMatrix>
     {
         private readonly FacilityModel facility;
         private const string ElementName = "ChangeoverMatrices";
@@ -27,9 +27,9 @@ namespace Constraints
             facility = owner;
         }
 
-        public ChangeoverMatrix2 Find(Predicate<ChangeoverMatrix2> match)
+        public ValueProviders.ChangeoverMatrix2 Find(Predicate<ValueProviders.ChangeoverMatrix2> match)
         {
-            foreach (ChangeoverMatrix2 item in this)
+            foreach (ValueProviders.ChangeoverMatrix2 item in this)
             {
                 if (match(item))
                 {
@@ -39,9 +39,9 @@ namespace Constraints
             return null;
         }
 
-        public void ReplaceAt(int index, ChangeoverMatrix2 matrix)
+        public void ReplaceAt(int index, ValueProviders.ChangeoverMatrix2 matrix)
         {
-            ChangeoverMatrix2 previous = this[index];
+            ValueProviders.ChangeoverMatrix2 previous = this[index];
             // Putting the same instance back in its slot does nothing, so the facility is not told
             // about a replacement that did not happen.
             if (!ReferenceEquals(previous, matrix))
@@ -57,12 +57,12 @@ namespace Constraints
         /// </summary>
         protected override object AddNewCore()
         {
-            ChangeoverMatrix2 matrix = new ChangeoverMatrix2(facility);
+            ValueProviders.ChangeoverMatrix2 matrix = new ValueProviders.ChangeoverMatrix2(facility);
             Add(matrix);
             return matrix;
         }
 
-        protected override void InsertItem(int index, ChangeoverMatrix2 item)
+        protected override void InsertItem(int index, ValueProviders.ChangeoverMatrix2 item)
         {
             base.InsertItem(index, item);
             facility.InsertLinkEntry(item, index);
@@ -70,7 +70,7 @@ namespace Constraints
 
         protected override void RemoveItem(int index)
         {
-            ChangeoverMatrix2 item = this[index];
+            ValueProviders.ChangeoverMatrix2 item = this[index];
             // The change is raised while the item is still in the list and at its index, so
             // listeners can still reach it before it is removed.
             OnListChanged(new ListItemChangedArgs(item, index));
@@ -87,7 +87,7 @@ namespace Constraints
             if (Count > 0)
             {
                 writer.WriteStartElement(ElementName);
-                foreach (ChangeoverMatrix2 item in this)
+                foreach (ValueProviders.ChangeoverMatrix2 item in this)
                 {
                     if (item.IsOwnedBy(facility))
                     {
@@ -125,7 +125,7 @@ namespace Constraints
                 {
                     throw new ArgumentException(NameValidator.EmptyNameMessage, "name");
                 }
-                foreach (ChangeoverMatrix2 matrix in Items)
+                foreach (ValueProviders.ChangeoverMatrix2 matrix in Items)
                 {
                     if (NameComparer.a(name, matrix.Name))
                     {
@@ -158,7 +158,7 @@ namespace Constraints
                     throw new ArgumentException(string.Format(ResourceStrings.nR(), name));
                 }
             }
-            ChangeoverMatrix2 matrix = AddNew();
+            ValueProviders.ChangeoverMatrix2 matrix = AddNew();
             if (!string.IsNullOrEmpty(name))
             {
                 matrix.Name = name;
@@ -177,9 +177,9 @@ namespace Constraints
             {
                 throw new ArgumentNullException();
             }
-            // Only ChangeoverMatrix2 instances can belong to this list, so any other
+            // Only ValueProviders.ChangeoverMatrix2 instances can belong to this list, so any other
             // implementation is rejected.
-            var matrix = item as ChangeoverMatrix2;
+            var matrix = item as ValueProviders.ChangeoverMatrix2;
             if (matrix == null)
             {
                 throw new InvalidOperationException();
@@ -233,7 +233,7 @@ namespace Constraints
             /// </summary>
             internal bool ReadMatrix(XmlReader elementReader)
             {
-                return ChangeoverMatrix2.ReadFrom(reader, context, collection.facility) != null;
+                return ValueProviders.ChangeoverMatrix2.ReadFrom(reader, context, collection.facility) != null;
             }
         }
     }
