@@ -4,6 +4,7 @@ using AgentStatistics;
 using App.Adapters;
 using App.Drawing;
 using App.Facility;
+using App.Memory;
 using App.Model2;
 using App.ModelHelper;
 using Commands;
@@ -39,6 +40,31 @@ namespace AgentModel
             // Casts the project to GraphicsContainer; this throws if the view was built over any
             // other project type.
             return (GraphicsContainer)this.GetProject();
+        }
+
+        public GraphicsContainer GetFacilityView()
+        {
+            return this.ToggleLayerLock();
+        }
+
+        public GraphicsContainer V()
+        {
+            return this.ToggleLayerLock();
+        }
+
+        public void A(ISessionProvider session, ProjectController controller)
+        {
+            this.HandlePasteCommand(session, controller);
+        }
+
+        public void a(ISessionProvider session, ProjectController controller)
+        {
+            this.CopySelectionToClipboard(session, controller);
+        }
+
+        public void A(ISessionProvider session, ModelReader readContext, ProjectController controller)
+        {
+            this.PasteFromClipboard(session, readContext, controller);
         }
 
         public void MoveAllObjectsToLayer()
@@ -220,6 +246,11 @@ namespace AgentModel
             }
 
             return null;
+        }
+
+        public IUndoableAction CreateApplyDecoratorAction(PathDecorator decoratorRequest)
+        {
+            return this.CreateDecoratorCommand(decoratorRequest);
         }
 
         public bool HasDecoratedSymbol()

@@ -148,6 +148,11 @@ namespace App
 			return platformServices;
 		}
 
+		public IPlatformServices GetPlatform()
+		{
+			return GetHost();
+		}
+
 		public IGamepadSettings GetContext()
 		{
 			return gamepadSettings;
@@ -285,6 +290,11 @@ namespace App
 			mainWindow?.WindowMovedOrResized();
 		}
 
+		public void RefreshLayout()
+		{
+			NotifyWindowResized();
+		}
+
 		/// <summary>
 		/// Callbacks after Dispose are dropped, and exceptions from Post are swallowed so a
 		/// torn-down context cannot crash the caller.
@@ -400,9 +410,19 @@ namespace App
 			return overlayManager;
 		}
 
+		public IOgreOverlayManager j()
+		{
+			return GetOverlayManager();
+		}
+
 		public IOgreMaterialManager GetMaterialManager()
 		{
 			return materialManager;
+		}
+
+		public IOgreMaterialManager K()
+		{
+			return GetMaterialManager();
 		}
 
 		public IOgreTextureManager GetTextureManager()
@@ -410,9 +430,19 @@ namespace App
 			return textureManager;
 		}
 
+		public IOgreTextureManager k()
+		{
+			return GetTextureManager();
+		}
+
 		public IOgreFontManager GetFontManager()
 		{
 			return fontManager;
+		}
+
+		public IOgreFontManager L()
+		{
+			return GetFontManager();
 		}
 
 		public IOgreRenderQueueIDs GetRenderQueueIds()
@@ -420,9 +450,24 @@ namespace App
 			return renderQueueIds;
 		}
 
+		public IOgreRenderQueueIDs GetRenderQueues()
+		{
+			return GetRenderQueueIds();
+		}
+
+		public IOgreRenderQueueIDs l()
+		{
+			return GetRenderQueueIds();
+		}
+
 		public RenderSystemRelay GetRelay()
 		{
 			return relay;
+		}
+
+		public RenderSystemRelay GetRepaintScheduler()
+		{
+			return GetRelay();
 		}
 
 		public void InitializeFromMainWindow()
@@ -622,6 +667,11 @@ namespace App
 			return root;
 		}
 
+		public IOgreRoot N()
+		{
+			return EnsureRoot();
+		}
+
 		public DeviceMode GetDeviceMode()
 		{
 			return deviceMode;
@@ -691,6 +741,11 @@ namespace App
 				return result;
 			}
 			return null;
+		}
+
+		public IOgreRenderWindow CreateRenderWindow(nint windowHandle)
+		{
+			return CreateAuxWindow(windowHandle);
 		}
 
 		[Conditional("Debug")]

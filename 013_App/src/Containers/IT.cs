@@ -373,6 +373,10 @@ namespace Containers
 
         public ObjectRunSpace Origin { get; private set; }
 
+        public ObjectRunSpace SeizedResource() => Origin;
+
+        public ObjectRunSpace A() => Origin;
+
         public ObjectRunSpace Destination { get; private set; }
 
         public ListReference2 MoveMode { get; private set; }

@@ -91,20 +91,20 @@ namespace Logs
 		{
 			// Values captured when the expression was last removed are put back, so removing and
 			// then re-inserting a column keeps its old cells.
-			LogExpressionBase.RestoreRowValues(e.GetSecondaryValue(), this, (record, value) => record.ExpressionLog.SetResultFromObject(e.GetItem(), value));
-			this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<ConstraintLogExpression, ConstraintRecord>(e.GetItem(), this.model)));
+			LogExpressionBase.RestoreRowValues(e.SecondaryValue, this, (record, value) => record.ExpressionLog.SetResultFromObject(e.Item, value));
+			this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<ConstraintLogExpression, ConstraintRecord>(e.Item, this.model)));
 		}
 
 		private void OnLogExpressionRemoved(object sender, LogExpressionContainer<ConstraintLogExpression>.LogExpressionEventArgs e)
 		{
 			// Capture each record's current value before removal; records without a result are
 			// captured as (false, value) so a later restore can tell them apart from real values.
-			e.SetSecondaryValue(LogExpressionBase.CaptureRowValues(this, record => record.ExpressionLog.TryGetResult(e.GetItem(), out var value) ? Tuple.Create(true, value) : Tuple.Create(false, value), e.GetSecondaryValue()));
+			e.SecondaryValue = LogExpressionBase.CaptureRowValues(this, record => record.ExpressionLog.TryGetResult(e.Item, out var value) ? Tuple.Create(true, value) : Tuple.Create(false, value), e.SecondaryValue);
 			
 			foreach (var record in this)
-				record.ExpressionLog.Remove(e.GetItem());
+				record.ExpressionLog.Remove(e.Item);
 
-			this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ConstraintLogExpression, ConstraintRecord>(e.GetItem(), this.model)));
+			this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ConstraintLogExpression, ConstraintRecord>(e.Item, this.model)));
 		}
 		
 		/// <summary>

@@ -82,10 +82,10 @@ namespace Logs
 		{
 			// The secondary value carries per-row results captured by an earlier removal, so an
 			// undo restores the old cells before the column reappears.
-			var le = e.GetItem();
+			var le = e.Item;
 			// Don't care about the insertion point in this log. New columns go at the end.
 
-			LogExpressionBase.RestoreRowValues<InventoryRecord>(e.GetSecondaryValue(), this, (InventoryRecord r, object value) => r.LogExpressions.SetResultFromObject(le, value));
+			LogExpressionBase.RestoreRowValues<InventoryRecord>(e.SecondaryValue, this, (InventoryRecord r, object value) => r.LogExpressions.SetResultFromObject(le, value));
 			this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<InventoryReviewExpression, InventoryRecord>(le, m_hasLogExpressions)));
 		}
 
@@ -93,9 +93,9 @@ namespace Logs
 		{
 			// The secondary value is fed back into the capture so that values saved by an earlier
 			// pass are kept rather than overwritten.
-			var le = e.GetItem();
+			var le = e.Item;
 			// Keep the removed values, so that the deletion can be undone cleanly.
-			e.SetSecondaryValue(LogExpressionBase.CaptureRowValues<InventoryRecord>(this, (InventoryRecord renewalRow) =>
+			e.SecondaryValue = LogExpressionBase.CaptureRowValues<InventoryRecord>(this, (InventoryRecord renewalRow) =>
 			{
 				LogExpressionBase.IExpressionValue value = null;
 				if (renewalRow.LogExpressions.TryGetResult(le, out value))
@@ -103,7 +103,7 @@ namespace Logs
 				// A row with no result is still recorded (false), so a restore can tell an empty
 				// cell from a missing row.
 				return Tuple.Create(false, value);
-			}, e.GetSecondaryValue()));
+			}, e.SecondaryValue);
 			// Results are removed only after they are captured; swapping these steps would leave
 			// nothing to restore on undo.
 			foreach (var renewalRow in this)

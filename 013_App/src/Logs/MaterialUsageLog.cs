@@ -77,25 +77,25 @@ namespace Logs
 
 		private void LogExpressions_LogExpressionInserted(object sender, LogExpressionContainer<MaterialUsageExpression>.LogExpressionEventArgs e)
 		{
-			var le = e.GetItem();
+			var le = e.Item;
 			// Don't care about the insertion point in this log. New columns go at the end.
 
-			LogExpressionBase.RestoreRowValues<MaterialUsageRecord>(e.GetSecondaryValue(), this, (MaterialUsageRecord r, object value) => r.ExpressionValues.SetResultFromObject(le, value));
+			LogExpressionBase.RestoreRowValues<MaterialUsageRecord>(e.SecondaryValue, this, (MaterialUsageRecord r, object value) => r.ExpressionValues.SetResultFromObject(le, value));
 			this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<MaterialUsageExpression, MaterialUsageRecord>(le, m_hasLogExpressions)));
 		}
 
 		private void LogExpressions_LogExpressionRemoved(object sender, LogExpressionContainer<MaterialUsageExpression>.LogExpressionEventArgs e)
 		{
-			var le = e.GetItem();
+			var le = e.Item;
 			// Keep the removed values, so that the deletion can be undone cleanly.
-			e.SetSecondaryValue(LogExpressionBase.CaptureRowValues<MaterialUsageRecord>(this, (MaterialUsageRecord renewalRow) =>
+			e.SecondaryValue = LogExpressionBase.CaptureRowValues<MaterialUsageRecord>(this, (MaterialUsageRecord renewalRow) =>
 			{
 				LogExpressionBase.IExpressionValue value = null;
 				if (renewalRow.ExpressionValues.TryGetResult(le, out value))
 					return Tuple.Create(true, value);
 				// Rows without a result are recorded as false so a restore leaves them empty.
 				return Tuple.Create(false, value);
-			}, e.GetSecondaryValue()));
+			}, e.SecondaryValue);
 			// Removal happens only after capture, or undo would have nothing to restore.
 			foreach (var renewalRow in this)
 				renewalRow.ExpressionValues.Remove(le);

@@ -407,11 +407,11 @@ namespace Logs
         {
             // Writes the values captured in OnExpressionRemoved back onto the rows, then announces
             // the new column.
-            LogExpressionBase.RestoreRowValues<StateRecord>(e.GetSecondaryValue(), this, (o, value) =>
+            LogExpressionBase.RestoreRowValues<StateRecord>(e.SecondaryValue, this, (o, value) =>
             {
-                o.Expressions.SetResultFromObject(e.GetItem(), value);
+                o.Expressions.SetResultFromObject(e.Item, value);
             });
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<StateObservationLogExpression, StateRecord>(e.GetItem(), _experiment)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<StateObservationLogExpression, StateRecord>(e.Item, _experiment)));
         }
 
         private void OnExpressionRemoved(object sender, LogExpressionContainer<StateObservationLogExpression>.LogExpressionEventArgs e)
@@ -419,17 +419,17 @@ namespace Logs
             // Before the expression's results are removed, each row's value is captured and stored
             // on the event args. OnExpressionAdded can then put them back through RestoreRowValues
             // if the same expression is inserted again.
-            e.SetSecondaryValue(LogExpressionBase.CaptureRowValues<StateRecord>(this, o =>
+            e.SecondaryValue = LogExpressionBase.CaptureRowValues<StateRecord>(this, o =>
             {
                 LogExpressionBase.IExpressionValue item;
-                return o.Expressions.TryGetResult(e.GetItem(), out item) ? Tuple.Create(true, item) : Tuple.Create(false, item);
-            }, e.GetSecondaryValue()));
+                return o.Expressions.TryGetResult(e.Item, out item) ? Tuple.Create(true, item) : Tuple.Create(false, item);
+            }, e.SecondaryValue);
             foreach (var obs in this)
             {
-                obs.Expressions.Remove(e.GetItem());
+                obs.Expressions.Remove(e.Item);
             }
 
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<StateObservationLogExpression, StateRecord>(e.GetItem(), _experiment)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<StateObservationLogExpression, StateRecord>(e.Item, _experiment)));
         }
 
         private static readonly PropertyDescriptorCollection RecordProperties = TypeDescriptor.GetProperties(typeof (StateRecord));

@@ -75,25 +75,25 @@ namespace Logs
         {
             // Values captured when the same expression was removed are put back, so removing and
             // re-inserting it keeps its row values.
-            LogExpressionBase.RestoreRowValues<PeriodicStateStatisticRecord>(e.GetSecondaryValue(), this, (record, value) => record.LogExpressions.SetResultFromObject(e.GetItem(), value));
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<PeriodicStateLogExpression, PeriodicStateStatisticRecord>(e.GetItem(), _runner)));
+            LogExpressionBase.RestoreRowValues<PeriodicStateStatisticRecord>(e.SecondaryValue, this, (record, value) => record.LogExpressions.SetResultFromObject(e.Item, value));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<PeriodicStateLogExpression, PeriodicStateStatisticRecord>(e.Item, _runner)));
         }
         
         private void OnLogExpressionRemoved(object sender, LogExpressionContainer<PeriodicStateLogExpression>.LogExpressionEventArgs e)
         {
             // Row values are captured before they are removed from the rows. Any value captured
             // earlier is passed in as well.
-            e.SetSecondaryValue(LogExpressionBase.CaptureRowValues<PeriodicStateStatisticRecord>(this, record =>
+            e.SecondaryValue = LogExpressionBase.CaptureRowValues<PeriodicStateStatisticRecord>(this, record =>
             {
                 LogExpressionBase.IExpressionValue value;
-                bool found = record.LogExpressions.TryGetResult(e.GetItem(), out value);
+                bool found = record.LogExpressions.TryGetResult(e.Item, out value);
                 return Tuple.Create(found, value);
-            }, e.GetSecondaryValue()));
+            }, e.SecondaryValue);
             foreach (PeriodicStateStatisticRecord record in this)
             {
-                record.LogExpressions.Remove(e.GetItem());
+                record.LogExpressions.Remove(e.Item);
             }
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<PeriodicStateLogExpression, PeriodicStateStatisticRecord>(e.GetItem(), _runner)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<PeriodicStateLogExpression, PeriodicStateStatisticRecord>(e.Item, _runner)));
         }
         
         private void UpdateStartTime(object sender, EventArgs e)

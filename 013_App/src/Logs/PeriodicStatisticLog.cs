@@ -76,22 +76,22 @@ namespace Logs {
         private void OnExpressionAdded(object sender, LogExpressionContainer<PeriodicOutputStatisticLogExpression>.LogExpressionEventArgs e) {
             // Puts back the values captured when this expression was removed, then adds the
             // column. This lets an undone removal keep its row values.
-            LogExpressionBase.RestoreRowValues<PeriodicStatisticRecord>(e.GetSecondaryValue(), this, (PeriodicStatisticRecord record, object value) => record.ExpressionValues.SetResultFromObject(e.GetItem(), value));
-            this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<PeriodicOutputStatisticLogExpression, PeriodicStatisticRecord>(e.GetItem(), this.runContext)));
+            LogExpressionBase.RestoreRowValues<PeriodicStatisticRecord>(e.SecondaryValue, this, (PeriodicStatisticRecord record, object value) => record.ExpressionValues.SetResultFromObject(e.Item, value));
+            this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<PeriodicOutputStatisticLogExpression, PeriodicStatisticRecord>(e.Item, this.runContext)));
         }
 
         private void OnExpressionRemoved(object sender, LogExpressionContainer<PeriodicOutputStatisticLogExpression>.LogExpressionEventArgs e) {
             // Captures each record's result for the removed expression before it is dropped. The
             // snapshot is stored on the event so a reinsertion can restore it.
-            e.SetSecondaryValue(LogExpressionBase.CaptureRowValues<PeriodicStatisticRecord>(this, (Func<PeriodicStatisticRecord, Tuple<bool, LogExpressionBase.IExpressionValue>>)delegate (PeriodicStatisticRecord record) {
+            e.SecondaryValue = LogExpressionBase.CaptureRowValues<PeriodicStatisticRecord>(this, (Func<PeriodicStatisticRecord, Tuple<bool, LogExpressionBase.IExpressionValue>>)delegate (PeriodicStatisticRecord record) {
                 LogExpressionBase.IExpressionValue value = null;
-                return (!record.ExpressionValues.TryGetResult(e.GetItem(), out value)) ? Tuple.Create<bool, LogExpressionBase.IExpressionValue>(false, value) : Tuple.Create<bool, LogExpressionBase.IExpressionValue>(true, value);
-            }, e.GetSecondaryValue()));
+                return (!record.ExpressionValues.TryGetResult(e.Item, out value)) ? Tuple.Create<bool, LogExpressionBase.IExpressionValue>(false, value) : Tuple.Create<bool, LogExpressionBase.IExpressionValue>(true, value);
+            }, e.SecondaryValue);
             foreach (PeriodicStatisticRecord item in this) {
-                item.ExpressionValues.Remove(e.GetItem());
+                item.ExpressionValues.Remove(e.Item);
             }
 
-            this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<PeriodicOutputStatisticLogExpression, PeriodicStatisticRecord>(e.GetItem(), this.runContext)));
+            this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<PeriodicOutputStatisticLogExpression, PeriodicStatisticRecord>(e.Item, this.runContext)));
         }
 
         private void OnRunContextChanged(object sender, EventArgs e) {

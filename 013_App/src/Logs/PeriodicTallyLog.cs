@@ -91,11 +91,11 @@ namespace Logs
         /// </summary>
         private void OnLogExpressionInserted(object? sender, LogExpressionContainer<PeriodicTallyLogExpression>.LogExpressionEventArgs args)
         {
-            LogExpressionBase.RestoreRowValues(args.GetSecondaryValue(), this, delegate (PeriodicTallyRecord item, object value)
+            LogExpressionBase.RestoreRowValues(args.SecondaryValue, this, delegate (PeriodicTallyRecord item, object value)
             {
-                item.ExpressionValues.SetResultFromObject(args.GetItem(), value);
+                item.ExpressionValues.SetResultFromObject(args.Item, value);
             });
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<PeriodicTallyLogExpression, PeriodicTallyRecord>(args.GetItem(), owner)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<PeriodicTallyLogExpression, PeriodicTallyRecord>(args.Item, owner)));
         }
 
         /// <summary>
@@ -104,16 +104,16 @@ namespace Logs
         /// </summary>
         private void OnLogExpressionRemoved(object? sender, LogExpressionContainer<PeriodicTallyLogExpression>.LogExpressionEventArgs args)
         {
-            args.SetSecondaryValue(LogExpressionBase.CaptureRowValues(this, delegate (PeriodicTallyRecord item)
+            args.SecondaryValue = LogExpressionBase.CaptureRowValues(this, delegate (PeriodicTallyRecord item)
             {
                 LogExpressionBase.IExpressionValue value;
-                return item.ExpressionValues.TryGetResult(args.GetItem(), out value) ? Tuple.Create(true, value) : Tuple.Create(false, value);
-            }, args.GetSecondaryValue()));
+                return item.ExpressionValues.TryGetResult(args.Item, out value) ? Tuple.Create(true, value) : Tuple.Create(false, value);
+            }, args.SecondaryValue);
             foreach (PeriodicTallyRecord item in this)
             {
-                item.ExpressionValues.Remove(args.GetItem());
+                item.ExpressionValues.Remove(args.Item);
             }
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<PeriodicTallyLogExpression, PeriodicTallyRecord>(args.GetItem(), owner)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<PeriodicTallyLogExpression, PeriodicTallyRecord>(args.Item, owner)));
         }
 
         private void UpdateRunStartTime(object? sender, EventArgs e)

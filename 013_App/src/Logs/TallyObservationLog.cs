@@ -144,10 +144,10 @@ namespace Logs
         /// </summary>
         private void TallyObservationLogExpressions_LogExpressionChanged(object sender, LogExpressionContainer<TallyObservationLogExpression>.LogExpressionEventArgs e)
         {
-            LogExpressionBase.RestoreRowValues<TallyObservationRecord>(e.GetSecondaryValue(), this,
-                (item, value) => item.ExpressionValues.SetResultFromObject(e.GetItem(), value));
+            LogExpressionBase.RestoreRowValues<TallyObservationRecord>(e.SecondaryValue, this,
+                (item, value) => item.ExpressionValues.SetResultFromObject(e.Item, value));
             // notify the dataview
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<TallyObservationLogExpression, TallyObservationRecord>(e.GetItem(), _owner)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<TallyObservationLogExpression, TallyObservationRecord>(e.Item, _owner)));
         }
         /// <summary>
         /// Values are captured before they are removed from the records, so a later insert of the
@@ -156,22 +156,22 @@ namespace Logs
         private void TallyObservationLogExpressions_LogExpressionDeleted(object sender, LogExpressionContainer<TallyObservationLogExpression>.LogExpressionEventArgs e)
         {
             // keep the values so that they can be restored
-            e.SetSecondaryValue(LogExpressionBase.CaptureRowValues<TallyObservationRecord>(this, item =>
+            e.SecondaryValue = LogExpressionBase.CaptureRowValues<TallyObservationRecord>(this, item =>
                 {
                     LogExpressionBase.IExpressionValue expressionValue = null;
-                    if (item.ExpressionValues.TryGetResult(e.GetItem(), out expressionValue))
+                    if (item.ExpressionValues.TryGetResult(e.Item, out expressionValue))
                     {
                         return Tuple.Create(true, expressionValue);
                     }
                     return Tuple.Create(false, expressionValue);
-                }, e.GetSecondaryValue()));
+                }, e.SecondaryValue);
             // remove expression from all records
             foreach (var item in this)
             {
-                item.ExpressionValues.Remove(e.GetItem());
+                item.ExpressionValues.Remove(e.Item);
             }
             // notify the dataview
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<TallyObservationLogExpression, TallyObservationRecord>(e.GetItem(), _owner)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<TallyObservationLogExpression, TallyObservationRecord>(e.Item, _owner)));
         }
 
         #region BindingList overrides

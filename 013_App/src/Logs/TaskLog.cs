@@ -99,21 +99,21 @@ namespace Logs
         {
             // Values captured when the expression was removed are put back onto the rows, so
             // removing and then reinserting it keeps the cell values.
-            LogExpressionBase.RestoreRowValues(e.GetSecondaryValue(), this,
-                (record, value) => record.CustomColumnValues.SetResultFromObject(e.GetItem(), value));
+            LogExpressionBase.RestoreRowValues(e.SecondaryValue, this,
+                (record, value) => record.CustomColumnValues.SetResultFromObject(e.Item, value));
 
             OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded,
-                new ExpressionPropertyDescriptor<TaskLogExpression, TaskRecord>(e.GetItem(), myExpressionHook)));
+                new ExpressionPropertyDescriptor<TaskLogExpression, TaskRecord>(e.Item, myExpressionHook)));
         }
 
         private void OnLogExpressionRemoved(object sender, LogExpressionContainer<TaskLogExpression>.LogExpressionEventArgs e)
         {
             // Each row's current value for the expression is stored on the event before the values
             // are removed, so an insert can restore them later.
-            e.SetSecondaryValue(LogExpressionBase.CaptureRowValues(this, record =>
+            e.SecondaryValue = LogExpressionBase.CaptureRowValues(this, record =>
             {
                 LogExpressionBase.IExpressionValue value;
-                if (record.CustomColumnValues.TryGetResult(e.GetItem(), out value))
+                if (record.CustomColumnValues.TryGetResult(e.Item, out value))
                 {
                     return Tuple.Create(true, value);
                 }
@@ -121,15 +121,15 @@ namespace Logs
                 {
                     return Tuple.Create(false, value);
                 }
-            }, e.GetSecondaryValue()));
+            }, e.SecondaryValue);
 
             foreach (TaskRecord record in this)
             {
-                record.CustomColumnValues.Remove(e.GetItem());
+                record.CustomColumnValues.Remove(e.Item);
             }
 
             OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted,
-                new ExpressionPropertyDescriptor<TaskLogExpression, TaskRecord>(e.GetItem(), myExpressionHook)));
+                new ExpressionPropertyDescriptor<TaskLogExpression, TaskRecord>(e.Item, myExpressionHook)));
         }
 
         internal DateTime GetLastChangeTime()

@@ -111,8 +111,8 @@ namespace Logs
 		{
 			// The values saved during removal are put back when the expression is inserted again,
 			// so moving a column keeps each row's value.
-			LogExpressionBase.RestoreRowValues(eventArgs.GetSecondaryValue(), this, (record, propertyArg) => record.ExpressionValues.A(eventArgs.GetItem(), propertyArg));
-			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(eventArgs.GetItem(), taskStateLogbook)));
+			LogExpressionBase.RestoreRowValues(eventArgs.SecondaryValue, this, (record, propertyArg) => record.ExpressionValues.A(eventArgs.Item, propertyArg));
+			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(eventArgs.Item, taskStateLogbook)));
 		}
 
 		private void LogColumnCollectionRemoved(object s, LogExpressionContainer<ProcessCollection>.LogExpressionEventArgs eventArgs)
@@ -120,18 +120,18 @@ namespace Logs
 			Tuple<bool, LogExpressionBase.IExpressionValue> RemoveResult(TaskStateRecord record)
 			{
 				LogExpressionBase.IExpressionValue old = null;
-				return record.ExpressionValues.A(eventArgs.GetItem(), out old) ? Tuple.Create(true, old) : Tuple.Create(false, old);
+				return record.ExpressionValues.A(eventArgs.Item, out old) ? Tuple.Create(true, old) : Tuple.Create(false, old);
 			}
 
 			// Each row's old value is captured before it is removed so that a later insert can
 			// restore it.
-			eventArgs.SetSecondaryValue(LogExpressionBase.CaptureRowValues(this, RemoveResult, eventArgs.GetSecondaryValue()));
+			eventArgs.SecondaryValue = LogExpressionBase.CaptureRowValues(this, RemoveResult, eventArgs.SecondaryValue);
 			foreach (var record in this)
 			{
-				record.ExpressionValues.A(eventArgs.GetItem());
+				record.ExpressionValues.A(eventArgs.Item);
 			}
 
-			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(eventArgs.GetItem(), taskStateLogbook)));
+			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(eventArgs.Item, taskStateLogbook)));
 		}
 
 		private void OnModelChanged(object sender, EventArgs e)

@@ -648,6 +648,11 @@ namespace Targets
                 return items.GetEnumerator();
             }
 
+            public IReadOnlyList<T> GetItems()
+            {
+                return this;
+            }
+
             public bool Contains(T item)
             {
                 return items.Contains(item);

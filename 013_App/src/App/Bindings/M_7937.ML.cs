@@ -79,9 +79,9 @@ namespace App.Bindings
        {
            // Restores row values that a previous removal stored on the event args, then announces
            // the new column.
-           LogExpressionBase.RestoreRowValues<ResourceCapacityRecord>(args.GetSecondaryValue(), this, (record, value) => record.ExpressionValues.SetResultFromObject(args.GetItem(), value));
+           LogExpressionBase.RestoreRowValues<ResourceCapacityRecord>(args.SecondaryValue, this, (record, value) => record.ExpressionValues.SetResultFromObject(args.Item, value));
            
-           OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<CapacityLogExpression, ResourceCapacityRecord>(args.GetItem(), runner)));
+           OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<CapacityLogExpression, ResourceCapacityRecord>(args.Item, runner)));
        }
 
        void OnExpressionRemoved(object sender, ExpressionEventArgs args)
@@ -89,18 +89,18 @@ namespace App.Bindings
            // Row values are captured before they are removed, and the capture is stored on the
            // event args so that OnExpressionInserted can restore them if the same expression is
            // inserted again.
-           args.SetSecondaryValue(LogExpressionBase.CaptureRowValues<ResourceCapacityRecord>(this, record =>
+           args.SecondaryValue = LogExpressionBase.CaptureRowValues<ResourceCapacityRecord>(this, record =>
            {
                LogExpressionBase.IExpressionValue value;
-               if (record.ExpressionValues.TryGetResult(args.GetItem(), out value))
+               if (record.ExpressionValues.TryGetResult(args.Item, out value))
                    return Tuple.Create(true, value);
                return Tuple.Create(false, value);
-           }, args.GetSecondaryValue()));
+           }, args.SecondaryValue);
            
            foreach (ResourceCapacityRecord record in this)
-               record.ExpressionValues.Remove(args.GetItem());
+               record.ExpressionValues.Remove(args.Item);
            
-           OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<CapacityLogExpression, ResourceCapacityRecord>(args.GetItem(), runner)));
+           OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<CapacityLogExpression, ResourceCapacityRecord>(args.Item, runner)));
        }
        
        void OnRunnerEvent(object sender, EventArgs args)

@@ -96,9 +96,9 @@ namespace App.Bindings {
     }
 
     private void __resourceStateLogChildInserted(object source, LogExpressionContainer<ResourceStateLogExpression>.LogExpressionEventArgs e) {
-      ResourceStateLogExpression expr = e.GetItem();
+      ResourceStateLogExpression expr = e.Item;
       // Bind the value for the expression
-      LogExpressionBase.RestoreRowValues<IResourceStateRecordImpl>(e.GetSecondaryValue(), this, (IResourceStateRecordImpl r, object tag) => r.HXT.A(expr, tag));
+      LogExpressionBase.RestoreRowValues<IResourceStateRecordImpl>(e.SecondaryValue, this, (IResourceStateRecordImpl r, object tag) => r.HXT.A(expr, tag));
       // A new column is announced after the values are bound, so the grid reads filled cells.
       OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<ResourceStateLogExpression, IResourceStateRecordImpl>(expr, _parent)));
     }
@@ -107,21 +107,21 @@ namespace App.Bindings {
       // Before the expression is unbound, each record's current value is captured into the event's
       // secondary value so a later insertion can restore it; records without a value are marked
       // false.
-      e.SetSecondaryValue(LogExpressionBase.CaptureRowValues<IResourceStateRecordImpl>(this, (r) => {
-        if (r.HXT.A(e.GetItem(), out LogExpressionBase.IExpressionValue tagValue)) {
+      e.SecondaryValue = LogExpressionBase.CaptureRowValues<IResourceStateRecordImpl>(this, (r) => {
+        if (r.HXT.A(e.Item, out LogExpressionBase.IExpressionValue tagValue)) {
           return Tuple.Create(true, tagValue);
         }
         return Tuple.Create(false, tagValue);
-      }, e.GetSecondaryValue()));
+      }, e.SecondaryValue);
       // Unbinding happens only after the capture above, otherwise the captured values would
       // already be gone.
       foreach (IResourceStateRecordImpl r in this) {
         // Rebind the value for the expression
-        r.HXT.A(e.GetItem());
+        r.HXT.A(e.Item);
       }
       // The descriptor is built from the removed expression so the grid can find and drop the
       // matching column.
-      OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ResourceStateLogExpression, IResourceStateRecordImpl>(e.GetItem(), _parent)));
+      OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ResourceStateLogExpression, IResourceStateRecordImpl>(e.Item, _parent)));
     }
 
     private void _resourceResetStatisticsHandler(object source, EventArgs e) {

@@ -269,26 +269,26 @@ namespace App.Bindings {
         private void OnLogExpressionInserted(object sender, ExpressionEventArgs e) {
             // Row values captured when an expression was removed are put back onto the rows, so
             // removing and then re-inserting the same expression keeps its values.
-            LogExpressionBase.RestoreRowValues(e.GetSecondaryValue(), this, (record, value) => record.Expressions.SetValue(e.GetItem(), value));
+            LogExpressionBase.RestoreRowValues(e.SecondaryValue, this, (record, value) => record.Expressions.SetValue(e.Item, value));
             this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded,
-                new ExpressionPropertyDescriptor<ResourceUsageLogExpression, ResourceUsageRecord>(e.GetItem(), this.runner)));
+                new ExpressionPropertyDescriptor<ResourceUsageLogExpression, ResourceUsageRecord>(e.Item, this.runner)));
         }
 
         private void OnLogExpressionRemoved(object sender, ExpressionEventArgs e) {
-            e.SetSecondaryValue(LogExpressionBase.CaptureRowValues(this, record => {
+            e.SecondaryValue = LogExpressionBase.CaptureRowValues(this, record => {
                 // The flag records whether a row had a value, so rows that never had one are told
                 // apart from rows whose stored value was empty.
-                if (record.Expressions.TryGetValue(e.GetItem(), out LogExpressionBase.IExpressionValue value)) {
+                if (record.Expressions.TryGetValue(e.Item, out LogExpressionBase.IExpressionValue value)) {
                     return Tuple.Create(true, value);
                 }
                 return Tuple.Create(false, value);
-            }, e.GetSecondaryValue()));
+            }, e.SecondaryValue);
             // 清除每行的动态属性值
             foreach (var record in this) {
-                record.Expressions.Remove(e.GetItem());
+                record.Expressions.Remove(e.Item);
             }
             this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted,
-                new ExpressionPropertyDescriptor<ResourceUsageLogExpression, ResourceUsageRecord>(e.GetItem(), this.runner)));
+                new ExpressionPropertyDescriptor<ResourceUsageLogExpression, ResourceUsageRecord>(e.Item, this.runner)));
         }
 
         private void UpdateStartTime(object sender, EventArgs e) {

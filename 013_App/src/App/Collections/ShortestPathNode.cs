@@ -101,6 +101,12 @@ namespace App.Collections
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         internal ReadOnlyList<LinkRuntime> GetOutboundLinks() => this.traversingIn;
 
+        internal ReadOnlyList<LinkRuntime> InboundLinks() => this.GetInboundLinks();
+
+        internal ReadOnlyList<LinkRuntime> c() => this.GetInboundLinks();
+
+        internal ReadOnlyList<LinkRuntime> D() => this.GetOutboundLinks();
+
         /// <summary>
         /// A Bidirectional link is listed both ways whatever its ends; a link from this node to itself
         /// also lands in both lists.

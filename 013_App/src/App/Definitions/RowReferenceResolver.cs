@@ -315,6 +315,10 @@ namespace App.Definitions
             return RentFenceWithContext(runSpace, null, false, table, owner, scratchElement, null, spec);
         }
 
+        internal RowFence Create(IRunSpaceContext runSpace, Table2 table, ObjectRunSpace owner, ElementRunSpace scratchElement, FenceSpec spec) => RentFence(runSpace, table, owner, scratchElement, spec);
+
+        internal RowFence A(IRunSpaceContext runSpace, Table2 table, ObjectRunSpace owner, ElementRunSpace scratchElement, FenceSpec spec) => RentFence(runSpace, table, owner, scratchElement, spec);
+
         internal RowFence RentFenceForProperty(IRunSpaceContext tokenRunSpace, RepeatGroup group, ObjectRunSpace tableOwnerRunSpace, FenceSpec spec)
         {
             return RentFenceWithContext(tokenRunSpace, null, false, null, tableOwnerRunSpace, null, group, spec);

@@ -112,9 +112,9 @@ namespace App.Definitions
         {
             // Restores the values captured in LogSchemaAboutToChange, so rows keep their values
             // when an expression is re-inserted.
-            LogExpressionBase.RestoreRowValues(e.GetSecondaryValue(), this, (r, v) => r.ExpressionValues.SetValue(e.GetItem(), v));
+            LogExpressionBase.RestoreRowValues(e.SecondaryValue, this, (r, v) => r.ExpressionValues.SetValue(e.Item, v));
 
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<TransporterUsageLogExpression, TransporterRideRecord>(e.GetItem(), m_saeModel)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<TransporterUsageLogExpression, TransporterRideRecord>(e.Item, m_saeModel)));
         }
 
         /// <summary>
@@ -125,14 +125,14 @@ namespace App.Definitions
             // Captures each row's value for the expression, together with a flag for whether one
             // existed, before the values are removed. The capture is stored on the event args so
             // that an insert can restore it later.
-            e.SetSecondaryValue(LogExpressionBase.CaptureRowValues(this, r => { LogExpressionBase.IExpressionValue cachedValue = null; return r.ExpressionValues.TryGetValue(e.GetItem(), out cachedValue) ? Tuple.Create(true, cachedValue) : Tuple.Create(false, cachedValue); }, e.GetSecondaryValue()));
+            e.SecondaryValue = LogExpressionBase.CaptureRowValues(this, r => { LogExpressionBase.IExpressionValue cachedValue = null; return r.ExpressionValues.TryGetValue(e.Item, out cachedValue) ? Tuple.Create(true, cachedValue) : Tuple.Create(false, cachedValue); }, e.SecondaryValue);
 
             foreach (var row in this)
             {
-                row.ExpressionValues.RemoveExpression(e.GetItem());
+                row.ExpressionValues.RemoveExpression(e.Item);
             }
             
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<TransporterUsageLogExpression, TransporterRideRecord>(e.GetItem(), m_saeModel)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<TransporterUsageLogExpression, TransporterRideRecord>(e.Item, m_saeModel)));
         }
 
         private void SaeModel_ModelResetEvent(object sender, EventArgs e)

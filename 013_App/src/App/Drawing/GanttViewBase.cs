@@ -262,22 +262,22 @@ namespace App.Drawing
 		private void OnResourceUsageExpressionInserted(object sender, LogExpressionContainer<ResourceUsageLogExpression>.LogExpressionEventArgs e)
 		{
 			// Only expressions whose display type is EntityGantt get a column added on insert.
-			if (e.GetItem().GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.EntityGantt)
-				fOwnerGantt.AddExpressionColumn(new ExpressionAdapter(e.GetItem()));
+			if (e.Item.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.EntityGantt)
+				fOwnerGantt.AddExpressionColumn(new ExpressionAdapter(e.Item));
 		}
 
 		private void OnResourceUsageExpressionChanged(object sender, LogExpressionContainer<ResourceUsageLogExpression>.LogExpressionEventArgs e)
 		{
-			if (e.GetItem().GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.EntityGantt)
-				fOwnerGantt.RemoveExpressionColumn(new ExpressionAdapter(e.GetItem()));
+			if (e.Item.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.EntityGantt)
+				fOwnerGantt.RemoveExpressionColumn(new ExpressionAdapter(e.Item));
 		}
 
 		private void OnResourceUsageExpressionRemoved(object sender, LogExpressionContainer<ResourceUsageLogExpression>.LogExpressionEventArgs e)
 		{
-			if (e.GetItem().GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.EntityGantt)
-			    fOwnerGantt.AddExpressionColumn(new ExpressionAdapter(e.GetItem()));
+			if (e.Item.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.EntityGantt)
+			    fOwnerGantt.AddExpressionColumn(new ExpressionAdapter(e.Item));
             else
-                fOwnerGantt.RemoveExpressionColumn(new ExpressionAdapter(e.GetItem()));
+                fOwnerGantt.RemoveExpressionColumn(new ExpressionAdapter(e.Item));
         }
 
 		private void OnResourceUsageLogExpressionUpdated(ResourceUsageLogExpression expression)

@@ -470,17 +470,17 @@ namespace App.Elements2
 
         private void AddUsageColumnIfShown(object sender, LogExpressionContainer<ResourceUsageLogExpression>.LogExpressionEventArgs args)
         {
-            if (args.GetItem().GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.ResourceGantt)
+            if (args.Item.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.ResourceGantt)
             {
-                resourceGantt.AddUsageExpressionColumn(new ExpressionAdapter(args.GetItem()));
+                resourceGantt.AddUsageExpressionColumn(new ExpressionAdapter(args.Item));
             }
         }
 
         private void RemoveUsageColumnIfShown(object sender, LogExpressionContainer<ResourceUsageLogExpression>.LogExpressionEventArgs args)
         {
-            if (args.GetItem().GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.ResourceGantt)
+            if (args.Item.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.ResourceGantt)
             {
-                resourceGantt.RemoveUsageExpressionColumn(new ExpressionAdapter(args.GetItem()));
+                resourceGantt.RemoveUsageExpressionColumn(new ExpressionAdapter(args.Item));
             }
         }
 
@@ -490,10 +490,10 @@ namespace App.Elements2
         /// </summary>
         private void ToggleUsageColumn(object sender, LogExpressionContainer<ResourceUsageLogExpression>.LogExpressionEventArgs args)
         {
-            if (args.GetItem().GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.ResourceGantt)
-                resourceGantt.AddUsageExpressionColumn(new ExpressionAdapter(args.GetItem()));
+            if (args.Item.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.ResourceGantt)
+                resourceGantt.AddUsageExpressionColumn(new ExpressionAdapter(args.Item));
             else
-                resourceGantt.RemoveUsageExpressionColumn(new ExpressionAdapter(args.GetItem()));
+                resourceGantt.RemoveUsageExpressionColumn(new ExpressionAdapter(args.Item));
         }
 
         /// <summary>

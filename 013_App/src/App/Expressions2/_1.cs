@@ -380,6 +380,14 @@ internal class LogExpressionContainer<T> where T: LogExpressionBase
         public Object SecondaryValue { get; set; }
     }
     public event EventHandler<LogExpressionEventArgs> Inserted;
+    public void AddInsertedHandler(EventHandler<LogExpressionEventArgs> handler)
+    {
+        Inserted += handler;
+    }
+    public void RemoveInsertedHandler(EventHandler<LogExpressionEventArgs> handler)
+    {
+        Inserted -= handler;
+    }
     private void RaiseInserted(T logExpression, int index, Object undoState)
     {
         var args = new LogExpressionEventArgs(logExpression, index);
@@ -413,6 +421,14 @@ internal class LogExpressionContainer<T> where T: LogExpressionBase
         this.model.Update(FacilityModel.ChangeKind.glt);
     }
     public event EventHandler<LogExpressionEventArgs> Removed;
+    public void AddRemovedHandler(EventHandler<LogExpressionEventArgs> handler)
+    {
+        Removed += handler;
+    }
+    public void RemoveRemovedHandler(EventHandler<LogExpressionEventArgs> handler)
+    {
+        Removed -= handler;
+    }
     private void RaiseRemoved(T logExpression)
     {
         if (Removed != null)
@@ -426,6 +442,14 @@ internal class LogExpressionContainer<T> where T: LogExpressionBase
         this.model.Update(FacilityModel.ChangeKind.glt);
     }
     public event EventHandler<LogExpressionEventArgs> Changed;
+    public void AddChangedHandler(EventHandler<LogExpressionEventArgs> handler)
+    {
+        Changed += handler;
+    }
+    public void RemoveChangedHandler(EventHandler<LogExpressionEventArgs> handler)
+    {
+        Changed -= handler;
+    }
     private Object RaiseChanged(T logExpression)
     {
         var args = new LogExpressionEventArgs(logExpression);

@@ -245,9 +245,9 @@ namespace App.Bindings
         {
             // On insertion, any values captured at removal are written back into the rows. Only
             // then is the new column announced, so bound grids see the restored values at once.
-            LogExpressionBase.RestoreRowValues<ResourceRecord2>(e.GetSecondaryValue(), this, (record, newValue) => record.ExpressionValues.SetResultFromObject(e.GetItem(), newValue));
+            LogExpressionBase.RestoreRowValues<ResourceRecord2>(e.SecondaryValue, this, (record, newValue) => record.ExpressionValues.SetResultFromObject(e.Item, newValue));
 
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<InfoLogExpression, ResourceRecord2>(e.GetItem(), site)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<InfoLogExpression, ResourceRecord2>(e.Item, site)));
         }
 
         private void CustomColumns_Removed(object sender, LogExpressionContainer<InfoLogExpression>.LogExpressionEventArgs e)
@@ -259,19 +259,19 @@ namespace App.Bindings
               {
                   LogExpressionBase.IExpressionValue value = null;
 
-                  if (r.ExpressionValues.TryGetResult(e.GetItem(), out value))
+                  if (r.ExpressionValues.TryGetResult(e.Item, out value))
                       return Tuple.Create(true, value);
 
                   return Tuple.Create(false, value);
-              }, e.GetSecondaryValue());
-            e.SetSecondaryValue(customColumnValues);
+              }, e.SecondaryValue);
+            e.SecondaryValue = customColumnValues;
 
             // Values are removed only after they have been captured above. Reversing these steps
             // would lose the data needed for a restore.
             foreach (var r in this)
-                r.ExpressionValues.Remove(e.GetItem());
+                r.ExpressionValues.Remove(e.Item);
 
-            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<InfoLogExpression, ResourceRecord2>(e.GetItem(), site)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<InfoLogExpression, ResourceRecord2>(e.Item, site)));
         }
 
         protected override void InsertItem(int index, ResourceRecord2 item)

@@ -104,6 +104,15 @@ namespace App.Support
         public BreakpointRunSpace GetParentElement() => 
             this.parentElement;
 
+        public BreakpointRunSpace A() => 
+            this.GetParentElement();
+
+        public BreakpointRunSpace GetOwner() => 
+            this.GetParentElement();
+
+        public BreakpointRunSpace GetObject() => 
+            this.GetParentElement();
+
         [SpecialName]
         private void SetParentElement(BreakpointRunSpace value)
         {
@@ -133,6 +142,9 @@ namespace App.Support
         [SpecialName]
         public NodeInputLogicType GetLogicType() => 
             this.logicType;
+
+        public NodeInputLogicType b() => 
+            this.GetLogicType();
 
         [SpecialName]
         private void SetLogicType(NodeInputLogicType value)
@@ -198,6 +210,15 @@ namespace App.Support
 
         public Station2 GetLogicQueue() => 
             this.ResolveLogicQueue(false, true);
+
+        public Station2 c() => 
+            this.GetLogicQueue();
+
+        public Station2 A(bool followNode, bool followChain) => 
+            this.ResolveLogicQueue(followNode, followChain);
+
+        public bool A(TravelingEntity entity) => 
+            this.CanAccept(entity);
 
         /// <summary>
         /// followNode lets a facility-node input pass through to the input its node leads to, so a
@@ -295,6 +316,15 @@ namespace App.Support
 
         public Station2 GetLastLogicQueue() => 
             this.ResolveLogicQueue(true, true);
+
+        public Station2 E() => 
+            this.GetLastLogicQueue();
+
+        public Station2 GetStation() => 
+            this.GetLastLogicQueue();
+
+        public double A(out double excess) => 
+            this.ComputeTotalLength(out excess);
 
         /// <summary>
         /// Adds the node's pending count, the station's server and entry queue counts, and the
