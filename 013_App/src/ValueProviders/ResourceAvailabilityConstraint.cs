@@ -109,7 +109,7 @@ namespace ValueProviders
                     {
                         selectionValue = ConstraintHost().GetSelectionValue(candidate.A(), candidate.a());
                         hasTravelRequest = candidate.A().GetResourceState().a(base.OwnerObjectRunSpace, out var travelRequest);
-                        isHeadingToTarget = hasTravelRequest && !ConstraintHost().ResourceList().c() && travelRequest.MoveMode().Equals(ConstraintHost().ResourceList());
+                        isHeadingToTarget = hasTravelRequest && !ConstraintHost().ResourceList().c() && travelRequest.MoveMode.Equals(ConstraintHost().ResourceList());
                     }
                     candidates.Add(new ConstraintCandidate(candidate.A(), candidate.a(), selectionValue, hasTravelRequest, isHeadingToTarget, candidate.c(), units));
                     // This is recorded after the availability test, so the next candidate on the

@@ -133,6 +133,9 @@ namespace App.Support
         public bool IsConnected() => 
             this.connected;
 
+        public bool IsDynamic() => 
+            this.IsConnected();
+
         [SpecialName]
         private void SetConnected(bool value)
         {
@@ -313,6 +316,12 @@ namespace App.Support
             }
             return null;
         }
+
+        public object SelectTarget() => 
+            this.GetLogicTarget();
+
+        public ContainerRunSpace SelectDestination() => 
+            this.GetLogicStore();
 
         public Station2 GetLastLogicQueue() => 
             this.ResolveLogicQueue(true, true);
