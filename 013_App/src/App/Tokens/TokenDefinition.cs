@@ -126,7 +126,7 @@ public static double GetSeizedResources ( ElementRunSpace runSpace , IRunSpaceCo
 public static double GetSeizedResourceCount ( ElementRunSpace runSpace , IRunSpaceContext context)
 {
 	var token = ( TokenRunSpace )runSpace;
-	var seized = token.GetRunSpaceContext();  return seized != null ? seized.Count : 0;
+	var seized = token.GetSeizedResources();  return seized != null ? seized.Count : 0;
 
 }
 
@@ -134,7 +134,7 @@ public static double GetSeizedResourceCount ( ElementRunSpace runSpace , IRunSpa
 public static ExpressionValue GetSeizedFirstResource ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	var seized = token.GetRunSpaceContext();
+	var seized = token.GetSeizedResources();
 	return (ExpressionValue)(ElementRunSpace)(seized != null && seized.Count > 0 ? seized[0].TargetResource() : null);
 }
 
@@ -142,7 +142,7 @@ public static ExpressionValue GetSeizedFirstResource ( ElementRunSpace runSpace,
 public static ExpressionValue GetSeizedLastResource ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	var seized = token.GetRunSpaceContext();
+	var seized = token.GetSeizedResources();
 	return (ExpressionValue)(ElementRunSpace)(seized != null && seized.Count > 0 ? seized[seized.Count - 1].TargetResource() : null);
 }
 
@@ -152,7 +152,7 @@ public static ExpressionValue GetSeizedItemAtIndex ( ElementRunSpace runSpace, I
 	var token = (TokenRunSpace)runSpace;
 	// The cast truncates toward zero, so an argument of 2.9 selects item 2.
 	var index = (int)args[0].GetNumber();
-	var seized = token.GetRunSpaceContext();
+	var seized = token.GetSeizedResources();
 	// Index is 1-based; with three seized resources, 1 to 3 are valid and 0 or 4 fall into this
 	// branch.
 	if (seized == null || seized.Count < index || index < 1)
@@ -178,7 +178,7 @@ public static double GetSeizedIndexOfItem ( ElementRunSpace runSpace , IRunSpace
 	var resource = args[0].GetElement() as ObjectRunSpace;
 	// Adds one to convert the 0-based position to a 1-based index; a null resource returns 0,
 	// which cannot be confused with a valid 1-based result.
-	return resource != null ? SeizureQueries.IndexOfTarget( resource, token.GetRunSpaceContext() ) + 1 : 0;
+	return resource != null ? SeizureQueries.IndexOfTarget( resource, token.GetSeizedResources() ) + 1 : 0;
 
 }
 
@@ -188,7 +188,7 @@ public static double HasSeizedResource ( ElementRunSpace runSpace , IRunSpaceCon
 	var token = ( TokenRunSpace )runSpace;
 	// A found resource has position 0 or above, so the check is against zero, not against the
 	// 1-based index.
-	var resource = args[0].GetElement() as ObjectRunSpace;  return resource != null && SeizureQueries.IndexOfTarget( resource, token.GetRunSpaceContext() ) >= 0 ? 1 : 0;
+	var resource = args[0].GetElement() as ObjectRunSpace;  return resource != null && SeizureQueries.IndexOfTarget( resource, token.GetSeizedResources() ) >= 0 ? 1 : 0;
 
 }
 
@@ -201,7 +201,7 @@ public static double GetSeizedCapacity ( ElementRunSpace runSpace , IRunSpaceCon
 	{
 		return 0;
 	}
-	return SeizureQueries.TotalUnitsFor( resource, token.GetRunSpaceContext() );
+	return SeizureQueries.TotalUnitsFor( resource, token.GetSeizedResources() );
 
 }
 
@@ -212,7 +212,7 @@ public static double GetSeizedAggregateEfficiency ( ElementRunSpace runSpace , I
 	// The numeric argument is cast directly to the enum, so the expression must pass the enum's
 	// integer value.
 	var type = (AggregateEfficiencyType)args[ 0 ].GetNumber();
-	return SeizureQueries.AggregateSeizures( token.GetRunSpaceContext(), type );
+	return SeizureQueries.AggregateSeizures( token.GetSeizedResources(), type );
 
 }
 

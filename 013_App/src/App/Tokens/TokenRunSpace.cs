@@ -303,7 +303,7 @@ namespace App.Tokens
             return false;
         }
 
-        public List<ResourceSeizure> GetRunSpaceContext()
+        public List<ResourceSeizure> GetSeizedResources()
         {
             // Returns a new list on every call; with no associated object the list is empty.
             return associatedObjectRunSpace is { } ? associatedObjectRunSpace.SeizeRecordsView.Where(isSeizedByThis).ToList() : [];
