@@ -57,6 +57,12 @@ namespace Containers
                 }
             }
 
+        public RandomNumberSource A(int index) => this[index];
+
+        public RandomNumberSource GetStream(int index) => this[index];
+
+        public RandomNumberSource GetRSByID(int index) => this[index];
+
         private RandomNumberSource GetStreamSlow(int index)
             {
             if(index >= 0)

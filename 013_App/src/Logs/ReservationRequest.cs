@@ -43,6 +43,22 @@ internal readonly struct ReservationRequest : IEquatable<ReservationRequest>
     }
 
     /// <summary>
+    /// The stock buffer that books the stock.
+    /// </summary>
+    public StockBuffer GetStockBuffer()
+    {
+        return buffer;
+    }
+
+    /// <summary>
+    /// The material the buffer holds.
+    /// </summary>
+    public InventoryElementRunSpace b()
+    {
+        return buffer.MaterialRunSpace;
+    }
+
+    /// <summary>
     /// The component name; the buffer also books stock by this name.
     /// </summary>
     public string c()

@@ -558,6 +558,40 @@ namespace App.Definitions
 
         public int PrimaryCount => current == null ? 0 : current.GetCurrentTableRowCount();
 
+        public Table2 B() => PrimaryTable;
+
+        public Table2 GetTable() => PrimaryTable;
+
+        public ObjectRunSpace C() => PrimaryRunSpace;
+
+        public int c() => PrimaryIndex;
+
+        public int GetCurrentIndex() => PrimaryIndex;
+
+        public int D() => PrimaryCount;
+
+        public int GetCount() => PrimaryCount;
+
+        public void A(RefSetCache other) => CopyFrom(other);
+
+        public string A(Table2 table, ObjectRunSpace owner, FenceSpec spec, IRunSpaceContext runSpace) => FormatFence(table, owner, spec, runSpace);
+
+        public string A(TableSource source, ObjectRunSpace owner, FenceSpec spec, IRunSpaceContext runSpace) => FormatFenceByLink(source, owner, spec, runSpace);
+
+        public string A(TableSource source, IRunSpaceContext runSpace, ObjectRunSpace owner, bool track) => FormatLinkRow(source, runSpace, owner, track);
+
+        public RowLookup A(Table2 table, IRunSpaceContext tokenRunSpace, ObjectRunSpace owner, IRuleReporter errorReporter) => FindRowLocation(table, tokenRunSpace, owner, errorReporter);
+
+        public int[] A(Table2 table, ObjectRunSpace owner) => GetRowIndices(table, owner);
+
+        public int a(Table2 table, ObjectRunSpace tableOwnerRunSpace) => CountRowsOf(table, tableOwnerRunSpace);
+
+        public int A(RepeatingPropertyDefinition definition, IRunSpaceContext runSpace, ObjectRunSpace owner) => CountReferences(definition, runSpace, owner);
+
+        internal bool A(Table2 table, ObjectRunSpace tableOwnerRunSpace, DefinitionFlags option) => ContainsTable(table, tableOwnerRunSpace, option);
+
+        public RowRef[] d() => GetRows();
+
         public RowLookup FindRowLocation(Table2 table, IRunSpaceContext tokenRunSpace, ObjectRunSpace owner, IRuleReporter errorReporter)
         {
             if (!HasTracker(owner))

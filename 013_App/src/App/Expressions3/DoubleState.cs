@@ -24,6 +24,22 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
         NotifySubscribers();
     }
 
+    public double ToDouble() => GetValue();
+
+    public double GetNumericValue() => GetValue();
+
+    public double N() => GetValue();
+
+    public double GetReturnValue() => GetValue();
+
+    public void A(double value) => SetValue(value);
+
+    public void a(double value) => SetValue(value);
+
+    public void SetReturnValue(double value) => SetValue(value);
+
+    public void A(ContextAction handler, ArrayIndex? arrayIndex) => SubscribeStateChange(handler, arrayIndex);
+
     protected override double CoreDoubleValue => currentValue;
 
     /// <summary>
