@@ -689,6 +689,12 @@ namespace App.Experimentation
             return FMS.Name;
         }
 
+        public string ModelName => GetModelName();
+
+        public string CU() => GetModelName();
+
+        public List<ObjectInstance> GetScenarios() => BX();
+
         /// <summary>
         /// Creates an instance of the experiment scenario class.
         /// </summary>
@@ -869,6 +875,8 @@ namespace App.Experimentation
             return Fmy;
         }
 
+        public ReplicationRunType CX() => GetReplicationRunType();
+
         public void SetReplicationRunType(ReplicationRunType value)
         {
             Fmy = value;
@@ -1006,6 +1014,10 @@ namespace App.Experimentation
             return FNC;
         }
 
+        public int cB() => GetUpperPercentileValue();
+
+        public void J(int value) => SetUpperPercentileValue(value);
+
         /// <summary>
         /// Gets or sets the Percentile value for reported percentiles.
         /// </summary>
@@ -1076,6 +1088,10 @@ namespace App.Experimentation
         {
             return FND;
         }
+
+        public int cD() => GetLowerPercentileValue();
+
+        public void K(int value) => SetLowerPercentileValue(value);
 
         /// <summary>
         /// Gets or sets the Percentile value for reported percentiles.

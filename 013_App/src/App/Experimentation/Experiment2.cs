@@ -254,6 +254,16 @@ namespace App.Experimentation
 			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
 		}
 
+		public bool IsModified() => isDirty;
+
+		public void SetModified(bool value) => isDirty = value;
+
+		public List<GalteZa.IExperimentParameter> Ct() => experimentParameters;
+
+		public bool CY() => showStatistics;
+
+		public void e(bool value) => showStatistics = value;
+
 
 		private Dictionary<App.Model.ObjectInstance, ExperimentDataLists> SampleCache = new Dictionary<App.Model.ObjectInstance, ExperimentDataLists>();
 

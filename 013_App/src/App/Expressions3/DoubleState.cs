@@ -12,7 +12,7 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
 
     public double GetValue()
     {
-        return currentValue;
+        return Value;
     }
 
     /// <summary>
@@ -20,7 +20,7 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
     /// </summary>
     public void SetValue(double value)
     {
-        currentValue = value;
+        Value = value;
         NotifySubscribers();
     }
 
@@ -40,13 +40,13 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
 
     public void A(ContextAction handler, ArrayIndex? arrayIndex) => SubscribeStateChange(handler, arrayIndex);
 
-    protected override double CoreDoubleValue => currentValue;
+    protected override double CoreDoubleValue => Value;
 
     /// <summary>
     /// Writes silently, no subscribers are told.
     /// </summary>
     protected override void SetCoreDoubleValue(double value)
     {
-        currentValue = value;
+        Value = value;
     }
 }
