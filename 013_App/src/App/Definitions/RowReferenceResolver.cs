@@ -580,6 +580,10 @@ namespace App.Definitions
 
         public string A(TableSource source, IRunSpaceContext runSpace, ObjectRunSpace owner, bool track) => FormatLinkRow(source, runSpace, owner, track);
 
+        public string Remove(TableSource source, IRunSpaceContext runSpace, ObjectRunSpace owner, bool track) => FormatLinkRow(source, runSpace, owner, track);
+
+        public FenceSpec GetPosition(TableSource source) => GetLinkFence(source);
+
         public RowLookup A(Table2 table, IRunSpaceContext tokenRunSpace, ObjectRunSpace owner, IRuleReporter errorReporter) => FindRowLocation(table, tokenRunSpace, owner, errorReporter);
 
         public int[] A(Table2 table, ObjectRunSpace owner) => GetRowIndices(table, owner);
