@@ -12,7 +12,7 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
 
     public double GetValue()
     {
-        return currentValue;
+        return Value;
     }
 
     /// <summary>
@@ -20,17 +20,33 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
     /// </summary>
     public void SetValue(double value)
     {
-        currentValue = value;
+        Value = value;
         NotifySubscribers();
     }
 
-    protected override double CoreDoubleValue => currentValue;
+    public double ToDouble() => GetValue();
+
+    public double GetNumericValue() => GetValue();
+
+    public double N() => GetValue();
+
+    public double GetReturnValue() => GetValue();
+
+    public void A(double value) => SetValue(value);
+
+    public void a(double value) => SetValue(value);
+
+    public void SetReturnValue(double value) => SetValue(value);
+
+    public void A(ContextAction handler, ArrayIndex? arrayIndex) => SubscribeStateChange(handler, arrayIndex);
+
+    protected override double CoreDoubleValue => Value;
 
     /// <summary>
     /// Writes silently, no subscribers are told.
     /// </summary>
     protected override void SetCoreDoubleValue(double value)
     {
-        currentValue = value;
+        Value = value;
     }
 }
