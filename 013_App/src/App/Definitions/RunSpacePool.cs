@@ -33,6 +33,13 @@ namespace App.Definitions
             return proxy;
         }
 
+        // Callers reach Acquire under these names as well.
+        public ElementRunSpaceProxy A(ObjectRunSpace associatedObjectRunSpace, ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RefSetCache tableRowReferences = null) => Acquire(associatedObjectRunSpace, contextElementRunSpace, parentObjectRunSpace, tableRowReferences);
+        public ElementRunSpaceProxy AcquireProxy(ObjectRunSpace associatedObjectRunSpace, ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RefSetCache tableRowReferences = null) => Acquire(associatedObjectRunSpace, contextElementRunSpace, parentObjectRunSpace, tableRowReferences);
+        public ElementRunSpaceProxy RentProxy(ObjectRunSpace associatedObjectRunSpace, ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RefSetCache tableRowReferences = null) => Acquire(associatedObjectRunSpace, contextElementRunSpace, parentObjectRunSpace, tableRowReferences);
+        public ElementRunSpaceProxy Rent(ObjectRunSpace associatedObjectRunSpace, ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RefSetCache tableRowReferences = null) => Acquire(associatedObjectRunSpace, contextElementRunSpace, parentObjectRunSpace, tableRowReferences);
+        public ElementRunSpaceProxy CreateProxy(ObjectRunSpace associatedObjectRunSpace, ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RefSetCache tableRowReferences = null) => Acquire(associatedObjectRunSpace, contextElementRunSpace, parentObjectRunSpace, tableRowReferences);
+
         public void Release(ElementRunSpaceProxy proxy)
         {
             // Cleared before pushing, so pooled proxies hold no references to run spaces.

@@ -109,6 +109,24 @@ namespace App.Drawing
             BJ();
         }
 
+        public ModelContext GetModelContext() => this.ay();
+
+        /// <summary>
+        /// True once the project has a file, so it can be packaged.
+        /// </summary>
+        public bool IsSaved() => !string.IsNullOrEmpty(this.FilePath);
+
+        public bool ContainsRun(ExperimentRunner run) => this.Models.Contains(run);
+
+        /// <summary>
+        /// Finds a model by name; false when no model has that name.
+        /// </summary>
+        public bool TryGetRunner(string name, out ExperimentRunner runner)
+        {
+            runner = this.FindModel(name);
+            return runner != null;
+        }
+
         /// <summary>
         /// The first handler to subscribe receives every held message, after which the buffer is
         /// emptied; later subscribers receive only messages raised after they join.

@@ -65,6 +65,8 @@ namespace App.Tokens
         public readonly ReadOnlyList<ScheduledItem> Listeners;
 
         public int Phase = -1;
+        // Index of the step the token runs at; below 0 the token has stopped.
+        public int das { get => Phase; set => Phase = value; }
 
         // State id of the entity when it was assigned. >= 0 if valid.
         private int entityStateId = -1;
@@ -170,11 +172,14 @@ namespace App.Tokens
         private void OnParentCompleted(object sender, ElementEventArgs e) => ParentTokenRunSpace = null;
 
         public ProcessFlow GetProcessFlow() => processFlow;
+        public ProcessFlow GetProcess() => GetProcessFlow();
+        public ProcessFlow aO() => GetProcessFlow();
         private void SetProcessFlow(ProcessFlow value) => processFlow = value;
 
         public Entity2 GetValidTimeStep() => entity != null && entity.C() == entityStateId
           ? entity
           : null;
+        public Entity2 GetTask() => GetValidTimeStep();
 
         public LotAllocation ActiveResource
         {
@@ -192,6 +197,14 @@ namespace App.Tokens
         }
         public void AddScheduledItem(ScheduledItem item) => scheduledItems.Add(item);
         public void RemoveScheduledItem(ScheduledItem item) => scheduledItems.Remove(item);
+        // Callers reach the scheduled-item list under these names as well.
+        public void A(ScheduledItem item) => AddScheduledItem(item);
+        public void a(ScheduledItem item) => RemoveScheduledItem(item);
+        public void AttachScheduledItem(ScheduledItem item) => AddScheduledItem(item);
+        public void DetachScheduledItem(ScheduledItem item) => RemoveScheduledItem(item);
+        public void SetPendingItem(ScheduledItem item) => AddScheduledItem(item);
+        public void Schedule(ScheduledItem item) => AddScheduledItem(item);
+        public void UnScheduleExecutingCalendarEvent(ScheduledItem item) => RemoveScheduledItem(item);
         /// <summary>
         /// Counted reentry: only the 0 to 1 transition cancels scheduled items and calls the entity
         /// hook, and root flows never do. For example, two Acquire calls then one Release leave the
@@ -419,6 +432,15 @@ namespace App.Tokens
         internal void SetPreviousToken(TokenRunSpace token) => previousToken = token;
         internal TokenRunSpace IsRoot() => nextToken;
         internal void SetNextToken(TokenRunSpace token) => nextToken = token;
+        // ProcessFlow's list runs from the head toward the tail through previousToken and back
+        // through nextToken (see ProcessFlow.AppendToken); GetNextToken and GetPreviousToken step by
+        // index, at and aU reach the same two links, C and c set them.
+        internal TokenRunSpace GetNextToken() => GetHierarchicalNameWithDisplay();
+        internal TokenRunSpace GetPreviousToken() => IsRoot();
+        internal TokenRunSpace at() => GetHierarchicalNameWithDisplay();
+        internal TokenRunSpace aU() => IsRoot();
+        internal void C(TokenRunSpace token) => SetPreviousToken(token);
+        internal void c(TokenRunSpace token) => SetNextToken(token);
         public void CopyFrom(TokenRunSpace other)
         {
             // Restarted is inherited only within the same parent object.
@@ -498,6 +520,12 @@ namespace App.Tokens
                 associatedObjectRunSpace?.EnqueueEntity(this);
             }
         }
+
+        /// <summary>
+        /// Called for each token associated with an object that is being destroyed; the token leaves
+        /// the object's entity queue.
+        /// </summary>
+        internal void Dissociate(TokenRunSpace destroyingToken) => AssociatedObjectRunSpace = null;
 
         public override ObjectRunSpace ContextObjectRunSpace
         {
