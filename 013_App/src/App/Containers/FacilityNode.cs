@@ -36,11 +36,11 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
     // Callers reach the bound external node and the object the node is attached to under these
     // names as well.
     public global::App.Elements.ExternalNode ExternalNode => this.BoundExternalNode;
-    public global::App.Elements.ExternalNode HIw => this.BoundExternalNode;
+    public global::App.Elements.ExternalNode HIw { get => this.BoundExternalNode; set => this.BoundExternalNode = value; }
     public global::App.Facility.AttachedObjectType AttachedTo => this.AttachedObject;
     public global::App.Facility.AttachedObjectType ParentObject => this.AttachedObject;
     public global::App.Facility.AttachedObjectType ParentElement => this.AttachedObject;
-    public global::App.Facility.AttachedObjectType HIX => this.AttachedObject;
+    public global::App.Facility.AttachedObjectType HIX { get => this.AttachedObject; set => this.AttachedObject = value; }
     /// <summary>Where the node stands.</summary>
     public global::Engine.Location2 Point => this.Position;
     private global::App.Storage.ExpressionProperty inputDistanceSource;

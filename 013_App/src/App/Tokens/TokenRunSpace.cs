@@ -59,6 +59,7 @@ namespace App.Tokens
         private readonly EventHandler<ElementEventArgs> parentCompletedHandler;
 
         public StepBase simulationHost;
+        public StepBase daS { get => simulationHost; set => simulationHost = value; }
 
         private Entity2 entity;
         private LotAllocation activeResource;
@@ -111,6 +112,12 @@ namespace App.Tokens
         /// GetNameWithDisplay keeps it across Clear.
         /// </summary>
         public DoubleState GetStatistics() => (DoubleState)StateRunSpaces[0];
+        public DoubleState aM() => GetStatistics();
+        // Callers reach these run space members under short names as well.
+        public RefSetCache csu => TableRows;
+        public ObjectRunSpace dxS => ParentObjectRunSpace2;
+        public ReadOnlyList<ScheduledItem> dau => Listeners;
+        public ReadOnlyList<Subscription> daW => Subscriptions;
         public int GetRunSpaceIndex() => runSpaceIndex;
         private bool IsSeizedByThis(ResourceSeizure seizure) => seizure.Queue() == this;
 
@@ -180,6 +187,7 @@ namespace App.Tokens
           ? entity
           : null;
         public Entity2 GetTask() => GetValidTimeStep();
+        public Entity2 ao() => GetValidTimeStep();
 
         public LotAllocation ActiveResource
         {
@@ -250,6 +258,7 @@ namespace App.Tokens
         public int GetActiveCount() => activeCount;
         private void SetActiveCount(int value) => activeCount = value;
         public bool IsActive() => GetActiveCount() > 0;
+        public bool aR() => IsActive();
         public void Subscribe(TokenRunSpace token, EventHandler<ElementEventArgs> handler = null)
         {
             subscriptions.Add(new Subscription(token, handler));
@@ -372,11 +381,14 @@ namespace App.Tokens
         /// subscribers.
         /// </summary>
         internal void GetHierarchicalDisplayName() => completed?.Invoke(this, new ElementEventArgs(this));
+        internal void @as() => GetHierarchicalDisplayName();
 
         /// <summary>
         /// Resets the token for reuse: unhooks from its parent and from subscribed tokens, hands
         /// scheduled items back, clears links, counters and flags.
         /// </summary>
+        internal void aT() => GetNameWithDisplay();
+
         internal void GetNameWithDisplay()
         {
             // Remove ourself as an event subscriber.
@@ -475,6 +487,8 @@ namespace App.Tokens
 
         public bool IsPaused() => HasFlag(TokenFlags.Paused);
         public void SetPaused(bool value) => SetFlag(TokenFlags.Paused, value);
+        public bool aV() => IsPaused();
+        public void C(bool value) => SetPaused(value);
 
         public bool IsTraced() => HasFlag(TokenFlags.Traced);
         public void SetTraced(bool value) => SetFlag(TokenFlags.Traced, value);
@@ -484,6 +498,7 @@ namespace App.Tokens
 
         public bool IsDeferred() => HasFlag(TokenFlags.Deferred);
         public void SetDeferred(bool value) => SetFlag(TokenFlags.Deferred, value);
+        public bool aw() => IsDeferred();
 
         public bool IsLocked() => HasFlag(TokenFlags.Locked);
         public void SetLocked(bool value) => SetFlag(TokenFlags.Locked, value);
@@ -496,6 +511,7 @@ namespace App.Tokens
 
         public bool IsDebugging() => HasFlag(TokenFlags.Debugging);
         public void SetDebugging(bool value) => SetFlag(TokenFlags.Debugging, value);
+        public void f(bool value) => SetDebugging(value);
 
         public bool IsHeld() => HasFlag(TokenFlags.Held);
         public void SetHeld(bool value) => SetFlag(TokenFlags.Held, value);
