@@ -43,6 +43,7 @@ using Dorvetec;
 using GalteZa.Extensions;
 using Dorvetec.DorvetecEnums;
 using App.Links;
+using NamedItemList = Presentation.NamedItemList;
 
 namespace App.Drawing
 {
@@ -110,6 +111,11 @@ namespace App.Drawing
         }
 
         public ModelContext GetModelContext() => this.ay();
+
+        // Callers reach the symbol list and the model lookup under short names as well.
+        public SymbolList bz() => this.ExtensionStore;
+
+        public ExperimentRunner n(string name) => this.FindModel(name);
 
         /// <summary>
         /// True once the project has a file, so it can be packaged.
