@@ -59,12 +59,15 @@ namespace App.Tokens
         private readonly EventHandler<ElementEventArgs> parentCompletedHandler;
 
         public StepBase simulationHost;
+        public StepBase daS { get => simulationHost; set => simulationHost = value; }
 
         private Entity2 entity;
         private LotAllocation activeResource;
         public readonly ReadOnlyList<ScheduledItem> Listeners;
 
         public int Phase = -1;
+        // Index of the step the token runs at; below 0 the token has stopped.
+        public int das { get => Phase; set => Phase = value; }
 
         // State id of the entity when it was assigned. >= 0 if valid.
         private int entityStateId = -1;
@@ -109,6 +112,12 @@ namespace App.Tokens
         /// GetNameWithDisplay keeps it across Clear.
         /// </summary>
         public DoubleState GetStatistics() => (DoubleState)StateRunSpaces[0];
+        public DoubleState aM() => GetStatistics();
+        // Callers reach these run space members under short names as well.
+        public RefSetCache csu => TableRows;
+        public ObjectRunSpace dxS => ParentObjectRunSpace2;
+        public ReadOnlyList<ScheduledItem> dau => Listeners;
+        public ReadOnlyList<Subscription> daW => Subscriptions;
         public int GetRunSpaceIndex() => runSpaceIndex;
         private bool IsSeizedByThis(ResourceSeizure seizure) => seizure.Queue() == this;
 
@@ -170,11 +179,15 @@ namespace App.Tokens
         private void OnParentCompleted(object sender, ElementEventArgs e) => ParentTokenRunSpace = null;
 
         public ProcessFlow GetProcessFlow() => processFlow;
+        public ProcessFlow GetProcess() => GetProcessFlow();
+        public ProcessFlow aO() => GetProcessFlow();
         private void SetProcessFlow(ProcessFlow value) => processFlow = value;
 
         public Entity2 GetValidTimeStep() => entity != null && entity.C() == entityStateId
           ? entity
           : null;
+        public Entity2 GetTask() => GetValidTimeStep();
+        public Entity2 ao() => GetValidTimeStep();
 
         public LotAllocation ActiveResource
         {
@@ -192,6 +205,14 @@ namespace App.Tokens
         }
         public void AddScheduledItem(ScheduledItem item) => scheduledItems.Add(item);
         public void RemoveScheduledItem(ScheduledItem item) => scheduledItems.Remove(item);
+        // Callers reach the scheduled-item list under these names as well.
+        public void A(ScheduledItem item) => AddScheduledItem(item);
+        public void a(ScheduledItem item) => RemoveScheduledItem(item);
+        public void AttachScheduledItem(ScheduledItem item) => AddScheduledItem(item);
+        public void DetachScheduledItem(ScheduledItem item) => RemoveScheduledItem(item);
+        public void SetPendingItem(ScheduledItem item) => AddScheduledItem(item);
+        public void Schedule(ScheduledItem item) => AddScheduledItem(item);
+        public void UnScheduleExecutingCalendarEvent(ScheduledItem item) => RemoveScheduledItem(item);
         /// <summary>
         /// Counted reentry: only the 0 to 1 transition cancels scheduled items and calls the entity
         /// hook, and root flows never do. For example, two Acquire calls then one Release leave the
@@ -237,6 +258,7 @@ namespace App.Tokens
         public int GetActiveCount() => activeCount;
         private void SetActiveCount(int value) => activeCount = value;
         public bool IsActive() => GetActiveCount() > 0;
+        public bool aR() => IsActive();
         public void Subscribe(TokenRunSpace token, EventHandler<ElementEventArgs> handler = null)
         {
             subscriptions.Add(new Subscription(token, handler));
@@ -359,11 +381,14 @@ namespace App.Tokens
         /// subscribers.
         /// </summary>
         internal void GetHierarchicalDisplayName() => completed?.Invoke(this, new ElementEventArgs(this));
+        internal void @as() => GetHierarchicalDisplayName();
 
         /// <summary>
         /// Resets the token for reuse: unhooks from its parent and from subscribed tokens, hands
         /// scheduled items back, clears links, counters and flags.
         /// </summary>
+        internal void aT() => GetNameWithDisplay();
+
         internal void GetNameWithDisplay()
         {
             // Remove ourself as an event subscriber.
@@ -419,6 +444,15 @@ namespace App.Tokens
         internal void SetPreviousToken(TokenRunSpace token) => previousToken = token;
         internal TokenRunSpace IsRoot() => nextToken;
         internal void SetNextToken(TokenRunSpace token) => nextToken = token;
+        // ProcessFlow's list runs from the head toward the tail through previousToken and back
+        // through nextToken (see ProcessFlow.AppendToken); GetNextToken and GetPreviousToken step by
+        // index, at and aU reach the same two links, C and c set them.
+        internal TokenRunSpace GetNextToken() => GetHierarchicalNameWithDisplay();
+        internal TokenRunSpace GetPreviousToken() => IsRoot();
+        internal TokenRunSpace at() => GetHierarchicalNameWithDisplay();
+        internal TokenRunSpace aU() => IsRoot();
+        internal void C(TokenRunSpace token) => SetPreviousToken(token);
+        internal void c(TokenRunSpace token) => SetNextToken(token);
         public void CopyFrom(TokenRunSpace other)
         {
             // Restarted is inherited only within the same parent object.
@@ -453,6 +487,8 @@ namespace App.Tokens
 
         public bool IsPaused() => HasFlag(TokenFlags.Paused);
         public void SetPaused(bool value) => SetFlag(TokenFlags.Paused, value);
+        public bool aV() => IsPaused();
+        public void C(bool value) => SetPaused(value);
 
         public bool IsTraced() => HasFlag(TokenFlags.Traced);
         public void SetTraced(bool value) => SetFlag(TokenFlags.Traced, value);
@@ -462,6 +498,7 @@ namespace App.Tokens
 
         public bool IsDeferred() => HasFlag(TokenFlags.Deferred);
         public void SetDeferred(bool value) => SetFlag(TokenFlags.Deferred, value);
+        public bool aw() => IsDeferred();
 
         public bool IsLocked() => HasFlag(TokenFlags.Locked);
         public void SetLocked(bool value) => SetFlag(TokenFlags.Locked, value);
@@ -474,6 +511,7 @@ namespace App.Tokens
 
         public bool IsDebugging() => HasFlag(TokenFlags.Debugging);
         public void SetDebugging(bool value) => SetFlag(TokenFlags.Debugging, value);
+        public void f(bool value) => SetDebugging(value);
 
         public bool IsHeld() => HasFlag(TokenFlags.Held);
         public void SetHeld(bool value) => SetFlag(TokenFlags.Held, value);
@@ -498,6 +536,12 @@ namespace App.Tokens
                 associatedObjectRunSpace?.EnqueueEntity(this);
             }
         }
+
+        /// <summary>
+        /// Called for each token associated with an object that is being destroyed; the token leaves
+        /// the object's entity queue.
+        /// </summary>
+        internal void Dissociate(TokenRunSpace destroyingToken) => AssociatedObjectRunSpace = null;
 
         public override ObjectRunSpace ContextObjectRunSpace
         {
