@@ -87,7 +87,7 @@ namespace AggregateInstructions
 				{
 					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
 					{
-						PropertyInstance otherreference = fj.a().GetNameStore().d()[objstatus.Count()][this.property.dup];
+						PropertyInstance otherreference = fj.a().GetNameStore().d()[objstatus.Count][this.property.dup];
 						aggregateValue += ( double )otherreference.A( runSpaceContext, fj.b(), elementRunSpace, contextElement, isEquationEvaluation );
 					}
 				}

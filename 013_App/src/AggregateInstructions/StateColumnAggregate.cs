@@ -111,7 +111,7 @@ namespace AggregateInstructions
 				{
 					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
 					{
-						StateRunSpace sf = objRef.GetRunSpace( objstatus.Count() ).StateRunSpaces[this.state.IntegerValue];
+						StateRunSpace sf = objRef.GetRunSpace( objstatus.Count ).StateRunSpaces[this.state.IntegerValue];
 						aggregateValue += sf.ExpressionValue.GetNumber();
 					}
 				}

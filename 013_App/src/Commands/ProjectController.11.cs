@@ -33,7 +33,7 @@ namespace Commands
 
         private void EditGeoPosition(CommandItem command)
         {
-            if (CurrentModelObject() == null)
+            if (CurrentModelObject == null)
             {
                 return;
             }
@@ -42,7 +42,7 @@ namespace Commands
             // The object moves only if the user confirms the prompt.
             var run = ActiveRun.Bp();
 
-            AldaLix.GeographicPoint position = run.W().A(CurrentModelObject().Position);
+            AldaLix.GeographicPoint position = run.W().A(CurrentModelObject.Position);
 
             GeoCoordinate coordinate = new()
             {
@@ -59,7 +59,7 @@ namespace Commands
 
         private void ApplyGeoPosition(CommandItem command)
         {
-            if (CurrentModelObject() == null)
+            if (CurrentModelObject == null)
             {
                 return;
             }

@@ -152,7 +152,7 @@ namespace Commands
 		{
 			if (this.dockPanel == null)
 			{
-				this.dockPanel = new SynchronizedListView(new ProjectMaterialSelector(this, this.GetProjectContext().GetProject()?.MaterialSet()));
+				this.dockPanel = new SynchronizedListView(new ProjectMaterialSelector(this, this.GetProjectContext().GetProject()?.MaterialSet));
 			}
 			return this.dockPanel;
 		}
@@ -211,7 +211,7 @@ namespace Commands
 		/// </summary>
 		internal void ApplyProjectMaterial(MaterialBase material)
 		{
-			MaterialBase existing = this.GetProjectContext().GetProject().MaterialSet().FindEquivalent(material);
+			MaterialBase existing = this.GetProjectContext().GetProject().MaterialSet.FindEquivalent(material);
 			if (this.GetActiveView2() != null)
 			{
 				if (existing != null)
@@ -221,7 +221,7 @@ namespace Commands
 				}
 				material = FragmentSerializer.CloneMaterial(material, this.GetServices());
 				this.ApplyMaterial(material);
-				this.GetProjectContext().GetProject().MaterialSet().Add(material);
+				this.GetProjectContext().GetProject().MaterialSet.Add(material);
 			}
 		}
 
@@ -290,7 +290,7 @@ namespace Commands
 		{
 			if (this.headerPanel == null)
 			{
-				this.headerPanel = new SynchronizedListView(new ProjectSkyBoxSelector(this, this.GetProjectContext().GetProject()?.SkyBoxMaterialSet()));
+				this.headerPanel = new SynchronizedListView(new ProjectSkyBoxSelector(this, this.GetProjectContext().GetProject()?.SkyBoxMaterialSet));
 			}
 			return this.headerPanel;
 		}
@@ -334,7 +334,7 @@ namespace Commands
 		/// </summary>
 		internal void ApplyProjectSkyBox(MaterialBase material)
 		{
-			MaterialBase existing = this.GetProjectContext().GetProject().SkyBoxMaterialSet().FindEquivalent(material);
+			MaterialBase existing = this.GetProjectContext().GetProject().SkyBoxMaterialSet.FindEquivalent(material);
 			if (this.GetActiveObject() != null)
 			{
 				if (existing != null)
@@ -343,7 +343,7 @@ namespace Commands
 					return;
 				}
 				this.ApplySkyBox(material);
-				this.GetProjectContext().GetProject().SkyBoxMaterialSet().Add(material);
+				this.GetProjectContext().GetProject().SkyBoxMaterialSet.Add(material);
 			}
 		}
 
@@ -405,7 +405,7 @@ namespace Commands
 		{
 			if (this.menuPanel == null)
 			{
-				this.menuPanel = new SynchronizedListView(new ProjectObjectPanel(this, this.GetProjectContext().GetProject()?.SharedStore()));
+				this.menuPanel = new SynchronizedListView(new ProjectObjectPanel(this, this.GetProjectContext().GetProject()?.SharedStore));
 			}
 			return this.menuPanel;
 		}
@@ -459,7 +459,7 @@ namespace Commands
 		/// </summary>
 		internal void ApplyProjectPathDecorator(PathDecorator decorator)
 		{
-			PathDecorator existing = this.GetProjectContext().GetProject().SharedStore().FindEquivalent(decorator);
+			PathDecorator existing = this.GetProjectContext().GetProject().SharedStore.FindEquivalent(decorator);
 			if (this.GetActiveObject() != null)
 			{
 				if (existing != null)
@@ -470,7 +470,7 @@ namespace Commands
 				decorator = DecoratorSerializer.CloneDecorator(decorator, this.GetServices());
 				if (this.TryApplyPathDecorator(decorator))
 				{
-					this.GetProjectContext().GetProject().SharedStore().Add(decorator);
+					this.GetProjectContext().GetProject().SharedStore.Add(decorator);
 				}
 			}
 		}
@@ -546,7 +546,7 @@ namespace Commands
 
 		private void ExecuteMovePathDecorator(CommandItem command)
 		{
-			this.GetProjectContext().UndoManager.Execute(new ElementMoveCommand(this.GetProjectContext().GetProject().SharedStore(), this.resultCache));
+			this.GetProjectContext().UndoManager.Execute(new ElementMoveCommand(this.GetProjectContext().GetProject().SharedStore, this.resultCache));
 		}
 
 		private void OnPathDecoratorReleased(object sender, ValueEventArgs<PathDecorator> e)
@@ -1193,7 +1193,7 @@ namespace Commands
 		/// </summary>
 		private void ExecuteAddNewStep(CommandItem command)
 		{
-			if (!this.HasFlaggedEntity())
+			if (!this.HasFlaggedEntity)
 			{
 				this.CurrentStepSetPanel().AddNewStep();
 			}
@@ -1201,12 +1201,12 @@ namespace Commands
 
 		private void UpdateStepSetCommand(CommandItem command)
 		{
-			command.SetEnabled(this.CurrentStepSetPanel() != null && !this.HasFlaggedEntity());
+			command.SetEnabled(this.CurrentStepSetPanel() != null && !this.HasFlaggedEntity);
 		}
 
 		private void ExecuteRemoveSelectedSteps(CommandItem command)
 		{
-			if (!this.HasFlaggedEntity())
+			if (!this.HasFlaggedEntity)
 			{
 				this.CurrentStepSetPanel().RemoveSelectedSteps();
 			}
@@ -1215,7 +1215,7 @@ namespace Commands
 		private void UpdateRemoveSelectedSteps(CommandItem command)
 		{
 			command.SetEnabled(false);
-			if (this.CurrentStepSetPanel() != null && !this.HasFlaggedEntity())
+			if (this.CurrentStepSetPanel() != null && !this.HasFlaggedEntity)
 			{
 				command.SetEnabled(this.CurrentStepSetPanel().CanEditSelection());
 			}
@@ -1224,7 +1224,7 @@ namespace Commands
 
 		private void ExecuteLinkSelectedStep(CommandItem command)
 		{
-			if (!this.HasFlaggedEntity())
+			if (!this.HasFlaggedEntity)
 			{
 				this.CurrentStepSetPanel().LinkSelectedStep();
 			}
@@ -1236,7 +1236,7 @@ namespace Commands
 			command.SetVisible(false);
 			// Linking is offered only for a step that can be linked and is not linked yet.
 			// Unlinking is offered only when it is linked.
-			if (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetProcess() != null && !this.HasFlaggedEntity())
+			if (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetProcess() != null && !this.HasFlaggedEntity)
 			{
 				ProcessElement.PasteFlags flags = this.CurrentStepSetPanel().Document.GetProcess().GetPasteFlags(this.CurrentStepSetPanel().Document.SelectedIndex);
 				command.SetEnabled(!flags.IsLinked && flags.CanLink);
@@ -1246,7 +1246,7 @@ namespace Commands
 
 		private void ExecuteUnlinkSelectedStep(CommandItem command)
 		{
-			if (!this.HasFlaggedEntity())
+			if (!this.HasFlaggedEntity)
 			{
 				this.CurrentStepSetPanel().UnlinkSelectedStep();
 			}
@@ -1256,7 +1256,7 @@ namespace Commands
 		{
 			command.SetEnabled(false);
 			command.SetVisible(false);
-			if (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetProcess() != null && !this.HasFlaggedEntity())
+			if (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetProcess() != null && !this.HasFlaggedEntity)
 			{
 				ProcessElement.PasteFlags flags = this.CurrentStepSetPanel().Document.GetProcess().GetPasteFlags(this.CurrentStepSetPanel().Document.SelectedIndex);
 				command.SetEnabled(flags.IsLinked);
@@ -1357,7 +1357,7 @@ namespace Commands
 		{
 			if (this.CurrentStepSetPanel() != null)
 			{
-				this.CurrentStepSetPanel().SelectStep(command.GetCurrentValue() as IProcessInfo, !this.HasFlaggedEntity());
+				this.CurrentStepSetPanel().SelectStep(command.GetCurrentValue() as IProcessInfo, !this.HasFlaggedEntity);
 			}
 		}
 

@@ -716,7 +716,7 @@ namespace Commands
                         FormatExceptionDetails(oa));
                     if (of == ExceptionResult.Option1)
                     {
-                        using (IClipboardPayload od = CreateClipboardTarget().GetSession())
+                        using (IClipboardPayload od = CreateClipboardTarget.GetSession())
                         {
                             od.SetString(oi);
                         }

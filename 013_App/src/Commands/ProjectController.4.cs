@@ -152,12 +152,12 @@ namespace Commands
 		{
 			// The clipboard target is looked up again inside the block, so it must return a usable
 			// target on each call.
-			if (ActiveModelView3() != null && host != null && CreateClipboardTarget() != null)
+			if (ActiveModelView3() != null && host != null && CreateClipboardTarget != null)
 			{
 				System.Drawing.Image image = ActiveModelView3().ak();
 				if (image != null)
 				{
-					using (IClipboardPayload session = CreateClipboardTarget().GetSession())
+					using (IClipboardPayload session = CreateClipboardTarget.GetSession())
 					{
 						session.SetImage(image);
 					}

@@ -210,9 +210,9 @@ internal sealed partial class ProjectController : IDisposable
 	{
 		if (GetProjectContext().A() != null)
 		{
-			for (int index = 0; index < GetProjectContext().A().ExtensionStore().Number; index++)
+			for (int index = 0; index < GetProjectContext().A().ExtensionStore.Number; index++)
 			{
-				SymbolDefinition symbol = GetProjectContext().A().ExtensionStore().GetAt(index);
+				SymbolDefinition symbol = GetProjectContext().A().ExtensionStore.GetAt(index);
 				b(symbol);
 			}
 			A((IGridObject)null, (PropertyGridContext)null, null);

@@ -578,7 +578,7 @@ namespace Engine
         /// </summary>
         public static IEnumerable<DottedNameSegment> GetDottedNames(Token2[] tokens, int start, int past)
         {
-            int count = SequenceHelper.FromIndex(tokens, start).TakeWhile((tok, i) => tok.Kind() == ItemState.Member1 && i < past - start + 1).Count();
+            int count = SequenceHelper.FromIndex(tokens, start).TakeWhile((tok, i) => tok.Kind == ItemState.Member1 && i < past - start + 1).Count();
             // This is evaluated lazily. Each prefix is rebuilt from tokens when enumerated, so
             // changes to tokens before enumeration show up in the result.
             IEnumerable<DottedNameSegment> validTokenLists = Enumerable.Reverse(Enumerable.Range(start, count)).Select(index => new DottedNameSegment() { Index = index, DottedName = string.Join(".", SequenceHelper.FromIndex(tokens, start).Take(index - start + 1).Select(t => t.Text)) });

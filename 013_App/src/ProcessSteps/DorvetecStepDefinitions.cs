@@ -482,7 +482,7 @@ namespace ProcessSteps
 
 			public void SetValue(double value)
 			{
-				state.NumericValue(value);
+				state.NumericValue = value;
 			}
 
 			/// <summary>

@@ -488,10 +488,10 @@ namespace App.Elements2
             return (from x in GetModel().GetFacility().GetDefinitionRegistry().AllReferences
                     where IsForeignReference(x)
                     orderby x.Name
-                    select x).SelectMany(z => from x in z.Definition().GetProperties().OfType<RepeatingPropertyDefinition>()
-                                              where x.Owner == z.Definition().GetProperties() && x.GetVisiblitySetting(z.Definition().GetProperties())
+                    select x).SelectMany(z => from x in z.Definition.GetProperties().OfType<RepeatingPropertyDefinition>()
+                                              where x.Owner == z.Definition.GetProperties() && x.GetVisiblitySetting(z.Definition.GetProperties())
                                               orderby x.Name
-                                              select Tuple.Create(z.Name() + "." + x.Name, x.ChildDefinitions));
+                                              select Tuple.Create(z.Name + "." + x.Name, x.ChildDefinitions));
         }
 
         public void HasCategories()

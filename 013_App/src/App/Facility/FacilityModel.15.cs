@@ -567,7 +567,7 @@ namespace App.Facility
 
         private IEnumerable<string> GetFunctionNames(string prefix)
         {
-            IEnumerable<string> names = this.GetExpressionFunctions().Where(function => function.IsPublic()).Select(function => function.Name);
+            IEnumerable<string> names = this.GetExpressionFunctions().Where(function => function.IsPublic).Select(function => function.Name);
             // With a prefix, only names starting with it, case-insensitively, are kept and the
             // prefix is stripped; for "Math." the name "Math.Max" becomes "Max".
             if (!string.IsNullOrEmpty(prefix))
