@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace App.Support2;
+
+/// <summary>
+/// Finds currencies by their ISO 4217 codes among the regions the .NET library knows.
+/// </summary>
+internal static class CurrencyConverter
+{
+    private static readonly Lazy<Dictionary<string, RegionInfo>> regionsByCode = new Lazy<Dictionary<string, RegionInfo>>(LoadRegions);
+
+    /// <summary>
+    /// The code is matched without regard to case. An unknown code still gives a currency, one
+    /// without details, so callers can drop it.
+    /// </summary>
+    public static CurrencyInfo FindCurrency(string code)
+    {
+        regionsByCode.Value.TryGetValue(code, out RegionInfo details);
+        return new CurrencyInfo(details?.ISOCurrencySymbol ?? code, details);
+    }
+
+    private static Dictionary<string, RegionInfo> LoadRegions()
+    {
+        var regions = new Dictionary<string, RegionInfo>(StringComparer.OrdinalIgnoreCase);
+        foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
+        {
+            RegionInfo region;
+            try
+            {
+                region = new RegionInfo(culture.Name);
+            }
+            catch (ArgumentException)
+            {
+                continue;
+            }
+            if (!string.IsNullOrEmpty(region.ISOCurrencySymbol) && !regions.ContainsKey(region.ISOCurrencySymbol))
+            {
+                regions.Add(region.ISOCurrencySymbol, region);
+            }
+        }
+        return regions;
+    }
+}
