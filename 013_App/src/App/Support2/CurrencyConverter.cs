@@ -21,6 +21,11 @@ internal static class CurrencyConverter
         return new CurrencyInfo(details?.ISOCurrencySymbol ?? code, details);
     }
 
+    /// <summary>
+    /// True when the code names a currency that the library knows; callers drop any other code.
+    /// </summary>
+    public static bool b(string code) => FindCurrency(code).GetDetails() != null;
+
     private static Dictionary<string, RegionInfo> LoadRegions()
     {
         var regions = new Dictionary<string, RegionInfo>(StringComparer.OrdinalIgnoreCase);
