@@ -64,6 +64,11 @@ namespace Engine
 			return from table in this where NameComparer.AreEqual( name, table.Name ) select table;
 		}
 
+		public IEnumerable<UserFunctionTable> FindAllByName( string name )
+		{
+			return FilterByName( name );
+		}
+
 		#region BindingList overrides
 		
 		/// <summary>
@@ -109,6 +114,11 @@ namespace Engine
 
 				_model.ReplaceChildEntry( index, oldValue, item );
 			}
+		}
+
+		public void Replace( int index, UserFunctionTable item )
+		{
+			ReplaceAt( index, item );
 		}
 
 		#endregion

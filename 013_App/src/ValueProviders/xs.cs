@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
@@ -6,6 +7,7 @@ using App.Facility;
 using App.Support2;
 
 using ListDefinition = App.Properties.ListDefinition;
+using IListRestorer = PropertyGrid.IListRestorer;
 
 namespace ValueProviders
 {
@@ -96,6 +98,57 @@ namespace ValueProviders
 		public ListDefinition d(string category)
 		{
 			return this.FirstOrDefault(list => Csv.NameComparer.NamesEqual(list.Name, category));
+		}
+
+		//================================================================================================
+		public ListDefinition Find(string name)
+		{
+			return d(name);
+		}
+
+		//================================================================================================
+		/// <summary>
+		/// Every list of the given name, compared as names are.
+		/// </summary>
+		public IEnumerable<ListDefinition> FindByName(string name)
+		{
+			return this.Where(list => Csv.NameComparer.NamesEqual(list.Name, name));
+		}
+
+		//================================================================================================
+		/// <summary>
+		/// Removes the list, first gathering from the model's listeners the handles they need to
+		/// restore their references to it; returns those handles (null if the list is absent).
+		/// </summary>
+		public object RemoveAndNotify(ListDefinition item)
+		{
+			int index = IndexOf(item);
+			if (index == -1)
+			{
+				return null;
+			}
+
+			// Gathered while the list is still in place, so listeners can still reach it.
+			var restoreHandles = new Dictionary<IListRestorer, object>();
+			mModule.RestoreElementHandles(item, restoreHandles);
+
+			RemoveAt(index);
+
+			return restoreHandles;
+		}
+
+		//================================================================================================
+		/// <summary>
+		/// Counterpart of RemoveAndNotify: reinserts the list and hands the listeners back their handles.
+		/// </summary>
+		public void InsertAndNotify(int index, ListDefinition item, object restoreHandles)
+		{
+			Insert(index, item);
+
+			if (restoreHandles is Dictionary<IListRestorer, object> handles)
+			{
+				mModule.NotifyListRestored(item, index, handles);
+			}
 		}
 
 		//================================================================================================

@@ -407,6 +407,40 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 		return OrderTablesBySequence(this.OfType<Table2>(), GetExportSequence());
 	}
 
+	public Table2 A(string name) => FindTable(name);
+
+	public Table2 Find(string name) => FindTable(name);
+
+	public Table2 FindByName(string name) => FindTable(name);
+
+	public IEnumerable<Table2> GetAll() => this;
+
+	public Table2 CreateNew() => AddNew();
+
+	public Table2 CreateNext() => AddNew();
+
+	public void ReplaceAt(int index, Table2 table) => SetTable(index, table);
+
+	public void A(int index, Table2 table) => SetTable(index, table);
+
+	public RefSetCache B(string name) => BuildRunSpace(name);
+
+	public IEnumerable<string> GetImportTables() => GetImportSequence();
+
+	public IEnumerable<string> GetExportTables() => GetExportSequence();
+
+	public IEnumerable<string> d() => GetExportSequence();
+
+	public void A(IEnumerable<string> value) => SetImportSequence(value);
+
+	public void a(IEnumerable<string> value) => SetExportSequence(value);
+
+	public Table2[] E() => GetImportOrderedTables();
+
+	public Table2[] e() => GetExportOrderedTables();
+
+	public Table2[] ToExportArray() => GetExportOrderedTables();
+
 	public void RegisterGuid(Guid id)
 	{
 		registeredGuids.Add(id);

@@ -34,5 +34,20 @@ namespace App.Support
             }
             return null;
         }
+
+        /// <summary>
+        /// The function with this name, or null (the same lookup as <see cref="A"/>).
+        /// </summary>
+        public ExpressionFunctionItem Find(string name) => A(name);
+
+        public ExpressionFunctionItem FindByName(string name) => A(name);
+
+        /// <summary>
+        /// Puts the function at this index in place of the one there.
+        /// </summary>
+        public void Replace(int index, ExpressionFunctionItem function)
+        {
+            this[index] = function;
+        }
     }
 }
