@@ -512,6 +512,12 @@ namespace App.Tables
             manager.Clear();
         }
 
+        public void A(ObjectRunSpace ownerRunSpace, int index) => SetCurrentRow(ownerRunSpace, index);
+
+        public void C(ObjectRunSpace ownerRunSpace) => ClearRow(ownerRunSpace);
+
+        public int c(ObjectRunSpace ownerRunSpace) => GetRowCount(ownerRunSpace);
+
         public int GetRowCount(ObjectRunSpace ownerRunSpace)
         {
             int runIndex = this.GetRunIndex();
@@ -762,6 +768,10 @@ namespace App.Tables
             // Missing is returned when every source came up empty; it is not an exception.
             return RowLookup.Missing;
         }
+
+        public int A(RefSetCache references, ObjectRunSpace tableOwnerRunSpace) => ResolveIndex(references, tableOwnerRunSpace);
+
+        public int A(IRunSpaceContext context, ElementRunSpace referencesParent, ObjectRunSpace ownerRunSpace) => FindRowIndex(context, referencesParent, ownerRunSpace);
 
         public int ResolveIndex(RefSetCache references, ObjectRunSpace tableOwnerRunSpace)
         {

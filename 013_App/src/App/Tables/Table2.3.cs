@@ -695,6 +695,8 @@ namespace App.Tables
             return ImportRecordsWithType(readerHelper, ImportType, false, readerHelper.TimeIndexedGridDataInfo);
         }
 
+        public ImportRecordsResult ImportFromStream(Func<Stream> openDataForImport) => ImportFromStreamFactory(openDataForImport);
+
         public ImportAttemptResult ImportFromProvider(TableImportReason importReason,
                                             LogLevel2 scriptContext,
                                             IAddInDataCache sessionCache,

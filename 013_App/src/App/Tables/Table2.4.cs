@@ -285,6 +285,14 @@ namespace App.Tables
             isSorted = value;
         }
 
+        public void SetExportOnEndOfReplication(bool value) => SetCached(value);
+
+        public void SetExportOnPublishPlan(bool value) => SetDirty(value);
+
+        public void SetExportOnProjectSave(bool value) => SetLocked(value);
+
+        public void SetExportPlanOnProjectSave(bool value) => SetVisible(value);
+
         public void SetActiveExportBinding(NamedDataBinding val)
         {
             exportBinding = val;
@@ -769,6 +777,8 @@ namespace App.Tables
             return activeExportBinding != null && activeExportBinding.IsBound();
         }
 
+        public bool IsBound => HasImportBinding();
+
         public bool HasExportBinding()
         {
             return exportBinding != null && exportBinding.IsBound();
@@ -1030,6 +1040,8 @@ namespace App.Tables
             }
             return null;
         }
+
+        internal int A(ObjectRunSpace runSpace, IRunSpaceContext context, ElementRunSpace element, UnitConversionsSet unitConversions) => GetIntervalIndex(runSpace, context, element, unitConversions);
 
         internal int GetIntervalIndex(ObjectRunSpace runSpace, IRunSpaceContext context, ElementRunSpace element, UnitConversionsSet unitConversions)
         {

@@ -458,6 +458,8 @@ namespace App.Tables
             GetExportTracker().d();
         }
 
+        public System.Drawing.Color A(int tableRow, ObjectRunSpace owner) => GetCellColor(tableRow, owner);
+
         public System.Drawing.Color GetCellColor(int tableRow, ObjectRunSpace owner)
         {
             // this is only called for UI drawing, so use the column's formatting, if any

@@ -1011,6 +1011,17 @@ internal partial class Table2 : IAutoCompleteSource, Dorvetec.IItemDescriptor, I
 		}
 	}
 
+	/// <summary>
+	/// The four columns each target adds to the bindings, in order: value, text, count, then the
+	/// within-bounds probability.
+	/// </summary>
+	private IEnumerable<object> EnumerateColumnValues(TableTarget target)
+	{
+		ChildItemEnumerator enumerator = new ChildItemEnumerator(-2);
+		enumerator.Source = target;
+		return enumerator;
+	}
+
 	private sealed class ChildItemEnumerator : IEnumerable<object>, IEnumerable, IEnumerator<object>, IEnumerator, IDisposable
 	{
 		public ChildItemEnumerator(int initialState)

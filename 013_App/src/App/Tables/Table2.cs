@@ -368,6 +368,12 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         return nameStore;
     }
 
+    public TableGridBinder bz() => GetNameStore();
+
+    public TableGridBinder PropertyType() => GetNameStore();
+
+    public ElementCollection bZ() => GetScopeContext();
+
     public ChildCollection GetChildCollection()
     {
         return childCollection;
