@@ -235,6 +235,53 @@ namespace App.Model
             set => SwitchProperty = value;
         }
 
+        public PropertyDefinition SwitchNumericProperty
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        /// <summary>The switch property, as the step definitions name it (SetPropertyValue is its value).</summary>
+        public PropertyDefinition PropertyDefinitionLinkToSetProperty
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
+        public double SetPropertyValue
+        {
+            get => SwitchNumericValue;
+            set => SwitchNumericValue = value;
+        }
+
+        /// <summary>
+        /// The property whose value decides whether a value is required for this one: required when
+        /// its number meets SwitchNumericCondition against the condition value, or when its value is
+        /// one of the texts in RequiredValueSwitchNumericConditionText.
+        /// </summary>
+        public PropertyDefinition RequiredValueSwitchNumericProperty { get; set; }
+
+        public string RequiredValueSwitchNumericConditionText { get; set; }
+
+        public double RequiredValueSwitchNumericConditionValue { get; private set; }
+
+        public void SetRequiredValueSwitchNumericConditionValue(double value)
+        {
+            RequiredValueSwitchNumericConditionValue = value;
+        }
+
+        public PropertyDefinition RequiredPropertyInfo
+        {
+            get => RequiredValueSwitchNumericProperty;
+            set => RequiredValueSwitchNumericProperty = value;
+        }
+
+        public string RequiredValues
+        {
+            get => RequiredValueSwitchNumericConditionText;
+            set => RequiredValueSwitchNumericConditionText = value;
+        }
+
         /// <summary>How the switch property's number is compared with SwitchNumericValue for this property to apply.</summary>
         public SwitchNumericConditions SwitchNumericCondition { get; set; }
 
