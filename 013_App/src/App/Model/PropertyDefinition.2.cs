@@ -22,6 +22,19 @@ namespace App.Model
     /// </summary>
     internal partial class PropertyDefinition : IGridObject
     {
+        /// <summary>
+        /// The table this property is a column of; null for a property that is no table column.
+        /// The table's column set sets it when the column is added.
+        /// </summary>
+        public Table2 HXb { get; internal set; }
+
+        public Table2 ParentTable => HXb;
+
+        public Table2 OwnerTable => HXb;
+
+        /// <summary>Whether this property is a column of a table.</summary>
+        public bool ba() => HXb != null;
+
         /// <summary>The name the property grid shows for this definition.</summary>
         public string GetGridObjectInstanceName()
         {
