@@ -41,6 +41,30 @@ namespace App.Definitions
 			});
 		}
 
+		public bool A(string name, TableData data, out TableData oldData) => ReplaceTable(name, data, out oldData);
+
+		public bool A(string name, out TableData oldData) => RemoveTable(name, out oldData);
+
+		public bool a(string name, out TableData data) => TryGetTable(name, out data);
+
+		public void a(List<string> presentationOrder) => ApplyPresentationOrder(presentationOrder);
+
+		public IEnumerable<string> a() => OrderedTableNames();
+
+		public string[] A(string name) => GetTraits(name);
+
+		public void A(string name, string[] value) => SetTraits(name, value);
+
+		public string B() => GetSelectedName();
+
+		public void a(string name) => SetSelectedName(name);
+
+		public void A(EventHandler handler) => AddChangedHandler(handler);
+
+		public object b(string name) => CreateTableView(name);
+
+		public object C(string name) => CreateAlternateTableView(name);
+
 		/// <summary>
 		/// Adds or overwrites. oldData is filled only when the name already existed.
 		/// </summary>
