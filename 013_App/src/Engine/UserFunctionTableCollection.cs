@@ -61,7 +61,7 @@ namespace Engine
 		{
 			// Lazy query: it is evaluated each time it is enumerated, against the list as it is at
 			// that moment.
-			return from table in this where NameComparer.AreEqual( name, table.Name ) select table;
+			return from table in this.Items where NameComparer.AreEqual( name, table.Name ) select table;
 		}
 
 		public IEnumerable<UserFunctionTable> FindAllByName( string name )
