@@ -61,7 +61,12 @@ namespace Engine
 		{
 			// Lazy query: it is evaluated each time it is enumerated, against the list as it is at
 			// that moment.
-			return from table in this where NameComparer.AreEqual( name, table.Name ) select table;
+			return from table in this.Items where NameComparer.AreEqual( name, table.Name ) select table;
+		}
+
+		public IEnumerable<UserFunctionTable> FindAllByName( string name )
+		{
+			return FilterByName( name );
 		}
 
 		#region BindingList overrides
@@ -109,6 +114,11 @@ namespace Engine
 
 				_model.ReplaceChildEntry( index, oldValue, item );
 			}
+		}
+
+		public void Replace( int index, UserFunctionTable item )
+		{
+			ReplaceAt( index, item );
 		}
 
 		#endregion
