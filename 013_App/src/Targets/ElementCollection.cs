@@ -266,6 +266,7 @@ namespace Targets
         public void AddPropertyDefinition(PropertyDefinition property)
         {
             properties.Add(property);
+            property.HXb = owner;
         }
 
         public void AddProperty(PropertyDefinition property) => AddPropertyDefinition(property);
@@ -276,6 +277,7 @@ namespace Targets
             foreach (PropertyDefinition property in properties.ToArray())
             {
                 properties.Remove(property);
+                property.HXb = null;
             }
             propertySettings.Clear();
             keyProperty = null;
