@@ -14,7 +14,7 @@ namespace App.Model
     /// property grid (display name, category, description), its default value and whether a value
     /// is required. Each row of the definition set gets one instance of it, made by CreateInstance.
     /// </summary>
-    internal partial class PropertyDefinition : INotifyPropertyChanged
+    internal partial class PropertyDefinition : INotifyPropertyChanged, GalteZa.IPropertyDefinition
     {
         /// <summary>
         /// Carries an object's value over when its property is replaced by another definition: it

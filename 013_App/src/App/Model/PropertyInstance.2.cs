@@ -10,9 +10,10 @@ namespace App.Model
 
     /// <summary>
     /// The rest of PropertyInstance: its rows in the property grid, initial values, and the changes of
-    /// the object's parent definition that a kind of property reacts to (a plain text value reacts to none).
+    /// the object's parent definition that a kind of property reacts to (a plain text value reacts to none),
+    /// and its reading by add-ins (IPropertyReader) in the run spaces of their execution context.
     /// </summary>
-    internal partial class PropertyInstance
+    internal partial class PropertyInstance : GalteZa.IPropertyReader
     {
         /// <summary>How the value is edited in the property grid unless a kind of property says otherwise.</summary>
         protected virtual PropertyGridFeel DefaultFeelName => PropertyGridFeel.edit;
@@ -259,6 +260,16 @@ namespace App.Model
                 return (double)EvaluateValue(null, null, null, null, false, -1);
             executionContext.ThrowIfCrossThread();
             return (double)EvaluateValue(executionContext.GetModelObject(), executionContext.GetParentObject(), null, executionContext.GetForeignObject(), false, executionContext.GetScopeLevel());
+        }
+
+        /// <summary>The value as text in the run spaces an add-in's execution context gives.</summary>
+        public virtual string GetStringValue(GalteZa.IExecutionContext context)
+        {
+            App.Memory.ExecutionContextBase executionContext = context as App.Memory.ExecutionContextBase;
+            if (executionContext == null)
+                return (string)EvaluateValue(null, null, null, null, false, -1);
+            executionContext.ThrowIfCrossThread();
+            return (string)EvaluateValue(executionContext.GetModelObject(), executionContext.GetParentObject(), null, executionContext.GetForeignObject(), false, executionContext.GetScopeLevel());
         }
 
         public string EvaluateString(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)

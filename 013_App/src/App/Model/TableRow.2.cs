@@ -4,13 +4,17 @@ namespace App.Model
     using System.Collections.Generic;
     using System.Linq;
     using App.Bindings;
+    using PropertyGrid;
+    using ValueProviders;
 
     /// <summary>
     /// The rest of TableRow: the object instance that owns it, its lookups of a value by a test,
     /// which take the lookup's mode and pass it on (a row holds one value per definition, so every
-    /// mode looks at the same values), and which of its values name a property of the model.
+    /// mode looks at the same values), which of its values name a property of the model, its reading
+    /// by add-ins (IPropertyReaders: each value is the reader of its property) and its rows in the
+    /// property grid.
     /// </summary>
-    internal sealed partial class TableRow
+    internal sealed partial class TableRow : GalteZa.IPropertyReaders, IGridObject
     {
         /// <summary>The object instance that owns the row, or null when a table or an element owns it.</summary>
         public ObjectInstance Instance => dvn as ObjectInstance;
@@ -42,6 +46,35 @@ namespace App.Model
         {
             PropertyInstance property = GetProperty(name);
             return property == null ? Enumerable.Empty<string>() : property.GetCandidatePropertyReferences().Select(reference => reference.ReferenceName);
+        }
+    
+
+        GalteZa.IPropertyReader GalteZa.IPropertyReaders.GetProperty(string Name) => GetProperty(Name);
+
+        /// <summary>The row stays with its owner after an add-in has read it; reading holds nothing to release.</summary>
+        void IDisposable.Dispose()
+        {
+        }
+
+        /// <summary>The row is shown under the name of the property it is a row of (its set's name).</summary>
+        public string GetGridObjectClassName() => dvo.Name;
+
+        public string GetGridObjectDescription() => Definition?.GetGridObjectDescription();
+
+        /// <summary>The name of the object that owns the row.</summary>
+        public string GetGridObjectInstanceName() => (dvn as IGridObject)?.GetGridObjectInstanceName();
+
+        /// <summary>The set's categories, then each value's rows (the values look up their category items in the list).</summary>
+        public GridItemList GetGridPropertyItemList(GridItemList initialList, PropertyGridContext propertyBagDefinition)
+        {
+            foreach (PropertyGroup category in dvo.Categories())
+            {
+                PropertyGridItem categoryProperty = category.Property() == null ? null : initialList.Find(category.Property().Name);
+                initialList.Add(PropertyGridItem.Category(category.Name, category.DisplayName(), categoryProperty, category.Description, category.InitiallyExpanded));
+            }
+            foreach (PropertyInstance value in values)
+                value.AlternateGetGridItemProperties(dvo, initialList);
+            return initialList;
         }
     }
 }
