@@ -1,16 +1,30 @@
 namespace App.Model
 {
+    using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using App.Bindings;
+    using App.Definitions;
+    using App.Elements;
+    using App.Facility;
+    using App.Inventory;
     using App.Properties;
+    using App.Storage;
+    using App.Tables;
+    using App.Tokens;
+    using Dorvetec.DorvetecEnums;
+    using Dorvetec.SMX.PropertyDefinitions;
+    using GalteZa;
+    using Targets;
     using ValueProviders;
 
     /// <summary>
     /// The rest of PropertyDefinitionSet: the bag nodes it keeps for its properties, by the
     /// properties' positions (the defaults this set gives each property in place of its own),
-    /// its lookups by name, and the repeating property it belongs to.
+    /// its lookups by name, the repeating property it belongs to, and the definitions as add-ins
+    /// see and add them (IPropertyDefinitions: each Add method adds a definition of its kind).
     /// </summary>
-    internal sealed partial class PropertyDefinitionSet
+    internal sealed partial class PropertyDefinitionSet : IPropertyDefinitions
     {
         private readonly List<BagNode> bags = new List<BagNode>();
 
@@ -49,5 +63,126 @@ namespace App.Model
         public PropertyDefinition GetProperty(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
 
         public PropertyDefinition GetOwnProperty(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
+    
+
+        int IDorvetecCollection<IPropertyDefinition>.Count => Count;
+
+        IPropertyDefinition IDorvetecCollection<IPropertyDefinition>.this[int index] => this[index];
+
+        IPropertyDefinition INamedDorvetecCollection<IPropertyDefinition>.this[string name] => this[name];
+
+        IEnumerator<IPropertyDefinition> IEnumerable<IPropertyDefinition>.GetEnumerator()
+        {
+            foreach (PropertyDefinition definition in definitions)
+                yield return definition;
+        }
+
+        /// <summary>Adds a definition an add-in asks for and gives it back.</summary>
+        private T AddDefinition<T>(T definition) where T : PropertyDefinition
+        {
+            Add(definition);
+            return definition;
+        }
+
+        private T AddDefinition<T>(T definition, string defaultString) where T : PropertyDefinition
+        {
+            definition.DefaultString = defaultString;
+            return AddDefinition(definition);
+        }
+
+        IPropertyDefinition IPropertyDefinitions.AddStringProperty(string Name, string DefaultValue) => AddDefinition(new StringSchemaProperty(Name), DefaultValue);
+
+        IPropertyDefinition IPropertyDefinitions.AddRealProperty(string Name, double DefaultValue) => AddDefinition(new NumericPropertyDefinition(Name, NumericDataType.Real, DefaultValue.ToString(CultureInfo.CurrentCulture)));
+
+        IPropertyDefinition IPropertyDefinitions.AddExpressionProperty(string Name, string DefaultValue) => AddDefinition(new ExpressionPropertyDefinition(Name), DefaultValue);
+
+        IDateTimePropertyDefinition IPropertyDefinitions.AddDateTimeProperty(string Name, DateTime DefaultValue) => AddDefinition(new DateTimePropertyDefinition(Name), DefaultValue.ToString(CultureInfo.CurrentCulture));
+
+        IListReferencePropertyDefinition IPropertyDefinitions.AddListReferenceProperty(string Name) => AddDefinition(new ListPropertyDefinition(Name));
+
+        IRateTableReferencePropertyDefinition IPropertyDefinitions.AddRateTableReferenceProperty(string Name) => AddDefinition(new RateTablePropertyDefinition(Name));
+
+        ITableReferencePropertyDefinition IPropertyDefinitions.AddTableReferenceProperty(string Name) => AddDefinition(new TableProperty(Name));
+
+        IPropertyDefinition IPropertyDefinitions.AddStateProperty(string Name) => AddDefinition(new StateReferenceProperty(Name));
+
+        IScheduleReferencePropertyDefinition IPropertyDefinitions.AddScheduleReferenceProperty(string Name) => AddDefinition(new ScheduleProperty(Name));
+
+        IDayPatternReferencePropertyDefinition IPropertyDefinitions.AddDayPatternReferenceProperty(string Name) => AddDefinition(new DayPatternPropertyDefinition(Name));
+
+        ISelectionRuleReferencePropertyDefinition IPropertyDefinitions.AddSelectionRuleReferenceProperty(string Name) => AddDefinition(new SelectionRulePropertyDefinition(Name));
+
+        /// <summary>The old group call: adds the group and gives back its inner definitions.</summary>
+        IPropertyDefinitions IPropertyDefinitions.AddRepeatGroup(string Name, string Description)
+        {
+            RepeatingPropertyDefinition group = AddDefinition(new RepeatingPropertyDefinition(Name, Owner));
+            group.Description = Description;
+            return group.PropertyDefinitions;
+        }
+
+        IRepeatGroupPropertyDefinition IPropertyDefinitions.AddRepeatGroupProperty(string Name) => AddDefinition(new RepeatingPropertyDefinition(Name, Owner));
+
+        IObjectTypeReferencePropertyDefinition IPropertyDefinitions.AddObjectTypeReferenceProperty(string Name) => AddDefinition(new ObjectTypePropertyDefinition(Name));
+
+        IObjectInstanceReferencePropertyDefinition IPropertyDefinitions.AddObjectInstanceReferenceProperty(string Name) => AddDefinition(new App.Properties.ObjectReferenceProperty(Name));
+
+        IEntityInstanceReferencePropertyDefinition IPropertyDefinitions.AddEntityInstanceReferenceProperty(string Name) => AddDefinition(new ObjectInstanceReferenceProperty(Name));
+
+        ITransporterInstanceReferencePropertyDefinition IPropertyDefinitions.AddTransporterInstanceReferenceProperty(string Name) => AddDefinition(new TransporterPropertyDefinition(Name));
+
+        ITransporterInstanceListReferencePropertyDefinition IPropertyDefinitions.AddTransporterInstanceListReferenceProperty(string Name) => AddDefinition(new TransporterListPropertyDefinition(Name));
+
+        IBooleanPropertyDefinition IPropertyDefinitions.AddBooleanProperty(string Name) => AddDefinition(new BooleanPropertyDefinition(Name));
+
+        ISteeringBehaviorReferencePropertyDefinition IPropertyDefinitions.AddSteeringBehaviorReferenceProperty(string name) => AddDefinition(new TravelSteeringBehaviorPropertyDefinition(name));
+
+        IChangeoverMatrixReferencePropertyDefinition IPropertyDefinitions.AddChangeoverMatrixReferenceProperty(string name) => AddDefinition(new ChangeoverMatrixPropertyDefinition(name));
+
+        ISequenceNumberPropertyDefinition IPropertyDefinitions.AddSequenceNumberProperty(string name) => AddDefinition(new SequenceNumberDefinition(name));
+
+        /// <summary>An element reference of the given element kind (the kinds as the App's own steps name them).</summary>
+        private IElementReferencePropertyDefinition AddElementReference(string name, Type elementType) => AddDefinition(new ElementReferenceProperty(name, elementType));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddActivityReferenceProperty(string name) => AddElementReference(name, typeof(ActivityElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddBatchLogicReferenceProperty(string name) => AddElementReference(name, typeof(BatchLogicElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddChangeoverLogicReferenceProperty(string name) => AddElementReference(name, typeof(ChangeoverLogic2));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddCostCenterReferenceProperty(string name) => AddElementReference(name, typeof(CostCenterElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddFailureReferenceProperty(string name) => AddElementReference(name, typeof(FailureElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddInventoryReferenceProperty(string name) => AddElementReference(name, typeof(InventoryElement3));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddMaterialReferenceProperty(string name) => AddElementReference(name, typeof(MaterialElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddMonitorReferenceProperty(string name) => AddElementReference(name, typeof(MonitorElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddNetworkReferenceProperty(string name) => AddElementReference(name, typeof(NetworkElementInstance));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddNeuralNetworkReferenceProperty(string name) => AddElementReference(name, typeof(NeuralNetworkElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddOperationReferenceProperty(string name) => AddElementReference(name, typeof(SeizeElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddOutputStatisticReferenceProperty(string name) => AddElementReference(name, typeof(OutputStatisticElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddProcessReferenceProperty(string name) => AddElementReference(name, typeof(ProcessElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddRegulatorReferenceProperty(string name) => AddElementReference(name, typeof(RegulatorElement2));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddRoutingGroupReferenceProperty(string name) => AddElementReference(name, typeof(RoutingGroupDefinition));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddStateStatisticReferenceProperty(string name) => AddElementReference(name, typeof(StateStatisticElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddStationReferenceProperty(string name) => AddElementReference(name, typeof(StationElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddStorageReferenceProperty(string name) => AddElementReference(name, typeof(StorageElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddTallyStatisticReferenceProperty(string name) => AddElementReference(name, typeof(StatisticElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddTaskSequenceReferenceProperty(string name) => AddElementReference(name, typeof(TaskSequenceElement));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddTimerReferenceProperty(string name) => AddElementReference(name, typeof(TimerInstance));
     }
 }
