@@ -18,6 +18,7 @@ namespace AgentPopulations
         private readonly ModelContext context;
         private readonly List<IDisplayContainer> elements = new List<IDisplayContainer>();
         private readonly Dictionary<IDisplayContainer, string> names = new Dictionary<IDisplayContainer, string>();
+        private readonly SelectionSet selection = new SelectionSet();
 
         protected ChangeKind(ISelectionHandler selectionHandler, ModelContext context)
         {
@@ -264,6 +265,11 @@ namespace AgentPopulations
 
         public void A(ISelectionHandler handler) => SetSelectionHandler(handler);
 
+        /// <summary>The objects selected in the container's views.</summary>
+        public SelectionSet GetSelection() => selection;
+
+        public SelectionSet O() => GetSelection();
+
         /// <summary>Whether the selected elements may be deleted, moved or resized; a kind of container that holds fixed elements says no.</summary>
         public virtual bool SelectedObjectsCanBeDeleted => true;
 
@@ -281,6 +287,9 @@ namespace AgentPopulations
         public virtual bool CanCopy(IXmlPersistable element) => true;
 
         public virtual bool CanCut(IXmlPersistable element) => true;
+
+        /// <summary>Whether an element is written when the selection it is in is copied; every one in the base.</summary>
+        public virtual bool ShouldCopyWithSelectionSet(IXmlPersistable element, SelectionSet selection) => true;
 
         /// <summary>Every element shown in the container; a kind of container adds the ones it keeps elsewhere.</summary>
         internal virtual IEnumerable<IDisplayContainer> ExistingObjects => elements;

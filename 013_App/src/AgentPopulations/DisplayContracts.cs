@@ -154,7 +154,7 @@ namespace AgentPopulations
 
 	internal interface ISelectionMoveRule
 	{
-		bool CanMoveUnderSelectionSet(SnapService snapService);
+		bool CanMoveUnderSelectionSet(SelectionSet selection);
 	}
 
 	internal enum DisplayGroupKind

@@ -177,7 +177,7 @@ namespace Display
 
     internal interface IMoveConstraint
     {
-        bool CanMoveUnderSelectionSet(SelectionSet selection);
+        bool CanMoveUnderSelectionSet(AgentPopulations.SelectionSet selection);
     }
 
     public enum SelectionShape

@@ -172,7 +172,7 @@ namespace App.Containers
       return false;
     }
 
-    protected override bool CanMoveUnderSelectionSet( IPositionedObject item , SnapService selection )
+    protected override bool CanMoveUnderSelectionSet( IPositionedObject item , AgentPopulations.SelectionSet selection )
     {
       // Links without interior points have nothing to move.
       if ( item is IPathSegment && ((IPathSegment) item).CG().InteriorPoints == null )

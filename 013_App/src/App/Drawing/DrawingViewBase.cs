@@ -946,7 +946,7 @@ namespace App.Drawing
 			return false;
 		}
 
-		protected virtual bool CanMoveUnderSelectionSet(IPositionedObject movable, SnapService selection)
+		protected virtual bool CanMoveUnderSelectionSet(IPositionedObject movable, AgentPopulations.SelectionSet selection)
 		{
 			// Objects with locked edits never move, whatever the selection rule says.
 			ILockable lockable = movable as ILockable;

@@ -1461,7 +1461,7 @@ namespace App.Tokens
 				return base.CanCut(BS2);
 		}
 
-		public override bool ShouldCopyWithSelectionSet(IXmlPersistable BS2, SnapService BT2)
+		public override bool ShouldCopyWithSelectionSet(IXmlPersistable BS2, AgentPopulations.SelectionSet BT2)
 		{
 			if (!base.ShouldCopyWithSelectionSet(BS2, BT2))
 				return false;

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+
+namespace AgentPopulations
+{
+    /// <summary>
+    /// The objects selected in a drawing container's views, in the order they were selected.
+    /// </summary>
+    internal class SelectionSet
+    {
+        private readonly List<IPositionedObject> items = new List<IPositionedObject>();
+
+        public bool HasItems() => items.Count > 0;
+
+        public bool a() => HasItems();
+
+        /// <summary>True when nothing is selected.</summary>
+        public bool D() => items.Count == 0;
+
+        /// <summary>True when exactly one object is selected.</summary>
+        public bool B() => items.Count == 1;
+
+        /// <summary>The first selected object, or null when nothing is selected.</summary>
+        public IPositionedObject b() => items.Count > 0 ? items[0] : null;
+
+        public int GetCount() => items.Count;
+
+        public int c() => GetCount();
+
+        public IEnumerable<IPositionedObject> GetItems() => items;
+
+        public IEnumerable<IPositionedObject> A() => GetItems();
+
+        public IEnumerable<IPositionedObject> C() => GetItems();
+
+        public bool A(IPositionedObject item) => items.Contains(item);
+
+        public bool Exists(Predicate<IPositionedObject> match) => items.Exists(match);
+
+        public bool a(Predicate<IPositionedObject> match) => Exists(match);
+
+        public bool AnySelected(Predicate<IPositionedObject> match) => Exists(match);
+
+        /// <summary>True when every selected object matches (so also when nothing is selected).</summary>
+        public bool A(Predicate<IPositionedObject> match) => items.TrueForAll(match);
+
+        /// <summary>
+        /// Runs the action on each selected object. It goes over a copy, so an action that changes
+        /// the selection still visits the objects selected when it began.
+        /// </summary>
+        public void ForEach(Action<IPositionedObject> action) => Array.ForEach(items.ToArray(), action);
+
+        public void A(Action<IPositionedObject> action) => ForEach(action);
+    }
+}
