@@ -47,7 +47,7 @@ namespace AgentModel
         public Agent2(ObjectRunSpace owner, SimulationRun run, AttachedObjectType objectType, RunSpaceManager agentPopulationData)
             : base(owner, run, objectType)
         {
-            GetRunSpaceContext().SubscribeStateChange(OnDesiredVelocityChanged, null);
+            DesiredSpeed.SubscribeStateChange(OnDesiredVelocityChanged, null);
             IsReportable().SubscribeStateChange(OnMovementStateChanged, null);
 
             // Agent Populations: Handle null agentPopulationData by creating a new one.
@@ -81,10 +81,7 @@ namespace AgentModel
         }
 
 
-        public new DoubleState GetRunSpaceContext()
-        {
-            return (DoubleState)StateRunSpaces[6];
-        }
+        public DoubleState DesiredSpeed => (DoubleState)StateRunSpaces[6];
 
 
         public override string Name
@@ -609,7 +606,7 @@ namespace AgentModel
 
         private void OnDesiredVelocityChanged(StateRunSpace state)
         {
-            IsReportable().SetVelocity(GetRunSpaceContext().GetValue());
+            IsReportable().SetVelocity(DesiredSpeed.GetValue());
         }
 
 
@@ -956,7 +953,7 @@ namespace AgentModel
                     // value. Only initial objects are placed at the definition's location under
                     // the population owner's parent; agents created later are placed by whatever
                     // creates them.
-                    GetRunSpaceContext().SetInitialValue((double)agentType.ParentCostCenterProperty().Evaluate(this, ParentObjectRunSpace2));
+                    DesiredSpeed.SetInitialValue((double)agentType.ParentCostCenterProperty().Evaluate(this, ParentObjectRunSpace2));
                     if (this.creationReason == ObjectCreationReason.RunInitialization)
                     {
                         SetNewLocation(GetHierarchicalDisplayName().GetOwner().ParentObjectRunSpace2, EntityLocationType.FreeSpace, new Location2(agentType.Location.X, agentType.Location.Y, agentType.Location.Z));

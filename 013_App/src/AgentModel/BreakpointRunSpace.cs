@@ -52,7 +52,7 @@ namespace AgentModel
             return owner.TryTriggerBreakpoint(token, ParentObjectRunSpace2);
         }
 
-        public new TransferConstraintsType GetRunSpaceContext()
+        public TransferConstraintsType GetInputConstraint()
         {
             return inputConstraint;
         }

@@ -84,7 +84,7 @@ namespace ValueProviders
 		{
 			get
 			{
-				foreach (LinkRuntime link in this.facilityObject.GetRunSpaceContext())
+				foreach (LinkRuntime link in this.facilityObject.GetLinks())
 				{
 					LinkedQueue<EdgeNode>.QueueEnumerator items = link.MovementItems().Enumerate();
 					try

@@ -120,7 +120,7 @@ internal class LinkRuntime : BreakpointRunSpace
         movementHandler = this.ProcessMovementEvent;
         // ./cache some common delegates/closures
 
-        this.GetRunSpaceContext().A(new ContextAction(this.OnDesiredSpeedChanged), default(StateRunSpace.ArrayIndex?));
+        this.DesiredSpeed.A(new ContextAction(this.OnDesiredSpeedChanged), default(StateRunSpace.ArrayIndex?));
         this.GetHierarchicalDisplayName().A(new ContextAction(this.OnMovementRateChanged), default(StateRunSpace.ArrayIndex?));
         this.IsRoot().A(new ContextAction(this.OnTrafficRuleChanged), default(StateRunSpace.ArrayIndex?));
         this.GetElementData().A(new ContextAction(this.OnCapacityChanged), default(StateRunSpace.ArrayIndex?));
@@ -130,7 +130,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
     new public IntegerCell IsReportable() => (IntegerCell)StateRunSpaces[5];
 
-    new public DoubleState GetRunSpaceContext() => (DoubleState)StateRunSpaces[6];
+    public DoubleState DesiredSpeed => (DoubleState)StateRunSpaces[6];
 
     new public AccumulatedValue GetHierarchicalDisplayName() => (AccumulatedValue)StateRunSpaces[7];
 
@@ -1911,7 +1911,7 @@ internal class LinkRuntime : BreakpointRunSpace
             if (movementHoldEvent.IsLinked())
                 this.GetTimeSource().F(movementHoldEvent);
 
-            this.GetHierarchicalDisplayName().a(this.GetRunSpaceContext().GetValue());
+            this.GetHierarchicalDisplayName().a(this.DesiredSpeed.GetValue());
         }
     }
 
@@ -1943,7 +1943,7 @@ internal class LinkRuntime : BreakpointRunSpace
         if (GetHierarchicalDisplayName().K() < movementLimit && MovementHoldCount() == 0)
             return false;
 
-        return GetRunSpaceContext().GetValue() >= movementLimit;
+        return DesiredSpeed.GetValue() >= movementLimit;
     }
 
     /// <summary>
@@ -1952,7 +1952,7 @@ internal class LinkRuntime : BreakpointRunSpace
     /// </summary>
     private void UpdateMovementRate()
     {
-        double newValue = Math.Min(movementLimit, this.GetRunSpaceContext().GetValue());
+        double newValue = Math.Min(movementLimit, this.DesiredSpeed.GetValue());
         if (CurrentNumberMovementSuspensions > 0)
             newValue = 0;
 
@@ -2285,7 +2285,7 @@ internal class LinkRuntime : BreakpointRunSpace
             this.SetDirectionRule((Dorvetec.DorvetecEnums.TrafficDirectionRule)link.GetOutputConstraintSource().A(this, ParentObjectRunSpace2));
             this.InitializeCells();
 
-            this.GetRunSpaceContext().SetValue((double)link.GetFacilityObject().F(this, ParentObjectRunSpace2));
+            this.DesiredSpeed.SetValue((double)link.GetFacilityObject().F(this, ParentObjectRunSpace2));
 
             this.IsRoot().SetIntegerValue((int)(double)link.GetOutputDistanceSource().F(this, ParentObjectRunSpace2));
 

@@ -95,7 +95,7 @@ namespace App.Containers
         /// <summary>The speed the traveler wants to move at, as its desired speed state holds it.</summary>
         public double GetDesiredSpeed()
         {
-            return ((Agent2)this).GetRunSpaceContext().GetValue();
+            return ((Agent2)this).DesiredSpeed.GetValue();
         }
 
         /// <summary>The density of the traveler's volumetric definition, relating its weight to its volume.</summary>

@@ -24,6 +24,6 @@ namespace App.Elements
         /// This is the desired velocity state, which can differ from Velocity while movement is
         /// suspended or not allowed.
         /// </summary>
-        public double DesiredVelocity => agent.GetRunSpaceContext().GetValue();
+        public double DesiredVelocity => agent.DesiredSpeed.GetValue();
     }
 }

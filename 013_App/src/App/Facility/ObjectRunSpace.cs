@@ -218,7 +218,7 @@ namespace App.Facility
         }
 
         [System.Runtime.CompilerServices.CompilerGenerated()]
-        public new System.Collections.Generic.IEnumerable<global::App.Containers.LinkRuntime> GetRunSpaceContext()
+        public System.Collections.Generic.IEnumerable<global::App.Containers.LinkRuntime> GetLinks()
         {
             return this.ChildRunSpaces?.OfType<global::App.Containers.LinkRuntime>() ?? System.Linq.Enumerable.Empty<global::App.Containers.LinkRuntime>();
         }

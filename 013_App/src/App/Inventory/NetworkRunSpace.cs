@@ -193,7 +193,7 @@ namespace App.Inventory
             // member-links table is evaluated and rows that do not resolve to a link are skipped.
             if ( (NetworkLinksType)definition.GetLinksType().A( this, ParentObjectRunSpace2 ) == NetworkLinksType.All )
             {
-                netLinks = ParentObjectRunSpace2.GetRunSpaceContext().ToList();
+                netLinks = ParentObjectRunSpace2.GetLinks().ToList();
             }
             else
             {
