@@ -30,6 +30,21 @@ namespace App.Drawing
 
 		private bool refreshPending;
 
+		/// <summary>The graphic shown for each element, built in the scene the container is shown in.</summary>
+		private readonly Dictionary<IDisplayContainer, IDisplayInstance> displays = new Dictionary<IDisplayContainer, IDisplayInstance>();
+
+		private int refreshSuspension;
+
+		private readonly List<IDisplayContainer> pendingRefreshes = new List<IDisplayContainer>();
+
+		private int updateDeferral;
+
+		private readonly List<KeyValuePair<object, object>> pendingUpdates = new List<KeyValuePair<object, object>>();
+
+		private int removalDeferral;
+
+		private readonly List<IDisplayContainer> pendingRemovals = new List<IDisplayContainer>();
+
 		protected ObjectHost(FacilityModel facility, ISelectionHandler selectionHandler)
 			: base(selectionHandler, facility?.ModelContext)
 		{
@@ -159,6 +174,177 @@ namespace App.Drawing
 		public void RefreshDisplay(IDisplayContainer element)
 		{
 			NotifyChanged(element, null, true);
+		}
+
+		/// <summary>The scene the element graphics are built in: the one the container is shown in.</summary>
+		public App.ModelHelper.IModelScene RenderTarget => Host;
+
+		/// <summary>The graphic shown for an element, or null while it has none.</summary>
+		public IDisplayInstance GetDisplay(IDisplayContainer element)
+		{
+			IDisplayInstance display;
+			return element != null && displays.TryGetValue(element, out display) ? display : null;
+		}
+
+		/// <summary>The graphics shown, one per element.</summary>
+		public IEnumerable<IDisplayInstance> GetGraphics()
+		{
+			return displays.Values.ToList();
+		}
+
+		/// <summary>Builds an element's graphic again (or takes it away once the element is no longer shown); while refresh is suspended it waits until refresh resumes.</summary>
+		public void RefreshGraphics(IDisplayContainer element)
+		{
+			if (element == null)
+			{
+				return;
+			}
+			if (refreshSuspension > 0)
+			{
+				if (!pendingRefreshes.Contains(element))
+				{
+					pendingRefreshes.Add(element);
+				}
+				return;
+			}
+			DestroyGraphics(element);
+			if (RenderTarget != null && ExistingObjects.Contains(element))
+			{
+				IDisplayInstance display = element.CreateDisplayInstance(RenderTarget, this, CreateReasonFor(element), Vector3.UNIT_SCALE);
+				if (display != null)
+				{
+					displays[element] = display;
+				}
+			}
+		}
+
+		/// <summary>Takes an element's graphic away; while removals are deferred it goes when the outermost deferral ends.</summary>
+		public void RemoveGraphics(IDisplayContainer element)
+		{
+			if (element == null)
+			{
+				return;
+			}
+			if (removalDeferral > 0)
+			{
+				if (!pendingRemovals.Contains(element))
+				{
+					pendingRemovals.Add(element);
+				}
+				return;
+			}
+			pendingRefreshes.Remove(element);
+			DestroyGraphics(element);
+		}
+
+		private void DestroyGraphics(IDisplayContainer element)
+		{
+			IDisplayInstance display;
+			if (displays.TryGetValue(element, out display))
+			{
+				displays.Remove(element);
+				display.DestroyGraphics(null);
+			}
+		}
+
+		/// <summary>Holds back graphic rebuilds until the matching ResumeRefresh; each element waiting is rebuilt once then.</summary>
+		protected void SuspendRefresh()
+		{
+			refreshSuspension++;
+		}
+
+		protected void ResumeRefresh()
+		{
+			if (refreshSuspension == 0 || --refreshSuspension > 0)
+			{
+				return;
+			}
+			List<IDisplayContainer> waiting = pendingRefreshes.ToList();
+			pendingRefreshes.Clear();
+			foreach (IDisplayContainer element in waiting)
+			{
+				RefreshGraphics(element);
+			}
+		}
+
+		/// <summary>Holds back change notices until the scope is disposed; each changed element is told of once then.</summary>
+		protected IDisposable DeferUpdates()
+		{
+			updateDeferral++;
+			return new Deferral(EndDeferUpdates);
+		}
+
+		private void EndDeferUpdates()
+		{
+			if (--updateDeferral > 0)
+			{
+				return;
+			}
+			List<KeyValuePair<object, object>> waiting = pendingUpdates.ToList();
+			pendingUpdates.Clear();
+			foreach (KeyValuePair<object, object> update in waiting)
+			{
+				base.NotifyChanged(update.Key, update.Value, true);
+			}
+		}
+
+		public override void NotifyChanged(object changed, object detail, bool refresh = true)
+		{
+			if (updateDeferral > 0)
+			{
+				if (!pendingUpdates.Any(update => ReferenceEquals(update.Key, changed)))
+				{
+					pendingUpdates.Add(new KeyValuePair<object, object>(changed, detail));
+				}
+				return;
+			}
+			base.NotifyChanged(changed, detail, refresh);
+		}
+
+		/// <summary>Holds back taking away the graphics of removed elements until the scope is disposed.</summary>
+		protected IDisposable DeferRemovals()
+		{
+			removalDeferral++;
+			return new Deferral(EndDeferRemovals);
+		}
+
+		private void EndDeferRemovals()
+		{
+			if (--removalDeferral > 0)
+			{
+				return;
+			}
+			List<IDisplayContainer> waiting = pendingRemovals.ToList();
+			pendingRemovals.Clear();
+			foreach (IDisplayContainer element in waiting)
+			{
+				RemoveGraphics(element);
+			}
+		}
+
+		/// <summary>An element that leaves the container leaves with its graphic.</summary>
+		protected override void OnObjectRemoving(IDisplayContainer element, AgentPopulations.ChangeKind.RemoveKind kind)
+		{
+			RemoveGraphics(element);
+			base.OnObjectRemoving(element, kind);
+		}
+
+		/// <summary>Ends a deferral once, when disposed.</summary>
+		private sealed class Deferral : IDisposable
+		{
+			private Action end;
+
+			public Deferral(Action end)
+			{
+				this.end = end;
+			}
+
+			public void Dispose()
+			{
+				Action ending = end;
+				end = null;
+				ending?.Invoke();
+			}
 		}
 
 		public StatusLabel CreateStatusLabel(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
