@@ -120,6 +120,12 @@ namespace Displays
 			return A( new RectangleGraphic( iCenter, iScale, iAttributes, this ), iFirstUse );
 		}
 
+		/// <summary>The elements, in drawing order</summary>
+		public IList<IDisplayContainer> GetObjects()
+		{
+			return l();
+		}
+
 		// User interface properties
 		public virtual MaterialBase DefaultFlowMaterial {
 			get {

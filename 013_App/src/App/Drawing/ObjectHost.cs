@@ -274,6 +274,12 @@ namespace App.Drawing
 			return new Deferral(EndDeferUpdates);
 		}
 
+		/// <summary>The same deferral, under the name undoable edits reach it by.</summary>
+		public IDisposable SuspendUpdates()
+		{
+			return DeferUpdates();
+		}
+
 		private void EndDeferUpdates()
 		{
 			if (--updateDeferral > 0)
