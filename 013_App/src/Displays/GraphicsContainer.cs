@@ -41,6 +41,11 @@ namespace Displays
 			return A( new RectangleObject( iCenter, iSize, this ) );
 		}
 
+		public RectangleObject AddRectangle( Vector3 iCenter, Vector3 iSize )
+		{
+			return CreateRectangle( iCenter, iSize );
+		}
+
 		/// <summary>Add a polygon to the Graphics</summary>
 		/// <param name="iPoints">the vertices of the polygon</param>
 		public PolygonDefinition CreatePolygon( List<Vector3> iPoints )
@@ -56,6 +61,10 @@ namespace Displays
 		public Line2 CreateLine( List<Vector3> iPoints )
 		{
 			return A( new Line2( iPoints, this ) );
+		}
+		public Line2 AddLine( List<Vector3> iPoints )
+		{
+			return CreateLine( iPoints );
 		}
 		/// <summary>Add a curve to the Graphics</summary>
 		public Curve CreateCurve( List<Vector3> iPoints )
@@ -124,6 +133,25 @@ namespace Displays
 		public IList<IDisplayContainer> GetObjects()
 		{
 			return l();
+		}
+
+		/// <summary>The scene the container is shown in, where tools draw their previews and handles</summary>
+		public global::App.ModelHelper.IModelScene Overlay {
+			get {
+				return Host;
+			}
+		}
+
+		public global::App.ModelHelper.IModelScene ArtRender {
+			get {
+				return Host;
+			}
+		}
+
+		public global::App.ModelHelper.IModelScene Display {
+			get {
+				return Host;
+			}
 		}
 
 		// User interface properties
