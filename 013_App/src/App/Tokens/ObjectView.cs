@@ -2313,6 +2313,16 @@ namespace App.Tokens
 			this.showAgentInstances = value;
 		}
 
+		/// <summary>
+		/// Gets the number of animation frames below which a default idle animation cycle shows only its first frame
+		/// </summary>
+		public int MinimumNumberOfFramesToDisplayIdleAnimation { get; private set; }
+
+		public void SetMinimumIdleFrames(int value)
+		{
+			this.MinimumNumberOfFramesToDisplayIdleAnimation = value;
+		}
+
 		void ShowAgentInstances()
 		{
 			HideAgentInstances();
