@@ -761,7 +761,7 @@ namespace EntityBehaviors
         object? GetExpressionValue(TItem item, Statistics.IStatisticsSettings settings);
     }
 
-    public interface IChangeListener
+    internal interface IChangeListener
     {
         void Refresh(PropertyGrid.ReferenceKind visibility);
         void UpdateForParentObjectPropertyChange(Bindings2.pr property, PropertyGrid.ChangeKind scope);
