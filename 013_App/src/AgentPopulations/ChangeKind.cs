@@ -270,6 +270,112 @@ namespace AgentPopulations
 
         public SelectionSet O() => GetSelection();
 
+        private int selectionSuspendCount;
+        private bool selectionChangedWhileSuspended;
+
+        /// <summary>Whether an object may be selected in the container's views; a kind of container that holds objects it does not let be picked says no.</summary>
+        public virtual bool CanSelect(IPositionedObject item) => item != null;
+
+        /// <summary>Adds an object to the selection.</summary>
+        public void AddToSelection(IPositionedObject item)
+        {
+            if (item == null || !selection.Add(item))
+                return;
+            (item as ISelectionObserver)?.NotifySelectionChanged(true);
+            RaiseSelectionChanged();
+        }
+
+        public void a(IPositionedObject item) => AddToSelection(item);
+
+        /// <summary>Takes an object out of the selection.</summary>
+        public void B(IPositionedObject item)
+        {
+            if (item == null || !selection.Remove(item))
+                return;
+            (item as ISelectionObserver)?.NotifySelectionChanged(false);
+            RaiseSelectionChanged();
+        }
+
+        /// <summary>Empties the selection.</summary>
+        public void ClearSelection()
+        {
+            if (selection.D())
+                return;
+            IPositionedObject[] items = selection.GetItems().ToArray();
+            selection.Clear();
+            foreach (IPositionedObject item in items)
+                (item as ISelectionObserver)?.NotifySelectionChanged(false);
+            RaiseSelectionChanged();
+        }
+
+        public void U() => ClearSelection();
+
+        /// <summary>Makes the object the whole selection, telling the selection handler once.</summary>
+        public void SelectObject(IPositionedObject item)
+        {
+            using (s())
+            {
+                ClearSelection();
+                AddToSelection(item);
+            }
+        }
+
+        /// <summary>Holds the selection handler's notice back until ResumeSelection; nested calls pair up.</summary>
+        public void SuspendSelection()
+        {
+            selectionSuspendCount++;
+        }
+
+        /// <summary>Ends a SuspendSelection; the last one tells the selection handler once when the selection changed meanwhile.</summary>
+        public void ResumeSelection()
+        {
+            if (selectionSuspendCount == 0)
+                return;
+            selectionSuspendCount--;
+            if (selectionSuspendCount == 0 && selectionChangedWhileSuspended)
+                RaiseSelectionChanged();
+        }
+
+        /// <summary>Opens a selection batch: the changes made until it is disposed reach the selection handler as one.</summary>
+        public IDisposable s()
+        {
+            return new SelectionBatch(this);
+        }
+
+        private sealed class SelectionBatch : IDisposable
+        {
+            private ChangeKind owner;
+
+            public SelectionBatch(ChangeKind owner)
+            {
+                this.owner = owner;
+                owner.SuspendSelection();
+            }
+
+            public void Dispose()
+            {
+                owner?.ResumeSelection();
+                owner = null;
+            }
+        }
+
+        /// <summary>Hands the selected objects (or, with none, the default one) and the model they belong to to the selection handler.</summary>
+        private void RaiseSelectionChanged()
+        {
+            if (selectionSuspendCount > 0)
+            {
+                selectionChangedWhileSuspended = true;
+                return;
+            }
+            selectionChangedWhileSuspended = false;
+            if (selectionHandler == null)
+                return;
+            global::PropertyGrid.IGridObject[] objects = selection.GetItems().OfType<global::PropertyGrid.IGridObject>().ToArray();
+            if (objects.Length == 0 && DefaultSelectedObject != null)
+                objects = new[] { DefaultSelectedObject };
+            selectionHandler.SelectObjects(objects, SelectionContext);
+        }
+
         /// <summary>Whether the selected elements may be deleted, moved or resized; a kind of container that holds fixed elements says no.</summary>
         public virtual bool SelectedObjectsCanBeDeleted => true;
 
@@ -365,6 +471,7 @@ namespace AgentPopulations
                 return false;
             OnObjectRemoving(element, RemoveKind.Deleted);
             elements.Remove(element);
+            B((IPositionedObject)element);
             SetLayer(element, null);
             deleted?.Invoke(this, element);
             if (notify)
@@ -384,6 +491,7 @@ namespace AgentPopulations
             string layer = E(element);
             OnObjectRemoving(element, kind);
             elements.RemoveAt(index);
+            B((IPositionedObject)element);
             SetObjectName(element, null);
             SetLayer(element, null);
             deleted?.Invoke(this, element);

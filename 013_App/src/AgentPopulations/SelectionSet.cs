@@ -51,5 +51,19 @@ namespace AgentPopulations
         public void ForEach(Action<IPositionedObject> action) => Array.ForEach(items.ToArray(), action);
 
         public void A(Action<IPositionedObject> action) => ForEach(action);
+
+        /// <summary>Adds an object at the end; false when it is already selected.</summary>
+        internal bool Add(IPositionedObject item)
+        {
+            if (items.Contains(item))
+                return false;
+            items.Add(item);
+            return true;
+        }
+
+        /// <summary>Takes an object out; false when it was not selected.</summary>
+        internal bool Remove(IPositionedObject item) => items.Remove(item);
+
+        internal void Clear() => items.Clear();
     }
 }
