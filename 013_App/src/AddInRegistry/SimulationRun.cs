@@ -76,8 +76,6 @@ namespace AddInRegistry
                 // never hands out 0.
                 return value++;
             }
-
-            public int A() => Next();
         }
 
         public enum RunPhase
@@ -4013,6 +4011,33 @@ namespace AddInRegistry
 
         public void StipulateDownstream(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
             => AddNodeRule(candidateEntity, nodeListName, requiredNode, routingGroup);
+
+        public double FormatTimeValue(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public double ToCurrentUnits(double value, UnitType unitType) => ConvertUnits(value, unitType);
+
+        public string GetDisplayString(UnitType unitType) => GetUnitLabel(unitType);
+
+        public string GetDisplayUnitString(UnitType unitType) => GetUnitLabel(unitType);
+
+        public ItemPool GetScheduledItemPool() => GetModelRecord();
+
+        public LinkTraversalPool GetLinkTraversalPool() => GetEntityHelper();
+
+        public RandomStreamCache GetRandomNumberSet() => GetRandomStreams();
+
+        public bool GetStreamInitializer() => GetRandomnessDisabled();
+
+        public bool ResponsesCreated() => HasUsageLog();
+
+        public ConstraintRecord StartReportData(ObjectRunSpace runSpace, int index, string name, string category, string detail, string state)
+            => OpenInterval(runSpace, index, name, category, detail, state);
+
+        public void StopReportData(ConstraintRecord record) => CloseInterval(record);
+
+        public bool IsRunning() => !GetIsStopped();
+
+        public SimulationRun GetSimulation() => this;
 
         public void Dispose()
         {
