@@ -38,6 +38,11 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
 
     public void SetReturnValue(double value) => SetValue(value);
 
+    /// <summary>
+    /// Sets the starting value silently, as initialization does.
+    /// </summary>
+    public void SetInitialValue(double value) => SetCoreDoubleValue(value);
+
     public void A(ContextAction handler, ArrayIndex? arrayIndex) => SubscribeStateChange(handler, arrayIndex);
 
     protected override double CoreDoubleValue => Value;
