@@ -4039,6 +4039,16 @@ namespace AddInRegistry
 
         public SimulationRun GetSimulation() => this;
 
+        public bool IsErrorCheckingEnabled() => IsIndexRangeErrorThrown();
+
+        public bool IsRuntimeCheckEnabled() => IsIndexRangeErrorThrown();
+
+        public RouterPool GetNodeRouter() => GetTaskHelper();
+
+        public TokenPool GetTransferTokenPool() => GetPathFinder();
+
+        public StepRunFactory SetNodeRuns() => GetTableCatalog();
+
         public void Dispose()
         {
             GetExecutionHost().Dispose();
