@@ -4030,6 +4030,8 @@ namespace AddInRegistry
 
         public bool ResponsesCreated() => HasUsageLog();
 
+        public bool W() => HasUsageLog();
+
         public ConstraintRecord StartReportData(ObjectRunSpace runSpace, int index, string name, string category, string detail, string state)
             => OpenInterval(runSpace, index, name, category, detail, state);
 
