@@ -35,6 +35,8 @@ namespace Containers
             return om;
         }
 
+        public NodeRouter Start(RoutingRequest iO, RepeatGroup backgroundRunSpaceVariable, RepeatGroup governingRunSpaceVariable) => Rent(iO, backgroundRunSpaceVariable, governingRunSpaceVariable);
+
         public void Return(NodeRouter pooledObject)
         {
             // Reset must come before linking, since Reset itself clears Next.
@@ -42,5 +44,7 @@ namespace Containers
             pooledObject.Next(head);
             head = pooledObject;
         }
+
+        public void A(NodeRouter pooledObject) => Return(pooledObject);
     }
 }

@@ -31,6 +31,8 @@ internal class StepRunFactory
 		return run;
 	}
 
+	public PooledStepRun Rent(SetNodeInstance instance, App.Tokens.TokenRunSpace token, App.Containers.TravelingEntity element, Constraints.ConstraintManager connector) => Acquire(instance, token, element, connector);
+
 	/// <summary>
 	/// Reset must run before the run is pushed, so a pooled run never holds a token or handlers.
 	/// </summary>

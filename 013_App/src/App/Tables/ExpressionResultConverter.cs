@@ -17,6 +17,7 @@ namespace App.Tables
         /// Both initialization and reset run ab() whatever the kind, unlike the array base.
         /// </summary>
         protected TValue Value;
+        protected ref TValue fFY => ref Value;
         private static THelper helper = new THelper();
 
         protected static THelper GetHelper() => helper;
@@ -34,6 +35,19 @@ namespace App.Tables
         internal override void ResetState()
         {
             ab();
+        }
+
+        /// <summary>
+        /// Sets the value to the helper's initial value, with no notification.
+        /// </summary>
+        protected void ab()
+        {
+            Value = helper.GetInitialValue(this, GetObjectRunSpace());
+        }
+
+        public void SetInitialValue(TValue value)
+        {
+            Value = value;
         }
 
         public override void InitializeStatistics()
