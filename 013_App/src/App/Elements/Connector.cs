@@ -141,11 +141,20 @@ namespace App.Elements
             }
         }
 
+        /// <summary>
+        /// Holds the token until the given event fires (a traveler's Transferring or Transferred
+        /// event), then hands it on through this exit as a resumed token. The trigger fires once.
+        /// </summary>
+        public void A(TokenRunSpace token, Constraints.ElementEvent waitEvent)
+        {
+            waitEvent.Subscribe(token, (sender, args) => A(token, true), true);
+        }
+
         private static readonly BreakpointHandler ReadyTokenHandler = new BreakpointHandler(RunNextReadyToken);
 
         private static void RunNextReadyToken(ScheduledItem item)
         {
-            SimulationRun run = item.State as SimulationRun;
+            SimulationRun run = item.State() as SimulationRun;
             using (run.BeginBatchScope())
             {
                 TokenRunSpace token = run.DequeueReadyToken();
@@ -161,7 +170,7 @@ namespace App.Elements
         {
             return item =>
             {
-                TokenRunSpace token = (TokenRunSpace)item.State;
+                TokenRunSpace token = (TokenRunSpace)item.State();
                 token.RemoveScheduledItem(item);
                 A(token, true);
             };
