@@ -29,7 +29,7 @@ namespace App.Experimentation
         {
             EventHandler<ProgressStatus> previous;
             EventHandler<ProgressStatus> updated;
-            EventHandler<ProgressStatus> current = FmS;
+            EventHandler<ProgressStatus> current = StatusChanged;
             do
             {
                 previous = current;
@@ -39,7 +39,7 @@ namespace App.Experimentation
                 // field in between, CompareExchange returns that newer list and the loop retries
                 // against it. The reference comparison ends the loop only when the swap actually
                 // took effect.
-                current = Interlocked.CompareExchange(ref FmS, updated, previous);
+                current = Interlocked.CompareExchange(ref StatusChanged, updated, previous);
             }
             while ((object)current != previous);
         }
@@ -47,9 +47,9 @@ namespace App.Experimentation
         internal void RaiseMessage(string response)
         {
             // Does nothing when no handler is attached.
-            if (FmS != null)
+            if (StatusChanged != null)
             {
-                FmS(this, new ProgressStatus(response));
+                StatusChanged(this, new ProgressStatus(response));
             }
         }
 
@@ -62,15 +62,15 @@ namespace App.Experimentation
             {
                 EventHandler<ScenarioEndedEventArgs> previous;
                 EventHandler<ScenarioEndedEventArgs> updated;
-                EventHandler<ScenarioEndedEventArgs> current = Fms;
+                EventHandler<ScenarioEndedEventArgs> current = scenarioEnded;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<ScenarioEndedEventArgs>)Delegate.Combine(previous, value);
                     // Same compare-and-swap retry as the other handlers: Combine yields a new
-                    // delegate, which is stored only if Fms was not changed meanwhile. Otherwise
+                    // delegate, which is stored only if scenarioEnded was not changed meanwhile. Otherwise
                     // the loop rebuilds from the value CompareExchange returned.
-                    current = Interlocked.CompareExchange(ref Fms, updated, previous);
+                    current = Interlocked.CompareExchange(ref scenarioEnded, updated, previous);
                 }
                 while ((object)current != previous);
             }
@@ -78,12 +78,12 @@ namespace App.Experimentation
             {
                 EventHandler<ScenarioEndedEventArgs> previous;
                 EventHandler<ScenarioEndedEventArgs> updated;
-                EventHandler<ScenarioEndedEventArgs> current = Fms;
+                EventHandler<ScenarioEndedEventArgs> current = scenarioEnded;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<ScenarioEndedEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref Fms, updated, previous);
+                    current = Interlocked.CompareExchange(ref scenarioEnded, updated, previous);
                 }
                 while ((object)current != previous);
             }
@@ -94,22 +94,24 @@ namespace App.Experimentation
             // The scenario is marked completed before the event fires, so handlers already see it
             // as finished.
             scenario.MarkRunCompleted();
-            if (Fms != null)
+            if (scenarioEnded != null)
             {
-                Fms(this, new ScenarioEndedEventArgs(scenario, scenario));
+                scenarioEnded(this, new ScenarioEndedEventArgs(scenario, scenario));
             }
         }
+
+        internal void E(ExperimentScenario scenario) => RaiseScenarioEnded(scenario);
 
         public void AddStateHandler(EventHandler<ExperimentEntry> handler)
         {
             EventHandler<ExperimentEntry> previous;
             EventHandler<ExperimentEntry> updated;
-            EventHandler<ExperimentEntry> current = FmT;
+            EventHandler<ExperimentEntry> current = sessionEvent;
             do
             {
                 previous = current;
                 updated = (EventHandler<ExperimentEntry>)Delegate.Combine(previous, handler);
-                current = Interlocked.CompareExchange(ref FmT, updated, previous);
+                current = Interlocked.CompareExchange(ref sessionEvent, updated, previous);
             }
             while ((object)current != previous);
         }
@@ -118,21 +120,21 @@ namespace App.Experimentation
         {
             EventHandler<ExperimentEntry> previous;
             EventHandler<ExperimentEntry> updated;
-            EventHandler<ExperimentEntry> current = FmT;
+            EventHandler<ExperimentEntry> current = sessionEvent;
             do
             {
                 previous = current;
                 updated = (EventHandler<ExperimentEntry>)Delegate.Remove(previous, handler);
-                current = Interlocked.CompareExchange(ref FmT, updated, previous);
+                current = Interlocked.CompareExchange(ref sessionEvent, updated, previous);
             }
             while ((object)current != previous);
         }
 
         internal void RaiseResponseChanged(string scenario, int replication, WarningEventArgs results)
         {
-            if (FmT != null)
+            if (sessionEvent != null)
             {
-                FmT(this, new ExperimentEntry(scenario, replication, results));
+                sessionEvent(this, new ExperimentEntry(scenario, replication, results));
             }
         }
 
@@ -144,11 +146,11 @@ namespace App.Experimentation
         {
             get
             {
-                return FMS.GetSettings().GetStartingTimeType();
+                return Model2.GetSettings().GetStartingTimeType();
             }
             set
             {
-                FMS.GetSettings().SetStartingTimeType(value);
+                Model2.GetSettings().SetStartingTimeType(value);
             }
         }
 
@@ -160,11 +162,11 @@ namespace App.Experimentation
         {
             get
             {
-                return FMS.GetSettings().StartTime;
+                return Model2.GetSettings().StartTime;
             }
             set
             {
-                FMS.GetSettings().StartTime = value;
+                Model2.GetSettings().StartTime = value;
             }
         }
 
@@ -176,11 +178,11 @@ namespace App.Experimentation
         {
             get
             {
-                return FMS.GetSettings().RunEndType;
+                return Model2.GetSettings().RunEndType;
             }
             set
             {
-                FMS.GetSettings().RunEndType = value;
+                Model2.GetSettings().RunEndType = value;
             }
         }
 
@@ -192,11 +194,11 @@ namespace App.Experimentation
         {
             get
             {
-                return FMS.GetSettings().EndTime;
+                return Model2.GetSettings().EndTime;
             }
             set
             {
-                FMS.GetSettings().EndTime = value;
+                Model2.GetSettings().EndTime = value;
             }
         }
 
@@ -642,14 +644,14 @@ namespace App.Experimentation
 
         IEnumerator<IExperimentParameter> IEnumerable<IExperimentParameter>.GetEnumerator()
         {
-            return ((IEnumerable<IExperimentParameter>)Fmt).GetEnumerator();
+            return ((IEnumerable<IExperimentParameter>)experimentParameters).GetEnumerator();
         }
 
         public List<IExperimentParameter> ParameterList()
         {
             // Returns the live backing list, not a copy; changes made by callers alter the
             // experiment's parameters directly.
-            return Fmt;
+            return experimentParameters;
         }
 
         internal ExperimentControl WrapResponse(PropertyDefinition runData)
@@ -684,9 +686,13 @@ namespace App.Experimentation
             return value;
         }
 
+        internal ExperimentControl E(PropertyDefinition runData) => WrapResponse(runData);
+
+        internal ExperimentControl b(DataImporter importer) => WrapEntry(importer);
+
         public string GetModelName()
         {
-            return FMS.Name;
+            return Model2.Name;
         }
 
         public string ModelName => GetModelName();
@@ -694,6 +700,14 @@ namespace App.Experimentation
         public string CU() => GetModelName();
 
         public List<ObjectInstance> GetScenarios() => BX();
+
+        private List<ObjectInstance> Instances() => BX();
+
+        private List<ObjectInstance> GetScenarioRows() => BX();
+
+        private PropertyDefinitionSet GetDefinition() => GetProperties();
+
+        private AgentStatistics.ModelContext OwnerProject => HXo;
 
         /// <summary>
         /// Creates an instance of the experiment scenario class.
@@ -711,11 +725,11 @@ namespace App.Experimentation
         public string GetComparisonName()
         {
             // Only null falls back to the default title. An empty string is returned as-is.
-            if (FmV == null)
+            if (statusText == null)
             {
                 return "Scenario Comparison";
             }
-            return FmV;
+            return statusText;
         }
 
         /// <summary>
@@ -723,11 +737,11 @@ namespace App.Experimentation
         /// </summary>
         public void SetComparisonName(string value)
         {
-            FmV = value;
+            statusText = value;
             // Changing the title marks the model dirty and refreshes it, so the edit is saved and
             // redrawn.
-            FMS.MarkDirty();
-            FMS.Model.Refresh();
+            Model2.MarkDirty();
+            Model2.Model.Refresh();
         }
 
         public override string Name
@@ -740,9 +754,9 @@ namespace App.Experimentation
             {
                 base.Name = value;
                 // NameChanged handlers run before the PropertyChanged notification for Name.
-                if (Fmv != null)
+                if (completionAction != null)
                 {
-                    Fmv(this);
+                    completionAction(this);
                 }
                 OnPropertyChanged("Name");
             }
@@ -768,7 +782,7 @@ namespace App.Experimentation
             // The availability check is skipped when the new name matches the current one under
             // NameComparer, so keeping the same name still passes. Syntax is validated first in
             // all cases.
-            if (!NameComparer.AreEqual(newName, Name) && !FMS.IsNameAvailable(newName, ref message))
+            if (!NameComparer.AreEqual(newName, Name) && !Model2.IsNameAvailable(newName, ref message))
             {
                 return false;
             }
@@ -781,12 +795,12 @@ namespace App.Experimentation
             {
                 Action<Experiment2> previous;
                 Action<Experiment2> updated;
-                Action<Experiment2> current = Fmv;
+                Action<Experiment2> current = completionAction;
                 do
                 {
                     previous = current;
                     updated = (Action<Experiment2>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref Fmv, updated, previous);
+                    current = Interlocked.CompareExchange(ref completionAction, updated, previous);
                 }
                 while ((object)current != previous);
             }
@@ -794,12 +808,12 @@ namespace App.Experimentation
             {
                 Action<Experiment2> previous;
                 Action<Experiment2> updated;
-                Action<Experiment2> current = Fmv;
+                Action<Experiment2> current = completionAction;
                 do
                 {
                     previous = current;
                     updated = (Action<Experiment2>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref Fmv, updated, previous);
+                    current = Interlocked.CompareExchange(ref completionAction, updated, previous);
                 }
                 while ((object)current != previous);
             }
@@ -807,25 +821,29 @@ namespace App.Experimentation
 
         public double GetWarmupHours()
         {
-            return FmW;
+            return progressValue;
         }
 
         public void SetWarmupHours(double value)
         {
-            FmW = value;
+            progressValue = value;
             OnPropertyChanged("WarmupPeriod");
         }
 
         public int GetWarmupTimeUnit()
         {
-            return Fmw;
+            return progressCount;
         }
 
         public void SetWarmupTimeUnit(int value)
         {
-            Fmw = value;
+            progressCount = value;
             OnPropertyChanged("WarmupPeriodTimeUnit");
         }
+
+        private int GetWarmupUnitIndex() => GetWarmupTimeUnit();
+
+        private void SetWarmupUnitIndex(int value) => SetWarmupTimeUnit(value);
 
         public double GetWarmupPeriod()
         {
@@ -842,6 +860,14 @@ namespace App.Experimentation
             SetWarmupHours(UnitConverter.FromBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, GetWarmupTimeUnit(), null, value));
         }
 
+        private void SetWarmupPeriod(double value) => ApplyWarmupPeriod(value);
+
+        public double CV() => GetWarmupPeriod();
+
+        internal void a(double value) => ApplyWarmupPeriod(value);
+
+        internal void I(int value) => SetWarmupTimeUnit(value);
+
         /// <summary>
         /// Gets or sets the number of replications (independent runs) for the scenario.
         /// </summary>
@@ -849,84 +875,102 @@ namespace App.Experimentation
         {
             get
             {
-                return Fmx;
+                return replicationCount;
             }
             set
             {
-                Fmx = value;
+                replicationCount = value;
                 OnPropertyChanged("DefaultReplicationsRequired");
             }
         }
 
         public int GetReplicationBatchSize()
         {
-            return FmY;
+            return decimalPlaces;
         }
 
         public void SetReplicationBatchSize(int size)
         {
             // These replication and display settings raise no PropertyChanged, unlike the warm-up
             // and replication count setters.
-            FmY = size;
+            decimalPlaces = size;
         }
+
+        public int Cw() => GetReplicationBatchSize();
+
+        public void i(int size) => SetReplicationBatchSize(size);
+
+        private int GetConcurrentReplicationLimit() => GetReplicationBatchSize();
 
         public ReplicationRunType GetReplicationRunType()
         {
-            return Fmy;
+            return runType;
         }
 
         public ReplicationRunType CX() => GetReplicationRunType();
 
         public void SetReplicationRunType(ReplicationRunType value)
         {
-            Fmy = value;
+            runType = value;
         }
+
+        public void A(ReplicationRunType value) => SetReplicationRunType(value);
+
+        private ReplicationRunType GetReplicationRunner() => GetReplicationRunType();
 
         public bool GetResetStatistics()
         {
-            return FmZ;
+            return isDirty;
         }
 
         public void SetResetStatistics(bool value)
         {
-            FmZ = value;
+            isDirty = value;
         }
+
+        public bool Cx() => GetResetStatistics();
+
+        public void E(bool value) => SetResetStatistics(value);
 
         public bool GetSaveReplicationResults()
         {
-            return Fmz;
+            return showStatistics;
         }
 
         public void SetSaveReplicationResults(bool value)
         {
-            Fmz = value;
+            showStatistics = value;
         }
 
         public bool GetShowProgress()
         {
-            return FNA;
+            return isLoaded;
         }
 
         public void SetShowProgress(bool value)
         {
-            FNA = value;
+            isLoaded = value;
         }
+
+        public void F(bool value) => SetShowProgress(value);
+
+        private bool GetUseControlValuesForNames() => GetShowProgress();
 
         private void RecalculateCollectors()
         {
-            if (FmM != null)
+            if (ResponseStatistics != null)
             {
                 // List-changed events are suspended while every collector recalculates, so bound
                 // views get a single reset afterwards rather than one event per item.
-                // ResetBindings must come after re-enabling the events. Nothing happens when FmM
+                // ResetBindings must come after re-enabling the events. Nothing happens when ResponseStatistics
                 // is null.
-                FmM.RaiseListChangedEvents = false;
-                foreach (StatisticCollector item in FmM)
+                ResponseStatistics.RaiseListChangedEvents = false;
+                foreach (StatisticCollector item in ResponseStatistics)
                 {
                     item.Recalculate();
                 }
-                FmM.RaiseListChangedEvents = true;
-                FmM.ResetBindings();
+                ResponseStatistics.RaiseListChangedEvents = true;
+                ResponseStatistics.ResetBindings();
             }
         }
 
@@ -935,7 +979,7 @@ namespace App.Experimentation
         /// </summary>
         public string GetConfidenceLevelText()
         {
-            return FNB;
+            return confidenceLevelText;
         }
 
         /// <summary>
@@ -945,7 +989,7 @@ namespace App.Experimentation
         {
             // The raw text is stored before parsing, so the getter returns the text exactly as
             // given.
-            FNB = value;
+            confidenceLevelText = value;
             ConfidenceLevelOptions.Parse(value, SetConfidenceLevel);
             OnPropertyChanged("ConfidenceLevel");
         }
@@ -954,23 +998,25 @@ namespace App.Experimentation
         {
             get
             {
-                return FNb;
+                return confidenceIntervalType;
             }
         }
 
         public void SetConfidenceLevelType(StatisticConfidenceIntervalType value)
         {
             // Collectors are recalculated, but no PropertyChanged is raised for this setter.
-            FNb = value;
+            confidenceIntervalType = value;
             RecalculateCollectors();
         }
+
+        private void ApplyConfidenceLevel(StatisticConfidenceIntervalType level) => SetConfidenceLevelType(level);
 
         ExperimentConfidenceLevelType IExperiment.ConfidenceLevel
         {
             get
             {
                 // Any internal level outside the four listed is reported as 95 percent.
-                return FNb switch
+                return confidenceIntervalType switch
                 {
                     StatisticConfidenceIntervalType.Point99 => ExperimentConfidenceLevelType.Point99,
                     StatisticConfidenceIntervalType.Point95 => ExperimentConfidenceLevelType.Point95,
@@ -986,16 +1032,16 @@ namespace App.Experimentation
                 switch (value)
                 {
                     case ExperimentConfidenceLevelType.Point99:
-                        FNb = StatisticConfidenceIntervalType.Point99;
+                        confidenceIntervalType = StatisticConfidenceIntervalType.Point99;
                         break;
                     case ExperimentConfidenceLevelType.Point95:
-                        FNb = StatisticConfidenceIntervalType.Point95;
+                        confidenceIntervalType = StatisticConfidenceIntervalType.Point95;
                         break;
                     case ExperimentConfidenceLevelType.Point90:
-                        FNb = StatisticConfidenceIntervalType.Point90;
+                        confidenceIntervalType = StatisticConfidenceIntervalType.Point90;
                         break;
                     case ExperimentConfidenceLevelType.ConfidenceLevel80:
-                        FNb = StatisticConfidenceIntervalType.Level80;
+                        confidenceIntervalType = StatisticConfidenceIntervalType.Level80;
                         break;
                 }
             }
@@ -1011,10 +1057,12 @@ namespace App.Experimentation
         /// </summary>
         public int GetUpperPercentileValue()
         {
-            return FNC;
+            return upperPercentile;
         }
 
         public int cB() => GetUpperPercentileValue();
+
+        private int GetUpperPercentile() => GetUpperPercentileValue();
 
         public void J(int value) => SetUpperPercentileValue(value);
 
@@ -1028,7 +1076,7 @@ namespace App.Experimentation
             // way.
             if (value > 50 && value < 100)
             {
-                FNC = value;
+                upperPercentile = value;
             }
             RecalculateCollectors();
             OnPropertyChanged("UpperPercentileValue");
@@ -1061,7 +1109,7 @@ namespace App.Experimentation
         {
             get
             {
-                return FNC;
+                return upperPercentile;
             }
             set
             {
@@ -1071,7 +1119,7 @@ namespace App.Experimentation
                 {
                     throw new ArgumentOutOfRangeException("UpperPercentile", "value must be greater than 50 and less than 100");
                 }
-                FNC = value;
+                upperPercentile = value;
             }
         }
 
@@ -1086,10 +1134,12 @@ namespace App.Experimentation
         /// </summary>
         public int GetLowerPercentileValue()
         {
-            return FND;
+            return lowerPercentile;
         }
 
         public int cD() => GetLowerPercentileValue();
+
+        private int GetLowerPercentile() => GetLowerPercentileValue();
 
         public void K(int value) => SetLowerPercentileValue(value);
 
@@ -1102,7 +1152,7 @@ namespace App.Experimentation
             // ignored. Recalculation and the change notification still happen.
             if (value < 50 && value > 0)
             {
-                FND = value;
+                lowerPercentile = value;
             }
             RecalculateCollectors();
             OnPropertyChanged("LowerPercentileValue");
@@ -1134,7 +1184,7 @@ namespace App.Experimentation
         {
             get
             {
-                return FND;
+                return lowerPercentile;
             }
             set
             {
@@ -1144,7 +1194,7 @@ namespace App.Experimentation
                 {
                     throw new ArgumentOutOfRangeException("LowerPercentile", "value must be greater than 0 and less than 50");
                 }
-                FND = value;
+                lowerPercentile = value;
             }
         }
 

@@ -249,6 +249,8 @@ namespace App.Experimentation
 			ListChanged?.Invoke(this, e);
 		}
 
+		private void RaiseListChanged(System.ComponentModel.ListChangedEventArgs e) => A(e);
+
 		private void OnPropertyChanged(string propertyName)
 		{
 			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
