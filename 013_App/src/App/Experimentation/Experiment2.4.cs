@@ -610,6 +610,24 @@ namespace App.Experimentation
             }
         }
 
+        int ICollection.Count => Instances().Count;
+
+        object ICollection.SyncRoot => ((ICollection)Instances()).SyncRoot;
+
+        bool ICollection.IsSynchronized => ((ICollection)Instances()).IsSynchronized;
+
+        void ICollection.CopyTo(Array array, int index) => ((ICollection)Instances()).CopyTo(array, index);
+
+        IEnumerator IEnumerable.GetEnumerator() => Instances().GetEnumerator();
+
+        bool IList.Contains(object value) => ((IList)Instances()).Contains(value);
+
+        int IList.IndexOf(object value) => ((IList)Instances()).IndexOf(value);
+
+        public object Item => this;
+
+        public void Rename(string newName) => Name = newName;
+
         IExperimentParameter INamedDorvetecCollection<IExperimentParameter>.this[string name]
         {
             get
