@@ -53,6 +53,8 @@ namespace App.Experimentation
             }
         }
 
+        internal void Q(string response) => RaiseMessage(response);
+
         /// <summary>
         /// Occurs when one of the experiment scenario has successfully ended.
         /// </summary>
