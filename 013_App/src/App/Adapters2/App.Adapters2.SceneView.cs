@@ -30,6 +30,8 @@ namespace App.Adapters2
 		{
 			return Project;
 		}
+		// The project shown by the view, under the name callers use.
+		public ChangeKind V() => GetProject();
 		[Flags]
 		public enum SelectionModifiers
 		{

@@ -77,6 +77,9 @@ namespace App.Containers
       return this.libraryManager;
     }
 
+    // The library manager under the name callers use.
+    public LibraryManager aN() => this.GetLibraryManager();
+
     internal NamedViewsFactory GetViewHelper()
     {
       return this.viewHelper;
@@ -153,7 +156,7 @@ namespace App.Containers
       if ( item != null && item is aKB &&
             ((aKB) item).Cm() is FacilityNode &&
             (modifiers & this.linkModifiers) == this.linkModifiers &&
-            (item as aKB).Cm().IsOwnedBy( this.GetProject().get_SelectionContext() ) )
+            (item as aKB).Cm().IsOwnedBy( this.GetProject().SelectionContext ) )
       {
         this.isCreatingLinkFromNode = true;
         var collector = new LinkLineCollector( this.GetFacilityHost() , (LinkElement) null , (FacilityNode) ((aKB) item).Cm() );
@@ -194,7 +197,7 @@ namespace App.Containers
 
       // An attached item is not moved on its own when the object it is attached to is also
       // selected, because it already moves with that object.
-      return !selection.a( other => other is aKB && (object) (other as aKB).Cm() == (object) attachable.get_AttachedObject() );
+      return !selection.a( other => other is aKB && (object) (other as aKB).Cm() == (object) attachable.AttachedObject );
     }
 
     public override bool MouseMove( Ray ray , SceneView.SelectionModifiers modifiers , IConstructionHost host )
@@ -1321,7 +1324,7 @@ namespace App.Containers
       // long-operation notice is shown.
       using ( this.EditorContext.GetHostWindow()?.NotifyInLongOperation() )
       {
-        route = this.EditorContext.GetHostWindow().get_GeographicTools().Route( start , end , out routeError );
+        route = this.EditorContext.GetHostWindow().GeographicTools.Route( start , end , out routeError );
       }
 
       // A null route means routing failed; the service error text, when present, is appended on
