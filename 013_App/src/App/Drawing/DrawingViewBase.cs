@@ -31,6 +31,8 @@ namespace App.Drawing
 			Idle,
 			Started,
 			Moving,
+			// No drawing operation, under the name callers use.
+			None = Idle,
 		}
 
 		private bool operationInProgress = false;
