@@ -2583,14 +2583,14 @@ namespace App.ChartHosting
             return ScaleLabel.None;
         }
 
-        private void OnDrawStateChanged(DrawState state)
+        private void OnDrawStateChanged(DrawingViewBase.DrawState state)
         {
             switch (state)
             {
-                case DrawState.Idle:
+                case DrawingViewBase.DrawState.Idle:
                     Host.UpdateCursor(state);
                     return;
-                case DrawState.Started:
+                case DrawingViewBase.DrawState.Started:
                     Host.UpdateCursor(state);
                     Host.ForceRedraw();
                     return;

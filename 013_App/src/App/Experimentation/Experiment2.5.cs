@@ -56,7 +56,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 		XmlHelper.WriteAttribute(state.Writer, "DefaultReplications", DefaultReplicationsRequired.ToString());
 		XmlHelper.WriteOptionalAttribute(state.Writer, "ConcurrentReplicationLimit", GetConcurrentReplicationLimit(), 0);
 		if (GetReplicationRunner() != default(ReplicationRunType))
-			XmlHelper.WriteOptionalAttribute(state.Writer, "ReplicationRunner", GetReplicationRunner());
+			XmlHelper.WriteOptionalAttribute(state.Writer, "ReplicationRunner", GetReplicationRunner().ToString());
 
 		XmlHelper.WriteOptionalAttribute(state.Writer, "DistributeRuns", GetDistributeRuns());
 		// GenerateStatistics is written only when it is false, so its absence means true.
