@@ -368,6 +368,38 @@ namespace Commands
 				// and "".
 				return !string.IsNullOrWhiteSpace(text);
 			}
+
+			public static System.Func<string, bool> Eyi;
+
+			internal bool A(bool value)
+			{
+				return value;
+			}
+
+			internal void A(AddInRegistry.ExperimentRunner runner, bool value)
+			{
+				runner.d(value);
+			}
+
+			internal void A(AddInRegistry.ExperimentRunner runner, AddInRegistry.ExperimentRunner.TraceType value)
+			{
+				runner.A(value);
+			}
+
+			internal void a(AddInRegistry.ExperimentRunner runner, AddInRegistry.ExperimentRunner.TraceType value)
+			{
+				runner.A(value);
+			}
+
+			internal void a(AddInRegistry.ExperimentRunner runner, bool value)
+			{
+				runner.E(value);
+			}
+
+			internal void A(FixedDefinition definition, VolumetricEntityElement entity)
+			{
+				definition.SetFixedInstance(entity);
+			}
 	
 			internal bool IsTextBoxItem(IPositionedObject item)
 			{

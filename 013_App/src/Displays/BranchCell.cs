@@ -121,5 +121,35 @@ namespace Displays
             return this.secondAlternateExit;
         }
 
+        /// <summary>
+        /// The selected flag that SetIsSelected writes.
+        /// </summary>
+        public bool IsSelected => this.isSelected;
+
+        /// <summary>
+        /// The fill color that SetFillColor writes; Color.Empty leaves the renderer's default fill.
+        /// </summary>
+        public Color FillColor
+        {
+            get { return this.fillColor; }
+            set { this.fillColor = value; }
+        }
+
+        /// <summary>
+        /// This class's own label, the one that SetLabel writes and GetLayout returns.
+        /// </summary>
+        public string Label => this.label;
+
+        /// <summary>
+        /// True for the cell drawn under the mouse before a definition is placed.
+        /// </summary>
+        public bool IsPreview { get; set; }
+
+        public string Caption { get; set; }
+
+        public bool IsDefinition { get; set; }
+
+        public bool IsMultiple { get; set; }
+
     }
 }

@@ -4,6 +4,17 @@ namespace Querying
     {
         private sealed partial class EnumeratorCache
         {
+            // The one shared instance whose methods the cached delegates below are bound to; each
+            // slot is filled on first use and reused afterwards.
+            internal static readonly EnumeratorCache Instance = new EnumeratorCache();
+            internal static global::Resources.BinaryLogIO.TaskRecordLookup<BrideLin.DTO.TaskRecordDTO> TaskSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.TaskRecordDTO> TaskRecordSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.TaskStateRecordDTO> TaskStateSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.TransporterUsageRecordDTO> TransporterUsageSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.ConstraintRecordDTO> ConstraintSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.ResourceCapacityRecordDTO> ResourceCapacitySelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.PeriodicTallyStatisticRecordDTO> PeriodicTallySelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.PeriodicStateStatisticRecordDTO> PeriodicStateSelector;
             /// <summary>
             /// Each overload adds one expression value to the record's ExpressionValues. The result
             /// of AppendItem is assigned back, so the record always ends up holding the extended

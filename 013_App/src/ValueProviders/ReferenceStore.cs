@@ -366,6 +366,10 @@ namespace ValueProviders
 			return result;
 		}
 
+		public FacilityModel B(FacilityModel definition) => GetOrAddDefinition(definition);
+
+		public FacilityModel Resolve(FacilityModel definition) => GetOrAddDefinition(definition);
+
 		public void AddReference(NodeObject node, FacilityModel referrer, string name = null)
 		{
 			FacilityModel existingDefinition = null;
@@ -616,6 +620,10 @@ namespace ValueProviders
 			}
 			return false;
 		}
+
+		public bool c(FacilityModel definition) => ContainsInternal(definition);
+
+		internal void D(FacilityModel definition) => RemoveReference(definition);
 
 		internal void RemoveReference(FacilityModel definition)
 		{
