@@ -15,6 +15,17 @@ namespace Querying
             internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.ResourceCapacityRecordDTO> ResourceCapacitySelector;
             internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.PeriodicTallyStatisticRecordDTO> PeriodicTallySelector;
             internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.PeriodicStateStatisticRecordDTO> PeriodicStateSelector;
+
+            /// <summary>
+            /// The table rows of a resource usage record are collected in a fresh list, one pair per
+            /// stored row, and handed to the record as an array once all are read.
+            /// </summary>
+            internal System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO> CreateTableRowList(BrideLin.DTO.ResourceUsageRecordDTO record)
+                => new System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO>();
+            internal void AddTableRow(BrideLin.DTO.ResourceUsageRecordDTO record, System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO> rows, string tableName, int row)
+                => rows.Add(new BrideLin.DTO.TableRowPairDTO { TableName = tableName, Row = row });
+            internal void SetTableRowPairs(BrideLin.DTO.ResourceUsageRecordDTO record, System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO> rows)
+                => record.TableNameRowPair = rows.ToArray();
             /// <summary>
             /// Each overload adds one expression value to the record's ExpressionValues. The result
             /// of AppendItem is assigned back, so the record always ends up holding the extended

@@ -370,6 +370,8 @@ namespace ValueProviders
 
 		public FacilityModel Resolve(FacilityModel definition) => GetOrAddDefinition(definition);
 
+		public void A(NodeObject node, FacilityModel referrer, string name) => AddReference(node, referrer, name);
+
 		public void AddReference(NodeObject node, FacilityModel referrer, string name = null)
 		{
 			FacilityModel existingDefinition = null;
@@ -823,6 +825,10 @@ namespace ValueProviders
 			return null;
 		}
 
+		public string a(Guid id) => GetReferenceNameById(id);
+
+		public bool A(Guid id, int offset, string newName) => RenameReference(id, offset, newName);
+
 		public bool RenameReference(Guid id, int offset, string newName)
 		{
 			if (string.IsNullOrWhiteSpace(newName))
@@ -871,6 +877,10 @@ namespace ValueProviders
 			// An unknown id returns 0.
 			return internalReferences.Find((ReferenceEntry item) => item.Definition.GetModelId() == id)?.Definition.GetUpdateCount() ?? 0;
 		}
+
+		public int B(Guid id) => GetReferenceOffset(id);
+
+		public void A(Guid id, int offset) => SetReferenceOffset(id, offset);
 
 		public void SetReferenceOffset(Guid id, int offset)
 		{
