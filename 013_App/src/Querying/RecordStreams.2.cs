@@ -4,6 +4,28 @@ namespace Querying
     {
         private sealed partial class EnumeratorCache
         {
+            // The one shared instance whose methods the cached delegates below are bound to; each
+            // slot is filled on first use and reused afterwards.
+            internal static readonly EnumeratorCache Instance = new EnumeratorCache();
+            internal static global::Resources.BinaryLogIO.TaskRecordLookup<BrideLin.DTO.TaskRecordDTO> TaskSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.TaskRecordDTO> TaskRecordSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.TaskStateRecordDTO> TaskStateSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.TransporterUsageRecordDTO> TransporterUsageSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.ConstraintRecordDTO> ConstraintSelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.ResourceCapacityRecordDTO> ResourceCapacitySelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.PeriodicTallyStatisticRecordDTO> PeriodicTallySelector;
+            internal static global::Resources.BinaryLogIO.RecordBuffer<BrideLin.DTO.PeriodicStateStatisticRecordDTO> PeriodicStateSelector;
+
+            /// <summary>
+            /// The table rows of a resource usage record are collected in a fresh list, one pair per
+            /// stored row, and handed to the record as an array once all are read.
+            /// </summary>
+            internal System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO> CreateTableRowList(BrideLin.DTO.ResourceUsageRecordDTO record)
+                => new System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO>();
+            internal void AddTableRow(BrideLin.DTO.ResourceUsageRecordDTO record, System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO> rows, string tableName, int row)
+                => rows.Add(new BrideLin.DTO.TableRowPairDTO { TableName = tableName, Row = row });
+            internal void SetTableRowPairs(BrideLin.DTO.ResourceUsageRecordDTO record, System.Collections.Generic.List<BrideLin.DTO.TableRowPairDTO> rows)
+                => record.TableNameRowPair = rows.ToArray();
             /// <summary>
             /// Each overload adds one expression value to the record's ExpressionValues. The result
             /// of AppendItem is assigned back, so the record always ends up holding the extended
