@@ -48,6 +48,22 @@ namespace App.Elements
         public bool Public { get { return this.GetScope() == ElementScope.Public; } set { this.SetScope(value ? ElementScope.Public : ElementScope.Private); } }
         public ObjectReferenceProperty Owner { get { return this.owner; } set { this.owner = value; } }
 
+        /// <summary>The definition this element is an instance of, under the names its callers use.</summary>
+        public PropertyGridContext dVy => this.definition;
+        public PropertyGridContext DefiningModel => this.definition;
+        public PropertyGridContext Model => this.definition;
+        public PropertyGridContext ParentDefinition => this.definition;
+
+        /// <summary>The element's property values, one for each of its definition's property definitions, by index.</summary>
+        public TableRow dVz => this.propertyGroup;
+        public TableRow Properties => this.propertyGroup;
+
+        /// <summary>The element's state values under their short name.</summary>
+        public StateValueList FWz => this.States;
+
+        /// <summary>The element's event bindings under their short name.</summary>
+        public kb FWZ => this.Events;
+
         public abstract ElementRunSpace CreateElementRunSpace(ObjectRunSpace parentObjectRunSpace, SimulationRun runContext);
 
         public abstract int IconIndex { get; }
