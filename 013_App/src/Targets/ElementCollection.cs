@@ -74,6 +74,8 @@ namespace Targets
             return input;
         }
 
+        public bool IsDataDefined() => q();
+
         public void MarkOutputOnly()
         {
             input = false;
@@ -88,6 +90,10 @@ namespace Targets
         }
 
         public ColumnList<PropertyDefinition> GetColumns() => Q();
+
+        public ColumnList<PropertyDefinition> GetDefinitions() => Q();
+
+        public ColumnList<PropertyDefinition> GetPropertyLookup() => Q();
 
         /// <summary>The state columns, in column order.</summary>
         public ColumnList<StateVariable2> be()
@@ -115,6 +121,9 @@ namespace Targets
         {
             return properties.Count;
         }
+
+        /// <summary>The number of property columns; the state columns come after them.</summary>
+        public int BG() => GetPropertyDefinitionCount();
 
         public PropertyDefinition GetPropertyDefinition(int index)
         {
@@ -193,7 +202,7 @@ namespace Targets
         /// <summary>The state column of that name, or null.</summary>
         public StateVariable2 FindState(string name)
         {
-            return states.FirstOrDefault(state => NameComparer.Get().Equals(state.Name, name));
+            return states.FirstOrDefault(state => NameComparer.AreEqual(state.Name, name));
         }
 
         /// <summary>The state column at an index among the state columns.</summary>
@@ -231,6 +240,8 @@ namespace Targets
 
         public bool IsKeyColumn(PropertyDefinition property) => J(property);
 
+        public bool HasKeyColumn(PropertyDefinition property) => J(property);
+
         public void SetKeyProperty(PropertyDefinition property)
         {
             keyProperty = property;
@@ -258,6 +269,8 @@ namespace Targets
         }
 
         public bool IsKeyState(StateVariable2 state) => b(state);
+
+        public bool HasKeyState(StateVariable2 state) => b(state);
 
         public StateVariable2 GetKeyColumn() => BD();
 
@@ -666,9 +679,13 @@ namespace Targets
                 return Find(name);
             }
 
+            public T FindProperty(string name, RuleOrigin origin) => A(name, origin);
+
+            public T Find(string name, RuleOrigin origin) => A(name, origin);
+
             internal T Find(string name)
             {
-                return items.FirstOrDefault(item => NameComparer.Get().Equals(NameOf(item), name));
+                return items.FirstOrDefault(item => NameComparer.AreEqual(NameOf(item), name));
             }
 
             private static string NameOf(T item)
@@ -730,7 +747,7 @@ namespace Targets
 
             public TableTarget GetTargetFromName(string name)
             {
-                return items.FirstOrDefault(target => NameComparer.Get().Equals(target.Name, name));
+                return items.FirstOrDefault(target => NameComparer.AreEqual(target.Name, name));
             }
 
             public TableTarget FindByName(string name)
