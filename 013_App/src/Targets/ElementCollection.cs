@@ -227,6 +227,17 @@ namespace Targets
             return NameValidator.MakeUniqueName(name, IsNameTaken);
         }
 
+        /// <summary>Whether no column (property, state or target) carries the name yet.</summary>
+        public bool IsValidIdentifier(string name, ref string message)
+        {
+            return NameValidator.TryValidateUniqueName(name, ref message, FindColumnByName);
+        }
+
+        private global::PropertyGrid.IGridObject FindColumnByName(string name)
+        {
+            return (global::PropertyGrid.IGridObject)G(name) ?? (global::PropertyGrid.IGridObject)FindState(name) ?? targets.GetTargetFromName(name);
+        }
+
         /// <summary>Whether the property column is the table's key.</summary>
         public bool J(PropertyDefinition property)
         {
@@ -241,6 +252,12 @@ namespace Targets
         public bool IsKeyColumn(PropertyDefinition property) => J(property);
 
         public bool HasKeyColumn(PropertyDefinition property) => J(property);
+
+        /// <summary>Whether the property column is one of the table's foreign keys (a reference to another table's rows).</summary>
+        public bool IsReferenceColumn(PropertyDefinition property)
+        {
+            return property is ForeignKeyProperty && HasProperty(property);
+        }
 
         public void SetKeyProperty(PropertyDefinition property)
         {
@@ -369,6 +386,8 @@ namespace Targets
         }
 
         public void ForEachProperty(Action<PropertyDefinition> action) => ForEach(action);
+
+        public void ForEachColumn(Action<PropertyDefinition> action) => ForEach(action);
 
         public void ForEachState(Action<StateVariable2> action) => ForEach(action);
 
