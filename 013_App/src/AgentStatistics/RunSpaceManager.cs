@@ -24,6 +24,9 @@ namespace AgentStatistics {
         private FacilityModel facility;
         private Agent2 owner;
         public readonly ReadOnlyList<Agent2> RunSpaces;
+        public ReadOnlyList<Agent2> Members => RunSpaces;
+        public ReadOnlyList<Agent2> Instances => RunSpaces;
+        public ReadOnlyList<Agent2> Cjv => RunSpaces;
         private double initialCount;
         private double maximumCount;
         private bool maximumWarningIssued;
@@ -206,6 +209,14 @@ namespace AgentStatistics {
             runSpace.GetHierarchicalNameWithDisplay();
             facility.OnModelChanged(runSpace);
             ReleaseToPool(runSpace);
+        }
+
+        public Agent2 CreateInstance(TokenRunSpace token, ObjectRunSpace location, Location2 position, RefSetCache cache, ObjectCreationReason reason) {
+            return CreateRunSpace(token, location, position, cache, reason);
+        }
+
+        public void Destroy(Agent2 runSpace, TokenRunSpace token, bool recordStatistics = true) {
+            DestroyRunSpace(runSpace, token, recordStatistics);
         }
 
         public bool GetShowsFacilityView() {
@@ -392,6 +403,42 @@ namespace AgentStatistics {
 
         public double GetLevelUtilizationPercent() {
             return collector.GetUtilizationPercent();
+        }
+   
+        public double GetAverageCapacity() {
+            return GetAverageLevel();
+        }
+
+        public double GetMinimumCapacity() {
+            return GetMinimumLevel();
+        }
+
+        public double GetMaximumCapacity() {
+            return GetMaximumLevel();
+        }
+
+        public double GetScheduledCapacity() {
+            return GetLevelUtilizationPercent();
+        }
+
+        public double Q() {
+            return GetSecondaryDuration();
+        }
+
+        public double r() {
+            return GetAverageTertiaryLevel();
+        }
+
+        public double q() {
+            return GetMinimumTertiaryLevel();
+        }
+
+        public double R() {
+            return GetMaximumTertiaryLevel();
+        }
+
+        public double S() {
+            return GetLevelUtilizationPercent();
         }
     }
 }

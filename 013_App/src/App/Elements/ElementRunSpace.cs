@@ -74,6 +74,11 @@ namespace App.Elements
             return this.simulationRun;
         }
 
+        public SimulationRun aS()
+        {
+            return GetRunSpaceContext();
+        }
+
         [SpecialName]
         public string GetDescription()
         {

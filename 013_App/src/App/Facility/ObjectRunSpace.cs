@@ -37,6 +37,7 @@ namespace App.Facility
         public global::App.Containers.TransferNode[] NodeRunSpaces;
         public App.Facility.ObjectRunSpace[] ChildRunSpaces;
         public global::App.Expressions3.RunSpaceManager[] ObjectProcesses;
+        public global::App.Expressions3.RunSpaceManager[] TableRunSpaces => ObjectProcesses;
         public global::App.Containers.TransferNode[] ReservedNodeRunSpaces;
         public global::PropertyGrid.ParameterAccumulator[] ConnectionSlots;
 

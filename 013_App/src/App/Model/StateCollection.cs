@@ -31,6 +31,10 @@ namespace App.Model
             Items = new global::App.Expressions3.StateBindingList(this);
         }
 
+        public global::App.Elements.ElementDefinitionBase Definition => Model;
+
+        public global::App.Elements.ElementDefinitionBase ElementDefinition => Model;
+
         // Expose IEnumerable<StateVariable2> implementation
         public IEnumerator<StateVariable2> GetEnumerator()
         {
@@ -59,6 +63,16 @@ namespace App.Model
             )
         {
             return Items[index];
+        }
+
+        public StateVariable2 GetAt(int index)
+        {
+            return ItemAt(index);
+        }
+
+        public StateVariable2 GetByIndex(int index)
+        {
+            return ItemAt(index);
         }
 
         public bool Contains(StateVariable2 state)
@@ -103,6 +117,11 @@ namespace App.Model
             // when it is null.
             state.Owner = this;
             Insert(Items.Count, state);
+        }
+
+        public void Register(StateVariable2 state)
+        {
+            Append(state);
         }
 
         public void Insert(
@@ -273,6 +292,11 @@ namespace App.Model
             // else the host's, or else null.
             return 
                 System.Linq.Enumerable.FirstOrDefault(FindAllByName(name));
+        }
+
+        public StateVariable2 Find(string name)
+        {
+            return FindByName(name);
         }
 
         /// <summary>
