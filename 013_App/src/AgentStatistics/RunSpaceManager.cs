@@ -219,6 +219,18 @@ namespace AgentStatistics {
             DestroyRunSpace(runSpace, token, recordStatistics);
         }
 
+        public Agent2 A() {
+            return GetOwner();
+        }
+
+        public Agent2 A(TokenRunSpace token, ObjectRunSpace location, Location2 position, RefSetCache cache, ObjectCreationReason reason) {
+            return CreateRunSpace(token, location, position, cache, reason);
+        }
+
+        public void A(Agent2 runSpace, TokenRunSpace token, bool recordStatistics) {
+            DestroyRunSpace(runSpace, token, recordStatistics);
+        }
+
         public bool GetShowsFacilityView() {
             return showsFacilityView;
         }

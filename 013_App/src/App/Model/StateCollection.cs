@@ -75,6 +75,38 @@ namespace App.Model
             return ItemAt(index);
         }
 
+        public StateVariable2 A(int index)
+        {
+            return ItemAt(index);
+        }
+
+        public global::App.Expressions3.StateBindingList dYX => Items;
+
+        public void b(StateVariable2 state)
+        {
+            Append(state);
+        }
+
+        public void A(int index, StateVariable2 state)
+        {
+            Insert(index, state);
+        }
+
+        public void A(int fromIndex, int toIndex)
+        {
+            Move(fromIndex, toIndex);
+        }
+
+        public void a(int index, StateVariable2 state)
+        {
+            Replace(index, state);
+        }
+
+        public void C(StateVariable2 state)
+        {
+            Remove(state);
+        }
+
         public bool Contains(StateVariable2 state)
         {
             return Items.Contains(state);
