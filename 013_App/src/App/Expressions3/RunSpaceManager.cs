@@ -195,6 +195,16 @@ namespace App.Expressions3
             return null;
         }
 
+        public int GetRowCount() { return GetCount(); }
+
+        public ElementRunSpace GetRow(int index) { return GetRunSpace(index); }
+
+        public ElementRunSpace A(int index) { return GetRunSpace(index); }
+
+        internal int A(StateVariable2 column, ExpressionValue value) { return FindIndex(column, value); }
+
+        internal RowSet<int> A(TableKeyProperty fkStateDef, int stateValue) { return GetStateRunSpaces(fkStateDef, stateValue); }
+
         public void RemoveRunSpace(int index)
         {
             if ((index >= 0) && (index < this.runSpaces.Count))
