@@ -230,6 +230,11 @@ namespace App.Facility
             return this.FindNetworkRunSpace();
         }
 
+        public global::App.Inventory.NetworkRunSpace @as()
+        {
+            return GetHierarchicalDisplayName();
+        }
+
         [System.Runtime.CompilerServices.CompilerGenerated()]
         private global::App.Inventory.NetworkRunSpace FindNetworkRunSpace()
         {
