@@ -31,6 +31,10 @@ namespace App.Model
             Items = new global::App.Expressions3.StateBindingList(this);
         }
 
+        public global::App.Elements.ElementDefinitionBase Definition => Model;
+
+        public global::App.Elements.ElementDefinitionBase ElementDefinition => Model;
+
         // Expose IEnumerable<StateVariable2> implementation
         public IEnumerator<StateVariable2> GetEnumerator()
         {
@@ -59,6 +63,48 @@ namespace App.Model
             )
         {
             return Items[index];
+        }
+
+        public StateVariable2 GetAt(int index)
+        {
+            return ItemAt(index);
+        }
+
+        public StateVariable2 GetByIndex(int index)
+        {
+            return ItemAt(index);
+        }
+
+        public StateVariable2 A(int index)
+        {
+            return ItemAt(index);
+        }
+
+        public global::App.Expressions3.StateBindingList dYX => Items;
+
+        public void b(StateVariable2 state)
+        {
+            Append(state);
+        }
+
+        public void A(int index, StateVariable2 state)
+        {
+            Insert(index, state);
+        }
+
+        public void A(int fromIndex, int toIndex)
+        {
+            Move(fromIndex, toIndex);
+        }
+
+        public void a(int index, StateVariable2 state)
+        {
+            Replace(index, state);
+        }
+
+        public void C(StateVariable2 state)
+        {
+            Remove(state);
         }
 
         public bool Contains(StateVariable2 state)
@@ -103,6 +149,11 @@ namespace App.Model
             // when it is null.
             state.Owner = this;
             Insert(Items.Count, state);
+        }
+
+        public void Register(StateVariable2 state)
+        {
+            Append(state);
         }
 
         public void Insert(
@@ -273,6 +324,11 @@ namespace App.Model
             // else the host's, or else null.
             return 
                 System.Linq.Enumerable.FirstOrDefault(FindAllByName(name));
+        }
+
+        public StateVariable2 Find(string name)
+        {
+            return FindByName(name);
         }
 
         /// <summary>
