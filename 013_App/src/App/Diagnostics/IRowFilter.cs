@@ -14,16 +14,24 @@ namespace App.Diagnostics {
         /// held before.
         /// </summary>
         public void A(Stream stream, CancellationToken cancellationToken) {
+            planResults = ReadAll(stream, cancellationToken) ?? planResults;
+        }
+
+        /// <summary>
+        /// The whole stream in memory, or null when the token is cancelled before it is read; the
+        /// table target results read their stream the same way.
+        /// </summary>
+        internal static byte[] ReadAll(Stream stream, CancellationToken cancellationToken) {
             using (MemoryStream copy = new MemoryStream()) {
                 byte[] buffer = new byte[81920];
                 int count;
                 while ((count = stream.Read(buffer, 0, buffer.Length)) > 0) {
                     if (cancellationToken.IsCancellationRequested) {
-                        return;
+                        return null;
                     }
                     copy.Write(buffer, 0, count);
                 }
-                planResults = copy.ToArray();
+                return copy.ToArray();
             }
         }
     }

@@ -14,17 +14,7 @@ namespace App.Diagnostics {
         /// held before.
         /// </summary>
         public void A(Stream stream, CancellationToken cancellationToken) {
-            using (MemoryStream copy = new MemoryStream()) {
-                byte[] buffer = new byte[81920];
-                int count;
-                while ((count = stream.Read(buffer, 0, buffer.Length)) > 0) {
-                    if (cancellationToken.IsCancellationRequested) {
-                        return;
-                    }
-                    copy.Write(buffer, 0, count);
-                }
-                tableTargetResults = copy.ToArray();
-            }
+            tableTargetResults = IRowFilter.ReadAll(stream, cancellationToken) ?? tableTargetResults;
         }
     }
 }
