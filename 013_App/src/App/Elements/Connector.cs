@@ -130,15 +130,7 @@ namespace App.Elements
         public void A(TokenRunSpace token)
         {
             A(token, false);
-            ProcessFlow flow = token.GetProcessFlow();
-            SimulationRun run = flow.GetRunSpaceContext();
-            if (run.TrackPendingToken(token))
-            {
-                ScheduledItem item = run.GetModelRecord().CreateScheduledItem();
-                item.Handler(ReadyTokenHandler);
-                item.State(run);
-                flow.GetTimeSource().ScheduleDeferred(item);
-            }
+            token.GetProcessFlow().QueueTokenStart(token);
         }
 
         /// <summary>
@@ -148,18 +140,6 @@ namespace App.Elements
         public void A(TokenRunSpace token, Constraints.ElementEvent waitEvent)
         {
             waitEvent.Subscribe(token, (sender, args) => A(token, true), true);
-        }
-
-        private static readonly BreakpointHandler ReadyTokenHandler = new BreakpointHandler(RunNextReadyToken);
-
-        private static void RunNextReadyToken(ScheduledItem item)
-        {
-            SimulationRun run = item.State() as SimulationRun;
-            using (run.BeginBatchScope())
-            {
-                TokenRunSpace token = run.DequeueReadyToken();
-                token.GetProcessFlow().StepToken(token, false);
-            }
         }
 
         /// <summary>

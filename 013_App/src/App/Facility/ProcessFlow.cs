@@ -387,7 +387,7 @@ namespace App.Facility
 
 		private void OnScheduledStart(ScheduledItem item)
 		{
-			TokenRunSpace token = item.State as TokenRunSpace;
+			TokenRunSpace token = item.State() as TokenRunSpace;
 			token.RemoveScheduledItem(item);
 			// A token deferred between scheduling and start is discarded instead of run.
 			if (token.IsDeferred())
@@ -914,11 +914,11 @@ namespace App.Facility
 
 		private void OnLoopbackResumed(ScheduledItem item)
 		{
-			Tuple<TokenRunSpace, int> state = item.State as Tuple<TokenRunSpace, int>;
+			Tuple<TokenRunSpace, int> state = item.State() as Tuple<TokenRunSpace, int>;
 			this.ExecuteSteps(state.Item1, state.Item2, true, null);
 		}
 
-		private void QueueTokenStart(TokenRunSpace token)
+		internal void QueueTokenStart(TokenRunSpace token)
 		{
 			if (this.GetRunSpaceContext().TrackPendingToken(token))
 			{
@@ -933,7 +933,7 @@ namespace App.Facility
 
 		private static void RunNextReadyToken(ScheduledItem item)
 		{
-			SimulationRun run = item.State as SimulationRun;
+			SimulationRun run = item.State() as SimulationRun;
 			using (run.BeginBatchScope())
 			{
 				TokenRunSpace token = run.DequeueReadyToken();
