@@ -17,7 +17,8 @@ namespace AddInRegistry
     internal partial class AddInDataSource : IDisposable
     {
         private readonly ModelContext context;
-        private readonly AddInDataCache addInDataCache = new AddInDataCache();
+        /// <summary>Values kept under a name for the add-ins of one open project.</summary>
+        private readonly AgentStatistics.DataCache addInDataCache = new AgentStatistics.DataCache();
         private bool disposed;
         private string name;
         private string filePath;
@@ -132,28 +133,6 @@ namespace AddInRegistry
 
         /// <summary>Disposes the project's libraries, where the half that names them holds them.</summary>
         partial void DisposeLibraries();
-
-        /// <summary>Values kept under a name for the add-ins of one open project.</summary>
-        private sealed class AddInDataCache : GalteZa.Extensions.IAddInDataCache
-        {
-            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-            public object GetNamedValue(string name)
-            {
-                lock (values)
-                {
-                    return values.TryGetValue(name, out object value) ? value : null;
-                }
-            }
-
-            public void SetNamedValue(string name, object value)
-            {
-                lock (values)
-                {
-                    values[name] = value;
-                }
-            }
-        }
 
         /// <summary>How a new model of the project is set up (FPg: without a copy of its parent's graphics).</summary>
         [Flags]
