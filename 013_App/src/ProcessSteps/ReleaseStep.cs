@@ -1,6 +1,7 @@
 using App;
 using App.Elements;
 using App.Facility;
+using ListProperty = App.Facility.ListProperty;
 using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;

@@ -8,6 +8,7 @@ using App.Diagnostics;
 using App.Elements;
 using App.Expressions2;
 using App.Facility;
+using ListProperty = App.Facility.ListProperty;
 using App.Inventory;
 using App.Model;
 using App.Properties;

@@ -2,6 +2,7 @@ using AddInContexts;
 using AgentStatistics;
 using App.Elements;
 using App.Facility;
+using ListProperty = App.Facility.ListProperty;
 using App.Inventory;
 using App.Model;
 using App.Storage;

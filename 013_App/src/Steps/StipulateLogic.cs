@@ -6,6 +6,7 @@ using App.Diagnostics;
 using App.Elements;
 using App.Expressions2;
 using App.Facility;
+using ListProperty = App.Facility.ListProperty;
 using App.Model;
 using App.Storage;
 using App.Tokens;

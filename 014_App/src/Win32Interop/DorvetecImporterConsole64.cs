@@ -1237,9 +1237,9 @@ namespace Layout
 
     internal interface IPointCollector
     {
-        LN CollectPoint(AldaLix.Vector3 point, Charts.IDisplayObject target, IConstructionContext context);
+        CollectionResult CollectPoint(AldaLix.Vector3 point, Charts.IDisplayObject target, IConstructionContext context);
         void AdjustLastPoint(AldaLix.Vector3 point, IConstructionContext context);
-        Ln FinishCollection(global::AgentPopulations.ChangeKind displayObject, AldaLix.Vector3 point);
+        CollectionStatus FinishCollection(global::AgentPopulations.ChangeKind displayObject, AldaLix.Vector3 point);
         void CancelCollection();
     }
 

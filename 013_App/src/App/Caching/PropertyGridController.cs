@@ -14,6 +14,7 @@ using App.Edits;
 using App.Elements;
 using App.Experimentation;
 using App.Facility;
+using ListProperty = App.Facility.ListProperty;
 using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;

@@ -3,6 +3,7 @@ using AddInContexts;
 using AgentStatistics;
 using App.Elements;
 using App.Facility;
+using ListProperty = App.Facility.ListProperty;
 using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;

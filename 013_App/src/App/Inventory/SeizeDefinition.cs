@@ -4,6 +4,7 @@ using App.Bindings;
 using App.Containers;
 using App.Elements;
 using App.Facility;
+using ListProperty = App.Facility.ListProperty;
 using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;

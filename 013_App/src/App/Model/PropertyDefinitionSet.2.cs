@@ -140,6 +140,28 @@ namespace App.Model
 
         ISequenceNumberPropertyDefinition IPropertyDefinitions.AddSequenceNumberProperty(string name) => AddDefinition(new SequenceNumberDefinition(name));
 
+        IColorPropertyDefinition IPropertyDefinitions.AddColorProperty(string Name) => AddDefinition(new ColorProperty(Name));
+
+        IEventReferencePropertyDefinition IPropertyDefinitions.AddEventReferenceProperty(string Name) => AddDefinition(new ElementEventDefinition(Name));
+
+        IEnumPropertyDefinition IPropertyDefinitions.AddEnumProperty(string Name, Type enumType) => AddDefinition(new EnumPropertyDefinition(Name, enumType));
+
+        INodeInstanceReferencePropertyDefinition IPropertyDefinitions.AddNodeInstanceReferenceProperty(string Name) => AddDefinition(new App.Properties.ObjectReferenceProperty(Name, ValidObjectType.Node));
+
+        IObjectInstanceListReferencePropertyDefinition IPropertyDefinitions.AddObjectInstanceListReferenceProperty(string Name) => AddDefinition(new App.Facility.ListProperty(Name, Dorvetec.ListType.Object));
+
+        INodeInstanceListReferencePropertyDefinition IPropertyDefinitions.AddNodeInstanceListReferenceProperty(string Name) => AddDefinition(new App.Facility.ListProperty(Name, Dorvetec.ListType.Node));
+
+        ITaskDependencyPropertyDefinition IPropertyDefinitions.AddTaskDependencyProperty(string name) => AddDefinition(new App.Experimentation.TaskListDefinition(name));
+
+        /// <summary>An element of the kind whose definition has this ID (an add-in's own element kind).</summary>
+        IPropertyDefinition IPropertyDefinitions.AddElementProperty(string Name, Guid elementDefinitionID)
+        {
+            ElementReferenceProperty definition = new ElementReferenceProperty(Name);
+            definition.SetElementGuid(elementDefinitionID);
+            return AddDefinition(definition);
+        }
+
         /// <summary>An element reference of the given element kind (the kinds as the App's own steps name them).</summary>
         private IElementReferencePropertyDefinition AddElementReference(string name, Type elementType) => AddDefinition(new ElementReferenceProperty(name, elementType));
 
@@ -148,6 +170,8 @@ namespace App.Model
         IElementReferencePropertyDefinition IPropertyDefinitions.AddBatchLogicReferenceProperty(string name) => AddElementReference(name, typeof(BatchLogicElement));
 
         IElementReferencePropertyDefinition IPropertyDefinitions.AddChangeoverLogicReferenceProperty(string name) => AddElementReference(name, typeof(ChangeoverLogic2));
+
+        IElementReferencePropertyDefinition IPropertyDefinitions.AddContainerReferenceProperty(string name) => AddElementReference(name, typeof(Container2));
 
         IElementReferencePropertyDefinition IPropertyDefinitions.AddCostCenterReferenceProperty(string name) => AddElementReference(name, typeof(CostCenterElement));
 

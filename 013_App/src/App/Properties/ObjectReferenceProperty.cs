@@ -29,7 +29,7 @@ using App.Links;
 
 namespace App.Properties {
   [Dorvetec.Containers.PropertyDefinitionName( "ObjectInstanceProperty" )]
-  internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInstanceReferencePropertyDefinition {
+  internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInstanceReferencePropertyDefinition, GalteZa.INodeInstanceReferencePropertyDefinition {
     private Dorvetec.DorvetecEnums.ValidObjectType validObjectType;
     private bool filterToResources = false;
     private string objectTypeName;

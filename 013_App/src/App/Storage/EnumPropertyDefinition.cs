@@ -14,19 +14,33 @@ namespace App.Storage {
     /// names the value at the same position. The labels are the enum's names unless other texts
     /// are given for them.
     /// </summary>
-    internal class EnumPropertyDefinition : NumericPropertyDefinition {
-        private readonly Type enumType;
-        private readonly int[] values;
+    internal class EnumPropertyDefinition : NumericPropertyDefinition, GalteZa.IEnumPropertyDefinition {
+        private Type enumType;
+        private int[] values;
         private string[] labelsOverride;
         private bool[] allowDependenciesContext;
 
         public EnumPropertyDefinition(string name, Type enumType) : base(name, NumericDataType.None) {
+            SetEnumType(enumType);
+            duY = DataFormat.List;
+        }
+
+        private void SetEnumType(Type enumType) {
             this.enumType = enumType ?? throw new ArgumentNullException(nameof(enumType));
             Array enumValues = Enum.GetValues(enumType);
             values = new int[enumValues.Length];
             for (int i = 0; i < enumValues.Length; i++)
                 values[i] = Convert.ToInt32(enumValues.GetValue(i));
-            duY = DataFormat.List;
+        }
+
+        /// <summary>The enum's type by its assembly-qualified name, as add-ins see it; setting it takes that type's values.</summary>
+        string GalteZa.IEnumPropertyDefinition.EnumTypeName {
+            get {
+                return enumType.AssemblyQualifiedName;
+            }
+            set {
+                SetEnumType(Type.GetType(value, true));
+            }
         }
 
         public Type GetEnumType() {

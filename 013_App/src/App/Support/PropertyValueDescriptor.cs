@@ -45,7 +45,7 @@ namespace App.Support
         {
             get
             {
-                if (this.SourceProperty() is global::Targets.ListProperty)
+                if (this.SourceProperty() is global::App.Facility.ListProperty)
                 {
                     return new AttributeCollection(new Attribute[] { new SpecialEditorAttribute(VisitStage.Member0) });
                 }

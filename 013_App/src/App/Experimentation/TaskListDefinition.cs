@@ -1,0 +1,15 @@
+using App.Model;
+
+namespace App.Experimentation
+{
+    /// <summary>
+    /// A task's property that names the tasks it depends on: its immediate predecessors or its
+    /// immediate successors in the task sequence.
+    /// </summary>
+    internal class TaskListDefinition : PropertyDefinition, GalteZa.ITaskDependencyPropertyDefinition
+    {
+        public TaskListDefinition(string name) : base(name)
+        {
+        }
+    }
+}
