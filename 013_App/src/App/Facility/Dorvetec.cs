@@ -74,6 +74,8 @@ namespace App.Facility
         {
             return listDefinition;
         }
+
+        public global::App.Properties.ListDefinition GetList() => GetParentObject();
         [System.Reflection.Obfuscation(Exclude = true)]
         public string ListName
         { // Complies with IListReferencePropertyDefinition

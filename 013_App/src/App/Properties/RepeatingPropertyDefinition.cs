@@ -378,6 +378,13 @@ namespace App.Properties {
             }
         }
 
+        public void AddPropertyRemoved(System.EventHandler handler) => AddPropertyRemovedHandler(handler);
+
+        /// <summary>The position of this definition in its set, where an object's values hold its group of rows.</summary>
+        public int GroupIndex => Index;
+
+        public int GroupId => GroupIndex;
+
         [System.Runtime.CompilerServices.SpecialName]
         public void RemovePropertyRemovedHandler(System.EventHandler handler) {
             var current = this.propertyRemoved;
