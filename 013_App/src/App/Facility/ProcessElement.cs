@@ -1099,6 +1099,10 @@ namespace App.Facility
             SetStepsChanged(excludedFromLimits);
         }
 
+        /// <summary>Reads pasted steps into the process, as ReadSteps reads them.</summary>
+        public bool PasteSteps(XmlReader reader, LoadContext context, List<PendingConnection> pendingConnections, ref bool unresolvedConnections, out IEnumerable<StepBase> readSteps, out StepBase firstStep, out StepBase lastStep, out StepExitType lastStepExitType)
+            => ReadSteps(reader, context, pendingConnections, ref unresolvedConnections, out readSteps, out firstStep, out lastStep, out lastStepExitType);
+
         public bool ReadSteps(
             XmlReader reader,
             LoadContext context,

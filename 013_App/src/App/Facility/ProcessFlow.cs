@@ -622,6 +622,10 @@ namespace App.Facility
 			return new TokenEnumerator(this);
 		}
 
+		public TokenEnumerator GetTokenEnumerator() => GetNameWithDisplay();
+
+		internal TokenRunSpace TailToken() => IsReportable;
+
 		#region Token Creation and Destruction
 		public TokenRunSpace CreateToken(TokenRunSpace parentToken, StepBase startStep, ObjectRunSpace associatedObject, ObjectRunSpace contextObject, Entity2 entity = null, LotAllocation lot = null, RefSetCache references = null)
 		{
@@ -648,6 +652,11 @@ namespace App.Facility
 			this.GetRunSpaceContext().DecrementTokenCount();
 			this.tokenPool.Release(token);
 		}
+
+		public TokenRunSpace A(TokenRunSpace parentToken, StepBase startStep, ObjectRunSpace associatedObject, ObjectRunSpace contextObject, Entity2 entity, LotAllocation lot, RefSetCache references)
+			=> CreateToken(parentToken, startStep, associatedObject, contextObject, entity, lot, references);
+
+		public void d(TokenRunSpace token) => DisposeToken(token);
 		#endregion Token Creation and Destruction
 
 		#region Suspend and Resume
@@ -659,6 +668,8 @@ namespace App.Facility
 			get { return this.suspendCount; }
 			private set { this.suspendCount = value; }
 		}
+
+		public int SuspensionCount() => GetHierarchicalNameWithDisplay;
 
 		/// <summary>
 		/// Gets whether the process is suspended.
