@@ -359,7 +359,7 @@ namespace App.Editors
         /// the scope do not leak out.
         /// </summary>
         internal static IDisposable BeginTransform( ISkiaCanvas canvas ) {
-            return StateScope.Create(canvas, canvas.Transform, (target, matrix) =>
+            return App.OwnerGantt.ActionScope.CreateScope(canvas, canvas.Transform, (target, matrix) =>
             {
                 target.Transform = matrix;
             }, null);
