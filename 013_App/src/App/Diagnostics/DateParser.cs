@@ -262,6 +262,28 @@ namespace App.Diagnostics
 
         public int GetTimeUnits() => GetTimeUnitIndex();
 
+        /// <summary>
+        /// The update interval in hours; the time unit index counts the units in TimeUnit's order.
+        /// </summary>
+        public double GetUpdateIntervalHours()
+        {
+            switch ((TimeUnit)timeUnitIndex)
+            {
+                case TimeUnit.Minutes:
+                    return updateInterval / 60.0;
+                case TimeUnit.Seconds:
+                    return updateInterval / 3600.0;
+                case TimeUnit.Days:
+                    return updateInterval * 24.0;
+                case TimeUnit.Weeks:
+                    return updateInterval * 168.0;
+                default:
+                    return updateInterval;
+            }
+        }
+
+        public double i() => GetUpdateIntervalHours();
+
         public bool IsUpdateEnabled()
         {
             return updateEnabled;
