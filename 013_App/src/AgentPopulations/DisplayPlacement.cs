@@ -39,6 +39,18 @@ namespace AgentPopulations
             Index = index;
         }
 
+        // Callers read the element, the elements hit with it, the hit point and the hit surface's
+        // index under these names as well.
+        public IDrawingElement CWQ => Element;
+
+        public IDrawingElement Displayable => Element;
+
+        public IList<IDrawingElement> CWq => Elements;
+
+        public Vector3 CWR => Offset;
+
+        public int CWr => Index;
+
         /// <summary>
         /// Empty placement with a null element, zero offset and no index.
         /// </summary>

@@ -582,7 +582,7 @@ namespace App.Gauges
 
             // The display offset is applied after the centre and rotation are copied, so it moves
             // the already positioned copy.
-            attached.Offset(offset, SymbolAlignment.Default);
+            attached.Offset(offset, SymbolAlignment.Relative);
             return attached;
         }
 

@@ -305,7 +305,7 @@ namespace App.Gauges
 			CopyRotationSettingsTo(attached);
 			// The offset is applied after centring and rotation, so it shifts the final position
 			// rather than being overwritten.
-			attached.Offset(offset, SymbolAlignment.None);
+			attached.Offset(offset, SymbolAlignment.Relative);
 			return attached;
 		}
 

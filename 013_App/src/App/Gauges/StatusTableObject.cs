@@ -721,7 +721,7 @@ namespace App.Gauges
             copy.height = height;
             CopyRotationSettingsTo(copy);
 
-            copy.Offset(offset, SymbolAlignment.Parent);
+            copy.Offset(offset, SymbolAlignment.Relative);
             return copy;
         }
 
