@@ -52,7 +52,7 @@ namespace App.Model
           return true;
         case StateReferenceType.AnyNumericState:
           return true;
-        case StateReferenceType.AnyConnectorDefinedState:
+        case StateReferenceType.LevelState:
           if (state is RateProperties)
             return true;
           break;
@@ -60,7 +60,7 @@ namespace App.Model
           if (state is ResourceVariable)
             return true;
           break;
-        case StateReferenceType.AnyConnectorReferenceState:
+        case StateReferenceType.MovementState:
           if (state is PoseElement)
             return true;
           break;
@@ -79,11 +79,11 @@ namespace App.Model
           if (removableList != null && removableList.CanRemove)
             return true;
           break;
-        case StateReferenceType.AnyStorageState:
+        case StateReferenceType.ObjectOrElementReferenceState:
           if (state is ElementReferenceProperty2)
             return true;
           break;
-        case StateReferenceType.ReservelessStorageState:
+        case StateReferenceType.StockQuantReferenceState:
           ElementReferenceProperty2 storage = state as ElementReferenceProperty2;
           // This compares by reference identity against the stock definition resolved from the
           // state's own default context.
