@@ -118,6 +118,25 @@ namespace App.Drawing
         public ExperimentRunner n(string name) => this.FindModel(name);
 
         /// <summary>
+        /// The separator written between the fields of the project's CSV exports: the current
+        /// culture's list separator, or a comma where the culture gives none.
+        /// </summary>
+        public char GetListSeparator()
+        {
+            string separator = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            return string.IsNullOrEmpty(separator) ? ',' : separator[0];
+        }
+
+        // Callers reach the separator under these names as well.
+        public char GetCsvDelimiter() => this.GetListSeparator();
+
+        public char CsvDelimiter() => this.GetListSeparator();
+
+        public char GetCharSeparatorCharacter() => this.GetListSeparator();
+
+        public char bB() => this.GetListSeparator();
+
+        /// <summary>
         /// True once the project has a file, so it can be packaged.
         /// </summary>
         public bool IsSaved() => !string.IsNullOrEmpty(this.FilePath);
