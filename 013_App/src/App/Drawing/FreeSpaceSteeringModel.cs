@@ -117,6 +117,9 @@ namespace App.Drawing
 
         public ExperimentRunner n(string name) => this.FindModel(name);
 
+        // The view lists the definitions of the project's libraries through this name as well.
+        public global::App.FunctionBases.LibraryManager GetProject() => this.GetModel();
+
         /// <summary>
         /// The separator written between the fields of the project's CSV exports: the current
         /// culture's list separator, or a comma where the culture gives none.
