@@ -262,6 +262,8 @@ namespace App.Diagnostics
 
         public int GetTimeUnits() => GetTimeUnitIndex();
 
+        public int j() => GetTimeUnitIndex();
+
         /// <summary>
         /// The update interval in hours; the time unit index counts the units in TimeUnit's order.
         /// </summary>
@@ -385,6 +387,8 @@ namespace App.Diagnostics
         }
 
         public int GetDistanceUnits() => GetDistanceDisplayUnits();
+
+        public int K() => GetDistanceDisplayUnits();
 
         public double GetValueE()
         {
