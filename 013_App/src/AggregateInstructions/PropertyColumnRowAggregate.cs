@@ -94,7 +94,7 @@ namespace AggregateInstructions
 				eb = ( ExpressionValue )( aggregateValue / totalObjectCount );
 			}
 
-			if( this.property is NumericPropertyDefinition defParm && defParm.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified )
+			if( this.property is NumericPropertyDefinition defParm && defParm.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.Unspecified )
 				eb = ( ExpressionValue )UnitConverter.a( unitType, unitSubType, ( IUnitFilterSource )unitConversions, ( double )eb );
 
 			valueStack[sp2] = eb;

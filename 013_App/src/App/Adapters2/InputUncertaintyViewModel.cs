@@ -396,7 +396,7 @@ internal class InputUncertaintyViewModel : ISelectionProvider
 
     private string ConvertValue(double value, ExperimentResponse? ws)
     {
-        if (ws != null && ws.UnitType != DorvetecUnitType.Unspecified)
+        if (ws != null && ws.UnitType != global::Dorvetec.DorvetecEnums.UnitType.Unspecified)
         {
             // Passes no filter source, so the conversion here ignores the experiment's unit
             // settings that FormatValue applies.
