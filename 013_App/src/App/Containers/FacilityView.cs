@@ -381,7 +381,7 @@ namespace App.Containers
       DisplayPlacement hit = ((AgentModel.SymbolEditor) this).ToggleLayerLock().Htr.HitTest( new RayHit( ray , host ) );
       if ( hit.CWQ != null )
       {
-        var item = hit.CWQ.get_Object() as aKB;
+        var item = hit.CWQ.Object as aKB;
         if ( item != null )
         {
           return item.Cm() as FacilityNode;
@@ -403,9 +403,9 @@ namespace App.Containers
 
         // Prefers the topmost hit item that has a nonblank tip, and otherwise the primary hit
         // object's tip.
-        var tipObject = hit.CWq?.Select( element => (IPositionedObject) element.get_Object() ).LastOrDefault( item => item is RunSpaceTarget && !string.IsNullOrWhiteSpace( ((RunSpaceTarget) item).get_ObjectTip() ) ) as IObjectTipProvider;
+        var tipObject = hit.CWq?.Select( element => (IPositionedObject) element.Object ).LastOrDefault( item => item is RunSpaceTarget && !string.IsNullOrWhiteSpace( ((RunSpaceTarget) item).get_ObjectTip() ) ) as IObjectTipProvider;
         var tipProvider = tipObject
-          ?? hit.CWQ?.get_Object() as IObjectTipProvider;
+          ?? hit.CWQ?.Object as IObjectTipProvider;
         if ( tipProvider != null )
         {
           return tipProvider.get_ObjectTip();
