@@ -3,6 +3,7 @@ using System.Globalization;
 
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using Engine;
 using GalteZa;
 
 namespace App.Diagnostics
@@ -41,6 +42,7 @@ namespace App.Diagnostics
         private bool updateEnabled = true;
         private int replicationLimit;
         private double startOffset;
+        private IProjection coordinateSystem;
 
         /// <summary>
         /// The date of a date and time, its time of day dropped.
@@ -347,6 +349,98 @@ namespace App.Diagnostics
         public void SetLongitude(double value)
         {
             longitude = value;
+        }
+
+        /// <summary>
+        /// Ties the model's space to the earth at the latitude and longitude set here (the model
+        /// origin); it reads them as they are when it is used.
+        /// </summary>
+        public IProjection GetCoordinateSystem()
+        {
+            return coordinateSystem ?? (coordinateSystem = new OriginProjection(this));
+        }
+
+        public IProjection W() => GetCoordinateSystem();
+
+        /// <summary>
+        /// The model's space (x east, y up, z south, in meters) laid flat on a sphere of the web
+        /// map's radius around the origin: a meter east or south is the angle it spans at the
+        /// origin's latitude. Map coordinates and tiles are those of the web map (spherical
+        /// Mercator, tile 0,0 at the north-west corner).
+        /// </summary>
+        private sealed class OriginProjection : IProjection
+        {
+            private const double EarthRadius = 6378137.0;
+
+            private readonly DateParser setup;
+
+            public OriginProjection(DateParser setup)
+            {
+                this.setup = setup;
+            }
+
+            public double Latitude() => setup.latitude;
+
+            public double Longitude() => setup.longitude;
+
+            private static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
+
+            private static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
+
+            public AldaLix.Vector3 B(AldaLix.GeographicPoint point)
+            {
+                double east = ToRadians(point.Longitude - setup.longitude) * EarthRadius * Math.Cos(ToRadians(setup.latitude));
+                double south = -ToRadians(point.Latitude - setup.latitude) * EarthRadius;
+                return new AldaLix.Vector3(east, 0.0, south);
+            }
+
+            public AldaLix.Vector3 OffsetOfPoint(AldaLix.GeographicPoint point) => B(point);
+
+            public AldaLix.GeographicPoint WorldToGeographic(AldaLix.Vector3 world)
+            {
+                double latitude = setup.latitude - ToDegrees(world.z / EarthRadius);
+                double longitude = setup.longitude + ToDegrees(world.x / (EarthRadius * Math.Cos(ToRadians(setup.latitude))));
+                return new AldaLix.GeographicPoint(latitude, longitude);
+            }
+
+            public AldaLix.GeographicPoint A(AldaLix.Vector3 world) => WorldToGeographic(world);
+
+            /// <summary>
+            /// The great-circle distance between two points, in meters.
+            /// </summary>
+            public double A(AldaLix.GeographicPoint from, AldaLix.GeographicPoint to)
+            {
+                double latitudeChange = ToRadians(to.Latitude - from.Latitude);
+                double longitudeChange = ToRadians(to.Longitude - from.Longitude);
+                double h = Math.Sin(latitudeChange / 2) * Math.Sin(latitudeChange / 2)
+                    + Math.Cos(ToRadians(from.Latitude)) * Math.Cos(ToRadians(to.Latitude)) * Math.Sin(longitudeChange / 2) * Math.Sin(longitudeChange / 2);
+                return 2 * EarthRadius * Math.Asin(Math.Min(1.0, Math.Sqrt(h)));
+            }
+
+            public AldaLix.Vector2 WorldToMap(AldaLix.Vector3 world)
+            {
+                AldaLix.GeographicPoint point = WorldToGeographic(world);
+                double x = ToRadians(point.Longitude) * EarthRadius;
+                double y = -Math.Log(Math.Tan(Math.PI / 4 + ToRadians(point.Latitude) / 2)) * EarthRadius;
+                return new AldaLix.Vector2(x, y);
+            }
+
+            public AldaLix.Vector2 GeographicToTile(AldaLix.GeographicPoint point, int zoom)
+            {
+                double tiles = Math.Pow(2, zoom);
+                double latitude = ToRadians(point.Latitude);
+                double x = (point.Longitude + 180.0) / 360.0 * tiles;
+                double y = (1.0 - Math.Log(Math.Tan(latitude) + 1.0 / Math.Cos(latitude)) / Math.PI) / 2.0 * tiles;
+                return new AldaLix.Vector2(x, y);
+            }
+
+            public AldaLix.GeographicPoint TileToGeographic(int tileX, int tileY, int zoom)
+            {
+                double tiles = Math.Pow(2, zoom);
+                double longitude = tileX / tiles * 360.0 - 180.0;
+                double latitude = ToDegrees(Math.Atan(Math.Sinh(Math.PI * (1.0 - 2.0 * tileY / tiles))));
+                return new AldaLix.GeographicPoint(latitude, longitude);
+            }
         }
 
         #endregion
