@@ -20,6 +20,18 @@ namespace Engine
 
 		GeographicPoint WorldToGeographic(Vector3 world);
 
+		GeographicPoint A(Vector3 world);
+
+		/// <summary>
+		/// The distance between two geographic points over the earth's surface, in metres.
+		/// </summary>
+		double A(GeographicPoint from, GeographicPoint to);
+
+		/// <summary>
+		/// The world offset of a geographic point from the model origin.
+		/// </summary>
+		Vector3 OffsetOfPoint(GeographicPoint point);
+
 		/// <summary>
 		/// The web-map coordinates of a world point, in map units (x east, y south).
 		/// </summary>
