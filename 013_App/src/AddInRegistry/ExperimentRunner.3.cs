@@ -32,6 +32,11 @@ namespace AddInRegistry
 {
 	internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier, Dorvetec.IItemDescriptor, IUnitContext, INotifyPropertyChanged, IDisposable
 	{
+		/// <summary>
+		/// The copy of the model file that the replications of a risk analysis open.
+		/// </summary>
+		private FileStream fileStream;
+
 		private QueueWorker CreateReplicationBatch(Experiment2.ReplicationRunType aa, CancellationToken ab)
 		{
 			// The order matters here: views are reset and the model is validated before any
@@ -755,6 +760,10 @@ namespace AddInRegistry
 		}
 
 
+		private ValidationErrorList validationErrors;
+
+		private ReportSettingsCollection reportSettings;
+
 		public ValidationErrorList GetValidationErrors() =>
             (validationErrors ?? (validationErrors = new ValidationErrorList(this)));
 
@@ -832,6 +841,12 @@ namespace AddInRegistry
 		public DependencyBindingList GetEntityLayers() =>
             (entityLayers ?? (entityLayers = new DependencyBindingList(editTarget)));
 
+
+		private EntityListCollection entityLists;
+
+		private DataTableCollection dataTables;
+
+		private ReportViewCollection reportViews;
 
 		public EntityListCollection GetEntityLists() =>
             (entityLists ?? (entityLists = new EntityListCollection(editTarget)));

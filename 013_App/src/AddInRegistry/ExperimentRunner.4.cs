@@ -941,7 +941,18 @@ namespace AddInRegistry {
             return this.GetFacilityModel().SupportsFacilityView;
         }
         private void SetSupportsFacilityView(bool value) {
+            if (this.GetFacilityModel().SupportsFacilityView == value) {
+                return;
+            }
             this.GetFacilityModel().SupportsFacilityView = value;
+            this.facilityViewChanged?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Adds a handler told when the model gains or loses its facility view.
+        /// </summary>
+        public void AddFacilityViewChanged(System.EventHandler handler) {
+            this.facilityViewChanged += handler;
         }
 
         /// <summary>

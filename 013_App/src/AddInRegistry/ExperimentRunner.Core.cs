@@ -22,6 +22,8 @@ internal sealed partial class ExperimentRunner
 
 	private EventHandler displayUnitsChangedHandler;
 
+	private EventHandler facilityViewChanged;
+
 	private EventHandler stateChanged;
 
 	private EventHandler stateChanged3;
@@ -671,4 +673,47 @@ internal sealed partial class ExperimentRunner
 	private double GetStartOffset() => this.GetSettings().GetStartOffset();
 
 	private void SetStartOffset(double value) => this.GetSettings().SetStartOffset(value);
+
+	/// <summary>
+	/// The model this runtime runs: the definition whose options and tables the commands read.
+	/// </summary>
+	public FacilityModel GetOwnerModel() => this.GetFacilityModel();
+
+	public FacilityModel GetDataManager() => this.GetFacilityModel();
+
+	/// <summary>
+	/// True while a run exists, when editing commands on the model stay disabled.
+	/// </summary>
+	public bool IsInstancesObjectContext() => this.IsRunning();
+
+	/// <summary>
+	/// The run of this runtime, or null while none is built.
+	/// </summary>
+	public SimulationRun Facade => this.ActiveModel;
+
+	/// <summary>
+	/// The run whose breakpoint states are shown; null while none is built.
+	/// </summary>
+	public SimulationRun ListState => this.ActiveModel;
+
+	/// <summary>
+	/// Whether breakpoints of other projects stop this runtime's runs.
+	/// </summary>
+	public bool IsDebugging => this.EnableExternalBreakpoints;
+
+	/// <summary>
+	/// Whether the run of this runtime is an interactive one.
+	/// </summary>
+	public bool IsInteractive => this.GetRunMode() == RunMode.InteractiveMode;
+
+	/// <summary>
+	/// Whether a run is built, so edits to the model must also reach its running copy.
+	/// </summary>
+	public bool UpdateLogResourceUsage() => this.Be();
+
+	/// <summary>
+	/// Currency exchange rates feed the display conversions, so a change to them refreshes what
+	/// the displayed values are converted with.
+	/// </summary>
+	public void RaiseConversionsChanged() => this.RefreshDisplayUnits();
 }

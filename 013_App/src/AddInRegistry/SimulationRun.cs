@@ -86,6 +86,7 @@ namespace AddInRegistry
         }
 
         private readonly ExperimentRunner model;
+        private readonly DateParser runSettings;
         private readonly BreakpointRunSpace rootRunSpace;
         private readonly CalendarCore runClock;
         private TimeZoneInfo timeZone;
@@ -450,6 +451,7 @@ namespace AddInRegistry
             modelSettings = ExportSettings.A(modelObject.aZ());
             statisticsReportingEnabled = reportStatistics;
             sourceModel = modelObject;
+            runSettings = runSetup;
 
             nodeManager = new ContextPool(this);
             arrayPool = ArrayPool<TableReferenceTracker.PotentialRow>.Create();
@@ -763,6 +765,12 @@ namespace AddInRegistry
             return rootRunSpace;
         }
 
+        /// <summary>
+        /// The root run space as an object run space, the owner that run-wide log expressions are
+        /// evaluated against.
+        /// </summary>
+        public ObjectRunSpace GetObjectRunSpace() => GetRootRunSpace();
+
         public CalendarCore GetRunClock()
         {
             return runClock;
@@ -781,6 +789,14 @@ namespace AddInRegistry
         public UnitConversionsSet GetUnitConversions()
         {
             return unitConversions;
+        }
+
+        /// <summary>
+        /// The run setup this run was started with; null for a run made without one.
+        /// </summary>
+        public DateParser GetRunSettings()
+        {
+            return runSettings;
         }
 
         public ExportSettings GetModelSettings()
@@ -3974,6 +3990,32 @@ namespace AddInRegistry
 
         public ExperimentRunner.RunMode SupportsFacilityView() => GetRunMode();
 
+        public UnitConversionsSet GetEntities() => GetUnitConversions();
+
+        public bool IsExternalIsolatedExpression() => GetExpressionServices();
+
+        public bool UsesRunProjectRng() => IsTracing();
+
+        internal IProjection GetWorkSet() => GetStatisticsLogger();
+
+        public TaskSequenceExecutionPool GetTaskSequenceExecutions() => GetDestinationRouter();
+
+        public UpdateLock.UpdateScope BeginUpdateScope() => AcquireErrorLock();
+
+        public bool CanEvaluate() => IsMaterialUsageLogged();
+
+        public bool ConcernsObjectType() => IsTokenTallyLogged();
+
+        public bool ConcernsObjectName() => IsTallyStatisticLogged();
+
+        public bool IgnoresParentSuspension() => IsSuspensionFilterApplied();
+
+        public bool UseElementProxies() => IsChangeoverResourceAllowed();
+
+        public int GetStepId() => GetCurrentStepResume();
+
+        public int ActiveStepId => GetCurrentStepResume();
+
         public bool IsTracing() => TraceFlag;
 
         public bool GetTraceSink() => TraceFlag;
@@ -3991,6 +4033,8 @@ namespace AddInRegistry
         public bool UsesNumericDateTimes() => IsDoubleStorageUsed();
 
         internal BreakpointHitState GetState(Breakpoint breakpoint) => GetKeyedCounter(breakpoint);
+
+        internal BreakpointHitState StateMap(Breakpoint breakpoint) => GetKeyedCounter(breakpoint);
 
         public double ToDisplayValue(double value, UnitType unitType) => ConvertUnits(value, unitType);
 
