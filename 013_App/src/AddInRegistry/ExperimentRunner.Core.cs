@@ -549,6 +549,13 @@ internal sealed partial class ExperimentRunner
 		this.stopped += value;
 	}
 
+	public void B(EventHandler value) => this.AddRunReset(value);
+
+	public void b(EventHandler value)
+	{
+		this.stopped -= value;
+	}
+
 	public void AddMoved(Action<ExperimentRunner> value)
 	{
 		this.deleted += value;

@@ -3956,6 +3956,70 @@ namespace AddInRegistry
 
         internal StockReserverPool aW() => GetMoveTracker();
 
+        internal CandidatePool aw() => GetElementCounter();
+
+        public RunSpaceContextPool aO() => GetRouteRequestManager();
+
+        internal StockReservationPool aX() => GetElementMover();
+
+        internal LinkTransferPool aT() => GetStateEvaluator();
+
+        internal AllocationBatchPool aa() => GetProcessController();
+
+        public RequestBatchPool ac() => GetSeizeHandler();
+
+        public Containers.SeizeRequestPool aD() => GetReleaseHandler();
+
+        public InterruptionProcessorPool ae() => GetQueueHelper();
+
+        public ReservationPool aq() => GetProcessTracker();
+
+        public FencePool aA() => GetStateAccessor();
+
+        public bool Ck() => HasChangeoverContext();
+
+        public bool A(string resourceOrListName, string candidateEntity, string followsEntity) => CanSeize(resourceOrListName, candidateEntity, followsEntity);
+
+        public bool Cl() => HasNodeChangeoverContext();
+
+        public bool a(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation) => CanRelease(candidateEntity, resourceListName, requiredResource, seizeLocation);
+
+        public bool CI() => IsRowRemovalClearsReference();
+
+        public bool CA() => IsTokenRowReferenceAllowed();
+
+        public bool bE() => IsIndexRangeErrorThrown();
+
+        public bool bC() => IsInfinityLinkWeightAllowed();
+
+        public bool bI() => IsScheduleTableReferenceIgnored();
+
+        public bool bJ() => IsFirstEligibleAllocation();
+
+        public bool bY() => IsChildStationEntityExcluded();
+
+        public bool bn() => IsLateAllocationScheduled();
+
+        public bool bw() => IsMoveRequestAutoCancelled();
+
+        public bool bR() => IsImmediateAllocateTried();
+
+        public bool bq() => IsImmediateConsumeTried();
+
+        internal IProjection Cq() => GetStatisticsLogger();
+
+        public NodePool<IVisitRequest> DVV => ItemSet;
+
+        public NodePool<NodeRidePickupVisit> DVW => QueueSet;
+
+        public NodePool<ObjectRunSpace> DVt => ObjectRunSpaceSet;
+
+        internal App.FunctionBases.StockRequirement HWk
+        {
+            get => CurrentStockRequirement;
+            set => CurrentStockRequirement = value;
+        }
+
         internal ExpressionValue[] A(int length, IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, IRuleReporter reporter)
             => AcquireExpressionStack(length, tokenRunSpace, objectRunSpace, reporter);
 
