@@ -381,6 +381,14 @@ internal sealed partial class ExperimentRunner
 
 	public SimulationRun DtE => this.ActiveModel;
 
+	public bool aV() => this.IsHalting();
+
+	public string dWE => this.HaltReason;
+
+	public void aW() => this.ClearHaltReason();
+
+	public AddInDataSource dWD => this.Model;
+
 	public bool IsBusy() => this.IsRunEnding();
 
 	public DateParser Bp() => this.GetSettings();
@@ -596,6 +604,8 @@ internal sealed partial class ExperimentRunner
 	/// How warnings of a run are reported (as warnings, or as run-time errors).
 	/// </summary>
 	public global::Dorvetec.WarningNotificationLevel BE() => this.warningLevel;
+
+	public global::Dorvetec.WarningNotificationLevel GetResourceState() => this.BE();
 
 	public void A(global::Dorvetec.WarningNotificationLevel value)
 	{

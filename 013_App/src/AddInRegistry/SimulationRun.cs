@@ -4006,6 +4006,50 @@ namespace AddInRegistry
 
         public bool bq() => IsImmediateConsumeTried();
 
+        public bool u() => CanContinue();
+
+        public FlowTransferPool al() => GetReservationTracker();
+
+        public void Bc() => IncrementAgentCount();
+
+        public void BD() => DecrementAgentCount();
+
+        public bool V() => GetIsStopped();
+
+        public ExperimentRunner n() => GetModelObject();
+
+        public GN z() => GetExpressionCompiler();
+
+        public bool be() => IsPerformanceOptimized();
+
+        public UpdateLock.UpdateScope BK() => AcquireErrorLock();
+
+        public int CR() => GetEventDepth();
+
+        public void F(int depth) => SetEventDepth(depth);
+
+        public void BF() => IncrementTokenCount();
+
+        public void Bf() => DecrementTokenCount();
+
+        public IDisposable bA() => BeginBatchScope();
+
+        public TokenRunSpace BZ() => DequeueReadyToken();
+
+        public RunPhase By() => GetCurrentPhase();
+
+        internal int BU() => GetStepDepth();
+
+        internal void Bu() => PopStep();
+
+        public int BV() => GetReportedDepth();
+
+        public void c(int depth) => SetReportedDepth(depth);
+
+        public void D(int stepCursor) => SetCurrentStepFrame(stepCursor);
+
+        public void d(int count) => SetActiveRuleCount(count);
+
         internal IProjection Cq() => GetStatisticsLogger();
 
         public NodePool<IVisitRequest> DVV => ItemSet;
@@ -4077,6 +4121,12 @@ namespace AddInRegistry
         public bool UseElementProxies() => IsChangeoverResourceAllowed();
 
         public int GetStepId() => GetCurrentStepResume();
+
+        /// <summary>
+        /// The id of the step a token goes on to after the current one; 0 once the token has
+        /// stopped (ProcessFlow.ExecuteStep keeps it in the active rule count).
+        /// </summary>
+        public int GetNextStepId() => GetActiveRuleCount();
 
         public int ActiveStepId => GetCurrentStepResume();
 
