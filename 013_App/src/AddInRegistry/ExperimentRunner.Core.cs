@@ -624,7 +624,7 @@ internal sealed partial class ExperimentRunner
 
 	public global::AgentStatistics.DashboardDataStore GetDashboardDataStore(SectionKind kind) => this.GetSectionView(kind);
 
-	public static string Decrypt(string encrypted, string password) => DecryptString(encrypted, password);
+	public static string Decrypt(string encrypted, string password = null) => DecryptString(encrypted, password);
 
 	public bool BD() => this.GetUseStepLevelTrace();
 

@@ -4006,6 +4006,10 @@ namespace AddInRegistry
 
         public bool bq() => IsImmediateConsumeTried();
 
+        public bool bL() => IsStationSpaceAllRedirects();
+
+        public bool bz() => IsBestForeignKeySearched();
+
         public bool u() => CanContinue();
 
         public FlowTransferPool al() => GetReservationTracker();
