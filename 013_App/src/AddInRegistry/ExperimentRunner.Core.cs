@@ -375,6 +375,16 @@ internal sealed partial class ExperimentRunner
 	public global::AgentStatistics.ModelContext aZ() => this.GetModelContext();
 
 	/// <summary>
+	/// The edition and license capabilities of the model's context, which decide the property
+	/// items shown and the settings that may be changed.
+	/// </summary>
+	public global::Engine.ExportSettings GetOptions() => global::Engine.ExportSettings.A(this.GetModelContext());
+
+	private global::Engine.ExportSettings GetEdition() => this.GetOptions();
+
+	private global::AgentStatistics.ModelContext GetLicense() => this.GetModelContext();
+
+	/// <summary>
 	/// Whether a run exists (built and not yet released), whatever its state.
 	/// </summary>
 	public bool Be() => this.ActiveModel != null;
