@@ -743,4 +743,9 @@ internal sealed partial class ExperimentRunner
 	/// the displayed values are converted with.
 	/// </summary>
 	public void RaiseConversionsChanged() => this.RefreshDisplayUnits();
+
+	/// <summary>
+	/// Builds a fresh run in the mode given, so a caller can schedule on it from the run start.
+	/// </summary>
+	public void PrepareRun(RunMode runMode, bool cloneHookItems) => this.RestartRun(runMode, cloneHookItems);
 }

@@ -3976,6 +3976,8 @@ namespace AddInRegistry
 
         public FencePool aA() => GetStateAccessor();
 
+        public FencePool GetReferenceContext() => GetStateAccessor();
+
         public bool Ck() => HasChangeoverContext();
 
         public bool A(string resourceOrListName, string candidateEntity, string followsEntity) => CanSeize(resourceOrListName, candidateEntity, followsEntity);
