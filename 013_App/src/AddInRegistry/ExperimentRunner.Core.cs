@@ -22,6 +22,8 @@ internal sealed partial class ExperimentRunner
 
 	private EventHandler displayUnitsChangedHandler;
 
+	private EventHandler facilityViewChanged;
+
 	private EventHandler stateChanged;
 
 	private EventHandler stateChanged3;
@@ -373,11 +375,29 @@ internal sealed partial class ExperimentRunner
 	public global::AgentStatistics.ModelContext aZ() => this.GetModelContext();
 
 	/// <summary>
+	/// The edition and license capabilities of the model's context, which decide the property
+	/// items shown and the settings that may be changed.
+	/// </summary>
+	public global::Engine.ExportSettings GetOptions() => global::Engine.ExportSettings.A(this.GetModelContext());
+
+	private global::Engine.ExportSettings GetEdition() => this.GetOptions();
+
+	private global::AgentStatistics.ModelContext GetLicense() => this.GetModelContext();
+
+	/// <summary>
 	/// Whether a run exists (built and not yet released), whatever its state.
 	/// </summary>
 	public bool Be() => this.ActiveModel != null;
 
 	public SimulationRun DtE => this.ActiveModel;
+
+	public bool aV() => this.IsHalting();
+
+	public string dWE => this.HaltReason;
+
+	public void aW() => this.ClearHaltReason();
+
+	public AddInDataSource dWD => this.Model;
 
 	public bool IsBusy() => this.IsRunEnding();
 
@@ -547,6 +567,13 @@ internal sealed partial class ExperimentRunner
 		this.stopped += value;
 	}
 
+	public void B(EventHandler value) => this.AddRunReset(value);
+
+	public void b(EventHandler value)
+	{
+		this.stopped -= value;
+	}
+
 	public void AddMoved(Action<ExperimentRunner> value)
 	{
 		this.deleted += value;
@@ -588,6 +615,8 @@ internal sealed partial class ExperimentRunner
 	/// </summary>
 	public global::Dorvetec.WarningNotificationLevel BE() => this.warningLevel;
 
+	public global::Dorvetec.WarningNotificationLevel GetResourceState() => this.BE();
+
 	public void A(global::Dorvetec.WarningNotificationLevel value)
 	{
 		this.warningLevel = value;
@@ -605,7 +634,7 @@ internal sealed partial class ExperimentRunner
 
 	public global::AgentStatistics.DashboardDataStore GetDashboardDataStore(SectionKind kind) => this.GetSectionView(kind);
 
-	public static string Decrypt(string encrypted, string password) => DecryptString(encrypted, password);
+	public static string Decrypt(string encrypted, string password = null) => DecryptString(encrypted, password);
 
 	public bool BD() => this.GetUseStepLevelTrace();
 
@@ -671,4 +700,52 @@ internal sealed partial class ExperimentRunner
 	private double GetStartOffset() => this.GetSettings().GetStartOffset();
 
 	private void SetStartOffset(double value) => this.GetSettings().SetStartOffset(value);
+
+	/// <summary>
+	/// The model this runtime runs: the definition whose options and tables the commands read.
+	/// </summary>
+	public FacilityModel GetOwnerModel() => this.GetFacilityModel();
+
+	public FacilityModel GetDataManager() => this.GetFacilityModel();
+
+	/// <summary>
+	/// True while a run exists, when editing commands on the model stay disabled.
+	/// </summary>
+	public bool IsInstancesObjectContext() => this.IsRunning();
+
+	/// <summary>
+	/// The run of this runtime, or null while none is built.
+	/// </summary>
+	public SimulationRun Facade => this.ActiveModel;
+
+	/// <summary>
+	/// The run whose breakpoint states are shown; null while none is built.
+	/// </summary>
+	public SimulationRun ListState => this.ActiveModel;
+
+	/// <summary>
+	/// Whether breakpoints of other projects stop this runtime's runs.
+	/// </summary>
+	public bool IsDebugging => this.EnableExternalBreakpoints;
+
+	/// <summary>
+	/// Whether the run of this runtime is an interactive one.
+	/// </summary>
+	public bool IsInteractive => this.GetRunMode() == RunMode.InteractiveMode;
+
+	/// <summary>
+	/// Whether a run is built, so edits to the model must also reach its running copy.
+	/// </summary>
+	public bool UpdateLogResourceUsage() => this.Be();
+
+	/// <summary>
+	/// Currency exchange rates feed the display conversions, so a change to them refreshes what
+	/// the displayed values are converted with.
+	/// </summary>
+	public void RaiseConversionsChanged() => this.RefreshDisplayUnits();
+
+	/// <summary>
+	/// Builds a fresh run in the mode given, so a caller can schedule on it from the run start.
+	/// </summary>
+	public void PrepareRun(RunMode runMode, bool cloneHookItems) => this.RestartRun(runMode, cloneHookItems);
 }

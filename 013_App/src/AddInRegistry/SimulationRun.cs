@@ -86,6 +86,7 @@ namespace AddInRegistry
         }
 
         private readonly ExperimentRunner model;
+        private readonly DateParser runSettings;
         private readonly BreakpointRunSpace rootRunSpace;
         private readonly CalendarCore runClock;
         private TimeZoneInfo timeZone;
@@ -450,6 +451,7 @@ namespace AddInRegistry
             modelSettings = ExportSettings.A(modelObject.aZ());
             statisticsReportingEnabled = reportStatistics;
             sourceModel = modelObject;
+            runSettings = runSetup;
 
             nodeManager = new ContextPool(this);
             arrayPool = ArrayPool<TableReferenceTracker.PotentialRow>.Create();
@@ -763,6 +765,12 @@ namespace AddInRegistry
             return rootRunSpace;
         }
 
+        /// <summary>
+        /// The root run space as an object run space, the owner that run-wide log expressions are
+        /// evaluated against.
+        /// </summary>
+        public ObjectRunSpace GetObjectRunSpace() => GetRootRunSpace();
+
         public CalendarCore GetRunClock()
         {
             return runClock;
@@ -781,6 +789,14 @@ namespace AddInRegistry
         public UnitConversionsSet GetUnitConversions()
         {
             return unitConversions;
+        }
+
+        /// <summary>
+        /// The run setup this run was started with; null for a run made without one.
+        /// </summary>
+        public DateParser GetRunSettings()
+        {
+            return runSettings;
         }
 
         public ExportSettings GetModelSettings()
@@ -3940,6 +3956,120 @@ namespace AddInRegistry
 
         internal StockReserverPool aW() => GetMoveTracker();
 
+        internal CandidatePool aw() => GetElementCounter();
+
+        public RunSpaceContextPool aO() => GetRouteRequestManager();
+
+        internal StockReservationPool aX() => GetElementMover();
+
+        internal LinkTransferPool aT() => GetStateEvaluator();
+
+        internal AllocationBatchPool aa() => GetProcessController();
+
+        public RequestBatchPool ac() => GetSeizeHandler();
+
+        public Containers.SeizeRequestPool aD() => GetReleaseHandler();
+
+        public InterruptionProcessorPool ae() => GetQueueHelper();
+
+        public ReservationPool aq() => GetProcessTracker();
+
+        public FencePool aA() => GetStateAccessor();
+
+        public FencePool GetReferenceContext() => GetStateAccessor();
+
+        public bool Ck() => HasChangeoverContext();
+
+        public bool A(string resourceOrListName, string candidateEntity, string followsEntity) => CanSeize(resourceOrListName, candidateEntity, followsEntity);
+
+        public bool Cl() => HasNodeChangeoverContext();
+
+        public bool a(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation) => CanRelease(candidateEntity, resourceListName, requiredResource, seizeLocation);
+
+        public bool CI() => IsRowRemovalClearsReference();
+
+        public bool CA() => IsTokenRowReferenceAllowed();
+
+        public bool bE() => IsIndexRangeErrorThrown();
+
+        public bool bC() => IsInfinityLinkWeightAllowed();
+
+        public bool bI() => IsScheduleTableReferenceIgnored();
+
+        public bool bJ() => IsFirstEligibleAllocation();
+
+        public bool bY() => IsChildStationEntityExcluded();
+
+        public bool bn() => IsLateAllocationScheduled();
+
+        public bool bw() => IsMoveRequestAutoCancelled();
+
+        public bool bR() => IsImmediateAllocateTried();
+
+        public bool bq() => IsImmediateConsumeTried();
+
+        public bool bL() => IsStationSpaceAllRedirects();
+
+        public bool bz() => IsBestForeignKeySearched();
+
+        public bool u() => CanContinue();
+
+        public FlowTransferPool al() => GetReservationTracker();
+
+        public void Bc() => IncrementAgentCount();
+
+        public void BD() => DecrementAgentCount();
+
+        public bool V() => GetIsStopped();
+
+        public ExperimentRunner n() => GetModelObject();
+
+        public GN z() => GetExpressionCompiler();
+
+        public bool be() => IsPerformanceOptimized();
+
+        public UpdateLock.UpdateScope BK() => AcquireErrorLock();
+
+        public int CR() => GetEventDepth();
+
+        public void F(int depth) => SetEventDepth(depth);
+
+        public void BF() => IncrementTokenCount();
+
+        public void Bf() => DecrementTokenCount();
+
+        public IDisposable bA() => BeginBatchScope();
+
+        public TokenRunSpace BZ() => DequeueReadyToken();
+
+        public RunPhase By() => GetCurrentPhase();
+
+        internal int BU() => GetStepDepth();
+
+        internal void Bu() => PopStep();
+
+        public int BV() => GetReportedDepth();
+
+        public void c(int depth) => SetReportedDepth(depth);
+
+        public void D(int stepCursor) => SetCurrentStepFrame(stepCursor);
+
+        public void d(int count) => SetActiveRuleCount(count);
+
+        internal IProjection Cq() => GetStatisticsLogger();
+
+        public NodePool<IVisitRequest> DVV => ItemSet;
+
+        public NodePool<NodeRidePickupVisit> DVW => QueueSet;
+
+        public NodePool<ObjectRunSpace> DVt => ObjectRunSpaceSet;
+
+        internal App.FunctionBases.StockRequirement HWk
+        {
+            get => CurrentStockRequirement;
+            set => CurrentStockRequirement = value;
+        }
+
         internal ExpressionValue[] A(int length, IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, IRuleReporter reporter)
             => AcquireExpressionStack(length, tokenRunSpace, objectRunSpace, reporter);
 
@@ -3974,6 +4104,38 @@ namespace AddInRegistry
 
         public ExperimentRunner.RunMode SupportsFacilityView() => GetRunMode();
 
+        public UnitConversionsSet GetEntities() => GetUnitConversions();
+
+        public bool IsExternalIsolatedExpression() => GetExpressionServices();
+
+        public bool UsesRunProjectRng() => IsTracing();
+
+        internal IProjection GetWorkSet() => GetStatisticsLogger();
+
+        public TaskSequenceExecutionPool GetTaskSequenceExecutions() => GetDestinationRouter();
+
+        public UpdateLock.UpdateScope BeginUpdateScope() => AcquireErrorLock();
+
+        public bool CanEvaluate() => IsMaterialUsageLogged();
+
+        public bool ConcernsObjectType() => IsTokenTallyLogged();
+
+        public bool ConcernsObjectName() => IsTallyStatisticLogged();
+
+        public bool IgnoresParentSuspension() => IsSuspensionFilterApplied();
+
+        public bool UseElementProxies() => IsChangeoverResourceAllowed();
+
+        public int GetStepId() => GetCurrentStepResume();
+
+        /// <summary>
+        /// The id of the step a token goes on to after the current one; 0 once the token has
+        /// stopped (ProcessFlow.ExecuteStep keeps it in the active rule count).
+        /// </summary>
+        public int GetNextStepId() => GetActiveRuleCount();
+
+        public int ActiveStepId => GetCurrentStepResume();
+
         public bool IsTracing() => TraceFlag;
 
         public bool GetTraceSink() => TraceFlag;
@@ -3991,6 +4153,8 @@ namespace AddInRegistry
         public bool UsesNumericDateTimes() => IsDoubleStorageUsed();
 
         internal BreakpointHitState GetState(Breakpoint breakpoint) => GetKeyedCounter(breakpoint);
+
+        internal BreakpointHitState StateMap(Breakpoint breakpoint) => GetKeyedCounter(breakpoint);
 
         public double ToDisplayValue(double value, UnitType unitType) => ConvertUnits(value, unitType);
 
