@@ -65,13 +65,12 @@ namespace App.Facility
       Guid typeGuid,
       ModelContext appContext = null) : base(definitionName, appContext ?? runner.GetModelContext())
     {
-      // The execution gate and the refresh locks run the given callback. The derived-class
-      // constructor swaps in the derived variants of these callbacks.
-      this.ExecutionGate = new UpdateLock(new Action(this.ApplyExecutionUpdate));
+      // The execution gate and the refresh locks run the given callback when they are released.
+      this.ExecutionGate = new UpdateLock(new Action(this.RefreshIfPending));
       this.ChangeTracker = new UnitFilter(this);
       this.RefreshResources = new UpdateLock(new Action(this.RaiseRefreshed));
-      this.RefreshTasks = new UpdateLock(new Action(this.RefreshTaskLogs));
-      this.RefreshStates = new UpdateLock(new Action(this.RefreshStateLogs));
+      this.RefreshTasks = new UpdateLock(new Action(this.EndSuspendListChanges));
+      this.RefreshStates = new UpdateLock(new Action(this.ClearCache));
       this.ModelMonitor = new ModelHelperAddInManager(this);
       this.Scheduler = new EventScheduler(this);
       this.LinkManager = new ExpressionValueCache(this);
@@ -80,10 +79,10 @@ namespace App.Facility
       this.ConnectionRegistry = new PackageScanner(this);
       // Only the resource usage and task containers get capture and restore callbacks. Every other
       // container passes null for both.
-      this.ResourceUsages = new LogExpressionContainer<ResourceUsageLogExpression>(this, this.GetResourceUsageSchema(), DelegateCache.Instance.SelectCollectionA, this.CaptureResourceUsageState, this.RestoreResourceUsageState);
+      this.ResourceUsages = new LogExpressionContainer<ResourceUsageLogExpression>(this, this.GetResourceUsageSchema(), DelegateCache.Instance.SelectCollectionA, this.TakeMatchingUsageExpressions, this.RestoreUsageExpressions);
       this.ResourceStates = new LogExpressionContainer<ResourceStateLogExpression>(this, this.GetProcessDefinitions(), DelegateCache.Instance.SelectCollectionB, null, null);
       this.ResourceCapacities = new LogExpressionContainer<CapacityLogExpression>(this, this.GetResourceCapacitySchema(), DelegateCache.Instance.SelectCollectionC, null, null);
-      this.Tasks = new LogExpressionContainer<TaskLogExpression>(this, this.GetExperimentsStore(), DelegateCache.Instance.SelectCollectionD, this.CaptureTaskState, this.RestoreTaskState);
+      this.Tasks = new LogExpressionContainer<TaskLogExpression>(this, this.GetExperimentsStore(), DelegateCache.Instance.SelectCollectionD, this.TakeMatchingExpressions, this.RestoreExpressions);
       this.TaskStates = new LogExpressionContainer<ProcessCollection>(this, this.GetCatalog(), DelegateCache.Instance.SelectCollectionE, null, null);
       this.ResourceInfos = new LogExpressionContainer<InfoLogExpression>(this, this.GetObjectRegistry(), DelegateCache.Instance.SelectCollectionF, null, null);
       this.Constraints = new LogExpressionContainer<ConstraintLogExpression>(this, this.GetInitialSetup(), DelegateCache.Instance.SelectCollectionG, null, null);
@@ -128,28 +127,28 @@ namespace App.Facility
     /// <summary>
     /// Builds a definition that derives from parentClass. The whole body runs inside a suspend
     /// scope, so wiring, copying and registration raise no change notifications while the object is
-    /// only partly built. The selectors and callbacks are the derived variants of the ones the root
-    /// constructor uses.
+    /// only partly built. The selectors are the derived variants of the ones the root constructor
+    /// uses; the callbacks are the same.
     /// </summary>
     public FacilityModel(string definitionName, ExperimentRunner runner, FacilityModel parentClass, ModelContext appContext = null) : base(definitionName, appContext ?? runner.GetModelContext())
     {
       using (this.SuspendScope())
       {
-        this.ExecutionGate = new UpdateLock(new Action(this.ApplyDerivedExecutionUpdate));
+        this.ExecutionGate = new UpdateLock(new Action(this.RefreshIfPending));
         this.ChangeTracker = new UnitFilter(this);
         this.RefreshResources = new UpdateLock(new Action(this.RaiseRefreshed));
-        this.RefreshTasks = new UpdateLock(new Action(this.RefreshDerivedTaskLogs));
-        this.RefreshStates = new UpdateLock(new Action(this.RefreshDerivedStateLogs));
+        this.RefreshTasks = new UpdateLock(new Action(this.EndSuspendListChanges));
+        this.RefreshStates = new UpdateLock(new Action(this.ClearCache));
         this.ModelMonitor = new ModelHelperAddInManager(this);
         this.Scheduler = new EventScheduler(this);
         this.LinkManager = new ExpressionValueCache(this);
         this.ShapeCache = new ScriptedStepList(this);
         this.PathFinder = new PathFinder(this);
         this.ConnectionRegistry = new PackageScanner(this);
-        this.ResourceUsages = new LogExpressionContainer<ResourceUsageLogExpression>(this, this.GetResourceUsageSchema(), DelegateCache.Instance.SelectDerivedCollectionA, this.CaptureDerivedResourceUsageState, this.RestoreDerivedResourceUsageState);
+        this.ResourceUsages = new LogExpressionContainer<ResourceUsageLogExpression>(this, this.GetResourceUsageSchema(), DelegateCache.Instance.SelectDerivedCollectionA, this.TakeMatchingUsageExpressions, this.RestoreUsageExpressions);
         this.ResourceStates = new LogExpressionContainer<ResourceStateLogExpression>(this, this.GetProcessDefinitions(), DelegateCache.Instance.SelectDerivedCollectionB, null, null);
         this.ResourceCapacities = new LogExpressionContainer<CapacityLogExpression>(this, this.GetResourceCapacitySchema(), DelegateCache.Instance.SelectDerivedCollectionC, null, null);
-        this.Tasks = new LogExpressionContainer<TaskLogExpression>(this, this.GetExperimentsStore(), DelegateCache.Instance.SelectDerivedCollectionD, this.CaptureDerivedTaskState, this.RestoreDerivedTaskState);
+        this.Tasks = new LogExpressionContainer<TaskLogExpression>(this, this.GetExperimentsStore(), DelegateCache.Instance.SelectDerivedCollectionD, this.TakeMatchingExpressions, this.RestoreExpressions);
         this.TaskStates = new LogExpressionContainer<ProcessCollection>(this, this.GetCatalog(), DelegateCache.Instance.SelectDerivedCollectionE, null, null);
         this.ResourceInfos = new LogExpressionContainer<InfoLogExpression>(this, this.GetObjectRegistry(), DelegateCache.Instance.SelectDerivedCollectionF, null, null);
         this.Constraints = new LogExpressionContainer<ConstraintLogExpression>(this, this.GetInitialSetup(), DelegateCache.Instance.SelectDerivedCollectionG, null, null);
