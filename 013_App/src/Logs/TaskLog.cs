@@ -217,20 +217,20 @@ namespace Logs
             get
             {
                 ExportSettings settings = ExportSettings.For(myExpressionHook.GetExportOptions());
-                return settings.ExportBindingsEnabled() ? myExpressionHook.GetFacility().GetExportBindings() : null;
+                return settings.ExportBindingsEnabled() ? myExpressionHook.GetFacility().GetTaskLog() : null;
             }
         }
 
         /// <inheritdoc />
         public IDataExportResult ExportForInteractive()
         {
-            return myExpressionHook.GetFacility().GetExportBindings().Export(TableExportReason.ForInteractive, null, null);
+            return myExpressionHook.GetFacility().GetTaskLog().Export(TableExportReason.ForInteractive, null, null);
         }
 
         /// <inheritdoc />
         public IDataExportResult ExportForPlan()
         {
-            return myExpressionHook.GetFacility().GetExportBindings().Export(TableExportReason.ForPlan, null, null);
+            return myExpressionHook.GetFacility().GetTaskLog().Export(TableExportReason.ForPlan, null, null);
         }
 
         #region XML_IO

@@ -186,14 +186,14 @@ namespace App.Bindings
            get
            {
                if (ExportSettings.Get(runner.GetExportScope()).ExportBindingsEnabled())
-                   return runner.GetModel().GetExportBindings();
+                   return runner.GetModel().GetResourceCapacityLog();
                return null;
            }
        }
 
-       public GalteZa.IDataExportResult ExportForInteractive() => runner.GetModel().GetExportBindings().Export(GalteZa.Extensions.TableExportReason.Interactive, null, null);
+       public GalteZa.IDataExportResult ExportForInteractive() => runner.GetModel().GetResourceCapacityLog().Export(GalteZa.Extensions.TableExportReason.Interactive, null, null);
        
-       public GalteZa.IDataExportResult ExportForPlan() => runner.GetModel().GetExportBindings().Export(GalteZa.Extensions.TableExportReason.ExperimentFinished, null, null);
+       public GalteZa.IDataExportResult ExportForPlan() => runner.GetModel().GetResourceCapacityLog().Export(GalteZa.Extensions.TableExportReason.ExperimentFinished, null, null);
 
        public void WriteXml(XmlWriter writer, XmlWriteContext context)
        {

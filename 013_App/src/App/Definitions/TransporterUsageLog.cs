@@ -274,7 +274,7 @@ namespace App.Definitions
             get
             {
                 if (ExportSettings.For(m_saeModel.GetSystemRequirements()).IsExportBindingsAvailable())
-                    return m_saeModel.GetUserDataSource().GetExportBindings();
+                    return m_saeModel.GetUserDataSource().GetTransporterUsageLog();
 
                 return null;
             }
@@ -282,12 +282,12 @@ namespace App.Definitions
 
         public GalteZa.IDataExportResult ExportForInteractive()
         {
-            return m_saeModel.GetUserDataSource().GetExportBindings().BuildExportWithExpressions(GalteZa.Extensions.TableExportReason.CacheForBatchOfReplications, null, null);
+            return m_saeModel.GetUserDataSource().GetTransporterUsageLog().Export(GalteZa.Extensions.TableExportReason.CacheForBatchOfReplications, null, null);
         }
 
         public GalteZa.IDataExportResult ExportForPlan()
         {
-            return m_saeModel.GetUserDataSource().GetExportBindings().BuildExportWithExpressions(GalteZa.Extensions.TableExportReason.PlanCompletedSuccessfully, null, null);
+            return m_saeModel.GetUserDataSource().GetTransporterUsageLog().Export(GalteZa.Extensions.TableExportReason.PlanCompletedSuccessfully, null, null);
         }
 
 

@@ -490,6 +490,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ImportDataConnectorCollection GetImportBindings() => GetImportDataConnectors();
 
+	public GridExporterCollection GetExportBindings() => GetGridExporters();
+
 	public GridExporterCollection GetGridDataExporters() => GetGridExporters();
 
 	public GridExporterCollection GetExporters() => GetGridExporters();
