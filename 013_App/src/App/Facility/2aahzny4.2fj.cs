@@ -349,6 +349,11 @@ namespace App.Facility
 			while ((object)current != (object)previous);
 		}
 
+		/// <summary>ElementRemoved2 is raised when an object's definition becomes resolvable or stops being so.</summary>
+		public void AddAvailabilityChangedHandler(System.EventHandler<ChangeArgs> handler) => AddStateChanged(handler);
+
+		public void RemoveAvailabilityChangedHandler(System.EventHandler<ChangeArgs> handler) => RemoveStateChanged(handler);
+
 		/// <summary>
 		/// ExpressionEventArgs handlers added here go to NodeAdded. The other three node lists are
 		/// reached through AddConnectorRemoved, AddModifiedHandler and AddRefreshedHandler, chosen

@@ -891,6 +891,9 @@ namespace App.Facility
       ElementDeactivated -= handler;
     }
 
+    /// <summary>ElementDeactivated is raised when an object, link or node is removed.</summary>
+    public void AddObjectDeletedHandler(EventHandler<ChangeArgs> handler) => AddConnectorRemoved(handler);
+
     public void AddChangedHandler(EventHandler<DataRecordEventArgs> handler)
     {
       ElementDataQuerying += handler;

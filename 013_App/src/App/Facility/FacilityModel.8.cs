@@ -971,6 +971,8 @@ namespace App.Facility
 
         public AttachedObjectType A(FacilityModel definition, Dorvetec.DorvetecEnums.ElementScope scope, Location2 location, AttachedObjectType owner = null) => PlaceObject(definition, scope, location, owner);
 
+        public AttachedObjectType PlaceObjectInstance(FacilityModel definition, Dorvetec.DorvetecEnums.ElementScope scope, Location2 location, AttachedObjectType owner = null) => PlaceObject(definition, scope, location, owner);
+
         public AttachedObjectType PlaceObject(FacilityModel definition, Dorvetec.DorvetecEnums.ElementScope scope, Location2 location, AttachedObjectType owner = null)
         {
             if (definition == null)
