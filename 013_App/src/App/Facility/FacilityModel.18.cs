@@ -1331,6 +1331,20 @@ namespace App.Facility
 			Update(ChangeKind.Modified);
 		}
 
+		/// <summary>
+		/// Whether objects of this definition are a facility that holds objects of their own: run
+		/// spaces place, search and transfer into the nearest enclosing object for which this holds.
+		/// </summary>
+		public bool SupportsFacilityView
+		{
+			get => supportsFacilityView;
+			set
+			{
+				supportsFacilityView = value;
+				Update(ChangeKind.Structure);
+			}
+		}
+
 		public bool IsSealed()
 		{
 			return isSealed;

@@ -47,6 +47,7 @@ namespace App.Facility
     private bool isReadOnly = true;
     private bool isHidden = true;
     private bool isPinned = true;
+    private bool supportsFacilityView = true;
     private double tolerance = 1E-09;
     private double epsilon = 1E-12;
     private readonly object syncRoot = new object();
