@@ -210,6 +210,9 @@ namespace App.Facility
             while (s2 != s1);
         }
 
+        /// <summary>The provider adds its own suspensions to each batch CreateDisposable opens.</summary>
+        public void AddSuspensionProvider(Action<System.Collections.Generic.List<IDisposable>> handler) => AttachListenerSource(handler);
+
         public IDisposable CreateDisposable()
         {
             // The batch opened by BeginBatch goes into the list first. Each subscribed handler can
