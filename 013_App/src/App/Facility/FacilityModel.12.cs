@@ -278,6 +278,11 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
         stateResetHandler?.Invoke(target);
     }
 
+    /// <summary>A table raises StateChanged when it attaches a target and StateReset when it detaches one.</summary>
+    public void AddItemAdded(Action<TableTarget> handler) => StateChanged += handler;
+
+    public void AddItemUpdated(Action<TableTarget> handler) => StateReset += handler;
+
     public event Action<DataImporter> DataImporterAdded
     {
         add { nodeAddedHandler += value; }
