@@ -526,6 +526,8 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+        public void NotifyWorkScheduleRenamed(App.Experimentation.WorkSchedule schedule, string oldName) => RenameWorkSchedule(schedule, oldName);
+
         public void RenameDayPattern(DayPattern2 ec, string ed)
         {
             DayPatternChangeNotifier ee = new DayPatternChangeNotifier();
