@@ -567,6 +567,9 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+
+        public void OnFunctionTableNameChanged(UserFunctionTable table, string oldName) => RenameUserFunctionTable(table, oldName);
+
         public void RenameRateTable(RateTable ec, string ed)
         {
             EventChangeState ee = new EventChangeState();
@@ -654,6 +657,9 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+
+        public void OnTokenDefinitionRenamed(TokenDefinition token, string oldName) => RenameTokenDefinition(token, oldName);
+
         public void OnStateDefinitionRemoved(StateVariable2 ec, string ed)
         {
             StateRemoveNotifier ee = new StateRemoveNotifier();
@@ -667,6 +673,9 @@ namespace App.Facility
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
 
+        /// <summary>A token's state renamed: listeners are told of the rename and related models take the old name.</summary>
+        public void OnTokenStateRenamed(StateVariable2 state, string oldName) => OnStateDefinitionRemoved(state, oldName);
+
         /// <summary>
         /// Unlike the sibling notifications, listeners are called here even while suspended.
         /// </summary>
@@ -678,6 +687,9 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
         }
+
+        public void OnTokenStateDimensionsChanged(StateVariable2 state) => OnStateDefinitionChanged(state);
+
         /// <summary>
         /// Library notifications reach listeners only. They are not forwarded to child models
         /// through ForEachObject.
