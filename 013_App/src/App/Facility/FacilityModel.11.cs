@@ -662,6 +662,9 @@ namespace App.Facility
       return BX().Any(new Func<ObjectInstance, bool>(matcher.Matches));
     }
 
+    /// <summary>A definition is in use while this model holds an instance of it.</summary>
+    public bool IsInUse(FacilityModel definition) => definition.ReferencesModel(this);
+
     public bool CanReach(FacilityModel model)
     {
       foreach (ObjectInstance instance in BX())

@@ -716,6 +716,8 @@ namespace App.Facility
             RequestUpdate();
         }
 
+        public void NotifyDefinitionRenamed(FacilityModel definition, string oldName) => OnLibraryDefinitionRenamed(definition, oldName);
+
         public void OnLibraryDefinitionRemoved(FacilityModel ec)
         {
             LibraryDefinitionRemoveNotifier ed = new LibraryDefinitionRemoveNotifier();

@@ -799,6 +799,10 @@ namespace App.Facility
       ElementRemoved -= handler;
     }
 
+    public void AddNameChanged( EventHandler<NameChangedArgs> handler ) => AddChangedHandler( handler );
+
+    public void RemoveNameChanged( EventHandler<NameChangedArgs> handler ) => RemoveChangedHandler( handler );
+
     /// <summary>
     /// The handlers get this model and the name it had before the rename.
     /// </summary>
