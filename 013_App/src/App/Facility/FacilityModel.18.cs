@@ -1345,6 +1345,12 @@ namespace App.Facility
 			}
 		}
 
+		/// <summary>
+		/// The process selection that the model's list views share: the first view to open stores
+		/// it here and later views reuse it.
+		/// </summary>
+		public object ProcessSelection { get; set; }
+
 		public bool IsSealed()
 		{
 			return isSealed;

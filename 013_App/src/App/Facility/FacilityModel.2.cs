@@ -308,6 +308,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ElementFactoryList GetNeuralNetworkModels() => GetNeuralNetworks();
 
+	/// <summary>The neural network models whose training data a run generates.</summary>
+	public ElementFactoryList GetTrainingData() => GetNeuralNetworks();
+
 	public ConnectorList GetListDefinitions() => GetLists();
 
 	public ChildQuery GetChildQueries()
