@@ -1335,7 +1335,7 @@ namespace App.Facility
 		/// Whether objects of this definition are a facility that holds objects of their own: run
 		/// spaces place, search and transfer into the nearest enclosing object for which this holds.
 		/// </summary>
-		public bool SupportsFacilityView
+		public virtual bool SupportsFacilityView
 		{
 			get => supportsFacilityView;
 			set
