@@ -1080,7 +1080,7 @@ namespace App.Facility
 				{
 					if (process.interfaceProcessIndex != -1)
 					{
-						this.RemoveProcessOverride(process);
+						this.RevertProcessWithUndo(process);
 					}
 				}
 			}
@@ -1111,11 +1111,11 @@ namespace App.Facility
 				// detached without being destroyed, so they can be restored.
 				if (process.interfaceProcessIndex != -1)
 				{
-					parent = this.RemoveProcessOverride(process);
+					parent = this.RevertProcessWithUndo(process);
 				}
 				else
 				{
-					this.RemoveProcessChildren(process, children);
+					this.ResetProcessOverrides(process, children);
 					this.DisposeConnector(process, false);
 					this.RemoveConnector(process, false);
 				}
@@ -1142,10 +1142,10 @@ namespace App.Facility
 				}
 				else
 				{
-					process = this.RestoreProcessOverride(record.Parent());
+					process = this.UndoProcessRevert(record.Parent());
 				}
 				// Children are restored after the parent process exists.
-				this.RestoreProcessChildren(record.Children());
+				this.UndoProcessReverts(record.Children());
 
 				return process;
 			}

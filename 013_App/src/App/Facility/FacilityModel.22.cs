@@ -979,7 +979,7 @@ namespace App.Facility {
 			}
 
 			internal void Move(int fromIndex, int toIndex) {
-				Owner.MoveListElement(fromIndex, toIndex);
+				Owner.ReorderElement(fromIndex, toIndex);
 			}
 
 			/// <summary>
@@ -1075,11 +1075,11 @@ namespace App.Facility {
 			/// node.
 			/// </summary>
 			internal void Insert(int index, ExternalNode node) {
-				Owner.InsertNodeWithLinks(node, index, null);
+				Owner.InsertNodeAt(node, index, null);
 			}
 
 			internal void Move(int fromIndex, int toIndex) {
-				Owner.MoveExternalNode(fromIndex, toIndex);
+				Owner.MoveNodeIndex(fromIndex, toIndex);
 			}
 
 			/// <summary>
@@ -1088,14 +1088,14 @@ namespace App.Facility {
 			/// </summary>
 			internal void Remove(int index) {
 				ExternalNode node = Owner.Nodes[index];
-				Owner.RemoveExternalNode(node, false);
+				Owner.DetachNode(node, false);
 			}
 
 			internal void Replace(ExternalNode node, int index) {
 				// The old node has to be read before the replace, because once the slot holds the
 				// new node the previous location can no longer be found.
 				ExternalNode previous = Owner.GetObjects()[index];
-				Owner.ReplaceExternalNode(index, node);
+				Owner.ReplaceExternalNodeAt(index, node);
 				// The moved notice is raised only when the location actually differs, and it
 				// carries the old location so listeners can work out the shift; with equal
 				// locations no notice is sent.
@@ -1141,7 +1141,7 @@ namespace App.Facility {
 					// The swap only happens when the existing element's parent is not this model;
 					// an element already owned here is left as it is.
 					if (!ReferenceEquals(existing.Parent, Owner)) {
-						Owner.ReplaceExperiment(existing, element);
+						Owner.ReplaceProcessIfCurrent(existing, element);
 					}
 				}
 			}

@@ -276,7 +276,7 @@ namespace App.Facility
 
             internal void Swap(FacilityModel model)
             {
-                model.MoveItem(First, Second);
+                model.ReorderElement(First, Second);
             }
         }
 
@@ -291,7 +291,7 @@ namespace App.Facility
 
             internal void Replace(FacilityModel model)
             {
-                model.RestoreProcessSteps(Target, Items);
+                model.ResetProcessOverrides(Target, Items);
             }
         }
 
@@ -306,7 +306,7 @@ namespace App.Facility
 
             internal void Swap(FacilityModel model)
             {
-                model.SwapProcesses(First, Second);
+                model.ReplaceProcessIfCurrent(First, Second);
             }
         }
 
@@ -371,7 +371,7 @@ namespace App.Facility
 
             internal void AddRange(FacilityModel model)
             {
-                model.InsertExternalNode(Element, Index4, Items);
+                model.InsertNodeAt(Element, Index4, Items);
             }
         }
 
@@ -389,7 +389,7 @@ namespace App.Facility
             {
                 // Appends to Results rather than replacing it, so records from earlier calls are
                 // kept.
-                Results.AddRange(model.RemoveExternalNode(Element, Recursive));
+                Results.AddRange(model.DetachNode(Element, Recursive));
             }
         }
 
@@ -404,7 +404,7 @@ namespace App.Facility
 
             internal void Swap(FacilityModel model)
             {
-                model.MoveExternalNode(First, Second);
+                model.MoveNodeIndex(First, Second);
             }
         }
 
@@ -430,9 +430,9 @@ namespace App.Facility
 
             internal void Fill(FacilityModel model)
             {
-                // Copies entries only when ReplaceNodeObject returns a Dictionary<Guid, object>;
+                // Copies entries only when ChangeNodeClass returns a Dictionary<Guid, object>;
                 // any other result, including null, adds nothing. Values must already exist.
-                if (model.ReplaceNodeObject(Element, Context, (object)null) is Dictionary<Guid, object> dictionary)
+                if (model.ChangeNodeClass(Element, Context, (object)null) is Dictionary<Guid, object> dictionary)
                 {
                     // Dictionary.Add throws ArgumentException when a key is already in Values, so
                     // the returned keys must not overlap entries that were already collected.
