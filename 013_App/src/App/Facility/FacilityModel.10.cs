@@ -125,7 +125,7 @@ namespace App.Facility
 				this.Elements3[position].RunSpaceIndex = position;
 			}
 
-			this.NotifyElementAdded(element, index);
+			this.InsertAddedElement(element, index);
 		}
 
 		private void RemoveElement(Element element)
@@ -144,7 +144,7 @@ namespace App.Facility
 			// indexes of the following elements.
 			ReindexCollection<Element>(this.Elements3, index);
 
-			this.NotifyElementDeleted(element);
+			this.RemoveAddedElement(element);
 		}
 
 		private void ReplaceElement(int index, Element element)
@@ -563,7 +563,7 @@ namespace App.Facility
 				this.AnnounceElement(element);
 			}
 
-			this.NotifyElementDeleted(element);
+			this.RemoveAddedElement(element);
 			if (this.objectRemovedHandler != null)
 			{
 				this.objectRemovedHandler(this, new CommitArgs(element));
@@ -603,7 +603,7 @@ namespace App.Facility
 
 			ReindexCollection<Element>(this.Elements3, index);
 			this.AnnounceElement(element);
-			this.NotifyElementDeleted(element);
+			this.RemoveAddedElement(element);
 			if (this.objectRemovedHandler != null)
 			{
 				this.objectRemovedHandler(this, new CommitArgs(element));
@@ -629,7 +629,7 @@ namespace App.Facility
 				// RunSpaceIndex is reused as the insert position, so restores must happen in
 				// reverse removal order to land correctly.
 				this.InsertElement(record.Instance(), record.InstanceId());
-				this.NotifyElementAdded(record.Instance(), record.InstanceId());
+				this.InsertAddedElement(record.Instance(), record.InstanceId());
 				if (record.State() != null)
 				{
 					record.Instance().NotifyRestored(record.State());
