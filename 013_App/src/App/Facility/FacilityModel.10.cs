@@ -872,8 +872,8 @@ namespace App.Facility
 				return;
 			}
 
-			element.AttachedNodes.ForEach(this.DestroyAttachedNode);
-			element.AttachedObjects.ForEach(this.DestroyAttachedObject);
+			element.AttachedNodes.ForEach(this.DestroyNode);
+			element.AttachedObjects.ForEach(child => this.DestroyObjectInstance(child));
 			element.DestroyInstance();
 
 			this.NotifyElementRemoved(element);
