@@ -1170,9 +1170,9 @@ namespace App.Facility
 			// The link lists are copied first, because removing links changes them during
 			// iteration.
 			var inbound = new List<NetworkLink>(node.InboundLinkList);
-			inbound.ForEach(this.RemoveIncomingLink);
+			inbound.ForEach(this.DestroyLink);
 			var outbound = new List<NetworkLink>(node.OutboundLinkList);
-			outbound.ForEach(this.RemoveOutgoingLink);
+			outbound.ForEach(this.DestroyLink);
 			node.DestroyInstance();
 
 			this.NotifyElementRemoved(node);
