@@ -286,7 +286,7 @@ namespace App.Facility {
 			public jas Kind;
 
 			internal void Apply(FacilityModel model) {
-				model.AttachMember(Element, Kind);
+				model.QueryElementData(Element, Kind);
 			}
 		}
 

@@ -1008,7 +1008,7 @@ namespace App.Facility
             }
             foreach (var current in source.Nodes)
             {
-                this.CopyNode(current);
+                this.AppendNode(current);
             }
             foreach (var current in source.GetUserFunctions())
             {
