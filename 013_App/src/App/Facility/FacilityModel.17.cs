@@ -41,7 +41,7 @@ namespace App.Facility
         {
             // Rename events are dropped entirely while notifications are suspended and are not
             // queued for later.
-            if (IsSuspended(null)) { return; }
+            if (IsSuspended()) { return; }
             if (elementRenamed != null)
             {
                 elementRenamed(this, new ElementRenamedArgs(item, oldName));
@@ -60,7 +60,7 @@ namespace App.Facility
 
         private void RaiseElementRenamedNotify(IGridObject item, string oldName)
         {
-            if (IsSuspended(null)) { return; }
+            if (IsSuspended()) { return; }
             if (elementRenamedNotify != null)
             {
                 elementRenamedNotify(this, new ElementRenamedArgs(item, oldName));
@@ -469,7 +469,7 @@ namespace App.Facility
             {
                 if (index != -1)
                 {
-                    model.GetTables().Insert(table, index);
+                    model.GetTables().Insert(index, table);
                 }
             });
             RequestUpdate();
@@ -577,7 +577,7 @@ namespace App.Facility
             {
                 Runtime.Model.GetSearchIndex().SetSearchItem(column, SearchKeys.Simulator, Runtime);
             }
-            OnElementInserted(column, table, index);
+            RaiseObjectMoved(column, table, index);
             ForEachObject(delegate (FacilityModel model)
             {
                 model.GetTables().Refresh(table);
@@ -609,7 +609,7 @@ namespace App.Facility
             // Validation entries are cleared even when the model is not being edited, provided a
             // runtime exists.
             Runtime?.GetValidationErrors().Remove(column);
-            OnElementAdded(column, table);
+            RaiseObjectConnected(column, table);
             if (table.IsOwnedBy(this))
             {
                 Update(ChangeKind.Tables);
