@@ -229,7 +229,7 @@ namespace App.Facility
 			if (string.IsNullOrWhiteSpace(path))
 				return null;
 
-			string[] parts = path.Split('.', StringSplitOptions.None);
+			string[] parts = path.Split(new[] { '.' }, StringSplitOptions.None);
 			finder.Found = null;
 
 			// Only an exact "Owner.Property" form is accepted. "A.B.C" or a name with no dot

@@ -332,7 +332,7 @@ namespace App.Facility
                             foreach (FacilityModel definition in this.CollectNamedMembers((Func<FacilityModel, bool>)(model => model is IHighLevelObject)))
                             {
                                 string referenceNameForDefinition = this.GetDefinitionRegistry().GetReferenceNameForDefinition(definition);
-                                string description = definition.Description;
+                                string description = definition.Description();
                                 if (!string.IsNullOrEmpty(description))
                                     description += "\n\n";
                                 description += string.Format(ResourceStrings.DefinitionReferenceHint(), (object)referenceNameForDefinition);
@@ -346,7 +346,7 @@ namespace App.Facility
                             foreach (FacilityModel definition in this.CollectNamedMembers((Func<FacilityModel, bool>)(model => model is ISimProcess)))
                             {
                                 string referenceNameForDefinition = this.GetDefinitionRegistry().GetReferenceNameForDefinition(definition);
-                                AutoCompleteChoice choice = new AutoCompleteChoice(referenceNameForDefinition, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description, null);
+                                AutoCompleteChoice choice = new AutoCompleteChoice(referenceNameForDefinition, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description(), null);
                                 choice.SetHasMembers(true);
                                 choices.Add(choice);
                             }
@@ -411,7 +411,7 @@ namespace App.Facility
                         foreach (FacilityModel definition in this.CollectNamedMembers((Func<FacilityModel, bool>)(model => model is IHighLevelObject)))
                         {
                             string referenceNameForDefinition = this.GetDefinitionRegistry().GetReferenceNameForDefinition(definition);
-                            string description = definition.Description;
+                            string description = definition.Description();
                             if (!string.IsNullOrEmpty(description))
                                 description += "\n\n";
                             description += string.Format(ResourceStrings.DefinitionReferenceHint(), (object)referenceNameForDefinition);
@@ -426,7 +426,7 @@ namespace App.Facility
                         foreach (FacilityModel definition in this.CollectNamedMembers((Func<FacilityModel, bool>)(model => model is ISimProcess)))
                         {
                             string referenceNameForDefinition = this.GetDefinitionRegistry().GetReferenceNameForDefinition(definition);
-                            AutoCompleteChoice choice = new AutoCompleteChoice(referenceNameForDefinition, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description, null);
+                            AutoCompleteChoice choice = new AutoCompleteChoice(referenceNameForDefinition, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description(), null);
                             choice.SetHasMembers(true);
                             choice.SetIsExpressionItem(true);
                             choices.Add(choice);
