@@ -396,7 +396,7 @@ namespace App.Facility
 				throw new ArgumentException(string.Format("No element definition found for type '{0}'.", typeName), "typeName");
 			}
 
-			return CreateElementInstance(e, GetUniqueName(typeName, true), Dorvetec.DorvetecEnums.ElementScope.Public, false);
+			return CreateElement(e, GetUniqueName(typeName, true), Dorvetec.DorvetecEnums.ElementScope.Public, false);
 		}
 
 		IElementObject IMutableDorvetecCollection<IElementObject>.Create()
@@ -774,7 +774,7 @@ namespace App.Facility
 				return null;
 			}
 
-			AttachedObjectType instance = CreateObjectInstance(obj, Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(location.X, location.Y, location.Z), null);
+			AttachedObjectType instance = PlaceObject(obj, Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(location.X, location.Y, location.Z), null);
 			// A fixed-class object is returned through its facility object, and not as the raw
 			// instance.
 			if (obj.MyObjectClass == Dorvetec.ObjectClass.Fixed)
