@@ -132,7 +132,7 @@ namespace App.Facility
                 // point to no item in this model.
                 RegisterName(ed, CreateNameScope());
             }
-            ForEachObject(new Action<Element>(RegisterElementName));
+            ForEachObject(new Action<Element>(element => RegisterName(element.InstanceName, element)));
             using (List<PropertyDefinition>.Enumerator ee = GetPropertyDefinitions().EnumerateDefinitions())
             {
                 while (ee.MoveNext())
@@ -440,7 +440,7 @@ namespace App.Facility
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
-            RefreshList(ec);
+            RaiseListRefreshed(ec);
         }
 
         public void RenameLinkItem(Table2 ec, string ed)
