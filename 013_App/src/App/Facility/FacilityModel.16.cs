@@ -307,7 +307,7 @@ namespace App.Facility
             // update for EndSuspend. The notifier's Apply still reaches every FacilityModel.
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -320,7 +320,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -331,7 +331,7 @@ namespace App.Facility
             ed.state = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
@@ -339,12 +339,12 @@ namespace App.Facility
         public override void NotifyEventDefinitionRenamed(EventDefinition ec, string ed)
         {
             EventRenameNotifier ee = new EventRenameNotifier();
-            ee.Event = ec;
+            ee.eventDefinition = ec;
             ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -423,7 +423,7 @@ namespace App.Facility
             RenameEntry(ed, ec.InstanceName, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -436,7 +436,7 @@ namespace App.Facility
             RenameEntry(ed, ec.InstanceName, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -451,7 +451,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec.GetOwnerObject());
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             RaiseItemNamed(ec, ed);
@@ -462,11 +462,11 @@ namespace App.Facility
         {
             PropertyChangeState ef = new PropertyChangeState();
             ef.table = ed;
-            ef.Property = ec;
+            ef.column = ec;
             ef.oldName = ee;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ef.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             RaiseObjectRenamed(ec, ed, ee);
@@ -482,7 +482,7 @@ namespace App.Facility
             ef.oldName = ee;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ef.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ef.Apply));
@@ -493,11 +493,11 @@ namespace App.Facility
         {
             GroupChangeState ef = new GroupChangeState();
             ef.table = ee;
-            ef.Row = ec;
-            ef.Value = ed;
+            ef.row = ec;
+            ef.key = ed;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ef.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ef.Apply));
@@ -508,7 +508,7 @@ namespace App.Facility
             ConnectionState ef = new ConnectionState();
             ef.binding = ec;
             ef.table = ed;
-            ef.PropertyName = ee;
+            ef.oldName = ee;
             RaiseValueChanged(ec, ed, ee);
             ForEachObject(new Action<FacilityModel>(ef.Apply));
         }
@@ -521,7 +521,7 @@ namespace App.Facility
             RenameEntry(ed, ec.GetName(), ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -536,7 +536,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -549,7 +549,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -557,12 +557,12 @@ namespace App.Facility
         public void RenameUserFunctionTable(UserFunctionTable ec, string ed)
         {
             LookupTableChangeNotifier ee = new LookupTableChangeNotifier();
-            ee.Table = ec;
+            ee.functionTable = ec;
             ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -578,7 +578,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -591,7 +591,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -604,7 +604,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -615,7 +615,7 @@ namespace App.Facility
             ed.function = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
@@ -628,7 +628,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -639,7 +639,7 @@ namespace App.Facility
             ed.parameter = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
@@ -652,7 +652,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -667,7 +667,7 @@ namespace App.Facility
             ee.oldName = ed;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -683,7 +683,7 @@ namespace App.Facility
         {
             ChildChangeState ed = new ChildChangeState();
             ed.state = ec;
-            ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+            ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
         }
@@ -700,7 +700,7 @@ namespace App.Facility
             ee.definition = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
         }
@@ -711,7 +711,7 @@ namespace App.Facility
             ee.definition = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
         }
@@ -724,7 +724,7 @@ namespace App.Facility
             ed.definition = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
         }
@@ -740,7 +740,7 @@ namespace App.Facility
 
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
 
             foreach (AttachedObjectType k in GetAttachedObjects())

@@ -56,7 +56,7 @@ namespace App.Facility
             // The name is unregistered and listeners are notified while the base still holds the
             // event, and the base removal runs last.
             this.UnregisterName(eventObj.Name, eventObj);
-            this.ProcessListeners(notifier.Notify, ListenerScope.All, true, null, null, ListenerFilter.Any);
+            this.ProcessListeners(notifier.NotifyListener, ListenerScope.All, true, null, null, ListenerFilter.Any);
             this.ForEachObject(notifier.Apply);
             base.NotifyEventRemoved(collection, eventObj);
             if (collection != null && ReferenceEquals(collection.ReferencedChild, this))
