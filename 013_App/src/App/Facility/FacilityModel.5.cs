@@ -67,7 +67,7 @@ namespace App.Facility
 
         public override void NotifyEventMoved(global::App.Support.EventCollection collection, global::App.FunctionBases.EventDefinition eventObj, int from, int to)
         {
-            var pair = new ElementIndexPair { From = from, To = to };
+            var pair = new ElementIndexPair { FromIndex = from, ToIndex = to };
             this.ForEachObject(pair.Apply);
             base.NotifyEventMoved(collection, eventObj, from, to);
         }
@@ -99,7 +99,7 @@ namespace App.Facility
 
         private void SetObjectEnabled(ProcessElement obj, bool fireRemovedOnSelf)
         {
-            var notifier = new RemoveElementFlag { Element = obj, FireOnSelf = fireRemovedOnSelf };
+            var notifier = new RemoveElementFlag { Element = obj, Flag = fireRemovedOnSelf };
             this.UnregisterName(obj.InstanceName, obj);
             this.ForEachObject(notifier.Apply);
             this.Update(ChangeKind.Structure);
@@ -107,7 +107,7 @@ namespace App.Facility
 
         private void MoveObject(int from, int to)
         {
-            var pair = new MoveElementPair { From = from, To = to };
+            var pair = new MoveElementPair { FromIndex = from, ToIndex = to };
             // Move within the experiments list. The target index counts positions after the
             // removal. For example, with [a,b,c], moving 0 to 2 gives [b,c,a].
             var obj = this.Experiments2[from];
@@ -172,7 +172,7 @@ namespace App.Facility
 
         private void NotifyItemMoved(int from, int to)
         {
-            var pair = new SwapElementPair { From = from, To = to };
+            var pair = new SwapElementPair { FromIndex = from, ToIndex = to };
             this.MoveListItem(this.GetPropertyDefinitions().GetGroups(), from, to);
             this.ForEachObject(pair.Apply);
         }
@@ -440,8 +440,8 @@ namespace App.Facility
             // The moving event fires before the attached nodes and elements are shifted. The moved
             // notification follows once the counts are updated.
             this.RaiseElementMoving(element, location, offset);
-            element.AttachedNodes.ForEach(scaler.ShiftNode);
-            element.AttachedElements.ForEach(scaler.ShiftElement);
+            element.AttachedNodes.ForEach(scaler.Shift);
+            element.AttachedElements.ForEach(scaler.Shift);
             if (this.Runtime != null && this.Runtime.Model != null)
             {
                 this.Runtime.Model.MarkModified();
@@ -792,7 +792,7 @@ namespace App.Facility
 
         private void RaiseElementConnected(AttachedObjectType element, AttachedObjectType other, bool flag)
         {
-            var change = new AddMemberWithFlag { Element = element, Other = other, Flag = flag };
+            var change = new AddMemberWithFlag { Source = element, Target = other, Flag = flag };
             if (this.ElementConnected != null)
             {
                 this.ElementConnected(this, new ObjectPairEventArgs(element, other, flag));
@@ -811,7 +811,7 @@ namespace App.Facility
 
         private void NotifyRenamed(AttachedObjectType element, string oldName)
         {
-            var change = new SetNamedElement { Element = element, OldName = oldName };
+            var change = new SetNamedElement { Element = element, Name = oldName };
             this.Update(ChangeKind.Structure);
             if (this.ElementRenamed != null)
             {
@@ -1094,7 +1094,7 @@ namespace App.Facility
 
         internal void NotifyChildRemoved(global::AutoCompleteProviders.UserFunctionTable entry)
         {
-            var change = new LookupTableChange { Entry = entry };
+            var change = new LookupTableChange { Item = entry };
             // The name is released first, so listeners no longer find the entry by name while they
             // handle its removal.
             this.UnregisterName(entry.Name, entry);
