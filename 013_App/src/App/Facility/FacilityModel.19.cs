@@ -366,6 +366,12 @@ namespace App.Facility
 				return gMk;
 			}
 
+			/// <summary>The object copied from.</summary>
+			public AttachedObjectType Source() => First();
+
+			/// <summary>The copy.</summary>
+			public AttachedObjectType Target() => Second();
+
 			public ObjectPairEventArgs(AttachedObjectType first, AttachedObjectType second, bool flag)
 			{
 				gMj = first;
@@ -417,6 +423,8 @@ namespace App.Facility
 			{
 				return gMm;
 			}
+
+			public AttachedObjectType Object() => Element();
 
 			public double Value()
 			{
@@ -480,6 +488,8 @@ namespace App.Facility
 			{
 				return gMP;
 			}
+
+			public AttachedObjectType Object() => Element();
 		}
 
 		public class ExpressionEventArgs : EventArgs
@@ -564,6 +574,8 @@ namespace App.Facility
 				Element = element;
 				Index = index;
 			}
+
+			public AttachedObjectType Object => Element;
 		}
 
 		public class ModelChangedArgs : EventArgs
@@ -632,6 +644,8 @@ namespace App.Facility
 			}
 
 			public StepBase A() => Step();
+
+			public StepBase Object() => Step();
 		}
 
 		public class ElementEventArgs : EventArgs
@@ -661,6 +675,8 @@ namespace App.Facility
 		public class ObjectResultEventArgs : EventArgs
 		{
 			public readonly AttachedObjectType Element;
+
+			public AttachedObjectType Target => Element;
 
 			private en result;
 
