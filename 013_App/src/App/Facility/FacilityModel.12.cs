@@ -281,6 +281,15 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
     /// <summary>A table raises StateChanged when it attaches a target and StateReset when it detaches one.</summary>
     public void AddItemAdded(Action<TableTarget> handler) => StateChanged += handler;
 
+    /// <summary>A table's binding count changed (NotifyPositionChanged), with the old and new counts.</summary>
+    public void AddTablePositionChangedHandler(Action<Table2, int, int> handler) => PositionChanged += handler;
+
+    /// <summary>A table was renamed (RenameLinkItem), with its old name.</summary>
+    public void AddTableNameChangedHandler(Action<Table2, string> handler) => ItemNamed += handler;
+
+    /// <summary>A table's binding was renamed (OnTableBindingChanged), with its old name.</summary>
+    public void AddBindingNameChangedHandler(Action<NamedDataBinding, Table2, string> handler) => ValueChanged += handler;
+
     public void AddItemUpdated(Action<TableTarget> handler) => StateReset += handler;
 
     public event Action<DataImporter> DataImporterAdded
