@@ -327,6 +327,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public AgentStatistics.ModelContext DefinitionContext => ModelContext;
 
+	/// <summary>The context the model's scripted steps are made in.</summary>
+	public AgentStatistics.ModelContext ScriptContext => ModelContext;
+
 	public AgentStatistics.ModelContext Library => ModelContext;
 
 	public AgentStatistics.ModelContext GetLibrary() => ModelContext;
@@ -445,6 +448,14 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public ExportScriptCollection Ey() => GetExportScripts();
 
 	public bool HasImportScripts() => GetImportScripts().Count > 0;
+
+	/// <summary>Whether the model's scripts run with debugging on; saved with its scripted steps.</summary>
+	public bool IsDebuggingEnabled() => debuggingEnabled;
+
+	public void SetDebuggingEnabled(bool value)
+	{
+		debuggingEnabled = value;
+	}
 
 	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();
 

@@ -247,6 +247,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private global::AddInContexts.ReadOnlyGuard readOnlyGuard;
     private bool readOnlyFlag;
     private bool scriptsLoaded;
+    private bool debuggingEnabled;
     private global::AddInContexts.ImportScriptCollection importScripts;
     private global::AddInContexts.ExportScriptCollection exportScripts;
     internal EventHandler<global::AddInContexts.StatusMessageEventArgs> statusChanged;
