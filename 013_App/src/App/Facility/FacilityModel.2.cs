@@ -364,6 +364,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TableCollection cC() => GetTables();
 
+	/// <summary>The tables, whose run spaces an object's run space holds one per table (ObjectProcesses).</summary>
+	public TableCollection GetObjectProcesses() => GetTables();
+
 	public ResourceLogExpressionList Ci() => GetResourceLogExpressions();
 
 	public ResourceStateExpressionList CK() => GetProcessDefinitions();
