@@ -282,12 +282,12 @@ namespace App.Definitions
 
         public GalteZa.IDataExportResult ExportForInteractive()
         {
-            return m_saeModel.GetUserDataSource().GetTransporterUsageLog().Export(GalteZa.Extensions.TableExportReason.CacheForBatchOfReplications, null, null);
+            return m_saeModel.GetUserDataSource().GetTransporterUsageLog().BuildExportWithExpressions(GalteZa.Extensions.TableExportReason.CacheForBatchOfReplications, null, null);
         }
 
         public GalteZa.IDataExportResult ExportForPlan()
         {
-            return m_saeModel.GetUserDataSource().GetTransporterUsageLog().Export(GalteZa.Extensions.TableExportReason.PlanCompletedSuccessfully, null, null);
+            return m_saeModel.GetUserDataSource().GetTransporterUsageLog().BuildExportWithExpressions(GalteZa.Extensions.TableExportReason.PlanCompletedSuccessfully, null, null);
         }
 
 
