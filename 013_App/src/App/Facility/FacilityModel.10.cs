@@ -125,7 +125,7 @@ namespace App.Facility
 				this.Elements3[position].RunSpaceIndex = position;
 			}
 
-			this.NotifyElementAdded(element, index);
+			this.InsertAddedElement(element, index);
 		}
 
 		private void RemoveElement(Element element)
@@ -144,7 +144,7 @@ namespace App.Facility
 			// indexes of the following elements.
 			ReindexCollection<Element>(this.Elements3, index);
 
-			this.NotifyElementDeleted(element);
+			this.RemoveAddedElement(element);
 		}
 
 		private void ReplaceElement(int index, Element element)
@@ -229,7 +229,7 @@ namespace App.Facility
 			if (string.IsNullOrWhiteSpace(path))
 				return null;
 
-			string[] parts = path.Split('.', StringSplitOptions.None);
+			string[] parts = path.Split(new[] { '.' }, StringSplitOptions.None);
 			finder.Found = null;
 
 			// Only an exact "Owner.Property" form is accepted. "A.B.C" or a name with no dot
@@ -563,7 +563,7 @@ namespace App.Facility
 				this.AnnounceElement(element);
 			}
 
-			this.NotifyElementDeleted(element);
+			this.RemoveAddedElement(element);
 			if (this.objectRemovedHandler != null)
 			{
 				this.objectRemovedHandler(this, new CommitArgs(element));
@@ -603,7 +603,7 @@ namespace App.Facility
 
 			ReindexCollection<Element>(this.Elements3, index);
 			this.AnnounceElement(element);
-			this.NotifyElementDeleted(element);
+			this.RemoveAddedElement(element);
 			if (this.objectRemovedHandler != null)
 			{
 				this.objectRemovedHandler(this, new CommitArgs(element));
@@ -629,7 +629,7 @@ namespace App.Facility
 				// RunSpaceIndex is reused as the insert position, so restores must happen in
 				// reverse removal order to land correctly.
 				this.InsertElement(record.Instance(), record.InstanceId());
-				this.NotifyElementAdded(record.Instance(), record.InstanceId());
+				this.InsertAddedElement(record.Instance(), record.InstanceId());
 				if (record.State() != null)
 				{
 					record.Instance().NotifyRestored(record.State());
@@ -872,8 +872,8 @@ namespace App.Facility
 				return;
 			}
 
-			element.AttachedNodes.ForEach(this.DestroyAttachedNode);
-			element.AttachedObjects.ForEach(this.DestroyAttachedObject);
+			element.AttachedNodes.ForEach(this.DestroyNode);
+			element.AttachedObjects.ForEach(child => this.DestroyObjectInstance(child));
 			element.DestroyInstance();
 
 			this.NotifyElementRemoved(element);
@@ -1080,7 +1080,7 @@ namespace App.Facility
 				{
 					if (process.interfaceProcessIndex != -1)
 					{
-						this.RemoveProcessOverride(process);
+						this.RevertProcessWithUndo(process);
 					}
 				}
 			}
@@ -1111,11 +1111,11 @@ namespace App.Facility
 				// detached without being destroyed, so they can be restored.
 				if (process.interfaceProcessIndex != -1)
 				{
-					parent = this.RemoveProcessOverride(process);
+					parent = this.RevertProcessWithUndo(process);
 				}
 				else
 				{
-					this.RemoveProcessChildren(process, children);
+					this.ResetProcessOverrides(process, children);
 					this.DisposeConnector(process, false);
 					this.RemoveConnector(process, false);
 				}
@@ -1142,10 +1142,10 @@ namespace App.Facility
 				}
 				else
 				{
-					process = this.RestoreProcessOverride(record.Parent());
+					process = this.UndoProcessRevert(record.Parent());
 				}
 				// Children are restored after the parent process exists.
-				this.RestoreProcessChildren(record.Children());
+				this.UndoProcessReverts(record.Children());
 
 				return process;
 			}
@@ -1170,9 +1170,9 @@ namespace App.Facility
 			// The link lists are copied first, because removing links changes them during
 			// iteration.
 			var inbound = new List<NetworkLink>(node.InboundLinkList);
-			inbound.ForEach(this.RemoveIncomingLink);
+			inbound.ForEach(this.DestroyLink);
 			var outbound = new List<NetworkLink>(node.OutboundLinkList);
-			outbound.ForEach(this.RemoveOutgoingLink);
+			outbound.ForEach(this.DestroyLink);
 			node.DestroyInstance();
 
 			this.NotifyElementRemoved(node);

@@ -132,7 +132,7 @@ namespace App.Facility
                 // point to no item in this model.
                 RegisterName(ed, CreateNameScope());
             }
-            ForEachObject(new Action<Element>(RegisterElementName));
+            ForEachObject(new Action<Element>(element => RegisterName(element.InstanceName, element)));
             using (List<PropertyDefinition>.Enumerator ee = GetPropertyDefinitions().EnumerateDefinitions())
             {
                 while (ee.MoveNext())
@@ -307,7 +307,7 @@ namespace App.Facility
             // update for EndSuspend. The notifier's Apply still reaches every FacilityModel.
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -320,7 +320,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -331,7 +331,7 @@ namespace App.Facility
             ed.state = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
@@ -339,12 +339,12 @@ namespace App.Facility
         public override void NotifyEventDefinitionRenamed(EventDefinition ec, string ed)
         {
             EventRenameNotifier ee = new EventRenameNotifier();
-            ee.Event = ec;
+            ee.eventDefinition = ec;
             ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -423,7 +423,7 @@ namespace App.Facility
             RenameEntry(ed, ec.InstanceName, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -436,11 +436,11 @@ namespace App.Facility
             RenameEntry(ed, ec.InstanceName, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
-            RefreshList(ec);
+            RaiseListRefreshed(ec);
         }
 
         public void RenameLinkItem(Table2 ec, string ed)
@@ -451,7 +451,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec.GetOwnerObject());
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             RaiseItemNamed(ec, ed);
@@ -462,11 +462,11 @@ namespace App.Facility
         {
             PropertyChangeState ef = new PropertyChangeState();
             ef.table = ed;
-            ef.Property = ec;
+            ef.column = ec;
             ef.oldName = ee;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ef.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             RaiseObjectRenamed(ec, ed, ee);
@@ -482,7 +482,7 @@ namespace App.Facility
             ef.oldName = ee;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ef.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ef.Apply));
@@ -493,11 +493,11 @@ namespace App.Facility
         {
             GroupChangeState ef = new GroupChangeState();
             ef.table = ee;
-            ef.Row = ec;
-            ef.Value = ed;
+            ef.row = ec;
+            ef.key = ed;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ef.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ef.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ef.Apply));
@@ -508,7 +508,7 @@ namespace App.Facility
             ConnectionState ef = new ConnectionState();
             ef.binding = ec;
             ef.table = ed;
-            ef.PropertyName = ee;
+            ef.oldName = ee;
             RaiseValueChanged(ec, ed, ee);
             ForEachObject(new Action<FacilityModel>(ef.Apply));
         }
@@ -521,11 +521,13 @@ namespace App.Facility
             RenameEntry(ed, ec.GetName(), ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+        public void NotifyWorkScheduleRenamed(App.Experimentation.WorkSchedule schedule, string oldName) => RenameWorkSchedule(schedule, oldName);
+
         public void RenameDayPattern(DayPattern2 ec, string ed)
         {
             DayPatternChangeNotifier ee = new DayPatternChangeNotifier();
@@ -534,7 +536,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -547,7 +549,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -555,16 +557,19 @@ namespace App.Facility
         public void RenameUserFunctionTable(UserFunctionTable ec, string ed)
         {
             LookupTableChangeNotifier ee = new LookupTableChangeNotifier();
-            ee.Table = ec;
+            ee.functionTable = ec;
             ee.oldName = ed;
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+
+        public void OnFunctionTableNameChanged(UserFunctionTable table, string oldName) => RenameUserFunctionTable(table, oldName);
+
         public void RenameRateTable(RateTable ec, string ed)
         {
             EventChangeState ee = new EventChangeState();
@@ -573,7 +578,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -586,7 +591,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -599,7 +604,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -610,7 +615,7 @@ namespace App.Facility
             ed.function = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
@@ -623,7 +628,7 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
@@ -634,7 +639,7 @@ namespace App.Facility
             ed.parameter = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
@@ -647,11 +652,14 @@ namespace App.Facility
             RenameEntry(ed, ec.Name, ec);
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+
+        public void OnTokenDefinitionRenamed(TokenDefinition token, string oldName) => RenameTokenDefinition(token, oldName);
+
         public void OnStateDefinitionRemoved(StateVariable2 ec, string ed)
         {
             StateRemoveNotifier ee = new StateRemoveNotifier();
@@ -659,11 +667,14 @@ namespace App.Facility
             ee.oldName = ed;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+
+        /// <summary>A token's state renamed: listeners are told of the rename and related models take the old name.</summary>
+        public void OnTokenStateRenamed(StateVariable2 state, string oldName) => OnStateDefinitionRemoved(state, oldName);
 
         /// <summary>
         /// Unlike the sibling notifications, listeners are called here even while suspended.
@@ -672,10 +683,13 @@ namespace App.Facility
         {
             ChildChangeState ed = new ChildChangeState();
             ed.state = ec;
-            ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+            ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
         }
+
+        public void OnTokenStateDimensionsChanged(StateVariable2 state) => OnStateDefinitionChanged(state);
+
         /// <summary>
         /// Library notifications reach listeners only. They are not forwarded to child models
         /// through ForEachObject.
@@ -686,7 +700,7 @@ namespace App.Facility
             ee.definition = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
         }
@@ -697,10 +711,12 @@ namespace App.Facility
             ee.definition = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
         }
+
+        public void NotifyDefinitionRenamed(FacilityModel definition, string oldName) => OnLibraryDefinitionRenamed(definition, oldName);
 
         public void OnLibraryDefinitionRemoved(FacilityModel ec)
         {
@@ -708,7 +724,7 @@ namespace App.Facility
             ed.definition = ec;
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ed.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ed.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
             RequestUpdate();
         }
@@ -724,7 +740,7 @@ namespace App.Facility
 
             if (CanNotify())
             {
-                ProcessListeners(new Action<IParentObjectListener>(ee.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
+                ProcessListeners(new Action<IParentObjectListener>(ee.NotifyListener), ListenerScope.All, true, null, null, ListenerFilter.None);
             }
 
             foreach (AttachedObjectType k in GetAttachedObjects())

@@ -308,6 +308,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ElementFactoryList GetNeuralNetworkModels() => GetNeuralNetworks();
 
+	/// <summary>The neural network models whose training data a run generates.</summary>
+	public ElementFactoryList GetTrainingData() => GetNeuralNetworks();
+
 	public ConnectorList GetListDefinitions() => GetLists();
 
 	public ChildQuery GetChildQueries()
@@ -323,6 +326,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public AgentStatistics.ModelContext UnitContext => ModelContext;
 
 	public AgentStatistics.ModelContext DefinitionContext => ModelContext;
+
+	/// <summary>The context the model's scripted steps are made in.</summary>
+	public AgentStatistics.ModelContext ScriptContext => ModelContext;
 
 	public AgentStatistics.ModelContext Library => ModelContext;
 
@@ -357,6 +363,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public TableCollection GetTableList() => GetTables();
 
 	public TableCollection cC() => GetTables();
+
+	/// <summary>The tables, whose run spaces an object's run space holds one per table (ObjectProcesses).</summary>
+	public TableCollection GetObjectProcesses() => GetTables();
 
 	public ResourceLogExpressionList Ci() => GetResourceLogExpressions();
 
@@ -443,6 +452,14 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public bool HasImportScripts() => GetImportScripts().Count > 0;
 
+	/// <summary>Whether the model's scripts run with debugging on; saved with its scripted steps.</summary>
+	public bool IsDebuggingEnabled() => debuggingEnabled;
+
+	public void SetDebuggingEnabled(bool value)
+	{
+		debuggingEnabled = value;
+	}
+
 	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();
 
 	public GridExporterCollection GetDataSources() => GetGridExporters();
@@ -489,6 +506,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public ImportDataConnectorCollection GetImporters() => GetImportDataConnectors();
 
 	public ImportDataConnectorCollection GetImportBindings() => GetImportDataConnectors();
+
+	public GridExporterCollection GetExportBindings() => GetGridExporters();
 
 	public GridExporterCollection GetGridDataExporters() => GetGridExporters();
 
