@@ -38,5 +38,24 @@ namespace AgentPopulations
         /// No index, no name and the None action.
         /// </summary>
         public static readonly AnimationTarget None = new AnimationTarget(default(int?), null, DefaultAnimationAction.None);
+        /// <summary>
+        /// The same as None.
+        /// </summary>
+        public static AnimationTarget Cwa => None;
+
+        /// <summary>
+        /// The element's index, if any (the same as Index).
+        /// </summary>
+        public int? CWZ => Index;
+
+        /// <summary>
+        /// The element's name, if any (the same as Name).
+        /// </summary>
+        public string CWz => Name;
+
+        /// <summary>
+        /// The animation action (the same as AnimationAction).
+        /// </summary>
+        public DefaultAnimationAction CwA => AnimationAction;
     }
 }
