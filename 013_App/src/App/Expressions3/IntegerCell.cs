@@ -78,6 +78,36 @@ namespace App.Expressions3
         }
 
 
+        /// <summary>
+        /// Writes the value as SetDoubleValue does, without telling subscribers, as initialization
+        /// and a reset from inside a change handler do.
+        /// </summary>
+        public void B(double value)
+        {
+            int val = (int)value;
+            if (val != value && Double.IsInfinity(value))
+            {
+                fFY = StateTag.Flagged;
+                return;
+            }
+            fFY = new StateTag(val);
+        }
+
+        public void a(double value) => SetDoubleValue(value);
+
+        public double O() => GetDoubleValue();
+
+        public double GetValue() => GetDoubleValue();
+
+        public int N() => GetIntegerValue();
+
+        /// <summary>
+        /// The state's name as messages show it.
+        /// </summary>
+        public string V() => GetHierarchicalName();
+
+        public void A(ContextAction handler, App.Model.StateRunSpace.ArrayIndex? arrayIndex) => SubscribeStateChange(handler, arrayIndex);
+
         public override object TableValue(IUnitContext row)
         {
             // The base boxes a double, which must be unboxed as double before narrowing. Casting
