@@ -172,6 +172,70 @@ internal override bool IsEquivalentForCopyTo(App.Model.PropertyInstance aa)
 // Copies count as equivalent only when both properties use the same enum type.
 return base.IsEquivalentForCopyTo(aa) && (Bv() as EnumPropertyDefinition).Ca() == (aa.Bv() as EnumPropertyDefinition).Ca();
 }
+/// <summary>
+/// The value's text; the same as StringValue.
+/// </summary>
+public string ValueString
+{
+get
+{
+return StringValue;
+}
+set
+{
+StringValue= value;
+}
+}
+/// <summary>
+/// The text as stored, before it is read as one of the enum's names.
+/// </summary>
+public string OriginalValueString
+{
+get
+{
+return RawValue;
+}
+}
+/// <summary>
+/// The text as entered; setting it sets the value's text.
+/// </summary>
+public string Expression
+{
+get
+{
+return ExpressionText;
+}
+set
+{
+StringValue= value;
+}
+}
+/// <summary>
+/// The definition's default; setting it gives this instance that value, as files from before the
+/// default changed hold it.
+/// </summary>
+public string DefaultString
+{
+get
+{
+return Bv().DefaultString;
+}
+set
+{
+StringValue= value;
+}
+}
+/// <summary>
+/// The enum's numeric value in the given run spaces.
+/// </summary>
+public double Evaluate(global::AutoCompleteProviders.IRunSpaceContext context,App.Facility.ObjectRunSpace objectRunSpace)
+{
+return GetDoubleValue(context,objectRunSpace);
+}
+public double GetNumericValue(global::AutoCompleteProviders.IRunSpaceContext context,App.Facility.ObjectRunSpace objectRunSpace)
+{
+return GetDoubleValue(context,objectRunSpace);
+}
 private string GetStoredString()
 {
 return HXJ;
