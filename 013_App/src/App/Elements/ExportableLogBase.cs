@@ -730,6 +730,21 @@ namespace App.Elements
             }
         }
 
+        public IDataExportResult A(TableExportReason autoExportReason, IAddInDataCache dataCache, AttachedObjectType privateData = null)
+        {
+            return this.TryExport(autoExportReason, dataCache, privateData);
+        }
+
+        public IDataExportResult CreateExportResult(TableExportReason autoExportReason, IAddInDataCache dataCache, AttachedObjectType privateData = null)
+        {
+            return this.TryExport(autoExportReason, dataCache, privateData);
+        }
+
+        public IDataExportResult GenerateExportResult(TableExportReason autoExportReason, IAddInDataCache dataCache, AttachedObjectType privateData = null)
+        {
+            return this.TryExport(autoExportReason, dataCache, privateData);
+        }
+
         public object SaveDataBindingsFor(ImporterBase table)
         {
             if (table is GridDataExporter)
