@@ -548,6 +548,11 @@ namespace App.Containers
 			}
 		}
 
+		public void SetControlPoints(Location2[] locations)
+		{
+			this.SetInteriorPoints(locations);
+		}
+
 		/// <summary>
 		/// Unnormalized vector from the begin node to the first interior point, or to the end node
 		/// when there are no interior points.
@@ -654,6 +659,11 @@ namespace App.Containers
 			}
 			this.RefreshRunSpaces();
 			return result;
+		}
+
+		public object SetEndNodes(FacilityNode begin, FacilityNode end, object previousData, bool includeAutoCreated = false)
+		{
+			return this.ResetNodes(begin, end, previousData, includeAutoCreated);
 		}
 
 		/// <summary>
@@ -895,6 +905,21 @@ namespace App.Containers
 			}
 		}
 
+		public Location2 B(double distance, LinkRuntime runtime)
+		{
+			return this.GetLocationAt(distance, runtime);
+		}
+
+		public DoubleVector3 b(double distance, LinkRuntime runtime)
+		{
+			return this.GetDirectionAt(distance, runtime);
+		}
+
+		public IEnumerable<Location2> A(double startDistance, double endDistance, DoubleVector3 offset, LinkRuntime runtime)
+		{
+			return this.GetInteriorPointsBetween(startDistance, endDistance, offset, runtime);
+		}
+
 		/// <summary>
 		/// Returns the begin node location, the interior vertices and the end node location.
 		/// </summary>
@@ -966,6 +991,11 @@ namespace App.Containers
 					}
 				}
 			}
+		}
+
+		public void VisitAgents(ObjectRunSpace runSpace, NetworkLink.LinkVisitHandler handler, DoubleVector3 offset, Func<Agent2, bool> useEdgeDirection = null)
+		{
+			this.ForEachTraveler(runSpace, handler, offset, useEdgeDirection);
 		}
 
 		/// <summary>
