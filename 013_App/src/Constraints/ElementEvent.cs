@@ -74,6 +74,11 @@ namespace Constraints
 			return trigger;
 		}
 
+		public EventTrigger A( IRunSpaceContext context, EventHandler<EventFiredArgs> handler, bool enabled = true )
+		{
+			return Subscribe( context, handler, enabled );
+		}
+
 		public void Unsubscribe( EventTrigger trigger )
 		{
 			if( _dorvetecEventListeners == null ) { return; }
@@ -135,6 +140,11 @@ namespace Constraints
 			FireCore( source, null, null, null, -1 );
 		}
 
+		public void A( ObjectRunSpace source )
+		{
+			Fire( source );
+		}
+
 		public void Fire( ObjectRunSpace source, Table2 table, ObjectRunSpace rowOwner, int index )
 		{
 			FireCore( source, null, table, rowOwner, index );
@@ -185,6 +195,11 @@ namespace Constraints
 		public void AddHandler( EventHandler<EventFiredArgs> handler )
 		{
 			_eventListenerFiredCallback = ( EventHandler<EventFiredArgs> )Delegate.Combine( _eventListenerFiredCallback, handler );
+		}
+
+		public void A( EventHandler<EventFiredArgs> handler )
+		{
+			AddHandler( handler );
 		}
 
 		public void RemoveHandler( EventHandler<EventFiredArgs> handler )
