@@ -68,6 +68,21 @@ namespace App.Model2
             }
         }
 
+        public IDisplayContainer[] A()
+        {
+            return Containers;
+        }
+
+        public bool a()
+        {
+            return Handled;
+        }
+
+        public bool B()
+        {
+            return Completed;
+        }
+
         public static TargetSet From(IDisplayContainer container)
         {
             return new TargetSet(container);
@@ -78,6 +93,26 @@ namespace App.Model2
             return new TargetSet(containers);
         }
 
+        public static TargetSet A(IDisplayContainer container)
+        {
+            return From(container);
+        }
+
+        public static TargetSet A(IDisplayContainer[] containers)
+        {
+            return From(containers);
+        }
+
+        public static TargetSet Create(IDisplayContainer container)
+        {
+            return From(container);
+        }
+
+        public static TargetSet CreateFinishWithItem(IDisplayContainer container)
+        {
+            return From(container);
+        }
+
         /// <summary>
         /// Unhandled: nothing done. HandledEmpty: handled, with null containers. HandledCompleted:
         /// handled, and collection is finished.
@@ -85,5 +120,18 @@ namespace App.Model2
         public static TargetSet Unhandled = new TargetSet(false);
         public static TargetSet HandledEmpty = new TargetSet(true);
         public static TargetSet HandledCompleted = new TargetSet(true, true);
+
+        /// <summary>
+        /// The same values under the names the tools return them by: a point taken while collection
+        /// goes on is Unhandled; a click that ends collection with nothing made is HandledEmpty; one
+        /// that ends it with an item the listeners created is HandledCompleted.
+        /// </summary>
+        public static TargetSet Cwi => Unhandled;
+        public static TargetSet Continue => Unhandled;
+        public static TargetSet Empty => Unhandled;
+        public static TargetSet CwJ => HandledEmpty;
+        public static TargetSet FinishCollection => HandledEmpty;
+        public static TargetSet Cancel => HandledEmpty;
+        public static TargetSet FinishCollectionWithCreatedItem => HandledCompleted;
     }
 }
