@@ -484,6 +484,11 @@ namespace Displays
 			}
 		}
 
+		public void RefreshProcesses()
+		{
+			AnnounceEntries();
+		}
+
 		private void OnProcessRemoved(object sender, FacilityModel.CommitArgs e)
 		{
 			ProcessEntryMatcher matcher = new ProcessEntryMatcher();
@@ -1268,6 +1273,11 @@ namespace Displays
 			return null;
 		}
 
+		public StepBase GetSelectedStep()
+		{
+			return GetSingleSelectedStep();
+		}
+
 		public IEnumerable<ProcessElement> GetSelectedProcesses()
 		{
 			return selectedProcesses;
@@ -1290,6 +1300,11 @@ namespace Displays
 		public IEnumerable<StepBase> GetSelectedSteps()
 		{
 			return selectedSteps;
+		}
+
+		public IEnumerable<StepBase> SelectedSteps()
+		{
+			return GetSelectedSteps();
 		}
 
 		public bool HasMultipleSelectedSteps()
@@ -1348,6 +1363,11 @@ namespace Displays
 			selectedSteps.Clear();
 			selectedProcesses.Clear();
 			wrapSelection = false;
+		}
+
+		public void U()
+		{
+			ClearSelection();
 		}
 
 		/// <summary>
@@ -1465,6 +1485,16 @@ namespace Displays
 			lastProcess = process;
 		}
 
+		public void A(ProcessElement process, StepBase step, StepExitType exitType, bool additive, bool raiseStepSelected = false, bool toggle = false, bool extendRange = false)
+		{
+			SelectItem(process, step, exitType, additive, raiseStepSelected, toggle, extendRange);
+		}
+
+		public void SelectElement(ProcessElement process, StepBase step, StepExitType exitType, bool additive, bool raiseStepSelected = false, bool toggle = false, bool extendRange = false)
+		{
+			SelectItem(process, step, exitType, additive, raiseStepSelected, toggle, extendRange);
+		}
+
 		/// <summary>
 		/// Returns the processes between lastProcess (the previous SelectItem target) and
 		/// lastStepProcess, inclusive, in source order. Whichever of the two comes first starts the
@@ -1543,6 +1573,11 @@ namespace Displays
 			return null;
 		}
 
+		public ConnectorGrid GetGrid()
+		{
+			return FindEntryForSelection();
+		}
+
 		/// <summary>
 		/// Interface processes come first, then the rest, each group ordered by name. Interface
 		/// processes are disabled while the runtime is active and the process is bound.
@@ -1558,6 +1593,11 @@ namespace Displays
 			Model.Experiments2.FindAll(SharedDelegates.StandalonePredicate ?? (SharedDelegates.StandalonePredicate = SharedDelegates.Instance.IsStandalone)).ForEach(builder.AddProcess);
 			builder.Items.Sort(SharedDelegates.ItemComparison ?? (SharedDelegates.ItemComparison = SharedDelegates.Instance.CompareItems));
 			return builder.Items;
+		}
+
+		public IList<IProcessInfo> GetMenuItems()
+		{
+			return GetProcessItems();
 		}
 
 		/// <summary>
