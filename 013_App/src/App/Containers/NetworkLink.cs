@@ -553,6 +553,11 @@ namespace App.Containers
 			this.SetInteriorPoints(locations);
 		}
 
+		public void A(Location2[] locations)
+		{
+			this.SetInteriorPoints(locations);
+		}
+
 		/// <summary>
 		/// Unnormalized vector from the begin node to the first interior point, or to the end node
 		/// when there are no interior points.
@@ -662,6 +667,11 @@ namespace App.Containers
 		}
 
 		public object SetEndNodes(FacilityNode begin, FacilityNode end, object previousData, bool includeAutoCreated = false)
+		{
+			return this.ResetNodes(begin, end, previousData, includeAutoCreated);
+		}
+
+		public object A(FacilityNode begin, FacilityNode end, object previousData, bool includeAutoCreated = false)
 		{
 			return this.ResetNodes(begin, end, previousData, includeAutoCreated);
 		}
@@ -776,6 +786,11 @@ namespace App.Containers
 					runtime.SetCumulativeDistances(distances);
 				}
 			}
+		}
+
+		public void A(LinkRuntime runtime, bool rebuild)
+		{
+			this.BuildRunTimeData(runtime, rebuild);
 		}
 
 		/// <summary>

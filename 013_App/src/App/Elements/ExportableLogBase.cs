@@ -536,12 +536,12 @@ namespace App.Elements
             writer.WriteStartElement(XmlElementName);
             B(writer, "Name", this.Name);
 
-            A(writer, "ExportOnPlanRunComplete", this.GetExportOnPlanRunComplete());
-            A(writer, "ExportOnRiskAnalysisRunComplete", this.GetExportOnRiskAnalysisRunComplete());
-            A(writer, "ExportOnProjectSave", this.GetExportOnProjectSave());
-            A(writer, "ExportOnPublishPlan", this.GetExportOnPublishPlan());
-            A(writer, "ExportOnEndOfReplicationToRecordLogValues", this.GetExportOnEndOfReplication());
-            A(writer, "ExportPlanOnProjectSave", this.GetExportPlanOnProjectSave());
+            XmlHelper.A(writer, "ExportOnPlanRunComplete", this.GetExportOnPlanRunComplete());
+            XmlHelper.A(writer, "ExportOnRiskAnalysisRunComplete", this.GetExportOnRiskAnalysisRunComplete());
+            XmlHelper.A(writer, "ExportOnProjectSave", this.GetExportOnProjectSave());
+            XmlHelper.A(writer, "ExportOnPublishPlan", this.GetExportOnPublishPlan());
+            XmlHelper.A(writer, "ExportOnEndOfReplicationToRecordLogValues", this.GetExportOnEndOfReplication());
+            XmlHelper.A(writer, "ExportPlanOnProjectSave", this.GetExportPlanOnProjectSave());
 
             // Export bindings.
             writer.WriteStartElement("ExportBindings");
@@ -564,21 +564,21 @@ namespace App.Elements
         public static bool ReadLogs(XmlReader reader, LoadContext result, IEnumerable<ExportableLogBase> items, FacilityModel parent)
         {
             ExportableLogBase ecf = null;
-            return A(reader, XmlElementName,
+            return XmlHelper.A(reader, XmlElementName,
                 (e) =>
                 {
                     string name = null;
-                    A(e, "Name", (n) => name = n);
+                    XmlHelper.A(e, "Name", (n) => name = n);
                     ecf = items.FirstOrDefault((i) => i.Name == name);
 
                     if (ecf != null)
                     {
-                        A(e, "ExportOnPlanRunComplete", ecf.SetExportOnPlanRunComplete);
-                        A(e, "ExportOnRiskAnalysisRunComplete", ecf.SetExportOnRiskAnalysisRunComplete);
-                        A(e, "ExportOnProjectSave", ecf.SetExportOnProjectSave);
-                        A(e, "ExportOnPublishPlan", ecf.SetExportOnPublishPlan);
-                        A(e, "ExportOnEndOfReplicationToRecordLogValues", ecf.SetExportOnEndOfReplication);
-                        A(e, "ExportPlanOnProjectSave", ecf.SetExportPlanOnProjectSave);
+                        XmlHelper.A(e, "ExportOnPlanRunComplete", ecf.SetExportOnPlanRunComplete);
+                        XmlHelper.A(e, "ExportOnRiskAnalysisRunComplete", ecf.SetExportOnRiskAnalysisRunComplete);
+                        XmlHelper.A(e, "ExportOnProjectSave", ecf.SetExportOnProjectSave);
+                        XmlHelper.A(e, "ExportOnPublishPlan", ecf.SetExportOnPublishPlan);
+                        XmlHelper.A(e, "ExportOnEndOfReplicationToRecordLogValues", ecf.SetExportOnEndOfReplication);
+                        XmlHelper.A(e, "ExportPlanOnProjectSave", ecf.SetExportPlanOnProjectSave);
                     }
                 },
                 (r) => ecf == null ? false : ecf.ReadBindings(r, result));
@@ -587,12 +587,12 @@ namespace App.Elements
         private bool ReadBindings(XmlReader reader, LoadContext result)
         {
             string activeBindName = null;
-            return A(reader, "ExportBindings",
+            return XmlHelper.A(reader, "ExportBindings",
                 (bindings) =>
                 {
                     // The active name is read before the bindings so that each binding can be
                     // compared with it as it is added.
-                    A(reader, "ActiveBindingName", (bindName) => activeBindName = bindName);
+                    XmlHelper.A(reader, "ActiveBindingName", (bindName) => activeBindName = bindName);
                 },
                 (bindings) =>
                 {
