@@ -1,6 +1,7 @@
 namespace Csv
 {
     using System;
+    using System.Collections;
     using System.Collections.Generic;
 
     /// <summary>
@@ -213,6 +214,87 @@ namespace Csv
             for (int index = 0; index < count; index++)
                 results[index] = function();
             return results;
+        }
+        /// <summary>
+        /// Calls the function the given number of times and returns its results in call order.
+        /// </summary>
+        public static IEnumerable<T> A<T>(Func<T> function, int count)
+        {
+            return Repeat(function, count);
+        }
+
+        /// <summary>
+        /// Wraps the items so they can be walked one by one.
+        /// </summary>
+        public static SequenceWrapper<T> A<T>(IEnumerable<T> items)
+        {
+            return new SequenceWrapper<T>(items);
+        }
+
+        /// <summary>
+        /// Items to be walked one by one; A() gives the walk.
+        /// </summary>
+        public struct SequenceWrapper<T> : IEnumerable<T>
+        {
+            private readonly IEnumerable<T> items;
+
+            public SequenceWrapper(IEnumerable<T> items)
+            {
+                this.items = items;
+            }
+
+            public SequenceEnumerator A()
+            {
+                return new SequenceEnumerator(items.GetEnumerator());
+            }
+
+            public IEnumerator<T> GetEnumerator()
+            {
+                return A();
+            }
+
+            IEnumerator IEnumerable.GetEnumerator()
+            {
+                return A();
+            }
+
+            /// <summary>
+            /// Walks the wrapped items in their order.
+            /// </summary>
+            public struct SequenceEnumerator : IEnumerator<T>
+            {
+                private readonly IEnumerator<T> inner;
+
+                public SequenceEnumerator(IEnumerator<T> inner)
+                {
+                    this.inner = inner;
+                }
+
+                public T Current
+                {
+                    get { return inner.Current; }
+                }
+
+                object IEnumerator.Current
+                {
+                    get { return inner.Current; }
+                }
+
+                public bool MoveNext()
+                {
+                    return inner.MoveNext();
+                }
+
+                public void Reset()
+                {
+                    inner.Reset();
+                }
+
+                public void Dispose()
+                {
+                    inner.Dispose();
+                }
+            }
         }
     }
 }
