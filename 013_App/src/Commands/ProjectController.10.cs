@@ -686,6 +686,16 @@ namespace Commands
             }
         }
 
+        private void EnableTileTexture(IDisplayStyled item)
+        {
+            item.TileTexture = true;
+        }
+
+        private void DisableTileTexture(IDisplayStyled item)
+        {
+            item.TileTexture = false;
+        }
+
         private void ReportBoolSelection(CommandItem commandItem)
         {
             if (this.HasDoubleValues)

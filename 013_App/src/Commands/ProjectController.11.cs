@@ -1367,6 +1367,8 @@ namespace Commands
             ApplyModelWithAction(symbol, name, ShowModel);
         }
 
+        internal void EditModel(SymbolDefinition symbol) => SelectScenario(symbol);
+
         internal void OpenModelCopy(SymbolDefinition symbol, string name)
         {
             ApplyModelWithAction(symbol, name, TryReplaceModel);

@@ -785,6 +785,16 @@ namespace Commands
 
 		public void ShowProperties(IEnumerable<object> newObjects, PropertyGridContext context) => this.SetCurrentObjects(newObjects, context);
 
+		public void ShowInPropertyGrid(IGridObject gridObject, PropertyGridContext context) => this.SetCurrentObject(gridObject, context, default(bool?));
+
+		public void SetPropertyGrid(IPropertyGrid grid) => this.AttachPropertyGrid(grid);
+
+		/// <summary>
+		/// An object the property grid may not edit (see IsEditableObject) is locked against the
+		/// grid's reference commands.
+		/// </summary>
+		internal bool IsLockedObject(IGridObject gridObject) => !this.IsEditableObject(gridObject);
+
 		public void A(Action<IGridObject> handler) => this.AddCurrentObjectChanged(handler);
 
 		public void AddObjectActivatedHandler(Action<IGridObject> handler) => this.AddCurrentObjectChanged(handler);
@@ -897,6 +907,8 @@ namespace Commands
 			}
 			remover.Subscription.Activate();
 		}
+
+		public void NavigateTo(IObjectCollection collection, Action onEditFinished) => this.EditCollection(collection, onEditFinished);
 
 		/// <summary>
 		/// While a run is busy, editing stays enabled only when the grid shows a StepBase or a
@@ -1039,6 +1051,10 @@ namespace Commands
 
 		public IDisposable SuspendRefresh() => this.BeginRefreshBatch();
 
+		public IDisposable SuspendUpdates() => this.BeginRefreshBatch();
+
+		public IDisposable SuppressNotifications() => this.BeginRefreshBatch();
+
 		public void EnterRefreshLock()
 		{
 			this.GetRefreshLock().Enter();
@@ -1115,6 +1131,8 @@ namespace Commands
 			}
 		}
 
+		internal void ShowValidationError(int index) => this.NotifyErrorSelected(index);
+
 		private void UpdateProcessViewCommand(CommandItem command)
 		{
 			if (this.IsModelViewActive(ModelViewType.Simulation))
@@ -1140,6 +1158,19 @@ namespace Commands
 
 		// The process panels under the names callers use.
 		internal StepSetPanel GetWatchChain() => this.CurrentStepSetPanel();
+
+		/// <summary>
+		/// Returns the states view only when the active view is the analyzer view of the model
+		/// container.
+		/// </summary>
+		internal StatesView CurrentStatesView()
+		{
+			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.ExperimentAnalyzer))
+			{
+				return this.GetModelViewContainer().StatesView;
+			}
+			return null;
+		}
 
 		internal StepSetPanel f(ExperimentRunner run) => this.GetStepSetPanelFor(run);
 
@@ -1186,6 +1217,17 @@ namespace Commands
 			}
 			return project.Runs.Where<ExperimentRunner>(DelegateCache.Instance.IsItemEnabled).Select<ExperimentRunner, string>(DelegateCache.Instance.GetItemText);
 		}
+
+		// The names of the busy runs under the names the state and event lists use.
+		internal IEnumerable<string> GetRunningModelNames() => this.GetBusyRunNames();
+
+		internal IEnumerable<string> bl() => this.GetBusyRunNames();
+
+		/// <summary>
+		/// Holds the selection lock for the life of the returned scope, so a run of selection
+		/// changes reaches the property grid once, with the last one.
+		/// </summary>
+		internal IDisposable be() => this.BeginSelectionBatch();
 
 		/// <summary>
 		/// CurrentStepSetPanel is not null-checked here, so this relies on UpdateStepSetCommand

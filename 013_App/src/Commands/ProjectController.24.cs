@@ -35,6 +35,52 @@ namespace Commands
 	{
 		private sealed partial class DelegateCache
 		{
+			// The view-option callbacks under the names the enable handlers use (each option has a
+			// setter, a getter and a checked-state getter, in that order).
+			internal bool I(SceneView oa) => IsPolylineArrowsEnabled(oa);
+
+			internal bool i(SceneView oa) => IsPolylineArrowsChecked(oa);
+
+			internal void e(SceneView oa, bool ob) => ApplyNodesVisible(oa, ob);
+
+			internal bool j(SceneView oa) => IsNodesVisibleChecked(oa);
+
+			internal bool k(SceneView oa) => IsQueuesVisibleChecked(oa);
+
+			internal bool L(SceneView oa) => IsLinksVisibleEnabled(oa);
+
+			internal bool l(SceneView oa) => IsLinksVisibleChecked(oa);
+
+			internal void G(SceneView oa, bool ob) => ApplyStatusObjectsVisible(oa, ob);
+
+			internal bool M(SceneView oa) => IsStatusObjectsVisibleEnabled(oa);
+
+			internal bool m(SceneView oa) => IsStatusObjectsVisibleChecked(oa);
+
+			internal void g(SceneView oa, bool ob) => ApplyButtonsVisible(oa, ob);
+
+			internal bool N(SceneView oa) => IsButtonsVisibleEnabled(oa);
+
+			internal bool n(SceneView oa) => IsButtonsVisibleChecked(oa);
+
+			internal void H(SceneView oa, bool ob) => ApplyShadowsVisible(oa, ob);
+
+			internal bool O(SceneView oa) => IsShadowsVisibleEnabled(oa);
+
+			internal bool o(SceneView oa) => IsShadowsVisibleChecked(oa);
+
+			internal void h(SceneView oa, bool ob) => ApplySsaoEnabled(oa, ob);
+
+			internal bool P(SceneView oa) => IsSsaoOn(oa);
+
+			internal bool p(SceneView oa) => IsSsaoChecked(oa);
+
+			internal void I(SceneView oa, bool ob) => ApplyObjectDisplayEnabled(oa, ob);
+
+			internal bool Q(SceneView oa) => IsObjectDisplayOn(oa);
+
+			internal bool q(SceneView oa) => IsObjectDisplayChecked(oa);
+
 			internal bool IsPolylineArrowsEnabled(SceneView oa)
 			{
 				return oa.GetPolylineArrows();
@@ -175,6 +221,8 @@ namespace Commands
 			{
 				return oa is IPathSegment;
 			}
+
+			internal bool r(IPositionedObject oa) => IsNodeSettingsItem(oa);
 
 			internal bool IsNodeSettingsItem(IPositionedObject oa)
 			{

@@ -159,6 +159,16 @@ namespace Commands
             // ElementDefinitionBase becomes null.
             this.CreateDataItem(new ObjectCreationRequest(state.GetCurrentValue() as ElementDefinitionBase, ActiveRun?.GetFacilityModel()));
         }
+        private void CreateDataItem(IDataItemFactory factory) => this.ExecuteEditCommand(factory);
+
+        /// <summary>
+        /// A registry entry whose definition comes from the active model's own library: a local
+        /// schema, listed once from the registry and left out of the external objects.
+        /// </summary>
+        private bool ContainsLocalSchema(ReferenceStore.ReferenceEntry entry)
+        {
+            return entry.Definition != null && (object)entry.Definition.GetLibrary() == (object)ActiveRun.GetFacilityModel().GetLibrary();
+        }
         private object GetElementTypeItems(CommandItem state)
         {
             return this.BuildElementTypeItems(DorvetecCommand.AddReferenceState);

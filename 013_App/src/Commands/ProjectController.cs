@@ -174,6 +174,15 @@ namespace Commands
 
         public IWorkbenchServices A() => this.GetHostWindow();
 
+        // The host window under the names the script, state and report views use.
+        public IWorkbenchServices GetApplication() => this.GetHostWindow();
+
+        public IWorkbenchServices GetLocalEditor() => this.GetHostWindow();
+
+        public IWorkbenchServices ProjectTab() => this.GetHostWindow();
+
+        public IWorkbenchServices Repository() => this.GetHostWindow();
+
         public ModelSession g() => this.GetProjectContext();
 
         public FreeSpaceSteeringModel b() => this.GetProjectContext().Document;
@@ -183,6 +192,23 @@ namespace Commands
         public void SetSyncContext(SynchronizationContext value) => syncContext = value;
 
         public ModelContext GetServices() => services;
+
+        // The model context that pasted and loaded fragments are read against, under the names
+        // the list views use.
+        public ModelContext GetDefault() => this.GetServices();
+
+        public ModelContext GetEntityPaster() => this.GetServices();
+
+        public ModelContext B() => this.GetServices();
+
+        /// <summary>
+        /// Holds the busy lock for the life of the returned scope: model views are not opened
+        /// and added models are not selected until the last holder lets go, when the default
+        /// model view is set once.
+        /// </summary>
+        public IDisposable BeginBatchUpdate() => busyIndicator.b();
+
+        public bool IsRefreshSuppressed() => busyIndicator.IsHeld();
 
         public ExportSettings GetEngine() => commandProvider;
 
@@ -531,6 +557,8 @@ namespace Commands
         }
 
         public CommandManager GetCommandDispatcher() => commandDispatcher;
+
+        public CommandManager F() => this.GetCommandDispatcher();
 
         public void ExecuteCommand(DorvetecCommand command, object value)
         {
