@@ -1,12 +1,137 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace App.Model
 {
 	/// <summary>
 	/// The rows of a table or of a repeat group, in order. Bound views and grids follow its
-	/// ListChanged events; AddNew, Insert and RemoveAt change the rows.
+	/// ListChanged events; AddNew, Insert and RemoveAt change the rows. The columns that views
+	/// show are the property descriptors the table hands it, one per column.
 	/// </summary>
-	internal class RowCollection : BindingList<TableRow>
+	internal class RowCollection : BindingList<TableRow>, ITypedList
 	{
+		private readonly List<PropertyDescriptor> descriptors = new List<PropertyDescriptor>();
+
+		private EventHandler<jpl> rowRemoving;
+
+		/// <summary>Adds a column's descriptor; bound views are told a column was added.</summary>
+		public void A(PropertyDescriptor descriptor)
+		{
+			descriptors.Add(descriptor);
+			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, descriptor));
+		}
+
+		/// <summary>
+		/// Puts the descriptor in place of the one with the same name (for example one flagged
+		/// anew); a descriptor with no namesake is added.
+		/// </summary>
+		public void a(PropertyDescriptor descriptor)
+		{
+			int index = IndexOfDescriptor(descriptor.Name);
+			if (index == -1)
+			{
+				A(descriptor);
+				return;
+			}
+			descriptors[index] = descriptor;
+			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, descriptor));
+		}
+
+		/// <summary>Removes the descriptor with the same name; bound views are told a column went.</summary>
+		public void b(PropertyDescriptor descriptor)
+		{
+			int index = IndexOfDescriptor(descriptor.Name);
+			if (index != -1)
+			{
+				descriptors.RemoveAt(index);
+				OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, descriptor));
+			}
+		}
+
+		private int IndexOfDescriptor(string name)
+		{
+			return descriptors.FindIndex(item => item.Name == name);
+		}
+
+		public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors)
+		{
+			return new PropertyDescriptorCollection(descriptors.ToArray());
+		}
+
+		public string GetListName(PropertyDescriptor[] listAccessors)
+		{
+			return string.Empty;
+		}
+
+		/// <summary>Called with each row just before it is removed.</summary>
+		public void A(EventHandler<jpl> handler)
+		{
+			rowRemoving += handler;
+		}
+
+		public void a(EventHandler<jpl> handler)
+		{
+			rowRemoving -= handler;
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			rowRemoving?.Invoke(this, new jpl(this[index]));
+			base.RemoveItem(index);
+		}
+
+		/// <summary>
+		/// Holds back ListChanged events for the life of the returned scope (a bulk change of
+		/// values); when it is disposed, bound views are reset once.
+		/// </summary>
+		public IDisposable DuringValueUpdate()
+		{
+			return new UpdateScope(this);
+		}
+
+		/// <summary>The row that is about to be removed.</summary>
+		public sealed class jpl : EventArgs
+		{
+			private readonly TableRow row;
+
+			public jpl(TableRow row)
+			{
+				this.row = row;
+			}
+
+			public TableRow A()
+			{
+				return row;
+			}
+		}
+
+		private sealed class UpdateScope : IDisposable
+		{
+			private RowCollection owner;
+
+			private readonly bool raised;
+
+			public UpdateScope(RowCollection owner)
+			{
+				this.owner = owner;
+				raised = owner.RaiseListChangedEvents;
+				owner.RaiseListChangedEvents = false;
+			}
+
+			public void Dispose()
+			{
+				if (owner == null)
+				{
+					return;
+				}
+				owner.RaiseListChangedEvents = raised;
+				if (raised)
+				{
+					owner.ResetBindings();
+				}
+				owner = null;
+			}
+		}
 	}
 }

@@ -65,6 +65,13 @@ namespace App.Properties
             (propertyGroup[0] as RepeatGroup).A(ab);
         }
 
+        // The item values under the names the matrix, binding and table views use.
+        public void SetItems(string[] aa) => SetItemValues(aa);
+
+        public string[] GetItems() => GetItemValues();
+
+        public string[] bv() => GetItemValues();
+
         public string[] GetItemValues()
         {
             var aa = new string[GetDataSource().HXN.Count];
@@ -80,6 +87,18 @@ namespace App.Properties
         public RepeatGroup GetDataSource()
         {
             return (propertyGroup[0] as RepeatGroup);
+        }
+
+        // The items' repeat group under the names the expression, edit and matrix code use.
+        public RepeatGroup bW() => GetDataSource();
+
+        public RepeatGroup GetInstance() => GetDataSource();
+
+        /// <summary>The model that holds the list.</summary>
+        public FacilityModel Owner
+        {
+            get => Parent;
+            set => Parent = value;
         }
 
         public override GridItemList GetGridPropertyItemList(GridItemList aa, PropertyGridContext ab)
@@ -184,6 +203,8 @@ namespace App.Properties
             }
             return false;
         }
+
+        public bool P(string aa) => SetId(aa);
 
         bool GalteZa.INamedList.Contains(string aa)
         {
