@@ -37,6 +37,8 @@ namespace Targets
 
         private PropertyDefinition keyProperty;
 
+        private StateVariable2 keyState;
+
         /// <summary>
         /// True for a table whose values are defined as input data; false once it is marked output
         /// only.
@@ -117,6 +119,41 @@ namespace Targets
             return targets;
         }
 
+        public TargetList GetTargetCollection() => GetTargets();
+
+        /// <summary>Adds a new target at the end; a null name gives the next free "Target" name.</summary>
+        public TableTarget CreateTarget(string name)
+        {
+            TableTarget target = new TableTarget(name ?? GetUniqueName("Target"), owner);
+            targets.Insert(targets.Count, target);
+            return target;
+        }
+
+        /// <summary>
+        /// Takes the target out of the list; the state returned is the index it had, which
+        /// InsertTarget uses when it is given no valid index.
+        /// </summary>
+        public object RemoveTarget(TableTarget target)
+        {
+            int index = targets.IndexOf(target);
+            if (index == -1)
+            {
+                return null;
+            }
+            targets.RemoveAt(index);
+            return index;
+        }
+
+        /// <summary>Puts a removed target back at the index (clamped to the list).</summary>
+        public void InsertTarget(int index, TableTarget target, object removedState)
+        {
+            if (index < 0 && removedState is int oldIndex)
+            {
+                index = oldIndex;
+            }
+            targets.Insert(Math.Max(0, Math.Min(index, targets.Count)), target);
+        }
+
         public int GetPropertyDefinitionCount()
         {
             return properties.Count;
@@ -131,6 +168,11 @@ namespace Targets
         }
 
         public PropertyDefinition GetPropertyAt(int index) => GetPropertyDefinition(index);
+
+        // The property columns as the key part of each row (state columns follow them).
+        public ColumnList<PropertyDefinition> GetKeys() => Q();
+
+        public int GetKeyCount() => GetPropertyDefinitionCount();
 
         public IEnumerable<PropertyDefinition> GetPropertyDefinitions()
         {
@@ -264,6 +306,20 @@ namespace Targets
             keyProperty = property;
         }
 
+        /// <summary>Whether rows are found by the key column's values (the table has a key).</summary>
+        public bool IsIndexed() => keyProperty != null;
+
+        /// <summary>The columns rows are found by: the key column, if the table has one.</summary>
+        public List<PropertyDefinition> GetIndexedPropertyDefinitions()
+        {
+            List<PropertyDefinition> columns = new List<PropertyDefinition>();
+            if (keyProperty != null)
+            {
+                columns.Add(keyProperty);
+            }
+            return columns;
+        }
+
         /// <summary>Drops the key, if that property is it.</summary>
         public void ClearKeyProperty(PropertyDefinition property)
         {
@@ -276,7 +332,22 @@ namespace Targets
         /// <summary>The key state column, or null when the table has none.</summary>
         public StateVariable2 BD()
         {
-            return states.OfType<TableKeyProperty>().FirstOrDefault();
+            return keyState;
+        }
+
+        /// <summary>Makes the state column the table's key (in place of any other).</summary>
+        public void SetKeyState(StateVariable2 state)
+        {
+            keyState = state;
+        }
+
+        /// <summary>Drops the key, if that state is it.</summary>
+        public void ClearKeyState(StateVariable2 state)
+        {
+            if (keyState == state)
+            {
+                keyState = null;
+            }
         }
 
         /// <summary>Whether the state column is the table's key.</summary>
@@ -332,6 +403,7 @@ namespace Targets
             if (states.Remove(state))
             {
                 stateSettings.Remove(state);
+                ClearKeyState(state);
                 Renumber();
                 owner?.OnColumnRemoved(state);
             }
@@ -741,11 +813,27 @@ namespace Targets
         /// <summary>The table's targets, in order, with lookups by index and name.</summary>
         internal class TargetList : IReadOnlyList<TableTarget>
         {
-            private readonly List<TableTarget> items = new List<TableTarget>();
+            private readonly BindingList<TableTarget> items = new BindingList<TableTarget>();
 
             public int Count => items.Count;
 
             public TableTarget this[int index] => items[index];
+
+            /// <summary>The targets as a list that bound views follow.</summary>
+            public BindingList<TableTarget> GetBindingList()
+            {
+                return items;
+            }
+
+            internal void Insert(int index, TableTarget target)
+            {
+                items.Insert(index, target);
+            }
+
+            internal void RemoveAt(int index)
+            {
+                items.RemoveAt(index);
+            }
 
             /// <summary>The target at an index.</summary>
             public TableTarget A(int index)
