@@ -1590,6 +1590,14 @@ namespace Commands
 			return (this.ResolvedViewContent != null && this.ResolvedViewContent.GetView().GetSelection().HasSelection() && this.ResolvedViewContent.GetView().GetSelection().AnySelected(DelegateCache.Instance.IsBoundNodeItem)) || (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetSelectedObject() is IBreakpointable);
 		}
 
+		// The breakpoint targets and the process view under the names the breakpoint flag
+		// command uses.
+		private bool HasBreakpointTargets() => this.HasBreakpointables();
+
+		private IEnumerable<IBreakpointable> GetBreakpointTargets() => this.GetBreakpointables();
+
+		private StepSetPanel GetActiveProcessView() => this.CurrentStepSetPanel();
+
 		private void ForEachBreakpointable(Action<IBreakpointable> action)
 		{
 			using (this.GetProjectContext().UndoManager.CreateScope(null, null))

@@ -1057,6 +1057,12 @@ namespace Commands
         return null;
     }
 
+    /// <summary>A selected object that resolves to an object instance (see ResolveTarget).</summary>
+    private bool HasSelectionTarget(IPositionedObject oam)
+    {
+        return ResolveTarget(oam) != null;
+    }
+
     [global::System.Runtime.CompilerServices.SpecialName]
     private bool HasMatchingSource()
     {

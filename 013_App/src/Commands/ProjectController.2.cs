@@ -1081,6 +1081,8 @@ namespace Commands
             return null;
         }
 
+        private ExperimentRunner GetCurrentRunner() => GetCurrentRun();
+
         /// <summary>
         /// Gets the object and view for the selected view.
         /// </summary>

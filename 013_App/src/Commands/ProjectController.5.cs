@@ -177,6 +177,10 @@ namespace Commands
         {
             return this.BuildObjectAndLinkItems(DorvetecCommand.AddReferenceState);
         }
+        private void SetStatesViewEnabled(CommandItem state)
+        {
+            state.SetEnabled(this.CurrentStatesView() != null);
+        }
         /// <summary>
         /// Enables the command only when the states view is active, an item is selected, and that
         /// item reports it is owned by the active run's facility model. Visibility follows the
