@@ -90,6 +90,11 @@ namespace App.Model
 			return new UpdateScope(this);
 		}
 
+		public IDisposable e() => DuringValueUpdate();
+
+		/// <summary>Adds a new row at the end (made by the AddingNew handler of the list's owner).</summary>
+		public TableRow d() => AddNew();
+
 		/// <summary>The row that is about to be removed.</summary>
 		public sealed class jpl : EventArgs
 		{
