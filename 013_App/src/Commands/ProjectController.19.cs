@@ -585,11 +585,7 @@ namespace Commands
             return;
         }
         IWorkbenchServices promptingHelper = host;
-        IEnumerable<AnimationInfo> enumerable = aKBView.hAK.Select((Func<Tuple<int, string>, AnimationInfo>)(n => new AnimationInfo()
-        {
-            Value = n.Item1,
-            Name = n.Item2
-        }));
+        IEnumerable<AnimationInfo> enumerable = aKBView.hAK.Select((Func<Tuple<int, string>, AnimationInfo>)(n => new AnimationInfo(n.Item1, n.Item2)));
         string str1 = LocalizedStrings.AvailableAnimationsTitle();
         string str2 = LocalizedStrings.AvailableAnimationsPrompt();
         promptingHelper.PromptWithDataList(enumerable.ToList<AnimationInfo>(), str1, str2, false, false);

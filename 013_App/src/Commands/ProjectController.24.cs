@@ -505,6 +505,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref CommandItem ebV => ref Source;
+			internal ref ProjectController ebu => ref Owner;
 		}
 
 		private sealed class LegendVisibilityClosure
@@ -518,6 +522,10 @@ namespace Commands
 				// at apply time.
 				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref bool ebW => ref Value;
+			internal ref ProjectController ebv => ref Owner;
 		}
 
 		private sealed class ShowZeroLegendClosure
@@ -531,6 +539,10 @@ namespace Commands
 				// flag, so Value is written to that flag as given.
 				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "show zero values in legend", oa.GetHideZeroValuesInLegend(), Value, _ => _.GetHideZeroValuesInLegend());
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref bool ebX => ref Value;
+			internal ref ProjectController ebw => ref Owner;
 		}
 
 		private sealed class TextScaleClosure
@@ -542,6 +554,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart2>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref float ebY => ref Value;
+			internal ref ProjectController ebx => ref Owner;
 		}
 
 		private sealed class RefreshOnSelectionAkaClosure
@@ -567,6 +583,9 @@ namespace Commands
 			{
 				Handler(oa as StatusChartBar);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<StatusChartBar> ebz => ref Handler;
 		}
 
 		private sealed class AkaTitleBindingClosure
@@ -578,6 +597,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCA => ref Owner;
+			internal ref CommandItem eCa => ref Source;
 		}
 
 		private sealed class AkaXAxisLabelClosure
@@ -589,6 +612,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCB => ref Owner;
+			internal ref CommandItem eCb => ref Source;
 		}
 
 		private sealed class AkaYAxisLabelClosure
@@ -600,6 +627,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCC => ref Owner;
+			internal ref CommandItem eCc => ref Source;
 		}
 
 		private sealed class AkaStyleBindingClosure
@@ -611,6 +642,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCD => ref Owner;
+			internal ref CommandItem eCd => ref Source;
 		}
 
 		private sealed class AkaLegendVisibilityClosure
@@ -622,6 +657,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChartBar>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCE => ref Owner;
+			internal ref bool eCe => ref Value;
 		}
 
 		private sealed class AkaTextScaleClosure
@@ -633,6 +672,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChartBar>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCF => ref Owner;
+			internal ref float eCf => ref Value;
 		}
 
 		private sealed class AkDHandlerClosure
@@ -646,6 +689,9 @@ namespace Commands
 			{
 				Handler(oa as StatusChart);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<StatusChart> eCG => ref Handler;
 		}
 
 		private sealed class AkDStyleBindingClosure
@@ -657,6 +703,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCH => ref Source;
+			internal ref ProjectController eCg => ref Owner;
 		}
 
 		private sealed class AkDTitleBindingClosure
@@ -668,6 +718,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCI => ref Source;
+			internal ref ProjectController eCh => ref Owner;
 		}
 
 		private sealed class AkDXAxisLabelClosure
@@ -679,6 +733,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCJ => ref Source;
+			internal ref ProjectController eCi => ref Owner;
 		}
 
 		private sealed class AkDYAxisLabelClosure
@@ -690,6 +748,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCK => ref Source;
+			internal ref ProjectController eCj => ref Owner;
 		}
 
 		private sealed class AkDTimeRangeClosure
@@ -704,6 +766,10 @@ namespace Commands
 				// InvalidCastException.
 				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time range", oa.GetRangeInterval(), Source.GetCurrentValue() != null ? (int)Source.GetCurrentValue() : 0, _ => _.GetRangeInterval());
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCL => ref Source;
+			internal ref ProjectController eCk => ref Owner;
 		}
 
 		private sealed class AkDTimeScaleClosure
@@ -718,6 +784,10 @@ namespace Commands
 				// by UnitConverter, and the resulting int is stored.
 				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time scale", oa.GetRangeUnit(), UnitConverter.A(UnitType.Time, Source.GetCurrentValue().ToString(), false), _ => _.GetRangeUnit());
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCM => ref Source;
+			internal ref ProjectController eCl => ref Owner;
 		}
 
 		private sealed class RefreshOnSelectionAkDClosure
@@ -741,6 +811,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref float eCO => ref Value;
+			internal ref ProjectController eCn => ref Owner;
 		}
 
 		private sealed class AkEHandlerClosure
@@ -754,6 +828,9 @@ namespace Commands
 			{
 				Handler(oa as StackedBarObject);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<StackedBarObject> eCo => ref Handler;
 		}
 
 		private sealed class StackedBarShapeClosure
@@ -765,6 +842,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<StackedBarShape, StackedBarObject>(oa, "shape", oa.GetShape(), Value, _ => _.GetShape());
 			}
+
+			internal void A(StackedBarObject oa) => Apply(oa);
+			internal ref ProjectController eCP => ref Owner;
+			internal ref StackedBarShape eCp => ref Value;
 		}
 
 		private sealed class StackedBarScaleTypeClosure
@@ -776,6 +857,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<StackedBarScaleType, StackedBarObject>(oa, "scale type", oa.GetScaleType(), Value, _ => _.GetScaleType());
 			}
+
+			internal void A(StackedBarObject oa) => Apply(oa);
+			internal ref ProjectController eCQ => ref Owner;
+			internal ref StackedBarScaleType eCq => ref Value;
 		}
 
 		private sealed class StackedBarFloorDisplayClosure
@@ -787,6 +872,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<StackedBarFloorDisplayType, StackedBarObject>(oa, "floor display", oa.GetFloorDisplayType(), Value, _ => _.GetFloorDisplayType());
 			}
+
+			internal void A(StackedBarObject oa) => Apply(oa);
+			internal ref ProjectController eCR => ref Owner;
+			internal ref StackedBarFloorDisplayType eCr => ref Value;
 		}
 
 		private sealed class AKyHandlerClosure
@@ -797,6 +886,9 @@ namespace Commands
 			{
 				Handler(oa as aKy);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<aKy> eCS => ref Handler;
 		}
 
 		private sealed class AKyTextScaleClosure
@@ -808,6 +900,10 @@ namespace Commands
 			{
 				Owner.GetProjectContext().HUX.ChangeValue<double, aKy>(oa, "text scale", oa.Cg(), Value, _ => _.Cg());
 			}
+
+			internal void A(aKy oa) => Apply(oa);
+			internal ref double eCT => ref Value;
+			internal ref ProjectController eCs => ref Owner;
 		}
 
 		private sealed class AkdHandlerClosure
@@ -1169,6 +1265,10 @@ namespace Commands
 				// value throws InvalidCastException.
 				Owner.GetProjectContext().HUX.ChangeValue<string, CircleGauge>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
 			}
+
+			internal void A(CircleGauge oa) => Apply(oa);
+			internal ref ProjectController ecS => ref Owner;
+			internal ref CommandItem ecs => ref Source;
 		}
 
 		private sealed class CompositeNodeApplier
@@ -1181,6 +1281,10 @@ namespace Commands
 				// Same rule as the circle gauge: the current value must be a string or null.
 				Owner.GetProjectContext().HUX.ChangeValue<string, LinearGauge2>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
 			}
+
+			internal void A(LinearGauge2 oa) => Apply(oa);
+			internal ref ProjectController ecT => ref Owner;
+			internal ref CommandItem ect => ref Source;
 		}
 
 		private sealed partial class FloatPropertyWriter
@@ -1190,6 +1294,36 @@ namespace Commands
 			/// </summary>
 			public ProjectController Binder;
 			public float Value;
+
+			/// <summary>Writes the value as the gauge's minimum, as one undoable change.</summary>
+			internal void Apply(ILookSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<float, ILookSettings>(settings, nameof(ILookSettings.MinimumValue), settings.MinimumValue, Value, DelegateCache.Instance.SetMinimumValue);
+			}
+		}
+
+		private sealed class MaximumValueBinding
+		{
+			public ProjectController Binder;
+			public float Value;
+
+			/// <summary>Writes the value as the gauge's maximum, as one undoable change.</summary>
+			internal void Apply(ILookSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<float, ILookSettings>(settings, nameof(ILookSettings.MaximumValue), settings.MaximumValue, Value, DelegateCache.Instance.SetMaximumValue);
+			}
+		}
+
+		private sealed class IntegerPropertyWriter
+		{
+			public ProjectController Binder;
+			public int Value;
+
+			/// <summary>Writes the value as the gauge's tick count, as one undoable change.</summary>
+			internal void Apply(ILookSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<int, ILookSettings>(settings, nameof(ILookSettings.Ticks), settings.Ticks, Value, DelegateCache.Instance.SetTickCount);
+			}
 		}
 	}
 }
