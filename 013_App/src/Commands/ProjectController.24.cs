@@ -492,7 +492,7 @@ namespace Commands
 			/// </summary>
 			internal void Apply(StatusChart2 oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetTitle(value));
 			}
 		}
 
@@ -503,7 +503,7 @@ namespace Commands
 
 			internal void Apply(StatusChart2 oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetLook(value));
 			}
 
 			internal void A(StatusChart2 oa) => Apply(oa);
@@ -520,7 +520,7 @@ namespace Commands
 			{
 				// The new flag is captured when the closure is built, not read from a command item
 				// at apply time.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "legend visibility", oa.GetShowLegend(), Value, (_, value) => _.SetShowLegend(value));
 			}
 
 			internal void A(StatusChart2 oa) => Apply(oa);
@@ -537,7 +537,7 @@ namespace Commands
 			{
 				// The label says "show zero" but the stored and compared value is the hide-zero
 				// flag, so Value is written to that flag as given.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "show zero values in legend", oa.GetHideZeroValuesInLegend(), Value, _ => _.GetHideZeroValuesInLegend());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "show zero values in legend", oa.GetHideZeroValuesInLegend(), Value, (_, value) => _.SetHideZeroValuesInLegend(value));
 			}
 
 			internal void A(StatusChart2 oa) => Apply(oa);
@@ -552,7 +552,7 @@ namespace Commands
 
 			internal void Apply(StatusChart2 oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart2>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart2>(oa, "text scale", oa.GetTextScale(), Value, (_, value) => _.SetTextScale(value));
 			}
 
 			internal void A(StatusChart2 oa) => Apply(oa);
@@ -595,7 +595,7 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetTitle(value));
 			}
 
 			internal void A(StatusChartBar oa) => Apply(oa);
@@ -610,7 +610,7 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetXAxisLabel(value));
 			}
 
 			internal void A(StatusChartBar oa) => Apply(oa);
@@ -625,7 +625,7 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetYAxisLabel(value));
 			}
 
 			internal void A(StatusChartBar oa) => Apply(oa);
@@ -640,7 +640,7 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetLook(value));
 			}
 
 			internal void A(StatusChartBar oa) => Apply(oa);
@@ -655,7 +655,7 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChartBar>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChartBar>(oa, "legend visibility", oa.GetShowLegend(), Value, (_, value) => _.SetShowLegend(value));
 			}
 
 			internal void A(StatusChartBar oa) => Apply(oa);
@@ -670,7 +670,7 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChartBar>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChartBar>(oa, "text scale", oa.GetTextScale(), Value, (_, value) => _.SetTextScale(value));
 			}
 
 			internal void A(StatusChartBar oa) => Apply(oa);
@@ -701,7 +701,7 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetLook(value));
 			}
 
 			internal void A(StatusChart oa) => Apply(oa);
@@ -716,7 +716,7 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetTitle(value));
 			}
 
 			internal void A(StatusChart oa) => Apply(oa);
@@ -731,7 +731,7 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetXAxisLabel(value));
 			}
 
 			internal void A(StatusChart oa) => Apply(oa);
@@ -746,7 +746,7 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetYAxisLabel(value));
 			}
 
 			internal void A(StatusChart oa) => Apply(oa);
@@ -764,7 +764,7 @@ namespace Commands
 				// A null current value records 0 as the new time range; any other value must be a
 				// boxed int, because unboxing a long, double or string here throws
 				// InvalidCastException.
-				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time range", oa.GetRangeInterval(), Source.GetCurrentValue() != null ? (int)Source.GetCurrentValue() : 0, _ => _.GetRangeInterval());
+				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time range", oa.GetRangeInterval(), Source.GetCurrentValue() != null ? (int)Source.GetCurrentValue() : 0, (_, value) => _.SetRangeInterval(value));
 			}
 
 			internal void A(StatusChart oa) => Apply(oa);
@@ -782,7 +782,7 @@ namespace Commands
 				// Unlike the time range edit, a null current value throws NullReferenceException
 				// from ToString before any change is recorded. The text is parsed as a time unit
 				// by UnitConverter, and the resulting int is stored.
-				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time scale", oa.GetRangeUnit(), UnitConverter.A(UnitType.Time, Source.GetCurrentValue().ToString(), false), _ => _.GetRangeUnit());
+				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time scale", oa.GetRangeUnit(), UnitConverter.A(UnitType.Time, Source.GetCurrentValue().ToString(), false), (_, value) => _.SetRangeUnit(value));
 			}
 
 			internal void A(StatusChart oa) => Apply(oa);
@@ -809,7 +809,7 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart>(oa, "text scale", oa.GetTextScale(), Value, (_, value) => _.SetTextScale(value));
 			}
 
 			internal void A(StatusChart oa) => Apply(oa);
@@ -840,7 +840,7 @@ namespace Commands
 
 			internal void Apply(StackedBarObject oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<StackedBarShape, StackedBarObject>(oa, "shape", oa.GetShape(), Value, _ => _.GetShape());
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarShape, StackedBarObject>(oa, "shape", oa.GetShape(), Value, (_, value) => _.SetShape(value));
 			}
 
 			internal void A(StackedBarObject oa) => Apply(oa);
@@ -855,7 +855,7 @@ namespace Commands
 
 			internal void Apply(StackedBarObject oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<StackedBarScaleType, StackedBarObject>(oa, "scale type", oa.GetScaleType(), Value, _ => _.GetScaleType());
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarScaleType, StackedBarObject>(oa, "scale type", oa.GetScaleType(), Value, (_, value) => _.SetScaleType(value));
 			}
 
 			internal void A(StackedBarObject oa) => Apply(oa);
@@ -870,7 +870,7 @@ namespace Commands
 
 			internal void Apply(StackedBarObject oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<StackedBarFloorDisplayType, StackedBarObject>(oa, "floor display", oa.GetFloorDisplayType(), Value, _ => _.GetFloorDisplayType());
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarFloorDisplayType, StackedBarObject>(oa, "floor display", oa.GetFloorDisplayType(), Value, (_, value) => _.SetFloorDisplayType(value));
 			}
 
 			internal void A(StackedBarObject oa) => Apply(oa);
@@ -933,7 +933,7 @@ namespace Commands
 
 			internal void Apply(FloorLabel oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, FloorLabel>(oa, "text", oa.GetText(), Text, _ => _.GetText());
+				Owner.GetProjectContext().HUX.ChangeValue<string, FloorLabel>(oa, "text", oa.GetText(), Text, (_, value) => _.SetText(value));
 			}
 		}
 
@@ -945,7 +945,7 @@ namespace Commands
 			internal void Apply(FloorLabel oa)
 			{
 				// The new width is captured once and applied to every label passed in.
-				Owner.GetProjectContext().HUX.ChangeValue<int, FloorLabel>(oa, "label character width", oa.GetCharsPerLine(), Value, _ => _.GetCharsPerLine());
+				Owner.GetProjectContext().HUX.ChangeValue<int, FloorLabel>(oa, "label character width", oa.GetCharsPerLine(), Value, (_, value) => _.SetCharsPerLine(value));
 			}
 		}
 
@@ -971,7 +971,7 @@ namespace Commands
 				// ToArgb packs alpha into the top byte, so opaque colours come out as negative
 				// ints. The unchecked cast keeps the bits: opaque red is 0xFFFF0000, which is
 				// -65536 as an int and 4294901760 as a uint.
-				Owner.GetProjectContext().HUX.ChangeValue<uint, FloorLabel>(oa, "background color", oa.GetBackColor(), (uint)((Color)Source.GetCurrentValue()).ToArgb(), _ => _.GetBackColor());
+				Owner.GetProjectContext().HUX.ChangeValue<uint, FloorLabel>(oa, "background color", oa.GetBackColor(), (uint)((Color)Source.GetCurrentValue()).ToArgb(), (_, value) => _.SetBackColor(value));
 			}
 		}
 
@@ -983,7 +983,7 @@ namespace Commands
 			internal void Apply(FloorLabel oa)
 			{
 				// The captured default font applies to each label passed in.
-				Owner.GetProjectContext().HUX.ChangeValue<RichLabelDefaultFont, FloorLabel>(oa, "default font", oa.GetDefaultFont(), Value, _ => _.GetDefaultFont());
+				Owner.GetProjectContext().HUX.ChangeValue<RichLabelDefaultFont, FloorLabel>(oa, "default font", oa.GetDefaultFont(), Value, (_, value) => _.SetDefaultFont(value));
 			}
 		}
 
@@ -1122,7 +1122,7 @@ namespace Commands
 				// Value is a float and is widened to double for the change record, so the recorded
 				// value can differ from a decimal literal, for example 0.1f becomes
 				// 0.10000000149011612.
-				Owner.GetProjectContext().HUX.ChangeValue<double, IHeightful>(oa, "height", oa.Height, Value, _ => _.Height);
+				Owner.GetProjectContext().HUX.ChangeValue<double, IHeightful>(oa, "height", oa.Height, Value, (_, value) => _.Height = value);
 			}
 		}
 
@@ -1133,7 +1133,7 @@ namespace Commands
 
 			internal void Apply(IDisplayStyled oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<double, IDisplayStyled>(oa, "line width", oa.LineWidth, Value, _ => _.LineWidth);
+				Owner.GetProjectContext().HUX.ChangeValue<double, IDisplayStyled>(oa, "line width", oa.LineWidth, Value, (_, value) => _.LineWidth = value);
 			}
 		}
 
@@ -1159,7 +1159,7 @@ namespace Commands
 			{
 				// The new style comes from the command, not from a current value, so each style
 				// command sets one fixed style.
-				Owner.GetProjectContext().HUX.ChangeValue<LineStyle, IDisplayStyled>(oa, "line style", oa.LineStyle, Owner.LineStyleFromCommand(Source.GetCommand()), _ => _.LineStyle);
+				Owner.GetProjectContext().HUX.ChangeValue<LineStyle, IDisplayStyled>(oa, "line style", oa.LineStyle, Owner.LineStyleFromCommand(Source.GetCommand()), (_, value) => _.LineStyle = value);
 			}
 		}
 
@@ -1171,7 +1171,7 @@ namespace Commands
 			internal void Apply(ILockable oa)
 			{
 				// Applies to any ILockable in the selection with the captured flag.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, ILockable>(oa, "editing lock", oa.EditsLocked, Value, _ => _.EditsLocked);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, ILockable>(oa, "editing lock", oa.EditsLocked, Value, (_, value) => _.EditsLocked = value);
 			}
 		}
 
@@ -1184,7 +1184,7 @@ namespace Commands
 			{
 				// The location flag and the orientation flag are recorded as separate edits, so
 				// each can be undone on its own.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes location", oa.ParentRotationChangesLocation, Value, _ => _.ParentRotationChangesLocation);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes location", oa.ParentRotationChangesLocation, Value, (_, value) => _.ParentRotationChangesLocation = value);
 			}
 		}
 
@@ -1195,7 +1195,7 @@ namespace Commands
 
 			internal void Apply(IRotationBehavior oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes orientation", oa.ParentRotationChangesOrientation, Value, _ => _.ParentRotationChangesOrientation);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes orientation", oa.ParentRotationChangesOrientation, Value, (_, value) => _.ParentRotationChangesOrientation = value);
 			}
 		}
 
@@ -1206,7 +1206,7 @@ namespace Commands
 
 			internal void Apply(IExternalViewOption oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, IExternalViewOption>(oa, "externally visible", oa.UseInExternalView, Value, _ => _.UseInExternalView);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IExternalViewOption>(oa, "externally visible", oa.UseInExternalView, Value, (_, value) => _.UseInExternalView = value);
 			}
 		}
 
@@ -1263,7 +1263,7 @@ namespace Commands
 			{
 				// A direct cast, so a null value records null as the style, and any non-string
 				// value throws InvalidCastException.
-				Owner.GetProjectContext().HUX.ChangeValue<string, CircleGauge>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
+				Owner.GetProjectContext().HUX.ChangeValue<string, CircleGauge>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), (_, value) => _.LookIndex = value);
 			}
 
 			internal void A(CircleGauge oa) => Apply(oa);
@@ -1279,7 +1279,7 @@ namespace Commands
 			internal void Apply(LinearGauge2 oa)
 			{
 				// Same rule as the circle gauge: the current value must be a string or null.
-				Owner.GetProjectContext().HUX.ChangeValue<string, LinearGauge2>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
+				Owner.GetProjectContext().HUX.ChangeValue<string, LinearGauge2>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), (_, value) => _.LookIndex = value);
 			}
 
 			internal void A(LinearGauge2 oa) => Apply(oa);
