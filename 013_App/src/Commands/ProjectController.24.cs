@@ -898,7 +898,7 @@ namespace Commands
 
 			internal void Apply(aKy oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<double, aKy>(oa, "text scale", oa.Cg(), Value, _ => _.Cg());
+				Owner.GetProjectContext().HUX.ChangeValue<double, aKy>(oa, "text scale", oa.Cg(), Value, DelegateCache.Instance.SetNumericValue);
 			}
 
 			internal void A(aKy oa) => Apply(oa);
@@ -1005,7 +1005,7 @@ namespace Commands
 			internal void Apply(aHH oa)
 			{
 				// The alignment enum is nested in aHH and is shared with the queue-set edit below.
-				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, aHH>(oa, "queue alignment", oa.CB(), Value, _ => _.CB());
+				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, aHH>(oa, "queue alignment", oa.CB(), Value, DelegateCache.Instance.SetAlignment);
 			}
 		}
 
@@ -1029,7 +1029,7 @@ namespace Commands
 
 			internal void Apply(aHH oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "no shift", oa.Cb(), Value, _ => _.Cb());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "no shift", oa.Cb(), Value, DelegateCache.Instance.SetAlignmentFlag);
 			}
 		}
 
@@ -1040,7 +1040,7 @@ namespace Commands
 
 			internal void Apply(aHH oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "match animation speed of attached object", oa.CC(), Value, _ => _.CC());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "match animation speed of attached object", oa.CC(), Value, DelegateCache.Instance.SetAlignmentLocked);
 			}
 		}
 
@@ -1063,7 +1063,7 @@ namespace Commands
 			{
 				// Uses aHH.AlignmentType, so queue sets and queues share the same alignment
 				// values.
-				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, _ => _.CQ());
+				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, DelegateCache.Instance.SetLabelAlignment);
 			}
 		}
 
@@ -1084,7 +1084,7 @@ namespace Commands
 
 			internal void Apply(ajy oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, ajy>(oa, "no shift", oa.Cq(), Value, _ => _.Cq());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, ajy>(oa, "no shift", oa.Cq(), Value, DelegateCache.Instance.SetLabelWrapped);
 			}
 		}
 
@@ -1219,7 +1219,7 @@ namespace Commands
 			{
 				// This flag is separate from the general externally visible flag above and is
 				// recorded as its own edit.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "queue line externally visible", oa.Ci(), Value, _ => _.Ci());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "queue line externally visible", oa.Ci(), Value, DelegateCache.Instance.SetAlignmentHidden);
 			}
 		}
 
