@@ -48,6 +48,9 @@ namespace Commands
 			}
 
 			private double _rate = 1.0d;
+
+			/// <summary>The currency the rate converts to (its code, or its display name as picked from the list).</summary>
+			public string Currency { get; set; }
 		}
 
 		private class ExchangeRateBindingList : BindingList<CurrencyExchangeRate>, IValueProvider2, ITypedList
