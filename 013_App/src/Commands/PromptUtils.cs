@@ -112,7 +112,7 @@ namespace Commands {
             // dropped so a model that references several outdated objects is named once.
             if (libraries.A() != null)
             {
-                names = string.Join(Environment.NewLine, libraries.A().Where(HasModelInstance).Select(GetModelName).Distinct());
+                names = string.Join(Environment.NewLine, libraries.A().Where(DelegateCache.Instance.HasModelInstance).Select(DelegateCache.Instance.GetModelName).Distinct());
             }
 
             // An empty or blank name list still has to fill the placeholder of the question text,
