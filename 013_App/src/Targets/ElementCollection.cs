@@ -27,7 +27,7 @@ namespace Targets
 
         private readonly ColumnList<StateVariable2> states = new ColumnList<StateVariable2>();
 
-        private readonly TargetList targets = new TargetList();
+        private readonly TargetList targets;
 
         private readonly Dictionary<PropertyDefinition, PropertySettings> propertySettings = new Dictionary<PropertyDefinition, PropertySettings>();
 
@@ -53,6 +53,7 @@ namespace Targets
         {
             this.input = input;
             this.owner = owner;
+            targets = new TargetList(this);
         }
 
         /// <summary>The table that owns the columns.</summary>
@@ -814,6 +815,19 @@ namespace Targets
         internal class TargetList : IReadOnlyList<TableTarget>
         {
             private readonly BindingList<TableTarget> items = new BindingList<TableTarget>();
+
+            private readonly ElementCollection columns;
+
+            public TargetList(ElementCollection columns)
+            {
+                this.columns = columns;
+            }
+
+            /// <summary>A target's name must be free among all the table's columns (see ElementCollection.IsValidIdentifier).</summary>
+            public bool IsValidIdentifier(string name, ref string message)
+            {
+                return columns.IsValidIdentifier(name, ref message);
+            }
 
             public int Count => items.Count;
 
