@@ -1055,6 +1055,10 @@ namespace Commands
 
 		public IDisposable SuppressNotifications() => this.BeginRefreshBatch();
 
+		// The same scope under the name the undo/redo, table import/export and object-instance
+		// edits use (each, like SuppressNotifications, wraps a run of model changes).
+		public IDisposable bI() => this.BeginRefreshBatch();
+
 		public void EnterRefreshLock()
 		{
 			this.GetRefreshLock().Enter();
