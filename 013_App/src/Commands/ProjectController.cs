@@ -202,12 +202,13 @@ namespace Commands
         public ModelContext B() => this.GetServices();
 
         /// <summary>
-        /// Holds the busy lock for the life of the returned scope: model views are not opened
-        /// and added models are not selected until the last holder lets go, when the default
-        /// model view is set once.
+        /// Holds the busy lock (the one OpenProject holds while a project loads) for the life of
+        /// the returned scope; when the last holder lets go, the completion handler sets the
+        /// default model view once.
         /// </summary>
         public IDisposable BeginBatchUpdate() => busyIndicator.b();
 
+        /// <summary>True while the busy lock is held (a project load or a batch update).</summary>
         public bool IsRefreshSuppressed() => busyIndicator.IsHeld();
 
         public ExportSettings GetEngine() => commandProvider;
