@@ -35,6 +35,52 @@ namespace Commands
 	{
 		private sealed partial class DelegateCache
 		{
+			// The view-option callbacks under the names the enable handlers use (each option has a
+			// setter, a getter and a checked-state getter, in that order).
+			internal bool I(SceneView oa) => IsPolylineArrowsEnabled(oa);
+
+			internal bool i(SceneView oa) => IsPolylineArrowsChecked(oa);
+
+			internal void e(SceneView oa, bool ob) => ApplyNodesVisible(oa, ob);
+
+			internal bool j(SceneView oa) => IsNodesVisibleChecked(oa);
+
+			internal bool k(SceneView oa) => IsQueuesVisibleChecked(oa);
+
+			internal bool L(SceneView oa) => IsLinksVisibleEnabled(oa);
+
+			internal bool l(SceneView oa) => IsLinksVisibleChecked(oa);
+
+			internal void G(SceneView oa, bool ob) => ApplyStatusObjectsVisible(oa, ob);
+
+			internal bool M(SceneView oa) => IsStatusObjectsVisibleEnabled(oa);
+
+			internal bool m(SceneView oa) => IsStatusObjectsVisibleChecked(oa);
+
+			internal void g(SceneView oa, bool ob) => ApplyButtonsVisible(oa, ob);
+
+			internal bool N(SceneView oa) => IsButtonsVisibleEnabled(oa);
+
+			internal bool n(SceneView oa) => IsButtonsVisibleChecked(oa);
+
+			internal void H(SceneView oa, bool ob) => ApplyShadowsVisible(oa, ob);
+
+			internal bool O(SceneView oa) => IsShadowsVisibleEnabled(oa);
+
+			internal bool o(SceneView oa) => IsShadowsVisibleChecked(oa);
+
+			internal void h(SceneView oa, bool ob) => ApplySsaoEnabled(oa, ob);
+
+			internal bool P(SceneView oa) => IsSsaoOn(oa);
+
+			internal bool p(SceneView oa) => IsSsaoChecked(oa);
+
+			internal void I(SceneView oa, bool ob) => ApplyObjectDisplayEnabled(oa, ob);
+
+			internal bool Q(SceneView oa) => IsObjectDisplayOn(oa);
+
+			internal bool q(SceneView oa) => IsObjectDisplayChecked(oa);
+
 			internal bool IsPolylineArrowsEnabled(SceneView oa)
 			{
 				return oa.GetPolylineArrows();
@@ -175,6 +221,8 @@ namespace Commands
 			{
 				return oa is IPathSegment;
 			}
+
+			internal bool r(IPositionedObject oa) => IsNodeSettingsItem(oa);
 
 			internal bool IsNodeSettingsItem(IPositionedObject oa)
 			{
@@ -444,7 +492,7 @@ namespace Commands
 			/// </summary>
 			internal void Apply(StatusChart2 oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetTitle(value));
 			}
 		}
 
@@ -455,8 +503,12 @@ namespace Commands
 
 			internal void Apply(StatusChart2 oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart2>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetLook(value));
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref CommandItem ebV => ref Source;
+			internal ref ProjectController ebu => ref Owner;
 		}
 
 		private sealed class LegendVisibilityClosure
@@ -468,8 +520,12 @@ namespace Commands
 			{
 				// The new flag is captured when the closure is built, not read from a command item
 				// at apply time.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "legend visibility", oa.GetShowLegend(), Value, (_, value) => _.SetShowLegend(value));
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref bool ebW => ref Value;
+			internal ref ProjectController ebv => ref Owner;
 		}
 
 		private sealed class ShowZeroLegendClosure
@@ -481,8 +537,12 @@ namespace Commands
 			{
 				// The label says "show zero" but the stored and compared value is the hide-zero
 				// flag, so Value is written to that flag as given.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "show zero values in legend", oa.GetHideZeroValuesInLegend(), Value, _ => _.GetHideZeroValuesInLegend());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChart2>(oa, "show zero values in legend", oa.GetHideZeroValuesInLegend(), Value, (_, value) => _.SetHideZeroValuesInLegend(value));
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref bool ebX => ref Value;
+			internal ref ProjectController ebw => ref Owner;
 		}
 
 		private sealed class TextScaleClosure
@@ -492,8 +552,12 @@ namespace Commands
 
 			internal void Apply(StatusChart2 oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart2>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart2>(oa, "text scale", oa.GetTextScale(), Value, (_, value) => _.SetTextScale(value));
 			}
+
+			internal void A(StatusChart2 oa) => Apply(oa);
+			internal ref float ebY => ref Value;
+			internal ref ProjectController ebx => ref Owner;
 		}
 
 		private sealed class RefreshOnSelectionAkaClosure
@@ -519,6 +583,9 @@ namespace Commands
 			{
 				Handler(oa as StatusChartBar);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<StatusChartBar> ebz => ref Handler;
 		}
 
 		private sealed class AkaTitleBindingClosure
@@ -528,8 +595,12 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetTitle(value));
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCA => ref Owner;
+			internal ref CommandItem eCa => ref Source;
 		}
 
 		private sealed class AkaXAxisLabelClosure
@@ -539,8 +610,12 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetXAxisLabel(value));
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCB => ref Owner;
+			internal ref CommandItem eCb => ref Source;
 		}
 
 		private sealed class AkaYAxisLabelClosure
@@ -550,8 +625,12 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetYAxisLabel(value));
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCC => ref Owner;
+			internal ref CommandItem eCc => ref Source;
 		}
 
 		private sealed class AkaStyleBindingClosure
@@ -561,8 +640,12 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChartBar>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetLook(value));
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCD => ref Owner;
+			internal ref CommandItem eCd => ref Source;
 		}
 
 		private sealed class AkaLegendVisibilityClosure
@@ -572,8 +655,12 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChartBar>(oa, "legend visibility", oa.GetShowLegend(), Value, _ => _.GetShowLegend());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, StatusChartBar>(oa, "legend visibility", oa.GetShowLegend(), Value, (_, value) => _.SetShowLegend(value));
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCE => ref Owner;
+			internal ref bool eCe => ref Value;
 		}
 
 		private sealed class AkaTextScaleClosure
@@ -583,8 +670,12 @@ namespace Commands
 
 			internal void Apply(StatusChartBar oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChartBar>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChartBar>(oa, "text scale", oa.GetTextScale(), Value, (_, value) => _.SetTextScale(value));
 			}
+
+			internal void A(StatusChartBar oa) => Apply(oa);
+			internal ref ProjectController eCF => ref Owner;
+			internal ref float eCf => ref Value;
 		}
 
 		private sealed class AkDHandlerClosure
@@ -598,6 +689,9 @@ namespace Commands
 			{
 				Handler(oa as StatusChart);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<StatusChart> eCG => ref Handler;
 		}
 
 		private sealed class AkDStyleBindingClosure
@@ -607,8 +701,12 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetLook());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "style", oa.GetLook(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetLook(value));
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCH => ref Source;
+			internal ref ProjectController eCg => ref Owner;
 		}
 
 		private sealed class AkDTitleBindingClosure
@@ -618,8 +716,12 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetTitle());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "title", oa.GetTitle(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetTitle(value));
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCI => ref Source;
+			internal ref ProjectController eCh => ref Owner;
 		}
 
 		private sealed class AkDXAxisLabelClosure
@@ -629,8 +731,12 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetXAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "x-axis label", oa.GetXAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetXAxisLabel(value));
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCJ => ref Source;
+			internal ref ProjectController eCi => ref Owner;
 		}
 
 		private sealed class AkDYAxisLabelClosure
@@ -640,8 +746,12 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), _ => _.GetYAxisLabel());
+				Owner.GetProjectContext().HUX.ChangeValue<string, StatusChart>(oa, "y-axis label", oa.GetYAxisLabel(), Owner.ToStringOrEmpty(Source.GetCurrentValue()), (_, value) => _.SetYAxisLabel(value));
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCK => ref Source;
+			internal ref ProjectController eCj => ref Owner;
 		}
 
 		private sealed class AkDTimeRangeClosure
@@ -654,8 +764,12 @@ namespace Commands
 				// A null current value records 0 as the new time range; any other value must be a
 				// boxed int, because unboxing a long, double or string here throws
 				// InvalidCastException.
-				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time range", oa.GetRangeInterval(), Source.GetCurrentValue() != null ? (int)Source.GetCurrentValue() : 0, _ => _.GetRangeInterval());
+				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time range", oa.GetRangeInterval(), Source.GetCurrentValue() != null ? (int)Source.GetCurrentValue() : 0, (_, value) => _.SetRangeInterval(value));
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCL => ref Source;
+			internal ref ProjectController eCk => ref Owner;
 		}
 
 		private sealed class AkDTimeScaleClosure
@@ -668,8 +782,12 @@ namespace Commands
 				// Unlike the time range edit, a null current value throws NullReferenceException
 				// from ToString before any change is recorded. The text is parsed as a time unit
 				// by UnitConverter, and the resulting int is stored.
-				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time scale", oa.GetRangeUnit(), UnitConverter.A(UnitType.Time, Source.GetCurrentValue().ToString(), false), _ => _.GetRangeUnit());
+				Owner.GetProjectContext().HUX.ChangeValue<int, StatusChart>(oa, "time scale", oa.GetRangeUnit(), UnitConverter.A(UnitType.Time, Source.GetCurrentValue().ToString(), false), (_, value) => _.SetRangeUnit(value));
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref CommandItem eCM => ref Source;
+			internal ref ProjectController eCl => ref Owner;
 		}
 
 		private sealed class RefreshOnSelectionAkDClosure
@@ -691,8 +809,12 @@ namespace Commands
 
 			internal void Apply(StatusChart oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart>(oa, "text scale", oa.GetTextScale(), Value, _ => _.GetTextScale());
+				Owner.GetProjectContext().HUX.ChangeValue<float, StatusChart>(oa, "text scale", oa.GetTextScale(), Value, (_, value) => _.SetTextScale(value));
 			}
+
+			internal void A(StatusChart oa) => Apply(oa);
+			internal ref float eCO => ref Value;
+			internal ref ProjectController eCn => ref Owner;
 		}
 
 		private sealed class AkEHandlerClosure
@@ -706,6 +828,9 @@ namespace Commands
 			{
 				Handler(oa as StackedBarObject);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<StackedBarObject> eCo => ref Handler;
 		}
 
 		private sealed class StackedBarShapeClosure
@@ -715,8 +840,12 @@ namespace Commands
 
 			internal void Apply(StackedBarObject oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<StackedBarShape, StackedBarObject>(oa, "shape", oa.GetShape(), Value, _ => _.GetShape());
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarShape, StackedBarObject>(oa, "shape", oa.GetShape(), Value, (_, value) => _.SetShape(value));
 			}
+
+			internal void A(StackedBarObject oa) => Apply(oa);
+			internal ref ProjectController eCP => ref Owner;
+			internal ref StackedBarShape eCp => ref Value;
 		}
 
 		private sealed class StackedBarScaleTypeClosure
@@ -726,8 +855,12 @@ namespace Commands
 
 			internal void Apply(StackedBarObject oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<StackedBarScaleType, StackedBarObject>(oa, "scale type", oa.GetScaleType(), Value, _ => _.GetScaleType());
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarScaleType, StackedBarObject>(oa, "scale type", oa.GetScaleType(), Value, (_, value) => _.SetScaleType(value));
 			}
+
+			internal void A(StackedBarObject oa) => Apply(oa);
+			internal ref ProjectController eCQ => ref Owner;
+			internal ref StackedBarScaleType eCq => ref Value;
 		}
 
 		private sealed class StackedBarFloorDisplayClosure
@@ -737,8 +870,12 @@ namespace Commands
 
 			internal void Apply(StackedBarObject oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<StackedBarFloorDisplayType, StackedBarObject>(oa, "floor display", oa.GetFloorDisplayType(), Value, _ => _.GetFloorDisplayType());
+				Owner.GetProjectContext().HUX.ChangeValue<StackedBarFloorDisplayType, StackedBarObject>(oa, "floor display", oa.GetFloorDisplayType(), Value, (_, value) => _.SetFloorDisplayType(value));
 			}
+
+			internal void A(StackedBarObject oa) => Apply(oa);
+			internal ref ProjectController eCR => ref Owner;
+			internal ref StackedBarFloorDisplayType eCr => ref Value;
 		}
 
 		private sealed class AKyHandlerClosure
@@ -749,6 +886,9 @@ namespace Commands
 			{
 				Handler(oa as aKy);
 			}
+
+			internal void A(IPositionedObject oa) => Invoke(oa);
+			internal ref Action<aKy> eCS => ref Handler;
 		}
 
 		private sealed class AKyTextScaleClosure
@@ -758,8 +898,12 @@ namespace Commands
 
 			internal void Apply(aKy oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<double, aKy>(oa, "text scale", oa.Cg(), Value, _ => _.Cg());
+				Owner.GetProjectContext().HUX.ChangeValue<double, aKy>(oa, "text scale", oa.Cg(), Value, DelegateCache.Instance.SetNumericValue);
 			}
+
+			internal void A(aKy oa) => Apply(oa);
+			internal ref double eCT => ref Value;
+			internal ref ProjectController eCs => ref Owner;
 		}
 
 		private sealed class AkdHandlerClosure
@@ -789,7 +933,7 @@ namespace Commands
 
 			internal void Apply(FloorLabel oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<string, FloorLabel>(oa, "text", oa.GetText(), Text, _ => _.GetText());
+				Owner.GetProjectContext().HUX.ChangeValue<string, FloorLabel>(oa, "text", oa.GetText(), Text, (_, value) => _.SetText(value));
 			}
 		}
 
@@ -801,7 +945,7 @@ namespace Commands
 			internal void Apply(FloorLabel oa)
 			{
 				// The new width is captured once and applied to every label passed in.
-				Owner.GetProjectContext().HUX.ChangeValue<int, FloorLabel>(oa, "label character width", oa.GetCharsPerLine(), Value, _ => _.GetCharsPerLine());
+				Owner.GetProjectContext().HUX.ChangeValue<int, FloorLabel>(oa, "label character width", oa.GetCharsPerLine(), Value, (_, value) => _.SetCharsPerLine(value));
 			}
 		}
 
@@ -827,7 +971,7 @@ namespace Commands
 				// ToArgb packs alpha into the top byte, so opaque colours come out as negative
 				// ints. The unchecked cast keeps the bits: opaque red is 0xFFFF0000, which is
 				// -65536 as an int and 4294901760 as a uint.
-				Owner.GetProjectContext().HUX.ChangeValue<uint, FloorLabel>(oa, "background color", oa.GetBackColor(), (uint)((Color)Source.GetCurrentValue()).ToArgb(), _ => _.GetBackColor());
+				Owner.GetProjectContext().HUX.ChangeValue<uint, FloorLabel>(oa, "background color", oa.GetBackColor(), (uint)((Color)Source.GetCurrentValue()).ToArgb(), (_, value) => _.SetBackColor(value));
 			}
 		}
 
@@ -839,7 +983,7 @@ namespace Commands
 			internal void Apply(FloorLabel oa)
 			{
 				// The captured default font applies to each label passed in.
-				Owner.GetProjectContext().HUX.ChangeValue<RichLabelDefaultFont, FloorLabel>(oa, "default font", oa.GetDefaultFont(), Value, _ => _.GetDefaultFont());
+				Owner.GetProjectContext().HUX.ChangeValue<RichLabelDefaultFont, FloorLabel>(oa, "default font", oa.GetDefaultFont(), Value, (_, value) => _.SetDefaultFont(value));
 			}
 		}
 
@@ -861,7 +1005,7 @@ namespace Commands
 			internal void Apply(aHH oa)
 			{
 				// The alignment enum is nested in aHH and is shared with the queue-set edit below.
-				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, aHH>(oa, "queue alignment", oa.CB(), Value, _ => _.CB());
+				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, aHH>(oa, "queue alignment", oa.CB(), Value, DelegateCache.Instance.SetAlignment);
 			}
 		}
 
@@ -885,7 +1029,7 @@ namespace Commands
 
 			internal void Apply(aHH oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "no shift", oa.Cb(), Value, _ => _.Cb());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "no shift", oa.Cb(), Value, DelegateCache.Instance.SetAlignmentFlag);
 			}
 		}
 
@@ -896,7 +1040,7 @@ namespace Commands
 
 			internal void Apply(aHH oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "match animation speed of attached object", oa.CC(), Value, _ => _.CC());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "match animation speed of attached object", oa.CC(), Value, DelegateCache.Instance.SetAlignmentLocked);
 			}
 		}
 
@@ -919,7 +1063,7 @@ namespace Commands
 			{
 				// Uses aHH.AlignmentType, so queue sets and queues share the same alignment
 				// values.
-				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, _ => _.CQ());
+				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, DelegateCache.Instance.SetLabelAlignment);
 			}
 		}
 
@@ -940,7 +1084,7 @@ namespace Commands
 
 			internal void Apply(ajy oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, ajy>(oa, "no shift", oa.Cq(), Value, _ => _.Cq());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, ajy>(oa, "no shift", oa.Cq(), Value, DelegateCache.Instance.SetLabelWrapped);
 			}
 		}
 
@@ -978,7 +1122,7 @@ namespace Commands
 				// Value is a float and is widened to double for the change record, so the recorded
 				// value can differ from a decimal literal, for example 0.1f becomes
 				// 0.10000000149011612.
-				Owner.GetProjectContext().HUX.ChangeValue<double, IHeightful>(oa, "height", oa.Height, Value, _ => _.Height);
+				Owner.GetProjectContext().HUX.ChangeValue<double, IHeightful>(oa, "height", oa.Height, Value, (_, value) => _.Height = value);
 			}
 		}
 
@@ -989,7 +1133,7 @@ namespace Commands
 
 			internal void Apply(IDisplayStyled oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<double, IDisplayStyled>(oa, "line width", oa.LineWidth, Value, _ => _.LineWidth);
+				Owner.GetProjectContext().HUX.ChangeValue<double, IDisplayStyled>(oa, "line width", oa.LineWidth, Value, (_, value) => _.LineWidth = value);
 			}
 		}
 
@@ -1015,7 +1159,7 @@ namespace Commands
 			{
 				// The new style comes from the command, not from a current value, so each style
 				// command sets one fixed style.
-				Owner.GetProjectContext().HUX.ChangeValue<LineStyle, IDisplayStyled>(oa, "line style", oa.LineStyle, Owner.LineStyleFromCommand(Source.GetCommand()), _ => _.LineStyle);
+				Owner.GetProjectContext().HUX.ChangeValue<LineStyle, IDisplayStyled>(oa, "line style", oa.LineStyle, Owner.LineStyleFromCommand(Source.GetCommand()), (_, value) => _.LineStyle = value);
 			}
 		}
 
@@ -1027,7 +1171,7 @@ namespace Commands
 			internal void Apply(ILockable oa)
 			{
 				// Applies to any ILockable in the selection with the captured flag.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, ILockable>(oa, "editing lock", oa.EditsLocked, Value, _ => _.EditsLocked);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, ILockable>(oa, "editing lock", oa.EditsLocked, Value, (_, value) => _.EditsLocked = value);
 			}
 		}
 
@@ -1040,7 +1184,7 @@ namespace Commands
 			{
 				// The location flag and the orientation flag are recorded as separate edits, so
 				// each can be undone on its own.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes location", oa.ParentRotationChangesLocation, Value, _ => _.ParentRotationChangesLocation);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes location", oa.ParentRotationChangesLocation, Value, (_, value) => _.ParentRotationChangesLocation = value);
 			}
 		}
 
@@ -1051,7 +1195,7 @@ namespace Commands
 
 			internal void Apply(IRotationBehavior oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes orientation", oa.ParentRotationChangesOrientation, Value, _ => _.ParentRotationChangesOrientation);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IRotationBehavior>(oa, "parent rotation changes orientation", oa.ParentRotationChangesOrientation, Value, (_, value) => _.ParentRotationChangesOrientation = value);
 			}
 		}
 
@@ -1062,7 +1206,7 @@ namespace Commands
 
 			internal void Apply(IExternalViewOption oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, IExternalViewOption>(oa, "externally visible", oa.UseInExternalView, Value, _ => _.UseInExternalView);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, IExternalViewOption>(oa, "externally visible", oa.UseInExternalView, Value, (_, value) => _.UseInExternalView = value);
 			}
 		}
 
@@ -1075,7 +1219,7 @@ namespace Commands
 			{
 				// This flag is separate from the general externally visible flag above and is
 				// recorded as its own edit.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "queue line externally visible", oa.Ci(), Value, _ => _.Ci());
+				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "queue line externally visible", oa.Ci(), Value, DelegateCache.Instance.SetAlignmentHidden);
 			}
 		}
 
@@ -1119,8 +1263,12 @@ namespace Commands
 			{
 				// A direct cast, so a null value records null as the style, and any non-string
 				// value throws InvalidCastException.
-				Owner.GetProjectContext().HUX.ChangeValue<string, CircleGauge>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
+				Owner.GetProjectContext().HUX.ChangeValue<string, CircleGauge>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), (_, value) => _.LookIndex = value);
 			}
+
+			internal void A(CircleGauge oa) => Apply(oa);
+			internal ref ProjectController ecS => ref Owner;
+			internal ref CommandItem ecs => ref Source;
 		}
 
 		private sealed class CompositeNodeApplier
@@ -1131,8 +1279,12 @@ namespace Commands
 			internal void Apply(LinearGauge2 oa)
 			{
 				// Same rule as the circle gauge: the current value must be a string or null.
-				Owner.GetProjectContext().HUX.ChangeValue<string, LinearGauge2>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), _ => _.LookIndex);
+				Owner.GetProjectContext().HUX.ChangeValue<string, LinearGauge2>(oa, "gauge style", oa.LookIndex, (string)Source.GetCurrentValue(), (_, value) => _.LookIndex = value);
 			}
+
+			internal void A(LinearGauge2 oa) => Apply(oa);
+			internal ref ProjectController ecT => ref Owner;
+			internal ref CommandItem ect => ref Source;
 		}
 
 		private sealed partial class FloatPropertyWriter
@@ -1142,6 +1294,36 @@ namespace Commands
 			/// </summary>
 			public ProjectController Binder;
 			public float Value;
+
+			/// <summary>Writes the value as the gauge's minimum, as one undoable change.</summary>
+			internal void Apply(ILookSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<float, ILookSettings>(settings, nameof(ILookSettings.MinimumValue), settings.MinimumValue, Value, DelegateCache.Instance.SetMinimumValue);
+			}
+		}
+
+		private sealed class MaximumValueBinding
+		{
+			public ProjectController Binder;
+			public float Value;
+
+			/// <summary>Writes the value as the gauge's maximum, as one undoable change.</summary>
+			internal void Apply(ILookSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<float, ILookSettings>(settings, nameof(ILookSettings.MaximumValue), settings.MaximumValue, Value, DelegateCache.Instance.SetMaximumValue);
+			}
+		}
+
+		private sealed class IntegerPropertyWriter
+		{
+			public ProjectController Binder;
+			public int Value;
+
+			/// <summary>Writes the value as the gauge's tick count, as one undoable change.</summary>
+			internal void Apply(ILookSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<int, ILookSettings>(settings, nameof(ILookSettings.Ticks), settings.Ticks, Value, DelegateCache.Instance.SetTickCount);
+			}
 		}
 	}
 }
