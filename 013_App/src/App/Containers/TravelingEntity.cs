@@ -28,6 +28,14 @@ namespace App.Containers
 
         private TransferNode destinationNode;
         private LinkRuntime currentLink;
+        private LinkRuntime previousLink;
+        private LinkRuntime donorLink;
+        private Action<TravelingEntity> stateChanged;
+        private bool destroyed;
+        private bool turnedAround;
+        private bool readyToTransfer;
+        private bool flowPiece;
+        private double outflowRate;
         private Action<TravelingEntity> destinationChanged;
         private EventHandler<LinkEventArgs> linkChanged;
         private Station2 currentStation;
@@ -150,6 +158,10 @@ namespace App.Containers
         /// </summary>
         public void A(LinkRuntime link)
         {
+            if (currentLink != null && currentLink != link)
+            {
+                previousLink = currentLink;
+            }
             currentLink = link;
             linkChanged?.Invoke(this, new LinkEventArgs(this, link));
         }
@@ -286,6 +298,245 @@ namespace App.Containers
         public EntityLocationTransitionState bG() => LocationState();
 
         public void A(EntityLocationTransitionState state) => SetLocationState(state);
+
+        /// <summary>The link the traveler was on before its current one; null while it has been on one link at most.</summary>
+        public LinkRuntime PreviousLink() => previousLink;
+
+        public LinkRuntime bL() => PreviousLink();
+
+        /// <summary>
+        /// The link the traveler's tail is on: the last of the links it lies on; null when it lies
+        /// on none (its head link then holds all of it).
+        /// </summary>
+        public LinkRuntime GetTailLink()
+        {
+            return linkList.Count > 0 ? linkList[linkList.Count - 1] : null;
+        }
+
+        /// <summary>True while the traveler's head is on a link and moving.</summary>
+        public bool IsHeadMoving()
+        {
+            return GetHeadLink() != null && ((Agent2)this).IsReportable().GetVelocity() != 0d;
+        }
+
+        /// <summary>True while the traveler's tail is on a link and moving.</summary>
+        public bool IsTailMoving()
+        {
+            return GetTailLink() != null && ((Agent2)this).IsReportable().GetVelocity() != 0d;
+        }
+
+        /// <summary>The length of one segment of the head link's pattern: its nominal size times its minimum size; 0 off links.</summary>
+        public double GetHeadSegmentLength()
+        {
+            LinkRuntime head = GetHeadLink();
+            return head != null ? head.GetNominalSize() * head.GetMinimumSize() : 0d;
+        }
+
+        /// <summary>The distance the traveler has moved, as its movement state holds it.</summary>
+        public double GetTraveledDistance()
+        {
+            return ((Agent2)this).IsReportable().GetDistanceTraveled();
+        }
+
+        /// <summary>Sets the speed the traveler moves at now (its desired speed stays as it is).</summary>
+        public void SetSpeed(double speed)
+        {
+            ((Agent2)this).IsReportable().SetVelocity(speed);
+        }
+
+        /// <summary>True while the traveler is on the network: at a node or on a link.</summary>
+        public bool IsOnNetwork()
+        {
+            switch (CurrentLocationType)
+            {
+                case EntityLocationType.Node:
+                case EntityLocationType.Link:
+                case EntityLocationType.EndOfLink:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// True when the traveler can get to the node from where it is: its shortest-path distance
+        /// to the node is a number (NaN means no path, as the network's HasPath reads it).
+        /// </summary>
+        public bool CanReach(TransferNode node)
+        {
+            return !double.IsNaN(GetShortestPathDistanceToNode(node));
+        }
+
+        /// <summary>The traveler that made this one (its parent object, when that is a traveler); null otherwise.</summary>
+        public TravelingEntity GetParentEntity()
+        {
+            return ParentObjectRunSpace2 as TravelingEntity;
+        }
+
+        /// <summary>
+        /// True once the traveler's destroy has begun: the pending flag NotifyDestroying sets first
+        /// (see Agent2.NotifyDestroying).
+        /// </summary>
+        public bool IsDestroyPending() => IsSizeBindingPending();
+
+        /// <summary>True once the traveler has been destroyed, until it is initialized again.</summary>
+        public bool IsDestroyed() => destroyed;
+
+        internal override void Destroy()
+        {
+            destroyed = true;
+            base.Destroy();
+        }
+
+        public override void Initialize(bool addToDrawnSystem, bool initializeMembersOfAgentPopulation)
+        {
+            destroyed = false;
+            base.Initialize(addToDrawnSystem, initializeMembersOfAgentPopulation);
+        }
+
+        /// <summary>Ends the transfer the traveler is in or waits for between locations.</summary>
+        public void InterruptTransfer()
+        {
+            SetLocationState(EntityLocationTransitionState.None);
+        }
+
+        /// <summary>Puts the traveler on the link, to move towards the given node at its end.</summary>
+        public void PlaceOnLink(LinkRuntime link, TransferNode node)
+        {
+            currentLocationType = EntityLocationType.Link;
+            A(link);
+            DestinationNode = node;
+        }
+
+        /// <summary>Marks that the traveler turned around to go back the way it came.</summary>
+        public void SetTurnedAround(bool value)
+        {
+            turnedAround = value;
+        }
+
+        /// <summary>Marks that the traveler may be transferred on (the flow leading to it is not blocked).</summary>
+        public void SetReadyToTransfer(bool value)
+        {
+            readyToTransfer = value;
+        }
+
+        /// <summary>Marks the traveler as a piece of a flow (made by a regulator from the flow of another traveler).</summary>
+        public void SetFlowPiece(bool value)
+        {
+            flowPiece = value;
+        }
+
+        /// <summary>The rate at which the traveler draws its flow from its donor link.</summary>
+        public void SetOutflowRate(double rate)
+        {
+            outflowRate = rate;
+        }
+
+        /// <summary>The link whose flow fills the traveler; null when none does.</summary>
+        public void AssignDonorLink(LinkRuntime link)
+        {
+            donorLink = link;
+        }
+
+        /// <summary>Adds a handler that hears when the traveler's volume or weight changes.</summary>
+        public void AddStateChangedHandler(Action<TravelingEntity> handler)
+        {
+            stateChanged += handler;
+        }
+
+        public void RemoveStateChangedHandler(Action<TravelingEntity> handler)
+        {
+            stateChanged -= handler;
+        }
+
+        /// <summary>A parameter of the traveler's volume state changed: those listening hear that the traveler changed.</summary>
+        public void FluidValueChanged(global::App.Model.StateRunSpace state, int parameterIndex)
+        {
+            stateChanged?.Invoke(this);
+        }
+
+        /// <summary>A parameter of the traveler's weight state changed: those listening hear that the traveler changed.</summary>
+        public void WeightValueChanged(global::App.Model.StateRunSpace state, int parameterIndex)
+        {
+            stateChanged?.Invoke(this);
+        }
+
+        /// <summary>The traveler's volume state (a volumetric traveler has one); null when it has none.</summary>
+        private global::App.Support.AccumulatedValue VolumeState()
+        {
+            foreach (global::App.Model.StateRunSpace state in StateRunSpaces)
+            {
+                if (state is global::Targets.VolumeStateRunSpace volume)
+                    return volume;
+            }
+            return null;
+        }
+
+        /// <summary>The traveler's weight state; null when it has none.</summary>
+        private global::App.Support.AccumulatedValue WeightState()
+        {
+            foreach (global::App.Model.StateRunSpace state in StateRunSpaces)
+            {
+                if (state is global::Targets.WeightStateRunSpace weight)
+                    return weight;
+            }
+            return null;
+        }
+
+        /// <summary>The volume the traveler holds now; 0 when it has no volume.</summary>
+        public double GetCurrentVolume()
+        {
+            global::App.Support.AccumulatedValue volume = VolumeState();
+            return volume != null ? volume.ExpressionValue.GetNumber() : 0d;
+        }
+
+        /// <summary>The weight the traveler holds now; 0 when it has no weight.</summary>
+        public double GetCurrentWeight()
+        {
+            global::App.Support.AccumulatedValue weight = WeightState();
+            return weight != null ? weight.ExpressionValue.GetNumber() : 0d;
+        }
+
+        /// <summary>The rate at which volume flows into the traveler: its volume's rate while it rises, else 0.</summary>
+        public double GetInflowVolumeRate()
+        {
+            global::App.Support.AccumulatedValue volume = VolumeState();
+            return volume != null ? Math.Max(0d, volume.GetCurrentRate()) : 0d;
+        }
+
+        /// <summary>The rate at which weight flows into the traveler: its weight's rate while it rises, else 0.</summary>
+        public double GetInflowWeightRate()
+        {
+            global::App.Support.AccumulatedValue weight = WeightState();
+            return weight != null ? Math.Max(0d, weight.GetCurrentRate()) : 0d;
+        }
+
+        /// <summary>
+        /// Takes up to the given volume out of the traveler (no more than it holds), its weight
+        /// going with it at the traveler's density; gives the volume taken.
+        /// </summary>
+        public void TransferVolume(double amount, out double moved)
+        {
+            moved = Math.Max(0d, Math.Min(amount, GetCurrentVolume()));
+            global::App.Support.AccumulatedValue volume = VolumeState();
+            if (volume != null && moved > 0d)
+            {
+                volume.SetTotal(GetCurrentVolume() - moved);
+            }
+            global::App.Support.AccumulatedValue weight = WeightState();
+            if (weight != null && moved > 0d)
+            {
+                weight.SetTotal(Math.Max(0d, GetCurrentWeight() - moved * GetDensity()));
+            }
+        }
+
+        /// <summary>Takes up to the given weight out of the traveler, as the volume that weighs that much; gives the weight taken.</summary>
+        public void TransferWeight(double amount, out double moved)
+        {
+            double density = GetDensity();
+            TransferVolume(amount / density, out double movedVolume);
+            moved = movedVolume * density;
+        }
 
         /// <summary>Tells which link a traveler entered or left.</summary>
         public sealed class LinkEventArgs : EventArgs
