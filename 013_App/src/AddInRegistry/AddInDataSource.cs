@@ -75,6 +75,12 @@ namespace AddInRegistry
 
         public void Bi() => MarkModified();
 
+        /// <summary>Tells those listening for changes of the project that it changed (so that what shows it is redrawn).</summary>
+        public void Refresh()
+        {
+            sourceChanged?.Invoke(this);
+        }
+
         /// <summary>Listens for changes of the project itself (its name).</summary>
         public void A(Action<AddInDataSource> handler) => sourceChanged += handler;
 

@@ -254,6 +254,12 @@ namespace AgentPopulations
 
         public ISelectionHandler SelectionHandler => selectionHandler;
 
+        /// <summary>Runs an action on the thread that shows the containers (the program's main window sets it at start).</summary>
+        public static Action<Action> UiInvoker { get; set; }
+
+        /// <summary>The time the container's animated elements are drawn at: the clock's present time.</summary>
+        public DateTime AnimationCurrentTime => DateTime.Now;
+
         public void SetSelectionHandler(ISelectionHandler handler)
         {
             selectionHandler = handler;

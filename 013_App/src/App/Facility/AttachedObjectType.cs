@@ -46,6 +46,9 @@ namespace App.Facility
             set => SetScope(value);
         }
 
+        /// <summary>The definition under the name the grid's model wrapper uses (the element the object is an instance of).</summary>
+        public FacilityModel Element => definition;
+
         /// <summary>The definition under the name the table and ride-log code use for the model holding the property definitions.</summary>
         public FacilityModel Model => definition;
 

@@ -735,6 +735,12 @@ namespace App.Facility
             aa.SetTracked(false);
             this.RaiseReferenceUnregistered(aa);
         }
+
+        /// <summary>
+        /// Takes an agent out of this run space: the one SetNewLocation registered it with when it
+        /// was placed here (as UnregisterToken).
+        /// </summary>
+        public void RemoveObject(global::AgentModel.Agent2 aa) => this.UnregisterToken(aa);
         #endregion
 
         #region Interface Processes

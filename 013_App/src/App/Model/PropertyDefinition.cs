@@ -33,6 +33,7 @@ namespace App.Model
         private string switchPropertyName;
         private readonly Dictionary<PropertyDefinitionSet, bool> localVisible = new Dictionary<PropertyDefinitionSet, bool>();
         private readonly Dictionary<PropertyDefinitionSet, string> localDescription = new Dictionary<PropertyDefinitionSet, string>();
+        private readonly Dictionary<PropertyDefinitionSet, string> localDefaultString = new Dictionary<PropertyDefinitionSet, string>();
 
         public PropertyDefinition(string name)
         {
@@ -151,6 +152,12 @@ namespace App.Model
         public string GetDefaultString(GalteZa.IPropertyDefinitions context)
         {
             return DefaultString;
+        }
+
+        /// <summary>The default among the given definitions: the one that set gave it (SetLocalDefaultString), else DefaultString.</summary>
+        public string GetDefaultString(PropertyDefinitionSet definitions)
+        {
+            return definitions != null && localDefaultString.TryGetValue(definitions, out string local) ? local : DefaultString;
         }
 
         public void SetDefaultString(GalteZa.IPropertyDefinitions context, string defaultString)
@@ -373,6 +380,17 @@ namespace App.Model
                 localDescription[definitions] = description;
             else
                 localDescription.Remove(definitions);
+        }
+
+        /// <summary>Gives the property another default among the given definitions only; null takes it back to DefaultString.</summary>
+        public void SetLocalDefaultString(string defaultString, PropertyDefinitionSet definitions)
+        {
+            if (definitions == null)
+                throw new ArgumentNullException(nameof(definitions));
+            if (defaultString != null)
+                localDefaultString[definitions] = defaultString;
+            else
+                localDefaultString.Remove(definitions);
         }
 
         /// <summary>The set this definition belongs to (set by the set when it is added).</summary>

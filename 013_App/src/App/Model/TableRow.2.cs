@@ -49,6 +49,13 @@ namespace App.Model
         }
     
 
+        /// <summary>The text of the named property's value when it names a property of the model; null otherwise.</summary>
+        public string GetReferenceStringValueFor(string name)
+        {
+            PropertyInstance property = GetProperty(name);
+            return property != null && property.IsAReference() ? property.StringValue : null;
+        }
+
         GalteZa.IPropertyReader GalteZa.IPropertyReaders.GetProperty(string Name) => GetProperty(Name);
 
         /// <summary>The row stays with its owner after an add-in has read it; reading holds nothing to release.</summary>

@@ -130,6 +130,15 @@ namespace App.Model
             property.StringValue = value;
         }
 
+        /// <summary>The text of the named property's value; an ArgumentException when the row has no such property.</summary>
+        public string GetValue(string name)
+        {
+            PropertyInstance property = GetProperty(name);
+            if (property == null)
+                throw new ArgumentException(null, nameof(name));
+            return property.StringValue;
+        }
+
         /// <summary>The default of the named property (its definition's default text), or null when the row has no such property.</summary>
         public object GetDefaultValueFor(string name) => GetProperty(name)?.GetDefinition().DefaultValue;
 
