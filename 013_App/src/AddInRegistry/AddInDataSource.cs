@@ -89,6 +89,8 @@ namespace AddInRegistry
         /// <summary>The values add-ins keep for the project while it is open.</summary>
         public GalteZa.Extensions.IAddInDataCache GetAddInDataCache() => addInDataCache;
 
+        public AgentStatistics.DataCache bb() => addInDataCache;
+
         /// <summary>A message for the user that does not stop anything (a warning while running, a finished import); the base shows none.</summary>
         public virtual void PassivelyNotify(object sender, string message, bool isError, Action<object> whenClicked = null)
         {

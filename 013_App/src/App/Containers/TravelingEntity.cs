@@ -29,6 +29,8 @@ namespace App.Containers
         private TransferNode destinationNode;
         private LinkRuntime currentLink;
         private LinkRuntime previousLink;
+        private TransferNode outgoingNode;
+        private TransferNode previousNode;
         private LinkRuntime donorLink;
         private Action<TravelingEntity> stateChanged;
         private bool destroyed;
@@ -177,8 +179,22 @@ namespace App.Containers
             linkChanged -= handler;
         }
 
-        /// <summary>The node the traveler is leaving by.</summary>
-        public TransferNode OutgoingNode { get; set; }
+        /// <summary>The node the traveler is leaving by; the one it had before is kept as its previous node.</summary>
+        public TransferNode OutgoingNode
+        {
+            get => outgoingNode;
+            set
+            {
+                if (outgoingNode != null && outgoingNode != value)
+                {
+                    previousNode = outgoingNode;
+                }
+                outgoingNode = value;
+            }
+        }
+
+        /// <summary>The node the traveler was at before its current node (PreviousNode); null while it has been at one node at most.</summary>
+        public TransferNode bJ() => previousNode;
 
         /// <summary>The tracer that follows this traveler along its planned path.</summary>
         public LinkDirectionTracer TraversalHandler { get; set; }
@@ -312,6 +328,17 @@ namespace App.Containers
         {
             return linkList.Count > 0 ? linkList[linkList.Count - 1] : null;
         }
+
+        /// <summary>The traveler's trailing link (TrailingLink): its tail link.</summary>
+        public LinkRuntime bK() => GetTailLink();
+
+        /// <summary>True while the traveler is in the parking station of a node.</summary>
+        public bool IsParked()
+        {
+            return currentStation != null && currentStation.ParentObjectRunSpace2 is TransferNode node && ReferenceEquals(node.IsReportable(), currentStation);
+        }
+
+        public bool bm() => IsParked();
 
         /// <summary>True while the traveler's head is on a link and moving.</summary>
         public bool IsHeadMoving()

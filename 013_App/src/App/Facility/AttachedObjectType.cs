@@ -261,6 +261,9 @@ namespace App.Facility
             return location;
         }
 
+        /// <summary>Whether turning the object moves it (its nodes then stay where they are); a plain object turns in place.</summary>
+        public virtual bool GetRotationChangesLocation() => false;
+
         /// <summary>Hears that the object's facility location and orientation were set up; the base has nothing to refresh.</summary>
         protected virtual void OnInitializeFacilityLocation(double x, double y, double z, global::App.Memory.DoubleVector3 orientation)
         {
