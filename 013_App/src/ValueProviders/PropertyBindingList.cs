@@ -2,6 +2,7 @@ using AddInRegistry;
 using AgentStatistics;
 using App.Definitions;
 using App.Facility;
+using App.Model;
 using App.Properties;
 using App.Support;
 using App.Support2;

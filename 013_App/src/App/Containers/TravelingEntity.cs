@@ -427,12 +427,11 @@ namespace App.Containers
             SetLocationState(EntityLocationTransitionState.None);
         }
 
-        /// <summary>Puts the traveler on the link, to move towards the given node at its end.</summary>
+        /// <summary>Puts the traveler on the link, at the given node's end of it.</summary>
         public void PlaceOnLink(LinkRuntime link, TransferNode node)
         {
-            currentLocationType = EntityLocationType.Link;
+            SetNewLocation(link, EntityLocationType.Link, node.Location);
             A(link);
-            DestinationNode = node;
         }
 
         /// <summary>Marks that the traveler turned around to go back the way it came.</summary>
