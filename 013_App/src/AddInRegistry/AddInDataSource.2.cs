@@ -16,9 +16,10 @@ namespace AddInRegistry
     /// The half of the project that names the models and experiments it reads and writes, and the
     /// libraries it refers to.
     /// </summary>
-    internal partial class AddInDataSource
+    internal partial class AddInDataSource : GalteZa.IDravoTra
     {
         private readonly List<ExperimentRunner> models = new List<ExperimentRunner>();
+        private ProjectModels modelsView;
         private readonly UpdateLock updateLock = new UpdateLock(null);
         private Action<ExperimentRunner> runnerAdded;
         private Action<ExperimentRunner> runnerRemoved;
@@ -51,6 +52,39 @@ namespace AddInRegistry
             models.RemoveAt(current);
             models.Insert(index, model);
             runnerMoved?.Invoke(model, index);
+        }
+
+        /// <summary>Whether the project is kept under source control (add-ins read and set it).</summary>
+        public bool SupportSourceControl { get; set; }
+
+        /// <summary>The project's models as add-ins see them: the model each of its runners runs.</summary>
+        GalteZa.IModels GalteZa.IDravoTra.Models => modelsView ??= new ProjectModels(this);
+
+        GalteZa.ILibraries GalteZa.IDravoTra.Libraries => GetModel();
+
+        /// <summary>The models of the project's runners, by position and by the runner's name.</summary>
+        private sealed class ProjectModels : GalteZa.IModels
+        {
+            private readonly AddInDataSource project;
+
+            public ProjectModels(AddInDataSource project)
+            {
+                this.project = project;
+            }
+
+            public int Count => project.models.Count;
+
+            public GalteZa.IModel this[int index] => project.models[index].GetFacility();
+
+            public GalteZa.IModel this[string name] => project.FindModel(name)?.GetFacility();
+
+            public IEnumerator<GalteZa.IModel> GetEnumerator()
+            {
+                foreach (ExperimentRunner model in project.models)
+                    yield return model.GetFacility();
+            }
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         /// <summary>The project's libraries: its own (the built-in one) and those it refers to.</summary>

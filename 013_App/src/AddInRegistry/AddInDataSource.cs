@@ -160,20 +160,29 @@ namespace AddInRegistry
         {
         }
 
-        /// <summary>The outcome of reading a project file: whether it was read, and the warnings reading it gave (null for none).</summary>
+        /// <summary>The outcome of reading a project file: whether it was read, and the warnings reading it gave, its own and those about what it depends on (null for none).</summary>
         public sealed class LoadResult
         {
             private readonly bool succeeded;
 
             public LoadResult(bool succeeded, IEnumerable<string> warnings)
+                : this(succeeded, warnings, null)
+            {
+            }
+
+            public LoadResult(bool succeeded, IEnumerable<string> warnings, IEnumerable<string> dependencyWarnings)
             {
                 this.succeeded = succeeded;
                 Warnings = warnings;
+                DependencyWarnings = dependencyWarnings;
             }
 
             public bool Succeeded() => succeeded;
 
             public IEnumerable<string> Warnings { get; }
+
+            /// <summary>The warnings about what the project depends on outside its file (libraries it refers to); null for none.</summary>
+            public IEnumerable<string> DependencyWarnings { get; }
         }
 
         /// <summary>
