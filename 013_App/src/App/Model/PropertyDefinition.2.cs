@@ -20,8 +20,50 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition : IGridObject
+    internal partial class PropertyDefinition : IGridObject, ISearchable
     {
+        /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
+        public string ProjectItemName()
+        {
+            FacilityModel facility = (Owner?.Owner as FacilityModel) ?? HXb?.Parent;
+            if (facility != null && facility.Runtime != null)
+                return facility.Runtime.Name;
+            return facility?.Name ?? Owner?.Owner?.Name;
+        }
+
+        public string ItemName() => Name;
+
+        public string ItemTypeName() => GetGridObjectClassName();
+
+        /// <summary>The property is found by its name and its description, as a state definition is.</summary>
+        public string GetNameForKey(object key)
+        {
+            if (key == global::AutoCompleteProviders.SearchKeys.NameKey)
+                return "Name";
+            if (key == global::AutoCompleteProviders.SearchKeys.DescriptionKey)
+                return "Description";
+            return null;
+        }
+
+        public string GetDisplayNameForKey(object key) => GetNameForKey(key);
+
+        public string SearchableValueFor(object key)
+        {
+            if (key == global::AutoCompleteProviders.SearchKeys.NameKey)
+                return Name;
+            if (key == global::AutoCompleteProviders.SearchKeys.DescriptionKey)
+                return Description;
+            return null;
+        }
+
+        /// <summary>Submits the name; the description only for a property the runner's own model defines.</summary>
+        public void SubmitToSearch(ISearchSink sink, AddInRegistry.ExperimentRunner runner)
+        {
+            sink.SetSearchItem(this, global::AutoCompleteProviders.SearchKeys.NameKey, runner);
+            if (IsOwnedBy(runner.GetRootContext()))
+                sink.SetSearchItem(this, global::AutoCompleteProviders.SearchKeys.DescriptionKey, runner);
+        }
+
         /// <summary>
         /// The table this property is a column of; null for a property that is no table column.
         /// The table's column set sets it when the column is added.

@@ -14,7 +14,7 @@ namespace App.Model
     /// by add-ins (IPropertyReaders: each value is the reader of its property) and its rows in the
     /// property grid.
     /// </summary>
-    internal sealed partial class TableRow : GalteZa.IPropertyReaders, IGridObject
+    internal sealed partial class TableRow : GalteZa.IPropertyReaders, IGridObject, Parsing.ISearchable
     {
         /// <summary>The object instance that owns the row, or null when a table or an element owns it.</summary>
         public ObjectInstance Instance => dvn as ObjectInstance;
@@ -54,6 +54,29 @@ namespace App.Model
         {
             PropertyInstance property = GetProperty(name);
             return property != null && property.IsAReference() ? property.StringValue : null;
+        }
+
+        /// <summary>The project item the row is found under: its owner's.</summary>
+        public string ProjectItemName() => (dvn as Parsing.ISearchable)?.ProjectItemName();
+
+        /// <summary>The name the row is found by: its owner's.</summary>
+        public string ItemName() => (dvn as Parsing.ISearchable)?.ItemName();
+
+        public string ItemTypeName() => GetGridObjectClassName();
+
+        /// <summary>A search key of the row is one of its values: its property's name.</summary>
+        public string GetNameForKey(object key) => (key as PropertyInstance)?.Name;
+
+        public string GetDisplayNameForKey(object key) => (key as PropertyInstance)?.GetDefinition().GetDisplayName(dvo);
+
+        /// <summary>The text a value is searched by: the value as entered.</summary>
+        public string SearchableValueFor(object key) => (key as PropertyInstance)?.HXJ;
+
+        /// <summary>Submits each of the row's values to the search, under the runner.</summary>
+        public void SubmitToSearch(Parsing.ISearchSink sink, AddInRegistry.ExperimentRunner runner)
+        {
+            foreach (PropertyInstance value in values)
+                sink.SetSearchItem(this, value, runner);
         }
 
         GalteZa.IPropertyReader GalteZa.IPropertyReaders.GetProperty(string Name) => GetProperty(Name);
