@@ -8,6 +8,40 @@ namespace AddInContexts
     internal partial class LoadContext
     {
         private IArchive archive;
+        private global::Containers.IContainerStore container;
+
+        /// <summary>A context for opening a project file: the project, and with it the model's services, are given before the load.</summary>
+        public LoadContext()
+            : this(null, ExperimentFormat.Default)
+        {
+        }
+
+        /// <summary>The project being read; its model's services serve the load.</summary>
+        public global::App.Drawing.FreeSpaceSteeringModel Project
+        {
+            get => project as global::App.Drawing.FreeSpaceSteeringModel;
+            set => project = value;
+        }
+
+        /// <summary>The container the project is read from; the entries beside the main XML are opened in its store.</summary>
+        public global::Containers.IContainerStore Container
+        {
+            get => container;
+            set
+            {
+                container = value;
+                SetStreamStore(value?.StreamStore);
+            }
+        }
+
+        /// <summary>Restores the views the project's file saved, once the project has been read.</summary>
+        public global::App.ListViews.ViewStateRestorer Restorer { get; set; }
+
+        /// <summary>Whether the first modifier key (Shift) was held when the load began.</summary>
+        public bool FirstModifierHeld { get; set; }
+
+        /// <summary>Whether the second modifier key (Control) was held when the load began.</summary>
+        public bool SecondModifierHeld { get; set; }
 
         /// <summary>The archive of the document being read, where the entries beside the main XML are opened (results, data files).</summary>
         public IArchive GetArchive() => archive;

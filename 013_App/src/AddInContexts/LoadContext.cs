@@ -16,6 +16,7 @@ namespace AddInContexts
         private readonly ModelContext modelContext;
         private ExperimentFormat format;
         private readonly List<LoadMessage> messages = new List<LoadMessage>();
+        private global::AddInRegistry.AddInDataSource project;
 
         public LoadContext(ModelContext modelContext, ExperimentFormat format)
         {
@@ -110,11 +111,18 @@ namespace AddInContexts
 
         public void A(ExperimentFormat format) => SetFormat(format);
 
-        public ModelContext GetContext() => modelContext;
+        /// <summary>The services of the model being loaded: those the context was made with, else those of the project it reads into.</summary>
+        public ModelContext GetContext() => modelContext ?? project?.ay();
 
-        public ModelContext GetModelContext() => modelContext;
+        public ModelContext GetModelContext() => GetContext();
 
-        public ModelContext C() => modelContext;
+        public ModelContext C() => GetContext();
+
+        /// <summary>Sets the project the load reads into.</summary>
+        public void A(global::AddInRegistry.AddInDataSource project)
+        {
+            this.project = project;
+        }
 
         public IReadOnlyList<LoadMessage> Messages => messages;
 

@@ -55,7 +55,11 @@ namespace AddInRegistry
 
         public string FilePath => HWl;
 
-        public string FileName => HWl;
+        public string FileName
+        {
+            get => HWl;
+            set => HWl = value;
+        }
 
         /// <summary>The project name a file path gives: the file's name without its extension.</summary>
         public static string l(string path) => Path.GetFileNameWithoutExtension(path);
