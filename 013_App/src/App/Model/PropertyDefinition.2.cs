@@ -116,6 +116,9 @@ namespace App.Model
         /// <summary>For element references: whether a value names one element of a list, picked with an index in brackets.</summary>
         public virtual bool ElementReferenceValueIsIndexed => false;
 
+        /// <summary>Whether the property's values name an element (of its element type, or any element).</summary>
+        public bool IsReferenceType() => ElementReferenceValueType != null || ElementReferenceValueIsAnyElement;
+
         /// <summary>Where the property's values come from when a kind of property takes them from elsewhere; null for its own values.</summary>
         internal virtual IValueSource ValueProvider => null;
 

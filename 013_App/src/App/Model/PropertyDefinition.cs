@@ -420,6 +420,9 @@ namespace App.Model
             return "Property";
         }
 
+        /// <summary>The kind of the property as the grid names it (the Object Type column of an export of a model's properties).</summary>
+        public string ObjectType => GetGridObjectClassName();
+
         public virtual string GetCategory(PropertyDefinitionSet definitions)
         {
             return CategoryName;
