@@ -23,6 +23,7 @@ namespace App.Facility
         private readonly List<RuntimeWarning> runtimeWarnings = new List<RuntimeWarning>();
         private readonly global::App.ResourceLocations.UpdateLock updateLock = new global::App.ResourceLocations.UpdateLock(null);
         private AttachedObjectType attachmentParent;
+        private readonly List<global::Engine.ValueKey> sizeList = new List<global::Engine.ValueKey>();
 
         /// <summary>The nodes placed with the object (its connectors); they move and turn with it.</summary>
         public readonly List<App.Containers.FacilityNode> AttachedNodes = new List<App.Containers.FacilityNode>();
@@ -81,6 +82,12 @@ namespace App.Facility
 
         /// <summary>The object's initial capacity (used with a fixed capacity type), under its short name.</summary>
         public global::App.Storage.ExpressionProperty Cn() => propertyGroup[FacilityModel.InitialCapacity] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The state whose value picks the object's current entry of its size list while it runs (CurrentSizeIndex), under its short name.</summary>
+        public StateReference Cp() => propertyGroup["CurrentSizeIndex"] as StateReference;
+
+        /// <summary>The object's size list: the sizes its current size index picks among while it runs; a copy of the object takes the same list.</summary>
+        public List<global::Engine.ValueKey> CV() => sizeList;
 
         /// <summary>The rule the object ranks the requests waiting for it by, under its short name.</summary>
         public global::App.Model.PropertyInstance CO() => propertyGroup["RankingRule"];
