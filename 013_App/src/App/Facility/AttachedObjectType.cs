@@ -89,6 +89,30 @@ namespace App.Facility
         /// <summary>The object's size list: the sizes its current size index picks among while it runs; a copy of the object takes the same list.</summary>
         public List<global::Engine.ValueKey> CV() => sizeList;
 
+        /// <summary>The work schedule the object's capacity follows when its capacity type is by work schedule, under its short name.</summary>
+        public global::App.Tables.PropertyAccessor CM() => propertyGroup["InitialWorkSchedule"] as global::App.Tables.PropertyAccessor;
+
+        /// <summary>The days that differ from the object's work schedule (date and day pattern per row), under its short name.</summary>
+        public global::App.Properties.RepeatGroup Cm() => propertyGroup["WorkDayExceptions"] as global::App.Properties.RepeatGroup;
+
+        /// <summary>The periods that differ from the object's work schedule (start, end, kind, value and cost multiplier per row), under its short name.</summary>
+        public global::App.Properties.RepeatGroup CN() => propertyGroup["WorkPeriodExceptions"] as global::App.Properties.RepeatGroup;
+
+        /// <summary>The cost rate of the object's idle capacity (its capacity not utilized), under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Ch() => propertyGroup["ResourceIdleCostRate"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The cost charged each time the object is used, under its short name.</summary>
+        public global::App.Storage.ExpressionProperty CI() => propertyGroup["ResourceCostPerUse"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The cost rate while the object's capacity is utilized, under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Ci() => propertyGroup["ResourceUsageCostRate"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>Whether the object's resource usage is logged, under its short name.</summary>
+        public global::App.Storage.BooleanProperty CJ() => propertyGroup["LogResourceUsage"] as global::App.Storage.BooleanProperty;
+
+        /// <summary>The expression giving the name the object shows while it runs (its custom display name), under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Cj() => propertyGroup["DisplayName"] as global::App.Storage.ExpressionProperty;
+
         /// <summary>The rule the object ranks the requests waiting for it by, under its short name.</summary>
         public global::App.Model.PropertyInstance CO() => propertyGroup["RankingRule"];
 
