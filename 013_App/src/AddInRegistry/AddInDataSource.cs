@@ -55,7 +55,11 @@ namespace AddInRegistry
 
         public string FilePath => HWl;
 
-        public string FileName => HWl;
+        public string FileName
+        {
+            get => HWl;
+            set => HWl = value;
+        }
 
         /// <summary>The project name a file path gives: the file's name without its extension.</summary>
         public static string l(string path) => Path.GetFileNameWithoutExtension(path);
@@ -75,6 +79,12 @@ namespace AddInRegistry
 
         public void Bi() => MarkModified();
 
+        /// <summary>Tells those listening for changes of the project that it changed (so that what shows it is redrawn).</summary>
+        public void Refresh()
+        {
+            sourceChanged?.Invoke(this);
+        }
+
         /// <summary>Listens for changes of the project itself (its name).</summary>
         public void A(Action<AddInDataSource> handler) => sourceChanged += handler;
 
@@ -82,6 +92,8 @@ namespace AddInRegistry
 
         /// <summary>The values add-ins keep for the project while it is open.</summary>
         public GalteZa.Extensions.IAddInDataCache GetAddInDataCache() => addInDataCache;
+
+        public AgentStatistics.DataCache bb() => addInDataCache;
 
         /// <summary>A message for the user that does not stop anything (a warning while running, a finished import); the base shows none.</summary>
         public virtual void PassivelyNotify(object sender, string message, bool isError, Action<object> whenClicked = null)
@@ -152,20 +164,29 @@ namespace AddInRegistry
         {
         }
 
-        /// <summary>The outcome of reading a project file: whether it was read, and the warnings reading it gave (null for none).</summary>
+        /// <summary>The outcome of reading a project file: whether it was read, and the warnings reading it gave, its own and those about what it depends on (null for none).</summary>
         public sealed class LoadResult
         {
             private readonly bool succeeded;
 
             public LoadResult(bool succeeded, IEnumerable<string> warnings)
+                : this(succeeded, warnings, null)
+            {
+            }
+
+            public LoadResult(bool succeeded, IEnumerable<string> warnings, IEnumerable<string> dependencyWarnings)
             {
                 this.succeeded = succeeded;
                 Warnings = warnings;
+                DependencyWarnings = dependencyWarnings;
             }
 
             public bool Succeeded() => succeeded;
 
             public IEnumerable<string> Warnings { get; }
+
+            /// <summary>The warnings about what the project depends on outside its file (libraries it refers to); null for none.</summary>
+            public IEnumerable<string> DependencyWarnings { get; }
         }
 
         /// <summary>

@@ -23,6 +23,7 @@ namespace App.Facility
         private readonly List<RuntimeWarning> runtimeWarnings = new List<RuntimeWarning>();
         private readonly global::App.ResourceLocations.UpdateLock updateLock = new global::App.ResourceLocations.UpdateLock(null);
         private AttachedObjectType attachmentParent;
+        private readonly List<global::Engine.ValueKey> sizeList = new List<global::Engine.ValueKey>();
 
         /// <summary>The nodes placed with the object (its connectors); they move and turn with it.</summary>
         public readonly List<App.Containers.FacilityNode> AttachedNodes = new List<App.Containers.FacilityNode>();
@@ -45,6 +46,9 @@ namespace App.Facility
             get => GetScope();
             set => SetScope(value);
         }
+
+        /// <summary>The definition under the name the grid's model wrapper uses (the element the object is an instance of).</summary>
+        public FacilityModel Element => definition;
 
         /// <summary>The definition under the name the table and ride-log code use for the model holding the property definitions.</summary>
         public FacilityModel Model => definition;
@@ -78,6 +82,36 @@ namespace App.Facility
 
         /// <summary>The object's initial capacity (used with a fixed capacity type), under its short name.</summary>
         public global::App.Storage.ExpressionProperty Cn() => propertyGroup[FacilityModel.InitialCapacity] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The state whose value picks the object's current entry of its size list while it runs (CurrentSizeIndex), under its short name.</summary>
+        public StateReference Cp() => propertyGroup["CurrentSizeIndex"] as StateReference;
+
+        /// <summary>The object's size list: the sizes its current size index picks among while it runs; a copy of the object takes the same list.</summary>
+        public List<global::Engine.ValueKey> CV() => sizeList;
+
+        /// <summary>The work schedule the object's capacity follows when its capacity type is by work schedule, under its short name.</summary>
+        public global::App.Tables.PropertyAccessor CM() => propertyGroup["InitialWorkSchedule"] as global::App.Tables.PropertyAccessor;
+
+        /// <summary>The days that differ from the object's work schedule (date and day pattern per row), under its short name.</summary>
+        public global::App.Properties.RepeatGroup Cm() => propertyGroup["WorkDayExceptions"] as global::App.Properties.RepeatGroup;
+
+        /// <summary>The periods that differ from the object's work schedule (start, end, kind, value and cost multiplier per row), under its short name.</summary>
+        public global::App.Properties.RepeatGroup CN() => propertyGroup["WorkPeriodExceptions"] as global::App.Properties.RepeatGroup;
+
+        /// <summary>The cost rate of the object's idle capacity (its capacity not utilized), under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Ch() => propertyGroup["ResourceIdleCostRate"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The cost charged each time the object is used, under its short name.</summary>
+        public global::App.Storage.ExpressionProperty CI() => propertyGroup["ResourceCostPerUse"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>The cost rate while the object's capacity is utilized, under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Ci() => propertyGroup["ResourceUsageCostRate"] as global::App.Storage.ExpressionProperty;
+
+        /// <summary>Whether the object's resource usage is logged, under its short name.</summary>
+        public global::App.Storage.BooleanProperty CJ() => propertyGroup["LogResourceUsage"] as global::App.Storage.BooleanProperty;
+
+        /// <summary>The expression giving the name the object shows while it runs (its custom display name), under its short name.</summary>
+        public global::App.Storage.ExpressionProperty Cj() => propertyGroup["DisplayName"] as global::App.Storage.ExpressionProperty;
 
         /// <summary>The rule the object ranks the requests waiting for it by, under its short name.</summary>
         public global::App.Model.PropertyInstance CO() => propertyGroup["RankingRule"];
@@ -257,6 +291,9 @@ namespace App.Facility
         {
             return location;
         }
+
+        /// <summary>Whether turning the object moves it (its nodes then stay where they are); a plain object turns in place.</summary>
+        public virtual bool GetRotationChangesLocation() => false;
 
         /// <summary>Hears that the object's facility location and orientation were set up; the base has nothing to refresh.</summary>
         protected virtual void OnInitializeFacilityLocation(double x, double y, double z, global::App.Memory.DoubleVector3 orientation)

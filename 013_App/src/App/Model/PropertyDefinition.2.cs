@@ -20,8 +20,50 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition : IGridObject
+    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource
     {
+        /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
+        public string ProjectItemName()
+        {
+            FacilityModel facility = (Owner?.Owner as FacilityModel) ?? HXb?.Parent;
+            if (facility != null && facility.Runtime != null)
+                return facility.Runtime.Name;
+            return facility?.Name ?? Owner?.Owner?.Name;
+        }
+
+        public string ItemName() => Name;
+
+        public string ItemTypeName() => GetGridObjectClassName();
+
+        /// <summary>The property is found by its name and its description, as a state definition is.</summary>
+        public string GetNameForKey(object key)
+        {
+            if (key == global::AutoCompleteProviders.SearchKeys.NameKey)
+                return "Name";
+            if (key == global::AutoCompleteProviders.SearchKeys.DescriptionKey)
+                return "Description";
+            return null;
+        }
+
+        public string GetDisplayNameForKey(object key) => GetNameForKey(key);
+
+        public string SearchableValueFor(object key)
+        {
+            if (key == global::AutoCompleteProviders.SearchKeys.NameKey)
+                return Name;
+            if (key == global::AutoCompleteProviders.SearchKeys.DescriptionKey)
+                return Description;
+            return null;
+        }
+
+        /// <summary>Submits the name; the description only for a property the runner's own model defines.</summary>
+        public void SubmitToSearch(ISearchSink sink, AddInRegistry.ExperimentRunner runner)
+        {
+            sink.SetSearchItem(this, global::AutoCompleteProviders.SearchKeys.NameKey, runner);
+            if (IsOwnedBy(runner.GetRootContext()))
+                sink.SetSearchItem(this, global::AutoCompleteProviders.SearchKeys.DescriptionKey, runner);
+        }
+
         /// <summary>
         /// The table this property is a column of; null for a property that is no table column.
         /// The table's column set sets it when the column is added.
@@ -73,6 +115,9 @@ namespace App.Model
 
         /// <summary>For element references: whether a value names one element of a list, picked with an index in brackets.</summary>
         public virtual bool ElementReferenceValueIsIndexed => false;
+
+        /// <summary>Whether the property's values name an element (of its element type, or any element).</summary>
+        public bool IsReferenceType() => ElementReferenceValueType != null || ElementReferenceValueIsAnyElement;
 
         /// <summary>Where the property's values come from when a kind of property takes them from elsewhere; null for its own values.</summary>
         internal virtual IValueSource ValueProvider => null;
