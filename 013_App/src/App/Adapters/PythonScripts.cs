@@ -42,6 +42,10 @@ namespace App.Adapters
 		}
 
 
+		internal static (StepScript script, string error) A(string path) => TryCreate(path);
+
+		internal RunStepScriptResult A(IPropertyReaders propReaders, IStepExecutionContext context) => RunStep(propReaders, context);
+
 		internal RunStepScriptResult RunStep(IPropertyReaders propReaders, IStepExecutionContext context)
 		{
 			if (_callable == null)
@@ -98,6 +102,14 @@ namespace App.Adapters
 		}
 
 
+		internal static (ImportScript script, string error) A(string path) => TryCreate(path);
+
+		/// <summary>Imports one table (the context names it).</summary>
+		public void A(IDictionary<string, string> optionValues, IImportContext context) => ImportTable(optionValues, context);
+
+		/// <summary>Imports in one step, the script choosing its tables.</summary>
+		public void a(IDictionary<string, string> optionValues, IImportContext context) => ImportTables(optionValues, context);
+
 		public void ImportTable(IDictionary<string, string> optionValues, IImportContext context)
 		{
 			using (Py.GIL())
@@ -142,6 +154,10 @@ namespace App.Adapters
 		}
 
 
+		internal static (ExportScript script, string error) A(string path) => TryCreate(path);
+
+		public void A(IDictionary<string, string> optionValues, IExportContext context) => Execute(optionValues, context);
+
 		public void Execute(IDictionary<string, string> optionValues, IExportContext context)
 		{
 			using (Py.GIL())
@@ -184,6 +200,8 @@ namespace ScriptHost
 		{
 			return _path;
 		}
+
+		public string a() => GetDirectory();
 
 		public string ParseError
 		{
@@ -317,6 +335,8 @@ namespace ScriptHost
 			Directory.SetCurrentDirectory(GetDirectory());
 			return new GilDirectoryScope(Py.GIL(), curDir);
 		}
+
+		internal IDisposable b() => EnterScriptScope();
 
 		public void Dispose()
 		{

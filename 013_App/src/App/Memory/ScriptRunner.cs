@@ -8,6 +8,7 @@ using System.Runtime;
 using WeltaNor;
 using Timeline;
 using App.Adapters;
+using ScriptHandle = App.Adapters.PythonScript;
 
 namespace App.Memory
 {
