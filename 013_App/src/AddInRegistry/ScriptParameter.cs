@@ -1,0 +1,58 @@
+using System.Xml;
+using Parsing;
+
+namespace AddInRegistry;
+
+/// <summary>
+/// One named value passed to an import or export script, kept by the script that owns it and
+/// saved inside that script's DataScriptParameter element.
+/// </summary>
+internal class ScriptParameter
+{
+    private readonly ScriptObjectBase owner;
+    private string name;
+    private string value;
+
+    /// <summary>
+    /// An empty parameter, filled when it is read from XML
+    /// </summary>
+    public ScriptParameter(ScriptObjectBase owner)
+    {
+        this.owner = owner;
+    }
+
+    public ScriptParameter(ScriptObjectBase owner, string name, string value)
+    {
+        this.owner = owner;
+        this.name = name;
+        this.value = value;
+    }
+
+    /// <summary>
+    /// The parameter's name
+    /// </summary>
+    public string aY() => name;
+
+    /// <summary>
+    /// The parameter's value, which may hold tokens the owner expands
+    /// </summary>
+    public string ay() => value;
+
+    /// <summary>
+    /// Writes the name and value as attributes of the element the owner has opened
+    /// </summary>
+    public void a(XmlWriter writer)
+    {
+        XmlHelper.B(writer, "Name", name);
+        XmlHelper.B(writer, "Value", value);
+    }
+
+    /// <summary>
+    /// Reads the name and value from the attributes of the current element
+    /// </summary>
+    public void B(XmlReader reader)
+    {
+        XmlHelper.A(reader, "Name", (string text) => name = text);
+        XmlHelper.A(reader, "Value", (string text) => value = text);
+    }
+}
