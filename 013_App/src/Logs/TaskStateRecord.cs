@@ -13,6 +13,7 @@ namespace Logs
     using Constraints;
     using Parsing;
     using Dorvetec.DorvetecEnums;
+    using TaskStateExpressionCollection = Constraints.TaskStateLogExpressionCollection;
 
     /// <summary>
     /// One span of time during which a task is in a given state. An end time of DateTime.MaxValue
