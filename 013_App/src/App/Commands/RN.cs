@@ -28,5 +28,13 @@ namespace App.Commands
         {
             expanded = value;
         }
+
+        public string GetName() => A();
+
+        public void SetName(string value) => A(value);
+
+        public bool IsEnabled() => a();
+
+        public void SetEnabled(bool value) => A(value);
     }
 }

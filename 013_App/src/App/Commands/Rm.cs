@@ -16,5 +16,9 @@ namespace App.Commands
         {
             groups = value;
         }
+
+        public RN[] GetItems() => A();
+
+        public void SetItems(RN[] value) => A(value);
     }
 }

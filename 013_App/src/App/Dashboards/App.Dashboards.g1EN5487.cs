@@ -9,6 +9,8 @@ using App.ResourceLocations;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
+using MaterialList = App.Commands.Rm;
+using MaterialItem = App.Commands.RN;
 
 namespace App.Dashboards
 {

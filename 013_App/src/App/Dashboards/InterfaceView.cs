@@ -13,6 +13,7 @@ using App.Commands;
 using Dorvetec.Subdermal;
 using Dorvetec;
 using App.Resources;
+using MaterialList = App.Commands.Rm;
 
 namespace App.Dashboards;
 
