@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using AddInRegistry;
+using App.Commands;
+using App.EditHelpers;
+using App.Model;
+using Commands;
+using Dorvetec;
+using PropertyGrid;
+
+namespace App.ResourceLogs
+{
+    /// <summary>
+    /// List view of a set of property definitions: a model's properties, or the run properties of
+    /// a scripted step. Rows follow the list they were built on.
+    /// </summary>
+    internal class PropertySource : ListViewBase<IItemDescriptor>
+    {
+        public readonly BindingList<IItemDescriptor> Items;
+
+        private readonly PropertyGridContext context;
+
+        protected override IBindingList ListViewItemsCore => Items;
+
+        public override List<string> AdditionalFieldNames => new List<string> { "ObjectType", "Description" };
+
+        /// <summary>
+        /// The properties of the project's model.
+        /// </summary>
+        public PropertySource(ProjectController parent, BindingList<PropertyDefinition> properties, ExperimentRunner project)
+            : this(parent, properties, (PropertyGridContext)project.aY())
+        {
+        }
+
+        /// <summary>
+        /// Properties owned by another context, such as a scripted step's run properties.
+        /// </summary>
+        public PropertySource(ProjectController parent, BindingList<PropertyDefinition> properties, PropertyGridContext context)
+            : base(parent)
+        {
+            Items = new DescriptorBindingList(parent, context, new IBindingList[] { properties });
+            this.context = context;
+        }
+
+        protected override PropertyGridContext ObjectSelectionContext => context;
+
+        public override bool CanRenameItem(IItemDescriptor item)
+        {
+            return item.Item is IOwnershipCheck && ((IOwnershipCheck)item.Item).IsOwnedBy(context);
+        }
+
+        /// <summary>
+        /// No view state of its own is saved.
+        /// </summary>
+        protected override string XmlViewStateElementName => null;
+    }
+}
