@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using AddInRegistry;
+using App.Commands;
+using App.Drawing;
+using App.Elements;
+using App.Expressions2;
+using App.Model;
+using App.Experimentation;
+using App.Support2;
+using Commands;
+using Logs;
+using PropertyGrid;
+
+namespace App.ViewStates
+{
+    /// <summary>
+    /// State observation log view, for the interactive run's results or the plan's. It subscribes
+    /// to grid selection on construction, so it must be disposed to unsubscribe.
+    /// </summary>
+    internal abstract class StateObservationSource : LogViewBase<StateRecord, StateLog, StateObservationLogExpression>, IDisposable
+    {
+        protected StateObservationSource(ProjectController controller, ExperimentRunner runner) : base(controller, runner)
+        {
+            GetAppUI().AddSelectionChanged(OnObjectSelected);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                GetAppUI().RemoveSelectionChanged(OnObjectSelected);
+            }
+        }
+
+        public override IBindingList Log => GetLogsFrom(GetProject()).StateObservationLog();
+
+        public override ExportableLogBase ExportableLog => GetProject().aY().GetStateObservationLog();
+
+        public override LogExpressionCollection<StateObservationLogExpression> LogExpressions => GetProject().aY().GetTaskSet();
+
+        public override void AddExpression()
+        {
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), LocalizedStrings.AddResourceStateObservationLogExpression()));
+        }
+
+        /// <summary>
+        /// Only an expression owned by this view's selection context may be removed.
+        /// </summary>
+        public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
+
+        public override void RemoveActiveExpression()
+        {
+            if (CanRemoveActiveExpression)
+            {
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveResourceStateObservationLogExpression()));
+                activeExpression = null;
+            }
+        }
+
+        public override void ColumnSelected(string columnName)
+        {
+            // Cleared first, so a column with no matching expression leaves nothing selected.
+            activeExpression = null;
+            if (columnName != null && GetEnvironment().IsSelected())
+            {
+                foreach (StateObservationLogExpression expression in GetProject().aY().GetTaskSet())
+                {
+                    if (expression.GetName() == columnName)
+                    {
+                        activeExpression = expression;
+                        break;
+                    }
+                }
+            }
+            GetAppUI().Select(activeExpression, SelectionContext, null);
+            if (activeExpression != null)
+            {
+                RaiseColumnNeedsSelected(activeExpression.GetName());
+            }
+        }
+
+        private void OnObjectSelected(IGridObject item)
+        {
+            if (item is StateObservationLogExpression expression)
+            {
+                RaiseColumnNeedsSelected(expression.GetName());
+            }
+        }
+
+        public override string Description => LocalizedStrings.StateObservationLogViewDescription;
+
+        public override IEnumerable<object> SelectedObjects => new List<object> { activeExpression };
+
+        public override bool OwnsObject(object instance) => instance is StateObservationLogExpression;
+
+        public override bool SelectObject(object instance, string columnName)
+        {
+            if (instance is StateObservationLogExpression expression)
+            {
+                activeExpression = expression;
+                RaiseColumnNeedsSelected(expression.GetName());
+                return true;
+            }
+            return false;
+        }
+    }
+}
