@@ -8,7 +8,7 @@ using System.Runtime;
 using WeltaNor;
 using Timeline;
 using App.Adapters;
-using ScriptHandle = App.Adapters.PythonScript;
+using ScriptHandle = ScriptHost.PythonScript;
 
 namespace App.Memory
 {
