@@ -45,6 +45,8 @@ namespace App.ListViews
             GetController().GetProjectContext().HUX.A(new AddRateTableCommand(facility, new RateTable(facility.GetUniqueName("RateTable"))));
         }
 
+        public void AddItem() => AddRateTable();
+
         /// <summary>
         /// Adds a rate table at the end of the model's rate tables; Undo removes it.
         /// </summary>

@@ -50,7 +50,7 @@ namespace App.ResourceLogs
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetQueueSet(), LocalizedStrings.AddResourceMaterialUsageExpression()));
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetQueueSet(), LocalizedStrings.AddMaterialUsageLogExpression()));
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetQueueSet(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveResourceMaterialUsageExpression()));
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetQueueSet(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveMaterialUsageLogExpression()));
                 activeExpression = null;
             }
         }
@@ -119,6 +119,23 @@ namespace App.ResourceLogs
                     GetAppUI().GetHostWindow().OpenLink(fileName);
                 }
             }
+        }
+
+        /// <summary>
+        /// Clears the filter the user set in the view's grid.
+        /// </summary>
+        internal void ClearFilter()
+        {
+            if (GetLogView() != null)
+            {
+                GetLogView().FilterString = null;
+            }
+            FilterChanged();
+        }
+
+        internal bool HasFilter()
+        {
+            return !string.IsNullOrWhiteSpace(GetLogView()?.FilterString);
         }
 
         public override string Description => LocalizedStrings.MaterialUsageLogViewDescription();

@@ -134,6 +134,27 @@ namespace App.ResourceLogs
             FilterChanged();
         }
 
+        internal void ClearFilter()
+        {
+            resourceNameFilter = null;
+            filterString = null;
+            if (GetLogView() != null)
+            {
+                GetLogView().FilterString = null;
+            }
+            FilterChanged();
+        }
+
+        /// <summary>
+        /// The live view's filter, which the user may have changed in the grid, is preferred over
+        /// the one set here.
+        /// </summary>
+        internal bool HasActiveFilter()
+        {
+            var value = GetLogView() != null ? GetLogView().FilterString : filterString;
+            return !string.IsNullOrWhiteSpace(value);
+        }
+
         public override string GetFilterString() => filterString;
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace App.ViewStates
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), LocalizedStrings.AddResourceStateObservationLogExpression()));
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), LocalizedStrings.AddStateObservationLogExpression()));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace App.ViewStates
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveResourceStateObservationLogExpression()));
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveStateObservationLogExpression()));
                 activeExpression = null;
             }
         }
@@ -93,6 +93,23 @@ namespace App.ViewStates
             {
                 RaiseColumnNeedsSelected(expression.GetName());
             }
+        }
+
+        /// <summary>
+        /// Clears the filter the user set in the view's grid.
+        /// </summary>
+        internal void ClearFilter()
+        {
+            if (GetLogView() != null)
+            {
+                GetLogView().FilterString = null;
+            }
+            FilterChanged();
+        }
+
+        internal bool HasFilter()
+        {
+            return !string.IsNullOrWhiteSpace(GetLogView()?.FilterString);
         }
 
         public override string Description => LocalizedStrings.StateObservationLogViewDescription;
