@@ -46,12 +46,12 @@ namespace Commands
 			if (onClosed == null)
 			{
 				// Shown as a dialog: the call returns once the editor is closed.
-				editor.Edit(collection.CollectionNameFormat, null);
+				editor.Edit(Title, null);
 				OnEditorClosed();
 			}
 			else
 			{
-				editor.Edit(collection.CollectionNameFormat, () =>
+				editor.Edit(Title, () =>
 				{
 					OnEditorClosed();
 					onClosed(true);
@@ -102,14 +102,19 @@ namespace Commands
 		}
 
 		/// <summary>
-		/// The text of a row in the list (the row object's name) and whether it is the row being
-		/// edited.
+		/// The text of a row in the list (the collection's name format filled with the row's
+		/// number, counted from 1) and whether it is the row being edited.
 		/// </summary>
 		public void GetDisplayInfoForRow(int row, out string displayString, out bool isCurrent)
 		{
-			displayString = IsRow(row) ? collection[row].GetGridObjectInstanceName() : string.Empty;
+			displayString = string.Format(collection.CollectionNameFormat, row + 1);
 			isCurrent = row == currentRow;
 		}
+
+		/// <summary>
+		/// The editor's title: the collection's name format with no row number.
+		/// </summary>
+		private string Title => string.Format(collection.CollectionNameFormat, string.Empty).Trim();
 
 		/// <summary>
 		/// Adds a row at the end and makes it the current one.
@@ -206,7 +211,7 @@ namespace Commands
 
 		private void OnCollectionNameChanged(object sender, EventArgs e)
 		{
-			editor?.SetTitle(collection.CollectionNameFormat);
+			editor?.SetTitle(Title);
 		}
 
 		/// <summary>
