@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using App.Experimentation;
 using Commands;
+using Csv;
 using Dorvetec;
 using GalteZa;
 
@@ -95,6 +97,30 @@ internal class ExperimentSensitivity
         }
         _records.RaiseListChangedEvents = true;
         _records.ResetBindings();
+    }
+
+    /// <summary>
+    /// The names of the experiment's scenarios, any of which can be analysed.
+    /// </summary>
+    public IEnumerable<string> v() => this._experiment.GetScenarios().Select(x => x.InstanceName);
+
+    /// <summary>
+    /// The name of the analysed scenario, or null when none is.
+    /// </summary>
+    public string? W() => this._scenario?.InstanceName;
+
+    /// <summary>
+    /// Analyses the scenario with this name; an unknown or null name leaves none analysed, which
+    /// empties the records.
+    /// </summary>
+    public void D(string name)
+    {
+        this._scenario = null;
+        if (name != null)
+        {
+            this._scenario = this._experiment.GetScenarios().FirstOrDefault(x => NameComparer.AreEqual(x.InstanceName, name)) as ExperimentScenario;
+        }
+        Recompute();
     }
 
     /// <summary>
