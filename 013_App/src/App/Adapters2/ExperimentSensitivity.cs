@@ -54,7 +54,7 @@ internal class ExperimentSensitivity
     private void OnExperimentListChanged(object? sender, ListChangedEventArgs e)
     {
         // Only the removal of the analysed scenario picks another; other list changes leave it.
-        if (this._scenario == null || !this._experiment.GetScenarios().Contains(this._scenario))
+        if (this._scenario != null && !this._experiment.GetScenarios().Contains(this._scenario))
         {
             UpdateScenario();
         }
