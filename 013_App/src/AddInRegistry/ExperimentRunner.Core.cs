@@ -140,6 +140,8 @@ internal sealed partial class ExperimentRunner
 
 	private EventHandler runFinished;
 
+	private ExperimentHandler warningReported;
+
 	private EventHandler stopping;
 
 	private EventHandler stopped;

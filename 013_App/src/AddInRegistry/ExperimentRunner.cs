@@ -505,6 +505,22 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 		this.ReplacementRequested -= value;
 	}
 
+	/// <summary>
+	/// Adds a handler told of each warning a run of this model reports.
+	/// </summary>
+	public void AddCompleted(ExperimentHandler value)
+	{
+		this.warningReported += value;
+	}
+
+	internal void RaiseCompleted(SimulationRun run, WarningEventArgs args)
+	{
+		if (this.warningReported != null)
+		{
+			this.warningReported(run, args);
+		}
+	}
+
 	private void RaiseRunCompleted()
 	{
 		if (this.runFinished != null)

@@ -171,8 +171,9 @@ namespace AddInRegistry
         private StockReserverPool moveTracker;
         private CandidatePool elementCounter;
         private StockReservationPool elementMover;
-        private Jd locationTracker;
+        private global::Allocation.AllocationBatchPool locationTracker;
         private Je objectNavigator;
+        private global::Allocation.AllocationLinePool linePool;
         private AllocationGroupPool arrivalTracker;
         private SamplePool valueTimer;
         public readonly Dictionary<string, object> ModelVariables;
@@ -1843,14 +1844,24 @@ namespace AddInRegistry
             return elementMover;
         }
 
-        internal Jd GetLocationTracker()
+        internal global::Allocation.AllocationBatchPool GetLocationTracker()
         {
             if (locationTracker == null)
             {
-                locationTracker = new Jd(this);
+                locationTracker = new global::Allocation.AllocationBatchPool(this);
             }
 
             return locationTracker;
+        }
+
+        internal global::Allocation.AllocationLinePool GetLinePool()
+        {
+            if (linePool == null)
+            {
+                linePool = new global::Allocation.AllocationLinePool(this);
+            }
+
+            return linePool;
         }
 
         internal Je GetObjectNavigator()

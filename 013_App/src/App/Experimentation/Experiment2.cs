@@ -256,9 +256,11 @@ namespace App.Experimentation
 			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
 		}
 
-		public bool IsModified() => isDirty;
+		// The experiment manager hands this flag to the scenario generator as its generateNames
+		// switch: it is the "use control values when generating scenario names" setting.
+		public bool IsModified() => GetShowProgress();
 
-		public void SetModified(bool value) => isDirty = value;
+		public void SetModified(bool value) => SetShowProgress(value);
 
 		public List<GalteZa.IExperimentParameter> Ct() => experimentParameters;
 
