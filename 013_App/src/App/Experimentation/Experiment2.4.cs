@@ -180,11 +180,11 @@ namespace App.Experimentation
         {
             get
             {
-                return Model2.GetSettings().RunEndType;
+                return (RunEndingTimeType)Model2.GetSettings().RunEndType;
             }
             set
             {
-                Model2.GetSettings().RunEndType = value;
+                Model2.GetSettings().RunEndType = (global::Dorvetec.RunEndType)value;
             }
         }
 
@@ -625,6 +625,156 @@ namespace App.Experimentation
         bool IList.Contains(object value) => ((IList)Instances()).Contains(value);
 
         int IList.IndexOf(object value) => ((IList)Instances()).IndexOf(value);
+
+        // The scenarios are the experiment's instances. A scenario made by AddNew stays pending
+        // until the next AddNew or EndNew commits it, or CancelNew takes it out again.
+        private int pendingNewIndex = -1;
+
+        object IBindingList.AddNew()
+        {
+            ((ICancelAddNew)this).EndNew(pendingNewIndex);
+            // The new instance adds itself to the instances when it is made.
+            ObjectInstance scenario = CreateInstance(null);
+            pendingNewIndex = Instances().IndexOf(scenario);
+            A(new ListChangedEventArgs(ListChangedType.ItemAdded, pendingNewIndex));
+            return scenario;
+        }
+
+        void ICancelAddNew.CancelNew(int itemIndex)
+        {
+            if (pendingNewIndex >= 0 && pendingNewIndex == itemIndex)
+            {
+                ((IList)this).RemoveAt(itemIndex);
+            }
+        }
+
+        void ICancelAddNew.EndNew(int itemIndex)
+        {
+            if (pendingNewIndex >= 0 && pendingNewIndex == itemIndex)
+            {
+                pendingNewIndex = -1;
+            }
+        }
+
+        bool IBindingList.AllowEdit => true;
+
+        bool IBindingList.AllowNew => true;
+
+        bool IBindingList.AllowRemove => true;
+
+        bool IBindingList.SupportsChangeNotification => true;
+
+        bool IBindingList.SupportsSearching => false;
+
+        bool IBindingList.SupportsSorting => false;
+
+        bool IBindingList.IsSorted => false;
+
+        ListSortDirection IBindingList.SortDirection => ListSortDirection.Ascending;
+
+        PropertyDescriptor IBindingList.SortProperty => null;
+
+        void IBindingList.AddIndex(PropertyDescriptor property)
+        {
+        }
+
+        void IBindingList.RemoveIndex(PropertyDescriptor property)
+        {
+        }
+
+        void IBindingList.ApplySort(PropertyDescriptor property, ListSortDirection direction) => throw new NotSupportedException();
+
+        void IBindingList.RemoveSort() => throw new NotSupportedException();
+
+        int IBindingList.Find(PropertyDescriptor property, object key) => throw new NotSupportedException();
+
+        bool IList.IsFixedSize => false;
+
+        bool IList.IsReadOnly => false;
+
+        object IList.this[int index]
+        {
+            get => Instances()[index];
+            set
+            {
+                Instances()[index] = (ObjectInstance)value;
+                A(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
+            }
+        }
+
+        int IList.Add(object value)
+        {
+            ObjectInstance scenario = (ObjectInstance)value;
+            if (!Instances().Contains(scenario))
+            {
+                Instances().Add(scenario);
+            }
+            int index = Instances().IndexOf(scenario);
+            A(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+            return index;
+        }
+
+        void IList.Insert(int index, object value)
+        {
+            Instances().Insert(index, (ObjectInstance)value);
+            if (pendingNewIndex >= index)
+            {
+                pendingNewIndex++;
+            }
+            A(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+        }
+
+        void IList.Remove(object value)
+        {
+            int index = Instances().IndexOf((ObjectInstance)value);
+            if (index >= 0)
+            {
+                ((IList)this).RemoveAt(index);
+            }
+        }
+
+        void IList.RemoveAt(int index)
+        {
+            ObjectInstance scenario = Instances()[index];
+            if (pendingNewIndex == index)
+            {
+                pendingNewIndex = -1;
+            }
+            else if (pendingNewIndex > index)
+            {
+                pendingNewIndex--;
+            }
+            // Destroying the instance takes it out of the instances and of the model's validation
+            // errors.
+            DestroyInstance(scenario);
+            A(new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
+        }
+
+        void IList.Clear()
+        {
+            pendingNewIndex = -1;
+            foreach (ObjectInstance scenario in Instances().ToArray())
+            {
+                DestroyInstance(scenario);
+            }
+            A(new ListChangedEventArgs(ListChangedType.Reset, -1));
+        }
+
+        public int GroupImportance => 0;
+
+        public string DisplayName => Name;
+
+        public string ObjectType => GetGridObjectClassName();
+
+        public string Category => null;
+
+        public int IconIndex => -1;
+
+        public int StateIconIndex => -1;
+
+        public System.Drawing.Image Icon => null;
+
+        public string Summary => null;
 
         public object Item => this;
 
