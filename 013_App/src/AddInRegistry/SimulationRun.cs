@@ -3865,7 +3865,7 @@ namespace AddInRegistry
             // holds. A return of true tells the clock that progress was made.
             if (candidateQueue != null && candidateQueue.Count() > 0)
             {
-                using (ProfilerScope? scope = GetProfileTimer()?.a("Scan Conditions", null))
+                using (PerformanceMonitor.ProfilerScope? scope = GetProfileTimer()?.a("Scan Conditions", null))
                 {
                     for (QueueItem<ConditionWatcher> item = candidateQueue.First(); item != null; item = item.g())
                     {
