@@ -50,7 +50,7 @@ namespace Logs
 			// side effects.
 			if (this.model != null & subscribeModel)
 			{
-				this.model.AddReplacementRequested(this.UpdateStartTime);
+				this.model.AddReplacementRequested(new EventHandler(this.UpdateStartTime));
 			}
 
 			// With disconnect set, the list never hears about expression edits, so expression

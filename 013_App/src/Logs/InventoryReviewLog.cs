@@ -45,7 +45,7 @@ namespace Logs
 		{
 			m_hasLogExpressions = hasLogExpressions;
 			if (m_hasLogExpressions != null)
-				m_hasLogExpressions.AddReplacementRequested(hasLogExpressions_ProjectChanged);
+				m_hasLogExpressions.AddReplacementRequested(new EventHandler(hasLogExpressions_ProjectChanged));
 
 			// Column events are wired only when a facility model exists at construction time; a
 			// model attached later is not picked up by this instance.

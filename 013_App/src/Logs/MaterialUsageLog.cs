@@ -48,7 +48,7 @@ namespace Logs
 		{
 			m_hasLogExpressions = hasLogExpressions;
 			if (m_hasLogExpressions != null)
-				m_hasLogExpressions.AddReplacementRequested(hasLogExpressions_ProjectChanged);
+				m_hasLogExpressions.AddReplacementRequested(new EventHandler(hasLogExpressions_ProjectChanged));
 
 			if (!ignored && m_hasLogExpressions != null && m_hasLogExpressions.GetFacilityModel() != null)
 			{

@@ -369,7 +369,7 @@ namespace Logs
             {
                 // Keeps _startTime in step with the experiment's start time, which the offset
                 // columns are measured from.
-                _experiment.AddReplacementRequested(UpdateStartTime);
+                _experiment.AddReplacementRequested(new EventHandler(UpdateStartTime));
             }
             // A log loaded for the database does not follow changes to the model's expression
             // list.

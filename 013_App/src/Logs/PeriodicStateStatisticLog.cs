@@ -40,7 +40,7 @@ namespace Logs
             _runner = runner;
             // The start time is refreshed whenever a replacement is requested. It is the base for
             // the rows' offset columns.
-            _runner?.AddReplacementRequested(UpdateStartTime);
+            _runner?.AddReplacementRequested(new EventHandler(UpdateStartTime));
             // skipSubscriptions lets a log be built without hooking the expression set's events.
             if (!skipSubscriptions && _runner != null && _runner.aY() != null)
             {

@@ -47,7 +47,7 @@ namespace Logs {
         public PeriodicStatisticLog(ExperimentRunner runContext, bool suppressEvents = false) {
             this.runContext = runContext;
             if (this.runContext != null) {
-                this.runContext.AddReplacementRequested(this.OnRunContextChanged);
+                this.runContext.AddReplacementRequested(new EventHandler(this.OnRunContextChanged));
             }
 
             if (!suppressEvents && this.runContext != null && this.runContext.aY() != null) {

@@ -53,7 +53,7 @@ namespace Logs
             {
                 // Keeps runStartTime in step with the owner's settings, which the record offsets
                 // depend on.
-                owner.AddReplacementRequested(UpdateRunStartTime);
+                owner.AddReplacementRequested(new EventHandler(UpdateRunStartTime));
             }
             if (!disableEventHandling && owner != null && owner.aY() != null)
             {

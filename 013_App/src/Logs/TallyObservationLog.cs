@@ -102,7 +102,7 @@ namespace Logs
             if (_owner != null)
             {
                 // Caches the run start time when a run begins so TimeOffset can be computed.
-                _owner.AddReplacementRequested(OwnerModelRunner_ModelRunStarting);
+                _owner.AddReplacementRequested(new EventHandler(OwnerModelRunner_ModelRunStarting));
             }
             // noeventing skips the model list subscriptions, so such a log does not follow later
             // changes to the expression definitions.

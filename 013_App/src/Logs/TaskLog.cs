@@ -49,7 +49,7 @@ namespace Logs
             {
                 // The origin time is read again from the settings each time a replacement is
                 // requested. Start and end offsets are measured from it.
-                myExpressionHook.AddReplacementRequested(UpdateOriginTime);
+                myExpressionHook.AddReplacementRequested(new EventHandler(UpdateOriginTime));
             }
 
             // Expression handlers are hooked up only when there is an owner with a facility, and

@@ -71,7 +71,7 @@ namespace Logs
 			this.taskStateLogbook = taskStateLogbook;
 			if (this.taskStateLogbook != null)
 			{
-				this.taskStateLogbook.AddReplacementRequested(OnModelChanged);
+				this.taskStateLogbook.AddReplacementRequested(new EventHandler(OnModelChanged));
 			}
 
 			// Schedule logs do not subscribe to expression changes and get no updates from them.

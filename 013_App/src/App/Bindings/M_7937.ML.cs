@@ -49,7 +49,7 @@ namespace App.Bindings
            runner = host;
            
            if (runner != null)
-               runner.AddReplacementRequested(this.OnRunnerEvent);
+               runner.AddReplacementRequested(new EventHandler(this.OnRunnerEvent));
            
            if (!skipExpressionEvents && runner?.GetModel() != null)
            {

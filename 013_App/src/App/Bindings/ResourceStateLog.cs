@@ -57,7 +57,7 @@ namespace App.Bindings {
       if (_parent != null & connectToResetStatisticsEvent) {
         // The start time is refreshed whenever the parent raises this event; without a parent it
         // stays at its default value.
-        _parent.AddReplacementRequested(_resourceResetStatisticsHandler);
+        _parent.AddReplacementRequested(new EventHandler(_resourceResetStatisticsHandler));
       }
 
       // Callers loading a detached copy can suppress these subscriptions; the handlers assume aY()

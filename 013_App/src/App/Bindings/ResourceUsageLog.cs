@@ -215,7 +215,7 @@ namespace App.Bindings {
             // The single & evaluates both operands, but the branch is still taken only when runner
             // is non-null and trackStartTime is true.
             if (this.runner != null & trackStartTime) {
-                this.runner.AddReplacementRequested(this.UpdateStartTime);
+                this.runner.AddReplacementRequested(new EventHandler(this.UpdateStartTime));
             }
             // The expression events are subscribed only when there is a model; the parameterless
             // binding constructor passes a null runner and so subscribes to nothing.

@@ -52,7 +52,7 @@ namespace App.Definitions
             m_saeModel = model;
 
             if(m_saeModel != null)
-                m_saeModel.AddReplacementRequested(SaeModel_ModelResetEvent);
+                m_saeModel.AddReplacementRequested(new EventHandler(SaeModel_ModelResetEvent));
             
             if (!createAndSetNullUsageLogCollections)
             {

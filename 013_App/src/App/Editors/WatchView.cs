@@ -490,7 +490,7 @@ namespace App.Editors
                 if (watchSource is not null)
                 {
                     watchSource.GetModel().RemoveResumed(OnEnableTree);
-                    watchSource.GetModel().RemoveReplacementRequested(OnDisableTree);
+                    watchSource.GetModel().RemoveReplacementRequested(new EventHandler(OnDisableTree));
                     watchSource.GetModel().RemoveChanged(OnChange);
                     watchSource.GetModel().RemoveValuesChanged(OnValuesChanged);
                     watchSource.GetModel().RemoveStateChanged2(OnStateChanged2);
@@ -529,7 +529,7 @@ namespace App.Editors
                     watchSource.GetModel().AddStateChanged2(OnStateChanged2);
                     watchSource.GetModel().AddValuesChanged(OnValuesChanged);
                     watchSource.GetModel().AddChanged(OnChange);
-                    watchSource.GetModel().AddReplacementRequested(OnDisableTree);
+                    watchSource.GetModel().AddReplacementRequested(new EventHandler(OnDisableTree));
                     watchSource.GetModel().AddResumed(OnEnableTree);
                 }
             }

@@ -61,14 +61,14 @@ namespace App.Expressions
 
 		private void Subscribe()
 		{
-			runner.AddReplacementRequested(OnRunSpaceChanged);
+			runner.AddReplacementRequested(new EventHandler(OnRunSpaceChanged));
 			runner.E(OnRunSpaceRefreshed);
 			runner.B(OnRunSpaceReset);
 		}
 
 		private void Unsubscribe()
 		{
-			runner.RemoveReplacementRequested(OnRunSpaceChanged);
+			runner.RemoveReplacementRequested(new EventHandler(OnRunSpaceChanged));
 			runner.e(OnRunSpaceRefreshed);
 			runner.b(OnRunSpaceReset);
 		}
