@@ -583,7 +583,7 @@ namespace Commands
         /// </summary>
         private SceneView ActiveViewContext()
         {
-            return GetActiveLink() ?? PrimaryViewTarget;
+            return (SceneView)GetActiveLink() ?? PrimaryViewTarget;
         }
 
         /// <summary>

@@ -730,7 +730,7 @@ internal sealed partial class ProjectController : IDisposable
 	{
 		// Falls back from the active view to the primary target, then to the type-43 view. The
 		// result is null only when all three are null.
-		return GetActiveView2() ?? PrimaryViewTarget ?? GetViewForType43();
+		return (SceneView)GetActiveView2() ?? (SceneView)PrimaryViewTarget ?? GetViewForType43();
 	}
 
 	private void QueryHasActiveView(CommandItem command)
