@@ -192,6 +192,8 @@ namespace Csv
             return Flatten(items, children);
         }
 
+        public static IEnumerable<T> A<T>(IEnumerable<T> items, Func<T, IEnumerable<T>> children) => Flatten(items, children);
+
         /// <summary>
         /// Returns each item followed by the items the selector gives for it.
         /// </summary>
