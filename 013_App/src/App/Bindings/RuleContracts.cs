@@ -35,6 +35,14 @@ namespace App.Bindings
 		public int MinY;
 		public int MaxX;
 		public int MaxY;
+		/// <summary>The number of process steps in the model (ModelValidator.CreateSnapshot).</summary>
+		public int Cpr;
+		/// <summary>The number of elements in the model.</summary>
+		public int CpS;
+		/// <summary>The number of resource logic items in the model.</summary>
+		public int Cps;
+		/// <summary>The number of table items in the model.</summary>
+		public int CpT;
 	}
 
 	internal interface IRulePropertySource
