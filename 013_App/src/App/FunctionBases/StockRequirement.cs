@@ -649,6 +649,69 @@ namespace App.FunctionBases
         {
             get { return OwnerObjectRunSpace; }
         }
+
+        // The material requirement's view of this demand, under the names IMaterialRequirement gives.
+        TokenRunSpace IMaterialRequirement.ParentToken
+        {
+            get { return TokenRunSpace; }
+        }
+
+        ObjectRunSpace IMaterialRequirement.ParentObjectDef
+        {
+            get { return OwnerObjectRunSpace; }
+        }
+
+        InventoryElementRunSpace IMaterialRequirement.MaterialRunSpace
+        {
+            get { return SourceItem; }
+        }
+
+        BreakpointRunSpace IMaterialRequirement.SiteObjectRunSpace
+        {
+            get { return StockLocation; }
+        }
+
+        BillOfMaterialsGroupRunSpace IMaterialRequirement.BillOfMaterialsGroupRunSpace
+        {
+            get { return ComponentItem; }
+        }
+
+        BillOfMaterialsRunSpace IMaterialRequirement.BillOfMaterialsRunSpace
+        {
+            get { return LotItem; }
+        }
+
+        /// <summary>
+        /// The component name; the traces show it where MaterialAvailabilityConstraint shows its
+        /// ComponentID.
+        /// </summary>
+        string IMaterialRequirement.MaterialName
+        {
+            get { return ComponentID; }
+        }
+
+        /// <summary>
+        /// The lot name; the traces show it where MaterialAvailabilityConstraint shows its LotID.
+        /// </summary>
+        string IMaterialRequirement.MaterialDisplayName
+        {
+            get { return LotID; }
+        }
+
+        QuantityRangeRequirement IMaterialRequirement.AlternativeBOM
+        {
+            get { return Holder; }
+        }
+
+        ComponentRequirement IMaterialRequirement.BOMComponent
+        {
+            get { return Component; }
+        }
+
+        StockAllocator IMaterialRequirement.PendingStockReservation
+        {
+            get { return m_projectedStockAllocation; }
+        }
         #endregion Public Interface
 
         #region Private Helpers
