@@ -1,0 +1,19 @@
+using AddInRegistry;
+
+namespace App.Collections
+{
+    /// <summary>
+    /// Helpers the neural network training data commands call on a run.
+    /// </summary>
+    internal static class NumericUtils
+    {
+        /// <summary>
+        /// The run's simulated time: NaN while there is no active model or the run is busy, which
+        /// keeps training data generation disabled.
+        /// </summary>
+        public static double GetSimulationTime(ExperimentRunner run)
+        {
+            return run.GetSimulatedTime();
+        }
+    }
+}
