@@ -21,6 +21,11 @@ using PropertyGrid;
 
 namespace App.ChartHosting
 {
+    using CancelMode = App.Drawing.DrawingViewBase.CancelMode;
+    using ISceneObject = App.ChartHosting.SceneDisplay.ISceneObject;
+    using ScaleLabel = App.Adapters2.SceneView.ScaleLabel;
+    using SelectionModifiers = App.Adapters2.SceneView.SelectionModifiers;
+
     /// <summary>
     /// Hosts the OGRE camera and viewport for one scene view. It drives orbit, pan, zoom and view
     /// changes, and answers snapping and sizing queries for drawing tools.
@@ -351,6 +356,10 @@ namespace App.ChartHosting
             }
             Invalidate();
         }
+
+        public void A(SceneDisplay newScene, SceneView newView) => SetScene(newScene, newView);
+
+        public void Initialize(SceneDisplay newScene, SceneView newView) => SetScene(newScene, newView);
 
         private void OnSceneFrame(SceneDisplay display)
         {
@@ -1131,6 +1140,8 @@ namespace App.ChartHosting
             return !cameraMoved;
         }
 
+        public string B(System.Drawing.Point point) => GetInfoAtPoint(point);
+
         public string GetInfoAtPoint(System.Drawing.Point point)
         {
             Ray ray;
@@ -1729,7 +1740,7 @@ namespace App.ChartHosting
         {
             // Expects exactly the "x, y, z" form written by FormatVector. double.Parse accepts the
             // leading space after each comma.
-            string[] parts = text.Split(',', StringSplitOptions.None);
+            string[] parts = text.Split(new[] { ',' }, StringSplitOptions.None);
             IFormatProvider format = CultureInfo.InvariantCulture.NumberFormat;
             return new Vector3(double.Parse(parts[0], format), double.Parse(parts[1], format), double.Parse(parts[2], format));
         }
@@ -2122,6 +2133,37 @@ namespace App.ChartHosting
         {
             get { return rapidRepaint; }
         }
+
+        // The display options and view host members, in the order of IDisplayOptions, reach the
+        // properties above.
+        DisplayOrientation IDisplayOptions.Orientation { get { return DisplayOrientation; } set { DisplayOrientation = value; } }
+        bool IDisplayOptions.Axis { get { return ShowGrid; } set { ShowGrid = value; } }
+        bool IDisplayOptions.Grid { get { return SnapToGrid; } set { SnapToGrid = value; } }
+        bool IDisplayOptions.Labels { get { return ShowOutlines; } set { ShowOutlines = value; } }
+        bool IDisplayOptions.LinkLabels { get { return ShowSelectionHighlight; } set { ShowSelectionHighlight = value; } }
+        bool IDisplayOptions.NodeLabels { get { return EnableShadowsAllowed; } set { EnableShadowsAllowed = value; } }
+        bool IDisplayOptions.DynamicLabels { get { return ShowOverlays; } set { ShowOverlays = value; } }
+        bool IDisplayOptions.Breakpoints { get { return ShowCompass; } set { ShowCompass = value; } }
+        bool IDisplayOptions.SizeHint { get { return AmbientOcclusion; } set { AmbientOcclusion = value; } }
+        bool IDisplayOptions.DirectionHint { get { return OutlinesEnabledProperty; } set { OutlinesEnabledProperty = value; } }
+        bool IDisplayOptions.PolylineArrows { get { return OverlayVisibility; } set { OverlayVisibility = value; } }
+        bool IDisplayOptions.Nodes { get { return ShowLayerOne; } set { ShowLayerOne = value; } }
+        bool IDisplayOptions.Queues { get { return ShowLayerTwo; } set { ShowLayerTwo = value; } }
+        bool IDisplayOptions.Links { get { return ShowLayerThree; } set { ShowLayerThree = value; } }
+        bool IDisplayOptions.StatusObjects { get { return ShowLayerFour; } set { ShowLayerFour = value; } }
+        bool IDisplayOptions.Buttons { get { return ShowLayerFive; } set { ShowLayerFive = value; } }
+        bool IDisplayOptions.Shadows { get { return ShadowsEnabled; } set { ShadowsEnabled = value; } }
+        bool IDisplayOptions.SSAO { get { return SsaoEnabled; } set { SsaoEnabled = value; } }
+        System.Drawing.Color IDisplayOptions.BackgroundColor { get { return BackgroundColour; } set { BackgroundColour = value; } }
+        string IDisplayOptions.CameraState { get { return CameraState2; } set { CameraState2 = value; } }
+        IOgreCamera IViewHost.Camera { get { return CameraObject; } }
+        ViewType IViewHost.Type { get { return ViewType; } }
+        bool IViewHost.Labels { get { return ShowOutlines; } }
+        bool IViewHost.NodeLabels { get { return EnableShadowsAllowed; } }
+        bool IViewHost.Nodes { get { return ShowLayerOne; } }
+        double IViewHost.ViewportWidth { get { return ViewportWidth2; } }
+        double IViewHost.ViewportHeight { get { return ViewportHeight2; } }
+        IOgreViewport IViewHost.Viewport { get { return ViewportObject; } }
 
         public void SetForRapidRepaint(bool enable)
         {
