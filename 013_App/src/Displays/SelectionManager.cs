@@ -886,6 +886,8 @@ namespace Displays
 			pendingColor = Color.Empty;
 		}
 
+		public void InsertStep(Step2 step) => SetPendingStep(step);
+
 		private void ReadStepFromClipboard(ISessionProvider provider)
 		{
 			if (provider == null)
@@ -1321,6 +1323,8 @@ namespace Displays
 		{
 			return exitType;
 		}
+
+		public StepExitType r() => GetExitType();
 
 		public void ResetExitType()
 		{

@@ -64,7 +64,7 @@ namespace App.Model2
         public bool HasActiveExit(StepExitType exitType)
         {
             // Without a layout span no exit is active, whatever the editor reports.
-            if (this.HasLayoutSpan() && this.grid.Editor.r() == exitType)
+            if (this.HasLayoutSpan() && this.grid.Editor().r() == exitType)
             {
                 return true;
             }
@@ -99,6 +99,16 @@ namespace App.Model2
         {
             this.role = value;
         }
+
+        public FlowLayoutNode c() => GetLayout();
+
+        public void A(FlowLayoutNode value) => SetLayout(value);
+
+        public ExitState C() => GetMainExit();
+
+        public ConstructionMode D() => GetRole();
+
+        public void A(ConstructionMode value) => SetRole(value);
 
         /// <summary>
         /// Display state for one exit of a cell. The exit type is fixed at construction and decides
@@ -142,6 +152,8 @@ namespace App.Model2
 
                 return 0;
             }
+
+            public int A(FlowLayoutNode.LayoutLink link) => ApplyLinkInfo(link);
 
             public int GetRank()
             {

@@ -17,6 +17,8 @@ using ExpressionBindings;
 
 namespace App.Model2
 {
+    using GridCell = App.Model2.CellModel;
+    using RouteNode = App.Model2.FlowLayoutNode;
     using RouteState = App.Model2.FlowNode;
 
     internal class ConnectorGrid
@@ -771,7 +773,7 @@ namespace App.Model2
         /// Selects an exit of the selected step only when the clicked cell is that exit's probe
         /// position and the clicked cell's state has more than one segment.
         /// </summary>
-        private bool TrySelectExit(int row, int column, GridCell cell, GridCell.ExitProbe probe, StepExitType exitType)
+        private bool TrySelectExit(int row, int column, GridCell cell, GridCell.ExitState probe, StepExitType exitType)
         {
             if (probe.EIn == new GridCoord(row, column) && this.cells[row, column].c().A().E().Count > 1)
             {

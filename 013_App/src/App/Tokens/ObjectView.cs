@@ -1971,16 +1971,16 @@ namespace App.Tokens
 
 		private void OnReplacementRequested(object sender, ExperimentRunner.ElementEventArgs e)
 		{
-			if (e.Source is NetworkLink)
+			if (e.Source() is NetworkLink)
 			{
 				e.SetFlag(true);
-				e.Target = ((IGridObject)this.GetLinkNode(e.Source as NetworkLink));
+				e.Target = ((IGridObject)this.GetLinkNode(e.Source() as NetworkLink));
 				return;
 			}
-			else if (e.Source is AttachedObjectType)
+			else if (e.Source() is AttachedObjectType)
 			{
 				e.SetFlag(true);
-				e.Target = ((IGridObject)this.GetObjectNode(e.Source as AttachedObjectType));
+				e.Target = ((IGridObject)this.GetObjectNode(e.Source() as AttachedObjectType));
 				return;
 			}
 		}
