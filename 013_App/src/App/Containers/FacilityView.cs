@@ -403,12 +403,12 @@ namespace App.Containers
 
         // Prefers the topmost hit item that has a nonblank tip, and otherwise the primary hit
         // object's tip.
-        var tipObject = hit.CWq?.Select( element => (IPositionedObject) element.Object ).LastOrDefault( item => item is RunSpaceTarget && !string.IsNullOrWhiteSpace( ((RunSpaceTarget) item).get_ObjectTip() ) ) as IObjectTipProvider;
+        var tipObject = hit.CWq?.Select( element => (IPositionedObject) element.Object ).LastOrDefault( item => item is RunSpaceTarget && !string.IsNullOrWhiteSpace( ((RunSpaceTarget) item).ObjectTip ) ) as IObjectTipProvider;
         var tipProvider = tipObject
           ?? hit.CWQ?.Object as IObjectTipProvider;
         if ( tipProvider != null )
         {
-          return tipProvider.get_ObjectTip();
+          return tipProvider.ObjectTip;
         }
       }
       return base.GetInfoFor( ray , host );

@@ -273,6 +273,7 @@ namespace App.ListViews
 				public ExpressionLogView InteractiveTaskLog => InteractiveTaskLogView;
 				public ExpressionLogView PlanTaskLog => PlanningTaskLogView;
 				public ExpressionLogView PlanningExpressionLog => PlanningTaskLogView;
+				public ExpressionLogView InteractiveExpressionLog => InteractiveTaskLogView;
 				public ExpressionLogView cjb => InteractiveTaskLogView;
 				public ExpressionLogView cjB => PlanningTaskLogView;
 				public App.ViewStates.TaskStateLogView InteractiveTaskStateLog => InteractiveTaskStateLogView;

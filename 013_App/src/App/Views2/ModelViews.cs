@@ -269,7 +269,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Task State Log View Base Class
 	//
-	abstract class TaskStateLogViewBase : ItemViewBase
+	abstract class TaskStateLogViewBase : AgentModel.ItemViewBase
 	{
 		private ProjectController _projectInfo;
 
@@ -355,7 +355,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Resource Info Log View Base Class
 	//
-	abstract class ResourceInfoLogViewBase : ItemViewBase
+	abstract class ResourceInfoLogViewBase : AgentModel.ItemViewBase
 	{
 		private ProjectController _projectInfo;
 
@@ -441,7 +441,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Periodic Output Statistic Log View Base Class
 	//
-	abstract class PeriodicOutputLogViewBase : ItemViewBase
+	abstract class PeriodicOutputLogViewBase : AgentModel.ItemViewBase
 	{
 		/// <summary>
 		/// Set once through SetModel by each derived constructor; until then Model() returns null.
@@ -532,7 +532,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Periodic State Statistic Log View Base Class
 	//
-	abstract class PeriodicStateLogViewBase : ItemViewBase
+	abstract class PeriodicStateLogViewBase : AgentModel.ItemViewBase
 	{
 		private StateLogViewModel _model;
 
@@ -620,7 +620,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Periodic Tally Statistic Log View Base Class
 	//
-	abstract class PeriodicTallyLogViewBase : ItemViewBase
+	abstract class PeriodicTallyLogViewBase : AgentModel.ItemViewBase
 	{
 		private TallyLogViewBase _model;
 
@@ -708,7 +708,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Element Tool Panel View
 	//
-	class ElementView : ItemViewBase
+	class ElementView : AgentModel.ItemViewBase
 	{
 		private ElementsView _elements;
 
@@ -789,7 +789,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Token Tool Panel View
 	//
-	class TokensView : ItemViewBase
+	class TokensView : AgentModel.ItemViewBase
 	{
 		private ObjectTokenView _tokens;
 
@@ -869,7 +869,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Scripted Steps Tool Panel View
 	//
-	class ScriptedStepsView : ItemViewBase
+	class ScriptedStepsView : AgentModel.ItemViewBase
 	{
 		private App.ViewStates.ScriptedStepsView _steps;
 
@@ -955,7 +955,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Process List View
 	//
-	class ProcessListView : ItemViewBase
+	class ProcessListView : AgentModel.ItemViewBase
 	{
 		private ProjectController _projectInfo;
 		private IWorkbenchServices _viewContainer;
@@ -1191,7 +1191,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Schedule Data View Base Class
 	//
-	abstract class ScheduleDataViewBase : ItemViewBase
+	abstract class ScheduleDataViewBase : AgentModel.ItemViewBase
 	{
 		private ScheduleSelectionProvider _schedule;
 
@@ -1251,7 +1251,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// List Data View
 	//
-	class ListDataView : ItemViewBase
+	class ListDataView : AgentModel.ItemViewBase
 	{
 		private ListsView _lists;
 
@@ -1325,7 +1325,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Changeover Matrix View Base Class
 	//
-	abstract class ChangeoverMatrixViewBase : ItemViewBase
+	abstract class ChangeoverMatrixViewBase : AgentModel.ItemViewBase
 	{
 		private ChangeoverMatrixView _matrices;
 
@@ -1391,7 +1391,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Table View
 	//
-	class TableView : ItemViewBase
+	class TableView : AgentModel.ItemViewBase
 	{
 		private TablesViewModel _tables;
 
@@ -1468,7 +1468,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Table Bindings View
 	//
-	class TableBindingsView : ItemViewBase
+	class TableBindingsView : AgentModel.ItemViewBase
 	{
 		private TableBindingsProvider _bindings;
 
@@ -1542,7 +1542,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Lookup Table View
 	//
-	class LookupTableView : ItemViewBase
+	class LookupTableView : AgentModel.ItemViewBase
 	{
 		private LookupTablesView _lookupTables;
 
@@ -1616,7 +1616,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Rate Table View
 	//
-	class RateTableView : ItemViewBase
+	class RateTableView : AgentModel.ItemViewBase
 	{
 		private RateTableSource _rateTables;
 
@@ -1690,7 +1690,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Neural Network Model View
 	//
-	class NeuralNetworkModelView : ItemViewBase
+	class NeuralNetworkModelView : AgentModel.ItemViewBase
 	{
 		private NeuralNetworkModelsView _model;
 
@@ -1771,7 +1771,7 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Display View
 	//
-	class DisplayView : ItemViewBase, IDisposable
+	class DisplayView : AgentModel.ItemViewBase, IDisposable
 	{
 		private RunSpaceDisplay _runSpace;
 		private SceneView _scene;
