@@ -740,6 +740,10 @@ namespace Displays
 			return pendingColor;
 		}
 
+		public Step2 SelectedDefinition => GetPendingStep();
+
+		public Color SelectedColor => GetStepColor();
+
 		private bool IsSingleStepCopyable()
 		{
 			if (GetSingleSelectedStep() != null)
@@ -1325,6 +1329,8 @@ namespace Displays
 		}
 
 		public StepExitType r() => GetExitType();
+
+		public StepExitType ExitType => GetExitType();
 
 		public void ResetExitType()
 		{

@@ -113,7 +113,7 @@ namespace Presentation
         {
             Color backgroundColor = this.BackgroundColor;
 
-            if (kind == CellKind.Normal && this.Context.IsBusy)
+            if (kind == CellKind.Normal && this.Context.IsBusy())
             {
                 backgroundColor = this.DisabledBackgroundColor;
             }
@@ -126,9 +126,9 @@ namespace Presentation
             gfx.SmoothingMode = SmoothingMode.HighQuality;
             gfx.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 
-            if (kind == CellKind.Normal && this.Context.CanEdit)
+            if (kind == CellKind.Normal && this.Context.CanEdit())
             {
-                using (Brush br = new HatchBrush(HATCH_STYLE, this.Context.IsBusy ? this.DisabledHatchColor : this.HatchColor, this.Context.IsBusy ? this.DisabledBackgroundColor : this.BackgroundColor))
+                using (Brush br = new HatchBrush(HATCH_STYLE, this.Context.IsBusy() ? this.DisabledHatchColor : this.HatchColor, this.Context.IsBusy() ? this.DisabledBackgroundColor : this.BackgroundColor))
                 {
                     gfx.FillRectangle(br, contentSize);
                 }
@@ -170,7 +170,7 @@ namespace Presentation
                 float xOffset = 0;
 
                 // draw inherit icon first
-                if (this.Context.IsCollapsed)
+                if (this.Context.IsCollapsed())
                 {
                     if (firstPass && this.Actor.InheritedProcessImage != null)
                     {
@@ -183,7 +183,7 @@ namespace Presentation
                 }
 
                 // draw interface icon second
-                if (this.Context.IsExpanded)
+                if (this.Context.IsExpanded())
                 {
                     if (firstPass && this.Actor.InterfaceProcess != null)
                     {
@@ -196,7 +196,7 @@ namespace Presentation
                 }
 
                 // draw override icon third
-                if (this.Context.IsPinned)
+                if (this.Context.IsPinned())
                 {
                     if (firstPass && this.Actor.OverriddenProcess != null)
                     {
@@ -211,7 +211,7 @@ namespace Presentation
                 // measure the title font and whether it will fit
                 using (Font fntTitleBrush = new Font(fnt, FontStyle.Bold))
                 {
-                    sizeTypeText = gfx.MeasureString(this.Context.ContainerName, fntTitleBrush, new SizeF(this.MaxContentWidth, this.HeaderHeight), strformat);
+                    sizeTypeText = gfx.MeasureString(this.Context.ContainerName(), fntTitleBrush, new SizeF(this.MaxContentWidth, this.HeaderHeight), strformat);
 
                     RectangleF textArea = new RectangleF(
                         this.Padding + xOffset,
@@ -221,7 +221,7 @@ namespace Presentation
 
                     if (firstPass)
                     {
-                        gfx.DrawString(this.Context.ContainerName, fntTitleBrush, this.TitleBrush, textArea, strformat);
+                        gfx.DrawString(this.Context.ContainerName(), fntTitleBrush, this.TitleBrush, textArea, strformat);
                     }
                 }
 
@@ -241,10 +241,10 @@ namespace Presentation
 
                     if (firstPass)
                     {
-                        gfx.DrawString(this.Context.Description, fntDescriptionBrush, this.DescriptionBrush, textArea, strformat);
+                        gfx.DrawString(this.Context.Description(), fntDescriptionBrush, this.DescriptionBrush, textArea, strformat);
                     }
 
-                    sizeDescriptionText = gfx.MeasureString(this.Context.Description, fntDescriptionBrush, textArea.Size, strformat);
+                    sizeDescriptionText = gfx.MeasureString(this.Context.Description(), fntDescriptionBrush, textArea.Size, strformat);
                 }
 
                 return (int)Math.Max(this.HeaderHeight, Math.Max(sizeTypeText.Height, sizeDescriptionText.Height));
@@ -302,7 +302,7 @@ namespace Presentation
         /// reference row.
         /// </summary>
         public int ContentTop =>
-            this.Padding + this.measuredHeaderHeight + (this.RowSpacing * this.Context.ReferenceFlag) + this.LargePadding;
+            this.Padding + this.measuredHeaderHeight + (this.RowSpacing * this.Context.ReferenceFlag()) + this.LargePadding;
 
         /// <summary>
         /// At least as wide as the view minus padding, so a small grid still fills the panel.
@@ -314,9 +314,9 @@ namespace Presentation
         {
             get
             {
-                if (this.Context.Grid != null)
+                if (this.Context.Grid() != null)
                 {
-                    return this.Context.Grid.GetLength(1);
+                    return this.Context.Grid().GetLength(1);
                 }
 
                 return 0;
@@ -327,9 +327,9 @@ namespace Presentation
         {
             get
             {
-                if (this.Context.Grid != null)
+                if (this.Context.Grid() != null)
                 {
-                    return this.Context.Grid.GetLength(0);
+                    return this.Context.Grid().GetLength(0);
                 }
 
                 return 0;
@@ -337,7 +337,7 @@ namespace Presentation
         }
 
         private int MinimumContentTop =>
-            this.Padding + this.HeaderHeight + (this.RowSpacing * this.Context.ReferenceFlag) + this.LargePadding;
+            this.Padding + this.HeaderHeight + (this.RowSpacing * this.Context.ReferenceFlag()) + this.LargePadding;
 
         public void UpdateLayout()
         {
@@ -351,7 +351,7 @@ namespace Presentation
 
         private void DrawContentArea(Graphics gfx)
         {
-            for (int row = 0; row < this.Context.ReferenceFlag; row++)
+            for (int row = 0; row < this.Context.ReferenceFlag(); row++)
             {
                 RectangleF r = new RectangleF(
                     this.Padding,
@@ -395,7 +395,7 @@ namespace Presentation
                 // Each non-null cell adds a link entry for its primary link. Branch cells also add
                 // Before and After entries, so every cell's links are drawn after all the nodes.
                 List<LayoutCell> cells = new List<LayoutCell>();
-                CellModel[,] grid = this.Context.Grid;
+                CellModel[,] grid = this.Context.Grid();
 
                 if (grid != null)
                 {
@@ -488,7 +488,7 @@ namespace Presentation
         /// </summary>
         private void DrawDropConnectorIndicator(Graphics gfx)
         {
-            if (this.Context.Editor.SelectedDefinition != null && !this.Context.HasPendingRoute && !this.Context.IsBusy)
+            if (this.Context.Editor().SelectedDefinition != null && !this.Context.HasPendingRoute() && !this.Context.IsBusy())
             {
                 Point mousePosition = Actor.PointToClientControlMousePosition;
 
@@ -500,14 +500,14 @@ namespace Presentation
                         BranchCell preview = new BranchCell(this.Context);
 
                         preview.IsPreview = true;
-                        preview.Caption = this.Context.Editor.SelectedDefinition.Name;
-                        preview.IsDefinition = this.Context.Editor.SelectedDefinition is StepDefinition;
-                        preview.IsMultiple = this.Context.Editor.SelectedDefinition is MultipleDefinition;
+                        preview.Caption = this.Context.Editor().SelectedDefinition.Name;
+                        preview.IsDefinition = this.Context.Editor().SelectedDefinition is StepDefinition;
+                        preview.IsMultiple = this.Context.Editor().SelectedDefinition is MultipleDefinition;
 
                         BranchCell toDraw = preview;
-                        if (this.Context.Editor.SelectedColor != Color.Empty)
+                        if (this.Context.Editor().SelectedColor != Color.Empty)
                         {
-                            toDraw.FillColor = this.Context.Editor.SelectedColor;
+                            toDraw.FillColor = this.Context.Editor().SelectedColor;
                         }
 
                         this.DrawBranchCell(gfx, toDraw);
@@ -848,11 +848,11 @@ namespace Presentation
                 // && binds tighter than ||, so this reads as (main exit set and main exit is this
                 // element) or (alternate exit set and alternate exit is this element).
                 if (
-                    this.Context.Editor.ExitType == StepExitType.Main
+                    this.Context.Editor().ExitType == StepExitType.Main
                     &&
                     ReferenceEquals(node.Node.Element.Inputs[0].From.MainExit.Element, node.Node.Element)
                     ||
-                    this.Context.Editor.ExitType == StepExitType.Alternate
+                    this.Context.Editor().ExitType == StepExitType.Alternate
                     &&
                     ReferenceEquals(node.Node.Element.Inputs[0].From.AlternateExit.Element, node.Node.Element)
                 )
@@ -905,7 +905,7 @@ namespace Presentation
 
                         // The child count badge is placed to the left of the begin node, centred
                         // vertically on it.
-                        if (this.Context.ChildCount != 0)
+                        if (this.Context.ChildCount() != 0)
                         {
                             using (Font fnt = new Font(FontFamily.GenericSansSerif, this.fontSize, GraphicsUnit.Pixel))
                             {
@@ -917,10 +917,10 @@ namespace Presentation
                                     FormatFlags = StringFormatFlags.NoWrap | StringFormatFlags.NoClip
                                 };
 
-                                SizeF wsize = gfx.MeasureString(this.Context.ChildCount.ToString(), fnt, new SizeF(this.MaxContentWidth, this.HeaderHeight), sfmt);
+                                SizeF wsize = gfx.MeasureString(this.Context.ChildCount().ToString(), fnt, new SizeF(this.MaxContentWidth, this.HeaderHeight), sfmt);
                                 Rectangle boxholdCount = new Rectangle((int)(b.Left - (this.Padding * 2) - wsize.Width), b.Top + (b.Height / 2) - (int)(wsize.Height / 2), (int)wsize.Width, (int)wsize.Height);
 
-                                this.DrawCountBadge(gfx, this.Context.ChildCount, boxholdCount, wsize, fnt);
+                                this.DrawCountBadge(gfx, this.Context.ChildCount(), boxholdCount, wsize, fnt);
                             }
                         }
 
@@ -940,11 +940,11 @@ namespace Presentation
                     {
                         brColor = this.NormalNodeBackgroundBrush;
                         clr = this.NormalNodeHighlightColor;
-                        if (toggled && !this.Context.IsBusy)
+                        if (toggled && !this.Context.IsBusy())
                         {
                             nodeLabel = otherwise ? this.Actor.AvailableNodeInteractionHint : this.Actor.AvailableNodeLabel;
                         }
-                        else if (otherwise && firstPass && !this.Context.IsBusy)
+                        else if (otherwise && firstPass && !this.Context.IsBusy())
                         {
                             nodeLabel = this.Actor.AvailableNodeDragHint;
                             addWarningBackground = true;
@@ -1088,7 +1088,7 @@ namespace Presentation
                     {
                         endPoint = new Point(startPoint.X, (int)toPoint.Y - this.TripleFontSize / 2);
 
-                        BranchCell tp = this.Context.Grid[row, column] as BranchCell;
+                        BranchCell tp = this.Context.Grid()[row, column] as BranchCell;
                         bool addTopOffset = false;
 
                         // A labelled target draws its label above the box, so the line stops
@@ -1209,7 +1209,7 @@ namespace Presentation
         /// </summary>
         private void DrawRoutedPath(Graphics gfx, Point[] pts, bool fixedStart, bool fixedEnd)
         {
-            using (Pen pen = new Pen(fixedEnd && !this.Context.IsBusy ? this.RouteHighlightColor : this.RouteColor, this.RoutePenWidth))
+            using (Pen pen = new Pen(fixedEnd && !this.Context.IsBusy() ? this.RouteHighlightColor : this.RouteColor, this.RoutePenWidth))
             {
                 this.DrawLineBetweenTwoNodes(gfx, pen, pts, false);
             }
@@ -1451,7 +1451,7 @@ namespace Presentation
         /// </summary>
         private bool IsActiveStep(StepBase step)
         {
-            ExperimentRunner runner = this.Context.Container.Parent?.Runner;
+            ExperimentRunner runner = this.Context.Container().Parent?.Runner;
 
             if (this.interactiveRun == null)
             {
@@ -1476,9 +1476,9 @@ namespace Presentation
             {
                 foreach (ProcessElement process in run.Facility.Processes)
                 {
-                    if (ReferenceEquals(process, this.Context.Container))
+                    if (ReferenceEquals(process, this.Context.Container()))
                     {
-                        foreach (StepBase candidate in process.Steps)
+                        foreach (StepBase candidate in process.Steps())
                         {
                             // When there is no active step id, activeStepId is null and the
                             // comparison is always false.

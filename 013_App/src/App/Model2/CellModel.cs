@@ -110,6 +110,12 @@ namespace App.Model2
 
         public void A(ConstructionMode value) => SetRole(value);
 
+        public FlowLayoutNode Node => GetLayout();
+
+        public ConstructionMode Mode => GetRole();
+
+        public ExitState PrimaryLink => GetMainExit();
+
         /// <summary>
         /// Display state for one exit of a cell. The exit type is fixed at construction and decides
         /// which FlowNode link ComputeStatus reads.
