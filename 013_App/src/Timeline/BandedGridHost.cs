@@ -1,0 +1,133 @@
+namespace Timeline;
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Base;
+using DevExpress.XtraGrid.Views.BandedGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using App.Dashboards;
+using PropertyGrid;
+
+/// <summary>
+/// A grid control with one banded main view over a bound data source. The columns' editors are
+/// set up from the source's property descriptors in the other half of this class.
+/// </summary>
+internal partial class BandedGridHost : ResizingUserControl {
+    private readonly GridControl DGU;
+    private readonly BandedGridView DGu;
+
+    /// <summary>
+    /// The "_Is_Inherited_" descriptor of each view's source, which is kept here instead of
+    /// becoming a column.
+    /// </summary>
+    private readonly Dictionary<GridView, PropertyDescriptor> DGl = new Dictionary<GridView, PropertyDescriptor>();
+
+    private Action<IObjectCollection> DGD;
+    private Action<XsdGenerationArgs> DGd;
+    private Action<ValueEditArgs> DGE;
+
+    public BandedGridHost() {
+        DGU = new GridControl();
+        DGu = new BandedGridView(DGU);
+        DGU.Dock = DockStyle.Fill;
+        Controls.Add(DGU);
+    }
+
+    /// <summary>
+    /// A read-only grid neither edits cells nor removes rows.
+    /// </summary>
+    [DefaultValue(false)]
+    public bool ReadOnly {
+        get { return DGu.OptionsBehavior.ReadOnly; }
+        set { DGu.OptionsBehavior.ReadOnly = value; }
+    }
+
+    [Browsable(false)]
+    public bool HVz {
+        get { return ReadOnly; }
+        set { ReadOnly = value; }
+    }
+
+    [DefaultValue(true)]
+    public bool AllowEditing {
+        get { return DGu.OptionsBehavior.Editable; }
+        set { DGu.OptionsBehavior.Editable = value; }
+    }
+
+    [DefaultValue(true)]
+    public bool AutoFitColumns {
+        get { return DGu.OptionsView.ColumnAutoWidth; }
+        set { DGu.OptionsView.ColumnAutoWidth = value; }
+    }
+
+    [DefaultValue(true)]
+    public bool AutoGenerateColumns {
+        get { return DGu.OptionsBehavior.AutoPopulateColumns; }
+        set { DGu.OptionsBehavior.AutoPopulateColumns = value; }
+    }
+
+    [DefaultValue(false)]
+    public bool FullRowSelect {
+        get { return DGu.FocusRectStyle == DrawFocusRectStyle.RowFocus; }
+        set {
+            DGu.FocusRectStyle = value ? DrawFocusRectStyle.RowFocus : DrawFocusRectStyle.CellFocus;
+            DGu.OptionsSelection.EnableAppearanceFocusedCell = !value;
+        }
+    }
+
+    [DefaultValue(true)]
+    public bool ShowEditingIcon {
+        get { return DGu.OptionsView.ShowIndicator; }
+        set { DGu.OptionsView.ShowIndicator = value; }
+    }
+
+    public object GetRow(int rowHandle) {
+        return DGu.GetRow(rowHandle);
+    }
+
+    public void AddPopupMenuShowingHandler(PopupMenuShowingEventHandler handler) {
+        DGu.PopupMenuShowing += handler;
+    }
+
+    /// <summary>
+    /// Whether the selected rows can be removed: the grid is not read-only, a row is selected and
+    /// the source lets rows go.
+    /// </summary>
+    public bool ad() {
+        if (ReadOnly || DGu.SelectedRowsCount == 0) {
+            return false;
+        }
+
+        IBindingList bindingList = DGU.DataSource as IBindingList;
+        if (bindingList != null) {
+            return bindingList.AllowRemove;
+        }
+
+        IList list = DGU.DataSource as IList;
+        return list != null && !list.IsFixedSize && !list.IsReadOnly;
+    }
+
+    /// <summary>
+    /// Removes the selected rows from the source, when ad() allows it.
+    /// </summary>
+    public void ae() {
+        if (ad()) {
+            DGu.DeleteSelectedRows();
+        }
+    }
+
+    /// <summary>
+    /// Closes the focused view's editor and posts its value to the row.
+    /// </summary>
+    public void FinishEditing() {
+        BaseView focusedView = DGU.FocusedView;
+        if (focusedView != null) {
+            focusedView.CloseEditor();
+            focusedView.UpdateCurrentRow();
+        }
+    }
+}
