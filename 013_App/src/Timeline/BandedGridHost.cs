@@ -85,6 +85,13 @@ internal partial class BandedGridHost : ResizingUserControl {
         set { DGu.OptionsView.ShowIndicator = value; }
     }
 
+    /// <summary>
+    /// The view whose cell editor is open: the focused one, the main view or a detail view.
+    /// </summary>
+    private ColumnView aH() {
+        return DGU.FocusedView as ColumnView;
+    }
+
     public object GetRow(int rowHandle) {
         return DGu.GetRow(rowHandle);
     }
