@@ -169,6 +169,18 @@ namespace App.ChartHosting
             get { return sceneView; }
         }
 
+        [Browsable(false)]
+        public SceneView Hun
+        {
+            get { return SceneContextProperty; }
+        }
+
+        [Browsable(false)]
+        public SceneView Interaction
+        {
+            get { return SceneContextProperty; }
+        }
+
         public int Width
         {
             get { return Host.ViewportWidth; }
