@@ -560,11 +560,11 @@ namespace Presentation
             }
         }
 
-        private void DrawLink(Graphics gfx, EdgeRouter router, CellModel[,] grid, int row, int column, CellModel.Link link, AnchorSide side)
+        private void DrawLink(Graphics gfx, EdgeRouter router, CellModel[,] grid, int row, int column, CellModel.ExitState link, AnchorSide side)
         {
             // A target of (0,0) is treated as "no link", so nothing is drawn for it. A real link
             // to row 0, column 0 is also skipped.
-            if (link.Target.Row != 0 || link.Target.Column != 0)
+            if (link.Target.Row() != 0 || link.Target.Column() != 0)
             {
                 this.AdjustPoints(
                     gfx,
@@ -576,9 +576,9 @@ namespace Presentation
                     link.TargetKind,
                     link.Lane,
                     link.DetourRow,
-                    (grid[link.Target.Row, link.Target.Column] is BranchCell) ? this.NodeDiameter : this.HandleSize,
-                    link.Target.Row,
-                    link.Target.Column,
+                    (grid[link.Target.Row(), link.Target.Column()] is BranchCell) ? this.NodeDiameter : this.HandleSize,
+                    link.Target.Row(),
+                    link.Target.Column(),
                     link.Selection,
                     link.Label);
             }

@@ -161,6 +161,24 @@ namespace App.Model2
 
             public int A(FlowLayoutNode.LayoutLink link) => ApplyLinkInfo(link);
 
+            /// <summary>
+            /// The cell the exit leads to: the target's position is its row and its span its
+            /// column, as ApplyLinkInfo stored them.
+            /// </summary>
+            public GridCoord Target => new GridCoord(this.span.X, this.span.Y);
+
+            public GridCoord EIn => Target;
+
+            public HandleKind TargetKind => GetLinkType();
+
+            public int Lane => GetRank();
+
+            public int DetourRow => GetOffset();
+
+            public SelectionKind Selection => ComputeStatus();
+
+            public string Label => GetLabel();
+
             public int GetRank()
             {
                 return this.rank;
