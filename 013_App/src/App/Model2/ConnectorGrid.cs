@@ -540,6 +540,8 @@ namespace App.Model2
             return keyboardNavigationFallBack;
         }
 
+        public ContainerSelection i() => ReleaseSelection();
+
         /// <summary>
         /// Succeeds only when two or more steps are selected, they form one connected group within
         /// this process, a unique first step exists, and no selected step is a begin step. Unless
