@@ -242,6 +242,7 @@ namespace App.ListViews
 				public GanttViewBase InteractiveTaskGantt => InteractiveOwnerGanttView;
 				public GanttViewBase PlanningGanttView => PlanningOwnerGanttView;
 				public GanttViewBase PlanTaskGantt => PlanningOwnerGanttView;
+				public GanttViewBase cJQ => PlanningOwnerGanttView;
 				public ResourceGanttBase InteractiveResourceGantt => InteractiveResourceGanttView;
 				public ResourceGanttBase PlanningResourceGantt => PlanningResourceGanttView;
 				public ResourceGanttBase PlanResourceGantt => PlanningResourceGanttView;
@@ -250,6 +251,7 @@ namespace App.ListViews
 				public FilterableLogReport InteractiveLogReport => InteractiveResourceUsageLogView;
 				public FilterableLogReport PlanResourceUsageLog => PlanningResourceUsageLogView;
 				public FilterableLogReport PlanningLogReport => PlanningResourceUsageLogView;
+				public FilterableLogReport cJS => PlanningResourceUsageLogView;
 				public ResourceStateLogPresenter InteractiveResourceStateLog => InteractiveResourceStateLogView;
 				public ResourceStateLogPresenter PlanResourceStateLog => PlanningResourceStateLogView;
 				public ResourceStateLogPresenter PlanningResourceStateLog => PlanningResourceStateLogView;
