@@ -740,6 +740,10 @@ namespace Displays
 			return pendingColor;
 		}
 
+		public Step2 SelectedDefinition => GetPendingStep();
+
+		public Color SelectedColor => GetStepColor();
+
 		private bool IsSingleStepCopyable()
 		{
 			if (GetSingleSelectedStep() != null)
@@ -885,6 +889,8 @@ namespace Displays
 			pendingTraceLevel = StepTraceLevel.Default;
 			pendingColor = Color.Empty;
 		}
+
+		public void InsertStep(Step2 step) => SetPendingStep(step);
 
 		private void ReadStepFromClipboard(ISessionProvider provider)
 		{
@@ -1321,6 +1327,10 @@ namespace Displays
 		{
 			return exitType;
 		}
+
+		public StepExitType r() => GetExitType();
+
+		public StepExitType ExitType => GetExitType();
 
 		public void ResetExitType()
 		{

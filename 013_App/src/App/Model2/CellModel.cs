@@ -64,7 +64,7 @@ namespace App.Model2
         public bool HasActiveExit(StepExitType exitType)
         {
             // Without a layout span no exit is active, whatever the editor reports.
-            if (this.HasLayoutSpan() && this.grid.Editor.r() == exitType)
+            if (this.HasLayoutSpan() && this.grid.Editor().r() == exitType)
             {
                 return true;
             }
@@ -99,6 +99,22 @@ namespace App.Model2
         {
             this.role = value;
         }
+
+        public FlowLayoutNode c() => GetLayout();
+
+        public void A(FlowLayoutNode value) => SetLayout(value);
+
+        public ExitState C() => GetMainExit();
+
+        public ConstructionMode D() => GetRole();
+
+        public void A(ConstructionMode value) => SetRole(value);
+
+        public FlowLayoutNode Node => GetLayout();
+
+        public ConstructionMode Mode => GetRole();
+
+        public ExitState PrimaryLink => GetMainExit();
 
         /// <summary>
         /// Display state for one exit of a cell. The exit type is fixed at construction and decides
@@ -142,6 +158,26 @@ namespace App.Model2
 
                 return 0;
             }
+
+            public int A(FlowLayoutNode.LayoutLink link) => ApplyLinkInfo(link);
+
+            /// <summary>
+            /// The cell the exit leads to: the target's position is its row and its span its
+            /// column, as ApplyLinkInfo stored them.
+            /// </summary>
+            public GridCoord Target => new GridCoord(this.span.X, this.span.Y);
+
+            public GridCoord EIn => Target;
+
+            public HandleKind TargetKind => GetLinkType();
+
+            public int Lane => GetRank();
+
+            public int DetourRow => GetOffset();
+
+            public SelectionKind Selection => ComputeStatus();
+
+            public string Label => GetLabel();
 
             public int GetRank()
             {
