@@ -59,7 +59,7 @@ namespace Presentation
 	{
 		public int Row;
 		public int Column;
-		public CellModel.Link Link;
+		public CellModel.ExitState Link;
 		public GridRenderer.AnchorSide Side;
 	}
 

@@ -136,7 +136,7 @@ namespace App.Model2
             {
                 // Depth is still 0 here, so (0 + 2) / 4 is 0 in integer division. The node
                 // replaces the span's entry only when its position is further right.
-                if (xOffset > this.grid.Nodes[yOffset].GetPosition() + (this.GetDepth() + 2) / 4)
+                if (xOffset > this.grid.Nodes()[yOffset].GetPosition() + (this.GetDepth() + 2) / 4)
                 {
                     ownerModel.Nodes[yOffset] = this;
                 }
@@ -274,7 +274,7 @@ namespace App.Model2
             // depth 1 gives 6. Because the comparison is strict, ties keep the first row.
             for (int i = first; i <= last; i++)
             {
-                row = this.grid.Nodes[i];
+                row = this.grid.Nodes()[i];
                 currentDepth = row.GetDepth();
                 row.SetDepth(currentDepth + 1);
                 weight = row.GetPosition() + 1 + row.GetPosition() + row.GetDepth();
