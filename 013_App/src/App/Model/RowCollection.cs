@@ -92,8 +92,14 @@ namespace App.Model
 
 		public IDisposable e() => DuringValueUpdate();
 
+		public IDisposable H() => DuringValueUpdate();
+
+		public IDisposable Flush() => DuringValueUpdate();
+
 		/// <summary>Adds a new row at the end (made by the AddingNew handler of the list's owner).</summary>
 		public TableRow d() => AddNew();
+
+		public TableRow Add() => AddNew();
 
 		/// <summary>The row that is about to be removed.</summary>
 		public sealed class jpl : EventArgs

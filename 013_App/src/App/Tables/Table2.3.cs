@@ -492,7 +492,7 @@ namespace App.Tables
                 // When importType is null, the table's own ImportType setting is used. Clearing
                 // the rows here runs before the key caches are built, so ReplaceAll never matches
                 // against old rows.
-                if ((importType ?? ImportType) == TableImportType.ReplaceAll)
+                if ((importType ?? ImportType) == TableImportType.Replace)
                 {
                     GetNameStore().GetRows().Clear();
                 }
@@ -529,7 +529,7 @@ namespace App.Tables
                                 // Key matching only happens when existing rows are kept. Under
                                 // ReplaceAll the rows were already cleared above, so every record
                                 // becomes a new row.
-                                if ((importType ?? ImportType) != TableImportType.ReplaceAll)
+                                if ((importType ?? ImportType) != TableImportType.Replace)
                                 {
                                     // A record matches an existing row only if every key column
                                     // resolves to the same row. The search stops on the first key
@@ -622,7 +622,7 @@ namespace App.Tables
                                 // just added or changed. If two records share a key value, the
                                 // second one updates the row created by the first instead of
                                 // adding a duplicate.
-                                if ((importType ?? ImportType) != TableImportType.ReplaceAll)
+                                if ((importType ?? ImportType) != TableImportType.Replace)
                                 {
                                     foreach (PropertyDefinition col in indexingColumns)
                                     {

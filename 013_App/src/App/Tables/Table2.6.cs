@@ -751,6 +751,8 @@ namespace App.Tables
             return null;
         }
 
+        public TableRow B(PropertyDefinition prop, string key) => FindRowByKey(prop, key);
+
         public int GetStateIndex(ObjectRunSpace processSpaceWhereFound, StateVariable2 state, ExpressionValue seconds)
         {
             return processSpaceWhereFound.ObjectProcesses[GetRunIndex()].A(state, seconds);
@@ -1232,6 +1234,8 @@ namespace App.Tables
         {
             return jxdFactory;
         }
+
+        public Func<Table2.ColumnFactory> cD() => GetRowFactory();
 
         private void ImportFromStreamFactory(Func<Table2.ColumnFactory> value)
         {

@@ -266,7 +266,7 @@ namespace App.Tables
 				bool readOnly = false;
 				// Primary views hide the bound, format, target and plan columns. Returning null
 				// drops the descriptor from the view.
-				if (listKind == ValueSource.Primary)
+				if (listKind == ValueSource.Literal)
 				{
 					if (descriptor is LowerBoundDescriptor || descriptor is DataFormatDescriptor || descriptor is TargetTotalDescriptor || descriptor is TargetCountDescriptor || descriptor is TargetFlagDescriptor || descriptor is PlanValueDescriptor || descriptor is PlanListDescriptor)
 					{
@@ -296,9 +296,9 @@ namespace App.Tables
 						{
 							readOnly = true;
 						}
-						// With a bound import in Replace mode and Default type, imported values
+						// With a bound table imported automatically with the Replace type, imported values
 						// would overwrite edits, so the column is locked.
-						if (table.HasImportBinding() && table.ImportMode == TableImportMode.Replace && table.ImportType == TableImportType.Default)
+						if (table.HasImportBinding() && table.ImportMode == TableImportMode.Automatic && table.ImportType == TableImportType.Replace)
 						{
 							readOnly = true;
 						}
@@ -407,6 +407,8 @@ namespace App.Tables
 			{
 				return string.Concat(GetItem().Name, PostFix);
 			}
+
+			public string b() => GetKey();
 
 			public bool Equals(ColumnSuffix other)
 			{
