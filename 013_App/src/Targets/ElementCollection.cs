@@ -213,6 +213,14 @@ namespace Targets
             return property != null && properties.Contains(property);
         }
 
+        public bool L(PropertyDefinition property) => HasProperty(property);
+
+        /// <summary>Whether the state is one of the table's state columns.</summary>
+        public bool D(StateVariable2 state)
+        {
+            return state != null && states.Contains(state);
+        }
+
         /// <summary>The property column of that name, or null.</summary>
         public PropertyDefinition G(string name)
         {
@@ -247,6 +255,8 @@ namespace Targets
         {
             return states.FirstOrDefault(state => NameComparer.AreEqual(state.Name, name));
         }
+
+        public StateVariable2 h(string name) => FindState(name);
 
         /// <summary>The state column at an index among the state columns.</summary>
         public StateVariable2 d(int index)
@@ -319,6 +329,14 @@ namespace Targets
                 columns.Add(keyProperty);
             }
             return columns;
+        }
+
+        public IEnumerable<PropertyDefinition> az() => GetIndexedPropertyDefinitions();
+
+        /// <summary>The key column's index among the property columns; -1 when the table has no key (no table index).</summary>
+        public int Bd()
+        {
+            return keyProperty == null ? -1 : properties.IndexOf(keyProperty);
         }
 
         /// <summary>Drops the key, if that property is it.</summary>
@@ -763,6 +781,11 @@ namespace Targets
             public bool Contains(T item)
             {
                 return items.Contains(item);
+            }
+
+            public int IndexOf(T item)
+            {
+                return items.IndexOf(item);
             }
 
             /// <summary>The column of that name, or null; names compare as the model compares them.</summary>
