@@ -67,8 +67,8 @@ namespace Constraints
 			}
 
 			// Triggers come from the token finder of this event's own run space, and each one must
-			// be handed back through ReleaseTrigger once it leaves the list.
-			EventTrigger trigger = GetRunSpace().GetRunSpaceContext().GetTokenFinder().AcquireTrigger( context, this, eventConditionPropertyInstance, owner, tableSource, index, handler, enabled );
+			// be handed back through Release once it leaves the list.
+			EventTrigger trigger = GetRunSpace().GetRunSpaceContext().GetTokenFinder().Acquire( context, this, eventConditionPropertyInstance, owner, tableSource, index, handler, enabled );
 			_dorvetecEventListeners.Add( trigger );
 
 			return trigger;
@@ -84,7 +84,7 @@ namespace Constraints
 			if( _dorvetecEventListeners == null ) { return; }
 
 			_dorvetecEventListeners.Remove( trigger );
-			GetRunSpace().GetRunSpaceContext().GetTokenFinder().ReleaseTrigger( trigger );
+			GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
 		}
 
 		/// <summary>
@@ -101,7 +101,7 @@ namespace Constraints
 				if( trigger.GetRunSpace() == context )
 				{
 					_dorvetecEventListeners.RemoveAt( i );
-					GetRunSpace().GetRunSpaceContext().GetTokenFinder().ReleaseTrigger( trigger );
+					GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
 
 					return;
 				}
@@ -121,7 +121,7 @@ namespace Constraints
 				if( trigger.GetRunSpace() == context )
 				{
 					_dorvetecEventListeners.RemoveAt( i );
-					GetRunSpace().GetRunSpaceContext().GetTokenFinder().ReleaseTrigger( trigger );
+					GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
 				}
 				else
 				{
@@ -182,7 +182,7 @@ namespace Constraints
 					if( !trigger.IsEnabled() )
 					{
 						_dorvetecEventListeners.RemoveAt( i );
-						GetRunSpace().GetRunSpaceContext().GetTokenFinder().ReleaseTrigger( trigger );
+						GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
 					}
 					else
 					{

@@ -859,11 +859,11 @@ internal class CapacityTracker
 	{
 		// An already linked event at an early phase is unlinked and relinked, which moves it to
 		// the current scheduling position. An event at a later phase is left in place.
-		if (allocationEvent.IsLinked && allocationEvent.Phase < 2)
+		if (allocationEvent.IsLinked() && allocationEvent.Phase() < 2)
 		{
 			Owner.GetTimeSource().F(allocationEvent);
 		}
-		if (!allocationEvent.IsLinked)
+		if (!allocationEvent.IsLinked())
 		{
 			Owner.GetTimeSource().D(allocationEvent);
 		}
@@ -871,7 +871,7 @@ internal class CapacityTracker
 
 	internal void UnregisterAllocationRequest()
 	{
-		if (!allocationEvent.IsLinked)
+		if (!allocationEvent.IsLinked())
 		{
 			Owner.GetTimeSource().d(allocationEvent);
 		}

@@ -319,7 +319,7 @@ namespace App.Facility
         /// </summary>
         private void ScheduleStarvationUpdate()
         {
-            if (!StarvationItem.IsLinked)
+            if (!StarvationItem.IsLinked())
             {
                 StarvationItem.DueTime(GetTimeSource().CurrentTime());
                 if (starvationLock.IsLocked())
@@ -351,7 +351,7 @@ namespace App.Facility
         /// </summary>
         private void ScheduleBranchRefresh()
         {
-            if (!BranchRefreshItem.IsLinked && GetTimeSource().CurrentTime() != BranchRefreshItem.DueTime)
+            if (!BranchRefreshItem.IsLinked() && GetTimeSource().CurrentTime() != BranchRefreshItem.DueTime())
             {
                 BranchRefreshItem.DueTime(GetTimeSource().CurrentTime());
                 GetTimeSource().Schedule(BranchRefreshItem);
@@ -433,7 +433,7 @@ namespace App.Facility
 
         private void ScheduleMergeCheck()
         {
-            if (!MergeCheckItem.IsLinked)
+            if (!MergeCheckItem.IsLinked())
             {
                 GetTimeSource().Schedule(MergeCheckItem);
             }
@@ -604,7 +604,7 @@ namespace App.Facility
             {
                 hasPendingBatch = false;
                 batchHeadItem = null;
-                if (FinishTransferItem.IsLinked)
+                if (FinishTransferItem.IsLinked())
                 {
                     GetTimeSource().Cancel(FinishTransferItem);
                 }
@@ -731,7 +731,7 @@ namespace App.Facility
                 request.SetAssociatedObject(request.GetRoutingPolicy().SelectTarget());
             }
             InputQueue.InsertItem(GetRunSpaceContext().ObservationSet.CreateQueueItem(request), GetTimeSource().CurrentTime());
-            if (!FinishTransferItem.IsLinked)
+            if (!FinishTransferItem.IsLinked())
             {
                 GetTimeSource().Schedule(FinishTransferItem);
             }
@@ -864,7 +864,7 @@ namespace App.Facility
         /// </summary>
         private void StartNextRequest(TravelingEntity outputEntity = null)
         {
-            if (FinishTransferItem.IsLinked)
+            if (FinishTransferItem.IsLinked())
             {
                 GetTimeSource().Cancel(FinishTransferItem);
                 if (FinishPendingTransfers(outputEntity))
@@ -1377,10 +1377,10 @@ namespace App.Facility
         {
             using (ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRouteManager().AcquireProxy((ObjectRunSpace)request.GetEntity(), (ElementRunSpace)ParentObjectRunSpace2, ParentObjectRunSpace2, null))
             {
-                double proportion = (double)regulatorElement.InputFlowControlProperty.Evaluate(proxy, ParentObjectRunSpace2);
+                double proportion = (double)regulatorElement.InputFlowControlProperty().Evaluate(proxy, ParentObjectRunSpace2);
                 if (double.IsNaN(proportion) || double.IsInfinity(proportion))
                 {
-                    ErrorReporter.Report(this, string.Format(ResourceStrings.ErrorInvalidMergeProportion, proportion, regulatorElement.InputFlowControlProperty.GetExpressionText()));
+                    ErrorReporter.Report(this, string.Format(ResourceStrings.ErrorInvalidMergeProportion, proportion, regulatorElement.InputFlowControlProperty().GetExpressionText()));
                     return 0d;
                 }
                 if (proportion < 0d)
@@ -1488,6 +1488,8 @@ namespace App.Facility
             return branches[index].GetDestination();
         }
 
+        public TravelingEntity c(int index) => GetBranchEntity(index);
+
         private void ClearBranches()
         {
             if (isStopping)
@@ -1591,7 +1593,7 @@ namespace App.Facility
             if (flowSource.GetEffectiveVolumeFlow() != null && flowSource.GetEffectiveVolumeFlow().CurrentLink() != null)
             {
                 Reevaluate(ReevaluationFlags.RecomputeBranches);
-                bool updatePending = (outflowUpdateItem?.IsLinked ?? false) && outputYieldFactor == 1d;
+                bool updatePending = (outflowUpdateItem?.IsLinked() ?? false) && outputYieldFactor == 1d;
                 if (HasMultipleFreeSources() | updatePending)
                 {
                     ScheduleOutflowUpdate();
@@ -1709,7 +1711,7 @@ namespace App.Facility
 
         private void ScheduleOutflowUpdate()
         {
-            if (outflowUpdateItem?.IsLinked ?? false)
+            if (outflowUpdateItem?.IsLinked() ?? false)
             {
                 return;
             }
@@ -2821,15 +2823,15 @@ namespace App.Facility
             base.Initialize(initializeState, resetStatistics);
             if (initializeState)
             {
-                InputQueue.SetRanking((QueueRanking)regulatorElement.FlowRateRankingProperty.GetEnumValue(this, ParentObjectRunSpace2), regulatorElement.FlowRequestQueueProperty, new Action<IRunSpaceContext, QueueItem<FlowTransfer2>>(RemoveQueuedRequest));
-                flowRateUnit = (FlowRateUnitType)regulatorElement.UnitTypeProperty.GetEnumValue(this, ParentObjectRunSpace2);
-                inputFlowStrategy = (RegulatorInputFlowStrategy)regulatorElement.FlowMergeRuleProperty.GetEnumValue(this, ParentObjectRunSpace2);
-                mergeMatchingRule = (RegulatorMergeMatchingRule)regulatorElement.FlowMergeAllocationProperty.GetEnumValue(this, ParentObjectRunSpace2);
-                mergeAllocationRule = (RegulatorMergeAllocationRule)regulatorElement.FlowMergeProportionProperty.GetEnumValue(this, ParentObjectRunSpace2);
-                MaxFlowRate.SetValue((double)regulatorElement.MaxFlowRateProperty.Evaluate(this, ParentObjectRunSpace2));
-                OutputYieldFactor.SetValue((double)regulatorElement.OutputYieldFactorProperty.Evaluate(this, ParentObjectRunSpace2));
-                YieldExpression.ExpressionValue = (ExpressionValue)(ElementRunSpace)ElementResolver.ResolveSpecificElement<TravelingEntity>(this, (PropertyInstance)regulatorElement.DesiredOutputEntityProperty, true, false);
-                IsEnabled.Value = regulatorElement.EnabledProperty.Evaluate(this, ParentObjectRunSpace2).ToNumber() > 0d;
+                InputQueue.SetRanking((QueueRanking)regulatorElement.FlowRateRankingProperty().GetEnumValue(this, ParentObjectRunSpace2), regulatorElement.FlowRequestQueueProperty(), new Action<IRunSpaceContext, QueueItem<FlowTransfer2>>(RemoveQueuedRequest));
+                flowRateUnit = (FlowRateUnitType)regulatorElement.UnitTypeProperty().GetEnumValue(this, ParentObjectRunSpace2);
+                inputFlowStrategy = (RegulatorInputFlowStrategy)regulatorElement.FlowMergeRuleProperty().GetEnumValue(this, ParentObjectRunSpace2);
+                mergeMatchingRule = (RegulatorMergeMatchingRule)regulatorElement.FlowMergeAllocationProperty().GetEnumValue(this, ParentObjectRunSpace2);
+                mergeAllocationRule = (RegulatorMergeAllocationRule)regulatorElement.FlowMergeProportionProperty().GetEnumValue(this, ParentObjectRunSpace2);
+                MaxFlowRate.SetValue((double)regulatorElement.MaxFlowRateProperty().Evaluate(this, ParentObjectRunSpace2));
+                OutputYieldFactor.SetValue((double)regulatorElement.OutputYieldFactorProperty().Evaluate(this, ParentObjectRunSpace2));
+                YieldExpression.ExpressionValue = (ExpressionValue)(ElementRunSpace)ElementResolver.ResolveSpecificElement<TravelingEntity>(this, (PropertyInstance)regulatorElement.DesiredOutputEntityProperty(), true, false);
+                IsEnabled.Value = regulatorElement.EnabledProperty().Evaluate(this, ParentObjectRunSpace2).ToNumber() > 0d;
             }
             // Statistics are reported relative to these baselines, so a reset takes no totals away
             // from the accumulators.
@@ -3080,7 +3082,7 @@ namespace App.Facility
 
             private void OnAlignSpeed(ScheduledItem item)
             {
-                TravelingEntity entity = item.State as TravelingEntity;
+                TravelingEntity entity = item.State() as TravelingEntity;
                 if (entity != null && (object)destination == (object)entity && destination.IsRegulatorOutput() && !destination.IsDestroyPending())
                 {
                     destination.SetSpeed(destination.GetDesiredSpeed());
@@ -3111,7 +3113,7 @@ namespace App.Facility
                 {
                     if (destinationHold)
                     {
-                        TravelingEntity entity = item.State as TravelingEntity;
+                        TravelingEntity entity = item.State() as TravelingEntity;
                         if (destination != null && (object)destination == (object)entity && destination.GetRunSpaceOwner().GetQuantity() == 0d && destination.GetPendingVolume() == 0d)
                         {
                             if (destination.IsRegulatorOutput() || link != null && !link.IsInTransfer() && (object)destination.CurrentLink() == (object)link && ((Agent2)destination).IsReportable().GetValue() != 0d)

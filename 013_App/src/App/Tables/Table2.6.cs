@@ -637,12 +637,12 @@ namespace App.Tables
                 // The scheduled item starts inactive, and its state carries both the table and the
                 // run so the handler can reach the run clock and the root run space later.
                 ev = run.GetModelRecord().A();
-                ev.IsActive = false;
-                ev.Handler = new BreakpointHandler(this.OnTimeIndexedInterval);
-                ev.State = new Table2.TableContext() { table = this, tracer = run };
+                ev.IsActive(false);
+                ev.Handler(new BreakpointHandler(this.OnTimeIndexedInterval));
+                ev.State(new Table2.TableContext() { table = this, tracer = run });
                 // When the start time is at or after the run start, the offset in hours is used
                 // unchanged as the first due time.
-                ev.DueTime = firstInterval;
+                ev.DueTime(firstInterval);
                 run.GetRunClock().b(ev);
             }
         }
@@ -655,7 +655,7 @@ namespace App.Tables
         {
             // The table is read from the item's state rather than from this instance, so the
             // handler works from the context captured at scheduling time.
-            Table2.TableContext k = ev.State as Table2.TableContext;
+            Table2.TableContext k = ev.State() as Table2.TableContext;
             // Once TimeIndexed is turned off, the item is not rescheduled, which ends the
             // repeating interval.
             if (k.table.TimeIndexed)
@@ -671,7 +671,7 @@ namespace App.Tables
 
                 // The next due time is the clock's current value plus one interval, recomputed on
                 // every firing so changes to the interval size apply from the next firing.
-                ev.DueTime = k.tracer.GetRunClock().d() + UnitConverter.A(UnitType.Time, k.table.TimeIndexedIntervalUnitSubType, (IUnitFilterSource)k.tracer.GetUnitConversions(), k.table.TimeIndexedIntervalSize);
+                ev.DueTime(k.tracer.GetRunClock().d() + UnitConverter.A(UnitType.Time, k.table.TimeIndexedIntervalUnitSubType, (IUnitFilterSource)k.tracer.GetUnitConversions(), k.table.TimeIndexedIntervalSize));
                 k.tracer.GetRunClock().b(ev);
             }
         }
