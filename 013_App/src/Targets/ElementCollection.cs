@@ -21,9 +21,9 @@ namespace Targets
     /// table editor shows. Adding, removing or moving a state column tells the table, which passes
     /// the change on to its values, rows and bindings.
     /// </summary>
-    internal class ElementCollection
+    internal class ElementCollection : global::PropertyGrid.IParentObjectListener
     {
-        private readonly ColumnList<PropertyDefinition> properties = new ColumnList<PropertyDefinition>();
+        private readonly PropertyDefinitionSet properties = new PropertyDefinitionSet();
 
         private readonly ColumnList<StateVariable2> states = new ColumnList<StateVariable2>();
 
@@ -87,16 +87,16 @@ namespace Targets
         #region Columns
 
         /// <summary>The property columns, in column order.</summary>
-        public ColumnList<PropertyDefinition> Q()
+        public PropertyDefinitionSet Q()
         {
             return properties;
         }
 
-        public ColumnList<PropertyDefinition> GetColumns() => Q();
+        public PropertyDefinitionSet GetColumns() => Q();
 
-        public ColumnList<PropertyDefinition> GetDefinitions() => Q();
+        public PropertyDefinitionSet GetDefinitions() => Q();
 
-        public ColumnList<PropertyDefinition> GetPropertyLookup() => Q();
+        public PropertyDefinitionSet GetPropertyLookup() => Q();
 
         /// <summary>The state columns, in column order.</summary>
         public ColumnList<StateVariable2> be()
@@ -171,7 +171,7 @@ namespace Targets
         public PropertyDefinition GetPropertyAt(int index) => GetPropertyDefinition(index);
 
         // The property columns as the key part of each row (state columns follow them).
-        public ColumnList<PropertyDefinition> GetKeys() => Q();
+        public PropertyDefinitionSet GetKeys() => Q();
 
         public int GetKeyCount() => GetPropertyDefinitionCount();
 
@@ -210,7 +210,7 @@ namespace Targets
 
         public bool HasProperty(PropertyDefinition property)
         {
-            return property != null && properties.Contains(property);
+            return property != null && properties.IndexOf(property) >= 0;
         }
 
         public bool L(PropertyDefinition property) => HasProperty(property);
@@ -224,7 +224,7 @@ namespace Targets
         /// <summary>The property column of that name, or null.</summary>
         public PropertyDefinition G(string name)
         {
-            return properties.Find(name);
+            return properties[name];
         }
 
         public PropertyDefinition FindPropertyDefinition(string name)
@@ -247,7 +247,7 @@ namespace Targets
         /// <summary>Whether any property column matches.</summary>
         public bool Exists(Predicate<PropertyDefinition> match)
         {
-            return properties.Any(property => match(property));
+            return properties.GetItems().Any(property => match(property));
         }
 
         /// <summary>The state column of that name, or null.</summary>
@@ -394,7 +394,7 @@ namespace Targets
         /// <summary>Drops every property column with its settings; state columns and targets stay.</summary>
         public void Clear()
         {
-            foreach (PropertyDefinition property in properties.ToArray())
+            foreach (PropertyDefinition property in properties.GetItems().ToArray())
             {
                 properties.Remove(property);
                 property.HXb = null;
@@ -458,11 +458,146 @@ namespace Targets
 
         #endregion
 
+        #region Parent object changes
+
+        /// <summary>
+        /// A change to an object the table's parent holds is passed on to the state columns and
+        /// the targets, each of which updates what refers to it.
+        /// </summary>
+        private void ForEachListener(Action<global::PropertyGrid.IParentObjectListener> action)
+        {
+            foreach (StateVariable2 state in states.ToArray())
+            {
+                action(state);
+            }
+            foreach (TableTarget target in targets.ToArray())
+            {
+                action(target);
+            }
+        }
+
+        public void Refresh(global::PropertyGrid.ReferenceKind kind)
+        {
+            ForEachListener(listener => listener.Refresh(kind));
+        }
+
+        public void UpdateForParentObjectPropertyChange(global::App.Model.PropertyDefinition property, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectPropertyChange(property, change));
+        }
+
+        public void UpdateForParentObjectStateChange(global::App.Model.StateVariable2 state, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectStateChange(state, change));
+        }
+
+        public void UpdateForParentObjectEventChange(global::App.FunctionBases.EventDefinition eventDefinition, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectEventChange(eventDefinition, change));
+        }
+
+        public void UpdateForParentObjectMemberElementChange(global::App.Elements.Element element, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectMemberElementChange(element, change));
+        }
+
+        public void UpdateForParentObjectListChange(global::App.Properties.ListDefinition list, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectListChange(list, change));
+        }
+
+        public void UpdateForParentObjectListTupleChange(global::App.Properties.ListDefinition list, global::App.Model.TableRow tuple, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectListTupleChange(list, tuple, change));
+        }
+
+        public void UpdateForParentObjectTableChange(global::App.Tables.Table2 table, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTableChange(table, change));
+        }
+
+        public void UpdateForParentObjectTableColumnChange(global::App.Tables.Table2 table, global::App.Model.PropertyDefinition column, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTableColumnChange(table, column, change));
+        }
+
+        public void UpdateForParentObjectTableKeyChange(global::App.Tables.Table2 table, global::App.Model.TableRow key, global::App.Model.PropertyInstance keyInfo, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTableKeyChange(table, key, keyInfo, change));
+        }
+
+        public void UpdateForParentObjectWorkScheduleChange(global::App.Experimentation.WorkSchedule schedule, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectWorkScheduleChange(schedule, change));
+        }
+
+        public void UpdateForParentObjectDayPatternChange(global::AutoCompleteProviders.DayPattern2 dayPattern, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectDayPatternChange(dayPattern, change));
+        }
+
+        public void UpdateForParentObjectChangeoverMatrixChange(global::ValueProviders.ChangeoverMatrix2 matrix, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectChangeoverMatrixChange(matrix, change));
+        }
+
+        public void UpdateForParentObjectLookupTableChange(global::AutoCompleteProviders.UserFunctionTable lookupTable, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectLookupTableChange(lookupTable, change));
+        }
+
+        public void UpdateForParentObjectRateTableChange(global::AutoCompleteProviders.RateTable rateTable, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectRateTableChange(rateTable, change));
+        }
+
+        public void UpdateForParentObjectNeuralNetworkModelChange(global::App.FunctionBases.NeuralNetworkModel model, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectNeuralNetworkModelChange(model, change));
+        }
+
+        public void UpdateForParentObjectTokenDefinitionChange(global::App.Tokens.TokenDefinition token, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTokenDefinitionChange(token, change));
+        }
+
+        public void UpdateForParentObjectLibraryDefinitionChange(global::App.Facility.FacilityModel library, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectLibraryDefinitionChange(library, change));
+        }
+
+        public void UpdateForParentObjectTransferPointChange(global::App.Elements.ExternalNode node, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTransferPointChange(node, change));
+        }
+
+        public void UpdateForParentObjectExpressionFunctionChange(global::ValueProviders.ExpressionFunctionItem function, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectExpressionFunctionChange(function, change));
+        }
+
+        public void UpdateForParentObjectInputParameterChange(global::ValueProviders.InputParameter2 parameter, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectInputParameterChange(parameter, change));
+        }
+
+        public void UpdateForParentElementFunctionHasDuplicateName(string functionName)
+        {
+            ForEachListener(listener => listener.UpdateForParentElementFunctionHasDuplicateName(functionName));
+        }
+
+        public void CollectReferencedObjects(global::PropertyGrid.IReferenceCollector collector)
+        {
+            ForEachListener(listener => listener.CollectReferencedObjects(collector));
+        }
+
+        #endregion
+
         #region Visiting columns
 
         public void ForEach(Action<PropertyDefinition> action)
         {
-            foreach (PropertyDefinition property in properties.ToArray())
+            foreach (PropertyDefinition property in properties.GetItems().ToArray())
             {
                 action(property);
             }
