@@ -23,7 +23,7 @@ namespace Targets
     /// </summary>
     internal class ElementCollection : global::PropertyGrid.IParentObjectListener
     {
-        private readonly PropertyDefinitionSet properties = new PropertyDefinitionSet();
+        private readonly TableDefinition definition;
 
         private readonly ColumnList<StateVariable2> states = new ColumnList<StateVariable2>();
 
@@ -53,8 +53,18 @@ namespace Targets
         {
             this.input = input;
             this.owner = owner;
+            definition = new TableDefinition(owner?.Parent?.ModelContext);
+            definition.SetEngine(this);
             targets = new TargetList(this);
         }
+
+        /// <summary>The table definition whose hidden row group holds the property columns; its instance is the table's rows.</summary>
+        public TableDefinition p()
+        {
+            return definition;
+        }
+
+        private PropertyDefinitionSet properties => definition.TableGroup;
 
         /// <summary>The table that owns the columns.</summary>
         public void A(Table2 table)
@@ -391,6 +401,28 @@ namespace Targets
 
         public void AddProperty(PropertyDefinition property) => AddPropertyDefinition(property);
 
+        /// <summary>A property column was inserted in the definition's column set; the table adds its values and tells its bindings.</summary>
+        public void A(PropertyDefinition property, int index)
+        {
+            property.HXb = owner;
+            owner?.OnRecordAddedAt(property, index);
+        }
+
+        /// <summary>A property column was removed from the definition's column set; its settings and key go with it.</summary>
+        public void d(PropertyDefinition property)
+        {
+            propertySettings.Remove(property);
+            ClearKeyProperty(property);
+            property.HXb = null;
+            owner?.OnRecordRemoved(property);
+        }
+
+        /// <summary>A property column was renamed; the table passes the old name on to its model and bindings.</summary>
+        public void a(PropertyDefinition property, string oldName)
+        {
+            owner?.OnAttributeChanged(property, oldName);
+        }
+
         /// <summary>Drops every property column with its settings; state columns and targets stay.</summary>
         public void Clear()
         {
@@ -659,6 +691,8 @@ namespace Targets
         }
 
         public void ForEachTarget(Action<TableTarget> action) => A(action);
+
+        public void ForEach(Action<TableTarget> action) => A(action);
 
         /// <summary>Visits every column the table's row list shows.</summary>
         public void A(Action<PropertyDescriptor> action)
@@ -1013,10 +1047,10 @@ namespace Targets
                 return items[index];
             }
 
-            /// <summary>The index of a target, or -1.</summary>
-            public int B(TableTarget target)
+            /// <summary>Whether the target is one of the table's targets.</summary>
+            public bool B(TableTarget target)
             {
-                return items.IndexOf(target);
+                return items.Contains(target);
             }
 
             public int IndexOf(TableTarget target)
