@@ -316,6 +316,8 @@ namespace Targets
 
         public bool HasKeyColumn(PropertyDefinition property) => J(property);
 
+        public bool IsKeyCandidate(PropertyDefinition property) => J(property);
+
         /// <summary>Whether the property column is one of the table's foreign keys (a reference to another table's rows).</summary>
         public bool IsReferenceColumn(PropertyDefinition property)
         {
@@ -458,6 +460,12 @@ namespace Targets
                 Renumber();
                 owner?.OnColumnRemoved(state);
             }
+        }
+
+        /// <summary>A state column's definition was renamed; the table passes the old name on to its model, bindings and rows.</summary>
+        public void OnStateDefinitionRenamed(StateVariable2 state, string oldName)
+        {
+            owner?.OnColumnChanged(state, oldName);
         }
 
         /// <summary>Moves a state column to a new index; the other columns close up.</summary>
