@@ -425,6 +425,30 @@ namespace Targets
             owner?.OnAttributeChanged(property, oldName);
         }
 
+        /// <summary>A property column was moved in the definition's column set; the table's views and bindings are told.</summary>
+        public void E(PropertyDefinition property)
+        {
+            owner?.OnRecordInserted(property);
+        }
+
+        /// <summary>A property column's display name changed.</summary>
+        public void e(PropertyDefinition property)
+        {
+            owner?.OnRecordChanged(property);
+        }
+
+        /// <summary>A property column's display format changed.</summary>
+        public void F(PropertyDefinition property)
+        {
+            owner?.OnRecordValidated(property);
+        }
+
+        /// <summary>A property column's compile options changed; the table drops the rows it cached for the column.</summary>
+        public void f(PropertyDefinition property)
+        {
+            owner?.OnRecordUpdated(property);
+        }
+
         /// <summary>Drops every property column with its settings; state columns and targets stay.</summary>
         public void Clear()
         {
