@@ -1881,6 +1881,8 @@ internal class CapacityTracker
 
 	public int b(ObjectRunSpace reserver) => GetReservationIndex(reserver);
 
+	public double aa() => ReservedAmount;
+
 	public bool TryGetRequest(ObjectRunSpace reserver, out TravelRequest reservation) => TryGetReservation(reserver, out reservation);
 
 	public bool a(ObjectRunSpace reserver, out TravelRequest reservation) => TryGetReservation(reserver, out reservation);
