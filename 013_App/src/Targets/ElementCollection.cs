@@ -89,6 +89,9 @@ namespace Targets
 
         public bool IsDataDefined() => q();
 
+        /// <summary>Whether the table holds input data (it was made with its own scope, not as an output table); only such tables take import bindings.</summary>
+        public bool IsModelScope() => q();
+
         public void MarkOutputOnly()
         {
             input = false;
@@ -394,6 +397,9 @@ namespace Targets
         public StateVariable2 GetKeyColumn() => BD();
 
         public bool HasNoKey() => BD() == null;
+
+        /// <summary>Whether the table has a key column (rows added at run time must then give a key value).</summary>
+        public bool Ba() => GetKeyColumn() != null;
 
         public void AddPropertyDefinition(PropertyDefinition property)
         {
