@@ -21,9 +21,9 @@ namespace Targets
     /// table editor shows. Adding, removing or moving a state column tells the table, which passes
     /// the change on to its values, rows and bindings.
     /// </summary>
-    internal class ElementCollection
+    internal class ElementCollection : global::PropertyGrid.IParentObjectListener
     {
-        private readonly ColumnList<PropertyDefinition> properties = new ColumnList<PropertyDefinition>();
+        private readonly TableDefinition definition;
 
         private readonly ColumnList<StateVariable2> states = new ColumnList<StateVariable2>();
 
@@ -53,8 +53,18 @@ namespace Targets
         {
             this.input = input;
             this.owner = owner;
+            definition = new TableDefinition(owner?.Parent?.ModelContext);
+            definition.SetEngine(this);
             targets = new TargetList(this);
         }
+
+        /// <summary>The table definition whose hidden row group holds the property columns; its instance is the table's rows.</summary>
+        public TableDefinition p()
+        {
+            return definition;
+        }
+
+        private PropertyDefinitionSet properties => definition.TableGroup;
 
         /// <summary>The table that owns the columns.</summary>
         public void A(Table2 table)
@@ -79,6 +89,9 @@ namespace Targets
 
         public bool IsDataDefined() => q();
 
+        /// <summary>Whether the table holds input data (it was made with its own scope, not as an output table); only such tables take import bindings.</summary>
+        public bool IsModelScope() => q();
+
         public void MarkOutputOnly()
         {
             input = false;
@@ -87,16 +100,16 @@ namespace Targets
         #region Columns
 
         /// <summary>The property columns, in column order.</summary>
-        public ColumnList<PropertyDefinition> Q()
+        public PropertyDefinitionSet Q()
         {
             return properties;
         }
 
-        public ColumnList<PropertyDefinition> GetColumns() => Q();
+        public PropertyDefinitionSet GetColumns() => Q();
 
-        public ColumnList<PropertyDefinition> GetDefinitions() => Q();
+        public PropertyDefinitionSet GetDefinitions() => Q();
 
-        public ColumnList<PropertyDefinition> GetPropertyLookup() => Q();
+        public PropertyDefinitionSet GetPropertyLookup() => Q();
 
         /// <summary>The state columns, in column order.</summary>
         public ColumnList<StateVariable2> be()
@@ -171,7 +184,7 @@ namespace Targets
         public PropertyDefinition GetPropertyAt(int index) => GetPropertyDefinition(index);
 
         // The property columns as the key part of each row (state columns follow them).
-        public ColumnList<PropertyDefinition> GetKeys() => Q();
+        public PropertyDefinitionSet GetKeys() => Q();
 
         public int GetKeyCount() => GetPropertyDefinitionCount();
 
@@ -210,13 +223,21 @@ namespace Targets
 
         public bool HasProperty(PropertyDefinition property)
         {
-            return property != null && properties.Contains(property);
+            return property != null && properties.IndexOf(property) >= 0;
+        }
+
+        public bool L(PropertyDefinition property) => HasProperty(property);
+
+        /// <summary>Whether the state is one of the table's state columns.</summary>
+        public bool D(StateVariable2 state)
+        {
+            return state != null && states.Contains(state);
         }
 
         /// <summary>The property column of that name, or null.</summary>
         public PropertyDefinition G(string name)
         {
-            return properties.Find(name);
+            return properties[name];
         }
 
         public PropertyDefinition FindPropertyDefinition(string name)
@@ -239,7 +260,7 @@ namespace Targets
         /// <summary>Whether any property column matches.</summary>
         public bool Exists(Predicate<PropertyDefinition> match)
         {
-            return properties.Any(property => match(property));
+            return properties.GetItems().Any(property => match(property));
         }
 
         /// <summary>The state column of that name, or null.</summary>
@@ -247,6 +268,8 @@ namespace Targets
         {
             return states.FirstOrDefault(state => NameComparer.AreEqual(state.Name, name));
         }
+
+        public StateVariable2 h(string name) => FindState(name);
 
         /// <summary>The state column at an index among the state columns.</summary>
         public StateVariable2 d(int index)
@@ -296,6 +319,8 @@ namespace Targets
 
         public bool HasKeyColumn(PropertyDefinition property) => J(property);
 
+        public bool IsKeyCandidate(PropertyDefinition property) => J(property);
+
         /// <summary>Whether the property column is one of the table's foreign keys (a reference to another table's rows).</summary>
         public bool IsReferenceColumn(PropertyDefinition property)
         {
@@ -319,6 +344,14 @@ namespace Targets
                 columns.Add(keyProperty);
             }
             return columns;
+        }
+
+        public IEnumerable<PropertyDefinition> az() => GetIndexedPropertyDefinitions();
+
+        /// <summary>The key column's index among the property columns; -1 when the table has no key (no table index).</summary>
+        public int Bd()
+        {
+            return keyProperty == null ? -1 : properties.IndexOf(keyProperty);
         }
 
         /// <summary>Drops the key, if that property is it.</summary>
@@ -365,6 +398,9 @@ namespace Targets
 
         public bool HasNoKey() => BD() == null;
 
+        /// <summary>Whether the table has a key column (rows added at run time must then give a key value).</summary>
+        public bool Ba() => GetKeyColumn() != null;
+
         public void AddPropertyDefinition(PropertyDefinition property)
         {
             properties.Add(property);
@@ -373,10 +409,56 @@ namespace Targets
 
         public void AddProperty(PropertyDefinition property) => AddPropertyDefinition(property);
 
+        /// <summary>A property column was inserted in the definition's column set; the table adds its values and tells its bindings.</summary>
+        public void A(PropertyDefinition property, int index)
+        {
+            property.HXb = owner;
+            owner?.OnRecordAddedAt(property, index);
+        }
+
+        /// <summary>A property column was removed from the definition's column set; its settings and key go with it.</summary>
+        public void d(PropertyDefinition property)
+        {
+            propertySettings.Remove(property);
+            ClearKeyProperty(property);
+            property.HXb = null;
+            owner?.OnRecordRemoved(property);
+        }
+
+        /// <summary>A property column was renamed; the table passes the old name on to its model and bindings.</summary>
+        public void a(PropertyDefinition property, string oldName)
+        {
+            owner?.OnAttributeChanged(property, oldName);
+        }
+
+        /// <summary>A property column was moved in the definition's column set; the table's views and bindings are told.</summary>
+        public void E(PropertyDefinition property)
+        {
+            owner?.OnRecordInserted(property);
+        }
+
+        /// <summary>A property column's display name changed.</summary>
+        public void e(PropertyDefinition property)
+        {
+            owner?.OnRecordChanged(property);
+        }
+
+        /// <summary>A property column's display format changed.</summary>
+        public void F(PropertyDefinition property)
+        {
+            owner?.OnRecordValidated(property);
+        }
+
+        /// <summary>A property column's compile options changed; the table drops the rows it cached for the column.</summary>
+        public void f(PropertyDefinition property)
+        {
+            owner?.OnRecordUpdated(property);
+        }
+
         /// <summary>Drops every property column with its settings; state columns and targets stay.</summary>
         public void Clear()
         {
-            foreach (PropertyDefinition property in properties.ToArray())
+            foreach (PropertyDefinition property in properties.GetItems().ToArray())
             {
                 properties.Remove(property);
                 property.HXb = null;
@@ -410,6 +492,12 @@ namespace Targets
             }
         }
 
+        /// <summary>A state column's definition was renamed; the table passes the old name on to its model, bindings and rows.</summary>
+        public void OnStateDefinitionRenamed(StateVariable2 state, string oldName)
+        {
+            owner?.OnColumnChanged(state, oldName);
+        }
+
         /// <summary>Moves a state column to a new index; the other columns close up.</summary>
         public void MoveState(int index, StateVariable2 state)
         {
@@ -440,11 +528,146 @@ namespace Targets
 
         #endregion
 
+        #region Parent object changes
+
+        /// <summary>
+        /// A change to an object the table's parent holds is passed on to the state columns and
+        /// the targets, each of which updates what refers to it.
+        /// </summary>
+        private void ForEachListener(Action<global::PropertyGrid.IParentObjectListener> action)
+        {
+            foreach (StateVariable2 state in states.ToArray())
+            {
+                action(state);
+            }
+            foreach (TableTarget target in targets.ToArray())
+            {
+                action(target);
+            }
+        }
+
+        public void Refresh(global::PropertyGrid.ReferenceKind kind)
+        {
+            ForEachListener(listener => listener.Refresh(kind));
+        }
+
+        public void UpdateForParentObjectPropertyChange(global::App.Model.PropertyDefinition property, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectPropertyChange(property, change));
+        }
+
+        public void UpdateForParentObjectStateChange(global::App.Model.StateVariable2 state, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectStateChange(state, change));
+        }
+
+        public void UpdateForParentObjectEventChange(global::App.FunctionBases.EventDefinition eventDefinition, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectEventChange(eventDefinition, change));
+        }
+
+        public void UpdateForParentObjectMemberElementChange(global::App.Elements.Element element, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectMemberElementChange(element, change));
+        }
+
+        public void UpdateForParentObjectListChange(global::App.Properties.ListDefinition list, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectListChange(list, change));
+        }
+
+        public void UpdateForParentObjectListTupleChange(global::App.Properties.ListDefinition list, global::App.Model.TableRow tuple, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectListTupleChange(list, tuple, change));
+        }
+
+        public void UpdateForParentObjectTableChange(global::App.Tables.Table2 table, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTableChange(table, change));
+        }
+
+        public void UpdateForParentObjectTableColumnChange(global::App.Tables.Table2 table, global::App.Model.PropertyDefinition column, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTableColumnChange(table, column, change));
+        }
+
+        public void UpdateForParentObjectTableKeyChange(global::App.Tables.Table2 table, global::App.Model.TableRow key, global::App.Model.PropertyInstance keyInfo, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTableKeyChange(table, key, keyInfo, change));
+        }
+
+        public void UpdateForParentObjectWorkScheduleChange(global::App.Experimentation.WorkSchedule schedule, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectWorkScheduleChange(schedule, change));
+        }
+
+        public void UpdateForParentObjectDayPatternChange(global::AutoCompleteProviders.DayPattern2 dayPattern, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectDayPatternChange(dayPattern, change));
+        }
+
+        public void UpdateForParentObjectChangeoverMatrixChange(global::ValueProviders.ChangeoverMatrix2 matrix, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectChangeoverMatrixChange(matrix, change));
+        }
+
+        public void UpdateForParentObjectLookupTableChange(global::AutoCompleteProviders.UserFunctionTable lookupTable, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectLookupTableChange(lookupTable, change));
+        }
+
+        public void UpdateForParentObjectRateTableChange(global::AutoCompleteProviders.RateTable rateTable, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectRateTableChange(rateTable, change));
+        }
+
+        public void UpdateForParentObjectNeuralNetworkModelChange(global::App.FunctionBases.NeuralNetworkModel model, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectNeuralNetworkModelChange(model, change));
+        }
+
+        public void UpdateForParentObjectTokenDefinitionChange(global::App.Tokens.TokenDefinition token, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTokenDefinitionChange(token, change));
+        }
+
+        public void UpdateForParentObjectLibraryDefinitionChange(global::App.Facility.FacilityModel library, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectLibraryDefinitionChange(library, change));
+        }
+
+        public void UpdateForParentObjectTransferPointChange(global::App.Elements.ExternalNode node, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectTransferPointChange(node, change));
+        }
+
+        public void UpdateForParentObjectExpressionFunctionChange(global::ValueProviders.ExpressionFunctionItem function, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectExpressionFunctionChange(function, change));
+        }
+
+        public void UpdateForParentObjectInputParameterChange(global::ValueProviders.InputParameter2 parameter, global::PropertyGrid.ChangeKind change)
+        {
+            ForEachListener(listener => listener.UpdateForParentObjectInputParameterChange(parameter, change));
+        }
+
+        public void UpdateForParentElementFunctionHasDuplicateName(string functionName)
+        {
+            ForEachListener(listener => listener.UpdateForParentElementFunctionHasDuplicateName(functionName));
+        }
+
+        public void CollectReferencedObjects(global::PropertyGrid.IReferenceCollector collector)
+        {
+            ForEachListener(listener => listener.CollectReferencedObjects(collector));
+        }
+
+        #endregion
+
         #region Visiting columns
 
         public void ForEach(Action<PropertyDefinition> action)
         {
-            foreach (PropertyDefinition property in properties.ToArray())
+            foreach (PropertyDefinition property in properties.GetItems().ToArray())
             {
                 action(property);
             }
@@ -506,6 +729,8 @@ namespace Targets
         }
 
         public void ForEachTarget(Action<TableTarget> action) => A(action);
+
+        public void ForEach(Action<TableTarget> action) => A(action);
 
         /// <summary>Visits every column the table's row list shows.</summary>
         public void A(Action<PropertyDescriptor> action)
@@ -765,6 +990,11 @@ namespace Targets
                 return items.Contains(item);
             }
 
+            public int IndexOf(T item)
+            {
+                return items.IndexOf(item);
+            }
+
             /// <summary>The column of that name, or null; names compare as the model compares them.</summary>
             public T A(string name, RuleOrigin origin)
             {
@@ -855,10 +1085,10 @@ namespace Targets
                 return items[index];
             }
 
-            /// <summary>The index of a target, or -1.</summary>
-            public int B(TableTarget target)
+            /// <summary>Whether the target is one of the table's targets.</summary>
+            public bool B(TableTarget target)
             {
-                return items.IndexOf(target);
+                return items.Contains(target);
             }
 
             public int IndexOf(TableTarget target)
