@@ -47,4 +47,6 @@ internal sealed class ReservationPool
     manager.Reset();
     pool.Push(manager);
   }
+
+  public void A(ConstraintManager manager) => Return(manager);
 }

@@ -314,6 +314,10 @@ namespace Containers
             return request;
         }
 
+        public SeizeRequest A(TokenRunSpace token, ObjectRunSpace node, EnumPropertyItem filterTypeProperty = null, ExpressionProperty holderExpression = null, ExpressionProperty selectionExpression = null, bool waitsForCapacity = false) => Rent(token, node, filterTypeProperty, holderExpression, selectionExpression, waitsForCapacity);
+
+        public SeizeRequest CreateRequest(TokenRunSpace token, ObjectRunSpace node, EnumPropertyItem filterTypeProperty = null, ExpressionProperty holderExpression = null, ExpressionProperty selectionExpression = null, bool waitsForCapacity = false) => Rent(token, node, filterTypeProperty, holderExpression, selectionExpression, waitsForCapacity);
+
         /// <summary>
         /// Returning the same request twice links it to itself and corrupts the chain.
         /// </summary>

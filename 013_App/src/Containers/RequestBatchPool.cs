@@ -31,6 +31,8 @@ namespace Containers
             return retData;
         }
 
+        public RequestBatch A(SeizeRequest seizeRequest) => Get(seizeRequest);
+
         public void Release(RequestBatch batch)
         {
             // Reset runs before the batch is linked into the list, because Reset also clears

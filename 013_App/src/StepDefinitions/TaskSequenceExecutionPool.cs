@@ -32,6 +32,9 @@ namespace StepDefinitions
 		}
 
 
+		public TaskSequenceExecution GetInfo(App.Tokens.TokenRunSpace token, App.Storage.TaskSequenceRunSpace taskSequence, App.Facility.ObjectRunSpace ownerObject, int lastIndex) => Rent(token, taskSequence, ownerObject, lastIndex);
+
+
 		public void Return(TaskSequenceExecution execution)
 		{
 			execution.Reset();

@@ -25,6 +25,8 @@ internal class LinkTransferPool {
 		return transfer;
 	}
 
+	public App.FunctionBases.LinkTransfer A(App.Storage.PathPlannerRunSpace facilityContext, App.Tokens.TokenRunSpace tokenContext, App.Containers.TravelingEntity entity) => Acquire(facilityContext, tokenContext, entity);
+
 	/// <summary>
 	/// Reset runs before the instance is linked into the list, which detaches all its
 	/// subscriptions.
@@ -34,4 +36,6 @@ internal class LinkTransferPool {
 		transfer.NextInPool = freeList;
 		freeList = transfer;
 	}
+
+	public void A(App.FunctionBases.LinkTransfer transfer) => Release(transfer);
 }

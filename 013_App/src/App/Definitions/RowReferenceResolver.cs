@@ -336,6 +336,8 @@ namespace App.Definitions
             return new RowFence(runSpace, element, useElement, table, owner, scratchElement, group, spec, this);
         }
 
+        internal RowFence Initialize(IRunSpaceContext runSpace, ElementRunSpace element, bool useElement, Table2 table, ObjectRunSpace owner, ElementRunSpace scratchElement, RepeatGroup group, FenceSpec spec) => RentFenceWithContext(runSpace, element, useElement, table, owner, scratchElement, group, spec);
+
         internal void ReturnFence(RowFence fence) => fences.Push(fence);
 
         internal TableReferenceTracker.ReferenceScope RentRowCursor(TableReferenceTracker tracker, Table2 table, ObjectRunSpace owner, int rowIndex, int rowCount, IRunSpaceContext runSpace, bool nested, Table2 sourceTable, Table2 targetTable, ObjectRunSpace targetOwner, string label)
@@ -468,6 +470,8 @@ namespace App.Definitions
             return GetTracker(owner).AcquireBindingScope(group, spec, tableStuffCache);
         }
 
+        public CacheLease Capture(Table2 table, ObjectRunSpace owner, FenceSpec spec, IRunSpaceContext runSpace, FencePool tableStuffCache) => LeaseTable(table, owner, spec, runSpace, tableStuffCache);
+
         public string FormatFence(Table2 table, ObjectRunSpace owner, FenceSpec spec, IRunSpaceContext runSpace)
         {
             TableReferenceTracker tracker = GetTracker(owner);
@@ -476,6 +480,12 @@ namespace App.Definitions
             current = tracker;
             return tracker.TrackReference(table, owner, spec, runSpace, true);
         }
+
+        /// <summary>
+        /// Puts a row reference taken elsewhere (an event's table, owner and row) back into this
+        /// cache, as FormatFence does.
+        /// </summary>
+        public void Restore(ObjectRunSpace owner, Table2 table, FenceSpec spec, IRunSpaceContext runSpace) => FormatFence(table, owner, spec, runSpace);
 
         public string FormatFenceByLink(TableSource source, ObjectRunSpace owner, FenceSpec spec, IRunSpaceContext runSpace)
         {

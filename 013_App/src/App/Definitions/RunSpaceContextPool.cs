@@ -43,6 +43,8 @@ namespace App.Definitions
             return oCtx;
         }
 
+        public ElementRunContext A(ObjectRunSpace argObjectRunSpace, ElementRunSpace argElementRunSpace, ObjectRunSpace argParentObjectRunSpace, Table2 argTable, ObjectRunSpace argTargetObjectRunSpace, int argTableResultRowIndex) => Rent(argObjectRunSpace, argElementRunSpace, argParentObjectRunSpace, argTable, argTargetObjectRunSpace, argTableResultRowIndex);
+
         public void Return(ElementRunContext argTableExecutionContext)
         {
             // Returning the same context twice links it to itself and corrupts the list.
