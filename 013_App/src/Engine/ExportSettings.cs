@@ -113,6 +113,8 @@ namespace Engine
 
         public string GetLicenseTypeName(ProcessState state) => C(state);
 
+        public string GetStateName(ProcessState state) => C(state);
+
         /// <summary>
         /// The license notice: null while a license is checked out, otherwise why there is none.
         /// </summary>
@@ -284,6 +286,32 @@ namespace Engine
         public bool GetAllowCopyPasteTarget() => Licensed;
 
         /// <summary>
+        /// The model's property grid items (name, description and the rest, the frozen flag, the
+        /// start offset, the run options), and the facility view, concurrent replication limit and
+        /// enabled items, are shown under a license only.
+        /// </summary>
+        public bool ShowModelProperties() => Licensed;
+
+        public bool ShowFacilityViewOption() => Licensed;
+
+        public bool ShowRiskAnalysis() => Licensed;
+
+        public bool ShowEnabledOption() => Licensed;
+
+        public bool ShowFrozenOption() => Licensed;
+
+        public bool ShowStartOffset() => Licensed;
+
+        public bool ShowRunOptions() => Licensed;
+
+        /// <summary>
+        /// The model hands out its plan, and its grid data export connectors, under a license only.
+        /// </summary>
+        public bool IncludesPlan() => Licensed;
+
+        public bool CanExportGridData() => Licensed;
+
+        /// <summary>
         /// Add-ins load without the signature check (AddInLoaderBase.CanLoad).
         /// </summary>
         public bool Bt() => Licensed;
@@ -338,6 +366,16 @@ namespace Engine
         public bool Bo() => Licensed;
 
         public bool Bq() => Licensed;
+
+        /// <summary>
+        /// Pasting a fragment that fails validation.
+        /// </summary>
+        public bool Bw() => Licensed;
+
+        /// <summary>
+        /// The design add-ins command.
+        /// </summary>
+        public bool aE() => Licensed;
 
         public bool N() => Licensed;
 
@@ -442,6 +480,18 @@ namespace Engine
         public bool ShowStatePageInRibbon() => false;
 
         #endregion
+
+        /// <summary>
+        /// The clock a model's creation time is read from: the machine's UTC time.
+        /// </summary>
+        public IClock GetClock() => SystemClock.Instance;
+
+        private sealed class SystemClock : IClock
+        {
+            public static readonly SystemClock Instance = new SystemClock();
+
+            public DateTime RightNowUTC => DateTime.UtcNow;
+        }
 
         /// <summary>
         /// Records feature use with the license manager; without one nothing is recorded.
