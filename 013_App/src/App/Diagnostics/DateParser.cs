@@ -124,6 +124,8 @@ namespace App.Diagnostics
             }
         }
 
+        public DateTime GetStartTime() => StartTime;
+
         private DateTime CurrentTime()
         {
             TimeZoneInfo zone = !String.IsNullOrEmpty(timeZoneId) ? TimeZoneInfo.FindSystemTimeZoneById(timeZoneId) : TimeZoneInfo.Local;
