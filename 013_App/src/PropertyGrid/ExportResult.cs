@@ -6,7 +6,7 @@ namespace PropertyGrid
 	/// The outcome of exporting a table, a log or a whole model's bindings: whether the export ran to
 	/// its end, the message it left, whether it was cancelled and whether data was exported.
 	/// </summary>
-	internal sealed class ExportResult
+	internal sealed class ExportResult : GalteZa.IDataExportResult
 	{
 		/// <summary>
 		/// The export ran to its end without exporting anything that needs reporting.
@@ -23,6 +23,10 @@ namespace PropertyGrid
 		/// </summary>
 		public static readonly ExportResult Aborted = new ExportResult(false, null, null, true, false);
 
+		public static ExportResult CmY => Skipped;
+
+		public static ExportResult Cmx => Aborted;
+
 		private readonly bool succeeded;
 
 		/// <summary>
@@ -34,6 +38,13 @@ namespace PropertyGrid
 			Message = message;
 			Cancelled = cancelled;
 			this.succeeded = succeeded;
+		}
+
+		/// <summary>
+		/// An export that was not a candidate: complete or not as given, with no message.
+		/// </summary>
+		public ExportResult(bool complete) : this(complete, null, null, false, false)
+		{
 		}
 
 		public bool Complete { get; }
@@ -54,5 +65,7 @@ namespace PropertyGrid
 		{
 			return new ExportResult(false, message, null, false, false);
 		}
+
+		public static ExportResult A(string message) => Failure(message);
 	}
 }
