@@ -2,6 +2,7 @@ namespace App.Properties
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Xml;
     using AddInContexts;
     using App.Model;
@@ -16,26 +17,33 @@ namespace App.Properties
     internal class RepeatGroup : PropertyInstance
     {
         private readonly PropertyDefinitionSet childDefinitions;
-        private readonly List<TableRow> rows = new List<TableRow>();
+        private readonly RowCollection rows = new RowCollection();
 
         public RepeatGroup(PropertyDefinition definition, TableRow row, PropertyDefinitionSet childDefinitions)
             : base(definition, row)
         {
             this.childDefinitions = childDefinitions ?? throw new ArgumentNullException(nameof(childDefinitions));
+            rows.AddingNew += OnAddingNew;
+            rows.ListChanged += OnRowsChanged;
         }
 
         /// <summary>The definitions of each row's values (the group's columns).</summary>
         public PropertyDefinitionSet ChildDefinitions => childDefinitions;
 
-        /// <summary>The rows, in order.</summary>
-        public IList<TableRow> Rows => rows.AsReadOnly();
+        /// <summary>
+        /// The rows, in order. Bound grids add rows through AddNew and follow ListChanged; every
+        /// change of the rows renumbers them and tells the owning row.
+        /// </summary>
+        public RowCollection Rows => rows;
 
-        public IList<TableRow> HXN => Rows;
+        public RowCollection HXN => Rows;
 
-        public IList<TableRow> fdk => Rows;
+        public RowCollection fdk => Rows;
 
         /// <summary>The rows themselves, for callers that empty the group before applying saved rows.</summary>
-        public List<TableRow> Items => rows;
+        public RowCollection Items => rows;
+
+        public IBindingList ListData => rows;
 
         public PropertyDefinition Definition => GetDefinition();
 
@@ -53,9 +61,19 @@ namespace App.Properties
                 throw new ArgumentOutOfRangeException(nameof(index), index, string.Format("The repeat group '{0}' has {1} rows.", Name, rows.Count));
             var added = new TableRow(childDefinitions, this, GetRow(), index);
             rows.Insert(index, added);
-            Renumber(index);
-            GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
             return added;
+        }
+
+        /// <summary>Puts a row of the group back at the index (the undo of its removal).</summary>
+        public void A(int index, TableRow row)
+        {
+            rows.Insert(index, row);
+        }
+
+        /// <summary>Puts a row of the group back at the end (the redo of its adding).</summary>
+        public void a(TableRow row)
+        {
+            rows.Add(row);
         }
 
         public void RemoveRowAt(int index)
@@ -65,8 +83,6 @@ namespace App.Properties
             foreach (PropertyInstance value in rows[index])
                 value.DestroyInstance();
             rows.RemoveAt(index);
-            Renumber(index);
-            GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
         }
 
         /// <summary>Removes the row (one of the group's own) as RemoveRowAt does at its index.</summary>
@@ -125,6 +141,35 @@ namespace App.Properties
         protected override XmlBodyHandler CreateXMLBodyHandler(LoadContext loader)
         {
             return new RowsBodyHandler(this);
+        }
+
+        private void OnAddingNew(object sender, AddingNewEventArgs e)
+        {
+            e.NewObject = new TableRow(childDefinitions, this, GetRow(), rows.Count);
+        }
+
+        /// <summary>
+        /// A row added, removed or moved renumbers the rows from the first one changed and tells
+        /// the owning row; a reset (the rows cleared) only renumbers.
+        /// </summary>
+        private void OnRowsChanged(object sender, ListChangedEventArgs e)
+        {
+            switch (e.ListChangedType)
+            {
+                case ListChangedType.ItemAdded:
+                case ListChangedType.ItemDeleted:
+                    Renumber(e.NewIndex);
+                    break;
+                case ListChangedType.ItemMoved:
+                    Renumber(Math.Min(e.OldIndex, e.NewIndex));
+                    break;
+                case ListChangedType.Reset:
+                    Renumber(0);
+                    return;
+                default:
+                    return;
+            }
+            GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
         }
 
         private void Renumber(int from)
