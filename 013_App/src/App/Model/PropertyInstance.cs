@@ -104,6 +104,8 @@ namespace App.Model
             HXi = errorText;
         }
 
+        public void I(string errorText) => H(errorText);
+
         /// <summary>The value's text; setting it tells the row.</summary>
         public virtual string StringValue
         {
@@ -174,6 +176,13 @@ namespace App.Model
         }
 
         public string Value
+        {
+            get => StringValue;
+            set => StringValue = value;
+        }
+
+        /// <summary>The value's text; the same as StringValue.</summary>
+        public string ValueString
         {
             get => StringValue;
             set => StringValue = value;
@@ -296,6 +305,13 @@ namespace App.Model
         public virtual void SetImportValue(string importValue, bool forceImport = false)
         {
             HXJ = importValue ?? string.Empty;
+        }
+
+        /// <summary>A cell's value as a table's text import gives it (see SetImportValue).</summary>
+        public string NewCellValue
+        {
+            get => HXJ;
+            set => SetImportValue(value);
         }
 
         /// <summary>
