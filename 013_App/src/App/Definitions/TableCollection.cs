@@ -123,7 +123,7 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 
 	private readonly object nameIndexLock = new object();
 
-	private readonly Dictionary<string, TableGroup> tablesByName = new Dictionary<string, TableGroup>((IEqualityComparer<string>)NameComparer.A());
+	private readonly Dictionary<string, TableGroup> tablesByName = new Dictionary<string, TableGroup>((IEqualityComparer<string>)NameComparer.Get());
 
 	private bool automaticBoundTableImporting = true;
 

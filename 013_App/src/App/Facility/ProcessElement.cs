@@ -259,6 +259,8 @@ namespace App.Facility
             endStepIndex = -1;
         }
 
+        public void A(Action<ProcessElement> handler) => AddStepsChangedHandler(handler);
+
         public void AddStepsChangedHandler(Action<ProcessElement> handler)
         {
             StepListChanged += handler;
@@ -377,6 +379,8 @@ namespace App.Facility
             return (T)(object)CreateStepOfType<V>(instanceName);
         }
 
+        public T p<T, V>(string instanceName) where T : DefinitionBase<V> where V : TypedStep<V> => RaisePropertyChanged<T, V>(instanceName);
+
         public StepBase CreateStepOfType<T>(string instanceName) where T : TypedStep<T>
         {
             return AddStep((Step2)TypedStep<T>.LoadSteps(Parent.HXo), instanceName);
@@ -400,6 +404,8 @@ namespace App.Facility
             }
             return step;
         }
+
+        public StepBase A(Step2 type, string instanceName) => AddStep(type, instanceName);
 
         /// <summary>
         /// The index is cached after the first lookup. ResetStepIndices must be called whenever the
@@ -767,6 +773,8 @@ namespace App.Facility
             return ReconnectExit(predecessorStep, exit, newSuccessorStep);
         }
 
+        public StepBase A(StepBase predecessorStep, Connector exit, StepBase newSuccessorStep) => ReconnectExit(predecessorStep, exit, newSuccessorStep);
+
         public StepBase ReconnectExit(StepBase predecessorStep, Connector exit, StepBase newSuccessorStep)
         {
             StepBase oldSuccessorStep = null;
@@ -875,10 +883,14 @@ namespace App.Facility
             NotifyStepsChanged();
         }
 
+        internal void A(StepBase step, string instanceName) => OnStepRenamed(step, instanceName);
+
         internal void OnStepChanged(StepBase step)
         {
             NotifyStepsChanged();
         }
+
+        internal void C(StepBase step) => OnStepChanged(step);
 
         internal void NotifyRepeatGroupB(StepBase step)
         {
@@ -889,6 +901,8 @@ namespace App.Facility
         {
             NotifyStepsChanged();
         }
+
+        internal void B(StepBase step) => OnStepPropertyChanged(step);
 
         internal void OnStepTypeChanged(Step2 type)
         {
@@ -921,6 +935,8 @@ namespace App.Facility
         {
             return showAsUserExecutableProcess;
         }
+
+        public void G(bool value) => SetShowAsUserExecutableProcess(value);
 
         public void SetShowAsUserExecutableProcess(bool value)
         {
@@ -1269,6 +1285,8 @@ namespace App.Facility
         /// context.K() allows it, and then the partly built process is removed and null is
         /// returned.
         /// </summary>
+        public static ProcessElement A(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode) => LoadProcess(reader, context, parent, mode);
+
         public static ProcessElement LoadProcess(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode)
         {
             ProcessElement process = null;

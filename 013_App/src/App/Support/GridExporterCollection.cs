@@ -40,7 +40,7 @@ namespace App.Support
         /// </summary>
         public global::App.Properties.GridDataExporter Find(System.Guid uniqueID)
         {
-            return this.FirstOrDefault(x => x.Definition()?.Definition().UniqueID == uniqueID);
+            return this.Items.FirstOrDefault(x => x.Definition()?.Definition().UniqueID == uniqueID);
         }
 
         protected override void InsertItem(int index, global::App.Properties.GridDataExporter item)
@@ -72,7 +72,7 @@ namespace App.Support
         {
             // A null name throws ArgumentNullException and an empty name throws ArgumentException.
             // The match is case-insensitive and returns null if nothing matches.
-            get { if (name == null) { throw new System.ArgumentNullException("name"); } if (string.IsNullOrEmpty(name)) { throw new System.ArgumentException("name"); } return this.FirstOrDefault(x => string.Compare(x.Name, name, true) == 0); }
+            get { if (name == null) { throw new System.ArgumentNullException("name"); } if (string.IsNullOrEmpty(name)) { throw new System.ArgumentException("name"); } return this.Items.FirstOrDefault(x => string.Compare(x.Name, name, true) == 0); }
         }
 
         IEnumerator<IExportDataConnector> IEnumerable<IExportDataConnector>.GetEnumerator()
@@ -119,7 +119,7 @@ namespace App.Support
         /// </summary>
         bool NameExists(string name)
         {
-            return this.Any(x => x.Name == name);
+            return this.Items.Any(x => x.Name == name);
         }
     }
 }

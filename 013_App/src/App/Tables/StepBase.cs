@@ -135,7 +135,7 @@ namespace App.Tables
             }
 
             bool printedNewline = false;
-            foreach (PropertyInstance pi in propertyGroup.BY())
+            foreach (PropertyInstance pi in propertyGroup)
             {
                 if (pi.Bv().CanDisplayInPropertyGrid && pi.bH() && !NameComparer.a(pi.HXJ, pi.Bv().DefaultString))
                 {
@@ -270,7 +270,7 @@ namespace App.Tables
             items.Add(new PropertyGridItem(ResourceStrings.Rh(), stepCategory, Description, Description, PropertyGridFeel.multilineedit, ResourceStrings.RH(), new GridPropertyBase<string>(() => Description, value => Description = value, null, null, null, null, null, null, null)));
             items.Add(new PropertyGridItem(ResourceStrings.aLE(), stepCategory, Color, DefaultColor, PropertyGridFeel.color, ResourceStrings.aLd(), new GridPropertyBase<System.Drawing.Color>(() => Color, value => Color = value, null, null, null, null, null, null, null)));
 
-            foreach (PropertyInstance pi in propertyGroup.BY())
+            foreach (PropertyInstance pi in propertyGroup)
             {
                 if (pi.Bv().CanDisplayInPropertyGrid)
                 {
