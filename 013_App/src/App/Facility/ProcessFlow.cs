@@ -1183,7 +1183,7 @@ namespace App.Facility
 					}
 					if (e.ParentRunSpace() != null)
 					{
-						token.TableRows.FormatFence(e.ParentRunSpace(), e.TableRowReferences(), (FenceSpec)e.Index(), token);
+						token.TableRows.FormatFence(e.TableRowReferences(), e.ParentRunSpace(), (FenceSpec)e.Index(), token);
 					}
 				}
 			}

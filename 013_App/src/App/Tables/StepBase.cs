@@ -785,6 +785,9 @@ namespace App.Tables
 
         protected virtual string ReadableTypeName { get { return TypeName; } }
 
+        /// <summary>The name of the step's kind (for example "Seize"), as a token's current step is compared by it.</summary>
+        public string CurrentStepName => ReadableTypeName;
+
         protected virtual void WriteBodyToXml(XmlWriter xmlWriter, XmlWriteContext context)
         {
             WriteXml(xmlWriter, context);
@@ -865,6 +868,8 @@ namespace App.Tables
                 }
             }
         }
+
+        internal bool ReadContent(XmlReader xmlReader, LoadContext context) => ReadBodyFromXml(xmlReader, context);
 
         protected virtual bool ReadBodyFromXml(XmlReader xmlReader, LoadContext context)
         {
@@ -969,7 +974,7 @@ namespace App.Tables
 
                            if (exitPort != null)
                            {
-                               routings.Add(new ProcessElement.PendingConnection { gvE = exitPort, gve = id });
+                               routings.Add(new ProcessElement.PendingConnection { Exit = exitPort, StepIndex = id });
                            }
                        }
                    }, null))
