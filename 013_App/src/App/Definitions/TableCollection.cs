@@ -413,6 +413,8 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 
 	public Table2 FindByName(string name) => FindTable(name);
 
+	public Table2 GetTableByName(string name) => FindTable(name);
+
 	public IEnumerable<Table2> GetAll() => this;
 
 	public Table2 CreateNew() => AddNew();
