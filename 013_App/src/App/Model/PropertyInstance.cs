@@ -188,6 +188,13 @@ namespace App.Model
             set => StringValue = value;
         }
 
+        /// <summary>The text as entered; setting it sets the value's text.</summary>
+        public string Expression
+        {
+            get => ExpressionText;
+            set => StringValue = value;
+        }
+
         public virtual string ValueText => HXJ;
 
         public virtual string TooltipText => definition.GetDescription(row?.dvo, true);
