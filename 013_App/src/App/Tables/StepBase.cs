@@ -788,6 +788,9 @@ namespace App.Tables
         /// <summary>The name of the step's kind (for example "Seize"), as a token's current step is compared by it.</summary>
         public string CurrentStepName => ReadableTypeName;
 
+        /// <summary>The step's kind (the Step2 it was made from).</summary>
+        public PropertyGridContext dVy => definition;
+
         protected virtual void WriteBodyToXml(XmlWriter xmlWriter, XmlWriteContext context)
         {
             WriteXml(xmlWriter, context);
