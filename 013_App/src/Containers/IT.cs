@@ -72,7 +72,7 @@ namespace Containers
         {
             // A skip condition above zero leaves the pool untouched and reports false, the same
             // result as an invalid requirement, so callers cannot tell the two apart.
-            if (skipRequirementConditionPropertyInstance.HasValue && (double)skipRequirementConditionPropertyInstance.Evaluate((IRunSpaceContext)Resource, Resource.ParentObjectRunSpace2, index) > 0d)
+            if (skipRequirementConditionPropertyInstance.HasValue() && (double)skipRequirementConditionPropertyInstance.Evaluate((IRunSpaceContext)Resource, Resource.ParentObjectRunSpace2, index) > 0d)
                 return false;
 
             SeizeResourceRequirement requirement;
@@ -107,7 +107,7 @@ namespace Containers
         {
             // Unlike the property path, which passes the caller's index, the skip condition here
             // is always evaluated with index 0.
-            if (skipRequirementConditionPropertyInstance.HasValue && (double)skipRequirementConditionPropertyInstance.Evaluate((IRunSpaceContext)Resource, Resource.ParentObjectRunSpace2, 0) > 0d)
+            if (skipRequirementConditionPropertyInstance.HasValue() && (double)skipRequirementConditionPropertyInstance.Evaluate((IRunSpaceContext)Resource, Resource.ParentObjectRunSpace2, 0) > 0d)
                 return false;
 
             SeizeResourceRequirement requirement;
@@ -144,25 +144,25 @@ namespace Containers
         private bool Validate(SeizeResourceRequirement requirement, bool checkResourceCount)
         {
             // A missing object fails silently, with no trace message.
-            if ((requirement.SeizeType == ObjectSeizeType.ParentObject || requirement.SeizeType == ObjectSeizeType.Specific) && requirement.ParentObject == null)
+            if ((requirement.SeizeType() == ObjectSeizeType.ParentObject || requirement.SeizeType() == ObjectSeizeType.Specific) && requirement.ParentObject() == null)
                 return false;
 
-            if (requirement.SeizeType == ObjectSeizeType.FromList && requirement.ResourceItems.Count == 0)
+            if (requirement.SeizeType() == ObjectSeizeType.FromList && requirement.ResourceItems().Count == 0)
             {
                 // An unbound list is rejected without a message; only a bound list that resolves
                 // to no items is traced.
-                if (!requirement.ResourceList.IsUnbound && Resource.TraceFlag)
+                if (!requirement.ResourceList().IsUnbound() && Resource.TraceFlag)
                 {
                     // A requirement with a seize step uses the step message; otherwise the owning
                     // model object's name, in lower case, is added to the message.
-                    if (requirement.SeizeStep != null)
+                    if (requirement.SeizeStep() != null)
                     {
-                        string message = string.Format(ResourceStrings.ResourceListEmpty(), Node.HierarchicalName, requirement.SeizeType.ToString(), requirement.ResourceList.Name);
+                        string message = string.Format(ResourceStrings.ResourceListEmpty(), Node.HierarchicalName, requirement.SeizeType().ToString(), requirement.ResourceList().Name);
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                     else
                     {
-                        string message = string.Format(ResourceStrings.ResourceListEmptyInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), requirement.SeizeType.ToString(), requirement.ResourceList.Name);
+                        string message = string.Format(ResourceStrings.ResourceListEmptyInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), requirement.SeizeType().ToString(), requirement.ResourceList().Name);
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                 }
@@ -178,14 +178,14 @@ namespace Containers
             {
                 if (Resource.TraceFlag)
                 {
-                    if (requirement.SeizeStep != null)
+                    if (requirement.SeizeStep() != null)
                     {
-                        string message = string.Format(ResourceStrings.InvalidResourceCount(), Node.HierarchicalName, requirement.GetResourceCount().ToString(), requirement.SeizeType.ToString(), requirement.ResourceLabel);
+                        string message = string.Format(ResourceStrings.InvalidResourceCount(), Node.HierarchicalName, requirement.GetResourceCount().ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                     else
                     {
-                        string message = string.Format(ResourceStrings.InvalidResourceCountInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), requirement.GetResourceCount().ToString(), requirement.SeizeType.ToString(), requirement.ResourceLabel);
+                        string message = string.Format(ResourceStrings.InvalidResourceCountInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), requirement.GetResourceCount().ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                 }
@@ -199,14 +199,14 @@ namespace Containers
             {
                 if (Resource.TraceFlag)
                 {
-                    if (requirement.SeizeStep != null)
+                    if (requirement.SeizeStep() != null)
                     {
-                        string message = string.Format(ResourceStrings.InvalidUnits(), Node.HierarchicalName, units.ToString(), requirement.SeizeType.ToString(), requirement.ResourceLabel);
+                        string message = string.Format(ResourceStrings.InvalidUnits(), Node.HierarchicalName, units.ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                     else
                     {
-                        string message = string.Format(ResourceStrings.InvalidUnitsInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), units.ToString(), requirement.SeizeType.ToString(), requirement.ResourceLabel);
+                        string message = string.Format(ResourceStrings.InvalidUnitsInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), units.ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                 }
