@@ -1315,7 +1315,7 @@ namespace App.Facility
                             }
                             if (!string.IsNullOrEmpty(interfaceProcessId) && process == null)
                             {
-                                string[] idParts = interfaceProcessId.Split('.', StringSplitOptions.None);
+                                string[] idParts = interfaceProcessId.Split(new[] { '.' }, StringSplitOptions.None);
                                 if (idParts.Length == 2)
                                 {
                                     ObjectClass objectClass = ObjectClass.Object;
