@@ -358,7 +358,7 @@ namespace App.Definitions
             if (nestedScopes.Count > 0)
             {
                 TableReferenceTracker.NestedTrackerScope scope = nestedScopes.Pop();
-                scope.Initialize(tracker);
+                scope.Attach(tracker);
                 return scope;
             }
             return new TableReferenceTracker.NestedTrackerScope(this, tracker);
