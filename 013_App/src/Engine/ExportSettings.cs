@@ -383,6 +383,13 @@ namespace Engine
 
         public bool P() => Licensed;
 
+        /// <summary>
+        /// The gate the log views read, as P, before a selected column is looked up.
+        /// </summary>
+        public bool IsSelected() => P();
+
+        public bool OwnsActiveObject() => P();
+
         public bool R() => Licensed;
 
         public bool T() => Licensed;
