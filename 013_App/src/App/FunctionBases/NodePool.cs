@@ -43,6 +43,18 @@ namespace App.FunctionBases
 			return item;
 		}
 
+		public QueueItem<T0> A(T0 value) => Rent(value);
+
+		public QueueItem<T0> Acquire(T0 value) => Rent(value);
+
+		public QueueItem<T0> Add(T0 value) => Rent(value);
+
+		public QueueItem<T0> Create(T0 value) => Rent(value);
+
+		public QueueItem<T0> CreateItem(T0 value) => Rent(value);
+
+		public QueueItem<T0> CreateQueueItem(T0 value) => Rent(value);
+
 		/// <summary>
 		/// Returns an item to the pool.
 		/// </summary>
@@ -54,5 +66,11 @@ namespace App.FunctionBases
 			item.a(freeList);
 			freeList = item;
 		}
+
+		public void A(QueueItem<T0> item) => Return(item);
+
+		public void Release(QueueItem<T0> item) => Return(item);
+
+		public void ReleaseItem(QueueItem<T0> item) => Return(item);
 	}
 }
