@@ -123,7 +123,7 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 
 	private readonly object nameIndexLock = new object();
 
-	private readonly Dictionary<string, TableGroup> tablesByName = new Dictionary<string, TableGroup>((IEqualityComparer<string>)NameComparer.A());
+	private readonly Dictionary<string, TableGroup> tablesByName = new Dictionary<string, TableGroup>((IEqualityComparer<string>)NameComparer.Get());
 
 	private bool automaticBoundTableImporting = true;
 
@@ -412,6 +412,8 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 	public Table2 Find(string name) => FindTable(name);
 
 	public Table2 FindByName(string name) => FindTable(name);
+
+	public Table2 GetTableByName(string name) => FindTable(name);
 
 	public IEnumerable<Table2> GetAll() => this;
 

@@ -33,6 +33,16 @@ namespace App.Support
             return returnValue;
         }
 
+        public global::App.Properties.GridDataExporter A(System.Guid uniqueID) => CreateExporter(uniqueID);
+
+        /// <summary>
+        /// The first exporter made from the exporter definition with this id, or null when none is.
+        /// </summary>
+        public global::App.Properties.GridDataExporter Find(System.Guid uniqueID)
+        {
+            return this.Items.FirstOrDefault(x => x.Definition()?.Definition().UniqueID == uniqueID);
+        }
+
         protected override void InsertItem(int index, global::App.Properties.GridDataExporter item)
         {
             base.InsertItem(index, item);
@@ -62,7 +72,7 @@ namespace App.Support
         {
             // A null name throws ArgumentNullException and an empty name throws ArgumentException.
             // The match is case-insensitive and returns null if nothing matches.
-            get { if (name == null) { throw new System.ArgumentNullException("name"); } if (string.IsNullOrEmpty(name)) { throw new System.ArgumentException("name"); } return this.FirstOrDefault(x => string.Compare(x.Name, name, true) == 0); }
+            get { if (name == null) { throw new System.ArgumentNullException("name"); } if (string.IsNullOrEmpty(name)) { throw new System.ArgumentException("name"); } return this.Items.FirstOrDefault(x => string.Compare(x.Name, name, true) == 0); }
         }
 
         IEnumerator<IExportDataConnector> IEnumerable<IExportDataConnector>.GetEnumerator()
@@ -109,7 +119,7 @@ namespace App.Support
         /// </summary>
         bool NameExists(string name)
         {
-            return this.Any(x => x.Name == name);
+            return this.Items.Any(x => x.Name == name);
         }
     }
 }

@@ -135,7 +135,7 @@ namespace App.Tables
             }
 
             bool printedNewline = false;
-            foreach (PropertyInstance pi in propertyGroup.BY())
+            foreach (PropertyInstance pi in propertyGroup)
             {
                 if (pi.Bv().CanDisplayInPropertyGrid && pi.bH() && !NameComparer.a(pi.HXJ, pi.Bv().DefaultString))
                 {
@@ -270,7 +270,7 @@ namespace App.Tables
             items.Add(new PropertyGridItem(ResourceStrings.Rh(), stepCategory, Description, Description, PropertyGridFeel.multilineedit, ResourceStrings.RH(), new GridPropertyBase<string>(() => Description, value => Description = value, null, null, null, null, null, null, null)));
             items.Add(new PropertyGridItem(ResourceStrings.aLE(), stepCategory, Color, DefaultColor, PropertyGridFeel.color, ResourceStrings.aLd(), new GridPropertyBase<System.Drawing.Color>(() => Color, value => Color = value, null, null, null, null, null, null, null)));
 
-            foreach (PropertyInstance pi in propertyGroup.BY())
+            foreach (PropertyInstance pi in propertyGroup)
             {
                 if (pi.Bv().CanDisplayInPropertyGrid)
                 {
@@ -785,6 +785,12 @@ namespace App.Tables
 
         protected virtual string ReadableTypeName { get { return TypeName; } }
 
+        /// <summary>The name of the step's kind (for example "Seize"), as a token's current step is compared by it.</summary>
+        public string CurrentStepName => ReadableTypeName;
+
+        /// <summary>The step's kind (the Step2 it was made from).</summary>
+        public PropertyGridContext dVy => definition;
+
         protected virtual void WriteBodyToXml(XmlWriter xmlWriter, XmlWriteContext context)
         {
             WriteXml(xmlWriter, context);
@@ -865,6 +871,8 @@ namespace App.Tables
                 }
             }
         }
+
+        internal bool ReadContent(XmlReader xmlReader, LoadContext context) => ReadBodyFromXml(xmlReader, context);
 
         protected virtual bool ReadBodyFromXml(XmlReader xmlReader, LoadContext context)
         {
@@ -969,7 +977,7 @@ namespace App.Tables
 
                            if (exitPort != null)
                            {
-                               routings.Add(new ProcessElement.PendingConnection { gvE = exitPort, gve = id });
+                               routings.Add(new ProcessElement.PendingConnection { Exit = exitPort, StepIndex = id });
                            }
                        }
                    }, null))
