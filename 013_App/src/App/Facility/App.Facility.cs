@@ -54,9 +54,20 @@ namespace App.Facility
 			public static Func<FacilityNode, ExternalNode> goI;
 			public static Func<FacilityNode, ExternalNode> goi;
 			public static Func<AttachedObjectType, bool> goJ;
+			public static Func<RouterDefinition, string> SelectorCache;
 			internal string A(ChangeDescription change)
 			{
 				return change.GetDescription();
+			}
+			// The context's root definition and its element-to-definition type map, each made
+			// once per model context when it is first asked for.
+			internal FacilityModel CreateFacility(ModelContext context)
+			{
+				return new FacilityModel(null, context);
+			}
+			internal Dictionary<Type, Type> CreateTypeMap(ModelContext context)
+			{
+				return new Dictionary<Type, Type>();
 			}
 
 			// Each of the fifteen logs, by the letter the model's constructors give it: the model's
@@ -159,6 +170,40 @@ namespace App.Facility
 				// Plain string CompareTo is culture-sensitive, so the order can differ between
 				// machines with different cultures.
 				return ec.Name.CompareTo(ed.Name);
+			}
+			// The property groups and property definitions a derived model takes over from a new
+			// base: groups are paired by name, definitions by type and then name, and neither list
+			// needs a step after the edits.
+			internal int CountObjects(List<PropertyGroup> ec)
+			{
+				return ec.Count;
+			}
+			internal PropertyGroup GetItemAt(List<PropertyGroup> ec, int ed)
+			{
+				return ec[ed];
+			}
+			internal int CompareByName(PropertyGroup ec, PropertyGroup ed)
+			{
+				return ec.Name.CompareTo(ed.Name);
+			}
+			internal void NoOpSort(List<PropertyGroup> ec)
+			{
+			}
+			internal int CountDefinitions(PropertyDefinitionSet ec)
+			{
+				return ec.Count;
+			}
+			internal PropertyDefinition DefinitionAt(PropertyDefinitionSet ec, int ed)
+			{
+				return ec[ed];
+			}
+			internal int CompareByTypeName(PropertyDefinition ec, PropertyDefinition ed)
+			{
+				int byType = string.CompareOrdinal(ec.GetType().FullName, ed.GetType().FullName);
+				return byType != 0 ? byType : ec.Name.CompareTo(ed.Name);
+			}
+			internal void NoOpDefinitions(PropertyDefinitionSet ec)
+			{
 			}
 			internal int CountItems(UserFunctionTableCollection ec)
 			{
@@ -532,12 +577,12 @@ namespace App.Facility
 			internal IEnumerable<string> GetSortedRouterNames(AttachedObjectType ec)
 			{
 				InstanceNameFormatter formatter = new InstanceNameFormatter();
-				formatter.gqe = ec;
+				formatter.element = ec;
 				// The routers are sorted by instance name, and the comparer delegate is cached in
 				// SelectorCache after first use.
-				return (formatter.gqe.definition as FacilityModel).Elements3.OfType<RouterDefinition>()
+				return (formatter.element.definition as FacilityModel).Elements3.OfType<RouterDefinition>()
 					.OrderBy(SelectorCache ?? (SelectorCache = new Func<RouterDefinition, string>(Instance.GetRouterName)))
-					.Select(new Func<RouterDefinition, string>(formatter.A));
+					.Select(new Func<RouterDefinition, string>(formatter.Format));
 			}
 			internal string GetRouterName(RouterDefinition ec)
 			{

@@ -628,8 +628,8 @@ namespace App.Facility
 
 				// RunSpaceIndex is reused as the insert position, so restores must happen in
 				// reverse removal order to land correctly.
+				// InsertElement passes the element on to the derived models itself.
 				this.InsertElement(record.Instance(), record.InstanceId());
-				this.InsertAddedElement(record.Instance(), record.InstanceId());
 				if (record.State() != null)
 				{
 					record.Instance().NotifyRestored(record.State());

@@ -204,7 +204,7 @@ namespace App.Facility
       {
         using (Runtime?.GetValidationErrors()?.b())
         {
-          ProcessListeners(DelegateCache.refreshAction ?? (DelegateCache.refreshAction = new Action<IParentObjectListener>(DelegateCache.Instance.A)), ListenerScope.gMH, false, null, ContainsActiveItem, ListenerFilter.gMh);
+          ProcessListeners(DelegateCache.refreshAction ?? (DelegateCache.refreshAction = new Action<IParentObjectListener>(DelegateCache.Instance.RefreshIndirect)), ListenerScope.gMH, false, null, ContainsActiveItem, ListenerFilter.gMh);
         }
       }
       return;

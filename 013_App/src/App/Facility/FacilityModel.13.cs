@@ -147,7 +147,7 @@ namespace App.Facility
             {
                 this.elementEventHandler(this, evt);
             }
-            return evt.Result();
+            return evt.Offset();
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ namespace App.Facility
         {
             // The cast throws if the item was not produced by AddInterfaceProcessItems.
             InterfaceProcessChoiceItem choiceItem = (InterfaceProcessChoiceItem)item;
-            int index = FacilityModel.GetGlobalProcessIndex(choiceItem.GetObjectClass(), choiceItem.Index);
+            int index = FacilityModel.GetGlobalProcessIndex(choiceItem.EntityClass(), choiceItem.Index);
             ProcessElement process;
             // A bound interface process is only returned through an override; without
             // createOverride the result has a null Process so the caller can tell that nothing was
@@ -217,7 +217,7 @@ namespace App.Facility
             {
                 if (createOverride)
                 {
-                    process = this.GetOrCreateInterfaceProcess(choiceItem.GetObjectClass(), choiceItem.Index);
+                    process = this.GetOrCreateInterfaceProcess(choiceItem.EntityClass(), choiceItem.Index);
                 }
                 else
                 {

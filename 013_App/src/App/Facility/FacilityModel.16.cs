@@ -373,7 +373,7 @@ namespace App.Facility
             {
                 return;
             }
-            elementListener.SetObject(ec, ed);
+            elementListener.SetElement(ec, ed);
         }
 
         internal AttachedObjectType GetPendingObject(ObjectNameProperty ec)
@@ -382,7 +382,7 @@ namespace App.Facility
             {
                 return null;
             }
-            return elementListener.GetObject(ec);
+            return elementListener.GetElement(ec);
         }
 
         internal void SetPendingValue(ObjectNameProperty ec, object ed)
@@ -899,8 +899,8 @@ namespace App.Facility
                             {
                                 using (Runtime?.GetValidationErrors()?.SuspendRefresh())
                                 {
-                                    ProcessListeners(new Action<IParentObjectListener>(DelegateCache.Instance.NotifyListener), ListenerScope.All, ec,
-                                    new Func<FacilityModel, IDisposable>(DelegateCache.Instance.BeginUpdate),
+                                    ProcessListeners(new Action<IParentObjectListener>(DelegateCache.Instance.RefreshDirect), ListenerScope.All, ec,
+                                    new Func<FacilityModel, IDisposable>(DelegateCache.Instance.SuspendRuntime),
                                     new Func<PropertyDefinitionSet, bool>(ContainsActiveItem), ListenerFilter.None);
                                 }
                             }

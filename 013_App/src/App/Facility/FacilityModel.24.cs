@@ -373,14 +373,28 @@ namespace App.Facility
 			public TValue Value;
 
 			public IList<TItem> Items;
+
+			// The nested pair of lists under the matched items that are to be aligned next; a
+			// null Left means there is nothing nested.
+			public TValue Left;
+
+			public TValue Right;
 		}
 
 		public delegate bool ItemFilter<T>(T item);
 
+		private enum ValueCaptureMode
+		{
+			// Values are recorded for restoring a removed element.
+			Removal = 1
+		}
+
 		public enum ElementAddMode
 		{
 			Disabled,
-			Enabled
+			Enabled,
+			// Mode 0 under the name AddElement passes.
+			gMD = Disabled
 		}
 
 		public interface ElementHandle
@@ -413,9 +427,12 @@ namespace App.Facility
 
 		public struct ResolvedInterfaceProcess
 		{
-			public ProcessElement Target;
+			public ProcessElement Process;
 
-			public bool Flag;
+			// True when the process was made as an override for this call.
+			public bool CreatedOverride;
+
+			public bool IsNew => CreatedOverride;
 		}
 
 		private enum UpdateState
@@ -464,6 +481,11 @@ namespace App.Facility
 			public int Priority;
 
 			public RemovalRecord Handler;
+
+			// The element the link was taken from, and the name of its connector node.
+			public AttachedObjectType Element => Owner;
+
+			public string NodeName => Name;
 		}
 
 		private delegate void ConnectorHandler(NetworkLink link, FacilityNode node);
@@ -503,6 +525,7 @@ namespace App.Facility
 			Incompatible,
 			// The same outcomes under the names other callers use.
 			gMZ = Exact,
+			Same = Exact,
 			Unrelated = Incompatible
 		}
 	}

@@ -265,7 +265,7 @@ namespace App.Facility
 
         public void ReplaceFacility(FacilityModel oldModel, FacilityModel newModel, bool updateReferences)
         {
-            var notifier = new LibraryDefinitionNotifier2 { OldModel = oldModel };
+            var notifier = new LibraryDefinitionNotifier2 { Model = oldModel };
             // The swap happens only when the old model is a direct child. The new model is
             // appended, so it does not keep the old one's position.
             if (this.childModels.Contains(oldModel))
@@ -768,6 +768,15 @@ namespace App.Facility
         private Dictionary<Guid, List<object>> QueryElementData(AttachedObjectType element)
         {
             return this.QueryElementData(element, DataQueryKind.Default);
+        }
+
+        /// <summary>
+        /// Asks the handlers for the element's values in a mode that records them, so a removal
+        /// can hand them back when the element is restored. The default mode records nothing.
+        /// </summary>
+        private Dictionary<Guid, List<object>> CaptureValues(AttachedObjectType element, ValueCaptureMode mode)
+        {
+            return this.QueryElementData(element, (DataQueryKind)mode);
         }
 
         private System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<object>> QueryElementData(AttachedObjectType element, DataQueryKind kind)

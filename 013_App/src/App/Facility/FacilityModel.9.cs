@@ -28,7 +28,7 @@ namespace App.Facility
         /// </summary>
         public AttachedObjectType AddElementWithMode(FacilityModel finalList, string name, ElementScope accessScope, ElementAddMode childObjectPositioning, AttachedObjectType parentObject = null, bool copyLocationAndSelection = false)
         {
-            if (!this.F(finalList))
+            if (!this.CanPlace(finalList))
                 return null;
             // The registry may return a different definition object than the one passed in, so
             // every later step uses the registered one.
@@ -85,15 +85,15 @@ namespace App.Facility
         {
             var key = BuildInstanceName(localProperty, parentObject);
             FacilityNode node = this.A(key, localProperty, index, accessScope, parentObject, byReferenceListForPropertyValue);
-            // The position is the node's offset in the element's definition, plus
-            // QueryElementData, plus the element's GRb.
-            Location2 local = (parentObject.definition as FacilityModel).d(localProperty) + this.QueryElementData(node) + parentObject.GRb;
+            // The position is the node's offset in the element's definition, plus the offset
+            // QueryNodePosition reports, plus the element's GRb.
+            Location2 local = (parentObject.definition as FacilityModel).d(localProperty) + this.QueryNodePosition(node) + parentObject.GRb;
             node.a(local, global::PropertyGrid.ValueMode.Cmy);
         }
 
         public FacilityNode AddNode(NodeObject finalList, string name, ElementScope accessScope, AttachedObjectType parentObject = null)
         {
-            if (!this.F(finalList))
+            if (!this.CanPlace(finalList))
                 return null;
             finalList = (NodeObject) this.GetDefinitionRegistry().B(finalList);
             var newTable = (FacilityNode)finalList.CreateInstance(name);
@@ -112,7 +112,7 @@ namespace App.Facility
         /// </summary>
         public NetworkLink AddConnector(LinkElement finalList, FacilityNode fromNode, FacilityNode toNode, ElementScope accessScope, string name = null)
         {
-            if (!this.F(finalList))
+            if (!this.CanPlace(finalList))
                 return null;
             // This dereferences both nodes, so neither may be null here.
             if (fromNode.Parent != this || toNode.Parent != this)
@@ -143,7 +143,7 @@ namespace App.Facility
 
         public global::App.Transporters.TransporterInstance AddSupportElement(global::App.Transporters.TransporterDefinition finalList, string name, ElementScope accessScope)
         {
-            if (!this.F(finalList))
+            if (!this.CanPlace(finalList))
                 return null;
             finalList = (global::App.Transporters.TransporterDefinition)this.GetDefinitionRegistry().B(finalList);
             var newModelEventDefinition = (global::App.Transporters.TransporterInstance)finalList.CreateInstance(name);
@@ -191,7 +191,7 @@ namespace App.Facility
         {
             foreach (NetworkLink link in nodeArg.InboundLinkList)
             {
-                this.RunConnectorHandlers(link, toDeleteToNode, DelegateCache.gof ?? (DelegateCache.gof = new ConnectorHandler(DelegateCache.Instance.A)));
+                this.RunConnectorHandlers(link, toDeleteToNode, DelegateCache.gof ?? (DelegateCache.gof = new ConnectorHandler(DelegateCache.Instance.AttachEndNode)));
             }
 
             // The list is cleared only after the loop, not during it. Removing items from it
@@ -199,7 +199,7 @@ namespace App.Facility
             nodeArg.InboundLinkList.Clear();
             foreach (NetworkLink outboundLink in nodeArg.OutboundLinkList)
             {
-                this.RunConnectorHandlers(outboundLink, toDeleteToNode, DelegateCache.goG ?? (DelegateCache.goG = new ConnectorHandler(DelegateCache.Instance.a)));
+                this.RunConnectorHandlers(outboundLink, toDeleteToNode, DelegateCache.goG ?? (DelegateCache.goG = new ConnectorHandler(DelegateCache.Instance.AttachBeginNode)));
             }
 
             nodeArg.OutboundLinkList.Clear();
@@ -331,7 +331,7 @@ namespace App.Facility
             matcher.Predicate = tableChecker;
             FacilityNode[] localTables = elementToClone.Gqx
                 .Where(new Func<FacilityNode, bool>(matcher.Matches))
-                .Where(DelegateCache.gog ?? (DelegateCache.gog = new Func<FacilityNode, bool>(DelegateCache.Instance.A)))
+                .Where(DelegateCache.gog ?? (DelegateCache.gog = new Func<FacilityNode, bool>(DelegateCache.Instance.HasLinks)))
                 .ToArray();
             ExternalNode[] baseTables = newElementList.Nodes
                 .Where(matcher.Predicate)
@@ -352,9 +352,9 @@ namespace App.Facility
         private bool TryMatchAll(AttachedObjectType elementToClone, FacilityModel newElementList, out Dictionary<FacilityNode, ExternalNode> tableMap)
         {
             tableMap = new Dictionary<FacilityNode, ExternalNode>();
-            if (!this.TryMatchInstances(tableMap, DelegateCache.goH ?? (DelegateCache.goH = new Func<ExternalNode, bool>(DelegateCache.Instance.A)), elementToClone, newElementList))
+            if (!this.TryMatchInstances(tableMap, DelegateCache.goH ?? (DelegateCache.goH = new Func<ExternalNode, bool>(DelegateCache.Instance.HasInputLogic)), elementToClone, newElementList))
                 return false;
-            if (!this.TryMatchInstances(tableMap, DelegateCache.goh ?? (DelegateCache.goh = new Func<ExternalNode, bool>(DelegateCache.Instance.a)), elementToClone, newElementList))
+            if (!this.TryMatchInstances(tableMap, DelegateCache.goh ?? (DelegateCache.goh = new Func<ExternalNode, bool>(DelegateCache.Instance.IsInputLogicUnset)), elementToClone, newElementList))
                 return false;
             return true;
         }
@@ -436,7 +436,7 @@ namespace App.Facility
                 text = toClone.InstanceName;
             }
 
-            primaryKey.Gqx.ToDictionary(DelegateCache.goI ?? (DelegateCache.goI = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.a)));
+            primaryKey.Gqx.ToDictionary(DelegateCache.goI ?? (DelegateCache.goI = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.SelectExternalNode)));
             List<Tuple<FacilityNode, FacilityNode>> list = new List<Tuple<FacilityNode, FacilityNode>>();
             foreach (KeyValuePair<FacilityNode, ExternalNode> keyValuePair in storedHeapItemH.Mapping)
             {
@@ -457,7 +457,7 @@ namespace App.Facility
             var dictionary2 = new Dictionary<FacilityNode, ExternalNode>();
             // Nodes left out of the first mapping get a second, looser match. These pairs only
             // copy properties; their links are not moved.
-            this.MatchInstances(dictionary2, toClone.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedKey)).ToArray(), primaryKey.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedValue)).Select(DelegateCache.goi ?? (DelegateCache.goi = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.B))).ToArray());
+            this.MatchInstances(dictionary2, toClone.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedKey)).ToArray(), primaryKey.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedValue)).Select(DelegateCache.goi ?? (DelegateCache.goi = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.SelectExternalNodeForLink))).ToArray());
             foreach (KeyValuePair<FacilityNode, ExternalNode> keyValuePair2 in dictionary2)
             {
                 var fixMatch = new CloneFixClosure();
@@ -910,7 +910,7 @@ namespace App.Facility
         {
             // Only elements that pass the cached filter are returned. The first match wins, and
             // null is returned when none pass.
-            return this.GetNameRegistry().C(instanceName).OfType<AttachedObjectType>().Where(DelegateCache.goJ ?? (DelegateCache.goJ = new Func<AttachedObjectType, bool>(DelegateCache.Instance.A))).FirstOrDefault();
+            return this.GetNameRegistry().C(instanceName).OfType<AttachedObjectType>().Where(DelegateCache.goJ ?? (DelegateCache.goJ = new Func<AttachedObjectType, bool>(DelegateCache.Instance.IsNotNode))).FirstOrDefault();
         }
 
         public AttachedObjectType FindElement2(string instanceName)
