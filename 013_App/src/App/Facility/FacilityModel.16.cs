@@ -222,9 +222,12 @@ namespace App.Facility
             }
         }
 
+        // The one object every built-in function name is registered under.
+        private static readonly BuiltInFunctionGridObject builtInFunctionScope = new BuiltInFunctionGridObject();
+
         private BuiltInFunctionGridObject CreateNameScope()
         {
-            return SharedInstance<BuiltInFunctionGridObject>.Get();
+            return builtInFunctionScope;
         }
 
         private NameRegistry GetNameRegistry()

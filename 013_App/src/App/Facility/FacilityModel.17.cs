@@ -328,6 +328,48 @@ namespace App.Facility
             }
         }
 
+        /// <summary>
+        /// Status text of a table import or export goes to the runtime that runs this model; a
+        /// model with no runtime shows none.
+        /// </summary>
+        internal void ReportStatus(string message, ScriptLanguage messageType)
+        {
+            Runtime?.ReportStatus(message, messageType);
+        }
+
+        internal void WriteLog(string message, ScriptLanguage messageType)
+        {
+            ReportStatus(message, messageType);
+        }
+
+        /// <summary>
+        /// Runs, in order, every export script set to run for the reason, each given the names of
+        /// the data sources that exported cleanly. The errors of the scripts that fail are
+        /// collected as "Name: error" lines; null when every script ran cleanly or none ran.
+        /// </summary>
+        private string RunExportScripts(TableExportReason reason, string[] exportedNames, string dataFolder, string scenarioName, int? replication, Action<string> log, Dictionary<string, string> parameters)
+        {
+            string messages = null;
+            List<ExportScript> scripts = new List<ExportScript>();
+            foreach (ExportScript script in GetExportScripts())
+            {
+                if (script.IsExportTriggered(reason)) { scripts.Add(script); }
+            }
+            if (scripts.Count == 0) { return null; }
+            using (ExportRunContext context = new ExportRunContext(ExperimentRunner.RunMode.None, this))
+            {
+                foreach (ExportScript script in scripts)
+                {
+                    string error = script.RunExport(context, parameters, dataFolder, exportedNames, scenarioName, replication);
+                    if (!string.IsNullOrEmpty(error))
+                    {
+                        messages += script.Name + ": " + error + System.Environment.NewLine;
+                    }
+                }
+            }
+            return messages;
+        }
+
         internal bool ShouldExportBoundLogs()
         {
             return CreateDefaultAuthor().IsExportEnabled() && EnableAutomaticBoundTableLogExporting;

@@ -67,13 +67,29 @@ namespace App.Facility
 			}
 		}
 
+		/// <summary>
+		/// The folder of the project file this model's runtime belongs to, the same folder a
+		/// simulation run of the model reports; null when it cannot be found.
+		/// </summary>
+		internal string GetProjectFolder()
+		{
+			try
+			{
+				return Path.GetDirectoryName(Runtime.Model.FilePath);
+			}
+			catch
+			{
+				return null;
+			}
+		}
+
 		public string GetImportDirectory()
 		{
 			// The folder is built and created on first use and then cached. Later calls do not
 			// check that it still exists.
 			if (importDirectory == null)
 			{
-				importDirectory = GetProjectFolder().Combine(new string[] { "Imports", "Interactive" });
+				importDirectory = Path.Combine(new string[] { GetProjectFolder(), "Imports", "Interactive" });
 				Directory.CreateDirectory(importDirectory);
 			}
 			return importDirectory;
@@ -83,7 +99,7 @@ namespace App.Facility
 		{
 			if (exportDirectory == null)
 			{
-				exportDirectory = GetProjectFolder().Combine(new string[] { "Exports", "Interactive" });
+				exportDirectory = Path.Combine(new string[] { GetProjectFolder(), "Exports", "Interactive" });
 				Directory.CreateDirectory(exportDirectory);
 			}
 			return exportDirectory;

@@ -575,6 +575,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	private void NotifyListRemoved(ListDefinition list) => RaiseListRemoved(list);
 
+	private void NotifyListAdded(ListDefinition list) => RaiseListChanged(list);
+
 	public ChildQuery cD() => GetChildQueries();
 
 	public ChildQuery GetFunctions() => GetChildQueries();

@@ -601,7 +601,7 @@ namespace App.Facility
 
     internal void ApplyStyle( Configuration2 configuration, ImporterBase importer, string propertyName )
     {
-      OnConfigurationPropertyChanged( configuration, importer, propertyName );
+      RaiseConfigurationChanged( configuration, importer, propertyName );
     }
 
     /// <summary>
