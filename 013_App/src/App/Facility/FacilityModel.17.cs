@@ -343,6 +343,16 @@ namespace App.Facility
         }
 
         /// <summary>
+        /// After data sources were exported by hand: runs the export scripts set to run for the
+        /// reason with the names of those that exported cleanly, and gives back their errors, or
+        /// null when there are none.
+        /// </summary>
+        public string ReportExportedTables(TableExportReason reason, string[] exportedNames, string dataFolder, string scenarioName)
+        {
+            return RunExportScripts(reason, exportedNames, dataFolder, scenarioName, null, null, null);
+        }
+
+        /// <summary>
         /// Runs, in order, every export script set to run for the reason, each given the names of
         /// the data sources that exported cleanly. The errors of the scripts that fail are
         /// collected as "Name: error" lines; null when every script ran cleanly or none ran.

@@ -364,6 +364,14 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TableCollection cC() => GetTables();
 
+	// The table list under the names the run, the commands and the tables use; its automatic
+	// import setting is the one they read.
+	public TableCollection GetOptions() => GetTables();
+
+	public TableCollection GetSettings() => GetTables();
+
+	public TableCollection GetAllDataTables() => GetTables();
+
 	/// <summary>The tables, whose run spaces an object's run space holds one per table (ObjectProcesses).</summary>
 	public TableCollection GetObjectProcesses() => GetTables();
 
