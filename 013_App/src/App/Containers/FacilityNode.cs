@@ -38,6 +38,9 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
     public global::App.Elements.ExternalNode ExternalNode => this.BoundExternalNode;
     public global::App.Elements.ExternalNode HIw { get => this.BoundExternalNode; set => this.BoundExternalNode = value; }
     public global::App.Facility.AttachedObjectType AttachedTo => this.AttachedObject;
+    // The object the node belongs to, whose parent owns the node through it; null for a node
+    // placed on its own.
+    public new global::App.Facility.AttachedObjectType Container => this.AttachedObject;
     public global::App.Facility.AttachedObjectType ParentObject => this.AttachedObject;
     public global::App.Facility.AttachedObjectType ParentElement => this.AttachedObject;
     public global::App.Facility.AttachedObjectType HIX { get => this.AttachedObject; set => this.AttachedObject = value; }
