@@ -331,7 +331,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.a(column, table, oldName);
+                model.OnTablePropertyRenamed(column, table, oldName);
             }
         }
 
@@ -350,7 +350,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(state, table, oldName);
+                model.OnTableStateRenamed(state, table, oldName);
             }
         }
 
@@ -369,7 +369,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(row, key, table);
+                model.OnTableRowValueChanged(row, key, table);
             }
         }
 
@@ -383,7 +383,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.a(binding, table, oldName);
+                model.OnTableBindingChanged(binding, table, oldName);
             }
         }
 
@@ -401,7 +401,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(schedule, oldName);
+                model.RenameWorkSchedule(schedule, oldName);
             }
         }
 
@@ -418,7 +418,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(dayPattern, oldName);
+                model.RenameDayPattern(dayPattern, oldName);
             }
         }
 
@@ -435,7 +435,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(matrix, oldName);
+                model.RenameChangeoverMatrix(matrix, oldName);
             }
         }
 
@@ -453,7 +453,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(functionTable, oldName);
+                model.RenameUserFunctionTable(functionTable, oldName);
             }
         }
 
@@ -470,7 +470,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(rateTable, oldName);
+                model.RenameRateTable(rateTable, oldName);
             }
         }
 
@@ -487,7 +487,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(network, oldName);
+                model.RenameNeuralNetwork(network, oldName);
             }
         }
 
@@ -504,7 +504,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(function, oldName);
+                model.RenameExpressionFunction(function, oldName);
             }
         }
 
@@ -519,7 +519,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.a(function);
+                model.OnExpressionFunctionChanged(function);
             }
         }
 
@@ -536,7 +536,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(parameter, oldName);
+                model.RenameInputParameter(parameter, oldName);
             }
         }
 
@@ -551,7 +551,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.a(parameter);
+                model.OnInputParameterChanged(parameter);
             }
         }
 
@@ -568,7 +568,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.A(token, oldName);
+                model.RenameTokenDefinition(token, oldName);
             }
         }
 
@@ -585,7 +585,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.a(state, oldName);
+                model.OnStateDefinitionRemoved(state, oldName);
             }
         }
 
@@ -600,7 +600,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.b(state);
+                model.OnStateDefinitionChanged(state);
             }
         }
 
