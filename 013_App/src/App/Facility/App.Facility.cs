@@ -1031,7 +1031,7 @@ namespace App.Facility
 			public NamedObjectLocator Locator;
 			internal void ApplyLocation(Location2 location)
 			{
-				this.Locator.Reader.Model.B(this.Entity, location);
+				this.Locator.Reader.Model.SetNodeLocation(this.Entity, location);
 			}
 		}
 		private sealed class InitialValuesReader
