@@ -50,23 +50,11 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     private static void SyncNodeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         // Reconciles the current list against the source list, using the delegates for count,
-        // indexer, removal, move notification, ordering, index update, insertion and a final pass
-        // over the list. The comparer passed in sets the order used to line up the two lists.
-        global::Resources.tH.A(current.cb(), source.cb(), (global::ValueProviders.xs list) => list.Count, (global::ValueProviders.xs list, int index) => list[index], delegate(int index, ListDefinition item)
-        {
-            owner.DestroyElementInstance(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (ListDefinition x, ListDefinition y) => x.nY().CompareTo(y.nY()), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(ListDefinition item, int index)
-        {
-            owner.a(item, index);
-        }, delegate(global::ValueProviders.xs list)
-        {
-        });
+        // indexer, insertion, move, pairing, removal, replacement and a final pass over the list.
+        // The comparer passed in decides which items are the same in the two lists.
+        ListFunctionEditor editor = new ListFunctionEditor();
+        editor.Owner = owner;
+        global::Resources.tH.A(current.cb(), source.cb(), (global::ValueProviders.xs list) => list.Count, (global::ValueProviders.xs list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.nY().CompareTo(y.nY()), editor.Remove, editor.Replace, delegate(global::ValueProviders.xs list) { });
     }
 
     private static void SyncEdgeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -75,21 +63,9 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         // they are handled together once the whole state list has been synced.
         using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.a()))
         {
-            global::Resources.tH.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states[index], delegate(int index, StateVariable2 item)
-            {
-                owner.a(item);
-            }, delegate(int from, int to)
-            {
-                owner.NotifyItemMoved(from, to);
-            }, (StateVariable2 x, StateVariable2 y) => x.dUE.Lg().CompareTo(y.dUE.Lg()), delegate(int index)
-            {
-                owner.a(index);
-            }, delegate(StateVariable2 item, int index)
-            {
-                owner.a(item, index);
-            }, delegate(StateCollection states)
-            {
-            });
+            ResourceSyncContext editor = new ResourceSyncContext();
+            editor.Owner = owner;
+            global::Resources.tH.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states[index], editor.Insert, editor.Move, (StateVariable2 x, StateVariable2 y) => x.dUE.Lg().CompareTo(y.dUE.Lg()), editor.Remove, editor.Replace, delegate(StateCollection states) { });
         }
     }
 
@@ -99,219 +75,87 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         // for the event list.
         using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.c()))
         {
-            global::Resources.tH.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], delegate(int index, EventDefinition item)
-            {
-                owner.a(item);
-            }, delegate(int from, int to)
-            {
-                // Event names are compared with the current culture and ignoring case, so two
-                // events whose names differ only in case sort as equal.
-                owner.NotifyItemMoved(from, to);
-            }, (EventDefinition x, EventDefinition y) => string.Compare(x.dUy.dVe.CC(false), y.dUy.dVe.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
-            {
-                owner.a(index);
-            }, delegate(EventDefinition item, int index)
-            {
-                owner.a(item, index);
-            }, delegate(EventCollection events)
-            {
-            });
+            ElementListEditorX editor = new ElementListEditorX();
+            editor.Owner = owner;
+            // Event names are compared with the current culture and ignoring case, so two
+            // events whose names differ only in case sort as equal.
+            global::Resources.tH.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], editor.Insert, editor.Move, (EventDefinition x, EventDefinition y) => string.Compare(x.dUy.dVe.CC(false), y.dUy.dVe.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, delegate(EventCollection events) { });
         }
     }
 
     private static void SyncTokenCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], delegate(int index, ExpressionFunctionItem item)
-        {
-            owner.a(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(ExpressionFunctionItem item, int index)
-        {
-            owner.a(item, index);
-        }, delegate(ChildQuery functions)
-        {
-        });
+        ExpressionListEditor editor = new ExpressionListEditor();
+        editor.Owner = owner;
+        global::Resources.tH.A(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], editor.Insert, editor.Move, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.CC(false).CompareTo(y.CC(false)), editor.Remove, editor.Replace, delegate(ChildQuery functions) { });
     }
 
     private static void SyncServerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], delegate(int index, InputParameter2 item)
-        {
-            owner.a(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (InputParameter2 x, InputParameter2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(InputParameter2 item, int index)
-        {
-            owner.a(item, index);
-        }, delegate(InputParameterList parameters)
-        {
-        });
+        InputParameterListEditor editor = new InputParameterListEditor();
+        editor.Owner = owner;
+        global::Resources.tH.A(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], editor.Insert, editor.Move, (InputParameter2 x, InputParameter2 y) => x.CC(false).CompareTo(y.CC(false)), editor.Remove, editor.Replace, delegate(InputParameterList parameters) { });
     }
 
     private static void SyncQueueCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.ca(), source.ca(), (global::Engine.Ey rates) => rates.Count, (global::Engine.Ey rates, int index) => rates[index], delegate(int index, RateTable item)
-        {
-            owner.a(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (RateTable x, RateTable y) => x.dUT.CompareTo(y.dUT), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(RateTable item, int index)
-        {
-            owner.a(item, index);
-        }, delegate(global::Engine.Ey rates)
-        {
-        });
+        QueueSyncContext editor = new QueueSyncContext();
+        editor.Owner = owner;
+        global::Resources.tH.A(current.ca(), source.ca(), (global::Engine.Ey rates) => rates.Count, (global::Engine.Ey rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.dUT.CompareTo(y.dUT), editor.Remove, editor.Replace, delegate(global::Engine.Ey rates) { });
     }
 
     private static void SyncTransporterCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.cB(), source.cB(), (global::App.Collections.iP networks) => networks.Count, (global::App.Collections.iP networks, int index) => networks[index], delegate(int index, NeuralNetworkModel item)
-        {
-            owner.a(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.CC(), y.CC(), StringComparison.Ordinal), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(NeuralNetworkModel item, int index)
-        {
-            owner.a(item, index);
-        }, delegate(global::App.Collections.iP networks)
-        {
-        });
+        NeuralNetworkListEditor editor = new NeuralNetworkListEditor();
+        editor.Owner = owner;
+        global::Resources.tH.A(current.cB(), source.cB(), (global::App.Collections.iP networks) => networks.Count, (global::App.Collections.iP networks, int index) => networks[index], editor.Insert, editor.Move, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.CC(), y.CC(), StringComparison.Ordinal), editor.Remove, editor.Replace, delegate(global::App.Collections.iP networks) { });
     }
 
     private static void SyncVehicleCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.cc(), source.cc(), (global::Parsing.eq tokens) => tokens.Count, (global::Parsing.eq tokens, int index) => tokens[index], delegate(int index, TokenDefinition item)
-        {
-            owner.a(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (TokenDefinition x, TokenDefinition y) => x.Lg().CompareTo(y.Lg()), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(TokenDefinition item, int index)
-        {
-            owner.a(item, index);
-        }, delegate(global::Parsing.eq tokens)
-        {
-        });
+        TokenListEditor editor = new TokenListEditor();
+        editor.Owner = owner;
+        global::Resources.tH.A(current.cc(), source.cc(), (global::Parsing.eq tokens) => tokens.Count, (global::Parsing.eq tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Lg().CompareTo(y.Lg()), editor.Remove, editor.Replace, delegate(global::Parsing.eq tokens) { });
     }
 
     private static void SyncResourceCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A<Element, BindingList<Element>>(current.Elements3, source.Elements3, (BindingList<Element> list) => list.Count, (BindingList<Element> list, int index) => list[index], delegate(int index, Element item)
-        {
-            owner.NotifyElementChanged(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (Element x, Element y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(Element item, int index)
-        {
-            owner.InsertElement(item, index);
-        }, delegate(BindingList<Element> list)
-        {
-            owner.K(list);
-        });
+        RateListEditor editor = new RateListEditor();
+        editor.Owner = owner;
+        editor.ReindexTarget = owner;
+        global::Resources.tH.A<Element, BindingList<Element>>(current.Elements3, source.Elements3, (BindingList<Element> list) => list.Count, (BindingList<Element> list, int index) => list[index], editor.Insert, editor.Move, (Element x, Element y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncCrewCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetProcesses(), source.GetProcesses(), (IList<FacilityNode> list) => list.Count, (IList<FacilityNode> list, int index) => list[index], delegate(int index, FacilityNode item)
-        {
-            owner.NotifyNodeRemoved(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (FacilityNode x, FacilityNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(FacilityNode item, int index)
-        {
-            owner.NotifyNodeInserted(item, index);
-        }, delegate(IList<FacilityNode> list)
-        {
-            owner.Z(list);
-        });
+        CrewSyncContext editor = new CrewSyncContext();
+        editor.Owner = owner;
+        editor.ReindexTarget = owner;
+        global::Resources.tH.A(current.GetProcesses(), source.GetProcesses(), (IList<FacilityNode> list) => list.Count, (IList<FacilityNode> list, int index) => list[index], editor.Insert, editor.Move, (FacilityNode x, FacilityNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncSchedulerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetElements(), source.GetElements(), (IList<AttachedObjectType> list) => list.Count, (IList<AttachedObjectType> list, int index) => list[index], delegate(int index, AttachedObjectType item)
-        {
-            owner.a(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (AttachedObjectType x, AttachedObjectType y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(AttachedObjectType item, int index)
-        {
-            owner.NotifyElementInserted(item, index);
-        }, delegate(IList<AttachedObjectType> list)
-        {
-            owner.Z(list);
-        });
+        ModelObjectListEditor editor = new ModelObjectListEditor();
+        editor.Owner = owner;
+        editor.ReindexTarget = owner;
+        global::Resources.tH.A(current.GetElements(), source.GetElements(), (IList<AttachedObjectType> list) => list.Count, (IList<AttachedObjectType> list, int index) => list[index], editor.Insert, editor.Move, (AttachedObjectType x, AttachedObjectType y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncGroupCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetObjects(), source.GetObjects(), (IList<ExternalNode> list) => list.Count, (IList<ExternalNode> list, int index) => list[index], delegate(int index, ExternalNode item)
-        {
-            owner.NotifyNodeAdded(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (ExternalNode x, ExternalNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(ExternalNode item, int index)
-        {
-            owner.a(item, index);
-        }, delegate(IList<ExternalNode> list)
-        {
-            owner.Z(list);
-        });
+        GroupSyncContext editor = new GroupSyncContext();
+        editor.Owner = owner;
+        editor.ReindexTarget = owner;
+        global::Resources.tH.A(current.GetObjects(), source.GetObjects(), (IList<ExternalNode> list) => list.Count, (IList<ExternalNode> list, int index) => list[index], editor.Insert, editor.Move, (ExternalNode x, ExternalNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncSubmodelCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.Experiments2, source.Experiments2, (List<ProcessElement> list) => list.Count, (List<ProcessElement> list, int index) => list[index], delegate(int index, ProcessElement item)
-        {
-            owner.a(item);
-        }, delegate(int from, int to)
-        {
-            owner.NotifyItemMoved(from, to);
-        }, (ProcessElement x, ProcessElement y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), delegate(int index)
-        {
-            owner.a(index);
-        }, delegate(ProcessElement item, int index)
-        {
-            owner.InsertConnector(item, index);
-        }, delegate(List<ProcessElement> list)
-        {
-            owner.Z(list);
-        });
+        ProcessObjectListEditor editor = new ProcessObjectListEditor();
+        editor.Owner = owner;
+        editor.ReindexTarget = owner;
+        global::Resources.tH.A(current.Experiments2, source.Experiments2, (List<ProcessElement> list) => list.Count, (List<ProcessElement> list, int index) => list[index], editor.Insert, editor.Move, (ProcessElement x, ProcessElement y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncConnectorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
