@@ -244,11 +244,11 @@ namespace App.Facility
 			{
 				return ec.Count;
 			}
-			internal global::Constraints.ChangeoverMatrix2 LinkAt(ChangeoverMatrixCollection ec, int ed)
+			internal global::ValueProviders.ChangeoverMatrix2 LinkAt(ChangeoverMatrixCollection ec, int ed)
 			{
 				return ec[ed];
 			}
-			internal int CompareLinkNames(global::Constraints.ChangeoverMatrix2 ec, global::Constraints.ChangeoverMatrix2 ed)
+			internal int CompareLinkNames(global::ValueProviders.ChangeoverMatrix2 ec, global::ValueProviders.ChangeoverMatrix2 ed)
 			{
 				return ec.Name.CompareTo(ed.Name);
 			}

@@ -160,117 +160,116 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncConnectorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.CH(), source.CH(), (UserFunctionTableCollection fi) => fi.Count, (UserFunctionTableCollection er, int t) => er.GetItem(t), delegate(int index, UserFunctionTable item)
+        global::Resources.tH.A(current.CH(), source.CH(), DelegateCache.Instance.CountItems, DelegateCache.Instance.ItemAt, delegate(int index, UserFunctionTable item)
         {
-            owner.NotifyChildRemoved(item);
+            owner.CH().Insert(index, item);
         }, delegate(int from, int to)
         {
-            owner.NotifyItemMoved(from, to);
-        }, (UserFunctionTable x, UserFunctionTable y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+            UserFunctionTable item = owner.CH()[from];
+            owner.CH().RemoveAt(from);
+            owner.CH().Insert(to, item);
+        }, DelegateCache.Instance.CompareItemNames, delegate(int index)
         {
-            owner.a(index);
+            owner.CH().RemoveAt(index);
         }, delegate(UserFunctionTable item, int index)
         {
-            owner.a(item, index);
-        }, delegate(UserFunctionTableCollection fi)
-        {
-        });
+            owner.CH().ReplaceAt(index, item);
+        }, DelegateCache.Instance.DoNothingWithItems);
     }
 
     private static void SyncFlowCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.cC(), source.cC(), (TableCollection fi) => fi.Count, (TableCollection o, int t) => o.GetItem(t), delegate(int index, Table2 item)
+        global::Resources.tH.A(current.cC(), source.cC(), DelegateCache.Instance.CountNodes, DelegateCache.Instance.NodeAt, delegate(int index, Table2 item)
         {
-            owner.a(item);
+            owner.cC().Insert(index, item);
         }, delegate(int from, int to)
         {
-            owner.NotifyItemMoved(from, to);
-        }, (Table2 x, Table2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+            Table2 item = owner.cC()[from];
+            owner.cC().RemoveAt(from);
+            owner.cC().Insert(to, item);
+        }, DelegateCache.Instance.CompareNodeNames, delegate(int index)
         {
-            owner.a(index);
+            owner.cC().RemoveAt(index);
         }, delegate(Table2 item, int index)
         {
-            owner.a(item, index);
-        }, delegate(TableCollection fi)
-        {
-            fi.RenumberTables();
-        });
+            owner.cC().ReplaceAt(index, item);
+        }, DelegateCache.Instance.ReinitializeNodes);
     }
 
     private static void SyncStationCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.Cg(), source.Cg(), (ChangeoverMatrixCollection fi) => fi.Count, (ChangeoverMatrixCollection j, int t) => j.GetItem(t), delegate(int index, ChangeoverMatrix2 item)
+        global::Resources.tH.A(current.Cg(), source.Cg(), DelegateCache.Instance.CountLinks, DelegateCache.Instance.LinkAt, delegate(int index, ChangeoverMatrix2 item)
         {
-            owner.AddElement(item);
+            owner.Cg().Insert(index, item);
         }, delegate(int from, int to)
         {
-            owner.NotifyItemMoved(from, to);
-        }, (ChangeoverMatrix2 x, ChangeoverMatrix2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+            ChangeoverMatrix2 item = owner.Cg()[from];
+            owner.Cg().RemoveAt(from);
+            owner.Cg().Insert(to, item);
+        }, DelegateCache.Instance.CompareLinkNames, delegate(int index)
         {
-            owner.a(index);
+            owner.Cg().RemoveAt(index);
         }, delegate(ChangeoverMatrix2 item, int index)
         {
-            owner.a(item, index);
-        }, delegate(ChangeoverMatrixCollection fi)
-        {
-        });
+            owner.Cg().ReplaceAt(index, item);
+        }, DelegateCache.Instance.DoNothingWithLinks);
     }
 
     private static void SyncProcessCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetEnvironment().a(), source.GetEnvironment().a(), (global::Parsing.eg fi) => fi.Count, (global::Parsing.eg eg, int t) => eg[t], delegate(int index, DayPattern2 item)
+        global::Resources.tH.A(current.GetEnvironment().a(), source.GetEnvironment().a(), DelegateCache.Instance.CountDayPatterns, DelegateCache.Instance.DayPatternAt, delegate(int index, DayPattern2 item)
         {
-            owner.a(item);
+            owner.GetEnvironment().a().Insert(index, item);
         }, delegate(int from, int to)
         {
-            owner.NotifyItemMoved(from, to);
-        }, (DayPattern2 x, DayPattern2 y) => x.CC(false).CompareTo(y.CC(false)), delegate(int index)
+            DayPattern2 item = owner.GetEnvironment().a()[from];
+            owner.GetEnvironment().a().RemoveAt(from);
+            owner.GetEnvironment().a().Insert(to, item);
+        }, DelegateCache.Instance.CompareDayPatternNames, delegate(int index)
         {
-            owner.a(index);
+            owner.GetEnvironment().a().RemoveAt(index);
         }, delegate(DayPattern2 item, int index)
         {
-            owner.a(item, index);
-        }, delegate(global::Parsing.eg fi)
-        {
-        });
+            owner.GetEnvironment().a().ReplaceAt(index, item);
+        }, DelegateCache.Instance.DoNothingWithDayPatterns);
     }
 
     private static void SyncRouteCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetEnvironment().A(), source.GetEnvironment().A(), (WorkScheduleCollection fi) => fi.Count, (WorkScheduleCollection f, int t) => f[t], delegate(int index, WorkSchedule item)
+        global::Resources.tH.A(current.GetEnvironment().A(), source.GetEnvironment().A(), DelegateCache.Instance.CountWorkSchedules, DelegateCache.Instance.WorkScheduleAt, delegate(int index, WorkSchedule item)
         {
-            owner.a(item);
+            owner.GetEnvironment().A().Insert(index, item);
         }, delegate(int from, int to)
         {
-            owner.NotifyItemMoved(from, to);
-        }, (WorkSchedule x, WorkSchedule y) => x.Kg(false).CompareTo(y.Kg(false)), delegate(int index)
+            WorkSchedule item = owner.GetEnvironment().A()[from];
+            owner.GetEnvironment().A().RemoveAt(from);
+            owner.GetEnvironment().A().Insert(to, item);
+        }, DelegateCache.Instance.CompareWorkScheduleNames, delegate(int index)
         {
-            owner.a(index);
+            owner.GetEnvironment().A().RemoveAt(index);
         }, delegate(WorkSchedule item, int index)
         {
-            owner.a(item, index);
-        }, delegate(WorkScheduleCollection fi)
-        {
-        });
+            owner.GetEnvironment().A().ReplaceAt(index, item);
+        }, DelegateCache.Instance.DoNothingWithWorkSchedules);
     }
 
     private static void SyncSensorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.tH.A(current.GetEnvironment().B(), source.GetEnvironment().B(), (TableScheduleList fi) => fi.Count, (TableScheduleList schedules, int t) => schedules[t], delegate(int index, TableSchedule item)
+        global::Resources.tH.A(current.GetEnvironment().B(), source.GetEnvironment().B(), DelegateCache.Instance.CountTableSchedules, DelegateCache.Instance.TableScheduleAt, delegate(int index, TableSchedule item)
         {
-            owner.a(item);
+            owner.GetEnvironment().B().Insert(index, item);
         }, delegate(int from, int to)
         {
-            owner.NotifyItemMoved(from, to);
-        }, (TableSchedule x, TableSchedule y) => x.Kg(false).CompareTo(y.Kg(false)), delegate(int index)
+            TableSchedule item = owner.GetEnvironment().B()[from];
+            owner.GetEnvironment().B().RemoveAt(from);
+            owner.GetEnvironment().B().Insert(to, item);
+        }, DelegateCache.Instance.CompareTableScheduleNames, delegate(int index)
         {
-            owner.a(index);
+            owner.GetEnvironment().B().RemoveAt(index);
         }, delegate(TableSchedule item, int index)
         {
-            owner.a(item, index);
-        }, delegate(TableScheduleList fi)
-        {
-        });
+            owner.GetEnvironment().B().ReplaceAt(index, item);
+        }, DelegateCache.Instance.DoNothingWithTableSchedules);
     }
 
     private static void ResolveUnboundReferences(FacilityModel owner, FacilityModel source, FacilityModel current)
