@@ -65,7 +65,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         {
             ResourceSyncContext editor = new ResourceSyncContext();
             editor.Owner = owner;
-            global::Resources.tH.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states[index], editor.Insert, editor.Move, (StateVariable2 x, StateVariable2 y) => x.dUE.Lg().CompareTo(y.dUE.Lg()), editor.Remove, editor.Replace, delegate(StateCollection states) { });
+            global::Resources.tH.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states.GetAt(index), editor.Insert, editor.Move, (StateVariable2 x, StateVariable2 y) => x.dUE.Lg().CompareTo(y.dUE.Lg()), editor.Remove, editor.Replace, delegate(StateCollection states) { });
         }
     }
 
@@ -79,7 +79,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
             editor.Owner = owner;
             // Event names are compared with the current culture and ignoring case, so two
             // events whose names differ only in case sort as equal.
-            global::Resources.tH.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], editor.Insert, editor.Move, (EventDefinition x, EventDefinition y) => string.Compare(x.dUy.dVe.CC(false), y.dUy.dVe.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, delegate(EventCollection events) { });
+            global::Resources.tH.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], editor.Insert, editor.Move, (EventDefinition x, EventDefinition y) => string.Compare(x.dUy.dVe.Name, y.dUy.dVe.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, delegate(EventCollection events) { });
         }
     }
 
@@ -87,14 +87,14 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         ExpressionListEditor editor = new ExpressionListEditor();
         editor.Owner = owner;
-        global::Resources.tH.A(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], editor.Insert, editor.Move, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.CC(false).CompareTo(y.CC(false)), editor.Remove, editor.Replace, delegate(ChildQuery functions) { });
+        global::Resources.tH.A(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], editor.Insert, editor.Move, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(ChildQuery functions) { });
     }
 
     private static void SyncServerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         InputParameterListEditor editor = new InputParameterListEditor();
         editor.Owner = owner;
-        global::Resources.tH.A(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], editor.Insert, editor.Move, (InputParameter2 x, InputParameter2 y) => x.CC(false).CompareTo(y.CC(false)), editor.Remove, editor.Replace, delegate(InputParameterList parameters) { });
+        global::Resources.tH.A(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], editor.Insert, editor.Move, (InputParameter2 x, InputParameter2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(InputParameterList parameters) { });
     }
 
     private static void SyncQueueCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -123,7 +123,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         RateListEditor editor = new RateListEditor();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.tH.A<Element, BindingList<Element>>(current.Elements3, source.Elements3, (BindingList<Element> list) => list.Count, (BindingList<Element> list, int index) => list[index], editor.Insert, editor.Move, (Element x, Element y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.tH.A<Element, BindingList<Element>>(current.Elements3, source.Elements3, (BindingList<Element> list) => list.Count, (BindingList<Element> list, int index) => list[index], editor.Insert, editor.Move, (Element x, Element y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncCrewCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -131,7 +131,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         CrewSyncContext editor = new CrewSyncContext();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.tH.A(current.GetProcesses(), source.GetProcesses(), (IList<FacilityNode> list) => list.Count, (IList<FacilityNode> list, int index) => list[index], editor.Insert, editor.Move, (FacilityNode x, FacilityNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.tH.A(current.GetProcesses(), source.GetProcesses(), (IList<FacilityNode> list) => list.Count, (IList<FacilityNode> list, int index) => list[index], editor.Insert, editor.Move, (FacilityNode x, FacilityNode y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncSchedulerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -139,7 +139,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         ModelObjectListEditor editor = new ModelObjectListEditor();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.tH.A(current.GetElements(), source.GetElements(), (IList<AttachedObjectType> list) => list.Count, (IList<AttachedObjectType> list, int index) => list[index], editor.Insert, editor.Move, (AttachedObjectType x, AttachedObjectType y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.tH.A(current.GetElements(), source.GetElements(), (IList<AttachedObjectType> list) => list.Count, (IList<AttachedObjectType> list, int index) => list[index], editor.Insert, editor.Move, (AttachedObjectType x, AttachedObjectType y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncGroupCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -147,7 +147,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         GroupSyncContext editor = new GroupSyncContext();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.tH.A(current.GetObjects(), source.GetObjects(), (IList<ExternalNode> list) => list.Count, (IList<ExternalNode> list, int index) => list[index], editor.Insert, editor.Move, (ExternalNode x, ExternalNode y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.tH.A(current.GetObjects(), source.GetObjects(), (IList<ExternalNode> list) => list.Count, (IList<ExternalNode> list, int index) => list[index], editor.Insert, editor.Move, (ExternalNode x, ExternalNode y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncSubmodelCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -155,7 +155,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         ProcessObjectListEditor editor = new ProcessObjectListEditor();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.tH.A(current.Experiments2, source.Experiments2, (List<ProcessElement> list) => list.Count, (List<ProcessElement> list, int index) => list[index], editor.Insert, editor.Move, (ProcessElement x, ProcessElement y) => string.Compare(x.definition.CC(false), y.definition.CC(false), StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.tH.A(current.Experiments2, source.Experiments2, (List<ProcessElement> list) => list.Count, (List<ProcessElement> list, int index) => list[index], editor.Insert, editor.Move, (ProcessElement x, ProcessElement y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncConnectorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
