@@ -84,7 +84,7 @@ namespace App.Facility
         internal void AddScopedObjectInstance(ExternalNode localProperty, int index, AttachedObjectType parentObject, NodeObject byReferenceListForPropertyValue, ElementScope accessScope)
         {
             var key = BuildInstanceName(localProperty, parentObject);
-            FacilityNode node = this.A(key, localProperty, index, accessScope, parentObject, byReferenceListForPropertyValue);
+            FacilityNode node = this.CreateNodeInstance(key, localProperty, index, accessScope, parentObject, byReferenceListForPropertyValue);
             // The position is the node's offset in the element's definition, plus the offset
             // QueryNodePosition reports, plus the element's GRb.
             Location2 local = (parentObject.definition as FacilityModel).d(localProperty) + this.QueryNodePosition(node) + parentObject.GRb;
