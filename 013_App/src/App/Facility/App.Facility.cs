@@ -478,7 +478,7 @@ namespace App.Facility
 			}
 			internal bool IsExpressionDataFormatSix(ResourceUsageLogExpression ec)
 			{
-				return ec.DataFormat == GalteZa.ExpressionDataFormat.TimeAndDateInDateTimeFormat;
+				return ec.DataFormat == GalteZa.ExpressionDataFormat.Color;
 			}
 			internal bool HasErrorTracker(IErrorTracker ec)
 			{
@@ -504,8 +504,8 @@ namespace App.Facility
 			{
 				return new DisposableGroup(new IDisposable[]
 				{
-					ec.Runtime?.CJ()?.c(),
-					ec.Runtime?.CJ()?.b()
+					ec.Runtime?.GetValidationErrors()?.c(),
+					ec.Runtime?.GetValidationErrors()?.b()
 				});
 			}
 			internal void FinishModelSetup(ObjectInstance ec)
