@@ -42,6 +42,56 @@ namespace App.Facility
 			}
 		}
 
+		/// <summary>
+		/// The undo of reverting an override: the model, the override that was taken out and the
+		/// inherited process that now fills its slot. Undoing puts the override back in the slot;
+		/// dropping the undo releases the override, as a record with no state releases its instance.
+		/// </summary>
+		private sealed class ProcessWrap : ProcessUndo
+		{
+			private FacilityModel model;
+
+			private ProcessElement process;
+
+			private ProcessElement inherited;
+
+			public ProcessWrap(FacilityModel model, ProcessElement process, ProcessElement inherited)
+			{
+				this.model = model;
+				this.process = process;
+				this.inherited = inherited;
+			}
+
+			public FacilityModel a()
+			{
+				return model;
+			}
+
+			// The inherited process now in the slot.
+			public ProcessElement b()
+			{
+				return inherited;
+			}
+
+			// The override that was taken out.
+			public ProcessElement B()
+			{
+				return process;
+			}
+
+			public void DoneWithObjects()
+			{
+				if (process != null)
+				{
+					process.DestroyInstance();
+					process.definition.DestroyInstance(process);
+					process = null;
+					inherited = null;
+					model = null;
+				}
+			}
+		}
+
 		private class InstanceRecord : ElementHandle
 		{
 			private Element instance;
