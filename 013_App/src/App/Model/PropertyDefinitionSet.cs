@@ -181,6 +181,8 @@ namespace App.Model
 
         public bool Contains(string name) => this[name] != null;
 
+        public bool Contains(PropertyDefinition definition) => definitions.Contains(definition);
+
         /// <summary>The definition with this name when it is a T, else null.</summary>
         public T FindByName<T>(string name) where T : class => this[name] as T;
 
