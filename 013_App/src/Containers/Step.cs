@@ -724,8 +724,8 @@ namespace Containers
             _list.Remove(e.Subscriber);
             // Row references captured with the event are restored onto the owner before it moves
             // on.
-            if (e.ParentRunSpace != null)
-                Owner.TableRows.Restore(e.ParentRunSpace, e.TableRowReferences, (FenceSpec)e.Index, Owner);
+            if (e.ParentRunSpace() != null)
+                Owner.TableRows.Restore(e.ParentRunSpace(), e.TableRowReferences(), (FenceSpec)e.Index(), Owner);
 
             // AnyEventOccurs ends the wait on the first event; AllEventsOccur ends it only when
             // the last trigger has fired. For example, with three triggers the token is advanced

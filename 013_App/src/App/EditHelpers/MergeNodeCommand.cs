@@ -146,7 +146,7 @@ internal class MergeNodeCommand : IUndoableAction
     /// </summary>
     public void Do()
     {
-        removedLink = facility.RemoveLink(newTarget, FacilityModel.LinkRemoval.KeepNodes);
+        removedLink = facility.RemoveLink(newTarget, LinkRemovalMode.KeepNodes);
         originalTargetContent = candidateForTarget.SetEndNodes(newBeginNode, newEndNode, originalTargetContent, false);
         candidateForTarget.SetInteriorPoints(mergedPoints);
         removedNode = facility.RemoveObjectInstance(selected);

@@ -229,7 +229,7 @@ namespace App.Experimentation
 
         private string[] GetTableNames()
         {
-            return (from table in _parent.GetTables()
+            return (from Table2 table in _parent.GetTables()
                     select table.Name)
                     .ToArray();
         }
