@@ -64,20 +64,20 @@ namespace Displays
         {
             _definition = definition;
             ModelContext constructionInfo = _definition.GetHostView().ModelContext;
-            CameraMode = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            CameraProjection = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            CameraPositionX = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Length, (string)null, constructionInfo, "Expression", (string)null);
-            CameraPositionY = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Length, (string)null, constructionInfo, "Expression", (string)null);
-            CameraPositionZ = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Length, (string)null, constructionInfo, "Expression", (string)null);
-            CameraDirectionX = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            CameraDirectionY = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            CameraDirectionZ = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            CameraZoom = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            NamedViewIndex = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            NextNamedViewIndex = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            NamedViewBlend = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            ObjectReference = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
-            ObjectFollowMode = new UnitProperty(_definition.GetHostView(), false, false, this, () => UnitType.Unspecified, (string)null, constructionInfo, "Expression", (string)null);
+            CameraMode = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            CameraProjection = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            CameraPositionX = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Length, null, constructionInfo, "Expression", null);
+            CameraPositionY = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Length, null, constructionInfo, "Expression", null);
+            CameraPositionZ = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Length, null, constructionInfo, "Expression", null);
+            CameraDirectionX = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            CameraDirectionY = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            CameraDirectionZ = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            CameraZoom = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            NamedViewIndex = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            NextNamedViewIndex = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            NamedViewBlend = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            ObjectReference = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
+            ObjectFollowMode = new UnitProperty(_definition.GetHostView().GetFacilityModel(), false, false, this, () => UnitType.Unspecified, null, constructionInfo, "Expression", null);
         }
 
         #endregion

@@ -178,8 +178,8 @@ namespace Dorvetec
             }
             catch (Exception e)
             {
-               if (projectController != null)
-                  projectController.LogException(e);
+               if (sessionManager != null)
+                  sessionManager.LogException(e);
             }
          }
       }
@@ -372,8 +372,8 @@ namespace Dorvetec
          }
          catch (Exception e)
          {
-            projectController?.WriteLog(@"Exception when trying to restore default Quick Access Toolbar settings.");
-            projectController?.LogException(e);
+            sessionManager?.WriteLog(@"Exception when trying to restore default Quick Access Toolbar settings.");
+            sessionManager?.LogException(e);
          }
       }
 
@@ -421,7 +421,7 @@ namespace Dorvetec
             initialized = args.Any(HasShowDocumentationFlag);
             // A headless run needs an existing file among the arguments; otherwise it is turned
             // off.
-            runHeadless = runHeadless && commandLineFile != null;
+            runAndExit = runAndExit && commandLineFile != null;
             openInNewWindow = args.Any(HasNewWindowFlag);
          }
 
@@ -461,7 +461,7 @@ namespace Dorvetec
                Size = size;
             }
             string setting = Settings.Default.MainWindowState;
-            if (!runHeadless)
+            if (!runAndExit)
             {
                FormWindowState state = NameComparer.AreEqual(setting, "Maximized") ? FormWindowState.Maximized : FormWindowState.Normal;
                if (WindowState != state)
@@ -514,7 +514,7 @@ namespace Dorvetec
          WindowLayout.SetLocation(Settings.Default.ExpressionEditorUnpinnedWindowLocation);
          WindowLayout.SetMaximized(Settings.Default.ExpressionEditorPinnedState);
 
-         var autoComplete = new AutoCompleteProvider(null, projectController);
+         var autoComplete = new AutoCompleteProvider(null, sessionManager);
          autoComplete.SetScope(AutoCompleteProvider.CompletionScope.Objects);
          autoComplete.SetScopeAllowed(false);
          autoComplete.SetScope(AutoCompleteProvider.CompletionScope.Properties);
@@ -525,11 +525,11 @@ namespace Dorvetec
 
          // Batch mode exit codes are 0 when all runs succeed, -1 when a run fails, and -2 when the
          // project cannot be opened.
-         if (runHeadless && ExportSettings.From(sessionManager.GetServices()).IsBatchRunEnabled())
+         if (runAndExit && ExportSettings.From(sessionManager.GetServices()).IsBatchRunEnabled())
          {
             string value = CommandLineArgs.GetValue("-report-warnings-as-runtime-errors");
             bool reportWarningsAsErrors = value != null && NameComparer.AreEqual(value, "true");
-            projectController.GetHostWindow().SuppressInteractiveNotifications(WriteConsoleLine);
+            sessionManager.GetHostWindow().SuppressInteractiveNotifications(WriteConsoleLine);
             if (sessionManager.TryOpenProject(commandLineFile))
             {
                Console.WriteLine("Running all runnable models in " + commandLineFile);
@@ -562,7 +562,7 @@ namespace Dorvetec
       {
          base.OnShown(e);
          // Headless runs skip background loading and UI setup, since OnLoad exits the process.
-         if (runHeadless)
+         if (runAndExit)
             return;
          StartLocationTasks(cancellationTokenSource.Token, hostServices.GetSymbolLoader(), hostServices.GetTextureLoader(), hostServices.GetSkyBoxLoader(), hostServices.GetLibraryLoader());
          CloseSplash();

@@ -34,8 +34,6 @@ namespace Dorvetec
 {
     public partial class DorvetecDesign : DevExpress.XtraBars.Ribbon.RibbonForm, IMessageFilter
     {
-        [ DllImport("User32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Auto) ]
-		private static extern int GetClassName( IntPtr hWnd, StringBuilder className, int maxCount);
 		/// <summary>
 		/// A null name gives the plain title. Otherwise the name is put into the titled format.
 		/// </summary>

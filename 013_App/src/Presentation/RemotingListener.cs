@@ -598,6 +598,16 @@ namespace Presentation
             return MemoryMarshal.Cast<byte, T>(p)[0];
         }
 
+        /// <summary>
+        /// Writes the two-byte type code and then the value's own bytes, the layout ReadValue reads
+        /// back after the code.
+        /// </summary>
+        private static void WriteTypeValueToBuffer<T>(Span<byte> destination, ushort typeCode, T value) where T : struct
+        {
+            MemoryMarshal.Cast<byte, ushort>(destination)[0] = typeCode;
+            MemoryMarshal.Write(destination[2..], ref value);
+        }
+
         private static int DoStringCall(ReadOnlySpan<byte> typeMessage, out string value)
         {
             var lenOfStr = MemoryMarshal.Cast<byte, int>(typeMessage)[0];

@@ -64,7 +64,7 @@ namespace App.Collections
         /// Returns true with a reservation when some container or quant can take or give at least
         /// quantity; otherwise it returns false with reservation set to null.
         /// </summary>
-        internal bool TryReserveStock(ReservationRequest destinationEntity, double quantity, double rateGroupQuantity, out Marker? reservation)
+        internal bool TryReserveStock(StockRequirement destinationEntity, double quantity, double rateGroupQuantity, out Marker? reservation)
         {
             var entity = GetLocation().Entity();
             if (entity.TraceFlag)
@@ -258,7 +258,7 @@ namespace App.Collections
         /// Rebuilds resolvedRules and the three per-type counts for currentStorageArea. The lists
         /// are cleared first so counts from the previous area never carry over.
         /// </summary>
-        private void SetupReservationStagingRules(ReservationRequest destinationEntity)
+        private void SetupReservationStagingRules(StockRequirement destinationEntity)
         {
             ClearResolvedRules();
 
@@ -309,7 +309,7 @@ namespace App.Collections
         /// <summary>
         /// Select storage matching selection criteria for reservation of minimum required quantity
         /// </summary>
-        private bool SelectCandidate(ReservationRequest destinationEntity, IEnumerable<ElementRunSpace> candidates, double quantity, StockSelectionRuleType ruleType, Func<ReservationRequest, ElementRunSpace, double, bool>? filter, out ElementRunSpace? selection, bool hasParentStorageAreaSelFiltering = false)
+        private bool SelectCandidate(StockRequirement destinationEntity, IEnumerable<ElementRunSpace> candidates, double quantity, StockSelectionRuleType ruleType, Func<StockRequirement, ElementRunSpace, double, bool>? filter, out ElementRunSpace? selection, bool hasParentStorageAreaSelFiltering = false)
         {
             selection = null;
 
@@ -585,7 +585,7 @@ namespace App.Collections
             return true;
         }
 
-        private bool TryCreateReservation(ReservationRequest destinationEntity, StorageRunSpaceBase container, StockQuant2? stockQuantRunSpace, double quantity, double rateGroupQuantity, out Marker? reservation)
+        private bool TryCreateReservation(StockRequirement destinationEntity, StorageRunSpaceBase container, StockQuant2? stockQuantRunSpace, double quantity, double rateGroupQuantity, out Marker? reservation)
         {
             reservation = null;
 
@@ -639,22 +639,22 @@ namespace App.Collections
         /// Math.Max with double.Epsilon turns a zero or negative request into the smallest positive
         /// amount, so a capacity check never runs with a zero quantity.
         /// </summary>
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> AreaCanFulfill = (request, candidate, quantity) => ((StorageGroup)candidate).CanTakeWithLimits(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> ObjectCanFulfill = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> RunSpaceCanFulfill = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.b()) && quant.aB().CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d); };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaCanFulfill = (request, candidate, quantity) => ((StorageGroup)candidate).CanTakeWithLimits(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectCanFulfill = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceCanFulfill = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.b()) && quant.aB().CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d); };
         /// <summary>
         /// The HasQuantity variants also require stock already present: received in the area, or on
         /// hand in the item.
         /// </summary>
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> AreaHasQuantity = (request, candidate, quantity) => { StorageGroup group = (StorageGroup)candidate; return group.CanTakeWithLimits(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && group.GetReceived(request.b()) > 0; };
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> ObjectHasQuantity = (request, candidate, quantity) => { StorageRunSpaceBase item = (StorageRunSpaceBase)candidate; return item.CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && item.GetOnHandQuantity(request.b()) > 0; };
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> AreaCanReserve = (request, candidate, quantity) => ((StorageGroup)candidate).CanTake(request.b(), Math.Max(quantity, double.Epsilon), out _);
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> ObjectCanReserve = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveWithin(request.b(), Math.Max(quantity, double.Epsilon), out _);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaHasQuantity = (request, candidate, quantity) => { StorageGroup group = (StorageGroup)candidate; return group.CanTakeWithLimits(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && group.GetReceived(request.b()) > 0; };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectHasQuantity = (request, candidate, quantity) => { StorageRunSpaceBase item = (StorageRunSpaceBase)candidate; return item.CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && item.GetOnHandQuantity(request.b()) > 0; };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaCanReserve = (request, candidate, quantity) => ((StorageGroup)candidate).CanTake(request.b(), Math.Max(quantity, double.Epsilon), out _);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectCanReserve = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveWithin(request.b(), Math.Max(quantity, double.Epsilon), out _);
         /// <summary>
         /// The quant must hold the requested item and cover the quantity within the same tolerance
         /// that TryCreateReservation uses.
         /// </summary>
-        private static readonly Func<ReservationRequest, ElementRunSpace, double, bool> RunSpaceCanReserve = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.b()) && quant.aD() > 0 && (quant.aD() > quantity || FloatComparer.A(quant.aD(), quantity, 1e-9, 1e-12)); };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceCanReserve = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.b()) && quant.aD() > 0 && (quant.aD() > quantity || FloatComparer.A(quant.aD(), quantity, 1e-9, 1e-12)); };
         /// <summary>
         /// This keeps only quants whose owning container is a direct child item of the area, so a
         /// lone any match inside best-rule descent stays within the area's own containers.
