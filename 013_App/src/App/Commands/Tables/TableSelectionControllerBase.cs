@@ -279,6 +279,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     }
 
     protected ITableViewHost TableViewHost => viewHost;
+    protected ITableViewHost TableView => TableViewHost;
 
     protected virtual bool DoAppUISelectionOfDefinitionalObjects => true;
 
@@ -381,6 +382,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     protected override PropertyGridContext ObjectSelectionContext => model.aY();
 
+    internal Table2 SelectedItem => GetSelectedItem();
     internal PropertyDefinition SelectedProperty => selectedProperty;
     internal StateVariable2 SelectedDataItem => selectedDataItem;
     internal StateVariable2 SelectedState => selectedDataItem;
