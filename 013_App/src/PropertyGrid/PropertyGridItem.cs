@@ -117,7 +117,7 @@ namespace PropertyGrid
 
         public string HtE => Path;
 
-        public object GetGridProperty() => GridProperty;
+        public IGridProperty GetGridProperty() => F();
 
         /// <summary>The object that gets and sets the row's value, where it is one (a category has none).</summary>
         public IGridProperty F() => GridProperty as IGridProperty;
