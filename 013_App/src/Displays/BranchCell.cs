@@ -122,9 +122,39 @@ namespace Displays
         }
 
         /// <summary>
-        /// The selected flag that SetIsSelected writes.
+        /// The selected flag that SetIsSelected writes, or the cell's step being selected.
         /// </summary>
-        public bool IsSelected => this.isSelected;
+        public new bool IsSelected => this.isSelected || base.IsSelected;
+
+        /// <summary>
+        /// Through a BranchCell reference, D and d are the alternate and second alternate exit
+        /// states, the exits drawn before and after the cell.
+        /// </summary>
+        public new CellModel.ExitState D() => this.alternateExit;
+
+        public CellModel.ExitState d() => this.secondAlternateExit;
+
+        public CellModel.ExitState BeforeLink => this.alternateExit;
+
+        public CellModel.ExitState AfterLink => this.secondAlternateExit;
+
+        /// <summary>
+        /// True when the cell's step has a breakpoint.
+        /// </summary>
+        public bool HasBreakpoint { get; set; }
+
+        // The setters under the names the process grid calls them by.
+        public void a(bool hasBreakpoint) => this.HasBreakpoint = hasBreakpoint;
+
+        public void B(bool isDefinition) => this.IsDefinition = isDefinition;
+
+        public void b(bool isMultiple) => this.IsMultiple = isMultiple;
+
+        public void A(bool isPreview) => this.IsPreview = isPreview;
+
+        public void A(Color fillColor) => this.FillColor = fillColor;
+
+        public void A(string label) => this.SetLabel(label);
 
         /// <summary>
         /// The fill color that SetFillColor writes; Color.Empty leaves the renderer's default fill.

@@ -87,6 +87,16 @@ namespace App.Adapters2
 			EditorContext = editorContext;
 		}
 
+		public ProjectController v() => GetEditorContext();
+
+		/// <summary>Whether an interaction on the view (a box selection, in a drawing view also a drawing operation) is still going on.</summary>
+		public virtual bool IsActive()
+		{
+			return boxSelecting;
+		}
+
+		public bool ai() => IsActive();
+
 		private IDisplayOptions viewControl;
 		public IDisplayOptions GetViewControl()
 		{

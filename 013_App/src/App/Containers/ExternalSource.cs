@@ -12,5 +12,11 @@ namespace App.Containers
     public ExternalSource( ExternalInfo externalInfo ) : base( externalInfo )
     {
     }
+
+    /// <summary>The external view graphics the view edits.</summary>
+    public ExternalInfo aN()
+    {
+      return GetProject() as ExternalInfo;
+    }
   }
 }

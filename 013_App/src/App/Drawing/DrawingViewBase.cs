@@ -502,6 +502,11 @@ namespace App.Drawing
 			}
 		}
 
+		public override bool IsActive()
+		{
+			return this.operationInProgress || base.IsActive();
+		}
+
 		private void RaiseDrawingOperationChanged(DrawState state)
 		{
 			// The operation state is updated before listeners run, so they see it already changed.

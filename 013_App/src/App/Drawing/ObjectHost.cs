@@ -5,6 +5,7 @@ using AddInRegistry;
 using AgentModel;
 using AgentPopulations;
 using AldaLix;
+using App.Adapters;
 using App.Facility;
 using App.Gauges;
 using Displays;
@@ -333,6 +334,100 @@ namespace App.Drawing
 		{
 			RemoveGraphics(element);
 			base.OnObjectRemoving(element, kind);
+		}
+
+		/// <summary>An element has left the container (after OnObjectRemoving, once it is out): the symbol built from the graphics is stale and listeners are told.</summary>
+		protected virtual void OnObjectRemoved(IDisplayContainer element, AgentPopulations.ChangeKind.RemoveKind kind)
+		{
+			InvalidateSymbol();
+			NotifyChanged(element, null, true);
+		}
+
+		/// <summary>The order a graphic is sorted in among the others; a kind of host ranks its own kinds of graphics, the rest come last.</summary>
+		protected virtual int SortValueFor(object item)
+		{
+			return 3;
+		}
+
+		/// <summary>What a symbol is built from the graphics for: the symbol of the model's objects, or the look of the model's objects placed in another model.</summary>
+		public enum SymbolKind
+		{
+			Standard,
+			ExternalView,
+		}
+
+		private SymbolDefinition currentSymbol;
+
+		/// <summary>Whether a graphic goes into a symbol of that kind; the base takes every graphic.</summary>
+		protected virtual bool IncludeInSymbol(IDisplayContainer item, SymbolKind kind)
+		{
+			return true;
+		}
+
+		/// <summary>Adds what a kind of host contributes to the symbol beside its own graphics; none in the base.</summary>
+		protected virtual void BuildAdditionalThingsIntoSymbol(ref SymbolDefinition symbol, SymbolKind kind)
+		{
+		}
+
+		/// <summary>Puts the graphics that go into a symbol of that kind into the symbol (made when null), then what a kind of host adds.</summary>
+		public void BuildSymbol(ref SymbolDefinition symbol, SymbolKind kind)
+		{
+			if (symbol == null)
+			{
+				symbol = new SymbolDefinition(GetModelContext());
+				symbol.SetPolicy(this);
+			}
+			foreach (IDisplayContainer item in ExistingObjects.ToList())
+			{
+				if (IncludeInSymbol(item, kind))
+				{
+					symbol.GetGraph().A(item, false);
+				}
+			}
+			BuildAdditionalThingsIntoSymbol(ref symbol, kind);
+		}
+
+		/// <summary>The symbol built from the graphics, built once and kept until the graphics change.</summary>
+		public SymbolDefinition GetCurrentSymbol()
+		{
+			if (currentSymbol == null)
+			{
+				BuildSymbol(ref currentSymbol, SymbolKind.Standard);
+			}
+			return currentSymbol;
+		}
+
+		/// <summary>Drops the symbol built from the graphics, so that the next request builds it again.</summary>
+		protected virtual void InvalidateSymbol()
+		{
+			if (currentSymbol != null)
+			{
+				currentSymbol.Dispose();
+				currentSymbol = null;
+			}
+		}
+
+		/// <summary>The graphics keep no errors of their own to report.</summary>
+		public virtual void UpdateErrors()
+		{
+		}
+
+		/// <summary>While a model loads, graphic rebuilds and change notices are held and made once, when the returned scope is disposed.</summary>
+		public IDisposable LoadTransaction()
+		{
+			SuspendRefresh();
+			IDisposable updates = DeferUpdates();
+			return new Deferral(() =>
+			{
+				updates.Dispose();
+				ResumeRefresh();
+			});
+		}
+
+		/// <summary>Another graphics context of the facility was bound: a symbol built with its graphics is stale.</summary>
+		public virtual void NotifyOtherContextBound(PropertyGrid.IErrorTracker other)
+		{
+			InvalidateSymbol();
 		}
 
 		/// <summary>Ends a deferral once, when disposed.</summary>

@@ -3,6 +3,7 @@
 #pragma warning disable 1591
 namespace App.Model2
 {
+    using App.Tables;
     using Dorvetec.Containers;
 
     /// <summary>
@@ -111,6 +112,11 @@ namespace App.Model2
         public void A(ConstructionMode value) => SetRole(value);
 
         public FlowLayoutNode Node => GetLayout();
+
+        /// <summary>
+        /// True when the cell's step is among the steps selected in the grid's selection manager.
+        /// </summary>
+        public bool IsSelected => this.GetLayout()?.GetNode()?.GetModel() is StepBase step && this.grid.Editor() != null && this.grid.Editor().IsStepSelected(step);
 
         public ConstructionMode Mode => GetRole();
 

@@ -117,6 +117,33 @@ namespace App.Model2
             this.summary = value;
         }
 
+        // The short names are the same members under the names the process grid calls them by.
+        public FlowNode A() => GetNode();
+
+        public int B() => GetPosition();
+
+        public int b() => GetSpan();
+
+        public bool C() => IsBreakpoint();
+
+        public bool c() => IsMarker();
+
+        public bool D() => IsLine();
+
+        public Color d() => GetColor();
+
+        public string E() => GetSummary2();
+
+        public int e() => GetMaxPosition();
+
+        public int F() => GetMaxSpan();
+
+        public LayoutLink Cxj => this.mainLink;
+
+        public LayoutLink CxK => this.alternateLink;
+
+        public LayoutLink Cxk => this.secondAlternateLink;
+
         public FlowLayoutNode(ConnectorGrid ownerModel, Dictionary<FlowNode, FlowLayoutNode> map, FlowNode graphNode, int xOffset, int yOffset)
         {
             this.flowNode = graphNode;

@@ -28,6 +28,13 @@ namespace App.Tokens {
 
         public static string DashboardLabel = "Dashboard";
 
+        /// <summary>The element the dashboard's graphics are saved under.</summary>
+        public static string ElementName => DashboardLabel;
+
+        public static AdditionalInfo FromXml(XmlReader reader, ModelReader modelReader, FacilityModel facility) {
+            return ReadFromXml(reader, modelReader, facility);
+        }
+
         public static AdditionalInfo ReadFromXml(XmlReader reader, ModelReader modelReader, FacilityModel facility) {
             if (reader.Name == GraphicsElementName) {
                 // Reuse the facility's existing instance so loading a file never adds a second
