@@ -155,9 +155,9 @@ namespace App.Model2
             this.SetSpan(yOffset);
             // Assumes yOffset is at most Nodes.Count; a larger value would append at an index that
             // is not its span. Children use yOffset or yOffset + 1, which keeps this true.
-            if (yOffset >= this.grid.Nodes.Count)
+            if (yOffset >= this.grid.Nodes().Count)
             {
-                ownerModel.Nodes.Add(this);
+                ownerModel.Nodes().Add(this);
             }
             else
             {
@@ -165,7 +165,7 @@ namespace App.Model2
                 // replaces the span's entry only when its position is further right.
                 if (xOffset > this.grid.Nodes()[yOffset].GetPosition() + (this.GetDepth() + 2) / 4)
                 {
-                    ownerModel.Nodes[yOffset] = this;
+                    ownerModel.Nodes()[yOffset] = this;
                 }
             }
 

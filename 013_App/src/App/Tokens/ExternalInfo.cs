@@ -15,6 +15,28 @@ namespace App.Tokens {
 
         public ExternalInfo(FacilityModel facility, ISelectionHandler selectionHandler) : base(facility, selectionHandler) { }
 
+        private ObjectSelection symbolObjects;
+
+        /// <summary>The symbol objects shown for the external view, with the one selected; made on first use.</summary>
+        public ObjectSelection ak() {
+            if (symbolObjects == null)
+                symbolObjects = new ObjectSelection(X(), this);
+            return symbolObjects;
+        }
+
+        /// <summary>The symbol built from the external view's graphics.</summary>
+        public App.Adapters.SymbolDefinition BW() {
+            return GetCurrentSymbol();
+        }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && symbolObjects != null) {
+                symbolObjects.Dispose();
+                symbolObjects = null;
+            }
+            base.Dispose(disposing);
+        }
+
         public static ExternalInfo FromXml(XmlReader reader, ModelReader modelReader, FacilityModel facility) {
             if (reader.Name == GraphicsElementName) {
                 // Reuse the facility's existing instance so loading a file never adds a second

@@ -1144,19 +1144,21 @@ namespace App.Tokens
 
 		private void OnObjectDeleting(object sender, FacilityModel.DataRecordEventArgs e)
 		{
+			// The deleted object, read through ChangeArgs: the event's own Object() is its record map.
+			AttachedObjectType deleted = ((FacilityModel.ChangeArgs)e).Object();
 			using (this.DeferRemovals())
 			{
-				if (this.objectNodes.ContainsKey(e.Object()))
+				if (this.objectNodes.ContainsKey(deleted))
 				{
 					// The hidden graphic is stored under SymbolRestoreKey. If the delete is undone
 					// and the object is created again, OnObjectCreated finds this record and
 					// restores the same graphic, with its name and its attached children, instead
 					// of building a new one.
-					e.Record(SymbolRestoreKey, (object)this.HideObject(e.Object()));
+					e.Record(SymbolRestoreKey, (object)this.HideObject(deleted));
 				}
 				else
 				{
-					NetworkLink link = e.Object() as NetworkLink;
+					NetworkLink link = deleted as NetworkLink;
 					if (link != null && this.linkNodes.ContainsKey(link))
 					{
 						e.Record(SymbolRestoreKey, (object)this.HideLink(link));
