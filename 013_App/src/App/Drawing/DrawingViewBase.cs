@@ -1645,6 +1645,11 @@ namespace App.Drawing
 			}
 		}
 
+		// The clipboard commands under the names the project controller calls them by.
+		public void A(ISessionProvider session, ProjectController controller) => this.HandlePasteCommand(session, controller);
+
+		public bool A(ISessionProvider session, ModelReader readContext, ProjectController controller) => this.PasteFromClipboard(session, readContext, controller);
+
 		protected virtual void WriteExtraFragmentData(ModelWriter writer)
 		{
 		}
