@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using System.Xml;
 using App.Facility;
 using App.Drawing;
@@ -27,6 +29,36 @@ namespace App.Tokens {
         /// <summary>The symbol built from the external view's graphics.</summary>
         public App.Adapters.SymbolDefinition BW() {
             return GetCurrentSymbol();
+        }
+
+        /// <summary>The external view's graphics as the XML they are saved in; empty when there is nothing to save.</summary>
+        public string GetViewDefinition() {
+            StringWriter text = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+                WriteXml(writer, new ModelWriter());
+            return text.ToString();
+        }
+
+        /// <summary>Reads graphics saved by GetViewDefinition into the external view, resolving them against the model.</summary>
+        public void LoadDefinition(string definition, FacilityModel model) {
+            if (string.IsNullOrEmpty(definition))
+                return;
+            using (XmlReader reader = XmlReader.Create(new StringReader(definition), new XmlReaderSettings { ConformanceLevel = ConformanceLevel.Fragment })) {
+                reader.MoveToContent();
+                ReadXml(reader, new ModelReader(model.ModelContext));
+            }
+        }
+
+        /// <summary>Takes every graphic out of the external view.</summary>
+        public void Clear() {
+            foreach (IDisplayContainer element in l().ToList())
+                Remove(element, false);
+            RefreshDisplay();
+        }
+
+        /// <summary>Holds change notices and graphic rebuilds while the view is replaced; they are made once the scope is disposed.</summary>
+        public System.IDisposable BeginUpdate() {
+            return LoadTransaction();
         }
 
         protected override void Dispose(bool disposing) {
