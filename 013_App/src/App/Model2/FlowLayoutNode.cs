@@ -120,6 +120,9 @@ namespace App.Model2
         // The short names are the same members under the names the process grid calls them by.
         public FlowNode A() => GetNode();
 
+        /// <summary>The flow graph element the node places.</summary>
+        public FlowNode Element => GetNode();
+
         public int B() => GetPosition();
 
         public int b() => GetSpan();
