@@ -502,6 +502,11 @@ namespace App.Drawing
 			}
 		}
 
+		public override bool IsActive()
+		{
+			return this.operationInProgress || base.IsActive();
+		}
+
 		private void RaiseDrawingOperationChanged(DrawState state)
 		{
 			// The operation state is updated before listeners run, so they see it already changed.
@@ -1639,6 +1644,11 @@ namespace App.Drawing
 				this.MoveAllObjectsToLayer();
 			}
 		}
+
+		// The clipboard commands under the names the project controller calls them by.
+		public void A(ISessionProvider session, ProjectController controller) => this.HandlePasteCommand(session, controller);
+
+		public bool A(ISessionProvider session, ModelReader readContext, ProjectController controller) => this.PasteFromClipboard(session, readContext, controller);
 
 		protected virtual void WriteExtraFragmentData(ModelWriter writer)
 		{

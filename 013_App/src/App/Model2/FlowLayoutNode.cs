@@ -117,6 +117,36 @@ namespace App.Model2
             this.summary = value;
         }
 
+        // The short names are the same members under the names the process grid calls them by.
+        public FlowNode A() => GetNode();
+
+        /// <summary>The flow graph element the node places.</summary>
+        public FlowNode Element => GetNode();
+
+        public int B() => GetPosition();
+
+        public int b() => GetSpan();
+
+        public bool C() => IsBreakpoint();
+
+        public bool c() => IsMarker();
+
+        public bool D() => IsLine();
+
+        public Color d() => GetColor();
+
+        public string E() => GetSummary2();
+
+        public int e() => GetMaxPosition();
+
+        public int F() => GetMaxSpan();
+
+        public LayoutLink Cxj => this.mainLink;
+
+        public LayoutLink CxK => this.alternateLink;
+
+        public LayoutLink Cxk => this.secondAlternateLink;
+
         public FlowLayoutNode(ConnectorGrid ownerModel, Dictionary<FlowNode, FlowLayoutNode> map, FlowNode graphNode, int xOffset, int yOffset)
         {
             this.flowNode = graphNode;
@@ -128,9 +158,9 @@ namespace App.Model2
             this.SetSpan(yOffset);
             // Assumes yOffset is at most Nodes.Count; a larger value would append at an index that
             // is not its span. Children use yOffset or yOffset + 1, which keeps this true.
-            if (yOffset >= this.grid.Nodes.Count)
+            if (yOffset >= this.grid.Nodes().Count)
             {
-                ownerModel.Nodes.Add(this);
+                ownerModel.Nodes().Add(this);
             }
             else
             {
@@ -138,7 +168,7 @@ namespace App.Model2
                 // replaces the span's entry only when its position is further right.
                 if (xOffset > this.grid.Nodes()[yOffset].GetPosition() + (this.GetDepth() + 2) / 4)
                 {
-                    ownerModel.Nodes[yOffset] = this;
+                    ownerModel.Nodes()[yOffset] = this;
                 }
             }
 
