@@ -258,18 +258,18 @@ namespace StepDefinitions
 			using (App.Tables.ElementRunSpaceProxy context = this.simulationRun.GetRouteManager().Rent(this.GetOwnerObject(), this.GetOwnerObject().CurrentLocationParent, this.GetTaskSequence().ParentObjectRunSpace2, this.GetToken().TableRows))
 			{
 				App.Storage.TaskSequenceElement element = this.GetTaskSequence().Definition as App.Storage.TaskSequenceElement;
-				this.SetPrecedenceMethod((Dorvetec.DorvetecEnums.TaskPrecedenceMethod)element.SequenceTypeSetting.GetEnumValue(context, this.GetTaskSequence().ParentObjectRunSpace2));
-				this.SetStatus(global::App.Bindings.ElementResolver.ResolvePathFromElement(context, element.PredecessorsExpression, this.GetTaskSequence()));
+				this.SetPrecedenceMethod((Dorvetec.DorvetecEnums.TaskPrecedenceMethod)element.SequenceTypeSetting().GetEnumValue(context, this.GetTaskSequence().ParentObjectRunSpace2));
+				this.SetStatus(global::App.Bindings.ElementResolver.ResolvePathFromElement(context, element.PredecessorsExpression(), this.GetTaskSequence()));
 				// When the path resolves to nothing, the owner's own table rows are used as the
 				// failure target.
 				App.Definitions.RefSetCache rows = global::App.Definitions.ReferenceResolver.Resolve(this.GetStatus().Table, this.GetStatus().RunSpace, this.GetOwnerObject(), this.GetStatus().Element, this.simulationRun, global::App.Definitions.DefinitionFlags.None, "BuildTaskSequence") ?? this.GetOwnerObject().TableRows;
 				this.SetFailureTarget(rows);
-				this.SetIsCancelled(element.LoopbackFlagSetting.GetValue(context, this.GetTaskSequence().ParentObjectRunSpace2));
-				this.SetNotificationType((Dorvetec.DorvetecEnums.NotificationType)element.ProcessNameSetting.GetEnumValue(context, this.GetTaskSequence().ParentObjectRunSpace2));
-				int rowCount = element.PredecessorsExpression.GetRowCount(context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence());
+				this.SetIsCancelled(element.LoopbackFlagSetting().GetValue(context, this.GetTaskSequence().ParentObjectRunSpace2));
+				this.SetNotificationType((Dorvetec.DorvetecEnums.NotificationType)element.ProcessNameSetting().GetEnumValue(context, this.GetTaskSequence().ParentObjectRunSpace2));
+				int rowCount = element.PredecessorsExpression().GetRowCount(context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence());
 				for (int row = 0; row < rowCount; row++)
 				{
-					using (App.Bindings.TableCellCursor cursor = element.PredecessorsExpression.GetRowCursor(row, context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence(), global::App.Definitions.DefinitionKind.Table))
+					using (App.Bindings.TableCellCursor cursor = element.PredecessorsExpression().GetRowCursor(row, context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence(), global::App.Definitions.DefinitionKind.Table))
 					{
 						App.Bindings.ResolvedSlot<App.Properties.NumericProperty> taskIdNumber = cursor.GetSlot<App.Properties.NumericProperty>(0);
 						App.Bindings.ResolvedSlot<App.Tables.SequenceNumberProperty> taskSequenceNumber = cursor.GetSlot<App.Tables.SequenceNumberProperty>(1);
@@ -294,10 +294,10 @@ namespace StepDefinitions
 				{
 					this.tasks.Sort(Entity2.IdNumberComparer());
 				}
-				rowCount = element.SuccessorsExpression.GetRowCount(context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence());
+				rowCount = element.SuccessorsExpression().GetRowCount(context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence());
 				for (int row = 0; row < rowCount; row++)
 				{
-					using (App.Bindings.TableCellCursor cursor = element.SuccessorsExpression.GetRowCursor(row, context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence(), global::App.Definitions.DefinitionKind.Table))
+					using (App.Bindings.TableCellCursor cursor = element.SuccessorsExpression().GetRowCursor(row, context, this.GetTaskSequence().ParentObjectRunSpace2, this.GetTaskSequence(), global::App.Definitions.DefinitionKind.Table))
 					{
 						App.Bindings.ResolvedSlot<App.Properties.NumericProperty> fromTaskIdNumber = cursor.GetSlot<App.Properties.NumericProperty>(0);
 						App.Bindings.ResolvedSlot<App.Properties.NumericProperty> toTaskIdNumber = cursor.GetSlot<App.Properties.NumericProperty>(1);
@@ -371,12 +371,12 @@ namespace StepDefinitions
 			}
 			loopback.Initialize(loopbackFromTaskIDNumberPropertyInstance, loopbackToTaskIDNumberPropertyInstance, loopbackFromTaskSequenceNumberPropertyInstance, loopbackToTaskSequenceNumberPropertyInstance, loopbackBranchTypePropertyInstance, loopbackConditionOrProbabilityPropertyInstance, row);
 			// A loopback without both endpoints is reset and its slot is left unclaimed, so the
-			// next row overwrites it. Only Dedicate branches get a route selector.
-			if (loopback.HasFromAndToTasks)
+			// next row overwrites it. Only probabilistic branches get a route selector.
+			if (loopback.HasFromAndToTasks())
 			{
 				int count = this.GetLoopbackCursor();
 				this.SetLoopbackCursor(count + 1);
-				if (loopback.BranchType == Dorvetec.DorvetecEnums.LoopbackBranchType.Dedicate)
+				if (loopback.BranchType() == Dorvetec.DorvetecEnums.LoopbackBranchType.Probabilistic)
 				{
 					this.AddLoopbackRoute(loopback);
 				}
@@ -527,11 +527,11 @@ namespace StepDefinitions
 								{
 									// On a matching main Number, the scan stops when the earlier
 									// entry has segments, or when this task has none.
-									if (this.tasks[j].GetSequenceNumber().Segments.Length != 0)
+									if (this.tasks[j].GetSequenceNumber().Segments().Length != 0)
 									{
 										break;
 									}
-									if (task.GetSequenceNumber().Segments.Length == 0)
+									if (task.GetSequenceNumber().Segments().Length == 0)
 									{
 										break;
 									}
@@ -546,11 +546,11 @@ namespace StepDefinitions
 									{
 										if (candidate.GetSequenceNumber().Number == this.tasks[k].GetSequenceNumber().Number)
 										{
-											if (candidate.GetSequenceNumber().Segments.Length != 0)
+											if (candidate.GetSequenceNumber().Segments().Length != 0)
 											{
 												break;
 											}
-											if (this.tasks[k].GetSequenceNumber().Segments.Length == 0)
+											if (this.tasks[k].GetSequenceNumber().Segments().Length == 0)
 											{
 												break;
 											}
@@ -709,7 +709,7 @@ namespace StepDefinitions
 			}
 			// Scheduling a check covers sequences whose initial tasks finish during Start without
 			// raising further events.
-			if (!this.checkItem.IsLinked)
+			if (!this.checkItem.IsLinked())
 			{
 				this.simulationRun.GetRunClock().Schedule(this.checkItem);
 			}
@@ -866,7 +866,7 @@ namespace StepDefinitions
 			}
 			// The completion check is deferred to a scheduled item rather than run inline, so
 			// several changes at one instant lead to one check after they settle.
-			if (!this.checkItem.IsLinked)
+			if (!this.checkItem.IsLinked())
 			{
 				this.simulationRun.GetRunClock().Schedule(this.checkItem);
 			}
@@ -905,7 +905,7 @@ namespace StepDefinitions
 
 		internal void ReleaseWait()
 		{
-			if (this.checkItem.IsLinked)
+			if (this.checkItem.IsLinked())
 			{
 				this.simulationRun.GetRunClock().Unschedule(this.checkItem);
 			}

@@ -18,6 +18,11 @@ namespace App.Bindings
         {
         }
 
+        /// <summary>
+        /// The kinematic segment this state holds.
+        /// </summary>
+        private ref KinematicState segment => ref Value;
+
         private double CurrentTime
         {
             get { return RunSpace.GetTimeSource().GetCurrentTime(); }

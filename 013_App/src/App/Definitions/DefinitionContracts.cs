@@ -13,6 +13,16 @@ namespace App.Definitions
 		CRg = Standard,
 		Fence = Derived,
 		CRH = Derived,
+
+		// A cursor opened over a repeat group's rows maps its index through the candidate rows
+		// (the cursor checks for Indexed); the rows a step, element or table iterates are opened so.
+		Indexed = Row,
+		Table = Row,
+		Instance = Row,
+		Runtime = Row,
+		Element = Row,
+		Repeating = Row,
+		Step = Row,
 	}
 
 	/// <summary>
