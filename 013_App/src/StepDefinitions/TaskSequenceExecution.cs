@@ -126,6 +126,15 @@ namespace StepDefinitions
 			return this.ownerObject;
 		}
 
+		/// <summary>
+		/// The object the task sequence runs for (the associated object), as the design tree and
+		/// the AssociatedObject function read it.
+		/// </summary>
+		public App.Facility.ObjectRunSpace B()
+		{
+			return this.GetOwnerObject();
+		}
+
 
 		[System.Runtime.CompilerServices.SpecialName]
 		private void SetOwnerObject(App.Facility.ObjectRunSpace value)

@@ -21,11 +21,20 @@ namespace App.Elements
         public List<Connector> ElementItems { get; } = new List<Connector>();
 
         /// <summary>
+        /// The linked exits, under the names the model grid and the commands read them by.
+        /// </summary>
+        public List<Connector> FXe => ElementItems;
+
+        public List<Connector> Inputs => ElementItems;
+
+        /// <summary>
         /// The step this entry point belongs to (the owner of the step's property row).
         /// </summary>
         public StepBase Source
         {
             get { return GetRow()?.Owner as StepBase; }
         }
+
+        public StepBase FXF => Source;
     }
 }

@@ -12,13 +12,13 @@ namespace App.Tables
         }
         public override global::PropertyGrid.PropertyGridItem GetGridItemProperties(App.Model.PropertyDefinitionSet context)
         {
-            return new global::PropertyGrid.PropertyGridItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(context), (System.Object)this.StoredValue, this.GetDefaultValue(context), Dorvetec.PropertyGridFeel.list, this.GetDefinition().GetDisplayName(context), this.GetDefinition().GetDescription(context, false), new x.PropertyEditor<System.String>(this, new System.Func<System.String>(this.GetStoredValue), new System.Action<System.String>(this.SetStoredValue)));
+            return new global::PropertyGrid.PropertyGridItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(context), (System.Object)this.RawValue, this.b(context), Dorvetec.PropertyGridFeel.list, this.GetDefinition().GetDisplayName(context), this.GetDefinition().GetDescription(context, false), new x.PropertyEditor<System.String>(this, new System.Func<System.String>(this.GetStoredValue), new System.Action<System.String>(this.SetStoredValue)));
         }
         public override System.String StringValue
         {
             set
             {
-                this.StoredValue = value;
+                this.RawValue = value;
             }
             get
             {
@@ -28,7 +28,7 @@ namespace App.Tables
                 {
                     return this.resolvedToken.Name;
                 }
-                return this.StoredValue;
+                return this.RawValue;
             }
         }
         public override System.String CompileValue()
@@ -37,7 +37,7 @@ namespace App.Tables
             // Cleared first, so a failed or empty compile never leaves an earlier element in place
             // and StringValue falls back to the stored text.
             this.resolvedToken = null;
-            text = this.ResolveText(this.RawText);
+            text = this.o(this.HXF);
             if (this.IsEmpty(null))
             {
                 if (this.GetDefinition().RequiredValue)
@@ -93,11 +93,11 @@ namespace App.Tables
         }
         private System.String GetStoredValue()
         {
-            return this.StoredValue;
+            return this.RawValue;
         }
         private void SetStoredValue(System.String value)
         {
-            this.StoredValue = value;
+            this.RawValue = value;
         }
     }
 }
