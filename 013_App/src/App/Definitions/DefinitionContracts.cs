@@ -47,12 +47,29 @@ namespace App.Definitions
 		Declared = 0,
 		Loaded = 1,
 		Built = 2,
+
+		// A data binding's state (NamedDataBinding.GetBindingState): Native when its add-in or provider
+		// is there (Ready to import), Unknown when an id is stored but no provider is found for it
+		// (ProviderUnavailable), Invalid when no id is stored at all (NotBound).
+		Native = 3,
+		Ready = Native,
+		Unknown = 4,
+		ProviderUnavailable = Unknown,
+		Invalid = 5,
+		NotBound = Invalid,
 	}
 
 	internal enum DefinitionVisibility
 	{
 		Public = 0,
 		Private = 1,
+
+		// The view a table inner join shows: the interactive run's values (CrM), first of a
+		// dashboard's pair, or the planning run's (Crm), the second (the alternate table view).
+		CrM = Public,
+		Crm = Private,
+		Filtered = CrM,
+		Unfiltered = Crm,
 	}
 
 	internal interface IDefinitionRegistry
