@@ -13,6 +13,16 @@ namespace App.Definitions
 		CRg = Standard,
 		Fence = Derived,
 		CRH = Derived,
+
+		// A cursor opened over a repeat group's rows maps its index through the candidate rows
+		// (the cursor checks for Indexed); the rows a step, element or table iterates are opened so.
+		Indexed = Row,
+		Table = Row,
+		Instance = Row,
+		Runtime = Row,
+		Element = Row,
+		Repeating = Row,
+		Step = Row,
 	}
 
 	/// <summary>
@@ -37,12 +47,29 @@ namespace App.Definitions
 		Declared = 0,
 		Loaded = 1,
 		Built = 2,
+
+		// A data binding's state (NamedDataBinding.GetBindingState): Native when its add-in or provider
+		// is there (Ready to import), Unknown when an id is stored but no provider is found for it
+		// (ProviderUnavailable), Invalid when no id is stored at all (NotBound).
+		Native = 3,
+		Ready = Native,
+		Unknown = 4,
+		ProviderUnavailable = Unknown,
+		Invalid = 5,
+		NotBound = Invalid,
 	}
 
 	internal enum DefinitionVisibility
 	{
 		Public = 0,
 		Private = 1,
+
+		// The view a table inner join shows: the interactive run's values (CrM), first of a
+		// dashboard's pair, or the planning run's (Crm), the second (the alternate table view).
+		CrM = Public,
+		Crm = Private,
+		Filtered = CrM,
+		Unfiltered = Crm,
 	}
 
 	internal interface IDefinitionRegistry
