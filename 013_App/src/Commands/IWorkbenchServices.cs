@@ -121,7 +121,7 @@ namespace Commands
 		object StartCountdown(int milliseconds, object data, Action<object> endTimer);
 		void CancelCountdown(object timer);
 		string ModelViewConfiguration { get; }
-		bool PromptWithDataList(object bg, string title, string text, bool fix, bool pastable);
+		bool PromptWithDataList(object bg, string title, string text, bool fix = false, bool pastable = false);
 		bool PromptWithObject(object cb, string title);
 		bool PromptWithCategorizedObject(object cb, string title, string emphasis);
 		object PromptForSelection(string title, string message, object[] values);

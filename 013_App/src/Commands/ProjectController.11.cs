@@ -857,6 +857,12 @@ namespace Commands
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "<Pending>")]
+        /// <summary>Lets the host process pending application events while a long import runs.</summary>
+        private void ProcessAppEvents()
+        {
+            host.DoApplicationEvents();
+        }
+
         private void ImportAsAnimatedModel(CommandItem command)
         {
             ImportModelFile(ImportMode2.Detailed);

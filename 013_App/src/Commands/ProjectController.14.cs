@@ -47,6 +47,9 @@ namespace Commands
         /// <summary>
         /// Enables the command when the selected rate table belongs to the active selection context.
         /// </summary>
+        /// <summary>The brackets trimmed from an indexed name such as "Worker[3]" before its index is parsed.</summary>
+        private static readonly char[] BracketChars = { '[', ']' };
+
         private void UpdateCanEditSelection(CommandItem cmd)
         {
             this.UpdateTypeThirteenState(cmd);

@@ -52,48 +52,48 @@ namespace Commands
             // same setting gates "Operation" below.
             if (this.GetHostWindow().AppSettingsStorage.DisplayDeprecatedObjectOrElementTypes)
             {
-                activeObjects.Add(new CommandMenuItem("Activity", command, ElementDefinitionBase.GetCachedDefinition<ActivityDefinition>(this.GetServices())));
+                activeObjects.Add(new CommandMenuItem("Activity", command, ElementDefinitionBase.GetDefinition<ActivityDefinition>(this.GetServices())));
             }
-            activeObjects.Add(new CommandMenuItem("Batch Logic", command, ElementDefinitionBase.GetCachedDefinition<BatchLogicDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Bill Of Materials", command, ElementDefinitionBase.GetCachedDefinition<BillOfMaterialsDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Bill Of Materials Group", command, ElementDefinitionBase.GetCachedDefinition<BillOfMaterialsGroupDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Changeover Logic", command, ElementDefinitionBase.GetCachedDefinition<ChangeoverLogicDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Constraint Logic", command, ElementDefinitionBase.GetCachedDefinition<ConstraintLogicDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Container", command, ElementDefinitionBase.GetCachedDefinition<ContainerDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Cost Center", command, ElementDefinitionBase.GetCachedDefinition<CostCenterDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Counter", command, ElementDefinitionBase.GetCachedDefinition<CounterElement>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Failure", command, ElementDefinitionBase.GetCachedDefinition<FailureDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Inventory", command, ElementDefinitionBase.GetCachedDefinition<InventoryElement2>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Material", command, ElementDefinitionBase.GetCachedDefinition<MaterialElement>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Monitor", command, ElementDefinitionBase.GetCachedDefinition<MonitorDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Network", command, ElementDefinitionBase.GetCachedDefinition<NetworkElementDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Batch Logic", command, ElementDefinitionBase.GetDefinition<BatchLogicDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Bill Of Materials", command, ElementDefinitionBase.GetDefinition<BillOfMaterialsDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Bill Of Materials Group", command, ElementDefinitionBase.GetDefinition<BillOfMaterialsGroupDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Changeover Logic", command, ElementDefinitionBase.GetDefinition<ChangeoverLogicDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Constraint Logic", command, ElementDefinitionBase.GetDefinition<ConstraintLogicDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Container", command, ElementDefinitionBase.GetDefinition<ContainerDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Cost Center", command, ElementDefinitionBase.GetDefinition<CostCenterDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Counter", command, ElementDefinitionBase.GetDefinition<CounterElement>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Failure", command, ElementDefinitionBase.GetDefinition<FailureDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Inventory", command, ElementDefinitionBase.GetDefinition<InventoryElement2>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Material", command, ElementDefinitionBase.GetDefinition<MaterialElement>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Monitor", command, ElementDefinitionBase.GetDefinition<MonitorDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Network", command, ElementDefinitionBase.GetDefinition<NetworkElementDefinition>(this.GetServices())));
             // The neural network element appears only while training is enabled.
             if (NeuralTrainerConstants.EnableTraining)
             {
-                activeObjects.Add(new CommandMenuItem("Neural Network", command, ElementDefinitionBase.GetCachedDefinition<NeuralNetworkDefinition>(this.GetServices())));
+                activeObjects.Add(new CommandMenuItem("Neural Network", command, ElementDefinitionBase.GetDefinition<NeuralNetworkDefinition>(this.GetServices())));
             }
             if (this.GetHostWindow().AppSettingsStorage.DisplayDeprecatedObjectOrElementTypes)
             {
-                activeObjects.Add(new CommandMenuItem("Operation", command, ElementDefinitionBase.GetCachedDefinition<SeizeDefinition>(this.GetServices())));
+                activeObjects.Add(new CommandMenuItem("Operation", command, ElementDefinitionBase.GetDefinition<SeizeDefinition>(this.GetServices())));
             }
-            activeObjects.Add(new CommandMenuItem("Output Statistic", command, ElementDefinitionBase.GetCachedDefinition<OutputStatisticDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Path Planner", command, ElementDefinitionBase.GetCachedDefinition<PathPlannerDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Output Statistic", command, ElementDefinitionBase.GetDefinition<OutputStatisticDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Path Planner", command, ElementDefinitionBase.GetDefinition<PathPlannerDefinition>(this.GetServices())));
             // The periodic statistic element appears only when the engine reports that capability.
             if (this.GetEngine().HasPeriodicStatisticCapabilities())
             {
-                activeObjects.Add(new CommandMenuItem("Periodic Statistic", command, ElementDefinitionBase.GetCachedDefinition<PeriodicStatisticDefinition>(this.GetServices())));
+                activeObjects.Add(new CommandMenuItem("Periodic Statistic", command, ElementDefinitionBase.GetDefinition<PeriodicStatisticDefinition>(this.GetServices())));
             }
-            activeObjects.Add(new CommandMenuItem("Process", command, ElementDefinitionBase.GetCachedDefinition<ProcessElement2>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Regulator", command, ElementDefinitionBase.GetCachedDefinition<RegulatorDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Routing Group", command, ElementDefinitionBase.GetCachedDefinition<RoutingGroupDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("State Statistic", command, ElementDefinitionBase.GetCachedDefinition<StateStatisticDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Station", command, ElementDefinitionBase.GetCachedDefinition<StationDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Storage", command, ElementDefinitionBase.GetCachedDefinition<StorageDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Storage Area", command, ElementDefinitionBase.GetCachedDefinition<StorageAreaElement>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Storage Bin", command, ElementDefinitionBase.GetCachedDefinition<StorageBinElement>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Tally Statistic", command, ElementDefinitionBase.GetCachedDefinition<TallyStatisticDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Task Sequence", command, ElementDefinitionBase.GetCachedDefinition<TaskSequenceDefinition>(this.GetServices())));
-            activeObjects.Add(new CommandMenuItem("Timer", command, ElementDefinitionBase.GetCachedDefinition<TimerElement>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Process", command, ElementDefinitionBase.GetDefinition<ProcessElement2>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Regulator", command, ElementDefinitionBase.GetDefinition<RegulatorDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Routing Group", command, ElementDefinitionBase.GetDefinition<RoutingGroupDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("State Statistic", command, ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Station", command, ElementDefinitionBase.GetDefinition<StationDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Storage", command, ElementDefinitionBase.GetDefinition<StorageDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Storage Area", command, ElementDefinitionBase.GetDefinition<StorageAreaElement>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Storage Bin", command, ElementDefinitionBase.GetDefinition<StorageBinElement>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Tally Statistic", command, ElementDefinitionBase.GetDefinition<TallyStatisticDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Task Sequence", command, ElementDefinitionBase.GetDefinition<TaskSequenceDefinition>(this.GetServices())));
+            activeObjects.Add(new CommandMenuItem("Timer", command, ElementDefinitionBase.GetDefinition<TimerElement>(this.GetServices())));
             return activeObjects;
         }
         /// <summary>

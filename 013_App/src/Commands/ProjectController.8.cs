@@ -747,7 +747,7 @@ namespace Commands {
             // in order, so bd() is not called on a null project.
             if(this.GetProjectContext().A() != null
                 && this.GetProjectContext().A().bd() != null
-                && this.GetProjectContext().A().bd().get_NumberOfLibraries() > 0) {
+                && this.GetProjectContext().A().bd().NumberOfLibraries > 0) {
                 command.SetEnabled(true);
             }
 
@@ -760,7 +760,7 @@ namespace Commands {
 
         private object GetLibraryCommandItems(CommandItem command) {
             if(this.GetProjectContext().A() != null &&
-                this.GetProjectContext().A().bd().get_NumberOfLibraries() > 0) {
+                this.GetProjectContext().A().bd().NumberOfLibraries > 0) {
                 var scts = new List<IMenuItem>();
                 ILibraryCollection libs = this.GetProjectContext().A().bd();
                 for(int i = 0; i < libs.NumberOfLibraries; i++) {

@@ -396,6 +396,12 @@ namespace Commands
             return this.GetActiveView2() as AgentModel.SymbolEditor;
         }
 
+        /// <summary>The looks presenter of the active view, or null when the active view is not one.</summary>
+        private AgentModel.SymbolLooksPresenter GetSymbolLooksPresenter()
+        {
+            return this.GetActiveView2() as AgentModel.SymbolLooksPresenter;
+        }
+
         /// <summary>Try active node of the active editor.</summary>
         /// <returns>Possible node if a strongly-typed node.</returns>
         private App.Containers.aLN GetActiveNode()

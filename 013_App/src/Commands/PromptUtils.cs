@@ -375,7 +375,7 @@ namespace Commands
             this.SimBitsView = simBitsItem.View;
 
             // The list order is the order in which the two views are registered.
-            _allRegisteredViews = new List<IViewDescriptor>() { modelViewItem, simBitsItem };
+            views = new List<IViewDescriptor>() { modelViewItem, simBitsItem };
         }
 
         /// <summary>

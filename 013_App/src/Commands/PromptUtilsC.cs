@@ -138,7 +138,7 @@ namespace Commands
         /// </summary>
         private void StateDiagramStatusAdded(object sender, ItemEventArgs e)
         {
-            _simBrowserExodusCollection.a(e.Item.GetBindingItems());
+            _simBrowserExodusCollection.a(e.Item().GetBindingItems());
         }
 
         /// <summary>

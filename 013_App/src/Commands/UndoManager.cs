@@ -578,6 +578,8 @@ namespace Commands
 
         public void Enqueue(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
 
+        public void Execute(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
+
         public void A() => Undo2();
 
         public void a() => Redo();
