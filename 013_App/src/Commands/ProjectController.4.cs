@@ -246,7 +246,7 @@ namespace Commands
 								// The builder is reused for every row, so it is cleared here
 								// rather than allocated again.
 								stringBuilder.Length = 0;
-								stringBuilder.Append(CsvEscaping.A(statistic.ScenarioName, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.ResponseName, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.Count.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.Average.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.Median.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.Minimum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.Maximum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.HalfWidth.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.AverageConfidenceIntervalStart.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.AverageConfidenceIntervalEnd.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.LowerPercentile.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.LowerPercentileConfidenceIntervalStart.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.LowerPercentileConfidenceIntervalEnd.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.UpperPercentile.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.UpperPercentileConfidenceIntervalStart.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statistic.UpperPercentileConfidenceIntervalEnd.ToString(), separatorChar));
+								stringBuilder.Append(CsvEscaping.Escape(statistic.ScenarioName, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.ResponseName, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.Count.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.Average.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.Median.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.Minimum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.Maximum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.HalfWidth.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.AverageConfidenceIntervalStart.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.AverageConfidenceIntervalEnd.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.LowerPercentile.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.LowerPercentileConfidenceIntervalStart.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.LowerPercentileConfidenceIntervalEnd.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.UpperPercentile.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.UpperPercentileConfidenceIntervalStart.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statistic.UpperPercentileConfidenceIntervalEnd.ToString(), separatorChar));
 								streamWriter.WriteLine(stringBuilder.ToString());
 							}
 							streamWriter.Close();
@@ -287,7 +287,7 @@ namespace Commands
 							List<string> list = new List<string>();
 							foreach (ExperimentResponse response in experiment.Responses())
 							{
-								list.Add(CsvEscaping.A(response.Name, separatorChar));
+								list.Add(CsvEscaping.Escape(response.Name, separatorChar));
 							}
 							string s = string.Format("Scenario{0}Replication", separatorChar);
 							// With no responses the header holds only the Scenario and Replication
@@ -321,7 +321,7 @@ namespace Commands
 							foreach (Tuple<LookupKey, Dictionary<string, double>> entry in list2)
 							{
 								stringBuilder.Length = 0;
-								stringBuilder.Append(CsvEscaping.A(entry.Item1.Label, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(entry.Item1.Index15.ToString(), separatorChar));
+								stringBuilder.Append(CsvEscaping.Escape(entry.Item1.Label, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(entry.Item1.Index15.ToString(), separatorChar));
 
 								foreach (string text in list)
 								{
@@ -333,7 +333,7 @@ namespace Commands
 									{
 										result = double.NaN;
 									}
-									stringBuilder.Append(separatorChar).Append(CsvEscaping.A(result.ToString(), separatorChar));
+									stringBuilder.Append(separatorChar).Append(CsvEscaping.Escape(result.ToString(), separatorChar));
 								}
 								streamWriter.WriteLine(stringBuilder.ToString());
 							}
@@ -605,15 +605,15 @@ namespace Commands
 								stringBuilder.Length = 0;
 								if (includeScenario)
 								{
-									stringBuilder.Append(CsvEscaping.A(statisticsReturnValueSummary.ScenarioName, separatorChar)).Append(separatorChar);
+									stringBuilder.Append(CsvEscaping.Escape(statisticsReturnValueSummary.ScenarioName, separatorChar)).Append(separatorChar);
 								}
 								// An infinite average is written as the literal text "Infinity",
 								// so that the spelling does not depend on how the current culture
 								// formats doubles.
-								stringBuilder.Append(CsvEscaping.A(statisticsReturnValueSummary.ObjectType, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.ObjectName, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.DataSource, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.TimePeriodForDisplay, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.StatisticCategory, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.DataItem, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.StatisticType, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(double.IsInfinity(statisticsReturnValueSummary.Average) ? "Infinity" : statisticsReturnValueSummary.Average.ToString(), separatorChar));
+								stringBuilder.Append(CsvEscaping.Escape(statisticsReturnValueSummary.ObjectType, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.ObjectName, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.DataSource, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.TimePeriodForDisplay, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.StatisticCategory, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.DataItem, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.StatisticType, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(double.IsInfinity(statisticsReturnValueSummary.Average) ? "Infinity" : statisticsReturnValueSummary.Average.ToString(), separatorChar));
 								if (includeScenario)
 								{
-									stringBuilder.Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.Minimum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.Maximum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.HalfWidth.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValueSummary.StandardDeviation.ToString(), separatorChar));
+									stringBuilder.Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.Minimum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.Maximum.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.HalfWidth.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValueSummary.StandardDeviation.ToString(), separatorChar));
 								}
 								streamWriter.WriteLine(stringBuilder.ToString());
 							}
@@ -656,7 +656,7 @@ namespace Commands
 							foreach (StatisticsReturnValue statisticsReturnValue in state.eEg)
 							{
 								stringBuilder.Length = 0;
-								stringBuilder.Append(CsvEscaping.A(statisticsReturnValue.ScenarioName, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.ReplicationNumber.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.ObjectType, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.ObjectName, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.DataSource, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.TimePeriodForDisplay, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.StatisticCategory, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.DataItem, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.StatisticType, separatorChar)).Append(separatorChar).Append(CsvEscaping.A(statisticsReturnValue.Value.ToString(), separatorChar));
+								stringBuilder.Append(CsvEscaping.Escape(statisticsReturnValue.ScenarioName, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.ReplicationNumber.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.ObjectType, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.ObjectName, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.DataSource, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.TimePeriodForDisplay, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.StatisticCategory, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.DataItem, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.StatisticType, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.Value.ToString(), separatorChar));
 								streamWriter.WriteLine(stringBuilder.ToString());
 							}
 							streamWriter.Close();
