@@ -82,10 +82,10 @@ namespace Commands
                 }
                 // The dialog opens with the text the labels share. null from the prompt means it
                 // was cancelled and nothing is written.
-                var text = this.host.PromptForText(LocalizedStrings.LabelTextTitle(), prompt, CommonValueFinder.GetCommonValue<string, FloorLabel>(this.ForEachFloorLabel, label => label.Text));
+                var text = this.host.PromptForText(LocalizedStrings.LabelTextTitle(), prompt, CommonValueFinder.GetCommonValue<string, FloorLabel>(this.ForEachFloorLabel, label => label.GetText()));
                 if (text != null)
                 {
-                    this.ForEachFloorLabel(label => label.Text = text);
+                    this.ForEachFloorLabel(label => label.SetText(text));
                 }
             }
         }
@@ -112,7 +112,7 @@ namespace Commands
             if (this.HasAnySelected)
             {
                 bool found = false;
-                int charsPerLine = CommonValueFinder.GetCommonValue<int, FloorLabel>(this.ForEachFloorLabel, label => label.CharsPerLine, out found);
+                int charsPerLine = CommonValueFinder.GetCommonValue<int, FloorLabel>(this.ForEachFloorLabel, label => label.GetCharsPerLine(), out found);
                 if (found)
                 {
                     commandItem.SetCurrentValue(charsPerLine);
@@ -141,7 +141,7 @@ namespace Commands
             if (this.HasAnySelected)
             {
                 bool found = false;
-                uint backColor = CommonValueFinder.GetCommonValue<uint, FloorLabel>(this.ForEachFloorLabel, label => label.BackColor, out found);
+                uint backColor = CommonValueFinder.GetCommonValue<uint, FloorLabel>(this.ForEachFloorLabel, label => label.GetBackColor(), out found);
                 if (found)
                 {
                     // Reverses the uint-to-int reinterpretation used when storing, so the high
@@ -171,7 +171,7 @@ namespace Commands
             if (this.HasAnySelected)
             {
                 bool found = false;
-                RichLabelDefaultFont current = CommonValueFinder.GetCommonValue<RichLabelDefaultFont, FloorLabel>(this.ForEachFloorLabel, label => label.DefaultFont, out found);
+                RichLabelDefaultFont current = CommonValueFinder.GetCommonValue<RichLabelDefaultFont, FloorLabel>(this.ForEachFloorLabel, label => label.GetDefaultFont(), out found);
                 if (found)
                 {
                     // A toggle is checked only when the whole selection shares this exact font.

@@ -88,7 +88,7 @@ namespace Commands
                     else
                         command.SetEnabled(GetGridDataViewForType9().CanMoveStateRight());
                 }
-                else if (((TableSelectionControllerBase)GetModelViewContainer().SelectionController).SelectedItem != null)
+                else if (((TableSelectionControllerBase)GetModelViewContainer().SelectionController).GetSelectedItem() != null)
                 {
                     command.SetEnabled(false);
                 }
@@ -244,7 +244,7 @@ namespace Commands
             SetSelectionEditState(command);
             // This check reads SelectedItem from the grid view cast to
             // TableSelectionControllerBase rather than from the selection controller.
-            if (command.IsEnabled()) command.SetEnabled(((TableSelectionControllerBase)GetGridDataViewForType9()).SelectedItem != null);
+            if (command.IsEnabled()) command.SetEnabled(((TableSelectionControllerBase)GetGridDataViewForType9()).GetSelectedItem() != null);
             if (command.IsEnabled()) command.SetEnabled(GetModelViewContainer().SelectionController.GetSelectedTable().IsOwnedBy(GetModelViewContainer().SelectionController.SelectionContext));
             if (command.IsEnabled()) command.SetEnabled(ActiveRun?.IsRunning() == false);
         }
