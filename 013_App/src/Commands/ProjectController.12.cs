@@ -781,6 +781,8 @@ namespace Commands
 
 		public void ActivateObject(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
 
+		public void Select(IGridObject gridObject, PropertyGridContext context, bool? editable) => this.SetCurrentObject(gridObject, context, editable);
+
 		public void ShowProperties(IGridObject gridObject, PropertyGridContext context, string propertyName) => this.SetCurrentObject(gridObject, context, propertyName);
 
 		public void ShowProperties(IEnumerable<object> newObjects, PropertyGridContext context) => this.SetCurrentObjects(newObjects, context);
