@@ -913,6 +913,25 @@ namespace Commands
 		public void NavigateTo(IObjectCollection collection, Action onEditFinished) => this.EditCollection(collection, onEditFinished);
 
 		/// <summary>
+		/// Carries one EditCollection call's state: when the editor it opened is closed, its
+		/// controller leaves the owner's dictionary, so the next edit of the collection opens a new
+		/// one, and the caller's callback runs.
+		/// </summary>
+		private sealed class SubscriptionRemover
+		{
+			public IObjectCollection Key;
+			public Action OnRemoved;
+			public Dictionary<object, RepeatingPropertyController> Subscriptions;
+			public RepeatingPropertyController Subscription;
+
+			internal void OnCompleted(bool closed)
+			{
+				this.Subscriptions.Remove(this.Key.KeyObject);
+				this.OnRemoved();
+			}
+		}
+
+		/// <summary>
 		/// While a run is busy, editing stays enabled only when the grid shows a StepBase or a
 		/// Breakpoint.
 		/// </summary>

@@ -161,6 +161,14 @@ namespace Commands
 			}
 		}
 
+		/// <summary>Thrown when a document read gives no usable result; its message is reported and no backup is offered.</summary>
+		private class DocumentLoadException : GalteZa.DorvetecException
+		{
+			public DocumentLoadException(string message) : base(message)
+			{
+			}
+		}
+
 		[System.Reflection.Obfuscation(Exclude = true)]
 		public class ApplicationSettings
 		{

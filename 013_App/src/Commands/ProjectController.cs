@@ -154,7 +154,7 @@ namespace Commands
         private List<IImporterInfo> outputItems = new List<IImporterInfo>();
         private int maxBufferBytes = 104857600;
         private List<IGeometrySource2> outputLines = new List<IGeometrySource2>();
-        private readonly Dictionary<object, Dictionary<object, abJ>> bindingCache = new Dictionary<object, Dictionary<object, abJ>>();
+        private readonly Dictionary<object, Dictionary<object, RepeatingPropertyController>> bindingCache = new Dictionary<object, Dictionary<object, RepeatingPropertyController>>();
         private ChangeTracker saveTracker = new ChangeTracker(ChangeTracker.EmptyColor);
         private readonly UpdateLock idleIndicator = new UpdateLock(null);
         private ChangeTracker closeTracker = new ChangeTracker(ChangeTracker.EmptyColor);
