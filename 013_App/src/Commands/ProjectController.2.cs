@@ -485,7 +485,7 @@ namespace Commands
             try
             {
                 WriteLog("Reset Plan");
-                ActiveRun.ResetAndInitialize(ColumnRole.Key, false);
+                ActiveRun.ResetAndInitialize(App.Tables.Table2.ColumnRole.Key, false);
                 using (new HandleSet(host, GetEngine()))
                 {
                     WriteLog("Run Plan");
@@ -549,7 +549,7 @@ namespace Commands
         private void ExecuteResetPlan(CommandItem oa)
         {
             WriteLog("Reset Plan");
-            ActiveRun.ResetAndInitialize(ColumnRole.Value, true);
+            ActiveRun.ResetAndInitialize(App.Tables.Table2.ColumnRole.Value, true);
         }
 
         #endregion
