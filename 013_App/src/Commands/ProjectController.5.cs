@@ -221,7 +221,7 @@ namespace Commands
             {
                 return;
             }
-            this.GetModelViewContainer().StatesView.GetSelectionControl().BeginRenameItemInPlace();
+            this.GetModelViewContainer().StatesView.GetViewState().BeginRenameItemInPlace();
         }
         private void ExecuteSelectedPrimaryAction(CommandItem state)
         {
@@ -336,7 +336,7 @@ namespace Commands
             {
                 return;
             }
-            this.GetModelViewContainer().EventsView.GetSelectionControl().BeginRenameItemInPlace();
+            this.GetModelViewContainer().EventsView.GetViewState().BeginRenameItemInPlace();
         }
         private void ExecutePrimaryViewAction(CommandItem state)
         {
@@ -401,7 +401,7 @@ namespace Commands
             {
                 return;
             }
-            this.GetModelViewContainer().ExpressionFunctionsView.GetSelectionControl().BeginRenameItemInPlace();
+            this.GetModelViewContainer().ExpressionFunctionsView.GetViewState().BeginRenameItemInPlace();
         }
         private void ExecuteTertiaryViewAction(CommandItem state)
         {
@@ -592,7 +592,7 @@ namespace Commands
         {
             if (GetGridViewController() != null)
             {
-                GetGridViewController().TableSchedules.DeleteSelected();
+                GetGridViewController().TableSchedules.DeleteSelectedTableSchedule();
             }
         }
         private void CopyGridRow(CommandItem state)
@@ -606,7 +606,7 @@ namespace Commands
         {
             if (GetGridViewController() != null)
             {
-                GetGridViewController().TableSchedules.GetSelectionControl().BeginRenameItemInPlace();
+                GetGridViewController().TableSchedules.GetViewState().BeginRenameItemInPlace();
             }
         }
         private void SetSelectionActionsEnabled(CommandItem state)
