@@ -1055,7 +1055,7 @@ namespace Commands
             {
                 // The command value is the add-in's index, set when BuildAddInMenu built the menu.
                 IExperimentationAddInDefinition ob = ExperimentationRegistry.A(GetServices())[(int)oa.GetCurrentValue()];
-                GetProjectContext().HUX.Execute(new ExperimentCommand(GetActiveExperiment(), ob, GetHostWindow(), HasAlignedItems));
+                GetProjectContext().HUX.Execute(new ExperimentCommand(GetActiveExperiment(), ob, GetHostWindow(), GetPropertyGridController()));
                 IExperimentationAddIn oc = GetActiveExperiment().AddIn();
                 if (oc != null)
                 {
@@ -1105,7 +1105,7 @@ namespace Commands
         }
         private void OpenAddInSettings(CommandItem oa)
         {
-            GetProjectContext().HUX.Execute(new ExperimentCommand(GetActiveExperiment(), null, GetHostWindow(), HasAlignedItems));
+            GetProjectContext().HUX.Execute(new ExperimentCommand(GetActiveExperiment(), null, GetHostWindow(), GetPropertyGridController()));
         }
         private abu ActiveModelView3()
         {

@@ -398,7 +398,7 @@ internal sealed partial class ProjectController : IDisposable
 			}
 			else
 			{
-				result = content.Split(';', StringSplitOptions.None).Where(DelegateCache.Eyi ?? (DelegateCache.Eyi = new Func<string, bool>(DelegateCache.Instance.IsNotBlank))).ToArray<string>();
+				result = content.Split(new[] { ';' }, StringSplitOptions.None).Where(DelegateCache.Eyi ?? (DelegateCache.Eyi = new Func<string, bool>(DelegateCache.Instance.IsNotBlank))).ToArray<string>();
 			}
 		}
 		return result;
