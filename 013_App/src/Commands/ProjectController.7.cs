@@ -495,7 +495,7 @@ internal sealed partial class ProjectController : IDisposable
 			// must not accept "C:\AB\x". The comparison ignores case, and any path error counts as
 			// outside.
 			string baseDirectory = Path.GetFullPath(string.IsNullOrEmpty(directory) ? "." : directory);
-			if (!Path.EndsInDirectorySeparator(baseDirectory))
+			if (!baseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()) && !baseDirectory.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
 			{
 				baseDirectory += Path.DirectorySeparatorChar;
 			}
