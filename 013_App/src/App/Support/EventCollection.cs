@@ -33,6 +33,8 @@ namespace App.Support
             CkY = model;
         }
 
+        public ElementDefinitionBase ReferencedChild => CkY;
+
         public int Count
         {
             get { return Cky.Count; }
@@ -42,6 +44,8 @@ namespace App.Support
         {
             get { return Cky[index]; }
         }
+
+        public EventDefinition A(int index) => this[index];
 
         public IEnumerator<EventDefinition> GetEnumerator()
         {
@@ -118,6 +122,12 @@ namespace App.Support
             AddEvent(eventDefinition);
             return eventDefinition;
         }
+
+        public void B(EventDefinition eventDefinition) => AddEvent(eventDefinition);
+
+        public void A(int index, EventDefinition eventDefinition) => Insert(index, eventDefinition);
+
+        public void b(EventDefinition eventDefinition) => Remove(eventDefinition);
 
         public void Insert(int index, EventDefinition eventDefinition)
         {
