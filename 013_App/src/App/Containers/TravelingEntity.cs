@@ -96,6 +96,12 @@ namespace App.Containers
         /// <summary>The traveler's current network state, the last of the states an entity adds.</summary>
         new public global::App.Model.StateRunSpace ResetStateFlags() => StateRunSpaces[14];
 
+        /// <summary>The traveler's volume state, the fifth of the states an entity adds to an agent's.</summary>
+        new public global::App.Support.AccumulatedValue GetRunSpaceOwner() => (global::App.Support.AccumulatedValue)StateRunSpaces[11];
+
+        /// <summary>The traveler's weight state, the one after its volume.</summary>
+        new public global::App.Support.AccumulatedValue GetStartingCost() => (global::App.Support.AccumulatedValue)StateRunSpaces[12];
+
         /// <summary>Puts the traveler on the given network, or on none.</summary>
         public void SetCurrentNetwork(global::App.Inventory.NetworkRunSpace network)
         {
