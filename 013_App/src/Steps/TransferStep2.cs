@@ -1029,7 +1029,7 @@ namespace Steps
                         {
                             ErrorReporter.Report(exc, this.GetOutboundLinkName(), string.Format(ResourceStrings.Ng(), itemToTransfer.HierarchicalName,
                                 itemToTransfer.CurrentLocationDescriptionString, selectionUsed.SpecificLink.HierarchicalName,
-                                itemToTransfer.RaiseInitialized().get_HierarchicalName()));
+                                itemToTransfer.RaiseInitialized().HierarchicalName));
                         }
                     }
                     else
@@ -1041,7 +1041,7 @@ namespace Steps
                             string partialTraceMessage = string.Format(ResourceStrings.avF(),
                                 itemToTransfer.HierarchicalName, itemToTransfer.CurrentLocationDescriptionString,
                                 destinationNode == null ? NodeObject.NoDestinationLabel : destinationNode.HierarchicalName,
-                                itemToTransfer.RaiseInitialized().get_HierarchicalName());
+                                itemToTransfer.RaiseInitialized().HierarchicalName);
 
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
@@ -1352,7 +1352,7 @@ namespace Steps
                 if (exc.TraceFlag)
                 {
                     string partialTraceMessage = string.Format(ResourceStrings.avI(), movable.HierarchicalName,
-                        movable.CurrentLocationDescriptionString, movable.RaiseInitialized().get_HierarchicalName());
+                        movable.CurrentLocationDescriptionString, movable.RaiseInitialized().HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                 }
                 AlternateExit.A(exc, false);

@@ -108,6 +108,9 @@ namespace App.Containers
             ResetStateFlags().ExpressionValue = network;
         }
 
+        /// <summary>The network the traveler is on, as its network state holds it; null when it is on none.</summary>
+        new public global::App.Inventory.NetworkRunSpace RaiseInitialized() => ResetStateFlags().ExpressionValue.GetElement() as global::App.Inventory.NetworkRunSpace;
+
         /// <summary>The speed the traveler wants to move at, as its desired speed state holds it.</summary>
         public double GetDesiredSpeed()
         {
