@@ -86,6 +86,9 @@ namespace App.Facility
         /// <summary>The state whose value picks the object's current entry of its size list while it runs (CurrentSizeIndex), under its short name.</summary>
         public StateReference Cp() => propertyGroup["CurrentSizeIndex"] as StateReference;
 
+        /// <summary>The object's size state (its model's Size state, as the object holds its value); null when it has none.</summary>
+        public DimensionState Cq() => States?.Find(state => state is DimensionState) as DimensionState;
+
         /// <summary>The object's size list: the sizes its current size index picks among while it runs; a copy of the object takes the same list.</summary>
         public List<global::Engine.ValueKey> CV() => sizeList;
 
