@@ -22,12 +22,6 @@ namespace App.Containers
         public static readonly System.Guid DefinitionGuid = new System.Guid("{44DE6FB2-8CD3-479f-919E-C304FB8860DD}");
         public static string DefinitionName = "Entity";
 
-        /// <summary>The definition's states, in the order they are registered.</summary>
-        public global::App.Model.StateCollection bO() => GetStates();
-
-        /// <summary>The definition's events.</summary>
-        public global::App.Support.EventCollection bo() => GetEvents();
-
         [System.Runtime.CompilerServices.SpecialName]
         public static string QualifiedName()
         {

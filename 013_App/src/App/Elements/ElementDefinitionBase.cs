@@ -147,6 +147,10 @@ internal abstract class ElementDefinitionBase : PropertyGridContext
         return events;
     }
 
+    public StateCollection bO() => GetStates();
+
+    public EventCollection bo() => GetEvents();
+
     public override bool IsJustAFactory
     {
         get

@@ -21,11 +21,11 @@ namespace App.Model
         /// <summary>The definitions of this row's values.</summary>
         public readonly PropertyDefinitionSet dvo;
 
-        /// <summary>The object that owns the row (an object instance, a table, an element).</summary>
+        /// <summary>The object that owns the row (an object instance, a table, an element); a repeat group's row has its group's owner.</summary>
         public readonly object dvn;
 
-        /// <summary>The row this one belongs under (a parent row or table), or null.</summary>
-        public readonly object dvO;
+        /// <summary>The repeat group the row is one of, or null.</summary>
+        public readonly global::App.Properties.RepeatGroup dvO;
 
         /// <summary>The row's index in its table (0 for an object's property group).</summary>
         public int dvP;
@@ -33,8 +33,9 @@ namespace App.Model
         public TableRow(PropertyDefinitionSet definitions, object owner, object parent, int index)
         {
             dvo = definitions ?? throw new ArgumentNullException(nameof(definitions));
-            dvn = owner;
-            dvO = parent;
+            // A repeat group makes its rows with itself as owner and its own row as parent.
+            dvO = owner as global::App.Properties.RepeatGroup;
+            dvn = dvO != null ? (parent as TableRow)?.dvn : owner;
             dvP = index;
             foreach (PropertyDefinition definition in definitions)
                 values.Add(definition.CreateInstance(this));
