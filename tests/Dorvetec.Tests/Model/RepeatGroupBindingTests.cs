@@ -36,7 +36,7 @@ namespace Dorvetec.Tests.Model
             TableRow first = stops.Rows.AddNew();
             TableRow second = stops.Rows.AddNew();
             TableRow third = stops.Rows.AddNew();
-            Assert.Same(stops, first.dvn);
+            Assert.Same(stops, first.dvO);
             Assert.Equal(new[] { 0, 1, 2 }, new[] { first.dvP, second.dvP, third.dvP });
 
             stops.B(second);
