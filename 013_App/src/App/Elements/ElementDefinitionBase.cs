@@ -216,6 +216,15 @@ internal abstract class ElementDefinitionBase : PropertyGridContext
         return (T)GetCachedDefinition(typeof(T), context);
     }
 
+    public static T a<T>(ModelContext context) where T : ElementDefinitionBase => GetDefinition<T>(context);
+
+    public static T GetMasterInstance<T>(ModelContext context) where T : ElementDefinitionBase => GetDefinition<T>(context);
+
+    public static T TurnIntoInstance<T>(ModelContext context) where T : ElementDefinitionBase => GetDefinition<T>(context);
+
+    /// <summary>The model context the definition belongs to.</summary>
+    public ModelContext Context => ModelContext;
+
     /// <summary>
     /// One shared definition per concrete type per model: the cache lives in the model context, so
     /// two models never share instances, and the lock makes concurrent first requests for the same
