@@ -29,7 +29,7 @@ using StateCollection = App.Model.StateCollection;
 
 namespace App.Elements;
 
-internal abstract class ElementDefinitionBase : PropertyGridContext
+internal abstract class ElementDefinitionBase : PropertyGridContext, IAutoCompleteSource
 {
     private StateCollection states;
     private EventCollection events;
