@@ -96,11 +96,20 @@ namespace App.Containers
         /// <summary>The traveler's current network state, the last of the states an entity adds.</summary>
         new public global::App.Model.StateRunSpace ResetStateFlags() => StateRunSpaces[14];
 
+        /// <summary>The traveler's volume state, the fifth of the states an entity adds to an agent's.</summary>
+        new public global::App.Support.AccumulatedValue GetRunSpaceOwner() => (global::App.Support.AccumulatedValue)StateRunSpaces[11];
+
+        /// <summary>The traveler's weight state, the one after its volume.</summary>
+        new public global::App.Support.AccumulatedValue GetStartingCost() => (global::App.Support.AccumulatedValue)StateRunSpaces[12];
+
         /// <summary>Puts the traveler on the given network, or on none.</summary>
         public void SetCurrentNetwork(global::App.Inventory.NetworkRunSpace network)
         {
             ResetStateFlags().ExpressionValue = network;
         }
+
+        /// <summary>The network the traveler is on, as its network state holds it; null when it is on none.</summary>
+        new public global::App.Inventory.NetworkRunSpace RaiseInitialized() => ResetStateFlags().ExpressionValue.GetElement() as global::App.Inventory.NetworkRunSpace;
 
         /// <summary>The speed the traveler wants to move at, as its desired speed state holds it.</summary>
         public double GetDesiredSpeed()

@@ -29,7 +29,7 @@ using StateCollection = App.Model.StateCollection;
 
 namespace App.Elements;
 
-internal abstract class ElementDefinitionBase : PropertyGridContext
+internal abstract class ElementDefinitionBase : PropertyGridContext, IAutoCompleteSource
 {
     private StateCollection states;
     private EventCollection events;
@@ -147,6 +147,10 @@ internal abstract class ElementDefinitionBase : PropertyGridContext
         return events;
     }
 
+    public StateCollection bO() => GetStates();
+
+    public EventCollection bo() => GetEvents();
+
     public override bool IsJustAFactory
     {
         get
@@ -211,6 +215,15 @@ internal abstract class ElementDefinitionBase : PropertyGridContext
     {
         return (T)GetCachedDefinition(typeof(T), context);
     }
+
+    public static T a<T>(ModelContext context) where T : ElementDefinitionBase => GetDefinition<T>(context);
+
+    public static T GetMasterInstance<T>(ModelContext context) where T : ElementDefinitionBase => GetDefinition<T>(context);
+
+    public static T TurnIntoInstance<T>(ModelContext context) where T : ElementDefinitionBase => GetDefinition<T>(context);
+
+    /// <summary>The model context the definition belongs to.</summary>
+    public ModelContext Context => ModelContext;
 
     /// <summary>
     /// One shared definition per concrete type per model: the cache lives in the model context, so
