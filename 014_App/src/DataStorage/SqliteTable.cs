@@ -28,6 +28,25 @@ internal readonly struct SqlExecutor
     return new SqlExecutor(handle);
   }
 
+  // The short names the App's SqliteDbStore calls, one per operation above.
+  public static SqlExecutor A(SqliteConnection handle) => Wrap(handle);
+  public int A(string tableName, ColumnDefinition[] columns, int startingRow, Constraints.RowVisitor rowGenerator) => InsertRows(tableName, columns, startingRow, rowGenerator);
+  public List<object[]> A(string tableName, int startingRow, int rowsToRead, ColumnDefinition[] columns) => ReadRows(tableName, startingRow, rowsToRead, columns);
+  public void A(string tableName, string columnName) => ClearColumn(tableName, columnName);
+  public void A(string tableName) => ClearTable(tableName);
+  public void A(string tableName, string columnName, int rowIndex, object? value) => SetCell(tableName, columnName, rowIndex, value);
+  public void A(string tableName, int rowIndex) => ShiftRows(tableName, rowIndex);
+  public void a(string tableName, int rowIndex) => DeleteRow(tableName, rowIndex);
+  public (bool success, int errorCode, string errors) A(string tableName, string name, Type type) => AddColumn(tableName, name, type);
+  public bool a(string tableName, string columnName) => ColumnExists(tableName, columnName);
+  public void B(string tableName, string name) => DropColumn(tableName, name);
+  public (bool success, int errorCode, string errors) A(string tableName, string oldName, string newName) => RenameColumn(tableName, oldName, newName);
+  public (bool created, bool didAddAllColumns) A(string tableName, ColumnDefinition[] columns) => CreateTable(tableName, columns);
+  public bool a(string tableName) => DropTable(tableName);
+  public (bool Success, string? Error) b(string tableName, string tableNameNew) => RenameTable(tableName, tableNameNew);
+  public void B(string path) => BackupTo(path);
+  public int b(string tableName) => GetNextRowIndex(tableName);
+
   /// <summary>
   /// Writes rows from startingRow upward until rowGenerator returns false, replacing any row
   /// already at each index, all in one transaction. Returns the last index written, so startingRow
