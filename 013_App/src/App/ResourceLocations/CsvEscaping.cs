@@ -35,6 +35,22 @@ namespace App.ResourceLocations
 
         public static List<string> Wrap(string value, int maxLength) => value.WrapText(maxLength);
 
+        /// <summary>The text without its whitespace; a name that this changes is one that has whitespace.</summary>
+        public static string a(string value) => value.RemoveWhitespace();
+
+        public static bool b(string value) => value.HasWhitespace();
+
+        /// <summary>The part of the text between the first start marker and the end marker after it.</summary>
+        public static string a(string value, string start, string end) => value.Between(start, end);
+
+        /// <summary>The text with each bold dark-red highlight replaced.</summary>
+        public static string b(string value, string replacement) => StringExtensions.ReplaceHighlight(value, replacement);
+
+        /// <summary>The name quoted as an identifier of the expression text, so a name that is not a valid identifier parses back.</summary>
+        public static string Quote(string name) => name.QuoteIdentifier();
+
+        public static string D(string name) => Quote(name);
+
         /// <summary>The text in the bold dark-red markup that highlights a part of an expression.</summary>
         public static string Emphasize(string text) => StringExtensions.WrapInRedBold(text);
     }
