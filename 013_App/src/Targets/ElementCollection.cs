@@ -409,6 +409,8 @@ namespace Targets
 
         public void AddProperty(PropertyDefinition property) => AddPropertyDefinition(property);
 
+        public void G(PropertyDefinition property) => AddPropertyDefinition(property);
+
         /// <summary>A property column was inserted in the definition's column set; the table adds its values and tells its bindings.</summary>
         public void A(PropertyDefinition property, int index)
         {

@@ -15,6 +15,9 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using PropertyDefinition = App.Model.PropertyDefinition;
+using PropertyInstance = App.Model.PropertyInstance;
+using StateVariable2 = App.Model.StateVariable2;
+using TableRow = App.Model.TableRow;
 
 namespace App.Definitions;
 
@@ -671,6 +674,68 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 		for (int i = 0; i < count; i++)
 		{
 			RemoveAt(index);
+		}
+	}
+
+	// The model tells the table lists that follow it (its listeners' and other models') of each
+	// change to its tables. A list that already holds the change is left as it is.
+
+	/// <summary>A table that left the model leaves this list too.</summary>
+	public void Detach(Table2 table)
+	{
+		int index = IndexOf(table);
+		if (index >= 0)
+		{
+			RemoveAt(index);
+		}
+	}
+
+	/// <summary>The table at the index is swapped for the new one where this list still holds the old one there.</summary>
+	public void Replace(int index, Table2 oldTable, Table2 newTable)
+	{
+		if (index >= 0 && index < Count && base[index] == oldTable)
+		{
+			SetTable(index, newTable);
+		}
+	}
+
+	/// <summary>A column was inserted into the table.</summary>
+	public void Refresh(Table2 table) => RaiseTableChanged(table);
+
+	public void AddColumn(Table2 table, PropertyDefinition column) => RaiseTableChanged(table);
+
+	public void RemoveColumn(Table2 table, PropertyDefinition column) => RaiseTableChanged(table);
+
+	/// <summary>A state column was added to or removed from the table that holds it.</summary>
+	public void AddState(StateVariable2 state) => RaiseStateTableChanged(state);
+
+	public void RemoveState(StateVariable2 state) => RaiseStateTableChanged(state);
+
+	/// <summary>A row's key value of the table changed.</summary>
+	public void Move(Table2 table, TableRow row, PropertyInstance value) => RaiseTableChanged(table);
+
+	private void RaiseStateTableChanged(StateVariable2 state)
+	{
+		for (int i = 0; i < Count; i++)
+		{
+			Table2 table = base[i];
+			if (table != null && table.GetScopeContext().GetStates().Contains(state))
+			{
+				base.OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, i));
+			}
+		}
+	}
+
+	/// <summary>
+	/// Views bound to this list are told the table's item changed. The base raise is called
+	/// directly, so the model's own item-changed handling in OnListChanged does not run again.
+	/// </summary>
+	private void RaiseTableChanged(Table2 table)
+	{
+		int index = IndexOf(table);
+		if (index >= 0)
+		{
+			base.OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
 		}
 	}
 }
