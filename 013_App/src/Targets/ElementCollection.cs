@@ -168,6 +168,57 @@ namespace Targets
             targets.Insert(Math.Max(0, Math.Min(index, targets.Count)), target);
         }
 
+        /// <summary>
+        /// Takes the property column out. Each row's value of it is kept in rowValues and the
+        /// index it had is returned, so InsertProperty can put both back.
+        /// </summary>
+        public object RemoveProperty(PropertyDefinition property, Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource> rowValues)
+        {
+            int index = properties.IndexOf(property);
+            if (index == -1)
+            {
+                return null;
+            }
+            if (owner != null)
+            {
+                foreach (TableRow row in owner.GetNameStore().GetRows())
+                {
+                    PropertyInstance value = row[property.Name];
+                    if (value != null)
+                    {
+                        rowValues[row] = new KeptValue(value.GetCultureInvariantStringValue());
+                    }
+                }
+            }
+            properties.RemoveAt(index);
+            return index;
+        }
+
+        /// <summary>Puts a removed property column back at the index (clamped to the columns) with the rows' kept values.</summary>
+        public void InsertProperty(int index, PropertyDefinition property, Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource> rowValues, object removedState)
+        {
+            if (index < 0 && removedState is int oldIndex)
+            {
+                index = oldIndex;
+            }
+            properties.Insert(Math.Max(0, Math.Min(index, properties.Count)), property);
+            foreach (KeyValuePair<TableRow, global::App.Expressions2.IPropertyStringSource> entry in rowValues)
+            {
+                entry.Key[property.Name]?.SetCultureInvariantStringValue(entry.Value.PropertyStringValue, null);
+            }
+        }
+
+        /// <summary>A row's value of a removed column, as text.</summary>
+        private sealed class KeptValue : global::App.Expressions2.IPropertyStringSource
+        {
+            public KeptValue(string value)
+            {
+                PropertyStringValue = value;
+            }
+
+            public string PropertyStringValue { get; }
+        }
+
         public int GetPropertyDefinitionCount()
         {
             return properties.Count;
@@ -482,16 +533,53 @@ namespace Targets
             owner?.OnColumnAddedAt(state, index);
         }
 
-        /// <summary>Removes a state column; the table drops its values and tells its bindings.</summary>
-        public void RemoveState(StateVariable2 state)
+        /// <summary>
+        /// Removes a state column; the table drops its values and tells its bindings. The state
+        /// returned holds the column's settings and whether it was the key, for InsertState.
+        /// </summary>
+        public object RemoveState(StateVariable2 state)
         {
-            if (states.Remove(state))
+            if (!states.Remove(state))
             {
-                stateSettings.Remove(state);
-                ClearKeyState(state);
-                Renumber();
-                owner?.OnColumnRemoved(state);
+                return null;
             }
+            stateSettings.TryGetValue(state, out StateSettings settings);
+            RemovedState removed = new RemovedState(settings, b(state));
+            stateSettings.Remove(state);
+            ClearKeyState(state);
+            Renumber();
+            owner?.OnColumnRemoved(state);
+            return removed;
+        }
+
+        /// <summary>Puts a removed state column back at the index with the settings and key it had.</summary>
+        public void InsertState(StateVariable2 state, int index, object removedState)
+        {
+            InsertState(state, Math.Max(0, Math.Min(index, states.Count)));
+            if (removedState is RemovedState removed)
+            {
+                if (removed.Settings != null)
+                {
+                    stateSettings[state] = removed.Settings;
+                }
+                if (removed.WasKey)
+                {
+                    SetKeyState(state);
+                }
+            }
+        }
+
+        private sealed class RemovedState
+        {
+            public RemovedState(StateSettings settings, bool wasKey)
+            {
+                Settings = settings;
+                WasKey = wasKey;
+            }
+
+            public StateSettings Settings { get; }
+
+            public bool WasKey { get; }
         }
 
         /// <summary>A state column's definition was renamed; the table passes the old name on to its model, bindings and rows.</summary>
@@ -780,6 +868,10 @@ namespace Targets
         public void AddVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => A(handler);
 
         public void RemoveVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => a(handler);
+
+        public void AddVisibilityChangingHandler(Action<PropertyDescriptor, bool, bool> handler) => A(handler);
+
+        public void RemoveVisibilityChangingHandler(Action<PropertyDescriptor, bool, bool> handler) => a(handler);
 
         /// <summary>Raised when a column turns editable or read-only.</summary>
         public void B(Action<PropertyDescriptor, bool, bool> handler)
