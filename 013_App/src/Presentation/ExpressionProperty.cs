@@ -79,12 +79,12 @@ internal class ExpressionProperty
             // Expressions compile against the facility model by default, or against the associated
             // instance's definition with the facility registry for references when an instance is
             // attached.
-            FacilityModel controlExpressionContext = ((ObjectHost)owner.GetOwner().Host).GetFacilityModel();
+            FacilityModel controlExpressionContext = ((ObjectHost)owner.GetOwner().Context).GetFacilityModel();
             ReferenceStore? references = null;
             if (owner.GetOwner().AssociatedObjectInstance != null)
             {
                 controlExpressionContext = (FacilityModel) owner.GetOwner().AssociatedObjectInstance.Definition;
-                references = ((ObjectHost)owner.GetOwner().Host).GetFacilityModel().GetDefinitionRegistry();
+                references = ((ObjectHost)owner.GetOwner().Context).GetFacilityModel().GetDefinitionRegistry();
             }
 
             expression = ExpressionCompiler.CompileWithReferences(expressionText, controlExpressionContext, references, false, false, true, out errorText);
@@ -99,7 +99,7 @@ internal class ExpressionProperty
             // If the expression refers to referenced objects, let them know to pass the Dorvetec objects to this object
             if (owner.GetOwner() is IDisplayContainer display)
             {
-                (owner.GetOwner().Host as ObjectHost)?.RegisterDisplay(display);
+                (owner.GetOwner().Context as ObjectHost)?.RegisterDisplay(display);
             }
 
             if (expression != null)
@@ -115,7 +115,7 @@ internal class ExpressionProperty
             {
                 if (owner.GetOwner() is IDisplayContainer changedDisplay)
                 {
-                    owner.GetOwner().Host.NotifyChanged(changedDisplay, ChangeKind.ObjectChangeKind.Modified, true);
+                    owner.GetOwner().Context.NotifyChanged(changedDisplay, ChangeKind.ObjectChangeKind.Modified, true);
                 }
             }
 

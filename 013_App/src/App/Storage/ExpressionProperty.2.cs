@@ -70,5 +70,9 @@ namespace App.Storage
 
         /// <summary>True when the expression's value is 0 for the run context and object run space.</summary>
         public bool IsZero(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => (double)Evaluate(context, objectRunSpace) == 0.0;
+
+        public bool a(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => IsZero(context, objectRunSpace);
+
+        public bool IsEmpty(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => IsZero(context, objectRunSpace);
     }
 }
