@@ -434,6 +434,8 @@ namespace AgentStatistics
 
 		public void SetLocation(Location2 value) => this.SetVector(value);
 
+		public void PlaceAt(Location2 value) => this.SetVector(value);
+
 		public double i() => this.Level();
 
 		public void A(double value) => this.SetLevel(value);
@@ -450,11 +452,18 @@ namespace AgentStatistics
 
 		public void SetVelocity(double value) => this.SetAmount(value);
 
+		public void SetUnconstrainedVelocity(double value) => this.SetAmount(value);
+
 		public double k() => this.Offset();
 
 		public double GetAcceleration() => this.Offset();
 
 		public DoubleVector3 m() => this.Anchor();
+
+		/// <summary>The X and Z components of the velocity vector; an agent with either non-zero is moving.</summary>
+		public double GetX() => this.Anchor().X;
+
+		public double GetZ() => this.Anchor().Z;
 
 		public Quaternion GetOrientation(double when) => this.OrientationAt(when);
 
