@@ -386,11 +386,11 @@ namespace Commands
             public static System.Predicate<AgentPopulations.IPositionedObject> BoundNodeItemPredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> LabelSlotPredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> LabelRefPredicate;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Support2.ChartSettings> CopyableGetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Support2.ChartSettings> CopyableFlagGetter;
-            public static UndoManager.ValueSetter<bool, App.Support2.ChartSettings> CopyableSetter;
-            public static UndoManager.ValueSetter<EvlaRex.NodeLinkMergeType, App.Support2.ChartSettings> NodeLinkMergeTypeSetter;
-            public static UndoManager.ValueSetter<bool, App.Support2.ChartSettings> NodeLinkIncludedSetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, AgentModel.ChartSettings> CopyableGetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, AgentModel.ChartSettings> CopyableFlagGetter;
+            public static UndoManager.ValueSetter<bool, AgentModel.ChartSettings> CopyableSetter;
+            public static UndoManager.ValueSetter<EvlaRex.NodeLinkMergeType, AgentModel.ChartSettings> NodeLinkMergeTypeSetter;
+            public static UndoManager.ValueSetter<bool, AgentModel.ChartSettings> NodeLinkIncludedSetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> NotLinkedTargetPredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> LabelObjectItemPredicate;
             public static System.Action NoOpAction;
