@@ -45,6 +45,8 @@ namespace App.Model
 
         public PropertyDefinitionSet GetProperties() => properties;
 
+        public PropertyDefinitionSet dVV => properties;
+
         public PropertyDefinitionSet GetPropertyDefinitions() => properties;
 
         public PropertyDefinitionSet PropertyDefinitions => properties;
