@@ -95,14 +95,14 @@ internal class ExpressionBinding
                 dataSource.NotifyTableRefChanged(this);
                 return;
             }
-            FacilityModel facility = ((ObjectHost)dataSource.GetOwner().Htx).X();
+            FacilityModel facility = ((ObjectHost)dataSource.GetOwner().Context).X();
             ReferenceStore references = null;
             // When attached to an object instance, compilation runs against that instance's model
             // and the host's definition registry.
             if (dataSource.GetOwner().AssociatedObjectInstance != null)
             {
                 facility = (FacilityModel)dataSource.GetOwner().AssociatedObjectInstance.dVy;
-                references = ((ObjectHost)dataSource.GetOwner().Htx).X().GetDefinitionRegistry();
+                references = ((ObjectHost)dataSource.GetOwner().Context).X().GetDefinitionRegistry();
             }
             compiledExpression = ExpressionCompiler.CompileWithReferences(expressionText, facility, references, false, false, true, out error);
             // Bindings that allow uncompiled text treat a failed compile as plain text, not an
@@ -113,7 +113,7 @@ internal class ExpressionBinding
             }
             if (dataSource.GetOwner() is IDisplayContainer item)
             {
-                (dataSource.GetOwner().Htx as ObjectHost)?.b(item);
+                (dataSource.GetOwner().Context as ObjectHost)?.b(item);
             }
             if (compiledExpression != null)
             {
@@ -127,7 +127,7 @@ internal class ExpressionBinding
             {
                 if (dataSource.GetOwner() is IDisplayContainer item2)
                 {
-                    dataSource.GetOwner().Htx.A(item2, ChangeKind.ObjectChangeKind.EfD, true);
+                    dataSource.GetOwner().Context.A(item2, ChangeKind.ObjectChangeKind.EfD, true);
                 }
             }
             GridElementCollection elements = null;
@@ -158,38 +158,38 @@ internal class ExpressionBinding
                 {
                     if (kind == ZoomLevel.CZl)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.CX());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.CX());
                     }
                     else if (kind == ZoomLevel.CZM)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.b());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.b());
                     }
                     else if (kind == ZoomLevel.CZm)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.j());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.j());
                     }
                     else if (kind == ZoomLevel.CZN)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.Ce());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamed(gridObject, BitmapFactory.Ce());
                     }
                 }
                 else
                 {
                     if (kind == ZoomLevel.CZl)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.CX());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.CX());
                     }
                     else if (kind == ZoomLevel.CZM)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.b());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.b());
                     }
                     else if (kind == ZoomLevel.CZm)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.j());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.j());
                     }
                     else if (kind == ZoomLevel.CZN)
                     {
-                        (dataSource.GetOwner().Htx as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.Ce());
+                        (dataSource.GetOwner().Context as ObjectHost)?.X().ForwardElementRenamedNotify(gridObject, BitmapFactory.Ce());
                     }
                 }
             }
