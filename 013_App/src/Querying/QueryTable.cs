@@ -951,6 +951,16 @@ internal class QueryTable : ITypedList, IEnumerable<TableRowDataDTO>, IEnumerabl
 		return await CreateAsync(queryFuncAsync, cache, null, null);
 	}
 
+	public static QueryTable A(Func<IQuery, QueryResult<object>> queryFunc, TableQueryCache cache) => Create(queryFunc, cache);
+
+	public static Task<QueryTable> A(Func<IQuery, Task<QueryResult<object>>> queryFuncAsync, TableQueryCache cache, ColumnFilterExpression filter, string[] selectedColumns) => CreateAsync(queryFuncAsync, cache, filter, selectedColumns);
+
+	public static QueryTable A(Func<IQuery, QueryResult<object>> queryFunc, string publishedResultsId, string tableName) => CreateForPublishedJoin(queryFunc, publishedResultsId, tableName);
+
+	public static QueryTable A(Func<IQuery, QueryResult<object>> queryFunc, int experimentRunId, string scenarioName, string tableName) => CreateForExperimentRunJoin(queryFunc, experimentRunId, scenarioName, tableName);
+
+	internal TableRowDataDTO A(TableRowDataDTO row) => ResolveRow(row);
+
 	/// <summary>
 	/// The list is read-only and fixed-size, so every mutating or searching IList member throws.
 	/// </summary>

@@ -481,6 +481,14 @@ internal abstract class GanttControllerBase : ISelectionProvider, IViewPersistab
 		}
 	}
 
+	/// <summary>
+	/// Refreshes the view, e.g. after its filters changed; subclasses refresh their grid in UpdateDisplayToViewState.
+	/// </summary>
+	public void RefreshView()
+	{
+		UpdateDisplayToViewState();
+	}
+
 	#region code gen
 	/// <summary>
 	/// Selects a list of objects.
