@@ -15,9 +15,9 @@ namespace Querying
         /// are built and matched while reading.
         /// </summary>
         public static IEnumerable<ResourceUsageRecordDTO> ReadResourceUsageRecords(BinaryReader reader, System.DateTime runStartTimeUTC
-            , Dictionary<string, string> objectNameIDMap
-            , Func<ResourceUsageRecordDTO, bool> criteria
-            , BinaryWriter writer
+            , Dictionary<string, string> objectNameIDMap = null
+            , Func<ResourceUsageRecordDTO, bool> criteria = null
+            , BinaryWriter writer = null
         )
         {
             var factory = new ResourceUsageFactory();

@@ -811,5 +811,28 @@ namespace Querying {
         return ((IEnumerable<TransporterUsageRecordDTO>) this).GetEnumerator();
       }
     }
+
+    /// <summary>
+    /// The readers below hand out the iterators above; nothing is read until enumeration starts.
+    /// </summary>
+    public static IEnumerable<TaskRecordDTO> ReadConstraintRecords(BinaryReader reader, DateTime runStartTimeUTC, Func<TaskRecordDTO, bool> criteria, BinaryWriter writer) {
+      return new RecordStreams.TaskRecordIterator(-2) { Reader = reader, StartTime = runStartTimeUTC, Filter = criteria, Writer = writer };
+    }
+
+    public static IEnumerable<TaskStateRecordDTO> ReadConstraintRecords(Stream inputStream, DateTime runStartTimeUTC, Func<TaskStateRecordDTO, bool> criteria, Stream outputStream) {
+      return new RecordStreams.TaskStateStreamIterator(-2) { IndexStream = inputStream, StartTime = runStartTimeUTC, Filter = criteria, SourceStream = outputStream };
+    }
+
+    public static IEnumerable<TaskStateRecordDTO> ReadConstraintRecords(BinaryReader reader, DateTime runStartTimeUTC, Func<TaskStateRecordDTO, bool> criteria, BinaryWriter writer) {
+      return new RecordStreams.TaskStateIterator(-2) { Reader = reader, StartTime = runStartTimeUTC, Filter = criteria, Writer = writer };
+    }
+
+    public static IEnumerable<TransporterUsageRecordDTO> ReadConstraintRecords(Stream inputStream, DateTime runStartTimeUTC, Func<TransporterUsageRecordDTO, bool> criteria, Stream outputStream) {
+      return new RecordStreams.TransporterUsageStreamIterator(-2) { IndexStream = inputStream, StartTime = runStartTimeUTC, Filter = criteria, SourceStream = outputStream };
+    }
+
+    public static IEnumerable<TransporterUsageRecordDTO> ReadConstraintRecords(BinaryReader reader, DateTime runStartTimeUTC, Func<TransporterUsageRecordDTO, bool> criteria, BinaryWriter writer) {
+      return new RecordStreams.TransporterUsageIterator(-2) { Reader = reader, StartTime = runStartTimeUTC, Filter = criteria, Writer = writer };
+    }
   }
 }

@@ -62,32 +62,6 @@ internal static partial class RecordStreams {
 			yield return record;
 		}
 	}
-	public static IEnumerable<ResourceUsageRecordDTO> ReadResourceUsageRecords(BinaryReader br, DateTime initialSessionTime, Dictionary<string, string> columnToTableMapping = null, Func<ResourceUsageRecordDTO,bool> filter = null, BinaryWriter bw = null) {
-		// The dictionary exists only when a mapping is given. Every later use is guarded by the
-		// same null check, so it is never touched while null.
-		var dedup = columnToTableMapping == null ? null : new ConcurrentDictionary<string,TableRowPairDTO[]>();
-		// bw is handed straight to GetRecordsFromStream, along with the filter.
-		foreach(var record in br.GetRecordsFromStream(initialSessionTime, filter, bw)) {
-			//Dictionary map consumer to ResourceUsageRecordDTO to catch cases where the same object associated in multiple records
-			if(columnToTableMapping != null) {
-				// An empty array is the seed for a consumer's first record. AppendItem then
-				// returns a new array one element longer, so every record keeps its own snapshot
-				// of the pairs up to that point.
-				var tables = dedup.GetOrAdd(record.Consumer.Name, [ ]);
-				tables = tables.AppendItem(
-					new TableRowPairDTO {
-						TableName = columnToTableMapping[record.DataAttribute],
-						Row = record.ResourceCapacityRecordIndex
-					});
-				// Array.Resize allocates a new array, so the grown array has to be stored back.
-				// Without that, the next record for the same consumer would start again from the
-				// old, shorter array.
-				record.TableNameRowPair = tables;
-				dedup[record.Consumer.Name] = tables;
-			}
-			yield return record;
-		}
-	}
 	/// <summary>
 	/// Records are added to the supplied list, or to a new one if none is given. A null stream
 	/// returns that list unchanged, with no error.
