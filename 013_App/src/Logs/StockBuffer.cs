@@ -419,6 +419,8 @@ internal sealed class StockBuffer
 
     public ReadOnlyList<StockReservation> GetStockReservations() => ProductionEvents;
 
+    public ReadOnlyList<StockReservation> f() => GetStockReservations();
+
     public void AddLevelChanged(EventHandler<LevelChangedEventArgs> handler) => LevelChanged += handler;
 
     public void RemoveLevelChanged(EventHandler<LevelChangedEventArgs> handler) => LevelChanged -= handler;
