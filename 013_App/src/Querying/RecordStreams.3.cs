@@ -121,5 +121,137 @@ namespace Querying
                          new Resources.BinaryLogIO.RecordWriter<BrideLin.DTO.PeriodicStateStatisticRecordDTO>(context.Matches), bw))
                 yield return psDTO;
         }
+
+        /// <summary>
+        /// The reader of each record type in the extension form the public readers call: the stream
+        /// form wraps the stream in a reader, which closes it when enumeration ends, and copies nothing.
+        /// </summary>
+        private static IEnumerable<T> ReadFromStream<T>(System.IO.Stream stream, Func<System.IO.BinaryReader, IEnumerable<T>> read)
+        {
+            using (System.IO.BinaryReader br = new(stream))
+            foreach (var record in read(br))
+                yield return record;
+        }
+
+        private static IEnumerable<BrideLin.DTO.ResourceUsageRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.ResourceUsageRecordDTO, bool> filter)
+            => ReadFromStream(stream, br => br.GetRecordsFromStream(startTime, filter, null));
+
+        private static IEnumerable<BrideLin.DTO.ResourceUsageRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.ResourceUsageRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadResourceUsageRecords(reader, startTime, null, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.ResourceStateRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.ResourceStateRecordDTO, bool> filter)
+            => ReadFromStream(stream, br => br.GetRecordsFromStream(startTime, filter, null));
+
+        private static IEnumerable<BrideLin.DTO.ResourceStateRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.ResourceStateRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+        {
+            var factory = new ResourceStateFactory { ScenarioStartTime = startTime, Filter = filter, StringTranslator = new ConversionContext() };
+            return Resources.BinaryLogIO.A<BrideLin.DTO.ResourceStateRecordDTO>(reader, null,
+                factory.CreateResourceStateRecord,
+                EnumeratorCache.Instance.AppendExpressionValues,
+                factory.Matches, writer);
+        }
+
+        private static IEnumerable<BrideLin.DTO.ResourceCapacityRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.ResourceCapacityRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter);
+
+        private static IEnumerable<BrideLin.DTO.ResourceCapacityRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.ResourceCapacityRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.TransporterUsageRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.TransporterUsageRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter, null);
+
+        private static IEnumerable<BrideLin.DTO.TransporterUsageRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.TransporterUsageRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.ConstraintRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.ConstraintRecordDTO, bool> filter)
+            => new PagedConstraintRecords(-2) { ReadStreamSource = stream, StartTime = startTime, Filter = filter };
+
+        private static IEnumerable<BrideLin.DTO.ConstraintRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.ConstraintRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => new ConstraintRecordStream(-2) { ReaderSource = reader, WriterSource = writer, StartTime = startTime, Filter = filter };
+
+        private static IEnumerable<BrideLin.DTO.StateObservationRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.StateObservationRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter, null);
+
+        private static IEnumerable<BrideLin.DTO.StateObservationRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.StateObservationRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.TallyObservationRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.TallyObservationRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter, null);
+
+        private static IEnumerable<BrideLin.DTO.TallyObservationRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.TallyObservationRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.MaterialUsageRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.MaterialUsageRecordDTO, bool> filter)
+            => ReadFromStream(stream, br => br.GetRecordsFromStream(startTime, filter, null));
+
+        private static IEnumerable<BrideLin.DTO.MaterialUsageRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.MaterialUsageRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+        {
+            var factory = new MaterialUsageFactory { ScenarioStartTime = startTime, Filter = filter, StringTranslator = new ConversionContext() };
+            return Resources.BinaryLogIO.ReadRecords<BrideLin.DTO.MaterialUsageRecordDTO>(reader, null,
+                factory.CreateMaterialUsageRecord,
+                EnumeratorCache.Instance.AppendExpressionValues,
+                factory.Matches, writer);
+        }
+
+        private static IEnumerable<BrideLin.DTO.InventoryReviewRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.InventoryReviewRecordDTO, bool> filter)
+            => ReadFromStream(stream, br => br.GetRecordsFromStream(startTime, filter, null));
+
+        private static IEnumerable<BrideLin.DTO.InventoryReviewRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.InventoryReviewRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+        {
+            var factory = new InventoryReviewFactory { ScenarioStartTime = startTime, Filter = filter, StringTranslator = new ConversionContext() };
+            return Resources.BinaryLogIO.ReadRecords<BrideLin.DTO.InventoryReviewRecordDTO>(reader, null,
+                factory.CreateInventoryReviewRecord,
+                EnumeratorCache.Instance.AppendExpressionValues,
+                factory.Matches, writer);
+        }
+
+        private static IEnumerable<BrideLin.DTO.TaskRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.TaskRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter, null);
+
+        private static IEnumerable<BrideLin.DTO.TaskRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.TaskRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.TaskStateRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.TaskStateRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter, null);
+
+        private static IEnumerable<BrideLin.DTO.TaskStateRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.TaskStateRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.ResourceInfoRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.ResourceInfoRecordDTO, bool> filter)
+            => ReadFromStream(stream, br => br.GetRecordsFromStream(startTime, filter, null));
+
+        private static IEnumerable<BrideLin.DTO.ResourceInfoRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.ResourceInfoRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+        {
+            // Resource info records carry no times, so the start time is not used.
+            var context = new CapacityFilterContext { Filter = filter };
+            return Resources.BinaryLogIO.A<BrideLin.DTO.ResourceInfoRecordDTO>(reader,
+                EnumeratorCache.Instance.CreateResourceInfoRecord,
+                EnumeratorCache.Instance.AppendExpressionValues,
+                context.Matches, writer);
+        }
+
+        private static IEnumerable<BrideLin.DTO.PeriodicOutputStatisticRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.PeriodicOutputStatisticRecordDTO, bool> filter)
+            => ReadFromStream(stream, br => br.GetRecordsFromStream(startTime, filter, null));
+
+        private static IEnumerable<BrideLin.DTO.PeriodicOutputStatisticRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.PeriodicOutputStatisticRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+        {
+            var factory = new PeriodicOutputFactory { ScenarioStartTime = startTime, Filter = filter, StringTranslator = new ConversionContext() };
+            return Resources.BinaryLogIO.A<BrideLin.DTO.PeriodicOutputStatisticRecordDTO>(reader, null,
+                factory.CreatePeriodicOutputRecord,
+                EnumeratorCache.Instance.AppendExpressionValues,
+                factory.Matches, writer);
+        }
+
+        private static IEnumerable<BrideLin.DTO.PeriodicStateStatisticRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.PeriodicStateStatisticRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter);
+
+        private static IEnumerable<BrideLin.DTO.PeriodicStateStatisticRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.PeriodicStateStatisticRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
+
+        private static IEnumerable<BrideLin.DTO.PeriodicTallyStatisticRecordDTO> GetRecordsFromStream(this System.IO.Stream stream, DateTime startTime, Func<BrideLin.DTO.PeriodicTallyStatisticRecordDTO, bool> filter)
+            => ReadConstraintRecords(stream, startTime, filter);
+
+        private static IEnumerable<BrideLin.DTO.PeriodicTallyStatisticRecordDTO> GetRecordsFromStream(this System.IO.BinaryReader reader, DateTime startTime, Func<BrideLin.DTO.PeriodicTallyStatisticRecordDTO, bool> filter, System.IO.BinaryWriter writer)
+            => ReadConstraintRecords(reader, startTime, filter, writer);
     }
 }
