@@ -98,6 +98,14 @@ namespace App.Expressions2
 			return this.List() == null && (this.ColumnInfo == null || this.ColumnInfo.A() == null);
 		}
 
+		public bool IsUnspecified() => this.IsUnbound();
+
+		public bool c() => this.IsUnbound();
+
+		public string GetName() => this.Name();
+
+		public string b() => this.Name();
+
 		/// <summary>Gets the list documentation, or a null reference if there is no documentation.</summary>
 		public string Description()
 		{
@@ -308,6 +316,8 @@ namespace App.Expressions2
 				return new RowEnumerator<T0>(this.rows);
 			}
 
+			public RowEnumerator<T0> A() => this.GetEnumerator();
+
 			IEnumerator IEnumerable.GetEnumerator()
 			{
 				return (IEnumerator) this.GetEnumerator();
@@ -434,6 +444,8 @@ namespace App.Expressions2
 			{
 				return new ColumnEnumerator(this.rows, this.columnInfo, this.runSpaceContext, this.scope);
 			}
+
+			public ColumnEnumerator A() => this.GetEnumerator();
 
 			System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 			{
