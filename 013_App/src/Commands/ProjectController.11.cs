@@ -19,6 +19,7 @@ namespace Commands
     using App.Memory;
     using App.ResourceLogs;
     using App.Support2;
+    using ChartSettings = AgentModel.ChartSettings;
     using App.ViewStates;
     using Csv;
     using Presentation;

@@ -35,6 +35,7 @@ using System.Threading;
 using ValueProviders;
 using App.Bindings;
 using App.Support2;
+using ChartSettings = AgentModel.ChartSettings;
 using FragmentSerializer = App.Model2.FragmentSerializer;
 
 namespace Commands

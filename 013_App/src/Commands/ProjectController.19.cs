@@ -32,6 +32,7 @@ using App.ViewStates;
 using App.Expressions3;
 using App.ResourceLogs;
 using App.Support2;
+using ChartSettings = AgentModel.ChartSettings;
 
 namespace Commands
 {

@@ -26,6 +26,7 @@ using Dorvetec.DorvetecEnums;
 using Dorvetec.Subdermal;
 using App.Links;
 using App.Support2;
+using ChartSettings = AgentModel.ChartSettings;
 using ReplaceObjectCommand = App.EditHelpers.ReplaceObjectCommand;
 
 #endregion

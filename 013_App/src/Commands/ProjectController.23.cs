@@ -38,6 +38,7 @@ using Dorvetec.Subdermal;
 using EvlaRex;
 using ValueProviders;
 using App.Support2;
+using ChartSettings = AgentModel.ChartSettings;
 
 
 namespace Commands

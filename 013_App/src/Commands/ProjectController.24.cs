@@ -28,6 +28,7 @@ using System.Drawing;
 using System.Xml;
 using App.Links;
 using App.Support2;
+using ChartSettings = AgentModel.ChartSettings;
 
 namespace Commands
 {

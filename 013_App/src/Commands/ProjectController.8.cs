@@ -1,4 +1,5 @@
 using App.Support2;
+using ChartSettings = AgentModel.ChartSettings;
 namespace Commands {
     using System;
     using System.Collections.Generic;

@@ -22,6 +22,7 @@ using App.ResourceLocations;
 using App.ResourceLogs;
 using App.Storage;
 using App.Support2;
+using ChartSettings = AgentModel.ChartSettings;
 using App.Tables;
 using App.Tokens;
 using Commands;
