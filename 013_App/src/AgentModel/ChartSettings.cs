@@ -24,6 +24,7 @@ namespace AgentModel
 		private readonly List<IStaticSymbol> looks = new List<IStaticSymbol>();
 		private IStaticSymbol currentLook;
 		private List<IDisplayContainer> attachedObjects;
+		private int containersVersion;
 		private bool showFlowShape;
 
 		public ChartSettings(AttachedObjectType element, ObjectView view)
@@ -163,17 +164,36 @@ namespace AgentModel
 			}
 		}
 
+		/// <summary>The attached symbols under the name the displays use for their child containers.</summary>
+		public List<IDisplayContainer> AttachedContainers
+		{
+			get
+			{
+				return attachedObjects;
+			}
+		}
+
+		/// <summary>
+		/// A number that changes each time a symbol is attached or detached, so displays compare
+		/// their children with the attached symbols only after a change.
+		/// </summary>
+		public int GetContainersVersion()
+		{
+			return containersVersion;
+		}
+
 		public void AddAttached(IDisplayContainer item)
 		{
 			if (attachedObjects == null)
 				attachedObjects = new List<IDisplayContainer>();
 			attachedObjects.Add(item);
+			containersVersion++;
 		}
 
 		public void RemoveAttached(IDisplayContainer item)
 		{
-			if (attachedObjects != null)
-				attachedObjects.Remove(item);
+			if (attachedObjects != null && attachedObjects.Remove(item))
+				containersVersion++;
 		}
 
 		/// <summary>
