@@ -65,7 +65,7 @@ namespace AgentModel
 		{
 			get
 			{
-				return GeometryConverter.FromDxVector(element.Location);
+				return GeometryConverter.FromEqVector(element.Position);
 			}
 		}
 

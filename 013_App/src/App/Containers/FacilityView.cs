@@ -1205,8 +1205,8 @@ namespace App.Containers
 
     void StartMultiLinkCollection( MultiLinkCollector.LinkDirection direction )
     {
-      var links = this.Project.O().A().Where( item => (item as IPathSegment)?.get_ObjectInstance() is NetworkLink )
-                                      .Select( item => (item as IPathSegment)?.get_ObjectInstance() as NetworkLink ).ToArray();
+      var links = this.Project.O().A().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
+                                      .Select( item => (item as IPathSegment)?.ObjectInstance as NetworkLink ).ToArray();
 
       // Nothing is done when no selected item is a network link.
       if ( links == null || links.Length == 0 )
@@ -1239,9 +1239,9 @@ namespace App.Containers
     /// </summary>
     public void EditLinkGeometry( NodeObject node )
     {
-      var segments = this.Project.O().A().Where( item => (item as IPathSegment)?.get_ObjectInstance() is NetworkLink )
+      var segments = this.Project.O().A().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
                                          .Select( item => new {
-                                           Instance = (item as IPathSegment)?.get_ObjectInstance() as NetworkLink ,
+                                           Instance = (item as IPathSegment)?.ObjectInstance as NetworkLink ,
                                            SimLink = item as IPathSegment
                                          } ).ToArray();
 

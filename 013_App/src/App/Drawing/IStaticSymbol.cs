@@ -47,13 +47,13 @@ namespace App.Drawing
         public void B(SymbolDefinition newSymbol)
         {
             symbol = newSymbol;
-            owner.A((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
+            owner.NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
         }
 
         public void Offset(Vector3 delta, SymbolAlignment alignment)
         {
             center += delta;
-            owner.A((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
+            owner.NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
         }
 
         public Vector3 Position

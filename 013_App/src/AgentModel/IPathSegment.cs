@@ -1,0 +1,89 @@
+using AddInRegistry;
+using AgentPopulations;
+using AgentStatistics;
+using App.Containers;
+using App.Tokens;
+using Displays;
+using ValueProviders;
+
+namespace AgentModel
+{
+	/// <summary>
+	/// The graphic wrapper for a link placed in a facility view (the path-object sibling of
+	/// ChartSettings). Its breakpoint is its link's breakpoint.
+	/// </summary>
+	internal class IPathSegment : IDisplayContainer, IPositionedObject, IBreakpointable
+	{
+		private readonly NetworkLink link;
+		private readonly ObjectView view;
+
+		public IPathSegment(NetworkLink link, ObjectView view)
+		{
+			this.link = link;
+			this.view = view;
+		}
+
+		/// <summary>The link this graphic shows.</summary>
+		public NetworkLink GetLink()
+		{
+			return link;
+		}
+
+		/// <summary>The link under its short name.</summary>
+		public NetworkLink CG()
+		{
+			return link;
+		}
+
+		/// <summary>The link under the name the command code uses.</summary>
+		public NetworkLink ObjectInstance
+		{
+			get
+			{
+				return link;
+			}
+		}
+
+		#region IBreakpointable
+
+		string IBreakpointable.GetBreakpointId()
+		{
+			return ((IBreakpointable)link).GetBreakpointId();
+		}
+
+		ExperimentRunner IBreakpointable.GetBreakpointState()
+		{
+			return ((IBreakpointable)link).GetBreakpointState();
+		}
+
+		public Breakpoint Breakpoint
+		{
+			get
+			{
+				return link.Breakpoint;
+			}
+		}
+
+		public void SetBreakpoint()
+		{
+			link.SetBreakpoint();
+		}
+
+		public BindingPair ClearBreakpoint()
+		{
+			return link.ClearBreakpoint();
+		}
+
+		public void RestoreBreakpoint(BindingPair previousBreakpoint)
+		{
+			link.RestoreBreakpoint(previousBreakpoint);
+		}
+
+		public void OnBreakpointChanged()
+		{
+			link.OnBreakpointChanged();
+		}
+
+		#endregion IBreakpointable
+	}
+}
