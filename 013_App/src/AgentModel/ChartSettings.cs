@@ -17,7 +17,7 @@ namespace AgentModel
 	/// (its symbol slots, one of which is current) and the symbols attached to the object, which
 	/// move with it.
 	/// </summary>
-	internal class ChartSettings : IDisplayContainer, IPositionedObject, IGridObject, IBreakpointable, IXmlPersistable, IParentObjectListener
+	internal class ChartSettings : IDisplayContainer, IPositionedObject, IGridObject, IBreakpointable, IXmlPersistable, IParentObjectListener, GalteZa.Graphics.IIntelligentObjectSymbolGraphics
 	{
 		private readonly AttachedObjectType element;
 		private readonly ObjectView view;

@@ -12,7 +12,7 @@ namespace AgentModel
 	/// The graphic wrapper for a link placed in a facility view (the path-object sibling of
 	/// ChartSettings). Its breakpoint is its link's breakpoint.
 	/// </summary>
-	internal class IPathSegment : IDisplayContainer, IPositionedObject, IBreakpointable
+	internal class IPathSegment : IDisplayContainer, IPositionedObject, IBreakpointable, IXmlPersistable
 	{
 		private readonly NetworkLink link;
 		private readonly ObjectView view;

@@ -10,7 +10,7 @@ namespace App.Drawing
     /// An instance of a symbol definition placed at a point of a graphics container (an object's
     /// look, a symbol on a drawing, the symbol shown in the symbol editor).
     /// </summary>
-    internal class IStaticSymbol : IDisplayContainer, IPositionedObject
+    internal class IStaticSymbol : IDisplayContainer, IPositionedObject, IXmlPersistable
     {
         private readonly ChangeKind owner;
         private readonly ModelContext context;
