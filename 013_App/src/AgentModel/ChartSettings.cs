@@ -60,6 +60,15 @@ namespace AgentModel
 			return element;
 		}
 
+		/// <summary>The view the graphic belongs to.</summary>
+		public ObjectView Context
+		{
+			get
+			{
+				return view;
+			}
+		}
+
 		/// <summary>The graphic stands at its object's location.</summary>
 		public AldaLix.Vector3 Position
 		{
