@@ -28,7 +28,7 @@ namespace Querying
             owner = value;
         }
         private FileAttributeFlags owner;
-        public required string TableName { get ; init ; }
+        public string TableName { get ; set ; }
         public int? GetRowLimit() {
             return rowLimit;
         }
@@ -46,7 +46,7 @@ namespace Querying
         }
         private int? rowOffset;
         public string Alias { get; set; }
-        public required TableRowQueryDelegate RowQueryFactory { get ; init ; }
+        public TableRowQueryDelegate RowQueryFactory { get ; set ; }
         private Dictionary<string, QueryTable> GetTableCache() {
             return tableCache;
         }
