@@ -919,8 +919,8 @@ namespace App.Facility
 		/// </summary>
 		public RunEndingTimeType EndingTimeType
 		{
-			get { return this.Runtime != null ? this.Runtime.GetSettings().RunEndType : RunEndingTimeType.LimitedByRunLength; }
-			set { if (this.Runtime != null) this.Runtime.GetSettings().RunEndType = value; }
+			get { return this.Runtime != null ? (RunEndingTimeType)this.Runtime.GetSettings().RunEndType : RunEndingTimeType.LimitedByRunLength; }
+			set { if (this.Runtime != null) this.Runtime.GetSettings().RunEndType = (Dorvetec.RunEndType)value; }
 		}
 
 		/// <summary>
