@@ -292,6 +292,27 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
     public void AddItemUpdated(Action<TableTarget> handler) => StateReset += handler;
 
+    /// <summary>
+    /// The subscriptions an experiment makes under short names. A table is inserted (ItemAdded),
+    /// taken out of the table list (ItemUpdated, raised by DuplicateTable) or switched in or out of
+    /// import (ItemDeleted, raised by NotifyItemDeleted); an importer is added, removed, renamed or
+    /// moved; a configuration's importer changes; a property definition is inserted, removed or moved.
+    /// </summary>
+    public void A(Action<Table2> handler) => ItemAdded += handler;
+    public void B(Action<Table2> handler) => ItemUpdated += handler;
+    public void C(Action<Table2> handler) => ItemDeleted += handler;
+    public void A(Action<Table2, string> handler) => AddTableNameChangedHandler(handler);
+    public void A(Action<Table2, int, int> handler) => AddTablePositionChangedHandler(handler);
+    public void A(Action<NamedDataBinding, Table2, string> handler) => AddBindingNameChangedHandler(handler);
+    public void A(Action<DataImporter> handler) => DataImporterAdded += handler;
+    public void B(Action<DataImporter> handler) => DataImporterRemoved += handler;
+    public void A(Action<DataImporter, string> handler) => NodeNamed += handler;
+    public void A(Action<DataImporter, int, int> handler) => DataImporterMoved += handler;
+    public void A(Action<App.Support.Configuration2, global::ValueProviders.ImporterBase, string> handler) => ForEachObject(handler);
+    public void A(Action<PropertyDefinition, int, Dictionary<TableRow, App.Expressions2.IPropertyStringSource>> handler) => ForEachObject(handler);
+    public void B(Action<PropertyDefinition, int, Dictionary<TableRow, App.Expressions2.IPropertyStringSource>> handler) => AddItemUpdated(handler);
+    public void A(Action<PropertyDefinitionSet, int, int> handler) => ForEachObject(handler);
+
     public event Action<DataImporter> DataImporterAdded
     {
         add { nodeAddedHandler += value; }
