@@ -313,6 +313,25 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
     public void B(Action<PropertyDefinition, int, Dictionary<TableRow, App.Expressions2.IPropertyStringSource>> handler) => AddItemUpdated(handler);
     public void A(Action<PropertyDefinitionSet, int, int> handler) => ForEachObject(handler);
 
+    /// <summary>
+    /// A listener attaches to and detaches from a table being inserted or taken out, renamed, a
+    /// column added, removed or its value changed, and a log expression set, by the handler's type.
+    /// </summary>
+    public void AttachListenerSource(Action<Table2> handler) => ItemAdded += handler;
+    public void DetachListenerSource(Action<Table2> handler) => ItemAdded -= handler;
+    public void AddItemUpdated(Action<Table2> handler) => ItemUpdated += handler;
+    public void RemoveItemUpdated(Action<Table2> handler) => ItemUpdated -= handler;
+    public void AttachListenerSource(Action<Table2, string> handler) => ItemNamed += handler;
+    public void DetachListenerSource(Action<Table2, string> handler) => ItemNamed -= handler;
+    public void AttachListenerSource(Action<PropertyDefinition, Table2, int> handler) => ObjectMoved += handler;
+    public void DetachListenerSource(Action<PropertyDefinition, Table2, int> handler) => ObjectMoved -= handler;
+    public void AttachListenerSource(Action<PropertyDefinition, Table2> handler) => ObjectConnected += handler;
+    public void DetachListenerSource(Action<PropertyDefinition, Table2> handler) => ObjectConnected -= handler;
+    public void AttachListenerSource(Action<PropertyDefinition, Table2, string> handler) => ObjectRenamed += handler;
+    public void DetachListenerSource(Action<PropertyDefinition, Table2, string> handler) => ObjectRenamed -= handler;
+    public void AttachListenerSource(Action<string, TaskLogExpression> handler) => ElementAdded += handler;
+    public void DetachListenerSource(Action<string, TaskLogExpression> handler) => ElementAdded -= handler;
+
     public event Action<DataImporter> DataImporterAdded
     {
         add { nodeAddedHandler += value; }
