@@ -299,6 +299,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
     /// moved; a configuration's importer changes; a property definition is inserted, removed or moved.
     /// </summary>
     public void A(Action<Table2> handler) => ItemAdded += handler;
+    public void A(Action<TableTarget> handler) => AddItemAdded(handler);
+    public void A(Action<AttachedObjectType> handler) => ElementNotified += handler;
     public void B(Action<Table2> handler) => ItemUpdated += handler;
     public void C(Action<Table2> handler) => ItemDeleted += handler;
     public void A(Action<Table2, string> handler) => AddTableNameChangedHandler(handler);
@@ -331,6 +333,19 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
     public void DetachListenerSource(Action<PropertyDefinition, Table2, string> handler) => ObjectRenamed -= handler;
     public void AttachListenerSource(Action<string, TaskLogExpression> handler) => ElementAdded += handler;
     public void DetachListenerSource(Action<string, TaskLogExpression> handler) => ElementAdded -= handler;
+
+    /// <summary>
+    /// The model-changed and pair-changed events, and a function's creation (ObjectCreated) and
+    /// deletion (ObjectDeleted), reached through the adders its other events have.
+    /// </summary>
+    public void AddChangedHandler(EventHandler<ModelChangedArgs> handler) => ModelChanged += handler;
+    public void RemoveChangedHandler(EventHandler<ModelChangedArgs> handler) => ModelChanged -= handler;
+    public void AddChangedHandler(EventHandler<PairChangedArgs> handler) => PairChanged += handler;
+    public void RemoveChangedHandler(EventHandler<PairChangedArgs> handler) => PairChanged -= handler;
+    public void AddChangedHandler(EventHandler<FunctionEventArgs> handler) => ObjectCreated += handler;
+    public void RemoveChangedHandler(EventHandler<FunctionEventArgs> handler) => ObjectCreated -= handler;
+    public void AddConnectorRemoved(EventHandler<FunctionEventArgs> handler) => ObjectDeleted += handler;
+    public void RemoveConnectorRemoved(EventHandler<FunctionEventArgs> handler) => ObjectDeleted -= handler;
 
     public event Action<DataImporter> DataImporterAdded
     {

@@ -695,6 +695,8 @@ namespace App.Facility
             modelObjectAdded += handler;
         }
 
+        public void A(Action<StateVariable2> handler) => ForEachObject(handler);
+
         public void DetachListenerSource(Action<StateVariable2> handler)
         {
             modelObjectAdded -= handler;

@@ -336,6 +336,10 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         ReparentFacility(this, model);
     }
 
+    public void AddChangedHandler(EventHandler<StateChangedArgs> handler) => Changed += handler;
+
+    public void RemoveChangedHandler(EventHandler<StateChangedArgs> handler) => Changed -= handler;
+
     public event EventHandler<StateChangedArgs> Changed
     {
         add
