@@ -616,7 +616,7 @@ namespace App.Experimentation
             var inputAnalysis = GetOrAddExperimentInput(scenario);
             GenerateBootstrapSamples(scenario, inputAnalysis, ComputeBootstrapSize(scenario));
             inputAnalysis.SetReplicationsPerBootstrap(Replications());
-            inputAnalysis.SetInputParameterInfos(this.GetSamplesFor(scenario).Select(parameter => new InputParameterInfo(parameter, scenario)).ToArray());
+            inputAnalysis.SetInputParameterInfos(this.GetSamplesFor(scenario).Select(parameter => new InputParameterInfo(parameter.Name, parameter.GetNumberOfDataSamplesForBootstrap(scenario), parameter.CalculateMoments(scenario))).ToArray());
             return RunReplicationsAsync(inputAnalysis.GetEntries().Select(entry => entry.GetCollector()).ToArray(), scenario, Replications());
         }
         public string ValidateSampleSize(ObjectInstance runner, int replications)
