@@ -292,6 +292,61 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
     public void AddItemUpdated(Action<TableTarget> handler) => StateReset += handler;
 
+    /// <summary>
+    /// The subscriptions an experiment makes under short names. A table is inserted (ItemAdded),
+    /// taken out of the table list (ItemUpdated, raised by DuplicateTable) or switched in or out of
+    /// import (ItemDeleted, raised by NotifyItemDeleted); an importer is added, removed, renamed or
+    /// moved; a configuration's importer changes; a property definition is inserted, removed or moved.
+    /// </summary>
+    public void A(Action<Table2> handler) => ItemAdded += handler;
+    public void A(Action<TableTarget> handler) => AddItemAdded(handler);
+    public void A(Action<AttachedObjectType> handler) => ElementNotified += handler;
+    public void B(Action<Table2> handler) => ItemUpdated += handler;
+    public void C(Action<Table2> handler) => ItemDeleted += handler;
+    public void A(Action<Table2, string> handler) => AddTableNameChangedHandler(handler);
+    public void A(Action<Table2, int, int> handler) => AddTablePositionChangedHandler(handler);
+    public void A(Action<NamedDataBinding, Table2, string> handler) => AddBindingNameChangedHandler(handler);
+    public void A(Action<DataImporter> handler) => DataImporterAdded += handler;
+    public void B(Action<DataImporter> handler) => DataImporterRemoved += handler;
+    public void A(Action<DataImporter, string> handler) => NodeNamed += handler;
+    public void A(Action<DataImporter, int, int> handler) => DataImporterMoved += handler;
+    public void A(Action<App.Support.Configuration2, global::ValueProviders.ImporterBase, string> handler) => ForEachObject(handler);
+    public void A(Action<PropertyDefinition, int, Dictionary<TableRow, App.Expressions2.IPropertyStringSource>> handler) => ForEachObject(handler);
+    public void B(Action<PropertyDefinition, int, Dictionary<TableRow, App.Expressions2.IPropertyStringSource>> handler) => AddItemUpdated(handler);
+    public void A(Action<PropertyDefinitionSet, int, int> handler) => ForEachObject(handler);
+
+    /// <summary>
+    /// A listener attaches to and detaches from a table being inserted or taken out, renamed, a
+    /// column added, removed or its value changed, and a log expression set, by the handler's type.
+    /// </summary>
+    public void AttachListenerSource(Action<Table2> handler) => ItemAdded += handler;
+    public void DetachListenerSource(Action<Table2> handler) => ItemAdded -= handler;
+    public void AddItemUpdated(Action<Table2> handler) => ItemUpdated += handler;
+    public void RemoveItemUpdated(Action<Table2> handler) => ItemUpdated -= handler;
+    public void AttachListenerSource(Action<Table2, string> handler) => ItemNamed += handler;
+    public void DetachListenerSource(Action<Table2, string> handler) => ItemNamed -= handler;
+    public void AttachListenerSource(Action<PropertyDefinition, Table2, int> handler) => ObjectMoved += handler;
+    public void DetachListenerSource(Action<PropertyDefinition, Table2, int> handler) => ObjectMoved -= handler;
+    public void AttachListenerSource(Action<PropertyDefinition, Table2> handler) => ObjectConnected += handler;
+    public void DetachListenerSource(Action<PropertyDefinition, Table2> handler) => ObjectConnected -= handler;
+    public void AttachListenerSource(Action<PropertyDefinition, Table2, string> handler) => ObjectRenamed += handler;
+    public void DetachListenerSource(Action<PropertyDefinition, Table2, string> handler) => ObjectRenamed -= handler;
+    public void AttachListenerSource(Action<string, TaskLogExpression> handler) => ElementAdded += handler;
+    public void DetachListenerSource(Action<string, TaskLogExpression> handler) => ElementAdded -= handler;
+
+    /// <summary>
+    /// The model-changed and pair-changed events, and a function's creation (ObjectCreated) and
+    /// deletion (ObjectDeleted), reached through the adders its other events have.
+    /// </summary>
+    public void AddChangedHandler(EventHandler<ModelChangedArgs> handler) => ModelChanged += handler;
+    public void RemoveChangedHandler(EventHandler<ModelChangedArgs> handler) => ModelChanged -= handler;
+    public void AddChangedHandler(EventHandler<PairChangedArgs> handler) => PairChanged += handler;
+    public void RemoveChangedHandler(EventHandler<PairChangedArgs> handler) => PairChanged -= handler;
+    public void AddChangedHandler(EventHandler<FunctionEventArgs> handler) => ObjectCreated += handler;
+    public void RemoveChangedHandler(EventHandler<FunctionEventArgs> handler) => ObjectCreated -= handler;
+    public void AddConnectorRemoved(EventHandler<FunctionEventArgs> handler) => ObjectDeleted += handler;
+    public void RemoveConnectorRemoved(EventHandler<FunctionEventArgs> handler) => ObjectDeleted -= handler;
+
     public event Action<DataImporter> DataImporterAdded
     {
         add { nodeAddedHandler += value; }
