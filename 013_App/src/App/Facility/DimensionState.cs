@@ -42,6 +42,16 @@ namespace App.Facility
 		{
 			AssignParameterInitialValue(2, aa);
 		}
+		// Short names callers use: c/A the length (0), D/a the width (1), d/B the height (2).
+		public double c() => GetSummaryText();
+		public void A(double aa) => SetWidth(aa);
+		public double D() => GetHeight();
+		public void a(double aa) => SetHeight(aa);
+		public double d() => GetDepth();
+		public void B(double aa) => SetDepth(aa);
+		public double GetCachedLength() => GetParameterValue(0);
+		public double GetCachedWidth() => GetParameterValue(1);
+		public double GetCachedHeight() => GetParameterValue(2);
 		public override bool AssignParameterInitialValue(int aa, double ab)
 		{
 			// Taken before the change so that the owner receives the previous dimensions, and only

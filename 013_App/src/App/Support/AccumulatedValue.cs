@@ -191,6 +191,14 @@ namespace App.Support
 
 		public double Total() => this.GetLevel();
 
+		public double GetValue() => this.GetLevel();
+
+		public double GetNumericValue() => this.GetLevel();
+
+		public double GetQuantity() => this.GetLevel();
+
+		public double GetSize() => this.GetLevel();
+
 		public void A(double A_0) => this.SetLevel(A_0);
 
 		public void SetTotal(double A_0) => this.SetLevel(A_0);
@@ -220,6 +228,8 @@ namespace App.Support
 		public void B(double A_0, double A_1) => this.InitializeState(A_0, A_1);
 
 		public void Set(double A_0, double A_1) => this.InitializeState(A_0, A_1);
+
+		public void SetQuantities(double A_0, double A_1) => this.InitializeState(A_0, A_1);
 
 		public void N() => this.RebaseState();
 
