@@ -210,6 +210,13 @@ namespace Displays
 			get { return selectedObject; }
 		}
 
+		// Short names callers use: o the selected object, O the objects, A selects one.
+		public IStaticSymbol o() => SelectedObject;
+
+		public new IEnumerable<IStaticSymbol> O() => Objects;
+
+		public void A( IStaticSymbol iObject ) => SelectObject( iObject );
+
 		internal void BeginSuspend()
 		{
 			updateLock.a();

@@ -35,6 +35,9 @@ namespace App.Model
 
         public global::App.Elements.ElementDefinitionBase ElementDefinition => Model;
 
+        /// <summary>The definition holding these states (<see cref="Model"/>), under its short name.</summary>
+        public global::App.Elements.ElementDefinitionBase dYw => Model;
+
         // Expose IEnumerable<StateVariable2> implementation
         public IEnumerator<StateVariable2> GetEnumerator()
         {
@@ -331,6 +334,9 @@ namespace App.Model
             return FindByName(name);
         }
 
+        /// <summary>The state of the given name (as <see cref="FindByName"/>), under its short name.</summary>
+        public StateVariable2 D(string name) => FindByName(name);
+
         /// <summary>
         /// Local matches come first, newest list position first, then the host's match. A null name
         /// skips local lookup but still asks the host.
@@ -372,7 +378,7 @@ namespace App.Model
                     {
                         // Keys use the same name comparer as HasName, so lookups agree with the
                         // linear scans.
-                        nameIndex = new Dictionary<string, List<StateVariable2>>(global::Csv.NameComparer.A());
+                        nameIndex = new Dictionary<string, List<StateVariable2>>(global::Csv.NameComparer.Get());
                         foreach (var state in this)
                         {
                             if (!nameIndex.TryGetValue(state.Name, out var states))

@@ -40,6 +40,8 @@ namespace App.Model
         public double NumericValue;
         public int IntegerValue;
         public StateCollection Owner;
+        /// <summary>The collection holding this state (<see cref="Owner"/>), under its short name.</summary>
+        public StateCollection dYG => Owner;
         public NumericDataType DataType;
         private string displayFormat;
         protected bool IsReadOnly;
@@ -492,6 +494,9 @@ namespace App.Model
             return dimensions;
         }
 
+        /// <summary>The dimension count (as <see cref="GetDimensions"/>), under its short name.</summary>
+        public uint bo() => GetDimensions();
+
         /// <summary>
         /// The count is clamped to MaxDimensions. The sizes array is resized before dimensions is
         /// updated, so readers never see more dimensions than there are sizes. The notifications
@@ -727,6 +732,9 @@ namespace App.Model
             }
             return DimensionSizes[dimension];
         }
+
+        /// <summary>The size of one dimension (as <see cref="GetDimensionSize"/>), under its short name.</summary>
+        public uint A(uint dimension, StateRunSpace runSpace) => GetDimensionSize(dimension, runSpace);
 
         public void SetDimensionSize(uint dimension, uint size)
         {
@@ -1109,6 +1117,9 @@ namespace App.Model
         {
             return index - 1;
         }
+
+        /// <summary>The flat position of an index (as <see cref="GetFlatIndex"/>), under its short name.</summary>
+        public int A(uint[] index, StateRunSpace runSpace) => GetFlatIndex(index, runSpace);
 
         public int GetFlatIndex(uint[] index, StateRunSpace runSpace)
         {
