@@ -20,7 +20,14 @@ namespace App.Tables
         public ArrayInitializationBase(StateValueProperty property, ElementRunSpace element) : base(property, element)
         { }
 
-        protected ValueStore<TValue> Values = null;
+        protected TL<TValue> Values = null;
+
+        /// <summary>The value store (<see cref="Values"/>), under its short name.</summary>
+        protected TL<TValue> fFW
+        {
+            get => Values;
+            set => Values = value;
+        }
         private int rowCount;
         private int columnCount;
         /// <summary>
@@ -135,7 +142,7 @@ namespace App.Tables
                 if (Values != null && Values.A() == Element.Values.A())
                     Values.A(Element.Values);
                 else
-                    Values = new ValueStore<TValue>(Element.Values);
+                    Values = new TL<TValue>(Element.Values);
             }
         }
 
