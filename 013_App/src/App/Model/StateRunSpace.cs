@@ -144,6 +144,11 @@ internal abstract class StateRunSpace : ITraceSink
         return RunSpace;
     }
 
+    /// <summary>The run space owning this state (as <see cref="GetRunSpace"/>), under the names callers use.</summary>
+    public ElementRunSpace GetParent() => GetRunSpace();
+
+    public ElementRunSpace Q() => GetRunSpace();
+
     /// <summary>
     /// Stores only the slot index; GetElementState looks the property up again through the run
     /// space's definition.
@@ -207,6 +212,13 @@ internal abstract class StateRunSpace : ITraceSink
         StateNotification notification = new StateNotification(callback, arrayIndex ?? ArrayIndex.NoIndex);
         AddNotification(in notification);
     }
+
+    /// <summary>Subscribes (as <see cref="SubscribeStateChange(ContextAction, ArrayIndex?)"/>), under the names callers use.</summary>
+    public void A(ContextAction handler, ArrayIndex? arrayIndex = null) => SubscribeStateChange(handler, arrayIndex);
+
+    public void A(Action<ValueSlot> callback, ArrayIndex? arrayIndex = null) => SubscribeStateChange(callback, arrayIndex);
+
+    public void AddValueChangedHandler(Action<ValueSlot> callback, ArrayIndex? arrayIndex = null) => SubscribeStateChange(callback, arrayIndex);
 
     protected virtual void OnNotificationRemoved()
     {

@@ -59,5 +59,24 @@ namespace App.Model2
         /// Cancelled carries a null target.
         /// </summary>
         public static OptionalTarget Cancelled = new OptionalTarget(true);
+
+        /// <summary>
+        /// No target and not cancelled (as From(null)): the tool made no shape to hand back.
+        /// </summary>
+        public static OptionalTarget CwL = From(null);
+
+        /// <summary>No target (<see cref="CwL"/>), under the names callers use.</summary>
+        public static OptionalTarget None = CwL;
+
+        public static OptionalTarget FinishCollectionReportingNoResult = CwL;
+
+        // Short names callers use: A(target) builds one, a is IsCancelled, A is HasTarget, B the target.
+        public static OptionalTarget A(IDisplayContainer target) => From(target);
+
+        public bool a() => IsCancelled;
+
+        public bool A() => HasTarget;
+
+        public IDisplayContainer B() => Target;
     }
 }
