@@ -59,7 +59,7 @@ internal class ExperimentViewSet : EnumSelectorBase<ExperimentViewType>
 
         // Order here sets the child order shown; the response tab comes before the design tab
         // although it is built second.
-        this.ChildObjects = new List<IViewDescriptor>
+        this.views = new List<IViewDescriptor>
         {
             container,
             td10,
@@ -76,6 +76,21 @@ internal class ExperimentViewSet : EnumSelectorBase<ExperimentViewType>
         this.SelectorPanel = new PropertyListPresenter(services, experiment.ModelDocument());
         this.ViewRegistryInstance = services.GetModelViewContainerFor(experiment.ModelDocument()).Logger;
     }
+
+    // Short names and the name callers use for the views' models.
+    public ExperimentManager cGp => DesignViewModel;
+
+    public ExperimentResponseSource cGQ => ResponseView;
+
+    public ExperimentResultSource cGr => ResultGridView;
+
+    public DashboardReportBase cGR => DashboardView;
+
+    public ExperimentSensitivity cGS => SensitivityView;
+
+    public InputUncertaintyViewModel cGs => UncertaintyView;
+
+    public PropertyListPresenter PropertyList => SelectorPanel;
 
     protected override int ToInt(ExperimentViewType val) => (int)val;
 

@@ -143,5 +143,27 @@ namespace App.ResourceLogs
         /// The ProjectItemAdapter for the project file itself.
         /// </summary>
         public readonly ProjectScriptBinder Tree;
+
+        /// <summary>The pane views (the base's views), under their short name.</summary>
+        private List<IViewDescriptor> ckP
+        {
+            get { return this.views; }
+            set { this.views = value; }
+        }
+
+        // Short names callers use for the panes' adapters.
+        public ModelListView cky => Models;
+
+        public ExperimentsView ckZ => Experiments;
+
+        public SymbolListView ckz => Symbols;
+
+        public TextureMaterialView cLA => Textures;
+
+        public SkyBoxCollection cLa => SkyBoxes;
+
+        public PathDecoratorsView cLB => PathDecorators;
+
+        public ProjectScriptBinder cLb => Tree;
     }
 }
