@@ -438,6 +438,33 @@ namespace App.ResourceLogs
             return ad() != null;
         }
 
+        // Short names and the names callers use: K adds a model, k adds one from a file, L removes
+        // the selected model, m clears its training data, o and P tell whether it can be cut and
+        // copied.
+        public void K() => AddNewItem();
+
+        public void k() => ImportFromFile();
+
+        public void L() => DeleteSelectedObject();
+
+        public void m() => EditModelProperties();
+
+        public bool o() => HasOwnedSelection();
+
+        public bool P() => HasSelection();
+
+        public void Train() => TrainSelectedModel();
+
+        public void Untrain() => ShowModelDetails();
+
+        public void UpdateFromOnnx() => ImportOnnxModel();
+
+        public void ExportToOnnx() => ExportOnnxModel();
+
+        public void SaveTrainingDataToCsv() => ExportTrainingData();
+
+        public void SetSelector(App.ListViews.IItemSelector<IItemDescriptor> selector) => A(selector);
+
         public void CopySelection(App.Memory.ISessionProvider c)
         {
             WriteSelectionToSession(c, null);
