@@ -242,7 +242,7 @@ namespace App.ResourceLogs
             App.FunctionBases.NeuralNetworkModel nnm = this.ad() as App.FunctionBases.NeuralNetworkModel;
             if (nnm != null)
             {
-                aD().g().HUX.A(new App.Support2.ListBindingCommand(facility, nnm));
+                aD().g().HUX.A(new Editing.ListBindingCommand(facility, nnm));
             }
         }
 
@@ -277,7 +277,7 @@ namespace App.ResourceLogs
             App.FunctionBases.NeuralNetworkModel nnm = this.ad() as App.FunctionBases.NeuralNetworkModel;
             if (nnm != null)
             {
-                aD().g().HUX.A(new App.Commands4.ElementDeleteCommand(aD(), nnm));
+                aD().g().HUX.A(new App.Edits.ElementDeleteCommand(aD(), nnm));
             }
         }
 
@@ -571,7 +571,7 @@ namespace App.ResourceLogs
 
         private void DeleteModel(App.FunctionBases.NeuralNetworkModel candidate)
         {
-            aD().g().HUX.A(new App.Support2.ListBindingCommand(facility, candidate));
+            aD().g().HUX.A(new Editing.ListBindingCommand(facility, candidate));
         }
     }
 }
