@@ -454,7 +454,7 @@ namespace App.Model
             {
                 boundTable = null;
             }
-            if (boundList != null && !boundList.ChildDefinitions.Any(column => ColumnCountsForArraySize(column)))
+            if (boundList != null && !boundList.ChildDefinitions.OfType<PropertyDefinition>().Any(column => ColumnCountsForArraySize(column)))
             {
                 boundList = null;
             }
@@ -1497,7 +1497,7 @@ namespace App.Model
                     }
                     if (function.ResultType == ExpressionResultType.Location)
                     {
-                        return LocationObject.GetInstance();
+                        return LocationProvider.GetInstance();
                     }
                     if (function.ResultType == ExpressionResultType.ScheduleReference)
                     {
@@ -2229,7 +2229,7 @@ namespace App.Model
             {
                 if (state.GetBoundName() != null)
                 {
-                    PropertyGridItem item = new PropertyGridItem(ResourceStrings.BoundTableLabel(), null, state.GetBoundName(), string.Empty, PropertyGridFeel.list, ResourceStrings.BoundTableHelp(),
+                    PropertyGridItem item = new PropertyGridItem(ResourceStrings.BoundTableLabel(), (PropertyGridItem)null, state.GetBoundName(), string.Empty, PropertyGridFeel.list, ResourceStrings.BoundTableHelp(),
                         new GridPropertyBase<string>(() => state.GetBoundName(), value => state.SetBoundName(value), null, GetBoundNameChoices, () => state.GetBoundNameError(), null, null, null, null));
                     items.Add(item);
                 }
@@ -2241,7 +2241,7 @@ namespace App.Model
                         string help = string.Format(ResourceStrings.DimensionSizeHelpFormat(), index + 1u);
                         // The check on index always passes inside this loop, so the
                         // DefaultDimensionSize branch is never used.
-                        PropertyGridItem item = new PropertyGridItem(label, null, index < state.GetDimensions() ? state.GetDimensionSize(index, null) : DefaultDimensionSize, DefaultDimensionSize, PropertyGridFeel.edit, help, new DimensionProperty(state, index));
+                        PropertyGridItem item = new PropertyGridItem(label, (PropertyGridItem)null, index < state.GetDimensions() ? state.GetDimensionSize(index, null) : DefaultDimensionSize, DefaultDimensionSize, PropertyGridFeel.edit, help, new DimensionProperty(state, index));
                         item.SetExpanded(true);
                         items.Add(item);
                     }
