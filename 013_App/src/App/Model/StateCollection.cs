@@ -440,6 +440,9 @@ namespace App.Model
             return AddRealState(name);
         } 
 
+        /// <summary>Adds a state built by the caller, as the other Add…State members do (<see cref="Append"/>).</summary>
+        public void AddState(StateVariable2 state) => Append(state);
+
         public global::GalteZa.IStateDefinition AddRealState(
             global::System.String name
             ) {
