@@ -98,6 +98,9 @@ namespace Displays
             return m_Extrusions;
         }
 
+        /// <summary>The extrusions (as <see cref="GetExtrusions"/>), under their short name.</summary>
+        public NotifyingBindingList<Extrusion> bi() => GetExtrusions();
+
         /// <summary>
         /// Gets the maximum Y value of the extrusions.
         /// </summary>
