@@ -486,7 +486,7 @@ namespace App.Expressions2
 	{
 		private readonly Dictionary<int, ValueChangeHandler> handlers;
 
-		public ListValueStore(aFM owner, ElementRunSpace runSpace)
+		public ListValueStore(StateRunSpaceFactory2 owner, ElementRunSpace runSpace)
 			: base(owner, runSpace)
 		{
 			this.handlers = new Dictionary<int, ValueChangeHandler>();
