@@ -242,7 +242,7 @@ namespace App.ResourceLogs
             App.FunctionBases.NeuralNetworkModel nnm = this.ad() as App.FunctionBases.NeuralNetworkModel;
             if (nnm != null)
             {
-                aD().g().HUX.A(new App.Support2.ListBindingCommand(facility, nnm));
+                aD().g().HUX.A(new Editing.ListBindingCommand(facility, nnm));
             }
         }
 
@@ -277,7 +277,7 @@ namespace App.ResourceLogs
             App.FunctionBases.NeuralNetworkModel nnm = this.ad() as App.FunctionBases.NeuralNetworkModel;
             if (nnm != null)
             {
-                aD().g().HUX.A(new App.Commands4.ElementDeleteCommand(aD(), nnm));
+                aD().g().HUX.A(new App.Edits.ElementDeleteCommand(aD(), nnm));
             }
         }
 
@@ -438,6 +438,33 @@ namespace App.ResourceLogs
             return ad() != null;
         }
 
+        // Short names and the names callers use: K adds a model, k adds one from a file, L removes
+        // the selected model, m clears its training data, o and P tell whether it can be cut and
+        // copied.
+        public void K() => AddNewItem();
+
+        public void k() => ImportFromFile();
+
+        public void L() => DeleteSelectedObject();
+
+        public void m() => EditModelProperties();
+
+        public bool o() => HasOwnedSelection();
+
+        public bool P() => HasSelection();
+
+        public void Train() => TrainSelectedModel();
+
+        public void Untrain() => ShowModelDetails();
+
+        public void UpdateFromOnnx() => ImportOnnxModel();
+
+        public void ExportToOnnx() => ExportOnnxModel();
+
+        public void SaveTrainingDataToCsv() => ExportTrainingData();
+
+        public void SetSelector(App.ListViews.IItemSelector<IItemDescriptor> selector) => A(selector);
+
         public void CopySelection(App.Memory.ISessionProvider c)
         {
             WriteSelectionToSession(c, null);
@@ -544,7 +571,7 @@ namespace App.ResourceLogs
 
         private void DeleteModel(App.FunctionBases.NeuralNetworkModel candidate)
         {
-            aD().g().HUX.A(new App.Support2.ListBindingCommand(facility, candidate));
+            aD().g().HUX.A(new Editing.ListBindingCommand(facility, candidate));
         }
     }
 }

@@ -40,6 +40,8 @@ namespace App.Model
         public double NumericValue;
         public int IntegerValue;
         public StateCollection Owner;
+        /// <summary>The collection holding this state (<see cref="Owner"/>), under its short name.</summary>
+        public StateCollection dYG => Owner;
         public NumericDataType DataType;
         private string displayFormat;
         protected bool IsReadOnly;
@@ -452,7 +454,7 @@ namespace App.Model
             {
                 boundTable = null;
             }
-            if (boundList != null && !boundList.ChildDefinitions.Any(column => ColumnCountsForArraySize(column)))
+            if (boundList != null && !boundList.ChildDefinitions.OfType<PropertyDefinition>().Any(column => ColumnCountsForArraySize(column)))
             {
                 boundList = null;
             }
@@ -491,6 +493,9 @@ namespace App.Model
         {
             return dimensions;
         }
+
+        /// <summary>The dimension count (as <see cref="GetDimensions"/>), under its short name.</summary>
+        public uint bo() => GetDimensions();
 
         /// <summary>
         /// The count is clamped to MaxDimensions. The sizes array is resized before dimensions is
@@ -727,6 +732,9 @@ namespace App.Model
             }
             return DimensionSizes[dimension];
         }
+
+        /// <summary>The size of one dimension (as <see cref="GetDimensionSize"/>), under its short name.</summary>
+        public uint A(uint dimension, StateRunSpace runSpace) => GetDimensionSize(dimension, runSpace);
 
         public void SetDimensionSize(uint dimension, uint size)
         {
@@ -1110,6 +1118,9 @@ namespace App.Model
             return index - 1;
         }
 
+        /// <summary>The flat position of an index (as <see cref="GetFlatIndex"/>), under its short name.</summary>
+        public int A(uint[] index, StateRunSpace runSpace) => GetFlatIndex(index, runSpace);
+
         public int GetFlatIndex(uint[] index, StateRunSpace runSpace)
         {
             // The index must have exactly one entry per dimension. A scalar, with zero dimensions,
@@ -1486,7 +1497,7 @@ namespace App.Model
                     }
                     if (function.ResultType == ExpressionResultType.Location)
                     {
-                        return LocationObject.GetInstance();
+                        return LocationProvider.GetInstance();
                     }
                     if (function.ResultType == ExpressionResultType.ScheduleReference)
                     {
@@ -2218,7 +2229,7 @@ namespace App.Model
             {
                 if (state.GetBoundName() != null)
                 {
-                    PropertyGridItem item = new PropertyGridItem(ResourceStrings.BoundTableLabel(), null, state.GetBoundName(), string.Empty, PropertyGridFeel.list, ResourceStrings.BoundTableHelp(),
+                    PropertyGridItem item = new PropertyGridItem(ResourceStrings.BoundTableLabel(), (PropertyGridItem)null, state.GetBoundName(), string.Empty, PropertyGridFeel.list, ResourceStrings.BoundTableHelp(),
                         new GridPropertyBase<string>(() => state.GetBoundName(), value => state.SetBoundName(value), null, GetBoundNameChoices, () => state.GetBoundNameError(), null, null, null, null));
                     items.Add(item);
                 }
@@ -2230,7 +2241,7 @@ namespace App.Model
                         string help = string.Format(ResourceStrings.DimensionSizeHelpFormat(), index + 1u);
                         // The check on index always passes inside this loop, so the
                         // DefaultDimensionSize branch is never used.
-                        PropertyGridItem item = new PropertyGridItem(label, null, index < state.GetDimensions() ? state.GetDimensionSize(index, null) : DefaultDimensionSize, DefaultDimensionSize, PropertyGridFeel.edit, help, new DimensionProperty(state, index));
+                        PropertyGridItem item = new PropertyGridItem(label, (PropertyGridItem)null, index < state.GetDimensions() ? state.GetDimensionSize(index, null) : DefaultDimensionSize, DefaultDimensionSize, PropertyGridFeel.edit, help, new DimensionProperty(state, index));
                         item.SetExpanded(true);
                         items.Add(item);
                     }
