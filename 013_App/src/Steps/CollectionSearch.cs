@@ -243,7 +243,7 @@ namespace Steps
                             return false;
                         }
 
-                        var objectRows = objectList.EnumerateRows<ObjectNameProperty>(Token.ParentObjectRunSpace2, objectList.Scope);
+                        var objectRows = objectList.EnumerateRows<ObjectNameProperty>(Token.ParentObjectRunSpace2, objectList.Scope());
                         var objectEnumerator = objectRows.A();
                         try
                         {
