@@ -4,6 +4,7 @@ using AddInRegistry;
 using App.Commands;
 using App.EditHelpers;
 using App.Facility;
+using App.Model;
 using App.Support;
 using App.Support2;
 using Commands;

@@ -4,6 +4,7 @@ using App.Commands;
 using App.EditHelpers;
 using App.Facility;
 using App.Support2;
+using App.Model;
 using Commands;
 using Dorvetec;
 using PropertyGrid;
