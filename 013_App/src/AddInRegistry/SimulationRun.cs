@@ -3965,6 +3965,8 @@ namespace AddInRegistry
 
         public TravelRequestPool ai() => GetTimeEventQueue();
 
+        internal iW au() => GetStateLogger();
+
         internal StockReserverPool aW() => GetMoveTracker();
 
         internal CandidatePool aw() => GetElementCounter();

@@ -22,7 +22,6 @@ using ProcessSteps;
 
 using Dorvetec.Engine.Materials.Storage;
 using Dorvetec.DorvetecEnums;
-using StockRequirement = App.FunctionBases.StockRequirement;
 
 namespace Logs;
 

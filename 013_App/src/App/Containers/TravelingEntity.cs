@@ -26,6 +26,9 @@ namespace App.Containers
         /// <summary>The nodes this traveler occupies.</summary>
         internal readonly List<TransferNode> nodeQueue = new List<TransferNode>();
 
+        /// <summary>The stock requirements the traveler carries; null until the first is added.</summary>
+        internal global::App.Collections.EntityStockRequirements ElementData { get; set; }
+
         private TransferNode destinationNode;
         private LinkRuntime currentLink;
         private LinkRuntime previousLink;

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+
+using App.Containers;
+using App.Inventory;
+
+namespace App.Collections;
+
+/// <summary>
+/// The stock requirements an entity carries, in the order they were added: the entity's
+/// StockRequirements functions read their quantities, and storage reservations are made for them.
+/// </summary>
+internal class EntityStockRequirements
+{
+	private readonly TravelingEntity entity;
+	private readonly List<StockRequirement> requirements = new();
+
+	internal EntityStockRequirements(TravelingEntity entity)
+	{
+		this.entity = entity;
+	}
+
+	/// <summary>
+	/// The entity the requirements belong to.
+	/// </summary>
+	public TravelingEntity A()
+	{
+		return entity;
+	}
+
+	/// <summary>
+	/// The requirements, in the order they were added.
+	/// </summary>
+	public List<StockRequirement> a()
+	{
+		return requirements;
+	}
+
+	/// <summary>
+	/// The total required quantity of all requirements.
+	/// </summary>
+	public double B()
+	{
+		double total = 0d;
+		foreach (StockRequirement requirement in requirements)
+			total += requirement.C();
+		return total;
+	}
+
+	/// <summary>
+	/// The total unreserved quantity of all requirements.
+	/// </summary>
+	public double b()
+	{
+		double total = 0d;
+		foreach (StockRequirement requirement in requirements)
+			total += requirement.c();
+		return total;
+	}
+
+	/// <summary>
+	/// Adds a requirement for a quantity of a material under an ID number.
+	/// </summary>
+	internal void A(int id, InventoryElementRunSpace material, double quantity)
+	{
+		requirements.Add(new StockRequirement(this, id, material, quantity));
+	}
+}

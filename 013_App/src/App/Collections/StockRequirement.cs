@@ -1,0 +1,66 @@
+using App.Inventory;
+
+namespace App.Collections;
+
+/// <summary>
+/// One stock requirement of an entity: a quantity of a material, under an ID number, that the
+/// entity's storage reservations are made for. The part of the quantity that no reservation
+/// covers yet is its unreserved quantity.
+/// </summary>
+internal class StockRequirement
+{
+	private readonly EntityStockRequirements holder;
+	private readonly int id;
+	private readonly InventoryElementRunSpace material;
+	private readonly double quantity;
+	private double unreservedQuantity;
+
+	internal StockRequirement(EntityStockRequirements holder, int id, InventoryElementRunSpace material, double quantity)
+	{
+		this.holder = holder;
+		this.id = id;
+		this.material = material;
+		this.quantity = quantity;
+		unreservedQuantity = quantity;
+	}
+
+	/// <summary>
+	/// The stock requirements of the entity this requirement belongs to.
+	/// </summary>
+	public EntityStockRequirements A()
+	{
+		return holder;
+	}
+
+	/// <summary>
+	/// The requirement's ID number.
+	/// </summary>
+	public int a()
+	{
+		return id;
+	}
+
+	/// <summary>
+	/// The required material.
+	/// </summary>
+	public InventoryElementRunSpace b()
+	{
+		return material;
+	}
+
+	/// <summary>
+	/// The required quantity.
+	/// </summary>
+	public double C()
+	{
+		return quantity;
+	}
+
+	/// <summary>
+	/// The part of the required quantity that is not reserved.
+	/// </summary>
+	public double c()
+	{
+		return unreservedQuantity;
+	}
+}
