@@ -329,7 +329,7 @@ namespace AddInRegistry
         private IProjection statisticsLogger;
         private int eventDepth;
         private readonly Stack<PropertyInstance> streamStack;
-        private App.FunctionBases.StockRequirement currentStockRequirement;
+        private App.Collections.StockRequirement currentStockRequirement;
 
         public static int BaseExpressionStack = 20;
         public static bool OptimizedStepsOverride = false;
@@ -3927,7 +3927,7 @@ namespace AddInRegistry
             return streamStack;
         }
 
-        internal App.FunctionBases.StockRequirement CurrentStockRequirement
+        internal App.Collections.StockRequirement CurrentStockRequirement
         {
             get
             {
@@ -4077,7 +4077,7 @@ namespace AddInRegistry
 
         public NodePool<ObjectRunSpace> DVt => ObjectRunSpaceSet;
 
-        internal App.FunctionBases.StockRequirement HWk
+        internal App.Collections.StockRequirement HWk
         {
             get => CurrentStockRequirement;
             set => CurrentStockRequirement = value;

@@ -12,7 +12,7 @@ using App.Expressions2;
 using App.Bindings;
 using App.ResourceLocations;
 using AutoCompleteProviders;
-using StockRequirement = App.FunctionBases.StockRequirement;
+using StockRequirement = App.Collections.StockRequirement;
 
 namespace Engine
 {

@@ -26,6 +26,8 @@ using Engine;
 using Resources;
 using Dorvetec.DorvetecEnums;
 
+using StockRequirement = App.FunctionBases.StockRequirement;
+
 namespace Logs;
 
 internal sealed class StockBuffer

@@ -11,6 +11,8 @@ using Engine;
 using Dorvetec.Engine.Materials.Storage;
 using Dorvetec.DorvetecEnums;
 
+using StockRequirement = App.Collections.StockRequirement;
+
 namespace App.Elements {
     /// <summary>
     /// Returns the requirement's identifier as a number.

@@ -22,7 +22,7 @@ namespace App.FunctionBases {
             get;
         }
 
-        protected abstract ExpressionValue GetValue(StockRequirement requirement, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, IRuleReporter errorReporter);
+        protected abstract ExpressionValue GetValue(App.Collections.StockRequirement requirement, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, IRuleReporter errorReporter);
 
         public abstract int NumberRequiredParameters {
             get;
@@ -37,7 +37,7 @@ namespace App.FunctionBases {
 
         public override Handle Execute(ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, ElementRunSpace elementRunSpace, ElementRunSpace reportingRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, bool flag, IRuleReporter errorReporter) {
             // The requirement lies NumberRequiredParameters + 1 slots below the top of the stack.
-            StockRequirement requirement = valueStack[stackIndex - (NumberRequiredParameters + 1)].GetStockRequirement();
+            App.Collections.StockRequirement requirement = valueStack[stackIndex - (NumberRequiredParameters + 1)].GetStockRequirement();
             if (requirement != null) {
                 // The argument array is obtained from the run-space context and handed back after
                 // use.

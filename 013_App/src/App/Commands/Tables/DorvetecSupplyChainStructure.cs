@@ -7,7 +7,6 @@ using App.Collections;
 using App.Support2;
 using App.ViewStates;
 using Logs;
-using StockRequirement = App.FunctionBases.StockRequirement;
 
 namespace App.Commands.Tables
 {
