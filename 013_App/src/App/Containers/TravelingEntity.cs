@@ -51,6 +51,9 @@ namespace App.Containers
         private bool regulatorOutput;
         private EntityLocationTransitionState locationState;
         private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
+        private global::App.Expressions2.ProcessingSegment processingSegment;
+        private global::App.Transporters.TransporterRunSpace reservedTransporter;
+        private global::App.Storage.RouterRunSpace currentRouter;
 
         public TravelingEntity(ObjectRunSpace parentObject, SimulationRun run, AttachedObjectType instance, RunSpaceManager manager)
             : base(parentObject, run, instance, manager)
@@ -234,6 +237,34 @@ namespace App.Containers
             return GetTransporter() != null;
         }
 
+        /// <summary>The transporter the traveler rides (CurrentTransporter); null when it rides none.</summary>
+        new public global::App.Transporters.TransporterRunSpace IsSizeBindingPending() => GetTransporter();
+
+        /// <summary>The transporter reserved to pick the traveler up (ReservedTransporter); null when none is.</summary>
+        new public global::App.Transporters.TransporterRunSpace IsParentCostCenterStale() => reservedTransporter;
+
+        /// <summary>Reserves the given transporter to pick the traveler up.</summary>
+        public void A(global::App.Transporters.TransporterRunSpace transporter)
+        {
+            reservedTransporter = transporter;
+        }
+
+        /// <summary>The processing segment the traveler is in; null when it is in none.</summary>
+        new public global::App.Expressions2.ProcessingSegment NeedsDefaultCostCenter() => processingSegment;
+
+        public void A(global::App.Expressions2.ProcessingSegment segment)
+        {
+            processingSegment = segment;
+        }
+
+        /// <summary>The router of the routing group that holds the traveler (CurrentRoutingGroup); null when none does.</summary>
+        new public global::App.Storage.RouterRunSpace ExecuteOnRunEnding() => currentRouter;
+
+        public void A(global::App.Storage.RouterRunSpace router)
+        {
+            currentRouter = router;
+        }
+
         /// <summary>A station turned the traveler away: it is the last station the traveler balked at entering.</summary>
         public void OnBalked(Station2 station)
         {
@@ -413,7 +444,7 @@ namespace App.Containers
         /// True once the traveler's destroy has begun: the pending flag NotifyDestroying sets first
         /// (see Agent2.NotifyDestroying).
         /// </summary>
-        public bool IsDestroyPending() => IsSizeBindingPending();
+        public bool IsDestroyPending() => base.IsSizeBindingPending();
 
         /// <summary>True once the traveler has been destroyed, until it is initialized again.</summary>
         public bool IsDestroyed() => destroyed;
