@@ -54,11 +54,21 @@ namespace App.Containers
         private global::App.Expressions2.ProcessingSegment processingSegment;
         private global::App.Transporters.TransporterRunSpace reservedTransporter;
         private global::App.Storage.RouterRunSpace currentRouter;
+        private readonly global::App.FunctionBases.QueueItem<EdgeNode> leadingEdgeItem = new global::App.FunctionBases.QueueItem<EdgeNode>();
+        private readonly global::App.FunctionBases.QueueItem<EdgeNode> trailingEdgeItem = new global::App.FunctionBases.QueueItem<EdgeNode>();
 
         public TravelingEntity(ObjectRunSpace parentObject, SimulationRun run, AttachedObjectType instance, RunSpaceManager manager)
             : base(parentObject, run, instance, manager)
         {
+            leadingEdgeItem.A(new EdgeNode(this, TravelerEdgeType.LeadingEdge));
+            trailingEdgeItem.A(new EdgeNode(this, TravelerEdgeType.TrailingEdge));
         }
+
+        /// <summary>The item of the traveler's leading edge in the movement queue of its head link.</summary>
+        new public global::App.FunctionBases.QueueItem<EdgeNode> GetIsInitialized() => leadingEdgeItem;
+
+        /// <summary>The item of the traveler's trailing edge in the movement queue of its tail link.</summary>
+        new public global::App.FunctionBases.QueueItem<EdgeNode> ApplyPendingCostTransfers() => trailingEdgeItem;
 
         /// <summary>
         /// Where the traveler is: unlike a plain agent, always in free space, a traveler is at a node,
