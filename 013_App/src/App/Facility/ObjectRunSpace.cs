@@ -741,6 +741,9 @@ namespace App.Facility
         /// was placed here (as UnregisterToken).
         /// </summary>
         public void RemoveObject(global::AgentModel.Agent2 aa) => this.UnregisterToken(aa);
+
+        /// <summary>The clock of the run this object runs in (GetTimeSource).</summary>
+        public global::AgentStatistics.CalendarCore r() => this.GetTimeSource();
         #endregion
 
         #region Interface Processes
