@@ -253,6 +253,8 @@ namespace App.Containers
         /// <summary>The transporter reserved to pick the traveler up (ReservedTransporter); null when none is.</summary>
         new public global::App.Transporters.TransporterRunSpace IsParentCostCenterStale() => reservedTransporter;
 
+        public global::App.Transporters.TransporterRunSpace GetAssignedTransporter() => IsParentCostCenterStale();
+
         /// <summary>Reserves the given transporter to pick the traveler up.</summary>
         public void A(global::App.Transporters.TransporterRunSpace transporter)
         {
