@@ -3,12 +3,20 @@ using System.Collections.Generic;
 using AgentPopulations;
 using AgentStatistics;
 using App.Drawing;
+using App.Elements;
 using App.Facility;
+using App.FunctionBases;
+using App.Model;
 using App.ModelHelper;
+using App.Properties;
+using App.Tables;
 using App.Tokens;
+using AutoCompleteProviders;
 using Displays;
 using PropertyGrid;
+using ValueProviders;
 using ChangeKind = AgentPopulations.ChangeKind;
+using WorkSchedule = App.Experimentation.WorkSchedule;
 
 namespace AgentModel
 {
@@ -82,6 +90,53 @@ namespace AgentModel
 		{
 			return element.GetGridObjectInstanceName();
 		}
+
+		public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
+		{
+			return element.GetGridPropertyItemList(items, context);
+		}
+
+		#region IDisplayContainer
+
+		/// <summary>The graphic is taken out through the view that holds it.</summary>
+		public void Delete(ChangeKind changeOwner)
+		{
+			((ChangeKind)view).B(this, ChangeKind.RemoveKind.EFX);
+		}
+
+		/// <summary>
+		/// There are no handles; the graphic follows its object's location and size.
+		/// </summary>
+		public List<ILinkNode> Handles
+		{
+			get
+			{
+				return null;
+			}
+		}
+
+		public IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind displayOwner, DisplayRole role, AldaLix.Vector3 offset)
+		{
+			return new SymbolGraphics(this, scene, displayOwner, role, offset);
+		}
+
+		/// <summary>
+		/// The box the object's size takes round its location: width along x, height up from the
+		/// floor along y, length along z, as a symbol is scaled to an object's size.
+		/// </summary>
+		public AldaLix.AxisAlignedBox BoundingBox
+		{
+			get
+			{
+				GalteZa.FacilitySize size = element.Size;
+				AldaLix.Vector3 half = new AldaLix.Vector3(size.Width / 2, 0, size.Length / 2);
+				AldaLix.AxisAlignedBox box = new AldaLix.AxisAlignedBox();
+				box.SetExtents(Position - half, Position + half + new AldaLix.Vector3(0, size.Height, 0));
+				return box;
+			}
+		}
+
+		#endregion IDisplayContainer
 
 		#region Looks
 
@@ -218,5 +273,107 @@ namespace AgentModel
 		}
 
 		#endregion Attached symbols
+
+		#region Parent object changes
+
+		/// <summary>
+		/// The graphic holds no expressions of its own, so these calls leave it as it is: its
+		/// object's values are told by the model, and its attached symbols, which the view holds
+		/// too, by the view.
+		/// </summary>
+		public void Refresh(ReferenceKind kind)
+		{
+		}
+
+		public void UpdateForParentObjectPropertyChange(PropertyDefinition property, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectStateChange(StateVariable2 state, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectEventChange(EventDefinition eventDefinition, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectMemberElementChange(Element memberElement, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectListChange(ListDefinition list, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectListTupleChange(ListDefinition list, TableRow row, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectTableChange(Table2 table, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectTableColumnChange(Table2 table, PropertyDefinition column, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectTableKeyChange(Table2 table, TableRow row, PropertyInstance key, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectWorkScheduleChange(WorkSchedule schedule, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectDayPatternChange(DayPattern2 dayPattern, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectLookupTableChange(UserFunctionTable lookupTable, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectRateTableChange(RateTable rateTable, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectNeuralNetworkModelChange(NeuralNetworkModel model, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectTokenDefinitionChange(TokenDefinition token, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectTransferPointChange(ExternalNode node, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentObjectInputParameterChange(InputParameter2 parameter, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void UpdateForParentElementFunctionHasDuplicateName(string name)
+		{
+		}
+
+		public void UpdateForParentObjectLibraryDefinitionChange(FacilityModel library, PropertyGrid.ChangeKind change)
+		{
+		}
+
+		public void CollectReferencedObjects(IReferenceCollector collector)
+		{
+		}
+
+		#endregion Parent object changes
+
 	}
 }
