@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using AddInRegistry;
 using AgentPopulations;
 using AgentStatistics;
 using App.Containers;
+using App.Drawing;
+using App.ModelHelper;
 using App.Tokens;
 using Displays;
 using ValueProviders;
@@ -43,6 +46,41 @@ namespace AgentModel
 				return link;
 			}
 		}
+
+		#region IDisplayContainer
+
+		/// <summary>The graphic is taken out through the view that holds it.</summary>
+		public void Delete(ChangeKind changeOwner)
+		{
+			((ChangeKind)view).B(this, ChangeKind.RemoveKind.EFX);
+		}
+
+		/// <summary>
+		/// There are no handles; the graphic follows its link's points.
+		/// </summary>
+		public List<ILinkNode> Handles
+		{
+			get
+			{
+				return null;
+			}
+		}
+
+		/// <summary>The box round the link's begin node, interior points and end node.</summary>
+		public AldaLix.AxisAlignedBox BoundingBox
+		{
+			get
+			{
+				AldaLix.AxisAlignedBox box = new AldaLix.AxisAlignedBox();
+				foreach (Engine.Location2 point in link.AllPoints())
+				{
+					box.Merge(GeometryConverter.FromEqVector(point));
+				}
+				return box;
+			}
+		}
+
+		#endregion IDisplayContainer
 
 		#region IBreakpointable
 
