@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using AgentPopulations;
 using AgentStatistics;
 using App.Adapters;
+using App.ModelHelper;
+using Presentation;
 using Displays;
 using AldaLix;
 
@@ -12,6 +15,37 @@ namespace App.Drawing
     /// </summary>
     internal class IStaticSymbol : IDisplayContainer, IPositionedObject, IXmlPersistable
     {
+        /// <summary>
+        /// What the display of a placed symbol reads from the graphic it shows the symbol for: where
+        /// and how it stands, the path it follows, and the materials of its surfaces.
+        /// </summary>
+        internal interface ISymbolLayout
+        {
+            Vector3 Location { get; }
+
+            /// <summary>The vertices the symbol is laid along; null when it follows no path.</summary>
+            List<Vector3> Vertices { get; }
+
+            IDisplayContainer NotifyObject { get; }
+
+            Vector3 RotationDirection { get; }
+
+            Quaternion RotationOrientation { get; }
+
+            /// <summary>Whether the symbol follows a path (Vertices) rather than its own placement.</summary>
+            bool UseLocalParameters { get; }
+
+            bool IsAnimated { get; }
+
+            IEnumerable<SurfaceAddress> SurfaceMaterials { get; }
+
+            SymbolDefinition SymbolData { get; }
+
+            Vector3 SymbolScale { get; }
+
+            void UpdateMaterials(IDisplayStaticFormation graphic, IModelScene scene, IDisplayInstance display);
+        }
+
         private readonly ChangeKind owner;
         private readonly ModelContext context;
         private Vector3 center;
@@ -54,6 +88,43 @@ namespace App.Drawing
         {
             center += delta;
             owner.NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+        }
+
+        /// <summary>The instance is taken out through the container that holds it.</summary>
+        public void Delete(ChangeKind changeOwner)
+        {
+            owner.B(this, ChangeKind.RemoveKind.EFX);
+        }
+
+        /// <summary>
+        /// There are no handles, so the instance can only be moved as a whole.
+        /// </summary>
+        public List<ILinkNode> Handles
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The symbol's width (x), height (y, up from the floor) and depth (z) round the center; an
+        /// instance with no symbol takes one unit scale each side of the center.
+        /// </summary>
+        public AxisAlignedBox BoundingBox
+        {
+            get
+            {
+                AxisAlignedBox box = new AxisAlignedBox();
+                if (symbol == null)
+                {
+                    box.SetExtents(center - Vector3.UNIT_SCALE, center + Vector3.UNIT_SCALE);
+                    return box;
+                }
+                Vector3 half = new Vector3(symbol.GetWidth() / 2, 0, symbol.GetDepth() / 2);
+                box.SetExtents(center - half, center + half + new Vector3(0, symbol.GetHeight(), 0));
+                return box;
+            }
         }
 
         public Vector3 Position

@@ -10,6 +10,7 @@ using AgentModel;
 using App.Adapters;
 using App.Expressions;
 using App.Tokens;
+using StaticSymbolDefinition = App.Drawing.IStaticSymbol;
 
 
 namespace App.Drawing
