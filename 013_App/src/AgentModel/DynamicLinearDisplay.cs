@@ -248,7 +248,7 @@ namespace AgentModel
             base.DestroyGraphics(parentGroup);
         }
 
-        public override IEnumerable<IDisplayInstance> ChildDisplays
+        public override IEnumerable<IDisplayInstance> ChildGraphics
         {
             get
             {
