@@ -86,6 +86,16 @@ namespace AgentModel
 			}
 		}
 
+		public string GetGridObjectClassName()
+		{
+			return element.GetGridObjectClassName();
+		}
+
+		public string GetGridObjectDescription()
+		{
+			return element.GetGridObjectDescription();
+		}
+
 		public string GetGridObjectInstanceName()
 		{
 			return element.GetGridObjectInstanceName();
