@@ -154,6 +154,9 @@ namespace App.ResourceLogs {
             return controller;
         }
 
+        // The name the view registries call for the controller.
+        protected global::Commands.ProjectController B() => GetViewContainer();
+
         public EnumSelectorBase(global::Commands.ProjectController aa) {
             controller = aa;
         }

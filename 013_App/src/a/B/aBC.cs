@@ -99,6 +99,9 @@ namespace App.Commands{
 			return listView;
 		}
 		public IItemSelector<T0> GetViewState() => this.ac();
+		// The names the views and the controller call for the attached selector.
+		public IItemSelector<T0> GetTreeView() => this.ac();
+		public IItemSelector<T0> GetSelectionControl() => this.ac();
 		/// <summary>
 		/// Attaching a view builds the wrapper list; detaching disposes it, so it is rebuilt on the
 		/// next attach. The stored selection is then pushed to the new view.
@@ -115,6 +118,7 @@ namespace App.Commands{
 				listView.SelectItem(selectedItem);
 			}
 		}
+		public void SetSelector(IItemSelector<T0> view) => this.A(view);
 		private void OnListChanged(object sender, ListChangedEventArgs e) {
 			T0 nextItem;
 			ListChangedType list_change_type = e.ListChangedType;
