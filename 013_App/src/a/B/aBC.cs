@@ -249,6 +249,15 @@ namespace App.Commands{
 		public void c(Action<Rm> handler) {
 			ViewStateRestored -= handler;
 		}
+		// The names the list controls subscribe under: asked to capture their group state, and to apply it.
+		public event Action<Rm> RefreshTreeViewRequired {
+			add { this.A(value); }
+			remove { this.a(value); }
+		}
+		public event Action<Rm> SelectTreeNodeRequired {
+			add { this.C(value); }
+			remove { this.c(value); }
+		}
 		/// <summary>
 		/// Captures the current view state now and reapplies it when the returned scope is
 		/// disposed.
