@@ -721,7 +721,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         // Only tables whose import binding uses the same add-in as the chosen binding are
         // imported; tables without a binding never match a non-null add-in.
         IEnumerable<Table2> binaryDependentTables =
-            GetTables().Where(aAfk => aAfk.ImportBinding?.AddIn == fileBinding.AddIn);
+            GetTables().Where<Table2>(aAfk => aAfk.ImportBinding?.AddIn == fileBinding.AddIn);
 
         string? importErrorMsg =
             ImportTables(shouldAskForFullImport, binaryDependentTables
