@@ -58,6 +58,7 @@ namespace App.Commands{
 		public ProjectController GetController() => this.ab();
 		public ProjectController GetProjectController() => this.ab();
 		public ProjectController GetApp() => this.ab();
+		public ProjectController GetProject() => this.ab();
 		public ProjectController Controller => this.ab();
 		protected abstract string XmlViewStateElementName { get; }
 		protected virtual bool DoGlobalSelection => true;
@@ -102,6 +103,7 @@ namespace App.Commands{
 		// The names the views and the controller call for the attached selector.
 		public IItemSelector<T0> GetTreeView() => this.ac();
 		public IItemSelector<T0> GetSelectionControl() => this.ac();
+		public IItemSelector<T0> GetItemsGrid() => this.ac();
 		/// <summary>
 		/// Attaching a view builds the wrapper list; detaching disposes it, so it is rebuilt on the
 		/// next attach. The stored selection is then pushed to the new view.
@@ -202,6 +204,7 @@ namespace App.Commands{
 			return true;
 		}
 		public bool RenameItem(T0 item, string newName, ref string error) => this.A(item, newName, ref error);
+		public bool ValidateRename(T0 item, string newName, ref string error) => this.A(item, newName, ref error);
 		public virtual IEnumerable<object> SelectedObjects => new List<object> { this.aC() };
 		public PropertyGridContext SelectionContext => this.ObjectSelectionContext;
 		public virtual string Description => null;
