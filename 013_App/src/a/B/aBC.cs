@@ -58,6 +58,7 @@ namespace App.Commands{
 		public ProjectController GetController() => this.ab();
 		public ProjectController GetProjectController() => this.ab();
 		public ProjectController GetApp() => this.ab();
+		public ProjectController GetProject() => this.ab();
 		public ProjectController Controller => this.ab();
 		protected abstract string XmlViewStateElementName { get; }
 		protected virtual bool DoGlobalSelection => true;
@@ -99,6 +100,10 @@ namespace App.Commands{
 			return listView;
 		}
 		public IItemSelector<T0> GetViewState() => this.ac();
+		// The names the views and the controller call for the attached selector.
+		public IItemSelector<T0> GetTreeView() => this.ac();
+		public IItemSelector<T0> GetSelectionControl() => this.ac();
+		public IItemSelector<T0> GetItemsGrid() => this.ac();
 		/// <summary>
 		/// Attaching a view builds the wrapper list; detaching disposes it, so it is rebuilt on the
 		/// next attach. The stored selection is then pushed to the new view.
@@ -115,6 +120,7 @@ namespace App.Commands{
 				listView.SelectItem(selectedItem);
 			}
 		}
+		public void SetSelector(IItemSelector<T0> view) => this.A(view);
 		private void OnListChanged(object sender, ListChangedEventArgs e) {
 			T0 nextItem;
 			ListChangedType list_change_type = e.ListChangedType;
@@ -198,6 +204,7 @@ namespace App.Commands{
 			return true;
 		}
 		public bool RenameItem(T0 item, string newName, ref string error) => this.A(item, newName, ref error);
+		public bool ValidateRename(T0 item, string newName, ref string error) => this.A(item, newName, ref error);
 		public virtual IEnumerable<object> SelectedObjects => new List<object> { this.aC() };
 		public PropertyGridContext SelectionContext => this.ObjectSelectionContext;
 		public virtual string Description => null;
@@ -244,6 +251,15 @@ namespace App.Commands{
 		}
 		public void c(Action<Rm> handler) {
 			ViewStateRestored -= handler;
+		}
+		// The names the list controls subscribe under: asked to capture their group state, and to apply it.
+		public event Action<Rm> RefreshTreeViewRequired {
+			add { this.A(value); }
+			remove { this.a(value); }
+		}
+		public event Action<Rm> SelectTreeNodeRequired {
+			add { this.C(value); }
+			remove { this.c(value); }
 		}
 		/// <summary>
 		/// Captures the current view state now and reapplies it when the returned scope is
