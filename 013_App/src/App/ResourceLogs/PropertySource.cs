@@ -3,6 +3,7 @@ using System.ComponentModel;
 using AddInRegistry;
 using App.Commands;
 using App.EditHelpers;
+using App.ListViews;
 using App.Model;
 using Commands;
 using Dorvetec;
