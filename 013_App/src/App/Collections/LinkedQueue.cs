@@ -447,6 +447,9 @@ namespace App.Collections
 
 			public readonly QueueItem<T0> Current => current;
 
+			/// <summary>The enumerator itself, so a queue's Enumerate() can be walked with foreach.</summary>
+			public QueueEnumerator GetEnumerator() => this;
+
 			private void SetCurrent(QueueItem<T0> nd)
 			{
 				current = nd;
