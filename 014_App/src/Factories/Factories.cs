@@ -65,7 +65,7 @@ namespace Factories
         List<ResultFactory> Factories { get; }
     }
 
-    public interface IValueLookup
+    internal interface IValueLookup
     {
         string[] GetValuesUnder(ElementContainer container);
     }

@@ -150,7 +150,7 @@ namespace ProcessSteps
         ISequenceBuilder TallyTimeBetween(string tallyName, string numberOfObservations = null);
     }
 
-    public interface ITimedValue
+    internal interface ITimedValue
     {
         public System.DateTime Start
         {
@@ -645,7 +645,7 @@ namespace Buffering
         public const double FineTolerance = 1E-12;
     }
 
-    public interface IExpressionSource
+    internal interface IExpressionSource
     {
         public string Name
         {
@@ -672,19 +672,19 @@ namespace Buffering
 
 namespace CollectionWrappers
 {
-    public delegate Licensing.ExpressionNumber ItemSelector(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace);
+    internal delegate Licensing.ExpressionNumber ItemSelector(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace);
     internal delegate double ValueSelector(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace);
-    public delegate Licensing.ExpressionNumber ItemSelectorFromToken(global::App.Model.StateRunSpace value);
+    internal delegate Licensing.ExpressionNumber ItemSelectorFromToken(global::App.Model.StateRunSpace value);
     internal delegate double ValueSelectorFromToken(global::App.Model.StateRunSpace value);
-    public delegate Licensing.ExpressionNumber ItemFunctionWithArgs(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
+    internal delegate Licensing.ExpressionNumber ItemFunctionWithArgs(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
     internal delegate double ValueFunctionWithArgs(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
-    public delegate Licensing.ExpressionNumber ItemFunctionFromTokenWithArgs(global::App.Model.StateRunSpace value, Licensing.ExpressionNumber[] arguments);
+    internal delegate Licensing.ExpressionNumber ItemFunctionFromTokenWithArgs(global::App.Model.StateRunSpace value, Licensing.ExpressionNumber[] arguments);
     internal delegate double ValueFunctionFromTokenWithArgs(global::App.Model.StateRunSpace value, Licensing.ExpressionNumber[] arguments);
 }
 
 namespace EntityBehaviors
 {
-    public interface IObjectReferenceVisitor
+    internal interface IObjectReferenceVisitor
     {
         void ObjectReferenced(global::App.Facility.FacilityModel referencedObject);
     }
@@ -849,7 +849,7 @@ namespace EntityBehaviors
 
 namespace Numeric
 {
-    public interface IErrorReporter
+    internal interface IErrorReporter
     {
         void ReportError(string message, ObjectRuntime.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject, global::App.Elements.ElementRunSpace context);
         public Licensing.aL ExpressionEvaluator
@@ -859,9 +859,9 @@ namespace Numeric
 
     }
 
-    public delegate void ErrorHandler(global::App.Model.StateRunSpace value);
+    internal delegate void ErrorHandler(global::App.Model.StateRunSpace value);
 
-    public interface IValueComparer<TValue> : System.Collections.Generic.IEqualityComparer<TValue>
+    internal interface IValueComparer<TValue> : System.Collections.Generic.IEqualityComparer<TValue>
     {
         TValue FromExpressionResult(TValue current, Licensing.ExpressionNumber result, int index, global::App.Model.StateRunSpace owner);
         Licensing.ExpressionNumber ToExpressionResult(TValue value, int index, global::App.Model.StateRunSpace owner);

@@ -7,7 +7,7 @@ using Destination = App.Facility.ObjectRunSpace;
 
 namespace App.Resolving
 {
-    public class Resolver : ResolverBase
+    internal class Resolver : ResolverBase
     {
         public Resolver(ResolverContext y, ProcessItem z)
             : base(y, z)
