@@ -115,6 +115,8 @@ namespace App.Model
             }
         }
 
+        public void SetDescription(string value) => Description = value;
+
         /// <summary>Called after the definition's description changed.</summary>
         protected virtual void OnDescriptionChanged()
         {
