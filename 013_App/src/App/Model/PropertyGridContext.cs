@@ -47,6 +47,10 @@ namespace App.Model
 
         public PropertyDefinitionSet dVV => properties;
 
+        public PropertyDefinitionSet StepPropertyInfos => properties;
+
+        public PropertyDefinitionSet GetInstancePropertyList() => properties;
+
         public PropertyDefinitionSet GetPropertyDefinitions() => properties;
 
         public PropertyDefinitionSet PropertyDefinitions => properties;
