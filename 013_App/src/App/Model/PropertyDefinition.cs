@@ -398,6 +398,9 @@ namespace App.Model
 
         public PropertyDefinitionSet duy => Owner;
 
+        /// <summary>The model context of the object whose definitions hold this one (null while it is in no set).</summary>
+        public AgentStatistics.ModelContext HwY => Owner?.Owner?.ModelContext;
+
         public PropertyDefinitionSet DefinitionSet => Owner;
 
         /// <summary>True when the given definition defines this property itself (it is in that definition's own set, not inherited).</summary>
