@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AddInRegistry;
 using AgentPopulations;
 using AgentStatistics;
@@ -64,6 +65,14 @@ namespace AgentModel
 			{
 				return null;
 			}
+		}
+
+		/// <summary>A link line through the link's points (moved by the offset).</summary>
+		public IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind displayOwner, DisplayRole role, AldaLix.Vector3 offset)
+		{
+			ILinkConnector line = scene.CreateLinkLine();
+			line.Object = this;
+			return new ElementDisplay(this, line, offset, at => line.SetVertices(link.AllPoints().Select(point => GeometryConverter.FromEqVector(point) + at).ToList()));
 		}
 
 		/// <summary>The box round the link's begin node, interior points and end node.</summary>

@@ -96,6 +96,20 @@ namespace App.Drawing
             owner.B(this, ChangeKind.RemoveKind.EFX);
         }
 
+        /// <summary>The instance's symbol formation in a group at its center (plus the offset).</summary>
+        public IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind displayOwner, DisplayRole role, Vector3 offset)
+        {
+            IDisplayTransform group = scene.CreateGroup();
+            IDisplayStaticFormation reference = scene.CreateStaticFormationReference();
+            group.Object = this;
+            group.Add(reference);
+            return new ElementDisplay(this, group, offset, at =>
+            {
+                reference.StaticFormation = symbol?.GetOrCreateFormation(scene);
+                group.MoveTo(center + at);
+            });
+        }
+
         /// <summary>
         /// There are no handles, so the instance can only be moved as a whole.
         /// </summary>
