@@ -106,6 +106,19 @@ namespace AgentModel
 			return element.GetGridPropertyItemList(items, context);
 		}
 
+		/// <summary>The graphic is saved as its object's element.</summary>
+		public void WriteToXml(System.Xml.XmlWriter writer, ModelWriter context)
+		{
+			element.WriteElementXml(writer, context);
+		}
+
+		/// <summary>
+		/// Reads nothing: ObjectView read the object's element when it made the graphic for the object.
+		/// </summary>
+		public void ReadFromXml(System.Xml.XmlReader reader, ModelReader context)
+		{
+		}
+
 		#region IDisplayContainer
 
 		/// <summary>The graphic is taken out through the view that holds it.</summary>

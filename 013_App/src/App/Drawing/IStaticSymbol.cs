@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.Xml;
 using AgentPopulations;
 using AgentStatistics;
 using App.Adapters;
 using App.ModelHelper;
+using Parsing;
 using Presentation;
 using Displays;
 using AldaLix;
@@ -139,6 +141,30 @@ namespace App.Drawing
                 box.SetExtents(center - half, center + half + new Vector3(0, symbol.GetHeight(), 0));
                 return box;
             }
+        }
+
+        /// <summary>The element GraphicsContainer reads a placed symbol from.</summary>
+        public const string ElementName = "SymbolInstance";
+
+        /// <summary>Writes the center and, when the instance shows a symbol, the symbol's reference.</summary>
+        public void WriteToXml(XmlWriter writer, ModelWriter context)
+        {
+            writer.WriteStartElement(ElementName);
+            XmlHelper.a(writer, "Center", GeometryConverter.FormatVector(center));
+            symbol?.WriteReference(writer, context);
+            writer.WriteEndElement();
+        }
+
+        public void ReadFromXml(XmlReader reader, ModelReader context)
+        {
+            XmlHelper.A(reader, ElementName, attributes =>
+            {
+                string centerText = attributes.GetAttribute("Center");
+                if (!string.IsNullOrEmpty(centerText))
+                {
+                    center = GeometryConverter.ParseVector(centerText);
+                }
+            }, child => SymbolDefinition.ReadReference(child, context, null, read => symbol = read));
         }
 
         public Vector3 Position
