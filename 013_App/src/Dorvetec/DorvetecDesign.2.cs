@@ -48,6 +48,7 @@ using DevExpress.XtraBars.Ribbon.Gallery;
 using DevExpress.XtraEditors;
 using Engine;
 using Npgsql;
+using OgreBindingInterfaces;
 using Parsing;
 using Resources;
 using Dorvetec.Subdermal;
@@ -97,7 +98,7 @@ namespace Dorvetec
 			using (ModelContext kh = new ModelContext())
 			{
 				// Records the current (UI) thread's managed id in the release options.
-				ReleaseOptions.Create(kh).SetEnabled(Thread.CurrentThread.ManagedThreadId);
+				ReleaseOptions.Create(kh).SetMaxCount(Thread.CurrentThread.ManagedThreadId);
 
 				ExportSettings ep = ExportSettings.GetInstance(kh);
 				ep.SetInitialized(true);
@@ -497,7 +498,7 @@ namespace Dorvetec
 
 			commandExtender.SetCommand(propertyGridControl, DorvetecCommand.EnablePropertyGrid);
 
-			var paa = new ViewManager(SetStatusText, SetOutputText, SetErrorText, SetLibraryText, SetProgressText, SetPropertiesText, TrackControlShown, TrackControlHidden, traceView, chartView, messagePanel, propertyGrid, toolboxPanel, propertyPanel, objectTree, documentView, statusProgress, navigatorPanel, SetNavigatorText, instance);
+			var paa = new ViewManager(SetStatusText, SetOutputText, SetErrorText, SetLibraryText, SetProgressText, SetPropertiesText, TrackControlShown, TrackControlHidden, traceView, chartView, messagePanel, propertyGrid, toolboxPanel, propertyPanel, objectTree, documentView, statusProgress, notificationBar, SetNavigatorText, instance);
 			statusPanel.ClosingPanel += OnPanelClosing;
 			ribbonControl.Manager.ItemPress += CommitActiveEditor;
 			ribbonControl.Manager.ShortcutItemClick += HandleShortcutItemClick;
@@ -748,6 +749,39 @@ namespace Dorvetec
 		}
 
 		private readonly CancellationTokenSource cancellationTokenSource;
+
+		/// <summary>
+		/// Holds the Ogre plug-in set-up the constructor makes, so the mesh importer can ask it for
+		/// the plug-in later.
+		/// </summary>
+		private sealed class PluginSetupContext
+		{
+			public OgrePluginSetup PluginSetup;
+
+			internal IOgrePlugin CreatePlugin()
+			{
+				return PluginSetup.Plugin;
+			}
+		}
+
+		private sealed class DelegateCache
+		{
+			public static readonly DelegateCache Instance = new DelegateCache();
+
+			public static SendOrPostCallback uiCallback;
+
+			public static Func<FileSystemInfo, DateTime> getLastWriteTime;
+
+			internal void LogException(object state)
+			{
+				currentController.ReportException(state as Exception);
+			}
+
+			internal DateTime GetLastWriteTime(FileSystemInfo info)
+			{
+				return info.LastWriteTime;
+			}
+		}
 
 		private readonly List<Task> pendingTasks;
 

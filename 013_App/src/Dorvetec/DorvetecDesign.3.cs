@@ -63,7 +63,7 @@ namespace Dorvetec
          Color critical = SkinColors.GetCriticalColor();
          Color highlight = SkinColors.GetHighlightColor();
          RibbonStaticItemBinding.SetColors(controlText, information, question, warning, critical);
-         themeColors.SetColors(controlText, information, question, warning, critical, highlight);
+         notificationBar.SetColors(controlText, information, question, warning, critical, highlight);
          bool hasCustomPalettes = SkinColors.GetSkin().CustomSvgPalettes.Count > 0;
          svgPaletteItem.Visibility = hasCustomPalettes ? BarItemVisibility.Always : BarItemVisibility.Never;
       }
@@ -416,7 +416,7 @@ namespace Dorvetec
          bool openInNewWindow = false;
          if (commandLine.Length >= 2)
          {
-            IEnumerable<string> args = SequenceHelper.Skip(commandLine, 1);
+            IEnumerable<string> args = SequenceHelper.FromIndex(commandLine, 1);
             commandLineFile = args.FirstOrDefault(path => File.Exists(path));
             initialized = args.Any(HasShowDocumentationFlag);
             // A headless run needs an existing file among the arguments; otherwise it is turned
@@ -426,8 +426,8 @@ namespace Dorvetec
          }
 
          string statisticsFile = CommandLineArgs.GetValue("-count-the-things");
-         // Statistics mode appends one CSV-style line per runner (file, runner, fired, checked,
-         // passed, failed) and exits with code 0 before any window state is restored, even if
+         // Statistics mode appends one CSV-style line per runner (file, runner, process steps,
+         // elements, resource logic items, table items) and exits with code 0 before any window state is restored, even if
          // opening failed.
          if (statisticsFile != null && commandLineFile != null)
          {
@@ -437,8 +437,8 @@ namespace Dorvetec
                {
                   foreach (ExperimentRunner runner in sessionManager.GetProjectContext().GetProject().Runners)
                   {
-                     RuleStats stats = runner.GetStatistics().GetRuleStats();
-                     string[] values = new string[] { sessionManager.GetProjectContext().GetFileName(), runner.Name, stats.FiredCount.ToString(), stats.CheckedCount.ToString(), stats.PassedCount.ToString(), stats.FailedCount.ToString() };
+                     RuleStats stats = runner.GetFacilityModel().GetDataView();
+                     string[] values = new string[] { sessionManager.GetProjectContext().GetFileName(), runner.Name, stats.Cpr.ToString(), stats.CpS.ToString(), stats.Cps.ToString(), stats.CpT.ToString() };
                      writer.WriteLine(string.Join(", ", values));
                   }
                }
@@ -515,12 +515,12 @@ namespace Dorvetec
          WindowLayout.SetMaximized(Settings.Default.ExpressionEditorPinnedState);
 
          var autoComplete = new AutoCompleteProvider(null, sessionManager);
-         autoComplete.SetScope(AutoCompleteProvider.CompletionScope.Objects);
-         autoComplete.SetScopeAllowed(false);
-         autoComplete.SetScope(AutoCompleteProvider.CompletionScope.Properties);
-         autoComplete.SetScopeAllowed(false);
-         autoComplete.SetScope(AutoCompleteProvider.CompletionScope.Methods);
-         autoComplete.SetScopeAllowed(false);
+         autoComplete.Scope = AutoCompleteProvider.CompletionScope.Objects;
+         autoComplete.ScopeAllowed = false;
+         autoComplete.Scope = AutoCompleteProvider.CompletionScope.Properties;
+         autoComplete.ScopeAllowed = false;
+         autoComplete.Scope = AutoCompleteProvider.CompletionScope.Methods;
+         autoComplete.ScopeAllowed = false;
          loadCompleted = true;
 
          // Batch mode exit codes are 0 when all runs succeed, -1 when a run fails, and -2 when the

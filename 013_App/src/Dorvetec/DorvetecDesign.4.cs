@@ -252,6 +252,29 @@ namespace Dorvetec
 				action();
 			}));
 		}
+		private void WriteConsoleLine(string text)
+		{
+			Console.WriteLine(text);
+		}
+		private void WriteConsoleError(string text)
+		{
+			Console.Error.WriteLine(text);
+		}
+		/// <summary>
+		/// A recent project opens only once the open project may be closed.
+		/// </summary>
+		private async void OpenRecentProject(string projectPath)
+		{
+			if (this.sessionManager.CanCloseProject())
+				await this.sessionManager.LoadProjectAsync(projectPath, true);
+		}
+		/// <summary>
+		/// A recent place opens the project file dialog in that folder.
+		/// </summary>
+		private async void OpenRecentFolder(string folderPath)
+		{
+			await this.sessionManager.OpenFileAsync(folderPath);
+		}
 		private void OnItemClicked(object sender, ItemClickEventArgs e)
 		{
 			this.ResetQuickAccessToolbar();
