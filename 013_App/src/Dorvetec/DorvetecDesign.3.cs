@@ -341,7 +341,7 @@ namespace Dorvetec
             {
                foreach (BarBaseButtonItem item in ribbonControl.Items.OfType<BarBaseButtonItem>())
                {
-                  if (commandCatalog.GetCommand(item) == command)
+                  if (commandExtender.GetCommand(item) == command)
                   {
                      foundItemsMapping.Add(item);
                      break;

@@ -75,6 +75,22 @@ namespace App.Editors
 
         public void SetDorvetecCommand(Component component, DorvetecCommand command) => this.SetCommand(component, command);
 
+        /// <summary>
+        /// The command the component is bound to; the default command when it is bound to none.
+        /// </summary>
+        public DorvetecCommand GetCommand(Component component)
+        {
+            foreach (var binding in this.bindings)
+            {
+                if (binding.Key == component)
+                {
+                    return binding.Value;
+                }
+            }
+
+            return default;
+        }
+
         public void A(Component component, DorvetecCommand command) => this.SetCommand(component, command);
 
         protected override void Dispose(bool disposing)
