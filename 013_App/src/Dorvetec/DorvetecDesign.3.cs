@@ -613,7 +613,7 @@ namespace Dorvetec
             page = facilityPage;
          else if (view is ProcessView)
             page = processesPage;
-         else if (view is Dorvetec.Controls.ElementsView)
+         else if (view is ElementsView)
             page = elementsPage;
          else if (view is TokensView)
             page = tokensPage;
