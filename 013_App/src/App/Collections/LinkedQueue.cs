@@ -64,6 +64,8 @@ namespace App.Collections
 			return this.ranking;
 		}
 
+		public QueueRanking A() => Ranking();
+
 		private void SetRanking(QueueRanking value)
 		{
 			this.ranking = value;
@@ -90,6 +92,8 @@ namespace App.Collections
 			return head;
 		}
 
+		public QueueItem<T0> B() => First();
+
 		/// <summary>
 		/// Tail of queue, the last element.
 		/// </summary>
@@ -97,6 +101,8 @@ namespace App.Collections
 		{
 			return tail;
 		}
+
+		public QueueItem<T0> b() => Last();
 
 		/// <summary>
 		/// Find a queue element for associated object.

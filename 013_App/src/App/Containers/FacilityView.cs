@@ -160,7 +160,7 @@ namespace App.Containers
       {
         this.isCreatingLinkFromNode = true;
         var collector = new LinkLineCollector( this.GetFacilityHost() , (LinkElement) null , (FacilityNode) ((aKB) item).Cm() );
-        collector.AddLinkCreated( new EventHandler<LinkLineCollector.LinkEventArgs>( this.OnLinkCreated ) );
+        collector.LinkCreated += new EventHandler<LinkLineCollector.LinkEventArgs>( this.OnLinkCreated );
         base.StartDrawing( collector );
         return true;
       }
@@ -296,8 +296,8 @@ namespace App.Containers
         else
         {
           var pointCollector = new PointCollector( this.GetFacilityHost() , pendingDefinition );
-          pointCollector.AddChanged( new EventHandler( this.OnCollectorChanged ) );
-          pointCollector.AddChanged( new EventHandler<PointCollector.PointCollectedEventArgs>( this.OnPointCollected ) );
+          pointCollector.Changed += new EventHandler( this.OnCollectorChanged );
+          pointCollector.CreatedDrivingObject += new EventHandler<PointCollector.PointCollectedEventArgs>( this.OnPointCollected );
           base.StartDrawing( pointCollector );
           result = true;
         }
@@ -1215,7 +1215,7 @@ namespace App.Containers
       }
 
       var collector = new MultiLinkCollector( this.GetFacilityHost() , links , direction );
-      collector.AddLinkCreated( new Action<NetworkLink[], FacilityNode, FacilityNode>( this.OnLinksReconnected ) );
+      collector.LinkCreated += new Action<NetworkLink[], FacilityNode, FacilityNode>( this.OnLinksReconnected );
 
       base.StartDrawingWithMode( collector , DrawingViewBase.StartMode.Default );
     }
@@ -1252,7 +1252,7 @@ namespace App.Containers
       }
 
       var placer = new PathNodePlacer( ((AgentModel.SymbolEditor) this).ToggleLayerLock() , segments[ 0 ].Instance , segments[ 0 ].SimLink , node );
-      placer.AddPointCollected( new Action<NetworkLink, NodeObject, Vector3, int>( this.OnPathNodePlaced ) );
+      placer.PointCollected += new Action<NetworkLink, NodeObject, Vector3, int>( this.OnPathNodePlaced );
       base.StartDrawing( placer );
     }
 

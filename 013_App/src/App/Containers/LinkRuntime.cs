@@ -601,9 +601,9 @@ internal class LinkRuntime : BreakpointRunSpace
             && this.GetElementData().GetIntegerValue() > 0)
         {
             QueueItem<LinkTraversal> tooklink = null;
-            if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.DiscreteCell)
+            if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional)
             {
-                // On discrete-cell links, the first queued traveller for which By() holds gets
+                // On bidirectional links, the first queued traveller for which By() holds gets
                 // priority. If that traveller cannot be admitted, the scan stops and falls through
                 // to the general pass.
                 foreach (QueueItem<LinkTraversal> ce in this.GetNameWithDisplay().GetItemList().Enumerate())
@@ -620,7 +620,7 @@ internal class LinkRuntime : BreakpointRunSpace
             }
             if (tooklink == null)
             {
-                // In the general pass, continuous links and the FIFO rule stop after the head
+                // In the general pass, unidirectional links and the FIFO rule stop after the head
                 // item, so a blocked head blocks everyone behind it. Other rules let later
                 // travellers pass a blocked one.
                 foreach (QueueItem<LinkTraversal> ce in this.GetNameWithDisplay().GetItemList().Enumerate())
@@ -631,7 +631,7 @@ internal class LinkRuntime : BreakpointRunSpace
                         break;
                     }
 
-                    if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Continuous)
+                    if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Unidirectional)
                         break;
 
                     if (DirectionRule() == Dorvetec.DorvetecEnums.TrafficDirectionRule.FirstInEntryQueue)
@@ -660,7 +660,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
     /// <summary>
     /// Direction is derived from which end node the traveller leaves from. The traffic-owner case
-    /// lets a traveller already on this discrete-cell link reverse against the current direction,
+    /// lets a traveller already on this bidirectional link reverse against the current direction,
     /// and its own slot is not counted against it.
     /// </summary>
     public bool CanTransferIn(TravelingEntity t)
@@ -671,7 +671,7 @@ internal class LinkRuntime : BreakpointRunSpace
         else if (t.OutgoingNode == EndNode())
             direction = TrafficDirection.Reverse;
 
-        bool isTrafficOwner = ConnectionType() == Dorvetec.DorvetecEnums.LinkType.DiscreteCell
+        bool isTrafficOwner = ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional
             && t.bj() == this
             && direction != TrafficDirection.None
             && direction != CurrentTrafficDirection();
@@ -717,8 +717,8 @@ internal class LinkRuntime : BreakpointRunSpace
             return false;
         }
 
-        // Continuous links accept only Forward traffic.
-        if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Continuous) // Continuous Link
+        // Unidirectional links accept only Forward traffic.
+        if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Unidirectional)
         {
             return direction == TrafficDirection.Forward;
         }
@@ -799,7 +799,7 @@ internal class LinkRuntime : BreakpointRunSpace
                         break; // FIFO
                     }
 
-                    case Dorvetec.DorvetecEnums.TrafficDirectionRule.SplitDirectionPriority:
+                    case Dorvetec.DorvetecEnums.TrafficDirectionRule.PreferDesiredDirection:
                     {
                         if (this.GetNameWithDisplay().NumberInQueue == 0)
                             return true;
@@ -819,7 +819,7 @@ internal class LinkRuntime : BreakpointRunSpace
                         break;
                     }
 
-                    case Dorvetec.DorvetecEnums.TrafficDirectionRule.DirectionPriority:
+                    case Dorvetec.DorvetecEnums.TrafficDirectionRule.MatchDesiredDirection:
                     {
                         return this.CanUseDirection(direction);
                     }
@@ -1113,7 +1113,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
     /// <summary>
     /// Recursive search for whether a traveller from other waits in this queue, either directly or
-    /// via a chain of discrete-cell links. The Blocked flag marks this link as visited during the
+    /// via a chain of bidirectional links. The Blocked flag marks this link as visited during the
     /// search, which stops cycles, and it is cleared on every exit path.
     /// </summary>
     public bool CanAcceptFrom(LinkRuntime other)
@@ -1130,7 +1130,7 @@ internal class LinkRuntime : BreakpointRunSpace
             }
 
             if (entity.bj() != null
-                && entity.bj().ConnectionType() == Dorvetec.DorvetecEnums.LinkType.DiscreteCell
+                && entity.bj().ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional
                 && entity.bj().IsBlocked() == false
                 && entity.bj().CanAcceptFrom(other))
             {
@@ -1803,7 +1803,7 @@ internal class LinkRuntime : BreakpointRunSpace
     {
         if ((Dorvetec.DorvetecEnums.EntityAlignment)link.StartSpacingProperty().A(this, ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.EntityAlignment.CellLocation)
         {
-            if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)link.CellSpacingTypeProperty().A(this, ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkCellSpacingType.ByEntityCount)
+            if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)link.CellSpacingTypeProperty().A(this, ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkCellSpacingType.FixedNumberCells)
             {
                 double num = (double)link.StartNameProperty().F(this, ParentObjectRunSpace2);
                 int i = (int)num;
@@ -2435,9 +2435,9 @@ internal class LinkRuntime : BreakpointRunSpace
             double n = movementLimit * this.GetAreaForHeight(((ObjectRunSpace)this).GetHierarchicalNameWithDisplay().N()) * t.BM();
             switch (flowUnitType)
             {
-                case Dorvetec.DorvetecEnums.FlowRateUnitType.NoTransformation:
+                case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                     return n;
-                case Dorvetec.DorvetecEnums.FlowRateUnitType.PerTime:
+                case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
                     return n * t.br();
             }
         }
@@ -2451,12 +2451,12 @@ internal class LinkRuntime : BreakpointRunSpace
     {
         switch (flowUnitType)
         {
-            case Dorvetec.DorvetecEnums.FlowRateUnitType.NoTransformation:
+            case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                 this.NeedsDefaultCostCenter().SetValue(totalFlowRate);
                 this.IsParentCostCenterStale().SetValue(totalFlowRate * t.br());
                 break;
 
-            case Dorvetec.DorvetecEnums.FlowRateUnitType.PerTime:
+            case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
                 this.NeedsDefaultCostCenter().SetValue(totalFlowRate / t.br());
                 this.IsParentCostCenterStale().SetValue(totalFlowRate);
                 break;

@@ -168,6 +168,8 @@ namespace App.Storage
             return value != null && value.GetRealValue() == 1.0;
         }
 
+        new public bool A(IRunSpaceContext context, ObjectRunSpace runSpace) => EvaluateBoolean(context, runSpace);
+
         #endregion
 
         #region Private Methods
