@@ -68,6 +68,9 @@ namespace AgentModel
 			return element;
 		}
 
+		/// <summary>True when the graphic's object is a node.</summary>
+		public bool CQ() => element is App.Containers.FacilityNode;
+
 		/// <summary>The view the graphic belongs to.</summary>
 		public ObjectView Context
 		{

@@ -37,6 +37,7 @@ using App.FunctionBases;
 using App.Support2;
 using LinkElement = App.Links.LinkElement;
 using ChangeKind = AgentPopulations.ChangeKind;
+using ChartSettings = AgentModel.ChartSettings;
 using PointCollector = App.Adapters.PointCollector;
 using CreateObjectCommand = App.Edits.CreateObjectCommand;
 
@@ -153,13 +154,13 @@ namespace App.Containers
     {
       // With both Exclusive and Extended modifiers held on an owned node, the click starts drawing
       // a link from that node instead of selecting it.
-      if ( item != null && item is aKB &&
-            ((aKB) item).Cm() is FacilityNode &&
+      if ( item != null && item is ChartSettings &&
+            ((ChartSettings) item).Cm() is FacilityNode &&
             (modifiers & this.linkModifiers) == this.linkModifiers &&
-            (item as aKB).Cm().IsOwnedBy( this.GetProject().SelectionContext ) )
+            (item as ChartSettings).Cm().IsOwnedBy( this.GetProject().SelectionContext ) )
       {
         this.isCreatingLinkFromNode = true;
-        var collector = new LinkLineCollector( this.GetFacilityHost() , (LinkElement) null , (FacilityNode) ((aKB) item).Cm() );
+        var collector = new LinkLineCollector( this.GetFacilityHost() , (LinkElement) null , (FacilityNode) ((ChartSettings) item).Cm() );
         collector.LinkCreated += new EventHandler<LinkLineCollector.LinkEventArgs>( this.OnLinkCreated );
         base.StartDrawing( collector );
         return true;
@@ -197,7 +198,7 @@ namespace App.Containers
 
       // An attached item is not moved on its own when the object it is attached to is also
       // selected, because it already moves with that object.
-      return !selection.a( other => other is aKB && (object) (other as aKB).Cm() == (object) attachable.AttachedObject );
+      return !selection.a( other => other is ChartSettings && (object) (other as ChartSettings).Cm() == (object) attachable.AttachedObject );
     }
 
     public override bool MouseMove( Ray ray , SceneView.SelectionModifiers modifiers , IConstructionHost host )
@@ -381,7 +382,7 @@ namespace App.Containers
       DisplayPlacement hit = ((AgentModel.SymbolEditor) this).ToggleLayerLock().Htr.HitTest( new RayHit( ray , host ) );
       if ( hit.CWQ != null )
       {
-        var item = hit.CWQ.Object as aKB;
+        var item = hit.CWQ.Object as ChartSettings;
         if ( item != null )
         {
           return item.Cm() as FacilityNode;
@@ -485,9 +486,9 @@ namespace App.Containers
 
     protected override IUndoableAction CommandForDrawing( IDisplayContainer item )
     {
-      if ( item is aKB )
+      if ( item is ChartSettings )
       {
-        return new AddObjectCommand( EditorContext , ((aKB) item).Cm() , ((ObjectHost) GetFacilityHost()).X() );
+        return new AddObjectCommand( EditorContext , ((ChartSettings) item).Cm() , ((ObjectHost) GetFacilityHost()).X() );
       }
       if ( item is IPathSegment )
       {
@@ -574,22 +575,22 @@ namespace App.Containers
 
     public void AddNamedNode( string text )
     {
-      this.StartDrawing( new PolylineCollector( this.GetFacilityHost() , this.GetProject().O().b() as aKB , text ) );
+      this.StartDrawing( new PolylineCollector( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings , text ) );
     }
 
     public void AddDisplayNode()
     {
-      this.StartDrawing( new aAc( this.GetFacilityHost() , this.GetProject().O().b() as aKB ) );
+      this.StartDrawing( new aAc( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddPlacementNode()
     {
-      this.StartDrawing( new PM( this.GetFacilityHost() , this.GetProject().O().b() as aKB ) );
+      this.StartDrawing( new PM( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddAnchor()
     {
-      this.StartDrawing( new StatusChartElement( this.GetFacilityHost() , this.GetProject().O().b() as aKB ) );
+      this.StartDrawing( new StatusChartElement( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddLinkDefault()
@@ -599,7 +600,7 @@ namespace App.Containers
 
     public void AddLinkNamed( string text )
     {
-      this.StartDrawing( new StatusChartFactory( this.GetFacilityHost() , this.GetProject().O().b() as aKB , text ) );
+      this.StartDrawing( new StatusChartFactory( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings , text ) );
     }
 
     public void AddJoinDefault()
@@ -609,32 +610,32 @@ namespace App.Containers
 
     public void AddJoinNamed( string text )
     {
-      this.StartDrawing( new StatusChartRectangle( this.GetFacilityHost() , this.GetProject().O().b() as aKB , text ) );
+      this.StartDrawing( new StatusChartRectangle( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings , text ) );
     }
 
     public void AddRouteNode()
     {
-      this.StartDrawing( new CircleGaugeFactory( GetFacilityHost() , GetProject().O().b() as aKB ) );
+      this.StartDrawing( new CircleGaugeFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddSplitNode()
     {
-      this.StartDrawing( new LinearGaugeFactory( this.GetFacilityHost() , this.GetProject().O().b() as aKB ) );
+      this.StartDrawing( new LinearGaugeFactory( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddMergeNode()
     {
-      this.StartDrawing( new RichLabelFactory( GetFacilityHost() , GetProject().O().b() as aKB ) );
+      this.StartDrawing( new RichLabelFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddSignalNode()
     {
-      this.StartDrawing( new Zv( GetFacilityHost() , GetProject().O().b() as aKB ) );
+      this.StartDrawing( new Zv( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddGateNode()
     {
-      this.StartDrawing( new VolumeBarFactory( GetFacilityHost() , GetProject().O().b() as aKB ) );
+      this.StartDrawing( new VolumeBarFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
     }
 
     /// <summary>
@@ -664,7 +665,7 @@ namespace App.Containers
 
       if ( this.EditorContext != null && EditorContext.GetHostWindow() != null )
       {
-        var node = this.GetProject().O().b() as aKB;
+        var node = this.GetProject().O().b() as ChartSettings;
         if ( node != null )
         {
           target = node.Cm();
@@ -721,9 +722,9 @@ namespace App.Containers
     {
       AttachedObjectType instance = null;
 
-      if ( item is aKB )
+      if ( item is ChartSettings )
       {
-        instance = ((aKB) item).Cm();
+        instance = ((ChartSettings) item).Cm();
       }
       else if ( item is IPathSegment )
       {
@@ -817,9 +818,9 @@ namespace App.Containers
         return ((ObjectHost) this.GetFacilityHost()).X().GetElements().Contains( (AttachedObjectType) obj );
       }
 
-      if ( obj is aKB )
+      if ( obj is ChartSettings )
       {
-        return this.OwnsObject( ((aKB) obj).Cm() );
+        return this.OwnsObject( ((ChartSettings) obj).Cm() );
       }
 
       if ( obj is IPathSegment )
@@ -927,9 +928,9 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.A<aKB>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.A<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
         {
-          var selected = this.GetProject().O().b() as aKB;
+          var selected = this.GetProject().O().b() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
           if ( ((ObjectHost) this.GetFacilityHost()).X().GetObjects() != null )
           {
@@ -956,9 +957,9 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.A<aKB>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.A<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
         {
-          var selected = this.GetProject().O().b() as aKB;
+          var selected = this.GetProject().O().b() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
           if ( node != null )
           {
@@ -992,7 +993,7 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.A<aKB>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.A<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
         {
           return true;
         }
@@ -1009,7 +1010,7 @@ namespace App.Containers
     {
       if ( this.GetProject().O().a() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.A<aKB>( selected , item => !item.CQ() && item.cL() ) ) )
+        if ( this.GetProject().O().a( selected => TypeMatcher.A<ChartSettings>( selected , item => !item.CQ() && item.cL() ) ) )
         {
           return true;
         }
@@ -1025,7 +1026,7 @@ namespace App.Containers
     {
       if ( this.GetProject().O().a() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.A<aKB>( selected , item => !item.CQ() ) ) )
+        if ( this.GetProject().O().a( selected => TypeMatcher.A<ChartSettings>( selected , item => !item.CQ() ) ) )
         {
           return true;
         }
@@ -1050,7 +1051,7 @@ namespace App.Containers
     /// </summary>
     public IEnumerable<AttachedObjectType> SelectedInstances()
     {
-      return this.GetFacilityHost().O().A().OfType<aKB>().Select( item => item.Cm() ).Concat( this.GetFacilityHost().O().A().OfType<IPathSegment>().Select( segment => segment.CG() ) );
+      return this.GetFacilityHost().O().A().OfType<ChartSettings>().Select( item => item.Cm() ).Concat( this.GetFacilityHost().O().A().OfType<IPathSegment>().Select( segment => segment.CG() ) );
     }
 
     public IEnumerable<AttachedObjectType> GetSelectedObjects() => this.SelectedInstances();
@@ -1279,7 +1280,7 @@ namespace App.Containers
     {
       // Exactly two objects must be selected and all must be nodes of this kind, so First and
       // Skip(1) below always find two items.
-      if ( this.Project.O().c() == 2 && this.Project.O().A( item => item is aKB && (item as aKB).CQ() ) )
+      if ( this.Project.O().c() == 2 && this.Project.O().A( item => item is ChartSettings && (item as ChartSettings).CQ() ) )
       {
         return true;
       }
@@ -1294,8 +1295,8 @@ namespace App.Containers
         return string.Empty;
       }
 
-      var first = this.Project.O().C().First() as aKB;
-      var second = this.Project.O().C().Skip( 1 ).First() as aKB;
+      var first = this.Project.O().C().First() as ChartSettings;
+      var second = this.Project.O().C().Skip( 1 ).First() as ChartSettings;
 
       return string.Format( LocalizedStrings.LabelCreateLinkRoute() , first.Cm().InstanceName , second.Cm().InstanceName );
     }
@@ -1310,13 +1311,13 @@ namespace App.Containers
         return;
       }
 
-      var first = this.Project.O().C().First() as aKB;
-      var second = this.Project.O().C().Skip( 1 ).First() as aKB;
+      var first = this.Project.O().C().First() as ChartSettings;
+      var second = this.Project.O().C().Skip( 1 ).First() as ChartSettings;
 
       var settings = this.GetFacilityHost().GetHostView().GetSettings();
 
-      var start = settings.W().A( first.get_Position() );
-      var end = settings.W().A( second.get_Position() );
+      var start = settings.W().A( first.Position );
+      var end = settings.W().A( second.Position );
 
       PointSet route = null;
       string routeError = null;
@@ -1412,7 +1413,7 @@ namespace App.Containers
 
     private void CreateExplicitExternalNode( IPositionedObject item )
     {
-      var selected = item as aKB;
+      var selected = item as ChartSettings;
       if ( selected != null )
       {
         var node = selected.Cm() as FacilityNode;
@@ -1460,7 +1461,7 @@ namespace App.Containers
     }
     private void CreateImplicitExternalNode( IPositionedObject item )
     {
-      var selected = item as aKB;
+      var selected = item as ChartSettings;
       if ( selected != null )
       {
         var node = selected.Cm() as FacilityNode;
@@ -1512,7 +1513,7 @@ namespace App.Containers
 
     private void ApplyPendingMove( IPositionedObject item )
     {
-      var selected = item as aKB;
+      var selected = item as ChartSettings;
       if ( selected != null )
       {
         if ( !selected.CQ() )
@@ -1960,12 +1961,12 @@ namespace App.Containers
     {
       Vector3 target;
       Vector3 original;
-      aKB item;
+      ChartSettings item;
 
       /// <summary>
       /// Create the move command
       /// </summary>
-      public MoveNodeCommand( aKB item , Vector3 target )
+      public MoveNodeCommand( ChartSettings item , Vector3 target )
       {
         this.item = item;
         this.target = target;
