@@ -151,7 +151,7 @@ internal class CapacityTracker
 				break;
 			}
 			}
-			Owner.IsRoot().A((QueueRanking)Resource.CO().A((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2), Resource.Co(), ForceReleaseQueueItem);
+			Owner.IsRoot().SetRanking((QueueRanking)Resource.CO().A((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2), Resource.Co(), ForceReleaseQueueItem);
 			SelectionRule = SelectionRuleEntry.Create((IRunSpaceContext)Owner, Resource.CP());
 			if (SelectionRule.GetRule() != null)
 			{
@@ -1240,7 +1240,7 @@ internal class CapacityTracker
 			string text = string.Format(ResourceStrings.asW(), reserver.HierarchicalName, amount.ToString(), Owner.HierarchicalName);
 			Owner.traceMethod(tokenRunSpace, ExperimentPhase.Member0, text);
 		}
-		TravelRequest reservation = ((ElementRunSpace)Owner).GetRunSpaceContext().ai().A(reserver, Owner, list, amount, duration);
+		TravelRequest reservation = ((ElementRunSpace)Owner).GetRunSpaceContext().ai().Rent(reserver, Owner, list, amount, duration);
 		reservations.Add(reservation);
 		ReservedAmount = ReservedAmount + reservation.Distance;
 		AdjustReservedFor(reserver, reservation.Distance);
@@ -1258,7 +1258,7 @@ internal class CapacityTracker
 		reservations.Remove(reservation);
 		ReservedAmount = ReservedAmount - reservation.Distance;
 		AdjustReservedFor(reserver, 0.0 - reservation.Distance);
-		((ElementRunSpace)Owner).GetRunSpaceContext().ai().A(reservation);
+		((ElementRunSpace)Owner).GetRunSpaceContext().ai().Return(reservation);
 		AvailableCapacity = UnallocatedCapacity - ReservedAmount;
 		if (notify)
 		{
@@ -1299,7 +1299,7 @@ internal class CapacityTracker
 					reservations.RemoveAt(index);
 					ReservedAmount = ReservedAmount - reservation.Distance;
 					AdjustReservedFor(reserver, 0.0 - reservation.Distance);
-					((ElementRunSpace)Owner).GetRunSpaceContext().ai().A(reservation);
+					((ElementRunSpace)Owner).GetRunSpaceContext().ai().Return(reservation);
 				}
 				else
 				{

@@ -57,6 +57,8 @@ namespace Containers
 
         public ObjectRunSpace AssociatedObject => this.seizeRequest.Node;
 
+        public ObjectRunSpace a() => AssociatedObject;
+
         public ReadOnlyList<VisitRequest> Visitors => this.visitorsReadOnly;
 
 

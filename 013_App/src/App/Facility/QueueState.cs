@@ -49,6 +49,8 @@ namespace App.Facility
             return _maintainer;
         }
 
+        public LinkedQueue<T> aM() => GetItemList();
+
         public virtual void SetRanking( QueueRanking ranking, ExpressionProperty rankingExpression )
         {
             SetRanking( ranking, rankingExpression, null );
@@ -157,6 +159,8 @@ namespace App.Facility
         {
             InsertItem( allocInstance as QueueItem<T> , rankValue );
         }
+
+        public void A( QueueItem<T> allocInstance , double rankValue ) => InsertItem( allocInstance , rankValue );
 
         public void InsertItem( QueueItem<T> allocInstance , double rankValue )
         {
@@ -276,6 +280,8 @@ namespace App.Facility
         {
             RemoveItem( item , false );
         }
+
+        public void a( QueueItem<T> item ) => RemoveItem( item );
 
         public void RemoveItem( QueueItem<T> item , bool prioritized )
         {
@@ -458,6 +464,8 @@ namespace App.Facility
         {
             _timeMonitor?.RecordArrival();
         }
+
+        public void aN() => ClearStatistics();
 
         /// <summary>
         /// Every statistic returns NaN while statistics are not enabled.
