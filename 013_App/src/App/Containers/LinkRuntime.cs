@@ -903,7 +903,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 token.traceMethod(token, ExperimentPhase.Member0, msg2);
             }
 
-            LinkTraversal csTraveler = ((ElementRunSpace)token).GetRunSpaceContext().GetEntityHelper().A(token, traveler, this);
+            LinkTraversal csTraveler = ((ElementRunSpace)token).GetRunSpaceContext().GetEntityHelper().Acquire(token, traveler, this);
 
             this.GetNameWithDisplay().InsertItem(((ElementRunSpace)token).GetRunSpaceContext().TaskSet.A(csTraveler), token.GetTimeSource().d());
 
