@@ -43,6 +43,7 @@ namespace App.Diagnostics
         private int replicationLimit;
         private double startOffset;
         private IProjection coordinateSystem;
+        private readonly CompatibilitySettings compatibilitySettings = new CompatibilitySettings();
 
         /// <summary>
         /// The date of a date and time, its time of day dropped.
@@ -323,6 +324,14 @@ namespace App.Diagnostics
         public void SetStartOffset(double value)
         {
             startOffset = value;
+        }
+
+        /// <summary>
+        /// The run's compatibility settings.
+        /// </summary>
+        public CompatibilitySettings a()
+        {
+            return compatibilitySettings;
         }
 
         #endregion
