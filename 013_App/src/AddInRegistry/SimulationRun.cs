@@ -115,7 +115,7 @@ namespace AddInRegistry
         private readonly MaterialUsageHandler materialUsageHandler;
         private InventoryRecordAdder inventoryRecordAdder;
         private TaskRecordManager taskRecordManager;
-        private XL sequenceRecorder;
+        private TaskStateLogTracker sequenceRecorder;
         private Yk objectEventRecorder;
         private PeriodicStatisticLoader periodicStatisticLoader;
         private StatisticRecordSink statisticRecordSink;
@@ -342,7 +342,7 @@ namespace AddInRegistry
         {
         }
 
-        public SimulationRun(ExperimentRunner modelObject, DateParser runSetup, int seed, AttachedObjectType instance, IReplicationInfo experimentationInfo, int executionNumber, ExperimentRunner.RunMode mode, ResourceUsageTracker usageTracker, YM exitTracker, ResourceCapacityTracker capacity, ConstraintRecorder constraints, TransporterUsageRecorder transporterUsage, StateRecorder states, TallyRecordSink tallies, MaterialUsageHandler materialUsage, InventoryRecordAdder inventory, TaskRecordManager tasks, XL sequences, Yk objectEvents, PeriodicStatisticLoader periodicStatistics, StatisticRecordSink statistics, PeriodicTallyRecordSink periodicTallies, bool disableRandomness, bool bypassDisplayData, bool reportStatistics = true)
+        public SimulationRun(ExperimentRunner modelObject, DateParser runSetup, int seed, AttachedObjectType instance, IReplicationInfo experimentationInfo, int executionNumber, ExperimentRunner.RunMode mode, ResourceUsageTracker usageTracker, YM exitTracker, ResourceCapacityTracker capacity, ConstraintRecorder constraints, TransporterUsageRecorder transporterUsage, StateRecorder states, TallyRecordSink tallies, MaterialUsageHandler materialUsage, InventoryRecordAdder inventory, TaskRecordManager tasks, TaskStateLogTracker sequences, Yk objectEvents, PeriodicStatisticLoader periodicStatistics, StatisticRecordSink statistics, PeriodicTallyRecordSink periodicTallies, bool disableRandomness, bool bypassDisplayData, bool reportStatistics = true)
         {
             stringParameters = new Dictionary<string, string>();
             conversionContext = new ConversionContext();
@@ -675,7 +675,7 @@ namespace AddInRegistry
                     materialUsageHandler = new MaterialUsageHandler(modelObject.CS().f(), GetModelObject().aY().GetQueueSet(), modelObject);
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.CS().G(), GetModelObject().aY().GetStateSet(), modelObject);
                     taskRecordManager = new TaskRecordManager(modelObject.CS().g(), GetModelObject().aY().GetExperimentsStore(), modelObject);
-                    sequenceRecorder = new XL(modelObject.CS().H(), GetModelObject().aY().GetCatalog(), modelObject);
+                    sequenceRecorder = new TaskStateLogTracker(modelObject.CS().H(), GetModelObject().aY().GetCatalog(), modelObject);
                     objectEventRecorder = new Yk(modelObject.CS().h(), GetModelObject().aY().GetObjectRegistry(), modelObject);
                     periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.CS().I(), GetModelObject().aY().GetDelaySet(), modelObject);
                     statisticRecordSink = new StatisticRecordSink(modelObject.CS().i(), GetModelObject().aY().GetWorkSet(), modelObject);
@@ -706,7 +706,7 @@ namespace AddInRegistry
                             objectExitTracker = new YM(modelObject.Cs().c(), GetModelObject().aY().GetProcessDefinitions(), modelObject);
                             capacityTracker = new ResourceCapacityTracker(modelObject.Cs().D(), GetModelObject().aY().Ck(), modelObject);
                             constraintRecorder = new ConstraintRecorder(modelObject.Cs().d(), GetModelObject().aY().GetInitialSetup(), modelObject);
-                            sequenceRecorder = new XL(modelObject.Cs().H(), GetModelObject().aY().GetCatalog(), modelObject);
+                            sequenceRecorder = new TaskStateLogTracker(modelObject.Cs().H(), GetModelObject().aY().GetCatalog(), modelObject);
                             inventoryRecordAdder = new InventoryRecordAdder(modelObject.Cs().G(), GetModelObject().aY().GetStateSet(), modelObject);
                         }
 
@@ -1136,7 +1136,7 @@ namespace AddInRegistry
         {
             if (sequenceRecorder != null)
             {
-                sequenceRecorder.A(taskId);
+                sequenceRecorder.StartTracking(taskId);
             }
         }
 
@@ -1154,7 +1154,7 @@ namespace AddInRegistry
         {
             if (sequenceRecorder != null)
             {
-                sequenceRecorder.A(taskId, (ObjectRunSpace)GetRootRunSpace(), objectRunSpace, GetRunClock().e());
+                sequenceRecorder.StopTracking(taskId, (ObjectRunSpace)GetRootRunSpace(), objectRunSpace, GetRunClock().e());
             }
 
             if (taskRecordManager != null)
@@ -1172,7 +1172,7 @@ namespace AddInRegistry
 
             if (sequenceRecorder != null)
             {
-                sequenceRecorder.A(taskId, state, (ObjectRunSpace)GetRootRunSpace(), objectRunSpace, null, null, GetRunClock().e(), conversionContext, false, null);
+                sequenceRecorder.RecordState(taskId, state, (ObjectRunSpace)GetRootRunSpace(), objectRunSpace, null, null, GetRunClock().e(), conversionContext, false, null);
             }
         }
 
@@ -3972,6 +3972,10 @@ namespace AddInRegistry
         internal CandidatePool aw() => GetElementCounter();
 
         public RunSpaceContextPool aO() => GetRouteRequestManager();
+
+        public bool CJ() => IsStockQuantCreated();
+
+        internal AllocationGroupPool GetGroupPool() => GetArrivalTracker();
 
         internal StockReservationPool aX() => GetElementMover();
 
