@@ -829,8 +829,8 @@ namespace AddInRegistry
         {
             if (this.IsProfilingEnabled())
             {
-                this.GetModelObject().GetOutputSettings().B();
-                this.GetModelObject().GetOutputSettings().A(this.GetRunClock(), this.GetProfileTimer());
+                this.GetModelObject().GetOutputSettings().Clear4();
+                this.GetModelObject().GetOutputSettings().Start(this.GetRunClock(), this.GetProfileTimer());
             }
         }
 
@@ -838,7 +838,7 @@ namespace AddInRegistry
         {
             if (this.IsProfilingEnabled())
             {
-                this.GetModelObject().GetOutputSettings().A(item, this.GetRunClock(), this.GetProfileTimer());
+                this.GetModelObject().GetOutputSettings().ChangeState(item, this.GetRunClock(), this.GetProfileTimer());
             }
         }
 
