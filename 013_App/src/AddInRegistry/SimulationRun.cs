@@ -3977,6 +3977,10 @@ namespace AddInRegistry
 
         internal AllocationGroupPool GetGroupPool() => GetArrivalTracker();
 
+        public eL aN() => GetSearchManager();
+
+        public SequenceCounter az() => GetTokenIdSequence();
+
         internal StockReservationPool aX() => GetElementMover();
 
         internal LinkTransferPool aT() => GetStateEvaluator();
