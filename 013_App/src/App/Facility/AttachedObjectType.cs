@@ -274,6 +274,12 @@ namespace App.Facility
             warnings.AddRange(runtimeWarnings);
         }
 
+        /// <summary>Whether the object keeps the warning, so a run does not report it for the object.</summary>
+        public bool a(RuntimeWarning warning)
+        {
+            return runtimeWarnings.Contains(warning);
+        }
+
         /// <summary>An object has no element icon of its own (lists show it by its kind).</summary>
         public override int IconIndex => -1;
 
