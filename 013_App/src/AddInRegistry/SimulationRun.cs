@@ -3981,6 +3981,42 @@ namespace AddInRegistry
 
         public SequenceCounter az() => GetTokenIdSequence();
 
+        public bool Cj() => IsStockConstraintDemand();
+
+        public bool Cc() => IsPropertyParentUsed();
+
+        public bool Ca() => IsConstraintQueueCheckScheduled();
+
+        public bool bd() => IsPrimaryForeignKeyIgnored();
+
+        public bool ba() => IsNaNToZeroEnabled();
+
+        public bool bg() => IsDynamicSelectionAssociated();
+
+        public bool bX() => IsExplicitCopySearchStep();
+
+        public bool bV() => IsCopySearchTableRef();
+
+        public bool BT() => ReportsWarningsAsErrors();
+
+        public int BL() => GetExecutionNumber();
+
+        public void B(bool suspended) => SetIsSuspended(suspended);
+
+        internal iX av() => GetStateCache();
+
+        public StagePool aB() => GetTokenController();
+
+        public KF ab() => GetTableController();
+
+        internal ExportRunContext R() => GetExecutionHost();
+
+        internal void A(ObjectRunSpace runSpace) => LogObjectExit(runSpace);
+
+        internal void a(ObjectRunSpace runSpace) => LogProcessExit(runSpace);
+
+        public void B(ObjectRunSpace runSpace) => LogObjectEvent(runSpace);
+
         internal StockReservationPool aX() => GetElementMover();
 
         internal LinkTransferPool aT() => GetStateEvaluator();
