@@ -105,6 +105,51 @@ namespace App.Definitions
 			return moved;
 		}
 
+		/// <summary>A row was inserted into the table: every column gets an empty value at its index.</summary>
+		public void A(TableRow row)
+		{
+			lock (lockObject)
+			{
+				InsertRow(storedValues, row.Index);
+				if (runValues != null)
+				{
+					InsertRow(runValues, row.Index);
+				}
+			}
+		}
+
+		/// <summary>A row was removed from the table: its value goes from every column.</summary>
+		public void a(TableRow row)
+		{
+			lock (lockObject)
+			{
+				RemoveRow(storedValues, row.Index);
+				if (runValues != null)
+				{
+					RemoveRow(runValues, row.Index);
+				}
+			}
+		}
+
+		/// <summary>The table's rows were cleared: every column keeps no values.</summary>
+		public void D()
+		{
+			lock (lockObject)
+			{
+				foreach (List<object> values in storedValues.Values)
+				{
+					values.Clear();
+				}
+				if (runValues != null)
+				{
+					foreach (List<object> values in runValues.Values)
+					{
+						values.Clear();
+					}
+				}
+			}
+		}
+
 		/// <summary>A run starts: the current values start as copies of the stored ones.</summary>
 		public void E()
 		{
@@ -135,6 +180,29 @@ namespace App.Definitions
 				return values[row];
 			}
 			return null;
+		}
+
+		private static void InsertRow(Dictionary<StateVariable2, List<object>> columns, int index)
+		{
+			foreach (List<object> values in columns.Values)
+			{
+				// Columns shorter than the index hold no values for rows from there on.
+				if (index >= 0 && index <= values.Count)
+				{
+					values.Insert(index, null);
+				}
+			}
+		}
+
+		private static void RemoveRow(Dictionary<StateVariable2, List<object>> columns, int index)
+		{
+			foreach (List<object> values in columns.Values)
+			{
+				if (index >= 0 && index < values.Count)
+				{
+					values.RemoveAt(index);
+				}
+			}
 		}
 
 		private static bool MoveRows(Dictionary<StateVariable2, List<object>> columns, int fromIndex, int toIndex, int count)

@@ -54,6 +54,12 @@ namespace App.Model
 			}
 		}
 
+		[System.ComponentModel.Browsable(false)]
+		public FacilityModel HXP {
+			get { return Parent; }
+			set { Parent = value; }
+		}
+
 		protected virtual void OnParentChangedWhatever() { }
 
 		#endregion

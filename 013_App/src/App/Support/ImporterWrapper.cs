@@ -18,6 +18,7 @@ namespace App.Support
         private readonly ModelContext modelContext;
         private readonly IGridDataImporterDefinition importerDefinition;
         public IGridDataImporterDefinition ImporterDefinition => this.importerDefinition;
+        public IGridDataImporterDefinition Hta => this.importerDefinition;
 
         private readonly GridDataSchema schema;
         public GridDataSchema GetSchema() => schema;

@@ -67,6 +67,12 @@ namespace App.ViewStates
 		Standard = 0,
 		Sequence = 1,
 		Output = 2,
+		/// <summary>A table the selection context owns; restored pages whose import is not suppressed come back as this kind.</summary>
+		cmF = Standard,
+		/// <summary>A table the selection context does not own (inherited): its page shows the inherited image and takes no import.</summary>
+		cmf = 3,
+		/// <summary>A table while the engine reports it read-only: its page takes no import.</summary>
+		cmG = 4,
 	}
 
 	internal enum SeriesKind
@@ -148,6 +154,10 @@ namespace App.ViewStates
 	{
 		New = 0,
 		Existing = 1,
+		/// <summary>A table just added to the list: a newly made page for it is activated.</summary>
+		cmH = New,
+		/// <summary>A table announced again (a new host, a layout restore).</summary>
+		cmg = Existing,
 	}
 
 	/// <summary>

@@ -89,9 +89,9 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         tables = this.model.aY().cC();
         foreach (Table2 table in tables)
         {
-            table.AddNameChanged(OnTableNameChanged);
+            table.AddRenamed(OnTableNameChanged);
             table.AddAttributeChanged(OnPropertyRenamed);
-            table.AddAttributeChanged(OnPropertyRemoved);
+            table.AddRecordAdded(OnPropertyRemoved);
         }
     }
     #endregion
@@ -194,9 +194,9 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             case ListChangedType.ItemAdded:
                 Table2 tblAdded = tables[e.NewIndex];
                 if (viewHost != null) viewHost.TableAdded(tblAdded, GetTableKind(tblAdded), TableChangeKind.cmH);
-                tblAdded.AddNameChanged(OnTableNameChanged);
+                tblAdded.AddRenamed(OnTableNameChanged);
                 tblAdded.AddAttributeChanged(OnPropertyRenamed);
-                tblAdded.AddAttributeChanged(OnPropertyRemoved);
+                tblAdded.AddRecordAdded(OnPropertyRemoved);
                 // Insert at the same index the list reported so the snapshot keeps matching the
                 // list position for position.
                 tablesSnapshot.Insert(e.NewIndex, tblAdded);
@@ -217,9 +217,9 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 // to hit the right table.
                 Table2 tblDel = tablesSnapshot[e.NewIndex];
                 if (viewHost != null) viewHost.TableRemoved(tblDel);
-                tblDel.RemoveNameChanged(OnTableNameChanged);
+                tblDel.RemoveRenamed(OnTableNameChanged);
                 tblDel.RemoveAttributeChanged(OnPropertyRenamed);
-                tblDel.RemoveAttributeChanged(OnPropertyRemoved);
+                tblDel.RemoveRecordAdded(OnPropertyRemoved);
                 tablesSnapshot.RemoveAt(e.NewIndex);
                 break;
             case ListChangedType.Reset:
@@ -389,7 +389,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     internal TableTarget SelectedTarget => selectedTarget;
     internal object[] ResolvedSelection => resolvedSelection;
 
-    public override IEnumerable<object> Hxy => currentSelection ?? Enumerable.Empty<object>();
+    public override IEnumerable<object> SelectedObjects => currentSelection ?? Enumerable.Empty<object>();
 
     protected void ApplySelection(object[] selObjects)
     {
@@ -1686,8 +1686,8 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         {
             foreach (Table2 table in GetTables())
             {
-                table.RemoveNameChanged(OnTableNameChanged);
-                table.RemoveAttributeChanged(OnPropertyRemoved);
+                table.RemoveRenamed(OnTableNameChanged);
+                table.RemoveRecordAdded(OnPropertyRemoved);
                 table.RemoveAttributeChanged(OnPropertyRenamed);
             }
         }
