@@ -18,6 +18,8 @@ namespace Csv
         /// <summary>The comparer for dictionaries and sorted lists keyed by name.</summary>
         public static NameComparer Get() => instance;
 
+        public static NameComparer A() => Get();
+
         /// <summary>Orders names alphabetically, ignoring case.</summary>
         public static int CompareNames(string first, string second) => string.Compare(first, second, StringComparison.OrdinalIgnoreCase);
 

@@ -211,6 +211,15 @@ namespace PropertyGrid
 		SingleSelect = 0,
 		MultiSelect = 1,
 		RangeSelect = 2,
+		/// <summary>A table import ran to its end (or had nothing to import).</summary>
+		Completed = 3,
+		/// <summary>A table import was cancelled; the rows the table holds are kept.</summary>
+		Cancelled = 4,
+		/// <summary>A table import ended by an exception.</summary>
+		Failed = 5,
+		Cmr = Completed,
+		CmS = Cancelled,
+		Cms = Failed,
 	}
 
 	/// <summary>

@@ -18,6 +18,13 @@ internal class KeyStateElement : IntegerCell
     {
     }
 
+    /// <summary>Points the key at a row of its table (a zero-based row index).</summary>
+    public void C(int row) => SetIntegerValue(row);
+
+    public StateValueProperty p() => GetElementState();
+
+    public new SortKey O() => GetDoubleValue();
+
 
 
     /// <summary>

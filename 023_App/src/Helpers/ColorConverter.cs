@@ -30,6 +30,12 @@ namespace Helpers
             }
         }
 
+        public static Color A(string str) => Parse(str);
+
+        public static bool A(Color c, out Color knownMatch) => TryGetNamedColor(c, out knownMatch);
+
+        public static bool A(Color c) => IsNamedColor(c);
+
         public static Color Parse(string str)
         {
             if (string.IsNullOrWhiteSpace(str))

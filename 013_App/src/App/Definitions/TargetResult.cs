@@ -63,6 +63,8 @@ namespace App.Definitions {
         /// </summary>
         public readonly string InteractiveStatus;
 
+        public string CSS => InteractiveStatus;
+
         /// <summary>
         /// Accumulated total sum of observations
         /// </summary>

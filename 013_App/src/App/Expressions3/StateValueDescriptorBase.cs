@@ -33,6 +33,8 @@ namespace App.Expressions3
         {
             return column;
         }
+        internal StateVariable2 A() => GetColumn();
+
         internal IUnitContext GetUnits()
         {
             return units;

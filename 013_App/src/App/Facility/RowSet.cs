@@ -40,6 +40,11 @@ namespace App.Facility
 
 		public bool Add(T item) => this.items.Add(item);
 
+		/// <summary>
+		/// The set's own rows, which a caller building the set adds to.
+		/// </summary>
+		public HashSet<T> A() => this.items;
+
 		public HashSet<T>.Enumerator B() => this.items.GetEnumerator();
 
 		public IEnumerator<T> GetEnumerator() => this.items.GetEnumerator();

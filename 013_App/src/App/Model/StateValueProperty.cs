@@ -23,6 +23,8 @@ namespace App.Model
         public StateVariable2 Element;
         public StateValueList Owner;
 
+        public StateVariable2 dYS => Element;
+
         protected string TextValue;
 
         private Double? fixedValue;

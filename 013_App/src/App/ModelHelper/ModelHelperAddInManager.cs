@@ -256,6 +256,8 @@ internal class ModelHelperAddInManager
 
     public void RemoveModelClosedHandler(Action<IDravoTra, IModel> value) => modelClosed -= value;
 
+    public TableImportScope A(IDravoTra project, IModel model, ITable[] tables, TableImportReason reason, ExportRunContext pyRunSpace = null) => BeginTablesImport(project, model, tables, reason, pyRunSpace);
+
     public TableImportScope BeginTablesImport(IDravoTra project, IModel model, ITable[] tables, TableImportReason reason, ExportRunContext pyRunSpace = null)
     {
         TableImportScope scope = new TableImportScope(this, project, model, tables, reason);

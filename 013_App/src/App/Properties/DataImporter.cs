@@ -112,6 +112,9 @@ namespace App.Properties
             }
         }
 
+        public OpenImportDataResult OpenImportData(Table2 table, string configurationName, IAddInDataCache cache, IAddInDataCache sessionCache, IFileServices fileServices, TableImportReason reason, LogLevel2 exportMode, ObjectInstance instance, Func<string, Func<Stream>> getOpenTableInMemoryGridDataRecordsStreamByNameFunc)
+            => OpenData2(table, configurationName, cache, sessionCache, fileServices, reason, exportMode, instance, getOpenTableInMemoryGridDataRecordsStreamByNameFunc);
+
         public OpenImportDataResult OpenData2(Table2 table, string configurationName, IAddInDataCache cache, IAddInDataCache sessionCache, IFileServices fileServices, TableImportReason reason, LogLevel2 exportMode, ObjectInstance instance, Func<string, Func<Stream>> getOpenTableInMemoryGridDataRecordsStreamByNameFunc)
         {
             Configuration2 configuration = null;

@@ -44,6 +44,10 @@ namespace App.Properties
             return SortKey.Empty;
         }
 
+        public TableRow bh() => GetRecordSet();
+
+        public SortKey bI() => GetKeyReference();
+
         protected override Dorvetec.PropertyGridFeel DefaultFeelName
         {
             get

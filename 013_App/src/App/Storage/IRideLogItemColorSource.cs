@@ -115,6 +115,10 @@ namespace App.Storage
             // ARGB is packed into a signed int, so opaque red gives -65536.0.
             return (ExpressionValue) (double)this.color.ToArgb();
         }
+        public new Color A(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => ResolveColor(context, objectRunSpace);
+
+        public Color GetColor(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => ResolveColor(context, objectRunSpace);
+
         public Color ResolveColor(IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
             if (HXg == null || bA() == default)

@@ -30,6 +30,10 @@ namespace App.Support
 			return name;
 		}
 
+		public string a() => GetName();
+
+		public string GetDisplayName() => GetName();
+
 		public void SetName(string value)
 		{
 			// The old name is passed on so the owner can restyle using the previous name.

@@ -350,6 +350,10 @@ namespace App.Support
 			/// </summary>
 			public PropertyValueStore Settings { get { return this.currentSettings; } set { this.currentSettings = value; } }
 
+			public PropertyValueStore B() => Settings;
+
+			public PropertyValueStore A(Configuration2 config) => GetSettingsFor(config);
+
 			/// <summary>
 			/// Allows implementer to access configuration settings for given configuration
 			/// </summary>

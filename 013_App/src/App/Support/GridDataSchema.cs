@@ -24,6 +24,16 @@ namespace App.Support
             return columnProperties;
         }
 
+        public AddInPropertySet A() => GetOverallProperties();
+
+        public AddInPropertySet a() => GetTableProperties();
+
+        public AddInPropertySet B() => GetColumnProperties();
+
+        public AddInPropertySet GetTablePropertySet() => GetTableProperties();
+
+        public AddInPropertySet GetColumnPropertySet() => GetColumnProperties();
+
         public IAddInProperties OverallProperties
         {
             get

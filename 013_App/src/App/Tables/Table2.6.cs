@@ -1067,7 +1067,7 @@ namespace App.Tables
                 {
                     // Convert.ToInt32 throws if the callback returns a value that is not numeric.
                     int sindex = Convert.ToInt32(o);
-                    Object value = sp.GetColumnAt(sindex);
+                    PropertyInstance value = sp.GetColumnAt(sindex);
                     return value?.GetNativeObject();
                 }
             }
