@@ -249,6 +249,8 @@ namespace App.Bindings
     // Note: Use with caution with getters (code that calls the getters) that require the actual reentrant setter data
     public UpdateLock.UpdateScope BeginRevalidation() => deferLock.b();
 
+    public UpdateLock.UpdateScope BeginUpdate() => BeginRevalidation();
+
     /// <summary>
     /// Called when the deferring lock is released. It clears the flag before revalidating, so a
     /// change raised during that pass can set it again.

@@ -88,6 +88,8 @@ namespace App.Definitions
             return table.SuspendRowChecks();
         }
 
+        public IDisposable ApplyBindingChanges() => BeginUpdate();
+
         public IDisposable BeginBatch()
         {
             // Suspends row-change notification and row checks together, so both are released by
