@@ -1157,13 +1157,16 @@ internal partial class Table2 : IAutoCompleteSource, Dorvetec.IItemDescriptor, I
 	{
 		Replace,
 		UpdateAppend,
-		UpdateAppendDelete
+		UpdateAppendDelete,
+		ReplaceAppend = Replace
 	}
 
 	public enum ColumnRole
 	{
 		Key,
-		Value
+		Value,
+		/// <summary>The role of a plain run's import, the only one that opens the bound-table import scope.</summary>
+		Default = Key
 	}
 
 	public enum ValueSource
