@@ -181,7 +181,7 @@ namespace Commands
         {
             // This returns a view only while the logical model view is the active one; otherwise
             // it returns null.
-            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.Logical))
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.External))
             {
                 return GetModelViewContainer().cJf;
             }

@@ -993,7 +993,7 @@ namespace Commands
 				ProcessElement processElement = item as ProcessElement;
 				if (this.TryActivateRunFor(processElement.Parent))
 				{
-					this.ShowModelView(ModelViewType.Simulation);
+					this.ShowModelView(ModelViewType.Process);
 					if (this.CurrentStepSetPanel()?.Document != null)
 					{
 						this.CurrentStepSetPanel().Document.SelectElement(processElement, null, StepExitType.None, false, false, false, false);
@@ -1007,7 +1007,7 @@ namespace Commands
 				Element element = item as Element;
 				if (this.TryActivateRunFor(element.Parent))
 				{
-					this.ShowModelView(ModelViewType.Experiment);
+					this.ShowModelView(ModelViewType.Elements);
 					if (this.ModelViewAccessor() != null)
 					{
 						this.GetModelViewContainer().ResultsDataSource.SelectItem(element);
@@ -1021,7 +1021,7 @@ namespace Commands
 				ElementDefinitionBase definition = stateVariable.Owner.Definition;
 				if (this.TryActivateRunFor(definition as FacilityModel))
 				{
-					this.ShowModelView(ModelViewType.ExperimentAnalyzer);
+					this.ShowModelView(ModelViewType.State);
 					if (this.CurrentStatesView() != null)
 					{
 						this.GetModelViewContainer().StatesView.SelectItem(stateVariable);
@@ -1161,7 +1161,7 @@ namespace Commands
 
 		private void UpdateProcessViewCommand(CommandItem command)
 		{
-			if (this.IsModelViewActive(ModelViewType.Simulation))
+			if (this.IsModelViewActive(ModelViewType.Process))
 			{
 				command.SetEnabled(true);
 				return;
@@ -1175,7 +1175,7 @@ namespace Commands
 		/// </summary>
 		internal StepSetPanel CurrentStepSetPanel()
 		{
-			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.Simulation))
+			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.Process))
 			{
 				return this.GetModelViewContainer().ProcessView;
 			}
@@ -1191,7 +1191,7 @@ namespace Commands
 		/// </summary>
 		internal StatesView CurrentStatesView()
 		{
-			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.ExperimentAnalyzer))
+			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.State))
 			{
 				return this.GetModelViewContainer().StatesView;
 			}

@@ -267,7 +267,7 @@ namespace Commands
         /// </summary>
         internal TableBindingsProvider ActiveHierarchyView()
         {
-            if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.DataConnectors))
+            if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.TableBindings))
             {
                 return this.GetModelViewContainer().TableBindings;
             }
@@ -279,7 +279,7 @@ namespace Commands
         /// </summary>
         internal void UpdateTreeCommandState(CommandItem cmd)
         {
-            cmd.SetEnabled(this.IsModelViewActive(ModelViewType.DataConnectors));
+            cmd.SetEnabled(this.IsModelViewActive(ModelViewType.TableBindings));
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace Commands
             {
                 IItemDescriptor selectedItem = this.ActiveHierarchyView()?.GetSelectedItem();
                 cmd.SetEnabled(
-                    this.IsModelViewActive(ModelViewType.DataConnectors)
+                    this.IsModelViewActive(ModelViewType.TableBindings)
                     && this.ActiveHierarchyView() != null
                     && this.GetEngine().IsEditable()
                     && selectedItem != null
@@ -1239,7 +1239,7 @@ namespace Commands
                 // would not stop at the selected time.
                 this.ActiveRun.ActiveModel.GetCalendar().Schedule(this.activeRun);
 
-                this.ShowModelView(view.IsInteractive ? ModelViewType.Facility : ModelViewType.PlanningFacility);
+                this.ShowModelView(view.IsInteractive ? ModelViewType.Facility : ModelViewType.OperationalFacility);
                 // Fast forward returns either after the breakpoint fires or after the run ends
                 // without reaching it.
                 this.ExecuteFastForward(cmd);

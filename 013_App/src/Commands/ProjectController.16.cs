@@ -73,11 +73,11 @@ namespace Commands
         {
             if (activeViewKey != null && GetModelViewContainer() != null)
             {
-                if (activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningExpressionLog))
+                if (activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningTallyObservationLog))
                 {
                     return GetModelViewContainer().cJY;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.ExpressionLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractiveTallyObservationLog))
                 {
                     return GetModelViewContainer().cJy;
                 }
@@ -403,11 +403,11 @@ namespace Commands
         {
             if (activeViewKey != null && GetModelViewContainer() != null)
             {
-                if (activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningResourceStateLog))
+                if (activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningResourceInfoLog))
                 {
                     return GetModelViewContainer().cjD;
                 }
-                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.ResourceStateLog))
+                else if (activeViewKey == GetModelViewContainer().A(ModelViewType.InteractiveResourceInfoLog))
                 {
                     return GetModelViewContainer().cjd;
                 }
@@ -663,7 +663,7 @@ namespace Commands
                 // A changeover matrix view counts only while the planning variant is active.
                 if (GetViewForType8() == null || !IsModelViewActive(ModelViewType.PlanningChangeoverMatrix))
                 {
-                    return GetGridViewController() != null && IsModelViewActive(ModelViewType.PlanningDataGrid);
+                    return GetGridViewController() != null && IsModelViewActive(ModelViewType.PlanningSchedule);
                 }
             }
 
@@ -716,7 +716,7 @@ namespace Commands
 
         private OperationalFacilityView GetViewForType43()
         {
-            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningFacility))
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.OperationalFacility))
             {
                 return GetModelViewContainer().cJp;
             }
@@ -731,7 +731,7 @@ namespace Commands
 
         private OperationalTableView GetViewForType42()
         {
-            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningTables))
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.OperationalTable))
             {
                 return GetModelViewContainer().cJP;
             }
@@ -796,7 +796,7 @@ namespace Commands
 
         private NamedViewsHolder GetViewForType48()
         {
-            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.NamedViews))
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.PlanDetailedResultsGrid))
             {
                 return GetModelViewContainer().cji;
             }
@@ -1345,7 +1345,7 @@ namespace Commands
                     {
                         return GetModelViewContainer().cJm;
                     }
-                    else if (activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningTables))
+                    else if (activeViewKey == GetModelViewContainer().A(ModelViewType.OperationalTable))
                     {
                         return GetModelViewContainer().cJP;
                     }

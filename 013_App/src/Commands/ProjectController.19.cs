@@ -1096,5 +1096,52 @@ namespace Commands
         }
         oa.SetVisible(oa.IsEnabled());
     }
+
+    /// <summary>Hands each selected link to the action.</summary>
+    private sealed class LinkActionDispatcher
+    {
+        public Action<NetworkLink> Action;
+
+        internal void Dispatch(IPositionedObject item)
+        {
+            IPathSegment segment = item as IPathSegment;
+            if (segment != null)
+            {
+                Action(segment.ObjectInstance as NetworkLink);
+            }
+        }
+    }
+
+    /// <summary>Hands each selected node (a chart whose object is a FacilityNode) to the action.</summary>
+    private sealed class OwnedItemAction
+    {
+        public Action<FacilityNode> Action;
+
+        internal void Dispatch(IPositionedObject item)
+        {
+            ChartSettings settings = item as ChartSettings;
+            if (settings != null && settings.Cm() is FacilityNode)
+            {
+                Action(settings.Cm() as FacilityNode);
+            }
+        }
+    }
+
+    /// <summary>Hands each selected object that resolves to an object instance (see ResolveTarget) to the action.</summary>
+    private sealed class ResolvedActionDispatcher
+    {
+        public ProjectController Owner;
+        public Action<AttachedObjectType> Action;
+
+        internal void Dispatch(IPositionedObject item)
+        {
+            AttachedObjectType target = Owner.ResolveTarget(item);
+            if (target != null)
+            {
+                Action(target);
+            }
+        }
+    }
+
 }
 }

@@ -1450,5 +1450,146 @@ namespace Commands
         }
 
         #endregion
+
+        /// <summary>
+        /// Counts the selected objects that a link definition could replace (see
+        /// FacilityModel.CanConnect); BuildReplaceInstanceItems compares the count with the size of
+        /// the selection.
+        /// </summary>
+        private sealed class LinkMatchCounter
+        {
+            public ProjectController Owner;
+            public LinkElement Link;
+            public int Count;
+
+            internal void CountMatches(IPositionedObject item)
+            {
+                IPathSegment segment = item as IPathSegment;
+                if (segment != null && ((ObjectHost)Owner.GetActiveLink().ao()).X().CanConnect(segment.ObjectInstance, Link))
+                {
+                    Count++;
+                }
+            }
+        }
+
+        /// <summary>Counts the selected nodes that a node definition could replace.</summary>
+        private sealed class ObjectMatchCounter
+        {
+            public ProjectController Owner;
+            public NodeObject Link;
+            public int Count;
+
+            internal void CountMatches(IPositionedObject item)
+            {
+                ChartSettings settings = item as ChartSettings;
+                FacilityNode node = settings != null ? settings.Cm() as FacilityNode : null;
+                if (node != null && ((ObjectHost)Owner.GetActiveLink().ao()).X().CanConnect(node, Link))
+                {
+                    Count++;
+                }
+            }
+        }
+
+        /// <summary>Counts the selected objects, resolved as ResolveTarget does, that a definition could replace.</summary>
+        private sealed class ObjectLinkCounter
+        {
+            public ProjectController Owner;
+            public FacilityModel Link;
+            public int Count;
+
+            internal void CountMatches(IPositionedObject item)
+            {
+                AttachedObjectType target = Owner.ResolveTarget(item);
+                if (target != null && ((ObjectHost)Owner.GetActiveLink().ao()).X().CanConnect(target, Link))
+                {
+                    Count++;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gathers RunMultiSelectAction's replacements: each selected object is replaced with Link
+        /// in Connector; the originals go to Items, the new objects to Results and the undo steps
+        /// to Commands.
+        /// </summary>
+        private sealed class ConnectionCollector
+        {
+            public ProjectController Owner;
+            public List<AttachedObjectType> Items;
+            public List<AttachedObjectType> Results;
+            public FacilityModel Link;
+            public FacilityModel Connector;
+            public List<IUndoableAction> Commands;
+            public bool Flag;
+
+            internal void AddSegment(NetworkLink link)
+            {
+                AddNode(link);
+            }
+
+            internal void AddBlock(FacilityNode node)
+            {
+                AddNode(node);
+            }
+
+            internal void AddNode(AttachedObjectType item)
+            {
+                Items.Add(item);
+                FacilityModel.ConnectorResult result = Connector.ReplaceElement(item, Link, Flag);
+                if (result.gME != null)
+                {
+                    Commands.Add(new ReplaceObjectCommand(Owner, Connector, result.gMe, item, Link));
+                    Results.Add(result.gME);
+                }
+            }
+
+            /// <summary>Adds a replacement to the selection of the active view.</summary>
+            internal void RemoveNode(AttachedObjectType item)
+            {
+                Owner.GetActiveLink().V().RedrawObject(item);
+            }
+        }
+
+        /// <summary>The selected instance whose definition must be one of the project's models.</summary>
+        private sealed class ReferenceCheckContext
+        {
+            public AttachedObjectType Node;
+
+            internal bool IsSameParent(ExperimentRunner runner)
+            {
+                return runner.aY() == Node.dVy;
+            }
+        }
+
+        private sealed class DependencyCheckContext
+        {
+            public AttachedObjectType Node;
+
+            internal bool IsSameParent(ExperimentRunner runner)
+            {
+                return runner.aY() == Node.dVy;
+            }
+        }
+
+        /// <summary>
+        /// The selected instance and its definition; the other instances of that definition under
+        /// the same parent are the ones the update also changes.
+        /// </summary>
+        private sealed class ReplaceDefinitionContext
+        {
+            public AttachedObjectType Node;
+            public FacilityModel Connector;
+
+            internal bool IsSameParent(ExperimentRunner runner)
+            {
+                return runner.aY() == Connector;
+            }
+
+            internal bool IsSiblingOfConnector(AttachedObjectType item)
+            {
+                return item != Node && item.dVy == Connector;
+            }
+        }
+
     }
 }

@@ -1002,11 +1002,11 @@ namespace Commands
 			{
 				if (GetModelViewContainer() != null)
 				{
-					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.RunSetup))
+					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.InteractiveDashboardReport))
 					{
 						return GetModelViewContainer().InteractiveDashboardReportsView;
 					}
-					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.RunSetupWithVersions))
+					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.PlanningDashboardReport))
 					{
 						return GetModelViewContainer().PlanningDashboardReportsView;
 					}
@@ -1022,7 +1022,7 @@ namespace Commands
 
 		private void UpdateIsModelTableView(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.RunSetup));
+			command.SetEnabled(IsModelViewActive(ModelViewType.InteractiveDashboardReport));
 		}
 
 
@@ -1031,14 +1031,14 @@ namespace Commands
 		/// </summary>
 		private void UpdateModelTableViewEnabled(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.RunSetup) && GetEngine().aq());
+			command.SetEnabled(IsModelViewActive(ModelViewType.InteractiveDashboardReport) && GetEngine().aq());
 			command.SetVisible(command.IsEnabled());
 		}
 
 
 		private void UpdateIsModelChartView(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.RunSetupWithVersions));
+			command.SetEnabled(IsModelViewActive(ModelViewType.PlanningDashboardReport));
 		}
 
 		private void UpdateIsExperimentTableView(CommandItem command)
@@ -1277,11 +1277,11 @@ namespace Commands
 		}
 
 
-		private TableReportController CurrentModelPanel() => activeViewKey != null && GetModelViewContainer() != null ? activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.ModelTree) ? GetModelViewContainer().InteractiveTableReportsView : (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.ModelTreeWithVersions) ? GetModelViewContainer().PlanningTableReportsView : null) : null;
+		private TableReportController CurrentModelPanel() => activeViewKey != null && GetModelViewContainer() != null ? activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.InteractiveTableReports) ? GetModelViewContainer().InteractiveTableReportsView : (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.PlanningTableReports) ? GetModelViewContainer().PlanningTableReportsView : null) : null;
 
 		private void UpdateModelPanelEnabled(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.ModelTree));
+			command.SetEnabled(IsModelViewActive(ModelViewType.InteractiveTableReports));
 		}
 	}
 }

@@ -308,7 +308,7 @@ namespace Commands
         {
             // Despite its general name, this enables the command only for the optimization model
             // view.
-            if (this.IsModelViewActive(ModelViewType.ExperimentOptimizationViewNew) == true)
+            if (this.IsModelViewActive(ModelViewType.Dashboard) == true)
             {
                 commandEventArgs.SetEnabled(true);
             }
@@ -344,19 +344,19 @@ namespace Commands
                 {
                     // Model-view types are checked before symbol views and before the tracked list
                     // entry; the first key match wins.
-                    if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.ExperimentScenarioViewNewModel))
+                    if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.External))
                     {
                         return this.GetModelViewContainer().ExternalView;
                     }
-                    else if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.ExperimentMultiStageViewNew))
+                    else if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.Facility))
                     {
                         return this.GetModelViewContainer().FacilityModelView;
                     }
-                    else if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.ExperimentOptimizationViewNew))
+                    else if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.Dashboard))
                     {
                         return this.GetModelViewContainer().ConsoleView;
                     }
-                    else if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.ExperimentDashboardViewNew))
+                    else if (this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.ExternalAdditionalSymbols))
                     {
                         return this.GetModelViewContainer().cJG;
                     }
@@ -417,7 +417,7 @@ namespace Commands
             {
                 // Only the plain model view yields a runtime; the experiment views return null
                 // here.
-                if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.ModelViewNew))
+                if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == ((EnumSelectorBase<ModelViewType>)this.GetModelViewContainer()).A(ModelViewType.FacilityRuntime))
                 {
                     return this.GetModelViewContainer().FacilityRuntimeView;
                 }
@@ -455,6 +455,15 @@ namespace Commands
         private FacilityView GetActiveLink()
         {
             return this.GetActiveObject() as FacilityView;
+        }
+
+        /// <summary>The active facility view, whose selection holds the objects' symbols.</summary>
+        private FacilityView aY() => this.GetActiveLink();
+
+        /// <summary>The active view when it draws over a facility model's graphics (facility or dashboard view).</summary>
+        private App.Containers.DashboardElementBase az()
+        {
+            return this.GetActiveObject() as App.Containers.DashboardElementBase;
         }
 
         /// <summary>Try to get the scene view of a run.</summary>
