@@ -1170,7 +1170,7 @@ namespace Commands
 		}
 
 		/// <summary>
-		/// Returns the process panel only when the active view is the simulation view of the model
+		/// Returns the process panel only when the active view is the process view of the model
 		/// container.
 		/// </summary>
 		internal StepSetPanel CurrentStepSetPanel()
@@ -1185,8 +1185,10 @@ namespace Commands
 		// The process panels under the names callers use.
 		internal StepSetPanel GetWatchChain() => this.CurrentStepSetPanel();
 
+		internal StepSetPanel bk() => this.CurrentStepSetPanel();
+
 		/// <summary>
-		/// Returns the states view only when the active view is the analyzer view of the model
+		/// Returns the states view only when the active view is the states view of the model
 		/// container.
 		/// </summary>
 		internal StatesView CurrentStatesView()
@@ -1194,6 +1196,23 @@ namespace Commands
 			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.State))
 			{
 				return this.GetModelViewContainer().StatesView;
+			}
+			return null;
+		}
+
+		// The states view under the names the state commands use.
+		private StatesView aE() => this.CurrentStatesView();
+
+		private StatesView GetStatesViewController() => this.CurrentStatesView();
+
+		/// <summary>
+		/// Returns the properties view only when it is the active view of the model container.
+		/// </summary>
+		private PropertySource ad()
+		{
+			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.Property))
+			{
+				return this.GetModelViewContainer().PropertiesView;
 			}
 			return null;
 		}

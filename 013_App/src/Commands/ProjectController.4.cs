@@ -1011,7 +1011,7 @@ namespace Commands
 						return GetModelViewContainer().PlanningDashboardReportsView;
 					}
 				}
-				if (GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.Properties))
+				if (GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.DashboardReport))
 				{
 					return GetExperimentViewContainer().cGR;
 				}
@@ -1043,13 +1043,13 @@ namespace Commands
 
 		private void UpdateIsExperimentTableView(CommandItem command)
 		{
-			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.Properties));
+			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.DashboardReport));
 		}
 
 
 		private void UpdateExperimentTableEnabled(CommandItem command)
 		{
-			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.Properties) && GetEngine().aq());
+			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.DashboardReport) && GetEngine().aq());
 			command.SetVisible(command.IsEnabled());
 		}
 

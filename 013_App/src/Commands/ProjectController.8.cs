@@ -959,7 +959,7 @@ namespace Commands {
                 // A selection that is not a SymbolDefinition is passed on as null.
                 SymbolDefinition design = symbolControl.ad().Item as SymbolDefinition;
                 this.SelectScenario(design);
-                this.A(SymbolViewType.Graphics2D);
+                this.A(SymbolViewType.Design);
             }
         }
 

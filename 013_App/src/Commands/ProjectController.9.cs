@@ -306,7 +306,7 @@ namespace Commands
         /// <param name="commandEventArgs">The command that receives the query response.</param>
         private void SetModelViewState(CommandItem commandEventArgs)
         {
-            // Despite its general name, this enables the command only for the optimization model
+            // Despite its general name, this enables the command only for the dashboard model
             // view.
             if (this.IsModelViewActive(ModelViewType.Dashboard) == true)
             {
@@ -365,13 +365,13 @@ namespace Commands
                 // Checked only when no model-view type matched the active key.
                 if (this.p() != null)
                 {
-                    if (this.activeViewKey == this.p().A(SymbolViewType.NewSymbolView2d))
+                    if (this.activeViewKey == this.p().A(SymbolViewType.Design))
                     {
-                        return this.p().clu;
+                        return this.p().editingContent;
                     }
-                    else if (this.activeViewKey == this.p().A(SymbolViewType.NewSymbolView3d))
+                    else if (this.activeViewKey == this.p().A(SymbolViewType.Looks))
                     {
-                        return this.p().clV;
+                        return this.p().looksContent;
                     }
                 }
 
