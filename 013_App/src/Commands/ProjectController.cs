@@ -359,9 +359,9 @@ namespace Commands
             }
             ((AddInDataSource)model).A(onProjectChanged);
             ((AddInDataSource)model).A(onElementChanged);
-            model.ExtensionStore.Changed += onPanelChanged;
+            model.ExtensionStore.SymbolAdded += onPanelChanged;
             model.ExtensionStore.Removed += onSelectionChanged;
-            model.SharedStore.Removed += new EventHandler<ValueEventArgs<PathDecorator>>(OnSymbolChanged);
+            model.SharedStore.Removed += new EventHandler<ValueEventArgs<PathDecorator>>(OnPathDecoratorReleased);
             ((AddInDataSource)model).A(new Func<object, AddInDataSource.ReferenceList, System.Threading.Tasks.Task>(ProcessMessageAsync));
             ((AddInDataSource)model).A(new Func<Tuple<Action<string, double>, IDisposable>>(CreateProgressHandle));
             model.A(new Action<object, string, bool, Action<object>>(ShowPassiveNotification));
@@ -520,6 +520,52 @@ namespace Commands
         {
             symbol.AddNameChanged(new EventHandler(OnSymbolViewChanged));
         }
+
+        /// <summary>A model left the project: its views go with it.</summary>
+        private void ReleaseViewResources(ExperimentRunner runner)
+        {
+            DisposeModelView(runner);
+        }
+
+        /// <summary>An experiment left its model: its views go with it.</summary>
+        private void ReleaseExperimentResources(Experiment2 experiment)
+        {
+            DisposeExperimentView(experiment);
+        }
+
+        /// <summary>An experiment was added to a model: its handlers are hooked up.</summary>
+        private void OnLoadedModelChanged(object sender, ElementChildEventArgs e)
+        {
+            WireRun(e.GetSource());
+        }
+
+        /// <summary>A symbol was added to the project: its handlers are hooked up.</summary>
+        private void OnSymbolSelectionChanged(object sender, SymbolList.SymbolEventArgs e)
+        {
+            WireSelection(e.GetSymbol());
+        }
+
+        /// <summary>A symbol left the project: its views are closed and released.</summary>
+        private void OnSymbolChanged(object sender, ValueEventArgs<SymbolDefinition> e)
+        {
+            SymbolViewTabs views = null;
+            if (selectionStates.TryGetValue(e.GetValue(), out views))
+            {
+                if (views.A(host, activeViewKey))
+                {
+                    activeViewKey = null;
+                }
+
+                views.Dispose();
+                selectionStates.Remove(e.GetValue());
+            }
+        }
+
+        /// <summary>
+        /// Run-time errors are queued rather than thrown while the refresh lock is held;
+        /// ProcessPendingRefresh reports them once it is released.
+        /// </summary>
+        private bool IsCollectingErrors() => IsRefreshLocked();
 
         /// <summary>
         /// When no message is built, the error is ignored. While errors are being collected, the
