@@ -1257,5 +1257,27 @@ namespace Commands
                 }
             }
         }
+
+        /// <summary>Gathers the project's external libraries, one by one, into Libraries.</summary>
+        private sealed class LibraryCollector
+        {
+            public List<ILibrary2> Libraries;
+
+            internal void Add(ILibrary2 library)
+            {
+                Libraries.Add(library);
+            }
+        }
+
+        /// <summary>Finds a schema item that already carries the external object's definition.</summary>
+        private sealed class ObjectExistenceChecker
+        {
+            public IExternalObject ExternalObject;
+
+            internal bool Matches(IMenuItem item)
+            {
+                return item.CommandParameter == (object)ExternalObject.ObjectDefinition;
+            }
+        }
     }
 }

@@ -539,7 +539,7 @@ namespace Commands {
                 // default mode is kept.
                 if(float.IsPositiveInfinity(this.ActiveRun.GetProgressRatio())) {
                     if(this.ActiveRun.IsRunEnding()) {
-                        pbData.SetMode(DisplayMode.Load);
+                        pbData.SetMode(DisplayMode.Indeterminate);
                     }
                 }
                 else {
@@ -551,13 +551,13 @@ namespace Commands {
                     else {
                         pbData.SetPercent((int)(pct * 100));
                     }
-                    // Reaching 100 percent switches to the Parse mode even if the run has not
+                    // Reaching 100 percent switches to the Complete mode even if the run has not
                     // reported ending.
                     if(this.ActiveRun.IsRunEnding() || pbData.GetPercent() == 100) {
-                        pbData.SetMode(DisplayMode.Parse);
+                        pbData.SetMode(DisplayMode.Complete);
                     }
                     else {
-                        pbData.SetMode(DisplayMode.Build);
+                        pbData.SetMode(DisplayMode.Running);
                     }
                 }
             }
@@ -565,13 +565,13 @@ namespace Commands {
                 pbData.SetPercent((int)(this.GetActiveExperiment().Progress() * 100));
                 // Pending runs take priority over the running and 100-percent checks.
                 if(this.GetActiveExperiment().HasPendingRuns()) {
-                    pbData.SetMode(DisplayMode.Finish);
+                    pbData.SetMode(DisplayMode.Paused);
                 }
                 else if(this.GetActiveExperiment().IsRunning() || pbData.GetPercent() == 100) {
-                    pbData.SetMode(DisplayMode.Parse);
+                    pbData.SetMode(DisplayMode.Complete);
                 }
                 else {
-                    pbData.SetMode(DisplayMode.Build);
+                    pbData.SetMode(DisplayMode.Running);
                 }
             }
 

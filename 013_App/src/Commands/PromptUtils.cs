@@ -57,10 +57,10 @@ namespace Commands {
         public enum DisplayMode : int
         {
             Start = 0,
-            Load = 1,
-            Parse = 2,
-            Build = 3,
-            Finish = 4,
+            Indeterminate = 1,
+            Complete = 2,
+            Running = 3,
+            Paused = 4,
         }
 
         /// <summary>
