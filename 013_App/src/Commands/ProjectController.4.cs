@@ -1283,5 +1283,62 @@ namespace Commands
 		{
 			command.SetEnabled(IsModelViewActive(ModelViewType.InteractiveTableReports));
 		}
+
+		/// <summary>The response values of every scenario, by scenario name and replication (ExportResponseDetail).</summary>
+		private sealed class lho
+		{
+			public Dictionary<LookupKey, Dictionary<string, double>> eEF;
+		}
+
+		/// <summary>Files one scenario's replication responses into the shared table.</summary>
+		private sealed class lhp
+		{
+			public lho eEG;
+			public ExperimentScenario eEf;
+
+			internal void A(int replicationNumber, FenleVio.RunReplicationResponseResult result)
+			{
+				LookupKey key = new LookupKey(eEf.Name, replicationNumber);
+				Dictionary<string, double> values;
+				if (!eEG.eEF.TryGetValue(key, out values))
+				{
+					values = new Dictionary<string, double>();
+					eEG.eEF[key] = values;
+				}
+				values[result.Name] = result.Value;
+			}
+		}
+
+		/// <summary>Gathers the statistics the experiment reports.</summary>
+		private sealed class lhq
+		{
+			public List<StatisticsReturnValue> eEg;
+
+			internal void A(StatisticsReturnValue value)
+			{
+				eEg.Add(value);
+			}
+		}
+
+		/// <summary>Counts the named views of a model by name (CountViewNamesByModel).</summary>
+		private sealed class lhr
+		{
+			public Dictionary<string, int> eEH;
+
+			internal void A(NamedViewsHolder holder)
+			{
+				IList<NamedView> views = holder.GetNamedViews();
+				if (views == null)
+				{
+					return;
+				}
+				foreach (NamedView view in views)
+				{
+					int count;
+					eEH.TryGetValue(view.Name, out count);
+					eEH[view.Name] = count + 1;
+				}
+			}
+		}
 	}
 }

@@ -1044,4 +1044,70 @@ internal sealed partial class ProjectController : IDisposable
 			host.CloseApplication();
 		}
 	}
+	/// <summary>Writes one model's view state into its ViewInfos part (WriteModelViewInfo).</summary>
+	private sealed class lhz
+	{
+		public ProjectController eEq;
+		public ExperimentRunner eER;
+		public ModelViewManager eEr;
+
+		internal void A(XmlWriter writer, XmlWriteContext context)
+		{
+			eEq.WriteViewInfo(eER, eEr, writer, context);
+		}
+	}
+
+	/// <summary>
+	/// Writes the cached routes and each persistable view of a model (WriteViewInfo); the view
+	/// state restorer reads them back in the same way.
+	/// </summary>
+	private sealed class lia
+	{
+		public ModelViewManager eES;
+		public XmlWriter eEs;
+		public XmlWriteContext eET;
+
+		internal void A(Stream stream)
+		{
+			eES.GetGeographicTools().SaveCache(stream);
+		}
+
+		internal void A(ISelectionProvider view)
+		{
+			IViewPersistable persistable = view as IViewPersistable;
+			if (persistable != null)
+			{
+				persistable.WriteToXml(eEs, eET);
+			}
+		}
+	}
+
+	/// <summary>Writes one experiment's view state into its ViewInfos part (WriteExperimentViewInfo).</summary>
+	private sealed class lib
+	{
+		public ProjectController eEt;
+		public Experiment2 eEU;
+		public ExperimentViewSet eEu;
+
+		internal void A(XmlWriter writer, XmlWriteContext context)
+		{
+			eEt.WriteExperimentViewState(eEU, eEu, writer, context);
+		}
+	}
+
+	/// <summary>Writes each persistable view of an experiment (WriteExperimentViewState).</summary>
+	private sealed class lic
+	{
+		public XmlWriter eEV;
+		public XmlWriteContext eEv;
+
+		internal void A(ISelectionProvider view)
+		{
+			IViewPersistable persistable = view as IViewPersistable;
+			if (persistable != null)
+			{
+				persistable.WriteToXml(eEV, eEv);
+			}
+		}
+	}
 }

@@ -81,6 +81,8 @@ namespace App.Support2
             get { return this.Cache.Count(); }
         }
 
+        public int B() => this.CacheCount;
+
         /// <summary>
         /// Saves to the stream
         /// </summary>
@@ -111,6 +113,8 @@ namespace App.Support2
                 }
             }
         }
+
+        public void a(Stream stream) => this.LoadCache(stream);
 
         /// <summary>
         /// Reads from the stream
