@@ -1707,5 +1707,27 @@ namespace Commands
 				this.GetProjectContext().UndoManager.Execute(new BreakpointCommand(breakpointable));
 			}
 		}
+
+		/// <summary>
+		/// Sends each selected item to AddBreakpoint when UseFirst is set, else to HandleBreakpoint,
+		/// which clears it (ExecuteToggleBreakpoint).
+		/// </summary>
+		private sealed class ViewRouter
+		{
+			public ProjectController Owner;
+			public bool UseFirst;
+
+			internal void Route(IBreakpointable breakpointable)
+			{
+				if (this.UseFirst)
+				{
+					this.Owner.AddBreakpoint(breakpointable);
+				}
+				else
+				{
+					this.Owner.HandleBreakpoint(breakpointable);
+				}
+			}
+		}
 	}
 }

@@ -1563,5 +1563,16 @@ namespace Commands
         #endregion
 
         #endregion
+
+        /// <summary>Tells whether a model does not hold the experiment (SelectExperiment).</summary>
+        private sealed class ExclusionFilter
+        {
+            public Experiment2 Excluded;
+
+            internal bool IsNotExcluded(ExperimentRunner runner)
+            {
+                return !runner.GetExperiments().Contains(Excluded);
+            }
+        }
     }
 }
