@@ -1719,5 +1719,16 @@ namespace Commands
         }
 
         #endregion
+
+        /// <summary>Turns each recent Gantt date into a go-to entry carrying the date (GetDateMenuItems).</summary>
+        private sealed class GanttDateCollector
+        {
+            public List<IMenuItem> Dates;
+
+            internal void AddDate(DateTime date)
+            {
+                Dates.Add(new CommandMenuItem(date.ToString(), DorvetecCommand.GanttGoToMruDate, date));
+            }
+        }
     }
 }

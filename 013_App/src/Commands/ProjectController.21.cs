@@ -653,10 +653,10 @@ namespace Commands
 					{
 						base.Do();
 
-						// A null or empty list skips both the removal-mode switch and the redraw.
+						// A null or empty list skips both the clearing of the selection and the redraw.
 						if(redoItems != null && redoItems.Count > 0)
 						{
-							tracker.InsertRemovalMode();
+							tracker.ClearSelection();
 							redoItems.ForEach(ApplyItem);
 						}
 					}
@@ -677,7 +677,7 @@ namespace Commands
 	
 						if(undoItems != null && undoItems.Count > 0)
 						{
-							tracker.InsertRemovalMode();
+							tracker.ClearSelection();
 							undoItems.ForEach(RevertItem);
 						}
 					}
