@@ -513,7 +513,7 @@ namespace Commands
         private void WireRun(Experiment2 experiment)
         {
             experiment.RunStarted += new EventHandler<GalteZa.RunStartedEventArgs>(OnRunStarted);
-            experiment.A(new Action<Experiment2>(RefreshExperimentView));
+            experiment.NameChanged += new Action<Experiment2>(RefreshExperimentView);
         }
 
         private void WireSelection(SymbolDefinition symbol)
@@ -545,11 +545,40 @@ namespace Commands
             WireSelection(e.GetSymbol());
         }
 
+        /// <summary>An experiment was renamed: its views take the new name as their title.</summary>
+        private void RefreshExperimentView(Experiment2 experiment)
+        {
+            ExperimentViewSet views = null;
+            if (runResults.TryGetValue(experiment, out views))
+            {
+                views.UpdateViewNames(host, experiment.Name);
+            }
+        }
+
+        /// <summary>A symbol was renamed: its views take the new name as their title.</summary>
+        private void OnSymbolViewChanged(object sender, EventArgs e)
+        {
+            SymbolDefinition symbol = sender as SymbolDefinition;
+            SymbolViewTabs views = null;
+            if (symbol != null && selectionStates.TryGetValue(symbol, out views))
+            {
+                views.UpdateViewNames(host, symbol.Name);
+            }
+        }
+
         /// <summary>A symbol left the project: its views are closed and released.</summary>
         private void OnSymbolChanged(object sender, ValueEventArgs<SymbolDefinition> e)
         {
+            b(e.GetValue());
+        }
+
+        /// <summary>
+        /// Closes and releases the views of a symbol, as DisposeModelView does for a model.
+        /// </summary>
+        private void b(SymbolDefinition symbol)
+        {
             SymbolViewTabs views = null;
-            if (selectionStates.TryGetValue(e.GetValue(), out views))
+            if (selectionStates.TryGetValue(symbol, out views))
             {
                 if (views.A(host, activeViewKey))
                 {
@@ -557,7 +586,7 @@ namespace Commands
                 }
 
                 views.Dispose();
-                selectionStates.Remove(e.GetValue());
+                selectionStates.Remove(symbol);
             }
         }
 
