@@ -1564,6 +1564,25 @@ namespace Commands
 
         #endregion
 
+        /// <summary>
+        /// The selection handler of the controller's graphics: objects selected in a drawing are
+        /// shown in the property grid, with their model as the context.
+        /// </summary>
+        private sealed class ObjectSelectionListener : ISelectionHandler
+        {
+            private readonly ProjectController owner;
+
+            public ObjectSelectionListener(ProjectController owner)
+            {
+                this.owner = owner;
+            }
+
+            public void SelectObjects(PropertyGrid.IGridObject[] objects, FacilityModel model)
+            {
+                owner.SetCurrentObjects(objects, model);
+            }
+        }
+
         /// <summary>Tells whether a model does not hold the experiment (SelectExperiment).</summary>
         private sealed class ExclusionFilter
         {
