@@ -993,7 +993,7 @@ namespace Commands
 				ProcessElement processElement = item as ProcessElement;
 				if (this.TryActivateRunFor(processElement.Parent))
 				{
-					this.ShowModelView(ModelViewType.Simulation);
+					this.ShowModelView(ModelViewType.Process);
 					if (this.CurrentStepSetPanel()?.Document != null)
 					{
 						this.CurrentStepSetPanel().Document.SelectElement(processElement, null, StepExitType.None, false, false, false, false);
@@ -1007,7 +1007,7 @@ namespace Commands
 				Element element = item as Element;
 				if (this.TryActivateRunFor(element.Parent))
 				{
-					this.ShowModelView(ModelViewType.Experiment);
+					this.ShowModelView(ModelViewType.Elements);
 					if (this.ModelViewAccessor() != null)
 					{
 						this.GetModelViewContainer().ResultsDataSource.SelectItem(element);
@@ -1021,7 +1021,7 @@ namespace Commands
 				ElementDefinitionBase definition = stateVariable.Owner.Definition;
 				if (this.TryActivateRunFor(definition as FacilityModel))
 				{
-					this.ShowModelView(ModelViewType.ExperimentAnalyzer);
+					this.ShowModelView(ModelViewType.State);
 					if (this.CurrentStatesView() != null)
 					{
 						this.GetModelViewContainer().StatesView.SelectItem(stateVariable);
@@ -1161,7 +1161,7 @@ namespace Commands
 
 		private void UpdateProcessViewCommand(CommandItem command)
 		{
-			if (this.IsModelViewActive(ModelViewType.Simulation))
+			if (this.IsModelViewActive(ModelViewType.Process))
 			{
 				command.SetEnabled(true);
 				return;
@@ -1170,12 +1170,12 @@ namespace Commands
 		}
 
 		/// <summary>
-		/// Returns the process panel only when the active view is the simulation view of the model
+		/// Returns the process panel only when the active view is the process view of the model
 		/// container.
 		/// </summary>
 		internal StepSetPanel CurrentStepSetPanel()
 		{
-			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.Simulation))
+			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.Process))
 			{
 				return this.GetModelViewContainer().ProcessView;
 			}
@@ -1185,15 +1185,34 @@ namespace Commands
 		// The process panels under the names callers use.
 		internal StepSetPanel GetWatchChain() => this.CurrentStepSetPanel();
 
+		internal StepSetPanel bk() => this.CurrentStepSetPanel();
+
 		/// <summary>
-		/// Returns the states view only when the active view is the analyzer view of the model
+		/// Returns the states view only when the active view is the states view of the model
 		/// container.
 		/// </summary>
 		internal StatesView CurrentStatesView()
 		{
-			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.ExperimentAnalyzer))
+			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.State))
 			{
 				return this.GetModelViewContainer().StatesView;
+			}
+			return null;
+		}
+
+		// The states view under the names the state commands use.
+		private StatesView aE() => this.CurrentStatesView();
+
+		private StatesView GetStatesViewController() => this.CurrentStatesView();
+
+		/// <summary>
+		/// Returns the properties view only when it is the active view of the model container.
+		/// </summary>
+		private PropertySource ad()
+		{
+			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.Property))
+			{
+				return this.GetModelViewContainer().PropertiesView;
 			}
 			return null;
 		}
@@ -1686,6 +1705,28 @@ namespace Commands
 			if (breakpointable.Breakpoint == null)
 			{
 				this.GetProjectContext().UndoManager.Execute(new BreakpointCommand(breakpointable));
+			}
+		}
+
+		/// <summary>
+		/// Sends each selected item to AddBreakpoint when UseFirst is set, else to HandleBreakpoint,
+		/// which clears it (ExecuteToggleBreakpoint).
+		/// </summary>
+		private sealed class ViewRouter
+		{
+			public ProjectController Owner;
+			public bool UseFirst;
+
+			internal void Route(IBreakpointable breakpointable)
+			{
+				if (this.UseFirst)
+				{
+					this.Owner.AddBreakpoint(breakpointable);
+				}
+				else
+				{
+					this.Owner.HandleBreakpoint(breakpointable);
+				}
 			}
 		}
 	}

@@ -1002,16 +1002,16 @@ namespace Commands
 			{
 				if (GetModelViewContainer() != null)
 				{
-					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.RunSetup))
+					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.InteractiveDashboardReport))
 					{
 						return GetModelViewContainer().InteractiveDashboardReportsView;
 					}
-					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.RunSetupWithVersions))
+					if (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.PlanningDashboardReport))
 					{
 						return GetModelViewContainer().PlanningDashboardReportsView;
 					}
 				}
-				if (GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.Properties))
+				if (GetExperimentViewContainer() != null && activeViewKey == GetExperimentViewContainer().A(ExperimentViewType.DashboardReport))
 				{
 					return GetExperimentViewContainer().cGR;
 				}
@@ -1022,7 +1022,7 @@ namespace Commands
 
 		private void UpdateIsModelTableView(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.RunSetup));
+			command.SetEnabled(IsModelViewActive(ModelViewType.InteractiveDashboardReport));
 		}
 
 
@@ -1031,25 +1031,25 @@ namespace Commands
 		/// </summary>
 		private void UpdateModelTableViewEnabled(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.RunSetup) && GetEngine().aq());
+			command.SetEnabled(IsModelViewActive(ModelViewType.InteractiveDashboardReport) && GetEngine().aq());
 			command.SetVisible(command.IsEnabled());
 		}
 
 
 		private void UpdateIsModelChartView(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.RunSetupWithVersions));
+			command.SetEnabled(IsModelViewActive(ModelViewType.PlanningDashboardReport));
 		}
 
 		private void UpdateIsExperimentTableView(CommandItem command)
 		{
-			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.Properties));
+			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.DashboardReport));
 		}
 
 
 		private void UpdateExperimentTableEnabled(CommandItem command)
 		{
-			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.Properties) && GetEngine().aq());
+			command.SetEnabled(IsExperimentViewActive(ExperimentViewType.DashboardReport) && GetEngine().aq());
 			command.SetVisible(command.IsEnabled());
 		}
 
@@ -1277,11 +1277,68 @@ namespace Commands
 		}
 
 
-		private TableReportController CurrentModelPanel() => activeViewKey != null && GetModelViewContainer() != null ? activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.ModelTree) ? GetModelViewContainer().InteractiveTableReportsView : (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.ModelTreeWithVersions) ? GetModelViewContainer().PlanningTableReportsView : null) : null;
+		private TableReportController CurrentModelPanel() => activeViewKey != null && GetModelViewContainer() != null ? activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.InteractiveTableReports) ? GetModelViewContainer().InteractiveTableReportsView : (activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.PlanningTableReports) ? GetModelViewContainer().PlanningTableReportsView : null) : null;
 
 		private void UpdateModelPanelEnabled(CommandItem command)
 		{
-			command.SetEnabled(IsModelViewActive(ModelViewType.ModelTree));
+			command.SetEnabled(IsModelViewActive(ModelViewType.InteractiveTableReports));
+		}
+
+		/// <summary>The response values of every scenario, by scenario name and replication (ExportResponseDetail).</summary>
+		private sealed class lho
+		{
+			public Dictionary<LookupKey, Dictionary<string, double>> eEF;
+		}
+
+		/// <summary>Files one scenario's replication responses into the shared table.</summary>
+		private sealed class lhp
+		{
+			public lho eEG;
+			public ExperimentScenario eEf;
+
+			internal void A(int replicationNumber, FenleVio.RunReplicationResponseResult result)
+			{
+				LookupKey key = new LookupKey(eEf.Name, replicationNumber);
+				Dictionary<string, double> values;
+				if (!eEG.eEF.TryGetValue(key, out values))
+				{
+					values = new Dictionary<string, double>();
+					eEG.eEF[key] = values;
+				}
+				values[result.Name] = result.Value;
+			}
+		}
+
+		/// <summary>Gathers the statistics the experiment reports.</summary>
+		private sealed class lhq
+		{
+			public List<StatisticsReturnValue> eEg;
+
+			internal void A(StatisticsReturnValue value)
+			{
+				eEg.Add(value);
+			}
+		}
+
+		/// <summary>Counts the named views of a model by name (CountViewNamesByModel).</summary>
+		private sealed class lhr
+		{
+			public Dictionary<string, int> eEH;
+
+			internal void A(NamedViewsHolder holder)
+			{
+				IList<NamedView> views = holder.GetNamedViews();
+				if (views == null)
+				{
+					return;
+				}
+				foreach (NamedView view in views)
+				{
+					int count;
+					eEH.TryGetValue(view.Name, out count);
+					eEH[view.Name] = count + 1;
+				}
+			}
 		}
 	}
 }

@@ -359,9 +359,9 @@ namespace Commands
             }
             ((AddInDataSource)model).A(onProjectChanged);
             ((AddInDataSource)model).A(onElementChanged);
-            model.ExtensionStore.Changed += onPanelChanged;
+            model.ExtensionStore.SymbolAdded += onPanelChanged;
             model.ExtensionStore.Removed += onSelectionChanged;
-            model.SharedStore.Removed += new EventHandler<ValueEventArgs<PathDecorator>>(OnSymbolChanged);
+            model.SharedStore.Removed += new EventHandler<ValueEventArgs<PathDecorator>>(OnPathDecoratorReleased);
             ((AddInDataSource)model).A(new Func<object, AddInDataSource.ReferenceList, System.Threading.Tasks.Task>(ProcessMessageAsync));
             ((AddInDataSource)model).A(new Func<Tuple<Action<string, double>, IDisposable>>(CreateProgressHandle));
             model.A(new Action<object, string, bool, Action<object>>(ShowPassiveNotification));
@@ -513,13 +513,88 @@ namespace Commands
         private void WireRun(Experiment2 experiment)
         {
             experiment.RunStarted += new EventHandler<GalteZa.RunStartedEventArgs>(OnRunStarted);
-            experiment.A(new Action<Experiment2>(RefreshExperimentView));
+            experiment.NameChanged += new Action<Experiment2>(RefreshExperimentView);
         }
 
         private void WireSelection(SymbolDefinition symbol)
         {
             symbol.AddNameChanged(new EventHandler(OnSymbolViewChanged));
         }
+
+        /// <summary>A model left the project: its views go with it.</summary>
+        private void ReleaseViewResources(ExperimentRunner runner)
+        {
+            DisposeModelView(runner);
+        }
+
+        /// <summary>An experiment left its model: its views go with it.</summary>
+        private void ReleaseExperimentResources(Experiment2 experiment)
+        {
+            DisposeExperimentView(experiment);
+        }
+
+        /// <summary>An experiment was added to a model: its handlers are hooked up.</summary>
+        private void OnLoadedModelChanged(object sender, ElementChildEventArgs e)
+        {
+            WireRun(e.GetSource());
+        }
+
+        /// <summary>A symbol was added to the project: its handlers are hooked up.</summary>
+        private void OnSymbolSelectionChanged(object sender, SymbolList.SymbolEventArgs e)
+        {
+            WireSelection(e.GetSymbol());
+        }
+
+        /// <summary>An experiment was renamed: its views take the new name as their title.</summary>
+        private void RefreshExperimentView(Experiment2 experiment)
+        {
+            ExperimentViewSet views = null;
+            if (runResults.TryGetValue(experiment, out views))
+            {
+                views.UpdateViewNames(host, experiment.Name);
+            }
+        }
+
+        /// <summary>A symbol was renamed: its views take the new name as their title.</summary>
+        private void OnSymbolViewChanged(object sender, EventArgs e)
+        {
+            SymbolDefinition symbol = sender as SymbolDefinition;
+            SymbolViewTabs views = null;
+            if (symbol != null && selectionStates.TryGetValue(symbol, out views))
+            {
+                views.UpdateViewNames(host, symbol.Name);
+            }
+        }
+
+        /// <summary>A symbol left the project: its views are closed and released.</summary>
+        private void OnSymbolChanged(object sender, ValueEventArgs<SymbolDefinition> e)
+        {
+            b(e.GetValue());
+        }
+
+        /// <summary>
+        /// Closes and releases the views of a symbol, as DisposeModelView does for a model.
+        /// </summary>
+        private void b(SymbolDefinition symbol)
+        {
+            SymbolViewTabs views = null;
+            if (selectionStates.TryGetValue(symbol, out views))
+            {
+                if (views.A(host, activeViewKey))
+                {
+                    activeViewKey = null;
+                }
+
+                views.Dispose();
+                selectionStates.Remove(symbol);
+            }
+        }
+
+        /// <summary>
+        /// Run-time errors are queued rather than thrown while the refresh lock is held;
+        /// ProcessPendingRefresh reports them once it is released.
+        /// </summary>
+        private bool IsCollectingErrors() => IsRefreshLocked();
 
         /// <summary>
         /// When no message is built, the error is ignored. While errors are being collected, the
