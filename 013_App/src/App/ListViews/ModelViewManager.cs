@@ -1065,8 +1065,8 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								aky materialLogShortCut = new ProcessTableView(container, controller, runner);
-								PlanningMaterialUsageLogView = materialLogShortCut.G();
+								ProcessDataViewBase materialLogShortCut = new ProcessTableView(container, controller, runner);
+								PlanningMaterialUsageLogView = materialLogShortCut.Model();
 								viewItem = materialLogShortCut;
 							}
 						}
@@ -1077,8 +1077,8 @@ namespace App.ListViews
 							// check.
 							if (Settings().aO() && MaterialUsageLog.ShouldLog(Settings(), runner.Model))
 							{
-								aky materialLogShortCut = new ProcessChartView(container, controller, runner);
-								InteractiveMaterialUsageLogView = materialLogShortCut.G();
+								ProcessDataViewBase materialLogShortCut = new ProcessChartView(container, controller, runner);
+								InteractiveMaterialUsageLogView = materialLogShortCut.Model();
 								viewItem = materialLogShortCut;
 							}
 						}

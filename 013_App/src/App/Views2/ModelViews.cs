@@ -35,6 +35,45 @@ using ItemViewBase = AgentModel.ItemViewBase;
 namespace App.Views2
 {
 	//----------------------------------------------------------------------------------------------------
+	// Process Data View Base Class
+	//
+	abstract class ProcessDataViewBase : ItemViewBase
+	{
+		protected MaterialUsageLogView ProcessModel;
+
+		public ProcessDataViewBase(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		public MaterialUsageLogView Model()
+		{
+			return ProcessModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateMaterialUsageLogView(ProcessModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MaterialUsageLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return ProcessModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
 	// Process Chart View
 	//
 	class ProcessChartView : ProcessDataViewBase
@@ -77,6 +116,50 @@ namespace App.Views2
 				return 65;
 			}
 		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Process Chart Model (the interactive run's material usage log)
+	//
+	class ProcessChartModel : MaterialUsageLogView
+	{
+		public ProcessChartModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.ResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Interactive";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Process Table Model (the plan's material usage log)
+	//
+	class ProcessTableModel : MaterialUsageLogView
+	{
+		public ProcessTableModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.PlanResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Planning";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
 	}
 }
 
@@ -173,6 +256,50 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Inventory Review Log Model (the interactive run's log)
+	//
+	class InventoryReviewLogModel : ExpressionLogBase
+	{
+		public InventoryReviewLogModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.ResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Interactive";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Inventory Review Detail Model (the plan's log)
+	//
+	class InventoryReviewDetailModel : ExpressionLogBase
+	{
+		public InventoryReviewDetailModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.PlanResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Planning";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
+	}
 }
 
 
@@ -231,7 +358,7 @@ namespace App.Views2
 		public TaskLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskModel = new TaskLogModel(projectInfo, scenarioInfo);
+			TaskModel = new App.Commands.Tables.InteractiveLogView(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -250,7 +377,7 @@ namespace App.Views2
 		public TaskDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskModel = new TaskDetailLogModel(projectInfo, scenarioInfo);
+			TaskModel = new App.Commands.Tables.PlanningLogView(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -319,7 +446,7 @@ namespace App.Views2
 		public TaskStateLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskStateModel = new TaskStateLogModel(projectInfo, scenarioInfo);
+			TaskStateModel = new App.Commands.Tables.InteractiveLogPanel(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -338,7 +465,7 @@ namespace App.Views2
 		public TaskStateDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskStateModel = new TaskStateDetailLogModel(projectInfo, scenarioInfo);
+			TaskStateModel = new App.Commands.Tables.PlanningLogPanel(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -405,7 +532,7 @@ namespace App.Views2
 		public ResourceInfoLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			ResourceInfoModel = new ResourceInfoLogModel(projectInfo, scenarioInfo);
+			ResourceInfoModel = new App.Caching.InteractiveLogView(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -424,7 +551,7 @@ namespace App.Views2
 		public ResourceInfoDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			ResourceInfoModel = new ResourceInfoDetailLogModel(projectInfo, scenarioInfo);
+			ResourceInfoModel = new App.Caching.PlanningLogView2(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -496,7 +623,7 @@ namespace App.Views2
 		public PeriodicOutputLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicOutputLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.InteractiveLogView2(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -515,7 +642,7 @@ namespace App.Views2
 		public PeriodicOutputDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicOutputDetailLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.PlanningLogView(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -584,7 +711,7 @@ namespace App.Views2
 		public PeriodicStateLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicStateLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.InteractiveLogPanel2(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -603,7 +730,7 @@ namespace App.Views2
 		public PeriodicStateDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicStateDetailLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.PlanningLogPanel(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -672,7 +799,7 @@ namespace App.Views2
 		public PeriodicTallyLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicTallyLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.InteractiveResultsLog(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -691,7 +818,7 @@ namespace App.Views2
 		public PeriodicTallyDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicTallyDetailLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.PlanningResultsLog(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
