@@ -76,7 +76,13 @@ namespace AgentModel
                 return null;
             }
             hostView = CreateViewUsing(factory);
+            OnCreatedHostView();
             return hostView;
+        }
+
+        /// <summary>Called once a call of CreateViewIfNeeded has made the window.</summary>
+        protected virtual void OnCreatedHostView()
+        {
         }
 
         public virtual void ShowView(IWorkbenchServices services)

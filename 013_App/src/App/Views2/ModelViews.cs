@@ -1341,7 +1341,7 @@ namespace App.Containers
 			ITableEditor sink = view as ITableEditor;
 			// The created view is passed to the schedule as its page controller; it is cleared on
 			// close, and this class has no Dispose override for the schedule.
-			_schedule.SetPageController(sink);
+			_schedule.PageController = sink;
 			return view;
 		}
 
@@ -1365,7 +1365,7 @@ namespace App.Containers
 		{
 			if (base.CheckCloseView(param))
 			{
-				_schedule.SetPageController(null);
+				_schedule.PageController = null;
 				return true;
 			}
 			return false;
