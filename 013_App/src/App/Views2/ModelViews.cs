@@ -1371,6 +1371,42 @@ namespace App.Containers
 			return false;
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Schedule Data View
+	//
+	class alX : ScheduleDataViewBase
+	{
+		public alX(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 6;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Schedule Data View
+	//
+	class alx : ScheduleDataViewBase
+	{
+		public alx(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 77;
+			}
+		}
+	}
 }
 
 namespace App.Containers
@@ -1509,6 +1545,42 @@ namespace App.Containers
 				_matrices = null;
 			}
 			base.Dispose(disposing);
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Changeover Matrix View
+	//
+	class alY : ChangeoverMatrixViewBase
+	{
+		public alY(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 8;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Changeover Matrix View
+	//
+	class aly : ChangeoverMatrixViewBase
+	{
+		public aly(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 76;
+			}
 		}
 	}
 }
@@ -1985,6 +2057,221 @@ namespace App.Containers
 				_runSpace = null;
 			}
 			base.Dispose(disposing);
+		}
+	}
+}
+
+namespace App.Views2
+{
+	//----------------------------------------------------------------------------------------------------
+	// Tally Observation Log View Base Class
+	//
+	abstract class akY : ItemViewBase
+	{
+		protected ExpressionLogViewBase LogModel;
+
+		public akY(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public ExpressionLogViewBase G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTallyObservationLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TallyObservationLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Tally Observation Log View
+	//
+	class aln : akY
+	{
+		public aln(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.InteractiveResultLog(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 62;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Tally Observation Log View
+	//
+	class alO : akY
+	{
+		public alO(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.PlanningResultLog(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 63;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Transporter Usage Log View Base Class
+	//
+	abstract class aks : ItemViewBase
+	{
+		protected GroupingExpressionView LogModel;
+
+		public aks(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public GroupingExpressionView G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTransporterUsageLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TransporterUsageLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Transporter Usage Log View
+	//
+	class ali : aks
+	{
+		public ali(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.PlanningResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 37;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Transporter Usage Log View
+	//
+	class alI : aks
+	{
+		public alI(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.InteractiveResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 61;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// State Observation Log View Base Class
+	//
+	abstract class akx : ItemViewBase
+	{
+		protected StateObservationSource LogModel;
+
+		public akx(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public StateObservationSource G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateStateObservationLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.StateObservationLogViewTitle;
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning State Observation Log View
+	//
+	class alN : akx
+	{
+		public alN(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningListView(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 55;
+			}
 		}
 	}
 }
