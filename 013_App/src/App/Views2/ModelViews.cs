@@ -2274,4 +2274,235 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Constraint Log View Base Class
+	//
+	abstract class akS : ItemViewBase
+	{
+		protected ConstraintLogGrid LogModel;
+
+		public akS(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public ConstraintLogGrid G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateConstraintLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ConstraintLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Constraint Log View
+	//
+	class alh : akS
+	{
+		public alh(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Adapters.PlanningResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 36;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Constraint Log View
+	//
+	class alH : akS
+	{
+		public alH(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Adapters.InteractiveResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 60;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Dashboard Report View Base Class
+	//
+	abstract class akw : ItemViewBase
+	{
+		protected App.Adapters.DashboardReportBase LogModel;
+
+		public akw(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.Adapters.DashboardReportBase G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateInteractiveDashboardReportView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.DashboardReportViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Dashboard Report View
+	//
+	class alk : akw
+	{
+		public alk(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Drawing.InteractiveDashboard2(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 52;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Dashboard Report View
+	//
+	class alL : akw
+	{
+		public alL(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Drawing.PlanningDashboard(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 53;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Table Reports View Base Class
+	//
+	abstract class akX : ItemViewBase
+	{
+		protected TableReportController LogModel;
+
+		public akX(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public TableReportController G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTableReportsView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TableReportsViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Table Reports View
+	//
+	class all : akX
+	{
+		public all(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Elements2.InteractiveResultsStatusView(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 70;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Table Reports View
+	//
+	class alM : akX
+	{
+		public alM(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Elements2.PlanResultsStatusView(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 71;
+			}
+		}
+	}
 }
