@@ -2505,4 +2505,292 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Target Summary View
+	//
+	class akT : ItemViewBase
+	{
+		private PerformanceSummaryProvider _model;
+
+		public akT(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new PerformanceSummaryProvider(scenarioInfo, projectInfo);
+		}
+
+		public PerformanceSummaryProvider G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 45;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTargetPerformanceSummaryView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TargetPerformanceSummaryTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Target Detail View
+	//
+	class akt : ItemViewBase
+	{
+		private PerformanceDetailProvider _model;
+
+		public akt(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new PerformanceDetailProvider(scenarioInfo, projectInfo);
+		}
+
+		public PerformanceDetailProvider G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 46;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTargetPerformanceDetailView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TargetPerformanceDetailTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Owner Gantt View
+	//
+	class alC : ItemViewBase
+	{
+		private GanttViewBase _model;
+
+		public alC(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new PlanAndRiskGanttView(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public GanttViewBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 16;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOwnerGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.EntityGanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource Gantt View
+	//
+	class alD : ItemViewBase
+	{
+		private ResourceGanttBase _model;
+
+		public alD(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new PlanRiskResultsPresenter(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public ResourceGanttBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 17;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.GanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Owner Gantt View
+	//
+	class alb : ItemViewBase
+	{
+		private GanttViewBase _model;
+
+		public alb(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new InteractiveGanttView(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public GanttViewBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 18;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOwnerGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.EntityGanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource Gantt View
+	//
+	class alc : ItemViewBase
+	{
+		private ResourceGanttBase _model;
+
+		public alc(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new InteractiveResultsPresenter(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public ResourceGanttBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 19;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.GanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
 }
