@@ -2793,4 +2793,72 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Tables View
+	//
+	class akP : ItemViewBase
+	{
+		private OperationalTableView _tables;
+
+		public akP(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_tables = new OperationalTableView(projectInfo, scenarioInfo);
+		}
+
+		public OperationalTableView G()
+		{
+			return _tables;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 42;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOperationalTableView(_tables);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.OperationalDataViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return G();
+			}
+		}
+
+		public override bool CheckCloseView(object param)
+		{
+			if (base.CheckCloseView(param))
+			{
+				_tables.SetTableView(null);
+				return true;
+			}
+			return false;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && _tables != null)
+			{
+				_tables.Dispose();
+				_tables = null;
+			}
+			base.Dispose(disposing);
+		}
+	}
 }
