@@ -2861,4 +2861,52 @@ namespace App.Views2
 			base.Dispose(disposing);
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Reports View
+	//
+	class akV : ItemViewBase
+	{
+		private ResourceSummaryView _report;
+
+		public akV(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_report = new ResourceSummaryView(projectInfo, scenarioInfo);
+		}
+
+		public ResourceSummaryView G()
+		{
+			return _report;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 51;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOperationalReportView(_report);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.OperationalPlanningsReportViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _report;
+			}
+		}
+	}
 }
