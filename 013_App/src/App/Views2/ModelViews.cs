@@ -2909,4 +2909,67 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Facility View
+	//
+	class ako : ItemViewBase
+	{
+		private OperationalFacilityView _facility;
+
+		/// <summary>
+		/// Shares the model's ObjectView with the facility hosts, creating and storing it when the
+		/// model has none yet.
+		/// </summary>
+		public ako(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			App.Tokens.ObjectView objectView = scenarioInfo.aY().co() as App.Tokens.ObjectView;
+			if (objectView == null)
+			{
+				objectView = new App.Tokens.ObjectView(scenarioInfo, projectInfo.GetOptionsLink());
+				scenarioInfo.aY().A((PropertyGrid.IErrorTracker)objectView);
+			}
+			else
+			{
+				((AgentPopulations.ChangeKind)objectView).A(projectInfo.GetOptionsLink());
+			}
+
+			_facility = new OperationalFacilityView(objectView);
+		}
+
+		public OperationalFacilityView G()
+		{
+			return _facility;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 43;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOperationalFacilityView(_facility);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.OperationalFacilityViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _facility;
+			}
+		}
+	}
 }
