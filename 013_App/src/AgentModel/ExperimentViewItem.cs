@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using App.ListViews;
 using App.ResourceLogs;
 using Commands;
@@ -13,12 +14,20 @@ namespace AgentModel
     internal abstract class ExperimentViewItem : IViewDescriptor, IDisposable
     {
         private readonly ExperimentViewItem parent;
+        private readonly List<ExperimentViewItem> childViews = new List<ExperimentViewItem>();
         private object hostView;
 
+        /// <summary>A node is one of its parent's child views from construction on.</summary>
         protected ExperimentViewItem(ExperimentViewItem parent)
         {
             this.parent = parent;
+            parent?.childViews.Add(this);
         }
+
+        protected ExperimentViewItem GetParentHost() => parent;
+
+        /// <summary>The nodes made inside this one; a node closed for good is removed from it.</summary>
+        public List<ExperimentViewItem> GetChildViews() => childViews;
 
         /// <summary>The window title, with the name as argument {0}.</summary>
         protected abstract string ViewTitleFormat { get; }

@@ -15,5 +15,8 @@ namespace App.Gauges {
 
         public ViewHostBase(ExperimentViewItem parent) : base(parent) {
         }
+
+        // The child views under the name callers use.
+        public System.Collections.Generic.List<ExperimentViewItem> g() => GetChildViews();
     }
 }
