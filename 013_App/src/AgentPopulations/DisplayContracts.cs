@@ -59,6 +59,8 @@ namespace AgentPopulations
 		Primary = 0,
 		Secondary = 1,
 		Preview = 2,
+		// Shown in a facility that does not own it (it comes from the parent facility).
+		Inherited = 3,
 	}
 
 	internal interface IDisplayInstance

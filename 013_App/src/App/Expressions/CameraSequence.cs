@@ -133,6 +133,9 @@ namespace App.Expressions
             }
         }
 
+        // The same refresh under the name the object view calls when named views change.
+        public void Refresh() => RefreshEntries();
+
         #endregion
 
         #region Serialization

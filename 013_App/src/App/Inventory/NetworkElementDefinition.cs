@@ -684,6 +684,9 @@ namespace App.Inventory
 			return list.Distinct().ToList();
 		}
 
+		// The same list under the name the object view calls.
+		public List<NetworkLink> GetLinks(FacilityModel parentObjectDefinition = null) => IsInHierarchyOf(parentObjectDefinition);
+
 		/// <summary>
 		/// Indicates whether there are any links with this name.
 		/// </summary>
