@@ -137,7 +137,7 @@ namespace App.Views2
 
 		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
 
-		public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
+		public override string EmptyListNotification => LocalizedStrings.MaterialUsageLogInteractiveEmptyListNotification();
 	}
 
 	//----------------------------------------------------------------------------------------------------
@@ -159,7 +159,7 @@ namespace App.Views2
 
 		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
 
-		public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
+		public override string EmptyListNotification => LocalizedStrings.MaterialUsageLogPlanningEmptyListNotification();
 	}
 }
 
@@ -276,7 +276,7 @@ namespace App.Views2
 
 		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
 
-		public override string EmptyListNotification => LocalizedStrings.RuntimeLogInteractiveEmptyListNotification;
+		public override string EmptyListNotification => LocalizedStrings.InventoryReviewLogInteractiveEmptyListNotification();
 	}
 
 	//----------------------------------------------------------------------------------------------------
@@ -298,7 +298,7 @@ namespace App.Views2
 
 		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
 
-		public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
+		public override string EmptyListNotification => LocalizedStrings.InventoryReviewLogPlanningEmptyListNotification();
 	}
 }
 
@@ -2252,6 +2252,25 @@ namespace App.Views2
 			get
 			{
 				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive State Observation Log View
+	//
+	class alm : akx
+	{
+		public alm(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveLogView3(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 54;
 			}
 		}
 	}
