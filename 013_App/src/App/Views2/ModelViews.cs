@@ -35,6 +35,45 @@ using ItemViewBase = AgentModel.ItemViewBase;
 namespace App.Views2
 {
 	//----------------------------------------------------------------------------------------------------
+	// Process Data View Base Class
+	//
+	abstract class ProcessDataViewBase : ItemViewBase
+	{
+		protected MaterialUsageLogView ProcessModel;
+
+		public ProcessDataViewBase(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		public MaterialUsageLogView Model()
+		{
+			return ProcessModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateMaterialUsageLogView(ProcessModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MaterialUsageLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return ProcessModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
 	// Process Chart View
 	//
 	class ProcessChartView : ProcessDataViewBase
@@ -77,6 +116,50 @@ namespace App.Views2
 				return 65;
 			}
 		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Process Chart Model (the interactive run's material usage log)
+	//
+	class ProcessChartModel : MaterialUsageLogView
+	{
+		public ProcessChartModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.ResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Interactive";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.MaterialUsageLogInteractiveEmptyListNotification();
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Process Table Model (the plan's material usage log)
+	//
+	class ProcessTableModel : MaterialUsageLogView
+	{
+		public ProcessTableModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.PlanResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Planning";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.MaterialUsageLogPlanningEmptyListNotification();
 	}
 }
 
@@ -173,6 +256,50 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Inventory Review Log Model (the interactive run's log)
+	//
+	class InventoryReviewLogModel : ExpressionLogBase
+	{
+		public InventoryReviewLogModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.ResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Interactive";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.InteractiveResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.InventoryReviewLogInteractiveEmptyListNotification();
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Inventory Review Detail Model (the plan's log)
+	//
+	class InventoryReviewDetailModel : ExpressionLogBase
+	{
+		public InventoryReviewDetailModel(ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(projectInfo, scenarioInfo)
+		{
+		}
+
+		protected override App.Diagnostics.IModelLogs GetLogsFrom(ExperimentRunner scenarioInfo)
+		{
+			return scenarioInfo.PlanResultsWriter();
+		}
+
+		protected override string LogNamePrefix => "Planning";
+
+		public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
+
+		public override string EmptyListNotification => LocalizedStrings.InventoryReviewLogPlanningEmptyListNotification();
+	}
 }
 
 
@@ -231,7 +358,7 @@ namespace App.Views2
 		public TaskLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskModel = new TaskLogModel(projectInfo, scenarioInfo);
+			TaskModel = new App.Commands.Tables.InteractiveLogView(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -250,7 +377,7 @@ namespace App.Views2
 		public TaskDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskModel = new TaskDetailLogModel(projectInfo, scenarioInfo);
+			TaskModel = new App.Commands.Tables.PlanningLogView(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -319,7 +446,7 @@ namespace App.Views2
 		public TaskStateLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskStateModel = new TaskStateLogModel(projectInfo, scenarioInfo);
+			TaskStateModel = new App.Commands.Tables.InteractiveLogPanel(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -338,7 +465,7 @@ namespace App.Views2
 		public TaskStateDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			TaskStateModel = new TaskStateDetailLogModel(projectInfo, scenarioInfo);
+			TaskStateModel = new App.Commands.Tables.PlanningLogPanel(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -405,7 +532,7 @@ namespace App.Views2
 		public ResourceInfoLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			ResourceInfoModel = new ResourceInfoLogModel(projectInfo, scenarioInfo);
+			ResourceInfoModel = new App.Caching.InteractiveLogView(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -424,7 +551,7 @@ namespace App.Views2
 		public ResourceInfoDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent, projectInfo, scenarioInfo )
 		{
-			ResourceInfoModel = new ResourceInfoDetailLogModel(projectInfo, scenarioInfo);
+			ResourceInfoModel = new App.Caching.PlanningLogView2(projectInfo, scenarioInfo);
 		}
 		public override int ViewType
 		{
@@ -496,7 +623,7 @@ namespace App.Views2
 		public PeriodicOutputLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicOutputLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.InteractiveLogView2(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -515,7 +642,7 @@ namespace App.Views2
 		public PeriodicOutputDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicOutputDetailLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.PlanningLogView(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -584,7 +711,7 @@ namespace App.Views2
 		public PeriodicStateLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicStateLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.InteractiveLogPanel2(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -603,7 +730,7 @@ namespace App.Views2
 		public PeriodicStateDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicStateDetailLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.PlanningLogPanel(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -672,7 +799,7 @@ namespace App.Views2
 		public PeriodicTallyLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicTallyLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.InteractiveResultsLog(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -691,7 +818,7 @@ namespace App.Views2
 		public PeriodicTallyDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			SetModel(new PeriodicTallyDetailLogModel(projectInfo, scenarioInfo));
+			SetModel(new App.Caching.PlanningResultsLog(projectInfo, scenarioInfo));
 		}
 		public override int ViewType
 		{
@@ -1214,7 +1341,7 @@ namespace App.Containers
 			ITableEditor sink = view as ITableEditor;
 			// The created view is passed to the schedule as its page controller; it is cleared on
 			// close, and this class has no Dispose override for the schedule.
-			_schedule.SetPageController(sink);
+			_schedule.PageController = sink;
 			return view;
 		}
 
@@ -1238,10 +1365,46 @@ namespace App.Containers
 		{
 			if (base.CheckCloseView(param))
 			{
-				_schedule.SetPageController(null);
+				_schedule.PageController = null;
 				return true;
 			}
 			return false;
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Schedule Data View
+	//
+	class alX : ScheduleDataViewBase
+	{
+		public alX(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 6;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Schedule Data View
+	//
+	class alx : ScheduleDataViewBase
+	{
+		public alx(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 77;
+			}
 		}
 	}
 }
@@ -1382,6 +1545,42 @@ namespace App.Containers
 				_matrices = null;
 			}
 			base.Dispose(disposing);
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Changeover Matrix View
+	//
+	class alY : ChangeoverMatrixViewBase
+	{
+		public alY(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 8;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Changeover Matrix View
+	//
+	class aly : ChangeoverMatrixViewBase
+	{
+		public aly(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+			: base(projectInfo, scenarioInfo, parent)
+		{
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 76;
+			}
 		}
 	}
 }
@@ -1858,6 +2057,938 @@ namespace App.Containers
 				_runSpace = null;
 			}
 			base.Dispose(disposing);
+		}
+	}
+}
+
+namespace App.Views2
+{
+	//----------------------------------------------------------------------------------------------------
+	// Tally Observation Log View Base Class
+	//
+	abstract class akY : ItemViewBase
+	{
+		protected ExpressionLogViewBase LogModel;
+
+		public akY(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public ExpressionLogViewBase G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTallyObservationLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TallyObservationLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Tally Observation Log View
+	//
+	class aln : akY
+	{
+		public aln(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.InteractiveResultLog(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 62;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Tally Observation Log View
+	//
+	class alO : akY
+	{
+		public alO(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.PlanningResultLog(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 63;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Transporter Usage Log View Base Class
+	//
+	abstract class aks : ItemViewBase
+	{
+		protected GroupingExpressionView LogModel;
+
+		public aks(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public GroupingExpressionView G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTransporterUsageLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TransporterUsageLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Transporter Usage Log View
+	//
+	class ali : aks
+	{
+		public ali(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.PlanningResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 37;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Transporter Usage Log View
+	//
+	class alI : aks
+	{
+		public alI(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Commands.Tables.InteractiveResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 61;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// State Observation Log View Base Class
+	//
+	abstract class akx : ItemViewBase
+	{
+		protected StateObservationSource LogModel;
+
+		public akx(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public StateObservationSource G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateStateObservationLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.StateObservationLogViewTitle;
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive State Observation Log View
+	//
+	class alm : akx
+	{
+		public alm(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveLogView3(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 54;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning State Observation Log View
+	//
+	class alN : akx
+	{
+		public alN(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningListView(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 55;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Constraint Log View Base Class
+	//
+	abstract class akS : ItemViewBase
+	{
+		protected ConstraintLogGrid LogModel;
+
+		public akS(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public ConstraintLogGrid G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateConstraintLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ConstraintLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Constraint Log View
+	//
+	class alh : akS
+	{
+		public alh(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Adapters.PlanningResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 36;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Constraint Log View
+	//
+	class alH : akS
+	{
+		public alH(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Adapters.InteractiveResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 60;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Dashboard Report View Base Class
+	//
+	abstract class akw : ItemViewBase
+	{
+		protected App.Adapters.DashboardReportBase LogModel;
+
+		public akw(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.Adapters.DashboardReportBase G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateInteractiveDashboardReportView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.DashboardReportViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Dashboard Report View
+	//
+	class alk : akw
+	{
+		public alk(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Drawing.InteractiveDashboard2(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 52;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Dashboard Report View
+	//
+	class alL : akw
+	{
+		public alL(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Drawing.PlanningDashboard(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 53;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Table Reports View Base Class
+	//
+	abstract class akX : ItemViewBase
+	{
+		protected TableReportController LogModel;
+
+		public akX(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public TableReportController G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTableReportsView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TableReportsViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Table Reports View
+	//
+	class all : akX
+	{
+		public all(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Elements2.InteractiveResultsStatusView(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 70;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Table Reports View
+	//
+	class alM : akX
+	{
+		public alM(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Elements2.PlanResultsStatusView(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 71;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Target Summary View
+	//
+	class akT : ItemViewBase
+	{
+		private PerformanceSummaryProvider _model;
+
+		public akT(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new PerformanceSummaryProvider(scenarioInfo, projectInfo);
+		}
+
+		public PerformanceSummaryProvider G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 45;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTargetPerformanceSummaryView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TargetPerformanceSummaryTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Target Detail View
+	//
+	class akt : ItemViewBase
+	{
+		private PerformanceDetailProvider _model;
+
+		public akt(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new PerformanceDetailProvider(scenarioInfo, projectInfo);
+		}
+
+		public PerformanceDetailProvider G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 46;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTargetPerformanceDetailView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TargetPerformanceDetailTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Owner Gantt View
+	//
+	class alC : ItemViewBase
+	{
+		private GanttViewBase _model;
+
+		public alC(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new PlanAndRiskGanttView(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public GanttViewBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 16;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOwnerGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.EntityGanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource Gantt View
+	//
+	class alD : ItemViewBase
+	{
+		private ResourceGanttBase _model;
+
+		public alD(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new PlanRiskResultsPresenter(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public ResourceGanttBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 17;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.GanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Owner Gantt View
+	//
+	class alb : ItemViewBase
+	{
+		private GanttViewBase _model;
+
+		public alb(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new InteractiveGanttView(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public GanttViewBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 18;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOwnerGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.EntityGanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource Gantt View
+	//
+	class alc : ItemViewBase
+	{
+		private ResourceGanttBase _model;
+
+		public alc(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+			: base(parent)
+		{
+			_model = new InteractiveResultsPresenter(scenarioInfo, projectInfo, viewManager);
+		}
+
+		public ResourceGanttBase G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 19;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceGanttView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.GanttViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Tables View
+	//
+	class akP : ItemViewBase
+	{
+		private OperationalTableView _tables;
+
+		public akP(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_tables = new OperationalTableView(projectInfo, scenarioInfo);
+		}
+
+		public OperationalTableView G()
+		{
+			return _tables;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 42;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOperationalTableView(_tables);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.OperationalDataViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return G();
+			}
+		}
+
+		public override bool CheckCloseView(object param)
+		{
+			if (base.CheckCloseView(param))
+			{
+				_tables.SetTableView(null);
+				return true;
+			}
+			return false;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && _tables != null)
+			{
+				_tables.Dispose();
+				_tables = null;
+			}
+			base.Dispose(disposing);
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Reports View
+	//
+	class akV : ItemViewBase
+	{
+		private ResourceSummaryView _report;
+
+		public akV(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_report = new ResourceSummaryView(projectInfo, scenarioInfo);
+		}
+
+		public ResourceSummaryView G()
+		{
+			return _report;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 51;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOperationalReportView(_report);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.OperationalPlanningsReportViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _report;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Facility View
+	//
+	class ako : ItemViewBase
+	{
+		private OperationalFacilityView _facility;
+
+		/// <summary>
+		/// Shares the model's ObjectView with the facility hosts, creating and storing it when the
+		/// model has none yet.
+		/// </summary>
+		public ako(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			App.Tokens.ObjectView objectView = scenarioInfo.aY().co() as App.Tokens.ObjectView;
+			if (objectView == null)
+			{
+				objectView = new App.Tokens.ObjectView(scenarioInfo, projectInfo.GetOptionsLink());
+				scenarioInfo.aY().A((PropertyGrid.IErrorTracker)objectView);
+			}
+			else
+			{
+				((AgentPopulations.ChangeKind)objectView).A(projectInfo.GetOptionsLink());
+			}
+
+			_facility = new OperationalFacilityView(objectView);
+		}
+
+		public OperationalFacilityView G()
+		{
+			return _facility;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 43;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateOperationalFacilityView(_facility);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.OperationalFacilityViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _facility;
+			}
 		}
 	}
 }
