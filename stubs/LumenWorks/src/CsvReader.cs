@@ -1,11 +1,9 @@
 // Stand-in for LumenWorks.Framework.IO.Csv.CsvReader: reads the records of a CSV text one by one, the width of a
 // record fixed by the first one; malformed records are skipped and short ones padded with empty fields. The
-// parsing (quotes, separators, line breaks in fields) is CsvHelper's.
+// parsing (quotes, separators, line breaks in fields) is Sylvan.Data.Csv's.
 using System;
-using System.Globalization;
 using System.IO;
-using CsvHelper;
-using CsvHelper.Configuration;
+using Sylvan.Data.Csv;
 
 namespace LumenWorks.Framework.IO.Csv
 {
@@ -23,8 +21,7 @@ namespace LumenWorks.Framework.IO.Csv
 
     public class CsvReader : IDisposable
     {
-        private readonly CsvParser parser;
-        private bool badData;
+        private readonly CsvDataReader parser;
         private string[] first;
         private string[] current;
         private int fieldCount = -1;
@@ -32,13 +29,7 @@ namespace LumenWorks.Framework.IO.Csv
         /// <param name="hasHeaders">Whether the first record holds the field names rather than values.</param>
         public CsvReader(TextReader reader, bool hasHeaders)
         {
-            var configuration = new CsvConfiguration(CultureInfo.InvariantCulture)
-            {
-                HasHeaderRecord = hasHeaders,
-                IgnoreBlankLines = false,
-                BadDataFound = args => badData = true,
-            };
-            parser = new CsvParser(reader, configuration);
+            parser = CsvDataReader.Create(reader, new CsvDataReaderOptions { HasHeaders = false });
             if (hasHeaders)
             {
                 first = null;
@@ -111,16 +102,15 @@ namespace LumenWorks.Framework.IO.Csv
             parser.Dispose();
         }
 
-        /// <summary>The next well-formed record, skipping empty lines when asked; null at the end.</summary>
+        /// <summary>The next record, skipping empty lines when asked; null at the end.</summary>
         private string[] ReadRaw()
         {
             while (parser.Read())
             {
-                string[] record = parser.Record;
-                if (badData)
+                var record = new string[parser.RowFieldCount];
+                for (int i = 0; i < record.Length; i++)
                 {
-                    badData = false;
-                    continue;
+                    record[i] = parser.GetString(i);
                 }
                 if (SkipEmptyLines && record.Length == 1 && record[0].Length == 0)
                 {
