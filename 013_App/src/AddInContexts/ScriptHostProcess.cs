@@ -217,7 +217,7 @@ internal class ScriptHostProcess : IAsyncDisposable, IDisposable
         }, null);
         remoting.SetName("Local");
         connection.Connect();
-        receiveTask = TaskRunner.Run(RunReceiveLoop, null);
+        receiveTask = TaskRunner.RunLongRunning(RunReceiveLoop, null);
         // The bridge runs only for a sandboxed Windows AppContainer process with TCP bridging and
         // pipe forwarding turned on.
         if (useTcpBridge && options.IsPipeForwardingEnabled() && options.UseSandbox() && RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && process != null)

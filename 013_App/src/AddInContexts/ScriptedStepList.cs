@@ -61,7 +61,7 @@ class ScriptedStepList(FacilityModel ownerProjection) : BindingList<ScriptedStep
         }
     }
 
-    public bool LoadSteps(XmlReader reader, ScriptStepLoader loader, FacilityModel parent)
+    public bool LoadSteps(XmlReader reader, LoadContext loader, FacilityModel parent)
     {
         void set(XmlReader sR)
         {
