@@ -21,9 +21,8 @@ internal static class VmLauncher
 
     /// <summary>
     /// The host reads its control port as "virtio_control:sandbox.data" and each script port by the
-    /// guest name its VmSocket carries. The directories in the tenth-from-last argument
-    /// (callers pass the product's share and state folders) are taken as callers give them; how
-    /// the VM treats them is not shown by the callers, so they are not passed on.
+    /// guest name its VmSocket carries. Callers pass the product's share and state folders as
+    /// directories; how the VM treats them is not shown by the callers, so they are not passed on.
     /// </summary>
     public static VirtualMachine A(string executable, string arguments, ILogSink logSink, string name, string kernelPath, string initialRamDiskPath, bool debugLogging, string[] directories, int processorCount, bool allowNetworkAccess, MountTable[] mountTables)
     {
