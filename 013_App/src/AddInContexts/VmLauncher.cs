@@ -34,7 +34,7 @@ internal static class VmLauncher
         Directory.CreateDirectory(socketDirectory);
 
         var qemuArguments = new StringBuilder();
-        qemuArguments.Append($"-M microvm -nodefaults -no-user-config -nographic -name {name} -smp {processorCount}");
+        qemuArguments.Append($"-M microvm -nodefaults -no-user-config -display none -name {name} -smp {processorCount}");
         qemuArguments.Append($" -kernel \"{kernelPath}\"");
         if (initialRamDiskPath != null)
         {

@@ -102,8 +102,7 @@ namespace App.Support2
                 }
                 CloseHandle(information.Thread);
                 ProcessIdToSessionId(information.ProcessId, out uint sessionId);
-                ConvertSidToStringSid(containerSid, out string containerSidText);
-                return new ProcessHandle(information.Process, (int)sessionId, containerSidText);
+                return new ProcessHandle(information.Process, (int)sessionId, new SecurityIdentifier(containerSid).Value);
             }
             finally
             {
@@ -244,9 +243,6 @@ namespace App.Support2
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool ConvertStringSidToSid(string stringSid, out IntPtr sid);
-
-        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool ConvertSidToStringSid(IntPtr sid, out string stringSid);
 
         [DllImport("kernel32.dll")]
         private static extern IntPtr LocalFree(IntPtr memory);
