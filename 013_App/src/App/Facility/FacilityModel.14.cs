@@ -492,25 +492,25 @@ namespace App.Facility {
 		[Dorvetec.Containers.DeprecatedElementFunction("NumberBusy", IsResourceFunction = true)]
 		public static double NumberBusy(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return d(element, context);
+			return Capacity_NumberUtilized(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("AverageNumberBusy", IsResourceFunction = true)]
 		public static double AverageNumberBusy(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return E(element, context);
+			return Capacity_NumberUtilizedAverage(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("MinimumNumberBusy", IsResourceFunction = true)]
 		public static double MinimumNumberBusy(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return e(element, context);
+			return Capacity_NumberUtilizedMinimum(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("MaximumNumberBusy", IsResourceFunction = true)]
 		public static double MaximumNumberBusy(ElementRunSpace element, IRunSpaceContext context)
 		{
-			return F(element, context);
+			return Capacity_NumberUtilizedMaximum(element, context);
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("RemainingCapacity", IsResourceFunction = true)]

@@ -236,7 +236,7 @@ namespace App.Facility
         internal LoadState RunModel(Table2.ColumnRole role, int runCount = 1, ExperimentRunner.RunMode? runMode = null, bool notify = true, Action<Table2>? onTableImportStarted = null, Action<Table2, LoadState>? onTableImportCompleted = null)
         {
             // Get all DorvetecTables
-            Table2[] tables = GetTables().ToArray();
+            Table2[] tables = GetTables().ToArray<Table2>();
 
             // A null run mode is shown as "None" in the status text. Below it is still treated as
             // the enum default through GetValueOrDefault.
@@ -250,7 +250,7 @@ namespace App.Facility
                 // only when such a script exists.
                 if (runMode.GetValueOrDefault() == ExperimentRunner.RunMode.InteractiveMode && HasImportScripts())
                 {
-                    var script = GetImportScripts().FirstOrDefault(item => item.GetDataSourceInstances().Count > 0);
+                    var script = GetImportScripts().FirstOrDefault<ImportScriptItem>(item => item.GetDataSourceInstances().Count > 0);
                     if (script != null)
                     {
                         context.SetScript(script);

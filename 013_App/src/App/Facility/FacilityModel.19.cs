@@ -416,6 +416,8 @@ namespace App.Facility
 				return gMk;
 			}
 
+			public bool IsValid() => Flag();
+
 			/// <summary>The object copied from.</summary>
 			public AttachedObjectType Source() => First();
 

@@ -526,6 +526,9 @@ namespace App.Facility
 			// The same outcomes under the names other callers use.
 			gMZ = Exact,
 			Same = Exact,
+			Related = Exact,
+			Simulation = Exact,
+			Derived = SameClassOnlyByImplication,
 			Unrelated = Incompatible
 		}
 	}

@@ -139,6 +139,10 @@ namespace App.Facility
             return new ProcessWrap(this, process, inherited);
         }
 
+        public ProcessUndo b(ProcessElement process) => RevertProcessWithUndo(process);
+
+        public ProcessElement A(ProcessUndo undo) => UndoProcessRevert(undo);
+
         public ProcessElement UndoProcessRevert(ProcessUndo undo)
         {
             var wrap = undo as ProcessWrap;

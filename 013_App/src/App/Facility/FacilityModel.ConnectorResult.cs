@@ -17,5 +17,7 @@ internal partial class FacilityModel
         public AttachedObjectType gME;
 
         public RemovalRecord gMe;
+
+        public RemovalRecord Record => gMe;
     }
 }
