@@ -105,6 +105,11 @@ namespace App.Facility
 			return exportDirectory;
 		}
 
+		/// <summary>The folders the import and export scripts get for their data.</summary>
+		public string GetImportScriptDataFolder() => GetImportDirectory();
+
+		public string GetExportScriptDataFolder() => GetExportDirectory();
+
 		public IPropertyDefinitions PropertyDefinitions
 		{
 			get { return GetPropertyDefinitions(); }

@@ -391,6 +391,18 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public PeriodicTallyLogExpressions CR() => GetElementSet();
 
+	public global::Constraints.TaskStateLogExpressionCollection CM() => GetCatalog();
+
+	public TransporterUsageLogExpressionList Cn() => GetRunSetup();
+
+	public StateObservationLogExpressionList CP() => GetTaskSet();
+
+	public ExportableLogBase CT() => GetResourceUsageLog();
+
+	public ExportableLogBase Cx() => GetInventoryReviewLog();
+
+	public ExportableLogBase Cy() => GetTallyObservationLog();
+
 	public ExportableLogBase Ct() => GetResourceStateLog();
 
 	public ExportableLogBase Cv() => GetResourceInfoLog();
@@ -466,6 +478,26 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public void SetDebuggingEnabled(bool value)
 	{
 		debuggingEnabled = value;
+	}
+
+	/// <summary>The views a protected model shows, as the layout text the views prompt edits.</summary>
+	public string EF() => protectedViews;
+
+	public void aE(string views)
+	{
+		protectedViews = views;
+	}
+
+	public bool EW() => IsDebuggingEnabled();
+
+	public void L(bool value) => SetDebuggingEnabled(value);
+
+	/// <summary>Whether the model's scripts may reach the network.</summary>
+	public bool Ew() => networkAccessEnabled;
+
+	public void l(bool value)
+	{
+		networkAccessEnabled = value;
 	}
 
 	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();

@@ -248,6 +248,8 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private bool readOnlyFlag;
     private bool scriptsLoaded;
     private bool debuggingEnabled;
+    private bool networkAccessEnabled;
+    private string protectedViews;
     private global::AddInContexts.ImportScriptCollection importScripts;
     private global::AddInContexts.ExportScriptCollection exportScripts;
     internal EventHandler<global::AddInContexts.StatusMessageEventArgs> statusChanged;
