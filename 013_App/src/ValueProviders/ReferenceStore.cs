@@ -442,7 +442,7 @@ namespace ValueProviders
 			// These handlers are removed only in RemoveInternal. Entries dropped directly from the
 			// list elsewhere keep their subscriptions.
 			definition.AddNameChanged(OnDefinitionNameChanged);
-			definition.AddChangedHandler(OnDefinitionChanged);
+			definition.AddChangedHandler(new EventHandler(OnDefinitionChanged));
 			if (afterAdd != null)
 			{
 				afterAdd();
@@ -458,7 +458,7 @@ namespace ValueProviders
 			// Unsubscribes first, so events raised while the owner updates links do not reach this
 			// store.
 			definition.RemoveNameChanged(OnDefinitionNameChanged);
-			definition.RemoveChangedHandler(OnDefinitionChanged);
+			definition.RemoveChangedHandler(new EventHandler(OnDefinitionChanged));
 			foreach (ReferenceEntry item in internalReferences.Where((ReferenceEntry entry) => entry.Definition == definition).ToArray())
 			{
 				internalReferences.Remove(item);

@@ -868,7 +868,7 @@ namespace App.Facility
         {
             // True only for exactly one node with a non-default input logic type. Zero or several
             // give false.
-            var single = Nodes.Where<ExternalNode>(x => x.GetInputLogicType() != default(NodeInputLogicType)).Count();
+            var single = Nodes.Where<global::App.Elements.ExternalNode>(x => x.GetInputLogicType() != default(NodeInputLogicType)).Count();
             if (single == 1)
             {
                 return true;
