@@ -268,7 +268,21 @@ namespace App.Facility
                 }
             }
         }
-        public System.Collections.Generic.IEnumerable<App.Facility.AttachedObjectType> GetElementObjects() => new ConnectorEnumerator(-2) { Owner = this };
+        /// <summary>
+        /// The attached objects, then the connector nodes, in the order the model's intelligent
+        /// objects are enumerated.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<App.Facility.AttachedObjectType> GetElementObjects()
+        {
+            foreach (App.Facility.AttachedObjectType element in this.Elements2)
+            {
+                yield return element;
+            }
+            foreach (App.Containers.FacilityNode node in this.Connectors)
+            {
+                yield return node;
+            }
+        }
         /// <summary>
         /// Definitions that are not FacilityModel become null, so the set can hold a single null
         /// entry.
@@ -322,7 +336,24 @@ namespace App.Facility
                 }
             }
         }
-        private System.Collections.Generic.IEnumerable<App.Facility.FacilityModel> EnumerateSubFacilities() => new NestedFacilityEnumerator(-2) { Owner = this };
+        /// <summary>
+        /// Each derived model, followed by the models derived from it in turn.
+        /// </summary>
+        private System.Collections.Generic.IEnumerable<App.Facility.FacilityModel> EnumerateSubFacilities()
+        {
+            if (this.ChildModels == null)
+            {
+                yield break;
+            }
+            foreach (App.Facility.FacilityModel childPropertyBag in this.ChildModels)
+            {
+                yield return childPropertyBag;
+                foreach (App.Facility.FacilityModel nestedPropertyBag in childPropertyBag.EnumerateSubFacilities())
+                {
+                    yield return nestedPropertyBag;
+                }
+            }
+        }
         /// <summary>
         /// Skips the validation refresh when A(null) is true. Runtime may be null, in which case
         /// nothing is refreshed.
