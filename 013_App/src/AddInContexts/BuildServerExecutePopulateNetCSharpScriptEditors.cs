@@ -136,6 +136,8 @@ namespace AddInContexts
             this.GetModel().RemoveChildEntry(script);
         }
 
+        public void A(int index, ExportScript item) => ReplaceAt(index, item);
+
         public void ReplaceAt(int index, ExportScript item)
         {
             ExportScript script = this[index];

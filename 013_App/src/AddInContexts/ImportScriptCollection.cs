@@ -133,6 +133,7 @@ class ImportScriptCollection : BindingList<ImportScriptItem>, IImportScripts
         base.RemoveItem(index);
         this.GetModel().RemoveChildEntry(obj);
     }
+    public void A(int index, ImportScriptItem item) => ReplaceAt(index, item);
     public void ReplaceAt(int index, ImportScriptItem item)
     {
         ImportScriptItem obj = this[index];

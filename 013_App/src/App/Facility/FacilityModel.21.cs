@@ -934,6 +934,46 @@ namespace App.Facility
         }
 
         /// <summary>
+        /// The script lists tell the model of each insert, removal and replacement; derived models
+        /// then make the same change to their own lists.
+        /// </summary>
+        internal void InsertChildEntry(ImportScriptItem script, int index)
+        {
+            this.ForEachObject(new Action<FacilityModel>(new ElementInsertNotifier { index = index, script = script }.Apply));
+            this.Update(ChangeKind.Modified);
+        }
+
+        internal void RemoveChildEntry(ImportScriptItem script)
+        {
+            this.ForEachObject(new Action<FacilityModel>(new ElementRemoveNotifier { script = script }.Apply));
+            this.Update(ChangeKind.Modified);
+        }
+
+        internal void ReplaceChildEntry(int index, ImportScriptItem oldScript, ImportScriptItem newScript)
+        {
+            this.ForEachObject(new Action<FacilityModel>(new ElementReplaceNotifier { index = index, script = newScript }.Apply));
+            this.Update(ChangeKind.Modified);
+        }
+
+        internal void InsertChildEntry(ExportScript script, int index)
+        {
+            this.ForEachObject(new Action<FacilityModel>(new ObjectInsertNotifier { index = index, script = script }.Apply));
+            this.Update(ChangeKind.Modified);
+        }
+
+        internal void RemoveChildEntry(ExportScript script)
+        {
+            this.ForEachObject(new Action<FacilityModel>(new ObjectRemoveNotifier { script = script }.Apply));
+            this.Update(ChangeKind.Modified);
+        }
+
+        internal void ReplaceChildEntry(int index, ExportScript oldScript, ExportScript newScript)
+        {
+            this.ForEachObject(new Action<FacilityModel>(new ObjectReplaceNotifier { index = index, script = newScript }.Apply));
+            this.Update(ChangeKind.Modified);
+        }
+
+        /// <summary>
         /// Puts the import script back at its index. The index must be within the list range when
         /// Apply runs.
         /// </summary>
