@@ -843,6 +843,8 @@ namespace App.Facility {
 				return combined.Values;
 			}
 
+			internal IEnumerable<FacilityModel> A(Func<FacilityModel, bool> filter) => CollectNamedMembers(filter);
+
 			internal IEnumerable<FacilityModel> CollectMembersExcluding(FacilityModel scopeRestriction, Func<FacilityModel, bool> filter = null)
 			{
 				ExclusionFilter exclusion = new ExclusionFilter();

@@ -461,6 +461,12 @@ namespace App.Facility
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
 
+        public void a(PropertyDefinition ec, Table2 ed, string ee) => OnTablePropertyRenamed(ec, ed, ee);
+
+        public void A(StateVariable2 ec, Table2 ed, string ee) => OnTableStateRenamed(ec, ed, ee);
+
+        public void A(TableRow ec, PropertyInstance ed, Table2 ee) => OnTableRowValueChanged(ec, ed, ee);
+
         public void OnTablePropertyRenamed(PropertyDefinition ec, Table2 ed, string ee)
         {
             PropertyChangeState ef = new PropertyChangeState();
@@ -506,6 +512,8 @@ namespace App.Facility
             ForEachObject(new Action<FacilityModel>(ef.Apply));
         }
 
+        public void a(NamedDataBinding ec, Table2 ed, string ee) => OnTableBindingChanged(ec, ed, ee);
+
         public void OnTableBindingChanged(NamedDataBinding ec, Table2 ed, string ee)
         {
             ConnectionState ef = new ConnectionState();
@@ -544,6 +552,8 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
+        public void A(ChangeoverMatrix2 ec, string ed) => RenameChangeoverMatrix(ec, ed);
+
         public void RenameChangeoverMatrix(ChangeoverMatrix2 ec, string ed)
         {
             ChangeoverMatrixChangeNotifier ee = new ChangeoverMatrixChangeNotifier();
@@ -623,6 +633,8 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
         }
+        public void A(InputParameter2 ec, string ed) => RenameInputParameter(ec, ed);
+
         public void RenameInputParameter(InputParameter2 ec, string ed)
         {
             EventRemoveState ee = new EventRemoveState();
@@ -735,6 +747,8 @@ namespace App.Facility
         /// <summary>
         /// The notifier's OldName is not set here. Matching of local nodes relies on ee.Matches.
         /// </summary>
+        public void A(ExternalNode ec, string ed) => RenameExternalNode(ec, ed);
+
         public void RenameExternalNode(ExternalNode ec, string ed)
         {
             InstanceRenameState ee = new InstanceRenameState();

@@ -342,6 +342,8 @@ namespace App.Facility
             ReportStatus(message, messageType);
         }
 
+        internal void a(string message, ScriptLanguage messageType) => WriteLog(message, messageType);
+
         /// <summary>
         /// After data sources were exported by hand: runs the export scripts set to run for the
         /// reason with the names of those that exported cleanly, and gives back their errors, or

@@ -75,6 +75,8 @@ namespace App.Facility
         {
             return ec.A<App.Facility.FacilityModel>(AgentStatistics.ModelContext.ModelKeys.dQK, Factory);
         }
+        public static App.Facility.FacilityModel a(AgentStatistics.ModelContext ec) => Get(ec);
+
         public static void SetFlag(AgentStatistics.ModelContext ec, bool ed)
         {
             ec.A(AgentStatistics.ModelContext.a.dqe, ed);

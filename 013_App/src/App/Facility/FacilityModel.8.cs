@@ -565,6 +565,8 @@ namespace App.Facility
             return new NodeWrap(this, node, links);
         }
 
+        public NodeUndo DestroyElement(ExternalNode node, bool recursive) => RemoveNodeWithUndo(node, recursive);
+
         public ExternalNode RestoreNode(NodeUndo undo)
         {
             var wrap = undo as NodeWrap;
