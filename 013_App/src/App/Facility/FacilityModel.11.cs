@@ -527,6 +527,8 @@ namespace App.Facility
       listenerHandlers += handler;
     }
 
+    public void AttachListenerSource(Action<Action<IParentObjectListener>> handler) => ForEachObject(handler);
+
     public void DetachListenerSource(Action<Action<IParentObjectListener>> handler)
     {
       listenerHandlers -= handler;

@@ -168,6 +168,12 @@ namespace App.Facility
             RaiseConnectorAdded(rows);
         }
 
+        public void b(TableRow row) => HandleElementAdded(row);
+
+        public void B(RowCollection rows) => ForwardConnectorAdded(rows);
+
+        public void b(RowCollection rows) => HandleConnectorRemoved(rows);
+
         public void HandleConnectorRemoved(RowCollection rows)
         {
             // The search entry used is the owner of the table's first row. Nothing is removed if

@@ -325,6 +325,10 @@ namespace App.Facility
             return OverrideProcess(process, true, true);
         }
 
+        public ProcessElement A(ProcessElement process) => OverrideProcess(process);
+
+        public ProcessElement a(ProcessElement process, bool apply) => OverrideProcessEmpty(process, apply);
+
         public ProcessElement OverrideProcessEmpty(ProcessElement process, bool apply = true)
         {
             return OverrideProcess(process, false, apply);
@@ -475,6 +479,8 @@ namespace App.Facility
         {
             return context.A(ModelContext.a.dqF);
         }
+
+        internal void B(ProcessElement oldProcess, ProcessElement newProcess) => ApplyProcessReplacement(oldProcess, newProcess);
 
         internal void ApplyProcessReplacement(ProcessElement oldProcess, ProcessElement newProcess)
         {

@@ -110,6 +110,8 @@ namespace App.Facility
         /// Both nodes must belong to this model, or null is returned. With no name given, one is
         /// generated from the definition's name.
         /// </summary>
+        public NetworkLink CreateElement(LinkElement finalList, FacilityNode fromNode, FacilityNode toNode, ElementScope accessScope, string name) => this.AddConnector(finalList, fromNode, toNode, accessScope, name);
+
         public NetworkLink AddConnector(LinkElement finalList, FacilityNode fromNode, FacilityNode toNode, ElementScope accessScope, string name = null)
         {
             if (!this.CanPlace(finalList))
