@@ -256,7 +256,7 @@ namespace AgentModel
                 if (restoration != null)
                 {
                     FixedInstanceRestoration fixedRestoration = new FixedInstanceRestoration(this, instance);
-                    restoration.ChildRecords.Add(fixedRestoration);
+                    restoration.ChildRecords().Add(fixedRestoration);
                     fixedInstance = null;
                 }
             }
@@ -284,12 +284,12 @@ namespace AgentModel
             public override void DoAdditionalRestoration()
             {
                 base.DoAdditionalRestoration();
-                FixedDefinition definition = Model as FixedDefinition;
+                FixedDefinition definition = Model() as FixedDefinition;
                 if (definition != null)
                 {
                     // The restored root is only re-registered when it is still a volumetric
                     // entity.
-                    VolumetricEntityElement instance = Root as VolumetricEntityElement;
+                    VolumetricEntityElement instance = Root() as VolumetricEntityElement;
                     if (instance != null)
                     {
                         definition.SetFixedInstance(instance);

@@ -336,6 +336,11 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public AgentStatistics.ModelContext Host => ModelContext;
 
+	public AgentStatistics.ModelContext AppContext => ModelContext;
+
+	/// <summary>The context whose definitions a definition made for one of the model's tables joins.</summary>
+	public AgentStatistics.ModelContext Definitions => ModelContext;
+
 	public Constraints.ExpressionValueCache GetExpressionCache() => LinkManager;
 
 	public ExperimentRunner GoR => Runtime;
@@ -426,6 +431,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public UserFunctionTableCollection CH() => GetUserFunctionTables();
 
 	public IList<AttachedObjectType> CE() => GetElements();
+
+	/// <summary>The model's elements, the ones it offers as its element objects.</summary>
+	public global::AgentStatistics.ElementList GetAllElements() => Elements3;
 
 	public IList<App.Containers.FacilityNode> Ce() => GetProcesses();
 
