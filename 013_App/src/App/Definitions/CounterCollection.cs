@@ -10,6 +10,7 @@ using AddInRegistry;
 using AgentStatistics;
 using App.Bindings;
 using App.Experimentation;
+using App.Facility;
 using App.Inventory;
 using App.Model;
 using App.ResourceLocations;
