@@ -306,6 +306,8 @@ namespace App.Facility
         /// Visit order is experiments, then elements, then Elements3, then connectors. Links and
         /// attachments are not visited.
         /// </summary>
+        public void A(System.Action<App.Elements.Element> visit) => this.ForEachObject(visit);
+
         public void ForEachObject(System.Action<App.Elements.Element> visit)
         {
             foreach (App.Facility.ProcessElement property in this.Experiments2)
@@ -328,6 +330,8 @@ namespace App.Facility
         /// <summary>
         /// Visits only the direct derived models. Recursion, if any, happens inside the visitor.
         /// </summary>
+        internal void A(System.Action<App.Facility.FacilityModel> visitor) => this.ForEachObject(visitor);
+
         internal void ForEachObject(System.Action<App.Facility.FacilityModel> visitor)
         {
             if (this.ChildModels != null)
