@@ -168,6 +168,12 @@ namespace App.Facility
             RaiseConnectorAdded(rows);
         }
 
+        public void b(TableRow row) => HandleElementAdded(row);
+
+        public void B(RowCollection rows) => ForwardConnectorAdded(rows);
+
+        public void b(RowCollection rows) => HandleConnectorRemoved(rows);
+
         public void HandleConnectorRemoved(RowCollection rows)
         {
             // The search entry used is the owner of the table's first row. Nothing is removed if
@@ -236,7 +242,7 @@ namespace App.Facility
         internal LoadState RunModel(Table2.ColumnRole role, int runCount = 1, ExperimentRunner.RunMode? runMode = null, bool notify = true, Action<Table2>? onTableImportStarted = null, Action<Table2, LoadState>? onTableImportCompleted = null)
         {
             // Get all DorvetecTables
-            Table2[] tables = GetTables().ToArray();
+            Table2[] tables = GetTables().ToArray<Table2>();
 
             // A null run mode is shown as "None" in the status text. Below it is still treated as
             // the enum default through GetValueOrDefault.
@@ -250,7 +256,7 @@ namespace App.Facility
                 // only when such a script exists.
                 if (runMode.GetValueOrDefault() == ExperimentRunner.RunMode.InteractiveMode && HasImportScripts())
                 {
-                    var script = GetImportScripts().FirstOrDefault(item => item.GetDataSourceInstances().Count > 0);
+                    var script = GetImportScripts().FirstOrDefault<ImportScriptItem>(item => item.GetDataSourceInstances().Count > 0);
                     if (script != null)
                     {
                         context.SetScript(script);
@@ -341,6 +347,8 @@ namespace App.Facility
         {
             ReportStatus(message, messageType);
         }
+
+        internal void a(string message, ScriptLanguage messageType) => WriteLog(message, messageType);
 
         /// <summary>
         /// After data sources were exported by hand: runs the export scripts set to run for the

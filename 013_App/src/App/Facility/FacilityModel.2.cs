@@ -336,6 +336,11 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public AgentStatistics.ModelContext Host => ModelContext;
 
+	public AgentStatistics.ModelContext AppContext => ModelContext;
+
+	/// <summary>The context whose definitions a definition made for one of the model's tables joins.</summary>
+	public AgentStatistics.ModelContext Definitions => ModelContext;
+
 	public Constraints.ExpressionValueCache GetExpressionCache() => LinkManager;
 
 	public ExperimentRunner GoR => Runtime;
@@ -391,6 +396,18 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public PeriodicTallyLogExpressions CR() => GetElementSet();
 
+	public global::Constraints.TaskStateLogExpressionCollection CM() => GetCatalog();
+
+	public TransporterUsageLogExpressionList Cn() => GetRunSetup();
+
+	public StateObservationLogExpressionList CP() => GetTaskSet();
+
+	public ExportableLogBase CT() => GetResourceUsageLog();
+
+	public ExportableLogBase Cx() => GetInventoryReviewLog();
+
+	public ExportableLogBase Cy() => GetTallyObservationLog();
+
 	public ExportableLogBase Ct() => GetResourceStateLog();
 
 	public ExportableLogBase Cv() => GetResourceInfoLog();
@@ -414,6 +431,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public UserFunctionTableCollection CH() => GetUserFunctionTables();
 
 	public IList<AttachedObjectType> CE() => GetElements();
+
+	/// <summary>The model's elements, the ones it offers as its element objects.</summary>
+	public global::AgentStatistics.ElementList GetAllElements() => Elements3;
 
 	public IList<App.Containers.FacilityNode> Ce() => GetProcesses();
 
@@ -466,6 +486,26 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public void SetDebuggingEnabled(bool value)
 	{
 		debuggingEnabled = value;
+	}
+
+	/// <summary>The views a protected model shows, as the layout text the views prompt edits.</summary>
+	public string EF() => protectedViews;
+
+	public void aE(string views)
+	{
+		protectedViews = views;
+	}
+
+	public bool EW() => IsDebuggingEnabled();
+
+	public void L(bool value) => SetDebuggingEnabled(value);
+
+	/// <summary>Whether the model's scripts may reach the network.</summary>
+	public bool Ew() => networkAccessEnabled;
+
+	public void l(bool value)
+	{
+		networkAccessEnabled = value;
 	}
 
 	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();

@@ -75,6 +75,8 @@ namespace App.Facility
         {
             return ec.A<App.Facility.FacilityModel>(AgentStatistics.ModelContext.ModelKeys.dQK, Factory);
         }
+        public static App.Facility.FacilityModel a(AgentStatistics.ModelContext ec) => Get(ec);
+
         public static void SetFlag(AgentStatistics.ModelContext ec, bool ed)
         {
             ec.A(AgentStatistics.ModelContext.a.dqe, ed);
@@ -268,7 +270,21 @@ namespace App.Facility
                 }
             }
         }
-        public System.Collections.Generic.IEnumerable<App.Facility.AttachedObjectType> GetElementObjects() => new ConnectorEnumerator(-2) { Owner = this };
+        /// <summary>
+        /// The attached objects, then the connector nodes, in the order the model's intelligent
+        /// objects are enumerated.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<App.Facility.AttachedObjectType> GetElementObjects()
+        {
+            foreach (App.Facility.AttachedObjectType element in this.Elements2)
+            {
+                yield return element;
+            }
+            foreach (App.Containers.FacilityNode node in this.Connectors)
+            {
+                yield return node;
+            }
+        }
         /// <summary>
         /// Definitions that are not FacilityModel become null, so the set can hold a single null
         /// entry.
@@ -290,6 +306,8 @@ namespace App.Facility
         /// Visit order is experiments, then elements, then Elements3, then connectors. Links and
         /// attachments are not visited.
         /// </summary>
+        public void A(System.Action<App.Elements.Element> visit) => this.ForEachObject(visit);
+
         public void ForEachObject(System.Action<App.Elements.Element> visit)
         {
             foreach (App.Facility.ProcessElement property in this.Experiments2)
@@ -312,6 +330,8 @@ namespace App.Facility
         /// <summary>
         /// Visits only the direct derived models. Recursion, if any, happens inside the visitor.
         /// </summary>
+        internal void A(System.Action<App.Facility.FacilityModel> visitor) => this.ForEachObject(visitor);
+
         internal void ForEachObject(System.Action<App.Facility.FacilityModel> visitor)
         {
             if (this.ChildModels != null)
@@ -322,7 +342,24 @@ namespace App.Facility
                 }
             }
         }
-        private System.Collections.Generic.IEnumerable<App.Facility.FacilityModel> EnumerateSubFacilities() => new NestedFacilityEnumerator(-2) { Owner = this };
+        /// <summary>
+        /// Each derived model, followed by the models derived from it in turn.
+        /// </summary>
+        private System.Collections.Generic.IEnumerable<App.Facility.FacilityModel> EnumerateSubFacilities()
+        {
+            if (this.ChildModels == null)
+            {
+                yield break;
+            }
+            foreach (App.Facility.FacilityModel childPropertyBag in this.ChildModels)
+            {
+                yield return childPropertyBag;
+                foreach (App.Facility.FacilityModel nestedPropertyBag in childPropertyBag.EnumerateSubFacilities())
+                {
+                    yield return nestedPropertyBag;
+                }
+            }
+        }
         /// <summary>
         /// Skips the validation refresh when A(null) is true. Runtime may be null, in which case
         /// nothing is refreshed.

@@ -834,6 +834,8 @@ namespace App.Facility
             return this.FindElementById(elementName, elementType, Guid.Empty);
         }
 
+        public global::App.Elements.Element A(string elementName, Type elementType) => this.FindElement(elementName, elementType);
+
         public global::App.Elements.Element FindElementById(string elementName, Type elementType, Guid id)
         {
             return this.EnumerateElements(elementName, elementType, id).FirstOrDefault();
@@ -868,7 +870,7 @@ namespace App.Facility
         {
             // True only for exactly one node with a non-default input logic type. Zero or several
             // give false.
-            var single = Nodes.Where(x => x.GetInputLogicType() != default(NodeInputLogicType)).Count();
+            var single = Nodes.Where<global::App.Elements.ExternalNode>(x => x.GetInputLogicType() != default(NodeInputLogicType)).Count();
             if (single == 1)
             {
                 return true;

@@ -139,6 +139,10 @@ namespace App.Facility
             return new ProcessWrap(this, process, inherited);
         }
 
+        public ProcessUndo b(ProcessElement process) => RevertProcessWithUndo(process);
+
+        public ProcessElement A(ProcessUndo undo) => UndoProcessRevert(undo);
+
         public ProcessElement UndoProcessRevert(ProcessUndo undo)
         {
             var wrap = undo as ProcessWrap;
@@ -321,6 +325,10 @@ namespace App.Facility
             return OverrideProcess(process, true, true);
         }
 
+        public ProcessElement A(ProcessElement process) => OverrideProcess(process);
+
+        public ProcessElement a(ProcessElement process, bool apply) => OverrideProcessEmpty(process, apply);
+
         public ProcessElement OverrideProcessEmpty(ProcessElement process, bool apply = true)
         {
             return OverrideProcess(process, false, apply);
@@ -472,6 +480,8 @@ namespace App.Facility
             return context.A(ModelContext.a.dqF);
         }
 
+        internal void B(ProcessElement oldProcess, ProcessElement newProcess) => ApplyProcessReplacement(oldProcess, newProcess);
+
         internal void ApplyProcessReplacement(ProcessElement oldProcess, ProcessElement newProcess)
         {
             var swapper = new ObjectPairSwapper();
@@ -560,6 +570,8 @@ namespace App.Facility
             NotifyNodeAdded(node);
             return new NodeWrap(this, node, links);
         }
+
+        public NodeUndo DestroyElement(ExternalNode node, bool recursive) => RemoveNodeWithUndo(node, recursive);
 
         public ExternalNode RestoreNode(NodeUndo undo)
         {
