@@ -36,6 +36,15 @@ namespace AddInRegistry
             Second
         }
 
+        /// <summary>
+        /// The read priority under the short name the paste of a model passes: a pasted model that is
+        /// already in the project gets a new id and a free name, as a second copy.
+        /// </summary>
+        public static class icq
+        {
+            public const Priority FnR = Priority.Second;
+        }
+
         [Obfuscation(Exclude = true)]
         public enum RunMode
         {

@@ -152,6 +152,10 @@ internal sealed partial class ExperimentRunner
 
 	private EventHandler frameFinished;
 
+	private Action<SimulationRun> runInitialized;
+
+	private EventHandler<ItemEventArgs> runResumed;
+
 	private global::Dorvetec.WarningNotificationLevel warningLevel;
 
 	private readonly global::App.ResourceLocations.UpdateLock closeGate = new global::App.ResourceLocations.UpdateLock(null);
@@ -584,6 +588,42 @@ internal sealed partial class ExperimentRunner
 	public void RemoveMoved(Action<ExperimentRunner> value)
 	{
 		this.deleted -= value;
+	}
+
+	/// <summary>
+	/// Adds a handler told of each new run once it is built, before its logic is reset.
+	/// </summary>
+	public void AddCompleted(Action<SimulationRun> value)
+	{
+		this.runInitialized += value;
+	}
+
+	public void RemoveCompleted(Action<SimulationRun> value)
+	{
+		this.runInitialized -= value;
+	}
+
+	private void A(SimulationRun run)
+	{
+		this.runInitialized?.Invoke(run);
+	}
+
+	/// <summary>
+	/// Adds a handler told each time the run goes on, with the kind of run (interactive, fast or silent).
+	/// </summary>
+	public void AddReplacementRequested(EventHandler<ItemEventArgs> value)
+	{
+		this.runResumed += value;
+	}
+
+	public void RemoveReplacementRequested(EventHandler<ItemEventArgs> value)
+	{
+		this.runResumed -= value;
+	}
+
+	private void A(ModelItem runningMode)
+	{
+		this.runResumed?.Invoke(this, new ItemEventArgs(runningMode));
 	}
 
 	public void AddFrameStarting(EventHandler value)

@@ -86,6 +86,45 @@ namespace App.Experimentation
             return true;
         }
         /// <summary>
+        /// The scenario columns, in the order the descriptor indexes above count them: the scenario's
+        /// own, the visible controls, the tables, the importers, the responses and the constraints.
+        /// </summary>
+        public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors)
+        {
+            var descriptors = new List<PropertyDescriptor>();
+            foreach (PropertyDescriptor descriptor in baseDescriptors)
+            {
+                descriptors.Add(descriptor);
+            }
+            foreach (var control in Bw())
+            {
+                if (IsVisibleControl(control))
+                {
+                    descriptors.Add(global::App.Inventory.ExperimentControlDescriptor.CreateDescriptor(control));
+                }
+            }
+            foreach (var table in EnumerateNodes())
+            {
+                descriptors.Add(new ExperimentTableBinding(table, null));
+            }
+            foreach (var importer in EnumerateResponses())
+            {
+                descriptors.Add(new ExperimentImporterBinding(importer, null));
+            }
+            foreach (var response in Responses())
+            {
+                descriptors.Add(new ResponseDescriptor(response));
+            }
+            foreach (var constraint in constraints)
+            {
+                descriptors.Add(new ConstraintNameDescriptor(constraint));
+            }
+            return new PropertyDescriptorCollection(descriptors.ToArray());
+        }
+
+        public string GetListName(PropertyDescriptor[] listAccessors) => Name;
+
+        /// <summary>
         /// Constraint descriptors follow base descriptors, visible controls, nodes, importer
         /// responses and responses, in that order; the given constraint index is offset by all of
         /// them. CountEntries computes the same offset without the responses.

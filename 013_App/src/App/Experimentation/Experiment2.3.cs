@@ -692,7 +692,7 @@ namespace App.Experimentation
             ResponseStatistics.RaiseListChangedEvents = false;
             Constraints.RaiseListChangedEvents = false;
             RunStartTime = DateTime.Now;
-            if (Model2.aY().cC().Where(DelegateCache.Instance.IsReadyToRun).Any())
+            if (Model2.aY().cC().Where<global::App.Tables.Table2>(DelegateCache.Instance.IsReadyToRun).Any())
                 OnRunUpdate(
                     this,
                     new StatusMessageEventArgs(
@@ -727,7 +727,7 @@ namespace App.Experimentation
                     ,   message
                     )
                 );
-            if (Model2.aY().cC().Where(DelegateCache.Instance.IsComplete).Any())
+            if (Model2.aY().cC().Where<global::App.Tables.Table2>(DelegateCache.Instance.IsComplete).Any())
                 MessagePosted?.Invoke(
                     this,
                     new StatusMessageEventArgs(

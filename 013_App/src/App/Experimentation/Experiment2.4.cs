@@ -760,6 +760,8 @@ namespace App.Experimentation
             A(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
+        public string Group => GetGridObjectClassName();
+
         public int GroupImportance => 0;
 
         public string DisplayName => Name;

@@ -772,7 +772,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 
 	private string GetDisplayName()
     {
-		return BuildDisplayName();
+		return DisplayName;
 	}
 
 	private void SetName(string name)

@@ -371,6 +371,38 @@ namespace App.Experimentation
 			public string ImporterName;
 		}
 
+		/// <summary>
+		/// Runs the prepared experiment on a background task; a call while a run is active completes
+		/// at once.
+		/// </summary>
+		[AsyncStateMachine(typeof(ExperimentRunStateMachine))]
+		private System.Threading.Tasks.Task StartRunAsync()
+		{
+			ExperimentRunStateMachine stateMachine = default(ExperimentRunStateMachine);
+			stateMachine.builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.experiment = this;
+			stateMachine.state = -1;
+			stateMachine.builder.Start(ref stateMachine);
+			return stateMachine.builder.Task;
+		}
+
+		/// <summary>
+		/// Runs the replications of one scenario over the given parameter samples on a background task.
+		/// </summary>
+		[AsyncStateMachine(typeof(ParameterApplyStateMachine))]
+		private System.Threading.Tasks.Task RunReplicationsAsync(ParameterItem[] parameters, ExperimentScenario target, int index)
+		{
+			ParameterApplyStateMachine stateMachine = default(ParameterApplyStateMachine);
+			stateMachine.builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.experiment = this;
+			stateMachine.parameters = parameters;
+			stateMachine.target = target;
+			stateMachine.index = index;
+			stateMachine.state = -1;
+			stateMachine.builder.Start(ref stateMachine);
+			return stateMachine.builder.Task;
+		}
+
 		[StructLayout(LayoutKind.Auto)]
 		private struct ExperimentRunStateMachine : IAsyncStateMachine
 		{
