@@ -52,6 +52,8 @@ internal class ReplicationResult : RunnerEvent
     /// <summary>The name of the scenario.</summary>
     public string G() => scenarioName;
 
+    public string ScenarioName => scenarioName;
+
     /// <summary>The replication number, from 1.</summary>
     public int g() => replicationNumber;
 
@@ -82,6 +84,11 @@ internal class ReplicationResult : RunnerEvent
     public void a(DateTime value) => endTime = value;
 
     public double GetEndSimulationTime() => endSimulationTime;
+
+    public double e() => GetEndSimulationTime();
+
+    /// <summary>How long the replication took, from its start to when its results were taken in.</summary>
+    public TimeSpan H() => E() - d();
 
     public void A(double value) => endSimulationTime = value;
 

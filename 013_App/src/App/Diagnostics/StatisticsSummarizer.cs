@@ -343,6 +343,8 @@ namespace App.Diagnostics
             worker.RunWorkerAsync();
         }
 
+        public void C() => StartSummarization();
+
         /// <summary>
         /// Stops summarization.
         /// </summary>
@@ -351,6 +353,8 @@ namespace App.Diagnostics
             this.CancelSummarization();
             this.WaitForCancellation("fully ending summarization");
         }
+
+        public void c() => EndSummarization();
 
         /// <summary>
         /// Queues data from an experiment replication to be summarized.
@@ -388,6 +392,8 @@ namespace App.Diagnostics
 
             return occurred;
         }
+
+        public bool A(int timeout) => WaitForSignal(timeout);
 
         /// <summary>
         /// Pops the most recently returned event, or makes a new unsignalled one when the pool is
@@ -444,6 +450,8 @@ namespace App.Diagnostics
                 }
             }
         }
+
+        public void AddBatchHandler(Action<StatisticsReturnValue> onEvent) => ForEachObservation(onEvent);
 
         /// <summary>
         /// Runs the provided @callback for each result summary stored.
@@ -534,6 +542,8 @@ namespace App.Diagnostics
                 this.RaiseResultSetsChanged(experiments);
             }
         }
+
+        public void a(IEnumerable<ExperimentScenario> experiments) => RemoveExperiments(experiments);
 
         /// <summary>
         /// The factory that creates archives for replication results.
@@ -710,6 +720,8 @@ namespace App.Diagnostics
 
             return false;
         }
+
+        public bool A(XmlReader xmlReader, LoadContext archiveFactory, Experiment2 experiment) => ReadResults(xmlReader, archiveFactory, experiment);
 
         #region Lazy Binary serialization
 

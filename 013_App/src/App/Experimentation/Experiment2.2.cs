@@ -836,7 +836,7 @@ namespace App.Experimentation
         }
         private void OnReplicationStarted(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 scenario.RunStatus = ExperimentationStatus.Running;
@@ -844,7 +844,7 @@ namespace App.Experimentation
         }
         private void OnReplicationCompleted(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 if (scenario.RunStatus == ExperimentationStatus.Running)
@@ -858,7 +858,7 @@ namespace App.Experimentation
         }
         private void OnReplicationCanceled(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 scenario.RunStatus = ExperimentationStatus.Canceled;
@@ -866,7 +866,7 @@ namespace App.Experimentation
         }
         private void OnReplicationMessage(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 var state = args.UserState as fw;
@@ -887,7 +887,7 @@ namespace App.Experimentation
         private void OnRunCompleted(object sender, fT args)
         {
             var result = args.A();
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == result.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == result.ScenarioName);
             var status = ExperimentationStatus.Completed;
             if (args.a() != null)
             {
@@ -930,7 +930,7 @@ namespace App.Experimentation
         private void OnRunStopped(object sender, fT args)
         {
             var result = args.A();
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == result.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == result.ScenarioName);
             if (!args.B() && args.a() == null)
             {
                 ApplySampleResponses(result, scenario);

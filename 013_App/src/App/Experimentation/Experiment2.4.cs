@@ -1162,7 +1162,7 @@ namespace App.Experimentation
             // The raw text is stored before parsing, so the getter returns the text exactly as
             // given.
             confidenceLevelText = value;
-            ConfidenceLevelOptions.Parse(value, SetConfidenceLevel);
+            global::App.OwnerGantt.ConfidenceIntervalFormatter.ParseAndApply(value, SetConfidenceLevel);
             OnPropertyChanged("ConfidenceLevel");
         }
 
@@ -1193,7 +1193,7 @@ namespace App.Experimentation
                     StatisticConfidenceIntervalType.Point99 => ExperimentConfidenceLevelType.Point99,
                     StatisticConfidenceIntervalType.Point95 => ExperimentConfidenceLevelType.Point95,
                     StatisticConfidenceIntervalType.Point90 => ExperimentConfidenceLevelType.Point90,
-                    StatisticConfidenceIntervalType.Level80 => ExperimentConfidenceLevelType.ConfidenceLevel80,
+                    StatisticConfidenceIntervalType.Point98 => ExperimentConfidenceLevelType.Point98,
                     _ => ExperimentConfidenceLevelType.Point95,
                 };
             }
@@ -1212,8 +1212,8 @@ namespace App.Experimentation
                     case ExperimentConfidenceLevelType.Point90:
                         confidenceIntervalType = StatisticConfidenceIntervalType.Point90;
                         break;
-                    case ExperimentConfidenceLevelType.ConfidenceLevel80:
-                        confidenceIntervalType = StatisticConfidenceIntervalType.Level80;
+                    case ExperimentConfidenceLevelType.Point98:
+                        confidenceIntervalType = StatisticConfidenceIntervalType.Point98;
                         break;
                 }
             }
@@ -1221,7 +1221,7 @@ namespace App.Experimentation
 
         private string[] GetConfidenceLevelOptions()
         {
-            return ConfidenceLevelOptions.GetAll();
+            return global::App.OwnerGantt.ConfidenceIntervalFormatter.GetPercentNames();
         }
 
         /// <summary>

@@ -1226,7 +1226,7 @@ namespace App.Experimentation
 				this.Model3.confidenceIntervalType = value;
 				// The display text is rebuilt from the stored value just assigned, so it always
 				// matches the interval type.
-				this.Model3.confidenceLevelText = App.ResourceLocations.UG.A(this.Model3.confidenceIntervalType);
+				this.Model3.confidenceLevelText = App.OwnerGantt.ConfidenceIntervalFormatter.FormatConfidenceInterval(this.Model3.confidenceIntervalType);
 			}
 
 			internal void SetDefaultReplications(int value)

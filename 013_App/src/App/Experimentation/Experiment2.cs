@@ -334,7 +334,7 @@ namespace App.Experimentation
 			// thread.
 			uiContext = HXo.A<System.Threading.SynchronizationContext>(global::AgentStatistics.ModelContext.ModelKeys.dQY) ?? System.Threading.SynchronizationContext.Current;
 			ResetRunIdentity();
-			foreach (App.Model.PropertyDefinition definition in runner.aY().Bw().a())
+			foreach (App.Model.PropertyDefinition definition in runner.aY().Bw())
 			{
 				Bw().A(definition);
 				if (!definition.IsOwnedBy(runner.aY()))

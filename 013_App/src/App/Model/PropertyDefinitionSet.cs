@@ -64,6 +64,8 @@ namespace App.Model
             Insert(definitions.Count, definition);
         }
 
+        public void A(PropertyDefinition definition) => Add(definition);
+
         public void Insert(int index, PropertyDefinition definition)
         {
             if (definition == null)
