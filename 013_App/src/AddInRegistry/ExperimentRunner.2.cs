@@ -746,7 +746,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
                         // The result bound and revision depend on the run mode, so planning and
                         // interactive results are tracked apart; bindings reset only when a column
                         // changed.
-                        var changeDay = GetRunMode() == ExperimentRunner.RunMode.OperationalPlanningMode ? TargetResultCache.ResultBound.Planning : TargetResultCache.ResultBound.Interactive;
+                        var changeDay = GetRunMode() == ExperimentRunner.RunMode.OperationalPlanningMode ? TargetResultCache.ResultBound.Range : TargetResultCache.ResultBound.Upper;
                         int effectiveRevision = GetRunMode() == RunMode.OperationalPlanningMode ? aY().cM() : aY().cL();
                         if (row.GetExportTracker().UpdateColumn(ActiveModel.GetRootRunSpace(), changeDay, effectiveRevision))
                             row.NotifyBindingsReset();

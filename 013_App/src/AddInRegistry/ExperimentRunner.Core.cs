@@ -388,6 +388,8 @@ internal sealed partial class ExperimentRunner
 
 	private global::Engine.ExportSettings GetEdition() => this.GetOptions();
 
+	public global::Engine.ExportSettings Ba() => this.GetOptions();
+
 	private global::AgentStatistics.ModelContext GetLicense() => this.GetModelContext();
 
 	/// <summary>

@@ -367,6 +367,8 @@ namespace Engine
 
         public bool Bq() => Licensed;
 
+        public bool BR() => Licensed;
+
         /// <summary>
         /// Pasting a fragment that fails validation.
         /// </summary>

@@ -128,6 +128,8 @@ namespace App.Definitions
 			Reset();
 		}
 
+		public void B() => Refresh();
+
 		/// <summary>
 		/// Returns a collection of property descriptors that represent properties to use in binding.
 		/// </summary>

@@ -46,6 +46,8 @@ namespace App.Definitions
 			}
 		}
 
+		public void a() => ReloadRows();
+
 		private readonly ExperimentRunner modelManager;
 	}
 }

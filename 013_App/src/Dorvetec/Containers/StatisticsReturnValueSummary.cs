@@ -424,6 +424,8 @@ internal class StatisticsReturnValueCollection( IUnitContext context )
             _returnValues.Clear();
     }
 
+    public void B() => ClearAll();
+
     private void LoadFromSourceStream()
     {
         if ( _sourceStream != null )
