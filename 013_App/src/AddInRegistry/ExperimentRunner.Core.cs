@@ -390,12 +390,22 @@ internal sealed partial class ExperimentRunner
 
 	public global::Engine.ExportSettings Ba() => this.GetOptions();
 
+	/// <summary>
+	/// The validation errors of the model, whose scopes bulk table edits hold.
+	/// </summary>
+	public global::App.Memory.ValidationErrorList CJ() => this.GetValidationErrors();
+
 	private global::AgentStatistics.ModelContext GetLicense() => this.GetModelContext();
 
 	/// <summary>
 	/// Whether a run exists (built and not yet released), whatever its state.
 	/// </summary>
 	public bool Be() => this.ActiveModel != null;
+
+	/// <summary>
+	/// Whether a run has been built, the state every run state but stopped needs.
+	/// </summary>
+	public bool IsInitialized() => this.Be();
 
 	public SimulationRun DtE => this.ActiveModel;
 

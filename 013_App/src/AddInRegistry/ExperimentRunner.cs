@@ -304,8 +304,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 		{
 			return ReplicationState.Member4;
 		}
-		// A null ActiveModel counts as not finished here and as not started below. So an
-		// initialized runner with no active model falls through to Member2.
+		// A null ActiveModel counts as not finished here and as not started below.
 		if (this.ActiveModel?.GetRunClock().IsFinished() ?? false)
 		{
 			return ReplicationState.Member5;
