@@ -1004,7 +1004,7 @@ namespace AddInRegistry {
         }
 
         private string[] GetUnitsList() {
-            return global::Csv.UnitConverter.GetUnitNames(Dorvetec.DorvetecEnums.UnitType.Length, GetCurrencyOptions(), global::Csv.UnitConverter.ListMode.All);
+            return global::Csv.UnitConverter.GetUnitNames(Dorvetec.DorvetecEnums.UnitType.Length, GetCurrencyOptions());
         }
 
         private bool IsEnabled2() {

@@ -77,6 +77,8 @@ namespace Parsing
 
         public string GetReferenceId(object definition) => A(definition);
 
+        public string GetReference(object definition) => A(definition);
+
         /// <summary>
         /// Writes the items section of a document: WriteItemsToXml again as long as MoreToWrite says
         /// items were added while writing (the counts of what was written are kept between passes).

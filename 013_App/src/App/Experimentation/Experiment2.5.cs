@@ -757,7 +757,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 
 	private string[] GetUnitsList()
     {
-		return UnitConverter.GetAbbreviations(UnitType.Time, ModelDocument().GetUnitFilterHolder(), UnitConverter.LabelFormat.SymbolsOnly);
+		return UnitConverter.GetUnitNames(UnitType.Time, ModelDocument().GetUnitFilterHolder());
 	}
 
 	private int GetReplicationsRequired()
