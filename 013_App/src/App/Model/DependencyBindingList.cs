@@ -81,6 +81,8 @@ namespace App.Model
             }
         }
 
+        public void ResolveReferences() => RefreshAll();
+
         /// <summary>
         /// Adds one seize-order step per process, or takes one away when a matching rule exists.
         /// The scope decides whether each process is the followed entity or the candidate. An empty
