@@ -86,6 +86,45 @@ namespace App.Experimentation
             return true;
         }
         /// <summary>
+        /// The scenario columns, in the order the descriptor indexes above count them: the scenario's
+        /// own, the visible controls, the tables, the importers, the responses and the constraints.
+        /// </summary>
+        public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors)
+        {
+            var descriptors = new List<PropertyDescriptor>();
+            foreach (PropertyDescriptor descriptor in baseDescriptors)
+            {
+                descriptors.Add(descriptor);
+            }
+            foreach (var control in Bw())
+            {
+                if (IsVisibleControl(control))
+                {
+                    descriptors.Add(global::App.Inventory.ExperimentControlDescriptor.CreateDescriptor(control));
+                }
+            }
+            foreach (var table in EnumerateNodes())
+            {
+                descriptors.Add(new ExperimentTableBinding(table, null));
+            }
+            foreach (var importer in EnumerateResponses())
+            {
+                descriptors.Add(new ExperimentImporterBinding(importer, null));
+            }
+            foreach (var response in Responses())
+            {
+                descriptors.Add(new ResponseDescriptor(response));
+            }
+            foreach (var constraint in constraints)
+            {
+                descriptors.Add(new ConstraintNameDescriptor(constraint));
+            }
+            return new PropertyDescriptorCollection(descriptors.ToArray());
+        }
+
+        public string GetListName(PropertyDescriptor[] listAccessors) => Name;
+
+        /// <summary>
         /// Constraint descriptors follow base descriptors, visible controls, nodes, importer
         /// responses and responses, in that order; the given constraint index is offset by all of
         /// them. CountEntries computes the same offset without the responses.
@@ -797,7 +836,7 @@ namespace App.Experimentation
         }
         private void OnReplicationStarted(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 scenario.RunStatus = ExperimentationStatus.Running;
@@ -805,7 +844,7 @@ namespace App.Experimentation
         }
         private void OnReplicationCompleted(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 if (scenario.RunStatus == ExperimentationStatus.Running)
@@ -819,7 +858,7 @@ namespace App.Experimentation
         }
         private void OnReplicationCanceled(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 scenario.RunStatus = ExperimentationStatus.Canceled;
@@ -827,7 +866,7 @@ namespace App.Experimentation
         }
         private void OnReplicationMessage(object sender, ft args)
         {
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == args.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
                 var state = args.UserState as fw;
@@ -848,7 +887,7 @@ namespace App.Experimentation
         private void OnRunCompleted(object sender, fT args)
         {
             var result = args.A();
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == result.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == result.ScenarioName);
             var status = ExperimentationStatus.Completed;
             if (args.a() != null)
             {
@@ -891,7 +930,7 @@ namespace App.Experimentation
         private void OnRunStopped(object sender, fT args)
         {
             var result = args.A();
-            var scenario = (ExperimentScenario)BX().Find(instance => instance.Name == result.ScenarioName);
+            var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == result.ScenarioName);
             if (!args.B() && args.a() == null)
             {
                 ApplySampleResponses(result, scenario);

@@ -757,7 +757,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 
 	private string[] GetUnitsList()
     {
-		return UnitConverter.GetAbbreviations(UnitType.Time, ModelDocument().GetUnitFilterHolder(), UnitConverter.LabelFormat.SymbolsOnly);
+		return UnitConverter.GetUnitNames(UnitType.Time, ModelDocument().GetUnitFilterHolder());
 	}
 
 	private int GetReplicationsRequired()
@@ -772,7 +772,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 
 	private string GetDisplayName()
     {
-		return BuildDisplayName();
+		return DisplayName;
 	}
 
 	private void SetName(string name)
