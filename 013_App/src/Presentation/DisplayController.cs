@@ -10,7 +10,6 @@ using App.ModelHelper;
 using Displays;
 using Engine;
 using Csv;
-using Support3;
 
 namespace Presentation
 {
