@@ -11,6 +11,7 @@ using Csv;
 using Engine;
 using Parsing;
 using PropertyGrid;
+using ValueStore = App.Diagnostics.ParameterItem;
 
 #endregion
 
