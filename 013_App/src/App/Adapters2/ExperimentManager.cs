@@ -34,6 +34,7 @@ using ConstraintControlDescriptor = Constraints.ExperimentControlDescriptor;
 using ExperimentResponse = global::AddInRegistry.ExperimentResponse;
 using ExperimentControl = global::AddInRegistry.ExperimentControl;
 using ExperimentConstraint = global::AddInRegistry.ExperimentConstraint;
+using ResultsResetEventArgs = global::App.Diagnostics.fm;
 
 namespace App.Adapters2
 {

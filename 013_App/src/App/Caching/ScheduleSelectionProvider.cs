@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using ScheduleDataSet = Parsing.eC;
 
 namespace App.Caching
 {

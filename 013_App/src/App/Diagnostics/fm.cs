@@ -8,5 +8,15 @@ namespace App.Diagnostics
 	internal class fm : EventArgs
 	{
 		public bool bQq;
+
+		/// <summary>
+		/// The flag under the name the results-reset handlers set: true lets the change that
+		/// resets the results go ahead.
+		/// </summary>
+		public bool Proceed
+		{
+			get { return bQq; }
+			set { bQq = value; }
+		}
 	}
 }

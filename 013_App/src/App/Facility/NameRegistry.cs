@@ -119,5 +119,9 @@ namespace App.Facility
         internal void B(string name, object item) => Unregister(name, item);
 
         internal IEnumerable<object> C(string name) => GetItemsWithName(name);
+
+        public void Add(string name, object item) => Register(name, item);
+
+        public string MakeUniqueName(string name, bool alwaysNumbered) => GetUniqueName(name, alwaysNumbered);
     }
 }

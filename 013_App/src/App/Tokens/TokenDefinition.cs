@@ -25,6 +25,7 @@ using Parsing;
 using PropertyGrid;
 using ValueProviders;
 using StateCollection = App.Model.StateCollection;
+using NameIndex = App.Facility.NameRegistry;
 
 namespace App.Tokens
 {
