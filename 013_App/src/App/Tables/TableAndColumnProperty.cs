@@ -11,17 +11,17 @@ namespace App.Tables
 	/// value provider below.
 	/// </summary>
 	[PropertyDefinitionName("TableAndColumnProperty")]
-	class TableAndColumnProperty : TableModel.TableColumn
+	class TableAndColumnProperty : global::App.Model.PropertyDefinition
 	{
 		public TableAndColumnProperty(string name) : base(name)
 		{
 			// Starting from NullString makes a new property default to the empty choice, which the
 			// provider puts first in the list.
 			DefaultString = NullString;
-			Format = DataFormat.List;
+			DataFormat = DataFormat.List;
 		}
 
-		public override TableModel.RowValue CreateInstance(TableModel.TableRow row)
+		public override global::App.Model.PropertyInstance CreateInstance(global::App.Model.TableRow row)
 		{
 			return new ArrivalTimeVariableInstance(this, row);
 		}
