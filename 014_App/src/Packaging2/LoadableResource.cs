@@ -15,14 +15,14 @@ namespace Packaging2
         private System.Threading.SynchronizationContext myContext;
         private System.Threading.SendOrPostCallback myResourceCollectionChangedDelegate;
         private System.Threading.SendOrPostCallback myResourceRemovedDelegate;
-        private IMessageLogger myLog;
+        private Resources.ILogSink myLog;
 
         public LoadableResource(string relativePath, System.Threading.SynchronizationContext context)
             : this(relativePath, context, null)
         {
         }
 
-        public LoadableResource(string relativePath, System.Threading.SynchronizationContext context, IMessageLogger log)
+        public LoadableResource(string relativePath, System.Threading.SynchronizationContext context, Resources.ILogSink log)
         {
             myName = relativePath;
             myContext = context;
@@ -111,6 +111,13 @@ namespace Packaging2
         {
             myContext.Post(myResourceRemovedDelegate, this);
         }
+
+        // The short names the App's watchers call.
+        protected void A(string message) => Log(message);
+
+        public void C() => NotifyChanged();
+
+        public void c() => NotifyRemoved();
 
         private void ResourceRemovedWorker(object state)
         {

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using IResourceFile = Publishing.IResourceFile;
+using WatchedResourceBase = Packaging2.LoadableResource;
 
 namespace App.EditHelpers
 {

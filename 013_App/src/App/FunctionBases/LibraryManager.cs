@@ -15,6 +15,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
 using IResourceFile = Publishing.IResourceFile;
+using WatchedResourceBase = Packaging2.LoadableResource;
 
 namespace App.FunctionBases
 {
