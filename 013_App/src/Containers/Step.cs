@@ -207,7 +207,7 @@ namespace Containers
             eventType.DisplayName = FT.UnSubscribeEventTypeDisplayName();
             eventType.Description = FT.UnSubscribeEventTypeDescription();
             eventType.CategoryName = FT.CategoryBasicLogic();
-            eventType.DefaultString = UnSubscribeEventType.Stop.ToString();
+            eventType.DefaultString = UnSubscribeEventType.AllEvents.ToString();
 
             ElementEventDefinition eventName = new ElementEventDefinition("EventName");
             eventName.DisplayName = FT.UnSubscribeEventNameDisplayName();
@@ -239,7 +239,7 @@ namespace Containers
             eventsEventType.DisplayName = FT.UnSubscribeEventTypeDisplayName();
             eventsEventType.Description = FT.UnSubscribeEventTypeDescription();
             eventsEventType.CategoryName = FT.CategoryBasicLogic();
-            eventsEventType.DefaultString = UnSubscribeEventType.Stop.ToString();
+            eventsEventType.DefaultString = UnSubscribeEventType.AllEvents.ToString();
 
             ElementEventDefinition eventsEventName = new ElementEventDefinition("EventsEventName");
             eventsEventName.DisplayName = FT.UnSubscribeEventNameDisplayName();
@@ -345,7 +345,7 @@ namespace Containers
             {
                 // Stop detaches every condition and returns, so the event name of that entry is
                 // never read.
-                if (eventType == UnSubscribeEventType.Stop)
+                if (eventType == UnSubscribeEventType.AllEvents)
                 {
                     if (token.TraceFlag)
                     {
@@ -397,7 +397,7 @@ namespace Containers
             // current default, Stop.
             if (context.ModelVersion < 98)
             {
-                EventType.RawValue = UnSubscribeEventType.Resume.ToString();
+                EventType.RawValue = UnSubscribeEventType.SpecificEvent.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(context);
@@ -721,7 +721,7 @@ namespace Containers
         {
             // The fired trigger is removed first, because the remaining count decides whether the
             // wait is over.
-            _list.Remove(e.Subscriber);
+            _list.Remove(e.Subscriber());
             // Row references captured with the event are restored onto the owner before it moves
             // on.
             if (e.ParentRunSpace() != null)

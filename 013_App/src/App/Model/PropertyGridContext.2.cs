@@ -117,6 +117,8 @@ namespace App.Model
 
         public void SetDescription(string value) => Description = value;
 
+        public void n(string value) => SetDescription(value);
+
         /// <summary>Called after the definition's description changed.</summary>
         protected virtual void OnDescriptionChanged()
         {

@@ -37,6 +37,10 @@ namespace App.Model
 
         public ModelContext ModelContext => context;
 
+        public ModelContext Model => context;
+
+        public ModelContext Context => context;
+
         /// <summary>The services of the model the definition belongs to, as the model-wide settings are found by.</summary>
         public ModelContext RootModel => context;
 
