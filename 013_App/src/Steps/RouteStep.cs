@@ -10,6 +10,10 @@ using ObjectReferenceProperty = App.Properties.ObjectReferenceProperty;
 using App.Storage;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
+using aix = App.Storage.EnumPropertyDefinition;
+using aet = App.Elements.ElementReferenceProperty;
+using aiZ = App.Storage.ExpressionPropertyDefinition;
+using aJm = App.Facility.ContainerElement;
 
 namespace Steps
 {

@@ -403,6 +403,7 @@ namespace App.Properties
             InfinityInList = value;
             A("InfinityInList", null);
         }
+        public void e(bool value) => SetInfinityInList(value);
         #endregion
 
         [System.Reflection.Obfuscation(Exclude = true)]
