@@ -231,6 +231,8 @@ namespace PropertyGrid
             showAsDeprecated = value;
         }
 
+        public bool IsDeprecated() => showAsDeprecated;
+
         /// <summary>The row this one goes with (a units row with its value row).</summary>
         public void SetLinkedItem(PropertyGridItem value)
         {
