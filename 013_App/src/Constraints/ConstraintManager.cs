@@ -830,7 +830,7 @@ namespace Constraints
           if (this.runConstraints[index] is IMaterialRequirement requirement)
           {
             requirement.StockAvailabilityCheckResult = new bool?();
-            requirement.AvailabilityTracker.Reset();
+            requirement.PendingStockReservation.Reset();
           }
         }
       }
@@ -844,7 +844,7 @@ namespace Constraints
           if (constraintList[index] is IMaterialRequirement requirement)
           {
             requirement.StockAvailabilityCheckResult = new bool?();
-            requirement.AvailabilityTracker.Reset();
+            requirement.PendingStockReservation.Reset();
           }
         }
       }
