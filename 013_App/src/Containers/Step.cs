@@ -278,7 +278,7 @@ namespace Containers
     }
 
     /// <summary>
-    /// Detaches a process from events, either from all of them (Stop) or from one named event.
+    /// Detaches a process from events, either from all of them (AllEvents) or from one named event.
     /// </summary>
     internal class UnSubscribeInstance : DefinitionBase<UnSubscribeStep>
     {
@@ -343,7 +343,7 @@ namespace Containers
 
             if (process != null)
             {
-                // Stop detaches every condition and returns, so the event name of that entry is
+                // AllEvents detaches every condition and returns, so the event name of that entry is
                 // never read.
                 if (eventType == UnSubscribeEventType.AllEvents)
                 {
@@ -358,7 +358,7 @@ namespace Containers
                     return;
                 }
 
-                // For any type other than Stop, only the named event is detached. If the event
+                // For any type other than AllEvents, only the named event is detached. If the event
                 // does not resolve, nothing happens.
                 ElementEvent processEvent = ElementResolver.ResolveChangeoverMatrixByProperty(token, eventNamePropertyInstance, index);
                 if (processEvent != null)
@@ -393,8 +393,8 @@ namespace Containers
 
         public override void LoadOldDefaultValuesForLoadFrom(LoadContext context)
         {
-            // Models saved with a version below 98 load Resume as the event type instead of the
-            // current default, Stop.
+            // Models saved with a version below 98 load SpecificEvent as the event type instead of the
+            // current default, AllEvents.
             if (context.ModelVersion < 98)
             {
                 EventType.RawValue = UnSubscribeEventType.SpecificEvent.ToString();
