@@ -207,7 +207,7 @@ namespace Containers
             eventType.DisplayName = FT.UnSubscribeEventTypeDisplayName();
             eventType.Description = FT.UnSubscribeEventTypeDescription();
             eventType.CategoryName = FT.CategoryBasicLogic();
-            eventType.DefaultString = UnSubscribeEventType.Stop.ToString();
+            eventType.DefaultString = UnSubscribeEventType.AllEvents.ToString();
 
             ElementEventDefinition eventName = new ElementEventDefinition("EventName");
             eventName.DisplayName = FT.UnSubscribeEventNameDisplayName();
@@ -239,7 +239,7 @@ namespace Containers
             eventsEventType.DisplayName = FT.UnSubscribeEventTypeDisplayName();
             eventsEventType.Description = FT.UnSubscribeEventTypeDescription();
             eventsEventType.CategoryName = FT.CategoryBasicLogic();
-            eventsEventType.DefaultString = UnSubscribeEventType.Stop.ToString();
+            eventsEventType.DefaultString = UnSubscribeEventType.AllEvents.ToString();
 
             ElementEventDefinition eventsEventName = new ElementEventDefinition("EventsEventName");
             eventsEventName.DisplayName = FT.UnSubscribeEventNameDisplayName();
@@ -278,7 +278,7 @@ namespace Containers
     }
 
     /// <summary>
-    /// Detaches a process from events, either from all of them (Stop) or from one named event.
+    /// Detaches a process from events, either from all of them (AllEvents) or from one named event.
     /// </summary>
     internal class UnSubscribeInstance : DefinitionBase<UnSubscribeStep>
     {
@@ -343,9 +343,9 @@ namespace Containers
 
             if (process != null)
             {
-                // Stop detaches every condition and returns, so the event name of that entry is
+                // AllEvents detaches every condition and returns, so the event name of that entry is
                 // never read.
-                if (eventType == UnSubscribeEventType.Stop)
+                if (eventType == UnSubscribeEventType.AllEvents)
                 {
                     if (token.TraceFlag)
                     {
@@ -358,7 +358,7 @@ namespace Containers
                     return;
                 }
 
-                // For any type other than Stop, only the named event is detached. If the event
+                // For any type other than AllEvents, only the named event is detached. If the event
                 // does not resolve, nothing happens.
                 ElementEvent processEvent = ElementResolver.ResolveChangeoverMatrixByProperty(token, eventNamePropertyInstance, index);
                 if (processEvent != null)
@@ -393,11 +393,11 @@ namespace Containers
 
         public override void LoadOldDefaultValuesForLoadFrom(LoadContext context)
         {
-            // Models saved with a version below 98 load Resume as the event type instead of the
-            // current default, Stop.
+            // Models saved with a version below 98 load SpecificEvent as the event type instead of the
+            // current default, AllEvents.
             if (context.ModelVersion < 98)
             {
-                EventType.RawValue = UnSubscribeEventType.Resume.ToString();
+                EventType.RawValue = UnSubscribeEventType.SpecificEvent.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(context);
@@ -721,7 +721,7 @@ namespace Containers
         {
             // The fired trigger is removed first, because the remaining count decides whether the
             // wait is over.
-            _list.Remove(e.Subscriber);
+            _list.Remove(e.Subscriber());
             // Row references captured with the event are restored onto the owner before it moves
             // on.
             if (e.ParentRunSpace() != null)
