@@ -158,6 +158,8 @@ namespace App.Collections
 
         internal ReadOnlyList<LinkRuntime> Links { get => this.linksTraversingTy; private set => this.linksTraversingTy = value; }
 
+        internal ReadOnlyList<LinkRuntime> Hsr => this.Links;
+
         /// <summary>
         /// Steps through the route one link per call; null once the route is used up.
         /// </summary>
@@ -170,6 +172,8 @@ namespace App.Collections
 
             return null;
         }
+
+        internal LinkRuntime c() => this.NextLink();
 
         /// <summary>
         /// Releases every link not yet stepped past, detaches from the entity and tells the state
@@ -191,6 +195,8 @@ namespace App.Collections
 
             this.NotifyUpdated();
         }
+
+        internal void D() => this.ProcessLinks();
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal LinkDirectionTracer GetNextPooled() => this.nextPooled;

@@ -25,7 +25,7 @@ namespace App.Model
         /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
         public string ProjectItemName()
         {
-            FacilityModel facility = (Owner?.Owner as FacilityModel) ?? HXb?.Parent;
+            FacilityModel facility = HXD;
             if (facility != null && facility.Runtime != null)
                 return facility.Runtime.Name;
             return facility?.Name ?? Owner?.Owner?.Name;
@@ -71,6 +71,9 @@ namespace App.Model
         public Table2 HXb { get; internal set; }
 
         public Table2 ParentTable => HXb;
+
+        /// <summary>The model the property belongs to: its definition set's owner, else its table's model.</summary>
+        public FacilityModel HXD => (Owner?.Owner as FacilityModel) ?? HXb?.Parent;
 
         public Table2 OwnerTable => HXb;
 

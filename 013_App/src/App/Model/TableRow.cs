@@ -22,7 +22,7 @@ namespace App.Model
         public readonly PropertyDefinitionSet dvo;
 
         /// <summary>The object that owns the row (an object instance, a table, an element); a repeat group's row has its group's owner.</summary>
-        public readonly object dvn;
+        public object dvn;
 
         /// <summary>The repeat group the row is one of, or null.</summary>
         public readonly global::App.Properties.RepeatGroup dvO;

@@ -2640,7 +2640,7 @@ namespace App.Properties {
           if ( ownerTable != null && linkedTable != null ) {
             // The first foreign key whose parent is the owner's table decides the rows. Any later
             // keys are not consulted.
-            foreach ( var column in linkedTable.GetScopeContext().Q().a() ) {
+            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null ) {
@@ -2670,7 +2670,7 @@ namespace App.Properties {
           var ownerTable = this.owner.HXb;
           var linkedTable = this.linkedProperty.HXb;
           if ( ownerTable != null && linkedTable != null && !ReferenceEquals( ownerTable, linkedTable ) ) {
-            foreach ( var column in linkedTable.GetScopeContext().Q().a() ) {
+            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null && index.Value >= 0 && index.Value < rows.Count ) {
@@ -2705,7 +2705,7 @@ namespace App.Properties {
           var ownerTable = this.owner.HXb;
           var linkedTable = this.linkedProperty?.HXb;
           if ( ownerTable != null && linkedTable != null && this.linkedProperty != null ) {
-            foreach ( var column in linkedTable.GetScopeContext().Q().a() ) {
+            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null ) {
