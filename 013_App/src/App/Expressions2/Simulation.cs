@@ -626,6 +626,9 @@ namespace App.Expressions2
         public int GetBatchIndex() => batchIndex;
         public double GetBatchStartTime() => batchStartTime;
         public int GetBatchCount() => batchCount;
+        public int C() => GetBatchSize();
+        public int c() => GetBatchIndex();
+        public int d() => GetBatchCount();
         public bool IsStarted()
         {
             if (double.IsNaN(startTime))
@@ -638,6 +641,7 @@ namespace App.Expressions2
         public double GetDuration() => duration;
         public double GetLastDuration() => lastDuration;
         public double GetPendingTime() => pendingTime;
+        public double g() => ComputeActivityTime();
         public double ComputeActivityTime()
         {
             double result;

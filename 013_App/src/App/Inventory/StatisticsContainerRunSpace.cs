@@ -36,6 +36,8 @@ namespace App.Inventory
             return mActivities;
         }
 
+        public List<ActivityRunSpace> aB() => GetChildStatistics();
+
         public ProcessingSegment GetResults()
         {
             return mProcessingSegment;
