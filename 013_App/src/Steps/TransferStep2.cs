@@ -772,7 +772,7 @@ namespace Steps
                     string partialTraceMessage = string.Format(ResourceStrings.avP(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, loc.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    if (loc.IsTracked().A().GetHierarchicalDisplayName() == Dorvetec.DorvetecEnums.TransferConstraintsType.EntityType)
+                    if (loc.IsTracked().A().GetHierarchicalDisplayName() == Dorvetec.DorvetecEnums.TransferConstraintsType.Default)
                     {
                         partialTraceMessage = string.Format(ResourceStrings.aVw(), entity.Definition.Name);
                     }
@@ -1007,7 +1007,7 @@ namespace Steps
                 else
                 {
                     LinkSelector.SelectionReason selectionReason = regulator == null ? LinkSelector.SelectionReason.DiscreteTransfer : LinkSelector.SelectionReason.FlowTransfer;
-                    selectionUsed = (Dorvetec.DorvetecEnums.LinkSelectionPreference)this.GetOutboundLinkPreference().GetEnumValue(exc, exc.ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkSelectionPreference.BestMetric ?
+                    selectionUsed = (Dorvetec.DorvetecEnums.LinkSelectionPreference)this.GetOutboundLinkPreference().GetEnumValue(exc, exc.ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkSelectionPreference.Default ?
                         LinkSelector.CreateSelection(selectionReason, itemToTransfer, itemToTransfer.OutgoingNode, destinationNode) :
                         LinkSelector.CreateSelectionFromPreferences(selectionReason, exc, exc.ParentObjectRunSpace2, this.GetOutboundLinkPreference(), this.GetOutboundLinkRule(), this.GetOutboundLinkName(), this.GetRandomNumberStream(), destinationNode);
 
@@ -1148,7 +1148,7 @@ namespace Steps
                     string partialTraceMessage = string.Format(ResourceStrings.avn(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    if (associatedObject.GetRunSpaceContext() == Dorvetec.DorvetecEnums.TransferConstraintsType.EntityType)
+                    if (associatedObject.GetRunSpaceContext() == Dorvetec.DorvetecEnums.TransferConstraintsType.Default)
                     {
                         partialTraceMessage = string.Format(ResourceStrings.aVW(), entity.Definition.Name);
                     }

@@ -495,6 +495,11 @@ namespace App.Containers
             turnedAround = value;
         }
 
+        public void f(bool value) => SetTurnedAround(value);
+
+        /// <summary>True while the traveler is turned around to go back the way it came.</summary>
+        public bool By() => turnedAround;
+
         /// <summary>Marks that the traveler may be transferred on (the flow leading to it is not blocked).</summary>
         public void SetReadyToTransfer(bool value)
         {
