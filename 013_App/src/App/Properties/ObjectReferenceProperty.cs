@@ -875,7 +875,7 @@ namespace App.Properties {
         var locations = ( (AssociatedNodeAutoCreateDefinition)item ).GetNodeLocations( instance, this.GetRunSetup( null ) );
         results.Add( locations );
       }
-      return results.SelectMany( locations => locations ).DistinctBy( location => location.GetNodeName() ).ToArray();
+      return results.SelectMany( locations => locations ).GroupBy( location => location.GetNodeName() ).Select( group => group.First() ).ToArray();
     }
 
     /// <summary>

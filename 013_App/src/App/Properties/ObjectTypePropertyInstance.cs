@@ -97,6 +97,8 @@ internal class ObjectTypePropertyInstance : global::App.Model.PropertyInstance, 
 			return targetDefinition;
 		}
 
+		public global::App.Facility.FacilityModel bK() => GetTargetDefinition();
+
 		public override object GetObjectValue {
 			get {
 				return targetDefinition;
