@@ -898,6 +898,8 @@ namespace App.Properties {
       return ( x, y, z );
     }
 
+    public ( NumericPropertyDefinition, NumericPropertyDefinition, NumericPropertyDefinition ) b( Table2 table ) => GetVertexColumns( table );
+
     public ( PropertyDefinition, PropertyDefinition ) GetNodeColumns( Table2 table ) {
       PropertyDefinition start = null, end = null;
       if ( this.GetCreationState() == BreakpointScope.Element ) {
@@ -911,6 +913,8 @@ namespace App.Properties {
       }
       return ( start, end );
     }
+
+    public ( PropertyDefinition, PropertyDefinition ) C( Table2 table ) => GetNodeColumns( table );
 
     public override GridItemList GetGridPropertyItemList( GridItemList items, PropertyGridContext context ) {
       base.GetGridPropertyItemList( items, context );
