@@ -34,6 +34,7 @@ namespace Presentation
                 return false;
             }
         }
+        public bool A(MaterialBase item) => Add(item);
         public MaterialBase Find(MaterialBase other)
         {
             return items.Find(x => x.UniqueID == other.UniqueID);

@@ -489,6 +489,8 @@ namespace App.Containers
             A(link);
         }
 
+        public void A(LinkRuntime link, TransferNode node) => PlaceOnLink(link, node);
+
         /// <summary>Marks that the traveler turned around to go back the way it came.</summary>
         public void SetTurnedAround(bool value)
         {
