@@ -97,6 +97,8 @@ namespace App.Definitions
             return new DisposableGroup([Rows.e(),
                 BeginUpdate()]);
         }
+
+        public IDisposable C() => BeginBatch();
         #endregion
 
         #region Accessors.
