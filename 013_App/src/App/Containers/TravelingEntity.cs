@@ -109,6 +109,9 @@ namespace App.Containers
             GetPriority().SetValue(priority.GetValue());
         }
 
+        /// <summary>The traveler's current travel mode state (an EntityTravelMode value), the one before its network state.</summary>
+        new public global::App.Expressions3.IntegerCell ReleaseChildrenOnRun() => (global::App.Expressions3.IntegerCell)StateRunSpaces[13];
+
         /// <summary>The traveler's current network state, the last of the states an entity adds.</summary>
         new public global::App.Model.StateRunSpace ResetStateFlags() => StateRunSpaces[14];
 

@@ -101,6 +101,8 @@ namespace App.Expressions3
 
         public int N() => GetIntegerValue();
 
+        public void C(int value) => SetIntegerValue(value);
+
         /// <summary>
         /// The state's name as messages show it.
         /// </summary>
