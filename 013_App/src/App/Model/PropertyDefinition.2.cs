@@ -131,6 +131,8 @@ namespace App.Model
         /// <summary>The values the property offers among the given definitions (under the model they belong to).</summary>
         public string[] a(PropertyDefinitionSet definitions) => ValueProvider?.GetValuesUnder(definitions?.Owner as FacilityModel);
 
+        public string[] a(FacilityModel model) => ValueProvider?.GetValuesUnder(model);
+
         /// <summary>Adds the completion choices this property offers after its name; a plain value offers none.</summary>
         public virtual void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, FacilityModel model)
         {
