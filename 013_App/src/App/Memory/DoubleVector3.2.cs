@@ -10,6 +10,8 @@ namespace App.Memory
         /// <summary>The vector as the renderer's vector (a direction its orientations are made from).</summary>
         public AldaLix.Vector3 D() => new AldaLix.Vector3(bGL, bGl, bGM);
 
+        public AldaLix.Vector3 b() => D();
+
         /// <summary>The direction the orientation turns the forward axis (-z) to.</summary>
         public static DoubleVector3 From(AldaLix.Quaternion orientation)
         {
