@@ -194,6 +194,12 @@ namespace Targets
             return index;
         }
 
+        /// <summary>Takes the property column out; with no rowValues the rows' values of it are not kept.</summary>
+        public object A(PropertyDefinition property, Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource> rowValues)
+        {
+            return RemoveProperty(property, rowValues ?? new Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource>());
+        }
+
         /// <summary>Puts a removed property column back at the index (clamped to the columns) with the rows' kept values.</summary>
         public void InsertProperty(int index, PropertyDefinition property, Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource> rowValues, object removedState)
         {
