@@ -578,6 +578,17 @@ namespace Targets
             }
         }
 
+        /// <summary>Puts the new state column in the old one's place, with the settings and key the old one had.</summary>
+        public void A(StateVariable2 oldState, StateVariable2 newState)
+        {
+            int index = states.IndexOf(oldState);
+            if (index == -1)
+            {
+                return;
+            }
+            InsertState(newState, index, RemoveState(oldState));
+        }
+
         private sealed class RemovedState
         {
             public RemovedState(StateSettings settings, bool wasKey)
