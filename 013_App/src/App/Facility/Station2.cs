@@ -179,6 +179,7 @@ namespace App.Facility
 		public  TravelingEntity aR() => ReservedEntity();
 		public  void aS() => GetRunSpaceContext();
 		public  void b( TravelingEntity entity) => BeginEntityTransfer( entity);
+		public  void a( TravelingEntity entity) => ExitStation( entity);
 		private  void SetReservedEntity( TravelingEntity entity)
 		{
 			reservedEntity = entity;
