@@ -194,6 +194,12 @@ namespace Targets
             return index;
         }
 
+        /// <summary>Takes the property column out; with no rowValues the rows' values of it are not kept.</summary>
+        public object A(PropertyDefinition property, Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource> rowValues)
+        {
+            return RemoveProperty(property, rowValues ?? new Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource>());
+        }
+
         /// <summary>Puts a removed property column back at the index (clamped to the columns) with the rows' kept values.</summary>
         public void InsertProperty(int index, PropertyDefinition property, Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource> rowValues, object removedState)
         {
@@ -570,6 +576,17 @@ namespace Targets
                     SetKeyState(state);
                 }
             }
+        }
+
+        /// <summary>Puts the new state column in the old one's place, with the settings and key the old one had.</summary>
+        public void A(StateVariable2 oldState, StateVariable2 newState)
+        {
+            int index = states.IndexOf(oldState);
+            if (index == -1)
+            {
+                return;
+            }
+            InsertState(newState, index, RemoveState(oldState));
         }
 
         private sealed class RemovedState

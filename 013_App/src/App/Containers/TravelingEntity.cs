@@ -109,6 +109,9 @@ namespace App.Containers
             GetPriority().SetValue(priority.GetValue());
         }
 
+        /// <summary>The traveler's current travel mode state (an EntityTravelMode value), the one before its network state.</summary>
+        new public global::App.Expressions3.IntegerCell ReleaseChildrenOnRun() => (global::App.Expressions3.IntegerCell)StateRunSpaces[13];
+
         /// <summary>The traveler's current network state, the last of the states an entity adds.</summary>
         new public global::App.Model.StateRunSpace ResetStateFlags() => StateRunSpaces[14];
 
@@ -489,11 +492,18 @@ namespace App.Containers
             A(link);
         }
 
+        public void A(LinkRuntime link, TransferNode node) => PlaceOnLink(link, node);
+
         /// <summary>Marks that the traveler turned around to go back the way it came.</summary>
         public void SetTurnedAround(bool value)
         {
             turnedAround = value;
         }
+
+        public void f(bool value) => SetTurnedAround(value);
+
+        /// <summary>True while the traveler is turned around to go back the way it came.</summary>
+        public bool By() => turnedAround;
 
         /// <summary>Marks that the traveler may be transferred on (the flow leading to it is not blocked).</summary>
         public void SetReadyToTransfer(bool value)

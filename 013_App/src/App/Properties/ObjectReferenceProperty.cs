@@ -875,7 +875,7 @@ namespace App.Properties {
         var locations = ( (AssociatedNodeAutoCreateDefinition)item ).GetNodeLocations( instance, this.GetRunSetup( null ) );
         results.Add( locations );
       }
-      return results.SelectMany( locations => locations ).DistinctBy( location => location.GetNodeName() ).ToArray();
+      return results.SelectMany( locations => locations ).GroupBy( location => location.GetNodeName() ).Select( group => group.First() ).ToArray();
     }
 
     /// <summary>
@@ -898,6 +898,8 @@ namespace App.Properties {
       return ( x, y, z );
     }
 
+    public ( NumericPropertyDefinition, NumericPropertyDefinition, NumericPropertyDefinition ) b( Table2 table ) => GetVertexColumns( table );
+
     public ( PropertyDefinition, PropertyDefinition ) GetNodeColumns( Table2 table ) {
       PropertyDefinition start = null, end = null;
       if ( this.GetCreationState() == BreakpointScope.Element ) {
@@ -911,6 +913,8 @@ namespace App.Properties {
       }
       return ( start, end );
     }
+
+    public ( PropertyDefinition, PropertyDefinition ) C( Table2 table ) => GetNodeColumns( table );
 
     public override GridItemList GetGridPropertyItemList( GridItemList items, PropertyGridContext context ) {
       base.GetGridPropertyItemList( items, context );
@@ -2640,7 +2644,7 @@ namespace App.Properties {
           if ( ownerTable != null && linkedTable != null ) {
             // The first foreign key whose parent is the owner's table decides the rows. Any later
             // keys are not consulted.
-            foreach ( var column in linkedTable.GetScopeContext().Q().a() ) {
+            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null ) {
@@ -2670,7 +2674,7 @@ namespace App.Properties {
           var ownerTable = this.owner.HXb;
           var linkedTable = this.linkedProperty.HXb;
           if ( ownerTable != null && linkedTable != null && !ReferenceEquals( ownerTable, linkedTable ) ) {
-            foreach ( var column in linkedTable.GetScopeContext().Q().a() ) {
+            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null && index.Value >= 0 && index.Value < rows.Count ) {
@@ -2705,7 +2709,7 @@ namespace App.Properties {
           var ownerTable = this.owner.HXb;
           var linkedTable = this.linkedProperty?.HXb;
           if ( ownerTable != null && linkedTable != null && this.linkedProperty != null ) {
-            foreach ( var column in linkedTable.GetScopeContext().Q().a() ) {
+            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null ) {
