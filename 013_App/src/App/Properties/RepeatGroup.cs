@@ -14,7 +14,7 @@ namespace App.Properties
     /// child definition. The rows are saved inside the property's element, each as a Row element
     /// holding its Properties.
     /// </summary>
-    internal class RepeatGroup : PropertyInstance
+    internal partial class RepeatGroup : PropertyInstance
     {
         private readonly PropertyDefinitionSet childDefinitions;
         private readonly RowCollection rows = new RowCollection();
@@ -100,6 +100,12 @@ namespace App.Properties
             Renumber(Math.Min(index1, index2));
             GetRow()?.RaisePropertyChanged(this, true, null, TableRow.ChangeKind.Value, true);
         }
+
+        /// <summary>The index of the row a bound grid may still be adding through AddNew (the last row), for EndEdit.</summary>
+        public int GetEditState() => rows.Count - 1;
+
+        /// <summary>Commits the row a bound grid added through AddNew at the index, so a later CancelNew keeps it.</summary>
+        public void EndEdit(int index) => rows.EndNew(index);
 
         /// <summary>The row at the index, or null when the group has no such row.</summary>
         public TableRow FindRow(int index) => index >= 0 && index < rows.Count ? rows[index] : null;
