@@ -5,6 +5,7 @@ using App.Inventory;
 using App.Support2;
 using App.Tokens;
 using Dorvetec.Engine.Materials.Inventory;
+using AllocationRequest = Allocation.AllocationLine;
 
 namespace Logs;
 
@@ -55,12 +56,12 @@ internal sealed class AllocationGroup
 
     public TokenRunSpace GetSession()
     {
-        return this._request.GetSession();
+        return this._request.GetSource();
     }
 
     public ObjectRunSpace GetItem()
     {
-        return this._request.GetItem();
+        return this._request.GetTarget();
     }
 
     public BillOfMaterialsGroupRunSpace RunSpace
@@ -70,7 +71,7 @@ internal sealed class AllocationGroup
 
     public BillOfMaterialsRunSpace GetComponent()
     {
-        return this._request.GetComponent();
+        return this._request.GetSchedule();
     }
 
     public string GetLabel()
@@ -85,7 +86,7 @@ internal sealed class AllocationGroup
 
     public string GetRequestName()
     {
-        return this._request.GetRequestName();
+        return this._request.GetKey();
     }
 
     /// <summary>
@@ -128,7 +129,7 @@ internal sealed class AllocationGroup
         {
             componentQuantityToIterateOver = _componentQuantities;
         }
-        else if (_request.IsClusterPolicy())
+        else if (_request.CanAllocate())
         {
             if (!_isSorted)
             {
@@ -163,7 +164,7 @@ internal sealed class AllocationGroup
                 if (hasStockReservation || actualRestrictionType == AllocationRestrictionType.Unrestricted)
                 {
                     double maxQuantityToAllocate = GetMaximumQuantityToAllocate(componentQuantity, currentComponentAllowsPartial, currentFractionAllocated, partialAllocationType);
-                    double quantityAllocated = componentQuantity.StockHolder.AllocateSpace(actualRestrictionType, componentQuantity.BOMComponent.AllowsPartial() ? AllowPartialAllocationType.Conditional : partialAllocationType, maxQuantityToAllocate);
+                    double quantityAllocated = componentQuantity.PendingStockReservation.Allocate(actualRestrictionType, componentQuantity.BOMComponent.AllowsPartial() ? AllowPartialAllocationType.Conditional : partialAllocationType, maxQuantityToAllocate);
                     if (!(quantityAllocated > 0))
                     {
                         continue;
@@ -179,7 +180,7 @@ internal sealed class AllocationGroup
                             IMaterialRequirement previousComponentQuantity = componentQuantityToIterateOver[m];
                             if (previousComponentQuantity.BOMComponent != null && !previousComponentQuantity.IsCompleted && previousComponentQuantity.BOMComponent.AllowsPartial())
                             {
-                                previousComponentQuantity.StockHolder.AllocateSpace(0);
+                                previousComponentQuantity.PendingStockReservation.SetAllocatedQuantity(0);
                             }
                         }
 
@@ -211,7 +212,7 @@ internal sealed class AllocationGroup
 
                 // A requirement that is skipped, or allowed to allocate nothing, has its tentative
                 // space cleared.
-                componentQuantity.StockHolder.AllocateSpace(0);
+                componentQuantity.PendingStockReservation.SetAllocatedQuantity(0);
             }
         }
 
@@ -229,7 +230,7 @@ internal sealed class AllocationGroup
             if (componentQuantity.BOMComponent != null && !componentQuantity.IsCompleted)
             {
                 componentQuantity.StockAvailabilityCheckResult = areAllocationsPossible;
-                double quantityAllocated = componentQuantity.StockHolder.AllocatedSpace();
+                double quantityAllocated = componentQuantity.PendingStockReservation.GetAllocatedQuantity();
                 // A requirement can complete when it got its whole remainder, or, for partial
                 // ones, when the group reached exactly 1, or, for the rest, when it took nothing.
                 componentQuantity.CanComplete = areAllocationsPossible && (quantityAllocated == componentQuantity.QuantityRemaining || ((componentQuantity.BOMComponent.AllowsPartial() && (currentComponentAllowsPartial ?? true)) ? currentFractionAllocated == 1 : quantityAllocated == 0));
@@ -248,7 +249,7 @@ internal sealed class AllocationGroup
         {
             if (!componentQuantity.IsCompleted)
             {
-                componentQuantity.StockHolder.AllocateSpace(0);
+                componentQuantity.PendingStockReservation.SetAllocatedQuantity(0);
                 componentQuantity.StockAvailabilityCheckResult = stockAvailabilityCheck ?? componentQuantity.StockAvailabilityCheckResult;
                 componentQuantity.CanComplete = canComplete ?? componentQuantity.CanComplete;
             }
@@ -317,7 +318,7 @@ internal sealed class AllocationGroup
     {
         IMaterialRequirement componentQuantity = (IMaterialRequirement)sender;
         // Keeps the running sums in step with real allocations without adding everything up again.
-        double changeInReservationFraction = (e.NewQuantity - e.PreviousQuantity) / componentQuantity.Quantity;
+        double changeInReservationFraction = (e.NewQuantity() - e.PreviousQuantity()) / componentQuantity.Quantity;
         this._reservedOrNonFixedAmount += changeInReservationFraction;
 
         if (componentQuantity.BOMComponent?.AllowsPartial() ?? false)
@@ -347,7 +348,7 @@ internal sealed class AllocationGroup
         _completedComponentsCount += 1;
         if (this.IsComplete())
         {
-            this._request.ReturnToProcess();
+            this._request.CountSatisfied();
         }
     }
 

@@ -1,3 +1,5 @@
+using AllocationRequest = Allocation.AllocationLine;
+
 namespace Logs;
 
 /// <summary>

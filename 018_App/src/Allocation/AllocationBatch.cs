@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Logs;
 
 namespace Allocation
 {
@@ -13,7 +14,7 @@ namespace Allocation
     private readonly List<AllocationLine> lines;
     private readonly List<AllocationLine> sortedLines;
     private App.Tokens.TokenRunSpace source;
-    private FacilityModels.AssociatedObject target;
+    private App.Facility.ObjectRunSpace target;
     private App.Inventory.BillOfMaterialsGroupRunSpace runSpace;
     private string key;
     private bool sortedLinesFilled;
@@ -38,7 +39,7 @@ namespace Allocation
     /// <param name="materialNeed">The target object.</param>
     /// <param name="billOfMaterialsGroupRunSpace">The group run-space.</param>
     /// <param name="logisticsRequestName">The request key.</param>
-    internal void Assign(App.Tokens.TokenRunSpace entity, FacilityModels.AssociatedObject materialNeed, App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
+    internal void Assign(App.Tokens.TokenRunSpace entity, App.Facility.ObjectRunSpace materialNeed, App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
     {
       this.source = entity;
       this.target = materialNeed;
@@ -57,7 +58,7 @@ namespace Allocation
     /// <summary>
     /// Gets the target object.
     /// </summary>
-    public FacilityModels.AssociatedObject GetTarget()
+    public App.Facility.ObjectRunSpace GetTarget()
     {
       return target;
     }
@@ -154,7 +155,7 @@ namespace Allocation
           bool isPreferred = need.CanAllocate();
 
           Dorvetec.Engine.Materials.Inventory.AllocationRestrictionType test;
-          if (!isPreferred && need.GetRequest().CanAllocate(source, target) != false)
+          if (!isPreferred && need.GetRequest().IsSatisfied(source, target) != false)
           {
             test = Dorvetec.Engine.Materials.Inventory.AllocationRestrictionType.Strict;
           }

@@ -30,7 +30,7 @@ namespace Allocation
     /// <param name="materialNeed">The target object.</param>
     /// <param name="billOfMaterialsGroupRunSpace">The group run-space that identifies the active bill of materials group.</param>
     /// <param name="logisticsRequestName">The request key.</param>
-    internal AllocationBatch Rent(App.Tokens.TokenRunSpace entity, FacilityModels.AssociatedObject materialNeed, App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
+    internal AllocationBatch Rent(App.Tokens.TokenRunSpace entity, App.Facility.ObjectRunSpace materialNeed, App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName)
     {
       AllocationBatch result;
       // Builds a new batch only when the stack is empty; otherwise it reuses the batch that was

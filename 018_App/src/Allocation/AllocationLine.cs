@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Logs;
 
 namespace Allocation
 {
@@ -53,7 +54,7 @@ namespace Allocation
     /// <summary>
     /// Gets the target object.
     /// </summary>
-    public FacilityModels.AssociatedObject GetTarget()
+    public App.Facility.ObjectRunSpace GetTarget()
     {
       return this.parent.GetTarget();
     }
@@ -69,9 +70,9 @@ namespace Allocation
     /// <summary>
     /// Gets the material schedule of the requirement.
     /// </summary>
-    public App.FileTransport.MaterialSchedule GetSchedule()
+    public App.Inventory.BillOfMaterialsRunSpace GetSchedule()
     {
-      return this.GetRequest().Site;
+      return this.GetRequest().Component;
     }
 
     /// <summary>
@@ -110,22 +111,22 @@ namespace Allocation
 
       // A component with no name always gets a group of its own; components with the same name
       // share one group.
-      if (string.IsNullOrEmpty(allocation.ComponentName) || !this.groupsByName.TryGetValue(allocation.ComponentName, out materialElement))
+      if (string.IsNullOrEmpty(allocation.MaterialName) || !this.groupsByName.TryGetValue(allocation.MaterialName, out materialElement))
       {
-        materialElement = this.host.GetGroupPool().Rent(this, allocation.ComponentName);
+        materialElement = this.host.GetGroupPool().Acquire(this, allocation.MaterialName);
         this.groups.Add(materialElement);
         // A new group starts out counted as satisfied, and the count is reduced below if adding
         // the component leaves it incomplete.
         this.satisfiedCount++;
-        if (!string.IsNullOrEmpty(allocation.ComponentName))
+        if (!string.IsNullOrEmpty(allocation.MaterialName))
         {
-          this.groupsByName.Add(allocation.ComponentName, materialElement);
+          this.groupsByName.Add(allocation.MaterialName, materialElement);
         }
       }
       // The state is read before and after adding so satisfiedCount changes only when a group goes
       // from complete to incomplete.
       bool isComplete = materialElement.IsComplete();
-      materialElement.AddComponent(allocation);
+      materialElement.AddAllocation(allocation);
       if (isComplete && !materialElement.IsComplete())
       {
         this.satisfiedCount--;
@@ -153,7 +154,7 @@ namespace Allocation
       for (int i = 0; i < elementCount; i++)
       {
         var element = this.groups[i];
-        if (element.TryAllocate(restriction, allowPartialAllocation))
+        if (element.Allocate(restriction, allowPartialAllocation))
         {
           allocatedGroups.Add(element);
         }
@@ -170,7 +171,7 @@ namespace Allocation
         for (int i = 0; i < aln; i++)
         {
           //Roll-back allocations
-          allocatedGroups[i].ApplyStockResults(null, false);
+          allocatedGroups[i].SetCheckResults(null, false);
         }
       }
       if (allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.Never)
@@ -197,7 +198,7 @@ namespace Allocation
     /// </returns>
     internal bool CanAllocate()
     {
-      return this.GetSchedule().CanAllocate(this.GetTarget(), RunSpace, this.GetKey());
+      return this.GetSchedule().HasUsage(this.GetTarget(), RunSpace, this.GetKey());
     }
 
     /// <summary>
@@ -212,7 +213,7 @@ namespace Allocation
         // Complete groups are skipped, so their stock results are never changed by this call.
         if (!element.IsComplete())
         {
-          element.ApplyStockResults(relaxed, releaseAll);
+          element.SetCheckResults(relaxed, releaseAll);
         }
       }
     }
