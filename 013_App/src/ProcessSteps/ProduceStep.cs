@@ -363,22 +363,22 @@ namespace ProcessSteps
 			ProduceOperationMaterials.SetHidden(true);
 
 			// Order of addition sets the order of the step's settings.
-			this.Properties.Add(OwnerTypeProperty);
-			this.Properties.Add(OwnerObjectProperty);
-			this.Properties.Add(ProductionTypeProperty);
-			this.Properties.Add(MaterialNameProperty);
-			this.Properties.Add(FromSiteType);
-			this.Properties.Add(FromSiteObject);
-			this.Properties.Add(BOMNameProperty);
-			this.Properties.Add(BOMGroupNameProperty);
-			this.Properties.Add(QuantityProperty);
-			this.Properties.Add(LotIDProperty);
-			this.Properties.Add(ProductionDelayTime);
-			this.Properties.Add(RecordAsOrderReceivedCondition);
-			this.Properties.Add(OnProducedProcess);
-			this.Properties.Add(MaterialsList);
-			this.Properties.Add(ImmediatelyTryAllocate);
-			this.Properties.Add(ProduceOperationMaterials);
+			this.PropertyDefinitions.Add(OwnerTypeProperty);
+			this.PropertyDefinitions.Add(OwnerObjectProperty);
+			this.PropertyDefinitions.Add(ProductionTypeProperty);
+			this.PropertyDefinitions.Add(MaterialNameProperty);
+			this.PropertyDefinitions.Add(FromSiteType);
+			this.PropertyDefinitions.Add(FromSiteObject);
+			this.PropertyDefinitions.Add(BOMNameProperty);
+			this.PropertyDefinitions.Add(BOMGroupNameProperty);
+			this.PropertyDefinitions.Add(QuantityProperty);
+			this.PropertyDefinitions.Add(LotIDProperty);
+			this.PropertyDefinitions.Add(ProductionDelayTime);
+			this.PropertyDefinitions.Add(RecordAsOrderReceivedCondition);
+			this.PropertyDefinitions.Add(OnProducedProcess);
+			this.PropertyDefinitions.Add(MaterialsList);
+			this.PropertyDefinitions.Add(ImmediatelyTryAllocate);
+			this.PropertyDefinitions.Add(ProduceOperationMaterials);
 		}
 
 		public override ObjectInstance CreateInstance(string name)

@@ -54,9 +54,9 @@ namespace ProcessSteps
 			SelectionGoalProperty.DefaultString = TripSelectionGoal.FirstInQueue.ToString();
 			SelectionGoalProperty.CategoryName = ResourceStrings.Category_Behavior;
 
-			this.Properties.Add(EntityTypeProperty);
-			this.Properties.Add(EntityObjectProperty);
-			this.Properties.Add(SelectionGoalProperty);
+			this.PropertyDefinitions.Add(EntityTypeProperty);
+			this.PropertyDefinitions.Add(EntityObjectProperty);
+			this.PropertyDefinitions.Add(SelectionGoalProperty);
 		}
 
 		public override ObjectInstance CreateInstance(string name)

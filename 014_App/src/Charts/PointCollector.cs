@@ -1,6 +1,5 @@
 using AddInRegistry;
 using App.Modeling;
-using Bindings;
 using Curves;
 using Display;
 using Layout;

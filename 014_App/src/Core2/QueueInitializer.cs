@@ -1,11 +1,11 @@
 using App.Facility;
 namespace Core2 {
     internal class QueueInitializer : global::App.Elements.ElementRunSpace {
-        public Shapes.QueueHandle<global::App.Facility.ObjectRunSpace> Queue {
-            get { return Items[0] as Shapes.QueueHandle<global::App.Facility.ObjectRunSpace>; }
+        public global::App.Facility.QueueState<global::App.Facility.ObjectRunSpace> Queue {
+            get { return Items[0] as global::App.Facility.QueueState<global::App.Facility.ObjectRunSpace>; }
         }
 
-        public QueueInitializer(global::App.Facility.ObjectRunSpace destination, ObjectRuntime.ElementOwner owner, App.Modeling.ModelObject parent) : base(destination, owner, parent) {
+        public QueueInitializer(global::App.Facility.ObjectRunSpace destination, AddInRegistry.SimulationRun owner, App.Modeling.ModelObject parent) : base(destination, owner, parent) {
         }
 
         public override void Initialize(bool resetRanking, bool clearQueue) {
@@ -15,7 +15,7 @@ namespace Core2 {
                 QueueDefinition definition = Definition as QueueDefinition;
                 // Ranking comes from evaluating the definition's rule for this object and scope,
                 // cast to QueueRanking.
-                Queue.SetRanking((Dorvetec.DorvetecEnums.QueueRanking)definition.RankingRule().Evaluate((ObjectRuntime.IObjectRunContext)this, Scope), definition.DynamicSelectionRule());
+                Queue.SetRanking((Dorvetec.DorvetecEnums.QueueRanking)definition.RankingRule().Evaluate((AutoCompleteProviders.IRunSpaceContext)this, Scope), definition.DynamicSelectionRule());
             }
             if (clearQueue) {
                 Queue.Clear();

@@ -1,6 +1,6 @@
 using App.Modeling;
 using App.Resolving;
-using ObjectRuntime;
+using ElementOwner = AddInRegistry.SimulationRun;
 using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;

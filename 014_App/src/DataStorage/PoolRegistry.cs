@@ -6,23 +6,23 @@ namespace DataStorage;
 /// Keeps one pool per definition, keyed by the Guid the definition returns from CB. It is not
 /// synchronized.
 /// </summary>
-public class PoolRegistry
+internal class PoolRegistry
 {
   private readonly Dictionary<Guid, RunSpacePool> clileRunSpaceForModel = new();
-  private ObjectRuntime.ElementOwner context;
+  private global::AddInRegistry.SimulationRun context;
 
-  public PoolRegistry(ObjectRuntime.ElementOwner context)
+  public PoolRegistry(global::AddInRegistry.SimulationRun context)
   {
     this.context = context;
   }
 
-  internal RunSpacePool GetPool(Shapes.RunSpaceDefinition clileTableCreator)
+  internal RunSpacePool GetPool(global::App.Tokens.TokenDefinition clileTableCreator)
   {
     RunSpacePool? result = null;
-    if (!clileRunSpaceForModel.TryGetValue(clileTableCreator.CB(), out result))
+    if (!clileRunSpaceForModel.TryGetValue(clileTableCreator.GetId(), out result))
     {
       result = new RunSpacePool(clileTableCreator, context);
-      clileRunSpaceForModel[clileTableCreator.CB()] = result;
+      clileRunSpaceForModel[clileTableCreator.GetId()] = result;
     }
     return result;
   }

@@ -7,18 +7,18 @@ namespace DataStorage;
 /// </summary>
 internal class RunSpacePool
 {
-  private ObjectRuntime.ElementOwner context;
-  private Shapes.RunSpaceFactory clileRunSpaceCreator;
+  private global::AddInRegistry.SimulationRun context;
+  private global::App.Tokens.TokenInstance clileRunSpaceCreator;
   private global::App.Tokens.TokenRunSpace? runSpaceDestructionStack;
 
-  public RunSpacePool(Shapes.RunSpaceDefinition clileTableCreator, ObjectRuntime.ElementOwner context)
+  public RunSpacePool(global::App.Tokens.TokenDefinition clileTableCreator, global::AddInRegistry.SimulationRun context)
   {
     this.context = context;
     // The factory is created once per pool and used only when the stack is empty.
-    clileRunSpaceCreator = (clileTableCreator.CreateInstance("CreatorInstance") as Shapes.RunSpaceFactory)!;
+    clileRunSpaceCreator = (clileTableCreator.CreateInstance("CreatorInstance") as global::App.Tokens.TokenInstance)!;
   }
 
-  public  global::App.Tokens.TokenRunSpace Acquire(global::App.Tokens.TokenRunSpace parentTokenRunSpace, Elements.ArrangeContext table, Elements.Destination tableNameTok, Elements.Destination tableQueryExpr, AddInDefinitions.DataContext isQueryFilter, Allocation.StyleContext begin, Statistics.BindingContext end)
+  public  global::App.Tokens.TokenRunSpace Acquire(global::App.Tokens.TokenRunSpace parentTokenRunSpace, global::App.Facility.ProcessFlow table, global::App.Facility.ObjectRunSpace tableNameTok, global::App.Facility.ObjectRunSpace tableQueryExpr, global::StepDefinitions.Entity2 isQueryFilter, global::Logs.LotAllocation begin, global::App.Definitions.RefSetCache end)
   {
     global::App.Tokens.TokenRunSpace element;
     if (runSpaceDestructionStack == null)
@@ -33,7 +33,7 @@ internal class RunSpacePool
       // reachable.
       element.C((global::App.Tokens.TokenRunSpace)null!);
     }
-    element.A(parentTokenRunSpace, table, tableNameTok, tableQueryExpr, isQueryFilter, begin, end);
+    element.Enter(parentTokenRunSpace, table, tableNameTok, tableQueryExpr, isQueryFilter, begin, end);
 
     return element;
   }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AddInRegistry;
-using Bindings;
 using Charts;
 using Collections;
 using ElementModel;

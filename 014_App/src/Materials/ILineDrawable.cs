@@ -2,10 +2,10 @@ namespace Materials;
 using EvlaRex;
 using System.Collections.Generic;
 using AddInRegistry;
-using Bindings;
+using Displays;
 using Layout;
 using Display;
-public interface ILineDrawable : Bindings.IPolylineRenderer, IAddInAccessor
+public interface ILineDrawable : Displays.IPolylineRenderer, IAddInAccessor
 {
     /// <summary>
     /// Draws a styled polyline at an elevation on a layer; the start and end offsets shift where

@@ -1,8 +1,8 @@
 namespace Materials;
 using System.Collections.Generic;
 using AddInRegistry;
-using Bindings;
-public interface IPolylineRenderer : Bindings.IPolylineRenderer, IAddInAccessor
+using Displays;
+public interface IPolylineRenderer : Displays.IPolylineRenderer, IAddInAccessor
 {
     /// <summary>
     /// Color and width are both unsigned integers.

@@ -1,7 +1,6 @@
 using System.IO;
 using Configuration;
 using Containers;
-using ObjectRuntime;
 using Parsing;
 
 namespace Packaging2

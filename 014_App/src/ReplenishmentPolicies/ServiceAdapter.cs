@@ -1,5 +1,5 @@
 using App.Modeling;
-using ObjectRuntime;
+using ElementOwner = AddInRegistry.SimulationRun;
 using App.Resolving;
 using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;

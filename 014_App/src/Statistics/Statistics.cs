@@ -1,5 +1,4 @@
 using Numeric;
-using ObjectRuntime;
 
 namespace Statistics
 {

@@ -114,9 +114,9 @@ namespace ProcessSteps
 
     internal interface ISequenceBuilder
     {
-        ISequenceBuilder Step<T, V>() where T : Shapes.wh<V> where V : Shapes.wH<V>;
-        ISequenceBuilder Step<T, V>(System.Action<T> configure) where T : Shapes.wh<V> where V : Shapes.wH<V>;
-        ISequenceBuilder BranchTo(System.Action<ObjectRuntime.Oh> branch);
+        ISequenceBuilder Step<T, V>() where T : global::App.Facility.DefinitionBase<V> where V : global::App.Facility.TypedStep<V>;
+        ISequenceBuilder Step<T, V>(System.Action<T> configure) where T : global::App.Facility.DefinitionBase<V> where V : global::App.Facility.TypedStep<V>;
+        ISequenceBuilder BranchTo(System.Action<global::AutoCompleteProviders.SubProcessBuilder> branch);
         ISequenceBuilder Label(string label);
         W.ElementVariable End();
         ISequenceBuilder Decide(string condition);
@@ -162,11 +162,11 @@ namespace ProcessSteps
             get;
         }
 
-        double GetValue(ObjectRuntime.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
-        double GetCostMultiplier(ObjectRuntime.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
+        double GetValue(global::AutoCompleteProviders.IRunSpaceContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
+        double GetCostMultiplier(global::AutoCompleteProviders.IRunSpaceContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject);
     }
 
-    public interface ISearchableItem
+    internal interface ISearchableItem
     {
         public string ProjectItemName();
         public string ItemName();
@@ -174,10 +174,10 @@ namespace ProcessSteps
         public string GetNameForKey(object key);
         public string GetDisplayNameForKey(object key);
         public string SearchableValueFor(object key);
-        public void SubmitToSearch(ISearchSubmitter submitter, ObjectRuntime.ArchiveContext context);
+        public void SubmitToSearch(ISearchSubmitter submitter, global::AddInRegistry.ExperimentRunner context);
     }
 
-    public interface IDisplayableItem : System.ComponentModel.INotifyPropertyChanged
+    internal interface IDisplayableItem : System.ComponentModel.INotifyPropertyChanged
     {
         [System.ComponentModel.DisplayName("Value")]
         public string Value
@@ -226,9 +226,9 @@ namespace ProcessSteps
 
     internal interface IStepWriter
     {
-        IStepWriter Step<T, V>() where T : Shapes.wh<V> where V : Shapes.wH<V>;
-        IStepWriter Step<T, V>(System.Action<T> configure) where T : Shapes.wh<V> where V : Shapes.wH<V>;
-        IStepWriter BranchTo(System.Action<ObjectRuntime.Oh> branch);
+        IStepWriter Step<T, V>() where T : global::App.Facility.DefinitionBase<V> where V : global::App.Facility.TypedStep<V>;
+        IStepWriter Step<T, V>(System.Action<T> configure) where T : global::App.Facility.DefinitionBase<V> where V : global::App.Facility.TypedStep<V>;
+        IStepWriter BranchTo(System.Action<global::AutoCompleteProviders.SubProcessBuilder> branch);
         IStepWriter Label(string label);
         void GoTo(string label);
         void End();
@@ -279,9 +279,9 @@ namespace ProcessSteps
         public int SampleCount;
     }
 
-    public interface ISearchSubmitter
+    internal interface ISearchSubmitter
     {
-        void SetSearchItem(ISearchableItem item, object key, ObjectRuntime.ArchiveContext context);
+        void SetSearchItem(ISearchableItem item, object key, global::AddInRegistry.ExperimentRunner context);
     }
 }
 
@@ -301,7 +301,7 @@ namespace ModelDefinitions
         Removed = 2,
     }
 
-    public delegate void ObjectChangedHandler(ObjectRuntime.ElementOwner owner, ReplicationWarning warning);
+    internal delegate void ObjectChangedHandler(global::AddInRegistry.SimulationRun owner, ReplicationWarning warning);
 
     internal interface IEntityNamed
     {
@@ -672,12 +672,12 @@ namespace Buffering
 
 namespace CollectionWrappers
 {
-    internal delegate Licensing.ExpressionNumber ItemSelector(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace);
-    internal delegate double ValueSelector(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace);
+    internal delegate Licensing.ExpressionNumber ItemSelector(global::App.Elements.ElementRunSpace context, global::AutoCompleteProviders.IRunSpaceContext tokenRunspace);
+    internal delegate double ValueSelector(global::App.Elements.ElementRunSpace context, global::AutoCompleteProviders.IRunSpaceContext tokenRunspace);
     internal delegate Licensing.ExpressionNumber ItemSelectorFromToken(global::App.Model.StateRunSpace value);
     internal delegate double ValueSelectorFromToken(global::App.Model.StateRunSpace value);
-    internal delegate Licensing.ExpressionNumber ItemFunctionWithArgs(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
-    internal delegate double ValueFunctionWithArgs(global::App.Elements.ElementRunSpace context, ObjectRuntime.IObjectRunContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
+    internal delegate Licensing.ExpressionNumber ItemFunctionWithArgs(global::App.Elements.ElementRunSpace context, global::AutoCompleteProviders.IRunSpaceContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
+    internal delegate double ValueFunctionWithArgs(global::App.Elements.ElementRunSpace context, global::AutoCompleteProviders.IRunSpaceContext tokenRunspace, Licensing.ExpressionNumber[] arguments);
     internal delegate Licensing.ExpressionNumber ItemFunctionFromTokenWithArgs(global::App.Model.StateRunSpace value, Licensing.ExpressionNumber[] arguments);
     internal delegate double ValueFunctionFromTokenWithArgs(global::App.Model.StateRunSpace value, Licensing.ExpressionNumber[] arguments);
 }
@@ -691,10 +691,10 @@ namespace EntityBehaviors
 
     internal interface IListRestorer
     {
-        object RestoreHandleForListRemoving(App.Validation.Tf list);
-        void ListRestored(App.Validation.Tf list, object restoreHandle);
-        object RestoreHandleForListItemRemoving(App.Validation.Tf list, Bindings2.pw item);
-        void ListItemRestored(App.Validation.Tf list, int index, Bindings2.pw item, object restoreHandle);
+        object RestoreHandleForListRemoving(global::App.Properties.ListDefinition list);
+        void ListRestored(global::App.Properties.ListDefinition list, object restoreHandle);
+        object RestoreHandleForListItemRemoving(global::App.Properties.ListDefinition list, global::App.Model.TableRow item);
+        void ListItemRestored(global::App.Properties.ListDefinition list, int index, global::App.Model.TableRow item, object restoreHandle);
     }
 
     public enum ChangeLevel : int
@@ -764,25 +764,25 @@ namespace EntityBehaviors
     internal interface IChangeListener
     {
         void Refresh(PropertyGrid.ReferenceKind visibility);
-        void UpdateForParentObjectPropertyChange(Bindings2.pr property, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectStateChange(Harvesting.ModelItemBase state, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectEventChange(App.Entities.NamedProperty eventProperty, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectMemberElementChange(s.ModelObject element, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectListChange(App.Validation.Tf list, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectListTupleChange(App.Validation.Tf list, Bindings2.pw tuple, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectTableChange(SequenceProperties.DataTable table, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectTableColumnChange(SequenceProperties.DataTable table, Bindings2.pr column, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectTableKeyChange(SequenceProperties.DataTable table, Bindings2.pw key, Bindings2.ErrorDetail keyProperty, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectWorkScheduleChange(ObjectRuntime.OK workSchedule, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectDayPatternChange(ObjectRuntime.Om dayPattern, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectChangeoverMatrixChange(App.Entities.Ps changeoverMatrix, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectLookupTableChange(ObjectRuntime.OF lookupTable, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectRateTableChange(ObjectRuntime.Oi rateTable, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectNeuralNetworkModelChange(Packaging2.ou model, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectTokenDefinitionChange(Shapes.RunSpaceDefinition tokenDefinition, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectTransferPointChange(s.sV transferPoint, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectExpressionFunctionChange(Bindings2.pb function, PropertyGrid.ChangeKind scope);
-        void UpdateForParentObjectInputParameterChange(Bindings2.pi inputParameter, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectPropertyChange(global::App.Model.PropertyDefinition property, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectStateChange(global::App.Model.StateVariable2 state, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectEventChange(global::App.FunctionBases.EventDefinition eventProperty, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectMemberElementChange(global::App.Elements.Element element, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectListChange(global::App.Properties.ListDefinition list, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectListTupleChange(global::App.Properties.ListDefinition list, global::App.Model.TableRow tuple, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTableChange(global::App.Tables.Table2 table, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTableColumnChange(global::App.Tables.Table2 table, global::App.Model.PropertyDefinition column, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTableKeyChange(global::App.Tables.Table2 table, global::App.Model.TableRow key, global::App.Model.PropertyInstance keyProperty, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectWorkScheduleChange(global::App.Experimentation.WorkSchedule workSchedule, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectDayPatternChange(global::AutoCompleteProviders.DayPattern2 dayPattern, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectChangeoverMatrixChange(global::ValueProviders.ChangeoverMatrix2 changeoverMatrix, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectLookupTableChange(global::AutoCompleteProviders.UserFunctionTable lookupTable, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectRateTableChange(global::AutoCompleteProviders.RateTable rateTable, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectNeuralNetworkModelChange(global::App.FunctionBases.NeuralNetworkModel model, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTokenDefinitionChange(global::App.Tokens.TokenDefinition tokenDefinition, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectTransferPointChange(global::App.Elements.ExternalNode transferPoint, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectExpressionFunctionChange(global::ValueProviders.ExpressionFunctionItem function, PropertyGrid.ChangeKind scope);
+        void UpdateForParentObjectInputParameterChange(global::ValueProviders.InputParameter2 inputParameter, PropertyGrid.ChangeKind scope);
         void UpdateForParentElementFunctionHasDuplicateName(string name);
         void UpdateForParentObjectLibraryDefinitionChange(global::App.Facility.FacilityModel definition, PropertyGrid.ChangeKind scope);
         void CollectReferencedObjects(IObjectReferenceVisitor visitor);
@@ -851,7 +851,7 @@ namespace Numeric
 {
     internal interface IErrorReporter
     {
-        void ReportError(string message, ObjectRuntime.IObjectRunContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject, global::App.Elements.ElementRunSpace context);
+        void ReportError(string message, global::AutoCompleteProviders.IRunSpaceContext tokenRunSpace, global::App.Facility.ObjectRunSpace associatedObject, global::App.Elements.ElementRunSpace context);
         public Licensing.aL ExpressionEvaluator
         {
             get;
@@ -885,12 +885,12 @@ namespace Numeric
 
     internal interface IRuleOverride
     {
-        public Bindings2.ElementInstance InnerRulePropertyBag
+        public global::App.Model.ObjectInstance InnerRulePropertyBag
         {
             get;
         }
 
-        string? GetDefaultValueOverrideForRuleProperty(Bindings2.ErrorDetail ruleProperty);
+        string? GetDefaultValueOverrideForRuleProperty(global::App.Model.PropertyInstance ruleProperty);
     }
 
     public interface IStatisticsReporter

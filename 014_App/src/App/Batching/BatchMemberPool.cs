@@ -1,7 +1,6 @@
 using ValueProviders;
-using ObjectRuntime;
+using ElementOwner = AddInRegistry.SimulationRun;
 using ReplenishmentPolicies;
-using Shapes;
 using Dorvetec;
 using Origin = App.Tokens.TokenRunSpace;
 

@@ -1,5 +1,5 @@
 using Bindings2;
-using ObjectRuntime;
+using IObjectRunContext = AutoCompleteProviders.IRunSpaceContext;
 using App.Modeling;
 using App.Validation;
 using Runtime.States;

@@ -1,4 +1,4 @@
-using ObjectRuntime;
+using ElementOwner = AddInRegistry.SimulationRun;
 using App.Modeling;
 using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;
