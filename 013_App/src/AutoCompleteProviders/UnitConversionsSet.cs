@@ -10,7 +10,6 @@ using Csv;
 using Parsing;
 
 using GalteZa;
-using Native.Interop;
 
 using NumericPropertyUnitType = App.Properties.NumericPropertyDefinition.NumericPropertyUnitType;
 

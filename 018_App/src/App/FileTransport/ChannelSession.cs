@@ -1,6 +1,5 @@
 using App.Processing;
 using App.Sessions;
-using Grids;
 using Engine;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;

@@ -1,5 +1,4 @@
 using App.Sessions;
-using Grids;
 using App.Facility;
 using Engine;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
