@@ -87,7 +87,7 @@ namespace App.Expressions
                 // caller's default time unit and exponent; unitless values pass through unchanged.
                 if (r.ResultType == ExpressionResultType.Number && m_userProperty != null)
                 {
-                    if (m_userProperty.ResolveUnitType(PropDef.BW()) != TimeUnitType.Unitless)
+                    if (m_userProperty.ResolveUnitType(PropDef.BW()) != UnitType.Unspecified)
                         r = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, r.GetNumber());
                 }
                 // The index form, e.g. Prop[3], selects an element from a static agent population

@@ -38,7 +38,7 @@ namespace App.Facility
             var pInitialMaxFlowRateUnitType = new EnumPropertyDefinition("FlowRateUnitType", typeof(FlowRateUnitType));
             pInitialMaxFlowRateUnitType.DisplayName = ResourceStrings.aDu();
             pInitialMaxFlowRateUnitType.Description = ResourceStrings.aDU();
-            pInitialMaxFlowRateUnitType.DefaultString = FlowRateUnitType.PerSimulationTimeUnit.ToString();
+            pInitialMaxFlowRateUnitType.DefaultString = FlowRateUnitType.VolumeFlowRate.ToString();
             pInitialMaxFlowRateUnitType.CategoryName = ResourceStrings.cs();
 
             var pInitialMaximumFlowRate = new ExpressionPropertyDefinition("InitialMaximumFlowRate");

@@ -2454,7 +2454,7 @@ namespace App.Facility
         {
             if (double.IsNaN(MaxFlowRate.GetValue()) || MaxFlowRate.GetValue() < 0d)
             {
-                ErrorReporter.Report(this, string.Format(ResourceStrings.ErrorInvalidMaxFlowRate, GetRunSpaceContext().ConvertUnits(MaxFlowRate.GetValue(), flowRateUnit).ToString(), GetRunSpaceContext().GetUnitLabel(flowRateUnit), HierarchicalName + ".CurrentMaximumFlowRate"));
+                ErrorReporter.Report(this, string.Format(ResourceStrings.ErrorInvalidMaxFlowRate, GetRunSpaceContext().ConvertUnits(MaxFlowRate.GetValue(), (UnitType)flowRateUnit).ToString(), GetRunSpaceContext().GetUnitLabel((UnitType)flowRateUnit), HierarchicalName + ".CurrentMaximumFlowRate"));
             }
             // The check compares against the effective rate, which is 0 while the regulator is
             // disabled or suspended. The work below can therefore run even when the model value

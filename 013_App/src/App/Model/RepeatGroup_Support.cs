@@ -263,7 +263,7 @@ namespace App.Model
                 var number = dorvetecProp as NumericPropertyDefinition;
                 // No unit item is offered when the unit type is unspecified or comes from another
                 // property, since there is then no fixed unit list to choose from.
-                if (number != null && number.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.NoTypeSpecified
+                if (number != null && number.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.Unspecified
                     && number.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.PropertyReferenced)
                 {
                     UnitType unitType = number.GetUnitTypeEnum();
