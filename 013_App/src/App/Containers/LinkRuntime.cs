@@ -2132,7 +2132,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 GetHasSizeExpression(),
                 label,
                 flag,
-                UnitType.TimeSquared);
+                UnitType.Volume);
 
             observationStatisticsCollector.ReportStatistic(
                 QueueStatisticNames.bJZ,
@@ -2142,7 +2142,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 GetMinimumSize(),
                 label,
                 flag,
-                UnitType.DistanceSquared);
+                UnitType.Weight);
 
             observationStatisticsCollector.ReportStatistic(
                 QueueStatisticNames.bJy,
@@ -2152,7 +2152,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 GetMaximumSize(),
                 label,
                 flag,
-                UnitType.TimeSquared);
+                UnitType.Volume);
 
             observationStatisticsCollector.ReportStatistic(
                 QueueStatisticNames.bJz,
@@ -2162,7 +2162,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 GetNominalSize(),
                 label,
                 flag,
-                UnitType.DistanceSquared);
+                UnitType.Weight);
 
             base.GetReportedStatistics(observationStatisticsCollector);
         }
