@@ -3036,29 +3036,29 @@ namespace AddInRegistry
             {
                 switch (unitType)
                 {
-                    case UnitType.Angle:
+                    case UnitType.Time:
                         return GetModelObject().GetSettings().B(value);
                     case UnitType.Currency:
                         return GetModelObject().GetSettings().b(value);
-                    case UnitType.Distance:
+                    case UnitType.Length:
                         return GetModelObject().GetSettings().C(value);
-                    case UnitType.EnergyConsumptionRate:
+                    case UnitType.TravelRate:
                         return GetModelObject().GetSettings().c(value);
                     case UnitType.RateOfRate:
                         return GetModelObject().GetSettings().D(value);
                     case UnitType.RateOfRateOfRate:
                         return GetModelObject().GetSettings().d(value);
-                    case UnitType.LengthUnitless:
+                    case UnitType.Area:
                         return GetModelObject().GetSettings().E(value);
-                    case UnitType.LengthUnitlessRate:
+                    case UnitType.AreaRate:
                         return GetModelObject().GetSettings().e(value);
-                    case UnitType.Mass:
+                    case UnitType.Volume:
                         return GetModelObject().GetSettings().F(value);
-                    case UnitType.MassRate:
+                    case UnitType.VolumeFlowRate:
                         return GetModelObject().GetSettings().f(value);
-                    case UnitType.Time:
+                    case UnitType.Weight:
                         return GetModelObject().GetSettings().G(value);
-                    case UnitType.TimeRate:
+                    case UnitType.WeightFlowRate:
                         return GetModelObject().GetSettings().g(value);
                     default:
                         return value;
@@ -3075,29 +3075,29 @@ namespace AddInRegistry
             {
                 switch (unitType)
                 {
-                    case UnitType.Angle:
+                    case UnitType.Time:
                         return GetModelObject().GetSettings().p();
                     case UnitType.Currency:
                         return GetModelObject().GetSettings().Q();
-                    case UnitType.Distance:
+                    case UnitType.Length:
                         return GetModelObject().GetSettings().q();
-                    case UnitType.EnergyConsumptionRate:
+                    case UnitType.TravelRate:
                         return GetModelObject().GetSettings().R();
                     case UnitType.RateOfRate:
                         return GetModelObject().GetSettings().r();
                     case UnitType.RateOfRateOfRate:
                         return GetModelObject().GetSettings().S();
-                    case UnitType.LengthUnitless:
+                    case UnitType.Area:
                         return GetModelObject().GetSettings().s();
-                    case UnitType.LengthUnitlessRate:
+                    case UnitType.AreaRate:
                         return GetModelObject().GetSettings().T();
-                    case UnitType.Mass:
+                    case UnitType.Volume:
                         return GetModelObject().GetSettings().t();
-                    case UnitType.MassRate:
+                    case UnitType.VolumeFlowRate:
                         return GetModelObject().GetSettings().U();
-                    case UnitType.Time:
+                    case UnitType.Weight:
                         return GetModelObject().GetSettings().u();
-                    case UnitType.TimeRate:
+                    case UnitType.WeightFlowRate:
                         return GetModelObject().GetSettings().V();
                     default:
                         return string.Empty;
@@ -3107,30 +3107,30 @@ namespace AddInRegistry
             // Without a model, the label comes from the converter's defaults for each unit type.
             switch (unitType)
             {
-                case UnitType.Angle:
-                    return UnitConverter.A(UnitType.Angle, 0);
+                case UnitType.Time:
+                    return UnitConverter.A(UnitType.Time, 0);
                 case UnitType.Currency:
                     return UnitConverter.A(UnitType.Currency, 0);
-                case UnitType.Distance:
-                    return UnitConverter.A(UnitType.Distance, 0);
-                case UnitType.EnergyConsumptionRate:
-                    return UnitConverter.A(UnitType.EnergyConsumptionRate, UnitConverter.A(0, 0));
+                case UnitType.Length:
+                    return UnitConverter.A(UnitType.Length, 0);
+                case UnitType.TravelRate:
+                    return UnitConverter.A(UnitType.TravelRate, UnitConverter.A(0, 0));
                 case UnitType.RateOfRate:
                     return UnitConverter.A(UnitType.RateOfRate, CurrencyConverter.coT);
                 case UnitType.RateOfRateOfRate:
                     return UnitConverter.A(UnitType.RateOfRateOfRate, CurrencyConverter.cot);
-                case UnitType.LengthUnitless:
-                    return UnitConverter.A(UnitType.LengthUnitless, 0);
-                case UnitType.LengthUnitlessRate:
-                    return UnitConverter.A(UnitType.LengthUnitlessRate, UnitConverter.A(0, 0));
-                case UnitType.Mass:
-                    return UnitConverter.A(UnitType.Mass, 0);
-                case UnitType.MassRate:
-                    return UnitConverter.A(UnitType.MassRate, UnitConverter.A(0, 0));
-                case UnitType.Time:
-                    return UnitConverter.A(UnitType.Time, 0);
-                case UnitType.TimeRate:
-                    return UnitConverter.A(UnitType.TimeRate, UnitConverter.A(0, 0));
+                case UnitType.Area:
+                    return UnitConverter.A(UnitType.Area, 0);
+                case UnitType.AreaRate:
+                    return UnitConverter.A(UnitType.AreaRate, UnitConverter.A(0, 0));
+                case UnitType.Volume:
+                    return UnitConverter.A(UnitType.Volume, 0);
+                case UnitType.VolumeFlowRate:
+                    return UnitConverter.A(UnitType.VolumeFlowRate, UnitConverter.A(0, 0));
+                case UnitType.Weight:
+                    return UnitConverter.A(UnitType.Weight, 0);
+                case UnitType.WeightFlowRate:
+                    return UnitConverter.A(UnitType.WeightFlowRate, UnitConverter.A(0, 0));
                 default:
                     return string.Empty;
             }

@@ -608,6 +608,29 @@ namespace App.Diagnostics
             statusVolumeUnits = value;
         }
 
+        /// <summary>
+        /// The status units under the short names the run's unit labels read: p the time units,
+        /// q length, R travel rate, s area, T area flow rate, t volume, U volume flow rate, u mass
+        /// and V mass flow rate.
+        /// </summary>
+        public string p() => GetStatusTimeUnits();
+
+        public string q() => GetStatusLengthUnits();
+
+        public string R() => GetStatusRateUnits();
+
+        public string s() => GetStatusAreaUnits();
+
+        public string T() => GetStatusAreaFlowRateUnits();
+
+        public string t() => GetStatusVolumeUnits();
+
+        public string U() => GetStatusVolumeFlowRateUnits();
+
+        public string u() => GetStatusMassUnits();
+
+        public string V() => GetStatusMassFlowRateUnits();
+
         #endregion
     }
 }
