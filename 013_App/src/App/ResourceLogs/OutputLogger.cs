@@ -13,6 +13,7 @@ using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Engine;
 using Humanizer;
+using Humanizer.Localisation;
 using Dorvetec.Subdermal;
 using App.Support2;
 
