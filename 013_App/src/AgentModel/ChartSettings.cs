@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using AddInRegistry;
 using AgentPopulations;
 using AgentStatistics;
+using App.Adapters;
 using App.Drawing;
 using App.Elements;
 using App.Facility;
@@ -13,6 +15,7 @@ using App.Tables;
 using App.Tokens;
 using AutoCompleteProviders;
 using Displays;
+using Presentation;
 using PropertyGrid;
 using ValueProviders;
 using ChangeKind = AgentPopulations.ChangeKind;
@@ -87,6 +90,12 @@ namespace AgentModel
 			{
 				return GeometryConverter.FromEqVector(element.Position);
 			}
+		}
+
+		/// <summary>Moves the object by <paramref name="delta"/>; the facility moves what is attached to it.</summary>
+		public void Offset(AldaLix.Vector3 delta, SymbolAlignment alignment)
+		{
+			element.SetLocation(GeometryConverter.ToEq(Position + delta), PropertyGrid.ValueMode.Standard);
 		}
 
 		public string GetGridObjectClassName()
@@ -219,6 +228,77 @@ namespace AgentModel
 			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
 		}
 
+		/// <summary>The look shown now under its short name.</summary>
+		public IStaticSymbol gDq
+		{
+			get
+			{
+				return CurrentLook;
+			}
+		}
+
+		/// <summary>The surface materials of the look shown now; null when no look is selected.</summary>
+		public IEnumerable<SurfaceAddress> gDP
+		{
+			get
+			{
+				return currentLook?.GetSurfaces();
+			}
+		}
+
+		/// <summary>True when the look shown now holds moving graphics.</summary>
+		public bool IsAnimated()
+		{
+			return currentLook != null && currentLook.IsAnimated;
+		}
+
+		/// <summary>Adds a look that shows no symbol yet.</summary>
+		public void AddLook()
+		{
+			looks.Add(new IStaticSymbol(AldaLix.Vector3.ZERO, null, view, ((ChangeKind)view).C()));
+			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+		}
+
+		/// <summary>Removes the last look; when it was the look shown, no look is selected.</summary>
+		public void RemoveLook()
+		{
+			if (looks.Count == 0)
+				return;
+			IStaticSymbol removed = looks[looks.Count - 1];
+			looks.RemoveAt(looks.Count - 1);
+			if (currentLook == removed)
+				currentLook = null;
+			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+		}
+
+		/// <summary>
+		/// Makes the look shown now show <paramref name="symbol"/>, with the materials of the symbol's
+		/// look named <paramref name="lookName"/> (when given and found) and then the given surface
+		/// materials (when given). Nothing changes when no look is selected.
+		/// </summary>
+		public void SetLookSymbol(SymbolDefinition symbol, string lookName, List<SurfaceAddress> surfaces)
+		{
+			if (currentLook == null)
+				return;
+			currentLook.B(symbol);
+			SymbolLook look = lookName != null ? symbol?.FindLook(lookName) : null;
+			if (look != null)
+				currentLook.A(look, true);
+			if (surfaces != null)
+				currentLook.A(surfaces);
+		}
+
+		/// <summary>
+		/// Turns the looks by <paramref name="angle"/> degrees about the vertical axis, the way the
+		/// facility turns the object.
+		/// </summary>
+		public void Rotate(double angle)
+		{
+			AldaLix.Quaternion rotation = new AldaLix.Quaternion(angle * Math.PI / 180.0, AldaLix.Vector3.NEGATIVE_UNIT_Y);
+			foreach (IStaticSymbol look in looks)
+				look.Rotate(rotation);
+		}
+
 		/// <summary>Selecting a look under its short name.</summary>
 		public void D(int index)
 		{
@@ -299,6 +379,50 @@ namespace AgentModel
 		}
 
 		#endregion Attached symbols
+
+		#region IBreakpointable
+
+		// The graphic's breakpoint is its object's, when the object can hold one.
+
+		string IBreakpointable.GetBreakpointId()
+		{
+			return (element as IBreakpointable)?.GetBreakpointId();
+		}
+
+		ExperimentRunner IBreakpointable.GetBreakpointState()
+		{
+			return (element as IBreakpointable)?.GetBreakpointState();
+		}
+
+		public Breakpoint Breakpoint
+		{
+			get
+			{
+				return (element as IBreakpointable)?.Breakpoint;
+			}
+		}
+
+		public void SetBreakpoint()
+		{
+			(element as IBreakpointable)?.SetBreakpoint();
+		}
+
+		public BindingPair ClearBreakpoint()
+		{
+			return (element as IBreakpointable)?.ClearBreakpoint();
+		}
+
+		public void RestoreBreakpoint(BindingPair previousBreakpoint)
+		{
+			(element as IBreakpointable)?.RestoreBreakpoint(previousBreakpoint);
+		}
+
+		public void OnBreakpointChanged()
+		{
+			(element as IBreakpointable)?.OnBreakpointChanged();
+		}
+
+		#endregion IBreakpointable
 
 		#region Parent object changes
 

@@ -48,6 +48,28 @@ namespace AgentModel
 			}
 		}
 
+		/// <summary>The graphic stands where its link begins.</summary>
+		public AldaLix.Vector3 Position
+		{
+			get
+			{
+				return GeometryConverter.FromEqVector(link.AllPoints().First());
+			}
+		}
+
+		/// <summary>
+		/// Moves the link's interior points by <paramref name="delta"/>; its end nodes are objects of
+		/// their own and move on their own.
+		/// </summary>
+		public void Offset(AldaLix.Vector3 delta, SymbolAlignment alignment)
+		{
+			if (link.InteriorPoints == null)
+			{
+				return;
+			}
+			link.SetInteriorPoints(link.InteriorPoints.Select(point => GeometryConverter.ToEq(GeometryConverter.FromEqVector(point) + delta)).ToArray());
+		}
+
 		/// <summary>The graphic is saved as its object's element.</summary>
 		public void WriteToXml(System.Xml.XmlWriter writer, ModelWriter context)
 		{

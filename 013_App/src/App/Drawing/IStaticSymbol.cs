@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Xml;
 using AgentPopulations;
 using AgentStatistics;
@@ -52,6 +53,9 @@ namespace App.Drawing
         private readonly ModelContext context;
         private Vector3 center;
         private SymbolDefinition symbol;
+        private List<SurfaceAddress> surfaces = new List<SurfaceAddress>();
+        private Vector3 direction = Vector3.UNIT_X;
+        private Vector3 scale = Vector3.UNIT_SCALE;
 
         public IStaticSymbol(Vector3 center, SymbolDefinition symbol, ChangeKind owner, ModelContext context)
         {
@@ -76,6 +80,120 @@ namespace App.Drawing
             get
             {
                 return symbol;
+            }
+        }
+
+        /// <summary>The symbol definition under the name the surface paths use.</summary>
+        public SymbolDefinition Definition
+        {
+            get
+            {
+                return symbol;
+            }
+        }
+
+        /// <summary>Where the instance stands (the location its display reads).</summary>
+        public Vector3 Bs()
+        {
+            return center;
+        }
+
+        /// <summary>The direction the instance faces.</summary>
+        public Vector3 bG()
+        {
+            return direction;
+        }
+
+        /// <summary>The upright orientation that faces the instance's direction.</summary>
+        public Quaternion bf()
+        {
+            return Quaternion.UprightOrientationFromDirection(direction);
+        }
+
+        /// <summary>The instance's own scale; its display multiplies it by the scale of the path it follows.</summary>
+        public Vector3 BT()
+        {
+            return scale;
+        }
+
+        /// <summary>True when the symbol holds moving graphics.</summary>
+        public bool IsAnimated
+        {
+            get
+            {
+                return symbol != null && symbol.HasAnimatedObjects();
+            }
+        }
+
+        /// <summary>The materials set on the symbol's surfaces for this instance.</summary>
+        public IEnumerable<SurfaceAddress> GetSurfaces()
+        {
+            return surfaces;
+        }
+
+        /// <summary>The surface materials under the name the symbol's display reads.</summary>
+        public IEnumerable<SurfaceAddress> bk()
+        {
+            return GetSurfaces();
+        }
+
+        /// <summary>The surface materials under the name the removal undo snapshots.</summary>
+        public IEnumerable<SurfaceAddress> CA()
+        {
+            return GetSurfaces();
+        }
+
+        /// <summary>Replaces the surface materials (as a snapshot taken by <see cref="CA"/>); the owner is told the instance changed.</summary>
+        public void A(List<SurfaceAddress> newSurfaces)
+        {
+            surfaces = new List<SurfaceAddress>(newSurfaces);
+            owner.NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+        }
+
+        /// <summary>
+        /// Gives the instance the materials of <paramref name="look"/>; the owner is told the instance
+        /// changed when <paramref name="notify"/> is set.
+        /// </summary>
+        public void A(SymbolLook look, bool notify)
+        {
+            surfaces = new List<SurfaceAddress>(look.GetMaterials());
+            if (notify)
+            {
+                owner.NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+            }
+        }
+
+        /// <summary>
+        /// The scale that gives the symbol the sizes asked for (a run space's maximum, minimum and
+        /// nominal size, or an object's dimensions), as the symbol normalizes them; unit scale when
+        /// the instance shows no symbol.
+        /// </summary>
+        public Vector3 a(double maximumSize, double minimumSize, double nominalSize)
+        {
+            return symbol != null ? symbol.ComputeNormalizedScale(maximumSize, minimumSize, nominalSize) : Vector3.UNIT_SCALE;
+        }
+
+        /// <summary>
+        /// Turns the instance's direction by <paramref name="rotation"/>; the owner is told the instance changed.
+        /// </summary>
+        internal void Rotate(Quaternion rotation)
+        {
+            direction = rotation * direction;
+            owner.NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+        }
+
+        /// <summary>
+        /// Draws the instance into an image of the given size in a preview host of
+        /// <paramref name="host"/>; the temporary display is released after the capture.
+        /// </summary>
+        public Image A(IHostProvider host, int width, int height)
+        {
+            using (IModelScene scene = host.CreateHost(HostKind.Preview))
+            {
+                IDisplayInstance display = CreateDisplayInstance(scene, owner, DisplayRole.Preview, Vector3.ZERO);
+                Image image = scene.CreateImage(width, height);
+                display.DestroyGraphics(null);
+                return image;
             }
         }
 
@@ -109,6 +227,24 @@ namespace App.Drawing
             {
                 reference.StaticFormation = symbol?.GetOrCreateFormation(scene);
                 group.MoveTo(center + at);
+            });
+        }
+
+        /// <summary>
+        /// The symbol's formation in a group at the location <paramref name="layout"/> gives (plus the
+        /// offset), for a graphic that shows the instance inside its own group: that group, not this
+        /// one, takes the direction and scale.
+        /// </summary>
+        public IDisplayInstance A(ISymbolLayout layout, IModelScene scene, ChangeKind displayOwner, DisplayRole role, Vector3 offset, IPositionedObject linearSource)
+        {
+            IDisplayTransform group = scene.CreateGroup();
+            IDisplayStaticFormation reference = scene.CreateStaticFormationReference();
+            group.Object = layout.NotifyObject;
+            group.Add(reference);
+            return new ElementDisplay(this, group, offset, at =>
+            {
+                reference.StaticFormation = layout.SymbolData?.GetOrCreateFormation(scene);
+                group.MoveTo(layout.Location + at);
             });
         }
 
