@@ -83,6 +83,21 @@ namespace AgentModel
 			}
 		}
 
+		/// <summary>The view under its short name.</summary>
+		public ObjectView gDN
+		{
+			get
+			{
+				return view;
+			}
+		}
+
+		/// <summary>The object was renamed: the view is told the graphic changed, so its label is drawn again.</summary>
+		public void OnTextChanged(string oldName, string newName)
+		{
+			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+		}
+
 		/// <summary>The graphic stands at its object's location.</summary>
 		public AldaLix.Vector3 Position
 		{

@@ -126,6 +126,32 @@ namespace AgentModel
 
 		#endregion IDisplayContainer
 
+		#region Changes of the link
+
+		// The line is drawn again from the link's points on each update of its display, so the
+		// graphic holds nothing to refresh, rebuild or restore: the view's change notice that follows
+		// these calls redraws it.
+
+		public void Refresh()
+		{
+		}
+
+		public void Rebuild()
+		{
+		}
+
+		public void Restore()
+		{
+		}
+
+		/// <summary>The link was renamed: the view is told the graphic changed.</summary>
+		public void OnTextChanged(string oldName, string newName)
+		{
+			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+		}
+
+		#endregion Changes of the link
+
 		#region IBreakpointable
 
 		string IBreakpointable.GetBreakpointId()

@@ -54,5 +54,14 @@ namespace App.ModelHelper
 		/// Both fields are null, so a null TargetElement marks no match.
 		/// </summary>
 		public static readonly SymbolLookupResult Empty = new SymbolLookupResult(null, null);
+
+		/// <summary>No match, under its short name.</summary>
+		public static readonly SymbolLookupResult Cuz = Empty;
+
+		/// <summary>The symbol found, under its short name.</summary>
+		public IStaticSymbol Cuy => TargetElement;
+
+		/// <summary>The text found with the symbol, under its short name.</summary>
+		public string CuZ => ElementName;
 	}
 }
