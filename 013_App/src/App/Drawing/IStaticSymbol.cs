@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Xml;
 using AgentPopulations;
@@ -216,18 +217,20 @@ namespace App.Drawing
             owner.B(this, ChangeKind.RemoveKind.EFX);
         }
 
-        /// <summary>The instance's symbol formation in a group at its center (plus the offset).</summary>
+        /// <summary>The instance's symbol formation, with its surface materials, in a group at its center (plus the offset).</summary>
         public IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind displayOwner, DisplayRole role, Vector3 offset)
         {
             IDisplayTransform group = scene.CreateGroup();
             IDisplayStaticFormation reference = scene.CreateStaticFormationReference();
             group.Object = this;
             group.Add(reference);
-            return new ElementDisplay(this, group, offset, at =>
+            ElementDisplay display = new ElementDisplay(this, group, offset, at =>
             {
                 reference.StaticFormation = symbol?.GetOrCreateFormation(scene);
                 group.MoveTo(center + at);
             });
+            A(reference, scene, display);
+            return display;
         }
 
         /// <summary>
@@ -241,11 +244,54 @@ namespace App.Drawing
             IDisplayStaticFormation reference = scene.CreateStaticFormationReference();
             group.Object = layout.NotifyObject;
             group.Add(reference);
-            return new ElementDisplay(this, group, offset, at =>
+            ElementDisplay display = new ElementDisplay(this, group, offset, at =>
             {
                 reference.StaticFormation = layout.SymbolData?.GetOrCreateFormation(scene);
                 group.MoveTo(layout.Location + at);
             });
+            layout.UpdateMaterials(reference, scene, display);
+            return display;
+        }
+
+        /// <summary>
+        /// Sets the instance's surface materials on the symbol's formation <paramref name="graphic"/>:
+        /// a surface of a subpart is reached through the path of the subparts' elements, found among
+        /// the child displays of <paramref name="display"/>; a surface whose subparts have no display
+        /// is skipped.
+        /// </summary>
+        public void A(IDisplayStaticFormation graphic, IModelScene scene, IDisplayInstance display)
+        {
+            IMaterialAssigner assigner = graphic as IMaterialAssigner;
+            if (assigner == null)
+            {
+                return;
+            }
+            foreach (SurfaceAddress surface in surfaces)
+            {
+                List<IDrawingElement> path = null;
+                if (surface.Subparts != null && surface.Subparts.Count > 0)
+                {
+                    path = new List<IDrawingElement>();
+                    IEnumerable<IDisplayInstance> children = display?.ChildDisplays2;
+                    foreach (IDisplayContainer subpart in surface.Subparts)
+                    {
+                        IDisplayInstance child = children?.FirstOrDefault(candidate => candidate.Source == subpart);
+                        IDrawingElement element = child?.TopLevelDisplays.FirstOrDefault();
+                        if (element == null)
+                        {
+                            path = null;
+                            break;
+                        }
+                        path.Add(element);
+                        children = child.ChildDisplays2;
+                    }
+                    if (path == null)
+                    {
+                        continue;
+                    }
+                }
+                assigner.SetMaterial(path, surface.SurfaceId, surface.Decorator?.GetMaterial(scene.MaterialProvider));
+            }
         }
 
         /// <summary>
