@@ -48,6 +48,28 @@ namespace AgentModel
 			}
 		}
 
+		/// <summary>The graphic stands where its link begins.</summary>
+		public AldaLix.Vector3 Position
+		{
+			get
+			{
+				return GeometryConverter.FromEqVector(link.AllPoints().First());
+			}
+		}
+
+		/// <summary>
+		/// Moves the link's interior points by <paramref name="delta"/>; its end nodes are objects of
+		/// their own and move on their own.
+		/// </summary>
+		public void Offset(AldaLix.Vector3 delta, SymbolAlignment alignment)
+		{
+			if (link.InteriorPoints == null)
+			{
+				return;
+			}
+			link.SetInteriorPoints(link.InteriorPoints.Select(point => GeometryConverter.ToEq(GeometryConverter.FromEqVector(point) + delta)).ToArray());
+		}
+
 		/// <summary>The graphic is saved as its object's element.</summary>
 		public void WriteToXml(System.Xml.XmlWriter writer, ModelWriter context)
 		{
@@ -103,6 +125,32 @@ namespace AgentModel
 		}
 
 		#endregion IDisplayContainer
+
+		#region Changes of the link
+
+		// The line is drawn again from the link's points on each update of its display, so the
+		// graphic holds nothing to refresh, rebuild or restore: the view's change notice that follows
+		// these calls redraws it.
+
+		public void Refresh()
+		{
+		}
+
+		public void Rebuild()
+		{
+		}
+
+		public void Restore()
+		{
+		}
+
+		/// <summary>The link was renamed: the view is told the graphic changed.</summary>
+		public void OnTextChanged(string oldName, string newName)
+		{
+			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+		}
+
+		#endregion Changes of the link
 
 		#region IBreakpointable
 
