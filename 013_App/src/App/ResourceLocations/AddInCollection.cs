@@ -5,7 +5,7 @@ namespace App.ResourceLocations
 	using Commands;
 	using global::Resources;
 
-	internal class AddInCollection : AddInLoaderBase<GalteZa.Extensions.IDesignAddIn>, IAddInCollection
+	internal class AddInCollection : AddInLoaderBase<GalteZa.Extensions.IDesignAddIn>, global::Commands.IAddInCollection
 	{
 		public AddInCollection(string[] paths, ILogSink el, ModelContext pmcl)
 			: base(paths, el, pmcl)
