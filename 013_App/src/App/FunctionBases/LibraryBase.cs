@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AgentStatistics;
 using App.Facility;
+using Constraints;
 using Dorvetec.Engine.Libraries;
 
 namespace App.FunctionBases
