@@ -27,8 +27,7 @@ partial class PackageScanner(FacilityModel owner)
     /// Matches lines starting with "#package" and whitespace, case-insensitively, capturing the
     /// next run of non-space characters.
     /// </summary>
-    [System.Text.RegularExpressions.GeneratedRegex("^#package\\s+([^\\s]+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline)]
-    private static partial System.Text.RegularExpressions.Regex PackageDirective();
+    private static System.Text.RegularExpressions.Regex PackageDirective() => new System.Text.RegularExpressions.Regex("^#package\\s+([^\\s]+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
 
     static void CollectPackages(string executeScript, HashSet<string> packages)
     {

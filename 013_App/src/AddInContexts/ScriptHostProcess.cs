@@ -179,7 +179,7 @@ internal class ScriptHostProcess : IAsyncDisposable, IDisposable
         try
         {
             using var registration = token.Register(() => socketListener.Stop());
-            using var client = await socketListener.AcceptTcpClientAsync(token);
+            using var client = await socketListener.AcceptTcpClientAsync(); // net48 has no cancellable accept: the registration above stops the listener on cancellation
             var network = client.GetStream();
             var pipe = new NamedPipeClientStream(".", targetPipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
             await pipe.ConnectAsync(token);

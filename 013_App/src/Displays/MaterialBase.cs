@@ -67,7 +67,7 @@ internal abstract class MaterialBase : IDisposable, ILibraryItem, INotifyPropert
 	/// One material per factory when specialised; entries vanish with the factory and are not
 	/// disposed here.
 	/// </summary>
-	private readonly System.Runtime.CompilerServices.ConditionalWeakTable<IMaterialFactory, IMaterial> materialsPerProvider = new System.Runtime.CompilerServices.ConditionalWeakTable<IMaterialFactory, IMaterial>();
+	private System.Runtime.CompilerServices.ConditionalWeakTable<IMaterialFactory, IMaterial> materialsPerProvider = new System.Runtime.CompilerServices.ConditionalWeakTable<IMaterialFactory, IMaterial>();
 
 	/// <summary>
 	/// Weak, so the shared material can be collected when unused and is then created again on
@@ -189,7 +189,7 @@ internal abstract class MaterialBase : IDisposable, ILibraryItem, INotifyPropert
 		}
 		// Per-factory materials are only dropped from the table, not disposed; only the weakly
 		// held one is disposed.
-		materialsPerProvider.Clear();
+		materialsPerProvider = new System.Runtime.CompilerServices.ConditionalWeakTable<IMaterialFactory, IMaterial>(); // net48's table has no Clear: a new one drops every entry
 		IMaterial material = null;
 		if (materialReference != null)
 		{

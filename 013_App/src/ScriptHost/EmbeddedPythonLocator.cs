@@ -1,5 +1,8 @@
 namespace ScriptHost;
 
+using System;
+using System.IO;
+using System.Linq;
 using System.IO.Pipes;
 using System.IO.Compression;
 using System.Net.Sockets;

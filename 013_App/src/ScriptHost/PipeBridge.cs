@@ -1,5 +1,6 @@
 namespace ScriptHost;
 
+using System;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO.Pipes;

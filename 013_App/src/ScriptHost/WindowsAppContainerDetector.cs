@@ -1,5 +1,6 @@
 namespace ScriptHost;
 
+using System;
 using System.Diagnostics;
 using System.IO.Compression;
 using System.IO.Pipes;

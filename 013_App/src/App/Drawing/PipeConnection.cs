@@ -15,13 +15,13 @@ internal class PipeConnection : MessageTransport, IDisposable
       
       // The single exclusive handle backs both streams. Opening fails if another process already
       // holds the file.
-      SafeFileHandle handle = File.OpenHandle(GetPath(), FileMode.Open,
-       FileAccess.ReadWrite, FileShare.None);
+      FileStream stream = new FileStream(GetPath(), FileMode.Open,
+       FileAccess.ReadWrite, FileShare.None, 1);
 
       // A buffer size of 1 leaves writes unbuffered, so each message reaches the pipe without an
       // explicit flush.
-      readStream = new FileStream(handle, FileAccess.Read, 1);
-      writeStream = new FileStream(handle, FileAccess.Write, 1);
+      readStream = stream;
+      writeStream = stream;
    }
 
    string GetPath() => path;

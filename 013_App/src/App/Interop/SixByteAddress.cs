@@ -33,15 +33,15 @@ namespace App.Interop
 		/// is.
 		/// </summary>
 		[UnscopedRef]
-		internal Span<byte> AsSpan()
+		internal unsafe Span<byte> AsSpan()
 		{
-			return MemoryMarshal.CreateSpan<byte>( ref this.storage.Bytes, 6 );
+			return new Span<byte>( Unsafe.AsPointer( ref this.storage.Bytes ), 6 );
 		}
 
 		[UnscopedRef]
-		internal readonly ReadOnlySpan<byte> AsReadOnlySpan()
+		internal readonly unsafe ReadOnlySpan<byte> AsReadOnlySpan()
 		{
-			return MemoryMarshal.CreateReadOnlySpan<byte>( in Unsafe.AsRef<byte>( in this.storage.Bytes ), 6 );
+			return new ReadOnlySpan<byte>( Unsafe.AsPointer( ref Unsafe.AsRef<byte>( in this.storage.Bytes ) ), 6 );
 		}
 
 		internal readonly bool EqualsSpan( ReadOnlySpan<byte> other )

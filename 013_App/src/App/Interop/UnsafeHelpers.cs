@@ -10,10 +10,10 @@ internal sealed class UnsafeHelpers
     /// The span aliases the buffer itself, so it is only valid while the buffer is alive and
     /// unmoved.
     /// </summary>
-    internal static System.ReadOnlySpan<TElement> AsReadOnlySpan<TBuffer, TElement>(in TBuffer buffer,
+    internal static unsafe System.ReadOnlySpan<TElement> AsReadOnlySpan<TBuffer, TElement>(in TBuffer buffer,
                                                                                   int length) =>
-        System.Runtime.InteropServices.MemoryMarshal.CreateReadOnlySpan(
-            in System.Runtime.CompilerServices.Unsafe.As<TBuffer, TElement>(
+        new System.ReadOnlySpan<TElement>(
+            System.Runtime.CompilerServices.Unsafe.AsPointer(
                 ref System.Runtime.CompilerServices.Unsafe.AsRef(in buffer)),
             length);
     internal static ref TElement RefAt<TBuffer, TElement>(ref TBuffer buffer,

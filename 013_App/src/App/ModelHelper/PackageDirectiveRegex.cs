@@ -8,7 +8,6 @@ namespace App.ModelHelper {
         /// Multiline anchors ^ at every line start, so a directive on any line matches. Group 1 is
         /// the non-whitespace token after the keyword.
         /// </summary>
-        [GeneratedRegex("^#package\\s+([^\\s]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline)]
-        private static partial Regex Create();
+        private static Regex Create() => new Regex("^#package\\s+([^\\s]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
     }
 }
