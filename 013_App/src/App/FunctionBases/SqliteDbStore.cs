@@ -139,7 +139,7 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 		using var conn = this.CreateConnection();
 		conn.Open();
 		int newRowCount = SqlExecutor.A(conn).A(tableName, columns, absoluteRowIndex, valueToString);
-		this.SetRowCount(tableName, int.Max(oldRowCount, newRowCount));
+		this.SetRowCount(tableName, Math.Max(oldRowCount, newRowCount));
 		return newRowCount;
 	}
 
