@@ -7,6 +7,7 @@ namespace AddInRegistry
     using System.Xml;
     using AddInContexts;
     using AgentStatistics;
+    using Engine;
     using Parsing;
 
     /// <summary>
@@ -94,6 +95,49 @@ namespace AddInRegistry
         public GalteZa.Extensions.IAddInDataCache GetAddInDataCache() => addInDataCache;
 
         public AgentStatistics.DataCache bb() => addInDataCache;
+
+        /// <summary>
+        /// Whether the licence lets the project's models run (an experiment's run, a planning run, a
+        /// resumed run): without a licence checked out the run is refused.
+        /// </summary>
+        public bool IsRunAllowed() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        public bool Bt() => IsRunAllowed();
+
+        public bool BU() => IsRunAllowed();
+
+        /// <summary>Whether the licence lets the project be saved (saving without one is refused with a licensing error).</summary>
+        public bool Bp() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the licence lets the property that asks a run to log resource usage be shown.</summary>
+        public bool IsResourceUsageLogEnabled() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the licence lets an interactive run log resource usage, and lets a pasted fragment that fails validation in.</summary>
+        public bool Bw() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the licence lets an interactive run log transporter usage.</summary>
+        public bool BV() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the licence lets a run keep the periodic statistic logs.</summary>
+        public bool BW() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the licence lets the results show the interactive resource logs.</summary>
+        public bool Bu() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the licence lets a run log material usage.</summary>
+        public bool IsMaterialUsageLogEnabled() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>The most records a run's usage logs (resources, transporters) take under the licence: none without one, no limit with one.</summary>
+        public int BX() => ExportSettings.GetInstance(context).IsLicenseValid() ? int.MaxValue : 0;
+
+        /// <summary>Whether the usage log limit of BX is in force, so that reaching it is reported: without a licence.</summary>
+        public bool Bx() => !ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>The most rows an output table takes in a run under the licence: none without one, no limit with one.</summary>
+        public int BY() => ExportSettings.GetInstance(context).IsLicenseValid() ? int.MaxValue : 0;
+
+        /// <summary>Whether the output table row limit of BY is in force: without a licence.</summary>
+        public bool By() => !ExportSettings.GetInstance(context).IsLicenseValid();
 
         /// <summary>A message for the user that does not stop anything (a warning while running, a finished import); the base shows none.</summary>
         public virtual void PassivelyNotify(object sender, string message, bool isError, Action<object> whenClicked = null)

@@ -221,6 +221,9 @@ namespace App.Drawing
             }
         }
 
+        // The project's controller subscribes to the messages and to the links opened under these names.
+        public void A(Action<object, string, bool, Action<object>> handler) => this.PassiveNotification += handler;
+
         /// <inheritdoc />
 		public override void PassivelyNotify(object sender, string message, bool isError, Action<object> whenClicked = null)
         {
@@ -234,6 +237,8 @@ namespace App.Drawing
         {
             LinkOpened?.Invoke(linkRepresentation);
         }
+
+        public void A(Action<string> handler) => this.LinkOpened += handler;
 
         public event Action EnvironmentChanged;
 
