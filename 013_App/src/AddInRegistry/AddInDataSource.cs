@@ -68,6 +68,8 @@ namespace AddInRegistry
         /// <summary>Whether the project changed since it was read or written.</summary>
         public bool IsModified => modified;
 
+        public bool Bj() => IsModified;
+
         /// <summary>Records that the project changed (a model, an experiment or a setting of it).</summary>
         public void MarkModified()
         {
@@ -105,6 +107,9 @@ namespace AddInRegistry
         public bool Bt() => IsRunAllowed();
 
         public bool BU() => IsRunAllowed();
+
+        /// <summary>Whether a run of the project's models is cut short (ended after a countdown) for want of a licence.</summary>
+        public bool BR() => !ExportSettings.GetInstance(context).IsLicenseValid();
 
         /// <summary>Whether the licence lets the project be saved (saving without one is refused with a licensing error).</summary>
         public bool Bp() => ExportSettings.GetInstance(context).IsLicenseValid();

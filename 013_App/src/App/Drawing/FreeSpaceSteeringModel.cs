@@ -146,6 +146,8 @@ namespace App.Drawing
 
         public bool ContainsRun(ExperimentRunner run) => this.Models.Contains(run);
 
+        public bool F(ExperimentRunner run) => this.ContainsRun(run);
+
         /// <summary>
         /// Finds a model by name; false when no model has that name.
         /// </summary>
