@@ -98,6 +98,8 @@ namespace AddInRegistry
 
         public AgentStatistics.DataCache bb() => addInDataCache;
 
+        public AgentStatistics.DataCache GetAddInContext() => addInDataCache;
+
         /// <summary>
         /// Whether the licence lets the project's models run (an experiment's run, a planning run, a
         /// resumed run): without a licence checked out the run is refused.
