@@ -639,4 +639,26 @@ internal partial class BandedGridHost : ResizingUserControl {
         // processing do not disturb the enumeration.
         viewsToAddColumn.ForEach(x => this.d(x));
     }
+
+    /// <summary>
+    /// A new image combo box editor, for a column whose items the caller adds.
+    /// </summary>
+    private RepositoryItemImageComboBox v() {
+        return new RepositoryItemImageComboBox();
+    }
+
+    /// <summary>
+    /// A new combo box editor, for a column whose items and text style the caller sets.
+    /// </summary>
+    private RepositoryItemComboBox V() {
+        return new RepositoryItemComboBox();
+    }
+
+    /// <summary>
+    /// A new progress bar editor.
+    /// </summary>
+    private RepositoryItemProgressBar W() {
+        return new RepositoryItemProgressBar();
+    }
 }
+

@@ -9,6 +9,7 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.BandedGrid;
 using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using App.Dashboards;
 using PropertyGrid;
 
@@ -29,12 +30,14 @@ internal partial class BandedGridHost : ResizingUserControl {
     private Action<IObjectCollection> DGD;
     private Action<XsdGenerationArgs> DGd;
     private Action<ValueEditArgs> DGE;
+    private EventHandler<ItemArgs> itemRequested;
 
     public BandedGridHost() {
         DGU = new GridControl();
         DGu = new BandedGridView(DGU);
         DGU.Dock = DockStyle.Fill;
         Controls.Add(DGU);
+        DGu.DoubleClick += OnViewDoubleClick;
     }
 
     /// <summary>
@@ -101,6 +104,20 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 
     /// <summary>
+    /// Adds a handler told of the row a user asks for by double-clicking it.
+    /// </summary>
+    public void AddItemRequestedHandler(EventHandler<ItemArgs> handler) {
+        itemRequested += handler;
+    }
+
+    private void OnViewDoubleClick(object sender, EventArgs e) {
+        GridHitInfo hitInfo = DGu.CalcHitInfo(DGU.PointToClient(Control.MousePosition));
+        if (hitInfo.InDataRow) {
+            itemRequested?.Invoke(this, new ItemArgs(DGu.GetRow(hitInfo.RowHandle)));
+        }
+    }
+
+    /// <summary>
     /// Whether the selected rows can be removed: the grid is not read-only, a row is selected and
     /// the source lets rows go.
     /// </summary>
@@ -135,6 +152,21 @@ internal partial class BandedGridHost : ResizingUserControl {
         if (focusedView != null) {
             focusedView.CloseEditor();
             focusedView.UpdateCurrentRow();
+        }
+    }
+
+    /// <summary>
+    /// The row a user asked for.
+    /// </summary>
+    public class ItemArgs : EventArgs {
+        private readonly object item;
+
+        public ItemArgs(object item) {
+            this.item = item;
+        }
+
+        public object GetItem() {
+            return item;
         }
     }
 }

@@ -125,6 +125,52 @@ internal class TableViewPage : ResizingUserControl {
         }
     }
 
+    /// <summary>
+    /// Whether the selected rows can be removed (the table view's "can remove rows"): the grid is
+    /// editable, a row is selected and the source lets rows go.
+    /// </summary>
+    public bool HasUnsavedRows() {
+        if (!gridView.OptionsBehavior.Editable || gridView.OptionsBehavior.ReadOnly || gridView.SelectedRowsCount == 0) {
+            return false;
+        }
+        IBindingList bindingList = gridControl.DataSource as IBindingList;
+        if (bindingList != null) {
+            return bindingList.AllowRemove;
+        }
+        IList list = gridControl.DataSource as IList;
+        return list != null && !list.IsFixedSize && !list.IsReadOnly;
+    }
+
+    /// <summary>
+    /// Removes the selected rows from the source (the table view's "remove selected rows"), when
+    /// HasUnsavedRows allows it.
+    /// </summary>
+    public void CommitRows() {
+        if (HasUnsavedRows()) {
+            gridView.DeleteSelectedRows();
+        }
+    }
+
+    /// <summary>
+    /// Whether a row can be inserted (the table view's "can insert row"): the grid is editable and
+    /// the source takes new rows.
+    /// </summary>
+    public bool HasSelection() {
+        IBindingList bindingList = gridControl.DataSource as IBindingList;
+        return gridView.OptionsBehavior.Editable && !gridView.OptionsBehavior.ReadOnly && bindingList != null && bindingList.AllowNew;
+    }
+
+    /// <summary>
+    /// Inserts a new row (the table view's "insert row"): the selection is cleared and the new
+    /// row added to the source.
+    /// </summary>
+    public void ClearSelection() {
+        if (HasSelection()) {
+            gridView.ClearSelection();
+            gridView.AddNewRow();
+        }
+    }
+
     public void RefreshRows() {
         gridView.RefreshData();
     }
