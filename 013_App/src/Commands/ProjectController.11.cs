@@ -94,72 +94,72 @@ namespace Commands
 
         private void RunCommandAp(CommandItem command)
         {
-            GetActiveLink().CanCutSelection();
+            GetActiveObject().CanCutSelection();
         }
 
         private void RunNamedCommandD(CommandItem command)
         {
-            GetActiveLink().MoveSelectedToLayer(command.GetCurrentValue().ToString());
+            GetActiveObject().MoveSelectedToLayer(command.GetCurrentValue().ToString());
         }
 
         private void RunCommandAq(CommandItem command)
         {
-            GetActiveLink().AddTextSymbol();
+            GetActiveObject().AddTextSymbol();
         }
 
         private void RunCommandAr(CommandItem command)
         {
-            GetActiveLink().AddLinkSymbol();
+            GetActiveObject().AddLinkSymbol();
         }
 
         private void RunCommandAr2(CommandItem command)
         {
-            GetActiveLink().AddConnectorSymbol();
+            GetActiveObject().AddConnectorSymbol();
         }
 
         private void RunCommandAs(CommandItem command)
         {
-            GetActiveLink().AddSubgraphSymbol();
+            GetActiveObject().AddSubgraphSymbol();
         }
 
         private void RunNamedCommandE(CommandItem command)
         {
-            GetActiveLink().E(command.GetCurrentValue().ToString());
+            GetActiveObject().E(command.GetCurrentValue().ToString());
         }
 
         private void RunCommandAt(CommandItem command)
         {
-            GetActiveLink().CanRemoveSelectedPoint();
+            GetActiveObject().CanRemoveSelectedPoint();
         }
 
         private void RunNamedCommandF(CommandItem command)
         {
-            GetActiveLink().ValidateLayerName(command.GetCurrentValue().ToString());
+            GetActiveObject().ValidateLayerName(command.GetCurrentValue().ToString());
         }
 
         private void RunCommandAu(CommandItem command)
         {
-            GetActiveLink().RemoveSelectedPoint();
+            GetActiveObject().RemoveSelectedPoint();
         }
 
         private void RunCommandAv(CommandItem command)
         {
-            GetActiveLink().HasDecoratedSymbol();
+            GetActiveObject().HasDecoratedSymbol();
         }
 
         private void RunCommandAw(CommandItem command)
         {
-            GetActiveLink().at();
+            GetActiveObject().at();
         }
 
         private void RunCommandAx(CommandItem command)
         {
-            GetActiveLink().aU();
+            GetActiveObject().aU();
         }
 
         private void RunCommandAy(CommandItem command)
         {
-            GetActiveLink().au();
+            GetActiveObject().au();
         }
 
         private void UpdateImportEnabled(CommandItem command)

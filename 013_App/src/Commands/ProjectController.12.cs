@@ -986,6 +986,8 @@ namespace Commands
 		/// Switches to the view that matches the item type and selects the item there. Items of any
 		/// other type are ignored.
 		/// </summary>
+		internal void FindViewForKey(object item) => this.ShowObject(item);
+
 		public void ShowObject(object item)
 		{
 			if (item is ProcessElement)

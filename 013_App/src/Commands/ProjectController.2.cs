@@ -582,6 +582,8 @@ namespace Commands
             WriteLog(string.Format("EXCEPTION: {0}", FormatExceptionDetails(oa)));
         }
 
+        public void a(Exception oa) => LogException(oa);
+
         /// <summary>
         /// Returns exception details.
         /// </summary>

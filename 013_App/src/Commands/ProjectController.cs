@@ -170,6 +170,16 @@ namespace Commands
             RemoveFromHandler(ref runStateChanged, handler);
         }
 
+        public void AddViewRefreshed(EventHandler<ProgressArgs> handler)
+        {
+            CombineHandler(ref progressChanged, handler);
+        }
+
+        public void RemoveViewRefreshed(EventHandler<ProgressArgs> handler)
+        {
+            RemoveFromHandler(ref progressChanged, handler);
+        }
+
         public IWorkbenchServices GetHostWindow() => host;
 
         public IWorkbenchServices A() => this.GetHostWindow();
@@ -710,6 +720,8 @@ namespace Commands
             OnStateChanged(null, EventArgs.Empty);
         }
 
+        public void bf() => RaiseStateChanged();
+
         /// <summary>
         /// Listeners are notified first, then the license status is updated, and then every command
         /// refreshes its state; this ordering holds on every call.
@@ -738,10 +750,10 @@ namespace Commands
         /// Adds a handler to a shared delegate field without a lock, so AddViewRefreshed and
         /// AddStateChanged can be called from any thread.
         /// </summary>
-        private static void CombineHandler(ref EventHandler target, EventHandler handler)
+        private static void CombineHandler<T>(ref T target, T handler) where T : Delegate
         {
-            EventHandler current = target;
-            EventHandler previous;
+            T current = target;
+            T previous;
             do
             {
                 previous = current;
@@ -749,22 +761,22 @@ namespace Commands
                 // and the exchange, CompareExchange returns the newer value and the combine is
                 // retried on it, so no concurrent subscription is lost. This is the same pattern a
                 // field-like C# event uses for add.
-                current = Interlocked.CompareExchange(ref target, (EventHandler)Delegate.Combine(previous, handler), previous);
+                current = Interlocked.CompareExchange(ref target, (T)Delegate.Combine(previous, handler), previous);
             }
             while (current != previous);
         }
 
-        private static void RemoveFromHandler(ref EventHandler target, EventHandler handler)
+        private static void RemoveFromHandler<T>(ref T target, T handler) where T : Delegate
         {
-            EventHandler current = target;
-            EventHandler previous;
+            T current = target;
+            T previous;
             do
             {
                 previous = current;
                 // Same retry loop as CombineHandler. Delegate.Remove returns null once the last
                 // handler is removed, and removing a handler that was never added leaves the list
                 // unchanged.
-                current = Interlocked.CompareExchange(ref target, (EventHandler)Delegate.Remove(previous, handler), previous);
+                current = Interlocked.CompareExchange(ref target, (T)Delegate.Remove(previous, handler), previous);
             }
             while (current != previous);
         }

@@ -138,7 +138,7 @@ namespace App.ResourceLocations
 
 		public void RegisterIdleHandler(ProjectController e)
 		{
-			e.AddViewRefreshed(OnIdle);
+			e.AddViewRefreshed(new EventHandler(OnIdle));
 		}
 
 		private void OnIdle(object sender, EventArgs e)

@@ -25,7 +25,7 @@ namespace App.Resources
         public void Attach(ProjectController projectController)
         {
             controller = projectController;
-            this.controller.AddViewRefreshed(OnIdle);
+            this.controller.AddViewRefreshed(new EventHandler(OnIdle));
         }
         /// <summary>
         /// Once the target has been collected, the first event unhooks both event sources and drops
@@ -45,7 +45,7 @@ namespace App.Resources
             Application.Idle -= OnIdle;
             if (this.controller != null)
             {
-                this.controller.RemoveViewRefreshed(OnIdle);
+                this.controller.RemoveViewRefreshed(new EventHandler(OnIdle));
             }
             this.targetReference = null;
         }

@@ -166,7 +166,7 @@ namespace App.ViewStates
             return base.SelectObject(item, propertyToFocusOn);
         }
 
-        private bool AreTokenStatesFocused => Controller.GetActiveObject() is StateVariable2;
+        private bool AreTokenStatesFocused => Controller.GetCurrentObject() is StateVariable2;
 
         public bool CanCopy
         {
