@@ -411,7 +411,7 @@ namespace Commands
         /// </summary>
         private void ExecuteCommand(ElementDefinitionBase definition)
         {
-            using (BeginBusyScope())
+            using (BeginBatchUpdate())
             {
                 if (ModelViewAccessor() != null)
                 {
