@@ -58,6 +58,8 @@ namespace AgentStatistics
             return stage;
         }
 
+        public BatchStage A(TokenRunSpace token, TravelingEntity location, BatchLogicRunSpace runSpace) => Acquire(token, location, runSpace);
+
         /// <summary>
         /// Returns a stage to this pool for future re-use
         /// </summary>

@@ -53,6 +53,12 @@ namespace App.Diagnostics
             return dateTime.Date;
         }
 
+        /// <summary>
+        /// The start a time indexed table takes when there are no run settings to seed it from:
+        /// today's date.
+        /// </summary>
+        public static DateTime A() => ToDate(DateTime.Now);
+
         #region Start and end
 
         public RunStartType RunStartType { get; set; }
