@@ -479,6 +479,10 @@ namespace AddInRegistry
 			}
 		}
 
+		public void AddStateChanged(EventHandler value) => this.AddStateChanged3(value);
+
+		public void RemoveStateChanged(EventHandler value) => this.RemoveStateChanged3(value);
+
 		/// <summary>
 		/// The field is read twice, so a concurrent unsubscribe between the check and the invoke
 		/// can leave a null to call.

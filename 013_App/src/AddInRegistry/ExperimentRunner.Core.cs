@@ -633,6 +633,10 @@ internal sealed partial class ExperimentRunner
 		this.runResumed -= value;
 	}
 
+	public void AddResumed(EventHandler<ItemEventArgs> value) => this.AddReplacementRequested(value);
+
+	public void RemoveResumed(EventHandler<ItemEventArgs> value) => this.RemoveReplacementRequested(value);
+
 	private void A(ModelItem runningMode)
 	{
 		this.runResumed?.Invoke(this, new ItemEventArgs(runningMode));
