@@ -301,7 +301,11 @@ namespace AutoCompleteProviders
 				return new Piece(0.0, 1.0, null, 0.0, 0.0);
 			}
 			TimeSpan sinceStart = time - target.GetStartDate(context, owner);
-			long cycles = (long)Math.Floor(sinceStart.Ticks / (double)cycle.Ticks);
+			long cycles = sinceStart.Ticks / cycle.Ticks;
+			if (sinceStart.Ticks % cycle.Ticks < 0)
+			{
+				cycles--;
+			}
 			DateTime cycleStart = target.GetStartDate(context, owner) + TimeSpan.FromTicks(cycles * cycle.Ticks);
 			TimeSpan offset = time - cycleStart;
 			TimeSpan end = cycle;
