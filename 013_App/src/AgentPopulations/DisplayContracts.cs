@@ -61,6 +61,7 @@ namespace AgentPopulations
 		Preview = 2,
 		// Shown in a facility that does not own it (it comes from the parent facility).
 		Inherited = 3,
+		CWw = Preview,
 	}
 
 	internal interface IDisplayInstance
@@ -147,6 +148,9 @@ namespace AgentPopulations
 	{
 		Relative = 0,
 		Absolute = 1,
+		CWv = Relative,
+		// A handle drag that turns its object instead of moving it.
+		CWW = 2,
 	}
 
 	internal interface IRotatable

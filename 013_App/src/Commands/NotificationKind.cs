@@ -10,5 +10,8 @@ namespace Commands
 		Option2 = 2,
 		Option3 = 3,
 		Option4 = 4,
+		Normal = Option0,
+		Information = Option1,
+		Warning = Option3,
 	}
 }

@@ -56,10 +56,10 @@ namespace Constraints
     /// <summary>All run-time execution constraint logic.</summary>
     private readonly ReadOnlyList<ConstraintBase> allConstraintsView;
 
-    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.Run" />.</summary>
+    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.Request" />.</summary>
     private readonly ReadOnlyList<ConstraintBase> primaryConstraintsView;
 
-    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.Initialization" />.</summary>
+    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.RequestedItem" />.</summary>
     private readonly ReadOnlyList<ConstraintBase> secondaryConstraintsView;
     /// <summary>
     /// Holds every stock buffer any material constraint touches, so ClearScope can clear that
@@ -189,10 +189,10 @@ namespace Constraints
     /// <summary>All run-time execution constraint logic.</summary>
     public ReadOnlyList<ConstraintBase> AllConstraints => this.allConstraintsView;
 
-    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.Run" />.</summary>
+    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.Request" />.</summary>
     public ReadOnlyList<ConstraintBase> PrimaryConstraints => this.primaryConstraintsView;
 
-    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.Initialization" />.</summary>
+    /// <summary>The execution constraint logic which has a constraint scope of <see cref="F:Dorvetec.DorvetecEnums.ConstraintScope.RequestedItem" />.</summary>
     public ReadOnlyList<ConstraintBase> SecondaryConstraints => this.secondaryConstraintsView;
 
     /// <summary>
@@ -204,7 +204,7 @@ namespace Constraints
     {
       using (this.Context.GetProfileTimer()?.StartScope("Check Constraint Logic"))
       {
-        this.ClearScope(ConstraintScope.Run);
+        this.ClearScope(ConstraintScope.Request);
         this.ResetStockChecks((ObjectRunSpace?) null);
         bool flag = true;
         for (int index = 0; index < this.runConstraints.Count; ++index)
@@ -240,7 +240,7 @@ namespace Constraints
         if (this.runConstraints.Count == 0)
           this.ClearAllScopes();
         else
-          this.ClearScope(ConstraintScope.Initialization);
+          this.ClearScope(ConstraintScope.RequestedItem);
         // The list must be fetched before ResetStockChecks, which only resets lists already cached
         // for this owner. On a first call it builds the cache here.
         List<ConstraintBase> constraintList = this.GetConstraintsFor(ownerObjectRunSpace, filter);
@@ -306,7 +306,7 @@ namespace Constraints
     /// </summary>
     internal void AddScopeCount(ConstraintScope scope, ObjectRunSpace ownerObjectRunSpace, int count)
     {
-      Dictionary<ObjectRunSpace, int> dictionary = scope == ConstraintScope.Run ? this.runScopeCounts : this.initializationScopeCounts;
+      Dictionary<ObjectRunSpace, int> dictionary = scope == ConstraintScope.Request ? this.runScopeCounts : this.initializationScopeCounts;
       int num;
       if (dictionary.TryGetValue(ownerObjectRunSpace, out num))
         dictionary[ownerObjectRunSpace] = num + count;
@@ -321,7 +321,7 @@ namespace Constraints
     internal int GetScopeCount(ConstraintScope scope, ObjectRunSpace ownerObjectRunSpace)
     {
       int num;
-      (scope == ConstraintScope.Run ? this.runScopeCounts : this.initializationScopeCounts).TryGetValue(ownerObjectRunSpace, out num);
+      (scope == ConstraintScope.Request ? this.runScopeCounts : this.initializationScopeCounts).TryGetValue(ownerObjectRunSpace, out num);
       return num;
     }
 
@@ -681,7 +681,7 @@ namespace Constraints
       this.allConstraints.Add((ConstraintBase) constraint);
       // The scope is read after Initialize, because it comes from the scope property evaluated
       // there.
-      if (constraint.ConstraintScope == ConstraintScope.Run)
+      if (constraint.ConstraintScope == ConstraintScope.Request)
         this.runConstraints.Add((ConstraintBase) constraint);
       else
         this.initializationConstraints.Add((ConstraintBase) constraint);
@@ -727,7 +727,7 @@ namespace Constraints
       // minus 1. The lookup must stay directly after the enqueue.
       constraint.Initialize(constraintLogicRunSpace, ownerObjectRunSpace, this.seizeRequest!.Requests[this.seizeRequest!.PoolIndex - 1], loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
       this.allConstraints.Add((ConstraintBase) constraint);
-      if (constraint.ConstraintScope == ConstraintScope.Run)
+      if (constraint.ConstraintScope == ConstraintScope.Request)
         this.runConstraints.Add((ConstraintBase) constraint);
       else
         this.initializationConstraints.Add((ConstraintBase) constraint);
@@ -765,7 +765,7 @@ namespace Constraints
       ++this.conditionConstraintCount;
       constraint.Initialize(constraintLogicRunSpace, ownerObjectRunSpace, str, conditionExpressionPropertyInstance, monitoredEventDescriptor, loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
       this.allConstraints.Add((ConstraintBase) constraint);
-      if (constraint.ConstraintScope == ConstraintScope.Run)
+      if (constraint.ConstraintScope == ConstraintScope.Request)
         this.runConstraints.Add((ConstraintBase) constraint);
       else
         this.initializationConstraints.Add((ConstraintBase) constraint);
@@ -793,8 +793,8 @@ namespace Constraints
 
     private void ClearAllScopes()
     {
-      this.ClearScope(ConstraintScope.Run);
-      this.ClearScope(ConstraintScope.Initialization);
+      this.ClearScope(ConstraintScope.Request);
+      this.ClearScope(ConstraintScope.RequestedItem);
     }
 
     /// <summary>
@@ -807,10 +807,10 @@ namespace Constraints
         stockBuffer.ClearConstraints(scope);
       switch (scope)
       {
-        case ConstraintScope.Run:
+        case ConstraintScope.Request:
           this.runScopeCounts.Clear();
           break;
-        case ConstraintScope.Initialization:
+        case ConstraintScope.RequestedItem:
           this.initializationScopeCounts.Clear();
           break;
       }

@@ -267,7 +267,7 @@ namespace Logs
         {
             bool succeeded = true;
 
-            // The projected allocations and FacilitySite constraints are cleared first, so each
+            // The projected allocations and Request-scope constraints are cleared first, so each
             // test starts from nothing and earlier runs do not reduce the availability seen here.
             this.ResetChecks();
 
@@ -332,7 +332,7 @@ namespace Logs
             }
             foreach (StockBuffer stockBuffer in stockBuffers)
             {
-                stockBuffer.ClearConstraints(ConstraintScope.FacilitySite);
+                stockBuffer.ClearConstraints(ConstraintScope.Request);
             }
         }
 

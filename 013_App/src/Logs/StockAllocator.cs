@@ -196,13 +196,12 @@ namespace Logs
             var stockBuffer = stockKey.GetStockBuffer();
             var remaining = requirement.QuantityRemaining;
 
-            // FacilitySite constraints always count against availability. System-scope constraints
-            // count only when the requirement itself works in the System scope.
-            var constrained = stockBuffer.GetConstraint(ConstraintScope.FacilitySite, stockKey);
-            // If the Mr is allowed to go outside its facility, look for inventory from the System scope.
-            if (requirement.ConstraintScope == ConstraintScope.System)
+            // Request-scope constraints always count against availability. RequestedItem-scope
+            // constraints count only when the requirement itself works in the RequestedItem scope.
+            var constrained = stockBuffer.GetConstraint(ConstraintScope.Request, stockKey);
+            if (requirement.ConstraintScope == ConstraintScope.RequestedItem)
             {
-                constrained += stockBuffer.GetConstraint(ConstraintScope.System, stockKey);
+                constrained += stockBuffer.GetConstraint(ConstraintScope.RequestedItem, stockKey);
             }
 
             // Determine how much stock is available for the MR based on the restriction mode.

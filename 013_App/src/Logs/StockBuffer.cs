@@ -1454,10 +1454,10 @@ internal sealed class StockBuffer
     {
         switch (scope)
         {
-            case ConstraintScope.Local:
+            case ConstraintScope.Request:
                 localConstraints.RecordConsumption(entry, quantity);
                 break;
-            case ConstraintScope.Global:
+            case ConstraintScope.RequestedItem:
                 globalConstraints.RecordConsumption(entry, quantity);
                 break;
         }
@@ -1467,8 +1467,8 @@ internal sealed class StockBuffer
     {
         return scope switch
         {
-            ConstraintScope.Local => localConstraints.AvailableFor(entry),
-            ConstraintScope.Global => globalConstraints.AvailableFor(entry),
+            ConstraintScope.Request => localConstraints.AvailableFor(entry),
+            ConstraintScope.RequestedItem => globalConstraints.AvailableFor(entry),
             _ => 0d,
         };
     }
@@ -1477,10 +1477,10 @@ internal sealed class StockBuffer
     {
         switch (scope)
         {
-            case ConstraintScope.Local:
+            case ConstraintScope.Request:
                 localConstraints.ClearLedger();
                 break;
-            case ConstraintScope.Global:
+            case ConstraintScope.RequestedItem:
                 globalConstraints.ClearLedger();
                 break;
         }

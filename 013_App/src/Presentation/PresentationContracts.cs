@@ -135,6 +135,9 @@ namespace Presentation
 		Argument = 6,
 		Value = 7,
 		Color = 8,
+		// The series label takes any column; the argument label needs a time column on status plots.
+		CZN = Series,
+		CZM = Argument,
 	}
 
 	internal interface IViewHost

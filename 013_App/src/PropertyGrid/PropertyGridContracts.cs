@@ -220,6 +220,7 @@ namespace PropertyGrid
 		Cmr = Completed,
 		CmS = Cancelled,
 		Cms = Failed,
+		Loaded = Completed,
 	}
 
 	/// <summary>

@@ -181,9 +181,9 @@ internal sealed class MaterialAvailabilityConstraint : ConstraintBase, IMaterial
 
   protected override void ReserveConstraintCore()
   {
-    double num1 = ConstraintHost().GetConstraint(ConstraintScope.Token, stockKey);
-    if (ConstraintScope == ConstraintScope.Object)
-      num1 += ConstraintHost().GetConstraint(ConstraintScope.Object, stockKey);
+    double num1 = ConstraintHost().GetConstraint(ConstraintScope.Request, stockKey);
+    if (ConstraintScope == ConstraintScope.RequestedItem)
+      num1 += ConstraintHost().GetConstraint(ConstraintScope.RequestedItem, stockKey);
     // Reserves only the part of the projected allocation plus existing token or object claims that
     // the component's on-hand stock does not already cover. For example, projected 5, prior claims
     // 3 and on hand 6 give 2; a negative result is clamped to 0.

@@ -166,11 +166,11 @@ namespace ValueProviders
             {
                 ConstraintCandidate candidate = enumerator.Current;
                 int num2 = base.ConstraintHost().GetScopeCount(base.ConstraintScope, candidate.A());
-                // In Interval scope, counts held under Expression scope are added too, matching
+                // In RequestedItem scope, counts held under Request scope are added too, matching
                 // the sum used in IsResourceAvailable.
-                if (base.ConstraintScope == ConstraintScope.Interval)
+                if (base.ConstraintScope == ConstraintScope.RequestedItem)
                 {
-                    num2 += base.ConstraintHost().GetScopeCount(ConstraintScope.Expression, candidate.A());
+                    num2 += base.ConstraintHost().GetScopeCount(ConstraintScope.Request, candidate.A());
                 }
                 // This requests only the shortfall: units wanted plus those already counted, minus
                 // what the owner already holds on the resource. For example, 2 + 1 - 3 gives 0, so
@@ -225,9 +225,9 @@ namespace ValueProviders
                 base.TokenRunSpace.traceMethod(base.TokenRunSpace, ExperimentPhase.Member0, message);
             }
             int num = base.ConstraintHost().GetScopeCount(base.ConstraintScope, resource);
-            if (base.ConstraintScope == ConstraintScope.Interval)
+            if (base.ConstraintScope == ConstraintScope.RequestedItem)
             {
-                num += base.ConstraintHost().GetScopeCount(ConstraintScope.Expression, resource);
+                num += base.ConstraintHost().GetScopeCount(ConstraintScope.Request, resource);
             }
             // Units already counted in scope and those pending from this pass both reduce the
             // capacity that is left.

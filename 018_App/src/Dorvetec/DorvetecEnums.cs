@@ -775,7 +775,9 @@ namespace Dorvetec.Engine.Materials.Inventory
     internal enum AllocationRestrictionType
     {
         Unrestricted = 0,
-        RestrictedToReserved = 1
+        RestrictedToReserved = 1,
+        Strict = RestrictedToReserved,
+        Relaxed = Unrestricted
     }
 
     /// <summary>AllowPartialAllocationType — whether partial inventory allocation is allowed.</summary>
