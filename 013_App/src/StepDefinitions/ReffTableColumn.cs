@@ -454,7 +454,7 @@ namespace StepDefinitions
             objectType.DisplayName = ResourceStrings.V();
             objectType.Description = ResourceStrings.u();
             objectType.CategoryName = ResourceStrings.cP();
-            objectType.DefaultString = (SetTableObjectType.TokenAssociated).ToString();
+            objectType.DefaultString = (SetTableObjectType.AssociatedObject).ToString();
             ElementReferenceProperty objectOrElement = new ElementReferenceProperty("ObjectOrElement");
             objectOrElement.DisplayName = ResourceStrings.U();
             objectOrElement.Description = ResourceStrings.t();

@@ -151,16 +151,16 @@ namespace Steps
             };
             searchExprProp.SwitchProperty = searchTypeProp;
             // The token list joins enum names with commas, giving
-            // "MaximizeExpression,MinimizeExpression,NthMaximum,NthMinimum".
+            // "MaximizeExpression,MinimizeExpression,ForwardSumExpression,BackwardSumExpression".
             searchExprProp.RuleWindowTokenList = string.Concat(new[]
             {
                 SearchType.MaximizeExpression.ToString(),
                 ",",
                 SearchType.MinimizeExpression.ToString(),
                 ",",
-                SearchType.NthMaximum.ToString(),
+                SearchType.ForwardSumExpression.ToString(),
                 ",",
-                SearchType.NthMinimum.ToString(),
+                SearchType.BackwardSumExpression.ToString(),
             });
             // The sum of search expressions is written to Token.ReturnValue by default and must be
             // an assignable variable.
@@ -179,9 +179,9 @@ namespace Steps
                 ",",
                 SearchType.MinimizeExpression.ToString(),
                 ",",
-                SearchType.NthMaximum.ToString(),
+                SearchType.ForwardSumExpression.ToString(),
                 ",",
-                SearchType.NthMinimum.ToString(),
+                SearchType.BackwardSumExpression.ToString(),
             });
             // Limit defaults to 1, so by default the search stops after one match.
             var limitProp = new ExpressionPropertyDefinition("Limit")

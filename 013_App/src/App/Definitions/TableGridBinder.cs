@@ -714,6 +714,8 @@ namespace App.Definitions
             // The same modes under the names callers use.
             BrowseMode = Plan,
             EditMode = Interactive,
+            Editable = Interactive,
+            ReadOnly = Plan,
         }
         #endregion
     }
