@@ -275,6 +275,8 @@ namespace App.Containers
             processingSegment = segment;
         }
 
+        public void SetProcessingSegment(global::App.Expressions2.ProcessingSegment segment) => A(segment);
+
         /// <summary>The router of the routing group that holds the traveler (CurrentRoutingGroup); null when none does.</summary>
         new public global::App.Storage.RouterRunSpace ExecuteOnRunEnding() => currentRouter;
 

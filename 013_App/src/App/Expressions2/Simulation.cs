@@ -457,6 +457,20 @@ namespace App.Expressions2
 
         public Schedule2 GetTimeline() => owner.GetModelContext().GetResourceState().ae();
 
+        // The same values under the names other callers use: the seize's statistics container
+        // whose child activities this segment runs, the activity now running (1-based, 0 for
+        // none), the count evaluated at the start, an activity's processor, and the estimates.
+        public StatisticsContainerRunSpace GetBatchContainer() => GetOwner();
+        public StatisticsContainerRunSpace b() => GetOwner();
+        public int GetStepEnd() => GetCurrentIndex();
+        public int e() => GetCurrentIndex();
+        public int GetNumberInProcess() => GetStartIndex();
+        public ItemProcessor GetProcessor(int index) => GetItem(index);
+        public ItemProcessor A(int index) => GetItem(index);
+        public double A(TravelingEntity entity, bool includeSchedule) => ComputeDuration(entity, includeSchedule);
+        public double A(TravelingEntity entity, bool includeSchedule, int first, int last) => ComputeRangeDuration(entity, includeSchedule, first, last);
+        public double GetExpectedDuration(TravelingEntity entity, bool includeSchedule, int first, int last) => ComputeRangeDuration(entity, includeSchedule, first, last);
+
         internal void Reset()
         {
             for (int i = 0; i < itemCount; i++)
@@ -621,6 +635,7 @@ namespace App.Expressions2
         }
         public ProcessingSegment GetSegment() => segment;
         public ActivityRunSpace GetActivity() => activity;
+        public ActivityRunSpace B() => GetActivity();
         public double GetStartTime() => startTime;
         public int GetBatchSize() => batchSize;
         public int GetBatchIndex() => batchIndex;
