@@ -20,6 +20,10 @@ namespace AgentPopulations
 	{
 		Standard = 0,
 		Preview = 1,
+		Default = Standard,
+		// Temporary hosts that only draw a thumbnail image.
+		CVN = Preview,
+		Template = Preview,
 	}
 
 	internal interface IImporterInfo

@@ -161,19 +161,19 @@ namespace AutoCompleteProviders
 		{
 			// The empty string means no reference holds the entity; the entity running the step is
 			// destroyed.
-			this.AddDestroy(DestroyType.Destroy, string.Empty);
+			this.AddDestroy(DestroyType.AssociatedObject, string.Empty);
 			return this;
 		}
 
 		public global::Engine.IStepChain Destroy(string variableOrPropertyName)
 		{
-			this.AddDestroy(DestroyType.DestroyEntityStoredInReference, variableOrPropertyName);
+			this.AddDestroy(DestroyType.SpecificObject, variableOrPropertyName);
 			return this;
 		}
 
 		public global::Engine.IStepChain DestroyParent()
 		{
-			this.AddDestroy(DestroyType.DestroyParent, string.Empty);
+			this.AddDestroy(DestroyType.ParentObject, string.Empty);
 			return this;
 		}
 

@@ -112,19 +112,19 @@ namespace AutoCompleteProviders
 
         public IStepBuilder Destroy()
         {
-            AddDestroy(DestroyType.ThisEntity, string.Empty);
+            AddDestroy(DestroyType.AssociatedObject, string.Empty);
             return this;
         }
 
         public IStepBuilder Destroy(string objectOrElementName)
         {
-            AddDestroy(DestroyType.ThisEntityAndReferencedByObject, objectOrElementName);
+            AddDestroy(DestroyType.SpecificObject, objectOrElementName);
             return this;
         }
 
         public IStepBuilder DestroyParent()
         {
-            AddDestroy(DestroyType.Parent, string.Empty);
+            AddDestroy(DestroyType.ParentObject, string.Empty);
             return this;
         }
 
