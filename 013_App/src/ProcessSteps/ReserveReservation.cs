@@ -262,7 +262,7 @@ namespace ProcessSteps
 										// unchanged. For example, a component quantity of 2 with a
 										// step quantity of 5 reserves 10 as FixedAmount, but 2
 										// otherwise.
-										Execute(context, ownerObjectRunSpace, componentRunSpace.GetSourceRunSpace(), componentRunSpace.SiteRunSpace, null, billOfMaterialsRunSpace, componentRunSpace.GetComponentName(), lotID, ((componentRunSpace.GetQuantityType() == ComponentQuantityType.FixedAmount) ? (componentRunSpace.GetQuantity() * quantity) : componentRunSpace.GetQuantity()), reservationTimeout);
+										Execute(context, ownerObjectRunSpace, componentRunSpace.GetSourceRunSpace(), componentRunSpace.SiteRunSpace, null, billOfMaterialsRunSpace, componentRunSpace.GetComponentName(), lotID, ((componentRunSpace.GetQuantityType() == ComponentQuantityType.Fixed) ? (componentRunSpace.GetQuantity() * quantity) : componentRunSpace.GetQuantity()), reservationTimeout);
 										materialNames.Add(componentRunSpace.GetComponentName());
 									}
 								}
@@ -300,7 +300,7 @@ namespace ProcessSteps
 										{
 											if (componentRunSpace.CanAllocate(context, ownerObjectRunSpace, lotID, billOfMaterialsGroupRunSpace))
 											{
-												Execute(context, ownerObjectRunSpace, componentRunSpace.GetSourceRunSpace(), componentRunSpace.SiteRunSpace, billOfMaterialsGroupRunSpace, syncilinkRunSpace.Component, componentRunSpace.GetComponentName(), lotID, ((componentRunSpace.GetQuantityType() == ComponentQuantityType.FixedAmount) ? (componentRunSpace.GetQuantity() * quantity) : componentRunSpace.GetQuantity()), reservationTimeout);
+												Execute(context, ownerObjectRunSpace, componentRunSpace.GetSourceRunSpace(), componentRunSpace.SiteRunSpace, billOfMaterialsGroupRunSpace, syncilinkRunSpace.Component, componentRunSpace.GetComponentName(), lotID, ((componentRunSpace.GetQuantityType() == ComponentQuantityType.Fixed) ? (componentRunSpace.GetQuantity() * quantity) : componentRunSpace.GetQuantity()), reservationTimeout);
 												materialNames.Add(componentRunSpace.GetComponentName());
 											}
 										}
