@@ -209,19 +209,19 @@ namespace AutoCompleteProviders
 			return this;
 		}
 
-		public global::Engine.IStepChain AddRow(string tableName, DorvetecEnums.SetTableObjectType objectTypeForKeyValue = DorvetecEnums.SetTableObjectType.Entity, string objectOrElementName = null, string keyColumnExpressionValue = null)
+		public global::Engine.IStepChain AddRow(string tableName, DorvetecEnums.SetTableObjectType objectTypeForKeyValue = DorvetecEnums.SetTableObjectType.AssociatedObject, string objectOrElementName = null, string keyColumnExpressionValue = null)
 		{
 			this.AddAddRow(tableName, objectTypeForKeyValue, objectOrElementName, keyColumnExpressionValue);
 			return this;
 		}
 
-		public global::Engine.IStepChain SetRow(string tableName, string matchColumnExprResult, DorvetecEnums.SetTableObjectType objectTypeColumnExprResult = DorvetecEnums.SetTableObjectType.Entity, string objectOrElementName = null)
+		public global::Engine.IStepChain SetRow(string tableName, string matchColumnExprResult, DorvetecEnums.SetTableObjectType objectTypeColumnExprResult = DorvetecEnums.SetTableObjectType.AssociatedObject, string objectOrElementName = null)
 		{
 			this.AddSetRow(tableName, matchColumnExprResult, objectTypeColumnExprResult, objectOrElementName);
 			return this;
 		}
 
-		public global::Engine.IStepChain RemoveRows(string tableName, DorvetecEnums.RemoveRowsType removeType = DorvetecEnums.RemoveRowsType.ByText, DorvetecEnums.RemoveRowsObjectType objectTypeForValue = DorvetecEnums.RemoveRowsObjectType.Entity, string objectOrElementName = null)
+		public global::Engine.IStepChain RemoveRows(string tableName, DorvetecEnums.RemoveRowsType removeType = DorvetecEnums.RemoveRowsType.RemoveAllRows, DorvetecEnums.RemoveRowsObjectType objectTypeForValue = DorvetecEnums.RemoveRowsObjectType.AssociatedObject, string objectOrElementName = null)
 		{
 			this.AddRemoveRows(tableName, removeType, objectTypeForValue, objectOrElementName);
 			return this;

@@ -158,19 +158,19 @@ namespace AutoCompleteProviders
             return this;
         }
 
-        public IStepBuilder AddRow(string tableName, SetTableObjectType specifyAs = SetTableObjectType.CurrentObject, string objectOrElementName = null, string keyColumnExpressionValue = null)
+        public IStepBuilder AddRow(string tableName, SetTableObjectType specifyAs = SetTableObjectType.AssociatedObject, string objectOrElementName = null, string keyColumnExpressionValue = null)
         {
             AddAddRow(tableName, specifyAs, objectOrElementName, keyColumnExpressionValue);
             return this;
         }
 
-        public IStepBuilder SetRow(string tableName, string rowIndexOrKeyColumnExpressionValue, SetTableObjectType specifyAs = SetTableObjectType.CurrentObject, string objectOrElementName = null)
+        public IStepBuilder SetRow(string tableName, string rowIndexOrKeyColumnExpressionValue, SetTableObjectType specifyAs = SetTableObjectType.AssociatedObject, string objectOrElementName = null)
         {
             AddSetRow(tableName, rowIndexOrKeyColumnExpressionValue, specifyAs, objectOrElementName);
             return this;
         }
 
-        public IStepBuilder RemoveRows(string tableName, RemoveRowsType removeRowsType = RemoveRowsType.WhereKey, RemoveRowsObjectType specifyAs = RemoveRowsObjectType.CurrentObject, string objectOrElementName = null)
+        public IStepBuilder RemoveRows(string tableName, RemoveRowsType removeRowsType = RemoveRowsType.RemoveAllRows, RemoveRowsObjectType specifyAs = RemoveRowsObjectType.AssociatedObject, string objectOrElementName = null)
         {
             AddRemoveRows(tableName, removeRowsType, specifyAs, objectOrElementName);
             return this;

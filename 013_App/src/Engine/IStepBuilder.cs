@@ -46,9 +46,9 @@ namespace Engine
 		/// Optional defaults are compiled into callers, so changing one has no effect until the
 		/// callers are rebuilt.
 		/// </summary>
-		IStepBuilder AddRow(string tableNameExpression, SetTableObjectType sourceType = SetTableObjectType.ThisObject, string objectOrElementName = null, string keyColumnExpressionValue = null);
-		IStepBuilder SetRow(string tableNameExpression, string indexOrKeyExpression, SetTableObjectType objectSourceType = SetTableObjectType.ThisObject, string objectOrElementName = null);
-		IStepBuilder RemoveRows(string tableNameExpression, RemoveRowsType rowsKeyType = RemoveRowsType.Index, RemoveRowsObjectType rowsObjType = RemoveRowsObjectType.ThisObject, string objectOrElementName = null);
+		IStepBuilder AddRow(string tableNameExpression, SetTableObjectType sourceType = SetTableObjectType.AssociatedObject, string objectOrElementName = null, string keyColumnExpressionValue = null);
+		IStepBuilder SetRow(string tableNameExpression, string indexOrKeyExpression, SetTableObjectType objectSourceType = SetTableObjectType.AssociatedObject, string objectOrElementName = null);
+		IStepBuilder RemoveRows(string tableNameExpression, RemoveRowsType rowsKeyType = RemoveRowsType.RemoveAllRows, RemoveRowsObjectType rowsObjType = RemoveRowsObjectType.AssociatedObject, string objectOrElementName = null);
 		IStepBuilder EndTransfer();
 		/// <summary>
 		/// With one name, the name binds to toName.

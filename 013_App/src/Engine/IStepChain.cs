@@ -49,9 +49,9 @@ namespace Engine
 		/// <summary>
 		/// Optional defaults are baked into callers at compile time, the same as on IStepBuilder.
 		/// </summary>
-		IStepChain AddRow(string tableNameExpression, SetTableObjectType sourceType = SetTableObjectType.ThisObject, string objectOrElementName = null, string keyColumnExpressionValue = null);
-		IStepChain SetRow(string tableNameExpression, string indexOrKeyExpression, SetTableObjectType objectSourceType = SetTableObjectType.ThisObject, string objectOrElementName = null);
-		IStepChain RemoveRows(string tableNameExpression, RemoveRowsType rowsKeyType = RemoveRowsType.Index, RemoveRowsObjectType rowsObjType = RemoveRowsObjectType.ThisObject, string objectOrElementName = null);
+		IStepChain AddRow(string tableNameExpression, SetTableObjectType sourceType = SetTableObjectType.AssociatedObject, string objectOrElementName = null, string keyColumnExpressionValue = null);
+		IStepChain SetRow(string tableNameExpression, string indexOrKeyExpression, SetTableObjectType objectSourceType = SetTableObjectType.AssociatedObject, string objectOrElementName = null);
+		IStepChain RemoveRows(string tableNameExpression, RemoveRowsType rowsKeyType = RemoveRowsType.RemoveAllRows, RemoveRowsObjectType rowsObjType = RemoveRowsObjectType.AssociatedObject, string objectOrElementName = null);
 		IStepChain EndTransfer();
 		/// <summary>
 		/// Given one name, the call binds it to toName; the overload below takes fromName and then
