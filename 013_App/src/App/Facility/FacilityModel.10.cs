@@ -289,6 +289,8 @@ namespace App.Facility
 			return this.RegisterElement((ListObject)StringListProperty.Get(this.Context).CreateInstance(name ?? this.GetUniqueName("StringList")));
 		}
 
+		public ListObject U(string name) => CreateStringList(name);
+
 		public ObjectListObject CreateObjectList(string name = null)
 		{
 			return this.RegisterElement((ObjectListObject)ObjectListProperty.Get(this.Context).CreateInstance(name ?? this.GetUniqueName("ObjectList")));

@@ -305,6 +305,9 @@ namespace App.Facility
 			return RefreshResources.CreateNest();
 		}
 
+		/// <summary>The bulk update, under the name the table selection's bulk loaders take it by.</summary>
+		public IDisposable Dp() => BeginBulkUpdate();
+
 		/// <summary>
 		/// Performs multiple, related updates to the model using a single bulk update.
 		/// The supplied Action delegate is evaluated to perform any updates to the model.

@@ -439,6 +439,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public Parsing.eC CG() => GetEnvironment();
 
+	/// <summary>The schedules of the model, as the schedule views take them.</summary>
+	public Parsing.eC GetSchedule() => GetEnvironment();
+
 	public IEnumerable<ExportableLogBase> Cr() => EnumerateElements();
 
 	// The three views bound to the model, under the short names their callers use.

@@ -372,6 +372,12 @@ namespace App.Facility
             }
             this.Runtime?.GetValidationErrors().A(ec, true, true);
         }
+        /// <summary>
+        /// An editor raises (B) or withdraws (b) an error on a grid object under its label; either
+        /// way the object's errors are checked again, which takes up or drops the entry.
+        /// </summary>
+        public void B(PropertyGrid.IGridObject item, string label) => this.RefreshOwner(item);
+        public void b(PropertyGrid.IGridObject item, string label) => this.RefreshOwner(item);
         public void ForEachObject(System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, App.Expressions2.IPropertyStringSource>> value)
         {
             // Lock-free add: Delegate.Combine builds a new invocation list, and CompareExchange

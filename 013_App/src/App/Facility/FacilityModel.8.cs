@@ -119,6 +119,11 @@ namespace App.Facility
             GetDefinitionRegistry().D(model);
         }
 
+        /// <summary>The removal and addition the bulk move command and its undo make.</summary>
+        public void d(FacilityModel model) => RemoveChildModel(model);
+
+        public void E(FacilityModel model) => AddChildModel(model);
+
         public bool HasChildModel(FacilityModel model)
         {
             return childModels.Contains(model);
@@ -1119,5 +1124,8 @@ namespace App.Facility
             }
             return true;
         }
+
+        /// <summary>The same check, under the name the facility view asks it by before placing.</summary>
+        public bool F(FacilityModel definition) => CanPlace(definition);
     }
 }

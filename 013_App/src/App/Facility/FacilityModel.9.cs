@@ -87,7 +87,7 @@ namespace App.Facility
             FacilityNode node = this.CreateNodeInstance(key, localProperty, index, accessScope, parentObject, byReferenceListForPropertyValue);
             // The position is the node's offset in the element's definition, plus the offset
             // QueryNodePosition reports, plus the element's GRb.
-            Location2 local = (parentObject.definition as FacilityModel).d(localProperty) + this.QueryNodePosition(node) + parentObject.GRb;
+            Location2 local = (parentObject.definition as FacilityModel).GetNodeLocation(localProperty) + this.QueryNodePosition(node) + parentObject.GRb;
             node.a(local, global::PropertyGrid.ValueMode.Cmy);
         }
 

@@ -100,6 +100,19 @@ namespace App.Facility
         }
 
         /// <summary>
+        /// The error of a name carried by more than one object, named as IsValidIdentifier names
+        /// it; null while at most one object carries it.
+        /// </summary>
+        internal string d(string name)
+        {
+            if (name != null && items.TryGetValue(name, out List<object> list) && list.Count > 1)
+            {
+                return string.Format(NameValidator.DuplicateNameMessage, name, (list[0] as PropertyGrid.IGridObject)?.GetGridObjectClassName() ?? string.Empty);
+            }
+            return null;
+        }
+
+        /// <summary>
         /// A name nothing carries yet. With alwaysNumbered the result is always a numbered
         /// variant ("Server" gives "Server1"); otherwise a free name is kept as it is.
         /// </summary>
