@@ -24,7 +24,7 @@ namespace App.Facility
         /// <summary>
         /// Mode 0 (gMD) also creates an instance of every node the definition holds. Each is named
         /// "node@element" and placed relative to the element. copyLocationAndSelection additionally
-        /// runs a(...) with the new element's location.
+        /// makes the new element's default references at its location.
         /// </summary>
         public AttachedObjectType AddElementWithMode(FacilityModel finalList, string name, ElementScope accessScope, ElementAddMode childObjectPositioning, AttachedObjectType parentObject = null, bool copyLocationAndSelection = false)
         {
@@ -66,7 +66,7 @@ namespace App.Facility
             this.ForEachObject(new Action<ObjectRunSpace>(addClosure.Unlink));
             newElement.SetScope(accessScope);
             if (copyLocationAndSelection)
-                this.a(finalList, accessScope, (Location2)newElement.Location, newElement);
+                this.InstantiateDefaults(finalList, accessScope, (Location2)newElement.Location, newElement);
             return newElement;
         }
 
