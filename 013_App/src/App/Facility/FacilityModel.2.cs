@@ -981,6 +981,19 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	}
 
 	/// <summary>
+	/// The four counts as the runs and experiments read them: a run's interactive results hold
+	/// the first (the targets' upper bound), its planning results the third (the range), its
+	/// risk-analysis results the fourth (the lower bound), and an experiment's scenario the second.
+	/// </summary>
+	public int cL() => GetPendingCountA();
+
+	public int cl() => GetPendingCountB();
+
+	public int cM() => GetPendingCountC();
+
+	public int cm() => GetPendingCountD();
+
+	/// <summary>
 	/// Clears all four pending counters at once.
 	/// </summary>
 	public void ResetPendingCounts()
