@@ -629,7 +629,7 @@ namespace Targets
         /// again. That happens for indirect reference changes, and for any expression that
         /// currently has an error, so it can pick up changes elsewhere.
         /// </summary>
-        public void Refresh(PropertyGrid.ReferenceKind kind)
+        public void Refresh(PropertyGrid.ReferenceKind kind = PropertyGrid.ReferenceKind.Direct)
         {
             if (kind == PropertyGrid.ReferenceKind.Indirect || this.valueExpression.ExpressionErrorMessage != null)
             {

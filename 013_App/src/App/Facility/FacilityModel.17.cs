@@ -350,6 +350,9 @@ namespace App.Facility
 
         internal void a(string message, ScriptLanguage messageType) => WriteLog(message, messageType);
 
+        /// <summary>The model's own log of an export, when the caller gives none.</summary>
+        private void LogExportMessage(string message) => WriteLog(message, ScriptLanguage.Default);
+
         /// <summary>
         /// After data sources were exported by hand: runs the export scripts set to run for the
         /// reason with the names of those that exported cleanly, and gives back their errors, or

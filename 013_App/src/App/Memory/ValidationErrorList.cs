@@ -152,6 +152,18 @@ namespace App.Memory {
 		}
 
 		/// <summary>
+		/// The two holds under the names a load or refresh nests them by: c() the notices outside,
+		/// b() the checks inside, so the checks run while the notices are still held.
+		/// </summary>
+		public IDisposable b() {
+			return SuspendUpdates();
+		}
+
+		public IDisposable c() {
+			return SuspendRefresh();
+		}
+
+		/// <summary>
 		/// A bulk edit: checks and change notices are both held back until the scope is disposed.
 		/// </summary>
 		public IDisposable CreateEditNest() {
