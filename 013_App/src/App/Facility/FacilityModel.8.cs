@@ -511,13 +511,13 @@ namespace App.Facility
 
         void AttachProcess(ProcessElement process)
         {
-            process.Steps().ForEach(B);
+            process.Steps().ForEach(RaiseObjectCreated);
             RefreshOwner((IGridObject)process);
         }
 
         void DetachProcess(ProcessElement process)
         {
-            process.Steps().ForEach(b);
+            process.Steps().ForEach(RaiseObjectDeleted);
             Runtime.GetValidationErrors().a((IGridObject)process);
         }
 
