@@ -439,6 +439,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public Parsing.eC CG() => GetEnvironment();
 
+	/// <summary>The schedules of the model, as the schedule views take them.</summary>
+	public Parsing.eC GetSchedule() => GetEnvironment();
+
 	public IEnumerable<ExportableLogBase> Cr() => EnumerateElements();
 
 	// The three views bound to the model, under the short names their callers use.
@@ -976,6 +979,19 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	{
 		return pendingCountD;
 	}
+
+	/// <summary>
+	/// The four counts as the runs and experiments read them: a run's interactive results hold
+	/// the first (the targets' upper bound), its planning results the third (the range), its
+	/// risk-analysis results the fourth (the lower bound), and an experiment's scenario the second.
+	/// </summary>
+	public int cL() => GetPendingCountA();
+
+	public int cl() => GetPendingCountB();
+
+	public int cM() => GetPendingCountC();
+
+	public int cm() => GetPendingCountD();
 
 	/// <summary>
 	/// Clears all four pending counters at once.
