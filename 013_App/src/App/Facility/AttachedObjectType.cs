@@ -256,6 +256,12 @@ namespace App.Facility
             SetSize(length, width, height);
         }
 
+        /// <summary>The object's size state changed (from the previous dimensions): the object takes its new length, width and height.</summary>
+        public void OnDimensionsChanged(DimensionState state, global::Parsing.Scale previous)
+        {
+            SetSize(state.c(), state.D(), state.d());
+        }
+
         /// <summary>Forgets the warnings the last run gave about the object.</summary>
         public void ClearRuntimeWarnings()
         {
@@ -382,6 +388,26 @@ namespace App.Facility
         protected virtual void WriteBodyToXml(XmlWriter writer, XmlWriteContext context)
         {
             context.WriteAdditionalInformationFor(writer, this);
+        }
+
+        /// <summary>
+        /// Reads a placed object from its element (as <see cref="Element.WriteElementXml"/> wrote it):
+        /// an instance of the object definition its Type names is placed in the facility and reads the
+        /// rest. Null when the element names no object definition the facility knows.
+        /// </summary>
+        public static AttachedObjectType ReadInstance(XmlReader reader, LoadContext context, FacilityModel facility)
+        {
+            reader.MoveToContent();
+            string typeName = reader.GetAttribute("Type");
+            if (string.IsNullOrEmpty(typeName))
+                return null;
+            FacilityModel objectDefinition = facility.FindDefinition(typeName, true);
+            if (objectDefinition == null)
+                return null;
+            // The temporary unique name is replaced by the saved name in ReadFromXml.
+            AttachedObjectType instance = facility.AddElement(objectDefinition, facility.GetUniqueName(objectDefinition.Name), ElementScope.Private);
+            instance?.ReadFromXml(reader, context);
+            return instance;
         }
 
         /// <summary>

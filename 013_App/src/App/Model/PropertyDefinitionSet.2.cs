@@ -162,6 +162,32 @@ namespace App.Model
             return AddDefinition(definition);
         }
 
+        /// <summary>True when no property of the set carries the name; otherwise message says which does.</summary>
+        public bool IsValidIdentifier(string name, ref string message)
+        {
+            return global::Parsing.NameValidator.TryValidateUniqueName(name, ref message, candidate => this[candidate]);
+        }
+
+        // A value of an object reference property's auto-created object changed (one member per
+        // value purpose: symbol, position, orientation, size, vertices, node names); the definition
+        // whose properties these are is told, as for every change of the auto-create parameters.
+        public void A(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, string previousText, string text, object context) => NotifyAutoCreateParametersChanged(property, set);
+
+        public void a(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, string previousText, string text, object context) => NotifyAutoCreateParametersChanged(property, set);
+
+        public void B(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, string previousText, string text, object context) => NotifyAutoCreateParametersChanged(property, set);
+
+        public void b(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, string previousText, string text, object context) => NotifyAutoCreateParametersChanged(property, set);
+
+        public void C(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, string previousText, string text, object context) => NotifyAutoCreateParametersChanged(property, set);
+
+        public void c(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, string previousText, string text, object context) => NotifyAutoCreateParametersChanged(property, set);
+
+        private void NotifyAutoCreateParametersChanged(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set)
+        {
+            Owner?.NotifyObjectInstanceAutoCreateParametersChanged(property, set);
+        }
+
         /// <summary>An element reference of the given element kind (the kinds as the App's own steps name them).</summary>
         private IElementReferencePropertyDefinition AddElementReference(string name, Type elementType) => AddDefinition(new ElementReferenceProperty(name, elementType));
 

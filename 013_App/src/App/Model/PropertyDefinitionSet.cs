@@ -161,6 +161,12 @@ namespace App.Model
             return found == null ? new PropertyDefinition[0] : new[] { found };
         }
 
+        /// <summary>A name built on the given one (numbered on) that no property of the set carries.</summary>
+        public string GetUniqueName(string name)
+        {
+            return global::Parsing.NameValidator.MakeUniqueName(name, Contains);
+        }
+
         /// <summary>Listens for any change to the set's definitions (added, removed, moved, renamed).</summary>
         public void AddSchemaChanged(EventHandler handler) => schemaChanged += handler;
 

@@ -333,6 +333,29 @@ namespace App.Model
             return context?.propertyGroup[HXJ];
         }
 
+        /// <summary>
+        /// The property this value stands for in a run: when the value names a property of the model
+        /// the object stands in, that property of the object the run space runs; with followReferences,
+        /// on up through the objects holding each found property while it names one in turn. Otherwise
+        /// (or when the object has no such property) this property.
+        /// </summary>
+        public PropertyInstance GetElementProperty(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int index, bool followReferences, bool strict)
+        {
+            PropertyInstance property = this;
+            ObjectRunSpace runSpace = objectRunSpace;
+            while (runSpace != null && property.IsAReference())
+            {
+                PropertyInstance referenced = property.ResolveReference(runSpace.MyElementInstance);
+                if (referenced == null)
+                    break;
+                property = referenced;
+                if (!followReferences || ReferenceEquals(runSpace.ParentObjectRunSpace2, runSpace))
+                    break;
+                runSpace = runSpace.ParentObjectRunSpace2;
+            }
+            return property;
+        }
+
         /// <summary>The given object's value of the given property; null with no object.</summary>
         public static PropertyInstance GetInstance(PropertyDefinition definition, ObjectInstance context)
         {

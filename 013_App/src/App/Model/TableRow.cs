@@ -151,7 +151,7 @@ namespace App.Model
 
         public List<PropertyInstance>.Enumerator GetValuesEnumerator() => values.GetEnumerator();
 
-        public IEnumerator<PropertyInstance> BY() => values.GetEnumerator();
+        public IEnumerable<PropertyInstance> BY() => values;
 
         public void ForEachValue(Action<PropertyInstance> action)
         {
