@@ -160,6 +160,8 @@ namespace AgentPopulations
             {
                 this.handled = handled;
             }
+
+            internal bool Handled => handled;
         }
 
         /// <summary>Tells a symbol's graph changed.</summary>
@@ -189,6 +191,14 @@ namespace AgentPopulations
         private EventHandler<IDisplayContainer> deleted;
 
         private EventHandler<kgz> graphChanged;
+
+        private EventHandler<khc> deleting;
+
+        /// <summary>Calls the handler before an element is deleted; a handler that takes the deletion over marks it handled, and the element stays.</summary>
+        public void A(EventHandler<khc> handler)
+        {
+            deleting += handler;
+        }
 
         /// <summary>Calls the handler after each change of the container or its elements (see NotifyChanged).</summary>
         public void A(EventHandler<kgz> handler)
@@ -475,6 +485,10 @@ namespace AgentPopulations
         {
             if (!elements.Contains(element))
                 return false;
+            khc deletingArgs = new khc(element);
+            deleting?.Invoke(this, deletingArgs);
+            if (deletingArgs.Handled)
+                return false;
             OnObjectRemoving(element, RemoveKind.Deleted);
             elements.Remove(element);
             B((IPositionedObject)element);
@@ -643,6 +657,12 @@ namespace AgentPopulations
         {
             TryGetLayerLocked(layerName, out locked);
         }
+
+        /// <summary>Whether a layer of this name exists (the default layer has none).</summary>
+        public bool b(string layerName) => layerNames.Contains(layerName);
+
+        /// <summary>Whether an element's layer is shown.</summary>
+        public bool f(IDisplayContainer element) => !hiddenLayers.Contains(E(element));
 
         /// <summary>Whether an element is on a locked layer, which locks its edits.</summary>
         public bool F(IDisplayContainer element) => lockedLayers.Contains(E(element));
