@@ -80,6 +80,9 @@ namespace App.Model
         /// <summary>Whether this property is a column of a table.</summary>
         public bool ba() => HXb != null;
 
+        /// <summary>Whether the model keeps no name entry for the property (as ba(): a table's column), so a rename moves none.</summary>
+        public bool IsBuiltIn() => ba();
+
         /// <summary>The name the property grid shows for this definition.</summary>
         public string GetGridObjectInstanceName()
         {
