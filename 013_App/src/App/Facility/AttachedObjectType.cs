@@ -393,11 +393,13 @@ namespace App.Facility
         /// <summary>
         /// Reads a placed object from its element (as <see cref="Element.WriteElementXml"/> wrote it):
         /// an instance of the object definition its Type names is placed in the facility and reads the
-        /// rest. Null when the element names no object definition the facility knows.
+        /// rest. Null when the reader is not on an Element or it names no object definition the facility knows.
         /// </summary>
         public static AttachedObjectType ReadInstance(XmlReader reader, LoadContext context, FacilityModel facility)
         {
             reader.MoveToContent();
+            if (reader.Name != "Element")
+                return null;
             string typeName = reader.GetAttribute("Type");
             if (string.IsNullOrEmpty(typeName))
                 return null;
