@@ -262,6 +262,20 @@ namespace App.Facility
             SetSize(state.c(), state.D(), state.d());
         }
 
+        /// <summary>
+        /// A node of the object's definition moved (to location, in the definition): the object's
+        /// node bound to it moves with it, placed as when the object was placed (the node's place in
+        /// the definition, plus the offset the facility gives for the node, from the object's location).
+        /// </summary>
+        public void OnNodeMoved(ExternalNode node, global::Engine.Location2 location)
+        {
+            foreach (App.Containers.FacilityNode attached in AttachedNodes)
+            {
+                if (attached.BoundExternalNode == node)
+                    attached.a(GRb + (location - default(global::Engine.Location2)) + Parent.QueryNodePosition(attached), global::PropertyGrid.ValueMode.Cmy);
+            }
+        }
+
         /// <summary>Forgets the warnings the last run gave about the object.</summary>
         public void ClearRuntimeWarnings()
         {
