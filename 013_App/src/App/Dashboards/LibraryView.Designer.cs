@@ -12,6 +12,7 @@ namespace App.Dashboards {
     using Timeline;
     using App.Resources;
     using App.FunctionBases;
+    using LibraryManager = App.Containers.LibraryManager;
 
     internal class LibraryView : DevExpress.XtraEditors.XtraUserControl {
         private System.Windows.Forms.IMessageFilter messageFilter;
@@ -83,10 +84,10 @@ namespace App.Dashboards {
             var libraries = libraryManager?.B();
 
             if (libraries != null) {
-                libraries.remove_LibraryAdded(OnLibraryAdded);
-                libraries.remove_LibraryChanged(OnLibraryChanged);
-                libraries.remove_LibraryRemoved(OnLibraryRemoved);
-                libraries.remove_LibraryActivated(OnLibraryActivated);
+                libraries.LibraryAdded -= OnLibraryAdded;
+                libraries.LibraryChanged -= OnLibraryChanged;
+                libraries.LibraryRemoved -= OnLibraryRemoved;
+                libraries.LibraryActivated -= OnLibraryActivated;
             }
 
             if (libraryManager != null) {
@@ -105,16 +106,16 @@ namespace App.Dashboards {
 
             searchControl1.Visible = libraryManager.C();
 
-            for (var index = 0; index < libraries.get_NumberOfLibraries(); index++) {
-                var library = libraries.get_Item(index);
+            for (var index = 0; index < libraries.NumberOfLibraries; index++) {
+                var library = libraries[index];
 
                 AddLibrary(library, false);
             }
 
-            libraries.add_LibraryAdded(OnLibraryAdded);
-            libraries.add_LibraryChanged(OnLibraryChanged);
-            libraries.add_LibraryRemoved(OnLibraryRemoved);
-            libraries.add_LibraryActivated(OnLibraryActivated);
+            libraries.LibraryAdded += OnLibraryAdded;
+            libraries.LibraryChanged += OnLibraryChanged;
+            libraries.LibraryRemoved += OnLibraryRemoved;
+            libraries.LibraryActivated += OnLibraryActivated;
 
             libraryManager.A(OnDrawStateChanged);
             libraryManager.A(GetLayoutState);
