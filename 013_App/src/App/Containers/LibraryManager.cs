@@ -5,6 +5,7 @@ using System.Linq;
 using Constraints;
 using Dorvetec.Containers;
 using Dorvetec.Engine.Libraries;
+using Dorvetec.Subdermal;
 using App.Drawing;
 
 namespace App.Containers
@@ -90,6 +91,22 @@ namespace App.Containers
       {
         this.view.SetPendingDefinition( definition );
       }
+    }
+
+    /// <summary>
+    /// Subclasses the library object into the project, as the project's subclass-from-library command does.
+    /// </summary>
+    public void a( IExternalObject externalObject )
+    {
+      this.view.v()?.SetCommandValue( DorvetecCommand.SubclassModelFromLibrary , externalObject.DragDropID );
+    }
+
+    /// <summary>
+    /// Asks for a library to load, through the project's open-library command.
+    /// </summary>
+    public void b()
+    {
+      this.view.v()?.RunCommand( DorvetecCommand.OpenLibrary );
     }
 
     /// <summary>
