@@ -289,7 +289,7 @@ namespace App.ResourceLogs
                 // Default name is built from the project location, owner name, model name and a
                 // "TrainingData" suffix, with the extension forced to csv.
                 string defaultFileName = Path.ChangeExtension(
-                    GetController().A(
+                    GetController().BuildExportFileName(
                         GetController().g().a(),
                         nnm.HWs.Name,
                         nnm.Name,
@@ -356,7 +356,7 @@ namespace App.ResourceLogs
             if (nnm != null)
             {
                 string defaultFileName = Path.ChangeExtension(
-                    GetController().A(
+                    GetController().BuildExportFileName(
                         GetController().g().a(),
                         nnm.HWs.Name,
                         nnm.Name,
@@ -440,7 +440,13 @@ namespace App.ResourceLogs
 
         // Short names and the names callers use: K adds a model, k adds one from a file, L removes
         // the selected model, m clears its training data, o and P tell whether it can be cut and
-        // copied.
+        // copied; A cuts, a copies and B pastes through the clipboard.
+        public void A(App.Memory.ISessionProvider c) => CutSelection(c);
+
+        public void a(App.Memory.ISessionProvider c) => CopySelection(c);
+
+        public void B(App.Memory.ISessionProvider c) => PasteSelection(c);
+
         public void K() => AddNewItem();
 
         public void k() => ImportFromFile();

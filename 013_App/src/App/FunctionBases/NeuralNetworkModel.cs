@@ -229,6 +229,14 @@ namespace App.FunctionBases
 			return generateTrainingData;
 		}
 
+		internal bool IsSelectedForTrainingData() => Bf();
+
+		internal void SetSelectedForTrainingData(bool value)
+		{
+			generateTrainingData = value;
+			RaisePropertyChanged("GenerateTrainingData");
+		}
+
 		/// <summary>
 		/// Whether normal runs collect training samples.
 		/// </summary>

@@ -290,7 +290,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
 
         if (reset)
         {
-            SetPrediction(_element.ModelName().A(this, ParentObjectRunSpace2));
+            SetPrediction(_element.ModelName().ResolveItem(this, ParentObjectRunSpace2));
             _featureVals = GetNetwork() != null ? new double[GetNetwork().BB()] : new double[0];
             // When generating training data, listeners are added only while the first count is
             // below the second; in other modes the network's BC flag alone decides.

@@ -44,6 +44,8 @@ namespace App.Properties
 
         public TableCellCursor GetRowCursor(int index, IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, DefinitionKind kind) => GetRow(index, context, objectRunSpace, element, kind);
 
+        public TableCellCursor A(int index, IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, DefinitionKind kind) => GetRow(index, context, objectRunSpace, element, kind);
+
         /// <summary>
         /// The table whose rows the group is (the data group of a table), with the object run space
         /// that holds the table's rows and the table's name as read there; null for any other group.

@@ -1,5 +1,6 @@
 using System;
 using Dorvetec.Subdermal;
+using NeuralNetworkTrainer = Dorvetec.Subdermal.NeuralNetworkTrainer;
 
 namespace App.Support2;
 

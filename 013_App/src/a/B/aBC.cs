@@ -104,6 +104,7 @@ namespace App.Commands{
 		public IItemSelector<T0> GetTreeView() => this.ac();
 		public IItemSelector<T0> GetSelectionControl() => this.ac();
 		public IItemSelector<T0> GetItemsGrid() => this.ac();
+		public IItemSelector<T0> aE() => this.ac();
 		/// <summary>
 		/// Attaching a view builds the wrapper list; detaching disposes it, so it is rebuilt on the
 		/// next attach. The stored selection is then pushed to the new view.
