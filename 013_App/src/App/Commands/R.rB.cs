@@ -1202,6 +1202,12 @@ namespace App.Drawing
             this.run.CS().E().ListChanged += OnSummaryListChanged;
             this.ApplyReportName(run.GetResourceDispatchList());
         }
+
+        /// <summary>
+        /// A reset of the shown summary list tells the viewer that the report changed, so it builds
+        /// the report again from the new data.
+        /// </summary>
+        private void a() => OnReportChanged();
         /// <summary>
         /// All five summary lists share this handler, so only a Reset on the list for the report
         /// now shown triggers a refresh. Other kinds of change, and changes to the other lists, are
