@@ -1036,6 +1036,8 @@ namespace App.Drawing
             return this.GetProject() as App.Tokens.ObjectView;
         }
 
+        public App.Tokens.ObjectView GetPlanningObjectView() => RenameLayer();
+
         public override string XmlElementName
         {
             get { return "OperationalFacility"; }
