@@ -20,6 +20,7 @@ namespace Dorvetec.NeuralNetworkTrainer
     {
         TrainingRunStatus _trainingRunStatus = null;
         IModel _model = null;
+        volatile bool _cancelRequested;
 
         internal void Train(string inputsFilePath, string outputsFilePath)
         {
@@ -34,11 +35,12 @@ namespace Dorvetec.NeuralNetworkTrainer
         }
 
         /// <summary>
-        /// Does nothing until TrainCore has created the model and its status, so a cancel request
-        /// that arrives before the initial evaluations finish is ignored.
+        /// A cancel request that arrives before TrainCore has created the model and its status is
+        /// remembered, and TrainCore applies it before fitting.
         /// </summary>
         internal void Cancel()
         {
+            _cancelRequested = true;
             if (_model == null || _trainingRunStatus == null)
                 return;
 
@@ -86,6 +88,8 @@ namespace Dorvetec.NeuralNetworkTrainer
             // The callback shares this status object, so its per-epoch updates are what
             // TrainingRunResults reads after fit returns.
             DorvetecCallback dorvetecCallback = new(trainingInputs, parameters, _trainingRunStatus);
+            if (_cancelRequested)
+                Cancel();
 
             // Execute model training.
             _model.Fit(trainingInputs, [dorvetecCallback]);

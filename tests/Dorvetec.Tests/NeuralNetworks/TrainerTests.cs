@@ -111,7 +111,8 @@ namespace Dorvetec.Tests.NeuralNetworks
         }
 
         /// <summary>
-        /// Starts the trainer; cancelAtEpoch sends "Cancel" once that epoch's progress line has come.
+        /// Starts the trainer; cancelAtEpoch sends "Cancel" once that epoch's progress line has come
+        /// (-1: at once, before the model is built).
         /// </summary>
         static Run Train(string inputs, int? cancelAtEpoch = null)
         {
@@ -127,6 +128,8 @@ namespace Dorvetec.Tests.NeuralNetworks
                     CreateNoWindow = true
                 };
                 process.Start();
+                if (cancelAtEpoch == -1)
+                    process.StandardInput.WriteLine("Cancel");
                 string line;
                 while ((line = process.StandardOutput.ReadLine()) != null)
                 {
@@ -189,13 +192,15 @@ namespace Dorvetec.Tests.NeuralNetworks
             Assert.Equal(3, run.EpochsCompleted);
         }
 
-        [Fact]
-        public void Cancel_on_standard_input_ends_training_with_the_cancelled_stop_reason()
+        [Theory]
+        [InlineData(-1)]
+        [InlineData(2)]
+        public void Cancel_on_standard_input_ends_training_with_the_cancelled_stop_reason(int cancelAtEpoch)
         {
-            Run run = Train(WriteInputs(Adam, 20000, 0.0001f, 0, withValidation: false), cancelAtEpoch: 2);
+            Run run = Train(WriteInputs(Adam, 20000, 0.0001f, 0, withValidation: false), cancelAtEpoch);
 
             Assert.Equal(Cancelled, run.StopReason);
-            Assert.InRange(run.EpochsCompleted, 2, 19999);
+            Assert.InRange(run.EpochsCompleted, Math.Max(cancelAtEpoch, 1), 19999);
         }
     }
 }

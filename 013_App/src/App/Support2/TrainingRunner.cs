@@ -119,11 +119,6 @@ namespace App.Support2
       using Process process = new();
       try
       {
-        // Registered before the process starts; a cancel that fires before Start would touch
-        // StandardInput too early, and the explicit check after Start covers a token that is
-        // already cancelled.
-        CancellationTokenRegistration registration = cancellationToken.Register(() =>
-          process.StandardInput.WriteLine(CancelCommand));
         Thread outputThread = new(ReportProgress) { IsBackground = true,
           Name = "Neural Network Trainer Process StdOutput Thread" };
         // Redirected streams require UseShellExecute to be false. Both paths are quoted so that
@@ -139,6 +134,10 @@ namespace App.Support2
         };
 
         process.Start();
+        // Registered once the process has started, since the callback writes to its standard
+        // input; a token that is already cancelled runs the callback at once.
+        CancellationTokenRegistration registration = cancellationToken.Register(() =>
+          process.StandardInput.WriteLine(CancelCommand));
         StreamReader stdout = process.StandardOutput;
         // Standard output is drained on a separate background thread so the trainer cannot block
         // on a full pipe while this thread waits for it to exit.
