@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace OgreBindingInterfaces;
 
-public enum OgreSceneManagerType { Default, Octree }
+public enum OgreSceneManagerType { Default, Octree, PlaneOctreeSceneManager }
 
 /// <summary>
 /// The engine root. Create scene managers and windows from it, and dispose it last.

@@ -9,6 +9,8 @@ namespace AgentPopulations
     {
         public AxisAlignedBox Bounds;
 
+        public AxisAlignedBox Box { get { return Bounds; } }
+
         public BoundsWrapper(AxisAlignedBox bounds)
         {
             Bounds = bounds;

@@ -715,6 +715,8 @@ namespace AgentPopulations
         {
         }
 
+        public void A(object changed, object detail, bool refresh) => NotifyChanged(changed, detail, refresh);
+
         public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
             this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));

@@ -9,6 +9,8 @@ namespace AgentPopulations
     {
         public IDrawingElement Element;
 
+        public IDrawingElement Displayable { get { return Element; } set { Element = value; } }
+
         public DisplayWrapper(IDrawingElement element)
         {
             Element = element;

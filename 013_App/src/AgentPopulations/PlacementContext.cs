@@ -30,6 +30,11 @@ namespace AgentPopulations
             }
         }
 
+        public App.Facility.ObjectRunSpace A()
+        {
+            return runSpace;
+        }
+
         private PlacementContext(PlacementContext parent, App.Facility.ObjectRunSpace runSpace)
         {
             handler = parent.handler;

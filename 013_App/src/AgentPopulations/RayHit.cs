@@ -11,6 +11,10 @@ namespace AgentPopulations
         public App.Model2.IConstructionHost Target;
         public bool Flag;
 
+        public App.Model2.IConstructionHost View { get { return Target; } }
+
+        public bool NodesOnly { get { return Flag; } }
+
         public RayHit(Ray ray, App.Model2.IConstructionHost target) : this(ray, target, false)
         {
         }

@@ -11,6 +11,12 @@ namespace AgentPopulations
         public Ray First;
         public Ray Second;
 
+        public App.Model2.IConstructionHost View { get { return Host; } }
+
+        public Ray Start { get { return First; } }
+
+        public Ray End { get { return Second; } }
+
         public RayPair(App.Model2.IConstructionHost host, Ray first, Ray second)
         {
             Host = host;

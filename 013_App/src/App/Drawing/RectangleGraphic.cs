@@ -368,7 +368,7 @@ namespace App.Drawing
 
             public Vector3 Offset { get; set; }
 
-            public IEnumerable<IDisplayInstance> ChildDisplays
+            public IEnumerable<IDisplayInstance> ChildDisplays2
             {
                 get
                 {
@@ -381,7 +381,7 @@ namespace App.Drawing
                 get { return owner; }
             }
 
-            public IEnumerable<IMaterial> AppliedMaterials
+            public IEnumerable<IMaterial> Materials
             {
                 get
                 {
