@@ -12,6 +12,12 @@ namespace AgentPopulations
         public readonly Vector3 Point;
         public readonly bool IsValid;
 
+        public bool Cwe { get { return IsValid; } }
+
+        public int Cwd { get { return Index; } }
+
+        public Vector3 CwE { get { return Point; } }
+
         public IndexedPoint(int index, Vector3 point)
         {
             Index = index;

@@ -27,6 +27,11 @@ namespace App.Adapters
 
 		public delegate void PointAddedHandler(IPathShape shape, int index, AldaLix.Vector3 point, int insertPos);
 
+		public void AddPointAdded(PointAddedHandler handler)
+		{
+			PointAdded += handler;
+		}
+
 		private void HostPointCollectedCore(IPathShape shape, int index, AldaLix.Vector3 lastPoint, int prevPointCount)
 		{
 			if (PointAdded != null)

@@ -21,6 +21,8 @@ namespace App.Model
         /// </summary>
         public new TableKeyProperty GetSuffix() { return this.keyState; }
 
+        public TableKeyProperty B() { return this.keyState; }
+
         private readonly TableKeyProperty keyState;
 
         protected override IBindingList GetListFor(TableEditor generatedWorld, TableRow me)
