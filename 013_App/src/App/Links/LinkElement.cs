@@ -306,22 +306,22 @@ namespace App.Links
             weightInRate.SetUnitType(UnitType.WeightFlowRate);
 
 
-            this.GetStateDefinitions().AddState(transferCountState);
-            this.GetStateDefinitions().AddState(desiredSpeedState);
-            this.GetStateDefinitions().AddState(movementState);
-            this.GetStateDefinitions().AddState(entryQueueState);
-            this.GetStateDefinitions().AddState(distanceToEndState);
+            this.GetStates().AddState(transferCountState);
+            this.GetStates().AddState(desiredSpeedState);
+            this.GetStates().AddState(movementState);
+            this.GetStates().AddState(entryQueueState);
+            this.GetStates().AddState(distanceToEndState);
 
-            this.GetStateDefinitions().AddState(desiredDirectionState);
-            this.GetStateDefinitions().AddState(capacityState);
-            this.GetStateDefinitions().AddState(volumeIn);
-            this.GetStateDefinitions().AddState(volumeOut);
-            this.GetStateDefinitions().AddState(massIn);
-            this.GetStateDefinitions().AddState(massOut);
-            this.GetStateDefinitions().AddState(containerContents);
+            this.GetStates().AddState(desiredDirectionState);
+            this.GetStates().AddState(capacityState);
+            this.GetStates().AddState(volumeIn);
+            this.GetStates().AddState(volumeOut);
+            this.GetStates().AddState(massIn);
+            this.GetStates().AddState(massOut);
+            this.GetStates().AddState(containerContents);
 
-            this.GetStateDefinitions().AddState(volumeInRate);
-            this.GetStateDefinitions().AddState(weightInRate);
+            this.GetStates().AddState(volumeInRate);
+            this.GetStates().AddState(weightInRate);
 
             #endregion
 
@@ -369,7 +369,7 @@ namespace App.Links
         /// </summary>
         public override FacilityModel CreateNewBaseClassDefinition()
         {
-            return CreateForContext(ObjectDefinitionContext);
+            return CreateForContext(AppContext);
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace App.Links
             }
         }
 
-        protected override FacilityModel ImplicitBaseClassCore => FixedDefinition.GetFromContext(ObjectDefinitionContext);
+        protected override FacilityModel ImplicitBaseClassCore => FixedDefinition.GetFromContext(AppContext);
 
         /// <summary>
         /// Every instance is a NetworkLink with private scope. SetColor and the vertex functions
@@ -972,7 +972,7 @@ namespace App.Links
                     case LinkCrossSectionShape.Rectangle:
                         section = new RectangleSection(length, width);
                         break;
-                    case LinkCrossSectionShape.Circle:
+                    case LinkCrossSectionShape.Ellipse:
                         section = new CircleSection(length, width);
                         break;
                     // Only the trapezoid takes the height. Rectangle and circle use length and
