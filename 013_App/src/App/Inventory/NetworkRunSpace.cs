@@ -73,14 +73,14 @@ namespace App.Inventory
             ShortestPathNode startPathNode = startNode.A( this );
             if ( startPathNode == null )
             {
-                startPathNode = GetRunSpaceContext().GetValueCounter().A( this, startNode );
+                startPathNode = GetRunSpaceContext().GetValueCounter().Acquire( this, startNode );
             }
 
             TransferNode endNode = link.EndNode();
             ShortestPathNode endPathNode = endNode.A( this );
             if ( endPathNode == null )
             {
-                endPathNode = GetRunSpaceContext().GetValueCounter().A( this, endNode );
+                endPathNode = GetRunSpaceContext().GetValueCounter().Acquire( this, endNode );
             }
 
             // The link is recorded on both end nodes before networkChanged fires, so handlers see
@@ -114,12 +114,12 @@ namespace App.Inventory
             // so isolated nodes do not stay in the network.
             if ( startPathNode.GetInboundLinks().Count + startPathNode.GetOutboundLinks().Count == 0 )
             {
-                GetRunSpaceContext().GetValueCounter().A( startPathNode );
+                GetRunSpaceContext().GetValueCounter().Release( startPathNode );
             }
 
             if ( endPathNode.GetInboundLinks().Count + endPathNode.GetOutboundLinks().Count == 0 )
             {
-                GetRunSpaceContext().GetValueCounter().A( endPathNode );
+                GetRunSpaceContext().GetValueCounter().Release( endPathNode );
             }
         }
 
@@ -513,7 +513,7 @@ namespace App.Inventory
                             subscriptions = new List<TriggerSubscription>();
                         }
 
-                        subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().A( this, triggerEvent, condition, updateType, source, i ) );
+                        subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().Acquire( this, triggerEvent, condition, updateType, source, i ) );
                     }
                 }
             }
@@ -530,7 +530,7 @@ namespace App.Inventory
                         subscriptions = new List<TriggerSubscription>();
                     }
 
-                    subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().A( this, updateEvent,
+                    subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().Acquire( this, updateEvent,
                         ResolvedSlot<ExpressionProperty>.Empty, NetworkShortestPathsUpdateType.Immediate, TableSource.Empty, -1 ) );
                 }
             }
@@ -543,7 +543,7 @@ namespace App.Inventory
             {
                 foreach ( TriggerSubscription subscription in subscriptions )
                 {
-                    GetRunSpaceContext().GetSpaceCounter().A( subscription );
+                    GetRunSpaceContext().GetSpaceCounter().Release( subscription );
                 }
 
                 // Nulling the list lets a later ApplyNetworkSPQueries start with a fresh one.
@@ -556,6 +556,10 @@ namespace App.Inventory
             // Assumes the visit queue is the first state of this element.
             return (QueueState<IVisitRequest>)StateRunSpaces[0];
         }
+
+        // Callers reach the root's visit queue under these names too.
+        internal QueueState<IVisitRequest> aF() => VisitQueue();
+        internal QueueState<IVisitRequest> GetLinkHelper() => VisitQueue();
 
         /// <summary>
         /// The request is read before the item leaves its queue, then notified of the cancellation.
@@ -634,6 +638,7 @@ namespace App.Inventory
         protected override IElementData CreateElementData() => new NetworkRuntimeData( this );
 
         internal INetworkRuntimeData RuntimeData() => (INetworkRuntimeData)GetElementData();
+        internal INetworkRuntimeData af() => RuntimeData();
 
         #endregion
     }
