@@ -137,7 +137,7 @@ namespace App.Model
 						}
 					}
 				}
-				if (this.entity.DestinationNode != null && !transporter.D(this.entity.DestinationNode))
+				if (this.entity.DestinationNode != null && !transporter.CanReach(this.entity.DestinationNode))
 				{
 					if (traceToken.TraceFlag)
 					{
@@ -208,7 +208,7 @@ namespace App.Model
 			}
 		}
 
-		public  TransferNode HXU
+		TransferNode IVisitRequest.VisitTarget
 		{
 			get
 			{
@@ -272,7 +272,7 @@ namespace App.Model
 					}
 				}
 			}
-			if (!touchpoint.D(this.entity.OutgoingNode))
+			if (!touchpoint.CanReach(this.entity.OutgoingNode))
 			{
 				if (traceToken.TraceFlag)
 				{
@@ -284,7 +284,7 @@ namespace App.Model
 				}
 				return false;
 			}
-			if (this.entity.DestinationNode != null && !touchpoint.D(this.entity.DestinationNode))
+			if (this.entity.DestinationNode != null && !touchpoint.CanReach(this.entity.DestinationNode))
 			{
 				if (traceToken.TraceFlag)
 				{
@@ -326,7 +326,7 @@ namespace App.Model
 			{
 				return false;
 			}
-			if (!touchpoint.D(this.entity.OutgoingNode))
+			if (!touchpoint.CanReach(this.entity.OutgoingNode))
 			{
 				if (traceToken.TraceFlag)
 				{
@@ -336,7 +336,7 @@ namespace App.Model
 				}
 				return false;
 			}
-			if (this.entity.DestinationNode != null && !touchpoint.D(this.entity.DestinationNode))
+			if (this.entity.DestinationNode != null && !touchpoint.CanReach(this.entity.DestinationNode))
 			{
 				if (traceToken.TraceFlag)
 				{
@@ -397,7 +397,7 @@ namespace App.Model
 			this.entity.OutgoingNode?.GetRunSpaceContext().RemoveQueueItem(this.entity);
 			this.queueItem?.RemoveFromParentQueueState(false);
 			this.queueItem = null;
-			((ElementRunSpace)this.entity).GetRunSpaceContext().aC().A(this);
+			((ElementRunSpace)this.entity).GetRunSpaceContext().aC().Release(this);
 		}
 
 		public  void NotifyVisitRequestCancelled()
@@ -416,7 +416,7 @@ namespace App.Model
 				this.entity.GetHierarchicalDisplayName().a((IRunSpaceContext)this.token);
 				this.token.aO().DisposeToken(this.token);
 			}
-			((ElementRunSpace)this.entity).GetRunSpaceContext().aC().A(this);
+			((ElementRunSpace)this.entity).GetRunSpaceContext().aC().Release(this);
 		}
 
 		TokenRunSpace ITokenContext.TokenRunSpace
