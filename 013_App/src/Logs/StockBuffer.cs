@@ -667,7 +667,7 @@ internal sealed class StockBuffer
         }
         if (process != null)
         {
-            LotAllocation allocation = simulationRun.GetResourceSelector().A(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), order.TokenRunSpace?.ActiveResource?.B(), quantity, order.LotID);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), order.TokenRunSpace?.ActiveResource?.B(), quantity, order.LotID);
             TokenRunSpace token = process.CreateToken(null, null, order.OwnerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, order.TokenRunSpace?.GetValidTimeStep(), allocation, order.TokenRunSpace?.TableRows);
             if (assignments != null)
             {
@@ -743,7 +743,7 @@ internal sealed class StockBuffer
         }
         if (process != null)
         {
-            LotAllocation allocation = simulationRun.GetResourceSelector().A(MaterialRunSpace, token?.ActiveResource?.a(), MaterialRunSpace?.FindConnection(StockRunSpace), quantity, lotID);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, token?.ActiveResource?.a(), MaterialRunSpace?.FindConnection(StockRunSpace), quantity, lotID);
             TokenRunSpace processToken = process.CreateToken(null, null, ownerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, token?.GetValidTimeStep(), allocation, token?.TableRows);
             if (assignments != null)
             {
@@ -764,7 +764,7 @@ internal sealed class StockBuffer
         {
             using (ElementRunSpaceProxy proxy = simulationRun.GetRouteManager().A(owner, StockRunSpace, runSpace.ParentObjectRunSpace2, tokenRunSpace?.TableRows))
             {
-                PropertyInstance.PropertyValue value = unitCostExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null);
+                ExpressionValue value = unitCostExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null);
                 if ((double)value < 0d)
                 {
                     ErrorReporter.Report(runSpace, unitCostExpression, string.Format(ResourceStrings.lm(), value, unitCostExpression.bD()));
@@ -1156,7 +1156,7 @@ internal sealed class StockBuffer
         {
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-            LotAllocation allocation = simulationRun.GetResourceSelector().A(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.B(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.B(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
             TokenRunSpace processToken = backorderProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
             LabelAndKind[] assignments = backorderProcessProperty.A(processToken, parent);
             if (assignments != null)
@@ -1235,7 +1235,7 @@ internal sealed class StockBuffer
         {
             if (backorderLimitExpression != null)
             {
-                PropertyInstance.PropertyValue value = backorderLimitExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null);
+                ExpressionValue value = backorderLimitExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null);
                 if ((double)value < 0d)
                 {
                     TokenRunSpace token = requirement.ParentToken;
@@ -1260,7 +1260,7 @@ internal sealed class StockBuffer
         {
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-            LotAllocation allocation = simulationRun.GetResourceSelector().A(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.B(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.B(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
             TokenRunSpace processToken = releaseProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
             LabelAndKind[] assignments = releaseProcessProperty.A(processToken, parent);
             if (assignments != null)
@@ -1847,7 +1847,7 @@ internal sealed class StockBuffer
             if (replenishProcess != null && replenishProcessProperty != null)
             {
                 ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-                LotAllocation allocation = simulationRun.GetResourceSelector().A(MaterialRunSpace, (InventoryElementRunSpace2)null, MaterialRunSpace?.FindConnection(StockRunSpace), quantity, string.Empty);
+                LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, (InventoryElementRunSpace2)null, MaterialRunSpace?.FindConnection(StockRunSpace), quantity, string.Empty);
                 TokenRunSpace token = replenishProcess.CreateToken(null, null, runSpace.ParentLink ?? parent, parent, null, allocation, runSpace.TableRows);
                 LabelAndKind[] assignments = replenishProcessProperty.A(token, parent);
                 if (assignments != null)
