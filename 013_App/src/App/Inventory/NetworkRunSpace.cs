@@ -202,7 +202,7 @@ namespace App.Inventory
                 for ( int i = 0; i < numLinks; i++ )
                 {
                     using TableCellCursor cursor =
-                        definition.GetMemberLinks().A( i, this, ParentObjectRunSpace2, this, DefinitionKind.CRg );
+                        definition.GetMemberLinks().GetRow( i, this, ParentObjectRunSpace2, this, DefinitionKind.CRg );
 
                     LinkRuntime link = cursor.GetSlot<LinkNameProperty>( 0 ).EvaluateObject( this, ParentObjectRunSpace2, i ) as LinkRuntime;
                     if ( link != null )
@@ -499,7 +499,7 @@ namespace App.Inventory
                 for ( int i = 0; i < count; i++ )
                 {
                     using TableCellCursor cursor =
-                        definition.GetUpdateShortestPathsTriggers().A( i, this, ParentObjectRunSpace2, this, DefinitionKind.CRg );
+                        definition.GetUpdateShortestPathsTriggers().GetRow( i, this, ParentObjectRunSpace2, this, DefinitionKind.CRg );
 
                     ElementEvent triggerEvent =
                         ElementResolver.ResolveChangeoverMatrixByProperty( this, cursor.GetSlot<EventNameProperty>( 0 ), i );
