@@ -35,6 +35,9 @@ internal abstract class ElementDefinitionBase : PropertyGridContext, IAutoComple
     private EventCollection events;
     private ReadOnlyDictionary<string, FunctionInfo> nameToFunctionHashmap;
     private IReadOnlyList<IExpressionItem> expressionResultProviders;
+    /// <summary>The name of the image resource shown for this kind of element.</summary>
+    public string Image { get; set; }
+
     public abstract Type ElementType
     {
         get;

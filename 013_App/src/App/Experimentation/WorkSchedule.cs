@@ -339,6 +339,11 @@ namespace App.Experimentation
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
+		private void OnPropertyChanged(string propertyName)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
 		// Dorvetec.IItemDescriptor implementation
 		object IItemDescriptor.Item
 		{
@@ -831,10 +836,10 @@ namespace App.Experimentation
 			// Splitting has to come first, so that a period crossing midnight contributes its
 			// later part to the following day's group.
 			SplitPeriods(changePoints);
-			foreach (KeyGroup<int, IGrouping<int, WorkPeriod>> group in from cp in changePoints
+			foreach (var group in from cp in changePoints
 															orderby cp.StartOffset
 															group cp by cp.StartOffset.Days into g
-															select new KeyGroup<int, IGrouping<int, WorkPeriod>>(g.Key, g))
+															select new { day = g.Key, items = g })
 			{
 				foreach (WorkPeriod cp2 in group.items)
 				{

@@ -48,7 +48,7 @@ namespace App.Model
 				// The hook runs before the field is assigned, so an override still sees the old
 				// Parent through the property. Each property is then told about the new parent,
 				// which may be null.
-				for (var properties = propertyGroup.BY(); properties.MoveNext();) {
+				for (var properties = propertyGroup.GetValuesEnumerator(); properties.MoveNext();) {
 					properties.Current.NotifyObjectParentChanged(parent);
 				}
 			}
@@ -258,7 +258,7 @@ namespace App.Model
 		public virtual void DestroyInstance() {
 
 			// Properties are torn down before the instance leaves the definition's list.
-			for (var properties = propertyGroup.BY(); properties.MoveNext();) properties.Current.DestroyInstance();
+			for (var properties = propertyGroup.GetValuesEnumerator(); properties.MoveNext();) properties.Current.DestroyInstance();
 
 			if (!definition.IsJustAFactory) {
 				definition.BX().Remove(this);
@@ -301,7 +301,7 @@ namespace App.Model
 		}
 
 		public virtual GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context) {
-			for (var properties = propertyGroup.BY(); properties.MoveNext();) {
+			for (var properties = propertyGroup.GetValuesEnumerator(); properties.MoveNext();) {
 				var property = properties.Current;
 				var item = property.GetGridItemProperties(propertyGroup.dvo);
 				if (item != null) {

@@ -56,6 +56,9 @@ namespace App.Model
             return property != null && property.IsAReference() ? property.StringValue : null;
         }
 
+        /// <summary>Whether the named property is a multi-line text (false when the row has no such property).</summary>
+        public bool IsAMultilineProperty(string name) => GetProperty(name)?.GetDefinition() is global::Targets.TextProperty { IsMultiLine: true };
+
         /// <summary>The project item the row is found under: its owner's.</summary>
         public string ProjectItemName() => (dvn as Parsing.ISearchable)?.ProjectItemName();
 

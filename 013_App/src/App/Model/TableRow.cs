@@ -159,6 +159,9 @@ namespace App.Model
                 action(value);
         }
 
+        /// <summary>Shows each value of the row to the visitor, in order.</summary>
+        public void A(jqo visitor) => ForEachValue(visitor.Visit);
+
         public void Accept(jqo visitor)
         {
             foreach (PropertyInstance value in values)

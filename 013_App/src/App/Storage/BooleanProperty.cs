@@ -170,6 +170,8 @@ namespace App.Storage
 
         new public bool A(IRunSpaceContext context, ObjectRunSpace runSpace) => EvaluateBoolean(context, runSpace);
 
+        public bool GetValue(IRunSpaceContext context, ObjectRunSpace runSpace) => EvaluateBoolean(context, runSpace);
+
         #endregion
 
         #region Private Methods

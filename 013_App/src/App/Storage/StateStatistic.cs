@@ -191,7 +191,7 @@ namespace App.Storage
         {
             if (rs.GetRunSpaceContext().IsStateVariableRecorded())
             {
-                if (rs.GetStatistic().Kind == StateReferenceKind.State && rs.GetTimeSource().GetCurrentTime() > rs.GetLastRecordedTime())
+                if (rs.GetStatistic().Kind == Expressions3.StateReference.IndexKind.Scalar && rs.GetTimeSource().GetCurrentTime() > rs.GetLastRecordedTime())
                 {
                     rs.RecordUnspecifiedSnapshot();
                 }
@@ -296,7 +296,7 @@ namespace App.Storage
         /// </summary>
         public double GetTimeWeightedTotal()
         {
-            if (GetStatistic().Kind != StateReferenceKind.State || !GetStatistic().IsNumber)
+            if (GetStatistic().Kind != Expressions3.StateReference.IndexKind.Scalar || !GetStatistic().IsNumber)
             {
                 return double.NaN;
             }
@@ -380,7 +380,7 @@ namespace App.Storage
                     _implicitChangeItem.DueTime(GetStatistic().Variable.TimeOfNextImplicitStateChange);
                     // A linked item is already on the run clock, so it is moved to the new due
                     // time instead of being added a second time.
-                    if (!_implicitChangeItem.IsLinked)
+                    if (!_implicitChangeItem.IsLinked())
                     {
                         GetRunSpaceContext().GetRunClock().Schedule(_implicitChangeItem);
                     }
@@ -443,7 +443,7 @@ namespace App.Storage
 
         public double GetMinimumValue()
         {
-            if (GetStatistic().Kind != StateReferenceKind.State)
+            if (GetStatistic().Kind != Expressions3.StateReference.IndexKind.Scalar)
             {
                 return double.NaN;
             }
@@ -452,7 +452,7 @@ namespace App.Storage
 
         public double GetMaximumValue()
         {
-            if (GetStatistic().Kind != StateReferenceKind.State)
+            if (GetStatistic().Kind != Expressions3.StateReference.IndexKind.Scalar)
             {
                 return double.NaN;
             }
@@ -461,7 +461,7 @@ namespace App.Storage
 
         public double GetAverageValue()
         {
-            if (GetStatistic().Kind != StateReferenceKind.State)
+            if (GetStatistic().Kind != Expressions3.StateReference.IndexKind.Scalar)
             {
                 return double.NaN;
             }
@@ -470,7 +470,7 @@ namespace App.Storage
 
         public double GetHalfWidthValue()
         {
-            if (GetStatistic().Kind != StateReferenceKind.State)
+            if (GetStatistic().Kind != Expressions3.StateReference.IndexKind.Scalar)
             {
                 return double.NaN;
             }
@@ -479,7 +479,7 @@ namespace App.Storage
 
         public double GetLastRecordedValue()
         {
-            if (GetStatistic().Kind != StateReferenceKind.State)
+            if (GetStatistic().Kind != Expressions3.StateReference.IndexKind.Scalar)
             {
                 return double.NaN;
             }
@@ -490,7 +490,7 @@ namespace App.Storage
 
         public double GetLastRecordedTime()
         {
-            if (GetStatistic().Kind != StateReferenceKind.State)
+            if (GetStatistic().Kind != Expressions3.StateReference.IndexKind.Scalar)
             {
                 return double.NaN;
             }
@@ -506,7 +506,7 @@ namespace App.Storage
         {
             // Only state references that pass the reportable check produce rows. Each reported
             // value carries the state's unit.
-            if (GetStatistic().Kind == StateReferenceKind.State && IsReportable())
+            if (GetStatistic().Kind == Expressions3.StateReference.IndexKind.Scalar && IsReportable())
             {
                 archive.ReportStatistic(ResultsDataItem, StatisticGroup.Minimum, ResultsCategory, this, GetMinimumValue(), ResultsDataSource, StatisticFlag.Member1, GetStatistic().Unit);
                 archive.ReportStatistic(ResultsDataItem, StatisticGroup.Maximum, ResultsCategory, this, GetMaximumValue(), ResultsDataSource, StatisticFlag.Member1, GetStatistic().Unit);
@@ -524,7 +524,7 @@ namespace App.Storage
             {
                 _statistic = ElementResolver.ResolveStateOfType(this, _instance.GetStateVariableName(), ElementResolver.StateValueDataType.Any);
 
-                if (GetStatistic().Kind == StateReferenceKind.State)
+                if (GetStatistic().Kind == Expressions3.StateReference.IndexKind.Scalar)
                 {
                     // Quotes, spaces and tabs are trimmed from both ends, so a value typed as
                     // "Tank1" becomes Tank1. Any value that is empty after trimming falls back to
@@ -571,7 +571,7 @@ namespace App.Storage
 
             if (initializeRun)
             {
-                if (GetStatistic().Kind == StateReferenceKind.State)
+                if (GetStatistic().Kind == Expressions3.StateReference.IndexKind.Scalar)
                 {
                     if (GetStatistic().IsNumber)
                     {
@@ -614,7 +614,7 @@ namespace App.Storage
 
             if (initializeDesign)
             {
-                if (GetStatistic().Kind == StateReferenceKind.State)
+                if (GetStatistic().Kind == Expressions3.StateReference.IndexKind.Scalar)
                 {
                     // When the root is not yet initialized, the observer hook-up and the first
                     // snapshot are deferred to OnRootInitialized. The early return skips them
@@ -644,7 +644,7 @@ namespace App.Storage
 
         public override void Clear(ResultKind kind)
         {
-            if (GetStatistic().Kind == StateReferenceKind.State)
+            if (GetStatistic().Kind == Expressions3.StateReference.IndexKind.Scalar)
             {
                 // A new delegate over the same method is passed here. Removal then relies on
                 // delegate equality, which for the same target and method holds in .NET.
