@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using App.ResourceLocations;
+using Dorvetec.DorvetecEnums;
 using Dorvetec.Engine.Statistics;
 using App.Expressions3;
 
@@ -20,6 +23,10 @@ namespace App.Storage
 		private double minimum; // Lowest value
 		private double maximum; // Highest value
 		private BoxSpec lastObservation = BoxSpec.Empty; // Time (Left) and value (Top) of the last snapshot
+		private StatisticConfidenceIntervalType intervalType = StatisticConfidenceIntervalType.None;
+		private readonly List<KeyValuePair<double, double>> areaPoints = new List<KeyValuePair<double, double>>(); // Time and time-weighted sum at each snapshot of the period, kept only for a half width
+
+		private const int HalfWidthBatchCount = 20; // Equal-time batches whose averages give the half width
 
 		public StateCollector(StateStatisticRunSpace owner)
 		{
@@ -39,11 +46,20 @@ namespace App.Storage
 		}
 
 		/// <summary>
-		/// As Reset(); the interval type is not kept, as this collector gives no half width.
+		/// As Reset(), with the interval type of the half width.
 		/// </summary>
 		public void Reset(Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType intervalType)
 		{
+			this.intervalType = intervalType;
 			this.Reset();
+		}
+
+		/// <summary>
+		/// The interval type of the half width; None gives no half width.
+		/// </summary>
+		public void SetConfidenceLevel(StatisticConfidenceIntervalType intervalType)
+		{
+			this.intervalType = intervalType;
 		}
 
 		/// <summary>
@@ -53,6 +69,7 @@ namespace App.Storage
 		{
 			this.startTime = this.owner.GetTimeSource().GetCurrentTime();
 			this.lastObservation = BoxSpec.Empty;
+			this.areaPoints.Clear();
 		}
 
 		/// <summary>
@@ -77,6 +94,8 @@ namespace App.Storage
 			}
 			this.Include(value);
 			this.lastObservation = new BoxSpec(now, value, value, snapshot.Bottom, snapshot.Depth, snapshot.IsValid);
+			if (this.intervalType != StatisticConfidenceIntervalType.None)
+				this.areaPoints.Add(new KeyValuePair<double, double>(now, this.area));
 		}
 
 		private void Include(double value)
@@ -96,6 +115,48 @@ namespace App.Storage
 			if (double.IsNaN(elapsed) || elapsed <= 0.0)
 				return this.lastObservation.Top;
 			return this.area / elapsed;
+		}
+
+		/// <summary>
+		/// The half width of the time-weighted average by batch means: the period from the first
+		/// to the last snapshot is cut into equal-time batches, and the Student t interval of
+		/// their averages is taken. NaN when the interval type is None or no time has elapsed.
+		/// </summary>
+		public double GetHalfWidth()
+		{
+			if (this.intervalType == StatisticConfidenceIntervalType.None || this.areaPoints.Count < 2)
+				return double.NaN;
+			double first = this.areaPoints[0].Key;
+			double width = (this.areaPoints[this.areaPoints.Count - 1].Key - first) / HalfWidthBatchCount;
+			if (!(width > 0.0))
+				return double.NaN;
+			double[] batchAverages = new double[HalfWidthBatchCount];
+			double sum = 0.0;
+			double previousArea = this.AreaAt(first);
+			for (int i = 0; i < HalfWidthBatchCount; i++)
+			{
+				double nextArea = this.AreaAt(first + (i + 1) * width);
+				batchAverages[i] = (nextArea - previousArea) / width;
+				sum += batchAverages[i];
+				previousArea = nextArea;
+			}
+			return ConfidenceCalculator.A(batchAverages, HalfWidthBatchCount, sum / HalfWidthBatchCount, this.intervalType).HalfWidth;
+		}
+
+		/// <summary>
+		/// The time-weighted sum at a time of the period, taken straight between the snapshots on
+		/// either side.
+		/// </summary>
+		private double AreaAt(double time)
+		{
+			int index = this.areaPoints.FindIndex(point => point.Key >= time);
+			if (index < 0)
+				return this.areaPoints[this.areaPoints.Count - 1].Value;
+			if (index == 0 || this.areaPoints[index].Key == time)
+				return this.areaPoints[index].Value;
+			KeyValuePair<double, double> before = this.areaPoints[index - 1];
+			KeyValuePair<double, double> after = this.areaPoints[index];
+			return before.Value + (after.Value - before.Value) * (time - before.Key) / (after.Key - before.Key);
 		}
 
 		public double GetMinimum()
