@@ -32,6 +32,9 @@ namespace App.Model
 		public PropertyGridContext definition;
 		private FacilityModel parent;
 		public TableRow propertyGroup;
+
+		public TableRow dVz => propertyGroup;
+
 		protected const string CategoryGeneral = "General";
 		protected const string CategoryAdvancedOptions = "Advanced Options";
 
@@ -363,6 +366,10 @@ namespace App.Model
 			get { return propertyGroup.O(name); }
 			set { propertyGroup.A(name, value); }
 		}
+
+		public LabelValue SetId(string name) => this[name];
+
+		public void A(string name, LabelValue value) => this[name] = value;
 
 		public virtual string GetDefaultValueOverrideFor(PropertyInstance property) {
 			return null;

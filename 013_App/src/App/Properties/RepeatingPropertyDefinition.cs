@@ -62,7 +62,7 @@ namespace App.Properties {
             ls_collections.b(true);
             // The zero-tuples switch can be edited only while the group has no default rows. If
             // GetTuples returns null, the check reports that it cannot be edited.
-            var repeating_groups_enabled = new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.acn(), ls_collections, this.GetTuples(group).UseZeroTuples, false, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.acN(), new global::ValueProviders.GridPropertyBase<bool>(() => this.GetTuples(group).UseZeroTuples, value => this.GetTuples(group).UseZeroTuples(value), null, null, null, () => this.GetTuples(group) != null && this.GetTuples(group).Count == 0, null, null, null));
+            var repeating_groups_enabled = new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.acn(), ls_collections, this.GetTuples(group).UseZeroTuples, false, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.acN(), new global::ValueProviders.GridPropertyBase<bool>(() => this.GetTuples(group).UseZeroTuples, value => this.GetTuples(group).UseZeroTuples = value, null, null, null, () => this.GetTuples(group) != null && this.GetTuples(group).Count == 0, null, null, null));
             repeating_groups_enabled.b(true);
             items.Add(repeating_groups_enabled);
             // The collection button is placed right after the item whose HtD matches acA. If no
