@@ -84,6 +84,8 @@ namespace App.Elements {
 			return base.A(instance, executionContext, usageTypes) as DayPattern2;
 		}
 
+		public DayPattern2 GetDayPattern(IRunSpaceContext instance, ObjectRunSpace executionContext, int usageTypes) => EvaluateItem(instance, executionContext, usageTypes);
+
 		public override void UpdateForParentObjectDayPatternChange(DayPattern2 parentObjectType, ChangeKind changeType)
 		{
 			// This only reacts when the changed pattern is the one held. Deleting it clears the

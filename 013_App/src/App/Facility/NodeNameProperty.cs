@@ -32,6 +32,8 @@ namespace App.Facility
 			// handle a null return.
 			return this.A(context, runSpace, index, (ElementRunSpace?)null) as TransferNode;
 		}
+
+		public TransferNode? GetNode(IRunSpaceContext context, ObjectRunSpace runSpace, int index) => this.Invoke(context, runSpace, index);
 	}
 }
 #pragma warning restore CS1591, SA1200, SA1649, SA1402, SA1600

@@ -67,6 +67,8 @@ namespace App.Storage {
 			return executionContext.GetTimeSource().A(value.GetNumber());
 		}
 
+		public DateTime? DateTimeAdd(IRunSpaceContext instance, ObjectRunSpace executionContext, ElementRunSpace localVariableContext, int usageTypes) => EvaluateDate(instance, executionContext, localVariableContext, usageTypes);
+
 		protected override ExpressionValue GetValueCore(IRunSpaceContext instance, ObjectRunSpace executionContext, ElementRunSpace localVariableContext1, ElementRunSpace localVariableContext2, bool isDefaultValueInstance)
 		{
 			if (!_timeValue.HasValue)
