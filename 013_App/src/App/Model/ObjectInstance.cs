@@ -32,6 +32,9 @@ namespace App.Model
 		public PropertyGridContext definition;
 		private FacilityModel parent;
 		public TableRow propertyGroup;
+
+		public TableRow dVz => propertyGroup;
+
 		protected const string CategoryGeneral = "General";
 		protected const string CategoryAdvancedOptions = "Advanced Options";
 
@@ -48,7 +51,7 @@ namespace App.Model
 				// The hook runs before the field is assigned, so an override still sees the old
 				// Parent through the property. Each property is then told about the new parent,
 				// which may be null.
-				for (var properties = propertyGroup.BY(); properties.MoveNext();) {
+				for (var properties = propertyGroup.GetValuesEnumerator(); properties.MoveNext();) {
 					properties.Current.NotifyObjectParentChanged(parent);
 				}
 			}
@@ -258,7 +261,7 @@ namespace App.Model
 		public virtual void DestroyInstance() {
 
 			// Properties are torn down before the instance leaves the definition's list.
-			for (var properties = propertyGroup.BY(); properties.MoveNext();) properties.Current.DestroyInstance();
+			for (var properties = propertyGroup.GetValuesEnumerator(); properties.MoveNext();) properties.Current.DestroyInstance();
 
 			if (!definition.IsJustAFactory) {
 				definition.BX().Remove(this);
@@ -301,7 +304,7 @@ namespace App.Model
 		}
 
 		public virtual GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context) {
-			for (var properties = propertyGroup.BY(); properties.MoveNext();) {
+			for (var properties = propertyGroup.GetValuesEnumerator(); properties.MoveNext();) {
 				var property = properties.Current;
 				var item = property.GetGridItemProperties(propertyGroup.dvo);
 				if (item != null) {
@@ -363,6 +366,10 @@ namespace App.Model
 			get { return propertyGroup.O(name); }
 			set { propertyGroup.A(name, value); }
 		}
+
+		public LabelValue SetId(string name) => this[name];
+
+		public void A(string name, LabelValue value) => this[name] = value;
 
 		public virtual string GetDefaultValueOverrideFor(PropertyInstance property) {
 			return null;
