@@ -318,6 +318,8 @@ namespace App.Bindings
             return ResolveChangeoverMatrixByProperty(executionContext, new ResolvedSlot<EventNameProperty>(eventPropertyInstance), -1);
         }
 
+        public static ElementEvent ResolveEvent(IRunSpaceContext executionContext, ResolvedSlot<EventNameProperty> eventPropertyInstance, int index) => ResolveChangeoverMatrixByProperty(executionContext, eventPropertyInstance, index);
+
         public static ElementEvent ResolveChangeoverMatrixByProperty(IRunSpaceContext executionContext, ResolvedSlot<EventNameProperty> eventPropertyInstance, int index)
         {
             ElementEvent eventInstance = eventPropertyInstance.ResolveRecord(executionContext, executionContext.ParentObjectRunSpace, index);

@@ -1,4 +1,5 @@
 using System;
+using App.Containers;
 using App.Facility;
 
 namespace App.Expressions2
@@ -34,6 +35,8 @@ namespace App.Expressions2
 		/// The candidate object.
 		/// </summary>
 		public ObjectRunSpace A() => this.candidate;
+
+		public TransferNode Node => this.candidate as TransferNode;
 
 		public lf Column => this.column;
 

@@ -30,6 +30,8 @@ namespace App.Expressions3
             }
         }
 
+        public bool GetBooleanValue() => Value;
+
         public override object TableValue(IUnitContext context)
         {
             return fFY;

@@ -212,7 +212,7 @@ namespace App.Storage
                     {
                         // Only the head request is tested, because this check is reached only
                         // while every queued request has the select-available-only rule.
-                        TravelingEntity entity = RouteQueue.GetItemList().First.Value.AssociatedObject;
+                        TravelingEntity entity = RouteQueue.GetItemList().First().Value.AssociatedObject;
                         bool allBlocked = true;
                         foreach (TransferNode node in _routeMonitors.Keys)
                         {
@@ -271,7 +271,7 @@ namespace App.Storage
                     // change to the queue, or when a selection event is still pending. This keeps
                     // a request refused by the confirming process from being offered the same stop
                     // again until something changes.
-                    if (_queueDirty || _selectionEvent.IsLinked)
+                    if (_queueDirty || _selectionEvent.IsLinked())
                     {
                         _onEnteringProcess?.ExecuteProcess(ParentObjectRunSpace2, null, null, null, TableRows, default(ConstraintFilter), false, false);
                         // Clearing here lets stops refused in earlier rounds be tried again after
@@ -440,11 +440,11 @@ namespace App.Storage
         {
             // An event already scheduled in phase 0 or 1 is moved by unscheduling and scheduling
             // it again. An event in a later phase stays where it is.
-            if (_selectionEvent.IsLinked && _selectionEvent.Phase < 2)
+            if (_selectionEvent.IsLinked() && _selectionEvent.Phase() < 2)
             {
                 GetTimeSource().Unschedule(_selectionEvent);
             }
-            if (!_selectionEvent.IsLinked)
+            if (!_selectionEvent.IsLinked())
             {
                 GetTimeSource().Schedule(_selectionEvent);
             }
@@ -455,7 +455,7 @@ namespace App.Storage
             // An event that is already pending is left as it is. Otherwise it goes to the end of
             // the current time, so that other changes at this instant take effect before the
             // selection.
-            if (!_selectionEvent.IsLinked)
+            if (!_selectionEvent.IsLinked())
             {
                 GetTimeSource().ScheduleLast(_selectionEvent);
             }
@@ -463,7 +463,7 @@ namespace App.Storage
 
         private void OnConstraintChanged(object sender, ConstraintEventArgs e)
         {
-            if (e.IsChanged)
+            if (e.IsChanged())
             {
                 // When the context reports a constraint-triggered queue check, the selection is
                 // pushed to the end of the current time rather than run at its normal place.
@@ -524,17 +524,17 @@ namespace App.Storage
 
         internal void AddRequestToQueue(QueueItem<NodeRouter> request)
         {
-            if (request.Value.Blocking != null)
+            if (request.Value.Blocking() != null)
             {
-                request.Value.Blocking.AddHandler(_constraintChangedHandler);
+                request.Value.Blocking().StatusChanged += _constraintChangedHandler;
             }
             // A single request without the select-available-only rule turns the flag off. The flag
             // is reset to true only in AssignDestination, once the queue is empty.
-            if (request.Value.RoutingRule != BlockedRoutingRule.SelectAvailableOnly)
+            if (request.Value.RoutingRule() != BlockedRoutingRule.SelectAvailableOnly)
             {
                 _onlySelectAvailableRequests = false;
             }
-            RouteQueue.InsertItem(request, GetRunSpaceContext().GetRunClock().CurrentTime);
+            RouteQueue.InsertItem(request, GetRunSpaceContext().GetRunClock().CurrentTime());
             ActivateQueueWatch();
             // Marks the queue as changed so that a selection loop in progress stops its
             // enumeration.
@@ -543,11 +543,11 @@ namespace App.Storage
 
         internal void ReinsertRequest(QueueItem<NodeRouter> request)
         {
-            if (request.Value.Blocking != null)
+            if (request.Value.Blocking() != null)
             {
                 // The handler was added when the request was queued. It is removed here so that
                 // constraint changes stop waking the router for a request that has left the queue.
-                request.Value.Blocking.RemoveHandler(_constraintChangedHandler);
+                request.Value.Blocking().StatusChanged -= _constraintChangedHandler;
             }
             RouteQueue.RemoveItem(request);
             // Both flags are set: the entering process and rejection reset run again, and any
