@@ -82,6 +82,13 @@ namespace Presentation
 		Branch = 4,
 		Exit = 5,
 		Connector = 6,
+		// Message kinds of the remoting protocol, under the values the other end of the connection uses.
+		MethodCall = End,
+		MethodCallResult = Step,
+		RemoteEvent = Available,
+		RemoteEventResult = Branch,
+		MethodCallException = Exit,
+		DropReference = Connector,
 	}
 
 	/// <summary>

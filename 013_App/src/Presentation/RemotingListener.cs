@@ -1090,5 +1090,18 @@ namespace Presentation
 
             return false;
         }
+
+        /// <summary>
+        /// Compares objects by identity, so that reference counts are kept per object even where
+        /// a type overrides Equals.
+        /// </summary>
+        private sealed class ReferenceEqualityComparer : IEqualityComparer<object>
+        {
+            public static readonly ReferenceEqualityComparer Instance = new();
+
+            public new bool Equals(object? x, object? y) => ReferenceEquals(x, y);
+
+            public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+        }
     }
 }
