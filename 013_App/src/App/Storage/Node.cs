@@ -212,7 +212,7 @@ namespace App.Storage
                     {
                         // Only the head request is tested, because this check is reached only
                         // while every queued request has the select-available-only rule.
-                        TravelingEntity entity = RouteQueue.GetItemList().First().Value.AssociatedObject;
+                        TravelingEntity entity = RouteQueue.GetItemList().First().Value.AssociatedObject();
                         bool allBlocked = true;
                         foreach (TransferNode node in _routeMonitors.Keys)
                         {
