@@ -53,6 +53,8 @@ namespace Parsing
 			return this.Where(item => NameComparer.a(item.Name, name));
 		}
 
+		internal IEnumerable<TokenDefinition> FindAllByName(string name) => a(name);
+
 		//================================================================================================
 		protected override void InsertItem(int index, TokenDefinition item)
 		{

@@ -85,6 +85,8 @@ class InputParameterList : BindingList<ValueProviders.InputParameter2>
 		return this.Where(parameter => Csv.NameComparer.a(name, parameter.Name));
 	}
 
+	public IEnumerable<ValueProviders.InputParameter2> FindAllByName(string name) => FilterByName(name);
+
 	internal void WriteXml(XmlWriter writer, Parsing.XmlWriteContext context)
 	{
 		// Only parameters owned by this model are written, so the element can be empty when every

@@ -2931,6 +2931,10 @@ internal class ExpressionCompiler
 			}
 		}
 
+		string IExpressionEvaluator.DisplayString => StringValue;
+
+		Table2 IExpressionEvaluator.DisplayTable => TableValue;
+
 		public EvalCursor EndingScope
 		{
 			get

@@ -156,6 +156,11 @@ namespace App.Model
 
         public FacilityModel ParentModel => HXm;
 
+        public FacilityModel Facility => HXm;
+
+        /// <summary>The value's unit; a kind of property without units has none.</summary>
+        public virtual GalteZa.IUnitBase Unit => null;
+
         /// <summary>Where a value is held: the object whose row holds it, and the repeat group whose row it is in (null for a value of the object's own row).</summary>
         public sealed class PropertyContainer
         {
@@ -320,6 +325,8 @@ namespace App.Model
         {
             return text != null && HXm?.Bw()[text] is T;
         }
+
+        protected bool TryCompileExpression<T>(string text, PropertyFlags flags) => A<T>(text, flags);
 
         /// <summary>Whether the value names a property of the model the object stands in.</summary>
         public bool IsAReference()

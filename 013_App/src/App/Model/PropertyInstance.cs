@@ -188,6 +188,12 @@ namespace App.Model
             set => StringValue = value;
         }
 
+        public string DisplayValue
+        {
+            get => StringValue;
+            set => StringValue = value;
+        }
+
         /// <summary>The text as entered; setting it sets the value's text.</summary>
         public string Expression
         {

@@ -68,6 +68,7 @@ namespace App.Bindings
     using PropertyGrid;
     using Resources;
     using BinaryLogIO = global::Resources.BinaryLogIO;
+    using global::Resources;
     using Dorvetec.Containers;
     using GalteZa;
     using GalteZa.Extensions;
@@ -81,7 +82,7 @@ namespace App.Bindings
 
         protected override string LogExpressionsXmlElement => "ResourceCapacityLogExpressions";
 
-        protected override CapacityLogExpression CreateFromXml(XmlReader source, LoadContext context) => CapacityLogExpression.ReadFromXml(source, context, Model());
+        protected override CapacityLogExpression CreateFromXml(XmlReader source, LoadContext context) => CapacityLogExpression.ReadFromXml(source, context, Model);
 
         protected override CapacityLogExpression CreateLogExpression(FacilityModel processOrContainer) => new CapacityLogExpression(processOrContainer);
 
@@ -89,11 +90,11 @@ namespace App.Bindings
         /// These callbacks forward expression edits to the model's capacity log. When no model is
         /// attached, nothing happens and the removal returns null.
         /// </summary>
-        protected override void NotifyLogExpressionChanged(CapacityLogExpression expression, int index) => Model()?.ResourceCapacities.ProcessRemoval(expression, index);
+        protected override void NotifyLogExpressionChanged(CapacityLogExpression expression, int index) => Model?.ResourceCapacities.ProcessRemoval(expression, index);
 
-        protected override void NotifyLogExpressionInserted(CapacityLogExpression expression, int index, object oldValue) => Model()?.ResourceCapacities.ProcessInsertion(expression, index, oldValue);
+        protected override void NotifyLogExpressionInserted(CapacityLogExpression expression, int index, object oldValue) => Model?.ResourceCapacities.ProcessInsertion(expression, index, oldValue);
 
-        protected override object NotifyLogExpressionRemoved(CapacityLogExpression expression) => Model()?.ResourceCapacities.ProcessChange(expression);
+        protected override object NotifyLogExpressionRemoved(CapacityLogExpression expression) => Model?.ResourceCapacities.ProcessChange(expression);
     }
 
     // ResourceInfoRecord
@@ -406,7 +407,7 @@ namespace App.Bindings
 
         protected override string LogExpressionsXmlElement => "ResourceInfoLogExpressions";
 
-        protected override InfoLogExpression CreateFromXml(XmlReader source, LoadContext context) => InfoLogExpression.ReadFromXml(source, context, Model());
+        protected override InfoLogExpression CreateFromXml(XmlReader source, LoadContext context) => InfoLogExpression.ReadFromXml(source, context, Model);
 
         protected override InfoLogExpression CreateLogExpression(FacilityModel processOrContainer) => new InfoLogExpression(processOrContainer);
 
@@ -414,11 +415,11 @@ namespace App.Bindings
         /// These callbacks forward expression edits to the model's info log. When no model is
         /// attached, nothing is notified and null is returned.
         /// </summary>
-        protected override void NotifyLogExpressionChanged(InfoLogExpression expression, int index) => Model()?.ResourceInfos.ProcessRemoval(expression, index);
+        protected override void NotifyLogExpressionChanged(InfoLogExpression expression, int index) => Model?.ResourceInfos.ProcessRemoval(expression, index);
 
-        protected override void NotifyLogExpressionInserted(InfoLogExpression expression, int index, object oldValue) => Model()?.ResourceInfos.ProcessInsertion(expression, index, oldValue);
+        protected override void NotifyLogExpressionInserted(InfoLogExpression expression, int index, object oldValue) => Model?.ResourceInfos.ProcessInsertion(expression, index, oldValue);
 
-        protected override object NotifyLogExpressionRemoved(InfoLogExpression expression) => Model()?.ResourceInfos.ProcessChange(expression);
+        protected override object NotifyLogExpressionRemoved(InfoLogExpression expression) => Model?.ResourceInfos.ProcessChange(expression);
     }
 
     // SnapshotLogRequirement
@@ -693,7 +694,7 @@ namespace App.Bindings
                     XmlHelper.A(xmlCursor, "CandidateEntityName", (Action<string>)(ph => CandidateEntity = ph));
                     XmlHelper.A(xmlCursor, "RequiredResourceName", (Action<string>)(ph => RequiredResource = ph));
                     XmlHelper.A(xmlCursor, "SeizeLocation", (Action<string>)(ph => SeizeLocation = ph));
-                }, (ElementHandler)null);
+                }, (XmlHelper.ElementHandler)null);
         }
         /// <summary>Creates a requirement from XML.</summary>
         /// <param name="xmlCursor">The <see cref="T:System.Xml.XmlReader" />.</param>
