@@ -35,6 +35,8 @@ namespace AddInContexts
 		/// </summary>
 		public Table2 a() => this.table;
 
+		public Table2 GetTable() => this.table;
+
 		/// <summary>
 		/// The object run space the rows are read in.
 		/// </summary>

@@ -32,6 +32,9 @@ namespace Helpers
 
         public static Color A(string str) => Parse(str);
 
+        /// <summary>The named color; Color.Empty for a name that is not a known color.</summary>
+        public static Color FromName(string name) => name != null && ColorConverter.knownNames.Contains(name) ? Color.FromName(name) : Color.Empty;
+
         public static bool A(Color c, out Color knownMatch) => TryGetNamedColor(c, out knownMatch);
 
         public static bool A(Color c) => IsNamedColor(c);

@@ -19,6 +19,8 @@ namespace App.Definitions
 
 		public readonly IElementDefinition Definition;
 
+		public IElementDefinition Info => Definition;
+
 		public readonly bool IsBuiltIn;
 	}
 }
