@@ -161,6 +161,8 @@ namespace App.Model
         /// <summary>A name as compiled and compared: without the blanks around it.</summary>
         protected string o(string text) => text?.Trim();
 
+        protected string NormalizeExpression(string text) => o(text);
+
         public string Text => StringValue;
 
         /// <summary>The definition's default as this property holds it, under the given definitions.</summary>
@@ -168,6 +170,8 @@ namespace App.Model
         {
             return definition.DefaultString;
         }
+
+        public string GetDefaultValue(PropertyDefinitionSet definitions) => b(definitions);
 
         /// <summary>A saved (culture-invariant) value as this property holds it; the base holds the text as saved.</summary>
         public virtual string K(string invariantValue)
