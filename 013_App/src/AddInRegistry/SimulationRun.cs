@@ -4009,6 +4009,10 @@ namespace AddInRegistry
 
         public KF ab() => GetTableController();
 
+        public NodePool<MemberEntity> btU => RuleSet;
+
+        public NodePool<TravelingEntity> btQ => EntitySet;
+
         internal ExportRunContext R() => GetExecutionHost();
 
         internal void A(ObjectRunSpace runSpace) => LogObjectExit(runSpace);

@@ -64,6 +64,7 @@ namespace AgentStatistics {
       public void Handler(BreakpointHandler value) {
          handler = value;
       }
+      public void A(BreakpointHandler value) => Handler(value);
       public Boolean IsLinked() {
          return isLinked;
       }

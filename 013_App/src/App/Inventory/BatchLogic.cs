@@ -333,6 +333,12 @@ namespace App.Inventory
             get { return (QueueState<MemberEntity>)StateRunSpaces[1]; }
         }
 
+        internal void A(QueueItem<MemberEntity> item) => OnMemberQueueReleased(item);
+
+        public QueueState<MemberEntity> aB() => MemberQueue;
+
+        public CalendarCore r() => GetTimeSource();
+
         /// <summary>
         /// The release item is linked only while scheduled, so at most one pending reevaluation
         /// exists however many callers ask for one.

@@ -38,6 +38,7 @@ namespace App.Tables
     {
         public EntryPointPropertyInstance InputPort;
         public Connector PrimaryExit;
+        public Connector DOV => PrimaryExit;
         public Connector AlternateExit;
         public Connector SecondAlternateExit;
         public ProcessElement Process;

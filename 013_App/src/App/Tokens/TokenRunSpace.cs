@@ -60,6 +60,7 @@ namespace App.Tokens
 
         public StepBase simulationHost;
         public StepBase daS { get => simulationHost; set => simulationHost = value; }
+        public StepBase dSI => simulationHost;
 
         private Entity2 entity;
         private LotAllocation activeResource;

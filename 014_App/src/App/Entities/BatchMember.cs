@@ -6,7 +6,14 @@ using ElementOwner = AddInRegistry.SimulationRun;
 using Packaging2;
 using ProcessSteps;
 using ReplenishmentPolicies;
-using App.Entities;
+using AddInContexts;
+using AgentModel;
+using AgentStatistics;
+using App.FunctionBases;
+using App.Containers;
+using App.Diagnostics;
+using Vt = App.Inventory.BatchLogicRunSpace;
+using gK = AgentStatistics.ScheduledItem;
 using Dorvetec;
 using Origin = App.Tokens.TokenRunSpace;
 
@@ -27,7 +34,7 @@ namespace ValueProviders
 
         private Vt location;
 
-        private os<MemberEntity> listNode;
+        private QueueItem<MemberEntity> listNode;
 
         // TRUE if the queuing logic has executed.
         private bool isQueued;
@@ -41,9 +48,9 @@ namespace ValueProviders
         /// </summary>
         private readonly EventHandler entityRemovedHandler;
 
-        private readonly ChangeHandler releaseHandler;
+        private readonly BreakpointHandler releaseHandler;
 
-        private x.xF entity;
+        private TravelingEntity entity;
 
         private gK releaseEvent;
         #endregion
@@ -55,7 +62,7 @@ namespace ValueProviders
         {
             owner = olR;
             entityRemovedHandler = new EventHandler(this.OnEntityRemoved); // Cache the event handler.
-            releaseHandler = new ChangeHandler(this.OnReleaseEvent); // Cache the event handler.
+            releaseHandler = new BreakpointHandler(this.OnReleaseEvent); // Cache the event handler.
         }
         #endregion
 
@@ -66,7 +73,7 @@ namespace ValueProviders
         /// <param name="tokenRunSpace">The token that executes the step.</param>
         /// <param name="entity">The entity that waits to be batched.</param>
         /// <param name="queue">The queue that the entity joins.</param>
-        internal void EnterBatch(Origin tokenRunSpace, x.xF entity, Vt queue)
+        internal void EnterBatch(Origin tokenRunSpace, TravelingEntity entity, Vt queue)
         {
             // The token is set first because the Entity setter, the trace and the queue insert
             // below all read state set here.
@@ -78,10 +85,10 @@ namespace ValueProviders
             SetLocation(queue);
             if (RunSpaceToken().TraceFlag)
             {
-                string message = string.Format(ErrorMessages.aqH(), Entity
-                  .get_HierarchicalName(), Location()
-                  .get_HierarchicalName());
-                RunSpaceToken().traceMethod(RunSpaceToken(), ChangeKind.aSx, message);
+                string message = string.Format(ResourceStrings.aqH(), Entity
+                  .HierarchicalName, Location()
+                  .HierarchicalName);
+                RunSpaceToken().traceMethod(RunSpaceToken(), ExperimentPhase.Member0, message);
             }
             // The list node is kept so the member can be removed from the queue directly later.
             SetListNode(owner.btU.A(this));
@@ -95,7 +102,7 @@ namespace ValueProviders
         [System.Runtime.CompilerServices.SpecialName]
         private void SetRunSpaceToken(Origin value) { runSpaceToken = value; }
 
-        internal x.xF Entity
+        internal TravelingEntity Entity
         {
             get { return entity; }
             // Swapping entities moves the removal subscription, so this member never listens to an
@@ -106,20 +113,22 @@ namespace ValueProviders
                 {
                     if (entity != null)
                     {
-                        ((Curves.ObservableList)entity).b(entityRemovedHandler);
+                        ((Agent2)entity).RemoveInitializedHandler(entityRemovedHandler);
                     }
                     entity = value;
                     if (entity != null)
                     {
-                        ((Curves.ObservableList)entity).B(entityRemovedHandler);
+                        ((Agent2)entity).AddInitializedHandler(entityRemovedHandler);
                     }
                 }
             }
         }
 
-        internal x.xF HwJ => Entity;
+        internal TravelingEntity HwJ => Entity;
 
-        internal Origin V() => RunSpaceToken();
+        internal Vt V() => Location();
+
+        internal Origin U() => RunSpaceToken();
 
         [System.Runtime.CompilerServices.SpecialName]
         internal Vt Location() { return location; }
@@ -127,15 +136,15 @@ namespace ValueProviders
         private void SetLocation(Vt value) { location = value; }
 
         [System.Runtime.CompilerServices.SpecialName]
-        internal os<MemberEntity> ListNode() { return listNode; }
+        internal QueueItem<MemberEntity> ListNode() { return listNode; }
         [System.Runtime.CompilerServices.SpecialName]
-        private void SetListNode(os<MemberEntity> value) { listNode = value; }
+        private void SetListNode(QueueItem<MemberEntity> value) { listNode = value; }
 
         /// <summary>
         /// Moves this waiting member into the given batch. It returns false if the member was
         /// already handled or if either entity is gone.
         /// </summary>
-        internal bool TryJoinMatchingBatch(MatchingBatch batchMembersQueue)
+        internal bool TryJoinMatchingBatch(BatchStage batchMembersQueue)
         {
             // The first outcome wins: a member already joined, cancelled or orphaned is never
             // joined a second time.
@@ -146,10 +155,10 @@ namespace ValueProviders
 
             if (RunSpaceToken().TraceFlag)
             {
-                string message = string.Format(ErrorMessages.aqg(), Entity
-                  .get_HierarchicalName(), batchMembersQueue
-                  .Entity.get_HierarchicalName());
-                RunSpaceToken().traceMethod(RunSpaceToken(), ChangeKind.aSx, message);
+                string message = string.Format(ResourceStrings.aqg(), Entity
+                  .HierarchicalName, batchMembersQueue
+                  .LocationObject.HierarchicalName);
+                RunSpaceToken().traceMethod(RunSpaceToken(), ExperimentPhase.Member0, message);
             }
             // The member is marked and taken off the queue before the entity events run, so a
             // removal raised during them finds it already handled.
@@ -167,10 +176,10 @@ namespace ValueProviders
 
             // The entity may have been cleared by the removal handler during the calls above. In
             // that case the member counts as handled but not joined.
-            if (Entity != null && batchMembersQueue.Entity != null)
+            if (Entity != null && batchMembersQueue.LocationObject != null)
             {
-                batchMembersQueue.Entity.au().A(owner.btQ.A(Entity), Location().r().d());
-                Entity?.SetNewLocation(batchMembersQueue.Entity, Dorvetec.EntityLocationType.BatchMembersQueue,
+                batchMembersQueue.LocationObject.au().A(owner.btQ.A(Entity), Location().r().d());
+                Entity?.SetNewLocation(batchMembersQueue.LocationObject, Dorvetec.EntityLocationType.BatchMembersQueue,
                   BaVector.aNU);
                 Entity?.@as().A((global::App.Facility.ObjectRunSpace)Entity);
             }
@@ -190,10 +199,10 @@ namespace ValueProviders
         {
             if (RunSpaceToken().TraceFlag)
             {
-                string message = string.Format(ErrorMessages.aqG(), Entity
-                  .get_HierarchicalName(), Location()
-                  .get_HierarchicalName());
-                RunSpaceToken().traceMethod(RunSpaceToken(), ChangeKind.aSx, message);
+                string message = string.Format(ResourceStrings.aqG(), Entity
+                  .HierarchicalName, Location()
+                  .HierarchicalName);
+                RunSpaceToken().traceMethod(RunSpaceToken(), ExperimentPhase.Member0, message);
             }
             // Marking the member queued stops any later match from picking it.
             SetIsQueued(true);
@@ -206,6 +215,8 @@ namespace ValueProviders
         }
 
         internal void CompleteWithoutMatch() => CancelWait();
+
+        internal bool A(BatchStage batchMembersQueue) => TryJoinMatchingBatch(batchMembersQueue);
 
         // Is always true after the queuing logic has executed.
         [System.Runtime.CompilerServices.SpecialName]
