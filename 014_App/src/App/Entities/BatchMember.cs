@@ -1,6 +1,5 @@
 using System;
 using App.Batching;
-using ExpressionSupport;
 using ModelDefinitions;
 using ElementOwner = AddInRegistry.SimulationRun;
 using Packaging2;
@@ -9,6 +8,7 @@ using ReplenishmentPolicies;
 using AddInContexts;
 using AgentModel;
 using AgentStatistics;
+using App.Collections;
 using App.FunctionBases;
 using App.Containers;
 using App.Diagnostics;
@@ -22,7 +22,7 @@ namespace ValueProviders
     /// <summary>
     /// Enables an entity (or sublot) to join a queue.
     /// </summary>
-    public class MemberEntity : IRunSpaceHolder
+    public class MemberEntity : ITokenContext
     {
         #region Fields and Properties
 
@@ -248,9 +248,9 @@ namespace ValueProviders
 
         #region Explicit interface implementations
 
-        Origin IRunSpaceHolder.TokenRunSpace { get { return RunSpaceToken(); } }
+        Origin ITokenContext.TokenRunSpace { get { return RunSpaceToken(); } }
 
-        global::App.Facility.ObjectRunSpace IRunSpaceHolder.AssociatedObjectRunSpace { get { return Entity; } }
+        global::App.Facility.ObjectRunSpace ITokenContext.AssociatedObjectRunSpace { get { return Entity; } }
         #endregion
 
         #region Events
