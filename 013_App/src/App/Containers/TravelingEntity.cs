@@ -115,6 +115,9 @@ namespace App.Containers
         /// <summary>The traveler's current network state, the last of the states an entity adds.</summary>
         new public global::App.Model.StateRunSpace ResetStateFlags() => StateRunSpaces[14];
 
+        /// <summary>The traveler's batch members queue (the BatchQueue state), the fourth of the states an entity adds, holding the members batched to it.</summary>
+        public QueueState<TravelingEntity> au() => (QueueState<TravelingEntity>)StateRunSpaces[10];
+
         /// <summary>The traveler's volume state, the fifth of the states an entity adds to an agent's.</summary>
         new public global::App.Support.AccumulatedValue GetRunSpaceOwner() => (global::App.Support.AccumulatedValue)StateRunSpaces[11];
 
