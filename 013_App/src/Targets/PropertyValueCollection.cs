@@ -142,10 +142,7 @@ namespace Targets
 
         public IEnumerator<IGridObject> GetEnumerator()
         {
-            // This cast works because List<PropertyValue>.Enumerator is a struct that does not
-            // implement IEnumerator<IGridObject>; the cast goes through boxing and would throw at
-            // runtime if reached.
-            return (IEnumerator<IGridObject>)this.GetItems().GetEnumerator();
+            return this.GetItems().Cast<IGridObject>().GetEnumerator();
         }
 
         public object Insert(int index, IGridObject item, object state)
@@ -333,6 +330,18 @@ namespace Targets
             }
             while (eventHandler != eventHandler2);
         }
+
+        IGridObject IObjectCollection.this[int index] => this.get_Item(index);
+
+        event EventHandler IObjectCollection.CollectionNameChanged { add { this.add_CollectionNameChanged(value); } remove { this.remove_CollectionNameChanged(value); } }
+
+        event EventHandler IObjectCollection.Deleted { add { this.add_Deleted(value); } remove { this.remove_Deleted(value); } }
+
+        event EventHandler<RowInsertedArgs> IObjectCollection.RowInserted { add { this.add_RowInserted(value); } remove { this.remove_RowInserted(value); } }
+
+        event EventHandler<RowRemovedArgs> IObjectCollection.RowRemoved { add { this.add_RowRemoved(value); } remove { this.remove_RowRemoved(value); } }
+
+        event EventHandler<RowsSwappedArgs> IObjectCollection.RowsSwapped { add { this.add_RowsSwapped(value); } remove { this.remove_RowsSwapped(value); } }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
