@@ -983,7 +983,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             {
                 // Uses the first script entry whose frequency is not Hourly; if every entry is
                 // Hourly, no entry is attached and the runtime mode is left unchanged.
-                ImportScriptItem jY = t.Parent.EY().FirstOrDefault(it => it.GetRunFrequency() != RunFrequency.Hourly);
+                ImportScriptItem jY = t.Parent.EY().FirstOrDefault<ImportScriptItem>(it => it.GetRunFrequency() != RunFrequency.Hourly);
                 if (jY != null)
                 {
                     cc.A(jY);
