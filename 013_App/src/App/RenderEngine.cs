@@ -500,7 +500,7 @@ namespace App
 				{
 					root.SetLogLevel(OgreLogLevel.BoreMe);
 				}
-				IOgreRenderSystem[] availableRenderSystems = root.AvailableRenderSystems;
+				IOgreRenderSystem[] availableRenderSystems = root.AvailableRenderSystems.ToArray();
 				foreach (IOgreRenderSystem renderSystem in availableRenderSystems)
 				{
 					if (renderSystem.Name == Direct3D11SystemName)
@@ -579,7 +579,7 @@ namespace App
 					{
 						// Embedded window starts at 2x2; NotifyWindowResized lets it follow the
 						// host window's size afterwards.
-						mainWindow = root.CreateRenderWindow("MainRenderWindow", 2u, 2u, false, dictionary);
+						mainWindow = root.CreateRenderWindow("MainRenderWindow", 2, 2, false, dictionary);
 					}
 					catch (Exception)
 					{
@@ -591,12 +591,12 @@ namespace App
 						// once more; if software was already forced, the Warp attempt has already
 						// failed, so the error is rethrown.
 						root.ActiveRenderSystem.SetConfigOption("Driver type", "Warp");
-						mainWindow = root.CreateRenderWindow("MainRenderWindow", 2u, 2u, false, dictionary);
+						mainWindow = root.CreateRenderWindow("MainRenderWindow", 2, 2, false, dictionary);
 					}
 				}
 				else
 				{
-					mainWindow = root.CreateRenderWindow("MainRenderWindow", 128u, 128u, false, null);
+					mainWindow = root.CreateRenderWindow("MainRenderWindow", 128, 128, false, null);
 				}
 				// The RT shader system is needed only when fixed-function rendering is
 				// unavailable.
@@ -732,7 +732,7 @@ namespace App
 				{
 					uint num = windowCounter + 1;
 					windowCounter = num;
-					result = ogreRoot.CreateRenderWindow("RenderWindow" + num.ToString(), 0u, 0u, false, dictionary);
+					result = ogreRoot.CreateRenderWindow("RenderWindow" + num.ToString(), 0, 0, false, dictionary);
 				}
 				catch
 				{

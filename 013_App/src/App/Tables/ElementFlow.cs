@@ -62,7 +62,7 @@ namespace App.Tables
 			// Cleared first so that a failed or empty compile leaves no stale table, and
 			// StringValue falls back to the raw text.
 			table = null;
-			string aa = NormalizeValue(CompiledString);
+			string aa = NormalizeExpression(CompiledString);
 			if (IsEmptyValue(null))
 			{
 				if (GetDefinition().RequiredValue)
@@ -73,7 +73,7 @@ namespace App.Tables
 			}
 			// A reference to another property is accepted without a table lookup. GetTableSource
 			// resolves it at run time.
-			if (IsReferenceProperty<SequenceDefinition>(aa, PropertyFlags.AllowReference))
+			if (TryCompileExpression<SequenceDefinition>(aa, PropertyFlags.AllowReference))
 			{
 				return null;
 			}
@@ -81,7 +81,7 @@ namespace App.Tables
 			{
 				return ResourceStrings.InvalidTableName();
 			}
-			Table2 ab = this.ParentContext.GetTables().Find(aa);
+			Table2 ab = this.ParentModel.GetTables().Find(aa);
 			if (ab != null)
 			{
 				// A table whose scope index is -1 exists but cannot be chosen.
@@ -138,6 +138,11 @@ namespace App.Tables
 			{
 				base.UpdateForParentObjectTableColumnChange(aa, ab, ac);
 			}
+		}
+		/// <summary>The default the grid shows beside the value: the definition's default as this property holds it.</summary>
+		private string GetDisplayValue(PropertyDefinitionSet aa)
+		{
+			return GetDefaultValue(aa);
 		}
 		private string GetValueText()
 		{
