@@ -46,6 +46,7 @@ namespace App.Model
             Boolean = 2,
             IncludeAll = 4,
             fbF = 8,
+            AllowReference = fbF,
         }
 
         /// <summary>Writes and reads the child elements that a kind of property saves inside its element.</summary>
