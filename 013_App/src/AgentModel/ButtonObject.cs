@@ -70,7 +70,7 @@ namespace AgentModel
             // Null is accepted. An empty text is not written to XML, so it reads back as null
             // rather than DefaultTextValue.
             text = value;
-            ChangeNotifier.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public double GetTextScale()
@@ -85,7 +85,7 @@ namespace AgentModel
             if (value > 0)
             {
                 textScale = value;
-                ChangeNotifier.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+                Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
             }
         }
         #endregion Button-Specific Properties
@@ -157,7 +157,7 @@ namespace AgentModel
             // Clearing the attachment points the binder back at the host.
             if (attachedObject == null)
             {
-                eventBinder.A((fNl as ObjectHost).X());
+                eventBinder.A((Context as ObjectHost).X());
             }
             else
             {

@@ -77,6 +77,8 @@ namespace App.Bindings
             return result;
         }
 
+        public Object? b() => GetResolvedTarget();
+
         public EvalState GetEvalState()
         {
             return evalState;
@@ -161,6 +163,8 @@ namespace App.Bindings
             result = null!;
             evalState = EvalState.Empty;
         }
+
+        public void E() => Reset();
 
         /// <summary>
         /// Each call starts from no result and no warning; listeners are always notified at the

@@ -25,7 +25,7 @@ namespace App.Definitions
 			this.objTable.AddItemAdded(OnTargetAdded);
 			this.objTable.AddItemUpdated(OnTargetRemoved);
 
-			SetDataSource(this.objTable.GetTables().FirstOrDefault(t => t.GetScopeContext().GetTargets().Count != 0));
+			SetDataSource(this.objTable.GetTables().FirstOrDefault<Table2>(t => t.GetScopeContext().GetTargets().Count != 0));
 			Reset();
 		}
 
@@ -69,7 +69,7 @@ namespace App.Definitions
 			{
 				// Adopts a table only when none is bound; a bound table is kept even if another
 				// gains targets.
-				SetDataSource(objTable.GetTables().FirstOrDefault(t => t.GetScopeContext().GetTargets().Count != 0));
+				SetDataSource(objTable.GetTables().FirstOrDefault<Table2>(t => t.GetScopeContext().GetTargets().Count != 0));
 				if (GetDataSource() != null)
 					Reset();
 			}
@@ -81,7 +81,7 @@ namespace App.Definitions
 			// be null, which empties the list.
 			if (GetDataSource() != null && GetDataSource().GetScopeContext().GetTargets().Count == 0)
 			{
-				SetDataSource(objTable.GetTables().FirstOrDefault(t => t.GetScopeContext().GetTargets().Count != 0));
+				SetDataSource(objTable.GetTables().FirstOrDefault<Table2>(t => t.GetScopeContext().GetTargets().Count != 0));
 				Reset();
 			}
 		}
