@@ -78,9 +78,9 @@ namespace AgentPopulations
 		void DestroyGraphics(IDisplayTransform transform);
 		IEnumerable<IDrawingElement> TopLevelDisplays { get; }
 		Vector3 Offset { get; set; }
-		IEnumerable<IDisplayInstance> ChildDisplays2 { get; }
+		IEnumerable<IDisplayInstance> ChildDisplays { get; }
 		IDisplayContainer Source { get; }
-		IEnumerable<IMaterial> Materials { get; }
+		IEnumerable<IMaterial> AppliedMaterials { get; }
 	}
 
 	internal interface IAdditionalDisplays

@@ -67,10 +67,10 @@ namespace Displays
 
         public Vector3 Offset { get; set; }
 
-        public IEnumerable<IDisplayInstance> ChildDisplays2 => null;
+        public IEnumerable<IDisplayInstance> ChildDisplays => null;
 
         public IDisplayContainer Source { get; }
 
-        public IEnumerable<IMaterial> Materials => null;
+        public IEnumerable<IMaterial> AppliedMaterials => null;
     }
 }

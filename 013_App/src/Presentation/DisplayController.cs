@@ -147,7 +147,7 @@ namespace Presentation
         /// </summary>
         public IDrawingElement FindDisplayForAgent(Agent2 agent)
         {
-            foreach (IDisplayAgentSource source in SequenceHelper.SelectRecursive<IDisplayInstance>(displayInstance.ChildDisplays2, child => child.ChildDisplays2).OfType<IDisplayAgentSource>())
+            foreach (IDisplayAgentSource source in SequenceHelper.SelectRecursive<IDisplayInstance>(displayInstance.ChildDisplays, child => child.ChildDisplays).OfType<IDisplayAgentSource>())
             {
                 IDrawingElement display = source.DisplayForAgent(agent);
                 if (display != null)

@@ -1003,7 +1003,7 @@ namespace App.Drawing
 				{
 					return true;
 				}
-				foreach (IDisplayInstance current in SequenceHelper.A<IDisplayInstance>(instance.ChildDisplays2, child => child.ChildDisplays2))
+				foreach (IDisplayInstance current in SequenceHelper.A<IDisplayInstance>(instance.ChildDisplays, child => child.ChildDisplays))
 				{
 					if (current.TopLevelDisplays.Contains(element))
 					{

@@ -272,7 +272,7 @@ namespace App.Drawing
                 if (surface.Subparts != null && surface.Subparts.Count > 0)
                 {
                     path = new List<IDrawingElement>();
-                    IEnumerable<IDisplayInstance> children = display?.ChildDisplays2;
+                    IEnumerable<IDisplayInstance> children = display?.ChildDisplays;
                     foreach (IDisplayContainer subpart in surface.Subparts)
                     {
                         IDisplayInstance child = children?.FirstOrDefault(candidate => candidate.Source == subpart);
@@ -283,7 +283,7 @@ namespace App.Drawing
                             break;
                         }
                         path.Add(element);
-                        children = child.ChildDisplays2;
+                        children = child.ChildDisplays;
                     }
                     if (path == null)
                     {

@@ -368,7 +368,7 @@ namespace App.Drawing
 
             public Vector3 Offset { get; set; }
 
-            public IEnumerable<IDisplayInstance> ChildDisplays2
+            public IEnumerable<IDisplayInstance> ChildDisplays
             {
                 get
                 {
@@ -381,7 +381,7 @@ namespace App.Drawing
                 get { return owner; }
             }
 
-            public IEnumerable<IMaterial> Materials
+            public IEnumerable<IMaterial> AppliedMaterials
             {
                 get
                 {

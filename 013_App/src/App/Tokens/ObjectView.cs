@@ -1386,7 +1386,7 @@ namespace App.Tokens
 					return symbl;
 			}
 
-			var graphics = ((System.Collections.IEnumerable)global::Csv.SequenceHelper.Flatten<IDisplayInstance>(this.GetGraphics(), graphic => graphic.ChildDisplays2)).OfType<IDisplayAgentSource>();
+			var graphics = ((System.Collections.IEnumerable)global::Csv.SequenceHelper.Flatten<IDisplayInstance>(this.GetGraphics(), graphic => graphic.ChildDisplays)).OfType<IDisplayAgentSource>();
 			foreach (var movable in graphics)
 			{
 				var symbol = movable.DisplayForAgent(node);
