@@ -39,6 +39,7 @@ namespace App.Tables
         public EntryPointPropertyInstance InputPort;
         public Connector PrimaryExit;
         public Connector DOV => PrimaryExit;
+        public Connector ffS => PrimaryExit;
         public Connector AlternateExit;
         public Connector SecondAlternateExit;
         public ProcessElement Process;
