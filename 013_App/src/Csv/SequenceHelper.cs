@@ -226,6 +226,18 @@ namespace Csv
         }
 
         /// <summary>
+        /// Returns the items as they are walked, calling the action on each before it is passed on.
+        /// </summary>
+        public static IEnumerable<T> A<T>(IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+            {
+                action(item);
+                yield return item;
+            }
+        }
+
+        /// <summary>
         /// Wraps the items so they can be walked one by one.
         /// </summary>
         public static SequenceWrapper<T> A<T>(IEnumerable<T> items)

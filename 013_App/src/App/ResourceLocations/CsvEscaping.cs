@@ -29,6 +29,8 @@ namespace App.ResourceLocations
         /// <summary>The value as one CSV field for the given separator.</summary>
         public static string Escape(string value, char separator) => value.EscapeCsvField(separator);
 
+        public static string A(string value, char separator) => Escape(value, separator);
+
         public static string RemoveSuffix(string value, string suffix) => value.RemoveSuffix(suffix);
 
         public static string SplitCamelCaseString(string value) => value.SplitCamelCase();
