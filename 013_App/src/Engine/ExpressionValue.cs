@@ -398,6 +398,8 @@ namespace Engine
 			return location;
 		}
 
+		public ListReference2 GetListReference() => GetList();
+
 		public ListReference2 GetList()
 		{
 			if (ResultType!=ExpressionResultType.ListReference)

@@ -511,7 +511,7 @@ namespace App.Bindings
         /// </summary>
         private static bool IsStateResultIncompatible(Expressions3.StateReference state, StateValueDataType expectedDataType)
         {
-            if (state.Kind == Expressions3.StateReference.IndexKind.Resolved)
+            if (state.Kind == Expressions3.StateReference.IndexKind.Scalar)
             {
                 switch (expectedDataType)
                 {
@@ -541,7 +541,7 @@ namespace App.Bindings
         /// </summary>
         private static bool IsStateResultIncompatible(Expressions3.StateReference state, UnitType? expectedUnitType)
         {
-            if (state.Kind == Expressions3.StateReference.IndexKind.Resolved && expectedUnitType.HasValue)
+            if (state.Kind == Expressions3.StateReference.IndexKind.Scalar && expectedUnitType.HasValue)
             {
                 UnitType unitType = state.Unit;
                 UnitType? unitType2 = expectedUnitType;

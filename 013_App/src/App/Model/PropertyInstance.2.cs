@@ -257,6 +257,8 @@ namespace App.Model
 
         public double Eval(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => GetDoubleValue(context, objectRunSpace);
 
+        public double EvaluateNumber(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => GetDoubleValue(context, objectRunSpace);
+
         /// <summary>The value as a number in the run spaces an add-in's execution context gives.</summary>
         public virtual double GetDoubleValue(GalteZa.IExecutionContext context)
         {
@@ -285,6 +287,8 @@ namespace App.Model
         public string GetStringValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
 
         public string e(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
+
+        public string GetExpressionText(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
 
         /// <summary>The value as an object while a model runs; the base gives its object value, kinds that refer to objects resolve theirs.</summary>
         public virtual object A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, int index)
