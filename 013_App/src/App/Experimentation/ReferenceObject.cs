@@ -90,6 +90,8 @@ namespace App.Experimentation
             return EvaluateInContext(context, runSpace) as RateTable;
         }
 
+        public RateTable GetRateTable(IRunSpaceContext context, ObjectRunSpace runSpace) => GetUnitRateList(context, runSpace);
+
         public override void UpdateForParentObjectRateTableChange(RateTable rt, ChangeKind action)
         {
             // Only removing the table this entry resolved to clears it. Other changes go to the

@@ -66,6 +66,7 @@ namespace App.Tables
         {
             return this.resolvedToken;
         }
+        public App.Elements.ElementDefinitionBase GetBoundObject() => this.GetResolvedToken();
         public override void UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition definition, global::PropertyGrid.ChangeKind kind)
         {
             // Only a change to the token this property resolved to is handled here, and the match
