@@ -147,6 +147,8 @@ namespace Logs
 			private set { lotId = value; }
 		}
 
+		public string HTC => LotId;
+
 		#endregion
 
 		#region Methods
