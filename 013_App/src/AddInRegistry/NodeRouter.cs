@@ -210,9 +210,9 @@ namespace AddInRegistry
             // With one candidate there is nothing to rank, so its weight stays -1.
             if (candidates.Count > 1)
             {
-                // -1 means no time-to-destination term; the request's own value is passed only
-                // when the goal is the shortest time to destination.
-                int minimize = (request.c() == NodeSelectionGoal.ShortestTimeToDestination) ? request.e() : -1;
+                // Only the Cyclic goal passes the request's last-used index to scoring; every
+                // other goal passes -1.
+                int minimize = (request.c() == NodeSelectionGoal.Cyclic) ? request.e() : -1;
                 for (int i = 0; i < candidates.Count; i++)
                 {
                     double weight = request.A(candidates[i].A(), candidates[i].b(), minimize);
@@ -221,7 +221,7 @@ namespace AddInRegistry
 
                 // The blocked routing rule picks which ordering is used, so the first entry is the
                 // preferred destination for Acquire and CompareRoute.
-                if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.MoveAsCloseAsPossible)
+                if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.PreferAvailable)
                 {
                     candidates.Sort(IO.c());
                 }
@@ -263,9 +263,9 @@ namespace AddInRegistry
             // check candidate node capacity
             isCandidateAvailable = Policy().CanRouteTo(AssociatedObject(), destinationNode);
 
-            // Under this rule an open node is rejected, so only full or blocked candidates stay in
-            // the list.
-            if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.MoveToOpenNodeOnlyIfOthersBlocked)
+            // Under SelectAvailableOnly a candidate this check flags is dropped; under the other
+            // rules it stays and carries the flag into sorting.
+            if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.SelectAvailableOnly)
             {
                 if (isCandidateAvailable)
                 {
