@@ -8,5 +8,7 @@ namespace AgentStatistics
 		Normal = 0,
 		Conditional = 1,
 		Temporary = 2,
+		WhenRateZero = 3,
+		Always = 4,
 	}
 }

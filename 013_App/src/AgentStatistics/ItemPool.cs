@@ -36,6 +36,8 @@ namespace AgentStatistics {
 
       public ScheduledItem Acquire() => Rent();
 
+      public ScheduledItem Create() => Rent();
+
       public ScheduledItem CreateScheduledItem() => Rent();
 
       public ScheduledItem RentScheduledItem() => Rent();

@@ -133,7 +133,7 @@ namespace App.Expressions3
     {
       get
       {
-        return this.scheduledItem.IsLinked ? this.scheduledItem.DueTime : double.NaN;
+        return this.scheduledItem.IsLinked() ? this.scheduledItem.DueTime() : double.NaN;
       }
     }
 
@@ -141,25 +141,25 @@ namespace App.Expressions3
     {
       get
       {
-        return this.scheduledItem.IsLinked ? this.scheduledItem.DueTime - this.calendar.CurrentTime() : double.NaN;
+        return this.scheduledItem.IsLinked() ? this.scheduledItem.DueTime() - this.calendar.CurrentTime() : double.NaN;
       }
     }
 
     public int CurrentPriority()
     {
-      return this.getCurrentEventPriorityFunc != null ? this.getCurrentEventPriorityFunc(this.scheduledItem.State) : this.currentEventPriority;
+      return this.getCurrentEventPriorityFunc != null ? this.getCurrentEventPriorityFunc(this.scheduledItem.State()) : this.currentEventPriority;
     }
 
     public int FuturePriority()
     {
-      return this.getFutureEventPriorityFunc != null ? this.getFutureEventPriorityFunc(this.scheduledItem.State) : this.futureEventPriority;
+      return this.getFutureEventPriorityFunc != null ? this.getFutureEventPriorityFunc(this.scheduledItem.State()) : this.futureEventPriority;
     }
 
     public BreakpointHandler Tag
     {
       get
       {
-        return this.scheduledItem.Handler;
+        return this.scheduledItem.Handler();
       }
     }
 
@@ -167,7 +167,7 @@ namespace App.Expressions3
     {
       get
       {
-        return this.scheduledItem.State;
+        return this.scheduledItem.State();
       }
     }
 
@@ -194,7 +194,7 @@ namespace App.Expressions3
     {
       if (double.IsNaN(this.CrossValue) || double.IsNaN(this.variable.ExpressionValue.GetNumber()))
       {
-        if (!this.scheduledItem.IsLinked)
+        if (!this.scheduledItem.IsLinked())
           return;
         this.calendar.Unschedule(this.scheduledItem);
         this.lastEventTime = double.NaN;
@@ -208,7 +208,7 @@ namespace App.Expressions3
         bool flag = timeUntilCross != -1.0 && this.calendar.CurrentTime() + timeUntilCross == this.calendar.CurrentTime();
         if (timeUntilCross >= 0.0 || flag)
         {
-          if (!this.scheduledItem.IsLinked)
+          if (!this.scheduledItem.IsLinked())
           {
             if (flag)
             {
@@ -225,7 +225,7 @@ namespace App.Expressions3
               this.calendar.Schedule(this.scheduledItem);
             }
           }
-          else if (this.scheduledItem.HeapIndex == -1)
+          else if (this.scheduledItem.HeapIndex() == -1)
           {
             this.calendar.Unschedule(this.scheduledItem);
             if (flag)
@@ -253,19 +253,19 @@ namespace App.Expressions3
             this.calendar.Reschedule(this.scheduledItem);
           }
           // Recorded so that IsScheduled and the same-instant check above can see it.
-          this.lastEventTime = this.scheduledItem.DueTime;
+          this.lastEventTime = this.scheduledItem.DueTime();
         }
         else
         {
-          if (!this.scheduledItem.IsLinked)
+          if (!this.scheduledItem.IsLinked())
             return;
           // An event due now is kept while the rate still moves the value toward the threshold in
           // the chosen direction.
-          if (timeUntilCross != -1.0 && this.scheduledItem.DueTime == this.calendar.CurrentTime() && (this.Direction == CrossDirection.Positive && this.variable.GetRateValue(this.variableParameterIndex) > 0.0 || this.Direction == CrossDirection.Negative && this.variable.GetRateValue(this.variableParameterIndex) < 0.0))
+          if (timeUntilCross != -1.0 && this.scheduledItem.DueTime() == this.calendar.CurrentTime() && (this.Direction == CrossDirection.Positive && this.variable.GetRateValue(this.variableParameterIndex) > 0.0 || this.Direction == CrossDirection.Negative && this.variable.GetRateValue(this.variableParameterIndex) < 0.0))
             return;
           // With local recompute enabled, an event due now is kept when the changed parameter is
           // the rate and that rate is zero.
-          if (this.recomputeLocalCrossEventsOnVariableChange && this.scheduledItem.DueTime == this.calendar.CurrentTime() && (this.variable.IsRateParameter(this.variableParameterIndex, variableParameterIndex) && this.variable.GetRateValue(this.variableParameterIndex) == 0.0))
+          if (this.recomputeLocalCrossEventsOnVariableChange && this.scheduledItem.DueTime() == this.calendar.CurrentTime() && (this.variable.IsRateParameter(this.variableParameterIndex, variableParameterIndex) && this.variable.GetRateValue(this.variableParameterIndex) == 0.0))
             return;
           this.calendar.Unschedule(this.scheduledItem);
           this.lastEventTime = double.NaN;
