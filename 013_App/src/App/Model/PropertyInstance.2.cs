@@ -328,6 +328,8 @@ namespace App.Model
 
         protected bool TryCompileExpression<T>(string text, PropertyFlags flags) => A<T>(text, flags);
 
+        protected bool shouldBeSkipped<T>(string text, PropertyFlags flags) => A<T>(text, flags);
+
         /// <summary>Whether the value names a property of the model the object stands in.</summary>
         public bool IsAReference()
         {

@@ -84,6 +84,8 @@ namespace App.Model
 
         public PropertyDefinition Bv() => definition;
 
+        public PropertyDefinition Prop() => definition;
+
         public TableRow GetRow() => row;
 
         public TableRow BW() => row;
@@ -105,6 +107,8 @@ namespace App.Model
         }
 
         public void I(string errorText) => H(errorText);
+
+        protected void ClearStatus() => H(null);
 
         /// <summary>The value's text; setting it tells the row.</summary>
         public virtual string StringValue
@@ -172,6 +176,8 @@ namespace App.Model
         }
 
         public string GetDefaultValue(PropertyDefinitionSet definitions) => b(definitions);
+
+        public string GetDisplayValue(PropertyDefinitionSet definitions) => b(definitions);
 
         /// <summary>A saved (culture-invariant) value as this property holds it; the base holds the text as saved.</summary>
         public virtual string K(string invariantValue)
