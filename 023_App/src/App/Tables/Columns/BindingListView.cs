@@ -17,7 +17,7 @@ namespace App.Tables.Columns {
     internal abstract class BindingListView<T0> :
         AggregateBindingList<T0>
         , System.ComponentModel.ITypedList
-        , GridStorage.IValuesProvider
+        , global::Interop.IValuesProvider
         , App.Services.IFileDialogHints
         , App.Services.ICollectionProvider
         , App.Services.IAdditionalStringProvider
@@ -553,7 +553,7 @@ namespace App.Tables.Columns {
         #region GetValuesFor
 
         public virtual System.Collections.IList GetValuesFor(System.String path, Object root) {
-            GridStorage.IValuesProvider provider = sourceList as GridStorage.IValuesProvider;
+            global::Interop.IValuesProvider provider = sourceList as global::Interop.IValuesProvider;
             return provider != null ? provider.GetValuesFor(path, root) : null;
         }
 
