@@ -39,6 +39,8 @@ namespace App.Elements2
 
         public readonly BindingList<Dorvetec.Subdermal.TableDiagrammer_Relation> RelationNodes = new BindingList<Dorvetec.Subdermal.TableDiagrammer_Relation>();
 
+        private ITableViewHost TableEditor => TableViewHost;
+
         public TablesViewModel(ProjectController controller, ExperimentRunner model)
             : base(controller, model)
         {

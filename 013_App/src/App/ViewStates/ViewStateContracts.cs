@@ -79,6 +79,8 @@ namespace App.ViewStates
 	{
 		Line = 0,
 		Bar = 1,
+		One = 2,
+		Many = 3,
 	}
 
 	internal interface IExperimentControl2
