@@ -154,6 +154,17 @@ namespace ValueProviders
 		}
 
 		/// <summary>
+		/// Adds one value under the given name.
+		/// </summary>
+		public void Add(string name, string value)
+		{
+			NameValueProperty item = new NameValueProperty(this);
+			item.SetPropertyName(name);
+			item.PropertyValue = value;
+			Add(item);
+		}
+
+		/// <summary>
 		/// Lays the other list's values over this one, as A(values) does.
 		/// </summary>
 		public void AddValues(PendingOperation other)
