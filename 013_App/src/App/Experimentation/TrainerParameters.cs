@@ -28,6 +28,7 @@ namespace App.Experimentation
 
         public int[] GetNumberHiddenNodes() { return numberHiddenNodes; }
         public void SetNumberHiddenNodes(int[] value) { numberHiddenNodes = value; }
+        public int[] CalculateHiddenNeurons() { return numberHiddenNodes; }
 
         public int GetValidationHoldoutPercentage() { return validationHoldoutPercentage; }
         public void SetValidationHoldoutPercentage(int value) { validationHoldoutPercentage = value; }
