@@ -337,7 +337,7 @@ internal class NeuralNetworkTrainerForm : DevExpress.XtraBars.Ribbon.RibbonForm
         _trainedNetwork = trainedModel.Result?.Network();
         if (trainedModel.Result is not null)
         {
-            UpdateTrainingResults(trainedModel.Result);
+            UpdateTrainingResults(trainedModel.Result.Value);
         }
         if (!string.IsNullOrWhiteSpace(trainedModel.ErrorMessage))
         {
@@ -925,7 +925,7 @@ internal class NeuralNetworkTrainerForm : DevExpress.XtraBars.Ribbon.RibbonForm
     /// </summary>
     private struct TrainingOutcome
     {
-        public TrainingResult Result;
+        public TrainingResult? Result;
         public string ErrorMessage;
     }
 }
