@@ -20,6 +20,7 @@ using Engine;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using ReferenceResolver = App.Definitions.ReferenceResolver;
+using ListProperty = App.Definitions.ListProperty;
 
 namespace Steps
 {
@@ -238,7 +239,7 @@ namespace Steps
                 case CollectionObjectList:
                     {
                         ListReference2 objectList = ElementResolver.ResolveList(Token, objectListBinding, ListType.Object);
-                        if (objectList.IsUnbound)
+                        if (objectList.IsUnbound())
                         {
                             return false;
                         }
@@ -249,7 +250,7 @@ namespace Steps
                         {
                             while (objectEnumerator.MoveNext())
                             {
-                                ObjectRunSpace listedObject = objectEnumerator.Current.A(Token, objectList.Scope, (ElementRunSpace)null);
+                                ObjectRunSpace listedObject = objectEnumerator.Current.A(Token, objectList.Scope(), (ElementRunSpace)null);
                                 if (listedObject != null)
                                 {
                                     if (listedObject.IsAgentPopulationStaticParent)
@@ -268,7 +269,7 @@ namespace Steps
                             objectEnumerator.Dispose();
                         }
 
-                        collectionDescription = $"[{collectionType}] {objectList.Name}";
+                        collectionDescription = $"[{collectionType}] {objectList.Name()}";
                         break;
                     }
                 case CollectionSeizedResources:
@@ -287,7 +288,7 @@ namespace Steps
                                 while (seizureEnumerator.MoveNext())
                                 {
                                     var seizure = seizureEnumerator.Hyi;
-                                    candidates.Add(seizure.TargetResource);
+                                    candidates.Add(seizure.TargetResource());
                                 }
                             }
                             finally
@@ -316,7 +317,7 @@ namespace Steps
                 case CollectionTableRows:
                     {
                         tableSource = ElementResolver.ResolveConnection(Token, tableReference, null);
-                        if (!tableSource.IsOwned)
+                        if (!tableSource.IsOwned())
                         {
                             return false;
                         }
@@ -369,17 +370,17 @@ namespace Steps
                 case CollectionNodeList:
                     {
                         ListReference2 nodeList = ElementResolver.ResolveList(Token, nodeListView, ListType.Node);
-                        if (nodeList.IsUnbound)
+                        if (nodeList.IsUnbound())
                         {
                             return false;
                         }
 
-                        var nodeEnumerator = nodeList.EnumerateRows<NodeNameProperty>(Token, nodeList.Scope).A();
+                        var nodeEnumerator = nodeList.EnumerateRows<NodeNameProperty>(Token, nodeList.Scope()).A();
                         try
                         {
                             while (nodeEnumerator.MoveNext())
                             {
-                                TransferNode node = nodeEnumerator.Current.A(Token, nodeList.Scope);
+                                TransferNode node = nodeEnumerator.Current.A(Token, nodeList.Scope());
                                 if (node != null)
                                 {
                                     candidates.Add(node);
@@ -391,24 +392,24 @@ namespace Steps
                             nodeEnumerator.Dispose();
                         }
 
-                        collectionDescription = $"[{collectionType}] {nodeList.Name}";
+                        collectionDescription = $"[{collectionType}] {nodeList.Name()}";
                         break;
                     }
                 case CollectionTransporterList:
                     {
                         ListReference2 transporterList = ElementResolver.ResolveList(Token, transporterListProperty, ListType.Transporter);
-                        if (transporterList.IsUnbound)
+                        if (transporterList.IsUnbound())
                         {
                             return false;
                         }
 
-                        var transporterRows = transporterList.EnumerateRows<ObjectNameProperty>(Token.ParentObjectRunSpace2, transporterList.Scope);
+                        var transporterRows = transporterList.EnumerateRows<ObjectNameProperty>(Token.ParentObjectRunSpace2, transporterList.Scope());
                         var transporterEnumerator = transporterRows.A();
                         try
                         {
                             while (transporterEnumerator.MoveNext())
                             {
-                                ObjectRunSpace transporter = transporterEnumerator.Current.A(Token, transporterList.Scope, (ElementRunSpace)null);
+                                ObjectRunSpace transporter = transporterEnumerator.Current.A(Token, transporterList.Scope(), (ElementRunSpace)null);
                                 if (transporter != null)
                                 {
                                     if (transporter.IsAgentPopulationStaticParent)
@@ -427,7 +428,7 @@ namespace Steps
                             transporterEnumerator.Dispose();
                         }
 
-                        collectionDescription = $"[{collectionType}] {transporterList.Name}";
+                        collectionDescription = $"[{collectionType}] {transporterList.Name()}";
                         break;
                     }
                 case CollectionNodeInboundLinks:
@@ -487,7 +488,7 @@ namespace Steps
                                 while (ownerEnumerator.MoveNext())
                                 {
                                     var seizure = ownerEnumerator.Hyi;
-                                    candidates.Add(seizure.SeizedResource);
+                                    candidates.Add(seizure.SeizedResource());
                                 }
                             }
                             finally
