@@ -100,7 +100,7 @@ namespace Steps
 
         public override ObjectInstance CreateInstance( string name )
         {
-            return new UnBatchInstance( name, Definition );
+            return new UnBatchInstance( name, ModelContext );
         }
 
         #endregion
@@ -156,7 +156,7 @@ namespace Steps
 
         public override ObjectInstance CreateInstance( string name )
         {
-            return new TravelInstance( name, Definition );
+            return new TravelInstance( name, ModelContext );
         }
 
         #endregion

@@ -236,6 +236,12 @@ namespace App.Model
             }
         }
 
+        public PropertyDefinition ControllingProperty
+        {
+            get => SwitchProperty;
+            set => SwitchProperty = value;
+        }
+
         public PropertyDefinition HXa
         {
             get => SwitchProperty;
@@ -300,6 +306,8 @@ namespace App.Model
         }
 
         public void SetSwitchValue(double value) => SetSwitchNumericValue(value);
+
+        public void SetControllingValue(double value) => SetSwitchNumericValue(value);
 
         public void d(double value) => SetSwitchNumericValue(value);
 
