@@ -47,7 +47,7 @@ namespace Targets
             get
             {
                 // For example, level 2 at rate -1 gives -3 after 5 time units, which reads as 0.
-                double value = _value.LevelAt(GetRunSpace().GetTimeSource().GetCurrentTime());
+                double value = Value.LevelAt(GetRunSpace().GetTimeSource().GetCurrentTime());
 
                 if (value < 0)
                     return 0;
@@ -80,11 +80,11 @@ namespace Targets
                 double curTime = GetRunSpace().GetTimeSource().GetCurrentTime();
                 // A negative level is measured from 0 at the current rate: rate 2 crossing 6 gives
                 // 3, not the 5 it would take from -4.
-                if (_value.LevelAt(curTime) < 0)
+                if (Value.LevelAt(curTime) < 0)
                 {
-                    var state = _value;
+                    var state = Value;
                     state.ResetAt(0, curTime);
-                    state.ChangeRate(_value.GetRate(), curTime);
+                    state.ChangeRate(Value.GetRate(), curTime);
                     return state.TimeToCross(crossingValue, crossDirection, RunSpace.GetTimeSource().GetCurrentTime());
                 }
             }
@@ -95,7 +95,7 @@ namespace Targets
         protected override bool AssignParameterCore(int parameterIndex, double parameterValue)
         {
             // Index 0 is the rate; an unchanged rate, or any other index, goes to the base.
-            if (parameterIndex == 0 && parameterValue != _value.GetRate())
+            if (parameterIndex == 0 && parameterValue != Value.GetRate())
             {
                 // The owning entity can veto the change; returning false leaves the level and rate
                 // untouched.
@@ -105,9 +105,9 @@ namespace Targets
                 double curTime = GetRunSpace().GetTimeSource().GetCurrentTime();
                 // Restarting from 0 drops the deficit: level -3 with a new rate of 1 reaches 2
                 // after 2 units, not -1.
-                if (_value.LevelAt(curTime) < 0)
-                    _value.ResetAt(0, curTime);
-                _value.ChangeRate(parameterValue, curTime);
+                if (Value.LevelAt(curTime) < 0)
+                    Value.ResetAt(0, curTime);
+                Value.ChangeRate(parameterValue, curTime);
                 return true;
             }
             return base.AssignParameterCore(parameterIndex, parameterValue);
@@ -160,7 +160,7 @@ namespace Targets
         {
             get
             {
-                double value = _value.LevelAt(GetRunSpace().GetTimeSource().GetCurrentTime());
+                double value = Value.LevelAt(GetRunSpace().GetTimeSource().GetCurrentTime());
 
                 if (value < 0)
                     return 0;
@@ -191,11 +191,11 @@ namespace Targets
 
                 double curTime = GetRunSpace().GetTimeSource().GetCurrentTime();
                 // Measured from 0 at the current rate, as for volume.
-                if (_value.LevelAt(curTime) < 0)
+                if (Value.LevelAt(curTime) < 0)
                 {
-                    var state = _value;
+                    var state = Value;
                     state.ResetAt(0, curTime);
-                    state.ChangeRate(_value.GetRate(), curTime);
+                    state.ChangeRate(Value.GetRate(), curTime);
                     return state.TimeToCross(crossingValue, crossDirection, RunSpace.GetTimeSource().GetCurrentTime());
                 }
             }
@@ -205,7 +205,7 @@ namespace Targets
 
         protected override bool AssignParameterCore(int parameterIndex, double parameterValue)
         {
-            if (parameterIndex == 0 && parameterValue != _value.GetRate())
+            if (parameterIndex == 0 && parameterValue != Value.GetRate())
             {
                 // A vetoed weight rate returns false with the level and rate untouched.
                 if (!GetRunSpace().ValidateWeightRateChange(parameterValue))
@@ -214,9 +214,9 @@ namespace Targets
                 double curTime = GetRunSpace().GetTimeSource().GetCurrentTime();
                 // Reset so the new rate starts from the reported 0, not from the hidden negative
                 // level.
-                if (_value.LevelAt(curTime) < 0)
-                    _value.ResetAt(0, curTime);
-                _value.ChangeRate(parameterValue, curTime);
+                if (Value.LevelAt(curTime) < 0)
+                    Value.ResetAt(0, curTime);
+                Value.ChangeRate(parameterValue, curTime);
                 return true;
             }
             return base.AssignParameterCore(parameterIndex, parameterValue);

@@ -171,6 +171,8 @@ namespace Csv
                 yield return item;
         }
 
+        public static IEnumerable<T> A<T>(T seed, Func<T, T> next, Func<T, bool> condition) => Unfold(seed, next, condition);
+
         /// <summary>
         /// Returns each item followed by, depth first, all the items the selector gives below it.
         /// </summary>

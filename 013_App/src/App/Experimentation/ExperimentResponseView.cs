@@ -288,6 +288,11 @@ namespace App.Experimentation {
 				}
 			}
 		}
+		public Image PlotImage => ChartImage;
+		public bool ShowConfidenceIntervals {
+			get { return ShowConfidenceIntervals2; }
+			set { ShowConfidenceIntervals2 = value; }
+		}
 		public void ZoomIn() {
 			smoreView1.I();
 		}

@@ -26,6 +26,8 @@ namespace App.Support
             return this._definition;
         }
 
+        public ElementDefinitionBase Definition() => GetDefinition();
+
         public void SetDefinition(ElementDefinitionBase definition)
         {
             this._definition = definition;
