@@ -49,6 +49,8 @@ namespace App.Facility
 		{
 			return (VolumeWeightRunSpace)StateRunSpaces[1];
 		}
+		public  VolumeWeightRunSpace Queue() => EntryQueue();
+		public  VolumeWeightRunSpace am() => EntryQueue();
 		public  new QueueState<TransferRequest> ServerQueue()
 		{
 			return (QueueState<TransferRequest>)StateRunSpaces[2];
@@ -180,6 +182,7 @@ namespace App.Facility
 		public  void aS() => GetRunSpaceContext();
 		public  void b( TravelingEntity entity) => BeginEntityTransfer( entity);
 		public  void a( TravelingEntity entity) => ExitStation( entity);
+		public  void A( TravelingEntity entity, TokenRunSpace token) => AcceptEntity( entity, token);
 		private  void SetReservedEntity( TravelingEntity entity)
 		{
 			reservedEntity = entity;
