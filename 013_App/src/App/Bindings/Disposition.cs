@@ -895,6 +895,7 @@ namespace App.Bindings
             transfer.Initialize(token, entity, transferType, associatedObject, flowPolicy, outputFlowStrategy, splitAllocationRule, routingPolicy);
             return transfer;
         }
+        public FlowTransfer2 Acquire(TokenRunSpace token, TravelingEntity entity, TransferToType transferType, object associatedObject, LinkSelector.SelectionCriteria flowPolicy, NodeOutputFlowStrategy outputFlowStrategy, NodeSplitAllocationRule splitAllocationRule, NodeInput routingPolicy) => CreateTransfer(token, entity, transferType, associatedObject, flowPolicy, outputFlowStrategy, splitAllocationRule, routingPolicy);
         public void RecycleTransfer(FlowTransfer2 transfer)
         {
             transfer.Clear();
