@@ -52,6 +52,7 @@ namespace AgentStatistics {
       public void Phase(Int32 value) {
          phase = value;
       }
+      public Int32 b() => Phase();
       public Object State() {
          return state;
       }
@@ -89,6 +90,7 @@ namespace AgentStatistics {
       public void Sequence(UInt64 value) {
          sequence = value;
       }
+      public void A(UInt64 value) => Sequence(value);
       public Int32 HeapIndex() {
          return heapIndex;
       }

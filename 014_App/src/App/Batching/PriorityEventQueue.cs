@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using gK = AgentStatistics.ScheduledItem;
 
 namespace App.Batching
 {
