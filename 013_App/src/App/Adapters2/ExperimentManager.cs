@@ -517,7 +517,7 @@ namespace App.Adapters2
         public bool ReadFromXml(XmlReader reader, LoadContext context, object tag)
         {
             TableLayout scenarioProperties = new TableLayout();
-            if (XmlHelper.ReadElement(reader, "ExperimentDesign", (ElementReadAction)null, (XmlReader r) => scenarioProperties.ReadXml(r)))
+            if (XmlHelper.ReadElement(reader, "ExperimentDesign", (XmlHelper.ElementReadAction)null, (XmlReader r) => scenarioProperties.TryReadXml(r)))
             {
                 _experimentDesign = scenarioProperties;
                 UpdateSelectionPanel();

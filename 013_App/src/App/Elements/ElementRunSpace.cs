@@ -34,6 +34,7 @@ namespace App.Elements
         {
             return this.timeSource;
         }
+        public CalendarCore r() => GetTimeSource();
 
         /// <summary>
         /// Sizes the state and event arrays from the element's current counts, so states or events

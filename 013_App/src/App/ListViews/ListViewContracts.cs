@@ -20,6 +20,7 @@ namespace App.ListViews
 		/// null whatever default an implementation declares.
 		/// </summary>
 		void SelectScenario(ExperimentScenario scenario, string propertyName = null);
+		void SelectGridObject(string gridObjectInstanceName);
 		void SaveDesign(TableLayout state);
 		void LoadDesign(TableLayout state);
 		/// <summary>
