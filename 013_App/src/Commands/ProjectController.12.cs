@@ -806,6 +806,8 @@ namespace Commands
 
 		public void RemoveObjectActivatedHandler(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
 
+		public void AddSelectionChanged(Action<IGridObject> handler) => this.AddCurrentObjectChanged(handler);
+
 		public void RemoveSelectionChanged(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
 
 		public IGridObject GetSelectedGridObject() => this.GetCurrentObject();
