@@ -658,6 +658,13 @@ namespace AgentPopulations
             TryGetLayerLocked(layerName, out locked);
         }
 
+        public void a(string layerName, bool locked)
+        {
+            if (locked ? !lockedLayers.Add(layerName) : !lockedLayers.Remove(layerName))
+                return;
+            NotifyChanged(null, null, true);
+        }
+
         /// <summary>Whether a layer of this name exists (the default layer has none).</summary>
         public bool b(string layerName) => layerNames.Contains(layerName);
 
