@@ -911,7 +911,7 @@ namespace App.Facility
 			{
 				// The element is read as an object first; only if that fails does it go through
 				// the context's file-reference reader.
-				if (AttachedObjectType.A(this.Reader, this.Context, this.Model) != null)
+				if (AttachedObjectType.ReadInstance(this.Reader, this.Context, this.Model) != null)
 				{
 					return true;
 				}
@@ -919,7 +919,7 @@ namespace App.Facility
 			}
 			internal bool ReadObjectOnly(XmlReader reader)
 			{
-				return AttachedObjectType.A(reader, this.Context, this.Model) != null;
+				return AttachedObjectType.ReadInstance(reader, this.Context, this.Model) != null;
 			}
 			internal void ValidateObjects(XmlReader reader)
 			{

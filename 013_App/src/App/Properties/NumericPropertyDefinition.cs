@@ -80,7 +80,7 @@ namespace App.Properties
         }
         public override PropertyGridItem GetGridItemProperties(PropertyDefinitionSet requestingProject)
         {
-            var gridFeel = InfinityInList ? Dorvetec.PropertyGridFeel.numeric : Dorvetec.PropertyGridFeel.edit;
+            var gridFeel = InfinityInList ? Dorvetec.PropertyGridFeel.editlist : Dorvetec.PropertyGridFeel.edit;
             return new PropertyGridItem(Name, CategoryName, DefaultString, null, gridFeel, GetDisplayName(requestingProject), Description,
         new GridPropertyBase<string>(
                     () => DefaultString,
