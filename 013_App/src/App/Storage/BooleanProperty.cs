@@ -172,9 +172,34 @@ namespace App.Storage
 
         public bool GetValue(IRunSpaceContext context, ObjectRunSpace runSpace) => EvaluateBoolean(context, runSpace);
 
+        /// <summary>The compiled value, with no run to resolve a reference in (as GetIntegerValue).</summary>
+        public bool bK() => GetIntegerValue();
+
         #endregion
 
         #region Private Methods
+        /// <summary>
+        /// The value as specified in the model (the displayed value).
+        /// </summary>
+        private string SpecificValue
+        {
+            get { return DisplayValue; }
+            set { DisplayValue = value; }
+        }
+        /// <summary>
+        /// The value this property takes under the given definitions when none is specified.
+        /// </summary>
+        private string ContextSpecificValue(PropertyDefinitionSet iiUserElement)
+        {
+            return GetDefaultValue(iiUserElement);
+        }
+        /// <summary>
+        /// Whether the text names a property of the kind T, which the value then refers to.
+        /// </summary>
+        private bool IsPropertyReference<T>(string iiText, PropertyInstance.PropertyFlags iiFlags)
+        {
+            return A<T>(iiText, iiFlags);
+        }
         /// <summary>
         /// Routine for when the property grid's value is read.
         /// </summary>
