@@ -120,6 +120,16 @@ namespace App.Properties
             A("DataType", null);
         }
 
+        /// <summary>This definition's position in its set, at which a row holds its property.</summary>
+        public int PropertyIndex => Index;
+
+        /// <summary>The switch property's value, as text, under which this property applies.</summary>
+        public string SwitchStringValue
+        {
+            get => SwitchValues;
+            set => SwitchValues = value;
+        }
+
         [System.Reflection.Obfuscation(Exclude = true)]
         public string DisplayFormat
         {
