@@ -143,7 +143,7 @@ namespace App.Properties
                 {
                     displayFormat = value;
                     A("DisplayFormat", null);
-                    HXc?.NotifyPropertyDefinitionDisplayFormatChanged(this);
+                    Owner?.Owner?.NotifyPropertyDefinitionDisplayFormatChanged(this);
                 }
             }
         }

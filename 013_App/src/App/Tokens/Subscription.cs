@@ -15,6 +15,8 @@ namespace App.Tokens
 
         public readonly EventHandler<ElementEventArgs> bsJ;
 
+        public TokenRunSpace Token => bsi;
+
         public Subscription(TokenRunSpace token, EventHandler<ElementEventArgs> handler)
         {
             bsi = token;
