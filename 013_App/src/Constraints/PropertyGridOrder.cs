@@ -103,6 +103,8 @@ namespace Constraints
         {
             return tableSource;
         }
+
+        public TableSource GetTableSource() => GetMode();
         //////////////////////////////////////////////////////////////////////////
         private void SetTableSource(TableSource value)
         {
@@ -113,6 +115,8 @@ namespace Constraints
         {
             return index;
         }
+
+        public int GetFence() => GetIndex();
         //////////////////////////////////////////////////////////////////////////
         private void SetIndex(int value)
         {
