@@ -80,7 +80,7 @@ namespace App.Properties
         }
         public override PropertyGridItem GetGridItemProperties(PropertyDefinitionSet requestingProject)
         {
-            var gridFeel = InfinityInList ? Dorvetec.PropertyGridFeel.numeric : Dorvetec.PropertyGridFeel.edit;
+            var gridFeel = InfinityInList ? Dorvetec.PropertyGridFeel.editlist : Dorvetec.PropertyGridFeel.edit;
             return new PropertyGridItem(Name, CategoryName, DefaultString, null, gridFeel, GetDisplayName(requestingProject), Description,
         new GridPropertyBase<string>(
                     () => DefaultString,
@@ -120,6 +120,16 @@ namespace App.Properties
             A("DataType", null);
         }
 
+        /// <summary>This definition's position in its set, at which a row holds its property.</summary>
+        public int PropertyIndex => Index;
+
+        /// <summary>The switch property's value, as text, under which this property applies.</summary>
+        public string SwitchStringValue
+        {
+            get => SwitchValues;
+            set => SwitchValues = value;
+        }
+
         [System.Reflection.Obfuscation(Exclude = true)]
         public string DisplayFormat
         {
@@ -133,7 +143,7 @@ namespace App.Properties
                 {
                     displayFormat = value;
                     A("DisplayFormat", null);
-                    HXc?.NotifyPropertyDefinitionDisplayFormatChanged(this);
+                    Owner?.Owner?.NotifyPropertyDefinitionDisplayFormatChanged(this);
                 }
             }
         }
