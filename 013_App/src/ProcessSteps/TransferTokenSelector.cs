@@ -13,6 +13,7 @@ using App.Facility;
 using App.Model;
 using App.Properties;
 using ExpressionProperty = App.Storage.ExpressionProperty;
+using ListProperty = App.Definitions.ListProperty;
 using App.Storage;
 using App.Tokens;
 using App.Transporters;

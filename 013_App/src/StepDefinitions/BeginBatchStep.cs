@@ -186,7 +186,7 @@ namespace StepDefinitions
         }
         private void OnDelayElapsed(AgentStatistics.ScheduledItem item)
         {
-            App.Tokens.TokenRunSpace token = item.State as App.Tokens.TokenRunSpace;
+            App.Tokens.TokenRunSpace token = item.State() as App.Tokens.TokenRunSpace;
             // Detach the item from the token before completing, pairing with the token.A call in
             // Execute.
             token.a(item);

@@ -223,9 +223,9 @@ namespace StepDefinitions
                         string format = AddInContexts.ResourceStrings.aqP();
                         string message = string.Format(format,
                             ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(delay, (UnitType)1).ToString(),
-                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime, (UnitType)1).ToString(),
+                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime(), (UnitType)1).ToString(),
                             ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1),
-                            item.DelayCurve.BaseDelay.ToString());
+                            item.DelayCurve().BaseDelay().ToString());
                         token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
                     }
                     token.GetTimeSource().A(item);
@@ -256,7 +256,7 @@ namespace StepDefinitions
             // The snapshot field names do not match their contents. Entity holds the token,
             // FromOperation the resource, Resource the changeover logic, and ToOperation the
             // entity.
-            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State;
+            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State();
             App.Tokens.TokenRunSpace token = snapshot.Entity;
             double result = (double)this.DelayMultiplierProperty.F(token, token.ParentObjectRunSpace2);
             if (result < 0.0)
@@ -271,7 +271,7 @@ namespace StepDefinitions
         /// </summary>
         private void OnInterrupted(AgentStatistics.ScheduledItem item)
         {
-            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State;
+            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State();
             App.Tokens.TokenRunSpace token = snapshot.Entity;
             App.Facility.ObjectRunSpace resource = snapshot.FromOperation;
             App.Inventory.ConstraintLogicRunSpace changeoverLogic = snapshot.Resource;
@@ -283,7 +283,7 @@ namespace StepDefinitions
             item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, elapsed));
             if (token.TraceFlag)
             {
-                string message = string.Format(AddInContexts.ResourceStrings.aqR(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime, (UnitType)1).ToString(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1));
+                string message = string.Format(AddInContexts.ResourceStrings.aqR(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime(), (UnitType)1).ToString(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1));
                 token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
             }
         }
@@ -293,7 +293,7 @@ namespace StepDefinitions
         /// </summary>
         private void OnResumed(AgentStatistics.ScheduledItem item)
         {
-            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State;
+            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State();
             App.Tokens.TokenRunSpace token = snapshot.Entity;
             App.Facility.ObjectRunSpace resource = snapshot.FromOperation;
             App.Inventory.ConstraintLogicRunSpace changeoverLogic = snapshot.Resource;
@@ -303,19 +303,19 @@ namespace StepDefinitions
             item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, value));
             if (token.TraceFlag)
             {
-                double remaining = item.DueTime - token.GetTimeSource().d();
+                double remaining = item.DueTime() - token.GetTimeSource().d();
                 string format = AddInContexts.ResourceStrings.aqQ();
                 string message = string.Format(format,
                     ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(remaining, (UnitType)1).ToString(),
-                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime, (UnitType)1).ToString(),
+                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime(), (UnitType)1).ToString(),
                     ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1),
-                    item.DelayCurve.BaseDelay.ToString());
+                    item.DelayCurve().BaseDelay().ToString());
                 token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
             }
         }
         private void OnDelayFinished(AgentStatistics.ScheduledItem item)
         {
-            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State;
+            Constraints.ChangeoverSnapshot snapshot = (Constraints.ChangeoverSnapshot)item.State();
             App.Tokens.TokenRunSpace token = snapshot.Entity;
             App.Facility.ObjectRunSpace resource = snapshot.FromOperation;
             App.Inventory.ConstraintLogicRunSpace changeoverLogic = snapshot.Resource;

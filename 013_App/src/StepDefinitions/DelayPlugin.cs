@@ -197,7 +197,7 @@ namespace StepDefinitions
                 {
                     if (token.TraceFlag)
                     {
-                        string messageReturnDelay = string.Format(ResourceStrings.TraceDelayScheduled, token.GetRunSpaceContext().FormatTimeValue(delay, UnitType.Time), token.GetRunSpaceContext().FormatTimeValue(data.DueTime, UnitType.Time), token.GetRunSpaceContext().GetDisplayString(UnitType.Time), data.DelayCurve.BaseDelay);
+                        string messageReturnDelay = string.Format(ResourceStrings.TraceDelayScheduled, token.GetRunSpaceContext().FormatTimeValue(delay, UnitType.Time), token.GetRunSpaceContext().FormatTimeValue(data.DueTime(), UnitType.Time), token.GetRunSpaceContext().GetDisplayString(UnitType.Time), data.DelayCurve().BaseDelay());
                         token.traceMethod(token, ExperimentPhase.Member0, messageReturnDelay);
                     }
 
@@ -273,7 +273,7 @@ namespace StepDefinitions
         {
             // Despite its name, this returns the current multiplier. It is called through the
             // DelayCurve, so the multiplier is evaluated again whenever the curve asks for it.
-            if (dataDorvetecActivity.State is TokenRunSpace token)
+            if (dataDorvetecActivity.State() is TokenRunSpace token)
             {
                 return GetDelayMultiplier(token);
             }
@@ -303,11 +303,11 @@ namespace StepDefinitions
         /// </summary>
         private void BeginInterrupt(ScheduledItem dataDorvetecActivity)
         {
-            if (dataDorvetecActivity.State is TokenRunSpace token)
+            if (dataDorvetecActivity.State() is TokenRunSpace token)
             {
                 if (token.TraceFlag)
                 {
-                    string messageEnd = string.Format(ResourceStrings.TraceDelayEnding, token.GetRunSpaceContext().FormatTimeValue(dataDorvetecActivity.DueTime, UnitType.Time), token.GetRunSpaceContext().GetDisplayString(UnitType.Time));
+                    string messageEnd = string.Format(ResourceStrings.TraceDelayEnding, token.GetRunSpaceContext().FormatTimeValue(dataDorvetecActivity.DueTime(), UnitType.Time), token.GetRunSpaceContext().GetDisplayString(UnitType.Time));
                     token.traceMethod(token, ExperimentPhase.Member0, messageEnd);
                 }
             }
@@ -319,16 +319,16 @@ namespace StepDefinitions
         /// </summary>
         private void EndInterrupt(ScheduledItem dataDorvetecActivity)
         {
-            if (dataDorvetecActivity.State is TokenRunSpace token)
+            if (dataDorvetecActivity.State() is TokenRunSpace token)
             {
                 if (token.TraceFlag)
                 {
                     string messageInfo = ResourceStrings.TraceDelayResumed;
                     Object[] arr4 = new Object[4];
-                    arr4[0] = token.GetRunSpaceContext().FormatTimeValue(dataDorvetecActivity.DueTime - token.GetTimeSource().GetCurrentTime(), UnitType.Time);
-                    arr4[1] = token.GetRunSpaceContext().FormatTimeValue(dataDorvetecActivity.DueTime, UnitType.Time);
+                    arr4[0] = token.GetRunSpaceContext().FormatTimeValue(dataDorvetecActivity.DueTime() - token.GetTimeSource().GetCurrentTime(), UnitType.Time);
+                    arr4[1] = token.GetRunSpaceContext().FormatTimeValue(dataDorvetecActivity.DueTime(), UnitType.Time);
                     arr4[2] = token.GetRunSpaceContext().GetDisplayString(UnitType.Time);
-                    arr4[3] = dataDorvetecActivity.DelayCurve.BaseDelay;
+                    arr4[3] = dataDorvetecActivity.DelayCurve().BaseDelay();
                     string messageInfo2 = string.Format(messageInfo, arr4);
                     token.traceMethod(token, ExperimentPhase.Member0, messageInfo2);
                 }

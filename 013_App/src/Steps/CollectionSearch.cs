@@ -983,6 +983,21 @@ namespace Steps
             return copy;
         }
 
+        /// <summary>False when the collection to search could not be resolved: the step then searches nothing and applies no results.</summary>
+        public bool Perform() => IsCollectionResolved;
+
+        /// <summary>Runs the search and writes the found index, count and value states (Execute).</summary>
+        public void ApplyResults() => Execute();
+
+        /// <summary>The number of matches kept, one token per match.</summary>
+        public int GetTokenCount() => MatchCount;
+
+        /// <summary>A new token for the match at the given position (CreateMatchToken).</summary>
+        public TokenRunSpace GetToken(int position) => CreateMatchToken(position);
+
+        /// <summary>The name of the match at the given position, as the trace shows it.</summary>
+        public string GetItemDescription(int position) => GetMatchName(position);
+
         public string GetMatchName(int position)
         {
             return MatchName(matches[position]);

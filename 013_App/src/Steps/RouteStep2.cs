@@ -95,7 +95,7 @@ namespace Steps
             }
 
             // The null check covers routers that have no blocking wait to resume.
-            router.Blocking?.Resume();
+            router.Blocking()?.Resume();
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using App.Model;
 using App.Properties;
 using ObjectReferenceProperty = App.Elements.ObjectReferenceProperty;
 using ExpressionProperty = App.Storage.ExpressionProperty;
+using ListProperty = App.Definitions.ListProperty;
 using App.Storage;
 using App.Tables;
 using App.Tokens;

@@ -33,14 +33,14 @@ namespace Steps
                 // Removes the head of the list. The next free request is read before the link is
                 // cleared, so that the rest of the list is kept.
                 request = this.freeRequests;
-                this.freeRequests = request.D();
+                this.freeRequests = request.NextInPool;
                 // Clears the link so the request leaves the pool without a reference to the other
                 // free requests.
-                request.A(null);
+                request.NextInPool = null;
             }
             // Every argument is written again here, so a reused request carries nothing over from
             // the seize it served last time.
-            request.A(token, enumValue1, enumValue2, expression1, expression2, state1, expression3, expression4, expression5, state2, state3, flag, entityType, objectName, viewBinding, enumValue3, objectReference1, state4, cellReference, enumValue4, enumValue5, documentView, list, nodeName, objectReference2, enumValue6, objectReference3);
+            request.Initialize(token, enumValue1, enumValue2, expression1, expression2, state1, expression3, expression4, expression5, state2, state3, flag, entityType, objectName, viewBinding, enumValue3, objectReference1, state4, cellReference, enumValue4, enumValue5, documentView, list, nodeName, objectReference2, enumValue6, objectReference3);
             return request;
         }
         /// <summary>
@@ -49,10 +49,10 @@ namespace Steps
         /// </summary>
         public void Release(CollectionSearch request)
         {
-            request.d();
+            request.Reset();
             // Pushes the request onto the head of the list. It is linked to the current head
             // before the head is moved, so no free request is lost.
-            request.A(this.freeRequests);
+            request.NextInPool = this.freeRequests;
             this.freeRequests = request;
         }
     }

@@ -97,7 +97,7 @@ namespace App.Expressions2
 					while (this.items.MoveNext())
 					{
 						ScheduledItem candidate = this.items.Current;
-						TokenRunSpace token = candidate.State as TokenRunSpace;
+						TokenRunSpace token = candidate.State() as TokenRunSpace;
 						// A candidate is offered only if its state is a token whose host is
 						// interruptible, and that token is traced and not cancelled. Tokens
 						// cancelled by an earlier interrupt in the same pass drop out, so a
@@ -292,7 +292,7 @@ namespace App.Expressions2
 			{
 				return;
 			}
-			TokenRunSpace token = interruptionContext.GetObjectInstance.State as TokenRunSpace;
+			TokenRunSpace token = interruptionContext.GetObjectInstance.State() as TokenRunSpace;
 			if (token == null)
 			{
 				return;
@@ -306,11 +306,11 @@ namespace App.Expressions2
 			// For example, a due time of 12 at time 10 leaves 2.
 			if (token.IsActive() || token.aO().IsRoot())
 			{
-				remaining = interruptionContext.GetObjectInstance.DueTime;
+				remaining = interruptionContext.GetObjectInstance.DueTime();
 			}
 			else
 			{
-				remaining = interruptionContext.GetObjectInstance.DueTime - this.ProcessElement.GetTimeSource().d();
+				remaining = interruptionContext.GetObjectInstance.DueTime() - this.ProcessElement.GetTimeSource().d();
 			}
 			// Overdue items are clamped to a delay of zero rather than a negative one.
 			if (remaining < 0.0)
@@ -394,7 +394,7 @@ namespace App.Expressions2
 		internal void Initialize(ScheduledItem candidate, double delay, Dorvetec.DorvetecEnums.InterruptedProcessAction interruptAction)
 		{
 			this.candidate = candidate;
-			this.processElement = (this.candidate.State as TokenRunSpace);
+			this.processElement = (this.candidate.State() as TokenRunSpace);
 			this.delay = delay;
 			this.interruptAction = interruptAction;
 		}

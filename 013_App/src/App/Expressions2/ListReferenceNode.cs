@@ -24,7 +24,10 @@ namespace App.Expressions2
 			return ListValueChanged;
 		}
 
-		public ListReferenceNode(App.Properties.PropertyContext context, App.Elements.ElementRunSpace connector) : base(context, connector)
+		/// <summary>The list reference the state holds (the converter's value).</summary>
+		private ListReference2 StoredValue { get => Value; set => Value = value; }
+
+		public ListReferenceNode(App.Model.StateValueProperty context, App.Elements.ElementRunSpace connector) : base(context, connector)
 		{
 		}
 

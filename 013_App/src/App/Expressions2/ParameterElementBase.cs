@@ -24,7 +24,7 @@ namespace App.Expressions2
 		/// </summary>
 		protected virtual bool AssignParameterCore(int index, double unit)
 		{
-			if (GetStateValueProperty() != null && ((ParameterListPropertyDefinitionBase) GetStateValueProperty().Element).ParameterIsReadOnly(index))
+			if (GetElementState() != null && ((ParameterListPropertyDefinitionBase) GetElementState().Element).ParameterIsReadOnly(index))
 			{
 				return false;
 			}
@@ -35,8 +35,8 @@ namespace App.Expressions2
 			{
 				// The converter builds a new instance from the old one; the old one is replaced
 				// rather than changed in place.
-				INSTANCE instance = GetConverter().FromExpressionResult(_baseRunSpace, (ExpressionValue) unit, index, this);
-				_baseRunSpace = instance;
+				INSTANCE instance = GetHelper().FromExpressionResult(Value, (ExpressionValue) unit, index, this);
+				Value = instance;
 				return true;
 			}
 			return false;
@@ -53,7 +53,7 @@ namespace App.Expressions2
 
 		public override ExpressionValue GetParameter(int index)
 		{
-			return GetConverter().ToExpressionResult(_baseRunSpace, index, this);
+			return GetHelper().ToExpressionResult(Value, index, this);
 		}
 
 		public override void SetParameter(int index, ExpressionValue unit)
@@ -71,7 +71,7 @@ namespace App.Expressions2
 
 		public override string FormattedParameterValue(IUnitContext view, int index)
 		{
-			return GetConverter().FormattedValue(view, _baseRunSpace, index, this);
+			return GetHelper().FormattedValue(view, Value, index, this);
 		}
 	}
 }
