@@ -235,7 +235,7 @@ namespace AgentModel
                     // raised once before the loop, not once per record.
                     while (SeizeRecordsView.Count > 0)
                     {
-                        ReleaseUnits(SeizeRecordsView[0].GetResource(), SeizeRecordsView[0].GetUnits(), SeizeRecordsView[0].GetReleaseOptions());
+                        ReleaseUnits(SeizeRecordsView[0].TargetResource(), SeizeRecordsView[0].Units(), SeizeRecordsView[0].State());
                     }
                 }
             }

@@ -236,7 +236,7 @@ namespace AgentModel
                     // A nested object whose model differs from the runner's model gets a message
                     // saying the break happened in another model.
                     if (((ElementRunSpace)thisToken).GetRunSpaceContext().GetModelObject().IsNested &&
-                        ((ElementRunSpace)thisToken).GetRunSpaceContext().GetModelObject().Model != breakpoint.Manager.GetRunner().Model)
+                        ((ElementRunSpace)thisToken).GetRunSpaceContext().GetModelObject().Model != breakpoint.Manager.GetBreakpointState().Model)
                     {
                         breakpointMessage = string.Format(ResourceStrings.TraceBreakpointActivatedInOtherModel, InstanceName);
                     }
@@ -273,7 +273,7 @@ namespace AgentModel
         {
             // Detached before execution so the token no longer holds a finished item while it runs
             // on.
-            ExecutionState state = (ExecutionState)item.State;
+            ExecutionState state = (ExecutionState)item.State();
             state.Token.DetachScheduledItem(item);
             // The scope around Execute keeps this same breakpoint from firing again for the
             // resuming token.

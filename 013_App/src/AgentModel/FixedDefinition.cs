@@ -142,6 +142,10 @@ namespace AgentModel
         {
             return CreateForContext(AppContext);
         }
+
+        /// <summary>The model context the breakpoints of the definition's objects belong to, as a step's take its process's.</summary>
+        public ModelContext BreakpointManager => HXo;
+
         public static FixedDefinition CreateForContext(ModelContext context)
         {
             return new FixedDefinition(null, context);

@@ -157,7 +157,7 @@ namespace App.Expressions2
         /// </summary>
         private static void ApplyToRow(TableRow row, List<StringReplacementChange> replacements)
         {
-            using (List<PropertyInstance>.Enumerator enumerator = row.BY())
+            using (IEnumerator<PropertyInstance> enumerator = row.BY().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

@@ -289,6 +289,9 @@ namespace App.Model
             set => RequiredValueSwitchNumericProperty = value;
         }
 
+        /// <summary>The number of the RequiredPropertyInfo property at which this one is required (its condition value), as step initializers set it.</summary>
+        public double Priority { get => RequiredValueSwitchNumericConditionValue; set => SetRequiredValueSwitchNumericConditionValue(value); }
+
         public string RequiredValues
         {
             get => RequiredValueSwitchNumericConditionText;
