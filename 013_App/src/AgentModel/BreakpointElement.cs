@@ -235,7 +235,7 @@ namespace AgentModel
 
                     // A nested object whose model differs from the runner's model gets a message
                     // saying the break happened in another model.
-                    if (((ElementRunSpace)thisToken).GetRunSpaceContext().GetModelObject().IsNested &&
+                    if (((ElementRunSpace)thisToken).GetRunSpaceContext().GetModelObject().IsNested() &&
                         ((ElementRunSpace)thisToken).GetRunSpaceContext().GetModelObject().Model != breakpoint.Manager.GetBreakpointState().Model)
                     {
                         breakpointMessage = string.Format(ResourceStrings.TraceBreakpointActivatedInOtherModel, InstanceName);

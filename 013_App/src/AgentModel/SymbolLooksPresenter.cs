@@ -270,7 +270,7 @@ namespace AgentModel
 				if (_host != null && _host.GetEditor() != null)
 				{
 					// The editor is told about an appearance change so the view redraws.
-					_host.NotifyObjectChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ObjectChangeKind.Appearance, true);
+					_host.NotifyChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ObjectChangeKind.Appearance, true);
 				}
 			}
 
@@ -283,7 +283,7 @@ namespace AgentModel
 				_look.SetMaterial(address);
 				if (_host != null && _host.GetEditor() != null)
 				{
-					_host.NotifyObjectChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ObjectChangeKind.Appearance, true);
+					_host.NotifyChanged((IDisplayContainer)_host.GetEditor(), ChangeKind.ObjectChangeKind.Appearance, true);
 				}
 			}
 

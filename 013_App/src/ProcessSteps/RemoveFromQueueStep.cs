@@ -296,9 +296,9 @@ namespace ProcessSteps
                     }
 
                     // A new token is created for the removed object only when something was
-                    // removed and this flag is set; it carries the original token's link, time
+                    // removed and the alternate exit is connected; it carries the original token's link, time
                     // step, active resource and table rows.
-                    if (removed != null && DebugFlags.bI())
+                    if (removed != null && AlternateExit.bI())
                     {
                         RemoveTokenWaitAction waitAction = (RemoveTokenWaitAction)TokenWaitActionProperty.GetEnumValue(execution, execution.ParentObjectRunSpace2);
                         TokenRunSpace token = execution.aO().A(execution, this, removed, execution.ParentLink, execution.GetValidTimeStep(), execution.ActiveResource, execution.TableRows);
@@ -311,16 +311,16 @@ namespace ProcessSteps
                                     execution.traceMethod(execution, ExperimentPhase.Member0, message);
                                 }
 
-                                DebugFlags.A(token);
+                                AlternateExit.A(token);
                                 break;
                             case RemoveTokenWaitAction.NoWait:
-                                DebugFlags.A(token, true);
+                                AlternateExit.A(token, true);
                                 break;
                             // Before the new token is ended it is subscribed, so the kill of its
                             // object raises the event.
                             case RemoveTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
                                 execution.Subscribe(token, null);
-                                DebugFlags.A(token, true);
+                                AlternateExit.A(token, true);
                                 break;
                         }
                     }

@@ -306,12 +306,12 @@ namespace ProcessSteps
                 StateVariableAssigner.Assign(token, new ResolvedSlot<StateReference>(SaveStockQuantReferenceProperty), state, (ExpressionValue)(ElementRunSpace)quant);
             }
 
-            if (DebugFlags.bI())
+            if (AlternateExit.bI())
             {
                 // The new token takes the given token's parent link, parent, time step, resource
                 // and table rows, so any state it changes belongs to the same context.
                 TokenRunSpace next = token.aO().A(token, this, token.ParentLink, token.Parent, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
-                DebugFlags.A(next, true);
+                AlternateExit.A(next, true);
             }
         }
 

@@ -95,7 +95,7 @@ namespace Steps
     {
         public StartOperationStep(ModelContext logicRepository) : base("StartOperation", logicRepository, null)
         {
-            AddResultType(ResourceStrings.StartOperationStepDescription());
+            SetDescription(ResourceStrings.StartOperationStepDescription());
             var stepRefOperationNameBehavior = new ElementReferenceProperty("OperationName", typeof(SeizeElement));
             stepRefOperationNameBehavior.DisplayName = ResourceStrings.OperationNameDisplayName();
             stepRefOperationNameBehavior.Description = ResourceStrings.OperationNameDescription();
@@ -109,7 +109,7 @@ namespace Steps
 
         public override ObjectInstance CreateInstance(string instanceName)
         {
-            return new StartOperationInstance(instanceName, LogicDefinitionRepository);
+            return new StartOperationInstance(instanceName, Context);
         }
     }
 
@@ -179,7 +179,7 @@ namespace Steps
     {
         public StartTasksStep(ModelContext logicRepository) : base("StartTasks", logicRepository, null)
         {
-            AddResultType(ResourceStrings.StartTasksStepDescription());
+            SetDescription(ResourceStrings.StartTasksStepDescription());
             var stepRefTaskSeqBehavior = new ElementReferenceProperty("TaskSequenceName", typeof(TaskSequenceElement))
             {
                 DisplayName = ResourceStrings.TaskSequenceNameDisplayName(),
@@ -231,7 +231,7 @@ namespace Steps
 
         public override ObjectInstance CreateInstance(string instanceName)
         {
-            return new StartTasksInstance(instanceName, LogicDefinitionRepository);
+            return new StartTasksInstance(instanceName, Context);
         }
     }
 

@@ -28,6 +28,6 @@ namespace Steps
             PropertyDefinitions.Add(conditionruneProp);
         }
 
-        public override ObjectInstance CreateInstance(string name) => new ScanStepInstance(name, Kernel);
+        public override ObjectInstance CreateInstance(string name) => new ScanStepInstance(name, Context);
     }
 }

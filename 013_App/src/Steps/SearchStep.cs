@@ -260,6 +260,6 @@ namespace Steps
         /// <summary>
         /// Each placed Search step is run by a SearchObjectsStep instance.
         /// </summary>
-        public override ObjectInstance CreateInstance(string name) => new SearchObjectsStep(name, Kernel);
+        public override ObjectInstance CreateInstance(string name) => new SearchObjectsStep(name, Context);
     }
 }

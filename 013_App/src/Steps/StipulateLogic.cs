@@ -23,7 +23,7 @@ namespace Steps
     {
         public StipulateStep(ModelContext logicRepository) : base("Stipulate", logicRepository, null)
         {
-            AddResultType(ResourceStrings.StipulateStepDescription());
+            SetDescription(ResourceStrings.StipulateStepDescription());
             var stipulationTypeNameBehavior = new EnumPropertyDefinition("StipulationType", typeof(Dorvetec.DorvetecEnums.StipulationType))
             {
                 DisplayName = ResourceStrings.StipulationTypeDisplayName(),
@@ -155,7 +155,7 @@ namespace Steps
 
         public override ObjectInstance CreateInstance(string instanceName)
         {
-            return new StipulateInstance(instanceName, LogicDefinitionRepository);
+            return new StipulateInstance(instanceName, Context);
         }
     }
 
