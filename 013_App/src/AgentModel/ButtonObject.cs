@@ -506,8 +506,8 @@ namespace AgentModel
                 // Position and size are divided by the parent scale because the parent transform
                 // multiplies them back. With scale (2,2,2), a point at (4,0,6) is placed at
                 // (2,0,3), and a width of 4 becomes 2.
-                button.MoveTo((owner.ak() + displayOffset) / scale);
-                button.SetParameters(owner.aL() / scale.x, owner.aY() / scale.z, owner.Rotation, owner.GetText(), owner.GetTextScale());
+                button.MoveTo((owner.Position + displayOffset) / scale);
+                button.SetParameters(owner.GetWidth() / scale.x, owner.GetLength() / scale.z, owner.Rotation, owner.GetText(), owner.GetTextScale());
             }
 
             public void DestroyGraphics(IDisplayTransform parent)

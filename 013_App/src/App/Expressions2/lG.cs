@@ -475,7 +475,7 @@ namespace App.Expressions2
 		{
 			// The stored value is replaced by the expression result; the current value is not
 			// used.
-			return result.h();
+			return result.GetList();
 		}
 
 		public ExpressionValue ToExpressionResult(ListReference2 value, int index, StateRunSpace runSpace)
@@ -613,7 +613,7 @@ namespace App.Expressions2
 			{
 				// An index of -1 stands for the whole element, so the handler tracking runs before
 				// the base class stores the value.
-				this.SetValue(arrayIndex.Index, value.h());
+				this.SetValue(arrayIndex.Index, value.GetList());
 			}
 			base.SetValueAt(arrayIndex, index, value);
 		}
@@ -622,7 +622,7 @@ namespace App.Expressions2
 		{
 			if (index == -1)
 			{
-				this.SetValue(arrayIndex.Index, value.h());
+				this.SetValue(arrayIndex.Index, value.GetList());
 			}
 			base.SetValueWithoutRunSpaceNotificationsAt(arrayIndex, index, value);
 		}

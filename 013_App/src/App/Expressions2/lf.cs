@@ -51,6 +51,15 @@ namespace App.Expressions2
 		/// <summary>The rows making up the list, or null for all rows.</summary>
 		public int[] C() => this.rowIndices;
 
+		/// <summary>The list's name: its column's name.</summary>
+		public string c() => this.property?.Name ?? this.state?.Name;
+
+		/// <summary>The list's display name: its column's display name.</summary>
+		public string D() => this.property?.DisplayName ?? this.state?.DisplayName;
+
+		/// <summary>The list's documentation: its column's description.</summary>
+		public string d() => this.property?.Description ?? this.state?.Description;
+
 		public bool Equals(lf other)
 		{
 			if (other is null)
