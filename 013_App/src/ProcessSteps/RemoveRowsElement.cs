@@ -68,6 +68,6 @@ internal class RemoveRowsElement : TypedStep<RemoveRowsElement>
 	/// </summary>
 	public override ObjectInstance CreateInstance(string modelID)
 	{
-		return new RemoveRowsLogic(modelID, StepDefinition);
+		return new RemoveRowsLogic(modelID, Context);
 	}
 }

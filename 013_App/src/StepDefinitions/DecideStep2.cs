@@ -96,7 +96,7 @@ namespace StepDefinitions
                 if (stream < 0)
                     ErrorReporter.Report(token, RandomNumberStreamProperty, string.Format(ResourceStrings.NegativeRandomNumberStream, stream.ToString()));
 
-                randomNumber = token.GetRunSpaceContext().GetRandomNumberSet().GetStream(stream).NextUniform(0d, 1d, token.GetRunSpaceContext().GetStreamInitializer());
+                randomNumber = token.GetRunSpaceContext().GetRandomNumberSet().GetStream(stream).Uniform(0d, 1d, token.GetRunSpaceContext().GetStreamInitializer());
 
                 // The value > 0 test keeps a probability of 0 from ever taking the true exit, even
                 // when the draw itself comes out as 0. With a probability of 0.3 and a draw of
