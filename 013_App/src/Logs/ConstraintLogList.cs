@@ -193,7 +193,7 @@ namespace Logs
 				// showing a partial value.
 				if (rec != null && rec.HasEnded)
 				{
-					return rec.GetDurationInUnits(this.CPU);
+					return rec.GetDurationInUnits(this.unitContext);
 				}
 
 				return null;

@@ -617,7 +617,7 @@ namespace Logs
                 var o = obs as StateRecord;
                 if (o != null && o.HasEndTime)
                 {
-                    return o.GetDurationIn(UnitContext);
+                    return o.GetDurationIn(unitContext);
                 }
                 return null;
             }

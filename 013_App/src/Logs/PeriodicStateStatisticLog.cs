@@ -259,7 +259,7 @@ namespace Logs
                 if (record != null && record.HasEndTime)
                 {
                     // Duration is shown only for closed periods; open ones stay blank.
-                    return record.GetDuration(CPU);
+                    return record.GetDuration(unitContext);
                 }
                 return null;
             }

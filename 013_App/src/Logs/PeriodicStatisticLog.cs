@@ -245,7 +245,7 @@ namespace Logs {
                 PeriodicStatisticRecord record = component as PeriodicStatisticRecord;
                 // Returns an empty cell for an open period, because its duration to
                 // DateTime.MaxValue has no meaning.
-                return (record != null && record.HasEndTime) ? record.GetDuration(base.CPU) : (object)null;
+                return (record != null && record.HasEndTime) ? record.GetDuration(base.unitContext) : (object)null;
             }
         }
 

@@ -273,7 +273,7 @@ namespace Logs
                 PeriodicTallyRecord? record = component as PeriodicTallyRecord;
                 if (record != null && record.HasEndTime)
                 {
-                    return record.GetDurationIn(CPU);
+                    return record.GetDurationIn(unitContext);
                 }
                 return null;
             }

@@ -369,7 +369,7 @@ namespace Logs
                 var record = component as TaskRecord;
                 // The duration is shown only for records that have ended; open records show an
                 // empty cell.
-                return record != null && record.HasEnded ? record.GetDuration(UnitContext) : null;
+                return record != null && record.HasEnded ? record.GetDuration(unitContext) : null;
             }
         }
     }

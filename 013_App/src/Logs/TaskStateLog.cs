@@ -50,7 +50,7 @@ namespace Logs
 				// Duration stays empty until the record has an end time.
 				if (component is TaskStateRecord { HasEndTime: true } record)
 				{
-					return record.GetDurationHours(CPU);
+					return record.GetDurationHours(unitContext);
 				}
 
 				return null;
@@ -88,6 +88,14 @@ namespace Logs
 			return taskStateLogbook;
 		}
 
+		internal ExperimentRunner GetOwner() => GetLogbook();
+
+		/// <summary>
+		/// The time the records' offsets are measured from: the run's start time, taken again each
+		/// time the model is replaced.
+		/// </summary>
+		internal DateTime GetLastChangeTime() => startTime;
+
 		private void LogExpressionListChanged(object sender, ListChangedEventArgs e)
 		{
 			// Only edits to an existing expression are handled here; inserts and removals arrive
@@ -100,7 +108,7 @@ namespace Logs
 			ProcessCollection logColulmnExpression = taskStateLogbook.aY().GetCatalog()[e.OldIndex];
 			foreach (var record in this)
 			{
-				record.ExpressionValues.A(logColulmnExpression, e.PropertyDescriptor?.Name);
+				record.ExpressionValues.RemoveMatching(logColulmnExpression, e.PropertyDescriptor?.Name);
 			}
 			// PropertyDescriptorChanged lets bound grids rebuild the column for the changed
 			// expression.
@@ -111,7 +119,7 @@ namespace Logs
 		{
 			// The values saved during removal are put back when the expression is inserted again,
 			// so moving a column keeps each row's value.
-			LogExpressionBase.RestoreRowValues(eventArgs.SecondaryValue, this, (record, propertyArg) => record.ExpressionValues.A(eventArgs.Item, propertyArg));
+			LogExpressionBase.RestoreRowValues(eventArgs.SecondaryValue, this, (record, propertyArg) => record.ExpressionValues.SetResultFromObject(eventArgs.Item, propertyArg));
 			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(eventArgs.Item, taskStateLogbook)));
 		}
 
@@ -120,7 +128,7 @@ namespace Logs
 			Tuple<bool, LogExpressionBase.IExpressionValue> RemoveResult(TaskStateRecord record)
 			{
 				LogExpressionBase.IExpressionValue old = null;
-				return record.ExpressionValues.A(eventArgs.Item, out old) ? Tuple.Create(true, old) : Tuple.Create(false, old);
+				return record.ExpressionValues.TryGetResult(eventArgs.Item, out old) ? Tuple.Create(true, old) : Tuple.Create(false, old);
 			}
 
 			// Each row's old value is captured before it is removed so that a later insert can
@@ -128,7 +136,7 @@ namespace Logs
 			eventArgs.SecondaryValue = LogExpressionBase.CaptureRowValues(this, RemoveResult, eventArgs.SecondaryValue);
 			foreach (var record in this)
 			{
-				record.ExpressionValues.A(eventArgs.Item);
+				record.ExpressionValues.Remove(eventArgs.Item);
 			}
 
 			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(eventArgs.Item, taskStateLogbook)));
@@ -271,7 +279,7 @@ namespace Logs
 		internal void ReadBinary(BinaryReader reader, IUnitContext objectInstance, TaskStateLogExpressionCollection logExpressions, bool forceAddNewExpressions = false)
 		{
 			ConversionContext cachedEntityProperties = new ConversionContext();
-			TaskStateNames.A(cachedEntityProperties);
+			TaskStateNames.Register(cachedEntityProperties);
 			// Saved expression values are matched to current expressions by name; values whose
 			// name matches none are skipped unless forceAddNewExpressions creates the expression.
 			foreach (var record in BinaryLogIO.A<TaskStateRecord>(reader, value => startTime = value, (displayStartTime, displayEndTime, taskId, stateName, entityId, entityName) => new TaskStateRecord(taskId, stateName, entityId, entityName, displayStartTime, displayEndTime, cachedEntityProperties), (TaskStateRecord record, string P, ExpressionDataFormat PT, double i, long l, string string0) =>
@@ -290,7 +298,7 @@ namespace Logs
 					if (logExpression != null)
 					{
 						var value = LogExpressionBase.CreateValue(PT, i, l, string0);
-						record.ExpressionValues.A(logExpression, value);
+						record.ExpressionValues.SetResult(logExpression, value);
 					}
 				}
 			}, null, null))

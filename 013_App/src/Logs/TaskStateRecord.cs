@@ -63,7 +63,7 @@ namespace Logs
         }
 
         internal TaskStateRecord(int taskId, string stateName, ObjectRunSpace entity, DateTime startTime, TaskStateExpressionCollection expressions, ObjectRunSpace owner, TaskStateRecord parent, ConversionContext context)
-            : this(taskId, stateName, entity != null ? entity.HierarchicalName : null, entity != null ? entity.GetHierarchicalDisplayName() : null, startTime, parent, context)
+            : this(taskId, stateName, entity != null ? entity.HierarchicalName : null, entity != null ? ((ElementRunSpace)entity).GetHierarchicalDisplayName() : null, startTime, parent, context)
         {
             myExpressionHandler.Evaluate(LogExpressionEvaluationType.StartTimeValue, expressions, owner, entity, null, null, null);
         }
