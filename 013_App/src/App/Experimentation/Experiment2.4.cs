@@ -17,6 +17,7 @@ using AddInLoader;
 using AddInContexts;
 using Csv;
 using Parsing;
+using TimeSpanConverter = TransformScopes.TimeSpanConverter;
 
 namespace App.Experimentation
 {

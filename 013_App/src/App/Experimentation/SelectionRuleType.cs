@@ -16,10 +16,10 @@ internal class SelectionRuleType : global::App.Model.PropertyGridContext
     public SelectionRuleType(ISelectionRuleDefinition definition, global::AgentStatistics.ModelContext context) : base(definition.Name.Trim(), context)
     {
         this.definition = definition;
-        this.definition.DefineSchema(GetSchema());
+        this.definition.DefineSchema(GetPropertyDefinitions());
         // Every schema property that is an expression is allowed to read foreign states.
         // Properties inserted later get the same flag in NotifyPropertyInserted.
-        GetSchema().ForEach((property) =>
+        GetPropertyDefinitions().ForEach((property) =>
         {
             if (property is ExpressionPropertyDefinition dorvetecProperty)
             {

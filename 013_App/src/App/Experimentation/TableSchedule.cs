@@ -27,6 +27,7 @@ using ValueProviders;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
 using XmlHelper = Parsing.XmlHelper;
 using ReferenceResolver = App.Definitions.ReferenceResolver;
+using TimeSpanConverter = TransformScopes.TimeSpanConverter;
 
 namespace App.Experimentation
 {

@@ -15,7 +15,7 @@ internal class TravelSteeringType : global::App.Model.PropertyGridContext
         this.definition = definition;
         // The definition fills this type's schema at construction, so its properties exist before
         // any row is created.
-        this.definition.DefineSchema(GetSchema());
+        this.definition.DefineSchema(GetPropertyDefinitions());
     }
 
     internal Guid UniqueId
