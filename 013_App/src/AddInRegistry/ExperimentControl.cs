@@ -261,7 +261,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 			// example, two configurations give an array of three entries.
 			if (importer != null)
 			{
-				List<Configuration2> list = importer.GetConfigurations();
+				IReadOnlyList<Configuration2> list = importer.GetConfigurations();
 				string[] array = new string[list.Count + 1];
 				array[0] = "[Default]";
 				int num = 1;

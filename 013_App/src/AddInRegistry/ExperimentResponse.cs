@@ -1159,6 +1159,8 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 
 		public Type PropertyType => typeof(string);
 
+		public Type ValueType => PropertyType;
+
 		public bool IsVisible()
 		{
 			return true;

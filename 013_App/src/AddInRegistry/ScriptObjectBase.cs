@@ -446,6 +446,19 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         set => executeScriptParseProblem = value;
     }
 
+    // The script editor sets the package install log and the compile error under these names.
+    string IScriptedObject.ScriptHandle
+    {
+        get => DependencyInstallProblem;
+        set => DependencyInstallProblem = value;
+    }
+
+    string IScriptedObject.ScriptHandleText
+    {
+        get => ExecuteScriptParseProblem;
+        set => ExecuteScriptParseProblem = value;
+    }
+
     public FacilityModel ParentObjDef => parentObjDef;
 
     public int? EvaluateScriptId

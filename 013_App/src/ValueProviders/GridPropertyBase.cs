@@ -9,6 +9,10 @@ namespace ValueProviders
 	/// </summary>
 	internal class GridPropertyBase<T0> : IGridProperty
 	{
+		public GridPropertyBase(Func<T0> getter) : this(getter, null)
+		{
+		}
+
 		public GridPropertyBase(Func<T0> getter, Action<T0> setter, Func<IObjectCollection> collFunc) : this(getter, setter, null, null, null, null, null, collFunc, null)
 		{
 		}
