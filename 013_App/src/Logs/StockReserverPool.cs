@@ -42,4 +42,8 @@ internal class StockReserverPool
         reserver.Reset();
         _available.Push(reserver);
     }
+
+    internal StockReserver A(TravelingEntity storage, TokenRunSpace entity, RepeatGroup rules) => Rent(storage, entity, rules);
+
+    internal void A(StockReserver reserver) => Return(reserver);
 }

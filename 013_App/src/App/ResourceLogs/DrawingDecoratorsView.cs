@@ -70,7 +70,7 @@ namespace App.ResourceLogs
                 {
                     // Each selected part gets its own editor over that part's graphics context.
                     decoratorGrid = new DecoratorPlacementRule(item.GetContext(), this);
-                    ((ChangeKind)item.GetContext()).ResetTranslate(CommandManager.GetOptionsLink());
+                    ((ChangeKind)item.GetContext()).ResetTranslate(Controller.GetOptionsLink());
                     // Without a host provider the editor is created without a host.
                     if (hostProvider != null)
                         decoratorGrid.GetProject().Host = hostProvider.CreateHost(HostKind.Symbols);
@@ -103,7 +103,7 @@ namespace App.ResourceLogs
 
         internal IUndoableAction CreateAddRepeatPartCommand()
         {
-            return new AddRepeatPartCommand(collection, CommandManager);
+            return new AddRepeatPartCommand(collection, Controller);
         }
 
         internal IUndoableAction CreateRemoveRepeatPartCommand()
@@ -113,6 +113,10 @@ namespace App.ResourceLogs
                 return new RemoveRepeatPartCommand(collection, GetSelectedItem());
             return null;
         }
+
+        internal IUndoableAction CreateAddAction() => CreateAddRepeatPartCommand();
+
+        internal IUndoableAction CreateRemoveAction() => CreateRemoveRepeatPartCommand();
 
         #endregion
     }

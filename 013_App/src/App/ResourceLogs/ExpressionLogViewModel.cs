@@ -135,7 +135,7 @@ namespace App.ResourceLogs
             IEnumerable<PeriodicStatisticRecord> items = base.OnNeedFilteredList();
             if (items != null)
                 return items;
-            IEnumerable<PeriodicStatisticRecord> records = CurrentLog().AsEnumerable();
+            IEnumerable<PeriodicStatisticRecord> records = CurrentLog().AsEnumerable<PeriodicStatisticRecord>();
             // Without a column-value filter every record of the current log is returned.
             if (filterExpression != null)
                 records = records.Where(record => RecordFilter(record));

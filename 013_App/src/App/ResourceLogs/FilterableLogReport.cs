@@ -91,7 +91,7 @@ namespace App.ResourceLogs
 			}
 			// The Where clauses are lazy, so the filters are evaluated against the log each time
 			// the sequence is enumerated.
-			IEnumerable<ResourceUsageRecord> records = CurrentLog().AsEnumerable();
+			IEnumerable<ResourceUsageRecord> records = CurrentLog().AsEnumerable<ResourceUsageRecord>();
 			if (!string.IsNullOrWhiteSpace(ownerNameFilter))
 			{
 				records = records.Where(MatchesOwner);

@@ -75,6 +75,8 @@ namespace App.ResourceLogs
 
         public FreeSpaceSteeringModel GetActiveProject() => this.Document;
 
+        public FreeSpaceSteeringModel GetActiveModel() => this.Document;
+
         public FreeSpaceSteeringModel GetPreferences() => this.Document;
 
         public AddInDataSource GetDataSource() => this.Document;
@@ -119,6 +121,8 @@ namespace App.ResourceLogs
         public UndoManager CommandManager => this.View;
 
         public UndoManager AppActions => this.View;
+
+        public UndoManager ActionHistory => this.View;
 
         /// <summary>
         /// A new undo manager for a switched project.

@@ -101,7 +101,7 @@ namespace App.ResourceLogs
                     {
                         // The decorator is added to the store directly; the command is then
                         // executed only to record an undo step.
-                        pasteContext.SharedStore().Add(decorator);
+                        pasteContext.SharedStore.Add(decorator);
                         // RestorePathDecoratorCommand's Undo runs first to record the location, so
                         // the undo manager is assumed to run Do on redo only.
                         GetController().GetProjectContext().UndoManager.Execute(new RestorePathDecoratorCommand(model, decorator), null, null);

@@ -114,7 +114,7 @@ namespace App.ResourceLogs
             {
                 return filtered;
             }
-            IEnumerable<ResourceCapacityRecord> records = CurrentLog().AsEnumerable();
+            IEnumerable<ResourceCapacityRecord> records = CurrentLog().AsEnumerable<ResourceCapacityRecord>();
             if (!string.IsNullOrWhiteSpace(resourceNameFilter))
             {
                 records = records.Where(record => NameComparer.a(record.ResourceName, resourceNameFilter));

@@ -135,7 +135,7 @@ namespace App.ResourceLogs
             IEnumerable<PeriodicStateStatisticRecord> items = base.OnNeedFilteredList();
             if (items != null)
                 return items;
-            IEnumerable<PeriodicStateStatisticRecord> records = CurrentLog().AsEnumerable();
+            IEnumerable<PeriodicStateStatisticRecord> records = CurrentLog().AsEnumerable<PeriodicStateStatisticRecord>();
             // Without a column-value filter every record of the current log is returned.
             if (filterExpression != null)
                 records = records.Where(record => RecordFilter(record));

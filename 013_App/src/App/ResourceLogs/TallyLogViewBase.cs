@@ -136,7 +136,7 @@ internal abstract class TallyLogViewBase :
         if (enumerable != null)
             return enumerable;
 
-        var records = CurrentLog().AsEnumerable();
+        var records = CurrentLog().AsEnumerable<PeriodicTallyRecord>();
 
         if (filterExpression != null)
             records = records.Where(DoesObjectMatchExpression);
