@@ -64,7 +64,7 @@ namespace Logs
 		{
 			// Expressions are evaluated once when the record is built; later reads return stored
 			// results and never evaluate again.
-			LogExpressions.Evaluate(LogExpressionEvaluationType.Unknown, record, sequence, null, zone, nodeObject, null);
+			LogExpressions.Evaluate(LogExpressionEvaluationType.StartTimeValue, record, sequence, null, zone, nodeObject, null);
 		}
 
 		internal void SetOwner(InventoryReviewLog localColumns)

@@ -73,7 +73,7 @@ namespace Logs
 		/// once so later edits to expressions do not change this row.
 		/// </summary>
 		internal MaterialUsageRecord(ObjectRunSpace site, DateTime time, TokenRunSpace tokenRunSpace, ObjectRunSpace associatedObject, InventoryElementRunSpace materialRef, BreakpointRunSpace siteObjectRunSpace, ElementRunSpace runContext, string lotId, string entityId, string entityName, int taskId, string bomGroupName, string bomName, string componentId, double qty, double stockLevel, double lotStockLevel, MaterialUsageLogExpressionCollection expressions, ConversionContext stringCache)
-			: this(time, materialRef.HierarchicalName, lotId, entityId, entityName, siteObjectRunSpace?.HierarchicalName, siteObjectRunSpace?.GetHierarchicalDisplayName(), taskId, bomGroupName, bomName, componentId, qty, stockLevel, lotStockLevel, stringCache)
+			: this(time, materialRef.HierarchicalName, lotId, entityId, entityName, siteObjectRunSpace?.HierarchicalName, ((ElementRunSpace)siteObjectRunSpace)?.GetHierarchicalDisplayName(), taskId, bomGroupName, bomName, componentId, qty, stockLevel, lotStockLevel, stringCache)
 		{
 			// The proxy is returned to the pool when the using block ends, even if evaluation
 			// throws.
@@ -82,7 +82,7 @@ namespace Logs
 				// When the run space cannot evaluate, the run context is withheld so evaluation
 				// runs without it.
 				if (((ElementRunSpace)site)?.GetRunSpaceContext().CanEvaluate() == false) runContext = null;
-				m_rb.Evaluate(LogExpressionEvaluationType.Cell, expressions, site, null, associatedObject, workspace, runContext);
+				m_rb.Evaluate(LogExpressionEvaluationType.StartTimeValue, expressions, site, null, associatedObject, workspace, runContext);
 			}
 		}
 

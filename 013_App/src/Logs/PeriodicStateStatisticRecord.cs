@@ -58,10 +58,10 @@ namespace Logs
         
         internal PeriodicStateStatisticRecord(string timePeriod, DateTime startTime, DateTime endTime, string objectType, string objectName, string dataSource, string category, string dataItem, double startValue, double endValue, double average, double minimum, double maximum, Dorvetec.DorvetecEnums.UnitType units, PeriodicStateLogExpressions expressions, ObjectRunSpace runSpace, ConversionContext context) : this(timePeriod, startTime, endTime, objectType, objectName, dataSource, category, dataItem, startValue, endValue, average, minimum, maximum, units, context)
         {
-            // Log expression values are evaluated once, time-weighted, while the run space is
+            // Log expression values are evaluated once, while the run space is
             // live. Records built through the other constructor, such as loaded ones, get their
             // values later through SetResult.
-            _logExpressionValues.Evaluate(LogExpressionEvaluationType.TimeWeighted, expressions, runSpace, null, null, null, null);
+            _logExpressionValues.Evaluate(LogExpressionEvaluationType.StartTimeValue, expressions, runSpace, null, null, null, null);
         }
         
         /// <summary>

@@ -205,9 +205,9 @@ namespace Logs
         internal PeriodicTallyRecord(string timePeriod, DateTime startTime, DateTime endTime, string objectType, string objectName, string dataSource, string category, string dataItem, int observations, double average, double minimum, double maximum, UnitType unitType, PeriodicTallyLogExpressions logExpressions, ObjectRunSpace tokens, ConversionContext errCtx)
             : this(timePeriod, startTime, endTime, objectType, objectName, dataSource, category, dataItem, observations, average, minimum, maximum, unitType, errCtx)
         {
-            // Evaluates the exported expressions once at creation, while the run space is live, so
+            // Evaluates the expressions once at creation, while the run space is live, so
             // their values can be saved later without it.
-            expressionValues.Evaluate(LogExpressionEvaluationType.ExportOnly, logExpressions, tokens, null, null, null, null);
+            expressionValues.Evaluate(LogExpressionEvaluationType.StartTimeValue, logExpressions, tokens, null, null, null, null);
         }
 
         internal void SetLog(PeriodicTallyLog collection)

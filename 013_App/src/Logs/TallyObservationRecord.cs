@@ -59,7 +59,7 @@ namespace Logs
             {
                 statistic = null;
             }
-            _expressionValueCaches.Evaluate(LogExpressionEvaluationType.NotApplicable, logExpressions, runSpace, null, null, (IRunSpaceContext)token, (ElementRunSpace)statistic);
+            _expressionValueCaches.Evaluate(LogExpressionEvaluationType.StartTimeValue, logExpressions, runSpace, null, null, (IRunSpaceContext)token, (ElementRunSpace)statistic);
         }
         #endregion // Constructors
         internal void SetOwner(TallyObservationLog owner)
