@@ -17302,5 +17302,73 @@ namespace AddInContexts {
         public static string zn() {
             return ResourceLookup2.GetString("zn", bmz);
         }
+        
+        public static string AdvancedOptionsCategoryName() {
+            return ResourceLookup2.GetString("AdvancedOptionsCategoryName", bmz);
+        }
+        
+        public static string ReservationMethodDescription() {
+            return ResourceLookup2.GetString("ReservationMethodDescription", bmz);
+        }
+        
+        public static string ReservationMethodDisplayName() {
+            return ResourceLookup2.GetString("ReservationMethodDisplayName", bmz);
+        }
+        
+        public static string RideStepDescription() {
+            return ResourceLookup2.GetString("RideStepDescription", bmz);
+        }
+        
+        public static string SelectionConditionDescription() {
+            return ResourceLookup2.GetString("SelectionConditionDescription", bmz);
+        }
+        
+        public static string SelectionConditionDisplayName() {
+            return ResourceLookup2.GetString("SelectionConditionDisplayName", bmz);
+        }
+        
+        public static string SelectionGoalDescription() {
+            return ResourceLookup2.GetString("SelectionGoalDescription", bmz);
+        }
+        
+        public static string SelectionGoalDisplayName() {
+            return ResourceLookup2.GetString("SelectionGoalDisplayName", bmz);
+        }
+        
+        public static string SelectionValueExpressionDescription() {
+            return ResourceLookup2.GetString("SelectionValueExpressionDescription", bmz);
+        }
+        
+        public static string SelectionValueExpressionDisplayName() {
+            return ResourceLookup2.GetString("SelectionValueExpressionDisplayName", bmz);
+        }
+        
+        public static string TransportLogicCategoryName() {
+            return ResourceLookup2.GetString("TransportLogicCategoryName", bmz);
+        }
+        
+        public static string TransporterListNameDescription() {
+            return ResourceLookup2.GetString("TransporterListNameDescription", bmz);
+        }
+        
+        public static string TransporterListNameDisplayName() {
+            return ResourceLookup2.GetString("TransporterListNameDisplayName", bmz);
+        }
+        
+        public static string TransporterNameDescription() {
+            return ResourceLookup2.GetString("TransporterNameDescription", bmz);
+        }
+        
+        public static string TransporterNameDisplayName() {
+            return ResourceLookup2.GetString("TransporterNameDisplayName", bmz);
+        }
+        
+        public static string TransporterTypeDescription() {
+            return ResourceLookup2.GetString("TransporterTypeDescription", bmz);
+        }
+        
+        public static string TransporterTypeDisplayName() {
+            return ResourceLookup2.GetString("TransporterTypeDisplayName", bmz);
+        }
     }
 }
