@@ -86,6 +86,14 @@ namespace Commands
 
             public void ForEachEntry(System.Action<InstanceEntry> action) => this.entries.ForEach(action);
 
+            // The operations above under the names the menu bindings and the controller call.
+            public void A(object instance) => this.Add(instance);
+            public void A(object instance, System.Action<object> onSetValue) => this.AddWithCallback(instance, onSetValue);
+            public void a(object instance) => this.Remove(instance);
+            public void a(object instance, System.Action<object> onSetValue) => this.SetCallback(instance, onSetValue);
+            public void OnOpened(object instance) => this.Add(instance);
+            public void OnClosed(object instance) => this.Remove(instance);
+
             System.Collections.Generic.IEnumerator<InstanceEntry> IEnumerable<InstanceEntry>.GetEnumerator() => entries.GetEnumerator();
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => entries.GetEnumerator();
         };
@@ -159,6 +167,10 @@ namespace Commands
         }
 
         public InstanceList GetInstances() => this.instances;
+
+        public InstanceList A() => this.GetInstances();
+
+        public InstanceList GetMenuCallbacks() => this.GetInstances();
         
         public DorvetecCommand GetCommand() => this.command;
         

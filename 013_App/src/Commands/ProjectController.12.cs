@@ -1132,6 +1132,24 @@ namespace Commands
 		}
 
 		/// <summary>
+		/// Carries the run-time errors queued under the refresh lock to the deferred report, where
+		/// each is handled as it would have been had it been thrown when it happened.
+		/// </summary>
+		private sealed class ErrorReporter
+		{
+			public ProjectController Owner;
+			public List<string> Messages;
+
+			internal void ReportErrors()
+			{
+				foreach (string message in this.Messages)
+				{
+					this.Owner.HandleRuntimeError(new GalteZa.DorvetecRuntimeException(message));
+				}
+			}
+		}
+
+		/// <summary>
 		/// Under the refresh lock, this only records that an update is owed. ProcessPendingRefresh
 		/// carries it out once the lock is free.
 		/// </summary>

@@ -50,6 +50,16 @@ namespace Commands
             {
                 return null;
             }
+
+            // The model's breakpoint list joins (a) or leaves (b) the combined view.
+            public void a(BindingList<Breakpoint> diagrams) => this.AddList(diagrams);
+
+            public void b(BindingList<Breakpoint> diagrams) => this.RemoveList(diagrams);
+
+            /// <summary>
+            /// Tells the bound list to reload every row.
+            /// </summary>
+            public void ResetBindings() => this.OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         /// <summary>

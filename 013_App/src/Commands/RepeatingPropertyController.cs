@@ -1,5 +1,6 @@
 using System;
 using App.Caching;
+using App.Model;
 using PropertyGrid;
 
 namespace Commands

@@ -574,6 +574,8 @@ namespace Commands
 
         public void AddChange(IUndoableAction command) => Execute(command);
 
+        public void AddAction(IUndoableAction command) => Execute(command);
+
         public void A(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
 
         public void Enqueue(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
