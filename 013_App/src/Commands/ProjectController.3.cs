@@ -1152,5 +1152,79 @@ namespace Commands
                 oa.SetCurrentValue(ActiveModelView3().ah());
             }
         }
+
+        /// <summary>
+        /// Writes the day pattern chosen in the command to one work-day exception row, as an
+        /// undoable change; a row without a day-pattern cell is left alone.
+        /// </summary>
+        private sealed class DayPatternBinding
+        {
+            public ProjectController Owner;
+            public CommandItem Source;
+
+            internal void BindDayPattern(TableRow row)
+            {
+                global::App.Elements.ResourceValueColumn column = row.A(DelegateCache.Instance.IsDayPatternEntry, RuleOrigin.Cod) as global::App.Elements.ResourceValueColumn;
+                if (column != null)
+                {
+                    Owner.GetProjectContext().HUX.ChangeValue<string, global::App.Elements.ResourceValueColumn>(column, column.Name, column.HXJ, Source.GetCurrentValue() as string, DelegateCache.Instance.SetDayPattern);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the command's text as the description of one work-day exception row.
+        /// </summary>
+        private sealed class DescriptionBinding
+        {
+            public ProjectController Owner;
+            public CommandItem Source;
+
+            internal void BindDescription(TableRow row)
+            {
+                PropertyInstance property = row.A(DelegateCache.Instance.IsDescriptionEntry, RuleOrigin.Cod);
+                if (property != null)
+                {
+                    Owner.GetProjectContext().HUX.ChangeValue<string, PropertyInstance>(property, property.Name, property.Value, Source.GetCurrentValue() as string, DelegateCache.Instance.SetEntryValue);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the command's number as the value of one work-period exception row, in the
+        /// culture-invariant text the property saves.
+        /// </summary>
+        private sealed class ValueBinding
+        {
+            public ProjectController Owner;
+            public CommandItem Source;
+
+            internal void BindValue(TableRow row)
+            {
+                global::App.Properties.NumericProperty property = row.A(DelegateCache.Instance.IsValueEntry, RuleOrigin.Cod) as global::App.Properties.NumericProperty;
+                if (property != null && Source.GetCurrentValue() != null)
+                {
+                    Owner.GetProjectContext().HUX.ChangeValue<string, global::App.Properties.NumericProperty>(property, property.Name, property.Value, Convert.ToString(Source.GetCurrentValue(), CultureInfo.InvariantCulture), DelegateCache.Instance.SetValueText);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the command's text as the description of one work-period exception row.
+        /// </summary>
+        private sealed class AltDescriptionBinding
+        {
+            public ProjectController Owner;
+            public CommandItem Source;
+
+            internal void BindDescription(TableRow row)
+            {
+                PropertyInstance property = row.A(DelegateCache.Instance.IsPeriodDescriptionEntry, RuleOrigin.Cod);
+                if (property != null)
+                {
+                    Owner.GetProjectContext().HUX.ChangeValue<string, PropertyInstance>(property, property.Name, property.Value, Source.GetCurrentValue() as string, DelegateCache.Instance.SetPeriodDescription);
+                }
+            }
+        }
     }
 }
