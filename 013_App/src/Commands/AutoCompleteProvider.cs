@@ -111,7 +111,7 @@ namespace Commands
 
                 // Without an active view, the calling view decides whether sequence items are
                 // offered.
-                if (_promptUtils.IsModelViewActive(ModelViewType.Sequence) || _promptUtils.CurrentView == null && callingView == ModelViewType.Sequence)
+                if (_promptUtils.IsModelViewActive(ModelViewType.Process) || _promptUtils.CurrentView == null && callingView == ModelViewType.Process)
                 {
                     prevFlags |= AutoCompleteOptions.Member2 | AutoCompleteOptions.Member5;
                 }
@@ -150,9 +150,9 @@ namespace Commands
 
             // Outside a sequence view, Member2 and Member5 are always cleared, even when the
             // caller passed them in.
-            if (!_promptUtils.IsModelViewActive(ModelViewType.Sequence))
+            if (!_promptUtils.IsModelViewActive(ModelViewType.Process))
             {
-                if (_promptUtils.CurrentView != null || callingView != ModelViewType.Sequence)
+                if (_promptUtils.CurrentView != null || callingView != ModelViewType.Process)
                 {
                     prevFlags &= ~(AutoCompleteOptions.Member2 | AutoCompleteOptions.Member5);
                 }

@@ -1387,7 +1387,7 @@ namespace Commands
             command.SetEnabled(false);
             // This is enabled only in the physical view with a selection, and only when at least
             // one selected item passes the not-linked test.
-            if (IsModelViewActive(ModelViewType.Physical) && GetActiveNode().GetProject().O().a())
+            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().a())
             {
                 if (GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsNotLinkedTarget))
                 {
@@ -1401,7 +1401,7 @@ namespace Commands
         {
             command.SetEnabled(false);
             // This mirrors the check above, but looks for a linked item among the selection.
-            if (IsModelViewActive(ModelViewType.Physical) && GetActiveNode().GetProject().O().a())
+            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().a())
             {
                 if (GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsLinkedTarget))
                 {

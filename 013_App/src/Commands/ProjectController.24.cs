@@ -467,6 +467,22 @@ namespace Commands
 			}
 		}
 
+		/// <summary>
+		/// The progress callback of the training-data run, shaped as the selection-driven edits'
+		/// closure: the command scope is pushed before the run-state event is raised.
+		/// </summary>
+		private sealed class LockReleaser
+		{
+			public ProjectController Owner;
+			public CommandManager.ExecutionScope Lock;
+
+			internal void Finish()
+			{
+				Lock.Push();
+				Owner.RaiseRunStateChanged();
+			}
+		}
+
 		private sealed class AkcHandlerClosure
 		{
 			public Action<StatusChart2> Handler;

@@ -1154,6 +1154,20 @@ namespace Commands
         }
 
         /// <summary>
+        /// Picks the model's tables that ask to be imported automatically at the run's start
+        /// through an import binding.
+        /// </summary>
+        private sealed class AutomaticImportFilter
+        {
+            public global::App.Facility.FacilityModel Connector;
+
+            internal bool IsAutomaticImport(Table2 table)
+            {
+                return table.HasImportBinding() && table.ImportMode == Table2.TableImportMode.Automatic;
+            }
+        }
+
+        /// <summary>
         /// Writes the day pattern chosen in the command to one work-day exception row, as an
         /// undoable change; a row without a day-pattern cell is left alone.
         /// </summary>

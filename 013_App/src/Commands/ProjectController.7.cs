@@ -979,7 +979,7 @@ internal sealed partial class ProjectController : IDisposable
 			}
 
 			AttachView(GetProjectContext().A());
-			GetPrimaryViewHost().A(Dorvetec.DorvetecEnums.ProjectViewType.General, this.host, string.Empty);
+			GetPrimaryViewHost().A(Dorvetec.DorvetecEnums.ProjectViewType.Overall, this.host, string.Empty);
 		}
 		GetProjectContext().b();
 		if (host != null && host.StaticViewContainer != null)
