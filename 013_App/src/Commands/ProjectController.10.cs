@@ -72,7 +72,7 @@ namespace Commands
                 this.ForEachFloorLabel(label => labels.Add(label));
                 // Only attached labels give names. Distinct keeps a name shared by several labels
                 // from being listed twice.
-                string attachedNames = string.Join(",", labels.Where(label => label.IsAttached).Select(label => label.AttachedInstanceName).Distinct());
+                string attachedNames = string.Join(",", labels.Where(label => label.IsAttached).Select(label => label.AttachedObject.InstanceName).Distinct());
                 string prompt = LocalizedStrings.LabelTextPrompt();
                 // The attached-instance note is added only when at least one non-blank name was
                 // collected.

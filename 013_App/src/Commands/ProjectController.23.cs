@@ -1803,5 +1803,20 @@ namespace Commands
 				view.SetPolylineArrows(value);
 			}
 		}
+
+		/// <summary>
+		/// Turns each export binding of one owner into the entry the global export-binding menu
+		/// groups by name: the binding's name, the owner's name, and whether the binding is native
+		/// (has no add-in), as the menu builder does for tables.
+		/// </summary>
+		private sealed class ExportTokenFactory
+		{
+			public ITableBindings Source;
+
+			internal GlobalBindingPair<string, string, bool> CreateToken(NamedDataBinding binding)
+			{
+				return new GlobalBindingPair<string, string, bool>(binding.Name, Source.Name, binding.AddIn == null);
+			}
+		}
 	}
 }
