@@ -170,6 +170,33 @@ namespace Commands {
                 ConfirmAndApply(argument, selected, libraries.B());
             }
         }
+
+        /// <summary>
+        /// The rows of the object-updates dialog, one per reference item, in the list's order.
+        /// </summary>
+        private sealed class ChangeRowBindingList : System.ComponentModel.BindingList<ChangeSelectionRow>
+        {
+        }
+
+        /// <summary>
+        /// One reference item in the object-updates dialog: its library's name and whether the user
+        /// ticked it for updating. Rows start unticked.
+        /// </summary>
+        private sealed class ChangeSelectionRow
+        {
+            private readonly AddInDataSource.ReferenceItem item;
+
+            public ChangeSelectionRow(AddInDataSource.ReferenceItem item)
+            {
+                this.item = item;
+            }
+
+            public bool IsSelected { get; set; }
+
+            public string Name => item.GetModel()?.Name;
+
+            public AddInDataSource.ReferenceItem GetChangeInfo() => item;
+        }
     }
 
     /// <summary>
