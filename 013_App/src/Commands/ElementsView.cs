@@ -294,6 +294,19 @@ namespace Commands
             this.aD().GetProjectContext().HUX.A(new RemoveElementCommand(this.facility, element));
         }
 
+        // The clipboard commands under the names the project controller calls them by, in the
+        // order of its cut, copy and paste handlers: cutting needs an owned selected element,
+        // copying any selected element.
+        public bool J() => this.CanCopyElement();
+
+        public bool j() => this.HasSelectedElement();
+
+        public void A(ISessionProvider sessionProvider) => this.CutSelectedElement(sessionProvider);
+
+        public void a(ISessionProvider sessionProvider) => this.CopySelectedElement(sessionProvider);
+
+        public void B(ISessionProvider sessionProvider) => this.PasteElement(sessionProvider);
+
         /// <summary>
         /// Add and remove share the handle logic in mirror image: Undo removes and keeps the
         /// handle, Do restores it.
