@@ -826,6 +826,17 @@ namespace Commands
             }
             return !host.AskYesNoQuestionAndPreferNo(LocalizedStrings.TurnedOffEnableAutomaticBoundTableImporting(), LocalizedStrings.ContinueRun(), LocalizedStrings.CancelRun());
         }
+        /// <summary>
+        /// Shows the experiment's run-time notes (such as the warning about tables that update or
+        /// append) to the user; without a host they are dropped.
+        /// </summary>
+        private void ShowInformation(string message)
+        {
+            if (host != null)
+            {
+                host.NotifyInformation(message, false);
+            }
+        }
         public void RunExperiment(CommandItem oa)
         {
             if (IsExperimentRunnable())
