@@ -38,6 +38,15 @@ namespace Commands
         #region class methods
 
         /// <summary>
+        /// A definition other than the model the active view edits; an instance is not replaced
+        /// with the model that holds it.
+        /// </summary>
+        private bool IsNotModelRoot(FacilityModel definition)
+        {
+            return (object)definition != (object)((ObjectHost)GetActiveLink().ao()).X();
+        }
+
+        /// <summary>
         /// Builds the "replace with" menu for the current selection. The branch order is fixed:
         /// links first, then nodes, then other definitions. A definition is listed only when every
         /// selected object counts as a match for it. Returns null when none of the three selection
