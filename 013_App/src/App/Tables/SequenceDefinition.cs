@@ -18,7 +18,7 @@ namespace App.Tables
 
         public override PropertyInstance CreateInstance(TableRow instance)
         {
-            return new SequenceProperty( this , instance );
+            return new ElementFlow( this , instance );
         }
 
         public override string GetGridObjectClassName()

@@ -207,6 +207,22 @@ namespace App.Tables {
       usageLog = log;
     }
 
+    internal void AssociateWithUsageLog(TransporterUsageLog log) => SetUsageLog(log);
+
+    internal void UpdateFor(TravelingEntity entity, ConversionContext conversion) => UpdateToNode(entity, conversion);
+
+    internal void SetEndTimes(DateTime time, TransporterUsageLogExpressionList expressions, ObjectRunSpace context, ObjectRunSpace transporter, ObjectRunSpace rider) => Complete(time, expressions, context, transporter, rider);
+
+    /// <summary>
+    /// The fresh ride that follows this one from the given time (see CloneWithStartTime).
+    /// </summary>
+    internal TransporterRideRecord RiderBehaviorStateChanged(DateTime time, ConversionContext conversion) => CloneWithStartTime(time, conversion);
+
+    internal RowRef[] RowReferences {
+      get { return tableRows; }
+      set { tableRows = value; }
+    }
+
     #endregion
     #region public properties
     [DisplayName("Transporter Id")]
@@ -364,6 +380,8 @@ namespace App.Tables {
       }
       return hours;
     }
+
+    public double GetDuration(IUnitContext units) => ElapsedTime(units);
 
     #endregion
     #region ReportsGrid support
@@ -560,6 +578,10 @@ namespace App.Tables {
     /// the XML, so the names stand in for ids, the task id is 0, nodes are empty, resource logic is
     /// off and the rider is shown in the Gantt.
     /// </summary>
+    internal void WriteXML(XmlWriter writer) => WriteXml(writer);
+
+    internal static TransporterRideRecord CreateFromXml(XmlReader xmlReader, TableCollection tables, ConversionContext conversion) => ReadXml(xmlReader, tables, conversion);
+
     internal static TransporterRideRecord ReadXml(XmlReader xmlReader, TableCollection tables, ConversionContext conversion) {
       if (xmlReader.Name == RecordElementName) {
         DateTime? startDate = null;

@@ -223,7 +223,7 @@ namespace App.Tokens
                 return true;
             }
     
-            return XmlHelper.A(xmlReader, "Images", (ElementReadAction)null, delegate (XmlReader r)
+            return XmlHelper.A(xmlReader, "Images", (XmlHelper.ElementReadAction)null, delegate (XmlReader r)
             {
                 // Each map claims only the element named after it, so at most one of these
                 // succeeds for a given element.
@@ -293,7 +293,7 @@ namespace App.Tokens
             /// </summary>
             internal bool ReadFromXml(XmlReader xmlReader, ModelReader mapping)
             {
-                return XmlHelper.A(xmlReader, GetName(), (ElementReadAction)null, delegate (XmlReader r)
+                return XmlHelper.A(xmlReader, GetName(), (XmlHelper.ElementReadAction)null, delegate (XmlReader r)
                 {
                     return XmlHelper.A(r, (LoadContext)mapping, (fileName, stream) => image = ImageAsset.FromStream(stream, fileName, false));
                 });

@@ -8,6 +8,7 @@ using App.Support2;
 using Commands;
 using PropertyGrid;
 using Resources;
+using Publishing;
 
 namespace App.ViewStates
 {

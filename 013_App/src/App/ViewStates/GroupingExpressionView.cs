@@ -217,6 +217,22 @@ namespace App.ViewStates
             this.entityNameFilter = null;
         }
 
+        internal void ClearFilter()
+        {
+            this.ResetFilter();
+            if (this.GetLogView() != null)
+            {
+                this.GetLogView().FilterString = null;
+            }
+            this.FilterChanged();
+        }
+
+        internal bool HasFilter()
+        {
+            // The grid's own filter string counts first when a grid exists.
+            return !string.IsNullOrWhiteSpace(this.GetLogView() != null ? this.GetLogView().FilterString : filterString);
+        }
+
         public override string GetFilterString()
         {
             return filterString;

@@ -99,6 +99,9 @@ namespace App.ViewStates
 	{
 		bool CanRemoveRows();
 		void RemoveSelectedRows();
+		void SelectWorkSchedule(WorkSchedule workSchedule);
+		void SelectWorkDayException(WorkSchedule workSchedule, WorkDayException exception);
+		void SelectWorkPeriodException(WorkSchedule workSchedule, WorkPeriodException exception);
 		void SelectTableWorkSchedule(TableSchedule schedule);
 		void SelectDayPattern(DayPattern2 dayPattern);
 		PageKind VisiblePage { get; set; }

@@ -3,7 +3,6 @@ using Commands;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
 using Editing;
 using Dorvetec.Subdermal;
-using Tracing;
 using App.Support2;
 using IModelLogs = App.Diagnostics.IModelLogs;
 namespace App.Commands.Tables
