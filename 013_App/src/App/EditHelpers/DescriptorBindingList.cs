@@ -357,6 +357,14 @@ public class DescriptorBindingList<T> : CompositeBindingList<T>, IBindingList, I
             this.owner = owner;
         }
 
+        /// <summary>The given attributes are added to the descriptor's own (one of the same type replaces it).</summary>
+        public WrappedDescriptor(PropertyDescriptor descriptor, DescriptorBindingList<T> owner, Attribute[] additionalAttributes)
+            : base(descriptor, additionalAttributes)
+        {
+            this.descriptor = descriptor;
+            this.owner = owner;
+        }
+
         /// <summary>The list's own descriptor.</summary>
         public PropertyDescriptor A() => descriptor;
 

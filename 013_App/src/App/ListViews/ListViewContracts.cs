@@ -27,7 +27,7 @@ namespace App.ListViews
 		/// Because changed is passed by ref, the caller must assign it before the call, and the
 		/// implementation's write to it is what the caller sees.
 		/// </summary>
-		bool EditControls(BindingList<ExperimentControlModel> controls, ref bool changed);
+		bool ValidateControls(BindingList<ExperimentControlModel> controls, ref bool changed);
 	}
 
 	internal interface IViewStateful

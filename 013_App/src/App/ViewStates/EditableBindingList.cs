@@ -122,7 +122,15 @@ namespace App.ViewStates
 
         protected override PropertyDescriptor WrapDescriptor(PropertyDescriptor descriptor, DescriptorBindingList<object>.ChangeReason reason)
         {
-            return new EditableDescriptor(descriptor, this, controller);
+            return new EditableDescriptor(descriptor, this, controller, GetAdditionalAttributesFor(descriptor));
+        }
+
+        /// <summary>
+        /// Attributes added to a column's own when it is wrapped; none here.
+        /// </summary>
+        protected virtual Attribute[] GetAdditionalAttributesFor(PropertyDescriptor original)
+        {
+            return new Attribute[0];
         }
 
         protected override void AddMoreDescriptors(List<PropertyDescriptor> descriptors)
@@ -342,7 +350,7 @@ namespace App.ViewStates
         {
             private ProjectController controller;
 
-            public EditableDescriptor(PropertyDescriptor descriptor, EditableBindingList list, ProjectController controller) : base(descriptor, list)
+            public EditableDescriptor(PropertyDescriptor descriptor, EditableBindingList list, ProjectController controller, Attribute[] additionalAttributes) : base(descriptor, list, additionalAttributes)
             {
                 this.controller = controller;
             }
