@@ -303,7 +303,7 @@ namespace App.ResourceLogs
             IEnumerable<ResourceRecord2> filtered = base.OnNeedFilteredList();
             if (filtered != null)
                 return filtered;
-            IEnumerable<ResourceRecord2> rows = CurrentLog().AsEnumerable();
+            IEnumerable<ResourceRecord2> rows = CurrentLog().AsEnumerable<ResourceRecord2>();
             if (!string.IsNullOrWhiteSpace(resourceNameFilter))
                 rows = rows.Where(MatchesResourceName);
             if (filterExpression != null)
@@ -514,7 +514,7 @@ namespace App.ResourceLogs
             IEnumerable<IResourceStateRecordImpl> filtered = base.OnNeedFilteredList();
             if (filtered != null)
                 return filtered;
-            IEnumerable<IResourceStateRecordImpl> rows = CurrentLog().AsEnumerable();
+            IEnumerable<IResourceStateRecordImpl> rows = CurrentLog().AsEnumerable<IResourceStateRecordImpl>();
             if (!string.IsNullOrWhiteSpace(resourceNameFilter))
                 rows = rows.Where(MatchesResourceName);
             if (filterExpression != null)

@@ -159,7 +159,7 @@ namespace App.ListViews
             // When the base class already returns a queried list, that list is used as it stands
             // and the review filter is not applied on top of it.
             if (filteredLogItemList != null) return filteredLogItemList;
-            filteredLogItemList = CurrentLog().AsEnumerable();
+            filteredLogItemList = CurrentLog().AsEnumerable<InventoryRecord>();
             // The review filter applies only after ApplyFilter has set an expression. Until then,
             // or after ClearFilter, every record in the current log passes through.
             if (reviewExpression != null)

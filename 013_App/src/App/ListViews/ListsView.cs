@@ -165,7 +165,7 @@ namespace App.ListViews
                         // fragment may be incomplete.
                         using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, global::Parsing.XmlSettings.FragmentWriterSettings))
                         {
-                            item.WriteXml(xmlWriter);
+                            item.WriteXml(xmlWriter, new global::Parsing.XmlWriteContext());
                         }
                         // The session is disposed right after the string is set. Each copy opens
                         // its own session.

@@ -31,6 +31,9 @@ namespace App.Tokens {
             return GetCurrentSymbol();
         }
 
+        /// <summary>The symbol an object of the model shows where it is placed (the external view's symbol, BW).</summary>
+        public App.Adapters.SymbolDefinition GetReferenceSymbol() => BW();
+
         /// <summary>The external view's graphics as the XML they are saved in; empty when there is nothing to save.</summary>
         public string GetViewDefinition() {
             StringWriter text = new StringWriter();

@@ -544,6 +544,8 @@ namespace App.Tokens
         /// </summary>
         internal void Dissociate(TokenRunSpace destroyingToken) => AssociatedObjectRunSpace = null;
 
+        public ObjectRunSpace GetAssociatedObject() => AssociatedObjectRunSpace;
+
         public override ObjectRunSpace ContextObjectRunSpace
         {
             get

@@ -137,7 +137,7 @@ namespace App.ViewStates
             if (filter != null)
                 return filter;
             
-            var logs = this.CurrentLog().AsEnumerable();
+            var logs = this.CurrentLog().AsEnumerable<TallyObservationRecord>();
             if (this.filterExpression != null)
             {
                 // Evaluated lazily, so the filter fields are read when the sequence is enumerated,

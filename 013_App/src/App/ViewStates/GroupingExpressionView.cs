@@ -138,7 +138,7 @@ namespace App.ViewStates
 
             // Evaluated lazily, so the filter fields are read when the sequence is enumerated, not
             // when it is built.
-            var logs = this.CurrentLog().AsEnumerable();
+            var logs = this.CurrentLog().AsEnumerable<TransporterRideRecord>();
             if (!string.IsNullOrWhiteSpace(this.resourceNameFilter))
             {
                 logs = logs.Where(x => NameComparer.a(x.ResourceName, this.resourceNameFilter));
