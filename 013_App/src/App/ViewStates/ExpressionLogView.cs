@@ -75,7 +75,7 @@ namespace App.ViewStates
             if (CanRemoveActiveExpression)
             {
                 GetAppUI().GetProjectContext().Commands.Enqueue(
-                    new RemoveItemCommand<TaskLogExpression>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetExperimentsStore(), activeExpression, LocalizedStrings.RemoveTaskLogExpression()));
+                    new RemoveItemCommand<TaskLogExpression>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetExperimentsStore(), activeExpression as TaskLogExpression, LocalizedStrings.RemoveTaskLogExpression()));
 
                 // The active expression is cleared as soon as the removal is queued, so the view
                 // no longer points at a column that is about to leave the store.

@@ -26,7 +26,7 @@ namespace App.ViewStates
 			SymbolLooksContent looks = new SymbolLooksContent(host, controller, controller.GetActiveScenario());
 			looksContent = looks.Model();
 			// Descriptor order: host, then design, then looks.
-			ViewDescriptors = new List<IViewDescriptor>() { host, editing, looks };
+			views = new List<IViewDescriptor>() { host, editing, looks };
 		}
 
 		protected override int ToInt(SymbolViewType value)

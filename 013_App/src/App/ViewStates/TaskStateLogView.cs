@@ -69,7 +69,7 @@ namespace App.ViewStates
             if (CanRemoveActiveExpression)
             {
                 GetAppUI().GetProjectContext().Commands.Enqueue(
-                    new RemoveItemCommand<ProcessCollection>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetCatalog(), activeExpression, LocalizedStrings.RemoveTaskStateLogExpression()));
+                    new RemoveItemCommand<ProcessCollection>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetCatalog(), activeExpression as ProcessCollection, LocalizedStrings.RemoveTaskStateLogExpression()));
 
                 // The selection is cleared once the undoable removal is queued.
                 activeExpression = null;
