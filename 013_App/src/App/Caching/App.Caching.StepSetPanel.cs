@@ -47,7 +47,7 @@ namespace App.Caching
         /// <summary>
         /// Layout read from XML before a view was bound is held here until BindView can apply it.
         /// </summary>
-        private global::App.ResourceLogs.ViewStateSnapshot pendingViewState;
+        private global::App.ViewStates.ViewState pendingViewState;
 
         public StepSetPanel(global::Commands.ProjectController host, global::Displays.SelectionManager document)
         {
@@ -739,25 +739,25 @@ namespace App.Caching
             // survives a save.
             if (this.pendingViewState != null)
             {
-                this.pendingViewState.A(writer);
+                this.pendingViewState.WriteXml(writer);
                 return;
             }
             if (this.viewStateStore != null)
             {
-                var snapshot = new global::App.ResourceLogs.ViewStateSnapshot();
+                var snapshot = new global::App.ViewStates.ViewState();
                 this.viewStateStore.GetViewState(snapshot);
                 // The layout is written only when the snapshot reports that it holds something.
-                if (snapshot.A())
+                if (snapshot.HasLayout())
                 {
-                    snapshot.A(writer);
+                    snapshot.WriteXml(writer);
                 }
             }
         }
 
         public bool ReadFromXml(XmlReader reader, global::AddInContexts.LoadContext context, object state)
         {
-            var snapshot = new global::App.ResourceLogs.ViewStateSnapshot();
-            if (snapshot.A(reader))
+            var snapshot = new global::App.ViewStates.ViewState();
+            if (snapshot.ReadXml(reader))
             {
                 // The snapshot is kept before the restore is attempted. If no view is bound yet,
                 // it waits for BindView.
