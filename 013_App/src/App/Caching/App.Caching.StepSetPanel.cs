@@ -789,7 +789,7 @@ namespace App.Caching
                     return order;
                 }
             }
-            return global::Csv.NameComparer.b(first.InstanceName, second.Name);
+            return global::Csv.NameComparer.CompareNames(first.InstanceName, second.Name);
         }
 
         private bool IsProcessActive(global::App.Facility.ProcessElement process)

@@ -80,7 +80,7 @@ namespace App.Tokens
 	
 	
 	private static readonly Func<ModelContext, TokenDefinition> Factory =
-		context => CreateDefinition<TokenDefinition>( context );
+		context => new TokenDefinition( context );
 
 	private static readonly PropertyChangedEventArgs NameChangedArgs = new PropertyChangedEventArgs( "Name" );
 
@@ -320,7 +320,7 @@ public static ExpressionValue GetTaskSeizedLastResource ( ElementRunSpace runSpa
 	return (ExpressionValue)(ElementRunSpace)(seized != null && seized.Count > 0 ? seized[seized.Count - 1].TargetResource() : null);
 }
 
-[DeprecatedElementFunction("TaskInfo.SeizedResources.ItemAtIndex", "index", ElementReferenceReturnType = typeof( FacilityModel ) ) ]
+[DeprecatedElementFunction("TaskInfo.SeizedResources.ItemAtIndex", new[] { "index" }, ElementReferenceReturnType = typeof( FacilityModel ) ) ]
 public static ExpressionValue GetTaskSeizedItemAtIndex ( ElementRunSpace runSpace, IRunSpaceContext context, ExpressionValue[] args )
 {
 	var token = (TokenRunSpace)runSpace;
@@ -340,7 +340,7 @@ public static ExpressionValue GetTaskSeizedItemAtIndex ( ElementRunSpace runSpac
 
 }
 
-[DeprecatedElementFunction("TaskInfo.SeizedResources.IndexOfItem" , "resource" )]
+[DeprecatedElementFunction("TaskInfo.SeizedResources.IndexOfItem", new[] { "resource" } )]
 public static double GetTaskSeizedIndexOfItem ( ElementRunSpace runSpace , IRunSpaceContext context , ExpressionValue[] args)
 {
 	var token = ( TokenRunSpace )runSpace;
@@ -351,7 +351,7 @@ public static double GetTaskSeizedIndexOfItem ( ElementRunSpace runSpace , IRunS
 
 }
 
-[DeprecatedElementFunction("TaskInfo.SeizedResources.Contains" , "resource" )]
+[DeprecatedElementFunction("TaskInfo.SeizedResources.Contains", new[] { "resource" } )]
 public static double HasTaskSeizedResource ( ElementRunSpace runSpace , IRunSpaceContext context , ExpressionValue[] args)
 {
 	var token = ( TokenRunSpace )runSpace;
@@ -359,7 +359,7 @@ public static double HasTaskSeizedResource ( ElementRunSpace runSpace , IRunSpac
 
 }
 
-[DeprecatedElementFunction("TaskInfo.SeizedResources.CapacitySeizedOf" , "resource" )]
+[DeprecatedElementFunction("TaskInfo.SeizedResources.CapacitySeizedOf", new[] { "resource" } )]
 public static double GetTaskSeizedCapacity ( ElementRunSpace runSpace , IRunSpaceContext context , ExpressionValue[] args)
 {
 	var token = ( TokenRunSpace )runSpace;

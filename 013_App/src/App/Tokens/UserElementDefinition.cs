@@ -117,9 +117,25 @@ namespace App.Tokens
 			act.A(ModelContext.ModelKeys.dQJ, structureLoader);
 		}
 
+		public override Type ElementType
+		{
+			get
+			{
+				return typeof(UserElement);
+			}
+		}
+
+		public override Type RunSpaceType
+		{
+			get
+			{
+				return typeof(UserRunSpace);
+			}
+		}
+
 		public override ObjectInstance CreateInstance(string name)
 		{
-			return new UserElement(this, name, DorvetecEnums.ElementScope.Public);
+			return new UserElement(this, name, Dorvetec.DorvetecEnums.ElementScope.Public);
 		}
 
 		public override ReadOnlyDictionary<string, FunctionInfo> NameToFunctionHashmap
