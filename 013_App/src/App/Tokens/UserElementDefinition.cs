@@ -229,14 +229,14 @@ namespace App.Tokens
 					UserRunSpace runSpace = elementRunSpace as UserRunSpace;
 					try
 					{
-						return this.Invoker(runSpace.am());
+						return this.Invoker(runSpace.GetElement());
 					}
 					catch (Exception ex)
 					{
 						// When the run space reports true, the exception goes on to the caller;
 						// otherwise it is reported against the running element and the call yields
 						// AnyValue.
-						if (runSpace.aN())
+						if (runSpace.GetRethrowErrors())
 						{
 							throw;
 						}

@@ -70,6 +70,9 @@ namespace App.ViewStates
 
         public TokenDefinition SelectedToken => _token;
 
+        // The selected token under the short name the project's commands call.
+        public TokenDefinition n() => SelectedToken;
+
         protected override PropertyGridContext ObjectSelectionContext
         {
             get
