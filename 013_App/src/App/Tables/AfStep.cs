@@ -133,7 +133,7 @@ internal class Step2 : PropertyGridContext
                 continue;
 
             var temp = prop.GetGridItemProperties( dVV );
-            temp.Category = bag.A( temp.Category );
+            temp.SetCategory( bag.A( temp.GetCategoryName() ) );
             bag.Add( temp );
         }
 

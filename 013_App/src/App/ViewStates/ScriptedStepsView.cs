@@ -189,7 +189,7 @@ namespace App.ViewStates
 				{
 					if (GetCurrentlySelectedItemDescriptor() is ScriptedStep stepScript)
 					{
-						stepInstanceView = new PropertySource(document, stepScript.GetRunProperties(), stepScript);
+						stepInstanceView = new PropertySource(GetProjectController(), stepScript.GetRunProperties(), stepScript);
 					}
 				}
 				return stepInstanceView;
