@@ -67,6 +67,8 @@ namespace App.Tables
             return this.resolvedToken;
         }
         public App.Elements.ElementDefinitionBase GetBoundObject() => this.GetResolvedToken();
+        // The resolved token under the short name ProcessElement reads it by.
+        public App.Elements.ElementDefinitionBase bK() => this.GetResolvedToken();
         public override void UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition definition, global::PropertyGrid.ChangeKind kind)
         {
             // Only a change to the token this property resolved to is handled here, and the match
