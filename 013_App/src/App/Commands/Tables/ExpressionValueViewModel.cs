@@ -20,6 +20,15 @@ namespace App.Commands.Tables
         /// </summary>
         private Dorvetec.ExpressionResultType resultType;
 
+        /// <summary>
+        /// A row of a list: named by its 1-based number, showing the value the list held when the
+        /// rows were built.
+        /// </summary>
+        public ExpressionValueViewModel(int index, global::Constraints.IExpressionItem data, global::Engine.ExpressionValue value, ColumnKind type)
+            : this(index.ToString(), () => value, data, type)
+        {
+        }
+
         public ExpressionValueViewModel(string name, System.Func<global::Engine.ExpressionValue?> getObject, global::Constraints.IExpressionItem data, ColumnKind type)
         {
             this.name = name;

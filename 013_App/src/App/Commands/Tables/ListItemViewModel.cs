@@ -14,6 +14,15 @@ namespace App.Commands.Tables
         private readonly System.Func<global::App.Facility.ObjectRunSpace> getObject;
         private IValueNode currentValue;
 
+        /// <summary>
+        /// A member of a list: named by its 1-based number, showing the object the list held when
+        /// the rows were built.
+        /// </summary>
+        public ListItemViewModel(int index, global::App.Facility.ObjectRunSpace item)
+            : this(index.ToString(), () => item)
+        {
+        }
+
         public ListItemViewModel(string name, System.Func<global::App.Facility.ObjectRunSpace> intelligentObject)
         {
             this.name = name;

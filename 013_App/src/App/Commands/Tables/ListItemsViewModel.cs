@@ -57,9 +57,7 @@ namespace App.Commands.Tables
                     {
                         foreach (var item in currentList)
                         {
-                            // The int is passed where the constructor takes a string name, and
-                            // each item is passed where it takes a delegate, so this needs
-                            // implicit conversions that are not shown here.
+                            // Each row is named by its number and shows the object held now.
                             items.Add(new ListItemViewModel(index, item));
                             index++;
                         }
