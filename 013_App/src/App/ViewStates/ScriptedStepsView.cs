@@ -283,7 +283,7 @@ namespace App.ViewStates
 						{
 							foreach (var listItem in StepInstanceView.ListViewItems)
 							{
-								var entry = listItem as DescriptorBindingList.ItemEntry;
+								var entry = listItem as DescriptorBindingList.Entry;
 								if ((entry != null) && (entry.Item == property))
 								{
 									StepInstanceView.SelectItem(entry);
