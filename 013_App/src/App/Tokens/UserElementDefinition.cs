@@ -117,9 +117,25 @@ namespace App.Tokens
 			act.A(ModelContext.ModelKeys.dQJ, structureLoader);
 		}
 
+		public override Type ElementType
+		{
+			get
+			{
+				return typeof(UserElement);
+			}
+		}
+
+		public override Type RunSpaceType
+		{
+			get
+			{
+				return typeof(UserRunSpace);
+			}
+		}
+
 		public override ObjectInstance CreateInstance(string name)
 		{
-			return new UserElement(this, name, DorvetecEnums.ElementScope.Public);
+			return new UserElement(this, name, Dorvetec.DorvetecEnums.ElementScope.Public);
 		}
 
 		public override ReadOnlyDictionary<string, FunctionInfo> NameToFunctionHashmap
@@ -213,14 +229,14 @@ namespace App.Tokens
 					UserRunSpace runSpace = elementRunSpace as UserRunSpace;
 					try
 					{
-						return this.Invoker(runSpace.am());
+						return this.Invoker(runSpace.GetElement());
 					}
 					catch (Exception ex)
 					{
 						// When the run space reports true, the exception goes on to the caller;
 						// otherwise it is reported against the running element and the call yields
 						// AnyValue.
-						if (runSpace.aN())
+						if (runSpace.GetRethrowErrors())
 						{
 							throw;
 						}

@@ -138,7 +138,7 @@ namespace App.ViewStates
 
             // Evaluated lazily, so the filter fields are read when the sequence is enumerated, not
             // when it is built.
-            var logs = this.CurrentLog().AsEnumerable();
+            var logs = this.CurrentLog().AsEnumerable<TransporterRideRecord>();
             if (!string.IsNullOrWhiteSpace(this.resourceNameFilter))
             {
                 logs = logs.Where(x => NameComparer.a(x.ResourceName, this.resourceNameFilter));
@@ -215,6 +215,22 @@ namespace App.ViewStates
             this.filterString = null;
             this.resourceNameFilter = null;
             this.entityNameFilter = null;
+        }
+
+        internal void ClearFilter()
+        {
+            this.ResetFilter();
+            if (this.GetLogView() != null)
+            {
+                this.GetLogView().FilterString = null;
+            }
+            this.FilterChanged();
+        }
+
+        internal bool HasFilter()
+        {
+            // The grid's own filter string counts first when a grid exists.
+            return !string.IsNullOrWhiteSpace(this.GetLogView() != null ? this.GetLogView().FilterString : filterString);
         }
 
         public override string GetFilterString()

@@ -189,7 +189,7 @@ namespace App.ViewStates
 				{
 					if (GetCurrentlySelectedItemDescriptor() is ScriptedStep stepScript)
 					{
-						stepInstanceView = new PropertySource(document, stepScript.GetRunProperties(), stepScript);
+						stepInstanceView = new PropertySource(GetProjectController(), stepScript.GetRunProperties(), stepScript);
 					}
 				}
 				return stepInstanceView;
@@ -283,7 +283,7 @@ namespace App.ViewStates
 						{
 							foreach (var listItem in StepInstanceView.ListViewItems)
 							{
-								var entry = listItem as DescriptorBindingList.ItemEntry;
+								var entry = listItem as DescriptorBindingList.Entry;
 								if ((entry != null) && (entry.Item == property))
 								{
 									StepInstanceView.SelectItem(entry);
