@@ -21,11 +21,6 @@ namespace ValueProviders
 		{
 		}
 
-		/// <summary>A read-only property: it has no setter.</summary>
-		public GridPropertyBase(Func<T0> getter) : this(getter, (Action<T0>)null)
-		{
-		}
-
 		/// <summary>
 		/// Visibility, enabled, error text and colour go through their setters rather than straight
 		/// to fields.
