@@ -86,7 +86,7 @@ namespace Containers
             this.isClosed = true;
             // The IsLinked check keeps the drain handler scheduled at most once, however many
             // visitors finish in the same step.
-            if (!this.EventQueueActionNode.IsLinked)
+            if (!this.EventQueueActionNode.IsLinked())
                 this.executionRunSpace.GetRunClock().Schedule(this.EventQueueActionNode);
         }
 
@@ -100,7 +100,7 @@ namespace Containers
         {
             var visitorsCompleted = this.VisitorsCompleted;
             this.VisitorsCompleted = visitorsCompleted + 1;
-            if (!this.EventQueueActionNode.IsLinked)
+            if (!this.EventQueueActionNode.IsLinked())
                 this.executionRunSpace.GetRunClock().Schedule(this.EventQueueActionNode);
         }
 
@@ -114,7 +114,7 @@ namespace Containers
         {
             var visitorsCancelled = this.VisitorsCancelled;
             this.VisitorsCancelled = visitorsCancelled + 1;
-            if (!this.EventQueueActionNode.IsLinked)
+            if (!this.EventQueueActionNode.IsLinked())
                 this.executionRunSpace.GetRunClock().Schedule(this.EventQueueActionNode);
         }
 

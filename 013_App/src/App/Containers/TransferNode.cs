@@ -282,7 +282,7 @@ internal class TransferNode : BreakpointRunSpace
 
     private void ScheduleCapacityRecheck()
     {
-        if (!_capacityRecheck.IsLinked)
+        if (!_capacityRecheck.IsLinked())
         {
             GetTimeSource()!.D(_capacityRecheck);
         }

@@ -480,7 +480,7 @@ namespace App.Inventory
 
         private bool IsReleaseScheduled
         {
-            get { return releaseItem.IsLinked; }
+            get { return releaseItem.IsLinked(); }
         }
     }
 }

@@ -242,7 +242,7 @@ namespace App.Storage
                 UnitType = (DorvetecEnums.UnitType)mDefinition.GetUnitTypeExpression().GetEnumValue(this, ParentObjectRunSpace2);
 
                 // Evaluate data source
-                ResultsDataSource = mDefinition.GetDataSourceProperty().StringValue(this, ParentObjectRunSpace2).Trim(new char[] { '"', ' ', '\t' });
+                ResultsDataSource = mDefinition.GetDataSourceProperty().GetStringValue(this, ParentObjectRunSpace2).Trim(new char[] { '"', ' ', '\t' });
                 // Quotes, spaces and tabs are trimmed first, so a value such as "\" \"" also
                 // counts as empty and falls back to the element name.
                 if (string.IsNullOrEmpty(ResultsDataSource))
@@ -251,14 +251,14 @@ namespace App.Storage
                 }
 
                 // Evaluate category
-                ResultsCategory = mDefinition.GetCategoryProperty().StringValue(this, ParentObjectRunSpace2).Trim(new char[] { '"', ' ', '\t' });
+                ResultsCategory = mDefinition.GetCategoryProperty().GetStringValue(this, ParentObjectRunSpace2).Trim(new char[] { '"', ' ', '\t' });
                 if (string.IsNullOrEmpty(ResultsCategory))
                 {
                     ResultsCategory = StatisticSubject.Default;
                 }
 
                 // Evaluate data
-                ResultsDataItem = mDefinition.GetDataItemProperty().StringValue(this, ParentObjectRunSpace2).Trim(new char[] { '"', ' ', '\t' });
+                ResultsDataItem = mDefinition.GetDataItemProperty().GetStringValue(this, ParentObjectRunSpace2).Trim(new char[] { '"', ' ', '\t' });
                 // The flag records that the data item was defaulted, so results can tell a
                 // defaulted item from one the user entered.
                 IsDefaultedResultsDataItem = string.IsNullOrEmpty(ResultsDataItem);

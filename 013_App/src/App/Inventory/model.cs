@@ -401,7 +401,7 @@ namespace App.Inventory
                 // Without an explicit threshold state, the element's own CurrentThresholdValue is
                 // used. Every threshold row that leaves its threshold state blank shares that one
                 // state.
-                Expressions3.StateReference threshold = thresholdStateVariableNamePropertyInstance.HasValue ? ElementResolver.ResolveStateWithUnit(this, thresholdStateVariableNamePropertyInstance, index, ElementResolver.StateValueDataType.Number, stateValue.Unit) : new Expressions3.StateReference(this.ThresholdCrossEvents);
+                Expressions3.StateReference threshold = thresholdStateVariableNamePropertyInstance.HasValue() ? ElementResolver.ResolveStateWithUnit(this, thresholdStateVariableNamePropertyInstance, index, ElementResolver.StateValueDataType.Number, stateValue.Unit) : new Expressions3.StateReference(this.ThresholdCrossEvents);
                 this.StartCrossing(stateValue, monitorType, crossDirection, threshold, num);
                 return;
             }
@@ -636,7 +636,7 @@ namespace App.Inventory
                         // The raised priority applies only to a container's content queue. It is
                         // used for an increasing threshold equal to the matching capacity (primary
                         // for position 0, secondary for 2), or a decreasing threshold of 0.
-                        if ((this.StateValue.ArrayPosition == 0 && this.Threshold == this.container.PrimaryCapacity.GetValue()) || (this.StateValue.ArrayPosition == 2 && this.Threshold == this.container.SecondaryCapacity.GetValue()))
+                        if ((this.StateValue.ArrayPosition == 0 && this.Threshold == this.container.PrimaryCapacity().GetValue()) || (this.StateValue.ArrayPosition == 2 && this.Threshold == this.container.SecondaryCapacity().GetValue()))
                         {
                             currentPriority = 4;
                             futurePriority = 4;
@@ -654,7 +654,7 @@ namespace App.Inventory
                 // The tracker is restarted only when the threshold, direction or a priority
                 // differs from what it already holds. This avoids rescheduling on each capacity or
                 // threshold notification that changes nothing.
-                if (this.crossTracker.CrossValue != this.Threshold || this.crossTracker.Direction != this.Direction || this.crossTracker.CurrentPriority != currentPriority || this.crossTracker.FuturePriority != futurePriority)
+                if (this.crossTracker.CrossValue != this.Threshold || this.crossTracker.Direction != this.Direction || this.crossTracker.CurrentPriority() != currentPriority || this.crossTracker.FuturePriority() != futurePriority)
                 {
                     this.crossTracker.Start(this.Threshold, this.Direction, this.crossedHandler, this, currentPriority, futurePriority, false);
                 }
@@ -733,16 +733,16 @@ namespace App.Inventory
                         // A container is attached only when the monitored state is its content
                         // queue at position 0 or 2. Position 0 follows the primary capacity and 2
                         // follows the secondary.
-                        if (this.StateValue.Variable == candidate.ContentQueue && (this.StateValue.ArrayPosition == 0 || this.StateValue.ArrayPosition == 2))
+                        if (this.StateValue.Variable == candidate.ContentQueue() && (this.StateValue.ArrayPosition == 0 || this.StateValue.ArrayPosition == 2))
                         {
                             this.container = candidate;
                             if (this.StateValue.ArrayPosition == 0)
                             {
-                                this.container.PrimaryCapacity.SubscribeStateChange(this.capacityChanged, null);
+                                this.container.PrimaryCapacity().SubscribeStateChange(this.capacityChanged, null);
                             }
                             else
                             {
-                                this.container.SecondaryCapacity.SubscribeStateChange(this.capacityChanged, null);
+                                this.container.SecondaryCapacity().SubscribeStateChange(this.capacityChanged, null);
                             }
                         }
                     }
@@ -763,11 +763,11 @@ namespace App.Inventory
                     // than 0 here is 2 and uses the secondary capacity.
                     if (this.StateValue.ArrayPosition == 0)
                     {
-                        this.container.PrimaryCapacity.UnsubscribeStateChange(this.capacityChanged, null);
+                        this.container.PrimaryCapacity().UnsubscribeStateChange(this.capacityChanged, null);
                     }
                     else
                     {
-                        this.container.SecondaryCapacity.UnsubscribeStateChange(this.capacityChanged, null);
+                        this.container.SecondaryCapacity().UnsubscribeStateChange(this.capacityChanged, null);
                     }
                     this.container = null;
                 }
