@@ -78,6 +78,14 @@ namespace Containers
             this.targetResource = value;
             }
 
+        /// <summary>The resource the units were seized from, as a release matches its records (see ObjectRunSpace.ReleaseSeizedUnits).</summary>
+        public ObjectRunSpace GetResource() => this.TargetResource();
+
+        public int GetUnits() => this.Units();
+
+        /// <summary>The list reference a release of this record's units passes on (ReleaseUnits' reference object).</summary>
+        public ListReference2 GetReleaseOptions() => this.State();
+
         public TokenRunSpace Queue()
             {
             return this.queue;

@@ -200,7 +200,11 @@ namespace Parsing
 
         public static bool ReadStringAttribute(XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 
-        public static bool ReadAttributeString(XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+        public static bool ReadAttributeString(this XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
+        public static bool ReadAttributeDouble(this XmlReader reader, string name, Action<double> setter) => ReadAttributeValue(reader, name, setter, TryParse);
+
+        public static bool ReadAttributeEnum<TEnum>(this XmlReader reader, string name, Action<TEnum> setter) where TEnum : struct, Enum => ReadAttributeValue(reader, name, setter, TryParseEnum);
 
         public static bool TryLoadString(XmlReader reader, string name, Action<string> setter) => ReadAttributeValue(reader, name, setter, TryParse);
 

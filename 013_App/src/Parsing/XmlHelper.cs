@@ -98,6 +98,9 @@ namespace Parsing
         public static bool ReadIfMatchingElement(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
             => A(reader, elementName, readAttributes, null, readChild, null);
 
+        public static bool ReadToMatchingElementWithAttributes(this XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
+            => A(reader, elementName, readAttributes, null, readChild, null);
+
         public static bool HandleElement(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
             => A(reader, elementName, readAttributes, null, readChild, null);
 

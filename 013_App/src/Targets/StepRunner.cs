@@ -64,6 +64,8 @@ namespace Targets
             _codeExecutionSrc = value;
         }
 
+        public void A(Func<IDisposable>? value) => SetExecutingCallback(value);
+
         internal new bool GetModelObject()
         {
             return _hasCompletedExecution;
@@ -78,6 +80,9 @@ namespace Targets
         {
             return _scheduledCalendarEvent;
         }
+
+        /// <summary>True while the step has a calendar event scheduled, whose run the executing callback wraps.</summary>
+        internal bool B() => GetComponentObject();
 
         public IElementData? AssociatedObject
         {

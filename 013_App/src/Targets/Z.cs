@@ -384,6 +384,9 @@ namespace App.ModelHelper
             string message = null;
             return MatchesDefinition(runSpace, expectedDefinition, reportError, ref message);
         }
+        public static bool Matches(ElementRunSpace runSpace, ElementDefinitionBase expectedDefinition) => MatchesDefinition(runSpace, expectedDefinition);
+        public static bool A(ElementRunSpace runSpace, ElementDefinitionBase expectedDefinition, bool reportError, ref string message) => MatchesDefinition(runSpace, expectedDefinition, reportError, ref message);
+        public static bool A(ElementRunSpace runSpace, ElementDefinitionBase expectedDefinition, bool reportError, ref string message, out bool isInheritanceConflict) => MatchesDefinition(runSpace, expectedDefinition, reportError, ref message, out isInheritanceConflict);
         public static bool MatchesDefinition(ElementRunSpace runSpace, ElementDefinitionBase expectedDefinition, bool reportError, ref string message)
         {
             bool isInheritanceConflict = false;

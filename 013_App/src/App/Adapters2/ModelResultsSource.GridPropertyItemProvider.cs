@@ -30,7 +30,7 @@ namespace App.Adapters2
 			GetGridPropertyItemList(GridItemList listToReuse, PropertyGridContext activeTable)
 			{
 				TableRow tableDef = property.BW();
-				PropertyGroup[] items = tableDef.dvo.A();
+				var items = tableDef.dvo.A();
 				// Category groups are added first so the cell's item can be attached to its group
 				// or parent item afterward.
 				foreach (PropertyGroup col in items)

@@ -39,6 +39,10 @@ internal class PlanningContactUsTab :
     protected override string ViewTitleFormat =>
         global::App.Support2.LocalizedStrings.jR();
 
+    // As the other tabs of the view factory, the tab has no description text.
+    protected override string ViewDescription =>
+        null;
+
     /// <summary>
     /// Fixed view type number identifying this tab kind to the host.
     /// </summary>
