@@ -196,7 +196,26 @@ namespace App.Containers
                 previousLink = currentLink;
             }
             currentLink = link;
+            // The head's link joins the links the traveler lies on, at the head end (the tail's is the last).
+            if (link != null && !linkList.Contains(link))
+            {
+                linkList.Insert(0, link);
+            }
             linkChanged?.Invoke(this, new LinkEventArgs(this, link));
+        }
+
+        /// <summary>
+        /// The traveler's tail has left the link: it no longer lies on it, and when its head was on
+        /// it too, it is on no link now (the link is its previous one).
+        /// </summary>
+        public void a(LinkRuntime link)
+        {
+            linkList.Remove(link);
+            if (currentLink == link)
+            {
+                previousLink = link;
+                currentLink = null;
+            }
         }
 
         /// <summary>Adds a handler that hears when the traveler moves onto another link.</summary>
