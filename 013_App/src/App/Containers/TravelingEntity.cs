@@ -37,6 +37,7 @@ namespace App.Containers
         private LinkRuntime donorLink;
         private Action<TravelingEntity> stateChanged;
         private bool destroyed;
+        private int currentJobStep = -1;
         private bool turnedAround;
         private bool readyToTransfer;
         private bool flowPiece;
@@ -488,6 +489,15 @@ namespace App.Containers
         /// </summary>
         public bool IsDestroyPending() => base.IsSizeBindingPending();
 
+        /// <summary>
+        /// The traveler's current job step: the zero-based row of its sequence table it is at, -1
+        /// before its first (Sequence.CurrentJobStep reports it one-based).
+        /// </summary>
+        new public int ExecuteOnRunInitialized() => currentJobStep;
+
+        /// <summary>Sets the traveler's current job step, the sequence row a transfer by sequence or a set-row step chose.</summary>
+        internal new void SetRank(int row) => currentJobStep = row;
+
         /// <summary>True once the traveler has been destroyed, until it is initialized again.</summary>
         public bool IsDestroyed() => destroyed;
 
@@ -500,6 +510,7 @@ namespace App.Containers
         public override void Initialize(bool addToDrawnSystem, bool initializeMembersOfAgentPopulation)
         {
             destroyed = false;
+            currentJobStep = -1;
             base.Initialize(addToDrawnSystem, initializeMembersOfAgentPopulation);
         }
 
