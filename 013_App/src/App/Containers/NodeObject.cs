@@ -81,7 +81,7 @@ namespace App.Containers
       aiz3.Description = ResourceStrings.Xw();
       aiz3.CategoryName = ResourceStrings.cx();
       aiz3.DefaultString = string.Empty;
-      aiz3.RequiredValue = new bool?(false);
+      aiz3.RequiredValue = false;
       EnumPropertyDefinition aix2 = new EnumPropertyDefinition("OutputFlowControlMode", typeof (NodeOutputFlowStrategy));
       aix2.DisplayName = ResourceStrings.xW();
       aix2.Description = ResourceStrings.xv();

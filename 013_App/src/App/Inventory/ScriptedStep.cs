@@ -205,6 +205,20 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
         set => mExecuteScriptParseProblem = value;
     }
 
+    /// <summary>The script's dependency install problem, under the name the script synchronizer sets it.</summary>
+    public string ScriptHandle
+    {
+        get => DependencyInstallProblem;
+        set => DependencyInstallProblem = value;
+    }
+
+    /// <summary>The script's parse problem, under the name the script synchronizer sets it.</summary>
+    public string ScriptHandleText
+    {
+        get => ExecuteScriptParseProblem;
+        set => ExecuteScriptParseProblem = value;
+    }
+
     public FacilityModel ParentObjDef => mParentObjDef;
 
 
