@@ -452,9 +452,15 @@ namespace Targets
 
         public bool IsKeyState(StateVariable2 state) => b(state);
 
+        /// <summary>Whether the state is the table's key state, as the set-as-key toggle shows it checked.</summary>
+        public bool CanAddTypeProperty(StateVariable2 state) => b(state);
+
         public bool HasKeyState(StateVariable2 state) => b(state);
 
         public StateVariable2 GetKeyColumn() => BD();
+
+        /// <summary>The state the table is keyed by; the set-as-key toggle is off for any other state while one is.</summary>
+        public StateVariable2 GetBoundState() => BD();
 
         public bool HasNoKey() => BD() == null;
 
