@@ -823,7 +823,7 @@ namespace App.Inventory
 				return true;
 
 			// Persisted references to the member links
-			return XmlHelper.A(reader, "Links", null, links => XmlHelper.A(reader, "LinkRef", LinkRef =>
+			return XmlHelper.A(reader, "Links", null, links => XmlHelper.A(reader, "LinkRef", (XmlReader LinkRef) =>
 			{
 				var linkName = LinkRef.GetAttribute("Name");
 				if (!string.IsNullOrEmpty(linkName))
