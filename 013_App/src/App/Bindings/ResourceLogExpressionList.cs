@@ -23,15 +23,15 @@ namespace App.Bindings
         {
             // With no model the notification is silently skipped, and removal returns null as its
             // state.
-            Model()?.ResourceUsages.a(expression, index, state);
+            Model?.ResourceUsages.a(expression, index, state);
         }
         protected override object NotifyLogExpressionRemoved(ResourceUsageLogExpression expression)
         {
-            return Model()?.ResourceUsages.B(expression);
+            return Model?.ResourceUsages.B(expression);
         }
         protected override void NotifyLogExpressionChanged(ResourceUsageLogExpression expression, int index)
         {
-            Model()?.ResourceUsages.A(expression, index);
+            Model?.ResourceUsages.A(expression, index);
         }
         protected override string LogExpressionsXmlElement
         {
@@ -42,10 +42,10 @@ namespace App.Bindings
             base.WriteXmlAttributes(writer);
             // The attribute is written only when a grouping definition is set, so on load its
             // absence leaves the captured owner name null.
-            if (Model().GetCurrentDefinition() != null)
+            if (Model.GetCurrentDefinition() != null)
             {
                 XmlHelper.B(writer, "OwnerGanttGroupingExpression",
-                    Model().GetCurrentDefinition().GetName());
+                    Model.GetCurrentDefinition().GetName());
             }
         }
         protected override object ReadXmlAttributes(XmlReader reader)
@@ -62,14 +62,14 @@ namespace App.Bindings
         protected override ResourceUsageLogExpression CreateFromXml(XmlReader reader,
             LoadContext context)
         {
-            return ResourceUsageLogExpression.ReadFromXml(reader, context, Model());
+            return ResourceUsageLogExpression.ReadFromXml(reader, context, Model);
         }
         protected override void AfterReadXml(object state)
         {
             string ownerName = (string)state;
             // If no expression matches the saved name, or none was saved, the current definition
             // becomes null.
-            Model().SetCurrentDefinition(Model().Ci().FirstOrDefault(
+            Model.SetCurrentDefinition(Model.Ci().FirstOrDefault(
                 expression => NameComparer.a(expression.GetName(), ownerName)));
             base.AfterReadXml(state);
         }

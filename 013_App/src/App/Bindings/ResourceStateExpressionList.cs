@@ -25,7 +25,7 @@ namespace App.Bindings {
     protected override string LogExpressionsXmlElement => "ResourceStateLogExpressions";
 
     protected override ResourceStateLogExpression CreateFromXml(XmlReader reader, LoadContext log) {
-      return ResourceStateLogExpression.LoadFromXml(reader, log, Model());
+      return ResourceStateLogExpression.LoadFromXml(reader, log, Model);
     }
     protected override ResourceStateLogExpression CreateLogExpression(FacilityModel parent) {
       return new ResourceStateLogExpression(parent);
@@ -35,10 +35,10 @@ namespace App.Bindings {
     /// model they are ignored and removal returns null.
     /// </summary>
     protected override void NotifyLogExpressionChanged(ResourceStateLogExpression expr, int index) {
-      Model()?.ResourceStates.ProcessRemoval(expr, index);
+      Model?.ResourceStates.ProcessRemoval(expr, index);
     }
     protected override void NotifyLogExpressionInserted(ResourceStateLogExpression expr, int index, object indicator) {
-      Model()?.ResourceStates.ProcessInsertion(expr, index, indicator);
+      Model?.ResourceStates.ProcessInsertion(expr, index, indicator);
     }
 
     /// <summary>
@@ -46,7 +46,7 @@ namespace App.Bindings {
     /// can be restored.
     /// </summary>
     protected override object NotifyLogExpressionRemoved(ResourceStateLogExpression expr) {
-      return Model()?.ResourceStates.ProcessChange(expr);
+      return Model?.ResourceStates.ProcessChange(expr);
     }
   }
 }

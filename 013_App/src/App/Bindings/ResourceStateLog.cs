@@ -16,6 +16,7 @@ namespace App.Bindings {
   using Engine;
   using Parsing;
   using Resources;
+  using global::Resources;
   using BinaryLogIO = global::Resources.BinaryLogIO;
   using ValueProviders;
   using GalteZa.Extensions;

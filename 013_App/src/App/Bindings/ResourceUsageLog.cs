@@ -18,6 +18,7 @@ namespace App.Bindings {
     using Engine;
     using Parsing;
     using Resources;
+    using global::Resources;
     using BinaryLogIO = global::Resources.BinaryLogIO;
     using GalteZa;
     using GalteZa.Extensions;

@@ -18,6 +18,7 @@ using System.Drawing;
 using System.Xml;
 using Targets;
 using ValueProviders;
+using TimeSpanConverter = TransformScopes.TimeSpanConverter;
 
 namespace App.Definitions
 {

@@ -100,6 +100,9 @@ namespace App.Definitions {
         /// </summary>
         public static readonly TargetResult Empty = new TargetResult(null, double.NaN, null, double.NaN, double.NaN, global::Dorvetec.Containers.BoundsType.NoValue, double.NaN, null, 0, 0, 0, 0, null);
 
+        /// <summary>The result a row starts from before anything is stored for a target: <see cref="Empty"/>.</summary>
+        public static TargetResult Initial => Empty;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="TargetResult" /> struct.
         /// </summary>
@@ -557,7 +560,7 @@ namespace App.Definitions {
                 }
 
                 bool ReadObservations(XmlReader reader) {
-                    return XmlHelper.ReadElements(reader, "Observations", (ElementReadAction)null, ReadObservation);
+                    return XmlHelper.ReadElements(reader, "Observations", (XmlHelper.ElementReadAction)null, ReadObservation);
                 }
 
                 bool ReadObservation(XmlReader reader) {

@@ -26,7 +26,7 @@ namespace App.Definitions
 
         protected override TransporterUsageLogExpression CreateFromXml(XmlReader reader, LoadContext context)
         {
-            return TransporterUsageLogExpression.ReadFromXml(reader, context, Model());
+            return TransporterUsageLogExpression.ReadFromXml(reader, context, Model);
         }
 
         protected override TransporterUsageLogExpression CreateLogExpression(FacilityModel model)
@@ -40,17 +40,17 @@ namespace App.Definitions
         /// </summary>
         protected override void NotifyLogExpressionChanged(TransporterUsageLogExpression expression, int index)
         {
-            Model()?.TransporterUsages.ProcessRemoval(expression, index);
+            Model?.TransporterUsages.ProcessRemoval(expression, index);
         }
 
         protected override void NotifyLogExpressionInserted(TransporterUsageLogExpression expression, int index, object tag)
         {
-            Model()?.TransporterUsages.ProcessInsertion(expression, index, tag);
+            Model?.TransporterUsages.ProcessInsertion(expression, index, tag);
         }
 
         protected override object NotifyLogExpressionRemoved(TransporterUsageLogExpression expression)
         {
-            return Model()?.TransporterUsages.ProcessChange(expression);
+            return Model?.TransporterUsages.ProcessChange(expression);
         }
 
     }

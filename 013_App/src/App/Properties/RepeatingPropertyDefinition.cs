@@ -414,7 +414,7 @@ namespace App.Properties {
         private global::App.Model.DefaultTupleRow CreateDefaultTuple(global::App.Model.TableRow row) {
             var tuple = new global::App.Model.DefaultTupleRow(this);
             var operation = new global::ValueProviders.PendingOperation(null, true, null, null);
-            using (var values = row.BY()) {
+            using (var values = row.BY().GetEnumerator()) {
                 while (values.MoveNext()) {
                     values.Current.LoadInitialPropertyValue(operation, string.Empty, global::App.Model.PropertyInstance.InitialValueSource.fbK);
                 }

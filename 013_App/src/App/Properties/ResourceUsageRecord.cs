@@ -613,7 +613,7 @@ namespace App.Properties
             // This assumes the owner's definition is an AttachedObjectType whose container is a
             // FacilityModel.
             definition = owner.Definition as AttachedObjectType;
-            using (List<PropertyDefinition>.Enumerator enumerator = (definition.Container as FacilityModel).GetPropertyDefinitions().GetEnumerator())
+            using (IEnumerator<PropertyDefinition> enumerator = (definition.Container as FacilityModel).GetPropertyDefinitions().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -640,7 +640,7 @@ namespace App.Properties
         private Color GetColorFromEntity(ObjectRunSpace resource)
         {
             AttachedObjectType definition = resource.Definition as AttachedObjectType;
-            using (List<PropertyDefinition>.Enumerator enumerator = (definition.Container as FacilityModel).GetPropertyDefinitions().GetEnumerator())
+            using (IEnumerator<PropertyDefinition> enumerator = (definition.Container as FacilityModel).GetPropertyDefinitions().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

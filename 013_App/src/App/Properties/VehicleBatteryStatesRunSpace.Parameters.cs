@@ -82,7 +82,7 @@ namespace App.Properties
 			// The setter discards input; the summary row is display-only and is also marked
 			// read-only below.
 			PropertyGridItem categoryItem = new PropertyGridItem(Element.Name, parametersCategory, SummaryValue, SummaryValue, Dorvetec.PropertyGridFeel.none, Element.Description, new GridPropertyBase<string>(() => SummaryValue, (value) => { }, null, null, null, null, null, null, null));
-			categoryItem.IsReadOnly(true);
+			categoryItem.SetReadOnly(true);
 			list.Add(categoryItem);
 			var parameterList = (ParameterListPropertyDefinitionBase) Element;
 			for (var parameterIndex = 0; parameterIndex < parameterList.Parameters.Length; ++parameterIndex)
@@ -95,7 +95,7 @@ namespace App.Properties
 					list.Add(item);
 					// Set after Add, and with the filter above this always ends up false for shown
 					// rows.
-					item.IsReadOnly(parameterList.ParameterIsReadOnly(parameterIndex));
+					item.SetReadOnly(parameterList.ParameterIsReadOnly(parameterIndex));
 				}
 			}
 

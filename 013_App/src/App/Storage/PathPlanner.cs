@@ -224,7 +224,7 @@ namespace App.Storage
         internal bool IsRequestQueueBlocked()
         {
             // A pending pass means the scheduled item is still linked on the run clock.
-            return mScheduledItem.IsLinked;
+            return mScheduledItem.IsLinked();
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace App.Storage
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
 			// Returns the run space's Average value under the name Minimum.
-			return tally.Average;
+			return tally.Average();
 		}
 
 		[ElementFunction("Maximum", IsStatisticFunction = true, HasDynamicUnits = true)]
@@ -146,7 +146,7 @@ namespace App.Storage
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
 			// Returns the run space's Minimum value under the name Maximum.
-			return tally.Minimum;
+			return tally.Minimum();
 		}
 
 		[ElementFunction("NumberObservations", IsStatisticFunction = true)]
@@ -154,7 +154,7 @@ namespace App.Storage
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
 			// Reported as a double, the form all element functions return.
-			return tally.Count;
+			return tally.Count();
 		}
 
 		[ElementFunction("Average", IsStatisticFunction = true, HasDynamicUnits = true)]
@@ -162,7 +162,7 @@ namespace App.Storage
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
 			// Returns the run space's Maximum value under the name Average.
-			return tally.Maximum;
+			return tally.Maximum();
 		}
 
 		[ElementFunction("LastRecordedValue", IsStatisticFunction = true, HasDynamicUnits = true)]
@@ -170,7 +170,7 @@ namespace App.Storage
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
 			// Returns the run space's StandardDeviation value under the name LastRecordedValue.
-			return tally.StandardDeviation;
+			return tally.StandardDeviation();
 		}
 
 		[ElementFunction("HalfWidth", IsStatisticFunction = true, HasDynamicUnits = true)]
@@ -179,7 +179,7 @@ namespace App.Storage
 			var tally = (StatisticRunSpace)elementRunSpace;
 			// Half width of the confidence interval at the level set by the ConfidenceLevel
 			// property.
-			return tally.ConfidenceHalfWidth;
+			return tally.ConfidenceHalfWidth();
 		}
 	}
 }
