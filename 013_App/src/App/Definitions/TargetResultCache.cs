@@ -39,6 +39,8 @@ namespace App.Definitions
 			return TargetResult.Initial;
 		}
 
+		public TargetResult GetTargetResult(int row, TableTarget target) => GetResult(row, target);
+
 		/// <summary>
 		/// Clears without taking the lock, unlike ResetAll.
 		/// </summary>

@@ -19,7 +19,7 @@ namespace App.Definitions
         {
             NullString = "None";
             DefaultString = NullString;
-            Format = Dorvetec.DataFormat.List;
+            DataFormat = Dorvetec.DataFormat.List;
         }
 
         public override PropertyInstance CreateInstance(TableRow row)

@@ -75,6 +75,8 @@ namespace App.Model
         /// <summary>The model the property belongs to: its definition set's owner, else its table's model.</summary>
         public FacilityModel HXD => (Owner?.Owner as FacilityModel) ?? HXb?.Parent;
 
+        public FacilityModel ParentModel => HXD;
+
         public Table2 OwnerTable => HXb;
 
         /// <summary>Whether this property is a column of a table.</summary>
@@ -165,6 +167,8 @@ namespace App.Model
             items.Add(GetGridItemProperties(owner?.Bw()));
             return items;
         }
+
+        public GridItemList AddBaseGridItems(GridItemList items, PropertyGridContext owner) => a(items, owner);
 
         public virtual void CollectReferencedObjects(IReferenceCollector collector)
         {

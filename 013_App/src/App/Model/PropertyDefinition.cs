@@ -409,6 +409,13 @@ namespace App.Model
         /// <summary>The model context of the object whose definitions hold this one (null while it is in no set).</summary>
         public AgentStatistics.ModelContext HwY => Owner?.Owner?.ModelContext;
 
+        // The same model context as the kinds of property name it when they look up or list values by name.
+        public AgentStatistics.ModelContext Library => HwY;
+
+        public AgentStatistics.ModelContext Project => HwY;
+
+        public AgentStatistics.ModelContext DynamicRoot => HwY;
+
         public PropertyDefinitionSet DefinitionSet => Owner;
 
         /// <summary>True when the given definition defines this property itself (it is in that definition's own set, not inherited).</summary>

@@ -38,7 +38,7 @@ namespace App.Properties
         {
             // List format lets the grid show a drop-down of values taken from the referenced
             // column.
-            dataFormat = DataFormat.List;
+            DataFormat = DataFormat.List;
         }
 
         public override PropertyInstance CreateInstance(TableRow row)
@@ -63,6 +63,9 @@ namespace App.Properties
         {
             get { return parentColumn; }
         }
+
+        /// <summary>The key column the relation refers to: two relations on one key share it.</summary>
+        public PropertyDefinition KeyColumn => ParentColumn;
 
         /// <summary>
         /// Gets or sets the current key associated with this property.
