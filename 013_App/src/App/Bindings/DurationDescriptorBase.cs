@@ -14,6 +14,11 @@ namespace App.Bindings {
 
     protected IUnitContext unitContext;
     public DurationDescriptorBase(IUnitContext eState) : base("Duration", null) { unitContext = eState; }
+
+    // The unit context the durations are shown in, as the kinds of column name it.
+    protected IUnitContext UnitContext => unitContext;
+
+    protected IUnitContext Model => unitContext;
     #endregion Construction
 
     protected override System.Attribute[] AttributeArray {

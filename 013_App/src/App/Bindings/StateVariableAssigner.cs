@@ -38,7 +38,7 @@ namespace App.Bindings
             if ((state.ResultType == ExpressionResultType.ElementReference))
             {
                 ElementRunSpace e = value.GetElement();
-                if ((e is not null && state.ElementType is not null && !DefinitionMatcher.Matches(e, state.ElementType)))
+                if ((e is not null && state.ElementType is not null && !DefinitionMatcher.MatchesDefinition(e, state.ElementType)))
                 {
                     ErrorReporter.Report(token, statePropertyInstance.GetValue(), string.Format(ResourceStrings.StateAssignmentTypeMismatch(), state.QualifiedName(token), state.ElementType.Name, value.ToString(), e.Definition.definition.Name));
                     return;

@@ -420,7 +420,7 @@ namespace App.Definitions
 
             foreach (var item in Items)
             {
-                item.WriteXML(writer);
+                item.WriteXml(writer);
             }
 
             writer.WriteEndElement();

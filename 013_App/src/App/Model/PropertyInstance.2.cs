@@ -11,9 +11,10 @@ namespace App.Model
     /// <summary>
     /// The rest of PropertyInstance: its rows in the property grid, initial values, and the changes of
     /// the object's parent definition that a kind of property reacts to (a plain text value reacts to none),
-    /// and its reading by add-ins (IPropertyReader) in the run spaces of their execution context.
+    /// and its reading by add-ins (IPropertyReader) in the run spaces of their execution context,
+    /// and as a property of an object's Properties (IProperty: its name, value text and unit).
     /// </summary>
-    internal partial class PropertyInstance : GalteZa.IPropertyReader
+    internal partial class PropertyInstance : GalteZa.IPropertyReader, GalteZa.IProperty
     {
         /// <summary>How the value is edited in the property grid unless a kind of property says otherwise.</summary>
         protected virtual PropertyGridFeel DefaultFeelName => PropertyGridFeel.edit;
@@ -160,6 +161,12 @@ namespace App.Model
 
         /// <summary>The value's unit; a kind of property without units has none.</summary>
         public virtual GalteZa.IUnitBase Unit => null;
+
+        string GalteZa.IProperty.Value
+        {
+            get => StringValue;
+            set => StringValue = value;
+        }
 
         /// <summary>Where a value is held: the object whose row holds it, and the repeat group whose row it is in (null for a value of the object's own row).</summary>
         public sealed class PropertyContainer

@@ -11,11 +11,17 @@ namespace App.Model
     /// The rest of TableRow: the object instance that owns it, its lookups of a value by a test,
     /// which take the lookup's mode and pass it on (a row holds one value per definition, so every
     /// mode looks at the same values), which of its values name a property of the model, its reading
-    /// by add-ins (IPropertyReaders: each value is the reader of its property) and its rows in the
-    /// property grid.
+    /// by add-ins (IPropertyReaders: each value is the reader of its property), as an object's
+    /// Properties (IProperties: its values by position and by name) and its rows in the property grid.
     /// </summary>
-    internal sealed partial class TableRow : GalteZa.IPropertyReaders, IGridObject, Parsing.ISearchable
+    internal sealed partial class TableRow : GalteZa.IPropertyReaders, GalteZa.IProperties, IGridObject, Parsing.ISearchable
     {
+        GalteZa.IProperty GalteZa.IDorvetecCollection<GalteZa.IProperty>.this[int index] => this[index];
+
+        GalteZa.IProperty GalteZa.INamedDorvetecCollection<GalteZa.IProperty>.this[string name] => this[name];
+
+        IEnumerator<GalteZa.IProperty> IEnumerable<GalteZa.IProperty>.GetEnumerator() => values.Cast<GalteZa.IProperty>().GetEnumerator();
+
         /// <summary>The object instance that owns the row, or null when a table or an element owns it.</summary>
         public ObjectInstance Instance => dvn as ObjectInstance;
 

@@ -245,7 +245,7 @@ namespace App.Storage
             }
 
             //logic to clean up the queue
-            QueueItem<LinkTransfer> node = GetRequestQueue().GetItemList().GetFirst();
+            QueueItem<LinkTransfer> node = GetRequestQueue().GetItemList().First();
             int requestPriority = 1;
             while (node != null)
             {
