@@ -177,7 +177,7 @@ internal readonly struct SqlExecutor
                 // stored type is checked and text comes back as a string.
                 double value = raw.sqlite3_column_double(handle, x);
                 int type = raw.sqlite3_column_type(handle, x);
-                if (type == raw.SQLITE3_TEXT)
+                if (type == raw.SQLITE_TEXT)
                 {
                     return raw.sqlite3_column_text(handle, x).utf8_to_string();
                 }

@@ -28,6 +28,9 @@ namespace Helpers
             return existing;
         }
 
+        /// <summary>Takes a state name into the shared copies (as Intern).</summary>
+        public void AddState(string name) => Intern(name);
+
         /// <summary>
         /// Gets the count of deduplicated strings.
         /// </summary>
