@@ -322,6 +322,9 @@ namespace AgentStatistics
 			keepOrientation = keep;
 		}
 
+		/// <summary>The direction the object curves towards from now (SetCurve, as a trajectory sets it).</summary>
+		public void SetDirection(DoubleVector3 direction, double time, bool keep) => SetCurve(direction, time, keep);
+
 		public void SetPositionFixed(Location2 location, double time)
 		{
 			motion.SetPositionAtTime(0, time);

@@ -25,7 +25,7 @@ namespace App.Definitions
 
         public IStringAddInProperty AddStringProperty(string name)
         {
-            return Add(new StringSchemaProperty(name));
+            return Add(new TextProperty(name));
         }
 
         public IFileAddInProperty AddFileProperty(string name)
@@ -40,7 +40,7 @@ namespace App.Definitions
 
         public ICredentialAddInProperty AddCredentialProperty(string name)
         {
-            return Add(new CredentialSchemaProperty(name));
+            return Add(new CredentialProperty(name));
         }
 
         private T Add<T>(T definition) where T : PropertyDefinition

@@ -90,7 +90,7 @@ namespace App.Model
             return AddDefinition(definition);
         }
 
-        IPropertyDefinition IPropertyDefinitions.AddStringProperty(string Name, string DefaultValue) => AddDefinition(new StringSchemaProperty(Name), DefaultValue);
+        IPropertyDefinition IPropertyDefinitions.AddStringProperty(string Name, string DefaultValue) => AddDefinition(new TextProperty(Name), DefaultValue);
 
         IPropertyDefinition IPropertyDefinitions.AddRealProperty(string Name, double DefaultValue) => AddDefinition(new NumericPropertyDefinition(Name, NumericDataType.Real, DefaultValue.ToString(CultureInfo.CurrentCulture)));
 

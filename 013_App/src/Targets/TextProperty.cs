@@ -4,11 +4,14 @@ using GalteZa.Extensions;
 namespace Targets
 {
     /// <summary>A text setting that an add-in declares.</summary>
-    internal class StringSchemaProperty : PropertyDefinition, IStringAddInProperty
+    internal class TextProperty : PropertyDefinition, IStringAddInProperty
     {
-        public StringSchemaProperty(string name) : base(name)
+        public TextProperty(string name) : base(name)
         {
         }
+
+        /// <summary>Whether the text is edited over several lines.</summary>
+        public bool IsMultiLine { get; set; }
 
         string IAddInProperty.DefaultValue
         {

@@ -4,9 +4,9 @@ using GalteZa.Extensions;
 namespace Targets
 {
     /// <summary>A setting that holds a secret (a password or key) for an add-in.</summary>
-    internal class CredentialSchemaProperty : PropertyDefinition, ICredentialAddInProperty
+    internal class CredentialProperty : PropertyDefinition, ICredentialAddInProperty
     {
-        public CredentialSchemaProperty(string name) : base(name)
+        public CredentialProperty(string name) : base(name)
         {
         }
 
