@@ -207,6 +207,8 @@ internal partial class ElementListModel
 		return !(item is ModelRootItem) && (item is ElementItem || item is ConnectorItem);
 	}
 
+	public void SelectProcess(ProcessElement process) => SelectPath(process);
+
 	/// <summary>
 	/// Raises PathChanged with root, summary node and the process whose name matches. Nothing is
 	/// raised if any step is missing, and only the first name match is used.

@@ -16,6 +16,12 @@ namespace App.Properties
     /// </summary>
     internal partial class RepeatGroup
     {
+        /// <summary>The group a repeating property makes for a row: its rows' values follow the property's child definitions.</summary>
+        public RepeatGroup(RepeatingPropertyDefinition definition, TableRow row)
+            : this(definition, row, definition.ChildDefinitions)
+        {
+        }
+
         /// <summary>The number of rows the group has for the running object.</summary>
         public int GetRowCount(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element)
         {
