@@ -103,7 +103,7 @@ namespace Parsing
 			foreach (DayPattern2 pattern in this)
 			{
 				if (pattern.WorkPeriods.Count == wanted.Length
-					&& pattern.WorkPeriods.Zip(wanted, (have, want) => have.Start == want.Start && have.End == want.End && have.Value == want.Value).All(same => same))
+					&& pattern.WorkPeriods.Zip<WorkPeriod, WorkPeriod, bool>(wanted, (have, want) => have.Start == want.Start && have.End == want.End && have.Value == want.Value).All(same => same))
 				{
 					return pattern;
 				}
@@ -131,7 +131,7 @@ namespace Parsing
 		/// <summary>
 		/// The pattern of the given name, compared as names are; null if no pattern has it.
 		/// </summary>
-		public DayPattern2 this[string name] => this.FirstOrDefault(pattern => Csv.NameComparer.NamesEqual(pattern.Name, name));
+		public DayPattern2 this[string name] => this.FirstOrDefault<DayPattern2>(pattern => Csv.NameComparer.NamesEqual(pattern.Name, name));
 
 		IDayPattern INamedDorvetecCollection<IDayPattern>.this[string name] => this[name];
 

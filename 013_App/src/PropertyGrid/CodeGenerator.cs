@@ -11,7 +11,7 @@ namespace PropertyGrid
         /// Lookup by name returns the first match under the CSV name comparer, so duplicate names
         /// resolve to the earliest entry and an unknown name yields null.
         /// </summary>
-        public IGridDataModelPropertyValue this[string name] => this.FirstOrDefault(value => Csv.NameComparer.a(value.Name, name));
+        public IGridDataModelPropertyValue this[string name] => this.FirstOrDefault<GridPropertyValue>(value => Csv.NameComparer.a(value.Name, name));
 
         /// <summary>
         /// Explicit interface indexers forward to the list's own members so the list satisfies the

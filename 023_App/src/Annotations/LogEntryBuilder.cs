@@ -127,8 +127,8 @@ namespace Annotations
                 if (columnValue is Color)
                 {
                     var color = (Color)columnValue;
-                    Helpers.ColorConverter.FromRGB(color, out Color parsedColor);
-                    var description = Helpers.ColorConverter.ToNamedColorAbbreviation(color);
+                    Csv.ColorConverter.FromRGB(color, out Color parsedColor);
+                    var description = Csv.ColorConverter.ToNamedColorAbbreviation(color);
                     columnValue = $"<size=-4><backcolor=#{parsedColor.ToArgb().ToString("x8").Substring(2)}>    </backcolor></size> {description}";
                 }
                 else if (columnValue is double)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 
-namespace Helpers
+namespace Csv
 {
     /// <summary>
     /// Helpers for converting colors to and from their textual form.

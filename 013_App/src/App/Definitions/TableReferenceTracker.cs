@@ -600,7 +600,7 @@ namespace App.Definitions
             {
                 foreach (var pair in item.Matchers())
                 {
-                    AddPotentialRows(table, rowIndex, runSpace, pair.First(), pair.Second, pair.Rows, ReferenceMode.Untracked);
+                    AddPotentialRows(table, rowIndex, runSpace, pair.First, pair.Second, pair.Rows, ReferenceMode.Untracked);
                 }
             }
         }
@@ -733,7 +733,7 @@ namespace App.Definitions
                 {
                     if (run == null || !run.IsHarvestUnionEnabled())
                     {
-                        RemovePotentialRow(pair.First(), rowIndex, pair.Second);
+                        RemovePotentialRow(pair.First, rowIndex, pair.Second);
                     }
                     else
                     {

@@ -104,7 +104,7 @@ namespace App.Model {
                 // A record whose start and end times are equal covers no time, so it is taken out
                 // of the log rather than kept as an empty interval.
                 if (record.StartTime == record.EndTime) {
-                    var index = SequenceHelper.FindIndex(this.log, r => ReferenceEquals(r, record));
+                    var index = SequenceHelper.FindIndex<ResourceUsageRecord>(this.log, r => ReferenceEquals(r, record));
                     if (index != -1) {
                         this.log.RemoveAt(index);
                     }

@@ -167,7 +167,7 @@ namespace App.Properties
 				// from it, and a valid one is kept as given.
 				if (string.IsNullOrEmpty(initialName))
 					initialName = NextName;
-				else if (!Facility().IsValidIdentifier(initialName, out sCat))
+				else if (!Facility().IsValidIdentifier(initialName, ref sCat))
 					initialName = Facility().GetUniqueName(initialName);
 
 				ExternalNode node = Facility().AddNode();

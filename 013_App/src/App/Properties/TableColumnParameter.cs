@@ -150,7 +150,7 @@ namespace App.Properties
 		public string[] GetSortedColumnNames()
 		{
 			return GetOwner().GetTables()
-				.OrderBy(t => t.Name)
+				.OrderBy<Table2, string>(t => t.Name)
 				.SelectMany(t => GetQualifiedColumnNames(t))
 				.ToArray();
 		}
