@@ -39,14 +39,14 @@ namespace AgentStatistics
         {
             if (this.Value != element)
             {
-                App.AgentModel.Agent2 oldAgent = ElementReferenceResolver.ResolveReference(this.Value);
+                global::AgentModel.Agent2 oldAgent = ElementReferenceResolver.ResolveReference(this.Value);
                 if (oldAgent != null)
                 {
                     oldAgent.RemoveSizeIndexChangedHandler(this.GetSizeIndexChangedHandler());
                 }
                 this.Value?.NotifyReferenceRemoved();
                 this.Value = element;
-                App.AgentModel.Agent2 newAgent = ElementReferenceResolver.ResolveReference(this.Value);
+                global::AgentModel.Agent2 newAgent = ElementReferenceResolver.ResolveReference(this.Value);
                 if (newAgent != null)
                 {
                     newAgent.AddSizeIndexChangedHandler(this.GetSizeIndexChangedHandler());

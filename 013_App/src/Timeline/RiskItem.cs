@@ -80,7 +80,7 @@ namespace Timeline
 				// unrepresentable time.
 				if (double.IsNaN(start) || double.IsInfinity(start))
 					start = 0;
-				return results.ModelStartTime + App.ResourceLocations.TimeSpanConverter.ToTimeSpan(start);
+				return results.ModelStartTime + TransformScopes.TimeSpanConverter.ToTimeSpan(start);
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace Timeline
 				}
 				if (double.IsNaN(start) || double.IsInfinity(start))
 					start = 0;
-				return results.ModelStartTime + App.ResourceLocations.TimeSpanConverter.ToTimeSpan(start);
+				return results.ModelStartTime + TransformScopes.TimeSpanConverter.ToTimeSpan(start);
 			}
 		}
 

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
 using AddInContexts;
-using App.AgentModel;
+using AgentModel;
 using App.Expressions2;
 using App.Facility;
 using Parsing;
