@@ -39,6 +39,11 @@ namespace Csv
 
         public static bool A(Color c) => IsNamedColor(c);
 
+        /// <summary>The colour as it is shown in cells and group names (ToDisplayString).</summary>
+        public static string a(Color c) => ToDisplayString(c);
+
+        public static Color ContrastingColorToUse(Color background) => ContrastingTextColor(background);
+
         public static Color Parse(string str)
         {
             if (string.IsNullOrWhiteSpace(str))

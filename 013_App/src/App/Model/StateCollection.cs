@@ -515,7 +515,7 @@ namespace App.Model
         public global::GalteZa.IStateDefinition AddTableState(
             global::System.String name
             ) {
-            global::App.K.AccelerationGridObject state = new global::App.K.AccelerationGridObject(name, false, false);
+            global::AgentModel.AccelerationGridObject state = new global::AgentModel.AccelerationGridObject(name, false, false);
             Append(state);
             return state;
         }
