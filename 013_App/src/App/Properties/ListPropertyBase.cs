@@ -59,7 +59,7 @@ namespace App.Properties
 			}
 			if (list != null)
 			{
-				list.ReadXml(reader, context, facility);
+				list.ReadFromXml(reader, context, facility);
 			}
 			if (list == null)
 			{

@@ -559,15 +559,15 @@ namespace App.Storage
 					{
 						using (TableCellCursor row = this.periodicDefinition.PeriodLengths().GetRow(i, (IRunSpaceContext)this, this.ParentObjectRunSpace2, this, DefinitionKind.Instance))
 						{
-							double repeatValue = Math.Max((double)row.GetSlot<NumericProperty>(0).GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
+							double repeatValue = Math.Max((double)row.GetSlot<NumericProperty>(0).Evaluate((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
 							// The repeat value is clamped to int.MaxValue before the cast so that
 							// a very large value cannot overflow. Negative values were already
 							// raised to 0.
 							int repeatCount = repeatValue > int.MaxValue ? int.MaxValue : (int)repeatValue;
-							double firstValue = Math.Max((double)row.GetSlot<NumericProperty>(1).GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
-							double secondValue = Math.Max((double)row.GetSlot<NumericProperty>(2).GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
-							double thirdValue = Math.Max((double)row.GetSlot<NumericProperty>(3).GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
-							double fourthValue = Math.Max((double)row.GetSlot<NumericProperty>(4).GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
+							double firstValue = Math.Max((double)row.GetSlot<NumericProperty>(1).Evaluate((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
+							double secondValue = Math.Max((double)row.GetSlot<NumericProperty>(2).Evaluate((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
+							double thirdValue = Math.Max((double)row.GetSlot<NumericProperty>(3).Evaluate((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
+							double fourthValue = Math.Max((double)row.GetSlot<NumericProperty>(4).Evaluate((IRunSpaceContext)this, this.ParentObjectRunSpace2, i), 0d);
 							periodList.Add(new SampleRecord(repeatCount, firstValue, secondValue, thirdValue, fourthValue));
 						}
 					}
