@@ -11,5 +11,6 @@ namespace TransformScopes
         public static TimeSpan A(double hours) => TimeSpan.FromHours(hours);
 
         public static TimeSpan FromHours(double hours) => A(hours);
+        public static TimeSpan ToTimeSpan(double hours) => A(hours);
     }
 }

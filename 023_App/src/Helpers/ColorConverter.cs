@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 
-namespace Helpers
+namespace Csv
 {
     /// <summary>
     /// Helpers for converting colors to and from their textual form.
@@ -38,6 +38,11 @@ namespace Helpers
         public static bool A(Color c, out Color knownMatch) => TryGetNamedColor(c, out knownMatch);
 
         public static bool A(Color c) => IsNamedColor(c);
+
+        /// <summary>The colour as it is shown in cells and group names (ToDisplayString).</summary>
+        public static string a(Color c) => ToDisplayString(c);
+
+        public static Color ContrastingColorToUse(Color background) => ContrastingTextColor(background);
 
         public static Color Parse(string str)
         {

@@ -224,7 +224,7 @@ namespace App.Storage
         internal bool IsRequestQueueBlocked()
         {
             // A pending pass means the scheduled item is still linked on the run clock.
-            return mScheduledItem.IsLinked;
+            return mScheduledItem.IsLinked();
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace App.Storage
             }
 
             //logic to clean up the queue
-            QueueItem<LinkTransfer> node = GetRequestQueue().GetItemList().GetFirst();
+            QueueItem<LinkTransfer> node = GetRequestQueue().GetItemList().First();
             int requestPriority = 1;
             while (node != null)
             {
