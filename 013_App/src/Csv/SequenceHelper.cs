@@ -107,6 +107,8 @@ namespace Csv
             return true;
         }
 
+        public static bool A<T>(IList<T> list, T item) => Remove(list, item);
+
         /// <summary>
         /// Returns the items one by one.
         /// </summary>

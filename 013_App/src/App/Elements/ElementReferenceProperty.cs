@@ -145,7 +145,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 		{
 			// Uses the stored definition registry without a null check, unlike
 			// GetAutoCompleteDefinition.
-			return new global::App.Tokens.UserElementDefinition(global::App.Tokens.UserElementDefinition.GetStoredDefinition(HwY).GetDefinitionFor(elementGuid), HwY).get_DefaultDefinition();
+			return new global::App.Tokens.UserElementDefinition(global::App.Tokens.UserElementDefinition.GetStoredDefinition(HwY).GetDefinitionFor(elementGuid), HwY).DefaultDefinition;
 		}
 		return GetCachedDefinition();
 	}
@@ -240,7 +240,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 				global::App.Definitions.ElementDefinitionInfo definitionFor = registry.GetDefinitionFor(GetElementGuid());
 				if (definitionFor.Definition != null)
 				{
-					return new global::App.Tokens.UserElementDefinition(definitionFor, HwY).get_DefaultDefinition();
+					return new global::App.Tokens.UserElementDefinition(definitionFor, HwY).DefaultDefinition;
 				}
 			}
 		}

@@ -53,7 +53,7 @@ namespace App.Facility
         {
             // Queues even when idle if others are already waiting, so a newcomer cannot overtake
             // tokens whose resume is scheduled but not yet fired.
-            if (IsBusy || pendingTokens.Count > 0)
+            if (IsBusy || pendingTokens.Count() > 0)
             {
                 if (token.TraceFlag)
                 {
@@ -153,7 +153,7 @@ namespace App.Facility
                 {
                     ParentObjectRunSpace2.GetResourceState().EndFailure();
                 }
-                if (pendingTokens.Count > 0)
+                if (pendingTokens.Count() > 0)
                 {
                     // Resuming goes through the scheduler rather than a direct call, so the next
                     // failure starts as a separate event after this repair has finished.

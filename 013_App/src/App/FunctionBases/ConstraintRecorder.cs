@@ -69,7 +69,7 @@ namespace App.FunctionBases
                 if (!constraintRecord.TryEnd(endTimeValue, translator, cachedMetadata.Location, cachedMetadata.Entity))
                 {
                     // this removes the constraint from the entity constraint series because that has no duration
-                    int recordIndex = SequenceHelper.A(events, c => ReferenceEquals(c, constraintRecord));
+                    int recordIndex = SequenceHelper.A<ConstraintRecord>(events, c => ReferenceEquals(c, constraintRecord));
                     if (recordIndex != -1)
                     {
                         events.RemoveAt(recordIndex);

@@ -71,7 +71,7 @@ namespace App.FunctionBases
             // never removed.
             if (!record.UpdateEndTime(time))
             {
-                int index = SequenceHelper.FindIndex(myTaskLog, r => ReferenceEquals(r, record));
+                int index = SequenceHelper.FindIndex<TaskRecord>(myTaskLog, r => ReferenceEquals(r, record));
 
                 if (index != -1)
                 {

@@ -44,7 +44,7 @@ namespace App.FunctionBases
 
         public double VisitRequestPriority => this.requirement.GetMovePriority((ObjectRunSpace)this.Node, this.Plan);
 
-        public TransferNode DestinationNodeRunSpace => this.requirement.DestinationNode;
+        public TransferNode DestinationNodeRunSpace => this.requirement.DestinationNode();
 
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace App.FunctionBases
 
 			// Count is read on every pass, so items added or removed while enumerating change how
 			// far the loop goes.
-			for (int i = 0; i < collection.Count; ++i)
+			for (int i = 0; i < collection.Count(); ++i)
 			{
 				T0 element = collection.GetAt(i).E();
 				yield return (ExpressionValue)(ElementRunSpace)element;
@@ -150,7 +150,7 @@ namespace App.FunctionBases
 		public ExpressionValue GetFirstItem(ElementRunSpace scenario)
 		{
 			LinkedQueue<T0> refCollection = this.getQueue?.Invoke(scenario);
-			var first = refCollection?.First;
+			var first = refCollection?.First();
 			T0 obj = first != null ? first.E() : default(T0);
 			if ((object)obj == null)
 			{
@@ -163,7 +163,7 @@ namespace App.FunctionBases
 		public ExpressionValue GetLastItem(ElementRunSpace scenario)
 		{
 			LinkedQueue<T0> refCollection = this.getQueue?.Invoke(scenario);
-			var last = refCollection?.Last;
+			var last = refCollection?.Last();
 			T0 obj = last != null ? last.E() : default(T0);
 			if ((object)obj == null)
 			{
@@ -181,7 +181,7 @@ namespace App.FunctionBases
 				return 0;
 			}
 
-			return refCollection.Count;
+			return refCollection.Count();
 		}
 	}
 
