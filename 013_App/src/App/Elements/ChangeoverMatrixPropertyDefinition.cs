@@ -25,7 +25,7 @@ class ChangeoverMatrixPropertyDefinition : PropertyDefinition, IChangeoverMatrix
     {
         // List format so the editor offers the names from ValueProvider rather than free text.
         DataFormat = DataFormat.List;
-        DefaultValueString = NullString;
+        DefaultString = NullString;
     }
 
     public override PropertyInstance CreateInstance(TableRow provider)

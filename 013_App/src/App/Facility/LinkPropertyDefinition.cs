@@ -43,7 +43,7 @@ namespace App.Facility
 		{
 			get
 			{
-				return LinkElement.GetFromContext(Context);
+				return LinkElement.GetFromContext(HwY);
 			}
 		}
 	}

@@ -186,7 +186,7 @@ namespace App.Facility
 
 		public override ObjectInstance CreateInstance(string hierarchicalOwnerName)
 		{
-			return new ProcessElement(hierarchicalOwnerName, ElementScope.Private, BaseProjectDefinition);
+			return new ProcessElement(hierarchicalOwnerName, ElementScope.Private, Context);
 		}
 		
 		/// <summary>
