@@ -80,6 +80,8 @@ namespace App.Facility
         /// <summary>The object's capacity type (fixed or by work schedule), under its short name.</summary>
         public global::App.Model.PropertyInstance Cl() => propertyGroup["CapacityType"];
 
+        public global::App.Model.PropertyInstance Capacity() => Cl();
+
         /// <summary>The object's initial capacity (used with a fixed capacity type), under its short name.</summary>
         public global::App.Storage.ExpressionProperty Cn() => propertyGroup[FacilityModel.InitialCapacity] as global::App.Storage.ExpressionProperty;
 
@@ -98,8 +100,12 @@ namespace App.Facility
         /// <summary>The days that differ from the object's work schedule (date and day pattern per row), under its short name.</summary>
         public global::App.Properties.RepeatGroup Cm() => propertyGroup["WorkDayExceptions"] as global::App.Properties.RepeatGroup;
 
+        public global::App.Properties.RepeatGroup WorkDayExceptions() => Cm();
+
         /// <summary>The periods that differ from the object's work schedule (start, end, kind, value and cost multiplier per row), under its short name.</summary>
         public global::App.Properties.RepeatGroup CN() => propertyGroup["WorkPeriodExceptions"] as global::App.Properties.RepeatGroup;
+
+        public global::App.Properties.RepeatGroup WorkPeriodExceptions() => CN();
 
         /// <summary>The cost rate of the object's idle capacity (its capacity not utilized), under its short name.</summary>
         public global::App.Storage.ExpressionProperty Ch() => propertyGroup["ResourceIdleCostRate"] as global::App.Storage.ExpressionProperty;

@@ -38,6 +38,8 @@ namespace App.FunctionBases
         /// while unowned.
         /// </summary>
         public EventCollection ownerLink;
+
+        public EventCollection doG => ownerLink;
         private const string ElementName = "Event";
         private string[] aliases;
         //////////////////////////////////////////////////////////////////////////////////////////
