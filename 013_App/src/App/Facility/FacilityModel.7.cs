@@ -61,7 +61,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         // Member changes are gathered inside this guard scope and released when it is disposed, so
         // they are handled together once the whole state list has been synced.
-        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.a()))
+        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.b()))
         {
             ResourceSyncContext editor = new ResourceSyncContext();
             editor.Owner = owner;
