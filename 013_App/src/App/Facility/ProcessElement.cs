@@ -1287,6 +1287,8 @@ namespace App.Facility
         /// </summary>
         public static ProcessElement A(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode) => LoadProcess(reader, context, parent, mode);
 
+        public static ProcessElement CreateFromXml(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode) => LoadProcess(reader, context, parent, mode);
+
         public static ProcessElement LoadProcess(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode)
         {
             ProcessElement process = null;
@@ -1838,7 +1840,11 @@ namespace App.Facility
         public enum PasteMode
         {
             DesktopCopyPaste = 0,
-            Normal = 1
+            Normal = 1,
+            // The same modes under the names the model's reader (a process read with the model)
+            // and the selection's paste call them.
+            gvF = Normal,
+            Copy = DesktopCopyPaste
         }
 
         public struct StepLinkState

@@ -51,6 +51,10 @@ namespace App.Facility
 
         public LinkedQueue<T> aM() => GetItemList();
 
+        public LinkedQueue<T> Items() => GetItemList();
+
+        public LinkedQueue<T> GetStatistics() => GetItemList();
+
         public virtual void SetRanking( QueueRanking ranking, ExpressionProperty rankingExpression )
         {
             SetRanking( ranking, rankingExpression, null );
@@ -161,6 +165,8 @@ namespace App.Facility
         }
 
         public void A( QueueItem<T> allocInstance , double rankValue ) => InsertItem( allocInstance , rankValue );
+
+        public void Enqueue( QueueItem<T> allocInstance , double rankValue ) => InsertItem( allocInstance , rankValue );
 
         public void InsertItem( QueueItem<T> allocInstance , double rankValue )
         {
@@ -282,6 +288,8 @@ namespace App.Facility
         }
 
         public void a( QueueItem<T> item ) => RemoveItem( item );
+
+        public void Remove( QueueItem<T> item ) => RemoveItem( item );
 
         public void RemoveItem( QueueItem<T> item , bool prioritized )
         {
