@@ -1376,7 +1376,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		RateProperties cost = new("Cost", false, false);
 		cost.Description = ResourceStrings.CostDescription();
 		cost.SetUnitType(UnitType.Currency);
-		cost.SetUnitLabel(0, ResourceStrings.CostParameterName());
+		cost.SetParameterName(0, ResourceStrings.CostParameterName());
 		cost.AutoResetWhenStatisticsCleared = true;
 		GetStates().Add(cost);
 		EventDefinition capacityChanged = new("CapacityChanged", false);

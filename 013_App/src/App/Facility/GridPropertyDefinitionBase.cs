@@ -44,7 +44,7 @@ namespace App.Facility
         public override GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
         {
             // The values item is inserted into items. The method returns result as built here.
-            GridItemList result = this.BuildGridPropertyItemList(items, context);
+            GridItemList result = base.GetGridPropertyItemList(items, context);
             PropertyDefinitionSet definitions = null;
 
             if (context != null)
@@ -457,7 +457,7 @@ namespace App.Bindings
             // The default value shown is the same "None" text that stands for no rule.
             this.NullString = "None";
             this.DefaultString = this.NullString;
-            this.ValueFormat = DataFormat.List;
+            this.DataFormat = DataFormat.List;
         }
 
         public override PropertyInstance CreateInstance(TableRow row)
@@ -480,13 +480,13 @@ namespace App.Bindings
             get
             {
                 // A new provider is built on every read, so it reflects the current Library.
-                return new SortedValueProvider(this.NullString, this.Library);
+                return new SortedValueProvider(this.NullString, this.HwY);
             }
         }
 
         internal override SelectionRuleType FindByName(string name)
         {
-            return SelectionRuleType.FindByName(name, this.Library);
+            return SelectionRuleType.FindByName(name, this.HwY);
         }
     }
 }
