@@ -1,6 +1,6 @@
 namespace App.Elements;
 
-internal class SqliteTempFiles : global::App.EditHelpers.TempFileBase
+internal class SqliteTempFiles : global::App.Tables.Columns.ExtensionTempFileLock
 {
 	protected SqliteTempFiles(string tempDir = null) : base("SqliteFiles", ".sqlite", tempDir)
 	{

@@ -6,6 +6,7 @@ using AddInLoader;
 using App.ResourceLocations;
 using Constraints;
 using Querying;
+using PathResolver = App.OwnerGantt.TempFileLockManager;
 
 namespace App.FunctionBases;
 
