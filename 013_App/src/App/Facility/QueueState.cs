@@ -53,8 +53,6 @@ namespace App.Facility
 
         public LinkedQueue<T> Items() => GetItemList();
 
-        public LinkedQueue<T> GetStatistics() => GetItemList();
-
         public virtual void SetRanking( QueueRanking ranking, ExpressionProperty rankingExpression )
         {
             SetRanking( ranking, rankingExpression, null );
