@@ -314,7 +314,7 @@ namespace App.Elements2
         /// </summary>
         private void OnColumnVisibilityChanged(PropertyDescriptor descriptor, bool visible, bool immediate)
         {
-            if (!(descriptor is PropertyDefinitionDescriptor definitionDescriptor)) return;
+            if (!(descriptor is ColumnPropertyDescriptor definitionDescriptor)) return;
             PropertyDefinition definition = definitionDescriptor.GetDefinition();
             if (definition == null) return;
             Table2 table = FindTableFor(definition);
@@ -335,7 +335,7 @@ namespace App.Elements2
         /// </summary>
         private void OnColumnCategoryRenamed(PropertyDescriptor descriptor, string oldName, string newName)
         {
-            if (!(descriptor is PropertyDefinitionDescriptor definitionDescriptor)) return;
+            if (!(descriptor is ColumnPropertyDescriptor definitionDescriptor)) return;
             PropertyDefinition definition = definitionDescriptor.GetDefinition();
             if (definition == null) return;
             Table2 ownerTable = definition.OwnerTable;

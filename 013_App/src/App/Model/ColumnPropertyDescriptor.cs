@@ -29,6 +29,8 @@ namespace App.Model
             return this.column;
         }
 
+        public PropertyDefinition GetDefinition() => A();
+
         /// <summary>
         /// Marks the descriptor as the column that filters the view it is shown in.
         /// </summary>
