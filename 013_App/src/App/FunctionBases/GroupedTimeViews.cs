@@ -61,6 +61,12 @@ internal class GroupedTimeViews<TList, TItem> : ICacheStore where TList : IEnume
 
 	public Type TheType => typeof(TimeRangeBindingList<TList, TItem>);
 
+	public Type CacheValueType => TheType;
+
+	public string InteractiveCacheInfo { get; set; }
+
+	public string PlanningCacheInfo { get; set; }
+
 	public string DisplayName { get => this.displayName; set => this.displayName = value; }
 	public string Description { get => this.description; set => this.description = value; }
 
