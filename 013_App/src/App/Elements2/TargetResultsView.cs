@@ -93,7 +93,7 @@ namespace App.Elements2
             }
         }
 
-        public BindingList<TableTarget> GetBoundTargets()
+        public CompositeBindingList<TableTarget> GetBoundTargets()
         {
             return _targets;
         }

@@ -18,6 +18,8 @@ namespace App.FunctionBases
 
         public byte[] IconData => null;
 
+        public byte[] Signature => IconData;
+
         public void DefineSchema(ISchemaHolder schemaHolder)
         {
             IListAddInProperty protocolProperty = schemaHolder.Schema.AddListProperty("DefaultEndpointsProtocol", new string[] { "https", "http" });
