@@ -402,7 +402,7 @@ namespace App.Facility
                         // There is one row per list item, and each edit writes into the owner's
                         // arrays at that index. This requires DisplayNames and VisibleFlags to
                         // have an entry for every current item.
-                        items.Add(new global::PropertyGrid.PropertyGridItem(value, null, owner.DisplayNames[i], value, Dorvetec.PropertyGridFeel.editWithCheckBox, string.Format(global::AddInContexts.ResourceStrings.to(), value), new global::PropertyGrid.ArrayGridProperty(owner.DisplayNames, owner.VisibleFlags, i)));
+                        items.Add(new global::PropertyGrid.PropertyGridItem(value, (global::PropertyGrid.PropertyGridItem)null, owner.DisplayNames[i], value, Dorvetec.PropertyGridFeel.editWithCheckBox, string.Format(global::AddInContexts.ResourceStrings.to(), value), new global::PropertyGrid.ArrayGridProperty(owner.DisplayNames, owner.VisibleFlags, i)));
                     }
                 }
                 return items;
