@@ -102,5 +102,8 @@ namespace Engine
         public override int GetHashCode() => IsUnset() ? 0 : ((x.GetHashCode() * 397) ^ y.GetHashCode()) * 397 ^ z.GetHashCode();
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", x, y, z);
+
+        /// <summary>The text A(string, out Location2) reads back, as a node's Location attribute is saved.</summary>
+        public string A() => ToString();
     }
 }
