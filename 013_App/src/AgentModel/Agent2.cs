@@ -1027,7 +1027,7 @@ namespace AgentModel
             {
                 // The back edge lies behind the front edge along the heading by the largest size.
                 // For example, front (10,0,0), heading +X and size 2 give (8,0,0).
-                return FrontEdgeLocation - FrontEdgeDirection.ToLocation() * GetMaximumSize();
+                return FrontEdgeLocation - FrontEdgeDirection * GetMaximumSize();
             }
         }
 

@@ -89,6 +89,12 @@ namespace AgentModel
             return new BreakpointRunSpace(parentRunSpace, run, this);
         }
 
+        /// <summary>The nodes placed with the element (its attached nodes), as its adapter and run space list them.</summary>
+        public List<App.Containers.FacilityNode> AssociatedNodes => AttachedNodes;
+
+        /// <summary>The element's nodes, under the name the model wrapper reads.</summary>
+        public List<App.Containers.FacilityNode> Nodes => AttachedNodes;
+
         /// <summary>
         /// Created on first request and reused afterwards, so add-ins always see the same adapter
         /// instance.

@@ -76,6 +76,9 @@ namespace AgentModel
 			link.WriteElementXml(writer, context);
 		}
 
+		/// <summary>The graphic is saved as its object's element (WriteToXml), as the view writes it.</summary>
+		public void WriteXml(System.Xml.XmlWriter writer, ModelWriter context) => WriteToXml(writer, context);
+
 		/// <summary>
 		/// Reads nothing: ObjectView read the object's element when it made the graphic for the object.
 		/// </summary>

@@ -61,7 +61,7 @@ namespace StepDefinitions
             // entity, in that order, before the exit is chosen.
             segment.Stop();
             ((ElementRunSpace)token).GetRunSpaceContext().GetChangeoverManager().A(segment);
-            entity.A(null);
+            entity.SetProcessingSegment(null);
             if (overrun)
             {
                 AlternateExit.A(token, false);

@@ -532,6 +532,9 @@ namespace App.Expressions2
             segment.SetParent(pooled);
             pooled = segment;
         }
+
+        /// <summary>A stopped segment handed back (the end-operation step's call): Return.</summary>
+        public void A(ProcessingSegment segment) => Return(segment);
     }
 }
 
