@@ -41,7 +41,7 @@ namespace AgentModel
             numericValues[1] = value;
             // Raises the change notification under the public property name, so the string has to
             // match the property name exactly.
-            R("AccelerationValue");
+            NotifyPropertyChanged("AccelerationValue");
          }
       }
 
@@ -53,7 +53,7 @@ namespace AgentModel
          set
          {
             numericValues[2] = value;
-            R("DurationValue");
+            NotifyPropertyChanged("DurationValue");
          }
       }
       #endregion

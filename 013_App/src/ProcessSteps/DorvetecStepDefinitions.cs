@@ -784,7 +784,7 @@ namespace ProcessSteps
 
 
 			// Properties
-			ExcludedItemB original = CA();
+			ExcludedItemB original = ExitPointItem();
 			original.Name = "Original";
 			original.Description = ResourceStrings.Sa();
 			original.DisplayName = ResourceStrings.SB();

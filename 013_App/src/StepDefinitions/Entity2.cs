@@ -156,6 +156,9 @@ namespace StepDefinitions
         /// </summary>
         public TaskSequenceExecution A() => owner;
 
+        /// <summary>The task's execution, as the TaskInfo.AssociatedObject function reads it (then its associated object).</summary>
+        public TaskSequenceExecution GetObjectRunSpace() => A();
+
         public int B() => idNumber;
 
         public int GetIdNumber() => idNumber;

@@ -661,7 +661,7 @@ namespace StepDefinitions
         public AddStockStepDefinition(ModelContext context) : base("AddStock", context, new ValueTuple<string, string, string>("Added", "", ""))
         {
             n(ResourceStrings.aLi());
-            Cb().Name = "Original";
+            ExitPointItem().Name = "Original";
             RepeatingPropertyDefinition stockAdditions = new RepeatingPropertyDefinition("StockAdditions", this);
             stockAdditions.DisplayName = ResourceStrings.aB();
             stockAdditions.Description = ResourceStrings.aa();

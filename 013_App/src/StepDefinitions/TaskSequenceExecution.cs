@@ -135,6 +135,9 @@ namespace StepDefinitions
 			return this.GetOwnerObject();
 		}
 
+		/// <summary>The associated object (B), under the name the TaskInfo.AssociatedObject function reads.</summary>
+		public App.Facility.ObjectRunSpace GetAssociatedObject() => B();
+
 
 		[System.Runtime.CompilerServices.SpecialName]
 		private void SetOwnerObject(App.Facility.ObjectRunSpace value)
