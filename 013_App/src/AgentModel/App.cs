@@ -160,18 +160,19 @@ namespace AgentModel
             return base.CanShowInEventNameLists(definedEvent);
         }
         /// <summary>
-        /// The expression function "TimeCreated" returns GetStartingCost of the run space, in time
-        /// units.
+        /// The expression function "TimeCreated" returns GetStartingCost of the run space (the
+        /// ObjectRunSpace's, the clock time it was made; Agent2 hides that name with its active
+        /// flag), in time units.
         /// </summary>
         [Dorvetec.Containers.ElementFunction("TimeCreated", UnitType = Dorvetec.DorvetecEnums.UnitType.Time)]
-        public static double TimeCreated(global::App.Elements.ElementRunSpace runSpace, global::AutoCompleteProviders.IRunSpaceContext context) { return ((global::AgentModel.Agent2)(object)runSpace).GetStartingCost(); }
+        public static double TimeCreated(global::App.Elements.ElementRunSpace runSpace, global::AutoCompleteProviders.IRunSpaceContext context) { return ((global::App.Facility.ObjectRunSpace)(global::AgentModel.Agent2)(object)runSpace).GetStartingCost(); }
         /// <summary>
         /// Time in system is current simulation time minus the TimeCreated value. For example, an
         /// agent created at 3 and read at 10 gives 7. The value is never cached, so every read is
         /// fresh.
         /// </summary>
         [Dorvetec.Containers.ElementFunction("TimeInSystem", UnitType = Dorvetec.DorvetecEnums.UnitType.Time)]
-        public static double TimeInSystem(global::App.Elements.ElementRunSpace runSpace, global::AutoCompleteProviders.IRunSpaceContext context) { return (((global::AgentModel.Agent2)(object)runSpace).GetTimeSource().d() - ((global::AgentModel.Agent2)(object)runSpace).GetStartingCost()); }
+        public static double TimeInSystem(global::App.Elements.ElementRunSpace runSpace, global::AutoCompleteProviders.IRunSpaceContext context) { return (((global::AgentModel.Agent2)(object)runSpace).GetTimeSource().d() - ((global::App.Facility.ObjectRunSpace)(global::AgentModel.Agent2)(object)runSpace).GetStartingCost()); }
         [Dorvetec.Containers.ElementFunction("TotalDistanceTraveled", UnitType = Dorvetec.DorvetecEnums.UnitType.Length)]
         public static double TotalDistanceTraveled(global::App.Elements.ElementRunSpace runSpace, global::AutoCompleteProviders.IRunSpaceContext context) { return ((global::AgentModel.Agent2)(object)runSpace).IsReportable().J(); }
         [Dorvetec.Containers.FunctionNamespace("Population", 26)]
