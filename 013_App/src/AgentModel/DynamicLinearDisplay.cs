@@ -90,8 +90,8 @@ namespace AgentModel
                 // A symbol chosen for the run space wins over the default; -1 is passed through as
                 // the lookup's third argument.
                 SymbolLookupResult lookup = ModelObject.FindSymbol(runSpace, GetParentRunSpace(runSpace), -1);
-                if (lookup.Symbol != null)
-                    return lookup.Symbol;
+                if (lookup.TargetElement != null)
+                    return lookup.TargetElement;
             }
             return base.GetInitialStaticSymbol(change);
         }

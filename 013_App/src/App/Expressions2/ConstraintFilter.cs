@@ -38,6 +38,9 @@ namespace App.Expressions2
 
 		public TransferNode Node => this.candidate as TransferNode;
 
+		/// <summary>The candidate node under its short name (the node router reads a destination candidate so).</summary>
+		public TransferNode a() => Node;
+
 		public lf Column => this.column;
 
 		public int RowIndex => this.rowIndex;
