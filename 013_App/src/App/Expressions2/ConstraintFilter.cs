@@ -45,6 +45,15 @@ namespace App.Expressions2
 
 		public int RowIndex => this.rowIndex;
 
+		/// <summary>
+		/// The table-column list the candidate came from (its table and owner run space), read by a
+		/// process started for the candidate as the row reference its token's table rows are fenced to.
+		/// </summary>
+		public lf GetRowReference() => Column;
+
+		/// <summary>The candidate's row in that table, the fence the started token's table rows take.</summary>
+		public int GetFence() => RowIndex;
+
 		public bool Equals(ConstraintFilter other)
 		{
 			return ReferenceEquals(this.candidate, other.candidate) && ReferenceEquals(this.column, other.column) && this.rowIndex == other.rowIndex;

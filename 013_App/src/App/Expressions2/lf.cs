@@ -42,6 +42,12 @@ namespace App.Expressions2
 		/// <summary>The object the list is read from.</summary>
 		public ObjectRunSpace a() => this.context;
 
+		/// <summary>The column's table, as a started process fences its token's table rows to it.</summary>
+		public Table2 GetTable() => A();
+
+		/// <summary>The object the list is read from (a()), as a started process fences its token's table rows in it.</summary>
+		public ObjectRunSpace GetRunSpace() => a();
+
 		/// <summary>The column's property, or null for a state column.</summary>
 		public PropertyDefinition B() => this.property;
 
