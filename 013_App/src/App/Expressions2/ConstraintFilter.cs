@@ -38,9 +38,21 @@ namespace App.Expressions2
 
 		public TransferNode Node => this.candidate as TransferNode;
 
+		/// <summary>The candidate node under its short name (the node router reads a destination candidate so).</summary>
+		public TransferNode a() => Node;
+
 		public lf Column => this.column;
 
 		public int RowIndex => this.rowIndex;
+
+		/// <summary>
+		/// The table-column list the candidate came from (its table and owner run space), read by a
+		/// process started for the candidate as the row reference its token's table rows are fenced to.
+		/// </summary>
+		public lf GetRowReference() => Column;
+
+		/// <summary>The candidate's row in that table, the fence the started token's table rows take.</summary>
+		public int GetFence() => RowIndex;
 
 		public bool Equals(ConstraintFilter other)
 		{
