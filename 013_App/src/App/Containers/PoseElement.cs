@@ -205,7 +205,7 @@ namespace App.Containers
 		/// </summary>
 		public override UnitType GetUnitTypeForParameter(int index)
 		{
-			if (GetUnits() == UnitType.Length)
+			if (GetUnitType() == UnitType.Length)
 			{
 				switch (index)
 				{
@@ -215,7 +215,7 @@ namespace App.Containers
 					case 8: return UnitType.Length;
 				}
 			}
-			else if (GetUnits() == UnitType.Volume)
+			else if (GetUnitType() == UnitType.Volume)
 			{
 				switch (index)
 				{
@@ -225,7 +225,7 @@ namespace App.Containers
 					case 8: return UnitType.Volume;
 				}
 			}
-			else if (GetUnits() == UnitType.Weight)
+			else if (GetUnitType() == UnitType.Weight)
 			{
 				switch (index)
 				{

@@ -53,6 +53,7 @@ namespace App.Containers
         private bool unloadingFromTransporter;
         private bool routingInToEnter;
         private bool regulatorOutput;
+        private bool admittedRegardlessOfCapacity;
         private EntityLocationTransitionState locationState;
         private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
         private global::App.Expressions2.ProcessingSegment processingSegment;
@@ -369,6 +370,18 @@ namespace App.Containers
         {
             routingInToEnter = value;
         }
+
+        /// <summary>
+        /// Marks that a node admits the traveler whatever its capacity (the node's forward-distance
+        /// expression was above zero for it); the node keeps such a traveler among its uncounted occupants.
+        /// </summary>
+        public void g(bool value)
+        {
+            admittedRegardlessOfCapacity = value;
+        }
+
+        /// <summary>True when the node the traveler enters admits it whatever its capacity (see g).</summary>
+        public bool Bz() => admittedRegardlessOfCapacity;
 
         /// <summary>True when the traveler is the output a flow regulator made.</summary>
         public bool IsRegulatorOutput()

@@ -201,14 +201,14 @@ class VolumetricEntityElement : AgentInstance
         // The slot order here must match the order in which the definition registers these
         // properties after the base class's ones; the base returns the next free index, and this
         // method returns the index past its own eight for any subclass.
-        parentCostCenterProperty = (EnumPropertyItem)PropertyInstances[index++];
-        initialCostProperty = (ObjectReferenceProperty)PropertyInstances[index++];
-        initialCostRateProperty = (EnumPropertyItem)PropertyInstances[index++];
-        limitProperty = (ExpressionProperty)PropertyInstances[index++];
-        flowRef = (ElementFlow)PropertyInstances[index++];
-        attributeRef = (BooleanProperty)PropertyInstances[index++];
-        startNodeRef = (ExpressionProperty)PropertyInstances[index++];
-        endNodeRef = (ExpressionProperty)PropertyInstances[index++];
+        parentCostCenterProperty = (EnumPropertyItem)propertyGroup[index++];
+        initialCostProperty = (ObjectReferenceProperty)propertyGroup[index++];
+        initialCostRateProperty = (EnumPropertyItem)propertyGroup[index++];
+        limitProperty = (ExpressionProperty)propertyGroup[index++];
+        flowRef = (ElementFlow)propertyGroup[index++];
+        attributeRef = (BooleanProperty)propertyGroup[index++];
+        startNodeRef = (ExpressionProperty)propertyGroup[index++];
+        endNodeRef = (ExpressionProperty)propertyGroup[index++];
         return index;
     }
 
