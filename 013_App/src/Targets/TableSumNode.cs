@@ -86,7 +86,7 @@ namespace Targets
                     // when the third expression is greater than zero for that row.
                     if (this.foreignExpressionList.Count == 2 || this.foreignExpressionList[2].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, globalToken, resultUnits, resultUnitSubType, destinationTimeReference, internalUse, errorReporter).GetNumber() > 0.0)
                     {
-                        NumericProperty foreignElem = (NumericProperty)(object)((objToken!).a().bz().d()[vs.Count()]![this.dur.dup]);
+                        NumericProperty foreignElem = (NumericProperty)(object)((objToken!).a().bz().d()[vs.Count]![this.dur.dup]);
                         result += (double)foreignElem.A(tokenRunSpace, objectRunSpace, tableElementRunSpace, null, internalUse);
                     }
                 }

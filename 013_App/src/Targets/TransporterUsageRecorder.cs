@@ -165,7 +165,7 @@ namespace Targets
                 {
                     // The record is found by reference, so another record with equal field values
                     // is never removed in its place.
-                    var index = SequenceHelper.FindIndex(m_usageLog, p => p == log);
+                    var index = SequenceHelper.FindIndex<TransporterRideRecord>(m_usageLog, p => p == log);
                     if (index != -1)
                         m_usageLog.RemoveAt(index);
                 }
