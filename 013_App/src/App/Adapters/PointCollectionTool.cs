@@ -103,7 +103,7 @@ namespace App.Adapters
 		public OptionalTarget FinishCollection(ChangeKind kind, AldaLix.Vector3 worldPoint)
 		{
 			CancelCollection();
-			return OptionalTarget.Finish;
+			return OptionalTarget.FinishCollectionReportingNoResult;
 		}
 
 		public void CancelCollection()

@@ -45,11 +45,11 @@ namespace App.Adapters
 		{
 			if (settings == null)
 			{
-				return container.CreateFloorLabel(Points[0], Points[1]);
+				return container.CreateFloorLabel(collectedPoints[0], collectedPoints[1]);
 			}
 			else
 			{
-				return ((ObjectView)(object)container).CreateDoorObject(Points[0], Points[1], settings);
+				return ((ObjectView)(object)container).CreateDoorObject(collectedPoints[0], collectedPoints[1], settings);
 			}
 		}
 	}

@@ -86,7 +86,7 @@ namespace App.Adapters
                 }
             }
             List<ExpressionValue[]> values = table.BuildTableValues(runSpace, tableRunSpace);
-            Vector3 location = Offset + LocationExtensions.GetLocationOffset(table, runSpace);
+            Vector3 location = Offset + LocationExtensions.GetAttachmentOffset(table, runSpace);
             // Dividing by the scale undoes the parent's scaling. For example, a width of 4 under
             // an x scale of 2 is drawn as 2 local units.
             Vector3 center = (table.GetCenter() + location) / scale;
@@ -175,11 +175,11 @@ namespace App.Adapters
 
         public Vector3 Offset { get; set; }
 
-        public IEnumerable<IDisplayInstance> ChildVisuals => null;
+        public IEnumerable<IDisplayInstance> ChildDisplays => null;
 
         public IDisplayContainer Source { get { return table; } }
 
-        public IEnumerable<IMaterial> Materials2 => null;
+        public IEnumerable<IMaterial> AppliedMaterials => null;
     }
     /// <summary>
     /// Swallows every reported error and supplies no expression evaluator.

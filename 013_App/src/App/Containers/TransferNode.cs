@@ -488,6 +488,14 @@ internal class TransferNode : BreakpointRunSpace
         }
     }
 
+    /// <summary>
+    /// Adds a handler that hears when a traveler is routed into the node's input logic or leaves it
+    /// (the node transit events a node counter keeps its counts by).
+    /// </summary>
+    public void AddSeizedHandler(EventHandler<NodeTransitEventArgs> handler) => OnNodeProcessCompleted += handler;
+
+    public void RemoveSeizedHandler(EventHandler<NodeTransitEventArgs> handler) => OnNodeProcessCompleted -= handler;
+
     public NodeInput? IsTracked() => _nodeInput;
 
     public NodeInput? aX() => IsTracked();
