@@ -105,6 +105,9 @@ namespace App.Containers
             return (global::App.Expressions3.DoubleState)StateRunSpaces[7];
         }
 
+        /// <summary>The traveler's priority state (GetPriority), under the name its visit requests and the move priority fallback read it by.</summary>
+        new public global::App.Expressions3.DoubleState GetNameWithDisplay() => GetPriority();
+
         /// <summary>Takes on the priority another traveler's state holds.</summary>
         public void SetPriority(global::App.Expressions3.DoubleState priority)
         {
