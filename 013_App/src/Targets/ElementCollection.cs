@@ -117,6 +117,9 @@ namespace Targets
             return states;
         }
 
+        /// <summary>The state columns (be), under the name the binding's column settings look a state column up by.</summary>
+        public ColumnList<StateVariable2> GetStateLookup() => be();
+
         public int bF()
         {
             return states.Count;
@@ -1104,6 +1107,9 @@ namespace Targets
             {
                 return this;
             }
+
+            /// <summary>The columns themselves, to look one up by name (Find).</summary>
+            public ColumnList<T> GetVariables() => this;
 
             public bool Contains(T item)
             {
