@@ -51,6 +51,8 @@ namespace Allocation
       return result;
     }
 
+    internal AllocationBatch Acquire(App.Tokens.TokenRunSpace entity, App.Facility.ObjectRunSpace materialNeed, App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string logisticsRequestName) => Rent(entity, materialNeed, billOfMaterialsGroupRunSpace, logisticsRequestName);
+
     /// <summary>
     /// Clears the <see cref="AllocationBatch"/> object and returns it to the object pool.
     /// </summary>
@@ -64,5 +66,7 @@ namespace Allocation
       instance.Release();
       pool.Push(instance);
     }
+
+    internal void Release(AllocationBatch instance) => Return(instance);
   }
 }

@@ -84,6 +84,21 @@ namespace Helpers
             context.AddState(CancelledName);
         }
 
+        /// <summary>
+        /// Puts the seven state names into a load's string table first, so the state texts read
+        /// after them come back as these same instances.
+        /// </summary>
+        public static void Register(Csv.ConversionContext context)
+        {
+            context.A(InactiveName);
+            context.A(NotReadyName);
+            context.A(ExecutingName);
+            context.A(SuspendedName);
+            context.A(ConstrainedName);
+            context.A(FinishedName);
+            context.A(CancelledName);
+        }
+
         private static readonly string inactiveName = TaskState.Inactive.ToString();
 
         private static readonly string notReadyName = TaskState.NotReady.ToString();
