@@ -229,43 +229,43 @@ namespace Engine
         });
         protected void AddEndTransfer() => AddStep<EndTransferStepInstance, EndTransferStep>(null);
         /// <summary>
-        /// For a Parent source the method returns before the target type is set, so transferTo and
+        /// For an end-of-link source the method returns before the target type is set, so transferTo and
         /// both names are ignored.
         /// </summary>
         protected void AddTransfer(TransferFromType transferFrom, TransferToType transferTo, string toName, string toName2) => AddStep<TransferStep2, TransferStep>(stepObj =>
         {
             stepObj.GetFromType().HXJ = transferFrom.ToString();
-            if (transferFrom == TransferFromType.Parent)
+            if (transferFrom == TransferFromType.EndOfLink)
                 return;
             stepObj.GetToType().HXJ = transferTo.ToString();
             switch (transferTo)
             {
-                case TransferToType.Connector:
+                case TransferToType.Node:
                     stepObj.GetNodeName().HXJ = toName;
                     break;
-                case TransferToType.Link:
+                case TransferToType.Station:
                     stepObj.GetStationName().HXJ = toName;
                     break;
-                case TransferToType.Node:
+                case TransferToType.ParentExternalNode:
                     stepObj.GetExternalNodeName().HXJ = toName;
                     break;
-                case TransferToType.ObjectOrPropertyIndex:
+                case TransferToType.Container:
                     stepObj.GetContainerName().HXJ = toName;
                     // The second name is optional and only written when it holds non-whitespace
                     // text.
                     if (!string.IsNullOrWhiteSpace(toName2))
                         stepObj.GetFlowRegulatorName().HXJ = toName2;
                     break;
-                case TransferToType.Activity:
+                case TransferToType.OutboundLink:
                     if (!string.IsNullOrWhiteSpace(toName2))
                         stepObj.GetFlowRegulatorName().HXJ = toName2;
                     break;
-                case TransferToType.Element:
+                case TransferToType.AssociatedObject:
                     if (!string.IsNullOrWhiteSpace(toName2))
                         stepObj.GetFlowRegulatorName().HXJ = toName2;
                     break;
-                // For Map, an empty or whitespace name leaves the facility name unset.
-                case TransferToType.Map:
+                // For FreeSpace, an empty or whitespace name leaves the facility name unset.
+                case TransferToType.FreeSpace:
                     if (!string.IsNullOrWhiteSpace(toName) )
                         stepObj.GetFacilityName().HXJ = toName;
                     break;
