@@ -48,7 +48,7 @@ internal class ExportScript : ScriptObjectBase
                 return;
             }
 
-            if (ParentObjDef.Ey().A(value) != null)
+            if (ParentObjDef.Ey().FindByName(value) != null)
             {
                 return;
             }

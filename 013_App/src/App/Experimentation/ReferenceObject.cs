@@ -1,6 +1,7 @@
 using AddInContexts;
 using App.Facility;
 using App.Model;
+using App.Tables;
 using AutoCompleteProviders;
 using Csv;
 using PropertyGrid;
