@@ -538,7 +538,7 @@ internal sealed class StockBuffer
             }
             else
             {
-                Tt.A(onHandByName, lotId, FloatComparer.A(existing + quantity, 1E-08));
+                onHandByName[lotId] = FloatComparer.A(existing + quantity, 1E-08);
             }
         }
         else
@@ -855,7 +855,7 @@ internal sealed class StockBuffer
         int count;
         recordCountByComponent.TryGetValue(record.GetEntry(), out count);
         // Counts can fall below zero if a record is removed that was never added.
-        Tt.A(recordCountByComponent, record.GetEntry(), count - 1);
+        recordCountByComponent[record.GetEntry()] = count - 1;
         if (runSpace != MaterialRunSpace && MaterialRunSpace != null)
         {
             MaterialRunSpace.GetRunLogic().RemoveProductionRecord(record);
@@ -930,7 +930,7 @@ internal sealed class StockBuffer
         if (reservedByOwner.TryGetValue(entry.A(), out existing))
         {
             previousReserved = existing;
-            Tt.A(reservedByOwner, entry.A(), FloatComparer.A(existing + quantity, 1E-08));
+            reservedByOwner[entry.A()] = FloatComparer.A(existing + quantity, 1E-08);
         }
         else
         {
@@ -942,7 +942,7 @@ internal sealed class StockBuffer
         UpdateReservedBackorderOverlap(entry.A(), previousReserved, backordered);
         if (reservedByName.TryGetValue(entry.c(), out existing))
         {
-            Tt.A(reservedByName, entry.c(), FloatComparer.A(existing + quantity, 1E-08));
+            reservedByName[entry.c()] = FloatComparer.A(existing + quantity, 1E-08);
         }
         else
         {
@@ -950,7 +950,7 @@ internal sealed class StockBuffer
         }
         if (reservedByComponent.TryGetValue(entry, out existing))
         {
-            Tt.A(reservedByComponent, entry, FloatComparer.A(existing + quantity, 1E-08));
+            reservedByComponent[entry] = FloatComparer.A(existing + quantity, 1E-08);
         }
         else
         {
@@ -1194,7 +1194,7 @@ internal sealed class StockBuffer
         if (backorderByOwner.TryGetValue(owner, out existing))
         {
             previousBackordered = existing;
-            Tt.A(backorderByOwner, owner, FloatComparer.A(existing + quantity, 1E-08));
+            backorderByOwner[owner] = FloatComparer.A(existing + quantity, 1E-08);
         }
         else
         {
