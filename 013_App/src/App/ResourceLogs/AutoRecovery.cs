@@ -311,6 +311,16 @@ namespace App.ResourceLogs
         }
 
         /// <summary>
+        /// The names the project controller calls these under: B when the application settings
+        /// were edited, Reset when a project has been loaded, D when the application closes.
+        /// </summary>
+        public void B() => this.OnSettingsChanged();
+
+        public void Reset() => this.OnProjectOpened();
+
+        public void D() => this.DeleteRecoveryFiles();
+
+        /// <summary>
         /// Called when the application shuts down.  Nothing designated to save with the application open, so just delete the folder.
         /// </summary>
         public void DeleteRecoveryFiles()

@@ -216,7 +216,7 @@ namespace App.ResourceLogs
 				HandleChangedThreadSafe(new PendingWrite(new string[1] { string.Format(LocalizedStrings.ModelRunCompletionTimeFormat, stopwatch.Elapsed.Humanize(1, null, TimeUnit.Week, TimeUnit.Millisecond)) }, importLines));
 				return;
 			}
-			if (e.MessageType == ScriptLanguage.Started)
+			if (e.MessageType == ScriptLanguage.Default)
 			{
 				stopwatch.Restart();
 				// Separates runs with blank lines, but only when the log already holds more than
@@ -246,7 +246,7 @@ namespace App.ResourceLogs
 					return;
 				}
 			}
-			else if (e.MessageType == ScriptLanguage.Started)
+			else if (e.MessageType == ScriptLanguage.Default)
 			{
 				stopwatch.Restart();
 				if (exportLines.Count > 1)

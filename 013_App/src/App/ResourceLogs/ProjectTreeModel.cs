@@ -148,7 +148,7 @@ namespace App.ResourceLogs
 			{
 				// Navigation runs inside a dispatcher scope that is disposed at the end of the
 				// block.
-				using (controller.GetCommandDispatcher().a(DorvetecCommand.None))
+				using (controller.GetCommandDispatcher().BeginExecution(DorvetecCommand.None))
 				{
 					navigable.NavigateTo();
 				}
@@ -734,7 +734,7 @@ namespace App.ResourceLogs
 				// New experiments are shown only while this engine flag holds.
 				if (projectTree.Project.GetEngine().aj())
 				{
-					AddExperimentNode(e.a(), e.A());
+					AddExperimentNode(e.GetIndex(), e.GetSource());
 				}
 			}
 
