@@ -143,7 +143,7 @@ namespace App.ResourceLogs
 		{
 			foreach (ResourceUsageRecord record in CurrentLog())
 			{
-				if (record.B(row))
+				if (record.ContainsRow(row))
 				{
 					return record;
 				}
