@@ -350,6 +350,8 @@ namespace App.OwnerGantt
 			return System.Threading.Tasks.Task.Factory.StartNew(action, cancellationToken ?? System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.DenyChildAttach | System.Threading.Tasks.TaskCreationOptions.LongRunning, System.Threading.Tasks.TaskScheduler.Default);
 		}
 
+		public static System.Threading.Tasks.Task A(Action action, System.Threading.CancellationToken? cancellationToken = default(System.Threading.CancellationToken?)) => RunLongRunning(action, cancellationToken);
+
 		public static System.Threading.Tasks.Task<T> RunLongRunning<T>(Func<T> function, System.Threading.CancellationToken? cancellationToken = default(System.Threading.CancellationToken?))
 		{
 			return System.Threading.Tasks.Task.Factory.StartNew(function, cancellationToken ?? System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.DenyChildAttach | System.Threading.Tasks.TaskCreationOptions.LongRunning, System.Threading.Tasks.TaskScheduler.Default);
