@@ -12,6 +12,7 @@ namespace App
     using Resources;
     using EvlaRex;
     using Commands;
+    using PointMath = global::Commands.PointMath;
 
     internal class LineMeshBuilder
     {

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using AldaLix;
 
@@ -13,5 +14,10 @@ namespace Commands
         /// Dividing by zero gives infinity or NaN coordinates, not an exception.
         /// </summary>
         public static PointF Divide(PointF pf, float scalar) => new PointF(pf.X / scalar, pf.Y / scalar);
+
+        /// <summary>
+        /// The straight-line distance between two points; the mesh builder sums it along a profile.
+        /// </summary>
+        public static double A(PointF pf1, PointF pf2) => Math.Sqrt((pf2.X - pf1.X) * (double)(pf2.X - pf1.X) + (pf2.Y - pf1.Y) * (double)(pf2.Y - pf1.Y));
     }
 }

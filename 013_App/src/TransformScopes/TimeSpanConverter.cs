@@ -9,5 +9,7 @@ namespace TransformScopes
     {
         /// <summary>Hours as a TimeSpan; throws OverflowException when the hours are out of range.</summary>
         public static TimeSpan A(double hours) => TimeSpan.FromHours(hours);
+
+        public static TimeSpan FromHours(double hours) => A(hours);
     }
 }

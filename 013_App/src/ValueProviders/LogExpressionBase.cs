@@ -182,10 +182,10 @@ namespace ValueProviders
                             // A time result counts hours from the run start. For example, 1.5
                             // gives start plus 1 hour 30 minutes. With no run space the base is
                             // DateTime.MinValue.
-                            return new DateTimeValue(((ac as App.Elements.ElementRunSpace ?? parentRunSpace)?.GetTimeSource().GetRunStartTime() ?? DateTime.MinValue) + App.ResourceLocations.TimeSpanConverter.FromHours(ag.GetNumber()));
+                            return new DateTimeValue(((ac as App.Elements.ElementRunSpace ?? parentRunSpace)?.GetTimeSource().GetRunStartTime() ?? DateTime.MinValue) + global::TransformScopes.TimeSpanConverter.FromHours(ag.GetNumber()));
                         case GalteZa.ExpressionDataFormat.TimeSpan:
                             // A duration result is read as hours, so 0.25 gives 15 minutes.
-                            return new TimeSpanValue(App.ResourceLocations.TimeSpanConverter.FromHours(ag.GetNumber()));
+                            return new TimeSpanValue(global::TransformScopes.TimeSpanConverter.FromHours(ag.GetNumber()));
                         case GalteZa.ExpressionDataFormat.Color:
                             // The number is taken as a packed ARGB integer, the same form
                             // ColorValue writes.
@@ -223,7 +223,7 @@ namespace ValueProviders
                 case GalteZa.ExpressionDataFormat.DateTime:
                     return new DateTimeValue(DateTime.Now);
                 case GalteZa.ExpressionDataFormat.TimeSpan:
-                    return new TimeSpanValue(App.ResourceLocations.TimeSpanConverter.FromHours(random.NextDouble() * 24));
+                    return new TimeSpanValue(global::TransformScopes.TimeSpanConverter.FromHours(random.NextDouble() * 24));
                 case GalteZa.ExpressionDataFormat.Color:
                     // Random.Next's upper bound is exclusive, so each channel falls in 0–254, and
                     // alpha stays opaque through FromArgb(r, g, b).

@@ -4,6 +4,7 @@ namespace App.Drawing {
     using App.Facility;
     using AutoCompleteProviders;
     using Containers;
+    using SeizureQueries = global::Containers.SeizureQueries;
     using Engine;
     using Dorvetec.DorvetecEnums;
     using StepDefinitions;

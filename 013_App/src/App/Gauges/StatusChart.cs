@@ -534,6 +534,9 @@ namespace App.Gauges
             }
         }
 
+        // The host's fixed argument: the chart plots against the run's time.
+        string IExpressionHost.FixedArgumentValue => TimeNowKey;
+
         public bool SupportsSeries
         {
             get

@@ -493,6 +493,8 @@ namespace App.Gauges
 			}
 		}
 
+		string IExpressionHost.FixedArgumentValue => DataSourceName;
+
 		public bool SupportsSeries
 		{
 			get

@@ -488,6 +488,7 @@ namespace App.Gauges
         }
 
         public string Caption => null;
+        string IExpressionHost.FixedArgumentValue => Caption;
         public bool SupportsSeries => true;
         public bool SupportsColor => true;
 

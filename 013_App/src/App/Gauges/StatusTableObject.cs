@@ -747,6 +747,13 @@ namespace App.Gauges
                 RefreshTransients(true);
             }
         }
+
+        // IAttachable reads and sets the attachment through AttachedObject2.
+        AttachedObjectType IAttachable.AttachedObject
+        {
+            get { return AttachedObject2; }
+            set { AttachedObject2 = value; }
+        }
         #endregion
 
         #region INotifyPropertyChanged Members

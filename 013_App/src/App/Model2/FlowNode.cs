@@ -512,6 +512,15 @@ namespace App.Model2
 
         public bool CxG => this.isSmooth;
 
+        // The same members under the names the process grid's renderer reads them by.
+        public StepBase Step => GetModel();
+
+        public List<FlowLink> Inputs => GetExits();
+
+        public FlowLink MainExit => GetExitMain();
+
+        public FlowLink AlternateExit => GetExitAlternate();
+
         public static FlowNode A(Step2 step, Color color) => Create(step, color);
 
         public static bool A(FlowNode parent, FlowNode newNode, StepBase step, StepExitType exitType) => RelinkMain(parent, newNode, step, exitType);
@@ -575,6 +584,10 @@ namespace App.Model2
             public FlowNode E() => GetSource();
 
             public StepExitType e() => GetExitType();
+
+            public FlowNode From => GetSource();
+
+            public FlowNode Element => GetTarget();
 
             /// <summary>
             /// Gets the name of the exit.

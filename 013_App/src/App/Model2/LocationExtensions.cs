@@ -23,5 +23,12 @@ namespace App.Model2
             }
             return Vector3.ZERO;
         }
+
+        // The displays reach the same offset under these names.
+        public static Vector3 A(IAttachable attachable, App.Facility.ObjectRunSpace runSpace) => GetAttachmentOffset(attachable, runSpace);
+
+        public static Vector3 GetOffset(IAttachable attachable, App.Facility.ObjectRunSpace runSpace) => GetAttachmentOffset(attachable, runSpace);
+
+        public static Vector3 GetLocationOffset(IAttachable attachable, App.Facility.ObjectRunSpace runSpace) => GetAttachmentOffset(attachable, runSpace);
     }
 }
