@@ -334,6 +334,11 @@ namespace App
 			return new VisibilityScope(this, drawText, drawTextSelection, drawTextDynamic, drawIndicators, drawDirectional, camera, scaleX, scaleY);
 		}
 
+		// The viewport reaches the same two under the names it renders and tracks the mouse by.
+		public IDisposable BeginRender(bool drawText, bool drawTextSelection, bool drawTextDynamic, bool drawIndicators, bool drawDirectional, IOgreCamera camera, double scaleX, double scaleY) => TemporaryVisibility(drawText, drawTextSelection, drawTextDynamic, drawIndicators, drawDirectional, camera, scaleX, scaleY);
+
+		public bool UpdateHover(int x, int y) => HitTest(x, y);
+
 		/// <summary>
 		/// Items are disposed before the overlays are destroyed, because each item removes its
 		/// container from its overlay. Destroying the overlays first would leave the items pointing

@@ -61,6 +61,11 @@ namespace AutoCompleteProviders
 
     public int GetUnitCode() => this.unitCode;
 
+    // The target results read the chosen unit's code under these names.
+    public int GetUnit() => GetUnitCode();
+
+    public int GetUnitIndex() => GetUnitCode();
+
     public void SetUnitFromText(string text, UnitType unitType)
     {
       // The parsed code is stored before the optional callback runs, so the callback sees the new

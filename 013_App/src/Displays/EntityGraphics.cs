@@ -225,6 +225,15 @@ namespace Displays
 				return null;
 			}
 		}
+
+		// IDisplayInstance reads the same members under its own names.
+		IEnumerable<IDrawingElement> IDisplayInstance.TopLevelDisplays => ChildDisplays3;
+
+		IEnumerable<IDisplayInstance> IDisplayInstance.ChildDisplays => ChildGraphics;
+
+		IDisplayContainer IDisplayInstance.Source => Element;
+
+		IEnumerable<AldaLix.IMaterial> IDisplayInstance.AppliedMaterials => Materials3;
 		#endregion
 	}
 }

@@ -39,6 +39,8 @@ namespace Presentation
         {
             return items.Find(x => x.UniqueID == other.UniqueID);
         }
+        // The project reuses the item of the same identity under this name before it adds a clone.
+        public MaterialBase FindEquivalent(MaterialBase other) => Find(other);
         public System.Collections.Generic.IEnumerable<MaterialBase> Items
         {
             get
@@ -207,6 +209,7 @@ namespace Presentation
         {
             return decorators.Find(x => x.UniqueID == other.UniqueID);
         }
+        public PathDecorator FindEquivalent(PathDecorator other) => Find(other);
         public System.Collections.Generic.IEnumerable<PathDecorator> Decorators
         {
             get

@@ -412,6 +412,30 @@ internal sealed class MaterialAvailabilityConstraint : ConstraintBase, IMaterial
 
   public StockAllocator ProjectedStockAllocation => projectedStockAllocation;
 
+  // The requirement as the stock buffer reads it, under the interface's names; the mapping is the
+  // one StockRequirement gives the same interface.
+  global::App.Tokens.TokenRunSpace IMaterialRequirement.ParentToken => TokenRunSpace;
+
+  ObjectRunSpace IMaterialRequirement.ParentObjectDef => OwnerObjectRunSpace;
+
+  InventoryElementRunSpace IMaterialRequirement.MaterialRunSpace => Item;
+
+  BreakpointRunSpace IMaterialRequirement.SiteObjectRunSpace => Location;
+
+  BillOfMaterialsGroupRunSpace IMaterialRequirement.BillOfMaterialsGroupRunSpace => AlternativeItem;
+
+  BillOfMaterialsRunSpace IMaterialRequirement.BillOfMaterialsRunSpace => ComponentItem;
+
+  string IMaterialRequirement.MaterialName => ComponentID;
+
+  string IMaterialRequirement.MaterialDisplayName => LotID;
+
+  QuantityRangeRequirement IMaterialRequirement.AlternativeBOM => AlternativeBom;
+
+  ComponentRequirement IMaterialRequirement.BOMComponent => BomComponent;
+
+  StockAllocator IMaterialRequirement.PendingStockReservation => ProjectedStockAllocation;
+
   public bool? StockAvailabilityCheckResult
   {
     get => stockAvailabilityCheckResult;

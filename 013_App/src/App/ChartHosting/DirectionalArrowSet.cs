@@ -84,6 +84,15 @@ namespace App.ChartHosting
 			return false;
 		}
 
+		/// <summary>
+		/// The polyline draws its arrows through this set only when the programs are in use (see
+		/// <see cref="ScaledSize"/>); otherwise it falls back to the label layer.
+		/// </summary>
+		public bool IsEnabled() => ScaledSize();
+
+		/// <summary>Adds an arrow at the position (the polyline's dragger).</summary>
+		public DisplayItem CreateSegment(Vector3 position) => AddDisplayable(position);
+
 		protected override DisplayItem CreateDisplayable(Vector3 position)
 		{
 			return new ArrowSegment(this, position, ArrowType);

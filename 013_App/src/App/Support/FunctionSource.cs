@@ -28,6 +28,9 @@ namespace App.Support
 
         public ElementDefinitionBase Definition() => GetDefinition();
 
+        // The expression and its auto-complete read the owning definition under this name as well.
+        public ElementDefinitionBase a() => GetDefinition();
+
         public void SetDefinition(ElementDefinitionBase definition)
         {
             this._definition = definition;
