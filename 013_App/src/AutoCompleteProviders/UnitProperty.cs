@@ -242,6 +242,8 @@ namespace AutoCompleteProviders
 
     public IExpressionEvaluator ActiveExpression => this.expression;
 
+    IExpressionEvaluator IRuleReporter.ExpressionEvaluator => this.ActiveExpression;
+
     private string GetExpressionText() => this.ExpressionSource;
 
     private void SetExpressionText(string value) => this.ExpressionSource = value;

@@ -33,5 +33,7 @@ namespace ValueProviders
                 return entries;
             }
         }
+
+        List<FactoryEntry> IFactoryProvider.Factories => PropertyDescriptors;
     }
 }

@@ -14,6 +14,8 @@ namespace ValueProviders
     /// </summary>
     public List<FactoryEntry> PropertyDefinitions => new List<FactoryEntry>(new FactoryEntry[] { new FactoryEntry { Key = "RealProperty", Create = (string name) => new NumericPropertyDefinition(name, NumericDataType.Real) }, new FactoryEntry { Key = "IntegerProperty", Create = (string name) => new NumericPropertyDefinition(name, NumericDataType.Integer) } });
 
+    List<FactoryEntry> IFactoryProvider.Factories => PropertyDefinitions;
+
     public NumericPropertyProvider()
     {
     }

@@ -44,5 +44,11 @@ namespace App.Collections
             nnet.SetNextPooled(this.pooled);
             this.pooled = nnet;
         }
+
+        // A completed transfer takes a tracer, and a tracer that has released its links and left
+        // its entity hands itself back, under these names.
+        internal LinkDirectionTracer A(LinkTransfer lNode) => this.Acquire(lNode);
+
+        internal void A(LinkDirectionTracer nnet) => this.Return(nnet);
     }
 }

@@ -95,7 +95,7 @@ namespace App.Collections
 		//================================================================================================
 		// The models as the add-in interface (IModel.NeuralNetworkModels) sees them; a name is
 		// compared as names are, and an unknown name gives null.
-		INeuralNetworkModel INamedDorvetecCollection<INeuralNetworkModel>.this[string name] => this.FirstOrDefault(model => Csv.NameComparer.NamesEqual(model.Name, name));
+		INeuralNetworkModel INamedDorvetecCollection<INeuralNetworkModel>.this[string name] => this.FirstOrDefault<NeuralNetworkModel>(model => Csv.NameComparer.NamesEqual(model.Name, name));
 
 		INeuralNetworkModel IDorvetecCollection<INeuralNetworkModel>.this[int index] => this[index];
 

@@ -91,7 +91,7 @@ namespace App.Expressions
 		/// </summary>
 		private ExpressionValue ConvertToModelUnits(ExpressionValue value, UnitType unitType, int unitsPerTimeUnit, UnitConversionsSet timeUnit)
 		{
-			if (value.ResultType is ExpressionResultType.Double)
+			if (value.ResultType is ExpressionResultType.Number)
 			{
 				value = new ExpressionValue(UnitConverter.a(unitType, unitsPerTimeUnit, timeUnit, value.GetNumber()));
 			}
