@@ -11,5 +11,8 @@ namespace TransformScopes
         public static TimeSpan A(double hours) => TimeSpan.FromHours(hours);
 
         public static TimeSpan FromHours(double hours) => A(hours);
+
+        /// <summary>The reverse: a span from a run's start time as model time in hours (the date states store it so).</summary>
+        public static double A(TimeSpan span) => span.TotalHours;
     }
 }

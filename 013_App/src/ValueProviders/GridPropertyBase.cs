@@ -9,6 +9,11 @@ namespace ValueProviders
 	/// </summary>
 	internal class GridPropertyBase<T0> : IGridProperty
 	{
+		/// <summary>A row that is only read: no setter, nothing else.</summary>
+		public GridPropertyBase(Func<T0> getter) : this(getter, (Action<T0>)null)
+		{
+		}
+
 		public GridPropertyBase(Func<T0> getter, Action<T0> setter, Func<IObjectCollection> collFunc) : this(getter, setter, null, null, null, null, null, collFunc, null)
 		{
 		}

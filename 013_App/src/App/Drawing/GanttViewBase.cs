@@ -25,6 +25,9 @@ using ValueProviders;
 
 namespace App.Drawing
 {
+	// The namespace App.OwnerGantt would hide the Gantt class of the same name.
+	using OwnerGantt = global::Timeline.OwnerGantt;
+
 	/// <summary>
 	/// Base for the owner-grouped gantt views. Subclasses choose which log set is shown and whether
 	/// the view counts as interactive; this class wires model events and keeps the row visibility
