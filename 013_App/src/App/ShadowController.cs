@@ -131,6 +131,9 @@ namespace App
             this.UpdateShadowTechnique();
         }
 
+        // The viewport calls it by this name when its ShadowsEnabled flag has changed.
+        internal void UpdateShadows(OgreBindingInterfaces.IOgreViewport view) => this.RefreshShadows(view);
+
         public void OnPreViewportUpdate(OgreBindingInterfaces.IOgreViewport view)
         {
             if (this.shadowTechnique != null)

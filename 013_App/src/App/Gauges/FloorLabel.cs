@@ -746,6 +746,9 @@ namespace App.Gauges
 			return attachedObject.InstanceName;
 		}
 
+		/// <summary>The name of the instance the label is attached to, as the label text prompt lists it; read only when IsAttached.</summary>
+		public string AttachedInstanceName => GetAttachedObjectName();
+
 		private void OnReferenceChanged(PropertyGrid.ChangeKind kind)
 		{
 			Reparse();

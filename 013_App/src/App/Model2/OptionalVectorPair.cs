@@ -31,5 +31,10 @@ namespace App.Model2
                 return second;
             }
         }
+
+        // The drawing view reads the pair (the x and the z construction line) under these names.
+        public Vector3? A() => First;
+
+        public Vector3? a() => Second;
     }
 }
