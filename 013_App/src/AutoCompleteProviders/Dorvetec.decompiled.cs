@@ -225,7 +225,7 @@ namespace AutoCompleteProviders
 				choices.Add(keyword);
 				foreach (FacilityModel facilityModel in this.model.A(notOwnerFilter))
 				{
-					AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description, null);
+					AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description(), null);
 					choice.a(true);
 					choice.A(true);
 					choices.Add(choice);
@@ -369,7 +369,7 @@ namespace AutoCompleteProviders
 				Func<FacilityModel, bool> notOwnerFilter = (FacilityModel x) => (object)x != (object)AgentDefinition.GetFromContext(ctx.HXo);
 				foreach (FacilityModel facilityModel in ctx.A(notOwnerFilter))
 				{
-					AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description);
+					AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description());
 					choice.A(true);
 					choices.Add(choice);
 				}
@@ -499,7 +499,7 @@ namespace App.Memory
 					{
 						foreach (FacilityModel facilityModel in ctx.A(notOwnerFilter))
 						{
-							AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description, null);
+							AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description(), null);
 							choice.a(true);
 							choices.Add(choice);
 						}
@@ -512,7 +512,7 @@ namespace App.Memory
 					{
 						foreach (FacilityModel facilityModel in ctx.CollectMembersExcluding(context as FacilityModel, notOwnerFilter))
 						{
-							AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description, null);
+							AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description(), null);
 							choice.a(true);
 							choices.Add(choice);
 						}
@@ -546,7 +546,7 @@ namespace App.Memory
 				{
 					foreach (FacilityModel facilityModel in ctx.A(notOwnerFilter))
 					{
-						AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description, null);
+						AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description(), null);
 						choice.a(true);
 						choice.A(true);
 						choices.Add(choice);
@@ -560,7 +560,7 @@ namespace App.Memory
 				{
 					foreach (FacilityModel facilityModel in ctx.CollectMembersExcluding(context as FacilityModel, notOwnerFilter))
 					{
-						AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description, null);
+						AutoCompleteChoice choice = new AutoCompleteChoice(facilityModel.ExpressionIdentifier, facilityModel.AutoCompleteChoiceType, (int)facilityModel.AutoCompleteChoiceIconIndex, facilityModel.Description(), null);
 						choice.a(true);
 						choice.A(true);
 						choices.Add(choice);

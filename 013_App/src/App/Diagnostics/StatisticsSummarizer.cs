@@ -654,8 +654,8 @@ namespace App.Diagnostics
 
                         xmlWriter.WriteStartElement("BinaryResults");
 
-                        XmlHelper.Write(xmlWriter, "ResultSetId", experiment.Id);
-                        XmlHelper.WriteAttribute(xmlWriter, "ResultSetTimeStampUtc", experiment.CreatedAt);
+                        XmlHelper.Write(xmlWriter, "ResultSetId", experiment.Id());
+                        XmlHelper.WriteAttribute(xmlWriter, "ResultSetTimeStampUtc", experiment.CreatedAt());
                         resultsArchive = checkpoint.GetArchive().CreateEntry(string.Format(@"Results\{0}\{1} Results.stats", experiment.ModelName, experiment.Name));
                         using (var resultArchiveStream = resultsArchive.OpenWriteStream())
                         {
@@ -706,7 +706,7 @@ namespace App.Diagnostics
 
             if (XmlHelper.Read(xmlReader, "BinaryResults", (binaryResultsReader) =>
             {
-                XmlHelper.Read(binaryResultsReader, "ResultSetId", resultId => experiment.SetId(resultId));
+                XmlHelper.ReadGuid(binaryResultsReader, "ResultSetId", resultId => experiment.SetId(resultId));
                 XmlHelper.ReadAttribute(binaryResultsReader, "ResultSetTimeStampUtc", timeStampUtc => experiment.SetCreatedAt(timeStampUtc));
             }, (createdSummary => XmlHelper.Read(createdSummary, "FileRef", (arcRefReader) =>
             {

@@ -384,7 +384,7 @@ namespace App.Memory
 				// A null scope from CalendarEventExecuting is allowed; using skips disposal of
 				// null.
 				using (owner?.CalendarEventExecuting(item)) {
-					(item.State as EventHandlerHolder)?.Invoke();
+					(item.State() as EventHandlerHolder)?.Invoke();
 				}
 			}
 

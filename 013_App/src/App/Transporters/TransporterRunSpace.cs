@@ -80,7 +80,7 @@ namespace App.Transporters
         }
         private void OnLoadingDelayElapsed (ScheduledItem item)
         {
-            var transfer = item.State as TransferToken;
+            var transfer = item.State() as TransferToken;
             transfer.GetTokenRunSpace().a(item);
             // A rider that changed during the delay has cleared isScheduled in TransferToken, so
             // its loading is abandoned and only the token is released.
@@ -146,7 +146,7 @@ namespace App.Transporters
         }
         private void OnUnloadingDelayElapsed (ScheduledItem item)
         {
-            var transfer = item.State as TransferToken;
+            var transfer = item.State() as TransferToken;
             transfer.GetTokenRunSpace().a(item);
             if (transfer.IsScheduled())
             {
