@@ -160,6 +160,8 @@ namespace App.Commands {
             }
         }
 
+        System.Drawing.Image IMenuItem.Icon => Image;
+
         private readonly string text;
 
         private readonly string shortDescription;

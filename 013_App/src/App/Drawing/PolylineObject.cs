@@ -89,6 +89,8 @@ namespace App.Drawing
             /// Handles have no display parent of their own.
             /// </summary>
             public global::Displays.IDisplayContainer Parent { get { return null; } }
+
+            global::Displays.IDisplayContainer global::App.Drawing.ILinkNode.ReferencedNode => Parent;
             public AldaLix.Vector3 Position { get { return global::App.ModelHelper.GeometryConverter.FromPointF(vertices[index]); } }
 
             public void Offset(AldaLix.Vector3 vect, global::AgentPopulations.SymbolAlignment otype)
@@ -292,7 +294,7 @@ namespace App.Drawing
                    v =>
                    {
                        this.extrusion.SetColor(v);
-                   }, null)));
+                   }, (System.Func<string[]>)null)));
 
             return initialProperties;
         }
