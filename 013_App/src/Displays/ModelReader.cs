@@ -34,6 +34,9 @@ namespace Displays
         private Dictionary<Guid, string> decoratorXml = new Dictionary<Guid, string>();
         private Dictionary<Guid, string> symbolXml = new Dictionary<Guid, string>();
 
+        /// <summary>True for a reader made over a live model (see <see cref="Create"/>) rather than over a file.</summary>
+        public bool IsInMemory { get; private set; }
+
         #region Constructors
 
         public ModelReader(AgentStatistics.ModelContext aa)

@@ -87,10 +87,10 @@ namespace ValueProviders
 
 		protected PropertyValueStore CreateUserPropertyValues(GridDataSchema schema)
 		{
-			// These are the default values (isDefaultValues: true); the handler makes their edits
+			// These are the default values (fill: true); the handler makes their edits
 			// reach the bound list's default column and, when no configuration is active, this
 			// importer's listeners.
-			PropertyValueStore values = new PropertyValueStore(schema?.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, isDefaultValues: true);
+			PropertyValueStore values = new PropertyValueStore(schema?.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: true);
 			values.PropertyChanged += OnUserPropertyValuesChanged;
 			return values;
 		}
@@ -260,7 +260,7 @@ namespace ValueProviders
 			PropertyValueStore values;
 			if (!configurationValues.TryGetValue(configuration, out values))
 			{
-				values = new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, isDefaultValues: false);
+				values = new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: false);
 				values.PropertyChanged += delegate (object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
 				{
 					// Edits update this configuration's column; the importer itself raises only
@@ -496,7 +496,7 @@ namespace ValueProviders
 			}
 			else
 			{
-				GetUserPropertyValues()?.AddGridItems(Schema.GetOverallProperties(), ls2, lt, GetUserPropertyValues().GetCollection((ObjectInstance)GetModelContext().ParentElement));
+				GetUserPropertyValues()?.AddGridItems(Schema.GetOverallProperties(), ls2, lt, GetUserPropertyValues().GetCollection((ObjectInstance)GetModelContext().ParentElement), null);
 			}
 			return lt;
 		}
@@ -588,7 +588,7 @@ namespace ValueProviders
 					configurations.Add(configuration);
 					// A configuration without stored values gets an empty, non-default store, so
 					// lookups always find one.
-					configurationValues[configuration] = values ?? new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, isDefaultValues: false);
+					configurationValues[configuration] = values ?? new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: false);
 					propertyBindings.AddColumn(configuration);
 					return true;
 				}
