@@ -21,12 +21,9 @@ namespace ValueProviders
 			this.facilityObject = runSpace;
 		}
 
-		public new ObjectRunSpace GetElement
+		public new ObjectRunSpace GetElement()
 		{
-			get
-			{
-				return this.facilityObject;
-			}
+			return this.facilityObject;
 		}
 
 		public FacilityLocation Location
