@@ -42,7 +42,7 @@ internal class NodeClassValueProvider(string nullString) : IValueSource
             }
         }
 
-        foreach (var property in model.Bw()!.a()!)
+        foreach (var property in model.Bw()!)
         {
             if (property is TransferNodeClassProperty nodeClassProperty)
             {

@@ -127,7 +127,7 @@ namespace ValueProviders
 			{
 				return Enumerable.Empty<string>();
 			}
-			return definitions.Select(definition => definition.Name);
+			return definitions.Select<PropertyDefinition, string>(definition => definition.Name);
 		}
 
 		/// <summary>

@@ -79,7 +79,7 @@ namespace App.Support
                 }
                 // Case-insensitive match that returns null when nothing matches; ContainsName
                 // compares case-sensitively.
-                return this.FirstOrDefault(importer => string.Compare(importer.Name, name, true) == 0);
+                return this.FirstOrDefault<DataImporter>(importer => string.Compare(importer.Name, name, true) == 0);
             }
         }
 
@@ -124,7 +124,7 @@ namespace App.Support
 
         private bool ContainsName(string name)
         {
-            return this.Any(importer => importer.Name == name);
+            return this.Any<DataImporter>(importer => importer.Name == name);
         }
     }
 }
