@@ -151,6 +151,11 @@ namespace App.Collections {
 		public void Return(NodeSearchState state) {
 			pool.Push(state);
 		}
+
+		// The path search rents and returns its state under these names.
+		public NodeSearchState A(int size) => Rent(size);
+
+		public void A(NodeSearchState state) => Return(state);
 	}
 	internal class TriggerSubscription {
 		App.Inventory.NetworkRunSpace route;
