@@ -60,6 +60,10 @@ namespace ValueProviders
 		[Browsable(false)]
 		public IBreakpointable Manager => this.parent;
 
+		/// <summary>The object the breakpoint is set on, under the name the process flow reads it by.</summary>
+		[Browsable(false)]
+		public IBreakpointable Owner => this.Manager;
+
 		[EnableCheckboxInColumnHeader(true)]
 		[ColumnOptions(Width = 30, FixedWidth = true)]
 		[DisplayName(" ")]

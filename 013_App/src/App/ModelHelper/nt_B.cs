@@ -63,5 +63,8 @@ namespace App.ModelHelper
 
 		/// <summary>The text found with the symbol, under its short name.</summary>
 		public string CuZ => ElementName;
+
+		/// <summary>The symbol found, under the name the displays read it by.</summary>
+		public IStaticSymbol Symbol => TargetElement;
 	}
 }
