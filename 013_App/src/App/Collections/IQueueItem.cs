@@ -28,5 +28,20 @@ namespace App.Collections
 		/// removal.
 		/// </summary>
 		void RemoveFromParentQueueState(bool raiseEvents);
+
+		/// <summary>
+		/// The token the queued value belongs to, if any.
+		/// </summary>
+		global::App.Tokens.TokenRunSpace TokenRunSpace { get; }
+
+		/// <summary>
+		/// The object the item waits for; null once that object is being destroyed.
+		/// </summary>
+		global::App.Facility.ObjectRunSpace AssociatedObjectRunSpace { get; }
+
+		/// <summary>
+		/// The associated object is being destroyed and clears its own item list itself.
+		/// </summary>
+		void NotifyAssociatedObjectDestroying();
 	}
 }

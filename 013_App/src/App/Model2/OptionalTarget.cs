@@ -70,6 +70,8 @@ namespace App.Model2
 
         public static OptionalTarget FinishCollectionReportingNoResult = CwL;
 
+        public static OptionalTarget Finish = CwL;
+
         // Short names callers use: A(target) builds one, a is IsCancelled, A is HasTarget, B the target.
         public static OptionalTarget A(IDisplayContainer target) => From(target);
 
