@@ -352,6 +352,14 @@ namespace App.Support
 
 			public PropertyValueStore B() => Settings;
 
+			// The bindings restore the shared store, and the column list reads the shared and the
+			// per-configuration values, under these names.
+			public void SetSettings(PropertyValueStore value) => Settings = value;
+
+			public PropertyValueStore GetUserPropertyValues() => Settings;
+
+			public PropertyValueStore GetConfigurationPropertyValues(Configuration2 config) => GetSettingsFor(config);
+
 			public PropertyValueStore A(Configuration2 config) => GetSettingsFor(config);
 
 			/// <summary>
@@ -479,6 +487,8 @@ namespace App.Support
 			/// Gets the settings that apply when no configuration is active
 			/// </summary>
 			public PropertyValueStore Settings { get { return this.currentSettings; } set { this.currentSettings = value; } }
+
+			public void SetSettings(PropertyValueStore value) => Settings = value;
 
 			/// <summary>
 			/// Allows implementer to access configuration settings for given configuration
