@@ -57,6 +57,16 @@ namespace App.Collections {
 		protected override int Compare(HeapEntry first, HeapEntry second) {
 			return first.priority.CompareTo(second.priority);
 		}
+
+		// The path search adds, counts, pops and re-sorts entries under these names.
+		public void A(HeapEntry entry) => Add(entry);
+
+		public int a() => Count;
+
+		public HeapEntry C() => Pop();
+
+		/// <summary>Puts an entry whose priority was lowered in place back in order.</summary>
+		public void a(HeapEntry entry) => Refresh(entry);
 	}
 }
 namespace App.Collections {
