@@ -144,6 +144,9 @@ namespace Presentation
             // new item raises Inserted.
             return XmlHelper.A(reader, elementName, null, x => MaterialBase.ReadReference(reader, context, item => this.Add(item)));
         }
+        // The project writes and reads its lists under these names.
+        internal void A(System.Xml.XmlWriter writer, ModelWriter context) => WriteXml(writer, context);
+        internal bool A(System.Xml.XmlReader reader, ModelReader context) => ReadXml(reader, context);
     }
     /// <summary>
     /// Keeps the path decorators, raises Changed on every membership change and on edits to each
@@ -295,5 +298,7 @@ namespace Presentation
             // Inserted for it.
             return XmlHelper.A(reader, ElementName, null, x => PathDecorator.ReadReference(reader, modelReader, item => this.Add(item)));
         }
+        internal void A(System.Xml.XmlWriter writer, ModelWriter modelWriter) => WriteXml(writer, modelWriter);
+        internal bool A(System.Xml.XmlReader reader, ModelReader modelReader) => ReadXml(reader, modelReader);
     }
 }

@@ -115,6 +115,11 @@ namespace App.Interop
 			return maxValue;
 		}
 
+		// The resource Gantt reads the row's value range under these names.
+		public double C() => GetMinValue();
+
+		public double c() => GetMaxValue();
+
 		internal object GetTag()
 		{ return tag; }
 		internal void SetTag(object value)
