@@ -909,7 +909,7 @@ namespace App.Gauges
 				{
 					try
 					{
-						value = (double)evaluator.GetExpressionValue(new ExpressionEvaluationContext(target, null, null), target, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, null, false, new ThrowingErrorSink());
+						value = (double)evaluator.GetExpressionValue(new RunSpaceContext(target, null, null), target, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, null, false, new ThrowingErrorSink());
 					}
 					catch (ExpressionException ex)
 					{
@@ -1171,7 +1171,7 @@ namespace App.Gauges
 							{
 								try
 								{
-									total = (double)owner.totalExpression.GetExpressionValue(new ExpressionEvaluationContext(runSpace, null, null), runSpace, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, null, false, new ThrowingErrorSink());
+									total = (double)owner.totalExpression.GetExpressionValue(new RunSpaceContext(runSpace, null, null), runSpace, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, null, false, new ThrowingErrorSink());
 								}
 								catch (ExpressionException ex)
 								{

@@ -678,7 +678,7 @@ namespace App.Gauges
 						// The run space must be an ElementRunSpace here, because its context
 						// supplies the trace sink. The throwing error sink turns evaluation faults
 						// into the exceptions caught below.
-						ExpressionValue value = label.GetCompiledExpression().GetExpressionValue(new ExpressionContext(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, ((ElementRunSpace)runSpace).GetRunSpaceContext().GetTraceSink(), new ThrowingErrorSink());
+						ExpressionValue value = label.GetCompiledExpression().GetExpressionValue(new RunSpaceContext(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, ((ElementRunSpace)runSpace).GetRunSpaceContext().GetTraceSink(), new ThrowingErrorSink());
 						// The default result type is formatted as a number.
 						if (value.ResultType == default(ExpressionResultType))
 						{
