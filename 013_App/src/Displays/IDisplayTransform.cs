@@ -17,5 +17,11 @@ namespace Displays
         void SetScale(Vector3 scale);
 
         void SetDirection(Quaternion direction);
+
+        /// <summary>The group's orientation in the scene, its parents' turns included.</summary>
+        Quaternion WorldOrientation { get; }
+
+        /// <summary>Marks the group as moving (animated) or standing still, which the scene draws differently.</summary>
+        void SetDynamic(bool dynamic);
     }
 }

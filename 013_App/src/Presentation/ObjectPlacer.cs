@@ -139,7 +139,7 @@ namespace Presentation
                     if (orient != null)
                     {
                         //make orientation relative to the parent
-                        Quaternion rootOrientation = orientationRoot != null ? orientationRoot.get_WorldOrientation() : Quaternion.IDENTITY;
+                        Quaternion rootOrientation = orientationRoot != null ? orientationRoot.WorldOrientation : Quaternion.IDENTITY;
                         Quaternion invRootOrientation = rootOrientation.Inverse();
                         anim.GetTopGroup().SetDirection(invRootOrientation * orient.Value);
                     }
@@ -207,7 +207,7 @@ namespace Presentation
             Quaternion? orient = default;
             if (orientationFunc != null)
             {
-                Quaternion rootOrientation= orientationRoot != null ? orientationRoot.get_WorldOrientation() : Quaternion.IDENTITY;
+                Quaternion rootOrientation= orientationRoot != null ? orientationRoot.WorldOrientation : Quaternion.IDENTITY;
                 Quaternion invRootOrientation = rootOrientation.Inverse();
                 orient = orientationFunc?.Invoke(itemToAnimate, new DoubleVector3(direction));
                 if(orient!=null)
@@ -353,7 +353,7 @@ namespace Presentation
                     // applied unchanged.
                     if (orient != null)
                     {
-                        Quaternion rootOrientation = orientationRoot != null ? orientationRoot.get_WorldOrientation() : Quaternion.IDENTITY;
+                        Quaternion rootOrientation = orientationRoot != null ? orientationRoot.WorldOrientation : Quaternion.IDENTITY;
                         Quaternion invRootOrientation = rootOrientation.Inverse();
                         animationLevel.GetTopGroup().SetDirection(invRootOrientation * orient.Value);
                     }
