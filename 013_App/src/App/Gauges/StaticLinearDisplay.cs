@@ -1,6 +1,7 @@
 using System;
 using AgentModel;
 using AgentPopulations;
+using App.Drawing;
 using App.Facility;
 using App.ModelHelper;
 using Displays;
@@ -8,10 +9,11 @@ using Displays;
 namespace App.Gauges
 {
     /// <summary>
-    /// Fixed symbol display bound to one run space; labels, indicators and location updates are
+    /// Fixed symbol display bound to one run space (the static counterpart of DynamicLinearDisplay,
+    /// on the same symbol graphics); labels, indicators and location updates are
     /// turned off because the controller handles placement.
     /// </summary>
-    internal class StaticLinearDisplay : StaticDisplayBase
+    internal class StaticLinearDisplay : SymbolGraphics
     {
         public StaticLinearDisplay(ChartSettings symbolGroup, IModelScene scene, ChangeKind change, ObjectRunSpace runSpace) : base(symbolGroup, scene, change, DisplayRole.Primary, AldaLix.Vector3.ZERO, false)
         {
