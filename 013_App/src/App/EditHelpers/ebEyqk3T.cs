@@ -79,12 +79,12 @@ internal class ReplaceSeriesCommand : IUndoableAction
     private readonly int[] previousHiddenNodeCounts;
     private readonly float[][,] previousWeights;
     private readonly float[][] previousBiases;
-    private readonly NeuralNetworkSettings previousSettings;
+    private readonly TrainerParameters previousSettings;
     private readonly DateTime? previousTrainedAt;
     private readonly int[] currentHiddenNodeCounts;
     private readonly float[][,] currentWeights;
     private readonly float[][] currentBiases;
-    private readonly NeuralNetworkSettings currentSettings;
+    private readonly TrainerParameters currentSettings;
     private readonly DateTime? currentTrainedAt;
 
     public ReplaceSeriesCommand(FeedforwardModel networkModel, FeedforwardModel trainedModel)
@@ -175,7 +175,7 @@ internal class ClearSeriesCommand : IUndoableAction
     private readonly int[] hiddenNodeCounts;
     private readonly float[][,] weights;
     private readonly float[][] biases;
-    private readonly NeuralNetworkSettings settings;
+    private readonly TrainerParameters settings;
     private readonly DateTime? trainedAt;
 
     public ClearSeriesCommand(FeedforwardModel networkModel)
@@ -198,7 +198,7 @@ internal class ClearSeriesCommand : IUndoableAction
     public void Do()
     {
         networkModel.ClearLayers();
-        networkModel.ApplySettings(NeuralNetworkSettings.CreateDefault());
+        networkModel.ApplySettings(TrainerParameters.CreateDefault());
         ((NeuralNetworkModel)networkModel).SetTrainedAt(null);
     }
 

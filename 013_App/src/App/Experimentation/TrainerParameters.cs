@@ -62,5 +62,27 @@ namespace App.Experimentation
 
         public int GetSkipFirstEpochs() { return skipFirstEpochs; }
         public void SetSkipFirstEpochs(int value) { skipFirstEpochs = value; }
+
+        /// <summary>
+        /// The training settings a new model starts with (the FeedforwardModel defaults, which its
+        /// XML writer also takes as defaults); clearing a trained network puts them back. Inputs and
+        /// hidden nodes are left unset: ApplySettings does not read them.
+        /// </summary>
+        public static TrainerParameters CreateDefault()
+        {
+            TrainerParameters p = new TrainerParameters();
+            p.SetValidationHoldoutPercentage(15);
+            p.SetTestHoldoutPercentage(15);
+            p.SetMaxEpochs(1000);
+            p.SetOptimizerType(default(OptimizerType));
+            p.SetLearningRate(0.01);
+            p.SetMomentum(0.9);
+            p.SetBeta1(0.9);
+            p.SetBeta2(0.999);
+            p.SetEarlyStoppingMinDelta(0.0001);
+            p.SetEarlyStoppingPatience(10);
+            p.SetSkipFirstEpochs(0);
+            return p;
+        }
     }
 }
