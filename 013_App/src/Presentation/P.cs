@@ -39,6 +39,8 @@ namespace Presentation
         {
             return items.Find(x => x.UniqueID == other.UniqueID);
         }
+        // The project reuses the item of the same identity under this name before it adds a clone.
+        public MaterialBase FindEquivalent(MaterialBase other) => Find(other);
         public System.Collections.Generic.IEnumerable<MaterialBase> Items
         {
             get
@@ -142,6 +144,9 @@ namespace Presentation
             // new item raises Inserted.
             return XmlHelper.A(reader, elementName, null, x => MaterialBase.ReadReference(reader, context, item => this.Add(item)));
         }
+        // The project writes and reads its lists under these names.
+        internal void A(System.Xml.XmlWriter writer, ModelWriter context) => WriteXml(writer, context);
+        internal bool A(System.Xml.XmlReader reader, ModelReader context) => ReadXml(reader, context);
     }
     /// <summary>
     /// Keeps the path decorators, raises Changed on every membership change and on edits to each
@@ -207,6 +212,7 @@ namespace Presentation
         {
             return decorators.Find(x => x.UniqueID == other.UniqueID);
         }
+        public PathDecorator FindEquivalent(PathDecorator other) => Find(other);
         public System.Collections.Generic.IEnumerable<PathDecorator> Decorators
         {
             get
@@ -292,5 +298,7 @@ namespace Presentation
             // Inserted for it.
             return XmlHelper.A(reader, ElementName, null, x => PathDecorator.ReadReference(reader, modelReader, item => this.Add(item)));
         }
+        internal void A(System.Xml.XmlWriter writer, ModelWriter modelWriter) => WriteXml(writer, modelWriter);
+        internal bool A(System.Xml.XmlReader reader, ModelReader modelReader) => ReadXml(reader, modelReader);
     }
 }

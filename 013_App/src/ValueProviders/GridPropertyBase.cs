@@ -9,7 +9,8 @@ namespace ValueProviders
 	/// </summary>
 	internal class GridPropertyBase<T0> : IGridProperty
 	{
-		public GridPropertyBase(Func<T0> getter) : this(getter, null)
+		/// <summary>A row that is only read: no setter, nothing else.</summary>
+		public GridPropertyBase(Func<T0> getter) : this(getter, (Action<T0>)null)
 		{
 		}
 

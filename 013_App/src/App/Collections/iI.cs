@@ -57,6 +57,16 @@ namespace App.Collections {
 		protected override int Compare(HeapEntry first, HeapEntry second) {
 			return first.priority.CompareTo(second.priority);
 		}
+
+		// The path search adds, counts, pops and re-sorts entries under these names.
+		public void A(HeapEntry entry) => Add(entry);
+
+		public int a() => Count;
+
+		public HeapEntry C() => Pop();
+
+		/// <summary>Puts an entry whose priority was lowered in place back in order.</summary>
+		public void a(HeapEntry entry) => Refresh(entry);
 	}
 }
 namespace App.Collections {
@@ -151,6 +161,11 @@ namespace App.Collections {
 		public void Return(NodeSearchState state) {
 			pool.Push(state);
 		}
+
+		// The path search rents and returns its state under these names.
+		public NodeSearchState A(int size) => Rent(size);
+
+		public void A(NodeSearchState state) => Return(state);
 	}
 	internal class TriggerSubscription {
 		App.Inventory.NetworkRunSpace route;
