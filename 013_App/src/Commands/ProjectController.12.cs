@@ -1561,6 +1561,47 @@ namespace Commands
 			}
 		}
 
+		/// <summary>
+		/// Renames the process the connector grid edits from the in-place editor, under the rules
+		/// a renamed facility object follows: the name must pass the general and the interactive
+		/// rename checks, and the rename is one undoable step; otherwise the error is shown and the
+		/// editor stays open.
+		/// </summary>
+		private sealed class NameRenameBinding
+		{
+			public ProjectController Binder;
+			public ConnectorGrid Source;
+
+			internal bool TryRename(string newName)
+			{
+				ProcessElement container = this.Source.Container();
+				string error = string.Empty;
+				if (container.CanRenameTo(newName, ref error) && container.CanInteractivelyRenameTo(newName, ref error))
+				{
+					this.Binder.GetProjectContext().HUX.Execute(new global::App.EditHelpers.RenameItemCommand(this.Binder, container, newName));
+					return true;
+				}
+				this.Binder.GetHostWindow().NotifyError(error, false);
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Renames the step selected in the connector grid from the in-place editor, as one
+		/// undoable change of its instance name (the name the step's property grid row sets).
+		/// </summary>
+		private sealed class AlternateNameRenameBinding
+		{
+			public NameRenameBinding Parent;
+			public StepBase Target;
+
+			internal bool TryRename(string newName)
+			{
+				this.Parent.Binder.GetProjectContext().HUX.ChangeValue<string, StepBase>(this.Target, nameof(StepBase.InstanceName), this.Target.InstanceName, newName, (step, value) => step.InstanceName = value);
+				return true;
+			}
+		}
+
 		private void ExecuteShowStepProperties(CommandItem command)
 		{
 			ConnectorGrid grid = this.GetConnectorGrid();

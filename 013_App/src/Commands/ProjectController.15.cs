@@ -96,12 +96,12 @@ namespace Commands
             {
                 // When the selection is a ResourceUsageRecord, this enables the command only if
                 // the record has any expression entries.
-                command.SetEnabled(usage.Expressions.Entries.Count()>0);
+                command.SetEnabled(usage.Expressions.ResultEntries.Count()>0);
             }
             TaskRecord task;
             if((task=selected as TaskRecord)!=null)
             {
-                command.SetEnabled(task.CustomColumnValues.Entries.Count()>0);
+                command.SetEnabled(task.CustomColumnValues.ResultEntries.Count()>0);
             }
         }
         private object BuildExpressionColumnItems(CommandItem command)
@@ -247,7 +247,7 @@ namespace Commands
                     command.SetEnabled(true);
                     return;
                 }
-                var expressionLog=gantt.IsInteractive?GetModelViewContainer().InteractiveExpressionLog:GetModelViewContainer().PlanExpressionLog;
+                var expressionLog=gantt.IsInteractive?GetModelViewContainer().cja:GetModelViewContainer().PlanExpressionLog;
                 if(expressionLog!=null&&expressionLog.HasActiveFilter())
                 {
                     command.SetEnabled(true);
@@ -363,7 +363,7 @@ namespace Commands
             {
                 materialUsageLog.ClearFilter();
             }
-            var expressionLog=gantt.IsInteractive?GetModelViewContainer().InteractiveExpressionLog:GetModelViewContainer().PlanExpressionLog;
+            var expressionLog=gantt.IsInteractive?GetModelViewContainer().cja:GetModelViewContainer().PlanExpressionLog;
             if(expressionLog!=null)
             {
                 expressionLog.ClearFilter();
@@ -477,7 +477,7 @@ namespace Commands
             {
                 materialUsageLog.FilterChanged();
             }
-            var expressionLog=gantt.IsInteractive?GetModelViewContainer().InteractiveExpressionLog:GetModelViewContainer().PlanExpressionLog;
+            var expressionLog=gantt.IsInteractive?GetModelViewContainer().cja:GetModelViewContainer().PlanExpressionLog;
             if(expressionLog!=null)
             {
                 expressionLog.FilterChanged();
@@ -564,7 +564,7 @@ namespace Commands
                 prop = run
                     .GetFacility()
                     .GetResourceUsageLogExpressions()
-                    .FirstOrDefault(t => group.Equals(t.GetName()));
+                    .FirstOrDefault<ResourceUsageLogExpression>(t => group.Equals(t.GetName()));
 
             //set the grouping is changed
             this.GetProjectContext().UndoManager.ChangeValue(run.GetFacility(), "owner gantt grouping expression", run.GetFacility().GetCurrentDefinition(),
@@ -594,7 +594,7 @@ namespace Commands
                 ResourceUsageLogExpression prop=null;
                 if(rowName!=null&&rowName!=ResourceTextF)
                 {
-                    prop=run.GetFacility().GetResourceUsageLogExpressions().FirstOrDefault(t => rowName.Equals(t.GetName()));
+                    prop=run.GetFacility().GetResourceUsageLogExpressions().FirstOrDefault<ResourceUsageLogExpression>(t => rowName.Equals(t.GetName()));
                 }
                 // FindObject supplies the old value for undo and SetObject writes the new one.
                 // Both must use the same propertyName or undo restores the wrong slot.
@@ -647,7 +647,7 @@ namespace Commands
                 TaskLogExpression prop=null;
                 if(rowName!=null&&rowName!=ResourceTextF)
                 {
-                    prop=run.GetFacility().GetExperimentsStore().FirstOrDefault(t => rowName.Equals(t.GetName()));
+                    prop=run.GetFacility().GetExperimentsStore().FirstOrDefault<TaskLogExpression>(t => rowName.Equals(t.GetName()));
                 }
                 this.GetProjectContext().UndoManager.ChangeValue(run.GetFacility(), description, run.GetFacility().FindElement(propertyName), prop, (facility, expression) => facility.SetElement(propertyName, expression));
             }

@@ -877,7 +877,7 @@ namespace Commands
             return;
         }
 
-        ActiveEditor().TokenStates.A(cnS);
+        ActiveEditor().TokenStates.CreateTokenState(cnS);
     }
 
     private void AddDefaultElement(CommandItem oa)
