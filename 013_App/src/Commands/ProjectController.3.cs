@@ -660,6 +660,30 @@ namespace Commands
             ob.Parent = ob.Excluded.ParentRun ?? ob.Excluded;
             return GetProjectContext().A().DXe.Where<ExperimentRunner>(ob.IsDescendantOf);
         }
+        /// <summary>
+        /// Passes the runs below Parent, at any depth, except Excluded itself.
+        /// </summary>
+        private sealed class DescendantFilter
+        {
+            public ExperimentRunner Excluded;
+            public ExperimentRunner Parent;
+
+            internal bool IsDescendantOf(ExperimentRunner run)
+            {
+                if (run == Excluded)
+                {
+                    return false;
+                }
+                for (ExperimentRunner ancestor = run.ParentRun; ancestor != null; ancestor = ancestor.ParentRun)
+                {
+                    if (ancestor == Parent)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
         private void WriteAddAgentFlag(CommandItem oa)
         {
             UpdateProjectLoadedState(oa);
