@@ -110,6 +110,9 @@ namespace Commands
 
         internal ExecutionScope C() => this.BeginScope();
 
+        /// <summary>The execution scope of a command, under the name the tree navigation uses.</summary>
+        internal IDisposable a(Dorvetec.Subdermal.DorvetecCommand command) => this.BeginExecution(command);
+
         internal ExecutionScope CreateScope() => this.BeginScope();
 
         private Dictionary<Type, ControlAdapter> adapters;

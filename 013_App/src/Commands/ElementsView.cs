@@ -227,7 +227,7 @@ namespace Commands
                     // the string.
                     using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, XmlSettings.FragmentWriterSettings))
                     {
-                        element.D(xmlWriter, new XmlWriteContext());
+                        element.WriteElementXml(xmlWriter, new XmlWriteContext());
                     }
 
                     using (IClipboardPayload session = sessionProvider.GetSession())
