@@ -635,10 +635,10 @@ namespace Commands
             if (ob != null)
             {
                 string oc = oa.GetCurrentValue().ToString();
-                ExperimentRunner od;
+                ExperimentRunner od = GetProjectContext().A().FindModel(oc);
                 // The name is resolved through the project's runner lookup; an unknown name is
                 // ignored.
-                if (GetProjectContext().A().A(oc, out od) == true)
+                if (od != null)
                 {
                     GetProjectContext().HUX.Execute(new ChangeCompareToModelCommand(ob, od));
                 }
