@@ -212,7 +212,7 @@ namespace Commands
 		/// </summary>
 		internal void ApplyProjectMaterial(MaterialBase material)
 		{
-			MaterialBase existing = this.GetProjectContext().GetProject().MaterialSet.FindEquivalent(material);
+			MaterialBase existing = this.GetProjectContext().GetProject().MaterialSet.Find(material);
 			if (this.GetActiveView2() != null)
 			{
 				if (existing != null)
@@ -335,7 +335,7 @@ namespace Commands
 		/// </summary>
 		internal void ApplyProjectSkyBox(MaterialBase material)
 		{
-			MaterialBase existing = this.GetProjectContext().GetProject().SkyBoxMaterialSet.FindEquivalent(material);
+			MaterialBase existing = this.GetProjectContext().GetProject().SkyBoxMaterialSet.Find(material);
 			if (this.GetActiveObject() != null)
 			{
 				if (existing != null)
@@ -460,7 +460,7 @@ namespace Commands
 		/// </summary>
 		internal void ApplyProjectPathDecorator(PathDecorator decorator)
 		{
-			PathDecorator existing = this.GetProjectContext().GetProject().SharedStore.FindEquivalent(decorator);
+			PathDecorator existing = this.GetProjectContext().GetProject().SharedStore.Find(decorator);
 			if (this.GetActiveObject() != null)
 			{
 				if (existing != null)
