@@ -734,6 +734,9 @@ namespace Commands
 			return this.dataBinder;
 		}
 
+		// The property grid controller under the name the show-properties command uses.
+		internal PropertyGridController bF() => this.GetPropertyGridController();
+
 		internal void RefreshPropertyGrid()
 		{
 			this.GetPropertyGridController()?.Refresh();

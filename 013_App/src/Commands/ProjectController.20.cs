@@ -322,6 +322,25 @@ namespace Commands
             command.SetVisible(command.IsEnabled());
         }
 
+        /// <summary>
+        /// Returns null when the name can be given to a new model of the project, otherwise the
+        /// error text for the prompt: the general name rules first, then no other model of the
+        /// project may have it (the rules a renamed model follows).
+        /// </summary>
+        private string ValidateName(string name)
+        {
+            string error = null;
+            if (!NameValidator.TryValidateName(name, ref error))
+            {
+                return error;
+            }
+            if (GetProjectContext().A().FindModel(name) != null)
+            {
+                return string.Format(AddInContexts.ResourceStrings.ns(), name);
+            }
+            return null;
+        }
+
         private void ShowSelectedProperties(CommandItem command)
         {
             if (GetActiveLink() == null || !GetActiveLink().V().O().B() ||
