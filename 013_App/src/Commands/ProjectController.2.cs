@@ -1057,7 +1057,7 @@ namespace Commands
         /// <exception cref="ArgumentException"><i>oa</i> is in another project.</exception>
         public void SelectScenario(SymbolDefinition oa)
         {
-            if ((GetProjectContext().Document == null && oa != null) || (GetProjectContext().Document != null && GetProjectContext().Document.bz().A(oa) == null))
+            if ((GetProjectContext().Document == null && oa != null) || (GetProjectContext().Document != null && GetProjectContext().Document.bz().FindByUniqueId(oa) == null))
             {
                 throw new ArgumentException();
             }

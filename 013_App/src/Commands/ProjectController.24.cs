@@ -272,7 +272,7 @@ namespace Commands
 			internal void WriteImageList(ImageList2 oa, XmlWriter writer)
 			{
 				// A fresh ModelWriter is created for every call.
-				oa.A(writer, new ModelWriter());
+				oa.WriteXml(writer, new ModelWriter());
 			}
 
 			internal void SetSteeringModelName(FreeSpaceSteeringModel oa, string ob)
