@@ -674,19 +674,19 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (aE() != null && aE().O())
+            else if (aE() != null && aE().CanDeleteSelected())
             {
                 command.SetEnabled(true);
             }
-            else if (GetPrimaryViewController() != null && GetPrimaryViewController().J())
+            else if (GetPrimaryViewController() != null && GetPrimaryViewController().CanCopyEvent())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveLayerCollection() != null && ActiveLayerCollection().j())
+            else if (ActiveLayerCollection() != null && ActiveLayerCollection().CanRemoveSelected())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveEditor() != null && ActiveEditor().p())
+            else if (ActiveEditor() != null && ActiveEditor().CanCopy)
             {
                 command.SetEnabled(true);
             }
@@ -698,7 +698,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveTrackSet() != null && ActiveTrackSet().j())
+            else if (ActiveTrackSet() != null && ActiveTrackSet().CanRemoveSelected())
             {
                 command.SetEnabled(true);
             }
@@ -706,7 +706,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (GetViewForType8() != null && GetViewForType8().o())
+            else if (GetViewForType8() != null && GetViewForType8().CanDeleteSelectedMatrix())
             {
                 command.SetEnabled(true);
             }
@@ -718,15 +718,15 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveSymbolView() != null && ActiveSymbolView().N())
+            else if (ActiveSymbolView() != null && ActiveSymbolView().CanCut())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveChartView() != null && ActiveChartView().K())
+            else if (ActiveChartView() != null && ActiveChartView().HasSelectedItem())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveModelView2() != null && ActiveModelView2().n())
+            else if (ActiveModelView2() != null && ActiveModelView2().HasSelection())
             {
                 command.SetEnabled(true);
             }
@@ -790,19 +790,19 @@ namespace Commands
                 }
                 else if (aE() != null)
                 {
-                    aE().A(CreateClipboardTarget);
+                    aE().Cut(CreateClipboardTarget);
                 }
                 else if (GetPrimaryViewController() != null)
                 {
-                    GetPrimaryViewController().A(CreateClipboardTarget);
+                    GetPrimaryViewController().CutSelectedEvent(CreateClipboardTarget);
                 }
                 else if (ActiveLayerCollection() != null)
                 {
-                    ActiveLayerCollection().A(CreateClipboardTarget);
+                    ActiveLayerCollection().CutSelected(CreateClipboardTarget);
                 }
                 else if (ActiveEditor() != null)
                 {
-                    ActiveEditor().A(CreateClipboardTarget);
+                    ActiveEditor().Copy(CreateClipboardTarget);
                 }
                 else if (ActiveModelView() != null)
                 {
@@ -810,11 +810,11 @@ namespace Commands
                 }
                 else if (GetGridDataViewForType9() != null)
                 {
-                    GetGridDataViewForType9().A(CreateClipboardTarget);
+                    GetGridDataViewForType9().CutSelectedTable(CreateClipboardTarget);
                 }
                 else if (ActiveTrackSet() != null)
                 {
-                    ActiveTrackSet().A(CreateClipboardTarget);
+                    ActiveTrackSet().CutSelected(CreateClipboardTarget);
                 }
                 else if (ActiveTypeThirteen() != null)
                 {
@@ -822,7 +822,7 @@ namespace Commands
                 }
                 else if (GetViewForType8() != null)
                 {
-                    GetViewForType8().A(CreateClipboardTarget);
+                    GetViewForType8().CopyMatrix(CreateClipboardTarget);
                 }
                 else if (ActiveEditor2() != null)
                 {
@@ -834,15 +834,15 @@ namespace Commands
                 }
                 else if (ActiveSymbolView() != null)
                 {
-                    ActiveSymbolView().A(CreateClipboardTarget);
+                    ActiveSymbolView().CopySymbols(CreateClipboardTarget);
                 }
                 else if (ActiveChartView() != null)
                 {
-                    ActiveChartView().A(CreateClipboardTarget);
+                    ActiveChartView().CutSelectedDecorator(CreateClipboardTarget);
                 }
                 else if (ActiveModelView2() != null)
                 {
-                    ActiveModelView2().A(CreateClipboardTarget);
+                    ActiveModelView2().ExportModels(CreateClipboardTarget);
                 }
                 else if (GetTertiaryViewController() != null)
                 {
@@ -854,7 +854,7 @@ namespace Commands
                 }
                 else if (ActiveExperimentView() != null)
                 {
-                    ActiveExperimentView().A(CreateClipboardTarget);
+                    ActiveExperimentView().CutSelection(CreateClipboardTarget);
                 }
             }
         }
@@ -892,19 +892,19 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (aE() != null && aE().o())
+            else if (aE() != null && aE().HasSelection())
             {
                 command.SetEnabled(true);
             }
-            else if (GetPrimaryViewController() != null && GetPrimaryViewController().j())
+            else if (GetPrimaryViewController() != null && GetPrimaryViewController().HasSelectedEvent())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveLayerCollection() != null && ActiveLayerCollection().K())
+            else if (ActiveLayerCollection() != null && ActiveLayerCollection().HasSelection())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveEditor() != null && ActiveEditor().Q())
+            else if (ActiveEditor() != null && ActiveEditor().CanPaste)
             {
                 command.SetEnabled(true);
             }
@@ -916,7 +916,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveTrackSet() != null && ActiveTrackSet().K())
+            else if (ActiveTrackSet() != null && ActiveTrackSet().HasSelection())
             {
                 command.SetEnabled(true);
             }
@@ -924,7 +924,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (GetViewForType8() != null && GetViewForType8().P())
+            else if (GetViewForType8() != null && GetViewForType8().HasSelectedMatrix())
             {
                 command.SetEnabled(true);
             }
@@ -936,15 +936,15 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveSymbolView() != null && ActiveSymbolView().n())
+            else if (ActiveSymbolView() != null && ActiveSymbolView().CanCopy())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveChartView() != null && ActiveChartView().k())
+            else if (ActiveChartView() != null && ActiveChartView().HasSelectedDecorator())
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveModelView2() != null && ActiveModelView2().O())
+            else if (ActiveModelView2() != null && ActiveModelView2().CanEdit())
             {
                 command.SetEnabled(true);
             }
@@ -956,7 +956,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveExperimentView() != null && ActiveExperimentView().h())
+            else if (ActiveExperimentView() != null && ActiveExperimentView().HasSelection())
             {
                 command.SetEnabled(true);
             }
@@ -1007,19 +1007,19 @@ namespace Commands
                 }
                 else if (aE() != null)
                 {
-                    aE().a(CreateClipboardTarget);
+                    aE().Copy(CreateClipboardTarget);
                 }
                 else if (GetPrimaryViewController() != null)
                 {
-                    GetPrimaryViewController().a(CreateClipboardTarget);
+                    GetPrimaryViewController().CopySelectedEvent(CreateClipboardTarget);
                 }
                 else if (ActiveLayerCollection() != null)
                 {
-                    ActiveLayerCollection().a(CreateClipboardTarget);
+                    ActiveLayerCollection().CopySelected(CreateClipboardTarget);
                 }
                 else if (ActiveEditor() != null)
                 {
-                    ActiveEditor().a(CreateClipboardTarget);
+                    ActiveEditor().Cut(CreateClipboardTarget);
                 }
                 else if (ActiveModelView() != null)
                 {
@@ -1027,11 +1027,11 @@ namespace Commands
                 }
                 else if (GetGridDataViewForType9() != null)
                 {
-                    GetGridDataViewForType9().a(CreateClipboardTarget);
+                    GetGridDataViewForType9().CopySelectedTable(CreateClipboardTarget);
                 }
                 else if (ActiveTrackSet() != null)
                 {
-                    ActiveTrackSet().a(CreateClipboardTarget);
+                    ActiveTrackSet().CopySelected(CreateClipboardTarget);
                 }
                 else if (ActiveTypeThirteen() != null)
                 {
@@ -1039,7 +1039,7 @@ namespace Commands
                 }
                 else if (GetViewForType8() != null)
                 {
-                    GetViewForType8().a(CreateClipboardTarget);
+                    GetViewForType8().CopyMatrixSilently(CreateClipboardTarget);
                 }
                 else if (ActiveEditor2() != null)
                 {
@@ -1051,15 +1051,15 @@ namespace Commands
                 }
                 else if (ActiveSymbolView() != null)
                 {
-                    ActiveSymbolView().a(CreateClipboardTarget);
+                    ActiveSymbolView().CutSymbols(CreateClipboardTarget);
                 }
                 else if (ActiveChartView() != null)
                 {
-                    ActiveChartView().a(CreateClipboardTarget);
+                    ActiveChartView().CopySelectedDecorator(CreateClipboardTarget);
                 }
                 else if (ActiveModelView2() != null)
                 {
-                    ActiveModelView2().A(CreateClipboardTarget, (Action<XmlWriteContext>)null);
+                    ActiveModelView2().ExportModels(CreateClipboardTarget, (Action<XmlWriteContext>)null);
                 }
                 else if (GetTertiaryViewController() != null)
                 {
@@ -1071,7 +1071,7 @@ namespace Commands
                 }
                 else if (ActiveExperimentView() != null)
                 {
-                    ActiveExperimentView().a(CreateClipboardTarget);
+                    ActiveExperimentView().CopySelection(CreateClipboardTarget);
                 }
             }
         }
@@ -1186,19 +1186,19 @@ namespace Commands
                 }
                 else if (aE() != null)
                 {
-                    aE().A(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
+                    aE().Paste(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
                 }
                 else if (GetPrimaryViewController() != null)
                 {
-                    GetPrimaryViewController().B(CreateClipboardTarget);
+                    GetPrimaryViewController().PasteEvent(CreateClipboardTarget);
                 }
                 else if (ActiveLayerCollection() != null)
                 {
-                    ActiveLayerCollection().A(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
+                    ActiveLayerCollection().PasteItems(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
                 }
                 else if (ActiveEditor() != null)
                 {
-                    ActiveEditor().A(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
+                    ActiveEditor().PasteFromClipboard(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
                 }
                 else if (ActiveModelView() != null)
                 {
@@ -1206,11 +1206,11 @@ namespace Commands
                 }
                 else if (GetGridDataViewForType9() != null)
                 {
-                    GetGridDataViewForType9().B(CreateClipboardTarget);
+                    GetGridDataViewForType9().PasteTable(CreateClipboardTarget);
                 }
                 else if (ActiveTrackSet() != null)
                 {
-                    ActiveTrackSet().B(CreateClipboardTarget);
+                    ActiveTrackSet().PasteItems(CreateClipboardTarget);
                 }
                 else if (ActiveTypeThirteen() != null)
                 {
@@ -1218,7 +1218,7 @@ namespace Commands
                 }
                 else if (GetViewForType8() != null)
                 {
-                    GetViewForType8().B(CreateClipboardTarget);
+                    GetViewForType8().PasteMatrix(CreateClipboardTarget);
                 }
                 else if (ActiveEditor2() != null)
                 {
@@ -1230,15 +1230,15 @@ namespace Commands
                 }
                 else if (ActiveSymbolView() != null)
                 {
-                    ActiveSymbolView().B(CreateClipboardTarget);
+                    ActiveSymbolView().PasteSymbols(CreateClipboardTarget);
                 }
                 else if (ActiveChartView() != null)
                 {
-                    ActiveChartView().B(CreateClipboardTarget);
+                    ActiveChartView().PasteDecorator(CreateClipboardTarget);
                 }
                 else if (ActiveModelView2() != null)
                 {
-                    ActiveModelView2().a(CreateClipboardTarget);
+                    ActiveModelView2().PasteModels(CreateClipboardTarget);
                 }
                 else if (GetTertiaryViewController() != null)
                 {
@@ -1250,7 +1250,7 @@ namespace Commands
                 }
                 else if (ActiveExperimentView() != null)
                 {
-                    ActiveExperimentView().B(CreateClipboardTarget);
+                    ActiveExperimentView().PasteFromSession(CreateClipboardTarget);
                 }
             }
         }
