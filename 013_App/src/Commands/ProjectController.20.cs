@@ -1023,7 +1023,7 @@ namespace Commands
                 }
                 else if (ActiveModelView() != null)
                 {
-                    ActiveModelView().a(CreateClipboardTarget, this);
+                    ActiveModelView().CopySelectionToClipboard(CreateClipboardTarget, this);
                 }
                 else if (GetGridDataViewForType9() != null)
                 {
