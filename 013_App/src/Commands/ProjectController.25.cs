@@ -273,11 +273,11 @@ namespace Commands
             }
 
             // Reached on success and on failure without a backup retry. Memory is collected and
-            // views are reset before the result is returned.
+            // the auto-recovery countdown restarts before the result is returned.
             if (!openBackup || backupPath == null)
             {
                 ForceGarbageCollection();
-                GetViewFactory().Reset();
+                GetViewFactory().OnProjectOpened();
                 return loaded;
             }
 

@@ -1038,7 +1038,7 @@ internal sealed partial class ProjectController : IDisposable
 		// isClosing is set only after the close succeeds; a cancelled close leaves the application
 		// running.
 		isClosing = true;
-		this.GetViewFactory().D();
+		this.GetViewFactory().DeleteRecoveryFiles();
 		if (host != null)
 		{
 			host.CloseApplication();

@@ -336,7 +336,7 @@ namespace Commands {
                         // Map providers are reloaded with the edited URLs, so new map tiles take
                         // effect without a restart.
                         MapProviders.LoadProviders(settings.ArcGISWorldStreetMapUrl, settings.ArcGISWorldImageryUrl);
-                        this.GetViewFactory().B();
+                        this.GetViewFactory().OnSettingsChanged();
                     }
                 }
 
