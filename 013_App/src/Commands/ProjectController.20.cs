@@ -662,7 +662,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (bk() != null && bk().ag())
+            else if (bk() != null && bk().IsDocumentLocked())
             {
                 command.SetEnabled(true);
             }
@@ -778,7 +778,7 @@ namespace Commands
                 }
                 else if (bk() != null)
                 {
-                    bk().A(CreateClipboardTarget);
+                    bk().RemoveSelectedItems(CreateClipboardTarget);
                 }
                 else if (ModelViewAccessor() != null)
                 {
@@ -880,7 +880,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (bk() != null && bk().aG())
+            else if (bk() != null && bk().IsDocumentDirty())
             {
                 command.SetEnabled(true);
             }
@@ -995,7 +995,7 @@ namespace Commands
                 }
                 else if (bk() != null)
                 {
-                    bk().a(CreateClipboardTarget);
+                    bk().SelectItems(CreateClipboardTarget);
                 }
                 else if (ModelViewAccessor() != null)
                 {
@@ -1174,7 +1174,7 @@ namespace Commands
                 }
                 else if (bk() != null)
                 {
-                    bk().B(CreateClipboardTarget);
+                    bk().OpenItem(CreateClipboardTarget);
                 }
                 else if (ModelViewAccessor() != null)
                 {
