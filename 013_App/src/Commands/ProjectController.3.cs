@@ -635,10 +635,10 @@ namespace Commands
             if (ob != null)
             {
                 string oc = oa.GetCurrentValue().ToString();
-                ExperimentRunner od;
+                ExperimentRunner od = GetProjectContext().A().FindModel(oc);
                 // The name is resolved through the project's runner lookup; an unknown name is
                 // ignored.
-                if (GetProjectContext().A().A(oc, out od) == true)
+                if (od != null)
                 {
                     GetProjectContext().HUX.Execute(new ChangeCompareToModelCommand(ob, od));
                 }
@@ -659,6 +659,30 @@ namespace Commands
             // The ParentRun of a top-level run is null, so the run itself becomes the root.
             ob.Parent = ob.Excluded.ParentRun ?? ob.Excluded;
             return GetProjectContext().A().DXe.Where<ExperimentRunner>(ob.IsDescendantOf);
+        }
+        /// <summary>
+        /// Passes the runs below Parent, at any depth, except Excluded itself.
+        /// </summary>
+        private sealed class DescendantFilter
+        {
+            public ExperimentRunner Excluded;
+            public ExperimentRunner Parent;
+
+            internal bool IsDescendantOf(ExperimentRunner run)
+            {
+                if (run == Excluded)
+                {
+                    return false;
+                }
+                for (ExperimentRunner ancestor = run.ParentRun; ancestor != null; ancestor = ancestor.ParentRun)
+                {
+                    if (ancestor == Parent)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
         }
         private void WriteAddAgentFlag(CommandItem oa)
         {
