@@ -950,11 +950,11 @@ internal partial class Table2 : IAutoCompleteSource, Dorvetec.IItemDescriptor, I
 		public ForeignKeyProperty Key;
 
 		/// <summary>
-		/// Two relations match when they share the same key column instance.
+		/// Two relations match when they come from the same table (their row lists are named by it).
 		/// </summary>
 		internal bool MatchesFirstKey(ForeignKeyProperty relation)
 		{
-			return ReferenceEquals(relation.KeyColumn, this.Key.KeyColumn);
+			return ReferenceEquals(relation.HXb, this.Key.HXb);
 		}
 	}
 
@@ -977,7 +977,7 @@ internal partial class Table2 : IAutoCompleteSource, Dorvetec.IItemDescriptor, I
 
 		internal bool MatchesSecondKey(ForeignKeyProperty relation)
 		{
-			return ReferenceEquals(relation.KeyColumn, this.Key.KeyColumn);
+			return ReferenceEquals(relation.HXb, this.Key.HXb);
 		}
 	}
 
@@ -997,7 +997,7 @@ internal partial class Table2 : IAutoCompleteSource, Dorvetec.IItemDescriptor, I
 
 		internal bool MatchesThirdKey(ForeignKeyProperty relation)
 		{
-			return ReferenceEquals(relation.KeyColumn, this.Key.KeyColumn);
+			return ReferenceEquals(relation.HXb, this.Key.HXb);
 		}
 	}
 

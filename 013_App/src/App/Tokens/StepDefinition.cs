@@ -21,6 +21,17 @@ namespace App.Tokens
         /// </summary>
         private static readonly Func<ModelContext, Dictionary<Guid, StepDefinition>> CacheCreator = model => new Dictionary<Guid, StepDefinition>();
 
+        /// <summary>
+        /// A step defined by an add-in: named as the add-in names it, its properties defined by the
+        /// add-in's schema, as user-defined elements define theirs.
+        /// </summary>
+        public StepDefinition(IStepDefinition definition, ModelContext context) : base(definition.Name, context)
+        {
+            this.stepDefinition = definition;
+            this.definitionGuid = definition.UniqueID;
+            this.stepDefinition.DefineSchema(this.dVV);
+        }
+
         // Instance methods
 
         [SpecialName]
