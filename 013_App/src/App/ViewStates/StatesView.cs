@@ -190,7 +190,7 @@ namespace App.ViewStates
 							StateVariable2 toCreate = StateVariable2.ReadState(xmlReader, getItemByNameCallback, mContext);
 							if (toCreate != null)
 							{
-								GetProject().GetProjectContext().UndoManager.AddAction(new AddStateCommand(GetProject(), mContext, toCreate), null, null);
+								GetProject().GetProjectContext().UndoManager.AddAction(new AddStateCommand(GetProject(), mContext, toCreate));
 							}
 						}
 					}
