@@ -12,7 +12,7 @@ namespace App.Tables
         }
         public override global::PropertyGrid.PropertyGridItem GetGridItemProperties(App.Model.PropertyDefinitionSet context)
         {
-            return new global::PropertyGrid.PropertyGridItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(context), (System.Object)this.RawValue, this.b(context), Dorvetec.PropertyGridFeel.list, this.GetDefinition().GetDisplayName(context), this.GetDefinition().GetDescription(context, false), new x.PropertyEditor<System.String>(this, new System.Func<System.String>(this.GetStoredValue), new System.Action<System.String>(this.SetStoredValue)));
+            return new global::PropertyGrid.PropertyGridItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(context), (System.Object)this.RawValue, this.b(context), Dorvetec.PropertyGridFeel.list, this.GetDefinition().GetDisplayName(context), this.GetDefinition().GetDescription(context, false), new global::ValueProviders.ReferencePropertyItem<System.String>(this, new System.Func<System.String>(this.GetStoredValue), new System.Action<System.String>(this.SetStoredValue)));
         }
         public override System.String StringValue
         {
