@@ -993,13 +993,13 @@ namespace App.Caching
 
             public void Do()
             {
-                // The state returned by RemoveStep is what Undo hands back to process.G.
+                // The state returned by RemoveStep is what Undo hands back to UndoRemoveStep.
                 this.removedState = this.process.RemoveStep(this.step, true);
             }
 
             public void Undo()
             {
-                this.process.G(this.removedState);
+                this.process.UndoRemoveStep(this.removedState);
             }
 
             public override string ToString()
