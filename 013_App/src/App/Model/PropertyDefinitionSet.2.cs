@@ -183,6 +183,12 @@ namespace App.Model
 
         public void c(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, string previousText, string text, object context) => NotifyAutoCreateParametersChanged(property, set);
 
+        // The object type of an object reference property changed (its definition resolved anew): A;
+        // one of its auto-create parameters changed (symbol, offset, orientation, size, instantiation): a.
+        public void A(PropertyDefinitionSet set, App.Properties.ObjectReferenceProperty property) => Owner?.NotifyObjectInstanceObjectTypeChanged(property, set);
+
+        public void a(PropertyDefinitionSet set, App.Properties.ObjectReferenceProperty property) => NotifyAutoCreateParametersChanged(property, set);
+
         private void NotifyAutoCreateParametersChanged(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set)
         {
             Owner?.NotifyObjectInstanceAutoCreateParametersChanged(property, set);

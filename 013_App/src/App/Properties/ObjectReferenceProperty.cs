@@ -974,7 +974,7 @@ namespace App.Properties {
                                                            ? new[] { GalteZa.DefaultValueInstantiation.None.ToString(),
                                                                      GalteZa.DefaultValueInstantiation.AutoCreateInstance.ToString() }
                                                            : new[] { GalteZa.DefaultValueInstantiation.None.ToString(),
-                                                                     GalteZa.DefaultValueInstantiation.Auto.ToString(),
+                                                                     GalteZa.DefaultValueInstantiation.FirstInstance.ToString(),
                                                                      GalteZa.DefaultValueInstantiation.AutoCreateInstance.ToString(),
                                                                      GalteZa.DefaultValueInstantiation.FirstOrAutoCreateInstance.ToString() },
                                                        null,
