@@ -111,6 +111,14 @@ namespace App.Model
 
         protected void ClearStatus() => H(null);
 
+        // What each kind's CompileValue does first: clears what the last compile left (its error),
+        // under the names the kinds call it by.
+        protected void bc() => ClearStatus();
+
+        protected void Invalidate() => bc();
+
+        protected void ResetCompileState() => bc();
+
         /// <summary>The value's text; setting it tells the row.</summary>
         public virtual string StringValue
         {
@@ -162,6 +170,23 @@ namespace App.Model
 
         /// <summary>The value's text as entered, which the kinds of property compile.</summary>
         public string HXF => HXJ;
+
+        /// <summary>The text a compile reads (as HXF) and keeps in its normalized form.</summary>
+        protected string CompiledString
+        {
+            get => RawValue;
+            set => RawValue = value;
+        }
+
+        /// <summary>
+        /// Whether the value is blank: the given text, or the value's own text when none is given
+        /// (a compile then has no value to check; only a required value is an error).
+        /// </summary>
+        protected bool n(string text) => string.IsNullOrWhiteSpace(text ?? HXJ);
+
+        protected bool IsEmptyValue(string text) => n(text);
+
+        protected bool IsEmpty(string text) => n(text);
 
         /// <summary>A name as compiled and compared: without the blanks around it.</summary>
         protected string o(string text) => text?.Trim();
