@@ -52,6 +52,11 @@ namespace AddInContexts
 			}
 		}
 
+		// No default to reset to (CanResetValue is false).
+		public override void ResetValue(object component)
+		{
+		}
+
 		private readonly Table2 table;
 	}
 }

@@ -47,5 +47,7 @@ namespace App.Definitions
             proxy.SetNextPooled(firstFree);
             firstFree = proxy;
         }
+
+        public void A(ElementRunSpaceProxy proxy) => Release(proxy);
     }
 }

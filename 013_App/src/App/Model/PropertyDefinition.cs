@@ -409,6 +409,9 @@ namespace App.Model
 
         public PropertyDefinitionSet duy => Owner;
 
+        /// <summary>The set its display name is looked up under (GetDisplayName's key): its own.</summary>
+        public PropertyDefinitionSet DisplayNameKey => Owner;
+
         /// <summary>The model context of the object whose definitions hold this one (null while it is in no set).</summary>
         public AgentStatistics.ModelContext HwY => Owner?.Owner?.ModelContext;
 
