@@ -70,6 +70,8 @@ namespace App.Properties
 
     public NodeObject GetReferencedDefinition() { return referencedNode; }
 
+    public NodeObject bh() => GetReferencedDefinition();
+
     public override void UpdateForParentObjectLibraryDefinitionChange(FacilityModel definition, ChangeKind kind)
     {
       if (kind == ChangeKind.DELETED && (object)definition == (object)referencedNode)
