@@ -412,6 +412,9 @@ namespace App.Model
         /// <summary>The set its display name is looked up under (GetDisplayName's key): its own.</summary>
         public PropertyDefinitionSet DisplayNameKey => Owner;
 
+        /// <summary>The set it is a column of (a repeating property's child definitions when it is one of those).</summary>
+        public PropertyDefinitionSet OwnerGroup => Owner;
+
         /// <summary>The model context of the object whose definitions hold this one (null while it is in no set).</summary>
         public AgentStatistics.ModelContext HwY => Owner?.Owner?.ModelContext;
 

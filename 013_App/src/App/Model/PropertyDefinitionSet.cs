@@ -45,6 +45,9 @@ namespace App.Model
         /// <summary>The repeating property whose rows these definitions are the columns of; null for a definition's own properties.</summary>
         public PropertyDefinition dvg => repeatingParent;
 
+        /// <summary>The repeating property whose columns these are (as a row names it, TableRow.Definition).</summary>
+        public PropertyDefinition Definition => repeatingParent;
+
         /// <summary>Sets the definition whose properties these are.</summary>
         public void a(PropertyGridContext owner)
         {
