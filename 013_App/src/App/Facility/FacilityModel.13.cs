@@ -873,7 +873,7 @@ namespace App.Facility
                             {
                                 TokenRunSpace currentAssignment = enumerator2.Current;
                                 if ((currentAssignment.IsActive() 
-                                            || (currentAssignment.GetAssociatedObject().IsRoot() && (((ElementRunSpace)oi).GetRunSpaceContext().IgnoresParentSuspension() == false))))
+                                            || (((ElementRunSpace)currentAssignment.GetAssociatedObject()).IsRoot() && (((ElementRunSpace)oi).GetRunSpaceContext().IgnoresParentSuspension() == false))))
                                 {
                                     check1 = true;
                                     break;

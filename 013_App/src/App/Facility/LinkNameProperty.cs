@@ -22,7 +22,7 @@ namespace App.Facility
 
         public LinkRuntime ResolveRowAt(AutoCompleteProviders.IRunSpaceContext aa, ObjectRunSpace ab, int ac)
         {
-            return A(aa, ab, ac, null) as LinkRuntime;
+            return A(aa, ab, null, ac) as LinkRuntime;
         }
     }
 }

@@ -289,7 +289,7 @@ namespace App.FunctionBases
             }
 
             var entityType = entity.Definition as AttachedObjectType;
-            foreach (PropertyDefinition property in (entityType.dVy as FacilityModel).Bw().a())
+            foreach (PropertyDefinition property in (entityType.dVy as FacilityModel).Bw())
             {
                 if (property is ColorProperty colorProperty && entityType.dVz[colorProperty.dup] is IRideLogItemColorSource cc)
                 {
