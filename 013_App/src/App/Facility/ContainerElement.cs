@@ -7,9 +7,9 @@ namespace App.Facility
     /// travel to, search from or drop off at). Object reference properties accept it as a source of
     /// nodes, and a row's value of it is read through NodeNameProperty.
     /// </summary>
-    internal class ContainerElement : PropertyDefinition
+    internal class ContainerElement : App.Properties.ObjectReferenceProperty
     {
-        public ContainerElement(string name) : base(name)
+        public ContainerElement(string name) : base(name, Dorvetec.DorvetecEnums.ValidObjectType.Node)
         {
         }
 

@@ -545,7 +545,7 @@ namespace App.Facility
             element.SetYaw(element.Yaw + angle);
             var offset = element.Position - center.Position;
             var location = center.Position.ToVector3() + rotation * new Vector3(offset.X, offset.Y, offset.Z);
-            element.MoveTo(global::Engine.Location2.FromVector(location), mode);
+            element.MoveTo(global::Engine.Location2.FromVector(new global::App.Memory.DoubleVector3(location)), mode);
         }
 
         private void NotifyRotated(AttachedObjectType element, double angle)

@@ -30,7 +30,7 @@ namespace App.Facility
 		{
 			// The as cast turns any result that is not a TransferNode into null, so callers must
 			// handle a null return.
-			return this.A(context, runSpace, index, (ElementRunSpace?)null) as TransferNode;
+			return this.A(context, runSpace, (ElementRunSpace?)null, index) as TransferNode;
 		}
 
 		public TransferNode? GetNode(IRunSpaceContext context, ObjectRunSpace runSpace, int index) => this.Invoke(context, runSpace, index);
