@@ -113,7 +113,7 @@ namespace App.Facility
                 ISearchable searchItem;
                 if (!(row.Owner is TableEditor))
                 {
-                    searchItem = row.Owner;
+                    searchItem = (ISearchable)row.Owner;
                 }
                 else
                 {

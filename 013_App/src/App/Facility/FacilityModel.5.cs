@@ -313,7 +313,7 @@ namespace App.Facility
 
         public override global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList items, global::App.Model.PropertyGridContext context)
         {
-            foreach (var current in this.PropertyDefinitions.GetGroups())
+            foreach (var current in this.GetPropertyDefinitions().GetGroups())
             {
                 global::PropertyGrid.PropertyGridItem parent = null;
                 // Groups are added in list order, so a parent group must come before its children
@@ -324,7 +324,7 @@ namespace App.Facility
                 }
                 items.Add(global::PropertyGrid.PropertyGridItem.Create(current.Name, current.GetDisplayName(), parent, current.Description, current.InitiallyExpanded));
             }
-            foreach (var current in this.PropertyDefinitions.GetProperties())
+            foreach (var current in this.GetPropertyDefinitions().GetProperties())
             {
                 if (current.IsVisibleIn(this.PropertyDefinitions))
                 {
@@ -333,7 +333,7 @@ namespace App.Facility
                     // visible property is always shown.
                     if (!global::Csv.NameComparer.AreEqual(current.Name, "LogResourceUsage") || (this.Runtime.Model == null || this.Runtime.Model.IsResourceUsageLogEnabled()))
                     {
-                        var gridItemProperties = current.GetGridItemProperties(this.PropertyDefinitions);
+                        var gridItemProperties = current.GetGridItemProperties(this.GetPropertyDefinitions());
                         gridItemProperties.SetExpanded(current.Expanded);
                         if (current.ParentProperty != null)
                         {
@@ -347,7 +347,7 @@ namespace App.Facility
                             gridItemProperties.SetParent(items.FindByName(gridItemProperties.GetCategoryName()));
                             gridItemProperties.SetIsNested(gridItemProperties.GetParent() != null);
                         }
-                        gridItemProperties.SetReadOnly(current.IsReadOnly());
+                        gridItemProperties.SetReadOnly(current.IsReadOnly);
                         items.Add(gridItemProperties);
                     }
                 }
@@ -893,7 +893,7 @@ namespace App.Facility
             }
             foreach (var current in source.GetPropertyDefinitions().GetGroups())
             {
-                definitions.Add(current);
+                definitions.AddGroup(current);
             }
             foreach (var current in source.GetStates())
             {
