@@ -16,7 +16,7 @@ namespace App.Elements2
     /// side strips and 2 the outline. Each instance owns its entity, scene node and mesh until
     /// Destroy.
     /// </summary>
-    internal class RectangleShape : ILineConfig, IDrawingElement, SceneDisplay.ISceneObject, IGeometrySource2, IMaterialAssigner
+    internal class RectangleShape : ILineConfig, IDrawingElement, SceneDisplay.ISceneObject, App.IGeometrySource2, IMaterialAssigner
     {
         protected virtual string ObjectName
         {
