@@ -745,6 +745,11 @@ namespace App.Elements
             return this.TryExport(autoExportReason, dataCache, privateData);
         }
 
+        public IDataExportResult BuildExportWithExpressions(TableExportReason autoExportReason, IAddInDataCache dataCache, AttachedObjectType privateData = null)
+        {
+            return this.TryExport(autoExportReason, dataCache, privateData);
+        }
+
         public object SaveDataBindingsFor(ImporterBase table)
         {
             if (table is GridDataExporter)

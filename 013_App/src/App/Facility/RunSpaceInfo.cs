@@ -26,6 +26,9 @@ namespace App.Facility
             }
         }
 
+        /// <summary>The state copy under the name the run space manager's copy calls it.</summary>
+        internal void A(RunSpaceInfo other) => CopyFrom(other);
+
         internal void CopyFrom(RunSpaceInfo other)
         {
             // When the state counts differ nothing is copied, so a mismatched source leaves every

@@ -46,6 +46,9 @@ namespace App.FunctionBases
 
         public TransferNode DestinationNodeRunSpace => this.requirement.DestinationNode();
 
+        /// <summary>The node the visit goes to: the requirement's destination node.</summary>
+        public TransferNode VisitTarget => this.DestinationNodeRunSpace;
+
 
         /// <summary>
         /// A null destination or a resource that is not a TravelingEntity is reported but does not
