@@ -385,7 +385,7 @@ namespace App.Facility
             {
                 owner = definition;
             }
-            public override System.Type PropertyType
+            public override System.Type ValueType
             {
                 get
                 {
