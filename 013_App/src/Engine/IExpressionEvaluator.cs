@@ -88,6 +88,10 @@ namespace Engine
 
 		double StaticValue { get; }
 		string DisplayString { get; }
+		/// <summary>
+		/// The formula's constant text; null unless the formula is a string constant.
+		/// </summary>
+		string StringValue { get; }
 		Table2 DisplayTable { get; }
 		EvalCursor EndingScope { get; }
 		bool HasDynamicReferences { get; }
