@@ -123,6 +123,18 @@ namespace App.Containers
         /// <summary>The traveler's batch members queue (the BatchQueue state), the fourth of the states an entity adds, holding the members batched to it.</summary>
         public QueueState<TravelingEntity> au() => (QueueState<TravelingEntity>)StateRunSpaces[10];
 
+        /// <summary>The traveler's batch members queue (au), under the name the unbatch step reads it by.</summary>
+        new public QueueState<TravelingEntity> GetElementData() => au();
+
+        /// <summary>The traveler's Engaged event, the first of the events an entity adds after the agent's Destroyed event.</summary>
+        new public global::Constraints.ElementEvent IsReportable() => EventRunSpaces[2];
+
+        /// <summary>The traveler's Transferring event, fired as it leaves its location.</summary>
+        new public global::Constraints.ElementEvent GetRunSpaceContext() => EventRunSpaces[3];
+
+        /// <summary>The traveler's Transferred event, fired once it is at its new location.</summary>
+        new public global::Constraints.ElementEvent GetHierarchicalDisplayName() => EventRunSpaces[4];
+
         /// <summary>The traveler's volume state, the fifth of the states an entity adds to an agent's.</summary>
         new public global::App.Support.AccumulatedValue GetRunSpaceOwner() => (global::App.Support.AccumulatedValue)StateRunSpaces[11];
 
