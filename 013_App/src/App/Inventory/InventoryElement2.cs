@@ -37,7 +37,7 @@ namespace App.Inventory
 		/// </summary>
 		public InventoryElement2(ModelContext context) : base ("Inventory", context)
 		{
-			this.SetImageData(ResourceStrings.InventoryImage());
+			this.Image = ResourceStrings.InventoryImage();
 
 			// The material reference is optional and starts empty.
 			this.GetPropertyDefinitions().Add(new ElementReferenceProperty("MaterialName", typeof(InventoryElement3))
@@ -392,7 +392,7 @@ namespace App.Inventory
         /// <summary>
         /// This element function returns the current total quantity reserved to the specified (optional) owner (if null, returns zero).
         /// </summary>
-        [ElementFunction("QuantityReservedTo", "owner")]
+        [ElementFunction("QuantityReservedTo", new string[] { "owner" })]
 		public static double QuantityReservedTo(ElementRunSpace context, IRunSpaceContext invocationContext, ExpressionValue[] arguments)
         {
             var element = (InventoryElementRunSpace2)context;
@@ -410,7 +410,7 @@ namespace App.Inventory
         /// <summary>
         /// This element function returns the quantity in stock having the specified lot id.
         /// </summary>
-        [ElementFunction("Pegged.QuantityInStock", "lotID")]
+        [ElementFunction("Pegged.QuantityInStock", new string[] { "lotID" })]
 		[FunctionNamespace("Pegged", 48)]
 		public static double PeggedQuantityInStock(ElementRunSpace context, IRunSpaceContext invocationContext, ExpressionValue[] arguments)
         {
@@ -441,7 +441,7 @@ namespace App.Inventory
         /// <summary>
         /// This element function returns the current quantity having the specified lot id reserved to the specified (optional) owner (if null, returns zero).
         /// </summary>
-        [ElementFunction("Pegged.QuantityReservedTo", "owner", "lotID")]
+        [ElementFunction("Pegged.QuantityReservedTo", new string[] { "owner", "lotID" })]
 		public static double PeggedQuantityReservedTo(ElementRunSpace context, IRunSpaceContext invocationContext, ExpressionValue[] arguments)
         {
             var element = (InventoryElementRunSpace2)context;
