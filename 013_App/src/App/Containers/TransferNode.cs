@@ -160,6 +160,8 @@ internal class TransferNode : BreakpointRunSpace
         GetHierarchicalDisplayName().InsertItem(((ElementRunSpace) this).GetRunSpaceContext()!.SignalSet!.A(traveler), GetTimeSource()!.d());
     }
 
+    public void A(TravelingEntity entity, TokenRunSpace token) => AcceptEntity(entity, token);
+
     private bool TryAccept(TravelingEntity entity, TokenRunSpace token) => TryAccept(entity, token, null);
 
     private bool TryAcceptQueued(QueueItem<EntryTraveler> item) => TryAccept(item.E()!.u()!, item.E()!.U()!, item);
