@@ -60,7 +60,7 @@ namespace AddInRegistry
         internal void Start(RoutingRequest originalMaster, RepeatGroup backgroundRunSpaceVariable, RepeatGroup governingRunSpaceVariable)
         {
             request = originalMaster;
-            simulation = AssociatedObject().GetRunSpaceContext();
+            simulation = ((App.Elements.ElementRunSpace)AssociatedObject()).GetRunSpaceContext();
             // The completion item is scheduled by both Acquire and Cancel, and its handler
             // disposes this router back to the pool.
             completionItem = simulation.GetModelRecord().A();

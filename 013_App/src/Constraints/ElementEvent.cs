@@ -207,6 +207,10 @@ namespace Constraints
 			_eventListenerFiredCallback = ( EventHandler<EventFiredArgs> )Delegate.Remove( _eventListenerFiredCallback, handler );
 		}
 
+		public void a( EventHandler<EventFiredArgs> handler ) => RemoveHandler( handler );
+
+		public void a( IRunSpaceContext context ) => UnsubscribeFor( context );
+
 		/// <summary>
 		/// Clears the list without calling ReleaseTrigger for its triggers, and drops every handler
 		/// whatever the kind.

@@ -63,9 +63,9 @@ namespace App.Model
 			this.token?.GetValidTimeStep()?.l();
 			// A constraint record is opened only when the context asks for it; completion and
 			// cancellation pass the field back even when it stayed null.
-			if (this.entity.GetRunSpaceContext().W())
+			if (((ElementRunSpace)this.entity).GetRunSpaceContext().W())
 			{
-				this.constraintRecord = this.entity.GetRunSpaceContext().A(this.entity, tokenRunSpace.GetValidTimeStep()?.C() ?? 0, "Transporter Pickup", this.target.GetName(), this.target.GetLocationName(), this.target.GetDescription());
+				this.constraintRecord = ((ElementRunSpace)this.entity).GetRunSpaceContext().A(this.entity, tokenRunSpace.GetValidTimeStep()?.C() ?? 0, "Transporter Pickup", this.target.GetName(), this.target.GetLocationName(), this.target.GetDescription());
 			}
 		}
 
@@ -124,7 +124,7 @@ namespace App.Model
 				{
 					// The proxy is disposed after the condition is evaluated, even when the check
 					// fails.
-					using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = this.entity.GetRunSpaceContext().an().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
+					using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = ((ElementRunSpace)this.entity).GetRunSpaceContext().an().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
 					{
 						if (this.selectionCondition.A(touchpointChoicesAvoidDeadlockForVisit, this.process.ParentObjectRunSpace2, (ElementRunSpace)null, transporter) <= 0.0)
 						{
@@ -259,7 +259,7 @@ namespace App.Model
 			}
 			if (this.evaluateSelectionCondition)
 			{
-				using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = this.entity.GetRunSpaceContext().an().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
+				using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = ((ElementRunSpace)this.entity).GetRunSpaceContext().an().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
 				{
 					if (this.selectionCondition.A(touchpointChoicesAvoidDeadlockForVisit, this.process.ParentObjectRunSpace2, (ElementRunSpace)touchpoint, filter) <= 0.0)
 					{
