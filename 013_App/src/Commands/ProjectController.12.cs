@@ -737,6 +737,10 @@ namespace Commands
 		// The property grid controller under the name the show-properties command uses.
 		internal PropertyGridController bF() => this.GetPropertyGridController();
 
+		// The property grid controller under the name AddSelectionChanged uses: its command manager
+		// is the one besides the controller's own that the handler is given.
+		internal PropertyGridController GetShell() => this.GetPropertyGridController();
+
 		internal void RefreshPropertyGrid()
 		{
 			this.GetPropertyGridController()?.Refresh();

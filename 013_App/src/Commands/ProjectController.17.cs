@@ -664,6 +664,12 @@ namespace Commands
 		/// ExportBoundGridData combine tables and logs under one message. The name array is never
 		/// null; it starts as Array.Empty.
 		/// </summary>
+		// A table counts for the bound-data export commands when it has an active export binding,
+		// as a log does (DelegateCache.HasActiveExportBinding).
+		private bool IsOwnedByModel(Table2 table) => table.ActiveExportBinding != null;
+
+		private bool IsOwnedByModelCheck(Table2 table) => this.IsOwnedByModel(table);
+
 		private string[] ExportTableFiles(bool reportStatus = true)
 		{
 			if (reportStatus && ActiveRun != null)

@@ -218,6 +218,9 @@ namespace Commands
         /// </summary>
         public IDisposable BeginBatchUpdate() => busyIndicator.b();
 
+        // The busy scope a progress handle holds, under the name CreateProgressHandle uses.
+        private IDisposable BeginProgressScope() => this.BeginBatchUpdate();
+
         /// <summary>True while the busy lock is held (a project load or a batch update).</summary>
         public bool IsRefreshSuppressed() => busyIndicator.IsHeld();
 
@@ -628,7 +631,7 @@ namespace Commands
 
         /// <summary>
         /// Replaces any earlier handler rather than adding to it, and calls it at once for both the
-        /// controller's command manager and the shell's command manager.
+        /// controller's command manager and the property grid controller's command manager.
         /// </summary>
         public void AddSelectionChanged(Action<CommandManager> handler)
         {
