@@ -720,7 +720,7 @@ namespace Commands
                             DateTime start = baseDateTime + TimeSpan.FromHours(r.Next(1, 100));
                             DateTime end = start + TimeSpan.FromHours(r.Next(1, 100));
                             int priority = r.Next(1, 20);
-                            ConstraintRecord item = new ConstraintRecord(itemLabel, itemLabel, priority, facLocLabel, stationLabel, constraintType.ToString(), constraintItem, constraintItem, "This is a description", start, end, true);
+                            ConstraintRecord item = new ConstraintRecord(itemLabel, itemLabel, priority, facLocLabel, stationLabel, constraintType.ToString(), constraintItem, constraintItem, "This is a description", start, end, true, null);
                             // Each sample record receives every log expression defined on the
                             // active run's model, so expression columns appear in the designer.
                             foreach (ConstraintLogExpression obj in ActiveRun.aY().CN())
