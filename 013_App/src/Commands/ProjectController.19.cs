@@ -725,7 +725,7 @@ namespace Commands
                             // active run's model, so expression columns appear in the designer.
                             foreach (ConstraintLogExpression obj in ActiveRun.aY().CN())
                             {
-                                item.ExpressionLog.A(obj, obj.BR());
+                                item.ExpressionLog.SetResult(obj, obj.CreateRandomValue());
                             }
                             rval.Add(item);
                         }
@@ -759,7 +759,7 @@ namespace Commands
                 ResourceUsageRecord m = new ResourceUsageRecord(resourceName, resourceName, string.Empty, ownerName, ownerName, priority, false, true, start, end, resouceColors[ownerNum - 1], resouceColors[ownerNum - 1], (string)null, (double)r.Next(0, 100) / 100.0, 0.0, 1.0);
                 foreach (ResourceUsageLogExpression aAndRiObject in ActiveRun.aY().Ci())
                 {
-                    m.Expressions.A(aAndRiObject, aAndRiObject.BR());
+                    m.Expressions.SetResult(aAndRiObject, aAndRiObject.CreateRandomValue());
                 }
                 rval.Add(m);
                 // The state sequence 1, 2, 3, 2, 1 repeats states on purpose. The offsets may be
@@ -798,7 +798,7 @@ namespace Commands
                 DateTime end = start + TimeSpan.FromHours((double)random.Next(0, 100));
                 IResourceStateRecordImpl yl = new IResourceStateRecordImpl(str1, str1, string.Empty, str2, str3, index3, start, end);
                 foreach (ResourceStateLogExpression aAndRiObject in ActiveRun.aY().CK())
-                    yl.HXT.A(aAndRiObject, aAndRiObject.BR());
+                    yl.HXT.A(aAndRiObject, aAndRiObject.CreateRandomValue());
                 objectsAndRiLog.Add(yl);
             }
         }
