@@ -298,7 +298,7 @@ namespace Commands
                     && this.GetEngine().IsEditable()
                     && selectedItem != null
                     && (
-                        (selectedItem is SymbolItemDescriptor symbol && symbol.GetSymbol().GetDefinition().Parent == this.ActiveHierarchyView().SelectionContext)
+                        (selectedItem is SymbolItemDescriptor symbol && symbol.GetSymbol().GetDataSource().Parent == this.ActiveHierarchyView().SelectionContext)
                         || (selectedItem is ImporterBase importer && importer.GetModelContext() == this.ActiveHierarchyView().SelectionContext)
                         || (selectedItem is FileConnection connection && connection.GetOwner() == this.ActiveHierarchyView().SelectionContext)
                         || (selectedItem is ImportScriptItem script && script.ParentObjDef == this.ActiveHierarchyView().SelectionContext)
