@@ -120,7 +120,7 @@ namespace Commands
             if (_stateDiagramControl.ActiveModel == null || _stateDiagramControl.ActiveModel.o() == null)
                 return;
 
-            Breakpoint breakpoint = _stateDiagramControl.ActiveModel.o().HTY as Breakpoint;
+            Breakpoint breakpoint = _stateDiagramControl.ActiveModel.o().BreakSource as Breakpoint;
             if (breakpoint != null && simBrowserFromMain != null)
             {
                 int selectedIndex = NodeList.IndexOf(breakpoint);
@@ -196,7 +196,7 @@ namespace Commands
                 {
                     // Nothing happens when the breakpoint's manager cannot be shown in the
                     // property grid.
-                    _promptUtils.ActivateViewElement(selectedItem.Manager.a(), owner, null);
+                    _promptUtils.ActivateViewElement(selectedItem.Manager.GetBreakpointState(), owner, null);
                 }
             }
         }
