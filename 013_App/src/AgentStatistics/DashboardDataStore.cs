@@ -85,6 +85,30 @@ namespace AgentStatistics
             return selectedDataSourceNames;
         }
 
+        /// <summary>A data source's value for an interactive run, asked for the given object (null for an unknown name).</summary>
+        public object A(string name, object key) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.GetInteractive(key) : null;
+
+        /// <summary>A data source's value for a planning run, asked for the given object (null for an unknown name).</summary>
+        public object a(string name, object key) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.GetPlanning(key) : null;
+
+        /// <summary>A data source's cache info for an interactive run.</summary>
+        public string d(string name) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.InteractiveCacheInfo : null;
+
+        /// <summary>A data source's cache info for a planning run.</summary>
+        public string E(string name) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.PlanningCacheInfo : null;
+
+        public void a(string name, string cacheInfo)
+        {
+            if (GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source))
+                source.InteractiveCacheInfo = cacheInfo;
+        }
+
+        public void B(string name, string cacheInfo)
+        {
+            if (GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source))
+                source.PlanningCacheInfo = cacheInfo;
+        }
+
         #endregion
 
         #region Dashboards

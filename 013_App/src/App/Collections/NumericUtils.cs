@@ -15,5 +15,13 @@ namespace App.Collections
         {
             return run.GetSimulatedTime();
         }
+
+        /// <summary>
+        /// Runs the model in neural network training data mode; the callback is invoked as the run hands back.
+        /// </summary>
+        public static void RunWithProgress(ExperimentRunner run, AgentStatistics.CalendarCore.Callback callback)
+        {
+            run.RunFast(callback, ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData);
+        }
     }
 }

@@ -156,7 +156,7 @@ namespace App.Drawing
 
 			public void Do()
 			{
-				this.project.A(this.displayObject, null);
+				this.project.A(this.displayObject, (ChangeKind.khe)null);
 			}
 
 			public void Undo()

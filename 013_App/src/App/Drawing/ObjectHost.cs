@@ -483,6 +483,11 @@ namespace App.Drawing
 			return CreateStatusChart(minCorner, maxCorner, notify);
 		}
 
+		public StatusChart2 C(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
+		{
+			return A(new StatusChart2(minCorner, maxCorner, this), notify);
+		}
+
 		public StackedBarObject CreateStackedBar(Vector3 minCorner, Vector3 maxCorner, bool notify = true)
 		{
 			return A(new StackedBarObject(minCorner, maxCorner, this), notify);
