@@ -171,6 +171,8 @@ namespace AgentPopulations
 	{
 		Static = 0,
 		Animated = 1,
+		// The display controller's name for the non-static update.
+		Dynamic = Animated,
 	}
 
 	internal interface ITopLevelLocator
