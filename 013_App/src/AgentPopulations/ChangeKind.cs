@@ -690,9 +690,6 @@ namespace AgentPopulations
         /// <summary>Puts an element on a layer, as its saved Layer attribute reads back.</summary>
         public void A(IDisplayContainer element, string layerName) => SetLayer(element, layerName);
 
-        /// <summary>Tells listeners an element's settings changed (its bound event or expression).</summary>
-        public void b(IDisplayContainer element) => NotifyChanged(element, null, true);
-
         /// <summary>Moves elements to a layer (null: the default one), adding the layer when it is new.</summary>
         public void A(Tuple<IDisplayContainer, string>[] items, string layerName)
         {
