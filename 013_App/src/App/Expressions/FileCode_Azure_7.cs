@@ -32,7 +32,7 @@ namespace App.Expressions {
                 errorReporter.ReportError(AddInContexts.ResourceStrings.nk(), context, objectRunSpace, elementRunSpace);
             }
 
-            if (left.ResultType == Dorvetec.DorvetecEnums.AnyType.Number && right.ResultType == Dorvetec.DorvetecEnums.AnyType.Number) {
+            if (left.ResultType == Dorvetec.ExpressionResultType.Number && right.ResultType == Dorvetec.ExpressionResultType.Number) {
                 double leftNumber = left.GetNumber();
                 double rightNumber = right.GetNumber();
                 App.Facility.FacilityModel facility = (App.Facility.FacilityModel)objectRunSpace.Definition.dVy;
@@ -109,7 +109,7 @@ namespace App.Expressions {
                 errorReporter.ReportError(AddInContexts.ResourceStrings.nk(), context, objectRunSpace, elementRunSpace);
             }
 
-            if (left.ResultType == Dorvetec.DorvetecEnums.AnyType.Number && right.ResultType == Dorvetec.DorvetecEnums.AnyType.Number) {
+            if (left.ResultType == Dorvetec.ExpressionResultType.Number && right.ResultType == Dorvetec.ExpressionResultType.Number) {
                 double leftNumber = left.GetNumber();
                 double rightNumber = right.GetNumber();
                 App.Facility.FacilityModel facility = (App.Facility.FacilityModel)objectRunSpace.Definition.dVy;
@@ -177,7 +177,7 @@ namespace App.Expressions {
                 errorReporter.ReportError(AddInContexts.ResourceStrings.nk(), context, objectRunSpace, elementRunSpace);
             }
 
-            if (left.ResultType == Dorvetec.DorvetecEnums.AnyType.Number && right.ResultType == Dorvetec.DorvetecEnums.AnyType.Number) {
+            if (left.ResultType == Dorvetec.ExpressionResultType.Number && right.ResultType == Dorvetec.ExpressionResultType.Number) {
                 double leftNumber = left.GetNumber();
                 double rightNumber = right.GetNumber();
                 App.Facility.FacilityModel facility = (App.Facility.FacilityModel)objectRunSpace.Definition.dVy;
@@ -239,7 +239,7 @@ namespace App.Expressions {
 
             // Unlike the ordering operators, a type mismatch is not reported here. Mismatched
             // operands go straight to ExpressionValue's own "!=" in the else branch.
-            if (left.ResultType == Dorvetec.DorvetecEnums.AnyType.Number && right.ResultType == Dorvetec.DorvetecEnums.AnyType.Number) {
+            if (left.ResultType == Dorvetec.ExpressionResultType.Number && right.ResultType == Dorvetec.ExpressionResultType.Number) {
                 double leftNumber = left.GetNumber();
                 double rightNumber = right.GetNumber();
                 App.Facility.FacilityModel facility = (App.Facility.FacilityModel)objectRunSpace.Definition.dVy;
