@@ -186,7 +186,7 @@ namespace AggregateInstructions {
                 // The digits argument is on top, so it is popped before the value to round is
                 // read.
                 Engine.ExpressionValue digitsValue = valueStack[--stackTop];
-                if (digitsValue.ResultType != Dorvetec.DorvetecEnums.AnyType.Number) {
+                if (digitsValue.ResultType != Dorvetec.ExpressionResultType.Number) {
                     errorReporter.ReportError(AddInContexts.ResourceStrings.nf(), context, objectRunSpace, elementRunSpace);
                 }
                 double digitsNumber = digitsValue.GetNumber();
