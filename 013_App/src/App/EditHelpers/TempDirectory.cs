@@ -18,7 +18,7 @@ namespace App.EditHelpers
 		public static TempDirectory Create(string name, string tempDir = null)
 		{
 			var directory = new TempDirectory(name, tempDir);
-			directory.Initialize();
+			directory.DeleteStaleFiles();
 			return directory;
 		}
         protected override IEnumerable<string> GetFileObjects(string path, string[] patterns)
@@ -53,7 +53,7 @@ namespace App.EditHelpers
 
 		protected override string CreateTempFileObjectPath(string postfix)
 		{
-			var rootPath = base.GetTempRootResolver().Resolve(this.GetTempDirectory());
+			var rootPath = this.GetTempDirectory().CreateSubdirectory(this.GetLockName());
 			var candidatePath = BuildCandidatePath(rootPath, postfix);
 			// Regenerates the random name until it does not collide with an existing directory.
 			while (Directory.Exists(candidatePath))
@@ -66,7 +66,7 @@ namespace App.EditHelpers
 
 		private static string BuildCandidatePath(string rootPath, string postfix)
 		{
-			return Path.Combine(rootPath, RandomNameGenerator.Generate(6) + ((postfix != null) ? "_" + postfix : string.Empty));
+			return Path.Combine(rootPath, App.OwnerGantt.TokenGenerator.GenerateRandomCode(6) + ((postfix != null) ? "_" + postfix : string.Empty));
 		}
 
 		protected override IDisposable CreateOpenHandleToFileObject(string path)
