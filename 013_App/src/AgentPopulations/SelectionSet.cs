@@ -35,6 +35,8 @@ namespace AgentPopulations
 
         public bool A(IPositionedObject item) => items.Contains(item);
 
+        public bool Contains(IPositionedObject item) => A(item);
+
         public bool Exists(Predicate<IPositionedObject> match) => items.Exists(match);
 
         public bool a(Predicate<IPositionedObject> match) => Exists(match);
