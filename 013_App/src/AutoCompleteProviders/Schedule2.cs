@@ -63,6 +63,9 @@ namespace AutoCompleteProviders
 			return next.HasValue ? ToTime(next.Value) : double.PositiveInfinity;
 		}
 
+		/// <summary>The walk along the schedule's periods from the time, as the batch time of a simulation reads it.</summary>
+		public global::App.Expressions2.TimelineSegment A(double time) => new global::App.Expressions2.TimelineSegment(time, C, ValueAt);
+
 		/// <summary>The time from the time until the next change of value.</summary>
 		public double c(double time) => C(time) - time;
 
