@@ -56,6 +56,9 @@ namespace AutoCompleteProviders
 		/// <summary>The value now.</summary>
 		public double C() => ValueAt(Now());
 
+		/// <summary>The value now, as a capacity tracker reads its effective capacity.</summary>
+		public double c() => C();
+
 		/// <summary>The time of the next change of value after the time, or infinity.</summary>
 		public double C(double time)
 		{
