@@ -181,6 +181,9 @@ namespace App.Expressions3
             }
         }
 
+        /// <summary>A key state of a row changed: the cached key sets are stale, as after Table2 sets key states.</summary>
+        public void Invalidate() => BumpVersion();
+
         public int GetCount()
         {
             return this.runSpaces.Count;

@@ -50,6 +50,11 @@ namespace App.Transporters
 
         public new Station2 IsReportable() => (Station2)ElementRunSpaces[1];
 
+        /// <summary>The ride station's capacity and its riders: the free seats are the one less the other.</summary>
+        public App.Expressions3.IntegerCell GetRideCapacity() => IsReportable().CapacityCounter();
+
+        public int GetRiderCount() => IsReportable().EntryQueue().NumberInQueue;
+
         // =================================================================================================
         public new int GetRunSpaceContext() => numberRidersLoading;
         // ---
