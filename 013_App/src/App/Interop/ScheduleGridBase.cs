@@ -47,6 +47,11 @@ namespace App.Interop
             }
         }
 
+        /// <summary>The enabled flag, as the controller's gantt toggle (UpdateGanttEnabled/SetGanttToggle) reads and sets it.</summary>
+        public bool IsFilterApplied() => IsEnabled;
+
+        public void SetFilterApplied(bool value) => IsEnabled = value;
+
         /// <summary>
         /// Assigns an underlying <see cref="IGanttControl"/> to read changes from and write changes to.
         /// </summary>
