@@ -46,6 +46,12 @@ namespace Displays
 			return CreateRectangle( iCenter, iSize );
 		}
 
+		/// <summary>Add a flat filled rectangle between two opposite corners (the rectangle's two defining points)</summary>
+		public RectangleObject AddPlane( Vector3 iCorner0, Vector3 iCorner1 )
+		{
+			return A( new RectangleObject( iCorner0, iCorner1, this ) );
+		}
+
 		/// <summary>Add a polygon to the Graphics</summary>
 		/// <param name="iPoints">the vertices of the polygon</param>
 		public PolygonDefinition CreatePolygon( List<Vector3> iPoints )
