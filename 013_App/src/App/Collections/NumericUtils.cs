@@ -17,7 +17,8 @@ namespace App.Collections
         }
 
         /// <summary>
-        /// Runs the model in neural network training data mode; the callback is invoked as the run hands back.
+        /// Runs the model fast in neural network training data mode, its progress shown through the run's
+        /// progress ratio; the callback is invoked as the run hands back.
         /// </summary>
         public static void RunWithProgress(ExperimentRunner run, AgentStatistics.CalendarCore.Callback callback)
         {
