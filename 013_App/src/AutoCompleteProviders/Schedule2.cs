@@ -56,12 +56,18 @@ namespace AutoCompleteProviders
 		/// <summary>The value now.</summary>
 		public double C() => ValueAt(Now());
 
+		/// <summary>The value now, as a capacity tracker reads its effective capacity.</summary>
+		public double c() => C();
+
 		/// <summary>The time of the next change of value after the time, or infinity.</summary>
 		public double C(double time)
 		{
 			DateTime? next = NextChange(ToDateTime(time));
 			return next.HasValue ? ToTime(next.Value) : double.PositiveInfinity;
 		}
+
+		/// <summary>The walk along the schedule's periods from the time, as the batch time of a simulation reads it.</summary>
+		public global::App.Expressions2.TimelineSegment A(double time) => new global::App.Expressions2.TimelineSegment(time, C, ValueAt);
 
 		/// <summary>The time from the time until the next change of value.</summary>
 		public double c(double time) => C(time) - time;

@@ -15,5 +15,14 @@ namespace App.Collections
         {
             return run.GetSimulatedTime();
         }
+
+        /// <summary>
+        /// Runs the model fast in neural network training data mode, its progress shown through the run's
+        /// progress ratio; the callback is invoked as the run hands back.
+        /// </summary>
+        public static void RunWithProgress(ExperimentRunner run, AgentStatistics.CalendarCore.Callback callback)
+        {
+            run.RunFast(callback, ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData);
+        }
     }
 }
