@@ -1894,6 +1894,8 @@ namespace AddInRegistry
             return valueTimer;
         }
 
+        public PoolBase A(Type type) => FindComponent(type);
+
         public PoolBase FindComponent(Type type)
         {
             PoolBase pool;
