@@ -63,90 +63,18 @@ namespace App.Drawing
 		/// display's offset) and the line's look, with the decorator's cross-sections, on each
 		/// update; the parameters are passed as the flow lines pass theirs.
 		/// </summary>
-		protected abstract class CurveDisplayBase : IDisplayInstance
+		protected abstract class CurveDisplayBase : GraphicDisplayInstanceBase<ILinkConnector>
 		{
-			private readonly CurveBase model;
-
-			private ILinkConnector graphic;
-
-			private Vector3 offset;
-
-			protected CurveDisplayBase(CurveBase model, IModelScene scene, ChangeKind changeContext, DisplayRole role, Vector3 offset)
+			protected CurveDisplayBase(CurveBase model, IModelScene scene, ChangeKind changeContext, DisplayRole role, Vector3 offset) : base(model, scene, changeContext, offset)
 			{
-				this.model = model;
-				this.Offset = offset;
-				this.graphic = this.CreateGraphic(scene);
-				this.graphic.Object = model;
-				this.UpdateGraphics(DisplayGroupKind.Static, scene, changeContext, Vector3.UNIT_SCALE, null, null, null);
 			}
 
-			protected abstract ILinkConnector CreateGraphic(IModelScene scene);
-
-			public void UpdateGraphics(DisplayGroupKind reason, IModelScene scene, ChangeKind changeContext, Vector3 scale, IDisplayTransform transform, App.Facility.ObjectRunSpace runSpace, PlacementContext placement)
+			public override void UpdateGraphics(DisplayGroupKind reason, IModelScene scene, ChangeKind changeContext, Vector3 scale, IDisplayTransform transform, App.Facility.ObjectRunSpace runSpace, PlacementContext placement)
 			{
-				IList<App.Model2.Extrusion> extrusions = this.model.Decorator != null ? this.model.Decorator.GetExtrusions() : null;
-				this.graphic.SetParameters(this.model.LineWidth, this.model.LineStyle, this.model.GetLineColor(), extrusions, 1.0, ElementKind.Member0, 0d, 0d, true);
-				this.graphic.SetVertices(this.model.GetPoints().Select(point => point + this.Offset).ToList());
-			}
-
-			public void DestroyGraphics(IDisplayTransform transform)
-			{
-				if (this.graphic != null)
-				{
-					if (transform != null)
-					{
-						transform.DestroyChild(this.graphic);
-					}
-					else
-					{
-						this.graphic.Destroy();
-					}
-					this.graphic = null;
-				}
-			}
-
-			public IEnumerable<IDrawingElement> TopLevelDisplays
-			{
-				get
-				{
-					yield return this.graphic;
-				}
-			}
-
-			public Vector3 Offset
-			{
-				get
-				{
-					return this.offset;
-				}
-				set
-				{
-					this.offset = value;
-				}
-			}
-
-			public IEnumerable<IDisplayInstance> ChildDisplays
-			{
-				get
-				{
-					return null;
-				}
-			}
-
-			public IDisplayContainer Source
-			{
-				get
-				{
-					return this.model;
-				}
-			}
-
-			public IEnumerable<IMaterial> AppliedMaterials
-			{
-				get
-				{
-					return null;
-				}
+				CurveBase model = (CurveBase)this.Model;
+				IList<App.Model2.Extrusion> extrusions = model.Decorator != null ? model.Decorator.GetExtrusions() : null;
+				this.Graphic.SetParameters(model.LineWidth, model.LineStyle, model.GetLineColor(), extrusions, 1.0, ElementKind.Member0, 0d, 0d, true);
+				this.Graphic.SetVertices(this.GetVertices());
 			}
 		}
 	}

@@ -300,14 +300,14 @@ namespace App.Drawing
 		#endregion Reading/Writing
 
 		/// <summary>
-		/// A display of the drawing: one outline graphic the scene makes, given the points (moved
-		/// by the display's offset), the colours, line and height on each update.
+		/// A display of the drawing: one graphic the scene makes, moved by the display's offset;
+		/// the subclass makes the graphic and passes the drawing's look to it on each update.
 		/// </summary>
-		protected abstract class GraphicDisplayInstanceBase : IDisplayInstance
+		protected abstract class GraphicDisplayInstanceBase<TGraphic> : IDisplayInstance where TGraphic : class, IDrawingElement
 		{
 			private readonly GraphicDefinitionBase model;
 
-			private ILineStyled graphic;
+			private TGraphic graphic;
 
 			private Vector3 offset;
 
@@ -320,13 +320,31 @@ namespace App.Drawing
 				this.UpdateGraphics(DisplayGroupKind.Static, scene, changeContext, Vector3.UNIT_SCALE, null, null, null);
 			}
 
-			protected abstract ILineStyled CreateGraphic(IModelScene scene);
+			protected abstract TGraphic CreateGraphic(IModelScene scene);
 
-			public void UpdateGraphics(DisplayGroupKind reason, IModelScene scene, ChangeKind changeContext, Vector3 scale, IDisplayTransform transform, App.Facility.ObjectRunSpace runSpace, PlacementContext placement)
+			protected TGraphic Graphic
 			{
-				List<Vector3> vertices = this.model.GetPoints().Select(point => point + this.Offset).ToList();
-				this.graphic.SetParameters(vertices, this.model.GetFillColor(), this.model.LineWidth, this.model.LineStyle, this.model.GetLineColor(), this.model.Height);
+				get
+				{
+					return this.graphic;
+				}
 			}
+
+			protected GraphicDefinitionBase Model
+			{
+				get
+				{
+					return this.model;
+				}
+			}
+
+			/// <summary>The drawing's points, moved by the display's offset.</summary>
+			protected List<Vector3> GetVertices()
+			{
+				return this.model.GetPoints().Select(point => point + this.Offset).ToList();
+			}
+
+			public abstract void UpdateGraphics(DisplayGroupKind reason, IModelScene scene, ChangeKind changeContext, Vector3 scale, IDisplayTransform transform, App.Facility.ObjectRunSpace runSpace, PlacementContext placement);
 
 			public void DestroyGraphics(IDisplayTransform transform)
 			{
@@ -386,6 +404,22 @@ namespace App.Drawing
 				{
 					return null;
 				}
+			}
+		}
+
+		/// <summary>
+		/// A display of the drawing as an outline graphic, given the points, the colours, line and
+		/// height on each update.
+		/// </summary>
+		protected abstract class GraphicDisplayInstanceBase : GraphicDisplayInstanceBase<ILineStyled>
+		{
+			protected GraphicDisplayInstanceBase(GraphicDefinitionBase model, IModelScene scene, ChangeKind changeContext, Vector3 offset) : base(model, scene, changeContext, offset)
+			{
+			}
+
+			public override void UpdateGraphics(DisplayGroupKind reason, IModelScene scene, ChangeKind changeContext, Vector3 scale, IDisplayTransform transform, App.Facility.ObjectRunSpace runSpace, PlacementContext placement)
+			{
+				this.Graphic.SetParameters(this.GetVertices(), this.Model.GetFillColor(), this.Model.LineWidth, this.Model.LineStyle, this.Model.GetLineColor(), this.Model.Height);
 			}
 		}
 	}
