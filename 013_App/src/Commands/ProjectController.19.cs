@@ -756,7 +756,7 @@ namespace Commands
                 int priority = r.Next(1, 20);
                 // The owner number picks the colour, so the array must hold at least 5 colours for
                 // the 5 owners.
-                ResourceUsageRecord m = new ResourceUsageRecord(resourceName, resourceName, string.Empty, ownerName, ownerName, priority, false, true, start, end, resouceColors[ownerNum - 1], resouceColors[ownerNum - 1], (string)null, (double)r.Next(0, 100) / 100.0, 0.0, 1.0);
+                ResourceUsageRecord m = new ResourceUsageRecord(resourceName, resourceName, string.Empty, ownerName, ownerName, priority, false, true, start, end, resouceColors[ownerNum - 1], resouceColors[ownerNum - 1], (string)null, (double)r.Next(0, 100) / 100.0, 0.0, 1.0, ActiveRun, (string)null, (string)null, (string)null, (string)null, false, null);
                 foreach (ResourceUsageLogExpression aAndRiObject in ActiveRun.aY().Ci())
                 {
                     m.Expressions.SetResult(aAndRiObject, aAndRiObject.CreateRandomValue());

@@ -651,7 +651,7 @@ namespace Commands
 							streamWriter.WriteLine(string.Format("Scenario{0}Replication{0}Object Type{0}Object Name{0}Data Source{0}Time Period{0}Category{0}Data Item{0}Statistic Type{0}Value", separatorChar));
 							StringBuilder stringBuilder = new StringBuilder();
 							state.eEg = new List<StatisticsReturnValue>();
-							experiment.A(new Action<StatisticsReturnValue>(state.A));
+							experiment.ExecuteOrDefer(new Action<StatisticsReturnValue>(state.A));
 							state.eEg.Sort();
 							foreach (StatisticsReturnValue statisticsReturnValue in state.eEg)
 							{
