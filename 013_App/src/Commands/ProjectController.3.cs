@@ -213,7 +213,7 @@ namespace Commands
             if (ob != null && host != null)
             {
                 var oc = new ExchangeRateBindingList(
-                     ob.GetSettings().J().CurrencyConversions.Conversions.Select<ICurrencyConversion, CurrencyExchangeRate>(DelegateCache.Instance.ToCurrencyExchangeRate), ob.GetSettings().J().CurrencyConversions as ProjectContext);
+                     ob.UnitConversions.CurrencyConversions.Conversions.Select<ICurrencyConversion, CurrencyExchangeRate>(DelegateCache.Instance.ToCurrencyExchangeRate), ob.UnitConversions.CurrencyConversions as ProjectContext);
                 // Changes are applied only when the dialog returns true; cancelling or closing
                 // leaves the conversions as they were.
                 if (host.PromptWithDataList(oc, LocalizedStrings.SetCurrencyExchangeRatesDialogTitle, LocalizedStrings.SetCurrencyExchangeRatesDialogHeading, true, false) == true)
@@ -221,7 +221,7 @@ namespace Commands
                     // Rows without currency info and rows for the base currency are dropped before
                     // saving, so blank grid rows and a self-conversion are never stored.
                     var od = oc.Select<CurrencyExchangeRate, ICurrencyConversion>(DelegateCache.Instance.FromCurrencyExchangeRate).Where(DelegateCache.Instance.HasCurrencyInfo).Where(DelegateCache.Instance.IsNotBaseCurrency).ToList();
-                    GetProjectContext().HUX.Execute(new ChangeConversionsCommand(ob, ob.GetSettings().J().CurrencyConversions as ProjectContext, od));
+                    GetProjectContext().HUX.Execute(new ChangeConversionsCommand(ob, ob.UnitConversions.CurrencyConversions as ProjectContext, od));
                 }
             }
         }
