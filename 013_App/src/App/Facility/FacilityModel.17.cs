@@ -363,12 +363,18 @@ namespace App.Facility
             return RunExportScripts(reason, exportedNames, dataFolder, scenarioName, null, null, null);
         }
 
+        /// <summary>ReportExportedTables under the caller's run context (the model's own one when null).</summary>
+        public string A(TableExportReason reason, string[] exportedNames, string dataFolder, ExportRunContext runContext)
+        {
+            return RunExportScripts(reason, exportedNames, dataFolder, null, null, null, null, runContext);
+        }
+
         /// <summary>
         /// Runs, in order, every export script set to run for the reason, each given the names of
         /// the data sources that exported cleanly. The errors of the scripts that fail are
         /// collected as "Name: error" lines; null when every script ran cleanly or none ran.
         /// </summary>
-        private string RunExportScripts(TableExportReason reason, string[] exportedNames, string dataFolder, string scenarioName, int? replication, Action<string> log, Dictionary<string, string> parameters)
+        private string RunExportScripts(TableExportReason reason, string[] exportedNames, string dataFolder, string scenarioName, int? replication, Action<string> log, Dictionary<string, string> parameters, ExportRunContext runContext = null)
         {
             string messages = null;
             List<ExportScript> scripts = new List<ExportScript>();
@@ -377,8 +383,9 @@ namespace App.Facility
                 if (script.IsExportTriggered(reason)) { scripts.Add(script); }
             }
             if (scripts.Count == 0) { return null; }
-            using (ExportRunContext context = new ExportRunContext(ExperimentRunner.RunMode.None, this))
+            using (ExportRunContext ownContext = runContext == null ? new ExportRunContext(ExperimentRunner.RunMode.None, this) : null)
             {
+                ExportRunContext context = runContext ?? ownContext;
                 foreach (ExportScript script in scripts)
                 {
                     string error = script.RunExport(context, parameters, dataFolder, exportedNames, scenarioName, replication);
