@@ -43,7 +43,7 @@ namespace App.Tables
                 }
                 else
                 {
-                    return (GetCurrentProperty().BW().dvn);
+                    return GetCurrentProperty().BW().dvn as global::PropertyGrid.IGridObject;
                 }
             }
             else return null;
