@@ -568,6 +568,13 @@ namespace App.Containers
         /// <summary>True while the traveler is turned around to go back the way it came.</summary>
         public bool By() => turnedAround;
 
+        /// <summary>
+        /// The traveler's network turnaround method, as the population of its kind read it from its
+        /// definition (the transfer onto a link and the link choice compare it, the deadlock warning
+        /// names it); its size under this name is ObjectRunSpace's, reached by a cast.
+        /// </summary>
+        new public Dorvetec.DorvetecEnums.NetworkTurnaroundMethod GetMinimumSize() => ((Agent2)this).GetHierarchicalDisplayName().GetTurnaroundMethod();
+
         /// <summary>Marks that the traveler may be transferred on (the flow leading to it is not blocked).</summary>
         public void SetReadyToTransfer(bool value)
         {
