@@ -939,7 +939,7 @@ namespace App.Expressions
                     }
                     return EvalCursor.FromSourceNode(reference.Definition());
                 }
-                if (stateVariable is ListStateVariable)
+                if (stateVariable is App.Properties.ResourceVariable)
                 {
                     return EvalCursor.Deferred;
                 }
