@@ -370,6 +370,9 @@ namespace App.Containers
         /// <summary>True from the start of unloading from a transporter until the traveler has left its ride station.</summary>
         public bool bC() => unloadingFromTransporter;
 
+        /// <summary>True while the rider is already unloading (bC), so a drop-off choice passes it over, as the drop-off step and the riders-to-drop-off count do.</summary>
+        public bool IsSkipped() => bC();
+
         public void J(bool value)
         {
             unloadingFromTransporter = value;
