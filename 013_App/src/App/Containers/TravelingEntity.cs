@@ -370,6 +370,9 @@ namespace App.Containers
         /// <summary>True from the start of unloading from a transporter until the traveler has left its ride station.</summary>
         public bool bC() => unloadingFromTransporter;
 
+        /// <summary>True while the rider is already unloading (bC), so a drop-off choice passes it over, as the drop-off step and the riders-to-drop-off count do.</summary>
+        public bool IsSkipped() => bC();
+
         public void J(bool value)
         {
             unloadingFromTransporter = value;
@@ -567,6 +570,13 @@ namespace App.Containers
 
         /// <summary>True while the traveler is turned around to go back the way it came.</summary>
         public bool By() => turnedAround;
+
+        /// <summary>
+        /// The traveler's network turnaround method, as the population of its kind read it from its
+        /// definition (the transfer onto a link and the link choice compare it, the deadlock warning
+        /// names it); its size under this name is ObjectRunSpace's, reached by a cast.
+        /// </summary>
+        new public Dorvetec.DorvetecEnums.NetworkTurnaroundMethod GetMinimumSize() => ((Agent2)this).GetHierarchicalDisplayName().GetTurnaroundMethod();
 
         /// <summary>Marks that the traveler may be transferred on (the flow leading to it is not blocked).</summary>
         public void SetReadyToTransfer(bool value)
