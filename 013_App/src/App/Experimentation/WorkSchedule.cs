@@ -54,6 +54,13 @@ namespace App.Experimentation
 		{
 		}
 
+		/// <summary>
+		/// For a schedule read from a table, which keeps its own name and model.
+		/// </summary>
+		protected WorkSchedule()
+		{
+		}
+
 		[System.Reflection.Obfuscation(Exclude = true)]
 		public string Name
 		{
