@@ -55,19 +55,19 @@ namespace App.Experimentation
             // from an earlier compile resolved. Null means success and a string is the error
             // shown.
             m_unitrate = null;
-            string unitRateName = EvaluateValueAsString(m_valueExpression);
-            if (isBlank(null))
+            string unitRateName = o(HXF);
+            if (n(null))
             {
                 return Prop().RequiredValue ? ResourceStrings.ValueRequired() : null;
             }
-            if (shouldBeSkipped<TableProperty>(unitRateName, PropertyFlags.SkippableValuesForUnitRates))
+            if (shouldBeSkipped<TableProperty>(unitRateName, PropertyFlags.fbF))
                 return null;
             // see if it matches one of the object's rate tables.
 
-            foreach (RateTable list in SequenceHelper.Enumerate((Collection<RateTable>)ObjProps.GetUnitRateTables()))
+            foreach (RateTable list in SequenceHelper.Enumerate((Collection<RateTable>)HXm.GetRateTables()))
             {
                 // Table names are evaluated as strings before comparing, and the first match wins.
-                if (NameComparer.AreEqual(EvaluateValueAsString(list.Name), unitRateName))
+                if (NameComparer.AreEqual(o(list.Name), unitRateName))
                 {
                     m_unitrate = list;
                     return null;
@@ -88,7 +88,7 @@ namespace App.Experimentation
         public RateTable GetUnitRateList(IRunSpaceContext context, ObjectRunSpace runSpace)
         {
             // Gives null when the evaluated value is not a RateTable.
-            return EvaluateInContext(context, runSpace) as RateTable;
+            return E(context, runSpace) as RateTable;
         }
 
         public RateTable GetRateTable(IRunSpaceContext context, ObjectRunSpace runSpace) => GetUnitRateList(context, runSpace);
