@@ -293,7 +293,7 @@ namespace Logs
             }
             public override string DisplayName
             {
-                // The column caption is CSV-escaped like the record text fields.
+                // The column caption is the descriptor's name split into words.
                 get { return CsvEscaping.A(Name); }
             }
         }

@@ -35,6 +35,9 @@ namespace App.ResourceLocations
 
         public static string SplitCamelCaseString(string value) => value.SplitCamelCase();
 
+        /// <summary>The name as words for display ("StartValue" gives "Start Value").</summary>
+        public static string A(string value) => SplitCamelCaseString(value);
+
         public static List<string> Wrap(string value, int maxLength) => value.WrapText(maxLength);
 
         /// <summary>The text without its whitespace; a name that this changes is one that has whitespace.</summary>
