@@ -18,7 +18,7 @@ namespace Displays
             this.decorator = decorator;
             // A 2000 m straight line along X, from -1000 to 1000, long enough to show repeat
             // parts.
-            this.line = this.AddChild<App.Tokens.Line2>(new App.Tokens.Line2(
+            this.line = this.AddObject<App.Tokens.Line2>(new App.Tokens.Line2(
             new List<Vector3>()
             {
                 new Vector3(-1000.0, 0.0, 0.0),

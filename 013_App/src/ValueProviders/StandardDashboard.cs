@@ -33,6 +33,11 @@ namespace ValueProviders
             modelEntity.AddStateChanged2(new System.EventHandler(this.Model_ModelStateChanged));
         }
 
+        /// <summary>
+        /// The run options of the model, which say which logs are kept.
+        /// </summary>
+        private ExportSettings d() => this.a().GetOptions();
+
         private void ListChangedHandler(object sender, ListChangedEventArgs e)
         {
             this.e();
