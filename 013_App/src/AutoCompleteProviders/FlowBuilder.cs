@@ -90,13 +90,13 @@ namespace AutoCompleteProviders
 		public global::Engine.IStepChain Step<T, V>() where T : App.Facility.DefinitionBase<V> where V : App.Facility.TypedStep<V>
 		{
 			// A null setup adds the step with its default settings.
-			this.AddBranch<T, V>(null);
+			this.AddStep<T, V>(null);
 			return this;
 		}
 
 		public global::Engine.IStepChain Step<T, V>(Action<T> setup) where T : App.Facility.DefinitionBase<V> where V : App.Facility.TypedStep<V>
 		{
-			this.AddBranch<T, V>(setup);
+			this.AddStep<T, V>(setup);
 			return this;
 		}
 

@@ -1474,7 +1474,7 @@ namespace Presentation
 
             foreach (ExperimentRunner run in runner?.Model?.Runs ?? new List<ExperimentRunner>())
             {
-                foreach (ProcessElement process in run.Facility.Processes)
+                foreach (ProcessElement process in run.Facility.Experiments2)
                 {
                     if (ReferenceEquals(process, this.Context.Container()))
                     {

@@ -31,7 +31,7 @@ namespace ValueProviders
 				// Report data is started only once responses exist; otherwise dataCollector stays
 				// null and Finish passes null to StopReportData. The statistics index falls back
 				// to 0 when there is no valid time step.
-				this.dataCollector = this.runSpace.GetRunSpaceContext().StartReportData(this.linkRunSpace, this.runSpace.GetValidTimeStep()?.GetStatisticsIndex() ?? 0, "Link Availability", link.HierarchicalName, link.GetHierarchicalDisplayName(), link.GetDisplayTitle());
+				this.dataCollector = this.runSpace.GetRunSpaceContext().StartReportData(this.linkRunSpace, this.runSpace.GetValidTimeStep()?.GetStatisticsIndex() ?? 0, "Link Availability", link.HierarchicalName, ((global::App.Elements.ElementRunSpace)link).GetHierarchicalDisplayName(), link.GetDisplayTitle());
 			}
 		}
 		public TokenRunSpace GetLink() { return runSpace; }

@@ -304,6 +304,8 @@ namespace App.Facility
             return AddProcess(name, scope, null, autoCreated);
         }
 
+        public ProcessElement A(string name, Dorvetec.DorvetecEnums.ElementScope scope, bool autoCreated) => AddProcess(name, scope, autoCreated);
+
         /// <summary>
         /// Copies a process by writing it to an XML fragment and reading that into the target, so
         /// the target receives its own copy rather than shared step objects.
