@@ -227,7 +227,7 @@ namespace AutoCompleteProviders
       return double.NaN;
     }
 
-    public string ExpressionMetadata => this.expression?.HSX;
+    public string ExpressionMetadata => this.expression?.StringValue;
 
     public void ReportError(
       string message,

@@ -398,7 +398,7 @@ internal class ExpressionBinding
             return ExpressionValue.AnyValue;
         }
         ExpressionValue result;
-        // Outside a run only the static value is available; port kind CZF prefers HSX, then the
+        // Outside a run only the static value is available; port kind CZF prefers the constant string, then the
         // text, then an empty string.
         if (context == null || runSpace == null)
         {
@@ -411,7 +411,7 @@ internal class ExpressionBinding
                     result = (ExpressionValue)this.GetCompiledExpression().StaticValue;
                     break;
                 case PortKind.Text:
-                    result = ((ExpressionValue)(this.GetCompiledExpression().HSX ?? this.GetExpressionText() ?? string.Empty));
+                    result = ((ExpressionValue)(this.GetCompiledExpression().StringValue ?? this.GetExpressionText() ?? string.Empty));
                     break;
             }
         }

@@ -169,7 +169,7 @@ namespace ValueProviders
 						table = evaluator;
 						// tableDefinition is read from the evaluator so that it always belongs to
 						// the table that was just bound.
-						tableDefinition = table.HSx;
+						tableDefinition = table.DisplayTable;
 						property = column;
 						return null;
 					}
@@ -189,7 +189,7 @@ namespace ValueProviders
 						if (stateListType.HasValue && ListTypeChecker.A(stateListType.GetValueOrDefault(), listType))
 						{
 							table = evaluator;
-							tableDefinition = table.HSx;
+							tableDefinition = table.DisplayTable;
 							state = stateColumn;
 							return null;
 						}

@@ -273,9 +273,9 @@ namespace App.Gauges
 				{
 					return compiledExpression.StaticValue.ToString();
 				}
-				if (compiledExpression.ConstantString != null)
+				if (compiledExpression.StringValue != null)
 				{
-					return compiledExpression.ConstantString;
+					return compiledExpression.StringValue;
 				}
 				return "0";
 			}
