@@ -17,6 +17,25 @@ namespace App.Collections
         }
 
         /// <summary>
+        /// How far training data generation has got, in percent: the samples the networks chosen for
+        /// generation hold over the samples they are to collect (0 when none is chosen).
+        /// </summary>
+        public static double GetPercent(ExperimentRunner run)
+        {
+            int collected = 0;
+            int wanted = 0;
+            foreach (FunctionBases.NeuralNetworkModel network in run.GetModel().GetNeuralNetworks())
+            {
+                if (network.Bf())
+                {
+                    collected += network.Bd();
+                    wanted += network.Bc();
+                }
+            }
+            return wanted > 0 ? 100.0 * collected / wanted : 0.0;
+        }
+
+        /// <summary>
         /// Runs the model fast in neural network training data mode, its progress shown through the run's
         /// progress ratio; the callback is invoked as the run hands back.
         /// </summary>
