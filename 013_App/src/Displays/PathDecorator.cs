@@ -1034,6 +1034,9 @@ namespace Displays
                 return m_Context;
             }
 
+            /// <summary>The graphics of the repeat part, as a symbol's graph is read.</summary>
+            public GraphicsContainer GetGraph() => GetContext();
+
             /// <summary>
             /// Any change to the contained objects makes the built formation stale. It is dropped
             /// and rebuilt on the next CreateFormation call.
