@@ -33,6 +33,9 @@ namespace App.Model
 
         public string ItemName() => Name;
 
+        /// <summary>Whether the property is shown among the given definitions (GetVisiblitySetting).</summary>
+        public bool IsVisibleIn(GalteZa.IPropertyDefinitions definitions) => GetVisiblitySetting(definitions as PropertyDefinitionSet);
+
         public string ItemTypeName() => GetGridObjectClassName();
 
         /// <summary>The property is found by its name and its description, as a state definition is.</summary>

@@ -212,7 +212,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			debugContext.traceMethod(debugContext, ExperimentPhase.Member0, msg);
 		}
 
-		entity.GetRunSpaceContext().LogObjectExit(entity);
+		((ElementRunSpace)entity).GetRunSpaceContext().LogObjectExit(entity);
 
 		entity.Bj();
 		entity.A(this.ParentObjectRunSpace2, EntityLocationType.Container, entity.Location, 0.0, 0.0);
@@ -234,7 +234,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			debugContext.traceMethod(debugContext, ExperimentPhase.Member0, msg);
 		}
 
-		entity.GetRunSpaceContext().LogObjectExit(entity);
+		((ElementRunSpace)entity).GetRunSpaceContext().LogObjectExit(entity);
 		//
 		// Let the old parent know that this entity is going away.
 		//
