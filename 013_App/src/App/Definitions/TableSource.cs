@@ -56,7 +56,7 @@ namespace App.Definitions
             {
 				// A root or missing run space gives the bare name. Otherwise it is prefixed, e.g.
 				// "Line1.Orders" for table "Orders" under run space "Line1".
-				return RunSpace == null || RunSpace.IsRoot()
+				return RunSpace == null || ((ElementRunSpace)RunSpace).IsRoot()
 					? BareName
 					: RunSpace.HierarchicalName + "." + BareName;
 			}
