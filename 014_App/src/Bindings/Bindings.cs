@@ -2,21 +2,21 @@ namespace Displays
 {
 
     /// <summary>
-    /// Every renderer derives from IAddInAccessor, so any renderer can be attached to an
+    /// Every renderer derives from IDrawingElement, so any renderer can be attached to an
     /// IObjectPlacement as a child.
     /// </summary>
-    public interface ILineRenderer : AddInRegistry.IAddInAccessor
+    internal interface ILineRenderer : App.ModelHelper.IDrawingElement
     {
         void DrawLine(double p0, double p1, uint p2, double p3, double p4, EvlaRex.LineStyle p5, uint p6, double p7, bool p8);
     }
 
-    public interface ITextRenderer : AddInRegistry.IAddInAccessor
+    internal interface ITextRenderer : App.ModelHelper.IDrawingElement
     {
         void SetText(string p0);
         System.Drawing.Rectangle GetTextBounds(Layout.IConstructionContext p0);
     }
 
-    public interface IColorRenderer : AddInRegistry.IAddInAccessor
+    internal interface IColorRenderer : App.ModelHelper.IDrawingElement
     {
         void SetColor(System.Drawing.Color p0);
     }
@@ -95,17 +95,17 @@ namespace Displays
         void SetData(App.ModelHelper.MaterialFraction[] p0, double p1);
     }
 
-    public interface IPolylineRenderer : AddInRegistry.IAddInAccessor
+    internal interface IPolylineRenderer : App.ModelHelper.IDrawingElement
     {
         void SetPoints(System.Collections.Generic.IList<AldaLix.Vector3> p0);
     }
 
-    public interface IPolylineStyleRenderer : AddInRegistry.IAddInAccessor
+    internal interface IPolylineStyleRenderer : App.ModelHelper.IDrawingElement
     {
         void DrawPolyline(System.Collections.Generic.IList<AldaLix.Vector3> p0, uint p1, double p2, EvlaRex.LineStyle p3, uint p4, double p5);
     }
 
-    public interface IImageRenderer : AddInRegistry.IAddInAccessor
+    internal interface IImageRenderer : App.ModelHelper.IDrawingElement
     {
         void SetImage(System.Drawing.Bitmap p0, string tooltip);
     }
@@ -113,10 +113,10 @@ namespace Displays
     /// <summary>
     /// The placement owns its attached children. Detach a child before giving it another parent.
     /// </summary>
-    public interface IObjectPlacement : AddInRegistry.IAddInAccessor
+    internal interface IObjectPlacement : App.ModelHelper.IDrawingElement
     {
-        void AttachChild(AddInRegistry.IAddInAccessor p0);
-        void DetachChild(AddInRegistry.IAddInAccessor p0);
+        void AttachChild(App.ModelHelper.IDrawingElement p0);
+        void DetachChild(App.ModelHelper.IDrawingElement p0);
         void SetOrientation(AldaLix.Quaternion p0);
         void SetLocation(AldaLix.Vector3 p0);
         void SetVisible(bool p0);
@@ -177,7 +177,7 @@ namespace Displays
         event global::System.Action<IDisplayClickable> Clicked;
     }
 
-    internal interface IAnimationStyleRenderer : AddInRegistry.IAddInAccessor
+    internal interface IAnimationStyleRenderer : App.ModelHelper.IDrawingElement
     {
         [System.Runtime.CompilerServices.SpecialName]
         Display.IDisplayContext GetPathStyle();

@@ -7,7 +7,7 @@ namespace Layout
     /// </summary>
     internal interface IAdditionalDisplayHost
     {
-        void DestroyAdditionalDisplays(AddInRegistry.IAddInAccessor p0);
+        void DestroyAdditionalDisplays(App.ModelHelper.IDrawingElement p0);
         void RestoreAdditionalDisplays();
     }
 
@@ -36,7 +36,7 @@ namespace Layout
     /// Raised when an object is placed. It carries the target list, the location, position and
     /// rotation, a point array, and the placement group that receives the result.
     /// </summary>
-    public delegate void ObjectPlacedHandler(Curves.ObservableList p0, ProcessSteps.BaVector p1, AldaLix.Vector3 p2, AldaLix.Quaternion p3, ProcessSteps.BaVector[] p4, Displays.IObjectPlacement group);
+    internal delegate void ObjectPlacedHandler(Curves.ObservableList p0, ProcessSteps.BaVector p1, AldaLix.Vector3 p2, AldaLix.Quaternion p3, ProcessSteps.BaVector[] p4, Displays.IObjectPlacement group);
 
     internal interface IAnimatable
     {
