@@ -27,6 +27,10 @@ namespace App.Bindings
 	{
 		Instance = 0,
 		Definition = 1,
+		// What a seize rule lookup reports after a seize (DependencyLookup.GetLookupResult): no
+		// restriction was cleared, or one was.
+		None = 2,
+		Both = 3,
 	}
 
 	internal struct RuleStats
