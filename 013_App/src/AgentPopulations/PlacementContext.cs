@@ -53,6 +53,8 @@ namespace AgentPopulations
             }
         }
 
+        public void Place(AgentModel.Agent2 agent, Engine.Location2 location, Vector3 offset, Quaternion orientation, Engine.Location2[] points, IDisplayTransform group) => RaiseUpdate(agent, location, offset, orientation, points, group);
+
         public bool IsActive(App.Drawing.aHH item)
         {
             return activeItems.Contains(item);

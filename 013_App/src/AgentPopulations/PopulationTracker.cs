@@ -55,8 +55,8 @@ namespace AgentPopulations
 			{
 				Track(item);
 			}
-			runSpace.AddSeizedHandler(OnChildAdded);
-			runSpace.AddInitializedHandler(OnChildRemoved);
+			runSpace.AddReferenceRegisteredHandler(OnChildAdded);
+			runSpace.AddReferenceUnregisteredHandler(OnChildRemoved);
 		}
 
 		private IEnumerable<Agent2> GetPopulationMembers()
@@ -254,8 +254,8 @@ namespace AgentPopulations
 			trackedAgents.Clear();
 			pendingAgents.Clear();
 			staticAgents.Clear();
-			runSpace.RemoveSeizedHandler(OnChildAdded);
-			runSpace.RemoveInitializedHandler(OnChildRemoved);
+			runSpace.RemoveReferenceRegisteredHandler(OnChildAdded);
+			runSpace.RemoveReferenceUnregisteredHandler(OnChildRemoved);
 		}
 	}
 }
