@@ -223,6 +223,11 @@ namespace AgentStatistics {
             return GetOwner();
         }
 
+        /// <summary>The agent the population belongs to (its static instance), as a member's population names its type.</summary>
+        public Agent2 GetDefault() {
+            return GetOwner();
+        }
+
         public Agent2 A(TokenRunSpace token, ObjectRunSpace location, Location2 position, RefSetCache cache, ObjectCreationReason reason) {
             return CreateRunSpace(token, location, position, cache, reason);
         }
