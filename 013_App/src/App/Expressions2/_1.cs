@@ -310,6 +310,11 @@ internal class LogExpressionResultStore<T, TCollection> where T: LogExpressionBa
     {
         results[logExpression] = logExpressionValue;
     }
+    public void SetValue(T logExpression, LogExpressionBase.IExpressionValue logExpressionValue) => SetResult(logExpression, logExpressionValue);
+    public bool TryGetValue(T logExpression, out LogExpressionBase.IExpressionValue logExpressionValue) => results.TryGetValue(logExpression, out logExpressionValue);
+    public void RemoveExpression(T logExpression) => Remove(logExpression);
+    public void Invalidate(T logExpression, String propertyName) => RemoveMatching(logExpression, propertyName);
+    public void PropertyChanged(T logExpression, String propertyName) => RemoveMatching(logExpression, propertyName);
     /// <summary>
     /// Layout: marker, entry count as Int16, then per expression its index, and either its data
     /// format byte with the value or 0xFF when it has no result.
