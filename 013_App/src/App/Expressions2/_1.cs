@@ -487,4 +487,7 @@ internal class LogExpressionContainer<T> where T: LogExpressionBase
         this.model.Update(FacilityModel.ChangeKind.glt);
         return Tuple.Create(undoState, parameter);
     }
+    internal void a(T logExpression, int index, Object undoState) => ProcessInsertion(logExpression, index, undoState);
+    internal Object B(T logExpression) => ProcessChange(logExpression);
+    internal void A(T logExpression, int index) => ProcessRemoval(logExpression, index);
 }
