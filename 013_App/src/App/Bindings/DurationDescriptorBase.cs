@@ -19,6 +19,8 @@ namespace App.Bindings {
     protected IUnitContext UnitContext => unitContext;
 
     protected IUnitContext Model => unitContext;
+
+    protected IUnitContext Context => unitContext;
     #endregion Construction
 
     protected override System.Attribute[] AttributeArray {

@@ -311,6 +311,7 @@ internal class LogExpressionResultStore<T, TCollection> where T: LogExpressionBa
         results[logExpression] = logExpressionValue;
     }
     public void SetValue(T logExpression, LogExpressionBase.IExpressionValue logExpressionValue) => SetResult(logExpression, logExpressionValue);
+    public void SetValue(T logExpression, Object logExpressionValue) => SetResultFromObject(logExpression, logExpressionValue);
     public bool TryGetValue(T logExpression, out LogExpressionBase.IExpressionValue logExpressionValue) => results.TryGetValue(logExpression, out logExpressionValue);
     public void RemoveExpression(T logExpression) => Remove(logExpression);
     public void Invalidate(T logExpression, String propertyName) => RemoveMatching(logExpression, propertyName);
