@@ -424,6 +424,8 @@ namespace App.Definitions
 
             public System.Type PropertyType => _propertyType;
 
+            public System.Type ValueType => PropertyType;
+
             public string ErrorText => null;
 
             public string[] DisplayedValuesNeeded()
@@ -570,10 +572,10 @@ namespace App.Definitions
                 }
             }
 
-            bool IFlagSource.Flag()
+            bool IFlagSource.Flag
             {
                 // Marks multi-line text properties.
-                return this.GetDefinition() is TextProperty{IsMultiLine: true};
+                get { return this.GetDefinition() is TextProperty{IsMultiLine: true}; }
             }
 
             public GridTextSet GetXmlAndTargetXsd()

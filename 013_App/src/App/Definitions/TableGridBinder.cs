@@ -591,11 +591,13 @@ namespace App.Definitions
                 return item.HasValidator();
             }
 
+            public System.Type ValueType => PropertyType;
+
             public System.Type PropertyType
             {
                 get
                 {
-                    return item.Htc;
+                    return item.ValueType;
                 }
             }
 

@@ -150,7 +150,7 @@ namespace App.Model
                     }
                     // A null common type means the objects disagree on the property type; such a
                     // property cannot be edited as one value.
-                    if (property != null && property.Htc == null)
+                    if (property != null && property.ValueType == null)
                     {
                         return IndexedItem.Missing;
                     }
@@ -264,10 +264,12 @@ namespace App.Model
                 }
                 return false; 
             }
+            public Type ValueType => PropertyType;
+
             public Type PropertyType
             {
                 get { return CommonValueFinder.GetCommonValue(properties, (IGridProperty property) => 
-                                    { return property.Htc; }); 
+                                    { return property.ValueType; }); 
                 } 
             }
             /// <summary>
