@@ -10,6 +10,8 @@ namespace App.Model
     /// </summary>
     internal class DestinationPropertyDefinitions : IFactoryProvider
     {
+        public List<FactoryEntry> Factories => HXV;
+
         public List<FactoryEntry> HXV
         {
             get
