@@ -202,7 +202,7 @@ namespace App.Expressions2
 				return PropertyNames.NothingName;
 			else if (this.Scope() == null)
 				return this.Name();
-			else if (this.Scope().IsRoot())
+			else if (((ElementRunSpace)this.Scope()).IsRoot())
 				return this.Name();
 			else if (this.ColumnInfo != null)
 				return this.Name(); // don't return the fully qualified name here: the name of a table column list is always defined in local scope

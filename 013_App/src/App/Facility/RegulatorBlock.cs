@@ -985,7 +985,7 @@ namespace App.Facility
             }
             DetachRequest(request);
             request.GetEntity().SetLocationState(EntityLocationTransitionState.None);
-            request.GetEntity().GetHierarchicalDisplayName().Destroy((ObjectRunSpace)request.GetEntity());
+            ((Agent2)request.GetEntity()).GetHierarchicalDisplayName().Destroy((Agent2)request.GetEntity(), null, true);
             pendingRequests.Remove(request);
             request.Recycle();
             if (wasActive)

@@ -71,7 +71,7 @@ namespace App.Model
        internal ResourceCapacityRecord(ObjectRunSpace resource, double scheduled, double allocated, double utilized, DateTime start, CapacityLogExpressionCollection expressions, ObjectRunSpace source, ResourceCapacityRecord parent, ConversionContext context)
        {
            this.resourceId = CsvEscaping.Escape(resource.HierarchicalName,context);
-           this.resourceName = CsvEscaping.Escape(resource.GetHierarchicalDisplayName(),context);
+           this.resourceName = CsvEscaping.Escape(((global::App.Elements.ElementRunSpace)resource).GetHierarchicalDisplayName(),context);
            this.capacityScheduled = scheduled;
            this.capacityAllocated = allocated;
            this.capacityUtilized = utilized;
