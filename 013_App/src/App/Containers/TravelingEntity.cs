@@ -120,6 +120,9 @@ namespace App.Containers
         /// <summary>The traveler's current network state, the last of the states an entity adds.</summary>
         new public global::App.Model.StateRunSpace ResetStateFlags() => StateRunSpaces[14];
 
+        /// <summary>The traveler's visit request queue (the VisitRequestQueue state), the third of the states an entity adds, under the name its visit requests read it by.</summary>
+        new public QueueState<global::App.Expressions2.IVisitRequest> IsRoot() => (QueueState<global::App.Expressions2.IVisitRequest>)StateRunSpaces[9];
+
         /// <summary>The traveler's batch members queue (the BatchQueue state), the fourth of the states an entity adds, holding the members batched to it.</summary>
         public QueueState<TravelingEntity> au() => (QueueState<TravelingEntity>)StateRunSpaces[10];
 
