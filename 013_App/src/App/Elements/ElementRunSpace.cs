@@ -256,7 +256,7 @@ namespace App.Elements
             {
                 return this.DisplayName;
             }
-            return this.ParentObjectRunSpace2.GetHierarchicalDisplayName() + "." + this.DisplayName;
+            return ((ElementRunSpace)this.ParentObjectRunSpace2).GetHierarchicalDisplayName() + "." + this.DisplayName;
         }
 
         [SpecialName]
