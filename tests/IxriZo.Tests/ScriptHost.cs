@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using DalroBex;
 using GalteZa;
 using GalteZa.Extensions;
@@ -17,13 +18,14 @@ namespace IxriZo.Tests;
 internal sealed class ScriptHost : IDisposable
 {
     /// <summary>
-    /// The Python shared library the host loads: Debian's libpython3.11, or the file that the
-    /// IXRIZO_PYTHON_LIB environment variable names.
+    /// The Python shared library the host loads: Debian's libpython3.11 in the machine's multiarch
+    /// folder (x86_64-linux-gnu or aarch64-linux-gnu), or the file that the IXRIZO_PYTHON_LIB
+    /// environment variable names.
     /// </summary>
     internal static string PythonLibrary =>
         Environment.GetEnvironmentVariable("IXRIZO_PYTHON_LIB") is { Length: > 0 } library
             ? library
-            : "/usr/lib/x86_64-linux-gnu/libpython3.11.so.1.0";
+            : $"/usr/lib/{(RuntimeInformation.OSArchitecture == Architecture.Arm64 ? "aarch64" : "x86_64")}-linux-gnu/libpython3.11.so.1.0";
 
     private readonly HostProcess _host;
     private readonly Listener _listener;
