@@ -14,6 +14,7 @@ using App.ListViews;
 using App.Properties;
 using App.ResourceLogs;
 using App.Tables;
+using App.Support2;
 using App.ViewStates;
 using Dorvetec.Subdermal;
 using GalteZa;
@@ -558,9 +559,9 @@ namespace Commands
             var group = command.GetCurrentValue().ToString();
             ResourceUsageLogExpression prop = null;
             
-            // Choosing the ResourceTextF entry leaves prop null, which clears the definition. A
+            // Choosing the none entry leaves prop null, which clears the definition. A
             // name that matches no expression also leaves prop null and clears it the same way.
-            if (group != null && group != ResourceTextF)
+            if (group != null && group != LocalizedStrings.GenericNoneSelectedPhrase())
                 prop = run
                     .GetFacility()
                     .GetResourceUsageLogExpressions()
@@ -579,7 +580,7 @@ namespace Commands
             }
             else
             {
-                command.SetCurrentValue(ResourceTextF);
+                command.SetCurrentValue(LocalizedStrings.GenericNoneSelectedPhrase());
             }
             command.SetAvailable(GetEngine().IsGanttEditingAllowed());
         }
@@ -592,7 +593,7 @@ namespace Commands
             if(run!=null){
                 var rowName=command.GetCurrentValue().ToString();
                 ResourceUsageLogExpression prop=null;
-                if(rowName!=null&&rowName!=ResourceTextF)
+                if(rowName!=null&&rowName!=LocalizedStrings.GenericNoneSelectedPhrase())
                 {
                     prop=run.GetFacility().GetResourceUsageLogExpressions().FirstOrDefault<ResourceUsageLogExpression>(t => rowName.Equals(t.GetName()));
                 }
@@ -603,7 +604,7 @@ namespace Commands
         }
         private void ReadResourceRowName(CommandItem command, string propertyName) {
             var rowName=this.GetCurrentRun()?.GetFacility().FindObject(propertyName);
-            command.SetCurrentValue(rowName?.GetName()??ResourceTextF);
+            command.SetCurrentValue(rowName?.GetName()??LocalizedStrings.GenericNoneSelectedPhrase());
             command.SetAvailable(this.GetEngine().IsGanttEditingAllowed());
         }
         private void ApplyOwnerResourceRowExpression(CommandItem command)
@@ -629,11 +630,11 @@ namespace Commands
                         names.Add(expression.GetName());
                 }
             }
-            // The names are sorted before the ResourceTextF entry is inserted, so that entry
+            // The names are sorted before the none entry is inserted, so that entry
             // always stays first no matter how it would sort. For example, "Cost" and "Alpha"
-            // become ResourceTextF, "Alpha", "Cost".
+            // become the none entry, "Alpha", "Cost".
             names.Sort();
-            names.Insert(0, ResourceTextF);
+            names.Insert(0, LocalizedStrings.GenericNoneSelectedPhrase());
             return names;
         }
         /// <summary>
@@ -645,7 +646,7 @@ namespace Commands
             if(run!=null){
                 var rowName=command.GetCurrentValue().ToString();
                 TaskLogExpression prop=null;
-                if(rowName!=null&&rowName!=ResourceTextF)
+                if(rowName!=null&&rowName!=LocalizedStrings.GenericNoneSelectedPhrase())
                 {
                     prop=run.GetFacility().GetExperimentsStore().FirstOrDefault<TaskLogExpression>(t => rowName.Equals(t.GetName()));
                 }
@@ -654,7 +655,7 @@ namespace Commands
         }
         private void ReadTaskRowName(CommandItem command, string propertyName) {
             var rowName=this.GetCurrentRun()?.GetFacility().FindElement(propertyName);
-            command.SetCurrentValue(rowName?.GetName()??ResourceTextF);
+            command.SetCurrentValue(rowName?.GetName()??LocalizedStrings.GenericNoneSelectedPhrase());
             command.SetAvailable(this.GetEngine().IsGanttEditingAllowed());
         }
         private object BuildTaskExpressionNames(CommandItem command)
@@ -672,10 +673,10 @@ namespace Commands
                     }
                 }
             }
-            // Sorting before the insert keeps the ResourceTextF entry first, as in
+            // Sorting before the insert keeps the none entry first, as in
             // BuildResourceExpressionNames.
             names.Sort();
-            names.Insert(0, ResourceTextF);
+            names.Insert(0, LocalizedStrings.GenericNoneSelectedPhrase());
             return names;
         }
         private void ApplyOwnerTaskRowExpression(CommandItem command)

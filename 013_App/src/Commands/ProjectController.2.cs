@@ -665,6 +665,11 @@ namespace Commands
             return false;
         }
 
+        // The support address the other support e-mails use, and the subject of an exception
+        // report (its argument is the report's timestamp).
+        private const string ExceptionReportAddress = "support@vendor.example";
+        private const string ExceptionReportTitleFormat = "Dorvetec Exception Report: {0}";
+
         /// <summary>
         /// Logs and reports an exception.
         /// </summary>

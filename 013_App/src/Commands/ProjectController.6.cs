@@ -505,17 +505,17 @@ namespace Commands
                 string category = selection.SelectedCategory;
                 if (category != null)
                 {
-                    // An empty category is shown as EmptyChoiceText so the caption never holds an
-                    // empty name. A null category falls through and is shown as NullChoiceText.
+                    // An empty category is shown as the unassigned text so the caption never holds an
+                    // empty name. A null category falls through and is shown as the show-all text.
                     if (category.Length > 0)
                         command.SetCurrentValue(category);
                     else
-                        command.SetCurrentValue(EmptyChoiceText);
+                        command.SetCurrentValue(LocalizedStrings.SelectTableCategoryShowUnassigned);
                     command.SetCaption(string.Format(LocalizedStrings.SelectedTableCategoryCaption, command.GetCurrentValue()));
                     return;
                 }
             }
-            command.SetCurrentValue(NullChoiceText);
+            command.SetCurrentValue(LocalizedStrings.SelectTableCategoryShowAll);
             command.SetCaption(string.Format(LocalizedStrings.SelectedTableCategoryCaption, command.GetCurrentValue()));
         }
         void SetNoteText(CommandItem command)
@@ -524,12 +524,12 @@ namespace Commands
             if (!ActiveSelectionView.HasCategories()) return;
             var value = command.GetCurrentValue() as string;
             if (value == null) return;
-            // The two display sentinels are mapped back to real values: NullChoiceText becomes
-            // null and EmptyChoiceText becomes the empty string. Any other text is used as the
+            // The two display sentinels are mapped back to real values: the show-all text becomes
+            // null and the unassigned text becomes the empty string. Any other text is used as the
             // category name as it stands.
-            if (value == NullChoiceText)
+            if (value == LocalizedStrings.SelectTableCategoryShowAll)
                 value = null;
-            else if (value == EmptyChoiceText)
+            else if (value == LocalizedStrings.SelectTableCategoryShowUnassigned)
                 value = string.Empty;
             ActiveSelectionView.SelectedCategory = value;
         }
@@ -538,14 +538,14 @@ namespace Commands
             if (ActiveSelectionView == null) return null;
             string selected = ActiveSelectionView.SelectedCategory;
             // The null choice is always listed first and is checked when no category is selected.
-            var items = new List<IMenuItem> { CreateTableCategoryItem(NullChoiceText, selected == null) };
+            var items = new List<IMenuItem> { CreateTableCategoryItem(LocalizedStrings.SelectTableCategoryShowAll, selected == null) };
             // The empty string sorts before every non-empty string, so after ordering, an empty
-            // category can only sit at index 0. It is moved to its own EmptyChoiceText entry so it
+            // category can only sit at index 0. It is moved to its own unassigned entry so it
             // does not appear twice.
             List<string> categories = ActiveSelectionView.GetCategories().OrderBy(category => category).ToList();
             if (categories.Count > 0 && categories[0] == string.Empty)
             {
-                items.Add(CreateTableCategoryItem(EmptyChoiceText, selected == string.Empty));
+                items.Add(CreateTableCategoryItem(LocalizedStrings.SelectTableCategoryShowUnassigned, selected == string.Empty));
                 categories.RemoveAt(0);
             }
             foreach (string category in categories)
@@ -553,6 +553,10 @@ namespace Commands
                 items.Add(CreateTableCategoryItem(category, category == selected));
             }
             return items;
+        }
+        static IMenuItem CreateTableCategoryItem(string category, bool isChecked)
+        {
+            return new CommandMenuItem(category, Dorvetec.Subdermal.DorvetecCommand.SelectThisTableCategory, category, isChecked);
         }
         void SetNoteValue(CommandItem command)
         {

@@ -155,10 +155,10 @@ namespace Commands {
                 if(this.GetEngine().K()) {
                     // license can expire while running, so set the priority here before we do comparison
                     if(DateTime.Now > expiration) {
-                        this.searchText = string.Format(InfoText, expiration.ToShortDateString());
+                        this.searchText = string.Format(LocalizedStrings.LicensingLicenseExpiredMessage(), expiration.ToShortDateString());
                     }
                     else {
-                        this.searchText = string.Format(ErrorMessageText);
+                        this.searchText = string.Format(LocalizedStrings.LicensingLicenseNotStartedMessage());
                     }
                     this.displayDefaults = NotificationKind.Option4;
                 }
@@ -175,10 +175,10 @@ namespace Commands {
                             // example, 1.87 is truncated to 1.8, not rounded up to 1.9.
                             double hours = this.ExactDaysUntil(expiration);
                             hours = Math.Truncate(hours * 10) / 10;
-                            this.searchText = string.Format(LabelText, expiration.ToShortDateString(), hours);
+                            this.searchText = string.Format(LocalizedStrings.LicensingRoamEndingMessage(), expiration.ToShortDateString(), hours);
                         }
                         else {
-                            this.searchText = string.Format(WarningText, expiration.ToShortDateString(), days);
+                            this.searchText = string.Format(LocalizedStrings.LicensingLicenseExpiringMessage(), expiration.ToShortDateString(), days);
                         }
                         // Only set warning priority if not roaming license.
                         if(!isRoamedLicense) {
@@ -206,7 +206,7 @@ namespace Commands {
                 }
                 // If license is expired due to maintenance expiration, message is different
                 if(DateTime.Now > expiration) {
-                    this.searchText = string.Format(TitleText, expiration.ToShortDateString());
+                    this.searchText = string.Format(LocalizedStrings.LicensingMaintenanceExpiredMessage(), expiration.ToShortDateString());
                     this.displayDefaults = NotificationKind.Option4;
                     return;
                 }
@@ -214,7 +214,7 @@ namespace Commands {
                 int iDaysMaintenance = this.DaysUntil(expiration);
                 // Show if less than 2 months otherwise ignore
                 if(iDaysMaintenance <= 60) {
-                    this.searchText = string.Format(HelpText, expiration.ToShortDateString(), iDaysMaintenance);
+                    this.searchText = string.Format(LocalizedStrings.LicensingMaintenanceExpiringMessage(), expiration.ToShortDateString(), iDaysMaintenance);
                     if(iDaysMaintenance <= 30) {
                         this.displayDefaults = NotificationKind.Option3;
                     }

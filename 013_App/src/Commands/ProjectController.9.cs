@@ -177,11 +177,11 @@ namespace Commands
             string name = this.GetSelectionName();
             if (name != null)
             {
-                commandEventArgs.SetCurrentValue(string.Format(ResourceTextB, name));
+                commandEventArgs.SetCurrentValue(string.Format(LocalizedStrings.NavigationTitleWithProjectItem(), name));
             }
             else
             {
-                commandEventArgs.SetCurrentValue(ResourceTextA);
+                commandEventArgs.SetCurrentValue(LocalizedStrings.NavigationTitle());
             }
         }
 
@@ -190,7 +190,7 @@ namespace Commands
         {
             if (this.GetSelectionName() == null)
             {
-                commandEventArgs.SetCurrentValue(ResourceTextC);
+                commandEventArgs.SetCurrentValue(LocalizedStrings.BrowseTitle());
             }
             else
             {
@@ -198,11 +198,11 @@ namespace Commands
                 // otherwise only the context name is shown.
                 if (this.bG() == null)
                 {
-                    commandEventArgs.SetCurrentValue(string.Format(ResourceTextD, this.GetSelectionName()));
+                    commandEventArgs.SetCurrentValue(string.Format(LocalizedStrings.BrowseTitleWithProjectItem(), this.GetSelectionName()));
                 }
                 else
                 {
-                    commandEventArgs.SetCurrentValue(string.Format(ResourceTextE, this.GetSelectionName(), this.bG().GetGridObjectInstanceName()));
+                    commandEventArgs.SetCurrentValue(string.Format(LocalizedStrings.BrowseTitleWithProjectItemAndSelectedObject(), this.GetSelectionName(), this.bG().GetGridObjectInstanceName()));
                 }
             }
         }
