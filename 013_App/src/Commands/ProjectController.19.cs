@@ -880,58 +880,58 @@ namespace Commands
         ActiveEditor().TokenStates.CreateTokenState(cnS);
     }
 
-    private void AddDefaultElement(CommandItem oa)
+    private void AddTokenDiscreteState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBM());
+        this.ExecuteEditCommand((IDataItemFactory)new DiscreteStateFactory());
     }
 
-    private void AddStandardNode(CommandItem oa)
+    private void AddTokenIntegerState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBm());
+        this.ExecuteEditCommand((IDataItemFactory)new IntegerStateFactory());
     }
 
-    private void AddConnector(CommandItem oa)
+    private void AddTokenBooleanState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBN());
+        this.ExecuteEditCommand((IDataItemFactory)new BooleanStateFactory());
     }
 
-    private void AddBoundary(CommandItem oa)
+    private void AddTokenDateTimeState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBn());
+        this.ExecuteEditCommand((IDataItemFactory)new DateTimeStateFactory());
     }
 
-    private void AddTimer(CommandItem oa)
+    private void AddTokenLevelState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBp());
+        this.ExecuteEditCommand((IDataItemFactory)new LevelStateFactory());
     }
 
-    private void AddQueue(CommandItem oa)
+    private void AddTokenMovementState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBQ());
+        this.ExecuteEditCommand((IDataItemFactory)new LevelWithAccelerationStateFactory());
     }
 
-    private void AddLink(CommandItem oa)
+    private void AddTokenStringState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBR());
+        this.ExecuteEditCommand((IDataItemFactory)new StringStateFactory());
     }
 
-    private void AddGateway(CommandItem oa)
+    private void AddTokenListReferenceState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBr());
+        this.ExecuteEditCommand((IDataItemFactory)new ListReferenceStateFactory());
     }
 
-    private void AddSource(CommandItem oa)
+    private void AddTokenStockReservationReferenceState(CommandItem oa)
     {
-        this.ExecuteEditCommand((IDataItemFactory)new aBT());
+        this.ExecuteEditCommand((IDataItemFactory)new StockReservationReferenceStateFactory());
     }
 
-    private void AddSelectedAnchor(CommandItem oa)
+    private void AddTokenStockQuantReferenceState(CommandItem oa)
     {
         // ActiveRun may be null, in which case the request gets a null model.
         this.ExecuteEditCommand((IDataItemFactory)new ObjectCreationRequest(StockQuantDefinition.Resolve(this.GetServices()), this.ActiveRun?.aY()));
     }
 
-    private void AddTypedItem(CommandItem oa)
+    private void AddTokenReferenceState(CommandItem oa)
     {
         this.ExecuteEditCommand((IDataItemFactory)new ObjectCreationRequest(oa.GetCurrentValue() as ElementDefinitionBase, this.ActiveRun?.aY()));
     }
