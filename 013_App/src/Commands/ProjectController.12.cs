@@ -992,6 +992,30 @@ namespace Commands
 		}
 
 		/// <summary>
+		/// Makes the run active and shows the element: a process, element or state in the view
+		/// that holds it, any other grid object in the property grid at the named property. False
+		/// when the run is not one of the project's or nothing can show the element.
+		/// </summary>
+		public bool ActivateViewElement(ExperimentRunner run, object element, string propertyName)
+		{
+			if (run == null || !this.TryActivateRunFor(run.GetFacilityModel()))
+			{
+				return false;
+			}
+			if (element is ProcessElement || element is Element || element is StateVariable2)
+			{
+				this.ShowObject(element);
+				return true;
+			}
+			if (element is IGridObject gridObject)
+			{
+				this.SetCurrentObject(gridObject, null, propertyName);
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// Switches to the view that matches the item type and selects the item there. Items of any
 		/// other type are ignored.
 		/// </summary>
