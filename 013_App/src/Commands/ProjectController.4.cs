@@ -1320,6 +1320,36 @@ namespace Commands
 			}
 		}
 
+		/// <summary>
+		/// Lists the public named views of the model's other view holders as commands (GetViewCommands);
+		/// a name that stands more than once in the model is shown with its origin.
+		/// </summary>
+		private sealed class lhs
+		{
+			public NamedViewsHolder eEh;
+			public DorvetecCommand eEJ;
+			public List<IMenuItem> eEI;
+			public Dictionary<string, int> eEi;
+
+			internal void A(NamedViewsHolder holder)
+			{
+				IList<NamedView> views = holder.GetNamedViews();
+				if (holder == eEh || views == null)
+				{
+					return;
+				}
+				foreach (NamedView view in views)
+				{
+					if (view.Public)
+					{
+						int count;
+						eEi.TryGetValue(view.Name, out count);
+						eEI.Add(new CommandMenuItem(view.GetDisplayName(count > 1), eEJ, view));
+					}
+				}
+			}
+		}
+
 		/// <summary>Counts the named views of a model by name (CountViewNamesByModel).</summary>
 		private sealed class lhr
 		{
