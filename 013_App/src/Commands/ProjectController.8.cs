@@ -6,6 +6,7 @@ namespace Commands {
     using System.Diagnostics;
     using System.IO;
     using System.Text;
+    using Humanizer;
     using Dorvetec.Engine.Libraries;
     using Dorvetec.DorvetecEnums;
     using Dorvetec.Subdermal;
@@ -581,7 +582,7 @@ namespace Commands {
         private string MemoryUsageText() {
             // Every second update allocated memory
             if(DateTime.Now - this.lastActivity > TimeSpan.FromSeconds(1)) {
-                this.gcStatusText = $"GC: {Ty.A(GC.GetTotalMemory(false))}, Process: {Ty.A(Process.GetCurrentProcess().PrivateMemorySize64)}";
+                this.gcStatusText = $"GC: {GC.GetTotalMemory(false).Bytes().Humanize()}, Process: {Process.GetCurrentProcess().PrivateMemorySize64.Bytes().Humanize()}";
                 // The timestamp is updated only when the text is refreshed, so the one-second
                 // interval is measured from the last refresh.
                 this.lastActivity = DateTime.Now;
