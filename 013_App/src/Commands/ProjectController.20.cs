@@ -1619,5 +1619,56 @@ namespace Commands
             }
         }
 
+        /// <summary>
+        /// Reads whether each selected object is in the watch list (ReadWatchState): a placed
+        /// object by its element, a running agent by itself. Any other selected object makes the
+        /// selection one that cannot be watched.
+        /// </summary>
+        private sealed class FlagCollector
+        {
+            public ProjectController Owner;
+            public List<bool> Results;
+            public bool Valid;
+
+            internal void CollectFlags(IPositionedObject item)
+            {
+                ChartSettings settings = item as ChartSettings;
+                RunSpaceTarget target = item as RunSpaceTarget;
+                if (settings != null && settings.GetElement() != null)
+                {
+                    Results.Add(Owner.GetViewSettings.ContainsElement(settings.GetElement()));
+                }
+                else if (target != null && target.GetRunSpace() is Agent2)
+                {
+                    Results.Add(Owner.GetViewSettings.ContainsConnector((Agent2)target.GetRunSpace()));
+                }
+                else
+                {
+                    Valid = false;
+                }
+            }
+        }
+
+        /// <summary>Adds each selected object to the watch list, or takes it out (ApplyWatchState).</summary>
+        private sealed class FlagApplier
+        {
+            public ProjectController Owner;
+            public bool Flag;
+
+            internal void ApplyFlag(IPositionedObject item)
+            {
+                ChartSettings settings = item as ChartSettings;
+                RunSpaceTarget target = item as RunSpaceTarget;
+                if (settings != null && settings.GetElement() != null)
+                {
+                    Owner.GetViewSettings.SetElement(settings.GetElement(), Flag);
+                }
+                else if (target != null && target.GetRunSpace() is Agent2)
+                {
+                    Owner.GetViewSettings.SetConnector((Agent2)target.GetRunSpace(), Flag);
+                }
+            }
+        }
+
     }
 }

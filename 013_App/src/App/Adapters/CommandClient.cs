@@ -60,7 +60,7 @@ namespace App.Adapters
 				// stream; the returned value is later reported as the limit on a 413.
 				var statusCode = await Querying.ArchiveHelpers.WriteObjectWithStreamsAsync(command,
 						p => formData.Add(new StringContent(p.Value, Encoding.UTF8, p.MediaType), p.Key),
-						r => formData.Add(new StreamContent(r.Value), r.Name, r.Name),
+						r => formData.Add(new StreamContent(r.Stream), r.Name, r.Name),
 						Options?.FileHandler, Options?.Strict);
 
 				var requestMessage = new HttpRequestMessage(HttpMethod.Post, _uri) { Content = formData };
