@@ -1434,5 +1434,128 @@ namespace Commands
             // Uses the same count test as the first dialog.
             context.SetEnabled(ActiveRun?.aY()?.cC().Count > 0);
         }
+
+        /// <summary>
+        /// Adds each selected link to the network chosen in the menu (AddNetworkMenuItems); links
+        /// already in it are left out.
+        /// </summary>
+        private sealed class ItemCollector
+        {
+            public CommandItem Context;
+            public List<IUndoableAction> Items;
+
+            internal void AddItem(IPositionedObject item)
+            {
+                NetworkElementInstance network = Context.GetCurrentValue() as NetworkElementInstance;
+                IPathSegment segment = item as IPathSegment;
+                if (network != null && segment != null && !network.ContainsLink(segment.GetLink()))
+                {
+                    Items.Add(new App.Edits.RelationCommand(network, segment.GetLink()));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds each selected link to the network just created for them (PromptAndCreateNetwork).
+        /// </summary>
+        private sealed class ConditionalItemCollector
+        {
+            public ProjectController Owner;
+            public NetworkElementInstance Parent;
+            public List<IUndoableAction> Items;
+
+            internal void AddItem(IPositionedObject item)
+            {
+                IPathSegment segment = item as IPathSegment;
+                if (segment != null && !Parent.ContainsLink(segment.GetLink()))
+                {
+                    Items.Add(new App.Edits.RelationCommand(Parent, segment.GetLink()));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lists the facility's networks that a selected link is not in yet, each once, as the
+        /// add-link-to-network menu (BuildQuickAddNetworkItems).
+        /// </summary>
+        private sealed class LinkCandidateCollector
+        {
+            public ProjectController Owner;
+            public List<IMenuItem> Commands;
+            public List<NetworkElementInstance> Candidates;
+
+            internal void CollectCandidates(IPositionedObject item)
+            {
+                IPathSegment segment = item as IPathSegment;
+                if (segment == null)
+                {
+                    return;
+                }
+                foreach (App.Elements.Element element in Owner.ActiveRun.GetFacilityModel().Elements3)
+                {
+                    NetworkElementInstance network = element as NetworkElementInstance;
+                    if (network != null && !network.IsLinksReference() && !network.ContainsLink(segment.GetLink()) && !Candidates.Contains(network))
+                    {
+                        Candidates.Add(network);
+                    }
+                }
+            }
+
+            internal void AddLinkCommand(NetworkElementInstance network)
+            {
+                Commands.Add(new CommandMenuItem(network.InstanceName, DorvetecCommand.AddLinkToNetwork, network));
+            }
+        }
+
+        /// <summary>
+        /// Takes each selected link out of the network chosen in the menu (AddNetworkCommandItems);
+        /// links not in it are left out.
+        /// </summary>
+        private sealed class LinkItemCollector
+        {
+            public CommandItem Context;
+            public List<IUndoableAction> Items;
+
+            internal void AddItem(IPositionedObject item)
+            {
+                NetworkElementInstance network = Context.GetCurrentValue() as NetworkElementInstance;
+                IPathSegment segment = item as IPathSegment;
+                if (network != null && segment != null && network.ContainsLink(segment.GetLink()))
+                {
+                    Items.Add(new App.EditHelpers.ConnectItemCommand(network, segment.GetLink()));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lists the networks a selected link is in, each once, as the remove-link-from-network
+        /// menu (BuildNetworkListItems).
+        /// </summary>
+        private sealed class RemovableLinkCollector
+        {
+            public List<IMenuItem> Commands;
+            public List<NetworkElementInstance> Links;
+
+            internal void CollectLinks(IPositionedObject item)
+            {
+                IPathSegment segment = item as IPathSegment;
+                if (segment == null)
+                {
+                    return;
+                }
+                foreach (NetworkElementInstance network in segment.GetLink().LinkedElementsWithRunSpace(false))
+                {
+                    if (!network.IsLinksReference() && !Links.Contains(network))
+                    {
+                        Links.Add(network);
+                    }
+                }
+            }
+
+            internal void AddRemoveCommand(NetworkElementInstance network)
+            {
+                Commands.Add(new CommandMenuItem(network.InstanceName, DorvetecCommand.RemoveLinkFromNetwork, network));
+            }
+        }
     }
 }

@@ -1162,5 +1162,16 @@ namespace Commands
 			}
 		}
 
+		/// <summary>The tables the selection view's context owns (UpdateHasBoundTablesState).</summary>
+		private sealed class OwnedSelectionFilter
+		{
+			public TableSelectionControllerBase SelectionContext;
+
+			internal bool Matches(Table2 table)
+			{
+				return table.IsOwnedBy(SelectionContext.SelectionContext);
+			}
+		}
+
 	}
 }
