@@ -1399,5 +1399,122 @@ namespace App.Facility
                 model.GetEvents().b(eventDefinition);
             }
         }
-    }
+    
+        /// <summary>
+        /// Reads the model from its definition element (the "&lt;Class&gt;Definition" element
+        /// ReadDefinition is on): the header attributes first, then each child element in turn
+        /// through the header reader, which hands the model's own sections to ReadContent.
+        /// </summary>
+        public void ReadFromXml(XmlReader reader, LoadContext context, ReadContext readContext)
+        {
+            ModelHeaderReader header = new ModelHeaderReader();
+            header.Model = this;
+            header.Context = context;
+            header.Reader = readContext;
+            XmlHelper.A(reader, reader.Name, new XmlHelper.ElementReadAction(header.ReadHeaderAttributes), new XmlHelper.ElementHandler(header.ReadHeaderElement));
+        }
+
+        /// <summary>
+        /// Reads the protected content element: each FileRef in it names a stored, encrypted
+        /// fragment whose elements go to ReadContent. False when the reader is on another element.
+        /// </summary>
+        internal bool ReadProtectedContent(XmlReader reader, LoadContext context, ReadContext readContext)
+        {
+            FragmentFileReader fragments = new FragmentFileReader();
+            fragments.Reader = reader;
+            fragments.Context = context;
+            fragments.Model = this;
+            return XmlHelper.A(reader, "ProtectedContent", (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(fragments.ReadFragmentMatch));
+        }
+
+        /// <summary>
+        /// Protected fragments are not decoded by this program: no key is held for them, so the
+        /// transform is refused and the fragment is not read.
+        /// </summary>
+        internal System.Security.Cryptography.ICryptoTransform CreateDecryptorFor(System.Security.Cryptography.SymmetricAlgorithm algorithm)
+        {
+            throw new System.Security.Cryptography.CryptographicException("Protected model content cannot be read.");
+        }
+
+        /// <summary>
+        /// Reads one of the model's content elements, as the items' own writers save them; true
+        /// when the element was one of them. The order of the tests decides who takes an element
+        /// two readers could both take.
+        /// </summary>
+        internal bool ReadContent(XmlReader reader, LoadContext context)
+        {
+            ModelXmlReader content = new ModelXmlReader();
+            content.Reader = reader;
+            content.Model = this;
+            content.Context = context;
+            if (XmlHelper.A(reader, "Protection", new XmlHelper.ElementReadAction(content.ReadChallenge), new XmlHelper.ElementHandler(content.ReadContentText))) { return true; }
+            if (XmlHelper.A(reader, "Image", (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadImageSection))) { return true; }
+            if (XmlHelper.A(reader, "ExpressionParsing", new XmlHelper.ElementReadAction(content.ReadParseFlags), (XmlHelper.ElementHandler)null)) { return true; }
+            if (XmlHelper.A(reader, ChangeDescriptions, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadLocationSection))) { return true; }
+            if (XmlHelper.A(reader, ChangeStringReplacements, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadFileSection))) { return true; }
+            if (XmlHelper.A(reader, UsedObjects, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadFlaggedSection))) { return true; }
+            if (GetStates().ReadXml(reader, context)) { return true; }
+            if (XmlHelper.A(reader, "Events", (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(child => EventDefinition.ReadEventDefinition(child, context, this) != null))) { return true; }
+            if (XmlHelper.A(reader, ElementsName, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementStarter(content.BeginDbScope), new XmlHelper.ElementHandler(content.ReadAssociatedObject))) { return true; }
+            if (XmlHelper.A(reader, Processes, new XmlHelper.ElementReadAction(content.ReadProcessOrder), new XmlHelper.ElementHandler(content.ReadFileOrObject)))
+            {
+                ApplyProcessOrder(content.Text);
+                return true;
+            }
+            if (XmlHelper.A(reader, Objects, (XmlHelper.ElementReadAction)null, (XmlHelper.ElementStarter)null, new XmlHelper.ElementHandler(content.ReadPropertySection), new XmlHelper.ElementEnder(content.ValidateObjects))) { return true; }
+            if (XmlHelper.A(reader, External, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadItemSections))) { return true; }
+            if (XmlHelper.A(reader, TableStatesDbStore, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadDbStoreSection))) { return true; }
+            if (GetTables().ReadXml(reader, context)) { return true; }
+            if (GetChangeoverMatrices().ReadXml(reader, context)) { return true; }
+            if (GetUserFunctionTables().ReadXml(reader, context)) { return true; }
+            if (GetInputParameters().ReadXml(reader, context)) { return true; }
+            if (GetImportDataConnectors().ReadXml(reader, context)) { return true; }
+            if (GetGridExporters().ReadExporters(reader, context)) { return true; }
+            if (GetFileConnections().ReadXml(reader, context)) { return true; }
+            if (ShapeCache.LoadSteps(reader, context, this)) { return true; }
+            if (GetImportScripts().ReadFromXml(reader, context)) { return true; }
+            if (GetExportScripts().ReadFromXml(reader, context)) { return true; }
+            if (StateHelper.ReadXml(reader, context) || ScheduleHelper.ReadXml(reader, context) || TokenHelper.ReadXml(reader, context)
+                || LinkHelper.ReadXml(reader, context) || ResourceHelper.ReadXml(reader, context) || ConnectorHelper.ReadXml(reader, context)
+                || NodeHelper.ReadXml(reader, context) || ExperimentHelper.ReadXml(reader, context) || ViewHelper.ReadXml(reader, context)
+                || RunHelper.ReadXml(reader, context) || ReportHelper.ReadXml(reader, context) || ConstraintHelper.ReadXml(reader, context)
+                || ProcessHelper.ReadXml(reader, context) || DisplayHelper.ReadXml(reader, context) || EventHelper.ReadXml(reader, context))
+            {
+                return true;
+            }
+            if (ExportableLogBase.ReadLogs(reader, context, EnumerateElements(), this)) { return true; }
+            if (ReadChangeDescriptions(reader)) { return true; }
+            if (ReadTaskLogExpressions(reader)) { return true; }
+            if (ReadSaveHistories(reader)) { return true; }
+            return false;
+        }
+
+        /// <summary>
+        /// Puts the processes read in the saved order: the Order text names them, comma
+        /// separated; a name no process has is passed over, and processes it does not name keep
+        /// their places after the named ones.
+        /// </summary>
+        private void ApplyProcessOrder(string order)
+        {
+            if (string.IsNullOrEmpty(order))
+            {
+                return;
+            }
+            int position = 0;
+            foreach (string name in order.Split(','))
+            {
+                NameMatcher2 matcher = new NameMatcher2();
+                matcher.Name7 = name.Trim();
+                int index = Experiments2.FindIndex(new Predicate<ProcessElement>(matcher.MatchesObjectName));
+                if (index == -1)
+                {
+                    continue;
+                }
+                ProcessElement process = Experiments2[index];
+                Experiments2.RemoveAt(index);
+                Experiments2.Insert(position, process);
+                position++;
+            }
+        }
+}
 }
