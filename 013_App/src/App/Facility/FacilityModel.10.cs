@@ -32,7 +32,7 @@ namespace App.Facility
 			// Listeners run before the change event and the per-model pass. Later steps may rely
 			// on listeners having seen the element.
 			this.ProcessListeners(new Action<IParentObjectListener>(detacher.Notify), ListenerScope.All, true, null, null, ListenerFilter.None);
-			this.GPU?.Invoke(this, new ChangeArgs(detacher.Element));
+			this.ElementActivated?.Invoke(this, new ChangeArgs(detacher.Element));
 			this.ForEachObject(new Action<FacilityModel>(detacher.Detach));
 			this.Update(ChangeKind.Structure);
 		}

@@ -908,5 +908,53 @@ namespace App.Facility
     {
       ElementDataQuerying -= handler;
     }
+
+    /// <summary>ElementRefreshed carries an element whose content changed in place.</summary>
+    public void AddObjectUpdatedHandler(EventHandler<ChangeArgs> handler)
+    {
+      ElementRefreshed += handler;
+    }
+
+    public void RemoveObjectUpdatedHandler(EventHandler<ChangeArgs> handler)
+    {
+      ElementRefreshed -= handler;
+    }
+
+    /// <summary>
+    /// An element's dynamic properties were added to (a breakpoint set, say): the listeners
+    /// refresh what they show of the element.
+    /// </summary>
+    public void NotifyDynamicPropertyInserted(AttachedObjectType element)
+    {
+      NotifyMemberElementChanged(element);
+    }
+
+    public void NotifyDynamicPropertyRemoved(AttachedObjectType element)
+    {
+      NotifyMemberElementChanged(element);
+    }
+
+    private void NotifyMemberElementChanged(Element element)
+    {
+      ProcessListeners(listener => listener.UpdateForParentObjectMemberElementChange(element, PropertyGrid.ChangeKind.Changed), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+    }
+
+    /// <summary>
+    /// A definition of this model now shares its name with another one (renamed onto it): the
+    /// listeners are told it was renamed, so the ones that name it check the name again.
+    /// </summary>
+    public void NotifyNameConflict(FacilityModel definition)
+    {
+      ProcessListeners(listener => listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Renamed), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+    }
+
+    /// <summary>
+    /// A link of this model is drawn anew (its link type's colour changed): raised through
+    /// LinkAdded, whose subscribers rebuild the link's graphics.
+    /// </summary>
+    public void AddInstance(NetworkLink link)
+    {
+      LinkAdded?.Invoke(this, new ChangeArgs(link));
+    }
   }
 }

@@ -110,6 +110,45 @@ namespace App.Facility
 
 		public string GetExportScriptDataFolder() => GetExportDirectory();
 
+		private global::App.EditHelpers.TempDirectory scriptsDirectories;
+
+		private string scriptDirectory;
+
+		/// <summary>
+		/// The folder the model's scripts are written to and run from: made on first use, one per
+		/// model, among the temporary PythonScripts folders.
+		/// </summary>
+		public string GetScriptDirectory()
+		{
+			if (scriptDirectory == null)
+			{
+				scriptsDirectories ??= DelegateCache.Instance.CreateScriptsDirectory(HXo);
+				scriptDirectory = scriptsDirectories.CreateTempFile(null);
+			}
+			return scriptDirectory;
+		}
+
+		public string GetScriptsFolderPath() => GetScriptDirectory();
+
+		/// <summary>
+		/// Lets go of what the model holds outside itself when its run is disposed: the table
+		/// state store and the scripts folder.
+		/// </summary>
+		public void Release()
+		{
+			tableStateStore?.Dispose();
+			tableStateStore = null;
+			scriptsDirectories?.Dispose();
+			scriptsDirectories = null;
+			scriptDirectory = null;
+		}
+
+		/// <summary>The node is taken out of the model's transfer points (its definition went away).</summary>
+		public void D(ExternalNode node) => RemoveNode(node);
+
+		/// <summary>Updates made inside the scope are sent once, when it ends (harvesting table states).</summary>
+		public IDisposable ck() => BeginUpdateScope();
+
 		public IPropertyDefinitions PropertyDefinitions
 		{
 			get { return GetPropertyDefinitions(); }

@@ -455,6 +455,8 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public void B(IErrorTracker context) => SetTertiaryContext(context);
 
+	public IErrorTracker cp() => GetTertiaryContext();
+
 	public ChangeoverMatrixCollection Cg() => GetChangeoverMatrices();
 
 	public InputParameterList cd() => GetInputParameters();
