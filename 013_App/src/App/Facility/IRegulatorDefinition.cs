@@ -87,7 +87,7 @@ namespace App.Facility
             var pInputFlowControlStrategy = new EnumPropertyDefinition("InputFlowControlMode", typeof(RegulatorInputFlowStrategy));
             pInputFlowControlStrategy.DisplayName = ResourceStrings.adC();
             pInputFlowControlStrategy.Description = ResourceStrings.adb();
-            pInputFlowControlStrategy.DefaultString = RegulatorInputFlowStrategy.FirstComeFirstServed.ToString();
+            pInputFlowControlStrategy.DefaultString = RegulatorInputFlowStrategy.SingleFlow.ToString();
             pInputFlowControlStrategy.CategoryName = ResourceStrings.Df();
 
             // The matching rule and the allocation rule are both switched by the input flow
@@ -95,7 +95,7 @@ namespace App.Facility
             var pInputFlowMergeMatchingRule = new EnumPropertyDefinition("FlowMergeMatchingRule", typeof(RegulatorMergeMatchingRule));
             pInputFlowMergeMatchingRule.DisplayName = ResourceStrings.aDs();
             pInputFlowMergeMatchingRule.Description = ResourceStrings.aDS();
-            pInputFlowMergeMatchingRule.DefaultString = RegulatorMergeMatchingRule.MatchAll.ToString();
+            pInputFlowMergeMatchingRule.DefaultString = RegulatorMergeMatchingRule.AnyEntityType.ToString();
             pInputFlowMergeMatchingRule.ParentProperty = pInputFlowControlStrategy;
             pInputFlowMergeMatchingRule.HXa = pInputFlowControlStrategy;
             pInputFlowMergeMatchingRule.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -104,7 +104,7 @@ namespace App.Facility
             var pInputFlowMergeAllocationRule = new EnumPropertyDefinition("FlowMergeAllocationRule", typeof(RegulatorMergeAllocationRule));
             pInputFlowMergeAllocationRule.DisplayName = ResourceStrings.aDr();
             pInputFlowMergeAllocationRule.Description = ResourceStrings.aDR();
-            pInputFlowMergeAllocationRule.DefaultString = RegulatorMergeAllocationRule.Proportional.ToString();
+            pInputFlowMergeAllocationRule.DefaultString = RegulatorMergeAllocationRule.ProportionalBasedOnInflowRates.ToString();
             pInputFlowMergeAllocationRule.ParentProperty = pInputFlowControlStrategy;
             pInputFlowMergeAllocationRule.HXa = pInputFlowControlStrategy;
             pInputFlowMergeAllocationRule.SwitchNumericCondition = SwitchNumericConditions.Equal;

@@ -1094,7 +1094,7 @@ namespace App.Facility
 							if (this.TraceFlag)
 							{
 								string text = ResourceStrings.BreakpointReached();
-								if (this.GetRunSpaceContext().GetModelObject().Model != nextStep.Breakpoint.Owner.GetRunner().Model)
+								if (this.GetRunSpaceContext().GetModelObject().Model != nextStep.Breakpoint.Owner.GetBreakpointState().Model)
 								{
 									text = ResourceStrings.BreakpointReachedInOtherModel();
 								}

@@ -32,6 +32,14 @@ namespace App.Model
 
         public List<BagNode> dvF => Bags;
 
+        /// <summary>
+        /// The group of an owner's properties the set holds (Main unless made for another group):
+        /// a context gives the matching set of its own through GetPropertyGroupDefinition(Key).
+        /// </summary>
+        public global::Dorvetec.PropertyGroupClass Key { get; set; }
+
+        public global::Dorvetec.PropertyGroupClass dvH => Key;
+
         /// <summary>The repeating property whose rows these definitions are the columns of, or null.</summary>
         public RepeatingPropertyDefinition RepeatingParent => repeatingParent as RepeatingPropertyDefinition;
 

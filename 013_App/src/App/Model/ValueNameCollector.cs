@@ -50,13 +50,13 @@ namespace App.Model
       {
         case StateReferenceType.AnyState:
           return true;
-        case StateReferenceType.AnyNumericState:
+        case StateReferenceType.DiscreteState:
           return true;
         case StateReferenceType.LevelState:
           if (state is RateProperties)
             return true;
           break;
-        case StateReferenceType.AnyListReferenceState:
+        case StateReferenceType.ListState:
           if (state is ResourceVariable)
             return true;
           break;
@@ -90,7 +90,7 @@ namespace App.Model
           if (storage != null && (object) storage.Definition() == StockQuantDefinition.Resolve(state.GetDefaultContext()))
             return true;
           break;
-        case StateReferenceType.AnyLocationState:
+        case StateReferenceType.StockReservationReferenceState:
           if (state is ExpressionVariable)
             return true;
           break;
