@@ -74,7 +74,7 @@ namespace App.Facility
             base.GetGridPropertyItemList(items, context);
             PropertyGridItem category = items.AddCategory(ResourceStrings.InitialValueCategory);
             items.Add(new PropertyGridItem(ResourceStrings.InitialRateDisplayName, category, RateValue, 0d, PropertyGridFeel.edit, ResourceStrings.InitialRateDescription, new GridPropertyBase<double>(() => RateValue, value => RateValue = value, null, null, null, null, null, null, null)));
-            BuildPropertyGridItems(items, context);
+            MoveSpecialPropertiesLast(items, context);
             return items;
         }
 
@@ -92,7 +92,7 @@ namespace App.Facility
             {
                 // The rate unit is derived from the level unit, e.g. a level in volume gives
                 // volume per time.
-                return ValueFormatter.GetRateUnitType(GetLevelUnitType());
+                return ValueFormatter.GetRateUnitType(GetUnitType());
             }
             return base.GetUnitTypeForParameter(index);
         }

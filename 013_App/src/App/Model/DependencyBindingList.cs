@@ -97,7 +97,7 @@ namespace App.Model
 
             // List events are paused for the batch and one reset is sent at the end, rather than a
             // notice per row.
-            using (ListChangeScope.Create(this, false, this.RaiseListChangedEvents,
+            using (ListChangeScope.Enter(this, false, this.RaiseListChangedEvents,
                 (list, raise) => list.RaiseListChangedEvents = raise,
                 list => list.ResetBindings()))
             {
