@@ -90,7 +90,7 @@ namespace App.Inventory
             this.SetDescription(ResourceStrings.StockQuantDescription());
         }
 
-        public override ElementDefinitionBase DefaultDefinition { get { return Resolve(DefaultModel); } }
+        public override ElementDefinitionBase DefaultDefinition { get { return Resolve(Context); } }
 
         public override Type ElementType { get { return typeof(StockQuantElement); } }
 

@@ -599,19 +599,19 @@ namespace App.Collections
 #pragma warning restore CA1506
 
         /// <summary>
-        /// Undirected allows every link. Extended reads the link's root setting: 1 only forward, 2
-        /// only backward, 0 both. Directed allows Dynamic links, a link whose single tracked entry
-        /// passes its own check, or travel that matches the current traffic direction. Any other
-        /// graph type allows nothing.
+        /// LinkTypes allows every link. LinkDesiredDirections reads the link's root setting: 1 only
+        /// forward, 2 only backward, 0 both. LinkCurrentDirections allows Dynamic links, a link whose
+        /// single tracked entry passes its own check, or travel that matches the current traffic
+        /// direction. Any other graph type allows nothing.
         /// </summary>
         private bool IsTraversalAllowed(ShortestPathNode nNode, LinkRuntime link)
         {
-            if (this.GetNetwork().GraphType() == NetworkShortestPathsGraphType.Undirected)
+            if (this.GetNetwork().GraphType() == NetworkShortestPathsGraphType.LinkTypes)
             {
                 return true;
             }
 
-            if (this.GetNetwork().GraphType() == NetworkShortestPathsGraphType.Extended)
+            if (this.GetNetwork().GraphType() == NetworkShortestPathsGraphType.LinkDesiredDirections)
             {
                 if (link.StartNode() == nNode.GetNode())
                 {
@@ -629,7 +629,7 @@ namespace App.Collections
                 }
             }
 
-            if (this.GetNetwork().GraphType() == NetworkShortestPathsGraphType.Directed)
+            if (this.GetNetwork().GraphType() == NetworkShortestPathsGraphType.LinkCurrentDirections)
             {
                 if (link.ConnectionType() == LinkType.Bidirectional)
                 {

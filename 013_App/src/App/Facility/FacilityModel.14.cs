@@ -696,7 +696,7 @@ namespace App.Facility {
 					return true;
 				if (IsCurrentVersion())
 					return true;
-				if (Experiments2 != null && Experiments2.Count(DelegateCache.Instance.A) > 0)
+				if (Experiments2 != null && Experiments2.Count(DelegateCache.Instance.IsUnchangedAndUnbound) > 0)
 					return false;
 				// Otherwise every attached element and connector definition must itself be
 				// resolved, recursively.

@@ -51,7 +51,7 @@ namespace App.Facility
             {
                 // With no context the definition set stays null, and the count and row view both
                 // work against GetBagFor(null).
-                definitions = context.GetPropertyGroupDefinition(Definitions.Key);
+                definitions = context.GetPropertyGroupDefinition(DefinitionSet.Key);
             }
 
             PropertyGridItem parentItem = items.FindItem(ResourceStrings.ParentCategoryName());
@@ -59,8 +59,8 @@ namespace App.Facility
             // GridRowView over the same bag, and the count getter is evaluated again on each read.
             PropertyGridItem valuesItem = new PropertyGridItem(ResourceStrings.DynamicPropertyValuesName(), parentItem, this.FormatCount(definitions), this.FormatCount(definitions), PropertyGridFeel.button, ResourceStrings.DynamicPropertyValuesDescription(), new GridPropertyBase<string>(() => this.FormatCount(definitions), value => { }, () => new GridRowView(this, definitions, this.GetBagFor(definitions))));
             valuesItem.SetReadOnly(true);
-            // The values item goes directly after the first item in the anchor category.
-            int index = SequenceHelper.IndexOf<PropertyGridItem>(items, item => item.Category == ResourceStrings.AnchorCategoryName());
+            // The values item goes directly after the first item in its own (parent) category.
+            int index = SequenceHelper.IndexOf<PropertyGridItem>(items, item => item.GetCategoryName() == ResourceStrings.ParentCategoryName());
             items.Insert(index + 1, valuesItem);
             return result;
         }
@@ -90,7 +90,7 @@ namespace App.Facility
 
             // Elements are read into the bag tied to this rule's own Definitions, whatever
             // definition set the grid used.
-            if (this.GetBag().ReadXml(reader, context, this, this.Definitions))
+            if (this.GetBag().ReadXml(reader, context, this, this.DefinitionSet))
             {
                 return true;
             }

@@ -35,7 +35,7 @@ namespace App.Model
                 {
                     names.Add( entry.InstanceName );
                 }
-                else if ( entry.HIX != null && entry.HIw.bX() != Dorvetec.DorvetecEnums.NodeInputLogicType.None )
+                else if ( entry.HIX != null && entry.HIw.GetInputLogicType() != Dorvetec.DorvetecEnums.NodeInputLogicType.None )
                 {
                     {
                         // A parent with a single input node is listed under the parent's name
