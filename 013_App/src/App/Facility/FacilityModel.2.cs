@@ -369,6 +369,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TableCollection cC() => GetTables();
 
+	/// <summary>The model's tables, as the expression compiler looks a table up by name.</summary>
+	public TableCollection GetTableCatalog() => GetTables();
+
 	// The table list under the names the run, the commands and the tables use; its automatic
 	// import setting is the one they read.
 	public TableCollection GetOptions() => GetTables();

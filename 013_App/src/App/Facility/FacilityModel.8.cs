@@ -550,6 +550,9 @@ namespace App.Facility
             return node;
         }
 
+        /// <summary>A new transfer point of the model (as AddNode), under the name the point collector calls it by.</summary>
+        public ExternalNode Dj() => AddNode();
+
         public void DeleteExternalNode(ExternalNode node)
         {
             // A node owned by another model is left untouched; nodes with no parent, or owned by
