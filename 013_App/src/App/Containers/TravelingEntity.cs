@@ -705,6 +705,432 @@ namespace App.Containers
             moved = movedVolume * density;
         }
 
+        #region Movement on links
+
+        private bool atEndOfLink;
+        private bool collided;
+        private double collisionTime;
+        private bool disengaged;
+        private bool autoClearDestination;
+        private bool routedOnFromNode;
+        private LinkRuntime heldOnLink;
+
+        /// <summary>Marks whether the traveler's leading edge has reached the end of its link (its movement item then waits there, unscheduled).</summary>
+        public void E(bool value)
+        {
+            atEndOfLink = value;
+        }
+
+        /// <summary>True while the traveler's leading edge is at the end of its link.</summary>
+        public bool BX() => atEndOfLink;
+
+        /// <summary>True while the traveler is engaged to its link and moves at the link's rate (the engaged flag a conveyor's entry sets and a disengage clears).</summary>
+        public bool BW() => ((ObjectRunSpace)this).IsParentCostCenterStale();
+
+        /// <summary>True while the traveler is engaged to its link (BW).</summary>
+        public bool IsEngaged => BW();
+
+        /// <summary>True while the traveler, still on the link it was engaged to, moves on its own.</summary>
+        public bool Bw() => disengaged;
+
+        /// <summary>True while the traveler, still on the link it was engaged to, moves on its own (Bw).</summary>
+        public bool IsDisengaged => Bw();
+
+        /// <summary>The traveler has been let go by the object it was engaged to: it no longer counts as disengaged from it.</summary>
+        public void OnDisengageFromObject()
+        {
+            disengaged = false;
+        }
+
+        /// <summary>True while the traveler has stopped against the one ahead of it or against the end of its link.</summary>
+        public bool Ch() => collided;
+
+        /// <summary>The time the traveler last stopped or went on again (see Ch).</summary>
+        public double Cc() => collisionTime;
+
+        /// <summary>The traveler stops on the link: against the one ahead of it, or against its end.</summary>
+        public void B(LinkRuntime link)
+        {
+            collided = true;
+            collisionTime = this.GetTimeSource().d();
+            ((Agent2)this).IsReportable().SetVelocity(0d);
+            (link ?? bj())?.FireOnCollided(this);
+        }
+
+        /// <summary>The traveler goes on after a stop: at its link's rate while engaged to it, else at its desired speed.</summary>
+        public void b(LinkRuntime link)
+        {
+            collided = false;
+            collisionTime = this.GetTimeSource().d();
+            LinkRuntime current = link ?? bj();
+            ((Agent2)this).IsReportable().SetVelocity(BW() && current != null ? current.GetHierarchicalDisplayName().K() : GetDesiredSpeed());
+            current?.FireOnCollisionCleared(this);
+        }
+
+        /// <summary>The link's rate stayed as it was: a traveler stopped on the way (not at the link's end) may go on.</summary>
+        public void CH()
+        {
+            if (Ch() && !BX())
+            {
+                b(bj());
+            }
+        }
+
+        /// <summary>The traveler waits at the end of the link until it is sent on (see d).</summary>
+        public void D(LinkRuntime link)
+        {
+            heldOnLink = link;
+            ((Agent2)this).IsReportable().SetVelocity(0d);
+        }
+
+        /// <summary>The way ahead on the link has cleared: a traveler waiting on it (see D) goes on.</summary>
+        public void d(LinkRuntime link)
+        {
+            if (heldOnLink == link)
+            {
+                heldOnLink = null;
+                ((Agent2)this).IsReportable().SetVelocity(BW() ? link.GetHierarchicalDisplayName().K() : GetDesiredSpeed());
+                BU();
+            }
+        }
+
+        /// <summary>Takes the traveler off the link it has reached the end of (the end-of-link transfer unhooks it first).</summary>
+        public void C(LinkRuntime link)
+        {
+            link?.FinishLinkExit(this);
+        }
+
+        /// <summary>The traveler's movement changed: its leading edge's crossing on its head link is scheduled again.</summary>
+        public void BU()
+        {
+            bj()?.AdvanceHead();
+        }
+
+        /// <summary>The traveler's movement changed: its trailing edge's crossing on its tail link (when another than the head's) is scheduled again.</summary>
+        public void Bs()
+        {
+            LinkRuntime tail = bK();
+            if (tail != null && tail != bj())
+            {
+                tail.AdvanceHead();
+            }
+        }
+
+        /// <summary>The traveler's tail has moved onto the next link it lies on: its crossing there is scheduled.</summary>
+        public void Bt()
+        {
+            bK()?.AdvanceHead();
+        }
+
+        /// <summary>The traveler's movement state takes up the changed link rate or position.</summary>
+        public void bV()
+        {
+            ((Agent2)this).IsReportable().Touch();
+        }
+
+        /// <summary>True while the traveler moves (its velocity is not zero): only then is a crossing scheduled for it.</summary>
+        public bool BS() => ((Agent2)this).IsReportable().GetVelocity() != 0d;
+
+        /// <summary>The traveler turns around at its node to go back the way it came, as its turnaround method asks.</summary>
+        public void BJ()
+        {
+            SetTurnedAround(true);
+        }
+
+        /// <summary>The distance the given edge of the traveler still has to go on its link before it crosses the link's end.</summary>
+        public double A(TravelerEdgeType edge)
+        {
+            double position = ((Agent2)this).IsReportable().i();
+            if (edge == TravelerEdgeType.LeadingEdge)
+            {
+                return ((ObjectRunSpace)bj()).GetMaximumSize() - position;
+            }
+            LinkRuntime tail = bK();
+            if (tail == null || tail == bj())
+            {
+                return ((ObjectRunSpace)bj()).GetMaximumSize() - position + ((ObjectRunSpace)this).GetMaximumSize();
+            }
+            return ((ObjectRunSpace)this).GetMaximumSize() - position;
+        }
+
+        /// <summary>The length of the traveler that lies on links behind its head link: its length less the distance its head is into the head link; 0 when it all lies on the head link.</summary>
+        public double bQ()
+        {
+            return Math.Max(0d, ((ObjectRunSpace)this).GetMaximumSize() - ((Agent2)this).IsReportable().i());
+        }
+
+        /// <summary>The next traveler ahead on the traveler's links; null when none is.</summary>
+        public TravelingEntity Bg()
+        {
+            for (global::App.FunctionBases.QueueItem<EdgeNode> item = GetIsInitialized().g(); item != null; item = item.g())
+            {
+                EdgeNode edge = item.E();
+                if (edge != null && edge.GetEntity() != this && edge.GetEdgeType() == TravelerEdgeType.LeadingEdge)
+                    return edge.GetEntity();
+            }
+            return null;
+        }
+
+        /// <summary>The next traveler behind on the traveler's links; null when none is.</summary>
+        private TravelingEntity NextEntityBehind()
+        {
+            for (global::App.FunctionBases.QueueItem<EdgeNode> item = ApplyPendingCostTransfers().G(); item != null; item = item.G())
+            {
+                EdgeNode edge = item.E();
+                if (edge != null && edge.GetEntity() != this && edge.GetEdgeType() == TravelerEdgeType.LeadingEdge)
+                    return edge.GetEntity();
+            }
+            return null;
+        }
+
+        /// <summary>The gap between the traveler's leading edge and the trailing edge of the next traveler ahead on the same link; NaN when none is.</summary>
+        public double bq()
+        {
+            TravelingEntity ahead = Bg();
+            if (ahead == null || ahead.bj() != bj())
+                return double.NaN;
+            return ((Agent2)ahead).IsReportable().i() - ((ObjectRunSpace)ahead).GetMaximumSize() - ((Agent2)this).IsReportable().i();
+        }
+
+        /// <summary>The gap between the traveler's trailing edge and the leading edge of the next traveler behind on the same link; NaN when none is.</summary>
+        public double bR()
+        {
+            TravelingEntity behind = NextEntityBehind();
+            if (behind == null || behind.bj() != bj())
+                return double.NaN;
+            return ((Agent2)this).IsReportable().i() - ((ObjectRunSpace)this).GetMaximumSize() - ((Agent2)behind).IsReportable().i();
+        }
+
+        /// <summary>Sets whether the traveler's destination is cleared when it visits another node than it (the set-destination step's auto-clear).</summary>
+        public void L(bool value)
+        {
+            autoClearDestination = value;
+        }
+
+        /// <summary>True while the traveler is turned around to go back along its link (By): it travels in reverse.</summary>
+        public bool BZ() => By();
+
+        /// <summary>The station the traveler is in (CurrentStation); null while it is in none, as when it is still on its way to a node.</summary>
+        public Station2 BB() => CurrentStation();
+
+        /// <summary>True when the traveler's destination is cleared as it visits another node (see L).</summary>
+        public bool BY() => autoClearDestination;
+
+        /// <summary>Marks that a transporter's rider, unloaded at a node that routes it, is routed on from there.</summary>
+        public void F(bool value)
+        {
+            routedOnFromNode = value;
+        }
+
+        /// <summary>The traveler is at the node: it occupies it.</summary>
+        public void B(TransferNode node)
+        {
+            if (!nodeQueue.Contains(node))
+                nodeQueue.Add(node);
+        }
+
+        /// <summary>The traveler's tail has left the node: it no longer occupies it.</summary>
+        public void b(TransferNode node)
+        {
+            nodeQueue.Remove(node);
+        }
+
+        /// <summary>The traveler leaves its location on the network: off every link it lies on, out of the nodes it occupies.</summary>
+        public void Bj()
+        {
+            while (linkList.Count > 0)
+            {
+                LinkRuntime link = linkList[linkList.Count - 1];
+                link.FinishLinkExit(this);
+                linkList.Remove(link);
+            }
+            nodeQueue.Clear();
+        }
+
+        /// <summary>The traveler is now in free space: its link movement flags are cleared.</summary>
+        public void bf()
+        {
+            atEndOfLink = false;
+            collided = false;
+            heldOnLink = null;
+            turnedAround = false;
+            routedOnFromNode = false;
+        }
+
+        /// <summary>True while the traveler is a volumetric one (its definition gives it volume, weight and a density): a flow entity whose volume counts on links.</summary>
+        public bool CJ() => Definition is VolumetricEntityElement;
+
+        /// <summary>True when the traveler's flow is held back by a link's cross-section (a volumetric traveler, see CJ).</summary>
+        public bool bD() => CJ();
+
+        /// <summary>The volume the traveler holds now (GetCurrentVolume).</summary>
+        public double bY() => GetCurrentVolume();
+
+        /// <summary>The rate at which the traveler's flow leaves it.</summary>
+        public double bX() => outflowRate;
+
+        /// <summary>Sets the rate at which the traveler's flow leaves it (SetOutflowRate).</summary>
+        public void G(double rate) => SetOutflowRate(rate);
+
+        /// <summary>The share of the link's cross-section the traveler's flow fills: all of it.</summary>
+        public double BM() => 1d;
+
+        /// <summary>True once the traveler has been destroyed (IsDestroyed): its rates are no longer updated.</summary>
+        public bool CC() => IsDestroyed();
+
+        /// <summary>True while the traveler is a piece of a flow (SetFlowPiece): it keeps its link's transfer blocked and waits for the piece ahead at the link's end.</summary>
+        public bool bc() => flowPiece;
+
+        /// <summary>True once the traveler may be transferred on (SetReadyToTransfer).</summary>
+        public bool Bx() => readyToTransfer;
+
+        /// <summary>The link whose flow fills the traveler (AssignDonorLink); null when none does.</summary>
+        public LinkRuntime bM() => donorLink;
+
+        /// <summary>The connector link the traveler's flow comes by (its donor link, bM); null when none.</summary>
+        public LinkRuntime bl() => donorLink;
+
+        /// <summary>True while the traveler's node is holding it (it is parked there).</summary>
+        public bool BV() => IsParked();
+
+        /// <summary>The traveler's runtime data, as the API's entity data.</summary>
+        public GalteZa.IEntityRuntimeData Cx() => ((global::App.Elements.ElementRunSpace)this).GetElementData() as GalteZa.IEntityRuntimeData;
+
+        protected override GalteZa.IElementData CreateElementData()
+        {
+            return new global::App.Elements.EntityRuntimeData(this);
+        }
+
+        /// <summary>
+        /// Adds the points of the traveler's body along the links it lies on: its front edge, each
+        /// node between two of its links, its back edge. Adds none while it lies on one link at most.
+        /// </summary>
+        public void AddSegmentLocations(List<Location2> locations)
+        {
+            if (linkList.Count < 2)
+                return;
+            locations.Add(FrontEdgeLocation);
+            for (int i = 0; i < linkList.Count - 1; i++)
+            {
+                LinkRuntime ahead = linkList[i];
+                LinkRuntime behind = linkList[i + 1];
+                TransferNode joint = ahead.StartNode() == behind.EndNode() || ahead.StartNode() == behind.StartNode() ? ahead.StartNode() : ahead.EndNode();
+                locations.Add(joint.Location);
+            }
+            locations.Add(BackEdgeLocation);
+        }
+
+        #endregion
+
+        #region Flow into and out of the traveler
+
+        private global::App.Model.DonorLink flowDonor;
+        private global::App.Model.ReceiverLink flowReceiver;
+        private double inflowRate;
+
+        /// <summary>The traveler's volume, and its weight with it, change at the rate flowing in less the rate flowing out.</summary>
+        private void UpdateFlowRates()
+        {
+            double rate = inflowRate - outflowRate;
+            global::App.Support.AccumulatedValue volume = VolumeState();
+            if (volume != null)
+                volume.SetRate(rate);
+            global::App.Support.AccumulatedValue weight = WeightState();
+            if (weight != null)
+                weight.SetRate(rate * GetDensity());
+        }
+
+        /// <summary>The traveler's flow leaves it through the given donor link.</summary>
+        public void A(global::App.Model.DonorLink donor)
+        {
+            flowDonor = donor;
+        }
+
+        /// <summary>The donor link's rate changed: the traveler's volume follows it.</summary>
+        public void a(global::App.Model.DonorLink donor)
+        {
+            UpdateFlowRates();
+        }
+
+        /// <summary>The donor link's constraint changed: the traveler's volume follows it.</summary>
+        public void B(global::App.Model.DonorLink donor)
+        {
+            UpdateFlowRates();
+        }
+
+        /// <summary>The donor link is released: no flow leaves the traveler through it.</summary>
+        public void b(global::App.Model.DonorLink donor)
+        {
+            if (flowDonor == donor)
+            {
+                flowDonor = null;
+                outflowRate = 0d;
+                UpdateFlowRates();
+            }
+        }
+
+        /// <summary>The traveler is filled through the given receiver link.</summary>
+        public void A(global::App.Model.ReceiverLink receiver)
+        {
+            flowReceiver = receiver;
+        }
+
+        /// <summary>Sets the rate flowing into the traveler through the receiver link; true when it changed.</summary>
+        public bool A(global::App.Model.ReceiverLink receiver, double rate)
+        {
+            if (inflowRate == rate)
+                return false;
+            inflowRate = rate;
+            return true;
+        }
+
+        /// <summary>The receiver link's rate changed: the traveler's volume follows it.</summary>
+        public void a(global::App.Model.ReceiverLink receiver)
+        {
+            UpdateFlowRates();
+        }
+
+        /// <summary>The receiver link's starvation changed: the traveler's volume follows it.</summary>
+        public void B(global::App.Model.ReceiverLink receiver)
+        {
+            UpdateFlowRates();
+        }
+
+        /// <summary>The receiver link is released: nothing flows into the traveler through it.</summary>
+        public void b(global::App.Model.ReceiverLink receiver)
+        {
+            if (flowReceiver == receiver)
+            {
+                flowReceiver = null;
+                inflowRate = 0d;
+                UpdateFlowRates();
+            }
+        }
+
+        /// <summary>The receiver link filling the traveler; null when none does.</summary>
+        public global::App.Model.ReceiverLink Ci() => flowReceiver;
+
+        /// <summary>True while a receiver link fills the traveler.</summary>
+        public bool CI() => flowReceiver != null;
+
+        /// <summary>True while the receiver link filling the traveler is active.</summary>
+        public bool Co() => flowReceiver != null && flowReceiver.HasConstraint();
+
+        /// <summary>The volume still to flow into the traveler per unit of time (its inflow rate).</summary>
+        public double GetPendingVolume() => GetInflowVolumeRate();
+
+        /// <summary>The traveler's filling is committed: its volume and weight start a new segment from where they stand.</summary>
+        public void bW()
+        {
+            VolumeState()?.RebaseState();
+            WeightState()?.RebaseState();
+        }
+
+        /// <summary>True when, its filling committed, the traveler is a flow piece left empty (to be destroyed).</summary>
+        public bool Cj() => flowPiece && GetCurrentVolume() <= 0d;
+
+        #endregion
+
         /// <summary>Tells which link a traveler entered or left.</summary>
         public sealed class LinkEventArgs : EventArgs
         {
@@ -733,5 +1159,26 @@ namespace App.Containers
         internal virtual void NotifyEntityTransferredBackIntoCurrentStation(TravelingEntity entity, Station2 station)
         {
         }
+    }
+}
+
+namespace App.Elements
+{
+    using App.Containers;
+    using GalteZa;
+
+    /// <summary>
+    /// The runtime data of a traveling entity: an agent's, and the network the entity is on.
+    /// </summary>
+    internal class EntityRuntimeData : AgentRuntimeData, IEntityRuntimeData
+    {
+        private readonly TravelingEntity entity;
+
+        public EntityRuntimeData(TravelingEntity entity) : base(entity)
+        {
+            this.entity = entity;
+        }
+
+        public INetworkRuntimeData CurrentNetwork => entity.RaiseInitialized()?.af();
     }
 }
