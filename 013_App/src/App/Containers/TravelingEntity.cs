@@ -87,6 +87,13 @@ namespace App.Containers
             base.SetNewLocation(parent, newLocationType, location);
         }
 
+        /// <summary>Moves the traveler to its new location, its movement state held at the given speed and acceleration where it stands (a container holds it still).</summary>
+        public void A(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, double acceleration)
+        {
+            SetNewLocation(parent, newLocationType, location);
+            ((Agent2)this).IsReportable().SetMovingState(((Agent2)this).IsReportable().i(), velocity, acceleration);
+        }
+
         /// <summary>True while the traveler is on a link.</summary>
         public bool IsOnLink()
         {
@@ -1019,6 +1026,21 @@ namespace App.Containers
             }
             locations.Add(BackEdgeLocation);
         }
+
+        /// <summary>The points of the traveler's body along its links (AddSegmentLocations), each moved by the offset; none while it lies on one link at most.</summary>
+        public Location2[] A(global::App.Memory.DoubleVector3 offset)
+        {
+            List<Location2> points = new List<Location2>();
+            AddSegmentLocations(points);
+            for (int i = 0; i < points.Count; i++)
+            {
+                points[i] = points[i] + offset;
+            }
+            return points.ToArray();
+        }
+
+        /// <summary>The container the traveler is in (bg), the location object it leaves when it enters a station; null when it is in none.</summary>
+        public global::App.Storage.ContainerRunSpace CurrentLocationObject() => bg();
 
         #endregion
 

@@ -405,6 +405,8 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 
 	public void A(TravelingEntity entity) => Leave(entity);
 
+	public void ReleaseEntity(TravelingEntity entity) => Leave(entity);
+
 	/// <summary>
 	/// Whether another entity can enter this container load-out point.
 	/// </summary>
