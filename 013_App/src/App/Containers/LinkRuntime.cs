@@ -840,7 +840,7 @@ internal class LinkRuntime : BreakpointRunSpace
     public void BeginTransfer(TravelingEntity traveler,
                 TokenRunSpace token)
     {
-        bool requiresDelayAtNodeA = traveler.By() && traveler.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.TurnWithinLinkWhenWaiting
+        bool requiresDelayAtNodeA = traveler.By() && traveler.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse
                     ? !traveler.GetNominalSize()
                     : !this.CanTransferIn(traveler);
 
@@ -854,7 +854,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
             // Travellers that turn some other way either raise a deadlock warning when they must
             // wait, or hand off through BJ(); neither continues to CompleteTransfer.
-            if (traveler.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.TurnWithinLinkWhenWaiting)
+            if (traveler.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse)
             {
                 if (requiresDelayAtNodeA)
                 {
