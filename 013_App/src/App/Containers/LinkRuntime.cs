@@ -244,13 +244,13 @@ internal class LinkRuntime : BreakpointRunSpace
         => numberInFlow = value;
 
     new public double ExecuteOnRunEnding()
-        => this.IsTracked().MinimumNumberWaiting();
+        => this.IsTracked().MinimumNumberWaiting;
 
     new public double EvaluateSizeIndex()
-        => this.IsTracked().MaximumNumberWaiting();
+        => this.IsTracked().MaximumNumberWaiting;
 
     new public double ResetSizeIndex()
-        => this.IsTracked().AverageNumberWaiting();
+        => this.IsTracked().AverageNumberWaiting;
 
     new public int RunInitializationSequence() => totalEntered;
 
@@ -288,11 +288,11 @@ internal class LinkRuntime : BreakpointRunSpace
     /// </summary>
     private double GetFlowArea() => flowArea + ExecuteOnWarmUpEnding() * (this.GetTimeSource().d() - lastFlowChangeTime);
 
-    new public double GetSupportsFacilityView() => this.IsTracked().MinimumTimeWaiting();
+    new public double GetSupportsFacilityView() => this.IsTracked().MinimumTimeWaiting;
 
-    new public double GetDepthLevel() => this.IsTracked().MaximumTimeWaiting();
+    new public double GetDepthLevel() => this.IsTracked().MaximumTimeWaiting;
 
-    public double AverageDwellTime() => this.IsTracked().AverageTimeWaiting();
+    public double AverageDwellTime() => this.IsTracked().AverageTimeWaiting;
 
     new public double GetHasSizeExpression() => this.GetRunSpaceOwner().j() - areaBaseline;
 

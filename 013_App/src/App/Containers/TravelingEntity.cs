@@ -594,6 +594,13 @@ namespace App.Containers
             readyToTransfer = value;
         }
 
+        /// <summary>
+        /// True once the traveler may be transferred on (SetReadyToTransfer): a traveler turned
+        /// around outside its link is judged by this rather than by the link's room (the link's
+        /// transfer and the transfer step's blocked check read it).
+        /// </summary>
+        new public bool GetNominalSize() => readyToTransfer;
+
         /// <summary>Marks the traveler as a piece of a flow (made by a regulator from the flow of another traveler).</summary>
         public void SetFlowPiece(bool value)
         {
