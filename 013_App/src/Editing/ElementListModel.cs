@@ -133,6 +133,11 @@ internal partial class ElementListModel
 	private readonly BindingList<IValueNode> items;
 
 	/// <summary>
+	/// The root row, made on first use.
+	/// </summary>
+	private ModelRootItem rootItem;
+
+	/// <summary>
 	/// Connectors reported from another thread, held until the posted callback removes them on the
 	/// captured context.
 	/// </summary>
@@ -439,5 +444,77 @@ internal partial class ElementListModel
 	private void OnPosted(object state)
 	{
 		FlushPendingConnectors();
+	}
+}
+
+/// <summary>
+/// A watch-list row for one element of the model that the list tracks: its title is the element's
+/// name, its value and children come from the element's run space in the run under way.
+/// </summary>
+internal class ElementItem : TreeItemBase
+{
+	private readonly Element element;
+
+	private readonly ElementListModel owner;
+
+	public ElementItem(Element element, ElementListModel owner)
+		: base(owner.GetModel())
+	{
+		this.element = element;
+		this.owner = owner;
+	}
+
+	public override string Title => element.Name;
+
+	/// <summary>
+	/// The element this row shows.
+	/// </summary>
+	public Element e()
+	{
+		return element;
+	}
+
+	protected override Element GetInstance()
+	{
+		return element;
+	}
+
+	/// <summary>
+	/// The element's run space under the run's root; null while no run is under way.
+	/// </summary>
+	protected override ElementRunSpace GetRunSpace()
+	{
+		var run = owner.GetModel().ActiveModel;
+		return run == null ? null : element.GetRunSpace(run.GetRootRunSpace());
+	}
+}
+
+/// <summary>
+/// The root row of the watch list: the model's root run space in the run under way, its title
+/// the root's name; its children are the root's states and objects.
+/// </summary>
+internal class ModelRootItem : TreeItemBase
+{
+	private readonly ExperimentRunner runner;
+
+	public ModelRootItem(ExperimentRunner runner)
+		: base(runner)
+	{
+		this.runner = runner;
+	}
+
+	public override string Title => GetRunSpace()?.Name;
+
+	protected override Element GetInstance()
+	{
+		return GetRunSpace()?.Definition;
+	}
+
+	/// <summary>
+	/// The run's root run space; null while no run is under way.
+	/// </summary>
+	protected override ElementRunSpace GetRunSpace()
+	{
+		return runner.ActiveModel?.GetRootRunSpace();
 	}
 }
