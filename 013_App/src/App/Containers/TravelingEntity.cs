@@ -1007,6 +1007,22 @@ namespace App.Containers
         /// <summary>True while the traveler's node is holding it (it is parked there).</summary>
         public bool BV() => IsParked();
 
+        /// <summary>
+        /// True when the traveler may enter the given object (the object a node's input belongs to,
+        /// a transporter to ride, a touchpoint): as its population read the entity's
+        /// CanTransferInAndOutOfObjects ("CanEnterObjects") setting; always when there is no object.
+        /// </summary>
+        public bool a(ObjectRunSpace target)
+        {
+            return target == null || ((Agent2)this).GetHierarchicalDisplayName().GetNetworkEnabled();
+        }
+
+        /// <summary>True when the traveler may enter the given object (see a).</summary>
+        public bool A(ObjectRunSpace target) => a(target);
+
+        /// <summary>True when the traveler is not drawn while it holds nothing off the links: a volumetric (flow) traveler.</summary>
+        public bool IsHidden() => CJ();
+
         /// <summary>The traveler's runtime data, as the API's entity data.</summary>
         public GalteZa.IEntityRuntimeData Cx() => ((global::App.Elements.ElementRunSpace)this).GetElementData() as GalteZa.IEntityRuntimeData;
 
