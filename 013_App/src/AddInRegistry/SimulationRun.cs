@@ -127,7 +127,7 @@ namespace AddInRegistry
         private FencePool stateAccessor;
         private AllocationBatchPool processController;
         private StagePool tokenController;
-        private KF tableController;
+        private App.Batching.BatchMemberPool tableController;
         private RidePickupVisitPool resourceAllocator;
         private RequestBatchPool seizeHandler;
         private Containers.SeizeRequestPool releaseHandler;
@@ -1409,11 +1409,11 @@ namespace AddInRegistry
             return tokenController;
         }
 
-        public KF GetTableController()
+        public App.Batching.BatchMemberPool GetTableController()
         {
             if (tableController == null)
             {
-                tableController = new KF(this);
+                tableController = new App.Batching.BatchMemberPool(this);
             }
 
             return tableController;
@@ -4009,7 +4009,7 @@ namespace AddInRegistry
 
         public StagePool aB() => GetTokenController();
 
-        public KF ab() => GetTableController();
+        public App.Batching.BatchMemberPool ab() => GetTableController();
 
         public NodePool<MemberEntity> btU => RuleSet;
 
@@ -4286,6 +4286,254 @@ namespace AddInRegistry
         private void RunRootInitialization()
         {
             GetRootRunSpace().RunInitializationSequence();
+        }
+    }
+}
+
+namespace AddInRegistry
+{
+    /// <summary>
+    /// The token pools of one run, one per token definition, made on first request. A process
+    /// takes its tokens from the pool of its token definition and hands them back there.
+    /// </summary>
+    internal class GN
+    {
+        private readonly SimulationRun run;
+        private readonly Dictionary<TokenDefinition, DataStorage.RunSpacePool> pools = new Dictionary<TokenDefinition, DataStorage.RunSpacePool>();
+
+        public GN(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        public DataStorage.RunSpacePool GetTokenPool(TokenDefinition tokenDefinition)
+        {
+            if (!pools.TryGetValue(tokenDefinition, out DataStorage.RunSpacePool pool))
+            {
+                pool = new DataStorage.RunSpacePool(tokenDefinition, run);
+                pools.Add(tokenDefinition, pool);
+            }
+            return pool;
+        }
+
+        public DataStorage.RunSpacePool A(TokenDefinition tokenDefinition) => GetTokenPool(tokenDefinition);
+    }
+
+    /// <summary>
+    /// An entity waiting in a station's entry queue, with the token that moves it. Release hands
+    /// it back to the run's pool once it has left the queue.
+    /// </summary>
+    internal class wC
+    {
+        private readonly FS pool;
+        private TokenRunSpace token;
+        private TravelingEntity entity;
+        private Station2 station;
+
+        internal wC(FS pool)
+        {
+            this.pool = pool;
+        }
+
+        internal wC NextPooled { get; set; }
+
+        internal void Initialize(TokenRunSpace token, TravelingEntity entity, Station2 station)
+        {
+            this.token = token;
+            this.entity = entity;
+            this.station = station;
+        }
+
+        public TokenRunSpace Token() => token;
+
+        public TravelingEntity Entity() => entity;
+
+        public Station2 Station() => station;
+
+        public void Release()
+        {
+            token = null;
+            entity = null;
+            station = null;
+            pool.Return(this);
+        }
+    }
+
+    /// <summary>
+    /// Reuses the entry requests of stations; released ones form a stack linked through
+    /// NextPooled.
+    /// </summary>
+    internal class FS
+    {
+        private wC firstFree;
+
+        public wC CreateTransferRequest(TokenRunSpace token, TravelingEntity entity, Station2 station)
+        {
+            wC request;
+            if (firstFree == null)
+            {
+                request = new wC(this);
+            }
+            else
+            {
+                request = firstFree;
+                firstFree = request.NextPooled;
+                request.NextPooled = null;
+            }
+            request.Initialize(token, entity, station);
+            return request;
+        }
+
+        internal void Return(wC request)
+        {
+            request.NextPooled = firstFree;
+            firstFree = request;
+        }
+    }
+
+    /// <summary>
+    /// Reuses the wait contexts of Wait steps; released ones form a stack linked through Parent.
+    /// </summary>
+    internal class IF
+    {
+        private Containers.WaitSubscription firstFree;
+
+        public Containers.WaitSubscription Acquire(TokenRunSpace token, Containers.WaitTokenWaitAction action)
+        {
+            Containers.WaitSubscription subscription;
+            if (firstFree == null)
+            {
+                subscription = new Containers.WaitSubscription();
+            }
+            else
+            {
+                subscription = firstFree;
+                firstFree = subscription.Parent;
+                subscription.Parent = null;
+            }
+            subscription.Initialize(token, action);
+            return subscription;
+        }
+
+        public void Release(Containers.WaitSubscription subscription)
+        {
+            // The context drops its triggers and handlers before it is pooled again.
+            subscription.Release();
+            subscription.Parent = firstFree;
+            firstFree = subscription;
+        }
+    }
+
+    /// <summary>
+    /// The run-time schedules of the work schedules that need no per-object exceptions, one per
+    /// work schedule for the whole run, evaluated in the root run space.
+    /// </summary>
+    internal class eL
+    {
+        private readonly SimulationRun run;
+        private readonly Dictionary<App.Experimentation.WorkSchedule, Schedule2> schedules = new Dictionary<App.Experimentation.WorkSchedule, Schedule2>();
+
+        public eL(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        public Schedule2 GetSchedule(App.Experimentation.WorkSchedule schedule)
+        {
+            if (schedule == null)
+            {
+                return null;
+            }
+            if (!schedules.TryGetValue(schedule, out Schedule2 result))
+            {
+                ObjectRunSpace root = run.GetRootRunSpace();
+                result = new Schedule2(schedule, run.GetRunClock(), run.GetProxyPool().A(root, null, root, new RefSetCache(run, null)), root, null, null);
+                schedules.Add(schedule, result);
+            }
+            return result;
+        }
+
+        public Schedule2 A(App.Experimentation.WorkSchedule schedule) => GetSchedule(schedule);
+
+        public Schedule2 a(App.Experimentation.WorkSchedule schedule) => GetSchedule(schedule);
+    }
+
+    /// <summary>
+    /// Makes the entries of a node's entry queue: the traveler waiting to enter and its token.
+    /// </summary>
+    internal class lp
+    {
+        public EntryTraveler A(TokenRunSpace token, TravelingEntity entity, TransferNode node) => new EntryTraveler(entity, token);
+    }
+
+    /// <summary>
+    /// Makes the stock requirements an entity carries, on the first requirement a Create step
+    /// gives it.
+    /// </summary>
+    internal class iW
+    {
+        private readonly SimulationRun run;
+
+        public iW(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        public EntityStockRequirements A(TravelingEntity entity) => new EntityStockRequirements(entity);
+    }
+
+    /// <summary>
+    /// Makes the storage reservations of a run: a quantity reserved at a stock quant for a stock
+    /// requirement.
+    /// </summary>
+    internal class iX
+    {
+        private readonly SimulationRun run;
+
+        public iX(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        internal Marker A(ObjectRunSpace entity, Dorvetec.Engine.Materials.Storage.StockReservationType reservationType, double quantity, App.Collections.StockRequirement requirement, StockQuant2 stockQuant)
+        {
+            Marker reservation = new Marker(run);
+            reservation.Start(entity, reservationType, quantity, requirement, stockQuant);
+            return reservation;
+        }
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class IP
+    {
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class IW
+    {
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class iV
+    {
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class Je
+    {
+        private readonly SimulationRun run;
+
+        public Je(SimulationRun run)
+        {
+            this.run = run;
         }
     }
 }

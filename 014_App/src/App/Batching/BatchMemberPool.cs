@@ -3,6 +3,8 @@ using ElementOwner = AddInRegistry.SimulationRun;
 using ReplenishmentPolicies;
 using Dorvetec;
 using Origin = App.Tokens.TokenRunSpace;
+using Vt = App.Inventory.BatchLogicRunSpace;
+using App.Containers;
 
 namespace App.Batching
 {
@@ -21,7 +23,7 @@ namespace App.Batching
             owner = model;
         }
 
-        internal MemberEntity Rent(Origin documentInterface, x.xF entity, Vt queue)
+        internal MemberEntity Rent(Origin documentInterface, TravelingEntity entity, Vt queue)
         {
             MemberEntity queuedObject;
             // A new member is built only when the free list is empty.
@@ -41,6 +43,8 @@ namespace App.Batching
             return queuedObject;
         }
 
+        internal MemberEntity A(Origin documentInterface, TravelingEntity entity, Vt queue) => Rent(documentInterface, entity, queue);
+
         public void Return(MemberEntity queuedObject)
         {
             // The member is reset before it is linked back, so no entity, token or queue reference
@@ -50,5 +54,7 @@ namespace App.Batching
             queuedObject.NextPooled = firstFree;
             firstFree = queuedObject;
         }
+
+        public void A(MemberEntity queuedObject) => Return(queuedObject);
     }
 }
