@@ -1275,3 +1275,140 @@ namespace AddInRegistry
 		}
 	}
 }
+
+namespace AddInRegistry
+{
+	/// <summary>
+	/// A node list routing rule of a plan: a candidate entity takes a node of the node list only
+	/// after the followed entity has been routed there PriorUsageCount times, within the routing
+	/// group when one is named. It has the count and follow rules of a seize rule
+	/// (ResourceAllocationDependency), with the node list for the resource or list and the routing
+	/// group for the seize location.
+	/// </summary>
+	internal class lr
+	{
+		private const string SerializationName = "NodeListRoutingDependency";
+		private int priorUsageCount = 1;
+
+		public lr(FacilityModel context)
+		{
+		}
+
+		public string NodeListName { get; set; }
+
+		public string CandidateEntity { get; set; }
+
+		public string FollowsEntity { get; set; }
+
+		public string RoutingGroup { get; set; }
+
+		/// <summary>Values below 1 are ignored, as a seize rule's count.</summary>
+		public int PriorUsageCount
+		{
+			get { return priorUsageCount; }
+			set
+			{
+				if (value >= 1)
+				{
+					priorUsageCount = value;
+				}
+			}
+		}
+
+		public void WriteXml(System.Xml.XmlWriter writer, XmlWriteContext ctx)
+		{
+			writer.WriteStartElement(SerializationName);
+			XmlHelper.WriteAttribute(writer, "NodeListName", NodeListName);
+			XmlHelper.WriteAttribute(writer, "CandidateEntityName", CandidateEntity);
+			XmlHelper.WriteAttribute(writer, "DependentEntityName", FollowsEntity);
+			XmlHelper.WriteAttribute(writer, "RoutingGroup", RoutingGroup);
+			XmlHelper.WriteAttribute(writer, "DependentEntityNumberRoutes", PriorUsageCount, 1);
+			writer.WriteEndElement();
+		}
+	}
+
+	/// <summary>
+	/// A node list requirement of a plan: a candidate entity routed by the node list takes the
+	/// required node, within the routing group when one is named.
+	/// </summary>
+	internal class lq
+	{
+		private const string SerializationName = "NodeListRequirement";
+
+		public lq(FacilityModel context)
+		{
+		}
+
+		public string CandidateEntity { get; set; }
+
+		public string NodeListName { get; set; }
+
+		public string RequiredNode { get; set; }
+
+		public string RoutingGroup { get; set; }
+
+		public void WriteXml(System.Xml.XmlWriter writer, XmlWriteContext ctx)
+		{
+			writer.WriteStartElement(SerializationName);
+			XmlHelper.WriteAttribute(writer, "NodeListName", NodeListName);
+			XmlHelper.WriteAttribute(writer, "CandidateEntityName", CandidateEntity);
+			XmlHelper.WriteAttribute(writer, "RequiredNodeName", RequiredNode);
+			XmlHelper.WriteAttribute(writer, "RoutingGroup", RoutingGroup);
+			writer.WriteEndElement();
+		}
+	}
+
+	/// <summary>
+	/// The node list routing rules of one model; the run builds its route rule lookup from them.
+	/// The rules hold names only, so there is nothing to bind again once the model has loaded.
+	/// </summary>
+	internal sealed class DataTableCollection : BindingList<lr>
+	{
+		private const string SerializationName = "NodeListRoutingDependencies";
+
+		public DataTableCollection(FacilityModel context)
+		{
+		}
+
+		public void ResolveReferences()
+		{
+		}
+
+		public void WriteXml(System.Xml.XmlWriter writer, XmlWriteContext ctx)
+		{
+			writer.WriteStartElement(SerializationName);
+			foreach (lr row in this)
+			{
+				row.WriteXml(writer, ctx);
+			}
+			writer.WriteEndElement();
+		}
+	}
+
+	/// <summary>
+	/// The node list requirements of one model; the run builds its node rule lookup from them.
+	/// The rules hold names only, so there is nothing to bind again once the model has loaded.
+	/// </summary>
+	internal sealed class ReportViewCollection : BindingList<lq>
+	{
+		private const string SerializationName = "NodeListRequirements";
+
+		public ReportViewCollection(FacilityModel context)
+		{
+		}
+
+		public void ResolveReferences()
+		{
+		}
+
+		public void WriteXml(System.Xml.XmlWriter writer, XmlWriteContext ctx)
+		{
+			writer.WriteStartElement(SerializationName);
+			foreach (lq row in this)
+			{
+				row.WriteXml(writer, ctx);
+			}
+			writer.WriteEndElement();
+		}
+	}
+}

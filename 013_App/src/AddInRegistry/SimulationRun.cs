@@ -321,7 +321,7 @@ namespace AddInRegistry
         private DependencyLookup seizeRuleLookup;
         private MO releaseRuleLookup;
         private ls routeRuleLookup;
-        private lR nodeRuleLookup;
+        private MO nodeRuleLookup;
         private readonly ContextPool nodeManager;
         private readonly ArrayPool<TableReferenceTracker.PotentialRow> arrayPool;
         private LinkedQueue<ConditionWatcher> candidateQueue;
@@ -3779,7 +3779,7 @@ namespace AddInRegistry
             return nodeRuleLookup != null;
         }
 
-        private lR GetNodeRuleLookup()
+        private MO GetNodeRuleLookup()
         {
             if (nodeRuleLookup == null)
             {
@@ -3790,7 +3790,7 @@ namespace AddInRegistry
 
         private void CreateNodeRuleLookup(ExperimentRunner source)
         {
-            nodeRuleLookup = new lR(source.GetReportViews());
+            nodeRuleLookup = new MO(source.GetReportViews());
         }
 
         public void AddNodeRule(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
@@ -4534,6 +4534,184 @@ namespace AddInRegistry
         public Je(SimulationRun run)
         {
             this.run = run;
+        }
+    }
+
+    /// <summary>
+    /// Requirement rules of a run: the member of a list (a resource of a resource list, a node of
+    /// a node list) a candidate entity must take, at a location (the seize location, the routing
+    /// group) or anywhere when the rule names none. A candidate with no rule may take any member.
+    /// </summary>
+    internal class MO
+    {
+        private readonly Dictionary<string, HashSet<string>> required = new Dictionary<string, HashSet<string>>();
+
+        public MO(EntityListCollection rules)
+        {
+            foreach (ResourceListRequirement rule in rules)
+            {
+                A(rule);
+            }
+        }
+
+        public MO(ReportViewCollection rules)
+        {
+            foreach (lq rule in rules)
+            {
+                A(rule);
+            }
+        }
+
+        public void A(ResourceListRequirement rule) => Add(rule.ResourceListName, rule.CandidateEntity, rule.RequiredResource, rule.SeizeLocation);
+
+        public void A(lq rule) => Add(rule.NodeListName, rule.CandidateEntity, rule.RequiredNode, rule.RoutingGroup);
+
+        /// <summary>
+        /// Rules with a blank list, candidate or member are not indexed.
+        /// </summary>
+        private void Add(string listName, string candidateEntity, string member, string location)
+        {
+            if (string.IsNullOrWhiteSpace(listName) || string.IsNullOrWhiteSpace(candidateEntity) || string.IsNullOrWhiteSpace(member))
+            {
+                return;
+            }
+            string key = Key(candidateEntity, listName, location);
+            if (!required.TryGetValue(key, out HashSet<string> members))
+            {
+                members = new HashSet<string>();
+                required.Add(key, members);
+            }
+            members.Add(member);
+        }
+
+        /// <summary>
+        /// Checks the rule at the location first, then the location-free rule.
+        /// </summary>
+        public bool A(string candidateEntity, string listName, string member, string location)
+        {
+            if (required.TryGetValue(Key(candidateEntity, listName, location), out HashSet<string> members))
+            {
+                return members.Contains(member);
+            }
+            if (!string.IsNullOrWhiteSpace(location) && required.TryGetValue(Key(candidateEntity, listName, null), out members))
+            {
+                return members.Contains(member);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Blank and null locations share one key.
+        /// </summary>
+        private static string Key(string candidateEntity, string listName, string location)
+        {
+            return candidateEntity + "\0" + listName + "\0" + (string.IsNullOrWhiteSpace(location) ? string.Empty : location);
+        }
+    }
+
+    /// <summary>
+    /// Routing rules of a run, with the count and follow rules of the seize rules: a candidate
+    /// entity takes a node of a node list only after the followed entity has been routed by that
+    /// list PriorUsageCount times, within the routing group or anywhere when the rule names none.
+    /// Each recorded route strikes one occurrence of the routed entity from the lists waiting on it.
+    /// </summary>
+    internal class ls
+    {
+        private readonly Dictionary<string, List<string>> followers = new Dictionary<string, List<string>>();
+        private readonly Dictionary<string, List<List<string>>> waiting = new Dictionary<string, List<List<string>>>();
+
+        public ls(DataTableCollection rules)
+        {
+            foreach (lr rule in rules)
+            {
+                A(rule, false);
+            }
+        }
+
+        /// <summary>
+        /// Rules with a blank node list, candidate or followed entity are not indexed. A rule
+        /// added twice adds its names twice.
+        /// </summary>
+        public void A(lr rule, bool fromRun)
+        {
+            if (string.IsNullOrWhiteSpace(rule.NodeListName) || string.IsNullOrWhiteSpace(rule.CandidateEntity) || string.IsNullOrWhiteSpace(rule.FollowsEntity))
+            {
+                return;
+            }
+            string key = Key(rule.CandidateEntity, rule.NodeListName, rule.RoutingGroup);
+            if (!followers.TryGetValue(key, out List<string> names))
+            {
+                names = new List<string>();
+                followers.Add(key, names);
+            }
+            names.AddRange(Enumerable.Repeat(rule.FollowsEntity, rule.PriorUsageCount));
+
+            string followedKey = Key(rule.FollowsEntity, rule.NodeListName, rule.RoutingGroup);
+            if (!waiting.TryGetValue(followedKey, out List<List<string>> lists))
+            {
+                lists = new List<List<string>>();
+                waiting.Add(followedKey, lists);
+            }
+            // The same list object as the forward map, so a recorded route shows in lookups.
+            lists.Add(names);
+        }
+
+        /// <summary>
+        /// Checks the rule within the routing group first, then the group-free rule. Having no
+        /// rule at either level counts as satisfied.
+        /// </summary>
+        public bool B(string candidateEntity, string nodeListName, string routingGroup)
+        {
+            if (followers.TryGetValue(Key(candidateEntity, nodeListName, routingGroup), out List<string> names))
+            {
+                return names.Count == 0;
+            }
+            if (!string.IsNullOrWhiteSpace(routingGroup) && followers.TryGetValue(Key(candidateEntity, nodeListName, null), out names))
+            {
+                return names.Count == 0;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Records a route of the entity by the node list: one occurrence of its name is struck
+        /// from every list waiting on it within the routing group and, when a group is named, from
+        /// those waiting on it anywhere. Member1 when some list became empty.
+        /// </summary>
+        public VisitPhase b(string candidateEntity, string nodeListName, string routingGroup)
+        {
+            bool released = RemoveFollower(candidateEntity, nodeListName, routingGroup);
+            if (!string.IsNullOrWhiteSpace(routingGroup))
+            {
+                released |= RemoveFollower(candidateEntity, nodeListName, null);
+            }
+            return released ? VisitPhase.Member1 : VisitPhase.Member0;
+        }
+
+        private bool RemoveFollower(string candidateEntity, string nodeListName, string routingGroup)
+        {
+            bool released = false;
+            if (waiting.TryGetValue(Key(candidateEntity, nodeListName, routingGroup), out List<List<string>> lists))
+            {
+                foreach (List<string> names in lists)
+                {
+                    int count = names.Count;
+                    names.Remove(candidateEntity);
+                    if (count == 1 && names.Count == 0)
+                    {
+                        released = true;
+                    }
+                }
+            }
+            return released;
+        }
+
+        /// <summary>
+        /// Blank and null routing groups share one key.
+        /// </summary>
+        private static string Key(string entity, string nodeListName, string routingGroup)
+        {
+            return entity + "\0" + nodeListName + "\0" + (string.IsNullOrWhiteSpace(routingGroup) ? string.Empty : routingGroup);
         }
     }
 }
