@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using GalteZa;
 using SW = global::AutoCompleteProviders;
-using SU = global::App.ResourceLocations;
+using SU = global::TransformScopes;
 using ST = global::Csv;
 using Dorvetec.DorvetecEnums;
 

@@ -52,7 +52,7 @@ namespace EntityTokens
 			// Converts from model units before mapping the time to a calendar date.
 			double time = UnitConverter.A(modelUnitType, unitsPerTimeUnit, timeUnit, valueStack[sp].GetNumber());
 			// On failure, an error is reported and the stack entry is left as it was.
-			if (objectRunSpace.GetTimeSource().A(time, out DateTime dateTime))
+			if (objectRunSpace.GetTimeSource().TryGetDateTime(time, out DateTime dateTime))
 			{
 				// DayOfWeek counts Sunday as 0, so adding 1 gives Sunday=1 through Saturday=7.
 				valueStack[sp] = new ExpressionValue((double)((int)dateTime.DayOfWeek + 1));

@@ -54,7 +54,7 @@ namespace EntityTokens
 			double time = UnitConverter.A(modelUnitType, unitsPerTimeUnit, timeUnit, valueStack[sp].GetNumber());
 			// When the time cannot be mapped to a date, an error is reported and the argument is
 			// left on the stack unchanged.
-			if (objectRunSpace.GetTimeSource().A(time, out DateTime dateTime))
+			if (objectRunSpace.GetTimeSource().TryGetDateTime(time, out DateTime dateTime))
 			{
 				// The month is pushed as 1 to 12.
 				valueStack[sp] = new ExpressionValue((double)dateTime.Month);

@@ -52,7 +52,7 @@ namespace EntityTokens
 			// Converts from model units before mapping the time to a calendar date.
 			double time = UnitConverter.A(modelUnitType, unitsPerTimeUnit, timeUnit, valueStack[sp].GetNumber());
 			// On failure, an error is reported and the original argument stays on the stack.
-			if (objectRunSpace.GetTimeSource().A(time, out DateTime dateTime))
+			if (objectRunSpace.GetTimeSource().TryGetDateTime(time, out DateTime dateTime))
 			{
 				// Pushes the four-digit calendar year as a number.
 				valueStack[sp] = new ExpressionValue((double)dateTime.Year);

@@ -38,7 +38,7 @@ namespace EntityTokens
 			double simTime = UnitConverter.A(cycleUnitType, baseTimeUnit, unitConversions, valueStack[p0].GetNumber());
 
 			DateTime curDateTime;
-			if(objectRunSpace.GetTimeSource().A(simTime,out curDateTime))
+			if(objectRunSpace.GetTimeSource().TryGetDateTime(simTime,out curDateTime))
 			{
 				valueStack[p0] = new ExpressionValue((double)curDateTime.Hour);
 			}

@@ -15,6 +15,7 @@ using AutoCompleteProviders;
 using Csv;
 using Engine;
 using Targets;
+using TimeSpanConverter = TransformScopes.TimeSpanConverter;
 
 namespace EntityTokens
 {
@@ -36,7 +37,7 @@ namespace EntityTokens
 			double simTime = UnitConverter.A(cycleUnitType, baseTimeUnit, unitConversions, valueStack[p0].GetNumber());
 
 			DateTime curDateTime;
-			if(objectRunSpace.GetTimeSource().A(simTime,out curDateTime))
+			if(objectRunSpace.GetTimeSource().TryGetDateTime(simTime,out curDateTime))
 			{
 				// Only the minute component is returned, in the range 0 to 59, replacing the time
 				// argument in its stack slot.
@@ -69,7 +70,7 @@ namespace EntityTokens
 			double simTime = UnitConverter.A(cycleUnitType, baseTimeUnit, unitConversions, valueStack[p0].GetNumber());
 
 			DateTime curDateTime;
-			if(objectRunSpace.GetTimeSource().A(simTime,out curDateTime))
+			if(objectRunSpace.GetTimeSource().TryGetDateTime(simTime,out curDateTime))
 			{
 				// Only the second component is returned, in the range 0 to 59. Fractions of a
 				// second are dropped.
@@ -137,7 +138,7 @@ namespace EntityTokens
 			int p0 = (tos - 1);//DateTime
 			double simTime = UnitConverter.A(cycleUnitType, baseTimeUnit, unitConversions, valueStack[p0].GetNumber());
 
-			if (objectRunSpace.GetTimeSource().A(simTime, out DateTime curDateTime))
+			if (objectRunSpace.GetTimeSource().TryGetDateTime(simTime, out DateTime curDateTime))
             {
                 try
                 {
