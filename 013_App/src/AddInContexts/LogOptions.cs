@@ -1,0 +1,31 @@
+using System;
+using AgentStatistics;
+
+namespace AddInContexts
+{
+	/// <summary>
+	/// The logging options of a model's scripts: whether its scripts may run, and whether their
+	/// debug-level messages are written (messages above debug level always are). The application
+	/// keeps a factory for them in the model context; a context without one gives none.
+	/// </summary>
+	internal sealed class LogOptions
+	{
+		private readonly bool scriptsRunnable;
+		private readonly bool debugMessages;
+
+		public LogOptions(bool scriptsRunnable, bool debugMessages)
+		{
+			this.scriptsRunnable = scriptsRunnable;
+			this.debugMessages = debugMessages;
+		}
+
+		/// <summary>Whether the model's scripts may run.</summary>
+		public bool a() => scriptsRunnable;
+
+		/// <summary>Whether debug-level messages are written.</summary>
+		public bool b() => debugMessages;
+
+		/// <summary>The options the context's factory gives now, or null when the context has no factory.</summary>
+		public static LogOptions A(ModelContext context) => context.A<Func<LogOptions>>(ModelContext.ModelKeys.dqB)?.Invoke();
+	}
+}
