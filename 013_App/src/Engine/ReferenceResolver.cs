@@ -585,4 +585,39 @@ namespace Engine
             return validTokenLists;
         }
     }
+
+    /// <summary>
+    /// One link of an element path in an expression: the element named and, for an agent
+    /// population, the expression of the subscript that picks the member.
+    /// </summary>
+    internal struct EE
+    {
+        public Element element;
+        public IExpressionEvaluator index;
+
+        public static readonly EE Empty = default(EE);
+
+        /// <summary>
+        /// A path ends at an element whose definition is not a model; one whose definition is a
+        /// model may go on into that model's own elements.
+        /// </summary>
+        public bool IsResolved() => !(element?.definition is FacilityModel);
+    }
+
+    /// <summary>
+    /// What a table or repeat group reference in an expression names: the table or the repeat
+    /// group, the column, the row and column subscripts, the subscript of an indexed reference
+    /// column, and a foreign or candidate specifier before the name.
+    /// </summary>
+    internal class InvokeContext
+    {
+        public bool treatAsForeignContext;
+        public string foreignCandidateOwner;
+        public Table2 foundTableReference;
+        public RepeatingPropertyDefinition foundRepeatGroupRowReference;
+        public PropertyDefinition propertyDefinition;
+        public IExpressionEvaluator rowSubscriptExpr;
+        public IExpressionEvaluator colSubscriptExpr;
+        public IExpressionEvaluator indexExpressionForIndexedProperty;
+    }
 }
