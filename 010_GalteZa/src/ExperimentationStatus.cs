@@ -20,6 +20,9 @@ namespace GalteZa
         // Obsolete status retained for user source compatibility.
         [Obsolete]
         Exported,
+
+        // A replication that the model halted before its end (the run's halt reason is set).
+        Halted,
         Cancelled = Canceled,
         SubmittedReplicationComplete = Completed,
         SubmittedReplicationCancelled = Canceled,
