@@ -1,5 +1,4 @@
 using App.Processing;
-using App.Sessions;
 using Engine;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
@@ -12,7 +11,7 @@ namespace App.FileTransport
     /// </summary>
     internal class ChannelSession : ElementRunSpaceBase
     {
-        public ChannelSession(AssociatedObject associatedObject, AllocationHost allocationHost, ElementBase element) : base(associatedObject, allocationHost, element)
+        public ChannelSession(AssociatedObject associatedObject, AllocationHost allocationHost, App.Elements.Element element) : base(associatedObject, allocationHost, element)
         {
         }
     }

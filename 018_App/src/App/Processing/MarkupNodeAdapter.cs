@@ -1,4 +1,3 @@
-using App.Sessions;
 using App.Facility;
 using Engine;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
@@ -11,7 +10,7 @@ namespace App.Processing
     /// </summary>
     internal class MarkupNodeAdapter : ElementRunSpaceBase
     {
-        public MarkupNodeAdapter(Entity entity, AllocationHost host, ElementBase element) : base(entity, host, element)
+        public MarkupNodeAdapter(ObjectRunSpace entity, AllocationHost host, App.Elements.Element element) : base(entity, host, element)
         {
         }
     }
