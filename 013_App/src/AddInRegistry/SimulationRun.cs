@@ -4714,4 +4714,37 @@ namespace AddInRegistry
             return entity + "\0" + nodeListName + "\0" + (string.IsNullOrWhiteSpace(routingGroup) ? string.Empty : routingGroup);
         }
     }
+
+    /// <summary>
+    /// The memory check a run makes while its agent count is high: whether the machine still has
+    /// a margin of free memory to go on with (a smaller margin to go on at all).
+    /// </summary>
+    internal static class ti
+    {
+        internal enum lyx
+        {
+            None,
+            // Close to running out: the run warns once.
+            eye,
+            // Out of memory: the run stops.
+            eyE,
+        }
+
+        private const ulong WarningMarginBytes = 1024UL * 1024 * 1024;
+        private const ulong FailureMarginBytes = 128UL * 1024 * 1024;
+
+        public static lyx A()
+        {
+            ulong available = new Microsoft.VisualBasic.Devices.ComputerInfo().AvailablePhysicalMemory;
+            if (available < FailureMarginBytes)
+            {
+                return lyx.eyE;
+            }
+            if (available < WarningMarginBytes)
+            {
+                return lyx.eye;
+            }
+            return lyx.None;
+        }
+    }
 }
