@@ -127,7 +127,7 @@ namespace AddInRegistry
         private FencePool stateAccessor;
         private AllocationBatchPool processController;
         private StagePool tokenController;
-        private KF tableController;
+        private App.Batching.BatchMemberPool tableController;
         private RidePickupVisitPool resourceAllocator;
         private RequestBatchPool seizeHandler;
         private Containers.SeizeRequestPool releaseHandler;
@@ -321,7 +321,7 @@ namespace AddInRegistry
         private DependencyLookup seizeRuleLookup;
         private MO releaseRuleLookup;
         private ls routeRuleLookup;
-        private lR nodeRuleLookup;
+        private MO nodeRuleLookup;
         private readonly ContextPool nodeManager;
         private readonly ArrayPool<TableReferenceTracker.PotentialRow> arrayPool;
         private LinkedQueue<ConditionWatcher> candidateQueue;
@@ -1409,11 +1409,11 @@ namespace AddInRegistry
             return tokenController;
         }
 
-        public KF GetTableController()
+        public App.Batching.BatchMemberPool GetTableController()
         {
             if (tableController == null)
             {
-                tableController = new KF(this);
+                tableController = new App.Batching.BatchMemberPool(this);
             }
 
             return tableController;
@@ -3779,7 +3779,7 @@ namespace AddInRegistry
             return nodeRuleLookup != null;
         }
 
-        private lR GetNodeRuleLookup()
+        private MO GetNodeRuleLookup()
         {
             if (nodeRuleLookup == null)
             {
@@ -3790,7 +3790,7 @@ namespace AddInRegistry
 
         private void CreateNodeRuleLookup(ExperimentRunner source)
         {
-            nodeRuleLookup = new lR(source.GetReportViews());
+            nodeRuleLookup = new MO(source.GetReportViews());
         }
 
         public void AddNodeRule(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
@@ -4009,7 +4009,7 @@ namespace AddInRegistry
 
         public StagePool aB() => GetTokenController();
 
-        public KF ab() => GetTableController();
+        public App.Batching.BatchMemberPool ab() => GetTableController();
 
         public NodePool<MemberEntity> btU => RuleSet;
 
@@ -4286,6 +4286,465 @@ namespace AddInRegistry
         private void RunRootInitialization()
         {
             GetRootRunSpace().RunInitializationSequence();
+        }
+    }
+}
+
+namespace AddInRegistry
+{
+    /// <summary>
+    /// The token pools of one run, one per token definition, made on first request. A process
+    /// takes its tokens from the pool of its token definition and hands them back there.
+    /// </summary>
+    internal class GN
+    {
+        private readonly SimulationRun run;
+        private readonly Dictionary<TokenDefinition, DataStorage.RunSpacePool> pools = new Dictionary<TokenDefinition, DataStorage.RunSpacePool>();
+
+        public GN(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        public DataStorage.RunSpacePool GetTokenPool(TokenDefinition tokenDefinition)
+        {
+            if (!pools.TryGetValue(tokenDefinition, out DataStorage.RunSpacePool pool))
+            {
+                pool = new DataStorage.RunSpacePool(tokenDefinition, run);
+                pools.Add(tokenDefinition, pool);
+            }
+            return pool;
+        }
+
+        public DataStorage.RunSpacePool A(TokenDefinition tokenDefinition) => GetTokenPool(tokenDefinition);
+    }
+
+    /// <summary>
+    /// An entity waiting in a station's entry queue, with the token that moves it. Release hands
+    /// it back to the run's pool once it has left the queue.
+    /// </summary>
+    internal class wC
+    {
+        private readonly FS pool;
+        private TokenRunSpace token;
+        private TravelingEntity entity;
+        private Station2 station;
+
+        internal wC(FS pool)
+        {
+            this.pool = pool;
+        }
+
+        internal wC NextPooled { get; set; }
+
+        internal void Initialize(TokenRunSpace token, TravelingEntity entity, Station2 station)
+        {
+            this.token = token;
+            this.entity = entity;
+            this.station = station;
+        }
+
+        public TokenRunSpace Token() => token;
+
+        public TravelingEntity Entity() => entity;
+
+        public Station2 Station() => station;
+
+        public void Release()
+        {
+            token = null;
+            entity = null;
+            station = null;
+            pool.Return(this);
+        }
+    }
+
+    /// <summary>
+    /// Reuses the entry requests of stations; released ones form a stack linked through
+    /// NextPooled.
+    /// </summary>
+    internal class FS
+    {
+        private wC firstFree;
+
+        public wC CreateTransferRequest(TokenRunSpace token, TravelingEntity entity, Station2 station)
+        {
+            wC request;
+            if (firstFree == null)
+            {
+                request = new wC(this);
+            }
+            else
+            {
+                request = firstFree;
+                firstFree = request.NextPooled;
+                request.NextPooled = null;
+            }
+            request.Initialize(token, entity, station);
+            return request;
+        }
+
+        internal void Return(wC request)
+        {
+            request.NextPooled = firstFree;
+            firstFree = request;
+        }
+    }
+
+    /// <summary>
+    /// Reuses the wait contexts of Wait steps; released ones form a stack linked through Parent.
+    /// </summary>
+    internal class IF
+    {
+        private Containers.WaitSubscription firstFree;
+
+        public Containers.WaitSubscription Acquire(TokenRunSpace token, Containers.WaitTokenWaitAction action)
+        {
+            Containers.WaitSubscription subscription;
+            if (firstFree == null)
+            {
+                subscription = new Containers.WaitSubscription();
+            }
+            else
+            {
+                subscription = firstFree;
+                firstFree = subscription.Parent;
+                subscription.Parent = null;
+            }
+            subscription.Initialize(token, action);
+            return subscription;
+        }
+
+        public void Release(Containers.WaitSubscription subscription)
+        {
+            // The context drops its triggers and handlers before it is pooled again.
+            subscription.Release();
+            subscription.Parent = firstFree;
+            firstFree = subscription;
+        }
+    }
+
+    /// <summary>
+    /// The run-time schedules of the work schedules that need no per-object exceptions, one per
+    /// work schedule for the whole run, evaluated in the root run space.
+    /// </summary>
+    internal class eL
+    {
+        private readonly SimulationRun run;
+        private readonly Dictionary<App.Experimentation.WorkSchedule, Schedule2> schedules = new Dictionary<App.Experimentation.WorkSchedule, Schedule2>();
+
+        public eL(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        public Schedule2 GetSchedule(App.Experimentation.WorkSchedule schedule)
+        {
+            if (schedule == null)
+            {
+                return null;
+            }
+            if (!schedules.TryGetValue(schedule, out Schedule2 result))
+            {
+                ObjectRunSpace root = run.GetRootRunSpace();
+                result = new Schedule2(schedule, run.GetRunClock(), run.GetProxyPool().A(root, null, root, new RefSetCache(run, null)), root, null, null);
+                schedules.Add(schedule, result);
+            }
+            return result;
+        }
+
+        public Schedule2 A(App.Experimentation.WorkSchedule schedule) => GetSchedule(schedule);
+
+        public Schedule2 a(App.Experimentation.WorkSchedule schedule) => GetSchedule(schedule);
+    }
+
+    /// <summary>
+    /// Makes the entries of a node's entry queue: the traveler waiting to enter and its token.
+    /// </summary>
+    internal class lp
+    {
+        public EntryTraveler A(TokenRunSpace token, TravelingEntity entity, TransferNode node) => new EntryTraveler(entity, token);
+    }
+
+    /// <summary>
+    /// Makes the stock requirements an entity carries, on the first requirement a Create step
+    /// gives it.
+    /// </summary>
+    internal class iW
+    {
+        private readonly SimulationRun run;
+
+        public iW(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        public EntityStockRequirements A(TravelingEntity entity) => new EntityStockRequirements(entity);
+    }
+
+    /// <summary>
+    /// Makes the storage reservations of a run: a quantity reserved at a stock quant for a stock
+    /// requirement.
+    /// </summary>
+    internal class iX
+    {
+        private readonly SimulationRun run;
+
+        public iX(SimulationRun run)
+        {
+            this.run = run;
+        }
+
+        internal Marker A(ObjectRunSpace entity, Dorvetec.Engine.Materials.Storage.StockReservationType reservationType, double quantity, App.Collections.StockRequirement requirement, StockQuant2 stockQuant)
+        {
+            Marker reservation = new Marker(run);
+            reservation.Start(entity, reservationType, quantity, requirement, stockQuant);
+            return reservation;
+        }
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class IP
+    {
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class IW
+    {
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class iV
+    {
+    }
+
+    /// <summary>
+    /// A helper of the run that the run makes on first request; no caller reads anything from it.
+    /// </summary>
+    internal class Je
+    {
+        private readonly SimulationRun run;
+
+        public Je(SimulationRun run)
+        {
+            this.run = run;
+        }
+    }
+
+    /// <summary>
+    /// Requirement rules of a run: the member of a list (a resource of a resource list, a node of
+    /// a node list) a candidate entity must take, at a location (the seize location, the routing
+    /// group) or anywhere when the rule names none. A candidate with no rule may take any member.
+    /// </summary>
+    internal class MO
+    {
+        private readonly Dictionary<string, HashSet<string>> required = new Dictionary<string, HashSet<string>>();
+
+        public MO(EntityListCollection rules)
+        {
+            foreach (ResourceListRequirement rule in rules)
+            {
+                A(rule);
+            }
+        }
+
+        public MO(ReportViewCollection rules)
+        {
+            foreach (lq rule in rules)
+            {
+                A(rule);
+            }
+        }
+
+        public void A(ResourceListRequirement rule) => Add(rule.ResourceListName, rule.CandidateEntity, rule.RequiredResource, rule.SeizeLocation);
+
+        public void A(lq rule) => Add(rule.NodeListName, rule.CandidateEntity, rule.RequiredNode, rule.RoutingGroup);
+
+        /// <summary>
+        /// Rules with a blank list, candidate or member are not indexed.
+        /// </summary>
+        private void Add(string listName, string candidateEntity, string member, string location)
+        {
+            if (string.IsNullOrWhiteSpace(listName) || string.IsNullOrWhiteSpace(candidateEntity) || string.IsNullOrWhiteSpace(member))
+            {
+                return;
+            }
+            string key = Key(candidateEntity, listName, location);
+            if (!required.TryGetValue(key, out HashSet<string> members))
+            {
+                members = new HashSet<string>();
+                required.Add(key, members);
+            }
+            members.Add(member);
+        }
+
+        /// <summary>
+        /// Checks the rule at the location first, then the location-free rule.
+        /// </summary>
+        public bool A(string candidateEntity, string listName, string member, string location)
+        {
+            if (required.TryGetValue(Key(candidateEntity, listName, location), out HashSet<string> members))
+            {
+                return members.Contains(member);
+            }
+            if (!string.IsNullOrWhiteSpace(location) && required.TryGetValue(Key(candidateEntity, listName, null), out members))
+            {
+                return members.Contains(member);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Blank and null locations share one key.
+        /// </summary>
+        private static string Key(string candidateEntity, string listName, string location)
+        {
+            return candidateEntity + "\0" + listName + "\0" + (string.IsNullOrWhiteSpace(location) ? string.Empty : location);
+        }
+    }
+
+    /// <summary>
+    /// Routing rules of a run, with the count and follow rules of the seize rules: a candidate
+    /// entity takes a node of a node list only after the followed entity has been routed by that
+    /// list PriorUsageCount times, within the routing group or anywhere when the rule names none.
+    /// Each recorded route strikes one occurrence of the routed entity from the lists waiting on it.
+    /// </summary>
+    internal class ls
+    {
+        private readonly Dictionary<string, List<string>> followers = new Dictionary<string, List<string>>();
+        private readonly Dictionary<string, List<List<string>>> waiting = new Dictionary<string, List<List<string>>>();
+
+        public ls(DataTableCollection rules)
+        {
+            foreach (lr rule in rules)
+            {
+                A(rule, false);
+            }
+        }
+
+        /// <summary>
+        /// Rules with a blank node list, candidate or followed entity are not indexed. A rule
+        /// added twice adds its names twice.
+        /// </summary>
+        public void A(lr rule, bool fromRun)
+        {
+            if (string.IsNullOrWhiteSpace(rule.NodeListName) || string.IsNullOrWhiteSpace(rule.CandidateEntity) || string.IsNullOrWhiteSpace(rule.FollowsEntity))
+            {
+                return;
+            }
+            string key = Key(rule.CandidateEntity, rule.NodeListName, rule.RoutingGroup);
+            if (!followers.TryGetValue(key, out List<string> names))
+            {
+                names = new List<string>();
+                followers.Add(key, names);
+            }
+            names.AddRange(Enumerable.Repeat(rule.FollowsEntity, rule.PriorUsageCount));
+
+            string followedKey = Key(rule.FollowsEntity, rule.NodeListName, rule.RoutingGroup);
+            if (!waiting.TryGetValue(followedKey, out List<List<string>> lists))
+            {
+                lists = new List<List<string>>();
+                waiting.Add(followedKey, lists);
+            }
+            // The same list object as the forward map, so a recorded route shows in lookups.
+            lists.Add(names);
+        }
+
+        /// <summary>
+        /// Checks the rule within the routing group first, then the group-free rule. Having no
+        /// rule at either level counts as satisfied.
+        /// </summary>
+        public bool B(string candidateEntity, string nodeListName, string routingGroup)
+        {
+            if (followers.TryGetValue(Key(candidateEntity, nodeListName, routingGroup), out List<string> names))
+            {
+                return names.Count == 0;
+            }
+            if (!string.IsNullOrWhiteSpace(routingGroup) && followers.TryGetValue(Key(candidateEntity, nodeListName, null), out names))
+            {
+                return names.Count == 0;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Records a route of the entity by the node list: one occurrence of its name is struck
+        /// from every list waiting on it within the routing group and, when a group is named, from
+        /// those waiting on it anywhere. Member1 when some list became empty.
+        /// </summary>
+        public VisitPhase b(string candidateEntity, string nodeListName, string routingGroup)
+        {
+            bool released = RemoveFollower(candidateEntity, nodeListName, routingGroup);
+            if (!string.IsNullOrWhiteSpace(routingGroup))
+            {
+                released |= RemoveFollower(candidateEntity, nodeListName, null);
+            }
+            return released ? VisitPhase.Member1 : VisitPhase.Member0;
+        }
+
+        private bool RemoveFollower(string candidateEntity, string nodeListName, string routingGroup)
+        {
+            bool released = false;
+            if (waiting.TryGetValue(Key(candidateEntity, nodeListName, routingGroup), out List<List<string>> lists))
+            {
+                foreach (List<string> names in lists)
+                {
+                    int count = names.Count;
+                    names.Remove(candidateEntity);
+                    if (count == 1 && names.Count == 0)
+                    {
+                        released = true;
+                    }
+                }
+            }
+            return released;
+        }
+
+        /// <summary>
+        /// Blank and null routing groups share one key.
+        /// </summary>
+        private static string Key(string entity, string nodeListName, string routingGroup)
+        {
+            return entity + "\0" + nodeListName + "\0" + (string.IsNullOrWhiteSpace(routingGroup) ? string.Empty : routingGroup);
+        }
+    }
+
+    /// <summary>
+    /// The memory check a run makes while its agent count is high: whether the machine still has
+    /// a margin of free memory to go on with (a smaller margin to go on at all).
+    /// </summary>
+    internal static class ti
+    {
+        internal enum lyx
+        {
+            None,
+            // Close to running out: the run warns once.
+            eye,
+            // Out of memory: the run stops.
+            eyE,
+        }
+
+        private const ulong WarningMarginBytes = 1024UL * 1024 * 1024;
+        private const ulong FailureMarginBytes = 128UL * 1024 * 1024;
+
+        public static lyx A()
+        {
+            ulong available = new Microsoft.VisualBasic.Devices.ComputerInfo().AvailablePhysicalMemory;
+            if (available < FailureMarginBytes)
+            {
+                return lyx.eyE;
+            }
+            if (available < WarningMarginBytes)
+            {
+                return lyx.eye;
+            }
+            return lyx.None;
         }
     }
 }
