@@ -12,6 +12,7 @@ namespace Dorvetec.DorvetecEnums
 		All = 0,
 		Specific = 1,
 		AllButSpecific = 2,
+		FirstRunningActivity = 3,
  	}
 
 	/// <summary>
@@ -75,6 +76,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Entity = 3,
+		Member = 4,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -119,6 +122,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Entity = 3,
+		Object = 4,
  	}
 
 	public enum BlockedRoutingRule : int
@@ -126,6 +131,7 @@ namespace Dorvetec.DorvetecEnums
 		SelectAny = 0,
 		SelectAvailableOnly = 1,
 		PreferAvailable = 2,
+		Fail = 3,
  	}
 
 	/// <summary>
@@ -201,6 +207,9 @@ namespace Dorvetec.DorvetecEnums
 	{
 		Request = 0,
 		RequestedItem = 1,
+		Atomic = 2,
+		Element = 3,
+		Global = 4,
  	}
 
 	public enum ConstraintType : int
@@ -370,6 +379,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		WaitUntilFailureStarted = 0,
 		WaitUntilOnFailedProcessCompleted = 1,
+		RemoveToken = 2,
  	}
 
 	public enum FindSearchType : int
@@ -418,6 +428,7 @@ namespace Dorvetec.DorvetecEnums
 		None = 0,
 		Continuous = 1,
 		Timer = 2,
+		Manual = 3,
  	}
 
 	public enum InventorySiteType : int
@@ -426,6 +437,11 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 1,
 		ParentObject = 2,
 		SpecificObject = 3,
+		Cell = 4,
+		LocalToEntity = 5,
+		Node = 6,
+		Object = 7,
+		StoredInBOM = 8,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -460,18 +476,26 @@ namespace Dorvetec.DorvetecEnums
 		Any = 1,
 		Available = 2,
 		Specific = 3,
+		BasedOnCost = 4,
+		BasedOnProbability = 5,
+		LeastUtilized = 6,
+		MostUtilized = 7,
+		None = 8,
+		WorstUtilizationAfterRouting = 9,
  	}
 
 	public enum LinkSelectionRule : int
 	{
 		ShortestPath = 0,
 		ByLinkWeight = 1,
+		FirstAvailable = 2,
  	}
 
 	public enum LinkType : int
 	{
 		Unidirectional = 0,
 		Bidirectional = 1,
+		connection = 2,
  	}
 
 	public enum LoopbackBranchType : int
@@ -648,18 +672,29 @@ namespace Dorvetec.DorvetecEnums
 		LinkTypes = 0,
 		LinkDesiredDirections = 1,
 		LinkCurrentDirections = 2,
+		Directed = 3,
+		Extended = 4,
+		Links = 5,
+		Nodes = 6,
+		SP_Map_Length = 7,
+		SP_None = 8,
+		SP_Queue_Weighted = 9,
+		Undirected = 10,
  	}
 
 	public enum NetworkShortestPathsTieBreakerRule : int
 	{
 		None = 0,
 		FewestTurns = 1,
+		GreatestTotalNodes = 2,
+		Max_Link_Index_Checked_First = 3,
  	}
 
 	public enum NetworkShortestPathsUpdateType : int
 	{
 		Immediate = 0,
 		Deferred = 1,
+		StateChange = 2,
  	}
 
 	public enum NetworkTurnaroundMethod : int
@@ -701,6 +736,11 @@ namespace Dorvetec.DorvetecEnums
 		Random = 4,
 		SmallestValue = 5,
 		LargestValue = 6,
+		AssociatedStationOverload = 7,
+		Expression = 8,
+		NodeWhoseNextNodeIsClosestToDestination = 9,
+		NodeWithShortestPath = 10,
+		Priority = 11,
  	}
 
 	public enum NodeSplitAllocationRule : int
@@ -773,6 +813,11 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Element = 3,
+		Entity = 4,
+		Exclusive = 5,
+		Node = 6,
+		Object = 7,
  	}
 
 	public enum ParkUnParkType : int
@@ -780,6 +825,7 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Entity = 3,
  	}
 
 	public enum PickupDropoffTransporterType : int
@@ -787,6 +833,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Individual = 3,
+		Transporter = 4,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -834,6 +882,8 @@ namespace Dorvetec.DorvetecEnums
 	{
 		None = 0,
 		UserExecutableProcessesOnly = 1,
+		ProcessNameActiveProcesses = 2,
+		Processes = 3,
  	}
 
 	public enum QueueRanking : int
@@ -880,6 +930,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		All = 0,
 		Specific = 1,
+		PerNode = 2,
  	}
 
 	public enum RemoveObjectType : int
@@ -888,6 +939,7 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 1,
 		SpecificObject = 2,
 		AtRankIndex = 3,
+		Token = 4,
  	}
 
 	public enum RemoveRowsObjectType : int
@@ -896,12 +948,15 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 1,
 		Token = 2,
 		SpecificObjectOrElement = 3,
+		Entity = 4,
+		ProcessModelObject = 5,
  	}
 
 	public enum RemoveRowsType : int
 	{
 		RemoveAllRows = 0,
 		RemoveActiveRow = 1,
+		ByID = 2,
  	}
 
 	public enum RemoveTokenWaitAction : int
@@ -934,6 +989,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		NoWait = 0,
 		WaitUntilOnRepairedProcessCompleted = 1,
+		KeepWaiting = 2,
  	}
 
 	public enum ReservationMethod : int
@@ -941,6 +997,7 @@ namespace Dorvetec.DorvetecEnums
 		ReserveClosest = 0,
 		ReserveBest = 1,
 		FirstAvailableAtLocation = 2,
+		ReserveAndSelect = 3,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -955,6 +1012,7 @@ namespace Dorvetec.DorvetecEnums
 		Resource = 0,
 		Material = 1,
 		BillOfMaterials = 2,
+		AnyQuantity = 3,
  	}
 
 	public enum ResourceType : int
@@ -962,6 +1020,13 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Any = 3,
+		Member = 4,
+		NotDefined = 5,
+		Object = 6,
+		Permanent = 7,
+		Residual = 8,
+		Vehicle = 9,
  	}
 
 	public enum ResourcesFilterType : int
@@ -1013,6 +1078,7 @@ namespace Dorvetec.DorvetecEnums
 		NodeInboundLinks = 10,
 		NodeOutboundLinks = 11,
 		ObjectInstance = 12,
+		ResourceAllocationQueue = 13,
  	}
 
 	public enum SearchTokenWaitAction : int
@@ -1020,6 +1086,7 @@ namespace Dorvetec.DorvetecEnums
 		NoWait = 0,
 		NewTokensExitFirst = 1,
 		WaitUntilNewTokenProcessingCompleted = 2,
+		Block = 3,
  	}
 
 	public enum SearchType : int
@@ -1066,6 +1133,8 @@ namespace Dorvetec.DorvetecEnums
 		SmallestValue = 3,
 		LargestValue = 4,
 		Random = 5,
+		LargestRemainingCapacity = 6,
+		SelectSeizedThenTransfer = 7,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -1129,6 +1198,7 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Token = 3,
  	}
 
 	public enum StartTasksTokenWaitAction : int
@@ -1192,6 +1262,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		Specific = 0,
 		Reservation = 1,
+		SINGLE = 2,
  	}
 
 	public enum StockEntityType : int
@@ -1199,12 +1270,14 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Other = 3,
  	}
 
 	public enum StockRemovalType : int
 	{
 		Specific = 0,
 		Reservation = 1,
+		UsePosition = 2,
  	}
 
 	public enum StockSelectionRuleType : int
@@ -1218,6 +1291,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		Condition = 0,
 		Sort = 1,
+		ClosestFIFO = 2,
  	}
 
 	public enum StorageLocationType : int
@@ -1248,6 +1322,8 @@ namespace Dorvetec.DorvetecEnums
 		NotEqual = 1,
 		LessThan = 2,
 		GreaterThan = 3,
+		BooleanOnly = 4,
+		Minimize = 5,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -1334,6 +1410,7 @@ namespace Dorvetec.DorvetecEnums
 		Forward = 1,
 		Reverse = 2,
 		None = 3,
+		Unknown = 4,
  	}
 
 	public enum TrafficDirectionRule : int
@@ -1372,6 +1449,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		Entity = 3,
+		Transferred = 4,
  	}
 
 	public enum TransferToType : int
@@ -1383,6 +1462,9 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 4,
 		OutboundLink = 5,
 		Container = 6,
+		ConveyorEntrance = 7,
+		Object = 8,
+		Other = 9,
  	}
 
 	public enum TransferTokenWaitAction : int
@@ -1390,6 +1472,7 @@ namespace Dorvetec.DorvetecEnums
 		NoWait = 0,
 		WaitUntilTransferring = 1,
 		WaitUntilTransferred = 2,
+		VacateParent = 3,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -1439,12 +1522,14 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
+		ThisEntity = 3,
  	}
 
 	public enum TravelTokenWaitAction : int
 	{
 		WaitUntilTravelCompleted = 0,
 		NoWait = 1,
+		Block = 2,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
