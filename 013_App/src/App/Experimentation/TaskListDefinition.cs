@@ -11,5 +11,10 @@ namespace App.Experimentation
         public TaskListDefinition(string name) : base(name)
         {
         }
+
+        public override PropertyInstance CreateInstance(TableRow row)
+        {
+            return new NumberListProperty(this, row);
+        }
     }
 }

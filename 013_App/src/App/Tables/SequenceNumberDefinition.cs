@@ -1,6 +1,9 @@
 using AddInContexts;
+using App.Facility;
 using App.Model;
 using App.Validation;
+using AutoCompleteProviders;
+using StepDefinitions;
 
 namespace App.Tables
 {
@@ -27,6 +30,31 @@ namespace App.Tables
         public override string GetGridObjectDescription()
         {
             return ResourceStrings.aJc();
+        }
+    }
+
+    /// <summary>
+    /// The value of a task's sequence number column: a dotted number such as "10" or "2.1.3".
+    /// </summary>
+    internal class SequenceNumberProperty : PropertyInstance
+    {
+        public SequenceNumberProperty(PropertyDefinition definition, TableRow row)
+            : base(definition, row)
+        {
+        }
+
+        /// <summary>
+        /// The value read as a sequence number; null when it is empty or not a dotted number.
+        /// </summary>
+        public SequenceNumber? GetSequenceNumber(IRunSpaceContext context, ObjectRunSpace objectRunSpace, int execIndex)
+        {
+            SequenceNumber number;
+            string error;
+            if (SequenceNumber.TryParse(Value, out number, out error))
+            {
+                return number;
+            }
+            return null;
         }
     }
 }
