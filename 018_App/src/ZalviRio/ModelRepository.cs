@@ -4,7 +4,7 @@ namespace ZalviRio
     using System.Diagnostics;
     using System.IO;
     using System.Reflection;
-    using CoreWCF;
+    using System.ServiceModel;
     using App.Caching;
     using FenleVio;
 

@@ -27,7 +27,7 @@ namespace App.Caching
             {
                 // The id is sent to the remote node with each request, and the node uses it to
                 // push files back into this folder.
-                this.directoryId = $"_{(global::Publishing.lr.A(6))}";
+                this.directoryId = $"_{(global::App.OwnerGantt.TokenGenerator.GenerateRandomCode(6))}";
                 this.directoryPath = Path.Combine(path1: Path.GetTempPath(), path2: this.directoryId);
             }
 

@@ -1,0 +1,20 @@
+namespace Publishing
+{
+    using System.Net;
+    using System.Net.Sockets;
+
+    /// <summary>
+    /// Sends a discovery payload to every machine of the local network.
+    /// </summary>
+    internal static class BroadcastPayloads
+    {
+        public static void BroadcastBytes(byte[] payload, int port)
+        {
+            using (var client = new UdpClient())
+            {
+                client.EnableBroadcast = true;
+                client.Send(payload, payload.Length, new IPEndPoint(IPAddress.Broadcast, port));
+            }
+        }
+    }
+}
