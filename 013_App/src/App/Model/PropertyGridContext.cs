@@ -88,6 +88,22 @@ namespace App.Model
         {
         }
 
+        /// <summary>The library category the definition is listed under.</summary>
+        private string libraryCategory;
+
+        /// <summary>The name of the image resource the definition is shown with in the library.</summary>
+        private string libraryIcon;
+
+        protected void SetCategory(string category)
+        {
+            libraryCategory = category;
+        }
+
+        protected void SetIcon(string imageName)
+        {
+            libraryIcon = imageName;
+        }
+
         /// <summary>Categories the property grid shows after the standard ones, in order; the base adds none.</summary>
         public virtual IEnumerable<string> AdditionalDisplayCategoriesInOrder => Enumerable.Empty<string>();
 

@@ -25,7 +25,7 @@ namespace App.Storage
         public StorageBinElement(ModelContext container)
             : base("StorageBin", container)
         {
-            SetIcon(ResourceStrings.StorageBinIcon());
+            Image = ResourceStrings.StorageBinIcon();
 
             // Add Capacity properties
             ExpressionPropertyDefinition volume = new ExpressionPropertyDefinition("InitialVolumeCapacity")
