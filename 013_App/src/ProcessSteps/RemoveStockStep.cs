@@ -270,7 +270,7 @@ namespace ProcessSteps
                     else
                     {
                         //see if the record has a reservation reference
-                        ResolvedSlot<aEu> reservationSlot = cursor.GetSlot<aEu>(5);
+                        ResolvedSlot<MarkerProperty> reservationSlot = cursor.GetSlot<MarkerProperty>(5);
                         Marker reservation = reservationSlot.ResolveItem(token, token.ParentObjectRunSpace2, i);
                         if (reservation != null)
                         {

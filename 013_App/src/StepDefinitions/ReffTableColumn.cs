@@ -812,7 +812,7 @@ namespace StepDefinitions
                 }
                 else
                 {
-                    ResolvedSlot<aEu> reservationSlot = cursor.GetSlot<aEu>(5);
+                    ResolvedSlot<MarkerProperty> reservationSlot = cursor.GetSlot<MarkerProperty>(5);
                     Marker reservation = reservationSlot.ResolveItem(token, token.ParentObjectRunSpace2, i);
                     if (reservation != null)
                     {
