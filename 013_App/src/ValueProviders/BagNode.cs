@@ -27,6 +27,7 @@ namespace ValueProviders
 		private DynamicPropertyDefaultValueList defaultValues;
 		private DefaultTupleCollection defaultTuples;
 		private DefaultIndexCollection defaultIndices;
+		private int? defaultUnitSubType;
 
 		public BagNode(PropertyDefinition definition, PropertyDefinitionSet owner, BagNode parent)
 		{
@@ -65,6 +66,18 @@ namespace ValueProviders
 			return defaultIndices;
 		}
 
+		/// <summary>The default unit subtype a numeric property takes for this owner; null when the owner gives none.</summary>
+		public int? aB()
+		{
+			return defaultUnitSubType;
+		}
+
+		/// <summary>Sets (or, with null, clears) the default unit subtype this owner gives the numeric property.</summary>
+		public void A(int? unitSubType)
+		{
+			defaultUnitSubType = unitSubType;
+		}
+
 		/// <summary>Takes over the defaults the other node holds; what it holds none of is emptied here too.</summary>
 		public void CopyFrom(BagNode source)
 		{
@@ -85,6 +98,7 @@ namespace ValueProviders
 				foreach (DefaultTupleRow row in source.defaultTuples)
 					aG().Add(row);
 			}
+			defaultUnitSubType = source.defaultUnitSubType;
 			if (source.defaultIndices == null)
 				defaultIndices = null;
 			else
