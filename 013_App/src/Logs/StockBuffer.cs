@@ -114,6 +114,9 @@ internal sealed class StockBuffer
 
     public BreakpointRunSpace StockRunSpace { get; private set; }
 
+    /// <summary>The site the stock is held at (StockRunSpace), as a lot allocation's source and destination site are read.</summary>
+    public BreakpointRunSpace Hsx => StockRunSpace;
+
     public double OnHand { get; private set; }
 
     /// <summary>

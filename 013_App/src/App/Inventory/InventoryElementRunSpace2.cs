@@ -99,6 +99,8 @@ internal
     {
         return this.inventoryLogic;
     }
+    /// <summary>The inventory logic (InventoryLogic), as the lot allocations' site columns and functions read it.</summary>
+    public StockBuffer aC() => InventoryLogic();
     [SpecialName]
     private void SetInventoryLogic( StockBuffer value)
     {
