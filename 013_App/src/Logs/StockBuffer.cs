@@ -670,7 +670,7 @@ internal sealed class StockBuffer
         }
         if (process != null)
         {
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), order.TokenRunSpace?.ActiveResource?.B(), quantity, order.LotID);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), order.TokenRunSpace?.ActiveResource?.GetTarget(), quantity, order.LotID);
             TokenRunSpace token = process.CreateToken(null, null, order.OwnerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, order.TokenRunSpace?.GetValidTimeStep(), allocation, order.TokenRunSpace?.TableRows);
             if (assignments != null)
             {
@@ -746,7 +746,7 @@ internal sealed class StockBuffer
         }
         if (process != null)
         {
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, token?.ActiveResource?.a(), MaterialRunSpace?.FindConnection(StockRunSpace), quantity, lotID);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, token?.ActiveResource?.GetSource(), MaterialRunSpace?.FindConnection(StockRunSpace), quantity, lotID);
             TokenRunSpace processToken = process.CreateToken(null, null, ownerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, token?.GetValidTimeStep(), allocation, token?.TableRows);
             if (assignments != null)
             {
@@ -1159,9 +1159,9 @@ internal sealed class StockBuffer
         {
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.B(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
             TokenRunSpace processToken = backorderProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
-            LabelAndKind[] assignments = backorderProcessProperty.A(processToken, parent);
+            LabelAndKind[] assignments = backorderProcessProperty.GetStateAssignments(processToken, parent);
             if (assignments != null)
             {
                 backorderProcess.ApplyStateAssignments(processToken, assignments);
@@ -1263,9 +1263,9 @@ internal sealed class StockBuffer
         {
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.B(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
+            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
             TokenRunSpace processToken = releaseProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
-            LabelAndKind[] assignments = releaseProcessProperty.A(processToken, parent);
+            LabelAndKind[] assignments = releaseProcessProperty.GetStateAssignments(processToken, parent);
             if (assignments != null)
             {
                 releaseProcess.ApplyStateAssignments(processToken, assignments);
@@ -1808,7 +1808,7 @@ internal sealed class StockBuffer
     {
         if (!reviewEvent.IsLinked())
         {
-            calendar.d(reviewEvent);
+            calendar.ScheduleDeferred(reviewEvent);
         }
     }
 
@@ -1852,7 +1852,7 @@ internal sealed class StockBuffer
                 ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
                 LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, (InventoryElementRunSpace2)null, MaterialRunSpace?.FindConnection(StockRunSpace), quantity, string.Empty);
                 TokenRunSpace token = replenishProcess.CreateToken(null, null, runSpace.ParentLink ?? parent, parent, null, allocation, runSpace.TableRows);
-                LabelAndKind[] assignments = replenishProcessProperty.A(token, parent);
+                LabelAndKind[] assignments = replenishProcessProperty.GetStateAssignments(token, parent);
                 if (assignments != null)
                 {
                     replenishProcess.ApplyStateAssignments(token, assignments);
