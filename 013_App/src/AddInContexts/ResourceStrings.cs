@@ -4157,6 +4157,10 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("NoMatchingColumnsMessage", bmz);
         }
         
+        public static string NoMovementCharacteristicsErrorFormat() {
+            return ResourceLookup2.GetString("NoMovementCharacteristicsErrorFormat", bmz);
+        }
+        
         public static string NoProcessingSegmentError() {
             return ResourceLookup2.GetString("NoProcessingSegmentError", bmz);
         }
@@ -6383,6 +6387,30 @@ namespace AddInContexts {
         
         public static string ResultsCategoryName() {
             return ResourceLookup2.GetString("ResultsCategoryName", bmz);
+        }
+        
+        public static string ResumeBatchLogicTraceFormat() {
+            return ResourceLookup2.GetString("ResumeBatchLogicTraceFormat", bmz);
+        }
+        
+        public static string ResumedTokensTraceFormat() {
+            return ResourceLookup2.GetString("ResumedTokensTraceFormat", bmz);
+        }
+        
+        public static string ResumeFlowRegulatorTraceFormat() {
+            return ResourceLookup2.GetString("ResumeFlowRegulatorTraceFormat", bmz);
+        }
+        
+        public static string ResumeMovementTraceFormat() {
+            return ResourceLookup2.GetString("ResumeMovementTraceFormat", bmz);
+        }
+        
+        public static string ResumeProcessTraceFormat() {
+            return ResourceLookup2.GetString("ResumeProcessTraceFormat", bmz);
+        }
+        
+        public static string ResumeTokenTraceFormat() {
+            return ResourceLookup2.GetString("ResumeTokenTraceFormat", bmz);
         }
         
         public static string ReturnValueDescription() {
