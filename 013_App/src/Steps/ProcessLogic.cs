@@ -317,4 +317,23 @@ namespace Steps
             }
         }
     }
+
+    /// <summary>
+    /// Ends a token's run through its process: the token goes to the process's end step, as an
+    /// open exit sends it; a resumed token steps on at once.
+    /// </summary>
+    internal static class DebugFlags
+    {
+        public static void Complete(TokenRunSpace token, bool resumed)
+        {
+            ProcessFlow flow = token.GetProcessFlow();
+            App.Tables.StepBase end = flow.AlternateExitStep;
+            token.simulationHost = end;
+            token.Phase = end.ReferenceCount;
+            if (resumed)
+            {
+                flow.StepToken(token, true);
+            }
+        }
+    }
 }
