@@ -50,3 +50,13 @@ namespace App.Inventory {
         }
     }
 }
+
+namespace App.Experimentation {
+    /// <summary>
+    /// The object a process's TextPropertyDefinitionProvider makes: the state references of a process's reference list (one property per row), read and edited as an object's properties.
+    /// </summary>
+    internal class TextPropertyInstance : global::App.Model.ObjectInstance {
+        public TextPropertyInstance(global::App.Inventory.TextPropertyDefinitionProvider definition, string name) : base(definition, name) {
+        }
+    }
+}

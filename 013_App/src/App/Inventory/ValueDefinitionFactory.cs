@@ -178,3 +178,13 @@ namespace App.Inventory {
         }
     }
 }
+
+namespace App.Experimentation {
+    /// <summary>
+    /// The object a process's ValueDefinitionFactory makes: the values of a process's state variable definitions (one property per row of its state list), read and edited as an object's properties.
+    /// </summary>
+    internal class ValueInstance : global::App.Model.ObjectInstance {
+        public ValueInstance(global::App.Inventory.ValueDefinitionFactory definition, string name) : base(definition, name) {
+        }
+    }
+}
