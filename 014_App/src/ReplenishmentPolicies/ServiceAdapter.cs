@@ -1,9 +1,8 @@
-using App.Modeling;
 using ElementOwner = AddInRegistry.SimulationRun;
-using App.Resolving;
 using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
+using ModelObject = App.Elements.Element;
 
 namespace ReplenishmentPolicies {
     internal class ServiceAdapter : EvaluationResult {
