@@ -515,9 +515,9 @@ internal class StringFromListInstruction : FunctionNode
         ListReference2 list = valueStack[stackPosition - 1].GetList();
         ListObject listObject;
         bool isHandled = false;
-        if (list.ListType == Dorvetec.ListType.String)
+        if (list.ListType() == Dorvetec.ListType.String)
             {
-            listObject = list.List as ListObject;
+            listObject = list.List() as ListObject;
             if (listObject != null)
                 {
                 int index = (int)valueStack[stackPosition].GetNumber();
