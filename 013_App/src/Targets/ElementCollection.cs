@@ -813,6 +813,9 @@ namespace Targets
 
         public bool HasForeignKeys() => GetForeignKeys().Any();
 
+        /// <summary>Whether the table's rows are scoped by foreign keys to other tables' rows (HasForeignKeys).</summary>
+        public bool aL() => HasForeignKeys();
+
         public void A(Action<PropertyDefinition> action)
         {
             ForEach(action);
