@@ -123,11 +123,11 @@ internal readonly struct SqlExecutor
   /// </summary>
   private static Action<sqlite3_stmt, int, object> GetBinder(ColumnDefinition column)
   {
-    if (column.GetColumnType() == typeof(double)) return Commands.SqliteBinder.BindReal;
-    if (column.GetColumnType() == typeof(int)) return Commands.SqliteBinder.BindInteger;
-    if (column.GetColumnType() == typeof(bool)) return Commands.SqliteBinder.BindBoolean;
-    if (column.GetColumnType() == typeof(DateTime) || column.GetColumnType() == typeof(DateTime?)) return Commands.SqliteBinder.BindDateTime;
-    return Commands.SqliteBinder.BindText;
+    if (column.GetColumnType() == typeof(double)) return global::Commands.SqliteBinder.BindReal;
+    if (column.GetColumnType() == typeof(int)) return global::Commands.SqliteBinder.BindInteger;
+    if (column.GetColumnType() == typeof(bool)) return global::Commands.SqliteBinder.BindBoolean;
+    if (column.GetColumnType() == typeof(DateTime) || column.GetColumnType() == typeof(DateTime?)) return global::Commands.SqliteBinder.BindDateTime;
+    return global::Commands.SqliteBinder.BindText;
   }
 
   private static sqlite3_stmt Prepare(sqlite3 handle, string cmd)
