@@ -33,7 +33,7 @@ internal class KeyStateElement : IntegerCell
 
     public SortKey GetDoubleValue()
     {
-        int i = IndexConstants.KeyIndex;
+        int i = GetIntegerValue();
         // A negative index means no row, so the caller gets SortKey.Empty.
         if (i >= 0)
         {
