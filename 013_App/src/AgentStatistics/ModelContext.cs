@@ -21,6 +21,7 @@ namespace AgentStatistics
         public enum ModelKeys
         {
             BuiltInFunctions,
+            ExperimentationAddIns,
             Fixed,
             GridDataExporters,
             GridExporterHandles,

@@ -97,6 +97,24 @@ namespace Csv
 
 
 
+        /// <summary>
+        /// The colour's own red, green and blue, fully opaque (the named colour when one has them);
+        /// false for an empty colour.
+        /// </summary>
+        public static bool FromRGB(Color c, out Color rgb)
+        {
+            rgb = Color.Empty;
+            if (c.IsEmpty)
+                return false;
+            rgb = Color.FromArgb(c.R, c.G, c.B);
+            if (ColorConverter.TryGetNamedColor(rgb, out var known))
+                rgb = known;
+            return true;
+        }
+
+        /// <summary>The short text for a colour beside its swatch: its name, or its RGB values.</summary>
+        public static string ToNamedColorAbbreviation(Color c) => ToDisplayString(c);
+
         public static Color ContrastingTextColor(Color c)
         {
             // Weighted brightness from 0 to 1. Example: red 255,0,0 gives 0.299 and white text;

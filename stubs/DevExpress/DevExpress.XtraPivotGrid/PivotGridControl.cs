@@ -24,6 +24,13 @@ namespace DevExpress.XtraPivotGrid
         public PivotArea Area { get; set; }
         public int AreaIndex { get; set; }
         public bool Visible { get; set; } = true;
+        public DevExpress.Utils.FormatInfo CellFormat { get; } = new DevExpress.Utils.FormatInfo();
+        public PivotGridFieldOptions Options { get; } = new PivotGridFieldOptions();
+    }
+
+    public class PivotGridFieldOptions
+    {
+        public bool ShowGrandTotal { get; set; } = true;
     }
 
     public class PivotGridFieldCollection : Collection<PivotGridField>

@@ -553,6 +553,23 @@ namespace App.Diagnostics
 
     }
 
+    /// <summary>
+    /// Gets and sets the experimentation add-in collection stored under the ExperimentationAddIns
+    /// key of a model context.
+    /// </summary>
+    internal static class ExperimentationRegistry
+    {
+        public static IExperimentAddInCollection A(global::AgentStatistics.ModelContext context)
+        {
+            return context.Get<IExperimentAddInCollection>(global::AgentStatistics.ModelContext.ModelKeys.ExperimentationAddIns);
+        }
+
+        public static void A(global::AgentStatistics.ModelContext context, IExperimentAddInCollection addIns)
+        {
+            context.Set(global::AgentStatistics.ModelContext.ModelKeys.ExperimentationAddIns, (object)addIns);
+        }
+    }
+
     [System.Flags]
     internal enum ExperimentOptions : int
     {

@@ -682,7 +682,7 @@ namespace App.Properties
 
         internal static Color ColorForName(string name)
         {
-            return ColorParser.FromName(name);
+            return global::Resources.ColorParser.FromText(name);
         }
 
         [DisplayName("Resource State Details")]

@@ -3,7 +3,6 @@ using Commands;
 
 using Dorvetec.Subdermal;
 using Dorvetec.Subdermal.Commands;
-using Dorvetec.SubdermalExtensions;
 
 namespace App.Commands.Tables;
 

@@ -4,7 +4,6 @@ using Commands;
 
 using Dorvetec.Subdermal;
 using Dorvetec.Subdermal.Commands;
-using Dorvetec.SubdermalExtensions;
 
 namespace App.Commands.Tables;
 

@@ -6,7 +6,6 @@ using Commands;
 
 using Dorvetec.Subdermal;
 using Dorvetec.Subdermal.Commands;
-using Dorvetec.SubdermalExtensions;
 
 namespace App.Commands.Tables;
 
@@ -31,7 +30,7 @@ internal class BarChartTypeCommand : CommandBase
       if (value is StatusChartBarType selectedType)
       {
         chartType = selectedType;
-        controller.A((StatusChartBar bar) =>
+        controller.ForEachSelected((StatusChartBar bar) =>
         {
           // Applied through the change helper with the old and new values, so each bar's change is
           // recorded rather than set directly.

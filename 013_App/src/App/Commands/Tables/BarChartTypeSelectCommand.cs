@@ -5,7 +5,6 @@ using App.Memory;
 using App.Support2;
 using Commands;
 
-using Dorvetec.SubdermalExtensions;
 
 using System.Collections.Generic;
 
@@ -26,7 +25,7 @@ namespace App.Commands.Tables
         // Looks for a chart type shared by all the items produced; when there are none or they
         // differ, Bar is shown.
         StatusChartBarType chartType = CommonValueFinder.GetCommonValue<StatusChartBarType, StatusChartBar>(new
-          CommonValueFinder.ItemProducer<StatusChartBar>(command.GetCommandManager().A().A),
+          CommonValueFinder.ItemProducer<StatusChartBar>(command.GetCommandManager().A().ForEachSelected),
           static bar => bar.GetChartType(), out found);
         if (!found) chartType = StatusChartBarType.Bar;
         command.SetCurrentValue(chartType);
