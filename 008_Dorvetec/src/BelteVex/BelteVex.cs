@@ -988,6 +988,7 @@ namespace Dorvetec.DorvetecEnums
 		Always = 0,
 		Never = 1,
 		ManualImportsOnly = 2,
+		OnOpenCloseWorkspace = 3,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]

@@ -11,7 +11,7 @@ namespace ScriptHost
         /// </summary>
         public static ExperimentRunWork ToExperimentRunWork( this AssignedComputeWorkDTO @this )
         {
-            if ( @this.ComputeWorkType == AssignedComputeWorkType.Plan )
+            if ( @this.ComputeWorkType == AssignedComputeWorkType.ExperimentRun )
             {
                 var result = new ExperimentRunWork();
                 result.AuthorizationToken = @this.AuthorizationToken;
@@ -38,7 +38,7 @@ namespace ScriptHost
         /// </summary>
         public static NativeState ToWorkKind( this AssignedComputeWorkDTO @this )
         {
-            if ( @this.ComputeWorkType == AssignedComputeWorkType.Plan )
+            if ( @this.ComputeWorkType == AssignedComputeWorkType.ExperimentRun )
             {
                 var runningExperiment = @this.ComputeWorkValues?.FirstOrDefault( i => i.Name == "RunningExperiment" )?.Value ?? string.Empty;
 

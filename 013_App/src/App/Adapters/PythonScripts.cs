@@ -59,7 +59,7 @@ namespace App.Adapters
 				// The script's return value is read as an exit code.
 				using (PyObject evaluate = _callable.Invoke(propReaders.ToPython(), context.ToPython()))
 				{
-					ExitType exitType = ExitType.FinishedSuccessfully;
+					ExitType exitType = ExitType.FirstExit;
 					try
 					{
 						// The plain integer form is tried first; the enum conversion is the

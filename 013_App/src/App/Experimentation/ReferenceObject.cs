@@ -98,7 +98,7 @@ namespace App.Experimentation
             // Only removing the table this entry resolved to clears it. Other changes go to the
             // base handling.
             if ((m_unitrate == rt) && (action == ChangeKind.Remove))
-                ClearValue(null);
+                SetValue(null);
             else
                 base.UpdateForParentObjectRateTableChange(rt, action);
         }

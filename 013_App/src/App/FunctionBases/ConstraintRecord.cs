@@ -197,7 +197,7 @@ namespace App.FunctionBases
                     return constraintType;
                 }
 
-                return ConstraintType.Generic;
+                return ConstraintType.Custom;
             }
         }
 

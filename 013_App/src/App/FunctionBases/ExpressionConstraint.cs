@@ -22,7 +22,7 @@ namespace App.FunctionBases
         private EventTrigger monitoringEventTrigger;
         private ResolvedSlot<ExpressionProperty> conditionExpressionProperty;
 
-        public ExpressionConstraint(ConstraintManager transferMechanismRunSpace): base(transferMechanismRunSpace, Dorvetec.DorvetecEnums.ConstraintType.Item)
+        public ExpressionConstraint(ConstraintManager transferMechanismRunSpace): base(transferMechanismRunSpace, Dorvetec.DorvetecEnums.ConstraintType.ConditionExpression)
 
 
         {

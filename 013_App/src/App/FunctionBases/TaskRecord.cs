@@ -273,7 +273,7 @@ namespace App.FunctionBases
 
         internal void RecordState(Dorvetec.Engine.TaskSequences.TaskState newState, DateTime changeTime)
         {
-            var name = TaskStateNames.A(newState);
+            var name = TaskStateNames.GetStateName(newState);
             if(stateChanges.Count > 0)
             {
                 int lastIndex = stateChanges.Count - 1;

@@ -72,7 +72,7 @@ namespace App.FunctionBases
 				return;
 			}
 
-			string currStateName = entityStateString ?? TaskStateNames.A(currTaskState);
+			string currStateName = entityStateString ?? TaskStateNames.GetStateName(currTaskState);
 
 			TaskStateRecord newRecord;
 			TaskStateRecord activeRecord;

@@ -4,7 +4,7 @@ using App.OwnerGantt;
 
 namespace App.Tables.Columns
 {
-	internal class PrefixedMessageLogger : DorvetecBaseLogger
+	internal class PrefixedMessageLogger : Logger
 	{
 		private bool includeTimestamp;
 

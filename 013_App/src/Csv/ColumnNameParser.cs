@@ -1,0 +1,33 @@
+namespace Csv
+{
+	/// <summary>
+	/// The suffixes that follow a target's name in the names of its columns, in the table grid,
+	/// the published table rows and the table's CSV export: the value, its status, the expected
+	/// value and the probability of staying within bounds (the suffixes of BoundsProbabilitySuffixes).
+	/// </summary>
+	internal static class ColumnNameParser
+	{
+		public const string ValueHint = "_Value";
+
+		public const string ExpectedValueHint = "_Expected";
+
+		public const string WithinBoundsHint = "_WithinBoundsProbability";
+
+		/// <summary>The status column's suffix.</summary>
+		public const string cqC = "_Status";
+
+		/// <summary>The interactive run's value and status, the two columns written without targets.</summary>
+		public const string InteractiveSuffix = ValueHint;
+
+		public const string InteractiveStatusSuffix = cqC;
+
+		/// <summary>The plan's value and status, the mean and the in-bounds probability, the four columns written with targets.</summary>
+		public const string PlanSuffix = ValueHint;
+
+		public const string PlanStatusSuffix = cqC;
+
+		public const string MeanSuffix = ExpectedValueHint;
+
+		public const string InBoundsSuffix = WithinBoundsHint;
+	}
+}
