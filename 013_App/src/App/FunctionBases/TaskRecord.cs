@@ -620,7 +620,7 @@ namespace App.FunctionBases
                     // DateTime.MaxValue.
                     if (entry != null && entry.HasEnded())
                     {
-                        return entry.GetDuration(CPU);
+                        return entry.GetDuration(UnitContext);
                     }
                     return null;
                 }

@@ -99,7 +99,7 @@ namespace App.Tables
       public global::App.Definitions.PropertyBinding ResolveObjectValue(global::App.Tokens.TokenRunSpace token, global::App.Facility.ObjectRunSpace scope)
       {
          // Without HXg, this instance's own table and column are bound to the caller's scope.
-         if (HXg == null)
+         if (!IsAReference())
          {
             return new global::App.Definitions.PropertyBinding(GetTable(), scope, column);
          }

@@ -158,7 +158,7 @@ namespace App.Tables
             NumericPropertyDefinition duration = (object)this.dur as NumericPropertyDefinition;
             // Unit-bearing numeric columns are converted into the requested units; other values
             // are pushed as read.
-            if (duration != null && duration.GetUnitType() != WA.WF)
+            if (duration != null && duration.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.Unspecified)
             {
                 result = (ExpressionValue)UnitConverter.a(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, (double)result);
             }
