@@ -26,7 +26,7 @@ namespace AddInContexts
             FQ comparer = new FQ();
             this.foldersByParameters = new Dictionary<List<Dictionary<string, string>>, ExportFolder>(comparer);
             List<Dictionary<string, string>> defaultParameters = model.EY()
-                .Where(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
+                .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)null))
                 .ToList();
             // Scenarios whose parameters equal the defaults share the model's import directory
@@ -53,7 +53,7 @@ namespace AddInContexts
                 return true;
             }
             List<Dictionary<string, string>> parameters = experiment.ModelDocument().aY().EY()
-                .Where(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
+                .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)scenario))
                 .ToList();
             if (this.foldersByParameters.TryGetValue(parameters, out folder))
@@ -73,7 +73,7 @@ namespace AddInContexts
             Experiment2 experiment = (Experiment2)scenario.Experiment;
             ExportFolder folder = new ExportFolder(experiment.ModelDocument().aY().Ev(), "Imports");
             List<Dictionary<string, string>> parameters = experiment.ModelDocument().aY().EY()
-                .Where(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
+                .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)scenario))
                 .ToList();
             // Later scenarios with the same parameter values reuse this folder.

@@ -373,7 +373,7 @@ namespace App.Properties
             }
           }
 
-          return UnitConverter.Convert(ac, this.GetIntegerValue(), (IUnitFilterSource)ad, this.RealValue);
+          return UnitConverter.ConvertToBase(ac, this.GetIntegerValue(), (IUnitFilterSource)ad, this.RealValue);
         }
       }
 

@@ -474,7 +474,7 @@ namespace App.Properties
         {
             double totalHours = (this.endTime - this.startTime).TotalHours;
             if (model != null)
-                return UnitConverter.Convert(UnitType.Time, model.GetUnitsFor(UnitType.Time), (IUnitFilterSource) model.UnitConversions, totalHours);
+                return UnitConverter.ConvertFromBase(UnitType.Time, model.GetUnitsFor(UnitType.Time), (IUnitFilterSource) model.UnitConversions, totalHours);
             return totalHours;
         }
 
@@ -1252,7 +1252,7 @@ namespace App.Properties
             {
                 double totalHours = (this.endTime - this.startTime).TotalHours;
                 if (model != null)
-                    return UnitConverter.Convert(UnitType.Time, model.GetUnitsFor(UnitType.Time), (IUnitFilterSource) model.UnitConversions, totalHours);
+                    return UnitConverter.ConvertFromBase(UnitType.Time, model.GetUnitsFor(UnitType.Time), (IUnitFilterSource) model.UnitConversions, totalHours);
                 return totalHours;
             }
 

@@ -490,7 +490,7 @@ namespace App.Properties
 				cell = ((PropertyInstance)cell).ResolveReference(context) as NumericProperty;
 			}
 			if (cell != null)
-				return (ExpressionValue)UnitConverter.Convert(cell.GetUnitType(), cell.GetIntegerValue(), GetOwner().Runtime != null ? GetOwner().Runtime.UnitConversions : null, cell.GetRealValue());
+				return (ExpressionValue)UnitConverter.ConvertToBase(cell.GetUnitType(), cell.GetIntegerValue(), GetOwner().Runtime != null ? GetOwner().Runtime.UnitConversions : null, cell.GetRealValue());
 			// NaN marks a reference that did not resolve to a numeric property.
 			return (ExpressionValue)double.NaN;
 		}
@@ -707,7 +707,7 @@ namespace App.Properties
 					// The property value is converted to the active units and truncated to int. -1
 					// marks a property that could not be read, which makes the range empty.
 					if (property != null)
-						return (int)UnitConverter.Convert(property.GetUnitType(), property.GetIntegerValue(), this.owner.Runtime != null ? this.owner.Runtime.UnitConversions : null, property.GetRealValue());
+						return (int)UnitConverter.ConvertToBase(property.GetUnitType(), property.GetIntegerValue(), this.owner.Runtime != null ? this.owner.Runtime.UnitConversions : null, property.GetRealValue());
 					return -1;
 				}
 				return null;

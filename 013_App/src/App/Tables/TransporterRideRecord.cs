@@ -376,7 +376,7 @@ namespace App.Tables {
       // large. For example, 08:00 to 09:30 gives 1.5 hours.
       double hours = (endTime - startTime).TotalHours;
       if (units != null) {
-        return UnitConverter.Convert(Dorvetec.DorvetecEnums.UnitType.Time, units.GetUnitsFor(Dorvetec.DorvetecEnums.UnitType.Time), (IUnitFilterSource)units.UnitConversions, hours);
+        return UnitConverter.ConvertFromBase(Dorvetec.DorvetecEnums.UnitType.Time, units.GetUnitsFor(Dorvetec.DorvetecEnums.UnitType.Time), (IUnitFilterSource)units.UnitConversions, hours);
       }
       return hours;
     }
