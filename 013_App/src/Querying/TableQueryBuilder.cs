@@ -412,8 +412,8 @@ namespace Querying
                 TableColumnKindType.PlanValue => GridTable.ValueColumnName((SqlIdentifier)columnName),
                 TableColumnKindType.PlanLowerBound => GridTable.LowerBoundColumnName((SqlIdentifier)columnName),
                 TableColumnKindType.PlanUpperBound => GridTable.UpperBoundColumnName((SqlIdentifier)columnName),
-                TableColumnKindType.RiskAverage => SqliteGridTable.ExpectedValueColumn((SqlIdentifier)columnName),
-                TableColumnKindType.RiskProbability => SqliteGridTable.WithinBoundsProbabilityColumn((SqlIdentifier)columnName),
+                TableColumnKindType.RiskAverage => global::Commands.SqliteGridTable.ExpectedValueColumn((SqlIdentifier)columnName),
+                TableColumnKindType.RiskProbability => global::Commands.SqliteGridTable.WithinBoundsProbabilityColumn((SqlIdentifier)columnName),
                 _ => columnName
             };
         }
