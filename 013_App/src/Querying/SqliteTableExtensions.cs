@@ -18,12 +18,12 @@ namespace Querying
     {
         const int RowIndexOffset = 1000000000;
 
-        public static ConnectionWrapper WrapConnection(this SqliteConnection connection) => new ConnectionWrapper(connection);
+        public static SqliteGridTable WrapConnection(this SqliteConnection connection) => new SqliteGridTable(connection);
 
         public static TableCursor ForTable(this SqliteConnection connection, SqlIdentifier table) => new TableCursor(connection, table);
 
         public static GridTable ForRows(this SqliteConnection connection, SqlIdentifier table) => new GridTable(connection, table);
-        public static SqliteGridTable ForColumns(this SqliteConnection connection, SqlIdentifier table) => new SqliteGridTable(connection, table);
+        public static global::Commands.SqliteGridTable ForColumns(this SqliteConnection connection, SqlIdentifier table) => new global::Commands.SqliteGridTable(connection, table);
 
         public static TableQueryBuilder ForTableGroup(this SqliteConnection connection, SqlIdentifier[] tables, List<string> columns) => new TableQueryBuilder(connection, tables, columns);
 

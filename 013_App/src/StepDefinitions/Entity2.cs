@@ -511,4 +511,20 @@ namespace StepDefinitions
 
         #endregion
     }
+    /// <summary>
+    /// Thrown when a task is met in a state its sequence does not allow at that point (a loopback
+    /// restarts only tasks that have finished or been cancelled); it carries the task.
+    /// </summary>
+    internal class TaskOrderException : Exception
+    {
+        private readonly Entity2 task;
+
+        public TaskOrderException(Entity2 task)
+        {
+            this.task = task;
+        }
+
+        /// <summary>The task out of order.</summary>
+        public Entity2 A() => task;
+    }
 }

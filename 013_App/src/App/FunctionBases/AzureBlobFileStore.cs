@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using Azure.Storage.Blobs;
+using Azure.Storage.Blobs.Models;
 using Constraints;
 using GalteZa.Extensions;
 
@@ -127,4 +131,66 @@ namespace App.FunctionBases
         /// </summary>
         public static readonly Guid TypeId = new Guid("4C8AF089-4400-462E-AEF8-E944327D63B7");
     }
+	/// <summary>
+	/// A file store in Azure Blob Storage: the first folder of a location names the container, and
+	/// the rest of the location with the path is the blob's key in it ([Store]/A/B/C.txt is the blob
+	/// B/C.txt of container A).
+	/// </summary>
+	internal class AzureBlobStoreInstance : ILibraryFileStore
+	{
+		private readonly BlobServiceClient client;
+
+		public AzureBlobStoreInstance(string connectionString)
+		{
+			client = new BlobServiceClient(connectionString);
+		}
+
+		public void Upload(Stream stream, string location, string path)
+		{
+			GetBlob(location, path).Upload(stream, overwrite: true);
+		}
+
+		public Stream OpenRead(string location, string path)
+		{
+			return GetBlob(location, path).OpenRead();
+		}
+
+		/// <summary>
+		/// The paths of the blobs under the location, relative to it; without recursion only the
+		/// blobs directly under it.
+		/// </summary>
+		public IEnumerable<string> GetPathsForLocation(string location, bool recursive)
+		{
+			SplitLocation(location, out string container, out string prefix);
+			BlobContainerClient containerClient = client.GetBlobContainerClient(container);
+			foreach (BlobHierarchyItem item in containerClient.GetBlobsByHierarchy(prefix: prefix, delimiter: recursive ? null : "/"))
+			{
+				if (item.IsBlob)
+					yield return item.Blob.Name.Substring(prefix.Length);
+			}
+		}
+
+		private BlobClient GetBlob(string location, string path)
+		{
+			SplitLocation(location, out string container, out string prefix);
+			return client.GetBlobContainerClient(container).GetBlobClient(prefix + path.Replace('\\', '/').TrimStart('/'));
+		}
+
+		/// <summary>The container (the location's first folder) and the key prefix (the rest of it, ending in '/' unless empty).</summary>
+		private static void SplitLocation(string location, out string container, out string prefix)
+		{
+			string normalized = (location ?? string.Empty).Replace('\\', '/').Trim('/');
+			int slash = normalized.IndexOf('/');
+			if (slash < 0)
+			{
+				container = normalized;
+				prefix = string.Empty;
+			}
+			else
+			{
+				container = normalized.Substring(0, slash);
+				prefix = normalized.Substring(slash + 1) + "/";
+			}
+		}
+	}
 }
