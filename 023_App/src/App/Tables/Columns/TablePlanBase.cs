@@ -5,7 +5,7 @@ using RecordExport;
 
 namespace App.Tables.Columns
 {
-    internal abstract class TablePlanBase : TableTargetBase
+    internal abstract class TablePlanBase : Querying.TargetDescriptor
     {
         protected TablePlanBase(TableTargetSchemaDTO schema, string targetName) : base(schema, targetName)
         {
@@ -15,12 +15,12 @@ namespace App.Tables.Columns
         {
             get
             {
-                var name = A().Name;
+                var name = GetTargetSchema().Name;
                 // DisplayName wins only when non-empty; a null or empty DisplayName falls back to
                 // Name, so the label never shows a blank entity name.
-                if (!string.IsNullOrEmpty(A().DisplayName))
+                if (!string.IsNullOrEmpty(GetTargetSchema().DisplayName))
                 {
-                    name = A().DisplayName;
+                    name = GetTargetSchema().DisplayName;
                 }
                 // Words are split before the " - Plan" suffix is appended.
                 return $"{StringExtensions.SplitCamelCase(name)} - Plan";

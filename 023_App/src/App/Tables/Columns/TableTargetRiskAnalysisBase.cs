@@ -5,7 +5,7 @@ using BrideLin.DTO;
 
 namespace App.Tables.Columns
 {
-    abstract class TableTargetRiskAnalysisBase : TableTargetBase
+    abstract class TableTargetRiskAnalysisBase : Querying.TargetDescriptor
     {
         protected TableTargetRiskAnalysisBase(TableTargetSchemaDTO tableTargetSchemaDTO, String baseUrl)
             : base(tableTargetSchemaDTO, baseUrl)
@@ -16,12 +16,12 @@ namespace App.Tables.Columns
         {
             get
             {
-                String name = this.TargetSchemaDTO().Name;
+                String name = this.GetTargetSchema().Name;
                 // DisplayName wins only when non-empty; a null or "" display name falls back to
                 // the internal Name.
-                if (!String.IsNullOrEmpty(this.TargetSchemaDTO().DisplayName))
+                if (!String.IsNullOrEmpty(this.GetTargetSchema().DisplayName))
                 {
-                    name = this.TargetSchemaDTO().DisplayName;
+                    name = this.GetTargetSchema().DisplayName;
                 }
 
                 // Example: a name of "OrderDelays" gives "Order Delays - Risk Analysis".

@@ -33,7 +33,7 @@ namespace App.Tables.Columns
             // shows as an empty cell.
             var result = (TableRowDataDTO)component;
             return result?.TargetValues?
-                .FirstOrDefault(v => v.Name == Target.Name)?.PlanStatus;
+                .FirstOrDefault(v => v.Name == GetTargetSchema().Name)?.PlanStatus;
         }
     }
 
@@ -51,20 +51,20 @@ namespace App.Tables.Columns
         /// default.
         /// </summary>
         public override string DisplayName =>
-            (Target.UnitType != default(DorvetecUnitType)) ?
-            string.Format("Value ({0})", UnitConverter.GetUnitName(UnitTypeConverter.ToDorvetecUnitType(Target.UnitType), 0)) :
+            (GetTargetSchema().UnitType != default(DorvetecUnitType)) ?
+            string.Format("Value ({0})", UnitConverter.GetUnitName(UnitTypeConverter.ToDorvetecUnitType(GetTargetSchema().UnitType), 0)) :
             "Value";
 
         public override object GetValue(object component)
         {
             var result = (TableRowDataDTO)component;
             var value = result?.TargetValues?
-                .FirstOrDefault(v => v.Name == Target.Name)?.PlanValue;
+                .FirstOrDefault(v => v.Name == GetTargetSchema().Name)?.PlanValue;
 
             if (value != null)
             {
                 // Convert output value to expected type
-                switch (Target.DataType)
+                switch (GetTargetSchema().DataType)
                 {
                     // Integer targets may arrive as double; the cast truncates toward zero, so 2.9
                     // shows as 2 and -2.9 as -2.
@@ -92,7 +92,7 @@ namespace App.Tables.Columns
             return value;
         }
 
-        public override Type PropertyType => this.GetPropertyType();
+        public override Type PropertyType => this.GetValueType();
 
         #region AttributeArray
         protected override Attribute[] AttributeArray
@@ -102,12 +102,12 @@ namespace App.Tables.Columns
                 var list = new List<Attribute>(base.AttributeArray);
                 // Only float values get a display format; with no format set they show four
                 // decimals, so 3.14159 shows as 3.1416.
-                if (Target.DataType == TableTargetDataType.Real)
+                if (GetTargetSchema().DataType == TableTargetDataType.Real)
                 {
                     list.Add(
                         new DisplayFormatAttribute()
                         {
-                            DataFormatString = string.IsNullOrEmpty(Target.DisplayFormat) ? "{0:N4}" : Target.DisplayFormat
+                            DataFormatString = string.IsNullOrEmpty(GetTargetSchema().DisplayFormat) ? "{0:N4}" : GetTargetSchema().DisplayFormat
                         });
                 }
                 return list.ToArray();
@@ -126,23 +126,23 @@ namespace App.Tables.Columns
         }
 
         public override string DisplayName =>
-            (Target.UnitType != default(DorvetecUnitType)) ?
-            string.Format("Expected ({0})", UnitConverter.GetUnitName(UnitTypeConverter.ToDorvetecUnitType(Target.UnitType), 0)) :
+            (GetTargetSchema().UnitType != default(DorvetecUnitType)) ?
+            string.Format("Expected ({0})", UnitConverter.GetUnitName(UnitTypeConverter.ToDorvetecUnitType(GetTargetSchema().UnitType), 0)) :
             "Expected";
 
         /// <summary>
         /// The type follows the target data type, and any type not listed is shown as double.
         /// </summary>
         public override Type PropertyType =>
-            Target.DataType == TableTargetDataType.DateTime ? typeof(DateTime) :
-            Target.DataType == TableTargetDataType.Integer ? typeof(int) :
-            Target.DataType == TableTargetDataType.Boolean ? typeof(bool) : typeof(double);
+            GetTargetSchema().DataType == TableTargetDataType.DateTime ? typeof(DateTime) :
+            GetTargetSchema().DataType == TableTargetDataType.Integer ? typeof(int) :
+            GetTargetSchema().DataType == TableTargetDataType.Boolean ? typeof(bool) : typeof(double);
 
         public override object GetValue(object component)
         {
             var result = (TableRowDataDTO)component;
             return result?.TargetValues?
-                .FirstOrDefault(v => v.Name == Target.Name)?.RiskExpectedValue;
+                .FirstOrDefault(v => v.Name == GetTargetSchema().Name)?.RiskExpectedValue;
         }
 
         #region AttributeArray
@@ -153,12 +153,12 @@ namespace App.Tables.Columns
                 var list = new List<Attribute>(base.AttributeArray);
                 // Every type except DateTime gets the numeric format, including integer and
                 // boolean expected values.
-                if (Target.DataType != TableTargetDataType.DateTime)
+                if (GetTargetSchema().DataType != TableTargetDataType.DateTime)
                 {
                     list.Add(
                         new DisplayFormatAttribute()
                         {
-                            DataFormatString = string.IsNullOrEmpty(Target.DisplayFormat) ? "{0:N4}" : Target.DisplayFormat
+                            DataFormatString = string.IsNullOrEmpty(GetTargetSchema().DisplayFormat) ? "{0:N4}" : GetTargetSchema().DisplayFormat
                         });
                 }
                 return list.ToArray();
@@ -175,9 +175,9 @@ namespace App.Tables.Columns
         public RiskProbabilityColumn(TableTargetSchemaDTO target) : base(target, string.Concat(target.Name, SuffixHelper.RiskProbabilitySuffix))
         {
             // An empty or null label from the target keeps the default "Within Bounds".
-            if (!string.IsNullOrEmpty(Target.WithinBoundsLabel))
+            if (!string.IsNullOrEmpty(GetTargetSchema().WithinBoundsLabel))
             {
-                this.withinBoundsLabel = Target.WithinBoundsLabel;
+                this.withinBoundsLabel = GetTargetSchema().WithinBoundsLabel;
             }
         }
 
@@ -203,7 +203,7 @@ namespace App.Tables.Columns
         {
             var result = (TableRowDataDTO)component;
             var value = result?.TargetValues?
-                .FirstOrDefault(v => v.Name == Target.Name)?.RiskWithinBoundsProbability;
+                .FirstOrDefault(v => v.Name == GetTargetSchema().Name)?.RiskWithinBoundsProbability;
 
             // Not a risk field... don't display
             if (value == null || value == 0)
