@@ -378,7 +378,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 		state.Reader = customReader;
 
 		state.LoadedExperiment = null;
-		ContainerStoreFactory containerFactory = new ContainerStoreFactory();
+		global::Packaging2.XmlContainerFactory containerFactory = new global::Packaging2.XmlContainerFactory();
 		byte[] experimentReadElementDataBytes = null;
 		// The initial capacity of 1 MiB only presizes the buffer; larger output still grows it.
 		using (MemoryStream buffer = new MemoryStream(1048576)) {
