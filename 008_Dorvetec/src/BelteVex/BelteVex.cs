@@ -1053,6 +1053,7 @@ namespace Dorvetec.DorvetecEnums
 		Always = 0,
 		Never = 1,
 		ManualImportsOnly = 2,
+		OnOpenCloseWorkspace = 3,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]

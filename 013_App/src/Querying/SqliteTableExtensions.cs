@@ -18,7 +18,7 @@ namespace Querying
     {
         const int RowIndexOffset = 1000000000;
 
-        public static ConnectionWrapper WrapConnection(this SqliteConnection connection) => new ConnectionWrapper(connection);
+        public static SqliteGridTable WrapConnection(this SqliteConnection connection) => new SqliteGridTable(connection);
 
         public static TableCursor ForTable(this SqliteConnection connection, SqlIdentifier table) => new TableCursor(connection, table);
 
