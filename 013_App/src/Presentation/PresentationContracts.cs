@@ -145,6 +145,9 @@ namespace Presentation
 		// The series label takes any column; the argument label needs a time column on status plots.
 		CZN = Series,
 		CZM = Argument,
+		// The two kinds that need a numeric column or state.
+		CZl = Value,
+		CZm = Color,
 	}
 
 	internal interface IViewHost

@@ -15,12 +15,30 @@ namespace App.Bindings
 		Information = 0,
 		Warning = 1,
 		Error = 2,
+
+		// A grid column's key classification (ClassificationAttribute) takes the three values in
+		// order: the key column of its own table, the classification combo column, a key into
+		// another table.
+		COZ = Information,
+		COz = Warning,
+		CoA = Error,
 	}
 
+	/// <summary>
+	/// The two ways a dragged Gantt item is placed among the related items: the first (a plain
+	/// drag, placed before the others) and the second (the alternate drag, placed after them).
+	/// Undoing one applies the other.
+	/// </summary>
 	internal enum RuleScope
 	{
 		Local = 0,
 		Global = 1,
+		Primary = Local,
+		Alternate = Global,
+		eeQ = Local,
+		Cov = Global,
+		Explicit = Local,
+		Inherited = Global,
 	}
 
 	internal enum RuleTarget
