@@ -114,7 +114,7 @@ namespace App.ViewStates
         public override bool OwnsObject(object itemToCheck)
         {
             // Without a grid view this list claims no objects, token states included.
-            if (DevExpressView == null)
+            if (GetItemsGrid() == null)
             {
                 return false;
             }

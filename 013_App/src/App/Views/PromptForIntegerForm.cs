@@ -2,9 +2,9 @@ namespace App.Views
 {
 	internal partial class PromptForIntegerForm : DevExpress.XtraEditors.XtraForm
 	{
-		private Commands.IntegerLabelFormatter validator_;
+		private global::Commands.IntegerLabelFormatter validator_;
 
-		public PromptForIntegerForm(string titleText, string promptText, System.Drawing.Point location, int? defaultValue, Commands.IntegerLabelFormatter validator)
+		public PromptForIntegerForm(string titleText, string promptText, System.Drawing.Point location, int? defaultValue, global::Commands.IntegerLabelFormatter validator)
 		{
 			InitializeComponent();
 

@@ -8,9 +8,9 @@ namespace App.Views
 {
     partial class PromptForStringForm : DevExpress.XtraEditors.XtraForm
     {
-        private Commands.StringTransform validator_;
+        private global::Commands.StringTransform validator_;
 
-        public PromptForStringForm(string titleText, string promptText, string currentText, string[] sourceText, Commands.StringTransform validator)
+        public PromptForStringForm(string titleText, string promptText, string currentText, string[] sourceText, global::Commands.StringTransform validator)
         {
             InitializeComponent();
 

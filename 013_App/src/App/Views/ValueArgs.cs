@@ -1,0 +1,9 @@
+namespace App.Views
+{
+    /// <summary>
+    /// What a value change notification (ValueChangedHandler) passes.
+    /// </summary>
+    internal class ValueArgs : System.EventArgs
+    {
+    }
+}
