@@ -131,6 +131,11 @@ namespace App.ChartHosting
             get { return renderWindow != null; }
         }
 
+        /// <summary>Whether the viewport has its render window, so its menus can act on it.</summary>
+        public bool IsAvailable() => IsSetupCorrectly;
+
+        public bool ak() => IsAvailable();
+
         private CameraTickDriver TickDriver
         {
             get
@@ -814,6 +819,9 @@ namespace App.ChartHosting
             lastWidth = -1;
             lastHeight = -1;
         }
+
+        // The library panel calls this after it changes its width.
+        public void ai() => HandleResize();
 
         public void HandleResize()
         {

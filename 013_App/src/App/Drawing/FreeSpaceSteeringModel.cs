@@ -140,6 +140,41 @@ namespace App.Drawing
         public char bB() => this.GetListSeparator();
 
         /// <summary>
+        /// Whether the licence lets the project's views show a pane of the project (models,
+        /// experiments, symbols, textures, sky boxes, path decorators) or let a model's views keep
+        /// a tracker (state monitor, geographic view, owners, resources, capacities, resource
+        /// Gantt, resource information): none without a licence, as the program's other view
+        /// gates (ExportSettings) decide.
+        /// </summary>
+        private bool IsViewFeatureLicensed() => global::Engine.ExportSettings.GetInstance(this.ay()).IsLicenseValid();
+
+        public bool aJ() => IsViewFeatureLicensed();
+
+        public bool aj() => IsViewFeatureLicensed();
+
+        public bool aK() => IsViewFeatureLicensed();
+
+        public bool ak() => IsViewFeatureLicensed();
+
+        public bool aL() => IsViewFeatureLicensed();
+
+        public bool al() => IsViewFeatureLicensed();
+
+        public bool ae() => IsViewFeatureLicensed();
+
+        public bool aF() => IsViewFeatureLicensed();
+
+        public bool aG() => IsViewFeatureLicensed();
+
+        public bool ag() => IsViewFeatureLicensed();
+
+        public bool aH() => IsViewFeatureLicensed();
+
+        public bool ah() => IsViewFeatureLicensed();
+
+        public bool aI() => IsViewFeatureLicensed();
+
+        /// <summary>
         /// True once the project has a file, so it can be packaged.
         /// </summary>
         public bool IsSaved() => !string.IsNullOrEmpty(this.FilePath);
