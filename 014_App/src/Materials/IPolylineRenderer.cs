@@ -2,7 +2,8 @@ namespace Materials;
 using System.Collections.Generic;
 using AddInRegistry;
 using Displays;
-public interface IPolylineRenderer : Displays.IPolylineRenderer, IAddInAccessor
+using IAddInAccessor = App.ModelHelper.IDrawingElement;
+internal interface IPolylineRenderer : Displays.IPolylineRenderer, IAddInAccessor
 {
     /// <summary>
     /// Color and width are both unsigned integers.

@@ -285,6 +285,14 @@ namespace DevExpress.XtraBars.Docking
 
         public DockPanel AddPanel(DockingStyle dock) => AddPanel(dock, Guid.NewGuid());
 
+        /// <summary>A new floating panel at the given screen location.</summary>
+        public DockPanel AddPanel(Point floatLocation)
+        {
+            var panel = AddPanel(DockingStyle.Float);
+            panel.FloatLocation = floatLocation;
+            return panel;
+        }
+
         public DockPanel AddPanel(DockingStyle dock, Guid id)
         {
             var panel = new DockPanel { DockManager = this, ID = id };

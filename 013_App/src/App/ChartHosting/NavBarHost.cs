@@ -4,6 +4,7 @@ namespace App.ChartHosting
     using System.Windows.Forms;
     using App.Editors;
     using App.Resources;
+    using DevExpress.XtraNavBar;
     using DevExpress.XtraNavBar.ViewInfo;
 
     /// <summary>
