@@ -8,11 +8,17 @@ using Displays;
 
 namespace Presentation
 {
+	/// <summary>
+	/// Where the mouse hits a process diagram's node or handle (Link2): not at all, inside it, or on
+	/// its leading edge.
+	/// </summary>
 	internal enum ViewKind
 	{
 		None = 0,
-		Horizontal = 1,
-		Vertical = 2,
+		Inside = 1,
+		Edge = 2,
+		// The connector grid selects the exit of a connector cell clicked inside.
+		CxY = Inside,
 	}
 
 	internal interface IRowLayout

@@ -49,6 +49,9 @@ namespace App.Bindings
 		// restriction was cleared, or one was.
 		None = 2,
 		Both = 3,
+		// The two results under the consecutive short names the seize callers use.
+		CPc = None,
+		CPD = Both,
 	}
 
 	internal struct RuleStats

@@ -4,6 +4,7 @@ using DevExpress.DashboardWin;
 using DevExpress.DataAccess.UI.Wizard;
 using DevExpress.DataAccess.Wizard.Views;
 using DevExpress.Utils;
+using DevExpress.Utils.Url;
 
 namespace App.Dashboards
 {

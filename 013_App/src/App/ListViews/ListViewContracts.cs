@@ -344,5 +344,15 @@ namespace App.ListViews
 		Results = 4,
 		Logs = 5,
 		Dashboards = 6,
+
+		// The kinds of the project tree's nodes, under the seven consecutive short names the
+		// nodes return, in the order of the values above.
+		cKb = None,
+		cKC = Properties,
+		cKc = Tables,
+		cKD = Schedules,
+		cKd = Results,
+		cKE = Logs,
+		cKe = Dashboards,
 	}
 }

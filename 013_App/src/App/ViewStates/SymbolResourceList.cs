@@ -94,7 +94,7 @@ internal class SymbolResourceList : App.Caching.ResourceListBase<App.Adapters.Sy
 				try
 				{
 					// The reader is chosen by file name. With no factory the result is null.
-					Containers.IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(resource.FullyQualifiedPathName);
+					global::Containers.IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(resource.FullyQualifiedPathName);
 					if (factory != null)
 					{
 						var resourceFile = new App.Adapters.SymbolDefinition(this.GetHost().GetServices());

@@ -347,5 +347,8 @@ namespace App.ViewStates
 		cmw = ElementReferenceState,
 		cmX = ObjectReferenceState,
 		cmx = ListReferenceState,
+		// The names go on in the same order past the state kinds: cmY, cmy, cmZ, cmz, cNA, cNa, cNB.
+		cmy = Function,
+		cNB = Object,
 	}
 }
