@@ -16,7 +16,7 @@ using DevExpress.DataAccess.ConnectionParameters;
 using DevExpress.DataAccess.Sql;
 using Dorvetec.Containers;
 using DevExpress.DashboardCommon.Design;
-using Dorvetec.Enums;
+using Dorvetec.DorvetecEnums;
 using Microsoft.Data.SqlClient;
 using System.Data.Odbc;
 using DevExpress.DashboardWin.Bars;

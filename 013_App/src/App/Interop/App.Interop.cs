@@ -25,10 +25,16 @@ namespace App.Interop
         TimeRange GetSummaryTimeRange();
     }
 
+    /// <summary>
+    /// How a constraint item on a Gantt row is labelled and coloured: On (ByStreamItem) by the
+    /// constrained entity, as the resource timelines add theirs; Off by its location and
+    /// constraint item.
+    /// </summary>
     enum GanttRangeMode
     {
         Off = 0,
         On = 1,
+        ByStreamItem = On,
     }
 
     enum GanttItemKind
