@@ -99,7 +99,7 @@ internal class ExpressionProperty
             // If the expression refers to referenced objects, let them know to pass the Dorvetec objects to this object
             if (owner.GetOwner() is IDisplayContainer display)
             {
-                (owner.GetOwner().Context as ObjectHost)?.RegisterDisplay(display);
+                (owner.GetOwner().Context as ObjectHost)?.RefreshDisplay(display);
             }
 
             if (expression != null)

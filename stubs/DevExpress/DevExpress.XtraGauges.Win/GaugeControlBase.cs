@@ -37,6 +37,14 @@ namespace DevExpress.XtraGauges.Win
             return gauge;
         }
 
+        /// <summary>
+        /// Reads a saved gauge layout. The stand-in reads no layout format: the gauges stay as
+        /// they are.
+        /// </summary>
+        public void RestoreLayoutFromStream(System.IO.Stream stream)
+        {
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);

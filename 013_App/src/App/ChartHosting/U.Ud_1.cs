@@ -139,7 +139,24 @@ internal abstract class GaugeAdapter<T> : IChartAxis, IDisposable where T : Base
 		ForEachScale(ApplyRange);
 	}
 
-	public string LookIndex => lookIndex;
+	/// <summary>
+	/// Setting a look rebuilds the gauge with that look and gives it the range, value and tick
+	/// count already set.
+	/// </summary>
+	public string LookIndex
+	{
+		get
+		{
+			return lookIndex;
+		}
+		set
+		{
+			lookIndex = value;
+			gauge = GetLookProviderFrom(lookFactory).A(gaugeControl, value);
+			InitializeScales();
+			SetMajorTickCount(gauge, Math.Max(2, ticks));
+		}
+	}
 
 	public double Min
 	{

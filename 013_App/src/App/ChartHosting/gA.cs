@@ -52,6 +52,29 @@ namespace App.ChartHosting
 
         protected abstract string BaseResourceName { get; }
 
+        /// <summary>
+        /// Gives the control the look of the given name: its gauges give way to an empty gauge of
+        /// this kind, the look's layout is read from its resource (when the assembly holds one)
+        /// and the gauge is set up. Returns the gauge the control then shows.
+        /// </summary>
+        public TGauge A(GaugeControl control, string lookName)
+        {
+            control.Gauges.Clear();
+            TGauge gauge = this.CreateEmptyGauge(control);
+            string resourceName = base.GetType().Assembly.GetManifestResourceNames()
+                .FirstOrDefault(name => this.IsLookResource(name) && this.GetLookName(name) == lookName);
+            if (resourceName != null)
+            {
+                using (System.IO.Stream stream = base.GetType().Assembly.GetManifestResourceStream(resourceName))
+                {
+                    control.RestoreLayoutFromStream(stream);
+                }
+                gauge = control.Gauges.OfType<TGauge>().FirstOrDefault() ?? gauge;
+            }
+            this.SetupGauge(gauge);
+            return gauge;
+        }
+
         public IEnumerable<ILookPreview> Looks
         {
             get

@@ -177,6 +177,9 @@ namespace App.Drawing
 			NotifyChanged(element, null, true);
 		}
 
+		// The button tells the container under this name after it compiled its expression again.
+		public void b(IDisplayContainer element) => RefreshDisplay(element);
+
 		/// <summary>The scene the element graphics are built in: the one the container is shown in.</summary>
 		public App.ModelHelper.IModelScene RenderTarget => Host;
 

@@ -185,7 +185,7 @@ namespace App.Gauges
             // A false out parameter is not possible here, so expressionError is always overwritten
             // by the compiler's result, null meaning no error.
             compiledExpression = ExpressionCompiler.CompileWithReferences(expressionText, model, references, false, false, true, out expressionError);
-            (Context as ObjectHost).b(this);
+            (Context as ObjectHost).RefreshDisplay(this);
         }
 
         public string GetGridObjectClassName()
@@ -461,7 +461,7 @@ namespace App.Gauges
                     double value;
                     try
                     {
-                        value = (double)gauge.compiledExpression.GetExpressionValue(new aHB(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, false, new ThrowingErrorSink());
+                        value = (double)gauge.compiledExpression.GetExpressionValue(new RunSpaceContext(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, false, new ThrowingErrorSink());
                     }
                     catch (ExpressionException ex)
                     {

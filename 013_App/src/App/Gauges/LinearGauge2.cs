@@ -205,7 +205,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
             references = ((ObjectHost)this.Context).X().GetDefinitionRegistry();
         }
         this.compiledExpression = ExpressionCompiler.CompileWithReferences(this.expressionText, model, references, false, false, true, out this.expressionError);
-        (this.Context as ObjectHost).b(this);
+        (this.Context as ObjectHost).RefreshDisplay(this);
     }
 
     public string GetGridObjectClassName()
@@ -530,7 +530,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
                 double value;
                 try
                 {
-                    value = (double)this.gauge.compiledExpression.GetExpressionValue(new aHB(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, false, new ThrowingErrorSink());
+                    value = (double)this.gauge.compiledExpression.GetExpressionValue(new RunSpaceContext(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, false, new ThrowingErrorSink());
                 }
                 catch (ExpressionException expressionError)
                 {

@@ -273,7 +273,7 @@ namespace App.Gauges
 				model = GetAttachedTarget().definition as FacilityModel;
 			}
 			expression = ExpressionCompiler.Compile(expressionText, model, false, false, true, out expressionErrorText);
-			(Context as ObjectHost).UpdateDependencies(this);
+			(Context as ObjectHost).RefreshDisplay(this);
 			if (textChanged || (expression != null && wasInvalid) || (expression == null && !wasInvalid))
 			{
 				OnPropertyChanged(BitmapFactory.ExpressionLabel());
@@ -309,7 +309,7 @@ namespace App.Gauges
 				model = GetAttachedTarget().definition as FacilityModel;
 			}
 			totalExpression = ExpressionCompiler.Compile(totalExpressionText, model, false, false, true, out totalExpressionErrorText);
-			(Context as ObjectHost).UpdateDependencies(this);
+			(Context as ObjectHost).RefreshDisplay(this);
 			if (textChanged || (totalExpression != null && wasInvalid) || (totalExpression == null && !wasInvalid))
 			{
 				OnPropertyChanged(BitmapFactory.TotalExpressionLabel());
@@ -1318,7 +1318,7 @@ namespace App.Gauges
 						references = ((ObjectHost)owner.Context).GetFacilityModel().GetDefinitionRegistry();
 					}
 					expression = ExpressionCompiler.CompileWithReferences(expressionText, model, references, false, false, true, out expressionErrorText);
-					(owner.Context as ObjectHost).UpdateDependencies(owner);
+					(owner.Context as ObjectHost).RefreshDisplay(owner);
 					// After a successful compile, the stored text is replaced by the compiled
 					// expression's own text form.
 					if (expression != null)

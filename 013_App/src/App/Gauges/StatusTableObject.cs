@@ -421,7 +421,7 @@ namespace App.Gauges
                     {
                         Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Display, true);
                     }
-                    ((ObjectHost)Context).NotifyInputsChanged(this);
+                    ((ObjectHost)Context).RefreshDisplay(this);
                 }
             }
         }
