@@ -10,18 +10,18 @@ namespace Presentation
     /// </summary>
     internal struct Link2
     {
-        private readonly App.Model2.oz position;
+        private readonly App.Model2.GridCoord position;
         private readonly ViewKind start;
         private readonly ViewKind end;
 
         public Link2(int x, int y, ViewKind startKind, ViewKind endKind)
         {
-            this.position = new App.Model2.oz(x, y);
+            this.position = new App.Model2.GridCoord(x, y);
             this.start = startKind;
             this.end = endKind;
         }
 
-        public readonly App.Model2.oz GetPosition()
+        public readonly App.Model2.GridCoord GetPosition()
         {
             return this.position;
         }

@@ -1105,3 +1105,195 @@ namespace Presentation
         }
     }
 }
+
+namespace Presentation
+{
+    /// <summary>
+    /// Calls the methods of a local object that the other process asks for, found by reflection.
+    /// A call names its method by the index of the declaring interface in the object's list of
+    /// interfaces (MethodNameIndex), a hash of that interface's name that both processes compute
+    /// alike (PaddingLength) and the method's metadata token (MethodKey); with no interfaces the
+    /// index is -1 and the hash 0, and only the methods of object are reached.
+    /// </summary>
+    internal class ReflectionCaller : IRemoteCaller
+    {
+        /// <summary>The methods of each type's interfaces (and object's public ones), by declaring type and token.</summary>
+        private static readonly ConcurrentDictionary<Type, ConcurrentDictionary<(Type, int), MethodInfo>> methodsByType = new ConcurrentDictionary<Type, ConcurrentDictionary<(Type, int), MethodInfo>>();
+
+        private readonly Type rawType;
+
+        private readonly RemotingListener listener;
+
+        private readonly Type[] validInterfaces;
+
+        private readonly Action<string> log;
+
+        public ReflectionCaller(Type type, RemotingListener listener, Type[] validInterfaces, Action<string> log)
+        {
+            this.rawType = type;
+            this.listener = listener;
+            this.validInterfaces = validInterfaces;
+            this.log = log;
+        }
+
+        public object CallMethod(object target, MethodIdentifier method, Type[] argumentTypes, ReadOnlySpan<byte> messageArgs, out Type returnType)
+        {
+            bool isDelegate = typeof(Delegate).IsAssignableFrom(rawType);
+            // A delegate is always called through Invoke, whatever the call names.
+            MethodInfo methodInfo = isDelegate ? rawType.GetMethod("Invoke") : ResolveMethod(rawType, method, argumentTypes ?? validInterfaces);
+
+            log?.Invoke($"Calling local {methodInfo.Name} on {target.GetType().Name}");
+
+            returnType = methodInfo.ReturnType;
+            ParameterInfo[] parameters = methodInfo.GetParameters();
+            object[] arguments = new object[parameters.Length];
+            // The arguments stand one after the other in parameter order.
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                int read = listener.ReadObject(messageArgs, out object argument, parameters[i].ParameterType);
+                arguments[i] = argument;
+                messageArgs = messageArgs.Slice(read);
+            }
+
+            if (isDelegate)
+            {
+                using (listener.GetAsyncCompletionWrappedDesposable(target))
+                {
+                    return methodInfo.Invoke(target, arguments);
+                }
+            }
+            return methodInfo.Invoke(target, arguments);
+        }
+
+        /// <summary>The identifier the other process finds a method by, for the given list of interfaces.</summary>
+        internal static MethodIdentifier IdentifierFor(MethodInfo method, Type[] validInterfaces)
+        {
+            if (validInterfaces == null || validInterfaces.Length == 0)
+            {
+                return new MethodIdentifier(-1, 0, method.MetadataToken);
+            }
+            int interfaceIndex = Array.IndexOf(validInterfaces, method.DeclaringType);
+            // A method of no listed interface keeps index -1 and hash 0, which the other side refuses.
+            int interfaceHash = interfaceIndex >= 0 ? NameHash(validInterfaces[interfaceIndex].ToString()) : 0;
+            return new MethodIdentifier(interfaceIndex, interfaceHash, method.MetadataToken);
+        }
+
+        private static MethodInfo ResolveMethod(Type objectType, MethodIdentifier method, Type[] validInterfaces)
+        {
+            (Type, int) key;
+            if (validInterfaces.Length == 0)
+            {
+                key = (typeof(object), method.MethodKey);
+            }
+            else
+            {
+                // Both the index and the name hash must match the listed interface.
+                if (method.MethodNameIndex < 0 || method.MethodNameIndex >= validInterfaces.Length)
+                    throw new InvalidOperationException("Invalid method call.");
+                Type interfaceType = validInterfaces[method.MethodNameIndex];
+                if (NameHash(interfaceType.ToString()) != method.PaddingLength)
+                    throw new InvalidOperationException("Invalid method call.");
+                key = (interfaceType, method.MethodKey);
+            }
+
+            if (!MethodsOf(objectType).TryGetValue(key, out MethodInfo result))
+                throw new InvalidOperationException("Invalid method call.");
+            return result;
+        }
+
+        private static ConcurrentDictionary<(Type, int), MethodInfo> MethodsOf(Type type)
+        {
+            return methodsByType.GetOrAdd(type, t =>
+            {
+                var methods = new ConcurrentDictionary<(Type, int), MethodInfo>();
+                // Equals, GetHashCode and ToString are reached on every object; otherwise only
+                // interface methods are.
+                foreach (MethodInfo objectMethod in new[] { nameof(object.Equals), nameof(object.GetHashCode), nameof(object.ToString) }
+                    .Select(name => typeof(object).GetMethod(name, BindingFlags.Public | BindingFlags.Instance)))
+                {
+                    methods[(objectMethod.DeclaringType, objectMethod.MetadataToken)] = objectMethod;
+                }
+                foreach (Type interfaceType in t.GetInterfaces())
+                {
+                    foreach (MethodInfo interfaceMethod in interfaceType.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+                    {
+                        methods[(interfaceMethod.DeclaringType, interfaceMethod.MetadataToken)] = interfaceMethod;
+                    }
+                }
+                return methods;
+            });
+        }
+
+        /// <summary>A hash of a type name that is the same in every process (string.GetHashCode is not).</summary>
+        private static int NameHash(string text)
+        {
+            unchecked
+            {
+                int hash1 = 352654597;
+                int hash2 = hash1;
+                for (int i = 0; i < text.Length; i += 2)
+                {
+                    hash1 = ((hash1 << 5) + hash1) ^ text[i];
+                    if (i == text.Length - 1)
+                        break;
+                    hash2 = ((hash2 << 5) + hash2) ^ text[i + 1];
+                }
+                return hash1 + (hash2 * 1566083941);
+            }
+        }
+    }
+}
+
+namespace Presentation
+{
+    /// <summary>
+    /// Stands for an object of the other process behind one of its interfaces: each call of the
+    /// interface is sent to the other process and its result returned.
+    /// </summary>
+    internal class RemoteProxy : DispatchProxy
+    {
+        private static readonly MethodInfo CreateMethod = typeof(DispatchProxy).GetMethods(BindingFlags.Public | BindingFlags.Static)
+            .First(method => method.Name == nameof(DispatchProxy.Create) && method.IsGenericMethodDefinition && method.GetGenericArguments().Length == 2);
+
+        private int objectId;
+
+        private Type[] validInterfaces = Array.Empty<Type>();
+
+        private Action<string> log = message => { };
+
+        /// <summary>The listener the calls go through; it must be set before the first call.</summary>
+        public RemotingListener Listener { get; set; }
+
+        /// <summary>A proxy implementing the interface (or object's methods alone for object).</summary>
+        public static object Create(Type interfaceType)
+        {
+            // net48's DispatchProxy has only the generic Create<TInterface, TProxy>.
+            return CreateMethod.MakeGenericMethod(interfaceType, typeof(RemoteProxy)).Invoke(null, null);
+        }
+
+        /// <summary>Collection of the proxy lets the other process release its object.</summary>
+        ~RemoteProxy()
+        {
+            Listener?.NotifyReferenceDropped(objectId);
+        }
+
+        public int GetObjectId() => objectId;
+
+        public void SetObjectId(int id) => objectId = id;
+
+        public void SetLog(Action<string> value) => log = value;
+
+        /// <summary>The interfaces the calls are named against, in the order the other process lists them.</summary>
+        public void SetAssemblyTypeIndex(Type[] interfaces) => validInterfaces = interfaces;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            if (Listener == null || targetMethod == null)
+                throw new InvalidOperationException("No listener assigned");
+
+            MethodIdentifier method = ReflectionCaller.IdentifierFor(targetMethod, validInterfaces);
+            log($"Calling remote method '{targetMethod.Name}' with return type '{targetMethod.ReturnType}'...");
+            return Listener.CallRemoteMethod(objectId, method, args, targetMethod.ReturnType, targetMethod.GetParameters().Select(p => p.ParameterType).ToArray(), false);
+        }
+    }
+}

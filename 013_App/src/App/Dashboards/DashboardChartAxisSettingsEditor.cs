@@ -64,12 +64,12 @@ namespace App.Dashboards
                     // Numeric scales keep the default editor; only qualitative and chronological
                     // axes are overridden here, and FieldRetrieved configures the matching editor
                     // type.
-                    if (scaleTypeAxis == Scale.Qualitative)
+                    if (scaleTypeAxis == DevExpress.Charts.Native.Scale.Qualitative)
                     {
                         e.EditorType = typeof(LookUpEdit);
                         e.Handled = true;
                     }
-                    else if (scaleTypeAxis == Scale.Chronological)
+                    else if (scaleTypeAxis == DevExpress.Charts.Native.Scale.Chronological)
                     {
                         e.EditorType = typeof(DateEdit);
                         e.Handled = true;
@@ -138,7 +138,7 @@ namespace App.Dashboards
                 // different category values.
                 if (nameControl == "MinWholeRange" || nameControl == "MaxWholeRange" || nameControl == "MinVisualRange" || nameControl == "MaxVisualRange")
                 {
-                    if (scaleTypeAxis == Scale.Qualitative)
+                    if (scaleTypeAxis == DevExpress.Charts.Native.Scale.Qualitative)
                     {
                         if (e.RepositoryItem is RepositoryItemLookUpEdit editor)
                         {
@@ -148,7 +148,7 @@ namespace App.Dashboards
                         }
                     }
 
-                    else if (scaleTypeAxis == Scale.Chronological)
+                    else if (scaleTypeAxis == DevExpress.Charts.Native.Scale.Chronological)
                     {
                         if (e.RepositoryItem is RepositoryItemDateEdit editor)
                         {

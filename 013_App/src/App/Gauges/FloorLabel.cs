@@ -186,7 +186,7 @@ namespace App.Gauges
 		public void SetBackColor(uint value)
 		{
 			backColor = value;
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
+			Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		public string GetText()
@@ -206,7 +206,7 @@ namespace App.Gauges
 			displayText = BuildDisplayText(null);
 			if (changed)
 			{
-				ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
+				Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 			}
 		}
 
@@ -406,7 +406,7 @@ namespace App.Gauges
 		{
 			// Minimum of 5, so a value of 2 is stored as 5.
 			charsPerLine = Math.Max(5, value);
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
+			Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		public double GetYHeight()
@@ -417,7 +417,7 @@ namespace App.Gauges
 		public void SetYHeight(double value)
 		{
 			yHeight = value;
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
+			Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		public RichLabelDefaultFont GetDefaultFont()
@@ -428,7 +428,7 @@ namespace App.Gauges
 		public void SetDefaultFont(RichLabelDefaultFont value)
 		{
 			defaultFont = value;
-			ChangeNotifier.Notify(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
+			Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Appearance, true);
 		}
 
 		double IHeightful.Height
