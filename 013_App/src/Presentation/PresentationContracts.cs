@@ -8,11 +8,17 @@ using Displays;
 
 namespace Presentation
 {
+	/// <summary>
+	/// Where the mouse hits a process diagram's node or handle (Link2): not at all, inside it, or on
+	/// its leading edge.
+	/// </summary>
 	internal enum ViewKind
 	{
 		None = 0,
-		Horizontal = 1,
-		Vertical = 2,
+		Inside = 1,
+		Edge = 2,
+		// The connector grid selects the exit of a connector cell clicked inside.
+		CxY = Inside,
 	}
 
 	internal interface IRowLayout
@@ -145,6 +151,9 @@ namespace Presentation
 		// The series label takes any column; the argument label needs a time column on status plots.
 		CZN = Series,
 		CZM = Argument,
+		// The two kinds that need a numeric column or state.
+		CZl = Value,
+		CZm = Color,
 	}
 
 	internal interface IViewHost

@@ -153,6 +153,26 @@ namespace App.ListViews
 		cHS = Up,
 		cHs = Right,
 		cHT = Down,
+		// The keys the views handle, under the short names they compare with (named in
+		// declaration order, as Left..Down above).
+		cHg = Capital,
+		cHL = Escape,
+		cHw = Delete,
+		cHy = D2,
+		cHZ = D3,
+		chE = D,
+		chf = G,
+		chG = H,
+		chh = K,
+		chI = L,
+		chJ = N,
+		chk = Q,
+		chL = R,
+		chl = S,
+		chn = W,
+		cIA = F2,
+		ciP = Shift,
+		cip = Control,
 		Select = 41,
 		Print = 42,
 		Execute = 43,
@@ -324,5 +344,15 @@ namespace App.ListViews
 		Results = 4,
 		Logs = 5,
 		Dashboards = 6,
+
+		// The kinds of the project tree's nodes, under the seven consecutive short names the
+		// nodes return, in the order of the values above.
+		cKb = None,
+		cKC = Properties,
+		cKc = Tables,
+		cKD = Schedules,
+		cKd = Results,
+		cKE = Logs,
+		cKe = Dashboards,
 	}
 }
