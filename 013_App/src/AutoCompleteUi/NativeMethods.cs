@@ -2,6 +2,7 @@ using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Win32Bool = GridStorage.Win32Bool;
+using HandleValue = Win32Interop.ResourceHandle;
 
 namespace AutoCompleteUi;
 

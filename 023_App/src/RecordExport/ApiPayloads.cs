@@ -107,7 +107,7 @@ namespace RecordExport
             onPart(typePart);
             // A null callback is passed here. What the resolver then does with FileInfoDTO values
             // is decided inside FileInfoContractResolver.
-            var contractResolver = FileInfoJsonSerializer.FileInfoContractResolver.Create((Func<BrideLin.DTO.FileInfoDTO, string>)null);
+            var contractResolver = FileInfoJsonSerializer.PathContractResolver.Create((Func<BrideLin.DTO.FileInfoDTO, string>)null);
             json = JsonConvert.SerializeObject(payload, new JsonSerializerSettings() { ContractResolver = contractResolver });
             // The count uses JSON characters, not encoded bytes.
             count += json.Length;
@@ -316,7 +316,7 @@ namespace RecordExport
                 foreach (var entry in archive.Entries)
                 {
                     var fullName = entry.FullName;
-                    if (!CharSearch.A(fullName, '/'))
+                    if (!Csv.FolderAccessChecker.A(fullName, '/'))
                     {
                         Trace.WriteLine("Could not unzip file with path '" + fullName + "'");
                         continue;
@@ -400,7 +400,7 @@ namespace RecordExport
             {
                 var json = tuple.Item1;
                 var files = tuple.Item2.ToArray();
-                var contractResolver = FileInfoJsonSerializer.FileInfoContractResolver.Create(new Func<string, BrideLin.DTO.FileInfoDTO>(path =>
+                var contractResolver = FileInfoJsonSerializer.PathContractResolver.WithFileInfoFactory(new Func<string, BrideLin.DTO.FileInfoDTO>(path =>
                 {
                     foreach (var item in files)
                     {
@@ -435,7 +435,7 @@ namespace RecordExport
                             // While serializing, the resolver collects each FileInfoDTO and writes
                             // its RelativePath into the JSON. The files are then written after the
                             // manifest.
-                            var itemContractResolver = FileInfoJsonSerializer.FileInfoContractResolver.Create(new Func<BrideLin.DTO.FileInfoDTO, string>(file =>
+                            var itemContractResolver = FileInfoJsonSerializer.PathContractResolver.Create(new Func<BrideLin.DTO.FileInfoDTO, string>(file =>
                             {
                                 discoveredFiles.Add(file);
                                 return file.RelativePath;
@@ -456,7 +456,7 @@ namespace RecordExport
                                     Trace.WriteLine("File given with null or whitespace path.");
                                     continue;
                                 }
-                                if (!CharSearch.A(dto.RelativePath, '\\'))
+                                if (!Csv.FolderAccessChecker.A(dto.RelativePath, '\\'))
                                 {
                                     Trace.WriteLine("Cannot use file with path " + dto.RelativePath);
                                     continue;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using AddInContexts;
 using App.Memory;
 using Csv;

@@ -40,10 +40,10 @@ namespace App.Expressions
 			// an ObjectView.
 			if (settings == null)
 			{
-				return ((ObjectHost)(object)container).e(EJX[0], EJX[1]);
+				return ((ObjectHost)(object)container).e(collectedPoints[0], collectedPoints[1]);
 			}
 
-			return ((ObjectView)(object)container).CreateGroupObject(EJX[0], EJX[1], settings);
+			return ((ObjectView)(object)container).CreateGroupObject(collectedPoints[0], collectedPoints[1], settings);
 		}
 	}
 }

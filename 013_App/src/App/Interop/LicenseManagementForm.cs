@@ -221,7 +221,7 @@ internal class LicenseManagementForm : DevExpress.XtraEditors.XtraForm {
 	private void AcquireAccess(object sender, EventArgs e) {
 		string errorMessage = null;
 		if (!licenseManager.RoamLicense((int)RoamingDaysSpinEdit.Value, ref errorMessage)) {
-			DialogHost.GetOwner().NotifyInformationExtended(global::App.Editors.LicenseMessages.GetLicensingTitle(), LicenseMessages.GetUnableToRoamMessage(), errorMessage, null);
+			DialogHost.GetOwner().NotifyInformationExtended(LicenseMessages.GetLicensingTitle(), LicenseMessages.GetUnableToRoamMessage(), errorMessage, null);
 		}
 
 		UpdateDisplay();
@@ -235,7 +235,7 @@ internal class LicenseManagementForm : DevExpress.XtraEditors.XtraForm {
 			progress.OnProgress(LicenseMessages.GetContactingLicenseServerMessage(), 0);
 			string errorMessage = null;
 			if (!licenseManager.ReturnRoamedLicense(ref errorMessage)) {
-				DialogHost.GetOwner().NotifyInformationExtended(global::App.Editors.LicenseMessages.GetLicensingTitle(), LicenseMessages.GetUnableToUnroamMessage(), errorMessage, null);
+				DialogHost.GetOwner().NotifyInformationExtended(LicenseMessages.GetLicensingTitle(), LicenseMessages.GetUnableToUnroamMessage(), errorMessage, null);
 			}
 		}
 		RequestSpecificLicenseComboBoxEdit.Properties.Items.Clear(); // forces a fresh look at status, in case a selected month is no longer available.
@@ -280,7 +280,7 @@ internal class LicenseManagementForm : DevExpress.XtraEditors.XtraForm {
 		// The display is refreshed before this message, so the dialog already shows the state
 		// after the failed request.
 		if (!anyLicenseFound) {
-			DialogHost.GetOwner().NotifyInformationExtended(global::App.Editors.LicenseMessages.GetLicensingTitle(), string.Format(LicenseMessages.GetSpecificLicenseNotAvailableMessage(), this.RequestSpecificLicenseComboBoxEdit.SelectedItem), null, null);
+			DialogHost.GetOwner().NotifyInformationExtended(LicenseMessages.GetLicensingTitle(), string.Format(LicenseMessages.GetSpecificLicenseNotAvailableMessage(), this.RequestSpecificLicenseComboBoxEdit.SelectedItem), null, null);
 			return;
 		}
 	}
@@ -310,7 +310,7 @@ internal class LicenseManagementForm : DevExpress.XtraEditors.XtraForm {
 			}
 		}
 
-		if (MessageBox.Show(global::App.Editors.LicenseMessages.GetConfirmActivationMessage(), global::App.Editors.LicenseMessages.GetConfirmActivationTitle(), MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) != DialogResult.OK)
+		if (MessageBox.Show(LicenseMessages.GetConfirmActivationMessage(), LicenseMessages.GetConfirmActivationTitle(), MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) != DialogResult.OK)
 			return;
 
 		//Calling Background Thread to Authenticate 

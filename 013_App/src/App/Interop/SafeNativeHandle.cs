@@ -25,7 +25,7 @@ namespace App.Interop
 
 		protected override bool ReleaseHandle()
 		{
-			return (bool)NativeMethods.A( (global::Win32Interop.ResourceHandle)this.handle );
+			return (bool)global::AutoCompleteUi.NativeMethods.CloseHandle( (global::Win32Interop.ResourceHandle)this.handle );
 		}
 	}
 }

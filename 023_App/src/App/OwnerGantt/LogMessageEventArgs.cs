@@ -16,7 +16,9 @@ namespace App.OwnerGantt
 	}
 
 	/// <summary>
-	/// Converts unit types both ways; unmatched values map to None on either side.
+	/// Converts unit kinds both ways, each to the kind of the same name (the add-in API's Mass and
+	/// MassFlowRate are the model's Weight and WeightFlowRate); unmatched values map to Unspecified
+	/// on either side.
 	/// </summary>
 	internal static class UnitTypeConverter
 	{
@@ -24,32 +26,34 @@ namespace App.OwnerGantt
 		{
 			switch (unitType)
 			{
-				case GalteZa.DorvetecUnitType.Second:
-					return Dorvetec.DorvetecEnums.UnitType.Seconds;
-				case GalteZa.DorvetecUnitType.Minute:
-					return Dorvetec.DorvetecEnums.UnitType.Minutes;
-				case GalteZa.DorvetecUnitType.Millisecond:
-					return Dorvetec.DorvetecEnums.UnitType.Milliseconds;
-				case GalteZa.DorvetecUnitType.Hour:
-					return Dorvetec.DorvetecEnums.UnitType.Hours;
-				case GalteZa.DorvetecUnitType.Day:
-					return Dorvetec.DorvetecEnums.UnitType.Days;
-				case GalteZa.DorvetecUnitType.Week:
-					return Dorvetec.DorvetecEnums.UnitType.Weeks;
-				case GalteZa.DorvetecUnitType.Year:
-					return Dorvetec.DorvetecEnums.UnitType.Years;
-				case GalteZa.DorvetecUnitType.Percent:
-					return Dorvetec.DorvetecEnums.UnitType.Percent;
-				case GalteZa.DorvetecUnitType.MaximumSimulationTimeUnits:
-					return Dorvetec.DorvetecEnums.UnitType.MaximumSimulationTimeUnits;
-				case GalteZa.DorvetecUnitType.DistanceUnits:
-					return Dorvetec.DorvetecEnums.UnitType.DistanceUnits;
-				case GalteZa.DorvetecUnitType.SpeedUnits:
-					return Dorvetec.DorvetecEnums.UnitType.SpeedUnits;
-				case GalteZa.DorvetecUnitType.WeightUnits:
-					return Dorvetec.DorvetecEnums.UnitType.WeightUnits;
+				case GalteZa.DorvetecUnitType.Unspecified:
+					return Dorvetec.DorvetecEnums.UnitType.Unspecified;
+				case GalteZa.DorvetecUnitType.Time:
+					return Dorvetec.DorvetecEnums.UnitType.Time;
+				case GalteZa.DorvetecUnitType.TravelRate:
+					return Dorvetec.DorvetecEnums.UnitType.TravelRate;
+				case GalteZa.DorvetecUnitType.Length:
+					return Dorvetec.DorvetecEnums.UnitType.Length;
+				case GalteZa.DorvetecUnitType.Currency:
+					return Dorvetec.DorvetecEnums.UnitType.Currency;
+				case GalteZa.DorvetecUnitType.CurrencyPerTimeUnit:
+					return Dorvetec.DorvetecEnums.UnitType.CurrencyPerTimeUnit;
+				case GalteZa.DorvetecUnitType.Volume:
+					return Dorvetec.DorvetecEnums.UnitType.Volume;
+				case GalteZa.DorvetecUnitType.Mass:
+					return Dorvetec.DorvetecEnums.UnitType.Weight;
+				case GalteZa.DorvetecUnitType.VolumeFlowRate:
+					return Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate;
+				case GalteZa.DorvetecUnitType.MassFlowRate:
+					return Dorvetec.DorvetecEnums.UnitType.WeightFlowRate;
+				case GalteZa.DorvetecUnitType.TravelAcceleration:
+					return Dorvetec.DorvetecEnums.UnitType.TravelAcceleration;
+				case GalteZa.DorvetecUnitType.Area:
+					return Dorvetec.DorvetecEnums.UnitType.Area;
+				case GalteZa.DorvetecUnitType.AreaRate:
+					return Dorvetec.DorvetecEnums.UnitType.AreaRate;
 				default:
-					return Dorvetec.DorvetecEnums.UnitType.None;
+					return Dorvetec.DorvetecEnums.UnitType.Unspecified;
 			}
 		}
 
@@ -57,30 +61,32 @@ namespace App.OwnerGantt
 		{
 			switch (unitType)
 			{
-				case Dorvetec.DorvetecEnums.UnitType.Seconds:
-					return GalteZa.DorvetecUnitType.Second;
-				case Dorvetec.DorvetecEnums.UnitType.Minutes:
-					return GalteZa.DorvetecUnitType.Minute;
-				case Dorvetec.DorvetecEnums.UnitType.Hours:
-					return GalteZa.DorvetecUnitType.Hour;
-				case Dorvetec.DorvetecEnums.UnitType.Days:
-					return GalteZa.DorvetecUnitType.Day;
-				case Dorvetec.DorvetecEnums.UnitType.Weeks:
-					return GalteZa.DorvetecUnitType.Week;
-				case Dorvetec.DorvetecEnums.UnitType.Years:
-					return GalteZa.DorvetecUnitType.Year;
-				case Dorvetec.DorvetecEnums.UnitType.MaximumSimulationTimeUnits:
-					return GalteZa.DorvetecUnitType.MaximumSimulationTimeUnits;
-				case Dorvetec.DorvetecEnums.UnitType.SpeedUnits:
-					return GalteZa.DorvetecUnitType.SpeedUnits;
-				case Dorvetec.DorvetecEnums.UnitType.Percent:
-					return GalteZa.DorvetecUnitType.Percent;
-				case Dorvetec.DorvetecEnums.UnitType.DistanceUnits:
-					return GalteZa.DorvetecUnitType.DistanceUnits;
-				case Dorvetec.DorvetecEnums.UnitType.WeightUnits:
-					return GalteZa.DorvetecUnitType.WeightUnits;
-				case Dorvetec.DorvetecEnums.UnitType.Milliseconds:
-					return GalteZa.DorvetecUnitType.Millisecond;
+				case Dorvetec.DorvetecEnums.UnitType.Unspecified:
+					return GalteZa.DorvetecUnitType.Unspecified;
+				case Dorvetec.DorvetecEnums.UnitType.Time:
+					return GalteZa.DorvetecUnitType.Time;
+				case Dorvetec.DorvetecEnums.UnitType.TravelRate:
+					return GalteZa.DorvetecUnitType.TravelRate;
+				case Dorvetec.DorvetecEnums.UnitType.Length:
+					return GalteZa.DorvetecUnitType.Length;
+				case Dorvetec.DorvetecEnums.UnitType.Currency:
+					return GalteZa.DorvetecUnitType.Currency;
+				case Dorvetec.DorvetecEnums.UnitType.CurrencyPerTimeUnit:
+					return GalteZa.DorvetecUnitType.CurrencyPerTimeUnit;
+				case Dorvetec.DorvetecEnums.UnitType.Volume:
+					return GalteZa.DorvetecUnitType.Volume;
+				case Dorvetec.DorvetecEnums.UnitType.Weight:
+					return GalteZa.DorvetecUnitType.Mass;
+				case Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate:
+					return GalteZa.DorvetecUnitType.VolumeFlowRate;
+				case Dorvetec.DorvetecEnums.UnitType.WeightFlowRate:
+					return GalteZa.DorvetecUnitType.MassFlowRate;
+				case Dorvetec.DorvetecEnums.UnitType.TravelAcceleration:
+					return GalteZa.DorvetecUnitType.TravelAcceleration;
+				case Dorvetec.DorvetecEnums.UnitType.Area:
+					return GalteZa.DorvetecUnitType.Area;
+				case Dorvetec.DorvetecEnums.UnitType.AreaRate:
+					return GalteZa.DorvetecUnitType.AreaRate;
 				default:
 					return GalteZa.DorvetecUnitType.Unspecified;
 			}

@@ -1,5 +1,7 @@
 using App.Reports;
 using RecordExport;
+using Querying;
+using ScriptHost;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,9 +30,9 @@ namespace App.OwnerGantt
         /// <summary>
         /// Client used for all REST API calls.
         /// </summary>
-        private ServerClient Client => client;
-        private readonly ServerClient client
-            = new ServerClient(TimeSpan.FromMinutes(5), null);
+        private ApiClient Client => client;
+        private readonly ApiClient client
+            = new ApiClient(TimeSpan.FromMinutes(5), null);
 
         public PublishingConnection(Uri baseUri, string personalAccessToken)
         {
@@ -57,7 +59,7 @@ namespace App.OwnerGantt
             string token = null;
             // Import errors land in the same tokens list, and output is captured as the token used
             // for the publish link; it stays null if the import never reports one.
-            await ServerRequests.ImportAsync(ServerRequests.ImportType.Model, BaseUri.AbsoluteUri, tokens.Add, null, delegate (string output)
+            await PublishService.PublishAsync(PublishService.PublishOption.Publish, BaseUri.AbsoluteUri, tokens.Add, null, delegate (string output)
             {
                 token = output;
             }, Client, response.Token, async () => (await RequestTokenAsync(tokens))?.Token, contentStream, modelName, modelFolder, modelNote);
@@ -70,7 +72,7 @@ namespace App.OwnerGantt
             }
             if (token != null)
             {
-                result.SetPublishUrl(ServerRequests.BuildUrl(BaseUri.AbsoluteUri, token));
+                result.SetPublishUrl(PublishService.BuildPublishedUrl(BaseUri.AbsoluteUri, token));
             }
             return result;
         }
@@ -82,7 +84,7 @@ namespace App.OwnerGantt
         {
             // Error messages go into the caller's list while informational messages only go to
             // Trace.
-            return ServerRequests.RequestTokenAsync(Client.GetHttpClient(), BaseUri.AbsoluteUri, PersonalAccessToken, messages.Add, delegate (string message)
+            return PublishService.RequestTokenAsync(Client.HttpClient, BaseUri.AbsoluteUri, PersonalAccessToken, messages.Add, delegate (string message)
             {
                 Trace.WriteLine(message);
             },

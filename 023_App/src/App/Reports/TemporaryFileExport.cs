@@ -61,8 +61,8 @@ namespace App.Reports
 		/// </summary>
 		private string GetTargetPath(string relativePath)
 		{
-			string basePath = Path.GetFullPath(CharSearch.Normalize(directoryPath));
-			string fullPath = Path.GetFullPath(Path.Combine(basePath, CharSearch.Normalize(relativePath)));
+			string basePath = Path.GetFullPath(Csv.FolderAccessChecker.NormalizePath(directoryPath));
+			string fullPath = Path.GetFullPath(Path.Combine(basePath, Csv.FolderAccessChecker.NormalizePath(relativePath)));
 			// The trailing separator stops a sibling folder such as "abc2" from matching the
 			// prefix "abc".
 			string prefix = basePath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? basePath : basePath + Path.DirectorySeparatorChar;
