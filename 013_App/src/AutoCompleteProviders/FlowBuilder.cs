@@ -181,7 +181,7 @@ namespace AutoCompleteProviders
 		{
 			// An empty object name targets the entered state's node logic rather than a named
 			// object.
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.Specific, nodeNameExpression);
+			this.AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.Specific, nodeNameExpression);
 			return this;
 		}
 
@@ -193,19 +193,19 @@ namespace AutoCompleteProviders
 
 		public global::Engine.IStepChain SetNodeById(string nodeIdExpression)
 		{
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.IDNumber, nodeIdExpression);
+			this.AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.IDNumber, nodeIdExpression);
 			return this;
 		}
 
 		public global::Engine.IStepChain SetNodeByCondition(string expression)
 		{
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.Condition, expression);
+			this.AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.Condition, expression);
 			return this;
 		}
 
 		public global::Engine.IStepChain SetNodeBySequence()
 		{
-			this.AddSetNode(SetValueObjectType.EnteredStateStateNodeLogic, string.Empty, DestinationModes.BySequence, string.Empty);
+			this.AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.BySequence, string.Empty);
 			return this;
 		}
 

@@ -130,7 +130,7 @@ namespace AutoCompleteProviders
 
         public IStepBuilder SetNode(string nodeName)
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.Specific, nodeName);
+            AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.Specific, nodeName);
             return this;
         }
 
@@ -142,19 +142,19 @@ namespace AutoCompleteProviders
 
         public IStepBuilder SetNodeById(string idValue)
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.IDNumber, idValue);
+            AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.IDNumber, idValue);
             return this;
         }
 
         public IStepBuilder SetNodeByCondition(string logicalExpressionValue)
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.Condition, logicalExpressionValue);
+            AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.Condition, logicalExpressionValue);
             return this;
         }
 
         public IStepBuilder SetNodeBySequence()
         {
-            AddSetNode(SetValueObjectType.CurrentObject, string.Empty, DestinationModes.BySequence, string.Empty);
+            AddSetNode(SetValueObjectType.AssociatedObject, string.Empty, DestinationModes.BySequence, string.Empty);
             return this;
         }
 

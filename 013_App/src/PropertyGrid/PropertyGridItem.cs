@@ -20,6 +20,10 @@ namespace PropertyGrid
         private bool allowReset = true;
         private bool showAsDeprecated;
         private PropertyGridItem linkedItem;
+        private bool nested;
+        private bool alwaysVisible;
+        private bool hideWhenDeprecated;
+        private bool editableWhenNotOwned;
 
         public PropertyGridItem(string name, PropertyGridItem parent, object value, object defaultValue, PropertyGridFeel feel, string description, object gridProperty)
             : this(name, parent, value, defaultValue, feel, null, description, gridProperty)
@@ -251,6 +255,35 @@ namespace PropertyGrid
         }
 
         public string GetName() => Name;
+
+        public bool b() => IsExpanded();
+
+        /// <summary>True for an item put under the category its category name matches (not under a parent it names itself); the grid may move such an item under the item that provides it.</summary>
+        public bool J() => nested;
+
+        public bool InheritsParent() => J();
+
+        public void SetIsNested(bool value)
+        {
+            nested = value;
+        }
+
+        public void d(bool value) => SetIsNested(value);
+
+        /// <summary>A category shown even when no row under it is visible.</summary>
+        public bool IsAlwaysVisible() => alwaysVisible;
+
+        /// <summary>A deprecated row the grid leaves out rather than showing it marked deprecated.</summary>
+        public bool HideWhenDeprecated() => hideWhenDeprecated;
+
+        /// <summary>A row that stays editable on an object the user does not own.</summary>
+        public bool IsEditableWhenNotOwned() => editableWhenNotOwned;
+
+        /// <summary>The editor the grid edits the row's value with; null for the grid's own editor for the value type.</summary>
+        public object Editor { get; set; }
+
+        /// <summary>The kind of property the row shows, as its name tells it.</summary>
+        public string Kind => Name;
 
         public override string ToString() => Path;
     }

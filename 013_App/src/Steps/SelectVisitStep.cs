@@ -47,7 +47,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.SelectVisitEntityTypeDisplayName(),
                 Description = ResourceStrings.SelectVisitEntityTypeDescription(),
-                DefaultString = SetValueObjectType.SetValue.ToString(),
+                DefaultString = SetValueObjectType.AssociatedObject.ToString(),
                 CategoryName = ResourceStrings.BasicLogicCategory()
             };
 

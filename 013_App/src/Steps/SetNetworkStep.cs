@@ -40,7 +40,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.SetNetworkEntityTypeDisplayName(),
                 Description = ResourceStrings.SetNetworkEntityTypeDescription(),
-                DefaultString = SetValueObjectType.SetValue.ToString(),
+                DefaultString = SetValueObjectType.AssociatedObject.ToString(),
                 CategoryName = ResourceStrings.BasicLogicCategory()
             };
 

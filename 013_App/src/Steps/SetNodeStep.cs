@@ -45,7 +45,7 @@ namespace Steps
                 DisplayName = ResourceStrings.SetNodeEntityTypeDisplayName(),
                 Description = ResourceStrings.SetNodeEntityTypeDescription(),
                 CategoryName = ResourceStrings.BasicLogicCategory(),
-                DefaultString = SetValueObjectType.SetValue.ToString()
+                DefaultString = SetValueObjectType.AssociatedObject.ToString()
             };
 
             // named entity
