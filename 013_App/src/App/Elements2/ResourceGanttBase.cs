@@ -507,8 +507,8 @@ namespace App.Elements2
         }
 
         /// <summary>
-        /// An item with a border-colour target switches to the observations view, or to the run
-        /// executive view when interactive. The current time range is then passed to the owning
+        /// An item with a border-colour target switches to the owner Gantt view (planning or
+        /// interactive, as this view is). The current time range is then passed to that owner
         /// Gantt view.
         /// </summary>
         public override void ItemDoubleClicked(object item)
@@ -516,7 +516,7 @@ namespace App.Elements2
             object target = resourceGantt.BorderColorFor(item);
             if (target != null)
             {
-                controller.ShowModelView(!IsInteractive ? ModelViewType.ExpressionModelObservations : ModelViewType.ExpressionRunExecutive);
+                controller.ShowModelView(!IsInteractive ? ModelViewType.PlanningOwnerGantt : ModelViewType.InteractiveOwnerGantt);
                 resourceGantt.IsEnabled().GetTimeRange(out var start, out var end);
                 if (doubleClickHandlers != null)
                 {

@@ -978,7 +978,7 @@ namespace App.ResourceLogs
 				}
 				using (projectTree?.Project?.GetHostWindow()?.NotifyInLongOperation())
 				{
-					ModelViewType modelViewType = ModelViewType.ReferencedModel;
+					ModelViewType modelViewType = ModelViewType.Facility;
 					ProjectController controller = projectTree.Project;
 					// When switching between runs the active run can be compared with, the current
 					// view type is kept. Otherwise the referenced-model view is opened.
