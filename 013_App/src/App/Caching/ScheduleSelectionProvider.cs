@@ -154,11 +154,11 @@ namespace App.Caching
             }
             if (item is WorkDayException)
             {
-                return _scheduleData.GetWorkSchedules().Any(schedule => schedule.WorkDayExceptions.Contains(item as WorkDayException));
+                return ((IEnumerable<Experimentation.WorkSchedule>)_scheduleData.GetWorkSchedules()).Any(schedule => schedule.WorkDayExceptions.Contains(item as WorkDayException));
             }
             if (item is WorkPeriodException)
             {
-                return _scheduleData.GetWorkSchedules().Any(schedule => schedule.WorkPeriodExceptions.Contains(item as WorkPeriodException));
+                return ((IEnumerable<Experimentation.WorkSchedule>)_scheduleData.GetWorkSchedules()).Any(schedule => schedule.WorkPeriodExceptions.Contains(item as WorkPeriodException));
             }
             if (item is DayPattern2)
             {
@@ -195,7 +195,7 @@ namespace App.Caching
             }
             if (item is WorkDayException)
             {
-                var schedule = _scheduleData.GetWorkSchedules().FirstOrDefault(s => s.WorkDayExceptions.Contains(item as WorkDayException));
+                var schedule = ((IEnumerable<Experimentation.WorkSchedule>)_scheduleData.GetWorkSchedules()).FirstOrDefault(s => s.WorkDayExceptions.Contains(item as WorkDayException));
                 if (schedule != null)
                 {
                     _pageController.VisiblePage = PageKind.WorkSchedules;
@@ -205,7 +205,7 @@ namespace App.Caching
             }
             else if (item is WorkPeriodException)
             {
-                var schedule = _scheduleData.GetWorkSchedules().FirstOrDefault(s => s.WorkPeriodExceptions.Contains(item as WorkPeriodException));
+                var schedule = ((IEnumerable<Experimentation.WorkSchedule>)_scheduleData.GetWorkSchedules()).FirstOrDefault(s => s.WorkPeriodExceptions.Contains(item as WorkPeriodException));
                 if (schedule != null)
                 {
                     _pageController.VisiblePage = PageKind.WorkSchedules;
@@ -226,7 +226,7 @@ namespace App.Caching
                     _pageController.VisiblePage = PageKind.WorkSchedules;
                     // A work period is selected by showing its owning day pattern; if none owns it
                     // the pattern passed is null.
-                    _pageController.SelectDayPattern(_scheduleData.GetDayPatterns().FirstOrDefault(p => p.WorkPeriods.Contains(item as WorkPeriod)));
+                    _pageController.SelectDayPattern(((IEnumerable<DayPattern2>)_scheduleData.GetDayPatterns()).FirstOrDefault(p => p.WorkPeriods.Contains(item as WorkPeriod)));
                     return true;
                 }
                 if (item is Experimentation.TableSchedule)
