@@ -1,4 +1,5 @@
 using System;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace Licensing
 {
@@ -6,7 +7,7 @@ namespace Licensing
     /// The result of an expression as the run-time values hand it around: a number, or a reference
     /// to a run-time element. alc tells which; a number result has alc 0.
     /// </summary>
-    public struct ExpressionNumber : IEquatable<ExpressionNumber>
+    internal struct ExpressionNumber : IEquatable<ExpressionNumber>
     {
         /// <summary>
         /// The default value: a number result that is not a number.
@@ -16,13 +17,13 @@ namespace Licensing
         /// <summary>
         /// The empty element reference.
         /// </summary>
-        public static readonly ExpressionNumber alE = new ExpressionNumber((s.EvaluationResult)null);
+        public static readonly ExpressionNumber alE = new ExpressionNumber((EvaluationResult)null);
 
         public readonly Dorvetec.ExpressionResultType alc;
 
         private readonly double number;
 
-        private readonly s.EvaluationResult element;
+        private readonly EvaluationResult element;
 
         public ExpressionNumber(double value)
         {
@@ -31,7 +32,7 @@ namespace Licensing
             element = null;
         }
 
-        public ExpressionNumber(s.EvaluationResult value)
+        public ExpressionNumber(EvaluationResult value)
         {
             alc = Dorvetec.ExpressionResultType.ElementReference;
             number = double.NaN;
@@ -49,7 +50,7 @@ namespace Licensing
         /// <summary>
         /// The referenced element; a number gives null.
         /// </summary>
-        public s.EvaluationResult g()
+        public EvaluationResult g()
         {
             return alc == Dorvetec.ExpressionResultType.ElementReference ? element : null;
         }
@@ -93,12 +94,12 @@ namespace Licensing
             return new ExpressionNumber(value);
         }
 
-        public static explicit operator ExpressionNumber(s.EvaluationResult value)
+        public static explicit operator ExpressionNumber(EvaluationResult value)
         {
             return new ExpressionNumber(value);
         }
 
-        public static explicit operator s.EvaluationResult(ExpressionNumber value)
+        public static explicit operator EvaluationResult(ExpressionNumber value)
         {
             return value.g();
         }

@@ -464,7 +464,7 @@ namespace App.Elements2
                             {
                                 // If segments, grab an extrude size to use.
                                 double lineExtrusion = 0.0;
-                                if ( data.Type == GeometryType.Line )
+                                if ( data.Type == AldaLix.GeometryType.LineList )
                                 {
                                     // The pick width is the largest 5-pixel world size measured at
                                     // the first, middle and last vertex. This keeps lines pickable
@@ -495,7 +495,7 @@ namespace App.Elements2
                                         }
                                         pieceResult = ray.Intersects( data.GetVertex( (int)data.GetIndex( index ) ).Position, data.GetVertex( (int)data.GetIndex( index + 1 ) ).Position, data.GetVertex( (int)data.GetIndex( index + 2 ) ).Position, true, false );
                                     }
-                                    else if ( data.Type == GeometryType.Line )
+                                    else if ( data.Type == AldaLix.GeometryType.LineList )
                                     {
                                         if ( index + 1 >= chunkEnd )
                                         {
@@ -529,7 +529,7 @@ namespace App.Elements2
                                     {
                                         index += 3;
                                     }
-                                    else if ( data.Type == GeometryType.Line )
+                                    else if ( data.Type == AldaLix.GeometryType.LineList )
                                     {
                                         index += 2;
                                     }
