@@ -157,10 +157,10 @@ namespace Logs
 					// The due time is the current simulated time plus the timeout, for example 120
 					// + 30 gives 150.
 					timeoutItem.DueTime(simulatedTimeKeeper.d() + timeout);
-					simulatedTimeKeeper.B(timeoutItem);
+					simulatedTimeKeeper.Schedule(timeoutItem);
 				}
 				else
-					simulatedTimeKeeper.d(timeoutItem);
+					simulatedTimeKeeper.ScheduleNow(timeoutItem);
 			}
 		}
 

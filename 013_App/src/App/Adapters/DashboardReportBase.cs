@@ -556,7 +556,7 @@ namespace App.Adapters
                 // up front.
                 var content = new byte[file.Length];
 
-                StreamUtilities.a(file, content);
+                App.OwnerGantt.StreamExtensions.ReadAll(file, content);
 
                 var fileName = Path.GetFileNameWithoutExtension(filePath);
                 var newName = host.GetHostWindow().PromptForString(LocalizedStrings.ImportDashboardTitle(), LocalizedStrings.DashboardNamePrompt(), NameValidator.MakeUniqueName(fileName, ImportNameExists), ValidateImportName);

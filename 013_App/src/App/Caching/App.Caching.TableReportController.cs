@@ -326,7 +326,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		}
 		// The whole file is read into memory, sized by the stream length.
 		byte[] buffer = new byte[stream.Length];
-		StreamUtilities.a(stream, buffer);
+		App.OwnerGantt.StreamExtensions.ReadAll(stream, buffer);
 		// The file name without extension seeds the suggested report name, made unique against
 		// existing reports.
 		string fileName = Path.GetFileNameWithoutExtension(text);

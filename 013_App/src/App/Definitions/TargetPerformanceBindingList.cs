@@ -20,7 +20,7 @@ namespace App.Definitions
 		/// </summary>
 		private IDisposable EnterBindingOperations()
 		{
-			return ListChangeScope.Enter<TargetPerformanceBindingList, bool>(this, false, RaiseListChangedEvents, (bindingList, raiseListChanged) => bindingList.RaiseListChangedEvents = raiseListChanged, bindingList => bindingList.ResetBindings());
+			return App.OwnerGantt.ValueScope.CreateScope<TargetPerformanceBindingList, bool>(this, false, RaiseListChangedEvents, (bindingList, raiseListChanged) => bindingList.RaiseListChangedEvents = raiseListChanged, bindingList => bindingList.ResetBindings());
 		}
 
 		/// <summary>

@@ -35,7 +35,7 @@ namespace App.Expressions
 				{
 					var rp = (ChangeoverMatrixReference)fv.A()[matrixProperty.dup];
 					// If the resolver gives no run space, the current object's run space is used.
-					ChangeoverMatrix2 ws = rp.A(executive, fv.a() ?? objectRunSpace, fv.B());
+					ChangeoverMatrix2 ws = (ChangeoverMatrix2)rp.A(executive, fv.a() ?? objectRunSpace, fv.B());
 					if (ws != null)
 					{
 						valueStack[tos - 1] = new ExpressionValue(ws.Name);

@@ -38,7 +38,7 @@ namespace App.Expressions
 				{
 					var radp = (PropertyAccessor)fv.A()[scheduleProperty.dup];
 					// If the resolver gives no run space, the current object's run space is used.
-					WorkSchedule ws = radp.A(executive, fv.a() ?? objectRunSpace, scope, fv.B());
+					WorkSchedule ws = (WorkSchedule)radp.A(executive, fv.a() ?? objectRunSpace, scope, fv.B());
 					if (ws != null)
 					{
 						// The property's WorkSchedule is mapped through the run space context to

@@ -40,7 +40,7 @@ namespace App.Expressions {
                 // Both the resolved row and its owner must be present before the property can be
                 // read.
                 if (resolver.A() != null && resolver.a() != null) {
-                    ChangeoverMatrix2 matrix = ((ChangeoverMatrixReference)(object)resolver.A()[matrixProperty.dup]).A(runSpaceContext, resolver.a(), resolver.B());
+                    ChangeoverMatrix2 matrix = (ChangeoverMatrix2)((ChangeoverMatrixReference)(object)resolver.A()[matrixProperty.dup]).A(runSpaceContext, resolver.a(), resolver.B());
                     if (matrix != null) {
                         // The cell value is converted to the requested units and precision before
                         // it is stored in the reference slot at top - 2.

@@ -40,7 +40,7 @@ namespace App.Expressions3
             // other exception propagates.
             try
             {
-                converted = new DateTime?(state.GetRunSpace().GetTimeSource().A(value));                
+                converted = new DateTime?(state.GetRunSpace().GetTimeSource().ToDateTime(value));                
             }
             catch(global::System.Exception ex) when
                 (

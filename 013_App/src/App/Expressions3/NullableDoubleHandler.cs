@@ -36,7 +36,7 @@ namespace App.Expressions3
             // date.
             try
             {
-                state.GetRunSpace().GetTimeSource().A(value);
+                state.GetRunSpace().GetTimeSource().ToDateTime(value);
             }
             catch(global::System.Exception ex) when
                 (
