@@ -54,7 +54,7 @@ namespace App.Expressions3
     }
     internal class StringTableValue : ExpressionResultConverter<string, StringValueDefinition>
     {
-        public StringTableValue(afi stateInstance, ElementRunSpace context) : base(stateInstance, context) { }
+        public StringTableValue(StateRunSpaceFactory stateInstance, ElementRunSpace context) : base(stateInstance, context) { }
         public string GetStoredValue() { return this.storedValue; }
         /// <summary>
         /// Setting a value notifies subscribers with ChangeKind.None and index -1, meaning the
@@ -84,7 +84,7 @@ namespace App.Expressions3
 
     internal class StringArrayValue : ArrayInitializationBase<string, StringValueDefinition>
     {
-        public StringArrayValue(afi stateInstance, ElementRunSpace context) : base(stateInstance, context) { }
+        public StringArrayValue(StateRunSpaceFactory stateInstance, ElementRunSpace context) : base(stateInstance, context) { }
         protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance prop, ObjectRunSpace ps)
         {
             ExpressionValue value = (ExpressionValue)prop.F(null, ps);

@@ -100,16 +100,16 @@ namespace App.Grid.TimeEditors
                         case NotificationKind.Normal:
                             foreColor = _blackColor;
                             break;
-                        case NotificationKind.Hot:
+                        case NotificationKind.Option1:
                             foreColor = _blueColor;
                             break;
-                        case NotificationKind.Pressed:
+                        case NotificationKind.Option2:
                             foreColor = _grayColor;
                             break;
-                        case NotificationKind.Disabled:
+                        case NotificationKind.Option3:
                             foreColor = _greenColor;
                             break;
-                        case NotificationKind.Selected:
+                        case NotificationKind.Option4:
                             foreColor = _redColor;
                             break;
                     }
