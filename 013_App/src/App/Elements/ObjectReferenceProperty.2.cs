@@ -37,6 +37,15 @@ namespace App.Elements
         }
 
         /// <summary>
+        /// The run space of the element the value names, looked up from the given object's run
+        /// space (the context's parent object when none is given); null when it names none.
+        /// </summary>
+        public ElementRunSpace Evaluate(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace)
+        {
+            return App.Bindings.ElementResolver.ResolveSpecificElementInParent<ElementRunSpace>(context, this, objectRunSpace);
+        }
+
+        /// <summary>
         /// Checks the value; null when it names no element (and none is required) or names an
         /// element of the model, else the message to show.
         /// </summary>
