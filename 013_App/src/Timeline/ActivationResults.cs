@@ -22,6 +22,21 @@ namespace Timeline
 			return result;
 		}
 
+		/// <summary>
+		/// The result recorded for a licence server's name, as for a key; Unknown for a name with
+		/// none.
+		/// </summary>
+		public ActivationResult doesLicenseServerExist(string serverName) => c(serverName);
+
+		/// <summary>
+		/// Asks the user how to license (a key or a floating server, or cloud, local or by error
+		/// code) and returns the choice; providedValue receives the key or server name entered.
+		/// </summary>
+		public interface ILicenseTypeSelector
+		{
+			ActivationResult ChooseType(ActivationResults licenseManager, bool isDorvetecAttached, bool floatingSelectable, ref string providedValue);
+		}
+
 		public enum ActivationResult
 		{
 			Unknown,

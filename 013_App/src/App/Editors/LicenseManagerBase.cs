@@ -16,7 +16,7 @@ namespace App.Editors;
 /// <summary>
 /// Base for verifying a license
 /// </summary>
-internal abstract class LicenseManagerBase {
+internal abstract class LicenseManagerBase : App.Elements2.IHostContext {
 
     private const string LicenseFileName = "LicenseFile.xml";
 
@@ -756,6 +756,10 @@ internal abstract class LicenseManagerBase {
     public ActivationResults.ActivationResult FindLicenseRecord(string name) {
         return licenseHost.c(name);
     }
+
+    string App.Elements2.IHostContext.l() => GetLicenseFilePath();
+
+    ActivationResults.ActivationResult App.Elements2.IHostContext.d(string activationKey) => FindLicenseRecord(activationKey);
 
 
     /// <summary>
