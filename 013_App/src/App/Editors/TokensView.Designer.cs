@@ -95,7 +95,7 @@ namespace App.Editors
             this.tokenListView.FlagImages = this.stateImageList;
             this.tokenListView.NotificationText = "To add a new custom token, click the Add Token button. You can then add states to" +
     " your custom token.";
-            this.tokenListView.AddShowingEditorHandler(new System.EventHandler<ValueEventArgs>(this.OnTokenEditing));
+            this.tokenListView.AddFocusedRowHandler(new System.EventHandler<ValueEventArgs>(this.OnTokenEditing));
             this.tokenListView.AddValueValidatingHandler(new System.EventHandler<ValueEventArgs>(this.OnRenameToken));
             this.tokenListView.AddFocusedRowHandler(new System.EventHandler(this.OnTokenSelectionChanged));
             // 
@@ -202,7 +202,7 @@ namespace App.Editors
             this.stateListView.FlagImages = this.stateImageList;
             this.stateListView.NotificationText = "To edit the states of a token, select one from the list above. The states of that" +
     " token will then be displayed here.";
-            this.stateListView.AddShowingEditorHandler(new System.EventHandler<ValueEventArgs>(this.OnTokenStateEditing));
+            this.stateListView.AddFocusedRowHandler(new System.EventHandler<ValueEventArgs>(this.OnTokenStateEditing));
             this.stateListView.AddValueValidatingHandler(new System.EventHandler<ValueEventArgs>(this.OnRenameTokenState));
             this.stateListView.AddFocusedRowHandler(new System.EventHandler(this.OnTokenStateSelectionChanged));
             // 

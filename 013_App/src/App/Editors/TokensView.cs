@@ -44,7 +44,7 @@ namespace App.Editors
                 stateListView.ExtraColumnFields = _model.TokenStates.AdditionalFieldNames;
                 // Menu commands run through the parent view's command manager, so rename and
                 // delete act on the model selection set below.
-                subdermalLinker.CommandManager = _model.GetParentView().GetCommandManager();
+                subdermalLinker.CommandManager = _model.GetController().GetCommandDispatcher();
             }
         }
 

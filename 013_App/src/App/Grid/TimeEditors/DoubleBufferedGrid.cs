@@ -1,4 +1,5 @@
 using App.Dashboards;
+using GridControlBase = System.Windows.Forms.DataGridView;
 
 namespace App.Grid.TimeEditors
 {
