@@ -21,6 +21,8 @@ namespace DevExpress.XtraBars.Ribbon
 
     public enum RecentPinItemGlyphAlignment { Default, Top, Center, Bottom }
 
+    public enum RecentPinButtonVisibility { Auto, Always, Never }
+
     public class RecentItemBase
     {
         private bool visible = true;
@@ -61,7 +63,7 @@ namespace DevExpress.XtraBars.Ribbon
 
         public RecentPinItemImageOptions ImageOptions { get; } = new RecentPinItemImageOptions();
         public RecentPinItemGlyphAlignment GlyphAlignment { get; set; }
-        public bool PinButtonVisibility { get; set; }
+        public RecentPinButtonVisibility PinButtonVisibility { get; set; }
         public bool PinButtonChecked { get; set; }
         public bool ShowDescription { get; set; } = true;
 

@@ -222,7 +222,7 @@ namespace App.Elements2
             }
 
             double height = 0.0;
-            if (scaleType == StackedBarScaleType.Value)
+            if (scaleType == StackedBarScaleType.None)
             {
                 height = value;
             }

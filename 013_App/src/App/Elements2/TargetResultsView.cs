@@ -57,7 +57,7 @@ namespace App.Elements2
         public void SetView(IPlotOptions value)
         {
             _view = value;
-            RefreshChart();
+            RaiseChanged();
         }
 
         protected override IPlotOptions SMOREView => _view;

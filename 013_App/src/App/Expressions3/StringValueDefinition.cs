@@ -96,7 +96,7 @@ namespace App.Expressions3
             }
             else
             {
-                PropertyInstance initValue = prop.A((IRunSpaceContext)null, ps, -1, true, false);
+                PropertyInstance initValue = prop.GetElementProperty((IRunSpaceContext)null, ps, -1, true, false);
                 return initValue != null ? new ExpressionValue(initValue.HXF) : new ExpressionValue((string)null);
             }
         }
