@@ -58,7 +58,7 @@ namespace AutoCompleteProviders
                     }
                     if (info.ResultType == ExpressionResultType.Location)
                     {
-                        return Timeline.LocationObject.A();
+                        return LocationProvider.GetInstance();
                     }
                     if (info.ResultType == ExpressionResultType.ScheduleReference)
                     {

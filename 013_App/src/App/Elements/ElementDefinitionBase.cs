@@ -671,7 +671,7 @@ internal abstract class ElementDefinitionBase : PropertyGridContext, IAutoComple
             }
             if (info.ResultType == ExpressionResultType.Location)
             {
-                return LocationObject.A();
+                return AutoCompleteProviders.LocationProvider.GetInstance();
             }
             if (info.ResultType == ExpressionResultType.ScheduleReference)
             {
