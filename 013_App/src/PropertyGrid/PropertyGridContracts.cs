@@ -74,10 +74,23 @@ namespace PropertyGrid
 		object UpdateDefaultsFromInstance(AttachedObjectType instance, object defaults);
 	}
 
+	/// <summary>
+	/// How a location is set: Standard (the default) or one of the other modes. Every mode other
+	/// than Standard counts as a move that owners of the moved node hear of, and takes the second
+	/// of two linked coordinates.
+	/// </summary>
 	internal enum ValueMode
 	{
 		Standard = 0,
 		Alternate = 1,
+		/// <summary>A move made by the user placing or dragging an object (short name Cmy).</summary>
+		Cmy = Alternate,
+		/// <summary>An attached object turned with the element it is attached to.</summary>
+		Propagated = 2,
+		/// <summary>A node shifted by the offset of the object it is attached to.</summary>
+		NodeOffset = 3,
+		/// <summary>An attached object shifted by the offset of the object it is attached to.</summary>
+		ObjectOffset = 4,
 	}
 
 	internal interface IReselectNotifier
