@@ -1,33 +1,33 @@
 namespace Csv
 {
-	/// <summary>
-	/// The suffixes that follow a target's name in the names of its columns, in the table grid,
-	/// the published table rows and the table's CSV export: the value, its status, the expected
-	/// value and the probability of staying within bounds (the suffixes of BoundsProbabilitySuffixes).
-	/// </summary>
-	internal static class ColumnNameParser
-	{
-		public const string ValueHint = "_Value";
+    /// <summary>
+    /// The suffixes a target's result columns add to the target name, as the published table
+    /// columns and the CSV export name them (the same suffixes as Helpers.SuffixHelper).
+    /// </summary>
+    internal static class ColumnNameParser
+    {
+        /// <summary>The target's value in an interactive run.</summary>
+        public static readonly string InteractiveSuffix = Helpers.SuffixHelper.ValueSuffix;
 
-		public const string ExpectedValueHint = "_Expected";
+        public static readonly string InteractiveStatusSuffix = Helpers.SuffixHelper.StatusSuffix;
 
-		public const string WithinBoundsHint = "_WithinBoundsProbability";
+        /// <summary>The target's value in the plan.</summary>
+        public static readonly string PlanSuffix = Helpers.SuffixHelper.PlanValueSuffix;
 
-		/// <summary>The status column's suffix.</summary>
-		public const string cqC = "_Status";
+        public static readonly string PlanStatusSuffix = Helpers.SuffixHelper.PlanStatusSuffix;
 
-		/// <summary>The interactive run's value and status, the two columns written without targets.</summary>
-		public const string InteractiveSuffix = ValueHint;
+        /// <summary>The target's mean over the risk analysis replications.</summary>
+        public static readonly string MeanSuffix = Helpers.SuffixHelper.RiskAverageSuffix;
 
-		public const string InteractiveStatusSuffix = cqC;
+        /// <summary>The probability, over the risk analysis replications, of the target being within its bounds.</summary>
+        public static readonly string InBoundsSuffix = Helpers.SuffixHelper.RiskProbabilitySuffix;
 
-		/// <summary>The plan's value and status, the mean and the in-bounds probability, the four columns written with targets.</summary>
-		public const string PlanSuffix = ValueHint;
+        public static readonly string ValueHint = Helpers.SuffixHelper.ValueSuffix;
 
-		public const string PlanStatusSuffix = cqC;
+        public static readonly string cqC = Helpers.SuffixHelper.StatusSuffix;
 
-		public const string MeanSuffix = ExpectedValueHint;
+        public static readonly string ExpectedValueHint = Helpers.SuffixHelper.RiskAverageSuffix;
 
-		public const string InBoundsSuffix = WithinBoundsHint;
-	}
+        public static readonly string WithinBoundsHint = Helpers.SuffixHelper.RiskProbabilitySuffix;
+    }
 }
