@@ -846,9 +846,23 @@ namespace App.Facility
             return this.EnumerateElements(elementName, null, Guid.Empty);
         }
 
+        /// <summary>
+        /// The model's elements of that name (names compare as the model compares names), of the
+        /// given type when one is given, and made from the user element definition of the given id
+        /// when the id is not empty.
+        /// </summary>
         public IEnumerable<global::App.Elements.Element> EnumerateElements(string elementName, Type elementType, Guid id)
         {
-            return new FilteredObjectEnumerator(-2) { owner = this, FilterName = elementName, ResourceType = elementType, GuidKey = id };
+            foreach (global::App.Elements.Element element in this.Elements3)
+            {
+                if (!global::Csv.NameComparer.AreEqual(element.InstanceName, elementName))
+                    continue;
+                if (elementType != null && !elementType.IsInstanceOfType(element))
+                    continue;
+                if (id != Guid.Empty && (element.definition as global::App.Tokens.UserElementDefinition)?.GetDefinitionId() != id)
+                    continue;
+                yield return element;
+            }
         }
 
         public void DetachFromParent()
