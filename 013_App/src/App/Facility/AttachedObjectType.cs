@@ -278,7 +278,7 @@ namespace App.Facility
             foreach (App.Containers.FacilityNode attached in AttachedNodes)
             {
                 if (attached.BoundExternalNode == node)
-                    attached.a(GRb + (location - default(global::Engine.Location2)) + Parent.QueryNodePosition(attached), global::PropertyGrid.ValueMode.Cmy);
+                    attached.a(GRb + (location - default(global::Engine.Location2)) + Parent.QueryNodePosition(attached), global::PropertyGrid.ValueMode.Alternate);
             }
         }
 

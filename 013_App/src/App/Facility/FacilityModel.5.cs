@@ -518,7 +518,7 @@ namespace App.Facility
             var rotation = new Quaternion(angle * 3.141592653589793 / 180.0, Vector3.NEGATIVE_UNIT_Y);
             foreach (var current in element.AttachedElements)
             {
-                this.RotateElement(element, current, angle, rotation, global::PropertyGrid.ValueMode.Propagated);
+                this.RotateElement(element, current, angle, rotation, global::PropertyGrid.ValueMode.Alternate);
             }
             // Nodes are rotated only when rotating the element does not itself change location,
             // and even then only the nodes IsRotatable accepts.

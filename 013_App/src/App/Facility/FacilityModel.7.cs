@@ -54,7 +54,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         // The comparer passed in decides which items are the same in the two lists.
         ListFunctionEditor editor = new ListFunctionEditor();
         editor.Owner = owner;
-        global::Resources.tH.A(current.cb(), source.cb(), (global::ValueProviders.xs list) => list.Count, (global::ValueProviders.xs list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.nY().CompareTo(y.nY()), editor.Remove, editor.Replace, delegate(global::ValueProviders.xs list) { });
+        global::Resources.tH.A(current.cb(), source.cb(), (global::ValueProviders.xs list) => list.Count, (global::ValueProviders.xs list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::ValueProviders.xs list) { });
     }
 
     private static void SyncEdgeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -65,7 +65,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         {
             ResourceSyncContext editor = new ResourceSyncContext();
             editor.Owner = owner;
-            global::Resources.tH.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states.GetAt(index), editor.Insert, editor.Move, (StateVariable2 x, StateVariable2 y) => x.dUE.Lg().CompareTo(y.dUE.Lg()), editor.Remove, editor.Replace, delegate(StateCollection states) { });
+            global::Resources.tH.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states.GetAt(index), editor.Insert, editor.Move, (StateVariable2 x, StateVariable2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(StateCollection states) { });
         }
     }
 
@@ -79,7 +79,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
             editor.Owner = owner;
             // Event names are compared with the current culture and ignoring case, so two
             // events whose names differ only in case sort as equal.
-            global::Resources.tH.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], editor.Insert, editor.Move, (EventDefinition x, EventDefinition y) => string.Compare(x.dUy.dVe.Name, y.dUy.dVe.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, delegate(EventCollection events) { });
+            global::Resources.tH.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], editor.Insert, editor.Move, (EventDefinition x, EventDefinition y) => string.Compare(x.Name, y.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, delegate(EventCollection events) { });
         }
     }
 
@@ -101,7 +101,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         QueueSyncContext editor = new QueueSyncContext();
         editor.Owner = owner;
-        global::Resources.tH.A(current.ca(), source.ca(), (global::Engine.Ey rates) => rates.Count, (global::Engine.Ey rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.dUT.CompareTo(y.dUT), editor.Remove, editor.Replace, delegate(global::Engine.Ey rates) { });
+        global::Resources.tH.A(current.ca(), source.ca(), (global::Engine.Ey rates) => rates.Count, (global::Engine.Ey rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Engine.Ey rates) { });
     }
 
     private static void SyncTransporterCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -115,7 +115,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         TokenListEditor editor = new TokenListEditor();
         editor.Owner = owner;
-        global::Resources.tH.A(current.cc(), source.cc(), (global::Parsing.eq tokens) => tokens.Count, (global::Parsing.eq tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Lg().CompareTo(y.Lg()), editor.Remove, editor.Replace, delegate(global::Parsing.eq tokens) { });
+        global::Resources.tH.A(current.cc(), source.cc(), (global::Parsing.eq tokens) => tokens.Count, (global::Parsing.eq tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Parsing.eq tokens) { });
     }
 
     private static void SyncResourceCollection(FacilityModel owner, FacilityModel source, FacilityModel current)

@@ -1012,7 +1012,7 @@ namespace App.Facility
                 }
             }
             var placed = AddElement(definition, GetUniqueName(definition.Name), scope, owner);
-            placed?.a(location, ValueMode.Cmy);
+            placed?.a(location, ValueMode.Alternate);
             InstantiateDefaults(definition, scope, location, placed);
             Update(ChangeKind.glt);
             return placed;

@@ -88,7 +88,7 @@ namespace App.Facility
             // The position is the node's offset in the element's definition, plus the offset
             // QueryNodePosition reports, plus the element's GRb.
             Location2 local = (parentObject.definition as FacilityModel).GetNodeLocation(localProperty) + this.QueryNodePosition(node) + parentObject.GRb;
-            node.a(local, global::PropertyGrid.ValueMode.Cmy);
+            node.a(local, global::PropertyGrid.ValueMode.Alternate);
         }
 
         public FacilityNode AddNode(NodeObject finalList, string name, ElementScope accessScope, AttachedObjectType parentObject = null)
