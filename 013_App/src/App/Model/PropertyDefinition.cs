@@ -78,6 +78,9 @@ namespace App.Model
         /// <summary>Tells listeners that the named setting of the definition changed (as the kinds of property raise it; the set is not used).</summary>
         public void A(string propertyName, PropertyDefinitionSet definitions) => OnPropertyChanged(propertyName);
 
+        /// <summary>Tells listeners that settings of the definition changed without naming one (its default values, its units): all are read again.</summary>
+        public void onChange() => OnPropertyChanged(string.Empty);
+
         public string CategoryName
         {
             get => categoryName ?? string.Empty;
