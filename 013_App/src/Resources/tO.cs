@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Resources
+{
+    /// <summary>
+    /// Makes the lists owners keep their items in (a mesh's vertices and indices): a new, empty
+    /// list of the item type.
+    /// </summary>
+    internal static class tO
+    {
+        public static IList<T> A<T>()
+        {
+            return new List<T>();
+        }
+    }
+}
