@@ -378,7 +378,7 @@ namespace AgentStatistics {
                     }
                     // Converts hours back into a date through the same context object, keeping
                     // this setter the inverse of the getter.
-                    state.Value = state.GetRunSpace().GetRunSpaceContext().o().A(value);
+                    state.Value = state.GetRunSpace().GetRunSpaceContext().o().ToDateTime(value);
                 }
             }
         }
@@ -432,7 +432,7 @@ namespace AgentStatistics {
                         state.Value = null;
                         return;
                     }
-                    state.Value = state.GetRunSpace().GetRunSpaceContext().o().A(value);
+                    state.Value = state.GetRunSpace().GetRunSpaceContext().o().ToDateTime(value);
                 }
             }
         }

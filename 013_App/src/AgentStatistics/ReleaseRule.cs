@@ -71,7 +71,7 @@ namespace AgentStatistics
                         if (this.waitDuration > double.Epsilon)
                         {
                             this.waitItem.DueTime(this.simulationRun.GetRunClock().d() + this.waitDuration);
-                            this.simulationRun.GetRunClock().a(this.waitItem);
+                            this.simulationRun.GetRunClock().A(this.waitItem);
                         }
                         else
                         {
