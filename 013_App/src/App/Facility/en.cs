@@ -12,6 +12,9 @@ namespace App.Facility
         public double bKx;
         public double bKY;
 
+        /// <summary>No size: every part not a number, so applying it leaves the object's size as it is (what a size query answers when no one gives a size).</summary>
+        public static readonly en bKy = new en(double.NaN, double.NaN, double.NaN);
+
         public en(double length, double width, double height)
         {
             this.bKX = length;
