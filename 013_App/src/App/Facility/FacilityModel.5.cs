@@ -518,7 +518,7 @@ namespace App.Facility
             var rotation = new Quaternion(angle * 3.141592653589793 / 180.0, Vector3.NEGATIVE_UNIT_Y);
             foreach (var current in element.AttachedElements)
             {
-                this.RotateElement(element, current, angle, rotation, global::PropertyGrid.ValueMode.Propagated);
+                this.RotateElement(element, current, angle, rotation, global::PropertyGrid.ValueMode.Alternate);
             }
             // Nodes are rotated only when rotating the element does not itself change location,
             // and even then only the nodes IsRotatable accepts.
@@ -846,9 +846,23 @@ namespace App.Facility
             return this.EnumerateElements(elementName, null, Guid.Empty);
         }
 
+        /// <summary>
+        /// The model's elements of that name (names compare as the model compares names), of the
+        /// given type when one is given, and made from the user element definition of the given id
+        /// when the id is not empty.
+        /// </summary>
         public IEnumerable<global::App.Elements.Element> EnumerateElements(string elementName, Type elementType, Guid id)
         {
-            return new FilteredObjectEnumerator(-2) { owner = this, FilterName = elementName, ResourceType = elementType, GuidKey = id };
+            foreach (global::App.Elements.Element element in this.Elements3)
+            {
+                if (!global::Csv.NameComparer.AreEqual(element.InstanceName, elementName))
+                    continue;
+                if (elementType != null && !elementType.IsInstanceOfType(element))
+                    continue;
+                if (id != Guid.Empty && (element.definition as global::App.Tokens.UserElementDefinition)?.GetDefinitionId() != id)
+                    continue;
+                yield return element;
+            }
         }
 
         public void DetachFromParent()
