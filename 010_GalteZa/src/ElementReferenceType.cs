@@ -6,6 +6,8 @@ namespace GalteZa
     public enum ElementReferenceType
     {
         Reference,
-        Create
+        Create,
+        /// <summary>The reference names a connector the element creates for itself ("[Auto created]").</summary>
+        ProcedureConnector
     }
 }
