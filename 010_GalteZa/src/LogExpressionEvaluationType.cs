@@ -7,6 +7,7 @@ namespace GalteZa
    {
       StartTimeValue,
       EndTimeValue,
-      ValueChange
+      ValueChange,
+      EntityIntervalOverTime
    }
 }
