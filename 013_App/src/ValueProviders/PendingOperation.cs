@@ -154,6 +154,14 @@ namespace ValueProviders
 		}
 
 		/// <summary>
+		/// The text of the value with the given name; null when the list holds none by that name.
+		/// </summary>
+		public string a(string name)
+		{
+			return Items.FirstOrDefault(item => NameComparer.a(item.GetPropertyName(), name))?.PropertyValue;
+		}
+
+		/// <summary>
 		/// Adds one value under the given name.
 		/// </summary>
 		public void Add(string name, string value)
