@@ -741,7 +741,7 @@ namespace StepDefinitions
 			}
 			// Resumes the waiting token if one is still held. Dispose must come last because it
 			// resets this instance and nulls the run context.
-			this.GetToken()?.simulationHost.tokenScheduler.Resume(this.GetToken());
+			this.GetToken()?.simulationHost.PrimaryExit.A(this.GetToken(), true);
 			this.Dispose();
 		}
 
