@@ -76,8 +76,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = 3,
-		Member = 4,
+		Entity = AssociatedObject,
+		Member = ParentObject,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -122,8 +122,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = 3,
-		Object = 4,
+		Entity = AssociatedObject,
+		Object = AssociatedObject,
  	}
 
 	public enum BlockedRoutingRule : int
@@ -813,11 +813,11 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Element = 3,
-		Entity = 4,
-		Exclusive = 5,
-		Node = 6,
-		Object = 7,
+		Element = AssociatedObject,
+		Entity = AssociatedObject,
+		Exclusive = AssociatedObject,
+		Node = AssociatedObject,
+		Object = AssociatedObject,
  	}
 
 	public enum ParkUnParkType : int
@@ -825,7 +825,7 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = 3,
+		Entity = AssociatedObject,
  	}
 
 	public enum PickupDropoffTransporterType : int
@@ -833,8 +833,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Individual = 3,
-		Transporter = 4,
+		Individual = AssociatedObject,
+		Transporter = AssociatedObject,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -939,7 +939,7 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 1,
 		SpecificObject = 2,
 		AtRankIndex = 3,
-		Token = 4,
+		Token = AtRankIndex,
  	}
 
 	public enum RemoveRowsObjectType : int
@@ -948,8 +948,8 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 1,
 		Token = 2,
 		SpecificObjectOrElement = 3,
-		Entity = 4,
-		ProcessModelObject = 5,
+		Entity = AssociatedObject,
+		ProcessModelObject = ParentObject,
  	}
 
 	public enum RemoveRowsType : int
@@ -1020,13 +1020,13 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Any = 3,
-		Member = 4,
-		NotDefined = 5,
-		Object = 6,
-		Permanent = 7,
-		Residual = 8,
-		Vehicle = 9,
+		Any = AssociatedObject,
+		Member = AssociatedObject,
+		NotDefined = ParentObject,
+		Object = AssociatedObject,
+		Permanent = AssociatedObject,
+		Residual = ParentObject,
+		Vehicle = AssociatedObject,
  	}
 
 	public enum ResourcesFilterType : int
@@ -1086,7 +1086,7 @@ namespace Dorvetec.DorvetecEnums
 		NoWait = 0,
 		NewTokensExitFirst = 1,
 		WaitUntilNewTokenProcessingCompleted = 2,
-		Block = 3,
+		Block = WaitUntilNewTokenProcessingCompleted,
  	}
 
 	public enum SearchType : int
@@ -1198,7 +1198,7 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Token = 3,
+		Token = AssociatedObject,
  	}
 
 	public enum StartTasksTokenWaitAction : int
@@ -1262,7 +1262,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		Specific = 0,
 		Reservation = 1,
-		SINGLE = 2,
+		SINGLE = Specific,
  	}
 
 	public enum StockEntityType : int
@@ -1270,14 +1270,14 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Other = 3,
+		Other = AssociatedObject,
  	}
 
 	public enum StockRemovalType : int
 	{
 		Specific = 0,
 		Reservation = 1,
-		UsePosition = 2,
+		UsePosition = Specific,
  	}
 
 	public enum StockSelectionRuleType : int
@@ -1449,8 +1449,8 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = 3,
-		Transferred = 4,
+		Entity = AssociatedObject,
+		Transferred = AssociatedObject,
  	}
 
 	public enum TransferToType : int
@@ -1522,14 +1522,14 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		ThisEntity = 3,
+		ThisEntity = AssociatedObject,
  	}
 
 	public enum TravelTokenWaitAction : int
 	{
 		WaitUntilTravelCompleted = 0,
 		NoWait = 1,
-		Block = 2,
+		Block = WaitUntilTravelCompleted,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
