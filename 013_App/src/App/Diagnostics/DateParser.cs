@@ -511,6 +511,12 @@ namespace App.Diagnostics
             valueE = value;
         }
 
+        /// <summary>
+        /// The time statistics start at (the warm-up period), in hours: the run's results and the
+        /// statistics offset read it so.
+        /// </summary>
+        public double E() => GetValueE();
+
         public bool IsEnabled2()
         {
             return enabled2;
