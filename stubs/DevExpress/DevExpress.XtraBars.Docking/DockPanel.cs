@@ -91,6 +91,19 @@ namespace DevExpress.XtraBars.Docking
         public Point FloatLocation { get; set; }
         public Form FloatForm => floatForm;
         public DockPanel ParentPanel => Parent as DockPanel;
+
+        private DockPanel activeChild;
+
+        /// <summary>The child panel shown in front of the others docked in this one (the selected tab of a tabbed container).</summary>
+        public DockPanel ActiveChild
+        {
+            get => activeChild;
+            set
+            {
+                activeChild = value;
+                value?.BringToFront();
+            }
+        }
         public bool Tabbed { get; set; }
         public Image Image { get; set; }
         public string TabText { get; set; }

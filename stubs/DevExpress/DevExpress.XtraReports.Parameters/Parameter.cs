@@ -4,7 +4,7 @@ using System.ComponentModel;
 
 namespace DevExpress.XtraReports.Parameters
 {
-    public class Parameter : Component
+    public class Parameter : Component, DevExpress.Data.IFilterParameter
     {
         public string Name { get; set; }
 

@@ -338,8 +338,9 @@ namespace App.Grid.TimeEditors
             {
                 if (string.IsNullOrWhiteSpace(p.Description))
                 {
-                    // Parameters without a description show their escaped name instead.
-                    p.Description = CsvEscaping.Escape(p.Name);
+                    // Parameters without a description show their name as words instead
+                    // ("ModelPath" gives "Model Path").
+                    p.Description = CsvEscaping.SplitCamelCaseString(p.Name);
                 }
             }
 
