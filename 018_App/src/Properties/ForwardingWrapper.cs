@@ -1,7 +1,5 @@
 using App.Processing;
 
-using App.Sessions;
-
 using Engine;
 using AssociatedObject = App.Facility.ObjectRunSpace;
 using ElementRunSpaceBase = App.Elements.ElementRunSpace;
@@ -14,7 +12,7 @@ namespace Properties
     /// </summary>
     internal class ForwardingWrapper : ElementRunSpaceBase
     {
-        public ForwardingWrapper(AssociatedObject associatedObject, AllocationHost allocationHost, ElementBase element)
+        public ForwardingWrapper(AssociatedObject associatedObject, AllocationHost allocationHost, App.Elements.Element element)
             : base(associatedObject, allocationHost, element)
         {
         }
