@@ -23,7 +23,7 @@ namespace Interop
 
     internal interface IRemoteCaller
     {
-        object CallMethod(object p0, RemoteMethodInfo p1, System.Type[] p2, System.ReadOnlySpan<byte> messageArgs, out System.Type p4);
+        object CallMethod(object p0, global::Presentation.MethodIdentifier p1, System.Type[] p2, System.ReadOnlySpan<byte> messageArgs, out System.Type p4);
     }
 
     internal enum RemoteMessageKind
@@ -271,9 +271,9 @@ namespace Interop
         void remove_ItemsChangedErrors(System.EventHandler p0);
     }
 
-    public interface ICurrencyConversion
+    internal interface ICurrencyConversion
     {
-        CurrencyInfo CurrencyInfo { get; }
+        global::App.Support2.CurrencyInfo CurrencyInfo { get; }
         double ConversionFactor { get; }
     }
 
