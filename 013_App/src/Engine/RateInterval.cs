@@ -42,7 +42,7 @@ namespace Engine
 		{
 			// The end is one interval size past the start, so period n covers size*n up to
 			// size*(n+1).
-			get { return FormatOffset(StartTime + SU.TimeSpanConverter.A(ST.UnitConverter.A(UnitType.Time, _tableField.HvV, null, _tableField.IntervalSize))); }
+			get { return FormatOffset(StartTime + global::TransformScopes.TimeSpanConverter.A(ST.UnitConverter.A(UnitType.Time, _tableField.HvV, null, _tableField.IntervalSize))); }
 		}
 
 		[DefaultValue(0.0d)]
@@ -65,7 +65,7 @@ namespace Engine
 		{
 			// Converts the table's interval size times the period number in its time unit to a
 			// TimeSpan; for example, 1-hour intervals and period 25 give 25 hours.
-			get { return SU.TimeSpanConverter.A(ST.UnitConverter.A(UnitType.Time, _tableField.HvV, null, _tableField.IntervalSize * _number)); }
+			get { return global::TransformScopes.TimeSpanConverter.A(ST.UnitConverter.A(UnitType.Time, _tableField.HvV, null, _tableField.IntervalSize * _number)); }
 		}
 
 		private string FormatOffset(TimeSpan value)

@@ -502,7 +502,7 @@ internal static class ValueConverter
                 {
                     if (double.IsNaN(offset))
                         return double.NaN;
-                    return baseTime + TimeSpanConverter.A(offset);
+                    return baseTime + global::TransformScopes.TimeSpanConverter.A(offset);
                 }
                 if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateValue))
                     return dateValue;
