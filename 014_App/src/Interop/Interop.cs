@@ -186,7 +186,7 @@ namespace Interop
         System.Collections.Generic.IEnumerable<string> ConversionCurrencies { get; }
     }
 
-    public interface ICurrencyConversionTable
+    internal interface ICurrencyConversionTable
     {
         System.Collections.Generic.List<ICurrencyConversion> Conversions { get; }
     }
