@@ -394,8 +394,9 @@ namespace App.Definitions {
                 //Is this a measurable unit type ?
                 if (target.GetUnitType() != UnitType.Unspecified) {
 
-                    //Does the plan units match the target units?
-                    if (target.GetDataFormat() == TargetExpressionDataFormat.Units_TargetUnits || target.GetDataFormat() == TargetExpressionDataFormat.Term_TargetUnits) {
+                    // Only numbers (real or integer) are shown in the target's units; dates and
+                    // booleans have none.
+                    if (target.GetDataFormat() == TargetExpressionDataFormat.Real || target.GetDataFormat() == TargetExpressionDataFormat.Integer) {
 
                         var unitType = target.GetUnitType();
                         var unitIndex = target.valueExpression.GetUnitIndex();
