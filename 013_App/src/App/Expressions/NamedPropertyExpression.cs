@@ -52,9 +52,10 @@ namespace App.Expressions
 					else
 					{
 						PropertyInstance par = fv.A()[propertyDefinition.dup];
-						// A non-repeating property is evaluated with the CNp filter, and the value
-						// replaces the object reference on the stack.
-						valueStack[p0] = (ExpressionValue)par.A(executive, fv.a() ?? objectRunSpace, ConstraintFilter.CNp, fv.B());
+						// A non-repeating property is evaluated with no candidate element (the CNp
+						// filter, no candidate chosen yet, carries none), and the value replaces the
+						// object reference on the stack.
+						valueStack[p0] = (ExpressionValue)par.A(executive, fv.a() ?? objectRunSpace, (ElementRunSpace)null, fv.B());
 					}
 				}
 				else
