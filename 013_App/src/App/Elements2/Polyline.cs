@@ -260,8 +260,10 @@ namespace App.Elements2
 
 		private GeometryData makeGeoMesh( int geometryNumber )
 		{
+			// A marker (no width) is the line through its points, one index per point; a line with
+			// width is built as triangles.
 			return new GeometryData( materialNameFor( geometryNumber ),
-				IsMarker ? ST.GeometryType.GT_MARKER : ST.GeometryType.GT_IDENTITY );
+				IsMarker ? ST.GeometryType.Lines : ST.GeometryType.Triangles );
 		}
 		/// <summary>
 		/// Gives the cached buffers themselves rather than copies, or null when no valid cache
