@@ -340,7 +340,7 @@ namespace App.Elements2
 		/// </summary>
 		void DoAssignBlenderInstances()
 		{
-			if ( blenderMode_ != ElementKind.None && points != null )
+			if ( blenderMode_ != ElementKind.Member0 && points != null )
 			{
 				ST.Vector3 parentTranslation = AldaLix.Vector3.ZERO;
 				ST.Quaternion parentOrientation = AldaLix.Quaternion.IDENTITY;
@@ -554,7 +554,7 @@ namespace App.Elements2
 				}
 			}
 
-			if ( blenderMode_ == ElementKind.None )
+			if ( blenderMode_ == ElementKind.Member0 )
 				ClearDraggers();
 			if ( polygons_ != null )
 			{
