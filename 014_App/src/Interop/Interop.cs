@@ -23,7 +23,7 @@ namespace Interop
 
     internal interface IRemoteCaller
     {
-        object CallMethod(object p0, RemoteMethodInfo p1, System.Type[] p2, System.ReadOnlySpan<byte> messageArgs, out System.Type p4);
+        object CallMethod(object p0, global::Presentation.MethodIdentifier p1, System.Type[] p2, System.ReadOnlySpan<byte> messageArgs, out System.Type p4);
     }
 
     internal enum RemoteMessageKind
@@ -186,7 +186,7 @@ namespace Interop
         System.Collections.Generic.IEnumerable<string> ConversionCurrencies { get; }
     }
 
-    public interface ICurrencyConversionTable
+    internal interface ICurrencyConversionTable
     {
         System.Collections.Generic.List<ICurrencyConversion> Conversions { get; }
     }
@@ -271,9 +271,9 @@ namespace Interop
         void remove_ItemsChangedErrors(System.EventHandler p0);
     }
 
-    public interface ICurrencyConversion
+    internal interface ICurrencyConversion
     {
-        CurrencyInfo CurrencyInfo { get; }
+        global::App.Support2.CurrencyInfo CurrencyInfo { get; }
         double ConversionFactor { get; }
     }
 

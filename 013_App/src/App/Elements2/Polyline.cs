@@ -260,8 +260,10 @@ namespace App.Elements2
 
 		private GeometryData makeGeoMesh( int geometryNumber )
 		{
+			// A marker (no width) is the line through its points, one index per point; a line with
+			// width is built as triangles.
 			return new GeometryData( materialNameFor( geometryNumber ),
-				IsMarker ? ST.GeometryType.GT_MARKER : ST.GeometryType.GT_IDENTITY );
+				IsMarker ? ST.GeometryType.Lines : ST.GeometryType.Triangles );
 		}
 		/// <summary>
 		/// Gives the cached buffers themselves rather than copies, or null when no valid cache
@@ -338,7 +340,7 @@ namespace App.Elements2
 		/// </summary>
 		void DoAssignBlenderInstances()
 		{
-			if ( blenderMode_ != ElementKind.None && points != null )
+			if ( blenderMode_ != ElementKind.Member0 && points != null )
 			{
 				ST.Vector3 parentTranslation = AldaLix.Vector3.ZERO;
 				ST.Quaternion parentOrientation = AldaLix.Quaternion.IDENTITY;
@@ -552,7 +554,7 @@ namespace App.Elements2
 				}
 			}
 
-			if ( blenderMode_ == ElementKind.None )
+			if ( blenderMode_ == ElementKind.Member0 )
 				ClearDraggers();
 			if ( polygons_ != null )
 			{
