@@ -1406,20 +1406,15 @@ namespace Commands
             // Both dialogs need an active run; ActiveRun is dereferenced without a check, so the
             // enabling state methods below must keep the commands off when there is no run.
             ViewRowList rows = new ViewRowList(this, ActiveRun.aY().cC().E());
-            using (abJ dialog = new abJ(this, rows))
-            {
-                // The using block disposes the dialog once A returns.
-                dialog.A((Action<bool>)null);
-            }
+            // Without a close callback the row editor is shown as a dialog and lets go of the
+            // rows once it closes.
+            new RepeatingPropertyController(this, rows).Show((Action<bool>)null);
         }
 
         private void OpenSecondSelectionDialog(CommandItem context)
         {
             TableExportCollection exports = new TableExportCollection(this, ActiveRun.aY().cC().e());
-            using (abJ dialog = new abJ(this, exports))
-            {
-                dialog.A((Action<bool>)null);
-            }
+            new RepeatingPropertyController(this, exports).Show((Action<bool>)null);
         }
 
         private void SetHasFirstItemsState(CommandItem context)

@@ -1142,7 +1142,7 @@ namespace Commands
         {
             GetProjectContext().HUX.Execute(new ExperimentCommand(GetActiveExperiment(), null, GetHostWindow(), GetPropertyGridController()));
         }
-        private abu ActiveModelView3()
+        private SMOREViewBase ActiveModelView3()
         {
             if (activeViewKey != null)
             {
@@ -1168,15 +1168,15 @@ namespace Commands
             WriteActiveFlag(oa);
             if (oa.IsEnabled() == true)
             {
-                oa.SetCurrentValue(ActiveModelView3().aH());
+                oa.SetCurrentValue(ActiveModelView3().ShowConfidenceIntervals);
             }
         }
         private void ToggleActiveModelView(CommandItem oa)
         {
             if (ActiveModelView3() != null)
             {
-                // Flips the current aH state; with no active view nothing happens.
-                ActiveModelView3().b(!ActiveModelView3().aH());
+                // Flips the confidence intervals; with no active view nothing happens.
+                ActiveModelView3().ShowConfidenceIntervals = !ActiveModelView3().ShowConfidenceIntervals;
             }
         }
         private void WriteActiveName(CommandItem oa)
@@ -1184,7 +1184,7 @@ namespace Commands
             WriteActiveFlag(oa);
             if (oa.IsEnabled() == true)
             {
-                oa.SetCurrentValue(ActiveModelView3().ah());
+                oa.SetCurrentValue(ActiveModelView3().ShowObservations);
             }
         }
 

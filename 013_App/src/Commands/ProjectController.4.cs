@@ -31,7 +31,7 @@ namespace Commands
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().C(!ActiveModelView3().ah());
+				ActiveModelView3().ShowObservations = !ActiveModelView3().ShowObservations;
 			}
 		}
 
@@ -41,7 +41,7 @@ namespace Commands
 			WriteActiveFlag(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(ActiveModelView3().aI());
+				command.SetCurrentValue(ActiveModelView3().ShowBounds);
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace Commands
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().c(!ActiveModelView3().aI());
+				ActiveModelView3().ShowBounds = !ActiveModelView3().ShowBounds;
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace Commands
 			WriteActiveFlag(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(ActiveModelView3().ai());
+				command.SetCurrentValue(ActiveModelView3().ShowHistogram);
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace Commands
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().D(!ActiveModelView3().ai());
+				ActiveModelView3().ShowHistogram = !ActiveModelView3().ShowHistogram;
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace Commands
 			WriteActiveFlag(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(ActiveModelView3().ag());
+				command.SetCurrentValue(ActiveModelView3().ShowLinesBetweenMeans);
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace Commands
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().B(!ActiveModelView3().ag());
+				ActiveModelView3().ShowLinesBetweenMeans = !ActiveModelView3().ShowLinesBetweenMeans;
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace Commands
 			WriteActiveFlag(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(ActiveModelView3().aJ());
+				command.SetCurrentValue(ActiveModelView3().ShowExpectedValue);
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace Commands
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().d(!ActiveModelView3().aJ());
+				ActiveModelView3().ShowExpectedValue = !ActiveModelView3().ShowExpectedValue;
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace Commands
 			WriteActiveFlag(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(ActiveModelView3().aj());
+				command.SetCurrentValue(ActiveModelView3().ShowDescription);
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Commands
 		/// </summary>
 		private void ToggleSettingF(CommandItem command)
 		{
-			ActiveModelView3().E(!ActiveModelView3().aj());
+			ActiveModelView3().ShowDescription = !ActiveModelView3().ShowDescription;
 		}
 
 
@@ -137,14 +137,14 @@ namespace Commands
 			WriteActiveFlag(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(ActiveModelView3().aK());
+				command.SetCurrentValue(ActiveModelView3().ShowSMORERotated);
 			}
 		}
 
 
 		private void ToggleSettingG(CommandItem command)
 		{
-			ActiveModelView3().e(!ActiveModelView3().aK());
+			ActiveModelView3().ShowSMORERotated = !ActiveModelView3().ShowSMORERotated;
 		}
 
 
@@ -154,7 +154,7 @@ namespace Commands
 			// target on each call.
 			if (ActiveModelView3() != null && host != null && CreateClipboardTarget != null)
 			{
-				System.Drawing.Image image = ActiveModelView3().ak();
+				System.Drawing.Image image = ActiveModelView3().PlotImage;
 				if (image != null)
 				{
 					using (IClipboardPayload session = CreateClipboardTarget.GetSession())
@@ -166,39 +166,39 @@ namespace Commands
 		}
 
 
-		private void RefreshView(CommandItem command)
+		private void ZoomInPlot(CommandItem command)
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().al();
+				ActiveModelView3().ZoomIn();
 			}
 		}
 
 
-		private void UpdateSettingG(CommandItem command)
+		private void UpdatePlotZoomed(CommandItem command)
 		{
 			WriteActiveFlag(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(ActiveModelView3().aN());
+				command.SetCurrentValue(ActiveModelView3().IsZoomed);
 			}
 		}
 
 
-		private void ApplyViewChanges(CommandItem command)
+		private void ZoomOutPlot(CommandItem command)
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().aM();
+				ActiveModelView3().ZoomOut();
 			}
 		}
 
 
-		private void RecalculateView(CommandItem command)
+		private void ZoomAllPlot(CommandItem command)
 		{
 			if (ActiveModelView3() != null)
 			{
-				ActiveModelView3().am();
+				ActiveModelView3().ZoomAll();
 			}
 		}
 
