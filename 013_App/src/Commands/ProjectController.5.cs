@@ -39,6 +39,28 @@ namespace Commands
     internal sealed partial class ProjectController : IDisposable
     {
         /// <summary>
+        /// Builds the fixed list of state types for a change menu, in the order of the table's
+        /// add-state commands; every item carries the given command and a factory of that state
+        /// type as the value.
+        /// </summary>
+        private object BuildStateTypeItems(DorvetecCommand command)
+        {
+            return new List<IMenuItem>
+            {
+                new CommandMenuItem("Discrete", command, new DiscreteStateFactory()),
+                new CommandMenuItem("Integer", command, new IntegerStateFactory()),
+                new CommandMenuItem("Boolean", command, new BooleanStateFactory()),
+                new CommandMenuItem("Date Time", command, new DateTimeStateFactory()),
+                new CommandMenuItem("Level", command, new LevelStateFactory()),
+                new CommandMenuItem("Level With Acceleration", command, new LevelWithAccelerationStateFactory()),
+                new CommandMenuItem("List", command, new ListStateFactory()),
+                new CommandMenuItem("String", command, new StringStateFactory()),
+                new CommandMenuItem("List Reference", command, new ListReferenceStateFactory()),
+                new CommandMenuItem("Stock Reservation Reference", command, new StockReservationReferenceStateFactory()),
+            };
+        }
+
+        /// <summary>
         /// Builds the fixed list of element types for an add or change menu; every item carries the
         /// given command and its cached definition as the value.
         /// </summary>
