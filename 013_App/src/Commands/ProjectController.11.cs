@@ -58,6 +58,21 @@ namespace Commands
             }
         }
 
+        /// <summary>
+        /// The current location the host's geographic tools report, or null when they know none
+        /// within the time allowed. The lookup runs off the calling thread, so waiting for it here
+        /// does not block its own completion.
+        /// </summary>
+        private AldaLix.GeographicPoint? q()
+        {
+            IGeographicTools tools = GetHostWindow().GeographicTools;
+            if (tools == null)
+            {
+                return null;
+            }
+            return System.Threading.Tasks.Task.Run(() => tools.GetCurrentLocationAsync(System.TimeSpan.FromSeconds(10))).Result;
+        }
+
         private void ApplyGeoPosition(CommandItem command)
         {
             if (CurrentModelObject == null)
