@@ -13,11 +13,5 @@ namespace Commands
 		Normal = Option0,
 		Information = Option1,
 		Warning = Option3,
-		// The status item colour kinds, in the same order (the ribbon status binding colours
-		// them black, blue, gray, green and red).
-		Hot = Option1,
-		Pressed = Option2,
-		Disabled = Option3,
-		Selected = Option4,
 	}
 }
