@@ -1280,7 +1280,7 @@ namespace Commands
         {
             if (summaryView == null)
             {
-                summaryView = new SM(this, host.CreateSymbolResourceLocation());
+                summaryView = new SymbolResourceList(this, host.CreateSymbolResourceLocation());
             }
 
             return summaryView;
@@ -1291,7 +1291,7 @@ namespace Commands
         {
             if (layoutSettings == null)
             {
-                layoutSettings = new abx(this, host.CreateSymbolResourceLocation());
+                layoutSettings = new PlanSelectionList(this, host.CreateSymbolResourceLocation());
             }
 
             return layoutSettings;

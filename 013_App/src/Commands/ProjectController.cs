@@ -112,13 +112,13 @@ namespace Commands
         private SymbolDefinition pendingSelection;
         private string pendingName;
         private System.Drawing.Image overlayImage;
-        private SM summaryView;
-        private abx layoutSettings;
+        private SymbolResourceList summaryView;
+        private PlanSelectionList layoutSettings;
         private IObjectListView dockPanel;
         private MaterialResourceLoader exportOptions;
         private MaterialBase zoomPolicy;
         private System.Drawing.Image badgeImage;
-        private SJ jobView;
+        private SkyBoxResourceLoader jobView;
         private IObjectListView headerPanel;
         private IObjectListView footerPanel;
         private IObjectListView sidePanel;
