@@ -1823,5 +1823,127 @@ namespace Commands
 				}
 			}
 		}
+
+		/// <summary>
+		/// The material library: an image file is a texture material, a .zip of textures a PBR
+		/// material (its maps found by their names, as the import does); choosing one applies it,
+		/// through the project's own copy.
+		/// </summary>
+		private sealed class MaterialResourceLoader : ResourceListBase<MaterialBase>
+		{
+			public MaterialResourceLoader(ProjectController controller, IResourceLoader resourceLoader) : base(controller, resourceLoader)
+			{
+			}
+
+			protected override void OnObjectSelected(MaterialBase material)
+			{
+				if (material != null)
+				{
+					base.GetHost().ApplyProjectMaterial(material);
+				}
+			}
+
+			protected override MaterialBase LoadFromResource(Publishing.IResourceFile resourceFile)
+			{
+				string fileName = resourceFile.FullyQualifiedPathName;
+				try
+				{
+					if (string.Compare(Path.GetExtension(fileName), ".zip", true) != 0)
+					{
+						return new FileTextureMaterial(fileName, Path.GetFileNameWithoutExtension(fileName));
+					}
+					using (PBRMaterialBuilder builder = new PBRMaterialBuilder(fileName))
+					{
+						return builder.Build(base.GetHost().GetHostWindow());
+					}
+				}
+				catch (Exception ex)
+				{
+					// One bad file does not stop the rest of the library from loading.
+					base.GetHost().WriteLog("Exception loading material from '" + fileName + "'");
+					base.GetHost().LogException(ex);
+					return null;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The sky box library: a .ktx file is a cubic sky box, as the sky box import links one;
+		/// choosing one applies it, adding it to the project's sky boxes.
+		/// </summary>
+		private sealed class SkyBoxResourceLoader : ResourceListBase<MaterialBase>
+		{
+			public SkyBoxResourceLoader(ProjectController controller, IResourceLoader resourceLoader) : base(controller, resourceLoader)
+			{
+			}
+
+			protected override void OnObjectSelected(MaterialBase material)
+			{
+				if (material != null)
+				{
+					base.GetHost().ApplyProjectSkyBox(material);
+				}
+			}
+
+			protected override MaterialBase LoadFromResource(Publishing.IResourceFile resourceFile)
+			{
+				string fileName = resourceFile.FullyQualifiedPathName;
+				if (string.Compare(Path.GetExtension(fileName), ".ktx", true) != 0)
+				{
+					return null;
+				}
+				return new CubicSkybox(fileName, Path.GetFileNameWithoutExtension(fileName), base.GetHost().GetServices(), false);
+			}
+		}
+
+		/// <summary>The project's materials; choosing one applies it.</summary>
+		private sealed class ProjectMaterialSelector : ObjectListBase<MaterialBase>
+		{
+			public ProjectMaterialSelector(ProjectController controller, ICollectionTracker<MaterialBase> materials) : base(controller, materials)
+			{
+			}
+
+			protected override ICollectionTracker<MaterialBase> GetProjectObjectListFrom(FreeSpaceSteeringModel project)
+			{
+				return project?.MaterialSet;
+			}
+
+			protected override bool ObjectsAreEditable => false;
+
+			public override void EditObject(IBrowsableObject item)
+			{
+				GetHost().ShowInPropertyGrid(((ObjectItem)item).GetObject(), null);
+			}
+
+			public override void SelectObject(IBrowsableObject item)
+			{
+				GetHost().ApplyMaterial(((ObjectItem)item).GetObject());
+			}
+		}
+
+		/// <summary>The project's sky boxes; choosing one applies it.</summary>
+		private sealed class ProjectSkyBoxSelector : ObjectListBase<MaterialBase>
+		{
+			public ProjectSkyBoxSelector(ProjectController controller, ICollectionTracker<MaterialBase> skyBoxes) : base(controller, skyBoxes)
+			{
+			}
+
+			protected override ICollectionTracker<MaterialBase> GetProjectObjectListFrom(FreeSpaceSteeringModel project)
+			{
+				return project?.SkyBoxMaterialSet;
+			}
+
+			protected override bool ObjectsAreEditable => false;
+
+			public override void EditObject(IBrowsableObject item)
+			{
+				GetHost().ShowInPropertyGrid(((ObjectItem)item).GetObject(), null);
+			}
+
+			public override void SelectObject(IBrowsableObject item)
+			{
+				GetHost().ApplySkyBox(((ObjectItem)item).GetObject());
+			}
+		}
 	}
 }
