@@ -783,5 +783,26 @@ namespace Commands
             }
             while (current != previous);
         }
+
+        /// <summary>
+        /// The progress of a long model change an add-in runs (CreateProgressHandle): reports go
+        /// to the progress notification, and when the change's update scope is let go the
+        /// controller's state is brought up to date.
+        /// </summary>
+        private sealed class ProgressContext
+        {
+            public ProjectController Owner;
+            public IProgressReporter Progress;
+
+            internal void ReportProgress(string message, double fraction)
+            {
+                Progress.OnProgress(message, fraction);
+            }
+
+            internal void Refresh()
+            {
+                Owner.RaiseStateChanged();
+            }
+        }
     }
 }

@@ -647,7 +647,7 @@ namespace Dorvetec
 			var pac = sessionManager.ThumbnailSource();
 			primaryHost = new RibbonGalleryBinder(ribbonControl, resourceSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.ResourceLookProvider(), sessionManager.SymbolResourceLook() }), pac, true, [new("Domains", resourceDomainFilter), new("Types", resourceTypeFilter), new("Actions", resourceActionFilter)]);
 			secondaryHost = new RibbonGalleryBinder(ribbonControl, locationSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.StaticLookProvider(), sessionManager.SymbolLocationLook() }), pac, true, [new("Domains", locationDomainFilter), new("Types", locationTypeFilter), new("Actions", locationActionFilter)]);
-			tertiaryHost = new RibbonGalleryBinder(ribbonControl, linkSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.LinkLookProvider(), sessionManager.SymbolLinkLook() }), pac, true, null);
+			tertiaryHost = new RibbonGalleryBinder(ribbonControl, linkSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.ProjectPathDecoratorsView(), sessionManager.PathDecoratorLibraryView() }), pac, true, null);
 
 			// One synchronized list feeds both label galleries, so they show the same items.
 			var pad = new SynchronizedListView(new CompositeListView(new List<IObjectListView> { sessionManager.LabelLookProvider(), sessionManager.SymbolLabelLook() }));
