@@ -160,7 +160,7 @@ namespace Commands
                     }
                     activeObjects.Add(new CommandMenuItem(model.ExpressionIdentifier, command, model));
                 }
-                IEnumerable<FacilityModel> referencedModels = Enumerable.Select<ReferenceStore.ReferenceEntry, FacilityModel>(filter.Model.GetDefinitionRegistry().AllReferences(), new Func<ReferenceStore.ReferenceEntry, FacilityModel>(DelegateCache.Instance.GetDefinitionFromTable));
+                IEnumerable<FacilityModel> referencedModels = Enumerable.Select<ReferenceStore.ReferenceEntry, FacilityModel>(filter.Model.GetDefinitionRegistry().AllReferences, new Func<ReferenceStore.ReferenceEntry, FacilityModel>(DelegateCache.Instance.GetDefinitionFromTable));
                 // Referenced definitions are sorted by expression key, while the entry label still
                 // uses ExpressionIdentifier.
                 foreach (FacilityModel model in Enumerable.OrderBy<FacilityModel, string>(Enumerable.Where<FacilityModel>(referencedModels, new Func<FacilityModel, bool>(filter.IsReferenceCandidate)), new Func<FacilityModel, string>(DelegateCache.Instance.GetExpressionKey)))
@@ -1281,6 +1281,27 @@ namespace Commands
         }
 
         /// <summary>Gathers the project's external libraries, one by one, into Libraries.</summary>
+        /// <summary>
+        /// Splits the object types of BuildObjectAndLinkItems as BuildDataTableMenuItems splits
+        /// the schemas: an external library's object is offered unless its definition comes from
+        /// the active model's own library, and the model's registry entries are offered only for
+        /// those local definitions, so no definition is listed twice.
+        /// </summary>
+        private sealed class ExternalLibraryFilter
+        {
+            public FacilityModel Model;
+
+            internal bool IsExternalCandidate(FacilityModel definition)
+            {
+                return definition != null && (object)definition.GetLibrary() != (object)Model.GetLibrary();
+            }
+
+            internal bool IsReferenceCandidate(FacilityModel definition)
+            {
+                return definition != null && (object)definition.GetLibrary() == (object)Model.GetLibrary();
+            }
+        }
+
         private sealed class LibraryCollector
         {
             public List<ILibrary2> Libraries;
