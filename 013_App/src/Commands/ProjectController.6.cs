@@ -846,8 +846,8 @@ namespace Commands
         public string GetLicenseeSummary()
         {
             string summary = null;
-            // Returns null when the license state is None.
-            if (GetEngine().GetLicenseState() != ProcessState.None)
+            // Returns null when the license state is the default one (no licence).
+            if (GetEngine().GetLicenseState() != default(ProcessState))
             {
                 string userName = null;
                 if (GetEngine().GetUserName() != null)
@@ -874,8 +874,8 @@ namespace Commands
         }
         public string GetMaintenanceLine()
         {
-            // None and Invalid report unlicensed before any date is read.
-            if (GetEngine().GetLicenseState() == ProcessState.None || GetEngine().GetLicenseState() == ProcessState.Invalid)
+            // The default state (no licence) and Invalid report unlicensed before any date is read.
+            if (GetEngine().GetLicenseState() == default(ProcessState) || GetEngine().GetLicenseState() == ProcessState.Invalid)
                 return LocalizedStrings.SupportMaintenanceExpirationUnlicensed;
             DateTime expiration = GetEngine().GetMaintenanceExpiration();
             // MinValue means expired and MaxValue means no maintenance end. Any other date is
