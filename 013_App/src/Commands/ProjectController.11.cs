@@ -58,6 +58,21 @@ namespace Commands
             }
         }
 
+        /// <summary>
+        /// The current location the host's geographic tools report, or null when they know none
+        /// within the time allowed. The lookup runs off the calling thread, so waiting for it here
+        /// does not block its own completion.
+        /// </summary>
+        private AldaLix.GeographicPoint? q()
+        {
+            IGeographicTools tools = GetHostWindow().GeographicTools;
+            if (tools == null)
+            {
+                return null;
+            }
+            return System.Threading.Tasks.Task.Run(() => tools.GetCurrentLocationAsync(System.TimeSpan.FromSeconds(10))).Result;
+        }
+
         private void ApplyGeoPosition(CommandItem command)
         {
             if (CurrentModelObject == null)
@@ -1265,7 +1280,7 @@ namespace Commands
         {
             if (summaryView == null)
             {
-                summaryView = new SM(this, host.CreateSymbolResourceLocation());
+                summaryView = new SymbolResourceList(this, host.CreateSymbolResourceLocation());
             }
 
             return summaryView;
@@ -1276,7 +1291,7 @@ namespace Commands
         {
             if (layoutSettings == null)
             {
-                layoutSettings = new abx(this, host.CreateSymbolResourceLocation());
+                layoutSettings = new PlanSelectionList(this, host.CreateSymbolResourceLocation());
             }
 
             return layoutSettings;

@@ -658,7 +658,7 @@ namespace Commands
         /// </summary>
         private bool HasNoActiveSelection()
         {
-            if (GetViewForType42() == null && !(GetActiveTaskGanttView() is PlanAndRiskGanttView) && !(GetResourceGanttView() is PlanRiskResultsPresenter) && GetViewForType45() == null && GetViewForType46() == null && !(FindTaskExpressionView() is abn) && !(FindRowExpressionView() is abK) && !(FindResourceExpressionView() is abo) && !(FindCategoryExpressionView() is aAY) && !(FindGroupingExpressionView() is aCG) && !(GetSecondExpressionSet() is aBY) && !(GetThirdExpressionNetwork() is aBU) && !(FindSummaryExpressionView() is abW) && !(GetFirstExpressionList() is aCb) && !(GetFourthExpressionSet() is aCd) && !(GetFifthExpressionSet() is aCe) && !(GetSixthExpressionSet() is abm) && !(GetSeventhExpressionSet() is abC) && !(GetEighthExpressionSet() is abD) && !(GetNinthExpressionSet() is abE) && GetViewForType47() == null && GetViewForType48() == null && aB() == null && !(CurrentPivotTable() is aHS))
+            if (GetViewForType42() == null && !(GetActiveTaskGanttView() is PlanAndRiskGanttView) && !(GetResourceGanttView() is PlanRiskResultsPresenter) && GetViewForType45() == null && GetViewForType46() == null && !(FindTaskExpressionView() is global::App.Caching.PlanningLogPanel2) && !(FindRowExpressionView() is global::App.Caching.PlanningLogList) && !(FindResourceExpressionView() is global::App.Caching.PlanningResultsList) && !(FindCategoryExpressionView() is global::App.Adapters.PlanningResultsList) && !(FindGroupingExpressionView() is global::App.Commands.Tables.PlanningResultsList) && !(GetSecondExpressionSet() is global::App.Views2.ProcessTableModel) && !(GetThirdExpressionNetwork() is global::App.Views2.InventoryReviewDetailModel) && !(FindSummaryExpressionView() is global::App.Caching.PlanningListView) && !(GetFirstExpressionList() is global::App.Commands.Tables.PlanningResultLog) && !(GetFourthExpressionSet() is global::App.Commands.Tables.PlanningLogView) && !(GetFifthExpressionSet() is global::App.Commands.Tables.PlanningLogPanel) && !(GetSixthExpressionSet() is global::App.Caching.PlanningLogView2) && !(GetSeventhExpressionSet() is global::App.Caching.PlanningLogView) && !(GetEighthExpressionSet() is global::App.Caching.PlanningLogPanel) && !(GetNinthExpressionSet() is global::App.Caching.PlanningResultsLog) && GetViewForType47() == null && GetViewForType48() == null && aB() == null && !(CurrentPivotTable() is global::App.Drawing.PlanningDashboard))
             {
                 // A changeover matrix view counts only while the planning variant is active.
                 if (GetViewForType8() == null || !IsModelViewActive(ModelViewType.PlanningChangeoverMatrix))
@@ -1406,20 +1406,15 @@ namespace Commands
             // Both dialogs need an active run; ActiveRun is dereferenced without a check, so the
             // enabling state methods below must keep the commands off when there is no run.
             ViewRowList rows = new ViewRowList(this, ActiveRun.aY().cC().E());
-            using (abJ dialog = new abJ(this, rows))
-            {
-                // The using block disposes the dialog once A returns.
-                dialog.A((Action<bool>)null);
-            }
+            // Without a close callback the row editor is shown as a dialog and lets go of the
+            // rows once it closes.
+            new RepeatingPropertyController(this, rows).Show((Action<bool>)null);
         }
 
         private void OpenSecondSelectionDialog(CommandItem context)
         {
             TableExportCollection exports = new TableExportCollection(this, ActiveRun.aY().cC().e());
-            using (abJ dialog = new abJ(this, exports))
-            {
-                dialog.A((Action<bool>)null);
-            }
+            new RepeatingPropertyController(this, exports).Show((Action<bool>)null);
         }
 
         private void SetHasFirstItemsState(CommandItem context)

@@ -112,13 +112,13 @@ namespace Commands
         private SymbolDefinition pendingSelection;
         private string pendingName;
         private System.Drawing.Image overlayImage;
-        private SM summaryView;
-        private abx layoutSettings;
+        private SymbolResourceList summaryView;
+        private PlanSelectionList layoutSettings;
         private IObjectListView dockPanel;
         private MaterialResourceLoader exportOptions;
         private MaterialBase zoomPolicy;
         private System.Drawing.Image badgeImage;
-        private SJ jobView;
+        private SkyBoxResourceLoader jobView;
         private IObjectListView headerPanel;
         private IObjectListView footerPanel;
         private IObjectListView sidePanel;
@@ -782,6 +782,27 @@ namespace Commands
                 current = Interlocked.CompareExchange(ref target, (T)Delegate.Remove(previous, handler), previous);
             }
             while (current != previous);
+        }
+
+        /// <summary>
+        /// The progress of a long model change an add-in runs (CreateProgressHandle): reports go
+        /// to the progress notification, and when the change's update scope is let go the
+        /// controller's state is brought up to date.
+        /// </summary>
+        private sealed class ProgressContext
+        {
+            public ProjectController Owner;
+            public IProgressReporter Progress;
+
+            internal void ReportProgress(string message, double fraction)
+            {
+                Progress.OnProgress(message, fraction);
+            }
+
+            internal void Refresh()
+            {
+                Owner.RaiseStateChanged();
+            }
         }
     }
 }
