@@ -181,6 +181,11 @@ internal partial class ElementListModel
 
 	public BindingList<IValueNode> Items => items;
 
+	/// <summary>
+	/// The watch list's rows (Items), under the name the watch view reads them by.
+	/// </summary>
+	public BindingList<IValueNode> Hub => items;
+
 	public bool IsDisabled()
 	{
 		return runner.GetAutoRun();
