@@ -5,7 +5,7 @@ namespace Core2 {
             get { return Items[0] as global::App.Facility.QueueState<global::App.Facility.ObjectRunSpace>; }
         }
 
-        public QueueInitializer(global::App.Facility.ObjectRunSpace destination, AddInRegistry.SimulationRun owner, App.Modeling.ModelObject parent) : base(destination, owner, parent) {
+        public QueueInitializer(global::App.Facility.ObjectRunSpace destination, AddInRegistry.SimulationRun owner, global::App.Elements.Element parent) : base(destination, owner, parent) {
         }
 
         public override void Initialize(bool resetRanking, bool clearQueue) {

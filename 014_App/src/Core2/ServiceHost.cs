@@ -1,4 +1,4 @@
-using App.Modeling;
+using ModelObject = App.Elements.Element;
 using App.Resolving;
 using ElementOwner = AddInRegistry.SimulationRun;
 using Dorvetec;

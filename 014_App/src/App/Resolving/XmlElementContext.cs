@@ -1,5 +1,5 @@
 using ElementOwner = AddInRegistry.SimulationRun;
-using App.Modeling;
+using ModelObject = App.Elements.Element;
 using Dorvetec;
 using EvaluationResult = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
