@@ -1073,10 +1073,22 @@ namespace App.Containers
         private global::App.Model.ReceiverLink flowReceiver;
         private double inflowRate;
 
+        /// <summary>The volume inflow rate the container holding the traveler lets it take (g); infinity when it sets none.</summary>
+        private double primaryInflowLimit = double.PositiveInfinity;
+
+        /// <summary>The weight inflow rate the container holding the traveler lets it take (H); infinity when it sets none.</summary>
+        private double secondaryInflowLimit = double.PositiveInfinity;
+
+        /// <summary>The volume flowing in per unit of time, as the containers' limits let it.</summary>
+        private double EffectiveInflowRate()
+        {
+            return Math.Min(inflowRate, Math.Min(primaryInflowLimit, secondaryInflowLimit / GetDensity()));
+        }
+
         /// <summary>The traveler's volume, and its weight with it, change at the rate flowing in less the rate flowing out.</summary>
         private void UpdateFlowRates()
         {
-            double rate = inflowRate - outflowRate;
+            double rate = EffectiveInflowRate() - outflowRate;
             global::App.Support.AccumulatedValue volume = VolumeState();
             if (volume != null)
                 volume.SetRate(rate);
@@ -1163,6 +1175,66 @@ namespace App.Containers
 
         /// <summary>The volume still to flow into the traveler per unit of time (its inflow rate).</summary>
         public double GetPendingVolume() => GetInflowVolumeRate();
+
+        /// <summary>The volume inflow rate the traveler asks for (a container shares its room out by it).</summary>
+        public double Cl() => inflowRate;
+
+        /// <summary>The weight inflow rate the traveler asks for.</summary>
+        public double CM() => inflowRate * GetDensity();
+
+        /// <summary>The container lets the traveler take volume at no more than the given rate.</summary>
+        public void g(double rate)
+        {
+            primaryInflowLimit = rate;
+            UpdateFlowRates();
+        }
+
+        /// <summary>The container lets the traveler take weight at no more than the given rate.</summary>
+        public void H(double rate)
+        {
+            secondaryInflowLimit = rate;
+            UpdateFlowRates();
+        }
+
+        /// <summary>The container no longer limits the traveler's volume inflow.</summary>
+        public void CR()
+        {
+            primaryInflowLimit = double.PositiveInfinity;
+            UpdateFlowRates();
+        }
+
+        /// <summary>The container no longer limits the traveler's weight inflow.</summary>
+        public void CT()
+        {
+            secondaryInflowLimit = double.PositiveInfinity;
+            UpdateFlowRates();
+        }
+
+        /// <summary>The volume inflow rate the traveler takes, as the container's limits let it.</summary>
+        public double Cn() => EffectiveInflowRate();
+
+        /// <summary>The weight inflow rate the traveler takes, as the container's limits let it.</summary>
+        public double CO() => EffectiveInflowRate() * GetDensity();
+
+        /// <summary>The rate at which volume flows into the traveler (GetInflowVolumeRate).</summary>
+        public double Ck() => GetInflowVolumeRate();
+
+        /// <summary>The rate at which weight flows into the traveler (GetInflowWeightRate).</summary>
+        public double Cm() => GetInflowWeightRate();
+
+        /// <summary>The rate at which volume flows out of the traveler: its volume's rate while it falls, else 0.</summary>
+        public double CL()
+        {
+            global::App.Support.AccumulatedValue volume = VolumeState();
+            return volume != null ? Math.Max(0d, -volume.GetCurrentRate()) : 0d;
+        }
+
+        /// <summary>The rate at which weight flows out of the traveler: its weight's rate while it falls, else 0.</summary>
+        public double CN()
+        {
+            global::App.Support.AccumulatedValue weight = WeightState();
+            return weight != null ? Math.Max(0d, -weight.GetCurrentRate()) : 0d;
+        }
 
         /// <summary>The traveler's filling is committed: its volume and weight start a new segment from where they stand.</summary>
         public void bW()
