@@ -193,6 +193,67 @@ internal class StatisticsReturnValue : IScenarioResult, IComparable< StatisticsR
 
     #endregion
 
+    #region Xml
+
+    private const string XmlElementName = "ReturnValue";
+
+    /// <summary>
+    /// Writes the record as one element, its key parts, replication, value, unit and interest as
+    /// attributes (numbers in the invariant form).
+    /// </summary>
+    public void WriteToXml( System.Xml.XmlWriter writer )
+    {
+        writer.WriteStartElement( XmlElementName );
+        WriteAttribute( writer, "Scenario", ScenarioName );
+        WriteAttribute( writer, "DataItem", DataItem );
+        WriteAttribute( writer, "DataSource", DataSource );
+        WriteAttribute( writer, "ObjectName", ObjectName );
+        WriteAttribute( writer, "ObjectType", ObjectType );
+        WriteAttribute( writer, "StatisticCategory", StatisticCategory );
+        WriteAttribute( writer, "StatisticType", StatisticType );
+        WriteAttribute( writer, "TimePeriod", TimePeriod );
+        WriteAttribute( writer, "DisplayName", DisplayName );
+        writer.WriteAttributeString( "Replication", System.Xml.XmlConvert.ToString( ReplicationNumber ) );
+        writer.WriteAttributeString( "Value", System.Xml.XmlConvert.ToString( Value ) );
+        writer.WriteAttributeString( "UnitType", System.Xml.XmlConvert.ToString( (int)UnitType ) );
+        writer.WriteAttributeString( "IsInteresting", System.Xml.XmlConvert.ToString( IsInteresting ) );
+        writer.WriteEndElement();
+    }
+
+    private static void WriteAttribute( System.Xml.XmlWriter writer, string name, string? value )
+    {
+        // An absent part is left out, and reads back as null.
+        if ( value != null )
+        {
+            writer.WriteAttributeString( name, value );
+        }
+    }
+
+    /// <summary>
+    /// Reads a record that WriteToXml wrote, from the element the reader stands on; null, with
+    /// nothing read, when it stands on another element.
+    /// </summary>
+    public static StatisticsReturnValue? CreateFromXml( System.Xml.XmlReader reader )
+    {
+        if ( reader.NodeType != System.Xml.XmlNodeType.Element || reader.Name != XmlElementName )
+        {
+            return null;
+        }
+
+        var identifier = new ResultKey( reader.GetAttribute( "Scenario" ), reader.GetAttribute( "DataItem" ), reader.GetAttribute( "StatisticType" ),
+            reader.GetAttribute( "StatisticCategory" ), reader.GetAttribute( "TimePeriod" ), reader.GetAttribute( "DataSource" ),
+            reader.GetAttribute( "ObjectName" ), reader.GetAttribute( "ObjectType" ), reader.GetAttribute( "DisplayName" ) );
+        var replicationNumber = System.Xml.XmlConvert.ToInt32( reader.GetAttribute( "Replication" ) ?? "0" );
+        var value = System.Xml.XmlConvert.ToDouble( reader.GetAttribute( "Value" ) ?? "NaN" );
+        var unitType = (UnitType)System.Xml.XmlConvert.ToInt32( reader.GetAttribute( "UnitType" ) ?? "0" );
+        var isInteresting = System.Xml.XmlConvert.ToBoolean( reader.GetAttribute( "IsInteresting" ) ?? "true" );
+        reader.Skip();
+
+        return new StatisticsReturnValue( identifier, replicationNumber, value, unitType, null ) { IsInteresting = isInteresting };
+    }
+
+    #endregion
+
     /// <summary>
     /// Ordered by the key, then by replication.
     /// </summary>
