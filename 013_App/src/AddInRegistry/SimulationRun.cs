@@ -4747,4 +4747,159 @@ namespace AddInRegistry
             return lyx.None;
         }
     }
+
+    /// <summary>
+    /// Makes the period schedules of periodic statistics on the run's clock.
+    /// </summary>
+    internal class II
+    {
+        private readonly CalendarCore calendar;
+
+        public II(CalendarCore calendar)
+        {
+            this.calendar = calendar;
+        }
+
+        public IStatisticSamples CreatePeriodicSamples(double anchorTime, List<App.Storage.SampleRecord> periods, bool repeatPattern)
+        {
+            return new PeriodicSamples(calendar, anchorTime, periods.ToArray(), repeatPattern);
+        }
+
+        /// <summary>
+        /// The periods of a pattern laid out from the anchor time: for each row, the gap before,
+        /// its periods with the gap between two of them, and the gap after; the rows over again
+        /// when the pattern repeats. Periods that ended before the schedule was made are skipped.
+        /// Each period's start and end are raised at their times on the clock.
+        /// </summary>
+        private sealed class PeriodicSamples : IStatisticSamples
+        {
+            private readonly CalendarCore calendar;
+            private readonly App.Storage.SampleRecord[] rows;
+            private readonly bool repeatPattern;
+            private readonly int periodCount;
+            private readonly double cycleLength;
+            private readonly ScheduledItem item;
+            private EventHandler periodStarted;
+            private EventHandler periodEnded;
+            private int row;
+            private int periodInRow = -1;
+            private int currentIndex;
+            private double cursor;
+            private double periodStart = double.NaN;
+            private double periodEnd = double.NaN;
+            private bool inPeriod;
+
+            public PeriodicSamples(CalendarCore calendar, double anchorTime, App.Storage.SampleRecord[] rows, bool repeatPattern)
+            {
+                this.calendar = calendar;
+                this.rows = rows;
+                this.repeatPattern = repeatPattern;
+                cursor = anchorTime;
+                foreach (App.Storage.SampleRecord record in rows)
+                {
+                    int count = Math.Max(record.NumberOfPeriods, 0);
+                    periodCount += count;
+                    cycleLength += record.OffsetBefore + record.OffsetAfter + count * record.PeriodLength + Math.Max(count - 1, 0) * record.OffsetBetween;
+                }
+                item = new ScheduledItem(calendar);
+                item.Handler(OnDue);
+                double now = calendar.d();
+                while (NextPeriod())
+                {
+                    if (periodEnd > now)
+                    {
+                        item.DueTime(periodStart);
+                        calendar.A(item);
+                        break;
+                    }
+                }
+            }
+
+            /// <summary>
+            /// Moves to the next period of the pattern; false when the pattern has ended. A pattern
+            /// without periods has none, and one whose round takes no time is not gone round again.
+            /// </summary>
+            private bool NextPeriod()
+            {
+                if (periodCount == 0)
+                {
+                    return false;
+                }
+                while (true)
+                {
+                    if (periodInRow < 0)
+                    {
+                        if (row >= rows.Length)
+                        {
+                            if (!repeatPattern || cycleLength <= 0)
+                            {
+                                return false;
+                            }
+                            row = 0;
+                        }
+                        if (rows[row].NumberOfPeriods <= 0)
+                        {
+                            cursor += rows[row].OffsetBefore + rows[row].OffsetAfter;
+                            row++;
+                            continue;
+                        }
+                        cursor += rows[row].OffsetBefore;
+                        periodInRow = 0;
+                    }
+                    else if (periodInRow + 1 < rows[row].NumberOfPeriods)
+                    {
+                        cursor += rows[row].OffsetBetween;
+                        periodInRow++;
+                    }
+                    else
+                    {
+                        cursor += rows[row].OffsetAfter;
+                        periodInRow = -1;
+                        row++;
+                        continue;
+                    }
+                    periodStart = cursor;
+                    cursor += rows[row].PeriodLength;
+                    periodEnd = cursor;
+                    return true;
+                }
+            }
+
+            private void OnDue(ScheduledItem due)
+            {
+                if (!inPeriod)
+                {
+                    inPeriod = true;
+                    currentIndex++;
+                    periodStarted?.Invoke(this, EventArgs.Empty);
+                    item.DueTime(periodEnd);
+                    calendar.A(item);
+                    return;
+                }
+                inPeriod = false;
+                periodEnded?.Invoke(this, EventArgs.Empty);
+                if (NextPeriod())
+                {
+                    item.DueTime(periodStart);
+                    calendar.A(item);
+                }
+            }
+
+            public int GetCurrentIndex() => currentIndex;
+
+            public int GetPeriodCount() => periodCount;
+
+            public double GetPeriodStartTime() => periodStart;
+
+            public double GetPeriodEndTime() => periodEnd;
+
+            public void AddPeriodStartedHandler(EventHandler handler) => periodStarted += handler;
+
+            public void RemovePeriodStartedHandler(EventHandler handler) => periodStarted -= handler;
+
+            public void AddPeriodEndedHandler(EventHandler handler) => periodEnded += handler;
+
+            public void RemovePeriodEndedHandler(EventHandler handler) => periodEnded -= handler;
+        }
+    }
 }
