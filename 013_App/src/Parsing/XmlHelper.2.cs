@@ -177,6 +177,36 @@ namespace Parsing
             return ReadImage(reader, context, true, out fileBytes, setter);
         }
 
+        /// <summary>
+        /// Follows the FileRef the reader is on to its entry in the archive and hands the entry's
+        /// data (unzipped when zipped is set) and the entry's name to read; false when there is no
+        /// entry.
+        /// </summary>
+        public static bool A(XmlReader reader, IArchive archive, bool zipped, Action<(Stream, string)> read)
+        {
+            if (reader == null || reader.NodeType != XmlNodeType.Element || reader.Name != FileRefElementName)
+                return false;
+            string entryName = reader.GetAttribute("Name");
+            reader.Skip();
+            if (string.IsNullOrEmpty(entryName))
+                return false;
+            using (Stream stream = archive.OpenReadStream(entryName))
+            {
+                if (stream == null)
+                    return false;
+                if (zipped)
+                {
+                    using (var unzipped = new GZipStream(stream, CompressionMode.Decompress))
+                        read((unzipped, entryName));
+                }
+                else
+                {
+                    read((stream, entryName));
+                }
+            }
+            return true;
+        }
+
         private static bool ReadImage(XmlReader reader, LoadContext context, bool zipped, out byte[] fileBytes, Action<Image> setter)
         {
             fileBytes = null;
