@@ -225,6 +225,104 @@ namespace App.Collections
 			return scale * Math.Pow(-Math.Log(OpenUniform()), 1.0 / shape);
 		}
 
+		/// <summary>Bernoulli: 1 with the probability of success, else 0.</summary>
+		public double Bernoulli(double probabilityOfSuccess, bool randomnessDisabled)
+		{
+			if (randomnessDisabled)
+				return probabilityOfSuccess;
+			return Next() < probabilityOfSuccess ? 1.0 : 0.0;
+		}
+
+		/// <summary>
+		/// Discrete: each value with the cumulative probability beside it, the last cumulative
+		/// probability standing for certainty; with randomness disabled, the expected value.
+		/// </summary>
+		public double Discrete(double[] values, double[] cumulativeProbabilities, bool randomnessDisabled)
+		{
+			if (randomnessDisabled)
+			{
+				double total = cumulativeProbabilities[cumulativeProbabilities.Length - 1];
+				double mean = 0.0;
+				double previous = 0.0;
+				for (int i = 0; i < values.Length; i++)
+				{
+					mean += values[i] * (cumulativeProbabilities[i] - previous);
+					previous = cumulativeProbabilities[i];
+				}
+				return mean / total;
+			}
+			return values[DiscreteIndex(cumulativeProbabilities)];
+		}
+
+		/// <summary>
+		/// Discrete over values of any kind, each with the cumulative probability beside it; with
+		/// randomness disabled, the value of the largest single probability.
+		/// </summary>
+		public T Discrete<T>(T[] values, double[] cumulativeProbabilities, bool randomnessDisabled)
+		{
+			if (randomnessDisabled)
+			{
+				int likeliest = 0;
+				double largest = double.NegativeInfinity;
+				double previous = 0.0;
+				for (int i = 0; i < cumulativeProbabilities.Length; i++)
+				{
+					if (cumulativeProbabilities[i] - previous > largest)
+					{
+						largest = cumulativeProbabilities[i] - previous;
+						likeliest = i;
+					}
+					previous = cumulativeProbabilities[i];
+				}
+				return values[likeliest];
+			}
+			return values[DiscreteIndex(cumulativeProbabilities)];
+		}
+
+		// The first index whose cumulative probability reaches a uniform draw scaled to the last one.
+		private int DiscreteIndex(double[] cumulativeProbabilities)
+		{
+			double u = Next() * cumulativeProbabilities[cumulativeProbabilities.Length - 1];
+			for (int i = 0; i < cumulativeProbabilities.Length - 1; i++)
+			{
+				if (u < cumulativeProbabilities[i])
+					return i;
+			}
+			return cumulativeProbabilities.Length - 1;
+		}
+
+		/// <summary>
+		/// Continuous: a piecewise linear distribution through the values and their cumulative
+		/// probabilities (the first value holding the mass of the first probability); with
+		/// randomness disabled, the expected value.
+		/// </summary>
+		public double Continuous(double[] values, double[] cumulativeProbabilities, bool randomnessDisabled)
+		{
+			int last = cumulativeProbabilities.Length - 1;
+			double total = cumulativeProbabilities[last];
+			if (randomnessDisabled)
+			{
+				double mean = values[0] * cumulativeProbabilities[0];
+				for (int i = 1; i <= last; i++)
+				{
+					mean += (values[i - 1] + values[i]) / 2.0 * (cumulativeProbabilities[i] - cumulativeProbabilities[i - 1]);
+				}
+				return mean / total;
+			}
+			double u = Next() * total;
+			if (u < cumulativeProbabilities[0])
+				return values[0];
+			for (int i = 1; i <= last; i++)
+			{
+				if (u < cumulativeProbabilities[i])
+				{
+					double fraction = (u - cumulativeProbabilities[i - 1]) / (cumulativeProbabilities[i] - cumulativeProbabilities[i - 1]);
+					return values[i - 1] + fraction * (values[i] - values[i - 1]);
+				}
+			}
+			return values[last];
+		}
+
 		/// <summary>
 		/// Lets the library samplers draw their uniforms from this stream, antithetic or not.
 		/// </summary>

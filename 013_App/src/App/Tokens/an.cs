@@ -51,7 +51,7 @@ internal class ErlangInstruction : RandomFunctionBase
         int indexToInsert = stackPosition - 2;
         try
             {
-            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).Erlang((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], outputMessage);
+            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).C((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], outputMessage);
             }
         catch (SystemException e)
             {
@@ -98,7 +98,7 @@ internal class TriangularInstruction : RandomFunctionBase
         int indexToInsert = stackPosition - 3;
         try
             {
-            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).Triangular((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], outputMessage);
+            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).a((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], outputMessage);
             }
         catch (SystemException e)
             {
@@ -145,7 +145,7 @@ internal class PertInstruction : RandomFunctionBase
         int indexToInsert = stackPosition - 3;
         try
             {
-            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).PERT((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], outputMessage);
+            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).B((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], outputMessage);
             }
         catch (SystemException e)
             {
@@ -192,7 +192,7 @@ internal class JohnsonSBInstruction : RandomFunctionBase
         int indexToInsert = stackPosition - 4;
         try
             {
-            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).JohnsonSB((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], (double)valueStack[indexToInsert + 3], outputMessage);
+            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).A((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], (double)valueStack[indexToInsert + 3], outputMessage);
             }
         catch (SystemException e)
             {
@@ -239,7 +239,7 @@ internal class JohnsonSUInstruction : RandomFunctionBase
         int indexToInsert = stackPosition - 4;
         try
             {
-            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).JohnsonSU((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], (double)valueStack[indexToInsert + 3], outputMessage);
+            valueStack[indexToInsert] = activeReplication.GetRandomStreams().GetRSByID(intParameter).a((double)valueStack[indexToInsert], (double)valueStack[indexToInsert + 1], (double)valueStack[indexToInsert + 2], (double)valueStack[indexToInsert + 3], outputMessage);
             }
         catch (SystemException e)
             {
