@@ -330,9 +330,9 @@ namespace Engine
 					break;
 			}
 
-			// Both type names are passed through CsvEscaping.Escape before they are placed into
-			// the localized message.
-			throw new ExpressionException(string.Format(ResourceStrings.InvalidConversion(), text, CsvEscaping.Escape(actualType.ToString()), CsvEscaping.Escape(targetType.ToString())));
+			// Both type names are split into words before they are placed into the localized
+			// message.
+			throw new ExpressionException(string.Format(ResourceStrings.InvalidConversion(), text, CsvEscaping.SplitCamelCaseString(actualType.ToString()), CsvEscaping.SplitCamelCaseString(targetType.ToString())));
 		}
 
 		/// <summary>
