@@ -23,7 +23,7 @@ namespace App.Tokens
         {
             // The null cast picks the ElementRunSpace overload of A. The result is null, not an
             // exception, when it is no TransporterRunSpace.
-            return A(context, runSpace, index, (ElementRunSpace)null) as TransporterRunSpace;
+            return A(context, runSpace, (ElementRunSpace)null, index) as TransporterRunSpace;
         }
     }
 }

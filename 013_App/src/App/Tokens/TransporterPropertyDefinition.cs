@@ -17,7 +17,7 @@ namespace App.Tokens
 
         public override PropertyInstance CreateInstance (TableRow row)
         {
-            return new ajd(this, row);
+            return new RequestDispatcher(this, row);
         }
         public override string GetGridObjectClassName ()
         {
