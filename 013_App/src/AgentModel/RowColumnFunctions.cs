@@ -127,10 +127,10 @@ internal class LinkedRowColumnFunction : TableColumnFunction
             for (int index = 1; index <= rows; index++)
             {
                 // The fence is opened per row and disposed before the next one. The table row read
-                // is the one it reports through Count(), not the loop index.
+                // is the one it reports through Count, not the loop index.
                 using (RowFence rowIdentifier = ((ElementRunSpace)element).GetRunSpaceContext().aA().Initialize(tokenRunSpace, tableBase.C(), tableBase.C() != null, tableBase.a(), element, parentEntity, null, (FenceSpec)(index - 1)))
                 {
-                    NumericProperty f = (NumericProperty)tableBase.a().bz().d()[rowIdentifier.Count()][GetPrecedence()];
+                    NumericProperty f = (NumericProperty)tableBase.a().bz().d()[rowIdentifier.Count][GetPrecedence()];
                     action(f.A(tokenRunSpace, tableBase.b(), tableElementRunSpace, null, isForwardPathOnly));
                 }
             }

@@ -61,11 +61,11 @@ namespace App.Tokens
             {
                 using (var vs = ((ElementRunSpace)objectRunSpace!).GetRunSpaceContext().GetStateAccessor().A(tokenRunSpace, ftok.a(), ftok.b(), tableNestedElementRunSpace, (FenceSpec)(recordNumber - 1)))
                 {
-                    // Rows whose state value is not good are skipped, so the running total gets no
-                    // entry for them. Chosen row numbers then count only the rows that were
+                    // Rows whose state value is not a number are skipped, so the running total gets
+                    // no entry for them. Chosen row numbers then count only the rows that were
                     // included.
-                    var probability = tableTuple.GetRunSpace(vs.Count()).StateRunSpaces[this.dur.IntegerValue].ExpressionValue;
-                    if ((int)probability.ResultType == (int)EvaluationState.ESGood)
+                    var probability = tableTuple.GetRunSpace(vs.Count).StateRunSpaces[this.dur.IntegerValue].ExpressionValue;
+                    if (probability.ResultType == Dorvetec.ExpressionResultType.Number)
                     {
                         call(probability.GetNumber());
                     }
