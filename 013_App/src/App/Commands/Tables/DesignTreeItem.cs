@@ -492,62 +492,62 @@ namespace App.Commands.Tables
             {
                 // The seized resources view is captured once. The count row and first and last
                 // rows read it when they are evaluated.
-                var seizedResources = taskRecord.A().B().SeizeRecordsView;
+                var seizedResources = taskRecord.A().GetOwnerObject().SeizeRecordsView;
                 // Time in process and start time are calculated once, when the rows are built, and
                 // the lambdas capture those values. They stay current only because the rows are
                 // rebuilt on each refresh. The "Hours" label assumes d() is in hours.
                 var currentTimeInProcess = this.designTree.GetTimeSource().d() - taskRecord.J();
                 var startTime = this.designTree.GetTimeSource().A(taskRecord.J());
                 this.items.Add(new PropertyNode<Entity2>(taskRecord,
-                    "Name", s => s.c(), taskRecord.A().A().GetTimeSource()));
+                    "Name", s => s.c(), taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(taskRecord,
-                    "ExecutionID", s => s.C().ToString(), taskRecord.A().A().GetTimeSource()));
+                    "ExecutionID", s => s.C().ToString(), taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(taskRecord,
                     "IDNumber",
-                    s => s.B().ToString(), taskRecord.A().A().GetTimeSource()));
+                    s => s.B().ToString(), taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "SequenceNumber",
-                    s => s.b().ToString(), taskRecord.A().A().GetTimeSource()));
+                    s => s.b().ToString(), taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "State",
-                    s => s.a().ToString(), taskRecord.A().A().GetTimeSource()));
+                    s => s.a().ToString(), taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "TimeStarted",
                     s => startTime.ToString(),
-                    taskRecord.A().A().GetTimeSource()));
+                    taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "TimeInProcess",
                     s => currentTimeInProcess.ToString()+ " Hours",
-                    taskRecord.A().A().GetTimeSource()));
+                    taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "AssociatedObject",
                     s => s.A().B().Name,
-                    taskRecord.A().A().GetTimeSource()));
+                    taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "PrimaryToken",
                     s => s.F().HierarchicalName,
-                    taskRecord.A().A().GetTimeSource()));
+                    taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "SeizedResources.NumberItems",
                     s => seizedResources.Count().ToString(),
-                    taskRecord.A().A().GetTimeSource()));
+                    taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "SeizedResources.FirstItem",
                     s => seizedResources?.FirstOrDefault()?.TargetResource().DisplayName??String.Empty,
-                    taskRecord.A().A().GetTimeSource()));
+                    taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "SeizedResources.LastItem",
                     s => seizedResources?.LastOrDefault()?.TargetResource().DisplayName??String.Empty,
-                    taskRecord.A().A().GetTimeSource()));
+                    taskRecord.A().GetTaskSequence().GetTimeSource()));
             }
         }
 
