@@ -35,12 +35,13 @@ namespace Querying {
       return name + "_Data.dat";
     }
     
+    /// <summary>One text part of a posted form: its field name, its content and the content's media type.</summary>
     public class MessagePart {
       public string Name { get; set; }
 
-      public string MimeType { get; set; }
+      public string Content { get; set; }
 
-      public string NameType { get; set; }
+      public string MediaType { get; set; }
     }
     
     public class StreamEntry {
@@ -96,12 +97,12 @@ namespace Querying {
     /// </summary>
     public static async Task<int> WriteObjectWithStreamsAsync(object value, Action<MessagePart> addPart, Action<StreamEntry> addEntry, Action<string, Stream> readingPostedStream = null, bool? compress = null) {
       var byteCount = 0;
-      addPart(new MessagePart { Name = value.GetType().Name, MimeType = "text/plain", NameType = TypeKey });
-      // A null file factory is passed, so FileInfoDTO values are serialized without collecting
-      // files here.
-      var json = JsonConvert.SerializeObject(value, new JsonSerializerSettings { ContractResolver = FileInfoJsonSerializer.PathContractResolver.WithFileInfoFactory((Func<FileInfoDTO, string>)null) });
+      addPart(new MessagePart { Name = TypeKey, Content = value.GetType().Name, MediaType = "text/plain" });
+      // No path selector is passed, so FileInfoDTO values are written as their relative paths
+      // without collecting files here.
+      var json = JsonConvert.SerializeObject(value, new JsonSerializerSettings { ContractResolver = FileInfoJsonSerializer.PathContractResolver.Create((Func<FileInfoDTO, string>)null) });
       byteCount += json.Length;
-      addPart(new MessagePart { Name = json, MimeType = "application/json", NameType = CommandKey });
+      addPart(new MessagePart { Name = CommandKey, Content = json, MediaType = "application/json" });
       var type = value.GetType();
       foreach (var property in type.GetProperties().Where(p => p.PropertyType == typeof(Stream))) {
         var stream = property.GetValue(value) as Stream;
@@ -197,9 +198,9 @@ namespace Querying {
     }
     
     public static void WriteJsonParts(object value, Action<MessagePart> addPart) {
-      addPart(new MessagePart { Name = value.GetType().Name, MimeType = "text/plain", NameType = ArchiveHelpers.TypeKey });
+      addPart(new MessagePart { Name = ArchiveHelpers.TypeKey, Content = value.GetType().Name, MediaType = "text/plain" });
       var json = JsonConvert.SerializeObject(value);
-      addPart(new MessagePart { Name = json, MimeType = "application/json", NameType = ArchiveHelpers.QueryKey });
+      addPart(new MessagePart { Name = ArchiveHelpers.QueryKey, Content = json, MediaType = "application/json" });
     }
     
     public static IQuery ResolveQuery(Func<string, string> getValue, out string error) {
@@ -241,7 +242,7 @@ namespace Querying {
               var files = new List<FileInfoDTO>();
               // The factory captures each FileInfoDTO met during serialization, so files belong to
               // the item index being written. The JSON stores only its RelativePath.
-              var json = JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = FileInfoJsonSerializer.PathContractResolver.WithFileInfoFactory((FileInfoDTO fileInfo) => {
+              var json = JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = FileInfoJsonSerializer.PathContractResolver.Create((FileInfoDTO fileInfo) => {
                 files.Add(fileInfo);
                 return fileInfo.RelativePath;
               }) });

@@ -43,7 +43,7 @@ namespace App.Adapters
 		/// Posts the command as multipart form data; a command type marked as not working remotely
 		/// is refused before anything is sent.
 		/// </summary>
-		public async Task<ICommandResult> SendCommandAsync<T>(T command, CancellationToken cancellationToken)
+		public async Task<ICommandResult> ExecuteAsync<T>(T command, CancellationToken cancellationToken)
 			where T : ICommand
 		{
 			if (typeof(T).GetCustomAttribute<DoesNotWorkRemotelyAttribute>() != null)
@@ -59,8 +59,8 @@ namespace App.Adapters
 				// Plain values become string parts and streams become file parts named after the
 				// stream; the returned value is later reported as the limit on a 413.
 				var statusCode = await Querying.ArchiveHelpers.WriteObjectWithStreamsAsync(command,
-						p => formData.Add(new StringContent(p.Value, Encoding.UTF8, p.MediaType), p.Key),
-						r => formData.Add(new StreamContent(r.Value), r.Name, r.Name),
+						p => formData.Add(new StringContent(p.Content, Encoding.UTF8, p.MediaType), p.Name),
+						r => formData.Add(new StreamContent(r.Stream), r.Name, r.Name),
 						Options?.FileHandler, Options?.Strict);
 
 				var requestMessage = new HttpRequestMessage(HttpMethod.Post, _uri) { Content = formData };
