@@ -50,6 +50,21 @@ namespace App.Storage
 
         public ExpressionValue F(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
 
+        /// <summary>
+        /// The expression's value when it is a constant, known before a run: 0 for an empty
+        /// expression, NaN when the value depends on the run.
+        /// </summary>
+        public double bK()
+        {
+            return compiledExpression == null ? 0.0 : compiledExpression.StaticValue;
+        }
+
+        /// <summary>The constant value (<see cref="bK"/>) as a whole number.</summary>
+        public int GetIntegerValue() => (int)bK();
+
+        /// <summary>The expression's text as named in run-time error messages (<see cref="bD"/>).</summary>
+        public string bd() => bD();
+
         public ExpressionValue A(IRunSpaceContext context, ObjectRunSpace objectRunSpace, bool evaluationFlag = false) => Evaluate(context, objectRunSpace, evaluationFlag);
 
         public ExpressionValue A(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace foreignElement) => Evaluate(context, objectRunSpace, element, foreignElement);
