@@ -221,6 +221,14 @@ namespace App.Properties {
         }
 
         /// <summary>
+        /// Tells the definition's listeners that its default rows changed (a row added or removed,
+        /// or a field value of one set or cleared).
+        /// </summary>
+        internal void onChange() {
+            this.OnPropertyChanged("DefaultTuples");
+        }
+
+        /// <summary>
         /// Renames a child definition's key in every default tuple row.
         /// </summary>
         public void RenameInRows(global::App.Model.PropertyDefinition definition, string oldName, global::App.Model.PropertyDefinitionSet group) {
