@@ -1,4 +1,6 @@
 using System.ComponentModel;
+using System.Xml;
+using AddInContexts;
 using App.Facility;
 using Parsing;
 
@@ -26,6 +28,49 @@ namespace App.Experimentation
 			DayPatternEntry entry = new DayPatternEntry(mModel, null);
 			Add(entry);
 			return entry;
+		}
+
+		//================================================================================================
+		/// <summary>
+		/// The days are written in order inside one DayPatterns element, each as a Day element
+		/// naming its pattern.
+		/// </summary>
+		internal void WriteXml(XmlWriter writer)
+		{
+			writer.WriteStartElement("DayPatterns");
+			foreach (DayPatternEntry entry in this)
+			{
+				writer.WriteStartElement("Day");
+				XmlHelper.WriteString(writer, "DayPattern", entry.DayPatternName);
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+		}
+
+		//================================================================================================
+		/// <summary>
+		/// True when the reader was on the DayPatterns element: each Day read names the pattern of
+		/// the next day of the cycle, whose length the schedule has set before; days beyond it are
+		/// dropped.
+		/// </summary>
+		internal bool ReadXml(XmlReader reader, LoadContext errors, FacilityModel model)
+		{
+			int day = 0;
+			return XmlHelper.ReadElement(reader, "DayPatterns", null, delegate
+			{
+				return XmlHelper.ReadElement(reader, "Day", delegate
+				{
+					string patternName = null;
+					XmlHelper.ReadElement(reader, "DayPattern", (string value) => patternName = value);
+					if (day < Count)
+					{
+						DayPatternEntry entry = new DayPatternEntry(model, null);
+						entry.SetDayPatternName(patternName);
+						this[day] = entry;
+					}
+					day++;
+				}, null);
+			});
 		}
 
 		//================================================================================================

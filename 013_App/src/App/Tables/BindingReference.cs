@@ -50,11 +50,11 @@ namespace App.Tables
             // the same text is still searched among the model's elements.
             if (global::Csv.NameComparer.AreEqual(text, App.Tokens.TokenDefinition.DefaultTokenName))
             {
-                this.resolvedToken = App.Tokens.TokenDefinition.Resolve(this.Context);
+                this.resolvedToken = App.Tokens.TokenDefinition.Resolve(this.ModelContext);
             }
             if (this.resolvedToken == null)
             {
-                this.resolvedToken = this.Model.GetElements().Find(text);
+                this.resolvedToken = this.HXm.GetElements().Find(text);
             }
             if (this.resolvedToken == null)
             {
@@ -80,7 +80,7 @@ namespace App.Tables
                 // matching token is ignored and not passed to the base.
                 if (changeKind == global::PropertyGrid.ChangeKind.Val)
                 {
-                    this.SetValue(null);
+                    this.Value = null;
                     return;
                 }
                 if (changeKind == global::PropertyGrid.ChangeKind.Cmd)

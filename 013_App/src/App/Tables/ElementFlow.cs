@@ -121,7 +121,7 @@ namespace App.Tables
 			// Only removing the bound table clears the choice. Other changes go to the base.
 			if (GetTable() != null && aa == GetTable() && ab == ChangeKind.RemovedProject)
 			{
-				AssignValue(null);
+				SetValueText(null);
 			}
 			else
 			{
@@ -132,7 +132,7 @@ namespace App.Tables
 		{
 			if (GetTable() != null && aa == GetTable() && ac == ChangeKind.RemovedProject)
 			{
-				AssignValue(null);
+				SetValueText(null);
 			}
 			else
 			{
