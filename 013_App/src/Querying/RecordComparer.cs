@@ -127,7 +127,7 @@ namespace Querying {
 
             // Out-of-range and negative indexes give null instead of throwing.
             if (j >= 0 && j < row.ValuesByIndex.Count) {
-                var v = row.ValuesByIndex[j].Value;
+                var v = row.ValuesByIndex[j].Payload;
                 return v;
             }
 
@@ -207,7 +207,7 @@ namespace Querying {
                     // TryGetValue overwrites temp even on a miss, so the MaxValue start value is
                     // never what ends up in use.
                     if (!this.timestampCache.Timestamps.TryGetValue(item, out temp)) {
-                        temp = item.Columns[0].Time;
+                        temp = item.Columns[0].StartTime;
                     }
 
                     if (!minTime.HasValue) {

@@ -26,7 +26,7 @@ internal class PlaceholderPropertyDefinition: PropertyDefinition
 
     public override PropertyInstance CreateInstance(TableRow parent)
     {
-        return new aFO(this, parent);
+        return new RawXmlElement(this, parent);
     }
 
 

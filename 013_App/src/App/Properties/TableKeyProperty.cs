@@ -389,7 +389,7 @@ using AgentStatistics;
 
         public override StateValueProperty CreateInstance(StateValueList context)
         {
-            return new aFD(this, context);
+            return new global::App.Properties.StateRunSpaceFactory(this, context);
         }
 
         /// <summary>

@@ -113,7 +113,7 @@ namespace App.Tables
         }
         public override StateValueProperty CreateInstance(StateValueList filtrationCriteria)
         {
-            return new afi(this, filtrationCriteria);
+            return new global::App.Tables.StateRunSpaceFactory(this, filtrationCriteria);
         }
 
         public override Type TableType
