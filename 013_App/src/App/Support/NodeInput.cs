@@ -255,7 +255,7 @@ namespace App.Support
                     Station2 station = this.logicStation ?? ElementResolver.ResolveSpecificElementInParent<Station2>(this.nodeRunSpace, (PropertyInstance)this.externalNode.GetStationProperty(), this.GetParentElement(), false, false);
                     if (followChain && (station != null))
                     {
-                        Station2 next = station.GetHierarchicalNameWithDisplay().bmx;
+                        Station2 next = station.GetHierarchicalNameWithDisplay().StationTarget;
                         if (next != null)
                         {
                             return next;
@@ -371,7 +371,7 @@ namespace App.Support
             if (!this.listening)
             {
                 // Subscribes without followChain so that the walk starts at the first station and
-                // then follows IsRoot().bmx to the end of the chain. StopListening has to walk the
+                // then follows IsRoot().StationTarget to the end of the chain. StopListening has to walk the
                 // same chain, or some subscriptions are left behind.
                 Station2 station = this.ResolveLogicQueue(true, false);
                 if (station != null)
@@ -387,7 +387,7 @@ namespace App.Support
                             ((StateRunSpace) station.ServerQueue()).A(new ContextAction(this.OnQueueStateChanged), null);
                             ((StateRunSpace) station.EntryQueue()).A(new ContextAction(this.OnQueueStateChanged), null);
                             station.CapacityCounter().A(new ContextAction(this.OnQueueStateChanged), null);
-                            station = station.IsRoot().bmx;
+                            station = station.IsRoot().StationTarget;
                             continue;
                         }
                         // The flag is set only after every station in the chain is subscribed. If
@@ -403,7 +403,7 @@ namespace App.Support
         {
             if (this.listening)
             {
-                for (Station2 station = this.ResolveLogicQueue(true, false); station != null; station = station.IsRoot().bmx)
+                for (Station2 station = this.ResolveLogicQueue(true, false); station != null; station = station.IsRoot().StationTarget)
                 {
                     // Unsubscribing passes a new delegate over the same method and target, so it
                     // matches the one added in StartListening only by delegate equality.
