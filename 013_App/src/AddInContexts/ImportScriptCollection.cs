@@ -99,7 +99,7 @@ class ImportScriptCollection : BindingList<ImportScriptItem>, IImportScripts
                     if (logFn != null)
                         logFn(script.Name);
                     ExportMessages.a.A(script, sTableName, instance);
-                    string str1 = script.ExecuteScript(fe, str, sTableName, script.GetParameterValuesFrom(yf?.dvn));
+                    string str1 = script.ExecuteScript(fe, str, sTableName, script.GetParameterValuesFrom(yf?.dvn as ObjectInstance));
                     if (!string.IsNullOrEmpty(str1))
                     {
                         ExportMessages.a.A(this.GetModel(), str1);
