@@ -139,8 +139,70 @@ namespace AgentModel
 			element.WriteElementXml(writer, context);
 		}
 
-		/// <summary>The graphic is saved as its object's element (WriteToXml), as the view writes it.</summary>
-		public void WriteXml(System.Xml.XmlWriter writer, ModelWriter context) => WriteToXml(writer, context);
+		/// <summary>The element the view saves the graphic in, inside its object's element.</summary>
+		public const string GraphicElementName = "Graphic";
+
+		/// <summary>
+		/// Saves the graphic inside its object's element, as the view writes it: the look shown, the
+		/// flow shape switch and each look (its SymbolInstance element). The object's element itself
+		/// is the caller's (WriteToXml would write it again inside itself).
+		/// </summary>
+		public void WriteXml(System.Xml.XmlWriter writer, ModelWriter context)
+		{
+			writer.WriteStartElement(GraphicElementName);
+			writer.WriteAttributeString("CurrentLook", CurrentSymbolIndex.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("ShowFlowShape", showFlowShape ? "true" : "false");
+			foreach (IStaticSymbol look in looks)
+				look.WriteToXml(writer, context);
+			writer.WriteEndElement();
+		}
+
+		/// <summary>The graphic element of an object the view shows no graphic for (hidden when saved).</summary>
+		public static void WriteEmpty(System.Xml.XmlWriter writer, ModelWriter context)
+		{
+			writer.WriteStartElement(GraphicElementName);
+			writer.WriteEndElement();
+		}
+
+		/// <summary>
+		/// Reads the graphic element the view saved (WriteXml); false, with nothing read, when the
+		/// reader is on another element. Saved looks replace the graphic's looks; an element without
+		/// looks leaves them as they are.
+		/// </summary>
+		public bool ReadXml(System.Xml.XmlReader reader, ModelReader context)
+		{
+			int current = -1;
+			bool? flowShape = null;
+			List<IStaticSymbol> readLooks = new List<IStaticSymbol>();
+			bool read = Parsing.XmlHelper.A(reader, GraphicElementName, attributes =>
+			{
+				int index;
+				if (int.TryParse(attributes.GetAttribute("CurrentLook"), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out index))
+					current = index;
+				bool show;
+				if (bool.TryParse(attributes.GetAttribute("ShowFlowShape"), out show))
+					flowShape = show;
+			}, child =>
+			{
+				if (child.Name != IStaticSymbol.ElementName)
+					return false;
+				IStaticSymbol look = new IStaticSymbol(AldaLix.Vector3.ZERO, null, view, ((ChangeKind)view).C());
+				look.ReadFromXml(child, context);
+				readLooks.Add(look);
+				return true;
+			});
+			if (!read)
+				return false;
+			if (flowShape.HasValue)
+				showFlowShape = flowShape.Value;
+			if (readLooks.Count > 0)
+			{
+				looks.Clear();
+				looks.AddRange(readLooks);
+				currentLook = current >= 0 && current < looks.Count ? looks[current] : null;
+			}
+			return true;
+		}
 
 		/// <summary>
 		/// Reads nothing: ObjectView read the object's element when it made the graphic for the object.
