@@ -29,5 +29,31 @@ namespace Csv
 		public const string MeanSuffix = ExpectedValueHint;
 
 		public const string InBoundsSuffix = WithinBoundsHint;
+
+		/// <summary>
+		/// The target a risk column of expected values is named after ("T_Expected" gives "T"); null
+		/// for another column. The target result cache shows such a column's observation summary.
+		/// </summary>
+		public static string GetTargetNameFromProbabilityColumn(string columnName)
+		{
+			return GetTargetName(columnName, ExpectedValueHint);
+		}
+
+		/// <summary>
+		/// The target a risk column of within-bounds probabilities is named after
+		/// ("T_WithinBoundsProbability" gives "T"); null for another column. The target result cache
+		/// shows such a column's proportion summary.
+		/// </summary>
+		public static string GetTargetNameFromPercentOfTimeInStateColumn(string columnName)
+		{
+			return GetTargetName(columnName, WithinBoundsHint);
+		}
+
+		private static string GetTargetName(string columnName, string suffix)
+		{
+			if (columnName == null || columnName.Length <= suffix.Length || !columnName.EndsWith(suffix, System.StringComparison.Ordinal))
+				return null;
+			return columnName.Substring(0, columnName.Length - suffix.Length);
+		}
 	}
 }
