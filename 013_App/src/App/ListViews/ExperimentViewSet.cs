@@ -103,3 +103,55 @@ internal class ExperimentViewSet : EnumSelectorBase<ExperimentViewType>
 
     protected override ViewContainerLayout ItemType => ViewContainerLayout.Option1;
 }
+
+/// <summary>
+/// The experiment's results as the pivot grid shows them: the summary of each statistic for each
+/// scenario.
+/// </summary>
+internal class ExperimentResultSource : App.Caching.NamedViewsHolder
+{
+    private readonly Experiment2 experiment;
+
+    public ExperimentResultSource(Experiment2 experiment)
+    {
+        this.experiment = experiment;
+    }
+
+    public override object SummaryData => experiment.StatisticsSummaries();
+
+    public override string DisplayName => experiment.Name;
+
+    public override string ViewStateXmlElementName => "ExperimentResultsPivotGrid";
+
+    /// <summary>The time period column is shown once a summary belongs to a time period (a periodic statistic).</summary>
+    protected override bool ShouldShowTimePeriodColumn() => System.Linq.Enumerable.Any(experiment.StatisticsSummaries(), summary => !string.IsNullOrWhiteSpace(summary.TimePeriod));
+
+    protected override bool IsExperimentView() => true;
+}
+
+/// <summary>
+/// The reports of an experiment: they read the experiment's results summary and are shown for the
+/// experiment's model.
+/// </summary>
+internal class ExperimentReportSource : App.Caching.ClassifiedReport
+{
+    private readonly Experiment2 experiment;
+
+    private string selectedReport;
+
+    public ExperimentReportSource(ProjectController services, Experiment2 experiment)
+        : base(services)
+    {
+        this.experiment = experiment;
+    }
+
+    public override object SummaryData => experiment.StatisticsSummaries();
+
+    protected override AddInRegistry.ExperimentRunner Model => experiment.ModelDocument();
+
+    protected override string SelectedReportImpl
+    {
+        get => selectedReport;
+        set => selectedReport = value;
+    }
+}
