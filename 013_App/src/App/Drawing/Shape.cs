@@ -699,3 +699,155 @@ namespace App.Drawing
 		public abstract IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind changeContext, DisplayRole role, Vector3 offset);
 	}
 }
+
+namespace App.Drawing
+{
+	using System;
+	using System.Collections.Generic;
+	using AgentPopulations;
+	using AldaLix;
+	using Displays;
+	using Presentation;
+
+	/// <summary>
+	/// The eight resize handles of a rectangle in the XZ plane, made lazily by the rectangle they
+	/// belong to: the four corners (0 to 3) and the middles of the four sides (4 to 7), placed
+	/// about the rectangle's center, turned by its rotation (in radians, about the Y axis) and
+	/// standing at the center's height. Dragging a handle resizes the rectangle with the opposite
+	/// corner or side held where it is; a side handle changes one dimension only.
+	/// </summary>
+	internal sealed class HandleSet
+	{
+		/// <summary>The kind of rectangle the handles are made for: a shape (EJx) or a graphic (EJY).</summary>
+		internal enum knz
+		{
+			EJx,
+			EJY,
+		}
+
+		/// <summary>Where the handles stand: on the rectangle's footprint.</summary>
+		internal enum koa
+		{
+			EJy,
+		}
+
+		/// <summary>The corner or side each handle stands at, as multiples of the width and the length.</summary>
+		private static readonly double[,] Placement =
+		{
+			{ -0.5, -0.5 }, { 0.5, -0.5 }, { 0.5, 0.5 }, { -0.5, 0.5 },
+			{ 0.0, -0.5 }, { 0.5, 0.0 }, { 0.0, 0.5 }, { -0.5, 0.0 },
+		};
+
+		private readonly IRectangleEditor owner;
+
+		private readonly knz kind;
+
+		private readonly koa placement;
+
+		private List<ILinkNode> handles;
+
+		public HandleSet(IRectangleEditor owner, knz kind, koa placement)
+		{
+			this.owner = owner;
+			this.kind = kind;
+			this.placement = placement;
+		}
+
+		/// <summary>The handles, made on first use and kept.</summary>
+		public List<ILinkNode> a()
+		{
+			if (handles == null)
+			{
+				handles = new List<ILinkNode>();
+				for (int i = 0; i < 8; i++)
+				{
+					handles.Add(new BoxHandle(this, i));
+				}
+			}
+			return handles;
+		}
+
+		/// <summary>Where handle i stands now.</summary>
+		public Vector3 A(int i)
+		{
+			return owner.Center + ToWorld(Placement[i, 0] * owner.Width, Placement[i, 1] * owner.Length);
+		}
+
+		/// <summary>A point of the rectangle's own frame (along its width and its length) as an offset in the model.</summary>
+		private Vector3 ToWorld(double alongWidth, double alongLength)
+		{
+			return new Quaternion(new Radian(owner.RectangleRotation), Vector3.UNIT_Y) * new Vector3(alongWidth, 0, alongLength);
+		}
+
+		/// <summary>
+		/// Moves handle i by the given amount: the drag is taken in the rectangle's own frame, the
+		/// dimensions the handle stands on change by it and the center moves by half of it, so the
+		/// opposite corner or side stays put.
+		/// </summary>
+		private void Move(int i, Vector3 delta)
+		{
+			Vector3 local = new Quaternion(new Radian(-owner.RectangleRotation), Vector3.UNIT_Y) * delta;
+			double widthSign = Math.Sign(Placement[i, 0]);
+			double lengthSign = Math.Sign(Placement[i, 1]);
+			double widthChange = widthSign * local.x;
+			double lengthChange = lengthSign * local.z;
+			owner.Width = owner.Width + widthChange;
+			owner.Length = owner.Length + lengthChange;
+			owner.Center = owner.Center + ToWorld(widthSign * widthChange / 2.0, lengthSign * lengthChange / 2.0);
+		}
+
+		/// <summary>One handle: its place is read from the rectangle each time, so it follows every change.</summary>
+		private sealed class BoxHandle : ILinkNode
+		{
+			private readonly HandleSet set;
+
+			private readonly int index;
+
+			public BoxHandle(HandleSet set, int index)
+			{
+				this.set = set;
+				this.index = index;
+			}
+
+			public IDisplayContainer ReferencedNode => set.owner.InteractionObject;
+
+			public Vector3 Position => set.A(index);
+
+			public void Offset(Vector3 delta, SymbolAlignment alignment)
+			{
+				set.Move(index, delta);
+			}
+
+			/// <summary>The rectangle's center and size, which a drag of the handle changes.</summary>
+			public object GetRestoreData()
+			{
+				return Tuple.Create(set.owner.Center, set.owner.Width, set.owner.Length);
+			}
+
+			public void RestoreTo(object data)
+			{
+				if (data is Tuple<Vector3, double, double> state)
+				{
+					set.owner.Center = state.Item1;
+					set.owner.Width = state.Item2;
+					set.owner.Length = state.Item3;
+				}
+			}
+
+			public bool Equals(ILinkNode other)
+			{
+				return other is BoxHandle handle && handle.set == set && handle.index == index;
+			}
+
+			public override bool Equals(object other)
+			{
+				return Equals(other as ILinkNode);
+			}
+
+			public override int GetHashCode()
+			{
+				return set.GetHashCode() ^ index;
+			}
+		}
+	}
+}
