@@ -314,6 +314,9 @@ namespace App.ViewStates
 			GetProjectController().GetProjectContext().ActionHistory.Execute(new ScriptStepAddCommand(visualizationModule.GetActiveModel(), step), null, null);
 		}
 
+		// The remove scripted step command calls this under a short name.
+		public void Q() => RemoveStep();
+
 		public void RemoveStep()
 		{
 			var step = GetCurrentlySelectedItemDescriptor()?.Item as ScriptedStep;

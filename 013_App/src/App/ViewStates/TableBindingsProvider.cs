@@ -498,6 +498,11 @@ namespace App.ViewStates
 			Controller.GetProjectContext().UndoManager.Execute(new ScriptFileAddCommand(facility, null));
 		}
 
+		// The create import script and create export script commands call these under short names.
+		public void T() => ImportAllTables();
+
+		public void t() => ExportAllTables();
+
 		public bool HasImportBindings
 		{
 			get
