@@ -128,6 +128,12 @@ namespace App.Bindings
             NotifySubscribers(App.Model.StateRunSpace.ChangeKind.None, -1);
         }
 
+        // A link's movement state takes its value and rate now under these names (the link runtime
+        // schedules movement with B, the network link places a traveller with a).
+        public void B(double value, double rate) => SetLevelAtTime(value, rate);
+
+        public void a(double value, double rate) => SetLevelAtTime(value, rate);
+
         /// <summary>
         /// This does the same as SetLevelAtTime but notifies no listeners.
         /// </summary>
