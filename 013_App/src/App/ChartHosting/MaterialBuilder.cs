@@ -13,6 +13,7 @@ namespace App.ChartHosting
 
         private readonly SceneDisplay context;
         private readonly string materialName;
+        private readonly System.Collections.Generic.List<object> textures = new System.Collections.Generic.List<object>();
         private bool disposed;
 
         /// <summary>
@@ -36,6 +37,74 @@ namespace App.ChartHosting
             colour.SetAsARGB( (uint) color.ToArgb() );
             context.GetEngine().GetMaterialManager().ModifyColor( material.materialName, colour );
             return material;
+        }
+
+        /// <summary>
+        /// A lit material showing the texture.
+        /// </summary>
+        public static MaterialBuilder Create( SceneDisplay context, ITextureSource texture )
+        {
+            var material = new MaterialBuilder( context, MaterialNames.LitTextureMaterial );
+            context.GetEngine().GetMaterialManager().ModifyTexture( material.materialName, material.AddTexture( "Texture", texture ) );
+            return material;
+        }
+
+        /// <summary>
+        /// A sky box material over a cube map made of six face textures, passed in the order the
+        /// engine takes the faces.
+        /// </summary>
+        public static MaterialBuilder Create( SceneDisplay context, ITextureSource front, ITextureSource back, ITextureSource top, ITextureSource bottom, ITextureSource left, ITextureSource right )
+        {
+            return CreateCubic( context, front, new[] { front, back, top, bottom, left, right } );
+        }
+
+        /// <summary>
+        /// A sky box material over a cube map made from one texture.
+        /// </summary>
+        public static MaterialBuilder CreateFromSphere( SceneDisplay context, ITextureSource sphere )
+        {
+            return CreateCubic( context, sphere, new[] { sphere } );
+        }
+
+        private static MaterialBuilder CreateCubic( SceneDisplay context, ITextureSource first, ITextureSource[] faces )
+        {
+            // A linear colour space image takes the sky box material made for it.
+            var material = new MaterialBuilder( context, first != null && first.IsLinearColorSpace ? MaterialNames.SkyBoxLinearMaterial : MaterialNames.SkyBoxMaterial );
+            string textureName = material.materialName + "/CubeMap";
+            material.textures.Add( context.GetEngine().GetTextureManager().CreateCubicTexture( textureName, faces ) );
+            context.GetEngine().GetMaterialManager().ModifyCubicTexture( material.materialName, textureName );
+            return material;
+        }
+
+        /// <summary>
+        /// A physically based material from its maps, in the order the PBR texture passes them:
+        /// the base colour, the normal map, the metal and roughness map, and the displacement map,
+        /// which the engine's material takes no slot for. A missing map leaves the base
+        /// material's own.
+        /// </summary>
+        public static MaterialBuilder Create( SceneDisplay context, ITextureSource albedo, ITextureSource normal, ITextureSource metalRoughness, ITextureSource displacement )
+        {
+            var material = new MaterialBuilder( context, MaterialNames.PbrTextureMaterial );
+            var materials = context.GetEngine().GetMaterialManager();
+            if ( albedo != null )
+                materials.ModifyTexture( material.materialName, material.AddTexture( "Albedo", albedo ) );
+            if ( normal != null )
+                materials.ModifyNormalMap( material.materialName, material.AddTexture( "Normal", normal ) );
+            if ( metalRoughness != null )
+                materials.ModifyMetalRoughness( material.materialName, material.AddTexture( "MetalRoughness", metalRoughness ) );
+            return material;
+        }
+
+        /// <summary>
+        /// Makes a texture of this material from the source and returns its name; the texture goes
+        /// with the material.
+        /// </summary>
+        private string AddTexture( string slot, ITextureSource source )
+        {
+            string textureName = materialName + "/" + slot;
+            // -1 leaves the number of mip levels to the engine.
+            textures.Add( context.GetEngine().GetTextureManager().CreateTexture( textureName, -1, source ) );
+            return textureName;
         }
 
         /// <summary>
@@ -99,6 +168,10 @@ namespace App.ChartHosting
             {
                 disposed = true;
                 context.GetEngine().GetMaterialManager().RemoveMaterial( materialName );
+                foreach ( object texture in textures )
+                {
+                    context.GetEngine().GetTextureManager().RemoveTexture( texture );
+                }
             }
         }
     }
