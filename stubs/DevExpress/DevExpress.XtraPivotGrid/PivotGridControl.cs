@@ -46,9 +46,16 @@ namespace DevExpress.XtraPivotGrid
         }
     }
 
+    public class PivotGridOptionsBehavior
+    {
+        /// <summary>Whether a copy to the clipboard takes the row and column field values with the cells.</summary>
+        public bool CopyToClipboardWithFieldValues { get; set; } = true;
+    }
+
     public class PivotGridControl : Control, ISupportInitialize
     {
         public PivotGridFieldCollection Fields { get; } = new PivotGridFieldCollection();
+        public PivotGridOptionsBehavior OptionsBehavior { get; } = new PivotGridOptionsBehavior();
         public object DataSource { get; set; }
 
         public void BeginUpdate() => SuspendLayout();
