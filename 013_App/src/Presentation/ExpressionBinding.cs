@@ -452,3 +452,280 @@ internal class ExpressionBinding
         return error;
     }
 }
+
+/// <summary>
+/// What a status chart plots: a list of data source rows read either from their expressions,
+/// evaluated on the chart's object (the "Expressions" source), or, with a table of the model
+/// bound, from the table's columns through their table references, once for each row of the table.
+/// </summary>
+internal class GridElementCollection
+{
+    /// <summary>The data source name that stands for no table.</summary>
+    public const string ExpressionsSourceName = "Expressions";
+
+    private const string ElementName = "DataSourceExpressions";
+
+    private const string RowElementName = "DataSourceExpression";
+
+    private readonly IExpressionHost owner;
+
+    private readonly string displayName;
+
+    private readonly List<App.Adapters.DataSourceExpressions> arguments = new List<App.Adapters.DataSourceExpressions>();
+
+    private string tableName;
+
+    private App.Tables.Table2 table;
+
+    public GridElementCollection(IExpressionHost owner, string displayName)
+    {
+        this.owner = owner;
+        this.displayName = displayName;
+    }
+
+    /// <summary>The rows; ArgumentCollection edits this list itself.</summary>
+    public List<App.Adapters.DataSourceExpressions> Cyw => arguments;
+
+    /// <summary>The chart the rows belong to.</summary>
+    public IExpressionHost a() => owner;
+
+    /// <summary>The table the rows read, or null when they read their expressions.</summary>
+    public App.Tables.Table2 HtV => table;
+
+    /// <summary>Whether a summarization applies: a table gives several rows for one sample.</summary>
+    public bool j() => table != null;
+
+    /// <summary>Adds a row and returns it.</summary>
+    public App.Adapters.DataSourceExpressions C()
+    {
+        var row = new App.Adapters.DataSourceExpressions(owner);
+        row.expressionsEnabled = table != null;
+        row.tableBackedEnabled = table != null;
+        arguments.Add(row);
+        return row;
+    }
+
+    /// <summary>
+    /// Adds a row whose value is the named state, as an older chart read from its ListState.
+    /// </summary>
+    public void A(string stateName)
+    {
+        C().GetValueExpression().A(stateName);
+    }
+
+    /// <summary>The compiled expressions of every row.</summary>
+    public IEnumerable<IExpressionEvaluator> D() => arguments.SelectMany(row => row.GetNonNullExpressions());
+
+    /// <summary>Compiles every row's expressions and table references again.</summary>
+    public void K()
+    {
+        foreach (var row in arguments)
+        {
+            row.RefreshExpressions();
+            RefreshTableReferences(row);
+        }
+    }
+
+    /// <summary>
+    /// Finds the bound table again in the model the chart now belongs to (its attached object's
+    /// or its host's); nothing is compiled again here.
+    /// </summary>
+    public void A()
+    {
+        ResolveTable();
+    }
+
+    /// <summary>Copies the rows and the bound table into another collection, replacing its own.</summary>
+    public void A(GridElementCollection target)
+    {
+        target.arguments.Clear();
+        target.tableName = tableName;
+        target.ResolveTable();
+        foreach (var row in arguments)
+        {
+            App.Adapters.DataSourceExpressions copy = target.C();
+            row.CopyFrom(copy);
+        }
+    }
+
+    /// <summary>A state of the parent object changed: the table references are checked again.</summary>
+    public void A(StateVariable2 state, global::PropertyGrid.ChangeKind kind)
+    {
+        if (table != null)
+        {
+            foreach (var row in arguments)
+            {
+                RefreshTableReferences(row);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A table of the parent object changed: a rename of the bound table keeps it bound under its
+    /// new name, a removal unbinds it, and an added table with the bound name is bound again.
+    /// </summary>
+    public void A(App.Tables.Table2 changed, global::PropertyGrid.ChangeKind kind)
+    {
+        if (changed == table && kind == global::PropertyGrid.ChangeKind.Renamed)
+        {
+            tableName = changed.Name;
+        }
+        ResolveTable();
+        if (changed == table && kind == global::PropertyGrid.ChangeKind.Removed)
+        {
+            SetTable(null);
+        }
+        if (table != null)
+        {
+            foreach (var row in arguments)
+            {
+                RefreshTableReferences(row);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The points of every row: with expressions, one point per row evaluated on the object (their
+    /// static values without one); with a table, one point per row and table row at run time.
+    /// </summary>
+    public IEnumerable<EvlaRex.StatusObjects.DataSource.DataPoint> A(ObjectRunSpace runSpace)
+    {
+        if (table == null || runSpace == null)
+        {
+            var context = runSpace != null ? new App.Drawing.RunSpaceContext(runSpace, null, null) : null;
+            foreach (var row in arguments)
+            {
+                yield return row.GetDataPoint(context, runSpace);
+            }
+            yield break;
+        }
+
+        var runContext = new App.Drawing.RunSpaceContext(runSpace, runSpace, null);
+        int rowCount = table.FindRowIndex(runContext, null, runSpace);
+        for (int index = 0; index < rowCount; index++)
+        {
+            // The lease points the table references at this row while the rows are evaluated.
+            global::App.Definitions.CacheLease lease = (global::App.Definitions.ReferenceResolver.Resolve(table, runSpace, runContext, null, ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext(), global::App.Definitions.DefinitionFlags.None, "GetDataPoints")
+                    ?? runContext.GetTableRowReferences())
+                .Capture(table, runSpace, index, runContext, ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetReferenceContext());
+            using (lease.GetDisposable())
+            {
+                foreach (var row in arguments)
+                {
+                    yield return row.GetDataPoint(runContext, runSpace);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The data source choice (Expressions or a table of the model), the rows for expressions and,
+    /// with a table, the first row's table references with the table's columns to pick from.
+    /// </summary>
+    public void A(GridItemList items, PropertyGridContext gridContext)
+    {
+        PropertyGridItem category = items.AddCategory(global::AddInContexts.ResourceStrings.GetDataSourceCategory());
+        items.Add(new PropertyGridItem(global::AddInContexts.ResourceStrings.DataSourceDisplayName(), category, GetSourceName(), ExpressionsSourceName, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.DataSourceDescription(),
+            new GridPropertyBase<string>(GetSourceName, SetSourceName, GetSourceNames)));
+        items.Add(new PropertyGridItem(displayName, category, DescribeRows(), DescribeRows(), Dorvetec.PropertyGridFeel.button, global::AddInContexts.ResourceStrings.DataSourceDescription(),
+            new GridPropertyBase<string>(DescribeRows, value => { }, null, null, null, () => table == null, null, () => new App.Adapters.ArgumentCollection(this, owner.Context), null)));
+        if (arguments.Count > 0)
+        {
+            arguments[0].AddGridProperties(items, () => table != null, null, null, null, null, GetColumnNames, () => table != null, GetSourceName);
+        }
+    }
+
+    public void A(System.Xml.XmlWriter writer)
+    {
+        writer.WriteStartElement(ElementName);
+        foreach (var row in arguments)
+        {
+            writer.WriteStartElement(RowElementName);
+            global::Parsing.XmlHelper.WriteString(writer, "DataSourceName", GetSourceName());
+            row.WriteXml(writer);
+            writer.WriteEndElement();
+        }
+        writer.WriteEndElement();
+    }
+
+    /// <summary>Reads the rows written by A(XmlWriter); false for any other element.</summary>
+    public bool A(System.Xml.XmlReader reader, global::Displays.ModelReader modelReader)
+    {
+        return global::Parsing.XmlHelper.A(reader, ElementName, null, child => global::Parsing.XmlHelper.A(child, RowElementName, rowReader =>
+        {
+            string sourceName = rowReader.GetAttribute("DataSourceName");
+            if (!string.IsNullOrEmpty(sourceName) && sourceName != ExpressionsSourceName)
+            {
+                tableName = sourceName;
+                ResolveTable();
+            }
+            C().ReadXml(rowReader);
+        }, null));
+    }
+
+    private string GetSourceName() => table?.Name ?? tableName ?? ExpressionsSourceName;
+
+    private void SetSourceName(string value)
+    {
+        tableName = string.IsNullOrEmpty(value) || value == ExpressionsSourceName ? null : value;
+        ResolveTable();
+        owner.NotifyDataSourceUpdated();
+    }
+
+    private string[] GetSourceNames()
+    {
+        var names = new List<string> { ExpressionsSourceName };
+        var model = GetModel();
+        if (model != null)
+        {
+            names.AddRange(model.GetTables().Cast<App.Tables.Table2>().Select(t => t.Name));
+        }
+        return names.ToArray();
+    }
+
+    private string[] GetColumnNames()
+    {
+        if (table == null)
+        {
+            return new string[0];
+        }
+        return table.Columns.Select(column => table.Name + "." + column.Name).ToArray();
+    }
+
+    private string DescribeRows() => string.Join("; ", arguments.Select(row => row.ToString()));
+
+    /// <summary>The model the chart's expressions are compiled against: its attached object's, else its host's.</summary>
+    private FacilityModel GetModel()
+    {
+        if (owner.AssociatedObjectInstance != null)
+        {
+            return owner.AssociatedObjectInstance.dVy;
+        }
+        return (owner.Context as App.Drawing.ObjectHost)?.X();
+    }
+
+    private void ResolveTable()
+    {
+        SetTable(string.IsNullOrEmpty(tableName) ? null : GetModel()?.GetTables().FindTable(tableName));
+    }
+
+    private void SetTable(App.Tables.Table2 value)
+    {
+        table = value;
+        // The rows read their table references while a table is bound, and their expressions
+        // otherwise.
+        foreach (var row in arguments)
+        {
+            row.expressionsEnabled = table != null;
+            row.tableBackedEnabled = table != null;
+        }
+    }
+
+    private static void RefreshTableReferences(App.Adapters.DataSourceExpressions row)
+    {
+        foreach (ExpressionBinding binding in new[] { row.GetSeriesTableRef(), row.GetArgumentTableRef(), row.GetValueTableRef(), row.GetColorTableRef() })
+        {
+            binding.SetExpression(binding.GetExpressionText());
+        }
+    }
+}
