@@ -284,6 +284,31 @@ namespace Commands
             oa.SetEnabled(ActiveRun != null ? ActiveRun.CanRunNonInteractive() : false);
         }
 
+        /// <summary>
+        /// Resets the active model: the run in progress ends and the run starts again from its
+        /// beginning (the model load action's Reset, offered while the model is ready to run).
+        /// </summary>
+        private void ExecuteReset(CommandItem oa)
+        {
+            try
+            {
+                WriteLog("Reset");
+                ActiveRun.RestartRun();
+            }
+            catch (DorvetecRuntimeException oe)
+            {
+                HandleRuntimeError(oe);
+            }
+            catch (ExperimentRunner.PlanningException of)
+            {
+                HandleRuntimeError(of);
+            }
+            catch (Exception og)
+            {
+                HandleUnrecoverableException(og);
+            }
+        }
+
         private void ExecuteFastForward(CommandItem oa)
         {
             var ob = new RefreshOnSelectionAkaClosure();

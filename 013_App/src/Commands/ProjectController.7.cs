@@ -774,7 +774,7 @@ internal sealed partial class ProjectController : IDisposable
 			case Dorvetec.ModelLoadAction.Reset:
 				if (run.IsReadyToRun())
 				{
-					this.L((CommandItem)null);
+					this.ExecuteReset((CommandItem)null);
 					return;
 				}
 				break;
