@@ -1016,6 +1016,16 @@ namespace Commands
 		}
 
 		/// <summary>
+		/// Shows a search result: the project's model of that name, and the found object in it at
+		/// the named property (ActivateViewElement). Nothing happens when no model has the name.
+		/// </summary>
+		public bool ActivateViewByName(string projectItemName, global::Parsing.ISearchable item, string keyName)
+		{
+			ExperimentRunner run = this.GetProjectContext().GetProject()?.FindModel(projectItemName);
+			return run != null && this.ActivateViewElement(run, item, keyName);
+		}
+
+		/// <summary>
 		/// Switches to the view that matches the item type and selects the item there. Items of any
 		/// other type are ignored.
 		/// </summary>
