@@ -16,6 +16,15 @@ namespace App.Model
     }
 
     /// <summary>
+    /// Creates the property that an add or change-to command puts into a table, for the table's
+    /// scope (the menus of property types carry one as their value).
+    /// </summary>
+    internal interface IPropertyFactory
+    {
+        PropertyDefinition Create(ElementCollection scope);
+    }
+
+    /// <summary>
     /// Creates a new state of one registered kind, through the creator StateVariable2.StateRegistry
     /// holds under its XML name, named by that XML name and made unique in the table or owner it
     /// is created for.
