@@ -25,9 +25,9 @@ namespace App.Adapters
             // InvalidCastException here.
             if (chartSettings == null)
             {
-                return ((global::App.Drawing.ObjectHost)container).CreateStatusShape(Points[0], Points[1]);
+                return ((global::App.Drawing.ObjectHost)container).CreateStatusShape(collectedPoints[0], collectedPoints[1]);
             }
-            return ((global::App.Tokens.ObjectView)container).CreateLocatorObject(Points[0], Points[1], chartSettings);
+            return ((global::App.Tokens.ObjectView)container).CreateLocatorObject(collectedPoints[0], collectedPoints[1], chartSettings);
         }
         protected override void SetRectangleParams(global::App.ModelHelper.IDrawingElement element, double width, double height, double textHeight)
         {
