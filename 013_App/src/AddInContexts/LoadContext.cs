@@ -111,6 +111,12 @@ namespace AddInContexts
 
         public void A(ExperimentFormat format) => SetFormat(format);
 
+        /// <summary>
+        /// True when what is read is pasted content (from the clipboard or a paste): a pasted
+        /// object's names are converted, and a pasted part that fails to read is dropped.
+        /// </summary>
+        public bool K() => format == ExperimentFormat.Clipboard || format == ExperimentFormat.Paste;
+
         /// <summary>The services of the model being loaded: those the context was made with, else those of the project it reads into.</summary>
         public ModelContext GetContext() => modelContext ?? project?.ay();
 
