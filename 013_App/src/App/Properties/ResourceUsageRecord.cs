@@ -673,7 +673,7 @@ namespace App.Properties
                 foreach (ResourceUsageLogExpression expression in logExpressions)
                 {
                     LogExpressionBase.IExpressionValue value;
-                    if (expression.DataFormat == ExpressionDataFormat.String && expression.GanttItemTextType == LogExpressionItemTextType.ItemText && this.Expressions.TryGetResult(expression, out value))
+                    if (expression.DataFormat == ExpressionDataFormat.String && expression.GanttItemTextType == LogExpressionItemTextType.InResourceGantt && this.Expressions.TryGetResult(expression, out value))
                         return value.GetValue(model, expression.GetUnitType()) as string;
                 }
             }
