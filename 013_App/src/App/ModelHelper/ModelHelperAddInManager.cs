@@ -252,6 +252,9 @@ internal class ModelHelperAddInManager
 
     public void RaiseModelClosed(IDravoTra project, IModel model) => modelClosed?.Invoke(project, model);
 
+    /// <summary>Tells the add-ins that a plan run of the model has ended (the event their contexts raise as ModelPlanRunEnded).</summary>
+    public void B(IDravoTra project, IModel model) => RaiseModelClosed(project, model);
+
     public void AddModelClosedHandler(Action<IDravoTra, IModel> value) => modelClosed += value;
 
     public void RemoveModelClosedHandler(Action<IDravoTra, IModel> value) => modelClosed -= value;
