@@ -116,3 +116,91 @@ internal class Marker
 		return string.Format("{0} ({1} {2} at {3} for {4})", a(), reservationType, quantity, stockQuant?.ToString() ?? "<none>", entity?.HierarchicalName ?? "<none>");
 	}
 }
+
+/// <summary>
+/// How a state holds storage reservations: by reference, read from and written to expression
+/// values as storage reservation references; an empty one shows as "[None]" and a state starts
+/// with none.
+/// </summary>
+internal class MarkerValueComparer : App.Expressions3.IValueComparer<Marker>, System.Collections.Generic.IEqualityComparer<Marker>
+{
+	public Marker FromExpressionResult(Marker current, Engine.ExpressionValue value, int index, App.Model.StateRunSpace state)
+	{
+		return value.GetStorageReservation();
+	}
+
+	public Engine.ExpressionValue ToExpressionResult(Marker value, int index, App.Model.StateRunSpace state)
+	{
+		return new Engine.ExpressionValue(value);
+	}
+
+	public string FormattedValue(App.Expressions3.IUnitContext context, Marker value, int index, App.Model.StateRunSpace state)
+	{
+		return value == null ? "[None]" : value.a();
+	}
+
+	public Marker GetInitialValue(App.Model.StateRunSpace state, ObjectRunSpace runSpace)
+	{
+		return null;
+	}
+
+	public bool Equals(Marker first, Marker second)
+	{
+		return ReferenceEquals(first, second);
+	}
+
+	public int GetHashCode(Marker value)
+	{
+		return value?.GetHashCode() ?? 0;
+	}
+}
+
+/// <summary>
+/// A state that holds one storage reservation at run time (the state of a stock reservation
+/// reference without dependencies).
+/// </summary>
+internal class ReferenceItem : App.Tables.ExpressionResultConverter<Marker, MarkerValueComparer>
+{
+	public ReferenceItem(App.Model.StateValueProperty property, App.Elements.ElementRunSpace runSpace) : base(property, runSpace)
+	{
+	}
+
+	/// <summary>The reservation the state holds; null for none.</summary>
+	public Marker I() => Value;
+
+	public override object TableValue(App.Expressions3.IUnitContext context)
+	{
+		return Value == null ? "[None]" : Value.a();
+	}
+
+	/// <summary>A reservation is made at run time only, never typed into a table.</summary>
+	public override void SetTableValue(object value, App.Expressions3.IUnitContext context)
+	{
+	}
+
+	public override Dorvetec.ExpressionResultType ExpressionType => Dorvetec.ExpressionResultType.StorageStockReservationReference;
+}
+
+/// <summary>
+/// A state that holds a storage reservation per index (the state of a stock reservation
+/// reference with dependencies); every index starts with none, since no table or repeat group
+/// value can name a reservation.
+/// </summary>
+internal class DependentStateRunSpace : App.Tables.ArrayInitializationBase<Marker, MarkerValueComparer>
+{
+	public DependentStateRunSpace(App.Model.StateValueProperty property, App.Elements.ElementRunSpace runSpace) : base(property, runSpace)
+	{
+	}
+
+	protected override Engine.ExpressionValue GetTableValueForArrayInitialization(App.Model.PropertyInstance value, ObjectRunSpace runSpace)
+	{
+		return new Engine.ExpressionValue((Marker)null);
+	}
+
+	protected override Engine.ExpressionValue GetRepeatGroupValueForArrayInitialization(App.Bindings.ResolvedSlot<App.Model.PropertyInstance> prop, int repeatGroup, ObjectRunSpace runSpace)
+	{
+		return new Engine.ExpressionValue((Marker)null);
+	}
+
+	public override Dorvetec.ExpressionResultType ExpressionType => Dorvetec.ExpressionResultType.StorageStockReservationReference;
+}

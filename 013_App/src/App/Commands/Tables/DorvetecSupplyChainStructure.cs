@@ -45,7 +45,7 @@ namespace App.Commands.Tables
         {
             get
             {
-                return Requirement.p().dYS.Name;
+                return Requirement.Name;
             }
         }
 
