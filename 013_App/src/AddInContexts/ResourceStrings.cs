@@ -2549,6 +2549,14 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("GetAttachedCategoryName", bmz);
         }
         
+        public static string ResponsesCategory() {
+            return ResourceLookup2.GetString("ResponsesCategory", bmz);
+        }
+        
+        public static string AnchorCategoryName() {
+            return ResourceLookup2.GetString("AnchorCategoryName", bmz);
+        }
+        
         public static string GetBomItemOutsideRangeTrace() {
             return ResourceLookup2.GetString("GetBomItemOutsideRangeTrace", bmz);
         }
