@@ -910,7 +910,7 @@ namespace App.Adapters
             {
                 get
                 {
-                    return App.ListViews.FontScaleHandler.GetTextScale();
+                    return global::App.Editors.FontScaling.GetScaleFactor();
                 }
             }
 
