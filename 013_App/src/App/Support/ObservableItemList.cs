@@ -8,7 +8,7 @@ protected override void RemoveItem(int aa)
 {
 global::App.FunctionBases.EventDefinition ab= base[aa];
 // Raised before removal so handlers can still see the item at its index.
-OnListChanged(new global::Editing.ListItemChangedArgs(ab,aa));
+OnListChanged(new global::App.Support2.ListItemChangedArgs(ab,aa));
 base.RemoveItem(aa);
 }
 }
