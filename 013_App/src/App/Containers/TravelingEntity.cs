@@ -539,6 +539,25 @@ namespace App.Containers
         /// <summary>Sets the traveler's current job step, the sequence row a transfer by sequence or a set-row step chose.</summary>
         internal new void SetRank(int row) => currentJobStep = row;
 
+        private double? dueDate;
+
+        /// <summary>
+        /// The traveler's due date (Sequence.DueDate): its instance's DueDateExpression, evaluated
+        /// for it the first time it is asked after it was initialized.
+        /// </summary>
+        new public double ExecuteOnWarmUpEnding()
+        {
+            if (dueDate == null)
+            {
+                VolumetricEntityElement instance = Definition as VolumetricEntityElement;
+                dueDate = instance?.GetStartNodeRef() != null ? instance.GetStartNodeRef().Evaluate(this, ParentObjectRunSpace2).GetNumber() : double.NaN;
+            }
+            return dueDate.Value;
+        }
+
+        /// <summary>The next traveler behind on the traveler's links (NextEntityBehindOnLink); null when none is.</summary>
+        new public TravelingEntity GetHasSizeExpression() => NextEntityBehind();
+
         /// <summary>True once the traveler has been destroyed, until it is initialized again.</summary>
         public bool IsDestroyed() => destroyed;
 
@@ -552,6 +571,7 @@ namespace App.Containers
         {
             destroyed = false;
             currentJobStep = -1;
+            dueDate = null;
             base.Initialize(addToDrawnSystem, initializeMembersOfAgentPopulation);
         }
 
