@@ -860,4 +860,36 @@ namespace App.Storage
             }
         }
     }
+
+    /// <summary>
+    /// Watches one stop of a router: when the number of entities at the stop's node changes, a
+    /// stop that was blocked may take a request now, so the router looks at its queue again.
+    /// </summary>
+    internal sealed class RouteMonitor : IDisposable
+    {
+        private readonly RouterRunSpace router;
+
+        private TransferNode node;
+
+        public RouteMonitor(RouterRunSpace router, TransferNode node)
+        {
+            this.router = router;
+            this.node = node;
+            node.Occupy += OnOccupancyChanged;
+        }
+
+        private void OnOccupancyChanged(object sender, NodeOccupancyChangedEventArgs e)
+        {
+            router.ActivateQueueWatch();
+        }
+
+        public void Dispose()
+        {
+            if (node != null)
+            {
+                node.Occupy -= OnOccupancyChanged;
+                node = null;
+            }
+        }
+    }
 }
