@@ -558,6 +558,36 @@ namespace App.Containers
         /// <summary>The next traveler behind on the traveler's links (NextEntityBehindOnLink); null when none is.</summary>
         new public TravelingEntity GetHasSizeExpression() => NextEntityBehind();
 
+        /// <summary>
+        /// The node of the given (zero-based) row of the traveler's sequence table: the row's
+        /// sequence destination (the column a SequenceDestinationDefinition holds), found among
+        /// the nodes beside the traveler; null past the rows, with no table, or when the row names
+        /// no node.
+        /// </summary>
+        public TransferNode D(int row)
+        {
+            global::App.Tables.Table2 table = TableRows.PrimaryTable;
+            ObjectRunSpace owner = TableRows.PrimaryRunSpace;
+            if (table == null || row < 0 || row >= TableRows.CountRowsOf(table, owner))
+                return null;
+            // The rows the traveler references, when it references some of the table's; else the table's own.
+            int[] indices = TableRows.GetRowIndices(table, owner);
+            int index = indices != null && row < indices.Length ? indices[row] : row;
+            global::App.Model.RowCollection rows = table.GetNameStore().Rows;
+            if (index < 0 || index >= rows.Count)
+                return null;
+            global::App.Model.TableRow tableRow = rows[index];
+            foreach (global::App.Model.PropertyInstance value in tableRow)
+            {
+                if (value is global::App.Tables.NodeProperty node && node.GetDefinition() is global::App.Tables.SequenceDestinationDefinition)
+                {
+                    global::App.Elements.Element element = node.bK();
+                    return element?.GetRunSpace(ParentObjectRunSpace2) as TransferNode;
+                }
+            }
+            return null;
+        }
+
         /// <summary>True once the traveler has been destroyed, until it is initialized again.</summary>
         public bool IsDestroyed() => destroyed;
 
