@@ -692,6 +692,35 @@ internal class CapacityTracker
 		private set;
 	}
 
+	private int failureCount;
+
+	/// <summary>
+	/// A failure of the owner begins (its failure step starts): the owner counts as failed until
+	/// each begun failure has ended.
+	/// </summary>
+	public void BeginFailure()
+	{
+		failureCount++;
+		UpdateUtilization(true);
+	}
+
+	/// <summary>
+	/// A failure of the owner ends (it is repaired).
+	/// </summary>
+	public void EndFailure()
+	{
+		if (failureCount > 0)
+		{
+			failureCount--;
+		}
+		UpdateUtilization(true);
+	}
+
+	/// <summary>
+	/// True while a failure of the owner is under way.
+	/// </summary>
+	internal bool IsFailed() => failureCount > 0;
+
 	private void OnResourceStateChanged(object sender, EventArgs e)
 	{
 		if (ExternalState == null)
@@ -2043,4 +2072,76 @@ internal class CapacityTracker
 			}
 		}
 	}
+}
+
+/// <summary>
+/// The automatic state of a resource, as its capacity tracker shows it: failed while a failure is
+/// under way, busy while some of its capacity is allocated, off shift while it has no capacity,
+/// else starved. Only the busy state counts as utilized.
+/// </summary>
+internal class ResourceStateMachine : PropertyGrid.IStateTracker
+{
+	private readonly CapacityTracker tracker;
+
+	private ResourceAutoState current = ResourceAutoState.Starved;
+
+	private ResourceAutoState previous = ResourceAutoState.Starved;
+
+	public event EventHandler StateChanged;
+
+	public ResourceStateMachine(CapacityTracker tracker)
+	{
+		this.tracker = tracker;
+	}
+
+	/// <summary>
+	/// Takes the state the tracker is in now; true, after those listening have heard of it, when
+	/// it changed.
+	/// </summary>
+	public bool A()
+	{
+		ResourceAutoState state;
+		if (tracker.IsFailed())
+		{
+			state = ResourceAutoState.Failed;
+		}
+		else if (tracker.AllocatedCapacity > 0.0)
+		{
+			state = ResourceAutoState.Busy;
+		}
+		else if (tracker.Capacity <= 0.0)
+		{
+			state = ResourceAutoState.OffShift;
+		}
+		else
+		{
+			state = ResourceAutoState.Starved;
+		}
+		if (state == current)
+		{
+			return false;
+		}
+		previous = current;
+		current = state;
+		StateChanged?.Invoke(this, EventArgs.Empty);
+		return true;
+	}
+
+	/// <summary>
+	/// Whether the state of the given value counts as utilized: only busy does.
+	/// </summary>
+	public ResourceUtilizationType A(int stateValue)
+	{
+		return stateValue == (int)ResourceAutoState.Busy ? ResourceUtilizationType.Utilized : ResourceUtilizationType.NotUtilized;
+	}
+
+	public int GetCurrentStateValue() => (int)current;
+
+	public int GetPreviousStateValue() => (int)previous;
+
+	public string GetCurrentStateName() => current.ToString();
+
+	public string GetPreviousStateName() => previous.ToString();
+
+	public override string ToString() => GetCurrentStateName();
 }
