@@ -254,7 +254,7 @@ namespace App.ListViews {
             if (ad() != null) {
                 ExperimentRunner model = ad().Item as ExperimentRunner;
                 aD().SetActiveRun(model);
-                aD().ShowModelView(DorvetecEnums.ModelViewType.DXh);
+                aD().ShowModelView(Dorvetec.DorvetecEnums.ModelViewType.Facility);
             }
         }
 
@@ -595,9 +595,9 @@ namespace App.ListViews {
                         }
 
                         controller.SetActiveRun(nextModel);
-                        controller.ShowModelView(DorvetecEnums.ModelViewType.DXh);
+                        controller.ShowModelView(Dorvetec.DorvetecEnums.ModelViewType.Facility);
                     } else {
-                        controller.ShowProjectView(DorvetecEnums.ProjectViewType.DXT);
+                        controller.ShowProjectView(Dorvetec.DorvetecEnums.ProjectViewType.Models);
                     }
                 }
 
