@@ -14,6 +14,12 @@ namespace App.Storage
         {
         }
 
+        /// <summary>
+        /// The property's slot in an object's properties (Index), under the name the resource usage
+        /// log finds an object's color value by.
+        /// </summary>
+        public int Id => Index;
+
         public override PropertyInstance CreateInstance(TableRow row)
         {
             return new IRideLogItemColorSource(this, row);
