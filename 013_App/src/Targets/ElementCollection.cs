@@ -35,6 +35,8 @@ namespace Targets
 
         private Table2 owner;
 
+        private global::App.Facility.TableStateDefinition stateDefinition;
+
         private PropertyDefinition keyProperty;
 
         private StateVariable2 keyState;
@@ -119,6 +121,27 @@ namespace Targets
 
         /// <summary>The state columns (be), under the name the binding's column settings look a state column up by.</summary>
         public ColumnList<StateVariable2> GetStateLookup() => be();
+
+        /// <summary>
+        /// The element definition that holds the state columns as its states, so expressions and
+        /// the state editors reach a table's states as those of an element. Made when first asked
+        /// for (the table then has its parent, whose definitions it is registered with), taking the
+        /// state columns added so far; later additions, removals and moves are passed on to it.
+        /// </summary>
+        public global::App.Facility.TableStateDefinition Bx()
+        {
+            if (stateDefinition == null)
+            {
+                stateDefinition = new global::App.Facility.TableStateDefinition(this);
+                foreach (StateVariable2 state in states)
+                {
+                    stateDefinition.GetStates().Insert(stateDefinition.GetStates().Count, state);
+                }
+            }
+            return stateDefinition;
+        }
+
+        public global::App.Facility.TableStateDefinition GetDefinition() => Bx();
 
         public int bF()
         {
@@ -548,6 +571,7 @@ namespace Targets
         {
             states.Insert(index, state);
             Renumber();
+            stateDefinition?.GetStates().Insert(index, state);
             owner?.OnColumnAddedAt(state, index);
         }
 
@@ -565,6 +589,7 @@ namespace Targets
             RemovedState removed = new RemovedState(settings, b(state));
             stateSettings.Remove(state);
             ClearKeyState(state);
+            stateDefinition?.GetStates().Remove(state);
             Renumber();
             owner?.OnColumnRemoved(state);
             return removed;
@@ -620,10 +645,13 @@ namespace Targets
         /// <summary>Moves a state column to a new index; the other columns close up.</summary>
         public void MoveState(int index, StateVariable2 state)
         {
+            int oldIndex = states.IndexOf(state);
             if (states.Remove(state))
             {
-                states.Insert(Math.Max(0, Math.Min(index, states.Count)), state);
+                int newIndex = Math.Max(0, Math.Min(index, states.Count));
+                states.Insert(newIndex, state);
                 Renumber();
+                stateDefinition?.GetStates().Move(oldIndex, newIndex);
             }
         }
 

@@ -41,6 +41,15 @@ namespace ValueProviders
 
         public bool GetIsDeprecated() => IsDeprecated;
 
+        /// <summary>The model whose function list holds the function (set when the list takes it).</summary>
+        public global::App.Facility.FacilityModel Owner { get; set; }
+
+        /// <summary>Whether the function is defined by this model object itself (compared by reference).</summary>
+        public bool IsOwnedBy(global::App.Model.PropertyGridContext context)
+        {
+            return (object)Owner == context;
+        }
+
         public override string ToString() => Name;
     }
 }

@@ -21,6 +21,21 @@ namespace App.Support
         }
 
         /// <summary>
+        /// A function put in the list belongs to the list's model.
+        /// </summary>
+        protected override void InsertItem(int index, ExpressionFunctionItem item)
+        {
+            item.Owner = owner;
+            base.InsertItem(index, item);
+        }
+
+        protected override void SetItem(int index, ExpressionFunctionItem item)
+        {
+            item.Owner = owner;
+            base.SetItem(index, item);
+        }
+
+        /// <summary>
         /// The function with this name (compared as model names are), or null.
         /// </summary>
         public ExpressionFunctionItem A(string name)
