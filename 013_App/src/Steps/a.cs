@@ -7,6 +7,9 @@ using Dorvetec.DorvetecEnums;
 using AddInContexts;
 using AddInLoader;
 using AgentModel;
+using AddInRegistry;
+using App.Bindings;
+using App.Memory;
 using AgentStatistics;
 using App.Definitions;
 using App.Elements;
@@ -160,6 +163,181 @@ namespace Steps
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// Runtime instance of the Travel step: the entity travels in free space as the chosen steering
+    /// behaviour steers it. The token waits until the behaviour reports the movement finished,
+    /// unless the wait action is NoWait, when it goes on at once. With no entity or no behaviour
+    /// the token goes on without travelling.
+    /// </summary>
+    internal class TravelInstance : DefinitionBase<TravelStep>
+    {
+        private EnumPropertyItem entityType;
+        private ObjectReferenceProperty entityObject;
+        private global::App.Definitions.BehaviorRuleStore steeringBehavior;
+        private EnumPropertyItem tokenWaitAction;
+
+        public TravelInstance( string name, ModelContext context ) : base( name, context )
+        {
+        }
+
+        protected override void BindToPropertyInstances()
+        {
+            entityType = propertyGroup.A( p => p.Name == "EntityType", RuleOrigin.Cod ) as EnumPropertyItem;
+            entityObject = propertyGroup.A( p => p.Name == "EntityObject", RuleOrigin.Cod ) as ObjectReferenceProperty;
+            steeringBehavior = propertyGroup.A( p => p.Name == "SteeringBehavior", RuleOrigin.Cod ) as global::App.Definitions.BehaviorRuleStore;
+            tokenWaitAction = propertyGroup.A( p => p.Name == "TokenWaitAction", RuleOrigin.Cod ) as EnumPropertyItem;
+            base.BindToPropertyInstances();
+        }
+
+        /// <summary>The steering behaviour: its name and the values of the behaviour's own properties.</summary>
+        public global::App.Definitions.BehaviorRuleStore Q()
+        {
+            return steeringBehavior;
+        }
+
+        public override void Execute( TokenRunSpace token )
+        {
+            Agent2 agent = ElementResolver.ResolveElementFromObject<Agent2>( (global::AutoCompleteProviders.IRunSpaceContext)token, entityType, (PropertyInstance)entityObject, false, false );
+            SteeringBinding steering = agent == null ? SteeringBinding.Empty : SteeringBinding.Create( (global::AutoCompleteProviders.IRunSpaceContext)token, steeringBehavior, null );
+            if( steering.Behavior == null )
+            {
+                PrimaryExit.A( token, false );
+                return;
+            }
+
+            TravelTokenWaitAction waitAction = (TravelTokenWaitAction)tokenWaitAction.GetEnumValue( (global::AutoCompleteProviders.IRunSpaceContext)token, token.ParentObjectRunSpace2 );
+            // A travel the entity is still on is cancelled; the new behaviour steers from here.
+            agent.Observer?.Cleanup();
+            TravelWaitState state = token.GetRunSpaceContext().GetBatchManager().Rent( token, waitAction, agent, steering );
+            agent.Observer = state;
+            state.Steer();
+            if( waitAction == TravelTokenWaitAction.NoWait )
+            {
+                PrimaryExit.A( token, false );
+            }
+        }
+    }
+
+    /// <summary>
+    /// One entity's travel under a steering behaviour, the context the behaviour steers through:
+    /// it sets the movement the behaviour asks for on the entity, passes the entity's movement
+    /// suspensions on to the behaviour, and when the behaviour reports the movement finished lets
+    /// the waiting token go on and goes back to the run's pool. Pooled, so it is set up by
+    /// Initialize and emptied by Clear.
+    /// </summary>
+    internal class TravelWaitState : GalteZa.Extensions.ITravelSteeringBehaviorContext
+    {
+        private TokenRunSpace token;
+        private TravelTokenWaitAction waitAction;
+        private Agent2 agent;
+        private SteeringBinding steering;
+        private GalteZa.IExecutionContext context;
+        private TravelWaitState next;
+
+        public TravelWaitState GetNext()
+        {
+            return next;
+        }
+
+        public void SetNext( TravelWaitState value )
+        {
+            next = value;
+        }
+
+        public void Initialize( TokenRunSpace token, TravelTokenWaitAction waitAction, Agent2 agent, SteeringBinding steering )
+        {
+            this.token = token;
+            this.waitAction = waitAction;
+            this.agent = agent;
+            this.steering = steering;
+            context = new global::Targets.ElementExecutionContext( agent );
+        }
+
+        public void Clear()
+        {
+            token = null;
+            agent = null;
+            steering = SteeringBinding.Empty;
+            context = null;
+        }
+
+        public void Steer()
+        {
+            steering.Behavior.Steer( this );
+        }
+
+        /// <summary>The entity is destroyed or sent on another travel: the behaviour is told the travel is cancelled.</summary>
+        public void Cleanup()
+        {
+            steering.Behavior.OnTravelCancelling( context );
+            End();
+        }
+
+        public void OnSuspended()
+        {
+            steering.Behavior.OnTravelSuspended();
+        }
+
+        public void OnResumed()
+        {
+            steering.Behavior.OnTravelResumed();
+        }
+
+        /// <summary>
+        /// The behaviour plans its movement phases itself (through the calendar), so a change of
+        /// the entity's movement state asks nothing more of the travel.
+        /// </summary>
+        public void OnMovementChanged()
+        {
+        }
+
+        public GalteZa.IEntityRuntimeData EntityData => ((ElementRunSpace)agent).GetElementData() as GalteZa.IEntityRuntimeData;
+
+        /// <summary>
+        /// The entity moves in the direction at the velocity, accelerating for the duration; it is
+        /// first placed at the starting location when asked (a NaN location leaves it where it is).
+        /// </summary>
+        public void SetPreferredMovement( GalteZa.Extensions.TravelSteeringMovement movement )
+        {
+            DoubleVector3 location = movement.SetStartingLocation
+                ? new DoubleVector3( movement.StartingLocation.X, movement.StartingLocation.Y, movement.StartingLocation.Z )
+                : new DoubleVector3( double.NaN, double.NaN, double.NaN );
+            DoubleVector3 direction = new DoubleVector3( movement.Direction.dX, movement.Direction.dY, movement.Direction.dZ );
+            agent.IsReportable().SetTrajectory( location, movement.OrientInTheSameDirection, movement.Velocity, movement.Acceleration, movement.AccelerationDuration, direction );
+        }
+
+        /// <summary>The travel is over: a waiting token goes on through the step it waits in.</summary>
+        public void MovementFinished()
+        {
+            TokenRunSpace waiting = waitAction == TravelTokenWaitAction.NoWait ? null : token;
+            End();
+            waiting?.simulationHost.PrimaryExit.A( waiting, true );
+        }
+
+        private void End()
+        {
+            SimulationRun run = token.GetRunSpaceContext();
+            if( agent.Observer == this )
+            {
+                agent.Observer = null;
+            }
+            run.GetBatchManager().Return( this );
+        }
+
+        public GalteZa.IExecutionInformation ExecutionInformation => context.ExecutionInformation;
+
+        public GalteZa.ICalendar Calendar => context.Calendar;
+
+        public GalteZa.IRandom Random => context.Random;
+
+        public GalteZa.IExecutionGlobalData ModelGlobalData => context.ModelGlobalData;
+
+        public GalteZa.IExecutionContext WithCandidate( GalteZa.IIntelligentObjectRuntimeData objectRuntimeData )
+        {
+            return context.WithCandidate( objectRuntimeData );
+        }
     }
 
     /// <summary>
