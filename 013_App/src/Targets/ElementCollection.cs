@@ -440,6 +440,8 @@ namespace Targets
             return keyProperty == null ? -1 : properties.IndexOf(keyProperty);
         }
 
+        public int GetIndex() => Bd();
+
         /// <summary>Drops the key, if that property is it.</summary>
         public void ClearKeyProperty(PropertyDefinition property)
         {
