@@ -94,6 +94,8 @@ namespace Targets
         /// <summary>Whether the table holds input data (it was made with its own scope, not as an output table); only such tables take import bindings.</summary>
         public bool IsModelScope() => q();
 
+        public bool SupportsBindings() => q();
+
         public void MarkOutputOnly()
         {
             input = false;
