@@ -6,7 +6,7 @@ namespace ValueProviders
     /// A function defined in a model: a named expression that other expressions call, with the
     /// kind of value it returns and the description shown in the expression editor.
     /// </summary>
-    internal class ExpressionFunctionItem
+    internal partial class ExpressionFunctionItem
     {
         public ExpressionFunctionItem(string name)
         {

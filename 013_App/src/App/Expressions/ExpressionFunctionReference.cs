@@ -96,3 +96,51 @@ namespace App.Expressions
         }
     }
 }
+
+namespace ValueProviders
+{
+    /// <summary>
+    /// The compiled side of a model's function (the half that reads the expression compiler, with
+    /// the expressions that call it).
+    /// </summary>
+    internal partial class ExpressionFunctionItem
+    {
+        private IExpressionEvaluator expression;
+        private string compiledText;
+        private string expressionError;
+
+        /// <summary>
+        /// The function's expression compiled against its model, as a work period's value is
+        /// compiled; compiled again when its text has changed. Null while the function has no model.
+        /// </summary>
+        public IExpressionEvaluator GetExpression()
+        {
+            if (Owner != null && (expression == null || compiledText != ExpressionText))
+            {
+                compiledText = ExpressionText;
+                expression = App.Memory.ExpressionCompiler.Compile(ExpressionText, Owner, false, false, true, out expressionError);
+            }
+            return expression;
+        }
+
+        /// <summary>
+        /// A listener on what the function's expression refers to: a rename takes the renamed text
+        /// the expression now shows; a removal or a change of kind compiles the text again.
+        /// </summary>
+        public PropertyGrid.IParentObjectListener CreateEditor()
+        {
+            return ReferenceListenerFactory.Create(GetExpression(), change =>
+            {
+                if (change == default || change == PropertyGrid.ChangeKind.Removed)
+                {
+                    expression = null;
+                }
+                else if (change == PropertyGrid.ChangeKind.Renamed && expression != null)
+                {
+                    ExpressionText = expression.ToString();
+                    compiledText = ExpressionText;
+                }
+            }, kind => expression = null);
+        }
+    }
+}
