@@ -261,6 +261,8 @@ namespace Targets
         /// <summary>The number of property columns; the state columns come after them.</summary>
         public int BG() => GetPropertyDefinitionCount();
 
+        public int GetCount() => GetPropertyDefinitionCount();
+
         public PropertyDefinition GetPropertyDefinition(int index)
         {
             return properties[index];
