@@ -59,9 +59,9 @@ internal class KeyStateElement : IntegerCell
     {
         if (GetRunSpace() is RunSpaceInfo runSpaceInfo)
         {
-            // The owner must be a TableStateDefinition, or the cast throws before anything is
+            // The parent definition must be a TableStateDefinition, or the cast throws before anything is
             // invalidated.
-            Table2 table = ((TableStateDefinition)runSpaceInfo.Definition.Owner).Table().Resolve();
+            Table2 table = ((TableStateDefinition)runSpaceInfo.Definition.ParentDefinition).Table().GetTable();
             // Invalidation comes before the base notification, so subscribers run after the
             // table's run space is marked invalid.
             runSpaceInfo.ParentObjectRunSpace2.TableRunSpaces[table.GetRunIndex()].Invalidate();
