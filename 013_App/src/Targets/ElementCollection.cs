@@ -1094,6 +1094,12 @@ namespace Targets
             SettingsOf(state).KeepValues = option;
         }
 
+        /// <summary>Whether any state column keeps its values from one run to the next (a nested table then clears only the others).</summary>
+        public bool bf()
+        {
+            return states.Any(state => d(state) != default(KeepValuesBetweenRunsOption));
+        }
+
         /// <summary>Whether any state column keeps its values with that option.</summary>
         public bool A(KeepValuesBetweenRunsOption option)
         {
