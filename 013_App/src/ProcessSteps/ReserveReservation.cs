@@ -146,12 +146,12 @@ namespace ProcessSteps
 			ReserveUnReserveReservationType reservationType = (ReserveUnReserveReservationType)reservationTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace2, executeIndex);
 			// Reserving a resource and reserving material are exclusive per reservation; any other
 			// type does nothing.
-			if (reservationType is ReserveUnReserveReservationType.ReserveResource)
+			if (reservationType is ReserveUnReserveReservationType.Resource)
 			{
 				Execute(context, ownerObjectRunSpace, resourceNamePropertyInstance, numberCapacityUnitsPropertyInstance, reservationTimeoutPropertyInstance, executeIndex);
 				return;
 			}
-			if (reservationType is ReserveUnReserveReservationType.ReserveMaterials || reservationType is ReserveUnReserveReservationType.ReserveMaterialsGroup)
+			if (reservationType is ReserveUnReserveReservationType.Material || reservationType is ReserveUnReserveReservationType.BillOfMaterials)
 				{
 					Execute(context, ownerObjectRunSpace, reservationType, materialConsumptionTypePropertyInstance, 
 						materialNamePropertyInstance, inventorySiteTypePropertyInstance, inventorySiteObjectNamePropertyInstance, bomNamePropertyInstance, bomGroupNamePropertyInstance, materialQuantityPropertyInstance, materialLotIDPropertyInstance, reservationTimeoutPropertyInstance, executeIndex, materialNames);
@@ -192,9 +192,9 @@ namespace ProcessSteps
 
 		private static void Execute(TokenRunSpace context, ObjectRunSpace ownerObjectRunSpace, ReserveUnReserveReservationType reservationType, ResolvedSlot<EnumPropertyItem> consumptionTypePropertyInstance, ResolvedSlot<ObjectReferenceProperty> materialNamePropertyInstance, ResolvedSlot<EnumPropertyItem> inventorySiteTypePropertyInstance, ResolvedSlot<ObjectNameProperty> siteObjectNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomNamePropertyInstance, ResolvedSlot<ObjectReferenceProperty> bomGroupNamePropertyInstance, ResolvedSlot<ExpressionProperty> quantityPropertyInstance, ResolvedSlot<ExpressionProperty> lotIDPropertyInstance, ResolvedSlot<ExpressionProperty> reservationTimeoutPropertyInstance, Int32 executeIndex, HashSet<String> materialNames)
 		{
-			// The ReserveMaterialsGroup reservation type forces BillOfMaterials mode and ignores
+			// The BillOfMaterials reservation type forces BillOfMaterials mode and ignores
 			// the configured consumption type.
-			BOMActionRules consumptionType = reservationType is ReserveUnReserveReservationType.ReserveMaterialsGroup ? BOMActionRules.BillOfMaterials : (BOMActionRules)consumptionTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace2, executeIndex);
+			BOMActionRules consumptionType = reservationType is ReserveUnReserveReservationType.BillOfMaterials ? BOMActionRules.BillOfMaterials : (BOMActionRules)consumptionTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace2, executeIndex);
 			// Consumption types other than these three reserve nothing.
 			if (consumptionType is not (BOMActionRules.Material or BOMActionRules.BillOfMaterials or BOMActionRules.BillOfMaterialsGroup))
 				return;
