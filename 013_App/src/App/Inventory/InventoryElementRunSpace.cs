@@ -233,7 +233,7 @@ namespace App.Inventory
 					TimerTask reviewTimer = reviewPeriod == InventoryReviewPeriod.Timer ? ElementResolver.ResolveSpecificElement<TimerTask>(this, inventoryElement.GetReviewSchedule(), false, false) : null;
 					PolicyBinding policy = reviewPeriod != InventoryReviewPeriod.Continuous ? PolicyBinding.Create(this, inventoryElement.GetOrderPolicy()) : PolicyBinding.Empty;
 					AllowBackorderPolicy backorderPolicy = (AllowBackorderPolicy)inventoryElement.GetBackorderPolicy().GetEnumValue(this, ParentObjectRunSpace2);
-					GetRunLogic().A(this, (BreakpointRunSpace)null, reviewPeriod, reviewTimer, policy, inventoryElement.GetInitialLevel().A(this, ParentObjectRunSpace2), inventoryElement.GetReplenishmentSource(), (QueueRanking)inventoryElement.GetQueueRanking().GetEnumValue(this, ParentObjectRunSpace2), inventoryElement.GetBackorderLimit(), inventoryElement.GetShortageCost(), inventoryElement.GetHoldingCost(), inventoryElement.GetReorderQuantity(), backorderPolicy, inventoryElement.GetLeadTime(), inventoryElement.GetReplenishmentTarget(), inventoryElement.GetIssueCost(), inventoryElement.GetReturnSource(), inventoryElement.GetInitialBacklog().A(this, ParentObjectRunSpace2));
+					GetRunLogic().Initialize(this, (BreakpointRunSpace)null, reviewPeriod, reviewTimer, policy, inventoryElement.GetInitialLevel().A(this, ParentObjectRunSpace2), inventoryElement.GetReplenishmentSource(), (QueueRanking)inventoryElement.GetQueueRanking().GetEnumValue(this, ParentObjectRunSpace2), inventoryElement.GetBackorderLimit(), inventoryElement.GetShortageCost(), inventoryElement.GetHoldingCost(), inventoryElement.GetReorderQuantity(), backorderPolicy, inventoryElement.GetLeadTime(), inventoryElement.GetReplenishmentTarget(), inventoryElement.GetIssueCost(), inventoryElement.GetReturnSource(), inventoryElement.GetInitialBacklog().A(this, ParentObjectRunSpace2));
 					// Initial stock is received before the line items, so it is added first and
 					// each line item row is received after it with its label.
 					GetRunLogic().ReceiveStock((TokenRunSpace)null, ParentObjectRunSpace2, (System.Double)inventoryElement.GetInitialStock().F(this, ParentObjectRunSpace2), System.String.Empty, System.String.Empty, System.String.Empty, 0, System.String.Empty, System.String.Empty, System.String.Empty, false, true);
@@ -241,8 +241,8 @@ namespace App.Inventory
 					for (System.Int32 row = 0; row < count; row++)
 					{
 						using var cursor = inventoryElement.GetLineItems().A(row, this, ParentObjectRunSpace2, this, DefinitionKind.CRg);
-						System.Double quantity = (System.Double)cursor.GetSlot<ExpressionProperty>(0).A(this, ParentObjectRunSpace2, row);
-						System.String label = (System.String)cursor.GetSlot<ExpressionProperty>(1).A(this, ParentObjectRunSpace2, row);
+						System.Double quantity = (System.Double)cursor.GetSlot<ExpressionProperty>(0).Evaluate(this, ParentObjectRunSpace2, row);
+						System.String label = (System.String)cursor.GetSlot<ExpressionProperty>(1).Evaluate(this, ParentObjectRunSpace2, row);
 						GetRunLogic().ReceiveStock((TokenRunSpace)null, ParentObjectRunSpace2, quantity, label, System.String.Empty, System.String.Empty, 0, System.String.Empty, System.String.Empty, System.String.Empty, false, true);
 					}
 				}
@@ -250,7 +250,7 @@ namespace App.Inventory
 				{
 					// When IsActive is true only the cost settings and reorder quantity are
 					// passed; review, backorder and replenishment settings are left empty.
-					GetRunLogic().A(this, (BreakpointRunSpace)null, InventoryReviewPeriod.Continuous, (TimerTask)null, PolicyBinding.Empty, false, (ObjectReferenceProperty)null, default(QueueRanking), (ExpressionProperty)null, inventoryElement.GetShortageCost(), inventoryElement.GetHoldingCost(), inventoryElement.GetReorderQuantity(), default(AllowBackorderPolicy), (ExpressionProperty)null, (ObjectReferenceProperty)null, (ExpressionProperty)null, (ObjectReferenceProperty)null, false);
+					GetRunLogic().Initialize(this, (BreakpointRunSpace)null, InventoryReviewPeriod.Continuous, (TimerTask)null, PolicyBinding.Empty, false, (ObjectReferenceProperty)null, default(QueueRanking), (ExpressionProperty)null, inventoryElement.GetShortageCost(), inventoryElement.GetHoldingCost(), inventoryElement.GetReorderQuantity(), default(AllowBackorderPolicy), (ExpressionProperty)null, (ObjectReferenceProperty)null, (ExpressionProperty)null, (ObjectReferenceProperty)null, false);
 				}
 				// Forces each level to be evaluated and validated at initialize rather than on
 				// first use.
@@ -266,14 +266,14 @@ namespace App.Inventory
 					// Rows whose supplier reference does not resolve are skipped without error.
 					if (supplier != null)
 					{
-						System.Double quantity = (System.Double)cursor.GetSlot<NumericProperty>(1).A(this, ParentObjectRunSpace2, row);
+						System.Double quantity = (System.Double)cursor.GetSlot<NumericProperty>(1).Evaluate(this, ParentObjectRunSpace2, row);
 						supplierLinkList.Add((Supplier: supplier, Quantity: quantity));
 					}
 				}
 			}
 			if (start)
 			{
-				GetRunLogic().A();
+				GetRunLogic().ResetStatistics();
 			}
 		}
 		public override void GetReportedStatistics(IStatisticsArchive archive)

@@ -64,7 +64,7 @@ internal
             InventoryElement3 sourceDefinition = ( InventoryElement3)stockSource.Definition;
             // Every setting is evaluated or passed in here, once per initialization. The argument
             // order must match StockBuffer's parameter list.
-            this.InventoryLogic().A(stockSource, replenishmentSource, reviewPeriod, timer, policy,  element.ReorderPoint().A(this, ParentObjectRunSpace2),  element.ReorderSource(), ( QueueRanking)element.QueueRanking().GetEnumValue(this, ParentObjectRunSpace2),  element.MinimumOrder(),  element.MaximumOrder(),  element.UnitCost(), null, backorderPolicy,  element.BackorderQuantity(),  element.BackorderSource(),  element.ShipmentSize(),  element.ShipmentSource(),  sourceDefinition.GetInitialBacklog().A(stockSource, stockSource.ParentObjectRunSpace2));
+            this.InventoryLogic().Initialize(stockSource, replenishmentSource, reviewPeriod, timer, policy,  element.ReorderPoint().A(this, ParentObjectRunSpace2),  element.ReorderSource(), ( QueueRanking)element.QueueRanking().GetEnumValue(this, ParentObjectRunSpace2),  element.MinimumOrder(),  element.MaximumOrder(),  element.UnitCost(), null, backorderPolicy,  element.BackorderQuantity(),  element.BackorderSource(),  element.ShipmentSize(),  element.ShipmentSource(),  sourceDefinition.GetInitialBacklog().A(stockSource, stockSource.ParentObjectRunSpace2));
             // The evaluated order size is placed as stock at the start. It is converted to double,
             // so a fractional result is kept as it is.
             this.InventoryLogic().ReceiveStock(null, ParentObjectRunSpace2, ( double)element.OrderSize().F(this, ParentObjectRunSpace2), string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, false, true);
@@ -76,7 +76,7 @@ internal
         {
             // Reset clears the buffer without re-reading settings, so values from the last
             // initialization remain in force.
-            this.InventoryLogic().A();
+            this.InventoryLogic().ResetStatistics();
         }
     }
     [SpecialName]
