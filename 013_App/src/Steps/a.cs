@@ -209,7 +209,7 @@ namespace Steps
 
             TravelTokenWaitAction waitAction = (TravelTokenWaitAction)tokenWaitAction.GetEnumValue( (global::AutoCompleteProviders.IRunSpaceContext)token, token.ParentObjectRunSpace2 );
             // A travel the entity is still on is cancelled; the new behaviour steers from here.
-            agent.Observer?.Cleanup();
+            agent.Observer?.Supersede();
             TravelWaitState state = token.GetRunSpaceContext().GetBatchManager().Rent( token, waitAction, agent, steering );
             agent.Observer = state;
             state.Steer();
@@ -268,11 +268,18 @@ namespace Steps
             steering.Behavior.Steer( this );
         }
 
-        /// <summary>The entity is destroyed or sent on another travel: the behaviour is told the travel is cancelled.</summary>
+        /// <summary>The entity is destroyed: the behaviour is told the travel is cancelled.</summary>
         public void Cleanup()
         {
             steering.Behavior.OnTravelCancelling( context );
             End();
+        }
+
+        /// <summary>The entity is sent on another travel: this one is cancelled and a token waiting for it goes on.</summary>
+        public void Supersede()
+        {
+            steering.Behavior.OnTravelCancelling( context );
+            MovementFinished();
         }
 
         public void OnSuspended()
