@@ -850,6 +850,8 @@ namespace Targets
         /// <summary>Whether the table's rows are scoped by foreign keys to other tables' rows (HasForeignKeys).</summary>
         public bool aL() => HasForeignKeys();
 
+        public bool aX() => HasForeignKeys();
+
         public void A(Action<PropertyDefinition> action)
         {
             ForEach(action);
