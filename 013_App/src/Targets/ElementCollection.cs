@@ -35,6 +35,8 @@ namespace Targets
 
         private Table2 owner;
 
+        private global::App.Facility.TableStateDefinition stateDefinition;
+
         private PropertyDefinition keyProperty;
 
         private StateVariable2 keyState;
@@ -92,6 +94,8 @@ namespace Targets
         /// <summary>Whether the table holds input data (it was made with its own scope, not as an output table); only such tables take import bindings.</summary>
         public bool IsModelScope() => q();
 
+        public bool SupportsBindings() => q();
+
         public void MarkOutputOnly()
         {
             input = false;
@@ -119,6 +123,27 @@ namespace Targets
 
         /// <summary>The state columns (be), under the name the binding's column settings look a state column up by.</summary>
         public ColumnList<StateVariable2> GetStateLookup() => be();
+
+        /// <summary>
+        /// The element definition that holds the state columns as its states, so expressions and
+        /// the state editors reach a table's states as those of an element. Made when first asked
+        /// for (the table then has its parent, whose definitions it is registered with), taking the
+        /// state columns added so far; later additions, removals and moves are passed on to it.
+        /// </summary>
+        public global::App.Facility.TableStateDefinition Bx()
+        {
+            if (stateDefinition == null)
+            {
+                stateDefinition = new global::App.Facility.TableStateDefinition(this);
+                foreach (StateVariable2 state in states)
+                {
+                    stateDefinition.GetStates().Insert(stateDefinition.GetStates().Count, state);
+                }
+            }
+            return stateDefinition;
+        }
+
+        public global::App.Facility.TableStateDefinition GetDefinition() => Bx();
 
         public int bF()
         {
@@ -235,6 +260,8 @@ namespace Targets
 
         /// <summary>The number of property columns; the state columns come after them.</summary>
         public int BG() => GetPropertyDefinitionCount();
+
+        public int GetCount() => GetPropertyDefinitionCount();
 
         public PropertyDefinition GetPropertyDefinition(int index)
         {
@@ -417,6 +444,8 @@ namespace Targets
             return keyProperty == null ? -1 : properties.IndexOf(keyProperty);
         }
 
+        public int GetIndex() => Bd();
+
         /// <summary>Drops the key, if that property is it.</summary>
         public void ClearKeyProperty(PropertyDefinition property)
         {
@@ -548,6 +577,7 @@ namespace Targets
         {
             states.Insert(index, state);
             Renumber();
+            stateDefinition?.GetStates().Insert(index, state);
             owner?.OnColumnAddedAt(state, index);
         }
 
@@ -565,6 +595,7 @@ namespace Targets
             RemovedState removed = new RemovedState(settings, b(state));
             stateSettings.Remove(state);
             ClearKeyState(state);
+            stateDefinition?.GetStates().Remove(state);
             Renumber();
             owner?.OnColumnRemoved(state);
             return removed;
@@ -620,10 +651,13 @@ namespace Targets
         /// <summary>Moves a state column to a new index; the other columns close up.</summary>
         public void MoveState(int index, StateVariable2 state)
         {
+            int oldIndex = states.IndexOf(state);
             if (states.Remove(state))
             {
-                states.Insert(Math.Max(0, Math.Min(index, states.Count)), state);
+                int newIndex = Math.Max(0, Math.Min(index, states.Count));
+                states.Insert(newIndex, state);
                 Renumber();
+                stateDefinition?.GetStates().Move(oldIndex, newIndex);
             }
         }
 
@@ -815,6 +849,8 @@ namespace Targets
 
         /// <summary>Whether the table's rows are scoped by foreign keys to other tables' rows (HasForeignKeys).</summary>
         public bool aL() => HasForeignKeys();
+
+        public bool aX() => HasForeignKeys();
 
         public void A(Action<PropertyDefinition> action)
         {
@@ -1058,6 +1094,12 @@ namespace Targets
         public void A(StateVariable2 state, KeepValuesBetweenRunsOption option)
         {
             SettingsOf(state).KeepValues = option;
+        }
+
+        /// <summary>Whether any state column keeps its values from one run to the next (a nested table then clears only the others).</summary>
+        public bool bf()
+        {
+            return states.Any(state => d(state) != default(KeepValuesBetweenRunsOption));
         }
 
         /// <summary>Whether any state column keeps its values with that option.</summary>

@@ -6,7 +6,7 @@ namespace ValueProviders
     /// A function defined in a model: a named expression that other expressions call, with the
     /// kind of value it returns and the description shown in the expression editor.
     /// </summary>
-    internal class ExpressionFunctionItem
+    internal partial class ExpressionFunctionItem
     {
         public ExpressionFunctionItem(string name)
         {
@@ -40,6 +40,15 @@ namespace ValueProviders
         public bool IsDeprecated { get; set; }
 
         public bool GetIsDeprecated() => IsDeprecated;
+
+        /// <summary>The model whose function list holds the function (set when the list takes it).</summary>
+        public global::App.Facility.FacilityModel Owner { get; set; }
+
+        /// <summary>Whether the function is defined by this model object itself (compared by reference).</summary>
+        public bool IsOwnedBy(global::App.Model.PropertyGridContext context)
+        {
+            return (object)Owner == context;
+        }
 
         public override string ToString() => Name;
     }
