@@ -1,5 +1,6 @@
 namespace AddInContexts
 {
+    using System.Linq;
     using System.Xml;
     using App.Facility;
     using Parsing;
@@ -9,6 +10,7 @@ namespace AddInContexts
     {
         private IArchive archive;
         private global::Containers.IContainerStore container;
+        private readonly System.Collections.Generic.List<FacilityModel> definitionsRead = new System.Collections.Generic.List<FacilityModel>();
 
         /// <summary>A context for opening a project file: the project, and with it the model's services, are given before the load.</summary>
         public LoadContext()
@@ -74,9 +76,48 @@ namespace AddInContexts
             return false;
         }
 
-        /// <summary>Called when a definition read from the file has been made, before its body is read.</summary>
+        /// <summary>Called when a definition read from the file has been made, before its body is read; references to it in the file resolve to it from then on.</summary>
         public virtual void SetupDefinition(FacilityModel definition)
         {
+            definitionsRead.Add(definition);
+        }
+
+        /// <summary>Whether the scenarios of the experiments read are read too (the experiments skip them when not).</summary>
+        public bool blg { get; set; } = true;
+
+        /// <summary>
+        /// The definition a saved reference names (a definition's id or its name): first among the
+        /// definitions read in this load, then, unless <paramref name="readOnly"/> is set (the
+        /// reference must be the copy read, as for a pasted model whose definition the project
+        /// already holds), among the project's models and the libraries it loaded. Null when none
+        /// matches; with <paramref name="reportMissing"/> set the miss is reported as a load error.
+        /// </summary>
+        public FacilityModel ResolveDefinition(string reference, LoadContext context, global::AddInRegistry.AddInDataSource project, bool readOnly, bool reportMissing)
+        {
+            if (string.IsNullOrEmpty(reference))
+                return null;
+            System.Guid id;
+            bool byId = System.Guid.TryParse(reference, out id);
+            System.Predicate<FacilityModel> matches = definition => definition != null && (byId ? definition.GetModelId() == id : global::Csv.NameComparer.AreEqual(definition.Name, reference));
+            FacilityModel found = context.definitionsRead.Find(matches);
+            if (found == null && !readOnly && project != null)
+            {
+                found = project.Models.Select(model => model.GetFacilityModel()).FirstOrDefault(definition => matches(definition))
+                    ?? project.GetModel().ListOfAll<FacilityModel>(false, true).FirstOrDefault(definition => matches(definition));
+            }
+            if (found == null && reportMissing)
+                context.ReportError(reference, null);
+            return found;
+        }
+
+        /// <summary>The id of the definition a saved reference names: the reference itself when it is an id, else the id of the definition of that name read in this load (empty when none).</summary>
+        public System.Guid GetDefinitionId(string reference)
+        {
+            System.Guid id;
+            if (System.Guid.TryParse(reference, out id))
+                return id;
+            FacilityModel definition = ResolveDefinition(reference, this, null, true, false);
+            return definition != null ? definition.GetModelId() : System.Guid.Empty;
         }
 
         /// <summary>Reads an element that a kind of load saves beside a definition; false for elements it does not know.</summary>

@@ -17,6 +17,7 @@ namespace AddInContexts
         private ExperimentFormat format;
         private readonly List<LoadMessage> messages = new List<LoadMessage>();
         private global::AddInRegistry.AddInDataSource project;
+        private readonly List<Action> postLoadActions = new List<Action>();
 
         public LoadContext(ModelContext modelContext, ExperimentFormat format)
         {
@@ -128,6 +129,21 @@ namespace AddInContexts
         public void A(global::AddInRegistry.AddInDataSource project)
         {
             this.project = project;
+        }
+
+        /// <summary>Runs <paramref name="action"/> once the whole project has been read (when all it may refer to exists).</summary>
+        public void AddPostLoadAction(Action action)
+        {
+            postLoadActions.Add(action);
+        }
+
+        /// <summary>Runs the actions kept for the end of the load, in the order they were added, once each.</summary>
+        public void RunPostLoadActions()
+        {
+            Action[] actions = postLoadActions.ToArray();
+            postLoadActions.Clear();
+            foreach (Action action in actions)
+                action();
         }
 
         public IReadOnlyList<LoadMessage> Messages => messages;

@@ -167,9 +167,10 @@ namespace AddInRegistry
             return new LoadContext(context, LoadContext.ExperimentFormat.Default);
         }
 
-        /// <summary>Called once the project file has been read with the context; a kind of project keeps what its context loaded, the base keeps nothing.</summary>
+        /// <summary>Called once the project file has been read with the context; a kind of project keeps what its context loaded, the base keeps nothing. The actions the readers left for the end of the load run here.</summary>
         public virtual void FinishedReading(LoadContext context, GalteZa.Extensions.ModelAddInEnvironment environment)
         {
+            context.RunPostLoadActions();
         }
 
         protected virtual global::Parsing.XmlWriteContext CreateWritingContext(global::Parsing.XmlWriteContext.XmlWriteModes mode = global::Parsing.XmlWriteContext.XmlWriteModes.DQn)
