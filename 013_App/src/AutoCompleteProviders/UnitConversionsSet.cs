@@ -22,7 +22,7 @@ namespace AutoCompleteProviders
     {
         private readonly Func<UnitFilter> _getUnitFilter;
         private const string XmlRootElement = "UnitConversions";
-        private readonly CurrencyConversionStore _currencyConversions = new CurrencyConversionStore();
+        private readonly ProjectContext _currencyConversions = new ProjectContext();
 
         /// <summary>
         /// The delegate is invoked on every GetUnitFilter call, so callers get whatever it yields

@@ -69,4 +69,87 @@ namespace AutoCompleteProviders
             }
         }
     }
+
+    /// <summary>
+    /// The project's currency settings as the unit filter keeps them: the default currency (the
+    /// base currency until the project names another) and the currencies chosen for the unit
+    /// lists and the exchange rates, saved in the filter's element.
+    /// </summary>
+    internal class CurrencyFilterStore : ICurrencySettings
+    {
+        private const string DefaultCurrencyElement = "DefaultCurrency";
+        private const string CurrencyElement = "Currency";
+        private readonly UnitFilter _owner;
+        private readonly System.Collections.Generic.List<string> _currencies = new System.Collections.Generic.List<string>();
+        private string _defaultCurrency = CurrencyConverter.BaseCurrency;
+
+        public CurrencyFilterStore(UnitFilter owner)
+        {
+            _owner = owner;
+        }
+
+        public string DefaultCurrency
+        {
+            get
+            {
+                return _defaultCurrency;
+            }
+        }
+
+        public int DefaultCurrencyCode
+        {
+            get
+            {
+                return CurrencyConverter.IndexOf(_defaultCurrency);
+            }
+        }
+
+        public System.Collections.Generic.IEnumerable<string> ConversionCurrencies
+        {
+            get
+            {
+                return _currencies;
+            }
+        }
+
+        /// <summary>True when the settings differ from a new project's (another default currency, or currencies chosen).</summary>
+        internal bool c()
+        {
+            return _defaultCurrency != CurrencyConverter.BaseCurrency || _currencies.Count > 0;
+        }
+
+        internal void A(XmlWriter writer, XmlWriteContext writeContext)
+        {
+            writer.WriteStartElement(DefaultCurrencyElement);
+            writer.WriteString(_defaultCurrency);
+            writer.WriteEndElement();
+            foreach (string code in _currencies)
+            {
+                writer.WriteStartElement(CurrencyElement);
+                writer.WriteString(code);
+                writer.WriteEndElement();
+            }
+        }
+
+        /// <summary>Reads one element that A writes; false for other elements.</summary>
+        internal bool A(XmlReader reader, LoadContext loadContext)
+        {
+            string code = null;
+            if (XmlHelper.A(reader, DefaultCurrencyElement, null, text => XmlHelper.A(text, value => code = value.Trim())))
+            {
+                if (!string.IsNullOrEmpty(code))
+                    _defaultCurrency = code;
+            }
+            else if (XmlHelper.A(reader, CurrencyElement, null, text => XmlHelper.A(text, value => code = value.Trim())))
+            {
+                if (!string.IsNullOrEmpty(code) && !_currencies.Contains(code))
+                    _currencies.Add(code);
+            }
+            else
+            {
+                return false;
+            }
+            return true;
+        }
+    }
 }

@@ -830,4 +830,86 @@ namespace Csv
             eTw
         }
     }
+
+    /// <summary>
+    /// The currency units: the known currencies by their ISO codes, a currency's unit id its index
+    /// among them (CurrencyConverter.GetCodes), its factor into the base currency from the
+    /// project's conversions.
+    /// </summary>
+    internal static class CurrencyUnits
+    {
+        /// <summary>
+        /// The codes the filter lets through (all with no filter); for a currency per time unit
+        /// each code paired with each time unit ("USD per Hour"). A code has one form, so both
+        /// name forms give the same names.
+        /// </summary>
+        public static IEnumerable<string> GetNames(UnitType unitType, Func<string, bool> filter, UnitConverter.NameForm form)
+        {
+            IEnumerable<string> codes = global::App.Support2.CurrencyConverter.GetCodes().Where(code => filter == null || filter(code));
+            if (unitType == UnitType.CurrencyPerTimeUnit)
+            {
+                return codes.SelectMany(UnitConverter.GetPrefixedNames).ToList();
+            }
+            return codes.ToList();
+        }
+
+        public static global::App.Support2.CurrencyInfo Find(string name)
+        {
+            return global::App.Support2.CurrencyConverter.FindCurrency(name);
+        }
+
+        /// <summary>The unit id of a currency name (its code); -1 when not known.</summary>
+        public static int GetIndex(string name)
+        {
+            return global::App.Support2.CurrencyConverter.IndexOf(name);
+        }
+
+        /// <summary>The code of a unit id; an empty string for an id that is not known.</summary>
+        public static string GetName(int index)
+        {
+            IReadOnlyList<string> codes = global::App.Support2.CurrencyConverter.GetCodes();
+            return index >= 0 && index < codes.Count ? codes[index] : string.Empty;
+        }
+
+        /// <summary>
+        /// The factor that converts an amount in the currency into the base currency: 1 for the
+        /// base currency, else the project's conversion for the currency. False, with factor 1,
+        /// when the project has no conversion for it.
+        /// </summary>
+        public static bool TryGetFactor(int index, UnitFormat format, out double factor)
+        {
+            factor = 1.0;
+            if (index < 0)
+            {
+                return false;
+            }
+            if (index == global::App.Support2.CurrencyConverter.coT)
+            {
+                return true;
+            }
+            string code = GetName(index);
+            global::App.Support2.ICurrencyConversion conversion = format?.CurrencyConversions?.Conversions.Find(item => item.CurrencyInfo != null && string.Equals(item.CurrencyInfo.GetCode(), code, StringComparison.OrdinalIgnoreCase));
+            if (conversion == null)
+            {
+                return false;
+            }
+            factor = conversion.ConversionFactor;
+            return true;
+        }
+
+        /// <summary>
+        /// The currencies the project offers in its unit lists: the default currency and the
+        /// currencies chosen for conversion; every currency when the project has chosen none.
+        /// </summary>
+        public static Func<string, bool> GetFilterFunc(this UnitDisplayFilter filter)
+        {
+            global::App.Support2.ICurrencySettings settings = filter.CurrencyFilter;
+            if (settings == null || settings.ConversionCurrencies == null || !settings.ConversionCurrencies.Any())
+            {
+                return null;
+            }
+            return code => string.Equals(code, settings.DefaultCurrency, StringComparison.OrdinalIgnoreCase)
+                || settings.ConversionCurrencies.Contains(code, StringComparer.OrdinalIgnoreCase);
+        }
+    }
 }

@@ -174,7 +174,7 @@ namespace App.Properties
 
           if (this.GetUnitType() == UnitType.CurrencyPerTimeUnit)
           {
-            return CurrencyConverter.WithCurrency(defaultUnits, z);
+            return UnitConverter.CombineUnits(UnitConverter.FromName(UnitType.Currency, z, false), UnitConverter.GetDenominator(defaultUnits));
           }
         }
       }

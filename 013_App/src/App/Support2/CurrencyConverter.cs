@@ -11,6 +11,40 @@ internal static class CurrencyConverter
 {
     private static readonly Lazy<Dictionary<string, RegionInfo>> regionsByCode = new Lazy<Dictionary<string, RegionInfo>>(LoadRegions);
 
+    private static readonly Lazy<List<string>> codes = new Lazy<List<string>>(() =>
+    {
+        var list = new List<string>(regionsByCode.Value.Keys);
+        list.Sort(StringComparer.OrdinalIgnoreCase);
+        return list;
+    });
+
+    /// <summary>
+    /// The base currency: the one the conversion factors convert into (the exchange rates leave it out).
+    /// </summary>
+    public const string BaseCurrency = "USD";
+
+    /// <summary>
+    /// The codes of the known currencies in alphabetical order; a currency's unit id is its index here.
+    /// </summary>
+    public static IReadOnlyList<string> GetCodes() => codes.Value;
+
+    /// <summary>
+    /// The unit id of a currency code (case ignored); -1 for a code that is not known.
+    /// </summary>
+    public static int IndexOf(string code)
+    {
+        if (code == null)
+        {
+            return -1;
+        }
+        return codes.Value.FindIndex(known => string.Equals(known, code, StringComparison.OrdinalIgnoreCase));
+    }
+
+    /// <summary>
+    /// The unit id of the base currency.
+    /// </summary>
+    public static int coT => IndexOf(BaseCurrency);
+
     /// <summary>
     /// The code is matched without regard to case. An unknown code still gives a currency, one
     /// without details, so callers can drop it.

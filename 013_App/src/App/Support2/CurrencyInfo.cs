@@ -23,4 +23,14 @@ internal sealed class CurrencyInfo
     /// Null when no region of the library uses this code, that is, when the currency is not known.
     /// </summary>
     public RegionInfo GetDetails() => details;
+
+    /// <summary>
+    /// The region data under the name the unit lists test a currency by (null for an unknown code).
+    /// </summary>
+    public RegionInfo GetCurrency() => details;
+
+    /// <summary>
+    /// The currency's unit id (its index among the known currencies; -1 when not known), compared with CurrencyConverter.coT.
+    /// </summary>
+    public int a() => CurrencyConverter.IndexOf(code);
 }
