@@ -204,6 +204,27 @@ namespace AgentModel
 			return true;
 		}
 
+		#region Removal and refresh
+
+		// The graphic keeps its looks and attached symbols while it is out of the view, and its
+		// displays draw the looks again on each update, so removing, restoring or refreshing it
+		// leaves it as it is: the view's change notice that follows these calls redraws it, and the
+		// view itself takes out and puts back the attached symbols.
+
+		public void Detach()
+		{
+		}
+
+		public void Restore()
+		{
+		}
+
+		public void RefreshSymbol()
+		{
+		}
+
+		#endregion Removal and refresh
+
 		/// <summary>
 		/// Reads nothing: ObjectView read the object's element when it made the graphic for the object.
 		/// </summary>
@@ -383,6 +404,30 @@ namespace AgentModel
 		public void D(int index)
 		{
 			SelectLook(index);
+		}
+
+		/// <summary>The symbol of the look shown now; null when no look is selected or the look shows no symbol of its own.</summary>
+		public SymbolDefinition hAj
+		{
+			get
+			{
+				return currentLook?.Symbol;
+			}
+		}
+
+		/// <summary>A new graphic starts with one look, shown, that shows no symbol of its own.</summary>
+		public void Initialize()
+		{
+			if (looks.Count == 0)
+				looks.Add(new IStaticSymbol(AldaLix.Vector3.ZERO, null, view, ((ChangeKind)view).C()));
+			if (currentLook == null)
+				currentLook = looks[0];
+		}
+
+		/// <summary>The look shown now goes back to showing no symbol of its own (the view then draws the object's default).</summary>
+		public void ResetSymbol()
+		{
+			currentLook?.B(null);
 		}
 
 		#endregion Looks
