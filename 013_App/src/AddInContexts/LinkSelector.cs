@@ -231,8 +231,8 @@ namespace AddInContexts {
 					double weight = double.NaN;
 					if ((rule != global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.EvenlyIfPossible)) {
 						weight = link.GetTravelDelay(entity, true);
-						if ((rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ByLinkWeight 
-									|| rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ByOutboundDistribution)) {
+						if ((rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.PreferredOrderByLinkWeight 
+									|| rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ProportionalBasedOnLinkWeights)) {
 							// Infinite weights are reported for the two weight-based rules only
 							// when bC() is false, and are still included.
 							if ((!((ElementRunSpace)node).GetRunSpaceContext().bC() 

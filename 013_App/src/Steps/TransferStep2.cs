@@ -977,7 +977,7 @@ namespace Steps
             TransferNode destinationNode = itemToTransfer.DestinationNode != null && !itemToTransfer.BY() ? itemToTransfer.DestinationNode : null;
 
             Dorvetec.DorvetecEnums.NodeOutputFlowStrategy flowStrategy = Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SingleFlow;
-            Dorvetec.DorvetecEnums.NodeSplitAllocationRule flowAllocationRule = Dorvetec.DorvetecEnums.NodeSplitAllocationRule.Percentage;
+            Dorvetec.DorvetecEnums.NodeSplitAllocationRule flowAllocationRule = Dorvetec.DorvetecEnums.NodeSplitAllocationRule.EvenlyIfPossible;
 
             // Flow strategy and allocation are read from the node only when there is a regulator.
             // The defaults (check each link, percentage) apply otherwise. Calling D() on the

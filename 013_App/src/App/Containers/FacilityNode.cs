@@ -310,10 +310,10 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
     public override void LoadOldDefaultValuesForLoadFrom(global::AddInContexts.LoadContext
         context)
     {
-        // Files older than version 83 get SELECT_PCT as their old default for this property, set
+        // Files older than version 83 get EvenlyIfPossible (the first rule, split evenly) as their old default for this property, set
         // before the base class applies its own old defaults.
         if (context.L() < 83)
-            this.GetFacilityObject().HXJ = Dorvetec.DorvetecEnums.NodeSplitAllocationRule.SELECT_PCT.ToString();
+            this.GetFacilityObject().HXJ = Dorvetec.DorvetecEnums.NodeSplitAllocationRule.EvenlyIfPossible.ToString();
         base.LoadOldDefaultValuesForLoadFrom(context);
     }
 
