@@ -162,7 +162,7 @@ namespace Containers
                     }
                     else
                     {
-                        string message = string.Format(ResourceStrings.ResourceListEmptyInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), requirement.SeizeType().ToString(), requirement.ResourceList().Name);
+                        string message = string.Format(ResourceStrings.ResourceListEmptyInObject(), Node.HierarchicalName, Resource.simulationHost.Parent.Name.ToLower(), requirement.SeizeType().ToString(), requirement.ResourceList().Name);
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                 }
@@ -185,7 +185,7 @@ namespace Containers
                     }
                     else
                     {
-                        string message = string.Format(ResourceStrings.InvalidResourceCountInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), requirement.GetResourceCount().ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
+                        string message = string.Format(ResourceStrings.InvalidResourceCountInObject(), Node.HierarchicalName, Resource.simulationHost.Parent.Name.ToLower(), requirement.GetResourceCount().ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                 }
@@ -206,7 +206,7 @@ namespace Containers
                     }
                     else
                     {
-                        string message = string.Format(ResourceStrings.InvalidUnitsInObject(), Node.HierarchicalName, Resource.simulationHost.ModelObject.Name.ToLower(), units.ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
+                        string message = string.Format(ResourceStrings.InvalidUnitsInObject(), Node.HierarchicalName, Resource.simulationHost.Parent.Name.ToLower(), units.ToString(), requirement.SeizeType().ToString(), requirement.ResourceLabel());
                         Resource.traceMethod(Resource, ExperimentPhase.Member0, message);
                     }
                 }
