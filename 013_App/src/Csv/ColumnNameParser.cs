@@ -49,6 +49,33 @@ namespace Csv
 			return GetTargetName(columnName, WithinBoundsHint);
 		}
 
+		/// <summary>
+		/// True for a column of an interactive run's results (a target's value or status column):
+		/// the columns the table's upper-bound results fill.
+		/// </summary>
+		public static bool TargetPerformanceColumnNameIsPerformanceReadable(string columnName)
+		{
+			return GetTargetName(columnName, InteractiveSuffix) != null || GetTargetName(columnName, InteractiveStatusSuffix) != null;
+		}
+
+		/// <summary>
+		/// True for a column of a plan's results (a target's value or status column, as the plan
+		/// writes them): the columns the table's range results fill.
+		/// </summary>
+		public static bool TargetAggregationColumnIsAggregationReadable(string columnName)
+		{
+			return GetTargetName(columnName, PlanSuffix) != null || GetTargetName(columnName, PlanStatusSuffix) != null;
+		}
+
+		/// <summary>
+		/// True for a column of a risk analysis's results (a target's expected value or within-bounds
+		/// probability column): the columns the table's lower-bound results fill.
+		/// </summary>
+		public static bool TargetOutliersColumnIsOutlierReadable(string columnName)
+		{
+			return GetTargetName(columnName, MeanSuffix) != null || GetTargetName(columnName, InBoundsSuffix) != null;
+		}
+
 		private static string GetTargetName(string columnName, string suffix)
 		{
 			if (columnName == null || columnName.Length <= suffix.Length || !columnName.EndsWith(suffix, System.StringComparison.Ordinal))
