@@ -47,7 +47,7 @@ namespace App.Interop
 			// null state makes TryGetValue throw.
 			if (!stateColors.TryGetValue(state, out var color))
 			{
-				color = Resources.ColorParser.FromText(state);
+				color = global::Resources.ColorParser.FromText(state);
 				stateColors[state] = color;
 			}
 			return color;

@@ -305,8 +305,8 @@ namespace App.ViewStates
 			var targetObject = scriptType switch
 			{
 				"Step" => visualizationModule.GetActiveModel().GetSteps().FirstOrDefault(s => s.Name == objectName),
-				"ImportScript" => visualizationModule.GetActiveModel().GetImportScripts().FirstOrDefault(s => s.Name == objectName),
-				"ExportScript" => (IScriptedObject)visualizationModule.GetActiveModel().GetExportScripts().FirstOrDefault(s => s.Name == objectName),
+				"ImportScript" => visualizationModule.GetActiveModel().GetImportScripts().FirstOrDefault<ImportScriptItem>(s => s.Name == objectName),
+				"ExportScript" => (IScriptedObject)visualizationModule.GetActiveModel().GetExportScripts().FirstOrDefault<ExportScript>(s => s.Name == objectName),
 				_ => null,
 			};
 
