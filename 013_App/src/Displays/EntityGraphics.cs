@@ -125,7 +125,7 @@ namespace Displays
 						Group?.Add(BreakpointIndicator);
 					}
 
-					BreakpointIndicator?.SetParameters(BreakpointStyle.A(( breakpoint)), null);
+					BreakpointIndicator?.SetParameters(BreakpointStyle.GetIcon(( breakpoint)), null);
 				}
 				else if (BreakpointIndicator != null)
 				{

@@ -30,7 +30,7 @@ namespace App.Edits
             }
             else
             {
-                script = model.EY().a();
+                script = model.EY().CreateImportScript();
             }
             // Runs on both paths, so the backing file exists again after a redo.
             script.ResetScriptContent();

@@ -32,7 +32,7 @@ namespace App.Edits
             else
             {
                 // On the first Do the list creates the script, and the created instance is kept.
-                script = model.Ey().a();
+                script = model.Ey().CreateExportScript();
             }
             // Runs on both paths, so a redone script gets its backing file content back.
             script.ResetScriptContent();
