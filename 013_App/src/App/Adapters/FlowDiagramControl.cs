@@ -33,7 +33,7 @@ namespace App.Adapters
             this.presimDiagram.GetGrid().AddInvalidated(OnPropertyChanged);
             // The grid gets this view as its Cursor, the object through which it reaches the
             // IRowLayout members below.
-            this.presimDiagram.GetGrid().Cursor = this;
+            this.presimDiagram.GetGrid().Cursor(this);
             // The grid can ask for a snapshot image; OnRenderDiagram supplies it.
             this.presimDiagram.GetGrid().AddImageRequested(OnRenderDiagram);
 
@@ -704,17 +704,17 @@ namespace App.Adapters
                 // Each header icon shown (collapsed, expanded, pinned) pushes the name right by 16
                 // pixels plus TinySpacing.
                 var nameOffsetX = 0;
-                if (GetContext().IsCollapsed)
+                if (GetContext().IsCollapsed())
                 {
                     nameOffsetX += 16 + TinySpacing;
                 }
 
-                if (GetContext().IsExpanded)
+                if (GetContext().IsExpanded())
                 {
                     nameOffsetX += 16 + TinySpacing;
                 }
 
-                if (GetContext().IsPinned)
+                if (GetContext().IsPinned())
                 {
                     nameOffsetX += 16 + TinySpacing;
                 }
