@@ -38,6 +38,33 @@ namespace App.Properties
         /// <summary>The object whose row holds the value; null for a row no placed object holds.</summary>
         public AttachedObjectType HXk => GetRow()?.Owner as AttachedObjectType;
 
+        /// <summary>
+        /// The run space of the object the value names, in the run of the given object run space
+        /// (the context's parent object when none is given): the named object's own run space among
+        /// those of the model it is placed in (Element.GetRunSpace walks up to it). Null when the
+        /// value names no object. A name names the same object in every row, so the row index is
+        /// not read; the callers pass no element run space.
+        /// </summary>
+        public global::App.Elements.ElementRunSpace A(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace runSpace, global::App.Elements.ElementRunSpace elementRunSpace, int index)
+        {
+            AttachedObjectType target = bL();
+            if (target == null)
+                return null;
+            return target.GetRunSpace(runSpace ?? context?.ParentObjectRunSpace);
+        }
+
+        /// <summary>The run space of the named object as an object run space (see <see cref="A"/>); null when it is none.</summary>
+        public ObjectRunSpace GetReferenceRunSpaceProperty(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace runSpace, int index, global::App.Elements.ElementRunSpace elementRunSpace)
+        {
+            return A(context, runSpace, elementRunSpace, index) as ObjectRunSpace;
+        }
+
+        /// <summary>The run space of the named object (see <see cref="A"/>).</summary>
+        public global::App.Elements.ElementRunSpace GetReferencedObject(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace runSpace, global::App.Elements.ElementRunSpace elementRunSpace)
+        {
+            return A(context, runSpace, elementRunSpace, -1);
+        }
+
         /// <summary>The value used when the user gave none; the definition's default unless a kind of name property knows better.</summary>
         protected virtual string GetImplicitDefault(string tableName)
         {
