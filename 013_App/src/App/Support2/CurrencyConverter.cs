@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace App.Support2;
 
@@ -39,6 +40,11 @@ internal static class CurrencyConverter
         }
         return codes.Value.FindIndex(known => string.Equals(known, code, StringComparison.OrdinalIgnoreCase));
     }
+
+    /// <summary>
+    /// The known currencies in code order, as the default-currency editor offers them.
+    /// </summary>
+    public static IEnumerable<LookupResult> A() => codes.Value.Select(code => new LookupResult(FindCurrency(code)));
 
     /// <summary>
     /// The unit id of the base currency.
