@@ -1365,9 +1365,114 @@ namespace AddInRegistry
 	internal sealed class DataTableCollection : BindingList<lr>
 	{
 		private const string SerializationName = "NodeListRoutingDependencies";
+		private readonly FacilityModel context;
 
 		public DataTableCollection(FacilityModel context)
 		{
+			this.context = context;
+		}
+
+		/// <summary>
+		/// Applies the order of a rescheduled plan item to the rules, as the seize rules' list
+		/// applies it (DependencyBindingList.ApplyDependencies): explicitly, each related item that
+		/// already follows the candidate has its count lowered and the others come to follow it;
+		/// inherited, the same with the candidate and the related items in swapped roles.
+		/// </summary>
+		public void A(string candidateName, IEnumerable<string> processNames, string nodeListName, string routingGroup, RuleScope scopeMode)
+		{
+			if (!System.Linq.Enumerable.Any(processNames))
+			{
+				return;
+			}
+
+			// List events are paused for the batch and one reset is sent at the end, rather than a
+			// notice per row.
+			bool raise = RaiseListChangedEvents;
+			RaiseListChangedEvents = false;
+			try
+			{
+				if (scopeMode == RuleScope.Explicit)
+				{
+					List<string> newFollowers = new List<string>(processNames);
+					foreach (string processName in processNames)
+					{
+						if (TryDecrementPriorUsageCount(processName, candidateName, nodeListName, routingGroup))
+						{
+							newFollowers.Remove(processName);
+						}
+					}
+					foreach (string processName in newFollowers)
+					{
+						IncrementDependencyCount(processName, candidateName, nodeListName, routingGroup);
+					}
+				}
+				else if (scopeMode == RuleScope.Inherited)
+				{
+					List<string> newFollowers = new List<string>(processNames);
+					foreach (string processName in processNames)
+					{
+						if (TryDecrementPriorUsageCount(candidateName, processName, nodeListName, routingGroup))
+						{
+							newFollowers.Remove(processName);
+						}
+					}
+					foreach (string processName in newFollowers)
+					{
+						IncrementDependencyCount(candidateName, processName, nodeListName, routingGroup);
+					}
+				}
+			}
+			finally
+			{
+				RaiseListChangedEvents = raise;
+				ResetBindings();
+			}
+		}
+
+		/// <summary>
+		/// A count above 1 is lowered; a count of 1 removes the rule.
+		/// </summary>
+		private bool TryDecrementPriorUsageCount(string followsEntity, string candidateName, string nodeListName, string routingGroup)
+		{
+			for (int i = Count - 1; i >= 0; i--)
+			{
+				lr entry = this[i];
+				if (entry.FollowsEntity == followsEntity && entry.CandidateEntity == candidateName && entry.NodeListName == nodeListName && entry.RoutingGroup == routingGroup)
+				{
+					if (entry.PriorUsageCount > 1)
+					{
+						entry.PriorUsageCount--;
+					}
+					else
+					{
+						RemoveAt(i);
+					}
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Raises the count of a matching rule, or adds a rule with the count of 1.
+		/// </summary>
+		private void IncrementDependencyCount(string followsEntity, string candidateName, string nodeListName, string routingGroup)
+		{
+			for (int i = Count - 1; i >= 0; i--)
+			{
+				lr entry = this[i];
+				if (entry.FollowsEntity == followsEntity && entry.CandidateEntity == candidateName && entry.NodeListName == nodeListName && entry.RoutingGroup == routingGroup)
+				{
+					entry.PriorUsageCount++;
+					return;
+				}
+			}
+			lr rule = new lr(context);
+			rule.FollowsEntity = followsEntity;
+			rule.CandidateEntity = candidateName;
+			rule.NodeListName = nodeListName;
+			rule.RoutingGroup = routingGroup;
+			Add(rule);
 		}
 
 		public void ResolveReferences()
