@@ -26,6 +26,7 @@ namespace GalteZa
         Cancelled = Canceled,
         SubmittedReplicationComplete = Completed,
         SubmittedReplicationCancelled = Canceled,
-        SubmittedReplicationException = Failed
+        SubmittedReplicationException = Failed,
+        UserTerminated = Halted
     }
 }
