@@ -728,4 +728,57 @@ namespace AddInRegistry
             simulation.GetTaskHelper().A(this);
         }
     }
+
+    /// <summary>
+    /// A destination candidate of a routing attempt: the candidate, its ranking weight (lower
+    /// ranks first; -1 until ranked), whether its node can take the item now, and its index in the
+    /// request's candidate list.
+    /// </summary>
+    internal readonly struct IO
+    {
+        private static readonly IComparer<IO> ByWeight = Comparer<IO>.Create(CompareWeight);
+        private static readonly IComparer<IO> AvailableFirst = Comparer<IO>.Create(CompareAvailableFirst);
+
+        private readonly ConstraintFilter candidate;
+        private readonly double weight;
+        private readonly bool available;
+        private readonly int index;
+
+        public IO(ConstraintFilter candidate, double weight, bool available, int index)
+        {
+            this.candidate = candidate;
+            this.weight = weight;
+            this.available = available;
+            this.index = index;
+        }
+
+        public ConstraintFilter A() => candidate;
+
+        public double a() => weight;
+
+        public bool B() => available;
+
+        public int b() => index;
+
+        /// <summary>Orders by weight; equal weights keep the candidate list's order.</summary>
+        public static IComparer<IO> C() => ByWeight;
+
+        /// <summary>Orders the candidates that can take the item now first, each part by weight.</summary>
+        public static IComparer<IO> c() => AvailableFirst;
+
+        private static int CompareWeight(IO x, IO y)
+        {
+            int result = x.weight.CompareTo(y.weight);
+            return result != 0 ? result : x.index.CompareTo(y.index);
+        }
+
+        private static int CompareAvailableFirst(IO x, IO y)
+        {
+            if (x.available != y.available)
+            {
+                return x.available ? -1 : 1;
+            }
+            return CompareWeight(x, y);
+        }
+    }
 }
