@@ -83,7 +83,7 @@ namespace AddInRegistry
 
             if (simulation.HasUsageLog())
             {
-                availabilityInterval = simulation.OpenInterval(AssociatedObject(), Token().GetValidTimeStep()?.C() ?? 0, "Destination Availability", originalMaster.b().b(), request.b().C(), string.IsNullOrWhiteSpace(request.b().D()) ? request.b().E() : request.b().D());
+                availabilityInterval = simulation.OpenInterval(AssociatedObject(), Token().GetValidTimeStep()?.C() ?? 0, "Destination Availability", originalMaster.b().b(), request.b().DisplayName(), string.IsNullOrWhiteSpace(request.b().Description()) ? request.b().DisplayName() : request.b().Description());
                 // Constraint status is only watched when the usage log and reports are both on;
                 // otherwise no retry is ever scheduled from constraint changes.
                 if ((Blocking()?.AllConstraints.Count ?? 0) > 0 &&
@@ -290,7 +290,7 @@ namespace AddInRegistry
 
             if (simulation.HasRoutingContext())
             {
-                if (!simulation.CanRoute(AssociatedObject().GetHierarchicalDisplayName(), request.b().b(), request.B().HierarchicalName))
+                if (!simulation.CanRoute(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), request.B().HierarchicalName))
                 {
                     if (Token().TraceFlag)
                     {
@@ -303,7 +303,7 @@ namespace AddInRegistry
 
             if (simulation.HasNodeRoutingContext())
             {
-                if (!simulation.CanUseNode(AssociatedObject().GetHierarchicalDisplayName(), request.b().b(), destinationNode.GetHierarchicalDisplayName(), request.B().HierarchicalName))
+                if (!simulation.CanUseNode(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), ((App.Elements.ElementRunSpace)destinationNode).GetHierarchicalDisplayName(), request.B().HierarchicalName))
                 {
                     if (Token().TraceFlag)
                     {
@@ -779,6 +779,207 @@ namespace AddInRegistry
                 return x.available ? -1 : 1;
             }
             return CompareWeight(x, y);
+        }
+    }
+
+    /// <summary>
+    /// What one Route step asks of a routing group for one entity: the token, the entity, the
+    /// group, the node list the group resolves for the entity and its candidate destinations, how
+    /// they are ranked (the selection goal, value expression, source node and random stream), the
+    /// condition a candidate must meet and the rule for destinations that cannot take the entity.
+    /// Requests are pooled by the run's factory; Dispose hands one back.
+    /// </summary>
+    internal class RoutingRequest : IDisposable
+    {
+        private readonly RoutingRequestFactory factory;
+        private readonly List<ConstraintFilter> candidates = new List<ConstraintFilter>();
+        private TokenRunSpace token;
+        private TravelingEntity entity;
+        private RouterRunSpace routingGroup;
+        private ListReference2 list;
+        private NodeSelectionGoal goal;
+        private App.Storage.ExpressionProperty selectionValue;
+        private TransferNode sourceNode;
+        private int randomStream;
+        private App.Storage.ExpressionProperty selectionCondition;
+        private BlockedRoutingRule blockedRule;
+
+        internal RoutingRequest(RoutingRequestFactory factory)
+        {
+            this.factory = factory;
+        }
+
+        internal RoutingRequest NextPooled { get; set; }
+
+        internal void Initialize(TokenRunSpace token, TravelingEntity entity, RouterRunSpace routingGroup, EnumPropertyItem selectionGoal, App.Storage.ExpressionProperty selectionValue, NodeNameProperty sourceNode, App.Storage.ExpressionProperty randomNumberStream, App.Storage.ExpressionProperty selectionCondition, EnumPropertyItem blockedDestinationRule)
+        {
+            this.token = token;
+            this.entity = entity;
+            this.routingGroup = routingGroup;
+            this.selectionValue = selectionValue;
+            this.selectionCondition = selectionCondition;
+            ObjectRunSpace parent = token.ParentObjectRunSpace2;
+            goal = selectionGoal != null ? (NodeSelectionGoal)selectionGoal.GetEnumValue(token, parent) : NodeSelectionGoal.SmallestDistance;
+            blockedRule = blockedDestinationRule != null ? (BlockedRoutingRule)blockedDestinationRule.GetEnumValue(token, parent) : default(BlockedRoutingRule);
+            this.sourceNode = sourceNode != null ? new ResolvedSlot<NodeNameProperty>(sourceNode).EvaluateReference(token, parent, 0) : null;
+            randomStream = randomNumberStream != null && new ResolvedSlot<App.Storage.ExpressionProperty>(randomNumberStream).HasValue() ? (int)Math.Floor((double)new ResolvedSlot<App.Storage.ExpressionProperty>(randomNumberStream).Evaluate(token, parent, 0)) : 0;
+
+            // The candidates are the nodes of the list the group resolves for the entity.
+            list = routingGroup.ResolveEntity(entity);
+            if (!list.IsUnbound())
+            {
+                using (ListReference2.ColumnEnumerator enumerator = list.EnumerateColumns(token, list.Scope()).A())
+                {
+                    while (enumerator.MoveNext())
+                    {
+                        if (enumerator.Current.a() != null)
+                        {
+                            candidates.Add(enumerator.Current);
+                        }
+                    }
+                }
+            }
+        }
+
+        public TokenRunSpace A() => token;
+
+        public TravelingEntity a() => entity;
+
+        public RouterRunSpace B() => routingGroup;
+
+        /// <summary>The node list the routing group resolved for the entity.</summary>
+        public ListReference2 b() => list;
+
+        public List<ConstraintFilter> C() => candidates;
+
+        public List<ConstraintFilter> GetCandidateNodes() => candidates;
+
+        public NodeSelectionGoal c() => goal;
+
+        public BlockedRoutingRule E() => blockedRule;
+
+        /// <summary>
+        /// The index among the candidates of the node the routing group last assigned from this
+        /// list, or -1; the cyclic goal goes on after it.
+        /// </summary>
+        public int e()
+        {
+            TransferNode last = routingGroup.GetRouteForEntity(list);
+            return last == null ? -1 : candidates.FindIndex(candidate => ReferenceEquals(candidate.a(), last));
+        }
+
+        /// <summary>
+        /// The candidate's ranking weight: a lower weight ranks first. The largest goals are
+        /// negated, the cyclic goal ranks the candidates after the last assigned one first, and a
+        /// weight that is not a number ranks last.
+        /// </summary>
+        public double A(ConstraintFilter candidate, int index, int lastIndex)
+        {
+            double weight;
+            switch (goal)
+            {
+                case NodeSelectionGoal.SmallestDistance:
+                case NodeSelectionGoal.LargestDistance:
+                    weight = sourceNode != null ? sourceNode.GetShortestPathDistanceToNode(candidate.a()) : entity.GetShortestPathDistanceToNode(candidate.a());
+                    if (goal == NodeSelectionGoal.LargestDistance)
+                    {
+                        weight = -weight;
+                    }
+                    break;
+                case NodeSelectionGoal.Cyclic:
+                    weight = lastIndex < 0 ? index : (index - lastIndex - 1 + candidates.Count) % candidates.Count;
+                    break;
+                case NodeSelectionGoal.Random:
+                    SimulationRun run = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext();
+                    weight = run.GetRandomStreams().A(randomStream).A(0.0, 1.0, run.GetRandomnessDisabled());
+                    break;
+                case NodeSelectionGoal.SmallestValue:
+                case NodeSelectionGoal.LargestValue:
+                    ResolvedSlot<App.Storage.ExpressionProperty> value = new ResolvedSlot<App.Storage.ExpressionProperty>(selectionValue);
+                    weight = value.HasValue() ? (double)value.Evaluate(token, token.ParentObjectRunSpace2, candidate.A(), candidate, 0) : 0.0;
+                    if (goal == NodeSelectionGoal.LargestValue)
+                    {
+                        weight = -weight;
+                    }
+                    break;
+                default:
+                    // The preferred order is the list's order.
+                    weight = index;
+                    break;
+            }
+            return double.IsNaN(weight) ? double.PositiveInfinity : weight;
+        }
+
+        /// <summary>
+        /// Whether the candidate meets the selection condition (a positive value); without a
+        /// condition every candidate does. The condition is evaluated with the executing token as
+        /// its context when the run says so, otherwise with the entity.
+        /// </summary>
+        public bool A(ConstraintFilter candidate)
+        {
+            ResolvedSlot<App.Storage.ExpressionProperty> condition = new ResolvedSlot<App.Storage.ExpressionProperty>(selectionCondition);
+            if (!condition.HasValue())
+            {
+                return true;
+            }
+            SimulationRun run = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext();
+            IRunSpaceContext context = run.IsExecutingTokenUsed() ? (IRunSpaceContext)token : (IRunSpaceContext)entity;
+            return (double)condition.Evaluate(context, token.ParentObjectRunSpace2, candidate.A(), candidate, 0) > 0.0;
+        }
+
+        /// <summary>
+        /// The candidate entry of the node; false, with a filter of the node alone, when the node
+        /// is none of the candidates.
+        /// </summary>
+        public bool A(TransferNode node, out ConstraintFilter candidate)
+        {
+            int index = candidates.FindIndex(entry => ReferenceEquals(entry.a(), node));
+            candidate = index >= 0 ? candidates[index] : new ConstraintFilter(node, null, -1);
+            return index >= 0;
+        }
+
+        public void Dispose()
+        {
+            candidates.Clear();
+            token = null;
+            entity = null;
+            routingGroup = null;
+            list = ListReference2.Empty;
+            selectionValue = null;
+            sourceNode = null;
+            selectionCondition = null;
+            factory.Return(this);
+        }
+    }
+
+    /// <summary>
+    /// Makes the routing requests of a run, reusing the disposed ones.
+    /// </summary>
+    internal class RoutingRequestFactory
+    {
+        private RoutingRequest firstFree;
+
+        public RoutingRequest CreateRequest(TokenRunSpace token, TravelingEntity entity, RouterRunSpace routingGroup, EnumPropertyItem selectionGoal, App.Storage.ExpressionProperty selectionValue, NodeNameProperty sourceNode, App.Storage.ExpressionProperty randomNumberStream, App.Storage.ExpressionProperty selectionCondition, EnumPropertyItem blockedDestinationRule)
+        {
+            RoutingRequest request;
+            if (firstFree == null)
+            {
+                request = new RoutingRequest(this);
+            }
+            else
+            {
+                request = firstFree;
+                firstFree = request.NextPooled;
+                request.NextPooled = null;
+            }
+            request.Initialize(token, entity, routingGroup, selectionGoal, selectionValue, sourceNode, randomNumberStream, selectionCondition, blockedDestinationRule);
+            return request;
+        }
+
+        internal void Return(RoutingRequest request)
+        {
+            request.NextPooled = firstFree;
+            firstFree = request;
         }
     }
 }

@@ -136,6 +136,7 @@ namespace AddInRegistry
         private InterruptionProcessorPool queueHelper;
         private PendingInterruptPool linkHelper;
         private RouterPool taskHelper;
+        private RoutingRequestFactory routingRequestFactory;
         private IP processWaiter;
         private FS scheduleHelper;
         private LinkTraversalPool entityHelper;
@@ -1487,6 +1488,16 @@ namespace AddInRegistry
             }
 
             return linkHelper;
+        }
+
+        public RoutingRequestFactory GetRoutingRequestFactory()
+        {
+            if (routingRequestFactory == null)
+            {
+                routingRequestFactory = new RoutingRequestFactory();
+            }
+
+            return routingRequestFactory;
         }
 
         public RouterPool GetTaskHelper()
