@@ -566,7 +566,7 @@ namespace AddInRegistry
         {
             primaryConstraintsEvaluated = false;
             evaluatedSecondaryIndices.Clear();
-            if (e.Constraint().R() != ConstraintType.Count)
+            if (e.Constraint().GetConstraintType() != ConstraintType.Count)
             {
                 ScheduleRetry();
             }
