@@ -3872,6 +3872,12 @@ namespace AddInRegistry
             }
         }
 
+        /// <summary>
+        /// A waiting token that completes (its condition watcher hears it end) leaves the queue of
+        /// tokens waiting for a condition.
+        /// </summary>
+        public void RecheckCondition(TokenRunSpace token) => RemoveCandidate(token);
+
         public bool TryStartNextCandidate()
         {
             // Each call starts at most one waiting token: the first in queue order whose condition
