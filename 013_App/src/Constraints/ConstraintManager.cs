@@ -356,6 +356,12 @@ namespace Constraints
     }
 
     /// <summary>
+    /// A request that could not go on at once waits on its constraints: each one not yet met is
+    /// told that it is waited for.
+    /// </summary>
+    internal void Resume() => NotifyAllConstraints();
+
+    /// <summary>
     /// Returns the manager to its pre-build state so it can be reused. Constraint objects stay in
     /// their pools and counts drop to zero, per-object lists go back to listPool, and the seize
     /// request and material allocations are released. Event subscribers are dropped too, so
