@@ -25,6 +25,7 @@ using Resources;
 using Dorvetec.DorvetecEnums;
 using ValueProviders;
 using BomGroupAllocation = Allocation.AllocationBatch;
+using AllocationRequest = Allocation.AllocationLine;
 
 #nullable enable
 namespace Constraints
@@ -284,7 +285,7 @@ namespace Constraints
     /// </summary>
     internal BomGroupAllocation CreateMaterialRequest(int repeatGroupIndex, TokenRunSpace tokenRunSpace, ObjectRunSpace ownerObjectRunSpace, BillOfMaterialsGroupRunSpace? billOfMaterialsGroupRunSpace, string lotID)
     {
-      BomGroupAllocation allocation = this.Context.GetLocationTracker().CreateAllocation(tokenRunSpace, ownerObjectRunSpace, billOfMaterialsGroupRunSpace, lotID);
+      BomGroupAllocation allocation = this.Context.GetLocationTracker().Rent(tokenRunSpace, ownerObjectRunSpace, billOfMaterialsGroupRunSpace, lotID);
       this.materialRequests.Add(repeatGroupIndex, allocation);
       return allocation;
     }
@@ -392,7 +393,7 @@ namespace Constraints
       // Allocations are handed back to the location tracker before the map is emptied. Clearing
       // the map alone would leave them held there.
       foreach (BomGroupAllocation allocation in this.materialRequests.Values)
-        this.Context.GetLocationTracker().ReleaseAllocation(allocation);
+        this.Context.GetLocationTracker().Return(allocation);
       this.materialRequests.Clear();
       this.OwnerRunSpace = null;
       this.StatusChanged = null;
@@ -581,7 +582,7 @@ namespace Constraints
                 // A null return means the constraint was skipped for a zero quantity or an
                 // unresolved stock buffer. Such a component is left out of the allocation request.
                 if (constraint != null)
-                  request.Add((IMaterialRequirement) constraint);
+                  request.AddPiece((IMaterialRequirement) constraint);
               }
             }
           }
@@ -612,7 +613,7 @@ namespace Constraints
                     ComponentRequirement current = enumerator.Current;
                     MaterialAvailabilityConstraint? constraint = this.AddMaterialConstraint(context, constraintLogicRunSpace, ownerObjectRunSpace, current.GetSourceRunSpace(), current.SiteRunSpace, groupRequirement, current, lotID, current.GetQuantityType() == ComponentQuantityType.Fixed ? current.GetQuantity() * num : current.GetQuantity(), loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, repeatGroupIndex);
                     if (constraint != null)
-                      request.Add((IMaterialRequirement) constraint);
+                      request.AddPiece((IMaterialRequirement) constraint);
                   }
                 }
               }
