@@ -4919,4 +4919,49 @@ namespace AddInRegistry
             public void RemovePeriodEndedHandler(EventHandler handler) => periodEnded -= handler;
         }
     }
+
+    /// <summary>
+    /// Keeps the resource information log of a run: one record per tracked resource object,
+    /// made when the object logs itself at initialization (its id, name and display category, as
+    /// the resource usage records take them, and the information expressions evaluated then), and
+    /// the end-time expressions evaluated for every record when the run ends.
+    /// </summary>
+    internal class Yk : ISimulationEndListener
+    {
+        private readonly ResourceRecordList2 log;
+        private readonly InfoLogExpressionCollection expressions;
+        private readonly IUnitContext unitContext;
+        private readonly Dictionary<ObjectRunSpace, ResourceRecord2> records = new Dictionary<ObjectRunSpace, ResourceRecord2>();
+
+        public Yk(ResourceRecordList2 log, InfoLogExpressionCollection expressions, IUnitContext unitContext)
+        {
+            this.log = log;
+            this.expressions = expressions;
+            this.unitContext = unitContext;
+        }
+
+        /// <summary>
+        /// Records the resource once; an object that logs itself again keeps its first record.
+        /// </summary>
+        public void A(ObjectRunSpace resource)
+        {
+            if (records.ContainsKey(resource))
+            {
+                return;
+            }
+            ResourceRecord2 record = new ResourceRecord2(resource.HierarchicalName, ((ElementRunSpace)resource).GetHierarchicalDisplayName(), (resource.Definition as AttachedObjectType).GetDisplayInfo().GetDisplayCategoryName(resource, resource.ParentObjectRunSpace2));
+            record.ExpressionValues.Evaluate(GalteZa.LogExpressionEvaluationType.StartTimeValue, expressions, resource.ParentObjectRunSpace2, resource, null, null, null);
+            log.Add(record);
+            records.Add(resource, record);
+        }
+
+        public bool NotifySimulationEnded(DateTime time, ConversionContext context)
+        {
+            foreach (KeyValuePair<ObjectRunSpace, ResourceRecord2> entry in records)
+            {
+                entry.Value.ExpressionValues.Evaluate(GalteZa.LogExpressionEvaluationType.EndTimeValue, expressions, entry.Key.ParentObjectRunSpace2, entry.Key, null, null, null);
+            }
+            return records.Count > 0;
+        }
+    }
 }
