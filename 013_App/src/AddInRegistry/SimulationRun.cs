@@ -4964,4 +4964,69 @@ namespace AddInRegistry
             return records.Count > 0;
         }
     }
+
+    /// <summary>
+    /// Keeps the resource state log of a run: each tracked resource's current state (its name, its
+    /// automatic state and its value) as a record from the time it was entered until the next
+    /// change, as the capacity tracker keeps the capacity records. The run calls A whenever a
+    /// resource's state may have changed; a record opened and changed at the same time is
+    /// replaced; the records still open are closed when the run ends.
+    /// </summary>
+    internal class YM : ISimulationEndListener
+    {
+        private readonly ResourceStateLog log;
+        private readonly ResourceStateExpressionList expressions;
+        private readonly IUnitContext unitContext;
+        private readonly Dictionary<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>> openRecords = new Dictionary<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>>();
+
+        public YM(ResourceStateLog log, ResourceStateExpressionList expressions, IUnitContext unitContext)
+        {
+            this.log = log;
+            this.expressions = expressions;
+            this.unitContext = unitContext;
+        }
+
+        public void A(ObjectRunSpace source, ObjectRunSpace resource, DateTime time, ConversionContext context, bool force)
+        {
+            Containers.CapacityTracker state = resource.GetResourceState();
+            string stateName = state.CurrentStateName();
+            int stateValue = state.CurrentStateValue();
+            string autoStateName = state.CurrentAutoState().GetCurrentStateName();
+
+            if (openRecords.TryGetValue(resource, out Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace> entry))
+            {
+                App.Properties.IResourceStateRecordImpl open = entry.Item1;
+                if (open.StateValue == stateValue && open.StateName == stateName && open.AutoStateName == autoStateName && !force)
+                {
+                    return;
+                }
+                if (open.StartTime == time)
+                {
+                    // A record that would last no time is dropped rather than closed.
+                    log.Remove(open);
+                }
+                else
+                {
+                    open.SetEndTime(time, expressions, source, resource);
+                }
+                openRecords.Remove(resource);
+            }
+
+            App.Properties.IResourceStateRecordImpl record = new App.Properties.IResourceStateRecordImpl(resource.HierarchicalName, ((ElementRunSpace)resource).GetHierarchicalDisplayName(), (resource.Definition as AttachedObjectType).GetDisplayInfo().GetDisplayCategoryName(resource, resource.ParentObjectRunSpace2), stateName, autoStateName, stateValue, time, DateTime.MaxValue, context);
+            record.HXT.Evaluate(GalteZa.LogExpressionEvaluationType.StartTimeValue, expressions, source, resource, null, null, null);
+            log.Add(record);
+            openRecords[resource] = new Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>(record, source);
+        }
+
+        public bool NotifySimulationEnded(DateTime time, ConversionContext context)
+        {
+            foreach (KeyValuePair<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>> entry in openRecords)
+            {
+                entry.Value.Item1.SetEndTime(time, expressions, entry.Value.Item2, entry.Key);
+            }
+            bool closed = openRecords.Count > 0;
+            openRecords.Clear();
+            return closed;
+        }
+    }
 }

@@ -59,6 +59,16 @@ namespace App.Properties
             log = owner;
         }
 
+        /// <summary>
+        /// Closes the record: its end-time expressions are evaluated while it is still open, then
+        /// the end time is set.
+        /// </summary>
+        internal void SetEndTime(DateTime end, ResourceStateExpressionList expressions, App.Facility.ObjectRunSpace source, App.Facility.ObjectRunSpace resource)
+        {
+            expressionValues.Evaluate(GalteZa.LogExpressionEvaluationType.EndTimeValue, expressions, source, resource, null, null, null);
+            endTime = end;
+        }
+
         #region Public properties
 
         [DisplayName("Resource Id")]
