@@ -947,6 +947,13 @@ namespace App.Expressions2
         Member12 = 12,
         Member13 = 13,
         Member14 = 14,
+
+        // The date editor: the one kind the grid's editor ladder gives a date edit, and the one
+        // value no other editor kind takes; the schedule's start date and a day exception's date
+        // ask for it under these names.
+        COS = Member1,
+        Date = Member1,
+        DateEditor = Member1,
     }
 }
 namespace App.Expressions3
