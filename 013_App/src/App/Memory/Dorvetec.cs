@@ -1196,6 +1196,10 @@ namespace App.ModelHelper
         Member0 = 0,
         Member1 = 1,
         Member2 = 2,
+
+        // A line's arrows: none (plain lines and link lines take it), directional and alternate
+        // (the two arrow sets); the polyline asks whether it has arrows under this name.
+        None = Member0,
     }
 
     internal interface IPolylineBuilder
@@ -1215,6 +1219,10 @@ namespace App.ModelHelper
     {
         Member0 = 0,
         Member1 = 1,
+
+        // A linear gauge's orientation: the default (Member0) is horizontal, the other vertical,
+        // as the gauge editor maps them.
+        Vertical = Member1,
     }
 
     internal struct MaterialFraction
