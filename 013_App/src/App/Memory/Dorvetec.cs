@@ -527,6 +527,10 @@ namespace App.Diagnostics
         Member1 = 1,
         Member2 = 2,
         Member3 = 3,
+
+        // The clear that keeps the run state (flags, tokens, subscriptions), as the object run
+        // space and the agent treat Member3; the timer task keeps its trigger under this name.
+        None = Member3,
     }
 
     internal interface IResourceSource
