@@ -136,6 +136,7 @@ namespace AddInRegistry
         private InterruptionProcessorPool queueHelper;
         private PendingInterruptPool linkHelper;
         private RouterPool taskHelper;
+        private RoutingRequestFactory routingRequestFactory;
         private IP processWaiter;
         private FS scheduleHelper;
         private LinkTraversalPool entityHelper;
@@ -1487,6 +1488,16 @@ namespace AddInRegistry
             }
 
             return linkHelper;
+        }
+
+        public RoutingRequestFactory GetRoutingRequestFactory()
+        {
+            if (routingRequestFactory == null)
+            {
+                routingRequestFactory = new RoutingRequestFactory();
+            }
+
+            return routingRequestFactory;
         }
 
         public RouterPool GetTaskHelper()
@@ -3861,6 +3872,12 @@ namespace AddInRegistry
             }
         }
 
+        /// <summary>
+        /// A waiting token that completes (its condition watcher hears it end) leaves the queue of
+        /// tokens waiting for a condition.
+        /// </summary>
+        public void RecheckCondition(TokenRunSpace token) => RemoveCandidate(token);
+
         public bool TryStartNextCandidate()
         {
             // Each call starts at most one waiting token: the first in queue order whose condition
@@ -4900,6 +4917,116 @@ namespace AddInRegistry
             public void AddPeriodEndedHandler(EventHandler handler) => periodEnded += handler;
 
             public void RemovePeriodEndedHandler(EventHandler handler) => periodEnded -= handler;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the resource information log of a run: one record per tracked resource object,
+    /// made when the object logs itself at initialization (its id, name and display category, as
+    /// the resource usage records take them, and the information expressions evaluated then), and
+    /// the end-time expressions evaluated for every record when the run ends.
+    /// </summary>
+    internal class Yk : ISimulationEndListener
+    {
+        private readonly ResourceRecordList2 log;
+        private readonly InfoLogExpressionCollection expressions;
+        private readonly IUnitContext unitContext;
+        private readonly Dictionary<ObjectRunSpace, ResourceRecord2> records = new Dictionary<ObjectRunSpace, ResourceRecord2>();
+
+        public Yk(ResourceRecordList2 log, InfoLogExpressionCollection expressions, IUnitContext unitContext)
+        {
+            this.log = log;
+            this.expressions = expressions;
+            this.unitContext = unitContext;
+        }
+
+        /// <summary>
+        /// Records the resource once; an object that logs itself again keeps its first record.
+        /// </summary>
+        public void A(ObjectRunSpace resource)
+        {
+            if (records.ContainsKey(resource))
+            {
+                return;
+            }
+            ResourceRecord2 record = new ResourceRecord2(resource.HierarchicalName, ((ElementRunSpace)resource).GetHierarchicalDisplayName(), (resource.Definition as AttachedObjectType).GetDisplayInfo().GetDisplayCategoryName(resource, resource.ParentObjectRunSpace2));
+            record.ExpressionValues.Evaluate(GalteZa.LogExpressionEvaluationType.StartTimeValue, expressions, resource.ParentObjectRunSpace2, resource, null, null, null);
+            log.Add(record);
+            records.Add(resource, record);
+        }
+
+        public bool NotifySimulationEnded(DateTime time, ConversionContext context)
+        {
+            foreach (KeyValuePair<ObjectRunSpace, ResourceRecord2> entry in records)
+            {
+                entry.Value.ExpressionValues.Evaluate(GalteZa.LogExpressionEvaluationType.EndTimeValue, expressions, entry.Key.ParentObjectRunSpace2, entry.Key, null, null, null);
+            }
+            return records.Count > 0;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the resource state log of a run: each tracked resource's current state (its name, its
+    /// automatic state and its value) as a record from the time it was entered until the next
+    /// change, as the capacity tracker keeps the capacity records. The run calls A whenever a
+    /// resource's state may have changed; a record opened and changed at the same time is
+    /// replaced; the records still open are closed when the run ends.
+    /// </summary>
+    internal class YM : ISimulationEndListener
+    {
+        private readonly ResourceStateLog log;
+        private readonly ResourceStateExpressionList expressions;
+        private readonly IUnitContext unitContext;
+        private readonly Dictionary<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>> openRecords = new Dictionary<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>>();
+
+        public YM(ResourceStateLog log, ResourceStateExpressionList expressions, IUnitContext unitContext)
+        {
+            this.log = log;
+            this.expressions = expressions;
+            this.unitContext = unitContext;
+        }
+
+        public void A(ObjectRunSpace source, ObjectRunSpace resource, DateTime time, ConversionContext context, bool force)
+        {
+            Containers.CapacityTracker state = resource.GetResourceState();
+            string stateName = state.CurrentStateName();
+            int stateValue = state.CurrentStateValue();
+            string autoStateName = state.CurrentAutoState().GetCurrentStateName();
+
+            if (openRecords.TryGetValue(resource, out Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace> entry))
+            {
+                App.Properties.IResourceStateRecordImpl open = entry.Item1;
+                if (open.StateValue == stateValue && open.StateName == stateName && open.AutoStateName == autoStateName && !force)
+                {
+                    return;
+                }
+                if (open.StartTime == time)
+                {
+                    // A record that would last no time is dropped rather than closed.
+                    log.Remove(open);
+                }
+                else
+                {
+                    open.SetEndTime(time, expressions, source, resource);
+                }
+                openRecords.Remove(resource);
+            }
+
+            App.Properties.IResourceStateRecordImpl record = new App.Properties.IResourceStateRecordImpl(resource.HierarchicalName, ((ElementRunSpace)resource).GetHierarchicalDisplayName(), (resource.Definition as AttachedObjectType).GetDisplayInfo().GetDisplayCategoryName(resource, resource.ParentObjectRunSpace2), stateName, autoStateName, stateValue, time, DateTime.MaxValue, context);
+            record.HXT.Evaluate(GalteZa.LogExpressionEvaluationType.StartTimeValue, expressions, source, resource, null, null, null);
+            log.Add(record);
+            openRecords[resource] = new Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>(record, source);
+        }
+
+        public bool NotifySimulationEnded(DateTime time, ConversionContext context)
+        {
+            foreach (KeyValuePair<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>> entry in openRecords)
+            {
+                entry.Value.Item1.SetEndTime(time, expressions, entry.Value.Item2, entry.Key);
+            }
+            bool closed = openRecords.Count > 0;
+            openRecords.Clear();
+            return closed;
         }
     }
 }

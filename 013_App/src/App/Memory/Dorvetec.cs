@@ -527,6 +527,10 @@ namespace App.Diagnostics
         Member1 = 1,
         Member2 = 2,
         Member3 = 3,
+
+        // The clear that keeps the run state (flags, tokens, subscriptions), as the object run
+        // space and the agent treat Member3; the timer task keeps its trigger under this name.
+        None = Member3,
     }
 
     internal interface IResourceSource
@@ -964,6 +968,13 @@ namespace App.Expressions2
         Member12 = 12,
         Member13 = 13,
         Member14 = 14,
+
+        // The date editor: the one kind the grid's editor ladder gives a date edit, and the one
+        // value no other editor kind takes; the schedule's start date and a day exception's date
+        // ask for it under these names.
+        COS = Member1,
+        Date = Member1,
+        DateEditor = Member1,
     }
 }
 namespace App.Expressions3
@@ -1206,6 +1217,10 @@ namespace App.ModelHelper
         Member0 = 0,
         Member1 = 1,
         Member2 = 2,
+
+        // A line's arrows: none (plain lines and link lines take it), directional and alternate
+        // (the two arrow sets); the polyline asks whether it has arrows under this name.
+        None = Member0,
     }
 
     internal interface IPolylineBuilder
@@ -1225,6 +1240,10 @@ namespace App.ModelHelper
     {
         Member0 = 0,
         Member1 = 1,
+
+        // A linear gauge's orientation: the default (Member0) is horizontal, the other vertical,
+        // as the gauge editor maps them.
+        Vertical = Member1,
     }
 
     internal struct MaterialFraction
