@@ -1222,6 +1222,9 @@ namespace Dorvetec.DorvetecEnums
 		ObjectOrElementReferenceState = 8,
 		StockQuantReferenceState = 9,
 		StockReservationReferenceState = 10,
+		State = 11,
+		StateVariable = 12,
+		Task = 13,
  	}
 
 	public enum StationRedirectLocationType : int

@@ -29,7 +29,7 @@ namespace ProcessSteps
 			indexVariableName.DisplayName = ResourceStrings.po();
 			indexVariableName.Description = ResourceStrings.pO();
 			indexVariableName.CategoryName = ResourceStrings.cs();
-			indexVariableName.SetReferenceType(StateReferenceType.Local);
+			indexVariableName.SetReferenceType(StateReferenceType.DiscreteState);
 			indexVariableName.DefaultString = string.Empty;
 			indexVariableName.RequiredValue = false;
 			indexVariableName.SetIsAssignable(true);
@@ -61,7 +61,7 @@ namespace ProcessSteps
 			rowIndexVariableName.DisplayName = ResourceStrings.po();
 			rowIndexVariableName.Description = ResourceStrings.pO();
 			rowIndexVariableName.CategoryName = ResourceStrings.cs();
-			rowIndexVariableName.SetReferenceType(StateReferenceType.Local);
+			rowIndexVariableName.SetReferenceType(StateReferenceType.DiscreteState);
 			rowIndexVariableName.DefaultString = string.Empty;
 			rowIndexVariableName.RequiredValue = false;
 			rowIndexVariableName.SetIsAssignable(true);

@@ -169,7 +169,7 @@ namespace Steps
                 DisplayName = ResourceStrings.Variables_Save_Search_Expression_(), Description = ResourceStrings.ParametersToolTip_Variables_Save_Search_Expression_(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(),
                 DefaultString = "Token.ReturnValue",
             };
-            saveSearchExpressionSumProp.SetReferenceType(StateReferenceType.Variable);
+            saveSearchExpressionSumProp.SetReferenceType(StateReferenceType.DiscreteState);
             saveSearchExpressionSumProp.RequiredValue = false;
             saveSearchExpressionSumProp.SetIsAssignable(true);
             saveSearchExpressionSumProp.SwitchProperty = searchTypeProp;
@@ -200,14 +200,14 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.Collections_Save_Index_As(), Description = ResourceStrings.ParametersToolTip_Collections_Save_Index_As(), CategoryName = ResourceStrings.GroupName_Table_Name(), DefaultString = string.Empty,
             };
-            saveIndexFoundProp.SetReferenceType(StateReferenceType.Variable);
+            saveIndexFoundProp.SetReferenceType(StateReferenceType.DiscreteState);
             saveIndexFoundProp.RequiredValue = false;
             saveIndexFoundProp.SetIsAssignable(true);
             var saveNumberFoundProp = new StateReferenceProperty("SaveNumberFound")
             {
                 DisplayName = ResourceStrings.Objects_Save_Number_Found_In_(), Description = ResourceStrings.ParametersToolTip_Objects_Save_Number_Found_In_(), CategoryName = ResourceStrings.GroupName_Table_Name(), DefaultString = string.Empty,
             };
-            saveNumberFoundProp.SetReferenceType(StateReferenceType.Variable);
+            saveNumberFoundProp.SetReferenceType(StateReferenceType.DiscreteState);
             saveNumberFoundProp.RequiredValue = false;
             saveNumberFoundProp.SetIsAssignable(true);
             var copyRowRefProp = new BooleanPropertyDefinition("CopyOverTableRowReferences")

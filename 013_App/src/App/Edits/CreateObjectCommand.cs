@@ -146,7 +146,7 @@ namespace App.Edits
             this.swapState = this.link.A(this.link.BeginNode, this.newLink.EndNode, this.swapState, false);
             // The new link is removed before the node, while the node still exists as its begin
             // node.
-            this.linkRemoval = this.model.RemoveLink(this.newLink, FacilityModel.jbk.gMf);
+            this.linkRemoval = this.model.RemoveLink(this.newLink, LinkRemovalMode.KeepNodes);
             this.nodeRemoval = this.model.RemoveObjectInstance(this.node);
         }
 

@@ -693,7 +693,7 @@ namespace App.Facility
 						{
 							this.NotifyElementInserted(record.Root(), record.Depth());
 						}
-						record.Root().propertyGroup.Reset();
+						record.Root().propertyGroup.Bz();
 
 						// The record is marked before the children are restored, so a cycle back
 						// to this record throws instead of recursing forever.

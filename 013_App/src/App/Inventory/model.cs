@@ -100,7 +100,7 @@ namespace App.Inventory
             thresholdStateVariableNameDefinition.DefaultString = string.Empty;
             // The threshold state must be assignable, because Start writes the initial threshold
             // into it when it has not been changed yet.
-            thresholdStateVariableNameDefinition.SetReferenceType(StateReferenceType.ObjectExit);
+            thresholdStateVariableNameDefinition.SetReferenceType(StateReferenceType.DiscreteState);
             thresholdStateVariableNameDefinition.SetIsAssignable(true);
             thresholdStateVariableNameDefinition.RequiredValue = false;
             thresholdStateVariableNameDefinition.DependsOnProperty = monitoredMonitorType;

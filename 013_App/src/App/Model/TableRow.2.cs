@@ -25,6 +25,16 @@ namespace App.Model
         /// <summary>The object instance that owns the row, or null when a table or an element owns it.</summary>
         public ObjectInstance Instance => dvn as ObjectInstance;
 
+        /// <summary>The row's values that listen for changes of their parent object.</summary>
+        public IEnumerable<global::PropertyGrid.IParentObjectListener> By()
+        {
+            foreach (PropertyInstance value in values)
+            {
+                if (value is global::PropertyGrid.IParentObjectListener listener)
+                    yield return listener;
+            }
+        }
+
         /// <summary>The first value (in column order) that passes the test, or null when none does.</summary>
         public PropertyInstance A(Predicate<PropertyInstance> match, RuleOrigin origin)
         {

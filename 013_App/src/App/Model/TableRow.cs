@@ -182,6 +182,43 @@ namespace App.Model
             PropertyValueChanged?.Invoke(property, change);
         }
 
+        /// <summary>
+        /// Checks each value again now that the row's object has its place in a model (added,
+        /// registered, given a new rule or restored), so what the values refer to is found again.
+        /// </summary>
+        public void Bz()
+        {
+            foreach (PropertyInstance value in values)
+                value.CompileValue();
+        }
+
+        /// <summary>The model's own object's row checks its values once the object is made.</summary>
+        public void Initialize() => Bz();
+
+        /// <summary>
+        /// The values' saved texts by property name, taken before the row is replaced; b(token)
+        /// gives them to the same-named properties of the new row.
+        /// </summary>
+        public object bc()
+        {
+            Dictionary<string, string> texts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (PropertyInstance value in values)
+                texts[value.Name] = value.GetCultureInvariantStringValue();
+            return texts;
+        }
+
+        /// <summary>Sets each value whose property name the token of bc() holds to the text it held.</summary>
+        public void b(object token)
+        {
+            if (!(token is Dictionary<string, string> texts))
+                return;
+            foreach (PropertyInstance value in values)
+            {
+                if (texts.TryGetValue(value.Name, out string text))
+                    value.SetCultureInvariantStringValue(text, PropertyInstance.ChangeArgs.A());
+            }
+        }
+
         /// <summary>Tells the row's listeners that each of its values changed (after values were set together).</summary>
         public void NotifyValuesChanged()
         {
