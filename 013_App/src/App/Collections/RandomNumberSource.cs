@@ -225,6 +225,84 @@ namespace App.Collections
 			return scale * Math.Pow(-Math.Log(OpenUniform()), 1.0 / shape);
 		}
 
+		// The distributions under the names of the expression functions that draw them.
+		public double Erlang(double mean, double k, bool randomnessDisabled) => C(mean, k, randomnessDisabled);
+
+		public double Triangular(double minimum, double mode, double maximum, bool randomnessDisabled) => a(minimum, mode, maximum, randomnessDisabled);
+
+		public double PERT(double minimum, double mode, double maximum, bool randomnessDisabled) => B(minimum, mode, maximum, randomnessDisabled);
+
+		public double JohnsonSB(double gamma, double delta, double minimum, double maximum, bool randomnessDisabled) => A(gamma, delta, minimum, maximum, randomnessDisabled);
+
+		public double JohnsonSU(double gamma, double delta, double location, double scale, bool randomnessDisabled) => a(gamma, delta, location, scale, randomnessDisabled);
+
+		/// <summary>Bernoulli: 1 with the given probability, else 0.</summary>
+		public double Bernoulli(double probabilityOfSuccess, bool randomnessDisabled)
+		{
+			if (randomnessDisabled)
+				return probabilityOfSuccess;
+			return Next() < probabilityOfSuccess ? 1.0 : 0.0;
+		}
+
+		/// <summary>
+		/// Discrete over numbers, each given with its cumulative probability: the first value whose
+		/// cumulative probability is above the draw (the last value when none is).
+		/// </summary>
+		public double Discrete(double[] values, double[] cumulativeProbabilities, bool randomnessDisabled)
+		{
+			if (randomnessDisabled)
+			{
+				double mean = 0.0;
+				double previous = 0.0;
+				for (int i = 0; i < values.Length; i++)
+				{
+					mean += values[i] * (cumulativeProbabilities[i] - previous);
+					previous = cumulativeProbabilities[i];
+				}
+				return mean;
+			}
+			return Discrete<double>(values, cumulativeProbabilities, false);
+		}
+
+		/// <summary>
+		/// Discrete over any values, each given with its cumulative probability; values with no
+		/// expected value give their median when randomness is disabled.
+		/// </summary>
+		public T Discrete<T>(T[] values, double[] cumulativeProbabilities, bool randomnessDisabled)
+		{
+			double u = randomnessDisabled ? 0.5 : Next();
+			for (int i = 0; i < values.Length; i++)
+			{
+				if (u < cumulativeProbabilities[i])
+					return values[i];
+			}
+			return values[values.Length - 1];
+		}
+
+		/// <summary>
+		/// Continuous over points, each value with its cumulative probability: the draw is placed
+		/// on the straight line between the two points whose cumulative probabilities hold it.
+		/// </summary>
+		public double Continuous(double[] values, double[] cumulativeProbabilities, bool randomnessDisabled)
+		{
+			if (randomnessDisabled)
+			{
+				double mean = values[0] * cumulativeProbabilities[0];
+				for (int i = 1; i < values.Length; i++)
+					mean += (cumulativeProbabilities[i] - cumulativeProbabilities[i - 1]) * (values[i - 1] + values[i]) / 2.0;
+				return mean;
+			}
+			double u = Next();
+			if (u <= cumulativeProbabilities[0])
+				return values[0];
+			for (int i = 1; i < values.Length; i++)
+			{
+				if (u <= cumulativeProbabilities[i])
+					return values[i - 1] + (values[i] - values[i - 1]) * (u - cumulativeProbabilities[i - 1]) / (cumulativeProbabilities[i] - cumulativeProbabilities[i - 1]);
+			}
+			return values[values.Length - 1];
+		}
+
 		/// <summary>
 		/// Lets the library samplers draw their uniforms from this stream, antithetic or not.
 		/// </summary>
