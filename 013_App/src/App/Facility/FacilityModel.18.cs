@@ -83,6 +83,12 @@ namespace App.Facility
 			}
 		}
 
+		/// <summary>
+		/// The folder the scripts' own import and export folders are made under ("Imports",
+		/// "Exports"), as the interactive ones are: the project's folder.
+		/// </summary>
+		public string Ev() => GetProjectFolder();
+
 		public string GetImportDirectory()
 		{
 			// The folder is built and created on first use and then cached. Later calls do not

@@ -1070,4 +1070,23 @@ namespace App.Facility
 			}
 		}
 	}
+
+	internal partial class StateReference
+	{
+		/// <summary>
+		/// The state variable of the model the value names: the name before any index part
+		/// ("[...]"), looked up among the states of the model the row belongs to; null when there
+		/// is no such state or the row belongs to no model.
+		/// </summary>
+		public StateVariable2 bl()
+		{
+			string name = HXJ?.Trim();
+			if (string.IsNullOrEmpty(name))
+				return null;
+			int bracket = name.IndexOf('[');
+			if (bracket >= 0)
+				name = name.Substring(0, bracket).Trim();
+			return HXm?.GetStates().FindByName(name);
+		}
+	}
 }

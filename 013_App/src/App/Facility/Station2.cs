@@ -959,12 +959,12 @@ namespace App.Facility
 				result.ReportStatistic( QueueStatisticNames.NumberBalked, StatisticGroup.Total, StatisticSubject.Throughput, this, TotalEntries(), (string) null, (StatisticFlag) (TotalEntries() > 0 ? 1 : 0), global::Dorvetec.DorvetecEnums.UnitType.Unspecified);
 				result.ReportStatistic( QueueStatisticNames.NumberReneged, StatisticGroup.Total, StatisticSubject.Throughput, this, TotalExits(), (string) null, (StatisticFlag) (TotalExits() > 0 ? 1 : 0), global::Dorvetec.DorvetecEnums.UnitType.Unspecified);
 				StatisticFlag flag;
-				result.ReportStatistic( QueueStatisticNames.NumberEntered, StatisticGroup.Total, StatisticSubject.Throughput, this, EnteredCount(), (string) null, flag = (StatisticFlag) (EnteredCount() > 0 || ExitedCount() > 0 || EntryQueue().AverageNumberWaiting() > 0 ? 1 : 0), global::Dorvetec.DorvetecEnums.UnitType.Unspecified);
+				result.ReportStatistic( QueueStatisticNames.NumberEntered, StatisticGroup.Total, StatisticSubject.Throughput, this, EnteredCount(), (string) null, flag = (StatisticFlag) (EnteredCount() > 0 || ExitedCount() > 0 || EntryQueue().AverageNumberWaiting > 0 ? 1 : 0), global::Dorvetec.DorvetecEnums.UnitType.Unspecified);
 				result.ReportStatistic( QueueStatisticNames.NumberExited, StatisticGroup.Total, StatisticSubject.Throughput, this, ExitedCount(), (string) null, flag, global::Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
-				result.ReportStatistic( QueueStatisticNames.HoldingCost, StatisticGroup.Average, StatisticSubject.Costs, this, EntryQueue().AverageCostWaiting(), (string) null, flag = (StatisticFlag) (EntryQueue().AverageCostWaiting() > 0 ? 1 : 0), global::Dorvetec.DorvetecEnums.UnitType.Currency);
-				result.ReportStatistic( QueueStatisticNames.HoldingCost, StatisticGroup.Minimum, StatisticSubject.Costs, this, EntryQueue().MinimumCostWaiting(), (string) null, flag, global::Dorvetec.DorvetecEnums.UnitType.Currency);
-				result.ReportStatistic( QueueStatisticNames.HoldingCost, StatisticGroup.Maximum, StatisticSubject.Costs, this, EntryQueue().MaximumCostWaiting(), (string) null, flag, global::Dorvetec.DorvetecEnums.UnitType.Currency);
+				result.ReportStatistic( QueueStatisticNames.HoldingCost, StatisticGroup.Average, StatisticSubject.Costs, this, EntryQueue().AverageCostWaiting, (string) null, flag = (StatisticFlag) (EntryQueue().AverageCostWaiting > 0 ? 1 : 0), global::Dorvetec.DorvetecEnums.UnitType.Currency);
+				result.ReportStatistic( QueueStatisticNames.HoldingCost, StatisticGroup.Minimum, StatisticSubject.Costs, this, EntryQueue().MinimumCostWaiting, (string) null, flag, global::Dorvetec.DorvetecEnums.UnitType.Currency);
+				result.ReportStatistic( QueueStatisticNames.HoldingCost, StatisticGroup.Maximum, StatisticSubject.Costs, this, EntryQueue().MaximumCostWaiting, (string) null, flag, global::Dorvetec.DorvetecEnums.UnitType.Currency);
 
 				result.ReportStatistic( QueueStatisticNames.TotalCost, StatisticGroup.Total, StatisticSubject.Costs, this, Cost.Total(), (string) null, flag = (StatisticFlag) (Cost.Total() > 0 ? 1 : 0), global::Dorvetec.DorvetecEnums.UnitType.Currency);
 
