@@ -183,6 +183,7 @@ namespace App.Facility
 		public  void b( TravelingEntity entity) => BeginEntityTransfer( entity);
 		public  void a( TravelingEntity entity) => ExitStation( entity);
 		public  void A( TravelingEntity entity, TokenRunSpace token) => AcceptEntity( entity, token);
+		public  void C( TravelingEntity entity) => EndEntityTransfer( entity);
 		private  void SetReservedEntity( TravelingEntity entity)
 		{
 			reservedEntity = entity;
