@@ -136,6 +136,35 @@ namespace App.Facility
 
 		public string GetScriptsFolderPath() => GetScriptDirectory();
 
+		private HostEnvironment scriptEnvironment;
+
+		/// <summary>
+		/// What the model's script hosts are started with, made on first use and kept, so its hosts
+		/// share one sandbox pool: sandboxed, on the Python debugging port of the settings (forwarded
+		/// into the sandbox while the model's scripts are debugged), the host program beside the
+		/// application, the Python library of the settings (the embedded runtime when none is set),
+		/// the model's scripts folder, and the model's own Python environment among the temporary
+		/// PythonEnvironments folders. Its log goes to the trace (no log sink).
+		/// </summary>
+		public HostEnvironment GetScriptEnvironment()
+		{
+			if (scriptEnvironment == null)
+			{
+				string pythonLibrary = Dorvetec.Settings.Default.PythonDirectory;
+				if (string.IsNullOrWhiteSpace(pythonLibrary))
+				{
+					pythonLibrary = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, EmbeddedPython.GetRuntimeDirectory());
+				}
+				scriptEnvironment = new HostEnvironment(
+					new HostOptions(Dorvetec.Settings.Default.PythonDebuggingPort, true, false, IsDebuggingEnabled()),
+					new HostPaths(AppDomain.CurrentDomain.BaseDirectory, pythonLibrary),
+					null,
+					GetScriptDirectory(),
+					Path.Combine(Path.GetTempPath(), "PythonEnvironments", GetModelId().ToString("N")));
+			}
+			return scriptEnvironment;
+		}
+
 		/// <summary>
 		/// Lets go of what the model holds outside itself when its run is disposed: the table
 		/// state store and the scripts folder.
@@ -147,6 +176,7 @@ namespace App.Facility
 			scriptsDirectories?.Dispose();
 			scriptsDirectories = null;
 			scriptDirectory = null;
+			scriptEnvironment = null;
 		}
 
 		/// <summary>The node is taken out of the model's transfer points (its definition went away).</summary>
