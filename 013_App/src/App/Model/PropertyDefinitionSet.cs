@@ -175,6 +175,16 @@ namespace App.Model
 
         public void RemoveSchemaChanged(EventHandler handler) => schemaChanged -= handler;
 
+        /// <summary>
+        /// Whether a change of the set passes on to the models derived from its owner: it is the
+        /// owner's own property set (a derived model mirrors that set, not a table's or a repeat
+        /// group's).
+        /// </summary>
+        public bool C() => Owner != null && ReferenceEquals(Owner.Bw(), this);
+
+        /// <summary>Tells the set's listeners that its definitions changed, once every model has taken the change.</summary>
+        public void F() => schemaChanged?.Invoke(this, EventArgs.Empty);
+
         private void OnChanged(ListChangedType change, int newIndex, int oldIndex)
         {
             ListChanged?.Invoke(this, new ListChangedEventArgs(change, newIndex, oldIndex));
