@@ -747,3 +747,40 @@ namespace App
         public readonly Vector3 Offset;
     }
 }
+
+namespace Displays
+{
+    /// <summary>
+    /// One piece of a mesh as an importer or a drawing builder fills it: its kind of geometry, its
+    /// vertices (with their skinning, when the mesh has a skeleton), its 16-bit indices into them,
+    /// and the material it is drawn with. A piece holds at most 65535 vertices; builders start a
+    /// new piece when one is full.
+    /// </summary>
+    internal class GeometryBuffer
+    {
+        /// <summary>A piece drawn with the given material (none when null); the builders set its lists.</summary>
+        public GeometryBuffer(MaterialBase material)
+        {
+            Material = material;
+        }
+
+        public AldaLix.GeometryType GeometryType { get; set; }
+
+        public IList<PNTCVert> Vertices { get; set; }
+
+        public IList<SkeletalVert> SkeletalVertices { get; set; }
+
+        public IList<ushort> Indices { get; set; }
+
+        public MaterialBase Material { get; set; }
+
+        // The names the plane builder and the rectangle graphic use.
+        public AldaLix.GeometryType CWb { get => GeometryType; set => GeometryType = value; }
+
+        public IList<ushort> Egn { get => Indices; set => Indices = value; }
+
+        public IList<PNTCVert> EgN { get => Vertices; set => Vertices = value; }
+
+        public MaterialBase CWB { get => Material; set => Material = value; }
+    }
+}
