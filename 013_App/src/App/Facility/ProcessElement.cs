@@ -1835,6 +1835,12 @@ namespace App.Facility
             public bool FromOtherObject;
             public bool IsLocalOverride;
             public bool IsInterfaceProcess;
+
+            /// <summary>
+            /// A process another object defines, not overridden in the model at hand, is shown
+            /// there but edited only where it is defined (a local override is the model's own).
+            /// </summary>
+            public bool IsReadOnly => FromOtherObject;
         }
 
         public enum PasteMode
