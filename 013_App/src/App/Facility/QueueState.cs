@@ -53,6 +53,9 @@ namespace App.Facility
 
         public LinkedQueue<T> Items() => GetItemList();
 
+        /// <summary>The queue's items, as the arrive step walks them to find the requests waiting for an entity.</summary>
+        public LinkedQueue<T> GetStatistics() => GetItemList();
+
         public virtual void SetRanking( QueueRanking ranking, ExpressionProperty rankingExpression )
         {
             SetRanking( ranking, rankingExpression, null );
@@ -662,6 +665,9 @@ namespace App.Facility
                 // Simply remove the objects from the queue without doing anything with them.
             }
         }
+
+        /// <summary>Empties the queue, as the queue's state is cleared (its items are let go without anything done with them).</summary>
+        public void Clear() => ClearState( default( ResultKind ) );
 
         public override double StateValue
         {
