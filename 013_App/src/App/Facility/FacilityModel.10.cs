@@ -643,6 +643,9 @@ namespace App.Facility
 			return null;
 		}
 
+		/// <summary>The object a removal record brings back (a node insert puts a connector back this way).</summary>
+		public AttachedObjectType A(RemovalRecord removal) => RestoreObjectInstance(removal);
+
 		public AttachedObjectType RestoreObjectInstance(RemovalRecord removal)
 		{
 			var record = removal as RestorationBase;

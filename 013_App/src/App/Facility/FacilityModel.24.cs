@@ -486,6 +486,20 @@ namespace App.Facility
 			public AttachedObjectType Element => Owner;
 
 			public string NodeName => Name;
+
+			// The names a node insert reads the saved link under: the record that brings the
+			// connector back (gMc), else the connector's name to look it up by (gMb) and the name it
+			// is given (gMB); the element it is attached to (gMa) and its place among the element's
+			// connectors (gMC).
+			public RemovalRecord gMc => Handler;
+
+			public string gMb => Name;
+
+			public string gMB => Label;
+
+			public AttachedObjectType gMa => Owner;
+
+			public int gMC => Priority;
 		}
 
 		private delegate void ConnectorHandler(NetworkLink link, FacilityNode node);
