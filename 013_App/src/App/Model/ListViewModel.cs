@@ -246,7 +246,7 @@ namespace App.Model
 
 		public IList GetValuesFor(string aa, object ab)
 		{
-		   var array = PropertyNameHelper.A(aa);
+		   var array = NumericPropertyDefinition.ToBasePropertyName(aa);
 			if (array != null)
 			{
 				var currCat = context.Bw().A(array, RuleOrigin.Cod);
@@ -264,7 +264,7 @@ namespace App.Model
 			{
 				// Names not recognised as numeric property names fall back to the definitions' own
 				// value list.
-				return context.Bw().A(aa, facility);
+				return context.Bw()[aa]?.GetValueList(facility);
 			}
 			return null;
 		}

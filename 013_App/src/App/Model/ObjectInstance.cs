@@ -663,7 +663,7 @@ namespace App.Model
 			// When the name normalizes, only a matching numeric property counts. It is editable
 			// only if bH() is true, it has a non-default unit type, and it is not a reference. A
 			// non-numeric match falls through to the definition check.
-			var normalizedName = PropertyNameHelper.A(fieldName);
+			var normalizedName = NumericPropertyDefinition.ToBasePropertyName(fieldName);
 			if (normalizedName != null) {
 				var numeric = propertyGroup.A(candidate => candidate.Name == normalizedName, RuleOrigin.Cod) as NumericProperty;
 				if (numeric != null) {
