@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml;
 using Constraints;
 using Dorvetec.Containers;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
@@ -110,6 +111,68 @@ namespace AgentStatistics
         }
 
         #endregion
+
+        /// <summary>The data sources the dashboard designer offers to bind to: all of them.</summary>
+        public IEnumerable<string> F() => GetDataSourceNames();
+
+        /// <summary>
+        /// Writes the dashboards with the model's settings, under the element of their kind: each
+        /// dashboard in list order with its name, layout (base64), traits and data fields, then the
+        /// additional data sources chosen and the dashboard shown. Nothing is written when there is
+        /// no dashboard and no data source chosen.
+        /// </summary>
+        public void WriteXml(XmlWriter writer, global::Parsing.XmlWriteContext context)
+        {
+            if (dashboardNames.Count == 0 && selectedDataSourceNames.Count == 0)
+            {
+                return;
+            }
+            writer.WriteStartElement(XmlTopLevelElement);
+            if (!string.IsNullOrEmpty(dashboardName))
+            {
+                writer.WriteAttributeString("Shown", dashboardName);
+            }
+            foreach (string name in dashboardNames)
+            {
+                DashboardDefinition definition;
+                if (!dashboards.TryGetValue(name, out definition))
+                {
+                    continue;
+                }
+                writer.WriteStartElement("Dashboard");
+                writer.WriteAttributeString("Name", name);
+                if (definition.Layout != null)
+                {
+                    writer.WriteElementString("Layout", Convert.ToBase64String(definition.Layout));
+                }
+                if (definition.Traits != null)
+                {
+                    writer.WriteStartElement("Traits");
+                    foreach (string trait in definition.Traits)
+                    {
+                        writer.WriteElementString("Trait", trait);
+                    }
+                    writer.WriteEndElement();
+                }
+                if (definition.DataFields != null)
+                {
+                    writer.WriteStartElement("DataFields");
+                    foreach (KeyValuePair<string, DashboardChartItem> field in definition.DataFields)
+                    {
+                        field.Value?.WriteToXML(writer, field.Key);
+                    }
+                    writer.WriteEndElement();
+                }
+                writer.WriteEndElement();
+            }
+            foreach (string source in selectedDataSourceNames)
+            {
+                writer.WriteStartElement("DataSource");
+                writer.WriteAttributeString("Name", source);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
 
         #region Dashboards
 

@@ -767,6 +767,11 @@ namespace App
                 this.Distance = min;
                 this.Point = point;
             }
+
+            /// <summary>The distance between the ray and the segment, under the names the line hit tests read it.</summary>
+            public double distToSegment => Distance;
+
+            public double cYD => Distance;
         }
     }
 }
