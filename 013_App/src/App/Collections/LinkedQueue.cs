@@ -152,6 +152,9 @@ namespace App.Collections
 			return nd;
 		}
 
+		/// <summary>The item at a zero-based position (null when there is none), as the unbatch step picks a member.</summary>
+		public QueueItem<T0> a(int index) => GetAt(index);
+
 		/// <summary>
 		/// Gets the element after which an element with ranking value k belongs, as directed by the queue ranking rule.
 		/// </summary>
@@ -440,6 +443,9 @@ namespace App.Collections
 		{
 			return new QueueEnumerator(this);
 		}
+
+		/// <summary>The items in queue order, under the name the transporter's rider search walks them by.</summary>
+		public QueueEnumerator e() => Enumerate();
 
 		public struct QueueEnumerator : IEnumerator<QueueItem<T0>>, IDisposable, IEnumerator
 		{

@@ -28,7 +28,9 @@ internal abstract class StateRunSpace : ITraceSink
     internal enum InitializationKind
     {
         Initial,
-        Reset
+        Reset,
+        /// <summary>An initialization that keeps the values a state already holds.</summary>
+        None
     }
 
     /// <summary>
