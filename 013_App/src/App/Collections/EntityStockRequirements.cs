@@ -58,6 +58,20 @@ internal class EntityStockRequirements
 	}
 
 	/// <summary>
+	/// Whether the requirements are reserved: no requirement has an unreserved quantity left (the
+	/// StockRequirements.Reserved function gives it as 1 or 0).
+	/// </summary>
+	public bool C()
+	{
+		foreach (StockRequirement requirement in requirements)
+		{
+			if (requirement.c() > 0d)
+				return false;
+		}
+		return true;
+	}
+
+	/// <summary>
 	/// Adds a requirement for a quantity of a material under an ID number.
 	/// </summary>
 	internal void A(int id, InventoryElementRunSpace material, double quantity)

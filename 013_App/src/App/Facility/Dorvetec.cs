@@ -12,6 +12,12 @@ namespace App.Facility
         private string listName;
         public string[] DisplayNames;
         public bool[] VisibleFlags;
+        /// <summary>The captions the list's items are shown with, as a step definition gives its own (by item, in list order).</summary>
+        public string[] Gro
+        {
+            get => DisplayNames;
+            set => DisplayNames = value;
+        }
         public ListPropertyDefinition(string name) : this(name, (global::App.Properties.ListDefinition)null)
         {
         }
