@@ -188,6 +188,29 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		yield return GetGridExporters();
 	}
 
+	/// <summary>
+	/// Answers the queries the application knows, as the design context does: for
+	/// "Object.Graphic.SymbolIndex" and an object of the model (or its adapter), the symbol the
+	/// model's facility view shows it with; null for anything else, or when the view does not show
+	/// the object.
+	/// </summary>
+	public object Query(object[] args)
+	{
+		if (args != null && args.Length == 2 && args[0] is string queryType && queryType.Equals("Object.Graphic.SymbolIndex"))
+		{
+			AttachedObjectType element = args[1] as AttachedObjectType ?? (args[1] as global::App.Support.ElementObjectAdapter)?.GetElement();
+			if (element != null && GetPrimaryContext() is global::App.Tokens.ObjectView view)
+			{
+				var node = view.GetObjectNode(element);
+				if (node != null)
+				{
+					return node.CurrentSymbolIndex;
+				}
+			}
+		}
+		return null;
+	}
+
 	public bool IsRunningQuery()
 	{
 		return ExportSettings.For(Project).IsQueryRunning();
