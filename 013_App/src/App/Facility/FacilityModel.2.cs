@@ -1059,9 +1059,10 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public override PropertyDefinitionSet GetPropertyGroupDefinition(PropertyGroupClass groupClass)
 	{
-		if (groupClass == PropertyGroupClass.Object)
+		// The main group of the model's object is the model's own property definitions.
+		if (groupClass == PropertyGroupClass.Main)
 		{
-			return ObjectPropertyDefinitions;
+			return Bw();
 		}
 
 		return base.GetPropertyGroupDefinition(groupClass);
