@@ -242,6 +242,9 @@ namespace App.Model
             return IsPrivate;
         }
 
+        /// <summary>Whether the state is private, as the object's state tree asks before listing it (private states are left out, as in the value lists).</summary>
+        public bool bi() => GetIsPrivate();
+
         public void SetIsPrivate(bool isPrivate)
         {
             IsPrivate = isPrivate;
