@@ -86,6 +86,9 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private global::PropertyGrid.IErrorTracker TertiaryContext;
     public global::PropertyGrid.IErrorTracker ExtraContext;
     public global::AddInRegistry.ExperimentRunner Runtime;
+
+    /// <summary>The run of the model, as a status chart reads its run's start time from it.</summary>
+    public global::AddInRegistry.ExperimentRunner Experiment => Runtime;
     private global::ValueProviders.ReferenceStore DefinitionRegistry;
     public const string AllocationQueueName = "AllocationQueue";
     public const string InitialCapacity = "InitialCapacity";
