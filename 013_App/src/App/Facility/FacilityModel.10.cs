@@ -643,6 +643,9 @@ namespace App.Facility
 			return null;
 		}
 
+		/// <summary>The object a removal record brings back (a node insert puts a connector back this way).</summary>
+		public AttachedObjectType A(RemovalRecord removal) => RestoreObjectInstance(removal);
+
 		public AttachedObjectType RestoreObjectInstance(RemovalRecord removal)
 		{
 			var record = removal as RestorationBase;
@@ -693,7 +696,7 @@ namespace App.Facility
 						{
 							this.NotifyElementInserted(record.Root(), record.Depth());
 						}
-						record.Root().propertyGroup.Reset();
+						record.Root().propertyGroup.Bz();
 
 						// The record is marked before the children are restored, so a cycle back
 						// to this record throws instead of recursing forever.
