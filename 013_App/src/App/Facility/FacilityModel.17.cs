@@ -562,8 +562,7 @@ namespace App.Facility
             }
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().Remove(table);
-                listener.RequestUpdate();
+                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Removed);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             RequestUpdate();
             ForEachObject(delegate (FacilityModel model)
@@ -586,9 +585,9 @@ namespace App.Facility
             UnregisterName(table.Name, table.GetOwnerObject());
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().Detach(table);
-                listener.RequestUpdate();
+                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Removed);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
+            RequestUpdate();
             foreach (PropertyDefinition item in table.GetScopeContext().GetColumns())
             {
                 Runtime.GetValidationErrors().Remove(item);
@@ -613,8 +612,8 @@ namespace App.Facility
             RegisterName(newTable.Name, newTable);
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().Replace(index, oldTable, newTable);
-                listener.RequestUpdate();
+                listener.UpdateForParentObjectTableChange(oldTable, PropertyGrid.ChangeKind.Removed);
+                listener.UpdateForParentObjectTableChange(newTable, PropertyGrid.ChangeKind.Added);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             foreach (PropertyDefinition item in oldTable.GetScopeContext().GetColumns())
             {
@@ -639,8 +638,7 @@ namespace App.Facility
         {
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().Refresh(table);
-                listener.RequestUpdate();
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Added);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             RequestUpdate();
             if (Runtime != null && Runtime.IsEditingModel(this) && Runtime.Model != null)
@@ -662,7 +660,7 @@ namespace App.Facility
         {
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().RemoveColumn(table, column);
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Removed);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             foreach (TableRow item in table.GetNameStore().GetRows())
             {
@@ -690,8 +688,7 @@ namespace App.Facility
         {
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().AddColumn(table, column);
-                listener.RequestUpdate();
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Added);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             RequestUpdate();
             ForEachObject(delegate (FacilityModel model)
@@ -758,7 +755,7 @@ namespace App.Facility
         {
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().RemoveState(state);
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Removed);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             foreach (TableRow item in table.GetNameStore().GetRows())
             {
@@ -785,8 +782,7 @@ namespace App.Facility
         {
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().AddState(state);
-                listener.RequestUpdate();
+                listener.UpdateForParentObjectStateChange(state, PropertyGrid.ChangeKind.Added);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             RequestUpdate();
             ForEachObject(delegate (FacilityModel model)
@@ -836,9 +832,9 @@ namespace App.Facility
         {
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.GetTables().Move(table, row, value);
-                listener.RequestUpdate();
+                listener.UpdateForParentObjectTableKeyChange(table, row, value, PropertyGrid.ChangeKind.Changed);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
+            RequestUpdate();
             ForEachObject(delegate (FacilityModel model)
             {
                 model.GetTables().Move(table, row, value);
