@@ -14,7 +14,7 @@ namespace Commands
 		/// <summary>
 		/// The controller that supplies the rows and takes the edits made in the grid.
 		/// </summary>
-		IPropertySource PropertySource { set; }
+		App.ResourceLogs.IPropertySource PropertySource { set; }
 
 		/// <summary>
 		/// Ends the edit still open in a cell, so its value is taken before the rows change.

@@ -84,7 +84,7 @@ namespace Commands
 		void DoApplicationEvents();
 		void OpenRenameInPlaceEditor(Rectangle cellBounds, string previousValue, StringValidator validator);
 		IEditorHost CreateRepeatingPropertyEditor(IRowEditor array);
-		IPropertyEditorHost CreatePropertyGridEditor(IPropertySource property);
+		IPropertyEditorHost CreatePropertyGridEditor(App.ResourceLogs.IPropertySource property);
 		IResourceLoader CreateSymbolResourceLocation();
 		IResourceLoader CreatePathDecoratorResourceLocation();
 		IResourceLoader CreateMaterialResourceLocation();

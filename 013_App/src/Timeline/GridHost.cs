@@ -45,7 +45,7 @@ internal class GridHost : ResizingUserControl, IPropertyGrid {
 
     [Browsable(false)]
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public IPropertySource PropertySource { get; set; }
+    public App.ResourceLogs.IPropertySource PropertySource { get; set; }
 
     /// <summary>
     /// A read-only grid opens no cell editors.

@@ -39,7 +39,7 @@ namespace App.Caching
     /// <summary>
     /// Connects the property grid to the selected object and turns grid edits into undoable actions.
     /// </summary>
-    internal class PropertyGridController : IPropertySource
+    internal class PropertyGridController : App.ResourceLogs.IPropertySource
     {
         /// <summary>
         /// The value is read once when the class is first loaded. CommitValue compares selections
