@@ -297,7 +297,7 @@ namespace App.Definitions
                             PropertyInstance pv = scenario?.propertyGroup.Find(v => NameComparer.AreEqual(v.Name, propertyName),
                                 RuleOrigin.All);
                             return pv?.StringValue;
-                        }, GetModel()?.Runtime?.GetSettings().GetFormat());
+                        }, GetModel()?.Runtime?.GetSettings().b());
                 }
 
                 return o;

@@ -41,6 +41,7 @@ namespace App.Diagnostics
         private int timeUnitIndex;
         private bool updateEnabled = true;
         private int replicationLimit;
+        private int replicationCount;
         private double startOffset;
         private IProjection coordinateSystem;
         private readonly CompatibilitySettings compatibilitySettings = new CompatibilitySettings();
@@ -321,6 +322,19 @@ namespace App.Diagnostics
         }
 
         public int GetMaxConcurrentReplications() => GetReplicationLimit();
+
+        /// <summary>
+        /// The replications a risk analysis runs.
+        /// </summary>
+        public int GetReplicationCount()
+        {
+            return replicationCount;
+        }
+
+        public void SetUnitValue(int value)
+        {
+            replicationCount = value;
+        }
 
         public double GetStartOffset()
         {
