@@ -1147,6 +1147,20 @@ namespace App.Elements2
 
         public bool CanMoveStateRight() => HasImportableTables();
 
+        // The cut and copy commands' checks: the first selected object is a table.
+        public bool Ba() => ImportTablesBoundToBinding();
+
+        public bool BB() => CanPasteTable();
+
+        /// <summary>
+        /// The tables shown filtered (with a filter text), which the remove-all-filters command
+        /// clears.
+        /// </summary>
+        public List<Table2> ak()
+        {
+            return GetTables().Where((Table2 table) => !string.IsNullOrEmpty(GetFilterText(table))).ToList();
+        }
+
         private class NewTableCommand : TableCommandBase
         {
             protected override Table2 CreateTable()
