@@ -96,6 +96,31 @@ internal class DimensionModel : ParameterElementBase<BoxSize, BoxSizeConverter> 
 	}
 
 	/// <summary>
+	/// The box's length and width as a link's cross section is made from them (length first).
+	/// </summary>
+	public double m() => Width;
+
+	public double N() => Height;
+
+	/// <summary>
+	/// The level a link's cross-sectional area is taken at: its width, as the link's flow rate
+	/// takes the area at it.
+	/// </summary>
+	public double GetMeasurementInvariant() => N();
+
+	/// <summary>
+	/// The value of a flow piece's size: its volume. Setting it keeps length and width and
+	/// changes the height, with the owner told as for any size change.
+	/// </summary>
+	public double GetValue() => Offset;
+
+	public void SetValue(double value) {
+		BoxSize size = fFY;
+		size.SetVolume(value);
+		SetBounds(size.GetLength(), size.GetWidth(), size.GetHeight());
+	}
+
+	/// <summary>
 	/// Table values carry the volume, not the single dimensions.
 	/// </summary>
 	public override object TableValue(IUnitContext context) {
