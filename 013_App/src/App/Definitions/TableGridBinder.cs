@@ -719,6 +719,10 @@ namespace App.Definitions
             EditMode = Interactive,
             Editable = Interactive,
             ReadOnly = Plan,
+            // A traveler's rows: only the run's values (the current value, as Plan reads it), or
+            // the rows' values as a grid that edits them shows them.
+            DynamicOnly = Plan,
+            Both = Interactive,
         }
         #endregion
     }
