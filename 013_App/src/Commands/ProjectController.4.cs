@@ -524,7 +524,7 @@ namespace Commands
 		}
 
 
-		private ResultGridSource CurrentModelView() => activeViewKey != null && GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.SimulationRunStatus) ? (GetModelViewContainer().PivotGridView as ResultGridSource) : null;
+		private ResultGridSource CurrentModelView() => activeViewKey != null && GetModelViewContainer() != null && activeViewKey == ((EnumSelectorBase<ModelViewType>)GetModelViewContainer()).A(ModelViewType.ResultsGrid) ? (GetModelViewContainer().PivotGridView as ResultGridSource) : null;
 
 
 

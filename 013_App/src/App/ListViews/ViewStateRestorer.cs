@@ -136,17 +136,17 @@ namespace App.ListViews {
 										project.SetActiveRun(model);
 									}
 
-									ModelViewType viewType = ModelViewType.Layout;
+									ModelViewType viewType = ModelViewType.Facility;
 									XmlHelper.A<ModelViewType>(element, "ActiveView", value => viewType = value);
 									if (activeView) {
 										bool viewFound = false;
 										// If the saved view type is None or cannot be shown, fall
-										// back to the Layout view.
+										// back to the Facility view.
 										if (viewType != ModelViewType.None) {
 											viewFound = project.ShowModelViewWithMode(viewType, ProjectController.ConfirmationResult.Decline) != null;
 										}
 										if (!viewFound) {
-											viewFound = project.ShowModelViewWithMode(ModelViewType.Layout, ProjectController.ConfirmationResult.Decline) != null;
+											viewFound = project.ShowModelViewWithMode(ModelViewType.Facility, ProjectController.ConfirmationResult.Decline) != null;
 										}
 
 										if (!setInitialView) {
@@ -230,12 +230,12 @@ namespace App.ListViews {
 						}
 					}
 				}
-				// Nothing active could be shown, so open the Layout view of the first model if any
+				// Nothing active could be shown, so open the Facility view of the first model if any
 				// exists.
 				if (!setInitialView && project.GetProjectContext().A().DXe.Count > 0) {
 					ExperimentRunner first = project.GetProjectContext().A().DXe[0];
 					project.SetActiveRun(first);
-					project.ShowModelViewWithMode(ModelViewType.Layout, ProjectController.ConfirmationResult.Decline);
+					project.ShowModelViewWithMode(ModelViewType.Facility, ProjectController.ConfirmationResult.Decline);
 				}
 			}
 		}

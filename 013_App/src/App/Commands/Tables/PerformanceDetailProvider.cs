@@ -74,8 +74,8 @@ namespace App.Commands.Tables
                        var view = this.controller.GetModelViewContainer().cJQ as PlanAndRiskGanttView;
                         if (view != null)
                         {
-                            // Shows the placement view before selecting the row in it.
-                            controller.ShowModelView(ModelViewType.Placement);
+                            // Shows the planning owner Gantt view before selecting the row in it.
+                            controller.ShowModelView(ModelViewType.PlanningOwnerGantt);
                             view.SelectOwnerRow(fixedNode);
                         }
                     }
