@@ -263,4 +263,22 @@ namespace AutoCompleteUi
         internal uint Extra;
         internal uint Reserved;
     }
+
+    /// <summary>
+    /// A form's component that holds the completion provider of the active model (RunPresenter)
+    /// for the form's expression editors; the form sets it when it opens.
+    /// </summary>
+    internal class ThemeManager : System.ComponentModel.Component
+    {
+        public ThemeManager()
+        {
+        }
+
+        public ThemeManager(System.ComponentModel.IContainer container)
+        {
+            container?.Add(this);
+        }
+
+        public Commands.AutoCompleteProvider RunPresenter { get; set; }
+    }
 }
