@@ -103,7 +103,7 @@ namespace AutoCompleteUi
             }
         }
 
-        private class SharedMeshInfo : IGeometrySource2, IDisposable
+        private class SharedMeshInfo : App.IGeometrySource2, IDisposable
         {
             /// <summary>
             /// Shared by all entries, so every mesh name is unique across caches for the life of
