@@ -7,6 +7,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using TableCellFactory = App.Interop.IModelResults;
 using ITargetRiskRecord = App.Interop.IResultTarget;
+using TargetInfoMode = App.Interop.ResultRiskLevel;
 
 namespace Annotations
 {
@@ -323,14 +324,15 @@ namespace Annotations
 
             var title = $"<size=+1><b>{(string.IsNullOrWhiteSpace(replicationTarget.TargetDisplayName)?replicationTarget.TargetName:replicationTarget.TargetDisplayName)}</b><size=-1>\r\nPlan status: <b>{replicationTarget.PlanStatus}</b>";
 
-            // NaN means no risk figure; it stays NaN in Planned mode, so the expected, pessimistic
+            // NaN means no risk figure; it stays NaN for the plan value bar (None), so the expected, pessimistic
             // and optimistic lines appear only with a bound mode and a known probability.
             var risk = double.NaN;
             var replicationBeginTime = dorvetecDataService.ModelStartTime;
 
             switch (targetInfoMode)
             {
-                case TargetInfoMode.Planned:
+                // The bar at the plan value (None) tells the plan value.
+                case TargetInfoMode.None:
                     title += $"\r\nPlan Value: <b>{replicationBeginTime.Add(HoursConverter.FromHours(replicationTarget.PlanValue))}</b>";
                     break;
                 case TargetInfoMode.Upper:
