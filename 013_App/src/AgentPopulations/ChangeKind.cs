@@ -458,6 +458,13 @@ namespace AgentPopulations
         /// <summary>The 3D scene the elements are shown in (sky, map, materials); null while the host is not a scene.</summary>
         public global::App.ChartHosting.SceneDisplay Scene => Host as global::App.ChartHosting.SceneDisplay;
 
+        /// <summary>
+        /// The graphic shown for an element, or null while it has none. A container that builds
+        /// graphics for what it shows (ObjectHost, the facility's and the dashboard's) keeps them
+        /// by element and answers from there; others build none.
+        /// </summary>
+        public virtual IDisplayInstance G(IDisplayContainer element) => null;
+
         /// <summary>The change of an element's look, as listeners are told it.</summary>
         public const ObjectChangeKind Appearance = ObjectChangeKind.Appearance;
 

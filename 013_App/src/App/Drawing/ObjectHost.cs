@@ -190,6 +190,8 @@ namespace App.Drawing
 			return element != null && displays.TryGetValue(element, out display) ? display : null;
 		}
 
+		public override IDisplayInstance G(IDisplayContainer element) => GetDisplay(element);
+
 		/// <summary>The graphics shown, one per element.</summary>
 		public IEnumerable<IDisplayInstance> GetGraphics()
 		{
