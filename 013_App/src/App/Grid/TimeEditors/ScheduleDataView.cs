@@ -113,7 +113,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 	}
 
 	[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-	public PageKind ActiveTab
+	public PageKind VisiblePage
 	{
 		get
 		{
@@ -151,7 +151,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 	{
 		// Rows can only be removed on the work schedules tab, from either grid, whichever reports
 		// ad().
-		if (ActiveTab == PageKind.WorkSchedules)
+		if (VisiblePage == PageKind.WorkSchedules)
 		{
 			if (!workSchedulesGrid.ad())
 			{
@@ -164,7 +164,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 
 	public void RemoveSelectedRows()
 	{
-		if (ActiveTab == PageKind.WorkSchedules)
+		if (VisiblePage == PageKind.WorkSchedules)
 		{
 			// Removes only from the grid that has focus, either directly or through its active
 			// child; if neither has focus, nothing is removed.
