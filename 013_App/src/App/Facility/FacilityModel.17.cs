@@ -587,6 +587,7 @@ namespace App.Facility
             {
                 listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Removed);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
+            RequestUpdate();
             foreach (PropertyDefinition item in table.GetScopeContext().GetColumns())
             {
                 Runtime.GetValidationErrors().Remove(item);
@@ -637,7 +638,7 @@ namespace App.Facility
         {
             ProcessListeners(delegate (IParentObjectListener listener)
             {
-                listener.UpdateForParentObjectTableChange(table, PropertyGrid.ChangeKind.Changed);
+                listener.UpdateForParentObjectTableColumnChange(table, column, PropertyGrid.ChangeKind.Added);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
             RequestUpdate();
             if (Runtime != null && Runtime.IsEditingModel(this) && Runtime.Model != null)
@@ -833,6 +834,7 @@ namespace App.Facility
             {
                 listener.UpdateForParentObjectTableKeyChange(table, row, value, PropertyGrid.ChangeKind.Changed);
             }, ListenerScope.Generic, true, null, null, ListenerFilter.Default);
+            RequestUpdate();
             ForEachObject(delegate (FacilityModel model)
             {
                 model.GetTables().Move(table, row, value);
