@@ -17,6 +17,7 @@ using App.Adapters2;
 using App.Drawing;
 using App.Dashboards;
 using App.Editors;
+using App.ListViews;
 using Timeline;
 using Resources;
 using Csv;

@@ -1,11 +1,18 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using AddInLoader;
+using AddInRegistry;
 using App.Adapters;
 using App.Adapters2;
 using App.Containers;
 using App.Drawing;
+using App.Elements2;
 using App.Experimentation;
 using App.Gauges;
+using App.Model;
 using App.ResourceLogs;
+using App.Support2;
 using Commands;
 using Dorvetec.DorvetecEnums;
 
@@ -153,5 +160,111 @@ internal class ExperimentReportSource : App.Caching.ClassifiedReport
     {
         get => selectedReport;
         set => selectedReport = value;
+    }
+}
+
+/// <summary>
+/// The experiment's responses as the response tab plots them: one SMORE plot per response over
+/// the statistics of each scenario, with the scenario order the design view sets.
+/// </summary>
+internal sealed class ExperimentResponseSource : SMOREViewBase, IDisposable
+{
+    private readonly Experiment2 _experiment;
+
+    private IScenarioOrder _view;
+
+    public ExperimentResponseSource(ProjectController controller, Experiment2 experiment)
+    {
+        _experiment = experiment;
+    }
+
+    public void SetView(IScenarioOrder value)
+    {
+        _view = value;
+    }
+
+    protected override App.ViewStates.IPlotOptions SMOREView => _view;
+
+    public override string ViewStateXmlElementName => "ExperimentResponseView";
+
+    /// <summary>The experiment whose responses are shown.</summary>
+    public Experiment2 al() => _experiment;
+
+    /// <summary>The responses, one plot each.</summary>
+    public BindingList<ExperimentResponse> an() => _experiment.Responses();
+
+    /// <summary>The statistics of every response in every scenario, the rows of the grid.</summary>
+    public BindingList<StatisticCollector> aN() => _experiment.GetResponseStatistics();
+
+    /// <summary>
+    /// Sets the order of the scenarios in the plots, as the design view lists them; nothing
+    /// happens while no view is shown.
+    /// </summary>
+    public void ApplyLines(string[] lines)
+    {
+        if (_view != null)
+        {
+            _view.SetScenarioOrder(lines);
+        }
+    }
+
+    /// <summary>
+    /// A value of the response's plot as its labels show it.
+    /// </summary>
+    public string A(double value, ExperimentResponse response)
+    {
+        return value.ToString();
+    }
+
+    /// <summary>
+    /// The text of a point of a statistic's plot; null for a null statistic or a part the
+    /// statistics don't hold (the expected value), where the chart keeps its own text.
+    /// </summary>
+    public string A(ChartSeriesKey item, StatisticCollector result)
+    {
+        if (result != null)
+        {
+            ExperimentResponse response = result.ResponseDefinition;
+            switch (item)
+            {
+                case ChartSeriesKey.MinMax:
+                    return string.Format(LocalizedStrings.SMOREChartMinMaxDescription, A(result.Minimum, response), A(result.Maximum, response));
+
+                case ChartSeriesKey.TopBox:
+                    return string.Format(LocalizedStrings.SMOREChartTopBoxDescription, TargetResultsView.UpperBandPercent, A(result.Median, response), A(result.UpperPercentile, response));
+
+                case ChartSeriesKey.BottomBox:
+                    return string.Format(LocalizedStrings.SMOREChartBottomBoxDescription, TargetResultsView.LowerBandPercent, A(result.LowerPercentile, response), A(result.Median, response));
+
+                case ChartSeriesKey.Mean:
+                    return string.Format(LocalizedStrings.SMOREChartMeanDescription, A(result.Average, response));
+
+                case ChartSeriesKey.UpperConfidenceInterval:
+                    return string.Format(LocalizedStrings.SMOREChartUpperCIDescription, A(result.UpperPercentileConfidenceIntervalStart, response), A(result.UpperPercentileConfidenceIntervalEnd, response));
+
+                case ChartSeriesKey.LowerConfidenceInterval:
+                    return string.Format(LocalizedStrings.SMOREChartLowerCIDescription, A(result.LowerPercentileConfidenceIntervalStart, response), A(result.LowerPercentileConfidenceIntervalEnd, response));
+
+                case ChartSeriesKey.MeanConfidenceInterval:
+                    return string.Format(LocalizedStrings.SMOREChartMeanCIDescription, A(result.AverageConfidenceIntervalStart, response), A(result.AverageConfidenceIntervalEnd, response), result.HalfWidth);
+            }
+        }
+
+        return null;
+    }
+
+    public override IEnumerable<object> SelectedObjects => null;
+
+    public override bool OwnsObject(object obj) => false;
+
+    public override bool SelectObject(object obj, string description) => false;
+
+    public override PropertyGridContext SelectionContext => _experiment;
+
+    public override string Description => null;
+
+    public void Dispose()
+    {
+        _view = null;
     }
 }
