@@ -1311,6 +1311,253 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Results Container
+	//
+	class alj : ViewHostBase
+	{
+		public alj(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ExperimentResultsViewTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				// No description is provided for this view.
+				return null;
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 21;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Logs Container
+	//
+	class alK : ViewHostBase
+	{
+		public alK(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.InteractiveLogsTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.InteractiveLogsDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 56;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Container
+	//
+	class alA : ViewHostBase
+	{
+		public alA(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.DecisionSupportViewTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				// No description is provided for this view.
+				return null;
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 38;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resources Container
+	//
+	class ala : ViewHostBase
+	{
+		public ala(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResourcePlanTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResourcePlanDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 39;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Owners Container
+	//
+	class alB : ViewHostBase
+	{
+		public alB(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsEntityWorkflowTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsEntityWorkflowDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 40;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Logs Container
+	//
+	class ald : ViewHostBase
+	{
+		public ald(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsLogsTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsLogsDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 41;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Results Container
+	//
+	class alJ : ViewHostBase
+	{
+		public alJ(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResultsTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResultsDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 44;
+			}
+		}
+	}
 }
 
 namespace App.Containers
