@@ -3129,6 +3129,54 @@ namespace App.Views2
 	}
 
 	//----------------------------------------------------------------------------------------------------
+	// Planning Target Results View
+	//
+	class akU : ItemViewBase
+	{
+		private TargetResultsView _model;
+
+		public akU(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new TargetResultsView(scenarioInfo, projectInfo);
+		}
+
+		public TargetResultsView G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 47;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTargetResultsView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TargetResultsTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
 	// Planning Reports View
 	//
 	class akV : ItemViewBase
