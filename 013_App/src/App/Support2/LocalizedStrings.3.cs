@@ -1205,6 +1205,18 @@ namespace App.Support2 {
             return ResourceManager.GetString("ResourceInfoLogViewTitle", resourceCulture);
         }
         
+        internal static string ResourceUsageLogViewTitle() {
+            return ResourceManager.GetString("ResourceUsageLogViewTitle", resourceCulture);
+        }
+        
+        internal static string ResourceStateLogViewTitle() {
+            return ResourceManager.GetString("ResourceStateLogViewTitle", resourceCulture);
+        }
+        
+        internal static string ResourceCapacityLogViewTitle() {
+            return ResourceManager.GetString("ResourceCapacityLogViewTitle", resourceCulture);
+        }
+        
         internal static string RunCanceledMessage() {
             return ResourceManager.GetString("RunCanceledMessage", resourceCulture);
         }

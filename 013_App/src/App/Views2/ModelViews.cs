@@ -2388,6 +2388,237 @@ namespace App.Views2
 	}
 
 	//----------------------------------------------------------------------------------------------------
+	// Resource Usage Log View Base Class
+	//
+	abstract class akq : ItemViewBase
+	{
+		protected App.ResourceLogs.FilterableLogReport LogModel;
+
+		public akq(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.ResourceLogs.FilterableLogReport G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceUsageLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ResourceUsageLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource Usage Log View
+	//
+	class ale : akq
+	{
+		public ale(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 33;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource Usage Log View
+	//
+	class alE : akq
+	{
+		public alE(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 57;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Resource State Log View Base Class
+	//
+	abstract class akR : ItemViewBase
+	{
+		protected App.ResourceLogs.ResourceStateLogPresenter LogModel;
+
+		public akR(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.ResourceLogs.ResourceStateLogPresenter G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceStateLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ResourceStateLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource State Log View
+	//
+	class alf : akR
+	{
+		public alf(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningLogPanel2(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 34;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource State Log View
+	//
+	class alF : akR
+	{
+		public alF(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveLogPanel(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 58;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Resource Capacity Log View Base Class
+	//
+	abstract class akr : ItemViewBase
+	{
+		protected App.ResourceLogs.ResourceCapacitySource LogModel;
+
+		public akr(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.ResourceLogs.ResourceCapacitySource G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceCapacityLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ResourceCapacityLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource Capacity Log View
+	//
+	class alg : akr
+	{
+		public alg(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningLogList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 35;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource Capacity Log View
+	//
+	class alG : akr
+	{
+		public alG(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveLogList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 59;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
 	// Transporter Usage Log View Base Class
 	//
 	abstract class aks : ItemViewBase
