@@ -1,13 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using AddInRegistry;
+using App.Collections;
 using App.Commands;
 using App.EditHelpers;
 using App.Facility;
 using App.Model;
+using App.Properties;
 using App.Support;
 using App.Support2;
 using Commands;
+using Containers;
 using Dorvetec;
 using PropertyGrid;
 using ValueProviders;
@@ -128,5 +132,236 @@ namespace App.ListViews
                 return string.Format(LocalizedStrings.RemoveExpressionFunction(), function.Name, facility.Name);
             }
         }
+    }
+
+    /// <summary>
+    /// List view of a model's input parameters; adding and removing a parameter go through the
+    /// project's undo manager, as the functions view does. The selected distribution is also shown
+    /// as a histogram of random samples drawn from it.
+    /// </summary>
+    internal class InputParameterSource : ListViewBase<IItemDescriptor>
+    {
+        /// <summary>The number of samples a histogram is drawn from.</summary>
+        internal const int HistogramSampleCount = 10000;
+
+        /// <summary>The number of bars of a histogram.</summary>
+        internal const int HistogramBinCount = 50;
+
+        public readonly BindingList<IItemDescriptor> Items;
+
+        private readonly InputParameterList parameters;
+
+        private readonly FacilityModel facility;
+
+        private readonly BindingList<InputParameterHistogramRecord> histogramRecords = new BindingList<InputParameterHistogramRecord>();
+
+        protected override IBindingList ListViewItemsCore => Items;
+
+        public override List<string> AdditionalFieldNames => new List<string> { "Description" };
+
+        public InputParameterSource(ProjectController parent, InputParameterList parameters, ExperimentRunner project)
+            : base(parent)
+        {
+            Items = new DescriptorBindingList(parent, (PropertyGridContext)project.aY(), new IBindingList[] { parameters });
+            this.parameters = parameters;
+            facility = project.aY();
+        }
+
+        protected override PropertyGridContext ObjectSelectionContext => facility;
+
+        public override string Description => LocalizedStrings.InputParameterViewDescription();
+
+        /// <summary>
+        /// No view state of its own is saved.
+        /// </summary>
+        protected override string XmlViewStateElementName => null;
+
+        /// <summary>
+        /// Selecting a parameter draws its histogram again.
+        /// </summary>
+        public override void SelectItem(IItemDescriptor descriptor)
+        {
+            base.SelectItem(descriptor);
+            UpdateHistogram();
+        }
+
+        /// <summary>
+        /// Adds a distribution parameter.
+        /// </summary>
+        public void AddParameter()
+        {
+            Add(new InputDistribution(facility));
+        }
+
+        /// <summary>
+        /// Adds an expression parameter.
+        /// </summary>
+        public void RunSecondaryAction()
+        {
+            Add(new ExpressionProperty(facility));
+        }
+
+        /// <summary>
+        /// Adds a table column parameter.
+        /// </summary>
+        public void RunTertiaryAction()
+        {
+            Add(new TableColumnParameter(facility));
+        }
+
+        private void Add(InputParameter2 parameter)
+        {
+            GetController().GetProjectContext().HUX.A(new AddParameterAction(GetController(), facility, parameter));
+        }
+
+        public void DeleteSelectedParameter()
+        {
+            if (GetSelectedItem()?.Item is InputParameter2 parameter)
+            {
+                GetController().GetProjectContext().HUX.A(new RemoveParameterAction(parameters, facility, parameter));
+            }
+        }
+
+        /// <summary>
+        /// The bars of the selected parameter's histogram; empty when no distribution is selected.
+        /// The list stays the same object, so a view bound to it follows each new selection.
+        /// </summary>
+        public BindingList<InputParameterHistogramRecord> GetHistogramRecords()
+        {
+            return histogramRecords;
+        }
+
+        public string GetHistogramTitle()
+        {
+            return LocalizedStrings.HistogramDataInformation();
+        }
+
+        /// <summary>
+        /// Draws the samples from the distribution's own random stream, started as a run starts it,
+        /// so a parameter shows the same histogram each time it is selected.
+        /// </summary>
+        private void UpdateHistogram()
+        {
+            histogramRecords.RaiseListChangedEvents = false;
+            histogramRecords.Clear();
+            if (GetSelectedItem()?.Item is InputDistribution distribution && distribution.IsHistogramable)
+            {
+                RandomNumberSource random = new RandomStreamCache()[distribution.GetRandomStreamNumber()];
+                double[] samples = new double[HistogramSampleCount];
+                for (int i = 0; i < samples.Length; i++)
+                {
+                    samples[i] = distribution.ComputeSample(random, true);
+                }
+                double min = double.MaxValue;
+                double max = double.MinValue;
+                foreach (double sample in samples)
+                {
+                    min = Math.Min(min, sample);
+                    max = Math.Max(max, sample);
+                }
+                double width = (max - min) / HistogramBinCount;
+                int[] counts = new int[HistogramBinCount];
+                foreach (double sample in samples)
+                {
+                    // The largest sample falls on the upper edge and is counted in the last bar;
+                    // when all samples are equal, every one is counted in the first.
+                    int bin = width > 0 ? Math.Min((int)((sample - min) / width), HistogramBinCount - 1) : 0;
+                    counts[bin]++;
+                }
+                for (int bin = 0; bin < HistogramBinCount; bin++)
+                {
+                    histogramRecords.Add(new InputParameterHistogramRecord(min + bin * width, counts[bin]));
+                }
+            }
+            histogramRecords.RaiseListChangedEvents = true;
+            histogramRecords.ResetBindings();
+        }
+
+        /// <summary>
+        /// Adds a parameter at the end of the model's input parameters; Undo removes it.
+        /// </summary>
+        internal class AddParameterAction : IUndoableAction
+        {
+            private readonly FacilityModel facility;
+            private readonly InputParameter2 parameter;
+
+            public AddParameterAction(ProjectController controller, FacilityModel facility, InputParameter2 parameter)
+            {
+                this.facility = facility;
+                this.parameter = parameter;
+            }
+
+            public InputParameter2 GetAddedParameter()
+            {
+                return parameter;
+            }
+
+            public void Do()
+            {
+                facility.GetInputParameters().Add(parameter);
+            }
+
+            public void Undo()
+            {
+                facility.GetInputParameters().Remove(parameter);
+            }
+
+            public override string ToString()
+            {
+                return string.Format(LocalizedStrings.AddInputParameter(), parameter.Name, facility.Name);
+            }
+        }
+
+        /// <summary>
+        /// Removes a parameter; Undo puts it back at its former position.
+        /// </summary>
+        private class RemoveParameterAction : IUndoableAction
+        {
+            private readonly InputParameterList parameters;
+            private readonly FacilityModel facility;
+            private readonly InputParameter2 parameter;
+            private readonly int index;
+
+            public RemoveParameterAction(InputParameterList parameters, FacilityModel facility, InputParameter2 parameter)
+            {
+                this.parameters = parameters;
+                this.facility = facility;
+                this.parameter = parameter;
+                index = parameters.IndexOf(parameter);
+            }
+
+            public void Do()
+            {
+                parameters.Remove(parameter);
+            }
+
+            public void Undo()
+            {
+                parameters.Insert(index, parameter);
+            }
+
+            public override string ToString()
+            {
+                return string.Format(LocalizedStrings.RemoveInputParameter(), parameter.Name, facility.Name);
+            }
+        }
+    }
+
+    /// <summary>
+    /// One bar of an input parameter's histogram: the lower edge of the bar (X) and the number of
+    /// samples in it (Y), the members the histogram chart binds to by name.
+    /// </summary>
+    [System.Reflection.Obfuscation(Exclude = true)]
+    internal class InputParameterHistogramRecord
+    {
+        public InputParameterHistogramRecord(double x, int y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double X { get; }
+
+        public int Y { get; }
     }
 }

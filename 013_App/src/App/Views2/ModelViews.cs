@@ -3360,6 +3360,76 @@ namespace App.Views2
 	}
 
 	//----------------------------------------------------------------------------------------------------
+	// Input Parameters View
+	//
+	class akO : ItemViewBase
+	{
+		private InputParameterSource _parameters;
+
+		public akO(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_parameters = new InputParameterSource(projectInfo, scenarioInfo.aY().GetInputParameters(), scenarioInfo);
+		}
+
+		public InputParameterSource G()
+		{
+			return _parameters;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 50;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			object view = factory.CreateInputParameterView(_parameters);
+			_parameters.A(view as IItemSelector<IItemDescriptor>);
+			return view;
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.InputParametersViewTile();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _parameters;
+			}
+		}
+
+		public override bool CheckCloseView(object view)
+		{
+			if (base.CheckCloseView(view))
+			{
+				_parameters.A((IItemSelector<IItemDescriptor>)null);
+				return true;
+			}
+			return false;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && _parameters != null)
+			{
+				_parameters.Dispose();
+				_parameters = null;
+			}
+			base.Dispose(disposing);
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
 	// Planning Target Results View
 	//
 	class akU : ItemViewBase
