@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using AddInContexts;
 using AddInRegistry;
 using App.Collections;
 using App.Commands;
 using App.EditHelpers;
 using App.Facility;
+using App.Memory;
 using App.Model;
 using App.Properties;
 using App.Support;
@@ -219,6 +224,104 @@ namespace App.ListViews
             if (GetSelectedItem()?.Item is InputParameter2 parameter)
             {
                 GetController().GetProjectContext().HUX.A(new RemoveParameterAction(parameters, facility, parameter));
+            }
+        }
+
+        /// <summary>
+        /// Cut is offered for a selected parameter of this model, which cut removes.
+        /// </summary>
+        public bool k()
+        {
+            return GetSelectedItem()?.Item is InputParameter2 parameter && parameter.IsOwnedBy(SelectionContext);
+        }
+
+        /// <summary>
+        /// Copy is offered for any selected parameter.
+        /// </summary>
+        public bool L()
+        {
+            return GetSelectedItem()?.Item is InputParameter2;
+        }
+
+        /// <summary>
+        /// Cut: the copy is written first, and the undoable remove follows.
+        /// </summary>
+        public void A(ISessionProvider sessionProvider)
+        {
+            CopyToSession(sessionProvider, RemoveParameter);
+        }
+
+        /// <summary>
+        /// Copy: the selected parameter's XML goes to the clipboard.
+        /// </summary>
+        public void a(ISessionProvider sessionProvider)
+        {
+            CopyToSession(sessionProvider, null);
+        }
+
+        private void CopyToSession(ISessionProvider sessionProvider, Action<InputParameter2> onCopied)
+        {
+            if (GetSelectedItem()?.Item is InputParameter2 parameter)
+            {
+                using (StringWriter stringWriter = new StringWriter())
+                {
+                    // The writer must be disposed before the StringWriter is read.
+                    using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, Parsing.XmlSettings.FragmentWriterSettings))
+                    {
+                        parameter.WriteXml(xmlWriter);
+                    }
+                    using (IClipboardPayload session = sessionProvider.GetSession())
+                    {
+                        session.SetString(stringWriter.ToString());
+                    }
+                }
+                if (onCopied != null)
+                {
+                    onCopied(parameter);
+                }
+            }
+        }
+
+        private void RemoveParameter(InputParameter2 parameter)
+        {
+            GetController().GetProjectContext().HUX.A(new RemoveParameterAction(parameters, facility, parameter));
+        }
+
+        /// <summary>
+        /// Paste: a parameter read from the clipboard XML. Reading adds it to the model, so the add
+        /// is recorded for undo, not run again. A null clipboard string or a failing read changes
+        /// nothing and is only traced.
+        /// </summary>
+        public void B(ISessionProvider sessionProvider)
+        {
+            string text;
+            using (IClipboardPayload session = sessionProvider.GetSession())
+            {
+                text = session.GetString();
+            }
+            if (text == null)
+            {
+                return;
+            }
+            try
+            {
+                using (StringReader stringReader = new StringReader(text))
+                {
+                    using (XmlReader xmlReader = XmlReader.Create(stringReader, Parsing.XmlSettings.ReaderSettings))
+                    {
+                        xmlReader.MoveToContent();
+                        LoadContext context = new LoadContext(GetController().GetEntityPaster(), LoadContext.ExperimentFormat.Clipboard);
+                        InputParameter2 parameter = InputParameter2.ReadInputParameter(xmlReader, context, facility);
+                        if (parameter != null)
+                        {
+                            GetController().GetProjectContext().HUX.Record(new AddParameterAction(GetController(), facility, parameter), null, null);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Exception pasting into input parameters view. Message " + ex.Message + ", Stack trace: " + ex.StackTrace);
             }
         }
 
