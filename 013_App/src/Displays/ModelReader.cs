@@ -64,6 +64,19 @@ namespace Displays
 
         #endregion
 
+        /// <summary>
+        /// Reads the document header from the document's root element: the file version it was
+        /// saved with. A document without one keeps the version the reader starts with, the
+        /// current one.
+        /// </summary>
+        public void ReadDocumentAttributes(XmlReader aa)
+        {
+            Parsing.XmlHelper.A(aa, "FileVersion", new Action<int>(A));
+        }
+
+        // The name the symbol store's reader calls.
+        public void B(XmlReader aa) => ReadDocumentAttributes(aa);
+
         internal void AddMaterials(IEnumerable<MaterialBase> aa) => Materials.AddRange(aa);
         
         private List<T> CopyItems<T>(App.Model2.ICollectionTracker<T> aa)

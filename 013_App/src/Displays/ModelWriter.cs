@@ -30,6 +30,20 @@ namespace Displays
         #endregion
 
         /// <summary>
+        /// The document header, written on the document's root element before its content: the
+        /// file version the document is saved with, which the reader's
+        /// <see cref="ModelReader.ReadDocumentAttributes"/> reads back. EndDocument writes the
+        /// items the content collected.
+        /// </summary>
+        public void BeginDocument(XmlWriter aa)
+        {
+            XmlHelper.WriteAttribute(aa, "FileVersion", FileVersion.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        // The name the symbol store's writer calls.
+        public void a(XmlWriter aa) => BeginDocument(aa);
+
+        /// <summary>
         /// Override the WriteItemsToXml so that we can write our items.
         /// </summary>
         /// <param name="aa"></param>
