@@ -136,7 +136,7 @@ namespace App.ListViews {
 										project.SetActiveRun(model);
 									}
 
-									ModelViewType viewType = ModelViewType.Layout;
+									ModelViewType viewType = ModelViewType.Facility;
 									XmlHelper.A<ModelViewType>(element, "ActiveView", value => viewType = value);
 									if (activeView) {
 										bool viewFound = false;
@@ -146,7 +146,7 @@ namespace App.ListViews {
 											viewFound = project.ShowModelViewWithMode(viewType, ProjectController.ConfirmationResult.Decline) != null;
 										}
 										if (!viewFound) {
-											viewFound = project.ShowModelViewWithMode(ModelViewType.Layout, ProjectController.ConfirmationResult.Decline) != null;
+											viewFound = project.ShowModelViewWithMode(ModelViewType.Facility, ProjectController.ConfirmationResult.Decline) != null;
 										}
 
 										if (!setInitialView) {
@@ -235,7 +235,7 @@ namespace App.ListViews {
 				if (!setInitialView && project.GetProjectContext().A().DXe.Count > 0) {
 					ExperimentRunner first = project.GetProjectContext().A().DXe[0];
 					project.SetActiveRun(first);
-					project.ShowModelViewWithMode(ModelViewType.Layout, ProjectController.ConfirmationResult.Decline);
+					project.ShowModelViewWithMode(ModelViewType.Facility, ProjectController.ConfirmationResult.Decline);
 				}
 			}
 		}
