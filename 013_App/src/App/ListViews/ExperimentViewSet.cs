@@ -137,6 +137,81 @@ internal class ExperimentResultSource : App.Caching.NamedViewsHolder
 }
 
 /// <summary>
+/// The interactive run's results as the model's pivot grid shows them: the summary of each
+/// statistic the run collected (the runner's primary results, which the results export and the
+/// dashboard's interactive results read).
+/// </summary>
+internal class ResultGridSource : App.Caching.NamedViewsHolder
+{
+    private readonly AddInRegistry.ExperimentRunner runner;
+
+    public ResultGridSource(AddInRegistry.ExperimentRunner runner)
+    {
+        this.runner = runner;
+    }
+
+    public override object SummaryData => runner.GetPrimaryDispatcher().a();
+
+    public override string DisplayName => LocalizedStrings.InteractiveResultsGridViewDisplayName();
+
+    public override string ViewStateXmlElementName => "InteractiveResultsPivotGrid";
+
+    /// <summary>The time period column is shown once a summary belongs to a time period (a periodic statistic).</summary>
+    protected override bool ShouldShowTimePeriodColumn() => System.Linq.Enumerable.Any(runner.GetPrimaryDispatcher().a(), summary => !string.IsNullOrWhiteSpace(summary.TimePeriod));
+}
+
+/// <summary>
+/// The plan's results as the planning detailed results grid shows them: the summary of each
+/// statistic the plan run collected (the runner's secondary results, which the plan results export
+/// reads).
+/// </summary>
+internal class PlanResultsSource : App.Caching.NamedViewsHolder
+{
+    private readonly AddInRegistry.ExperimentRunner runner;
+
+    public PlanResultsSource(AddInRegistry.ExperimentRunner runner)
+    {
+        this.runner = runner;
+    }
+
+    public override object SummaryData => runner.GetSecondaryDispatcher().a();
+
+    public override string DisplayName => LocalizedStrings.MbdsResultsGridViewDisplayName();
+
+    public override string ViewStateXmlElementName => "PlanResultsPivotGrid";
+
+    /// <summary>The time period column is shown once a summary belongs to a time period (a periodic statistic).</summary>
+    protected override bool ShouldShowTimePeriodColumn() => System.Linq.Enumerable.Any(runner.GetSecondaryDispatcher().a(), summary => !string.IsNullOrWhiteSpace(summary.TimePeriod));
+}
+
+/// <summary>
+/// The reports of the interactive run: they read the run's results summary and are shown for the
+/// run's model.
+/// </summary>
+internal class InteractiveReportSource : App.Caching.ClassifiedReport
+{
+    private readonly AddInRegistry.ExperimentRunner runner;
+
+    private string selectedReport;
+
+    public InteractiveReportSource(ProjectController services, AddInRegistry.ExperimentRunner runner)
+        : base(services)
+    {
+        this.runner = runner;
+    }
+
+    public override object SummaryData => runner.GetPrimaryDispatcher().a();
+
+    protected override AddInRegistry.ExperimentRunner Model => runner;
+
+    protected override string SelectedReportImpl
+    {
+        get => selectedReport;
+        set => selectedReport = value;
+    }
+}
+
+/// <summary>
 /// The reports of an experiment: they read the experiment's results summary and are shown for the
 /// experiment's model.
 /// </summary>

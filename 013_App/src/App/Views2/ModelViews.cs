@@ -3360,6 +3360,150 @@ namespace App.Views2
 	}
 
 	//----------------------------------------------------------------------------------------------------
+	// Interactive Reports View
+	//
+	class akv : ItemViewBase
+	{
+		private InteractiveReportSource _model;
+
+		public akv(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new InteractiveReportSource(projectInfo, scenarioInfo);
+		}
+
+		public InteractiveReportSource G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 29;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateInteractiveReportView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ExperimentReportViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Results Pivot Grid View
+	//
+	class akW : ItemViewBase
+	{
+		private ResultGridSource _model;
+
+		public akW(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new ResultGridSource(scenarioInfo);
+		}
+
+		public ResultGridSource G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 30;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateInteractiveResultGridView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ExperimentResultsViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Detailed Results View
+	//
+	class aku : ItemViewBase
+	{
+		private PlanResultsSource _model;
+
+		public aku(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new PlanResultsSource(scenarioInfo);
+		}
+
+		public PlanResultsSource G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 48;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreatePlanResultsGridView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResultsViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
 	// Input Parameters View
 	//
 	class akO : ItemViewBase
