@@ -1311,6 +1311,253 @@ namespace App.Views2
 			}
 		}
 	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Results Container
+	//
+	class alj : ViewHostBase
+	{
+		public alj(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ExperimentResultsViewTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				// No description is provided for this view.
+				return null;
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 21;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Logs Container
+	//
+	class alK : ViewHostBase
+	{
+		public alK(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.InteractiveLogsTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.InteractiveLogsDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 56;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Container
+	//
+	class alA : ViewHostBase
+	{
+		public alA(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.DecisionSupportViewTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				// No description is provided for this view.
+				return null;
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 38;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resources Container
+	//
+	class ala : ViewHostBase
+	{
+		public ala(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResourcePlanTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResourcePlanDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 39;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Owners Container
+	//
+	class alB : ViewHostBase
+	{
+		public alB(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsEntityWorkflowTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsEntityWorkflowDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 40;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Logs Container
+	//
+	class ald : ViewHostBase
+	{
+		public ald(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsLogsTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsLogsDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 41;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Results Container
+	//
+	class alJ : ViewHostBase
+	{
+		public alJ(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResultsTitle();
+			}
+		}
+
+		protected override string ViewDescription
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResultsDescription();
+			}
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 44;
+			}
+		}
+	}
 }
 
 namespace App.Containers
@@ -2141,6 +2388,237 @@ namespace App.Views2
 	}
 
 	//----------------------------------------------------------------------------------------------------
+	// Resource Usage Log View Base Class
+	//
+	abstract class akq : ItemViewBase
+	{
+		protected App.ResourceLogs.FilterableLogReport LogModel;
+
+		public akq(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.ResourceLogs.FilterableLogReport G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceUsageLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ResourceUsageLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource Usage Log View
+	//
+	class ale : akq
+	{
+		public ale(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 33;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource Usage Log View
+	//
+	class alE : akq
+	{
+		public alE(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveResultsList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 57;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Resource State Log View Base Class
+	//
+	abstract class akR : ItemViewBase
+	{
+		protected App.ResourceLogs.ResourceStateLogPresenter LogModel;
+
+		public akR(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.ResourceLogs.ResourceStateLogPresenter G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceStateLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ResourceStateLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource State Log View
+	//
+	class alf : akR
+	{
+		public alf(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningLogPanel2(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 34;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource State Log View
+	//
+	class alF : akR
+	{
+		public alF(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveLogPanel(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 58;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Resource Capacity Log View Base Class
+	//
+	abstract class akr : ItemViewBase
+	{
+		protected App.ResourceLogs.ResourceCapacitySource LogModel;
+
+		public akr(ViewHostBase parent)
+			: base(parent)
+		{
+		}
+
+		public App.ResourceLogs.ResourceCapacitySource G()
+		{
+			return LogModel;
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateResourceCapacityLogView(LogModel);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ResourceCapacityLogViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return LogModel;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Resource Capacity Log View
+	//
+	class alg : akr
+	{
+		public alg(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.PlanningLogList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 35;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Resource Capacity Log View
+	//
+	class alG : akr
+	{
+		public alG(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			LogModel = new App.Caching.InteractiveLogList(projectInfo, scenarioInfo);
+		}
+		public override int ViewType
+		{
+			get
+			{
+				return 59;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
 	// Transporter Usage Log View Base Class
 	//
 	abstract class aks : ItemViewBase
@@ -2878,6 +3356,268 @@ namespace App.Views2
 				_tables = null;
 			}
 			base.Dispose(disposing);
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Reports View
+	//
+	class akv : ItemViewBase
+	{
+		private InteractiveReportSource _model;
+
+		public akv(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new InteractiveReportSource(projectInfo, scenarioInfo);
+		}
+
+		public InteractiveReportSource G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 29;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateInteractiveReportView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ExperimentReportViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Interactive Results Pivot Grid View
+	//
+	class akW : ItemViewBase
+	{
+		private ResultGridSource _model;
+
+		public akW(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new ResultGridSource(scenarioInfo);
+		}
+
+		public ResultGridSource G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 30;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateInteractiveResultGridView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.ExperimentResultsViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Detailed Results View
+	//
+	class aku : ItemViewBase
+	{
+		private PlanResultsSource _model;
+
+		public aku(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new PlanResultsSource(scenarioInfo);
+		}
+
+		public PlanResultsSource G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 48;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreatePlanResultsGridView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.MbdsResultsViewTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Input Parameters View
+	//
+	class akO : ItemViewBase
+	{
+		private InputParameterSource _parameters;
+
+		public akO(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_parameters = new InputParameterSource(projectInfo, scenarioInfo.aY().GetInputParameters(), scenarioInfo);
+		}
+
+		public InputParameterSource G()
+		{
+			return _parameters;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 50;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			object view = factory.CreateInputParameterView(_parameters);
+			_parameters.A(view as IItemSelector<IItemDescriptor>);
+			return view;
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.InputParametersViewTile();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _parameters;
+			}
+		}
+
+		public override bool CheckCloseView(object view)
+		{
+			if (base.CheckCloseView(view))
+			{
+				_parameters.A((IItemSelector<IItemDescriptor>)null);
+				return true;
+			}
+			return false;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && _parameters != null)
+			{
+				_parameters.Dispose();
+				_parameters = null;
+			}
+			base.Dispose(disposing);
+		}
+	}
+
+	//----------------------------------------------------------------------------------------------------
+	// Planning Target Results View
+	//
+	class akU : ItemViewBase
+	{
+		private TargetResultsView _model;
+
+		public akU(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+			: base(parent)
+		{
+			_model = new TargetResultsView(scenarioInfo, projectInfo);
+		}
+
+		public TargetResultsView G()
+		{
+			return _model;
+		}
+
+		public override int ViewType
+		{
+			get
+			{
+				return 47;
+			}
+		}
+
+		protected override object CreateViewUsing(IViewFactory factory)
+		{
+			return factory.CreateTargetResultsView(_model);
+		}
+
+		protected override string ViewTitleFormat
+		{
+			get
+			{
+				return LocalizedStrings.TargetResultsTitle();
+			}
+		}
+
+		public override ISelectionProvider ViewUI
+		{
+			get
+			{
+				return _model;
+			}
 		}
 	}
 
