@@ -102,7 +102,7 @@ namespace Dorvetec
 
 				ExportSettings ep = ExportSettings.GetInstance(kh);
 				ep.SetInitialized(true);
-				ep.DatedItem = new DefaultDatedItem();
+				ep.DatedItem = new App.FunctionBases.RegistryDateStore();
 
 				// The -default-network-license switch has three cases. When the switch is absent,
 				// the stored value is left alone. An empty value removes DefaultLicense, and any
@@ -142,7 +142,7 @@ namespace Dorvetec
 				DeserializationSettings.RegisterTrustedClass(typeof(Dorvetec.Containers.TableInnerJoinView));
 
 				DorvetecDesign dorvetecDesign = new DorvetecDesign(logger, kh, configCallback);
-				startupContext.SyncTarget?.SetSynchronizingObject(dorvetecDesign);
+				startupContext.SyncTarget?.SetSyncInvoker(dorvetecDesign);
 				Application.Run(dorvetecDesign);
 
 				return 0;

@@ -726,5 +726,126 @@ namespace Dorvetec
 				}
 			}
 		}
+	
+
+		/// <summary>
+		/// Joins the form's items to the controller's commands: the adapters for each control type go
+		/// into the controller's command manager and the property grid's, the items are bound to
+		/// their commands, and the items whose look follows a command's value get their handler.
+		/// </summary>
+		private void InitializeCommandHandlers()
+		{
+			CommandManager commandManager = sessionManager.GetCommandDispatcher();
+			sessionManager.AddSelectionChanged(RegisterControlFactories);
+			commandExtender.CommandManager = commandManager;
+
+			BindCommand(toggleButton, DorvetecCommand.RunPause, SetToggleCaption);
+			BindCommand(marqueeItem, DorvetecCommand.SimulationInfinteProgressStatus, SetProgressStopped);
+			BindCommand(layoutButton, DorvetecCommand.GanttViewZoomRange, SetLayoutGlyph);
+			BindCommand(stopButton, DorvetecCommand.SelectMaterialColor, SetStopGlyph);
+			BindCommand(exportButton, DorvetecCommand.ApplyLabelBackColor, SetExportGlyph);
+			BindCommand(printButton, DorvetecCommand.ApplyViewBackgroundColor, SetPrintGlyph);
+			BindCommand(viewButton, DorvetecCommand.SetStepColor, SetViewGlyph);
+			BindCommand(pieChartButton, DorvetecCommand.PieChartType, OnPieChartTypeChanged);
+			BindCommand(barChartButton, DorvetecCommand.BarChartType, OnBarChartTypeChanged);
+			BindCommand(plotChartButton, DorvetecCommand.PlotChartType, OnPlotChartTypeChanged);
+
+			// Command states are brought up to date whenever the application goes idle.
+			Application.Idle += OnIdleUpdate;
+		}
+
+		/// <summary>
+		/// Binds the item to the command; the handler then takes the command's value in place of the
+		/// item's adapter.
+		/// </summary>
+		private void BindCommand(System.ComponentModel.Component item, DorvetecCommand command, Action<object> onValue)
+		{
+			commandExtender.SetCommand(item, command);
+			sessionManager.GetCommandDispatcher().GetCommands()[command].GetInstances().SetCallback(item, onValue);
+		}
+
+		/// <summary>
+		/// Gives the tool windows their plain titles until a view names them.
+		/// </summary>
+		private void InitializePanels()
+		{
+			SetStatusText(null);
+			SetOutputText(null);
+			SetErrorText(null);
+			SetLibraryText(null);
+			SetProgressText(null);
+			SetPropertiesText(null);
+			SetNavigatorText(null);
+		}
+
+		/// <summary>
+		/// Brings every command's state to the items once the add-ins are in, so the window shows
+		/// them right when it first appears.
+		/// </summary>
+		private void FinishInitialization()
+		{
+			UpdateCommandStates(this, EventArgs.Empty);
+		}
+
+		private void UpdateCommandStates(object sender, EventArgs e)
+		{
+			sessionManager.GetCommandDispatcher().UpdateAll(sender, e);
+			UpdateToSelectedRibbonPage();
+		}
+
+		/// <summary>
+		/// Opens the project named on the command line once the window is shown.
+		/// </summary>
+		private async void InitializeAfterShownAsync()
+		{
+			if (commandLineFile != null && sessionManager.CanCloseProject())
+				await sessionManager.LoadProjectAsync(commandLineFile, true);
+		}
+
+		private static bool HasShowDocumentationFlag(string arg) => Csv.NameComparer.AreEqual(arg, "-show-documentation");
+
+		private static bool HasNewWindowFlag(string arg) => Csv.NameComparer.AreEqual(arg, "-new-window");
+
+		/// <summary>
+		/// The tool window layout as layout text.
+		/// </summary>
+		private string CaptureToolWindowLayout()
+		{
+			string path = Path.GetTempFileName();
+			try
+			{
+				dockManager.SaveLayoutToXml(path);
+				return File.ReadAllText(path);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		/// <summary>
+		/// Puts the tool windows back as the layout text says.
+		/// </summary>
+		private void RestoreToolWindowLayout(string layout)
+		{
+			string path = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllText(path, layout);
+				dockManager.RestoreLayoutFromXml(path);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		/// <summary>
+		/// The form lets every application message through.
+		/// </summary>
+		public bool PreFilterMessage(ref Message m)
+		{
+			return false;
+		}
 	}
 }
