@@ -1,25 +1,24 @@
-using System.Configuration;
 using System.Data;
 using System.Data.Common;
+using System.Reflection;
 
 namespace Dorvetec
 {
     /// <summary>
     /// Registers a data provider by its invariant name so that
-    /// System.Data.Common.DbProviderFactories.GetFactory finds it: the framework reads its providers
-    /// from the system.data configuration table, and the provider is added there as a row.
+    /// System.Data.Common.DbProviderFactories.GetFactory finds it. net48 has no RegisterFactory: its
+    /// GetFactory looks providers up in the table it read once from the system.data configuration
+    /// section, so the provider is added there as a row.
     /// </summary>
     internal static class DbProviderFactories
     {
         public static void RegisterFactory(string providerInvariantName, DbProviderFactory factory)
         {
-            DataTable providers = ((DataSet)ConfigurationManager.GetSection("system.data")).Tables["DbProviderFactories"];
+            var providers = (DataTable)typeof(System.Data.Common.DbProviderFactories).GetMethod("GetProviderTable", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             // A later registration under the same name replaces the earlier one.
-            for (int i = providers.Rows.Count - 1; i >= 0; i--)
-            {
-                if ((string)providers.Rows[i]["InvariantName"] == providerInvariantName)
-                    providers.Rows.RemoveAt(i);
-            }
+            DataRow existing = providers.Rows.Find(providerInvariantName);
+            if (existing != null)
+                providers.Rows.Remove(existing);
             providers.Rows.Add(providerInvariantName, providerInvariantName, providerInvariantName, factory.GetType().AssemblyQualifiedName);
         }
     }
