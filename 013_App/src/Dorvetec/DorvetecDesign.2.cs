@@ -868,4 +868,80 @@ namespace Dorvetec
 			}
 		}
 	}
+
+	/// <summary>
+	/// Fills a colour gallery with the standard colours; picking one gives the command that colour
+	/// as its value and runs it.
+	/// </summary>
+	internal static class ColorGalleryBinder
+	{
+		private static readonly Color[] StandardColors =
+		{
+			Color.White, Color.Black, Color.Gray, Color.Silver, Color.Red, Color.Maroon, Color.Orange, Color.Brown,
+			Color.Yellow, Color.Olive, Color.Lime, Color.Green, Color.Cyan, Color.Teal, Color.Blue, Color.Navy,
+			Color.Magenta, Color.Purple,
+		};
+
+		/// <summary>
+		/// With allowTransparent the gallery also offers Transparent, for commands that keep a
+		/// colour's alpha.
+		/// </summary>
+		public static void Bind(BaseGallery gallery, ProjectController controller, DorvetecCommand command, bool allowTransparent)
+		{
+			var group = new GalleryItemGroup();
+			foreach (Color color in allowTransparent ? StandardColors.Concat(new[] { Color.Transparent }) : StandardColors)
+			{
+				group.Items.Add(new GalleryItem { Caption = color.Name, Value = color, Image = ColorPickerBinder.CreateSwatch(color) });
+			}
+			gallery.Groups.Add(group);
+			gallery.ItemClick += (sender, e) => controller.SetCommandValue(command, (Color)e.Item.Value);
+		}
+	}
+
+	/// <summary>
+	/// Turns a ribbon button into a colour picker: its drop-down offers a colour dialog, and for
+	/// commands that keep alpha no colour at all; the colour picked becomes the command's value and
+	/// the command runs.
+	/// </summary>
+	internal static class ColorPickerBinder
+	{
+		public static void Bind(BarButtonItem button, RibbonControl ribbon, ProjectController controller, DorvetecCommand command, bool allowTransparent)
+		{
+			var menu = new PopupMenu(ribbon.Manager);
+			var moreColors = new BarButtonItem(ribbon.Manager, "More Colors...");
+			moreColors.ItemClick += (sender, e) =>
+			{
+				using (var dialog = new ColorDialog { FullOpen = true })
+				{
+					if (dialog.ShowDialog() == DialogResult.OK)
+						controller.SetCommandValue(command, dialog.Color);
+				}
+			};
+			menu.ItemLinks.Add(moreColors);
+			if (allowTransparent)
+			{
+				var noColor = new BarButtonItem(ribbon.Manager, "No Color");
+				noColor.ItemClick += (sender, e) => controller.SetCommandValue(command, Color.Transparent);
+				menu.ItemLinks.Add(noColor);
+			}
+			button.ButtonStyle = BarButtonStyle.DropDown;
+			button.DropDownControl = menu;
+			button.DropDownEnabled = true;
+		}
+
+		/// <summary>
+		/// A 16 by 16 square of the colour with a grey border.
+		/// </summary>
+		internal static Image CreateSwatch(Color color)
+		{
+			var swatch = new Bitmap(16, 16);
+			using (Graphics graphics = Graphics.FromImage(swatch))
+			using (var brush = new SolidBrush(color))
+			{
+				graphics.FillRectangle(brush, 0, 0, 15, 15);
+				graphics.DrawRectangle(Pens.Gray, 0, 0, 15, 15);
+			}
+			return swatch;
+		}
+	}
 }

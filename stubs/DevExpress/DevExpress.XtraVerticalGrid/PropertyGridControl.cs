@@ -145,6 +145,19 @@ namespace DevExpress.XtraVerticalGrid
         public int RecordWidth { get; set; } = 100;
         public int RowHeaderWidth { get; set; } = 100;
 
+        /// <summary>The height of the description pane under the rows (the PropertyGrid's help pane).</summary>
+        public int CommentHeight
+        {
+            get => HelpPane?.Height ?? 0;
+            set
+            {
+                if (HelpPane != null)
+                    HelpPane.Height = value;
+            }
+        }
+
+        private Control HelpPane => Controls.Cast<Control>().FirstOrDefault(control => control.Dock == DockStyle.Bottom || control.GetType().Name == "DocComment");
+
         /// <summary>The object shown; its rows are made from its browsable properties, one category row per category.</summary>
         public new object SelectedObject
         {
