@@ -945,3 +945,82 @@ namespace Dorvetec
 		}
 	}
 }
+namespace App.ResourceLocations
+{
+	/// <summary>
+	/// The main window's views as the idle loop drives them: on each idle pass and each tick of
+	/// the render timer the 3D views are drawn, unless the device is lost.
+	/// </summary>
+	internal class IIdleTarget
+	{
+		private readonly ControlHostFactory hostFactory;
+		private readonly App.RenderEngine engine;
+		private readonly System.Windows.Forms.Timer renderTimer;
+		private readonly App.Resources.IdleBinder idleBinder;
+		private Action<object> activationHandler;
+		private ServiceHost host;
+
+		public IIdleTarget(ControlHostFactory hostFactory, App.RenderEngine engine, System.Windows.Forms.Timer renderTimer)
+		{
+			this.hostFactory = hostFactory;
+			this.engine = engine;
+			this.renderTimer = renderTimer;
+			this.renderTimer.Tick += A;
+			idleBinder = new App.Resources.IdleBinder(this);
+		}
+
+		/// <summary>
+		/// The handler told of each view that is shown, so the window can select its page.
+		/// </summary>
+		public void SetActivationHandler(Action<object> handler)
+		{
+			activationHandler = handler;
+		}
+
+		/// <summary>
+		/// The controller's view refreshes count as idle passes.
+		/// </summary>
+		public void Attach(global::Commands.ProjectController controller)
+		{
+			idleBinder.Attach(controller);
+		}
+
+		public void Attach(ServiceHost serviceHost)
+		{
+			host = serviceHost;
+		}
+
+		/// <summary>
+		/// One idle pass or timer tick: draws the frame.
+		/// </summary>
+		public void A(object sender, EventArgs e)
+		{
+			if (engine.IsDeviceLost() == false)
+				engine.UpdateFrame();
+		}
+
+		/// <summary>
+		/// A view whose control is made later; those waiting on it are told once it is there.
+		/// </summary>
+		public class DeferredView
+		{
+			private object view;
+			private EventHandler viewReady;
+
+			public object GetView() => view;
+
+			public void AddViewReady(EventHandler handler)
+			{
+				viewReady += handler;
+			}
+
+			public void SetView(object value)
+			{
+				view = value;
+				EventHandler handlers = viewReady;
+				viewReady = null;
+				handlers?.Invoke(this, EventArgs.Empty);
+			}
+		}
+	}
+}
