@@ -1024,3 +1024,31 @@ namespace App.ResourceLocations
 		}
 	}
 }
+namespace App.Elements2
+{
+	/// <summary>
+	/// Imports CAD drawings (DXF and DWG) after asking for the import options.
+	/// </summary>
+	internal class VectorImporterFactory : IImporterInfo
+	{
+		/// <summary>
+		/// Extensions are listed without the leading dot.
+		/// </summary>
+		public string[] FileExtensions => new string[] { "dxf", "dwg" };
+
+		public string FileDescription => "CAD Drawing";
+
+		/// <summary>
+		/// Null when the options are cancelled.
+		/// </summary>
+		public IGraphicsImporter CreateImporterFor(string fileName, IImportOptionsPrompt prompt)
+		{
+			var options = new App.Interop.ImportOptions();
+			if (prompt.PromptForOptions(options) == false)
+				return null;
+			if (string.Equals(Path.GetExtension(fileName), ".dwg", StringComparison.OrdinalIgnoreCase))
+				return new DwgImporter(fileName, options);
+			return new DxfImporter(fileName, options);
+		}
+	}
+}

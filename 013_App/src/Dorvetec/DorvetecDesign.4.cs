@@ -849,3 +849,17 @@ namespace Dorvetec
 		}
 	}
 }
+namespace App.ChartHosting
+{
+	/// <summary>
+	/// Adapts a WinForms menu separator to a command: the separator shows while the command is
+	/// visible.
+	/// </summary>
+	class SeparatorVisibilityHandler : ControlAdapter
+	{
+		public override void Visible(object instance, bool visible)
+		{
+			((ToolStripSeparator)instance).Visible = visible;
+		}
+	}
+}
