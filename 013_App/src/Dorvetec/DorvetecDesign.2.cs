@@ -91,7 +91,7 @@ namespace Dorvetec
 			// Order matters here. Legacy folders go first, then the logger is created, and the
 			// previous settings file is copied before UpgradeSettings reads it.
 			CleanupLegacyFolders();
-			logger = new FileLogger(ServiceHost.GetLogFilePath());
+			logger = new FileLogger(App.ResourceLocations.ServiceHost.GetLogFilePath());
 			CopyPreviousSettings();
 			UpgradeSettings();
 
@@ -613,7 +613,7 @@ namespace Dorvetec
 
 			View3DControl.HostForm = this;
 
-			hostServices = new ServiceHost(this, messageHub, pay, paa, documentManager, tabbedView, pp);
+			hostServices = new App.ResourceLocations.ServiceHost(this, messageHub, pay, paa, documentManager, tabbedView, pp);
 			sessionManager = new ProjectController(hostServices, pq);
 			// From this point ReportException sends unhandled exceptions to this controller
 			// instead of Trace.

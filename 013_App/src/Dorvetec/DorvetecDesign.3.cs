@@ -193,7 +193,7 @@ namespace Dorvetec
             ctl = cc.ActiveControl;
 
          // Get Parent for one-off cases like cell editors in grids.
-         Control parentCtl = ServiceHost.GetEditingParent();
+         Control parentCtl = App.ResourceLocations.ServiceHost.GetEditingParent();
 
          // Shortcuts are left to text editing controls
          e.Cancel = IsTextEditingControl(ctl) || IsTextEditingControl(parentCtl);
@@ -228,7 +228,7 @@ namespace Dorvetec
             {
                // A ListView counts as text editing only while its in-place label editor, a native
                // Edit window, has focus.
-               nint handle = ServiceHost.GetFocusedWindowHandle();
+               nint handle = App.ResourceLocations.ServiceHost.GetFocusedWindowHandle();
                if (handle != IntPtr.Zero)
                {
                   var className = new StringBuilder(100);
@@ -246,7 +246,7 @@ namespace Dorvetec
          var ctl = ActiveControl;
          while (ctl is ContainerControl cc)
             ctl = cc.ActiveControl;
-         Control parentCtl = ServiceHost.GetEditingParent();
+         Control parentCtl = App.ResourceLocations.ServiceHost.GetEditingParent();
          CloseHostEditor(ctl);
          if (parentCtl != null && parentCtl != ctl)
             CloseHostEditor(parentCtl);
