@@ -1052,3 +1052,62 @@ namespace App.Elements2
 		}
 	}
 }
+namespace App
+{
+	/// <summary>
+	/// What the render engine asks of the program: the main window's handle, the renderer's root
+	/// from the Ogre plug-in, timers, the application's configuration settings, and the makers of
+	/// the chart, gauge and plot sources and of their looks.
+	/// </summary>
+	internal class RenderWindowHost : IPlatformServices
+	{
+		private readonly Form window;
+		private readonly Dorvetec.OgrePluginSetup pluginSetup;
+
+		public RenderWindowHost(Form window, Dorvetec.OgrePluginSetup pluginSetup)
+		{
+			this.window = window;
+			this.pluginSetup = pluginSetup;
+		}
+
+		public Func<nint> MainWindowHandleFunc => () => window.Handle;
+
+		public Func<string, IPostCallback, RenderApi, IOgreRoot> CreateRootFunc => pluginSetup.CreateRoot;
+
+		public Func<ITimer> CreateTimerFunc => () => new RenderTimer();
+
+		/// <summary>
+		/// The value of the key in the application's configuration file; null when it has none.
+		/// </summary>
+		public string GetConfigSetting(string key) => ConfigurationManager.AppSettings[key];
+
+		public string StartupPath => Application.StartupPath;
+
+		public Func<App.ModelHelper.ILookCollection> CreateBarLookProvider => () => new StatusChartLooks();
+
+		public Func<App.ModelHelper.ILookCollection> CreateCircleGaugeLookProvider => () => new CircleGaugeLookProvider();
+
+		public Func<App.ModelHelper.ILookCollection> CreateLinearGaugeLookProvider => () => new LinearGaugeLookProvider();
+
+		public Func<App.ModelHelper.ILookCollection> CreatePieLookProvider => () => new PieChartLooks();
+
+		public Func<App.ModelHelper.ILookCollection> CreatePlotLookProvider => () => new PlotChartLooks(this);
+
+		public Func<ChartHostFactory, AutoCompleteUi.IChartAxis> CreateCircularGaugeProviderFunc => factory => new CircularGaugeAdapter(factory);
+
+		public Func<ChartHostFactory, AutoCompleteUi.IOrientable> CreateLinearGaugeProviderFunc => factory => new LinearGaugeAdapter(factory);
+
+		public Func<AutoCompleteUi.ITimeRangeSettings, AutoCompleteUi.IChartControl> CreateCorePlotFunc => settings => new ChartAdapter(settings);
+
+		public Func<Action, AutoCompleteUi.IPieChart> CreatePieSourceFunc => changed => new PieChartModel(changed);
+
+		public Func<Action, AutoCompleteUi.IStatusChart> CreateChartSourceFunc => changed => new StatusChartModel(changed);
+
+		/// <summary>
+		/// A timer ticking on the window's thread.
+		/// </summary>
+		private sealed class RenderTimer : System.Windows.Forms.Timer, ITimer
+		{
+		}
+	}
+}
