@@ -863,3 +863,48 @@ namespace App.ChartHosting
 		}
 	}
 }
+namespace Dorvetec
+{
+	/// <summary>
+	/// The units the status bar shows values in, one choice per kind of quantity; each choice is
+	/// its command's combo box, so the commands fill, show and apply the units.
+	/// </summary>
+	internal class StatusUnitsControl : XtraUserControl
+	{
+		private readonly IContainer components = new Container();
+
+		public StatusUnitsControl(CommandManager commandManager)
+		{
+			var binder = new CommandBinder(components);
+			binder.CommandManager = commandManager;
+			var layout = new TableLayoutPanel { ColumnCount = 2, Dock = DockStyle.Fill, AutoSize = true };
+			AddUnits(layout, binder, "Time", DorvetecCommand.StatusTimeUnits);
+			AddUnits(layout, binder, "Length", DorvetecCommand.StatusLengthUnits);
+			AddUnits(layout, binder, "Rate", DorvetecCommand.StatusRateUnits);
+			AddUnits(layout, binder, "Area", DorvetecCommand.StatusAreaUnits);
+			AddUnits(layout, binder, "Area Flow Rate", DorvetecCommand.StatusAreaFlowRateUnits);
+			AddUnits(layout, binder, "Volume", DorvetecCommand.StatusVolumeUnits);
+			AddUnits(layout, binder, "Volume Flow Rate", DorvetecCommand.StatusVolumeFlowRateUnits);
+			AddUnits(layout, binder, "Mass", DorvetecCommand.StatusMassUnits);
+			AddUnits(layout, binder, "Mass Flow Rate", DorvetecCommand.StatusMassFlowRateUnits);
+			Controls.Add(layout);
+			AutoSize = true;
+		}
+
+		private static void AddUnits(TableLayoutPanel layout, CommandBinder binder, string caption, DorvetecCommand command)
+		{
+			var units = new ComboBoxEdit { Width = 150 };
+			units.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+			layout.Controls.Add(new LabelControl { Text = caption });
+			layout.Controls.Add(units);
+			binder.SetCommand(units, command);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				components.Dispose();
+			base.Dispose(disposing);
+		}
+	}
+}
