@@ -91,7 +91,7 @@ namespace Dorvetec
 			// Order matters here. Legacy folders go first, then the logger is created, and the
 			// previous settings file is copied before UpgradeSettings reads it.
 			CleanupLegacyFolders();
-			logger = new FileLogger(ServiceHost.GetLogFilePath());
+			logger = new FileLogger(App.ResourceLocations.ServiceHost.GetLogFilePath());
 			CopyPreviousSettings();
 			UpgradeSettings();
 
@@ -102,7 +102,7 @@ namespace Dorvetec
 
 				ExportSettings ep = ExportSettings.GetInstance(kh);
 				ep.SetInitialized(true);
-				ep.DatedItem = new DefaultDatedItem();
+				ep.DatedItem = new App.FunctionBases.RegistryDateStore();
 
 				// The -default-network-license switch has three cases. When the switch is absent,
 				// the stored value is left alone. An empty value removes DefaultLicense, and any
@@ -142,7 +142,7 @@ namespace Dorvetec
 				DeserializationSettings.RegisterTrustedClass(typeof(Dorvetec.Containers.TableInnerJoinView));
 
 				DorvetecDesign dorvetecDesign = new DorvetecDesign(logger, kh, configCallback);
-				startupContext.SyncTarget?.SetSynchronizingObject(dorvetecDesign);
+				startupContext.SyncTarget?.SetSyncInvoker(dorvetecDesign);
 				Application.Run(dorvetecDesign);
 
 				return 0;
@@ -613,7 +613,7 @@ namespace Dorvetec
 
 			View3DControl.HostForm = this;
 
-			hostServices = new ServiceHost(this, messageHub, pay, paa, documentManager, tabbedView, pp);
+			hostServices = new App.ResourceLocations.ServiceHost(this, messageHub, pay, paa, documentManager, tabbedView, pp);
 			sessionManager = new ProjectController(hostServices, pq);
 			// From this point ReportException sends unhandled exceptions to this controller
 			// instead of Trace.
@@ -866,6 +866,248 @@ namespace Dorvetec
 
 				dorvetecSkinGroup.Items.Add(item);
 			}
+		}
+	}
+
+	/// <summary>
+	/// Fills a colour gallery with the standard colours; picking one gives the command that colour
+	/// as its value and runs it.
+	/// </summary>
+	internal static class ColorGalleryBinder
+	{
+		private static readonly Color[] StandardColors =
+		{
+			Color.White, Color.Black, Color.Gray, Color.Silver, Color.Red, Color.Maroon, Color.Orange, Color.Brown,
+			Color.Yellow, Color.Olive, Color.Lime, Color.Green, Color.Cyan, Color.Teal, Color.Blue, Color.Navy,
+			Color.Magenta, Color.Purple,
+		};
+
+		/// <summary>
+		/// With allowTransparent the gallery also offers Transparent, for commands that keep a
+		/// colour's alpha.
+		/// </summary>
+		public static void Bind(BaseGallery gallery, ProjectController controller, DorvetecCommand command, bool allowTransparent)
+		{
+			var group = new GalleryItemGroup();
+			foreach (Color color in allowTransparent ? StandardColors.Concat(new[] { Color.Transparent }) : StandardColors)
+			{
+				group.Items.Add(new GalleryItem { Caption = color.Name, Value = color, Image = ColorPickerBinder.CreateSwatch(color) });
+			}
+			gallery.Groups.Add(group);
+			gallery.ItemClick += (sender, e) => controller.SetCommandValue(command, (Color)e.Item.Value);
+		}
+	}
+
+	/// <summary>
+	/// Turns a ribbon button into a colour picker: its drop-down offers a colour dialog, and for
+	/// commands that keep alpha no colour at all; the colour picked becomes the command's value and
+	/// the command runs.
+	/// </summary>
+	internal static class ColorPickerBinder
+	{
+		public static void Bind(BarButtonItem button, RibbonControl ribbon, ProjectController controller, DorvetecCommand command, bool allowTransparent)
+		{
+			var menu = new PopupMenu(ribbon.Manager);
+			var moreColors = new BarButtonItem(ribbon.Manager, "More Colors...");
+			moreColors.ItemClick += (sender, e) =>
+			{
+				using (var dialog = new ColorDialog { FullOpen = true })
+				{
+					if (dialog.ShowDialog() == DialogResult.OK)
+						controller.SetCommandValue(command, dialog.Color);
+				}
+			};
+			menu.ItemLinks.Add(moreColors);
+			if (allowTransparent)
+			{
+				var noColor = new BarButtonItem(ribbon.Manager, "No Color");
+				noColor.ItemClick += (sender, e) => controller.SetCommandValue(command, Color.Transparent);
+				menu.ItemLinks.Add(noColor);
+			}
+			button.ButtonStyle = BarButtonStyle.DropDown;
+			button.DropDownControl = menu;
+			button.DropDownEnabled = true;
+		}
+
+		/// <summary>
+		/// A 16 by 16 square of the colour with a grey border.
+		/// </summary>
+		internal static Image CreateSwatch(Color color)
+		{
+			var swatch = new Bitmap(16, 16);
+			using (Graphics graphics = Graphics.FromImage(swatch))
+			using (var brush = new SolidBrush(color))
+			{
+				graphics.FillRectangle(brush, 0, 0, 15, 15);
+				graphics.DrawRectangle(Pens.Gray, 0, 0, 15, 15);
+			}
+			return swatch;
+		}
+	}
+}
+namespace App.ResourceLocations
+{
+	/// <summary>
+	/// The main window's views as the idle loop drives them: on each idle pass and each tick of
+	/// the render timer the 3D views are drawn, unless the device is lost.
+	/// </summary>
+	internal class IIdleTarget
+	{
+		private readonly ControlHostFactory hostFactory;
+		private readonly App.RenderEngine engine;
+		private readonly System.Windows.Forms.Timer renderTimer;
+		private readonly App.Resources.IdleBinder idleBinder;
+		private Action<object> activationHandler;
+		private ServiceHost host;
+
+		public IIdleTarget(ControlHostFactory hostFactory, App.RenderEngine engine, System.Windows.Forms.Timer renderTimer)
+		{
+			this.hostFactory = hostFactory;
+			this.engine = engine;
+			this.renderTimer = renderTimer;
+			this.renderTimer.Tick += A;
+			idleBinder = new App.Resources.IdleBinder(this);
+		}
+
+		/// <summary>
+		/// The handler told of each view that is shown, so the window can select its page.
+		/// </summary>
+		public void SetActivationHandler(Action<object> handler)
+		{
+			activationHandler = handler;
+		}
+
+		/// <summary>
+		/// The controller's view refreshes count as idle passes.
+		/// </summary>
+		public void Attach(global::Commands.ProjectController controller)
+		{
+			idleBinder.Attach(controller);
+		}
+
+		public void Attach(ServiceHost serviceHost)
+		{
+			host = serviceHost;
+		}
+
+		/// <summary>
+		/// One idle pass or timer tick: draws the frame.
+		/// </summary>
+		public void A(object sender, EventArgs e)
+		{
+			if (engine.IsDeviceLost() == false)
+				engine.UpdateFrame();
+		}
+
+		/// <summary>
+		/// A view whose control is made later; those waiting on it are told once it is there.
+		/// </summary>
+		public class DeferredView
+		{
+			private object view;
+			private EventHandler viewReady;
+
+			public object GetView() => view;
+
+			public void AddViewReady(EventHandler handler)
+			{
+				viewReady += handler;
+			}
+
+			public void SetView(object value)
+			{
+				view = value;
+				EventHandler handlers = viewReady;
+				viewReady = null;
+				handlers?.Invoke(this, EventArgs.Empty);
+			}
+		}
+	}
+}
+namespace App.Elements2
+{
+	/// <summary>
+	/// Imports CAD drawings (DXF and DWG) after asking for the import options.
+	/// </summary>
+	internal class VectorImporterFactory : IImporterInfo
+	{
+		/// <summary>
+		/// Extensions are listed without the leading dot.
+		/// </summary>
+		public string[] FileExtensions => new string[] { "dxf", "dwg" };
+
+		public string FileDescription => "CAD Drawing";
+
+		/// <summary>
+		/// Null when the options are cancelled.
+		/// </summary>
+		public IGraphicsImporter CreateImporterFor(string fileName, IImportOptionsPrompt prompt)
+		{
+			var options = new App.Interop.ImportOptions();
+			if (prompt.PromptForOptions(options) == false)
+				return null;
+			if (string.Equals(Path.GetExtension(fileName), ".dwg", StringComparison.OrdinalIgnoreCase))
+				return new DwgImporter(fileName, options);
+			return new DxfImporter(fileName, options);
+		}
+	}
+}
+namespace App
+{
+	/// <summary>
+	/// What the render engine asks of the program: the main window's handle, the renderer's root
+	/// from the Ogre plug-in, timers, the application's configuration settings, and the makers of
+	/// the chart, gauge and plot sources and of their looks.
+	/// </summary>
+	internal class RenderWindowHost : IPlatformServices
+	{
+		private readonly Form window;
+		private readonly Dorvetec.OgrePluginSetup pluginSetup;
+
+		public RenderWindowHost(Form window, Dorvetec.OgrePluginSetup pluginSetup)
+		{
+			this.window = window;
+			this.pluginSetup = pluginSetup;
+		}
+
+		public Func<nint> MainWindowHandleFunc => () => window.Handle;
+
+		public Func<string, IPostCallback, RenderApi, IOgreRoot> CreateRootFunc => pluginSetup.CreateRoot;
+
+		public Func<ITimer> CreateTimerFunc => () => new RenderTimer();
+
+		/// <summary>
+		/// The value of the key in the application's configuration file; null when it has none.
+		/// </summary>
+		public string GetConfigSetting(string key) => ConfigurationManager.AppSettings[key];
+
+		public string StartupPath => Application.StartupPath;
+
+		public Func<App.ModelHelper.ILookCollection> CreateBarLookProvider => () => new StatusChartLooks();
+
+		public Func<App.ModelHelper.ILookCollection> CreateCircleGaugeLookProvider => () => new CircleGaugeLookProvider();
+
+		public Func<App.ModelHelper.ILookCollection> CreateLinearGaugeLookProvider => () => new LinearGaugeLookProvider();
+
+		public Func<App.ModelHelper.ILookCollection> CreatePieLookProvider => () => new PieChartLooks();
+
+		public Func<App.ModelHelper.ILookCollection> CreatePlotLookProvider => () => new PlotChartLooks(this);
+
+		public Func<ChartHostFactory, AutoCompleteUi.IChartAxis> CreateCircularGaugeProviderFunc => factory => new CircularGaugeAdapter(factory);
+
+		public Func<ChartHostFactory, AutoCompleteUi.IOrientable> CreateLinearGaugeProviderFunc => factory => new LinearGaugeAdapter(factory);
+
+		public Func<AutoCompleteUi.ITimeRangeSettings, AutoCompleteUi.IChartControl> CreateCorePlotFunc => settings => new ChartAdapter(settings);
+
+		public Func<Action, AutoCompleteUi.IPieChart> CreatePieSourceFunc => changed => new PieChartModel(changed);
+
+		public Func<Action, AutoCompleteUi.IStatusChart> CreateChartSourceFunc => changed => new StatusChartModel(changed);
+
+		/// <summary>
+		/// A timer ticking on the window's thread.
+		/// </summary>
+		private sealed class RenderTimer : System.Windows.Forms.Timer, ITimer
+		{
 		}
 	}
 }
