@@ -34,5 +34,6 @@ namespace Dorvetec
 	{
 		Specific = 0,
 		UseCurrent = 1,
+		TimeZone = 2,
  	}
 }

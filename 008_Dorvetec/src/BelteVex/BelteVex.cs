@@ -101,6 +101,7 @@ namespace Dorvetec.DorvetecEnums
 		BillOfMaterials = 1,
 		OperationSpecified = 2,
 		BillOfMaterialsGroup = 3,
+		NA = 4,
  	}
 
 	public enum BalkEnteringDecisionType : int
@@ -461,6 +462,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		FixedNumberCells = 0,
 		FixedCellSize = 1,
+		ByLinearVelocity = 2,
  	}
 
 	public enum LinkCrossSectionShape : int
@@ -502,6 +504,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		Conditional = 0,
 		Probabilistic = 1,
+		None = 2,
  	}
 
 	public enum MatchType : int
@@ -711,6 +714,7 @@ namespace Dorvetec.DorvetecEnums
 		Node = 1,
 		Station = 2,
 		Container = 3,
+		Implicit = 4,
  	}
 
 	public enum NodeOutboundTravelMode : int
@@ -1361,6 +1365,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		None = 0,
 		AllImmediatePredecessorsCancelled = 1,
+		AnyEntityInProcess = 2,
  	}
 
 	public enum TaskBranchType : int
@@ -1582,6 +1587,7 @@ namespace Dorvetec.DorvetecEnums
 	{
 		All = 0,
 		Specific = 1,
+		NA = 2,
  	}
 
 	public enum UnSubscribeEventType : int

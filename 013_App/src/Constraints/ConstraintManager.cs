@@ -512,7 +512,7 @@ namespace Constraints
       int repeatGroupIndex)
     {
       BOMActionRules bomActionRules = (BOMActionRules) consumptionTypePropertyInstance.EvaluateEnum(context, context.ParentObjectRunSpace, repeatGroupIndex);
-      if (bomActionRules == BOMActionRules.None)
+      if (bomActionRules == BOMActionRules.NA)
         return;
       // The single material is resolved for Material, or for BillOfMaterials when no group
       // name is set or the BOM name condition tests false. In every other case it stays null, and

@@ -113,7 +113,7 @@ namespace Containers
 			{
 				return false;
 			}
-			if (this.Context().FilterType == Dorvetec.DorvetecEnums.ResourcesFilterType.Subnet && !object.ReferenceEquals(seizure.ValidEntity(), this.Context().Selection))
+			if (this.Context().FilterType == Dorvetec.DorvetecEnums.ResourcesFilterType.Task && !object.ReferenceEquals(seizure.ValidEntity(), this.Context().Selection))
 			{
 				return false;
 			}
@@ -513,7 +513,7 @@ namespace Containers
 					return;
 				}
 			}
-			this.SetReleaseOrder(moveOrReleaseOrderPropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.ObjectReleaseOrder)moveOrReleaseOrderPropertyInstance.EvaluateEnum(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, referenceID)) : Dorvetec.DorvetecEnums.ObjectReleaseOrder.SameOrder);
+			this.SetReleaseOrder(moveOrReleaseOrderPropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.ObjectReleaseOrder)moveOrReleaseOrderPropertyInstance.EvaluateEnum(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, referenceID)) : Dorvetec.DorvetecEnums.ObjectReleaseOrder.FirstSeizedFirst);
 			this.selectionCondition = selectionConditionPropertyInstance;
 			this.resourceEfficiency = resourceEfficiencyPropertyInstance;
 			this.keepReservedCondition = keepReservedConditionPropertyInstance;
@@ -537,7 +537,7 @@ namespace Containers
 			this.movePriority = movePriorityPropertyInstance;
 			// Cost is recorded when the property is absent or evaluates to a positive number.
 			this.SetRecordResourceCost((!recordResourceCostPropertyInstance.HasValue() || (double)recordResourceCostPropertyInstance.Evaluate(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, referenceID) > 0.0));
-			this.SetPerUseCostAccrualMethod((perUseCostAccrualMethodPropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod)perUseCostAccrualMethodPropertyInstance.EvaluateEnum(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, referenceID)) : Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.Time));
+			this.SetPerUseCostAccrualMethod((perUseCostAccrualMethodPropertyInstance.HasValue() ? ((Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod)perUseCostAccrualMethodPropertyInstance.EvaluateEnum(this.runSpaceContext, this.runSpaceContext.ParentObjectRunSpace, referenceID)) : Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.AtSeize));
 			this.SetOnCapacityChangedProcess(onCapacityChangedProcessPropertyInstance.HasValue() ? ElementResolver.ResolveSpecificElementPropertyInParent<App.Facility.ProcessFlow, App.Elements.ObjectReferenceProperty>(this.runSpaceContext, onCapacityChangedProcessPropertyInstance, this.runSpaceContext.ParentObjectRunSpace, referenceID, false, false) : null);
 			this.referenceId = referenceID;
 		}

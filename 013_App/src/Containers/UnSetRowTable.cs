@@ -38,11 +38,11 @@ namespace Containers
 				{ DisplayName = ResourceStrings.axr(), Description = ResourceStrings.axR(), CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false };
 			// TableName is the single column of each TableNames row.
 			tableNames.ChildDefinitions.Add(tableName);
-			// The default string comes from SetTableObjectType.Object, while the property's enum
+			// The default string comes from SetTableObjectType.AssociatedObject, while the property's enum
 			// type is UnSetRowObjectType. The two names must stay in step for the default to
 			// parse.
 			EnumPropertyDefinition objectType = new EnumPropertyDefinition("ObjectType", typeof(UnSetRowObjectType))
-				{ DisplayName = ResourceStrings.axq(), Description = ResourceStrings.axQ(), CategoryName = ResourceStrings.cP(), DefaultString = SetTableObjectType.Object.ToString() };
+				{ DisplayName = ResourceStrings.axq(), Description = ResourceStrings.axQ(), CategoryName = ResourceStrings.cP(), DefaultString = SetTableObjectType.AssociatedObject.ToString() };
 			ElementReferenceProperty objectOrElement = new ElementReferenceProperty("ObjectOrElement")
 				{ DisplayName = ResourceStrings.axp(), Description = ResourceStrings.axP(), CategoryName = ResourceStrings.cP(), DefaultString = string.Empty, RequiredValue = false };
 			// ObjectOrElement is tied to ObjectType in the same way, with 3 passed to d.

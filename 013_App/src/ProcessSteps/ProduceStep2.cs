@@ -373,9 +373,9 @@ namespace ProcessSteps
             }
 
             // The owner's current activity also produces when the step's production type is
-            // UseBillGroup or ProduceOperationMaterials evaluates above zero. This runs after the
+            // OperationSpecified or ProduceOperationMaterials evaluates above zero. This runs after the
             // step's own and repeated productions.
-            if ((BOMActionRules)GetProductionType().GetEnumValue(currentToken, currentToken.ParentObjectRunSpace2) == BOMActionRules.UseBillGroup
+            if ((BOMActionRules)GetProductionType().GetEnumValue(currentToken, currentToken.ParentObjectRunSpace2) == BOMActionRules.OperationSpecified
                 || (double)GetProduceOperationMaterials().F(currentToken, currentToken.ParentObjectRunSpace2) > 0.0)
             {
                 TravelingEntity lLocationObjectRunSpace = ownerObjectRunSpace as TravelingEntity;

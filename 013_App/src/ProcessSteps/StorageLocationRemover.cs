@@ -66,9 +66,9 @@ class StorageLocationRemover : DefinitionBase<RemoveStorageLocationsStep>
                 continue;
             }
             var locationType = tokenDes.GetSlot<EnumPropertyItem>(1);
-            // The enum in slot 1 picks the branch: StorageLocation removes a child group, and any
+            // The enum in slot 1 picks the branch: Area removes a child group, and any
             // other value removes a child item.
-            if ((Dorvetec.DorvetecEnums.StorageLocationType)locationType.EvaluateEnum(context, context.ParentObjectRunSpace2, i) == Dorvetec.DorvetecEnums.StorageLocationType.StorageLocation)
+            if ((Dorvetec.DorvetecEnums.StorageLocationType)locationType.EvaluateEnum(context, context.ParentObjectRunSpace2, i) == Dorvetec.DorvetecEnums.StorageLocationType.Area)
             {
                 var locationsExpressions = tokenDes.GetSlot<ObjectReferenceProperty>(2);
                 StorageGroup? storageLocation = ElementResolver.ResolveSpecificElementProperty<StorageGroup, ObjectReferenceProperty>(context, locationsExpressions, i, false, false);

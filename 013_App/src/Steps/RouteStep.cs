@@ -150,7 +150,7 @@ namespace Steps
                 DisplayName = ResourceStrings.aGQ(),
                 Description = ResourceStrings.aGp(),
                 CategoryName = ResourceStrings.cs(),
-                DefaultString = BOMActionRules.Require.ToString()
+                DefaultString = BOMActionRules.Material.ToString()
             };
             // There is one flag per consumption rule value, in enum order. The array must stay the
             // same length as BOMActionRules.

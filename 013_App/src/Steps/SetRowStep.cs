@@ -33,7 +33,7 @@ internal class SetRowStep : App.Facility.TypedStep<SetRowStep>
 			DisplayName = AddInContexts.ResourceStrings.aJs(),
 			Description = AddInContexts.ResourceStrings.aJS(),
 			CategoryName = AddInContexts.ResourceStrings.cP(),
-			DefaultString = Dorvetec.DorvetecEnums.SetTableObjectType.StaticEntity.ToString()
+			DefaultString = Dorvetec.DorvetecEnums.SetTableObjectType.AssociatedObject.ToString()
 		};
 		App.Elements.ElementReferenceProperty objectOrElement = new App.Elements.ElementReferenceProperty("ObjectOrElement");
 		objectOrElement.DisplayName = AddInContexts.ResourceStrings.aJr();

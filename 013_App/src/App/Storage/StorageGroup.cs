@@ -115,7 +115,7 @@ namespace App.Storage
          switch ((Dorvetec.DorvetecEnums.StorageLocationType)cursor.GetSlot<EnumPropertyItem>(0).EvaluateEnum(this, ParentObjectRunSpace2, row)) {
 
 
-          case Dorvetec.DorvetecEnums.StorageLocationType.Fixed: {
+          case Dorvetec.DorvetecEnums.StorageLocationType.Area: {
 
            StorageGroup group = ElementResolver.ResolveSpecificElementProperty<StorageGroup, ObjectReferenceProperty>(this, cursor.GetSlot<ObjectReferenceProperty>(1), row, false, false);
            if (group != null) {
@@ -128,7 +128,7 @@ namespace App.Storage
 
           }
 
-          case Dorvetec.DorvetecEnums.StorageLocationType.Node: {
+          case Dorvetec.DorvetecEnums.StorageLocationType.Bin: {
 
            StorageRunSpaceBase item = ElementResolver.ResolveSpecificElementProperty<StorageRunSpaceBase, ObjectReferenceProperty>(this, cursor.GetSlot<ObjectReferenceProperty>(2), row, false, false);
            if (item != null) {
