@@ -747,3 +747,73 @@ namespace App
         public readonly Vector3 Offset;
     }
 }
+
+namespace Displays
+{
+    /// <summary>
+    /// One piece of imported geometry: its vertices, skeletal vertices, 16-bit indices, the kind
+    /// of primitive they make and the material it is drawn with. Importers fill the lists in
+    /// place; a piece holds at most 65535 vertices, as its indices are ushort.
+    /// </summary>
+    internal class GeometryBuffer : IGeometryPieceSource
+    {
+        public GeometryBuffer(MaterialBase material)
+        {
+            Material = material;
+        }
+
+        public IList<PNTCVert> Vertices;
+
+        public IList<SkeletalVert> SkeletalVertices;
+
+        public IList<ushort> Indices;
+
+        public GeometryType GeometryType;
+
+        public MaterialBase Material;
+
+        public IList<PNTCVert> EgN { get { return Vertices; } set { Vertices = value; } }
+
+        public IList<ushort> Egn { get { return Indices; } set { Indices = value; } }
+
+        public GeometryType CWb { get { return GeometryType; } set { GeometryType = value; } }
+
+        public MaterialBase CWB { get { return Material; } set { Material = value; } }
+
+        /// <summary>
+        /// The memory the piece's buffers take: each vertex and skeletal vertex at its structure's
+        /// size, each index 2 bytes.
+        /// </summary>
+        public int ByteCount
+        {
+            get
+            {
+                int byteCount = 0;
+                if (Vertices != null)
+                {
+                    byteCount += Vertices.Count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(PNTCVert));
+                }
+
+                if (SkeletalVertices != null)
+                {
+                    byteCount += SkeletalVertices.Count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(SkeletalVert));
+                }
+
+                if (Indices != null)
+                {
+                    byteCount += Indices.Count * sizeof(ushort);
+                }
+
+                return byteCount;
+            }
+        }
+
+        /// <summary>
+        /// The piece's lists are shared with the data object, not copied.
+        /// </summary>
+        public IGeometryPieceSourceData OpenData()
+        {
+            return new App.BufferedPieceData(Vertices, Indices, new App.GeometryData(Material != null ? Material.Name : null, GeometryType));
+        }
+    }
+}

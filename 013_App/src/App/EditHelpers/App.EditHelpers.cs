@@ -14,6 +14,8 @@ using AldaLix;
 
 namespace App.EditHelpers
 {
+    using GeometryBuffer = Displays.GeometryBuffer;
+
     class ImageGeometryImporter : IGraphicsImporter
     {
         private const float PlaneSize = 10f;

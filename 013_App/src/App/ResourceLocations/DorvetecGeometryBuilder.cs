@@ -16,6 +16,8 @@ using App.Interop;
 
 namespace App.ResourceLocations
 {
+    using GeometryBuffer = Displays.GeometryBuffer;
+
     /// <summary>
     /// Implementation of a Surface Factory that converts WW.CAD 2D drawing entities
     /// to triangles, for display in a 3D Dorvetec view.
