@@ -22,18 +22,6 @@ namespace App.Model
         }
 
         /// <summary>
-        /// A column shown under another name (a joined table's column in an inner-join view),
-        /// marked as the filter column or read-only from the start.
-        /// </summary>
-        public ColumnPropertyDescriptor(PropertyDefinition column, string name, bool isFilterColumn, bool isReadOnly)
-            : base(name, null)
-        {
-            this.column = column;
-            this.isFilterColumn = isFilterColumn;
-            this.isReadOnly = isReadOnly;
-        }
-
-        /// <summary>
         /// The table column this descriptor shows.
         /// </summary>
         public PropertyDefinition A()
@@ -77,22 +65,13 @@ namespace App.Model
         /// </summary>
         private PropertyInstance GetInstance(object component)
         {
-            TableRow row = this.GetPropertyGroup(component);
+            TableRow row = component as TableRow;
             if (row == null)
             {
                 return null;
             }
             int index = row.DefinitionSet.IndexOf(this.column);
             return index < 0 || index >= row.Count ? null : row[index];
-        }
-
-        /// <summary>
-        /// The row whose property the column shows for a component: the component itself when it
-        /// is a row.
-        /// </summary>
-        protected virtual TableRow GetPropertyGroup(object component)
-        {
-            return component as TableRow;
         }
 
         public override object GetValue(object component)

@@ -590,7 +590,7 @@ namespace Dorvetec.Containers
 			}
 		}
 		/// <summary>
-		/// Only ColumnPropertyDescriptor columns are joined. A table with no name store, or a null
+		/// Only RowPropertyDescriptor columns are joined. A table with no name store, or a null
 		/// prefix, yields nothing.
 		/// </summary>
 		private static IEnumerable<InnerJoinPropertyDescriptor> GetInnerJoinPropertiesForThisTable(Table2 table, List<JoinRelation> path,
@@ -600,7 +600,7 @@ namespace Dorvetec.Containers
 			if (typedInner == null)
 				yield break;
 			PropertyDescriptorCollection innerPropDescs = typedInner.GetItemProperties(listAccessors);
-			foreach (var propDescInner in innerPropDescs.OfType<ColumnPropertyDescriptor>())
+			foreach (var propDescInner in innerPropDescs.OfType<RowPropertyDescriptor>())
 			{
 				if (prefix != null)
 				{
@@ -640,7 +640,7 @@ namespace Dorvetec.Containers
 
 		public string GetListName(PropertyDescriptor[] listAccessors) => (_innerList as System.ComponentModel.ITypedList)?.GetListName(listAccessors) ?? string.Empty;
 
-		class InnerJoinPropertyDescriptor : ColumnPropertyDescriptor
+		class InnerJoinPropertyDescriptor : RowPropertyDescriptor
 		{
 			private readonly List<JoinRelation> _fkDefPath;
 			private readonly string _name;
@@ -649,7 +649,7 @@ namespace Dorvetec.Containers
 
 			public InnerJoinPropertyDescriptor(string name, List<JoinRelation> fkDefPath, PropertyDefinition tableProp,
 				DefinitionVisibility viewType, Func<int, StateVariable2, object> getStateValueFunc)
-				: base(tableProp, name, false, true)
+				: base(tableProp, name, false, true, false)
 			{
 				_name = name;
 				_fkDefPath = fkDefPath;
