@@ -1277,3 +1277,138 @@ namespace Targets
         }
     }
 }
+
+namespace App.Tables
+{
+    /// <summary>
+    /// A read-only grid column for one target of a table: each row shows one part of the target's
+    /// result for that row, read from the table's target result cache. The column is named after
+    /// the target and the part's suffix, as the table's export names the same columns.
+    /// </summary>
+    internal abstract class TargetColumnDescriptor : System.ComponentModel.PropertyDescriptor
+    {
+        private readonly global::Targets.TableTarget target;
+        private readonly App.Definitions.TargetResultCache cache;
+
+        protected TargetColumnDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, string suffix)
+            : base(target.Name + suffix, null)
+        {
+            this.target = target;
+            this.cache = cache;
+        }
+
+        public global::Targets.TableTarget GetTarget() => this.target;
+
+        /// <summary>The part of a row's result the column shows.</summary>
+        protected internal abstract object GetValueFrom(App.Definitions.TargetResult result);
+
+        /// <summary>The column's value for a row of the table, by the row's index.</summary>
+        public object GetValueAt(int row) => this.GetValueFrom(this.cache.GetResult(row, this.target));
+
+        public override object GetValue(object component)
+        {
+            App.Model.TableRow row = component as App.Model.TableRow;
+            return row == null ? null : this.GetValueAt(row.Row);
+        }
+
+        /// <summary>
+        /// The CLR type GetValueForFormat gives for the target's data format.
+        /// </summary>
+        protected Type GetFormatType()
+        {
+            switch (this.target.GetDataFormat())
+            {
+                case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real:
+                    return typeof(double);
+                case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Integer:
+                    return typeof(int);
+                case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Boolean:
+                    return typeof(bool);
+                case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.DateTime:
+                    return typeof(DateTime);
+                default:
+                    return typeof(object);
+            }
+        }
+
+        public override Type ComponentType => typeof(App.Model.TableRow);
+        public override bool IsReadOnly => true;
+        public override bool CanResetValue(object component) => false;
+        public override void ResetValue(object component) { }
+        public override void SetValue(object component, object value) { }
+        public override bool ShouldSerializeValue(object component) => false;
+    }
+
+    /// <summary>The interactive run's value of the target (the primary views' value column).</summary>
+    internal class ValueDescriptor : TargetColumnDescriptor
+    {
+        public ValueDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, App.Support.BoundsProbabilitySuffixes.GetValueSuffix()) { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => this.GetTarget().GetValueForFormat(result.InteractiveValue);
+
+        public override Type PropertyType => this.GetFormatType();
+    }
+
+    /// <summary>The interactive run's status of the target (the primary views' status column).</summary>
+    internal class UpperBoundDescriptor : TargetColumnDescriptor
+    {
+        public UpperBoundDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, App.Support.BoundsProbabilitySuffixes.GetStatusSuffix()) { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => result.InteractiveStatus;
+
+        public override Type PropertyType => typeof(string);
+    }
+
+    /// <summary>The plan's value of the target (the plan views' value column).</summary>
+    internal class LowerBoundDescriptor : TargetColumnDescriptor
+    {
+        public LowerBoundDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, App.Support.BoundsProbabilitySuffixes.GetValueSuffix()) { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => this.GetTarget().GetValueForFormat(result.PlanValue);
+
+        public override Type PropertyType => this.GetFormatType();
+    }
+
+    /// <summary>The plan's status of the target (the plan views' status column).</summary>
+    internal class DataFormatDescriptor : TargetColumnDescriptor
+    {
+        public DataFormatDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, App.Support.BoundsProbabilitySuffixes.GetStatusSuffix()) { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => result.PlanStatus;
+
+        public override Type PropertyType => typeof(string);
+    }
+
+    /// <summary>The expected value of the target over the replications (the mean of its observations).</summary>
+    internal class TargetTotalDescriptor : TargetColumnDescriptor
+    {
+        public TargetTotalDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, App.Support.BoundsProbabilitySuffixes.GetExpectedSuffix()) { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => this.GetTarget().GetValueForFormat(result.Mean());
+
+        public override Type PropertyType => this.GetFormatType();
+    }
+}
+
+namespace Targets
+{
+    /// <summary>
+    /// The probability of the target staying within its bounds, at the target's confidence
+    /// interval; the column is named after the within-bounds label, as the export names it, and
+    /// the target refreshes its columns when that label changes.
+    /// </summary>
+    internal class TargetCountDescriptor : App.Tables.TargetColumnDescriptor
+    {
+        public TargetCountDescriptor(TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, App.Support.BoundsProbabilitySuffixes.GetProbabilitySuffix(target.WithinBoundsLabel != null, target.GetWithinBoundsLabelOrDefault())) { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => result.InBoundsConfidenceBound(this.GetTarget().GetConfidenceIntervalType());
+
+        public override Type PropertyType => typeof(double);
+    }
+}

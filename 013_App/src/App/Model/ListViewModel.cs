@@ -138,7 +138,7 @@ namespace App.Model
 				return new PropertyDescriptor[2]
 				{
 					new ExperimentDescriptorBase(aa, aa.Name, true, false, true),
-					new ValueDescriptor((NumericPropertyDefinition)aa, true, true)
+					new App.Bindings.ValueDescriptor((NumericPropertyDefinition)aa, true, true)
 				};
 			}
 			if (aa is EntryPointPropertyDefinition || aa is ExcludedItemB)

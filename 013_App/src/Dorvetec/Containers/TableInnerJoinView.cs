@@ -590,7 +590,7 @@ namespace Dorvetec.Containers
 			}
 		}
 		/// <summary>
-		/// Only RowPropertyDescriptor columns are joined. A table with no name store, or a null
+		/// Only ExperimentDescriptorBase columns are joined. A table with no name store, or a null
 		/// prefix, yields nothing.
 		/// </summary>
 		private static IEnumerable<InnerJoinPropertyDescriptor> GetInnerJoinPropertiesForThisTable(Table2 table, List<JoinRelation> path,
@@ -600,7 +600,7 @@ namespace Dorvetec.Containers
 			if (typedInner == null)
 				yield break;
 			PropertyDescriptorCollection innerPropDescs = typedInner.GetItemProperties(listAccessors);
-			foreach (var propDescInner in innerPropDescs.OfType<RowPropertyDescriptor>())
+			foreach (var propDescInner in innerPropDescs.OfType<ExperimentDescriptorBase>())
 			{
 				if (prefix != null)
 				{
@@ -640,7 +640,7 @@ namespace Dorvetec.Containers
 
 		public string GetListName(PropertyDescriptor[] listAccessors) => (_innerList as System.ComponentModel.ITypedList)?.GetListName(listAccessors) ?? string.Empty;
 
-		class InnerJoinPropertyDescriptor : RowPropertyDescriptor
+		class InnerJoinPropertyDescriptor : ExperimentDescriptorBase
 		{
 			private readonly List<JoinRelation> _fkDefPath;
 			private readonly string _name;
@@ -806,5 +806,73 @@ namespace Dorvetec.Containers
 
 			public int Row { get; }
 		}
+	}
+
+	/// <summary>
+	/// A target column of an inner-join view: the rows the view hands out as proxies carry only
+	/// the table row's index, so the target's result is read by that index; any other row reads
+	/// as the wrapped column does.
+	/// </summary>
+	internal abstract class TargetColumnProxyDescriptor : PropertyDescriptor
+	{
+		private readonly TargetColumnDescriptor inner;
+
+		protected TargetColumnProxyDescriptor(TargetColumnDescriptor inner)
+			: base(inner.Name, null)
+		{
+			this.inner = inner;
+		}
+
+		public override object GetValue(object component)
+		{
+			if (component is TableInnerJoinView.GetStateValueProxyObject proxy)
+				return inner.GetValueAt(proxy.Row);
+			return inner.GetValue(component);
+		}
+
+		public override string DisplayName => inner.DisplayName;
+		public override Type ComponentType => inner.ComponentType;
+		public override Type PropertyType => inner.PropertyType;
+		public override bool IsReadOnly => true;
+		public override bool CanResetValue(object component) => false;
+		public override void ResetValue(object component) { }
+		public override void SetValue(object component, object value) { }
+		public override bool ShouldSerializeValue(object component) => false;
+	}
+
+	/// <summary>The interactive value column in an inner-join view.</summary>
+	internal class ForeignKeyDescriptor : TargetColumnProxyDescriptor
+	{
+		public ForeignKeyDescriptor(ValueDescriptor inner) : base(inner) { }
+	}
+
+	/// <summary>The interactive status column in an inner-join view.</summary>
+	internal class LookupDescriptor : TargetColumnProxyDescriptor
+	{
+		public LookupDescriptor(UpperBoundDescriptor inner) : base(inner) { }
+	}
+
+	/// <summary>The plan value column in an inner-join view.</summary>
+	internal class DerivedDescriptor : TargetColumnProxyDescriptor
+	{
+		public DerivedDescriptor(LowerBoundDescriptor inner) : base(inner) { }
+	}
+
+	/// <summary>The plan status column in an inner-join view.</summary>
+	internal class ExpressionDescriptor : TargetColumnProxyDescriptor
+	{
+		public ExpressionDescriptor(DataFormatDescriptor inner) : base(inner) { }
+	}
+
+	/// <summary>The expected value column in an inner-join view.</summary>
+	internal class ReferenceDescriptor : TargetColumnProxyDescriptor
+	{
+		public ReferenceDescriptor(TargetTotalDescriptor inner) : base(inner) { }
+	}
+
+	/// <summary>The within-bounds probability column in an inner-join view.</summary>
+	internal class ValueDescriptor2 : TargetColumnProxyDescriptor
+	{
+		public ValueDescriptor2(TargetCountDescriptor inner) : base(inner) { }
 	}
 }
