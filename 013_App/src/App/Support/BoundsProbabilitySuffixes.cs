@@ -21,7 +21,7 @@ namespace App.Support
 
 		/// <summary>
 		/// Outside-bounds columns share one fixed suffix; otherwise the data type name is
-		/// CSV-escaped, e.g. type T gives "_" + escaped T + "Probability".
+		/// written without its whitespace, e.g. "On Time" gives "_OnTimeProbability".
 		/// </summary>
 		public static string GetProbabilitySuffix(bool withinBounds, string dataTypeName)
 		{
@@ -29,7 +29,7 @@ namespace App.Support
 			{
 				return "_WithinBoundsProbability";
 			}
-			return "_" + CsvEscaping.c(dataTypeName) + "Probability";
+			return "_" + CsvEscaping.a(dataTypeName) + "Probability";
 		}
     }
 }
