@@ -158,7 +158,7 @@ namespace App.Edits
 
             // With zero rows, count is 0 and the mean is NaN.
             double mean = sum / (double)count;
-            ConfidenceCalculator.ConfidenceResult tableStatistics = ConfidenceCalculator.Calculate(array, count, mean, StatisticConfidenceIntervalType.PointEstimate, 0.25, 0.75);
+            ConfidenceCalculator.ConfidenceResult tableStatistics = ConfidenceCalculator.Calculate(array, count, mean, StatisticConfidenceIntervalType.None, 0.25, 0.75);
             List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>
             {
                 new KeyValuePair<string, string>(LocalizedStrings.Histogram_Filter(), rsh.GetFilterText(dataTable)),
