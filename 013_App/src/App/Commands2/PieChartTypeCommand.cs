@@ -31,7 +31,7 @@ namespace App.Commands2
                     {
                         // Each change goes through ChangeValue with the old and new value under
                         // the "type" key, so it can be undone like other property edits.
-                        controller.A
+                        controller.ForEachSelected
                         ((StatusChart2 chart) =>
                         controller.GetProjectContext().HUX.ChangeValue(chart, "type", chart.GetChartType(), pieType, static (target, value) => target.SetChartType(value)));
                     }

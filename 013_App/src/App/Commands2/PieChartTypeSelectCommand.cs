@@ -28,7 +28,7 @@ namespace App.Commands2
                     // found is false when no pie chart is present or the charts have different
                     // types.
                     EvlaRex.StatusChartPieType pieType = CommonValueFinder.GetCommonValue<EvlaRex.StatusChartPieType, StatusChart2>
-                    (item.GetCommandManager().A().A, static (chart)
+                    (item.GetCommandManager().A().ForEachSelected, static (chart)
                     => chart.GetChartType(), out bool found);
 
                     if (found)

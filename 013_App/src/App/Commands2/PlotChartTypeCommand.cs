@@ -34,7 +34,7 @@ namespace App.Commands2
                     {
                         // Routed through ChangeValue under the "type" key so the change can be
                         // undone and recorded like other edits.
-                        controller.A
+                        controller.ForEachSelected
                         ((StatusChart chart) =>
                         controller.GetProjectContext().HUX.ChangeValue(chart, "type", chart.GetPlotType(), plotType, static (target, value) => target.SetPlotType(value)));
                     }

@@ -27,7 +27,7 @@ namespace App.Commands2
                     // found is false when no chart matches or the charts disagree on their plot
                     // type.
                     EvlaRex.StatusChartPlotType plotType = CommonValueFinder.GetCommonValue<EvlaRex.StatusChartPlotType, StatusChart>
-                    (item.GetCommandManager().A().A, static (chart)
+                    (item.GetCommandManager().A().ForEachSelected, static (chart)
                     => chart.GetPlotType(), out bool found);
 
                     if (found)
