@@ -751,36 +751,69 @@ namespace App
 namespace Displays
 {
     /// <summary>
-    /// One piece of a mesh as an importer or a drawing builder fills it: its kind of geometry, its
-    /// vertices (with their skinning, when the mesh has a skeleton), its 16-bit indices into them,
-    /// and the material it is drawn with. A piece holds at most 65535 vertices; builders start a
-    /// new piece when one is full.
+    /// One piece of imported geometry: its vertices, skeletal vertices, 16-bit indices, the kind
+    /// of primitive they make and the material it is drawn with. Importers fill the lists in
+    /// place; a piece holds at most 65535 vertices, as its indices are ushort.
     /// </summary>
-    internal class GeometryBuffer
+    internal class GeometryBuffer : IGeometryPieceSource
     {
-        /// <summary>A piece drawn with the given material (none when null); the builders set its lists.</summary>
         public GeometryBuffer(MaterialBase material)
         {
             Material = material;
         }
 
-        public AldaLix.GeometryType GeometryType { get; set; }
+        public IList<PNTCVert> Vertices;
 
-        public IList<PNTCVert> Vertices { get; set; }
+        public IList<SkeletalVert> SkeletalVertices;
 
-        public IList<SkeletalVert> SkeletalVertices { get; set; }
+        public IList<ushort> Indices;
 
-        public IList<ushort> Indices { get; set; }
+        public GeometryType GeometryType;
 
-        public MaterialBase Material { get; set; }
+        public MaterialBase Material;
 
-        // The names the plane builder and the rectangle graphic use.
-        public AldaLix.GeometryType CWb { get => GeometryType; set => GeometryType = value; }
+        public IList<PNTCVert> EgN { get { return Vertices; } set { Vertices = value; } }
 
-        public IList<ushort> Egn { get => Indices; set => Indices = value; }
+        public IList<ushort> Egn { get { return Indices; } set { Indices = value; } }
 
-        public IList<PNTCVert> EgN { get => Vertices; set => Vertices = value; }
+        public GeometryType CWb { get { return GeometryType; } set { GeometryType = value; } }
 
-        public MaterialBase CWB { get => Material; set => Material = value; }
+        public MaterialBase CWB { get { return Material; } set { Material = value; } }
+
+        /// <summary>
+        /// The memory the piece's buffers take: each vertex and skeletal vertex at its structure's
+        /// size, each index 2 bytes.
+        /// </summary>
+        public int ByteCount
+        {
+            get
+            {
+                int byteCount = 0;
+                if (Vertices != null)
+                {
+                    byteCount += Vertices.Count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(PNTCVert));
+                }
+
+                if (SkeletalVertices != null)
+                {
+                    byteCount += SkeletalVertices.Count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(SkeletalVert));
+                }
+
+                if (Indices != null)
+                {
+                    byteCount += Indices.Count * sizeof(ushort);
+                }
+
+                return byteCount;
+            }
+        }
+
+        /// <summary>
+        /// The piece's lists are shared with the data object, not copied.
+        /// </summary>
+        public IGeometryPieceSourceData OpenData()
+        {
+            return new App.BufferedPieceData(Vertices, Indices, new App.GeometryData(Material != null ? Material.Name : null, GeometryType));
+        }
     }
 }
