@@ -287,16 +287,44 @@ internal sealed partial class ProjectController : IDisposable
 		item.SetVisible(enabled);
 	}
 
-	[AsyncStateMachine(typeof(lii))]
-	private Task NewProjectAsync(CommandItem command)
+	/// <summary>
+	/// Opens a new project from the template the menu item names: its value is the template's
+	/// position among the loadable templates, as GetTemplateMenuItems numbers them. The project
+	/// keeps no file name, so the first save asks where to put it.
+	/// </summary>
+	private async Task NewProjectFromTemplateAsync(CommandItem command)
 	{
-		lii stateMachine = default(lii);
-		stateMachine.eei = AsyncTaskMethodBuilder.Create();
-		stateMachine.eej = this;
-		stateMachine.eeJ = command;
-		stateMachine.eeI = -1;
-		stateMachine.eei.Start(ref stateMachine);
-		return stateMachine.eei.Task;
+		if (!(command.GetCurrentValue() is int index) || !CanCloseProject())
+		{
+			return;
+		}
+		string templatePath = GetProjectTemplatePaths().ElementAtOrDefault(index);
+		if (templatePath == null)
+		{
+			return;
+		}
+		if (await LoadProjectWithSource(templatePath, LoadOptions.IncludeHidden, null, () => host.CreateReadStream(templatePath)))
+		{
+			GetProjectContext().A((string)null);
+		}
+	}
+
+	// The templates GetProjectTemplates can read, in its order.
+	private IEnumerable<string> GetProjectTemplatePaths()
+	{
+		foreach (string templatePath in host.AvailableProjectTemplates)
+		{
+			if (global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(templatePath) != null)
+			{
+				using (Stream stream = host.CreateReadStream(templatePath))
+				{
+					if (stream != null)
+					{
+						yield return templatePath;
+					}
+				}
+			}
+		}
 	}
 
 	private List<AddInDataSource.ied> GetProjectTemplates()
@@ -357,16 +385,8 @@ internal sealed partial class ProjectController : IDisposable
 		item.SetVisible(enabled);
 	}
 
-	[AsyncStateMachine(typeof(lik))]
-	private Task SaveProjectAsync(CommandItem command)
-	{
-		lik stateMachine = default(lik);
-		stateMachine.een = AsyncTaskMethodBuilder.Create();
-		stateMachine.eeO = this;
-		stateMachine.eeN = -1;
-		stateMachine.een.Start(ref stateMachine);
-		return stateMachine.een.Task;
-	}
+	// The open command: the file the user picks in the open dialog (OpenProjectAsync).
+	private Task OpenProjectCommandAsync(CommandItem command) => OpenProjectAsync();
 
 	// SaveFileAsync, OpenFileAsync, LoadProjectAsync, LoadProjectFromSource, LoadProjectWithSource and
 	// ReadProjectStreamAsync stand as async methods in ProjectController.25.cs.

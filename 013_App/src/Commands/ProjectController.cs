@@ -276,6 +276,42 @@ namespace Commands
         public ProjectTreeModel GetViewState() => viewState;
 
         /// <summary>
+        /// Wires each command to its handlers: the run commands, the project's new, open, save,
+        /// close and template commands, undo and redo, the clipboard, the application settings
+        /// and exit. Each command is registered once; the property grid registers its own.
+        /// </summary>
+        private void RegisterCommands()
+        {
+            CommandManager.CommandCollection commands = commandDispatcher.GetCommands();
+            // RunMode
+            commands.Add(new CommandItem(DorvetecCommand.RunPause, ExecuteRun, UpdateRunCommandState2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.FineStep, ExecuteFineStep, UpdateFastForwardState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CoarseStep, ExecuteCoarseStep, UpdateFastForwardState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.FastForward, ExecuteFastForward, UpdateFastForwardState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Reset, ExecuteReset, UpdateStepState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunPlan, ExecuteRunPlanCommand, UpdateRunPlanState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetPlanAndRisk, ExecuteResetPlan, UpdateSimulationActive, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
+            // Project
+            commands.Add(new CommandItem(DorvetecCommand.NewProject, NewProject, UpdateCanSaveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.NewProjectFromTemplate, NewProjectFromTemplateAsync, UpdateSaveAsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.NewProjectFromTemplateList, (CommandItem.ExecuteHandler)null, UpdateSaveAsState, new CommandItem.ValueHandler(GetTemplateMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.OpenProject, OpenProjectCommandAsync, UpdateSaveState2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SaveProject, SaveCurrentProject, UpdateCloseState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SaveAsProject, SaveProjectInPlace, UpdateSaveAsEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CloseProject, CreateNewProject, UpdateProjectLoadedState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Undo, Undo3, UpdateUndoState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Redo, Redo, UpdateRedoState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExitApplication, ExitApplication, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ManageApplicationSettings, SaveApplicationSettings, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            // Clipboard
+            commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Paste, ExecuteExport, UpdateSaveState, (CommandItem.ExecutedHandler)null));
+        }
+
+        /// <summary>
         /// Creates the view selector on first use and reuses it afterwards.
         /// </summary>
         private ViewSelector GetViewRouter()
