@@ -277,8 +277,9 @@ namespace Commands
 
         /// <summary>
         /// Wires each command to its handlers: the run commands, the project's new, open, save,
-        /// close and template commands, undo and redo, the clipboard, the application settings
-        /// and exit. Each command is registered once; the property grid registers its own.
+        /// close and template commands, undo and redo, the clipboard, the application settings,
+        /// exit, the trace options, the named views and the automatic data exports. Each command is
+        /// registered once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
@@ -309,6 +310,25 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Paste, ExecuteExport, UpdateSaveState, (CommandItem.ExecutedHandler)null));
+            // Trace
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTrace, ToggleTraceEnabled, UpdateTraceEnabledState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.TraceTypeOptions, (CommandItem.ExecuteHandler)null, UpdateTraceActiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTraceEverything, SetTraceTypeEverything, UpdateTraceEverythingState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTraceJustTopLevelModel, SetTraceTypeTopLevel, UpdateTraceTopLevelState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTraceResolveTableRow, ToggleTraceRowResolution, UpdateTraceRowResolutionState, (CommandItem.ExecutedHandler)null));
+            // Named views
+            commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CycleNamedViews, CycleNamedViews2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GoToNamedView, GoToNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildGoToViewItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectNamedView, SetSelectedViewIndex2, UpdateHasNamedViewState, new CommandItem.ValueHandler(GetNamedViewList)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveSelectedNamedView, RemoveNamedView, UpdateRemoveViewState, (CommandItem.ExecutedHandler)null));
+            // Automatic data export
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForEndOfExperimentReplicationRun, ExportDataOnRunComplete, QueryExportOnRunCompleteEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForProjectSaving, ExportDataOnProjectSave, QueryExportOnProjectSaveEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportPlanForProjectSaving, ExportPlanDataOnProjectSave, QueryExportPlanOnProjectSaveEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForPlanPublish, ExportDataOnPlanPublish, QueryExportOnPlanPublishEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticBoundTableLogExporting, ToggleAutomaticTableExporting, QueryAutomaticTableExportEnabled, (CommandItem.ExecutedHandler)null));
         }
 
         /// <summary>
