@@ -278,8 +278,8 @@ namespace Commands
         /// <summary>
         /// Wires each command to its handlers: the run commands, the project's new, open, save,
         /// close and template commands, undo and redo, the clipboard, the application settings,
-        /// exit, the trace options, the named views and the automatic data exports. Each command is
-        /// registered once; the property grid registers its own.
+        /// exit, the trace options, the named views, the automatic data exports and the response
+        /// plot. Each command is registered once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
@@ -329,6 +329,21 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportPlanForProjectSaving, ExportPlanDataOnProjectSave, QueryExportPlanOnProjectSaveEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForPlanPublish, ExportDataOnPlanPublish, QueryExportOnPlanPublishEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticBoundTableLogExporting, ToggleAutomaticTableExporting, QueryAutomaticTableExportEnabled, (CommandItem.ExecutedHandler)null));
+            // The response plot (SMORE) of an experiment
+            commands.Add(new CommandItem(DorvetecCommand.ShowLinesBetweenMeansForSMORE, ToggleSettingD, UpdateSettingC, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowConfidenceIntervalsForSMORE, ToggleActiveModelView, WriteActiveValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowObservationsForSMORE, ToggleSettingA, WriteActiveName, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowBoundsForSMORE, ToggleSettingB, UpdateSettingA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowHistogramForSMORE, ToggleSettingC, UpdateSettingB, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowExpectedValueForSMORE, ToggleSettingE, UpdateSettingD, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowDescriptionForSMORE, ToggleSettingF, UpdateSettingE, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CopySMOREPlotImage, SaveViewImage, WriteActiveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowSMORERotated, ToggleSettingG, UpdateSettingF, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ZoomInSMORE, ZoomInPlot, UpdatePlotZoomed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ZoomOutSMORE, ZoomOutPlot, WriteActiveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ZoomAllSMORE, ZoomAllPlot, WriteActiveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportResponseSummaryData, ExportResponseSummary, UpdateHasPivotView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportResponseDetailData, ExportResponseDetail, UpdateHasPivotView, (CommandItem.ExecutedHandler)null));
         }
 
         /// <summary>
