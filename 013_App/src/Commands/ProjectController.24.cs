@@ -1342,5 +1342,17 @@ namespace Commands
 				Binder.GetProjectContext().HUX.ChangeValue<int, ILookSettings>(settings, nameof(ILookSettings.Ticks), settings.Ticks, Value, DelegateCache.Instance.SetTickCount);
 			}
 		}
+
+		private sealed class AnimateParkingBinding
+		{
+			public ProjectController Binder;
+			public bool Animate;
+
+			/// <summary>Turns the node's parking queue animation on or off, as one undoable change.</summary>
+			internal void Apply(AgentModel.ChartSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<bool, AgentModel.ChartSettings>(settings, "Animate parking queue", DelegateCache.Instance.IsCopyableFlag(settings), Animate, DelegateCache.Instance.SetCopyable);
+			}
+		}
 	}
 }
