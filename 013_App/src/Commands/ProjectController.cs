@@ -279,11 +279,27 @@ namespace Commands
         /// Wires each command to its handlers: the run commands, the project's new, open, save,
         /// close and template commands, undo and redo, the clipboard, the application settings,
         /// exit, the trace options, the named views, the automatic data exports and the response
-        /// plot. Each command is registered once; the property grid registers its own.
+        /// plot, and each command class (CommandBase) of the application. Each command is
+        /// registered once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
             CommandManager.CommandCollection commands = commandDispatcher.GetCommands();
+            // The commands written as classes of their own (CommandBase) bring their handlers and
+            // descriptions with them.
+            foreach (Type type in typeof(ProjectController).Assembly.GetTypes())
+            {
+                if (DelegateCache.Instance.IsComponentClass(type))
+                {
+                    using (CommandBase command = (CommandBase)Activator.CreateInstance(type))
+                    {
+                        CommandItem item = new CommandItem(command.GetCommand(), command.ExecuteHandler, command.UpdateHandler, command.HarvestValuesHandler);
+                        item.SetShortDescription(command.ShortDescription);
+                        item.SetLongDescription(command.LongDescription);
+                        commands.Add(item);
+                    }
+                }
+            }
             // RunMode
             commands.Add(new CommandItem(DorvetecCommand.RunPause, ExecuteRun, UpdateRunCommandState2, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.FineStep, ExecuteFineStep, UpdateFastForwardState, (CommandItem.ExecutedHandler)null));
