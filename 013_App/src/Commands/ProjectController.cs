@@ -276,7 +276,8 @@ namespace Commands
         public ProjectTreeModel GetViewState() => viewState;
 
         /// <summary>
-        /// Wires each command to its handlers: the run commands, the project's new, open, save,
+        /// Wires each command to its handlers: the run commands, the new models, the experiments,
+        /// the financials, resource work exceptions and plan baselines, the project's new, open, save,
         /// close and template commands, undo and redo, the clipboard, the application settings,
         /// exit, the trace options, the named views, the automatic data exports and the response
         /// plot, and each command class (CommandBase) of the application. Each command is
@@ -310,6 +311,15 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ResetPlanAndRisk, ExecuteResetPlan, UpdateSimulationActive, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
+            // New models
+            commands.Add(new CommandItem(DorvetecCommand.AddNewModel, AddFixedObjectClass, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewModelOrProject, AddObjectOrFixed, WriteAddFlags, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewFixedModel, AddFixedObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewAgentModel, AddAgentObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewEntityModel, AddEntityObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewTransporterModel, AddTransporterObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewLinkModel, AddLinkObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewNodeModel, AddNodeObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
             // Project
             commands.Add(new CommandItem(DorvetecCommand.NewProject, NewProject, UpdateCanSaveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.NewProjectFromTemplate, NewProjectFromTemplateAsync, UpdateSaveAsState, (CommandItem.ExecutedHandler)null));
@@ -322,6 +332,35 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.Redo, Redo, UpdateRedoState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExitApplication, ExitApplication, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ManageApplicationSettings, SaveApplicationSettings, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            // Experiments
+            commands.Add(new CommandItem(DorvetecCommand.AddExperimentToModel, OpenSelectedModel, WriteOpenFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DuplicateExperiment, OpenDetails, WriteDetailsFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunExperiment, RunExperiment, WriteRunFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CancelExperiment, CancelExperimentRun, WriteCancelFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetExperiment, ResetExperimentRun, WriteNotRunningFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetSelectedScenarios, ResetSelectedScenarios, WriteSelectedScenariosFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddExperimentResponse, OpenScenarioEditor, WriteCanEditFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveExperimentResponse, OpenResultView, WriteResultViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddExperimentConstraint, OpenRunDetails, WriteRunDetailsFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveExperimentConstraint, OpenEntityView, WriteEntityViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunSubsetSelection, StopExperimentRun, WriteStopFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectExperimentationAddIn, LoadAddInDefinition, WriteAddInFlag, new CommandItem.ValueHandler(BuildAddInMenu)));
+            commands.Add(new CommandItem(DorvetecCommand.CurrentExperimentationAddIn, (CommandItem.ExecuteHandler)null, WriteAddInCaption, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ClearExperimentationAddIn, OpenAddInSettings, WriteAddInEnabled, (CommandItem.ExecutedHandler)null));
+            // Financials, resource work exceptions and plan baselines
+            commands.Add(new CommandItem(DorvetecCommand.FinancialsOptions, (CommandItem.ExecuteHandler)null, WriteCanSaveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SetDefaultCurrency, WriteCurrencyDefault, WriteCurrencyFilter, new CommandItem.ValueHandler(GetCurrencyCodes)));
+            commands.Add(new CommandItem(DorvetecCommand.SetCurrencyExchangeRates, ShowCurrencyConversions, WriteHasModelFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkDayExceptionDate, SetDateFromSelection, WriteTimeValueSingle, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkDayExceptionDayPattern, ApplySelectedRows, WriteSelectedText, new CommandItem.ValueHandler(GetCategoryList)));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkDayExceptionDescription, ApplyRowText, DisableTextFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionStart, SetStartFromSelection, WriteTimeSingleSix, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionEnd, SetEndFromSelection, WriteMarkerSingle, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionValue, ApplyNumericRows, WriteNumericSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionDescription, ApplyTextRows, WriteTextSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SaveCurrentPlanAsBaseline, SaveModelAsCompareTo, WriteCanCopyFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowBaselineComparisons, ToggleCompare, WriteCompareAvailability, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectModelToCompareTo, SelectCompareModel, WriteCompareState, new CommandItem.ValueHandler(GetCompareNames)));
             // Clipboard
             commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
