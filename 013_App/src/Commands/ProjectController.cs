@@ -277,7 +277,9 @@ namespace Commands
 
         /// <summary>
         /// Wires each command to its handlers: the run commands, the new models, the experiments,
-        /// the financials, resource work exceptions and plan baselines, the project's new, open, save,
+        /// the financials, resource work exceptions and plan baselines, the labels, queues and
+        /// display settings of the selection, materials, path decorators and process steps, the
+        /// project's new, open, save,
         /// close and template commands, undo and redo, the clipboard, the application settings,
         /// exit, the trace options, the named views, the automatic data exports and the response
         /// plot, and each command class (CommandBase) of the application. Each command is
@@ -361,6 +363,46 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SaveCurrentPlanAsBaseline, SaveModelAsCompareTo, WriteCanCopyFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ShowBaselineComparisons, ToggleCompare, WriteCompareAvailability, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SelectModelToCompareTo, SelectCompareModel, WriteCompareState, new CommandItem.ValueHandler(GetCompareNames)));
+            // Labels, queues and the selected objects' display settings
+            commands.Add(new CommandItem(DorvetecCommand.LabelText, PromptAndApplyText, ReportHasSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelCharacterWidth, ApplyIntegerValue, ReportIntegerValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelBackColor, ApplyOptionalValue, ReportColorValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelDefaultFontProportional, ApplyProportionalFont, ReportProportionalFont, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelDefaultFontMonospace, ApplyMonospacedFont, ReportMonospacedFont, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentNone, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentInline, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentPoint, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentPointOrientation, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueOptionsKeepInPlace, ApplyUnalignedFlag, ReportCombinedFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueOptionsMatchAnimationSpeedOfAttached, ApplyUnflaggedState, ReportAlignmentOrFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetAlignmentNone, ApplySetAlignment, ReportSetAlignment, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetAlignmentInline, ApplySetAlignment, ReportSetAlignment, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetAlignmentPoint, ApplySetAlignment, ReportSetAlignment, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetOptionsKeepInPlace, ApplyUnsetFlag, ReportSetFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnterObjectHeight, ApplyFloatValue, ReportFloatValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnterLineWidth, ApplyDoubleValue2, ReportDoubleValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SolidLineStyle, ApplyLineStyleCommand, ReportLineStyleFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DashLineStyle, ApplyLineStyleCommand, ReportLineStyleFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DotLineStyle, ApplyLineStyleCommand, ReportLineStyleFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.TileTexture, RefreshDoubleItems, ReportBoolValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StretchTexture, RefreshDoubleItemsAlt, ReportBoolSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LockEdits, ApplyOsPresence, ReportOsPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowInExternalView, ApplyOwPresence, ReportOwPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowQueueLineInExternalView, ApplyAhPresence, ReportAhPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ParentRotationChangesLocation, ApplyOdPresence, ReportOdPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ParentRotationChangesOrientation, ApplyOdSecondPresence, ReportOdSecondPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveObject, (CommandItem.ExecuteHandler)null, ReportHasModel, new CommandItem.ValueHandler(BuildMoveOptions)));
+            // Materials, path decorators and process steps
+            commands.Add(new CommandItem(DorvetecCommand.AddNewMaterial, ExecuteImportMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddAndUseNewMaterial, ExecuteImportAndApplyMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplySelectedMaterial, ExecuteApplyCurrentMaterial, UpdateApplyCurrentMaterial, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ClearPathDecorator, ExecuteRemovePathDecorator, UpdateApplyPathDecorator, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPathDecoratorRepeatPart, ExecuteAddPathDecoratorItem, UpdatePathDecoratorCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePathDecoratorRepeatPart, ExecuteRemovePathDecoratorItem, UpdateRemovePathDecoratorItem, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStep, ExecuteAddNewStep, UpdateStepSetCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveStep, ExecuteRemoveSelectedSteps, UpdateRemoveSelectedSteps, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SetStepColor, ExecuteStepColor, UpdateStepColor, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DisconnectSelectedStepExit, ExecuteDisconnectExit, UpdateDisconnectExit, (CommandItem.ExecutedHandler)null));
             // Clipboard
             commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
