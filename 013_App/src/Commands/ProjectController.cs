@@ -279,11 +279,10 @@ namespace Commands
         /// Wires each command to its handlers: the run commands, the new models, the experiments,
         /// the financials, resource work exceptions and plan baselines, the labels, queues and
         /// display settings of the selection, materials, path decorators and process steps, the
-        /// project's new, open, save,
-        /// close and template commands, undo and redo, the clipboard, the application settings,
-        /// exit, the trace options, the named views, the automatic data exports and the response
-        /// plot, and each command class (CommandBase) of the application. Each command is
-        /// registered once; the property grid registers its own.
+        /// project's new, open, save, close and template commands, undo and redo, the clipboard,
+        /// the application settings, exit, the trace options, the named views, the bound table
+        /// imports and exports, the response plot, and each command class (CommandBase) of the
+        /// application. Each command is registered once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
@@ -421,11 +420,24 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SelectNamedView, SetSelectedViewIndex2, UpdateHasNamedViewState, new CommandItem.ValueHandler(GetNamedViewList)));
             commands.Add(new CommandItem(DorvetecCommand.RemoveSelectedNamedView, RemoveNamedView, UpdateRemoveViewState, (CommandItem.ExecutedHandler)null));
             // Automatic data export
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForEndOfPlanRun, ApplyExportOnPlanRunComplete, UpdateExportPlanRunState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForEndOfRiskAnalysisRun, ApplyExportOnRiskAnalysisComplete, UpdateExportRiskAnalysisState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForEndOfExperimentReplicationRun, ExportDataOnRunComplete, QueryExportOnRunCompleteEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForProjectSaving, ExportDataOnProjectSave, QueryExportOnProjectSaveEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportPlanForProjectSaving, ExportPlanDataOnProjectSave, QueryExportPlanOnProjectSaveEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForPlanPublish, ExportDataOnPlanPublish, QueryExportOnPlanPublishEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticBoundTableLogExporting, ToggleAutomaticTableExporting, QueryAutomaticTableExportEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportAllBoundGridData, ExecuteExportGridData, UpdateExportGridDataState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportBoundTableGridData, ExecuteExportGridData, UpdateExportGridDataState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportBoundLogGridData, ExecuteExportGridData, UpdateExportGridDataState, (CommandItem.ExecutedHandler)null));
+            // Bound table import options
+            commands.Add(new CommandItem(DorvetecCommand.ImportModeAutomatic, ApplyAutomaticImportMode, UpdateAutomaticImportMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportModeManual, ApplyManualImportMode, UpdateManualImportMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableManualImportForOperationalPlanning, ApplyManualImportPlanning, UpdateManualImportPlanning, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticBoundTableImporting, ApplyAutomaticTableImporting, UpdateAutomaticTableImporting, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAppendAndUpdateTableImportingType, ApplyImportType, UpdateImportTypeUpdateAppend, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableImportOnModelLoad, ApplyImportDataOnModelLoad, UpdateImportDataOnModelLoad, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableImportForExperimentScenarios, ApplyImportForExperimentScenarios, UpdateImportForScenariosState, (CommandItem.ExecutedHandler)null));
             // The response plot (SMORE) of an experiment
             commands.Add(new CommandItem(DorvetecCommand.ShowLinesBetweenMeansForSMORE, ToggleSettingD, UpdateSettingC, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ShowConfidenceIntervalsForSMORE, ToggleActiveModelView, WriteActiveValue, (CommandItem.ExecutedHandler)null));
