@@ -280,7 +280,8 @@ namespace Commands
         /// the financials, resource work exceptions and plan baselines, the labels, queues and
         /// display settings of the selection, materials, path decorators and process steps, the
         /// project's new, open, save, close and template commands, undo and redo, the clipboard,
-        /// the application settings, exit, the trace options, the named views, the bound table
+        /// the application settings, exit, the trace options, the named views, the log expressions
+        /// and filtered log exports, the bound table
         /// imports and exports, the response plot, and each command class (CommandBase) of the
         /// application. Each command is registered once; the property grid registers its own.
         /// </summary>
@@ -402,6 +403,31 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.RemoveStep, ExecuteRemoveSelectedSteps, UpdateRemoveSelectedSteps, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SetStepColor, ExecuteStepColor, UpdateStepColor, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.DisconnectSelectedStepExit, ExecuteDisconnectExit, UpdateDisconnectExit, (CommandItem.ExecutedHandler)null));
+            // Log expressions and the filtered log exports
+            commands.Add(new CommandItem(DorvetecCommand.AddTallyObservationLogExpression, AddFirstListExpression, ApplyFirstListStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTallyObservationLogExpression, RemoveFirstListActiveExpression, UpdateFirstListRemoveState2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddMaterialUsageLogExpression, AddSecondSetExpression, ApplySecondSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveMaterialUsageLogExpression, RemoveSecondSetActiveExpression, UpdateSecondSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddInventoryReviewLogExpression, AddThirdNetworkExpression, ApplyThirdNetworkStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveInventoryReviewLogExpression, RemoveThirdNetworkActiveExpression, UpdateThirdNetworkRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStateObservationLogExpression, AddFourthSetExpression, ApplyFourthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveStateObservationLogExpression, RemoveFourthSetActiveExpression, UpdateFourthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTaskStateLogExpression, AddFifthSetExpression, ApplyFifthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTaskStateLogExpression, RemoveFifthSetActiveExpression, UpdateFifthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceInfoLogExpression, AddSixthSetExpression, ApplySixthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceInfoLogExpression, RemoveSixthSetActiveExpression, UpdateSixthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicOutputStatisticLogExpression, AddSeventhSetExpression, ApplySeventhSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePeriodicOutputStatisticLogExpression, RemoveSeventhSetActiveExpression, UpdateSeventhSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicStateStatisticLogExpression, AddEighthSetExpression, ApplyEighthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePeriodicStateStatisticLogExpression, RemoveEighthSetActiveExpression, UpdateEighthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicTallyStatisticLogExpression, AddNinthSetExpression, ApplyNinthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePeriodicTallyStatisticLogExpression, RemoveNinthSetActiveExpression, UpdateNinthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredInventoryReviewLog, RefreshThirdNetwork, SetThirdNetworkAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredTaskStateLog, ResetFifthSet, SetFifthSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceInfoLog, ClearSixthSet, SetSixthSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicOutputStatisticLog, ClearSeventhSet, SetSeventhSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicStateStatisticLog, ClearEighthSet, SetEighthSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicTallyStatisticLog, ClearNinthSet, SetNinthSetAvailable, (CommandItem.ExecutedHandler)null));
             // Clipboard
             commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
