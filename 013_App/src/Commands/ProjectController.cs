@@ -279,11 +279,11 @@ namespace Commands
         /// Wires each command to its handlers: the run commands, the new models, the experiments,
         /// the financials, resource work exceptions and plan baselines, the labels, queues and
         /// display settings of the selection, materials, path decorators and process steps, the
-        /// project's new, open, save, close and template commands, undo and redo, the clipboard,
-        /// the application settings, exit, the trace options, the named views, the log expressions
-        /// and filtered log exports, the bound table
-        /// imports and exports, the response plot, and each command class (CommandBase) of the
-        /// application. Each command is registered once; the property grid registers its own.
+        /// log expressions and filtered log exports, the project's new, open, save, close and
+        /// template commands, undo and redo, the clipboard, the application settings, exit, the
+        /// trace options, the named views, the bound table imports and exports, the response plot,
+        /// and each command class (CommandBase) of the application. Each command is registered
+        /// once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
@@ -404,6 +404,25 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SetStepColor, ExecuteStepColor, UpdateStepColor, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.DisconnectSelectedStepExit, ExecuteDisconnectExit, UpdateDisconnectExit, (CommandItem.ExecutedHandler)null));
             // Log expressions and the filtered log exports
+            commands.Add(new CommandItem(DorvetecCommand.AddLogExpression, AddActiveExpression, UpdateExpressionEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveLogExpressionColumnLeft, MoveActiveExpression, UpdateMoveExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveLogExpressionColumnRight, MoveActiveExpression, UpdateMoveExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveLogExpression, RemoveActiveExpressionCommand, UpdateRemoveExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceUsageLogExpression, AddResourceExpression, UpdateResourceExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceUsageLogExpression, RemoveResourceExpression, UpdateResourceExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceUsageLog, ClearResourceExpression, UpdateResourceExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceStateLogExpression, AddTaskExpression, UpdateTaskExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceStateLogExpression, RemoveTaskExpression, UpdateTaskExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceStateLog, ClearTaskExpression, UpdateTaskExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceCapacityLogExpression, AddRowExpression, UpdateRowExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceCapacityLogExpression, RemoveRowExpression, UpdateRowExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceCapacityLog, ClearRowExpression, UpdateRowExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddConstraintLogExpression, AddCategoryExpression, UpdateCategoryExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveConstraintLogExpression, RemoveCategoryExpression, UpdateCategoryExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredConstraintLog, ClearCategoryExpression, UpdateCategoryExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTransporterUsageLogExpression, AddGroupingExpression, UpdateGroupingExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTransporterUsageLogExpression, RemoveGroupingExpression, UpdateGroupingExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredTransporterUsageLog, ClearGroupingExpression, UpdateGroupingExpressionState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddTallyObservationLogExpression, AddFirstListExpression, ApplyFirstListStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RemoveTallyObservationLogExpression, RemoveFirstListActiveExpression, UpdateFirstListRemoveState2, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddMaterialUsageLogExpression, AddSecondSetExpression, ApplySecondSetStatus, (CommandItem.ExecutedHandler)null));
