@@ -277,7 +277,8 @@ namespace Commands
 
         /// <summary>
         /// Wires each command to its handlers: the run commands, the new models, the experiments,
-        /// the financials, resource work exceptions and plan baselines, the labels, queues and
+        /// the financials, resource work exceptions and plan baselines, the elements, lists,
+        /// changeover matrices, function and rate tables and layers, the labels, queues and
         /// display settings of the selection, materials, path decorators and process steps, the
         /// log expressions and filtered log exports, the project's new, open, save, close and
         /// template commands, undo and redo, the clipboard, the application settings, exit, the
@@ -363,6 +364,60 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SaveCurrentPlanAsBaseline, SaveModelAsCompareTo, WriteCanCopyFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ShowBaselineComparisons, ToggleCompare, WriteCompareAvailability, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SelectModelToCompareTo, SelectCompareModel, WriteCompareState, new CommandItem.ValueHandler(GetCompareNames)));
+            // Elements, lists, changeover matrices, function and rate tables, layers
+            commands.Add(new CommandItem(DorvetecCommand.AddBatchLogic, ApplyAIh, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddMonitor, ApplyAIt, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddOutput, ApplyAIz, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStateStatistics, ApplyAif, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTallyStatistics, ApplyAil, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicStatistic, ApplyAic, UpdateAvailableCount, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTimer, ApplyAio, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddActivity, ApplyAIG, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddMaterial, ApplyAIS, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddInventory, ApplyAIq, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStorageArea, ApplyAiH, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStorageBin, ApplyAii, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddBillOfMaterials, ApplyAIJ, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddBillOfMaterialsGroup, ApplyAIk, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStation, ApplyAJu, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddOperation, ApplyAIY, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddFailure, ApplyAJA, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddRoutingGroup, ApplyAiE, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNetwork, ApplyAIV, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStorage, ApplyAiK, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddCostCenter, ApplyAit, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddContainer, ApplyAiS, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddRegulator, ApplyAJq, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTaskSequence, ApplyAiN, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddChangeoverLogic, ApplyAIM, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddConstraintLogic, ApplyAIn, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNeuralNetwork, ApplyAIw, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPathPlanner, ApplyAiB, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddCounter, ApplyAIP, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddUserDefinedElement, OpenDefaultDefinition, UpdateViewModeFlag, new CommandItem.ValueHandler(BuildUserDefinedElementItems)));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteSelectedElement, ExecuteCurrent, UpdateHasItemsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedElement, BeginRenameCurrentItem, UpdateIsEnabledState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStringList, SetLayerListAll, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddObjectList, SetLayerListByName, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTransporterList, SetLayerListFiltered, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNodeList, SetLayerListByCount, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveSelectedList, InvokeLayerAction, UpdateLayerSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedList, BeginRenameLayer, UpdateLayerSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddChangeoverMatrix, ExecuteViewCommand, SetViewType8Available, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveChangeoverMatrix, ExecuteSecondViewCommand, UpdateViewCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameChangeoverMatrix, BeginRenameSelectedItem2, UpdateViewCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddFunctionTable, ExecuteTypeTwelve, UpdateTypeTwelveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveFunctionTable, ExecuteTypeTwelveAlt, UpdateTypeTwelveSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameFunctionTable, BeginRenameTypeTwelve, UpdateTypeTwelveSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddRateTable, ExecuteTypeThirteen, UpdateTypeThirteenState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameRateTable, BeginRenameInPlace, UpdateCanEditSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddLayer, ExecuteAl, UpdateHasValueState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameLayer, CompleteCurrentAction, RefreshDependentState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveLayer, ExecuteAM, UpdateHasValueOnly, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForMoveSelectedObjectsToLayer, (CommandItem.ExecuteHandler)null, UpdateHasCountState, new CommandItem.ValueHandler(BuildLayerItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SetActiveLayer, SetCurrentName, UpdateDisplayName, new CommandItem.ValueHandler(BuildSortedNameList)));
+            commands.Add(new CommandItem(DorvetecCommand.LayerVisible, ClearCurrent, UpdateFlagFromValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LayerLocked, CommitCurrent, UpdateFlagFromValueInverse, (CommandItem.ExecutedHandler)null));
             // Labels, queues and the selected objects' display settings
             commands.Add(new CommandItem(DorvetecCommand.LabelText, PromptAndApplyText, ReportHasSelection, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.LabelCharacterWidth, ApplyIntegerValue, ReportIntegerValue, (CommandItem.ExecutedHandler)null));
