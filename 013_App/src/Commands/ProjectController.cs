@@ -280,11 +280,11 @@ namespace Commands
         /// the financials, resource work exceptions and plan baselines, the elements, lists,
         /// changeover matrices, function and rate tables and layers, the labels, queues and
         /// display settings of the selection, materials, path decorators and process steps, the
-        /// log expressions and filtered log exports, the project's new, open, save, close and
-        /// template commands, undo and redo, the clipboard, the application settings, exit, the
-        /// trace options, the named views, the bound table imports and exports, the response plot,
-        /// and each command class (CommandBase) of the application. Each command is registered
-        /// once; the property grid registers its own.
+        /// log expressions and filtered log exports, the Gantt views, the project's new, open,
+        /// save, close and template commands, undo and redo, the clipboard, the application
+        /// settings, exit, the trace options, the named views, the bound table imports and
+        /// exports, the response plot, and each command class (CommandBase) of the application.
+        /// Each command is registered once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
@@ -502,6 +502,50 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicOutputStatisticLog, ClearSeventhSet, SetSeventhSetAvailable, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicStateStatisticLog, ClearEighthSet, SetEighthSetAvailable, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicTallyStatisticLog, ClearNinthSet, SetNinthSetAvailable, (CommandItem.ExecutedHandler)null));
+            // Gantt views
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomIn, ExecuteGanttCommandAa, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomOut, ExecuteGanttCommandA, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomHour, SetGanttDisplayMode1, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomDay, SetGanttDisplayMode2, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomWeek, SetGanttDisplayMode3, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomMonth, SetGanttDisplayMode4, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomYear, SetGanttDisplayMode5, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewSummaryRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewStateRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewExceptionRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTaskRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewConstraintRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewCapacityRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewPopulationRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTimeIndexedTableRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewStateStatisticRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTaskResourceUsageRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTaskConstraintRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewSummaryRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewConstraintRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTargets, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskResourceUsageRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskConstraintRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnMainRow, SetRiderMainRow, UpdateRiderMainRowState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnSubRow, SetRiderSubRow, UpdateRiderSubRowState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewShowFilteredOutItems, SetGanttToggle, UpdateGanttEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToCurrentHome, ExecuteGanttResetLayout, UpdateGanttValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToToday, ExecuteGanttAction, UpdateLmxFudState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToStartOfThisWeek, ExecuteGanttAD, UpdateLmxFuEState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToStartOfThisMonth, ExecuteGanttAD2, UpdateLmxFueState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToChooseDate, ExecuteGanttAE, UpdateGanttStateC, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToMruDates, (CommandItem.ExecuteHandler)null, UpdateGanttAvailable, new CommandItem.ValueHandler(GetDateMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToMruDate, SetGanttDate, UpdateNullDataState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttRerunToHere, RunSimulationToSelectedObject, UpdateSelectedObjectsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToResource, ApplyResourceFilterCommand, UpdateResourceFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToEntity, ApplyEntityFilterCommand, UpdateEntityFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToTaskSequence, ApplyTaskSequenceFilterCommand, UpdateTaskSequenceFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToTask, ApplySelectedTaskName, UpdateTaskFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToExpressionColumnMenu, (CommandItem.ExecuteHandler)null, UpdateHasExpressionState, new CommandItem.ValueHandler(BuildExpressionColumnItems)));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToResourceUsageLogExpressionColumn, ApplyResourceExpressionFilter, UpdateHasExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToTaskLogExpressionColumn, ApplyTaskExpressionFilter, UpdateHasExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttClearFilter, ClearAllFilters, UpdateHasActiveFilters, (CommandItem.ExecutedHandler)null));
             // Clipboard
             commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
