@@ -276,9 +276,11 @@ namespace Commands
         public ProjectTreeModel GetViewState() => viewState;
 
         /// <summary>
-        /// Wires each command to its handlers: the run commands, the new models, the experiments,
+        /// Wires each command to its handlers: the run commands, the window title and status bar
+        /// names, the new models, the experiments,
         /// the financials, resource work exceptions and plan baselines, the elements, lists,
-        /// changeover matrices, function and rate tables and layers, the labels, queues and
+        /// changeover matrices, function and rate tables and layers, the tokens and their states,
+        /// the labels, queues and
         /// display settings of the selection, materials, path decorators and process steps, the
         /// log expressions and filtered log exports, the Gantt views, the project's new, open,
         /// save, close and template commands, undo and redo, the clipboard, the application
@@ -323,6 +325,12 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.AddNewTransporterModel, AddTransporterObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddNewLinkModel, AddLinkObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddNewNodeModel, AddNodeObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            // Window title and the names in the status bar
+            commands.Add(new CommandItem(DorvetecCommand.TitleBarContent, (CommandItem.ExecuteHandler)null, ComposeWindowTitle, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedObjectName, (CommandItem.ExecuteHandler)null, ComposeGridObjectLabel, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedProjectItemName, (CommandItem.ExecuteHandler)null, ComposeHeaderText, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedNavigationName, (CommandItem.ExecuteHandler)null, ComposeSelectionLabel, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedBrowseName, (CommandItem.ExecuteHandler)null, ComposeDetailLabel, (CommandItem.ExecutedHandler)null));
             // Project
             commands.Add(new CommandItem(DorvetecCommand.NewProject, NewProject, UpdateCanSaveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.NewProjectFromTemplate, NewProjectFromTemplateAsync, UpdateSaveAsState, (CommandItem.ExecutedHandler)null));
@@ -418,6 +426,25 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SetActiveLayer, SetCurrentName, UpdateDisplayName, new CommandItem.ValueHandler(BuildSortedNameList)));
             commands.Add(new CommandItem(DorvetecCommand.LayerVisible, ClearCurrent, UpdateFlagFromValue, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.LayerLocked, CommitCurrent, UpdateFlagFromValueInverse, (CommandItem.ExecutedHandler)null));
+            // Tokens and their states
+            commands.Add(new CommandItem(DorvetecCommand.AddToken, CommitActiveEditor, UpdateModelViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveToken, ExecuteActiveEditor, EnableWhenOwnedSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameToken, BeginRenameSelected, EnableWhenOwnedSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenDiscreteState, AddTokenDiscreteState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenIntegerState, AddTokenIntegerState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenBooleanState, AddTokenBooleanState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenDateTimeState, AddTokenDateTimeState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenLevelState, AddTokenLevelState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenMovementState, AddTokenMovementState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenStringState, AddTokenStringState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenReferenceState, AddTokenReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenListReferenceState, AddTokenListReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenStockReservationReferenceState, AddTokenStockReservationReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenStockQuantReferenceState, AddTokenStockQuantReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenElementReferenceState, (CommandItem.ExecuteHandler)null, EnableWhenSelectionOwned, new CommandItem.ValueHandler(GetFirstBindingValue)));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenObjectReferenceState, (CommandItem.ExecuteHandler)null, EnableWhenSelectionOwned, new CommandItem.ValueHandler(GetBindingValue)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTokenState, ApplyDefaults, EnableWhenLinkedOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameTokenState, BeginRenameInPlace2, EnableWhenLinkedOwned, (CommandItem.ExecutedHandler)null));
             // Labels, queues and the selected objects' display settings
             commands.Add(new CommandItem(DorvetecCommand.LabelText, PromptAndApplyText, ReportHasSelection, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.LabelCharacterWidth, ApplyIntegerValue, ReportIntegerValue, (CommandItem.ExecutedHandler)null));
