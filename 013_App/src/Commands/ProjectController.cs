@@ -474,6 +474,10 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ParentRotationChangesLocation, ApplyOdPresence, ReportOdPresence, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ParentRotationChangesOrientation, ApplyOdSecondPresence, ReportOdSecondPresence, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.MoveObject, (CommandItem.ExecuteHandler)null, ReportHasModel, new CommandItem.ValueHandler(BuildMoveOptions)));
+            commands.Add(new CommandItem(DorvetecCommand.SetAsDefaultEntity, SetDefaultEntity, UpdateDefaultEntityState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectDefinitionToReplaceInstance, (CommandItem.ExecuteHandler)null, EnableWhenHasItems, new CommandItem.ValueHandler(BuildReplaceInstanceItems)));
+            commands.Add(new CommandItem(DorvetecCommand.ReplaceInstanceWithDefinition, RunMultiSelectAction, EnableWhenHasItems, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedFacilityObject, PromptRenameSelected, UpdateCanEditState, (CommandItem.ExecutedHandler)null));
             // Materials, path decorators and process steps
             commands.Add(new CommandItem(DorvetecCommand.AddNewMaterial, ExecuteImportMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddAndUseNewMaterial, ExecuteImportAndApplyMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
