@@ -285,7 +285,8 @@ namespace Commands
         /// log expressions and filtered log exports, the Gantt views, the project's new, open,
         /// save, close and template commands, undo and redo, the clipboard, the application
         /// settings, exit, the trace options, the named views, the bound table imports and
-        /// exports, the response plot, and each command class (CommandBase) of the application.
+        /// exports, the result exports, named pivot views and dashboard reports, the response plot,
+        /// and each command class (CommandBase) of the application.
         /// Each command is registered once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
@@ -613,6 +614,28 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.EnableAppendAndUpdateTableImportingType, ApplyImportType, UpdateImportTypeUpdateAppend, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableImportOnModelLoad, ApplyImportDataOnModelLoad, UpdateImportDataOnModelLoad, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableImportForExperimentScenarios, ApplyImportForExperimentScenarios, UpdateImportForScenariosState, (CommandItem.ExecutedHandler)null));
+            // Result exports, named pivot views and dashboard reports
+            commands.Add(new CommandItem(DorvetecCommand.ExportModelResults, ExportResultsSummary, UpdateHasResultsSet, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportExperimentResultsDetail, ExportExperimentResultsDetail, UpdateCanExportResultsDetail, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportExperimentResultsSummary, ExportExperimentResultsSummary, UpdateCanExportResultsDetail, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNamedPivotView, PromptForNewViewName, UpdateHasView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ReplaceNamedPivotView, DeleteViewWithConfirmation, UpdateHasView, new CommandItem.ValueHandler(GetViewMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CycleNamedPivotViews, ResetCurrentView, UpdateHasView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GoToNamedPivotView, GoToView2, UpdateHasView, new CommandItem.ValueHandler(GetGoToViewMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectNamedPivotView, SetSelectedViewIndex, UpdateHasView, new CommandItem.ValueHandler(GetViewList)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveSelectedNamedPivotView, DeleteSelectedView, UpdateCanRenameView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EditSelectedNamedPivotView, RenameSelectedView, UpdateCanRenameView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddDashboardReport, RefreshTableData, UpdateTableActionsEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectDashboardReport, SetTableFilter, UpdateTableItemsAvailable, new CommandItem.ValueHandler(GetTableItems)));
+            commands.Add(new CommandItem(DorvetecCommand.EditActiveDashboardReport, ApplyTableChanges, UpdateTableExportEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EditActiveDashboardReportTraits, ClearTableSelection, UpdateTableSortEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveActiveDashboardReport, ShowTableItems, UpdateTableVisibleEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameActiveDashboardReport, CommitTable, UpdateTableEditEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ReloadActiveDashboardReport, RebuildTable, UpdateTableHasTarget, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DuplicateActiveDashboardReport, UnloadTable, UpdateTableRefreshEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SetDashboardReportsListOrder, PromptForTableText, UpdateTableSaveEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportActiveDashboardReport, ResetTableLayout, UpdateTableDeleteEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportDashboardReport, CloseTable, UpdateTableCopyEnabled, (CommandItem.ExecutedHandler)null));
             // The response plot (SMORE) of an experiment
             commands.Add(new CommandItem(DorvetecCommand.ShowLinesBetweenMeansForSMORE, ToggleSettingD, UpdateSettingC, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ShowConfidenceIntervalsForSMORE, ToggleActiveModelView, WriteActiveValue, (CommandItem.ExecutedHandler)null));
