@@ -277,17 +277,16 @@ namespace Commands
 
         /// <summary>
         /// Wires each command to its handlers: the run commands, the window title and status bar
-        /// names, the new models, the experiments,
-        /// the financials, resource work exceptions and plan baselines, the elements, lists,
-        /// changeover matrices, function and rate tables and layers, the tokens and their states,
-        /// the labels, queues and
-        /// display settings of the selection, materials, path decorators and process steps, the
-        /// log expressions and filtered log exports, the Gantt views, the project's new, open,
-        /// save, close and template commands, undo and redo, the clipboard, the application
-        /// settings, exit, the trace options, the named views, the bound table imports and
-        /// exports, the result exports, named pivot views and dashboard reports, the response plot,
-        /// and each command class (CommandBase) of the application.
-        /// Each command is registered once; the property grid registers its own.
+        /// names and units, the new models, the experiments, the financials, resource work
+        /// exceptions and plan baselines, the elements, lists, changeover matrices, function and
+        /// rate tables and layers, the tokens and their states, the labels, queues and display
+        /// settings of the selection, materials, path decorators and process steps, the log
+        /// expressions and filtered log exports, the Gantt views, the project's new, open, save,
+        /// close and template commands, undo and redo, the clipboard, the application settings,
+        /// exit, the trace options, the named views, the bound table imports and exports, the
+        /// result exports, named pivot views and dashboard reports, the response plot, and each
+        /// command class (CommandBase) of the application. Each command is registered once; the
+        /// property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
@@ -317,6 +316,13 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ResetPlanAndRisk, ExecuteResetPlan, UpdateSimulationActive, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
+            // The status bar units (each with the unit names of its unit type)
+            commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, SetModelName, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelNote, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeUnits, SetModelTag, WriteModelTag, new CommandItem.ValueHandler(GetTagUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeFlowRateUnits, SetModelLabel, WriteModelLabel, new CommandItem.ValueHandler(GetLabelUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusMassUnits, SetModelOwner, WriteModelOwner, new CommandItem.ValueHandler(GetOwnerUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusMassFlowRateUnits, (CommandItem.ExecuteHandler)null, WriteModelVersion, new CommandItem.ValueHandler(GetVersionUnitValue)));
             // New models
             commands.Add(new CommandItem(DorvetecCommand.AddNewModel, AddFixedObjectClass, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddNewModelOrProject, AddObjectOrFixed, WriteAddFlags, (CommandItem.ExecutedHandler)null));
