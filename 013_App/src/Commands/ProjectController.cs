@@ -317,12 +317,12 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
             // The status bar units (each with the unit names of its unit type)
-            commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, SetModelName, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
-            commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelNote, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));
-            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeUnits, SetModelTag, WriteModelTag, new CommandItem.ValueHandler(GetTagUnitValue)));
-            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeFlowRateUnits, SetModelLabel, WriteModelLabel, new CommandItem.ValueHandler(GetLabelUnitValue)));
-            commands.Add(new CommandItem(DorvetecCommand.StatusMassUnits, SetModelOwner, WriteModelOwner, new CommandItem.ValueHandler(GetOwnerUnitValue)));
-            commands.Add(new CommandItem(DorvetecCommand.StatusMassFlowRateUnits, (CommandItem.ExecuteHandler)null, WriteModelVersion, new CommandItem.ValueHandler(GetVersionUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, (CommandItem.ExecuteHandler)null, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelName, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeUnits, SetModelNote, WriteModelTag, new CommandItem.ValueHandler(GetTagUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeFlowRateUnits, SetModelTag, WriteModelLabel, new CommandItem.ValueHandler(GetLabelUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusMassUnits, SetModelLabel, WriteModelOwner, new CommandItem.ValueHandler(GetOwnerUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusMassFlowRateUnits, SetModelOwner, WriteModelVersion, new CommandItem.ValueHandler(GetVersionUnitValue)));
             // New models
             commands.Add(new CommandItem(DorvetecCommand.AddNewModel, AddFixedObjectClass, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddNewModelOrProject, AddObjectOrFixed, WriteAddFlags, (CommandItem.ExecutedHandler)null));
