@@ -283,10 +283,10 @@ namespace Commands
         /// settings of the selection, materials, path decorators and process steps, the log
         /// expressions and filtered log exports, the Gantt views, the project's new, open, save,
         /// close and template commands, undo and redo, the clipboard, the application settings,
-        /// exit, the trace options, the named views, the bound table imports and exports, the
-        /// result exports, named pivot views and dashboard reports, the response plot, and each
-        /// command class (CommandBase) of the application. Each command is registered once; the
-        /// property grid registers its own.
+        /// exit, the trace options, the view orientation, the named views, the bound table imports
+        /// and exports, the result exports, named pivot views and dashboard reports, the response
+        /// plot, and each command class (CommandBase) of the application. Each command is
+        /// registered once; the property grid registers its own.
         /// </summary>
         private void RegisterCommands()
         {
@@ -594,6 +594,11 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ToggleTraceEverything, SetTraceTypeEverything, UpdateTraceEverythingState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ToggleTraceJustTopLevelModel, SetTraceTypeTopLevel, UpdateTraceTopLevelState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ToggleTraceResolveTableRow, ToggleTraceRowResolution, UpdateTraceRowResolutionState, (CommandItem.ExecutedHandler)null));
+            // View orientation
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationTopDown, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationOrtho, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationPerspective, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationWalking, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
