@@ -276,6 +276,395 @@ namespace Commands
         public ProjectTreeModel GetViewState() => viewState;
 
         /// <summary>
+        /// Wires each command to its handlers: the run commands, the window title and status bar
+        /// names and units, the new models, the experiments, the financials, resource work
+        /// exceptions and plan baselines, the elements, lists, changeover matrices, function and
+        /// rate tables and layers, the tokens and their states, the labels, queues and display
+        /// settings of the selection, materials, path decorators and process steps, the log
+        /// expressions and filtered log exports, the Gantt views, the project's new, open, save,
+        /// close and template commands, undo and redo, the clipboard, the application settings,
+        /// exit, the trace options, the view orientation, the named views, the bound table imports
+        /// and exports, the result exports, named pivot views and dashboard reports, the response
+        /// plot, and each command class (CommandBase) of the application. Each command is
+        /// registered once; the property grid registers its own.
+        /// </summary>
+        private void RegisterCommands()
+        {
+            CommandManager.CommandCollection commands = commandDispatcher.GetCommands();
+            // The commands written as classes of their own (CommandBase) bring their handlers and
+            // descriptions with them.
+            foreach (Type type in typeof(ProjectController).Assembly.GetTypes())
+            {
+                if (DelegateCache.Instance.IsComponentClass(type))
+                {
+                    using (CommandBase command = (CommandBase)Activator.CreateInstance(type))
+                    {
+                        CommandItem item = new CommandItem(command.GetCommand(), command.ExecuteHandler, command.UpdateHandler, command.HarvestValuesHandler);
+                        item.SetShortDescription(command.ShortDescription);
+                        item.SetLongDescription(command.LongDescription);
+                        commands.Add(item);
+                    }
+                }
+            }
+            // RunMode
+            commands.Add(new CommandItem(DorvetecCommand.RunPause, ExecuteRun, UpdateRunCommandState2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.FineStep, ExecuteFineStep, UpdateFastForwardState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CoarseStep, ExecuteCoarseStep, UpdateFastForwardState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.FastForward, ExecuteFastForward, UpdateFastForwardState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Reset, ExecuteReset, UpdateStepState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunPlan, ExecuteRunPlanCommand, UpdateRunPlanState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetPlanAndRisk, ExecuteResetPlan, UpdateSimulationActive, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
+            // The status bar units (each with the unit names of its unit type)
+            commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, (CommandItem.ExecuteHandler)null, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelName, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeUnits, SetModelNote, WriteModelTag, new CommandItem.ValueHandler(GetTagUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusVolumeFlowRateUnits, SetModelTag, WriteModelLabel, new CommandItem.ValueHandler(GetLabelUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusMassUnits, SetModelLabel, WriteModelOwner, new CommandItem.ValueHandler(GetOwnerUnitValue)));
+            commands.Add(new CommandItem(DorvetecCommand.StatusMassFlowRateUnits, SetModelOwner, WriteModelVersion, new CommandItem.ValueHandler(GetVersionUnitValue)));
+            // New models
+            commands.Add(new CommandItem(DorvetecCommand.AddNewModel, AddFixedObjectClass, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewModelOrProject, AddObjectOrFixed, WriteAddFlags, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewFixedModel, AddFixedObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewAgentModel, AddAgentObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewEntityModel, AddEntityObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewTransporterModel, AddTransporterObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewLinkModel, AddLinkObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewNodeModel, AddNodeObject, WriteAddAgentFlag, (CommandItem.ExecutedHandler)null));
+            // Window title and the names in the status bar
+            commands.Add(new CommandItem(DorvetecCommand.TitleBarContent, (CommandItem.ExecuteHandler)null, ComposeWindowTitle, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedObjectName, (CommandItem.ExecuteHandler)null, ComposeGridObjectLabel, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedProjectItemName, (CommandItem.ExecuteHandler)null, ComposeHeaderText, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedNavigationName, (CommandItem.ExecuteHandler)null, ComposeSelectionLabel, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectedBrowseName, (CommandItem.ExecuteHandler)null, ComposeDetailLabel, (CommandItem.ExecutedHandler)null));
+            // Project
+            commands.Add(new CommandItem(DorvetecCommand.NewProject, NewProject, UpdateCanSaveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.NewProjectFromTemplate, NewProjectFromTemplateAsync, UpdateSaveAsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.NewProjectFromTemplateList, (CommandItem.ExecuteHandler)null, UpdateSaveAsState, new CommandItem.ValueHandler(GetTemplateMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.OpenProject, OpenProjectCommandAsync, UpdateSaveState2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SaveProject, SaveCurrentProject, UpdateCloseState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SaveAsProject, SaveProjectInPlace, UpdateSaveAsEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CloseProject, CreateNewProject, UpdateProjectLoadedState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Undo, Undo3, UpdateUndoState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Redo, Redo, UpdateRedoState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExitApplication, ExitApplication, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ManageApplicationSettings, SaveApplicationSettings, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            // Experiments
+            commands.Add(new CommandItem(DorvetecCommand.AddExperimentToModel, OpenSelectedModel, WriteOpenFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DuplicateExperiment, OpenDetails, WriteDetailsFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunExperiment, RunExperiment, WriteRunFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CancelExperiment, CancelExperimentRun, WriteCancelFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetExperiment, ResetExperimentRun, WriteNotRunningFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetSelectedScenarios, ResetSelectedScenarios, WriteSelectedScenariosFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddExperimentResponse, OpenScenarioEditor, WriteCanEditFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveExperimentResponse, OpenResultView, WriteResultViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddExperimentConstraint, OpenRunDetails, WriteRunDetailsFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveExperimentConstraint, OpenEntityView, WriteEntityViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunSubsetSelection, StopExperimentRun, WriteStopFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectExperimentationAddIn, LoadAddInDefinition, WriteAddInFlag, new CommandItem.ValueHandler(BuildAddInMenu)));
+            commands.Add(new CommandItem(DorvetecCommand.CurrentExperimentationAddIn, (CommandItem.ExecuteHandler)null, WriteAddInCaption, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ClearExperimentationAddIn, OpenAddInSettings, WriteAddInEnabled, (CommandItem.ExecutedHandler)null));
+            // Financials, resource work exceptions and plan baselines
+            commands.Add(new CommandItem(DorvetecCommand.FinancialsOptions, (CommandItem.ExecuteHandler)null, WriteCanSaveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SetDefaultCurrency, WriteCurrencyDefault, WriteCurrencyFilter, new CommandItem.ValueHandler(GetCurrencyCodes)));
+            commands.Add(new CommandItem(DorvetecCommand.SetCurrencyExchangeRates, ShowCurrencyConversions, WriteHasModelFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkDayExceptionDate, SetDateFromSelection, WriteTimeValueSingle, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkDayExceptionDayPattern, ApplySelectedRows, WriteSelectedText, new CommandItem.ValueHandler(GetCategoryList)));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkDayExceptionDescription, ApplyRowText, DisableTextFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionStart, SetStartFromSelection, WriteTimeSingleSix, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionEnd, SetEndFromSelection, WriteMarkerSingle, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionValue, ApplyNumericRows, WriteNumericSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResourceWorkPeriodExceptionDescription, ApplyTextRows, WriteTextSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SaveCurrentPlanAsBaseline, SaveModelAsCompareTo, WriteCanCopyFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowBaselineComparisons, ToggleCompare, WriteCompareAvailability, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectModelToCompareTo, SelectCompareModel, WriteCompareState, new CommandItem.ValueHandler(GetCompareNames)));
+            // Elements, lists, changeover matrices, function and rate tables, layers
+            commands.Add(new CommandItem(DorvetecCommand.AddBatchLogic, ApplyAIh, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddMonitor, ApplyAIt, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddOutput, ApplyAIz, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStateStatistics, ApplyAif, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTallyStatistics, ApplyAil, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicStatistic, ApplyAic, UpdateAvailableCount, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTimer, ApplyAio, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddActivity, ApplyAIG, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddMaterial, ApplyAIS, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddInventory, ApplyAIq, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStorageArea, ApplyAiH, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStorageBin, ApplyAii, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddBillOfMaterials, ApplyAIJ, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddBillOfMaterialsGroup, ApplyAIk, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStation, ApplyAJu, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddOperation, ApplyAIY, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddFailure, ApplyAJA, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddRoutingGroup, ApplyAiE, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNetwork, ApplyAIV, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStorage, ApplyAiK, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddCostCenter, ApplyAit, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddContainer, ApplyAiS, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddRegulator, ApplyAJq, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTaskSequence, ApplyAiN, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddChangeoverLogic, ApplyAIM, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddConstraintLogic, ApplyAIn, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNeuralNetwork, ApplyAIw, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPathPlanner, ApplyAiB, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddCounter, ApplyAIP, UpdateViewModeFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddUserDefinedElement, OpenDefaultDefinition, UpdateViewModeFlag, new CommandItem.ValueHandler(BuildUserDefinedElementItems)));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteSelectedElement, ExecuteCurrent, UpdateHasItemsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedElement, BeginRenameCurrentItem, UpdateIsEnabledState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStringList, SetLayerListAll, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddObjectList, SetLayerListByName, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTransporterList, SetLayerListFiltered, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNodeList, SetLayerListByCount, UpdateIsLayerMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveSelectedList, InvokeLayerAction, UpdateLayerSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedList, BeginRenameLayer, UpdateLayerSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddChangeoverMatrix, ExecuteViewCommand, SetViewType8Available, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveChangeoverMatrix, ExecuteSecondViewCommand, UpdateViewCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameChangeoverMatrix, BeginRenameSelectedItem2, UpdateViewCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddFunctionTable, ExecuteTypeTwelve, UpdateTypeTwelveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveFunctionTable, ExecuteTypeTwelveAlt, UpdateTypeTwelveSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameFunctionTable, BeginRenameTypeTwelve, UpdateTypeTwelveSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddRateTable, ExecuteTypeThirteen, UpdateTypeThirteenState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameRateTable, BeginRenameInPlace, UpdateCanEditSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddLayer, ExecuteAl, UpdateHasValueState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameLayer, CompleteCurrentAction, RefreshDependentState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveLayer, ExecuteAM, UpdateHasValueOnly, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForMoveSelectedObjectsToLayer, (CommandItem.ExecuteHandler)null, UpdateHasCountState, new CommandItem.ValueHandler(BuildLayerItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SetActiveLayer, SetCurrentName, UpdateDisplayName, new CommandItem.ValueHandler(BuildSortedNameList)));
+            commands.Add(new CommandItem(DorvetecCommand.LayerVisible, ClearCurrent, UpdateFlagFromValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LayerLocked, CommitCurrent, UpdateFlagFromValueInverse, (CommandItem.ExecutedHandler)null));
+            // Tokens and their states
+            commands.Add(new CommandItem(DorvetecCommand.AddToken, CommitActiveEditor, UpdateModelViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveToken, ExecuteActiveEditor, EnableWhenOwnedSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameToken, BeginRenameSelected, EnableWhenOwnedSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenDiscreteState, AddTokenDiscreteState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenIntegerState, AddTokenIntegerState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenBooleanState, AddTokenBooleanState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenDateTimeState, AddTokenDateTimeState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenLevelState, AddTokenLevelState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenMovementState, AddTokenMovementState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenStringState, AddTokenStringState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenReferenceState, AddTokenReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenListReferenceState, AddTokenListReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenStockReservationReferenceState, AddTokenStockReservationReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenStockQuantReferenceState, AddTokenStockQuantReferenceState, EnableWhenSelectionOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenElementReferenceState, (CommandItem.ExecuteHandler)null, EnableWhenSelectionOwned, new CommandItem.ValueHandler(GetFirstBindingValue)));
+            commands.Add(new CommandItem(DorvetecCommand.AddTokenObjectReferenceState, (CommandItem.ExecuteHandler)null, EnableWhenSelectionOwned, new CommandItem.ValueHandler(GetBindingValue)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTokenState, ApplyDefaults, EnableWhenLinkedOwned, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameTokenState, BeginRenameInPlace2, EnableWhenLinkedOwned, (CommandItem.ExecutedHandler)null));
+            // Labels, queues and the selected objects' display settings
+            commands.Add(new CommandItem(DorvetecCommand.LabelText, PromptAndApplyText, ReportHasSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelCharacterWidth, ApplyIntegerValue, ReportIntegerValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelBackColor, ApplyOptionalValue, ReportColorValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelDefaultFontProportional, ApplyProportionalFont, ReportProportionalFont, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LabelDefaultFontMonospace, ApplyMonospacedFont, ReportMonospacedFont, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentNone, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentInline, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentPoint, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentPointOrientation, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueOptionsKeepInPlace, ApplyUnalignedFlag, ReportCombinedFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueOptionsMatchAnimationSpeedOfAttached, ApplyUnflaggedState, ReportAlignmentOrFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetAlignmentNone, ApplySetAlignment, ReportSetAlignment, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetAlignmentInline, ApplySetAlignment, ReportSetAlignment, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetAlignmentPoint, ApplySetAlignment, ReportSetAlignment, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QueueSetOptionsKeepInPlace, ApplyUnsetFlag, ReportSetFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnterObjectHeight, ApplyFloatValue, ReportFloatValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnterLineWidth, ApplyDoubleValue2, ReportDoubleValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SolidLineStyle, ApplyLineStyleCommand, ReportLineStyleFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DashLineStyle, ApplyLineStyleCommand, ReportLineStyleFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DotLineStyle, ApplyLineStyleCommand, ReportLineStyleFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.TileTexture, RefreshDoubleItems, ReportBoolValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StretchTexture, RefreshDoubleItemsAlt, ReportBoolSelection, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.LockEdits, ApplyOsPresence, ReportOsPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowInExternalView, ApplyOwPresence, ReportOwPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowQueueLineInExternalView, ApplyAhPresence, ReportAhPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ParentRotationChangesLocation, ApplyOdPresence, ReportOdPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ParentRotationChangesOrientation, ApplyOdSecondPresence, ReportOdSecondPresence, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveObject, (CommandItem.ExecuteHandler)null, ReportHasModel, new CommandItem.ValueHandler(BuildMoveOptions)));
+            commands.Add(new CommandItem(DorvetecCommand.SetAsDefaultEntity, SetDefaultEntity, UpdateDefaultEntityState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectDefinitionToReplaceInstance, (CommandItem.ExecuteHandler)null, EnableWhenHasItems, new CommandItem.ValueHandler(BuildReplaceInstanceItems)));
+            commands.Add(new CommandItem(DorvetecCommand.ReplaceInstanceWithDefinition, RunMultiSelectAction, EnableWhenHasItems, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedFacilityObject, PromptRenameSelected, UpdateCanEditState, (CommandItem.ExecutedHandler)null));
+            // Materials, path decorators and process steps
+            commands.Add(new CommandItem(DorvetecCommand.AddNewMaterial, ExecuteImportMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddAndUseNewMaterial, ExecuteImportAndApplyMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplySelectedMaterial, ExecuteApplyCurrentMaterial, UpdateApplyCurrentMaterial, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ClearPathDecorator, ExecuteRemovePathDecorator, UpdateApplyPathDecorator, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPathDecoratorRepeatPart, ExecuteAddPathDecoratorItem, UpdatePathDecoratorCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePathDecoratorRepeatPart, ExecuteRemovePathDecoratorItem, UpdateRemovePathDecoratorItem, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStep, ExecuteAddNewStep, UpdateStepSetCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveStep, ExecuteRemoveSelectedSteps, UpdateRemoveSelectedSteps, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SetStepColor, ExecuteStepColor, UpdateStepColor, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DisconnectSelectedStepExit, ExecuteDisconnectExit, UpdateDisconnectExit, (CommandItem.ExecutedHandler)null));
+            // Log expressions and the filtered log exports
+            commands.Add(new CommandItem(DorvetecCommand.AddLogExpression, AddActiveExpression, UpdateExpressionEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveLogExpressionColumnLeft, MoveActiveExpression, UpdateMoveExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveLogExpressionColumnRight, MoveActiveExpression, UpdateMoveExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveLogExpression, RemoveActiveExpressionCommand, UpdateRemoveExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceUsageLogExpression, AddResourceExpression, UpdateResourceExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceUsageLogExpression, RemoveResourceExpression, UpdateResourceExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceUsageLog, ClearResourceExpression, UpdateResourceExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceStateLogExpression, AddTaskExpression, UpdateTaskExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceStateLogExpression, RemoveTaskExpression, UpdateTaskExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceStateLog, ClearTaskExpression, UpdateTaskExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceCapacityLogExpression, AddRowExpression, UpdateRowExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceCapacityLogExpression, RemoveRowExpression, UpdateRowExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceCapacityLog, ClearRowExpression, UpdateRowExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddConstraintLogExpression, AddCategoryExpression, UpdateCategoryExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveConstraintLogExpression, RemoveCategoryExpression, UpdateCategoryExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredConstraintLog, ClearCategoryExpression, UpdateCategoryExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTransporterUsageLogExpression, AddGroupingExpression, UpdateGroupingExpressionAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTransporterUsageLogExpression, RemoveGroupingExpression, UpdateGroupingExpressionRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredTransporterUsageLog, ClearGroupingExpression, UpdateGroupingExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTallyObservationLogExpression, AddFirstListExpression, ApplyFirstListStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTallyObservationLogExpression, RemoveFirstListActiveExpression, UpdateFirstListRemoveState2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddMaterialUsageLogExpression, AddSecondSetExpression, ApplySecondSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveMaterialUsageLogExpression, RemoveSecondSetActiveExpression, UpdateSecondSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddInventoryReviewLogExpression, AddThirdNetworkExpression, ApplyThirdNetworkStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveInventoryReviewLogExpression, RemoveThirdNetworkActiveExpression, UpdateThirdNetworkRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStateObservationLogExpression, AddFourthSetExpression, ApplyFourthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveStateObservationLogExpression, RemoveFourthSetActiveExpression, UpdateFourthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTaskStateLogExpression, AddFifthSetExpression, ApplyFifthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTaskStateLogExpression, RemoveFifthSetActiveExpression, UpdateFifthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddResourceInfoLogExpression, AddSixthSetExpression, ApplySixthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveResourceInfoLogExpression, RemoveSixthSetActiveExpression, UpdateSixthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicOutputStatisticLogExpression, AddSeventhSetExpression, ApplySeventhSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePeriodicOutputStatisticLogExpression, RemoveSeventhSetActiveExpression, UpdateSeventhSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicStateStatisticLogExpression, AddEighthSetExpression, ApplyEighthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePeriodicStateStatisticLogExpression, RemoveEighthSetActiveExpression, UpdateEighthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddPeriodicTallyStatisticLogExpression, AddNinthSetExpression, ApplyNinthSetStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemovePeriodicTallyStatisticLogExpression, RemoveNinthSetActiveExpression, UpdateNinthSetRemoveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredInventoryReviewLog, RefreshThirdNetwork, SetThirdNetworkAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredTaskStateLog, ResetFifthSet, SetFifthSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredResourceInfoLog, ClearSixthSet, SetSixthSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicOutputStatisticLog, ClearSeventhSet, SetSeventhSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicStateStatisticLog, ClearEighthSet, SetEighthSetAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFilteredPeriodicTallyStatisticLog, ClearNinthSet, SetNinthSetAvailable, (CommandItem.ExecutedHandler)null));
+            // Gantt views
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomIn, ExecuteGanttCommandAa, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomOut, ExecuteGanttCommandA, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomHour, SetGanttDisplayMode1, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomDay, SetGanttDisplayMode2, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomWeek, SetGanttDisplayMode3, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomMonth, SetGanttDisplayMode4, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewZoomYear, SetGanttDisplayMode5, UpdateGanttAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewSummaryRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewStateRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewExceptionRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTaskRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewConstraintRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewCapacityRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewPopulationRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTimeIndexedTableRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewStateStatisticRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTaskResourceUsageRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTaskConstraintRows, ToggleGanttViewFlag, UpdateGanttViewFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewSummaryRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewConstraintRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTargets, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskResourceUsageRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskConstraintRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnMainRow, SetRiderMainRow, UpdateRiderMainRowState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnSubRow, SetRiderSubRow, UpdateRiderSubRowState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttViewShowFilteredOutItems, SetGanttToggle, UpdateGanttEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToCurrentHome, ExecuteGanttResetLayout, UpdateGanttValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToToday, ExecuteGanttAction, UpdateLmxFudState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToStartOfThisWeek, ExecuteGanttAD, UpdateLmxFuEState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToStartOfThisMonth, ExecuteGanttAD2, UpdateLmxFueState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToChooseDate, ExecuteGanttAE, UpdateGanttStateC, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToMruDates, (CommandItem.ExecuteHandler)null, UpdateGanttAvailable, new CommandItem.ValueHandler(GetDateMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.GanttGoToMruDate, SetGanttDate, UpdateNullDataState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttRerunToHere, RunSimulationToSelectedObject, UpdateSelectedObjectsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToResource, ApplyResourceFilterCommand, UpdateResourceFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToEntity, ApplyEntityFilterCommand, UpdateEntityFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToTaskSequence, ApplyTaskSequenceFilterCommand, UpdateTaskSequenceFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToTask, ApplySelectedTaskName, UpdateTaskFilterCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToExpressionColumnMenu, (CommandItem.ExecuteHandler)null, UpdateHasExpressionState, new CommandItem.ValueHandler(BuildExpressionColumnItems)));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToResourceUsageLogExpressionColumn, ApplyResourceExpressionFilter, UpdateHasExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttFilterToTaskLogExpressionColumn, ApplyTaskExpressionFilter, UpdateHasExpressionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GanttClearFilter, ClearAllFilters, UpdateHasActiveFilters, (CommandItem.ExecutedHandler)null));
+            // Clipboard
+            commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Paste, ExecuteExport, UpdateSaveState, (CommandItem.ExecutedHandler)null));
+            // Trace
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTrace, ToggleTraceEnabled, UpdateTraceEnabledState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.TraceTypeOptions, (CommandItem.ExecuteHandler)null, UpdateTraceActiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTraceEverything, SetTraceTypeEverything, UpdateTraceEverythingState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTraceJustTopLevelModel, SetTraceTypeTopLevel, UpdateTraceTopLevelState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTraceResolveTableRow, ToggleTraceRowResolution, UpdateTraceRowResolutionState, (CommandItem.ExecutedHandler)null));
+            // View orientation
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationTopDown, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationOrtho, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationPerspective, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewOrientationWalking, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            // Named views
+            commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CycleNamedViews, CycleNamedViews2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GoToNamedView, GoToNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildGoToViewItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectNamedView, SetSelectedViewIndex2, UpdateHasNamedViewState, new CommandItem.ValueHandler(GetNamedViewList)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveSelectedNamedView, RemoveNamedView, UpdateRemoveViewState, (CommandItem.ExecutedHandler)null));
+            // Automatic data export
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForEndOfPlanRun, ApplyExportOnPlanRunComplete, UpdateExportPlanRunState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForEndOfRiskAnalysisRun, ApplyExportOnRiskAnalysisComplete, UpdateExportRiskAnalysisState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForEndOfExperimentReplicationRun, ExportDataOnRunComplete, QueryExportOnRunCompleteEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForProjectSaving, ExportDataOnProjectSave, QueryExportOnProjectSaveEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportPlanForProjectSaving, ExportPlanDataOnProjectSave, QueryExportPlanOnProjectSaveEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticExportForPlanPublish, ExportDataOnPlanPublish, QueryExportOnPlanPublishEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticBoundTableLogExporting, ToggleAutomaticTableExporting, QueryAutomaticTableExportEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportAllBoundGridData, ExecuteExportGridData, UpdateExportGridDataState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportBoundTableGridData, ExecuteExportGridData, UpdateExportGridDataState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportBoundLogGridData, ExecuteExportGridData, UpdateExportGridDataState, (CommandItem.ExecutedHandler)null));
+            // Bound table import options
+            commands.Add(new CommandItem(DorvetecCommand.ImportModeAutomatic, ApplyAutomaticImportMode, UpdateAutomaticImportMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportModeManual, ApplyManualImportMode, UpdateManualImportMode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableManualImportForOperationalPlanning, ApplyManualImportPlanning, UpdateManualImportPlanning, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAutomaticBoundTableImporting, ApplyAutomaticTableImporting, UpdateAutomaticTableImporting, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableAppendAndUpdateTableImportingType, ApplyImportType, UpdateImportTypeUpdateAppend, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableImportOnModelLoad, ApplyImportDataOnModelLoad, UpdateImportDataOnModelLoad, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EnableImportForExperimentScenarios, ApplyImportForExperimentScenarios, UpdateImportForScenariosState, (CommandItem.ExecutedHandler)null));
+            // Result exports, named pivot views and dashboard reports
+            commands.Add(new CommandItem(DorvetecCommand.ExportModelResults, ExportResultsSummary, UpdateHasResultsSet, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportExperimentResultsDetail, ExportExperimentResultsDetail, UpdateCanExportResultsDetail, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportExperimentResultsSummary, ExportExperimentResultsSummary, UpdateCanExportResultsDetail, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddNamedPivotView, PromptForNewViewName, UpdateHasView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ReplaceNamedPivotView, DeleteViewWithConfirmation, UpdateHasView, new CommandItem.ValueHandler(GetViewMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CycleNamedPivotViews, ResetCurrentView, UpdateHasView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.GoToNamedPivotView, GoToView2, UpdateHasView, new CommandItem.ValueHandler(GetGoToViewMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectNamedPivotView, SetSelectedViewIndex, UpdateHasView, new CommandItem.ValueHandler(GetViewList)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveSelectedNamedPivotView, DeleteSelectedView, UpdateCanRenameView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EditSelectedNamedPivotView, RenameSelectedView, UpdateCanRenameView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddDashboardReport, RefreshTableData, UpdateTableActionsEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectDashboardReport, SetTableFilter, UpdateTableItemsAvailable, new CommandItem.ValueHandler(GetTableItems)));
+            commands.Add(new CommandItem(DorvetecCommand.EditActiveDashboardReport, ApplyTableChanges, UpdateTableExportEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EditActiveDashboardReportTraits, ClearTableSelection, UpdateTableSortEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveActiveDashboardReport, ShowTableItems, UpdateTableVisibleEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameActiveDashboardReport, CommitTable, UpdateTableEditEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ReloadActiveDashboardReport, RebuildTable, UpdateTableHasTarget, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DuplicateActiveDashboardReport, UnloadTable, UpdateTableRefreshEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SetDashboardReportsListOrder, PromptForTableText, UpdateTableSaveEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportActiveDashboardReport, ResetTableLayout, UpdateTableDeleteEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportDashboardReport, CloseTable, UpdateTableCopyEnabled, (CommandItem.ExecutedHandler)null));
+            // The response plot (SMORE) of an experiment
+            commands.Add(new CommandItem(DorvetecCommand.ShowLinesBetweenMeansForSMORE, ToggleSettingD, UpdateSettingC, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowConfidenceIntervalsForSMORE, ToggleActiveModelView, WriteActiveValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowObservationsForSMORE, ToggleSettingA, WriteActiveName, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowBoundsForSMORE, ToggleSettingB, UpdateSettingA, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowHistogramForSMORE, ToggleSettingC, UpdateSettingB, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowExpectedValueForSMORE, ToggleSettingE, UpdateSettingD, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowDescriptionForSMORE, ToggleSettingF, UpdateSettingE, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CopySMOREPlotImage, SaveViewImage, WriteActiveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowSMORERotated, ToggleSettingG, UpdateSettingF, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ZoomInSMORE, ZoomInPlot, UpdatePlotZoomed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ZoomOutSMORE, ZoomOutPlot, WriteActiveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ZoomAllSMORE, ZoomAllPlot, WriteActiveFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportResponseSummaryData, ExportResponseSummary, UpdateHasPivotView, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportResponseDetailData, ExportResponseDetail, UpdateHasPivotView, (CommandItem.ExecutedHandler)null));
+        }
+
+        /// <summary>
         /// Creates the view selector on first use and reuses it afterwards.
         /// </summary>
         private ViewSelector GetViewRouter()
