@@ -627,6 +627,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		modificationCount++;
 	}
 
+	/// <summary>How often the model's elements have moved; nodes compare it to know when their nearest nodes are out of date.</summary>
+	public int ReadModificationCount() => modificationCount;
+
 	/// <summary>The model's icon; setting it tells the icon's listeners.</summary>
 	public System.Drawing.Image IconImage
 	{

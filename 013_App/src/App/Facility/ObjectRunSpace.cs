@@ -198,7 +198,7 @@ namespace App.Facility
                 this.ObjectProcesses = aIntelligentObjectSchema.cC().Count > 0 ? new global::App.Expressions3.RunSpaceManager[aIntelligentObjectSchema.cC().Count] : System.Array.Empty<global::App.Expressions3.RunSpaceManager>();
                 int runSpaceIx = 0;
                 foreach (global::App.Tables.Table2 aTableDefinition in aIntelligentObjectSchema.cC())
-                    this.ObjectProcesses[runSpaceIx++] = aTableDefinition.GetChildCollection().A(this, ab);
+                    this.ObjectProcesses[runSpaceIx++] = new global::App.Expressions3.RunSpaceManager(aTableDefinition.GetChildCollection(), this, ab);
             }
             if (aIntelligentObjectSchema.cd().Count > 0)
             {
@@ -425,7 +425,7 @@ namespace App.Facility
                     // Cost center not yet evaluated - resolve the expression and fall back to the default
                     if (!base.IsRoot())
                     {
-                        this.CachedParentCostCenter = global::App.Bindings.ElementResolver.ResolveReference((global::AutoCompleteProviders.IRunSpaceContext)this, ((App.Facility.AttachedObjectType)this.Definition).CG());
+                        this.CachedParentCostCenter = global::App.Bindings.ElementResolver.ResolveEntity((global::AutoCompleteProviders.IRunSpaceContext)this, ((App.Facility.AttachedObjectType)this.Definition).CG());
                         // NeedsDefaultCostCenter records that the expression resolved to nothing,
                         // so the default parent is used instead.
                         this.SetNeedsDefaultCostCenter(this.CachedParentCostCenter == null);

@@ -1088,5 +1088,14 @@ namespace App.Facility
 				name = name.Substring(0, bracket).Trim();
 			return HXm?.GetStates().FindByName(name);
 		}
+
+		/// <summary>
+		/// The run space of the state the value names, as the object run space resolves it (the
+		/// state's own value, no parameter); null when the name resolves to no state.
+		/// </summary>
+		public StateRunSpace A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, App.Elements.ElementRunSpace element)
+		{
+			return new App.Expressions3.StateReference(this, context, objectRunSpace, -1, element).Variable;
+		}
 	}
 }

@@ -245,6 +245,11 @@ namespace App.Model
             return EvaluateValue(context, objectRunSpace, element, otherElement, false, index);
         }
 
+        public PropertyValue A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement)
+        {
+            return EvaluateValue(context, objectRunSpace, element, otherElement, false, -1);
+        }
+
         public PropertyValue F(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
             return EvaluateValue(context, objectRunSpace, null, null, false, -1);
