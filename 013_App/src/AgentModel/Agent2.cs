@@ -1032,10 +1032,10 @@ namespace AgentModel
         }
 
 
-        public virtual DoubleVector3 FrontEdgeDirection => IsReportable().GetDirection().ToDoubleVector();
+        public virtual DoubleVector3 FrontEdgeDirection => IsReportable().GetDirectionVector();
 
 
-        public virtual DoubleVector3 BackEdgeDirection => -IsReportable().GetDirection().ToDoubleVector();
+        public virtual DoubleVector3 BackEdgeDirection => -IsReportable().GetDirectionVector();
 
 
         public virtual string CurrentLocationDescriptionString

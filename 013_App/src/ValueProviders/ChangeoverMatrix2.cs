@@ -464,7 +464,7 @@ namespace ValueProviders
 			{
 				// The rename is applied only when no matrix in the owner already has this exact
 				// name. Otherwise it is silently ignored.
-				if (Owner().Cg().A((ChangeoverMatrix2 matrix) => matrix.Name == value) == null)
+				if (Owner().Cg().Find((ChangeoverMatrix2 matrix) => matrix.Name == value) == null)
 				{
 					string oldName = name;
 					name = value;

@@ -509,7 +509,7 @@ namespace ValueProviders
         /// <summary>
         /// The unit list depends on the current unit type and comes from the owner's event hub.
         /// </summary>
-        private string[] GetUnitsList() { return Csv.UnitConverter.GetUnitNames(GetUnitType(), GetOwner().GetEventHub(), Csv.UnitConverter.UnitListStyle.Full); }
+        private string[] GetUnitsList() { return Csv.UnitConverter.GetUnitNames(GetUnitType(), GetOwner().GetEventHub(), Csv.UnitConverter.NameForm.Singular); }
         private bool IsUnitsEnabled() { return GetUnitType() != default(Dorvetec.DorvetecEnums.UnitType); }
         private GalteZa.ExpressionDataFormat GetDataFormatValue() { return DataFormat; }
         private void SetDataFormatValue(GalteZa.ExpressionDataFormat aa) { DataFormat = aa; }

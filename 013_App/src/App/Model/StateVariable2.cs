@@ -152,7 +152,7 @@ namespace App.Model
             {
                 filter = facility.GetEventHub();
             }
-            return Csv.UnitConverter.GetUnitNames(GetUnitType(), filter, Csv.UnitConverter.UnitNameOptions.Default);
+            return Csv.UnitConverter.GetUnitNames(GetUnitType(), filter, Csv.UnitConverter.NameForm.Singular);
         }
 
         /// <summary>
