@@ -14,3 +14,18 @@ namespace App.Model
         }
     }
 }
+
+namespace App.Model
+{
+    /// <summary>
+    /// A state that holds a reference to a list (saved as "ListReferenceState"); like the other
+    /// reference states it has no numeric data type.
+    /// </summary>
+    internal class ListReferenceStateDefinition : StateVariable2
+    {
+        public ListReferenceStateDefinition(string name, bool isReadOnly, bool isPrivate)
+            : base(name, isReadOnly, isPrivate, NumericDataType.None)
+        {
+        }
+    }
+}

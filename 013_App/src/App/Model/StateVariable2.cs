@@ -373,7 +373,7 @@ namespace App.Model
                     UnitType resolved = GetUnitType();
                     // The value assigned to resolved before this call is overwritten by the out
                     // parameter.
-                    if (row.TryGetUnitType((NumericPropertyDefinition)null, unitTypeColumn, out resolved))
+                    if (row.A((NumericPropertyDefinition)null, unitTypeColumn, out resolved))
                     {
                         return resolved;
                     }

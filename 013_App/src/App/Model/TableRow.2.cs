@@ -35,6 +35,31 @@ namespace App.Model
             }
         }
 
+        /// <summary>
+        /// The unit type the row's unit-type property gives a numeric property or a state: the unit
+        /// type of the state a state reference names, or the value of an enum property of unit
+        /// types. False when the row's value is neither or names no state.
+        /// </summary>
+        public bool A(App.Properties.NumericPropertyDefinition property, PropertyDefinition unitTypeProperty, out Dorvetec.DorvetecEnums.UnitType unitType)
+        {
+            unitType = Dorvetec.DorvetecEnums.UnitType.Unspecified;
+            PropertyInstance value = unitTypeProperty == null ? null : GetProperty(unitTypeProperty.Name);
+            if (value is App.Facility.StateReference stateReference)
+            {
+                StateVariable2 state = stateReference.bl();
+                if (state == null)
+                    return false;
+                unitType = state.GetUnitTypeForParameter(-1);
+                return true;
+            }
+            if (value is App.Storage.EnumPropertyItem enumValue && enumValue.SelectedEnumValue is Dorvetec.DorvetecEnums.UnitType selected)
+            {
+                unitType = selected;
+                return true;
+            }
+            return false;
+        }
+
         /// <summary>The first value (in column order) that passes the test, or null when none does.</summary>
         public PropertyInstance A(Predicate<PropertyInstance> match, RuleOrigin origin)
         {
