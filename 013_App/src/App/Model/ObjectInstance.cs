@@ -359,7 +359,7 @@ namespace App.Model
 		}
 
 		private PropertyInstance FindProperty(string name) {
-			return propertyGroup.A(name, true);
+			return propertyGroup.GetProperty(name);
 		}
 
 		public LabelValue this[string name] {
@@ -392,7 +392,7 @@ namespace App.Model
 					// kept.
 					if (choice.B() == 0) {
 						var name = choice.A();
-						var property = propertyGroup.A(name, true);
+						var property = propertyGroup.GetProperty(name);
 						if (property != null && !property.bH()) {
 							return true;
 						}
