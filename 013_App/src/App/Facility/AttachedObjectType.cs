@@ -77,6 +77,9 @@ namespace App.Facility
         /// <summary>The object's property values under their short name (indexed as its definition's property definitions).</summary>
         public global::App.Model.TableRow dVz => propertyGroup;
 
+        /// <summary>The object's display category in the resource logs (DisplayCategory), evaluated through GetDisplayCategoryName.</summary>
+        public global::App.Model.PropertyInstance GetDisplayInfo() => propertyGroup["DisplayCategory"];
+
         /// <summary>The cost center the object's costs roll up to (ParentCostCenter), under its short name.</summary>
         public global::App.Elements.ObjectReferenceProperty CG() => propertyGroup["ParentCostCenter"] as global::App.Elements.ObjectReferenceProperty;
 

@@ -291,6 +291,9 @@ namespace App.Model
             return (string)EvaluateValue(executionContext.GetModelObject(), executionContext.GetParentObject(), null, executionContext.GetForeignObject(), false, executionContext.GetScopeLevel());
         }
 
+        /// <summary>The display category a resource's logged records carry: the value's text for the object.</summary>
+        public string GetDisplayCategoryName(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
+
         public string EvaluateString(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
             return (string)F(context, objectRunSpace);
