@@ -387,6 +387,9 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 		return this.itemDescriptor;
 	}
 
+	/// <summary>The run setup (start time, run length, units) under the name the status charts read it by.</summary>
+	public DateParser GetRunSetup() => GetSettings();
+
 	public bool IsRunLocked()
 	{
 		return this.inputCollection.IsHeld();
