@@ -245,6 +245,11 @@ namespace App.Model
             return EvaluateValue(context, objectRunSpace, element, otherElement, false, index);
         }
 
+        public PropertyValue A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement)
+        {
+            return EvaluateValue(context, objectRunSpace, element, otherElement, false, -1);
+        }
+
         public PropertyValue F(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
             return EvaluateValue(context, objectRunSpace, null, null, false, -1);
@@ -285,6 +290,9 @@ namespace App.Model
             executionContext.ThrowIfCrossThread();
             return (string)EvaluateValue(executionContext.GetModelObject(), executionContext.GetParentObject(), null, executionContext.GetForeignObject(), false, executionContext.GetScopeLevel());
         }
+
+        /// <summary>The display category a resource's logged records carry: the value's text for the object.</summary>
+        public string GetDisplayCategoryName(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
 
         public string EvaluateString(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {

@@ -152,7 +152,7 @@ namespace App.Model
             {
                 filter = facility.GetEventHub();
             }
-            return Csv.UnitConverter.GetUnitNames(GetUnitType(), filter, Csv.UnitConverter.UnitNameOptions.Default);
+            return Csv.UnitConverter.GetUnitNames(GetUnitType(), filter, Csv.UnitConverter.NameForm.Singular);
         }
 
         /// <summary>
@@ -373,7 +373,7 @@ namespace App.Model
                     UnitType resolved = GetUnitType();
                     // The value assigned to resolved before this call is overwritten by the out
                     // parameter.
-                    if (row.TryGetUnitType((NumericPropertyDefinition)null, unitTypeColumn, out resolved))
+                    if (row.A((NumericPropertyDefinition)null, unitTypeColumn, out resolved))
                     {
                         return resolved;
                     }
