@@ -350,7 +350,7 @@ namespace App.Properties
             A("DefaultUnitSubType", null);
             if (duy != null)
             {
-                duy.a(this, duy, previousValue, defaultUnitSubType);
+                duy.Owner?.NotifyNumericPropertyDefaultUnitSubTypeChanged(this, duy, previousValue, defaultUnitSubType);
             }
         }
         public void SetDefaultUnitSubTypeFor(int value, PropertyDefinitionSet owner)
@@ -375,7 +375,7 @@ namespace App.Properties
                 if (owner != null)
                 {
                     // Register owner-specific version
-                    owner.a(this, owner, ownerSpecificIndex, value);
+                    owner.Owner?.NotifyNumericPropertyDefaultUnitSubTypeChanged(this, owner, ownerSpecificIndex, value);
                 }
             }
         }
