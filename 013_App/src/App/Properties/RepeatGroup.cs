@@ -70,6 +70,22 @@ namespace App.Properties
             rows.Insert(index, row);
         }
 
+        /// <summary>
+        /// Replaces the rows with one row per first index of the table, each row's values (in
+        /// column order) taking the texts of the table's second index.
+        /// </summary>
+        public void A(string[,] values)
+        {
+            while (rows.Count > 0)
+                RemoveRowAt(rows.Count - 1);
+            for (int i = 0, count = values.GetLength(0); i < count; i++)
+            {
+                TableRow added = AddRow();
+                for (int j = 0, columns = Math.Min(values.GetLength(1), added.Count); j < columns; j++)
+                    added[j].StringValue = values[i, j];
+            }
+        }
+
         /// <summary>Puts a row of the group back at the end (the redo of its adding).</summary>
         public void a(TableRow row)
         {
