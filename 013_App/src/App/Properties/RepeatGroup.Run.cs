@@ -38,6 +38,18 @@ namespace App.Properties
         public int A(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element) => GetRowCount(context, objectRunSpace, element);
 
         /// <summary>
+        /// The key of the group's rows for the running object: the row holding the group whose rows
+        /// are read (this one, or the repeat group it names on the object) with the object run
+        /// space it is read on.
+        /// </summary>
+        public new TableKey A(IRunSpaceContext context, ObjectRunSpace objectRunSpace)
+        {
+            ObjectRunSpace holder = objectRunSpace;
+            RepeatGroup group = ResolveRepeatGroup(objectRunSpace, ref holder);
+            return new TableKey(group?.GetRow(), holder);
+        }
+
+        /// <summary>
         /// Opens a cursor on the row at the index for the running object, from the run's pool; the
         /// caller disposes it, which hands it back.
         /// </summary>
