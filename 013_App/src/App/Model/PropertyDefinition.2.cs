@@ -85,6 +85,13 @@ namespace App.Model
         /// <summary>Whether this property is a column of a table.</summary>
         public bool ba() => HXb != null;
 
+        /// <summary>
+        /// Whether this property is one of a repeating property's own (its set belongs to that
+        /// definition): such a property is no control of its own, and its default units are the
+        /// same for every context.
+        /// </summary>
+        public bool BT() => Owner?.dvg != null;
+
         /// <summary>Whether the model keeps no name entry for the property (as ba(): a table's column), so a rename moves none.</summary>
         public bool IsBuiltIn() => ba();
 
