@@ -8,7 +8,7 @@ namespace AgentStatistics {
     /// connection that has no run's cache). Disposing it disposes the kept values that are
     /// disposable and forgets them all.
     /// </summary>
-    internal sealed class DataCache : IAddInDataCache, IDisposable {
+    internal sealed class DataCache : IAddInDataCache, IGridDataOpenContext, IDisposable {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         public object GetNamedValue(string name) {
