@@ -8,5 +8,6 @@ namespace GalteZa
     string Name { get; }
     string Description { get; set; }
     IRows Rows { get; }
+    bool Contains(string name);
   }
 }
