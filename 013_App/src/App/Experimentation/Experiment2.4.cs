@@ -917,6 +917,10 @@ namespace App.Experimentation
             Model2.Model.Refresh();
         }
 
+        public string cd() => GetComparisonName();
+
+        public void V(string value) => SetComparisonName(value);
+
         public override string Name
         {
             get
