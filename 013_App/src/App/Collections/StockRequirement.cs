@@ -41,6 +41,15 @@ internal class StockRequirement
 	}
 
 	/// <summary>
+	/// The name an expression shows for a reference to the requirement: its ID number, keyed as
+	/// a stock reservation keys its own.
+	/// </summary>
+	public string Name()
+	{
+		return $"StockRequirement.{id}";
+	}
+
+	/// <summary>
 	/// The required material.
 	/// </summary>
 	public InventoryElementRunSpace b()
