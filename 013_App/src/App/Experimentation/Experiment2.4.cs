@@ -715,6 +715,9 @@ namespace App.Experimentation
             return index;
         }
 
+        /// <summary>Adds the scenario at the end, as the bound grid's Add does (telling the grid).</summary>
+        public void D(ObjectInstance scenario) => ((IList)this).Add(scenario);
+
         void IList.Insert(int index, object value)
         {
             Instances().Insert(index, (ObjectInstance)value);
