@@ -890,6 +890,8 @@ namespace App.Tables
             return ownerRunSpace.ObjectProcesses[runIndex].GetCount();
         }
 
+        public int D(ObjectRunSpace ownerRunSpace) => CountRows(ownerRunSpace);
+
         public int CountActiveRows(ObjectRunSpace ownerRunSpace)
         {
             // When q() holds this always reports 0. Otherwise it returns the manager's version,
