@@ -49,6 +49,8 @@ internal class StockRequirement
 		return $"StockRequirement.{id}";
 	}
 
+	public string B() => Name();
+
 	/// <summary>
 	/// The required material.
 	/// </summary>
