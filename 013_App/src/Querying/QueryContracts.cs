@@ -42,6 +42,6 @@ namespace Querying
 	internal interface ISelectionSource
 	{
 		ICommandInfo[] PossibleSelections { get; }
-		ICommandInfo CurrentSelection { get; }
+		ICommandInfo ActiveSelection { get; }
 	}
 }
