@@ -44,14 +44,11 @@ namespace App.Experimentation {
 				return null;
 			}
 
-			using (SequenceHelper.lxw<NeuralNetworkModel>.ListEntryEnumerator enumerator = SequenceHelper.A<NeuralNetworkModel>(HXm.cB()).A()) {
-				while (enumerator.MoveNext()) {
-					NeuralNetworkModel model = enumerator.get_Current();
-					// The first model whose name matches wins; later duplicates are never reached.
-					if (NameComparer.a(o(model.Name), asObjectName)) {
-						resolvedModel = model;
-						return null;
-					}
+			foreach (NeuralNetworkModel model in HXm.cB()) {
+				// The first model whose name matches wins; later duplicates are never reached.
+				if (NameComparer.a(o(model.Name), asObjectName)) {
+					resolvedModel = model;
+					return null;
 				}
 			}
 			// Reached only when no model's name matched.
