@@ -55,6 +55,18 @@ namespace App.Properties
             return InsertRow(rows.Count);
         }
 
+        /// <summary>Where a row is added: GUY at the end of the group.</summary>
+        public enum jrr
+        {
+            GUY,
+        }
+
+        /// <summary>Adds a row where the position says (GUY: at the end) and returns it.</summary>
+        public TableRow A(jrr position)
+        {
+            return AddRow();
+        }
+
         public TableRow InsertRow(int index)
         {
             if (index < 0 || index > rows.Count)
