@@ -715,6 +715,9 @@ namespace App.Experimentation
             return index;
         }
 
+        /// <summary>Adds the scenario at the end, as the bound grid's Add does (telling the grid).</summary>
+        public void D(ObjectInstance scenario) => ((IList)this).Add(scenario);
+
         void IList.Insert(int index, object value)
         {
             Instances().Insert(index, (ObjectInstance)value);
@@ -916,6 +919,10 @@ namespace App.Experimentation
             Model2.MarkDirty();
             Model2.Model.Refresh();
         }
+
+        public string cd() => GetComparisonName();
+
+        public void V(string value) => SetComparisonName(value);
 
         public override string Name
         {

@@ -55,6 +55,18 @@ namespace App.Properties
             return InsertRow(rows.Count);
         }
 
+        /// <summary>Where a row is added: GUY at the end of the group.</summary>
+        public enum jrr
+        {
+            GUY,
+        }
+
+        /// <summary>Adds a row where the position says (GUY: at the end) and returns it.</summary>
+        public TableRow A(jrr position)
+        {
+            return AddRow();
+        }
+
         public TableRow InsertRow(int index)
         {
             if (index < 0 || index > rows.Count)
@@ -68,6 +80,22 @@ namespace App.Properties
         public void A(int index, TableRow row)
         {
             rows.Insert(index, row);
+        }
+
+        /// <summary>
+        /// Replaces the rows with one row per first index of the table, each row's values (in
+        /// column order) taking the texts of the table's second index.
+        /// </summary>
+        public void A(string[,] values)
+        {
+            while (rows.Count > 0)
+                RemoveRowAt(rows.Count - 1);
+            for (int i = 0, count = values.GetLength(0); i < count; i++)
+            {
+                TableRow added = AddRow();
+                for (int j = 0, columns = Math.Min(values.GetLength(1), added.Count); j < columns; j++)
+                    added[j].StringValue = values[i, j];
+            }
         }
 
         /// <summary>Puts a row of the group back at the end (the redo of its adding).</summary>
