@@ -74,13 +74,4 @@ internal class StockRequirement
 	{
 		return unreservedQuantity;
 	}
-
-	/// <summary>
-	/// The text a reference to the requirement shows: its ID number, as a stock reservation shows its
-	/// own.
-	/// </summary>
-	public string Name()
-	{
-		return $"StockRequirement.{id}";
-	}
 }
