@@ -76,8 +76,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = AssociatedObject,
-		Member = ParentObject,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -123,8 +121,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = AssociatedObject,
-		Object = AssociatedObject,
  	}
 
 	public enum BlockedRoutingRule : int
@@ -817,11 +813,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Element = AssociatedObject,
-		Entity = AssociatedObject,
-		Exclusive = AssociatedObject,
-		Node = AssociatedObject,
-		Object = AssociatedObject,
  	}
 
 	public enum ParkUnParkType : int
@@ -829,7 +820,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = AssociatedObject,
  	}
 
 	public enum PickupDropoffTransporterType : int
@@ -837,8 +827,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Individual = AssociatedObject,
-		Transporter = AssociatedObject,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]
@@ -943,7 +931,6 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 1,
 		SpecificObject = 2,
 		AtRankIndex = 3,
-		Token = AtRankIndex,
  	}
 
 	public enum RemoveRowsObjectType : int
@@ -952,8 +939,6 @@ namespace Dorvetec.DorvetecEnums
 		AssociatedObject = 1,
 		Token = 2,
 		SpecificObjectOrElement = 3,
-		Entity = AssociatedObject,
-		ProcessModelObject = ParentObject,
  	}
 
 	public enum RemoveRowsType : int
@@ -1024,13 +1009,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Any = AssociatedObject,
-		Member = AssociatedObject,
-		NotDefined = ParentObject,
-		Object = AssociatedObject,
-		Permanent = AssociatedObject,
-		Residual = ParentObject,
-		Vehicle = AssociatedObject,
  	}
 
 	public enum ResourcesFilterType : int
@@ -1091,7 +1069,6 @@ namespace Dorvetec.DorvetecEnums
 		NoWait = 0,
 		NewTokensExitFirst = 1,
 		WaitUntilNewTokenProcessingCompleted = 2,
-		Block = WaitUntilNewTokenProcessingCompleted,
  	}
 
 	public enum SearchType : int
@@ -1203,7 +1180,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Token = AssociatedObject,
  	}
 
 	public enum StartTasksTokenWaitAction : int
@@ -1270,7 +1246,6 @@ namespace Dorvetec.DorvetecEnums
 	{
 		Specific = 0,
 		Reservation = 1,
-		SINGLE = Specific,
  	}
 
 	public enum StockEntityType : int
@@ -1278,14 +1253,12 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Other = AssociatedObject,
  	}
 
 	public enum StockRemovalType : int
 	{
 		Specific = 0,
 		Reservation = 1,
-		UsePosition = Specific,
  	}
 
 	public enum StockSelectionRuleType : int
@@ -1458,8 +1431,6 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		Entity = AssociatedObject,
-		Transferred = AssociatedObject,
  	}
 
 	public enum TransferToType : int
@@ -1531,14 +1502,12 @@ namespace Dorvetec.DorvetecEnums
 		ParentObject = 0,
 		AssociatedObject = 1,
 		SpecificObject = 2,
-		ThisEntity = AssociatedObject,
  	}
 
 	public enum TravelTokenWaitAction : int
 	{
 		WaitUntilTravelCompleted = 0,
 		NoWait = 1,
-		Block = WaitUntilTravelCompleted,
  	}
 
 	[Dorvetec.DorvetecEnums.DontListAsAvailableForProperty]

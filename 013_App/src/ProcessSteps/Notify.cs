@@ -373,7 +373,7 @@ namespace ProcessSteps
 			EnumPropertyDefinition parkTypeDP = new("EntityType", typeof(ParkUnParkType));
 			parkTypeDP.DisplayName = ResourceStrings.aAm();
 			parkTypeDP.Description = ResourceStrings.aAM();
-			parkTypeDP.DefaultString = ParkUnParkType.Entity.ToString();
+			parkTypeDP.DefaultString = ParkUnParkType.AssociatedObject.ToString();
 			parkTypeDP.CategoryName = ResourceStrings.cP();
 
 			ElementReferenceProperty entityObjectDP = new ElementReferenceProperty("EntityObject");
@@ -582,7 +582,7 @@ namespace ProcessSteps
 			EnumPropertyDefinition transporterTypeDP = new("TransporterType", typeof(PickupDropoffTransporterType));
 			transporterTypeDP.DisplayName = ResourceStrings.aBI();
 			transporterTypeDP.Description = ResourceStrings.aBh();
-			transporterTypeDP.DefaultString = PickupDropoffTransporterType.Individual.ToString();
+			transporterTypeDP.DefaultString = PickupDropoffTransporterType.AssociatedObject.ToString();
 			transporterTypeDP.CategoryName = ResourceStrings.cP();
 
 			ElementReferenceProperty transporterObjectDP = new ElementReferenceProperty("TransporterObject");

@@ -29,7 +29,7 @@ namespace ProcessSteps
 				OwnerTypeProperty.DisplayName = ResourceStrings.Produce_OwnerTypeProperty;
 				OwnerTypeProperty.Description = ResourceStrings.PropertyOf_Produce_OwnerTypeProperty;
 				OwnerTypeProperty.CategoryName = ResourceStrings.Category_General;
-				OwnerTypeProperty.DefaultString = OwnerType.Entity.ToString();
+				OwnerTypeProperty.DefaultString = OwnerType.AssociatedObject.ToString();
 			}
 
 			var OwnerObjectProperty = new ElementReferenceProperty("OwnerObject");

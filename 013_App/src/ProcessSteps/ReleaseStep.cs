@@ -34,7 +34,7 @@ namespace ProcessSteps
         DisplayName = ResourceStrings.ReleaseOwnerTypeDisplayName(),
         Description = ResourceStrings.ReleaseOwnerTypeDescription(),
         CategoryName = ResourceStrings.GeneralCategory(),
-        DefaultString = OwnerType.Node.ToString()
+        DefaultString = OwnerType.AssociatedObject.ToString()
       };
 
       ElementReferenceProperty OwnerObjectProperty = new ElementReferenceProperty("OwnerObject")

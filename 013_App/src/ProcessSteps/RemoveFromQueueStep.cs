@@ -232,7 +232,7 @@ namespace ProcessSteps
                     // nothing and records 0.
                     if ((uint)ro > 2u)
                     {
-                        if (ro == RemoveObjectType.Token)
+                        if (ro == RemoveObjectType.AtRankIndex)
                         {
                             // The rank expression is evaluated as a double and truncated toward
                             // zero, so 2.9 picks rank 2.

@@ -41,7 +41,7 @@ internal class RemoveRowsElement : TypedStep<RemoveRowsElement>
 		prop3.DisplayName = ResourceStrings.ObjectTypeDisplayName();
 		prop3.Description = ResourceStrings.ObjectTypeDescription();
 		prop3.CategoryName = ResourceStrings.EntriesCategory();
-		prop3.DefaultString = RemoveRowsObjectType.Entity.ToString();
+		prop3.DefaultString = RemoveRowsObjectType.AssociatedObject.ToString();
 		// The object type's visibility is driven by the removal type, and the object reference in
 		// turn by the object type, so each option depends on the one before it.
 		prop3.HiddenExpression = prop2;

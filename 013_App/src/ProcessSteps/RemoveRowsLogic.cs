@@ -126,7 +126,7 @@ namespace ProcessSteps
                         // For ProcessModelObject the token's own row references are used;
                         // otherwise the referenced object's are, and an unresolved object ends the
                         // step without touching the table.
-                        if (rowsObjectType == RemoveRowsObjectType.ProcessModelObject)
+                        if (rowsObjectType == RemoveRowsObjectType.ParentObject)
                         {
                             owner = token;
                         }

@@ -70,7 +70,7 @@ namespace ProcessSteps
                 DisplayName = ResourceStrings.StockRemovalTypePropertyDisplayName,
                 Description = ResourceStrings.StockRemovalTypePropertyDescription,
                 CategoryName = basicGroup.Name,
-                DefaultString = StockRemovalType.UsePosition.ToString()
+                DefaultString = StockRemovalType.Specific.ToString()
             };
             ElementReferenceProperty storageBinName = new("StorageBinName", typeof(StorageBinInstance))
             {
@@ -241,7 +241,7 @@ namespace ProcessSteps
                     }
 
                     ResolvedSlot<EnumPropertyItem> removalType = cursor.GetSlot<EnumPropertyItem>(0);
-                    if ((StockRemovalType)removalType.EvaluateEnum(token, token.ParentObjectRunSpace2, i) == StockRemovalType.UsePosition)
+                    if ((StockRemovalType)removalType.EvaluateEnum(token, token.ParentObjectRunSpace2, i) == StockRemovalType.Specific)
                     {
                         //use the positions
 

@@ -211,7 +211,7 @@ class ReserveBinsDefinition : TypedStep<ReserveBinsDefinition>
             DisplayName = ResourceStrings.aeZ(),
             Description = ResourceStrings.aey(),
             CategoryName = ResourceStrings.cP(),
-            DefaultString = StockEntityType.Other.ToString()
+            DefaultString = StockEntityType.AssociatedObject.ToString()
         };
         // The entity object reference depends on the entity type and uses index 2 in d().
         ElementReferenceProperty storageSelectionEntityObject = new("EntityObject")

@@ -10,7 +10,7 @@ namespace ProcessSteps {
 
             // Owner settings sit in the secondary category, which the Reservations row grid shows
             // collapsed by default; everything else uses the primary category.
-            var ownerType = new global::App.Storage.EnumPropertyDefinition("OwnerType", typeof(Dorvetec.DorvetecEnums.OwnerType)) { DisplayName = AddInContexts.ResourceStrings.aeT(), Description = AddInContexts.ResourceStrings.aes(), CategoryName = AddInContexts.ResourceStrings.cP(), DefaultString = Dorvetec.DorvetecEnums.OwnerType.Exclusive.ToString() };
+            var ownerType = new global::App.Storage.EnumPropertyDefinition("OwnerType", typeof(Dorvetec.DorvetecEnums.OwnerType)) { DisplayName = AddInContexts.ResourceStrings.aeT(), Description = AddInContexts.ResourceStrings.aes(), CategoryName = AddInContexts.ResourceStrings.cP(), DefaultString = Dorvetec.DorvetecEnums.OwnerType.AssociatedObject.ToString() };
             var ownerObject = new global::App.Elements.ElementReferenceProperty("OwnerObject") { DisplayName = AddInContexts.ResourceStrings.aeS(), Description = AddInContexts.ResourceStrings.aer(), CategoryName = AddInContexts.ResourceStrings.cP(), DefaultString = string.Empty, RequiredValue = false };
             // OwnerObject is governed by OwnerType through HXa and the value passed to d; if
             // OwnerType is removed or reordered, the switch link here must follow it.

@@ -73,7 +73,7 @@ namespace ProcessSteps
 			// This method is called when coming from older versions to allow for previously hard-coded default values to be restored.
 			if (loadContext.BuildNumber < 72)
 			{
-				this.TransporterTypeProperty().DefaultString = ResourceType.Any.ToString();
+				this.TransporterTypeProperty().DefaultString = ResourceType.AssociatedObject.ToString();
 			}
 			base.LoadOldDefaultValuesForLoadFrom(loadContext);
 		}

@@ -108,7 +108,7 @@ namespace ProcessSteps
 			// This method is called when coming from older versions to allow for previously hard-coded default values to be restored.
 			if (loadContext.BuildNumber < 73)
 			{
-				this.EntityTypeProperty().DefaultString = ResourceType.Any.ToString();
+				this.EntityTypeProperty().DefaultString = ResourceType.AssociatedObject.ToString();
 			}
 			base.LoadOldDefaultValuesForLoadFrom(loadContext);
 		}

@@ -40,7 +40,7 @@ namespace StepDefinitions
 			rtip.DisplayName = ResourceStrings.AllocateResourceTypeDisplayName();
 			rtip.Description = ResourceStrings.AllocateResourceTypeDescription();
 			rtip.CategoryName = ResourceStrings.CategoryBehavior();
-			rtip.DefaultString = DorvetecEnums.ResourceType.Permanent.ToString();
+			rtip.DefaultString = DorvetecEnums.ResourceType.AssociatedObject.ToString();
 			robp = new ElementReferenceProperty("ResourceObject");
 			robp.DisplayName = ResourceStrings.AllocateResourceObjectDisplayName();
 			robp.Description = ResourceStrings.AllocateResourceObjectDescription();
@@ -109,7 +109,7 @@ namespace StepDefinitions
 			// Files saved before version 38 defaulted to Residual; loading them restores that
 			// default before saved values are applied.
 			if (loadContext.GetFileVersion() < 38)
-				this.ResourceType.ValueString = DorvetecEnums.ResourceType.Residual.ToString();
+				this.ResourceType.ValueString = DorvetecEnums.ResourceType.ParentObject.ToString();
 			base.LoadOldDefaultValuesForLoadFrom(loadContext);
 		}
 

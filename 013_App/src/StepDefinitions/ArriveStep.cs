@@ -35,7 +35,7 @@ namespace StepDefinitions
 			robd.DisplayName = ResourceStrings.ArriveEntityTypeDisplayName();
 			robd.Description = ResourceStrings.ArriveEntityTypeDescription();
 			robd.CategoryName = ResourceStrings.CategoryAdvanced();
-			robd.DefaultString = DorvetecEnums.ArriveObjectType.Entity.ToString();
+			robd.DefaultString = DorvetecEnums.ArriveObjectType.AssociatedObject.ToString();
 			robp = new ElementReferenceProperty("EntityObject");
 			robp.DisplayName = ResourceStrings.ArriveEntityObjectDisplayName();
 			robp.Description = ResourceStrings.ArriveEntityObjectDescription();
@@ -93,7 +93,7 @@ namespace StepDefinitions
 			// default before saved values are applied.
 			if (loadContext.GetFileVersion() < 39)
 			{
-				this.EntityType.ValueString = DorvetecEnums.ArriveObjectType.Member.ToString();
+				this.EntityType.ValueString = DorvetecEnums.ArriveObjectType.ParentObject.ToString();
 			}
 			base.LoadOldDefaultValuesForLoadFrom(loadContext);
 		}

@@ -34,7 +34,7 @@ namespace StepDefinitions
 			robd.DisplayName = ResourceStrings.BatchEntityTypeDisplayName();
 			robd.Description = ResourceStrings.BatchEntityTypeDescription();
 			robd.CategoryName = ResourceStrings.CategoryAdvanced();
-			robd.DefaultString = DorvetecEnums.BatchEntityType.Entity.ToString();
+			robd.DefaultString = DorvetecEnums.BatchEntityType.AssociatedObject.ToString();
 			robp = new ElementReferenceProperty("EntityObject");
 			robp.DisplayName = ResourceStrings.BatchEntityObjectDisplayName();
 			robp.Description = ResourceStrings.BatchEntityObjectDescription();

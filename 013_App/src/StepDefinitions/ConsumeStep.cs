@@ -32,7 +32,7 @@ namespace StepDefinitions
                 Description = ResourceStrings.FM(),
                 CategoryName = ResourceStrings.cP()
             };
-            ownerType.DefaultString = OwnerType.Object.ToString();
+            ownerType.DefaultString = OwnerType.AssociatedObject.ToString();
             ElementReferenceProperty ownerObject = new ElementReferenceProperty("OwnerObject")
             {
                 DisplayName = ResourceStrings.Fl(),

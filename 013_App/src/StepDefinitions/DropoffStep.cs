@@ -32,7 +32,7 @@ namespace StepDefinitions
             EnumPropertyDefinition transporterType = new EnumPropertyDefinition("TransporterType", typeof(Dorvetec.DorvetecEnums.PickupDropoffTransporterType));
             transporterType.DisplayName = ResourceStrings.iG();
             transporterType.Description = ResourceStrings.@if();
-            transporterType.DefaultString = Dorvetec.DorvetecEnums.PickupDropoffTransporterType.Transporter.ToString();
+            transporterType.DefaultString = Dorvetec.DorvetecEnums.PickupDropoffTransporterType.AssociatedObject.ToString();
             transporterType.CategoryName = ResourceStrings.cP();
             // This property is optional. An empty reference is left for TransporterType to
             // resolve.

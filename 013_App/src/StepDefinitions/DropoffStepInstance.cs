@@ -149,7 +149,7 @@ namespace StepDefinitions
             // set explicitly before the base loads the defaults.
             if (context.L() < 72)
             {
-                this.GetTransporterType().HXJ = Dorvetec.DorvetecEnums.ResourceType.Vehicle.ToString();
+                this.GetTransporterType().HXJ = Dorvetec.DorvetecEnums.ResourceType.AssociatedObject.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }

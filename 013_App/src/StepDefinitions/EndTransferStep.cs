@@ -25,7 +25,7 @@ namespace StepDefinitions
             entityType.DisplayName = ResourceStrings.JP();
             entityType.Description = ResourceStrings.Jo();
             entityType.CategoryName = ResourceStrings.cP();
-            entityType.DefaultString = Dorvetec.DorvetecEnums.TransferObjectType.Transferred.ToString();
+            entityType.DefaultString = Dorvetec.DorvetecEnums.TransferObjectType.AssociatedObject.ToString();
             // EntityObject is optional, and EntityType controls how it is resolved.
             ElementReferenceProperty entityObject = new ElementReferenceProperty("EntityObject");
             entityObject.DisplayName = ResourceStrings.JO();

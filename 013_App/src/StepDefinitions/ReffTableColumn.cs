@@ -681,7 +681,7 @@ namespace StepDefinitions
             additionType.DisplayName = ResourceStrings.aC();
             additionType.Description = ResourceStrings.ab();
             additionType.CategoryName = mainGroup.Name;
-            additionType.DefaultString = (StockAdditionType.SINGLE).ToString();
+            additionType.DefaultString = (StockAdditionType.Specific).ToString();
             ElementReferenceProperty storageBinName = new ElementReferenceProperty("StorageBinName", typeof(StorageBinInstance));
             storageBinName.DisplayName = ResourceStrings.aF();
             storageBinName.Description = ResourceStrings.ae();
@@ -796,7 +796,7 @@ namespace StepDefinitions
                 }
 
                 ResolvedSlot<EnumPropertyItem> additionType = cursor.GetSlot<EnumPropertyItem>(0);
-                if ((StockAdditionType)additionType.EvaluateEnum(token, token.ParentObjectRunSpace2, i) == StockAdditionType.SINGLE)
+                if ((StockAdditionType)additionType.EvaluateEnum(token, token.ParentObjectRunSpace2, i) == StockAdditionType.Specific)
                 {
                     StorageRunSpaceBase storageBin = ElementResolver.ResolveSpecificElementProperty<StorageRunSpaceBase, ObjectReferenceProperty>(token, cursor.GetSlot<ObjectReferenceProperty>(1), i, false, false);
                     InventoryElementRunSpace material = ElementResolver.ResolveSpecificElementProperty<InventoryElementRunSpace, ObjectReferenceProperty>(token, cursor.GetSlot<ObjectReferenceProperty>(2), i, false, false);

@@ -194,7 +194,7 @@ namespace Steps
                 DisplayName = ResourceStrings.ObjectTypeDisplayName(),
                 Description = ResourceStrings.ObjectTypeDescription(),
                 CategoryName = ResourceStrings.AdvancedOptionsCategory(),
-                DefaultString = Dorvetec.DorvetecEnums.StartTasksObjectType.Token.ToString()
+                DefaultString = Dorvetec.DorvetecEnums.StartTasksObjectType.AssociatedObject.ToString()
 
             };
 

@@ -77,7 +77,7 @@ namespace Steps
             searchRelatedRowsOnlyProp.SetPickWindowGroupList(2);
             var ownerTypeProp = new EnumPropertyDefinition("OwnerType", typeof(OwnerType))
             {
-                DisplayName = ResourceStrings.ElementObjUI_Owner_Type(), Description = ResourceStrings.ParametersToolTip_ElementObjUI_Owner_Type(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = OwnerType.Element.ToString(),
+                DisplayName = ResourceStrings.ElementObjUI_Owner_Type(), Description = ResourceStrings.ParametersToolTip_ElementObjUI_Owner_Type(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = OwnerType.AssociatedObject.ToString(),
             };
             ownerTypeProp.SwitchProperty = collectionTypeProp;
             ownerTypeProp.SetPickWindowGroupList(6);
@@ -120,7 +120,7 @@ namespace Steps
             networkNameProp.SetPickWindowGroupList(9);
             var resourceTypeProp = new EnumPropertyDefinition("ResourceType", typeof(ResourceType))
             {
-                DisplayName = ResourceStrings.Resources_Resource_Type(), Description = ResourceStrings.ParametersToolTip_Resources_Resource_Type(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = ResourceType.Member.ToString(),
+                DisplayName = ResourceStrings.Resources_Resource_Type(), Description = ResourceStrings.ParametersToolTip_Resources_Resource_Type(), CategoryName = ResourceStrings.ObjUsed_Objects_Used(), DefaultString = ResourceType.AssociatedObject.ToString(),
             };
             resourceTypeProp.SwitchProperty = collectionTypeProp;
             // Resource type is shown only for the resource owners and resource allocation queue

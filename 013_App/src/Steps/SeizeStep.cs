@@ -23,7 +23,7 @@ namespace Steps
                                          DisplayName = global::AddInContexts.ResourceStrings.aIp(),
                                          Description = global::AddInContexts.ResourceStrings.aIP(),
                                          CategoryName = global::AddInContexts.ResourceStrings.cP(),
-                                         DefaultString = Dorvetec.DorvetecEnums.OwnerType.Entity
+                                         DefaultString = Dorvetec.DorvetecEnums.OwnerType.AssociatedObject
                                                              .ToString()
                                      };
             global::App.Storage.EnumPropertyDefinition ownerType = ownerTypeDefinition;

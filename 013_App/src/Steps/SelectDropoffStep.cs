@@ -47,7 +47,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.SelectDropoffTransporterTypeDisplayName(),
                 Description = ResourceStrings.SelectDropoffTransporterTypeDescription(),
-                DefaultString = PickupDropoffTransporterType.Transporter.ToString(),
+                DefaultString = PickupDropoffTransporterType.AssociatedObject.ToString(),
                 CategoryName = ResourceStrings.BasicLogicCategory()
             };
 
@@ -156,7 +156,7 @@ namespace Steps
             {
                 // Models saved before library version 72 are given NotDefined as the transporter
                 // type. The base call below must still run for its own conversions.
-                this.TransporterTypeProperty.Expression = Dorvetec.DorvetecEnums.ResourceType.NotDefined.ToString();
+                this.TransporterTypeProperty.Expression = Dorvetec.DorvetecEnums.ResourceType.ParentObject.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(pReader);  // Must call the base class!

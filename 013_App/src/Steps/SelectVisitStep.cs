@@ -155,7 +155,7 @@ namespace Steps
             {
                 // Models saved before library version 73 get NotDefined as the entity type. The
                 // base conversion below must still run.
-                this.EntityTypeProperty.Expression = Dorvetec.DorvetecEnums.ResourceType.NotDefined.ToString();
+                this.EntityTypeProperty.Expression = Dorvetec.DorvetecEnums.ResourceType.ParentObject.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(pReader);  // Must call the base class!

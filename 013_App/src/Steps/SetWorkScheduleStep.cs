@@ -17,7 +17,7 @@ internal class SetWorkScheduleStep : App.Facility.TypedStep<SetWorkScheduleStep>
 			DisplayName = AddInContexts.ResourceStrings.aJz(),
 			Description = AddInContexts.ResourceStrings.aJZ(),
 			CategoryName = AddInContexts.ResourceStrings.cs(),
-			DefaultString = Dorvetec.DorvetecEnums.ResourceType.Object.ToString()
+			DefaultString = Dorvetec.DorvetecEnums.ResourceType.AssociatedObject.ToString()
 		};
 		App.Elements.ElementReferenceProperty resourceObject = new App.Elements.ElementReferenceProperty("ResourceObject")
 		{

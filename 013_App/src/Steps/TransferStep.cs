@@ -36,7 +36,7 @@ namespace Steps
 				DisplayName = ResourceStrings.aWI(),
 				Description = ResourceStrings.aWh(),
 				CategoryName = ResourceStrings.cP(),
-				DefaultString = TransferObjectType.Entity.ToString()
+				DefaultString = TransferObjectType.AssociatedObject.ToString()
 			};
 			// The referenced object is only relevant for some entity types, because its visibility
 			// switches on entityType.

@@ -41,7 +41,7 @@ namespace Steps
             parentEntityType.DisplayName = ResourceStrings.ParentEntityTypeName();
             parentEntityType.Description = ResourceStrings.ParentEntityTypeDescription();
             parentEntityType.CategoryName = ResourceStrings.StandardPropertyCategory();
-            parentEntityType.DefaultString = BatchEntityType.Object.ToString();
+            parentEntityType.DefaultString = BatchEntityType.AssociatedObject.ToString();
             ElementReferenceProperty parentEntityObject = new( "ParentEntityObject" );
             parentEntityObject.DisplayName = ResourceStrings.ParentEntityName();
             parentEntityObject.Description = ResourceStrings.ParentEntityDescription();
@@ -86,7 +86,7 @@ namespace Steps
             // The default is taken from the Block member of SearchTokenWaitAction while the
             // property itself is typed UnBatchTokenWaitAction, so the two enums must keep a
             // matching Block name.
-            tokenWaitAction.DefaultString = SearchTokenWaitAction.Block.ToString();
+            tokenWaitAction.DefaultString = SearchTokenWaitAction.WaitUntilNewTokenProcessingCompleted.ToString();
             // Properties are added in this order, which fixes the order they are listed in.
             PropertyDefinitions.Add( parentEntityType );
             PropertyDefinitions.Add( parentEntityObject );
@@ -124,7 +124,7 @@ namespace Steps
             entityType.DisplayName = ResourceStrings.ObjectTypeName();
             entityType.Description = ResourceStrings.ObjectTypeDescription();
             entityType.CategoryName = ResourceStrings.StandardPropertyCategory();
-            entityType.DefaultString = TravelObjectType.ThisEntity.ToString();
+            entityType.DefaultString = TravelObjectType.AssociatedObject.ToString();
             ElementReferenceProperty entityObject = new( "EntityObject" );
             entityObject.DisplayName = ResourceStrings.EntityName();
             entityObject.Description = ResourceStrings.EntityDescription();
@@ -146,7 +146,7 @@ namespace Steps
             tokenWaitAction.DisplayName = ResourceStrings.TravelTokenWaitActionName();
             tokenWaitAction.Description = ResourceStrings.TravelTokenWaitActionDescription();
             tokenWaitAction.CategoryName = ResourceStrings.StandardPropertyCategory();
-            tokenWaitAction.DefaultString = TravelTokenWaitAction.Block.ToString();
+            tokenWaitAction.DefaultString = TravelTokenWaitAction.WaitUntilTravelCompleted.ToString();
             PropertyDefinitions.Add( entityType );
             PropertyDefinitions.Add( entityObject );
             PropertyDefinitions.Add( steeringBehavior );

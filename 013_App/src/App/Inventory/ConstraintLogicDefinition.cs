@@ -351,7 +351,7 @@ internal class ConstraintLogicDefinition : ElementDefinitionBase
             DisplayName = ResourceStrings.ep(),
             Description = ResourceStrings.eP(),
             CategoryName = ResourceStrings.cP(),
-            DefaultString = OwnerType.Entity.ToString()
+            DefaultString = OwnerType.AssociatedObject.ToString()
         };
         var ownerObject = new ObjectReferenceProperty("OwnerObject")
         {
