@@ -19,6 +19,9 @@ namespace AddInContexts
         private global::AddInRegistry.AddInDataSource project;
         private readonly List<Action> postLoadActions = new List<Action>();
 
+        /// <summary>The names objects read in were given in place of their saved names (saved name to new name).</summary>
+        private readonly Dictionary<string, string> objectRenames = new Dictionary<string, string>();
+
         public LoadContext(ModelContext modelContext, ExperimentFormat format)
         {
             this.modelContext = modelContext;
@@ -163,6 +166,11 @@ namespace AddInContexts
         {
             messages.Add(new LoadMessage(text, source, true));
         }
+
+        public void C(string text) => ReportError(text, null);
+
+        /// <summary>Records that the object saved under the old name was read in under the new one.</summary>
+        public void A(string oldName, string newName) => objectRenames[oldName] = newName;
 
         /// <summary>
         /// Reads the items section of a document (the reader is on its element): BeforeReadXml, then

@@ -403,7 +403,7 @@ namespace Displays
                         // context and 200 to its secondary one instead of picking an item.
                         if (ad != null)
                         {
-                            var ai = ad.GetObjectRegistry().Owner as App.Facility.FacilityModel;
+                            var ai = ad.ObjectInstance.definition as App.Facility.FacilityModel;
                             if (af == 100)
                             {
                                 ac = ai.GetPrimaryContext() as App.Tokens.ObjectView;

@@ -106,6 +106,25 @@ namespace ValueProviders
 		}
 
 		/// <summary>
+		/// Writes the values as an element of the list name holding one element of the item name each.
+		/// </summary>
+		public void A(System.Xml.XmlWriter writer, string listName, string itemName)
+		{
+			writer.WriteStartElement(listName);
+			foreach (NameValueProperty item in Items)
+				item.WriteXml(writer, itemName);
+			writer.WriteEndElement();
+		}
+
+		/// <summary>
+		/// Adds the values of the list element the reader is on; false when it is on another element.
+		/// </summary>
+		public bool A(System.Xml.XmlReader reader, string listName, string itemName)
+		{
+			return Parsing.XmlHelper.A(reader, listName, null, child => NameValueProperty.ReadXmlElement(child, itemName, this) != null);
+		}
+
+		/// <summary>
 		/// Removes all values.
 		/// </summary>
 		public void E()

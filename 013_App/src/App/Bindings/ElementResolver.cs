@@ -202,7 +202,7 @@ namespace App.Bindings
             // prints "<undefined>".
             if (!(objectRunSpace is TElementRunSpace objectRunSpace2))
             {
-                ModelContext modelContext = objectTypePropertyInstance.GetValue()?.ModelContext ?? (referenceRunSpace?.Definition.Owner as FacilityModel)?.ModelContext;
+                ModelContext modelContext = objectTypePropertyInstance.GetValue()?.ModelContext ?? referenceRunSpace?.Definition.Parent?.ModelContext;
                 ElementDefinitionBase expectedRunSpaceType = GetRunSpaceStaticType(typeof(TElementRunSpace), modelContext);
                 // The error is attached to the property the user actually filled in: the specific
                 // object property for the two specific kinds, the object type property otherwise.

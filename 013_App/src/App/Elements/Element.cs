@@ -311,7 +311,7 @@ namespace App.Elements
             {
                 // Returns null, leaving the name as it was, when the element has no parent or the
                 // parent gives no pending change.
-                using var pendingChange = element.Parent?.A(element, restorehandle);
+                using var pendingChange = element.Parent?.BeginPendingChange(element, restorehandle);
                 if (pendingChange is null)
                 {
                     return null;
@@ -591,7 +591,7 @@ namespace App.Elements
                     if (modified)
                     {
                         // Runs only when the name actually changed.
-                        propertyGroup.bf();
+                        propertyGroup.Bz();
                     }
 
                     if (TrackReadInObjectRenames)

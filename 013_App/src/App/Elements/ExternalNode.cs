@@ -203,7 +203,7 @@ namespace App.Elements
                 // Changing the node class replaces the linked node. The old one is removed first,
                 // then the parent rebuilds it for the new class and value.
                 Parent.RemoveNode(this);
-                result = Parent.A(this, GetNodeClassProperty().bh(), value);
+                result = Parent.ChangeNodeClass(this, GetNodeClassProperty().bh(), value);
             }
             object baseResult = base.PropertyUpdated(property, flag, value);
             // A result from the node-class rebuild wins over the base result. The base update
@@ -362,7 +362,7 @@ namespace App.Elements
                 }
                 // Files without an ID attribute fall back to the name that was just loaded.
                 id = InstanceName;
-                XmlHelper.A(elementReader, "ID", value => id = value);
+                XmlHelper.A(elementReader, "ID", (string value) => id = value);
                 // Formats before 229 had no such attribute, so the old behaviour (false) is
                 // forced.
                 if (context.L() < 229)
