@@ -1319,7 +1319,7 @@ namespace App.Properties {
         if ( string.IsNullOrWhiteSpace( this.objectTypeName ) == false )
           this.objectTypeError = "Could not find definition";
         Parsing.XmlHelper.A( reader, "ObjectTypeDefinitionHint", ( string value ) => {
-          this.objectDefinition = context.A( value, context, (AddInDataSource)null, false, true );
+          this.objectDefinition = context.ResolveDefinition( value, context, (AddInDataSource)null, false, true );
           if ( this.objectDefinition != null )
             this.objectTypeError = null;
         } );
