@@ -12,7 +12,7 @@ namespace ValueProviders
 	/// A list of initial property values, each a name ("Prop" or "Group.Prop") with a value in
 	/// text, as the property grid edits them and as properties load and apply them.
 	/// </summary>
-	class PendingOperation : BindingList<NameValueProperty>, GalteZa.IElementReferenceInitialValuesCollection
+	class PendingOperation : BindingList<NameValueProperty>, GalteZa.IElementReferenceInitialValuesCollection, PropertyGrid.IObjectCollection
 	{
 		/// <summary>
 		/// A name whose value differs from its default.
@@ -80,6 +80,7 @@ namespace ValueProviders
 		public void f()
 		{
 			ResetBindings();
+			CollectionNameChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		/// <summary>
@@ -103,6 +104,90 @@ namespace ValueProviders
 		public IEnumerable<NameValueProperty> d()
 		{
 			return Items;
+		}
+
+		/// <summary>
+		/// The grid's name of a row: the holding property's name with the row number.
+		/// </summary>
+		public string CollectionNameFormat
+		{
+			get { return ownerName != null ? ownerName() + " - {0}" : "{0}"; }
+		}
+
+		/// <summary>
+		/// Raised when the holding property was renamed (f).
+		/// </summary>
+		public event EventHandler CollectionNameChanged;
+
+		public event EventHandler<PropertyGrid.RowInsertedArgs> RowInserted;
+
+		public event EventHandler<PropertyGrid.RowRemovedArgs> RowRemoved;
+
+		public event EventHandler<PropertyGrid.RowsSwappedArgs> RowsSwapped;
+
+		event EventHandler PropertyGrid.IObjectCollection.Deleted
+		{
+			add { Removed += value; }
+			remove { Removed -= value; }
+		}
+
+		public bool CanAdd
+		{
+			get { return AllowNew; }
+		}
+
+		public bool CanRemove
+		{
+			get { return AllowRemove; }
+		}
+
+		public object KeyObject
+		{
+			get { return this; }
+		}
+
+		PropertyGrid.IGridObject PropertyGrid.IObjectCollection.this[int index]
+		{
+			get { return this[index]; }
+		}
+
+		PropertyGrid.IGridObject PropertyGrid.IObjectCollection.AddNew()
+		{
+			NameValueProperty item = (NameValueProperty)AddNew();
+			RowInserted?.Invoke(this, new PropertyGrid.RowInsertedArgs(item, Count - 1));
+			return item;
+		}
+
+		public object Insert(int index, PropertyGrid.IGridObject item, object restoreHandle)
+		{
+			Insert(index, (NameValueProperty)item);
+			RowInserted?.Invoke(this, new PropertyGrid.RowInsertedArgs(item, index));
+			return null;
+		}
+
+		public object Remove(PropertyGrid.IGridObject item, object restoreHandle)
+		{
+			Remove((NameValueProperty)item);
+			RowRemoved?.Invoke(this, new PropertyGrid.RowRemovedArgs(item));
+			return null;
+		}
+
+		public void Swap(int first, int second)
+		{
+			NameValueProperty item = this[first];
+			this[first] = this[second];
+			this[second] = item;
+			RowsSwapped?.Invoke(this, new PropertyGrid.RowsSwappedArgs(first, second));
+		}
+
+		public void FinishEdits()
+		{
+			EndNew(Count - 1);
+		}
+
+		IEnumerator<PropertyGrid.IGridObject> IEnumerable<PropertyGrid.IGridObject>.GetEnumerator()
+		{
+			return Items.Cast<PropertyGrid.IGridObject>().GetEnumerator();
 		}
 
 		/// <summary>
