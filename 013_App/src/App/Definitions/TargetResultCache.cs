@@ -241,7 +241,7 @@ namespace App.Definitions
 						}
 						else
 						{
-							return summary.FormatObservationSummary(TableTargetSummaryManager.Parent.Runtime.GetSettings().GetIntervalType(), TableTargetSummaryManager.Parent.Runtime.GetSettings().GetTimeUnits(), target);
+							return summary.FormatObservationSummary(TableTargetSummaryManager.Parent.Runtime.GetSettings().GetIntervalType(), TableTargetSummaryManager.Parent.Runtime.UnitConversions, target);
 						}
 					}
 				}

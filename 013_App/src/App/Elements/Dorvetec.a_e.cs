@@ -275,7 +275,7 @@ namespace App.Elements
             });
             XmlHelper.A(reader, "ElementTypeDefinitionHint", delegate (string value)
             {
-                hint = context.A(value, context, (AddInDataSource)null, false, true);
+                hint = context.ResolveDefinition(value, context, (AddInDataSource)null, false, true);
             });
             // The definition is resolved before the base attributes are read.
             ResolveDefinition(typeName, hint);
