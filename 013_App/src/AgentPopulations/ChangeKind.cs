@@ -465,6 +465,30 @@ namespace AgentPopulations
         /// </summary>
         public virtual IDisplayInstance G(IDisplayContainer element) => null;
 
+        /// <summary>
+        /// The graphic shown for each element, built in the scene the container is shown in. The
+        /// containers that build graphics (ObjectHost, a placed object's run display) keep them here.
+        /// </summary>
+        protected readonly Dictionary<IDisplayContainer, IDisplayInstance> displays = new Dictionary<IDisplayContainer, IDisplayInstance>();
+
+        /// <summary>The graphics shown, one per element.</summary>
+        public IEnumerable<IDisplayInstance> y() => displays.Values.ToList();
+
+        /// <summary>Builds the graphic in the host's scene of each element shown that has none yet.</summary>
+        protected virtual void BindToExistingObjects()
+        {
+            if (Host == null)
+                return;
+            foreach (IDisplayContainer element in ExistingObjects.ToList())
+            {
+                if (displays.ContainsKey(element))
+                    continue;
+                IDisplayInstance display = element.CreateDisplayInstance(Host, this, CreateReasonFor(element), AldaLix.Vector3.UNIT_SCALE);
+                if (display != null)
+                    displays[element] = display;
+            }
+        }
+
         /// <summary>The change of an element's look, as listeners are told it.</summary>
         public const ObjectChangeKind Appearance = ObjectChangeKind.Appearance;
 

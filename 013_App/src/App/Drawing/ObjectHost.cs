@@ -31,9 +31,6 @@ namespace App.Drawing
 
 		private bool refreshPending;
 
-		/// <summary>The graphic shown for each element, built in the scene the container is shown in.</summary>
-		private readonly Dictionary<IDisplayContainer, IDisplayInstance> displays = new Dictionary<IDisplayContainer, IDisplayInstance>();
-
 		private int refreshSuspension;
 
 		private readonly List<IDisplayContainer> pendingRefreshes = new List<IDisplayContainer>();
@@ -195,7 +192,7 @@ namespace App.Drawing
 		/// <summary>The graphics shown, one per element.</summary>
 		public IEnumerable<IDisplayInstance> GetGraphics()
 		{
-			return displays.Values.ToList();
+			return y();
 		}
 
 		/// <summary>Builds an element's graphic again (or takes it away once the element is no longer shown); while refresh is suspended it waits until refresh resumes.</summary>
