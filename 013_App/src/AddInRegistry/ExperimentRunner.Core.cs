@@ -14,7 +14,7 @@ internal sealed partial class ExperimentRunner
 
 	private readonly global::AgentStatistics.ModelContext modelContext;
 
-	private readonly DateParser itemDescriptor = new DateParser();
+	private readonly DateParser itemDescriptor;
 
 	private Action<IGridObject> reselectHandlers;
 
@@ -213,6 +213,7 @@ internal sealed partial class ExperimentRunner
 	{
 		this.editTarget = definition;
 		this.modelContext = context;
+		this.itemDescriptor = new DateParser(() => definition.GetEventHub());
 		this.runnable = definition.DefaultRunnable;
 	}
 

@@ -3051,15 +3051,15 @@ namespace AddInRegistry
                 {
                     case UnitType.Time:
                         return GetModelObject().GetSettings().B(value);
-                    case UnitType.Currency:
+                    case UnitType.TravelAcceleration:
                         return GetModelObject().GetSettings().b(value);
                     case UnitType.Length:
                         return GetModelObject().GetSettings().C(value);
                     case UnitType.TravelRate:
                         return GetModelObject().GetSettings().c(value);
-                    case UnitType.RateOfRate:
+                    case UnitType.Currency:
                         return GetModelObject().GetSettings().D(value);
-                    case UnitType.RateOfRateOfRate:
+                    case UnitType.CurrencyPerTimeUnit:
                         return GetModelObject().GetSettings().d(value);
                     case UnitType.Area:
                         return GetModelObject().GetSettings().E(value);
@@ -3090,15 +3090,15 @@ namespace AddInRegistry
                 {
                     case UnitType.Time:
                         return GetModelObject().GetSettings().p();
-                    case UnitType.Currency:
+                    case UnitType.TravelAcceleration:
                         return GetModelObject().GetSettings().Q();
                     case UnitType.Length:
                         return GetModelObject().GetSettings().q();
                     case UnitType.TravelRate:
                         return GetModelObject().GetSettings().R();
-                    case UnitType.RateOfRate:
+                    case UnitType.Currency:
                         return GetModelObject().GetSettings().r();
-                    case UnitType.RateOfRateOfRate:
+                    case UnitType.CurrencyPerTimeUnit:
                         return GetModelObject().GetSettings().S();
                     case UnitType.Area:
                         return GetModelObject().GetSettings().s();
@@ -3122,16 +3122,16 @@ namespace AddInRegistry
             {
                 case UnitType.Time:
                     return UnitConverter.A(UnitType.Time, 0);
-                case UnitType.Currency:
-                    return UnitConverter.A(UnitType.Currency, 0);
+                case UnitType.TravelAcceleration:
+                    return UnitConverter.A(UnitType.TravelAcceleration, UnitConverter.A(0, 0));
                 case UnitType.Length:
                     return UnitConverter.A(UnitType.Length, 0);
                 case UnitType.TravelRate:
                     return UnitConverter.A(UnitType.TravelRate, UnitConverter.A(0, 0));
-                case UnitType.RateOfRate:
-                    return UnitConverter.A(UnitType.RateOfRate, CurrencyConverter.coT);
-                case UnitType.RateOfRateOfRate:
-                    return UnitConverter.A(UnitType.RateOfRateOfRate, CurrencyConverter.cot);
+                case UnitType.Currency:
+                    return UnitConverter.A(UnitType.Currency, CurrencyConverter.coT);
+                case UnitType.CurrencyPerTimeUnit:
+                    return UnitConverter.A(UnitType.CurrencyPerTimeUnit, UnitConverter.A(CurrencyConverter.coT, 0));
                 case UnitType.Area:
                     return UnitConverter.A(UnitType.Area, 0);
                 case UnitType.AreaRate:

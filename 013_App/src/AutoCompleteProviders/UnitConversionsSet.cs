@@ -142,3 +142,33 @@ namespace AutoCompleteProviders
         }
     }
 }
+
+namespace App.Diagnostics
+{
+    internal partial class DateParser
+    {
+        private readonly global::AutoCompleteProviders.UnitConversionsSet unitConversions;
+
+        /// <summary>
+        /// The setup of a model whose unit filter (its default currency and the currencies it
+        /// converts) the delegate gives as it is when read.
+        /// </summary>
+        public DateParser(Func<global::AutoCompleteProviders.UnitFilter> getUnitFilter)
+        {
+            unitConversions = new global::AutoCompleteProviders.UnitConversionsSet(getUnitFilter);
+            unitFormat = unitConversions;
+            getDefaultCurrency = () => getUnitFilter().CurrencyFilter.DefaultCurrencyCode;
+        }
+
+        /// <summary>
+        /// The model's currency conversions, with its unit filter: the format the run's values
+        /// are converted with.
+        /// </summary>
+        public global::AutoCompleteProviders.UnitConversionsSet GetUnitConversions()
+        {
+            return unitConversions;
+        }
+
+        public global::AutoCompleteProviders.UnitConversionsSet J() => GetUnitConversions();
+    }
+}

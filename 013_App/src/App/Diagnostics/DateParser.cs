@@ -13,7 +13,7 @@ namespace App.Diagnostics
     /// how an interactive run is paced and the run's switches. The experiment runner hands it out
     /// through GetSettings.
     /// </summary>
-    internal class DateParser
+    internal partial class DateParser
     {
         private DateTime startTime;
         private DateTime endTime;
@@ -45,6 +45,14 @@ namespace App.Diagnostics
         private double startOffset;
         private IProjection coordinateSystem;
         private readonly CompatibilitySettings compatibilitySettings = new CompatibilitySettings();
+
+        /// <summary>
+        /// The format values are converted with (the model's currency conversions) and the reader
+        /// of the model's default currency, both set by the constructor that takes the model's
+        /// unit filter.
+        /// </summary>
+        private readonly global::Csv.IUnitFilterSource unitFormat;
+        private readonly Func<int> getDefaultCurrency;
 
         /// <summary>
         /// The date of a date and time, its time of day dropped.
@@ -656,6 +664,66 @@ namespace App.Diagnostics
         public string u() => GetStatusMassUnits();
 
         public string V() => GetStatusMassFlowRateUnits();
+
+        /// <summary>
+        /// The unit ids of the units a run shows values in: a status unit by its name (the base
+        /// unit, id 0, when none is set or the name is not known); the currency is the model's
+        /// default currency; the travel acceleration and the currency per time unit are built from
+        /// the status length or currency and the status time unit.
+        /// </summary>
+        private static int StatusUnitId(UnitType unitType, string name)
+        {
+            int unitId = String.IsNullOrEmpty(name) ? 0 : global::Csv.UnitConverter.GetUnitId(unitType, name);
+            return unitId < 0 ? 0 : unitId;
+        }
+
+        private int CurrencyUnitId() => getDefaultCurrency();
+
+        private int AccelerationUnitId() => global::Csv.UnitConverter.PackUnitIds(StatusUnitId(UnitType.Length, q()), StatusUnitId(UnitType.Time, p()));
+
+        private int CurrencyPerTimeUnitId() => global::Csv.UnitConverter.PackUnitIds(CurrencyUnitId(), StatusUnitId(UnitType.Time, p()));
+
+        private double FromBase(UnitType unitType, int unitId, double value) => global::Csv.UnitConverter.ConvertFromBase(unitType, unitId, unitFormat, value);
+
+        /// <summary>
+        /// A value in base units (hours, meters, the base currency, ...) in the units the run
+        /// shows, under the short names the run reads them by: B time, b travel acceleration, C
+        /// length, c travel rate, D currency, d currency per time unit, E area, e area flow rate,
+        /// F volume, f volume flow rate, G mass, g mass flow rate.
+        /// </summary>
+        public double B(double value) => FromBase(UnitType.Time, StatusUnitId(UnitType.Time, p()), value);
+
+        public double b(double value) => FromBase(UnitType.TravelAcceleration, AccelerationUnitId(), value);
+
+        public double C(double value) => FromBase(UnitType.Length, StatusUnitId(UnitType.Length, q()), value);
+
+        public double c(double value) => FromBase(UnitType.TravelRate, StatusUnitId(UnitType.TravelRate, R()), value);
+
+        public double D(double value) => FromBase(UnitType.Currency, CurrencyUnitId(), value);
+
+        public double d(double value) => FromBase(UnitType.CurrencyPerTimeUnit, CurrencyPerTimeUnitId(), value);
+
+        public double E(double value) => FromBase(UnitType.Area, StatusUnitId(UnitType.Area, s()), value);
+
+        public double e(double value) => FromBase(UnitType.AreaRate, StatusUnitId(UnitType.AreaRate, T()), value);
+
+        public double F(double value) => FromBase(UnitType.Volume, StatusUnitId(UnitType.Volume, t()), value);
+
+        public double f(double value) => FromBase(UnitType.VolumeFlowRate, StatusUnitId(UnitType.VolumeFlowRate, U()), value);
+
+        public double G(double value) => FromBase(UnitType.Weight, StatusUnitId(UnitType.Weight, u()), value);
+
+        public double g(double value) => FromBase(UnitType.WeightFlowRate, StatusUnitId(UnitType.WeightFlowRate, V()), value);
+
+        /// <summary>
+        /// The names of the units with no status setting: Q travel acceleration, r currency, S
+        /// currency per time unit.
+        /// </summary>
+        public string Q() => global::Csv.UnitConverter.GetUnitName(UnitType.TravelAcceleration, AccelerationUnitId());
+
+        public string r() => global::Csv.UnitConverter.GetUnitName(UnitType.Currency, CurrencyUnitId());
+
+        public string S() => global::Csv.UnitConverter.GetUnitName(UnitType.CurrencyPerTimeUnit, CurrencyPerTimeUnitId());
 
         #endregion
     }
