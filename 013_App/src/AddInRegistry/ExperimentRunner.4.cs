@@ -474,30 +474,16 @@ namespace AddInRegistry {
             switch (unitType) {
                 case Dorvetec.DorvetecEnums.UnitType.Length:
                     return this.GetSettings().GetDistanceUnits();
-                case Dorvetec.DorvetecEnums.UnitType.Duration:
-                    return this.GetSettings().GetDurationUnits();
                 case Dorvetec.DorvetecEnums.UnitType.Time:
                     return this.GetSettings().GetTimeUnits();
                 case Dorvetec.DorvetecEnums.UnitType.TravelRate:
                     return ConvertTravelRate(this.GetSettings().GetTimeUnits());
                 case Dorvetec.DorvetecEnums.UnitType.Currency:
                     return this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode;
-                case Dorvetec.DorvetecEnums.UnitType.CurrencyPerDistance:
-                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode, this.GetSettings().GetDistanceUnits());
-                case Dorvetec.DorvetecEnums.UnitType.Velocity:
-                    return this.GetSettings().GetVelocityUnits();
-                case Dorvetec.DorvetecEnums.UnitType.TravelAcceleration:
-                    return this.GetSettings().GetAccelerationUnits();
-                case Dorvetec.DorvetecEnums.UnitType.Angle:
-                    return this.GetSettings().GetAngleUnits();
-                case Dorvetec.DorvetecEnums.UnitType.AngularVelocity:
-                    return this.GetSettings().GetAngularVelocityUnits();
-                case Dorvetec.DorvetecEnums.UnitType.AngularAcceleration:
-                    return this.GetSettings().GetAngularAccelerationUnits();
-                case Dorvetec.DorvetecEnums.UnitType.Rotations:
-                    return this.GetSettings().GetRotationUnits();
+                case Dorvetec.DorvetecEnums.UnitType.CurrencyPerTimeUnit:
+                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode, this.GetSettings().GetTimeUnits());
                 default:
-                    return 0;
+                    return this.GetSettings().GetStatusUnitId(unitType);
             }
         }
 

@@ -683,7 +683,45 @@ namespace App.Diagnostics
 
         private int CurrencyPerTimeUnitId() => global::Csv.UnitConverter.PackUnitIds(CurrencyUnitId(), StatusUnitId(UnitType.Time, p()));
 
-        private double FromBase(UnitType unitType, int unitId, double value) => global::Csv.UnitConverter.ConvertFromBase(unitType, unitId, unitFormat, value);
+        /// <summary>
+        /// The id of the unit the run shows values of the type in, as the conversions below take
+        /// it; 0 (the base unit) for a type with no unit.
+        /// </summary>
+        public int GetStatusUnitId(UnitType unitType)
+        {
+            switch (unitType)
+            {
+                case UnitType.Time:
+                    return StatusUnitId(unitType, p());
+                case UnitType.TravelAcceleration:
+                    return AccelerationUnitId();
+                case UnitType.Length:
+                    return StatusUnitId(unitType, q());
+                case UnitType.TravelRate:
+                    return StatusUnitId(unitType, R());
+                case UnitType.Currency:
+                    return CurrencyUnitId();
+                case UnitType.CurrencyPerTimeUnit:
+                    return CurrencyPerTimeUnitId();
+                case UnitType.Area:
+                    return StatusUnitId(unitType, s());
+                case UnitType.AreaRate:
+                    return StatusUnitId(unitType, T());
+                case UnitType.Volume:
+                    return StatusUnitId(unitType, t());
+                case UnitType.VolumeFlowRate:
+                    return StatusUnitId(unitType, U());
+                case UnitType.Weight:
+                    return StatusUnitId(unitType, u());
+                case UnitType.WeightFlowRate:
+                    return StatusUnitId(unitType, V());
+                default:
+                    return 0;
+            }
+        }
+
+        private double FromBase(UnitType unitType, double value) => global::Csv.UnitConverter.ConvertFromBase(unitType, GetStatusUnitId(unitType), unitFormat, value);
+
 
         /// <summary>
         /// A value in base units (hours, meters, the base currency, ...) in the units the run
@@ -691,29 +729,29 @@ namespace App.Diagnostics
         /// length, c travel rate, D currency, d currency per time unit, E area, e area flow rate,
         /// F volume, f volume flow rate, G mass, g mass flow rate.
         /// </summary>
-        public double B(double value) => FromBase(UnitType.Time, StatusUnitId(UnitType.Time, p()), value);
+        public double B(double value) => FromBase(UnitType.Time, value);
 
-        public double b(double value) => FromBase(UnitType.TravelAcceleration, AccelerationUnitId(), value);
+        public double b(double value) => FromBase(UnitType.TravelAcceleration, value);
 
-        public double C(double value) => FromBase(UnitType.Length, StatusUnitId(UnitType.Length, q()), value);
+        public double C(double value) => FromBase(UnitType.Length, value);
 
-        public double c(double value) => FromBase(UnitType.TravelRate, StatusUnitId(UnitType.TravelRate, R()), value);
+        public double c(double value) => FromBase(UnitType.TravelRate, value);
 
-        public double D(double value) => FromBase(UnitType.Currency, CurrencyUnitId(), value);
+        public double D(double value) => FromBase(UnitType.Currency, value);
 
-        public double d(double value) => FromBase(UnitType.CurrencyPerTimeUnit, CurrencyPerTimeUnitId(), value);
+        public double d(double value) => FromBase(UnitType.CurrencyPerTimeUnit, value);
 
-        public double E(double value) => FromBase(UnitType.Area, StatusUnitId(UnitType.Area, s()), value);
+        public double E(double value) => FromBase(UnitType.Area, value);
 
-        public double e(double value) => FromBase(UnitType.AreaRate, StatusUnitId(UnitType.AreaRate, T()), value);
+        public double e(double value) => FromBase(UnitType.AreaRate, value);
 
-        public double F(double value) => FromBase(UnitType.Volume, StatusUnitId(UnitType.Volume, t()), value);
+        public double F(double value) => FromBase(UnitType.Volume, value);
 
-        public double f(double value) => FromBase(UnitType.VolumeFlowRate, StatusUnitId(UnitType.VolumeFlowRate, U()), value);
+        public double f(double value) => FromBase(UnitType.VolumeFlowRate, value);
 
-        public double G(double value) => FromBase(UnitType.Weight, StatusUnitId(UnitType.Weight, u()), value);
+        public double G(double value) => FromBase(UnitType.Weight, value);
 
-        public double g(double value) => FromBase(UnitType.WeightFlowRate, StatusUnitId(UnitType.WeightFlowRate, V()), value);
+        public double g(double value) => FromBase(UnitType.WeightFlowRate, value);
 
         /// <summary>
         /// The names of the units with no status setting: Q travel acceleration, r currency, S
