@@ -62,6 +62,21 @@ namespace Parsing
 
         public bool ShouldWriteExperimentResults() => WritesResults();
 
+        /// <summary>
+        /// True when a model's experiments are written with it: every save but a snapshot, the
+        /// model kept with an experiment's results.
+        /// </summary>
+        public bool IncludesExperiments() => Mode != XmlWriteModes.Snapshot;
+
+        /// <summary>
+        /// The document header, written on a standalone document's root element before its
+        /// content: the file version it is saved with (as the model writer's header writes it).
+        /// </summary>
+        public void WriteHeader(XmlWriter writer)
+        {
+            XmlHelper.WriteAttribute(writer, "FileVersion", FileVersion.ToString(CultureInfo.InvariantCulture));
+        }
+
         /// <summary>The id of a referenced definition: the same object always gets the same id, in order of first use ("1", "2", …).</summary>
         public string A(object definition)
         {

@@ -220,7 +220,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 				if (Model2 != null)
 					XmlHelper.WriteAttribute(writer, "Model", Model2.Name);
 				XmlHelper.WriteAttribute(writer, "Experiment", Name);
-				writeContext.WriteNamespaces(writer);
+				writeContext.WriteHeader(writer);
 				foreach (StatisticCollector statistic in ResponseStatistics)
 					statistic.WriteXml(writer);
 				writer.WriteEndElement();
@@ -240,7 +240,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 				if (Model2 != null)
 					XmlHelper.WriteAttribute(writer, "Model", Model2.Name);
 				XmlHelper.WriteAttribute(writer, "Experiment", Name);
-				writeContext.WriteNamespaces(writer);
+				writeContext.WriteHeader(writer);
 				foreach (ScenarioObservations observations in Constraints)
 					observations.WriteXml(writer);
 				writer.WriteEndElement();
@@ -258,7 +258,7 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 				if (Model2 != null)
 					XmlHelper.WriteAttribute(writer, "Model", Model2.Name);
 				XmlHelper.WriteAttribute(writer, "Experiment", Name);
-				writeContext.WriteNamespaces(writer);
+				writeContext.WriteHeader(writer);
 				foreach (InputUncertaintyAnalysis analysis in ExperimentInputList)
 					analysis.WriteXml(writer);
 				writer.WriteEndElement();
