@@ -104,6 +104,21 @@ namespace AddInRegistry {
         }
 
         /// <summary>
+        /// The model's icon as PNG bytes (the form its settings save it in); null without an icon.
+        /// </summary>
+        public byte[] IconBytes {
+            get {
+                if (this.Icon == null) {
+                    return null;
+                }
+                using (System.IO.MemoryStream stream = new System.IO.MemoryStream()) {
+                    this.Icon.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                    return stream.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
         /// A model may take a valid name that no other model of the project has; keeping its own
         /// name passes.
         /// </summary>
