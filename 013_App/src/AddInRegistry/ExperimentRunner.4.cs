@@ -104,6 +104,21 @@ namespace AddInRegistry {
         }
 
         /// <summary>
+        /// The model's icon as PNG bytes (the form its settings save it in); null without an icon.
+        /// </summary>
+        public byte[] IconBytes {
+            get {
+                if (this.Icon == null) {
+                    return null;
+                }
+                using (System.IO.MemoryStream stream = new System.IO.MemoryStream()) {
+                    this.Icon.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                    return stream.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
         /// A model may take a valid name that no other model of the project has; keeping its own
         /// name passes.
         /// </summary>
@@ -474,30 +489,16 @@ namespace AddInRegistry {
             switch (unitType) {
                 case Dorvetec.DorvetecEnums.UnitType.Length:
                     return this.GetSettings().GetDistanceUnits();
-                case Dorvetec.DorvetecEnums.UnitType.Duration:
-                    return this.GetSettings().GetDurationUnits();
                 case Dorvetec.DorvetecEnums.UnitType.Time:
                     return this.GetSettings().GetTimeUnits();
                 case Dorvetec.DorvetecEnums.UnitType.TravelRate:
                     return ConvertTravelRate(this.GetSettings().GetTimeUnits());
                 case Dorvetec.DorvetecEnums.UnitType.Currency:
                     return this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode;
-                case Dorvetec.DorvetecEnums.UnitType.CurrencyPerDistance:
-                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode, this.GetSettings().GetDistanceUnits());
-                case Dorvetec.DorvetecEnums.UnitType.Velocity:
-                    return this.GetSettings().GetVelocityUnits();
-                case Dorvetec.DorvetecEnums.UnitType.TravelAcceleration:
-                    return this.GetSettings().GetAccelerationUnits();
-                case Dorvetec.DorvetecEnums.UnitType.Angle:
-                    return this.GetSettings().GetAngleUnits();
-                case Dorvetec.DorvetecEnums.UnitType.AngularVelocity:
-                    return this.GetSettings().GetAngularVelocityUnits();
-                case Dorvetec.DorvetecEnums.UnitType.AngularAcceleration:
-                    return this.GetSettings().GetAngularAccelerationUnits();
-                case Dorvetec.DorvetecEnums.UnitType.Rotations:
-                    return this.GetSettings().GetRotationUnits();
+                case Dorvetec.DorvetecEnums.UnitType.CurrencyPerTimeUnit:
+                    return global::Csv.UnitConverter.CombineUnits(this.GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode, this.GetSettings().GetTimeUnits());
                 default:
-                    return 0;
+                    return this.GetSettings().GetStatusUnitId(unitType);
             }
         }
 
