@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using App.Model;
 using App.Tables;
+using App.Expressions3;
+using Dorvetec;
+using ValueProviders;
 
 namespace App.Definitions
 {
@@ -169,6 +172,52 @@ namespace App.Definitions
 			lock (lockObject)
 			{
 				runValues = null;
+			}
+		}
+
+		/// <summary>
+		/// A run ends with its values kept: the values the run's rows hold in each column keep
+		/// accepts become the stored values, row by row, so the next run starts from them. Key
+		/// columns keep the row index they refer to; number and string columns their value.
+		/// </summary>
+		public void A(RunSpaceManager runSpaces, Func<StateVariable2, bool> keep)
+		{
+			lock (lockObject)
+			{
+				foreach (StateVariable2 state in new List<StateVariable2>(storedValues.Keys))
+				{
+					if (!keep(state))
+					{
+						continue;
+					}
+					List<object> values = storedValues[state];
+					for (int i = 0; i < runSpaces.GetCount(); i++)
+					{
+						StateRunSpace cell = runSpaces.GetRunSpace(i).StateRunSpaces[state.IntegerValue];
+						object value;
+						if (cell is KeyStateElement key)
+						{
+							value = key.N();
+						}
+						else if (cell.ExpressionType == ExpressionResultType.Number)
+						{
+							value = cell.ExpressionValue.GetNumber();
+						}
+						else if (cell.ExpressionType == ExpressionResultType.String)
+						{
+							value = cell.ExpressionValue.GetString();
+						}
+						else
+						{
+							continue;
+						}
+						while (values.Count <= i)
+						{
+							values.Add(null);
+						}
+						values[i] = value;
+					}
+				}
 			}
 		}
 
