@@ -728,7 +728,7 @@ namespace AgentModel
                         reporter.ReportStatistic(formattedOrder, StatisticGroup.Scheduled, category, this, GetHierarchicalDisplayName().GetScheduledCapacity(), formatString, type, UnitType.Unspecified);
 
                         formattedOrder = QueueStatisticNames.CapacityUtilized;
-                        reporter.ReportStatistic(formattedOrder, StatisticGroup.Total, category, this, GetHierarchicalDisplayName().GetTotalCapacity(), formatString, type, UnitType.Unspecified);
+                        reporter.ReportStatistic(formattedOrder, StatisticGroup.Total, category, this, GetHierarchicalDisplayName().GetSecondaryDuration(), formatString, type, UnitType.Unspecified);
 
                         formattedOrder = QueueStatisticNames.CapacityAllocated;
                         reporter.ReportStatistic(formattedOrder, StatisticGroup.Average, category, this, GetHierarchicalDisplayName().GetAverageLevel(), formatString, type, UnitType.Unspecified);
