@@ -9,7 +9,7 @@ namespace App.Model
 	/// ListChanged events; AddNew, Insert and RemoveAt change the rows. The columns that views
 	/// show are the property descriptors the table hands it, one per column.
 	/// </summary>
-	internal class RowCollection : BindingList<TableRow>, ITypedList
+	internal partial class RowCollection : BindingList<TableRow>, ITypedList
 	{
 		private readonly List<PropertyDescriptor> descriptors = new List<PropertyDescriptor>();
 

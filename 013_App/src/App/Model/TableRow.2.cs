@@ -14,8 +14,16 @@ namespace App.Model
     /// by add-ins (IPropertyReaders: each value is the reader of its property), as an object's
     /// Properties (IProperties: its values by position and by name) and its rows in the property grid.
     /// </summary>
-    internal sealed partial class TableRow : GalteZa.IPropertyReaders, GalteZa.IProperties, IGridObject, Parsing.ISearchable
+    internal sealed partial class TableRow : GalteZa.IPropertyReaders, GalteZa.IProperties, IGridObject, Parsing.ISearchable, GalteZa.IRow
     {
+        GalteZa.IProperties GalteZa.IRow.Properties => this;
+
+        /// <summary>The start of the interval a time-indexed table's row stands for (its table's interval at the row's index).</summary>
+        public DateTime TimeIndexedStartTime => (dvn as global::App.Tables.Table2)?.GetIntervalStartTime(dvP) ?? DateTime.MinValue;
+
+        /// <summary>The end of the interval a time-indexed table's row stands for.</summary>
+        public DateTime TimeIndexedEndTime => (dvn as global::App.Tables.Table2)?.GetIntervalEndTime(dvP) ?? DateTime.MaxValue;
+
         GalteZa.IProperty GalteZa.IDorvetecCollection<GalteZa.IProperty>.this[int index] => this[index];
 
         GalteZa.IProperty GalteZa.INamedDorvetecCollection<GalteZa.IProperty>.this[string name] => this[name];
@@ -149,6 +157,24 @@ namespace App.Model
             foreach (PropertyInstance value in values)
                 value.AlternateGetGridItemProperties(dvo, initialList);
             return initialList;
+        }
+    }
+
+    /// <summary>The rows as add-ins see them (IRows): read by position, made and removed.</summary>
+    internal partial class RowCollection : GalteZa.IRows
+    {
+        GalteZa.IRow GalteZa.IDorvetecCollection<GalteZa.IRow>.this[int index] => this[index];
+
+        IEnumerator<GalteZa.IRow> IEnumerable<GalteZa.IRow>.GetEnumerator() => this.Cast<GalteZa.IRow>().GetEnumerator();
+
+        GalteZa.IRow GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Create() => AddNew();
+
+        bool GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Remove(GalteZa.IRow item) => item is TableRow row && Remove(row);
+
+        public void RemoveRange(int index, int count)
+        {
+            for (int i = 0; i < count; i++)
+                RemoveAt(index);
         }
     }
 }
