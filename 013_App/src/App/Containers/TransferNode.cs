@@ -260,7 +260,7 @@ internal class TransferNode : BreakpointRunSpace
         // Warns only when both the entity's current link and the target link are transfer links
         // and the current one can accept from the target. This is the cycle that can block both
         // transfers.
-        if (entity.bj() is not null && entity.bj()!.ConnectionType() is LinkType.Transfer && link.ConnectionType() is LinkType.Transfer && entity.bj()!.CanAcceptFrom(link))
+        if (entity.bj() is not null && entity.bj()!.ConnectionType() is LinkType.Bidirectional && link.ConnectionType() is LinkType.Bidirectional && entity.bj()!.CanAcceptFrom(link))
         {
             token.runtimeWarningHandler(token.ParentObjectRunSpace2!, new RuntimeWarning("TransferStep_PotentialTransferDeadlockDetectedAtNode"), token, ResourceStrings.TransferDeadlockAtNodeHeading(), string.Format(ResourceStrings.TransferDeadlockAtNodeBody(), HierarchicalName), null);
         }
