@@ -74,7 +74,7 @@ namespace App.Storage {
         }
 
         private string[] GetDefaultValues() {
-            return HXC.GetValuesUnder(null);
+            return ValueProvider.GetValuesUnder(null);
         }
     }
 }
