@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using App.Model;
 using App.Tables;
 using App.Expressions3;
+using App.Facility;
 using Dorvetec;
 using ValueProviders;
 
@@ -24,6 +25,19 @@ namespace App.Definitions
 		public Table2 a()
 		{
 			return owner;
+		}
+
+		/// <summary>
+		/// The element each of the table's rows runs as (a run space per row): made once, from the
+		/// definition that holds the table's state columns as its states.
+		/// </summary>
+		public TableStateElement b()
+		{
+			if (rowElement == null)
+			{
+				rowElement = (TableStateElement)owner.GetScopeContext().Bx().CreateInstance(owner.Name);
+			}
+			return rowElement;
 		}
 
 		/// <summary>
@@ -280,5 +294,7 @@ namespace App.Definitions
 		private readonly Dictionary<StateVariable2, List<object>> storedValues = new Dictionary<StateVariable2, List<object>>();
 
 		private Dictionary<StateVariable2, List<object>> runValues;
+
+		private TableStateElement rowElement;
 	}
 }
