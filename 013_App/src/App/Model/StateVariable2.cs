@@ -111,7 +111,7 @@ namespace App.Model
                 FacilityModel facility = Owner.Model as FacilityModel;
                 if (facility != null && facility.Runtime != null)
                 {
-                    conversions = facility.Runtime.GetSettings().GetUnitConversions();
+                    conversions = facility.Runtime.UnitConversions;
                 }
                 return Csv.UnitConverter.ConvertToDisplayUnits(GetUnitType(), GetUnitCode(), conversions, Value);
             }
