@@ -350,6 +350,9 @@ namespace App.Model
             set => SwitchProperty = value;
         }
 
+        /// <summary>The icon the property is listed with; -1 (none) unless a kind of property has its own.</summary>
+        public virtual int IconIndex => -1;
+
         public bool CanDisplayInPropertyGrid { get; set; } = true;
 
         public void SetShowInGrid(bool value) => CanDisplayInPropertyGrid = value;
