@@ -256,7 +256,7 @@ namespace App.Properties {
                 foreach (System.Tuple<string, string> item_local in tuple_local.SortedTuples()) {
                     // Each value is keyed as Name[index], with index counting the default rows
                     // from 0. For example, the second row of "Parts" gives keys under "Parts[1]".
-                    global::App.Model.PropertyDefinition.A(operation, $"{string.Empty}{this.Name}[{index_local}]", item_local.Item1, item_local.Item2);
+                    global::App.Model.PropertyInstance.AddInitialValue(operation, $"{string.Empty}{this.Name}[{index_local}]", item_local.Item1, item_local.Item2);
                 }
 
                 index_local++;
