@@ -185,6 +185,9 @@ namespace App.Model
         /// <summary>Tells the set's listeners that its definitions changed, once every model has taken the change.</summary>
         public void F() => schemaChanged?.Invoke(this, EventArgs.Empty);
 
+        /// <summary>The same notice, as the callers that have just added or removed a table, an experiment, an element or a repeat-group row name it.</summary>
+        public void b() => F();
+
         private void OnChanged(ListChangedType change, int newIndex, int oldIndex)
         {
             ListChanged?.Invoke(this, new ListChangedEventArgs(change, newIndex, oldIndex));
