@@ -1281,7 +1281,7 @@ namespace App.Facility
         /// once, after the scope ends and the process is fully loaded. In desktop copy-paste, an
         /// override marker reuses an existing process with the same name. Otherwise an interface
         /// process ID maps to the matching interface process. Only when neither applies is a new
-        /// process added. Fa exceptions always propagate. Other exceptions are swallowed only when
+        /// process added. WarningException always propagates. Other exceptions are swallowed only when
         /// context.K() allows it, and then the partly built process is removed and null is
         /// returned.
         /// </summary>
@@ -1350,7 +1350,7 @@ namespace App.Facility
                         }
                     }
                 }
-                catch (Fa)
+                catch (global::App.Diagnostics.WarningException)
                 {
                     throw;
                 }
