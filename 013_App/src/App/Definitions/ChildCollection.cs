@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using App.Model;
 using App.Tables;
+using App.Expressions3;
+using App.Facility;
+using Dorvetec;
+using ValueProviders;
 
 namespace App.Definitions
 {
@@ -21,6 +25,19 @@ namespace App.Definitions
 		public Table2 a()
 		{
 			return owner;
+		}
+
+		/// <summary>
+		/// The element each of the table's rows runs as (a run space per row): made once, from the
+		/// definition that holds the table's state columns as its states.
+		/// </summary>
+		public TableStateElement b()
+		{
+			if (rowElement == null)
+			{
+				rowElement = (TableStateElement)owner.GetScopeContext().Bx().CreateInstance(owner.Name);
+			}
+			return rowElement;
 		}
 
 		/// <summary>
@@ -172,6 +189,52 @@ namespace App.Definitions
 			}
 		}
 
+		/// <summary>
+		/// A run ends with its values kept: the values the run's rows hold in each column keep
+		/// accepts become the stored values, row by row, so the next run starts from them. Key
+		/// columns keep the row index they refer to; number and string columns their value.
+		/// </summary>
+		public void A(RunSpaceManager runSpaces, Func<StateVariable2, bool> keep)
+		{
+			lock (lockObject)
+			{
+				foreach (StateVariable2 state in new List<StateVariable2>(storedValues.Keys))
+				{
+					if (!keep(state))
+					{
+						continue;
+					}
+					List<object> values = storedValues[state];
+					for (int i = 0; i < runSpaces.GetCount(); i++)
+					{
+						StateRunSpace cell = runSpaces.GetRunSpace(i).StateRunSpaces[state.IntegerValue];
+						object value;
+						if (cell is KeyStateElement key)
+						{
+							value = key.N();
+						}
+						else if (cell.ExpressionType == ExpressionResultType.Number)
+						{
+							value = cell.ExpressionValue.GetNumber();
+						}
+						else if (cell.ExpressionType == ExpressionResultType.String)
+						{
+							value = cell.ExpressionValue.GetString();
+						}
+						else
+						{
+							continue;
+						}
+						while (values.Count <= i)
+						{
+							values.Add(null);
+						}
+						values[i] = value;
+					}
+				}
+			}
+		}
+
 		private static object Cell(Dictionary<StateVariable2, List<object>> columns, int row, StateVariable2 state)
 		{
 			List<object> values;
@@ -231,5 +294,7 @@ namespace App.Definitions
 		private readonly Dictionary<StateVariable2, List<object>> storedValues = new Dictionary<StateVariable2, List<object>>();
 
 		private Dictionary<StateVariable2, List<object>> runValues;
+
+		private TableStateElement rowElement;
 	}
 }
