@@ -289,7 +289,7 @@ namespace App.ChartHosting
                     ++index;
                 }
             }
-            else if (item is IGeometrySource2 geometrySource)
+            else if (item is App.IGeometrySource2 geometrySource)
             {
                 for (var i = 0; i < geometrySource.NumberOfGeometry; i++)
                 {

@@ -99,7 +99,7 @@ namespace App.EditHelpers
         }
     }
 
-    class WarehouseGeometryProvider : IGeometrySource2
+    class WarehouseGeometryProvider : AgentPopulations.IGeometrySource2
     {
         private readonly ModelContext modelContext;
 

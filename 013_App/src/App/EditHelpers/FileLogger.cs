@@ -12,7 +12,7 @@ namespace App.EditHelpers
 	/// Writes a startup header of system details, then time- and memory-stamped lines, to a text
 	/// file. Messages from other threads are queued and written on the creating thread's context.
 	/// </summary>
-	internal class FileLogger : LoggerBase, IDisposable
+	internal class FileLogger : App.Tables.Columns.Logger, IDisposable
 	{
 		private static readonly TimeSpan MemoryUsageRefreshInterval = TimeSpan.FromSeconds(1);
 		private TextWriter traceFile;
