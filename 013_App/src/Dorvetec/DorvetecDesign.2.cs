@@ -1111,3 +1111,157 @@ namespace App
 		}
 	}
 }
+namespace App.ResourceLocations
+{
+	/// <summary>
+	/// The workbench services the main window gives the project controller: its log, settings,
+	/// views, folders, resource locations and notices, over the window's parts.
+	/// </summary>
+	internal class ServiceHost : global::Commands.IWorkbenchServices
+	{
+		private readonly Dorvetec.DorvetecDesign form;
+		private readonly App.RenderEngine engine;
+		private readonly IIdleTarget idleTarget;
+		private readonly ViewManager viewManager;
+		private readonly DevExpress.XtraBars.Docking2010.DocumentManager documentManager;
+		private readonly DevExpress.XtraBars.Docking2010.Views.Tabbed.TabbedView tabbedView;
+		private readonly FileLogger logger;
+		private readonly SettingsAdapter settings = new SettingsAdapter();
+		private readonly FileOpenRequests fileOpenRequests = new FileOpenRequests();
+		private CompositeResourceLoader symbolLoader;
+		private CompositeResourceLoader textureLoader;
+		private CompositeResourceLoader skyBoxLoader;
+		private CompositeResourceLoader libraryLoader;
+		private global::Commands.ProjectController controller;
+
+		public ServiceHost(Dorvetec.DorvetecDesign form, App.RenderEngine engine, IIdleTarget idleTarget, ViewManager viewManager,
+			DevExpress.XtraBars.Docking2010.DocumentManager documentManager, DevExpress.XtraBars.Docking2010.Views.Tabbed.TabbedView tabbedView, FileLogger logger)
+		{
+			this.form = form;
+			this.engine = engine;
+			this.idleTarget = idleTarget;
+			this.viewManager = viewManager;
+			this.documentManager = documentManager;
+			this.tabbedView = tabbedView;
+			this.logger = logger;
+		}
+
+		[System.Runtime.InteropServices.DllImport("user32.dll")]
+		private static extern IntPtr GetFocus();
+
+		/// <summary>
+		/// The log file, in the local application data folder that the start checks it can write
+		/// to before the logger is made.
+		/// </summary>
+		public static string GetLogFilePath()
+		{
+			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorvetecLog.txt");
+		}
+
+		/// <summary>
+		/// The native window with the keyboard focus (a grid's cell editor, a list view's label
+		/// editor); zero when none of this thread's windows has it.
+		/// </summary>
+		public static nint GetFocusedWindowHandle()
+		{
+			return GetFocus();
+		}
+
+		/// <summary>
+		/// The control that holds the focused window: the focused control itself, or for a native
+		/// editor window the control it edits in. Null when nothing has the focus.
+		/// </summary>
+		public static Control GetEditingParent()
+		{
+			nint handle = GetFocusedWindowHandle();
+			if (handle == IntPtr.Zero)
+				return null;
+			return Control.FromChildHandle(handle);
+		}
+
+		/// <summary>
+		/// The controller the services work for; set once it is made over them.
+		/// </summary>
+		public void Attach(global::Commands.ProjectController controller)
+		{
+			this.controller = controller;
+		}
+
+		public ILogSink Log => logger;
+
+		public global::Commands.IAppSettings AppSettingsStorage => settings;
+
+		public global::Commands.IViewManager StaticViewContainer => viewManager;
+
+		/// <summary>
+		/// A notice with details: the first text is its title, the others are shown below one
+		/// another, leaving out the empty ones.
+		/// </summary>
+		public void NotifyInformationExtended(string message, string details, string helpLink, string filePath)
+		{
+			string text = string.Join(Environment.NewLine + Environment.NewLine, new[] { details, helpLink, filePath }.Where(part => string.IsNullOrEmpty(part) == false));
+			MessageBox.Show(form, text, message, MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+
+		/// <summary>
+		/// Whether the folder of a kind exists: the examples (Option4) and the sample models
+		/// (Option9) that the start page lists beside the user's models.
+		/// </summary>
+		public bool FolderExists(FileFilterKind directory)
+		{
+			string folder = directory == FileFilterKind.Option4 ? GetExamplesFolder() : directory == FileFilterKind.Option9 ? GetSampleModelsFolder() : null;
+			return folder != null && Directory.Exists(folder);
+		}
+
+		public string GetExamplesFolder() => Path.Combine(Application.StartupPath, "Examples");
+
+		public string GetSampleModelsFolder() => Path.Combine(Application.StartupPath, "SampleModels");
+
+		/// <summary>
+		/// Tells its subscribers (the start page's recent lists) of each project file opened.
+		/// </summary>
+		public FileOpenRequests GetFileOpenRequests() => fileOpenRequests;
+
+		public CompositeResourceLoader GetSymbolLoader() => symbolLoader ??= CreateLoader("Symbols", "*.skp,*.dae,*.obj,*.3ds,*.fbx");
+
+		public CompositeResourceLoader GetTextureLoader() => textureLoader ??= CreateLoader("Textures", "*.png,*.jpg,*.bmp,*.dds,*.zip");
+
+		public CompositeResourceLoader GetSkyBoxLoader() => skyBoxLoader ??= CreateLoader("SkyBoxes", "*.ktx");
+
+		public CompositeResourceLoader GetLibraryLoader() => libraryLoader ??= CreateLoader("Libraries", "*.spfx");
+
+		public IResourceLoader CreateSymbolResourceLocation() => GetSymbolLoader();
+
+		public IResourceLoader CreateMaterialResourceLocation() => GetTextureLoader();
+
+		public IResourceLoader CreateSkyBoxResourceLocation() => GetSkyBoxLoader();
+
+		/// <summary>
+		/// The folder of a kind under the install folder, then under My Documents as
+		/// "Dorvetec" + name, as the add-ins are found; the files load when the window is shown.
+		/// </summary>
+		private CompositeResourceLoader CreateLoader(string name, string filter)
+		{
+			string[] folders = [Path.Combine(Application.StartupPath, name), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dorvetec" + name)];
+			return new CompositeResourceLoader(folders, filter, SynchronizationContext.Current, false, Log);
+		}
+
+		/// <summary>
+		/// The project files opened, as the start page's recent lists take them.
+		/// </summary>
+		internal class FileOpenRequests
+		{
+			private event Action<string> opened;
+
+			public void Subscribe(Action<string> handler)
+			{
+				opened += handler;
+			}
+
+			public void Raise(string path)
+			{
+				opened?.Invoke(path);
+			}
+		}
+	}
+}

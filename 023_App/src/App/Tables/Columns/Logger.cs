@@ -7,7 +7,7 @@ namespace App.Tables.Columns
 	/// formatted message is formatted first, and an error message goes the same way unless the
 	/// kind of log keeps errors apart.
 	/// </summary>
-	internal abstract class Logger : ILogger
+	internal abstract class Logger : ILogger, global::Resources.ILogSink
 	{
 		public abstract void LogMessage(string message);
 
