@@ -1246,6 +1246,187 @@ namespace App.ResourceLocations
 			return new CompositeResourceLoader(folders, filter, SynchronizationContext.Current, false, Log);
 		}
 
+		public bool HeadMountedDisplay3DEnabled { get; set; }
+
+		public string ApplicationExePath => Application.ExecutablePath;
+
+		public string OSName => Environment.OSVersion.VersionString;
+
+		public int MyPID => Process.GetCurrentProcess().Id;
+
+		/// <summary>
+		/// The ids of every running instance of this program, this one included.
+		/// </summary>
+		public int[] DorvetecPIDs => Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Select(process => process.Id).ToArray();
+
+		public void DoApplicationEvents()
+		{
+			Application.DoEvents();
+		}
+
+		/// <summary>
+		/// Runs the action on the window's thread once the current message is handled.
+		/// </summary>
+		public void DeferExecution(Action action)
+		{
+			form.BeginInvoke(action);
+		}
+
+		public void CloseApplication()
+		{
+			form.Close();
+		}
+
+		public bool FileExists(string path) => File.Exists(path);
+
+		public bool FileExistsAndCanBeWrittenTo(string path) => File.Exists(path) && (File.GetAttributes(path) & FileAttributes.ReadOnly) == 0;
+
+		public Stream CreateReadStream(string path) => File.OpenRead(path);
+
+		public Stream CreateWriteStream(string path) => File.Create(path);
+
+		/// <summary>
+		/// False when the copy fails; an existing target is overwritten.
+		/// </summary>
+		public bool CopyFile(string sourceTarget, string targetTarget)
+		{
+			try
+			{
+				File.Copy(sourceTarget, targetTarget, true);
+				return true;
+			}
+			catch (Exception e)
+			{
+				Log.LogErrorMessage(e.Message);
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// A folder of the install folder (given relative to it) made again under My Documents,
+		/// where it can be written to; null when it cannot be made.
+		/// </summary>
+		public string CreateWritableDirectory(string path)
+		{
+			try
+			{
+				return Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dorvetec", path)).FullName;
+			}
+			catch (Exception e)
+			{
+				Log.LogErrorMessage(e.Message);
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// The copy a project is saved to before it is overwritten.
+		/// </summary>
+		public void CreateBackupCopyOf(string path)
+		{
+			if (File.Exists(path))
+				File.Copy(path, BackupPathOf(path), true);
+		}
+
+		/// <summary>
+		/// The backup copy of a project, or null when it has none, so a failed load offers it only
+		/// when it is there.
+		/// </summary>
+		public string GetBackupNameOf(string originalPath)
+		{
+			string backup = BackupPathOf(originalPath);
+			return File.Exists(backup) ? backup : null;
+		}
+
+		private static string BackupPathOf(string path) => path + ".backup";
+
+		public bool OpenLink(string link)
+		{
+			try
+			{
+				Process.Start(link);
+				return true;
+			}
+			catch (Exception e)
+			{
+				Log.LogErrorMessage(e.Message);
+				return false;
+			}
+		}
+
+		public void ShowDocument(string filePath)
+		{
+			Process.Start(filePath);
+		}
+
+		/// <summary>
+		/// Yes, No or Cancel as the callers read them: Option0 yes (save), Option1 no, Option2
+		/// cancel.
+		/// </summary>
+		public YesNoCancelAnswer AskYesNoCancelQuestion(string message, object parent = null)
+		{
+			switch (MessageBox.Show(parent as IWin32Window ?? form, message, Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
+			{
+				case DialogResult.Yes:
+					return YesNoCancelAnswer.Option0;
+				case DialogResult.No:
+					return YesNoCancelAnswer.Option1;
+				default:
+					return YesNoCancelAnswer.Option2;
+			}
+		}
+
+		public bool AskYesNoQuestion(string question)
+		{
+			return MessageBox.Show(form, question, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+		}
+
+		/// <summary>
+		/// A passive notice goes to the notification bar; any other is a message box.
+		/// </summary>
+		public void NotifyError(string message, bool passive = false)
+		{
+			Log.LogErrorMessage(message);
+			if (passive)
+				viewManager.DoPassiveNotification(this, message, false, NotificationKind.Option2, null, true);
+			else
+				MessageBox.Show(form, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+
+		public void NotifyInformation(string message, bool passive = false)
+		{
+			if (passive)
+				viewManager.DoPassiveNotification(this, message, false, NotificationKind.Information, null, true);
+			else
+				MessageBox.Show(form, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+
+		/// <summary>
+		/// Calls endTimer with data once, after the given time, on the window's thread; the timer
+		/// returned stops it when passed to CancelCountdown first.
+		/// </summary>
+		public object StartCountdown(int milliseconds, object data, Action<object> endTimer)
+		{
+			var timer = new System.Windows.Forms.Timer { Interval = milliseconds };
+			timer.Tick += (sender, e) =>
+			{
+				timer.Stop();
+				timer.Dispose();
+				endTimer(data);
+			};
+			timer.Start();
+			return timer;
+		}
+
+		public void CancelCountdown(object timer)
+		{
+			if (timer is System.Windows.Forms.Timer countdown)
+			{
+				countdown.Stop();
+				countdown.Dispose();
+			}
+		}
+
 		/// <summary>
 		/// The project files opened, as the start page's recent lists take them.
 		/// </summary>
