@@ -1427,6 +1427,104 @@ namespace App.ResourceLocations
 			}
 		}
 
+		private IGeographicTools geographicTools;
+
+		/// <summary>
+		/// Geocoding and routing of the maps, over the online services.
+		/// </summary>
+		public IGeographicTools GeographicTools => geographicTools ??= new Dorvetec.ArcGISOnlineGeographicTools();
+
+		/// <summary>
+		/// Starts the program with the arguments, such as the explorer on a folder.
+		/// </summary>
+		public Process CreateProcess(string filename, string arguments)
+		{
+			return Process.Start(filename, arguments);
+		}
+
+		/// <summary>
+		/// A new name in the program's temp folder; the callers add the extension they need.
+		/// </summary>
+		public string GetTemporaryFileName(FileDialogMode type)
+		{
+			return global::App.OwnerGantt.TempFolder.Default.GetTempFile();
+		}
+
+		public void RemoveTemporaryFile(string path)
+		{
+			if (File.Exists(path))
+				File.Delete(path);
+		}
+
+		/// <summary>
+		/// Where the automatic recovery keeps its copies, one folder per open project.
+		/// </summary>
+		public string RecoveryFilesDirectory => Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorvetecRecovery")).FullName;
+
+		/// <summary>
+		/// The project templates in the install folder's ProjectTemplates folder.
+		/// </summary>
+		public IEnumerable<string> AvailableProjectTemplates => FilesIn("ProjectTemplates");
+
+		/// <summary>
+		/// The SimBits in the install folder's SimBits folder.
+		/// </summary>
+		public IEnumerable<string> AvailableSimBits => FilesIn("SimBits");
+
+		private static IEnumerable<string> FilesIn(string name)
+		{
+			string folder = Path.Combine(Application.StartupPath, name);
+			return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+		}
+
+		/// <summary>
+		/// A question whose default answer is No.
+		/// </summary>
+		public bool AskYesNoQuestionAndPreferNo(string question, string yesText = null, string noText = null)
+		{
+			return MessageBox.Show(form, question, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes;
+		}
+
+		/// <summary>
+		/// The wait cursor until the returned handle is disposed.
+		/// </summary>
+		public IDisposable NotifyInLongOperation()
+		{
+			return new WaitCursor(form);
+		}
+
+		/// <summary>
+		/// User code runs under the wait cursor too.
+		/// </summary>
+		public IDisposable NotifyUserCodeRunning()
+		{
+			return new WaitCursor(form);
+		}
+
+		public string GetFolderName(string initialPath)
+		{
+			using (var dialog = new FolderBrowserDialog { SelectedPath = initialPath })
+				return dialog.ShowDialog(form) == DialogResult.OK ? dialog.SelectedPath : null;
+		}
+
+		private sealed class WaitCursor : IDisposable
+		{
+			private readonly Control control;
+			private readonly Cursor previous;
+
+			public WaitCursor(Control control)
+			{
+				this.control = control;
+				previous = control.Cursor;
+				control.Cursor = Cursors.WaitCursor;
+			}
+
+			public void Dispose()
+			{
+				control.Cursor = previous;
+			}
+		}
+
 		/// <summary>
 		/// The project files opened, as the start page's recent lists take them.
 		/// </summary>
