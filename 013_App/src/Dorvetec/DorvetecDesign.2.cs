@@ -1209,7 +1209,7 @@ namespace App.ResourceLocations
 		/// </summary>
 		public bool FolderExists(FileFilterKind directory)
 		{
-			string folder = directory == FileFilterKind.Option4 ? GetExamplesFolder() : directory == FileFilterKind.Option9 ? GetSampleModelsFolder() : null;
+			string folder = FolderOf(directory);
 			return folder != null && Directory.Exists(folder);
 		}
 
@@ -1522,6 +1522,105 @@ namespace App.ResourceLocations
 			public void Dispose()
 			{
 				control.Cursor = previous;
+			}
+		}
+
+		/// <summary>
+		/// Picks a file of the kind the mode names, starting in the folder of the folder kind; a
+		/// project picked (Option0) is also told to the start page. Null when cancelled.
+		/// </summary>
+		public string GetOpenFileName(FileDialogMode type, FileFilterKind folder)
+		{
+			return GetOpenFileName(type, FolderOf(folder));
+		}
+
+		public string GetOpenFileName(FileDialogMode type, string initialPath)
+		{
+			string fileName = ShowFileDialog(new OpenFileDialog(), FilterFor(type), initialPath, null);
+			if (fileName != null && type == FileDialogMode.Option0)
+				fileOpenRequests.Raise(fileName);
+			return fileName;
+		}
+
+		/// <summary>
+		/// One filter line per entry, in the entries' order (extensions without the dot).
+		/// </summary>
+		public string GetOpenFileName(List<FileFilterEntry> types, FileFilterKind folder)
+		{
+			string filter = string.Join("|", types.Select(entry =>
+			{
+				string patterns = string.Join(";", entry.Extensions.Select(extension => "*." + extension));
+				return entry.Description + " (" + patterns + ")|" + patterns;
+			}));
+			return ShowFileDialog(new OpenFileDialog(), filter, FolderOf(folder), null);
+		}
+
+		public string GetSaveFileName(FileDialogMode type, string suggestedName, FileFilterKind folder)
+		{
+			return ShowFileDialog(new SaveFileDialog(), FilterFor(type), FolderOf(folder), suggestedName);
+		}
+
+		/// <summary>
+		/// A file picked with the caller's own dialog filter.
+		/// </summary>
+		public string GetFileName(string initialDirectory, string type)
+		{
+			return ShowFileDialog(new OpenFileDialog(), type, initialDirectory, null);
+		}
+
+		private string ShowFileDialog(FileDialog dialog, string filter, string initialDirectory, string fileName)
+		{
+			using (dialog)
+			{
+				dialog.Filter = filter;
+				if (string.IsNullOrEmpty(initialDirectory) == false)
+					dialog.InitialDirectory = initialDirectory;
+				if (fileName != null)
+					dialog.FileName = fileName;
+				return dialog.ShowDialog(form) == DialogResult.OK ? dialog.FileName : null;
+			}
+		}
+
+		/// <summary>
+		/// The folder a dialog starts in: the examples or sample models; null (the dialog's last
+		/// folder) for the other kinds.
+		/// </summary>
+		private string FolderOf(FileFilterKind folder)
+		{
+			return folder == FileFilterKind.Option4 ? GetExamplesFolder() : folder == FileFilterKind.Option9 ? GetSampleModelsFolder() : null;
+		}
+
+		/// <summary>
+		/// The file kind of each dialog mode, as its callers use it: projects, symbols and path
+		/// decorators (their own extensions), material images, CSV tables, dashboards, reports,
+		/// neural network models, sky boxes and text logs.
+		/// </summary>
+		private static string FilterFor(FileDialogMode type)
+		{
+			switch (type)
+			{
+				case FileDialogMode.Option0:
+					return "Dorvetec Projects (*.spfx)|*.spfx";
+				case FileDialogMode.Option2:
+					return "Symbols (*" + global::App.Support2.LocalizedStrings.SymbolFileNameExt() + ")|*" + global::App.Support2.LocalizedStrings.SymbolFileNameExt();
+				case FileDialogMode.Option3:
+					return "Path Decorators (*" + global::App.Support2.LocalizedStrings.jM() + ")|*" + global::App.Support2.LocalizedStrings.jM();
+				case FileDialogMode.Option4:
+					return "Images and PBR Materials (*.png;*.jpg;*.jpeg;*.bmp;*.dds;*.zip)|*.png;*.jpg;*.jpeg;*.bmp;*.dds;*.zip";
+				case FileDialogMode.Option5:
+					return "CSV Files (*.csv)|*.csv";
+				case FileDialogMode.Option10:
+					return "Dashboards (*.xml)|*.xml";
+				case FileDialogMode.Option11:
+					return "Reports (*.repx)|*.repx";
+				case FileDialogMode.Option12:
+					return "ONNX Models (*.onnx)|*.onnx";
+				case FileDialogMode.Option13:
+					return "Sky Boxes (*.ktx)|*.ktx";
+				case FileDialogMode.Option14:
+					return "Text Files (*.txt)|*.txt";
+				default:
+					return "All Files (*.*)|*.*";
 			}
 		}
 
