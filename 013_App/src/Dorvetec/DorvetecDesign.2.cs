@@ -1200,7 +1200,10 @@ namespace App.ResourceLocations
 		public void NotifyInformationExtended(string message, string details, string helpLink, string filePath)
 		{
 			string text = string.Join(Environment.NewLine + Environment.NewLine, new[] { details, helpLink, filePath }.Where(part => string.IsNullOrEmpty(part) == false));
-			MessageBox.Show(form, text, message, MessageBoxButtons.OK, MessageBoxIcon.Information);
+			if (notificationWriter != null)
+				notificationWriter(message + Environment.NewLine + text);
+			else
+				MessageBox.Show(form, text, message, MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
 
 		/// <summary>
@@ -1387,7 +1390,9 @@ namespace App.ResourceLocations
 		public void NotifyError(string message, bool passive = false)
 		{
 			Log.LogErrorMessage(message);
-			if (passive)
+			if (notificationWriter != null)
+				notificationWriter(message);
+			else if (passive)
 				viewManager.DoPassiveNotification(this, message, false, NotificationKind.Option2, null, true);
 			else
 				MessageBox.Show(form, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1395,7 +1400,9 @@ namespace App.ResourceLocations
 
 		public void NotifyInformation(string message, bool passive = false)
 		{
-			if (passive)
+			if (notificationWriter != null)
+				notificationWriter(message);
+			else if (passive)
 				viewManager.DoPassiveNotification(this, message, false, NotificationKind.Information, null, true);
 			else
 				MessageBox.Show(form, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -1622,6 +1629,41 @@ namespace App.ResourceLocations
 				default:
 					return "All Files (*.*)|*.*";
 			}
+		}
+
+		private Action<string> notificationWriter;
+
+		/// <summary>
+		/// From now on notices are written to the action (the console of a run-and-exit start)
+		/// instead of being shown.
+		/// </summary>
+		public void SuppressInteractiveNotifications(Action<string> action)
+		{
+			notificationWriter = action;
+		}
+
+		/// <summary>
+		/// Opens the project in another instance of this program; this window is then minimized
+		/// when asked.
+		/// </summary>
+		public void OpenProjectInNewInstance(string path, bool hideMainForm)
+		{
+			Process.Start(Application.ExecutablePath, "\"" + path + "\"");
+			if (hideMainForm)
+				form.WindowState = FormWindowState.Minimized;
+		}
+
+		/// <summary>
+		/// A notice on the notification bar: its title, text, details and where or when it
+		/// happened, one per line.
+		/// </summary>
+		public void NotifyInformationPassive(string title, string message, string details, string location, bool stopExclusiveKeyboard = false)
+		{
+			string text = string.Join(Environment.NewLine, new[] { title, message, details, location }.Where(part => string.IsNullOrEmpty(part) == false));
+			if (notificationWriter != null)
+				notificationWriter(text);
+			else
+				viewManager.DoPassiveNotification(this, text, false, NotificationKind.Information, null, true);
 		}
 
 		/// <summary>
