@@ -1667,6 +1667,62 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// The text entered, or null when cancelled; the validator's message keeps the dialog
+		/// open.
+		/// </summary>
+		public string PromptForString(string title, string promptMessage, string initialValue, StringTransform validator)
+		{
+			return PromptForAutocompleteString(title, promptMessage, initialValue, null, validator);
+		}
+
+		/// <summary>
+		/// As PromptForString, the options offered as the text is typed.
+		/// </summary>
+		public string PromptForAutocompleteString(string title, string promptMessage, string initialValue, string[] options, StringTransform validator)
+		{
+			using (var prompt = new App.Views.PromptForStringForm(title, promptMessage, initialValue, options, validator))
+				return prompt.ShowDialog(form) == DialogResult.OK ? prompt.EnteredText : null;
+		}
+
+		/// <summary>
+		/// The number entered at the screen point, or null when cancelled.
+		/// </summary>
+		public int? PromptForInteger(string title, string message, Point screenLocation, int? defaultValue, IntegerLabelFormatter formatter)
+		{
+			using (var prompt = new App.Views.PromptForIntegerForm(title, message, screenLocation, defaultValue, formatter))
+				return prompt.ShowDialog(form) == DialogResult.OK ? prompt.GetEnteredNumber() : null;
+		}
+
+		/// <summary>
+		/// One of the values, chosen from a list; null when cancelled.
+		/// </summary>
+		public object PromptForSelection(string title, string message, object[] values)
+		{
+			using (var prompt = new App.Views.PromptForSelectionForm())
+			{
+				prompt.Text = title;
+				prompt.PromptLabel.Text = message;
+				prompt.SelectionComboBox.Properties.Items.AddRange(values);
+				if (values.Length > 0)
+					prompt.SelectionComboBox.SelectedIndex = 0;
+				return prompt.ShowDialog(form) == DialogResult.OK ? prompt.SelectionComboBox.SelectedItem : null;
+			}
+		}
+
+		/// <summary>
+		/// The values' histogram in the given number of bins, with the facts below it.
+		/// </summary>
+		public void ShowHistogram(IEnumerable<double> values, int intervals, IEnumerable<KeyValuePair<string, string>> information, string title)
+		{
+			using (var dialog = new HistogramDialog())
+			{
+				dialog.Text = title;
+				dialog.ShowHistogram(values, intervals, information);
+				dialog.ShowDialog(form);
+			}
+		}
+
+		/// <summary>
 		/// The project files opened, as the start page's recent lists take them.
 		/// </summary>
 		internal class FileOpenRequests
