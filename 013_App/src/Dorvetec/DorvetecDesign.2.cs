@@ -1722,6 +1722,39 @@ namespace App.ResourceLocations
 			}
 		}
 
+		private readonly SystemClipboard clipboard = new SystemClipboard();
+
+		/// <summary>
+		/// The system clipboard, one session per copy or paste.
+		/// </summary>
+		public global::App.Memory.ISessionProvider ClipboardService => clipboard;
+
+		private sealed class SystemClipboard : global::App.Memory.ISessionProvider
+		{
+			public global::App.Memory.IClipboardPayload GetSession() => new Session();
+
+			/// <summary>
+			/// Each call reads or writes the clipboard at once; a text read is null when the
+			/// clipboard holds none.
+			/// </summary>
+			private sealed class Session : global::App.Memory.IClipboardPayload
+			{
+				public void SetString(string text) => Clipboard.SetText(text);
+
+				public string GetString() => Clipboard.ContainsText() ? Clipboard.GetText() : null;
+
+				public void SetData(object data) => Clipboard.SetDataObject(data, true);
+
+				public object GetData() => Clipboard.GetDataObject();
+
+				public void SetImage(Image image) => Clipboard.SetImage(image);
+
+				public void Dispose()
+				{
+				}
+			}
+		}
+
 		/// <summary>
 		/// The project files opened, as the start page's recent lists take them.
 		/// </summary>
