@@ -1132,6 +1132,7 @@ namespace App.ResourceLocations
 		private CompositeResourceLoader textureLoader;
 		private CompositeResourceLoader skyBoxLoader;
 		private CompositeResourceLoader libraryLoader;
+		private CompositeResourceLoader pathDecoratorLoader;
 		private global::Commands.ProjectController controller;
 
 		public ServiceHost(Dorvetec.DorvetecDesign form, App.RenderEngine engine, IIdleTarget idleTarget, ViewManager viewManager,
@@ -1225,7 +1226,7 @@ namespace App.ResourceLocations
 		/// </summary>
 		public FileOpenRequests GetFileOpenRequests() => fileOpenRequests;
 
-		public CompositeResourceLoader GetSymbolLoader() => symbolLoader ??= CreateLoader("Symbols", "*.skp,*.dae,*.obj,*.3ds,*.fbx");
+		public CompositeResourceLoader GetSymbolLoader() => symbolLoader ??= CreateLoader("Symbols", "*" + global::App.Support2.LocalizedStrings.SymbolFileNameExt());
 
 		public CompositeResourceLoader GetTextureLoader() => textureLoader ??= CreateLoader("Textures", "*.png,*.jpg,*.bmp,*.dds,*.zip");
 
@@ -1238,6 +1239,19 @@ namespace App.ResourceLocations
 		public IResourceLoader CreateMaterialResourceLocation() => GetTextureLoader();
 
 		public IResourceLoader CreateSkyBoxResourceLocation() => GetSkyBoxLoader();
+
+		/// <summary>
+		/// The path decorators, in the files their export writes.
+		/// </summary>
+		public IResourceLoader CreatePathDecoratorResourceLocation() => pathDecoratorLoader ??= CreateLoader("PathDecorators", "*" + global::App.Support2.LocalizedStrings.jM());
+
+		/// <summary>
+		/// Edits a report layout in the report designer over the data; gives the layout saved.
+		/// </summary>
+		public byte[] OpenReportDesigner(byte[] reportDefinition, string reportFile, object parentModelLocation)
+		{
+			return new App.Editors.ReportDesignLauncher().DesignReportBytes(form, parentModelLocation, reportDefinition);
+		}
 
 		/// <summary>
 		/// The folder of a kind under the install folder, then under My Documents as
