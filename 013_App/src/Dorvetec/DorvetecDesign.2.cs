@@ -1769,6 +1769,24 @@ namespace App.ResourceLocations
 			}
 		}
 
+		private Point repeatingEditorLocation;
+		private Size repeatingEditorSize;
+		private int repeatingEditorSplitter;
+
+		/// <summary>
+		/// The editor of a repeating property, opened where the last one was closed, at its size
+		/// and splitter position (the first one opens at the designer's place).
+		/// </summary>
+		public IEditorHost CreateRepeatingPropertyEditor(IRowEditor array)
+		{
+			return new App.Grid.TimeEditors.RepeatingPropertyEditor(form, controller, array, repeatingEditorLocation, repeatingEditorSize, repeatingEditorSplitter, (location, size, splitter) =>
+			{
+				repeatingEditorLocation = location;
+				repeatingEditorSize = size;
+				repeatingEditorSplitter = splitter;
+			});
+		}
+
 		/// <summary>
 		/// The project files opened, as the start page's recent lists take them.
 		/// </summary>
