@@ -24,9 +24,9 @@ namespace App.ResourceLocations
 		{
 			get
 			{
-				// Each access goes through GetInstance on the loaded item at that index; an
-				// out-of-range index throws from the list.
-				return loadedItems[index].GetInstance();
+				// Each access reads the loaded item's add-in at that index; an out-of-range index
+				// throws from the list.
+				return loadedItems[index].Value;
 			}
 		}
 	}

@@ -500,7 +500,7 @@ internal class RibbonGalleryBinder : IObjectHost, IDisposable
                 editlink?.CloseEditor();
             }
 
-            using (UpdateLock.A(BeginUpdate, EndUpdate))
+            using (global::App.OwnerGantt.NestingCounter.BeginScope(BeginUpdate, EndUpdate))
             {
                 if (_removeList.Count > 0)
                 {
