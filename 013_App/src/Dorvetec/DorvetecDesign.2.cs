@@ -1787,6 +1787,34 @@ namespace App.ResourceLocations
 			});
 		}
 
+		private readonly KeyboardInput keyboardInput = new KeyboardInput();
+
+		/// <summary>
+		/// The keyboard as the controller asks it: the modifier keys held now (Shift or Control
+		/// while a run or load starts) and the character a key gives.
+		/// </summary>
+		public IInputHelper InputHelper => keyboardInput;
+
+		private sealed class KeyboardInput : IInputHelper
+		{
+			private const uint MAPVK_VK_TO_CHAR = 2;
+
+			[System.Runtime.InteropServices.DllImport("user32.dll")]
+			private static extern uint MapVirtualKey(uint code, uint mapType);
+
+			/// <summary>
+			/// The character of the key without modifiers (letters come back upper case), lower
+			/// case unless Shift is among the modifiers.
+			/// </summary>
+			public char CharFromVirtualKey(ColumnFlags v, ColumnFlags m)
+			{
+				char character = (char)MapVirtualKey((uint)v, MAPVK_VK_TO_CHAR);
+				return m.HasFlag(ColumnFlags.Shift) ? char.ToUpperInvariant(character) : char.ToLowerInvariant(character);
+			}
+
+			public ColumnFlags CurrentModifierKeys => (ColumnFlags)Control.ModifierKeys;
+		}
+
 		/// <summary>
 		/// The project files opened, as the start page's recent lists take them.
 		/// </summary>
