@@ -1312,9 +1312,8 @@ namespace App.ResourceLocations
 				File.Copy(sourceTarget, targetTarget, true);
 				return true;
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				Log.LogErrorMessage(e.Message);
 				return false;
 			}
 		}
@@ -1329,9 +1328,8 @@ namespace App.ResourceLocations
 			{
 				return Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dorvetec", path)).FullName;
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				Log.LogErrorMessage(e.Message);
 				return null;
 			}
 		}
@@ -1364,9 +1362,8 @@ namespace App.ResourceLocations
 				Process.Start(link);
 				return true;
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				Log.LogErrorMessage(e.Message);
 				return false;
 			}
 		}
@@ -1403,7 +1400,6 @@ namespace App.ResourceLocations
 		/// </summary>
 		public void NotifyError(string message, bool passive = false)
 		{
-			Log.LogErrorMessage(message);
 			if (notificationWriter != null)
 				notificationWriter(message);
 			else if (passive)
