@@ -1812,6 +1812,41 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// A wait window over the main window while a load, save or import reports its progress;
+		/// it closes when the reporter is disposed.
+		/// </summary>
+		public global::Presentation.IProgressReporter CreateProgressNotification()
+		{
+			return new ProgressNotification(form);
+		}
+
+		private sealed class ProgressNotification : global::Presentation.IProgressReporter
+		{
+			private readonly DevExpress.XtraSplashScreen.SplashScreenManager manager;
+
+			public ProgressNotification(Form owner)
+			{
+				manager = new DevExpress.XtraSplashScreen.SplashScreenManager(owner, typeof(AutoCompleteUi.ProgressWaitForm), false, false);
+				manager.ShowWaitForm();
+			}
+
+			/// <summary>
+			/// The message as the caption, the fraction done as a percentage below it.
+			/// </summary>
+			public void OnProgress(string message, double fraction)
+			{
+				manager.SetWaitFormCaption(message);
+				manager.SetWaitFormDescription(fraction.ToString("P0", CultureInfo.CurrentCulture));
+			}
+
+			public void Dispose()
+			{
+				manager.CloseWaitForm();
+				manager.Dispose();
+			}
+		}
+
+		/// <summary>
 		/// The project files opened, as the start page's recent lists take them.
 		/// </summary>
 		internal class FileOpenRequests
