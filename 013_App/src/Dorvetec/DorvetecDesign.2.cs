@@ -1111,3 +1111,757 @@ namespace App
 		}
 	}
 }
+namespace App.ResourceLocations
+{
+	/// <summary>
+	/// The workbench services the main window gives the project controller: its log, settings,
+	/// views, folders, resource locations and notices, over the window's parts.
+	/// </summary>
+	internal class ServiceHost : global::Commands.IWorkbenchServices
+	{
+		private readonly Dorvetec.DorvetecDesign form;
+		private readonly App.RenderEngine engine;
+		private readonly IIdleTarget idleTarget;
+		private readonly ViewManager viewManager;
+		private readonly DevExpress.XtraBars.Docking2010.DocumentManager documentManager;
+		private readonly DevExpress.XtraBars.Docking2010.Views.Tabbed.TabbedView tabbedView;
+		private readonly FileLogger logger;
+		private readonly SettingsAdapter settings = new SettingsAdapter();
+		private readonly FileOpenRequests fileOpenRequests = new FileOpenRequests();
+		private CompositeResourceLoader symbolLoader;
+		private CompositeResourceLoader textureLoader;
+		private CompositeResourceLoader skyBoxLoader;
+		private CompositeResourceLoader libraryLoader;
+		private CompositeResourceLoader pathDecoratorLoader;
+		private global::Commands.ProjectController controller;
+
+		public ServiceHost(Dorvetec.DorvetecDesign form, App.RenderEngine engine, IIdleTarget idleTarget, ViewManager viewManager,
+			DevExpress.XtraBars.Docking2010.DocumentManager documentManager, DevExpress.XtraBars.Docking2010.Views.Tabbed.TabbedView tabbedView, FileLogger logger)
+		{
+			this.form = form;
+			this.engine = engine;
+			this.idleTarget = idleTarget;
+			this.viewManager = viewManager;
+			this.documentManager = documentManager;
+			this.tabbedView = tabbedView;
+			this.logger = logger;
+		}
+
+		[System.Runtime.InteropServices.DllImport("user32.dll")]
+		private static extern IntPtr GetFocus();
+
+		/// <summary>
+		/// The log file, in the local application data folder that the start checks it can write
+		/// to before the logger is made.
+		/// </summary>
+		public static string GetLogFilePath()
+		{
+			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorvetecLog.txt");
+		}
+
+		/// <summary>
+		/// The native window with the keyboard focus (a grid's cell editor, a list view's label
+		/// editor); zero when none of this thread's windows has it.
+		/// </summary>
+		public static nint GetFocusedWindowHandle()
+		{
+			return GetFocus();
+		}
+
+		/// <summary>
+		/// The control that holds the focused window: the focused control itself, or for a native
+		/// editor window the control it edits in. Null when nothing has the focus.
+		/// </summary>
+		public static Control GetEditingParent()
+		{
+			nint handle = GetFocusedWindowHandle();
+			if (handle == IntPtr.Zero)
+				return null;
+			return Control.FromChildHandle(handle);
+		}
+
+		/// <summary>
+		/// The controller the services work for; set once it is made over them.
+		/// </summary>
+		public void Attach(global::Commands.ProjectController controller)
+		{
+			this.controller = controller;
+		}
+
+		public ILogSink Log => logger;
+
+		public global::Commands.IAppSettings AppSettingsStorage => settings;
+
+		public global::Commands.IViewManager StaticViewContainer => viewManager;
+
+		/// <summary>
+		/// A notice with details: the first text is its title, the others are shown below one
+		/// another, leaving out the empty ones.
+		/// </summary>
+		public void NotifyInformationExtended(string message, string details, string helpLink, string filePath)
+		{
+			string text = string.Join(Environment.NewLine + Environment.NewLine, new[] { details, helpLink, filePath }.Where(part => string.IsNullOrEmpty(part) == false));
+			if (notificationWriter != null)
+				notificationWriter(message + Environment.NewLine + text);
+			else
+				MessageBox.Show(form, text, message, MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+
+		/// <summary>
+		/// Whether the folder of a kind exists: the examples (Option4) and the sample models
+		/// (Option9) that the start page lists beside the user's models.
+		/// </summary>
+		public bool FolderExists(FileFilterKind directory)
+		{
+			string folder = FolderOf(directory);
+			return folder != null && Directory.Exists(folder);
+		}
+
+		public string GetExamplesFolder() => Path.Combine(Application.StartupPath, "Examples");
+
+		public string GetSampleModelsFolder() => Path.Combine(Application.StartupPath, "SampleModels");
+
+		/// <summary>
+		/// Tells its subscribers (the start page's recent lists) of each project file opened.
+		/// </summary>
+		public FileOpenRequests GetFileOpenRequests() => fileOpenRequests;
+
+		public CompositeResourceLoader GetSymbolLoader() => symbolLoader ??= CreateLoader("Symbols", "*" + global::App.Support2.LocalizedStrings.SymbolFileNameExt());
+
+		public CompositeResourceLoader GetTextureLoader() => textureLoader ??= CreateLoader("Textures", "*.png,*.jpg,*.bmp,*.dds,*.zip");
+
+		public CompositeResourceLoader GetSkyBoxLoader() => skyBoxLoader ??= CreateLoader("SkyBoxes", "*.ktx");
+
+		public CompositeResourceLoader GetLibraryLoader() => libraryLoader ??= CreateLoader("Libraries", "*.spfx");
+
+		public IResourceLoader CreateSymbolResourceLocation() => GetSymbolLoader();
+
+		public IResourceLoader CreateMaterialResourceLocation() => GetTextureLoader();
+
+		public IResourceLoader CreateSkyBoxResourceLocation() => GetSkyBoxLoader();
+
+		/// <summary>
+		/// The path decorators, in the files their export writes.
+		/// </summary>
+		public IResourceLoader CreatePathDecoratorResourceLocation() => pathDecoratorLoader ??= CreateLoader("PathDecorators", "*" + global::App.Support2.LocalizedStrings.jM());
+
+		/// <summary>
+		/// Edits a report layout in the report designer over the data; gives the layout saved.
+		/// </summary>
+		public byte[] OpenReportDesigner(byte[] reportDefinition, string reportFile, object parentModelLocation)
+		{
+			return new App.Editors.ReportDesignLauncher().DesignReportBytes(form, parentModelLocation, reportDefinition);
+		}
+
+		/// <summary>
+		/// The folder of a kind under the install folder, then under My Documents as
+		/// "Dorvetec" + name, as the add-ins are found; the files load when the window is shown.
+		/// </summary>
+		private CompositeResourceLoader CreateLoader(string name, string filter)
+		{
+			string[] folders = [Path.Combine(Application.StartupPath, name), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dorvetec" + name)];
+			return new CompositeResourceLoader(folders, filter, SynchronizationContext.Current, false, Log);
+		}
+
+		public bool HeadMountedDisplay3DEnabled { get; set; }
+
+		public string ApplicationExePath => Application.ExecutablePath;
+
+		public string OSName => Environment.OSVersion.VersionString;
+
+		public int MyPID => Process.GetCurrentProcess().Id;
+
+		/// <summary>
+		/// The ids of every running instance of this program, this one included.
+		/// </summary>
+		public int[] DorvetecPIDs => Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Select(process => process.Id).ToArray();
+
+		public void DoApplicationEvents()
+		{
+			Application.DoEvents();
+		}
+
+		/// <summary>
+		/// Runs the action on the window's thread once the current message is handled.
+		/// </summary>
+		public void DeferExecution(Action action)
+		{
+			form.BeginInvoke(action);
+		}
+
+		public void CloseApplication()
+		{
+			form.Close();
+		}
+
+		public bool FileExists(string path) => File.Exists(path);
+
+		public bool FileExistsAndCanBeWrittenTo(string path) => File.Exists(path) && (File.GetAttributes(path) & FileAttributes.ReadOnly) == 0;
+
+		public Stream CreateReadStream(string path) => File.OpenRead(path);
+
+		public Stream CreateWriteStream(string path) => File.Create(path);
+
+		/// <summary>
+		/// False when the copy fails; an existing target is overwritten.
+		/// </summary>
+		public bool CopyFile(string sourceTarget, string targetTarget)
+		{
+			try
+			{
+				File.Copy(sourceTarget, targetTarget, true);
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// A folder of the install folder (given relative to it) made again under My Documents,
+		/// where it can be written to; null when it cannot be made.
+		/// </summary>
+		public string CreateWritableDirectory(string path)
+		{
+			try
+			{
+				return Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dorvetec", path)).FullName;
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// The copy a project is saved to before it is overwritten.
+		/// </summary>
+		public void CreateBackupCopyOf(string path)
+		{
+			if (File.Exists(path))
+				File.Copy(path, BackupPathOf(path), true);
+		}
+
+		/// <summary>
+		/// The backup copy of a project, or null when it has none, so a failed load offers it only
+		/// when it is there.
+		/// </summary>
+		public string GetBackupNameOf(string originalPath)
+		{
+			string backup = BackupPathOf(originalPath);
+			return File.Exists(backup) ? backup : null;
+		}
+
+		private static string BackupPathOf(string path) => path + ".backup";
+
+		public bool OpenLink(string link)
+		{
+			try
+			{
+				Process.Start(link);
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		public void ShowDocument(string filePath)
+		{
+			Process.Start(filePath);
+		}
+
+		/// <summary>
+		/// Yes, No or Cancel as the callers read them: Option0 yes (save), Option1 no, Option2
+		/// cancel.
+		/// </summary>
+		public YesNoCancelAnswer AskYesNoCancelQuestion(string message, object parent = null)
+		{
+			switch (MessageBox.Show(parent as IWin32Window ?? form, message, Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
+			{
+				case DialogResult.Yes:
+					return YesNoCancelAnswer.Option0;
+				case DialogResult.No:
+					return YesNoCancelAnswer.Option1;
+				default:
+					return YesNoCancelAnswer.Option2;
+			}
+		}
+
+		public bool AskYesNoQuestion(string question)
+		{
+			return MessageBox.Show(form, question, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+		}
+
+		/// <summary>
+		/// A passive notice goes to the notification bar; any other is a message box.
+		/// </summary>
+		public void NotifyError(string message, bool passive = false)
+		{
+			if (notificationWriter != null)
+				notificationWriter(message);
+			else if (passive)
+				viewManager.DoPassiveNotification(this, message, false, NotificationKind.Option2, null, true);
+			else
+				MessageBox.Show(form, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+
+		public void NotifyInformation(string message, bool passive = false)
+		{
+			if (notificationWriter != null)
+				notificationWriter(message);
+			else if (passive)
+				viewManager.DoPassiveNotification(this, message, false, NotificationKind.Information, null, true);
+			else
+				MessageBox.Show(form, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+
+		/// <summary>
+		/// Calls endTimer with data once, after the given time, on the window's thread; the timer
+		/// returned stops it when passed to CancelCountdown first.
+		/// </summary>
+		public object StartCountdown(int milliseconds, object data, Action<object> endTimer)
+		{
+			var timer = new System.Windows.Forms.Timer { Interval = milliseconds };
+			timer.Tick += (sender, e) =>
+			{
+				timer.Stop();
+				timer.Dispose();
+				endTimer(data);
+			};
+			timer.Start();
+			return timer;
+		}
+
+		public void CancelCountdown(object timer)
+		{
+			if (timer is System.Windows.Forms.Timer countdown)
+			{
+				countdown.Stop();
+				countdown.Dispose();
+			}
+		}
+
+		private IGeographicTools geographicTools;
+
+		/// <summary>
+		/// Geocoding and routing of the maps, over the online services.
+		/// </summary>
+		public IGeographicTools GeographicTools => geographicTools ??= new Dorvetec.ArcGISOnlineGeographicTools();
+
+		/// <summary>
+		/// Starts the program with the arguments, such as the explorer on a folder.
+		/// </summary>
+		public Process CreateProcess(string filename, string arguments)
+		{
+			return Process.Start(filename, arguments);
+		}
+
+		/// <summary>
+		/// A new name in the program's temp folder; the callers add the extension they need.
+		/// </summary>
+		public string GetTemporaryFileName(FileDialogMode type)
+		{
+			return global::App.OwnerGantt.TempFolder.Default.GetTempFile();
+		}
+
+		public void RemoveTemporaryFile(string path)
+		{
+			if (File.Exists(path))
+				File.Delete(path);
+		}
+
+		/// <summary>
+		/// Where the automatic recovery keeps its copies, one folder per open project.
+		/// </summary>
+		public string RecoveryFilesDirectory => Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorvetecRecovery")).FullName;
+
+		/// <summary>
+		/// The project templates in the install folder's ProjectTemplates folder.
+		/// </summary>
+		public IEnumerable<string> AvailableProjectTemplates => FilesIn("ProjectTemplates");
+
+		/// <summary>
+		/// The SimBits in the install folder's SimBits folder.
+		/// </summary>
+		public IEnumerable<string> AvailableSimBits => FilesIn("SimBits");
+
+		private static IEnumerable<string> FilesIn(string name)
+		{
+			string folder = Path.Combine(Application.StartupPath, name);
+			return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+		}
+
+		/// <summary>
+		/// A question whose default answer is No.
+		/// </summary>
+		public bool AskYesNoQuestionAndPreferNo(string question, string yesText = null, string noText = null)
+		{
+			return MessageBox.Show(form, question, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes;
+		}
+
+		/// <summary>
+		/// The wait cursor until the returned handle is disposed.
+		/// </summary>
+		public IDisposable NotifyInLongOperation()
+		{
+			return new WaitCursor(form);
+		}
+
+		/// <summary>
+		/// User code runs under the wait cursor too.
+		/// </summary>
+		public IDisposable NotifyUserCodeRunning()
+		{
+			return new WaitCursor(form);
+		}
+
+		public string GetFolderName(string initialPath)
+		{
+			using (var dialog = new FolderBrowserDialog { SelectedPath = initialPath })
+				return dialog.ShowDialog(form) == DialogResult.OK ? dialog.SelectedPath : null;
+		}
+
+		private sealed class WaitCursor : IDisposable
+		{
+			private readonly Control control;
+			private readonly Cursor previous;
+
+			public WaitCursor(Control control)
+			{
+				this.control = control;
+				previous = control.Cursor;
+				control.Cursor = Cursors.WaitCursor;
+			}
+
+			public void Dispose()
+			{
+				control.Cursor = previous;
+			}
+		}
+
+		/// <summary>
+		/// Picks a file of the kind the mode names, starting in the folder of the folder kind; a
+		/// project picked (Option0) is also told to the start page. Null when cancelled.
+		/// </summary>
+		public string GetOpenFileName(FileDialogMode type, FileFilterKind folder)
+		{
+			return GetOpenFileName(type, FolderOf(folder));
+		}
+
+		public string GetOpenFileName(FileDialogMode type, string initialPath)
+		{
+			string fileName = ShowFileDialog(new OpenFileDialog(), FilterFor(type), initialPath, null);
+			if (fileName != null && type == FileDialogMode.Option0)
+				fileOpenRequests.Raise(fileName);
+			return fileName;
+		}
+
+		/// <summary>
+		/// One filter line per entry, in the entries' order (extensions without the dot).
+		/// </summary>
+		public string GetOpenFileName(List<FileFilterEntry> types, FileFilterKind folder)
+		{
+			string filter = string.Join("|", types.Select(entry =>
+			{
+				string patterns = string.Join(";", entry.Extensions.Select(extension => "*." + extension));
+				return entry.Description + " (" + patterns + ")|" + patterns;
+			}));
+			return ShowFileDialog(new OpenFileDialog(), filter, FolderOf(folder), null);
+		}
+
+		public string GetSaveFileName(FileDialogMode type, string suggestedName, FileFilterKind folder)
+		{
+			return ShowFileDialog(new SaveFileDialog(), FilterFor(type), FolderOf(folder), suggestedName);
+		}
+
+		/// <summary>
+		/// A file picked with the caller's own dialog filter.
+		/// </summary>
+		public string GetFileName(string initialDirectory, string type)
+		{
+			return ShowFileDialog(new OpenFileDialog(), type, initialDirectory, null);
+		}
+
+		private string ShowFileDialog(FileDialog dialog, string filter, string initialDirectory, string fileName)
+		{
+			using (dialog)
+			{
+				dialog.Filter = filter;
+				if (string.IsNullOrEmpty(initialDirectory) == false)
+					dialog.InitialDirectory = initialDirectory;
+				if (fileName != null)
+					dialog.FileName = fileName;
+				return dialog.ShowDialog(form) == DialogResult.OK ? dialog.FileName : null;
+			}
+		}
+
+		/// <summary>
+		/// The folder a dialog starts in: the examples or sample models; null (the dialog's last
+		/// folder) for the other kinds.
+		/// </summary>
+		private string FolderOf(FileFilterKind folder)
+		{
+			return folder == FileFilterKind.Option4 ? GetExamplesFolder() : folder == FileFilterKind.Option9 ? GetSampleModelsFolder() : null;
+		}
+
+		/// <summary>
+		/// The file kind of each dialog mode, as its callers use it: projects, symbols and path
+		/// decorators (their own extensions), material images, CSV tables, dashboards, reports,
+		/// neural network models, sky boxes and text logs.
+		/// </summary>
+		private static string FilterFor(FileDialogMode type)
+		{
+			switch (type)
+			{
+				case FileDialogMode.Option0:
+					return "Dorvetec Projects (*.spfx)|*.spfx";
+				case FileDialogMode.Option2:
+					return "Symbols (*" + global::App.Support2.LocalizedStrings.SymbolFileNameExt() + ")|*" + global::App.Support2.LocalizedStrings.SymbolFileNameExt();
+				case FileDialogMode.Option3:
+					return "Path Decorators (*" + global::App.Support2.LocalizedStrings.jM() + ")|*" + global::App.Support2.LocalizedStrings.jM();
+				case FileDialogMode.Option4:
+					return "Images and PBR Materials (*.png;*.jpg;*.jpeg;*.bmp;*.dds;*.zip)|*.png;*.jpg;*.jpeg;*.bmp;*.dds;*.zip";
+				case FileDialogMode.Option5:
+					return "CSV Files (*.csv)|*.csv";
+				case FileDialogMode.Option10:
+					return "Dashboards (*.xml)|*.xml";
+				case FileDialogMode.Option11:
+					return "Reports (*.repx)|*.repx";
+				case FileDialogMode.Option12:
+					return "ONNX Models (*.onnx)|*.onnx";
+				case FileDialogMode.Option13:
+					return "Sky Boxes (*.ktx)|*.ktx";
+				case FileDialogMode.Option14:
+					return "Text Files (*.txt)|*.txt";
+				default:
+					return "All Files (*.*)|*.*";
+			}
+		}
+
+		private Action<string> notificationWriter;
+
+		/// <summary>
+		/// From now on notices are written to the action (the console of a run-and-exit start)
+		/// instead of being shown.
+		/// </summary>
+		public void SuppressInteractiveNotifications(Action<string> action)
+		{
+			notificationWriter = action;
+		}
+
+		/// <summary>
+		/// Opens the project in another instance of this program; this window is then minimized
+		/// when asked.
+		/// </summary>
+		public void OpenProjectInNewInstance(string path, bool hideMainForm)
+		{
+			Process.Start(Application.ExecutablePath, "\"" + path + "\"");
+			if (hideMainForm)
+				form.WindowState = FormWindowState.Minimized;
+		}
+
+		/// <summary>
+		/// A notice on the notification bar: its title, text, details and where or when it
+		/// happened, one per line.
+		/// </summary>
+		public void NotifyInformationPassive(string title, string message, string details, string location, bool stopExclusiveKeyboard = false)
+		{
+			string text = string.Join(Environment.NewLine, new[] { title, message, details, location }.Where(part => string.IsNullOrEmpty(part) == false));
+			if (notificationWriter != null)
+				notificationWriter(text);
+			else
+				viewManager.DoPassiveNotification(this, text, false, NotificationKind.Information, null, true);
+		}
+
+		/// <summary>
+		/// The text entered, or null when cancelled; the validator's message keeps the dialog
+		/// open.
+		/// </summary>
+		public string PromptForString(string title, string promptMessage, string initialValue, StringTransform validator)
+		{
+			return PromptForAutocompleteString(title, promptMessage, initialValue, null, validator);
+		}
+
+		/// <summary>
+		/// As PromptForString, the options offered as the text is typed.
+		/// </summary>
+		public string PromptForAutocompleteString(string title, string promptMessage, string initialValue, string[] options, StringTransform validator)
+		{
+			using (var prompt = new App.Views.PromptForStringForm(title, promptMessage, initialValue, options, validator))
+				return prompt.ShowDialog(form) == DialogResult.OK ? prompt.EnteredText : null;
+		}
+
+		/// <summary>
+		/// The number entered at the screen point, or null when cancelled.
+		/// </summary>
+		public int? PromptForInteger(string title, string message, Point screenLocation, int? defaultValue, IntegerLabelFormatter formatter)
+		{
+			using (var prompt = new App.Views.PromptForIntegerForm(title, message, screenLocation, defaultValue, formatter))
+				return prompt.ShowDialog(form) == DialogResult.OK ? prompt.GetEnteredNumber() : null;
+		}
+
+		/// <summary>
+		/// One of the values, chosen from a list; null when cancelled.
+		/// </summary>
+		public object PromptForSelection(string title, string message, object[] values)
+		{
+			using (var prompt = new App.Views.PromptForSelectionForm())
+			{
+				prompt.Text = title;
+				prompt.PromptLabel.Text = message;
+				prompt.SelectionComboBox.Properties.Items.AddRange(values);
+				if (values.Length > 0)
+					prompt.SelectionComboBox.SelectedIndex = 0;
+				return prompt.ShowDialog(form) == DialogResult.OK ? prompt.SelectionComboBox.SelectedItem : null;
+			}
+		}
+
+		/// <summary>
+		/// The values' histogram in the given number of bins, with the facts below it.
+		/// </summary>
+		public void ShowHistogram(IEnumerable<double> values, int intervals, IEnumerable<KeyValuePair<string, string>> information, string title)
+		{
+			using (var dialog = new HistogramDialog())
+			{
+				dialog.Text = title;
+				dialog.ShowHistogram(values, intervals, information);
+				dialog.ShowDialog(form);
+			}
+		}
+
+		private readonly SystemClipboard clipboard = new SystemClipboard();
+
+		/// <summary>
+		/// The system clipboard, one session per copy or paste.
+		/// </summary>
+		public global::App.Memory.ISessionProvider ClipboardService => clipboard;
+
+		private sealed class SystemClipboard : global::App.Memory.ISessionProvider
+		{
+			public global::App.Memory.IClipboardPayload GetSession() => new Session();
+
+			/// <summary>
+			/// Each call reads or writes the clipboard at once; a text read is null when the
+			/// clipboard holds none.
+			/// </summary>
+			private sealed class Session : global::App.Memory.IClipboardPayload
+			{
+				public void SetString(string text) => Clipboard.SetText(text);
+
+				public string GetString() => Clipboard.ContainsText() ? Clipboard.GetText() : null;
+
+				public void SetData(object data) => Clipboard.SetDataObject(data, true);
+
+				public object GetData() => Clipboard.GetDataObject();
+
+				public void SetImage(Image image) => Clipboard.SetImage(image);
+
+				public void Dispose()
+				{
+				}
+			}
+		}
+
+		private Point repeatingEditorLocation;
+		private Size repeatingEditorSize;
+		private int repeatingEditorSplitter;
+
+		/// <summary>
+		/// The editor of a repeating property, opened where the last one was closed, at its size
+		/// and splitter position (the first one opens at the designer's place).
+		/// </summary>
+		public IEditorHost CreateRepeatingPropertyEditor(IRowEditor array)
+		{
+			return new App.Grid.TimeEditors.RepeatingPropertyEditor(form, controller, array, repeatingEditorLocation, repeatingEditorSize, repeatingEditorSplitter, (location, size, splitter) =>
+			{
+				repeatingEditorLocation = location;
+				repeatingEditorSize = size;
+				repeatingEditorSplitter = splitter;
+			});
+		}
+
+		private readonly KeyboardInput keyboardInput = new KeyboardInput();
+
+		/// <summary>
+		/// The keyboard as the controller asks it: the modifier keys held now (Shift or Control
+		/// while a run or load starts) and the character a key gives.
+		/// </summary>
+		public IInputHelper InputHelper => keyboardInput;
+
+		private sealed class KeyboardInput : IInputHelper
+		{
+			private const uint MAPVK_VK_TO_CHAR = 2;
+
+			[System.Runtime.InteropServices.DllImport("user32.dll")]
+			private static extern uint MapVirtualKey(uint code, uint mapType);
+
+			/// <summary>
+			/// The character of the key without modifiers (letters come back upper case), lower
+			/// case unless Shift is among the modifiers.
+			/// </summary>
+			public char CharFromVirtualKey(ColumnFlags v, ColumnFlags m)
+			{
+				char character = (char)MapVirtualKey((uint)v, MAPVK_VK_TO_CHAR);
+				return m.HasFlag(ColumnFlags.Shift) ? char.ToUpperInvariant(character) : char.ToLowerInvariant(character);
+			}
+
+			public ColumnFlags CurrentModifierKeys => (ColumnFlags)Control.ModifierKeys;
+		}
+
+		/// <summary>
+		/// A wait window over the main window while a load, save or import reports its progress;
+		/// it closes when the reporter is disposed.
+		/// </summary>
+		public global::Presentation.IProgressReporter CreateProgressNotification()
+		{
+			return new ProgressNotification(form);
+		}
+
+		private sealed class ProgressNotification : global::Presentation.IProgressReporter
+		{
+			private readonly DevExpress.XtraSplashScreen.SplashScreenManager manager;
+
+			public ProgressNotification(Form owner)
+			{
+				manager = new DevExpress.XtraSplashScreen.SplashScreenManager(owner, typeof(AutoCompleteUi.ProgressWaitForm), false, false);
+				manager.ShowWaitForm();
+			}
+
+			/// <summary>
+			/// The message as the caption, the fraction done as a percentage below it.
+			/// </summary>
+			public void OnProgress(string message, double fraction)
+			{
+				manager.SetWaitFormCaption(message);
+				manager.SetWaitFormDescription(fraction.ToString("P0", CultureInfo.CurrentCulture));
+			}
+
+			public void Dispose()
+			{
+				manager.CloseWaitForm();
+				manager.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// The project files opened, as the start page's recent lists take them.
+		/// </summary>
+		internal class FileOpenRequests
+		{
+			private event Action<string> opened;
+
+			public void Subscribe(Action<string> handler)
+			{
+				opened += handler;
+			}
+
+			public void Raise(string path)
+			{
+				opened?.Invoke(path);
+			}
+		}
+	}
+}
