@@ -415,6 +415,16 @@ namespace App.Model
 
         public PropertyDefinitionSet duy => Owner;
 
+        /// <summary>Which values the property's list offers (a process name list: all, the user-executable or the active processes); set where the definition is made, read by its value provider.</summary>
+        private Dorvetec.DorvetecEnums.PropertyValueListFilterType listFilterType;
+
+        public void A(Dorvetec.DorvetecEnums.PropertyValueListFilterType filterType)
+        {
+            listFilterType = filterType;
+        }
+
+        public Dorvetec.DorvetecEnums.PropertyValueListFilterType bD() => listFilterType;
+
         /// <summary>The set its display name is looked up under (GetDisplayName's key): its own.</summary>
         public PropertyDefinitionSet DisplayNameKey => Owner;
 
