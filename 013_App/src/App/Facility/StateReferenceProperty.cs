@@ -1097,5 +1097,14 @@ namespace App.Facility
 		{
 			return new App.Expressions3.StateReference(this, context, objectRunSpace, -1, element).Variable;
 		}
+
+		/// <summary>
+		/// The object the value names while a model runs: the property value as an object, resolved
+		/// as every property instance resolves its own; callers take it as the entity it names.
+		/// </summary>
+		public object EvaluateElement(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, App.Elements.ElementRunSpace element)
+		{
+			return A(context, objectRunSpace, element, -1);
+		}
 	}
 }
