@@ -1736,7 +1736,7 @@ namespace Commands
 
 		private bool HasBreakpointables()
 		{
-			return (this.ResolvedViewContent != null && this.ResolvedViewContent.GetView().GetSelection().HasSelection() && this.ResolvedViewContent.GetView().GetSelection().AnySelected(DelegateCache.Instance.IsBoundNodeItem)) || (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetSelectedObject() is IBreakpointable);
+			return (this.ResolvedViewContent != null && this.ResolvedViewContent.GetView().GetSelection().HasItems() && this.ResolvedViewContent.GetView().GetSelection().AnySelected(DelegateCache.Instance.IsBoundNodeItem)) || (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetSelectedObject() is IBreakpointable);
 		}
 
 		// The breakpoint targets and the process view under the names the breakpoint flag
@@ -1767,7 +1767,7 @@ namespace Commands
 		{
 			if (this.ResolvedViewContent != null)
 			{
-				return this.ResolvedViewContent.GetView().GetSelection().GetSelectedItems().OfType<ChartSettings>().Select<ChartSettings, IBreakpointable>((ChartSettings settings) => settings).Concat(this.ResolvedViewContent.GetView().GetSelection().GetSelectedItems().OfType<IPathSegment>().Select<IPathSegment, IBreakpointable>((IPathSegment segment) => segment));
+				return this.ResolvedViewContent.GetView().GetSelection().GetItems().OfType<ChartSettings>().Select<ChartSettings, IBreakpointable>((ChartSettings settings) => settings).Concat(this.ResolvedViewContent.GetView().GetSelection().GetItems().OfType<IPathSegment>().Select<IPathSegment, IBreakpointable>((IPathSegment segment) => segment));
 			}
 			if (this.CurrentStepSetPanel() != null)
 			{
