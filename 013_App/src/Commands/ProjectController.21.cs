@@ -78,11 +78,11 @@ namespace Commands
 				// null, which means it has no value list.
 				if(propertyName == PropertyNameResolver<CurrencyExchangeRate>.GetName(r => r.Currency))
 				{
-					// Offers the display names of currencies whose key length differs from
-					// BaseKeyLength, leaving out any currency already present in a row. Each
+					// Offers the display names of currencies other than the base currency (its unit id,
+					// coT), leaving out any currency already present in a row. Each
 					// currency can therefore appear only once in the list.
-					return CurrencyConverter.GetCurrencies()
-						.Where(currency => !(currency.GetKeyLength() == CurrencyConverter.BaseKeyLength))
+					return CurrencyConverter.A()
+						.Where((currency, unitId) => !(unitId == CurrencyConverter.coT))
 						.Select(currency => currency.GetDisplayName())
 						.Except(this.Select(rate => rate.Currency))
 						.ToList();
