@@ -971,7 +971,7 @@ namespace Commands
             return;
         }
 
-        ActiveEditor().TokenStates.O();
+        ActiveEditor().TokenStates.RemoveTokenState();
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
