@@ -270,7 +270,7 @@ namespace App.Facility
                         // Items whose owner reference property has creation state Element are
                         // hidden unless Member12 is set; Member11 likewise lifts the public-only
                         // rule.
-                        if (!(element.GetOwnerReference()?.GetProperty() is ObjectReferenceProperty referenceProperty && referenceProperty.GetCreationState() == BreakpointScope.Element) || options.HasFlag(AutoCompleteOptions.Member12))
+                        if (!(element.Owner?.GetProperty() is ObjectReferenceProperty referenceProperty && referenceProperty.GetCreationState() == BreakpointScope.Element) || options.HasFlag(AutoCompleteOptions.Member12))
                         {
                             if (element.IsPublic() || options.HasFlag(AutoCompleteOptions.Member11))
                             {
@@ -293,7 +293,7 @@ namespace App.Facility
                     {
                         // A node is hidden if either it or the object it is attached to is owned
                         // through an Element-scoped reference property, unless Member12 is set.
-                        if (((node.GetOwnerReference()?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element || (node.AttachedTo?.GetOwnerReference()?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element) && !options.HasFlag(AutoCompleteOptions.Member12))
+                        if (((node.Owner?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element || (node.AttachedTo?.Owner?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element) && !options.HasFlag(AutoCompleteOptions.Member12))
                             continue;
                         if (node.IsPublic() || options.HasFlag(AutoCompleteOptions.Member11))
                         {
@@ -315,7 +315,7 @@ namespace App.Facility
                     }
                     foreach (Element member in this.Elements3)
                     {
-                        if (!(member.Owner?.GetProperty().IsInternal() ?? false) || options.HasFlag(AutoCompleteOptions.Member12))
+                        if ((member.Owner?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() != BreakpointScope.Element || options.HasFlag(AutoCompleteOptions.Member12))
                         {
                             if ((member.IsPublic() || options.HasFlag(AutoCompleteOptions.Member11)) && ((member.definition as ElementDefinitionBase)?.HasStatisticsOrFunctions() == true))
                             {
@@ -375,7 +375,7 @@ namespace App.Facility
                 {
                     foreach (AttachedObjectType element in this.Elements2)
                     {
-                        if (!((element.GetOwnerReference()?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element) || options.HasFlag(AutoCompleteOptions.Member12))
+                        if (!((element.Owner?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element) || options.HasFlag(AutoCompleteOptions.Member12))
                         {
                             if (element.IsPublic() || options.HasFlag(AutoCompleteOptions.Member11))
                             {
@@ -395,7 +395,7 @@ namespace App.Facility
                     }
                     foreach (FacilityNode node in this.Connectors)
                     {
-                        if (((node.GetOwnerReference()?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element || (node.AttachedTo?.GetOwnerReference()?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element) && !options.HasFlag(AutoCompleteOptions.Member12))
+                        if (((node.Owner?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element || (node.AttachedTo?.Owner?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() == BreakpointScope.Element) && !options.HasFlag(AutoCompleteOptions.Member12))
                             continue;
 
                         if (node.IsPublic() || options.HasFlag(AutoCompleteOptions.Member11))
@@ -434,7 +434,7 @@ namespace App.Facility
                     }
                     foreach (Element member in this.Elements3)
                     {
-                        if (!(member.Owner?.GetProperty().IsInternal() ?? false) || options.HasFlag(AutoCompleteOptions.Member12))
+                        if ((member.Owner?.GetProperty() as ObjectReferenceProperty)?.GetCreationState() != BreakpointScope.Element || options.HasFlag(AutoCompleteOptions.Member12))
                         {
                             if (member.IsPublic() || options.HasFlag(AutoCompleteOptions.Member11))
                             {
