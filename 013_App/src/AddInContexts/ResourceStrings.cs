@@ -2557,6 +2557,14 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("AnchorCategoryName", bmz);
         }
         
+        public static string ColorNamespaceDescription() {
+            return ResourceLookup2.GetString("ColorNamespaceDescription", bmz);
+        }
+        
+        public static string ColorFromRgbDescription() {
+            return ResourceLookup2.GetString("ColorFromRgbDescription", bmz);
+        }
+        
         public static string GetBomItemOutsideRangeTrace() {
             return ResourceLookup2.GetString("GetBomItemOutsideRangeTrace", bmz);
         }

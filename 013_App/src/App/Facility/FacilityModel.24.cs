@@ -547,3 +547,56 @@ namespace App.Facility
 		}
 	}
 }
+
+namespace App.Facility
+{
+	/// <summary>
+	/// The Color namespace of expressions (PropertyNames.ColorName): the FromRGB function and the
+	/// known colour names, each of which the expression compiler turns into a colour constant
+	/// (Color.Red). Neither has members of its own.
+	/// </summary>
+	internal sealed class ModelObjectReference : IAutoCompleteSource
+	{
+		/// <summary>
+		/// Made for the model whose expression is completed; the colours are the same in every
+		/// model, so nothing of it is kept.
+		/// </summary>
+		public ModelObjectReference(FacilityModel model)
+		{
+		}
+
+		public static string GetName()
+		{
+			return Engine.PropertyNames.ColorName;
+		}
+
+		public static string A() => GetName();
+
+		public static string GetDescription()
+		{
+			return AddInContexts.ResourceStrings.ColorNamespaceDescription();
+		}
+
+		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			if (!flags.HasFlag(AutoCompleteOptions.Member10))
+			{
+				AutoCompleteChoice fromRgb = new AutoCompleteChoice("FromRGB( red, green, blue )", AutoCompleteChoiceType.Function, 2, AddInContexts.ResourceStrings.ColorFromRgbDescription());
+				fromRgb.A(true);
+				choices.Add(fromRgb);
+				// The names are those ColorConverter.FromName knows; they carry no description.
+				foreach (string name in Enum.GetNames(typeof(Dorvetec.Utils.DorvetecKnownColor)))
+				{
+					AutoCompleteChoice color = new AutoCompleteChoice(name, AutoCompleteChoiceType.Color, -1, null);
+					color.A(true);
+					choices.Add(color);
+				}
+			}
+		}
+
+		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			return null;
+		}
+	}
+}
