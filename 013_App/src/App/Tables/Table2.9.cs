@@ -440,7 +440,7 @@ internal partial class Table2 : IAutoCompleteSource, Dorvetec.IItemDescriptor, I
 				{
 					this.Table.Name = uniqueName;
 				}
-				else if (name != uniqueName && this.Table.Parent?.GetElementRegistry().FindElement(name) != null)
+				else if (name != uniqueName && this.Table.Parent?.FindElement(name, null) != null)
 				{
 					this.Context.AddWarning(string.Format(ResourceStrings.DuplicateNameRenamed(), name, uniqueName), null);
 					this.Table.Name = uniqueName;
