@@ -190,6 +190,13 @@ internal sealed partial class ExperimentRunner
 	/// </summary>
 	private const int FrameSliderMaximum = 100;
 
+	/// <summary>
+	/// The element a model is saved as, and its attribute naming the definition the model runs.
+	/// </summary>
+	private const string ModelTag = "Model";
+
+	private const string DefinitionTag = "Definition";
+
 	private global::AgentStatistics.ScheduledItem animationEvent;
 
 	private global::App.Expressions3.StatisticsReturnValueCollection primaryDispatcher;
