@@ -1,0 +1,122 @@
+extern alias DorvetecApp;
+
+using System;
+using System.Collections.Generic;
+using BrideLin.Queries;
+using DorvetecApp::Commands;
+using DorvetecApp::Querying;
+using Microsoft.Data.Sqlite;
+using SQLitePCL;
+using Xunit;
+
+namespace Dorvetec.Tests.Querying
+{
+    public class TableStoreQueryTests
+    {
+        private static readonly SqlIdentifier Table = (SqlIdentifier)"TheTable";
+
+        private static SqliteConnection OpenTable(TableCursor.InsertColumn[] columns, params object[][] rows)
+        {
+            var connection = new SqliteConnection("Data Source=:memory:");
+            connection.Open();
+            var cursor = connection.ForTable(Table);
+            cursor.CreateTable();
+            foreach (var column in columns)
+            {
+                cursor.AddColumn((SqlIdentifier)column.Name, TableCursor.ParseColumnType(column.DataType));
+            }
+
+            sqlite3_stmt insert = cursor.PrepareInsert(columns, out ColumnBinder rowNumber, out List<ColumnBinder> cells);
+            try
+            {
+                for (int row = 0; row < rows.Length; row++)
+                {
+                    rowNumber.Bind(row + 1);
+                    for (int cell = 0; cell < cells.Count; cell++)
+                    {
+                        cells[cell].Bind(rows[row][cell]);
+                    }
+                    Assert.Equal(raw.SQLITE_DONE, raw.sqlite3_step(insert));
+                    raw.sqlite3_reset(insert);
+                }
+            }
+            finally
+            {
+                raw.sqlite3_finalize(insert);
+            }
+            return connection;
+        }
+
+        private static List<object[]> ReadRows(SqliteCommand command)
+        {
+            var rows = new List<object[]>();
+            using (command)
+            using (var reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    var values = new object[reader.FieldCount];
+                    reader.GetValues(values);
+                    rows.Add(values);
+                }
+            }
+            return rows;
+        }
+
+        [Fact]
+        public void A_views_page_keeps_the_rows_its_literal_contains_filter_matches_in_its_sort_order()
+        {
+            var columns = new[] { new TableCursor.InsertColumn("Name", "Text"), new TableCursor.InsertColumn("Qty", "Integer") };
+            using var connection = OpenTable(columns,
+                new object[] { "a5%x", 10 }, new object[] { "b5x", 20 }, new object[] { "c5%y", 30 },
+                new object[] { "d5%z", 40 }, new object[] { "e", 50 });
+            var filter = new ColumnFilterExpression
+            {
+                Combinator = ColumnValueFilterCombinator.And,
+                SubExpressions = new[]
+                {
+                    new ColumnFilterSubExpression { Comparison = new ColumnFilterComparison { ColumnName = "Name", Comparison = ColumnValueComparison.Contains, Value = "5%" } },
+                },
+            };
+            var sort = new[] { new ColumnSort { ColumnName = "Qty", SortOrder = ColumnSortOrder.Descending } };
+
+            var query = connection.ForTableGroup(new[] { Table }, new List<string>());
+            var page = ReadRows(query.BuildSelectCommand(topRows: 2, skipRows: 1, filter: filter, columnSorts: sort, selectedColumns: new[] { "Name" }));
+
+            // "5%" matches literally: b5x is left out, d5%z (the highest Qty) is skipped as the page's offset.
+            Assert.Equal(new[] { "c5%y", "a5%x" }, page.ConvertAll(row => (string)row[0]).ToArray());
+            Assert.Equal(3, query.CountRows(filter));
+        }
+
+        [Fact]
+        public void A_rows_date_nan_and_infinite_cells_read_back_as_the_values_written()
+        {
+            var columns = new[] { new TableCursor.InsertColumn("Due", "DateTime"), new TableCursor.InsertColumn("Level", "Level"), new TableCursor.InsertColumn("Count", "Integer") };
+            var due = new DateTime(2026, 3, 13, 6, 0, 0).AddTicks(1234567);
+            using var connection = OpenTable(columns, new object[] { due, double.NaN, double.PositiveInfinity });
+
+            object[] row = ReadRows(connection.ForTable(Table).SelectRowCommand(1))[0];
+
+            Assert.Equal(due, ValueConverter2.ParseDateOrOffset(row[1], DateTime.MinValue));
+            Assert.True(double.IsNaN((double)ValueConverter2.ToDouble(row[2])));
+            Assert.Equal(int.MaxValue, ValueConverter2.ToInt(row[3]));
+        }
+
+        [Fact]
+        public void Inserting_and_removing_a_row_number_shifts_the_rows_after_it()
+        {
+            var columns = new[] { new TableCursor.InsertColumn("Name", "Text") };
+            using var connection = OpenTable(columns, new object[] { "a" }, new object[] { "b" }, new object[] { "c" });
+            var cursor = connection.ForTable(Table);
+
+            cursor.ApplyRowNumber(2);
+            cursor.RemoveRowNumber(1);
+
+            var rows = ReadRows(connection.WrapConnection().CreateSelectAllCommand());
+            Assert.Equal(new object[] { 1L, DBNull.Value }, rows[0]);
+            Assert.Equal(new object[] { 2L, "b" }, rows[1]);
+            Assert.Equal(new object[] { 3L, "c" }, rows[2]);
+            Assert.Equal(3, rows.Count);
+        }
+    }
+}
