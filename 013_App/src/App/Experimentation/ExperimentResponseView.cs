@@ -130,9 +130,9 @@ namespace App.Experimentation {
 				// mirrors one subscription below and the two lists must stay in step.
 				if (run != null) {
 					run.al().ReplicationEnded -= new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
-					run.al().b(new EventHandler(this.OnExperimentChanged));
+					run.al().RemoveContentChanged(new EventHandler(this.OnExperimentChanged));
 					run.al().PropertyChanged -= new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
-					run.al().c(new EventHandler(this.OnExperimentStateChanged));
+					run.al().RemoveStateHandler(new EventHandler<global::App.Diagnostics.fm>(this.OnExperimentStateChanged));
 					// Clears the grid and chart data before the new source is assigned, so setting
 					// Run to null leaves nothing bound to the old results.
 					statisticsBindingSource.DataSource = null;
@@ -143,9 +143,9 @@ namespace App.Experimentation {
 					// Every source event triggers a chart refresh, keeping the chart current while
 					// replications finish or the experiment changes.
 					run.al().ReplicationEnded += new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
-					run.al().B(new EventHandler(this.OnExperimentChanged));
+					run.al().AddContentChanged(new EventHandler(this.OnExperimentChanged));
 					run.al().PropertyChanged += new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
-					run.al().C(new EventHandler(this.OnExperimentStateChanged));
+					run.al().AddStateHandler(new EventHandler<global::App.Diagnostics.fm>(this.OnExperimentStateChanged));
 					smoreView1.DHL.HRK = run.am();
 					statisticsBindingSource.DataSource = run.aN();
 					smoreView1.DHL.HRI = run.an();
