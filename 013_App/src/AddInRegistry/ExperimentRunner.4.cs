@@ -466,8 +466,8 @@ namespace AddInRegistry {
                 this.nextRun = this.Model.FindModel(this.compareToModelName);
                 this.compareToModelName = null;
             }
-            this.GetResourceStatistics().ResolveReferences();
-            this.GetStatisticsCollector().ResolveReferences();
+            this.GetResourceStatistics().ReloadRows();
+            this.GetStatisticsCollector().Refresh();
             this.GetFacilityModel().GetProjectSaver().ResolveReferences(environment, context);
         }
 
