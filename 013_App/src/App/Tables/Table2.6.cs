@@ -290,7 +290,7 @@ namespace App.Tables
         /// </summary>
         public bool HasState(StateVariable2 state)
         {
-            return GetScopeContext().Bx().bO().A(state);
+            return GetScopeContext().Bx().bO().Contains(state);
         }
 
         /// <summary>
@@ -564,7 +564,7 @@ namespace App.Tables
 
                             if (ev != null)
                             {
-                                ElementRunSpace entityNode = ev.A(null, processSpaceWhereFound, null);
+                                ElementRunSpace entityNode = ev.Evaluate(null, processSpaceWhereFound);
 
                                 if (entityNode != null)
                                 {
@@ -577,7 +577,7 @@ namespace App.Tables
 
                                 if (spv != null)
                                 {
-                                    ObjectRunSpace ob = spv.A(null, processSpaceWhereFound, null);
+                                    ObjectRunSpace ob = spv.GetReferenceRunSpaceProperty(null, processSpaceWhereFound, row.dvP, null);
 
                                     if (ob != null)
                                     {
