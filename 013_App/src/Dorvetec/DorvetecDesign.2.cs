@@ -1695,6 +1695,11 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// As PromptForString, with no validator.
+		/// </summary>
+		public string PromptForText(string title, string message, string initialText) => PromptForString(title, message, initialText, null);
+
+		/// <summary>
 		/// The number entered at the screen point, or null when cancelled.
 		/// </summary>
 		public int? PromptForInteger(string title, string message, Point screenLocation, int? defaultValue, IntegerLabelFormatter formatter)
