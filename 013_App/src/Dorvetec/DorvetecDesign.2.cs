@@ -1700,6 +1700,25 @@ namespace App.ResourceLocations
 		public string PromptForText(string title, string message, string initialText) => PromptForString(title, message, initialText, null);
 
 		/// <summary>
+		/// The date and time picked, starting at the given one; DateTime.MinValue when cancelled,
+		/// as the Gantt's start date prompt reads it.
+		/// </summary>
+		public DateTime PromptForDateTime(string title, string caption, DateTime dt)
+		{
+			using (var prompt = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(300, 100) })
+			{
+				var label = new Label { Text = caption, Location = new Point(12, 9), AutoSize = true };
+				var picker = new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern, Value = dt, Location = new Point(12, 30), Width = 276 };
+				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(132, 65) };
+				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(213, 65) };
+				prompt.Controls.AddRange(new Control[] { label, picker, ok, cancel });
+				prompt.AcceptButton = ok;
+				prompt.CancelButton = cancel;
+				return prompt.ShowDialog(form) == DialogResult.OK ? picker.Value : DateTime.MinValue;
+			}
+		}
+
+		/// <summary>
 		/// The number entered at the screen point, or null when cancelled.
 		/// </summary>
 		public int? PromptForInteger(string title, string message, Point screenLocation, int? defaultValue, IntegerLabelFormatter formatter)
