@@ -1263,6 +1263,11 @@ namespace App.ResourceLocations
 			return new CompositeResourceLoader(folders, filter, SynchronizationContext.Current, false, Log);
 		}
 
+		/// <summary>
+		/// One file as a resource, its changes watched.
+		/// </summary>
+		public global::Publishing.IResourceFile CreateResourceFor(string path) => new global::App.EditHelpers.SingleFileWatcher(path, SynchronizationContext.Current, Log);
+
 		public bool HeadMountedDisplay3DEnabled { get; set; }
 
 		public string ApplicationExePath => Application.ExecutablePath;
