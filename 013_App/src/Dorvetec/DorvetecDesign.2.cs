@@ -1700,9 +1700,37 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
-		/// As PromptForString, with no validator.
+		/// Text of several lines (the rearranged data sources and the protected views are edited
+		/// one per line); null when cancelled, as the callers read it.
 		/// </summary>
-		public string PromptForText(string title, string message, string initialText) => PromptForString(title, message, initialText, null);
+		public string PromptForText(string title, string message, string initialText) => PromptForText(title, message, initialText, null, null);
+
+		/// <summary>
+		/// As PromptForText, with a button, captioned by its description, that puts back the
+		/// reset text (the protected views' full layout, the data sources' first order).
+		/// </summary>
+		public string PromptForText(string title, string message, string initialText, string resetText, string resetDescription)
+		{
+			using (var prompt = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(400, 300) })
+			{
+				var text = new TextBox { Text = initialText, Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill };
+				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+				buttons.Controls.Add(cancel);
+				buttons.Controls.Add(new Button { Text = "OK", DialogResult = DialogResult.OK });
+				if (resetText != null)
+				{
+					var reset = new Button { Text = resetDescription, AutoSize = true };
+					reset.Click += (sender, e) => text.Text = resetText;
+					buttons.Controls.Add(reset);
+				}
+				prompt.Controls.Add(text);
+				prompt.Controls.Add(buttons);
+				prompt.Controls.Add(new Label { Text = message, Dock = DockStyle.Top, AutoSize = true });
+				prompt.CancelButton = cancel;
+				return prompt.ShowDialog(form) == DialogResult.OK ? text.Text : null;
+			}
+		}
 
 		/// <summary>
 		/// The date and time picked, starting at the given one; DateTime.MinValue when cancelled,
