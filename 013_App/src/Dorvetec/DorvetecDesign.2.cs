@@ -1733,6 +1733,37 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// The object's properties in a grid, edited in place; true when accepted. The callers
+		/// hand a copy where cancelling must leave the original alone (the named view's edit).
+		/// </summary>
+		public bool PromptWithObject(object cb, string title) => PromptWithPropertyGrid(cb, title, null, System.Windows.Forms.PropertySort.NoSort);
+
+		/// <summary>
+		/// As PromptWithObject, the properties in their categories, with the hint above them.
+		/// </summary>
+		public bool PromptWithCategorizedObject(object cb, string title, string emphasis) => PromptWithPropertyGrid(cb, title, emphasis, System.Windows.Forms.PropertySort.Categorized);
+
+		private bool PromptWithPropertyGrid(object item, string title, string hint, System.Windows.Forms.PropertySort sort)
+		{
+			using (var prompt = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(400, 450) })
+			{
+				var grid = new System.Windows.Forms.PropertyGrid { SelectedObject = item, PropertySort = sort, ToolbarVisible = false, Dock = DockStyle.Fill };
+				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+				buttons.Controls.Add(cancel);
+				buttons.Controls.Add(ok);
+				prompt.Controls.Add(grid);
+				prompt.Controls.Add(buttons);
+				if (!string.IsNullOrEmpty(hint))
+					prompt.Controls.Add(new Label { Text = hint, Dock = DockStyle.Top, AutoSize = true });
+				prompt.AcceptButton = ok;
+				prompt.CancelButton = cancel;
+				return prompt.ShowDialog(form) == DialogResult.OK;
+			}
+		}
+
+		/// <summary>
 		/// The date and time picked, starting at the given one; DateTime.MinValue when cancelled,
 		/// as the Gantt's start date prompt reads it.
 		/// </summary>
