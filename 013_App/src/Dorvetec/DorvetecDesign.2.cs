@@ -1254,6 +1254,16 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// The report designer over the data, its reports kept in the folder of that name under
+		/// the default report folder (the log kinds pass their summary type's name, the results
+		/// none).
+		/// </summary>
+		public void OpenReportDesigner(object i, string location)
+		{
+			new App.Editors.ReportDesignLauncher().ShowDesignerForFile(form, i, location);
+		}
+
+		/// <summary>
 		/// The folder of a kind under the install folder, then under My Documents as
 		/// "Dorvetec" + name, as the add-ins are found; the files load when the window is shown.
 		/// </summary>
