@@ -1274,6 +1274,30 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// The reports the designer keeps under My Documents' report folder: the results' in the
+		/// folder itself, each log's in the subfolder of its summary type, as OpenReportDesigner
+		/// passes them.
+		/// </summary>
+		public IResourceLoader CreateReportResourceLocation() => reportLoader ??= CreateReportLoader(string.Empty);
+
+		public IResourceLoader CreateResourceLogReportResourceLocation() => resourceLogReportLoader ??= CreateReportLoader("ResourceUsage");
+
+		public IResourceLoader CreateConstraintsReportResourceLocation() => constraintsReportLoader ??= CreateReportLoader("Constraints");
+
+		public IResourceLoader CreateResourceStateReportResourceLocation() => resourceStateReportLoader ??= CreateReportLoader("ResourceState");
+
+		private CompositeResourceLoader reportLoader;
+		private CompositeResourceLoader resourceLogReportLoader;
+		private CompositeResourceLoader constraintsReportLoader;
+		private CompositeResourceLoader resourceStateReportLoader;
+
+		private CompositeResourceLoader CreateReportLoader(string kind)
+		{
+			string[] folders = [Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), global::App.Editors.ReportSettings.DefaultReportFolder, kind)];
+			return new CompositeResourceLoader(folders, "*.repx", SynchronizationContext.Current, false, Log);
+		}
+
+		/// <summary>
 		/// One file as a resource, its changes watched.
 		/// </summary>
 		public global::Publishing.IResourceFile CreateResourceFor(string path) => new global::App.EditHelpers.SingleFileWatcher(path, SynchronizationContext.Current, Log);
