@@ -1254,6 +1254,30 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// The dashboard designer over the dashboard's layout (none for a new one), titled with
+		/// its name, the data sources named and their values read through the callback; the
+		/// chart items are the designer's own, changed in place. The layout saved, or null when
+		/// nothing was saved, which the callers read as cancelled. Relative spreadsheet paths
+		/// resolve against the project's asset folder (the last argument).
+		/// </summary>
+		public byte[] OpenDashboardDesigner(Stream input, string initialFilePath, Func<string, object> clone,
+			IEnumerable<string> srcs, ref Dictionary<string, Dorvetec.Containers.DashboardChartItem> tags, string text)
+		{
+			using (var designer = new global::App.Dashboards.DashboardDesignerForm())
+			{
+				designer.SetTitle(initialFilePath);
+				designer.CurrentFilePath = text;
+				designer.DataProvider = clone;
+				designer.SetChartItems(tags);
+				if (input != null)
+					designer.LoadDashboard(input);
+				designer.SetDataSourceNames(srcs);
+				designer.ShowDialog(form);
+				return designer.DashboardBytes;
+			}
+		}
+
+		/// <summary>
 		/// The report designer over the data, its reports kept in the folder of that name under
 		/// the default report folder (the log kinds pass their summary type's name, the results
 		/// none).
