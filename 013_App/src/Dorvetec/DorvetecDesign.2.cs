@@ -1254,6 +1254,40 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
+		/// The dashboard designer over the dashboard's layout (none for a new one), titled with
+		/// its name, the data sources named and their values read through the callback; the
+		/// chart items are the designer's own, changed in place. The layout saved, or null when
+		/// nothing was saved, which the callers read as cancelled. Relative spreadsheet paths
+		/// resolve against the project's asset folder (the last argument).
+		/// </summary>
+		public byte[] OpenDashboardDesigner(Stream input, string initialFilePath, Func<string, object> clone,
+			IEnumerable<string> srcs, ref Dictionary<string, Dorvetec.Containers.DashboardChartItem> tags, string text)
+		{
+			using (var designer = new global::App.Dashboards.DashboardDesignerForm())
+			{
+				designer.SetTitle(initialFilePath);
+				designer.CurrentFilePath = text;
+				designer.DataProvider = clone;
+				designer.SetChartItems(tags);
+				if (input != null)
+					designer.LoadDashboard(input);
+				designer.SetDataSourceNames(srcs);
+				designer.ShowDialog(form);
+				return designer.DashboardBytes;
+			}
+		}
+
+		/// <summary>
+		/// The report designer over the data, its reports kept in the folder of that name under
+		/// the default report folder (the log kinds pass their summary type's name, the results
+		/// none).
+		/// </summary>
+		public void OpenReportDesigner(object i, string location)
+		{
+			new App.Editors.ReportDesignLauncher().ShowDesignerForFile(form, i, location);
+		}
+
+		/// <summary>
 		/// The folder of a kind under the install folder, then under My Documents as
 		/// "Dorvetec" + name, as the add-ins are found; the files load when the window is shown.
 		/// </summary>
@@ -1262,6 +1296,35 @@ namespace App.ResourceLocations
 			string[] folders = [Path.Combine(Application.StartupPath, name), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dorvetec" + name)];
 			return new CompositeResourceLoader(folders, filter, SynchronizationContext.Current, false, Log);
 		}
+
+		/// <summary>
+		/// The reports the designer keeps under My Documents' report folder: the results' in the
+		/// folder itself, each log's in the subfolder of its summary type, as OpenReportDesigner
+		/// passes them.
+		/// </summary>
+		public IResourceLoader CreateReportResourceLocation() => reportLoader ??= CreateReportLoader(string.Empty);
+
+		public IResourceLoader CreateResourceLogReportResourceLocation() => resourceLogReportLoader ??= CreateReportLoader("ResourceUsage");
+
+		public IResourceLoader CreateConstraintsReportResourceLocation() => constraintsReportLoader ??= CreateReportLoader("Constraints");
+
+		public IResourceLoader CreateResourceStateReportResourceLocation() => resourceStateReportLoader ??= CreateReportLoader("ResourceState");
+
+		private CompositeResourceLoader reportLoader;
+		private CompositeResourceLoader resourceLogReportLoader;
+		private CompositeResourceLoader constraintsReportLoader;
+		private CompositeResourceLoader resourceStateReportLoader;
+
+		private CompositeResourceLoader CreateReportLoader(string kind)
+		{
+			string[] folders = [Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), global::App.Editors.ReportSettings.DefaultReportFolder, kind)];
+			return new CompositeResourceLoader(folders, "*.repx", SynchronizationContext.Current, false, Log);
+		}
+
+		/// <summary>
+		/// One file as a resource, its changes watched.
+		/// </summary>
+		public global::Publishing.IResourceFile CreateResourceFor(string path) => new global::App.EditHelpers.SingleFileWatcher(path, SynchronizationContext.Current, Log);
 
 		public bool HeadMountedDisplay3DEnabled { get; set; }
 
@@ -1692,6 +1755,89 @@ namespace App.ResourceLocations
 		{
 			using (var prompt = new App.Views.PromptForStringForm(title, promptMessage, initialValue, options, validator))
 				return prompt.ShowDialog(form) == DialogResult.OK ? prompt.EnteredText : null;
+		}
+
+		/// <summary>
+		/// Text of several lines (the rearranged data sources and the protected views are edited
+		/// one per line); null when cancelled, as the callers read it.
+		/// </summary>
+		public string PromptForText(string title, string message, string initialText) => PromptForText(title, message, initialText, null, null);
+
+		/// <summary>
+		/// As PromptForText, with a button, captioned by its description, that puts back the
+		/// reset text (the protected views' full layout, the data sources' first order).
+		/// </summary>
+		public string PromptForText(string title, string message, string initialText, string resetText, string resetDescription)
+		{
+			using (var prompt = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(400, 300) })
+			{
+				var text = new TextBox { Text = initialText, Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill };
+				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+				buttons.Controls.Add(cancel);
+				buttons.Controls.Add(new Button { Text = "OK", DialogResult = DialogResult.OK });
+				if (resetText != null)
+				{
+					var reset = new Button { Text = resetDescription, AutoSize = true };
+					reset.Click += (sender, e) => text.Text = resetText;
+					buttons.Controls.Add(reset);
+				}
+				prompt.Controls.Add(text);
+				prompt.Controls.Add(buttons);
+				prompt.Controls.Add(new Label { Text = message, Dock = DockStyle.Top, AutoSize = true });
+				prompt.CancelButton = cancel;
+				return prompt.ShowDialog(form) == DialogResult.OK ? text.Text : null;
+			}
+		}
+
+		/// <summary>
+		/// The object's properties in a grid, edited in place; true when accepted. The callers
+		/// hand a copy where cancelling must leave the original alone (the named view's edit).
+		/// </summary>
+		public bool PromptWithObject(object cb, string title) => PromptWithPropertyGrid(cb, title, null, System.Windows.Forms.PropertySort.NoSort);
+
+		/// <summary>
+		/// As PromptWithObject, the properties in their categories, with the hint above them.
+		/// </summary>
+		public bool PromptWithCategorizedObject(object cb, string title, string emphasis) => PromptWithPropertyGrid(cb, title, emphasis, System.Windows.Forms.PropertySort.Categorized);
+
+		private bool PromptWithPropertyGrid(object item, string title, string hint, System.Windows.Forms.PropertySort sort)
+		{
+			using (var prompt = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(400, 450) })
+			{
+				var grid = new System.Windows.Forms.PropertyGrid { SelectedObject = item, PropertySort = sort, ToolbarVisible = false, Dock = DockStyle.Fill };
+				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+				buttons.Controls.Add(cancel);
+				buttons.Controls.Add(ok);
+				prompt.Controls.Add(grid);
+				prompt.Controls.Add(buttons);
+				if (!string.IsNullOrEmpty(hint))
+					prompt.Controls.Add(new Label { Text = hint, Dock = DockStyle.Top, AutoSize = true });
+				prompt.AcceptButton = ok;
+				prompt.CancelButton = cancel;
+				return prompt.ShowDialog(form) == DialogResult.OK;
+			}
+		}
+
+		/// <summary>
+		/// The date and time picked, starting at the given one; DateTime.MinValue when cancelled,
+		/// as the Gantt's start date prompt reads it.
+		/// </summary>
+		public DateTime PromptForDateTime(string title, string caption, DateTime dt)
+		{
+			using (var prompt = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(300, 100) })
+			{
+				var label = new Label { Text = caption, Location = new Point(12, 9), AutoSize = true };
+				var picker = new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern, Value = dt, Location = new Point(12, 30), Width = 276 };
+				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(132, 65) };
+				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(213, 65) };
+				prompt.Controls.AddRange(new Control[] { label, picker, ok, cancel });
+				prompt.AcceptButton = ok;
+				prompt.CancelButton = cancel;
+				return prompt.ShowDialog(form) == DialogResult.OK ? picker.Value : DateTime.MinValue;
+			}
 		}
 
 		/// <summary>
