@@ -599,6 +599,26 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationOrtho, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationPerspective, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationWalking, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            // View display toggles (each handler pair sets and reads one setting of the active view)
+            commands.Add(new CommandItem(DorvetecCommand.ViewAxis, ToggleViewVisibilityFlag, EnableWhenSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewLabels, ToggleModifierState, EnableWhenValid, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewLinkLabels, UpdateViewOnSelect, EnableWhenConnected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewNodeLabels, EnableWhenLinked, EnableWhenLocked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewDynamicLabels, EnableWhenVisible, EnableWhenHidden, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewBreakpoints, EnableWhenEditable, EnableWhenReadOnly, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewSizeHint, DisableWhenPending, EnableWhenActive, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewPolylineArrows, EnableWhenDirty, EnableWhenNamed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewNodes, EnableWhenSaved, EnableWhenRunning, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewQueues, EnableWhenPaused, EnableWhenStopped, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewLinks, EnableWhenQueued, EnableWhenBusy, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewStatusObjects, EnableWhenOpen, EnableWhenClosed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewUserButtons, EnableWhenChecked, EnableWhenMarked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewShadows, EnableWhenRemovable, EnableWhenMovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewObjectShadows, EnableWhenCopyable, EnableWhenPasteable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SnapToGrid, EnableWhenEnabledFlag, EnableWhenExportable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewAll3DObjects, ShowPrimaryView, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewRotate, ShowSecondaryView, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyViewBackgroundColor, SetColor, UpdateColorState, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
