@@ -619,6 +619,14 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ViewAll3DObjects, ShowPrimaryView, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewRotate, ShowSecondaryView, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyViewBackgroundColor, SetColor, UpdateColorState, (CommandItem.ExecutedHandler)null));
+            // The symbols of the selected graphic: add, the menu of its symbols (each item carries
+            // the index SwitchActiveSymbol shows), remove, the external view symbol and its animations
+            commands.Add(new CommandItem(DorvetecCommand.AddAdditionalSymbol, CommitView, EnableWhenSymbolsAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveSymbol, IgnoreFlagCommand, UpdateSymbolThumbnail, new CommandItem.ValueHandler(BuildSymbolMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SwitchActiveSymbol, SetActiveSymbol, EnableWhenMultiSymbol, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveActiveSymbol, ResetActiveView, EnableWhenSymbolCountAbove, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetActiveSymbolToExternal, ReloadView, UpdateSymbolMetadata, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ListActiveSymbolAnimations, PromptAnimationList, UpdateAnimationFlag, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
