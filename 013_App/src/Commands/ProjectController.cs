@@ -627,6 +627,17 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.RemoveActiveSymbol, ResetActiveView, EnableWhenSymbolCountAbove, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ResetActiveSymbolToExternal, ReloadView, UpdateSymbolMetadata, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ListActiveSymbolAnimations, PromptAnimationList, UpdateAnimationFlag, (CommandItem.ExecutedHandler)null));
+            // Painting the selection with a material colour: apply the chosen colour, choose it (the
+            // colour galleries set its value and run it), stop painting
+            commands.Add(new CommandItem(DorvetecCommand.ApplyMaterialColor, ResetColorWhenChanged, QueryEditorActive, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectMaterialColor, SetColorSetting, QueryColorSetting, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ClearMaterial, ClearViewModel, QueryEditorActive, (CommandItem.ExecutedHandler)null));
+            // The active import and export binding of the selected table or log, with their names,
+            // and the export binding set on every table and object by name
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveTableDataImportBinding, SelectExportBinding, QueryBindingSelectionState, new CommandItem.ValueHandler(ListPlanBindingNames)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveDataExportBinding, ActivateFirstExportBinding, QueryExportBindingSelection, new CommandItem.ValueHandler(ListAllBindingNames)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalTableDataImportBinding, (CommandItem.ExecuteHandler)null, QueryPlanExportBindings, new CommandItem.ValueHandler(ListGlobalTableImportBindings)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalDataExportBinding, RebindAllExportBindings, QueryGlobalExportBindings, new CommandItem.ValueHandler(QueryPlanningState)));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
