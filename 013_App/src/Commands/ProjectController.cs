@@ -638,6 +638,11 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SelectActiveDataExportBinding, ActivateFirstExportBinding, QueryExportBindingSelection, new CommandItem.ValueHandler(ListAllBindingNames)));
             commands.Add(new CommandItem(DorvetecCommand.SelectGlobalTableDataImportBinding, (CommandItem.ExecuteHandler)null, QueryPlanExportBindings, new CommandItem.ValueHandler(ListGlobalTableImportBindings)));
             commands.Add(new CommandItem(DorvetecCommand.SelectGlobalDataExportBinding, RebindAllExportBindings, QueryGlobalExportBindings, new CommandItem.ValueHandler(QueryPlanningState)));
+            // The definition of the selected instance updated from it (property defaults, external
+            // view), and the watch on the selected objects
+            commands.Add(new CommandItem(DorvetecCommand.UpdateDefinitionPropertyDefaultsFromInstance, ShowSelectedProperties, UpdateHasReferencesState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.UpdateDefinitionExternalViewFromInstance, ReplaceInstancesOfDefinition, UpdateHasDependentsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleWatchForObject, ApplyWatchState, UpdateWatchState, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
