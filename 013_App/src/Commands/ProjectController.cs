@@ -643,6 +643,21 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.UpdateDefinitionPropertyDefaultsFromInstance, ShowSelectedProperties, UpdateHasReferencesState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.UpdateDefinitionExternalViewFromInstance, ReplaceInstancesOfDefinition, UpdateHasDependentsState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ToggleWatchForObject, ApplyWatchState, UpdateWatchState, (CommandItem.ExecutedHandler)null));
+            // The selected stacked bars' shape, scale and floor display (one handler pair serves
+            // every entry of a group and reads its value from the command)
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarShapeSquare, ApplyBarShape, UpdateBarShapeChecked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarShapeCircle, ApplyBarShape, UpdateBarShapeChecked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarScaleTypeNone, ApplyBarScaleLabel, ApplyBarScaleType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarScaleTypeVolume, ApplyBarScaleLabel, ApplyBarScaleType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarFloorDisplayTypeNone, ApplyFloorDisplayLabel, ApplyFloorDisplayType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarFloorDisplayTypeLeft, ApplyFloorDisplayLabel, ApplyFloorDisplayType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarFloorDisplayTypeRight, ApplyFloorDisplayLabel, ApplyFloorDisplayType, (CommandItem.ExecutedHandler)null));
+            // Inserting a node into the selected link, and removing the selected node to join its
+            // two links (each menu's items carry the command that does it)
+            commands.Add(new CommandItem(DorvetecCommand.ChooseInsertNodeIntoLink, (CommandItem.ExecuteHandler)null, SetLinkCheckState, new CommandItem.ValueHandler(GetInsertNodeChoices)));
+            commands.Add(new CommandItem(DorvetecCommand.InsertNodeIntoLink, ApplyInsertNodeChoice, SetLinkCheckState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChooseRemoveNodeAndJoinLinks, (CommandItem.ExecuteHandler)null, SetRemoveNodeState, new CommandItem.ValueHandler(GetRemoveNodeChoices)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveNodeAndJoinLinks, ApplyRemoveNodeChoice, SetRemoveNodeState, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
