@@ -658,6 +658,26 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.InsertNodeIntoLink, ApplyInsertNodeChoice, SetLinkCheckState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ChooseRemoveNodeAndJoinLinks, (CommandItem.ExecuteHandler)null, SetRemoveNodeState, new CommandItem.ValueHandler(GetRemoveNodeChoices)));
             commands.Add(new CommandItem(DorvetecCommand.RemoveNodeAndJoinLinks, ApplyRemoveNodeChoice, SetRemoveNodeState, (CommandItem.ExecutedHandler)null));
+            // The selected pie, bar and plot charts: title, axis labels, style, legend, text scale,
+            // and the plot's time range and its unit (with the time unit names)
+            commands.Add(new CommandItem(DorvetecCommand.PieTitle, SetObjectVisibleState, ApplyObjectName, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyPieStyle, SetObjectLockedState, SetHasObjectsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowPieLegend, ApplyObjectBoolToggle, ApplyObjectBoolValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowPieZeroValuesInLegend, ApplyObjectBoolFlagToggle, ApplyObjectBoolFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PieTextScale, ApplyObjectParsedFloat, ApplyObjectFloatValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarTitle, ApplyLinkNameHandler, ApplyLinkNameValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarXAxisLabel, ApplyLinkLabel, ApplyLinkNameFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarYAxisLabel, ApplyLinkTextHandler, ApplyLinkNameAlt, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyBarStyle, ApplyLinkTextAlt, SetLinkEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowBarLegend, ApplyLinkBoolToggle, ApplyLinkBoolValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarTextScale, ApplyLinkParsedFloat, ApplyLinkFloatValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyPlotStyle, ApplyNodeNameHandler, SetNodeEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTitle, ApplyNodeNameLabelHandler, ApplyNodeNameValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotXAxisLabel, ApplyNodeNameLabel, ApplyNodeNameAlt, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotYAxisLabel, ApplyNodeTextLabel, ApplyNodeTextValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTimeRange, ApplyNodeIntLabel, ApplyNodeIntValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTimeScale, ApplyNodeCodeLabel, ApplyNodeCodeValue, new CommandItem.ValueHandler(GetNodeTypeNames)));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTextScale, ApplyNodeParsedFloat, ApplyNodeFloatValue, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
