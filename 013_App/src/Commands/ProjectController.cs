@@ -678,6 +678,11 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.PlotTimeRange, ApplyNodeIntLabel, ApplyNodeIntValue, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.PlotTimeScale, ApplyNodeCodeLabel, ApplyNodeCodeValue, new CommandItem.ValueHandler(GetNodeTypeNames)));
             commands.Add(new CommandItem(DorvetecCommand.PlotTextScale, ApplyNodeParsedFloat, ApplyNodeFloatValue, (CommandItem.ExecutedHandler)null));
+            // The vertices of the drawn path, and reconnecting the begin or end of the selected links
+            commands.Add(new CommandItem(DorvetecCommand.AddNewVertex, RunRecordAction, SetRecordEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveExistingVertex, RunRecordStop, ApplyRecordEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToDifferentStartingNode, RunLinkReset, SetLinkRunState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToDifferentEndingNode, RunLinkClear, SetLinkRunState, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
