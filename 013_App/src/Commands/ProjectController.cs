@@ -683,6 +683,9 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.RemoveExistingVertex, RunRecordStop, ApplyRecordEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ChangeToDifferentStartingNode, RunLinkReset, SetLinkRunState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ChangeToDifferentEndingNode, RunLinkClear, SetLinkRunState, (CommandItem.ExecutedHandler)null));
+            // Moving the selected table property left or right (one handler pair for both)
+            commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyLeft, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyRight, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
