@@ -686,6 +686,12 @@ namespace Commands
             // Moving the selected table property left or right (one handler pair for both)
             commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyLeft, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyRight, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
+            // The import and export definitions offered for the table in the tree (each menu's
+            // items carry the definition to the command that binds it)
+            commands.Add(new CommandItem(DorvetecCommand.ListImportTableBindings, (CommandItem.ExecuteHandler)null, UpdateImportTableEnabled, new CommandItem.ValueHandler(GetImportTableMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CreateImportTableBinding, ApplyImportDefinition, UpdateImportDefinitionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ListExportTableBindings, (CommandItem.ExecuteHandler)null, UpdateExportTableEnabled, new CommandItem.ValueHandler(GetExportTableMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CreateExportTableBinding, ApplyExportDefinition, UpdateExportDefinitionState, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
