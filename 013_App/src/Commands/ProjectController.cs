@@ -692,6 +692,9 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.CreateImportTableBinding, ApplyImportDefinition, UpdateImportDefinitionState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ListExportTableBindings, (CommandItem.ExecuteHandler)null, UpdateExportTableEnabled, new CommandItem.ValueHandler(GetExportTableMenuItems)));
             commands.Add(new CommandItem(DorvetecCommand.CreateExportTableBinding, ApplyExportDefinition, UpdateExportDefinitionState, (CommandItem.ExecutedHandler)null));
+            // Opening the model's import or export script data folder (one handler for both)
+            commands.Add(new CommandItem(DorvetecCommand.OpenImportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OpenExportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
