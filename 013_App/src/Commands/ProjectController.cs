@@ -599,6 +599,102 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationOrtho, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationPerspective, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationWalking, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
+            // View display toggles (each handler pair sets and reads one setting of the active view)
+            commands.Add(new CommandItem(DorvetecCommand.ViewAxis, ToggleViewVisibilityFlag, EnableWhenSelected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewLabels, ToggleModifierState, EnableWhenValid, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewLinkLabels, UpdateViewOnSelect, EnableWhenConnected, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewNodeLabels, EnableWhenLinked, EnableWhenLocked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewDynamicLabels, EnableWhenVisible, EnableWhenHidden, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewBreakpoints, EnableWhenEditable, EnableWhenReadOnly, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewSizeHint, DisableWhenPending, EnableWhenActive, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewPolylineArrows, EnableWhenDirty, EnableWhenNamed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewNodes, EnableWhenSaved, EnableWhenRunning, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewQueues, EnableWhenPaused, EnableWhenStopped, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewLinks, EnableWhenQueued, EnableWhenBusy, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewStatusObjects, EnableWhenOpen, EnableWhenClosed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewUserButtons, EnableWhenChecked, EnableWhenMarked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewShadows, EnableWhenRemovable, EnableWhenMovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewObjectShadows, EnableWhenCopyable, EnableWhenPasteable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SnapToGrid, EnableWhenEnabledFlag, EnableWhenExportable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewAll3DObjects, ShowPrimaryView, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ViewRotate, ShowSecondaryView, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyViewBackgroundColor, SetColor, UpdateColorState, (CommandItem.ExecutedHandler)null));
+            // The symbols of the selected graphic: add, the menu of its symbols (each item carries
+            // the index SwitchActiveSymbol shows), remove, the external view symbol and its animations
+            commands.Add(new CommandItem(DorvetecCommand.AddAdditionalSymbol, CommitView, EnableWhenSymbolsAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveSymbol, IgnoreFlagCommand, UpdateSymbolThumbnail, new CommandItem.ValueHandler(BuildSymbolMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SwitchActiveSymbol, SetActiveSymbol, EnableWhenMultiSymbol, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveActiveSymbol, ResetActiveView, EnableWhenSymbolCountAbove, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResetActiveSymbolToExternal, ReloadView, UpdateSymbolMetadata, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ListActiveSymbolAnimations, PromptAnimationList, UpdateAnimationFlag, (CommandItem.ExecutedHandler)null));
+            // Painting the selection with a material colour: apply the chosen colour, choose it (the
+            // colour galleries set its value and run it), stop painting
+            commands.Add(new CommandItem(DorvetecCommand.ApplyMaterialColor, ResetColorWhenChanged, QueryEditorActive, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectMaterialColor, SetColorSetting, QueryColorSetting, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ClearMaterial, ClearViewModel, QueryEditorActive, (CommandItem.ExecutedHandler)null));
+            // The active import and export binding of the selected table or log, with their names,
+            // and the export binding set on every table and object by name
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveTableDataImportBinding, SelectExportBinding, QueryBindingSelectionState, new CommandItem.ValueHandler(ListPlanBindingNames)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveDataExportBinding, ActivateFirstExportBinding, QueryExportBindingSelection, new CommandItem.ValueHandler(ListAllBindingNames)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalTableDataImportBinding, (CommandItem.ExecuteHandler)null, QueryPlanExportBindings, new CommandItem.ValueHandler(ListGlobalTableImportBindings)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalDataExportBinding, RebindAllExportBindings, QueryGlobalExportBindings, new CommandItem.ValueHandler(QueryPlanningState)));
+            // The definition of the selected instance updated from it (property defaults, external
+            // view), and the watch on the selected objects
+            commands.Add(new CommandItem(DorvetecCommand.UpdateDefinitionPropertyDefaultsFromInstance, ShowSelectedProperties, UpdateHasReferencesState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.UpdateDefinitionExternalViewFromInstance, ReplaceInstancesOfDefinition, UpdateHasDependentsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleWatchForObject, ApplyWatchState, UpdateWatchState, (CommandItem.ExecutedHandler)null));
+            // The selected stacked bars' shape, scale and floor display (one handler pair serves
+            // every entry of a group and reads its value from the command)
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarShapeSquare, ApplyBarShape, UpdateBarShapeChecked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarShapeCircle, ApplyBarShape, UpdateBarShapeChecked, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarScaleTypeNone, ApplyBarScaleLabel, ApplyBarScaleType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarScaleTypeVolume, ApplyBarScaleLabel, ApplyBarScaleType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarFloorDisplayTypeNone, ApplyFloorDisplayLabel, ApplyFloorDisplayType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarFloorDisplayTypeLeft, ApplyFloorDisplayLabel, ApplyFloorDisplayType, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.StackedBarFloorDisplayTypeRight, ApplyFloorDisplayLabel, ApplyFloorDisplayType, (CommandItem.ExecutedHandler)null));
+            // Inserting a node into the selected link, and removing the selected node to join its
+            // two links (each menu's items carry the command that does it)
+            commands.Add(new CommandItem(DorvetecCommand.ChooseInsertNodeIntoLink, (CommandItem.ExecuteHandler)null, SetLinkCheckState, new CommandItem.ValueHandler(GetInsertNodeChoices)));
+            commands.Add(new CommandItem(DorvetecCommand.InsertNodeIntoLink, ApplyInsertNodeChoice, SetLinkCheckState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChooseRemoveNodeAndJoinLinks, (CommandItem.ExecuteHandler)null, SetRemoveNodeState, new CommandItem.ValueHandler(GetRemoveNodeChoices)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveNodeAndJoinLinks, ApplyRemoveNodeChoice, SetRemoveNodeState, (CommandItem.ExecutedHandler)null));
+            // The selected pie, bar and plot charts: title, axis labels, style, legend, text scale,
+            // and the plot's time range and its unit (with the time unit names)
+            commands.Add(new CommandItem(DorvetecCommand.PieTitle, SetObjectVisibleState, ApplyObjectName, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyPieStyle, SetObjectLockedState, SetHasObjectsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowPieLegend, ApplyObjectBoolToggle, ApplyObjectBoolValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowPieZeroValuesInLegend, ApplyObjectBoolFlagToggle, ApplyObjectBoolFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PieTextScale, ApplyObjectParsedFloat, ApplyObjectFloatValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarTitle, ApplyLinkNameHandler, ApplyLinkNameValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarXAxisLabel, ApplyLinkLabel, ApplyLinkNameFlag, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarYAxisLabel, ApplyLinkTextHandler, ApplyLinkNameAlt, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyBarStyle, ApplyLinkTextAlt, SetLinkEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowBarLegend, ApplyLinkBoolToggle, ApplyLinkBoolValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BarTextScale, ApplyLinkParsedFloat, ApplyLinkFloatValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyPlotStyle, ApplyNodeNameHandler, SetNodeEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTitle, ApplyNodeNameLabelHandler, ApplyNodeNameValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotXAxisLabel, ApplyNodeNameLabel, ApplyNodeNameAlt, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotYAxisLabel, ApplyNodeTextLabel, ApplyNodeTextValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTimeRange, ApplyNodeIntLabel, ApplyNodeIntValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTimeScale, ApplyNodeCodeLabel, ApplyNodeCodeValue, new CommandItem.ValueHandler(GetNodeTypeNames)));
+            commands.Add(new CommandItem(DorvetecCommand.PlotTextScale, ApplyNodeParsedFloat, ApplyNodeFloatValue, (CommandItem.ExecutedHandler)null));
+            // The vertices of the drawn path, and reconnecting the begin or end of the selected links
+            commands.Add(new CommandItem(DorvetecCommand.AddNewVertex, RunRecordAction, SetRecordEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveExistingVertex, RunRecordStop, ApplyRecordEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToDifferentStartingNode, RunLinkReset, SetLinkRunState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToDifferentEndingNode, RunLinkClear, SetLinkRunState, (CommandItem.ExecutedHandler)null));
+            // Moving the selected table property left or right (one handler pair for both)
+            commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyLeft, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyRight, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
+            // The import and export definitions offered for the table in the tree (each menu's
+            // items carry the definition to the command that binds it)
+            commands.Add(new CommandItem(DorvetecCommand.ListImportTableBindings, (CommandItem.ExecuteHandler)null, UpdateImportTableEnabled, new CommandItem.ValueHandler(GetImportTableMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CreateImportTableBinding, ApplyImportDefinition, UpdateImportDefinitionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ListExportTableBindings, (CommandItem.ExecuteHandler)null, UpdateExportTableEnabled, new CommandItem.ValueHandler(GetExportTableMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CreateExportTableBinding, ApplyExportDefinition, UpdateExportDefinitionState, (CommandItem.ExecutedHandler)null));
+            // Opening the model's import or export script data folder (one handler for both)
+            commands.Add(new CommandItem(DorvetecCommand.OpenImportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OpenExportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
