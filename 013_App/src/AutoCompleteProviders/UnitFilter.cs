@@ -94,6 +94,11 @@ namespace AutoCompleteProviders
             {
                 return _defaultCurrency;
             }
+            set
+            {
+                _defaultCurrency = value;
+                _owner.Refresh();
+            }
         }
 
         public int DefaultCurrencyCode

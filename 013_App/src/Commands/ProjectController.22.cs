@@ -201,7 +201,7 @@ namespace Commands
             public static UndoManager.ValueSetter<Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType, App.Diagnostics.DateParser> ConfidenceIntervalTypeSetter;
             public static UndoManager.ValueSetter<int, App.Diagnostics.DateParser> IntValueSetter;
             public static UndoManager.ValueSetter<double, AddInRegistry.ExperimentRunner> RunDoubleValueSetter;
-            public static UndoManager.ValueSetter<string, AutoCompleteProviders.TextEntry> WorkDayStringSetter;
+            public static UndoManager.ValueSetter<string, AutoCompleteProviders.CurrencyFilterStore> WorkDayStringSetter;
             public static System.Func<App.Support2.LookupResult, string> LookupDisplayNameSelector;
             public static System.Func<App.Support2.ICurrencyConversion, CurrencyExchangeRate> ToExchangeRateSelector;
             public static System.Func<CurrencyExchangeRate, App.Support2.ICurrencyConversion> FromExchangeRateSelector;
@@ -765,9 +765,9 @@ namespace Commands
                 run.SetFrameIntervalSeconds(value);
             }
 
-            internal void SetStringValue(AutoCompleteProviders.TextEntry entry, string value)
+            internal void SetStringValue(AutoCompleteProviders.CurrencyFilterStore entry, string value)
             {
-                entry.SetText(value);
+                entry.DefaultCurrency = value;
             }
 
             internal string GetStringValue(App.Support2.LookupResult result)

@@ -186,7 +186,7 @@ namespace Commands
                 {
                     // ChangeValue records the old and new default currency under the "Default
                     // Currency" label, so the change can be undone.
-                    GetProjectContext().HUX.ChangeValue<string, WJ>(ob.CT().CurrencyFilter as WJ, "Default Currency", ob.CT().CurrencyFilter.DefaultCurrency, od, DelegateCache.Instance.SetStringValue);
+                    GetProjectContext().HUX.ChangeValue<string, CurrencyFilterStore>(ob.CT().CurrencyFilter as CurrencyFilterStore, "Default Currency", ob.CT().CurrencyFilter.DefaultCurrency, od, DelegateCache.Instance.SetStringValue);
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace Commands
             if (ob != null)
             {
                 oa.SetEnabled(true);
-                oa.SetCurrentValue((ob.CT().CurrencyFilter as WJ).C());
+                oa.SetCurrentValue(ob.CT().CurrencyFilter.DefaultCurrency);
             }
         }
         private object GetCurrencyCodes(CommandItem oa)
