@@ -103,7 +103,7 @@ internal sealed partial class ProjectController : IDisposable
 					case YesNoCancelAnswer.Option0:
 						// Under these flags the save would be refused, so the close is aborted
 						// with an error instead of losing the changes silently.
-						if ((GetProjectContext().A().Bz() || GetProjectContext().A().bA()) && !GetProjectContext().A().BZ())
+						if ((GetProjectContext().A().HasNewerContent() || GetProjectContext().A().HasStainedContent()) && !GetProjectContext().A().IsSameMajorVersion())
 						{
 							GetHostWindow()?.NotifyError(LocalizedStrings.Error_FileFromFutureCantSaveOnClose(), false);
 							return false;
@@ -921,7 +921,7 @@ internal sealed partial class ProjectController : IDisposable
 	private void UpdateCloseState(CommandItem command)
 	{
 		command.SetEnabled(true);
-		if (GetProjectContext().A() == null || !GetProjectContext().A().Bp() || GetProjectContext().A().Bz() || GetProjectContext().A().bA())
+		if (GetProjectContext().A() == null || !GetProjectContext().A().Bp() || GetProjectContext().A().HasNewerContent() || GetProjectContext().A().HasStainedContent())
 		{
 			command.SetEnabled(false);
 		}
@@ -935,7 +935,7 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			return;
 		}
-		if (!GetProjectContext().A().Bp() || ((GetProjectContext().A().Bz() || GetProjectContext().A().bA()) && !GetProjectContext().A().BZ()))
+		if (!GetProjectContext().A().Bp() || ((GetProjectContext().A().HasNewerContent() || GetProjectContext().A().HasStainedContent()) && !GetProjectContext().A().IsSameMajorVersion()))
 		{
 			command.SetEnabled(false);
 		}
