@@ -44,3 +44,47 @@ namespace Commands
 		void DoPassiveNotification(object sender, string message, bool prompt, NotificationKind icon = NotificationKind.Option0, System.Action<object> onWasShown = null, bool wasEverRaised = true);
 	}
 }
+
+namespace App.ViewStates
+{
+	/// <summary>
+	/// The trace of one model as the trace window shows it: ModelViewManager makes one per model
+	/// (with no third argument) when the model's trace view is on, hands it to the trace window
+	/// through IViewManager.SetCurrentTraceView when the model becomes active, and disposes it
+	/// with the model's views. It subscribes to nothing, so Dispose has nothing to release.
+	/// </summary>
+	internal sealed class TraceSource : System.IDisposable
+	{
+		private readonly Commands.ProjectController controller;
+		private readonly AddInRegistry.ExperimentRunner runner;
+		private readonly object filter;
+
+		public TraceSource(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, object filter)
+		{
+			this.controller = controller;
+			this.runner = runner;
+			this.filter = filter;
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+
+	/// <summary>
+	/// The profile of one model as the profile window shows it: ModelViewManager makes one per
+	/// model when the model's profile view is on and hands it to the profile window through
+	/// IViewManager.SetCurrentProfileView when the model becomes active.
+	/// </summary>
+	internal sealed class IProfileModel
+	{
+		private readonly Commands.ProjectController controller;
+		private readonly AddInRegistry.ExperimentRunner runner;
+
+		public IProfileModel(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
+		{
+			this.controller = controller;
+			this.runner = runner;
+		}
+	}
+}
