@@ -405,9 +405,9 @@ namespace Commands
 
         /// <summary>Try active node of the active editor.</summary>
         /// <returns>Possible node if a strongly-typed node.</returns>
-        private App.Containers.aLN GetActiveNode()
+        private App.Containers.DashboardElementBase GetActiveNode()
         {
-            return this.GetActiveObject() as App.Containers.aLN;
+            return this.GetActiveObject() as App.Containers.DashboardElementBase;
         }
 
         /// <summary>Get the facility runtime of the active model view</summary>
