@@ -1354,5 +1354,28 @@ namespace Commands
 				Binder.GetProjectContext().HUX.ChangeValue<bool, AgentModel.ChartSettings>(settings, "Animate parking queue", DelegateCache.Instance.IsCopyableFlag(settings), Animate, DelegateCache.Instance.SetCopyable);
 			}
 		}
+
+		/// <summary>The merge command's checked test: the chart's node links are merged as the command says.</summary>
+		private sealed class MergeTypeFilter
+		{
+			public EvlaRex.NodeLinkMergeType MergeType;
+
+			internal bool Matches(AgentModel.ChartSettings settings)
+			{
+				return settings.GetNodeLinkMergeType() == MergeType;
+			}
+		}
+
+		private sealed class MergeTypeBinding
+		{
+			public ProjectController Binder;
+			public EvlaRex.NodeLinkMergeType MergeType;
+
+			/// <summary>Sets how the chart's node links merge, as one undoable change.</summary>
+			internal void Apply(AgentModel.ChartSettings settings)
+			{
+				Binder.GetProjectContext().HUX.ChangeValue<EvlaRex.NodeLinkMergeType, AgentModel.ChartSettings>(settings, "Node link merge type", settings.GetNodeLinkMergeType(), MergeType, DelegateCache.Instance.SetNodeLinkMergeType);
+			}
+		}
 	}
 }
