@@ -55,11 +55,11 @@ namespace App.ViewStates
 	/// </summary>
 	internal sealed class TraceSource : System.IDisposable
 	{
-		private readonly Commands.ProjectController controller;
+		private readonly global::Commands.ProjectController controller;
 		private readonly AddInRegistry.ExperimentRunner runner;
 		private readonly object filter;
 
-		public TraceSource(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, object filter)
+		public TraceSource(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner, object filter)
 		{
 			this.controller = controller;
 			this.runner = runner;
@@ -78,10 +78,10 @@ namespace App.ViewStates
 	/// </summary>
 	internal sealed class IProfileModel
 	{
-		private readonly Commands.ProjectController controller;
+		private readonly global::Commands.ProjectController controller;
 		private readonly AddInRegistry.ExperimentRunner runner;
 
-		public IProfileModel(Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
+		public IProfileModel(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner runner)
 		{
 			this.controller = controller;
 			this.runner = runner;
