@@ -391,6 +391,12 @@ namespace Commands
             }
         }
 
+        /// <summary>The symbol the external view's selection has selected (the one the caption counts).</summary>
+        private bool IsDefaultElement(IStaticSymbol symbol)
+        {
+            return symbol == ((global::Displays.ObjectSelection)ThumbnailView().GetProject()).SelectedObject;
+        }
+
         /// <summary>
         /// The caption shows a 1-based position out of the symbol count. With no view or no match,
         /// it falls back to "1 of 1".
