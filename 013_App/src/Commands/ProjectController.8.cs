@@ -333,7 +333,7 @@ namespace Commands {
                         applicationSettings.ArcGISWorldImageryUrl = settings.ArcGISWorldImageryUrl;
 
                         // Now update replication addresses and ArcGIS Urls.
-                        AddInLoader.Gg.A(applicationSettings.ReplicationRunnerAddresses);
+                        AddInLoader.ReplicationRunnerRegistry.SetAddresses(applicationSettings.ReplicationRunnerAddresses);
                         // Map providers are reloaded with the edited URLs, so new map tiles take
                         // effect without a restart.
                         MapProviders.LoadProviders(settings.ArcGISWorldStreetMapUrl, settings.ArcGISWorldImageryUrl);
