@@ -381,7 +381,7 @@ namespace Commands
                 bool attached = CommonValueFinder.GetCommonValue<bool, QueueShape>(this.ForEachQueueShape, shape => shape.IsAttached, out found);
                 // The cast assumes ActiveModelView content is an ObjectHost. An
                 // InvalidCastException is thrown if it is not.
-                bool isAgentModel = this.ActiveModelView() != null && ((ObjectHost)this.ActiveModelView().GetProject()).GetDefinition() is AgentDefinition;
+                bool isAgentModel = this.ActiveModelView() != null && ((ObjectHost)this.ActiveModelView().GetProject()).GetFacility() is AgentDefinition;
                 // Non-short-circuit &. This is true only when every queue shape reports IsAttached
                 // true, because a mixed selection leaves found false.
                 bool allAttached = attached & found;
