@@ -1626,4 +1626,26 @@ namespace Commands
             }
         }
     }
+
+    /// <summary>
+    /// Held while a run or an add-in operation executes model and add-in code: the host shows
+    /// that user code is running until the scope is disposed.
+    /// </summary>
+    internal sealed class HandleSet : IDisposable
+    {
+        private readonly ExportSettings engine;
+        private IDisposable userCodeRunning;
+
+        public HandleSet(IWorkbenchServices host, ExportSettings engine)
+        {
+            this.engine = engine;
+            userCodeRunning = host?.NotifyUserCodeRunning();
+        }
+
+        public void Dispose()
+        {
+            userCodeRunning?.Dispose();
+            userCodeRunning = null;
+        }
+    }
 }
