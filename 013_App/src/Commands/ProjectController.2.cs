@@ -356,6 +356,12 @@ namespace Commands
             oa.SetEnabled(ActiveRun != null ? ActiveRun.CanStartPlanningRun() : false);
         }
 
+        /// <summary>
+        /// The clock of the active run's simulation, whose time and count of events run the
+        /// stepping commands compare to step until either moves.
+        /// </summary>
+        private AgentStatistics.CalendarCore Cu() => ActiveRun.ActiveModel.GetRunClock();
+
         private void ExecuteFineStep(CommandItem oa)
         {
             if (oa.IsSuppressed() && (IsModelViewActive((Dorvetec.DorvetecEnums.ModelViewType)1) || IsModelViewActive((Dorvetec.DorvetecEnums.ModelViewType)2) || IsModelViewActive((Dorvetec.DorvetecEnums.ModelViewType)43)))
@@ -380,16 +386,16 @@ namespace Commands
                         {
                             if (host?.InputHelper?.CurrentModifierKeys.HasFlag(ColumnFlags.Control) == true)
                             {
-                                double oc = Cu().e();
-                                while (Cu().e() == oc)
+                                double oc = Cu().CurrentTime();
+                                while (Cu().CurrentTime() == oc)
                                 {
                                     ActiveRun.StepRun(ExperimentRunner.RunMode.InteractiveMode);
                                 }
                             }
                             else
                             {
-                                int od = Cu().E();
-                                while (Cu().E() == od)
+                                int od = Cu().GetGeneration();
+                                while (Cu().GetGeneration() == od)
                                 {
                                     ActiveRun.StepRun(ExperimentRunner.RunMode.InteractiveMode);
                                 }
