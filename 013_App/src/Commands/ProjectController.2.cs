@@ -897,9 +897,9 @@ namespace Commands
                         activeElement.CancelRun();
                     }
 
-                    E((object)activeElement);
+                    RefreshRepeatingControllers(activeElement);
                     activeElement = value;
-                    e((object)activeElement);
+                    ShowRepeatingControllers(activeElement);
                     NotifyRunChanged(activeElement);
 
                     if (host != null)
@@ -998,9 +998,9 @@ namespace Commands
 
             if (activeExperiment != oa)
             {
-                E((object)activeExperiment);
+                RefreshRepeatingControllers(activeExperiment);
                 activeExperiment = oa;
-                e((object)activeExperiment);
+                ShowRepeatingControllers(activeExperiment);
 
                 if (experimentChanged != null)
                 {
