@@ -1312,6 +1312,9 @@ namespace Commands
 			return this.ActiveRun != null && this.ActiveRun.IsBusy();
 		}
 
+		// The busy state under the name the process panel's step reordering checks.
+		internal bool bL() => this.IsActiveRunBusy();
+
 		/// <summary>
 		/// The result is null, not empty, when no project is loaded, so callers must check for
 		/// null.
