@@ -746,6 +746,10 @@ namespace Commands
 			this.GetPropertyGridController()?.Refresh();
 		}
 
+		// The property grid refresh under the name the table bindings list uses once it has switched
+		// an importer's active configuration (the grid shows the settings of that configuration).
+		internal void RefreshView() => this.RefreshPropertyGrid();
+
 		/// <summary>
 		/// A lock-free add using a compare-and-swap loop, the same pattern C# field-like events
 		/// use. The loop retries if another thread replaced the delegate between the read and the
