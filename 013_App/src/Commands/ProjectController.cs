@@ -1043,6 +1043,15 @@ namespace Commands
             WireSelection(e.GetSymbol());
         }
 
+        /// <summary>
+        /// A run of an experiment started: the commands take their state again, as the experiment
+        /// is now running.
+        /// </summary>
+        private void OnRunStarted(object sender, GalteZa.RunStartedEventArgs e)
+        {
+            RaiseStateChanged();
+        }
+
         /// <summary>An experiment was renamed: its views take the new name as their title.</summary>
         private void RefreshExperimentView(Experiment2 experiment)
         {
