@@ -253,13 +253,13 @@ namespace Commands
 		{
 			command.SetCurrentValue(false);
 			this.SetLayerFromFilter(command);
-			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().HasSingleSelection() || !(this.GetActiveNode().GetProject().GetSelection().GetSingleSelection() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().GetSingleSelection() as ChartSettings).GetElement() is VolumetricEntityElement))
+			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().B() || !(this.GetActiveNode().GetProject().GetSelection().b() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings).GetElement() is VolumetricEntityElement))
 			{
 				command.SetEnabled(false);
 			}
 			if (command.IsEnabled())
 			{
-				ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().GetSingleSelection() as ChartSettings;
+				ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings;
 				command.SetCurrentValue(settings.GetShowFlowShape());
 			}
 		}
@@ -270,11 +270,11 @@ namespace Commands
 		/// </summary>
 		private void ExecuteToggleShowFlowShape(CommandItem command)
 		{
-			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().HasSingleSelection() || !(this.GetActiveNode().GetProject().GetSelection().GetSingleSelection() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().GetSingleSelection() as ChartSettings).GetElement() is VolumetricEntityElement))
+			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().B() || !(this.GetActiveNode().GetProject().GetSelection().b() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings).GetElement() is VolumetricEntityElement))
 			{
 				return;
 			}
-			ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().GetSingleSelection() as ChartSettings;
+			ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings;
 			this.GetProjectContext().UndoManager.ChangeValue<bool, ChartSettings>(settings, "show flow shape", settings.GetShowFlowShape(), !settings.GetShowFlowShape(), DelegateCache.Instance.SetNodeLinkIncluded);
 		}
 
@@ -745,6 +745,10 @@ namespace Commands
 		{
 			this.GetPropertyGridController()?.Refresh();
 		}
+
+		// The property grid refresh under the name the table bindings list uses once it has switched
+		// an importer's active configuration (the grid shows the settings of that configuration).
+		internal void RefreshView() => this.RefreshPropertyGrid();
 
 		/// <summary>
 		/// A lock-free add using a compare-and-swap loop, the same pattern C# field-like events
@@ -1311,6 +1315,9 @@ namespace Commands
 		{
 			return this.ActiveRun != null && this.ActiveRun.IsBusy();
 		}
+
+		// The busy state under the name the process panel's step reordering checks.
+		internal bool bL() => this.IsActiveRunBusy();
 
 		/// <summary>
 		/// The result is null, not empty, when no project is loaded, so callers must check for

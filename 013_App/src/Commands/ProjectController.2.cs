@@ -356,6 +356,12 @@ namespace Commands
             oa.SetEnabled(ActiveRun != null ? ActiveRun.CanStartPlanningRun() : false);
         }
 
+        /// <summary>
+        /// The clock of the active run's simulation, whose time and count of events run the
+        /// stepping commands compare to step until either moves.
+        /// </summary>
+        private AgentStatistics.CalendarCore Cu() => ActiveRun.ActiveModel.GetRunClock();
+
         private void ExecuteFineStep(CommandItem oa)
         {
             if (oa.IsSuppressed() && (IsModelViewActive((Dorvetec.DorvetecEnums.ModelViewType)1) || IsModelViewActive((Dorvetec.DorvetecEnums.ModelViewType)2) || IsModelViewActive((Dorvetec.DorvetecEnums.ModelViewType)43)))
@@ -380,16 +386,16 @@ namespace Commands
                         {
                             if (host?.InputHelper?.CurrentModifierKeys.HasFlag(ColumnFlags.Control) == true)
                             {
-                                double oc = Cu().e();
-                                while (Cu().e() == oc)
+                                double oc = Cu().CurrentTime();
+                                while (Cu().CurrentTime() == oc)
                                 {
                                     ActiveRun.StepRun(ExperimentRunner.RunMode.InteractiveMode);
                                 }
                             }
                             else
                             {
-                                int od = Cu().E();
-                                while (Cu().E() == od)
+                                int od = Cu().GetGeneration();
+                                while (Cu().GetGeneration() == od)
                                 {
                                     ActiveRun.StepRun(ExperimentRunner.RunMode.InteractiveMode);
                                 }
@@ -891,9 +897,9 @@ namespace Commands
                         activeElement.CancelRun();
                     }
 
-                    E((object)activeElement);
+                    RefreshRepeatingControllers(activeElement);
                     activeElement = value;
-                    e((object)activeElement);
+                    ShowRepeatingControllers(activeElement);
                     NotifyRunChanged(activeElement);
 
                     if (host != null)
@@ -992,9 +998,9 @@ namespace Commands
 
             if (activeExperiment != oa)
             {
-                E((object)activeExperiment);
+                RefreshRepeatingControllers(activeExperiment);
                 activeExperiment = oa;
-                e((object)activeExperiment);
+                ShowRepeatingControllers(activeExperiment);
 
                 if (experimentChanged != null)
                 {
@@ -1624,6 +1630,28 @@ namespace Commands
             {
                 return !runner.GetExperiments().Contains(Excluded);
             }
+        }
+    }
+
+    /// <summary>
+    /// Held while a run or an add-in operation executes model and add-in code: the host shows
+    /// that user code is running until the scope is disposed.
+    /// </summary>
+    internal sealed class HandleSet : IDisposable
+    {
+        private readonly ExportSettings engine;
+        private IDisposable userCodeRunning;
+
+        public HandleSet(IWorkbenchServices host, ExportSettings engine)
+        {
+            this.engine = engine;
+            userCodeRunning = host?.NotifyUserCodeRunning();
+        }
+
+        public void Dispose()
+        {
+            userCodeRunning?.Dispose();
+            userCodeRunning = null;
         }
     }
 }

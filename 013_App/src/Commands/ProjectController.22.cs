@@ -201,7 +201,7 @@ namespace Commands
             public static UndoManager.ValueSetter<Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType, App.Diagnostics.DateParser> ConfidenceIntervalTypeSetter;
             public static UndoManager.ValueSetter<int, App.Diagnostics.DateParser> IntValueSetter;
             public static UndoManager.ValueSetter<double, AddInRegistry.ExperimentRunner> RunDoubleValueSetter;
-            public static UndoManager.ValueSetter<string, AutoCompleteProviders.TextEntry> WorkDayStringSetter;
+            public static UndoManager.ValueSetter<string, AutoCompleteProviders.CurrencyFilterStore> WorkDayStringSetter;
             public static System.Func<App.Support2.LookupResult, string> LookupDisplayNameSelector;
             public static System.Func<App.Support2.ICurrencyConversion, CurrencyExchangeRate> ToExchangeRateSelector;
             public static System.Func<CurrencyExchangeRate, App.Support2.ICurrencyConversion> FromExchangeRateSelector;
@@ -303,8 +303,8 @@ namespace Commands
             public static App.Memory.CommonValueFinder.ValueSelector<EvlaRex.StackedBarFloorDisplayType, App.Gauges.StackedBarObject> StackedBarFloorDisplayGetter;
             public static UndoManager.ValueSetter<EvlaRex.StackedBarFloorDisplayType, App.Gauges.StackedBarObject> StackedBarFloorDisplaySetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> NumericItemPredicate;
-            public static App.Memory.CommonValueFinder.ValueSelector<double, AgentModel.NumericDisplay> NumericValueGetter;
-            public static UndoManager.ValueSetter<double, AgentModel.NumericDisplay> NumericValueSetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<double, AgentModel.aKy> NumericValueGetter;
+            public static UndoManager.ValueSetter<double, AgentModel.aKy> NumericValueSetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> NonAutoCreatedInstancePredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> NonAutoCreatedObjectPredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> AllChildrenNotAutoCreatedPredicate;
@@ -333,12 +333,12 @@ namespace Commands
             public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.aHH> AlignmentScaledGetter;
             public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.aHH> AlignmentResizableGetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> LabelAlignmentItemPredicate;
-            public static UndoManager.ValueSetter<App.Drawing.aHH.AlignmentType, App.Tokens.TextLabel> LabelAlignmentSetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<App.Drawing.aHH.AlignmentType, App.Tokens.TextLabel> LabelAlignmentGetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Tokens.TextLabel> LabelInlineGetter;
-            public static UndoManager.ValueSetter<bool, App.Tokens.TextLabel> LabelWrappedSetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Tokens.TextLabel> LabelWrappedGetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Tokens.TextLabel> LabelHighlightedGetter;
+            public static UndoManager.ValueSetter<App.Drawing.aHH.AlignmentType, App.Drawing.ajy> LabelAlignmentSetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<App.Drawing.aHH.AlignmentType, App.Drawing.ajy> LabelAlignmentGetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.ajy> LabelInlineGetter;
+            public static UndoManager.ValueSetter<bool, App.Drawing.ajy> LabelWrappedSetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.ajy> LabelWrappedGetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.ajy> LabelHighlightedGetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> HeightItemPredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> LineItemPredicate;
             public static App.Memory.CommonValueFinder.ValueSelector<double, AgentPopulations.IHeightful> ShapeHeightGetter;
@@ -765,9 +765,9 @@ namespace Commands
                 run.SetFrameIntervalSeconds(value);
             }
 
-            internal void SetStringValue(AutoCompleteProviders.TextEntry entry, string value)
+            internal void SetStringValue(AutoCompleteProviders.CurrencyFilterStore entry, string value)
             {
-                entry.SetText(value);
+                entry.DefaultCurrency = value;
             }
 
             internal string GetStringValue(App.Support2.LookupResult result)
