@@ -1097,7 +1097,7 @@ namespace Commands
                 // unwraps files whose names end in ".enc".
                 if (!GetEngine().BG())
                 {
-                    stream = StreamWrapper.A(stream);
+                    stream = Containers.StreamWrappers.A(stream);
                 }
 
                 return new StreamWriter(stream);
@@ -1124,7 +1124,7 @@ namespace Commands
             if (path.EndsWith(".enc", StringComparison.InvariantCultureIgnoreCase) &&
                 GetEngine().Bg())
             {
-                stream = StreamWrapper.a(stream);
+                stream = Containers.StreamWrappers.a(stream);
             }
 
             return new StreamReader(stream);

@@ -749,7 +749,7 @@ namespace Commands
 						clipboardString = clipboardString.Substring(encodingMarker.Length);
 						// Convert.FromBase64String throws FormatException if the text after the
 						// marker is not valid Base64. That exception is not caught here.
-						using(StreamReader clipboardReader = new StreamReader(StreamWrapper.WrapForReading(new MemoryStream(Convert.FromBase64String(clipboardString)))))
+						using(StreamReader clipboardReader = new StreamReader(Containers.StreamWrappers.a(new MemoryStream(Convert.FromBase64String(clipboardString)))))
 						{
 							clipboardString = clipboardReader.ReadToEnd();
 						}
@@ -783,7 +783,7 @@ namespace Commands
 						
 						// The writer must be disposed before ToArray is called below. Disposing
 						// flushes its buffer; reading earlier could lose the tail of the text.
-						using(StreamWriter writer = new StreamWriter(StreamWrapper.WrapForWriting(memoryStream)))
+						using(StreamWriter writer = new StreamWriter(Containers.StreamWrappers.A(memoryStream)))
 						{
 							writer.Write(value);
 						}

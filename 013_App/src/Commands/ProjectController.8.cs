@@ -346,6 +346,10 @@ namespace Commands {
 
         #region License Utility Functions
 
+        // The extra entropy the stored secrets were protected with is not part of the source;
+        // none is used, so DPAPI protects them with the user's key alone.
+        private static readonly byte[] EncodedReportKey = null;
+
         /// <summary>
         /// Blank or whitespace input returns null, not an encrypted empty value. Callers must treat
         /// null as "no secret stored".
