@@ -14,5 +14,6 @@ namespace GalteZa
         TimeSpan = 4,
         String = 5,
         Color = 6, // table column definition sets color format
+        NoValue = 7,
     }
 }

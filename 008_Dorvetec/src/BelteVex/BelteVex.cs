@@ -214,6 +214,7 @@ namespace Dorvetec.DorvetecEnums
 		MaterialAvailability = 0,
 		ResourceAvailability = 1,
 		ConditionExpression = 2,
+		ACTIVE_POSITION = 3,
  	}
 
 	public enum CounterType : int
@@ -702,6 +703,9 @@ namespace Dorvetec.DorvetecEnums
 		ExitAndReenter = 1,
 		RotateInPlace = 2,
 		Reverse = 3,
+		SameNode = 4,
+		DetailedNode = 5,
+		IgnoreRule = 6,
  	}
 
 	public enum NodeInputLogicType : int
@@ -1266,6 +1270,7 @@ namespace Dorvetec.DorvetecEnums
 		Area = 0,
 		Bin = 1,
 		Quant = 2,
+		FIFO = 3,
  	}
 
 	public enum StockSelectionSubRuleType : int
