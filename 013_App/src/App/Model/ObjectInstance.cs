@@ -317,7 +317,7 @@ namespace App.Model
 						item.A(items.A(item.B()));
 						item.D(item.d() != null);
 					}
-					item.B(property.Bv().BZ());
+					item.SetBoldedState(property.Bv().IsBolded());
 					items.Add(item);
 				} else {
 					var alternateItems = new GridItemList();
@@ -333,7 +333,7 @@ namespace App.Model
 								alternateItem.D(alternateItem.d() != null);
 							}
 						}
-						alternateItem.B(property.Bv().BZ());
+						alternateItem.SetBoldedState(property.Bv().IsBolded());
 						items.Add(alternateItem);
 					}
 				}

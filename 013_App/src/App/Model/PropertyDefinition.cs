@@ -357,6 +357,12 @@ namespace App.Model
 
         public void SetShowInGrid(bool value) => CanDisplayInPropertyGrid = value;
 
+        /// <summary>Whether the property's row starts expanded in the property grid (a grid row starts expanded unless told otherwise).</summary>
+        public bool Expanded { get; set; } = true;
+
+        /// <summary>Whether the property's row is shown in bold in the property grid: a property that requires a value stands out.</summary>
+        public bool IsBolded() => Required;
+
         public void SetHidden(bool value) => CanDisplayInPropertyGrid = !value;
 
         /// <summary>When set, the property's values are shown but not edited.</summary>

@@ -462,5 +462,64 @@ namespace App.Model
 
             public override string ToString() => fbH;
         }
+
+        /// <summary>
+        /// Whether the property applies in its row, so that it is shown, edited, offered and listed:
+        /// one with no switch property always does. Otherwise the switch property must apply itself,
+        /// and its value must be one of the switch values (HXB, a comma-separated list of texts)
+        /// when any are given, else its number must meet SwitchNumericCondition against
+        /// SwitchNumericValue (an enum's number is that of the label its text names).
+        /// </summary>
+        public bool bH()
+        {
+            PropertyDefinition switchDefinition = GetDefinition().SwitchProperty;
+            PropertyInstance switchValue = switchDefinition == null ? null : GetRow()?.GetProperty(switchDefinition.Name);
+            if (switchValue == null)
+                return true;
+            if (!switchValue.bH())
+                return false;
+            if (!string.IsNullOrEmpty(GetDefinition().SwitchValues))
+            {
+                foreach (string text in GetDefinition().SwitchValues.Split(','))
+                {
+                    if (Csv.NameComparer.AreEqual(text.Trim(), switchValue.HXJ))
+                        return true;
+                }
+                return false;
+            }
+            double number = 0;
+            if (switchDefinition is App.Storage.EnumPropertyDefinition enumDefinition)
+            {
+                string[] labels = enumDefinition.Cb();
+                int[] numbers = enumDefinition.Cc();
+                for (int i = 0; i < labels.Length && i < numbers.Length; i++)
+                {
+                    if (Csv.NameComparer.AreEqual(labels[i], switchValue.HXJ))
+                        number = numbers[i];
+                }
+            }
+            else
+            {
+                double.TryParse(switchValue.HXJ, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number);
+            }
+            switch (GetDefinition().SwitchNumericCondition)
+            {
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal:
+                    return number == GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual:
+                    return number != GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.LessThan:
+                    return number < GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan:
+                    return number > GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.BooleanOnly:
+                    return number != 0;
+                default:
+                    return true;
+            }
+        }
+
+        /// <summary>Whether the value stands in a repeat group's row, whose definitions are the group's own rather than those of the row that holds the group.</summary>
+        public bool bg() => GetRow()?.dvO != null;
     }
 }
