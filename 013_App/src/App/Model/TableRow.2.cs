@@ -81,6 +81,38 @@ namespace App.Model
 
         public PropertyInstance Find(Predicate<PropertyInstance> match, RuleOrigin origin) => A(match, origin);
 
+        /// <summary>
+        /// Carries this row's values over to the same-named values of the target row (the one an
+        /// object is replaced by): the first count values, which the definitions share, or all of them
+        /// when count is -1. A value goes over only onto a property of the same kind
+        /// (IsEquivalentForCopyTo), and, when filtered is set, only where filter(source, target) holds.
+        /// </summary>
+        public void A(TableRow target, int count, bool filtered, Func<PropertyInstance, PropertyInstance, bool> filter)
+        {
+            int last = count < 0 ? values.Count : Math.Min(count, values.Count);
+            for (int i = 0; i < last; i++)
+            {
+                PropertyInstance source = values[i];
+                PropertyInstance destination = target.GetProperty(source.Name);
+                if (destination == null || !source.IsEquivalentForCopyTo(destination))
+                    continue;
+                if (filtered && filter != null && !filter(source, destination))
+                    continue;
+                destination.SetCultureInvariantStringValue(source.GetCultureInvariantStringValue(), PropertyInstance.ChangeArgs.A());
+            }
+        }
+
+        /// <summary>Takes back what A carried over: each value of the target row named like one of this row's goes back to its default.</summary>
+        public void B(TableRow target)
+        {
+            foreach (PropertyInstance source in values)
+            {
+                PropertyInstance destination = target.GetProperty(source.Name);
+                if (destination != null)
+                    destination.SetCultureInvariantStringValue(destination.GetDefinition().DefaultString, PropertyInstance.ChangeArgs.A());
+            }
+        }
+
         public PropertyInstance FindProperty(Predicate<PropertyInstance> match, RuleOrigin origin) => A(match, origin);
 
         public PropertyInstance GetProperty(Predicate<PropertyInstance> match, RuleOrigin origin) => A(match, origin);
