@@ -208,5 +208,11 @@ namespace App.Model
             for (int i = 0; i < count; i++)
                 RemoveAt(index);
         }
+
+        /// <summary>The values a grid offers for the named column of a row: those the row's value of that property offers; null when it offers none.</summary>
+        public System.Collections.IList GetValuesFor(string propertyName, object row)
+        {
+            return (row as TableRow)?.GetProperty(propertyName)?.GetListValues();
+        }
     }
 }

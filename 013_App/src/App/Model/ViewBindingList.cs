@@ -183,7 +183,7 @@ namespace App.Model
             {
                 // A row with no cell in the key column falls through to the key-state check, and
                 // otherwise does not match.
-                PropertyInstance cellValue = row.A(this.keyColumn.Name, RuleOrigin.Cod, null);
+                PropertyInstance cellValue = row.GetProperty(this.keyColumn.Name);
                 if (cellValue != null)
                 {
                     return NameComparer.a(cellValue.HXJ, this.keyValue.HXJ);
