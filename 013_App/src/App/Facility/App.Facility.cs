@@ -308,6 +308,11 @@ namespace App.Facility
 			{
 				return (IDisposable)ec?.GetDefinitionTable();
 			}
+			// The read-only guard of each model held while definitions are synced from a new base.
+			internal IDisposable GetDisposableB(FacilityModel ec)
+			{
+				return ec.ReadOnlyGuard.b();
+			}
 			internal bool HasLocation(Location2? ec)
 			{
 				return ec.HasValue;

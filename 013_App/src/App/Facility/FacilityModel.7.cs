@@ -71,9 +71,8 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncPortCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        // Same gathering scope as the state sync, but opened through a different guard accessor,
-        // for the event list.
-        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.c()))
+        // Same gathering scope as the state sync, for the event list.
+        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.b()))
         {
             ElementListEditorX editor = new ElementListEditorX();
             editor.Owner = owner;
@@ -407,7 +406,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 PropertyDefinition propertyDefinition = definitions[item.Bv().dup];
                 PendingOperation defaultValues = new PendingOperation();
                 item.GetDefaultInitialPropertyValue(defaultValues);
-                string path = item.HXn;
+                string path = item.HXJ;
                 // A property whose definition yields no default value is left out of the snapshot.
                 if (!(propertyDefinition.LoadDefaultValueFrom(item, definitions) is object value))
                 {
