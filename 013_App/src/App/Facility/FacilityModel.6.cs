@@ -954,4 +954,27 @@ namespace App.Facility
       }
     }
   }
+
+  /// <summary>
+  /// Keeps the values of a derived model's instances while the model's definitions are matched
+  /// from its old base to its new one: each instance's values are taken by property name when the
+  /// scope opens and given back to the same-named properties of the rows they have when it closes.
+  /// </summary>
+  internal sealed class InstanceUpdateScope : IDisposable
+  {
+    private readonly List<Tuple<AttachedObjectType, object>> saved = new List<Tuple<AttachedObjectType, object>>();
+
+    public InstanceUpdateScope( FacilityModel oldBase, FacilityModel newBase, IEnumerable<AttachedObjectType> instances )
+    {
+      foreach ( AttachedObjectType instance in instances )
+        saved.Add( Tuple.Create( instance, instance.propertyGroup.bc() ) );
+    }
+
+    public void Dispose()
+    {
+      foreach ( Tuple<AttachedObjectType, object> entry in saved )
+        entry.Item1.propertyGroup.b( entry.Item2 );
+      saved.Clear();
+    }
+  }
 }
