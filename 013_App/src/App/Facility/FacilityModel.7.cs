@@ -321,7 +321,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 // The replacement is placed relative to the old step before that step is removed,
                 // so it has to happen first; removing the old step first would leave nothing to
                 // anchor on.
-                process.A(replacement, step);
+                process.InsertStepBefore(replacement, step);
                 // Removal is deferred to this second loop because removing steps while
                 // process.Steps() is being enumerated would change the sequence under the
                 // enumerator.

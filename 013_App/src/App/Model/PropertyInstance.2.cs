@@ -65,6 +65,25 @@ namespace App.Model
                 AddInitialValue(values, prefix, Name, GetCultureInvariantStringValue());
         }
 
+        /// <summary>
+        /// Takes the list's initial values that are this property's (NameValueProperty.B) in place of
+        /// its own, as PendingOperation.Apply hands them to a row, and returns the text it held
+        /// before, what the model keeps to undo the change.
+        /// </summary>
+        public object A(PendingOperation values)
+        {
+            object previous = GetCultureInvariantStringValue();
+            foreach (NameValueProperty item in new System.Collections.Generic.List<NameValueProperty>(values.d()))
+            {
+                if (item.B(this))
+                    ApplyInitialPropertyValue(item, null, TableRow.ApplyMode.Replace);
+            }
+            return previous;
+        }
+
+        /// <summary>Takes the list's values again when a change is undone or redone (state is what the former call returned); returns the text held before, for the reverse step.</summary>
+        public object A(PendingOperation values, object state) => A(values);
+
         /// <summary>Adds this property's default to a list of initial values under the given prefix.</summary>
         public virtual void GetDefaultInitialPropertyValue(PendingOperation values, string prefix = null)
         {
