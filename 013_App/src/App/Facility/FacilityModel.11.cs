@@ -241,7 +241,7 @@ namespace App.Facility
       {
         foreach (Experiment2 experiment in Runtime.GetExperiments())
         {
-          experiment.A(action);
+          experiment.ForEachListener(action);
         }
         foreach (Breakpoint breakpoint in Runtime.GetBindingItems())
         {
@@ -505,7 +505,7 @@ namespace App.Facility
         }
       }
       Bw().A(new Action<PropertyDefinition>(dispatcher.Dispatch));
-      Bw().A(new Action<BagNode>(dispatcher.Dispatch));
+      Bw().Bags.ForEach(new Action<BagNode>(dispatcher.Dispatch));
       if (GetPrimaryContext() is IParentObjectListener primaryListener)
       {
         action(primaryListener);

@@ -971,7 +971,7 @@ namespace App.Facility
             // Initial values come from the owner's model, falling back to the node's own values
             // when that model has none.
             var values = (owner.definition as FacilityModel).GetInitialValues(node) ?? node.GetInitialValues();
-            values?.A(instance.propertyGroup, TableRow.ApplyMode.fDA);
+            values?.Apply(instance.propertyGroup, TableRow.ApplyMode.fDA);
             RegisterNode(instance, true, -1);
             if (owner != null)
             {
