@@ -33,7 +33,7 @@ using Parsing;
 using Resources;
 using StepDefinitions;
 using ResourceSeizing;
-using TransferRequest = Outflow.TransferRequest;
+using TransferRequest = AddInRegistry.wC;
 
 
 namespace App.Facility
