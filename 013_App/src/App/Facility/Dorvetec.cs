@@ -531,7 +531,7 @@ namespace App.Properties
 {
     internal class StateRunSpaceFactory2 : App.Model.StateValueProperty
     {
-        public StateRunSpaceFactory2(ObjectModelContext context, App.Model.StateValueList modelContext) : base(context, modelContext)
+        public StateRunSpaceFactory2(App.Model.StateVariable2 context, App.Model.StateValueList modelContext) : base(context, modelContext)
         {
         }
         public override App.Model.StateRunSpace CreateStateRunSpace(global::App.Elements.ElementRunSpace runSpace)
@@ -542,6 +542,24 @@ namespace App.Properties
                 return new global::App.Expressions2.ListValueStore(this, runSpace);
             }
             return new global::App.Expressions2.ListReferenceNode(this, runSpace);
+        }
+    }
+}
+namespace ValueProviders
+{
+    /// <summary>The names a list property offers: the model's lists, sorted, with the property's NullString first.</summary>
+    internal class xt : global::App.Expressions2.IValueSource
+    {
+        private readonly global::App.Facility.ListPropertyDefinition property;
+
+        public xt(global::App.Facility.ListPropertyDefinition property)
+        {
+            this.property = property;
+        }
+
+        public string[] GetValuesUnder(global::App.Facility.FacilityModel model)
+        {
+            return property.GetListValues();
         }
     }
 }

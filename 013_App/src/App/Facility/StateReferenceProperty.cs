@@ -987,7 +987,7 @@ namespace App.Facility
 							continue;
 						// Zip stops at the shorter sequence, so extra values or extra child rows
 						// are left untouched.
-						foreach (hrh<TableRow, TValue> pair in Enumerable.Zip(childRows, values, (childRow, value) => new hrh<TableRow, TValue>(childRow, value)))
+						foreach (var pair in Enumerable.Zip(childRows, values, (childRow, value) => new { Row = childRow, Value = value }))
 						{
 							TInstance childInstance = pair.Row[_referencedProperty.dup] as TInstance;
 							if (childInstance != null)

@@ -160,3 +160,14 @@ internal class PlaceholderElement: Element
         this.readableXmlType = value;
     }
 }
+
+/// <summary>
+/// The run space of an element whose type is not recognised: it holds the element's place among
+/// its parent's run spaces and does nothing while the model runs.
+/// </summary>
+internal class aJl : ElementRunSpace
+{
+    public aJl(ObjectRunSpace parentRunSpace, SimulationRun run, Element element) : base(parentRunSpace, run, element)
+    {
+    }
+}
