@@ -320,6 +320,24 @@ namespace App.Model
 
         public string GetStringValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
 
+        /// <summary>The value in the given run spaces at the given index, as a resolved slot of a row reads it (the filter and the random stream choice do not change a plain value).</summary>
+        public PropertyValue GetFirst(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, App.Expressions2.ConstraintFilter filter, bool usesRunProjectRng, int index)
+        {
+            return EvaluateValue(context, objectRunSpace, element, null, false, index);
+        }
+
+        /// <summary>The value as a number in the given run spaces at the given index.</summary>
+        public double GetNumericPropertyAsDouble(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, App.Expressions2.ConstraintFilter filter, int index)
+        {
+            return (double)EvaluateValue(context, objectRunSpace, null, null, false, index);
+        }
+
+        /// <summary>The value as text in the given run spaces at the given index (a plain value has no units to show or leave out).</summary>
+        public string GetStringProperty(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int index, bool units, bool rawValue)
+        {
+            return (string)EvaluateValue(context, objectRunSpace, null, null, false, index);
+        }
+
         public string e(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
 
         public string GetExpressionText(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
