@@ -497,6 +497,13 @@ namespace App.Model
 
             public static explicit operator ElementRunSpace(PropertyValue value) => value.fbH;
 
+            /// <summary>The element the value refers to; null when it refers to nothing.</summary>
+            public ElementRunSpace GetReferencedElement() => fbH.GetElement();
+
+            public object AsObject() => GetReferencedElement();
+
+            public object B() => GetReferencedElement();
+
             public override string ToString() => fbH;
         }
 
