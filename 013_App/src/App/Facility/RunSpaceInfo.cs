@@ -15,6 +15,11 @@ namespace App.Facility
             return this.ParentObjectRunSpace2 != null;
         }
 
+        /// <summary>HasOwner under the names the row references ask it by: a row no longer owned is not active.</summary>
+        public bool IsActive() => HasOwner();
+
+        internal bool aM() => HasOwner();
+
         public override string HierarchicalName
         {
             get
