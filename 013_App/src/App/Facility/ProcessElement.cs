@@ -1841,6 +1841,11 @@ namespace App.Facility
             /// there but edited only where it is defined (a local override is the model's own).
             /// </summary>
             public bool IsReadOnly => FromOtherObject;
+
+            // The flags under the names the step panel tests before it lets a process be edited.
+            public bool gvc => FromOtherObject;
+
+            public bool gvD => IsLocalOverride;
         }
 
         public enum PasteMode

@@ -155,17 +155,17 @@ namespace App.Model2
 
         public bool IsCollapsed()
         {
-            return (this.process.B(this.selectionManager.Model)).gvc;
+            return this.process.IsInHierarchyOf(this.selectionManager.Model).FromOtherObject;
         }
 
         public bool IsExpanded()
         {
-            return (this.process.B(this.selectionManager.Model)).gvd;
+            return this.process.IsInHierarchyOf(this.selectionManager.Model).IsInterfaceProcess;
         }
 
         public bool IsPinned()
         {
-            return this.process.B(this.selectionManager.Model).gvD;
+            return this.process.IsInHierarchyOf(this.selectionManager.Model).IsLocalOverride;
         }
 
         /// <summary>
