@@ -49,6 +49,20 @@ namespace App.Model
 			}
 		}
 
+		/// <summary>
+		/// Puts the descriptor in place of its namesake (adding it when there is none) after a
+		/// column's values were reset; bound views are told to reread the whole list.
+		/// </summary>
+		public void B(PropertyDescriptor descriptor)
+		{
+			int index = IndexOfDescriptor(descriptor.Name);
+			if (index == -1)
+				descriptors.Add(descriptor);
+			else
+				descriptors[index] = descriptor;
+			OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+		}
+
 		private int IndexOfDescriptor(string name)
 		{
 			return descriptors.FindIndex(item => item.Name == name);
