@@ -70,6 +70,12 @@ namespace App.Model
         /// <summary>A definition that only makes other definitions: its instances are not listed with it.</summary>
         public virtual bool IsJustAFactory => false;
 
+        /// <summary>
+        /// Whether the instances' field of this name, which no property of theirs decides, may be
+        /// edited; a definition lists no such fields, so none is.
+        /// </summary>
+        public virtual bool o(string fieldName) => false;
+
         public virtual string GetGridObjectClassName()
         {
             return name;

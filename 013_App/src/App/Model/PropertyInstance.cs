@@ -20,6 +20,12 @@ namespace App.Model
         /// <summary>The value as entered (an expression, a number, a name).</summary>
         public string HXJ;
 
+        /// <summary>The value as entered, as token expansion reads it by property name.</summary>
+        public string HXj => HXJ;
+
+        /// <summary>The value as entered, read where the value is a choice's name (a capacity type).</summary>
+        public string Category => HXJ;
+
         public PropertyInstance(PropertyDefinition definition, TableRow row)
         {
             this.definition = definition ?? throw new ArgumentNullException(nameof(definition));
