@@ -85,6 +85,12 @@ namespace App.Model
         /// <summary>Whether this property is a column of a table.</summary>
         public bool ba() => HXb != null;
 
+        /// <summary>Whether this property is the key column of its table (a property of no table is none).</summary>
+        public bool bk() => HXb != null && HXb.GetScopeContext().IsKeyColumn(this);
+
+        /// <summary>Whether the selected column may be changed (bound, replaced, moved): it is not read-only.</summary>
+        public bool CanBeModified() => !IsReadOnly;
+
         /// <summary>
         /// Whether this property is one of a repeating property's own (its set belongs to that
         /// definition): such a property is no control of its own, and its default units are the
