@@ -201,7 +201,7 @@ namespace App.Model2
                 }
                 else
                 {
-                    this.mainLink.linkType = HandleKind.Option0;
+                    this.mainLink.linkType = HandleKind.None;
                     // A main exit to an unplaced node keeps the current grid.depth as position and
                     // goes one span down.
                     this.mainLink.target = new FlowLayoutNode(ownerModel, map, n, ownerModel.depth, yOffset + 1);

@@ -5,7 +5,7 @@ namespace App.Model2
 	/// </summary>
 	internal enum HandleKind : int
 	{
-		Option0 = 0,
+		None = 0,
 		Option1 = 1,
 		Option2 = 2,
 	}
