@@ -63,6 +63,13 @@ namespace App.Model
 			OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
 		}
 
+		/// <summary>Numbers each row by its place in the list again (as a repeat group renumbers its rows).</summary>
+		public void i()
+		{
+			for (int index = 0; index < Count; index++)
+				this[index].dvP = index;
+		}
+
 		private int IndexOfDescriptor(string name)
 		{
 			return descriptors.FindIndex(item => item.Name == name);
