@@ -379,6 +379,21 @@ namespace App.Facility
 
         public override event EventHandler<DepartureEventArgs> QueueItemRemoved;
 
+        /// <summary>
+        /// Tells the queue's subscribers its contents changed without inserting or removing an item
+        /// (as an insert or a removal ends), so waiting requests are considered again.
+        /// </summary>
+        public void Refresh()
+        {
+#pragma warning disable 0618
+            NotifySubscribers( StateRunSpace.ChangeKind.None , -1 );
+#pragma warning restore 0618
+        }
+
+        public void an() => Refresh();
+
+        public void NotifyAvailabilityChanged() => Refresh();
+
         protected virtual void NotifyQueueItemRemovedCore( QueueItem<T> item )
         {
         }
