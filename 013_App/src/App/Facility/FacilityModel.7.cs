@@ -71,9 +71,8 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncPortCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        // Same gathering scope as the state sync, but opened through a different guard accessor,
-        // for the event list.
-        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.c()))
+        // Same gathering scope as the state sync, for the event list.
+        using (owner.CollectNamedMembers((FacilityModel model) => model.ReadOnlyGuard.b()))
         {
             ElementListEditorX editor = new ElementListEditorX();
             editor.Owner = owner;
@@ -322,7 +321,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 // The replacement is placed relative to the old step before that step is removed,
                 // so it has to happen first; removing the old step first would leave nothing to
                 // anchor on.
-                process.A(replacement, step);
+                process.InsertStepBefore(replacement, step);
                 // Removal is deferred to this second loop because removing steps while
                 // process.Steps() is being enumerated would change the sequence under the
                 // enumerator.
@@ -407,7 +406,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 PropertyDefinition propertyDefinition = definitions[item.Bv().dup];
                 PendingOperation defaultValues = new PendingOperation();
                 item.GetDefaultInitialPropertyValue(defaultValues);
-                string path = item.HXn;
+                string path = item.HXJ;
                 // A property whose definition yields no default value is left out of the snapshot.
                 if (!(propertyDefinition.LoadDefaultValueFrom(item, definitions) is object value))
                 {

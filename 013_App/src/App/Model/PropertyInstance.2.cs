@@ -65,6 +65,25 @@ namespace App.Model
                 AddInitialValue(values, prefix, Name, GetCultureInvariantStringValue());
         }
 
+        /// <summary>
+        /// Takes the list's initial values that are this property's (NameValueProperty.B) in place of
+        /// its own, as PendingOperation.Apply hands them to a row, and returns the text it held
+        /// before, what the model keeps to undo the change.
+        /// </summary>
+        public object A(PendingOperation values)
+        {
+            object previous = GetCultureInvariantStringValue();
+            foreach (NameValueProperty item in new System.Collections.Generic.List<NameValueProperty>(values.d()))
+            {
+                if (item.B(this))
+                    ApplyInitialPropertyValue(item, null, TableRow.ApplyMode.Replace);
+            }
+            return previous;
+        }
+
+        /// <summary>Takes the list's values again when a change is undone or redone (state is what the former call returned); returns the text held before, for the reverse step.</summary>
+        public object A(PendingOperation values, object state) => A(values);
+
         /// <summary>Adds this property's default to a list of initial values under the given prefix.</summary>
         public virtual void GetDefaultInitialPropertyValue(PendingOperation values, string prefix = null)
         {
@@ -301,6 +320,24 @@ namespace App.Model
 
         public string GetStringValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
 
+        /// <summary>The value in the given run spaces at the given index, as a resolved slot of a row reads it (the filter and the random stream choice do not change a plain value).</summary>
+        public PropertyValue GetFirst(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, App.Expressions2.ConstraintFilter filter, bool usesRunProjectRng, int index)
+        {
+            return EvaluateValue(context, objectRunSpace, element, null, false, index);
+        }
+
+        /// <summary>The value as a number in the given run spaces at the given index.</summary>
+        public double GetNumericPropertyAsDouble(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, App.Expressions2.ConstraintFilter filter, int index)
+        {
+            return (double)EvaluateValue(context, objectRunSpace, null, null, false, index);
+        }
+
+        /// <summary>The value as text in the given run spaces at the given index (a plain value has no units to show or leave out).</summary>
+        public string GetStringProperty(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int index, bool units, bool rawValue)
+        {
+            return (string)EvaluateValue(context, objectRunSpace, null, null, false, index);
+        }
+
         public string e(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
 
         public string GetExpressionText(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);
@@ -460,7 +497,73 @@ namespace App.Model
 
             public static explicit operator ElementRunSpace(PropertyValue value) => value.fbH;
 
+            /// <summary>The element the value refers to; null when it refers to nothing.</summary>
+            public ElementRunSpace GetReferencedElement() => fbH.GetElement();
+
+            public object AsObject() => GetReferencedElement();
+
+            public object B() => GetReferencedElement();
+
             public override string ToString() => fbH;
         }
+
+        /// <summary>
+        /// Whether the property applies in its row, so that it is shown, edited, offered and listed:
+        /// one with no switch property always does. Otherwise the switch property must apply itself,
+        /// and its value must be one of the switch values (HXB, a comma-separated list of texts)
+        /// when any are given, else its number must meet SwitchNumericCondition against
+        /// SwitchNumericValue (an enum's number is that of the label its text names).
+        /// </summary>
+        public bool bH()
+        {
+            PropertyDefinition switchDefinition = GetDefinition().SwitchProperty;
+            PropertyInstance switchValue = switchDefinition == null ? null : GetRow()?.GetProperty(switchDefinition.Name);
+            if (switchValue == null)
+                return true;
+            if (!switchValue.bH())
+                return false;
+            if (!string.IsNullOrEmpty(GetDefinition().SwitchValues))
+            {
+                foreach (string text in GetDefinition().SwitchValues.Split(','))
+                {
+                    if (Csv.NameComparer.AreEqual(text.Trim(), switchValue.HXJ))
+                        return true;
+                }
+                return false;
+            }
+            double number = 0;
+            if (switchDefinition is App.Storage.EnumPropertyDefinition enumDefinition)
+            {
+                string[] labels = enumDefinition.Cb();
+                int[] numbers = enumDefinition.Cc();
+                for (int i = 0; i < labels.Length && i < numbers.Length; i++)
+                {
+                    if (Csv.NameComparer.AreEqual(labels[i], switchValue.HXJ))
+                        number = numbers[i];
+                }
+            }
+            else
+            {
+                double.TryParse(switchValue.HXJ, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number);
+            }
+            switch (GetDefinition().SwitchNumericCondition)
+            {
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal:
+                    return number == GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual:
+                    return number != GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.LessThan:
+                    return number < GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan:
+                    return number > GetDefinition().SwitchNumericValue;
+                case Dorvetec.DorvetecEnums.SwitchNumericConditions.BooleanOnly:
+                    return number != 0;
+                default:
+                    return true;
+            }
+        }
+
+        /// <summary>Whether the value stands in a repeat group's row, whose definitions are the group's own rather than those of the row that holds the group.</summary>
+        public bool bg() => GetRow()?.dvO != null;
     }
 }
