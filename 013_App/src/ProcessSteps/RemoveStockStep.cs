@@ -279,7 +279,7 @@ namespace ProcessSteps
                             if (reservation.B() == StockReservationType.Removal)
                             {
 
-                                reservation.c().aB().a(token, reservation);
+                                reservation.c().aB().ReturnAllocation(token, reservation);
                             }
                             else
                             {

@@ -572,7 +572,7 @@ namespace StepDefinitions
                 }
 
                 StateVariable2 requiredEntityLink = sameOrCopiedObject.Table.GetScopeContext().BD();
-                PropertyInstance.PropertyValue keyColumnValue = KeyColumnValueProperty().F(token, token.ParentObjectRunSpace2);
+                PropertyInstance.PropertyValue keyColumnValue = new PropertyInstance.PropertyValue(KeyColumnValueProperty().F(token, token.ParentObjectRunSpace2));
                 // A table with a key column needs a concrete key value. A table without one warns
                 // if a key value was given, because it is ignored.
                 if (requiredEntityLink != null)
@@ -821,7 +821,7 @@ namespace StepDefinitions
                         if (reservation.B() == 0)
                         {
                             reservation.c().aB()
-                                           .A(token, reservation);
+                                           .ConsumeAllocation(token, reservation);
                         }
                         else
                         {
