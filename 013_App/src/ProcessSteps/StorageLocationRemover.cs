@@ -60,7 +60,7 @@ class StorageLocationRemover : DefinitionBase<RemoveStorageLocationsStep>
             var belongsExpression = tokenDes.GetSlot<ObjectReferenceProperty>(0);
             // If the owning reference does not resolve to a StorageGroup, the row is ignored
             // rather than failing the step.
-            var element = belongsExpression.Evaluate(context, context.ParentObjectRunSpace2, i).B() as StorageGroup;
+            var element = (ElementRunSpace)belongsExpression.Evaluate(context, context.ParentObjectRunSpace2, i) as StorageGroup;
             if (element is null)
             {
                 continue;

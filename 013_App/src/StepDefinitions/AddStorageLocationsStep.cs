@@ -160,7 +160,7 @@ namespace StepDefinitions
 					ResolvedSlot<ObjectReferenceProperty> parentStorageAreaNamePropertyInstance;
 					parentStorageAreaNamePropertyInstance = rowProps.GetSlot<ObjectReferenceProperty>(0);
 					StorageGroup parentStorageArea;
-					parentStorageArea = parentStorageAreaNamePropertyInstance.Evaluate(token, token.ParentObjectRunSpace2, idx).AsObject() as StorageGroup;
+					parentStorageArea = (ElementRunSpace)parentStorageAreaNamePropertyInstance.Evaluate(token, token.ParentObjectRunSpace2, idx) as StorageGroup;
 					// A parent that is missing or not a StorageGroup silently skips the row rather
 					// than failing.
 					if (parentStorageArea == null)

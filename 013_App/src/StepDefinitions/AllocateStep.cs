@@ -144,7 +144,7 @@ namespace StepDefinitions
 						resourceObject.GetResourceState().CancelReservation(fixedResource, true, false, false);
 					}
 				}
-				if (resourceObject.GetResourceState().TryAllocate(token, out safetyFactor))
+				if (resourceObject.GetResourceState().TryAllocateWithToken(token, out safetyFactor))
 				{
 					if (token.TraceFlag)
 					{

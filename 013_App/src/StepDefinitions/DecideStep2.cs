@@ -128,7 +128,7 @@ namespace StepDefinitions
                 // even if evaluation then fails.
                 if (token.TraceFlag)
                 {
-                    string message = string.Format(ResourceStrings.TraceConditionValue, ConditionOrProbabilityProperty.GetQuotedExpressionValue(token, token.ParentObjectRunSpace2));
+                    string message = string.Format(ResourceStrings.TraceConditionValue, ConditionOrProbabilityProperty.GetExpressionText());
                     token.traceMethod(token, ExperimentPhase.Member0, message);
                 }
 

@@ -32,7 +32,7 @@ namespace Steps
         {
             if (context.TraceFlag)
             {
-                var ctxCndProp = Condition.GetXmlExpressionString(context, context.ParentObjectRunSpace2);
+                var ctxCndProp = Condition.GetExpressionText();
                 var expStr = string.Format(ResourceStrings.Execute_DebugExpressionStrTemp(), ctxCndProp);
 
                 context.traceMethod(context, ExperimentPhase.Member0, expStr);

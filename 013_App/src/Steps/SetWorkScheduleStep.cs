@@ -94,7 +94,7 @@ internal class SetWorkScheduleInstance : App.Facility.DefinitionBase<SetWorkSche
 				App.Bindings.ErrorReporter.Report((AutoCompleteProviders.IRunSpaceContext)token, string.Format(AddInContexts.ResourceStrings.mK(), resource.HierarchicalName));
 			}
 			// The schedule may be null; the trace then shows "<nothing>".
-			App.Experimentation.WorkSchedule schedule = this.NewWorkScheduleNameProperty().A(token, token.ParentObjectRunSpace2);
+			App.Experimentation.WorkSchedule schedule = this.NewWorkScheduleNameProperty().FindSchedule(token, token.ParentObjectRunSpace2);
 			if (token.TraceFlag)
 			{
 				string format = AddInContexts.ResourceStrings.aUB();
