@@ -1,5 +1,8 @@
-using App.Modeling;
-using Harvesting;
+using ModelItem = App.Tables.StateRunSpaceFactory;
+using HostContext2 = App.Tables.StringStateDefinition;
+using HostOptions = App.Model.StateValueList;
+using ActiveRunSpace = App.Expressions3.StringArrayValue;
+using StringStateVariable = App.Expressions3.StringTableValue;
 using Numeric;
 using Statistics;
 using EvaluationResult = App.Elements.ElementRunSpace;
@@ -16,7 +19,7 @@ namespace SequenceProperties
 		public override ModelValue CreateStateRunSpace(EvaluationResult evaluationResult)
 		{
 			// The base item's flag alone picks the holder; both receive this item and the result.
-			if (this.UsesActiveRunSpace())
+			if (this.HasDependencies())
 			{
 				return new ActiveRunSpace(this, evaluationResult);
 			}
