@@ -256,7 +256,7 @@ namespace App.Inventory
             // position aligned.
             if (reader.ReadInt32() < 189)
             {
-                this.MustSimultaneouslyBatch.DefaultValue = BooleanType.True.ToString();
+                this.MustSimultaneouslyBatch.Value = BooleanType.True.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(reader);
         }
