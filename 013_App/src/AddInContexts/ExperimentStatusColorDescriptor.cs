@@ -39,12 +39,12 @@ namespace AddInContexts
 			{
 				return Color.Empty;
 			}
-			if (scenario.StatusWrapper.a())
+			if (scenario.StatusWrapper.GetHasErrors())
 			{
 				return Color.Red;
 			}
 			// Each status maps to a fixed colour. An unknown status returns Color.Empty.
-			switch (scenario.StatusWrapper.A())
+			switch (scenario.StatusWrapper.GetStatus())
 			{
 			case ExperimentationStatus.Pending:
 				return Color.PaleTurquoise;
