@@ -81,7 +81,7 @@ namespace App.Support
             }
             else
             {
-                propertySets[0] = this.Context().GetUserPropertyValues().GetValuesFor((global::App.Model.ObjectInstance)this.Context().GetModelContext()?.ParentElement);
+                propertySets[0] = this.Context().GetUserPropertyValues().GetCollection((global::App.Model.ObjectInstance)this.Context().GetModelContext()?.ParentElement);
             }
 
             if (this.Parent() != null)
@@ -90,7 +90,7 @@ namespace App.Support
             }
             else
             {
-                propertySets[1] = this.Owner().GetTableSettings().GetUserPropertyValues().GetValuesFor((global::App.Model.ObjectInstance)this.Context().GetModelContext()?.ParentElement);
+                propertySets[1] = this.Owner().GetTableSettings().GetUserPropertyValues().GetCollection((global::App.Model.ObjectInstance)this.Context().GetModelContext()?.ParentElement);
             }
 
             return propertySets;
