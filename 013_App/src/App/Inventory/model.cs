@@ -481,7 +481,7 @@ namespace App.Inventory
                 triggeredProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.monitor.TriggeredProcessNameProperty, false, false);
                 // Writing Enabled here raises OnEnabledChanged, which starts monitoring when the
                 // value is true.
-                this.StateChangeEvents.Value = this.monitor.InitiallyEnabledProperty.EvaluateValue(this, this.ParentObjectRunSpace2).GetNumber() > 0d;
+                this.StateChangeEvents.Value = this.monitor.InitiallyEnabledProperty.GetNumericValue(this, this.ParentObjectRunSpace2) > 0d;
             }
         }
 
