@@ -318,3 +318,23 @@ namespace ProcessSteps
         #endregion
     }
 }
+
+namespace App.Facility
+{
+    /// <summary>
+    /// The value of a ContextEntry: the name of the state that holds a stock reservation reference.
+    /// </summary>
+    internal class MarkerProperty : StateReference
+    {
+        public MarkerProperty(PropertyDefinition definition, TableRow row)
+            : base(definition, row)
+        {
+        }
+
+        /// <summary>The reservation the named state holds while a model runs; null when it holds none.</summary>
+        public App.Collections.Marker GetMarker(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int index)
+        {
+            return new App.Expressions3.StateReference(this, context, objectRunSpace, index, null).Value;
+        }
+    }
+}
