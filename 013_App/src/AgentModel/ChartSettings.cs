@@ -37,6 +37,7 @@ namespace AgentModel
 		private List<IDisplayContainer> attachedObjects;
 		private int containersVersion;
 		private bool showFlowShape;
+		private bool animateParkingQueue;
 
 		public ChartSettings(AttachedObjectType element, ObjectView view)
 		{
@@ -152,6 +153,7 @@ namespace AgentModel
 			writer.WriteStartElement(GraphicElementName);
 			writer.WriteAttributeString("CurrentLook", CurrentSymbolIndex.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("ShowFlowShape", showFlowShape ? "true" : "false");
+			writer.WriteAttributeString("AnimateParkingQueue", animateParkingQueue ? "true" : "false");
 			foreach (IStaticSymbol look in looks)
 				look.WriteToXml(writer, context);
 			writer.WriteEndElement();
@@ -173,6 +175,7 @@ namespace AgentModel
 		{
 			int current = -1;
 			bool? flowShape = null;
+			bool? parkingQueue = null;
 			List<IStaticSymbol> readLooks = new List<IStaticSymbol>();
 			bool read = Parsing.XmlHelper.A(reader, GraphicElementName, attributes =>
 			{
@@ -182,6 +185,9 @@ namespace AgentModel
 				bool show;
 				if (bool.TryParse(attributes.GetAttribute("ShowFlowShape"), out show))
 					flowShape = show;
+				bool animate;
+				if (bool.TryParse(attributes.GetAttribute("AnimateParkingQueue"), out animate))
+					parkingQueue = animate;
 			}, child =>
 			{
 				if (child.Name != IStaticSymbol.ElementName)
@@ -195,6 +201,8 @@ namespace AgentModel
 				return false;
 			if (flowShape.HasValue)
 				showFlowShape = flowShape.Value;
+			if (parkingQueue.HasValue)
+				animateParkingQueue = parkingQueue.Value;
 			if (readLooks.Count > 0)
 			{
 				looks.Clear();
@@ -450,6 +458,20 @@ namespace AgentModel
 		}
 
 		#endregion Flow shape
+
+		#region Parking queue
+
+		/// <summary>Whether the node's parking queue is animated (the Animate Node Parking Queue command reads it).</summary>
+		public bool cB() => animateParkingQueue;
+
+		/// <summary>Sets whether the node's parking queue is animated (the value cB reads).</summary>
+		public void G(bool value)
+		{
+			animateParkingQueue = value;
+			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+		}
+
+		#endregion Parking queue
 
 		#region Attached symbols
 
