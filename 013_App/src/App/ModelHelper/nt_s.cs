@@ -26,6 +26,18 @@ namespace App.ModelHelper
             this.vertices = vertices;
             this.connectors = connectors;
         }
+
+        /// <summary>The symbol, under the short name the add-symbol undo reads it by.</summary>
+        public SymbolDefinition CVA => symbol;
+
+        /// <summary>The symbol's look name, under its short name.</summary>
+        public string CVa => symbolName;
+
+        /// <summary>The surface materials, under its short name.</summary>
+        public List<SurfaceAddress> CVb => connectors;
+
+        /// <summary>The vertices, under its short name.</summary>
+        public List<Vec3> CVB => vertices;
     }
 
     internal static class BreakpointStyle
