@@ -437,7 +437,7 @@ namespace StepDefinitions
 				{
 					// The group allocation is created even when every component ends up skipped,
 					// so it may carry no requirements.
-					AllocationRequest allocationRequest = stockConsumptionRequest.CreateGroupAllocation(rowIndex, token, ownerObject, null, lotID).A(billOfMaterials.GetDefaultEntry());
+					Allocation.AllocationLine allocationRequest = stockConsumptionRequest.CreateGroupAllocation(rowIndex, token, ownerObject, null, lotID).A(billOfMaterials.GetDefaultEntry());
 					ReadOnlyList<ComponentRequirement>.ItemEnumerator components = billOfMaterials.Boms.A();
 					try
 					{
@@ -450,7 +450,7 @@ namespace StepDefinitions
 							// fixed quantity it requests 2 whatever the step quantity is.
 							if (AddStockRequirement(token, ownerObject, stockConsumptionRequest, component.GetSourceRunSpace(), component.SiteRunSpace, billOfMaterials.GetDefaultEntry(), component, lotID, (component.GetQuantityType() == Dorvetec.DorvetecEnums.ComponentQuantityType.Proportional) ? (component.GetQuantity() * quantity) : component.GetQuantity(), recordMaterialCost, onConsumedProcess, onConsumedProcessInstance, rowIndex) is StockRequirement requirement)
 							{
-								allocationRequest.A(requirement);
+								allocationRequest.AddPiece(requirement);
 							}
 						}
 					}
@@ -493,7 +493,7 @@ namespace StepDefinitions
 							ComponentRequirement groupComponent = groupComponents.Hyi;
 							if (AddStockRequirement(token, ownerObject, stockConsumptionRequest, groupComponent.GetSourceRunSpace(), groupComponent.SiteRunSpace, group, groupComponent, lotID, (groupComponent.GetQuantityType() == Dorvetec.DorvetecEnums.ComponentQuantityType.Proportional) ? (groupComponent.GetQuantity() * quantity) : groupComponent.GetQuantity(), recordMaterialCost, onConsumedProcess, onConsumedProcessInstance, rowIndex) is StockRequirement groupRequirement)
 							{
-								groupRequest.A(groupRequirement);
+								groupRequest.AddPiece(groupRequirement);
 							}
 						}
 					}
