@@ -484,7 +484,7 @@ namespace StepDefinitions
 				while (groups.MoveNext())
 				{
 					QuantityRangeRequirement group = groups.Hyi;
-					AllocationRequest groupRequest = groupAllocation.A(group);
+					Allocation.AllocationLine groupRequest = groupAllocation.A(group);
 					ReadOnlyList<ComponentRequirement>.ItemEnumerator groupComponents = group.Component.Boms.A();
 					try
 					{
