@@ -116,10 +116,10 @@ namespace App.FunctionBases
             if (run.HasUsageLog())
             {
                 availabilityInterval = run.OpenInterval(this.Context().AssociatedObject(), this.Context().Token().GetValidTimeStep()?.GetId()??0, "Resource Availability", requirement.GetHierarchicalName(), requirement.GetPopulationName(), requirement.GetDisplayName());
-                if (this.Context().ForcedSchedule()?.Constraints().Count > 0 && run.GetReportsEnabled())
+                if (this.Context().ForcedSchedule()?.AllConstraints.Count > 0 && run.GetReportsEnabled())
                 {
                     //subscribe to forced schedule availability changed
-                    this.Context().ForcedSchedule().AddChangedHandler(constraintChangedHandler);
+                    this.Context().ForcedSchedule().StatusChanged += constraintChangedHandler;
                     ScheduleConstraintEvaluation();
                 }
             }
@@ -402,14 +402,14 @@ namespace App.FunctionBases
                 return false;
             }
             //helps ensure that we don't probe pools, which are not currently available, when we have forced schedule availability
-            if (this.Context().ForcedSchedule()?.Constraints().Count > 0)
+            if (this.Context().ForcedSchedule()?.AllConstraints.Count > 0)
             {
                 if (this.Context().Token().TraceFlag)
                 {
                     string message = string.Format(ResourceStrings.TraceCheckingForcedSchedule(), this.Context().AssociatedObject().HierarchicalName, resource.HierarchicalName);
                     this.Context().Token().traceMethod(this.Context().Token(), ExperimentPhase.Member0, message);
                 }
-                bool scheduleAvailable = this.Context().ForcedSchedule().IsAvailable(resource, filter);
+                bool scheduleAvailable = this.Context().ForcedSchedule().AreConstraintsSatisfied(resource, filter);
                 //Track resources already checked against the forced schedule to the extent we won't check it again.
                 this.checkedIndices.Add(candidateIndex);
                 if (!scheduleAvailable)
@@ -540,7 +540,7 @@ namespace App.FunctionBases
                         this.Context().Token().traceMethod(this.Context().Token(), ExperimentPhase.Member0, msg);
                     }
                     //update forced availability state on operating resources
-                    this.Context().ForcedSchedule().UpdateAvailability(resource, filter);
+                    this.Context().ForcedSchedule().ApplyConstraints(resource, filter);
                 }
                 // OnResourceSeized is called last, after units are seized and the forced schedule
                 // is updated.
@@ -682,9 +682,9 @@ namespace App.FunctionBases
                 this.resourceCandidates.Clear();
                 this.availableCandidates.Clear();
                 //remove observers for forced schedule availability changes
-                if (this.Context().ForcedSchedule()?.Constraints().Count > 0)
+                if (this.Context().ForcedSchedule()?.AllConstraints.Count > 0)
                 {
-                    this.Context().ForcedSchedule().RemoveChangedHandler(constraintChangedHandler);
+                    this.Context().ForcedSchedule().StatusChanged -= constraintChangedHandler;
                     this.checkedIndices.Clear();
                     if (this.evaluationItem != null)
                     {
@@ -738,7 +738,7 @@ namespace App.FunctionBases
             // evaluation.
             evaluationItem = null;
             //start with those resources added by forced schedules not yet checked
-            if (this.Context().ForcedSchedule().Constraints().Count > 0 && this.checkedIndices.Count < this.resourceCandidates.Count)
+            if (this.Context().ForcedSchedule().AllConstraints.Count > 0 && this.checkedIndices.Count < this.resourceCandidates.Count)
             {
                 for (int i = 0; i < this.resourceCandidates.Count; i++)
                 {
@@ -750,7 +750,7 @@ namespace App.FunctionBases
                             this.Context().Token().traceMethod(this.Context().Token(), ExperimentPhase.Member0, message);
                         }
                         //update forced availability state on operating resources
-                        this.Context().ForcedSchedule().IsAvailable(this.resourceCandidates[i].Resource(), this.resourceCandidates[i].Filter());
+                        this.Context().ForcedSchedule().AreConstraintsSatisfied(this.resourceCandidates[i].Resource(), this.resourceCandidates[i].Filter());
                         this.checkedIndices.Add(i);
                     }
                 }
@@ -849,5 +849,59 @@ namespace App.FunctionBases
         #endregion
 
         #endregion
+    }
+}
+
+namespace App.FunctionBases
+{
+    /// <summary>
+    /// The request a ResourceAvailabilityChecker serves: the object that seizes and its token,
+    /// the forced schedule (the constraint manager) resources are checked against, and the
+    /// calls the checker makes as units are seized and the requirement ends. A combined request
+    /// holds several checkers and completes them together.
+    /// </summary>
+    internal interface IResourceRequestContext
+    {
+        ObjectRunSpace AssociatedObject();
+
+        TokenRunSpace Token();
+
+        /// <summary>The token the seize is recorded against, when another than Token.</summary>
+        TokenRunSpace OwnerToken();
+
+        StepDefinitions.Entity2 Entity();
+
+        /// <summary>The constraints the resources must satisfy; null when there are none.</summary>
+        ConstraintManager ForcedSchedule();
+
+        void OnResourceSeized(ObjectRunSpace resource, ConstraintFilter filter, SeizeResourceRequirement requirement);
+
+        /// <summary>Asks the resource for the units the checker means to seize from it.</summary>
+        void RequestUnits(ObjectRunSpace resource, int units);
+
+        /// <summary>The units already asked of the resource and not yet seized.</summary>
+        double GetPendingAmount(ObjectRunSpace resource);
+
+        bool CanProcessRelease();
+
+        void BeginRelease();
+
+        bool IsCombined();
+
+        int CheckerCount();
+
+        IList<ResourceAvailabilityChecker> Checkers();
+
+        bool CompleteAll();
+
+        void ProcessAllReleased();
+
+        bool TracksResourceStates();
+
+        bool WaitsForStateChanges();
+
+        void OnFinished();
+
+        void OnCancelled();
     }
 }
