@@ -8,16 +8,16 @@ namespace Extensibility
     /// </summary>
     public class ObjectEventArgs : EventArgs
     {
-        private readonly Grids.ModelRecord progress;
+        private readonly AddInRegistry.ExperimentRunner progress;
         private readonly int threadNum;
 
-        internal ObjectEventArgs(Grids.ModelRecord progress, int threadNum)
+        internal ObjectEventArgs(AddInRegistry.ExperimentRunner progress, int threadNum)
         {
             this.progress = progress;
             this.threadNum = threadNum;
         }
 
-        public Grids.ModelRecord GetElement()
+        public AddInRegistry.ExperimentRunner GetElement()
         {
             return this.progress;
         }
