@@ -21,7 +21,7 @@ namespace ModelAddIns {
         /// with no type information; the resolved return type is reported through the out
         /// parameter.
         /// </summary>
-        object CallMethod(object target, MessageTarget method, System.Type[] parameterTypes, System.ReadOnlySpan<byte> messageArgs, out System.Type returnType);
+        object CallMethod(object target, global::Presentation.MethodIdentifier method, System.Type[] parameterTypes, System.ReadOnlySpan<byte> messageArgs, out System.Type returnType);
     }
     internal enum ArgumentKind {
         Default = 0,
@@ -34,13 +34,13 @@ namespace ModelAddIns {
     }
     internal interface IDefinitionCollection {
         int Count { get; }
-        ModelDefinition this[int index] { get; }
-        ModelDefinition GetDefinitionFor(System.Guid id);
+        global::App.Definitions.ElementDefinitionInfo this[int index] { get; }
+        global::App.Definitions.ElementDefinitionInfo GetDefinitionFor(System.Guid id);
         /// <summary>
         /// Lookup by name complements lookup by Guid; the shown interface does not say how a
         /// missing name is reported.
         /// </summary>
-        ModelDefinition GetDefinitionFor(string name);
+        global::App.Definitions.ElementDefinitionInfo GetDefinitionFor(string name);
     }
     /// <summary>
     /// Prefix modes match names that begin with the search text; the IgnoreCase variants disregard
