@@ -905,3 +905,18 @@ namespace App.FunctionBases
         void OnCancelled();
     }
 }
+
+namespace App.FunctionBases
+{
+    /// <summary>
+    /// The request context's members under the short names the capacity tracker reads them by.
+    /// </summary>
+    internal static class ResourceRequestContextNames
+    {
+        /// <summary>The forced schedule (ForcedSchedule).</summary>
+        public static ConstraintManager G(this IResourceRequestContext context) => context.ForcedSchedule();
+
+        /// <summary>The request's token, the context a candidate's allocation is made in (Token).</summary>
+        public static TokenRunSpace A(this IResourceRequestContext context) => context.Token();
+    }
+}
