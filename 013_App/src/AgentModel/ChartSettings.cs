@@ -38,6 +38,7 @@ namespace AgentModel
 		private int containersVersion;
 		private bool showFlowShape;
 		private bool animateParkingQueue;
+		private EvlaRex.NodeLinkMergeType nodeLinkMergeType;
 
 		public ChartSettings(AttachedObjectType element, ObjectView view)
 		{
@@ -472,6 +473,17 @@ namespace AgentModel
 		}
 
 		#endregion Parking queue
+
+		#region Node link merge
+
+		/// <summary>Sets whether the node is merged with the links using it (the merge and clear node link commands set it).</summary>
+		public void A(EvlaRex.NodeLinkMergeType value)
+		{
+			nodeLinkMergeType = value;
+			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
+		}
+
+		#endregion Node link merge
 
 		#region Attached symbols
 
