@@ -6,7 +6,7 @@ namespace Extensibility
     /// Event data pairing a model record with the worker thread number that raised the event, so
     /// handlers can tell parallel replications apart.
     /// </summary>
-    public class ObjectEventArgs : EventArgs
+    internal class ObjectEventArgs : EventArgs
     {
         private readonly AddInRegistry.ExperimentRunner progress;
         private readonly int threadNum;
