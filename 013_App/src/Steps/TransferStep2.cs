@@ -1148,7 +1148,7 @@ namespace Steps
                     string partialTraceMessage = string.Format(ResourceStrings.avn(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    if (associatedObject.GetRunSpaceContext() == Dorvetec.DorvetecEnums.TransferConstraintsType.Default)
+                    if (associatedObject.GetInputConstraint() == Dorvetec.DorvetecEnums.TransferConstraintsType.Default)
                     {
                         partialTraceMessage = string.Format(ResourceStrings.aVW(), entity.Definition.Name);
                     }
