@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 namespace ReplicationResolution
 {
-    using Agents;
     using App.Caching;
     using FenleVio;
 
