@@ -1148,7 +1148,7 @@ namespace Steps
                     string partialTraceMessage = string.Format(ResourceStrings.avn(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
 
-                    if (associatedObject.GetRunSpaceContext() == Dorvetec.DorvetecEnums.TransferConstraintsType.Default)
+                    if (associatedObject.GetInputConstraint() == Dorvetec.DorvetecEnums.TransferConstraintsType.Default)
                     {
                         partialTraceMessage = string.Format(ResourceStrings.aVW(), entity.Definition.Name);
                     }
@@ -1458,7 +1458,7 @@ namespace Steps
             {
                 // A turnaround not marked IgnoreRule is judged by the entity's own check. Every
                 // other case is judged by whether the link can take the entity in.
-                if (movable.By() && movable.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.IgnoreRule ? !movable.GetNominalSize() : !someLink.CanTransferIn(movable))
+                if (movable.By() && movable.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse ? !movable.GetNominalSize() : !someLink.CanTransferIn(movable))
                 {
                     if (exc.TraceFlag)
                     {

@@ -6,18 +6,18 @@ namespace Extensibility
     /// Event data pairing a model record with the worker thread number that raised the event, so
     /// handlers can tell parallel replications apart.
     /// </summary>
-    public class ObjectEventArgs : EventArgs
+    internal class ObjectEventArgs : EventArgs
     {
-        private readonly Grids.ModelRecord progress;
+        private readonly AddInRegistry.ExperimentRunner progress;
         private readonly int threadNum;
 
-        internal ObjectEventArgs(Grids.ModelRecord progress, int threadNum)
+        internal ObjectEventArgs(AddInRegistry.ExperimentRunner progress, int threadNum)
         {
             this.progress = progress;
             this.threadNum = threadNum;
         }
 
-        public Grids.ModelRecord GetElement()
+        public AddInRegistry.ExperimentRunner GetElement()
         {
             return this.progress;
         }

@@ -22,5 +22,11 @@ namespace App.Facility
                 return new AutoCompleteProvider(NullString, this);
             }
         }
+
+        /// <summary>Each row holds a MarkerProperty, the kind the stock steps read the reservation through.</summary>
+        public override PropertyInstance CreateInstance(TableRow row)
+        {
+            return new MarkerProperty(this, row);
+        }
     }
 }
