@@ -11019,6 +11019,14 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("aLE", bmz);
         }
         
+        public static string aLF() {
+            return ResourceLookup2.GetString("aLF", bmz);
+        }
+        
+        public static string aLG() {
+            return ResourceLookup2.GetString("aLG", bmz);
+        }
+        
         public static string aLH() {
             return ResourceLookup2.GetString("aLH", bmz);
         }
@@ -11069,6 +11077,14 @@ namespace AddInContexts {
         
         public static string aLd() {
             return ResourceLookup2.GetString("aLd", bmz);
+        }
+        
+        public static string aLe() {
+            return ResourceLookup2.GetString("aLe", bmz);
+        }
+        
+        public static string aLf() {
+            return ResourceLookup2.GetString("aLf", bmz);
         }
         
         public static string aLg() {
