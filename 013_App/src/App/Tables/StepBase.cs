@@ -953,7 +953,7 @@ namespace App.Tables
 
                            if (name != null)
                            {
-                               exitPort = propertyGroup.A(name, RuleOrigin.Cod, null) as Connector;
+                               exitPort = propertyGroup.GetProperty(name) as Connector;
 
                                if (exitPort == null)
                                {
