@@ -281,15 +281,15 @@ internal class StockReserver
             // Rule types not listed here are not counted.
             switch (rule.RuleType)
             {
-                case StockSelectionRuleType.Preferred:
+                case StockSelectionRuleType.Area:
                     _preferredCount++;
                     break;
 
-                case StockSelectionRuleType.ImmediateUse:
+                case StockSelectionRuleType.Bin:
                     _immediateUseCount++;
                     break;
 
-                case StockSelectionRuleType.DeferredUse:
+                case StockSelectionRuleType.Quant:
                     _deferredUseCount++;
                     break;
             }
