@@ -981,9 +981,9 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
             if (t.Parent.EW())
             {
-                // Uses the first script entry whose frequency is not Hourly; if every entry is
-                // Hourly, no entry is attached and the runtime mode is left unchanged.
-                ImportScriptItem jY = t.Parent.EY().FirstOrDefault<ImportScriptItem>(it => it.GetRunFrequency() != RunFrequency.Hourly);
+                // Uses the first script entry whose frequency is not Never; if every entry is
+                // Never, no entry is attached and the runtime mode is left unchanged.
+                ImportScriptItem jY = t.Parent.EY().FirstOrDefault<ImportScriptItem>(it => it.GetRunFrequency() != RunFrequency.Never);
                 if (jY != null)
                 {
                     cc.A(jY);
