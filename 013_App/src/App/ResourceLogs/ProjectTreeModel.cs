@@ -1686,7 +1686,7 @@ namespace App.ResourceLogs
 			public void NavigateTo()
 			{
 				projectTree.Project.SelectScenario(symbol);
-				projectTree.Project.A(SymbolViewType.SymbolFormat);
+				projectTree.Project.A(SymbolViewType.Design);
 			}
 		}
 	}
