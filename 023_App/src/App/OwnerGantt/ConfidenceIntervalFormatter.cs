@@ -4,7 +4,7 @@ namespace App.OwnerGantt
 {
 	/// <summary>
 	/// Maps between confidence-interval enum names and display text: "PointN" names show as "N%",
-	/// Minimum and Maximum keep their names.
+	/// None and Default keep their names.
 	/// </summary>
 	internal static class ConfidenceIntervalFormatter
 	{
@@ -30,7 +30,7 @@ namespace App.OwnerGantt
 
 		public static string FormatConfidenceInterval(Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType type)
 		{
-			if (type == Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Minimum || type == Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Maximum)
+			if (type == Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.None || type == Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Default)
 			{
 				return type.ToString();
 			}
