@@ -1,21 +1,22 @@
-using Logging;
-using Hosting;
 using Resources;
 using Logs;
-using Projects;
+using AddInRegistry;
+using App.Diagnostics;
+using App.Support2;
+using Commands;
 
 namespace Planning.Logs;
 
 /// <summary>
 /// Points the shared logs view at the planning logs.
 /// </summary>
-class PlanningLogsViewModel : LogsViewModelBase
+class PlanningLogsViewModel : ConstraintLogGrid
 {
-    public PlanningLogsViewModel(ApplicationHost host, ProjectContext project) : base(host, project)
+    public PlanningLogsViewModel(ProjectController host, ExperimentRunner project) : base(host, project)
     {
     }
 
-    protected override LogCollection GetLogsFrom(ProjectContext project)
+    protected override IModelLogs GetLogsFrom(ExperimentRunner project)
     {
         return project.GetPlanningLogs();
     }
@@ -28,5 +29,5 @@ class PlanningLogsViewModel : LogsViewModelBase
     /// </summary>
     public override Dorvetec.Subdermal.DorvetecCommand LabelUpdateCommand => Dorvetec.Subdermal.DorvetecCommand.PlanResultsStatus;
     
-    public override string EmptyListNotification => Strings.NoPlanningLogs();
+    public override string EmptyListNotification => LocalizedStrings.RuntimeLogPlanningEmptyListNotification;
 }
