@@ -112,7 +112,6 @@ namespace App.Properties
       if (GetDataType() == NumericDataType.Integer && aa is int && (int)aa == int.MaxValue)
       {
         this.Invalidate();
-        this.SetReferencedProperty(null);
         this.RealValue = double.PositiveInfinity;
         Expression = "Infinity";
         GetRow().RaisePropertyChanged(this, false, null, TableRow.ChangeKind.ValueChanged(), true);
@@ -121,6 +120,9 @@ namespace App.Properties
 
       return base.SetNativeObject(aa);
     }
+
+    /// <summary>Whether the value may be changed: its definition is not read-only.</summary>
+    public bool IsEditable() => !GetDefinition().IsReadOnly;
 
     public UnitType GetUnitType()
     {
