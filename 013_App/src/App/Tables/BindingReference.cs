@@ -54,7 +54,7 @@ namespace App.Tables
             }
             if (this.resolvedToken == null)
             {
-                this.resolvedToken = this.HXm.GetElements().Find(text);
+                this.resolvedToken = App.Elements.ElementDefinitionBase.FindDefinition(text, this.ModelContext);
             }
             if (this.resolvedToken == null)
             {
