@@ -217,3 +217,46 @@ namespace App.ResourceLogs
         }
     }
 }
+
+namespace App.ResourceLogs
+{
+    /// <summary>
+    /// A path decorator as an XML fragment on the clipboard: written in the clipboard mode and read
+    /// back through the decorator's own reader.
+    /// </summary>
+    internal static class DecoratorSerializer
+    {
+        public static void Write(PathDecorator decorator, XmlWriter writer)
+        {
+            decorator.WriteXml(writer, new ModelWriter(XmlWriteContext.XmlWriteModes.Clipboard));
+        }
+
+        /// <summary>Hands the decorator the text holds to the callback; text that holds none calls nothing.</summary>
+        public static void Read(string xml, ModelReader loadContext, Action<PathDecorator> callback)
+        {
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml), XmlSettings.ReaderSettings))
+            {
+                reader.MoveToContent();
+                PathDecorator decorator = PathDecorator.FromXml(reader, loadContext);
+                if (decorator != null)
+                    callback(decorator);
+            }
+        }
+
+        /// <summary>
+        /// A copy of the decorator made in the given services, as its XML read back there; the copy
+        /// keeps the decorator's id.
+        /// </summary>
+        public static PathDecorator CloneDecorator(PathDecorator decorator, AgentStatistics.ModelContext services)
+        {
+            PathDecorator clone = null;
+            using (StringWriter stringWriter = new StringWriter())
+            {
+                using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, XmlSettings.FragmentWriterSettings))
+                    Write(decorator, xmlWriter);
+                Read(stringWriter.ToString(), new ModelReader(services), copy => clone = copy);
+            }
+            return clone;
+        }
+    }
+}
