@@ -16,11 +16,11 @@ internal class ComputeWorkListener(
     Querying.ApiClient apiClient,
     TimeSpan pollInterval,
     int capacity,
-    Func<AssignedComputeWorkDTO, ScriptHost.NativeState> getWorkCoreUsage,
+    Func<AssignedComputeWorkDTO, App.Reports.ComputeWorkOutcome> getWorkCoreUsage,
     Func<AssignedComputeWorkDTO, CancellationToken, Func<ICommand, Task<ICommandResult>>, Task> dispatchAssignedWork)
-    : ScriptHost.WorkListenerBase(name, pollInterval, capacity)
+    : App.Reports.WorkDispatcherBase(name, pollInterval, capacity)
 {
-    private readonly Func<AssignedComputeWorkDTO, ScriptHost.NativeState> workCoreUsage = getWorkCoreUsage;
+    private readonly Func<AssignedComputeWorkDTO, App.Reports.ComputeWorkOutcome> workCoreUsage = getWorkCoreUsage;
     private readonly Func<AssignedComputeWorkDTO, CancellationToken, Func<ICommand, Task<ICommandResult>>, Task> assignedWorkDispatcher = dispatchAssignedWork;
     private readonly Querying.ApiClient client = apiClient;
     private Uri? listenerUri;
@@ -92,7 +92,7 @@ internal class ComputeWorkListener(
         return await commandClient.ExecuteAsync(command, System.Threading.CancellationToken.None);
     }
 
-    protected override ScriptHost.NativeState GetWorkCoreUsage(AssignedComputeWorkDTO work)
+    protected override App.Reports.ComputeWorkOutcome GetWorkCoreUsage(AssignedComputeWorkDTO work)
     {
         return workCoreUsage(work);
     }
