@@ -65,4 +65,32 @@ namespace Parsing
             return sha.Hash;
         }
     }
+
+    /// <summary>
+    /// Reads the text a line at a time into a character buffer, leaving the first slots free for
+    /// the caller's separator.
+    /// </summary>
+    internal static class TextChunkReader
+    {
+        /// <summary>
+        /// Puts the next line at index offset of the buffer (a larger buffer when it does not fit)
+        /// and gives its length in charsRead; null at the end of the text.
+        /// </summary>
+        public static char[] A(TextReader reader, char[] buffer, int offset, out int charsRead)
+        {
+            string line = reader.ReadLine();
+            if (line == null)
+            {
+                charsRead = 0;
+                return null;
+            }
+            if (buffer.Length < offset + line.Length)
+            {
+                buffer = new char[offset + line.Length];
+            }
+            line.CopyTo(0, buffer, offset, line.Length);
+            charsRead = line.Length;
+            return buffer;
+        }
+    }
 }
