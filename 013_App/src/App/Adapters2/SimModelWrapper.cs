@@ -75,12 +75,12 @@ namespace App.Adapters2
 
         public IBindingList WorkDayExceptions
         {
-            get { return subject.WorkDayExceptions().Exceptions; }
+            get { return subject.WorkDayExceptions().ListData; }
         }
 
         public IBindingList WorkPeriodExceptions
         {
-            get { return subject.WorkPeriodExceptions().Exceptions; }
+            get { return subject.WorkPeriodExceptions().ListData; }
         }
 
         public bool IsResource
