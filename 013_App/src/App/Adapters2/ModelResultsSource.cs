@@ -281,7 +281,7 @@ namespace App.Adapters2
 			{
 				return null;
 			}
-			return runner.aY().p(resourceOrTransporterName)?.Bl();
+			return runner.aY().p(resourceOrTransporterName)?.GetName();
 		}
 
 		public string ActiveTaskLogExpressionFor(string taskSequenceName)
@@ -290,7 +290,7 @@ namespace App.Adapters2
 			{
 				return null;
 			}
-			return runner.aY().Q(taskSequenceName)?.Bl();
+			return runner.aY().Q(taskSequenceName)?.GetName();
 		}
 
 		/// <summary>
