@@ -20,8 +20,8 @@ namespace App.Adapters
                 {
                     tableName = GetTargetSchema().DisplayName;
                 }
-                // The chosen name is CSV-escaped before " - Risk Analysis" is appended.
-                return string.Format("{0} - Risk Analysis", CsvEscaping.Escape(tableName));
+                // The chosen name is split into words before " - Risk Analysis" is appended.
+                return string.Format("{0} - Risk Analysis", CsvEscaping.A(tableName));
             }
         }
     }

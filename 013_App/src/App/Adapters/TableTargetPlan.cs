@@ -18,8 +18,8 @@ namespace App.Adapters
 				{
 					tableName = this.GetTargetSchema().DisplayName;
 				}
-				// Escaping applies only to the table name; e.g. "Sales" yields "Sales - Plan".
-				return string.Format("{0} - Plan", App.ResourceLocations.CsvEscaping.Escape(tableName));
+				// The table name alone is split into words; e.g. "Sales" yields "Sales - Plan".
+				return string.Format("{0} - Plan", App.ResourceLocations.CsvEscaping.A(tableName));
 			}
 		}
 	}
