@@ -490,7 +490,7 @@ namespace App.Tables {
       }
 
       list.Sort();
-      list.ForEach(delegate (string key) { gpil.Add(key); });
+      list.ForEach(delegate (string key) { gpil.AddCategory(key); });
       // Positions for the attached items start at 1000 and are advanced by each table, so rider
       // items come before transporter items.
       pos = 1000;
