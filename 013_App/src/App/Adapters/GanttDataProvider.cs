@@ -161,14 +161,14 @@ namespace App.Adapters
                 ganttData.AssociatedFiles);
             _resourceStateLog = FilePlanEnumerable<IResourceStateRecord, ResourceStateLogItem>.Create(planResults, results => results.ResourceStateRecordsAccessPath,
                 (stream, startTime) => LoadLogItems<ResourceStateRecordDTO, ResourceStateLogItem>(
-                    RecordStreams.ReadConstraintRecords(stream, startTime, (Func<ResourceStateRecordDTO, bool>)null, null).ToList(),
+                    RecordStreams.GetResourceStateRecordsFromStream(stream, startTime, (Func<ResourceStateRecordDTO, bool>)null, null).ToList(),
                     _ganttData.ResourceStateLogExpressions,
                     (record, expressions, excluded) => new ResourceStateLogItem(record, expressions, excluded),
                     ganttContextMenuFilter, includeExcluded),
                 ganttData.AssociatedFiles);
             _resourceCapacityLog = FilePlanEnumerable<IResourceCapacityRecord, ResourceCapacityLogItem>.Create(planResults, results => results.ResourceCapacityRecordsAccessPath,
                 (stream, startTime) => LoadLogItems<ResourceCapacityRecordDTO, ResourceCapacityLogItem>(
-                    RecordStreams.ReadConstraintRecords(stream, startTime, (Func<ResourceCapacityRecordDTO, bool>)null, null).ToList(),
+                    RecordStreams.GetResourceCapacityRecordsFromStream(stream, startTime, (Func<ResourceCapacityRecordDTO, bool>)null, null).ToList(),
                     _ganttData.ResourceCapacityLogExpressions,
                     (record, expressions, excluded) => new ResourceCapacityLogItem(record, expressions, excluded),
                     ganttContextMenuFilter, includeExcluded),
@@ -210,7 +210,7 @@ namespace App.Adapters
                 ganttData.AssociatedFiles);
             _resourceInfoLog = FilePlanEnumerable<IResourceInfoRecord, ResourceInfoGanttRecord>.Create(planResults, results => results.ResourceInfoRecordsAccessPath,
                 (stream, startTime) => LoadLogItems<ResourceInfoRecordDTO, ResourceInfoGanttRecord>(
-                    RecordStreams.ReadConstraintRecords(stream, startTime, (Func<ResourceInfoRecordDTO, bool>)null, null).ToList(),
+                    RecordStreams.GetResourceInfoRecordsFromStream(stream, startTime, (Func<ResourceInfoRecordDTO, bool>)null, null).ToList(),
                     _ganttData.ResourceInfoLogExpressions,
                     (record, expressions, excluded) => new ResourceInfoGanttRecord(record, expressions, excluded),
                     ganttContextMenuFilter, includeExcluded),
