@@ -25,7 +25,7 @@ namespace App.ResourceLogs
             {
                 // Only a non-null selection is passed to the host, so clearing the selection sends
                 // nothing on.
-                base.GetHost().b(decorator);
+                base.GetHost().ApplyProjectPathDecorator(decorator);
             }
         }
         protected override PathDecorator LoadFromResource(IResourceFile resourceFile)
