@@ -14,7 +14,6 @@ using AutoCompleteProviders;
 using Commands;
 using Csv;
 using ExperimentRunner = AddInRegistry.ExperimentRunner;
-using NativeSession;
 
 namespace App.ResourceLogs
 {
