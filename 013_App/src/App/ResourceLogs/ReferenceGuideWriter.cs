@@ -145,7 +145,7 @@ namespace App.ResourceLogs
                     // A choice can be listed as a row, expanded into nested members, or both.
                     if (choice.c())
                     {
-                        items = items.Concat(Enumerable.Repeat(Tuple.Create(choice.b() ?? choice.A(), choice.C()), 1));
+                        items = items.Concat(Enumerable.Repeat(Tuple.Create(choice.Detail ?? choice.A(), choice.C()), 1));
                     }
 
                     if (choice.D())
