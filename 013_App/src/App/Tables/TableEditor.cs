@@ -405,7 +405,7 @@ namespace App.Tables
             var key = new RowKey(row, relation);
             ViewBindingList view = null;
             if (!ColumnCache.TryGetValue(key, out view))
-                ColumnCache[key] = view = new ViewBindingList(relation, row.A(relation.ParentColumn.Name, true));
+                ColumnCache[key] = view = new ViewBindingList(relation, row.GetProperty(relation.ParentColumn.Name));
             return view;
         }
 
@@ -414,7 +414,7 @@ namespace App.Tables
             var key = new RowKey(row, link, mode);
             ViewBindingList view = null;
             if (!ColumnCache.TryGetValue(key, out view))
-                ColumnCache[key] = view = new ViewBindingList(link, row.A(link.Column.Name, true), mode);
+                ColumnCache[key] = view = new ViewBindingList(link, row.GetProperty(link.Column.Name), mode);
             return view;
         }
 
