@@ -497,7 +497,7 @@ namespace App.Commands.Tables
                 // the lambdas capture those values. They stay current only because the rows are
                 // rebuilt on each refresh. The "Hours" label assumes d() is in hours.
                 var currentTimeInProcess = this.designTree.GetTimeSource().d() - taskRecord.J();
-                var startTime = this.designTree.GetTimeSource().A(taskRecord.J());
+                var startTime = this.designTree.GetTimeSource().ToDateTime(taskRecord.J());
                 this.items.Add(new PropertyNode<Entity2>(taskRecord,
                     "Name", s => s.c(), taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(taskRecord,
