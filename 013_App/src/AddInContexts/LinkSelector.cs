@@ -159,7 +159,7 @@ namespace AddInContexts {
         /// </summary>
         public static bool IsLinkAvailable(global::App.Containers.TravelingEntity entity, global::App.Containers.LinkRuntime link) {
             if ((object.ReferenceEquals(entity.bj(), link) 
-                        && (entity.GetMinimumSize() != global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse))) {
+                        && (entity.GetMinimumSize() != global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.DetailedNode))) {
                 return entity.GetNominalSize();
             }
             return link.CanTransferIn(entity);

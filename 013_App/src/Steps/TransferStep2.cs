@@ -1458,7 +1458,7 @@ namespace Steps
             {
                 // A turnaround not marked IgnoreRule is judged by the entity's own check. Every
                 // other case is judged by whether the link can take the entity in.
-                if (movable.By() && movable.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse ? !movable.GetNominalSize() : !someLink.CanTransferIn(movable))
+                if (movable.By() && movable.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.IgnoreRule ? !movable.GetNominalSize() : !someLink.CanTransferIn(movable))
                 {
                     if (exc.TraceFlag)
                     {
