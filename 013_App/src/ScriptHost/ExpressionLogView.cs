@@ -99,6 +99,7 @@ internal class ExpressionLogView<T> : List<T>, ITypedList where T : ILogExpressi
 						break;
 					// NoValue and any unknown format get no column, so the column count can be
 					// smaller than the expression count.
+					case ExpressionDataFormat.NoValue:
 					default:
 						break;
 				}
