@@ -40,6 +40,13 @@ namespace App.Definitions
 		CRB = 3,
 		CRb = 4,
 		CRC = 5,
+
+		// The options table resolution is asked with: a fence of a repeat group (Fence, which a
+		// FenceSpec of kind Fence maps to), a row change made while the run goes (Runtime) and an
+		// indexed repeat group's row lookup (ResolveOnly).
+		Fence = 6,
+		Runtime = 7,
+		ResolveOnly = 8,
 	}
 
 	internal enum DefinitionStage

@@ -609,4 +609,11 @@ namespace App.Definitions
 			return this.GetTable()?.GetColumnName(column) ?? string.Empty;
 		}
 	}
+
+	/// <summary>
+	/// A grid data provider that reads files: a binding whose provider is one reports HasFileProvider.
+	/// </summary>
+	internal interface IGridDataProviderWithFiles : IGridDataProvider
+	{
+	}
 }
