@@ -1142,3 +1142,60 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			this.UpdateLevelStatus();
 	}
 }
+
+/// <summary>
+/// Element instance for the Container element type: typed handles to the properties its run space
+/// reads when a run starts (the content ranking rule and expression, the processes run when the
+/// container fills and empties, the primary and secondary capacities). They are bound after the
+/// base properties in the order the run space reads them, which the definition must add them in.
+/// </summary>
+internal class Container2 : Element
+{
+	private EnumPropertyItem rankingRule;
+	private ExpressionProperty rankingExpression;
+	private ObjectReferenceProperty onFullProcess;
+	private ObjectReferenceProperty onEmptyProcess;
+	private ExpressionProperty primaryCapacity;
+	private ExpressionProperty secondaryCapacity;
+
+	public Container2(ElementDefinitionBase definition, string name, ElementScope scope) : base(definition, name, scope)
+	{
+	}
+
+	/// <summary>The ranking rule of the content queue.</summary>
+	public EnumPropertyItem Cc() => rankingRule;
+
+	/// <summary>The ranking expression of the content queue.</summary>
+	public ExpressionProperty CD() => rankingExpression;
+
+	/// <summary>The process run when the container becomes full.</summary>
+	public ObjectReferenceProperty Cb() => onFullProcess;
+
+	/// <summary>The process run when the container becomes empty.</summary>
+	public ObjectReferenceProperty CC() => onEmptyProcess;
+
+	/// <summary>The initial primary capacity.</summary>
+	public ExpressionProperty Ca() => primaryCapacity;
+
+	/// <summary>The initial secondary capacity.</summary>
+	public ExpressionProperty CB() => secondaryCapacity;
+
+	protected override int BindPropertyInstanceReferences(int index)
+	{
+		index = base.BindPropertyInstanceReferences(index);
+		rankingRule = (EnumPropertyItem)propertyGroup[index++];
+		rankingExpression = (ExpressionProperty)propertyGroup[index++];
+		onFullProcess = (ObjectReferenceProperty)propertyGroup[index++];
+		onEmptyProcess = (ObjectReferenceProperty)propertyGroup[index++];
+		primaryCapacity = (ExpressionProperty)propertyGroup[index++];
+		secondaryCapacity = (ExpressionProperty)propertyGroup[index++];
+		return index;
+	}
+
+	public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace parentObjectRunSpace, SimulationRun runContext)
+	{
+		return new ContainerRunSpace(parentObjectRunSpace, runContext, this);
+	}
+
+	public override int IconIndex => (int)ElementIconIndex.Container;
+}
