@@ -36,7 +36,7 @@ internal struct SteeringBinding
         // any other value, a null behaviour is returned silently.
         if (behavior is null && ((global::App.Model.PropertyInstance) ruleStore).GetDoubleValue(context, context.ParentObjectRunSpace) == 1d)
         {
-            global::App.Bindings.ErrorReporter.Report(context, ruleStore, string.Format(global::AddInContexts.ResourceStrings.SteeringBehaviorNotFound(), ruleStore.GetValueText(context, context.ParentObjectRunSpace), ruleStore.GetDisplayName()));
+            global::App.Bindings.ErrorReporter.Report(context, ruleStore, string.Format(global::AddInContexts.ResourceStrings.SteeringBehaviorNotFound(), ruleStore.GetStringValue(context, context.ParentObjectRunSpace), ruleStore.GetDisplayName()));
         }
 
         return new SteeringBinding(behavior, runSpace);
