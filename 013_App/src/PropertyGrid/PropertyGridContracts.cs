@@ -234,6 +234,12 @@ namespace PropertyGrid
 		CmS = Cancelled,
 		Cms = Failed,
 		Loaded = Completed,
+		// The other ways a camera watches an element (IControllerSession.Watch; Failed looks ahead
+		// of it along its heading): from behind along its heading, tilted down (Ready), panned over it
+		// at the same height (Unset), turned to look at it (Pending).
+		Ready = 6,
+		Unset = 7,
+		Pending = 8,
 	}
 
 	/// <summary>
