@@ -628,7 +628,12 @@ namespace Dorvetec.Containers
         StationContentsQueue = 15,
         LinkContentsQueue = 16,
         ContainerContentsQueue = 17,
-        PathPlannerRequestQueue = 18
+        PathPlannerRequestQueue = 18,
+        // Named by QueueState's statistic labels, which name the container and the object of these
+        // queues by the element's own name.
+        BatchMembersQueue = 19,
+        RequirementAllocationQueue = 20,
+        ScheduleRowInstanceContents = 21
     }
 
     /// <summary>StepExitType — which exit to follow based on the processing result of a step.</summary>
