@@ -170,9 +170,6 @@ namespace App.Definitions
 		/// <summary>The table's repeat group was reset (its rows cleared), as Table2.OnReset tells it.</summary>
 		public void c() => D();
 
-		/// <summary>The table's rows are read anew from XML (the Rows element starts): the values of the rows before go.</summary>
-		public void F() => D();
-
 		/// <summary>A run starts: the current values start as copies of the stored ones.</summary>
 		public void E()
 		{
