@@ -36,6 +36,12 @@ internal struct StatusWithErrors
 		HasErrors = value;
 	}
 
+	/// <summary>The status, as the scenario grid's status colour reads it.</summary>
+	public ExperimentationStatus A() => GetStatus();
+
+	/// <summary>Whether errors occurred, as the scenario grid's status colour reads it (red before any status colour).</summary>
+	public bool a() => GetHasErrors();
+
 	/// <summary>
 	/// For example, a status with errors prints as "&lt;status&gt; (errors)".
 	/// </summary>
