@@ -52,6 +52,12 @@ namespace Csv
         public static string B(string path) => NormalizePath(path);
 
         /// <summary>
+        /// NormalizePath, as the render engine calls it on the folders it hands the renderer (the
+        /// script locations under the startup folder, the shader cache).
+        /// </summary>
+        public static string C(string path) => NormalizePath(path);
+
+        /// <summary>
         /// True when the path, split at the separator, stays inside the folder it is unpacked or
         /// packed under: it is not rooted, and no part of it is empty, "." or "..", or holds a
         /// character a file name cannot have.
