@@ -30,6 +30,7 @@ namespace App.Definitions
             transfer.Setup(state, token, transporter, rider, destination, delay);
             return transfer;
         }
+        public TransferToken A (TransferToken.TransferState state, TokenRunSpace token, TransporterRunSpace transporter, TravelingEntity rider, TransferNode destination, double delay) => Acquire(state, token, transporter, rider, destination, delay);
         // ----
         public void Release (TransferToken transfer)
         {
