@@ -37,6 +37,12 @@ namespace App.Elements
         }
 
         /// <summary>
+        /// The check a step makes on its process name before it routes its tokens past itself
+        /// (PropertyInstance.A on the object, as SubscribeStep makes it on its process name).
+        /// </summary>
+        public bool BelongsTo(App.Facility.ObjectRunSpace objectRunSpace) => A(objectRunSpace);
+
+        /// <summary>
         /// The run space of the element the value names, looked up from the given object's run
         /// space (the context's parent object when none is given); null when it names none.
         /// </summary>
