@@ -112,6 +112,9 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 			}
 			return null;
 		}
+
+		/// <summary>FindOwnedTable, as the expression compiler resolves a table name for a model.</summary>
+		public Table2 Resolve(FacilityModel owner) => FindOwnedTable(owner);
 	}
 
 	private FacilityModel owner;
@@ -411,6 +414,9 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 	}
 
 	public Table2 A(string name) => FindTable(name);
+
+	/// <summary>FindTableGroup, as the expression compiler looks a table name up.</summary>
+	public TableGroup Lookup(string name) => FindTableGroup(name);
 
 	public Table2 Find(string name) => FindTable(name);
 
