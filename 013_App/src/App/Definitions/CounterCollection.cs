@@ -232,6 +232,8 @@ namespace App.Definitions
             return new PropertyValueCollection(this, scenario);
         }
 
+        public INamedDorvetecCollection<IAddInPropertyValue> GetValuesFor(ObjectInstance scenario) => GetCollection(scenario);
+
         private AddInPropertySet GetDeclaration()
         {
             return _declaration;
