@@ -27,6 +27,9 @@ namespace App.Elements
         public readonly RefSetCache TableRows;
 
         public readonly Element Definition;
+
+        /// <summary>The element the run space runs, as the execution contexts made over it take it for their instance (ElementExecutionContext passes Definition).</summary>
+        public Element csT => Definition;
         private readonly SimulationRun simulationRun;
         private readonly CalendarCore timeSource;
         public int ActiveIndex = -1;
