@@ -65,6 +65,8 @@ namespace ValueProviders
                 if (aa != expressionText) { this.RaisePropertyChanged(ResourceStrings.ExpressionProperty()); }
             }
         }
+        /// <summary>The expression, as the results export reads the active log expressions (ModelResultsSource).</summary>
+        public string Bl() => Expression;
         public string GetExpressionError() { return expressionError; }
         public Dorvetec.DorvetecEnums.UnitType GetUnitType() { return unitType; }
         /// <summary>
