@@ -91,6 +91,8 @@ namespace App.Definitions
 
         public IDisposable ApplyBindingChanges() => BeginUpdate();
 
+        public IDisposable c() => BeginUpdate();
+
         public IDisposable BeginBatch()
         {
             // Suspends row-change notification and row checks together, so both are released by
