@@ -425,6 +425,8 @@ namespace App.Definitions
             });
         }
 
+        public void AddItemToBrowseList(GridItemList GridPropertyItemList, PropertyGridContext Schema, int RowNumber, string CategoryRoot, ValueMode AnalysisType, ref int UID) => AttachValueHandlers(GridPropertyItemList, Schema, RowNumber, CategoryRoot, AnalysisType, ref UID);
+
         /// <summary>
         /// Gathers the non-blank category names of columns, states and targets; nothing is prefixed
         /// and duplicates are not removed here.
