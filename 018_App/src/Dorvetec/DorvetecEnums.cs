@@ -629,6 +629,8 @@ namespace Dorvetec.Containers
         LinkContentsQueue = 16,
         ContainerContentsQueue = 17,
         PathPlannerRequestQueue = 18,
+        // Named by QueueState's statistic labels, which name the container and the object of these
+        // queues by the element's own name.
         BatchMembersQueue = 19,
         RequirementAllocationQueue = 20,
         ScheduleRowInstanceContents = 21

@@ -91,6 +91,8 @@ namespace App.Definitions
 
         public IDisposable ApplyBindingChanges() => BeginUpdate();
 
+        public IDisposable c() => BeginUpdate();
+
         public IDisposable BeginBatch()
         {
             // Suspends row-change notification and row checks together, so both are released by
@@ -422,6 +424,8 @@ namespace App.Definitions
                 ChildProperties.Add(ExpectedValueProperty);
             });
         }
+
+        public void AddItemToBrowseList(GridItemList GridPropertyItemList, PropertyGridContext Schema, int RowNumber, string CategoryRoot, ValueMode AnalysisType, ref int UID) => AttachValueHandlers(GridPropertyItemList, Schema, RowNumber, CategoryRoot, AnalysisType, ref UID);
 
         /// <summary>
         /// Gathers the non-blank category names of columns, states and targets; nothing is prefixed
