@@ -66,8 +66,22 @@ namespace App.Model
             {
             }
 
+            /// <summary>Where the new value comes from.</summary>
+            public jox fbC;
+
+            /// <summary>For a value copied from another property (fbB): the definition of the property it came from.</summary>
+            public PropertyDefinition fbc;
+
             /// <summary>A change with no particular source.</summary>
             public static ChangeArgs A() => unspecified;
+        }
+
+        /// <summary>The sources of a value change that ChangeArgs tells apart.</summary>
+        public enum jox
+        {
+            Unspecified,
+            /// <summary>The text is copied from another property's value and is in that property's terms.</summary>
+            fbB,
         }
 
         public static class joy

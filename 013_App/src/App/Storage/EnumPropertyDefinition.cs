@@ -69,6 +69,26 @@ namespace App.Storage {
 
         public void A(string[] labels) => ValidEnumValuesStringsOverride = labels;
 
+        /// <summary>
+        /// A text copied from a property of the definition given, as the label this definition shows
+        /// for the same value; the text itself when that definition is no enum property or has no
+        /// such label.
+        /// </summary>
+        public string A(string text, PropertyDefinition source) {
+            if (!(source is EnumPropertyDefinition from))
+                return text;
+            string[] fromLabels = from.Cb();
+            int[] fromValues = from.Cc();
+            string[] labels = Cb();
+            for (int i = 0; i < fromLabels.Length && i < fromValues.Length; i++) {
+                if (!NameComparer.AreEqual(text, fromLabels[i]))
+                    continue;
+                int index = Array.IndexOf(values, fromValues[i]);
+                return index >= 0 && index < labels.Length ? labels[index] : text;
+            }
+            return text;
+        }
+
         /// <summary>The labels of the values, parallel to Cc().</summary>
         public string[] Cb() {
             return labelsOverride ?? Enum.GetNames(enumType);
