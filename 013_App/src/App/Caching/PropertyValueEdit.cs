@@ -21,7 +21,7 @@ namespace App.Caching
 
         private readonly IGridProperty property;
 
-        private readonly object newValue;
+        private object newValue;
 
         private readonly bool isCredential;
 
@@ -37,6 +37,12 @@ namespace App.Caching
             this.property = item.GetGridProperty();
             this.newValue = newValue;
             this.isCredential = isCredential;
+        }
+
+        /// <summary>Sets the value Do gives the property, for an edit made before that value exists.</summary>
+        public void SetNewValue(object value)
+        {
+            this.newValue = value;
         }
 
         public void Do()

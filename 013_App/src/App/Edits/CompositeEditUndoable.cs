@@ -15,13 +15,13 @@ namespace App.Edits
     internal class CompositeEditUndoable : IUndoableAction
     {
         private InputParameterSource.AddParameterAction _addParameter;
-        private PropertyValueChangeAction _assignParameter;
+        private PropertyValueEdit _assignParameter;
 
         internal CompositeEditUndoable(ProjectController controller, FacilityModel facility, InputParameter2 parameter, PropertyDefinitionSet definitions, PropertyGridController grid, IGridObject target, PropertyGridItem item)
         {
             _addParameter = new InputParameterSource.AddParameterAction(controller, facility, parameter);
-            // New value is left null here; it is filled in Do once the parameter exists.
-            _assignParameter = new PropertyValueChangeAction(grid, controller.GetCurrentRun(), target, definitions.Key, item, null, false, false);
+            // New value is left null here; it is filled in Do once the parameter exists. The edit reads no grid context.
+            _assignParameter = new PropertyValueEdit(grid, controller.GetCurrentRun(), target, null, item, null, false, false);
         }
 
         public void Do()
