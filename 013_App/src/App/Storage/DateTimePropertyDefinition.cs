@@ -71,7 +71,7 @@ namespace App.Storage
 
         public override PropertyInstance CreateInstance(TableRow modelEntity)
         {
-            return new DateTimePropertyReference(this, modelEntity);
+            return new ITimeProperty(this, modelEntity);
         }
 
         public override GridItemList GetGridPropertyItemList(GridItemList parentCategory, PropertyGridContext node)
@@ -141,7 +141,7 @@ namespace App.Storage
         internal override string ToKeyValue(string value)
         {
             DateTime dateValue;
-            if (value != null && DateTimePropertyReference.A(value, out dateValue))
+            if (value != null && ITimeProperty.TryParseDate(value, out dateValue))
                 return this.FormatDateTime(dateValue);
 
             // Let the base class handle the default case

@@ -64,7 +64,7 @@ namespace App.Storage {
 		{
 			ExpressionValue value = (ExpressionValue)A(instance, executionContext, (ElementRunSpace)null, localVariableContext, usageTypes);
 			// The expression yields a number, which the run's time source turns back into a date.
-			return executionContext.GetTimeSource().A(value.GetNumber());
+			return executionContext.GetTimeSource().ToDateTime(value.GetNumber());
 		}
 
 		public DateTime? DateTimeAdd(IRunSpaceContext instance, ObjectRunSpace executionContext, ElementRunSpace localVariableContext, int usageTypes) => EvaluateDate(instance, executionContext, localVariableContext, usageTypes);
