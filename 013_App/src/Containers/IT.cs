@@ -48,7 +48,7 @@ namespace Containers
             Node = node;
             FilterType = filterTypeProperty != null ? (ResourcesFilterType)filterTypeProperty.GetEnumValue((IRunSpaceContext)token, token.ParentObjectRunSpace2) : ResourcesFilterType.None;
             Holder = FilterType == ResourcesFilterType.Token && holderExpression != null ? ElementResolver.ResolveSpecificElement<TokenRunSpace>((IRunSpaceContext)token, (PropertyInstance)holderExpression, false, true) : null;
-            selection = FilterType == ResourcesFilterType.Task && selectionExpression != null ? selectionExpression.Evaluate(token, token.ParentObjectRunSpace2).Result.ToEntity() : null;
+            selection = FilterType == ResourcesFilterType.Task && selectionExpression != null ? selectionExpression.Evaluate(token, token.ParentObjectRunSpace2).GetTask() : null;
             // Version is captured with the selection so the Selection getter can drop it later; -1
             // marks no selection and is also the value Reset restores.
             selectionVersion = selection?.GetVersion() ?? -1;

@@ -87,10 +87,10 @@ namespace App.Storage
         /// <returns>Returns null if no errors are detected during compilation.</returns>
         public override string CompileValue()
         {
-            Restart();
+            ResetCompileState();
             // Reset before parsing so that a reference or a rejected text leaves the value false.
             m_BooleanValue = false;
-            string Value = FindPropertyReferences(ExpressionText);
+            string Value = o(ExpressionText);
 
             // Checked before the literals, so a valid Boolean property reference is accepted as is
             // and RealValue is not set.

@@ -121,13 +121,13 @@ namespace App.Storage
 
         public Color ResolveColor(IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
-            if (HXg == null || bA() == default)
+            if (!IsAReference())
             {
                 return this.color;
             }
             // If the lookup yields nothing or another property type, this property's own color is
             // used.
-            IRideLogItemColorSource resolved = this.A(context, objectRunSpace, -1, true, false) as IRideLogItemColorSource;
+            IRideLogItemColorSource resolved = GetElementProperty(context, objectRunSpace, -1, true, false) as IRideLogItemColorSource;
             if (resolved != null)
             {
                 return resolved.color;
