@@ -2,7 +2,7 @@ using App.Facility;
 namespace Core2 {
     internal class QueueInitializer : global::App.Elements.ElementRunSpace {
         public global::App.Facility.QueueState<global::App.Facility.ObjectRunSpace> Queue {
-            get { return Items[0] as global::App.Facility.QueueState<global::App.Facility.ObjectRunSpace>; }
+            get { return StateRunSpaces[0] as global::App.Facility.QueueState<global::App.Facility.ObjectRunSpace>; }
         }
 
         public QueueInitializer(global::App.Facility.ObjectRunSpace destination, AddInRegistry.SimulationRun owner, global::App.Elements.Element parent) : base(destination, owner, parent) {
@@ -15,7 +15,7 @@ namespace Core2 {
                 QueueDefinition definition = Definition as QueueDefinition;
                 // Ranking comes from evaluating the definition's rule for this object and scope,
                 // cast to QueueRanking.
-                Queue.SetRanking((Dorvetec.DorvetecEnums.QueueRanking)definition.RankingRule().Evaluate((AutoCompleteProviders.IRunSpaceContext)this, Scope), definition.DynamicSelectionRule());
+                Queue.SetRanking((Dorvetec.DorvetecEnums.QueueRanking)definition.RankingRule().Evaluate((AutoCompleteProviders.IRunSpaceContext)this, ParentObjectRunSpace2), definition.DynamicSelectionRule());
             }
             if (clearQueue) {
                 Queue.Clear();

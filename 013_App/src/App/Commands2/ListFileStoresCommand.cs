@@ -57,7 +57,7 @@ namespace App.Commands2
 
                             // Each entry runs the create-file-store command with this store as its
                             // value.
-                            iconInfo.Add(new CommandMenuItem(CsvEscaping.Escape(fileStore.Name), Dorvetec.Subdermal.DorvetecCommand.CreateFileStore, fileStore, fileStore.Description, icon));
+                            iconInfo.Add(new CommandMenuItem(fileStore.Name.Replace("&", "&&"), Dorvetec.Subdermal.DorvetecCommand.CreateFileStore, fileStore, fileStore.Description, icon));
 #pragma warning restore CA1416
                         }
                     }
