@@ -48,7 +48,7 @@ namespace App.Commands2
                     // exported, so inherited or foreign definitions are skipped. The query is
                     // deferred and runs while the file is being written, not here.
                     IEnumerable<(PropertyDefinition obj, IPropertyDefinition property, PropertyInstance propInfo)> propInfoSpecifier =
-                        from obj in activeModel!.GetFacility().GetPropertyDefinitions()
+                        from PropertyDefinition obj in activeModel!.GetFacility().GetPropertyDefinitions()
                         where (object)obj.Owner == (object)activeModel.GetFacility().GetPropertyDefinitions()
                         select (obj,
                             activeModel.GetFacility().PropertyDefinitions.First(property => property.Name == obj.Name),
@@ -77,7 +77,7 @@ namespace App.Commands2
                                     // Every field is escaped for the comma delimiter so names or
                                     // descriptions holding commas or quotes stay in one cell; a
                                     // missing current value is written as an empty cell.
-                                    writer.WriteLine(string.Join(",", new string[] { property.Name, obj.ObjectType, property.DisplayName, property.CategoryName, obj.Description, property.DefaultString, propInfo.PropertyValue ?? "" }
+                                    writer.WriteLine(string.Join(",", new string[] { property.Name, obj.ObjectType, property.DisplayName, property.CategoryName, obj.Description, property.DefaultString, propInfo.StringValue ?? "" }
                                         .Select(value => CsvEscaping.Escape(value, ','))));
                                 }
                             }

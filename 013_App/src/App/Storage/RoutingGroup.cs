@@ -518,7 +518,7 @@ namespace App.Storage
 			{
 				// The statistic type decides which collector field is used. Exactly one of the
 				// three is set per instance.
-				this.SetStatisticType((StatisticElementType)this.periodicDefinition.ElementTypeProperty().GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2));
+				this.SetStatisticType((StatisticElementType)this.periodicDefinition.ElementTypeProperty().GetEnumValue((IRunSpaceContext)this, this.ParentObjectRunSpace2));
 				switch (this.GetStatisticType())
 				{
 					case StatisticElementType.OutputStatistic:
@@ -552,7 +552,7 @@ namespace App.Storage
 				if (this.resultsSource != null)
 				{
 					// With a RunStart anchor date type, periods are anchored at time 0.
-					double anchorTimeValue = (AnchorDateType)this.periodicDefinition.AnchorDateTypeProperty().GetValue((IRunSpaceContext)this, this.ParentObjectRunSpace2) == AnchorDateType.RunStart ? 0d : (double)this.periodicDefinition.AnchorDateTimeProperty().Evaluate(this, this.ParentObjectRunSpace2);
+					double anchorTimeValue = (AnchorDateType)this.periodicDefinition.AnchorDateTypeProperty().GetEnumValue((IRunSpaceContext)this, this.ParentObjectRunSpace2) == AnchorDateType.RunStart ? 0d : (double)this.periodicDefinition.AnchorDateTimeProperty().GetValue(this, this.ParentObjectRunSpace2);
 					int periodCount = this.periodicDefinition.PeriodLengths().GetRowCount((IRunSpaceContext)this, this.ParentObjectRunSpace2, this);
 					List<SampleRecord> periodList = new List<SampleRecord>(periodCount);
 					for (int i = 0; i < periodCount; i++)

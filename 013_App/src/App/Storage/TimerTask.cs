@@ -518,7 +518,7 @@ namespace App.Storage {
 
 			public void Schedule(int stream)
 			{
-				binding = instance.ArrivalTimeProperty().A(null, parent);
+				binding = instance.ArrivalTimeProperty().ResolveObjectValue(null, parent);
 				if (binding != null && binding.Target != null && binding.Property is NumericPropertyDefinition) {
 					// When unrelated rows are excluded, only the resolved row indices are used.
 					// Otherwise every row of the target is used.
