@@ -26,7 +26,7 @@ namespace App.Storage
 			// default entity and the table holds object references.
 			if (parent.UseDefaultEntity && IsObjectReferenceTable(pachyid))
 			{
-				var me = Entity as FixedDefinition;
+				var me = HXm as FixedDefinition;
 				if (me?.GetFixedInstance() != null)
 					return me.GetFixedInstance().Definition.Name + "." + me.GetFixedInstance().InstanceName;
 			}
@@ -38,7 +38,7 @@ namespace App.Storage
 			// The qualified Definition.Instance path is tried first, and the base matcher runs
 			// only if it does not match.
 			var path = String.Join(".", new [] { instance.Definition.Name, instance.InstanceName });
-			if (path.HasWildcardMatch(name))
+			if (NameComparer.AreEqual(path, name))
 				return true;
 			return base.InstanceNameMatcher(instance, name);
 		}
@@ -64,7 +64,7 @@ namespace App.Storage
 		public AgentInstance ResolveEntity(TokenRunSpace token, ObjectRunSpace runSpace)
 		{
 			// This returns null when the resolved instance is not an AgentInstance.
-			return ResolveInstance(token, runSpace, -1) as AgentInstance;
+			return bL() as AgentInstance;
 		}
 	}
 }
