@@ -440,6 +440,11 @@ namespace AgentStatistics
 
 		public void A(double value) => this.SetLevel(value);
 
+		// The state's value, as its table value reads and sets it.
+		public double GetValue() => this.Level();
+
+		public void SetValue(double value) => this.SetLevel(value);
+
 		public double J() => this.Speed();
 
 		public double GetDistanceTraveled() => this.Speed();
@@ -453,6 +458,8 @@ namespace AgentStatistics
 		public void SetVelocity(double value) => this.SetAmount(value);
 
 		public void SetUnconstrainedVelocity(double value) => this.SetAmount(value);
+
+		public void ChangeCurrentMovementDesiredSpeed(double value) => this.SetAmount(value);
 
 		public double k() => this.Offset();
 
