@@ -1992,4 +1992,21 @@ namespace App.Containers
 
     }
   }
+
+  /// <summary>
+  /// Two items taken together as the start and the end of something made between them (a link
+  /// from one added node to the next).
+  /// </summary>
+  internal sealed class lat<TFrom, TTo>
+  {
+    public lat( TFrom from , TTo to )
+    {
+      this.From = from;
+      this.To = to;
+    }
+
+    public TFrom From { get; }
+
+    public TTo To { get; }
+  }
 }
