@@ -14,7 +14,7 @@ namespace App.Edits
     {
         private readonly global::App.ResourceLogs.PropertySource.lqv propertyEdit;
 
-        private readonly global::App.Caching.abh valueEdit;
+        private readonly global::App.Caching.PropertyValueEdit valueEdit;
 
         private readonly string valueText;
 
@@ -29,7 +29,7 @@ namespace App.Edits
             propertyEdit = new global::App.ResourceLogs.PropertySource.lqv(controller, definitions, property);
             // Both inner edits are built at construction, so they capture the state before Do
             // runs.
-            valueEdit = new global::App.Caching.abh(gridController, controller.GetCurrentRun(), gridObject, definitions.dvG, item, property.Name, false, false);
+            valueEdit = new global::App.Caching.PropertyValueEdit(gridController, controller.GetCurrentRun(), gridObject, definitions.dvG, item, property.Name, false, false);
             // The grid's text is read once here and reused on every redo, so later grid changes
             // never reach a redo.
             valueText = item.F().GetProperty().ToString();
