@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bindings2;
-using ElementModel;
 using ElementContainer = App.Facility.FacilityModel;
 
 namespace Factories

@@ -1,8 +1,5 @@
-using Bindings2;
 using IObjectRunContext = AutoCompleteProviders.IRunSpaceContext;
-using App.Modeling;
 using App.Validation;
-using Runtime.States;
 using Destination = App.Facility.ObjectRunSpace;
 
 namespace App.Resolving
