@@ -162,7 +162,7 @@ namespace App.Storage
             if (RowContext == null || GetElementType() == ElementType.Entity)
                 return m_BooleanValue;
 
-            var value = GetValue(context, runSpace, -1, true, false) as NumericProperty;
+            var value = GetElementProperty(context, runSpace, -1, true, false) as NumericProperty;
 
             // An unresolved or non-numeric result reads as false.
             return value != null && value.GetRealValue() == 1.0;
