@@ -113,7 +113,7 @@ internal class CostCenterDefinition : ElementDefinitionBase
 					Description = ResourceStrings.fF()
 			};
 			costStat.SetUnitType(UnitType.Currency);
-			costStat.A(0, ResourceStrings.fe());
+			costStat.SetParameterName(0, ResourceStrings.fe());
 			// The cost statistic resets whenever statistics are cleared.
 			costStat.AutoResetWhenStatisticsCleared = true;
 

@@ -105,7 +105,7 @@ namespace App.Storage
 				// resolves it again.
 				if (parentCostCenter == null)
 				{
-					parentCostCenter = ElementResolver.ResolveReference((IRunSpaceContext)this, definition.ParentCostCenter());
+					parentCostCenter = ElementResolver.ResolveSpecificElement<global::App.Elements.ElementRunSpace>((IRunSpaceContext)this, definition.ParentCostCenter()) as global::Engine.ICostCenter;
 					if (parentCostCenter == null)
 					{
 						// Without an explicit parent reference, the owning object run space serves
