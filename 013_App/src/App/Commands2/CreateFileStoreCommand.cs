@@ -36,7 +36,7 @@ namespace App.Commands2
             // The engine flag is checked again on execute, not only on update.
             if (connector != null && projectController.GetEngine().BL())
             {
-                projectController.ActiveHierarchyView()?.A(connector);
+                projectController.ActiveHierarchyView()?.ImportTableDefinition(connector);
             }
         }
     }
