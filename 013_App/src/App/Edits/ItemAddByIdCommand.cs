@@ -35,7 +35,7 @@ namespace App.Edits
             else
             {
                 // On the first Do, the list creates the connection from the id.
-                connection = model.cF().A(id);
+                connection = model.cF().CreateConnection(id);
             }
         }
 
