@@ -24,7 +24,7 @@ namespace App.Storage
         public PathPlannerDefinition(ModelContext project)
             : base("PathPlanner", project)
         {
-            Label = ResourceStrings.PathPlannerLabel();
+            SetDescription(ResourceStrings.PathPlannerLabel());
             ExpressionPropertyDefinition planPathConditionPropertyDefinition = new ExpressionPropertyDefinition("PlanPathCondition")
             {
                 DisplayName = ResourceStrings.PlanPathConditionDisplayName(),
