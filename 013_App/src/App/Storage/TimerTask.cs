@@ -569,7 +569,7 @@ namespace App.Storage {
 										events.Add(new ScheduledEvent(arrivalTime, row, true));
 									}
 								}
-								double rowLatest = (repeating ? ((double)binding.Target.GetNameStore().d()[row][binding.Property.dup].A(context, binding.Column, true)) : double.NaN);
+								double rowLatest = (repeating ? ((double)binding.Target.GetNameStore().d()[row][binding.Property.dup].A(context, binding.Column, null, null, true)) : double.NaN);
 								if (double.IsNaN(latestTime) || rowLatest > latestTime) {
 									latestTime = rowLatest;
 								}
