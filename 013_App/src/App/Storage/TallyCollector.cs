@@ -44,6 +44,22 @@ namespace App.Storage
 		}
 
 		/// <summary>
+		/// The statistic's value when the period started (the start value a periodic record keeps).
+		/// </summary>
+		public double GetObservationCount()
+		{
+			return this.startValue;
+		}
+
+		/// <summary>
+		/// The statistic's value now (the end value a periodic record keeps).
+		/// </summary>
+		public double GetAverage()
+		{
+			return this.owner.ComputeValue();
+		}
+
+		/// <summary>
 		/// The time the period started: the last restart.
 		/// </summary>
 		public double GetElapsedTime()
