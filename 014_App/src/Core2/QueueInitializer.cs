@@ -12,10 +12,10 @@ namespace Core2 {
             // Base initialization runs before the ranking is reset or the queue is cleared.
             base.Initialize(resetRanking, clearQueue);
             if (resetRanking) {
-                QueueDefinition definition = Definition as QueueDefinition;
+                global::App.Storage.StorageElement definition = Definition as global::App.Storage.StorageElement;
                 // Ranking comes from evaluating the definition's rule for this object and scope,
                 // cast to QueueRanking.
-                Queue.SetRanking((Dorvetec.DorvetecEnums.QueueRanking)definition.RankingRule().Evaluate((AutoCompleteProviders.IRunSpaceContext)this, ParentObjectRunSpace2), definition.DynamicSelectionRule());
+                Queue.SetRanking((Dorvetec.DorvetecEnums.QueueRanking)definition.GetRankingRule().Evaluate((AutoCompleteProviders.IRunSpaceContext)this, ParentObjectRunSpace2), definition.GetSelectionCondition());
             }
             if (clearQueue) {
                 Queue.Clear();
