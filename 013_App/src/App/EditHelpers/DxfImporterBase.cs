@@ -326,3 +326,108 @@ namespace App.EditHelpers
         #endregion
     }
 }
+
+namespace App.EditHelpers
+{
+    /// <summary>
+    /// The first pass of a drawing's import: draws nothing, only counts the objects (for the
+    /// second pass's progress) and finds the corners of the box holding every vertex (the
+    /// second pass's origin).
+    /// </summary>
+    class CountingGraphicsFactory : GraphicsFactoryBase<object>
+    {
+        private Vector4D minCorner = new Vector4D(double.MaxValue, double.MaxValue, double.MaxValue, 1);
+        private Vector4D maxCorner = new Vector4D(double.MinValue, double.MinValue, double.MinValue, 1);
+
+        public CountingGraphicsFactory(ImportOptions options, IProgressReporter progress, string statusFormat)
+            : base(options, progress, statusFormat)
+        {
+        }
+
+        public Vector4D MinCorner() => minCorner;
+
+        public Vector4D MaxCorner() => maxCorner;
+
+        private void Extend(IEnumerable<Vector4D> vertices)
+        {
+            foreach (Vector4D v in vertices)
+            {
+                minCorner.X = Math.Min(minCorner.X, v.X);
+                minCorner.Y = Math.Min(minCorner.Y, v.Y);
+                minCorner.Z = Math.Min(minCorner.Z, v.Z);
+                maxCorner.X = Math.Max(maxCorner.X, v.X);
+                maxCorner.Y = Math.Max(maxCorner.Y, v.Y);
+                maxCorner.Z = Math.Max(maxCorner.Z, v.Z);
+            }
+        }
+
+        protected override object DataFor(AldaLix.GeometryType type, int requiredCapacity) => null;
+
+        protected override void StartQuadStrip(object data, int index, IList<Vector4D> firstEdge, IList<Vector4D> secondEdge, Vector3D normal)
+        {
+        }
+
+        protected override void AddQuadToStrip(object data, int index, IList<Vector4D> firstEdge, IList<Vector4D> secondEdge, Vector3D normal)
+        {
+        }
+
+        public override void SetColor(WW.Drawing.ArgbColor color)
+        {
+        }
+
+        public override void CreateSegment(Vector4D vertex0, Vector4D vertex1)
+        {
+            if (ImportCancelled())
+            {
+                return;
+            }
+            Extend(new[] { vertex0, vertex1 });
+        }
+
+        public override void CreatePolyline(IList<Vector4D> vertices, bool closed)
+        {
+            if (ImportCancelled())
+            {
+                return;
+            }
+            Extend(vertices);
+        }
+
+        public override void CreateTriangle(Vector4D vertex0, Vector4D vertex1, Vector4D vertex2, IList<bool> edgeVisibility)
+        {
+            if (ImportCancelled())
+            {
+                return;
+            }
+            Extend(new[] { vertex0, vertex1, vertex2 });
+        }
+
+        public override void CreateQuad(IList<Vector4D> vertices, IList<bool> edgeVisibility)
+        {
+            if (ImportCancelled())
+            {
+                return;
+            }
+            Extend(vertices);
+        }
+
+        public override void CreateTexturedTriangles(byte[] rgbaData, int imageWidth, int imageHeight, Vector3D normal,
+            IList<WW.Math.Geometry.Triangulator2D.Triangle> triangleList, IList<Point2D> textureCoordinates, IList<Vector4D> vertices)
+        {
+            if (ImportCancelled())
+            {
+                return;
+            }
+            Extend(vertices);
+        }
+
+        public override void CreateTexturedTriangles(WW.Drawing.IBitmap image, Vector3D normal, IList<WW.Math.Geometry.Triangulator2D.Triangle> triangleList, IList<Point2D> textureCoordinates, IList<Vector4D> vertices)
+        {
+            if (ImportCancelled())
+            {
+                return;
+            }
+            Extend(vertices);
+        }
+    }
+}

@@ -572,3 +572,76 @@ namespace App.ResourceLocations
         }
     }
 }
+
+namespace App.ResourceLocations
+{
+    /// <summary>
+    /// Base of the factories a CAD drawing is drawn into: keeps the import options, counts the
+    /// objects drawn and reports the count through the progress reporter, and leaves the
+    /// primitives to the subclass.
+    /// </summary>
+    abstract class GraphicsFactoryBase<T> : WW.Cad.Drawing.IGraphicsFactory
+    {
+        private readonly IProgressReporter progress;
+        private readonly string statusFormat;
+        private int objectCount;
+
+        protected GraphicsFactoryBase(ImportOptions options, IProgressReporter progress, string statusFormat)
+        {
+            Options = options;
+            this.progress = progress;
+            this.statusFormat = statusFormat;
+        }
+
+        public ImportOptions Options { get; }
+
+        /// <summary>
+        /// The number of objects the drawing is expected to hold (the counting pass's count); 0
+        /// when not known.
+        /// </summary>
+        public int ProgressModTrigger { get; set; }
+
+        public double ProgressAutoFailPercent { get; set; }
+
+        /// <summary>
+        /// The objects drawn so far.
+        /// </summary>
+        public int ObjectCount() => objectCount;
+
+        /// <summary>
+        /// Called as each object is drawn: counts it and reports the count, as a fraction of
+        /// ProgressModTrigger when that is known, at each whole percent. The progress reporter
+        /// offers no way to cancel, so the import is never cancelled.
+        /// </summary>
+        protected bool ImportCancelled()
+        {
+            objectCount++;
+            if (progress != null && (ProgressModTrigger <= 0 || objectCount % Math.Max(1, ProgressModTrigger / 100) == 0))
+            {
+                progress.OnProgress(string.Format(statusFormat, objectCount), ProgressModTrigger > 0 ? Math.Min(1.0, (double)objectCount / ProgressModTrigger) : 0.0);
+            }
+            return false;
+        }
+
+        protected abstract T DataFor(AldaLix.GeometryType type, int requiredCapacity);
+
+        protected abstract void StartQuadStrip(T data, int index, IList<WW.Math.Vector4D> firstEdge, IList<WW.Math.Vector4D> secondEdge, WW.Math.Vector3D normal);
+
+        protected abstract void AddQuadToStrip(T data, int index, IList<WW.Math.Vector4D> firstEdge, IList<WW.Math.Vector4D> secondEdge, WW.Math.Vector3D normal);
+
+        public abstract void SetColor(ArgbColor color);
+
+        public abstract void CreateSegment(WW.Math.Vector4D vertex0, WW.Math.Vector4D vertex1);
+
+        public abstract void CreatePolyline(IList<WW.Math.Vector4D> vertices, bool closed);
+
+        public abstract void CreateTriangle(WW.Math.Vector4D vertex0, WW.Math.Vector4D vertex1, WW.Math.Vector4D vertex2, IList<bool> edgeVisibility);
+
+        public abstract void CreateQuad(IList<WW.Math.Vector4D> vertices, IList<bool> edgeVisibility);
+
+        public abstract void CreateTexturedTriangles(byte[] rgbaData, int imageWidth, int imageHeight, WW.Math.Vector3D normal,
+            IList<Triangulator2D.Triangle> triangleList, IList<Point2D> textureCoordinates, IList<WW.Math.Vector4D> vertices);
+
+        public abstract void CreateTexturedTriangles(WW.Drawing.IBitmap image, WW.Math.Vector3D normal, IList<Triangulator2D.Triangle> triangleList, IList<Point2D> textureCoordinates, IList<WW.Math.Vector4D> vertices);
+    }
+}
