@@ -950,7 +950,7 @@ internal class CapacityTracker
 					}
 					break;
 				}
-				if (evaluatingSeizeProcess != null && (!evaluatingSeizeProcess.HasRoutableExits || !evaluatingSeizeProcess.RunStateValue.N()) && evaluatingSeizeProcess.WaitStateValue.N() <= 0.0)
+				if (evaluatingSeizeProcess != null && (!evaluatingSeizeProcess.HasRoutableExits || !evaluatingSeizeProcess.RunStateValue.Value) && evaluatingSeizeProcess.WaitStateValue.N() <= 0.0)
 				{
 					if (Owner.TraceFlag)
 					{
@@ -1073,7 +1073,7 @@ internal class CapacityTracker
 
 	internal bool IsSeizeBlocked()
 	{
-		if (evaluatingSeizeProcess != null && (evaluatingSeizeProcess.HasRoutableExits && evaluatingSeizeProcess.RunStateValue.N() || evaluatingSeizeProcess.WaitStateValue.N() <= 0.0))
+		if (evaluatingSeizeProcess != null && (evaluatingSeizeProcess.HasRoutableExits && evaluatingSeizeProcess.RunStateValue.Value || evaluatingSeizeProcess.WaitStateValue.N() <= 0.0))
 		{
 			return true;
 		}
