@@ -4512,7 +4512,7 @@ namespace AddInRegistry
             this.run = run;
         }
 
-        internal Marker A(ObjectRunSpace entity, Dorvetec.Engine.Materials.Storage.StockReservationType reservationType, double quantity, App.Collections.StockRequirement requirement, StockQuant2 stockQuant)
+        internal Marker A(TokenRunSpace entity, Dorvetec.Engine.Materials.Storage.StockReservationType reservationType, double quantity, App.Collections.StockRequirement requirement, StockQuant2 stockQuant)
         {
             Marker reservation = new Marker(run);
             reservation.Start(entity, reservationType, quantity, requirement, stockQuant);

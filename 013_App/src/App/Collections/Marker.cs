@@ -17,7 +17,7 @@ internal class Marker
 {
 	private readonly SimulationRun run;
 	private int id;
-	private ObjectRunSpace entity;
+	private TokenRunSpace entity;
 	private StockReservationType reservationType;
 	private double quantity;
 	private StockRequirement requirement;
@@ -31,7 +31,7 @@ internal class Marker
 	/// <summary>
 	/// Sets the reservation up and lists it in the allocations of the storage that holds the quant.
 	/// </summary>
-	internal void Start(ObjectRunSpace entity, StockReservationType reservationType, double quantity, StockRequirement requirement, StockQuant2 stockQuant)
+	internal void Start(TokenRunSpace entity, StockReservationType reservationType, double quantity, StockRequirement requirement, StockQuant2 stockQuant)
 	{
 		id = run.GetStateIdSequence().A();
 		this.entity = entity;
