@@ -49,7 +49,7 @@ internal class ReorderObjectsCommand : IUndoableAction
         // 1 and B to 2.
         for (int i = 0; i < _new.Length; ++i)
         {
-            _new[i].SetOrderIndex(i);
+            _new[i].SetRepeatCount(i);
         }
 
         // The moved process, _orig[indexOne], is selected after both Do and Undo.
@@ -60,7 +60,7 @@ internal class ReorderObjectsCommand : IUndoableAction
     {
         for (int i = 0; i < _orig.Length; ++i)
         {
-            _orig[i].SetOrderIndex(i);
+            _orig[i].SetRepeatCount(i);
         }
 
         fv.SelectObject(_orig[indexOne], null);
