@@ -26,7 +26,7 @@ namespace App.Commands2
             ProjectController projectController = command.GetCommandManager().A();
             command.SetEnabled(projectController?.bk() != null);
             // Yields null when there is no controller or no facility view.
-            command.SetCurrentValue(projectController?.bk()?.ejD.Eip.GetSuspended());
+            command.SetCurrentValue(projectController?.bk()?.Document.Model.GetSuspended());
         }
 
         private void ToggleProcessReordering(CommandItem command)
@@ -34,10 +34,10 @@ namespace App.Commands2
             ProjectController projectController = command.GetCommandManager().A();
             if (projectController?.bk() != null)
             {
-                FacilityModel facility = projectController.bk().ejD.Eip;
+                FacilityModel facility = projectController.bk().Document.Model;
                 // Flips the suspended state, then refreshes the view so the change shows.
                 facility.f(!facility.GetSuspended());
-                projectController.bk().ak();
+                projectController.bk().Document.RefreshProcesses();
             }
         }
     }
