@@ -33,10 +33,10 @@ namespace App.Commands2
                 // update.
                 if (item.IsEnabled())
                 {
-                    // x() only runs when the view's X() check passes.
-                    if (item.GetCommandManager().A().CurrentExperimentView().X())
+                    // Scenarios are generated only when the view takes the controls for generation.
+                    if (item.GetCommandManager().A().CurrentExperimentView().ApplyDesignChanges())
                     {
-                        item.GetCommandManager().A().CurrentExperimentView().x();
+                        item.GetCommandManager().A().CurrentExperimentView().GenerateScenarios();
                     }
                 }
             };
