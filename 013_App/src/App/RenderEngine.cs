@@ -334,7 +334,7 @@ namespace App
 		/// </summary>
 		private void AddScriptLocation(IOgreRoot ogreRoot, string folder, string resourceGroup = null)
 		{
-			string location = FolderAccessChecker.C(Path.Combine(platformServices.StartupPath, "Scripts\\" + folder));
+			string location = FolderAccessChecker.NormalizePath(Path.Combine(platformServices.StartupPath, "Scripts\\" + folder));
 			if (resourceGroup != null)
 			{
 				ogreRoot.AddResourceLocation(location, "FileSystem", resourceGroup);
@@ -624,7 +624,7 @@ namespace App
 						shaderCache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DorvetecShaderCache");
 						Directory.CreateDirectory(shaderCache);
 					}
-					root.InitializeRTShaderSystem(FolderAccessChecker.C(shaderCache));
+					root.InitializeRTShaderSystem(FolderAccessChecker.NormalizePath(shaderCache));
 				}
 				AddScriptLocation(root, "Shaders");
 				AddScriptLocation(root, "Materials");
