@@ -382,7 +382,7 @@ namespace Containers
         {
             try
             {
-                if (ProcessName2.BelongsTo(element) && Events.GetRowCount(null, element, (ElementRunSpace)null) == 0)
+                if (((PropertyInstance)ProcessName2).IsConstantFor(element) && Events.GetRowCount(null, element, (ElementRunSpace)null) == 0)
                     return StepBase.ExitRouting.MainExit;
             } catch (DorvetecRuntimeException)
             {
@@ -602,7 +602,7 @@ namespace Containers
                 // The main exit can be chosen statically only when the event name belongs to the
                 // element and there are no Events rows. Runtime exceptions fall back to the base
                 // routing.
-                if (EventName.BelongsTo(element) && Events.GetRowCount(null, element, (ElementRunSpace)null) == 0)
+                if (((PropertyInstance)EventName).IsConstantFor(element) && Events.GetRowCount(null, element, (ElementRunSpace)null) == 0)
                     return StepBase.ExitRouting.MainExit;
             } catch (DorvetecRuntimeException)
             {
