@@ -335,7 +335,7 @@ internal class UpdateExternalViewCommand : IUndoableAction
             // Each node is placed at its offset from the instance, measured from the origin. For
             // example, an instance at (10, 0, 5) with its node at (12, 0, 5) gives (2, 0, 0).
             GalteZa.FacilityDirection delta = sn[i].Location - _instance.Location;
-            _modelInfo.SetNodeLocation(rp, Location2.Origin + (DoubleVector3)delta);
+            _modelInfo.SetNodeLocation(rp, Location2.Origin + new DoubleVector3(delta.dX, delta.dY, delta.dZ));
         }
     }
 }
