@@ -210,7 +210,7 @@ namespace AgentStatistics
 			double elapsedTime = 0;
 			// A NaN X in the split position leaves the stored position unchanged. The rate,
 			// acceleration, deceleration and direction are still applied.
-			var physicalPosition = p.SplitTime(out elapsedTime);
+			var physicalPosition = p;
 			if (!double.IsNaN(physicalPosition.X))
 			{
 				this.State.SetVelocity(physicalPosition, hasTime, RunSpace.GetTimeSource().GetCurrentTime());
