@@ -139,7 +139,7 @@ namespace Packaging2
                 }
 
                 Stream newStream = null;
-                var fixedStreamName = PathResolver.c(Path.Combine(this.directoryPath, streamName));
+                var fixedStreamName = PathNormalizer.Normalize(Path.Combine(this.directoryPath, streamName));
 
                 // A missing file yields null rather than an exception.
                 if (File.Exists(fixedStreamName))
