@@ -94,9 +94,9 @@ class VolumetricEntityElement : AgentInstance
     public const double DefaultScale = 1d;
 
     [System.Runtime.CompilerServices.SpecialName]
-    public VolumeStatistic GetVolumeStatistic() { return (VolumeStatistic)StateProperties[11]; }
+    public VolumeStatistic GetVolumeStatistic() { return (VolumeStatistic)States[11]; }
     [System.Runtime.CompilerServices.SpecialName]
-    public DensityStatistic GetDensityStatistic() { return (DensityStatistic)StateProperties[12]; }
+    public DensityStatistic GetDensityStatistic() { return (DensityStatistic)States[12]; }
 
     #endregion
 
@@ -140,7 +140,7 @@ class VolumetricEntityElement : AgentInstance
         // Ratio of the explicit volume to the size-derived volume, e.g. 6 over a size volume of 3
         // gives 2.0. A size volume of zero yields infinity or NaN rather than an exception, since
         // this is floating-point division.
-        return GetVolume().Value / GetSizeInfo().GetVolume();
+        return GetVolume().Value / Cq().GetVolume();
     }
 
     [System.Runtime.CompilerServices.SpecialName]
@@ -256,7 +256,7 @@ class VolumetricEntityElement : AgentInstance
         // explicit volume is left untouched by size changes.
         if (!volumeSpecified)
         {
-            GetVolumeStatistic().SetNumericValue(GetSizeInfo().GetVolume());
+            GetVolumeStatistic().SetNumericValue(Cq().GetVolume());
         }
         // Weight is always derived from whatever the volume statistic now holds, so this runs
         // after the size-based refresh above. With volume 2.5 and density 4, weight is 10.
