@@ -187,4 +187,27 @@ namespace App.ListViews
 			}
 		}
 	}
+
+	/// <summary>
+	/// Selecting an object in a view that shows named views: a named view is selected by going to
+	/// it.
+	/// </summary>
+	internal static class Rg
+	{
+		/// <summary>
+		/// Goes to the named view the object is, through the display showing the view; false when
+		/// the object is not a named view or no display shows the view, so the caller selects it
+		/// itself.
+		/// </summary>
+		public static bool A(ObjectView view, IDisplayOptions displayOptions, object obj)
+		{
+			NamedView namedView = obj as NamedView;
+			if (namedView == null || displayOptions == null)
+			{
+				return false;
+			}
+			displayOptions.SetView(namedView.Name, namedView.ViewSettings, true);
+			return true;
+		}
+	}
 }
