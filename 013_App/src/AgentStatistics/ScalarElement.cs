@@ -210,7 +210,7 @@ namespace AgentStatistics
 			double elapsedTime = 0;
 			// A NaN X in the split position leaves the stored position unchanged. The rate,
 			// acceleration, deceleration and direction are still applied.
-			var physicalPosition = p.SplitTime(out elapsedTime);
+			var physicalPosition = p;
 			if (!double.IsNaN(physicalPosition.X))
 			{
 				this.State.SetVelocity(physicalPosition, hasTime, RunSpace.GetTimeSource().GetCurrentTime());
@@ -440,6 +440,11 @@ namespace AgentStatistics
 
 		public void A(double value) => this.SetLevel(value);
 
+		// The state's value, as its table value reads and sets it.
+		public double GetValue() => this.Level();
+
+		public void SetValue(double value) => this.SetLevel(value);
+
 		public double J() => this.Speed();
 
 		public double GetDistanceTraveled() => this.Speed();
@@ -453,6 +458,8 @@ namespace AgentStatistics
 		public void SetVelocity(double value) => this.SetAmount(value);
 
 		public void SetUnconstrainedVelocity(double value) => this.SetAmount(value);
+
+		public void ChangeCurrentMovementDesiredSpeed(double value) => this.SetAmount(value);
 
 		public double k() => this.Offset();
 

@@ -49,7 +49,7 @@ internal class ReorderObjectsCommand : IUndoableAction
         // 1 and B to 2.
         for (int i = 0; i < _new.Length; ++i)
         {
-            _new[i].SetOrderIndex(i);
+            _new[i].SetRepeatCount(i);
         }
 
         // The moved process, _orig[indexOne], is selected after both Do and Undo.
@@ -60,7 +60,7 @@ internal class ReorderObjectsCommand : IUndoableAction
     {
         for (int i = 0; i < _orig.Length; ++i)
         {
-            _orig[i].SetOrderIndex(i);
+            _orig[i].SetRepeatCount(i);
         }
 
         fv.SelectObject(_orig[indexOne], null);
@@ -335,7 +335,7 @@ internal class UpdateExternalViewCommand : IUndoableAction
             // Each node is placed at its offset from the instance, measured from the origin. For
             // example, an instance at (10, 0, 5) with its node at (12, 0, 5) gives (2, 0, 0).
             GalteZa.FacilityDirection delta = sn[i].Location - _instance.Location;
-            _modelInfo.SetNodeLocation(rp, Location2.Origin + (DoubleVector3)delta);
+            _modelInfo.SetNodeLocation(rp, Location2.Origin + new DoubleVector3(delta.dX, delta.dY, delta.dZ));
         }
     }
 }

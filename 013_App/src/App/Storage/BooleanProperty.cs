@@ -87,10 +87,10 @@ namespace App.Storage
         /// <returns>Returns null if no errors are detected during compilation.</returns>
         public override string CompileValue()
         {
-            Restart();
+            ResetCompileState();
             // Reset before parsing so that a reference or a rejected text leaves the value false.
             m_BooleanValue = false;
-            string Value = FindPropertyReferences(ExpressionText);
+            string Value = o(ExpressionText);
 
             // Checked before the literals, so a valid Boolean property reference is accepted as is
             // and RealValue is not set.
@@ -162,7 +162,7 @@ namespace App.Storage
             if (RowContext == null || GetElementType() == ElementType.Entity)
                 return m_BooleanValue;
 
-            var value = GetValue(context, runSpace, -1, true, false) as NumericProperty;
+            var value = GetElementProperty(context, runSpace, -1, true, false) as NumericProperty;
 
             // An unresolved or non-numeric result reads as false.
             return value != null && value.GetRealValue() == 1.0;
