@@ -78,6 +78,9 @@ namespace AutoCompleteProviders
 		/// <summary>The cost multiplier now.</summary>
 		public double E() => PieceAt(ToDateTime(Now())).CostMultiplier;
 
+		/// <summary>The value at the time.</summary>
+		public double B(double time) => ValueAt(time);
+
 		/// <summary>The value the schedule changes to next after the time.</summary>
 		public double b(double time)
 		{
