@@ -301,7 +301,7 @@ namespace Displays
 			IDisplayContainer created = null;
 			try
 			{
-				PenStyle style = importer.Import(progress).Style;
+				PenStyle style = importer.Import(progress).Data;
 				if (style != null)
 				{
 					// The square side is the larger of the X and Z drags, e.g. a drag of (3, 0,

@@ -3160,7 +3160,7 @@ internal class ExpressionCompiler
 			if (stack[0].ResultType == ExpressionResultType.Number)
 			{
 				// Only numeric results are converted to the requested unit.
-				return new ExpressionValue(UnitConverter.Convert(unitTypeFromPropertyStep, unitIndex, (IUnitFilterSource)run?.GetUnitConversions(), stack[0].GetNumber()));
+				return new ExpressionValue(UnitConverter.ConvertFromBase(unitTypeFromPropertyStep, unitIndex, (IUnitFilterSource)run?.GetUnitConversions(), stack[0].GetNumber()));
 			}
 			return stack[0];
 		}
