@@ -1,4 +1,5 @@
 using Numeric;
+using Win32Interop;
 
 namespace Statistics
 {
