@@ -132,11 +132,11 @@ namespace App.Tokens
 			return this.AddObject<StackedBarObject>(conveyorTransfer);
 		}
 
-		public StatusIndicator CreateGroupObject(AldaLix.Vector3 fromPosition, AldaLix.Vector3 toPosition, ChartSettings element)
+		public ButtonObject CreateGroupObject(AldaLix.Vector3 fromPosition, AldaLix.Vector3 toPosition, ChartSettings element)
 		{
-			StatusIndicator ent = new StatusIndicator(fromPosition, toPosition, this);
+			ButtonObject ent = new ButtonObject(fromPosition, toPosition, this);
 			ent.SetAttachedObject(element.GetObject());
-			return this.AddObject<StatusIndicator>(ent);
+			return this.AddObject<ButtonObject>(ent);
 		}
 
 		#endregion //Virtual Space Interface
