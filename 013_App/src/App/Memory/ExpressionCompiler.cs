@@ -1015,7 +1015,7 @@ internal class ExpressionCompiler
 		{
 			if (facility != null)
 			{
-				return facility.GetTableCatalog().Lookup(name).Resolve(facility);
+				return facility.GetTableCatalog().FindTableGroup(name).FindOwnedTable(facility);
 			}
 			return null;
 		}
