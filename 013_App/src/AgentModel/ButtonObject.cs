@@ -112,8 +112,8 @@ namespace AgentModel
             // The copy must attach before its event is set, because SetEvent resolves the name
             // through the binder that SetAttachedObject retargets. SetAttachedObject is used
             // rather than the AttachedObject setter, because that setter would clear the event.
-            ButtonObject attached = host.e(Ba(), Bs(), false);
-            attached.a(ak());
+            ButtonObject attached = host.e(GetMinCorner(), GetMaxCorner(), false);
+            attached.SetCenter(GetCenter());
             attached.SetAttachedObject(attachTo);
             attached.SetText(GetText());
             attached.SetEvent(GetEvent());
@@ -495,7 +495,7 @@ namespace AgentModel
                     button.EnableClicking(true);
                     clickingEnabled = true;
                 }
-                else if (group == DisplayGroupKind.CWA && clickingEnabled)
+                else if (group == DisplayGroupKind.Static && clickingEnabled)
                 {
                     button.EnableClicking(false);
                     clickingEnabled = false;
