@@ -101,7 +101,7 @@ namespace AgentModel
          propertyItems.Add(new PropertyGridItem(ResourceStrings.aIF(), category, DurationValue, 0.0, PropertyGridFeel.none, ResourceStrings.aIE(),
             new GridPropertyBase<double>(delegate { return DurationValue; }, delegate(double d) { DurationValue = d; }, null, null, null, null, null, null, null)));
 
-         a(propertyItems, instance);
+         MoveSpecialPropertiesLast(propertyItems, instance);
 
          return propertyItems;
       }
@@ -125,7 +125,7 @@ namespace AgentModel
          {
             // Acceleration takes its unit from the element's own unit type rather than a fixed
             // unit type.
-            return ValueFormatter.a(bj());
+            return ValueFormatter.a(GetUnitType());
          }
          else if (index == 2) //time
             return UnitType.Time;
