@@ -188,7 +188,7 @@ namespace App.Dashboards
             set
             {
                 this.activeTarget = value;
-                var host = (global::App.ChartHosting.SceneDisplay)this.hostProvider.CreateHost(global::AgentPopulations.HostKind.CVm);
+                var host = (global::App.ChartHosting.SceneDisplay)this.hostProvider.CreateHost(global::AgentPopulations.HostKind.Standard);
                 this.view3D1.ViewportWidth().A(host, (global::App.Adapters2.SceneView)this.activeTarget.A());
                 this.activeTarget.A().V().Htr = (global::App.ModelHelper.IModelScene)host;
                 ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetViewControl((global::Commands.IDisplayOptions)this.view3D1.ViewportWidth());

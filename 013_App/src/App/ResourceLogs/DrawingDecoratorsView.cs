@@ -73,7 +73,7 @@ namespace App.ResourceLogs
                     ((ChangeKind)item.GetContext()).ResetTranslate(Controller.GetOptionsLink());
                     // Without a host provider the editor is created without a host.
                     if (hostProvider != null)
-                        decoratorGrid.GetProject().Host = hostProvider.CreateHost(HostKind.Symbols);
+                        decoratorGrid.GetProject().Host = hostProvider.CreateHost(HostKind.Standard);
                 }
 
                 // Tells bindings the editor returned by DecoratorContent has changed, including to

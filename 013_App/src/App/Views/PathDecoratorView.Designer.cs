@@ -36,13 +36,13 @@ class PathDecoratorView : DevExpress.XtraEditors.XtraUserControl
         this.decoratorEditor = editor;
         this.repeatingObjectView1.BindModel(this.decoratorEditor.GetListView());
         this.repeatingObjectView1.SetFilter(hostProvider);
-        this.decoratorEditor.GetContentEditor().GetProject().Host = hostProvider.CreateHost(HostKind.Scene);
+        this.decoratorEditor.GetContentEditor().GetProject().Host = hostProvider.CreateHost(HostKind.Standard);
         this.extrusionView3D.ViewportWidth().Initialize((SceneDisplay)this.decoratorEditor.GetContentEditor().GetProject().Host, (SceneView)this.decoratorEditor.GetContentEditor());
         this.extrusionView3D.ViewportWidth().SetFeatureEnabled(false);
         this.extrusionView3D.ViewportWidth().SetFeatureEnabled(false);
         this.extrusionView3D.ViewportWidth().SetFeatureEnabled(false);
         this.extrusionView3D.ViewportWidth().IsLocked = true;
-        this.decoratorEditor.GetDecoratorProvider().GetProject().Host = hostProvider.CreateHost(HostKind.Scene);
+        this.decoratorEditor.GetDecoratorProvider().GetProject().Host = hostProvider.CreateHost(HostKind.Standard);
         this.previewView3D.ViewportWidth().Initialize((SceneDisplay)this.decoratorEditor.GetDecoratorProvider().GetProject().Host, this.decoratorEditor.GetDecoratorProvider());
         this.previewView3D.ViewportWidth().ViewType = MibeRix.ViewType.Perspective;
     }
