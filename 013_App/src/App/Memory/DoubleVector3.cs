@@ -35,6 +35,9 @@ namespace App.Memory
 
         public bool IsZero() => bGL == 0.0 && bGl == 0.0 && bGM == 0.0;
 
+        /// <summary>Whether a component is NaN, the mark of an unset value (as Location2.IsUnset).</summary>
+        public bool a() => double.IsNaN(bGL) || double.IsNaN(bGl) || double.IsNaN(bGM);
+
         public DoubleVector3 Normalized()
         {
             double length = Length();
