@@ -1,5 +1,4 @@
 using Numeric;
-using Win32Interop;
 
 namespace Statistics
 {
