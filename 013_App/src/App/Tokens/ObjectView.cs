@@ -830,7 +830,7 @@ namespace App.Tokens
 
 					// Attached symbols are placed at the object's location in absolute alignment
 					// as soon as the node is created.
-					modelNode.ForEachAttached(new Action<IDisplayContainer>(zn => zn.Offset(GeometryConverter.FromDxVector(node.Location), SymbolAlignment.Absolute)));
+					modelNode.ForEachAttached(new Action<IDisplayContainer>(zn => zn.Offset(GeometryConverter.FromEqVector(node.Position), SymbolAlignment.Absolute)));
 					return modelNode;
 				}
 			}
