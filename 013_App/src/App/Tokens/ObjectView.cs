@@ -872,7 +872,7 @@ namespace App.Tokens
 				var symbol = roundabout.GetReferenceSymbol();
 				if (symbol != null)
 				{
-					e.SetSize(new global::Parsing.Extent(symbol.GetWidth(), symbol.GetDepth(), symbol.GetHeight()));
+					e.SetResult(new en(symbol.GetWidth(), symbol.GetDepth(), symbol.GetHeight()));
 				}
 			}
 		}
