@@ -2377,7 +2377,7 @@ namespace App.Tokens
 				return string.Format(BitmapFactory.GetViewHotKeyFormat(), varName, ret.Name);
 			}
 
-			App.Expressions.WatchWindow spr = this.GetImageList().FirstOrDefault(_ => _.HotKey == varName);
+			App.Expressions.CameraSequence spr = this.GetImageList().FirstOrDefault(_ => _.HotKey == varName);
 			if (spr != null)
 			{
 				return string.Format(BitmapFactory.GetWatchHotKeyFormat(), varName, spr.Name);
