@@ -6,8 +6,17 @@ namespace App.Inventory
 {
 	internal class ExperimentControlDescriptor : ExperimentDescriptorBase
 	{
+		private readonly PropertyDefinition source;
+
 		protected ExperimentControlDescriptor(PropertyDefinition definition) : base(definition, definition.Name + "_ExperimentControl", false, true, false)
 		{
+			source = definition;
+		}
+
+		/// <summary>The property definition the control stands for, as the repeating-definition descriptor gives its own.</summary>
+		public PropertyDefinition Source()
+		{
+			return source;
 		}
 
 		public override string Name
