@@ -7,11 +7,11 @@ namespace App.Caching
     {
         internal uint Attributes;
 
-        internal R CreationTime;
+        internal global::System.Runtime.InteropServices.ComTypes.FILETIME CreationTime;
 
-        internal R LastAccessTime;
+        internal global::System.Runtime.InteropServices.ComTypes.FILETIME LastAccessTime;
 
-        internal R LastWriteTime;
+        internal global::System.Runtime.InteropServices.ComTypes.FILETIME LastWriteTime;
 
         internal uint FileSizeHigh;
 
