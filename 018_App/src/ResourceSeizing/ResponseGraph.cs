@@ -9,10 +9,10 @@ namespace ResourceSeizing
         public readonly global::App.FunctionBases.QueueItem<T> Store = null;
 
         public RankedSelection(global::AutoCompleteProviders.IRunSpaceContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject, global::App.FunctionBases.QueueItem<T> ticket)
-            : base(runContext, associatedObject, runSpace.csT, runSpace)
+            : base(runContext, associatedObject, (global::App.Model.ObjectInstance)runSpace.Definition, runSpace)
         {
             // Runs before Store is assigned, so Store is still null during this call.
-            this.A(candidate);
+            this.SetForeignObject(candidate);
             Store = ticket;
         }
 
@@ -47,9 +47,9 @@ namespace ResourceSeizing
     internal class PlainExecutionContext : global::App.Memory.ExecutionContextBase
     {
         public PlainExecutionContext(global::AutoCompleteProviders.IRunSpaceContext runContext, global::App.Elements.ElementRunSpace runSpace, global::App.Facility.ObjectRunSpace candidate, global::App.Facility.ObjectRunSpace associatedObject)
-            : base(runContext, associatedObject, runSpace.csT, runSpace)
+            : base(runContext, associatedObject, (global::App.Model.ObjectInstance)runSpace.Definition, runSpace)
         {
-            this.A(candidate);
+            this.SetForeignObject(candidate);
         }
 
         public PlainExecutionContext(global::App.Memory.ExecutionContextBase source, global::App.Facility.ObjectRunSpace candidate)
