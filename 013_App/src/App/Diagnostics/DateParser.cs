@@ -241,6 +241,13 @@ namespace App.Diagnostics
         public bool GenerateProfileReport { get; set; }
 
         /// <summary>
+        /// Whether the run keeps its constraint and usage reports; a run without a setup keeps them.
+        /// </summary>
+        public bool ReportsEnabled { get; set; } = true;
+
+        public bool g() => ReportsEnabled;
+
+        /// <summary>
         /// The simulated time between animation frames of an interactive run.
         /// </summary>
         public double FrameInterval { get; set; }
