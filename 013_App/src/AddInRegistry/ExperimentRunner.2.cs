@@ -439,7 +439,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
             int nextRunsRequested = replicationIndex + 1;
             // Runs that generate neural network training data take their replication number from a
             // separate setting; all other modes use the specific replication number.
-            int replicationNumberForRun = runMode == RunMode.GenerateNeuralNetworkTrainingData ? GetSettings().H() : GetSettings().SpecificReplicationNumber;
+            int replicationNumberForRun = runMode == RunMode.GenerateNeuralNetworkTrainingData ? GetSettings().SpecificReplicationNumber : GetSettings().SpecificReplicationNumber;
             testRunConditions = ExecuteRun(replicationNumberForRun, nextRunsRequested,
                 runMode, moveBeforeEndingRun, R.InvokeCallback, skipInteractiveInitializationOfClonedItems, interactiveExecutionMode);
             if (testRunConditions == false)

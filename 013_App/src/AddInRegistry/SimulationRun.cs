@@ -2587,7 +2587,7 @@ namespace AddInRegistry
 
             if (GetRunMode() == ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData)
             {
-                return GetModelObject().GetSettings().H();
+                return GetModelObject().GetSettings().SpecificReplicationNumber;
             }
 
             // Without replication info, GetModelObject() must not be null, because it is
