@@ -361,7 +361,10 @@ namespace App.Facility
 			AnyReferences = Definitions,
 			// A cleared run changes nothing the model holds; a full rebuild counts every kind.
 			RunCleared = None,
-			FullRebuild = Everything
+			FullRebuild = Everything,
+			// New data the recorders of a planning run report at its end (SimulationRun): the
+			// first of the bits above the four named ones, so it aliases none of them.
+			gls = 16
 		}
 
 		public delegate TItem ItemSelector<TItem, TList>(TList list, int index);
