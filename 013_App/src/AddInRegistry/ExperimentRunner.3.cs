@@ -904,6 +904,19 @@ namespace AddInRegistry
 		    => String.Empty + String.Format(ResourceStrings.TraceTimeOnlyFormat(), aa, (Enum.GetName(typeof(GalteZa.TimeUnit), 0) ?? "Hours").ToLower()) +
 		       "\n\n";
 
+		/// <summary>
+		/// The runner's trace listeners: each run passes its trace lines on to them.
+		/// </summary>
+		public event App.Diagnostics.ProgressCallback TraceReported;
+
+		/// <summary>
+		/// Passes a run's trace line on to the runner's trace listeners, as the run passes it to its own.
+		/// </summary>
+		public void ReportTrace(double time, TokenRunSpace tokenRunSpace, App.Diagnostics.ExperimentPhase phase, string message)
+		{
+			TraceReported?.Invoke(time, tokenRunSpace, phase, message);
+		}
+
 
 		internal void AddItem(RuntimeWarning aa, AttachedObjectType objectInstance)
 		{
