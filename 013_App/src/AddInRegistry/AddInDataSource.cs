@@ -146,6 +146,18 @@ namespace AddInRegistry
         /// <summary>Whether the output table row limit of BY is in force: without a licence.</summary>
         public bool By() => !ExportSettings.GetInstance(context).IsLicenseValid();
 
+        /// <summary>Whether the zero caps on the project's run groups, sections, resource logic and tables are in force (ModelValidator): without a licence.</summary>
+        public bool BO() => !ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the zero cap on the project's nodes is in force (ModelValidator.GetProjectNodeLimit): without a licence.</summary>
+        public bool Bn() => !ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>Whether the licence lets a run with bound tables keep its interactive and periodic logs (ModelViewManager) and the limits report take its licensed wording (ModelValidator).</summary>
+        public bool Br() => ExportSettings.GetInstance(context).IsLicenseValid();
+
+        /// <summary>The project's licence settings, whose state ModelValidator reads as it reads the export settings passed to it.</summary>
+        public ExportSettings BE() => ExportSettings.GetInstance(context);
+
         /// <summary>A message for the user that does not stop anything (a warning while running, a finished import); the base shows none.</summary>
         public virtual void PassivelyNotify(object sender, string message, bool isError, Action<object> whenClicked = null)
         {
