@@ -132,11 +132,11 @@ namespace App.Tokens
 			return this.AddObject<StackedBarObject>(conveyorTransfer);
 		}
 
-		public StatusIndicator CreateGroupObject(AldaLix.Vector3 fromPosition, AldaLix.Vector3 toPosition, ChartSettings element)
+		public ButtonObject CreateGroupObject(AldaLix.Vector3 fromPosition, AldaLix.Vector3 toPosition, ChartSettings element)
 		{
-			StatusIndicator ent = new StatusIndicator(fromPosition, toPosition, this);
+			ButtonObject ent = new ButtonObject(fromPosition, toPosition, this);
 			ent.SetAttachedObject(element.GetObject());
-			return this.AddObject<StatusIndicator>(ent);
+			return this.AddObject<ButtonObject>(ent);
 		}
 
 		#endregion //Virtual Space Interface
@@ -830,7 +830,7 @@ namespace App.Tokens
 
 					// Attached symbols are placed at the object's location in absolute alignment
 					// as soon as the node is created.
-					modelNode.ForEachAttached(new Action<IDisplayContainer>(zn => zn.Offset(GeometryConverter.FromDxVector(node.Location), SymbolAlignment.Absolute)));
+					modelNode.ForEachAttached(new Action<IDisplayContainer>(zn => zn.Offset(GeometryConverter.FromEqVector(node.Position), SymbolAlignment.Absolute)));
 					return modelNode;
 				}
 			}
@@ -872,7 +872,7 @@ namespace App.Tokens
 				var symbol = roundabout.GetReferenceSymbol();
 				if (symbol != null)
 				{
-					e.SetSize(new global::Parsing.Extent(symbol.GetWidth(), symbol.GetDepth(), symbol.GetHeight()));
+					e.SetResult(new en(symbol.GetWidth(), symbol.GetDepth(), symbol.GetHeight()));
 				}
 			}
 		}
@@ -2377,7 +2377,7 @@ namespace App.Tokens
 				return string.Format(BitmapFactory.GetViewHotKeyFormat(), varName, ret.Name);
 			}
 
-			App.Expressions.WatchWindow spr = this.GetImageList().FirstOrDefault(_ => _.HotKey == varName);
+			App.Expressions.CameraSequence spr = this.GetImageList().FirstOrDefault(_ => _.HotKey == varName);
 			if (spr != null)
 			{
 				return string.Format(BitmapFactory.GetWatchHotKeyFormat(), varName, spr.Name);
