@@ -1901,3 +1901,538 @@ namespace App.ChartHosting
 		}
 	}
 }
+
+namespace App.ChartHosting
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Drawing;
+	using App.Elements2;
+	using App.ModelHelper;
+	using AutoCompleteUi;
+	using Displays;
+	using OgreBindingInterfaces;
+
+	/// <summary>
+	/// The screen overlays of one scene: it keeps the viewports the scene is shown in and whether
+	/// the help is shown, and tells its listeners when that changes so the views redraw.
+	/// </summary>
+	internal sealed class OverlayManager : IDisposable
+	{
+		private readonly SceneDisplay scene;
+		private readonly List<IOgreViewport> viewports = new List<IOgreViewport>();
+		private readonly List<Action<OverlayManager>> changedHandlers = new List<Action<OverlayManager>>();
+		private bool helpVisible;
+
+		public OverlayManager(SceneDisplay scene)
+		{
+			this.scene = scene;
+		}
+
+		public bool IsHelpVisible()
+		{
+			return helpVisible;
+		}
+
+		public void AddViewport(IOgreViewport viewport)
+		{
+			if (!viewports.Contains(viewport))
+			{
+				viewports.Add(viewport);
+			}
+		}
+
+		public void RemoveViewport(IOgreViewport viewport)
+		{
+			viewports.Remove(viewport);
+		}
+
+		public void AddChangedHandler(Action<OverlayManager> handler)
+		{
+			changedHandlers.Add(handler);
+		}
+
+		public void ToggleHelp()
+		{
+			helpVisible = !helpVisible;
+			RaiseChanged();
+		}
+
+		public ViewChangeAdjuster CreateViewChangeAdjuster(IOgreViewport viewport)
+		{
+			return new ViewChangeAdjuster(this, viewport);
+		}
+
+		private void RaiseChanged()
+		{
+			foreach (Action<OverlayManager> handler in changedHandlers.ToArray())
+			{
+				handler(this);
+			}
+		}
+
+		public void Dispose()
+		{
+			viewports.Clear();
+			changedHandlers.Clear();
+		}
+
+		/// <summary>
+		/// Follows one viewport through a change of view; the overlays are told again once the
+		/// change is complete.
+		/// </summary>
+		internal sealed class ViewChangeAdjuster : IDisposable
+		{
+			private OverlayManager owner;
+			private readonly IOgreViewport viewport;
+
+			public ViewChangeAdjuster(OverlayManager owner, IOgreViewport viewport)
+			{
+				this.owner = owner;
+				this.viewport = viewport;
+			}
+
+			public void AdjustForViewChange(MibeRix.ViewType fromType, MibeRix.ViewType toType, float progress)
+			{
+				if (owner != null && progress >= 1f && owner.viewports.Contains(viewport))
+				{
+					owner.RaiseChanged();
+				}
+			}
+
+			public void Dispose()
+			{
+				owner = null;
+			}
+		}
+	}
+
+	/// <summary>
+	/// A textured panel that draws a circular gauge; the gauge comes from the engine host and the
+	/// texture is redrawn whenever its settings or value change.
+	/// </summary>
+	internal class CircularGaugeObject : DynamicTextureMoveable, IDisplayGauge, IDrawingElement, IDisposable
+	{
+		private static int nameCounter;
+		private IChartAxis gauge;
+
+		public CircularGaugeObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "CircularGauge3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return this.GetGauge().CreateImageGenerator(width, height);
+		}
+
+		private IChartAxis GetGauge()
+		{
+			if (this.gauge == null)
+			{
+				this.gauge = this.GetContext().GetEngine().GetHost()?.CreateCircularGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
+			}
+			return this.gauge;
+		}
+
+		public void SetParameters(double width, double length, double rotation, double minimum, double maximum, int ticks, string lookIndex, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			IChartAxis axis = this.GetGauge();
+			if (axis.Min != minimum || axis.Max != maximum || axis.Ticks != ticks || axis.LookIndex != lookIndex)
+			{
+				axis.Min = minimum;
+				axis.Max = maximum;
+				axis.Ticks = ticks;
+				axis.LookIndex = lookIndex;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public double Value
+		{
+			get { return this.GetGauge().Value; }
+			set
+			{
+				if (this.GetGauge().Value != value)
+				{
+					this.GetGauge().Value = value;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			(this.gauge as IDisposable)?.Dispose();
+			this.gauge = null;
+		}
+	}
+
+	/// <summary>
+	/// A textured panel that draws a linear gauge lying or standing as its orientation says.
+	/// </summary>
+	internal class LinearGaugeObject : DynamicTextureMoveable, IDisplayGaugeValue, IDrawingElement, IDisposable
+	{
+		private static int nameCounter;
+		private IOrientable gauge;
+
+		public LinearGaugeObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "LinearGauge3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return this.GetGauge().CreateImageGenerator(width, height);
+		}
+
+		private IOrientable GetGauge()
+		{
+			if (this.gauge == null)
+			{
+				this.gauge = this.GetContext().GetEngine().GetHost()?.CreateLinearGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
+			}
+			return this.gauge;
+		}
+
+		public void SetParameters(double width, double length, double rotation, double minimum, double maximum, int ticks, string lookIndex, ShapeKind orientation, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			IOrientable axis = this.GetGauge();
+			if (axis.Min != minimum || axis.Max != maximum || axis.Ticks != ticks || axis.LookIndex != lookIndex || axis.Orientation != orientation)
+			{
+				axis.Min = minimum;
+				axis.Max = maximum;
+				axis.Ticks = ticks;
+				axis.LookIndex = lookIndex;
+				axis.Orientation = orientation;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public double Value
+		{
+			get { return this.GetGauge().Value; }
+			set
+			{
+				if (this.GetGauge().Value != value)
+				{
+					this.GetGauge().Value = value;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			(this.gauge as IDisposable)?.Dispose();
+			this.gauge = null;
+		}
+	}
+
+	/// <summary>
+	/// A textured panel showing one line of text in its text colour over its back colour; the
+	/// text is sized to fill the panel.
+	/// </summary>
+	internal class StatusLabelObject : DynamicTextureMoveable, IDisplayText, IDrawingElement
+	{
+		private static int nameCounter;
+		private string text = string.Empty;
+		private uint backColor;
+		private uint textColor;
+
+		public StatusLabelObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "StatusLabel3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return new LabelImageGenerator(this, width, height);
+		}
+
+		public void SetParameters(double width, double length, double rotation, uint backColor, uint textColor, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			if (this.backColor != backColor || this.textColor != textColor)
+			{
+				this.backColor = backColor;
+				this.textColor = textColor;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public string Text
+		{
+			get { return this.text; }
+			set
+			{
+				string newText = value ?? string.Empty;
+				if (this.text != newText)
+				{
+					this.text = newText;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		private sealed class LabelImageGenerator : IChartImageGenerator, IDisposable
+		{
+			private readonly StatusLabelObject owner;
+			private readonly double width;
+			private readonly double height;
+
+			public LabelImageGenerator(StatusLabelObject owner, double width, double height)
+			{
+				this.owner = owner;
+				this.width = width;
+				this.height = height;
+			}
+
+			public SizeF ImageSize(double pixelsPerMeter)
+			{
+				return new SizeF((float)width, (float)height);
+			}
+
+			public void DrawToBitmap(Bitmap bitmap, RectangleF destRect, double scaleX, double scaleY, double textScale)
+			{
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					g.ScaleTransform((float)scaleX, (float)scaleY);
+					using (SolidBrush back = new SolidBrush(Color.FromArgb((int)owner.backColor)))
+					{
+						g.FillRectangle(back, destRect);
+					}
+					if (owner.text.Length == 0)
+					{
+						return;
+					}
+					using (Font measureFont = new Font(FontFamily.GenericSansSerif, 10))
+					{
+						// The text is measured at 10 points and the font scaled so the text fills
+						// the panel without leaving it.
+						SizeF measured = g.MeasureString(owner.text, measureFont);
+						float fit = Math.Min(destRect.Width / Math.Max(1f, measured.Width), destRect.Height / Math.Max(1f, measured.Height));
+						if (fit <= 0 || float.IsNaN(fit) || float.IsInfinity(fit))
+						{
+							return;
+						}
+						using (Font font = new Font(FontFamily.GenericSansSerif, 10 * fit))
+						using (SolidBrush fore = new SolidBrush(Color.FromArgb((int)owner.textColor)))
+						using (StringFormat format = new StringFormat())
+						{
+							format.Alignment = StringAlignment.Center;
+							format.LineAlignment = StringAlignment.Center;
+							g.DrawString(owner.text, font, fore, destRect, format);
+						}
+					}
+				}
+			}
+
+			public void Dispose()
+			{
+			}
+		}
+	}
+
+	/// <summary>
+	/// A textured panel showing text marked up with B, I, U, FONT and colour tags over its back
+	/// colour, wrapped after the given number of characters per line.
+	/// </summary>
+	internal class RichLabelObject : DynamicTextureMoveable, IDisplayRichLabel, IDrawingElement
+	{
+		private static int nameCounter;
+		private string text = string.Empty;
+		private uint backColor;
+		private int charsPerLine;
+		private EvlaRex.RichLabelDefaultFont defaultFont;
+
+		public RichLabelObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "RichLabel3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return new RichImageGenerator(this, width, height);
+		}
+
+		public void SetParameters(double width, double length, double rotation, uint backColor, int charsPerLine, double height, EvlaRex.RichLabelDefaultFont defaultFont)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			if (this.backColor != backColor || this.charsPerLine != charsPerLine || this.defaultFont != defaultFont)
+			{
+				this.backColor = backColor;
+				this.charsPerLine = charsPerLine;
+				this.defaultFont = defaultFont;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public string Text
+		{
+			get { return this.text; }
+			set
+			{
+				string newText = value ?? string.Empty;
+				if (this.text != newText)
+				{
+					this.text = newText;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		private sealed class RichImageGenerator : IChartImageGenerator, IDisposable
+		{
+			private readonly RichLabelObject owner;
+			private readonly double width;
+			private readonly double height;
+
+			public RichImageGenerator(RichLabelObject owner, double width, double height)
+			{
+				this.owner = owner;
+				this.width = width;
+				this.height = height;
+			}
+
+			public SizeF ImageSize(double pixelsPerMeter)
+			{
+				return new SizeF((float)width, (float)height);
+			}
+
+			public void DrawToBitmap(Bitmap bitmap, RectangleF destRect, double scaleX, double scaleY, double textScale)
+			{
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					g.ScaleTransform((float)scaleX, (float)scaleY);
+					using (SolidBrush back = new SolidBrush(Color.FromArgb((int)owner.backColor)))
+					{
+						g.FillRectangle(back, destRect);
+					}
+					string defaultFamily = owner.defaultFont == EvlaRex.RichLabelDefaultFont.Monospaced ? FontFamily.GenericMonospace.Name : FontFamily.GenericSansSerif.Name;
+					int perLine = Math.Max(1, owner.charsPerLine);
+					// The font size makes one line of charsPerLine characters as wide as the panel.
+					float size;
+					using (Font probe = new Font(defaultFamily, 10))
+					{
+						float charWidth = g.MeasureString(new string('x', perLine), probe).Width / perLine;
+						size = 10f * destRect.Width / Math.Max(1f, charWidth * perLine);
+					}
+					if (size <= 0 || float.IsNaN(size) || float.IsInfinity(size))
+					{
+						return;
+					}
+					var bold = 0;
+					var italic = 0;
+					var underline = 0;
+					var colors = new Stack<Color>();
+					var fonts = new Stack<string>();
+					float x = destRect.Left;
+					float y = destRect.Top;
+					int column = 0;
+					float lineHeight = 0;
+					foreach (App.Model2.RichTextParser.TextRun run in new App.Model2.RichTextParser().Parse(owner.text))
+					{
+						// The parser's run styles for the tags: B opens PlainAlt and closes
+						// Underline, I opens Bold and closes UnderlineAlt, U opens BoldAlt and
+						// closes ColorRun, a colour opens Italic and closes ColorRunAlt, a font
+						// opens ItalicAlt and closes FontRun.
+						switch (run.Style)
+						{
+							case App.Model2.RichTextParser.RunStyle.PlainAlt: bold++; continue;
+							case App.Model2.RichTextParser.RunStyle.Underline: bold = Math.Max(0, bold - 1); continue;
+							case App.Model2.RichTextParser.RunStyle.Bold: italic++; continue;
+							case App.Model2.RichTextParser.RunStyle.UnderlineAlt: italic = Math.Max(0, italic - 1); continue;
+							case App.Model2.RichTextParser.RunStyle.BoldAlt: underline++; continue;
+							case App.Model2.RichTextParser.RunStyle.ColorRun: underline = Math.Max(0, underline - 1); continue;
+							case App.Model2.RichTextParser.RunStyle.Italic: colors.Push(run.Color); continue;
+							case App.Model2.RichTextParser.RunStyle.ColorRunAlt: if (colors.Count > 0) colors.Pop(); continue;
+							case App.Model2.RichTextParser.RunStyle.ItalicAlt: fonts.Push(run.Text); continue;
+							case App.Model2.RichTextParser.RunStyle.FontRun: if (fonts.Count > 0) fonts.Pop(); continue;
+						}
+						FontStyle style = (bold > 0 ? FontStyle.Bold : 0) | (italic > 0 ? FontStyle.Italic : 0) | (underline > 0 ? FontStyle.Underline : 0);
+						using (Font font = new Font(fonts.Count > 0 ? fonts.Peek() : defaultFamily, size, style))
+						using (SolidBrush brush = new SolidBrush(colors.Count > 0 ? colors.Peek() : Color.Black))
+						{
+							lineHeight = Math.Max(lineHeight, font.GetHeight(g));
+							string[] lines = (run.Text ?? string.Empty).Replace("\r\n", "\n").Split('\n');
+							for (int i = 0; i < lines.Length; i++)
+							{
+								if (i > 0)
+								{
+									x = destRect.Left;
+									y += lineHeight;
+									column = 0;
+								}
+								string rest = lines[i];
+								while (rest.Length > 0)
+								{
+									// A line breaks after charsPerLine characters.
+									int take = Math.Min(rest.Length, perLine - column);
+									if (take <= 0)
+									{
+										x = destRect.Left;
+										y += lineHeight;
+										column = 0;
+										continue;
+									}
+									string piece = rest.Substring(0, take);
+									g.DrawString(piece, font, brush, x, y, StringFormat.GenericTypographic);
+									x += g.MeasureString(piece, font, PointF.Empty, StringFormat.GenericTypographic).Width;
+									column += take;
+									rest = rest.Substring(take);
+								}
+							}
+						}
+					}
+				}
+			}
+
+			public void Dispose()
+			{
+			}
+		}
+	}
+}
