@@ -363,6 +363,37 @@ namespace Displays
             return new ScopeLease(this);
         }
 
+        public IDisposable J() => ObjectLoadContext();
+
+        /// <summary>
+        /// Brackets a read of items outside ReadItems, as a paste does: BeforeReadXml now and
+        /// AfterReadXml on Dispose.
+        /// </summary>
+        public IDisposable j()
+        {
+            BeforeReadXml();
+            return new ReadLease(this);
+        }
+
+        private class ReadLease : IDisposable
+        {
+            private ModelReader owner;
+
+            public ReadLease(ModelReader aa)
+            {
+                owner = aa;
+            }
+
+            public void Dispose()
+            {
+                if (owner != null)
+                {
+                    owner.AfterReadXml();
+                    owner = null;
+                }
+            }
+        }
+
         private readonly struct ScopeEntry
         {
             private readonly IList<int> indices;
