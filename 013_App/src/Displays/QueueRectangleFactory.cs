@@ -25,7 +25,7 @@ namespace Displays
         /// </summary>
         protected override void SetRectangleParams(App.ModelHelper.IDrawingElement element, double width, double length, double height)
         {
-            ((App.Expressions.ILineConfig)element).SetParameters(1.0, 1.0, 4288675840u, height, 0.02, global::Dorvetec.EvlaRex.LineStyle.Solid, 4278190080u, 0.0, false);
+            ((App.Expressions.ILineConfig)element).SetParameters(1.0, 1.0, 4288675840u, height, 0.02, global::EvlaRex.LineStyle.Solid, 4278190080u, 0.0, false);
         }
     }
 }
