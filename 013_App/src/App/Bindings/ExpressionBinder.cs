@@ -268,3 +268,18 @@ namespace App.Bindings
         protected abstract HarvesterBase ReferenceHarvester { get; }
     }
 }
+
+namespace App.Bindings
+{
+    /// <summary>
+    /// Joins the parts of a dotted reference, leaving out empty parts, so a reference with no
+    /// path before the name is the name alone.
+    /// </summary>
+    internal static class StringJoiner
+    {
+        public static String Join(String[] parts, String separator)
+        {
+            return String.Join(separator, System.Linq.Enumerable.Where(parts, part => !String.IsNullOrEmpty(part)));
+        }
+    }
+}
