@@ -1,5 +1,5 @@
 namespace Collections;
-using Display;
+using IDisplayHost = AgentPopulations.IHostProvider;
 using System.Drawing;
 using System.ComponentModel;
 using IGridObject = PropertyGrid.IGridObject;
