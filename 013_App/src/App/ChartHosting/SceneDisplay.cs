@@ -2694,3 +2694,121 @@ namespace App.ChartHosting
 		}
 	}
 }
+
+namespace App.ChartHosting
+{
+	using System.Collections.Generic;
+	using System.Linq;
+	using OgreBindingInterfaces;
+
+	/// <summary>
+	/// The meshes as the scene draws them, one per source mesh, made on first use and shared by
+	/// every holder until the last one lets it go.
+	/// </summary>
+	internal abstract class MeshDefinitionCache<TSource> : System.IDisposable where TSource : class
+	{
+		private readonly SceneDisplay scene;
+		private readonly Dictionary<TSource, MeshDefinition> meshes = new Dictionary<TSource, MeshDefinition>();
+
+		protected MeshDefinitionCache(SceneDisplay scene)
+		{
+			this.scene = scene;
+		}
+
+		protected MeshDefinition Acquire(TSource source, IOgreMeshInfo meshInfo, int subMeshCount)
+		{
+			MeshDefinition mesh;
+			if (!meshes.TryGetValue(source, out mesh))
+			{
+				// Each sub-mesh's instances are made under a name of their own, built from the
+				// mesh and the sub-mesh's position; zero visibility flags leave the defaults.
+				string meshName = meshInfo.MeshName;
+				mesh = new MeshDefinition
+				{
+					Name = meshName,
+					Meshes = Enumerable.Range(0, subMeshCount).Select(index => new MeshDefinition.SubMeshDefinition(meshName, index, meshName + "::SubMesh" + index.ToString())).ToArray(),
+					PerSubMeshVisibilityFlags = new uint[subMeshCount],
+					IsUsingHardwareSkinning = meshInfo.HasSkeleton,
+				};
+				meshes[source] = mesh;
+			}
+			return mesh;
+		}
+
+		/// <summary>
+		/// Forgets the mesh of the source and removes the instance managers its drawings made.
+		/// </summary>
+		protected void Release(TSource source)
+		{
+			MeshDefinition mesh;
+			if (source != null && meshes.TryGetValue(source, out mesh))
+			{
+				meshes.Remove(source);
+				DestroyInstanceManagers(mesh);
+			}
+		}
+
+		private void DestroyInstanceManagers(MeshDefinition mesh)
+		{
+			foreach (MeshDefinition.SubMeshDefinition subMesh in mesh.Meshes)
+			{
+				if (subMesh.GeometryHardwareData != null)
+				{
+					scene.GetSceneManager().DestroyInstanceManager(subMesh.GeometryHardwareData);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Lets every mesh go with the scene.
+		/// </summary>
+		public void Dispose()
+		{
+			foreach (MeshDefinition mesh in meshes.Values)
+			{
+				DestroyInstanceManagers(mesh);
+			}
+			meshes.Clear();
+		}
+	}
+
+	/// <summary>
+	/// The meshes of the scene's geometry definitions.
+	/// </summary>
+	internal sealed class PointHitTester : MeshDefinitionCache<GeometryDefinition>
+	{
+		public PointHitTester(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		public MeshDefinition SetupGeometryRuntime(GeometryDefinition definition)
+		{
+			return Acquire(definition, definition.EnsureMesh(), definition.Geometry.Pieces.Count());
+		}
+
+		public void DisposeGeometryRuntime(GeometryDefinition definition)
+		{
+			Release(definition);
+		}
+	}
+
+	/// <summary>
+	/// The meshes of the scene's static groups, which group references draw.
+	/// </summary>
+	internal sealed class OverlayLayer : MeshDefinitionCache<StaticGroup>
+	{
+		public OverlayLayer(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		public MeshDefinition AcquireMesh(StaticGroup group)
+		{
+			return Acquire(group, group.MeshInfo, group.Pieces.Count());
+		}
+
+		public void ReleaseMesh(StaticGroup group)
+		{
+			Release(group);
+		}
+	}
+}
