@@ -2440,32 +2440,19 @@ namespace App.ChartHosting
 namespace App.ChartHosting
 {
 	using System;
-	using System.Collections.Generic;
 	using App.Elements2;
 	using App.ModelHelper;
 	using AutoCompleteUi;
 	using Displays;
 
 	/// <summary>
-	/// A textured panel that draws a time plot: the chart comes from the host's core plot and
-	/// shows one series per plot line, against hours since the start time, over a window of the
-	/// range interval that scrolls on as values pass its end.
+	/// A textured panel that draws a time plot; the plot model is made lazily over the engine
+	/// host and redraws the texture whenever it changes.
 	/// </summary>
-	internal class StatusPlotObject : DynamicTextureMoveable, IDisplayPlotChart, IDrawingElement, IDisposable, ITimeRangeSettings
+	internal class StatusPlotObject : DynamicTextureMoveable, IDisplayPlotChart, IDrawingElement, IDisposable
 	{
 		private static int nameCounter;
-		private IChartControl chart;
-		private readonly List<PlotLine> lines = new List<PlotLine>();
-		private string title;
-		private string xTitle;
-		private string yTitle;
-		private string look;
-		private int rangeInterval = 1;
-		private int rangeUnit;
-		private DateTime startTime;
-		private double textScale;
-		private double valueMin = double.MaxValue;
-		private double valueMax = double.MinValue;
+		private global::AgentModel.aKp.a plot;
 
 		public StatusPlotObject(SceneDisplay scene) : base(scene)
 		{
@@ -2478,54 +2465,22 @@ namespace App.ChartHosting
 
 		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
 		{
-			return this.GetChart().CreateImageGenerator(width, height);
+			return this.GetPlot().CreateImageGenerator(width, height);
 		}
 
-		private IChartControl GetChart()
+		private global::AgentModel.aKp.a GetPlot()
 		{
-			if (this.chart == null)
+			if (this.plot == null)
 			{
-				this.chart = this.GetContext().GetEngine().GetHost()?.CreateCorePlotFunc?.Invoke(this);
-				this.chart?.SetupChart();
+				this.plot = new global::AgentModel.aKp.a(this.OnPlotChanged, this.GetContext().GetEngine().GetHost());
 			}
-			return this.chart;
+			return this.plot;
 		}
 
 		public void SetParameters(double width, double length, double rotation, string title, string xTitle, string yTitle, int rangeInterval, int rangeUnit, DateTime startTime, string look, double textScale, EvlaRex.Summarization summarization = EvlaRex.Summarization.None, EvlaRex.Aggregation aggregation = EvlaRex.Aggregation.None)
 		{
 			bool changed = this.SetDimensions(width, length, rotation);
-			bool dirty = false;
-			IChartControl control = this.GetChart();
-			if (this.title != title)
-			{
-				this.title = title;
-				control.SetTitle(title, ref dirty);
-			}
-			if (this.xTitle != xTitle || this.yTitle != yTitle)
-			{
-				this.xTitle = xTitle;
-				this.yTitle = yTitle;
-				control.SetAxisTitles(xTitle, yTitle, ref dirty);
-			}
-			if (this.look != look)
-			{
-				this.look = look;
-				control.SetLook(look, ref dirty);
-			}
-			if (this.textScale != textScale)
-			{
-				this.textScale = textScale;
-				dirty = true;
-			}
-			if (this.rangeInterval != rangeInterval || this.rangeUnit != rangeUnit || this.startTime != startTime)
-			{
-				this.rangeInterval = Math.Max(1, rangeInterval);
-				this.rangeUnit = rangeUnit;
-				this.startTime = startTime;
-				control.SetupAxis();
-				dirty = true;
-			}
-			if (dirty)
+			if (this.GetPlot().SetupPlot(title, xTitle, yTitle, rangeInterval, rangeUnit, startTime, look, textScale, summarization, aggregation))
 			{
 				this.MarkTextureDirty();
 				changed = true;
@@ -2537,160 +2492,38 @@ namespace App.ChartHosting
 			}
 		}
 
-		/// <summary>
-		/// Lines missing below the index are made too, so the line at an index stays the one its
-		/// caller numbered.
-		/// </summary>
 		public IPlotSeries GetOrCreatePlotLine(int index)
 		{
-			if (index >= this.lines.Count)
+			PlotLineEntry entry = this.GetPlot().GetOrCreatePlotLine(index);
+			if (entry.IsVisible)
 			{
-				while (this.lines.Count <= index)
-				{
-					this.lines.Add(new PlotLine(this));
-				}
-				// The legend shows only with more than one series, which SetupChart decides.
-				this.GetChart().SetupChart();
 				this.RequestRedraw();
 			}
-			return this.lines[index];
+			return entry.PlotLine;
 		}
 
 		public void RemovePlotLine(int index)
 		{
-			if (index >= 0 && index < this.lines.Count)
-			{
-				this.lines[index].Dispose();
-				this.lines.RemoveAt(index);
-				this.GetChart().SetupChart();
-				this.RequestRedraw();
-			}
+			this.GetPlot().RemovePlotLine(index);
 		}
 
 		public void ClearValues()
 		{
-			foreach (PlotLine line in this.lines)
-			{
-				line.Clear();
-			}
-			this.valueMin = double.MaxValue;
-			this.valueMax = double.MinValue;
-			this.GetChart().SetupAxis();
-			this.RequestRedraw();
-		}
-
-		private void OnValueAdded(double hours, double value)
-		{
-			this.valueMin = Math.Min(this.valueMin, value);
-			this.valueMax = Math.Max(this.valueMax, value);
-			this.GetChart().UpdateScalesAtTime(hours, this.valueMin, this.valueMax);
-			this.RequestRedraw();
+			this.GetPlot().ClearValues();
 		}
 
 		public void Dispose()
 		{
-			foreach (PlotLine line in this.lines)
+			if (this.plot != null)
 			{
-				line.Dispose();
-			}
-			this.lines.Clear();
-			if (this.chart != null)
-			{
-				this.chart.Dispose();
-				this.chart = null;
+				this.plot.Destroy();
+				this.plot = null;
 			}
 		}
 
-		/// <summary>
-		/// The duration of the range interval in its unit: 0 hours, 1 minutes, 2 seconds, 3 days,
-		/// 4 weeks, as the status chart's own range duration reads them.
-		/// </summary>
-		private TimeSpan RangeDuration()
+		private void OnPlotChanged()
 		{
-			switch (this.rangeUnit)
-			{
-				case 2: return TimeSpan.FromSeconds(this.rangeInterval);
-				case 1: return TimeSpan.FromMinutes(this.rangeInterval);
-				case 3: return TimeSpan.FromDays(this.rangeInterval);
-				case 4: return TimeSpan.FromDays(this.rangeInterval * 7);
-				default: return TimeSpan.FromHours(this.rangeInterval);
-			}
-		}
-
-		int ITimeRangeSettings.RangeType => this.rangeUnit;
-
-		DateTime ITimeRangeSettings.InitialStartDate => this.startTime;
-
-		DateTime ITimeRangeSettings.InitialEndDate => this.startTime + this.RangeDuration();
-
-		double ITimeRangeSettings.DEFAULT_MIN => 0;
-
-		double ITimeRangeSettings.DEFAULT_MAX => 1;
-
-		/// <summary>The window moves on by a quarter of its span each time a value passes its end.</summary>
-		TimeSpan ITimeRangeSettings.ScrollSpan => TimeSpan.FromTicks(this.RangeDuration().Ticks / 4);
-
-		TimeSpan ITimeRangeSettings.RangeSpan => this.RangeDuration();
-
-		double ITimeRangeSettings.TextScale => this.textScale;
-
-		Action ITimeRangeSettings.RefreshPlotLineDisplays => this.RequestRedraw;
-
-		Action ITimeRangeSettings.RefreshDisplay => this.RequestRedraw;
-
-		/// <summary>
-		/// One plot line: a series of the chart that takes x as hours since the start time.
-		/// </summary>
-		private sealed class PlotLine : IPlotSeries, IDisposable
-		{
-			private readonly StatusPlotObject owner;
-			private IChartSeries series;
-
-			public PlotLine(StatusPlotObject owner)
-			{
-				this.owner = owner;
-				this.series = owner.GetChart().CreateSeries();
-				owner.GetChart().AddSeries(this.series);
-			}
-
-			public string Label
-			{
-				get { return this.series?.Name; }
-				set
-				{
-					if (this.series != null && this.series.Name != value)
-					{
-						this.series.Name = value;
-						this.owner.RequestRedraw();
-					}
-				}
-			}
-
-			public void AddValue(double x, double y)
-			{
-				if (this.series == null)
-				{
-					return;
-				}
-				this.series.AddPoint(this.owner.startTime + TimeSpan.FromHours(x), y);
-				this.owner.OnValueAdded(x, y);
-			}
-
-			public void Clear()
-			{
-				this.series?.ClearPoints();
-			}
-
-			public void Dispose()
-			{
-				if (this.series != null)
-				{
-					// The chart keeps its last series back for reuse, so the series is left to
-					// the chart rather than disposed here.
-					this.owner.chart?.RemoveSeries(this.series);
-					this.series = null;
-				}
-			}
+			this.RequestRedraw();
 		}
 	}
 }
