@@ -5,6 +5,7 @@ namespace Timeline
 	using global::AgentStatistics;
 	using global::App.ResourceLocations;
 	using global::Containers;
+	using global::Packaging2;
 	using global::Presentation;
 	using System;
 	using System.Diagnostics;
@@ -159,7 +160,7 @@ namespace Timeline
 							// fails with a sharing violation.
 							using ( System.IO.FileStream resultStream = new System.IO.FileStream( tempFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read | System.IO.FileShare.Write | System.IO.FileShare.Delete, 512, System.IO.FileOptions.None ) )
 							{
-								IContainerFactory containerFactory = new ImportResultsLog( "ImportResults" );
+								IContainerFactory containerFactory = new ImportResultsFormat( "ImportResults" );
 								// If Load reports false, the method falls through to an empty
 								// result.
 								if ( result.Load( resultStream, containerFactory, this.modelContext ) )

@@ -205,7 +205,7 @@ namespace App.Drawing
         {
             if (this.ExportableLog.GetActiveExportBinding() != null)
             {
-                this.GetAppUI().GetProjectContext().UndoManager.Execute(new global::App.EditHelpers.RemoveExportBindingCommand(this.ExportableLog));
+                this.GetAppUI().GetProjectContext().UndoManager.Execute(new global::App.EditHelpers.BoundCommand(this.ExportableLog));
             }
         }
 
