@@ -57,7 +57,7 @@ namespace App.Dashboards {
 
             components.Add(new DisposeNotifier(OnDisposing));
 
-            messageFilter = bY.A(libraryNavBar);
+            messageFilter = MouseWheelFilter.Attach(libraryNavBar);
 
             searchControl1.Client = searchClientHub;
 
