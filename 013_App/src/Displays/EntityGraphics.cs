@@ -74,7 +74,7 @@ namespace Displays
 		/// A label is shown only in the normal role and only when the object has no Cm().CQ()
 		/// value; with a null ModelObject the chain yields null, so the label stays on.
 		/// </summary>
-		protected virtual bool UseLabel { get { return (ViewMode == DisplayRole.Normal && ModelObject?.Cm()?.CQ() == null); } }
+		protected virtual bool UseLabel { get { return (ViewMode == DisplayRole.Primary && ModelObject?.Cm()?.CQ() == null); } }
 
 		protected virtual bool UseIndicator { get { return ViewMode == DisplayRole.CWw; } }
 
