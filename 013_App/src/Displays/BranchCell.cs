@@ -171,6 +171,12 @@ namespace Displays
         public string Label => this.label;
 
         /// <summary>
+        /// The number of links that lead into this cell's step, which the grid shows as a badge;
+        /// the base's count, hidden here by the flag of the same name.
+        /// </summary>
+        public int Count => base.GetLayoutOffset();
+
+        /// <summary>
         /// True for the cell drawn under the mouse before a definition is placed.
         /// </summary>
         public bool IsPreview { get; set; }
