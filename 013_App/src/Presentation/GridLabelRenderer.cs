@@ -89,7 +89,7 @@ namespace Presentation
                     string text = values[row][column].ToString();
                     // Only header text is escaped.
                     if (row == 0 && text != null)
-                        text = CsvEscaping.Escape(text);
+                        text = CsvEscaping.SplitCamelCaseString(text);
                     // Labels are reused by index, and new ones are created only when more cells
                     // are needed than before.
                     while (labels.Count - 1 < labelIndex)
