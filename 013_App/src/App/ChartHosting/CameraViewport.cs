@@ -1167,7 +1167,7 @@ namespace App.ChartHosting
             Ray ray;
             if (scene != null && scene.GetLabelLayer() != null)
             {
-                HighlightNode node = scene.GetLabelLayer().ElementAt(point.X, point.Y) as HighlightNode;
+                HighlightNode node = scene.GetLabelLayer().FindBitmapTarget(point.X, point.Y) as HighlightNode;
                 if (node != null && !string.IsNullOrWhiteSpace(node.GetToolTipText()))
                 {
                     return node.GetToolTipText();
