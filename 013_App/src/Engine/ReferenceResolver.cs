@@ -597,6 +597,10 @@ namespace Engine
 
         public static readonly EE Empty = default(EE);
 
+        /// <summary>The element the path names, and the subscript that picks a population member.</summary>
+        public Element Owner => element;
+        public IExpressionEvaluator Instance => index;
+
         /// <summary>
         /// A path ends at an element whose definition is not a model; one whose definition is a
         /// model may go on into that model's own elements.

@@ -283,3 +283,119 @@ namespace App.Bindings
         }
     }
 }
+
+namespace Engine
+{
+    /// <summary>
+    /// What the leading part of a reference resolved to (see ReferenceResolver.ResolveElementPath):
+    /// the definition it names, the kind of element, a foreign, candidate or owner specifier, the
+    /// element path and the objects passed through on the way to it.
+    /// </summary>
+    internal struct EvalState
+    {
+        public static readonly EvalState Empty = default(EvalState);
+
+        private App.Elements.ElementDefinitionBase definition;
+        private Dorvetec.ElementType elementType;
+        private string specifier;
+        private EE path;
+        private System.Collections.Generic.List<EE> chain;
+
+        public App.Elements.ElementDefinitionBase GetDefinition() => definition;
+        public void SetDefinition(App.Elements.ElementDefinitionBase value) => definition = value;
+        public Dorvetec.ElementType GetElementType() => elementType;
+        public void SetElementType(Dorvetec.ElementType value) => elementType = value;
+        public void SetSpecifier(string value) => specifier = value;
+        public bool HasSpecifier() => !string.IsNullOrEmpty(specifier);
+        public EE GetPath() => path;
+        public void SetPath(EE value) => path = value;
+        public System.Collections.Generic.List<EE> GetChain() => chain;
+        public void SetChain(System.Collections.Generic.List<EE> value) => chain = value;
+
+        /// <summary>The element path the reference ends at.</summary>
+        public EE GetReference() => path;
+
+        /// <summary>
+        /// The text of the path: the specifier, the definition a reference starts from, then the
+        /// names of the objects passed through and of the element reached, joined by dots.
+        /// </summary>
+        public string GetPathText()
+        {
+            var parts = new System.Collections.Generic.List<string>();
+            parts.Add(specifier);
+            if (elementType == Dorvetec.ElementType.AssociatedObject || elementType == Dorvetec.ElementType.DataTable || elementType == Dorvetec.ElementType.ActiveToken)
+            {
+                parts.Add(definition?.Name);
+            }
+            if (chain != null)
+            {
+                foreach (EE link in chain)
+                {
+                    parts.Add(link.element?.Name);
+                }
+            }
+            parts.Add(path.element?.Name);
+            return App.Bindings.StringJoiner.Join(parts.ToArray(), ".");
+        }
+
+        /// <summary>
+        /// Finds at run time the element the path names, starting from runSpace and going through
+        /// each object on the way; a subscript picks the member of an agent population as
+        /// ElementReferenceNode does. A path that names no element gives runSpace itself.
+        /// </summary>
+        public App.Elements.ElementRunSpace ResolveElement(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace runSpace, App.Bindings.IRuleReporter errorReporter)
+        {
+            App.Facility.ObjectRunSpace owner = runSpace;
+            if (chain != null)
+            {
+                foreach (EE link in chain)
+                {
+                    owner = ResolveLink(link, context, owner, errorReporter) as App.Facility.ObjectRunSpace;
+                    if (owner == null)
+                    {
+                        return null;
+                    }
+                }
+            }
+            if (path.element == null)
+            {
+                return owner;
+            }
+            return ResolveLink(path, context, owner, errorReporter);
+        }
+
+        private static App.Elements.ElementRunSpace ResolveLink(EE link, AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace owner, App.Bindings.IRuleReporter errorReporter)
+        {
+            App.Elements.ElementRunSpace result = link.element.GetRunSpace(owner);
+            if (link.index != null)
+            {
+                AgentModel.Agent2 agent = result as AgentModel.Agent2;
+                int requestedIndex = (int)link.index.GetExpressionValue(context, owner, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, null, false, errorReporter).GetNumber();
+                int populationSize = agent != null && agent.IsAgentPopulationStaticParent ? agent.GetHierarchicalDisplayName().Instances.Count : 0;
+                if (requestedIndex - 1 >= 0 && requestedIndex - 1 < populationSize)
+                {
+                    result = agent.GetHierarchicalDisplayName().Instances[requestedIndex - 1];
+                }
+                else if (agent == null)
+                {
+                    errorReporter.ReportError(AddInContexts.ResourceStrings.IndexingRequiresAgent(), context, owner, null);
+                }
+                else if (populationSize == 0)
+                {
+                    errorReporter.ReportError(string.Format(AddInContexts.ResourceStrings.PopulationIsEmpty(), requestedIndex), context, owner, null);
+                }
+                else
+                {
+                    errorReporter.ReportError(string.Format(AddInContexts.ResourceStrings.PopulationIndexOutOfRange(), requestedIndex, populationSize), context, owner, null);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>Whether a run space found for element is the run space of that element.</summary>
+        public static bool BelongsTo(App.Elements.Element element, App.Elements.Element definition)
+        {
+            return definition == element;
+        }
+    }
+}
