@@ -1913,3 +1913,56 @@ namespace App.Drawing
 		}
 	}
 }
+
+/// <summary>
+/// Writes a copied fragment through to the writer it wraps and keeps a hash of all the text that
+/// went through (HsH), which the copy writes into the fragment beside the licence info. Nothing
+/// here checks it: the paste-side check is where the licence is tested.
+/// </summary>
+internal class ew : System.IO.TextWriter
+{
+    private readonly System.IO.TextWriter inner;
+    private readonly System.Text.StringBuilder written = new System.Text.StringBuilder();
+
+    public ew(System.IO.TextWriter inner)
+    {
+        this.inner = inner;
+    }
+
+    public override System.Text.Encoding Encoding => inner.Encoding;
+
+    public override void Write(char value)
+    {
+        written.Append(value);
+        inner.Write(value);
+    }
+
+    public override void Write(char[] buffer, int index, int count)
+    {
+        written.Append(buffer, index, count);
+        inner.Write(buffer, index, count);
+    }
+
+    public override void Write(string value)
+    {
+        written.Append(value);
+        inner.Write(value);
+    }
+
+    public override void Flush()
+    {
+        inner.Flush();
+    }
+
+    /// <summary>The SHA-256 hash of the UTF-8 text written so far.</summary>
+    public byte[] HsH
+    {
+        get
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            {
+                return sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(written.ToString()));
+            }
+        }
+    }
+}
