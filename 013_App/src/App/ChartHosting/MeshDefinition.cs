@@ -6,7 +6,7 @@ namespace App.ChartHosting
     /// A mesh as the scene draws it: its name, its sub-meshes in order, and per sub-mesh
     /// visibility flags, with the hardware animation it uses.
     /// </summary>
-    internal class MeshDefinition
+    internal partial class MeshDefinition
     {
         /// <summary>
         /// One sub-mesh. A null Geometry marks a sub-mesh without geometry; it keeps its slot so

@@ -2562,6 +2562,7 @@ namespace App.ChartHosting
 					Meshes = Enumerable.Range(0, subMeshCount).Select(index => new MeshDefinition.SubMeshDefinition(meshName, index, meshName + "::SubMesh" + index.ToString())).ToArray(),
 					PerSubMeshVisibilityFlags = new uint[subMeshCount],
 					IsUsingHardwareSkinning = meshInfo.HasSkeleton,
+					Scene = scene,
 				};
 				meshes[source] = mesh;
 			}
@@ -2643,5 +2644,32 @@ namespace App.ChartHosting
 		{
 			Release(group);
 		}
+	}
+}
+
+namespace App.ChartHosting
+{
+	internal partial class MeshDefinition
+	{
+		/// <summary>
+		/// The scene the mesh is drawn in; its drawings are made there.
+		/// </summary>
+		public SceneDisplay Scene { get; set; }
+
+		/// <summary>
+		/// A new drawing of the mesh on the node. A mesh animated by hardware skinning or pose
+		/// animation is drawn as one regular entity, so the animation runs on it; any other mesh
+		/// is drawn as instanced entities.
+		/// </summary>
+		public MeshObjectBase CreateEntity(OgreBindingInterfaces.IOgreSceneNode node)
+		{
+			if (IsUsingHardwareSkinning || IsUsingHardwarePoseAnimation)
+			{
+				return new SkeletonAnimatedMesh(Scene, this, node);
+			}
+			return new InstancedMesh(Scene, this, node);
+		}
+
+		public MeshObjectBase CreateRenderInstance(OgreBindingInterfaces.IOgreSceneNode node) => CreateEntity(node);
 	}
 }
