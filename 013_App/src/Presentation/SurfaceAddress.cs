@@ -95,7 +95,7 @@ namespace Presentation
                         // symbol's definition, or into the repeat part of a curve that holds the
                         // next subpart. That repeat part's index is also added to the path.
                         if (item is IStaticSymbol symbol)
-                            displayTrail = symbol.Definition.GetDisplayContext();
+                            displayTrail = symbol.Definition.GetGraph();
                         else if (item is CurveBase co && i + 1 < Subparts.Count)
                         {
                             for (int childIndex = 0; childIndex < co.Decorator.GetRepeatParts().Count; childIndex++)
