@@ -92,7 +92,7 @@ namespace App.Tokens
         /// Always null, so code that reads a default definition must handle a missing one for this
         /// step.
         /// </summary>
-        public override App.Tables.Step2 DefaultDefinition
+        public override App.Tables.Step2 Factory
         {
             get
             {
