@@ -58,7 +58,7 @@ namespace App.Dashboards
                 if (separator != null && i + 1 < contextMenuStrip1.Items.Count)
                 {
                     ToolStripItem followingButton = contextMenuStrip1.Items[i + 1];
-                    DorvetecCommand buttonCommand = commandBinder.A(followingButton);
+                    DorvetecCommand buttonCommand = commandBinder.GetCommand(followingButton);
                     // default(DorvetecCommand) means the following item has no command, and the
                     // separator is left unbound.
                     if (buttonCommand != default(DorvetecCommand))
