@@ -1060,7 +1060,7 @@ namespace Presentation
                 {
                     Point startPoint = this.AnchorPoint(fromPoint, side, extra);
 
-                    if (nextType == HandleKind.Option0)
+                    if (nextType == HandleKind.None)
                     {
                         this.DrawLineBetweenTwoNodes(gfx, router, [startPoint, endPoint], selection, c, false);
                         return;
