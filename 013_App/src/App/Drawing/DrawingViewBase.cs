@@ -1966,3 +1966,27 @@ internal class ew : System.IO.TextWriter
         }
     }
 }
+
+/// <summary>
+/// Stand-in for the licence signature of copied fragments: a fragment is signed with a hash of
+/// its text (ew.HsH) and the licence information, and a paste accepts an unsigned fragment only
+/// under a valid licence. The signing and its key are not part of this source, so nothing is
+/// signed and no fragment is taken as signed: a paste goes through only where the licence check
+/// that the callers make beside it passes.
+/// </summary>
+internal static class eX
+{
+    internal static void A(System.IO.TextWriter writer, byte[] hash, ModelWriter context)
+    {
+    }
+
+    internal static void A(ref string text, byte[] hash, ModelWriter context)
+    {
+    }
+
+    /// <summary>0 when the fragment's signature is valid; no signature is ever valid here.</summary>
+    internal static int A(System.IO.TextReader reader, ModelContext context)
+    {
+        return 1;
+    }
+}
