@@ -1316,6 +1316,30 @@ namespace Commands
 			return this.ActiveRun != null && this.ActiveRun.IsBusy();
 		}
 
+		/// <summary>
+		/// Watch mode: the active model's watch list is there and its run is under way, so the
+		/// watch shows live values (the go-to-process-watch command checks it).
+		/// </summary>
+		internal bool IsWatchModeActive()
+		{
+			return this.GetViewSettings != null && this.IsActiveRunBusy();
+		}
+
+		/// <summary>The run of the active model that is under way, or null when none is.</summary>
+		internal SimulationRun GetActiveActivity()
+		{
+			return this.ActiveRun?.ActiveModel;
+		}
+
+		/// <summary>
+		/// Whether the active model is read only (its model's read-only flag); null when no model
+		/// is active.
+		/// </summary>
+		internal bool? GetReadOnly()
+		{
+			return this.ActiveRun?.aY().IsReadOnly();
+		}
+
 		// The busy state under the name the process panel's step reordering checks.
 		internal bool bL() => this.IsActiveRunBusy();
 

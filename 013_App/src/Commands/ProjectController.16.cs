@@ -714,6 +714,21 @@ namespace Commands
             context.SetAvailable(context.IsEnabled());
         }
 
+        /// <summary>
+        /// The planning table reports view when it is the active view (the planning half of
+        /// CurrentModelPanel), otherwise null; HasNoActiveSelection counts it among the planning
+        /// views.
+        /// </summary>
+        private TableReportController aB()
+        {
+            if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.PlanningTableReports))
+            {
+                return GetModelViewContainer().PlanningTableReportsView;
+            }
+
+            return null;
+        }
+
         private OperationalFacilityView GetViewForType43()
         {
             if (activeViewKey != null && GetModelViewContainer() != null && activeViewKey == GetModelViewContainer().A(ModelViewType.OperationalFacility))

@@ -1648,6 +1648,9 @@ namespace Commands
             userCodeRunning = host?.NotifyUserCodeRunning();
         }
 
+        /// <summary>Whether the run started under this scope writes its run-time log (the engine's licensed run-time log).</summary>
+        public bool IsLogging() => engine != null && engine.IsRuntimeLogEnabled();
+
         public void Dispose()
         {
             userCodeRunning?.Dispose();

@@ -786,6 +786,43 @@ namespace Commands
         }
 
         /// <summary>
+        /// Runs on each change of the project's list of models and when the update lock is let go
+        /// (the deferred refresh): while the lock is held nothing happens; otherwise, when nothing
+        /// is active and the project has a model, its first model becomes the active one.
+        /// </summary>
+        private void SetDefaultModelView()
+        {
+            if (IsRefreshSuppressed())
+            {
+                return;
+            }
+            FreeSpaceSteeringModel document = GetProjectContext().Document;
+            if (document == null || ActiveRun != null || GetActiveExperiment() != null)
+            {
+                return;
+            }
+            AddInDataSource project = document;
+            if (project.GetCount() > 0)
+            {
+                ActiveRun = project.GetAt(0);
+            }
+        }
+
+        /// <summary>
+        /// The log options a model's scripts read when they are built: they may run, and their
+        /// debug-level messages are written while the active model has Python debugging on (the
+        /// flag the Enable Python Debugging command checks and sets).
+        /// </summary>
+        private Func<LogOptions> GetPythonDebugFactory(ModelContext context)
+        {
+            return () =>
+            {
+                App.Facility.FacilityModel facility = ActiveRun?.aY();
+                return new LogOptions(true, facility != null && facility.IsDebuggingEnabled());
+            };
+        }
+
+        /// <summary>
         /// Entering design mode saves the tree selection and then clears it; leaving design mode
         /// restores the saved selection. The restore therefore relies on an earlier save made on
         /// the way in.
