@@ -66,6 +66,24 @@ namespace App.ViewStates
 			this.filter = filter;
 		}
 
+		/// <summary>
+		/// The trace window's caption for this model: the disabled status while the model's trace
+		/// is off, otherwise the trace status with the model's name (the no-name status when the
+		/// model has none).
+		/// </summary>
+		public string GetStatusText()
+		{
+			if (runner == null || string.IsNullOrEmpty(runner.Name))
+			{
+				return global::App.Support2.LocalizedStrings.TraceStatusNoName();
+			}
+			if (!runner.IsTraceOn())
+			{
+				return string.Format(global::App.Support2.LocalizedStrings.TraceDisabledStatus(), runner.Name);
+			}
+			return string.Format(global::App.Support2.LocalizedStrings.TraceStatusName(), runner.Name);
+		}
+
 		public void Dispose()
 		{
 		}
@@ -85,6 +103,12 @@ namespace App.ViewStates
 		{
 			this.controller = controller;
 			this.runner = runner;
+		}
+
+		/// <summary>The profile window's caption: the name of the model profiled, or null for none.</summary>
+		public string GetSelectionText()
+		{
+			return runner?.Name;
 		}
 	}
 }

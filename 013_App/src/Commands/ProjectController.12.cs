@@ -1311,6 +1311,37 @@ namespace Commands
 			return null;
 		}
 
+		/// <summary>
+		/// Shows the object list of a definition: the active model's object list is set to list
+		/// the instances of the definition (its steps, processes, elements or links) and the
+		/// object list window is brought forward. An item that is not a definition only brings the
+		/// window forward.
+		/// </summary>
+		internal void ActivateObjectList(object item)
+		{
+			if (item is PropertyGridContext definition && this.GetModelViewContainer() != null)
+			{
+				this.GetModelViewContainer().ItemsSynchronizer.SetContext(definition);
+			}
+			if (this.host != null && this.host.StaticViewContainer != null)
+			{
+				this.host.StaticViewContainer.ActivateObjectListView();
+			}
+		}
+
+		/// <summary>
+		/// Brings the active view forward in the host's view container. The flag says whether it
+		/// also takes the keyboard focus, as ActivateWatchView's does; the container's ShowView is
+		/// all the host offers, so both bring the view forward.
+		/// </summary>
+		internal void FocusActiveView(bool takeFocus)
+		{
+			if (this.activeViewKey != null && this.host != null && this.host.PrimaryViewContainer != null)
+			{
+				this.host.PrimaryViewContainer.ShowView(this.activeViewKey);
+			}
+		}
+
 		internal bool IsActiveRunBusy()
 		{
 			return this.ActiveRun != null && this.ActiveRun.IsBusy();

@@ -836,6 +836,37 @@ namespace Commands
 			private double followDistanceRatio = 1.0d;
 		}
 
+		/// <summary>
+		/// Writes the active model's documentation as the expression reference guide (its
+		/// builtin functions, states, elements and objects, as one HTML page) to the user's
+		/// documentation folder, and opens it. Nothing is written when no model is active.
+		/// </summary>
+		internal void GenerateDocumentationReport(global::Parsing.XmlWriteContext writeContext, DocumentationOptions options)
+		{
+			ExperimentRunner run = ActiveRun;
+			if (run == null)
+			{
+				return;
+			}
+			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "WorkbenchModels", "Documentation");
+			if (!Directory.Exists(folder))
+			{
+				Directory.CreateDirectory(folder);
+			}
+			string projectName = GetProjectContext()?.Document?.Name ?? "New Project";
+			string fileName = projectName + "_" + run.Name + "_Documentation.html";
+			foreach (char invalid in Path.GetInvalidFileNameChars())
+			{
+				fileName = fileName.Replace(invalid, '_');
+			}
+			string path = Path.Combine(folder, fileName);
+			using (StreamWriter writer = new StreamWriter(path))
+			{
+				new ReferenceGuideWriter(run, this).WriteGuide(writer);
+			}
+			host?.OpenLink(path);
+		}
+
 		public class DocumentationOptions
 		{
 			/// <summary>
