@@ -371,7 +371,7 @@ namespace Commands
 
         private void ApplyAiS(CommandItem command)
         {
-            ExecuteCommand((ElementDefinitionBase)ElementDefinitionBase.GetDefinition<ResourceGroupDefinition>(GetServices()));
+            ExecuteCommand((ElementDefinitionBase)ElementDefinitionBase.GetDefinition<ContainerDefinition>(GetServices()));
         }
 
         private void ApplyAJq(CommandItem command)

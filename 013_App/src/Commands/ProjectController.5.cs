@@ -61,6 +61,51 @@ namespace Commands
         }
 
         /// <summary>
+        /// The standard property types a table can add or change a column to (the table's
+        /// standard-property menu); every item carries the command and a factory of that type.
+        /// </summary>
+        private void AddCompositeReferencePropertyTypes(List<IMenuItem> items, DorvetecCommand command)
+        {
+            items.Add(new CommandMenuItem("Integer", command, new PropertyTypeFactory("IntegerProperty", name => new NumericPropertyDefinition(name, NumericDataType.Integer))));
+            items.Add(new CommandMenuItem("Real", command, new PropertyTypeFactory("RealProperty", name => new NumericPropertyDefinition(name, NumericDataType.Real))));
+            items.Add(new CommandMenuItem("Expression", command, new PropertyTypeFactory("ExpressionProperty", name => new ExpressionPropertyDefinition(name))));
+            items.Add(new CommandMenuItem("Boolean", command, new PropertyTypeFactory("BooleanProperty", name => new BooleanPropertyDefinition(name))));
+            items.Add(new CommandMenuItem("Date Time", command, new PropertyTypeFactory("DateTimeProperty", name => new DateTimePropertyDefinition(name))));
+            items.Add(new CommandMenuItem("String", command, new PropertyTypeFactory("StringProperty", name => new App.Experimentation.StringProperty(name))));
+            items.Add(new CommandMenuItem("List", command, new PropertyTypeFactory("ListProperty", name => new ListPropertyDefinition(name))));
+            items.Add(new CommandMenuItem("Color", command, new PropertyTypeFactory("ColorProperty", name => new ColorProperty(name))));
+            items.Add(new CommandMenuItem("Changeover Matrix", command, new PropertyTypeFactory("ChangeoverMatrixProperty", name => new ChangeoverMatrixPropertyDefinition(name))));
+            items.Add(new CommandMenuItem("Rate Table", command, new PropertyTypeFactory("RateTableProperty", name => new Dorvetec.SMX.PropertyDefinitions.RateTablePropertyDefinition(name))));
+            items.Add(new CommandMenuItem("Day Pattern", command, new PropertyTypeFactory("DayPatternProperty", name => new DayPatternPropertyDefinition(name))));
+        }
+
+        /// <summary>
+        /// The element reference property types (the table's element-reference menu): one per
+        /// element type of the element menu, referring to elements of that type ("Element": any).
+        /// </summary>
+        private void AddRowReferencePropertyTypes(List<IMenuItem> items, DorvetecCommand command)
+        {
+            foreach (CommandMenuItem elementItem in ((List<IMenuItem>)this.BuildElementTypeItems(command)).OfType<CommandMenuItem>())
+            {
+                Type elementType = (elementItem.CommandParameter as ElementDefinitionBase)?.ElementType;
+                items.Add(new CommandMenuItem(elementItem.Text, command, new PropertyTypeFactory("ElementProperty", name => new ElementReferenceProperty(name, elementType))));
+            }
+        }
+
+        /// <summary>
+        /// The object reference property types (the table's object-reference menu): a reference to
+        /// any object, or to a node, link, entity or transporter.
+        /// </summary>
+        private void AddScenarioPropertyTypes(List<IMenuItem> items, DorvetecCommand command)
+        {
+            items.Add(new CommandMenuItem("Object", command, new PropertyTypeFactory("ObjectProperty", name => new App.Properties.ObjectReferenceProperty(name))));
+            items.Add(new CommandMenuItem("Node", command, new PropertyTypeFactory("NodeProperty", name => new ContainerElement(name))));
+            items.Add(new CommandMenuItem("Link", command, new PropertyTypeFactory("LinkProperty", name => new LinkPropertyDefinition(name))));
+            items.Add(new CommandMenuItem("Entity", command, new PropertyTypeFactory("EntityProperty", name => new ObjectInstanceReferenceProperty(name))));
+            items.Add(new CommandMenuItem("Transporter", command, new PropertyTypeFactory("TransporterProperty", name => new TransporterPropertyDefinition(name))));
+        }
+
+        /// <summary>
         /// Builds the fixed list of element types for an add or change menu; every item carries the
         /// given command and its cached definition as the value.
         /// </summary>
@@ -1321,6 +1366,40 @@ namespace Commands
             {
                 return item.CommandParameter == (object)ExternalObject.ObjectDefinition;
             }
+        }
+    }
+
+    /// <summary>
+    /// One property type of the table's add and change-to menus: creates a property of that type,
+    /// named by its base name made unique in the table's scope.
+    /// </summary>
+    internal sealed class PropertyTypeFactory : IPropertyFactory
+    {
+        private readonly string baseName;
+        private readonly Func<string, PropertyDefinition> creator;
+
+        public PropertyTypeFactory(string baseName, Func<string, PropertyDefinition> creator)
+        {
+            this.baseName = baseName;
+            this.creator = creator;
+        }
+
+        public PropertyDefinition Create(ElementCollection scope)
+        {
+            return creator(scope.GetUniqueName(baseName));
+        }
+    }
+
+    /// <summary>
+    /// The table property the add command creates when no type is chosen: a column without a
+    /// type of its own, the foreign key property (the type ReplaceSelectedPropertyType gives a
+    /// column whose type is taken away).
+    /// </summary>
+    internal sealed class TablePropertyFactory : IPropertyFactory
+    {
+        public PropertyDefinition Create(ElementCollection scope)
+        {
+            return new ForeignKeyProperty(scope.GetUniqueName("ForeignKeyProperty"));
         }
     }
 }

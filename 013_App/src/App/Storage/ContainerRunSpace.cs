@@ -1199,3 +1199,100 @@ internal class Container2 : Element
 
 	public override int IconIndex => (int)ElementIconIndex.Container;
 }
+
+/// <summary>
+/// The definition of the Container element, which the add-container command and the element menu
+/// place: it holds entities and tracks their primary and secondary measures against two
+/// capacities. Its properties, states and events are added in the order Container2 and
+/// ContainerRunSpace read them by index: the content ranking rule and expression, the processes
+/// run when the container becomes full and empty, the initial primary and secondary capacities;
+/// the contents queue, the two capacities, the primary and secondary inflows and outflows; the
+/// Entered, Exited, Full and Empty events.
+/// </summary>
+internal class ContainerDefinition : ElementDefinitionBase
+{
+	public ContainerDefinition(ModelContext designerData)
+		: base("Container", designerData)
+	{
+		SetDescription("Holds entities and tracks their primary and secondary measures against the container's capacities.");
+
+		EnumPropertyDefinition rankingRule = new EnumPropertyDefinition("RankingRule", typeof(QueueRanking))
+		{
+			DisplayName = "Ranking Rule",
+			Description = "The order in which the contents of the container are ranked.",
+			CategoryName = ResourceStrings._Basic,
+			DefaultString = QueueRanking.FirstInFirstOut.ToString(),
+		};
+		ExpressionPropertyDefinition rankingExpression = new ExpressionPropertyDefinition("RankingExpression")
+		{
+			DisplayName = "Ranking Expression",
+			Description = "The expression the contents are ranked by, for the ranking rules that use one.",
+			ParentProperty = rankingRule,
+			DefaultString = "0.0",
+			RequiredValue = false,
+		};
+		// As for the storage element: the expression is shown only for the rules past the two
+		// fixed orders.
+		rankingExpression.SwitchNumericProperty = rankingRule;
+		rankingExpression.SetSwitchNumericValue(1d);
+		rankingExpression.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
+		ElementReferenceProperty onFullProcess = new ElementReferenceProperty("OnFullProcess", typeof(ProcessElement))
+		{
+			DisplayName = "On Full Process",
+			Description = "The process run when the container becomes full.",
+			CategoryName = ResourceStrings._Basic,
+			DefaultString = string.Empty,
+			RequiredValue = false,
+		};
+		ElementReferenceProperty onEmptyProcess = new ElementReferenceProperty("OnEmptyProcess", typeof(ProcessElement))
+		{
+			DisplayName = "On Empty Process",
+			Description = "The process run when the container becomes empty.",
+			CategoryName = ResourceStrings._Basic,
+			DefaultString = string.Empty,
+			RequiredValue = false,
+		};
+		ExpressionPropertyDefinition primaryCapacity = new ExpressionPropertyDefinition("InitialPrimaryCapacity")
+		{
+			DisplayName = "Initial Primary Capacity",
+			Description = "The capacity of the container for the primary measure of its contents at the start of a run.",
+			CategoryName = ResourceStrings._Basic,
+			DefaultString = "Infinity",
+		};
+		ExpressionPropertyDefinition secondaryCapacity = new ExpressionPropertyDefinition("InitialSecondaryCapacity")
+		{
+			DisplayName = "Initial Secondary Capacity",
+			Description = "The capacity of the container for the secondary measure of its contents at the start of a run.",
+			CategoryName = ResourceStrings._Basic,
+			DefaultString = "Infinity",
+		};
+		PropertyDefinitions.Add(rankingRule);
+		PropertyDefinitions.Add(rankingExpression);
+		PropertyDefinitions.Add(onFullProcess);
+		PropertyDefinitions.Add(onEmptyProcess);
+		PropertyDefinitions.Add(primaryCapacity);
+		PropertyDefinitions.Add(secondaryCapacity);
+
+		GetStates().Add(new VolumeWeightQueueDefinition("Contents", Dorvetec.Containers.QueueStateType.ContainerContentsQueue) { Description = "The entities in the container." });
+		GetStates().Add(new StateVariable2("PrimaryCapacity", false, false, NumericDataType.Real) { Description = "The current capacity for the primary measure." });
+		GetStates().Add(new StateVariable2("SecondaryCapacity", false, false, NumericDataType.Real) { Description = "The current capacity for the secondary measure." });
+		GetStates().Add(new RateProperties("PrimaryInflow", true, false) { Description = "The primary measure that has entered the container." });
+		GetStates().Add(new RateProperties("SecondaryInflow", true, false) { Description = "The secondary measure that has entered the container." });
+		GetStates().Add(new RateProperties("PrimaryOutflow", true, false) { Description = "The primary measure that has left the container." });
+		GetStates().Add(new RateProperties("SecondaryOutflow", true, false) { Description = "The secondary measure that has left the container." });
+
+		GetEvents().Add(new App.FunctionBases.EventDefinition("Entered", false) { Description = "Occurs when an entity enters the container." });
+		GetEvents().Add(new App.FunctionBases.EventDefinition("Exited", false) { Description = "Occurs when an entity leaves the container." });
+		GetEvents().Add(new App.FunctionBases.EventDefinition("Full", false) { Description = "Occurs when the container becomes full." });
+		GetEvents().Add(new App.FunctionBases.EventDefinition("Empty", false) { Description = "Occurs when the container becomes empty." });
+	}
+
+	public override ObjectInstance CreateInstance(string name)
+	{
+		return new Container2(this, name, ElementScope.Private);
+	}
+
+	public override Type ElementType => typeof(Container2);
+
+	public override Type RunSpaceType => typeof(ContainerRunSpace);
+}
