@@ -121,4 +121,13 @@ namespace Commands
 		void CloseView(object v);
 		void SetViewTitle(object view, string title);
 	}
+
+	/// <summary>
+	/// What a model's interface view shows, as CreateInterfaceView takes it. No view host of the
+	/// application opens an interface view (the model's external face is the external view,
+	/// CreateExternalView), so nothing makes one and it carries no members.
+	/// </summary>
+	internal sealed class InterfaceSource
+	{
+	}
 }

@@ -1732,3 +1732,137 @@ namespace Commands
         }
     }
 }
+
+namespace App.Experimentation
+{
+    /// <summary>
+    /// A neural network model loaded from an ONNX file (the models view's import, an Onnx model
+    /// request): it keeps the file's model as it was read, writes it with the project and runs it
+    /// through an ONNX Runtime session. It is trained as soon as it holds a model; it is not
+    /// trained by the application.
+    /// </summary>
+    internal class ModelLoader : App.FunctionBases.NeuralNetworkModel
+    {
+        /// <summary>ONNX Neural Network Model XML element name.</summary>
+        internal const string OnnxXmlElement = "OnnxNeuralNetworkModel";
+
+        private const string ModelElement = "OnnxModel";
+
+        /// <summary>The ONNX model as serialized bytes; null until one is read or set.</summary>
+        private byte[] modelBytes;
+
+        public ModelLoader(App.Facility.FacilityModel facility, int inputSize) : base(facility, inputSize)
+        {
+        }
+
+        /// <summary>
+        /// Reads the ONNX file into a new model of the facility; the number of inputs is the last
+        /// dimension of the graph's first input.
+        /// </summary>
+        public static ModelLoader a(App.Facility.FacilityModel facility, string path)
+        {
+            byte[] bytes = System.IO.File.ReadAllBytes(path);
+            Onnx.ModelProto proto = Onnx.ModelProto.Parser.ParseFrom(bytes);
+            int inputSize = 1;
+            if (proto.Graph != null && proto.Graph.Input.Count > 0)
+            {
+                var dims = proto.Graph.Input[0].Type?.TensorType?.Shape?.Dim;
+                if (dims != null && dims.Count > 0 && dims[dims.Count - 1].DimValue > 0)
+                {
+                    inputSize = (int)dims[dims.Count - 1].DimValue;
+                }
+            }
+            ModelLoader model = new ModelLoader(facility, inputSize);
+            model.modelBytes = bytes;
+            return model;
+        }
+
+        public override bool IsTrained => modelBytes != null;
+
+        public override Onnx.ModelProto ToModelProto()
+        {
+            return modelBytes == null ? null : Onnx.ModelProto.Parser.ParseFrom(modelBytes);
+        }
+
+        protected override void UpdateFromModelProtoCore(Onnx.ModelProto element)
+        {
+            modelBytes = element == null ? null : Google.Protobuf.MessageExtensions.ToByteArray(element);
+        }
+
+        public override App.Collections.InferenceSessionBase CreateInferenceSession()
+        {
+            return new OnnxInferenceSession(this, modelBytes);
+        }
+
+        public override string ObjectType => "ONNX Neural Network Model";
+
+        public override string GetGridObjectClassName()
+        {
+            return "OnnxNeuralNetworkModel";
+        }
+
+        public override string GetGridObjectDescription()
+        {
+            return "A neural network model read from an ONNX file.";
+        }
+
+        protected override string XmlElementName => OnnxXmlElement;
+
+        /// <summary>Writes the training samples, then the ONNX model as base64 text.</summary>
+        protected override void WriteXmlBody(System.Xml.XmlWriter writer, Parsing.XmlWriteContext context)
+        {
+            base.WriteXmlBody(writer, context);
+            if (modelBytes != null)
+            {
+                writer.WriteElementString(ModelElement, System.Convert.ToBase64String(modelBytes));
+            }
+        }
+
+        protected override bool ReadXmlBody(System.Xml.XmlReader reader, AddInContexts.LoadContext loadContext)
+        {
+            if (reader.Name == ModelElement)
+            {
+                modelBytes = System.Convert.FromBase64String(reader.ReadElementContentAsString());
+                return true;
+            }
+            return base.ReadXmlBody(reader, loadContext);
+        }
+
+        /// <summary>
+        /// Runs the model's ONNX graph on one sample: the inputs go in as the graph's first input
+        /// (its free dimensions taken as 1, its last one the sample's length) and the first value
+        /// of the first output comes back.
+        /// </summary>
+        private sealed class OnnxInferenceSession : App.Collections.InferenceSessionBase
+        {
+            private readonly Microsoft.ML.OnnxRuntime.InferenceSession session;
+
+            public OnnxInferenceSession(ModelLoader model, byte[] modelBytes) : base(model)
+            {
+                session = modelBytes == null ? null : new Microsoft.ML.OnnxRuntime.InferenceSession(modelBytes);
+            }
+
+            protected override float RunCore(float[] inputs)
+            {
+                string inputName = System.Linq.Enumerable.First(session.InputMetadata.Keys);
+                int[] dimensions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(session.InputMetadata[inputName].Dimensions, dimension => dimension < 0 ? 1 : dimension));
+                if (dimensions.Length == 0)
+                {
+                    dimensions = new[] { inputs.Length };
+                }
+                dimensions[dimensions.Length - 1] = inputs.Length;
+                var tensor = new Microsoft.ML.OnnxRuntime.Tensors.DenseTensor<float>(inputs, dimensions);
+                var values = new[] { Microsoft.ML.OnnxRuntime.NamedOnnxValue.CreateFromTensor(inputName, tensor) };
+                using (var results = session.Run(values))
+                {
+                    return System.Linq.Enumerable.First(System.Linq.Enumerable.First(results).AsEnumerable<float>());
+                }
+            }
+
+            public override void Dispose()
+            {
+                session?.Dispose();
+            }
+        }
+    }
+}

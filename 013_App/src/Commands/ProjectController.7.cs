@@ -1064,6 +1064,29 @@ internal sealed partial class ProjectController : IDisposable
 			host.CloseApplication();
 		}
 	}
+	/// <summary>
+	/// The state of one SaveProject call that the project's writer calls back: it makes the write
+	/// context for the save's mode (the document's model writer, which also writes the materials,
+	/// symbols and path decorators the models use) and holds the controller's update lock while
+	/// the project is written, so the views refresh once when the save is done.
+	/// </summary>
+	private sealed class lhy
+	{
+		/// <summary>Whether the save writes the view state, as the caller asked.</summary>
+		public bool eEp;
+		public ProjectController eEQ;
+
+		internal XmlWriteContext A(XmlWriteContext.XmlWriteModes mode)
+		{
+			return new global::Displays.ModelWriter(mode);
+		}
+
+		internal IDisposable A()
+		{
+			return eEQ.BeginBatchUpdate();
+		}
+	}
+
 	/// <summary>Writes one model's view state into its ViewInfos part (WriteModelViewInfo).</summary>
 	private sealed class lhz
 	{
