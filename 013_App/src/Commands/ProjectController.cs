@@ -226,6 +226,10 @@ namespace Commands
 
         public ExportSettings GetEngine() => commandProvider;
 
+        // The session's options under the name the entity states grid reads its watch-window
+        // option from: the engine settings, which hold the application's option flags.
+        public ExportSettings Options() => GetEngine();
+
         public ProjectController(IWorkbenchServices workbench, ModelContext modelContext)
         {
             // The completion object carries a back reference to this controller; its OnCompleted
