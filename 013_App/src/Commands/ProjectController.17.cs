@@ -650,7 +650,7 @@ namespace Commands
 				// and 0 logs leads straight to clearing the status.
 				if (tableNames.Length + logNames.Length > 0)
 				{
-					ActiveRun.aY().A(exportReason, tableNames.Concat(logNames).ToArray(), errorSummary: null, optionalResultsProviderForActiveRun: runContext);
+					ActiveRun.aY().A(exportReason, tableNames.Concat(logNames).ToArray(), dataFolder: null, runContext: runContext);
 				}
 				ActiveRun.a(string.Empty, ScriptLanguage.CSharp);
 			}
@@ -813,7 +813,7 @@ namespace Commands
 
 				if (tableNames.Length + logNames.Length > 0)
 				{
-					ActiveRun.aY().A(GalteZa.Extensions.TableExportReason.ModelTermination, tableNames.Concat(logNames).ToArray(), errorSummary: null, optionalResultsProviderForActiveRun: runContext);
+					ActiveRun.aY().A(GalteZa.Extensions.TableExportReason.ModelTermination, tableNames.Concat(logNames).ToArray(), dataFolder: null, runContext: runContext);
 				}
 				ActiveRun.a(string.Empty, ScriptLanguage.CSharp);
 			}
@@ -860,7 +860,7 @@ namespace Commands
 
 			if (tableNames.Length + logNames.Length > 0)
 			{
-				ActiveRun.aY().A(GalteZa.Extensions.TableExportReason.RunStop, tableNames.Concat(logNames).ToArray(), errorSummary: null, optionalResultsProviderForActiveRun: null);
+				ActiveRun.aY().A(GalteZa.Extensions.TableExportReason.RunStop, tableNames.Concat(logNames).ToArray(), dataFolder: null, runContext: null);
 			}
 			ActiveRun.a(string.Empty, ScriptLanguage.CSharp);
 		}
