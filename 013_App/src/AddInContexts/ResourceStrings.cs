@@ -2565,6 +2565,26 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("ColorFromRgbDescription", bmz);
         }
         
+        public static string StringNamespaceDescription() {
+            return ResourceLookup2.GetString("StringNamespaceDescription", bmz);
+        }
+        
+        public static string MathNamespaceDescription() {
+            return ResourceLookup2.GetString("MathNamespaceDescription", bmz);
+        }
+        
+        public static string RandomNamespaceDescription() {
+            return ResourceLookup2.GetString("RandomNamespaceDescription", bmz);
+        }
+        
+        public static string RunNamespaceDescription() {
+            return ResourceLookup2.GetString("RunNamespaceDescription", bmz);
+        }
+        
+        public static string DateTimeNamespaceDescription() {
+            return ResourceLookup2.GetString("DateTimeNamespaceDescription", bmz);
+        }
+        
         public static string GetBomItemOutsideRangeTrace() {
             return ResourceLookup2.GetString("GetBomItemOutsideRangeTrace", bmz);
         }

@@ -758,3 +758,396 @@ namespace App.Facility
         public override ColorIndex AutoCompleteChoiceIconIndex => ColorIndex.Member7;
     }
 }
+namespace AutoCompleteProviders
+{
+	/// <summary>
+	/// The String namespace of expressions. It offers the String functions: those registered under NamedInstructionNamespace.String and the RegEx and Json members the expression compiler resolves by name. It has no members of its own, so
+	/// lookups on it always return null.
+	/// </summary>
+	internal sealed class NamespaceProvider : IAutoCompleteSource
+	{
+		private static readonly NamespaceProvider Instance;
+
+		private static readonly string[] FunctionNames = new string[]
+		{
+			"Compare",
+			"CompareIgnoreCase",
+			"CompareSequenceNumbers",
+			"Contains",
+			"Empty",
+			"Format",
+			"FromDateTime",
+			"FromList",
+			"FromReal",
+			"IndexOf",
+			"Length",
+			"NewLine",
+			"Replace",
+			"Substring",
+			"ToDateTime",
+			"ToLower",
+			"ToReal",
+			"ToUpper",
+			"Trim",
+			"RegEx.Contains",
+			"RegEx.Replace",
+			"Json.Count",
+			"Json.Value"
+		};
+
+		static NamespaceProvider()
+		{
+			NamespaceProvider.Instance = new NamespaceProvider();
+		}
+
+		private NamespaceProvider()
+		{
+		}
+
+		public static NamespaceProvider GetInstance()
+		{
+			return NamespaceProvider.Instance;
+		}
+
+		public string GetName()
+		{
+			return "String";
+		}
+
+		public string GetDescription()
+		{
+			return ResourceStrings.StringNamespaceDescription();
+		}
+
+		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			if (!flags.HasFlag(AutoCompleteOptions.Member10))
+			{
+				foreach (string functionName in NamespaceProvider.FunctionNames)
+				{
+					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
+					choice.A(true);
+					choices.Add(choice);
+				}
+			}
+		}
+
+		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			return null;
+		}
+	}
+}
+
+namespace AutoCompleteProviders
+{
+	/// <summary>
+	/// The Math namespace of expressions. It offers the Math functions: those registered under NamedInstructionNamespace.Math and If, SumOfSamples and ExpectedValue, which the expression compiler resolves by name. It has no members of its own, so
+	/// lookups on it always return null.
+	/// </summary>
+	internal sealed class NamespaceObject : IAutoCompleteSource
+	{
+		private static readonly NamespaceObject Instance;
+
+		private static readonly string[] FunctionNames = new string[]
+		{
+			"Abs",
+			"ACos",
+			"AlmostEqual",
+			"ASin",
+			"ATan",
+			"Ceiling",
+			"Cos",
+			"Equal",
+			"Exp",
+			"ExpectedValue",
+			"Floor",
+			"GreaterThan",
+			"GreaterThanOrEqual",
+			"If",
+			"IsNaN",
+			"LessThan",
+			"LessThanOrEqual",
+			"Log",
+			"Max",
+			"Min",
+			"Pow",
+			"Remainder",
+			"Round",
+			"Sin",
+			"Sqrt",
+			"SumOfSamples",
+			"Tan"
+		};
+
+		static NamespaceObject()
+		{
+			NamespaceObject.Instance = new NamespaceObject();
+		}
+
+		private NamespaceObject()
+		{
+		}
+
+		public static NamespaceObject GetInstance()
+		{
+			return NamespaceObject.Instance;
+		}
+
+		public string GetName()
+		{
+			return "Math";
+		}
+
+		public string GetDescription()
+		{
+			return ResourceStrings.MathNamespaceDescription();
+		}
+
+		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			if (!flags.HasFlag(AutoCompleteOptions.Member10))
+			{
+				foreach (string functionName in NamespaceObject.FunctionNames)
+				{
+					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
+					choice.A(true);
+					choices.Add(choice);
+				}
+			}
+		}
+
+		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			return null;
+		}
+	}
+}
+
+namespace AutoCompleteProviders
+{
+	/// <summary>
+	/// The Random namespace of expressions. It offers the Random distributions registered under NamedInstructionNamespace.Random. It has no members of its own, so
+	/// lookups on it always return null.
+	/// </summary>
+	internal sealed class KeywordProvider : IAutoCompleteSource
+	{
+		private static readonly KeywordProvider Instance;
+
+		private static readonly string[] FunctionNames = new string[]
+		{
+			"Bernoulli",
+			"Beta",
+			"Binomial",
+			"Boolean",
+			"Continuous",
+			"Discrete",
+			"Erlang",
+			"Exponential",
+			"Gamma",
+			"Geometric",
+			"JohnsonSB",
+			"JohnsonSU",
+			"LogLogistic",
+			"LogNormal",
+			"NegativeBinomial",
+			"Normal",
+			"PearsonVI",
+			"Pert",
+			"Poisson",
+			"Triangular",
+			"Uniform",
+			"Weibull"
+		};
+
+		static KeywordProvider()
+		{
+			KeywordProvider.Instance = new KeywordProvider();
+		}
+
+		private KeywordProvider()
+		{
+		}
+
+		public static KeywordProvider GetInstance()
+		{
+			return KeywordProvider.Instance;
+		}
+
+		public string GetName()
+		{
+			return "Random";
+		}
+
+		public string GetDescription()
+		{
+			return ResourceStrings.RandomNamespaceDescription();
+		}
+
+		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			if (!flags.HasFlag(AutoCompleteOptions.Member10))
+			{
+				foreach (string functionName in KeywordProvider.FunctionNames)
+				{
+					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
+					choice.A(true);
+					choices.Add(choice);
+				}
+			}
+		}
+
+		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			return null;
+		}
+	}
+}
+
+namespace AutoCompleteProviders
+{
+	/// <summary>
+	/// The Run namespace of expressions. It offers the Run values registered under NamedInstructionNamespace.Run. It has no members of its own, so
+	/// lookups on it always return null.
+	/// </summary>
+	internal sealed class FunctionProvider : IAutoCompleteSource
+	{
+		private static readonly FunctionProvider Instance;
+
+		private static readonly string[] FunctionNames = new string[]
+		{
+			"EndingTime",
+			"ExperimentName",
+			"FreezePeriod",
+			"Mode",
+			"ModelName",
+			"ProjectName",
+			"RandomnessDisabled",
+			"RealTimeClock",
+			"ReplicationNumber",
+			"ReplicationsRequired",
+			"ResultSetId",
+			"ResultSetTimeStampUtcString",
+			"RunNumber",
+			"ScenarioName",
+			"TimeNow",
+			"TimeNowUtc",
+			"TimeNowUtcOffset",
+			"UpdateInterval",
+			"WarmUpPeriod"
+		};
+
+		static FunctionProvider()
+		{
+			FunctionProvider.Instance = new FunctionProvider();
+		}
+
+		private FunctionProvider()
+		{
+		}
+
+		public static FunctionProvider GetInstance()
+		{
+			return FunctionProvider.Instance;
+		}
+
+		public string GetName()
+		{
+			return "Run";
+		}
+
+		public string GetDescription()
+		{
+			return ResourceStrings.RunNamespaceDescription();
+		}
+
+		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			if (!flags.HasFlag(AutoCompleteOptions.Member10))
+			{
+				foreach (string functionName in FunctionProvider.FunctionNames)
+				{
+					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
+					choice.A(true);
+					choices.Add(choice);
+				}
+			}
+		}
+
+		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			return null;
+		}
+	}
+}
+
+namespace AutoCompleteProviders
+{
+	/// <summary>
+	/// The DateTime namespace of expressions. It offers the DateTime functions registered under NamedInstructionNamespace.DateTime. It has no members of its own, so
+	/// lookups on it always return null.
+	/// </summary>
+	internal sealed class SymbolProvider : IAutoCompleteSource
+	{
+		private static readonly SymbolProvider Instance;
+
+		private static readonly string[] FunctionNames = new string[]
+		{
+			"DayOfMonth",
+			"DayOfWeek",
+			"DayOfYear",
+			"DaysInMonth",
+			"FromString",
+			"Hour",
+			"Minute",
+			"Month",
+			"Second",
+			"SystemNow",
+			"SystemNowUtc",
+			"ToString",
+			"Year"
+		};
+
+		static SymbolProvider()
+		{
+			SymbolProvider.Instance = new SymbolProvider();
+		}
+
+		private SymbolProvider()
+		{
+		}
+
+		public static SymbolProvider GetInstance()
+		{
+			return SymbolProvider.Instance;
+		}
+
+		public string GetName()
+		{
+			return "DateTime";
+		}
+
+		public string GetDescription()
+		{
+			return ResourceStrings.DateTimeNamespaceDescription();
+		}
+
+		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			if (!flags.HasFlag(AutoCompleteOptions.Member10))
+			{
+				foreach (string functionName in SymbolProvider.FunctionNames)
+				{
+					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
+					choice.A(true);
+					choices.Add(choice);
+				}
+			}
+		}
+
+		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			return null;
+		}
+	}
+}

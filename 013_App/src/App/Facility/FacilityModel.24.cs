@@ -31,7 +31,7 @@ namespace App.Facility
 					return false;
 				case 0:
 					this.state = -1;
-					this.current = CreateChoice(NamespaceEntry.GetInstance().GetName(), 4, NamespaceEntry.GetInstance().GetDescription());
+					this.current = CreateChoice(NamespaceProvider.GetInstance().GetName(), 4, NamespaceProvider.GetInstance().GetDescription());
 					this.state = 1;
 					return true;
 				case 1:
@@ -41,7 +41,7 @@ namespace App.Facility
 					return true;
 				case 2:
 					this.state = -1;
-					this.current = CreateChoice(NamespaceListing.GetInstance().GetName(), 17, NamespaceListing.GetInstance().GetDescription());
+					this.current = CreateChoice(KeywordProvider.GetInstance().GetName(), 17, KeywordProvider.GetInstance().GetDescription());
 					this.state = 3;
 					return true;
 				case 3:
@@ -51,12 +51,12 @@ namespace App.Facility
 					return true;
 				case 4:
 					this.state = -1;
-					this.current = CreateChoice(NamespaceItem.GetInstance().GetName(), 11, NamespaceItem.GetInstance().GetDescription());
+					this.current = CreateChoice(FunctionProvider.GetInstance().GetName(), 11, FunctionProvider.GetInstance().GetDescription());
 					this.state = 5;
 					return true;
 				case 5:
 					this.state = -1;
-					this.current = CreateChoice(NamespaceSymbol.GetInstance().GetName(), 20, NamespaceSymbol.GetInstance().GetDescription());
+					this.current = CreateChoice(SymbolProvider.GetInstance().GetName(), 20, SymbolProvider.GetInstance().GetDescription());
 					this.state = 6;
 					return true;
 				case 6:
