@@ -158,6 +158,12 @@ namespace App.Facility
         /// </summary>
         public AttachedObjectType GetParentInstance() => attachmentParent;
 
+        /// <summary>
+        /// The object-reference value that made this object and binds it (the element's Owner): its
+        /// Bv() is the reference property, and a replaced or moved object is passed on to it.
+        /// </summary>
+        public global::App.Elements.ObjectReferenceProperty CZ() => Owner;
+
         /// <summary>The object's nodes, matched by index to its definition's external nodes.</summary>
         public List<App.Containers.FacilityNode> ExternalNodes => AttachedNodes;
 

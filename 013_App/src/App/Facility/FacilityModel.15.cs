@@ -5,6 +5,7 @@ using System.Linq;
 using AddInContexts;
 using AgentModel;
 using AgentStatistics;
+using App.Facility;
 using App.Containers;
 using App.Elements;
 using App.Experimentation;

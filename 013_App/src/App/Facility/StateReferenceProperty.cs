@@ -1106,5 +1106,87 @@ namespace App.Facility
 		{
 			return A(context, objectRunSpace, element, -1);
 		}
+
+		/// <summary>
+		/// The index expressions of the value: the comma-separated parts of its index part
+		/// ("Name[i, j]"), each compiled against the model the row belongs to; commas inside
+		/// parentheses or brackets belong to their part. Empty when the value has no index part.
+		/// </summary>
+		public App.Expressions3.IndexExpression[] GetIndexExpressions()
+		{
+			string text = HXJ?.Trim();
+			if (string.IsNullOrEmpty(text))
+				return new App.Expressions3.IndexExpression[0];
+			int open = text.IndexOf('[');
+			int close = text.LastIndexOf(']');
+			if (open < 0)
+				return new App.Expressions3.IndexExpression[0];
+			string inner = close > open ? text.Substring(open + 1, close - open - 1) : text.Substring(open + 1);
+			List<App.Expressions3.IndexExpression> indices = new List<App.Expressions3.IndexExpression>();
+			int depth = 0;
+			int start = 0;
+			for (int i = 0; i <= inner.Length; i++)
+			{
+				char c = i < inner.Length ? inner[i] : ',';
+				if (c == '(' || c == '[')
+					depth++;
+				else if (c == ')' || c == ']')
+					depth--;
+				else if (c == ',' && depth <= 0)
+				{
+					indices.Add(new App.Expressions3.IndexExpression(inner.Substring(start, i - start).Trim(), HXm, this));
+					start = i + 1;
+				}
+			}
+			return indices.ToArray();
+		}
+
+		public App.Expressions3.IndexExpression[] Ca() => GetIndexExpressions();
+
+		/// <summary>
+		/// The parameter of the state the value names ("Name.Parameter"), as its position among the
+		/// state's parameters; -1 for the state's own value, an indexed value or an unknown name.
+		/// </summary>
+		public int ParameterIndex()
+		{
+			string text = HXJ?.Trim();
+			if (string.IsNullOrEmpty(text) || text.IndexOf('[') >= 0)
+				return -1;
+			int dot = text.IndexOf('.');
+			if (dot < 0)
+				return -1;
+			string parameterName = text.Substring(dot + 1).Trim();
+			App.Expressions3.TextPair[] parameters = HXm?.GetStates().FindByName(text.Substring(0, dot).Trim())?.Parameters;
+			if (parameters == null)
+				return -1;
+			for (int i = 0; i < parameters.Length; i++)
+			{
+				if (Csv.NameComparer.AreEqual(parameters[i].Name, parameterName))
+					return i;
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// The run space of the state the value names in the object run space given: the state's
+		/// slot in its StateRunSpaces (the state's IntegerValue); owner is that object run space.
+		/// Null when the value names no state or there is no object run space.
+		/// </summary>
+		public StateRunSpace ResolveStateRunSpace(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int parameterIndex, out ObjectRunSpace owner, App.Elements.ElementRunSpace element)
+		{
+			owner = objectRunSpace;
+			StateVariable2 state = bl();
+			if (state == null || objectRunSpace?.StateRunSpaces == null || state.IntegerValue < 0 || state.IntegerValue >= objectRunSpace.StateRunSpaces.Length)
+				return null;
+			return objectRunSpace.StateRunSpaces[state.IntegerValue];
+		}
+
+		/// <summary>
+		/// The state the value names while a model runs, bound for the object run space given.
+		/// </summary>
+		public App.Expressions3.StateReference GetState(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int execIndex)
+		{
+			return new App.Expressions3.StateReference(this, context, objectRunSpace, execIndex, null);
+		}
 	}
 }
