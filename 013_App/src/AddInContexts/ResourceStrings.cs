@@ -2585,6 +2585,22 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("DateTimeNamespaceDescription", bmz);
         }
         
+        public static string InfinityKeywordDescription() {
+            return ResourceLookup2.GetString("InfinityKeywordDescription", bmz);
+        }
+        
+        public static string NaNKeywordDescription() {
+            return ResourceLookup2.GetString("NaNKeywordDescription", bmz);
+        }
+        
+        public static string TrueKeywordDescription() {
+            return ResourceLookup2.GetString("TrueKeywordDescription", bmz);
+        }
+        
+        public static string FalseKeywordDescription() {
+            return ResourceLookup2.GetString("FalseKeywordDescription", bmz);
+        }
+        
         public static string GetBomItemOutsideRangeTrace() {
             return ResourceLookup2.GetString("GetBomItemOutsideRangeTrace", bmz);
         }

@@ -153,6 +153,29 @@ namespace App.Facility
 		}
 
 		/// <summary>
+		/// The keywords of the expression language: its named numbers (Infinity, NaN, True, False),
+		/// which the expression parser reads as numbers. The reference guide lists them as its
+		/// Keywords.
+		/// </summary>
+		public static IEnumerable<AutoCompleteChoice> GetObjectChoices()
+		{
+			return new List<AutoCompleteChoice>
+			{
+				CreateKeywordChoice("Infinity", AddInContexts.ResourceStrings.InfinityKeywordDescription()),
+				CreateKeywordChoice("NaN", AddInContexts.ResourceStrings.NaNKeywordDescription()),
+				CreateKeywordChoice("True", AddInContexts.ResourceStrings.TrueKeywordDescription()),
+				CreateKeywordChoice("False", AddInContexts.ResourceStrings.FalseKeywordDescription()),
+			};
+		}
+
+		private static AutoCompleteChoice CreateKeywordChoice(string name, string description)
+		{
+			AutoCompleteChoice choice = new AutoCompleteChoice(name, AutoCompleteChoiceType.Keyword, 33, description, null);
+			choice.SetBuiltIn(true);
+			return choice;
+		}
+
+		/// <summary>
 		/// The facility models of the other runners in this model's runtime model.
 		/// </summary>
 		public IEnumerable<FacilityModel> EnumerateChildModels()
