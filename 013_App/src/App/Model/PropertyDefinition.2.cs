@@ -85,6 +85,41 @@ namespace App.Model
         /// <summary>Whether this property is a column of a table.</summary>
         public bool ba() => HXb != null;
 
+        /// <summary>The group of properties this one belongs to: its definition set (OwnerGroup).</summary>
+        public PropertyDefinitionSet Group => Owner;
+
+        /// <summary>The property's position in its group, which is its value's position in a row of the group.</summary>
+        public int GroupIndex => dup;
+
+        /// <summary>
+        /// Takes the new name of the repeating property this one is a column of (a rename of the
+        /// group): the property is shown under it, by that name.
+        /// </summary>
+        public void p(string groupName)
+        {
+            ParentPropertyName = groupName;
+        }
+
+        /// <summary>Whether the property's units may be edited in the given set; a definition allows it unless it says otherwise.</summary>
+        public virtual bool AreUnitsEditable(PropertyDefinitionSet definitions) => true;
+
+        /// <summary>
+        /// The source and destination property lists of a copy, paired so a replaced property's
+        /// references can be mapped from the one list onto the other.
+        /// </summary>
+        public sealed class CopyContext
+        {
+            public CopyContext(PropertyDefinitionSet source, PropertyDefinitionSet destination)
+            {
+                Source = source;
+                Destination = destination;
+            }
+
+            public PropertyDefinitionSet Source { get; }
+
+            public PropertyDefinitionSet Destination { get; }
+        }
+
         /// <summary>Whether this property is the key column of its table (a property of no table is none).</summary>
         public bool bk() => HXb != null && HXb.GetScopeContext().IsKeyColumn(this);
 

@@ -274,6 +274,12 @@ namespace App.Model
             return EvaluateValue(context, objectRunSpace, null, null, false, -1);
         }
 
+        /// <summary>Evaluates the property in the given run spaces, strictly or not as the caller asks.</summary>
+        public PropertyValue Evaluate(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, bool strict)
+        {
+            return EvaluateValue(context, objectRunSpace, null, null, strict, -1);
+        }
+
         public PropertyValue GetValue(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
             return F(context, objectRunSpace);

@@ -403,6 +403,15 @@ namespace App.Model
         {
         }
 
+        /// <summary>
+        /// Told that the definition of this value (a property of the row's group) was renamed; the
+        /// value re-reads what it cached of its definition, as after any change of the definition.
+        /// </summary>
+        public void RefreshProperty(PropertyDefinition definition)
+        {
+            UpdateForNewPropertyDefinition();
+        }
+
         /// <summary>Whether the value refers to things that change while a model runs; plain text does not.</summary>
         protected virtual bool HasDynamicReferencesCore => false;
 
