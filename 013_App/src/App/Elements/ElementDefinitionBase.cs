@@ -37,6 +37,8 @@ internal abstract class ElementDefinitionBase : PropertyGridContext, IAutoComple
     private IReadOnlyList<IExpressionItem> expressionResultProviders;
     /// <summary>The name of the image resource shown for this kind of element.</summary>
     public string Image { get; set; }
+    /// <summary>The label shown for this kind of element, as its constructor sets it.</summary>
+    public string Label { get; set; }
 
     public abstract Type ElementType
     {

@@ -286,7 +286,7 @@ namespace App.Facility
       dispatcher.Owner = this;
       if (filter != ListenerFilter.gMI)
       {
-        EO().A(dispatcher.Handler);
+        ForEachObject(dispatcher.Handler);
       }
       foreach (Table2 table in cC())
       {

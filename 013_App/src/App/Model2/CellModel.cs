@@ -111,6 +111,10 @@ namespace App.Model2
 
         public void A(ConstructionMode value) => SetRole(value);
 
+        public void A(string label) => SetLabel(label);
+
+        public void a(string tooltip) => SetTooltip(tooltip);
+
         public FlowLayoutNode Node => GetLayout();
 
         /// <summary>
