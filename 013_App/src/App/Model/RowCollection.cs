@@ -15,6 +15,23 @@ namespace App.Model
 
 		private EventHandler<jpl> rowRemoving;
 
+		private readonly global::App.Properties.RepeatGroup table;
+
+		public RowCollection()
+		{
+		}
+
+		/// <summary>The rows of the given repeat group (a table's rows are its first group's).</summary>
+		public RowCollection(global::App.Properties.RepeatGroup table)
+		{
+			this.table = table;
+		}
+
+		/// <summary>The repeat group whose rows these are; null for a list made without one.</summary>
+		public global::App.Properties.RepeatGroup GetTable() => table;
+
+		public global::App.Properties.RepeatGroup D() => GetTable();
+
 		/// <summary>Adds a column's descriptor; bound views are told a column was added.</summary>
 		public void A(PropertyDescriptor descriptor)
 		{

@@ -17,12 +17,13 @@ namespace App.Properties
     internal partial class RepeatGroup : PropertyInstance
     {
         private readonly PropertyDefinitionSet childDefinitions;
-        private readonly RowCollection rows = new RowCollection();
+        private readonly RowCollection rows;
 
         public RepeatGroup(PropertyDefinition definition, TableRow row, PropertyDefinitionSet childDefinitions)
             : base(definition, row)
         {
             this.childDefinitions = childDefinitions ?? throw new ArgumentNullException(nameof(childDefinitions));
+            rows = new RowCollection(this);
             rows.AddingNew += OnAddingNew;
             rows.ListChanged += OnRowsChanged;
         }
