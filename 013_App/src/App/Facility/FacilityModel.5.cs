@@ -397,6 +397,26 @@ namespace App.Facility
                 }
             }
         }
+
+        /// <summary>
+        /// The models derived from this one take its resource logic (the getter reads the parent's
+        /// value below a non-root parent), so each of them, and each derived from them in turn,
+        /// shows or hides its resource properties as the new value says.
+        /// </summary>
+        private void RefreshResourceLogic()
+        {
+            foreach (FacilityModel child in this.EnumerateSubFacilities())
+            {
+                if (child.ResourceLogic)
+                {
+                    child.ShowResourceProperties();
+                }
+                else
+                {
+                    child.HideResourceProperties();
+                }
+            }
+        }
         #endregion
 
         protected override void OnDescriptionChanged()
