@@ -16,7 +16,7 @@ namespace App.Facility
     /// </summary>
     internal class AttachedObjectType : Element, global::GalteZa.IIntelligentObject
     {
-        private readonly FacilityModel definition;
+        private FacilityModel definition;
         private global::Engine.Location2 location;
         private double yaw;
         private global::GalteZa.FacilitySize size;
@@ -39,6 +39,30 @@ namespace App.Facility
 
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
+
+        /// <summary>
+        /// Makes the object an instance of the replacement definition (a definition replaced by
+        /// another, as the reference store swaps them): it leaves the old definition's instances for
+        /// the new one's, and its values are made anew from the new definition's properties, each
+        /// taking the value of the old property of the same name.
+        /// </summary>
+        public void ChangeDefinition(FacilityModel replacement)
+        {
+            if (replacement == null || ReferenceEquals(definition, replacement))
+                return;
+            definition.BX().Remove(this);
+            definition = replacement;
+            ((global::App.Model.ObjectInstance)this).definition = replacement;
+            global::App.Model.TableRow previous = propertyGroup;
+            propertyGroup = new global::App.Model.TableRow(replacement.Bw(), this, null, 0);
+            foreach (global::App.Model.PropertyInstance value in previous)
+            {
+                global::App.Model.PropertyInstance target = propertyGroup[value.Name];
+                if (target != null)
+                    target.HXJ = value.HXJ;
+            }
+            replacement.BX().Add(this);
+        }
 
         /// <summary>Whether the object is seen only in its own model (Private) or also where the model is used (Public).</summary>
         public ElementScope Scope
