@@ -726,6 +726,19 @@ namespace App.Facility
 		}
 
 		/// <summary>
+		/// Whether the object may be cut from the model's view: only an object of this model that
+		/// stands on its own, as RemoveObjectInstance removes one (a node attached to another object
+		/// goes only with that object).
+		/// </summary>
+		public bool CanExportObject(AttachedObjectType element)
+		{
+			return element != null && element.Parent == this && !(element is FacilityNode node && node.AttachedTo != null);
+		}
+
+		/// <summary>Whether the object may be copied from the model's view; the same objects as may be cut.</summary>
+		public bool IsExportableObject(AttachedObjectType element) => CanExportObject(element);
+
+		/// <summary>
 		/// Removes the given object from the model
 		/// </summary>
 		/// <param name="element">The object to remove</param>
