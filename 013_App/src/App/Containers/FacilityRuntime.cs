@@ -102,6 +102,44 @@ namespace App.ListViews
 		}
 
 		/// <summary>
+		/// The entity instance kept ready for dragging a definition into the view: a drag of its
+		/// definition shows it instead of creating a new instance, and leaving the view hides it
+		/// again. Null while none is kept.
+		/// </summary>
+		public App.Facility.AttachedObjectType HUu { get; set; }
+
+		/// <summary>
+		/// The agents the view shows.
+		/// </summary>
+		public IEnumerable<AgentModel.Agent2> HUV => view.GetActiveAgents();
+
+		/// <summary>
+		/// A mouse-down in the view, before selection: the named views have nothing in the view to
+		/// hit, so it is left to the view.
+		/// </summary>
+		public bool A(AldaLix.Ray ray, SceneView.SelectionModifiers modifiers, App.Model2.IConstructionHost host)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// The camera is about to be moved by the user: it leaves the named view it was cycled to,
+		/// so the next cycle starts again from the first view.
+		/// </summary>
+		public void k()
+		{
+			namedViews.ResetCycle();
+		}
+
+		/// <summary>
+		/// The view is closing: the instance kept for dragging is let go.
+		/// </summary>
+		public void Dispose()
+		{
+			HUu = null;
+		}
+
+		/// <summary>
 		/// The named views of an object view over the camera of the display showing it; going to a
 		/// view moves the camera there, animated or at once.
 		/// </summary>
@@ -146,6 +184,14 @@ namespace App.ListViews
 			public void UpdateCameraForView(NamedView namedView)
 			{
 				namedView.ViewSettings = displayOptions().CurrentCameraSetup;
+			}
+
+			/// <summary>
+			/// Forgets the view CycleNamedViews went to last.
+			/// </summary>
+			public void ResetCycle()
+			{
+				cycleIndex = -1;
 			}
 
 			/// <summary>

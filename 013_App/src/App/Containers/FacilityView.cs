@@ -580,12 +580,12 @@ namespace App.Containers
 
     public void AddDisplayNode()
     {
-      this.StartDrawing( new aAc( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new StatusLabelFactory( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddPlacementNode()
     {
-      this.StartDrawing( new PM( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new RectangleAdapter( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddAnchor()
@@ -630,7 +630,7 @@ namespace App.Containers
 
     public void AddSignalNode()
     {
-      this.StartDrawing( new Zv( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new ButtonObjectFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
     }
 
     public void AddGateNode()

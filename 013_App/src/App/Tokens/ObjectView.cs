@@ -1842,6 +1842,9 @@ namespace App.Tokens
 
 		private readonly HashSet<Agent2> activeAgents = new HashSet<Agent2>();
 
+		/// <summary>The agents the view shows.</summary>
+		internal IEnumerable<Agent2> GetActiveAgents() => activeAgents;
+
 		HashSet<Agent2> staleAgents;
 
 		void OnRunInitialized(SimulationRun Vs)
