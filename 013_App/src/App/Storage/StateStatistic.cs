@@ -714,3 +714,34 @@ namespace App.Storage
         #endregion
     }
 }
+
+namespace App.Model
+{
+    using Dorvetec.Engine.Resources;
+
+    /// <summary>
+    /// A list state standing for a resource's state from outside the resource's own state machine:
+    /// once attached to a capacity tracker, its value is the state the tracker reports, its name the
+    /// state's name, and whether that state counts as utilized decides the tracker's utilization;
+    /// a change of it is a change of the tracker's state. Its state log writes the state's name.
+    /// </summary>
+    internal abstract class ExternalResourceState : StateRunSpace
+    {
+        protected ExternalResourceState(StateValueProperty property, App.Elements.ElementRunSpace runSpace)
+            : base(property, runSpace)
+        {
+        }
+
+        /// <summary>The value of the current state.</summary>
+        public abstract int m();
+
+        /// <summary>The name of the current state.</summary>
+        public abstract string M();
+
+        /// <summary>Whether the state of the given value counts as utilized.</summary>
+        public abstract ResourceUtilizationType C(int stateValue);
+
+        /// <summary>The text a state log writes for the current state: its name.</summary>
+        public string GetStateText() => M();
+    }
+}
