@@ -876,3 +876,102 @@ namespace Dorvetec.Containers
 		public ValueDescriptor2(TargetCountDescriptor inner) : base(inner) { }
 	}
 }
+
+namespace App.Model
+{
+	using System;
+	using System.ComponentModel;
+
+	/// <summary>
+	/// A grid column over one property of the objects a list shows: the text of that property in
+	/// the object's row. The object list's columns, a joined table's columns and the experiment
+	/// control columns derive from it or use it directly.
+	/// </summary>
+	internal class ExperimentDescriptorBase : PropertyDescriptor
+	{
+		private readonly PropertyDefinition definition;
+
+		private readonly bool editable;
+
+		private readonly bool withUnits;
+
+		private readonly bool fromDefinition;
+
+		/// <summary>
+		/// A column named <paramref name="name"/> over the property <paramref name="definition"/>.
+		/// <paramref name="editable"/>: the text can be written back (the object list's own columns;
+		/// a joined table's and the experiment control columns only show it).
+		/// <paramref name="withUnits"/>: the column stands for the value with its units (false for
+		/// a numeric property with units whose value and unit the object list shows in a column
+		/// of their own).
+		/// <paramref name="fromDefinition"/>: the title, description and category are the
+		/// definition's.
+		/// </summary>
+		public ExperimentDescriptorBase(PropertyDefinition definition, string name, bool editable, bool withUnits, bool fromDefinition)
+			: base(name, null)
+		{
+			this.definition = definition;
+			this.editable = editable;
+			this.withUnits = withUnits;
+			this.fromDefinition = fromDefinition;
+		}
+
+		/// <summary>The property definition the column shows.</summary>
+		public PropertyDefinition A() => definition;
+
+		/// <summary>Whether the column stands for the value with its units.</summary>
+		public bool IsWithUnits() => withUnits;
+
+		public override string DisplayName => fromDefinition ? (definition.DisplayName ?? definition.Name) : base.DisplayName;
+
+		public override string Description => fromDefinition ? definition.Description : base.Description;
+
+		public override string Category => fromDefinition ? definition.CategoryName : base.Category;
+
+		public override Type ComponentType => typeof(ObjectInstance);
+
+		public override bool IsReadOnly => !editable || definition.IsReadOnly;
+
+		public override Type PropertyType => typeof(string);
+
+		/// <summary>The row that holds the property for the component: an object's own row.</summary>
+		protected virtual TableRow GetPropertyGroup(object component)
+		{
+			return (component as ObjectInstance)?.propertyGroup;
+		}
+
+		private PropertyInstance GetProperty(object component)
+		{
+			TableRow row = GetPropertyGroup(component);
+			int index = definition.dup;
+			return row != null && index >= 0 && index < row.Count ? row[index] : null;
+		}
+
+		public override object GetValue(object component)
+		{
+			return GetProperty(component)?.StringValue;
+		}
+
+		public override void SetValue(object component, object value)
+		{
+			if (IsReadOnly)
+			{
+				return;
+			}
+			PropertyInstance property = GetProperty(component);
+			if (property != null)
+			{
+				property.StringValue = value?.ToString();
+				OnValueChanged(component, EventArgs.Empty);
+			}
+		}
+
+		public override bool CanResetValue(object component) => false;
+
+		public override void ResetValue(object component)
+		{
+		}
+
+		public override bool ShouldSerializeValue(object component) => false;
+	}
+}
