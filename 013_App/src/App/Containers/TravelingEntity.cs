@@ -588,6 +588,29 @@ namespace App.Containers
             return null;
         }
 
+        /// <summary>
+        /// The traveler's expected operation time remaining (Sequence.ExpectedOperationTimeRemaining):
+        /// the expected operation times (SequenceExpectedOperationTime) of the nodes of its sequence
+        /// rows from its current job step to the last, each as the node gives it for the traveler;
+        /// a row that names no node adds nothing.
+        /// </summary>
+        new public global::Engine.ExpressionValue ExecuteOnCreated()
+        {
+            double total = 0.0;
+            global::App.Tables.Table2 table = TableRows.PrimaryTable;
+            if (table != null)
+            {
+                int count = TableRows.CountRowsOf(table, TableRows.PrimaryRunSpace);
+                for (int row = System.Math.Max(ExecuteOnRunInitialized(), 0); row < count; row++)
+                {
+                    TransferNode node = D(row);
+                    if (node != null)
+                        total += node.MeasureLevel(this);
+                }
+            }
+            return total;
+        }
+
         /// <summary>True once the traveler has been destroyed, until it is initialized again.</summary>
         public bool IsDestroyed() => destroyed;
 
