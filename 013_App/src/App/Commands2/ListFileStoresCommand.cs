@@ -87,3 +87,19 @@ namespace App.Commands2
         }
     }
 }
+
+namespace App.FunctionBases
+{
+    /// <summary>
+    /// The default file store's connector (FileConnectorRegistry's third); the file store list
+    /// leaves it out by its id.
+    /// </summary>
+    internal partial class ItemIdentifiers
+    {
+        /// <summary>
+        /// The default file store's fixed id. The product's own value is not in the source; this is
+        /// a new GUID, so a project that saved the default store under another id does not match it.
+        /// </summary>
+        public static readonly System.Guid DefaultFileStoreId = new System.Guid("fb4ca014-833f-400c-ab76-24ad3969aadb");
+    }
+}
