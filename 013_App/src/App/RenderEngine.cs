@@ -783,4 +783,85 @@ namespace App
 			MarkDisposed();
 		}
 	}
+	/// <summary>
+	/// The engine's repaint scheduler: a scene's repaint (its frame handlers, SceneDisplay.RaiseFrame)
+	/// is posted to the engine's thread, once while one is pending for that scene. A view in rapid
+	/// repaint schedules the next repaint at each frame; turning rapid repaint on schedules the
+	/// first.
+	/// </summary>
+	internal sealed class RenderSystemRelay
+	{
+		private readonly RenderEngine engine;
+
+		private readonly HashSet<App.ChartHosting.SceneDisplay> pending = new HashSet<App.ChartHosting.SceneDisplay>();
+
+		private readonly HashSet<App.ChartHosting.SceneDisplay> rapid = new HashSet<App.ChartHosting.SceneDisplay>();
+
+		public RenderSystemRelay(RenderEngine engine)
+		{
+			this.engine = engine;
+		}
+
+		/// <summary>
+		/// Posts a repaint of the scene, unless one is already pending; rapidRepaint tells whether
+		/// the scene is in rapid repaint.
+		/// </summary>
+		public void ScheduleRepaint(App.ChartHosting.SceneDisplay scene, bool rapidRepaint)
+		{
+			lock (pending)
+			{
+				if (rapidRepaint)
+				{
+					rapid.Add(scene);
+				}
+				else
+				{
+					rapid.Remove(scene);
+				}
+				if (!pending.Add(scene))
+				{
+					return;
+				}
+			}
+			engine.PostToMainThread<App.ChartHosting.SceneDisplay>(Repaint, scene);
+		}
+
+		/// <summary>
+		/// Turns the scene's rapid repaint on or off; turning it on schedules its first repaint.
+		/// </summary>
+		public void SetRapidRepaint(App.ChartHosting.SceneDisplay scene, bool enable)
+		{
+			bool start;
+			lock (pending)
+			{
+				start = enable ? rapid.Add(scene) : false;
+				if (!enable)
+				{
+					rapid.Remove(scene);
+				}
+			}
+			if (start)
+			{
+				ScheduleRepaint(scene, true);
+			}
+		}
+
+		/// <summary>
+		/// A key pressed in a view, offered to the scheduler before the view: it has no keys of its
+		/// own, so the view handles it.
+		/// </summary>
+		public bool HandleKey(App.ListViews.ColumnFlags key)
+		{
+			return false;
+		}
+
+		private void Repaint(App.ChartHosting.SceneDisplay scene)
+		{
+			lock (pending)
+			{
+				pending.Remove(scene);
+			}
+			scene.RaiseFrame();
+		}
+	}
 }
