@@ -461,6 +461,15 @@ namespace AgentStatistics
 
 		public void ChangeCurrentMovementDesiredSpeed(double value) => this.SetAmount(value);
 
+		/// <summary>
+		/// Places the traveler at a new position along its link while it stays where it is (a turn
+		/// around measures its position from the other end), keeping its distance traveled: Advance.
+		/// </summary>
+		public void c(double position) => this.Advance(position);
+
+		/// <summary>Sets the position along the link without telling subscribers (SetRate).</summary>
+		public void d(double position) => this.SetRate(position);
+
 		public double k() => this.Offset();
 
 		public double GetAcceleration() => this.Offset();
@@ -479,6 +488,13 @@ namespace AgentStatistics
 		public double GetRoll() => this.Inertia();
 
 		public DoubleVector3 GetDirectionVector() => this.Heading();
+
+		/// <summary>The unit direction of movement (m(), the direction a() sets from the link's segment), as the agent's run-time data gives it.</summary>
+		public global::GalteZa.FacilityDirection GetUnitDirection()
+		{
+			DoubleVector3 direction = this.Anchor();
+			return new global::GalteZa.FacilityDirection(direction.X, direction.Y, direction.Z);
+		}
 
 		public void a(DoubleVector3 value) => this.SetAnchor(value);
 
