@@ -103,11 +103,11 @@ namespace AgentPopulations
                     // The child handler returns true for the children it recognizes, so the reader
                     // consumes them; it returns false for anything else.
                     if(Parsing.XmlHelper.A(o, "Data", null, delegate(XmlReader innerO){
-                        data = Displays.zk.a(innerO, work);
+                        data = PenStyle.a(innerO, work);
                         return data != null;
                     })) return true;
                     if(Parsing.XmlHelper.A(o, "BackfaceData", null, delegate(XmlReader innerO){
-                        backfaceData = Displays.zk.a(innerO, work);
+                        backfaceData = PenStyle.a(innerO, work);
                         return innerO != null;
                     }))return true;
                     return false;

@@ -817,3 +817,433 @@ namespace Displays
         }
     }
 }
+
+namespace AgentPopulations
+{
+    using System.Globalization;
+    using System.Text;
+    using System.Xml;
+    using Displays;
+    using Parsing;
+    using Presentation;
+
+    /// <summary>
+    /// The geometry an import gives: its pieces (Buffers), each with its own vertices, indices and
+    /// material, and an optional skeleton with the animations drawn on it. Graphics draw it through
+    /// a definition made for their scene; the version moves on each change so that cached sizes
+    /// are refreshed.
+    /// </summary>
+    internal class PenStyle : IGeometrySource
+    {
+        private const string GeometryElement = "GeometryData";
+        private const string PieceElement = "Piece";
+        private const string VerticesElement = "Vertices";
+        private const string SkeletalVerticesElement = "SkeletalVertices";
+        private const string IndicesElement = "Indices";
+
+        private int version;
+        private IModelScene definitionScene;
+        private DefinitionBase definition;
+        private int definitionVersion = -1;
+
+        public PenStyle(List<GeometryBuffer> buffers) : this(buffers, null)
+        {
+        }
+
+        public PenStyle(List<GeometryBuffer> buffers, Skeleton skeleton)
+        {
+            Buffers = buffers ?? new List<GeometryBuffer>();
+            HtT = skeleton;
+        }
+
+        /// <summary>
+        /// The pieces of the geometry.
+        /// </summary>
+        public List<GeometryBuffer> Buffers { get; }
+
+        /// <summary>
+        /// The skeleton and its animations; null for geometry without one.
+        /// </summary>
+        public Skeleton HtT { get; set; }
+
+        /// <summary>
+        /// An animation as a graphic plays it against the speed of what it draws: the clip and the
+        /// speed at which it shows its motion as recorded, the distance its root bone travels
+        /// over its length.
+        /// </summary>
+        public struct kjp
+        {
+            public readonly AnimationClip EgD;
+            public readonly double Egc;
+
+            public kjp(AnimationClip clip)
+            {
+                EgD = clip;
+                Egc = clip != null && clip.LengthInSeconds > 0 ? clip.B() / clip.LengthInSeconds : 0;
+            }
+        }
+
+        /// <summary>
+        /// The number of bones of the skeleton; 0 without one.
+        /// </summary>
+        public int c()
+        {
+            return HtT != null && HtT.ParentIndices() != null ? HtT.ParentIndices().Length : 0;
+        }
+
+        /// <summary>
+        /// Removes the animation: the skeleton and the pieces' skeletal vertices.
+        /// </summary>
+        public void b()
+        {
+            HtT = null;
+            foreach (GeometryBuffer buffer in Buffers)
+            {
+                buffer.SkeletalVertices = null;
+            }
+            version++;
+        }
+
+        /// <summary>
+        /// One attempt to lower the bone count: the skeleton keeps only the bones some skeletal
+        /// vertex gives a weight to (the others' motion passes to the kept descendants), and the
+        /// skeletal vertices are renumbered to the kept bones.
+        /// </summary>
+        public void d()
+        {
+            if (HtT == null || HtT.ParentIndices() == null)
+            {
+                return;
+            }
+            HashSet<ushort> used = new HashSet<ushort>();
+            foreach (GeometryBuffer buffer in Buffers.Where(o => o.SkeletalVertices != null))
+            {
+                foreach (SkeletalVert vertex in buffer.SkeletalVertices)
+                {
+                    if (vertex.Weight0 > 0) used.Add(vertex.Index0);
+                    if (vertex.Weight1 > 0) used.Add(vertex.Index1);
+                    if (vertex.Weight2 > 0) used.Add(vertex.Index2);
+                    if (vertex.Weight3 > 0) used.Add(vertex.Index3);
+                }
+            }
+            used.RemoveWhere(o => o >= HtT.ParentIndices().Length);
+            if (used.Count == 0 || used.Count == HtT.ParentIndices().Length)
+            {
+                return;
+            }
+            Dictionary<ushort, ushort> indexMap;
+            HtT = HtT.ExtractSubskeleton(used, out indexMap);
+            foreach (GeometryBuffer buffer in Buffers.Where(o => o.SkeletalVertices != null))
+            {
+                for (int i = 0; i < buffer.SkeletalVertices.Count; i++)
+                {
+                    SkeletalVert vertex = buffer.SkeletalVertices[i];
+                    vertex.Index0 = vertex.Weight0 > 0 ? indexMap[vertex.Index0] : (ushort)0;
+                    vertex.Index1 = vertex.Weight1 > 0 ? indexMap[vertex.Index1] : (ushort)0;
+                    vertex.Index2 = vertex.Weight2 > 0 ? indexMap[vertex.Index2] : (ushort)0;
+                    vertex.Index3 = vertex.Weight3 > 0 ? indexMap[vertex.Index3] : (ushort)0;
+                    buffer.SkeletalVertices[i] = vertex;
+                }
+            }
+            version++;
+        }
+
+        /// <summary>
+        /// The version, moved on when the skeleton changes, which graphics compare to know when to
+        /// refresh their cached sizes and definitions.
+        /// </summary>
+        public int g()
+        {
+            return version;
+        }
+
+        /// <summary>
+        /// True when the geometry has a skeleton with at least one animation.
+        /// </summary>
+        public bool h()
+        {
+            return HtT != null && HtT.Animations() != null && HtT.Animations().Length > 0;
+        }
+
+        /// <summary>
+        /// The size of the box around all vertices of all pieces; zero without vertices.
+        /// </summary>
+        public Vector3 GetSize()
+        {
+            bool any = false;
+            Vector3 min = Vector3.ZERO;
+            Vector3 max = Vector3.ZERO;
+            foreach (GeometryBuffer buffer in Buffers)
+            {
+                if (buffer.Vertices == null)
+                {
+                    continue;
+                }
+                foreach (PNTCVert vertex in buffer.Vertices)
+                {
+                    Vector3 p = vertex.Position;
+                    if (!any)
+                    {
+                        min = p;
+                        max = p;
+                        any = true;
+                        continue;
+                    }
+                    min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
+                    max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
+                }
+            }
+            return any ? max - min : Vector3.ZERO;
+        }
+
+        /// <summary>
+        /// The moving animation for a speed: of the clips that travel, the one whose recorded speed
+        /// is nearest to it; an empty entry when no clip travels.
+        /// </summary>
+        public kjp A(double speed)
+        {
+            kjp best = new kjp(null);
+            if (HtT == null || HtT.Animations() == null)
+            {
+                return best;
+            }
+            foreach (AnimationClip clip in HtT.Animations())
+            {
+                if (clip == null || clip.B() <= 0)
+                {
+                    continue;
+                }
+                kjp candidate = new kjp(clip);
+                if (best.EgD == null || Math.Abs(candidate.Egc - speed) < Math.Abs(best.Egc - speed))
+                {
+                    best = candidate;
+                }
+            }
+            return best;
+        }
+
+        /// <summary>
+        /// An idle animation drawn with the given generator from the clips that do not travel;
+        /// null when there is none.
+        /// </summary>
+        public AnimationClip A(Random random)
+        {
+            if (HtT == null || HtT.Animations() == null)
+            {
+                return null;
+            }
+            List<AnimationClip> idle = HtT.Animations().Where(o => o != null && o.B() <= 0).ToList();
+            if (idle.Count == 0)
+            {
+                return null;
+            }
+            return idle[random.Next(idle.Count)];
+        }
+
+        /// <summary>
+        /// The definition the scene draws this geometry with. It is made once per scene and made
+        /// again after the geometry changes.
+        /// </summary>
+        public DefinitionBase a(IModelScene scene)
+        {
+            if (definition == null || definitionScene != scene || definitionVersion != version)
+            {
+                definition = scene.CreateGeometryDefinition(this);
+                definitionScene = scene;
+                definitionVersion = version;
+            }
+            return definition;
+        }
+
+        #region IGeometrySource
+        public IEnumerable<IGeometryPieceSource> Pieces
+        {
+            get { return Buffers; }
+        }
+
+        public IEnumerable<IGeometryAnimationSource> Animations
+        {
+            get { return HtT != null ? HtT.AsGeometryAnimationSources() : Enumerable.Empty<IGeometryAnimationSource>(); }
+        }
+
+        public ushort[] BoneHierarchy
+        {
+            get { return HtT != null ? HtT.ParentIndices() : null; }
+        }
+
+        public SkeletonBonePosition[] BoneBindingPose
+        {
+            get { return HtT != null ? HtT.BindingPositions() : null; }
+        }
+        #endregion
+
+        /// <summary>
+        /// Writes the geometry as one GeometryData element: each piece with its kind, material
+        /// reference, vertices, skeletal vertices and indices, then the skeleton. a(reader,
+        /// context) reads it back.
+        /// </summary>
+        public void A(XmlWriter writer, ModelWriter context, string modelName)
+        {
+            writer.WriteStartElement(GeometryElement);
+            foreach (GeometryBuffer buffer in Buffers)
+            {
+                writer.WriteStartElement(PieceElement);
+                writer.WriteAttributeString("Type", buffer.GeometryType.ToString());
+                if (buffer.Material != null)
+                {
+                    buffer.Material.WriteReference(writer, context);
+                }
+                if (buffer.Vertices != null)
+                {
+                    writer.WriteElementString(VerticesElement, FormatVertices(buffer.Vertices));
+                }
+                if (buffer.SkeletalVertices != null)
+                {
+                    writer.WriteElementString(SkeletalVerticesElement, FormatSkeletalVertices(buffer.SkeletalVertices));
+                }
+                if (buffer.Indices != null)
+                {
+                    writer.WriteElementString(IndicesElement, string.Join(" ", buffer.Indices.Select(o => o.ToString(CultureInfo.InvariantCulture))));
+                }
+                writer.WriteEndElement();
+            }
+            if (HtT != null)
+            {
+                HtT.WriteXml(modelName, writer, context);
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads a GeometryData element written by A(writer, context, modelName). Null, with the
+        /// reader left where it was, when the reader is on another element.
+        /// </summary>
+        public static PenStyle a(XmlReader reader, ModelReader context)
+        {
+            List<GeometryBuffer> buffers = new List<GeometryBuffer>();
+            Skeleton skeleton = null;
+            bool read = XmlHelper.A(reader, GeometryElement, null, delegate (XmlReader child)
+            {
+                if (child.NodeType == XmlNodeType.Element && child.Name == PieceElement)
+                {
+                    buffers.Add(ReadPiece(child, context));
+                    return true;
+                }
+                Skeleton readSkeleton = Skeleton.ReadSkeleton(child, context);
+                if (readSkeleton != null)
+                {
+                    skeleton = readSkeleton;
+                    return true;
+                }
+                return false;
+            });
+            return read ? new PenStyle(buffers, skeleton) : null;
+        }
+
+        private static GeometryBuffer ReadPiece(XmlReader reader, ModelReader context)
+        {
+            GeometryBuffer buffer = new GeometryBuffer(null);
+            XmlHelper.A(reader, PieceElement,
+                delegate (XmlReader attributes)
+                {
+                    GeometryType type;
+                    if (Enum.TryParse(attributes.GetAttribute("Type"), out type))
+                    {
+                        buffer.GeometryType = type;
+                    }
+                },
+                delegate (XmlReader child)
+                {
+                    if (MaterialBase.ReadReference(child, context, material => buffer.Material = material))
+                    {
+                        return true;
+                    }
+                    if (child.NodeType != XmlNodeType.Element)
+                    {
+                        return false;
+                    }
+                    if (child.Name == VerticesElement)
+                    {
+                        buffer.Vertices = ParseVertices(child.ReadElementContentAsString());
+                        return true;
+                    }
+                    if (child.Name == SkeletalVerticesElement)
+                    {
+                        buffer.SkeletalVertices = ParseSkeletalVertices(child.ReadElementContentAsString());
+                        return true;
+                    }
+                    if (child.Name == IndicesElement)
+                    {
+                        buffer.Indices = Split(child.ReadElementContentAsString(), ' ').Select(o => ushort.Parse(o, CultureInfo.InvariantCulture)).ToList();
+                        return true;
+                    }
+                    return false;
+                });
+            return buffer;
+        }
+
+        private static IEnumerable<string> Split(string text, char separator)
+        {
+            return (text ?? string.Empty).Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        private static string Format(params double[] values)
+        {
+            return string.Join(" ", values.Select(o => o.ToString("R", CultureInfo.InvariantCulture)));
+        }
+
+        private static double[] ParseNumbers(string text)
+        {
+            return Split(text, ' ').Select(o => double.Parse(o, CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        /// <summary>
+        /// One vertex per ';'-separated entry: position, normal, colour (r g b a) and texture
+        /// coordinate.
+        /// </summary>
+        private static string FormatVertices(IList<PNTCVert> vertices)
+        {
+            return string.Join(";", vertices.Select(v => Format(v.Position.x, v.Position.y, v.Position.z, v.Normal.x, v.Normal.y, v.Normal.z, v.Color.r, v.Color.g, v.Color.b, v.Color.a, v.TexCoord.x, v.TexCoord.y)));
+        }
+
+        private static List<PNTCVert> ParseVertices(string text)
+        {
+            List<PNTCVert> vertices = new List<PNTCVert>();
+            foreach (string entry in Split(text, ';'))
+            {
+                double[] n = ParseNumbers(entry);
+                vertices.Add(new PNTCVert(new Vector3(n[0], n[1], n[2]), new Vector3(n[3], n[4], n[5]), new ColourValue(n[6], n[7], n[8], n[9]), new Vector2(n[10], n[11])));
+            }
+            return vertices;
+        }
+
+        /// <summary>
+        /// One skeletal vertex per ';'-separated entry: the four bone indices, each followed by its
+        /// weight.
+        /// </summary>
+        private static string FormatSkeletalVertices(IList<SkeletalVert> vertices)
+        {
+            return string.Join(";", vertices.Select(v => Format(v.Index0, v.Weight0, v.Index1, v.Weight1, v.Index2, v.Weight2, v.Index3, v.Weight3)));
+        }
+
+        private static List<SkeletalVert> ParseSkeletalVertices(string text)
+        {
+            List<SkeletalVert> vertices = new List<SkeletalVert>();
+            foreach (string entry in Split(text, ';'))
+            {
+                double[] n = ParseNumbers(entry);
+                SkeletalVert vertex = new SkeletalVert();
+                vertex.Index0 = (ushort)n[0];
+                vertex.Weight0 = n[1];
+                vertex.Index1 = (ushort)n[2];
+                vertex.Weight1 = n[3];
+                vertex.Index2 = (ushort)n[4];
+                vertex.Weight2 = n[5];
+                vertex.Index3 = (ushort)n[6];
+                vertex.Weight3 = n[7];
+                vertices.Add(vertex);
+            }
+            return vertices;
+        }
+    }
+}

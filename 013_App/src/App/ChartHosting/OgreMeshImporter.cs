@@ -109,7 +109,7 @@ namespace App.ChartHosting
 							skeleton = new Skeleton( hierarchy, boneNames, bonePoses, skeletonAnimations.ToArray() );
 						}
 
-						mModel = new GeometryCollection( meshData, skeleton );
+						mModel = new PenStyle( meshData, skeleton );
 					}
 				}
 				catch

@@ -128,9 +128,9 @@ namespace App.Drawing
                     // table. Out-of-range values leave primary null.
                     if (influences.CWZ is int entityType)
                     {
-                        if (entityType >= 0 && entityType < owner.definition.HtT.b().Length)
+                        if (entityType >= 0 && entityType < owner.definition.HtT.Animations().Length)
                         {
-                            primary = owner.definition.HtT.b()[entityType];
+                            primary = owner.definition.HtT.Animations()[entityType];
                         }
                     }
                     // A string entity type replaces any result from the integer check. When the
@@ -138,14 +138,14 @@ namespace App.Drawing
                     // index into the same table.
                     if (influences.CWz is string entityTypeIdOrName)
                     {
-                        primary = owner.definition.HtT.A(entityTypeIdOrName);
+                        primary = owner.definition.HtT.FindAnimation(entityTypeIdOrName);
                         if (primary == null && entityTypeIdOrName.Length > 0 && char.IsDigit(entityTypeIdOrName[0]))
                         {
                             if (int.TryParse(entityTypeIdOrName, out int entityTypeId))
                             {
-                                if (entityTypeId >= 0 && entityTypeId < owner.definition.HtT.b().Length)
+                                if (entityTypeId >= 0 && entityTypeId < owner.definition.HtT.Animations().Length)
                                 {
-                                    primary = owner.definition.HtT.b()[entityTypeId];
+                                    primary = owner.definition.HtT.Animations()[entityTypeId];
                                 }
                             }
                         }
@@ -526,14 +526,14 @@ namespace App.Drawing
         {
             // The decorations are rebuilt from the definition only when it has slots. Otherwise
             // the existing list is kept.
-            if (definition != null && definition.Hts != null)
+            if (definition != null && definition.Buffers != null)
             {
                 decorations = new List<SurfaceAddress>();
-                for (int index = 0; index < definition.Hts.Count; index++)
+                for (int index = 0; index < definition.Buffers.Count; index++)
                 {
-                    if (definition.Hts[index].CWB != null)
+                    if (definition.Buffers[index].CWB != null)
                     {
-                        decorations.Add(new SurfaceAddress { SurfaceId = index, Decorator = definition.Hts[index].CWB });
+                        decorations.Add(new SurfaceAddress { SurfaceId = index, Decorator = definition.Buffers[index].CWB });
                     }
                 }
             }
@@ -563,7 +563,7 @@ namespace App.Drawing
             if (definition != null)
             {
                 definitionVersion = definition.g();
-                Vector3 size = definition.C();
+                Vector3 size = definition.GetSize();
                 unscaledWidth = size.x;
                 unscaledHeight = size.y;
                 unscaledLength = size.z;
@@ -1007,7 +1007,7 @@ namespace App.Drawing
                     // A child element that parses as a definition replaces the current one and
                     // rebuilds the decorations from its slots. Decorations read after it then
                     // override those slots.
-                    zk geo = zk.a(xtr, context);
+                    PenStyle geo = PenStyle.a(xtr, context);
                     if (geo != null)
                     {
                         definition = geo;
@@ -1058,9 +1058,9 @@ namespace App.Drawing
             get
             {
                 int byteCount = 0;
-                if (definition != null && definition.Hts != null)
+                if (definition != null && definition.Buffers != null)
                 {
-                    definition.Hts.ForEach(o => byteCount += o.ByteCount);
+                    definition.Buffers.ForEach(o => byteCount += o.ByteCount);
                 }
 
                 if (decorations != null)

@@ -87,7 +87,7 @@ namespace App.EditHelpers
                 };
                 buffer.CWB = new FileTextureMaterial(imageFileName, result.Name);
 
-                result.Data = new GeometryCollection(new List<GeometryBuffer>() { buffer });
+                result.Data = new PenStyle(new List<GeometryBuffer>() { buffer });
                 return result;
             }
             catch (Exception)

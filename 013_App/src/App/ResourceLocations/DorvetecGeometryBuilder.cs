@@ -11,6 +11,7 @@ using WW.Math;
 using WW.Math.Geometry;
 using System.Linq;
 using Displays;
+using AgentPopulations;
 using Presentation;
 using App.Interop;
 
@@ -67,12 +68,12 @@ namespace App.ResourceLocations
         /// Merges the open buffers with those retired at the vertex limit. A key can therefore
         /// contribute several buffers, and all of them are returned.
         /// </summary>
-        public GeometryCollection CollectGeometry()
+        public PenStyle CollectGeometry()
         {
             List<GeometryBuffer> buffers = new List<GeometryBuffer>(buffersByKey.Values);
             buffers.AddRange(fullBuffers);
 
-            return new GeometryCollection(buffers);
+            return new PenStyle(buffers);
         }
 
         protected override GeometryBuffer DataFor(AldaLix.GeometryType type, int requiredCapacity)
