@@ -215,6 +215,7 @@ namespace Dorvetec.DorvetecEnums
 		ResourceAvailability = 1,
 		ConditionExpression = 2,
 		ACTIVE_POSITION = 3,
+		Count = 4,
  	}
 
 	public enum CounterType : int
