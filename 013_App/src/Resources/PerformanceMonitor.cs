@@ -47,6 +47,12 @@ namespace Resources
 
         public ProfilerScope A(string name) => Open(name, null);
 
+        /// <summary>
+        /// Times the wait of a thread that hands work to the run's own thread (the task
+        /// dispatcher's posts and flushes), under one section for all such waits.
+        /// </summary>
+        public ProfilerScope c() => Open("Waiting for the run thread", null);
+
         private ProfilerScope Open(string name, object definition)
         {
             return new ProfilerScope(this, name, definition, wallClock.Elapsed);
