@@ -622,16 +622,16 @@ namespace AddInRegistry
             (statisticsCollector ?? (statisticsCollector = new TableRowList(GetFacility())));
 
 		private bool NeedsRefresh()
-		    => GetReplicationController().IsActive() || HasSecondaryDispatcher() || NextRun != null;
+		    => IsRunning2() || HasSecondaryDispatcher() || NextRun != null;
 
 		private void StopReplications()
-		    => GetReplicationController().Stop();
+		    => CancelRun2();
 
 		public void Stop()
 		    => StopAnimation();
 
 		private void StopAnimation()
-		    => GetAnimationController().Stop();
+		    => DetachEndingCondition();
 
 
 		public System.Double GetFrameIntervalSeconds() =>
