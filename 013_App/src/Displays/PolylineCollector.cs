@@ -73,7 +73,7 @@ namespace Displays
 				// queue is created on the view. Owner must be the matching type for the cast.
 				if (this.relationshipType == null)
 				{
-					Element = ((ObjectHost)Owner).A(this.points);
+					Element = ((ObjectHost)Owner).CreateQueue(this.points, true);
 				}
 				else
 				{

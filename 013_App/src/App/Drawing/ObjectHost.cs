@@ -515,6 +515,15 @@ namespace App.Drawing
 			return A(new ButtonObject(location, size, this), notify);
 		}
 
+		/// <summary>
+		/// Adds the queue drawn along the given nodes, as the other Create methods add their
+		/// objects.
+		/// </summary>
+		public virtual aHH CreateQueue(List<Vector3> nodes, bool notify)
+		{
+			return A(new aHH(nodes, this), notify);
+		}
+
 		public void Dispose()
 		{
 			Dispose(true);

@@ -1,11 +1,68 @@
 namespace App.Drawing
 {
+	using System.Collections.Generic;
+	using AgentPopulations;
+	using AldaLix;
+	using App.Facility;
+	using App.ModelHelper;
+	using Displays;
+
 	/// <summary>
 	/// A queue drawn in the facility view: the line along which the objects waiting in a queue are
 	/// placed, with how they are aligned on it and the options the property panel and menus edit.
 	/// </summary>
-	internal class aHH
+	internal class aHH : GraphicDefinitionBase
 	{
+		public const string QueueElementName = "Queue";
+
+		public aHH(List<Vector3> nodes, ObjectHost host) : this(nodes, host, null)
+		{
+		}
+
+		/// <summary>
+		/// A queue named as the view's named queues are: the name they are created under.
+		/// </summary>
+		public aHH(List<Vector3> nodes, ObjectHost host, string name) : base(nodes, host)
+		{
+			Name = name;
+		}
+
+		/// <summary>The name the queue was created under; null for an unnamed queue.</summary>
+		public string Name { get; }
+
+		protected override string XmlElementName
+		{
+			get
+			{
+				return QueueElementName;
+			}
+		}
+
+		public override IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind changeContext, DisplayRole role, Vector3 offset)
+		{
+			return new QueueDisplay(this, scene, changeContext, offset);
+		}
+
+		/// <summary>
+		/// A display of the queue: the scene's queue line, given the queue's points on each update.
+		/// </summary>
+		private class QueueDisplay : GraphicDisplayInstanceBase<ILinkPolyline>
+		{
+			public QueueDisplay(aHH model, IModelScene scene, ChangeKind changeContext, Vector3 offset) : base(model, scene, changeContext, offset)
+			{
+			}
+
+			protected override ILinkPolyline CreateGraphic(IModelScene scene)
+			{
+				return scene.CreateQueue();
+			}
+
+			public override void UpdateGraphics(DisplayGroupKind reason, IModelScene scene, ChangeKind changeContext, Vector3 scale, IDisplayTransform transform, ObjectRunSpace runSpace, PlacementContext placement)
+			{
+				Graphic.SetVertices(GetVertices());
+			}
+		}
+
 		/// <summary>
 		/// How the waiting objects are placed: not turned, in a line along the queue, on the queue's
 		/// points, on the points and turned to each point's direction, or attached to the parent.

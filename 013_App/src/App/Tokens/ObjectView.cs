@@ -57,17 +57,17 @@ namespace App.Tokens
 		/// <param name="nodes"></param>
 		/// <param name="isFirstInSeries"></param>
 		/// <returns></returns>
-		public override QueueGraphic CreateQueue(List<AldaLix.Vector3> nodes, bool isFirstInSeries)
+		public override aHH CreateQueue(List<AldaLix.Vector3> nodes, bool isFirstInSeries)
 		{
-			var queue = new QueueGraphic(nodes, (ObjectHost)this) { };
-			return this.AddObject<QueueGraphic>(queue, isFirstInSeries);
+			var queue = new aHH(nodes, (ObjectHost)this) { };
+			return this.AddObject<aHH>(queue, isFirstInSeries);
 		}
 
-		public QueueGraphic CreateNamedQueue(List<AldaLix.Vector3> nodes, ChartSettings element, string Name)
+		public aHH CreateNamedQueue(List<AldaLix.Vector3> nodes, ChartSettings element, string Name)
 		{
-			var queue = new QueueGraphic(nodes, (ObjectHost)this, Name);
-			queue.SetAttachedObject(element.GetObject());
-			return this.AddObject<QueueGraphic>(queue);
+			var queue = new aHH(nodes, (ObjectHost)this, Name);
+			queue.AttachedObject = element.GetObject();
+			return this.AddObject<aHH>(queue);
 		}
 
 		public StatusLabel CreateLocatorObject(AldaLix.Vector3 fromPosition, AldaLix.Vector3 toPosition, ChartSettings element)
