@@ -940,9 +940,9 @@ namespace Commands
                     var vertexCount = 0;
                     var indexCount = 0;
 
-                    if (result.Data.Hts != null)
+                    if (result.Data.Buffers != null)
                     {
-                        foreach (var piece in result.Data.Hts)
+                        foreach (var piece in result.Data.Buffers)
                         {
                             using (var data = piece.OpenData())
                             {

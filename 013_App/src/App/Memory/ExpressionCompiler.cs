@@ -1598,18 +1598,18 @@ internal class ExpressionCompiler
 					// Indexed table contexts need the indexed random-row variant.
 					if (table.GetScopeContext().IsIndexed())
 					{
-						AddInstruction(new IndexedRandomRowFunction(numericColumn, depth));
+						AddInstruction(new LinkedRowColumnFunction(numericColumn, depth));
 					}
 					else
 					{
-						AddInstruction(new RandomRowFunction(numericColumn, depth));
+						AddInstruction(new RowColumnFunction(numericColumn, depth));
 					}
 					result = new ResolveResult(index + 1);
 					return true;
 				}
 				if (scope.Value is RepeatingPropertyDefinition)
 				{
-					AddInstruction(new RepeatGroupRandomRowFunction(numericColumn, depth));
+					AddInstruction(new RangeColumnFunction(numericColumn, depth));
 					result = new ResolveResult(index + 1);
 					return true;
 				}
