@@ -1172,6 +1172,149 @@ namespace AddInRegistry {
             public System.Xml.XmlWriter writer;
 
             public global::Parsing.XmlWriteContext options;
+
+            /// <summary>
+            /// Writes one suppressed warning: its id and, when it was raised under an object, the
+            /// path of instance names. XmlSettingsReader.ReadSuppressedWarning reads it back.
+            /// </summary>
+            public void WriteSection(global::App.Diagnostics.RuntimeWarning warning) {
+                this.writer.WriteStartElement(SuppressedWarningTag);
+                global::Parsing.XmlHelper.WriteAttribute(this.writer, "Id", warning.Id);
+                if (!string.IsNullOrEmpty(warning.ObjectPath)) {
+                    global::Parsing.XmlHelper.WriteAttribute(this.writer, "ObjectPath", warning.ObjectPath);
+                }
+                this.writer.WriteEndElement();
+            }
+        }
+
+        private const string SuppressedWarningTag = "SuppressedWarning";
+
+        /// <summary>
+        /// Reads the Model element WriteXml writes: the options written as its attributes, then the
+        /// children whose parts have readers (the selected reports, the target settings, the
+        /// publish settings, the suppressed warnings, the experiments, the resource constraints and
+        /// the plan's resource dependencies); any other child goes to the project's extra reader,
+        /// and one that reader does not take is skipped.
+        /// </summary>
+        private sealed class XmlSettingsReader {
+            public System.Xml.XmlReader reader;
+
+            public ExperimentRunner owner;
+
+            public global::AddInContexts.LoadContext context;
+
+            public AddInDataSource loader;
+
+            public AddInDataSource.CustomReaderHandler resolver;
+
+            public AddInDataSource.ExtraReaderDelegate extraReader;
+
+            /// <summary>
+            /// The options WriteXml writes as attributes of the Model element; an absent attribute
+            /// leaves the option as it is.
+            /// </summary>
+            public void BindReaderSettings(System.Xml.XmlReader r) {
+                global::Parsing.XmlHelper.ReadElement(r, "Trace", (bool value) => this.owner.d(value));
+                global::Parsing.XmlHelper.ReadElement<TraceType>(r, "TypeOfTrace", value => this.owner.A(value));
+                global::Parsing.XmlHelper.ReadElement(r, "TraceResolveTableRow", (bool value) => this.owner.E(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "UseStepLevelTrace", (bool value) => this.owner.SetUseStepLevelTrace(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "UseProcessLevelTrace", (bool value) => this.owner.SetUseProcessLevelTrace(value));
+                global::Parsing.XmlHelper.ReadElement(r, "DisableTrace", (bool value) => this.owner.SetInteractionEnabled(value));
+                global::Parsing.XmlHelper.ReadElement(r, "DisableProfile", (bool value) => this.owner.SetVerboseMode(value));
+                global::Parsing.XmlHelper.ReadElement(r, "DisableWatch", (bool value) => this.owner.SetAutoRun(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "EnableExternalBreakpoints", (bool value) => this.owner.EnableExternalBreakpoints = value);
+                global::Parsing.XmlHelper.ReadAttribute(r, "Runnable", (bool value) => this.owner.SetEnabled(value));
+            }
+
+            /// <summary>
+            /// Reads one child of the Model element; false for a child neither this reader nor the
+            /// extra reader takes.
+            /// </summary>
+            public bool ReadSettingsElement(System.Xml.XmlReader r) {
+                if (global::Parsing.XmlHelper.ReadElement(r, "SelectedReport", null, c => global::Parsing.XmlHelper.ReadContent(c, value => this.owner.interactiveDetail = value))) {
+                    return true;
+                }
+                if (global::Parsing.XmlHelper.ReadElement(r, "SelectedOperationalPlanningReport",
+                        a => global::Parsing.XmlHelper.ReadAttribute(a, "Classification", (string value) => this.owner.resourceUsage = value),
+                        c => global::Parsing.XmlHelper.ReadContent(c, value => this.owner.resourceDispatchList = value))) {
+                    return true;
+                }
+                if (global::Parsing.XmlHelper.ReadElement(r, "TargetSettings", this.ReadTargetSettings, null)) {
+                    return true;
+                }
+                if (global::Parsing.XmlHelper.ReadElement(r, "PublishResultsSettings", this.ReadPublishSettings, null)) {
+                    return true;
+                }
+                if (global::Parsing.XmlHelper.ReadElement(r, "SuppressedWarnings", null, this.ReadSuppressedWarning)) {
+                    return true;
+                }
+                if (global::Parsing.XmlHelper.ReadElement(r, "Experiments", null, c => global::App.Experimentation.Experiment2.LoadExperiment(c, this.context, this.owner, this.resolver) != null)) {
+                    return true;
+                }
+                if (this.owner.ResourceConstraints().ReadXml(r, this.context)) {
+                    return true;
+                }
+                if (global::Parsing.XmlHelper.ReadElement(r, "PlanResourceConstraints", null, c => this.owner.GetEntityLayers().ReadXml(c, this.context))) {
+                    return true;
+                }
+                return this.extraReader != null && this.extraReader(this.owner, r, this.context);
+            }
+
+            private void ReadTargetSettings(System.Xml.XmlReader r) {
+                global::Parsing.XmlHelper.ReadElement(r, "HighRiskThreshold", (int value) => this.owner.SetFrameCount(value));
+                global::Parsing.XmlHelper.ReadElement(r, "MediumRiskThreshold", (int value) => this.owner.SetRowCount(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "HighRiskColor", (System.Drawing.Color value) => this.owner.SetPrimaryColor(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "MediumRiskColor", (System.Drawing.Color value) => this.owner.SetSecondaryColor(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "LowRiskColor", (System.Drawing.Color value) => this.owner.SetAccentColor(value));
+            }
+
+            private void ReadPublishSettings(System.Xml.XmlReader r) {
+                global::Parsing.XmlHelper.ReadAttribute(r, "Url", (string value) => this.owner.SetPublishUrl(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "Name", (string value) => this.owner.SetPublishName(value));
+                global::Parsing.XmlHelper.ReadAttribute(r, "Description", (string value) => this.owner.SetPublishDescription(value));
+            }
+
+            /// <summary>
+            /// A warning written by XmlSettingsWriter.WriteSection. One whose outermost instance
+            /// names an object of the model goes back to that object, any other to the runner's
+            /// own list, as AddItem keeps them (without marking the model changed, as loading
+            /// changes nothing).
+            /// </summary>
+            private bool ReadSuppressedWarning(System.Xml.XmlReader r) {
+                string id = null;
+                string objectPath = null;
+                if (!global::Parsing.XmlHelper.ReadElement(r, SuppressedWarningTag, a => {
+                        global::Parsing.XmlHelper.ReadAttribute(a, "Id", (string value) => id = value);
+                        global::Parsing.XmlHelper.ReadAttribute(a, "ObjectPath", (string value) => objectPath = value);
+                    }, null)) {
+                    return false;
+                }
+                global::App.Diagnostics.RuntimeWarning warning = new global::App.Diagnostics.RuntimeWarning(id);
+                if (!string.IsNullOrEmpty(objectPath)) {
+                    string[] names = objectPath.Split('.');
+                    for (int i = names.Length - 1; i >= 0; i--) {
+                        warning.A(names[i]);
+                    }
+                }
+                global::App.Facility.AttachedObjectType element = null;
+                if (warning.GetObjectName() != null) {
+                    foreach (global::App.Facility.AttachedObjectType candidate in this.owner.GetFacility().GetElements()) {
+                        if (candidate.Name == warning.GetObjectName()) {
+                            element = candidate;
+                            break;
+                        }
+                    }
+                }
+                if (element != null) {
+                    element.AddRuntimeWarning(warning);
+                } else {
+                    if (this.owner.pendingItems == null) {
+                        this.owner.pendingItems = new System.Collections.Generic.List<global::App.Diagnostics.RuntimeWarning>();
+                    }
+                    this.owner.pendingItems.Add(warning);
+                }
+                return true;
+            }
         }
 
         /// <summary>
