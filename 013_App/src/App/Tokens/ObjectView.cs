@@ -795,6 +795,20 @@ namespace App.Tokens
 			base.EndBulkChange();
 		}
 
+		/// <summary>
+		/// Starts a change of many objects made through the view (a paste, a drop from the
+		/// library), as a bulk change of the facility starts one; aA() ends it.
+		/// </summary>
+		public void z()
+		{
+			this.OnBulkChangeStarting(this, EventArgs.Empty);
+		}
+
+		public void aA()
+		{
+			this.OnBulkChangeEnded(this, EventArgs.Empty);
+		}
+
 		private bool IsForeign(AttachedObjectType node)
 		{
 			return GetFacility().IsElementForeign((global::App.Elements.Element)node);
