@@ -66,6 +66,8 @@ namespace AgentPopulations
 		// Shown in a facility that does not own it (it comes from the parent facility).
 		Inherited = 3,
 		CWw = Preview,
+		// Shown as a child attached to another object's display (a dynamic linear display's children).
+		Attached = 4,
 	}
 
 	internal interface IDisplayInstance
