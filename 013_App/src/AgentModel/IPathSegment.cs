@@ -86,6 +86,24 @@ namespace AgentModel
 		{
 		}
 
+		/// <summary>
+		/// Reads the graphic's saved element (WriteXml, its link's Element): the link's values were
+		/// read with the object, so the element is passed over; false, with nothing read, when the
+		/// reader is on another element.
+		/// </summary>
+		public bool ReadXml(System.Xml.XmlReader reader, ModelReader context)
+		{
+			if (reader.NodeType != System.Xml.XmlNodeType.Element || reader.Name != LinkElementName)
+			{
+				return false;
+			}
+			reader.Skip();
+			return true;
+		}
+
+		/// <summary>The name of the element WriteXml writes (the link's Element, see Element.WriteElementXml).</summary>
+		private const string LinkElementName = "Element";
+
 		#region IDisplayContainer
 
 		/// <summary>The graphic is taken out through the view that holds it.</summary>
