@@ -53,7 +53,7 @@ internal static partial class RecordStreams {
 		var dedup = new ConcurrentDictionary<string, List<TableRowPairDTO>>();
 		foreach(var record in ses.GetRecordsFromStream(initialSessionTime, filter)) {
 			if(columnToTableMapping != null) {
-				var tables = dedup.GetOrAdd(record.Consumer.Name, x => new List<TableRowPairDTO>());
+				var tables = dedup.GetOrAdd(record.OwnerName, x => new List<TableRowPairDTO>());
 				// The indexer throws KeyNotFoundException if a record's DataAttribute is missing
 				// from columnToTableMapping. One such record stops the whole enumeration.
 				tables.Add(new TableRowPairDTO{ TableName = columnToTableMapping[record.DataAttribute], Row = record.ResourceCapacityRecordIndex });

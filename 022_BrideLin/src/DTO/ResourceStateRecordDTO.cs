@@ -100,6 +100,27 @@ namespace BrideLin.DTO
         [ColumnVisibility(Visible = false)]
         public double EndTimeOffset => (EndTime - _scenarioPlanResultSetStartTime).TotalHours;
 
+        /// <summary>
+        /// The record's number, from 1, in the order the stream reader returned it.
+        /// </summary>
+        [JsonIgnore]
+        [Browsable(false)]
+        public int RecordLoadIndex { get; set; }
+
+        /// <summary>
+        /// The column of the source data the record was read from, as the stream reader sets it.
+        /// </summary>
+        [JsonIgnore]
+        [Browsable(false)]
+        public int SourceColumnIndex { get; set; }
+
+        /// <summary>
+        /// The record's number, from 1, in the order the binary reader returned it.
+        /// </summary>
+        [JsonIgnore]
+        [Browsable(false)]
+        public int RowIndex { get; set; }
+
         [JsonIgnore]
         [Browsable(false)]
         public LogExpressionValueDTO[] ExpressionValues { get; set; }

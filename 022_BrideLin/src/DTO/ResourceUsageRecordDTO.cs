@@ -221,6 +221,21 @@ namespace BrideLin.DTO
         [Browsable(false)]
         public string OwnerItemText { get; }
 
+        /// <summary>
+        /// The data column the record's row came from; the readers look its table up by this
+        /// name when they pair the record with its table and row.
+        /// </summary>
+        [JsonIgnore]
+        [Browsable(false)]
+        public string DataAttribute { get; set; }
+
+        /// <summary>
+        /// The row, in the table named for DataAttribute, that the record refers to.
+        /// </summary>
+        [JsonIgnore]
+        [Browsable(false)]
+        public int ResourceCapacityRecordIndex { get; set; }
+
         [JsonIgnore]
         [Browsable(false)]
         public TableRowPairDTO[] TableNameRowPair { get; set; }

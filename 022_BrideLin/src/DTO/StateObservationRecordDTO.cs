@@ -306,6 +306,16 @@ namespace BrideLin.DTO
         }
 
         /// <summary>
+        /// The record's number, from 1, in the order the reader returned it.
+        /// </summary>
+        [Browsable(false)]
+        [JsonIgnore]
+        public int EnumerationIndex
+        {
+            get; set;
+        }
+
+        /// <summary>
         /// Expression Values
         /// </summary>
         [Browsable(false)]

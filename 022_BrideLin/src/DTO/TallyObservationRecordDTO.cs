@@ -63,6 +63,13 @@ namespace BrideLin.DTO
         [DataAnnotations.Display(Name = "Units")]
         public string Units { get; set; }
 
+        /// <summary>
+        /// The record's number, from 1, in the order the reader returned it.
+        /// </summary>
+        [JsonIgnore]
+        [Browsable(false)]
+        public int EnumerationIndex { get; set; }
+
         [JsonIgnore]
         [Browsable(false)]
         public LogExpressionValueDTO[] ExpressionValues { get; set; }
