@@ -89,7 +89,7 @@ namespace Steps
 				}
 				// When a(token) on the outgoing node is true, the method returns at once. Neither
 				// exit is taken and the entity is not moved.
-				if (entity.OutgoingNode.a(token))
+				if (entity.OutgoingNode.EnqueueEntity(token))
 				{
 					return;
 				}
