@@ -221,7 +221,7 @@ namespace App.Properties
         public ObjectTypePropertyDefinition(string categoryName) : base(categoryName)
         {
             duQ = string.Empty;
-            this.e(false);
+            RequiredValue = false;
             duY = DataFormat.List;
         }
 
