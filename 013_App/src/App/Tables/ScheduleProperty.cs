@@ -52,7 +52,7 @@ namespace App.Tables
       DataFormat = DataFormat.List;
       // Keeps the null string given for this definition, which the value provider puts first in
       // its list.
-      _nullString = NullString;
+      duQ = NullString;
       this.scheduleType = scheduleType;
     }
 
@@ -76,9 +76,9 @@ namespace App.Tables
       {
         scheduleType = value;
 
-        _locationFactory.a(this);
+        duy.a(this);
 
-        UpdateNullString("TypeOfSchedule", (PropertyDefinitionSet)null);
+        this.A("TypeOfSchedule", (PropertyDefinitionSet)null);
       }
     }
 
