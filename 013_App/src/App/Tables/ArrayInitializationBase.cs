@@ -4,6 +4,8 @@ using App.Elements;
 using App.Expressions3;
 using App.Facility;
 using App.Model;
+using App.Properties;
+using App.Definitions;
 using AutoCompleteProviders;
 using Csv;
 using Engine;
@@ -75,6 +77,77 @@ namespace App.Tables
         #endregion
 
         private uint GetDimensionCount() => GetElementState().Element.bo();
+
+        /// <summary>
+        /// Rebuilds the values from the state's initialisation. The store is sized from the
+        /// dimensions (a store of the same size is kept and refilled). A state bound to a table
+        /// takes, row by row, the values of the table's columns that count for the array size; a
+        /// state bound to a repeating list takes those of the list's rows on this object; any other
+        /// state starts each entry at the helper's initial value. Entries are laid out row-major,
+        /// as ComputeNormalizedArrayIndex reads them.
+        /// </summary>
+        private void aC()
+        {
+            int size = ComputeSize();
+            if (size < 0)
+            {
+                Values = null;
+                return;
+            }
+            if (Values == null || Values.A() != size)
+                Values = new TL<TValue>(size, 8192L);
+
+            StateVariable2 element = GetElementState().Element;
+            ObjectRunSpace objectRunSpace = RunSpace as ObjectRunSpace ?? RunSpace.ParentObjectRunSpace2;
+            Table2 table = element.GetBoundTable();
+            RepeatingPropertyDefinition list = element.GetBoundList();
+            if (table != null && element.GetOwner() is FacilityModel)
+            {
+                var columns = new System.Collections.Generic.List<PropertyDefinition>();
+                table.GetScopeContext().ForEach(column =>
+                {
+                    if (IsValidArraySize(column))
+                        columns.Add(column);
+                });
+                var rows = table.GetNameStore().GetItems();
+                for (int row = 0; row < rows.Count && row < rowCount; row++)
+                {
+                    for (int column = 0; column < columns.Count && column < columnCount; column++)
+                    {
+                        int index = row * columnCount + column;
+                        SetValue(index, helper.FromExpressionResult(Values.A(index), GetTableValueForArrayInitialization(rows[row][columns[column].Name], objectRunSpace), -1, this));
+                    }
+                }
+                return;
+            }
+            if (list != null && element.GetOwner() is FacilityModel)
+            {
+                ElementRunSpace elementRunSpace = GetRunSpace();
+                RepeatGroup group = elementRunSpace.Definition.propertyGroup[list.GroupIndex] as RepeatGroup;
+                var columns = new System.Collections.Generic.List<int>();
+                int position = 0;
+                foreach (PropertyDefinition column in list.ChildDefinitions)
+                {
+                    if (IsValidArraySize(column))
+                        columns.Add(position);
+                    position++;
+                }
+                for (int row = 0; row < rowCount; row++)
+                {
+                    using (TableCellCursor cursor = group.A(row, null, objectRunSpace, null, DefinitionKind.CRg))
+                    {
+                        for (int column = 0; column < columns.Count && column < columnCount; column++)
+                        {
+                            int index = row * columnCount + column;
+                            SetValue(index, helper.FromExpressionResult(Values.A(index), GetRepeatGroupValueForArrayInitialization(cursor.GetSlot<PropertyInstance>(columns[column]), row, objectRunSpace), -1, this));
+                        }
+                    }
+                }
+                return;
+            }
+            for (int index = 0; index < size; index++)
+                SetValue(index, helper.GetInitialValue(this, objectRunSpace));
+        }
 
         private int ToZeroBased(int index)
         {
