@@ -107,14 +107,36 @@ namespace App.Tables
 		{
 			// Without a reference, the compiled table is paired with the caller's object run
 			// space. Otherwise the referenced property supplies the table and both run spaces.
-			if (ReferencedProperty == null)
+			if (!IsAReference())
 			{
-				return new TableSource(GetTable(), null, ab, null, GetReferenceIndex());
+				return new TableSource(GetTable(), null, ab, null, null);
 			}
 			ObjectRunSpace ac = null;
 			ElementRunSpace ad = null;
 			PropertyInstance ae = ResolveReferencedProperty(aa, ab, ref ac, ref ad);
-			return new TableSource(ae.ValueObject as Table2, null, ac, ad, ae.GetReferenceIndex());
+			return new TableSource(ae.ValueObject as Table2, null, ac, ad, null);
+		}
+		/// <summary>
+		/// The property this one names on the running object, followed up through the objects
+		/// holding each found property while it names one in turn (as a repeat group resolves the
+		/// group it names); <paramref name="ownerRunSpace"/> is set to the object the last one was
+		/// read on. This property when the object has no such property.
+		/// </summary>
+		private PropertyInstance ResolveReferencedProperty(TokenRunSpace token, ObjectRunSpace objectRunSpace, ref ObjectRunSpace ownerRunSpace, ref ElementRunSpace elementRunSpace)
+		{
+			PropertyInstance property = this;
+			ObjectRunSpace runSpace = objectRunSpace;
+			ownerRunSpace = objectRunSpace;
+			while (runSpace != null && property.IsAReference())
+			{
+				PropertyInstance referenced = property.ResolveReference(runSpace.Definition);
+				if (referenced == null)
+					break;
+				property = referenced;
+				ownerRunSpace = runSpace;
+				runSpace = runSpace.ParentObjectRunSpace2;
+			}
+			return property;
 		}
 		public override void UpdateForParentObjectTableChange(Table2 aa, ChangeKind ab)
 		{
