@@ -1411,4 +1411,20 @@ namespace Targets
 
         public override Type PropertyType => typeof(double);
     }
+
+    /// <summary>
+    /// The flag of the target's within-bounds probability: the colour the runner's thresholds
+    /// give that probability (the colour the target's property grid shows it in), empty when it
+    /// is above both thresholds or there are no observations. The column is named after the
+    /// probability column it flags.
+    /// </summary>
+    internal class TargetFlagDescriptor : App.Tables.TargetColumnDescriptor
+    {
+        public TargetFlagDescriptor(TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, App.Support.BoundsProbabilitySuffixes.GetProbabilitySuffix(target.WithinBoundsLabel != null, target.GetWithinBoundsLabelOrDefault()) + "Flag") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => result.GetBoundsColor(this.GetTarget().GetConfidenceIntervalType(), global::Dorvetec.Containers.BoundsType.WithinBounds);
+
+        public override Type PropertyType => typeof(System.Drawing.Color);
+    }
 }
