@@ -126,6 +126,14 @@ namespace AgentStatistics {
             return runSpaceList.Count;
         }
 
+        /// <summary>
+        /// True when the population has no members: the watch tree then shows the population
+        /// parent's own values, and a seize refuses the population as a resource.
+        /// </summary>
+        public bool C() {
+            return runSpaceList.Count == 0;
+        }
+
         public double GetInitialRunSpaceCount() {
             return initialCount;
         }

@@ -201,3 +201,39 @@ namespace App.Commands.Tables
         }
     }
 }
+
+namespace AgentModel
+{
+    /// <summary>
+    /// Watch-tree row for a token an expression refers to: titled with the token's name, it
+    /// expands as the tree's other run-time objects do, and after those rows into the token's
+    /// associated object.
+    /// </summary>
+    internal sealed class TokenNode : global::App.Commands.Tables.TreeItemBase
+    {
+        private readonly global::App.Tokens.TokenRunSpace token;
+
+        public TokenNode(global::App.Tokens.TokenRunSpace token)
+            : base(token.GetRunSpaceContext().GetModelObject())
+        {
+            this.token = token;
+        }
+
+        public override string Title => token.Name;
+
+        protected override global::App.Elements.Element GetInstance()
+        {
+            return token.Definition;
+        }
+
+        protected override global::App.Elements.ElementRunSpace GetRunSpace()
+        {
+            return token;
+        }
+
+        protected override void AddAdditionalSubItems(System.ComponentModel.BindingList<global::App.Commands.Tables.IValueNode> items, global::App.Elements.ElementRunSpace runSpace)
+        {
+            items.Add(new global::App.Commands.Tables.ResourceNode(token));
+        }
+    }
+}

@@ -415,3 +415,44 @@ internal abstract class TreeItemBase : IValueNode, INotifyPropertyChanged
 		}
 	}
 }
+
+/// <summary>
+/// Watch-tree row for an object reference state: it shows the state's value as its other states
+/// do, and a scalar reference expands into the object it refers to (one row for that object, as
+/// the tree shows objects), rebuilt when the state refers to another object. An array of
+/// references expands into its entries as other array states do.
+/// </summary>
+internal class SubModelItem : ValueNode
+{
+	private readonly DelayState reference;
+	private ElementRunSpace shownElement;
+	private List<IValueNode> referencedItems;
+
+	public SubModelItem(DelayState reference, IUnitContext runner)
+		: base(reference, runner)
+	{
+		this.reference = reference;
+	}
+
+	public override IList<IValueNode> SubItems2
+	{
+		get
+		{
+			if (reference.GetElementState().dYS.bo() > 0U)
+			{
+				return base.SubItems2;
+			}
+			ElementRunSpace current = reference.GetReference();
+			if (referencedItems == null || !ReferenceEquals(current, shownElement))
+			{
+				shownElement = current;
+				referencedItems = new List<IValueNode>();
+				if (current != null)
+				{
+					referencedItems.Add(new ConnectorItem(current));
+				}
+			}
+			return referencedItems;
+		}
+	}
+}
