@@ -483,7 +483,43 @@ namespace AgentModel
 			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
 		}
 
+		/// <summary>How the node is merged with the links using it (the value the merge commands set and check).</summary>
+		public EvlaRex.NodeLinkMergeType GetNodeLinkMergeType()
+		{
+			return nodeLinkMergeType;
+		}
+
 		#endregion Node link merge
+
+		#region Graphic size
+
+		/// <summary>
+		/// True when the look shown now shows a symbol of its own whose size differs from the
+		/// object's size, so the object can be resized to its graphic (the facility view's resize
+		/// command moves it to <see cref="cl"/>).
+		/// </summary>
+		public bool cL()
+		{
+			SymbolDefinition symbol = hAj;
+			if (symbol == null)
+				return false;
+			GalteZa.FacilitySize size = element.Size;
+			return symbol.GetWidth() != size.Width || symbol.GetHeight() != size.Height || symbol.GetDepth() != size.Length;
+		}
+
+		/// <summary>
+		/// The size of the symbol of the look shown now, as width, height and length in x, y and z
+		/// (the order the resize command reads it in); zero when the look shows no symbol of its own.
+		/// </summary>
+		public AldaLix.Vector3 cl()
+		{
+			SymbolDefinition symbol = hAj;
+			if (symbol == null)
+				return AldaLix.Vector3.ZERO;
+			return new AldaLix.Vector3(symbol.GetWidth(), symbol.GetHeight(), symbol.GetDepth());
+		}
+
+		#endregion Graphic size
 
 		#region Attached symbols
 
