@@ -224,7 +224,7 @@ namespace Steps
                         else
                         {
                             // Get the dropoff request priority
-                            utility = rider.GetNameWithDisplay().Priority();
+                            utility = rider.GetNameWithDisplay().GetValue();
                         }
 
                         if (goal == TripSelectionGoal.LargestDistance || goal == TripSelectionGoal.LargestPriority)
@@ -295,7 +295,7 @@ namespace Steps
 
             // A rider with no destination node is always eligible here, because the CanVisit check
             // needs a node to test.
-            if (pRider.DestinationNode != null && !pTransporter.CanVisit(pRider.DestinationNode))
+            if (pRider.DestinationNode != null && !pTransporter.CanReach(pRider.DestinationNode))
             {
                 if (pToken.TraceFlag)
                 {
