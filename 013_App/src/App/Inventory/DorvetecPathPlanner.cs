@@ -17,7 +17,7 @@ namespace App.Inventory
     {
         public OutputStatisticDefinition(ModelContext project) : base("OutputStatistic", project)
         {
-            Label = ResourceStrings.OutputStatisticLabel();
+            SetDescription(ResourceStrings.OutputStatisticLabel());
 
             EnumPropertyDefinition unitTypePropDef = new EnumPropertyDefinition("UnitType", typeof(DorvetecEnums.UnitType))
             {
