@@ -38,7 +38,7 @@ namespace App.Commands.Tables
     /// <summary>
     /// The index must be in range for dYS.Parameters, and this node does not check it.
     /// </summary>
-    public string Name => this.element.GetElementState().dYS.Parameters[this.parameterIndex].CQK;
+    public string Name => this.element.GetElementState().dYS.Parameters[this.parameterIndex].Name;
 
     public string DisplayValue3
     {
