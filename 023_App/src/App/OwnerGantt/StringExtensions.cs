@@ -363,5 +363,15 @@ namespace App.OwnerGantt
 			// merely started.
 			return System.Threading.Tasks.Task.Factory.StartNew(function, cancellationToken ?? System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.DenyChildAttach | System.Threading.Tasks.TaskCreationOptions.LongRunning, System.Threading.Tasks.TaskScheduler.Default).Unwrap<T>();
 		}
+
+		/// <summary>
+		/// Starts the asynchronous work on a dedicated thread, as RunLongRunning does, and gives a
+		/// task that finishes when the work's own task does (the replication runner awaits it and
+		/// then looks at how the work ended); the token cancels the start.
+		/// </summary>
+		public static System.Threading.Tasks.Task BeginMonitoringAsync<T>(Func<T> function, System.Threading.CancellationToken cancellationToken) where T : System.Threading.Tasks.Task
+		{
+			return System.Threading.Tasks.Task.Factory.StartNew<System.Threading.Tasks.Task>(() => function(), cancellationToken, System.Threading.Tasks.TaskCreationOptions.DenyChildAttach | System.Threading.Tasks.TaskCreationOptions.LongRunning, System.Threading.Tasks.TaskScheduler.Default).Unwrap();
+		}
 	}
 }
