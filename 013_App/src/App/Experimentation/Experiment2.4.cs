@@ -924,6 +924,25 @@ namespace App.Experimentation
 
         public void V(string value) => SetComparisonName(value);
 
+        private string labelText;
+
+        /// <summary>
+        /// The label shown with the comparison report's title (as GetLabel reads it beside
+        /// GetTitle); null until one is set.
+        /// </summary>
+        public string cb() => labelText;
+
+        /// <summary>
+        /// Sets the label shown with the comparison report's title; as for the title, the model is
+        /// marked changed and refreshed.
+        /// </summary>
+        public void u(string value)
+        {
+            labelText = value;
+            Model2.MarkDirty();
+            Model2.Model.Refresh();
+        }
+
         public override string Name
         {
             get
