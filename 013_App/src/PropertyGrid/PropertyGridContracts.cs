@@ -157,6 +157,8 @@ namespace PropertyGrid
 		None = 0,
 		Warning = 1,
 		Error = 2,
+		/// <summary>A property reference named with its owner's qualifier ("Owner.Name"); the menu offers its last part.</summary>
+		Qualified = 3,
 	}
 
 	internal interface IPropertyProvider
