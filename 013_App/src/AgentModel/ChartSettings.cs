@@ -439,6 +439,30 @@ namespace AgentModel
 			currentLook?.B(null);
 		}
 
+		/// <summary>
+		/// The look a running object of this graphic's object is drawn with: the look at
+		/// <paramref name="lookIndex"/>, or the look shown now for -1 (or an index outside the
+		/// looks); no match when there is no such look. The run spaces name the object and the one
+		/// holding it.
+		/// </summary>
+		public SymbolLookupResult FindSymbol(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace, int lookIndex)
+		{
+			IStaticSymbol look = lookIndex >= 0 && lookIndex < looks.Count ? looks[lookIndex] : currentLook;
+			return look != null ? new SymbolLookupResult(look, null) : SymbolLookupResult.Empty;
+		}
+
+		/// <summary>The look a running object is drawn with in the given view: the look shown now.</summary>
+		public SymbolLookupResult FindSymbol(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace, ObjectView view)
+		{
+			return FindSymbol(runSpace, parentRunSpace, -1);
+		}
+
+		/// <summary>The look a running object is drawn with, under the name the gauges use.</summary>
+		public SymbolLookupResult GetSymbolFor(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace, ObjectView view)
+		{
+			return FindSymbol(runSpace, parentRunSpace, view);
+		}
+
 		#endregion Looks
 
 		#region Flow shape
