@@ -292,7 +292,7 @@ namespace Steps
             {
                 // The null-conditional and the empty-string fallback make a missing routing group
                 // an empty name, which the validity checks never test.
-                pathGroupName = this._pathGroupNameProperty.GetReferencedObject(context, context.ParentObjectRunSpace2, null)?.HierarchicalName ?? string.Empty;
+                pathGroupName = this._pathGroupNameProperty.Evaluate(context, context.ParentObjectRunSpace2)?.HierarchicalName ?? string.Empty;
             }
 
             var seizeLocName = string.Empty;
