@@ -197,7 +197,7 @@ namespace Steps
                 {
                     // The trace text is built before the network change, so the name it shows is
                     // read before SetCurrentNetwork runs.
-                    string pMessage = string.Format(ResourceStrings.SetNetworkTrace(), entity.ResetStateFlags().GetDisplayName(), newNetwork != null ? newNetwork.HierarchicalName : "Nothing");
+                    string pMessage = string.Format(ResourceStrings.SetNetworkTrace(), entity.RaiseInitialized() != null ? entity.RaiseInitialized().HierarchicalName : "Nothing", newNetwork != null ? newNetwork.HierarchicalName : "Nothing");
                     pToken.traceMethod(pToken, ExperimentPhase.Member0, pMessage);
                 }
 
