@@ -39,6 +39,21 @@ namespace AddInContexts
         /// <summary>Restores the views the project's file saved, once the project has been read.</summary>
         public global::App.ListViews.ViewStateRestorer Restorer { get; set; }
 
+        /// <summary>
+        /// Reads the project from the container into the project set on the context, the views'
+        /// state of its models and experiments going to the restorer (when one is set); the
+        /// project's warnings and whether it was read come back.
+        /// </summary>
+        public global::AddInRegistry.AddInDataSource.LoadResult Load()
+        {
+            global::App.ListViews.ViewStateRestorer restorer = Restorer;
+            return project.ReadProject(
+                container,
+                restorer != null ? new global::AddInRegistry.AddInDataSource.ExtraReaderDelegate(restorer.LoadModelViewInfo) : null,
+                restorer != null ? new global::AddInRegistry.AddInDataSource.CustomReaderHandler(restorer.LoadExperimentViewInfo) : null,
+                default(GalteZa.Extensions.ModelAddInEnvironment));
+        }
+
         /// <summary>Whether the first modifier key (Shift) was held when the load began.</summary>
         public bool FirstModifierHeld { get; set; }
 

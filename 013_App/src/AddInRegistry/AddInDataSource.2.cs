@@ -395,5 +395,247 @@ namespace AddInRegistry
         {
             Default,
         }
+
+        /// <summary>The root element of a project file.</summary>
+        private const string ProjectElementName = "Project";
+
+        private Guid projectId = Guid.NewGuid();
+        private System.Drawing.Image icon;
+        private ProcessStateHolder savedState;
+        private Version savedVersion;
+        private bool unreadContent;
+
+        /// <summary>The id of the project, kept in its file; a library of the same project is refused as a duplicate.</summary>
+        public Guid aZ() => projectId;
+
+        /// <summary>The project's icon (null while it has none).</summary>
+        public System.Drawing.Image Bc() => icon;
+
+        /// <summary>The licence state the project's file was last saved under; the current state for a project never saved.</summary>
+        public global::Engine.ProcessState BK() => savedState != null ? savedState.State : BE().f();
+
+        /// <summary>The version of the program that saved the project's file; the running program's for a project never saved.</summary>
+        public Version GetFileVersion() => savedVersion ?? typeof(AddInDataSource).Assembly.GetName().Version;
+
+        /// <summary>Whether the file was saved by a program of an older major version.</summary>
+        public bool WasSavedWithOlderVersion() => savedVersion != null && savedVersion.Major < typeof(AddInDataSource).Assembly.GetName().Version.Major;
+
+        /// <summary>Whether the file was saved by a newer program than this one.</summary>
+        public bool HasNewerContent() => savedVersion != null && savedVersion > typeof(AddInDataSource).Assembly.GetName().Version;
+
+        /// <summary>Whether the file held content this program did not read (it is passed over, and lost when the project is saved again).</summary>
+        public bool HasStainedContent() => unreadContent;
+
+        /// <summary>Whether the file was saved by a program of the same major version as this one.</summary>
+        public bool IsSameMajorVersion() => savedVersion == null || savedVersion.Major == typeof(AddInDataSource).Assembly.GetName().Version.Major;
+
+        /// <summary>The licence state a project file records, boxed so that "none read" stands apart from every state.</summary>
+        private sealed class ProcessStateHolder
+        {
+            public global::Engine.ProcessState State;
+        }
+
+        /// <summary>How a project file is saved: as usual, or so that it opens for everyone (the user's answer when saving under a restricted licence state).</summary>
+        public enum iea
+        {
+            None,
+            Shareable,
+        }
+
+        /// <summary>The outcome of saving a project: the warnings the save gave (null for none).</summary>
+        public sealed class ieb
+        {
+            public ieb(IEnumerable<string> warnings)
+            {
+                FPO = warnings;
+            }
+
+            public IEnumerable<string> FPO { get; }
+        }
+
+        /// <summary>
+        /// Saves the project into a container the factory opens on the stream: the main stream holds
+        /// the project element (the file version, the program version, the project's id and licence
+        /// state), the libraries it refers to, the definitions of its models (a base before the models
+        /// derived from it), each model with its experiments (the handlers add the views' state of
+        /// each), then the project's own lists and the items the content referred to. Refused
+        /// without a licence that lets the project be saved.
+        /// </summary>
+        public ieb A(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool notify, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
+        {
+            if (!Bp())
+                throw new global::App.Diagnostics.WarningException();
+            var warnings = new List<string>();
+            using (beginScope?.Invoke())
+            using (global::Containers.IContainerStore container = factory.OpenContainerForWrite(stream, signed ? global::Containers.ContainerSigningMode.Signed : global::Containers.ContainerSigningMode.Unsigned))
+            using (System.IO.Stream mainStream = container.OpenMainStream())
+            using (var streamWriter = new System.IO.StreamWriter(mainStream))
+            using (XmlWriter writer = XmlWriter.Create(streamWriter, XmlSettings.DocumentWriterSettings))
+            {
+                global::Parsing.XmlWriteContext context = createContext?.Invoke(mode) ?? CreateWritingContext(mode);
+                context.SetStreamStore(container.StreamStore);
+                global::Engine.ProcessState state = saveMode == iea.Shareable ? global::Engine.ProcessState.Cancelled : BE().f();
+                writer.WriteStartDocument();
+                writer.WriteStartElement(ProjectElementName);
+                context.WriteHeader(writer);
+                XmlHelper.WriteAttribute(writer, "Version", typeof(AddInDataSource).Assembly.GetName().Version.ToString());
+                XmlHelper.WriteAttribute(writer, "Id", projectId.ToString());
+                XmlHelper.WriteAttribute(writer, "State", state.ToString());
+                GetModel().WriteXml(writer, context);
+                var written = new HashSet<global::App.Facility.FacilityModel>();
+                foreach (ExperimentRunner model in models)
+                    WriteDefinition(writer, context, model.GetFacilityModel(), written);
+                foreach (ExperimentRunner model in models)
+                    model.WriteXml(writer, context, writeModel, writeExperiment);
+                WriteBodyToXml(writer, context);
+                context.EndDocument(writer);
+                writer.WriteEndElement();
+                writer.WriteEndDocument();
+                if (mode == global::Parsing.XmlWriteContext.XmlWriteModes.DQn)
+                {
+                    savedState = new ProcessStateHolder { State = state };
+                    savedVersion = typeof(AddInDataSource).Assembly.GetName().Version;
+                    unreadContent = false;
+                    modified = false;
+                }
+            }
+            return new ieb(warnings.Count > 0 ? warnings : null);
+        }
+
+        /// <summary>
+        /// Writes a model's definition as FacilityModel.ReadDefinition reads it back: the
+        /// "&lt;Class&gt;Definition" element with its name and, for a base in the project, the
+        /// base's name (written first), the header attributes the model's header reader reads, then
+        /// the sections the model's own collections write.
+        /// </summary>
+        private void WriteDefinition(XmlWriter writer, global::Parsing.XmlWriteContext context, global::App.Facility.FacilityModel definition, HashSet<global::App.Facility.FacilityModel> written)
+        {
+            if (definition == null || !written.Add(definition))
+                return;
+            global::App.Facility.FacilityModel baseDefinition = definition.ParentFacility;
+            bool baseInProject = baseDefinition != null && models.Exists(model => model.GetFacilityModel() == baseDefinition);
+            if (baseInProject)
+                WriteDefinition(writer, context, baseDefinition, written);
+            writer.WriteStartElement(definition.MyObjectClass.ToString() + global::App.Facility.FacilityModel.Definition);
+            XmlHelper.WriteAttribute(writer, "Name", definition.Name);
+            if (baseInProject)
+                XmlHelper.WriteAttribute(writer, "BaseClass", baseDefinition.Name);
+            if (!string.IsNullOrEmpty(definition.Author))
+                XmlHelper.WriteAttribute(writer, "Author", definition.Author);
+            string description = ((global::App.Model.PropertyGridContext)definition).Description;
+            if (!string.IsNullOrEmpty(description))
+                XmlHelper.WriteAttribute(writer, "Description", description);
+            XmlHelper.WriteAttribute(writer, "Version", definition.Version.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            if (definition.ResourceLogic)
+                XmlHelper.WriteAttribute(writer, "ResourceLogic", "True");
+            if (definition.EnableAutomaticBoundTableLogExporting)
+                XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
+            definition.GetTables().WriteXml(writer, context);
+            definition.GetInputParameters().WriteXml(writer, context);
+            definition.GetImportDataConnectors().WriteXml(writer, context);
+            definition.GetGridExporters().WriteExporters(writer, context);
+            definition.GetFileConnections().WriteXml(writer, context);
+            definition.GetImportScripts().WriteToXml(writer, context);
+            definition.GetExportScripts().WriteToXml(writer, context);
+            context.WriteAdditionalInformationFor(writer, definition);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads a project from a container, the mirror of the save: a first pass reads the items
+        /// section (what the content refers to by id), a second the project element: its header,
+        /// the libraries it refers to, the definitions, the models with their experiments (the
+        /// handlers take the views' state of each), and the project's own lists. The models'
+        /// references are then resolved and the project finishes reading. The load's messages are
+        /// its warnings; it fails when the file holds no project element.
+        /// </summary>
+        internal LoadResult ReadProject(global::Containers.IContainerStore container, ExtraReaderDelegate readModel, CustomReaderHandler readExperiment, GalteZa.Extensions.ModelAddInEnvironment environment)
+        {
+            LoadContext context = CreateReadingContext();
+            context.A(this);
+            context.SetStreamStore(container.StreamStore);
+            bool read;
+            using (System.IO.Stream mainStream = container.OpenMainStream())
+            {
+                using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(mainStream), XmlSettings.ReaderSettings))
+                {
+                    reader.MoveToContent();
+                    context.ReadItems(reader);
+                }
+                mainStream.Position = 0;
+                using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(mainStream), XmlSettings.ReaderSettings))
+                {
+                    reader.MoveToContent();
+                    read = XmlHelper.ReadElement(reader, ProjectElementName, element => ReadProjectAttributes(element, context), element => ReadProjectElement(element, context, readModel, readExperiment));
+                }
+            }
+            if (read)
+            {
+                foreach (ExperimentRunner model in models.ToArray())
+                    model.ResolveReferences(environment, context);
+                FinishedReading(context, environment);
+                modified = false;
+            }
+            var warnings = new List<string>();
+            foreach (LoadContext.LoadMessage message in context.Messages)
+                warnings.Add(message.Text);
+            return new LoadResult(read, warnings.Count > 0 ? warnings : null);
+        }
+
+        /// <summary>Reads the project from its file (a library project read by path); the container's kind follows the file's extension.</summary>
+        public virtual iec ReadFromXml(string path)
+        {
+            global::Containers.IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path);
+            if (factory == null)
+                throw new ArgumentException("Unknown file type", path);
+            using (System.IO.Stream stream = System.IO.File.OpenRead(path))
+            {
+                return A(stream, factory, (idx)null, (CustomReaderHandler)null, false, false, false, default(GalteZa.Extensions.ModelAddInEnvironment));
+            }
+        }
+
+        /// <summary>Reads the project from a container the factory opens on the stream, the experiments' extra elements going to the handler (when given); the three flags the readers of a file by path pass are off.</summary>
+        public iec A(System.IO.Stream stream, global::Containers.IContainerFactory factory, idx options, CustomReaderHandler readExperiment, bool firstFlag, bool secondFlag, bool thirdFlag, GalteZa.Extensions.ModelAddInEnvironment environment)
+        {
+            using (global::Containers.IContainerStore container = factory.OpenContainerForRead(stream))
+            {
+                return new iec(ReadProject(container, null, readExperiment, environment));
+            }
+        }
+
+        private void ReadProjectAttributes(XmlReader reader, LoadContext context)
+        {
+            XmlHelper.A(reader, "FileVersion", new Action<int>(context.A));
+            string version = reader.GetAttribute("Version");
+            Version parsedVersion;
+            if (!string.IsNullOrEmpty(version) && Version.TryParse(version, out parsedVersion))
+                savedVersion = parsedVersion;
+            string id = reader.GetAttribute("Id");
+            Guid parsedId;
+            if (!string.IsNullOrEmpty(id) && Guid.TryParse(id, out parsedId))
+                projectId = parsedId;
+            string state = reader.GetAttribute("State");
+            global::Engine.ProcessState parsedState;
+            if (!string.IsNullOrEmpty(state) && Enum.TryParse(state, out parsedState))
+                savedState = new ProcessStateHolder { State = parsedState };
+        }
+
+        /// <summary>Reads one child of the project element; an element none of the readers knows marks the project as holding content this program did not read.</summary>
+        private bool ReadProjectElement(XmlReader reader, LoadContext context, ExtraReaderDelegate readModel, CustomReaderHandler readExperiment)
+        {
+            if (GetModel().ReadXml(reader, context))
+                return true;
+            if (reader.Name.EndsWith(global::App.Facility.FacilityModel.Definition, StringComparison.Ordinal)
+                && global::App.Facility.FacilityModel.ReadDefinition(reader, context, this, global::App.Facility.FacilityModel.ReadContext.Visible) != null)
+                return true;
+            if (ExperimentRunner.ReadModel(reader, context, this, null, ExperimentRunner.Priority.First, readModel, readExperiment, ay()) != null)
+                return true;
+            if (ReadBodyFromXml(reader, context))
+                return true;
+            if (context.c(reader))
+                return true;
+            unreadContent = true;
+            return false;
+        }
     }
 }

@@ -218,9 +218,17 @@ namespace AddInRegistry
             FPg = 1,
         }
 
-        /// <summary>A project read from a file.</summary>
+        /// <summary>A project read from a file: the outcome of reading it.</summary>
         public class iec
         {
+            public iec(LoadResult result)
+            {
+                Result = result;
+            }
+
+            public LoadResult Result { get; }
+
+            public bool Succeeded() => Result != null && Result.Succeeded();
         }
 
         /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>

@@ -376,7 +376,7 @@ namespace App.Drawing
                 throw new ArgumentException("Unknown file type", path);
             }
 
-            using (var stream = Im.A(path))
+            using (var stream = File.OpenRead(path))
             {
                 return this.A(stream, factory, (AddInDataSource.idx)null, (AddInDataSource.CustomReaderHandler)null, false, false, false, default(ModelAddInEnvironment));
             }
