@@ -8,6 +8,13 @@ namespace Parsing
     {
         private IArchive archive;
 
+        /// <summary>A model's definition is referred to by its name, which the load resolves among the definitions it read, the project's models and its libraries.</summary>
+        partial void NameDefinition(object definition, ref string reference)
+        {
+            if (definition is FacilityModel model && !string.IsNullOrEmpty(model.Name))
+                reference = model.Name;
+        }
+
         /// <summary>The archive of the document being written, where a save puts what goes beside the main XML (results, data files).</summary>
         public IArchive GetArchive() => archive;
 

@@ -77,18 +77,24 @@ namespace Parsing
             XmlHelper.WriteAttribute(writer, "FileVersion", FileVersion.ToString(CultureInfo.InvariantCulture));
         }
 
-        /// <summary>The id of a referenced definition: the same object always gets the same id, in order of first use ("1", "2", …).</summary>
+        /// <summary>The id of a referenced definition: the same object always gets the same id: the reference the definition is read back by, else a number in order of first use ("1", "2", …).</summary>
         public string A(object definition)
         {
             if (definition == null)
                 return string.Empty;
             if (!referenceIds.TryGetValue(definition, out string id))
             {
-                id = (referenceIds.Count + 1).ToString(CultureInfo.InvariantCulture);
+                id = null;
+                NameDefinition(definition, ref id);
+                if (id == null)
+                    id = (referenceIds.Count + 1).ToString(CultureInfo.InvariantCulture);
                 referenceIds.Add(definition, id);
             }
             return id;
         }
+
+        /// <summary>The reference a kind of definition is known by when read back (LoadContext.ResolveDefinition matches a definition's id or name); left null for others.</summary>
+        partial void NameDefinition(object definition, ref string reference);
 
         public string GetReferenceId(object definition) => A(definition);
 
