@@ -90,6 +90,19 @@ namespace AddInRegistry
         /// <summary>The project's libraries: its own (the built-in one) and those it refers to.</summary>
         public LibraryManager GetModel() => libraries ??= new LibraryManager(this);
 
+        /// <summary>
+        /// Takes in a library added to the project's libraries: once the library has been read the
+        /// project counts as changed (it refers to the library when saved) and, unless the user is
+        /// not to be told, those listening for changes of the project are told.
+        /// </summary>
+        public async System.Threading.Tasks.Task A(ILibrary2 library, bool suppressUserUpdateNotification)
+        {
+            await library.LoadTask;
+            MarkModified();
+            if (!suppressUserUpdateNotification)
+                Refresh();
+        }
+
         public LibraryManager bd() => GetModel();
 
         public LibraryManager GetExternalLibraries() => GetModel();

@@ -731,3 +731,137 @@ namespace App.Drawing
         }
     }
 }
+
+namespace App.FunctionBases
+{
+    /// <summary>
+    /// A library read from a project file the program saved: its id is read from the file's
+    /// project element when the library is made (so the manager can refuse a second copy of a
+    /// project at once), the project itself is read in the background the same way a project is
+    /// opened, and the library describes the project's models and resolves their definitions.
+    /// A project refers to it by its id, name and path.
+    /// </summary>
+    internal sealed class LoadableLibrary : LibraryBase, IDisposable
+    {
+        private const string LibraryElementName = "Library";
+
+        private readonly global::Publishing.IResourceFile source;
+        private readonly IContainerFactory factory;
+        private readonly global::App.Drawing.FreeSpaceSteeringModel project;
+        private readonly Guid? projectId;
+        private readonly System.Threading.Tasks.Task loadTask;
+        private bool loaded;
+
+        public LoadableLibrary(global::Publishing.IResourceFile source, IContainerFactoryResolver loadOptions, LibraryManager manager, ModelContext context)
+            : base(manager, context)
+        {
+            this.source = source;
+            factory = loadOptions?.GetFactoryForFileName(source.Name);
+            project = new global::App.Drawing.FreeSpaceSteeringModel(context);
+            project.FileName = source.FullyQualifiedPathName;
+            projectId = factory != null ? ReadProjectId() : null;
+            loadTask = projectId.HasValue ? System.Threading.Tasks.Task.Run(new Action(Load)) : System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        /// <summary>The project's id from the attributes of the file's project element; null when the file holds none.</summary>
+        private Guid? ReadProjectId()
+        {
+            using (System.IO.Stream stream = source.OpenReadStream())
+            using (IContainerStore container = factory.OpenContainerForQuery(stream))
+            using (System.IO.Stream mainStream = container.OpenMainStream())
+            using (XmlReader reader = XmlReader.Create(mainStream, XmlSettings.ReaderSettings))
+            {
+                reader.MoveToContent();
+                Guid id;
+                return Guid.TryParse(reader.GetAttribute("Id"), out id) ? id : (Guid?)null;
+            }
+        }
+
+        private void Load()
+        {
+            using (System.IO.Stream stream = source.OpenReadStream())
+            {
+                loaded = project.A(stream, factory, (AddInDataSource.idx)null, (AddInDataSource.CustomReaderHandler)null, false, false, false, default(ModelAddInEnvironment)).Succeeded();
+            }
+        }
+
+        public override string Name => AddInDataSource.l(source.Name);
+
+        public override Guid? ProjectID => projectId;
+
+        public override System.Drawing.Image Icon => project.Bc();
+
+        public override bool IsInternal => false;
+
+        public override bool IsFullyLoaded => loadTask.IsCompleted && loaded;
+
+        public override System.Threading.Tasks.Task LoadTask => loadTask;
+
+        /// <summary>The project's models, once the project has been read.</summary>
+        protected override IEnumerable<jf> GetObjectInfos()
+        {
+            if (!IsFullyLoaded)
+                return Enumerable.Empty<jf>();
+            return project.DXe.Select(delegate (ExperimentRunner runner)
+            {
+                jf info = new jf();
+                info.A(runner.Name);
+                info.a(runner.Description);
+                info.A(runner.Icon);
+                info.A(runner.IconBytes);
+                info.A(runner.aY().GetModelId());
+                info.A(runner.aY().GetUpdateCount());
+                info.A(runner.aY().GetVisibility());
+                return info;
+            }).ToList();
+        }
+
+        /// <summary>The definition of the project's model of the id, once the project has been read (waiting for the read); null for an unknown id.</summary>
+        protected internal override FacilityModel ResolveToObject(Guid id)
+        {
+            loadTask.Wait();
+            return TryResolveToObject(id);
+        }
+
+        /// <summary>The definition of the project's model of the id, without waiting for the read; null while it is not read or for an unknown id.</summary>
+        protected internal override FacilityModel TryResolveToObject(Guid id)
+        {
+            if (!IsFullyLoaded)
+                return null;
+            foreach (ExperimentRunner runner in project.DXe)
+            {
+                if (runner.aY().GetModelId() == id)
+                    return runner.aY();
+            }
+            return null;
+        }
+
+        /// <summary>Writes the project's reference to the library: its id, name and path.</summary>
+        public void A(XmlWriter writer, Parsing.XmlWriteContext context)
+        {
+            writer.WriteStartElement(LibraryElementName);
+            XmlHelper.WriteAttribute(writer, "Id", projectId.HasValue ? projectId.Value.ToString() : string.Empty);
+            XmlHelper.WriteAttribute(writer, "Name", Name);
+            XmlHelper.WriteAttribute(writer, "PathHint", source.RelativePathFromLoadLocation ?? source.FullyQualifiedPathName);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Reads a reference A wrote and gives it to the callback; false for another element.</summary>
+        public static bool A(XmlReader reader, LoadContext context, Action<LibraryReference> callback)
+        {
+            if (reader.NodeType != XmlNodeType.Element || reader.Name != LibraryElementName)
+                return false;
+            Guid id;
+            Guid.TryParse(reader.GetAttribute("Id"), out id);
+            callback(new LibraryReference(id, reader.GetAttribute("Name"), reader.GetAttribute("PathHint")));
+            reader.Skip();
+            return true;
+        }
+
+        public void Dispose()
+        {
+            project.Dispose();
+            (source as IDisposable)?.Dispose();
+        }
+    }
+}
