@@ -248,5 +248,60 @@ namespace App.Model
         IElementReferencePropertyDefinition IPropertyDefinitions.AddTaskSequenceReferenceProperty(string name) => AddElementReference(name, typeof(TaskSequenceElement));
 
         IElementReferencePropertyDefinition IPropertyDefinitions.AddTimerReferenceProperty(string name) => AddElementReference(name, typeof(TimerInstance));
+
+        /// <summary>The element the definitions of a set are written in.</summary>
+        private const string DefinitionsElementName = "Properties";
+
+        /// <summary>
+        /// The kinds of definition by the element name each saves itself under (their XmlTypeName):
+        /// a real or an integer number, a reference to an element or to a network; "Property", the
+        /// name the other kinds keep, reads back as an expression.
+        /// </summary>
+        private static readonly Dictionary<string, Func<string, PropertyDefinition>> DefinitionCreators = new Dictionary<string, Func<string, PropertyDefinition>>
+        {
+            { "RealProperty", name => new NumericPropertyDefinition(name, NumericDataType.Real) },
+            { "IntegerProperty", name => new NumericPropertyDefinition(name, NumericDataType.Integer) },
+            { "ElementProperty", name => new ElementReferenceProperty(name) },
+            { "NetworkProperty", name => new ElementReferenceProperty(name, typeof(NetworkElementInstance)) },
+            { "Property", name => new ExpressionPropertyDefinition(name) },
+        };
+
+        /// <summary>
+        /// Writes the definitions the filter lets through (all without one), each as its kind saves
+        /// itself, inside one element; nothing at all when none passes. True when some were written.
+        /// </summary>
+        public bool WriteXml(System.Xml.XmlWriter writer, Parsing.XmlWriteContext context, Func<PropertyDefinition, bool> filter, bool allDefinitions)
+        {
+            List<PropertyDefinition> written = definitions.FindAll(definition => filter == null || filter(definition));
+            if (written.Count == 0)
+                return false;
+            writer.WriteStartElement(DefinitionsElementName);
+            foreach (PropertyDefinition definition in written)
+                definition.WriteToXml(writer, context, this);
+            writer.WriteEndElement();
+            return true;
+        }
+
+        /// <summary>
+        /// Reads definitions WriteXml wrote (the reader is on their element) into the set, after
+        /// those it holds: each is made as the kind its element names (an element of no known kind
+        /// is passed over), under its saved name or, when the set holds that name, a unique variant
+        /// of it; the owner is told of each one added. False when the reader is on another element.
+        /// </summary>
+        public bool ReadXml(System.Xml.XmlReader reader, AddInContexts.LoadContext context, global::PropertyGrid.IParentObjectListener owner, bool childDefinitions)
+        {
+            return Parsing.XmlHelper.ReadElement(reader, DefinitionsElementName, null, element =>
+            {
+                Func<string, PropertyDefinition> create;
+                string name = element.GetAttribute("Name");
+                if (string.IsNullOrEmpty(name) || !DefinitionCreators.TryGetValue(element.Name, out create))
+                    return false;
+                PropertyDefinition definition = create(this[name] == null ? name : GetUniqueName(name));
+                Add(definition);
+                definition.ReadSettingsFromXml(element, context, this);
+                owner?.UpdateForParentObjectPropertyChange(definition, global::PropertyGrid.ChangeKind.Added);
+                return true;
+            });
+        }
     }
 }
