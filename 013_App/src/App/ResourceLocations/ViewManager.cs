@@ -547,3 +547,343 @@ namespace App.ResourceLocations
 		}
 	}
 }
+
+namespace Dorvetec.Controls
+{
+	using System.ComponentModel;
+	using App.ViewStates;
+	using DevExpress.XtraEditors;
+
+	/// <summary>
+	/// The docked trace window: shows the trace of the active model, which ViewManager hands it
+	/// through SetCurrentTraceView.
+	/// </summary>
+	internal class TraceView : XtraUserControl
+	{
+		private TraceSource traceUI;
+
+		public TraceView()
+		{
+			this.Name = "TraceView";
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public TraceSource TraceUI
+		{
+			get
+			{
+				return this.traceUI;
+			}
+
+			set
+			{
+				this.traceUI = value;
+				this.Invalidate();
+			}
+		}
+	}
+}
+
+namespace App.Grid.TimeEditors
+{
+	using System;
+	using System.ComponentModel;
+	using System.Windows.Forms;
+	using App.ListViews;
+	using DevExpress.XtraEditors;
+	using DevExpress.XtraGrid;
+	using DevExpress.XtraGrid.Views.Grid;
+
+	/// <summary>
+	/// The docked error window: lists the active project's validation errors from its
+	/// PropertyListPresenter; a double click opens the object of the error, and the presenter
+	/// moves the selection through IListSelectionNotifier.
+	/// </summary>
+	internal class ErrorView : XtraUserControl, IListSelectionNotifier
+	{
+		private readonly GridControl errorGridControl = new GridControl();
+		private readonly GridView errorGridView = new GridView();
+		private PropertyListPresenter currentErrorUI;
+
+		public ErrorView()
+		{
+			this.errorGridControl.Dock = DockStyle.Fill;
+			this.errorGridControl.MainView = this.errorGridView;
+			this.errorGridView.GridControl = this.errorGridControl;
+			this.errorGridView.OptionsBehavior.Editable = false;
+			this.errorGridView.OptionsView.ShowGroupPanel = false;
+			this.errorGridView.DoubleClick += this.OnRowDoubleClick;
+			this.Controls.Add(this.errorGridControl);
+			this.Name = "ErrorView";
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public PropertyListPresenter CurrentErrorUI
+		{
+			get
+			{
+				return this.currentErrorUI;
+			}
+
+			set
+			{
+				this.currentErrorUI?.SetListener(null);
+				this.currentErrorUI = value;
+				this.errorGridControl.DataSource = value?.Properties();
+				value?.SetListener(this);
+			}
+		}
+
+		public void NotifyListItemSelected(int index)
+		{
+			this.errorGridView.FocusedRowHandle = index;
+		}
+
+		private void OnRowDoubleClick(object sender, EventArgs e)
+		{
+			int index = this.errorGridView.FocusedRowHandle;
+			if (this.currentErrorUI != null && index >= 0)
+			{
+				this.currentErrorUI.SelectProperty(index);
+			}
+		}
+	}
+}
+
+namespace Timeline
+{
+	using System;
+	using System.ComponentModel;
+	using System.Windows.Forms;
+	using App.ViewStates;
+	using DevExpress.XtraEditors;
+	using DevExpress.XtraGrid;
+	using DevExpress.XtraGrid.Views.Grid;
+	using Parsing;
+
+	/// <summary>
+	/// The docked search window: a search box whose text goes to the project's search and a list
+	/// of its results from ProjectScriptBinder; a double click opens the found item.
+	/// </summary>
+	internal class SearchView : XtraUserControl, IProjectListener
+	{
+		private readonly TextEdit searchTextEdit = new TextEdit();
+		private readonly GridControl resultsGridControl = new GridControl();
+		private readonly GridView resultsGridView = new GridView();
+		private ProjectScriptBinder currentSearchUI;
+
+		public SearchView()
+		{
+			this.searchTextEdit.Dock = DockStyle.Top;
+			this.searchTextEdit.TextChanged += this.OnSearchTextChanged;
+			this.resultsGridControl.Dock = DockStyle.Fill;
+			this.resultsGridControl.MainView = this.resultsGridView;
+			this.resultsGridView.GridControl = this.resultsGridControl;
+			this.resultsGridView.OptionsBehavior.Editable = false;
+			this.resultsGridView.OptionsView.ShowGroupPanel = false;
+			this.resultsGridView.DoubleClick += this.OnRowDoubleClick;
+			this.Controls.Add(this.resultsGridControl);
+			this.Controls.Add(this.searchTextEdit);
+			this.Name = "SearchView";
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public ProjectScriptBinder CurrentSearchUI
+		{
+			get
+			{
+				return this.currentSearchUI;
+			}
+
+			set
+			{
+				this.currentSearchUI = value;
+				if (value != null)
+				{
+					value.SetProject(this);
+				}
+				else
+				{
+					this.ProjectChanged();
+				}
+			}
+		}
+
+		public void ProjectChanged()
+		{
+			this.searchTextEdit.TextChanged -= this.OnSearchTextChanged;
+			this.searchTextEdit.Text = this.currentSearchUI?.GetProjectPath() ?? string.Empty;
+			this.searchTextEdit.TextChanged += this.OnSearchTextChanged;
+			this.resultsGridControl.DataSource = this.currentSearchUI?.GetItems();
+		}
+
+		private void OnSearchTextChanged(object sender, EventArgs e)
+		{
+			if (this.currentSearchUI != null)
+			{
+				this.currentSearchUI.SetProjectPath(this.searchTextEdit.Text);
+				this.resultsGridControl.DataSource = this.currentSearchUI.GetItems();
+			}
+		}
+
+		private void OnRowDoubleClick(object sender, EventArgs e)
+		{
+			if (this.currentSearchUI != null && this.resultsGridView.GetFocusedRow() is ISearchItem item)
+			{
+				this.currentSearchUI.SelectEntry(item);
+			}
+		}
+	}
+}
+
+namespace App.ChartHosting
+{
+	using System;
+	using System.ComponentModel;
+	using System.Windows.Forms;
+	using global::Commands;
+	using DevExpress.XtraEditors;
+	using DevExpress.XtraGrid;
+	using DevExpress.XtraGrid.Views.Grid;
+
+	/// <summary>
+	/// The docked breakpoint window: lists the breakpoints of NodeListBinder.NodeList; a double
+	/// click opens the breakpoint's node and Delete removes it, and the binder moves the selection
+	/// through IListSelectionListener.
+	/// </summary>
+	internal class BreakpointView : XtraUserControl, IListSelectionListener
+	{
+		private readonly GridControl breakpointGridControl = new GridControl();
+		private readonly GridView breakpointGridView = new GridView();
+		private NodeListBinder presenter;
+
+		public BreakpointView()
+		{
+			this.breakpointGridControl.Dock = DockStyle.Fill;
+			this.breakpointGridControl.MainView = this.breakpointGridView;
+			this.breakpointGridView.GridControl = this.breakpointGridControl;
+			this.breakpointGridView.OptionsBehavior.Editable = false;
+			this.breakpointGridView.OptionsView.ShowGroupPanel = false;
+			this.breakpointGridView.DoubleClick += this.OnRowDoubleClick;
+			this.breakpointGridView.KeyDown += this.OnRowKeyDown;
+			this.Controls.Add(this.breakpointGridControl);
+			this.Name = "BreakpointView";
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public NodeListBinder Presenter
+		{
+			get
+			{
+				return this.presenter;
+			}
+
+			set
+			{
+				this.presenter?.SetSelectionNotifier(null);
+				this.presenter = value;
+				this.breakpointGridControl.DataSource = value?.NodeList;
+				value?.SetSelectionNotifier(this);
+			}
+		}
+
+		public void NotifyListItemSelected(int i)
+		{
+			this.breakpointGridView.FocusedRowHandle = i;
+		}
+
+		private void OnRowDoubleClick(object sender, EventArgs e)
+		{
+			object item = this.breakpointGridView.GetFocusedRow();
+			if (this.presenter != null && item != null)
+			{
+				this.presenter.OpenNode(item);
+			}
+		}
+
+		private void OnRowKeyDown(object sender, KeyEventArgs e)
+		{
+			object item = this.breakpointGridView.GetFocusedRow();
+			if (e.KeyCode == Keys.Delete && this.presenter != null && item != null)
+			{
+				this.presenter.RemoveNode(item);
+			}
+		}
+	}
+}
+
+namespace App.Views
+{
+	using System.ComponentModel;
+	using System.Windows.Forms;
+	using App.ResourceLogs;
+	using App.ViewStates;
+	using DevExpress.XtraEditors;
+	using DevExpress.XtraGrid;
+	using DevExpress.XtraGrid.Views.Grid;
+
+	/// <summary>
+	/// The docked profile window: shows the profile model ViewManager hands it through
+	/// SetCurrentProfileView.
+	/// </summary>
+	internal class ProfileView : XtraUserControl
+	{
+		private IProfileModel model;
+
+		public ProfileView()
+		{
+			this.Name = "ProfileView";
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public IProfileModel Model
+		{
+			get
+			{
+				return this.model;
+			}
+
+			set
+			{
+				this.model = value;
+				this.Invalidate();
+			}
+		}
+	}
+
+	/// <summary>
+	/// The docked object list window: a grid of the objects ContainerItemsSynchronizer keeps for
+	/// the selected definition.
+	/// </summary>
+	internal class ObjectListHost : XtraUserControl
+	{
+		private readonly GridControl objectGridControl = new GridControl();
+		private readonly GridView objectGridView = new GridView();
+		private ContainerItemsSynchronizer rowSource;
+
+		public ObjectListHost()
+		{
+			this.objectGridControl.Dock = DockStyle.Fill;
+			this.objectGridControl.MainView = this.objectGridView;
+			this.objectGridView.GridControl = this.objectGridControl;
+			this.objectGridView.OptionsView.ShowGroupPanel = false;
+			this.Controls.Add(this.objectGridControl);
+			this.Name = "ObjectListHost";
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public ContainerItemsSynchronizer RowSource
+		{
+			get
+			{
+				return this.rowSource;
+			}
+
+			set
+			{
+				this.rowSource = value;
+				this.objectGridControl.DataSource = value?.GetBindingSource();
+			}
+		}
+	}
+}
