@@ -1589,6 +1589,32 @@ namespace Displays
 		}
 
 		/// <summary>
+		/// The process whose entry holds the whole selection, or null.
+		/// </summary>
+		public ProcessElement GetProcess()
+		{
+			return FindEntryForSelection()?.Container();
+		}
+
+		/// <summary>
+		/// The position of the single selected step in its process's steps; -1 when no single step
+		/// is selected or it is not among them.
+		/// </summary>
+		public int SelectedIndex
+		{
+			get
+			{
+				StepBase step = GetSingleSelectedStep();
+				ProcessElement process = GetProcess();
+				if (step == null || process == null)
+				{
+					return -1;
+				}
+				return process.Steps().IndexOf(step);
+			}
+		}
+
+		/// <summary>
 		/// Interface processes come first, then the rest, each group ordered by name. Interface
 		/// processes are disabled while the runtime is active and the process is bound.
 		/// </summary>

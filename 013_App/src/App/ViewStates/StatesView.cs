@@ -241,6 +241,20 @@ namespace App.ViewStates
 		{
 			DoWithSelectedStateAndContainer(MoveStatesDownHandler);
 		}
+		/// <summary>
+		/// The selected-state commands: the primary and secondary actions move the selected state
+		/// up and down the list, the tertiary action removes it.
+		/// </summary>
+		public bool CanRunPrimaryAction() => CanMoveUp();
+
+		public void RunPrimaryAction() => MoveUp();
+
+		public bool CanRunSecondaryAction() => CanMoveDown();
+
+		public void RunSecondaryAction() => MoveDown();
+
+		public void RunTertiaryAction() => RemoveSelectedState();
+
 		void DeleteState(StateVariable2 state)
 		{
 			GetProject().GetProjectContext().UndoManager.AddAction(new RemoveStateCommand(GetProject(), mContext, state));

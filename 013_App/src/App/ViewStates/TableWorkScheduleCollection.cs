@@ -69,6 +69,32 @@ namespace App.ViewStates
             }
         }
 
+        /// <summary>
+        /// Writes the selected schedule as an XML fragment to the clipboard, as the other list
+        /// views copy their selected item; does nothing when no schedule is selected.
+        /// </summary>
+        public void CopySelected()
+        {
+            var schedule = GetSelectedItem()?.Item as TableSchedule;
+            if (schedule == null)
+            {
+                return;
+            }
+
+            using (var stringWriter = new System.IO.StringWriter())
+            {
+                using (var xmlWriter = System.Xml.XmlWriter.Create(stringWriter, global::Parsing.XmlSettings.FragmentWriterSettings))
+                {
+                    schedule.WriteXml(xmlWriter);
+                }
+
+                using (global::App.Memory.IClipboardPayload session = Controller.CreateClipboardTarget.GetSession())
+                {
+                    session.SetString(stringWriter.ToString());
+                }
+            }
+        }
+
         public override bool CanRenameItem(Dorvetec.IItemDescriptor item)
         {
             // Only items that can check ownership and are owned by this facility may be renamed.
