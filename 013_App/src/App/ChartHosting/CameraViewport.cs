@@ -1258,6 +1258,12 @@ namespace App.ChartHosting
                     }
                 }
                 bool handled = sceneView.MouseMove(ray, GetSelectionModifiers(button, modifiers), this);
+                // A locked viewport keeps its camera: drags reach the scene view but never pan,
+                // orbit or zoom.
+                if (IsLocked)
+                {
+                    return;
+                }
                 // Right drag always pans. Left drag pans only when the scene view did not use the
                 // move.
                 if (button == MouseButtonState.Right || !handled && button == MouseButtonState.Left)
@@ -1823,6 +1829,35 @@ namespace App.ChartHosting
         {
             get { return ShadowsAllowed; }
             set { ShadowsAllowed = value; }
+        }
+
+        /// <summary>
+        /// Whether mouse drags leave the camera where it is.
+        /// </summary>
+        [Browsable(false)]
+        [DefaultValue(false)]
+        public bool IsLocked { get; set; }
+
+        /// <summary>
+        /// Switches one of the viewport's optional features on or off.
+        /// </summary>
+        public void SetFeatureEnabled(ViewportFeature feature, bool enabled)
+        {
+            switch (feature)
+            {
+                case ViewportFeature.Outlines:
+                    ShowOutlines = enabled;
+                    break;
+                case ViewportFeature.Shadows:
+                    EnableShadowsAllowed = enabled;
+                    break;
+                case ViewportFeature.Overlays:
+                    ShowOverlays = enabled;
+                    break;
+                case ViewportFeature.Compass:
+                    ShowCompass = enabled;
+                    break;
+            }
         }
 
         [Browsable(false)]
@@ -3067,5 +3102,19 @@ namespace App.ChartHosting
             {
             }
         }
+    }
+}
+
+namespace App.ChartHosting
+{
+    /// <summary>
+    /// The optional features a viewport can switch off (SetFeatureEnabled).
+    /// </summary>
+    public enum ViewportFeature
+    {
+        Outlines,
+        Shadows,
+        Overlays,
+        Compass
     }
 }

@@ -38,9 +38,9 @@ class PathDecoratorView : DevExpress.XtraEditors.XtraUserControl
         this.repeatingObjectView1.SetFilter(hostProvider);
         this.decoratorEditor.GetContentEditor().GetProject().Host = hostProvider.CreateHost(HostKind.Standard);
         this.extrusionView3D.ViewportWidth().Initialize((SceneDisplay)this.decoratorEditor.GetContentEditor().GetProject().Host, (SceneView)this.decoratorEditor.GetContentEditor());
-        this.extrusionView3D.ViewportWidth().SetFeatureEnabled(false);
-        this.extrusionView3D.ViewportWidth().SetFeatureEnabled(false);
-        this.extrusionView3D.ViewportWidth().SetFeatureEnabled(false);
+        this.extrusionView3D.ViewportWidth().SetFeatureEnabled(ViewportFeature.Shadows, false);
+        this.extrusionView3D.ViewportWidth().SetFeatureEnabled(ViewportFeature.Overlays, false);
+        this.extrusionView3D.ViewportWidth().SetFeatureEnabled(ViewportFeature.Compass, false);
         this.extrusionView3D.ViewportWidth().IsLocked = true;
         this.decoratorEditor.GetDecoratorProvider().GetProject().Host = hostProvider.CreateHost(HostKind.Standard);
         this.previewView3D.ViewportWidth().Initialize((SceneDisplay)this.decoratorEditor.GetDecoratorProvider().GetProject().Host, this.decoratorEditor.GetDecoratorProvider());
