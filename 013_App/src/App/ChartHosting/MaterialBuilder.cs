@@ -66,6 +66,16 @@ namespace App.ChartHosting
             return CreateCubic( context, sphere, new[] { sphere } );
         }
 
+        /// <summary>
+        /// The name postfix of the scene's materials the engine updates with the environment map:
+        /// the scene's materials carry no postfix of their own (their names are the base name and
+        /// a running id), so the empty postfix lets the map reach every one of them.
+        /// </summary>
+        public static string GetEnvironmentMapSettings( SceneDisplay context )
+        {
+            return string.Empty;
+        }
+
         private static MaterialBuilder CreateCubic( SceneDisplay context, ITextureSource first, ITextureSource[] faces )
         {
             // A linear colour space image takes the sky box material made for it.

@@ -2673,3 +2673,55 @@ namespace App.ChartHosting
 		public MeshObjectBase CreateRenderInstance(OgreBindingInterfaces.IOgreSceneNode node) => CreateEntity(node);
 	}
 }
+
+namespace App.ChartHosting
+{
+	using System.Collections.Generic;
+	using App.Elements2;
+
+	/// <summary>
+	/// The scene's registered shapes that are drawn from a mesh of their own; the viewport calls
+	/// PrepareFrame once before each frame so every shape whose size changed has its mesh rebuilt
+	/// before it is drawn.
+	/// </summary>
+	internal sealed class ShapeRegistry : System.IDisposable
+	{
+		private readonly SceneDisplay scene;
+		private readonly List<DynamicTextureMoveable> shapes = new List<DynamicTextureMoveable>();
+
+		public ShapeRegistry(SceneDisplay scene)
+		{
+			this.scene = scene;
+		}
+
+		public void Register(DynamicTextureMoveable shape)
+		{
+			if (shape != null && !shapes.Contains(shape))
+			{
+				shapes.Add(shape);
+			}
+		}
+
+		public void Unregister(DynamicTextureMoveable shape)
+		{
+			shapes.Remove(shape);
+		}
+
+		/// <summary>
+		/// Rebuilds the mesh of each registered shape that is out of date; an up-to-date shape is
+		/// left as it is.
+		/// </summary>
+		public void PrepareFrame()
+		{
+			foreach (DynamicTextureMoveable shape in shapes.ToArray())
+			{
+				shape.Rebuild(false);
+			}
+		}
+
+		public void Dispose()
+		{
+			shapes.Clear();
+		}
+	}
+}
