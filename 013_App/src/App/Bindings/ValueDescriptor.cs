@@ -18,7 +18,7 @@ namespace App.Bindings
 		private readonly NumericPropertyDefinition definition;
 
 		public ValueDescriptor(NumericPropertyDefinition aa, bool ab = false, bool ac = false)
-			: base(PropertyNameHelper.A(aa), CreateAttributes(aa, ab, ac))
+			: base(NumericPropertyDefinition.ToUnitsPropertyName(aa.Name), CreateAttributes(aa, ab, ac))
 		{
 			definition = aa;
 		}
@@ -74,6 +74,29 @@ namespace App.Bindings
 
 		public override void ResetValue(object aa)
 		{
+		}
+	}
+
+	/// <summary>
+	/// The attributes a column takes from the property definition it shows.
+	/// </summary>
+	internal static class PropertyNameHelper
+	{
+		/// <summary>
+		/// Adds the definition's category, so the column is grouped with its property, and, when
+		/// asked, the definition's description.
+		/// </summary>
+		public static void A(PropertyDefinition definition, List<Attribute> attributes, bool withDescription)
+		{
+			if (!string.IsNullOrEmpty(definition.CategoryName))
+			{
+				attributes.Add(new System.ComponentModel.CategoryAttribute(definition.CategoryName));
+			}
+
+			if (withDescription && !string.IsNullOrEmpty(definition.Description))
+			{
+				attributes.Add(new System.ComponentModel.DescriptionAttribute(definition.Description));
+			}
 		}
 	}
 }
