@@ -220,3 +220,88 @@ class PathDecoratorView : DevExpress.XtraEditors.XtraUserControl
 
     #endregion
 }
+
+/// <summary>
+/// The list of a path decorator's repeat parts in the decorator editor: a grid over the parts of
+/// the bound DrawingDecoratorsView, the focused row being the model's selected part.
+/// </summary>
+class RepeatingObjectView : DevExpress.XtraEditors.XtraUserControl, App.ListViews.IItemSelector<Displays.PathDecorator.RepeatPart>
+{
+    private readonly DevExpress.XtraGrid.GridControl partsGridControl = new DevExpress.XtraGrid.GridControl();
+    private readonly DevExpress.XtraGrid.Views.Grid.GridView partsGridView = new DevExpress.XtraGrid.Views.Grid.GridView();
+    private DrawingDecoratorsView model;
+
+    public RepeatingObjectView()
+    {
+        this.partsGridControl.Dock = DockStyle.Fill;
+        this.partsGridControl.MainView = this.partsGridView;
+        this.partsGridView.GridControl = this.partsGridControl;
+        this.partsGridView.OptionsBehavior.Editable = false;
+        this.partsGridView.OptionsView.ShowGroupPanel = false;
+        this.partsGridView.FocusedRowChanged += this.OnFocusedRowChanged;
+        this.Controls.Add(this.partsGridControl);
+    }
+
+    /// <summary>
+    /// Shows the parts of the model and takes its selection requests.
+    /// </summary>
+    public void BindModel(DrawingDecoratorsView listView)
+    {
+        this.model = listView;
+        this.partsGridControl.DataSource = listView?.ListViewItems;
+        listView?.SetSelector(this);
+    }
+
+    /// <summary>
+    /// Hands the model the host it places the selected part's shapes with.
+    /// </summary>
+    public void SetFilter(IHostProvider hostProvider)
+    {
+        this.model?.SetDrawingHostProvider(hostProvider);
+    }
+
+    public void SelectItem(Displays.PathDecorator.RepeatPart item)
+    {
+        for (int row = 0; row < this.partsGridView.RowCount; row++)
+        {
+            if (ReferenceEquals(this.partsGridView.GetRow(row), item))
+            {
+                this.partsGridView.FocusedRowHandle = row;
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The part shown after the given one, or the one before it when it is the last; null when it
+    /// is the only one.
+    /// </summary>
+    public Displays.PathDecorator.RepeatPart NextItemAfter(Displays.PathDecorator.RepeatPart item)
+    {
+        for (int row = 0; row < this.partsGridView.RowCount; row++)
+        {
+            if (ReferenceEquals(this.partsGridView.GetRow(row), item))
+            {
+                object next = row + 1 < this.partsGridView.RowCount ? this.partsGridView.GetRow(row + 1) : row > 0 ? this.partsGridView.GetRow(row - 1) : null;
+                return next as Displays.PathDecorator.RepeatPart;
+            }
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// Repeat parts carry a fixed name, so there is nothing to rename in place.
+    /// </summary>
+    public void BeginRenameItemInPlace()
+    {
+    }
+
+    private void OnFocusedRowChanged(object sender, DevExpress.XtraGrid.Views.Base.FocusedRowChangedEventArgs e)
+    {
+        if (this.model != null && this.partsGridView.GetRow(e.FocusedRowHandle) is Displays.PathDecorator.RepeatPart part)
+        {
+            this.model.SelectItem(part);
+        }
+    }
+}
