@@ -760,10 +760,211 @@ namespace AgentPopulations
 
         public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
+            if (changeBatchCount > 0)
+            {
+                changedInBatch = true;
+                return;
+            }
             this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));
             IDisplayContainer element = changed as IDisplayContainer;
             objectsChanged?.Invoke(this, new ObjectsChangedEventArgs(element == null ? null : new[] { new ObjectChange(element) }));
             graphChanged?.Invoke(this, new kgz());
+        }
+
+        /// <summary>A drawing operation in a view starts (z) or ends (aA): the selection handler's notices are held meanwhile (see SuspendSelection).</summary>
+        public void z() => SuspendSelection();
+
+        public void aA() => ResumeSelection();
+
+        private readonly HashSet<global::App.Drawing.ILinkNode> currentHandles = new HashSet<global::App.Drawing.ILinkNode>();
+
+        /// <summary>Makes a handle one a view is working with (true) or no longer (false), and redraws the element it belongs to.</summary>
+        public void A(global::App.Drawing.ILinkNode handle, bool current)
+        {
+            if (current ? !currentHandles.Add(handle) : !currentHandles.Remove(handle))
+                return;
+            NotifyChanged(handle.ReferencedNode, null, true);
+        }
+
+        /// <summary>Whether a handle may be dragged: it is one a view is working with and its element is not on a locked layer.</summary>
+        public bool A(global::App.Drawing.ILinkNode handle)
+        {
+            return handle != null && currentHandles.Contains(handle) && (handle.ReferencedNode == null || !F(handle.ReferencedNode));
+        }
+
+        private bool modifierFlag;
+
+        /// <summary>The flag the modifier command flips on the container (see A(bool)).</summary>
+        public bool ae() => modifierFlag;
+
+        public void A(bool value)
+        {
+            modifierFlag = value;
+        }
+
+        /// <summary>Moves every element to the active layer.</summary>
+        public void u()
+        {
+            A(elements.Select(element => Tuple.Create(element, E(element))).ToArray(), x());
+        }
+
+        private DrawingDefaults drawingDefaults;
+
+        /// <summary>The defaults new drawing takes in the container's views (material, dimension, layer) and its auto setting.</summary>
+        public DrawingDefaults aD() => drawingDefaults ?? (drawingDefaults = new DrawingDefaults(this));
+
+        /// <summary>What new drawing in a container takes: the material, the dimension and the layer; the auto setting the command toggles.</summary>
+        public sealed class DrawingDefaults
+        {
+            private readonly ChangeKind owner;
+            private bool auto;
+
+            internal DrawingDefaults(ChangeKind owner)
+            {
+                this.owner = owner;
+            }
+
+            public Displays.MaterialBase Material { get; private set; }
+
+            public double? Dimension { get; private set; }
+
+            /// <summary>Whether the auto setting may be changed.</summary>
+            public bool a() => true;
+
+            public bool A() => auto;
+
+            public void A(bool value)
+            {
+                auto = value;
+            }
+
+            public void A(Displays.MaterialBase material)
+            {
+                Material = material;
+            }
+
+            public void A(double dimension)
+            {
+                Dimension = dimension;
+            }
+
+            /// <summary>Puts the material and the dimension back to none set.</summary>
+            public void c()
+            {
+                Material = null;
+                Dimension = null;
+            }
+
+            /// <summary>Moves the selected elements to a layer, which becomes the layer new elements go on.</summary>
+            public void A(string layerName)
+            {
+                Tuple<IDisplayContainer, string>[] items = owner.GetSelection().GetItems().OfType<IDisplayContainer>().Select(element => Tuple.Create(element, owner.E(element))).ToArray();
+                owner.A(items, layerName);
+                owner.C(layerName);
+            }
+        }
+
+        private int changeBatchCount;
+        private bool changedInBatch;
+
+        /// <summary>Opens a batch of changes: listeners hear of them as one change of the container when the last batch is disposed.</summary>
+        public IDisposable V()
+        {
+            changeBatchCount++;
+            return new ChangeBatch(this);
+        }
+
+        /// <summary>Opens a selection batch (see s).</summary>
+        public IDisposable aB() => s();
+
+        private sealed class ChangeBatch : IDisposable
+        {
+            private ChangeKind owner;
+
+            public ChangeBatch(ChangeKind owner)
+            {
+                this.owner = owner;
+            }
+
+            public void Dispose()
+            {
+                if (owner == null)
+                    return;
+                ChangeKind container = owner;
+                owner = null;
+                if (--container.changeBatchCount == 0 && container.changedInBatch)
+                {
+                    container.changedInBatch = false;
+                    container.NotifyChanged(null, null, true);
+                }
+            }
+        }
+
+        private readonly DateTime createdAt = DateTime.Now;
+
+        /// <summary>The time the animated elements are drawn at, in seconds since the container was made.</summary>
+        public double ad() => (AnimationCurrentTime - createdAt).TotalSeconds;
+
+        /// <summary>Builds an element's graphic again, then hands the element to the callback.</summary>
+        public void RebuildObject(IDisplayContainer element, Action<IDisplayContainer> rebuilt)
+        {
+            if (displays.TryGetValue(element, out IDisplayInstance display))
+            {
+                display.DestroyGraphics(null);
+                displays.Remove(element);
+            }
+            BindToExistingObjects();
+            rebuilt?.Invoke(element);
+        }
+
+        /// <summary>Lets go of what the container refers to in its views: the selection and the handles worked with.</summary>
+        public void ClearReferences()
+        {
+            currentHandles.Clear();
+            ClearSelection();
+        }
+
+        /// <summary>Closes the container's views: the graphics built for them go and the container is no longer shown.</summary>
+        public void CloseViews()
+        {
+            foreach (IDisplayInstance display in displays.Values.ToList())
+                display.DestroyGraphics(null);
+            displays.Clear();
+            Host = null;
+        }
+
+        /// <summary>Hides the graphics of a set of elements (agent instances while a run plays) until disposed.</summary>
+        public sealed class AgentOverlay : IDisposable
+        {
+            private readonly ChangeKind owner;
+            private List<IDisplayContainer> hidden;
+
+            public AgentOverlay(ChangeKind owner, List<IDisplayContainer> elements)
+            {
+                this.owner = owner;
+                hidden = elements;
+                SetVisible(false);
+            }
+
+            private void SetVisible(bool visible)
+            {
+                foreach (IDisplayContainer element in hidden)
+                {
+                    IDisplayInstance display = owner.G(element);
+                    if (display == null)
+                        continue;
+                    foreach (global::App.ModelHelper.IDrawingElement drawing in display.TopLevelDisplays)
+                        drawing.SetUserLayerVisible(visible);
+                }
+            }
+
+            public void Dispose()
+            {
+                if (hidden == null)
+                    return;
+                SetVisible(true);
+                hidden = null;
+            }
         }
 
         /// <summary>True when there is anything to save (a kind of container adds its own content).</summary>
