@@ -1147,6 +1147,49 @@ namespace App.Elements2
 
         public bool CanMoveStateRight() => HasImportableTables();
 
+        // The table view's commands in ProjectController.5/.6/.17/.18, under the names the
+        // controller calls them by.
+        public void ExecuteActionA() => AddTable();
+
+        public void ExecuteActionB() => AddChildTable();
+
+        public void ExecuteActionC() => AddEmptyTable();
+
+        public void ExecuteActionD() => ImportAllImportableTables();
+
+        public void ExecuteActionE() => RemoveBinding();
+
+        public void ExecuteCommand() => ShowSchemaViewer();
+
+        public void SetContext(PropertyGridContext context) => ImportSchema(context);
+
+        public void RunTableAction() => ToggleSelectedVisibility();
+
+        public void RunTableMove() => RemoveSelectedField();
+
+        public void RefreshTable() => ExportSelectedTables();
+
+        public void ClearTable() => HasTablesBoundToBinding();
+
+        public void WriteMessage(string bindingName) => SelectBindingByName(bindingName);
+
+        public void RefreshView() => RefreshDiagram();
+
+        /// <summary>Imports the selected table again through its import binding.</summary>
+        public void az()
+        {
+            Table2 table = GetSelectedTable();
+            if (table == null || table.ImportBinding == null)
+            {
+                return;
+            }
+            string importErrorMsg = ImportTables(true, new[] { table }, aD(), SelectionContext, BeginTableImport, GetTables().GetImportSequence(), ImportReasonContext);
+            if (importErrorMsg != null)
+            {
+                aD().GetHostWindow().NotifyError(importErrorMsg, false);
+            }
+        }
+
         // The cut and copy commands' checks: the first selected object is a table.
         public bool Ba() => ImportTablesBoundToBinding();
 
@@ -1754,6 +1797,35 @@ namespace App.Elements2
             public override string ToString()
             {
                 return string.Format(LocalizedStrings.RemoveTableTarget(), target.Name, table.Name);
+            }
+        }
+
+        /// <summary>Takes a table's active import binding away; undo puts it back.</summary>
+        private class UnbindTableCommand : IUndoableAction
+        {
+            private readonly Table2 table;
+
+            private NamedDataBinding binding;
+
+            public UnbindTableCommand(Table2 table)
+            {
+                this.table = table;
+            }
+
+            public void Do()
+            {
+                binding = table.ImportBinding;
+                table.SetImportBinding(null);
+            }
+
+            public void Undo()
+            {
+                table.SetImportBinding(binding);
+            }
+
+            public override string ToString()
+            {
+                return LocalizedStrings.ActionUnbindExternalDataFromItem();
             }
         }
 

@@ -1180,6 +1180,10 @@ namespace App.Support2 {
         internal static string RenameBindingTitle() {
             return ResourceManager.GetString("RenameBindingTitle", resourceCulture);
         }
+
+        internal static string RenameBindingValidationError() {
+            return ResourceManager.GetString("RenameBindingValidationError", resourceCulture);
+        }
         
         internal static string RenameConfigurationPrompt() {
             return ResourceManager.GetString("RenameConfigurationPrompt", resourceCulture);
