@@ -1,5 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using AddInContexts;
+using Parsing;
 using App.Model;
 using App.Tables;
 using App.Expressions3;
@@ -236,6 +242,166 @@ namespace App.Definitions
 					}
 				}
 			}
+		}
+
+		/// <summary>The element a row's stored state values are saved under (beside its TargetResults).</summary>
+		internal const string CSh = "StateValues";
+
+		private const string StateValueElementName = "StateValue";
+
+		/// <summary>
+		/// Reads a row's stored state values: a StateValue element per column, its State attribute
+		/// naming the column and its text the value. Columns the table does not have are skipped.
+		/// </summary>
+		public bool A(XmlReader reader, LoadContext context, Table2 table, int row)
+		{
+			return reader.ReadToMatchingElementWithAttributes(CSh, (XmlHelper.ElementReadAction)null, delegate (XmlReader inner)
+			{
+				if (inner.NodeType != XmlNodeType.Element || inner.Name != StateValueElementName)
+				{
+					return false;
+				}
+				string name = inner.GetAttribute("State");
+				string value = inner.ReadElementContentAsString();
+				lock (lockObject)
+				{
+					StateVariable2 state = storedValues.Keys.FirstOrDefault(x => x.Name == name);
+					if (state != null)
+					{
+						List<object> values = storedValues[state];
+						while (values.Count <= row)
+						{
+							values.Add(null);
+						}
+						values[row] = value;
+					}
+				}
+				return true;
+			});
+		}
+
+		/// <summary>Holds the values while rows are read, so a run does not see a row half read; disposing lets go.</summary>
+		public IDisposable e()
+		{
+			return new LockScope(lockObject);
+		}
+
+		/// <summary>As e: the scope a row's element is read in.</summary>
+		public IDisposable F() => e();
+
+		private sealed class LockScope : IDisposable
+		{
+			private object lockTaken;
+
+			public LockScope(object lockObject)
+			{
+				Monitor.Enter(lockObject);
+				lockTaken = lockObject;
+			}
+
+			public void Dispose()
+			{
+				if (lockTaken == null)
+				{
+					return;
+				}
+				Monitor.Exit(lockTaken);
+				lockTaken = null;
+			}
+		}
+
+		/// <summary>A planning run starts with the tables imported in the given role: its values start from the stored ones (see E).</summary>
+		public void ApplyRole(Table2.ColumnRole role) => E();
+
+		/// <summary>The planning run's values are let go again (see d).</summary>
+		public void ReleaseRole(Table2.ColumnRole role) => d();
+
+		/// <summary>The table's rows with their state values, as the add-in interface shows them.</summary>
+		public GalteZa.ITableStateValueRows C() => new StateValueRows(this);
+
+		private sealed class StateValueRows : GalteZa.ITableStateValueRows
+		{
+			private readonly ChildCollection values;
+
+			public StateValueRows(ChildCollection values)
+			{
+				this.values = values;
+			}
+
+			public int Count => values.owner.GetNameStore().GetRows().Count;
+
+			public GalteZa.ITableStateValueRow this[int index] => new StateValueRow(values, index);
+
+			public IEnumerator<GalteZa.ITableStateValueRow> GetEnumerator()
+			{
+				for (int i = 0; i < Count; i++)
+				{
+					yield return this[i];
+				}
+			}
+
+			IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+		}
+
+		private sealed class StateValueRow : GalteZa.ITableStateValueRow, GalteZa.ITableStateValues
+		{
+			private readonly ChildCollection values;
+			private readonly int row;
+
+			public StateValueRow(ChildCollection values, int row)
+			{
+				this.values = values;
+				this.row = row;
+			}
+
+			public GalteZa.ITableStateValues StateValues => this;
+
+			private List<StateVariable2> Columns()
+			{
+				lock (values.lockObject)
+				{
+					return values.storedValues.Keys.ToList();
+				}
+			}
+
+			public int Count => Columns().Count;
+
+			public GalteZa.ITableStateValue this[int index] => new StateValue(values, row, Columns()[index]);
+
+			public GalteZa.ITableStateValue this[string name]
+			{
+				get
+				{
+					StateVariable2 state = Columns().FirstOrDefault(x => x.Name == name);
+					return state == null ? null : new StateValue(values, row, state);
+				}
+			}
+
+			public IEnumerator<GalteZa.ITableStateValue> GetEnumerator()
+			{
+				return Columns().Select(state => (GalteZa.ITableStateValue)new StateValue(values, row, state)).GetEnumerator();
+			}
+
+			IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+		}
+
+		/// <summary>A cell: its stored value (as the interactive run starts from it) and the plan run's current one.</summary>
+		private sealed class StateValue : GalteZa.ITableStateValue
+		{
+			private readonly ChildCollection values;
+			private readonly int row;
+			private readonly StateVariable2 state;
+
+			public StateValue(ChildCollection values, int row, StateVariable2 state)
+			{
+				this.values = values;
+				this.row = row;
+				this.state = state;
+			}
+
+			public object InteractiveValue => values.A(row, state);
+
+			public object PlanValue => values.a(row, state);
 		}
 
 		private static object Cell(Dictionary<StateVariable2, List<object>> columns, int row, StateVariable2 state)

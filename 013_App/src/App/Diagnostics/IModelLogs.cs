@@ -148,6 +148,12 @@ namespace App.Diagnostics {
         /// <summary>The constraint log, as the owner Gantt watches it.</summary>
         public ConstraintLogList GetConstraintTargets() => constraintLog;
 
+        /// <summary>The resource info log: the resources the owner Gantt shows as rows, as it watches them.</summary>
+        public ResourceRecordList2 GetRows() => resourceInfoLog;
+
+        /// <summary>The task state log: the states the owner Gantt groups tasks by, as it watches them.</summary>
+        public TaskStateLog GetTaskCategories() => taskStateLog;
+
         /// <summary>The task log, as its log view binds it.</summary>
         public TaskLog GetTaskLogs() => taskLog;
 
