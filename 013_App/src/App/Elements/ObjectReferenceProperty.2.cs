@@ -51,6 +51,18 @@ namespace App.Elements
             return App.Bindings.ElementResolver.ResolveSpecificElementInParent<ElementRunSpace>(context, this, objectRunSpace);
         }
 
+        /// <summary>The run space of the element the value names, as Evaluate finds it (StipulateLogic reads its name).</summary>
+        public ElementRunSpace GetReferencedObject(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace)
+        {
+            return Evaluate(context, objectRunSpace);
+        }
+
+        /// <summary>The run space of the element the value names, as Evaluate finds it (a repeat group resolving its element row).</summary>
+        public ElementRunSpace FindRunSpace(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, int execIndex, ElementRunSpace elementRunSpace)
+        {
+            return Evaluate(context, objectRunSpace);
+        }
+
         /// <summary>
         /// Checks the value; null when it names no element (and none is required) or names an
         /// element of the model, else the message to show.
