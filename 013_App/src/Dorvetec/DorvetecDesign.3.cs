@@ -611,7 +611,7 @@ namespace Dorvetec
          }
          else if (view is FacilityView)
             page = facilityPage;
-         else if (view is ProcessView)
+         else if (view is ProcessListView)
             page = processesPage;
          else if (view is ElementsView)
             page = elementsPage;
@@ -635,9 +635,9 @@ namespace Dorvetec
             page = scheduleDataPage;
          else if (view is ListsView)
             page = listsPage;
-         else if (view is ChangeoversView)
+         else if (view is ChangeoverMatrixView)
             page = changeoversPage;
-         else if (view is RateTablesView)
+         else if (view is RateTableSource)
             page = rateTablesPage;
          else
          {
@@ -655,7 +655,7 @@ namespace Dorvetec
                page = planningPage;
             else if (view is LookupTablesView)
                page = lookupTablesPage;
-            else if (view is WorkSchedulesView)
+            else if (view is TableWorkScheduleCollection)
                page = workSchedulesPage;
             else if (view is DayPatternsView)
                page = dayPatternsPage;
@@ -714,11 +714,11 @@ namespace Dorvetec
             else if (reportView.ReportSource is TaskLogSource)
                page = taskLogPage;
          }
-         else if (view is ModelsView)
+         else if (view is ModelListView)
             page = modelsPage;
-         else if (view is LibrariesView)
+         else if (view is LibraryView)
             page = librariesPage;
-         else if (view is ProjectSymbolsView)
+         else if (view is SymbolListView)
             page = symbolsPage;
          else
          {
@@ -737,9 +737,9 @@ namespace Dorvetec
             else if (view is DashboardReportView)
             {
                var dashboardView = view as DashboardReportView;
-               if (dashboardView.GetReportModel() is PlanReportModel)
+               if (dashboardView.GetReportModel() is PlanningDashboard)
                   page = planningPage;
-               else if (dashboardView.GetReportModel() is ResultsReportModel)
+               else if (dashboardView.GetReportModel() is InteractiveDashboard)
                   page = dashboardReportsPage;
             }
          }
