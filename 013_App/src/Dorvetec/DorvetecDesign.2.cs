@@ -1929,6 +1929,358 @@ namespace App.ResourceLocations
 			});
 		}
 
+		/// <summary>
+		/// The factory of the views shown in the window's document area; null until the window's
+		/// views are made (the callers test it for null).
+		/// </summary>
+		public global::Commands.IViewFactory PrimaryViewContainer { get; set; }
+
+		/// <summary>
+		/// No view layout of the window's own: the built-in layouts are used (see ModelViewManager).
+		/// </summary>
+		public string ModelViewConfiguration => null;
+
+		/// <summary>The help file, beside the program.</summary>
+		private static string HelpFilePath => Path.Combine(Application.StartupPath, "Dorvetec.chm");
+
+		/// <summary>The help, or the notice that the help file was not found.</summary>
+		public void ShowHelp()
+		{
+			if (File.Exists(HelpFilePath))
+				Help.ShowHelp(form, HelpFilePath);
+			else
+				NotifyError(ImageResources.HelpFileNotFound(), false);
+		}
+
+		/// <summary>The help's index at the topic searched for.</summary>
+		public void ShowDocumentationFor(string searchTopic)
+		{
+			if (File.Exists(HelpFilePath))
+				Help.ShowHelp(form, HelpFilePath, HelpNavigator.KeywordIndex, searchTopic);
+			else
+				NotifyError(ImageResources.HelpFileNotFound(), false);
+		}
+
+		/// <summary>
+		/// The information support asks for: the program's version, the system and the process.
+		/// </summary>
+		public void ShowInformationBox()
+		{
+			string text = string.Join(Environment.NewLine, new[]
+			{
+				Application.ProductName + " " + Application.ProductVersion,
+				OSName,
+				(Environment.Is64BitProcess ? "64" : "32") + "-bit process " + MyPID,
+				ApplicationExePath,
+			});
+			MessageBox.Show(form, text, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+
+		/// <summary>
+		/// A warning with its location; the answer says whether it is to be hidden from now on
+		/// (Option1, when offered) and whether it is to be reported (Option2, when offered).
+		/// </summary>
+		public global::Commands.ReportFlags NotifyWarning(string title, string text, string location, bool showHideOption, bool report)
+		{
+			string message = string.Join(Environment.NewLine, new[] { text, location }.Where(part => string.IsNullOrEmpty(part) == false));
+			if (notificationWriter != null)
+			{
+				notificationWriter(title + Environment.NewLine + message);
+				return global::Commands.ReportFlags.Option0;
+			}
+			using (var prompt = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(400, 160) })
+			{
+				var label = new Label { Text = message, Dock = DockStyle.Fill };
+				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+				buttons.Controls.Add(ok);
+				var reportButton = new Button { Text = "Report", DialogResult = DialogResult.Yes, Visible = report };
+				buttons.Controls.Add(reportButton);
+				var hide = new CheckBox { Text = "Do not show again", AutoSize = true, Visible = showHideOption };
+				buttons.Controls.Add(hide);
+				prompt.Controls.Add(label);
+				prompt.Controls.Add(buttons);
+				prompt.AcceptButton = ok;
+				prompt.CancelButton = ok;
+				DialogResult result = prompt.ShowDialog(form);
+				global::Commands.ReportFlags flags = global::Commands.ReportFlags.Option0;
+				if (showHideOption && hide.Checked)
+					flags |= global::Commands.ReportFlags.Option1;
+				if (report && result == DialogResult.Yes)
+					flags |= global::Commands.ReportFlags.Option2;
+				return flags;
+			}
+		}
+
+		/// <summary>
+		/// An unexpected error: closed (Option0), its report copied to the clipboard (Option1) or
+		/// sent (Option2), as the controller's handler reads the answer.
+		/// </summary>
+		public global::Commands.ExceptionResult NotifyException(Exception e)
+		{
+			if (notificationWriter != null)
+			{
+				notificationWriter(e.ToString());
+				return global::Commands.ExceptionResult.Option0;
+			}
+			using (var prompt = new Form { Text = Application.ProductName, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(450, 200) })
+			{
+				var text = new TextBox { Text = e.Message, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+				var close = new Button { Text = "Close", DialogResult = DialogResult.Cancel };
+				buttons.Controls.Add(close);
+				buttons.Controls.Add(new Button { Text = "Send Report", DialogResult = DialogResult.Yes, AutoSize = true });
+				buttons.Controls.Add(new Button { Text = "Copy Report", DialogResult = DialogResult.No, AutoSize = true });
+				prompt.Controls.Add(text);
+				prompt.Controls.Add(buttons);
+				prompt.CancelButton = close;
+				switch (prompt.ShowDialog(form))
+				{
+					case DialogResult.No:
+						return global::Commands.ExceptionResult.Option1;
+					case DialogResult.Yes:
+						return global::Commands.ExceptionResult.Option2;
+					default:
+						return global::Commands.ExceptionResult.Option0;
+				}
+			}
+		}
+
+		/// <summary>
+		/// An editor over the name in the focused control, at the given bounds: Enter hands the
+		/// text to the validator and closes when it accepts, Escape or leaving closes without it.
+		/// </summary>
+		public void OpenRenameInPlaceEditor(Rectangle cellBounds, string previousValue, global::Commands.StringValidator validator)
+		{
+			Control parent = GetEditingParent() ?? form;
+			var editor = new TextBox { Text = previousValue, Bounds = cellBounds };
+			bool closed = false;
+			void Close()
+			{
+				if (closed)
+					return;
+				closed = true;
+				parent.Controls.Remove(editor);
+				editor.Dispose();
+			}
+			editor.KeyDown += (sender, e) =>
+			{
+				if (e.KeyCode == Keys.Enter)
+				{
+					e.SuppressKeyPress = true;
+					if (editor.Text == previousValue || validator(editor.Text))
+						Close();
+				}
+				else if (e.KeyCode == Keys.Escape)
+				{
+					e.SuppressKeyPress = true;
+					Close();
+				}
+			};
+			editor.LostFocus += (sender, e) => Close();
+			parent.Controls.Add(editor);
+			editor.BringToFront();
+			editor.SelectAll();
+			editor.Focus();
+		}
+
+		/// <summary>A dialog editing one object in the property grid the controller fills.</summary>
+		public global::Commands.IPropertyEditorHost CreatePropertyGridEditor(IPropertySource property)
+		{
+			var editor = new PropertyEditorDialog(form);
+			editor.PropertyEditor.PropertySource = property;
+			return editor;
+		}
+
+		private sealed class PropertyEditorDialog : global::Commands.IPropertyEditorHost
+		{
+			private readonly IWin32Window owner;
+			private readonly GridHost grid = new GridHost { Dock = DockStyle.Fill };
+
+			public PropertyEditorDialog(IWin32Window owner)
+			{
+				this.owner = owner;
+			}
+
+			public global::Commands.IPropertyGrid PropertyEditor => grid;
+
+			public void DoModalEdit(string title)
+			{
+				using (var dialog = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(450, 450) })
+				{
+					var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+					var close = new Button { Text = "Close", DialogResult = DialogResult.OK };
+					buttons.Controls.Add(close);
+					dialog.Controls.Add(grid);
+					dialog.Controls.Add(buttons);
+					dialog.AcceptButton = close;
+					dialog.CancelButton = close;
+					dialog.ShowDialog(owner);
+					grid.CommitPendingEdit();
+					dialog.Controls.Remove(grid);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The transform edited as text, starting from the one given; null when cancelled, as the
+		/// property grid's transform editor reads it.
+		/// </summary>
+		public string PromptForXSLT(string location, string title, string message, string initialText)
+		{
+			return PromptForText(title, message, initialText);
+		}
+
+		/// <summary>Whether the symbol is to be imported.</summary>
+		public bool PromptForImport(AnimationTarget pfi)
+		{
+			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Import '{0}'?", pfi.Name));
+		}
+
+		/// <summary>Whether the symbol is to be edited.</summary>
+		public bool PromptForEdit(AnimationTarget pfi)
+		{
+			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Edit '{0}'?", pfi.Name));
+		}
+
+		/// <summary>A trace file made at the path and named after it; empty when it cannot be made.</summary>
+		public global::Commands.StreamEntry OpenTraceStream(string path)
+		{
+			try
+			{
+				return new global::Commands.StreamEntry { Content = File.Create(path), Name = Path.GetFileName(path) };
+			}
+			catch (IOException)
+			{
+				return global::Commands.StreamEntry.Empty;
+			}
+			catch (UnauthorizedAccessException)
+			{
+				return global::Commands.StreamEntry.Empty;
+			}
+		}
+
+		/// <summary>
+		/// A new message in the mail program, to the address, with the subject and the text the
+		/// callers pass third; a mail link carries no attachment, so an attachment's path is put in
+		/// the text. False when no mail program opens.
+		/// </summary>
+		public bool SendEmailTo(string address, string subject, string attachmentLocation, string message, bool emailOption)
+		{
+			string body = attachmentLocation ?? string.Empty;
+			if (!string.IsNullOrEmpty(message))
+				body += Environment.NewLine + message;
+			return OpenLink("mailto:" + address + "?subject=" + Uri.EscapeDataString(subject ?? string.Empty) + "&body=" + Uri.EscapeDataString(body));
+		}
+
+		/// <summary>
+		/// The rows in a grid to tick and edit; true when accepted. With fix set, rows cannot be
+		/// added or removed; with pastable set, text pasted into the grid fills the cells from the
+		/// current one.
+		/// </summary>
+		public bool PromptWithDataList(object bg, string title, string text, bool fix = false, bool pastable = false)
+		{
+			using (var prompt = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(500, 400) })
+			{
+				var grid = new DataGridView { DataSource = bg, Dock = DockStyle.Fill, AllowUserToAddRows = !fix, AllowUserToDeleteRows = !fix };
+				if (pastable)
+				{
+					grid.KeyDown += (sender, e) =>
+					{
+						if (e.Control && e.KeyCode == Keys.V && Clipboard.ContainsText() && grid.CurrentCell != null)
+						{
+							string[] lines = Clipboard.GetText().Replace("\r", string.Empty).Split('\n');
+							for (int i = 0; i < lines.Length && grid.CurrentCell.RowIndex + i < grid.RowCount; i++)
+							{
+								string[] cells = lines[i].Split('\t');
+								for (int j = 0; j < cells.Length && grid.CurrentCell.ColumnIndex + j < grid.ColumnCount; j++)
+								{
+									DataGridViewCell cell = grid[grid.CurrentCell.ColumnIndex + j, grid.CurrentCell.RowIndex + i];
+									if (!cell.ReadOnly)
+										cell.Value = cells[j];
+								}
+							}
+							e.Handled = true;
+						}
+					};
+				}
+				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+				buttons.Controls.Add(cancel);
+				buttons.Controls.Add(ok);
+				prompt.Controls.Add(grid);
+				prompt.Controls.Add(buttons);
+				if (!string.IsNullOrEmpty(text))
+					prompt.Controls.Add(new Label { Text = text, Dock = DockStyle.Top, AutoSize = true });
+				prompt.AcceptButton = ok;
+				prompt.CancelButton = cancel;
+				bool accepted = prompt.ShowDialog(form) == DialogResult.OK;
+				grid.EndEdit();
+				return accepted;
+			}
+		}
+
+		/// <summary>
+		/// The transform that turns a project's documentation into the page shown, beside the
+		/// program; null when there is none.
+		/// </summary>
+		public Stream LoadDocumentTransform()
+		{
+			string path = Path.Combine(Application.StartupPath, "DocumentTransform.xslt");
+			return File.Exists(path) ? File.OpenRead(path) : null;
+		}
+
+		/// <summary>
+		/// A dashboard's definition with each data source renamed: its component name, and every
+		/// item's DataSource attribute that names it.
+		/// </summary>
+		public byte[] RenameDashboardDataSourceReferences(Stream data, Func<string, string> cloner)
+		{
+			System.Xml.Linq.XDocument document = System.Xml.Linq.XDocument.Load(data);
+			foreach (System.Xml.Linq.XElement element in document.Descendants())
+			{
+				System.Xml.Linq.XAttribute reference = element.Attribute("DataSource");
+				if (reference != null)
+					reference.Value = cloner(reference.Value);
+				if (element.Parent != null && element.Parent.Name.LocalName == "DataSources")
+				{
+					System.Xml.Linq.XAttribute name = element.Attribute("ComponentName");
+					if (name != null)
+						name.Value = cloner(name.Value);
+				}
+			}
+			return SaveDashboard(document);
+		}
+
+		/// <summary>
+		/// A dashboard's definition with the fields of one data source renamed: the DataMember of
+		/// every binding inside the items bound to it.
+		/// </summary>
+		public byte[] RenameDashboardFieldReferences(Stream b, string dataSourceName, Func<string, string> denseNameChange)
+		{
+			System.Xml.Linq.XDocument document = System.Xml.Linq.XDocument.Load(b);
+			foreach (System.Xml.Linq.XElement item in document.Descendants().Where(element => (string)element.Attribute("DataSource") == dataSourceName).ToList())
+			{
+				foreach (System.Xml.Linq.XElement binding in item.Descendants())
+				{
+					System.Xml.Linq.XAttribute member = binding.Attribute("DataMember");
+					if (member != null)
+						member.Value = denseNameChange(member.Value);
+				}
+			}
+			return SaveDashboard(document);
+		}
+
+		private static byte[] SaveDashboard(System.Xml.Linq.XDocument document)
+		{
+			using (var stream = new MemoryStream())
+			{
+				document.Save(stream);
+				return stream.ToArray();
+			}
+		}
+
 		private readonly KeyboardInput keyboardInput = new KeyboardInput();
 
 		/// <summary>
