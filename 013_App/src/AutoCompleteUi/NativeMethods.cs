@@ -14,6 +14,19 @@ internal static class NativeMethods
     [global::System.Runtime.Versioning.SupportedOSPlatform("windows5.0")]
     internal static extern Win32Bool CloseHandle(HandleValue p0);
 
+    /// <summary>Closes a kernel object's handle (SafeNativeHandleOther's release).</summary>
+    [DllImport("KERNEL32.dll", EntryPoint = "CloseHandle", ExactSpelling = true, SetLastError = true)]
+    [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+    [global::System.Runtime.Versioning.SupportedOSPlatform("windows5.0")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    internal static extern bool A(global::Win32Interop.PointerHandle p0);
+
+    /// <summary>Frees local memory (SafeNativeHandleThird's release); null when freed.</summary>
+    [DllImport("KERNEL32.dll", EntryPoint = "LocalFree", ExactSpelling = true, SetLastError = true)]
+    [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+    [global::System.Runtime.Versioning.SupportedOSPlatform("windows5.0")]
+    internal static extern global::Win32Interop.NativeHandle a(global::Win32Interop.NativeHandle p0);
+
     [DllImport("USER32.dll", EntryPoint = "FlashWindowEx", ExactSpelling = true)]
     [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
     [global::System.Runtime.Versioning.SupportedOSPlatform("windows5.1.2600")]

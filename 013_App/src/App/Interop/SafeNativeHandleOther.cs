@@ -25,7 +25,7 @@ namespace App.Interop
 
 		protected override bool ReleaseHandle()
 		{
-			return (bool)NativeMethods.A( (global::Win32Interop.PointerHandle)this.handle );
+			return (bool)global::AutoCompleteUi.NativeMethods.A( (global::Win32Interop.PointerHandle)this.handle );
 		}
 	}
 }

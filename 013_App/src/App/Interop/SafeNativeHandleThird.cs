@@ -25,7 +25,7 @@ namespace App.Interop
 
 		protected override bool ReleaseHandle()
 		{
-			return NativeMethods.a( (global::Win32Interop.NativeHandle)this.handle ) == default( global::Win32Interop.NativeHandle );
+			return global::AutoCompleteUi.NativeMethods.a( (global::Win32Interop.NativeHandle)this.handle ) == default( global::Win32Interop.NativeHandle );
 		}
 	}
 }
