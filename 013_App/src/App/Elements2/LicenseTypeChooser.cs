@@ -64,3 +64,40 @@ namespace App.Elements2
         }
     }
 }
+namespace Dorvetec.Licensing.UI
+{
+    using System.Drawing;
+    using System.Windows.Forms;
+    using DevExpress.XtraEditors;
+
+    /// <summary>
+    /// Asks how the program is to be licensed; the choice is the DialogResult, as
+    /// LicenseTypeChooser reads it: No for the cloud, OK for a local licence, Retry for a licence
+    /// by error code, Cancel for none.
+    /// </summary>
+    internal class LicensingSelectorForm : XtraForm
+    {
+        /// <param name="isDorvetecAttached">Whether the program's window is there to own the dialog; without it the dialog shows in the taskbar.</param>
+        /// <param name="topMost">Whether the dialog stays above other windows.</param>
+        public LicensingSelectorForm(bool isDorvetecAttached, bool topMost)
+        {
+            Text = "Select License Type";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MinimizeBox = false;
+            MaximizeBox = false;
+            ShowInTaskbar = !isDorvetecAttached;
+            TopMost = topMost;
+            StartPosition = isDorvetecAttached ? FormStartPosition.CenterParent : FormStartPosition.CenterScreen;
+            ClientSize = new Size(320, 170);
+
+            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, Dock = DockStyle.Fill, Padding = new Padding(12) };
+            buttons.Controls.Add(new SimpleButton { Text = "Cloud License", DialogResult = DialogResult.No, Width = 280 });
+            buttons.Controls.Add(new SimpleButton { Text = "Local License", DialogResult = DialogResult.OK, Width = 280 });
+            buttons.Controls.Add(new SimpleButton { Text = "License by Error Code", DialogResult = DialogResult.Retry, Width = 280 });
+            var cancel = new SimpleButton { Text = "Cancel", DialogResult = DialogResult.Cancel, Width = 280 };
+            buttons.Controls.Add(cancel);
+            Controls.Add(buttons);
+            CancelButton = cancel;
+        }
+    }
+}
