@@ -491,7 +491,7 @@ namespace App.Editors
                 {
                     watchSource.GetModel().RemoveResumed(OnEnableTree);
                     watchSource.GetModel().RemoveReplacementRequested(new EventHandler(OnDisableTree));
-                    watchSource.GetModel().RemoveChanged(OnChange);
+                    watchSource.GetModel().RemoveModelChanged(OnChange);
                     watchSource.GetModel().RemoveValuesChanged(OnValuesChanged);
                     watchSource.GetModel().RemoveStateChanged2(OnStateChanged2);
                     watchSource.GetModel().RemoveStateChanged(OnStateChanged);
@@ -528,7 +528,7 @@ namespace App.Editors
                     watchSource.GetModel().AddStateChanged(OnStateChanged);
                     watchSource.GetModel().AddStateChanged2(OnStateChanged2);
                     watchSource.GetModel().AddValuesChanged(OnValuesChanged);
-                    watchSource.GetModel().AddChanged(OnChange);
+                    watchSource.GetModel().AddModelChanged(OnChange);
                     watchSource.GetModel().AddReplacementRequested(new EventHandler(OnDisableTree));
                     watchSource.GetModel().AddResumed(OnEnableTree);
                 }
