@@ -47,6 +47,9 @@ namespace Resources
 
         public ProfilerScope A(string name) => Open(name, null);
 
+        /// <summary>The time a thread waits to hand work to the run's own thread (TaskDispatcher's Post and Flush).</summary>
+        public ProfilerScope c() => Open("Dispatching to the run thread", null);
+
         private ProfilerScope Open(string name, object definition)
         {
             return new ProfilerScope(this, name, definition, wallClock.Elapsed);

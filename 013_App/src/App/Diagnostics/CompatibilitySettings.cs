@@ -154,4 +154,16 @@ namespace App.Diagnostics
 
         public bool TreatStockConstraintReservationRequestsAsDemand { get; set; }
     }
+
+    /// <summary>
+    /// The animation settings of a model's run setup.
+    /// </summary>
+    internal class AnimationOptions
+    {
+        /// <summary>
+        /// Whether a run waits for its active agents' animations before it ends (the runner's
+        /// animation event then keeps the run from ending).
+        /// </summary>
+        public bool AnimationOfActiveAgentsShouldPreventRunEnding { get; set; }
+    }
 }

@@ -369,6 +369,16 @@ namespace App.Diagnostics
             return compatibilitySettings;
         }
 
+        private readonly AnimationOptions animationOptions = new AnimationOptions();
+
+        /// <summary>
+        /// The run's animation settings.
+        /// </summary>
+        public AnimationOptions GetAnimationOptions()
+        {
+            return animationOptions;
+        }
+
         #endregion
 
         #region Statistics and location
