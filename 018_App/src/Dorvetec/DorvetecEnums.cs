@@ -367,7 +367,8 @@ namespace Dorvetec
         dateTime = 14,
         date = 15,
         color = 16,
-        none = 17
+        none = 17,
+        textMemoWithEllipses = 18
     }
 
     /// <summary>PropertyGroupClass — internal property grid group classification.</summary>
