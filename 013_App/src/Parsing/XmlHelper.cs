@@ -71,6 +71,44 @@ namespace Parsing
         public static bool A(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementHandler readChild)
             => A(reader, elementName, readAttributes, null, readChild, null);
 
+        /// <summary>
+        /// The steps of reading one element, kept in a struct of their own state (a table's row
+        /// reader): its attributes, the scope its body is read in, each child, and the end of an
+        /// empty or a full body.
+        /// </summary>
+        public interface c
+        {
+            void ReadAttributesAction(XmlReader reader);
+
+            IDisposable ReadBeginBodyAction(XmlReader reader);
+
+            bool ReadBodyAction(XmlReader reader);
+
+            void ReadEmptyBodyAction(XmlReader reader);
+
+            void ReadEndBodyAction(XmlReader reader);
+        }
+
+        /// <summary>
+        /// Reads the element named elementName through the steps of the reader given: as A with
+        /// delegates, an empty element getting ReadEmptyBodyAction in place of the body's steps.
+        /// </summary>
+        public static bool A<T>(XmlReader reader, string elementName, in T steps) where T : struct, c
+        {
+            if (reader == null || reader.NodeType != XmlNodeType.Element || (reader.Name != elementName && reader.LocalName != elementName))
+                return false;
+            steps.ReadAttributesAction(reader);
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+            {
+                steps.ReadEmptyBodyAction(reader);
+                reader.Read();
+                return true;
+            }
+            T handler = steps;
+            return A(reader, elementName, null, handler.ReadBeginBodyAction, handler.ReadBodyAction, handler.ReadEndBodyAction);
+        }
+
         public static bool A(XmlReader reader, string elementName, ElementReadAction readAttributes, ElementStarter started, ElementHandler readChild)
             => A(reader, elementName, readAttributes, started, readChild, null);
 
