@@ -276,6 +276,146 @@ namespace AgentModel
         }
 
         /// <summary>
+        /// Whether a decorator can be applied or cleared here: the view's own check, as the apply
+        /// and clear commands make it (the clear command passes no decorator).
+        /// </summary>
+        public bool CanApplyPathDecorator()
+        {
+            return this.CanApplyDecoratorInThisContent(null);
+        }
+
+        /// <summary>
+        /// Add Additional Symbol: the selected graphic gets a new look, which is shown.
+        /// </summary>
+        public void aT()
+        {
+            this.ChangeSelectedLooks(LocalizedStrings.AddSymbol(), group =>
+            {
+                group.AddLook();
+                group.SelectLook(group.Ct() - 1);
+            });
+        }
+
+        /// <summary>
+        /// Remove Active Symbol: the look the selected graphic shows is removed and the one now at
+        /// its place (the last, when it was the last) is shown; a graphic keeps at least one look.
+        /// </summary>
+        public void at()
+        {
+            ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
+            if (selected == null || selected.Ct() <= 1 || selected.CurrentSymbolIndex < 0)
+            {
+                return;
+            }
+            this.ChangeSelectedLooks(LocalizedStrings.RemoveSymbol(), group =>
+            {
+                int index = group.CurrentSymbolIndex;
+                group.Looks().RemoveAt(index);
+                group.SelectLook(Math.Min(index, group.Ct() - 1));
+            });
+        }
+
+        /// <summary>
+        /// Reset Active Symbol To External: the look the selected graphic shows goes back to showing
+        /// no symbol of its own.
+        /// </summary>
+        public void aU()
+        {
+            this.ChangeSelectedLooks(LocalizedStrings.ApplySymbol(), group => group.ResetSymbol());
+        }
+
+        /// <summary>
+        /// Changes the looks of the selected graphic as one undoable step (nothing without a
+        /// selected graphic; done directly, with no undo, without an editor context).
+        /// </summary>
+        private void ChangeSelectedLooks(string text, Action<ChartSettings> change)
+        {
+            ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
+            if (selected == null)
+            {
+                return;
+            }
+            LooksCommand command = new LooksCommand(selected, change, text);
+            if (this.GetEditorContext() != null)
+            {
+                this.GetEditorContext().GetProjectContext().HUX.A(command);
+            }
+            else
+            {
+                command.Do();
+            }
+        }
+
+        /// <summary>
+        /// A change of a graphic's looks: Do makes it (the first time) or puts back the looks it
+        /// left, Undo puts back the looks, the shown look and its symbol as they were before.
+        /// </summary>
+        private class LooksCommand : IUndoableAction
+        {
+            private readonly ChartSettings group;
+            private readonly Action<ChartSettings> change;
+            private readonly string text;
+            private LooksState before;
+            private LooksState after;
+
+            public LooksCommand(ChartSettings group, Action<ChartSettings> change, string text)
+            {
+                this.group = group;
+                this.change = change;
+                this.text = text;
+            }
+
+            public void Do()
+            {
+                if (this.after == null)
+                {
+                    this.before = new LooksState(this.group);
+                    this.change(this.group);
+                    this.after = new LooksState(this.group);
+                }
+                else
+                {
+                    this.after.Restore(this.group);
+                }
+            }
+
+            public void Undo()
+            {
+                this.before.Restore(this.group);
+            }
+
+            public override string ToString()
+            {
+                return this.text;
+            }
+
+            private sealed class LooksState
+            {
+                private readonly List<IStaticSymbol> looks;
+                private readonly int index;
+                private readonly SymbolDefinition symbol;
+
+                public LooksState(ChartSettings group)
+                {
+                    this.looks = new List<IStaticSymbol>(group.Looks());
+                    this.index = group.CurrentSymbolIndex;
+                    this.symbol = group.hAj;
+                }
+
+                public void Restore(ChartSettings group)
+                {
+                    group.Looks().Clear();
+                    group.Looks().AddRange(this.looks);
+                    if (this.index >= 0 && this.index < this.looks.Count)
+                    {
+                        this.looks[this.index].B(this.symbol);
+                    }
+                    group.SelectLook(this.index);
+                }
+            }
+        }
+
+        /// <summary>
         /// Invoke the Place command for the provided symbol.
         /// </summary>
         /// <param name="symbol">a <see cref="SymbolDefinition"/> symbol.</param>
