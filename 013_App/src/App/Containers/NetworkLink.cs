@@ -355,6 +355,17 @@ namespace App.Containers
 		/// constraint changes the link type and removes the link from the parent; a reference value
 		/// leaves both unchanged.
 		/// </summary>
+		/// <summary>
+		/// The object reference property that made the link (an owner's auto-created default
+		/// reference, which names the link in the owner's row): the link writes its length and
+		/// vertices back to that row and takes its vertices as the row's columns allow. Null for a
+		/// link no such property made.
+		/// </summary>
+		public ObjectNameProperty CZ()
+		{
+			return ObjectNameProperty.For(this);
+		}
+
 		public override object PropertyUpdated(PropertyInstance property, bool isLoading, object value)
 		{
 			if (this.Parent != null && !isLoading)
@@ -1918,5 +1929,95 @@ namespace App.Containers
 		private delegate Location2 CoordinateSetter(Location2 point, double value);
 
 		private delegate double CoordinateGetter(Location2 point);
+	}
+}
+
+namespace App.Properties
+{
+	using System.Collections.Generic;
+	using App.Containers;
+	using App.Facility;
+	using Engine;
+
+	internal partial class ObjectNameProperty
+	{
+		/// <summary>
+		/// The property that made <paramref name="created"/>: among the properties of its owner (the
+		/// object it was placed with, or the object of its facility that keeps it among the objects
+		/// its reference properties created, as FacilityModel.CreateDefaultReference adds it), the
+		/// object name property whose value names it. Null when no owner's property names it.
+		/// </summary>
+		internal static ObjectNameProperty For(AttachedObjectType created)
+		{
+			if (created == null)
+			{
+				return null;
+			}
+			AttachedObjectType parent = created.GetParentInstance();
+			IEnumerable<AttachedObjectType> owners = parent != null
+				? new[] { parent }
+				: (IEnumerable<AttachedObjectType>)created.Facility?.Elements2 ?? System.Array.Empty<AttachedObjectType>();
+			foreach (AttachedObjectType owner in owners)
+			{
+				if (owner == null || !owner.GqY.Contains(created))
+				{
+					continue;
+				}
+				foreach (PropertyInstance property in owner.propertyGroup)
+				{
+					if (property is ObjectNameProperty name && ReferenceEquals(name.bL(), created))
+					{
+						return name;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>The link's length was set: it is written to the row as the object's size (ObjectReferenceProperty.ApplySize).</summary>
+		public void f(NetworkLink link)
+		{
+			Owner.ApplySize(link, this);
+		}
+
+		/// <summary>
+		/// The location a vertex moved from <paramref name="previous"/> to <paramref name="location"/>
+		/// takes: per axis the row's vertex column decides (ObjectReferenceProperty.CombineVertex).
+		/// </summary>
+		public Location2 A(int index, Location2 location, Location2 previous)
+		{
+			return Owner.CombineVertex(index, location, previous);
+		}
+
+		/// <summary>The link's vertices changed: they are written to the row's vertex columns (ObjectReferenceProperty.ApplyNodeCoordinates).</summary>
+		public void A(NetworkLink link)
+		{
+			Owner.ApplyNodeCoordinates(link, this);
+		}
+
+		/// <summary>Whether the link may take these vertices: as many as the row gives (ObjectReferenceProperty.HasVertexCount).</summary>
+		public bool A(Location2[] vertices)
+		{
+			return Owner.HasVertexCount(this, vertices);
+		}
+
+		/// <summary>
+		/// The location a node of the object moved from <paramref name="previous"/> to
+		/// <paramref name="location"/> takes, as the row's associated node columns decide
+		/// (ObjectReferenceProperty.CombineAssociatedNodeLocation for the node's external node).
+		/// </summary>
+		public Location2 A(FacilityNode node, Location2 location, Location2 previous, PropertyGrid.ValueMode mode)
+		{
+			return Owner.CombineAssociatedNodeLocation(this, node.BoundExternalNode, location, previous, mode);
+		}
+
+		/// <summary>
+		/// The object the property made was replaced by <paramref name="replacement"/>: the value
+		/// names the new object, as it named the one it made (FacilityModel.CreateDefaultReference).
+		/// </summary>
+		public void b(AttachedObjectType replacement)
+		{
+			HXJ = replacement.InstanceName;
+		}
 	}
 }

@@ -10,7 +10,7 @@ namespace App.Properties
     /// A property whose value names an object instance (an entity type, a node, a link, a
     /// dispatcher). The text is matched against the instances of the referenced definition.
     /// </summary>
-    internal class ObjectNameProperty : PropertyInstance
+    internal partial class ObjectNameProperty : PropertyInstance
     {
         public ObjectNameProperty(ObjectReferenceProperty definition, TableRow row)
             : base(definition, row)
