@@ -86,6 +86,13 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
         return index;
     }
 
+    /// <summary>
+    /// The object reference property that made the node (an owner's auto-created default
+    /// reference naming it in the owner's row; see NetworkLink.CZ); null for a node no such
+    /// property made.
+    /// </summary>
+    public global::App.Properties.ObjectNameProperty CZ() => global::App.Properties.ObjectNameProperty.For(this);
+
     protected override global::Engine.Location2 TransformSetFacilityLocation(global::Engine.Location2 location, global::PropertyGrid.ValueMode mode)
     {
         // The attached object's transform is used only when the object, its transform and the
