@@ -142,6 +142,7 @@ namespace Dorvetec
         DataTable = 10,
         ObjectClass = 11,
         RepeatGroup = 12,
+        Entity = 13,
     }
 
     [global::System.Reflection.Obfuscation(Exclude = true)]
