@@ -265,3 +265,22 @@ class VolumetricEntityElement : AgentInstance
 
     #endregion
 }
+
+/// <summary>
+/// A change of an object's size, as a size-changed handler is given it: the length, width and
+/// height the object had and those it has now.
+/// </summary>
+internal readonly struct SizeChange
+{
+    public SizeChange(GalteZa.FacilitySize previous, GalteZa.FacilitySize current)
+    {
+        Previous = previous;
+        Current = current;
+    }
+
+    /// <summary>The size before the change.</summary>
+    public GalteZa.FacilitySize Previous { get; }
+
+    /// <summary>The size after the change.</summary>
+    public GalteZa.FacilitySize Current { get; }
+}
