@@ -18,5 +18,40 @@ namespace App.Containers
     {
       return GetProject() as ExternalInfo;
     }
+
+    /// <summary>
+    /// The adding of an external node to a facility model, as an undoable step beside the command
+    /// that binds it (the facility view's CreateNodeCommand): the node is already added when the
+    /// step is recorded; undo removes it with its links (RemoveNodeWithUndo) and redo puts it back
+    /// at its place (RestoreNode).
+    /// </summary>
+    internal class A : global::Commands.IUndoableAction
+    {
+      private readonly App.Facility.FacilityModel model;
+
+      private readonly App.Elements.ExternalNode node;
+
+      private App.Facility.FacilityModel.NodeUndo removed;
+
+      public A( App.Facility.FacilityModel model , App.Elements.ExternalNode node )
+      {
+        this.model = model;
+        this.node = node;
+      }
+
+      public void Do()
+      {
+        if ( this.removed != null )
+        {
+          this.model.RestoreNode( this.removed );
+          this.removed = null;
+        }
+      }
+
+      public void Undo()
+      {
+        this.removed = this.model.RemoveNodeWithUndo( this.node , false );
+      }
+    }
   }
 }
