@@ -1503,10 +1503,10 @@ namespace Commands
         {
             List<IMenuItem> items = new List<IMenuItem>();
             // Not null-guarded; it relies on the command being available only while a facility
-            // view is active. Nodes whose Dz() is true are left out.
+            // view is active. Root classes are left out, as the replace menu leaves them out.
             foreach (NodeObject node in this.GetActiveLink().GetLibraryManager().B().ListOfAll<NodeObject>(false, false))
             {
-                if (!node.Dz())
+                if (!node.IsRootClass())
                 {
                     // The node object itself is the menu value; ApplyInsertNodeChoice reads it
                     // back through GetCurrentValue.

@@ -92,7 +92,7 @@ namespace App.Adapters
                 }
                 else
                 {
-                    trackingShape.SetParameters(NodeObject.HIT);
+                    trackingShape.SetParameters(NodeObject.DefaultFillColor);
                 }
             }
             // This runs on every call, including the one that creates the shape, so the marker
@@ -116,7 +116,7 @@ namespace App.Adapters
             }
             // Clearing the node as well means a node given to the constructor serves only the
             // first placement. Every later CollectPoint creates a fresh node, and every later
-            // tracking shape falls back to NodeObject.HIT.
+            // tracking shape falls back to NodeObject.DefaultFillColor.
             node = null;
         }
         /// <summary>
