@@ -236,3 +236,159 @@ namespace App
 		}
 	}
 }
+
+namespace App.ChartHosting
+{
+	using System;
+	using AldaLix;
+	using App.ModelHelper;
+
+	/// <summary>
+	/// The sky of a scene, over its viewport manager: a static sky is a sky box of the material set
+	/// (SetMaterial); a dynamic sky is a sky system the manager attaches to every viewport, kept at
+	/// the cloud cover, day and night cycle, observer location and time set; no sky shows neither.
+	/// </summary>
+	internal sealed class QueryFactory : ISky
+	{
+		/// <summary>The sky box distance: the rendering engine's own default for sky boxes.</summary>
+		private const double SkyBoxDistance = 5000.0;
+
+		private readonly SceneDisplay display;
+
+		private readonly ViewportManager manager;
+
+		private EvlaRex.SkyType type = EvlaRex.SkyType.None;
+
+		private IMaterial material;
+
+		private OgreBindingInterfaces.IOgreCaelumSystem caelum;
+
+		private double cloudCover;
+
+		private bool dayNightCycle;
+
+		private double? latitude;
+
+		private double? longitude;
+
+		private DateTime? time;
+
+		public QueryFactory(SceneDisplay display, ViewportManager manager)
+		{
+			this.display = display;
+			this.manager = manager;
+		}
+
+		public EvlaRex.SkyType Type
+		{
+			get
+			{
+				return type;
+			}
+			set
+			{
+				type = value;
+				Apply();
+			}
+		}
+
+		public void SetMaterial(IMaterial mat)
+		{
+			material = mat;
+			Apply();
+		}
+
+		/// <summary>The sky's date and time: the date of <paramref name="time"/> and <paramref name="deltaSeconds"/> seconds into that day.</summary>
+		public void SetTime(DateTime time, double deltaSeconds)
+		{
+			this.time = time.Date.AddSeconds(deltaSeconds);
+			ApplyTime();
+		}
+
+		public double CloudCover
+		{
+			get
+			{
+				return cloudCover;
+			}
+			set
+			{
+				cloudCover = value;
+				caelum?.SetCloudLayerCover(0, cloudCover);
+			}
+		}
+
+		public bool DayNightCycle
+		{
+			get
+			{
+				return dayNightCycle;
+			}
+			set
+			{
+				dayNightCycle = value;
+				ApplyCycle();
+			}
+		}
+
+		public void SetLocation(double latitude, double longitude)
+		{
+			this.latitude = latitude;
+			this.longitude = longitude;
+			caelum?.SetObserverPosition(new Degree(latitude), new Degree(longitude));
+		}
+
+		/// <summary>Shows the sky of the current type: the sky box for a static sky, the sky system for a dynamic one.</summary>
+		private void Apply()
+		{
+			bool staticSky = (type == EvlaRex.SkyType.Static || type == EvlaRex.SkyType.StaticNoFloor) && material != null;
+			display.GetSceneManager().SetSkyBox(staticSky, staticSky ? material.Name : null, SkyBoxDistance);
+
+			if (type == EvlaRex.SkyType.Dynamic)
+			{
+				if (caelum == null)
+				{
+					caelum = manager.CreateCaelumSystem2();
+					caelum.SetCloudLayerCover(0, cloudCover);
+					if (latitude.HasValue && longitude.HasValue)
+					{
+						caelum.SetObserverPosition(new Degree(latitude.Value), new Degree(longitude.Value));
+					}
+					ApplyCycle();
+					ApplyTime();
+				}
+			}
+			else if (caelum != null)
+			{
+				manager.RemoveCaelumSystem(caelum);
+				caelum = null;
+			}
+		}
+
+		private void ApplyCycle()
+		{
+			if (caelum == null)
+			{
+				return;
+			}
+			if (dayNightCycle)
+			{
+				caelum.ConfigureForDayAndNight();
+			}
+			else
+			{
+				caelum.ConfigureForEternalDaylight();
+			}
+		}
+
+		private void ApplyTime()
+		{
+			if (caelum == null || !time.HasValue)
+			{
+				return;
+			}
+			DateTime t = time.Value;
+			caelum.SetGregorianDateTime(t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second);
+		}
+	}
+}
