@@ -856,6 +856,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return suspendDepth2 > 0;
 	}
 
+	/// <summary>Whether the model's updates are held (an update scope, as a read of the model opens, is open on it or a model below it).</summary>
+	public bool EQ() => HasPendingSuspend();
+
 	/// <summary>
 	/// Suspends propagate up the parent chain, so suspending a child also suppresses updates in
 	/// every ancestor; increments and decrements must stay paired or the parents stay suspended.
