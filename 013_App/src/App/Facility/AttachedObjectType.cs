@@ -188,6 +188,44 @@ namespace App.Facility
         /// </summary>
         public global::App.Elements.ObjectReferenceProperty CZ() => Owner;
 
+        /// <summary>
+        /// The definition lost the node (DetachNode): the object's connector bound to it leaves the
+        /// object's nodes, unbound, and a link records where it was (the object, its name and its
+        /// place among the object's nodes) so that putting the node back reattaches it. When
+        /// recursive, the connector is also removed from the model and the link holds the record
+        /// that brings it back; otherwise it stays in the model, found again by its name.
+        /// </summary>
+        internal void A(ExternalNode node, bool recursive, List<FacilityModel.NodeLink> links)
+        {
+            for (int index = AttachedNodes.Count - 1; index >= 0; index--)
+            {
+                App.Containers.FacilityNode attached = AttachedNodes[index];
+                if (!ReferenceEquals(attached.HIw, node))
+                    continue;
+                AttachedNodes.RemoveAt(index);
+                FacilityModel.NodeLink link = new FacilityModel.NodeLink();
+                link.Owner = this;
+                link.Name = attached.InstanceName;
+                link.Label = attached.InstanceName;
+                link.Priority = index;
+                attached.HIw = null;
+                attached.HIX = null;
+                if (recursive && Parent != null)
+                    link.Handler = Parent.RemoveObjectInstance(attached);
+                links.Add(link);
+            }
+        }
+
+        /// <summary>The definition put another node in the place of one (ReplaceExternalNodeAt): the object's connector bound to the old node is bound to the new one.</summary>
+        internal void A(ExternalNode previous, ExternalNode replacement)
+        {
+            foreach (App.Containers.FacilityNode attached in AttachedNodes)
+            {
+                if (ReferenceEquals(attached.HIw, previous))
+                    attached.HIw = replacement;
+            }
+        }
+
         /// <summary>The object's nodes, matched by index to its definition's external nodes.</summary>
         public List<App.Containers.FacilityNode> ExternalNodes => AttachedNodes;
 
