@@ -529,6 +529,14 @@ namespace App.Facility
 			{
 				ec.RequestUpdate();
 			}
+			/// <summary>
+			/// A derived model takes the change its parent raised for a changed facility it uses
+			/// (as ResetModel passes an ended suspend's update on), and passes it on to its own.
+			/// </summary>
+			internal void ResetFlags(FacilityModel ec)
+			{
+				ec.RaiseChanged();
+			}
 			internal void RefreshDirect(IParentObjectListener ec)
 			{
 				ec.Refresh(ReferenceKind.Direct);
