@@ -419,6 +419,12 @@ internal abstract class StateRunSpace : ITraceSink
 
     public String Name => GetElementState().Element.Name;
 
+    /// <summary>
+    /// The state's current value as a trace shows it: a referenced element's hierarchical name
+    /// (Nothing when none), a number or a text, as the value itself reads.
+    /// </summary>
+    public String GetDisplayName() => ExpressionValue.ToString();
+
     public String GetHierarchicalName()
     {
         // The root run space adds no prefix, so top-level states use the bare name.
