@@ -151,11 +151,11 @@ namespace App.Facility {
 			public DoubleVector3 Offset;
 
 			internal void Shift(FacilityNode node) {
-				node.SetLocation(node.Location + Offset, ValueMode.NodeOffset);
+				node.SetLocation(node.Position + Offset, ValueMode.NodeOffset);
 			}
 
 			internal void Shift(AttachedObjectType element) {
-				element.SetLocation(element.Location + Offset, ValueMode.ObjectOffset);
+				element.SetLocation(element.Position + Offset, ValueMode.ObjectOffset);
 			}
 		}
 

@@ -87,7 +87,7 @@ namespace App.Facility
             FacilityNode node = this.CreateNodeInstance(key, localProperty, index, accessScope, parentObject, byReferenceListForPropertyValue);
             // The position is the node's offset in the element's definition, plus the offset
             // QueryNodePosition reports, plus the element's GRb.
-            Location2 local = (parentObject.definition as FacilityModel).GetNodeLocation(localProperty) + this.QueryNodePosition(node) + parentObject.GRb;
+            Location2 local = parentObject.GRb + ((parentObject.definition as FacilityModel).GetNodeLocation(localProperty) - Location2.Zero) + this.QueryNodePosition(node);
             node.a(local, global::PropertyGrid.ValueMode.Alternate);
         }
 
