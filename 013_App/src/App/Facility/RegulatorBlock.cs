@@ -2831,7 +2831,7 @@ namespace App.Facility
                 MaxFlowRate.SetValue((double)regulatorElement.MaxFlowRateProperty().Evaluate(this, ParentObjectRunSpace2));
                 OutputYieldFactor.SetValue((double)regulatorElement.OutputYieldFactorProperty().Evaluate(this, ParentObjectRunSpace2));
                 YieldExpression.ExpressionValue = (ExpressionValue)(ElementRunSpace)ElementResolver.ResolveSpecificElement<TravelingEntity>(this, (PropertyInstance)regulatorElement.DesiredOutputEntityProperty(), true, false);
-                IsEnabled.Value = regulatorElement.EnabledProperty().Evaluate(this, ParentObjectRunSpace2).ToNumber() > 0d;
+                IsEnabled.Value = (double)regulatorElement.EnabledProperty().Evaluate(this, ParentObjectRunSpace2) > 0d;
             }
             // Statistics are reported relative to these baselines, so a reset takes no totals away
             // from the accumulators.
