@@ -582,8 +582,8 @@ namespace App.Facility
 			{
 				// The ratio depends only on element and scale, so every child gets the same
 				// factor. The element's own location and scale are never changed here.
-				global::Parsing.Scale ratio = element.GetGraphic().GetScale() / scale;
-				global::Parsing.Scale childScale = ratio * child.GetGraphic().GetScale();
+				global::Parsing.Scale ratio = element.Cq().GetDimensions() / scale;
+				global::Parsing.Scale childScale = ratio * child.Cq().GetDimensions();
 				// The offset is measured from the element's location, so that location is the
 				// fixed point of the scaling. Children move toward or away from it, never past it
 				// unless a ratio component is negative.
@@ -607,16 +607,16 @@ namespace App.Facility
 			// ratio.
 			if (this.snapshotTakenHandler != null)
 			{
-				this.snapshotTakenHandler(this, new ObjectFlagEventArgs(element, scale, flag));
+				this.snapshotTakenHandler(this, new ObjectFlagEventArgs(element, new en(scale.X, scale.Z, scale.Y), flag));
 			}
-			// An element without a definition has no properties to refresh. The notices above have
-			// still been raised.
-			if (element.GetDefinition() != null)
+			// An element without property values has none to refresh. The notices above have still
+			// been raised.
+			if (element.GetPropertyValues() != null)
 			{
 				// The list is walked with its own enumerator. If a Refresh call adds or removes
 				// properties from this same list, the next MoveNext throws
 				// InvalidOperationException.
-				using (System.Collections.Generic.List<global::App.Model.PropertyInstance>.Enumerator properties = element.GetDefinition().GetProperties().GetEnumerator())
+				using (System.Collections.Generic.List<global::App.Model.PropertyInstance>.Enumerator properties = element.GetPropertyValues().GetValuesEnumerator())
 				{
 					while (properties.MoveNext())
 					{
