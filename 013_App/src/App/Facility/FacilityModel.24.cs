@@ -168,6 +168,17 @@ namespace App.Facility
 			};
 		}
 
+		/// <summary>
+		/// The built-in name the model resolves (GetAutoCompleteObject) that neither the keywords nor
+		/// the built-in namespaces list: ParentObject, whose members are the parent object's.
+		/// </summary>
+		public static IEnumerable<AutoCompleteChoice> GetTokenChoices()
+		{
+			AutoCompleteChoice parentObject = CreateKeywordChoice(ParentObjectProvider.GetName(), ParentObjectProvider.GetDescription());
+			parentObject.SetHasMembers(true);
+			return new List<AutoCompleteChoice> { parentObject };
+		}
+
 		private static AutoCompleteChoice CreateKeywordChoice(string name, string description)
 		{
 			AutoCompleteChoice choice = new AutoCompleteChoice(name, AutoCompleteChoiceType.Keyword, 33, description, null);
