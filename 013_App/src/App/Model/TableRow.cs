@@ -19,7 +19,7 @@ namespace App.Model
         private readonly List<PropertyInstance> values = new List<PropertyInstance>();
 
         /// <summary>The definitions of this row's values.</summary>
-        public readonly PropertyDefinitionSet dvo;
+        public PropertyDefinitionSet dvo;
 
         /// <summary>The object that owns the row (an object instance, a table, an element); a repeat group's row has its group's owner.</summary>
         public object dvn;
@@ -39,6 +39,29 @@ namespace App.Model
             dvP = index;
             foreach (PropertyDefinition definition in definitions)
                 values.Add(definition.CreateInstance(this));
+        }
+
+        /// <summary>
+        /// Makes the row's values anew from another set of definitions (an object that became an
+        /// instance of another definition), so no value of a property the set lacks is left. With
+        /// keepValues, each new value takes the text of the old value of the same name.
+        /// </summary>
+        public void Rebuild(PropertyDefinitionSet definitions, bool keepValues)
+        {
+            List<PropertyInstance> previous = new List<PropertyInstance>(values);
+            dvo = definitions ?? throw new ArgumentNullException(nameof(definitions));
+            values.Clear();
+            foreach (PropertyDefinition definition in definitions)
+                values.Add(definition.CreateInstance(this));
+            if (keepValues)
+            {
+                foreach (PropertyInstance value in previous)
+                {
+                    PropertyInstance target = GetProperty(value.Name);
+                    if (target != null)
+                        target.HXJ = value.HXJ;
+                }
+            }
         }
 
         /// <summary>How values are applied to a row.</summary>
