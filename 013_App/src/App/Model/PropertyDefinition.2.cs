@@ -85,6 +85,12 @@ namespace App.Model
         /// <summary>Whether this property is a column of a table.</summary>
         public bool ba() => HXb != null;
 
+        /// <summary>Whether the property's grid row is shown bold (as ObjectInstance marks its rows with IsBolded()).</summary>
+        public bool BZ() => IsBolded();
+
+        /// <summary>Whether the property is shown at all (Visible), before any set's own visibility setting.</summary>
+        public bool bC() => Visible;
+
         /// <summary>The group of properties this one belongs to: its definition set (OwnerGroup).</summary>
         public PropertyDefinitionSet Group => Owner;
 
