@@ -85,6 +85,12 @@ namespace App.Model
         /// <summary>Whether this property is a column of a table.</summary>
         public bool ba() => HXb != null;
 
+        /// <summary>
+        /// Whether the property's value may name an input parameter: only expression properties can
+        /// (the property grid's input-parameter commands take the parameter as the expression).
+        /// </summary>
+        public bool CanReferenceInputParameter => this is App.Storage.ExpressionPropertyDefinition;
+
         /// <summary>Whether the property's grid row is shown bold (as ObjectInstance marks its rows with IsBolded()).</summary>
         public bool BZ() => IsBolded();
 
