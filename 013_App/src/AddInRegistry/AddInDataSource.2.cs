@@ -543,7 +543,10 @@ namespace AddInRegistry
                 XmlHelper.WriteAttribute(writer, "ResourceLogic", "True");
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
+            definition.GetStates().WriteXml(writer, context);
             definition.GetTables().WriteXml(writer, context);
+            definition.GetChangeoverMatrices().WriteXml(writer);
+            definition.GetUserFunctionTables().WriteXml(writer);
             definition.GetInputParameters().WriteXml(writer, context);
             definition.GetImportDataConnectors().WriteXml(writer, context);
             definition.GetGridExporters().WriteExporters(writer, context);
