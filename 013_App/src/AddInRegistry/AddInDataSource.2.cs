@@ -223,6 +223,80 @@ namespace AddInRegistry
         /// <summary>Reads a child element of an experiment that the experiment does not know; false when the handler does not know it either.</summary>
         public delegate bool CustomReaderHandler(Experiment2 experiment, XmlReader reader, LoadContext context);
 
+        /// <summary>The name a new model class of the project is given (made unique among the project's models): the name the command that adds a fixed class passes.</summary>
+        public const string DXJ = "Model";
+
+        /// <summary>The name the entity class a new model starts with is given (made unique among the project's models).</summary>
+        private const string DefaultEntityName = "ModelEntity";
+
+        /// <summary>
+        /// Adds a new model class of the kind to the project, under the name (or the kind's
+        /// default name), made unique among the project's models: its definition (a root class),
+        /// the model that runs it, set up as the project sets up new models; the handler is told
+        /// of it once it is in the project.
+        /// </summary>
+        public ExperimentRunner A(global::Dorvetec.ObjectClass objectClass, string name, Action<ExperimentRunner> created)
+        {
+            string baseName = !string.IsNullOrEmpty(name) ? name : objectClass == global::Dorvetec.ObjectClass.Entity ? DefaultEntityName : DXJ;
+            string uniqueName = NameValidator.MakeUniqueName(baseName, candidate => FindModel(candidate) != null);
+            global::App.Facility.FacilityModel definition;
+            switch (objectClass)
+            {
+                case global::Dorvetec.ObjectClass.Entity:
+                    definition = new global::App.Containers.EntityDefinition(uniqueName, null, null, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Transporter:
+                    definition = new global::App.Transporters.TransporterDefinition(uniqueName, null, null, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Link:
+                    definition = new global::App.Links.LinkElement(uniqueName, null, null, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Agent:
+                    definition = new global::AgentModel.AgentDefinition(uniqueName, null, null, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Node:
+                    definition = new global::App.Containers.NodeObject(uniqueName, null, null, ay());
+                    break;
+                default:
+                    definition = new global::AgentModel.FixedDefinition(uniqueName, null, null, ay());
+                    break;
+            }
+            var runner = new ExperimentRunner(this, ay(), null, definition);
+            definition.Runtime = runner;
+            runner.InitializeModelInstance();
+            BootstrapModel(runner, idq.None);
+            AddModel(runner);
+            MarkModified();
+            created?.Invoke(runner);
+            return runner;
+        }
+
+        /// <summary>
+        /// Adds a new fixed model class under the name and, while the project has no entity class,
+        /// the entity class it starts with, set up as the project sets up its default entity
+        /// (createPair tells whether it was added). The entity (or null) comes first, the model
+        /// second.
+        /// </summary>
+        public ExperimentRunner[] A(Action<ExperimentRunner> created, out bool createPair, string name)
+        {
+            ExperimentRunner entity = null;
+            createPair = !models.Exists(model => model.GetFacilityModel() is global::App.Containers.EntityDefinition);
+            if (createPair)
+            {
+                entity = A(global::Dorvetec.ObjectClass.Entity, null, null);
+                SetupDefaultEntityDefinition((global::App.Containers.EntityDefinition)entity.GetFacilityModel());
+            }
+            ExperimentRunner model = A(global::Dorvetec.ObjectClass.Fixed, name, created);
+            return new[] { entity, model };
+        }
+
+        /// <summary>Gives a new project its first model (and the entity class it starts with); the handler is told of the model.</summary>
+        public void C(Action<ExperimentRunner> created)
+        {
+            bool createPair;
+            A(created, out createPair, null);
+        }
+
         /// <summary>Sets up a model newly added to the project; a kind of project adds what its models carry.</summary>
         protected virtual void BootstrapModel(ExperimentRunner runner, idq options)
         {
