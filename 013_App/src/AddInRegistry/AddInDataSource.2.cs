@@ -238,27 +238,43 @@ namespace AddInRegistry
         public ExperimentRunner A(global::Dorvetec.ObjectClass objectClass, string name, Action<ExperimentRunner> created)
         {
             string baseName = !string.IsNullOrEmpty(name) ? name : objectClass == global::Dorvetec.ObjectClass.Entity ? DefaultEntityName : DXJ;
+            return AddNewModel(objectClass, baseName, null, created);
+        }
+
+        /// <summary>
+        /// Adds a subclass of a model class to the project: a class of the same kind derived from
+        /// it, under the name (or the base's name) made unique among the project's models, set up
+        /// as the project sets up new models (a kind of project copies the base's graphics); the
+        /// handler is told of it once it is in the project.
+        /// </summary>
+        public ExperimentRunner CreateSubclass(global::App.Facility.FacilityModel baseDefinition, string name, Action<ExperimentRunner> created, SubclassMode mode)
+        {
+            return AddNewModel(baseDefinition.MyObjectClass, !string.IsNullOrEmpty(name) ? name : baseDefinition.Name, baseDefinition, created);
+        }
+
+        private ExperimentRunner AddNewModel(global::Dorvetec.ObjectClass objectClass, string baseName, global::App.Facility.FacilityModel baseDefinition, Action<ExperimentRunner> created)
+        {
             string uniqueName = NameValidator.MakeUniqueName(baseName, candidate => FindModel(candidate) != null);
             global::App.Facility.FacilityModel definition;
             switch (objectClass)
             {
                 case global::Dorvetec.ObjectClass.Entity:
-                    definition = new global::App.Containers.EntityDefinition(uniqueName, null, null, ay());
+                    definition = new global::App.Containers.EntityDefinition(uniqueName, null, baseDefinition, ay());
                     break;
                 case global::Dorvetec.ObjectClass.Transporter:
-                    definition = new global::App.Transporters.TransporterDefinition(uniqueName, null, null, ay());
+                    definition = new global::App.Transporters.TransporterDefinition(uniqueName, null, baseDefinition, ay());
                     break;
                 case global::Dorvetec.ObjectClass.Link:
-                    definition = new global::App.Links.LinkElement(uniqueName, null, null, ay());
+                    definition = new global::App.Links.LinkElement(uniqueName, null, baseDefinition as global::App.Links.LinkElement, ay());
                     break;
                 case global::Dorvetec.ObjectClass.Agent:
-                    definition = new global::AgentModel.AgentDefinition(uniqueName, null, null, ay());
+                    definition = new global::AgentModel.AgentDefinition(uniqueName, null, baseDefinition, ay());
                     break;
                 case global::Dorvetec.ObjectClass.Node:
-                    definition = new global::App.Containers.NodeObject(uniqueName, null, null, ay());
+                    definition = new global::App.Containers.NodeObject(uniqueName, null, baseDefinition, ay());
                     break;
                 default:
-                    definition = new global::AgentModel.FixedDefinition(uniqueName, null, null, ay());
+                    definition = new global::AgentModel.FixedDefinition(uniqueName, null, baseDefinition, ay());
                     break;
             }
             var runner = new ExperimentRunner(this, ay(), null, definition);

@@ -155,6 +155,9 @@ namespace AddInRegistry
         /// <summary>Whether the licence lets a run with bound tables keep its interactive and periodic logs (ModelViewManager) and the limits report take its licensed wording (ModelValidator).</summary>
         public bool Br() => ExportSettings.GetInstance(context).IsLicenseValid();
 
+        /// <summary>Whether the licence lets the project's planning commands (the filters) work where the engine itself does not allow planning.</summary>
+        public bool IsPlanningAvailable() => ExportSettings.GetInstance(context).IsLicenseValid();
+
         /// <summary>The project's licence settings, whose state ModelValidator reads as it reads the export settings passed to it.</summary>
         public ExportSettings BE() => ExportSettings.GetInstance(context);
 
