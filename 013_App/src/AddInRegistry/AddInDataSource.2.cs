@@ -709,6 +709,12 @@ namespace AddInRegistry
             }
         }
 
+        /// <summary>What a project file tells of itself without being read (a template offered for a new project): its name, the file's name without its extension; the project element holds no description or picture.</summary>
+        public static ied A(global::Containers.IContainerStore container, string fileName)
+        {
+            return new ied(l(fileName), null, null);
+        }
+
         private void ReadProjectAttributes(XmlReader reader, LoadContext context)
         {
             XmlHelper.A(reader, "FileVersion", new Action<int>(context.A));
