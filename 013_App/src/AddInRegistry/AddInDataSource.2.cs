@@ -634,6 +634,14 @@ namespace AddInRegistry
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
             definition.GetStates().WriteXml(writer, context);
+            if (definition.Experiments2 != null && definition.Experiments2.Count > 0)
+            {
+                writer.WriteStartElement("Processes");
+                XmlHelper.WriteAttribute(writer, "Order", string.Join(",", definition.Experiments2.ConvertAll(process => process.Name)));
+                foreach (global::App.Facility.ProcessElement process in definition.Experiments2)
+                    process.WriteXml3(writer, context);
+                writer.WriteEndElement();
+            }
             definition.GetTables().WriteXml(writer, context);
             definition.GetChangeoverMatrices().WriteXml(writer);
             definition.GetUserFunctionTables().WriteXml(writer);
