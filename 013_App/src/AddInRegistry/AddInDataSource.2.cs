@@ -634,12 +634,28 @@ namespace AddInRegistry
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
             definition.GetStates().WriteXml(writer, context);
+            List<global::App.Elements.Element> ownElements = definition.Elements3 == null ? new List<global::App.Elements.Element>() : new List<global::App.Elements.Element>(definition.Elements3).FindAll(element => ReferenceEquals(element.Parent, definition));
+            if (ownElements.Count > 0)
+            {
+                writer.WriteStartElement("Elements");
+                foreach (global::App.Elements.Element element in ownElements)
+                    element.WriteElementXml(writer, context);
+                writer.WriteEndElement();
+            }
             if (definition.Experiments2 != null && definition.Experiments2.Count > 0)
             {
                 writer.WriteStartElement("Processes");
                 XmlHelper.WriteAttribute(writer, "Order", string.Join(",", definition.Experiments2.ConvertAll(process => process.Name)));
                 foreach (global::App.Facility.ProcessElement process in definition.Experiments2)
                     process.WriteXml3(writer, context);
+                writer.WriteEndElement();
+            }
+            List<global::App.Facility.AttachedObjectType> ownObjects = definition.Elements2 == null ? new List<global::App.Facility.AttachedObjectType>() : definition.Elements2.FindAll(instance => ReferenceEquals(instance.Parent, definition));
+            if (ownObjects.Count > 0)
+            {
+                writer.WriteStartElement(global::App.Facility.FacilityModel.Objects);
+                foreach (global::App.Facility.AttachedObjectType instance in ownObjects)
+                    instance.WriteElementXml(writer, context);
                 writer.WriteEndElement();
             }
             definition.GetTables().WriteXml(writer, context);
