@@ -469,6 +469,9 @@ namespace App.Drawing
 
         #region Overrides
 
+        /// <summary>The state the default entity keeps its size index in (the CurrentSizeIndex property's default refers to it).</summary>
+        private const string DXK = "SizeIndex";
+
         /// <inheritdoc />
         protected override void SetupDefaultEntityDefinition(EntityDefinition entity)
         {
