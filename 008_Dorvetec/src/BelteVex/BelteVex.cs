@@ -364,6 +364,7 @@ namespace Dorvetec.DorvetecEnums
 		ResponseSensitivity = 8,
 		SampleSizeError = 9,
 		DashboardReport = 10,
+		Table = 11,
  	}
 
 	public enum ExtendedSelectionGoal : int
