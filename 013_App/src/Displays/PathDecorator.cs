@@ -1309,3 +1309,331 @@ namespace Displays
         #endregion
     }
 }
+
+namespace Displays
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Drawing;
+    using System.Linq;
+    using System.Xml;
+    using AgentPopulations;
+    using App.Model;
+    using App.ModelHelper;
+    using Presentation;
+    using ChangeKind = AgentPopulations.ChangeKind;
+
+    /// <summary>
+    /// A path decorator placed along one path: the path's points, the offset of the decoration
+    /// from the path, which repeat parts are used, and the segments of the path it decorates.
+    /// The repeat parts are drawn as repeatable formations along the path's points, each at its
+    /// part's spacing.
+    /// </summary>
+    sealed class PathInstance : IDisposable
+    {
+        /// <summary>
+        /// One straight piece of the decorated path, between two consecutive points, with the
+        /// addresses of its decorated surfaces.
+        /// </summary>
+        public sealed class PathSegment
+        {
+            private readonly List<SurfaceAddress> addresses = new List<SurfaceAddress>();
+
+            public PathSegment(int index, AldaLix.Vector3 start, AldaLix.Vector3 end)
+            {
+                Index = index;
+                Start = start;
+                End = end;
+            }
+
+            public int Index { get; }
+
+            public AldaLix.Vector3 Start { get; }
+
+            public AldaLix.Vector3 End { get; }
+
+            public IEnumerable<SurfaceAddress> GetAddresses()
+            {
+                return addresses;
+            }
+        }
+
+        private const string RepeatUsagesElementName = "RepeatUsages";
+        private const string UsageElementName = "Usage";
+
+        private readonly PathDecorator definition;
+        private readonly bool includeRepeats;
+        private readonly List<AldaLix.Vector3> points = new List<AldaLix.Vector3>();
+        private readonly List<PathSegment> segments = new List<PathSegment>();
+        private readonly Dictionary<int, Tuple<bool, int>> readUsages = new Dictionary<int, Tuple<bool, int>>();
+        private readonly List<IDrawingElement> displays = new List<IDrawingElement>();
+        private Func<int, Tuple<bool, int>> repeatFilter;
+        private Action<PathDecorator> definitionChanged;
+        private double offset;
+        private IModelScene projectedScene;
+
+        public PathInstance(PathDecorator definition, bool includeRepeats)
+        {
+            this.definition = definition;
+            this.includeRepeats = includeRepeats;
+            this.definition.Changed += OnDefinitionChanged;
+        }
+
+        public PathDecorator GetDefinition() => definition;
+
+        public IEnumerable<PathSegment> Segments => segments;
+
+        public void AddDefinitionChangedHandler(Action<PathDecorator> handler)
+        {
+            definitionChanged += handler;
+        }
+
+        public void RemoveDefinitionChangedHandler(Action<PathDecorator> handler)
+        {
+            definitionChanged -= handler;
+        }
+
+        private void OnDefinitionChanged(ILibraryItem item)
+        {
+            Rebuild();
+            definitionChanged?.Invoke(definition);
+        }
+
+        /// <summary>
+        /// Lays the decoration along the given points.
+        /// </summary>
+        public void ShowPath(AldaLix.Vector3[] path)
+        {
+            SetPoints(path);
+        }
+
+        public void SetPoints(IEnumerable<AldaLix.Vector3> path)
+        {
+            points.Clear();
+            if (path != null)
+            {
+                points.AddRange(path);
+            }
+            Rebuild();
+        }
+
+        public void SetOffset(double value)
+        {
+            offset = value;
+            Refresh();
+        }
+
+        public void SetRepeatFilter(Func<int, Tuple<bool, int>> filter)
+        {
+            repeatFilter = filter;
+            Refresh();
+        }
+
+        /// <summary>
+        /// The position of the definition's first repeat part that is in use, or -1 when none is.
+        /// </summary>
+        public int GetIndex()
+        {
+            for (int index = 0; index < definition.GetRepeatParts().Count; index++)
+            {
+                if (GetUsage(index).Item1)
+                {
+                    return index;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// Whether the repeat part at the index is used and how many times: what was read with
+        /// the usage wins, then the filter; without either every part is used once.
+        /// </summary>
+        private Tuple<bool, int> GetUsage(int index)
+        {
+            Tuple<bool, int> usage;
+            if (readUsages.TryGetValue(index, out usage))
+            {
+                return usage;
+            }
+            return repeatFilter != null ? repeatFilter(index) : Tuple.Create(true, 1);
+        }
+
+        /// <summary>
+        /// Rebuilds the segments from the points and redraws.
+        /// </summary>
+        public void Rebuild()
+        {
+            segments.Clear();
+            for (int index = 0; index + 1 < points.Count; index++)
+            {
+                segments.Add(new PathSegment(index, points[index], points[index + 1]));
+            }
+            Refresh();
+        }
+
+        /// <summary>
+        /// Puts the drawn repeat parts where the path, offset and usage now say.
+        /// </summary>
+        public void Refresh()
+        {
+            if (projectedScene == null)
+            {
+                return;
+            }
+
+            int partIndex = 0;
+            foreach (IDisplayFormation display in displays.OfType<IDisplayFormation>())
+            {
+                PathDecorator.RepeatPart part = definition.GetRepeatParts()[partIndex];
+                display.SetVertices(points);
+                display.SetParameters(part.GetSpacing(), includeRepeats && GetUsage(partIndex).Item1, offset);
+                partIndex++;
+            }
+        }
+
+        /// <summary>
+        /// The material a decorated surface shows: the decoration its address assigns, else the
+        /// one given.
+        /// </summary>
+        public AgentPopulations.ObjectHandle Resolve(IList<IDisplayContainer> containers, int index, AgentPopulations.ObjectHandle handle)
+        {
+            foreach (PathSegment segment in segments)
+            {
+                foreach (SurfaceAddress address in segment.GetAddresses())
+                {
+                    if (address.Decorator != null && address.MatchesSubparts(containers, index))
+                    {
+                        return new AgentPopulations.ObjectHandle(address.Decorator, handle.Tag);
+                    }
+                }
+            }
+            return handle;
+        }
+
+        /// <summary>
+        /// Reads the usage of each repeat part, as WriteXml writes it.
+        /// </summary>
+        public void ReadRepeatUsages(XmlReader reader, ModelReader modelReader)
+        {
+            readUsages.Clear();
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+
+            reader.ReadStartElement(RepeatUsagesElementName);
+            while (reader.IsStartElement(UsageElementName))
+            {
+                int index = XmlConvert.ToInt32(reader.GetAttribute("Index") ?? "0");
+                bool used = XmlConvert.ToBoolean(reader.GetAttribute("Used") ?? "true");
+                int count = XmlConvert.ToInt32(reader.GetAttribute("Count") ?? "1");
+                readUsages[index] = Tuple.Create(used, count);
+                reader.Skip();
+            }
+            reader.ReadEndElement();
+            Refresh();
+        }
+
+        public void WriteXml(XmlWriter writer, ModelWriter modelWriter)
+        {
+            writer.WriteStartElement(RepeatUsagesElementName);
+            for (int index = 0; index < definition.GetRepeatParts().Count; index++)
+            {
+                Tuple<bool, int> usage = GetUsage(index);
+                writer.WriteStartElement(UsageElementName);
+                writer.WriteAttributeString("Index", XmlConvert.ToString(index));
+                writer.WriteAttributeString("Used", XmlConvert.ToString(usage.Item1));
+                writer.WriteAttributeString("Count", XmlConvert.ToString(usage.Item2));
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Draws the decoration in the scene: each repeat part as a repeatable formation along
+        /// the path, moved by the position.
+        /// </summary>
+        public IDisplayInstance Project(IModelScene scene, ChangeKind changeTarget, DisplayRole role, AldaLix.Vector3 position)
+        {
+            ReleaseDisplays();
+            projectedScene = scene;
+            foreach (PathDecorator.RepeatPart part in definition.GetRepeatParts())
+            {
+                IDisplayFormation display = scene.CreateStaticFormationReferenceRepeatable();
+                display.StaticFormation = part.CreateFormation(scene);
+                displays.Add(display);
+            }
+            Refresh();
+            return new PathDisplay(this, position);
+        }
+
+        /// <summary>
+        /// An image of the decoration along the path, drawn in a preview host.
+        /// </summary>
+        public Image GenerateImage(IHostProvider context, int width, int height)
+        {
+            using (IModelScene host = context.CreateHost(HostKind.Preview))
+            {
+                IDisplayInstance display = Project(host, null, DisplayRole.Preview, AldaLix.Vector3.ZERO);
+                Image image = host.CreateImage(width, height);
+                display.DestroyGraphics(null);
+                return image;
+            }
+        }
+
+        private void ReleaseDisplays()
+        {
+            foreach (IDrawingElement display in displays)
+            {
+                display.Destroy();
+            }
+            displays.Clear();
+            foreach (PathDecorator.RepeatPart part in definition.GetRepeatParts())
+            {
+                part.ReleaseFormation();
+            }
+            projectedScene = null;
+        }
+
+        public void Dispose()
+        {
+            definition.Changed -= OnDefinitionChanged;
+            ReleaseDisplays();
+        }
+
+        /// <summary>
+        /// The drawn decoration as the scene's display instance.
+        /// </summary>
+        private sealed class PathDisplay : IDisplayInstance
+        {
+            private readonly PathInstance owner;
+
+            public PathDisplay(PathInstance owner, AldaLix.Vector3 offset)
+            {
+                this.owner = owner;
+                Offset = offset;
+            }
+
+            public void UpdateGraphics(DisplayGroupKind groupKind, IModelScene host, ChangeKind context, AldaLix.Vector3 offset, IDisplayTransform transform, App.Facility.ObjectRunSpace runSpace, PlacementContext placement)
+            {
+                owner.Refresh();
+            }
+
+            public void DestroyGraphics(IDisplayTransform transform)
+            {
+                owner.ReleaseDisplays();
+            }
+
+            public IEnumerable<IDrawingElement> TopLevelDisplays => owner.displays;
+
+            public AldaLix.Vector3 Offset { get; set; }
+
+            public IEnumerable<IDisplayInstance> ChildDisplays => Enumerable.Empty<IDisplayInstance>();
+
+            public IDisplayContainer Source => null;
+
+            public IEnumerable<AldaLix.IMaterial> AppliedMaterials => Enumerable.Empty<AldaLix.IMaterial>();
+        }
+    }
+}

@@ -15,7 +15,7 @@ namespace App.Model2
     /// </summary>
     internal sealed class PathDecoratorHolder : IDisposable
     {
-        private PathDecorator decorator = null;
+        private PathInstance decorator = null;
         private ChangeKind target = null;
         private IDisplayContainer container = null;
         private Action<Displays.PathDecorator> definitionChangedHandler = null;
@@ -37,7 +37,7 @@ namespace App.Model2
         {
             if (decorator != null)
             {
-                foreach (PathDecorator.PathSegment segment in this.decorator.Segments)
+                foreach (PathInstance.PathSegment segment in this.decorator.Segments)
                 {
                     foreach (SurfaceAddress address in segment.GetAddresses())
                         yield return address;
@@ -71,7 +71,7 @@ namespace App.Model2
                 }
                 else
                 {
-                    this.decorator = new PathDecorator(definition, includeRepeats);
+                    this.decorator = new PathInstance(definition, includeRepeats);
                     // The handler is added before SetPoints and SetRepeatFilter, so any change
                     // notification raised while they run already reaches this holder.
                     this.decorator.AddDefinitionChangedHandler(this.definitionChangedHandler);
