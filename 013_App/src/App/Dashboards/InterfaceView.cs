@@ -82,7 +82,7 @@ internal class InterfaceView : DevExpress.XtraEditors.XtraUserControl, IItemSele
                 _listView.ExtraColumnFields = _myTreeViewModel.AdditionalFieldNames;
                 // Menu items bound through commandBinder act on the new model only after this
                 // context is replaced.
-                commandBinder.CommandContext = _myTreeViewModel.GetCommandHandler().GetCommandContext();
+                commandBinder.CommandContext = _myTreeViewModel.GetController().GetCommandDispatcher();
             }
         }
     }
@@ -147,7 +147,7 @@ internal class InterfaceView : DevExpress.XtraEditors.XtraUserControl, IItemSele
     {
         if (e.KeyCode == Keys.Delete)
         {
-            _myTreeViewModel!.GetCommandHandler().Execute(_command);
+            _myTreeViewModel!.GetController().RunCommand(_command);
         }
     }
 
