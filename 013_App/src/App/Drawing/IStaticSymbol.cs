@@ -132,6 +132,25 @@ namespace App.Drawing
             return surfaces;
         }
 
+        /// <summary>
+        /// The material set on the instance: the first surface material it carries, or null when it
+        /// shows the symbol's own materials. Lines and bars drawn for the object take this colour.
+        /// </summary>
+        public MaterialBase Material
+        {
+            get
+            {
+                foreach (SurfaceAddress surface in surfaces)
+                {
+                    if (surface.Decorator != null)
+                    {
+                        return surface.Decorator;
+                    }
+                }
+                return null;
+            }
+        }
+
         /// <summary>The surface materials under the name the symbol's display reads.</summary>
         public IEnumerable<SurfaceAddress> bk()
         {
