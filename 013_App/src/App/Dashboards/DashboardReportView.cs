@@ -628,3 +628,127 @@ namespace App.Dashboards
         }
     }
 }
+
+namespace App.Dashboards
+{
+    using System;
+    using System.Linq;
+    using System.Threading.Tasks;
+    using DevExpress.DashboardCommon;
+
+    /// <summary>
+    /// Turns a dashboard's object data sources into extract data sources kept in files: the rows of
+    /// each source come from the model (getData), the file it is kept in from getFile, which makes
+    /// the file when there is none yet (TryExtractSourceFile writes it).
+    /// </summary>
+    internal sealed class DashboardExtractor<TModel, TContext>
+    {
+        private readonly Func<string, TModel, TContext, object> getData;
+        private readonly Func<string, DashboardObjectDataSource, TModel, TContext, Task<string>> getFile;
+        private readonly Action<string, TModel> extracted;
+        private readonly string driverName;
+
+        public DashboardExtractor(Func<string, TModel, TContext, object> getData, Func<string, DashboardObjectDataSource, TModel, TContext, Task<string>> getFile, Action<string, TModel> extracted, string driverName)
+        {
+            this.getData = getData;
+            this.getFile = getFile;
+            this.extracted = extracted;
+            this.driverName = driverName;
+        }
+
+        /// <summary>
+        /// The name of the extract driver the extracts are made with.
+        /// </summary>
+        public string DriverName => driverName;
+
+        /// <summary>
+        /// Replaces each object data source of the dashboard by an extract of it, in the same
+        /// place; a source no file could be made for stays as it is. onEach is told of each source
+        /// before its extract is made.
+        /// </summary>
+        public async Task ExtractAllAsync(Dashboard dashboard, TModel model, Action<IDashboardDataSource> onEach, TContext context)
+        {
+            foreach (DashboardObjectDataSource source in dashboard.DataSources.OfType<DashboardObjectDataSource>().ToList())
+            {
+                onEach?.Invoke(source);
+                source.Data = getData(source.Name, model, context);
+                string file = await getFile(source.Name, source, model, context);
+                if (file == null)
+                {
+                    continue;
+                }
+
+                var extract = new DashboardExtractDataSource
+                {
+                    ComponentName = source.ComponentName,
+                    Name = source.Name,
+                    Filter = source.Filter,
+                    FileName = file,
+                    ExtractSource = source
+                };
+                int index = dashboard.DataSources.IndexOf(source);
+                dashboard.DataSources[index] = extract;
+                extracted?.Invoke(source.Name, model);
+            }
+        }
+
+        /// <summary>
+        /// Gives each extract data source of a loaded dashboard the model's current rows and its
+        /// file.
+        /// </summary>
+        public void RefreshExtractSources(Dashboard dashboard, TModel model, TContext context)
+        {
+            foreach (DashboardExtractDataSource extract in dashboard.DataSources.OfType<DashboardExtractDataSource>())
+            {
+                if (extract.ExtractSource == null)
+                {
+                    extract.ExtractSource = new DashboardObjectDataSource(extract.Name, null);
+                }
+                extract.ExtractSource.Data = getData(extract.Name, model, context);
+                string file = getFile(extract.Name, extract.ExtractSource, model, context).GetAwaiter().GetResult();
+                if (file != null)
+                {
+                    extract.FileName = file;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the rows of the data source to the file; false when the model has no rows for
+        /// it.
+        /// </summary>
+        public bool TryExtractSourceFile(DashboardObjectDataSource dataSource, string fileName, TModel model, TContext context)
+        {
+            object data = getData(dataSource.Name, model, context);
+            if (data == null)
+            {
+                return false;
+            }
+
+            var extract = new DashboardExtractDataSource
+            {
+                Name = dataSource.Name,
+                FileName = fileName,
+                ExtractSource = new DashboardObjectDataSource(dataSource.Name, data)
+            };
+            extract.UpdateExtractFile();
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// The extract driver the report dashboards' extracts are registered under.
+    /// </summary>
+    internal sealed class ExtractDriver : ICustomExtractDriver
+    {
+        private static readonly ExtractDriver Instance = new ExtractDriver();
+
+        private ExtractDriver()
+        {
+        }
+
+        public static string GetDriverName() => nameof(ExtractDriver);
+
+        public static ExtractDriver GetInstance() => Instance;
+    }
+}
