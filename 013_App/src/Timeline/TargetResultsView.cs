@@ -367,10 +367,21 @@ namespace Timeline
 				{
 					edit.Properties.DataSource = value;
 					IList rows = value as IList;
-					edit.EditValue = rows != null && rows.Count > 0 ? PlotModel.ReadMember(rows[0], ValueMember) : null;
+					object first = rows != null && rows.Count > 0 ? rows[0] : null;
+					if (rows != null && !string.IsNullOrEmpty(PrimaryMember))
+					{
+						// The item flagged primary is shown first, when there is one.
+						first = rows.Cast<object>().FirstOrDefault(row => PlotModel.ReadMember(row, PrimaryMember) is bool primary && primary) ?? first;
+					}
+					edit.EditValue = string.IsNullOrEmpty(ValueMember) ? first : PlotModel.ReadMember(first, ValueMember);
 					SelectedItemChanged?.Invoke(this, EventArgs.Empty);
 				}
 			}
+
+			/// <summary>
+			/// The name of the items' flag that marks the item shown first.
+			/// </summary>
+			public string PrimaryMember { get; set; }
 
 			public string ValueMember
 			{
@@ -436,6 +447,37 @@ namespace Timeline
 			public string LineCaption { get; set; }
 			public string LineColor { get; set; }
 			public string Tag { get; set; }
+
+			/// <summary>
+			/// The name of the results' flag that marks a result whose values are not to be
+			/// trusted; such a result is drawn greyed.
+			/// </summary>
+			public string BadResult { get; set; }
+
+			private string[] order;
+
+			/// <summary>
+			/// The order the results are drawn in, by their captions; results not named come
+			/// after, as given.
+			/// </summary>
+			public void SetOrder(string[] captions)
+			{
+				order = captions;
+				owner.UpdatePlotModel();
+			}
+
+			internal List<object> Ordered(List<object> items)
+			{
+				if (order == null || string.IsNullOrEmpty(LineCaption))
+				{
+					return items;
+				}
+				return items.OrderBy(item =>
+				{
+					int position = Array.IndexOf(order, Convert.ToString(ReadMember(item, LineCaption)));
+					return position < 0 ? int.MaxValue : position;
+				}).ToList();
+			}
 
 			public void SetAutoScale(bool value)
 			{
@@ -529,6 +571,14 @@ namespace Timeline
 			set => TargetsComboBoxEdit.DisplayMember = value;
 		}
 
+		/// <summary>
+		/// The names of the selected item's upper and lower bound members, drawn across the plot
+		/// with the bounds.
+		/// </summary>
+		public string UpperBound { get; set; }
+
+		public string LowerBound { get; set; }
+
 		public string Title { get; set; }
 
 		public string Subtitle { get; set; }
@@ -562,7 +612,7 @@ namespace Timeline
 		{
 			object selected = TargetsComboBoxEdit.SelectedItem;
 			object found = selected != null && ResultsSelector != null ? ResultsSelector(selected) : null;
-			results = found is IEnumerable items ? items.Cast<object>().ToList() : new List<object>();
+			results = ModelView.Ordered(found is IEnumerable items ? items.Cast<object>().ToList() : new List<object>());
 			Invalidate();
 		}
 
@@ -648,6 +698,18 @@ namespace Timeline
 				}
 			}
 
+			object selectedItem = TargetsComboBoxEdit.SelectedItem;
+			double? itemUpper = m.ShowBounds ? m.ReadValue(selectedItem, UpperBound) : null;
+			double? itemLower = m.ShowBounds ? m.ReadValue(selectedItem, LowerBound) : null;
+			foreach (double? limit in new[] { itemUpper, itemLower })
+			{
+				if (limit.HasValue)
+				{
+					low = Math.Min(low, limit.Value);
+					high = Math.Max(high, limit.Value);
+				}
+			}
+
 			if (low > high)
 			{
 				return;
@@ -675,6 +737,17 @@ namespace Timeline
 				}
 			}
 
+			using (var boundPen = new Pen(Color.Firebrick, 1.5f))
+			{
+				foreach (double? limit in new[] { itemUpper, itemLower })
+				{
+					if (!limit.HasValue) continue;
+					float p = along(limit.Value);
+					if (rotated) graphics.DrawLine(boundPen, p, plot.Top, p, plot.Bottom);
+					else graphics.DrawLine(boundPen, plot.Left, p, plot.Right, p);
+				}
+			}
+
 			float slot = (rotated ? plot.Height : plot.Width) / (float)results.Count;
 			PointF? lastMean = null;
 			for (int index = 0; index < results.Count; index++)
@@ -684,6 +757,10 @@ namespace Timeline
 				float half = slot * 0.25f;
 				object colour = PlotModel.ReadMember(result, m.LineColor);
 				Color color = colour is Color c && !c.IsEmpty ? c : Color.SteelBlue;
+				if (PlotModel.ReadMember(result, m.BadResult) is bool bad && bad)
+				{
+					color = Color.Gray;
+				}
 				using (var pen = new Pen(color, 1.5f))
 				using (var fill = new SolidBrush(Color.FromArgb(60, color)))
 				{

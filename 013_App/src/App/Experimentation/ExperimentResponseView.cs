@@ -77,37 +77,37 @@ namespace App.Experimentation {
 			// control detaches it from the experiment without overriding Dispose further.
 			components.Add((System.ComponentModel.IComponent)new DisposeNotifier(new Action<bool>(OnDisposeNotified)));
 			gridControl1.Cursor = Cursors.Default;
-			smoreView1.Hvi = ImageResources.NoResponsesDefined;
-			smoreView1.A(new EventHandler<ChartView.ChartPointEventArgs>(this.OnChartPointText));
+			smoreView1.NoResults = ImageResources.NoResponsesDefined;
+			smoreView1.AddChartPointHandler(new EventHandler<ChartView.ChartPointEventArgs>(this.OnChartPointText));
 			// Property names are taken from lambda expressions rather than string literals, so
 			// renaming a property on ExperimentResponse or StatisticCollector updates these
 			// bindings or fails to compile instead of failing silently.
-			smoreView1.HvG = PropertyNameResolver<ExperimentResponse>.A<double?>((Expression<Func<ExperimentResponse, double?>>)(r => r.UpperBoundInBaseUnits));
-			smoreView1.Hvg = PropertyNameResolver<ExperimentResponse>.A<double?>((Expression<Func<ExperimentResponse, double?>>)(r => r.LowerBoundInBaseUnits));
-			smoreView1.DHL.HRj = PropertyNameResolver<ExperimentResponse>.A<bool>((Expression<Func<ExperimentResponse, bool>>)(r => r.Primary));
-			smoreView1.DHL.HRJ = PropertyNameResolver<ExperimentResponse>.A<string>((Expression<Func<ExperimentResponse, string>>)(r => r.DisplayName));
-			smoreView1.HvH = PropertyNameResolver<ExperimentResponse>.A<string>((Expression<Func<ExperimentResponse, string>>)(r => r.DisplayNameWithUnits));
+			smoreView1.UpperBound = PropertyNameResolver<ExperimentResponse>.A<double?>((Expression<Func<ExperimentResponse, double?>>)(r => r.UpperBoundInBaseUnits));
+			smoreView1.LowerBound = PropertyNameResolver<ExperimentResponse>.A<double?>((Expression<Func<ExperimentResponse, double?>>)(r => r.LowerBoundInBaseUnits));
+			smoreView1.TargetsComboBoxEdit.PrimaryMember = PropertyNameResolver<ExperimentResponse>.A<bool>((Expression<Func<ExperimentResponse, bool>>)(r => r.Primary));
+			smoreView1.TargetsComboBoxEdit.DisplayMember = PropertyNameResolver<ExperimentResponse>.A<string>((Expression<Func<ExperimentResponse, string>>)(r => r.DisplayName));
+			smoreView1.ValueSelector = PropertyNameResolver<ExperimentResponse>.A<string>((Expression<Func<ExperimentResponse, string>>)(r => r.DisplayNameWithUnits));
 			// The chart asks for each response's statistics through this callback instead of
 			// holding its own copy, so it always reads the current rows of the source.
-			smoreView1.Hvh = new Func<object, object>(GetResponseStatistics);
-			smoreView1.d().Hro = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Minimum));
-			smoreView1.d().HrP = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Maximum));
-			smoreView1.d().Hrp = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Average));
-			smoreView1.d().HrQ = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Median));
-			smoreView1.d().Hrq = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.UpperPercentile));
-			smoreView1.d().HrR = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.LowerPercentile));
-			smoreView1.d().HrS = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.UpperPercentileConfidenceIntervalStart));
-			smoreView1.d().Hrr = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.UpperPercentileConfidenceIntervalEnd));
-			smoreView1.d().HrT = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.LowerPercentileConfidenceIntervalStart));
-			smoreView1.d().Hrs = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.LowerPercentileConfidenceIntervalEnd));
-			smoreView1.d().HrU = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.AverageConfidenceIntervalStart));
-			smoreView1.d().Hrt = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.AverageConfidenceIntervalEnd));
-			smoreView1.d().Hrv = PropertyNameResolver<StatisticCollector>.A<ICollection<double>>((Expression<Func<StatisticCollector, ICollection<double>>>)(r => r.DoubleObservations));
-			smoreView1.d().HrW = PropertyNameResolver<StatisticCollector>.A<bool>((Expression<Func<StatisticCollector, bool>>)(r => r.IsBadResponse));
-			smoreView1.d().Hrw = PropertyNameResolver<StatisticCollector>.A<string>((Expression<Func<StatisticCollector, string>>)(r => r.ScenarioName));
+			smoreView1.ResultsSelector = new Func<object, object>(GetResponseStatistics);
+			smoreView1.ModelView.Minimum = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Minimum));
+			smoreView1.ModelView.Maximum = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Maximum));
+			smoreView1.ModelView.Mean = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Average));
+			smoreView1.ModelView.Median = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.Median));
+			smoreView1.ModelView.UpperPercentile = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.UpperPercentile));
+			smoreView1.ModelView.LowerPercentile = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.LowerPercentile));
+			smoreView1.ModelView.UpperPercentileConfidenceIntervalStart = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.UpperPercentileConfidenceIntervalStart));
+			smoreView1.ModelView.UpperPercentileConfidenceIntervalEnd = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.UpperPercentileConfidenceIntervalEnd));
+			smoreView1.ModelView.LowerPercentileConfidenceIntervalStart = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.LowerPercentileConfidenceIntervalStart));
+			smoreView1.ModelView.LowerPercentileConfidenceIntervalEnd = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.LowerPercentileConfidenceIntervalEnd));
+			smoreView1.ModelView.AverageConfidenceIntervalStart = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.AverageConfidenceIntervalStart));
+			smoreView1.ModelView.AverageConfidenceIntervalEnd = PropertyNameResolver<StatisticCollector>.A<double>((Expression<Func<StatisticCollector, double>>)(r => r.AverageConfidenceIntervalEnd));
+			smoreView1.ModelView.Observations = PropertyNameResolver<StatisticCollector>.A<ICollection<double>>((Expression<Func<StatisticCollector, ICollection<double>>>)(r => r.DoubleObservations));
+			smoreView1.ModelView.BadResult = PropertyNameResolver<StatisticCollector>.A<bool>((Expression<Func<StatisticCollector, bool>>)(r => r.IsBadResponse));
+			smoreView1.ModelView.LineCaption = PropertyNameResolver<StatisticCollector>.A<string>((Expression<Func<StatisticCollector, string>>)(r => r.ScenarioName));
 			// Value labels are formatted per response by the source; values with no response fall
 			// back to plain ToString.
-			smoreView1.HvI = new Func<double, object, string>(FormatResponseValue);
+			smoreView1.FormatValue = new Func<double, object, string>(FormatResponseValue);
 		}
 		private void OnDisposeNotified(bool disposing) {
 			if (disposing) {
@@ -136,7 +136,7 @@ namespace App.Experimentation {
 					// Clears the grid and chart data before the new source is assigned, so setting
 					// Run to null leaves nothing bound to the old results.
 					statisticsBindingSource.DataSource = null;
-					smoreView1.DHL.HRI = null;
+					smoreView1.TargetsComboBoxEdit.DataSource = null;
 				}
 				run = value;
 				if (run != null) {
@@ -148,21 +148,21 @@ namespace App.Experimentation {
 					run.al().AddStateHandler(new EventHandler<global::App.Diagnostics.fm>(this.OnExperimentStateChanged));
 					smoreView1.DHL.HRK = run.am();
 					statisticsBindingSource.DataSource = run.aN();
-					smoreView1.DHL.HRI = run.an();
+					smoreView1.TargetsComboBoxEdit.DataSource = run.an();
 				}
 			}
 		}
 		private void OnExperimentPropertyChanged(object sender, PropertyChangedEventArgs e) {
-			smoreView1.H();
+			smoreView1.UpdatePlotModel();
 		}
 		private void OnExperimentChanged(object sender, EventArgs e) {
-			smoreView1.H();
+			smoreView1.UpdatePlotModel();
 		}
 		private void OnReplicationEnded(object sender, ReplicationEndedEventArgs e) {
-			smoreView1.H();
+			smoreView1.UpdatePlotModel();
 		}
 		private void OnExperimentStateChanged(object sender, EventArgs e) {
-			smoreView1.H();
+			smoreView1.UpdatePlotModel();
 		}
 		/// <summary>
 		/// Lets the source supply a point's label text; when it returns null, the chart keeps its
@@ -172,10 +172,10 @@ namespace App.Experimentation {
 			if (Run == null) {
 				return;
 			}
-			var seriesKey = ChartView.A(e.A());
-			string text = Run.A(seriesKey, e.a() as StatisticCollector);
+			var seriesKey = ChartView.ToSeriesKey(e.GetSeriesItem());
+			string text = Run.A(seriesKey, e.GetValue() as StatisticCollector);
 			if (text != null) {
-				e.A(text);
+				e.SetLabel(text);
 			}
 		}
 		/// <summary>
@@ -187,7 +187,7 @@ namespace App.Experimentation {
 		public void SetScenarioOrder(string[] scenarioNames) {
 			// Call this after the results are set, because the order is applied to the scenarios
 			// already present.
-			smoreView1.d().A(scenarioNames);
+			smoreView1.ModelView.SetOrder(scenarioNames);
 		}
 		/// <summary>
 		/// The chart refreshes on every source event anyway, so batching begins and ends with no
@@ -200,76 +200,76 @@ namespace App.Experimentation {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowMarkers {
 			get {
-				return smoreView1.d().HSD;
+				return smoreView1.ModelView.ShowLabels;
 			}
 			set {
-				smoreView1.d().HSD = value;
+				smoreView1.ModelView.ShowLabels = value;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowConfidenceIntervals2 {
 			get {
-				return smoreView1.d().HSc;
+				return smoreView1.ModelView.ShowGridLines;
 			}
 			set {
-				smoreView1.d().HSc = value;
+				smoreView1.ModelView.ShowGridLines = value;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowAverageLine {
 			get {
-				return smoreView1.d().HSd;
+				return smoreView1.ModelView.ShowTitles;
 			}
 			set {
-				smoreView1.d().HSd = value;
+				smoreView1.ModelView.ShowTitles = value;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowMedianLine {
 			get {
-				return smoreView1.d().HSE;
+				return smoreView1.ModelView.ShowNotes;
 			}
 			set {
-				smoreView1.d().HSE = value;
+				smoreView1.ModelView.ShowNotes = value;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowMinMaxLines {
 			get {
-				return smoreView1.d().HSe;
+				return smoreView1.ModelView.ShowCrosshair;
 			}
 			set {
-				smoreView1.d().HSe = value;
+				smoreView1.ModelView.ShowCrosshair = value;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowLegend {
 			get {
-				return smoreView1.d().HSF;
+				return smoreView1.ModelView.ShowLegend;
 			}
 			set {
-				smoreView1.d().HSF = value;
+				smoreView1.ModelView.ShowLegend = value;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowDataLabels {
 			get {
-				return smoreView1.d().HSf;
+				return smoreView1.ModelView.ShowValues;
 			}
 			set {
-				smoreView1.d().HSf = value;
+				smoreView1.ModelView.ShowValues = value;
 			}
 		}
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
 		public bool ShowGrid {
 			get {
-				return smoreView1.d().Hrz;
+				return smoreView1.ModelView.AutoScale;
 			}
 			set {
 				// Unlike the other toggles, the grid setting goes through a method and needs an
 				// explicit refresh to show.
-				smoreView1.d().a(value);
-				smoreView1.H();
+				smoreView1.ModelView.SetAutoScale(value);
+				smoreView1.UpdatePlotModel();
 			}
 		}
 		/// <summary>
@@ -279,7 +279,7 @@ namespace App.Experimentation {
 		public Image ChartImage {
 			get {
 				using (MemoryStream memoryStream = new MemoryStream()) {
-					using (SKImage sKImage = SKImage.FromBitmap(smoreView1.d().x())) {
+					using (SKImage sKImage = SKImage.FromBitmap(smoreView1.ModelView.GetPlotModelAsBitmap())) {
 						sKImage.Encode(SKEncodedImageFormat.Png, 100).SaveTo(memoryStream);
 						// Image.FromStream reads from the current position, so without this seek
 						// it would start at the end and fail.
@@ -290,22 +290,50 @@ namespace App.Experimentation {
 			}
 		}
 		public Image PlotImage => ChartImage;
+		public bool ShowLinesBetweenMeans {
+			get { return smoreView1.ModelView.ShowLinesBetweenMeans; }
+			set { smoreView1.ModelView.ShowLinesBetweenMeans = value; }
+		}
 		public bool ShowConfidenceIntervals {
-			get { return ShowConfidenceIntervals2; }
-			set { ShowConfidenceIntervals2 = value; }
+			get { return smoreView1.ModelView.ShowConfidenceIntervals; }
+			set { smoreView1.ModelView.ShowConfidenceIntervals = value; }
+		}
+		public bool ShowObservations {
+			get { return smoreView1.ModelView.ShowObservations; }
+			set { smoreView1.ModelView.ShowObservations = value; }
+		}
+		public bool ShowBounds {
+			get { return smoreView1.ModelView.ShowBounds; }
+			set { smoreView1.ModelView.ShowBounds = value; }
+		}
+		public bool ShowHistogram {
+			get { return smoreView1.ModelView.ShowHistogram; }
+			set { smoreView1.ModelView.ShowHistogram = value; }
+		}
+		public bool ShowExpectedValue {
+			get { return smoreView1.ModelView.ShowExpectedValue; }
+			set { smoreView1.ModelView.ShowExpectedValue = value; }
+		}
+		public bool ShowDescription {
+			get { return smoreView1.ModelView.ShowDescription; }
+			set { smoreView1.ModelView.ShowDescription = value; }
+		}
+		public bool ShowSMORERotated {
+			get { return smoreView1.ModelView.ShowSMORERotated; }
+			set { smoreView1.ModelView.ShowSMORERotated = value; }
 		}
 		public void ZoomIn() {
-			smoreView1.I();
+			smoreView1.ZoomIn();
 		}
 		public void ZoomOut() {
-			smoreView1.i();
+			smoreView1.ZoomOut();
 		}
 		public void ZoomAll() {
-			smoreView1.J();
+			smoreView1.ZoomAll();
 		}
 		public bool IsZoomed {
 			get {
-				return smoreView1.d().ac();
+				return smoreView1.ModelView.IsPlotZoomed();
 			}
 		}
 		/// <summary>
@@ -569,11 +597,11 @@ namespace App.Experimentation {
 			// 
 			resources.ApplyResources(smoreView1, "smoreView1");
 			smoreView1.HScrollValue = 0;
-			smoreView1.Hvg = null;
+			smoreView1.LowerBound = null;
 			smoreView1.Name = "smoreView1";
-			smoreView1.Hvi = null;
-			smoreView1.HvH = null;
-			smoreView1.HvG = null;
+			smoreView1.NoResults = null;
+			smoreView1.ValueSelector = null;
+			smoreView1.UpperBound = null;
 			smoreView1.VScrollValue = 0;
 			// 
 			// xtraTabPage2
