@@ -1,31 +1,31 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using F;
-using a.I;
-using W;
-using x;
+using App.Experimentation;
+using App.Facility;
+using App.Model;
+using AutoCompleteProviders;
 
 namespace a.d
 {
-    internal class adT : xi
+    internal class adT : PropertyInstance
     {
-        public adT(ads owner, xN definition) : base(owner, definition)
+        public adT(TaskListDefinition definition, TableRow row) : base(definition, row)
         {
         }
 
         public override string CompileValue()
         {
-            bA();
+            bc();
             // Cleared first so an empty or rejected entry never leaves an earlier list in
             // GetObjectValue.
             parsedValues = null;
-            string text = this.m(HpO);
+            string text = this.o(HXF);
             if (string.IsNullOrEmpty(text))
             {
-                if (BT().RequiredValue)
+                if (Bv().RequiredValue)
                 {
-                    return FO.lQ();
+                    return AddInContexts.ResourceStrings.RequiredValueMissing();
                 }
                 // Empty and optional passes with no values.
                 return null;
@@ -39,14 +39,14 @@ namespace a.d
                 return null;
             }
             // A non-list entry still passes if it names something.
-            if (this.A<ads>(text, xi.jnm.FXP))
+            if (this.A<TaskListDefinition>(text, PropertyFlags.fbF))
             {
                 return null;
             }
-            return FO.mi();
+            return AddInContexts.ResourceStrings.InvalidNumericValue();
         }
 
-        public int[] A(Wa source, aIP element, int index)
+        public int[] A(IRunSpaceContext source, ObjectRunSpace element, int index)
         {
             return (int[])base.A(source, element, index);
         }
