@@ -363,6 +363,9 @@ namespace Displays
             return new ScopeLease(this);
         }
 
+        // The name the drawing's paste reads each pasted object under.
+        public IDisposable J() => ObjectLoadContext();
+
         private readonly struct ScopeEntry
         {
             private readonly IList<int> indices;
