@@ -40,6 +40,26 @@ namespace App.Facility
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
 
+        private FacilityModel resolvedDefinition;
+
+        /// <summary>
+        /// The definition the model's registry gave for the name of the object's definition when
+        /// the object last resolved it; null when the name found none (or it was never resolved).
+        /// </summary>
+        public FacilityModel GetResolvedDefinition() => resolvedDefinition;
+
+        /// <summary>
+        /// Looks the name of the object's definition up in its model's definition registry again
+        /// (a model of that name may have been renamed, added or removed).
+        /// </summary>
+        public void ResolveDefinition()
+        {
+            resolvedDefinition = Parent?.GetDefinitionRegistry()?.GetDefinitionByName(definition.Name);
+        }
+
+        /// <summary>After the model's objects are loaded, each resolves its definition against the full set.</summary>
+        public void CY() => ResolveDefinition();
+
         /// <summary>
         /// Makes the object an instance of the replacement definition (a definition replaced by
         /// another, as the reference store swaps them): it leaves the old definition's instances for
