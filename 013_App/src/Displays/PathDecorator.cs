@@ -1484,6 +1484,12 @@ namespace Displays
             int partIndex = 0;
             foreach (IDisplayFormation display in displays.OfType<IDisplayFormation>())
             {
+                // Parts removed from the definition since the decoration was drawn have no
+                // settings left; they go when it is drawn again.
+                if (partIndex >= definition.GetRepeatParts().Count)
+                {
+                    break;
+                }
                 PathDecorator.RepeatPart part = definition.GetRepeatParts()[partIndex];
                 display.SetVertices(points);
                 display.SetParameters(part.GetSpacing(), includeRepeats && GetUsage(partIndex).Item1, offset);
