@@ -45,6 +45,8 @@ namespace DevExpress.XtraLayout
         public Size MinSize { get; set; }
         public Size MaxSize { get; set; }
         public SizeConstraintsType SizeConstraintsType { get; set; }
+        /// <summary>The item's share of the free space when its group is best-fitted.</summary>
+        public int BestFitWeight { get; set; } = 100;
         public XtraLayout.Utils.Padding Padding { get; set; } = new XtraLayout.Utils.Padding(2);
         public XtraLayout.Utils.Padding Spacing { get; set; }
         public bool TextVisible { get; set; } = true;
