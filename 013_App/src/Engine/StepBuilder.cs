@@ -45,7 +45,7 @@ namespace Engine
             {  typeof(ParkStepInstance), "Park"},
             {  typeof(TransporterLoadInstance), "Pickup"},
             {  typeof(ProduceStep2), "Produce" },
-            {  typeof(Ho), "Release"},
+            {  typeof(ReleaseStepInstance), "Release"},
             {  typeof(PlanVisitInstance), "PlanVisit"},
             {  typeof(SetRowInstance), "SetRow"},
             {  typeof(hf), "Seize"},
@@ -314,7 +314,7 @@ namespace Engine
         /// Builds its rows the same way as AddSeize, so a release written with the same arguments
         /// matches the seize.
         /// </summary>
-        public void AddRelease(OwnerType ownerType, ObjectSeizeType objectType, string seizeTargetName) => AddStep<Ho, ReleaseStep>(stepObj =>
+        public void AddRelease(OwnerType ownerType, ObjectSeizeType objectType, string seizeTargetName) => AddStep<ReleaseStepInstance, ReleaseStep>(stepObj =>
         {
             stepObj.P().HXJ = ownerType.ToString();
             switch (objectType)

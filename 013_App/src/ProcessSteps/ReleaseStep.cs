@@ -324,4 +324,120 @@ namespace ProcessSteps
       return new ReleaseStepInstance(name, Context);
     }
   }
+
+  /// <summary>
+  /// A placed Release step: the owner gives back what it seized from the resources each row of
+  /// ResourceReleases names. The rows are read as the seize requirements are (one requirement per
+  /// row, matched against the owner's seize records, filtered by token or task as the step's
+  /// filter says); each held resource the requirement matches gives back the units the row asks
+  /// for (all units for the All quantity), up to the row's number of resources, then the token
+  /// goes on.
+  /// </summary>
+  internal class ReleaseStepInstance : App.Facility.DefinitionBase<ReleaseStep>
+  {
+    private EnumPropertyItem ownerType;
+    private App.Elements.ObjectReferenceProperty ownerObject;
+    private App.Properties.RepeatGroup resourceReleases;
+    private EnumPropertyItem seizedResourcesFilterType;
+    private App.Storage.ExpressionProperty seizedResourcesFilterToken;
+    private App.Storage.ExpressionProperty seizedResourcesFilterTask;
+    private BooleanProperty immediatelyTryAllocate;
+
+    public ReleaseStepInstance(string name, ModelContext context) : base(name, context)
+    {
+    }
+
+    protected override void BindToPropertyInstances()
+    {
+      ownerType = propertyGroup.FindProperty(p => p.Name == "OwnerType", App.Bindings.RuleOrigin.Definition) as EnumPropertyItem;
+      ownerObject = propertyGroup.FindProperty(p => p.Name == "OwnerObject", App.Bindings.RuleOrigin.Definition) as App.Elements.ObjectReferenceProperty;
+      resourceReleases = propertyGroup.FindProperty(p => p.Name == "ResourceReleases", App.Bindings.RuleOrigin.Definition) as App.Properties.RepeatGroup;
+      seizedResourcesFilterType = propertyGroup.FindProperty(p => p.Name == "SeizedResourcesFilterType", App.Bindings.RuleOrigin.Definition) as EnumPropertyItem;
+      seizedResourcesFilterToken = propertyGroup.FindProperty(p => p.Name == "SeizedResourcesFilterToken", App.Bindings.RuleOrigin.Definition) as App.Storage.ExpressionProperty;
+      seizedResourcesFilterTask = propertyGroup.FindProperty(p => p.Name == "SeizedResourcesFilterTask", App.Bindings.RuleOrigin.Definition) as App.Storage.ExpressionProperty;
+      immediatelyTryAllocate = propertyGroup.FindProperty(p => p.Name == "ImmediatelyTryAllocate", App.Bindings.RuleOrigin.Definition) as BooleanProperty;
+      base.BindToPropertyInstances();
+    }
+
+    /// <summary>The OwnerType property, whose text StepBuilder.AddRelease sets.</summary>
+    public EnumPropertyItem P() => ownerType;
+
+    /// <summary>The ResourceReleases rows, which StepBuilder.AddRelease fills.</summary>
+    public App.Properties.RepeatGroup Q() => resourceReleases;
+
+    public override void Execute(App.Tokens.TokenRunSpace token)
+    {
+      ObjectRunSpace owner = App.Bindings.ElementResolver.ResolveElementFromObject<ObjectRunSpace>(token, ownerType, ownerObject, false, false);
+      if (owner == null)
+      {
+        PrimaryExit.A(token, false);
+        return;
+      }
+
+      bool tryAllocate = immediatelyTryAllocate == null || immediatelyTryAllocate.EvaluateBoolean(token, token.ParentObjectRunSpace2);
+      using (global::Containers.SeizeRequest request = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetReleaseHandler().CreateRequest(token, owner, seizedResourcesFilterType, seizedResourcesFilterToken, seizedResourcesFilterTask, false))
+      {
+        int rowCount = resourceReleases.GetRowCount(token, token.ParentObjectRunSpace2, (App.Elements.ElementRunSpace)null);
+        for (int row = 0; row < rowCount; row++)
+        {
+          // The slot indexes follow the order the step adds the row's properties.
+          using (App.Bindings.TableCellCursor cursor = resourceReleases.GetRow(row, token, token.ParentObjectRunSpace2, (App.Elements.ElementRunSpace)null, DefinitionKind.Instance))
+          {
+            request.TryEnqueueFromProperties(null,
+              cursor.GetSlot<EnumPropertyItem>(0),
+              cursor.GetSlot<ObjectNameProperty>(1),
+              cursor.GetSlot<App.Expressions2.ViewBinding>(2),
+              cursor.GetSlot<EnumPropertyItem>(3),
+              cursor.GetSlot<App.Storage.ExpressionProperty>(4),
+              cursor.GetSlot<App.Storage.ExpressionProperty>(5),
+              App.Bindings.ResolvedSlot<EnumPropertyItem>.Empty,
+              App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty>.Empty,
+              cursor.GetSlot<App.Storage.ExpressionProperty>(7),
+              App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty>.Empty,
+              cursor.GetSlot<EnumPropertyItem>(6),
+              cursor.GetSlot<App.Storage.ExpressionProperty>(8),
+              cursor.GetSlot<App.Storage.ExpressionProperty>(9),
+              App.Bindings.ResolvedSlot<App.Elements.ObjectReferenceProperty>.Empty,
+              cursor.GetSlot<App.Elements.ObjectReferenceProperty>(10),
+              App.Bindings.ResolvedSlot<EnumPropertyItem>.Empty,
+              App.Bindings.ResolvedSlot<NodeNameProperty>.Empty,
+              App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty>.Empty,
+              App.Bindings.ResolvedSlot<EnumPropertyItem>.Empty,
+              App.Bindings.ResolvedSlot<EnumPropertyItem>.Empty,
+              App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty>.Empty,
+              App.Bindings.ResolvedSlot<App.Elements.ObjectReferenceProperty>.Empty,
+              cursor.GetSlot<App.Storage.ExpressionProperty>(11),
+              row);
+          }
+        }
+
+        for (int index = 0; index < request.PoolIndex; index++)
+        {
+          global::Containers.SeizeResourceRequirement requirement = request.Requests[index];
+          int resourcesToRelease = requirement.GetResourceCount();
+          int resourcesReleased = 0;
+          foreach (ObjectRunSpace resource in requirement.GetHeldObjects())
+          {
+            if (resourcesReleased >= resourcesToRelease)
+            {
+              break;
+            }
+            App.Expressions2.ConstraintFilter item;
+            requirement.TryGetResourceItem(resource, out item);
+            int units = requirement.GetUnitsPerResource(resource, item);
+            if (units <= 0)
+            {
+              continue;
+            }
+            if (owner.ReleaseSeizedUnits(token, resource, units, requirement, requirement.ReleaseOrder(), requirement.OnReleasedProcess(), requirement.ResourceList(), true, double.NaN, tryAllocate) > 0)
+            {
+              resourcesReleased++;
+            }
+          }
+        }
+      }
+
+      PrimaryExit.A(token, false);
+    }
+  }
 }
