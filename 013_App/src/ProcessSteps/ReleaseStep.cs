@@ -416,12 +416,13 @@ namespace ProcessSteps
           global::Containers.SeizeResourceRequirement requirement = request.Requests[index];
           int resourcesToRelease = requirement.GetResourceCount();
           int resourcesReleased = 0;
-          foreach (ObjectRunSpace resource in requirement.GetHeldObjects())
+          // As the Move step takes the held objects: the selection condition is not checked for
+          // the parent object, and FirstSeizedFirst takes them from the front, any other order
+          // from the back.
+          System.Collections.Generic.List<ObjectRunSpace> held = requirement.GetHeldObjects(requirement.SeizeType() != ObjectSeizeType.ParentObject);
+          for (int heldIndex = 0; heldIndex < held.Count && resourcesReleased < resourcesToRelease; heldIndex++)
           {
-            if (resourcesReleased >= resourcesToRelease)
-            {
-              break;
-            }
+            ObjectRunSpace resource = held[requirement.ReleaseOrder() == ObjectReleaseOrder.FirstSeizedFirst ? heldIndex : held.Count - 1 - heldIndex];
             App.Expressions2.ConstraintFilter item;
             requirement.TryGetResourceItem(resource, out item);
             int units = requirement.GetUnitsPerResource(resource, item);
