@@ -2294,7 +2294,7 @@ internal class ExpressionCompiler
 							resultScope = EvalCursor.Empty();
 						}
 					}
-					if (state is ListReferenceState)
+					if (state is ListReferenceStateDefinition)
 					{
 						resultScope = EvalCursor.Deferred;
 					}
