@@ -439,6 +439,30 @@ namespace AgentModel
 			currentLook?.B(null);
 		}
 
+		/// <summary>
+		/// The look a running object of this graphic's object is drawn with: the look at
+		/// <paramref name="lookIndex"/>, or the look shown now for -1 (or an index outside the
+		/// looks); no match when there is no such look. The run spaces name the object and the one
+		/// holding it.
+		/// </summary>
+		public SymbolLookupResult FindSymbol(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace, int lookIndex)
+		{
+			IStaticSymbol look = lookIndex >= 0 && lookIndex < looks.Count ? looks[lookIndex] : currentLook;
+			return look != null ? new SymbolLookupResult(look, null) : SymbolLookupResult.Empty;
+		}
+
+		/// <summary>The look a running object is drawn with in the given view: the look shown now.</summary>
+		public SymbolLookupResult FindSymbol(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace, ObjectView view)
+		{
+			return FindSymbol(runSpace, parentRunSpace, -1);
+		}
+
+		/// <summary>The look a running object is drawn with, under the name the gauges use.</summary>
+		public SymbolLookupResult GetSymbolFor(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace, ObjectView view)
+		{
+			return FindSymbol(runSpace, parentRunSpace, view);
+		}
+
 		#endregion Looks
 
 		#region Flow shape
@@ -483,7 +507,43 @@ namespace AgentModel
 			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
 		}
 
+		/// <summary>How the node is merged with the links using it (the value the merge commands set and check).</summary>
+		public EvlaRex.NodeLinkMergeType GetNodeLinkMergeType()
+		{
+			return nodeLinkMergeType;
+		}
+
 		#endregion Node link merge
+
+		#region Graphic size
+
+		/// <summary>
+		/// True when the look shown now shows a symbol of its own whose size differs from the
+		/// object's size, so the object can be resized to its graphic (the facility view's resize
+		/// command moves it to <see cref="cl"/>).
+		/// </summary>
+		public bool cL()
+		{
+			SymbolDefinition symbol = hAj;
+			if (symbol == null)
+				return false;
+			GalteZa.FacilitySize size = element.Size;
+			return symbol.GetWidth() != size.Width || symbol.GetHeight() != size.Height || symbol.GetDepth() != size.Length;
+		}
+
+		/// <summary>
+		/// The size of the symbol of the look shown now, as width, height and length in x, y and z
+		/// (the order the resize command reads it in); zero when the look shows no symbol of its own.
+		/// </summary>
+		public AldaLix.Vector3 cl()
+		{
+			SymbolDefinition symbol = hAj;
+			if (symbol == null)
+				return AldaLix.Vector3.ZERO;
+			return new AldaLix.Vector3(symbol.GetWidth(), symbol.GetHeight(), symbol.GetDepth());
+		}
+
+		#endregion Graphic size
 
 		#region Attached symbols
 
