@@ -420,3 +420,269 @@ namespace Steps
         }
     }
 }
+
+namespace Steps
+{
+    /// <summary>
+    /// A placed Seize step: the owner asks for the resources each row of ResourceSeizes names.
+    /// The rows are read into one seize request (one requirement per row), each requirement gets
+    /// an availability checker, and the token goes on once every requirement has ended. While
+    /// units are missing the checkers keep wait states on the candidate resources and the token
+    /// stays parked here, as a waiting step leaves it; the resource's capacity tracker calls the
+    /// checkers back when capacity frees. The seized units are recorded on the owner by
+    /// SeizeUnits, where the Release step finds them.
+    /// </summary>
+    internal class hf : global::App.Facility.DefinitionBase<SeizeStep>
+    {
+        private global::App.Storage.EnumPropertyItem ownerType;
+        private global::App.Elements.ObjectReferenceProperty ownerObject;
+        private global::App.Properties.RepeatGroup resourceSeizes;
+        private global::App.Storage.BooleanProperty mustSimultaneouslySeize;
+        private global::App.Storage.EnumPropertyItem seizedResourcesFilterType;
+        private global::App.Storage.ExpressionProperty seizedResourcesFilterToken;
+        private global::App.Storage.ExpressionProperty seizedResourcesFilterTask;
+        private global::App.Storage.BooleanProperty immediatelyTrySeize;
+
+        public hf(string name, global::AgentStatistics.ModelContext context) : base(name, context)
+        {
+        }
+
+        protected override void BindToPropertyInstances()
+        {
+            ownerType = propertyGroup.FindProperty(p => p.Name == "OwnerType", global::App.Bindings.RuleOrigin.Definition) as global::App.Storage.EnumPropertyItem;
+            ownerObject = propertyGroup.FindProperty(p => p.Name == "OwnerObject", global::App.Bindings.RuleOrigin.Definition) as global::App.Elements.ObjectReferenceProperty;
+            resourceSeizes = propertyGroup.FindProperty(p => p.Name == "ResourceSeizes", global::App.Bindings.RuleOrigin.Definition) as global::App.Properties.RepeatGroup;
+            mustSimultaneouslySeize = propertyGroup.FindProperty(p => p.Name == "MustSimultaneouslySeize", global::App.Bindings.RuleOrigin.Definition) as global::App.Storage.BooleanProperty;
+            seizedResourcesFilterType = propertyGroup.FindProperty(p => p.Name == "SeizedResourcesFilterType", global::App.Bindings.RuleOrigin.Definition) as global::App.Storage.EnumPropertyItem;
+            seizedResourcesFilterToken = propertyGroup.FindProperty(p => p.Name == "SeizedResourcesFilterToken", global::App.Bindings.RuleOrigin.Definition) as global::App.Storage.ExpressionProperty;
+            seizedResourcesFilterTask = propertyGroup.FindProperty(p => p.Name == "SeizedResourcesFilterTask", global::App.Bindings.RuleOrigin.Definition) as global::App.Storage.ExpressionProperty;
+            immediatelyTrySeize = propertyGroup.FindProperty(p => p.Name == "ImmediatelyTrySeize", global::App.Bindings.RuleOrigin.Definition) as global::App.Storage.BooleanProperty;
+            base.BindToPropertyInstances();
+        }
+
+        /// <summary>The OwnerType property, whose text StepBuilder.AddSeize sets.</summary>
+        public global::App.Storage.EnumPropertyItem P() => ownerType;
+
+        /// <summary>The ResourceSeizes rows, which StepBuilder.AddSeize fills.</summary>
+        public global::App.Properties.RepeatGroup Q() => resourceSeizes;
+
+        public override void Execute(global::App.Tokens.TokenRunSpace token)
+        {
+            global::App.Facility.ObjectRunSpace owner = global::App.Bindings.ElementResolver.ResolveElementFromObject<global::App.Facility.ObjectRunSpace>(token, ownerType, ownerObject, false, false);
+            if (owner == null)
+            {
+                PrimaryExit.A(token, false);
+                return;
+            }
+
+            global::Containers.SeizeRequest request = ((global::App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetReleaseHandler().CreateRequest(token, owner, seizedResourcesFilterType, seizedResourcesFilterToken, seizedResourcesFilterTask, false);
+            int rowCount = resourceSeizes.GetRowCount(token, token.ParentObjectRunSpace2, (global::App.Elements.ElementRunSpace)null);
+            for (int row = 0; row < rowCount; row++)
+            {
+                // The slot indexes follow the order the step adds the row's properties.
+                using (global::App.Bindings.TableCellCursor cursor = resourceSeizes.GetRow(row, token, token.ParentObjectRunSpace2, (global::App.Elements.ElementRunSpace)null, global::App.Definitions.DefinitionKind.Instance))
+                {
+                    request.TryEnqueueFromProperties(null,
+                        cursor.GetSlot<global::App.Storage.EnumPropertyItem>(0),
+                        cursor.GetSlot<global::App.Properties.ObjectNameProperty>(1),
+                        cursor.GetSlot<global::App.Expressions2.ViewBinding>(2),
+                        cursor.GetSlot<global::App.Storage.EnumPropertyItem>(3),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(4),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(5),
+                        cursor.GetSlot<global::App.Storage.EnumPropertyItem>(6),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(7),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(8),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(9),
+                        global::App.Bindings.ResolvedSlot<global::App.Storage.EnumPropertyItem>.Empty,
+                        global::App.Bindings.ResolvedSlot<global::App.Storage.ExpressionProperty>.Empty,
+                        global::App.Bindings.ResolvedSlot<global::App.Storage.ExpressionProperty>.Empty,
+                        cursor.GetSlot<global::App.Elements.ObjectReferenceProperty>(16),
+                        global::App.Bindings.ResolvedSlot<global::App.Elements.ObjectReferenceProperty>.Empty,
+                        cursor.GetSlot<global::App.Storage.EnumPropertyItem>(10),
+                        cursor.GetSlot<global::App.Facility.NodeNameProperty>(11),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(12),
+                        cursor.GetSlot<global::App.Storage.EnumPropertyItem>(13),
+                        cursor.GetSlot<global::App.Storage.EnumPropertyItem>(14),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(15),
+                        cursor.GetSlot<global::App.Elements.ObjectReferenceProperty>(17),
+                        cursor.GetSlot<global::App.Storage.ExpressionProperty>(18),
+                        row, true);
+                }
+            }
+
+            // Nothing to seize: the request goes back to the pool and the token goes on at once.
+            if (request.PoolIndex == 0)
+            {
+                request.Dispose();
+                PrimaryExit.A(token, false);
+                return;
+            }
+
+            bool simultaneous = mustSimultaneouslySeize != null && mustSimultaneouslySeize.EvaluateBoolean(token, token.ParentObjectRunSpace2);
+            bool tryNow = immediatelyTrySeize == null || immediatelyTrySeize.EvaluateBoolean(token, token.ParentObjectRunSpace2);
+            new SeizeStepRequest(this, token, owner, request, simultaneous).Start(tryNow);
+        }
+
+        /// <summary>
+        /// One token's pass through the step: the checkers of its requirements and the units asked
+        /// of resources and not yet seized. When every checker has ended the request is returned
+        /// and the token leaves by the primary exit.
+        /// </summary>
+        private sealed class SeizeStepRequest : global::App.FunctionBases.IResourceRequestContext
+        {
+            private readonly hf step;
+            private readonly global::App.Tokens.TokenRunSpace token;
+            private readonly global::App.Facility.ObjectRunSpace owner;
+            private readonly global::Containers.SeizeRequest request;
+            private readonly bool combined;
+            private readonly System.Collections.Generic.List<global::App.FunctionBases.ResourceAvailabilityChecker> checkers = new System.Collections.Generic.List<global::App.FunctionBases.ResourceAvailabilityChecker>();
+            private readonly System.Collections.Generic.Dictionary<global::App.Facility.ObjectRunSpace, double> pendingAmounts = new System.Collections.Generic.Dictionary<global::App.Facility.ObjectRunSpace, double>();
+            private int endedCount;
+            private bool started;
+            private bool done;
+
+            public SeizeStepRequest(hf step, global::App.Tokens.TokenRunSpace token, global::App.Facility.ObjectRunSpace owner, global::Containers.SeizeRequest request, bool simultaneous)
+            {
+                this.step = step;
+                this.token = token;
+                this.owner = owner;
+                this.request = request;
+                this.combined = simultaneous && request.PoolIndex > 1;
+            }
+
+            /// <summary>
+            /// Activates one checker per requirement, then either seizes what is free now (all
+            /// together or not at all when the rows must be seized simultaneously) or only waits.
+            /// </summary>
+            public void Start(bool tryNow)
+            {
+                for (int i = 0; i < request.PoolIndex; i++)
+                {
+                    global::App.FunctionBases.ResourceAvailabilityChecker checker = new global::App.FunctionBases.ResourceAvailabilityChecker(this);
+                    checkers.Add(checker);
+                }
+                for (int i = 0; i < checkers.Count; i++)
+                    checkers[i].Activate(request.Requests[i]);
+
+                if (tryNow)
+                {
+                    if (combined)
+                    {
+                        BeginRelease();
+                        if (CompleteAll())
+                            ProcessAllReleased();
+                        else
+                            foreach (global::App.FunctionBases.ResourceAvailabilityChecker checker in checkers)
+                                checker.RegisterWaitStates();
+                    }
+                    else
+                    {
+                        foreach (global::App.FunctionBases.ResourceAvailabilityChecker checker in checkers.ToArray())
+                        {
+                            BeginRelease();
+                            checker.TryAllocate();
+                            checker.ResolveCandidates();
+                        }
+                    }
+                }
+                else
+                {
+                    foreach (global::App.FunctionBases.ResourceAvailabilityChecker checker in checkers)
+                        checker.RegisterWaitStates();
+                }
+                // From here on an ending checker was called back by a resource, so the token
+                // resumes rather than going on within this step's call.
+                started = true;
+            }
+
+            public global::App.Facility.ObjectRunSpace AssociatedObject() => owner;
+
+            public global::App.Tokens.TokenRunSpace Token() => token;
+
+            /// <summary>The token named by the Token filter, which the seize is recorded against.</summary>
+            public global::App.Tokens.TokenRunSpace OwnerToken() => request.Holder;
+
+            /// <summary>The task named by the Task filter; null records the seize on the token's own task.</summary>
+            public global::StepDefinitions.Entity2 Entity() => request.Selection;
+
+            /// <summary>The step's constraint logic rows are not applied; no constraints.</summary>
+            public global::Constraints.ConstraintManager ForcedSchedule() => null;
+
+            public void OnResourceSeized(global::App.Facility.ObjectRunSpace resource, global::App.Expressions2.ConstraintFilter filter, global::Containers.SeizeResourceRequirement requirement)
+            {
+                // The units asked of the resource are now held, so they are no longer pending.
+                double pending;
+                if (pendingAmounts.TryGetValue(resource, out pending))
+                {
+                    pending -= requirement.GetUnitsPerResource(resource, filter);
+                    if (pending > 0d)
+                        pendingAmounts[resource] = pending;
+                    else
+                        pendingAmounts.Remove(resource);
+                }
+            }
+
+            public void RequestUnits(global::App.Facility.ObjectRunSpace resource, int units)
+            {
+                double pending;
+                pendingAmounts.TryGetValue(resource, out pending);
+                pendingAmounts[resource] = pending + units;
+            }
+
+            public double GetPendingAmount(global::App.Facility.ObjectRunSpace resource)
+            {
+                double pending;
+                return pendingAmounts.TryGetValue(resource, out pending) ? pending : 0d;
+            }
+
+            public bool CanProcessRelease() => !done;
+
+            /// <summary>A new pass over the resources starts with nothing asked of them.</summary>
+            public void BeginRelease() => pendingAmounts.Clear();
+
+            public bool IsCombined() => combined;
+
+            public int CheckerCount() => checkers.Count;
+
+            public System.Collections.Generic.IList<global::App.FunctionBases.ResourceAvailabilityChecker> Checkers() => checkers;
+
+            /// <summary>True when every requirement can be met now.</summary>
+            public bool CompleteAll()
+            {
+                bool all = true;
+                foreach (global::App.FunctionBases.ResourceAvailabilityChecker checker in checkers)
+                    all &= checker.TryAllocate();
+                return all;
+            }
+
+            /// <summary>Seizes for every requirement together.</summary>
+            public void ProcessAllReleased()
+            {
+                foreach (global::App.FunctionBases.ResourceAvailabilityChecker checker in checkers.ToArray())
+                    checker.ResolveCandidates();
+            }
+
+            public bool TracksResourceStates() => false;
+
+            public bool WaitsForStateChanges() => false;
+
+            public void OnFinished() => OnCheckerEnded();
+
+            public void OnCancelled() => OnCheckerEnded();
+
+            /// <summary>
+            /// When the last checker ends the request goes back to the pool and the token leaves
+            /// by the primary exit, at once when nothing had to wait, else as a resumed token.
+            /// </summary>
+            private void OnCheckerEnded()
+            {
+                endedCount++;
+                if (done || endedCount < request.PoolIndex)
+                    return;
+                done = true;
+                request.Dispose();
+                step.PrimaryExit.A(token, started);
+            }
+        }
+    }
+}
