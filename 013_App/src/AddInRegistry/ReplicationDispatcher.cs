@@ -1022,3 +1022,340 @@ namespace AddInRegistry
         }
     }
 }
+
+namespace AddInRegistry
+{
+    /// <summary>
+    /// One replication slot on a found node: the pool hands it out for one request at a time and
+    /// takes it back when the node reports the request ended. Handlers added through A(EventHandler)
+    /// run once if the node is lost while the slot is handed out.
+    /// </summary>
+    internal sealed class RunNode
+    {
+        private EventHandler lost;
+
+        public RunNode(ReplicationNode node)
+        {
+            Node = node;
+        }
+
+        public ReplicationNode Node { get; }
+
+        /// <summary>The request the slot runs; null while the slot is free.</summary>
+        public string RequestId { get; internal set; }
+
+        /// <summary>The node (Node).</summary>
+        public ReplicationNode A() => Node;
+
+        /// <summary>Adds a handler raised when the node is lost while running the slot's request.</summary>
+        public void A(EventHandler handler) => lost += handler;
+
+        internal void RaiseLost()
+        {
+            EventHandler handler = lost;
+            lost = null;
+            handler?.Invoke(this, EventArgs.Empty);
+        }
+
+        internal void Free()
+        {
+            RequestId = null;
+            lost = null;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the nodes the discoverers find, as one slot per replication each node runs at once;
+    /// hands out a free slot for a request and takes it back when the node reports the request
+    /// received a final answer (ended, failed or cancelled). The node clients call back through a
+    /// client the pool makes for the discoverers, which passes every callback on to the
+    /// dispatcher.
+    /// </summary>
+    internal sealed class NodePool : IDisposable
+    {
+        private readonly ReplicationDispatcher dispatcher;
+        private readonly List<IReplicationDiscovererFactory> factories;
+        private readonly DiscoveryState discoveryState;
+        private readonly ModelContext modelContext;
+        private readonly object nodesLock = new object();
+        private readonly List<RunNode> slots = new List<RunNode>();
+        private readonly List<IReplicationDiscoverer> discoverers = new List<IReplicationDiscoverer>();
+        private readonly List<IDisposable> subscriptions = new List<IDisposable>();
+        private int completedDiscoverers;
+        private event EventHandler nodeAvailable;
+        private event EventHandler nodesUnavailable;
+
+        public NodePool(ReplicationDispatcher dispatcher, IEnumerable<IReplicationDiscovererFactory> factories, DiscoveryState discoveryState, ModelContext modelContext)
+        {
+            this.dispatcher = dispatcher;
+            this.factories = new List<IReplicationDiscovererFactory>(factories);
+            this.discoveryState = discoveryState;
+            this.modelContext = modelContext;
+        }
+
+        /// <summary>Adds a handler raised once for each slot that becomes free.</summary>
+        public void A(EventHandler handler) => nodeAvailable += handler;
+
+        /// <summary>Adds a handler raised when no usable node is left.</summary>
+        public void B(EventHandler handler) => nodesUnavailable += handler;
+
+        /// <summary>Starts discovery on every factory's discoverer.</summary>
+        public void a()
+        {
+            foreach (IReplicationDiscovererFactory factory in factories)
+            {
+                IReplicationDiscoverer discoverer = factory.CreateDiscoverer(dispatcher, CreateClient, dispatcher.WriteMessage);
+                lock (nodesLock)
+                {
+                    discoverers.Add(discoverer);
+                }
+                IDisposable subscription = discoverer.Nodes.Subscribe(new NodeObserver(this));
+                lock (nodesLock)
+                {
+                    subscriptions.Add(subscription);
+                }
+                discoverer.StartDiscovery();
+            }
+        }
+
+        /// <summary>Hands out a free slot on a usable node for the request; null when none is free.</summary>
+        public RunNode A(string requestId)
+        {
+            lock (nodesLock)
+            {
+                foreach (RunNode slot in slots)
+                {
+                    if (slot.RequestId == null && !slot.Node.b())
+                    {
+                        slot.RequestId = requestId;
+                        return slot;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The node did not answer: it is marked failed, its slots leave the pool and the requests
+        /// they ran are told the node is lost.
+        /// </summary>
+        public void A(ReplicationNode node, string reason)
+        {
+            if (node == null)
+                return;
+            List<RunNode> removed = new List<RunNode>();
+            bool noneLeft;
+            lock (nodesLock)
+            {
+                node.MarkFailed(reason);
+                for (int i = slots.Count - 1; i >= 0; i--)
+                {
+                    if (ReferenceEquals(slots[i].Node, node))
+                    {
+                        removed.Add(slots[i]);
+                        slots.RemoveAt(i);
+                    }
+                }
+                noneLeft = C();
+            }
+            dispatcher.WriteMessage($"Runner at '{node.Address}' removed: {reason}");
+            foreach (RunNode slot in removed)
+                slot.RaiseLost();
+            if (noneLeft)
+                nodesUnavailable?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// True when no usable node is held and discovery can find no more, so a queued request
+        /// would never start.
+        /// </summary>
+        public bool C()
+        {
+            lock (nodesLock)
+            {
+                foreach (RunNode slot in slots)
+                {
+                    if (!slot.Node.b())
+                        return false;
+                }
+                return completedDiscoverers >= discoverers.Count;
+            }
+        }
+
+        /// <summary>The number of slots on usable nodes, the replications that can run at once.</summary>
+        public int B()
+        {
+            lock (nodesLock)
+            {
+                int count = 0;
+                foreach (RunNode slot in slots)
+                {
+                    if (!slot.Node.b())
+                        count++;
+                }
+                return count;
+            }
+        }
+
+        /// <summary>Takes back the slot that ran the request and raises the availability event.</summary>
+        private void Release(string requestId)
+        {
+            bool freed = false;
+            lock (nodesLock)
+            {
+                foreach (RunNode slot in slots)
+                {
+                    if (slot.RequestId == requestId)
+                    {
+                        slot.Free();
+                        freed = true;
+                        break;
+                    }
+                }
+            }
+            if (freed)
+                nodeAvailable?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// A found node joins with as many slots as it says it runs at once (at least one); a node
+        /// that does not answer is not added.
+        /// </summary>
+        private void OnNodeFound(ReplicationNode node)
+        {
+            int count;
+            try
+            {
+                count = Math.Max(1, node.A().NumberOfSimultaneousReplications());
+            }
+            catch (Exception ex)
+            {
+                node.MarkFailed(ex.Message);
+                dispatcher.WriteMessage($"Runner at '{node.Address}' did not answer: {ex.Message}");
+                return;
+            }
+            lock (nodesLock)
+            {
+                for (int i = 0; i < count; i++)
+                    slots.Add(new RunNode(node));
+            }
+            for (int i = 0; i < count; i++)
+                nodeAvailable?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void OnDiscoveryCompleted()
+        {
+            bool noneLeft;
+            lock (nodesLock)
+            {
+                completedDiscoverers++;
+                noneLeft = C();
+            }
+            if (noneLeft)
+                nodesUnavailable?.Invoke(this, EventArgs.Empty);
+        }
+
+        private FenleVio.IExternalReplicationRunnerNodeClient CreateClient() => new NodeCallback(this);
+
+        public void Dispose()
+        {
+            List<IDisposable> toDispose;
+            lock (nodesLock)
+            {
+                toDispose = new List<IDisposable>(subscriptions);
+                toDispose.AddRange(discoverers);
+                subscriptions.Clear();
+                discoverers.Clear();
+                slots.Clear();
+            }
+            foreach (IDisposable item in toDispose)
+                item.Dispose();
+        }
+
+        private sealed class NodeObserver : IObserver<ReplicationNode>
+        {
+            private readonly NodePool pool;
+
+            public NodeObserver(NodePool pool)
+            {
+                this.pool = pool;
+            }
+
+            public void OnNext(ReplicationNode value) => pool.OnNodeFound(value);
+
+            public void OnError(Exception error)
+            {
+                pool.dispatcher.WriteMessage("Runner discovery failed: " + error.Message);
+                pool.OnDiscoveryCompleted();
+            }
+
+            public void OnCompleted() => pool.OnDiscoveryCompleted();
+        }
+
+        /// <summary>
+        /// The callback a node's runner answers through: each call goes on to the dispatcher, and
+        /// a final answer for a request also frees the slot that ran it.
+        /// </summary>
+        private sealed class NodeCallback : FenleVio.IExternalReplicationRunnerNodeClient
+        {
+            private readonly NodePool pool;
+
+            public NodeCallback(NodePool pool)
+            {
+                this.pool = pool;
+            }
+
+            public void ReplicationReceived(string reqID) => pool.dispatcher.OnReplicationReceived(reqID);
+
+            public void ReplicationRunning(string reqID) => pool.dispatcher.OnReplicationRunning(reqID);
+
+            public void ReplicationStatus(RunReplicationStatus status) => pool.dispatcher.OnReplicationStatus(status);
+
+            public void ReplicationWarning(string reqID, string warningMessage) => pool.dispatcher.OnReplicationWarning(reqID, warningMessage);
+
+            public void ReplicationFailed(string reqID, string exceptionMessage)
+            {
+                pool.dispatcher.OnReplicationFailed(reqID, exceptionMessage);
+                pool.Release(reqID);
+            }
+
+            public void ReplicationCancelled(string reqID)
+            {
+                pool.dispatcher.OnReplicationCancelled(reqID);
+                pool.Release(reqID);
+            }
+
+            public void ReplicationEnded(RunReplicationResult result)
+            {
+                pool.dispatcher.OnReplicationCompleted(result);
+                pool.Release(result.RequestID);
+            }
+
+            // The dispatcher serves no model or file repository, so these requests are not
+            // answered here.
+            public void InitiateModelRequest(string filename, string fileNameID, string projectPath, string directoryID, string modelRepositoryUri)
+            {
+            }
+
+            public void InitiateFileRequest(string filename, string fileNameID, string projectPath, string directoryID, string modelRepositoryUri)
+            {
+            }
+
+            public void DataImportStarted(string reqID, string itemName) => pool.dispatcher.OnDataImportStarted(reqID, itemName);
+
+            public void DataImportCompleted(string reqID, string itemName, OperationResult result) => pool.dispatcher.OnDataImportCompleted(reqID, itemName, result);
+
+            public void DataExportStarted(string reqID, string itemName) => pool.dispatcher.OnDataExportStarted(reqID, itemName);
+
+            public void DataExportCompleted(string reqID, string itemName, OperationResult result) => pool.dispatcher.OnDataExportCompleted(reqID, itemName, result);
+
+            public void OutputWindowExportMessage(string reqID, string message) => pool.dispatcher.OnOutputWindowExportMessage(reqID, message);
+        }
+    }
+
+    /// <summary>The failure text a node failure is reported with, made from the exception the call threw.</summary>
+    internal static class OperationResultFactory
+    {
+        public static string A(Exception ex) => ex.Message;
+    }
+}
