@@ -120,7 +120,7 @@ namespace App.Drawing
                 // and layout.
                 _hsd.SetLayout(LayoutVertices, AldaLix.Vector3.UNIT_SCALE);
 
-                _static_geometry = _symbol.A(_hsd, host, context, DisplayRole.CWX, AldaLix.Vector3.ZERO, LinearSourceObject);
+                _static_geometry = _symbol.A(_hsd, host, context, DisplayRole.Secondary, AldaLix.Vector3.ZERO, LinearSourceObject);
                     
                 // add new one to the group
                 if (PutStaticSymbolInGroup)

@@ -295,6 +295,14 @@ namespace App.Tokens
 			}
 		}
 
+		/// <summary>
+		/// True while the view shows a run: its host view has an active model.
+		/// </summary>
+		public bool IsLive()
+		{
+			return this.GetHostView() != null && this.GetHostView().ActiveModel != null;
+		}
+
 		#endregion Animation
 
 		#region Network View
