@@ -48,7 +48,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     {
         // A run counts as having pending items if any script item has no run frequency or any
         // scripted step has items.
-        if (ActiveModel.GetModelObject().aY().EY().Any(DelegateCache.Instance.HasNoRunFrequency))
+        if (ActiveModel.GetModelObject().aY().EY().Any<global::App.Experimentation.ImportScriptItem>(DelegateCache.Instance.HasNoRunFrequency))
         {
             return true;
         }

@@ -546,6 +546,9 @@ namespace App.Tokens
 
         public ObjectRunSpace GetAssociatedObject() => AssociatedObjectRunSpace;
 
+        /// <summary>The object whose process started the token (ParentObjectRunSpace).</summary>
+        public ObjectRunSpace GetStartingObject() => ParentObjectRunSpace;
+
         public override ObjectRunSpace ContextObjectRunSpace
         {
             get
