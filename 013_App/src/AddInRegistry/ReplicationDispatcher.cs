@@ -1359,3 +1359,102 @@ namespace AddInRegistry
         public static string A(Exception ex) => ex.Message;
     }
 }
+
+namespace AddInRegistry
+{
+    /// <summary>
+    /// The factory for running replications inside this process: its discoverer finds one node,
+    /// an ExternalReplicationRunner on the model's context that calls back through the pool's
+    /// client and hands the statistics it collects to the dispatcher's in-process sinks
+    /// (RegisterStatisticsSinks), and then ends discovery.
+    /// </summary>
+    internal sealed class InProcessNodeFactory : IReplicationDiscovererFactory
+    {
+        private readonly ModelContext modelContext;
+        private readonly IArchiveFactory archiveFactory;
+        private readonly int maxConcurrentReplications;
+        private readonly TextWriter output;
+
+        public InProcessNodeFactory(ModelContext modelContext, IArchiveFactory archiveFactory, int maxConcurrentReplications, TextWriter output)
+        {
+            this.modelContext = modelContext;
+            this.archiveFactory = archiveFactory;
+            this.maxConcurrentReplications = maxConcurrentReplications;
+            this.output = output;
+        }
+
+        public IReplicationDiscoverer CreateDiscoverer(ReplicationDispatcher dispatcher, Func<IExternalReplicationRunnerNodeClient> proxyFactory, Action<string> downloadProgress)
+        {
+            ExternalReplicationRunner runner = new ExternalReplicationRunner(modelContext, proxyFactory(), archiveFactory, maxConcurrentReplications, output, dispatcher.RegisterStatisticsSinks);
+            return new InProcessDiscoverer(new ReplicationNode("in-process", runner), runner);
+        }
+
+        /// <summary>Delivers its one node to each subscriber when discovery starts, then completes.</summary>
+        private sealed class InProcessDiscoverer : IReplicationDiscoverer, IObservable<ReplicationNode>
+        {
+            private readonly ReplicationNode node;
+            private readonly IDisposable runner;
+            private readonly List<IObserver<ReplicationNode>> observers = new List<IObserver<ReplicationNode>>();
+
+            public InProcessDiscoverer(ReplicationNode node, IDisposable runner)
+            {
+                this.node = node;
+                this.runner = runner;
+            }
+
+            public IObservable<ReplicationNode> Nodes => this;
+
+            public IDisposable Subscribe(IObserver<ReplicationNode> observer)
+            {
+                lock (observers)
+                {
+                    observers.Add(observer);
+                }
+                return new Unsubscriber(this, observer);
+            }
+
+            public void StartDiscovery()
+            {
+                IObserver<ReplicationNode>[] current;
+                lock (observers)
+                {
+                    current = observers.ToArray();
+                }
+                foreach (IObserver<ReplicationNode> observer in current)
+                {
+                    observer.OnNext(node);
+                    observer.OnCompleted();
+                }
+            }
+
+            public void Dispose()
+            {
+                lock (observers)
+                {
+                    observers.Clear();
+                }
+                runner.Dispose();
+            }
+
+            private sealed class Unsubscriber : IDisposable
+            {
+                private readonly InProcessDiscoverer owner;
+                private readonly IObserver<ReplicationNode> observer;
+
+                public Unsubscriber(InProcessDiscoverer owner, IObserver<ReplicationNode> observer)
+                {
+                    this.owner = owner;
+                    this.observer = observer;
+                }
+
+                public void Dispose()
+                {
+                    lock (owner.observers)
+                    {
+                        owner.observers.Remove(observer);
+                    }
+                }
+            }
+        }
+    }
+}
