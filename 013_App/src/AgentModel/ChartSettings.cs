@@ -515,6 +515,28 @@ namespace AgentModel
 
 		#endregion Node link merge
 
+		#region Attached state names
+
+		/// <summary>
+		/// The names of the queue states of the object's model (nested ones with their owners'
+		/// names first), the queues the attached-queue menu offers to draw with the object; null
+		/// when the object has no model.
+		/// </summary>
+		public string[] hAQ => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.QueueState);
+
+		/// <summary>
+		/// The names of the list states of the object's model, the states the attached status pie
+		/// and bar menus offer; null when the object has no model.
+		/// </summary>
+		public string[] hAq => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.ListState);
+
+		private string[] GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType kind)
+		{
+			return new App.Model.ValueNameCollector(null, false, true, kind, null).GetValuesUnder(element.definition as FacilityModel);
+		}
+
+		#endregion Attached state names
+
 		#region Graphic size
 
 		/// <summary>
