@@ -852,7 +852,7 @@ namespace App.Tables
 						value = resourceVariable.InitialStateValue;
 						text = resourceVariable.InitialStateValue;
 					}
-					else if (state is aFl || state is ElementReferenceProperty2 || state is ExpressionVariable)
+					else if (state is ListReferenceStateDefinition || state is ElementReferenceProperty2 || state is ExpressionVariable)
 					{
 						// These kinds export with empty text, not a numeric value.
 						value = string.Empty;
