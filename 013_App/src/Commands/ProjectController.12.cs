@@ -1311,9 +1311,64 @@ namespace Commands
 			return null;
 		}
 
+		/// <summary>
+		/// Shows the object list of a definition: the active model's object list is set to list
+		/// the instances of the definition (its steps, processes, elements or links) and the
+		/// object list window is brought forward. An item that is not a definition only brings the
+		/// window forward.
+		/// </summary>
+		internal void ActivateObjectList(object item)
+		{
+			if (item is PropertyGridContext definition && this.GetModelViewContainer() != null)
+			{
+				this.GetModelViewContainer().ItemsSynchronizer.SetContext(definition);
+			}
+			if (this.host != null && this.host.StaticViewContainer != null)
+			{
+				this.host.StaticViewContainer.ActivateObjectListView();
+			}
+		}
+
+		/// <summary>
+		/// Brings the active view forward in the host's view container. The flag says whether it
+		/// also takes the keyboard focus, as ActivateWatchView's does; the container's ShowView is
+		/// all the host offers, so both bring the view forward.
+		/// </summary>
+		internal void FocusActiveView(bool takeFocus)
+		{
+			if (this.activeViewKey != null && this.host != null && this.host.PrimaryViewContainer != null)
+			{
+				this.host.PrimaryViewContainer.ShowView(this.activeViewKey);
+			}
+		}
+
 		internal bool IsActiveRunBusy()
 		{
 			return this.ActiveRun != null && this.ActiveRun.IsBusy();
+		}
+
+		/// <summary>
+		/// Watch mode: the active model's watch list is there and its run is under way, so the
+		/// watch shows live values (the go-to-process-watch command checks it).
+		/// </summary>
+		internal bool IsWatchModeActive()
+		{
+			return this.GetViewSettings != null && this.IsActiveRunBusy();
+		}
+
+		/// <summary>The run of the active model that is under way, or null when none is.</summary>
+		internal SimulationRun GetActiveActivity()
+		{
+			return this.ActiveRun?.ActiveModel;
+		}
+
+		/// <summary>
+		/// Whether the active model is read only (its model's read-only flag); null when no model
+		/// is active.
+		/// </summary>
+		internal bool? GetReadOnly()
+		{
+			return this.ActiveRun?.aY().IsReadOnly();
 		}
 
 		// The busy state under the name the process panel's step reordering checks.

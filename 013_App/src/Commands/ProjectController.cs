@@ -226,6 +226,10 @@ namespace Commands
 
         public ExportSettings GetEngine() => commandProvider;
 
+        // The session's options under the name the entity states grid reads its watch-window
+        // option from: the engine settings, which hold the application's option flags.
+        public ExportSettings Options() => GetEngine();
+
         public ProjectController(IWorkbenchServices workbench, ModelContext modelContext)
         {
             // The completion object carries a back reference to this controller; its OnCompleted
@@ -783,6 +787,43 @@ namespace Commands
             SetActiveScenario(null);
             object view = GetViewRouter().A(StartAppView, host, "Dorvetec");
             GetViewRouter().A(view, host);
+        }
+
+        /// <summary>
+        /// Runs on each change of the project's list of models and when the update lock is let go
+        /// (the deferred refresh): while the lock is held nothing happens; otherwise, when nothing
+        /// is active and the project has a model, its first model becomes the active one.
+        /// </summary>
+        private void SetDefaultModelView()
+        {
+            if (IsRefreshSuppressed())
+            {
+                return;
+            }
+            FreeSpaceSteeringModel document = GetProjectContext().Document;
+            if (document == null || ActiveRun != null || GetActiveExperiment() != null)
+            {
+                return;
+            }
+            AddInDataSource project = document;
+            if (project.GetCount() > 0)
+            {
+                ActiveRun = project.GetAt(0);
+            }
+        }
+
+        /// <summary>
+        /// The log options a model's scripts read when they are built: they may run, and their
+        /// debug-level messages are written while the active model has Python debugging on (the
+        /// flag the Enable Python Debugging command checks and sets).
+        /// </summary>
+        private Func<LogOptions> GetPythonDebugFactory(ModelContext context)
+        {
+            return () =>
+            {
+                App.Facility.FacilityModel facility = ActiveRun?.aY();
+                return new LogOptions(true, facility != null && facility.IsDebuggingEnabled());
+            };
         }
 
         /// <summary>

@@ -1901,3 +1901,827 @@ namespace App.ChartHosting
 		}
 	}
 }
+
+namespace App.ChartHosting
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Drawing;
+	using App.Elements2;
+	using App.ModelHelper;
+	using AutoCompleteUi;
+	using Displays;
+	using OgreBindingInterfaces;
+
+	/// <summary>
+	/// The screen overlays of one scene: it keeps the viewports the scene is shown in and whether
+	/// the help is shown, and tells its listeners when that changes so the views redraw.
+	/// </summary>
+	internal sealed class OverlayManager : IDisposable
+	{
+		private readonly SceneDisplay scene;
+		private readonly List<IOgreViewport> viewports = new List<IOgreViewport>();
+		private readonly List<Action<OverlayManager>> changedHandlers = new List<Action<OverlayManager>>();
+		private bool helpVisible;
+
+		public OverlayManager(SceneDisplay scene)
+		{
+			this.scene = scene;
+		}
+
+		public bool IsHelpVisible()
+		{
+			return helpVisible;
+		}
+
+		public void AddViewport(IOgreViewport viewport)
+		{
+			if (!viewports.Contains(viewport))
+			{
+				viewports.Add(viewport);
+			}
+		}
+
+		public void RemoveViewport(IOgreViewport viewport)
+		{
+			viewports.Remove(viewport);
+		}
+
+		public void AddChangedHandler(Action<OverlayManager> handler)
+		{
+			changedHandlers.Add(handler);
+		}
+
+		public void ToggleHelp()
+		{
+			helpVisible = !helpVisible;
+			RaiseChanged();
+		}
+
+		public ViewChangeAdjuster CreateViewChangeAdjuster(IOgreViewport viewport)
+		{
+			return new ViewChangeAdjuster(this, viewport);
+		}
+
+		private void RaiseChanged()
+		{
+			foreach (Action<OverlayManager> handler in changedHandlers.ToArray())
+			{
+				handler(this);
+			}
+		}
+
+		public void Dispose()
+		{
+			viewports.Clear();
+			changedHandlers.Clear();
+		}
+
+		/// <summary>
+		/// Follows one viewport through a change of view; the overlays are told again once the
+		/// change is complete.
+		/// </summary>
+		internal sealed class ViewChangeAdjuster : IDisposable
+		{
+			private OverlayManager owner;
+			private readonly IOgreViewport viewport;
+
+			public ViewChangeAdjuster(OverlayManager owner, IOgreViewport viewport)
+			{
+				this.owner = owner;
+				this.viewport = viewport;
+			}
+
+			public void AdjustForViewChange(MibeRix.ViewType fromType, MibeRix.ViewType toType, float progress)
+			{
+				if (owner != null && progress >= 1f && owner.viewports.Contains(viewport))
+				{
+					owner.RaiseChanged();
+				}
+			}
+
+			public void Dispose()
+			{
+				owner = null;
+			}
+		}
+	}
+
+	/// <summary>
+	/// A textured panel that draws a circular gauge; the gauge comes from the engine host and the
+	/// texture is redrawn whenever its settings or value change.
+	/// </summary>
+	internal class CircularGaugeObject : DynamicTextureMoveable, IDisplayGauge, IDrawingElement, IDisposable
+	{
+		private static int nameCounter;
+		private IChartAxis gauge;
+
+		public CircularGaugeObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "CircularGauge3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return this.GetGauge().CreateImageGenerator(width, height);
+		}
+
+		private IChartAxis GetGauge()
+		{
+			if (this.gauge == null)
+			{
+				this.gauge = this.GetContext().GetEngine().GetHost()?.CreateCircularGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
+			}
+			return this.gauge;
+		}
+
+		public void SetParameters(double width, double length, double rotation, double minimum, double maximum, int ticks, string lookIndex, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			IChartAxis axis = this.GetGauge();
+			if (axis.Min != minimum || axis.Max != maximum || axis.Ticks != ticks || axis.LookIndex != lookIndex)
+			{
+				axis.Min = minimum;
+				axis.Max = maximum;
+				axis.Ticks = ticks;
+				axis.LookIndex = lookIndex;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public double Value
+		{
+			get { return this.GetGauge().Value; }
+			set
+			{
+				if (this.GetGauge().Value != value)
+				{
+					this.GetGauge().Value = value;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			(this.gauge as IDisposable)?.Dispose();
+			this.gauge = null;
+		}
+	}
+
+	/// <summary>
+	/// A textured panel that draws a linear gauge lying or standing as its orientation says.
+	/// </summary>
+	internal class LinearGaugeObject : DynamicTextureMoveable, IDisplayGaugeValue, IDrawingElement, IDisposable
+	{
+		private static int nameCounter;
+		private IOrientable gauge;
+
+		public LinearGaugeObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "LinearGauge3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return this.GetGauge().CreateImageGenerator(width, height);
+		}
+
+		private IOrientable GetGauge()
+		{
+			if (this.gauge == null)
+			{
+				this.gauge = this.GetContext().GetEngine().GetHost()?.CreateLinearGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
+			}
+			return this.gauge;
+		}
+
+		public void SetParameters(double width, double length, double rotation, double minimum, double maximum, int ticks, string lookIndex, ShapeKind orientation, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			IOrientable axis = this.GetGauge();
+			if (axis.Min != minimum || axis.Max != maximum || axis.Ticks != ticks || axis.LookIndex != lookIndex || axis.Orientation != orientation)
+			{
+				axis.Min = minimum;
+				axis.Max = maximum;
+				axis.Ticks = ticks;
+				axis.LookIndex = lookIndex;
+				axis.Orientation = orientation;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public double Value
+		{
+			get { return this.GetGauge().Value; }
+			set
+			{
+				if (this.GetGauge().Value != value)
+				{
+					this.GetGauge().Value = value;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			(this.gauge as IDisposable)?.Dispose();
+			this.gauge = null;
+		}
+	}
+
+	/// <summary>
+	/// A textured panel showing one line of text in its text colour over its back colour; the
+	/// text is sized to fill the panel.
+	/// </summary>
+	internal class StatusLabelObject : DynamicTextureMoveable, IDisplayText, IDrawingElement
+	{
+		private static int nameCounter;
+		private string text = string.Empty;
+		private uint backColor;
+		private uint textColor;
+
+		public StatusLabelObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "StatusLabel3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return new LabelImageGenerator(this, width, height);
+		}
+
+		public void SetParameters(double width, double length, double rotation, uint backColor, uint textColor, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			if (this.backColor != backColor || this.textColor != textColor)
+			{
+				this.backColor = backColor;
+				this.textColor = textColor;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public string Text
+		{
+			get { return this.text; }
+			set
+			{
+				string newText = value ?? string.Empty;
+				if (this.text != newText)
+				{
+					this.text = newText;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		private sealed class LabelImageGenerator : IChartImageGenerator, IDisposable
+		{
+			private readonly StatusLabelObject owner;
+			private readonly double width;
+			private readonly double height;
+
+			public LabelImageGenerator(StatusLabelObject owner, double width, double height)
+			{
+				this.owner = owner;
+				this.width = width;
+				this.height = height;
+			}
+
+			public SizeF ImageSize(double pixelsPerMeter)
+			{
+				return new SizeF((float)width, (float)height);
+			}
+
+			public void DrawToBitmap(Bitmap bitmap, RectangleF destRect, double scaleX, double scaleY, double textScale)
+			{
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					g.ScaleTransform((float)scaleX, (float)scaleY);
+					using (SolidBrush back = new SolidBrush(Color.FromArgb((int)owner.backColor)))
+					{
+						g.FillRectangle(back, destRect);
+					}
+					if (owner.text.Length == 0)
+					{
+						return;
+					}
+					using (Font measureFont = new Font(FontFamily.GenericSansSerif, 10))
+					{
+						// The text is measured at 10 points and the font scaled so the text fills
+						// the panel without leaving it.
+						SizeF measured = g.MeasureString(owner.text, measureFont);
+						float fit = Math.Min(destRect.Width / Math.Max(1f, measured.Width), destRect.Height / Math.Max(1f, measured.Height));
+						if (fit <= 0 || float.IsNaN(fit) || float.IsInfinity(fit))
+						{
+							return;
+						}
+						using (Font font = new Font(FontFamily.GenericSansSerif, 10 * fit))
+						using (SolidBrush fore = new SolidBrush(Color.FromArgb((int)owner.textColor)))
+						using (StringFormat format = new StringFormat())
+						{
+							format.Alignment = StringAlignment.Center;
+							format.LineAlignment = StringAlignment.Center;
+							g.DrawString(owner.text, font, fore, destRect, format);
+						}
+					}
+				}
+			}
+
+			public void Dispose()
+			{
+			}
+		}
+	}
+
+	/// <summary>
+	/// A textured panel showing text marked up with B, I, U, FONT and colour tags over its back
+	/// colour, wrapped after the given number of characters per line.
+	/// </summary>
+	internal class RichLabelObject : DynamicTextureMoveable, IDisplayRichLabel, IDrawingElement
+	{
+		private static int nameCounter;
+		private string text = string.Empty;
+		private uint backColor;
+		private int charsPerLine;
+		private EvlaRex.RichLabelDefaultFont defaultFont;
+
+		public RichLabelObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "RichLabel3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return new RichImageGenerator(this, width, height);
+		}
+
+		public void SetParameters(double width, double length, double rotation, uint backColor, int charsPerLine, double height, EvlaRex.RichLabelDefaultFont defaultFont)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			if (this.backColor != backColor || this.charsPerLine != charsPerLine || this.defaultFont != defaultFont)
+			{
+				this.backColor = backColor;
+				this.charsPerLine = charsPerLine;
+				this.defaultFont = defaultFont;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public string Text
+		{
+			get { return this.text; }
+			set
+			{
+				string newText = value ?? string.Empty;
+				if (this.text != newText)
+				{
+					this.text = newText;
+					this.RequestRedraw();
+				}
+			}
+		}
+
+		private sealed class RichImageGenerator : IChartImageGenerator, IDisposable
+		{
+			private readonly RichLabelObject owner;
+			private readonly double width;
+			private readonly double height;
+
+			public RichImageGenerator(RichLabelObject owner, double width, double height)
+			{
+				this.owner = owner;
+				this.width = width;
+				this.height = height;
+			}
+
+			public SizeF ImageSize(double pixelsPerMeter)
+			{
+				return new SizeF((float)width, (float)height);
+			}
+
+			public void DrawToBitmap(Bitmap bitmap, RectangleF destRect, double scaleX, double scaleY, double textScale)
+			{
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					g.ScaleTransform((float)scaleX, (float)scaleY);
+					using (SolidBrush back = new SolidBrush(Color.FromArgb((int)owner.backColor)))
+					{
+						g.FillRectangle(back, destRect);
+					}
+					string defaultFamily = owner.defaultFont == EvlaRex.RichLabelDefaultFont.Monospaced ? FontFamily.GenericMonospace.Name : FontFamily.GenericSansSerif.Name;
+					int perLine = Math.Max(1, owner.charsPerLine);
+					// The font size makes one line of charsPerLine characters as wide as the panel.
+					float size;
+					using (Font probe = new Font(defaultFamily, 10))
+					{
+						float charWidth = g.MeasureString(new string('x', perLine), probe).Width / perLine;
+						size = 10f * destRect.Width / Math.Max(1f, charWidth * perLine);
+					}
+					if (size <= 0 || float.IsNaN(size) || float.IsInfinity(size))
+					{
+						return;
+					}
+					var bold = 0;
+					var italic = 0;
+					var underline = 0;
+					var colors = new Stack<Color>();
+					var fonts = new Stack<string>();
+					float x = destRect.Left;
+					float y = destRect.Top;
+					int column = 0;
+					float lineHeight = 0;
+					foreach (App.Model2.RichTextParser.TextRun run in new App.Model2.RichTextParser().Parse(owner.text))
+					{
+						// The parser's run styles for the tags: B opens PlainAlt and closes
+						// Underline, I opens Bold and closes UnderlineAlt, U opens BoldAlt and
+						// closes ColorRun, a colour opens Italic and closes ColorRunAlt, a font
+						// opens ItalicAlt and closes FontRun.
+						switch (run.Style)
+						{
+							case App.Model2.RichTextParser.RunStyle.PlainAlt: bold++; continue;
+							case App.Model2.RichTextParser.RunStyle.Underline: bold = Math.Max(0, bold - 1); continue;
+							case App.Model2.RichTextParser.RunStyle.Bold: italic++; continue;
+							case App.Model2.RichTextParser.RunStyle.UnderlineAlt: italic = Math.Max(0, italic - 1); continue;
+							case App.Model2.RichTextParser.RunStyle.BoldAlt: underline++; continue;
+							case App.Model2.RichTextParser.RunStyle.ColorRun: underline = Math.Max(0, underline - 1); continue;
+							case App.Model2.RichTextParser.RunStyle.Italic: colors.Push(run.Color); continue;
+							case App.Model2.RichTextParser.RunStyle.ColorRunAlt: if (colors.Count > 0) colors.Pop(); continue;
+							case App.Model2.RichTextParser.RunStyle.ItalicAlt: fonts.Push(run.Text); continue;
+							case App.Model2.RichTextParser.RunStyle.FontRun: if (fonts.Count > 0) fonts.Pop(); continue;
+						}
+						FontStyle style = (bold > 0 ? FontStyle.Bold : 0) | (italic > 0 ? FontStyle.Italic : 0) | (underline > 0 ? FontStyle.Underline : 0);
+						using (Font font = new Font(fonts.Count > 0 ? fonts.Peek() : defaultFamily, size, style))
+						using (SolidBrush brush = new SolidBrush(colors.Count > 0 ? colors.Peek() : Color.Black))
+						{
+							lineHeight = Math.Max(lineHeight, font.GetHeight(g));
+							string[] lines = (run.Text ?? string.Empty).Replace("\r\n", "\n").Split('\n');
+							for (int i = 0; i < lines.Length; i++)
+							{
+								if (i > 0)
+								{
+									x = destRect.Left;
+									y += lineHeight;
+									column = 0;
+								}
+								string rest = lines[i];
+								while (rest.Length > 0)
+								{
+									// A line breaks after charsPerLine characters.
+									int take = Math.Min(rest.Length, perLine - column);
+									if (take <= 0)
+									{
+										x = destRect.Left;
+										y += lineHeight;
+										column = 0;
+										continue;
+									}
+									string piece = rest.Substring(0, take);
+									g.DrawString(piece, font, brush, x, y, StringFormat.GenericTypographic);
+									x += g.MeasureString(piece, font, PointF.Empty, StringFormat.GenericTypographic).Width;
+									column += take;
+									rest = rest.Substring(take);
+								}
+							}
+						}
+					}
+				}
+			}
+
+			public void Dispose()
+			{
+			}
+		}
+	}
+}
+
+namespace App.ChartHosting
+{
+	using System;
+	using App.Elements2;
+	using App.ModelHelper;
+	using AutoCompleteUi;
+	using Displays;
+
+	/// <summary>
+	/// A textured panel that draws a time plot; the plot model is made lazily over the engine
+	/// host and redraws the texture whenever it changes.
+	/// </summary>
+	internal class StatusPlotObject : DynamicTextureMoveable, IDisplayPlotChart, IDrawingElement, IDisposable
+	{
+		private static int nameCounter;
+		private global::AgentModel.aKp.a plot;
+
+		public StatusPlotObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "StatusPlot3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		{
+			return this.GetPlot().CreateImageGenerator(width, height);
+		}
+
+		private global::AgentModel.aKp.a GetPlot()
+		{
+			if (this.plot == null)
+			{
+				this.plot = new global::AgentModel.aKp.a(this.OnPlotChanged, this.GetContext().GetEngine().GetHost());
+			}
+			return this.plot;
+		}
+
+		public void SetParameters(double width, double length, double rotation, string title, string xTitle, string yTitle, int rangeInterval, int rangeUnit, DateTime startTime, string look, double textScale, EvlaRex.Summarization summarization = EvlaRex.Summarization.None, EvlaRex.Aggregation aggregation = EvlaRex.Aggregation.None)
+		{
+			bool changed = this.SetDimensions(width, length, rotation);
+			if (this.GetPlot().SetupPlot(title, xTitle, yTitle, rangeInterval, rangeUnit, startTime, look, textScale, summarization, aggregation))
+			{
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		public IPlotSeries GetOrCreatePlotLine(int index)
+		{
+			PlotLineEntry entry = this.GetPlot().GetOrCreatePlotLine(index);
+			if (entry.IsVisible)
+			{
+				this.RequestRedraw();
+			}
+			return entry.PlotLine;
+		}
+
+		public void RemovePlotLine(int index)
+		{
+			this.GetPlot().RemovePlotLine(index);
+		}
+
+		public void ClearValues()
+		{
+			this.GetPlot().ClearValues();
+		}
+
+		public void Dispose()
+		{
+			if (this.plot != null)
+			{
+				this.plot.Destroy();
+				this.plot = null;
+			}
+		}
+
+		private void OnPlotChanged()
+		{
+			this.RequestRedraw();
+		}
+	}
+}
+
+namespace App.ChartHosting
+{
+	using System.Collections.Generic;
+	using System.Linq;
+	using OgreBindingInterfaces;
+
+	/// <summary>
+	/// The meshes as the scene draws them, one per source mesh, made on first use and shared by
+	/// every holder until the last one lets it go.
+	/// </summary>
+	internal abstract class MeshDefinitionCache<TSource> : System.IDisposable where TSource : class
+	{
+		private readonly SceneDisplay scene;
+		private readonly Dictionary<TSource, MeshDefinition> meshes = new Dictionary<TSource, MeshDefinition>();
+
+		protected MeshDefinitionCache(SceneDisplay scene)
+		{
+			this.scene = scene;
+		}
+
+		protected MeshDefinition Acquire(TSource source, IOgreMeshInfo meshInfo, int subMeshCount)
+		{
+			MeshDefinition mesh;
+			if (!meshes.TryGetValue(source, out mesh))
+			{
+				// Each sub-mesh's instances are made under a name of their own, built from the
+				// mesh and the sub-mesh's position; zero visibility flags leave the defaults.
+				string meshName = meshInfo.MeshName;
+				mesh = new MeshDefinition
+				{
+					Name = meshName,
+					Meshes = Enumerable.Range(0, subMeshCount).Select(index => new MeshDefinition.SubMeshDefinition(meshName, index, meshName + "::SubMesh" + index.ToString())).ToArray(),
+					PerSubMeshVisibilityFlags = new uint[subMeshCount],
+					IsUsingHardwareSkinning = meshInfo.HasSkeleton,
+					Scene = scene,
+				};
+				meshes[source] = mesh;
+			}
+			return mesh;
+		}
+
+		/// <summary>
+		/// Forgets the mesh of the source and removes the instance managers its drawings made.
+		/// </summary>
+		protected void Release(TSource source)
+		{
+			MeshDefinition mesh;
+			if (source != null && meshes.TryGetValue(source, out mesh))
+			{
+				meshes.Remove(source);
+				DestroyInstanceManagers(mesh);
+			}
+		}
+
+		private void DestroyInstanceManagers(MeshDefinition mesh)
+		{
+			foreach (MeshDefinition.SubMeshDefinition subMesh in mesh.Meshes)
+			{
+				if (subMesh.GeometryHardwareData != null)
+				{
+					scene.GetSceneManager().DestroyInstanceManager(subMesh.GeometryHardwareData);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Lets every mesh go with the scene.
+		/// </summary>
+		public void Dispose()
+		{
+			foreach (MeshDefinition mesh in meshes.Values)
+			{
+				DestroyInstanceManagers(mesh);
+			}
+			meshes.Clear();
+		}
+	}
+
+	/// <summary>
+	/// The meshes of the scene's geometry definitions.
+	/// </summary>
+	internal sealed class PointHitTester : MeshDefinitionCache<GeometryDefinition>
+	{
+		public PointHitTester(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		public MeshDefinition SetupGeometryRuntime(GeometryDefinition definition)
+		{
+			return Acquire(definition, definition.EnsureMesh(), definition.Geometry.Pieces.Count());
+		}
+
+		public void DisposeGeometryRuntime(GeometryDefinition definition)
+		{
+			Release(definition);
+		}
+	}
+
+	/// <summary>
+	/// The meshes of the scene's static groups, which group references draw.
+	/// </summary>
+	internal sealed class OverlayLayer : MeshDefinitionCache<StaticGroup>
+	{
+		public OverlayLayer(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		public MeshDefinition AcquireMesh(StaticGroup group)
+		{
+			return Acquire(group, group.MeshInfo, group.Pieces.Count());
+		}
+
+		public void ReleaseMesh(StaticGroup group)
+		{
+			Release(group);
+		}
+	}
+}
+
+namespace App.ChartHosting
+{
+	internal partial class MeshDefinition
+	{
+		/// <summary>
+		/// The scene the mesh is drawn in; its drawings are made there.
+		/// </summary>
+		public SceneDisplay Scene { get; set; }
+
+		/// <summary>
+		/// A new drawing of the mesh on the node. A mesh animated by hardware skinning or pose
+		/// animation is drawn as one regular entity, so the animation runs on it; any other mesh
+		/// is drawn as instanced entities.
+		/// </summary>
+		public MeshObjectBase CreateEntity(OgreBindingInterfaces.IOgreSceneNode node)
+		{
+			if (IsUsingHardwareSkinning || IsUsingHardwarePoseAnimation)
+			{
+				return new SkeletonAnimatedMesh(Scene, this, node);
+			}
+			return new InstancedMesh(Scene, this, node);
+		}
+
+		public MeshObjectBase CreateRenderInstance(OgreBindingInterfaces.IOgreSceneNode node) => CreateEntity(node);
+	}
+}
+
+namespace App.ChartHosting
+{
+	using System.Collections.Generic;
+	using App.Elements2;
+
+	/// <summary>
+	/// The scene's registered shapes that are drawn from a mesh of their own; the viewport calls
+	/// PrepareFrame once before each frame so every shape whose size changed has its mesh rebuilt
+	/// before it is drawn.
+	/// </summary>
+	internal sealed class ShapeRegistry : System.IDisposable
+	{
+		private readonly SceneDisplay scene;
+		private readonly List<DynamicTextureMoveable> shapes = new List<DynamicTextureMoveable>();
+
+		public ShapeRegistry(SceneDisplay scene)
+		{
+			this.scene = scene;
+		}
+
+		public void Register(DynamicTextureMoveable shape)
+		{
+			if (shape != null && !shapes.Contains(shape))
+			{
+				shapes.Add(shape);
+			}
+		}
+
+		public void Unregister(DynamicTextureMoveable shape)
+		{
+			shapes.Remove(shape);
+		}
+
+		/// <summary>
+		/// Rebuilds the mesh of each registered shape that is out of date; an up-to-date shape is
+		/// left as it is.
+		/// </summary>
+		public void PrepareFrame()
+		{
+			foreach (DynamicTextureMoveable shape in shapes.ToArray())
+			{
+				shape.Rebuild(false);
+			}
+		}
+
+		public void Dispose()
+		{
+			shapes.Clear();
+		}
+	}
+}
