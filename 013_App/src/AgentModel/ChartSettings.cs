@@ -624,6 +624,118 @@ namespace AgentModel
 
 		#endregion Attached symbols
 
+		#region Display settings
+
+		private string appearance;
+		private string text;
+		private string label;
+		private string lookNamesSource;
+		private bool overlay;
+		private EvlaRex.EntityDrawType drawType = EvlaRex.EntityDrawType.Single;
+		private readonly FlowMaterialSetting flowMaterial = new FlowMaterialSetting();
+
+		/// <summary>The graphic's appearance setting (the view copies it from graphic to graphic).</summary>
+		public string Appearance
+		{
+			get
+			{
+				return appearance;
+			}
+			set
+			{
+				appearance = value;
+			}
+		}
+
+		/// <summary>The graphic's text setting (the view copies it from graphic to graphic).</summary>
+		public string GetText()
+		{
+			return text;
+		}
+
+		public void SetText(string value)
+		{
+			text = value;
+		}
+
+		/// <summary>The graphic's label setting (the view copies it from graphic to graphic).</summary>
+		public string GetLabel()
+		{
+			return label;
+		}
+
+		public void SetLabel(string value)
+		{
+			label = value;
+		}
+
+		/// <summary>
+		/// True when a look is shown, so the look commands (switch, list) have a look to act on.
+		/// </summary>
+		public bool CU()
+		{
+			return currentLook != null;
+		}
+
+		/// <summary>
+		/// The "Object.DataRow" name whose values name the looks in the switch-look menu; null
+		/// when the looks go by their index only.
+		/// </summary>
+		public string Cv()
+		{
+			return lookNamesSource;
+		}
+
+		/// <summary>The graphic is drawn as a static symbol when the look shown now holds no moving graphics.</summary>
+		public bool IsStatic()
+		{
+			return !IsAnimated();
+		}
+
+		/// <summary>Whether the graphic's moving display is drawn as an overlay.</summary>
+		public bool IsOverlay()
+		{
+			return overlay;
+		}
+
+		/// <summary>How the graphic's moving display draws the object: as one symbol or segmented along its vertices.</summary>
+		public EvlaRex.EntityDrawType GetDrawType()
+		{
+			return drawType;
+		}
+
+		/// <summary>The material and intensity of the flow shape ellipse (set through the ellipse's material sink).</summary>
+		public FlowMaterialSetting hAM
+		{
+			get
+			{
+				return flowMaterial;
+			}
+		}
+
+		/// <summary>The material the flow shape is drawn with and whether it is drawn intensified.</summary>
+		internal class FlowMaterialSetting
+		{
+			private bool intensity;
+
+			/// <summary>The material; null draws the ellipse with the default material.</summary>
+			public MaterialBase HzN { get; set; }
+
+			/// <summary>Whether the material is drawn intensified.</summary>
+			public bool bm()
+			{
+				return intensity;
+			}
+
+			/// <summary>Sets whether the material is drawn intensified (the value bm reads).</summary>
+			public void G(bool value)
+			{
+				intensity = value;
+			}
+		}
+
+		#endregion Display settings
+
 		#region IBreakpointable
 
 		// The graphic's breakpoint is its object's, when the object can hold one.
