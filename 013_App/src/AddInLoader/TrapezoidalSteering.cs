@@ -485,3 +485,57 @@ internal class TrapezoidalSteering : GalteZa.Extensions.ITravelSteeringBehavior
         }
     }
 }
+
+/// <summary>
+/// The steering a traveler uses when none is set (TravelSteeringType adds it before the loaded
+/// definitions): the traveler moves at a fixed speed, its desired speed, in the direction it is
+/// heading, with no acceleration phases. It takes no properties.
+/// </summary>
+internal class DefaultTravelSteeringDefinition : GalteZa.Extensions.ITravelSteeringBehaviorDefinition
+{
+    /// <summary>
+    /// The definition's fixed id. The product's own value is not in the source; this is a new GUID.
+    /// </summary>
+    public static readonly Guid TypeId = new Guid("AE05BAAC-67AB-4F8B-9157-BB0FC6263C68");
+
+    public string Name => "Fixed Movement Speed";
+
+    public Guid UniqueID => TypeId;
+
+    public void DefineSchema(GalteZa.IPropertyDefinitions schema)
+    {
+    }
+
+    public GalteZa.Extensions.ITravelSteeringBehavior CreateTravelSteeringBehavior(GalteZa.IPropertyReaders properties, GalteZa.Extensions.ITravelSteeringBehaviorCreationContext context)
+    {
+        return new FixedSpeedSteering();
+    }
+
+    /// <summary>Sets one movement: the traveler's heading at its desired speed, kept until the travel ends.</summary>
+    private class FixedSpeedSteering : GalteZa.Extensions.ITravelSteeringBehavior
+    {
+        public void Steer(GalteZa.Extensions.ITravelSteeringBehaviorContext context)
+        {
+            context.SetPreferredMovement(new GalteZa.Extensions.TravelSteeringMovement
+            {
+                Direction = context.EntityData.UnitDirection,
+                Velocity = context.EntityData.DesiredVelocity,
+                OrientInTheSameDirection = true,
+                Acceleration = 0.0,
+                AccelerationDuration = 0.0
+            });
+        }
+
+        public void OnTravelCancelling(GalteZa.IExecutionContext context)
+        {
+        }
+
+        public void OnTravelSuspended()
+        {
+        }
+
+        public void OnTravelResumed()
+        {
+        }
+    }
+}
