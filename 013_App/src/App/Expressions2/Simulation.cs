@@ -465,6 +465,12 @@ namespace App.Expressions2
         public int GetStepEnd() => GetCurrentIndex();
         public int e() => GetCurrentIndex();
         public int GetNumberInProcess() => GetStartIndex();
+        /// <summary>
+        /// Whether the segment has a batch size of its own: once started it holds the count
+        /// evaluated at its start, which an activity without a BatchSize takes as one batch.
+        /// </summary>
+        public bool HasBatchSize() => IsStarted();
+        public int GetBatchSize() => GetStartIndex();
         public ItemProcessor GetProcessor(int index) => GetItem(index);
         public ItemProcessor A(int index) => GetItem(index);
         public double A(TravelingEntity entity, bool includeSchedule) => ComputeDuration(entity, includeSchedule);

@@ -89,7 +89,7 @@ namespace App.Inventory
 				return processor.GetSegment().GetBatchSize();
 			}
 
-			return processor.GetSegment().GetContainer().GetBatchSize( context, true );
+			return processor.GetSegment().GetBatchContainer().GetBatchSize( context, true );
 		}
 
 		public double GetCachedDuration()

@@ -53,6 +53,15 @@ namespace App.Inventory
             return (int)System.Math.Floor((double)mDefinition.GetQuantity().Evaluate(context, ParentObjectRunSpace2, flag));
         }
 
+        /// <summary>
+        /// The batch size of an activity when neither its BatchSize nor its started segment gives
+        /// one: the whole quantity evaluated now, as one batch.
+        /// </summary>
+        public int GetBatchSize(IRunSpaceContext context, bool validate)
+        {
+            return EvaluateCount(context, validate);
+        }
+
         public override void Initialize(bool isInStartElement, bool isInEndElement)
         {
             base.Initialize(isInStartElement, isInEndElement);
