@@ -22,6 +22,12 @@ namespace App.Caching
 
         public readonly global::Displays.SelectionManager Document;
 
+        /// <summary>
+        /// The panel's selection, under the name the watch commands use: its process is the one
+        /// holding the selected steps.
+        /// </summary>
+        public global::Displays.SelectionManager ActiveItem => Document;
+
         public readonly global::Commands.ProjectController Host;
 
         private global::App.ResourceLogs.IViewStateStore viewStateStore;
