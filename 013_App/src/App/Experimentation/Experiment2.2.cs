@@ -981,3 +981,159 @@ namespace App.Experimentation
         }
     }
 }
+
+namespace App.Diagnostics
+{
+    /// <summary>
+    /// Runs an experiment's scenarios: it submits each active scenario's replications still to run
+    /// to the dispatcher, as the risk analysis runner submits its replications, waits for their
+    /// results and tells the experiment as each replication starts and ends and as the run starts
+    /// and ends.
+    /// </summary>
+    internal class fS : IDisposable
+    {
+        private readonly App.Experimentation.Experiment2 experiment;
+        private readonly IReplicationRunner dispatcher;
+        private readonly bool forceHighFidelityStats;
+        private CancellationTokenSource cancelSource;
+
+        /// <summary>Progress of the run (the experiment passes it on as progress).</summary>
+        public EventHandler<StatusMessageEventArgs> bqV;
+
+        /// <summary>Messages of the run (the experiment passes them on as posted messages).</summary>
+        public EventHandler<StatusMessageEventArgs> bqv;
+
+        private EventHandler<ft> replicationStarted;
+        private EventHandler<ft> replicationCompleted;
+        private EventHandler<ft> replicationCanceled;
+        private EventHandler<ft> replicationMessage;
+        private EventHandler<fT> replicationEnded;
+        private EventHandler<ProgressStatus> runFailed;
+        private EventHandler<GalteZa.RunStartedEventArgs> runStarted;
+        private EventHandler<GalteZa.RunCompletedEventArgs> runCompleted;
+
+        public fS(App.Experimentation.Experiment2 experiment, IReplicationRunner dispatcher, bool forceHighFidelityStats)
+        {
+            this.experiment = experiment;
+            this.dispatcher = dispatcher;
+            this.forceHighFidelityStats = forceHighFidelityStats;
+        }
+
+        public void A(EventHandler<ft> handler) => replicationStarted += handler;
+        public void a(EventHandler<ft> handler) => replicationStarted -= handler;
+        public void B(EventHandler<ft> handler) => replicationCompleted += handler;
+        public void b(EventHandler<ft> handler) => replicationCompleted -= handler;
+        public void C(EventHandler<ft> handler) => replicationCanceled += handler;
+        public void c(EventHandler<ft> handler) => replicationCanceled -= handler;
+        public void D(EventHandler<ft> handler) => replicationMessage += handler;
+        public void d(EventHandler<ft> handler) => replicationMessage -= handler;
+        public void A(EventHandler<fT> handler) => replicationEnded += handler;
+        public void a(EventHandler<fT> handler) => replicationEnded -= handler;
+        public void A(EventHandler<ProgressStatus> handler) => runFailed += handler;
+        public void a(EventHandler<ProgressStatus> handler) => runFailed -= handler;
+        public void A(EventHandler<GalteZa.RunStartedEventArgs> handler) => runStarted += handler;
+        public void a(EventHandler<GalteZa.RunStartedEventArgs> handler) => runStarted -= handler;
+        public void A(EventHandler<GalteZa.RunCompletedEventArgs> handler) => runCompleted += handler;
+        public void a(EventHandler<GalteZa.RunCompletedEventArgs> handler) => runCompleted -= handler;
+
+        /// <summary>True when some active scenario has replications still to run (else the experiment warns there is nothing to run).</summary>
+        public bool E()
+        {
+            return ScenariosToRun(null).Any();
+        }
+
+        private IEnumerable<App.Experimentation.ExperimentScenario> ScenariosToRun(App.Experimentation.ExperimentScenario scenario)
+        {
+            if (scenario != null)
+                return new[] { scenario };
+            return experiment.GetScenarios().OfType<App.Experimentation.ExperimentScenario>()
+                .Where(s => s.Active && s.ReplicationsCompleted < s.ReplicationsRequired);
+        }
+
+        /// <summary>
+        /// Runs the replications and returns when all have ended or the run is cancelled: for each
+        /// active scenario, those it still needs, or, for a given scenario, <paramref name="count"/>
+        /// more. The configurations are the input samples the caller passes for the run.
+        /// </summary>
+        public void A(CancellationToken token, ParameterItem[] configurations, App.Experimentation.ExperimentScenario scenario, int count)
+        {
+            cancelSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            DateTime startTime = DateTime.Now;
+            runStarted?.Invoke(this, new GalteZa.RunStartedEventArgs());
+            Exception error = null;
+            bool cancelled = false;
+            try
+            {
+                var results = new System.Collections.Concurrent.BlockingCollection<RunnerEvent>(new System.Collections.Concurrent.ConcurrentQueue<RunnerEvent>());
+                AddInRegistry.ExperimentRunner model = experiment.ModelDocument();
+                string fileName = model?.Model?.FilePath;
+                string fileNameId = Guid.NewGuid().ToString();
+                int submitted = 0;
+                foreach (App.Experimentation.ExperimentScenario run in ScenariosToRun(scenario).ToList())
+                {
+                    int first = run.ReplicationsCompleted + 1;
+                    int last = scenario != null && count > 0 ? run.ReplicationsCompleted + count : run.ReplicationsRequired;
+                    for (int replication = first; replication <= last; replication++)
+                    {
+                        var request = new FenleVio.RunReplicationRequest()
+                        {
+                            ID = Guid.NewGuid().ToString(),
+                            FileName = fileName,
+                            FileNameID = fileNameId,
+                            ProjectPath = string.IsNullOrEmpty(fileName) ? null : System.IO.Path.GetDirectoryName(fileName),
+                            ProjectName = model?.Model?.Name,
+                            ScenarioName = run.InstanceName,
+                            ModelName = model?.Name,
+                            ExperimentName = experiment.Name,
+                            ReplicationNumber = replication,
+                            ReplicationsRequired = run.ReplicationsRequired
+                        };
+                        replicationStarted?.Invoke(this, new ft(run.InstanceName, replication, null));
+                        dispatcher.SubmitReplication(request, cancelSource.Token, null, results.Add);
+                        submitted++;
+                    }
+                }
+
+                // Results come in completion order; each ends one replication.
+                for (int received = 0; received < submitted; )
+                {
+                    RunnerEvent runnerEvent = results.Take(cancelSource.Token);
+                    AddInRegistry.ReplicationResult result = runnerEvent as AddInRegistry.ReplicationResult;
+                    if (result == null)
+                        continue;
+                    received++;
+                    bool replicationCancelled = result.GetStatus() == ExperimentationStatus.Canceled;
+                    var args = new ft(result.ScenarioName, result.g(), result.GetUserState());
+                    if (replicationCancelled)
+                        replicationCanceled?.Invoke(this, args);
+                    else
+                        replicationCompleted?.Invoke(this, args);
+                    replicationEnded?.Invoke(this, new fT(result, null, replicationCancelled));
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                cancelled = true;
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+                runFailed?.Invoke(this, new ProgressStatus(ex.Message));
+            }
+            cancelled = cancelled || cancelSource.IsCancellationRequested;
+            runCompleted?.Invoke(this, new GalteZa.RunCompletedEventArgs(error, cancelled, DateTime.Now - startTime, error?.Message));
+        }
+
+        /// <summary>Stops the run: replications not yet ended are cancelled.</summary>
+        public void j()
+        {
+            cancelSource?.Cancel();
+        }
+
+        public void Dispose()
+        {
+            cancelSource?.Dispose();
+            cancelSource = null;
+        }
+    }
+}
