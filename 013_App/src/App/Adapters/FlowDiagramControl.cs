@@ -629,7 +629,7 @@ namespace App.Adapters
 
                 // Cell centres are in content coordinates; the visible span is [-ViewOffsetX,
                 // Width - ViewOffsetX].
-                var stepLocation = renderer.CellCenter(coordinate.Row, coordinate.Column);
+                var stepLocation = renderer.CellCenter(coordinate.Row(), coordinate.Column());
                 scrollPoint = stepLocation;
                 int x = (int)stepLocation.X;
                 int startBoundary = -ViewOffsetX;
@@ -961,3 +961,156 @@ namespace App.Adapters
         }
     }
 }
+
+namespace App.ResourceLogs
+{
+    /// <summary>
+    /// What a process view shows and edits: the process's connector grid, with the view's mouse,
+    /// key and drag input (in content coordinates) turned into grid selections, step moves and
+    /// new steps. Cells are found through the grid's row layout (the view that draws it).
+    /// </summary>
+    internal class ProcessSource
+    {
+        /// <summary>The mouse buttons the view reports; any button other than Left comes as Right.</summary>
+        public enum MouseButton
+        {
+            Left,
+            Right
+        }
+
+        private readonly App.Model2.ConnectorGrid grid;
+        private readonly global::Commands.UndoManager undoManager;
+        private readonly global::Commands.ProjectController project;
+        private readonly global::App.Caching.StepSetPanel panel;
+        private App.Tables.StepBase pressedStep;
+        private bool movingStep;
+        private App.Tables.Step2 draggedStep;
+
+        public ProcessSource(App.Model2.ConnectorGrid grid, global::Commands.UndoManager undoManager, global::Commands.ProjectController project, global::App.Caching.StepSetPanel panel)
+        {
+            this.grid = grid;
+            this.undoManager = undoManager;
+            this.project = project;
+            this.panel = panel;
+        }
+
+        public App.Model2.ConnectorGrid GetGrid()
+        {
+            return grid;
+        }
+
+        /// <summary>The cell at a content position; false when the grid has no layout yet.</summary>
+        private bool TryGetCell(int x, int y, out Presentation.Link2 cell)
+        {
+            cell = default(Presentation.Link2);
+            if (grid.Cursor() == null)
+                return false;
+            cell = grid.Cursor().RowColFromPosition(x, y);
+            return true;
+        }
+
+        /// <summary>
+        /// Selects what is under the pointer (shift extends the selection, control toggles it);
+        /// a left press on a step may then move it. False when nothing was hit.
+        /// </summary>
+        public bool OnDiagramMouseDown(int x, int y, MouseButton button, bool ctrlDown, bool shiftDown)
+        {
+            pressedStep = null;
+            movingStep = false;
+            Presentation.Link2 cell;
+            if (!TryGetCell(x, y, out cell))
+                return false;
+            App.Model2.GridCoord position = cell.GetPosition();
+            bool hit = grid.Route(position.Row(), position.Column(), cell.GetStart(), cell.GetEnd(), shiftDown, ctrlDown);
+            if (hit && button == MouseButton.Left)
+                pressedStep = grid.GetStepAt(position.Row(), position.Column());
+            return hit;
+        }
+
+        /// <summary>While a pressed step is dragged, the grid previews it at the cell under the pointer.</summary>
+        public void OnDiagramMouseMove(int x, int y, bool ctrlDown, bool shiftDown)
+        {
+            Presentation.Link2 cell;
+            if (pressedStep == null || !TryGetCell(x, y, out cell))
+                return;
+            movingStep = true;
+            grid.MoveStepTo(pressedStep, cell.GetPosition(), App.Model2.ConnectorGrid.RouteMode.Preview);
+        }
+
+        /// <summary>Releasing a dragged step moves it to the cell under the pointer.</summary>
+        public void OnDiagramMouseUp(int x, int y, bool ctrlDown, bool shiftDown)
+        {
+            Presentation.Link2 cell;
+            if (movingStep && pressedStep != null && TryGetCell(x, y, out cell))
+                grid.MoveStepTo(pressedStep, cell.GetPosition(), App.Model2.ConnectorGrid.RouteMode.Commit);
+            pressedStep = null;
+            movingStep = false;
+        }
+
+        public void OnDiagramMouseEnter()
+        {
+        }
+
+        /// <summary>Leaving the view drops a preview still shown.</summary>
+        public void OnDiagramMouseLeave()
+        {
+            if (grid.RefreshRoute(false))
+                grid.NotifyChanged();
+        }
+
+        /// <summary>The delete key removes the selected steps, as the panel's remove command does.</summary>
+        public void OnDiagramDeleteEvent()
+        {
+            panel?.RemoveSelectedSteps();
+        }
+
+        /// <summary>
+        /// The rename key: steps are renamed through the property grid (their name is a property
+        /// there), so the view does nothing of its own here.
+        /// </summary>
+        public void OnDiagramRenameEvent()
+        {
+        }
+
+        /// <summary>A step dragged in from the palette is previewed where it would be put.</summary>
+        public void OnDiagramDragBegin(int x, int y, App.Tables.Step2 step)
+        {
+            draggedStep = step;
+            OnDiagramDragUpdate(x, y);
+        }
+
+        public void OnDiagramDragUpdate(int x, int y)
+        {
+            Presentation.Link2 cell;
+            if (draggedStep != null && TryGetCell(x, y, out cell))
+                grid.StartRoute(draggedStep, cell.GetPosition(), App.Model2.ConnectorGrid.RouteMode.Preview);
+        }
+
+        public void OnDiagramDragCancel()
+        {
+            draggedStep = null;
+            if (grid.RefreshRoute(false))
+                grid.NotifyChanged();
+        }
+
+        /// <summary>Dropping a palette step puts a new step of it in the process at the cell under the pointer.</summary>
+        public void OnDiagramDrop(int x, int y)
+        {
+            Presentation.Link2 cell;
+            if (draggedStep != null && TryGetCell(x, y, out cell))
+                grid.StartRoute(draggedStep, cell.GetPosition(), App.Model2.ConnectorGrid.RouteMode.Commit);
+            draggedStep = null;
+        }
+
+        /// <summary>The name of the step at a content position; null where there is none.</summary>
+        public string GetStepId(int x, int y)
+        {
+            Presentation.Link2 cell;
+            if (!TryGetCell(x, y, out cell))
+                return null;
+            App.Model2.GridCoord position = cell.GetPosition();
+            return grid.GetStepAt(position.Row(), position.Column())?.InstanceName;
+        }
+    }
+}
+

@@ -108,6 +108,9 @@ namespace App.ResourceLogs
         /// </summary>
         public UndoManager HUX => this.View;
 
+        /// <summary>The undo manager under the name the process views take it by, for their edits.</summary>
+        public UndoManager ViewHost => this.View;
+
         public UndoManager UndoManager => this.View;
 
         public UndoManager UndoStack => this.View;
