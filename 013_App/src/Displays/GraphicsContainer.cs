@@ -141,6 +141,12 @@ namespace Displays
 			return l();
 		}
 
+		/// <summary>The snapping the point collection tool uses to find the path shape a point goes into.</summary>
+		public SnapService GetSnapService()
+		{
+			return new SnapService( this );
+		}
+
 		/// <summary>The scene the container is shown in, where tools draw their previews and handles</summary>
 		public global::App.ModelHelper.IModelScene Overlay {
 			get {
@@ -383,3 +389,81 @@ namespace Displays
 	}
 	#endregion
 }
+
+namespace Displays
+{
+	/// <summary>
+	/// Finds where a point collected on a container goes: the path shape of the container with a
+	/// segment within a few pixels of the point, the point's place on that segment, and the index
+	/// it is inserted at (after the segment's start).
+	/// </summary>
+	internal class SnapService
+	{
+		/// <summary>How the preview line from the previous point is drawn.</summary>
+		public enum PointCollectionLineType
+		{
+			None,
+			StaticLine,
+			FloatLine
+		}
+
+		/// <summary>The result: the shape and insert index hit (no shape when none), the point and the preview line.</summary>
+		public class CalculatedPoint
+		{
+			public IPathShape theObject;
+			public int theIndex;
+			public Vector3 thePoint;
+			public PointCollectionLineType LineType;
+			public Vector3 myLastFloater;
+		}
+
+		/// <summary>How many pixels from a segment a point may be and still snap to it.</summary>
+		private const double SnapPixels = 5.0;
+
+		private readonly GraphicsContainer container;
+
+		public SnapService( GraphicsContainer container )
+		{
+			this.container = container;
+		}
+
+		/// <summary>
+		/// The nearest segment of the container's path shapes within the snap distance: the point
+		/// moves onto it, is inserted after its start point, and the preview line runs from that
+		/// start point. With none in reach the point stays as it is and no line is drawn.
+		/// </summary>
+		public CalculatedPoint CalculatePoint( Vector3 point, IConstructionHost options )
+		{
+			CalculatedPoint result = new CalculatedPoint { thePoint = point, LineType = PointCollectionLineType.None };
+			double reach = SnapPixels * ( options != null ? options.SinglePixelSizeRequest() : 1.0 );
+			double best = double.MaxValue;
+			foreach ( IPathShape shape in container.GetObjects().OfType<IPathShape>() )
+			{
+				if ( !shape.CanEdit )
+					continue;
+				int index = 0;
+				foreach ( LineSegment segment in shape.Segments )
+				{
+					index++;
+					Vector3 direction = segment.End - segment.Start;
+					double lengthSquared = direction.DotProduct( direction );
+					double t = lengthSquared > 0 ? ( point - segment.Start ).DotProduct( direction ) / lengthSquared : 0;
+					t = Math.Max( 0, Math.Min( 1, t ) );
+					Vector3 onSegment = segment.Start + direction * t;
+					double distance = ( point - onSegment ).Length;
+					if ( distance <= reach && distance < best )
+					{
+						best = distance;
+						result.theObject = shape;
+						result.theIndex = index;
+						result.thePoint = onSegment;
+						result.LineType = PointCollectionLineType.StaticLine;
+						result.myLastFloater = segment.Start;
+					}
+				}
+			}
+			return result;
+		}
+	}
+}
+
