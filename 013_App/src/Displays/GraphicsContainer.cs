@@ -420,6 +420,56 @@ namespace Displays
 		/// <summary>How many pixels from a segment a point may be and still snap to it.</summary>
 		private const double SnapPixels = 5.0;
 
+		/// <summary>Where a point snapped to: the link graphic hit (none when the point is out of reach), the point on it and the segment's index.</summary>
+		public class SnapResult
+		{
+			public IPathSegment ExactHitTarget;
+			public Vector3 SnappedPoint;
+			public int SegmentIndex;
+		}
+
+		/// <summary>
+		/// Snaps a point to the nearest segment of the given links' paths within the snap distance:
+		/// the link graphic hit, the point moved onto the segment, and the segment's index along
+		/// the path (0 for the first). Out of reach, no target and the point as it is.
+		/// </summary>
+		public static SnapResult ApplyCollectPointSnapping( Vector3 point, IConstructionHost options, IPathSegment[] targets )
+		{
+			SnapResult result = new SnapResult { SnappedPoint = point, SegmentIndex = -1 };
+			double reach = SnapPixels * ( options != null ? options.SinglePixelSizeRequest() : 1.0 );
+			double best = double.MaxValue;
+			foreach ( IPathSegment target in targets )
+			{
+				if ( target == null || target.GetLink() == null )
+					continue;
+				List<Vector3> points = target.GetLink().AllPoints().Select( p => global::App.ModelHelper.GeometryConverter.FromEqVector( p ) ).ToList();
+				for ( int index = 0; index + 1 < points.Count; index++ )
+				{
+					Vector3 onSegment;
+					double distance = DistanceToSegment( point, points[index], points[index + 1], out onSegment );
+					if ( distance <= reach && distance < best )
+					{
+						best = distance;
+						result.ExactHitTarget = target;
+						result.SnappedPoint = onSegment;
+						result.SegmentIndex = index;
+					}
+				}
+			}
+			return result;
+		}
+
+		/// <summary>The distance from a point to a segment, and the nearest point of the segment.</summary>
+		private static double DistanceToSegment( Vector3 point, Vector3 start, Vector3 end, out Vector3 onSegment )
+		{
+			Vector3 direction = end - start;
+			double lengthSquared = direction.DotProduct( direction );
+			double t = lengthSquared > 0 ? ( point - start ).DotProduct( direction ) / lengthSquared : 0;
+			t = Math.Max( 0, Math.Min( 1, t ) );
+			onSegment = start + direction * t;
+			return ( point - onSegment ).Length;
+		}
+
 		private readonly GraphicsContainer container;
 
 		public SnapService( GraphicsContainer container )
@@ -445,12 +495,8 @@ namespace Displays
 				foreach ( LineSegment segment in shape.Segments )
 				{
 					index++;
-					Vector3 direction = segment.End - segment.Start;
-					double lengthSquared = direction.DotProduct( direction );
-					double t = lengthSquared > 0 ? ( point - segment.Start ).DotProduct( direction ) / lengthSquared : 0;
-					t = Math.Max( 0, Math.Min( 1, t ) );
-					Vector3 onSegment = segment.Start + direction * t;
-					double distance = ( point - onSegment ).Length;
+					Vector3 onSegment;
+					double distance = DistanceToSegment( point, segment.Start, segment.End, out onSegment );
 					if ( distance <= reach && distance < best )
 					{
 						best = distance;
