@@ -698,6 +698,15 @@ namespace AgentModel
 			return overlay;
 		}
 
+		/// <summary>
+		/// The label the moving display shows for a running object: the graphic's label setting
+		/// (the display shows none when it is empty).
+		/// </summary>
+		public string GetDynamicLabel(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace)
+		{
+			return label;
+		}
+
 		/// <summary>How the graphic's moving display draws the object: as one symbol or segmented along its vertices.</summary>
 		public EvlaRex.EntityDrawType GetDrawType()
 		{

@@ -83,6 +83,12 @@ namespace Targets
 
         public Table2 GetTable() => ax();
 
+        /// <summary>Whether the table holds rows (a record checks this before it reads a row by index).</summary>
+        public bool HasRows()
+        {
+            return owner != null && owner.GetNameStore() != null && owner.GetNameStore().Rows.Count > 0;
+        }
+
         /// <summary>Whether the table's values are input data (not output only).</summary>
         public bool q()
         {
