@@ -515,6 +515,28 @@ namespace AgentModel
 
 		#endregion Node link merge
 
+		#region Attached state names
+
+		/// <summary>
+		/// The names of the queue states of the object's model (nested ones with their owners'
+		/// names first), the queues the attached-queue menu offers to draw with the object; null
+		/// when the object has no model.
+		/// </summary>
+		public string[] hAQ => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.QueueState);
+
+		/// <summary>
+		/// The names of the list states of the object's model, the states the attached status pie
+		/// and bar menus offer; null when the object has no model.
+		/// </summary>
+		public string[] hAq => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.ListState);
+
+		private string[] GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType kind)
+		{
+			return new App.Model.ValueNameCollector(null, false, true, kind, null).GetValuesUnder(element.definition as FacilityModel);
+		}
+
+		#endregion Attached state names
+
 		#region Graphic size
 
 		/// <summary>
@@ -601,6 +623,127 @@ namespace AgentModel
 		}
 
 		#endregion Attached symbols
+
+		#region Display settings
+
+		private string appearance;
+		private string text;
+		private string label;
+		private string lookNamesSource;
+		private bool overlay;
+		private EvlaRex.EntityDrawType drawType = EvlaRex.EntityDrawType.Single;
+		private readonly FlowMaterialSetting flowMaterial = new FlowMaterialSetting();
+
+		/// <summary>The graphic's appearance setting (the view copies it from graphic to graphic).</summary>
+		public string Appearance
+		{
+			get
+			{
+				return appearance;
+			}
+			set
+			{
+				appearance = value;
+			}
+		}
+
+		/// <summary>The graphic's text setting (the view copies it from graphic to graphic).</summary>
+		public string GetText()
+		{
+			return text;
+		}
+
+		public void SetText(string value)
+		{
+			text = value;
+		}
+
+		/// <summary>The graphic's label setting (the view copies it from graphic to graphic).</summary>
+		public string GetLabel()
+		{
+			return label;
+		}
+
+		public void SetLabel(string value)
+		{
+			label = value;
+		}
+
+		/// <summary>
+		/// True when a look is shown, so the look commands (switch, list) have a look to act on.
+		/// </summary>
+		public bool CU()
+		{
+			return currentLook != null;
+		}
+
+		/// <summary>
+		/// The "Object.DataRow" name whose values name the looks in the switch-look menu; null
+		/// when the looks go by their index only.
+		/// </summary>
+		public string Cv()
+		{
+			return lookNamesSource;
+		}
+
+		/// <summary>The graphic is drawn as a static symbol when the look shown now holds no moving graphics.</summary>
+		public bool IsStatic()
+		{
+			return !IsAnimated();
+		}
+
+		/// <summary>Whether the graphic's moving display is drawn as an overlay.</summary>
+		public bool IsOverlay()
+		{
+			return overlay;
+		}
+
+		/// <summary>
+		/// The label the moving display shows for a running object: the graphic's label setting
+		/// (the display shows none when it is empty).
+		/// </summary>
+		public string GetDynamicLabel(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace)
+		{
+			return label;
+		}
+
+		/// <summary>How the graphic's moving display draws the object: as one symbol or segmented along its vertices.</summary>
+		public EvlaRex.EntityDrawType GetDrawType()
+		{
+			return drawType;
+		}
+
+		/// <summary>The material and intensity of the flow shape ellipse (set through the ellipse's material sink).</summary>
+		public FlowMaterialSetting hAM
+		{
+			get
+			{
+				return flowMaterial;
+			}
+		}
+
+		/// <summary>The material the flow shape is drawn with and whether it is drawn intensified.</summary>
+		internal class FlowMaterialSetting
+		{
+			private bool intensity;
+
+			/// <summary>The material; null draws the ellipse with the default material.</summary>
+			public MaterialBase HzN { get; set; }
+
+			/// <summary>Whether the material is drawn intensified.</summary>
+			public bool bm()
+			{
+				return intensity;
+			}
+
+			/// <summary>Sets whether the material is drawn intensified (the value bm reads).</summary>
+			public void G(bool value)
+			{
+				intensity = value;
+			}
+		}
+
+		#endregion Display settings
 
 		#region IBreakpointable
 

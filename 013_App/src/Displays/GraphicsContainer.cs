@@ -141,6 +141,12 @@ namespace Displays
 			return l();
 		}
 
+		/// <summary>The snapping the point collection tool uses to find the path shape a point goes into.</summary>
+		public SnapService GetSnapService()
+		{
+			return new SnapService( this );
+		}
+
 		/// <summary>The scene the container is shown in, where tools draw their previews and handles</summary>
 		public global::App.ModelHelper.IModelScene Overlay {
 			get {
@@ -383,3 +389,127 @@ namespace Displays
 	}
 	#endregion
 }
+
+namespace Displays
+{
+	/// <summary>
+	/// Finds where a point collected on a container goes: the path shape of the container with a
+	/// segment within a few pixels of the point, the point's place on that segment, and the index
+	/// it is inserted at (after the segment's start).
+	/// </summary>
+	internal class SnapService
+	{
+		/// <summary>How the preview line from the previous point is drawn.</summary>
+		public enum PointCollectionLineType
+		{
+			None,
+			StaticLine,
+			FloatLine
+		}
+
+		/// <summary>The result: the shape and insert index hit (no shape when none), the point and the preview line.</summary>
+		public class CalculatedPoint
+		{
+			public IPathShape theObject;
+			public int theIndex;
+			public Vector3 thePoint;
+			public PointCollectionLineType LineType;
+			public Vector3 myLastFloater;
+		}
+
+		/// <summary>How many pixels from a segment a point may be and still snap to it.</summary>
+		private const double SnapPixels = 5.0;
+
+		/// <summary>Where a point snapped to: the link graphic hit (none when the point is out of reach), the point on it and the segment's index.</summary>
+		public class SnapResult
+		{
+			public IPathSegment ExactHitTarget;
+			public Vector3 SnappedPoint;
+			public int SegmentIndex;
+		}
+
+		/// <summary>
+		/// Snaps a point to the nearest segment of the given links' paths within the snap distance:
+		/// the link graphic hit, the point moved onto the segment, and the segment's index along
+		/// the path (0 for the first). Out of reach, no target and the point as it is.
+		/// </summary>
+		public static SnapResult ApplyCollectPointSnapping( Vector3 point, IConstructionHost options, IPathSegment[] targets )
+		{
+			SnapResult result = new SnapResult { SnappedPoint = point, SegmentIndex = -1 };
+			double reach = SnapPixels * ( options != null ? options.SinglePixelSizeRequest() : 1.0 );
+			double best = double.MaxValue;
+			foreach ( IPathSegment target in targets )
+			{
+				if ( target == null || target.GetLink() == null )
+					continue;
+				List<Vector3> points = target.GetLink().AllPoints().Select( p => global::App.ModelHelper.GeometryConverter.FromEqVector( p ) ).ToList();
+				for ( int index = 0; index + 1 < points.Count; index++ )
+				{
+					Vector3 onSegment;
+					double distance = DistanceToSegment( point, points[index], points[index + 1], out onSegment );
+					if ( distance <= reach && distance < best )
+					{
+						best = distance;
+						result.ExactHitTarget = target;
+						result.SnappedPoint = onSegment;
+						result.SegmentIndex = index;
+					}
+				}
+			}
+			return result;
+		}
+
+		/// <summary>The distance from a point to a segment, and the nearest point of the segment.</summary>
+		private static double DistanceToSegment( Vector3 point, Vector3 start, Vector3 end, out Vector3 onSegment )
+		{
+			Vector3 direction = end - start;
+			double lengthSquared = direction.DotProduct( direction );
+			double t = lengthSquared > 0 ? ( point - start ).DotProduct( direction ) / lengthSquared : 0;
+			t = Math.Max( 0, Math.Min( 1, t ) );
+			onSegment = start + direction * t;
+			return ( point - onSegment ).Length;
+		}
+
+		private readonly GraphicsContainer container;
+
+		public SnapService( GraphicsContainer container )
+		{
+			this.container = container;
+		}
+
+		/// <summary>
+		/// The nearest segment of the container's path shapes within the snap distance: the point
+		/// moves onto it, is inserted after its start point, and the preview line runs from that
+		/// start point. With none in reach the point stays as it is and no line is drawn.
+		/// </summary>
+		public CalculatedPoint CalculatePoint( Vector3 point, IConstructionHost options )
+		{
+			CalculatedPoint result = new CalculatedPoint { thePoint = point, LineType = PointCollectionLineType.None };
+			double reach = SnapPixels * ( options != null ? options.SinglePixelSizeRequest() : 1.0 );
+			double best = double.MaxValue;
+			foreach ( IPathShape shape in container.GetObjects().OfType<IPathShape>() )
+			{
+				if ( !shape.CanEdit )
+					continue;
+				int index = 0;
+				foreach ( LineSegment segment in shape.Segments )
+				{
+					index++;
+					Vector3 onSegment;
+					double distance = DistanceToSegment( point, segment.Start, segment.End, out onSegment );
+					if ( distance <= reach && distance < best )
+					{
+						best = distance;
+						result.theObject = shape;
+						result.theIndex = index;
+						result.thePoint = onSegment;
+						result.LineType = PointCollectionLineType.StaticLine;
+						result.myLastFloater = segment.Start;
+					}
+				}
+			}
+			return result;
+		}
+	}
+}
+
