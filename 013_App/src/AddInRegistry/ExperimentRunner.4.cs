@@ -1206,6 +1206,22 @@ namespace AddInRegistry {
             internal ObjectClassImages CreateImages(global::AgentStatistics.ModelContext context) {
                 return new ObjectClassImages();
             }
+
+            /// <summary>
+            /// An import script that runs with every run (its run frequency is Always, the scripts
+            /// the run-time imports read), so the run starts the model's Python host.
+            /// </summary>
+            internal bool HasNoRunFrequency(global::App.Experimentation.ImportScriptItem item) {
+                return item.GetRunFrequency() == global::Dorvetec.DorvetecEnums.RunFrequency.Always;
+            }
+
+            /// <summary>
+            /// A scripted step with items: some step of the model's processes is an instance of it,
+            /// so its script runs during the run.
+            /// </summary>
+            internal bool HasItems(global::App.Inventory.ScriptedStep step) {
+                return step.ParentObjDef != null && global::System.Linq.Enumerable.Any(step.ParentObjDef.Experiments2, process => global::System.Linq.Enumerable.Any(process.Steps(), instance => (object)instance.definition == step));
+            }
         }
     }
 }
