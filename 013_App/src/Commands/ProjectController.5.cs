@@ -71,7 +71,6 @@ namespace Commands
             items.Add(new CommandMenuItem("Expression", command, new PropertyTypeFactory("ExpressionProperty", name => new ExpressionPropertyDefinition(name))));
             items.Add(new CommandMenuItem("Boolean", command, new PropertyTypeFactory("BooleanProperty", name => new BooleanPropertyDefinition(name))));
             items.Add(new CommandMenuItem("Date Time", command, new PropertyTypeFactory("DateTimeProperty", name => new DateTimePropertyDefinition(name))));
-            items.Add(new CommandMenuItem("String", command, new PropertyTypeFactory("StringProperty", name => new App.Experimentation.StringProperty(name))));
             items.Add(new CommandMenuItem("List", command, new PropertyTypeFactory("ListProperty", name => new ListPropertyDefinition(name))));
             items.Add(new CommandMenuItem("Color", command, new PropertyTypeFactory("ColorProperty", name => new ColorProperty(name))));
             items.Add(new CommandMenuItem("Changeover Matrix", command, new PropertyTypeFactory("ChangeoverMatrixProperty", name => new ChangeoverMatrixPropertyDefinition(name))));
