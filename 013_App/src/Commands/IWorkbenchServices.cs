@@ -11,6 +11,7 @@ using Resources;
 using AgentPopulations;
 using Libraries;
 using IResourceFile = Publishing.IResourceFile;
+using AnimationTarget = App.ListViews.AnimationTarget;
 
 namespace Commands
 {

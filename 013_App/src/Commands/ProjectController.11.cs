@@ -27,6 +27,7 @@ namespace Commands
     using Dorvetec.Subdermal;
     using EvlaRex;
     using SymbolEditor = AgentModel.SymbolEditor;
+    using AnimationTarget = App.ListViews.AnimationTarget;
 
     internal sealed partial class ProjectController : System.IDisposable
     {
@@ -890,6 +891,15 @@ namespace Commands
             ImportModelFile(ImportMode2.Detailed);
         }
 
+        /// <summary>
+        /// Imports another file only to hand back its target, as the import form does when it adds
+        /// that file's animations to the geometry it shows (Grid mode neither prompts nor inserts).
+        /// </summary>
+        private AnimationTarget GetToolForView()
+        {
+            return ImportModelFile(ImportMode2.Grid);
+        }
+
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "<Pending>")]
         private void RefreshLayerVisibility(CommandItem command)
         {
@@ -1619,5 +1629,170 @@ namespace Commands
         }
 
         #endregion
+    }
+}
+
+namespace App.ListViews
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using System.Linq;
+
+    using AgentPopulations;
+    using AldaLix;
+    using App.Drawing;
+    using global::Commands;
+    using Displays;
+    using Presentation;
+
+    /// <summary>
+    /// An imported geometry waiting to be placed: its data, optional backface data, name and
+    /// description, and a preview scene holding it once, whose size and rotation are the ones the
+    /// symbol is created with. The import form edits it; the controller reads it back.
+    /// </summary>
+    internal sealed class AnimationTarget
+    {
+        private readonly PenStyle data;
+        private readonly PenStyle backfaceData;
+        private readonly Func<AnimationTarget> getAnimationSource;
+        private readonly GraphicsContainer container;
+        private readonly RectangleGraphic graphic;
+        private readonly ImportPreview preview;
+        private string name;
+        private string description;
+        private bool useBackface;
+
+        public AnimationTarget(PenStyle data, PenStyle backfaceData, string name, string description, Func<AnimationTarget> getAnimationSource, ProjectController controller)
+        {
+            this.data = data;
+            this.backfaceData = backfaceData;
+            this.name = name;
+            this.description = description;
+            this.getAnimationSource = getAnimationSource;
+            // Backface data, when the import gave some, is used until the user turns it off.
+            this.useBackface = backfaceData != null;
+            this.container = new GraphicsContainer(null, controller.GetServices());
+            this.graphic = this.container.CreateGeometry(Vector3.ZERO, 1.0, data, true);
+            this.preview = new ImportPreview(this.container, this.graphic, data);
+        }
+
+        /// <summary>The preview scene showing the geometry.</summary>
+        public ImportPreview A() => preview;
+
+        /// <summary>Another file imported on request, whose animations can be added to this one; null when none.</summary>
+        public AnimationTarget a() => getAnimationSource != null ? getAnimationSource() : null;
+
+        /// <summary>The animations of the geometry; null without a skeleton.</summary>
+        public AnimationClip[] B() => data != null && data.HtT != null ? data.HtT.Animations() : null;
+
+        /// <summary>The bind pose the animations are recorded against; null without a skeleton.</summary>
+        public SkeletonBonePosition[] b() => data != null ? data.BoneBindingPose : null;
+
+        /// <summary>Size along the X axis.</summary>
+        public float c() => (float)graphic.Width;
+
+        public void a(float width) => graphic.Width = width;
+
+        /// <summary>Size along the Z axis.</summary>
+        public float C() => (float)graphic.Length;
+
+        public void A(float length) => graphic.Length = length;
+
+        /// <summary>Size along the Y axis.</summary>
+        public float D() => (float)graphic.GetScaledHeight();
+
+        public void B(float height) => graphic.SetScaledHeight(height);
+
+        /// <summary>The rotation, in radians.</summary>
+        public double d() => graphic.Rotation;
+
+        public void b(double rotation) => graphic.Rotation = rotation;
+
+        /// <summary>The scale the geometry is shown and created at.</summary>
+        public double H() => graphic.GetScale();
+
+        /// <summary>The symbol name.</summary>
+        public string G() => name;
+
+        public void A(string value) => name = value;
+
+        /// <summary>The symbol description.</summary>
+        public string g() => description;
+
+        public void a(string value) => description = value;
+
+        /// <summary>Whether the backface data goes into the symbol.</summary>
+        public bool F() => useBackface && backfaceData != null;
+
+        public void A(bool value) => useBackface = value;
+
+        /// <summary>Whether there is backface data to use.</summary>
+        public bool f() => backfaceData != null;
+
+        /// <summary>The vertex and triangle counts of the geometry, for the status line.</summary>
+        public string i()
+        {
+            var vertices = 0;
+            var indices = 0;
+            if (data != null && data.Buffers != null)
+            {
+                foreach (var piece in data.Buffers)
+                {
+                    using (var pieceData = piece.OpenData())
+                    {
+                        vertices += pieceData.NumVertices;
+                        indices += pieceData.NumIndices;
+                    }
+                }
+            }
+
+            return string.Format(CultureInfo.CurrentCulture, "{0} vertices, {1} triangles", vertices, indices / 3);
+        }
+
+        /// <summary>
+        /// The preview scene of an imported geometry: the view options of a scene view and the
+        /// geometry's animations, one of which the shown graphic plays.
+        /// </summary>
+        internal sealed class ImportPreview : DrawingViewBase
+        {
+            private readonly RectangleGraphic graphic;
+            private readonly PenStyle data;
+
+            public ImportPreview(GraphicsContainer container, RectangleGraphic graphic, PenStyle data) : base(container)
+            {
+                this.graphic = graphic;
+                this.data = data;
+            }
+
+            public void e(bool value) => SetSizeHint(value);
+
+            public bool aa() => GetSizeHint();
+
+            public void F(bool value) => SetDirectionHint(value);
+
+            public bool aB() => GetDirectionHint();
+
+            public void aH() => FrameAll();
+
+            public EvlaRex.DisplayOrientation w() => GetOrientation();
+
+            /// <summary>Whether the geometry has animations.</summary>
+            public bool ap() => data != null && data.h();
+
+            /// <summary>The geometry's animations.</summary>
+            public IEnumerable<AnimationClip> aL() => data != null && data.HtT != null ? data.HtT.Animations() : Enumerable.Empty<AnimationClip>();
+
+            /// <summary>The animation the graphic plays; null for none.</summary>
+            public AnimationClip aN() => graphic.GetAnimation();
+
+            public void b(AnimationClip animation) => graphic.SetAnimation(animation);
+
+            /// <summary>Adds an animation recorded against the given bind pose.</summary>
+            public void A(AnimationClip animation, SkeletonBonePosition[] positions) => data.HtT.AddAnimation(animation, positions);
+
+            /// <summary>Removes an animation.</summary>
+            public void A(AnimationClip animation) => data.HtT.RemoveAnimation(animation);
+        }
     }
 }

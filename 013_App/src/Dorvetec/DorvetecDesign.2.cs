@@ -57,6 +57,7 @@ using App.Facility;
 using Core2;
 using CommandLineArgs = Helpers.CommandLineArgs;
 using AppSettingsReader = App.ResourceLocations.AppSettingsReader;
+using AnimationTarget = App.ListViews.AnimationTarget;
 
 namespace Dorvetec
 {
@@ -2134,13 +2135,13 @@ namespace App.ResourceLocations
 		/// <summary>Whether the symbol is to be imported.</summary>
 		public bool PromptForImport(AnimationTarget pfi)
 		{
-			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Import '{0}'?", pfi.Name));
+			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Import '{0}'?", pfi.G()));
 		}
 
 		/// <summary>Whether the symbol is to be edited.</summary>
 		public bool PromptForEdit(AnimationTarget pfi)
 		{
-			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Edit '{0}'?", pfi.Name));
+			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Edit '{0}'?", pfi.G()));
 		}
 
 		/// <summary>A trace file made at the path and named after it; empty when it cannot be made.</summary>
