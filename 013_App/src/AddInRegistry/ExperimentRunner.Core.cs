@@ -605,6 +605,20 @@ internal sealed partial class ExperimentRunner
 		this.deleted += value;
 	}
 
+	/// <summary>
+	/// Adds a handler told when the runner's lock state changes (the runner's one event that
+	/// hands the runner itself).
+	/// </summary>
+	public void AddCompleted(Action<ExperimentRunner> value) => this.AddMoved(value);
+
+	/// <summary>
+	/// Adds a handler asked before each run starts; setting Cancel stops the run (ConfirmRun).
+	/// </summary>
+	public void A(System.ComponentModel.CancelEventHandler value)
+	{
+		this.runStarting += new EventHandler<System.ComponentModel.CancelEventArgs>(value);
+	}
+
 	public void RemoveMoved(Action<ExperimentRunner> value)
 	{
 		this.deleted -= value;

@@ -1033,20 +1033,77 @@ namespace Commands
             DocumentHooks hooks = new DocumentHooks();
             hooks.eEj = this;
             hooks.eEK = runner;
-            hooks.eEK.AddCompleted(new Action<ExperimentRunner>(hooks.A));
-            hooks.eEK.A(new CancelEventHandler(hooks.A));
-            hooks.eEK.AddReplacementRequested(new EventHandler(hooks.A));
-            hooks.eEK.B(new EventHandler(hooks.a));
-            hooks.eEK.AddCompleted(new ExperimentHandler(hooks.A));
+            hooks.eEK.AddCompleted(new Action<ExperimentRunner>(hooks.OnLockChanged));
+            hooks.eEK.A(new CancelEventHandler(hooks.OnRunStarting));
+            hooks.eEK.AddReplacementRequested(new EventHandler(hooks.OnRunBuilt));
+            hooks.eEK.B(new EventHandler(hooks.OnRunReleased));
+            hooks.eEK.AddCompleted(new ExperimentHandler(hooks.OnWarning));
             // Run-time expression errors from this runner are sent to ValidateAndRecord.
             hooks.eEK.Dtf = new ExperimentRunner.RunOptions(ValidateAndRecord);
             hooks.eEK.AddCompleted(new Action<string>(hooks.A));
             hooks.eEK.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(hooks.A));
-            hooks.eEK.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ObjectTextEventArgs>(hooks.A));
+            hooks.eEK.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ObjectTextEventArgs>(hooks.OnElementRenamed));
             hooks.eEK.aY().GetProjectSaver().AddInstanceCreatingHandler(new EventHandler<App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs>(hooks.A));
             hooks.eEK.aY().GetProjectSaver().AddBeforeEnableHandler(new Action<App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs>(hooks.A));
             hooks.eEK.AddReplacementRequested(onStatusChanged);
             hooks.eEK.AddCompleted(onRunChanged);
+        }
+
+        /// <summary>
+        /// The handlers one model's runner and facility are wired to: each holds the controller
+        /// (eEj) and the runner (eEK) it was made for.
+        /// </summary>
+        private sealed class DocumentHooks
+        {
+            public ProjectController eEj;
+            public ExperimentRunner eEK;
+
+            /// <summary>The runner's lock state changed: the commands take their state again.</summary>
+            internal void OnLockChanged(ExperimentRunner runner)
+            {
+                eEj.RaiseStateChanged();
+            }
+
+            /// <summary>
+            /// A run of the model is about to start: the project is saved for auto recovery first
+            /// when the setting asks for it. The run is not cancelled here.
+            /// </summary>
+            internal void OnRunStarting(object sender, CancelEventArgs e)
+            {
+                eEj.GetViewFactory().SaveBeforeRunIfEnabled();
+            }
+
+            /// <summary>A new run was built and reset: the commands take their state again.</summary>
+            internal void OnRunBuilt(object sender, EventArgs e)
+            {
+                eEj.RaiseStateChanged();
+            }
+
+            /// <summary>A run was released: the commands take their state again.</summary>
+            internal void OnRunReleased(object sender, EventArgs e)
+            {
+                eEj.RaiseStateChanged();
+            }
+
+            /// <summary>A run reported a warning: it is shown to the user without interrupting.</summary>
+            internal void OnWarning(SimulationRun run, WarningEventArgs e)
+            {
+                eEj.host?.NotifyInformationPassive(e.GetHeading(), e.GetContent(), e.Details, null);
+            }
+
+            /// <summary>
+            /// An element of the model was renamed: the model's views take the model's name as
+            /// their title again (it changes when the model's own element is renamed), as
+            /// experiments' and symbols' views do on their renames.
+            /// </summary>
+            internal void OnElementRenamed(object sender, App.Facility.FacilityModel.ObjectTextEventArgs e)
+            {
+                ModelViewManager views = null;
+                if (eEj.elementStates.TryGetValue(eEK, out views))
+                {
+                    views.UpdateViewNames(eEj.host, eEK.Name);
+                }
+            }
         }
 
         private void WireRun(Experiment2 experiment)
