@@ -1758,6 +1758,7 @@ namespace App.ListViews
         {
             private readonly RectangleGraphic graphic;
             private readonly PenStyle data;
+            private AnimationClip selected;
 
             public ImportPreview(GraphicsContainer container, RectangleGraphic graphic, PenStyle data) : base(container)
             {
@@ -1789,10 +1790,16 @@ namespace App.ListViews
             /// <summary>The geometry's animations.</summary>
             public IEnumerable<AnimationClip> aL() => data != null && data.HtT != null ? data.HtT.Animations() : Enumerable.Empty<AnimationClip>();
 
-            /// <summary>The animation the graphic plays; null for none.</summary>
-            public AnimationClip aN() => graphic.GetAnimation();
+            /// <summary>The animation chosen in the form; null for none.</summary>
+            public AnimationClip aN() => selected;
 
-            public void b(AnimationClip animation) => graphic.SetAnimation(animation);
+            public void b(AnimationClip animation) => selected = animation;
+
+            /// <summary>Plays the chosen animation on the shown graphic.</summary>
+            public void an() => graphic.SetAnimation(selected);
+
+            /// <summary>Stops playing: the graphic shows no animation.</summary>
+            public void aO() => graphic.SetAnimation(null);
 
             /// <summary>Adds an animation recorded against the given bind pose.</summary>
             public void A(AnimationClip animation, SkeletonBonePosition[] positions) => data.HtT.AddAnimation(animation, positions);
