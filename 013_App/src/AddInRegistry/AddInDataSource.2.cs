@@ -223,6 +223,96 @@ namespace AddInRegistry
         /// <summary>Reads a child element of an experiment that the experiment does not know; false when the handler does not know it either.</summary>
         public delegate bool CustomReaderHandler(Experiment2 experiment, XmlReader reader, LoadContext context);
 
+        /// <summary>The name a new model class of the project is given (made unique among the project's models): the name the command that adds a fixed class passes.</summary>
+        public const string DXJ = "Model";
+
+        /// <summary>The name the entity class a new model starts with is given (made unique among the project's models).</summary>
+        private const string DefaultEntityName = "ModelEntity";
+
+        /// <summary>
+        /// Adds a new model class of the kind to the project, under the name (or the kind's
+        /// default name), made unique among the project's models: its definition (a root class),
+        /// the model that runs it, set up as the project sets up new models; the handler is told
+        /// of it once it is in the project.
+        /// </summary>
+        public ExperimentRunner A(global::Dorvetec.ObjectClass objectClass, string name, Action<ExperimentRunner> created)
+        {
+            string baseName = !string.IsNullOrEmpty(name) ? name : objectClass == global::Dorvetec.ObjectClass.Entity ? DefaultEntityName : DXJ;
+            return AddNewModel(objectClass, baseName, null, created);
+        }
+
+        /// <summary>
+        /// Adds a subclass of a model class to the project: a class of the same kind derived from
+        /// it, under the name (or the base's name) made unique among the project's models, set up
+        /// as the project sets up new models (a kind of project copies the base's graphics); the
+        /// handler is told of it once it is in the project.
+        /// </summary>
+        public ExperimentRunner CreateSubclass(global::App.Facility.FacilityModel baseDefinition, string name, Action<ExperimentRunner> created, SubclassMode mode)
+        {
+            return AddNewModel(baseDefinition.MyObjectClass, !string.IsNullOrEmpty(name) ? name : baseDefinition.Name, baseDefinition, created);
+        }
+
+        private ExperimentRunner AddNewModel(global::Dorvetec.ObjectClass objectClass, string baseName, global::App.Facility.FacilityModel baseDefinition, Action<ExperimentRunner> created)
+        {
+            string uniqueName = NameValidator.MakeUniqueName(baseName, candidate => FindModel(candidate) != null);
+            global::App.Facility.FacilityModel definition;
+            switch (objectClass)
+            {
+                case global::Dorvetec.ObjectClass.Entity:
+                    definition = new global::App.Containers.EntityDefinition(uniqueName, null, baseDefinition, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Transporter:
+                    definition = new global::App.Transporters.TransporterDefinition(uniqueName, null, baseDefinition, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Link:
+                    definition = new global::App.Links.LinkElement(uniqueName, null, baseDefinition as global::App.Links.LinkElement, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Agent:
+                    definition = new global::AgentModel.AgentDefinition(uniqueName, null, baseDefinition, ay());
+                    break;
+                case global::Dorvetec.ObjectClass.Node:
+                    definition = new global::App.Containers.NodeObject(uniqueName, null, baseDefinition, ay());
+                    break;
+                default:
+                    definition = new global::AgentModel.FixedDefinition(uniqueName, null, baseDefinition, ay());
+                    break;
+            }
+            var runner = new ExperimentRunner(this, ay(), null, definition);
+            definition.Runtime = runner;
+            runner.InitializeModelInstance();
+            BootstrapModel(runner, idq.None);
+            AddModel(runner);
+            MarkModified();
+            created?.Invoke(runner);
+            return runner;
+        }
+
+        /// <summary>
+        /// Adds a new fixed model class under the name and, while the project has no entity class,
+        /// the entity class it starts with, set up as the project sets up its default entity
+        /// (createPair tells whether it was added). The entity (or null) comes first, the model
+        /// second.
+        /// </summary>
+        public ExperimentRunner[] A(Action<ExperimentRunner> created, out bool createPair, string name)
+        {
+            ExperimentRunner entity = null;
+            createPair = !models.Exists(model => model.GetFacilityModel() is global::App.Containers.EntityDefinition);
+            if (createPair)
+            {
+                entity = A(global::Dorvetec.ObjectClass.Entity, null, null);
+                SetupDefaultEntityDefinition((global::App.Containers.EntityDefinition)entity.GetFacilityModel());
+            }
+            ExperimentRunner model = A(global::Dorvetec.ObjectClass.Fixed, name, created);
+            return new[] { entity, model };
+        }
+
+        /// <summary>Gives a new project its first model (and the entity class it starts with); the handler is told of the model.</summary>
+        public void C(Action<ExperimentRunner> created)
+        {
+            bool createPair;
+            A(created, out createPair, null);
+        }
+
         /// <summary>Sets up a model newly added to the project; a kind of project adds what its models carry.</summary>
         protected virtual void BootstrapModel(ExperimentRunner runner, idq options)
         {
@@ -543,7 +633,34 @@ namespace AddInRegistry
                 XmlHelper.WriteAttribute(writer, "ResourceLogic", "True");
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
+            definition.GetStates().WriteXml(writer, context);
+            List<global::App.Elements.Element> ownElements = definition.Elements3 == null ? new List<global::App.Elements.Element>() : new List<global::App.Elements.Element>(definition.Elements3).FindAll(element => ReferenceEquals(element.Parent, definition));
+            if (ownElements.Count > 0)
+            {
+                writer.WriteStartElement("Elements");
+                foreach (global::App.Elements.Element element in ownElements)
+                    element.WriteElementXml(writer, context);
+                writer.WriteEndElement();
+            }
+            if (definition.Experiments2 != null && definition.Experiments2.Count > 0)
+            {
+                writer.WriteStartElement("Processes");
+                XmlHelper.WriteAttribute(writer, "Order", string.Join(",", definition.Experiments2.ConvertAll(process => process.Name)));
+                foreach (global::App.Facility.ProcessElement process in definition.Experiments2)
+                    process.WriteXml3(writer, context);
+                writer.WriteEndElement();
+            }
+            List<global::App.Facility.AttachedObjectType> ownObjects = definition.Elements2 == null ? new List<global::App.Facility.AttachedObjectType>() : definition.Elements2.FindAll(instance => ReferenceEquals(instance.Parent, definition));
+            if (ownObjects.Count > 0)
+            {
+                writer.WriteStartElement(global::App.Facility.FacilityModel.Objects);
+                foreach (global::App.Facility.AttachedObjectType instance in ownObjects)
+                    instance.WriteElementXml(writer, context);
+                writer.WriteEndElement();
+            }
             definition.GetTables().WriteXml(writer, context);
+            definition.GetChangeoverMatrices().WriteXml(writer);
+            definition.GetUserFunctionTables().WriteXml(writer);
             definition.GetInputParameters().WriteXml(writer, context);
             definition.GetImportDataConnectors().WriteXml(writer, context);
             definition.GetGridExporters().WriteExporters(writer, context);
@@ -614,6 +731,12 @@ namespace AddInRegistry
             {
                 return new iec(ReadProject(container, null, readExperiment, environment));
             }
+        }
+
+        /// <summary>What a project file tells of itself without being read (a template offered for a new project): its name, the file's name without its extension; the project element holds no description or picture.</summary>
+        public static ied A(global::Containers.IContainerStore container, string fileName)
+        {
+            return new ied(l(fileName), null, null);
         }
 
         private void ReadProjectAttributes(XmlReader reader, LoadContext context)

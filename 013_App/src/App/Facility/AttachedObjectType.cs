@@ -40,6 +40,26 @@ namespace App.Facility
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
 
+        private FacilityModel resolvedDefinition;
+
+        /// <summary>
+        /// The definition the model's registry gave for the name of the object's definition when
+        /// the object last resolved it; null when the name found none (or it was never resolved).
+        /// </summary>
+        public FacilityModel GetResolvedDefinition() => resolvedDefinition;
+
+        /// <summary>
+        /// Looks the name of the object's definition up in its model's definition registry again
+        /// (a model of that name may have been renamed, added or removed).
+        /// </summary>
+        public void ResolveDefinition()
+        {
+            resolvedDefinition = Parent?.GetDefinitionRegistry()?.GetDefinitionByName(definition.Name);
+        }
+
+        /// <summary>After the model's objects are loaded, each resolves its definition against the full set.</summary>
+        public void CY() => ResolveDefinition();
+
         /// <summary>
         /// Makes the object an instance of the replacement definition (a definition replaced by
         /// another, as the reference store swaps them): it leaves the old definition's instances for
@@ -187,6 +207,44 @@ namespace App.Facility
         /// Bv() is the reference property, and a replaced or moved object is passed on to it.
         /// </summary>
         public global::App.Elements.ObjectReferenceProperty CZ() => Owner;
+
+        /// <summary>
+        /// The definition lost the node (DetachNode): the object's connector bound to it leaves the
+        /// object's nodes, unbound, and a link records where it was (the object, its name and its
+        /// place among the object's nodes) so that putting the node back reattaches it. When
+        /// recursive, the connector is also removed from the model and the link holds the record
+        /// that brings it back; otherwise it stays in the model, found again by its name.
+        /// </summary>
+        internal void A(ExternalNode node, bool recursive, List<FacilityModel.NodeLink> links)
+        {
+            for (int index = AttachedNodes.Count - 1; index >= 0; index--)
+            {
+                App.Containers.FacilityNode attached = AttachedNodes[index];
+                if (!ReferenceEquals(attached.HIw, node))
+                    continue;
+                AttachedNodes.RemoveAt(index);
+                FacilityModel.NodeLink link = new FacilityModel.NodeLink();
+                link.Owner = this;
+                link.Name = attached.InstanceName;
+                link.Label = attached.InstanceName;
+                link.Priority = index;
+                attached.HIw = null;
+                attached.HIX = null;
+                if (recursive && Parent != null)
+                    link.Handler = Parent.RemoveObjectInstance(attached);
+                links.Add(link);
+            }
+        }
+
+        /// <summary>The definition put another node in the place of one (ReplaceExternalNodeAt): the object's connector bound to the old node is bound to the new one.</summary>
+        internal void A(ExternalNode previous, ExternalNode replacement)
+        {
+            foreach (App.Containers.FacilityNode attached in AttachedNodes)
+            {
+                if (ReferenceEquals(attached.HIw, previous))
+                    attached.HIw = replacement;
+            }
+        }
 
         /// <summary>The object's nodes, matched by index to its definition's external nodes.</summary>
         public List<App.Containers.FacilityNode> ExternalNodes => AttachedNodes;
