@@ -722,7 +722,18 @@ internal sealed partial class ExperimentRunner
 
 	public string Cy() => this.SchedulerViewConfig();
 
-	public void Dtf(double time, global::AutoCompleteProviders.IRunSpaceContext runSpaceContext, global::App.Model.ObjectInstance instance, global::App.Model.PropertyInstance property, string message, global::App.Elements.ElementRunSpace elementRunSpace) => this.ReportError(time, runSpaceContext, instance, property, message, elementRunSpace);
+	private RunOptions runtimeErrorHandler;
+
+	/// <summary>
+	/// Where the runs of this model send run-time expression errors (SimulationRun invokes it).
+	/// The controller sets its own handler when it wires the model; until then ReportError
+	/// writes the error out and throws it.
+	/// </summary>
+	public RunOptions Dtf
+	{
+		get { return this.runtimeErrorHandler ?? new RunOptions(this.ReportError); }
+		set { this.runtimeErrorHandler = value; }
+	}
 
 	public void N(EventHandler handler) => this.AddModelChanged(handler);
 
