@@ -605,6 +605,20 @@ internal sealed partial class ExperimentRunner
 		this.deleted += value;
 	}
 
+	/// <summary>
+	/// Adds a handler told when the runner's lock state changes (the runner's one event that
+	/// hands the runner itself).
+	/// </summary>
+	public void AddCompleted(Action<ExperimentRunner> value) => this.AddMoved(value);
+
+	/// <summary>
+	/// Adds a handler asked before each run starts; setting Cancel stops the run (ConfirmRun).
+	/// </summary>
+	public void A(System.ComponentModel.CancelEventHandler value)
+	{
+		this.runStarting += new EventHandler<System.ComponentModel.CancelEventArgs>(value);
+	}
+
 	public void RemoveMoved(Action<ExperimentRunner> value)
 	{
 		this.deleted -= value;
@@ -708,7 +722,18 @@ internal sealed partial class ExperimentRunner
 
 	public string Cy() => this.SchedulerViewConfig();
 
-	public void Dtf(double time, global::AutoCompleteProviders.IRunSpaceContext runSpaceContext, global::App.Model.ObjectInstance instance, global::App.Model.PropertyInstance property, string message, global::App.Elements.ElementRunSpace elementRunSpace) => this.ReportError(time, runSpaceContext, instance, property, message, elementRunSpace);
+	private RunOptions runtimeErrorHandler;
+
+	/// <summary>
+	/// Where the runs of this model send run-time expression errors (SimulationRun invokes it).
+	/// The controller sets its own handler when it wires the model; until then ReportError
+	/// writes the error out and throws it.
+	/// </summary>
+	public RunOptions Dtf
+	{
+		get { return this.runtimeErrorHandler ?? new RunOptions(this.ReportError); }
+		set { this.runtimeErrorHandler = value; }
+	}
 
 	public void N(EventHandler handler) => this.AddModelChanged(handler);
 
