@@ -90,7 +90,7 @@ namespace PropertyGrid
         public PropertyGridFeel Feel { get; }
 
         /// <summary>The object the grid gets and sets the value through.</summary>
-        public object GridProperty { get; }
+        public object GridProperty { get; private set; }
 
         public string PropertyName => Name;
 
@@ -125,6 +125,9 @@ namespace PropertyGrid
 
         /// <summary>The object that gets and sets the row's value, where it is one (a category has none).</summary>
         public IGridProperty F() => GridProperty as IGridProperty;
+
+        /// <summary>Puts another object in the place of the one the row gets and sets its value through (a read-only wrapper of it).</summary>
+        public void A(IGridProperty gridProperty) => GridProperty = gridProperty;
 
         public Type ValueType => F()?.ValueType;
 
