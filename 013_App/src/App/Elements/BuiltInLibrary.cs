@@ -73,7 +73,7 @@ namespace App.Elements
             {
                 jf jfVar = new jf();
                 jfVar.A(runner.Name);
-                jfVar.a(runner.aY().Description);
+                jfVar.a(runner.aY().Description());
                 jfVar.A(runner.Icon);
                 jfVar.A(runner.IconBytes);
                 jfVar.A(runner.aY().GetModelId());
