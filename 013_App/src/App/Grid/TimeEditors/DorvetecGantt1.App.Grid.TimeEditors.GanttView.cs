@@ -2827,7 +2827,7 @@ namespace App.Grid.TimeEditors {
                 if (str2 != null) {
                     str = value2 as string;
                     if (str != null) {
-                        return global::Csv.NameComparer.b(str2, str);
+                        return global::Csv.NameComparer.CompareNames(str2, str);
                     }
                 }
 
