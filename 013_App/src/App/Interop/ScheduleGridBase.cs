@@ -53,6 +53,12 @@ namespace App.Interop
         public void SetFilterApplied(bool value) => IsEnabled = value;
 
         /// <summary>
+        /// Whether filtered-out items stay in the chart, shown inactive, rather than being taken
+        /// out (the GanttViewShowFilteredOutItems toggle, which sets IsEnabled).
+        /// </summary>
+        public bool A() => IsEnabled;
+
+        /// <summary>
         /// Assigns an underlying <see cref="IGanttControl"/> to read changes from and write changes to.
         /// </summary>
         /// <param name="control"></param>
