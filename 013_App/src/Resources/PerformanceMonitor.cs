@@ -47,8 +47,11 @@ namespace Resources
 
         public ProfilerScope A(string name) => Open(name, null);
 
-        /// <summary>The time a thread waits to hand work to the run's own thread (TaskDispatcher's Post and Flush).</summary>
-        public ProfilerScope c() => Open("Dispatching to the run thread", null);
+        /// <summary>
+        /// Times the wait of a thread that hands work to the run's own thread (the task
+        /// dispatcher's posts and flushes), under one section for all such waits.
+        /// </summary>
+        public ProfilerScope c() => Open("Waiting for the run thread", null);
 
         private ProfilerScope Open(string name, object definition)
         {

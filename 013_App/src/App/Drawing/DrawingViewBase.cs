@@ -1913,3 +1913,80 @@ namespace App.Drawing
 		}
 	}
 }
+
+/// <summary>
+/// Writes a copied fragment through to the writer it wraps and keeps a hash of all the text that
+/// went through (HsH), which the copy writes into the fragment beside the licence info. Nothing
+/// here checks it: the paste-side check is where the licence is tested.
+/// </summary>
+internal class ew : System.IO.TextWriter
+{
+    private readonly System.IO.TextWriter inner;
+    private readonly System.Text.StringBuilder written = new System.Text.StringBuilder();
+
+    public ew(System.IO.TextWriter inner)
+    {
+        this.inner = inner;
+    }
+
+    public override System.Text.Encoding Encoding => inner.Encoding;
+
+    public override void Write(char value)
+    {
+        written.Append(value);
+        inner.Write(value);
+    }
+
+    public override void Write(char[] buffer, int index, int count)
+    {
+        written.Append(buffer, index, count);
+        inner.Write(buffer, index, count);
+    }
+
+    public override void Write(string value)
+    {
+        written.Append(value);
+        inner.Write(value);
+    }
+
+    public override void Flush()
+    {
+        inner.Flush();
+    }
+
+    /// <summary>The SHA-256 hash of the UTF-8 text written so far.</summary>
+    public byte[] HsH
+    {
+        get
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            {
+                return sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(written.ToString()));
+            }
+        }
+    }
+}
+
+/// <summary>
+/// Stand-in for the licence signature of copied fragments: a fragment is signed with a hash of
+/// its text (ew.HsH) and the licence information, and a paste accepts an unsigned fragment only
+/// under a valid licence. The signing and its key are not part of this source, so nothing is
+/// signed and no fragment is taken as signed: a paste goes through only where the licence check
+/// that the callers make beside it passes.
+/// </summary>
+internal static class eX
+{
+    internal static void A(System.IO.TextWriter writer, byte[] hash, ModelWriter context)
+    {
+    }
+
+    internal static void A(ref string text, byte[] hash, ModelWriter context)
+    {
+    }
+
+    /// <summary>0 when the fragment's signature is valid; no signature is ever valid here.</summary>
+    internal static int A(System.IO.TextReader reader, ModelContext context)
+    {
+        return 1;
+    }
+}
