@@ -30,6 +30,7 @@ namespace Engine
 			// The item is placed first so the model is told about an index that already holds it.
 			base.InsertItem(index, item);
 
+			item.SetOwner(mModule);
 			mModule.RemoveCrewAt(item, index);
 		}
 
@@ -85,6 +86,7 @@ namespace Engine
 				// model hears one replace rather than a delete and an insert.
 				this[index] = item;
 
+				item.SetOwner(mModule);
 				mModule.ReplaceCrew(index, oldItem, item);
 			}
 		}

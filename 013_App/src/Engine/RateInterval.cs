@@ -80,3 +80,25 @@ namespace Engine
 		private double _rate;
 	}
 }
+
+namespace AutoCompleteProviders
+{
+	internal partial class RateTable
+	{
+		/// <summary>
+		/// The number of intervals the table covers; setting it adds rows with a rate of 0 at the end
+		/// or removes rows from the end.
+		/// </summary>
+		public int NumberOfIntervals
+		{
+			get { return Intervals.Count; }
+			set
+			{
+				while (Intervals.Count > Math.Max(value, 0))
+					Intervals.RemoveAt(Intervals.Count - 1);
+				while (Intervals.Count < value)
+					Intervals.Add(new global::Engine.RateInterval(this, Intervals.Count));
+			}
+		}
+	}
+}
