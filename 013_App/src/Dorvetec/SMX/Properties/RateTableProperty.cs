@@ -1,7 +1,5 @@
 using App.Model;
 using Dorvetec.SMX.PropertyDefinitions;
-using Dorvetec.SMX.Runs;
-using Dorvetec.SMX.Values;
 
 namespace Dorvetec.SMX.Properties
 {
@@ -12,8 +10,8 @@ namespace Dorvetec.SMX.Properties
     class RateTableProperty
         : PropertyInstance
     {
-        public RateTableProperty(PropertyDefinition pd, PropertyHolder holder)
-            : base(pd, holder)
+        public RateTableProperty(PropertyDefinition pd, TableRow row)
+            : base(pd, row)
         {
         }
     }

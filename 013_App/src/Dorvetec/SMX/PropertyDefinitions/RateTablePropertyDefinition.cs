@@ -1,9 +1,11 @@
 using App.Model;
 using GalteZa;
 using Dorvetec.Containers;
-using Dorvetec.SMX;
+using System.Collections.Generic;
+using App.Expressions2;
+using App.Facility;
+using AddInContexts;
 using Dorvetec.SMX.Properties;
-using Dorvetec.SMX.Values;
 
 namespace Dorvetec.SMX.PropertyDefinitions
 {
@@ -23,21 +25,64 @@ namespace Dorvetec.SMX.PropertyDefinitions
 
         public override string GetGridObjectClassName()
         {
-            return ResMan.GetString("RateTableDescription");
+            return ResourceStrings.ResourceManager.GetString("RateTableDescription");
         }
         public override string GetGridObjectDescription()
         {
-            return ResMan.GetString("RateTableDescription_description");
+            return ResourceStrings.ResourceManager.GetString("RateTableDescription_description");
         }
 
-        public override PropertyInstance CreateInstance(PropertyHolder holder)
+        public override PropertyInstance CreateInstance(TableRow row)
         {
-            return new RateTableProperty(this, holder);
+            return new RateTableProperty(this, row);
         }
 
         /// <summary>
         /// A new provider built from NullString is returned on every access.
         /// </summary>
-        internal override IValueProvider ValueProvider => new StringValueProvider(NullString);
+        internal override IValueSource ValueProvider => new RateTableValueProvider(this, NullString);
+    }
+
+    /// <summary>
+    /// Builds the choices for a rate table property: the null entry, then the model's rate tables
+    /// sorted by name, then the other rate table properties sorted by name, as the day pattern
+    /// property's list is built.
+    /// </summary>
+    class RateTableValueProvider : IValueSource
+    {
+        string nullValue;
+        RateTablePropertyDefinition property;
+
+        public RateTableValueProvider(RateTablePropertyDefinition property, string nullValue)
+        {
+            this.property = property;
+            this.nullValue = nullValue;
+        }
+
+        public string[] GetValuesUnder(FacilityModel ml)
+        {
+            if (ml == null)
+                return null;
+
+            List<string> result = new List<string>();
+
+            foreach (AutoCompleteProviders.RateTable table in ml.GetRateTables())
+                result.Add(table.Name);
+
+            result.Sort();
+
+            List<string> userRateTables = new List<string>(ml.GetElementNames(
+                delegate(PropertyDefinition node)
+                {
+                    return node.GetType() == typeof(RateTablePropertyDefinition) && (!((object)node == (object)property));
+                }));
+            userRateTables.Sort();
+            result.AddRange(userRateTables);
+
+            if (nullValue != null)
+                result.Insert(0, nullValue);
+
+            return result.ToArray();
+        }
     }
 }
