@@ -1239,6 +1239,9 @@ namespace AddInRegistry {
                         c => global::Parsing.XmlHelper.ReadContent(c, value => this.owner.resourceDispatchList = value))) {
                     return true;
                 }
+                if (global::Parsing.XmlHelper.ReadElement(r, "RunSetup", this.owner.GetSettings().ReadXml, null)) {
+                    return true;
+                }
                 if (global::Parsing.XmlHelper.ReadElement(r, "TargetSettings", this.ReadTargetSettings, null)) {
                     return true;
                 }

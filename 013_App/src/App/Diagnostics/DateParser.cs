@@ -781,5 +781,73 @@ namespace App.Diagnostics
         public string S() => global::Csv.UnitConverter.GetUnitName(UnitType.CurrencyPerTimeUnit, CurrencyPerTimeUnitId());
 
         #endregion
+            #region Saving
+
+        /// <summary>
+        /// Writes the run setup as one RunSetup element of attributes, in the style the model's
+        /// other settings are written; ReadXml reads it back.
+        /// </summary>
+        public void WriteXml(System.Xml.XmlWriter writer, global::Parsing.XmlWriteContext context)
+        {
+            writer.WriteStartElement("RunSetup");
+            global::Parsing.XmlHelper.WriteAttribute(writer, "StartType", RunStartType);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "StartCurrentTimeType", runStartCurrentTimeType);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "StartTime", startTime);
+            if (!String.IsNullOrEmpty(timeZoneId))
+                global::Parsing.XmlHelper.WriteAttribute(writer, "TimeZone", timeZoneId);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "EndType", RunEndType);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "EndTimeUnitSubType", EndTimeUnitSubType, 0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "EndTime", endTime);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "RunLength", runLengthHours, 0.0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "SpecificReplicationNumber", SpecificReplicationNumber, 1);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "RealTimeClock", RealTimeClock);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "StopAtEndOfRun", StopAtEndOfRun);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "DisableRandomness", DisableRandomness);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "LogInteractiveRuntimeData", LogInteractiveRuntimeData);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "GenerateProfileReport", GenerateProfileReport);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "ReportsEnabled", ReportsEnabled);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "UpdateInterval", updateInterval, 1.0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "UpdateTimeUnits", timeUnitIndex, 0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "UpdateEnabled", updateEnabled);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "ReplicationLimit", replicationLimit, 0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "StartOffset", startOffset, 0.0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "ConfidenceIntervalType", confidenceIntervalType);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "Latitude", latitude, 0.0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "Longitude", longitude, 0.0);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads the attributes of the RunSetup element WriteXml writes; an absent attribute leaves
+        /// its setting as it is.
+        /// </summary>
+        public void ReadXml(System.Xml.XmlReader reader)
+        {
+            global::Parsing.XmlHelper.ReadAttribute(reader, "StartType", (RunStartType value) => RunStartType = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "StartCurrentTimeType", (RunStartCurrentTimeType value) => runStartCurrentTimeType = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "StartTime", (DateTime value) => startTime = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "TimeZone", (string value) => timeZoneId = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "EndType", (RunEndType value) => RunEndType = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "EndTimeUnitSubType", (int value) => EndTimeUnitSubType = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "EndTime", (DateTime value) => endTime = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "RunLength", (double value) => runLengthHours = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "SpecificReplicationNumber", (int value) => SpecificReplicationNumber = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "RealTimeClock", (bool value) => RealTimeClock = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "StopAtEndOfRun", (bool value) => StopAtEndOfRun = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "DisableRandomness", (bool value) => DisableRandomness = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "LogInteractiveRuntimeData", (bool value) => LogInteractiveRuntimeData = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "GenerateProfileReport", (bool value) => GenerateProfileReport = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "ReportsEnabled", (bool value) => ReportsEnabled = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "UpdateInterval", (double value) => updateInterval = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "UpdateTimeUnits", (int value) => timeUnitIndex = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "UpdateEnabled", (bool value) => updateEnabled = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "ReplicationLimit", (int value) => replicationLimit = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "StartOffset", (double value) => startOffset = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "ConfidenceIntervalType", (StatisticConfidenceIntervalType value) => confidenceIntervalType = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "Latitude", (double value) => latitude = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "Longitude", (double value) => longitude = value);
+        }
+
+        #endregion
     }
 }
