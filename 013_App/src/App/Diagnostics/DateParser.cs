@@ -810,6 +810,7 @@ namespace App.Diagnostics
             global::Parsing.XmlHelper.WriteAttribute(writer, "UpdateTimeUnits", timeUnitIndex, 0);
             global::Parsing.XmlHelper.WriteAttribute(writer, "UpdateEnabled", updateEnabled);
             global::Parsing.XmlHelper.WriteAttribute(writer, "ReplicationLimit", replicationLimit, 0);
+            global::Parsing.XmlHelper.WriteAttribute(writer, "ReplicationCount", replicationCount, 0);
             global::Parsing.XmlHelper.WriteAttribute(writer, "StartOffset", startOffset, 0.0);
             global::Parsing.XmlHelper.WriteAttribute(writer, "ConfidenceIntervalType", confidenceIntervalType);
             global::Parsing.XmlHelper.WriteAttribute(writer, "Latitude", latitude, 0.0);
@@ -842,6 +843,7 @@ namespace App.Diagnostics
             global::Parsing.XmlHelper.ReadAttribute(reader, "UpdateTimeUnits", (int value) => timeUnitIndex = value);
             global::Parsing.XmlHelper.ReadAttribute(reader, "UpdateEnabled", (bool value) => updateEnabled = value);
             global::Parsing.XmlHelper.ReadAttribute(reader, "ReplicationLimit", (int value) => replicationLimit = value);
+            global::Parsing.XmlHelper.ReadAttribute(reader, "ReplicationCount", (int value) => replicationCount = value);
             global::Parsing.XmlHelper.ReadAttribute(reader, "StartOffset", (double value) => startOffset = value);
             global::Parsing.XmlHelper.ReadAttribute(reader, "ConfidenceIntervalType", (StatisticConfidenceIntervalType value) => confidenceIntervalType = value);
             global::Parsing.XmlHelper.ReadAttribute(reader, "Latitude", (double value) => latitude = value);
