@@ -928,3 +928,61 @@ namespace App.Diagnostics
         }
     }
 }
+
+namespace App.Expressions3
+{
+    /// <summary>
+    /// The statistics one replication reports: each reported value is kept as a result keyed by its
+    /// scenario, data item, statistic type, category, time period and data source, with the object
+    /// named by the reporter's data source information.
+    /// </summary>
+    internal class ArchiveBase : IStatisticsArchive
+    {
+        private readonly string scenarioName;
+        private readonly int replicationNumber;
+        private readonly List<StatisticsReturnValue> results = new List<StatisticsReturnValue>();
+        private GalteZa.IScenario scenario;
+
+        public ArchiveBase(string scenarioName, int replicationNumber)
+        {
+            this.scenarioName = scenarioName;
+            this.replicationNumber = replicationNumber;
+        }
+
+        /// <summary>
+        /// The reporters pass the data item, the statistic type and the category, then the source of
+        /// the object's names, the value, the data source, whether the value is of interest and its
+        /// unit.
+        /// </summary>
+        public void ReportStatistic(string dataItem, string statisticType, string category, IDataSourceInfoProvider infoProvider, double value, string dataSource, StatisticFlag flag, Dorvetec.DorvetecEnums.UnitType unitType)
+        {
+            ReportStatistic(dataItem, statisticType, category, null, infoProvider, value, dataSource, flag, unitType);
+        }
+
+        /// <summary>
+        /// As the first overload, with the time period the value covers after the category.
+        /// </summary>
+        public void ReportStatistic(string dataItem, string statisticType, string category, string timePeriod, IDataSourceInfoProvider infoProvider, double value, string dataSource, StatisticFlag flag, Dorvetec.DorvetecEnums.UnitType unitType)
+        {
+            // The data source information gives the full data source (Title), the object's name
+            // (Description), its type (Units) and the name shown for it (Group), as the state
+            // statistics read it.
+            DataSourceInfo info = infoProvider != null ? infoProvider.GetStatisticsDataSourceInfo(dataSource) : default;
+            ResultKey key = new ResultKey(scenarioName, dataItem, statisticType, category, timePeriod, info.Title ?? dataSource, info.Description, info.Units, info.Group);
+            results.Add(new StatisticsReturnValue(key, replicationNumber, value, unitType, null) { IsInteresting = flag == StatisticFlag.Member1 });
+        }
+
+        public void SetScenario(GalteZa.IScenario scenario)
+        {
+            this.scenario = scenario;
+        }
+
+        /// <summary>The results reported so far, in the order they were reported.</summary>
+        public IEnumerable<StatisticsReturnValue> GetResults()
+        {
+            return results;
+        }
+
+        public IEnumerable<StatisticsReturnValue> A() => GetResults();
+    }
+}

@@ -91,7 +91,7 @@ internal class StatisticsReturnValue : IScenarioResult, IComparable< StatisticsR
     /// A value starts interesting; a summary's observation carries the summary's flag.
     /// </summary>
     [Browsable( false )]
-    public bool IsInteresting { get; private set; } = true;
+    public bool IsInteresting { get; internal set; } = true;
 
     #endregion
 
