@@ -236,3 +236,44 @@ namespace Constraints
 		}
 	}
 }
+
+namespace App.Elements
+{
+	internal partial class EventNameProperty
+	{
+		/// <summary>
+		/// The event the value names: the event of that name among the events of the model the row
+		/// belongs to; null when the value names none.
+		/// </summary>
+		public App.FunctionBases.EventDefinition bh()
+		{
+			string name = HXJ?.Trim();
+			if (string.IsNullOrEmpty(name) || HXm == null)
+				return null;
+			return HXm.GetEvents().Find(name);
+		}
+
+		/// <summary>
+		/// The event the value names while a model runs: the run space's own instance of the named
+		/// event (the object run space given, else the context's parent object), found by the
+		/// event's position as EventDefinitionBinding.ResolveTrigger finds it; null when it names none.
+		/// </summary>
+		public Constraints.ElementEvent GetEvent(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, int index)
+		{
+			App.FunctionBases.EventDefinition definition = bh();
+			ElementRunSpace runSpace = objectRunSpace ?? context?.ParentObjectRunSpace;
+			if (definition == null || runSpace == null || definition.index < 0 || definition.index >= runSpace.EventRunSpaces.Length)
+				return null;
+			return runSpace.EventRunSpaces[definition.index];
+		}
+
+		/// <summary>
+		/// Whether the value names an event of the run space (a process with a triggering event is
+		/// entered through it).
+		/// </summary>
+		public bool Evaluate(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace)
+		{
+			return GetEvent(context, objectRunSpace, -1) != null;
+		}
+	}
+}
