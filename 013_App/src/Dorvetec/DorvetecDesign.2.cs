@@ -1052,6 +1052,27 @@ namespace App.Elements2
 		}
 	}
 }
+namespace App.Elements2
+{
+	/// <summary>
+	/// Imports the raster image files the image file importer does not list (TIFF and DDS
+	/// textures) as an image plane, with the same importer.
+	/// </summary>
+	internal class RasterImporterFactory : IImporterInfo
+	{
+		/// <summary>
+		/// Extensions are listed without the leading dot.
+		/// </summary>
+		public string[] FileExtensions => new string[] { "tif", "tiff", "dds" };
+
+		public string FileDescription => "Raster Image";
+
+		public IGraphicsImporter CreateImporterFor(string fileName, IImportOptionsPrompt prompt)
+		{
+			return new App.EditHelpers.ImageGeometryImporter(fileName);
+		}
+	}
+}
 namespace App
 {
 	/// <summary>
