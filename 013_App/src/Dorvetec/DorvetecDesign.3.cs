@@ -669,7 +669,7 @@ namespace Dorvetec
                page = inputSensitivityPage;
             else if (view is InteractiveResultsGridView)
                page = interactiveResultsPage;
-            else if (view is PlanningFacilityView)
+            else if (view is OperationalFacilityView)
                page = planningFacilityPage;
             else if (view is OwnerGanttView)
             {
@@ -692,9 +692,9 @@ namespace Dorvetec
          // picked, which may be null.
          if (view is DataConnectorsView)
             page = dataConnectorsPage;
-         else if (view is TargetPerformanceSummaryView)
+         else if (view is PerformanceSummaryProvider)
             page = planningPage;
-         else if (view is TargetPerformanceDetailView)
+         else if (view is PerformanceDetailProvider)
             page = planningPage;
          else if (view is TargetResultsView)
             page = planningPage;
