@@ -35,6 +35,25 @@ namespace AutoCompleteProviders
 
         IWorkPeriods IDayPattern.WorkPeriods => WorkPeriods;
 
+        /// <summary>
+        /// Whether the pattern's work periods are well formed: each ends after it starts, and none
+        /// starts before the one before it (in order) has ended.
+        /// </summary>
+        public bool IsValid
+        {
+            get
+            {
+                for (int i = 0; i < WorkPeriods.Count; i++)
+                {
+                    if (WorkPeriods[i].End <= WorkPeriods[i].Start)
+                        return false;
+                    if (i > 0 && WorkPeriods[i].Start < WorkPeriods[i - 1].End)
+                        return false;
+                }
+                return true;
+            }
+        }
+
         public bool IsOwnedBy(FacilityModel module)
         {
             // Checks instance identity, so an equal but different model is not the owner.
