@@ -1344,3 +1344,19 @@ namespace ValueProviders
 		}
 	}
 }
+
+namespace App.Elements
+{
+	internal partial class ChangeoverMatrixReference
+	{
+		/// <summary>
+		/// The changeover matrix the value names while a model runs: the property's value as an
+		/// object, taken as the matrix it names, as a day pattern property gives its day pattern
+		/// (ResourceValueColumn.GetDayPattern); null when it names none.
+		/// </summary>
+		public ValueProviders.ChangeoverMatrix2 GetMatrix(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, int index)
+		{
+			return base.A(context, objectRunSpace, index) as ValueProviders.ChangeoverMatrix2;
+		}
+	}
+}

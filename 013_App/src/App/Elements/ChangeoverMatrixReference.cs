@@ -7,7 +7,7 @@ namespace App.Elements
     /// the changeover matrix of the model it refers to. The name is saved and read back as the
     /// property's value.
     /// </summary>
-    internal class ChangeoverMatrixReference : PropertyInstance
+    internal partial class ChangeoverMatrixReference : PropertyInstance
     {
         public ChangeoverMatrixReference(PropertyDefinition definition, TableRow row)
             : base(definition, row)
