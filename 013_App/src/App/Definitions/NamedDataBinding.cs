@@ -305,6 +305,8 @@ namespace App.Definitions
 			throw new ApplicationException();
 		}
 
+		public GridDataExporter E() => GetExportConnector();
+
 		IImportDataConnector ITableImportBinding.DataConnector
 		{
 			get
