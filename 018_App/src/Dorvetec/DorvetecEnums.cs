@@ -135,7 +135,8 @@ namespace Dorvetec
         ActiveEntityNetwork = 9,
         DataTable = 10,
         ObjectClass = 11,
-        RepeatGroup = 12
+        RepeatGroup = 12,
+        Entity = 13
     }
 
     /// <summary>EntityLocationTransitionState — sub-state when an entity is transitioning between locations.</summary>
