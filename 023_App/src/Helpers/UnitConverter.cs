@@ -678,6 +678,14 @@ namespace Csv
 
         public static string UnitTypeStrings(UnitType unitType, int index) => GetUnitName(unitType, index);
 
+        /// <summary>
+        /// The unit names of the unit type: every one (All), or those the display filter lets through
+        /// (Filtered), as the units rows of the property grid list them.
+        /// </summary>
+        public static string[] UnitTypeStrings(UnitType unitType, UnitDisplayFilter filter, UnitListKind kind) => GetUnitNames(unitType, kind == UnitListKind.All ? null : filter);
+
+        public static string[] GetNames(UnitType unitType, UnitDisplayFilter filter, NameFilter kind) => GetUnitNames(unitType, kind == NameFilter.All ? null : filter);
+
         public static int A(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
 
         public static int FromName(UnitType unitType, string name, bool requireKnown) => GetUnitId(unitType, name, requireKnown);
@@ -813,6 +821,20 @@ namespace Csv
                 this.Label = label;
                 this.Factor = factor;
             }
+        }
+
+        /// <summary>Which unit names a list gives: every one, or those the display filter lets through.</summary>
+        public enum UnitListKind
+        {
+            All,
+            Filtered
+        }
+
+        /// <summary>Which unit names a list gives: every one, or those the display filter lets through.</summary>
+        public enum NameFilter
+        {
+            All,
+            Filtered
         }
 
         public enum NameForm
