@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Dorvetec.Containers;
 
 namespace App.Diagnostics
 {
@@ -26,6 +29,41 @@ namespace App.Diagnostics
 					this.summarizer.StartSummarization();
 			}
 			return new Hold(this);
+		}
+
+		private BindingList<StatisticsReturnValueSummary> summaryList;
+
+		/// <summary>
+		/// The experiment's statistics summaries as a list grids bind to: every summary the
+		/// summarizer holds, then each new one as a cycle of summarization reports it.
+		/// </summary>
+		public BindingList<StatisticsReturnValueSummary> a()
+		{
+			lock (this.sync)
+			{
+				if (this.summaryList == null)
+				{
+					this.summaryList = new BindingList<StatisticsReturnValueSummary>();
+					this.summarizer.ForEachResultSummary(this.summaryList.Add);
+					this.summarizer.AddBatchHandler(this.OnBatchSummarized);
+				}
+				return this.summaryList;
+			}
+		}
+
+		/// <summary>A cycle's new summaries (none when it made none) join the list.</summary>
+		private void OnBatchSummarized(List<StatisticsReturnValueSummary> summaries)
+		{
+			if (summaries == null)
+				return;
+			lock (this.sync)
+			{
+				foreach (StatisticsReturnValueSummary summary in summaries)
+				{
+					if (!this.summaryList.Contains(summary))
+						this.summaryList.Add(summary);
+				}
+			}
 		}
 
 		private void Release()
