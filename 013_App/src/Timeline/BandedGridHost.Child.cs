@@ -641,6 +641,89 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 
     /// <summary>
+    /// The bound source whose list changes this control follows.
+    /// </summary>
+    private IBindingList HVw;
+
+    /// <summary>
+    /// Drops what the last column setup kept for the view, before its columns are set up again.
+    /// </summary>
+    private void b(GridView gridView) {
+        DGl.Remove(gridView);
+        HVY.Remove(gridView);
+    }
+
+    /// <summary>
+    /// Clears the main view's columns and the editors made for them, so a new source starts
+    /// without the old source's columns.
+    /// </summary>
+    private void s() {
+        DGu.Columns.Clear();
+        DGU.RepositoryItems.Clear();
+        DGl.Clear();
+        HVY.Clear();
+    }
+
+    /// <summary>
+    /// Stops following the old source's list changes.
+    /// </summary>
+    private void aC() {
+        if (HVw != null) {
+            HVw.ListChanged -= OnSourceListChanged;
+            HVw = null;
+        }
+    }
+
+    /// <summary>
+    /// Follows the new source's list changes.
+    /// </summary>
+    private void ab() {
+        HVw = BoundDataSource as IBindingList;
+        if (HVw != null) {
+            HVw.ListChanged += OnSourceListChanged;
+        }
+    }
+
+    /// <summary>
+    /// Focuses the first row of the new source, when it has one.
+    /// </summary>
+    private void aB() {
+        if (DGu.RowCount > 0) {
+            DGu.FocusedRowHandle = 0;
+        }
+    }
+
+    /// <summary>
+    /// A change in the source's properties changes the columns, so every view sets them up again.
+    /// </summary>
+    private void OnSourceListChanged(object sender, ListChangedEventArgs e) {
+        if (e.ListChangedType == ListChangedType.PropertyDescriptorAdded ||
+            e.ListChangedType == ListChangedType.PropertyDescriptorDeleted ||
+            e.ListChangedType == ListChangedType.PropertyDescriptorChanged) {
+            RefreshViews();
+        }
+    }
+
+    /// <summary>
+    /// Sets up the view's columns: the columns are made from the source unless keepColumns is
+    /// set, then each gets its editor and options from its descriptor.
+    /// </summary>
+    private void A(GridView gridView, GridView parentView, bool keepColumns) {
+        if (!keepColumns) {
+            gridView.PopulateColumns();
+        }
+
+        C(gridView);
+    }
+
+    /// <summary>
+    /// Sets up the view's columns again from its source.
+    /// </summary>
+    private void d(GridView gridView) {
+        this.A(gridView, null, false);
+    }
+
+    /// <summary>
     /// A new image combo box editor, for a column whose items the caller adds.
     /// </summary>
     private RepositoryItemImageComboBox v() {
@@ -662,3 +745,40 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 }
 
+
+/// <summary>
+/// Collects the columns set up in one pass over a view's descriptors, each with its descriptor,
+/// and stores them for the view when disposed.
+/// </summary>
+internal sealed class ColumnRegistration : IDisposable {
+    private readonly GridView gridView;
+    private readonly Dictionary<GridView, Dictionary<GridColumn, PropertyDescriptor>> registry;
+    private readonly Dictionary<GridColumn, PropertyDescriptor> columns = new Dictionary<GridColumn, PropertyDescriptor>();
+
+    public ColumnRegistration(GridView gridView, Dictionary<GridView, Dictionary<GridColumn, PropertyDescriptor>> registry) {
+        this.gridView = gridView;
+        this.registry = registry;
+    }
+
+    public void A(GridColumn gridColumn, PropertyDescriptor propertyDescriptor) {
+        columns[gridColumn] = propertyDescriptor;
+    }
+
+    public void Dispose() {
+        registry[gridView] = columns;
+    }
+}
+
+/// <summary>
+/// The check editor of a bool column that shows a check box in its header
+/// (EnableCheckboxInColumnHeader(true)).
+/// </summary>
+internal class HeaderCheckEdit : RepositoryItemCheckEdit {
+}
+
+/// <summary>
+/// The check editor of a bool column marked EnableCheckboxInColumnHeader(false): a plain check
+/// box, with none in the header.
+/// </summary>
+internal class PlainCheckEdit : RepositoryItemCheckEdit {
+}

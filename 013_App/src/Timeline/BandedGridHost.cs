@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.BandedGrid;
 using DevExpress.XtraGrid.Views.Grid;
@@ -26,6 +27,13 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// becoming a column.
     /// </summary>
     private readonly Dictionary<GridView, PropertyDescriptor> DGl = new Dictionary<GridView, PropertyDescriptor>();
+
+    /// <summary>
+    /// The descriptor behind each registered column, per view. Column setup registers a view's
+    /// columns here anew each time it runs.
+    /// </summary>
+    private readonly Dictionary<GridView, Dictionary<GridColumn, PropertyDescriptor>> HVY =
+        new Dictionary<GridView, Dictionary<GridColumn, PropertyDescriptor>>();
 
     private Action<IObjectCollection> DGD;
     private Action<XsdGenerationArgs> DGd;
@@ -53,6 +61,19 @@ internal partial class BandedGridHost : ResizingUserControl {
     public bool HVz {
         get { return ReadOnly; }
         set { ReadOnly = value; }
+    }
+
+    /// <summary>
+    /// Whether the columns' filter popups list the column's values as check boxes. Date columns
+    /// keep the default popup.
+    /// </summary>
+    [DefaultValue(false)]
+    public bool HVt { get; set; }
+
+    [Browsable(false)]
+    public bool Hvb {
+        get { return HVt; }
+        set { HVt = value; }
     }
 
     [DefaultValue(true)]
@@ -115,6 +136,37 @@ internal partial class BandedGridHost : ResizingUserControl {
         if (hitInfo.InDataRow) {
             itemRequested?.Invoke(this, new ItemArgs(DGu.GetRow(hitInfo.RowHandle)));
         }
+    }
+
+    /// <summary>
+    /// Focuses and selects the row showing the given item in the view (the main view when none is
+    /// given), and the given column when there is one. Without addToSelection the earlier
+    /// selection is cleared first. An item the view does not show changes nothing.
+    /// </summary>
+    public void A(object item, GridColumn column, bool addToSelection, ColumnView view) {
+        ColumnView target = view ?? DGu;
+        for (int rowHandle = 0; rowHandle < target.RowCount; rowHandle++) {
+            if (Equals(target.GetRow(rowHandle), item)) {
+                if (!addToSelection) {
+                    target.ClearSelection();
+                }
+
+                target.FocusedRowHandle = rowHandle;
+                target.SelectRow(rowHandle);
+                if (column != null) {
+                    target.FocusedColumn = column;
+                }
+
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Scrolls the main view so its focused row is in sight.
+    /// </summary>
+    public void h() {
+        DGu.MakeRowVisible(DGu.FocusedRowHandle);
     }
 
     /// <summary>
