@@ -141,6 +141,14 @@ namespace Displays
 			return l();
 		}
 
+		private SnapService snapService;
+
+		/// <summary>Snaps points collected in this container onto its path shapes</summary>
+		public SnapService GetSnapService()
+		{
+			return snapService ?? ( snapService = new SnapService( this ) );
+		}
+
 		/// <summary>The scene the container is shown in, where tools draw their previews and handles</summary>
 		public global::App.ModelHelper.IModelScene Overlay {
 			get {

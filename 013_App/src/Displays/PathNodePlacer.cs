@@ -150,4 +150,145 @@ namespace Displays
         
         #endregion
     }
+
+    /// <summary>
+    /// Snaps a collected point onto the nearest path within a few pixels of it: the paths of the
+    /// given link segments, or the path shapes of a graphics container.
+    /// </summary>
+    class SnapService
+    {
+        /// <summary>How far from a path, in screen pixels, a point still snaps onto it.</summary>
+        private const double SnapPixels = 8.0;
+
+        /// <summary>What the preview line from the last collected point does.</summary>
+        internal enum PointCollectionLineType
+        {
+            None = 0,
+            StaticLine = 1,
+            FloatLine = 2,
+        }
+
+        /// <summary>The point snapped onto a link's path.</summary>
+        internal class SnapHit
+        {
+            /// <summary>The segment whose path the point snapped onto; null when none was near.</summary>
+            public IPathSegment ExactHitTarget;
+            public Vector3 SnappedPoint;
+            /// <summary>The index of the path's leg hit, counted from the link's first point.</summary>
+            public int SegmentIndex;
+        }
+
+        /// <summary>The point snapped onto a path shape, and the preview line to draw to it.</summary>
+        internal class CalculatedPoint
+        {
+            /// <summary>The shape snapped onto; null when none was near.</summary>
+            public IPathShape theObject;
+            /// <summary>Where the point goes in the shape's points: after the start of the leg hit.</summary>
+            public int theIndex;
+            public Vector3 thePoint;
+            public PointCollectionLineType LineType;
+            /// <summary>The start of the leg hit, where the preview line starts.</summary>
+            public Vector3 myLastFloater;
+        }
+
+        private readonly GraphicsContainer container;
+
+        public SnapService(GraphicsContainer container)
+        {
+            this.container = container;
+        }
+
+        /// <summary>
+        /// Snaps the point onto the nearest leg of the given segments' paths, when one lies within
+        /// the snap distance; otherwise the point comes back unsnapped with no target.
+        /// </summary>
+        public static SnapHit ApplyCollectPointSnapping(Vector3 point, IConstructionHost host, IPathSegment[] targets)
+        {
+            SnapHit hit = new SnapHit { SnappedPoint = point, SegmentIndex = -1 };
+            double best = host.SinglePixelSizeRequest() * SnapPixels;
+            foreach (IPathSegment target in targets)
+            {
+                if (target == null)
+                {
+                    continue;
+                }
+
+                Vector3? previous = null;
+                int leg = 0;
+                foreach (var location in target.GetLink().AllPoints())
+                {
+                    Vector3 current = global::App.ModelHelper.GeometryConverter.FromEqVector(location);
+                    if (previous.HasValue)
+                    {
+                        Vector3 nearest = NearestOnLeg(point, previous.Value, current);
+                        double distance = (point - nearest).Length;
+                        if (distance <= best)
+                        {
+                            best = distance;
+                            hit.ExactHitTarget = target;
+                            hit.SnappedPoint = nearest;
+                            hit.SegmentIndex = leg;
+                        }
+
+                        leg++;
+                    }
+
+                    previous = current;
+                }
+            }
+
+            return hit;
+        }
+
+        /// <summary>
+        /// Snaps the point onto the nearest leg of the container's path shapes, when one lies within
+        /// the snap distance, with a fixed preview line from the start of that leg.
+        /// </summary>
+        public CalculatedPoint CalculatePoint(Vector3 point, IConstructionHost host)
+        {
+            CalculatedPoint result = new CalculatedPoint { thePoint = point, LineType = PointCollectionLineType.None, myLastFloater = point };
+            double best = host.SinglePixelSizeRequest() * SnapPixels;
+            foreach (IDisplayContainer element in container.GetObjects())
+            {
+                IPathShape shape = element as IPathShape;
+                if (shape == null || !shape.CanEdit)
+                {
+                    continue;
+                }
+
+                int leg = 0;
+                foreach (LineSegment segment in shape.Segments)
+                {
+                    Vector3 nearest = NearestOnLeg(point, segment.Start, segment.End);
+                    double distance = (point - nearest).Length;
+                    if (distance <= best)
+                    {
+                        best = distance;
+                        result.theObject = shape;
+                        result.theIndex = leg + 1;
+                        result.thePoint = nearest;
+                        result.LineType = PointCollectionLineType.StaticLine;
+                        result.myLastFloater = segment.Start;
+                    }
+
+                    leg++;
+                }
+            }
+
+            return result;
+        }
+
+        private static Vector3 NearestOnLeg(Vector3 point, Vector3 start, Vector3 end)
+        {
+            Vector3 along = end - start;
+            double lengthSquared = along.DotProduct(along);
+            if (lengthSquared <= 0.0)
+            {
+                return start;
+            }
+
+            double t = Math.Max(0.0, Math.Min(1.0, (point - start).DotProduct(along) / lengthSquared));
+            return start + along * t;
+        }
+    }
 }

@@ -87,18 +87,18 @@ namespace Layout
         global::App.Facility.ObjectRunSpace ObjectRunSpace { get; }
     }
 
-    public interface IConstructionLineProvider
+    internal interface IConstructionLineProvider
     {
-        ConstructionLineSet GetConstructionLinesFor(AldaLix.Vector3 p0, IConstructionContext p1);
+        global::App.Model2.OptionalVectorPair GetConstructionLinesFor(AldaLix.Vector3 p0, IConstructionContext p1);
     }
 
     /// <summary>
     /// Initialize comes first, with two callbacks and the list of lines to fill. The other members
     /// read the state that Initialize set up.
     /// </summary>
-    public interface IConstructionContext
+    internal interface IConstructionContext
     {
-        void Initialize(System.Action<object> p0, System.Action p1, System.Collections.Generic.IList<ConstructionLine> p2);
+        void Initialize(System.Action<object> p0, System.Action p1, System.Collections.Generic.IList<global::App.Model2.ListItem> p2);
 
         /// <summary>
         /// SpecialName marks this as an accessor-style method, so reflection-based tooling may
@@ -107,7 +107,7 @@ namespace Layout
         [System.Runtime.CompilerServices.SpecialName]
         IPointEditor GetSession();
 
-        SnapResult SnapToGrid(AldaLix.Vector3 p0, AldaLix.Vector3 p1, AldaLix.Vector3 p2);
+        global::App.Model2.TimedOffset SnapToGrid(AldaLix.Vector3 p0, AldaLix.Vector3 p1, AldaLix.Vector3 p2);
         AldaLix.Vector3 Project(AldaLix.Vector3 p0);
         double GetScale();
         System.Tuple<AldaLix.Vector3, AldaLix.Vector3> GetBounds();
