@@ -26,6 +26,12 @@ namespace DevExpress.DashboardCommon
         public string DataMember { get; set; } = string.Empty;
     }
 
+    /// <summary>A data slot that takes a field to sum up.</summary>
+    public class Measure
+    {
+        public string DataMember { get; set; } = string.Empty;
+    }
+
     public enum DataSourceFieldType
     {
         Unknown, Text, Integer, Float, Double, Decimal, DateTime, Bool, Custom, DiscreteDate
