@@ -9,6 +9,7 @@ using App.ModelHelper;
 using App.Tokens;
 using Engine;
 using AldaLix;
+using AddInRegistry;
 using LinkElement = App.Links.LinkElement;
 
 namespace Displays
@@ -408,5 +409,58 @@ namespace Displays
 
 
         #endregion
+    }
+
+    /// <summary>
+    /// Construction lines for drawing links: the point lines up in x and in z with the nearest
+    /// node of the host view's facility within a few pixels of it on that axis.
+    /// </summary>
+    internal class ConstructionProvider : IConstructionLinesResolver
+    {
+        /// <summary>How far off a node's x or z, in screen pixels, a point still lines up with it.</summary>
+        private const double AlignPixels = 8.0;
+
+        private readonly ExperimentRunner hostView;
+
+        public ConstructionProvider( ExperimentRunner hostView )
+        {
+            this.hostView = hostView;
+        }
+
+        /// <summary>
+        /// The node whose x the point takes (first) and the node whose z it takes (second); either
+        /// is null when no node lines up on that axis.
+        /// </summary>
+        public OptionalVectorPair GetConstructionLinesFor( Vector3 positionAndOrientation, IConstructionHost query )
+        {
+            double tolerance = query.SinglePixelSizeRequest() * AlignPixels;
+            double bestX = tolerance;
+            double bestZ = tolerance;
+            Vector3? xLine = null;
+            Vector3? zLine = null;
+            global::App.Facility.FacilityModel facility = hostView?.GetFacilityModel();
+            if ( facility != null )
+            {
+                foreach ( FacilityNode node in facility.GetProcesses() )
+                {
+                    Vector3 point = GeometryConverter.FromEqVector( node.Point );
+                    double dx = Math.Abs( point.x - positionAndOrientation.x );
+                    if ( dx <= bestX )
+                    {
+                        bestX = dx;
+                        xLine = point;
+                    }
+
+                    double dz = Math.Abs( point.z - positionAndOrientation.z );
+                    if ( dz <= bestZ )
+                    {
+                        bestZ = dz;
+                        zLine = point;
+                    }
+                }
+            }
+
+            return new OptionalVectorPair( xLine, zLine );
+        }
     }
 }
