@@ -1985,7 +1985,7 @@ internal static class eX
     }
 
     /// <summary>0 when the fragment's signature is valid; no signature is ever valid here.</summary>
-    internal static int A(System.IO.TextReader reader, ModelContext context)
+    internal static int A(System.IO.TextReader reader, global::AgentStatistics.ModelContext context)
     {
         return 1;
     }
