@@ -59,6 +59,23 @@ public class CompositeBindingList<T> : IBindingList, IEnumerable<T>, IDisposable
     }
 
     /// <summary>
+    /// Removes the item from the inner list that holds it; false when no inner list holds it.
+    /// </summary>
+    public bool Remove(object item)
+    {
+        foreach (IBindingList list in lists)
+        {
+            if (list.Contains(item))
+            {
+                list.Remove(item);
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    /// <summary>
     /// The first inner list that matches, or null.
     /// </summary>
     public IBindingList FindList(Predicate<IBindingList> match)
