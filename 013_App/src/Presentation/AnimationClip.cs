@@ -68,6 +68,15 @@ namespace Presentation
         }
 
         /// <summary>
+        /// True when the clip carries its root bone forward (B() is above zero): the clip an
+        /// object plays while it moves.
+        /// </summary>
+        public bool c()
+        {
+            return B() > 0.0;
+        }
+
+        /// <summary>
         /// True when the clip loops: every bone the first frame moves is back in the same pose in
         /// the last frame.
         /// </summary>
