@@ -422,6 +422,16 @@ namespace AgentModel
         { }
 
         /// <summary>
+        /// The agent's size changed: it takes the new length, width and height, as the other size
+        /// handlers (OnDimensionsChanged) apply a size. Derived agents refresh what depends on the
+        /// size before calling this.
+        /// </summary>
+        protected virtual void HandleSizeChanged(global::App.Containers.SizeChange change, bool notify)
+        {
+            SetSize(change.Current.Length, change.Current.Width, change.Current.Height);
+        }
+
+        /// <summary>
         /// The Member7 option is always added to the caller's flags before the base lookup, so
         /// agent completions include that category whatever the caller asked for.
         /// </summary>

@@ -139,11 +139,11 @@ namespace App.Storage
         /// <inheritdoc />
         public new bool GetIntegerValue()
         {
-            // This hides the base method and returns a bool. For an object whose owner is its own
-            // element, the value comes from the model's property values at this row.
-            if (GetElementType() == ElementType.Object && object.ReferenceEquals(Owner, Element))
+            // This hides the base method and returns a bool. For a value that names a property of
+            // the model its object stands in, the value comes from that property of the object.
+            if (Owner != null && IsAReference())
             {
-                NumericProperty sub = Element.Model.PropertyValues[RowContext.Index] as NumericProperty;
+                NumericProperty sub = ResolveReference(Owner) as NumericProperty;
                 if (sub != null)
                 {
                     // Only exactly 1.0 counts as true.
@@ -159,7 +159,7 @@ namespace App.Storage
         {
             // Without a row context, or on an entity, there is nothing to resolve, so the compiled
             // value is used.
-            if (RowContext == null || GetElementType() == ElementType.Entity)
+            if (GetRow() == null || Owner is global::AgentModel.AgentInstance)
                 return m_BooleanValue;
 
             var value = GetElementProperty(context, runSpace, -1, true, false) as NumericProperty;

@@ -33,6 +33,23 @@ namespace App.Storage
 			return base.GetImplicitDefault(pachyid);
 		}
 
+		/// <summary>
+		/// Whether the model's table of the given name holds object references (has a column of
+		/// object reference properties).
+		/// </summary>
+		private bool IsObjectReferenceTable(string tableName)
+		{
+			FacilityModel model = HXm;
+			if (model == null)
+				return false;
+			foreach (App.Tables.Table2 table in model.GetTables())
+			{
+				if (NameComparer.NamesEqual(table.Name, tableName))
+					return table.GetScopeContext().Bw().OfType<App.Properties.ObjectReferenceProperty>().Any();
+			}
+			return false;
+		}
+
 		protected override bool InstanceNameMatcher(AttachedObjectType instance, string name)
 		{
 			// The qualified Definition.Instance path is tried first, and the base matcher runs
