@@ -325,6 +325,30 @@ namespace AgentModel
         }
 
         /// <summary>
+        /// Select Active Look: the selected graphic shows the look at the index the command's value
+        /// gives (as the look lists carry it), as one undoable step (SelectSymbolCommand); nothing
+        /// without a selected graphic or for a value that is no number.
+        /// </summary>
+        public void E(string value)
+        {
+            ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
+            int index;
+            if (selected == null || !int.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out index))
+            {
+                return;
+            }
+            SelectSymbolCommand command = new SelectSymbolCommand(selected, index);
+            if (this.GetEditorContext() != null)
+            {
+                this.GetEditorContext().GetProjectContext().HUX.A(command);
+            }
+            else
+            {
+                command.Do();
+            }
+        }
+
+        /// <summary>
         /// Changes the looks of the selected graphic as one undoable step (nothing without a
         /// selected graphic; done directly, with no undo, without an editor context).
         /// </summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using App.Drawing;
+using App.Support2;
 using Displays;
 
 namespace App.Containers
@@ -18,6 +19,119 @@ namespace App.Containers
     public IEnumerable<IStaticSymbol> ao()
     {
       return ( (ObjectSelection)GetProject() ).Objects;
+    }
+
+    /// <summary>The symbol shown now (the one the list's caption counts and previews).</summary>
+    public IStaticSymbol aP()
+    {
+      return ( (ObjectSelection)GetProject() ).SelectedObject;
+    }
+
+    /// <summary>
+    /// Add Additional External Symbol: a new default symbol is added and shown, as one undoable
+    /// step.
+    /// </summary>
+    public void aN()
+    {
+      Record( new AddSymbolCommand( (ObjectSelection)GetProject() ) );
+    }
+
+    /// <summary>
+    /// Whether Remove Active Additional External Symbol can run: the selection keeps at least one
+    /// symbol, so there must be more than one.
+    /// </summary>
+    public bool an()
+    {
+      return ( (ObjectSelection)GetProject() ).HasMultipleObjects;
+    }
+
+    /// <summary>
+    /// Remove Active Additional External Symbol: the symbol shown now is removed, as one undoable
+    /// step; the selection refuses to remove its last symbol.
+    /// </summary>
+    public void aO()
+    {
+      Record( new RemoveSymbolCommand( (ObjectSelection)GetProject() ) );
+    }
+
+    /// <summary>The change goes through the undo stack; done directly without an editor context.</summary>
+    private void Record( global::Commands.IUndoableAction command )
+    {
+      if ( GetEditorContext() != null )
+      {
+        GetEditorContext().g().HUX.A( command );
+      }
+      else
+      {
+        command.Do();
+      }
+    }
+
+    /// <summary>Adds a default symbol (the first time) or puts the added one back; undo takes it out again.</summary>
+    private class AddSymbolCommand : global::Commands.IUndoableAction
+    {
+      private readonly ObjectSelection selection;
+      private IStaticSymbol added;
+      private int index;
+
+      public AddSymbolCommand( ObjectSelection selection )
+      {
+        this.selection = selection;
+      }
+
+      public void Do()
+      {
+        if ( added == null )
+        {
+          added = selection.AddDefaultObject();
+          index = new List<IStaticSymbol>( selection.Objects ).IndexOf( added );
+        }
+        else
+        {
+          selection.InsertObjectAt( added, index );
+        }
+      }
+
+      public void Undo()
+      {
+        selection.SelectObject( added );
+        selection.RemoveSelectedObject();
+      }
+
+      public override string ToString()
+      {
+        return LocalizedStrings.AddSymbol();
+      }
+    }
+
+    /// <summary>Removes the symbol shown now; undo puts it back at its place.</summary>
+    private class RemoveSymbolCommand : global::Commands.IUndoableAction
+    {
+      private readonly ObjectSelection selection;
+      private IStaticSymbol removed;
+      private int index;
+
+      public RemoveSymbolCommand( ObjectSelection selection )
+      {
+        this.selection = selection;
+      }
+
+      public void Do()
+      {
+        System.Tuple<IStaticSymbol, int> result = selection.RemoveSelectedObject();
+        removed = result.Item1;
+        index = result.Item2;
+      }
+
+      public void Undo()
+      {
+        selection.InsertObjectAt( removed, index );
+      }
+
+      public override string ToString()
+      {
+        return LocalizedStrings.RemoveSymbol();
+      }
     }
   }
 }
