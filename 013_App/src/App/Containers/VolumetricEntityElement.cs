@@ -131,6 +131,15 @@ class VolumetricEntityElement : AgentInstance
         RefreshVolumeStatistics();
     }
 
+    /// <summary>
+    /// The quantity a new piece of this entity starts with: its volume, the explicit one or else
+    /// the one its size gives (the volume statistic holds either).
+    /// </summary>
+    public double GetDefaultSize()
+    {
+        return ((StateValueProperty)GetVolumeStatistic()).GetNumericValue();
+    }
+
     [System.Runtime.CompilerServices.SpecialName]
     public double GetNormalizedVolume()
     {
