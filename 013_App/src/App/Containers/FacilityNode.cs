@@ -391,7 +391,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
             {
                 this.IsInHierarchyOf(newClass);
                 if (Parent != null && Parent.GetDefinitionRegistry() != null)
-                    Parent.GetDefinitionRegistry().A(previousClass, newClass);
+                    Parent.GetDefinitionRegistry().ReplaceDefinition(previousClass, newClass);
             }
 
             // References are resolved against the previous node before the new node is stored, and
@@ -408,7 +408,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
             global::ValueProviders.PendingOperation overrides = ((global::App.Facility.FacilityModel)AttachedObject.definition).b(BoundExternalNode, false);
             // Properties that the owner's definition overrides for this node are always written
             // out, so the saved value does not depend on that override.
-            if (overrides != null && overrides.A(property.Name)) return true;
+            if (overrides != null && overrides.a(property.Name) != null) return true;
         }
         return base.ShouldAlwaysWriteOutPropertyValue(property);
     }
