@@ -173,6 +173,12 @@ namespace AddInContexts
         public void A(string oldName, string newName) => objectRenames[oldName] = newName;
 
         /// <summary>
+        /// The name the object saved under the given name was read in under (recorded by
+        /// A(oldName, newName)); the given name when the object was not renamed.
+        /// </summary>
+        public string A(string name) => objectRenames.TryGetValue(name, out string newName) ? newName : name;
+
+        /// <summary>
         /// Reads the items section of a document (the reader is on its element): BeforeReadXml, then
         /// each child element through PrepareItemsFromXml (others are skipped), then AfterReadXml.
         /// </summary>
