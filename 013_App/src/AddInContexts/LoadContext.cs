@@ -22,6 +22,9 @@ namespace AddInContexts
         /// <summary>The names objects read in were given in place of their saved names (saved name to new name).</summary>
         private readonly Dictionary<string, string> objectRenames = new Dictionary<string, string>();
 
+        /// <summary>The objects that name a link not read yet, by the link's name.</summary>
+        private readonly Dictionary<string, List<object>> linkReferrers = new Dictionary<string, List<object>>();
+
         public LoadContext(ModelContext modelContext, ExperimentFormat format)
         {
             this.modelContext = modelContext;
@@ -177,6 +180,26 @@ namespace AddInContexts
         /// A(oldName, newName)); the given name when the object was not renamed.
         /// </summary>
         public string A(string name) => objectRenames.TryGetValue(name, out string newName) ? newName : name;
+
+        /// <summary>
+        /// Records that the object names a link that was not read yet (a network's member link),
+        /// so the link can join it when it is read.
+        /// </summary>
+        public void A(string linkName, object referrer)
+        {
+            if (!linkReferrers.TryGetValue(linkName, out List<object> referrers))
+            {
+                referrers = new List<object>();
+                linkReferrers[linkName] = referrers;
+            }
+            referrers.Add(referrer);
+        }
+
+        /// <summary>The objects recorded as naming the link of the given name; null when none did.</summary>
+        public IEnumerable<object> GetLinkReferrers(string linkName)
+        {
+            return linkReferrers.TryGetValue(linkName, out List<object> referrers) ? referrers : null;
+        }
 
         /// <summary>
         /// Reads the items section of a document (the reader is on its element): BeforeReadXml, then

@@ -2021,3 +2021,18 @@ namespace App.Properties
 		}
 	}
 }
+
+namespace App.Containers
+{
+	internal static class LinkLoadReferences
+	{
+		/// <summary>
+		/// The network elements that named the link of the given name while it was not read yet
+		/// (NetworkElementInstance hands them to the load context); null when none did.
+		/// </summary>
+		internal static IEnumerable<NetworkElementInstance> b(this LoadContext context, string linkName)
+		{
+			return context.GetLinkReferrers(linkName)?.OfType<NetworkElementInstance>();
+		}
+	}
+}
