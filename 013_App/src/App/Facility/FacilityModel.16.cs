@@ -290,15 +290,15 @@ namespace App.Facility
             {
                 RenameEntry(ed, ec.Name, ec);
             }
-            if (ec.Group != null && ec.Group.Listener != null)
+            if (ec.Group != null && ec.Group.RepeatingParent != null)
             {
-                ec.Group.Listener.NotifyRenamed(ec, ed, GetPropertyDefinitions());
+                ec.Group.RepeatingParent.RenameInRows(ec, ed, GetPropertyDefinitions());
             }
             if (ParentElement != null)
             {
                 // This dereferences ec.Group without a null check here, unlike the listener check
                 // just above.
-                TableRow ef = ParentElement.GetPropertyGroupInstance(ec.Group.GroupName);
+                TableRow ef = ParentElement.GetPropertyGroupInstance(ec.Group.Key);
                 // The row is refreshed only when GroupIndex falls inside the group instance's
                 // rows.
                 if (ef != null && ef.Count > 0 && ec.GroupIndex < ef.Count)

@@ -361,12 +361,12 @@ namespace App.Facility
             }
         }
         /// <summary>
-        /// Skips the validation refresh when A(null) is true. Runtime may be null, in which case
+        /// Skips the validation refresh when DeferIfSuspended(null) is true. Runtime may be null, in which case
         /// nothing is refreshed.
         /// </summary>
         private void RefreshOwner(PropertyGrid.IGridObject ec)
         {
-            if (this.A(default(bool?)))
+            if (this.DeferIfSuspended(default(bool?)))
             {
                 return;
             }

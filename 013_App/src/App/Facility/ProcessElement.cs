@@ -60,6 +60,9 @@ namespace App.Facility
         private int beginStepIndex = -1;
         private int endStepIndex = -1;
         private bool showAsUserExecutableProcess = true;
+
+        /// <summary>Set on a process read from the clipboard by a paste.</summary>
+        private bool pasted;
         private static readonly string TokenInstanceName = "TokenInstance";
         public static readonly string DeprecatedProcessesCategory = "Deprecated Processes";
 
@@ -937,6 +940,12 @@ namespace App.Facility
         }
 
         public void G(bool value) => SetShowAsUserExecutableProcess(value);
+
+        /// <summary>Marks the process as read from the clipboard (the selection's paste sets it).</summary>
+        public void SetPasted(bool value)
+        {
+            pasted = value;
+        }
 
         public void SetShowAsUserExecutableProcess(bool value)
         {
@@ -1846,6 +1855,13 @@ namespace App.Facility
             public bool gvc => FromOtherObject;
 
             public bool gvD => IsLocalOverride;
+
+            // The step panel's link command overrides the process in the model at hand and its
+            // unlink command restores it: linked is a local override, and only a process another
+            // object defines can be linked.
+            public bool IsLinked => IsLocalOverride;
+
+            public bool CanLink => FromOtherObject;
         }
 
         public enum PasteMode

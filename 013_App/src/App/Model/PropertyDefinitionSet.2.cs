@@ -62,6 +62,25 @@ namespace App.Model
 
         public PropertyDefinition A(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
 
+        /// <summary>
+        /// Puts a definition in place of the one at index (a copied list's property replacing its
+        /// counterpart); the pair of lists the copy came from and goes to is passed along with it.
+        /// </summary>
+        public void Replace(int index, PropertyDefinition definition, PropertyDefinition.CopyContext context)
+        {
+            if (definition == null)
+                throw new ArgumentNullException(nameof(definition));
+            PropertyDefinition old = this[index];
+            if (byName.TryGetValue(definition.Name, out PropertyDefinition other) && !ReferenceEquals(other, old))
+                throw new ArgumentException(string.Format("The property '{0}' is already defined.", definition.Name), nameof(definition));
+            definitions[index] = definition;
+            byName.Remove(old.Name);
+            byName[definition.Name] = definition;
+            old.Owner = null;
+            definition.Owner = this;
+            OnChanged(System.ComponentModel.ListChangedType.ItemChanged, index, -1);
+        }
+
         public PropertyDefinition Find(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);
 
         public PropertyDefinition FindByName(string name, RuleOrigin origin) => FindPropertyDefinition(name, origin);

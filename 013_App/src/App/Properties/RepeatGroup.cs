@@ -139,6 +139,9 @@ namespace App.Properties
         /// <summary>The row at the index, or null when the group has no such row.</summary>
         public TableRow FindRow(int index) => index >= 0 && index < rows.Count ? rows[index] : null;
 
+        /// <summary>The group's first row, or null when it has none.</summary>
+        public TableRow GetFirstRow() => FindRow(0);
+
         /// <summary>The text of the group's value: its row count.</summary>
         public override string ValueText => rows.Count.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
