@@ -907,7 +907,7 @@ namespace App.Facility
 				// A referenced model is registered only when it is not already known by guid. It
 				// is added to the child models only if ExplicitSelection was true; the flag starts
 				// false when the attribute is absent.
-				FacilityModel model = this.Context.A(attribute, this.Context, (AddInDataSource)null, false, true);
+				FacilityModel model = this.Context.ResolveDefinition(attribute, this.Context, (AddInDataSource)null, false, true);
 				if (model != null && this.Model.FindByGuid(model.GetModelId()) == null)
 				{
 					if (flag.IsExplicit)

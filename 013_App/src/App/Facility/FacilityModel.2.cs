@@ -539,6 +539,14 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		networkAccessEnabled = value;
 	}
 
+	/// <summary>
+	/// Whether replacing a table's rows (an import, a rebuilt link table) keeps the old rows so the
+	/// change can be undone; on unless turned off for the model.
+	/// </summary>
+	private bool tableImportUndoEnabled = true;
+
+	public bool EK() => tableImportUndoEnabled;
+
 	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();
 
 	public GridExporterCollection GetDataSources() => GetGridExporters();
