@@ -790,6 +790,9 @@ namespace App.Facility
             ApplyUpdate(false);
         }
 
+        /// <summary>The model's own update once a run's saved settings have been read into it.</summary>
+        public void RefreshAfterLoad() => RefreshModel();
+
         /// <summary>
         /// Suspension is inherited. A model counts as suspended while its own depth is above zero
         /// or any ParentFacility up the chain is suspended.
