@@ -1071,8 +1071,15 @@ namespace App.Facility
 		}
 	}
 
-	internal partial class StateReference
+	/// <summary>
+	/// Errors met while resolving the named state's element index (an index out of range, an index
+	/// expression that fails) are reported as errors of this property, through its ReportError; it
+	/// has no compiled expression of its own to give the reporter's users.
+	/// </summary>
+	internal partial class StateReference : IRuleReporter
 	{
+		global::Engine.IExpressionEvaluator IRuleReporter.ExpressionEvaluator => null;
+
 		/// <summary>
 		/// The state variable of the model the value names: the name before any index part
 		/// ("[...]"), looked up among the states of the model the row belongs to; null when there
