@@ -1097,7 +1097,7 @@ namespace App.Facility
                 {
                     created = AddConnector(link, start, end, Dorvetec.DorvetecEnums.ElementScope.Public, null);
                     var size = property.ResolveSize(owner.propertyGroup, new en(double.NaN, double.NaN, double.NaN));
-                    (created as NetworkLink).A(size);
+                    (created as NetworkLink).ApplySize(size);
                 }
             }
             else
