@@ -215,6 +215,7 @@ namespace Dorvetec.DorvetecEnums
 		ResourceAvailability = 1,
 		ConditionExpression = 2,
 		ACTIVE_POSITION = 3,
+		Count = 4,
  	}
 
 	public enum CounterType : int
@@ -364,6 +365,7 @@ namespace Dorvetec.DorvetecEnums
 		ResponseSensitivity = 8,
 		SampleSizeError = 9,
 		DashboardReport = 10,
+		Table = 11,
  	}
 
 	public enum ExtendedSelectionGoal : int

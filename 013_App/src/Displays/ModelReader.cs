@@ -366,6 +366,35 @@ namespace Displays
         // The name the drawing's paste reads each pasted object under.
         public IDisposable J() => ObjectLoadContext();
 
+        /// <summary>
+        /// Brackets a read of items outside ReadItems, as a paste does: BeforeReadXml now and
+        /// AfterReadXml on Dispose.
+        /// </summary>
+        public IDisposable j()
+        {
+            BeforeReadXml();
+            return new ReadLease(this);
+        }
+
+        private class ReadLease : IDisposable
+        {
+            private ModelReader owner;
+
+            public ReadLease(ModelReader aa)
+            {
+                owner = aa;
+            }
+
+            public void Dispose()
+            {
+                if (owner != null)
+                {
+                    owner.AfterReadXml();
+                    owner = null;
+                }
+            }
+        }
+
         private readonly struct ScopeEntry
         {
             private readonly IList<int> indices;

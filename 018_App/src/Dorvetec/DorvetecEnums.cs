@@ -135,7 +135,8 @@ namespace Dorvetec
         ActiveEntityNetwork = 9,
         DataTable = 10,
         ObjectClass = 11,
-        RepeatGroup = 12
+        RepeatGroup = 12,
+        Entity = 13
     }
 
     /// <summary>EntityLocationTransitionState — sub-state when an entity is transitioning between locations.</summary>
@@ -367,7 +368,8 @@ namespace Dorvetec
         dateTime = 14,
         date = 15,
         color = 16,
-        none = 17
+        none = 17,
+        textMemoWithEllipses = 18
     }
 
     /// <summary>PropertyGroupClass — internal property grid group classification.</summary>

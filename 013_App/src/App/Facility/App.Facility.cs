@@ -75,64 +75,96 @@ namespace App.Facility
 			// model's constructor selects the same collections.
 			internal App.Bindings.ResourceLogExpressionList SelectCollectionA(FacilityModel model) => model.GetResourceLogExpressions();
 			internal object SelectCollectionA(IModelLogs logs) => logs.C();
+			// A filter holds only a replication's plan-result bytes; no collection is read back from
+			// a filter's plan-result bytes, so the IRowFilter selectors select nothing.
+			internal object SelectCollectionA(IRowFilter filter) => null;
 			internal App.Bindings.ResourceLogExpressionList SelectDerivedCollectionA(FacilityModel model) => SelectCollectionA(model);
 			internal object SelectDerivedCollectionA(IModelLogs logs) => SelectCollectionA(logs);
+			internal object SelectDerivedCollectionA(IRowFilter filter) => null;
 			internal App.Bindings.ResourceStateExpressionList SelectCollectionB(FacilityModel model) => model.GetProcessDefinitions();
 			internal object SelectCollectionB(IModelLogs logs) => logs.c();
+			internal object SelectCollectionB(IRowFilter filter) => null;
 			internal App.Bindings.ResourceStateExpressionList SelectDerivedCollectionB(FacilityModel model) => SelectCollectionB(model);
 			internal object SelectDerivedCollectionB(IModelLogs logs) => SelectCollectionB(logs);
+			internal object SelectDerivedCollectionB(IRowFilter filter) => null;
 			internal App.Bindings.CapacityLogExpressionCollection SelectCollectionC(FacilityModel model) => model.GetCapacityLogExpressions();
 			internal object SelectCollectionC(IModelLogs logs) => logs.D();
+			internal object SelectCollectionC(IRowFilter filter) => null;
 			internal App.Bindings.CapacityLogExpressionCollection SelectDerivedCollectionC(FacilityModel model) => SelectCollectionC(model);
 			internal object SelectDerivedCollectionC(IModelLogs logs) => SelectCollectionC(logs);
+			internal object SelectDerivedCollectionC(IRowFilter filter) => null;
 			internal global::Logs.TaskLogExpressionCollection SelectCollectionD(FacilityModel model) => model.GetExperimentsStore();
 			internal object SelectCollectionD(IModelLogs logs) => logs.g();
+			internal object SelectCollectionD(IRowFilter filter) => null;
 			internal global::Logs.TaskLogExpressionCollection SelectDerivedCollectionD(FacilityModel model) => SelectCollectionD(model);
 			internal object SelectDerivedCollectionD(IModelLogs logs) => SelectCollectionD(logs);
+			internal object SelectDerivedCollectionD(IRowFilter filter) => null;
 			internal global::Constraints.TaskStateLogExpressionCollection SelectCollectionE(FacilityModel model) => model.GetCatalog();
 			internal object SelectCollectionE(IModelLogs logs) => logs.H();
+			internal object SelectCollectionE(IRowFilter filter) => null;
 			internal global::Constraints.TaskStateLogExpressionCollection SelectDerivedCollectionE(FacilityModel model) => SelectCollectionE(model);
 			internal object SelectDerivedCollectionE(IModelLogs logs) => SelectCollectionE(logs);
+			internal object SelectDerivedCollectionE(IRowFilter filter) => null;
 			internal App.Bindings.InfoLogExpressionCollection SelectCollectionF(FacilityModel model) => model.GetObjectRegistry();
 			internal object SelectCollectionF(IModelLogs logs) => logs.h();
+			internal object SelectCollectionF(IRowFilter filter) => null;
 			internal App.Bindings.InfoLogExpressionCollection SelectDerivedCollectionF(FacilityModel model) => SelectCollectionF(model);
 			internal object SelectDerivedCollectionF(IModelLogs logs) => SelectCollectionF(logs);
+			internal object SelectDerivedCollectionF(IRowFilter filter) => null;
 			internal global::Logs.ConstraintExpressionList SelectCollectionG(FacilityModel model) => model.GetInitialSetup();
 			internal object SelectCollectionG(IModelLogs logs) => logs.d();
+			internal object SelectCollectionG(IRowFilter filter) => null;
 			internal global::Logs.ConstraintExpressionList SelectDerivedCollectionG(FacilityModel model) => SelectCollectionG(model);
 			internal object SelectDerivedCollectionG(IModelLogs logs) => SelectCollectionG(logs);
+			internal object SelectDerivedCollectionG(IRowFilter filter) => null;
 			internal App.Definitions.TransporterUsageLogExpressionList SelectCollectionH(FacilityModel model) => model.GetRunSetup();
 			internal object SelectCollectionH(IModelLogs logs) => logs.E();
+			internal object SelectCollectionH(IRowFilter filter) => null;
 			internal App.Definitions.TransporterUsageLogExpressionList SelectDerivedCollectionH(FacilityModel model) => SelectCollectionH(model);
 			internal object SelectDerivedCollectionH(IModelLogs logs) => SelectCollectionH(logs);
+			internal object SelectDerivedCollectionH(IRowFilter filter) => null;
 			internal global::Logs.MaterialUsageLogExpressionCollection SelectCollectionI(FacilityModel model) => model.GetQueueSet();
 			internal object SelectCollectionI(IModelLogs logs) => logs.f();
+			internal object SelectCollectionI(IRowFilter filter) => null;
 			internal global::Logs.MaterialUsageLogExpressionCollection SelectDerivedCollectionI(FacilityModel model) => SelectCollectionI(model);
 			internal object SelectDerivedCollectionI(IModelLogs logs) => SelectCollectionI(logs);
+			internal object SelectDerivedCollectionI(IRowFilter filter) => null;
 			internal global::Logs.InventoryReviewExpressions SelectCollectionJ(FacilityModel model) => model.GetStateSet();
 			internal object SelectCollectionJ(IModelLogs logs) => logs.G();
+			internal object SelectCollectionJ(IRowFilter filter) => null;
 			internal global::Logs.InventoryReviewExpressions SelectDerivedCollectionJ(FacilityModel model) => SelectCollectionJ(model);
 			internal object SelectDerivedCollectionJ(IModelLogs logs) => SelectCollectionJ(logs);
+			internal object SelectDerivedCollectionJ(IRowFilter filter) => null;
 			internal global::Logs.StateObservationLogExpressionList SelectCollectionK(FacilityModel model) => model.GetTaskSet();
 			internal object SelectCollectionK(IModelLogs logs) => logs.e();
+			internal object SelectCollectionK(IRowFilter filter) => null;
 			internal global::Logs.StateObservationLogExpressionList SelectDerivedCollectionK(FacilityModel model) => SelectCollectionK(model);
 			internal object SelectDerivedCollectionK(IModelLogs logs) => SelectCollectionK(logs);
+			internal object SelectDerivedCollectionK(IRowFilter filter) => null;
 			internal global::Logs.TallyObservationLogExpressionList SelectCollectionL(FacilityModel model) => model.GetCapacitySet();
 			internal object SelectCollectionL(IModelLogs logs) => logs.F();
+			internal object SelectCollectionL(IRowFilter filter) => null;
 			internal global::Logs.TallyObservationLogExpressionList SelectDerivedCollectionL(FacilityModel model) => SelectCollectionL(model);
 			internal object SelectDerivedCollectionL(IModelLogs logs) => SelectCollectionL(logs);
+			internal object SelectDerivedCollectionL(IRowFilter filter) => null;
 			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectCollectionM(FacilityModel model) => model.GetDelaySet();
 			internal object SelectCollectionM(IModelLogs logs) => logs.I();
+			internal object SelectCollectionM(IRowFilter filter) => null;
 			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectDerivedCollectionM(FacilityModel model) => SelectCollectionM(model);
 			internal object SelectDerivedCollectionM(IModelLogs logs) => SelectCollectionM(logs);
+			internal object SelectDerivedCollectionM(IRowFilter filter) => null;
 			internal global::Logs.PeriodicStateLogExpressions SelectCollectionN(FacilityModel model) => model.GetWorkSet();
 			internal object SelectCollectionN(IModelLogs logs) => logs.i();
+			internal object SelectCollectionN(IRowFilter filter) => null;
 			internal global::Logs.PeriodicStateLogExpressions SelectDerivedCollectionN(FacilityModel model) => SelectCollectionN(model);
 			internal object SelectDerivedCollectionN(IModelLogs logs) => SelectCollectionN(logs);
+			internal object SelectDerivedCollectionN(IRowFilter filter) => null;
 			internal global::Logs.PeriodicTallyLogExpressions SelectCollectionO(FacilityModel model) => model.GetElementSet();
 			internal object SelectCollectionO(IModelLogs logs) => logs.J();
+			internal object SelectCollectionO(IRowFilter filter) => null;
 			internal global::Logs.PeriodicTallyLogExpressions SelectDerivedCollectionO(FacilityModel model) => SelectCollectionO(model);
 			internal object SelectDerivedCollectionO(IModelLogs logs) => SelectCollectionO(logs);
+			internal object SelectDerivedCollectionO(IRowFilter filter) => null;
 			internal int CountEntities(IList<ExternalNode> ec)
 			{
 				return ec.Count;
@@ -496,6 +528,14 @@ namespace App.Facility
 			internal void ResetModel(FacilityModel ec)
 			{
 				ec.RequestUpdate();
+			}
+			/// <summary>
+			/// A derived model takes the change its parent raised for a changed facility it uses
+			/// (as ResetModel passes an ended suspend's update on), and passes it on to its own.
+			/// </summary>
+			internal void ResetFlags(FacilityModel ec)
+			{
+				ec.RaiseChanged();
 			}
 			internal void RefreshDirect(IParentObjectListener ec)
 			{
