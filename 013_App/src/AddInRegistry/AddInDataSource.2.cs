@@ -532,6 +532,47 @@ namespace AddInRegistry
         /// <summary>Whether the file was saved by a program of the same major version as this one.</summary>
         public bool IsSameMajorVersion() => savedVersion == null || savedVersion.Major == typeof(AddInDataSource).Assembly.GetName().Version.Major;
 
+        /// <summary>The status text shown for the project as a passive notification when it is opened or switched to (none while null or blank).</summary>
+        public string HWm { get; set; }
+
+        /// <summary>The name of the model the project's window is showing, appended to the window's title after the file name (none while null).</summary>
+        public string HWM { get; set; }
+
+        /// <summary>The name a report's title shows after the model's name: the project's.</summary>
+        public string BQ() => Name;
+
+        /// <summary>Whether the project takes changes: pasting into it, editing its models' tables. A licence gate: only a licence that lets the project be saved lets it be changed.</summary>
+        public bool BH() => Bp();
+
+        /// <summary>Whether the updates of the library items the project refers to may be picked one by one; a licensed feature, so the gate refuses and every update is offered at once.</summary>
+        public bool Bg() => BE().IsLicenseValid();
+
+        /// <summary>Whether a model from a library may be copied into the project under this name: no model of the project has it yet.</summary>
+        public bool N(string name) => FindModel(name) == null;
+
+        /// <summary>Checks every model of the project as a run does, failing on the first one with validation errors (a load asked to validate).</summary>
+        public void Validate()
+        {
+            foreach (ExperimentRunner model in models)
+                model.ValidateRun();
+        }
+
+        private bool showDocumentation;
+        private bool suppressLoadWarnings;
+        private string loadMessage;
+
+        /// <summary>Whether the project's documentation is shown when the project is opened; kept in the project's file.</summary>
+        public bool ShouldShowDocumentation() => showDocumentation;
+
+        /// <summary>The document option the project's command shows: whether its documentation is shown on open.</summary>
+        public bool bg() => ShouldShowDocumentation();
+
+        /// <summary>Whether the warnings about a file saved by another version are left out when the project is opened (none are unless the project asks).</summary>
+        public bool SuppressLoadWarnings() => suppressLoadWarnings;
+
+        /// <summary>The message shown once the project is opened (none while null or blank).</summary>
+        public string GetLoadMessage() => loadMessage;
+
         /// <summary>The licence state a project file records, boxed so that "none read" stands apart from every state.</summary>
         private sealed class ProcessStateHolder
         {
@@ -584,6 +625,8 @@ namespace AddInRegistry
                 XmlHelper.WriteAttribute(writer, "Version", typeof(AddInDataSource).Assembly.GetName().Version.ToString());
                 XmlHelper.WriteAttribute(writer, "Id", projectId.ToString());
                 XmlHelper.WriteAttribute(writer, "State", state.ToString());
+                if (showDocumentation)
+                    XmlHelper.WriteAttribute(writer, "ShowDocumentation", "True");
                 GetModel().WriteXml(writer, context);
                 var written = new HashSet<global::App.Facility.FacilityModel>();
                 foreach (ExperimentRunner model in models)
@@ -754,6 +797,7 @@ namespace AddInRegistry
             global::Engine.ProcessState parsedState;
             if (!string.IsNullOrEmpty(state) && Enum.TryParse(state, out parsedState))
                 savedState = new ProcessStateHolder { State = parsedState };
+            showDocumentation = string.Equals(reader.GetAttribute("ShowDocumentation"), "True", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Reads one child of the project element; an element none of the readers knows marks the project as holding content this program did not read.</summary>

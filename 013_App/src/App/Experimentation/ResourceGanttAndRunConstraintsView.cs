@@ -103,7 +103,7 @@ namespace App.Experimentation {
         private void UpdateReadOnlyState() {
             // Any null along the host chain counts as not editable, so before BindModel the tables
             // and the delete button stay read-only.
-            var readOnly = !(model?.Host()?.b()?.BQ() ?? false);
+            var readOnly = !(model?.Host()?.b()?.BH() ?? false);
             resourceListRequirementsGridView.HVz = readOnly;
             resourceAllocationDependenciesGridView.HVz = readOnly;
             nodeListRequirementsGridView.HVz = readOnly;
