@@ -366,6 +366,16 @@ namespace Displays
         // The name the drawing's paste reads each pasted object under.
         public IDisposable J() => ObjectLoadContext();
 
+        /// <summary>Whether what is read comes into the model from outside it: a paste, a fragment or a merge.</summary>
+        public bool IsImporting()
+        {
+            AddInContexts.LoadContext.ExperimentFormat format = d();
+            return K() || format == AddInContexts.LoadContext.ExperimentFormat.Fragment || format == AddInContexts.LoadContext.ExperimentFormat.Merge;
+        }
+
+        /// <summary>Whether an element a paste's object reader passes over is read as a fragment's item instead: so while importing.</summary>
+        public bool i() => IsImporting();
+
         /// <summary>
         /// Brackets a read of items outside ReadItems, as a paste does: BeforeReadXml now and
         /// AfterReadXml on Dispose.

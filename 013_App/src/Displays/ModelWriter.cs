@@ -29,6 +29,12 @@ namespace Displays
         }
         #endregion
 
+        /// <summary>Marks the writer as writing a fragment for the clipboard (true) or the project file (false); set before the content is written.</summary>
+        public void C(bool clipboard)
+        {
+            Mode = clipboard ? XmlWriteContext.XmlWriteModes.Clipboard : XmlWriteContext.XmlWriteModes.DQn;
+        }
+
         /// <summary>
         /// The document header, written on the document's root element before its content: the
         /// file version the document is saved with, which the reader's

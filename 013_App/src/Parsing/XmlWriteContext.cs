@@ -38,7 +38,7 @@ namespace Parsing
             Snapshot,
         }
 
-        public XmlWriteModes Mode { get; }
+        public XmlWriteModes Mode { get; protected set; }
 
         public int FileVersion => CurrentFileVersion;
 
@@ -54,6 +54,15 @@ namespace Parsing
 
         /// <summary>True for saves that are not the project file (clipboard, automatic save, snapshot).</summary>
         public bool IsTemporary() => Mode != XmlWriteModes.DQn;
+
+        /// <summary>Whether caches that can be rebuilt (a model view's cached routes) are left out: every save but the user's own.</summary>
+        public bool G() => IsTemporary();
+
+        /// <summary>Whether a table's schema is left out: a snapshot kept with results carries the tables' settings only.</summary>
+        public bool d() => Mode == XmlWriteModes.Snapshot;
+
+        /// <summary>Whether a table's rows are left out: a snapshot kept with results carries the tables' settings only.</summary>
+        public bool h() => Mode == XmlWriteModes.Snapshot;
 
         /// <summary>True when the save keeps the results of runs with the model: the project file saved by the user.</summary>
         public bool WritesResults() => Mode == XmlWriteModes.DQn;
