@@ -117,8 +117,15 @@ namespace AddInContexts
             FacilityModel found = context.definitionsRead.Find(matches);
             if (found == null && !readOnly && project != null)
             {
-                found = project.Models.Select(model => model.GetFacilityModel()).FirstOrDefault(definition => matches(definition))
-                    ?? project.GetModel().ListOfAll<FacilityModel>(false, true).FirstOrDefault(definition => matches(definition));
+                found = project.Models.Select(model => model.GetFacilityModel()).FirstOrDefault(definition => matches(definition));
+                if (found == null)
+                {
+                    // The libraries the project refers to are read in the background from the
+                    // moment their references are read; a definition based on one of their models
+                    // waits for them, so it reopens on its base.
+                    project.GetModel().WaitForLoadTasks();
+                    found = project.GetModel().ListOfAll<FacilityModel>(false, true).FirstOrDefault(definition => matches(definition));
+                }
             }
             if (found == null && reportMissing)
                 context.ReportError(reference, null);

@@ -662,9 +662,12 @@ namespace AddInRegistry
             bool baseInProject = baseDefinition != null && models.Exists(model => model.GetFacilityModel() == baseDefinition);
             if (baseInProject)
                 WriteDefinition(writer, context, baseDefinition, written);
+            // A base from a library the project refers to (not a built-in one) is named too, so
+            // the subclass reopens on it once the library is read.
+            bool baseInLibrary = !baseInProject && baseDefinition != null && System.Linq.Enumerable.Contains(GetModel().ListOfAll<global::App.Facility.FacilityModel>(true, true), baseDefinition);
             writer.WriteStartElement(definition.MyObjectClass.ToString() + global::App.Facility.FacilityModel.Definition);
             XmlHelper.WriteAttribute(writer, "Name", definition.Name);
-            if (baseInProject)
+            if (baseInProject || baseInLibrary)
                 XmlHelper.WriteAttribute(writer, "BaseClass", baseDefinition.Name);
             if (!string.IsNullOrEmpty(definition.Author))
                 XmlHelper.WriteAttribute(writer, "Author", definition.Author);
@@ -677,6 +680,13 @@ namespace AddInRegistry
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
             definition.GetStates().WriteXml(writer, context);
+            if (definition.GetEvents().Count > 0)
+            {
+                writer.WriteStartElement("Events");
+                foreach (global::App.FunctionBases.EventDefinition eventDefinition in definition.GetEvents())
+                    eventDefinition.WriteXml(writer);
+                writer.WriteEndElement();
+            }
             List<global::App.Elements.Element> ownElements = definition.Elements3 == null ? new List<global::App.Elements.Element>() : new List<global::App.Elements.Element>(definition.Elements3).FindAll(element => ReferenceEquals(element.Parent, definition));
             if (ownElements.Count > 0)
             {
@@ -701,6 +711,7 @@ namespace AddInRegistry
                     instance.WriteElementXml(writer, context);
                 writer.WriteEndElement();
             }
+            WriteExternal(writer, context, definition);
             definition.GetTables().WriteXml(writer, context);
             definition.GetChangeoverMatrices().WriteXml(writer);
             definition.GetUserFunctionTables().WriteXml(writer);
@@ -710,7 +721,36 @@ namespace AddInRegistry
             definition.GetFileConnections().WriteXml(writer, context);
             definition.GetImportScripts().WriteToXml(writer, context);
             definition.GetExportScripts().WriteToXml(writer, context);
+            foreach (global::App.Elements.ExportableLogBase log in definition.EnumerateElements())
+                log?.WriteXml(writer, context);
+            definition.WriteChangeDescriptions(writer);
+            definition.WriteTaskLogExpressionsElement(writer);
+            definition.WriteSaveHistories(writer, context);
             context.WriteAdditionalInformationFor(writer, definition);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Writes the definition's External section as its reader reads it: the transfer points
+        /// (the external nodes the definition itself adds, each as it writes itself) and what the
+        /// kind of save keeps for the external view; nothing when there is neither.
+        /// </summary>
+        private static void WriteExternal(XmlWriter writer, global::Parsing.XmlWriteContext context, global::App.Facility.FacilityModel definition)
+        {
+            List<global::App.Elements.ExternalNode> ownNodes = definition.Nodes == null ? new List<global::App.Elements.ExternalNode>() : definition.Nodes.FindAll(node => node.Parent == null || ReferenceEquals(node.Parent, definition));
+            bool additional = context.HasAdditionalInformationForExternal(writer, definition);
+            if (ownNodes.Count == 0 && !additional)
+                return;
+            writer.WriteStartElement(global::App.Facility.FacilityModel.External);
+            if (ownNodes.Count > 0)
+            {
+                writer.WriteStartElement("TransferPoints");
+                foreach (global::App.Elements.ExternalNode node in ownNodes)
+                    node.WriteXml4(writer, context);
+                writer.WriteEndElement();
+            }
+            if (additional)
+                context.WriteAdditionalInformationForExternal(writer, definition);
             writer.WriteEndElement();
         }
 

@@ -71,7 +71,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		}
 	}
 
-	private void WriteTaskLogExpressionsElement(XmlWriter writer)
+	internal void WriteTaskLogExpressionsElement(XmlWriter writer)
 	{
 		// The whole element is omitted when there are no active expressions, so readers must
 		// accept its absence.
@@ -756,7 +756,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return Parsing.XmlHelper.ReadElements(historyReader.reader, "SaveHistories", (Parsing.XmlHelper.ElementReadAction)null, historyReader.ReadElement);
 	}
 
-	private void WriteSaveHistories(XmlWriter writer, Parsing.XmlWriteContext context)
+	internal void WriteSaveHistories(XmlWriter writer, Parsing.XmlWriteContext context)
 	{
 		HistoryWriter historyWriter = new HistoryWriter();
 		historyWriter.writer = writer;

@@ -398,7 +398,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     /// Saves the purpose-to-expression choices with the project. The expression is written by name,
     /// so reading it back relies on the name resolving to an expression in this model.
     /// </summary>
-    private void WriteChangeDescriptions(XmlWriter writer)
+    internal void WriteChangeDescriptions(XmlWriter writer)
     {
         // With no active choices the whole wrapper element is omitted, so reading must accept its
         // absence.
