@@ -822,6 +822,58 @@ namespace AddInRegistry
             return new ied(l(fileName), null, null);
         }
 
+        /// <summary>
+        /// The list of reusable pieces a project file holds, read as the save writes them: one per
+        /// definition element under the project element, keyed by the definition's name and
+        /// version.
+        /// </summary>
+        public static List<SimBitInfo> A(global::Containers.IContainerStore container)
+        {
+            var list = new List<SimBitInfo>();
+            foreach (string[] definition in ReadDefinitionHeaders(container))
+                list.Add(new SimBitInfo(definition[0], definition[2]));
+            return list;
+        }
+
+        /// <summary>
+        /// The catalog entries of a project file: one per definition the save wrote, with its name,
+        /// the project's name and file, its description, its name and version as the keys it is
+        /// matched with the file's list by, no keywords (the save keeps none) and its author as the
+        /// contributor. With <paramref name="withDescriptions"/> off the descriptions are left out.
+        /// </summary>
+        public static IEnumerable<SimBitEntry> A(global::Containers.IContainerStore container, string projectName, string fileName, bool withDescriptions)
+        {
+            foreach (string[] definition in ReadDefinitionHeaders(container))
+            {
+                string[] contributors = string.IsNullOrEmpty(definition[3]) ? new string[0] : new[] { definition[3] };
+                yield return new SimBitEntry(definition[0], projectName, fileName, withDescriptions ? definition[1] : null, definition[0], definition[2], new string[0], contributors);
+            }
+        }
+
+        /// <summary>The header attributes (name, description, version, author) of each definition element directly under the project element of the container's main stream.</summary>
+        private static List<string[]> ReadDefinitionHeaders(global::Containers.IContainerStore container)
+        {
+            var headers = new List<string[]>();
+            using (System.IO.Stream mainStream = container.OpenMainStream())
+            using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(mainStream), XmlSettings.ReaderSettings))
+            {
+                reader.MoveToContent();
+                if (reader.Name != ProjectElementName || reader.IsEmptyElement)
+                    return headers;
+                int depth = reader.Depth;
+                while (reader.Read() && reader.Depth > depth)
+                {
+                    if (reader.NodeType == XmlNodeType.Element && reader.Depth == depth + 1 && reader.Name.EndsWith(global::App.Facility.FacilityModel.Definition, StringComparison.Ordinal))
+                    {
+                        string name = reader.GetAttribute("Name");
+                        if (!string.IsNullOrEmpty(name))
+                            headers.Add(new[] { name, reader.GetAttribute("Description"), reader.GetAttribute("Version"), reader.GetAttribute("Author") });
+                    }
+                }
+            }
+            return headers;
+        }
+
         private void ReadProjectAttributes(XmlReader reader, LoadContext context)
         {
             XmlHelper.A(reader, "FileVersion", new Action<int>(context.A));
