@@ -792,7 +792,37 @@ namespace AddInRegistry
             var warnings = new List<string>();
             foreach (LoadContext.LoadMessage message in context.Messages)
                 warnings.Add(message.Text);
-            return new LoadResult(read, warnings.Count > 0 ? warnings : null);
+            List<string> libraryWarnings = dependencyWarnings;
+            dependencyWarnings = null;
+            return new LoadResult(read, warnings.Count > 0 ? warnings : null, libraryWarnings);
+        }
+
+        private int referencesLoaded;
+        private List<string> dependencyWarnings;
+
+        /// <summary>
+        /// Loads the libraries whose references were just read, each from the path it was saved
+        /// with (relative to the project's file where it is not rooted), before the definitions
+        /// that may be based on their models are read. A library that cannot be found or read
+        /// becomes a dependency warning of the load; one already loaded is not loaded twice.
+        /// </summary>
+        private void LoadReferencedLibraries()
+        {
+            var references = new List<global::Constraints.ILibraryReference>();
+            GetModel().ForEachExternalLibraryRef(references.Add);
+            for (; referencesLoaded < references.Count; referencesLoaded++)
+            {
+                global::Constraints.ILibraryReference reference = references[referencesLoaded];
+                string path = reference.PathHint;
+                if (!string.IsNullOrEmpty(path) && !System.IO.Path.IsPathRooted(path) && !string.IsNullOrEmpty(FilePath))
+                    path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(FilePath), path);
+                bool alreadyLoaded = false;
+                GetModel().ForEachExternalLibrary(library => alreadyLoaded |= (library as LibraryBase)?.ProjectID == reference.LibraryId);
+                if (alreadyLoaded)
+                    continue;
+                if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path) || GetModel().LoadFromFile(path, null) == null)
+                    (dependencyWarnings ??= new List<string>()).Add(string.Format("{0} ({1})", global::App.Resources.ImageResources.FailedToLoadLibraryMessage(), reference.Name ?? path));
+            }
         }
 
         /// <summary>Reads the project from its file (a library project read by path); the container's kind follows the file's extension.</summary>
@@ -896,7 +926,10 @@ namespace AddInRegistry
         private bool ReadProjectElement(XmlReader reader, LoadContext context, ExtraReaderDelegate readModel, CustomReaderHandler readExperiment)
         {
             if (GetModel().ReadXml(reader, context))
+            {
+                LoadReferencedLibraries();
                 return true;
+            }
             if (reader.Name.EndsWith(global::App.Facility.FacilityModel.Definition, StringComparison.Ordinal)
                 && global::App.Facility.FacilityModel.ReadDefinition(reader, context, this, global::App.Facility.FacilityModel.ReadContext.Visible) != null)
                 return true;
