@@ -292,7 +292,7 @@ namespace App.Facility
             }
             if (ec.Group != null && ec.Group.Listener != null)
             {
-                ec.Group.Listener.NotifyRenamed(ec, ed, GetPropertyDefinitions());
+                ec.Group.Listener.RenameInRows(ec, ed, GetPropertyDefinitions());
             }
             if (ParentElement != null)
             {

@@ -43,6 +43,12 @@ namespace App.Model
         /// <summary>The repeating property whose rows these definitions are the columns of, or null.</summary>
         public RepeatingPropertyDefinition RepeatingParent => repeatingParent as RepeatingPropertyDefinition;
 
+        /// <summary>Told when one of these definitions is renamed: the repeating property whose rows key their values by the columns' names (null for a definition's own properties).</summary>
+        public RepeatingPropertyDefinition Listener => RepeatingParent;
+
+        /// <summary>The property group these definitions make up, by which an object finds its row of them.</summary>
+        public global::Dorvetec.PropertyGroupClass GroupName => Key;
+
         /// <summary>
         /// The definition with this name, or null. Names compare as the model compares them, except
         /// in Exact mode, where the case must match too; in Own mode only a definition this set
