@@ -472,6 +472,9 @@ namespace App.Drawing
         /// <summary>The state the default entity keeps its size index in (the CurrentSizeIndex property's default refers to it).</summary>
         private const string DXK = "SizeIndex";
 
+        /// <summary>The text state the default entity keeps beside its size index.</summary>
+        private const string DXk = "Text";
+
         /// <inheritdoc />
         protected override void SetupDefaultEntityDefinition(EntityDefinition entity)
         {
@@ -731,6 +734,18 @@ namespace App.Drawing
         private void OnPathDecoratorsChanged(object sender, EventArgs args)
         {
             Bi();
+        }
+
+        /// <summary>
+        /// Changes to the material lists trigger the same refresh as the symbols and path
+        /// decorators (wired in the constructor beside them).
+        /// </summary>
+        private void BJ()
+        {
+            materials.Inserted += (sender, args) => Bi();
+            materials.Removed += (sender, args) => Bi();
+            skyBoxMaterials.Inserted += (sender, args) => Bi();
+            skyBoxMaterials.Removed += (sender, args) => Bi();
         }
     }
 }
