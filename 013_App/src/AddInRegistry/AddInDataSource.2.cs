@@ -532,6 +532,47 @@ namespace AddInRegistry
         /// <summary>Whether the file was saved by a program of the same major version as this one.</summary>
         public bool IsSameMajorVersion() => savedVersion == null || savedVersion.Major == typeof(AddInDataSource).Assembly.GetName().Version.Major;
 
+        /// <summary>The status text shown for the project as a passive notification when it is opened or switched to (none while null or blank).</summary>
+        public string HWm { get; set; }
+
+        /// <summary>The name of the model the project's window is showing, appended to the window's title after the file name (none while null).</summary>
+        public string HWM { get; set; }
+
+        /// <summary>The name a report's title shows after the model's name: the project's.</summary>
+        public string BQ() => Name;
+
+        /// <summary>Whether the project takes changes: pasting into it, editing its models' tables. A licence gate: only a licence that lets the project be saved lets it be changed.</summary>
+        public bool BH() => Bp();
+
+        /// <summary>Whether the updates of the library items the project refers to may be picked one by one; a licensed feature, so the gate refuses and every update is offered at once.</summary>
+        public bool Bg() => BE().IsLicenseValid();
+
+        /// <summary>Whether a model from a library may be copied into the project under this name: no model of the project has it yet.</summary>
+        public bool N(string name) => FindModel(name) == null;
+
+        /// <summary>Checks every model of the project as a run does, failing on the first one with validation errors (a load asked to validate).</summary>
+        public void Validate()
+        {
+            foreach (ExperimentRunner model in models)
+                model.ValidateRun();
+        }
+
+        private bool showDocumentation;
+        private bool suppressLoadWarnings;
+        private string loadMessage;
+
+        /// <summary>Whether the project's documentation is shown when the project is opened; kept in the project's file.</summary>
+        public bool ShouldShowDocumentation() => showDocumentation;
+
+        /// <summary>The document option the project's command shows: whether its documentation is shown on open.</summary>
+        public bool bg() => ShouldShowDocumentation();
+
+        /// <summary>Whether the warnings about a file saved by another version are left out when the project is opened (none are unless the project asks).</summary>
+        public bool SuppressLoadWarnings() => suppressLoadWarnings;
+
+        /// <summary>The message shown once the project is opened (none while null or blank).</summary>
+        public string GetLoadMessage() => loadMessage;
+
         /// <summary>The licence state a project file records, boxed so that "none read" stands apart from every state.</summary>
         private sealed class ProcessStateHolder
         {
@@ -584,6 +625,8 @@ namespace AddInRegistry
                 XmlHelper.WriteAttribute(writer, "Version", typeof(AddInDataSource).Assembly.GetName().Version.ToString());
                 XmlHelper.WriteAttribute(writer, "Id", projectId.ToString());
                 XmlHelper.WriteAttribute(writer, "State", state.ToString());
+                if (showDocumentation)
+                    XmlHelper.WriteAttribute(writer, "ShowDocumentation", "True");
                 GetModel().WriteXml(writer, context);
                 var written = new HashSet<global::App.Facility.FacilityModel>();
                 foreach (ExperimentRunner model in models)
@@ -619,9 +662,12 @@ namespace AddInRegistry
             bool baseInProject = baseDefinition != null && models.Exists(model => model.GetFacilityModel() == baseDefinition);
             if (baseInProject)
                 WriteDefinition(writer, context, baseDefinition, written);
+            // A base from a library the project refers to (not a built-in one) is named too, so
+            // the subclass reopens on it once the library is read.
+            bool baseInLibrary = !baseInProject && baseDefinition != null && System.Linq.Enumerable.Contains(GetModel().ListOfAll<global::App.Facility.FacilityModel>(true, true), baseDefinition);
             writer.WriteStartElement(definition.MyObjectClass.ToString() + global::App.Facility.FacilityModel.Definition);
             XmlHelper.WriteAttribute(writer, "Name", definition.Name);
-            if (baseInProject)
+            if (baseInProject || baseInLibrary)
                 XmlHelper.WriteAttribute(writer, "BaseClass", baseDefinition.Name);
             if (!string.IsNullOrEmpty(definition.Author))
                 XmlHelper.WriteAttribute(writer, "Author", definition.Author);
@@ -634,6 +680,13 @@ namespace AddInRegistry
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
             definition.GetStates().WriteXml(writer, context);
+            if (definition.GetEvents().Count > 0)
+            {
+                writer.WriteStartElement("Events");
+                foreach (global::App.FunctionBases.EventDefinition eventDefinition in definition.GetEvents())
+                    eventDefinition.WriteXml(writer);
+                writer.WriteEndElement();
+            }
             List<global::App.Elements.Element> ownElements = definition.Elements3 == null ? new List<global::App.Elements.Element>() : new List<global::App.Elements.Element>(definition.Elements3).FindAll(element => ReferenceEquals(element.Parent, definition));
             if (ownElements.Count > 0)
             {
@@ -658,6 +711,7 @@ namespace AddInRegistry
                     instance.WriteElementXml(writer, context);
                 writer.WriteEndElement();
             }
+            WriteExternal(writer, context, definition);
             definition.GetTables().WriteXml(writer, context);
             definition.GetChangeoverMatrices().WriteXml(writer);
             definition.GetUserFunctionTables().WriteXml(writer);
@@ -667,7 +721,36 @@ namespace AddInRegistry
             definition.GetFileConnections().WriteXml(writer, context);
             definition.GetImportScripts().WriteToXml(writer, context);
             definition.GetExportScripts().WriteToXml(writer, context);
+            foreach (global::App.Elements.ExportableLogBase log in definition.EnumerateElements())
+                log?.WriteXml(writer, context);
+            definition.WriteChangeDescriptions(writer);
+            definition.WriteTaskLogExpressionsElement(writer);
+            definition.WriteSaveHistories(writer, context);
             context.WriteAdditionalInformationFor(writer, definition);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Writes the definition's External section as its reader reads it: the transfer points
+        /// (the external nodes the definition itself adds, each as it writes itself) and what the
+        /// kind of save keeps for the external view; nothing when there is neither.
+        /// </summary>
+        private static void WriteExternal(XmlWriter writer, global::Parsing.XmlWriteContext context, global::App.Facility.FacilityModel definition)
+        {
+            List<global::App.Elements.ExternalNode> ownNodes = definition.Nodes == null ? new List<global::App.Elements.ExternalNode>() : definition.Nodes.FindAll(node => node.Parent == null || ReferenceEquals(node.Parent, definition));
+            bool additional = context.HasAdditionalInformationForExternal(writer, definition);
+            if (ownNodes.Count == 0 && !additional)
+                return;
+            writer.WriteStartElement(global::App.Facility.FacilityModel.External);
+            if (ownNodes.Count > 0)
+            {
+                writer.WriteStartElement("TransferPoints");
+                foreach (global::App.Elements.ExternalNode node in ownNodes)
+                    node.WriteXml4(writer, context);
+                writer.WriteEndElement();
+            }
+            if (additional)
+                context.WriteAdditionalInformationForExternal(writer, definition);
             writer.WriteEndElement();
         }
 
@@ -709,7 +792,37 @@ namespace AddInRegistry
             var warnings = new List<string>();
             foreach (LoadContext.LoadMessage message in context.Messages)
                 warnings.Add(message.Text);
-            return new LoadResult(read, warnings.Count > 0 ? warnings : null);
+            List<string> libraryWarnings = dependencyWarnings;
+            dependencyWarnings = null;
+            return new LoadResult(read, warnings.Count > 0 ? warnings : null, libraryWarnings);
+        }
+
+        private int referencesLoaded;
+        private List<string> dependencyWarnings;
+
+        /// <summary>
+        /// Loads the libraries whose references were just read, each from the path it was saved
+        /// with (relative to the project's file where it is not rooted), before the definitions
+        /// that may be based on their models are read. A library that cannot be found or read
+        /// becomes a dependency warning of the load; one already loaded is not loaded twice.
+        /// </summary>
+        private void LoadReferencedLibraries()
+        {
+            var references = new List<global::Constraints.ILibraryReference>();
+            GetModel().ForEachExternalLibraryRef(references.Add);
+            for (; referencesLoaded < references.Count; referencesLoaded++)
+            {
+                global::Constraints.ILibraryReference reference = references[referencesLoaded];
+                string path = reference.PathHint;
+                if (!string.IsNullOrEmpty(path) && !System.IO.Path.IsPathRooted(path) && !string.IsNullOrEmpty(FilePath))
+                    path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(FilePath), path);
+                bool alreadyLoaded = false;
+                GetModel().ForEachExternalLibrary(library => alreadyLoaded |= (library as LibraryBase)?.ProjectID == reference.LibraryId);
+                if (alreadyLoaded)
+                    continue;
+                if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path) || GetModel().LoadFromFile(path, null) == null)
+                    (dependencyWarnings ??= new List<string>()).Add(string.Format("{0} ({1})", global::App.Resources.ImageResources.FailedToLoadLibraryMessage(), reference.Name ?? path));
+            }
         }
 
         /// <summary>Reads the project from its file (a library project read by path); the container's kind follows the file's extension.</summary>
@@ -739,6 +852,58 @@ namespace AddInRegistry
             return new ied(l(fileName), null, null);
         }
 
+        /// <summary>
+        /// The list of reusable pieces a project file holds, read as the save writes them: one per
+        /// definition element under the project element, keyed by the definition's name and
+        /// version.
+        /// </summary>
+        public static List<SimBitInfo> A(global::Containers.IContainerStore container)
+        {
+            var list = new List<SimBitInfo>();
+            foreach (string[] definition in ReadDefinitionHeaders(container))
+                list.Add(new SimBitInfo(definition[0], definition[2]));
+            return list;
+        }
+
+        /// <summary>
+        /// The catalog entries of a project file: one per definition the save wrote, with its name,
+        /// the project's name and file, its description, its name and version as the keys it is
+        /// matched with the file's list by, no keywords (the save keeps none) and its author as the
+        /// contributor. With <paramref name="withDescriptions"/> off the descriptions are left out.
+        /// </summary>
+        public static IEnumerable<SimBitEntry> A(global::Containers.IContainerStore container, string projectName, string fileName, bool withDescriptions)
+        {
+            foreach (string[] definition in ReadDefinitionHeaders(container))
+            {
+                string[] contributors = string.IsNullOrEmpty(definition[3]) ? new string[0] : new[] { definition[3] };
+                yield return new SimBitEntry(definition[0], projectName, fileName, withDescriptions ? definition[1] : null, definition[0], definition[2], new string[0], contributors);
+            }
+        }
+
+        /// <summary>The header attributes (name, description, version, author) of each definition element directly under the project element of the container's main stream.</summary>
+        private static List<string[]> ReadDefinitionHeaders(global::Containers.IContainerStore container)
+        {
+            var headers = new List<string[]>();
+            using (System.IO.Stream mainStream = container.OpenMainStream())
+            using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(mainStream), XmlSettings.ReaderSettings))
+            {
+                reader.MoveToContent();
+                if (reader.Name != ProjectElementName || reader.IsEmptyElement)
+                    return headers;
+                int depth = reader.Depth;
+                while (reader.Read() && reader.Depth > depth)
+                {
+                    if (reader.NodeType == XmlNodeType.Element && reader.Depth == depth + 1 && reader.Name.EndsWith(global::App.Facility.FacilityModel.Definition, StringComparison.Ordinal))
+                    {
+                        string name = reader.GetAttribute("Name");
+                        if (!string.IsNullOrEmpty(name))
+                            headers.Add(new[] { name, reader.GetAttribute("Description"), reader.GetAttribute("Version"), reader.GetAttribute("Author") });
+                    }
+                }
+            }
+            return headers;
+        }
+
         private void ReadProjectAttributes(XmlReader reader, LoadContext context)
         {
             XmlHelper.A(reader, "FileVersion", new Action<int>(context.A));
@@ -754,13 +919,17 @@ namespace AddInRegistry
             global::Engine.ProcessState parsedState;
             if (!string.IsNullOrEmpty(state) && Enum.TryParse(state, out parsedState))
                 savedState = new ProcessStateHolder { State = parsedState };
+            showDocumentation = string.Equals(reader.GetAttribute("ShowDocumentation"), "True", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Reads one child of the project element; an element none of the readers knows marks the project as holding content this program did not read.</summary>
         private bool ReadProjectElement(XmlReader reader, LoadContext context, ExtraReaderDelegate readModel, CustomReaderHandler readExperiment)
         {
             if (GetModel().ReadXml(reader, context))
+            {
+                LoadReferencedLibraries();
                 return true;
+            }
             if (reader.Name.EndsWith(global::App.Facility.FacilityModel.Definition, StringComparison.Ordinal)
                 && global::App.Facility.FacilityModel.ReadDefinition(reader, context, this, global::App.Facility.FacilityModel.ReadContext.Visible) != null)
                 return true;

@@ -290,9 +290,9 @@ namespace App.Facility
             {
                 RenameEntry(ed, ec.Name, ec);
             }
-            if (ec.Group != null && ec.Group.RepeatingParent != null)
+            if (ec.Group != null && ec.Group.Listener != null)
             {
-                ec.Group.RepeatingParent.RenameInRows(ec, ed, GetPropertyDefinitions());
+                ec.Group.Listener.RenameInRows(ec, ed, GetPropertyDefinitions());
             }
             if (ParentElement != null)
             {
