@@ -1326,11 +1326,6 @@ namespace AddInRegistry {
         private sealed class DelegateCache {
             public static readonly DelegateCache Instance = new DelegateCache();
 
-            /// <summary>An import script whose run frequency is left at its default.</summary>
-            internal bool HasNoRunFrequency(global::App.Experimentation.ImportScriptItem item) {
-                return item.GetRunFrequency() == default(global::Dorvetec.DorvetecEnums.RunFrequency);
-            }
-
             // The setters of read-only items: the grid never changes these values.
             internal void IgnoreName(string value) {
             }
