@@ -28,4 +28,14 @@ namespace AddInContexts
 		/// <summary>The options the context's factory gives now, or null when the context has no factory.</summary>
 		public static LogOptions A(ModelContext context) => context.A<Func<LogOptions>>(ModelContext.ModelKeys.dqB)?.Invoke();
 	}
+
+	/// <summary>
+	/// The log a model's scripts write to: the application's log, which the application keeps in
+	/// the model context beside the factory of the scripts' log options.
+	/// </summary>
+	internal static class LogFactory
+	{
+		/// <summary>The log kept in the context, or null when the context has none.</summary>
+		public static global::Resources.ILogSink A(ModelContext context) => context.A<global::Resources.ILogSink>(ModelContext.ModelKeys.LogSink);
+	}
 }

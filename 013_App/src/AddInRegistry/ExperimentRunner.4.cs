@@ -1328,6 +1328,11 @@ namespace AddInRegistry {
                 return item.GetRunFrequency() == default(global::Dorvetec.DorvetecEnums.RunFrequency);
             }
 
+            /// <summary>A scripted step that the model's processes use (it has step instances).</summary>
+            internal bool HasItems(global::App.Inventory.ScriptedStep step) {
+                return step.GetInstances().Count > 0;
+            }
+
             // The setters of read-only items: the grid never changes these values.
             internal void IgnoreName(string value) {
             }

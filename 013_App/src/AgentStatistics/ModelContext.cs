@@ -71,6 +71,8 @@ namespace AgentStatistics
             dQy,
             dqB,
             dqd,
+            /// <summary>The application's log, where a model's scripts write their messages (LogFactory).</summary>
+            LogSink,
         }
 
         /// <summary>On/off switches of a model context.</summary>

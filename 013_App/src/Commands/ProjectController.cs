@@ -258,6 +258,8 @@ namespace Commands
             // Registers a factory under a model key; each ModelContext that asks for it is handed
             // back a Func<LogOptions> built by GetPythonDebugFactory.
             GetServices().A<Func<LogOptions>>(ModelContext.ModelKeys.dqB, new Func<ModelContext, Func<LogOptions>>(GetPythonDebugFactory));
+            // The application's log, where scripts write their messages (read back by LogFactory).
+            GetServices().A<global::Resources.ILogSink>(ModelContext.ModelKeys.LogSink, host?.Log);
             // The current document is hooked up before commands are registered and before the
             // property grid, tree model and view tracker exist, so the event handlers created
             // above must already be assigned at this point.

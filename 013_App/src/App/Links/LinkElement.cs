@@ -337,6 +337,14 @@ namespace App.Links
         /// </summary>
         private Color myLinkColor = DefaultColor;
 
+        /// <summary>The name a new link of this definition is named after (its class's localized default name).</summary>
+        private string defaultName;
+
+        protected void SetDefaultName(string name)
+        {
+            defaultName = name;
+        }
+
         /// <summary>
         /// Initializes a new instance of a link element.
         /// </summary>

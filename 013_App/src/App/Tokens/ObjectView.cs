@@ -643,6 +643,24 @@ namespace App.Tokens
 
 		#region Unwire
 
+		/// <summary>
+		/// Passes changes on to the views that follow this one (this view's ObjectsChanged
+		/// listeners), one notice per changed object; no changes (null) tells them everything may
+		/// have changed. The three flags the callers pass are not read here.
+		/// </summary>
+		private void ApplyChanges(IEnumerable<ChangeKind.ObjectChange> changes, bool? selectionFlag, bool refreshAll, bool fromParent)
+		{
+			if (changes == null)
+			{
+				this.NotifyChanged(null, null, true);
+				return;
+			}
+			foreach (ChangeKind.ObjectChange change in changes)
+			{
+				this.NotifyChanged(change.Object, null, true);
+			}
+		}
+
 		private void CollectSuspensions(List<IDisposable> suspensions)
 		{
 			suspensions.Add(this.DeferRemovals());
