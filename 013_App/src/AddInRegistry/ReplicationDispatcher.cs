@@ -228,7 +228,7 @@ namespace AddInRegistry
             }
             if (allowLocalRunner && ExportSettings.A(modelContext).BB())
             {
-                factories.Add(new LocalRunnerFactory());
+                factories.Add(new InProcessNodeFactory(modelContext, archiveFactory, maxConcurrentReplications, output));
             }
             if (additionalFactories != null)
             {
