@@ -510,3 +510,85 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
 
     #endregion Private methods
 }
+
+/// <summary>
+/// The script's parameters as the grid's collection, which the Parameters button of the script's
+/// execution settings opens: rows are added, inserted, removed and swapped in the script's own
+/// parameter list.
+/// </summary>
+internal sealed class wb : IObjectCollection
+{
+    private readonly ScriptObjectBase owner;
+
+    public wb(ScriptObjectBase owner)
+    {
+        this.owner = owner;
+    }
+
+    public event EventHandler CollectionNameChanged;
+
+    public event EventHandler Deleted;
+
+    public event EventHandler<RowInsertedArgs> RowInserted;
+
+    public event EventHandler<RowRemovedArgs> RowRemoved;
+
+    public event EventHandler<RowsSwappedArgs> RowsSwapped;
+
+    public int Count => owner.parameters.Count;
+
+    public string CollectionNameFormat => ResourceStrings.GK() + " {0}";
+
+    public IGridObject this[int index] => owner.parameters[index];
+
+    public bool CanAdd => true;
+
+    public bool CanRemove => true;
+
+    public object KeyObject => owner.parameters;
+
+    /// <summary>A new last parameter, named "Parameter" with the first number no other parameter's name uses, with no value.</summary>
+    public IGridObject AddNew()
+    {
+        var parameter = new ScriptParameter(owner, NameValidator.MakeUniqueName("Parameter", name => owner.parameters.Any(p => p.aY() == name)), string.Empty);
+        owner.parameters.Add(parameter);
+        RowInserted?.Invoke(this, new RowInsertedArgs(parameter, owner.parameters.Count - 1));
+        return parameter;
+    }
+
+    public object Insert(int index, IGridObject item, object restoreHandle)
+    {
+        if (item is ScriptParameter parameter)
+        {
+            owner.parameters.Insert(index, parameter);
+            RowInserted?.Invoke(this, new RowInsertedArgs(parameter, index));
+        }
+        return null;
+    }
+
+    public object Remove(IGridObject item, object restoreHandle)
+    {
+        if (item is ScriptParameter parameter && owner.parameters.Remove(parameter))
+        {
+            RowRemoved?.Invoke(this, new RowRemovedArgs(parameter));
+        }
+        return null;
+    }
+
+    public void Swap(int first, int second)
+    {
+        ScriptParameter parameter = owner.parameters[first];
+        owner.parameters[first] = owner.parameters[second];
+        owner.parameters[second] = parameter;
+        RowsSwapped?.Invoke(this, new RowsSwappedArgs(first, second));
+    }
+
+    /// <summary>Edits go straight to the parameters, so none is pending.</summary>
+    public void FinishEdits()
+    {
+    }
+
+    public IEnumerator<IGridObject> GetEnumerator() => owner.parameters.Cast<IGridObject>().GetEnumerator();
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+}

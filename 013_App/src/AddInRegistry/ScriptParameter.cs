@@ -1,5 +1,8 @@
 using System.Xml;
+using App.Model;
 using Parsing;
+using PropertyGrid;
+using ValueProviders;
 
 namespace AddInRegistry;
 
@@ -7,7 +10,7 @@ namespace AddInRegistry;
 /// One named value passed to an import or export script, kept by the script that owns it and
 /// saved inside that script's DataScriptParameter element.
 /// </summary>
-internal class ScriptParameter
+internal class ScriptParameter : IGridObject
 {
     private readonly ScriptObjectBase owner;
     private string name;
@@ -54,5 +57,24 @@ internal class ScriptParameter
     {
         XmlHelper.A(reader, "Name", (string text) => name = text);
         XmlHelper.A(reader, "Value", (string text) => value = text);
+    }
+
+    public string GetGridObjectClassName() => "Parameter";
+
+    public string GetGridObjectDescription() => string.Empty;
+
+    public string GetGridObjectInstanceName() => name;
+
+    /// <summary>
+    /// The parameter's row in the script's parameter list: its name and its value, both edited in
+    /// place.
+    /// </summary>
+    public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
+    {
+        items.Add(new PropertyGridItem("Name", (PropertyGridItem)null, name, null, Dorvetec.PropertyGridFeel.edit, string.Empty,
+            new GridPropertyBase<string>(() => name, text => name = text)));
+        items.Add(new PropertyGridItem("Value", (PropertyGridItem)null, value, null, Dorvetec.PropertyGridFeel.edit, string.Empty,
+            new GridPropertyBase<string>(() => value, text => value = text)));
+        return items;
     }
 }
