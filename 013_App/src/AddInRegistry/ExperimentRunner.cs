@@ -249,7 +249,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 			NodeObject nodeObject = (NodeObject)this.GetFacility().GetDefinitionRegistry().Resolve((FacilityModel)node.definition);
 			if (node.definition != nodeObject)
 			{
-				node.SetDefinition(nodeObject);
+				node.ChangeDefinition(nodeObject);
 			}
 			else if (!nodeObject.GetInstances().Contains(node) && !nodeObject.IsJustAFactory)
 			{
