@@ -154,4 +154,21 @@ namespace AgentModel
       }
       #endregion
    }
+
+   /// <summary>
+   /// The instance of an acceleration state on an object, as PoseElementInstance is for a pose
+   /// state: each running element gets the kinematic state (StateElement) whose comparer starts it
+   /// from the state's value, rate, acceleration and duration.
+   /// </summary>
+   internal class aKU : App.Facility.ObjectItem
+   {
+      public aKU(AccelerationGridObject definition, StateValueList host) : base(definition, host)
+      {
+      }
+
+      public override StateRunSpace CreateStateRunSpace(App.Elements.ElementRunSpace element)
+      {
+         return new App.Bindings.StateElement(this, element);
+      }
+   }
 }
