@@ -16,6 +16,9 @@ namespace AutoCompleteProviders
         /// <summary>The length of each of the table's intervals, in the table's time unit; interval n starts at n times it.</summary>
         public double IntervalSize { get; set; }
 
+        /// <summary>The table's time unit, in which IntervalSize is given (a time unit subtype, as a table's TimeIndexedIntervalUnitSubType).</summary>
+        public int HvV { get; set; }
+
         public override string ToString() => Name;
     }
 }
