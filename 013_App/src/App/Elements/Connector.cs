@@ -123,6 +123,9 @@ namespace App.Elements
             }
         }
 
+        /// <summary>Resumes a held token by handing it on through this exit (see A(token, resumed)).</summary>
+        public void Resume(TokenRunSpace token, bool resumed) => A(token, resumed);
+
         /// <summary>
         /// Hands the token on and queues it to run its next step later, after the tokens already
         /// ready; the caller goes on first.

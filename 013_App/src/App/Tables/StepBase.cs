@@ -40,6 +40,11 @@ namespace App.Tables
         public Connector PrimaryExit;
         public Connector DOV => PrimaryExit;
         public Connector ffS => PrimaryExit;
+        /// <summary>
+        /// What resumes a token held at this step: the primary exit, which hands it on to the next
+        /// step (Resume passes whether the token comes back from a scheduled item or a wait).
+        /// </summary>
+        public Connector TokenResumer => PrimaryExit;
         public Connector AlternateExit;
         public Connector SecondAlternateExit;
         public ProcessElement Process;
