@@ -102,7 +102,7 @@ namespace App.Properties {
             base.WriteXmlBody(writer, context);
             // The child definitions are written before the default tuples. ReadXmlBody tries them
             // in the same order.
-            this.ChildDefinitions.A(writer, context, null, false);
+            this.ChildDefinitions.WriteXml(writer, context, null, false);
             this.GetDefaultTupleList().WriteXml(writer, context);
         }
 
@@ -116,7 +116,7 @@ namespace App.Properties {
                 return true;
             }
 
-            if (this.ChildDefinitions.A(reader, context, validator, true)) {
+            if (this.ChildDefinitions.ReadXml(reader, context, null, true)) {
                 return true;
             }
 

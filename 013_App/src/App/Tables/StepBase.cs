@@ -307,7 +307,7 @@ namespace App.Tables
                             processItem.d().A(true);
                         }
 
-                        processItem.B(pi.Bv().BZ());
+                        processItem.SetBoldedState(pi.Bv().BZ());
                         items.Add(processItem);
                     }
                     else
@@ -341,7 +341,7 @@ namespace App.Tables
                                 child.d().A(true);
                             }
 
-                            child.B(pi.Bv().BZ());
+                            child.SetBoldedState(pi.Bv().BZ());
                             items.Add(child);
                         }
                     }
