@@ -59,7 +59,7 @@ internal class ExportScript : ScriptObjectBase
             scriptFileName = value;
             RaisePropertyChanged("Name");
             RenameScriptFile(oldName);
-            ParentObjDef.A(this, oldName);
+            ParentObjDef.RenameEntry(oldName, Name, this);
         }
     }
 

@@ -50,7 +50,7 @@ namespace App.Experimentation
                     // The file is renamed after the new name is stored, so the old name must be
                     // carried over explicitly.
                     RenameScriptFile(oldName);
-                    ParentObjDef.A(this, oldName);
+                    ParentObjDef.RenameEntry(oldName, Name, this);
                 }
             }
         }
