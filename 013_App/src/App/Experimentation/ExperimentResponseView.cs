@@ -322,42 +322,6 @@ namespace App.Experimentation {
 			get { return smoreView1.ModelView.ShowSMORERotated; }
 			set { smoreView1.ModelView.ShowSMORERotated = value; }
 		}
-		// The plot options the chart settings hold no flag for are held here, as the commands set them.
-		private bool showLinesBetweenMeans;
-		public bool ShowLinesBetweenMeans {
-			get { return showLinesBetweenMeans; }
-			set { showLinesBetweenMeans = value; }
-		}
-		private bool showObservations;
-		public bool ShowObservations {
-			get { return showObservations; }
-			set { showObservations = value; }
-		}
-		private bool showBounds;
-		public bool ShowBounds {
-			get { return showBounds; }
-			set { showBounds = value; }
-		}
-		private bool showHistogram;
-		public bool ShowHistogram {
-			get { return showHistogram; }
-			set { showHistogram = value; }
-		}
-		private bool showExpectedValue;
-		public bool ShowExpectedValue {
-			get { return showExpectedValue; }
-			set { showExpectedValue = value; }
-		}
-		private bool showDescription;
-		public bool ShowDescription {
-			get { return showDescription; }
-			set { showDescription = value; }
-		}
-		private bool showSMORERotated;
-		public bool ShowSMORERotated {
-			get { return showSMORERotated; }
-			set { showSMORERotated = value; }
-		}
 		public void ZoomIn() {
 			smoreView1.ZoomIn();
 		}
