@@ -321,6 +321,18 @@ namespace App.ResourceLogs
         public void D() => this.DeleteRecoveryFiles();
 
         /// <summary>
+        /// c when the project itself has been saved: the countdown starts again from now, as it
+        /// does when the settings change or a project opens.
+        /// </summary>
+        public void c() => this.RestartAutoSaveTimer();
+
+        /// <summary>
+        /// e when the title is worked out: true while a recovery save runs (the save raises the
+        /// state change before and after it so the title can show it).
+        /// </summary>
+        public bool e() => this.IsWriteLocked;
+
+        /// <summary>
         /// Called when the application shuts down.  Nothing designated to save with the application open, so just delete the folder.
         /// </summary>
         public void DeleteRecoveryFiles()
