@@ -137,4 +137,10 @@ internal class ExperimentSensitivity
     /// The records the raw data grid shows.
     /// </summary>
     public BindingList<ExperimentInputSensitivityRecord> X() => _records;
+
+    /// <summary>
+    /// Empties the records (the clear command of the statistics view, enabled while X() holds
+    /// any); the next finished replication or scenario choice computes them again.
+    /// </summary>
+    public void y() => _records.Clear();
 }
