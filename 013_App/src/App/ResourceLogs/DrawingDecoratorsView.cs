@@ -87,6 +87,9 @@ namespace App.ResourceLogs
             return decoratorGrid;
         }
 
+        /// <summary>The drawing view the decorator is edited in (the active view when this list is the tracked one).</summary>
+        public SymbolEditor K() => DecoratorContent();
+
         #region INotifyPropertyChanged Members
 
         public event PropertyChangedEventHandler PropertyChanged;
