@@ -40,6 +40,11 @@ namespace App.Tables
         public Connector PrimaryExit;
         public Connector DOV => PrimaryExit;
         public Connector ffS => PrimaryExit;
+        /// <summary>
+        /// What resumes a token held at this step: the primary exit, which hands it on to the next
+        /// step (Resume passes whether the token comes back from a scheduled item or a wait).
+        /// </summary>
+        public Connector TokenResumer => PrimaryExit;
         public Connector AlternateExit;
         public Connector SecondAlternateExit;
         public ProcessElement Process;
@@ -302,7 +307,7 @@ namespace App.Tables
                             processItem.d().A(true);
                         }
 
-                        processItem.B(pi.Bv().BZ());
+                        processItem.SetBoldedState(pi.Bv().BZ());
                         items.Add(processItem);
                     }
                     else
@@ -336,7 +341,7 @@ namespace App.Tables
                                 child.d().A(true);
                             }
 
-                            child.B(pi.Bv().BZ());
+                            child.SetBoldedState(pi.Bv().BZ());
                             items.Add(child);
                         }
                     }
