@@ -903,3 +903,56 @@ namespace Dorvetec
       }
    }
 }
+
+namespace Dorvetec
+{
+   // Views and report sources that GetRibbonPageFor maps to ribbon pages by their type.
+
+   internal class DayPatternsView : DevExpress.XtraEditors.XtraUserControl
+   {
+   }
+
+   internal class DataConnectorsView : DevExpress.XtraEditors.XtraUserControl
+   {
+   }
+
+   internal class RiskAnalysisView : DevExpress.XtraEditors.XtraUserControl
+   {
+   }
+
+   internal class ProjectPropertiesView : DevExpress.XtraEditors.XtraUserControl
+   {
+   }
+
+   /// <summary>Shows one piece of project content (textures, sky boxes).</summary>
+   internal class ProjectContentView : DevExpress.XtraEditors.XtraUserControl
+   {
+      private readonly object content;
+
+      public ProjectContentView(object content)
+      {
+         this.content = content;
+      }
+
+      public object GetContent()
+      {
+         return content;
+      }
+   }
+
+   internal abstract class ResourceUsageLogSource : ClassifiedReport
+   {
+      protected ResourceUsageLogSource(ProjectController context)
+         : base(context)
+      {
+      }
+   }
+
+   internal abstract class TaskLogSource : ClassifiedReport
+   {
+      protected TaskLogSource(ProjectController context)
+         : base(context)
+      {
+      }
+   }
+}
