@@ -2910,3 +2910,14 @@ namespace App.Grid.TimeEditors {
         }
     }
 }
+
+namespace App.Editors
+{
+    /// <summary>
+    /// The Gantt control GanttView hosts: the PlexityHide Gantt, whose grid, date scale, time item
+    /// area and events GanttView uses as they are.
+    /// </summary>
+    internal class GanttChartView : PlexityHide.GTP.Gantt
+    {
+    }
+}
