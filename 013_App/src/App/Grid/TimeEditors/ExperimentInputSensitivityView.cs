@@ -383,3 +383,42 @@ namespace App.Grid.TimeEditors
 
     }
 }
+
+namespace App.Grid.TimeEditors
+{
+    /// <summary>
+    /// The tornado chart of the input sensitivity view: one bar per input for each response,
+    /// reaching to the input's signed sensitivity, so inputs that raise and lower a response show
+    /// on either side of zero. It reads the same records the bar and pie charts read.
+    /// </summary>
+    internal class TornadoChartControl : DevExpress.XtraCharts.ChartControl
+    {
+        private ExperimentSensitivity sensitivity;
+
+        public TornadoChartControl()
+        {
+            Diagram = new DevExpress.XtraCharts.XYDiagram();
+            SeriesDataMember = "OutputName";
+            SeriesTemplate.SeriesDataMember = "OutputName";
+            SeriesTemplate.ArgumentDataMember = "InputName";
+            SeriesTemplate.ArgumentScaleType = DevExpress.XtraCharts.ScaleType.Qualitative;
+            SeriesTemplate.ValueDataMembersSerializable = "Sensitivity";
+            SeriesTemplate.View = new DevExpress.XtraCharts.SideBySideBarSeriesView();
+        }
+
+        /// <summary>The sensitivity results the chart shows; null empties it.</summary>
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public ExperimentSensitivity HVF
+        {
+            get
+            {
+                return sensitivity;
+            }
+            set
+            {
+                sensitivity = value;
+                DataSource = value?.w();
+            }
+        }
+    }
+}
