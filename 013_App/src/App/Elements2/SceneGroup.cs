@@ -382,7 +382,7 @@ internal class SceneGroup : IDisplayTransform, IDrawingElement, SceneDisplay.ISc
                     yield return new TransformedPiece(item.piece, transforms, null);
                     continue;
                 }
-                yield return new InstancedPiece(item.source, item.index, transforms);
+                yield return new ProvidedPieceSource(item.source, item.index, transforms);
             }
         }
     }
