@@ -42,7 +42,7 @@ namespace App.Elements2
         /// <summary>
         /// list of handles for individual objects
         /// </summary>
-        private List<MovableEntity> entities = new List<MovableEntity>();
+        private List<MeshObjectBase> entities = new List<MeshObjectBase>();
 
         /// <summary>
         /// list of locations(on model) for each object
@@ -93,7 +93,7 @@ namespace App.Elements2
         /// <summary>
         /// let's remember the manager too
         /// </summary>
-        private EntityFactory factory;
+        private MeshDefinition factory;
 
         /// <summary>
         /// increment the counter
@@ -118,16 +118,16 @@ namespace App.Elements2
         /// <param name="rebuild"></param>
         private void UpdateReferences(bool rebuild = false)
         {
-            EntityFactory currentFactory = null;
+            MeshDefinition currentFactory = null;
             if (this.staticGroup != null)
             {
                 // A null static group leaves the factory null, which makes every existing node
                 // stale.
-                currentFactory = this.scene.GetOverlayLayer().C(this.staticGroup);
+                currentFactory = this.scene.GetOverlayLayer().AcquireMesh(this.staticGroup);
             }
             int used = 0;
             var staleNodes = new List<IOgreSceneNode>(this.referenceNodes);
-            var staleEntities = new List<MovableEntity>(this.entities);
+            var staleEntities = new List<MeshObjectBase>(this.entities);
             // Rebuild happens only when the factory changed or a rebuild is forced with a factory
             // present; otherwise nothing is reused, so every existing node and entity stays on the
             // stale lists and is removed below.
@@ -157,7 +157,7 @@ namespace App.Elements2
                             //if the array is too small make more
                             node = this.groupNode.CreateChildSceneNode();
                             this.referenceNodes.Add(node);
-                            var entity = this.factory.A(node);
+                            var entity = this.factory.CreateEntity(node);
                             this.entities.Add(entity);
                             // Query flag 1 on each entity lets scene queries find the repeated
                             // pieces.
@@ -249,7 +249,7 @@ namespace App.Elements2
                     //deref the old if it was created internally (do not replace order or handles will be invalid)
                     if (oldGroup != null && oldGroup.ReleaseReference())
                     {
-                        this.scene.GetOverlayLayer().c(oldGroup);
+                        this.scene.GetOverlayLayer().ReleaseMesh(oldGroup);
                     }
                     this.scene.RaiseFrame();
                 }
