@@ -158,7 +158,7 @@ namespace App.Elements2
         /// <summary>
         ///     The mesh to use for the entity.
         /// </summary>
-        protected virtual IMeshSource GetMeshInfo() => this.context.GetLabelRegistry().A(this.width, this.depth, this.height);
+        protected virtual IMeshSource GetMeshInfo() => this.context.GetLabelRegistry().GetMesh(this.width, this.depth, this.height);
 
 
         /// <summary>
