@@ -60,7 +60,8 @@ namespace Commands
         {
             if (FindSummaryExpressionView() != null)
             {
-                FindSummaryExpressionView().N();
+                // This handler exports the log and does not clear it.
+                FindSummaryExpressionView().Export();
             }
         }
 

@@ -691,7 +691,8 @@ namespace Commands
 			if (runner != null)
 			{
 				string arg = BuildExportFileName(GetProjectContext().a(), runner.Name, null, "ResultsSummary");
-				WriteStatisticsCsv(arg, runner.GetPrimaryDispatcher().a(), false);
+				// Each single value is written as a one-value summary in the run's units.
+				WriteStatisticsCsv(arg, runner.GetPrimaryDispatcher().a().Select(value => (IStatisticsReturnValueSummary)new StatisticsReturnValueSummary(value.Identifier, value.Value, value.UnitType, runner)), false);
 			}
 		}
 
@@ -743,7 +744,8 @@ namespace Commands
 			if (runner != null)
 			{
 				string arg = BuildExportFileName(GetProjectContext().a(), runner.Name, null, "PlanResultsSummary");
-				WriteStatisticsCsv(arg, runner.GetSecondaryDispatcher().a(), false);
+				// Each single value is written as a one-value summary in the run's units.
+				WriteStatisticsCsv(arg, runner.GetSecondaryDispatcher().a().Select(value => (IStatisticsReturnValueSummary)new StatisticsReturnValueSummary(value.Identifier, value.Value, value.UnitType, runner)), false);
 			}
 		}
 
