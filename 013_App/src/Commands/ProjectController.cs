@@ -1094,6 +1094,15 @@ namespace Commands
             }
 
             /// <summary>
+            /// A model helper add-in cancelled an enable or import in the interactive environment:
+            /// its title, message and details are shown to the user.
+            /// </summary>
+            internal void A(App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs args)
+            {
+                eEj.host?.NotifyInformationExtended(args.ErrorTitle(), args.ErrorMessage(), args.ErrorDetails(), null);
+            }
+
+            /// <summary>
             /// An element of the model was renamed: the model's views take the model's name as
             /// their title again (it changes when the model's own element is renamed), as
             /// experiments' and symbols' views do on their renames.
