@@ -883,7 +883,7 @@ namespace Commands
                     }
                     break;
                 case ImportMode.Merge:
-                    GetViewFactory().A();
+                    GetViewFactory().RecoverPreviousSessions();
                     break;
             }
         }
