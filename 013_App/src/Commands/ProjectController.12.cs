@@ -1450,7 +1450,7 @@ namespace Commands
 			// Unlinking is offered only when it is linked.
 			if (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetProcess() != null && !this.HasFlaggedEntity)
 			{
-				ProcessElement.PasteFlags flags = this.CurrentStepSetPanel().Document.GetProcess().GetPasteFlags(this.CurrentStepSetPanel().Document.SelectedIndex);
+				ProcessElement.PasteFlags flags = this.CurrentStepSetPanel().Document.GetProcess().IsInHierarchyOf(this.CurrentStepSetPanel().Document.Model);
 				command.SetEnabled(!flags.IsLinked && flags.CanLink);
 				command.SetVisible(command.IsEnabled());
 			}
@@ -1470,7 +1470,7 @@ namespace Commands
 			command.SetVisible(false);
 			if (this.CurrentStepSetPanel() != null && this.CurrentStepSetPanel().Document.GetProcess() != null && !this.HasFlaggedEntity)
 			{
-				ProcessElement.PasteFlags flags = this.CurrentStepSetPanel().Document.GetProcess().GetPasteFlags(this.CurrentStepSetPanel().Document.SelectedIndex);
+				ProcessElement.PasteFlags flags = this.CurrentStepSetPanel().Document.GetProcess().IsInHierarchyOf(this.CurrentStepSetPanel().Document.Model);
 				command.SetEnabled(flags.IsLinked);
 				command.SetVisible(command.IsEnabled());
 			}
