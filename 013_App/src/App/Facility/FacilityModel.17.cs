@@ -183,7 +183,7 @@ namespace App.Facility
                 ISearchable? searchItem = null;
                 if (rows.GetTable() != null && rows.GetTable().GetFirstRow() != null)
                 {
-                    searchItem = rows.GetTable().GetFirstRow().Owner;
+                    searchItem = rows.GetTable().GetFirstRow().Owner as ISearchable;
                 }
                 if (searchItem != null)
                 {
