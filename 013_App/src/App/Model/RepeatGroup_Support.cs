@@ -736,7 +736,7 @@ namespace App.Bindings
         {
             using (BeginResolve(tokenRunSpace, null))
             {
-                return ((object)element as RoutingPath).GetRoutingPath(tokenRunSpace, objectRunSpace, execIndex);
+                return ((object)element as global::a.d.adT).A(tokenRunSpace, objectRunSpace, execIndex);
             }
         }
 
