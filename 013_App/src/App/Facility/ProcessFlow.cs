@@ -44,7 +44,7 @@ namespace App.Facility
 		private int tokenCount;
 		private TokenRunSpace headToken;
 		private TokenRunSpace tailToken;
-		private TokenPool tokenPool;
+		private global::DataStorage.RunSpacePool tokenPool;
 		// A suspend count greater than 0 indicates the process is suspended
 		private int suspendCount;
 		private bool isEntered;
@@ -636,7 +636,7 @@ namespace App.Facility
 				ErrorReporter.Report(parentToken, string.Format(ResourceStrings.TokenClassMissing(), this.HierarchicalName, this.ParentObjectRunSpace2.HierarchicalName));
 				return null;
 			}
-			TokenRunSpace token = this.tokenPool.Create(parentToken, this, associatedObject, contextObject, entity, lot, references);
+			TokenRunSpace token = this.tokenPool.Acquire(parentToken, this, associatedObject, contextObject, entity, lot, references);
 			this.AppendToken(token);
 			token.simulationHost = startStep;
 			this.GetRunSpaceContext().IncrementTokenCount();
