@@ -11,7 +11,7 @@ namespace Factories
     internal struct ResultFactory
     {
         public string FactoryKey;
-        public Func<string, PropertyEditor> FactoryMethod;
+        public Func<string, App.Model.PropertyDefinition> FactoryMethod;
     }
 
     /// <summary>
@@ -49,10 +49,10 @@ namespace Factories
     }
 
     /// <summary>
-    /// Same shape as Func&lt;string, PropertyEditor&gt;, but the two delegate types do not convert
+    /// Same shape as Func&lt;string, App.Model.PropertyDefinition&gt;, but the two delegate types do not convert
     /// to each other implicitly; wrap one in the other to pass it across.
     /// </summary>
-    internal delegate PropertyEditor FactoryDelegate(string key);
+    internal delegate App.Model.PropertyDefinition FactoryDelegate(string key);
 
     internal interface IFactoryRegistry
     {

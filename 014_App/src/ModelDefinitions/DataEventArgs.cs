@@ -31,3 +31,10 @@ public class DataEventArgs : EventArgs
         return count;
     }
 }
+
+/// <summary>
+/// Identifies one session; two keys are the same session only when they are the same instance.
+/// </summary>
+public sealed class SessionKey
+{
+}
