@@ -180,6 +180,6 @@ namespace Displays
     internal interface IAnimationStyleRenderer : App.ModelHelper.IDrawingElement
     {
         [System.Runtime.CompilerServices.SpecialName]
-        Display.IDisplayContext GetPathStyle();
+        App.ModelHelper.IModelScene GetPathStyle();
     }
 }
