@@ -18,7 +18,7 @@ namespace Layout
 
     internal interface IReferenceVisitor
     {
-        void ForEachReferencedSymbol(System.Action<Charts.Symbol> p0);
+        void ForEachReferencedSymbol(System.Action<global::App.Adapters.SymbolDefinition> p0);
         void ForEachReferencedPathDecorator(System.Action<global::Displays.PathDecorator> p0);
     }
 
@@ -36,7 +36,7 @@ namespace Layout
     /// Raised when an object is placed. It carries the target list, the location, position and
     /// rotation, a point array, and the placement group that receives the result.
     /// </summary>
-    internal delegate void ObjectPlacedHandler(Curves.ObservableList p0, ProcessSteps.BaVector p1, AldaLix.Vector3 p2, AldaLix.Quaternion p3, ProcessSteps.BaVector[] p4, Displays.IObjectPlacement group);
+    internal delegate void ObjectPlacedHandler(global::AgentModel.Agent2 p0, global::Engine.Location2 p1, AldaLix.Vector3 p2, AldaLix.Quaternion p3, global::Engine.Location2[] p4, Displays.IObjectPlacement group);
 
     internal interface IAnimatable
     {
@@ -45,13 +45,13 @@ namespace Layout
 
     internal interface IAttachedVersionFactory
     {
-        Charts.IDisplayObject CreateAttachedVersion(ReplenishmentPolicies.ChartElement p0, global::App.Facility.AttachedObjectType p1, AldaLix.Vector3 p2);
+        global::Displays.IDisplayContainer CreateAttachedVersion(global::App.Drawing.ObjectHost p0, global::App.Facility.AttachedObjectType p1, AldaLix.Vector3 p2);
     }
 
     internal interface IDecoratedObject
     {
         global::Displays.PathDecorator Decorator { get; set; }
-        System.Collections.Generic.IEnumerable<Collections.SurfaceInfo> RepeatPartSurfaceInfo { get; }
+        System.Collections.Generic.IEnumerable<global::Presentation.SurfaceAddress> RepeatPartSurfaceInfo { get; }
         double DecoratorWidth { get; set; }
     }
 
@@ -105,7 +105,7 @@ namespace Layout
         /// treat it differently from an ordinary method.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        IPointEditor GetSession();
+        global::App.Model2.IBoxSelection GetSession();
 
         global::App.Model2.TimedOffset SnapToGrid(AldaLix.Vector3 p0, AldaLix.Vector3 p1, AldaLix.Vector3 p2);
         AldaLix.Vector3 Project(AldaLix.Vector3 p0);
