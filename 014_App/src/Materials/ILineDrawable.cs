@@ -4,14 +4,14 @@ using System.Collections.Generic;
 using AddInRegistry;
 using Displays;
 using Layout;
-using Display;
-public interface ILineDrawable : Displays.IPolylineRenderer, IAddInAccessor
+using IAddInAccessor = App.ModelHelper.IDrawingElement;
+internal interface ILineDrawable : Displays.IPolylineRenderer, IAddInAccessor
 {
     /// <summary>
     /// Draws a styled polyline at an elevation on a layer; the start and end offsets shift where
     /// the line begins and ends.
     /// </summary>
-    void DrawStyledLine(double lineWidth, LineStyle lineStyle, uint color, IList<LinePoint> points, double elevation, DisplayLayer layer, double startOffset, double endOffset, bool tileTexture);
+    void DrawStyledLine(double lineWidth, LineStyle lineStyle, uint color, IList<App.Model2.Extrusion> points, double elevation, App.ModelHelper.ElementKind layer, double startOffset, double endOffset, bool tileTexture);
     /// <summary>
     /// Draws one quad from four corners passed in order.
     /// </summary>
