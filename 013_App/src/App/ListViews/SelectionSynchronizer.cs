@@ -117,9 +117,9 @@ namespace App.ListViews
         /// </summary>
         private void OnItemRemoved(Object sender, FacilityModel.DataRecordEventArgs e)
         {
-            if (e.Object() != null && selected != null)
+            if (((FacilityModel.ChangeArgs)e).Object() != null && selected != null)
             {
-                if (e.Object().Name == this.selected.Name)
+                if (((FacilityModel.ChangeArgs)e).Object().Name == this.selected.Name)
                 {
                     this.selected = null;
                     this.ApplySelection(null);   // remove elements
