@@ -24,6 +24,9 @@ namespace Presentation
         private const double PoseTolerance = 1e-6;
 
         private SkeletonAnimationFrame[] frames;
+        private double? distance;
+        private bool? defaultForward;
+        private bool? defaultIdle;
 
         public AnimationClip(string name, double lengthInSeconds, IEnumerable<SkeletonAnimationFrame> frames)
         {
@@ -46,6 +49,10 @@ namespace Presentation
         /// </summary>
         public double B()
         {
+            if (distance != null)
+            {
+                return distance.Value;
+            }
             SkeletonBonePosition? first = null;
             SkeletonBonePosition? last = null;
             foreach (SkeletonAnimationFrame frame in frames)
@@ -73,7 +80,40 @@ namespace Presentation
         /// </summary>
         public bool c()
         {
-            return B() > 0.0;
+            return defaultForward ?? B() > 0.0;
+        }
+
+        /// <summary>The distance the clip carries the object (B()), shown and edited in the import form.</summary>
+        public double a()
+        {
+            return B();
+        }
+
+        /// <summary>Sets the distance the clip carries the object; B() returns it from then on.</summary>
+        public void A(double newDistance)
+        {
+            distance = newDistance;
+        }
+
+        /// <summary>Sets whether this is the default forward clip (c()).</summary>
+        public void a(bool isDefaultForward)
+        {
+            defaultForward = isDefaultForward;
+        }
+
+        /// <summary>Sets whether this is the default idle clip (C()).</summary>
+        public void A(bool isDefaultIdle)
+        {
+            defaultIdle = isDefaultIdle;
+        }
+
+        /// <summary>Removes the clip's first frame (the import form's remove-first-frame command).</summary>
+        public void D()
+        {
+            if (frames.Length > 0)
+            {
+                frames = frames.Skip(1).ToArray();
+            }
         }
 
         /// <summary>
@@ -82,6 +122,10 @@ namespace Presentation
         /// </summary>
         public bool C()
         {
+            if (defaultIdle != null)
+            {
+                return defaultIdle.Value;
+            }
             if (frames.Length < 2)
             {
                 return false;
