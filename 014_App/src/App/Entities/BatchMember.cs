@@ -180,7 +180,7 @@ namespace ValueProviders
             {
                 batchMembersQueue.LocationObject.au().A(owner.btQ.A(Entity), Location().r().d());
                 Entity?.SetNewLocation(batchMembersQueue.LocationObject, Dorvetec.EntityLocationType.BatchMembersQueue,
-                  BaVector.aNU);
+                  global::Engine.Location2.Zero);
                 Entity?.@as().A((global::App.Facility.ObjectRunSpace)Entity);
             }
             else
