@@ -69,3 +69,28 @@ namespace ReplicationResolution
         }
     }
 }
+
+namespace ReplicationResolution
+{
+    using FenleVio;
+
+    /// <summary>
+    /// The session side the resolver caches report to: it keeps the run requests registered with
+    /// it and the client trackers still attached.
+    /// </summary>
+    internal class ReplicationSessionHost
+    {
+        private readonly ConcurrentDictionary<RunReplicationRequest, byte> registeredRequests = new ConcurrentDictionary<RunReplicationRequest, byte>();
+        private readonly ConcurrentDictionary<IResolverHost, byte> clientTrackers = new ConcurrentDictionary<IResolverHost, byte>();
+
+        public void RegisterRequest(RunReplicationRequest request)
+        {
+            registeredRequests.TryAdd(request, 0);
+        }
+
+        public void RemoveClientTracker(IResolverHost tracker)
+        {
+            clientTrackers.TryRemove(tracker, out _);
+        }
+    }
+}
