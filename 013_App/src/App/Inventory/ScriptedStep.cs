@@ -98,6 +98,15 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
         base.NotifyPropertyRemoved(identifier, propDef, index, values);
     }
 
+    /// <summary>
+    /// The properties the step declares, as the list its instance view shows and its owner lookup
+    /// searches.
+    /// </summary>
+    public BindingList<PropertyDefinition> GetRunProperties()
+    {
+        return new BindingList<PropertyDefinition>(this.Bw().ToList());
+    }
+
     private void TraceMessage(string message, LogLevel level = LogLevel.Debug)
     {
         // Debug messages are written only when the trace option is on; any level above Debug is
