@@ -219,4 +219,27 @@ namespace ValueProviders
 		}
 
     }
+
+	/// <summary>
+	/// Resolves the paths a data source's settings hold against the data source's own file.
+	/// </summary>
+	internal static class PathResolver
+	{
+		/// <summary>
+		/// A rooted path as it is; a relative one joined to the folder of sourceFile. A blank path
+		/// gives defaultPath.
+		/// </summary>
+		public static string B(string path, string sourceFile, string defaultPath)
+		{
+			if (string.IsNullOrEmpty(path))
+			{
+				return defaultPath;
+			}
+			if (Path.IsPathRooted(path) || string.IsNullOrEmpty(sourceFile))
+			{
+				return path;
+			}
+			return Path.Combine(Path.GetDirectoryName(sourceFile) ?? string.Empty, path);
+		}
+	}
 }

@@ -1979,4 +1979,19 @@ namespace App.Adapters2
 			}
 		}
 	}
+
+	/// <summary>
+	/// Checks on the distance display unit a run's settings hold (an index into
+	/// GalteZa.LengthUnit).
+	/// </summary>
+	internal static class UnitTypes
+	{
+		/// <summary>
+		/// True for meters, the scene's own length unit: no scale is needed to show it.
+		/// </summary>
+		public static bool A(int unit)
+		{
+			return unit == (int)global::GalteZa.LengthUnit.Meters;
+		}
+	}
 }
