@@ -72,6 +72,7 @@ namespace ReplicationResolution
 
 namespace ReplicationResolution
 {
+    using App.Caching;
     using FenleVio;
 
     /// <summary>

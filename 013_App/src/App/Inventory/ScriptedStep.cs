@@ -104,7 +104,12 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
     /// </summary>
     public BindingList<PropertyDefinition> GetRunProperties()
     {
-        return new BindingList<PropertyDefinition>(this.Bw().ToList());
+        var properties = new BindingList<PropertyDefinition>();
+        foreach (PropertyDefinition property in this.Bw())
+        {
+            properties.Add(property);
+        }
+        return properties;
     }
 
     private void TraceMessage(string message, LogLevel level = LogLevel.Debug)
