@@ -98,6 +98,20 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
         base.NotifyPropertyRemoved(identifier, propDef, index, values);
     }
 
+    /// <summary>
+    /// The properties the step declares, as the list its instance view shows and its owner lookup
+    /// searches.
+    /// </summary>
+    public BindingList<PropertyDefinition> GetRunProperties()
+    {
+        var properties = new BindingList<PropertyDefinition>();
+        foreach (PropertyDefinition property in this.Bw())
+        {
+            properties.Add(property);
+        }
+        return properties;
+    }
+
     private void TraceMessage(string message, LogLevel level = LogLevel.Debug)
     {
         // Debug messages are written only when the trace option is on; any level above Debug is
