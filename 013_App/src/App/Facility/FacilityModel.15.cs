@@ -762,14 +762,56 @@ namespace App.Facility
 namespace AutoCompleteProviders
 {
 	/// <summary>
+	/// A namespace of expressions whose functions the expression compiler resolves by name: it offers
+	/// those functions and has no members of its own, so lookups on it always return null.
+	/// </summary>
+	internal abstract class FunctionNamespaceSource : IAutoCompleteSource
+	{
+		private readonly string name;
+
+		private readonly string[] functionNames;
+
+		protected FunctionNamespaceSource(string name, string[] functionNames)
+		{
+			this.name = name;
+			this.functionNames = functionNames;
+		}
+
+		public string GetName()
+		{
+			return this.name;
+		}
+
+		public abstract string GetDescription();
+
+		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			if (!flags.HasFlag(AutoCompleteOptions.Member10))
+			{
+				foreach (string functionName in this.functionNames)
+				{
+					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
+					choice.A(true);
+					choices.Add(choice);
+				}
+			}
+		}
+
+		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
+		{
+			return null;
+		}
+	}
+
+	/// <summary>
 	/// The String namespace of expressions. It offers the String functions: those registered under NamedInstructionNamespace.String and the RegEx and Json members the expression compiler resolves by name. It has no members of its own, so
 	/// lookups on it always return null.
 	/// </summary>
-	internal sealed class NamespaceProvider : IAutoCompleteSource
+	internal sealed class NamespaceProvider : FunctionNamespaceSource
 	{
-		private static readonly NamespaceProvider Instance;
+		private static readonly NamespaceProvider Instance = new NamespaceProvider();
 
-		private static readonly string[] FunctionNames = new string[]
+		private NamespaceProvider() : base("String", new string[]
 		{
 			"Compare",
 			"CompareIgnoreCase",
@@ -794,14 +836,7 @@ namespace AutoCompleteProviders
 			"RegEx.Replace",
 			"Json.Count",
 			"Json.Value"
-		};
-
-		static NamespaceProvider()
-		{
-			NamespaceProvider.Instance = new NamespaceProvider();
-		}
-
-		private NamespaceProvider()
+		})
 		{
 		}
 
@@ -810,47 +845,21 @@ namespace AutoCompleteProviders
 			return NamespaceProvider.Instance;
 		}
 
-		public string GetName()
-		{
-			return "String";
-		}
-
-		public string GetDescription()
+		public override string GetDescription()
 		{
 			return ResourceStrings.StringNamespaceDescription();
 		}
-
-		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			if (!flags.HasFlag(AutoCompleteOptions.Member10))
-			{
-				foreach (string functionName in NamespaceProvider.FunctionNames)
-				{
-					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
-					choice.A(true);
-					choices.Add(choice);
-				}
-			}
-		}
-
-		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			return null;
-		}
 	}
-}
 
-namespace AutoCompleteProviders
-{
 	/// <summary>
 	/// The Math namespace of expressions. It offers the Math functions: those registered under NamedInstructionNamespace.Math and If, SumOfSamples and ExpectedValue, which the expression compiler resolves by name. It has no members of its own, so
 	/// lookups on it always return null.
 	/// </summary>
-	internal sealed class NamespaceObject : IAutoCompleteSource
+	internal sealed class NamespaceObject : FunctionNamespaceSource
 	{
-		private static readonly NamespaceObject Instance;
+		private static readonly NamespaceObject Instance = new NamespaceObject();
 
-		private static readonly string[] FunctionNames = new string[]
+		private NamespaceObject() : base("Math", new string[]
 		{
 			"Abs",
 			"ACos",
@@ -879,14 +888,7 @@ namespace AutoCompleteProviders
 			"Sqrt",
 			"SumOfSamples",
 			"Tan"
-		};
-
-		static NamespaceObject()
-		{
-			NamespaceObject.Instance = new NamespaceObject();
-		}
-
-		private NamespaceObject()
+		})
 		{
 		}
 
@@ -895,47 +897,21 @@ namespace AutoCompleteProviders
 			return NamespaceObject.Instance;
 		}
 
-		public string GetName()
-		{
-			return "Math";
-		}
-
-		public string GetDescription()
+		public override string GetDescription()
 		{
 			return ResourceStrings.MathNamespaceDescription();
 		}
-
-		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			if (!flags.HasFlag(AutoCompleteOptions.Member10))
-			{
-				foreach (string functionName in NamespaceObject.FunctionNames)
-				{
-					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
-					choice.A(true);
-					choices.Add(choice);
-				}
-			}
-		}
-
-		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			return null;
-		}
 	}
-}
 
-namespace AutoCompleteProviders
-{
 	/// <summary>
 	/// The Random namespace of expressions. It offers the Random distributions registered under NamedInstructionNamespace.Random. It has no members of its own, so
 	/// lookups on it always return null.
 	/// </summary>
-	internal sealed class KeywordProvider : IAutoCompleteSource
+	internal sealed class KeywordProvider : FunctionNamespaceSource
 	{
-		private static readonly KeywordProvider Instance;
+		private static readonly KeywordProvider Instance = new KeywordProvider();
 
-		private static readonly string[] FunctionNames = new string[]
+		private KeywordProvider() : base("Random", new string[]
 		{
 			"Bernoulli",
 			"Beta",
@@ -959,14 +935,7 @@ namespace AutoCompleteProviders
 			"Triangular",
 			"Uniform",
 			"Weibull"
-		};
-
-		static KeywordProvider()
-		{
-			KeywordProvider.Instance = new KeywordProvider();
-		}
-
-		private KeywordProvider()
+		})
 		{
 		}
 
@@ -975,47 +944,21 @@ namespace AutoCompleteProviders
 			return KeywordProvider.Instance;
 		}
 
-		public string GetName()
-		{
-			return "Random";
-		}
-
-		public string GetDescription()
+		public override string GetDescription()
 		{
 			return ResourceStrings.RandomNamespaceDescription();
 		}
-
-		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			if (!flags.HasFlag(AutoCompleteOptions.Member10))
-			{
-				foreach (string functionName in KeywordProvider.FunctionNames)
-				{
-					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
-					choice.A(true);
-					choices.Add(choice);
-				}
-			}
-		}
-
-		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			return null;
-		}
 	}
-}
 
-namespace AutoCompleteProviders
-{
 	/// <summary>
 	/// The Run namespace of expressions. It offers the Run values registered under NamedInstructionNamespace.Run. It has no members of its own, so
 	/// lookups on it always return null.
 	/// </summary>
-	internal sealed class FunctionProvider : IAutoCompleteSource
+	internal sealed class FunctionProvider : FunctionNamespaceSource
 	{
-		private static readonly FunctionProvider Instance;
+		private static readonly FunctionProvider Instance = new FunctionProvider();
 
-		private static readonly string[] FunctionNames = new string[]
+		private FunctionProvider() : base("Run", new string[]
 		{
 			"EndingTime",
 			"ExperimentName",
@@ -1036,14 +979,7 @@ namespace AutoCompleteProviders
 			"TimeNowUtcOffset",
 			"UpdateInterval",
 			"WarmUpPeriod"
-		};
-
-		static FunctionProvider()
-		{
-			FunctionProvider.Instance = new FunctionProvider();
-		}
-
-		private FunctionProvider()
+		})
 		{
 		}
 
@@ -1052,47 +988,21 @@ namespace AutoCompleteProviders
 			return FunctionProvider.Instance;
 		}
 
-		public string GetName()
-		{
-			return "Run";
-		}
-
-		public string GetDescription()
+		public override string GetDescription()
 		{
 			return ResourceStrings.RunNamespaceDescription();
 		}
-
-		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			if (!flags.HasFlag(AutoCompleteOptions.Member10))
-			{
-				foreach (string functionName in FunctionProvider.FunctionNames)
-				{
-					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
-					choice.A(true);
-					choices.Add(choice);
-				}
-			}
-		}
-
-		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			return null;
-		}
 	}
-}
 
-namespace AutoCompleteProviders
-{
 	/// <summary>
 	/// The DateTime namespace of expressions. It offers the DateTime functions registered under NamedInstructionNamespace.DateTime. It has no members of its own, so
 	/// lookups on it always return null.
 	/// </summary>
-	internal sealed class SymbolProvider : IAutoCompleteSource
+	internal sealed class SymbolProvider : FunctionNamespaceSource
 	{
-		private static readonly SymbolProvider Instance;
+		private static readonly SymbolProvider Instance = new SymbolProvider();
 
-		private static readonly string[] FunctionNames = new string[]
+		private SymbolProvider() : base("DateTime", new string[]
 		{
 			"DayOfMonth",
 			"DayOfWeek",
@@ -1107,14 +1017,7 @@ namespace AutoCompleteProviders
 			"SystemNowUtc",
 			"ToString",
 			"Year"
-		};
-
-		static SymbolProvider()
-		{
-			SymbolProvider.Instance = new SymbolProvider();
-		}
-
-		private SymbolProvider()
+		})
 		{
 		}
 
@@ -1123,32 +1026,9 @@ namespace AutoCompleteProviders
 			return SymbolProvider.Instance;
 		}
 
-		public string GetName()
-		{
-			return "DateTime";
-		}
-
-		public string GetDescription()
+		public override string GetDescription()
 		{
 			return ResourceStrings.DateTimeNamespaceDescription();
-		}
-
-		public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			if (!flags.HasFlag(AutoCompleteOptions.Member10))
-			{
-				foreach (string functionName in SymbolProvider.FunctionNames)
-				{
-					AutoCompleteChoice choice = new AutoCompleteChoice(functionName, AutoCompleteChoiceType.Function, 2, null);
-					choice.A(true);
-					choices.Add(choice);
-				}
-			}
-		}
-
-		public IAutoCompleteSource GetAutoCompleteObject(string identifier, AutoCompleteOptions flags, FacilityModel ctx)
-		{
-			return null;
 		}
 	}
 }
