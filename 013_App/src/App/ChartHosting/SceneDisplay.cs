@@ -2152,46 +2152,25 @@ namespace App.ChartHosting
 	}
 
 	/// <summary>
-	/// A textured panel showing one line of text in its text colour over its back colour; the
-	/// text is sized to fill the panel.
+	/// A textured panel of text over its back colour; the subclass draws the text into the
+	/// panel's texture.
 	/// </summary>
-	internal class StatusLabelObject : DynamicTextureMoveable, IDisplayText, IDrawingElement
+	internal abstract class TextPanelObject : DynamicTextureMoveable
 	{
-		private static int nameCounter;
-		private string text = string.Empty;
-		private uint backColor;
-		private uint textColor;
+		protected string text = string.Empty;
+		protected uint backColor;
 
-		public StatusLabelObject(SceneDisplay scene) : base(scene)
+		protected TextPanelObject(SceneDisplay scene) : base(scene)
 		{
-		}
-
-		protected override string NextObjectName
-		{
-			get { return "StatusLabel3D" + (++nameCounter).ToString(); }
 		}
 
 		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
 		{
-			return new LabelImageGenerator(this, width, height);
+			return new PanelImageGenerator(this, width, height);
 		}
 
-		public void SetParameters(double width, double length, double rotation, uint backColor, uint textColor, double height)
-		{
-			bool changed = this.SetDimensions(width, length, rotation, height);
-			if (this.backColor != backColor || this.textColor != textColor)
-			{
-				this.backColor = backColor;
-				this.textColor = textColor;
-				this.MarkTextureDirty();
-				changed = true;
-			}
-			this.Rebuild(false);
-			if (changed)
-			{
-				this.GetContext().RaiseFrame();
-			}
-		}
+		/// <summary>Draws the text into the panel, over the back colour already filled in.</summary>
+		protected abstract void DrawText(Graphics g, RectangleF destRect);
 
 		public string Text
 		{
@@ -2207,13 +2186,13 @@ namespace App.ChartHosting
 			}
 		}
 
-		private sealed class LabelImageGenerator : IChartImageGenerator, IDisposable
+		private sealed class PanelImageGenerator : IChartImageGenerator, IDisposable
 		{
-			private readonly StatusLabelObject owner;
+			private readonly TextPanelObject owner;
 			private readonly double width;
 			private readonly double height;
 
-			public LabelImageGenerator(StatusLabelObject owner, double width, double height)
+			public PanelImageGenerator(TextPanelObject owner, double width, double height)
 			{
 				this.owner = owner;
 				this.width = width;
@@ -2234,29 +2213,7 @@ namespace App.ChartHosting
 					{
 						g.FillRectangle(back, destRect);
 					}
-					if (owner.text.Length == 0)
-					{
-						return;
-					}
-					using (Font measureFont = new Font(FontFamily.GenericSansSerif, 10))
-					{
-						// The text is measured at 10 points and the font scaled so the text fills
-						// the panel without leaving it.
-						SizeF measured = g.MeasureString(owner.text, measureFont);
-						float fit = Math.Min(destRect.Width / Math.Max(1f, measured.Width), destRect.Height / Math.Max(1f, measured.Height));
-						if (fit <= 0 || float.IsNaN(fit) || float.IsInfinity(fit))
-						{
-							return;
-						}
-						using (Font font = new Font(FontFamily.GenericSansSerif, 10 * fit))
-						using (SolidBrush fore = new SolidBrush(Color.FromArgb((int)owner.textColor)))
-						using (StringFormat format = new StringFormat())
-						{
-							format.Alignment = StringAlignment.Center;
-							format.LineAlignment = StringAlignment.Center;
-							g.DrawString(owner.text, font, fore, destRect, format);
-						}
-					}
+					owner.DrawText(g, destRect);
 				}
 			}
 
@@ -2267,14 +2224,75 @@ namespace App.ChartHosting
 	}
 
 	/// <summary>
+	/// A textured panel showing one line of text in its text colour over its back colour; the
+	/// text is sized to fill the panel.
+	/// </summary>
+	internal class StatusLabelObject : TextPanelObject, IDisplayText, IDrawingElement
+	{
+		private static int nameCounter;
+		private uint textColor;
+
+		public StatusLabelObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "StatusLabel3D" + (++nameCounter).ToString(); }
+		}
+
+		public void SetParameters(double width, double length, double rotation, uint backColor, uint textColor, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			if (this.backColor != backColor || this.textColor != textColor)
+			{
+				this.backColor = backColor;
+				this.textColor = textColor;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+
+		protected override void DrawText(Graphics g, RectangleF destRect)
+		{
+			if (this.text.Length == 0)
+			{
+				return;
+			}
+			using (Font measureFont = new Font(FontFamily.GenericSansSerif, 10))
+			{
+				// The text is measured at 10 points and the font scaled so the text fills
+				// the panel without leaving it.
+				SizeF measured = g.MeasureString(this.text, measureFont);
+				float fit = Math.Min(destRect.Width / Math.Max(1f, measured.Width), destRect.Height / Math.Max(1f, measured.Height));
+				if (fit <= 0 || float.IsNaN(fit) || float.IsInfinity(fit))
+				{
+					return;
+				}
+				using (Font font = new Font(FontFamily.GenericSansSerif, 10 * fit))
+				using (SolidBrush fore = new SolidBrush(Color.FromArgb((int)this.textColor)))
+				using (StringFormat format = new StringFormat())
+				{
+					format.Alignment = StringAlignment.Center;
+					format.LineAlignment = StringAlignment.Center;
+					g.DrawString(this.text, font, fore, destRect, format);
+				}
+			}
+		}
+	}
+
+	/// <summary>
 	/// A textured panel showing text marked up with B, I, U, FONT and colour tags over its back
 	/// colour, wrapped after the given number of characters per line.
 	/// </summary>
-	internal class RichLabelObject : DynamicTextureMoveable, IDisplayRichLabel, IDrawingElement
+	internal class RichLabelObject : TextPanelObject, IDisplayRichLabel, IDrawingElement
 	{
 		private static int nameCounter;
-		private string text = string.Empty;
-		private uint backColor;
 		private int charsPerLine;
 		private EvlaRex.RichLabelDefaultFont defaultFont;
 
@@ -2285,11 +2303,6 @@ namespace App.ChartHosting
 		protected override string NextObjectName
 		{
 			get { return "RichLabel3D" + (++nameCounter).ToString(); }
-		}
-
-		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
-		{
-			return new RichImageGenerator(this, width, height);
 		}
 
 		public void SetParameters(double width, double length, double rotation, uint backColor, int charsPerLine, double height, EvlaRex.RichLabelDefaultFont defaultFont)
@@ -2310,128 +2323,83 @@ namespace App.ChartHosting
 			}
 		}
 
-		public string Text
+		protected override void DrawText(Graphics g, RectangleF destRect)
 		{
-			get { return this.text; }
-			set
+			string defaultFamily = this.defaultFont == EvlaRex.RichLabelDefaultFont.Monospaced ? FontFamily.GenericMonospace.Name : FontFamily.GenericSansSerif.Name;
+			int perLine = Math.Max(1, this.charsPerLine);
+			// The font size makes one line of charsPerLine characters as wide as the panel.
+			float size;
+			using (Font probe = new Font(defaultFamily, 10))
 			{
-				string newText = value ?? string.Empty;
-				if (this.text != newText)
+				float charWidth = g.MeasureString(new string('x', perLine), probe).Width / perLine;
+				size = 10f * destRect.Width / Math.Max(1f, charWidth * perLine);
+			}
+			if (size <= 0 || float.IsNaN(size) || float.IsInfinity(size))
+			{
+				return;
+			}
+			var bold = 0;
+			var italic = 0;
+			var underline = 0;
+			var colors = new Stack<Color>();
+			var fonts = new Stack<string>();
+			float x = destRect.Left;
+			float y = destRect.Top;
+			int column = 0;
+			float lineHeight = 0;
+			foreach (App.Model2.RichTextParser.TextRun run in new App.Model2.RichTextParser().Parse(this.text))
+			{
+				// The parser's run styles for the tags: B opens PlainAlt and closes
+				// Underline, I opens Bold and closes UnderlineAlt, U opens BoldAlt and
+				// closes ColorRun, a colour opens Italic and closes ColorRunAlt, a font
+				// opens ItalicAlt and closes FontRun.
+				switch (run.Style)
 				{
-					this.text = newText;
-					this.RequestRedraw();
+					case App.Model2.RichTextParser.RunStyle.PlainAlt: bold++; continue;
+					case App.Model2.RichTextParser.RunStyle.Underline: bold = Math.Max(0, bold - 1); continue;
+					case App.Model2.RichTextParser.RunStyle.Bold: italic++; continue;
+					case App.Model2.RichTextParser.RunStyle.UnderlineAlt: italic = Math.Max(0, italic - 1); continue;
+					case App.Model2.RichTextParser.RunStyle.BoldAlt: underline++; continue;
+					case App.Model2.RichTextParser.RunStyle.ColorRun: underline = Math.Max(0, underline - 1); continue;
+					case App.Model2.RichTextParser.RunStyle.Italic: colors.Push(run.Color); continue;
+					case App.Model2.RichTextParser.RunStyle.ColorRunAlt: if (colors.Count > 0) colors.Pop(); continue;
+					case App.Model2.RichTextParser.RunStyle.ItalicAlt: fonts.Push(run.Text); continue;
+					case App.Model2.RichTextParser.RunStyle.FontRun: if (fonts.Count > 0) fonts.Pop(); continue;
 				}
-			}
-		}
-
-		private sealed class RichImageGenerator : IChartImageGenerator, IDisposable
-		{
-			private readonly RichLabelObject owner;
-			private readonly double width;
-			private readonly double height;
-
-			public RichImageGenerator(RichLabelObject owner, double width, double height)
-			{
-				this.owner = owner;
-				this.width = width;
-				this.height = height;
-			}
-
-			public SizeF ImageSize(double pixelsPerMeter)
-			{
-				return new SizeF((float)width, (float)height);
-			}
-
-			public void DrawToBitmap(Bitmap bitmap, RectangleF destRect, double scaleX, double scaleY, double textScale)
-			{
-				using (Graphics g = Graphics.FromImage(bitmap))
+				FontStyle style = (bold > 0 ? FontStyle.Bold : 0) | (italic > 0 ? FontStyle.Italic : 0) | (underline > 0 ? FontStyle.Underline : 0);
+				using (Font font = new Font(fonts.Count > 0 ? fonts.Peek() : defaultFamily, size, style))
+				using (SolidBrush brush = new SolidBrush(colors.Count > 0 ? colors.Peek() : Color.Black))
 				{
-					g.ScaleTransform((float)scaleX, (float)scaleY);
-					using (SolidBrush back = new SolidBrush(Color.FromArgb((int)owner.backColor)))
+					lineHeight = Math.Max(lineHeight, font.GetHeight(g));
+					string[] lines = (run.Text ?? string.Empty).Replace("\r\n", "\n").Split('\n');
+					for (int i = 0; i < lines.Length; i++)
 					{
-						g.FillRectangle(back, destRect);
-					}
-					string defaultFamily = owner.defaultFont == EvlaRex.RichLabelDefaultFont.Monospaced ? FontFamily.GenericMonospace.Name : FontFamily.GenericSansSerif.Name;
-					int perLine = Math.Max(1, owner.charsPerLine);
-					// The font size makes one line of charsPerLine characters as wide as the panel.
-					float size;
-					using (Font probe = new Font(defaultFamily, 10))
-					{
-						float charWidth = g.MeasureString(new string('x', perLine), probe).Width / perLine;
-						size = 10f * destRect.Width / Math.Max(1f, charWidth * perLine);
-					}
-					if (size <= 0 || float.IsNaN(size) || float.IsInfinity(size))
-					{
-						return;
-					}
-					var bold = 0;
-					var italic = 0;
-					var underline = 0;
-					var colors = new Stack<Color>();
-					var fonts = new Stack<string>();
-					float x = destRect.Left;
-					float y = destRect.Top;
-					int column = 0;
-					float lineHeight = 0;
-					foreach (App.Model2.RichTextParser.TextRun run in new App.Model2.RichTextParser().Parse(owner.text))
-					{
-						// The parser's run styles for the tags: B opens PlainAlt and closes
-						// Underline, I opens Bold and closes UnderlineAlt, U opens BoldAlt and
-						// closes ColorRun, a colour opens Italic and closes ColorRunAlt, a font
-						// opens ItalicAlt and closes FontRun.
-						switch (run.Style)
+						if (i > 0)
 						{
-							case App.Model2.RichTextParser.RunStyle.PlainAlt: bold++; continue;
-							case App.Model2.RichTextParser.RunStyle.Underline: bold = Math.Max(0, bold - 1); continue;
-							case App.Model2.RichTextParser.RunStyle.Bold: italic++; continue;
-							case App.Model2.RichTextParser.RunStyle.UnderlineAlt: italic = Math.Max(0, italic - 1); continue;
-							case App.Model2.RichTextParser.RunStyle.BoldAlt: underline++; continue;
-							case App.Model2.RichTextParser.RunStyle.ColorRun: underline = Math.Max(0, underline - 1); continue;
-							case App.Model2.RichTextParser.RunStyle.Italic: colors.Push(run.Color); continue;
-							case App.Model2.RichTextParser.RunStyle.ColorRunAlt: if (colors.Count > 0) colors.Pop(); continue;
-							case App.Model2.RichTextParser.RunStyle.ItalicAlt: fonts.Push(run.Text); continue;
-							case App.Model2.RichTextParser.RunStyle.FontRun: if (fonts.Count > 0) fonts.Pop(); continue;
+							x = destRect.Left;
+							y += lineHeight;
+							column = 0;
 						}
-						FontStyle style = (bold > 0 ? FontStyle.Bold : 0) | (italic > 0 ? FontStyle.Italic : 0) | (underline > 0 ? FontStyle.Underline : 0);
-						using (Font font = new Font(fonts.Count > 0 ? fonts.Peek() : defaultFamily, size, style))
-						using (SolidBrush brush = new SolidBrush(colors.Count > 0 ? colors.Peek() : Color.Black))
+						string rest = lines[i];
+						while (rest.Length > 0)
 						{
-							lineHeight = Math.Max(lineHeight, font.GetHeight(g));
-							string[] lines = (run.Text ?? string.Empty).Replace("\r\n", "\n").Split('\n');
-							for (int i = 0; i < lines.Length; i++)
+							// A line breaks after charsPerLine characters.
+							int take = Math.Min(rest.Length, perLine - column);
+							if (take <= 0)
 							{
-								if (i > 0)
-								{
-									x = destRect.Left;
-									y += lineHeight;
-									column = 0;
-								}
-								string rest = lines[i];
-								while (rest.Length > 0)
-								{
-									// A line breaks after charsPerLine characters.
-									int take = Math.Min(rest.Length, perLine - column);
-									if (take <= 0)
-									{
-										x = destRect.Left;
-										y += lineHeight;
-										column = 0;
-										continue;
-									}
-									string piece = rest.Substring(0, take);
-									g.DrawString(piece, font, brush, x, y, StringFormat.GenericTypographic);
-									x += g.MeasureString(piece, font, PointF.Empty, StringFormat.GenericTypographic).Width;
-									column += take;
-									rest = rest.Substring(take);
-								}
+								x = destRect.Left;
+								y += lineHeight;
+								column = 0;
+								continue;
 							}
+							string piece = rest.Substring(0, take);
+							g.DrawString(piece, font, brush, x, y, StringFormat.GenericTypographic);
+							x += g.MeasureString(piece, font, PointF.Empty, StringFormat.GenericTypographic).Width;
+							column += take;
+							rest = rest.Substring(take);
 						}
 					}
 				}
-			}
-
-			public void Dispose()
-			{
 			}
 		}
 	}
