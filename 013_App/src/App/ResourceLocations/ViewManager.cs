@@ -595,6 +595,23 @@ namespace App.Grid.TimeEditors
 	using DevExpress.XtraGrid.Views.Grid;
 
 	/// <summary>
+	/// The read-only list grid the docked views show: the view fills the control, its rows can't
+	/// be edited, it has no group panel, and a double click goes to the given handler.
+	/// </summary>
+	internal static class ReadOnlyGrid
+	{
+		internal static void Join(GridControl control, GridView view, EventHandler doubleClick)
+		{
+			control.Dock = DockStyle.Fill;
+			control.MainView = view;
+			view.GridControl = control;
+			view.OptionsBehavior.Editable = false;
+			view.OptionsView.ShowGroupPanel = false;
+			view.DoubleClick += doubleClick;
+		}
+	}
+
+	/// <summary>
 	/// The docked error window: lists the active project's validation errors from its
 	/// PropertyListPresenter; a double click opens the object of the error, and the presenter
 	/// moves the selection through IListSelectionNotifier.
@@ -607,12 +624,7 @@ namespace App.Grid.TimeEditors
 
 		public ErrorView()
 		{
-			this.errorGridControl.Dock = DockStyle.Fill;
-			this.errorGridControl.MainView = this.errorGridView;
-			this.errorGridView.GridControl = this.errorGridControl;
-			this.errorGridView.OptionsBehavior.Editable = false;
-			this.errorGridView.OptionsView.ShowGroupPanel = false;
-			this.errorGridView.DoubleClick += this.OnRowDoubleClick;
+			global::App.Grid.TimeEditors.ReadOnlyGrid.Join(this.errorGridControl, this.errorGridView, this.OnRowDoubleClick);
 			this.Controls.Add(this.errorGridControl);
 			this.Name = "ErrorView";
 		}
@@ -676,12 +688,7 @@ namespace Timeline
 		{
 			this.searchTextEdit.Dock = DockStyle.Top;
 			this.searchTextEdit.TextChanged += this.OnSearchTextChanged;
-			this.resultsGridControl.Dock = DockStyle.Fill;
-			this.resultsGridControl.MainView = this.resultsGridView;
-			this.resultsGridView.GridControl = this.resultsGridControl;
-			this.resultsGridView.OptionsBehavior.Editable = false;
-			this.resultsGridView.OptionsView.ShowGroupPanel = false;
-			this.resultsGridView.DoubleClick += this.OnRowDoubleClick;
+			global::App.Grid.TimeEditors.ReadOnlyGrid.Join(this.resultsGridControl, this.resultsGridView, this.OnRowDoubleClick);
 			this.Controls.Add(this.resultsGridControl);
 			this.Controls.Add(this.searchTextEdit);
 			this.Name = "SearchView";
@@ -759,12 +766,7 @@ namespace App.ChartHosting
 
 		public BreakpointView()
 		{
-			this.breakpointGridControl.Dock = DockStyle.Fill;
-			this.breakpointGridControl.MainView = this.breakpointGridView;
-			this.breakpointGridView.GridControl = this.breakpointGridControl;
-			this.breakpointGridView.OptionsBehavior.Editable = false;
-			this.breakpointGridView.OptionsView.ShowGroupPanel = false;
-			this.breakpointGridView.DoubleClick += this.OnRowDoubleClick;
+			global::App.Grid.TimeEditors.ReadOnlyGrid.Join(this.breakpointGridControl, this.breakpointGridView, this.OnRowDoubleClick);
 			this.breakpointGridView.KeyDown += this.OnRowKeyDown;
 			this.Controls.Add(this.breakpointGridControl);
 			this.Name = "BreakpointView";
