@@ -1828,19 +1828,28 @@ namespace App.ResourceLocations
 			using (var prompt = new Form { Text = title, ShowInTaskbar = false, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(400, 450) })
 			{
 				var grid = new System.Windows.Forms.PropertyGrid { SelectedObject = item, PropertySort = sort, ToolbarVisible = false, Dock = DockStyle.Fill };
-				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
-				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-				buttons.Controls.Add(cancel);
-				buttons.Controls.Add(ok);
-				prompt.Controls.Add(grid);
-				prompt.Controls.Add(buttons);
-				if (!string.IsNullOrEmpty(hint))
-					prompt.Controls.Add(new Label { Text = hint, Dock = DockStyle.Top, AutoSize = true });
-				prompt.AcceptButton = ok;
-				prompt.CancelButton = cancel;
+				AddPromptButtons(prompt, grid, hint);
 				return prompt.ShowDialog(form) == DialogResult.OK;
 			}
+		}
+
+		/// <summary>
+		/// Fills a prompt: its content, OK and Cancel at the bottom (OK accepts, Cancel cancels)
+		/// and, when there is one, the hint above.
+		/// </summary>
+		private static void AddPromptButtons(Form prompt, Control content, string hint)
+		{
+			var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+			var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+			var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+			buttons.Controls.Add(cancel);
+			buttons.Controls.Add(ok);
+			prompt.Controls.Add(content);
+			prompt.Controls.Add(buttons);
+			if (!string.IsNullOrEmpty(hint))
+				prompt.Controls.Add(new Label { Text = hint, Dock = DockStyle.Top, AutoSize = true });
+			prompt.AcceptButton = ok;
+			prompt.CancelButton = cancel;
 		}
 
 		/// <summary>
@@ -2226,17 +2235,7 @@ namespace App.ResourceLocations
 						}
 					};
 				}
-				var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
-				var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-				var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-				buttons.Controls.Add(cancel);
-				buttons.Controls.Add(ok);
-				prompt.Controls.Add(grid);
-				prompt.Controls.Add(buttons);
-				if (!string.IsNullOrEmpty(text))
-					prompt.Controls.Add(new Label { Text = text, Dock = DockStyle.Top, AutoSize = true });
-				prompt.AcceptButton = ok;
-				prompt.CancelButton = cancel;
+				AddPromptButtons(prompt, grid, text);
 				bool accepted = prompt.ShowDialog(form) == DialogResult.OK;
 				grid.EndEdit();
 				return accepted;
