@@ -36,15 +36,24 @@ namespace ValueProviders
             foreach (DayPattern2 dayPatternObj in ml.GetEnvironment().a())
                 result.Add(dayPatternObj.Name);
 
+            return ChoicesOf(ml, result, typeof(DayPatternPropertyDefinition), property, nullValue);
+        }
+
+        /// <summary>
+        /// The choices of a property that names one of the model's items: the null entry, then the
+        /// items' names sorted, then the other properties of the given type sorted by name.
+        /// </summary>
+        internal static string[] ChoicesOf(FacilityModel ml, List<string> result, Type propertyType, PropertyDefinition property, string nullValue)
+        {
             result.Sort();
 
-            // Show the other day pattern properties
+            // Show the other properties of that type
             List<string> userDayPatterns = new List<string>(ml.GetElementNames(
                 delegate(PropertyDefinition node)
                 {
                     // Exact type match, so subclasses are left out; the property that owns this
                     // provider is excluded so it cannot refer to itself.
-                    return node.GetType() == typeof(DayPatternPropertyDefinition) && (!((object)node == (object)property));
+                    return node.GetType() == propertyType && (!((object)node == (object)property));
                 }));
             userDayPatterns.Sort();
             result.AddRange(userDayPatterns);

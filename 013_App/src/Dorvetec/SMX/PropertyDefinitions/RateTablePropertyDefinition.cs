@@ -69,20 +69,7 @@ namespace Dorvetec.SMX.PropertyDefinitions
             foreach (AutoCompleteProviders.RateTable table in ml.GetRateTables())
                 result.Add(table.Name);
 
-            result.Sort();
-
-            List<string> userRateTables = new List<string>(ml.GetElementNames(
-                delegate(PropertyDefinition node)
-                {
-                    return node.GetType() == typeof(RateTablePropertyDefinition) && (!((object)node == (object)property));
-                }));
-            userRateTables.Sort();
-            result.AddRange(userRateTables);
-
-            if (nullValue != null)
-                result.Insert(0, nullValue);
-
-            return result.ToArray();
+            return ValueProviders.DayPatternValueProvider.ChoicesOf(ml, result, typeof(RateTablePropertyDefinition), property, nullValue);
         }
     }
 }
