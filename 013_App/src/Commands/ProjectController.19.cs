@@ -53,7 +53,7 @@ namespace Commands
 		if (this.GetEngine().f() == ProcessState.Cancelled && (this.host?.InputHelper?.CurrentModifierKeys.HasFlag(ColumnFlags.ciP) ?? false))
 		{
 			GetActiveView().GetProject().A(!GetActiveView().GetProject().ae());
-			GetActiveView().GetProject().a((IDisplayContainer)null, true);
+			GetActiveView().GetProject().NotifyChanged(null, null, true);
 		}
 		else
 		{

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using App.Adapters;
 using App.Drawing;
 using App.Support2;
 using Displays;
@@ -54,6 +55,25 @@ namespace App.Containers
       Record( new RemoveSymbolCommand( (ObjectSelection)GetProject() ) );
     }
 
+    /// <summary>Shows a symbol of the selection (the one the additional symbols menu picked).</summary>
+    public void A( IStaticSymbol symbol )
+    {
+      ( (ObjectSelection)GetProject() ).SelectObject( symbol );
+    }
+
+    /// <summary>
+    /// A symbol chosen in a symbol gallery goes to the symbol shown now, with the materials of its
+    /// look named <paramref name="lookName"/> (when given and found), as one undoable step.
+    /// </summary>
+    public void A( SymbolDefinition symbol, string lookName )
+    {
+      IStaticSymbol shown = ( (ObjectSelection)GetProject() ).SelectedObject;
+      if ( shown != null )
+      {
+        Record( new ChangeSymbolCommand( shown, symbol, lookName ) );
+      }
+    }
+
     /// <summary>The change goes through the undo stack; done directly without an editor context.</summary>
     private void Record( global::Commands.IUndoableAction command )
     {
@@ -101,6 +121,46 @@ namespace App.Containers
       public override string ToString()
       {
         return LocalizedStrings.AddSymbol();
+      }
+    }
+
+    /// <summary>Gives a symbol of the selection another symbol (and look); undo gives back the symbol and materials it had.</summary>
+    private class ChangeSymbolCommand : global::Commands.IUndoableAction
+    {
+      private readonly IStaticSymbol target;
+      private readonly SymbolDefinition symbol;
+      private readonly string lookName;
+      private readonly SymbolDefinition oldSymbol;
+      private readonly List<Presentation.SurfaceAddress> oldSurfaces;
+
+      public ChangeSymbolCommand( IStaticSymbol target, SymbolDefinition symbol, string lookName )
+      {
+        this.target = target;
+        this.symbol = symbol;
+        this.lookName = lookName;
+        oldSymbol = target.Symbol;
+        oldSurfaces = new List<Presentation.SurfaceAddress>( target.CA() );
+      }
+
+      public void Do()
+      {
+        target.B( symbol );
+        Presentation.SymbolLook look = lookName != null ? symbol?.FindLook( lookName ) : null;
+        if ( look != null )
+        {
+          target.A( look, true );
+        }
+      }
+
+      public void Undo()
+      {
+        target.B( oldSymbol );
+        target.A( oldSurfaces );
+      }
+
+      public override string ToString()
+      {
+        return LocalizedStrings.ChangeSymbol();
       }
     }
 
