@@ -1103,6 +1103,19 @@ namespace Commands
             }
 
             /// <summary>
+            /// An element of the model is being deleted: the view opened for it (ShowResultDocument)
+            /// is closed with it.
+            /// </summary>
+            internal void A(object sender, App.Facility.FacilityModel.DataRecordEventArgs e)
+            {
+                ModelViewManager views = null;
+                if (eEj.elementStates.TryGetValue(eEK, out views))
+                {
+                    views.CloseViewFor(((App.Facility.FacilityModel.ChangeArgs)e).Object(), eEj.host);
+                }
+            }
+
+            /// <summary>
             /// An element of the model was renamed: the model's views take the model's name as
             /// their title again (it changes when the model's own element is renamed), as
             /// experiments' and symbols' views do on their renames.
