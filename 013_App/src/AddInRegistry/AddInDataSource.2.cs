@@ -103,6 +103,21 @@ namespace AddInRegistry
                 Refresh();
         }
 
+        private Func<object, ReferenceList, System.Threading.Tasks.Task> referenceUpdatesFound;
+        private Func<Tuple<Action<string, double>, IDisposable>> progressHandleFactory;
+
+        /// <summary>
+        /// Listens for updates found of the library objects the project refers to: the listener is
+        /// given the project and the list, offers the updates and applies those accepted.
+        /// </summary>
+        public void A(Func<object, ReferenceList, System.Threading.Tasks.Task> handler) => referenceUpdatesFound += handler;
+
+        /// <summary>
+        /// Sets what a long change of the project reports its progress through: it gives a
+        /// reporter of a text and a fraction, and the scope that ends the report when disposed.
+        /// </summary>
+        public void A(Func<Tuple<Action<string, double>, IDisposable>> factory) => progressHandleFactory = factory;
+
         public LibraryManager bd() => GetModel();
 
         public LibraryManager GetExternalLibraries() => GetModel();
@@ -250,6 +265,16 @@ namespace AddInRegistry
         public ExperimentRunner CreateSubclass(global::App.Facility.FacilityModel baseDefinition, string name, Action<ExperimentRunner> created, SubclassMode mode)
         {
             return AddNewModel(baseDefinition.MyObjectClass, !string.IsNullOrEmpty(name) ? name : baseDefinition.Name, baseDefinition, created);
+        }
+
+        /// <summary>
+        /// Adds a model class made from a placed object: a subclass of the object's definition
+        /// under the name (made unique among the project's models), set up as the project sets up
+        /// new models; the caller puts the object of the new class in the placed one's stead.
+        /// </summary>
+        public ExperimentRunner A(global::App.Facility.AttachedObjectType instance, string name)
+        {
+            return CreateSubclass((global::App.Facility.FacilityModel)instance.Definition, name, null, SubclassMode.Default);
         }
 
         private ExperimentRunner AddNewModel(global::Dorvetec.ObjectClass objectClass, string baseName, global::App.Facility.FacilityModel baseDefinition, Action<ExperimentRunner> created)

@@ -352,7 +352,7 @@ namespace Commands
             AttachedObjectType selected = ResolveTarget(GetActiveLink().V().O().b());
             // The update-lock scope is optional. It is disposed in the finally block even if the
             // command throws.
-            UpdateLock.UpdateScope? scope = bF()?.eKn?.b();
+            UpdateLock.UpdateScope? scope = bF()?.refreshGuard.b();
             try
             {
                 GetProjectContext().HUX.Execute(new RunWithSessionCommand(this, bF(), selected));
