@@ -1806,6 +1806,64 @@ namespace App.ListViews
 
             /// <summary>Removes an animation.</summary>
             public void A(AnimationClip animation) => data.HtT.RemoveAnimation(animation);
+
+            /// <summary>
+            /// A clip of the geometry was changed in place (renamed): the shown graphic is rebuilt
+            /// from the geometry, whose display plays clips by name.
+            /// </summary>
+            public void aQ() => graphic.SetDefinition(data);
+
+            /// <summary>A clip lost its first frame: the shown graphic is rebuilt from the geometry.</summary>
+            public void aq() => graphic.SetDefinition(data);
+
+            /// <summary>
+            /// Removes the clip's root movement: in every frame that moves the root bone it keeps
+            /// the place it has in the first such frame, so the clip no longer carries the object.
+            /// </summary>
+            public void a(AnimationClip animation)
+            {
+                AldaLix.SkeletonAnimationFrame[] frames = animation.Frames();
+                AldaLix.Vector3? start = null;
+                for (int i = 0; i < frames.Length; i++)
+                {
+                    if (frames[i].Positions == null || frames[i].Positions.Length == 0 || frames[i].PositionsUsed != null && (frames[i].PositionsUsed.Length == 0 || !frames[i].PositionsUsed[0]))
+                    {
+                        continue;
+                    }
+                    if (start == null)
+                    {
+                        start = frames[i].Positions[0].Position;
+                    }
+                    frames[i].Positions[0].Position = start.Value;
+                }
+                graphic.SetDefinition(data);
+            }
+
+            /// <summary>
+            /// Makes the clip's first frame the skeleton's bind pose (bones the frame does not move
+            /// keep theirs); every clip is re-expressed against the new pose, as an added clip is.
+            /// </summary>
+            public void C(AnimationClip animation)
+            {
+                Skeleton skeleton = data != null ? data.HtT : null;
+                AldaLix.SkeletonAnimationFrame[] frames = animation.Frames();
+                if (skeleton == null || frames.Length == 0)
+                {
+                    return;
+                }
+                SkeletonBonePosition[] pose = (SkeletonBonePosition[])skeleton.BindingPositions().Clone();
+                AldaLix.SkeletonAnimationFrame first = frames[0];
+                for (int bone = 0; bone < pose.Length; bone++)
+                {
+                    if (first.Positions != null && bone < first.Positions.Length && (first.PositionsUsed == null || bone < first.PositionsUsed.Length && first.PositionsUsed[bone]))
+                    {
+                        pose[bone] = first.Positions[bone];
+                    }
+                }
+                skeleton.ApplyBindingPose(pose);
+                skeleton.SetBindingPositions(pose);
+                graphic.SetDefinition(data);
+            }
         }
     }
 }
