@@ -1808,6 +1808,19 @@ namespace App.ListViews
             public void A(AnimationClip animation) => data.HtT.RemoveAnimation(animation);
 
             /// <summary>
+            /// Sets the length of the chosen animation (the form's animation time); the shown graphic
+            /// is rebuilt from the geometry.
+            /// </summary>
+            public void A(double lengthInSeconds)
+            {
+                if (selected != null)
+                {
+                    selected.SetLength(lengthInSeconds);
+                    graphic.SetDefinition(data);
+                }
+            }
+
+            /// <summary>
             /// A clip of the geometry was changed in place (renamed): the shown graphic is rebuilt
             /// from the geometry, whose display plays clips by name.
             /// </summary>

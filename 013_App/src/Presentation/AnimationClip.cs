@@ -37,7 +37,24 @@ namespace Presentation
 
         public string Name { get; set; }
 
-        public double LengthInSeconds { get; }
+        public double LengthInSeconds { get; private set; }
+
+        /// <summary>
+        /// Sets the clip's length (the import form's animation time): each frame keeps its place in
+        /// the clip, its time scaled to the new length.
+        /// </summary>
+        public void SetLength(double lengthInSeconds)
+        {
+            if (LengthInSeconds > 0)
+            {
+                double scale = lengthInSeconds / LengthInSeconds;
+                for (int i = 0; i < frames.Length; i++)
+                {
+                    frames[i].Time *= scale;
+                }
+            }
+            LengthInSeconds = lengthInSeconds;
+        }
 
         public SkeletonAnimationFrame[] Frames() => frames;
 
