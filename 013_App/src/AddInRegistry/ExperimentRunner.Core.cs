@@ -235,9 +235,21 @@ internal sealed partial class ExperimentRunner
 	}
 
 	/// <summary>
-	/// The project that holds this model.
+	/// The project that holds this model. Once it is given one, the model tells those waiting for
+	/// its project to open.
 	/// </summary>
-	public AddInDataSource Model { get; set; }
+	public AddInDataSource Model
+	{
+		get => owningProject;
+		set
+		{
+			owningProject = value;
+			if (value != null)
+				this.editTarget?.OnProjectOpened();
+		}
+	}
+
+	private AddInDataSource owningProject;
 
 	/// <summary>
 	/// The run in progress, or null when none is.

@@ -84,6 +84,18 @@ namespace App.Facility
 		}
 
 		/// <summary>
+		/// Whether the model's project is open: its runner holds the project the model belongs to.
+		/// </summary>
+		public bool IsProjectOpen() => Runtime?.Model != null;
+
+		private EventHandler projectOpened;
+
+		/// <summary>Adds a handler told when the model's runner is given its project.</summary>
+		public void AddProjectOpened(EventHandler handler) => projectOpened += handler;
+
+		internal void OnProjectOpened() => projectOpened?.Invoke(this, EventArgs.Empty);
+
+		/// <summary>
 		/// The folder the scripts' own import and export folders are made under ("Imports",
 		/// "Exports"), as the interactive ones are: the project's folder.
 		/// </summary>

@@ -38,7 +38,7 @@ namespace App.ModelHelper {
       propertyValueStore = ac;
       // The property collection is looked up once, for the model context current at construction.
       // Later changes to the manager's context do not change what PropertyValues returns.
-      propertyValues = ac.GetCollection((ObjectInstance)aa.GetContext().GOG);
+      propertyValues = ac.GetCollection((ObjectInstance)aa.GetContext().ParentElement);
       environment = ad;
       // The file services are built over the same model context, with its other three arguments
       // left null.
