@@ -11,7 +11,7 @@ namespace AutoCompleteProviders
     /// A day pattern of a model's work schedules: a named day (the periods of work in it) that
     /// schedules repeat. Expressions and schedules name it.
     /// </summary>
-    internal class DayPattern2 : IDayPattern
+    internal class DayPattern2 : IDayPattern, PropertyGrid.IGridObject
     {
         public DayPattern2(string name)
         {
@@ -61,6 +61,15 @@ namespace AutoCompleteProviders
         }
 
         public override string ToString() => Name;
+
+        // The property grid shows a pattern under its name and description, with the items it is given.
+        string PropertyGrid.IGridObject.GetGridObjectClassName() => "[DayPattern]";
+
+        string PropertyGrid.IGridObject.GetGridObjectDescription() => Description;
+
+        string PropertyGrid.IGridObject.GetGridObjectInstanceName() => Name;
+
+        PropertyGrid.GridItemList PropertyGrid.IGridObject.GetGridPropertyItemList(PropertyGrid.GridItemList initialList, App.Model.PropertyGridContext propertyBagDefinition) => initialList;
 
         private readonly FacilityModel mModule;
 

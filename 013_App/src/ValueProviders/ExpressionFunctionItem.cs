@@ -6,7 +6,7 @@ namespace ValueProviders
     /// A function defined in a model: a named expression that other expressions call, with the
     /// kind of value it returns and the description shown in the expression editor.
     /// </summary>
-    internal partial class ExpressionFunctionItem
+    internal partial class ExpressionFunctionItem : PropertyGrid.IGridObject
     {
         public ExpressionFunctionItem(string name)
         {
@@ -51,5 +51,14 @@ namespace ValueProviders
         }
 
         public override string ToString() => Name;
+
+        // The property grid shows a function under its name and description, with the items it is given.
+        string PropertyGrid.IGridObject.GetGridObjectClassName() => "[Function]";
+
+        string PropertyGrid.IGridObject.GetGridObjectDescription() => Description;
+
+        string PropertyGrid.IGridObject.GetGridObjectInstanceName() => Name;
+
+        PropertyGrid.GridItemList PropertyGrid.IGridObject.GetGridPropertyItemList(PropertyGrid.GridItemList initialList, global::App.Model.PropertyGridContext propertyBagDefinition) => initialList;
     }
 }
