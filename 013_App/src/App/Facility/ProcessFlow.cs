@@ -1210,12 +1210,12 @@ namespace App.Facility
 			base.Initialize(initializeState, resetStatistics);
 			if (initializeState)
 			{
-				TokenDefinition tokenDefinition = ElementResolver.ResolveEntity(this, this.processElement.StateVariables());
+				TokenDefinition tokenDefinition = ElementResolver.ResolveBinding(this, this.processElement.StateVariables());
 				this.tokenPool = this.GetRunSpaceContext().GetExpressionCompiler().GetTokenPool(tokenDefinition);
 				this.IsEntered = this.processElement.EntryLink().Evaluate(this, this.ParentObjectRunSpace2);
 				// A condition is only used when the argument evaluates to exactly 1.
 				this.usesCondition = this.processElement.ArgumentTable().Evaluate(this, this.ParentObjectRunSpace2) == 1d;
-				this.AttachCondition(this.processElement.ResourceTable().Evaluate(this, this.ParentObjectRunSpace2));
+				this.AttachCondition(ElementResolver.ResolveEvent(this, this.processElement.EntryLink()));
 				this.EntryTokenAction = (TokenProcessingAction)this.processElement.TokenAction().Evaluate(this, this.ParentObjectRunSpace2);
 				this.ExitTokenAction = (TokenProcessingAction)this.processElement.StartExpression().Evaluate(this, this.ParentObjectRunSpace2);
 				((ExpressionResultConverter<bool, BooleanValueHandler>)this.RunStateValue).SetInitialValue(this.processElement.EndExpression().GetValue(this, this.ParentObjectRunSpace2).ToDouble() > 0d);
