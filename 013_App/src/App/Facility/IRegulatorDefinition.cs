@@ -397,9 +397,9 @@ namespace App.Facility
         private EnumPropertyItem unitTypeProperty;
         private ExpressionProperty maxFlowRateProperty;
         private ExpressionProperty outputYieldFactorProperty;
-        private EntityTypeProperty flowRequestQueueProperty;
+        private ExpressionProperty flowRequestQueueProperty;
         private EnumPropertyItem flowRateRankingProperty;
-        private ExpressionProperty desiredOutputEntityProperty;
+        private EntityTypeProperty desiredOutputEntityProperty;
         private EnumPropertyItem flowMergeRuleProperty;
         private EnumPropertyItem flowMergeAllocationProperty;
         private EnumPropertyItem flowMergeProportionProperty;
@@ -423,7 +423,7 @@ namespace App.Facility
             return outputYieldFactorProperty;
         }
         [System.Runtime.CompilerServices.SpecialName]
-        public EntityTypeProperty FlowRequestQueueProperty()
+        public ExpressionProperty FlowRequestQueueProperty()
         {
             return flowRequestQueueProperty;
         }
@@ -433,7 +433,7 @@ namespace App.Facility
             return flowRateRankingProperty;
         }
         [System.Runtime.CompilerServices.SpecialName]
-        public ExpressionProperty DesiredOutputEntityProperty()
+        public EntityTypeProperty DesiredOutputEntityProperty()
         {
             return desiredOutputEntityProperty;
         }
@@ -488,9 +488,9 @@ namespace App.Facility
             unitTypeProperty = (EnumPropertyItem)this.propertyGroup[startIndex++];
             maxFlowRateProperty = (ExpressionProperty)this.propertyGroup[startIndex++];
             outputYieldFactorProperty = (ExpressionProperty)this.propertyGroup[startIndex++];
-            flowRequestQueueProperty = (EntityTypeProperty)this.propertyGroup[startIndex++];
+            desiredOutputEntityProperty = (EntityTypeProperty)this.propertyGroup[startIndex++];
             flowRateRankingProperty = (EnumPropertyItem)this.propertyGroup[startIndex++];
-            desiredOutputEntityProperty = (ExpressionProperty)this.propertyGroup[startIndex++];
+            flowRequestQueueProperty = (ExpressionProperty)this.propertyGroup[startIndex++];
             flowMergeRuleProperty = (EnumPropertyItem)this.propertyGroup[startIndex++];
             flowMergeAllocationProperty = (EnumPropertyItem)this.propertyGroup[startIndex++];
             flowMergeProportionProperty = (EnumPropertyItem)this.propertyGroup[startIndex++];
