@@ -269,7 +269,7 @@ namespace App.Adapters2
 				}
 				// Null means either advanced logs are disallowed or no grouping expression is
 				// active.
-				return runner.aY().Cj()?.Bl();
+				return runner.aY().GetCurrentDefinition()?.Bl();
 			}
 		}
 
