@@ -421,7 +421,7 @@ namespace Engine
             {
                 TableCollection.TableGroup tableGroup = owner.GetTables().FindTableGroup(tableOrRepeatGroupName);
                 inferenceResult.foundTableReference = matchOwner ? tableGroup.FindOwnedTable(owner) : tableGroup.GetFirst();
-                inferenceResult.foundRepeatGroupRowReference = ((IEnumerable)owner.GetElementDefinitions().FindByName(tableOrRepeatGroupName)).OfType<RepeatingPropertyDefinition>().Where(row => !matchOwner || row.RepeatGroup.ParentObjectDefinition == owner).FirstOrDefault();
+                inferenceResult.foundRepeatGroupRowReference = ((IEnumerable)owner.GetNameRegistry().FindAll(tableOrRepeatGroupName)).OfType<RepeatingPropertyDefinition>().Where(row => !matchOwner || row.RepeatGroup.ParentObjectDefinition == owner).FirstOrDefault();
             }
 
             // In a foreign context only a table qualifies, so a repeat group alone is reported as

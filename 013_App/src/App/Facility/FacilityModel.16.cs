@@ -230,7 +230,7 @@ namespace App.Facility
             return builtInFunctionScope;
         }
 
-        private NameRegistry GetNameRegistry()
+        internal NameRegistry GetNameRegistry()
         {
             // Created lazily on first use, so callers never see a null registry.
             if (UsedObjectsStore == null)
