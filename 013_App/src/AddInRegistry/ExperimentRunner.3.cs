@@ -1513,6 +1513,36 @@ namespace AddInRegistry
 
 		public ReportViewCollection(FacilityModel context)
 		{
+			model = context;
+		}
+
+		private readonly FacilityModel model;
+
+		/// <summary>
+		/// A Gantt move of the candidate's work from one node of the list to another (undone with
+		/// the two nodes swapped): the candidate's rule for the list and routing group takes the new
+		/// node; a rule is added when the candidate has none there.
+		/// </summary>
+		public void A(string candidateEntity, string nodeName, string oldNode, string newNode, string nodeListName, string routingGroup)
+		{
+			lq requirement = null;
+			foreach (lq rule in this)
+			{
+				if (Csv.NameComparer.AreEqual(rule.CandidateEntity, candidateEntity) && Csv.NameComparer.AreEqual(rule.NodeListName, nodeListName) && Csv.NameComparer.AreEqual(rule.RoutingGroup, routingGroup))
+				{
+					requirement = rule;
+					break;
+				}
+			}
+			if (requirement == null)
+			{
+				requirement = new lq(model);
+				requirement.CandidateEntity = candidateEntity;
+				requirement.NodeListName = nodeListName;
+				requirement.RoutingGroup = routingGroup;
+				Add(requirement);
+			}
+			requirement.RequiredNode = newNode;
 		}
 
 		public void ResolveReferences()

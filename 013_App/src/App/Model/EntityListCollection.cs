@@ -21,6 +21,36 @@ namespace App.Model
         /// </summary>
         public EntityListCollection(FacilityModel context)
         {
+            model = context;
+        }
+
+        private readonly FacilityModel model;
+
+        /// <summary>
+        /// A Gantt move of the candidate's work from one resource of the list to another (undone
+        /// with the two resources swapped): the candidate's rule for the list and seize location
+        /// takes the new resource; a rule is added when the candidate has none there.
+        /// </summary>
+        public void A(string candidateEntity, string resourceName, string oldResource, string newResource, string resourceListName, string seizeLocation)
+        {
+            ResourceListRequirement requirement = null;
+            foreach (ResourceListRequirement rule in this)
+            {
+                if (Csv.NameComparer.AreEqual(rule.CandidateEntity, candidateEntity) && Csv.NameComparer.AreEqual(rule.ResourceListName, resourceListName) && Csv.NameComparer.AreEqual(rule.SeizeLocation, seizeLocation))
+                {
+                    requirement = rule;
+                    break;
+                }
+            }
+            if (requirement == null)
+            {
+                requirement = new ResourceListRequirement(model);
+                requirement.CandidateEntity = candidateEntity;
+                requirement.ResourceListName = resourceListName;
+                requirement.SeizeLocation = seizeLocation;
+                Add(requirement);
+            }
+            requirement.RequiredResource = newResource;
         }
 
         /// <summary>
