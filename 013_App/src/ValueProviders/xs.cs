@@ -16,7 +16,7 @@ namespace ValueProviders
 	/// Represents the named lists of a model, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class xs : BindingList<ListDefinition>
+	internal class xs : BindingList<ListDefinition>, GalteZa.INamedLists
 	{
 		//================================================================================================
 		internal xs(FacilityModel module)
@@ -152,6 +152,39 @@ namespace ValueProviders
 		}
 
 		//================================================================================================
+		// The model's lists as add-ins see them: found by index or name, made through the model so
+		// each new list gets a free name and joins the model's lists.
+		int GalteZa.IDorvetecCollection<GalteZa.INamedList>.Count => Count;
+
+		GalteZa.INamedList GalteZa.IDorvetecCollection<GalteZa.INamedList>.this[int index] => this[index];
+
+		GalteZa.INamedList GalteZa.INamedDorvetecCollection<GalteZa.INamedList>.this[string name] => Find(name);
+
+		IEnumerator<GalteZa.INamedList> IEnumerable<GalteZa.INamedList>.GetEnumerator()
+		{
+			foreach (ListDefinition list in this)
+				yield return list;
+		}
+
+		/// <summary>A new list of strings, the kind a list holds unless asked for another.</summary>
+		GalteZa.INamedList GalteZa.IMutableDorvetecCollection<GalteZa.INamedList>.Create() => mModule.CreateStringList();
+
+		bool GalteZa.IMutableDorvetecCollection<GalteZa.INamedList>.Remove(GalteZa.INamedList item) => Remove(item as ListDefinition);
+
+		public void RemoveRange(int index, int count)
+		{
+			for (int i = 0; i < count; i++)
+				RemoveAt(index);
+		}
+
+		GalteZa.INamedList GalteZa.INamedLists.AddStringList(string name) => mModule.CreateStringList(name);
+
+		GalteZa.INamedList GalteZa.INamedLists.AddObjectList(string name) => mModule.CreateObjectList(name);
+
+		GalteZa.INamedList GalteZa.INamedLists.AddNodeList(string name) => mModule.CreateNodeList(name);
+
+		GalteZa.INamedList GalteZa.INamedLists.AddTransporterList(string name) => mModule.CreateTransporterList(name);
+
 		private readonly FacilityModel mModule;
 	}
 }
