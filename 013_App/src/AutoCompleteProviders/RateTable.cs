@@ -11,7 +11,7 @@ namespace AutoCompleteProviders
     /// A rate table of a model: a named table of rates by time interval (arrivals per hour over the
     /// day, for example) that sources and expressions name.
     /// </summary>
-    internal partial class RateTable
+    internal partial class RateTable : IRateTable
     {
         public RateTable(string name)
         {
@@ -25,6 +25,15 @@ namespace AutoCompleteProviders
 
         /// <summary>The time unit IntervalSize is given in (the unit index UnitConverter converts from).</summary>
         public int HvV { get; set; }
+
+        /// <summary>The time unit of IntervalSize, as add-ins see it (the same unit index).</summary>
+        public TimeUnit IntervalSizeUnit
+        {
+            get => (TimeUnit)HvV;
+            set => HvV = (int)value;
+        }
+
+        IRateTableIntervals IRateTable.Intervals => Intervals;
 
         /// <summary>The table's rows, one per interval in order; each gives the rate (events per hour) for its interval.</summary>
         public RateTableIntervals Intervals { get; } = new RateTableIntervals();

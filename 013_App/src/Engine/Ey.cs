@@ -14,7 +14,7 @@ namespace Engine
 	/// Represents the rate tables of a model, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class Ey : BindingList<RateTable>
+	internal class Ey : BindingList<RateTable>, GalteZa.IRateTables
 	{
 		//================================================================================================
 		internal Ey(FacilityModel module)
@@ -89,6 +89,20 @@ namespace Engine
 				item.SetOwner(mModule);
 				mModule.ReplaceCrew(index, oldItem, item);
 			}
+		}
+
+		//================================================================================================
+		// The model's rate tables as add-ins see them, by index and by name.
+		int GalteZa.IDorvetecCollection<GalteZa.IRateTable>.Count => Count;
+
+		GalteZa.IRateTable GalteZa.IDorvetecCollection<GalteZa.IRateTable>.this[int index] => this[index];
+
+		GalteZa.IRateTable GalteZa.INamedDorvetecCollection<GalteZa.IRateTable>.this[string name] => this.FirstOrDefault(table => Csv.NameComparer.NamesEqual(table.Name, name));
+
+		System.Collections.Generic.IEnumerator<GalteZa.IRateTable> System.Collections.Generic.IEnumerable<GalteZa.IRateTable>.GetEnumerator()
+		{
+			foreach (RateTable table in this)
+				yield return table;
 		}
 
 		//================================================================================================
