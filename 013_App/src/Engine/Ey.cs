@@ -97,7 +97,7 @@ namespace Engine
 
 		GalteZa.IRateTable GalteZa.IDorvetecCollection<GalteZa.IRateTable>.this[int index] => this[index];
 
-		GalteZa.IRateTable GalteZa.INamedDorvetecCollection<GalteZa.IRateTable>.this[string name] => this.FirstOrDefault(table => Csv.NameComparer.NamesEqual(table.Name, name));
+		GalteZa.IRateTable GalteZa.INamedDorvetecCollection<GalteZa.IRateTable>.this[string name] => this.Items.FirstOrDefault(table => Csv.NameComparer.NamesEqual(table.Name, name));
 
 		System.Collections.Generic.IEnumerator<GalteZa.IRateTable> System.Collections.Generic.IEnumerable<GalteZa.IRateTable>.GetEnumerator()
 		{

@@ -97,7 +97,7 @@ namespace ValueProviders
 		/// </summary>
 		public ListDefinition d(string category)
 		{
-			return this.FirstOrDefault(list => Csv.NameComparer.NamesEqual(list.Name, category));
+			return this.Items.FirstOrDefault(list => Csv.NameComparer.NamesEqual(list.Name, category));
 		}
 
 		//================================================================================================
@@ -112,7 +112,7 @@ namespace ValueProviders
 		/// </summary>
 		public IEnumerable<ListDefinition> FindByName(string name)
 		{
-			return this.Where(list => Csv.NameComparer.NamesEqual(list.Name, name));
+			return this.Items.Where(list => Csv.NameComparer.NamesEqual(list.Name, name));
 		}
 
 		//================================================================================================

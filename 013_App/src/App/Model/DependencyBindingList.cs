@@ -272,7 +272,7 @@ namespace App.Model
             {
                 return (from resource in m_context.GetElementObjects()
                         where resource.GetObjectDefinition().IsResource()  
-                        select resource.InstanceName).Concat(from resource in m_context.GetListDefinitions()
+                        select resource.InstanceName).Concat(from global::App.Properties.ListDefinition resource in m_context.GetListDefinitions()
                                                               where ListTypeChecker.Includes(resource.ListType, ListType.Object)
                                                               select resource.InstanceName).OrderBy(_ => _).ToList();
             }
