@@ -497,7 +497,7 @@ namespace App.Facility
             // The old name is removed before the new one is added; both processes share the same
             // instance name, so the reverse order would leave the name unregistered.
             UnregisterName(swapper.First.InstanceName, swapper.First);
-            B((Element)swapper.First);
+            NotifyElementRemoved((Element)swapper.First);
             RegisterName(swapper.Second.InstanceName, swapper.Second);
             // While the context's replace flag is set, the old process is not announced; the flag
             // lives on the model context, so it affects every model sharing that context.
