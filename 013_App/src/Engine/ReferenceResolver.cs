@@ -285,7 +285,7 @@ namespace Engine
 
                 if (parentObjectDefinition != null && (flags & ReferenceFlags.AllowParent) == ReferenceFlags.AllowParent && !state.HasSpecifier())
                 {
-                    state.SetDefinition((ElementDefinitionBase)parentObjectDefinition.GetParentDefinitions().Find(token));
+                    state.SetDefinition(parentObjectDefinition.GetTokenClasses().A(token));
                 }
                 if (parentObjectDefinition != null && !state.HasSpecifier())
                 {
