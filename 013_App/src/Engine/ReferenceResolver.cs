@@ -285,7 +285,7 @@ namespace Engine
 
                 if (parentObjectDefinition != null && (flags & ReferenceFlags.AllowParent) == ReferenceFlags.AllowParent && !state.HasSpecifier())
                 {
-                    state.SetDefinition((ElementDefinitionBase)parentObjectDefinition.GetParentDefinitions().Find(token));
+                    state.SetDefinition(parentObjectDefinition.GetTokenClasses().A(token));
                 }
                 if (parentObjectDefinition != null && !state.HasSpecifier())
                 {
@@ -421,7 +421,7 @@ namespace Engine
             {
                 TableCollection.TableGroup tableGroup = owner.GetTables().FindTableGroup(tableOrRepeatGroupName);
                 inferenceResult.foundTableReference = matchOwner ? tableGroup.FindOwnedTable(owner) : tableGroup.GetFirst();
-                inferenceResult.foundRepeatGroupRowReference = ((IEnumerable)owner.GetElementDefinitions().FindByName(tableOrRepeatGroupName)).OfType<RepeatingPropertyDefinition>().Where(row => !matchOwner || row.RepeatGroup.ParentObjectDefinition == owner).FirstOrDefault();
+                inferenceResult.foundRepeatGroupRowReference = ((IEnumerable)owner.GetNameRegistry().FindAll(tableOrRepeatGroupName)).OfType<RepeatingPropertyDefinition>().Where(row => !matchOwner || row.RepeatGroup.ParentObjectDefinition == owner).FirstOrDefault();
             }
 
             // In a foreign context only a table qualifies, so a repeat group alone is reported as
