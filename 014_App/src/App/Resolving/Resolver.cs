@@ -1,6 +1,11 @@
 using IObjectRunContext = AutoCompleteProviders.IRunSpaceContext;
 using App.Validation;
 using Destination = App.Facility.ObjectRunSpace;
+using ResolverBase = App.Properties.ObjectNameProperty;
+using ResolverContext = App.Tokens.TransporterPropertyDefinition;
+using ProcessItem = App.Model.TableRow;
+using IResolution = App.Transporters.TransporterRunSpace;
+using EvaluationResult = App.Elements.ElementRunSpace;
 
 namespace App.Resolving
 {
@@ -20,7 +25,7 @@ namespace App.Resolving
         public IResolution Resolve(IObjectRunContext y, Destination z, int aa)
         {
             // Yields null, not an exception, when the result is not an IResolution.
-            return this.A(y, z, aa, (EvaluationResult)null) as IResolution;
+            return this.A(y, z, (EvaluationResult)null, aa) as IResolution;
         }
     }
 }
