@@ -921,6 +921,15 @@ namespace App.Facility
     }
 
     /// <summary>
+    /// An element's look changed in place (its node class's fill colour or shape, say): the
+    /// ElementRefreshed listeners are told, so they redraw it.
+    /// </summary>
+    public void B(AttachedObjectType element)
+    {
+      ElementRefreshed?.Invoke(this, new ChangeArgs(element));
+    }
+
+    /// <summary>
     /// An element's dynamic properties were added to (a breakpoint set, say): the listeners
     /// refresh what they show of the element.
     /// </summary>

@@ -92,4 +92,19 @@ namespace App.Resources
 
         void FocusActiveControl();
     }
+
+    /// <summary>
+    /// A session of the native library a ViewportEventHandler reports on; managed code holds it
+    /// only as a handle and passes it back.
+    /// </summary>
+    class NativeSession
+    {
+    }
+
+    /// <summary>
+    /// The state of the viewport a ViewportEventHandler reports; a handle passed back unread.
+    /// </summary>
+    class ViewportState
+    {
+    }
 }

@@ -210,4 +210,11 @@ namespace App.Resources
             Samples = new double[3];
         }
     }
+
+    /// <summary>
+    /// The input a Context is given; like the other classes here it holds data only.
+    /// </summary>
+    class y
+    {
+    }
 }

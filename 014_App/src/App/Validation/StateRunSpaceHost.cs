@@ -15,7 +15,7 @@ namespace App.Validation
 		public override global::App.Model.StateRunSpace CreateStateRunSpace (global::App.Elements.ElementRunSpace evaluationResult)
 		{
          // Each call builds a new run space bound to this host and the given result.
-         return new EntityBehaviors.RunSpaceInstance (this, evaluationResult);
+         return new global::App.Expressions2.ListValueStore (this, evaluationResult);
 		}
 	}
 } // namespace
