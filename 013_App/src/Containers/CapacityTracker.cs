@@ -1089,7 +1089,7 @@ internal class CapacityTracker
 	{
 		if (item.E().Context().G() != null)
 		{
-			item.E().Context().G().A(constraintChangedHandler);
+			item.E().Context().G().StatusChanged += constraintChangedHandler;
 		}
 		Owner.IsRoot().A(item, Owner.GetTimeSource().d());
 		UpdateAllocationRegistration();
@@ -1100,7 +1100,7 @@ internal class CapacityTracker
 	{
 		if (item.E().Context().G() != null)
 		{
-			item.E().Context().G().a(constraintChangedHandler);
+			item.E().Context().G().StatusChanged -= constraintChangedHandler;
 		}
 		Owner.IsRoot().a(item);
 		queueChanged = true;

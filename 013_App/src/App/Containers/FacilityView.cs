@@ -115,6 +115,12 @@ namespace App.Containers
     public ObjectView ao() => this.GetFacilityHost();
 
     /// <summary>
+    /// The edition and licence capabilities of the model the view shows (its model context's
+    /// ExportSettings); the library panel offers its context menu only where they allow it.
+    /// </summary>
+    public global::Engine.ExportSettings b() => global::Engine.ExportSettings.A( this.GetFacilityHost().GetFacility().ModelContext );
+
+    /// <summary>
     /// Called prior to anything else on the mouse-down event.
     /// </summary>
     protected override bool HandleMouseDownBeforeSelection( Ray ray , SceneView.SelectionModifiers modifiers , IConstructionHost host )

@@ -366,6 +366,12 @@ namespace App.Containers
 			return ObjectNameProperty.For(this);
 		}
 
+		/// <summary>
+		/// The run the link is shown for: its model's (the run an object host falls back to when
+		/// none is attached); null for a link on no model.
+		/// </summary>
+		public AddInRegistry.ExperimentRunner ActiveModel => this.Parent?.Runtime;
+
 		public override object PropertyUpdated(PropertyInstance property, bool isLoading, object value)
 		{
 			if (this.Parent != null && !isLoading)
