@@ -407,7 +407,7 @@ namespace App.Gauges {
             AdditionalInfo additionalInfo = model.aY().cp() as AdditionalInfo;
             if (additionalInfo == null) {
                 additionalInfo = new AdditionalInfo(model.aY(), controller.GetOptionsLink());
-                additionalInfo.A(model);
+                additionalInfo.AttachRunner(model);
                 model.aY().B((IErrorTracker)additionalInfo);
             }
             else {

@@ -26,7 +26,7 @@ namespace App.Support
         /// <summary>
         /// The events in order.
         /// </summary>
-        public readonly List<EventDefinition> Cky = new List<EventDefinition>();
+        public readonly ObservableItemList Cky = new ObservableItemList();
 
         public EventCollection(ElementDefinitionBase model)
         {
