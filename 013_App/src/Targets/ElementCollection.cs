@@ -234,6 +234,34 @@ namespace Targets
             return RemoveProperty(property, rowValues ?? new Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource>());
         }
 
+        /// <summary>
+        /// Puts the new property column in the old one's place and returns the rows' values of the
+        /// old column, in row order. Given values (the list an earlier replacement returned, on
+        /// undo) go back into the rows in that order; without them the new column starts from its
+        /// defaults.
+        /// </summary>
+        public List<string> A(PropertyDefinition oldProperty, PropertyDefinition newProperty, List<string> values)
+        {
+            int index = properties.IndexOf(oldProperty);
+            if (index == -1)
+            {
+                return null;
+            }
+            List<TableRow> rows = owner != null ? owner.GetNameStore().GetRows().ToList() : new List<TableRow>();
+            var kept = new Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource>();
+            RemoveProperty(oldProperty, kept);
+            var restored = new Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource>();
+            for (int i = 0; values != null && i < rows.Count && i < values.Count; i++)
+            {
+                if (values[i] != null)
+                {
+                    restored[rows[i]] = new KeptValue(values[i]);
+                }
+            }
+            InsertProperty(index, newProperty, restored, null);
+            return rows.Select(row => kept.TryGetValue(row, out global::App.Expressions2.IPropertyStringSource value) ? value.PropertyStringValue : null).ToList();
+        }
+
         /// <summary>Puts a removed property column back at the index (clamped to the columns) with the rows' kept values.</summary>
         public void InsertProperty(int index, PropertyDefinition property, Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource> rowValues, object removedState)
         {

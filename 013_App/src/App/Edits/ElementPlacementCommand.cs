@@ -1502,7 +1502,7 @@ namespace App.Edits
                     {
                         foreach (global::App.Tables.Table2 table in tables)
                         {
-                            using (controller.GetModelViewContainer()?.cJm?.D(table))
+                            using (controller.GetModelViewContainer()?.cJm?.BeginBulkDataLoad(table))
                             {
                                 // Rows are copied before clearing, because the command needs the
                                 // original objects for undo.
