@@ -247,7 +247,14 @@ namespace Targets
             {
                 return null;
             }
-            List<TableRow> rows = owner != null ? owner.GetNameStore().GetRows().ToList() : new List<TableRow>();
+            List<TableRow> rows = new List<TableRow>();
+            if (owner != null)
+            {
+                foreach (TableRow row in owner.GetNameStore().GetRows())
+                {
+                    rows.Add(row);
+                }
+            }
             var kept = new Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource>();
             RemoveProperty(oldProperty, kept);
             var restored = new Dictionary<TableRow, global::App.Expressions2.IPropertyStringSource>();

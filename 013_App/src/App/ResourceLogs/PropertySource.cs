@@ -54,5 +54,36 @@ namespace App.ResourceLogs
         /// No view state of its own is saved.
         /// </summary>
         protected override string XmlViewStateElementName => null;
+
+        /// <summary>
+        /// Adds a property definition at the end of a set of definitions (the model's properties,
+        /// the list this view shows); Undo removes it.
+        /// </summary>
+        internal class lqv : IUndoableAction
+        {
+            private readonly PropertyDefinitionSet definitions;
+            private readonly PropertyDefinition property;
+
+            public lqv(ProjectController controller, PropertyDefinitionSet definitions, PropertyDefinition property)
+            {
+                this.definitions = definitions;
+                this.property = property;
+            }
+
+            public void Do()
+            {
+                definitions.Add(property);
+            }
+
+            public void Undo()
+            {
+                definitions.Remove(property);
+            }
+
+            public override string ToString()
+            {
+                return string.Format(global::App.Support2.LocalizedStrings.AddProperty(), property.Name);
+            }
+        }
     }
 }
