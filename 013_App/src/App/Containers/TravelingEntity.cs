@@ -151,6 +151,13 @@ namespace App.Containers
         /// <summary>The traveler's weight state, the one after its volume.</summary>
         new public global::App.Support.AccumulatedValue GetStartingCost() => (global::App.Support.AccumulatedValue)StateRunSpaces[12];
 
+        /// <summary>
+        /// The traveler's cell range state (CellRange), the second of the states an entity adds: the
+        /// distance left to the next cell of the belt it rides, run down at the belt's rate (a link
+        /// whose rate changes sets it falling at the new rate and holds it at 0).
+        /// </summary>
+        new public global::App.Support.AccumulatedValue GetHierarchicalNameWithDisplay() => (global::App.Support.AccumulatedValue)StateRunSpaces[8];
+
         /// <summary>Puts the traveler on the given network, or on none.</summary>
         public void SetCurrentNetwork(global::App.Inventory.NetworkRunSpace network)
         {
