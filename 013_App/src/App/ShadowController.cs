@@ -134,6 +134,13 @@ namespace App
         // The viewport calls it by this name when its ShadowsEnabled flag has changed.
         internal void UpdateShadows(OgreBindingInterfaces.IOgreViewport view) => this.RefreshShadows(view);
 
+        /// <summary>
+        /// Called before the viewport renders a frame: the shadow technique is brought in line with
+        /// the viewports' ShadowsEnabled flags first (RefreshShadows), so a flag changed since the
+        /// last frame takes effect in this one.
+        /// </summary>
+        internal void PrepareViewport(OgreBindingInterfaces.IOgreViewport view) => this.RefreshShadows(view);
+
         public void OnPreViewportUpdate(OgreBindingInterfaces.IOgreViewport view)
         {
             if (this.shadowTechnique != null)

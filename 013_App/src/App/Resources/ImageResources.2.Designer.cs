@@ -740,5 +740,11 @@ namespace App.Resources
         {
             return (global::System.Drawing.Bitmap)Manager.GetObject("InputAnalysisViewLarge", resourceCulture);
         }
+
+        /// <summary>The vector image of the dashboard designer's axis scale settings button.</summary>
+        internal static global::DevExpress.Utils.Svg.SvgImage ChartAxesScaleSettings
+        {
+            get { return (global::DevExpress.Utils.Svg.SvgImage)Manager.GetObject("ChartAxesScaleSettings", resourceCulture); }
+        }
     }
 }
