@@ -265,9 +265,9 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("AdvancedOptionsCategory", bmz);
         }
         
-        public static string Agent {
+        public static System.Drawing.Bitmap Agent {
             get {
-                return ResourceLookup2.GetString("Agent", bmz);
+                return (System.Drawing.Bitmap)ResourceLookup2.GetObject("Agent", bmz);
             }
         }
         
@@ -1771,9 +1771,9 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("EndRowPropertyName", bmz);
         }
         
-        public static string Entity {
+        public static System.Drawing.Bitmap Entity {
             get {
-                return ResourceLookup2.GetString("Entity", bmz);
+                return (System.Drawing.Bitmap)ResourceLookup2.GetObject("Entity", bmz);
             }
         }
         
@@ -2321,9 +2321,9 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("FinancialsCategoryName", bmz);
         }
         
-        public static string Fixed {
+        public static System.Drawing.Bitmap Fixed {
             get {
-                return ResourceLookup2.GetString("Fixed", bmz);
+                return (System.Drawing.Bitmap)ResourceLookup2.GetObject("Fixed", bmz);
             }
         }
         
@@ -3565,9 +3565,9 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("LibraryVisibilityLabel", bmz);
         }
         
-        public static string Link {
+        public static System.Drawing.Bitmap Link {
             get {
-                return ResourceLookup2.GetString("Link", bmz);
+                return (System.Drawing.Bitmap)ResourceLookup2.GetObject("Link", bmz);
             }
         }
         
@@ -4229,9 +4229,9 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("NoValidCellsFormat", bmz);
         }
         
-        public static string Node {
+        public static System.Drawing.Bitmap Node {
             get {
-                return ResourceLookup2.GetString("Node", bmz);
+                return (System.Drawing.Bitmap)ResourceLookup2.GetObject("Node", bmz);
             }
         }
         
@@ -8789,9 +8789,9 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("TransferPointNotAvailable", bmz);
         }
         
-        public static string Transporter {
+        public static System.Drawing.Bitmap Transporter {
             get {
-                return ResourceLookup2.GetString("Transporter", bmz);
+                return (System.Drawing.Bitmap)ResourceLookup2.GetObject("Transporter", bmz);
             }
         }
         

@@ -839,4 +839,77 @@ internal sealed partial class ExperimentRunner
 	/// Builds a fresh run in the mode given, so a caller can schedule on it from the run start.
 	/// </summary>
 	public void PrepareRun(RunMode runMode, bool cloneHookItems) => this.RestartRun(runMode, cloneHookItems);
+
+	/// <summary>
+	/// The watch list refreshes its values when the display units they are shown in change.
+	/// </summary>
+	public void AddValuesChanged(EventHandler handler) => this.AddDisplayUnitsChanged(handler);
+
+	public void RemoveValuesChanged(EventHandler handler) => this.RemoveDisplayUnitsChanged(handler);
+
+	/// <summary>
+	/// A view that follows the run is shown once a run has been built and reset, and hidden once
+	/// the run has been released.
+	/// </summary>
+	public void AddSelectedHandler(EventHandler handler) => this.AddReplacementRequested(handler);
+
+	public void RemoveSelectedHandler(EventHandler handler) => this.RemoveReplacementRequested(handler);
+
+	public void AddDeselectedHandler(EventHandler handler) => this.AddRunReset(handler);
+
+	public void RemoveDeselectedHandler(EventHandler handler) => this.b(handler);
+
+	/// <summary>
+	/// Adds a handler told as a run is being released, so views drop the run's elements.
+	/// </summary>
+	public void C(EventHandler handler) => this.AddRunEnding(handler);
+
+	/// <summary>
+	/// Adds a handler told on each frame's update, so views repaint.
+	/// </summary>
+	public void G(EventHandler handler) => this.AddFrameUpdating(handler);
+
+	/// <summary>
+	/// Adds a handler told each time the run comes back from the clock (paused, at a breakpoint or ended).
+	/// </summary>
+	public void D(EventHandler handler) => this.AddRefreshed(handler);
+
+	public void d(EventHandler handler) => this.RemoveRefreshed(handler);
+
+	/// <summary>
+	/// Adds a handler told when the model changes, whose instance names views then show anew.
+	/// </summary>
+	public void J(EventHandler handler) => this.AddModelChanged(handler);
+
+	public void j(EventHandler handler) => this.RemoveModelChanged(handler);
+
+	/// <summary>
+	/// A pasted experiment's name, made unique among the experiments of this model.
+	/// </summary>
+	public string m(string baseName) => this.GenerateUniqueName(baseName);
+
+	/// <summary>
+	/// Whether the target tables compare with a parent run (then they show compare flags).
+	/// </summary>
+	public bool bn() => this.IsNested();
+
+	/// <summary>
+	/// Whether transfer messages of a run are shown: only an animated run shows them.
+	/// </summary>
+	public bool BW() => this.AnimationEnabled;
+
+	/// <summary>
+	/// Shows a message of the run in the status.
+	/// </summary>
+	public void l(string message) => this.RaiseStatus(message);
+
+	/// <summary>
+	/// Whether a run is built whose current and next steps can be gone to.
+	/// </summary>
+	public bool HasWatchItems() => this.Be();
+
+	/// <summary>
+	/// Whether this runtime is not one of its project's models.
+	/// </summary>
+	public bool IsDetached() => this.Model == null || !this.Model.Runners.Contains(this);
 }
