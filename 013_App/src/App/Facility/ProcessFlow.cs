@@ -979,6 +979,12 @@ namespace App.Facility
 			}
 		}
 
+		/// <summary>
+		/// Runs the token's current step again straight away, without the breakpoint check, then
+		/// lets the token go on through the process.
+		/// </summary>
+		internal void ResumeToken(TokenRunSpace token) => this.StepToken(token, false);
+
 		private bool CanInterrupt
 		{
 			get

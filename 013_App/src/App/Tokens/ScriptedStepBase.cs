@@ -95,7 +95,7 @@ namespace App.Tokens
             // received it.
             if (flags == ProceedMode.Proceed)
             {
-                token.GetOwnerObject().ReleaseToken(token, 0, true, null);
+                token.GetProcessFlow().ExecuteSteps(token, 0, true, null);
             }
         }
 

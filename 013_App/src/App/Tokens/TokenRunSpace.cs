@@ -181,6 +181,9 @@ namespace App.Tokens
 
         public ProcessFlow GetProcessFlow() => processFlow;
         public ProcessFlow GetProcess() => GetProcessFlow();
+
+        /// <summary>The process flow that runs the token's current step again when the token is resumed where it stands.</summary>
+        public ProcessFlow GetResumeTarget() => GetProcessFlow();
         public ProcessFlow aO() => GetProcessFlow();
         private void SetProcessFlow(ProcessFlow value) => processFlow = value;
 
