@@ -2,13 +2,13 @@ using Numeric;
 
 namespace Statistics
 {
-    public interface IArchiveFactory
+    internal interface IArchiveFactory
     {
         /// <summary>
         /// capacity is an int, so the compiler accepts negative values; the signature sets no lower
         /// bound.
         /// </summary>
-        IStatisticsReporter CreateArchive(string name, int capacity);
+        App.Expressions3.IStatisticsArchive CreateArchive(string name, int capacity);
     }
 
     public interface IStatisticsSourceProvider
@@ -39,11 +39,11 @@ namespace Statistics
         Imperial = 1,
     }
 
-    public interface IStatisticsSettings
+    internal interface IStatisticsSettings
     {
         int GetUnitsFor(Dorvetec.DorvetecEnums.UnitType unitType);
         Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType ConfidenceLevel { get; }
-        UnitConversionTable UnitConversions { get; }
+        AutoCompleteProviders.UnitConversionsSet UnitConversions { get; }
     }
 
     /// <summary>
