@@ -303,7 +303,7 @@ namespace AddInRegistry
                 int numberOfReplications = request.Request.ReplicationNumber;
                 // If the node doesn't acknowledge within 30 seconds, the node is reported to the
                 // pool as failed and the request goes back to the queue.
-                request.AckTimer.Set(TimerFactory.A(TimeSpan.FromSeconds(30.0), delegate
+                request.AckTimer.Set(TimerFactory.Create(TimeSpan.FromSeconds(30.0), delegate
                 {
                     nodePool.A(node.A(), $"Runner failed to start replication request for scenario '{text}' replication {numberOfReplications} within 30 seconds.");
                     RequeueRequest(request);

@@ -9,12 +9,12 @@ namespace Helpers
     /// </summary>
     internal static class TimerFactory
     {
-        public static ILazyTimer Create(TimeSpan timeout, Action cont)
+        public static Csv.ITouchable Create(TimeSpan timeout, Action cont)
         {
             return new ResettableTimer(timeout, cont);
         }
 
-        private class ResettableTimer : ILazyTimer, IDisposable
+        private class ResettableTimer : Csv.ITouchable
         {
             private readonly Action callback;
             private readonly TimeSpan timeout;
