@@ -464,6 +464,24 @@ namespace Engine
 
         public bool av() => Licensed;
 
+        /// <summary>
+        /// Editing of the schema columns of property lists.
+        /// </summary>
+        public bool o() => Licensed;
+
+        /// <summary>
+        /// Interactive paths set on a model, and the revision count kept in place of the
+        /// restricted editions' version.
+        /// </summary>
+        public bool AllowsInteractivePaths() => Licensed;
+
+        public bool IgnoresExpressRevision() => Licensed;
+
+        /// <summary>
+        /// The entity states grid's watch window commands.
+        /// </summary>
+        public bool Use50pt2WatchWindow() => Licensed;
+
         #endregion
 
         #region States with no license behind them
