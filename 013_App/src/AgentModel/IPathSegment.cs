@@ -150,8 +150,8 @@ namespace AgentModel
 		#region Changes of the link
 
 		// The line is drawn again from the link's points on each update of its display, so the
-		// graphic holds nothing to refresh, rebuild or restore: the view's change notice that follows
-		// these calls redraws it.
+		// graphic holds nothing to refresh, rebuild, restore or apply: the view's change notice that
+		// follows these calls redraws it.
 
 		public void Refresh()
 		{
@@ -162,6 +162,11 @@ namespace AgentModel
 		}
 
 		public void Restore()
+		{
+		}
+
+		/// <summary>The link was resized (ObjectView's flag notice for a link): the line follows the link's new points.</summary>
+		public void Apply(App.Facility.FacilityModel.ObjectFlagEventArgs e)
 		{
 		}
 

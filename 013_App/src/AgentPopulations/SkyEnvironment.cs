@@ -200,6 +200,21 @@ namespace AgentPopulations
             }
         }
 
+        /// <summary>
+        /// Each frame of a run the sky takes the run clock's time of day; a reset run stops the
+        /// day-night cycle.
+        /// </summary>
+        public void Advance(CalendarCore aa) => SetTimeOfDay(aa);
+
+        public void Reset() => DisableDayNightCycle();
+
+        /// <summary>
+        /// The skybox setting: the static material, and setting one in its place.
+        /// </summary>
+        public MaterialBase GetValue() => StaticMaterial();
+
+        public void SetValue(MaterialBase aa) => SetStaticMaterial(aa);
+
         public bool HasEnvironment() => StaticMaterial() != null || IsDynamicSkyActive() || MapSetupName() != null;
 
         public void WriteXml(XmlWriter aa, ModelWriter ab)

@@ -639,6 +639,28 @@ namespace App.Tokens
 			return this.animationContext;
 		}
 
+		private SkyEnvironment environment;
+
+		/// <summary>
+		/// The scene's sky and map setup; made on first use.
+		/// </summary>
+		internal SkyEnvironment GetEnvironment()
+		{
+			if (this.environment == null)
+				this.environment = new SkyEnvironment(this);
+			return this.environment;
+		}
+
+		/// <summary>
+		/// What follows the run clock on each frame: the sky takes the clock's time of day.
+		/// </summary>
+		internal SkyEnvironment GetAnimator() => this.GetEnvironment();
+
+		/// <summary>
+		/// The static skybox of the scene (the environment's static material).
+		/// </summary>
+		internal SkyEnvironment GetSkyBoxSetting() => this.GetEnvironment();
+
 		#endregion
 
 		#region Unwire
