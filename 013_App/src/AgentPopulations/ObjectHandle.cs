@@ -16,6 +16,15 @@ namespace AgentPopulations
             Tag = tag;
         }
 
+        /// <summary>The material, under the short name the symbol graphics read it by.</summary>
+        public MaterialBase CwB => Material;
+
+        /// <summary>
+        /// The tag as the flag it carries beside a symbol's material (the symbol's previous flag
+        /// kept for an undo); null when the tag holds no flag.
+        /// </summary>
+        public bool? Cwb => Tag as bool?;
+
         public static implicit operator ObjectHandle(MaterialBase material)
         {
             return new ObjectHandle(material, null);
