@@ -11,6 +11,8 @@ namespace AgentPopulations
 
         public IDrawingElement Displayable { get { return Element; } set { Element = value; } }
 
+        public IDrawingElement CWV => Element;
+
         public DisplayWrapper(IDrawingElement element)
         {
             Element = element;
