@@ -26,6 +26,9 @@ namespace App.Tokens {
             }
         }
 
+        /// <summary>Whether the dashboard holds any graphic, so it can be shown as the object's result document.</summary>
+        public bool m() => l().Count > 0;
+
         public static string DashboardLabel = "Dashboard";
 
         /// <summary>The element the dashboard's graphics are saved under.</summary>
