@@ -19,6 +19,11 @@ namespace AgentModel
         }
 
         /// <summary>
+        /// Edits the decorator's content: a new polygon is drawn on this view (the edit content command).
+        /// </summary>
+        public void Edit() => this.MoveAllObjectsToLayer();
+
+        /// <summary>
         /// The view is always fixed.
         /// </summary>
         protected override bool ViewIsFixed => true;
