@@ -279,6 +279,10 @@ namespace Constraints
 
     public event EventHandler<ConstraintEventArgs>? StatusChanged;
 
+    internal void A(EventHandler<ConstraintEventArgs> handler) => this.StatusChanged += handler;
+
+    internal void a(EventHandler<ConstraintEventArgs> handler) => this.StatusChanged -= handler;
+
     /// <summary>
     /// The key must be unique until Reset. A second request for the same row index throws from
     /// Dictionary.Add.
