@@ -745,3 +745,28 @@ namespace AgentModel
         }
     }
 }
+
+namespace AgentModel
+{
+    /// <summary>
+    /// The symbol editor's line tool (the drawing command after the rectangle's): collects clicked
+    /// points with a preview line and turns them into a line in the given container, as
+    /// CurveFactory does for a curve.
+    /// </summary>
+    internal class OvalShape : App.ModelHelper.zs<Displays.GraphicsContainer>
+    {
+        public OvalShape(Displays.GraphicsContainer graphic) : base(graphic)
+        {
+        }
+
+        public override App.Drawing.ILinkConnector CreateLineObject(App.ModelHelper.IModelScene scene)
+        {
+            return scene.CreateLine();
+        }
+
+        public override App.Drawing.CurveBase CreateObject(Displays.GraphicsContainer graphic)
+        {
+            return graphic.CreateLine(EIM);
+        }
+    }
+}
