@@ -399,6 +399,11 @@ internal sealed partial class ExperimentRunner
 	public global::Engine.ExportSettings Ba() => this.GetOptions();
 
 	/// <summary>
+	/// The capabilities that decide whether plan results are saved with the model.
+	/// </summary>
+	public global::Engine.ExportSettings GetPlanSettings() => this.GetOptions();
+
+	/// <summary>
 	/// The validation errors of the model, whose scopes bulk table edits hold.
 	/// </summary>
 	public global::App.Memory.ValidationErrorList CJ() => this.GetValidationErrors();

@@ -245,6 +245,11 @@ namespace Engine
 
         public bool AllowsPlanning() => Licensed;
 
+        /// <summary>
+        /// Whether the model has the planning feature, whose plan results a saved project carries.
+        /// </summary>
+        public bool HasPlan() => AllowsPlanning();
+
         public bool AllowsScriptExport() => Licensed;
 
         public bool CanEditCustomObjects() => Licensed;
