@@ -1458,3 +1458,165 @@ namespace AddInRegistry
         }
     }
 }
+
+namespace AddInRegistry
+{
+    /// <summary>
+    /// The factory for running replications on runners elsewhere on the local network: its
+    /// discoverer listens on the discovery port and broadcasts the discovery request there
+    /// (FenleVio.UdpDiscovery); each runner that announces its address, in answer or as it starts,
+    /// joins once as a node reached over net.tcp with the pool's callback client. Discovery goes on
+    /// until the discoverer is disposed.
+    /// </summary>
+    internal sealed class ExternalNodeFactory : IReplicationDiscovererFactory
+    {
+        private readonly bool verbose;
+
+        public ExternalNodeFactory(ModelContext modelContext, int maxConcurrentReplications, bool runnerOption, bool verbose)
+        {
+            this.verbose = verbose;
+        }
+
+        /// <summary>With verbose logging each runner found is reported through downloadProgress.</summary>
+        public IReplicationDiscoverer CreateDiscoverer(ReplicationDispatcher dispatcher, Func<IExternalReplicationRunnerNodeClient> proxyFactory, Action<string> downloadProgress)
+        {
+            return new UdpDiscoverer(proxyFactory, verbose ? downloadProgress : null);
+        }
+
+        private sealed class UdpDiscoverer : IReplicationDiscoverer, IObservable<ReplicationNode>
+        {
+            private readonly Func<IExternalReplicationRunnerNodeClient> proxyFactory;
+            private readonly Action<string> log;
+            private readonly List<IObserver<ReplicationNode>> observers = new List<IObserver<ReplicationNode>>();
+            private readonly HashSet<string> foundAddresses = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            private System.Net.Sockets.UdpClient listener;
+
+            public UdpDiscoverer(Func<IExternalReplicationRunnerNodeClient> proxyFactory, Action<string> log)
+            {
+                this.proxyFactory = proxyFactory;
+                this.log = log;
+            }
+
+            public IObservable<ReplicationNode> Nodes => this;
+
+            public IDisposable Subscribe(IObserver<ReplicationNode> observer)
+            {
+                lock (observers)
+                {
+                    observers.Add(observer);
+                }
+                return new Unsubscriber(this, observer);
+            }
+
+            /// <summary>
+            /// The port is shared, as the runners on this machine bind it too; the request is sent
+            /// once the listener is up, so no answer is missed.
+            /// </summary>
+            public void StartDiscovery()
+            {
+                listener = new System.Net.Sockets.UdpClient();
+                listener.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
+                listener.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, UdpDiscovery.BroadcastPort));
+                listener.BeginReceive(OnReceived, null);
+
+                byte[] request = System.Text.Encoding.ASCII.GetBytes(UdpDiscovery.DiscoverReplicationRunnersRequest);
+                using (System.Net.Sockets.UdpClient sender = new System.Net.Sockets.UdpClient())
+                {
+                    sender.EnableBroadcast = true;
+                    sender.Send(request, request.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, UdpDiscovery.BroadcastPort));
+                }
+            }
+
+            /// <summary>
+            /// Packets that are not a runner's address (the discovery request itself among them) are
+            /// passed over; packets of 2048 bytes or more are not decoded, as the runners ignore them.
+            /// </summary>
+            private void OnReceived(IAsyncResult result)
+            {
+                System.Net.IPEndPoint sender = null;
+                byte[] packet;
+                try
+                {
+                    packet = listener.EndReceive(result, ref sender);
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                catch (System.Net.Sockets.SocketException ex)
+                {
+                    foreach (IObserver<ReplicationNode> observer in Observers())
+                    {
+                        observer.OnError(ex);
+                    }
+                    return;
+                }
+
+                if (packet != null && packet.Length < 2048 && UdpDiscovery.TryParseReplicationRunnerUriPayload(System.Text.Encoding.ASCII.GetString(packet), out Uri address))
+                {
+                    AddNode(address);
+                }
+                listener.BeginReceive(OnReceived, null);
+            }
+
+            private void AddNode(Uri address)
+            {
+                lock (foundAddresses)
+                {
+                    if (!foundAddresses.Add(address.ToString()))
+                    {
+                        return;
+                    }
+                }
+                log?.Invoke("Found replication runner at " + address);
+
+                NetTcpBinding binding = new NetTcpBinding();
+                binding.MaxReceivedMessageSize = int.MaxValue;
+                binding.Security.Mode = SecurityMode.None;
+                IExternalReplicationRunnerNode client = new DuplexChannelFactory<IExternalReplicationRunnerNode>(new InstanceContext(proxyFactory()), binding, new EndpointAddress(address)).CreateChannel();
+                ReplicationNode node = new ReplicationNode(address.ToString(), client);
+                foreach (IObserver<ReplicationNode> observer in Observers())
+                {
+                    observer.OnNext(node);
+                }
+            }
+
+            private IObserver<ReplicationNode>[] Observers()
+            {
+                lock (observers)
+                {
+                    return observers.ToArray();
+                }
+            }
+
+            public void Dispose()
+            {
+                lock (observers)
+                {
+                    observers.Clear();
+                }
+                listener?.Close();
+            }
+
+            private sealed class Unsubscriber : IDisposable
+            {
+                private readonly UdpDiscoverer owner;
+                private readonly IObserver<ReplicationNode> observer;
+
+                public Unsubscriber(UdpDiscoverer owner, IObserver<ReplicationNode> observer)
+                {
+                    this.owner = owner;
+                    this.observer = observer;
+                }
+
+                public void Dispose()
+                {
+                    lock (owner.observers)
+                    {
+                        owner.observers.Remove(observer);
+                    }
+                }
+            }
+        }
+    }
+}
