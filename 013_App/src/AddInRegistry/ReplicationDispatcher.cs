@@ -749,7 +749,7 @@ namespace AddInRegistry
                 });
                 if (recieveStatisticsMessage.StatisticsStream != null && recieveStatisticsMessage.StreamLength != 0L)
                 {
-                    StatisticsCollector collector = new StatisticsCollector(request.ScenarioName, request.ReplicationNumber);
+                    ArchiveBase collector = new ArchiveBase(request.ScenarioName, request.ReplicationNumber);
                     collector.A(recieveStatisticsMessage.StatisticsStream, pending.CancellationToken);
                     if (pending.CancellationToken.IsCancellationRequested)
                     {

@@ -984,5 +984,29 @@ namespace App.Expressions3
         }
 
         public IEnumerable<StatisticsReturnValue> A() => GetResults();
+
+        /// <summary>
+        /// Reads the statistics a runner posted for this replication, in the binary form the
+        /// statistics collections write (the name table, then each value with its key as indices
+        /// into it); a cancelled token stops the reading and keeps the values read before.
+        /// </summary>
+        public void A(Stream stream, CancellationToken cancellationToken)
+        {
+            BinaryReader reader = new BinaryReader(stream);
+            int nameCount = reader.ReadInt32();
+            string[] names = new string[nameCount];
+            Dictionary<string, int> indices = new Dictionary<string, int>(nameCount);
+            for (int i = 0; i < nameCount; i++)
+            {
+                names[i] = reader.ReadString();
+                indices[names[i]] = i;
+            }
+
+            int count = reader.ReadInt32();
+            for (int j = 0; j < count && !cancellationToken.IsCancellationRequested; j++)
+            {
+                results.Add(StatisticsReturnValue.CreateFromByteStream(reader, names, indices, null));
+            }
+        }
     }
 }
