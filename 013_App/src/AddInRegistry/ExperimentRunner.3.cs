@@ -1511,8 +1511,46 @@ namespace AddInRegistry
 	{
 		private const string SerializationName = "NodeListRequirements";
 
+		private readonly FacilityModel context;
+
 		public ReportViewCollection(FacilityModel context)
 		{
+			this.context = context;
+		}
+
+		/// <summary>
+		/// A planned entity moved from one node of a node list to another (the resource Gantt's row
+		/// move, and its undo with the nodes swapped): the requirement that held the old node takes
+		/// the new one, or a requirement is added when there was none; moving to the node the plan
+		/// chose on its own (plannedNode) takes the requirement away instead.
+		/// </summary>
+		public void A(string candidateEntity, string plannedNode, string oldNode, string newNode, string nodeListName, string routingGroup)
+		{
+			lq requirement = null;
+			foreach (lq row in this)
+			{
+				if (Csv.NameComparer.a(row.CandidateEntity, candidateEntity) && Csv.NameComparer.a(row.NodeListName, nodeListName) && Csv.NameComparer.a(row.RoutingGroup, routingGroup) && Csv.NameComparer.a(row.RequiredNode, oldNode))
+				{
+					requirement = row;
+					break;
+				}
+			}
+
+			if (Csv.NameComparer.a(newNode, plannedNode))
+			{
+				if (requirement != null)
+				{
+					Remove(requirement);
+				}
+			}
+			else if (requirement != null)
+			{
+				requirement.RequiredNode = newNode;
+			}
+			else
+			{
+				Add(new lq(context) { CandidateEntity = candidateEntity, NodeListName = nodeListName, RequiredNode = newNode, RoutingGroup = routingGroup });
+			}
 		}
 
 		public void ResolveReferences()
