@@ -1511,38 +1511,46 @@ namespace AddInRegistry
 	{
 		private const string SerializationName = "NodeListRequirements";
 
+		private readonly FacilityModel context;
+
 		public ReportViewCollection(FacilityModel context)
 		{
-			model = context;
+			this.context = context;
 		}
 
-		private readonly FacilityModel model;
-
 		/// <summary>
-		/// A Gantt move of the candidate's work from one node of the list to another (undone with
-		/// the two nodes swapped): the candidate's rule for the list and routing group takes the new
-		/// node; a rule is added when the candidate has none there.
+		/// A planned entity moved from one node of a node list to another (the resource Gantt's row
+		/// move, and its undo with the nodes swapped): the requirement that held the old node takes
+		/// the new one, or a requirement is added when there was none; moving to the node the plan
+		/// chose on its own (plannedNode) takes the requirement away instead.
 		/// </summary>
-		public void A(string candidateEntity, string nodeName, string oldNode, string newNode, string nodeListName, string routingGroup)
+		public void A(string candidateEntity, string plannedNode, string oldNode, string newNode, string nodeListName, string routingGroup)
 		{
 			lq requirement = null;
-			foreach (lq rule in this)
+			foreach (lq row in this)
 			{
-				if (Csv.NameComparer.AreEqual(rule.CandidateEntity, candidateEntity) && Csv.NameComparer.AreEqual(rule.NodeListName, nodeListName) && Csv.NameComparer.AreEqual(rule.RoutingGroup, routingGroup))
+				if (Csv.NameComparer.a(row.CandidateEntity, candidateEntity) && Csv.NameComparer.a(row.NodeListName, nodeListName) && Csv.NameComparer.a(row.RoutingGroup, routingGroup) && Csv.NameComparer.a(row.RequiredNode, oldNode))
 				{
-					requirement = rule;
+					requirement = row;
 					break;
 				}
 			}
-			if (requirement == null)
+
+			if (Csv.NameComparer.a(newNode, plannedNode))
 			{
-				requirement = new lq(model);
-				requirement.CandidateEntity = candidateEntity;
-				requirement.NodeListName = nodeListName;
-				requirement.RoutingGroup = routingGroup;
-				Add(requirement);
+				if (requirement != null)
+				{
+					Remove(requirement);
+				}
 			}
-			requirement.RequiredNode = newNode;
+			else if (requirement != null)
+			{
+				requirement.RequiredNode = newNode;
+			}
+			else
+			{
+				Add(new lq(context) { CandidateEntity = candidateEntity, NodeListName = nodeListName, RequiredNode = newNode, RoutingGroup = routingGroup });
+			}
 		}
 
 		public void ResolveReferences()

@@ -245,6 +245,11 @@ namespace Engine
 
         public bool AllowsPlanning() => Licensed;
 
+        /// <summary>
+        /// Whether the model has the planning feature, whose plan results a saved project carries.
+        /// </summary>
+        public bool HasPlan() => AllowsPlanning();
+
         public bool AllowsScriptExport() => Licensed;
 
         public bool CanEditCustomObjects() => Licensed;
@@ -463,6 +468,24 @@ namespace Engine
         public bool at() => Licensed;
 
         public bool av() => Licensed;
+
+        /// <summary>
+        /// Editing of the schema columns of property lists.
+        /// </summary>
+        public bool o() => Licensed;
+
+        /// <summary>
+        /// Interactive paths set on a model, and the revision count kept in place of the
+        /// restricted editions' version.
+        /// </summary>
+        public bool AllowsInteractivePaths() => Licensed;
+
+        public bool IgnoresExpressRevision() => Licensed;
+
+        /// <summary>
+        /// The entity states grid's watch window commands.
+        /// </summary>
+        public bool Use50pt2WatchWindow() => Licensed;
 
         #endregion
 
