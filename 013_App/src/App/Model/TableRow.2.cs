@@ -113,6 +113,27 @@ namespace App.Model
             }
         }
 
+        /// <summary>
+        /// The property of this row that a saved initial value's full name stands for: the name less
+        /// its "prefix." part, up to the first dot ("Prop", "Prop.Units", "Prop.Sub"); null when the
+        /// row has no such property.
+        /// </summary>
+        public PropertyInstance b(string name, string prefix)
+        {
+            string path = name.Substring((prefix?.Length ?? -1) + 1);
+            return GetProperty(path.Split('.')[0]);
+        }
+
+        /// <summary>Hands a saved initial value to the property its name stands for (see b); false when the row has none.</summary>
+        public bool A(ValueProviders.NameValueProperty value, string prefix, ApplyMode mode)
+        {
+            PropertyInstance property = b(value.GetPropertyName(), prefix);
+            if (property == null)
+                return false;
+            property.ApplyInitialPropertyValue(value, prefix, mode);
+            return true;
+        }
+
         public PropertyInstance FindProperty(Predicate<PropertyInstance> match, RuleOrigin origin) => A(match, origin);
 
         public PropertyInstance GetProperty(Predicate<PropertyInstance> match, RuleOrigin origin) => A(match, origin);
