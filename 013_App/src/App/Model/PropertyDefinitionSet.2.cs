@@ -222,6 +222,40 @@ namespace App.Model
 
         public void a(PropertyDefinitionSet set, App.Properties.ObjectReferenceProperty property) => NotifyAutoCreateParametersChanged(property, set);
 
+        /// <summary>
+        /// Puts a definition in at the index and tells the definition whose properties these are,
+        /// with the rows' values of it kept when it was taken out (null for a new definition).
+        /// </summary>
+        public void a(int index, PropertyDefinition definition, Dictionary<TableRow, App.Expressions2.IPropertyStringSource> values)
+        {
+            Insert(index, definition);
+            Owner?.NotifyPropertyInserted(this, definition, index, values);
+        }
+
+        /// <summary>
+        /// Takes the definition at the index out and tells the definition whose properties these
+        /// are, whose handlers keep each row's value of it in values; a definition taken out to be
+        /// replaced is told of by the replace notice instead.
+        /// </summary>
+        public void a(int index, Dictionary<TableRow, App.Expressions2.IPropertyStringSource> values, bool replacing)
+        {
+            PropertyDefinition definition = this[index];
+            RemoveAt(index);
+            if (!replacing)
+                Owner?.NotifyPropertyRemoved(this, definition, index, values);
+        }
+
+        // The object type, node or creation state of an object reference property changed through a
+        // restorable grid set (previous and current values): the owning definition is told as for an
+        // object type change and an auto-create parameter change; the set's state goes back for the
+        // reverse step.
+        public object A(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, object previous, object current, object context)
+        {
+            A(set, property);
+            a(set, property);
+            return context;
+        }
+
         private void NotifyAutoCreateParametersChanged(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set)
         {
             Owner?.NotifyObjectInstanceAutoCreateParametersChanged(property, set);
