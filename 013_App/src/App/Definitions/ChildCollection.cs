@@ -95,6 +95,24 @@ namespace App.Definitions
 			}
 		}
 
+		/// <summary>
+		/// The table was renamed: the row element, made under the table's name, is made anew
+		/// under the new one when next asked for.
+		/// </summary>
+		public void A(Table2 table)
+		{
+			rowElement = null;
+		}
+
+		/// <summary>
+		/// A state column was renamed: its values stay (they are kept by column); the row element,
+		/// whose states carry the columns' names, is made anew when next asked for.
+		/// </summary>
+		public void A(StateVariable2 state, string oldName)
+		{
+			rowElement = null;
+		}
+
 		/// <summary>A state column was removed: its values go with it.</summary>
 		public void A(StateVariable2 state)
 		{

@@ -31,6 +31,12 @@ namespace App.Diagnostics
 			return new Hold(this);
 		}
 
+		/// <summary>Asks for a cycle of summarization and waits for it; whether it happened within the timeout.</summary>
+		public bool A(TimeSpan timeout)
+		{
+			return this.summarizer.WaitForSignal((int)timeout.TotalMilliseconds);
+		}
+
 		private BindingList<StatisticsReturnValueSummary> summaryList;
 
 		/// <summary>
