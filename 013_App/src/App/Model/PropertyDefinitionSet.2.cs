@@ -223,6 +223,12 @@ namespace App.Model
         public void a(PropertyDefinitionSet set, App.Properties.ObjectReferenceProperty property) => NotifyAutoCreateParametersChanged(property, set);
 
         /// <summary>
+        /// A definition's values must be compiled anew (a schedule property's type changed, a list
+        /// property's list resolved): the definition whose properties these are is told.
+        /// </summary>
+        public void a(PropertyDefinition property) => Owner?.NotifyPropertyCompileOptionsChanged(this, property);
+
+        /// <summary>
         /// Puts a definition in at the index and tells the definition whose properties these are,
         /// with the rows' values of it kept when it was taken out (null for a new definition).
         /// </summary>

@@ -175,7 +175,7 @@ namespace App.Properties
 
 				if (OwnerNode() != null)
 				{
-					node.A(OwnerNode().GRb);
+					node.SetLocation(OwnerNode().GRb);
 					node.GetNodeClassProperty().HXJ = OwnerNode().dVy.Name;
 				}
 
