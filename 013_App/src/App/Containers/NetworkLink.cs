@@ -2019,6 +2019,57 @@ namespace App.Properties
 		{
 			HXJ = replacement.InstanceName;
 		}
+
+		/// <summary>
+		/// An object was moved: when it is the object the value names, its location is written to
+		/// the row's offset columns (ObjectReferenceProperty.ApplyLocation).
+		/// </summary>
+		public void OnElementMoved(AttachedObjectType element)
+		{
+			if (ReferenceEquals(bL(), element))
+			{
+				Owner.ApplyLocation(element, this);
+			}
+		}
+
+		/// <summary>
+		/// A node of an object was moved: when the node's object is the one the value names, the
+		/// node's location is written to the row's associated node columns
+		/// (ObjectReferenceProperty.ApplyNodeLocations).
+		/// </summary>
+		public void OnNodeMoved(FacilityNode node)
+		{
+			if (ReferenceEquals(bL(), node.ParentElement))
+			{
+				Owner.ApplyNodeLocations(node, this);
+			}
+		}
+
+		/// <summary>
+		/// An object was turned: when it is the object the value names, its turn is written to the
+		/// row's orientation column (ObjectReferenceProperty.ApplyYaw).
+		/// </summary>
+		public void OnElementRotated(AttachedObjectType element)
+		{
+			if (ReferenceEquals(bL(), element))
+			{
+				Owner.ApplyYaw(element, this);
+			}
+		}
+
+		/// <summary>
+		/// The object whose value this is was scaled with the objects placed with it: the location
+		/// and size the named object now has are written to the row (ApplyLocation, ApplySize).
+		/// </summary>
+		public void Refresh(AttachedObjectType owner)
+		{
+			AttachedObjectType named = bL();
+			if (named != null)
+			{
+				Owner.ApplyLocation(named, this);
+				Owner.ApplySize(named, this);
+			}
+		}
 	}
 }
 
