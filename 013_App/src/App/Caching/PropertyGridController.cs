@@ -1343,7 +1343,6 @@ namespace App.Caching
             factories[typeof(ObjectInstanceReferenceProperty)] = (definition, name, model) => new ObjectInstanceReferenceProperty(name);
             factories[typeof(ObjectReferenceProperty)] = (definition, name, model) => new ObjectReferenceProperty(name);
             factories[typeof(NumericPropertyDefinition)] = (definition, name, model) => new NumericPropertyDefinition(name, ((NumericPropertyDefinition)definition).GetDataType());
-            factories[typeof(App.Experimentation.TableProperty)] = (definition, name, model) => new App.Experimentation.TableProperty(name);
             factories[typeof(App.Tables.TableProperty)] = (definition, name, model) => new App.Tables.TableProperty(name);
             factories[typeof(TokenClassProperty)] = (definition, name, model) => new TokenClassProperty(name);
             factories[typeof(ScheduleProperty)] = (definition, name, model) => new ScheduleProperty(name, ((ScheduleProperty)definition).TypeOfSchedule);
