@@ -13683,6 +13683,14 @@ namespace AddInContexts {
             return ResourceLookup2.GetString("aqA", bmz);
         }
         
+        public static string aqG() {
+            return ResourceLookup2.GetString("aqG", bmz);
+        }
+        
+        public static string aqH() {
+            return ResourceLookup2.GetString("aqH", bmz);
+        }
+        
         public static string aqI() {
             return ResourceLookup2.GetString("aqI", bmz);
         }
@@ -13733,6 +13741,10 @@ namespace AddInContexts {
         
         public static string aqZ() {
             return ResourceLookup2.GetString("aqZ", bmz);
+        }
+        
+        public static string aqg() {
+            return ResourceLookup2.GetString("aqg", bmz);
         }
         
         public static string aqh() {
