@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
+using Parsing;
 
 namespace App.Diagnostics
 {
@@ -58,6 +60,63 @@ namespace App.Diagnostics
 		internal IEnumerable<Tuple<string, double[]>> a()
 		{
 			return names.Select(name => Tuple.Create(name, samplesByName[name].Samples));
+		}
+
+		private const string ParameterElement = "BootstrapParameter";
+
+		private const string SampleElement = "Sample";
+
+		/// <summary>
+		/// Writes each parameter, in the order added, as a BootstrapParameter element (its name, sum
+		/// and sum of squares) holding a Sample element per sample.
+		/// </summary>
+		internal void WriteXml(XmlWriter writer)
+		{
+			foreach (string name in names)
+			{
+				ParameterSamples entry = samplesByName[name];
+				writer.WriteStartElement(ParameterElement);
+				XmlHelper.WriteStringAttribute(writer, "Name", name);
+				XmlHelper.WriteAttribute(writer, "Sum", entry.Sum, double.NaN);
+				XmlHelper.WriteAttribute(writer, "SumOfSquares", entry.SumOfSquares, double.NaN);
+				foreach (double sample in entry.Samples)
+				{
+					writer.WriteStartElement(SampleElement);
+					XmlHelper.WriteAttribute(writer, "Value", sample, double.NaN);
+					writer.WriteEndElement();
+				}
+				writer.WriteEndElement();
+			}
+		}
+
+		/// <summary>
+		/// Reads a parameter WriteXml wrote when the reader is on one; false, reading nothing, for
+		/// any other element.
+		/// </summary>
+		internal bool TryReadXml(XmlReader reader)
+		{
+			string name = null;
+			double sum = 0.0;
+			double sumOfSquares = 0.0;
+			List<double> samples = new List<double>();
+			bool read = XmlHelper.ReadElement(reader, ParameterElement, delegate (XmlReader attributeReader)
+			{
+				XmlHelper.ReadAttribute(attributeReader, "Name", delegate (string value) { name = value; });
+				XmlHelper.ReadAttribute(attributeReader, "Sum", delegate (double value) { sum = value; });
+				XmlHelper.ReadAttribute(attributeReader, "SumOfSquares", delegate (double value) { sumOfSquares = value; });
+			},
+			delegate (XmlReader sampleReader)
+			{
+				return XmlHelper.ReadElement(sampleReader, SampleElement, delegate (XmlReader attributeReader)
+				{
+					XmlHelper.ReadAttribute(attributeReader, "Value", delegate (double value) { samples.Add(value); });
+				}, (XmlHelper.ElementHandler)null);
+			});
+			if (read && name != null)
+			{
+				A(name, samples.ToArray(), sum, sumOfSquares);
+			}
+			return read;
 		}
 
 		/// <summary>
