@@ -3,7 +3,7 @@ namespace App.Expressions2;
 /// <summary>
 /// Adds no behaviour beyond ViewBase; binds a ListProperty to a table row.
 /// </summary>
-internal class ViewBinding : App.Properties.ViewBase<App.Facility.ListProperty>
+internal partial class ViewBinding : App.Properties.ViewBase<App.Facility.ListProperty>
 {
     /// <summary>
     /// Passes both arguments unchanged to the base constructor.

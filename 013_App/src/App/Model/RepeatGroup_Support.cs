@@ -825,3 +825,15 @@ namespace App.Bindings
 
     #endregion Repeat Group Resolution Support Classes
 }
+
+namespace App.Expressions2
+{
+    internal partial class ViewBinding
+    {
+        /// <summary>The list the value names in a run: the value as the run gives it for the row.</summary>
+        public App.Properties.ListDefinition GetList(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, int execIndex)
+        {
+            return A(context, objectRunSpace, execIndex) as App.Properties.ListDefinition;
+        }
+    }
+}
