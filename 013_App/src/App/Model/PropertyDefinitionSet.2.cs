@@ -222,6 +222,9 @@ namespace App.Model
 
         public void a(PropertyDefinitionSet set, App.Properties.ObjectReferenceProperty property) => NotifyAutoCreateParametersChanged(property, set);
 
+        /// <summary>The object definition whose properties these are (<see cref="Owner"/>), as a repeat group's set names it.</summary>
+        public PropertyGridContext ParentObjectDefinition => Owner;
+
         /// <summary>
         /// A definition's values must be compiled anew (a schedule property's type changed, a list
         /// property's list resolved): the definition whose properties these are is told.

@@ -20,6 +20,12 @@ namespace App.Properties {
         }
 
         /// <summary>
+        /// The group's child definitions (<see cref="ChildDefinitions"/>), whose owner is the
+        /// object definition the group is on.
+        /// </summary>
+        public global::App.Model.PropertyDefinitionSet RepeatGroup => this.ChildDefinitions;
+
+        /// <summary>
         /// Sets the parent definition object.
         /// </summary>
         public void SetGroupDefinition(global::App.Model.PropertyGridContext context) {
