@@ -382,20 +382,19 @@ namespace Constraints
 		}
 	}
 
-	internal class ColumnDefinition
+	/// <summary>
+	/// A column's name and the CLR type of its values: the column App.Batching.ColumnDefinition
+	/// describes (as the SQLite table helper takes it), under the names the table cache reads.
+	/// </summary>
+	internal class ColumnDefinition : App.Batching.ColumnDefinition
 	{
-		private readonly string name;
-
-		private readonly Type dataType;
-
 		public ColumnDefinition(string name, Type dataType)
+			: base(name, dataType)
 		{
-			this.name = name;
-			this.dataType = dataType;
 		}
 
-		public string Name => this.name;
+		public string Name => this.GetName();
 
-		public Type DataType => this.dataType;
+		public Type DataType => this.GetColumnType();
 	}
 }
