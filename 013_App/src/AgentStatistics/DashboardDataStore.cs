@@ -217,6 +217,15 @@ namespace AgentStatistics
         }
 
         /// <summary>
+        /// The named dashboard, left in place; null when there is none.
+        /// </summary>
+        public DashboardDefinition b(string name)
+        {
+            DashboardDefinition definition;
+            return dashboards.TryGetValue(name, out definition) ? definition : null;
+        }
+
+        /// <summary>
         /// Removes the named dashboard and returns it (null if there was none).
         /// </summary>
         public DashboardDefinition A(string name)

@@ -468,8 +468,8 @@ namespace App.Adapters
             }
 
             var original = dashboardStore.A(DashboardType).b(GetDashboardName());
-            // A definition without dRc is not copied.
-            if (original.dRc == null)
+            // A definition without a layout is not copied.
+            if (original.Layout == null)
             {
                 return;
             }
