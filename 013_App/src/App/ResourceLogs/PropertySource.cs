@@ -1,11 +1,19 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using AddInContexts;
 using AddInRegistry;
 using App.Commands;
 using App.EditHelpers;
 using App.ListViews;
+using App.Memory;
 using App.Model;
 using Commands;
+using Displays;
+using Parsing;
 using Dorvetec;
 using PropertyGrid;
 
@@ -48,6 +56,151 @@ namespace App.ResourceLogs
         public override bool CanRenameItem(IItemDescriptor item)
         {
             return item.Item is IOwnershipCheck && ((IOwnershipCheck)item.Item).IsOwnedBy(context);
+        }
+
+        /// <summary>
+        /// Cut is offered for a selected property of this context, which cut removes.
+        /// </summary>
+        public bool m()
+        {
+            IItemDescriptor item = GetSelectedItem();
+            return item?.Item is PropertyDefinition && CanRenameItem(item);
+        }
+
+        /// <summary>
+        /// Copy is offered for any selected property.
+        /// </summary>
+        public bool N()
+        {
+            return GetSelectedItem()?.Item is PropertyDefinition;
+        }
+
+        /// <summary>
+        /// Cut: the copy is written first, and the undoable remove follows.
+        /// </summary>
+        public void A(ISessionProvider sessionProvider)
+        {
+            CopyToSession(sessionProvider, definition => GetController().GetProjectContext().HUX.A(new PropertyListEdit(definition.Owner, definition, false)));
+        }
+
+        /// <summary>
+        /// Copy: the selected property's definition goes to the clipboard as its set saves it.
+        /// </summary>
+        public void a(ISessionProvider sessionProvider)
+        {
+            CopyToSession(sessionProvider, null);
+        }
+
+        private void CopyToSession(ISessionProvider sessionProvider, Action<PropertyDefinition> onCopied)
+        {
+            if (GetSelectedItem()?.Item is PropertyDefinition definition && definition.Owner != null)
+            {
+                using (StringWriter stringWriter = new StringWriter())
+                {
+                    // The writer must be disposed before the StringWriter is read.
+                    using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, XmlSettings.FragmentWriterSettings))
+                    {
+                        definition.Owner.WriteXml(xmlWriter, new XmlWriteContext(), candidate => ReferenceEquals(candidate, definition), false);
+                    }
+                    using (IClipboardPayload session = sessionProvider.GetSession())
+                    {
+                        session.SetString(stringWriter.ToString());
+                    }
+                }
+                onCopied?.Invoke(definition);
+            }
+        }
+
+        /// <summary>
+        /// Paste: the properties read from the clipboard XML are added after this context's own,
+        /// under their names or, where one is taken, a name not yet used; Undo removes them. A null
+        /// clipboard string, other XML or a failing read changes nothing and is only traced.
+        /// </summary>
+        public void B(ISessionProvider sessionProvider)
+        {
+            string text;
+            using (IClipboardPayload session = sessionProvider.GetSession())
+            {
+                text = session.GetString();
+            }
+            PropertyDefinitionSet definitions = context?.Bw();
+            if (text == null || definitions == null)
+            {
+                return;
+            }
+            try
+            {
+                using (StringReader stringReader = new StringReader(text))
+                {
+                    using (XmlReader xmlReader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings))
+                    {
+                        xmlReader.MoveToContent();
+                        ModelReader reader = new ModelReader(GetController().GetServices());
+                        ((LoadContext)reader).A(LoadContext.ExperimentFormat.DQw);
+                        int count = definitions.Count;
+                        definitions.ReadXml(xmlReader, reader, context as IParentObjectListener, false);
+                        for (int i = count; i < definitions.Count; i++)
+                        {
+                            // Already added by the read: recorded so that Undo removes it.
+                            GetController().GetProjectContext().HUX.Record(new PropertyListEdit(definitions, definitions[i], true));
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Exception pasting into properties view. Message " + ex.Message + ", Stack trace: " + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Adds (adding) or removes a property of a definition set; Undo does the reverse, putting
+        /// a removed property back at its place with the rows' values it had.
+        /// </summary>
+        private sealed class PropertyListEdit : IUndoableAction
+        {
+            private readonly PropertyDefinitionSet definitions;
+            private readonly PropertyDefinition definition;
+            private readonly bool adding;
+            private int index;
+            private Dictionary<TableRow, App.Expressions2.IPropertyStringSource> values;
+
+            public PropertyListEdit(PropertyDefinitionSet definitions, PropertyDefinition definition, bool adding)
+            {
+                this.definitions = definitions;
+                this.definition = definition;
+                this.adding = adding;
+                this.index = adding ? definitions.IndexOf(definition) : -1;
+            }
+
+            public void Do()
+            {
+                if (adding)
+                    Insert();
+                else
+                    Remove();
+            }
+
+            public void Undo()
+            {
+                if (adding)
+                    Remove();
+                else
+                    Insert();
+            }
+
+            private void Remove()
+            {
+                index = definitions.IndexOf(definition);
+                values = new Dictionary<TableRow, App.Expressions2.IPropertyStringSource>();
+                definitions.a(index, values, false);
+            }
+
+            private void Insert()
+            {
+                if (definitions.IndexOf(definition) < 0)
+                    definitions.a(Math.Min(index, definitions.Count), definition, values);
+            }
         }
 
         /// <summary>
