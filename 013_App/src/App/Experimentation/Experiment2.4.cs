@@ -24,7 +24,7 @@ namespace App.Experimentation
     /// <summary>
     /// GalteZa.IExperiment interface implementation.
     /// </summary>
-    internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, ICollection, IEnumerable, IList, ITypedList, ICancelAddNew, global::Dorvetec.IItemDescriptor, INotifyPropertyChanged, IValueProvider2, IExperiment, IRunSetup, IExperimentControls, INamedDorvetecCollection<IExperimentControl>, IDorvetecCollection<IExperimentControl>, IEnumerable<IExperimentControl>, IExperimentResponses, INamedDorvetecCollection<IExperimentResponse>, IDorvetecCollection<IExperimentResponse>, IEnumerable<IExperimentResponse>, INamedMutableDorvetecCollection<IExperimentResponse>, IMutableDorvetecCollection<IExperimentResponse>, IExperimentConstraints, INamedDorvetecCollection<IExperimentConstraint>, IDorvetecCollection<IExperimentConstraint>, IEnumerable<IExperimentConstraint>, IScenarios, INamedDorvetecCollection<IScenario>, IDorvetecCollection<IScenario>, IEnumerable<IScenario>, INamedMutableDorvetecCollection<IScenario>, IMutableDorvetecCollection<IScenario>, IExperimentParameters, INamedDorvetecCollection<IExperimentParameter>, IDorvetecCollection<IExperimentParameter>, IEnumerable<IExperimentParameter>, IUnitContext, IDisposable, global::Resources.ICollectionProvider, IEditableObject
+    internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, ICollection, IEnumerable, IList, ITypedList, ICancelAddNew, global::Dorvetec.IItemDescriptor, INotifyPropertyChanged, IValueProvider2, IExperiment, IRunSetup, IExperimentControls, INamedDorvetecCollection<IExperimentControl>, IDorvetecCollection<IExperimentControl>, IEnumerable<IExperimentControl>, IExperimentResponses, INamedDorvetecCollection<IExperimentResponse>, IDorvetecCollection<IExperimentResponse>, IEnumerable<IExperimentResponse>, INamedMutableDorvetecCollection<IExperimentResponse>, IMutableDorvetecCollection<IExperimentResponse>, IExperimentConstraints, INamedDorvetecCollection<IExperimentConstraint>, IDorvetecCollection<IExperimentConstraint>, IEnumerable<IExperimentConstraint>, IScenarios, INamedDorvetecCollection<IScenario>, IDorvetecCollection<IScenario>, IEnumerable<IScenario>, INamedMutableDorvetecCollection<IScenario>, IMutableDorvetecCollection<IScenario>, IExperimentParameters, INamedDorvetecCollection<IExperimentParameter>, IDorvetecCollection<IExperimentParameter>, IEnumerable<IExperimentParameter>, IUnitContext, IDisposable, global::Resources.ICollectionProvider, IEditableObject, global::PropertyGrid.IGridObject
     {
         public void RemoveStateHandler(EventHandler<ProgressStatus> handler)
         {
@@ -964,6 +964,18 @@ namespace App.Experimentation
         public override string GetGridObjectClassName()
         {
             return ResourceStrings.ExperimentObjectClassName();
+        }
+
+        /// <summary>An experiment shows no description of its own in the property grid.</summary>
+        public string GetGridObjectDescription()
+        {
+            return null;
+        }
+
+        /// <summary>The experiment is named in the property grid by its name.</summary>
+        public string GetGridObjectInstanceName()
+        {
+            return Name;
         }
 
         /// <summary>
