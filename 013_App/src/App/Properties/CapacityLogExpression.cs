@@ -334,6 +334,31 @@ namespace App.Bindings
           site.aY().Cv().A(TableExportReason.ResourceInfoLogForPlan, (IAddInDataCache)null, (AttachedObjectType)null);
         #endregion
 
+        private const string XmlRootName = "ResourceInfoLog";
+
+        /// <summary>
+        /// Writes the log as a ResourceInfoLog block, a Resource element per record with its id,
+        /// name and display category (as the other result logs write theirs); an empty log writes
+        /// no element at all. The custom column values are kept by WriteBinary.
+        /// </summary>
+        public void WriteXml(XmlWriter writer, XmlWriteContext context)
+        {
+            if (Count == 0)
+            {
+                return;
+            }
+            writer.WriteStartElement(XmlRootName);
+            foreach (ResourceRecord2 record in Items)
+            {
+                writer.WriteStartElement("Resource");
+                XmlHelper.WriteStringAttribute(writer, "Id", record.ResourceId);
+                XmlHelper.WriteStringAttribute(writer, "Name", record.ResourceName);
+                XmlHelper.WriteStringAttribute(writer, "DisplayCategory", record.DisplayCategory);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
         public void WriteBinary(BinaryWriter target, InfoLogExpressionCollection expressionsToPersist)
         {
             // Version
