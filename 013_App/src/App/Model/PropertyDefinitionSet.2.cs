@@ -254,14 +254,22 @@ namespace App.Model
                 Owner?.NotifyPropertyRemoved(this, definition, index, values);
         }
 
-        // The object type, node or creation state of an object reference property changed through a
-        // restorable grid set (previous and current values): the owning definition is told as for an
-        // object type change and an auto-create parameter change; the set's state goes back for the
-        // reverse step.
-        public object A(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set, object previous, object current, object context)
+        // The object type, node or creation state of an object reference property (or the reference
+        // type of an element reference property) changed through a restorable grid set (previous and
+        // current values): the owning definition is told as for an object type change and an
+        // auto-create parameter change (for another kind of property, that its values compile
+        // anew); the set's state goes back for the reverse step.
+        public object A(PropertyDefinition property, PropertyDefinitionSet set, object previous, object current, object context)
         {
-            A(set, property);
-            a(set, property);
+            if (property is App.Properties.ObjectReferenceProperty reference)
+            {
+                A(set, reference);
+                a(set, reference);
+            }
+            else
+            {
+                Owner?.NotifyPropertyCompileOptionsChanged(set, property);
+            }
             return context;
         }
 
