@@ -24,7 +24,7 @@ namespace App.Tables
 /// <summary>
 /// The class representing a property setting for a specific step in a process flow.
 /// </summary>
-internal class Step2 : PropertyGridContext
+internal class Step2 : PropertyGridContext, IGridObject
 {
     private int _index;
 
@@ -106,6 +106,12 @@ internal class Step2 : PropertyGridContext
     #region Name
 
     public override string GetGridObjectClassName() => string.Format( ResourceStrings.aLh(), Name );
+
+    /// <summary>A step shows no description of its own in the property grid.</summary>
+    public string GetGridObjectDescription() => null;
+
+    /// <summary>The step is named in the property grid by its name.</summary>
+    public string GetGridObjectInstanceName() => Name;
 
     #endregion Name
 
