@@ -222,6 +222,17 @@ namespace App.Model
 
         public void a(PropertyDefinitionSet set, App.Properties.ObjectReferenceProperty property) => NotifyAutoCreateParametersChanged(property, set);
 
+        /// <summary>
+        /// A numeric property's default unit subtype changed from oldSubType to newSubType for set
+        /// (as a derived model passes it on): the subtype set takes the new one where it still holds
+        /// the old, so a subtype chosen there is kept.
+        /// </summary>
+        public void a(NumericPropertyDefinition property, PropertyDefinitionSet set, int oldSubType, int newSubType)
+        {
+            if (property.GetDefaultUnitSubTypeFor(set) == oldSubType)
+                property.SetDefaultUnitSubTypeFor(newSubType, set);
+        }
+
         /// <summary>The object definition whose properties these are (<see cref="Owner"/>), as a repeat group's set names it.</summary>
         public PropertyGridContext ParentObjectDefinition => Owner;
 
