@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using App.Experimentation;
-using App.ListViews;
-using App.Model;
 using Commands;
 using Csv;
 using Dorvetec;
@@ -16,7 +14,7 @@ namespace App.Adapters2;
 /// Input sensitivity of an experiment: for the selected scenario, one record per input and
 /// response holding the input's regression coefficient, recomputed as the experiment changes.
 /// </summary>
-internal class ExperimentSensitivity : ISelectionProvider
+internal class ExperimentSensitivity
 {
     /// <summary>
     /// One list for the life of the view model, so the charts and grid bound to it stay bound
@@ -100,21 +98,6 @@ internal class ExperimentSensitivity : ISelectionProvider
         _records.RaiseListChangedEvents = true;
         _records.ResetBindings();
     }
-
-    #region ISelectionProvider
-    // The view shows computed records only: it selects nothing in the property grid, as the
-    // input uncertainty view beside it.
-
-    public IEnumerable<object>? SelectedObjects => null;
-
-    public PropertyGridContext? SelectionContext => null;
-
-    public string? Description => null;
-
-    public bool OwnsObject(object selected) => false;
-
-    public bool SelectObject(object selected, string contextName) => false;
-    #endregion ISelectionProvider
 
     /// <summary>
     /// The names of the experiment's scenarios, any of which can be analysed.
