@@ -427,29 +427,6 @@ namespace App.Model
             return property;
         }
 
-        /// <summary>
-        /// The property this value stands for in a run, found as GetElementProperty finds it when
-        /// following references; runSpace becomes the run space of the object that holds the found
-        /// property (it is left as given when the value names no property).
-        /// </summary>
-        public PropertyInstance A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ref ObjectRunSpace runSpace)
-        {
-            PropertyInstance property = this;
-            ObjectRunSpace current = objectRunSpace;
-            while (current != null && property.IsAReference())
-            {
-                PropertyInstance referenced = property.ResolveReference(current.MyElementInstance);
-                if (referenced == null)
-                    break;
-                property = referenced;
-                runSpace = current;
-                if (ReferenceEquals(current.ParentObjectRunSpace2, current))
-                    break;
-                current = current.ParentObjectRunSpace2;
-            }
-            return property;
-        }
-
         /// <summary>The given object's value of the given property; null with no object.</summary>
         public static PropertyInstance GetInstance(PropertyDefinition definition, ObjectInstance context)
         {
