@@ -671,7 +671,7 @@ namespace App.ResourceLogs
 				element.RemoveCompleted(new Action<Experiment2, int>(OnExperimentMoved));
 				element.RemoveCompleted(new Action<Experiment2>(OnExperimentRemoved));
 				element.aY().RemoveChangedHandler(new EventHandler<FacilityModel.NameChangedArgs>(OnElementNameChanged));
-				element.RemoveCompleted(new Action<ExperimentRunner>(OnElementChanged));
+				element.RemoveMoved(new Action<ExperimentRunner>(OnElementChanged));
 				element.RemoveMoved(new Action<ExperimentRunner>(OnElementChanged));
 				if (subItems != null)
 				{
