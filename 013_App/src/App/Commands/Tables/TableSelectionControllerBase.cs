@@ -486,6 +486,9 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     public IDisposable BeginTableImport(Table2 table) => BeginBulkDataLoad(table);
 
+    /// <summary>The bulk load scope of a table (BeginBulkDataLoad), as the clear-rows command holds it round each table it empties.</summary>
+    public IDisposable D(Table2 table) => BeginBulkDataLoad(table);
+
     public IDisposable BeginBulkDataLoad(Table2 table)
     {
         if (viewHost != null)
