@@ -66,6 +66,9 @@ namespace App.Caching
         private readonly Dictionary<string, object> savedStates = new Dictionary<string, object>();
         internal readonly UpdateLock refreshGuard = new UpdateLock(null);
 
+        /// <summary>The deferred guard (selections made while it is held are applied once on release), as the project controller holds it around a command run on the selection.</summary>
+        internal UpdateLock eKn => deferredRefreshGuard;
+
         private event EventHandler StateChanged;
 
         private event EventHandler Refreshed;
@@ -1343,7 +1346,6 @@ namespace App.Caching
             factories[typeof(ObjectInstanceReferenceProperty)] = (definition, name, model) => new ObjectInstanceReferenceProperty(name);
             factories[typeof(ObjectReferenceProperty)] = (definition, name, model) => new ObjectReferenceProperty(name);
             factories[typeof(NumericPropertyDefinition)] = (definition, name, model) => new NumericPropertyDefinition(name, ((NumericPropertyDefinition)definition).GetDataType());
-            factories[typeof(App.Experimentation.TableProperty)] = (definition, name, model) => new App.Experimentation.TableProperty(name);
             factories[typeof(App.Tables.TableProperty)] = (definition, name, model) => new App.Tables.TableProperty(name);
             factories[typeof(TokenClassProperty)] = (definition, name, model) => new TokenClassProperty(name);
             factories[typeof(ScheduleProperty)] = (definition, name, model) => new ScheduleProperty(name, ((ScheduleProperty)definition).TypeOfSchedule);

@@ -222,6 +222,68 @@ namespace App.Model
 
         public void a(PropertyDefinitionSet set, App.Properties.ObjectReferenceProperty property) => NotifyAutoCreateParametersChanged(property, set);
 
+        /// <summary>
+        /// A numeric property's default unit subtype changed from oldSubType to newSubType for set
+        /// (as a derived model passes it on): the subtype set takes the new one where it still holds
+        /// the old, so a subtype chosen there is kept.
+        /// </summary>
+        public void a(NumericPropertyDefinition property, PropertyDefinitionSet set, int oldSubType, int newSubType)
+        {
+            if (property.GetDefaultUnitSubTypeFor(set) == oldSubType)
+                property.SetDefaultUnitSubTypeFor(newSubType, set);
+        }
+
+        /// <summary>The object definition whose properties these are (<see cref="Owner"/>), as a repeat group's set names it.</summary>
+        public PropertyGridContext ParentObjectDefinition => Owner;
+
+        /// <summary>
+        /// A definition's values must be compiled anew (a schedule property's type changed, a list
+        /// property's list resolved): the definition whose properties these are is told.
+        /// </summary>
+        public void a(PropertyDefinition property) => Owner?.NotifyPropertyCompileOptionsChanged(this, property);
+
+        /// <summary>
+        /// Puts a definition in at the index and tells the definition whose properties these are,
+        /// with the rows' values of it kept when it was taken out (null for a new definition).
+        /// </summary>
+        public void a(int index, PropertyDefinition definition, Dictionary<TableRow, App.Expressions2.IPropertyStringSource> values)
+        {
+            Insert(index, definition);
+            Owner?.NotifyPropertyInserted(this, definition, index, values);
+        }
+
+        /// <summary>
+        /// Takes the definition at the index out and tells the definition whose properties these
+        /// are, whose handlers keep each row's value of it in values; a definition taken out to be
+        /// replaced is told of by the replace notice instead.
+        /// </summary>
+        public void a(int index, Dictionary<TableRow, App.Expressions2.IPropertyStringSource> values, bool replacing)
+        {
+            PropertyDefinition definition = this[index];
+            RemoveAt(index);
+            if (!replacing)
+                Owner?.NotifyPropertyRemoved(this, definition, index, values);
+        }
+
+        // The object type, node or creation state of an object reference property (or the reference
+        // type of an element reference property) changed through a restorable grid set (previous and
+        // current values): the owning definition is told as for an object type change and an
+        // auto-create parameter change (for another kind of property, that its values compile
+        // anew); the set's state goes back for the reverse step.
+        public object A(PropertyDefinition property, PropertyDefinitionSet set, object previous, object current, object context)
+        {
+            if (property is App.Properties.ObjectReferenceProperty reference)
+            {
+                A(set, reference);
+                a(set, reference);
+            }
+            else
+            {
+                Owner?.NotifyPropertyCompileOptionsChanged(set, property);
+            }
+            return context;
+        }
+
         private void NotifyAutoCreateParametersChanged(App.Properties.ObjectReferenceProperty property, PropertyDefinitionSet set)
         {
             Owner?.NotifyObjectInstanceAutoCreateParametersChanged(property, set);
