@@ -49,8 +49,8 @@ namespace AgentStatistics
 
         private readonly DateTime startDateTime;
         private readonly DateTime endDateTime;
-        private readonly bool isInfinite;
-        private readonly double endTime;
+        private bool isInfinite;
+        private double endTime;
         private readonly Func<bool> tryStartNext;
         private readonly itc queueContents;
 
@@ -156,6 +156,22 @@ namespace AgentStatistics
         public double g() => endTime;
 
         public double EndTime() => endTime;
+
+        /// <summary>
+        /// Sets the ending time in hours from the start; no event due after it runs.
+        /// </summary>
+        public void a(double time)
+        {
+            endTime = time;
+        }
+
+        /// <summary>
+        /// Sets whether the run has no ending time; a finite run ends at its ending time.
+        /// </summary>
+        public void A(bool isInfinite)
+        {
+            this.isInfinite = isInfinite;
+        }
 
         public DateTime ToDateTime(double time) => startDateTime.AddHours(time);
 
