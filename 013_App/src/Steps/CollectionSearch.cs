@@ -250,7 +250,7 @@ namespace Steps
                         {
                             while (objectEnumerator.MoveNext())
                             {
-                                ObjectRunSpace listedObject = objectEnumerator.Current.A(Token, objectList.Scope(), (ElementRunSpace)null);
+                                ObjectRunSpace listedObject = objectEnumerator.Current.GetReferenceRunSpaceProperty(Token, objectList.Scope(), -1, (ElementRunSpace)null);
                                 if (listedObject != null)
                                 {
                                     if (listedObject.IsAgentPopulationStaticParent)
@@ -380,7 +380,7 @@ namespace Steps
                         {
                             while (nodeEnumerator.MoveNext())
                             {
-                                TransferNode node = nodeEnumerator.Current.A(Token, nodeList.Scope());
+                                TransferNode node = nodeEnumerator.Current.Invoke(Token, nodeList.Scope());
                                 if (node != null)
                                 {
                                     candidates.Add(node);
@@ -409,7 +409,7 @@ namespace Steps
                         {
                             while (transporterEnumerator.MoveNext())
                             {
-                                ObjectRunSpace transporter = transporterEnumerator.Current.A(Token, transporterList.Scope(), (ElementRunSpace)null);
+                                ObjectRunSpace transporter = transporterEnumerator.Current.GetReferenceRunSpaceProperty(Token, transporterList.Scope(), -1, (ElementRunSpace)null);
                                 if (transporter != null)
                                 {
                                     if (transporter.IsAgentPopulationStaticParent)
@@ -442,7 +442,7 @@ namespace Steps
 
                         // Links come from the node's path node; when none exists the collection
                         // stays empty but still counts as resolved.
-                        var pathNode = node.ComputeForwardDistance(node.CurrentFacilityRunSpace.@as());
+                        var pathNode = node.GetShortestPathNode(node.CurrentFacilityRunSpace.@as());
                         if (pathNode != null)
                         {
                             if (collectionType == CollectionNodeInboundLinks)
