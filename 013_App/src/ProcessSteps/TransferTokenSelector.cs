@@ -448,7 +448,7 @@ namespace ProcessSteps
                 return ssv.Count;
             }
 
-            double sslcv = (double)SelectionValueExpressionProperty().A(iet, iet.ParentObjectRunSpace2, (ElementRunSpace)pv, pve);
+            double sslcv = (double)SelectionValueExpressionProperty().GetFirst(iet, iet.ParentObjectRunSpace2, (ElementRunSpace)pv, pve, false, -1);
             if (sg == ExtendedSelectionGoal.LargestValue)
             {
                 // The value is negated so the ascending sort puts the highest value first. For
