@@ -252,7 +252,7 @@ namespace StepDefinitions
                 }
                 // If the facility node handles the token itself, this step exits without
                 // unloading.
-                if ((node.Definition as FacilityNode).A(token, token.ParentObjectRunSpace2))
+                if ((node.Definition as FacilityNode).TryTriggerBreakpoint(token, token.ParentObjectRunSpace2))
                 {
                     return;
                 }
