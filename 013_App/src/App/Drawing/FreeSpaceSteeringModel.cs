@@ -523,7 +523,7 @@ namespace App.Drawing
             behaviorTypeList.InstanceName ="FreeSpaceSteeringBehaviorType";
             // These internal names are the ones the decide expression compares against through
             // List.FreeSpaceSteeringBehaviorType.
-            behaviorTypeList.A(new[] {"DirectToDestination", "FollowNetworkPathIfPossible"});
+            behaviorTypeList.SetItemValues(new[] {"DirectToDestination", "FollowNetworkPathIfPossible"});
             var FreeSpaceSteeringBehaviorProperty = new ListPropertyDefinition("FreeSpaceSteeringBehavior", behaviorTypeList) {
                 DisplayName = ResourceStrings.jc(),
                 Description = ResourceStrings.jC(),
