@@ -14,7 +14,7 @@ namespace App.Model
     /// and the property grid get from the definition, and the changes of its property definitions
     /// that a kind of definition reacts to.
     /// </summary>
-    internal partial class PropertyGridContext
+    internal partial class PropertyGridContext : IGridObject
     {
         /// <summary>Makes a new instance named name; each kind of definition makes its own kind of instance.</summary>
         public virtual ObjectInstance CreateInstance(string instanceName)
@@ -116,6 +116,11 @@ namespace App.Model
         }
 
         public void SetDescription(string value) => Description = value;
+
+        /// <summary>The definition in the property grid and in rename messages: its description and its name.</summary>
+        public virtual string GetGridObjectDescription() => Description;
+
+        public virtual string GetGridObjectInstanceName() => Name;
 
         public void n(string value) => SetDescription(value);
 
