@@ -557,7 +557,7 @@ namespace ProcessSteps
                 = (onProducedProcessPropertyInstance.HasValue()) ? ElementResolver.ResolveSpecificElementProperty<ProcessFlow, ObjectReferenceProperty>(tokenRunSpace, onProducedProcessPropertyInstance, associatedTokenIndex, false, false) : null;
 
             LabelAndKind[] lPropertyTemporaryContextCollection
-                = lOnProducedProcessPropertyInstance?.A(tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2);
+                = lOnProducedProcessPropertyInstance?.GetStateAssignments(tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2);
 
             switch (lProductionTypeActionRule)
             {

@@ -427,6 +427,29 @@ namespace App.Model
             return property;
         }
 
+        /// <summary>
+        /// The property this value stands for in a run, as GetElementProperty follows the references
+        /// up; the owner is set to the run space of the object above the one whose property was found
+        /// (the one the found value is read for).
+        /// </summary>
+        public PropertyInstance A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ref ObjectRunSpace ownerRunSpace)
+        {
+            PropertyInstance property = this;
+            ObjectRunSpace runSpace = objectRunSpace;
+            while (runSpace != null && property.IsAReference())
+            {
+                PropertyInstance referenced = property.ResolveReference(runSpace.MyElementInstance);
+                if (referenced == null)
+                    break;
+                property = referenced;
+                ownerRunSpace = runSpace.ParentObjectRunSpace2;
+                if (ReferenceEquals(runSpace.ParentObjectRunSpace2, runSpace))
+                    break;
+                runSpace = runSpace.ParentObjectRunSpace2;
+            }
+            return property;
+        }
+
         /// <summary>The given object's value of the given property; null with no object.</summary>
         public static PropertyInstance GetInstance(PropertyDefinition definition, ObjectInstance context)
         {
