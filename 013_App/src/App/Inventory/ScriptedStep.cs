@@ -417,7 +417,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
         writer.WriteStartElement(ElementName);
         XmlHelper.a(writer, "Name", this.Name);
         XmlHelper.B(writer, "Description", this.Description);
-        this.Bw().A(writer, parentObjDefContext, null, false);
+        this.Bw().WriteXml(writer, parentObjDefContext, null, false);
         writer.WriteEndElement();
     }
 
@@ -459,7 +459,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
                 return true;
             }
 
-            return this.Bw().A(reader, context, (INameValidator)this, true);
+            return this.Bw().ReadXml(reader, context, null, true);
         }
 
         XmlHelper.A(reader, ElementName, ReadName, ReadScriptBody);
