@@ -288,6 +288,22 @@ namespace ValueProviders
 		}
 
 		/// <summary>
+		/// The values of the list, as one array.
+		/// </summary>
+		public NameValueProperty[] GetValue()
+		{
+			return Items.ToArray();
+		}
+
+		/// <summary>
+		/// Lays the given values over this list, as A(values) does.
+		/// </summary>
+		public void SetValue(NameValueProperty[] values)
+		{
+			A(values);
+		}
+
+		/// <summary>
 		/// The first value of this list that the defaults lack or hold with other text; null when
 		/// every value matches its default.
 		/// </summary>
