@@ -197,6 +197,24 @@ namespace Steps
             return steeringBehavior;
         }
 
+        /// <summary>The chosen steering behaviour's destination type (its DestinationType property).</summary>
+        public PropertyInstance R()
+        {
+            return steeringBehavior.c()["DestinationType"];
+        }
+
+        /// <summary>The chosen steering behaviour's destination object (its DestinationObject property).</summary>
+        public PropertyInstance r()
+        {
+            return steeringBehavior.c()["DestinationObject"];
+        }
+
+        /// <summary>The chosen steering behaviour's desired speed (its DesiredSpeed property).</summary>
+        public PropertyInstance V()
+        {
+            return steeringBehavior.c()["DesiredSpeed"];
+        }
+
         public override void Execute( TokenRunSpace token )
         {
             Agent2 agent = ElementResolver.ResolveElementFromObject<Agent2>( (global::AutoCompleteProviders.IRunSpaceContext)token, entityType, (PropertyInstance)entityObject, false, false );
