@@ -51,6 +51,8 @@ namespace Targets
 
         private Action<PropertyDescriptor, bool, bool> flagChanged;
 
+        private Action<PropertyDescriptor, string, string> categoryRenamed;
+
         public ElementCollection(bool input, Table2 owner)
         {
             this.input = input;
@@ -956,6 +958,42 @@ namespace Targets
         public void b(Action<PropertyDescriptor, bool, bool> handler)
         {
             flagChanged -= handler;
+        }
+
+        /// <summary>Raised when a property column is put in another category (the old and the new category name).</summary>
+        public void AddCategoryRenamedHandler(Action<PropertyDescriptor, string, string> handler)
+        {
+            categoryRenamed += handler;
+        }
+
+        public void RemoveCategoryRenamedHandler(Action<PropertyDescriptor, string, string> handler)
+        {
+            categoryRenamed -= handler;
+        }
+
+        /// <summary>Puts the property column in the named category.</summary>
+        public void SetCategoryName(PropertyDefinition property, string name)
+        {
+            string old = property.CategoryName;
+            property.CategoryName = name;
+            if (old != property.CategoryName)
+            {
+                categoryRenamed?.Invoke(DescriptorOf(property), old, property.CategoryName);
+            }
+        }
+
+        /// <summary>What names the run spaces of the table's states: the table itself (GetHierarchicalName).</summary>
+        public ElementCollection GetNameResolver() => this;
+
+        /// <summary>The name a run space of the table's states goes by: the table's name under the object that runs it.</summary>
+        public string GetHierarchicalName(global::App.Facility.ObjectRunSpace parent, global::App.Elements.ElementRunSpace element)
+        {
+            string name = GetTable().Name;
+            if (parent == null || ((global::App.Elements.ElementRunSpace)parent).IsRoot())
+            {
+                return name;
+            }
+            return parent.HierarchicalName + "." + name;
         }
 
         private PropertySettings SettingsOf(PropertyDefinition property)
