@@ -104,6 +104,30 @@ namespace Targets
 
         public bool SupportsBindings() => q();
 
+        /// <summary>Whether a row reference (foreign key) column may be added: only to a table of input data (q).</summary>
+        public bool CanAddRowReference() => q();
+
+        /// <summary>
+        /// The table whose rows scope this table's rows: the one the first foreign key column refers
+        /// to; null for a table without foreign keys.
+        /// </summary>
+        public Table2 BF()
+        {
+            return GetForeignKeys().Select(key => key.ParentTable).FirstOrDefault(table => table != null);
+        }
+
+        /// <summary>How many tables scope this one through foreign keys (BF, then its BF, ...): -1 for a table no table scopes.</summary>
+        public int GetLevel()
+        {
+            int level = -1;
+            HashSet<Table2> seen = new HashSet<Table2>();
+            for (Table2 table = BF(); table != null && seen.Add(table); table = table.GetScopeContext().BF())
+            {
+                level++;
+            }
+            return level;
+        }
+
         public void MarkOutputOnly()
         {
             input = false;
@@ -958,6 +982,107 @@ namespace Targets
         public void b(Action<PropertyDescriptor, bool, bool> handler)
         {
             flagChanged -= handler;
+        }
+
+        /// <summary>The element the column set is saved in, inside the table's element.</summary>
+        private const string SchemaElementName = "Schema";
+
+        /// <summary>
+        /// Writes the column set: the key columns' names, the property columns as their definitions
+        /// save themselves, the state columns and the targets, in column order.
+        /// </summary>
+        public void A(System.Xml.XmlWriter writer, XmlWriteContext context)
+        {
+            writer.WriteStartElement(SchemaElementName);
+            XmlHelper.B(writer, "KeyProperty", keyProperty?.Name);
+            XmlHelper.B(writer, "KeyState", keyState?.Name);
+            properties.WriteXml(writer, context, null, false);
+            if (states.Count > 0)
+            {
+                writer.WriteStartElement("States");
+                foreach (StateVariable2 state in states)
+                {
+                    state.WriteXml(writer, context);
+                }
+                writer.WriteEndElement();
+            }
+            if (targets.Count > 0)
+            {
+                writer.WriteStartElement("Targets");
+                foreach (TableTarget target in targets)
+                {
+                    target.WriteXml(writer);
+                }
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads the column set A wrote (the reader is on its element), after the columns held; false
+        /// when the reader is on another element.
+        /// </summary>
+        public bool ReadElement(System.Xml.XmlReader reader, AddInContexts.LoadContext context)
+        {
+            string keyPropertyName = null;
+            string keyStateName = null;
+            bool read = XmlHelper.A(reader, SchemaElementName, element =>
+            {
+                keyPropertyName = element.GetAttribute("KeyProperty");
+                keyStateName = element.GetAttribute("KeyState");
+            }, child => ReadSchemaChild(child, context));
+            if (!read)
+            {
+                return false;
+            }
+            foreach (PropertyDefinition property in properties)
+            {
+                property.HXb = owner;
+            }
+            if (!string.IsNullOrEmpty(keyPropertyName) && G(keyPropertyName) != null)
+            {
+                SetKeyProperty(G(keyPropertyName));
+            }
+            if (!string.IsNullOrEmpty(keyStateName) && FindState(keyStateName) != null)
+            {
+                SetKeyState(FindState(keyStateName));
+            }
+            return true;
+        }
+
+        private bool ReadSchemaChild(System.Xml.XmlReader reader, AddInContexts.LoadContext context)
+        {
+            if (properties.ReadXml(reader, context, null, false))
+            {
+                return true;
+            }
+            if (XmlHelper.A(reader, "States", null, stateReader =>
+            {
+                // The state is read into the table's state definition, whose states the state
+                // columns are, and then taken as the next column.
+                StateVariable2 state = StateVariable2.ReadState(stateReader, context, Bx());
+                if (state == null)
+                {
+                    return false;
+                }
+                states.Insert(states.Count, state);
+                Renumber();
+                owner?.OnColumnAddedAt(state, states.Count - 1);
+                return true;
+            }))
+            {
+                return true;
+            }
+            return XmlHelper.A(reader, "Targets", null, targetReader =>
+            {
+                TableTarget target = TableTarget.CreateFromXml(targetReader, context, owner);
+                if (target == null)
+                {
+                    return false;
+                }
+                targets.Insert(targets.Count, target);
+                return true;
+            });
         }
 
         /// <summary>Raised when a property column is put in another category (the old and the new category name).</summary>
