@@ -494,6 +494,23 @@ namespace Targets
         }
 
         /// <summary>Makes the state column the table's key (in place of any other).</summary>
+        /// <summary>
+        /// Whether the state can be a table's key state: a one-valued plain real or integer state,
+        /// or a string state, the kinds the table checks a key value against when it adds a row.
+        /// </summary>
+        public static bool Supports(StateVariable2 state)
+        {
+            if (state == null || state.GetDimensions() != 0)
+            {
+                return false;
+            }
+            if (state.GetType() == typeof(StringStateDefinition))
+            {
+                return true;
+            }
+            return state.GetType() == typeof(StateVariable2) && (state.DataType == Dorvetec.DorvetecEnums.NumericDataType.Real || state.DataType == Dorvetec.DorvetecEnums.NumericDataType.Integer);
+        }
+
         public void SetKeyState(StateVariable2 state)
         {
             keyState = state;
