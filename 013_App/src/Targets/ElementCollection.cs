@@ -1032,7 +1032,69 @@ namespace Targets
                 }
                 writer.WriteEndElement();
             }
+            WriteColumnSettings(writer);
             writer.WriteEndElement();
+        }
+
+        /// <summary>Writes each column's view and import settings under the column's name.</summary>
+        private void WriteColumnSettings(System.Xml.XmlWriter writer)
+        {
+            writer.WriteStartElement("ColumnSettings");
+            foreach (KeyValuePair<PropertyDefinition, PropertySettings> pair in propertySettings)
+            {
+                writer.WriteStartElement("Column");
+                XmlHelper.a(writer, "Name", pair.Key.Name);
+                XmlHelper.A(writer, "Hidden", pair.Value.Hidden);
+                XmlHelper.A(writer, "Editable", pair.Value.Editable);
+                XmlHelper.A(writer, "Imported", pair.Value.Imported);
+                XmlHelper.A(writer, "Source", pair.Value.Source);
+                XmlHelper.a(writer, "OwnerName", pair.Value.OwnerName);
+                XmlHelper.A(writer, "Named", pair.Value.Named);
+                XmlHelper.A(writer, "Binding", pair.Value.Binding);
+                writer.WriteEndElement();
+            }
+            foreach (KeyValuePair<StateVariable2, StateSettings> pair in stateSettings)
+            {
+                writer.WriteStartElement("StateColumn");
+                XmlHelper.a(writer, "Name", pair.Key.Name);
+                XmlHelper.A(writer, "PlanHidden", pair.Value.PlanHidden);
+                XmlHelper.A<KeepValuesBetweenRunsOption>(writer, "KeepValuesBetweenRuns", pair.Value.KeepValues);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Reads the settings WriteColumnSettings wrote onto the columns of those names (read before them).</summary>
+        private bool ReadColumnSettings(System.Xml.XmlReader reader)
+        {
+            return XmlHelper.A(reader, "ColumnSettings", null, child =>
+                XmlHelper.A(child, "Column", element =>
+                {
+                    PropertyDefinition property = G(element.GetAttribute("Name"));
+                    if (property == null)
+                    {
+                        return;
+                    }
+                    PropertySettings settings = SettingsOf(property);
+                    XmlHelper.A(element, "Hidden", (bool value) => settings.Hidden = value);
+                    XmlHelper.A(element, "Editable", (bool value) => settings.Editable = value);
+                    XmlHelper.A(element, "Imported", (bool value) => settings.Imported = value);
+                    XmlHelper.A(element, "Source", (bool value) => settings.Source = value);
+                    XmlHelper.A(element, "OwnerName", (string value) => settings.OwnerName = value ?? string.Empty);
+                    XmlHelper.A(element, "Named", (bool value) => settings.Named = value);
+                    XmlHelper.A(element, "Binding", (bool value) => settings.Binding = value);
+                }, null)
+                || XmlHelper.A(child, "StateColumn", element =>
+                {
+                    StateVariable2 state = FindState(element.GetAttribute("Name"));
+                    if (state == null)
+                    {
+                        return;
+                    }
+                    StateSettings settings = SettingsOf(state);
+                    XmlHelper.A(element, "PlanHidden", (bool value) => settings.PlanHidden = value);
+                    XmlHelper.A(element, "KeepValuesBetweenRuns", (KeepValuesBetweenRunsOption value) => settings.KeepValues = value);
+                }, null));
         }
 
         /// <summary>
@@ -1087,6 +1149,10 @@ namespace Targets
                 owner?.OnColumnAddedAt(state, states.Count - 1);
                 return true;
             }))
+            {
+                return true;
+            }
+            if (ReadColumnSettings(reader))
             {
                 return true;
             }
