@@ -61,7 +61,7 @@ namespace Steps
 			};
 
 			valueExpression.d(0);
-			valueExpression.d(tallyStatisticName);
+			valueExpression.SetUnitTypeProperty(tallyStatisticName);
 
 			var numberOfObservations = new ExpressionPropertyDefinition("NumberOfObservations")
 			{
@@ -125,7 +125,7 @@ namespace Steps
 			};
 
 			talliesValueExpression.d(0);
-			talliesValueExpression.d(talliesTallyStatisticName);
+			talliesValueExpression.SetUnitTypeProperty(talliesTallyStatisticName);
 
 			var talliesNumberOfObservations = new ExpressionPropertyDefinition("TalliesNumberOfObservations")
 			{

@@ -78,7 +78,7 @@ namespace App.Inventory
       // The default of 1 counts entities.
       ao.DefaultString = "1";
       ao.RequiredValue = false;
-      ao.d(ab);
+      ao.SetUnitTypeProperty(ab);
       ExpressionPropertyDefinition ag = ao;
       this.Bw().Add((PropertyDefinition) ag);
     }
