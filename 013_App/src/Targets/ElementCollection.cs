@@ -51,6 +51,8 @@ namespace Targets
 
         private Action<PropertyDescriptor, bool, bool> flagChanged;
 
+        private Action<PropertyDescriptor, string, string> categoryRenamed;
+
         public ElementCollection(bool input, Table2 owner)
         {
             this.input = input;
@@ -101,6 +103,30 @@ namespace Targets
         public bool IsModelScope() => q();
 
         public bool SupportsBindings() => q();
+
+        /// <summary>Whether a row reference (foreign key) column may be added: only to a table of input data (q).</summary>
+        public bool CanAddRowReference() => q();
+
+        /// <summary>
+        /// The table whose rows scope this table's rows: the one the first foreign key column refers
+        /// to; null for a table without foreign keys.
+        /// </summary>
+        public Table2 BF()
+        {
+            return GetForeignKeys().Select(key => key.ParentTable).FirstOrDefault(table => table != null);
+        }
+
+        /// <summary>How many tables scope this one through foreign keys (BF, then its BF, ...): -1 for a table no table scopes.</summary>
+        public int GetLevel()
+        {
+            int level = -1;
+            HashSet<Table2> seen = new HashSet<Table2>();
+            for (Table2 table = BF(); table != null && seen.Add(table); table = table.GetScopeContext().BF())
+            {
+                level++;
+            }
+            return level;
+        }
 
         public void MarkOutputOnly()
         {
@@ -503,6 +529,23 @@ namespace Targets
         }
 
         /// <summary>Makes the state column the table's key (in place of any other).</summary>
+        /// <summary>
+        /// Whether the state can be a table's key state: a one-valued plain real or integer state,
+        /// or a string state, the kinds the table checks a key value against when it adds a row.
+        /// </summary>
+        public static bool Supports(StateVariable2 state)
+        {
+            if (state == null || state.GetDimensions() != 0)
+            {
+                return false;
+            }
+            if (state.GetType() == typeof(StringStateDefinition))
+            {
+                return true;
+            }
+            return state.GetType() == typeof(StateVariable2) && (state.DataType == Dorvetec.DorvetecEnums.NumericDataType.Real || state.DataType == Dorvetec.DorvetecEnums.NumericDataType.Integer);
+        }
+
         public void SetKeyState(StateVariable2 state)
         {
             keyState = state;
@@ -991,6 +1034,209 @@ namespace Targets
         public void b(Action<PropertyDescriptor, bool, bool> handler)
         {
             flagChanged -= handler;
+        }
+
+        /// <summary>The element the column set is saved in, inside the table's element.</summary>
+        private const string SchemaElementName = "Schema";
+
+        /// <summary>
+        /// Writes the column set: the key columns' names, the property columns as their definitions
+        /// save themselves, the state columns and the targets, in column order.
+        /// </summary>
+        public void A(System.Xml.XmlWriter writer, XmlWriteContext context)
+        {
+            writer.WriteStartElement(SchemaElementName);
+            XmlHelper.B(writer, "KeyProperty", keyProperty?.Name);
+            XmlHelper.B(writer, "KeyState", keyState?.Name);
+            properties.WriteXml(writer, context, null, false);
+            if (states.Count > 0)
+            {
+                writer.WriteStartElement("States");
+                foreach (StateVariable2 state in states)
+                {
+                    state.WriteXml(writer, context);
+                }
+                writer.WriteEndElement();
+            }
+            if (targets.Count > 0)
+            {
+                writer.WriteStartElement("Targets");
+                foreach (TableTarget target in targets)
+                {
+                    target.WriteXml(writer);
+                }
+                writer.WriteEndElement();
+            }
+            WriteColumnSettings(writer);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Writes each column's view and import settings under the column's name.</summary>
+        private void WriteColumnSettings(System.Xml.XmlWriter writer)
+        {
+            writer.WriteStartElement("ColumnSettings");
+            foreach (KeyValuePair<PropertyDefinition, PropertySettings> pair in propertySettings)
+            {
+                writer.WriteStartElement("Column");
+                XmlHelper.a(writer, "Name", pair.Key.Name);
+                XmlHelper.A(writer, "Hidden", pair.Value.Hidden);
+                XmlHelper.A(writer, "Editable", pair.Value.Editable);
+                XmlHelper.A(writer, "Imported", pair.Value.Imported);
+                XmlHelper.A(writer, "Source", pair.Value.Source);
+                XmlHelper.a(writer, "OwnerName", pair.Value.OwnerName);
+                XmlHelper.A(writer, "Named", pair.Value.Named);
+                XmlHelper.A(writer, "Binding", pair.Value.Binding);
+                writer.WriteEndElement();
+            }
+            foreach (KeyValuePair<StateVariable2, StateSettings> pair in stateSettings)
+            {
+                writer.WriteStartElement("StateColumn");
+                XmlHelper.a(writer, "Name", pair.Key.Name);
+                XmlHelper.A(writer, "PlanHidden", pair.Value.PlanHidden);
+                XmlHelper.A<KeepValuesBetweenRunsOption>(writer, "KeepValuesBetweenRuns", pair.Value.KeepValues);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Reads the settings WriteColumnSettings wrote onto the columns of those names (read before them).</summary>
+        private bool ReadColumnSettings(System.Xml.XmlReader reader)
+        {
+            return XmlHelper.A(reader, "ColumnSettings", null, child =>
+                XmlHelper.A(child, "Column", element =>
+                {
+                    PropertyDefinition property = G(element.GetAttribute("Name"));
+                    if (property == null)
+                    {
+                        return;
+                    }
+                    PropertySettings settings = SettingsOf(property);
+                    XmlHelper.A(element, "Hidden", (bool value) => settings.Hidden = value);
+                    XmlHelper.A(element, "Editable", (bool value) => settings.Editable = value);
+                    XmlHelper.A(element, "Imported", (bool value) => settings.Imported = value);
+                    XmlHelper.A(element, "Source", (bool value) => settings.Source = value);
+                    XmlHelper.A(element, "OwnerName", (string value) => settings.OwnerName = value ?? string.Empty);
+                    XmlHelper.A(element, "Named", (bool value) => settings.Named = value);
+                    XmlHelper.A(element, "Binding", (bool value) => settings.Binding = value);
+                }, null)
+                || XmlHelper.A(child, "StateColumn", element =>
+                {
+                    StateVariable2 state = FindState(element.GetAttribute("Name"));
+                    if (state == null)
+                    {
+                        return;
+                    }
+                    StateSettings settings = SettingsOf(state);
+                    XmlHelper.A(element, "PlanHidden", (bool value) => settings.PlanHidden = value);
+                    XmlHelper.A(element, "KeepValuesBetweenRuns", (KeepValuesBetweenRunsOption value) => settings.KeepValues = value);
+                }, null));
+        }
+
+        /// <summary>
+        /// Reads the column set A wrote (the reader is on its element), after the columns held; false
+        /// when the reader is on another element.
+        /// </summary>
+        public bool ReadElement(System.Xml.XmlReader reader, AddInContexts.LoadContext context)
+        {
+            string keyPropertyName = null;
+            string keyStateName = null;
+            bool read = XmlHelper.A(reader, SchemaElementName, element =>
+            {
+                keyPropertyName = element.GetAttribute("KeyProperty");
+                keyStateName = element.GetAttribute("KeyState");
+            }, child => ReadSchemaChild(child, context));
+            if (!read)
+            {
+                return false;
+            }
+            foreach (PropertyDefinition property in properties)
+            {
+                property.HXb = owner;
+            }
+            if (!string.IsNullOrEmpty(keyPropertyName) && G(keyPropertyName) != null)
+            {
+                SetKeyProperty(G(keyPropertyName));
+            }
+            if (!string.IsNullOrEmpty(keyStateName) && FindState(keyStateName) != null)
+            {
+                SetKeyState(FindState(keyStateName));
+            }
+            return true;
+        }
+
+        private bool ReadSchemaChild(System.Xml.XmlReader reader, AddInContexts.LoadContext context)
+        {
+            if (properties.ReadXml(reader, context, null, false))
+            {
+                return true;
+            }
+            if (XmlHelper.A(reader, "States", null, stateReader =>
+            {
+                // The state is read into the table's state definition, whose states the state
+                // columns are, and then taken as the next column.
+                StateVariable2 state = StateVariable2.ReadState(stateReader, context, Bx());
+                if (state == null)
+                {
+                    return false;
+                }
+                states.Insert(states.Count, state);
+                Renumber();
+                owner?.OnColumnAddedAt(state, states.Count - 1);
+                return true;
+            }))
+            {
+                return true;
+            }
+            if (ReadColumnSettings(reader))
+            {
+                return true;
+            }
+            return XmlHelper.A(reader, "Targets", null, targetReader =>
+            {
+                TableTarget target = TableTarget.CreateFromXml(targetReader, context, owner);
+                if (target == null)
+                {
+                    return false;
+                }
+                targets.Insert(targets.Count, target);
+                return true;
+            });
+        }
+
+        /// <summary>Raised when a property column is put in another category (the old and the new category name).</summary>
+        public void AddCategoryRenamedHandler(Action<PropertyDescriptor, string, string> handler)
+        {
+            categoryRenamed += handler;
+        }
+
+        public void RemoveCategoryRenamedHandler(Action<PropertyDescriptor, string, string> handler)
+        {
+            categoryRenamed -= handler;
+        }
+
+        /// <summary>Puts the property column in the named category.</summary>
+        public void SetCategoryName(PropertyDefinition property, string name)
+        {
+            string old = property.CategoryName;
+            property.CategoryName = name;
+            if (old != property.CategoryName)
+            {
+                categoryRenamed?.Invoke(DescriptorOf(property), old, property.CategoryName);
+            }
+        }
+
+        /// <summary>What names the run spaces of the table's states: the table itself (GetHierarchicalName).</summary>
+        public ElementCollection GetNameResolver() => this;
+
+        /// <summary>The name a run space of the table's states goes by: the table's name under the object that runs it.</summary>
+        public string GetHierarchicalName(global::App.Facility.ObjectRunSpace parent, global::App.Elements.ElementRunSpace element)
+        {
+            string name = GetTable().Name;
+            if (parent == null || ((global::App.Elements.ElementRunSpace)parent).IsRoot())
+            {
+                return name;
+            }
+            return parent.HierarchicalName + "." + name;
         }
 
         private PropertySettings SettingsOf(PropertyDefinition property)
