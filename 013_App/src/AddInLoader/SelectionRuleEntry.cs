@@ -32,11 +32,11 @@ internal struct SelectionRuleEntry
 	public static SelectionRuleEntry Create(IRunSpaceContext context, RuleReferenceProperty property)
 	{
 		ObjectRunSpace runSpace = context.ParentObjectRunSpace;
-		GalteZa.Extensions.ISelectionRule rule = (property.GetValue(context, context.ParentObjectRunSpace, ref runSpace) as ReferencedItem)?.GetSelectionRule();
+		GalteZa.Extensions.ISelectionRule rule = (property.GetReferencedItem(context, context.ParentObjectRunSpace, ref runSpace) as ReferencedItem)?.GetSelectionRule();
 
 		if (rule == null && ((PropertyInstance)property).Eval(context, context.ParentObjectRunSpace) == 1.0)
 		{
-			ErrorReporter.Report(context, property, string.Format(ResourceStrings.InvalidSelectionRuleReference(), property.ToString(context, context.ParentObjectRunSpace), property.GetPropertyName()));
+			ErrorReporter.Report(context, property, string.Format(ResourceStrings.InvalidSelectionRuleReference(), property.GetStringValue(context, context.ParentObjectRunSpace), property.GetName()));
 		}
 
 		return new SelectionRuleEntry(rule, runSpace);

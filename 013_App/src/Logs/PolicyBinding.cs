@@ -66,7 +66,7 @@ namespace Logs
             // Resolve receives parent both by value and by ref, so it may overwrite the local
             // variable. The result is cast with as, so any resolved object that is not an adapter
             // becomes null.
-            ReplenishmentPolicyAdapter adapter = policyInstance.Resolve(runSpace, parent, ref parent) as ReplenishmentPolicyAdapter;
+            ReplenishmentPolicyAdapter adapter = policyInstance.GetReferencedItem(runSpace, parent, ref parent) as ReplenishmentPolicyAdapter;
 
             // When nothing resolves, the binding is built with null for both fields and behaves
             // like Empty.

@@ -54,30 +54,6 @@ namespace App.Definitions
             return behavior.GetGuid();
         }
 
-        /// <summary>
-        /// The rule this value stands for in a run, as GetElementProperty finds the property: its own,
-        /// or, when the value names a property of the model the object stands in, that property's rule
-        /// on the object, followed up through the objects above while each names another. The run space
-        /// is set to the object whose model gives the rule found, the one its parameters are read for.
-        /// </summary>
-        public object GetReferencedItem(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ref ObjectRunSpace ownerRunSpace)
-        {
-            PropertyInstance property = this;
-            ObjectRunSpace runSpace = objectRunSpace;
-            while (runSpace != null && property.IsAReference())
-            {
-                PropertyInstance referenced = property.ResolveReference(runSpace.MyElementInstance);
-                if (referenced == null)
-                    break;
-                property = referenced;
-                ownerRunSpace = runSpace.ParentObjectRunSpace2;
-                if (ReferenceEquals(runSpace.ParentObjectRunSpace2, runSpace))
-                    break;
-                runSpace = runSpace.ParentObjectRunSpace2;
-            }
-            return property.GetObjectValue;
-        }
-
         /// <summary>The properties of the rule chosen (its parameters), to be set by name.</summary>
         public TableRow c() => Behavior().propertyGroup;
 
