@@ -726,7 +726,7 @@ namespace Dorvetec
 			AssemblyResolver.Register();
 			DisableNeuralTrainingIfUnavailable();
 
-			traceView.dorvetecCommandExtender.Dispatcher = sessionManager.GetCommandDispatcher();
+			traceView.dorvetecCommandExtender.CommandManager = sessionManager.GetCommandDispatcher();
 			DialogHost.SetOwner(hostServices);
 
 			sessionManager.GetEngine().AddAuthenticationHandler(OnLicenseNotification);

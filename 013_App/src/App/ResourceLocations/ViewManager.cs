@@ -562,9 +562,25 @@ namespace Dorvetec.Controls
 	{
 		private TraceSource traceUI;
 
+		private readonly IContainer components = new Container();
+
+		/// <summary>Binds the view's controls to commands; the main window sets its command manager.</summary>
+		internal readonly App.Editors.CommandBinder dorvetecCommandExtender;
+
 		public TraceView()
 		{
+			this.dorvetecCommandExtender = new App.Editors.CommandBinder(this.components);
 			this.Name = "TraceView";
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				this.components.Dispose();
+			}
+
+			base.Dispose(disposing);
 		}
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
