@@ -161,7 +161,7 @@ namespace App.Tables
             if ( covenant != null )
             {
                 var ruleTree = new PendingOperation( null , false , null , null );
-                NameValueProperty[ ] results = covenant.Select(
+                NameValueProperty[ ] results = covenant.Select<DefaultSubPropertyValue, NameValueProperty>(
                  output =>
                  {
                      var property = new NameValueProperty( ruleTree );
