@@ -1987,7 +1987,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
                 if (csOutboundMovement.GetEntity().CI())
                 {
-                    csOutboundMovement.GetEntity().Ci().c().B(csOutboundMovement.GetEntity().Ci());
+                    csOutboundMovement.GetEntity().Ci().ClearConstrainingVolumeFlow().OnFlowSourceChanged(csOutboundMovement.GetEntity().Ci());
                 }
             }
         }
