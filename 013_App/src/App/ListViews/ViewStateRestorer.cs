@@ -154,7 +154,7 @@ namespace App.ListViews {
 										}
 
 										if (viewFound) {
-											project.A(false);
+											project.FocusActiveView(false);
 											model.aY().Bw().b();
 										}
 									}
@@ -211,7 +211,7 @@ namespace App.ListViews {
 									}
 
 									if (viewFound) {
-										project.A(false);
+										project.FocusActiveView(false);
 									}
 								}
 							},
