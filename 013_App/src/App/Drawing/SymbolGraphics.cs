@@ -418,7 +418,7 @@ namespace App.Drawing
                 {
                     // A new symbol is taken from the lookup only when one is returned and differs
                     // from the current one.
-                    result = ModelObject.A(ent, GetParentRunSpace(run_space), this._instanceCount);
+                    result = ModelObject.FindSymbol(ent, GetParentRunSpace(run_space), this._instanceCount);
                     if ((result.Cuy != null) && (result.Cuy != this._symbol))
                     {
                         _symbol = result.Cuy;
