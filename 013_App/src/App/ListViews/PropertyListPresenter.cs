@@ -135,12 +135,12 @@ namespace App.ListViews
             // Errors on the facility's parent element open the project itself in the grid.
             if (makeProject == project.aY().ParentElement)
             {
-                this.parent.A((IGridObject)project, (PropertyGridContext)null, item.PropertyName);
+                this.parent.SetCurrentObject((IGridObject)project, (PropertyGridContext)null, item.PropertyName);
             }
             else if (!this.parent.ActivateViewElement(project, makeProject, item.PropertyName))
             {
                 // Falls back to grid selection when no view can show the object.
-                this.parent.A(makeProject, (PropertyGridContext)project.aY(), item.PropertyName);
+                this.parent.SetCurrentObject(makeProject, (PropertyGridContext)project.aY(), item.PropertyName);
             }
         }
 
