@@ -14,7 +14,7 @@ namespace App.Adapters2;
 /// Input sensitivity of an experiment: for the selected scenario, one record per input and
 /// response holding the input's regression coefficient, recomputed as the experiment changes.
 /// </summary>
-internal class ExperimentSensitivity
+internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
 {
     /// <summary>
     /// One list for the life of the view model, so the charts and grid bound to it stay bound
@@ -143,4 +143,18 @@ internal class ExperimentSensitivity
     /// any); the next finished replication or scenario choice computes them again.
     /// </summary>
     public void y() => _records.Clear();
+
+    /// <summary>
+    /// As the experiment's response view: nothing of the view is selected, and the property grid
+    /// shows the experiment.
+    /// </summary>
+    public IEnumerable<object> SelectedObjects => null;
+
+    public App.Model.PropertyGridContext SelectionContext => _experiment;
+
+    public string Description => null;
+
+    public bool OwnsObject(object item) => false;
+
+    public bool SelectObject(object item, string propertyName) => false;
 }
