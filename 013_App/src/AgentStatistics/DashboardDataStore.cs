@@ -185,6 +185,14 @@ namespace AgentStatistics
         }
 
         /// <summary>
+        /// The number of dashboards.
+        /// </summary>
+        public int C()
+        {
+            return dashboards.Count;
+        }
+
+        /// <summary>
         /// Puts the dashboards' names in the given order.
         /// </summary>
         public void a(List<string> names)
