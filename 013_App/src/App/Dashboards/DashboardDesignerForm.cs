@@ -944,5 +944,46 @@ namespace App.Dashboards
         GalleryMapLegendPositionItem galleryMapLegendPositionItem;
         GalleryWeightedLegendPositionItem galleryWeightedLegendPositionItem;
         PivotLayoutRibbonPageGroup pivotLayoutGroup;
+
+        /// <summary>
+        /// Creates the form's controls: the ribbon, with the home page's file group (new, open,
+        /// save and save as) and the chart item's layout group, and the designer filling the rest.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            components = new Container();
+            ribbonControl = new DevExpress.XtraBars.Ribbon.RibbonControl();
+            designer = new DashboardDesigner();
+            homePage = new HomeRibbonPage();
+            fileGroup = new FileRibbonPageGroup();
+            fileNewItem = new FileNewBarItem();
+            fileOpenItem = new FileOpenBarItem();
+            fileSaveItem = new FileSaveBarItem();
+            fileSaveAsItem = new FileSaveAsBarItem();
+            chartToolsCategory = new ChartToolsRibbonPageCategory();
+            chartItemDesignPage = new DashboardItemDesignRibbonPage();
+            chartLayoutGroup = new ChartLayoutPageGroup();
+            ((ISupportInitialize)ribbonControl).BeginInit();
+            SuspendLayout();
+            ribbonControl.Items.AddRange(new DevExpress.XtraBars.BarItem[] { fileNewItem, fileOpenItem, fileSaveItem, fileSaveAsItem });
+            ribbonControl.Pages.Add(homePage);
+            ribbonControl.PageCategories.Add(chartToolsCategory);
+            ribbonControl.Dock = DockStyle.Top;
+            ribbonControl.Name = "ribbonControl";
+            homePage.Groups.Add(fileGroup);
+            fileGroup.ItemLinks.Add(fileNewItem);
+            fileGroup.ItemLinks.Add(fileOpenItem);
+            fileGroup.ItemLinks.Add(fileSaveItem);
+            fileGroup.ItemLinks.Add(fileSaveAsItem);
+            chartToolsCategory.Pages.Add(chartItemDesignPage);
+            chartItemDesignPage.Groups.Add(chartLayoutGroup);
+            designer.Dock = DockStyle.Fill;
+            designer.Name = "designer";
+            Controls.Add(designer);
+            Controls.Add(ribbonControl);
+            Name = "DashboardDesignerForm";
+            ((ISupportInitialize)ribbonControl).EndInit();
+            ResumeLayout(false);
+        }
     }
 }
