@@ -190,7 +190,7 @@ namespace App.Dashboards
                 this.activeTarget = value;
                 var host = (global::App.ChartHosting.SceneDisplay)this.hostProvider.CreateHost(global::AgentPopulations.HostKind.Standard);
                 this.view3D1.ViewportWidth().A(host, (global::App.Adapters2.SceneView)this.activeTarget.A());
-                this.activeTarget.A().V().Htr = (global::App.ModelHelper.IModelScene)host;
+                this.activeTarget.A().V().Host = (global::App.ModelHelper.IModelScene)host;
                 ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetViewControl((global::Commands.IDisplayOptions)this.view3D1.ViewportWidth());
                 this.activeTarget.A().e(true);
                 this.activeTarget.A().F(true);
@@ -209,7 +209,7 @@ namespace App.Dashboards
             {
                 this.view3D1.ViewportWidth().A((global::App.ChartHosting.SceneDisplay)null, (global::App.Adapters2.SceneView)null);
                 var host = (global::App.ChartHosting.SceneDisplay)this.activeTarget.A().V().Htr;
-                this.activeTarget.A().V().Htr = null;
+                this.activeTarget.A().V().Host = null;
                 ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetViewControl(null);
                 host.Dispose();
                 global::System.Windows.Forms.Application.Idle -= this.idleHandler;
