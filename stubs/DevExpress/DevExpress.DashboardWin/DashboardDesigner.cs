@@ -36,6 +36,9 @@ namespace DevExpress.DashboardWin
 
         public event EventHandler<DashboardItemControlEventArgs> DashboardItemControlUpdated;
 
+        /// <summary>Asks the host for the control of a custom item; the stand-in's dashboards hold none.</summary>
+        public event EventHandler<CustomDashboardItemControlCreatingEventArgs> CustomDashboardItemControlCreating;
+
         /// <summary>Raised for an Excel source before its file is read; the stand-in reads no Excel sources.</summary>
         public event EventHandler<ExcelDataSourceBeforeFillEventArgs> AsyncExcelDataSourceBeforeFill;
 

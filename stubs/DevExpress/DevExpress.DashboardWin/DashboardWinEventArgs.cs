@@ -1,11 +1,34 @@
 // Stand-in for the dashboard controls' events (DevExpress.DashboardWin): an item's control made or refreshed, and the
-// designer's dashboard being created, opened, loaded, saved or closed.
+// designer's dashboard being created, opened, loaded, saved or closed, and the control of a custom item asked for.
 using System;
 using DevExpress.DashboardCommon;
 using DevExpress.XtraCharts;
 
 namespace DevExpress.DashboardWin
 {
+    /// <summary>
+    /// Asks for the control of a custom item (one whose kind is registered by its metadata class): the item's metadata
+    /// with its data slots, and its rows. The stand-in's dashboards hold no custom items, so it raises none.
+    /// </summary>
+    public class CustomDashboardItemControlCreatingEventArgs : EventArgs
+    {
+        public CustomDashboardItemControlCreatingEventArgs(string dashboardItemName, CustomItemMetadata metadata, System.Collections.IEnumerable rows)
+        {
+            DashboardItemName = dashboardItemName;
+            Metadata = metadata;
+            Rows = rows;
+        }
+
+        public string DashboardItemName { get; }
+
+        public CustomItemMetadata Metadata { get; }
+
+        public System.Collections.IEnumerable Rows { get; }
+
+        /// <summary>The control the item is shown with; the host sets it.</summary>
+        public System.Windows.Forms.Control CustomControl { get; set; }
+    }
+
     public class DashboardItemControlEventArgs : EventArgs
     {
         public DashboardItemControlEventArgs(string dashboardItemName, System.Windows.Forms.Control control)

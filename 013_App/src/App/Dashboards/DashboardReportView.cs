@@ -752,3 +752,274 @@ namespace App.Dashboards
         public static ExtractDriver GetInstance() => Instance;
     }
 }
+
+namespace App.Dashboards
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Drawing.Drawing2D;
+    using System.Globalization;
+    using System.Linq;
+    using System.Windows.Forms;
+    using DevExpress.DashboardCommon;
+    using DevExpress.DashboardWin;
+    using Dorvetec.Controls;
+
+    /// <summary>
+    /// Shows the custom items of one kind (by their metadata class) in the dashboards of a viewer
+    /// or a designer: each such item gets the control the kind draws its rows with.
+    /// </summary>
+    internal abstract class CustomItemAttacher<TMetadata> : IDashboardHost where TMetadata : CustomItemMetadata
+    {
+        private DashboardViewer viewer;
+        private DashboardDesigner designer;
+
+        public void AttachViewer(DashboardViewer viewer)
+        {
+            DetachViewer();
+            this.viewer = viewer;
+            viewer.CustomDashboardItemControlCreating += OnItemControlCreating;
+        }
+
+        public void DetachViewer()
+        {
+            if (viewer != null)
+            {
+                viewer.CustomDashboardItemControlCreating -= OnItemControlCreating;
+                viewer = null;
+            }
+        }
+
+        public void AttachDesigner(DashboardDesigner designer)
+        {
+            DetachDesigner();
+            this.designer = designer;
+            designer.CustomDashboardItemControlCreating += OnItemControlCreating;
+        }
+
+        public void DetachDesigner()
+        {
+            if (designer != null)
+            {
+                designer.CustomDashboardItemControlCreating -= OnItemControlCreating;
+                designer = null;
+            }
+        }
+
+        protected abstract Control CreateControl(TMetadata metadata, IEnumerable rows);
+
+        private void OnItemControlCreating(object sender, CustomDashboardItemControlCreatingEventArgs e)
+        {
+            if (e.Metadata is TMetadata metadata)
+            {
+                e.CustomControl = CreateControl(metadata, e.Rows);
+            }
+        }
+
+        /// <summary>The value of a row's field; null for a field not given or not found.</summary>
+        internal static object Read(object row, string dataMember)
+        {
+            return row == null || string.IsNullOrEmpty(dataMember) ? null : TypeDescriptor.GetProperties(row)[dataMember]?.GetValue(row);
+        }
+    }
+
+    /// <summary>The Sankey custom item: flows from sources to targets.</summary>
+    internal sealed class SankeyItemAttacher : CustomItemAttacher<SankeyItemMetadata>
+    {
+        protected override Control CreateControl(SankeyItemMetadata metadata, IEnumerable rows) => new SankeyItemControl(metadata, rows);
+    }
+
+    /// <summary>The Gantt custom item: tasks on a time line.</summary>
+    internal sealed class GanttItemAttacher : CustomItemAttacher<GanttItemMetadata>
+    {
+        protected override Control CreateControl(GanttItemMetadata metadata, IEnumerable rows) => new GanttItemControl(metadata, rows);
+    }
+
+    /// <summary>
+    /// Draws a Sankey diagram of the rows: the sources in a column on the left, the targets on the
+    /// right, each as tall as the weight through it, and a band from each source to each target as
+    /// wide as the summed weight of the rows between them (rows without a positive weight are left out).
+    /// </summary>
+    internal sealed class SankeyItemControl : Control
+    {
+        private const int Inset = 12;
+        private const int NodeWidth = 10;
+        private const int Gap = 6;
+        private readonly List<(string Source, string Target, double Weight)> flows;
+
+        public SankeyItemControl(SankeyItemMetadata metadata, IEnumerable rows)
+        {
+            DoubleBuffered = true;
+            flows = (rows ?? Array.Empty<object>()).Cast<object>()
+                .Select(row => (Source: Convert.ToString(CustomItemAttacher<SankeyItemMetadata>.Read(row, metadata.Source?.DataMember), CultureInfo.CurrentCulture),
+                                Target: Convert.ToString(CustomItemAttacher<SankeyItemMetadata>.Read(row, metadata.Target?.DataMember), CultureInfo.CurrentCulture),
+                                Weight: ToDouble(CustomItemAttacher<SankeyItemMetadata>.Read(row, metadata.Weight?.DataMember))))
+                .Where(flow => flow.Weight > 0)
+                .GroupBy(flow => (flow.Source, flow.Target))
+                .Select(group => (group.Key.Source, group.Key.Target, group.Sum(flow => flow.Weight)))
+                .ToList();
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            Invalidate();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            double total = flows.Sum(flow => flow.Weight);
+            if (total <= 0)
+            {
+                return;
+            }
+            e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+            Dictionary<string, RectangleF> sources = LayOut(flows.GroupBy(flow => flow.Source), total, Inset);
+            Dictionary<string, RectangleF> targets = LayOut(flows.GroupBy(flow => flow.Target), total, Width - Inset - NodeWidth);
+            Dictionary<string, float> sourceUsed = sources.Keys.ToDictionary(name => name, name => 0f);
+            Dictionary<string, float> targetUsed = targets.Keys.ToDictionary(name => name, name => 0f);
+            double scale = sources.Values.Sum(node => node.Height) / total;
+            int colorIndex = 0;
+            foreach ((string source, string target, double weight) in flows)
+            {
+                float width = (float)(weight * scale);
+                RectangleF from = sources[source];
+                RectangleF to = targets[target];
+                float y0 = from.Top + sourceUsed[source];
+                float y1 = to.Top + targetUsed[target];
+                sourceUsed[source] += width;
+                targetUsed[target] += width;
+                float x0 = from.Right;
+                float x1 = to.Left;
+                float middle = (x0 + x1) / 2;
+                using (GraphicsPath band = new GraphicsPath())
+                using (Brush brush = new SolidBrush(Color.FromArgb(110, Palette(colorIndex++))))
+                {
+                    band.AddBezier(x0, y0, middle, y0, middle, y1, x1, y1);
+                    band.AddLine(x1, y1, x1, y1 + width);
+                    band.AddBezier(x1, y1 + width, middle, y1 + width, middle, y0 + width, x0, y0 + width);
+                    band.CloseFigure();
+                    e.Graphics.FillPath(brush, band);
+                }
+            }
+            DrawNodes(e.Graphics, sources, false);
+            DrawNodes(e.Graphics, targets, true);
+        }
+
+        /// <summary>The nodes of one column, top to bottom, each as tall as its share of the weight.</summary>
+        private Dictionary<string, RectangleF> LayOut(IEnumerable<IGrouping<string, (string Source, string Target, double Weight)>> nodes, double total, float x)
+        {
+            var list = nodes.ToList();
+            float available = Math.Max(0, Height - 2 * Inset - Gap * (list.Count - 1));
+            var result = new Dictionary<string, RectangleF>();
+            float y = Inset;
+            foreach (var node in list)
+            {
+                float height = (float)(node.Sum(flow => flow.Weight) / total * available);
+                result[node.Key] = new RectangleF(x, y, NodeWidth, height);
+                y += height + Gap;
+            }
+            return result;
+        }
+
+        private void DrawNodes(Graphics graphics, Dictionary<string, RectangleF> nodes, bool labelsLeft)
+        {
+            using (Brush text = new SolidBrush(ForeColor))
+            {
+                foreach (KeyValuePair<string, RectangleF> node in nodes)
+                {
+                    graphics.FillRectangle(Brushes.DimGray, node.Value);
+                    SizeF size = graphics.MeasureString(node.Key, Font);
+                    float x = labelsLeft ? node.Value.Left - size.Width - 2 : node.Value.Right + 2;
+                    graphics.DrawString(node.Key, Font, text, x, node.Value.Top + (node.Value.Height - size.Height) / 2);
+                }
+            }
+        }
+
+        private static Color Palette(int index)
+        {
+            Color[] colors = { Color.SteelBlue, Color.DarkOrange, Color.SeaGreen, Color.IndianRed, Color.MediumPurple, Color.Goldenrod };
+            return colors[index % colors.Length];
+        }
+
+        private static double ToDouble(object value)
+        {
+            try
+            {
+                return value == null || value is DBNull ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            }
+            catch (FormatException)
+            {
+                return 0;
+            }
+            catch (InvalidCastException)
+            {
+                return 0;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Draws a Gantt chart of the rows: one bar per task from its start to its finish date on a
+    /// common time line, the tasks ordered by group and start, with the group and the task's text
+    /// on the left. Rows without both dates are left out.
+    /// </summary>
+    internal sealed class GanttItemControl : Control
+    {
+        private const int Inset = 8;
+        private const int LabelWidth = 160;
+        private readonly List<(string Group, string Text, DateTime Start, DateTime Finish)> tasks;
+
+        public GanttItemControl(GanttItemMetadata metadata, IEnumerable rows)
+        {
+            DoubleBuffered = true;
+            tasks = (rows ?? Array.Empty<object>()).Cast<object>()
+                .Select(row => (Group: Convert.ToString(CustomItemAttacher<GanttItemMetadata>.Read(row, metadata.GroupBy?.DataMember), CultureInfo.CurrentCulture),
+                                Text: Convert.ToString(CustomItemAttacher<GanttItemMetadata>.Read(row, metadata.Text?.DataMember), CultureInfo.CurrentCulture),
+                                Start: CustomItemAttacher<GanttItemMetadata>.Read(row, metadata.StartDate?.DataMember) as DateTime?,
+                                Finish: CustomItemAttacher<GanttItemMetadata>.Read(row, metadata.FinishDate?.DataMember) as DateTime?))
+                .Where(task => task.Start.HasValue && task.Finish.HasValue)
+                .Select(task => (task.Group ?? string.Empty, task.Text ?? string.Empty, task.Start.Value, task.Finish.Value))
+                .OrderBy(task => task.Item1).ThenBy(task => task.Item3)
+                .ToList();
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            Invalidate();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (tasks.Count == 0)
+            {
+                return;
+            }
+            DateTime first = tasks.Min(task => task.Start);
+            DateTime last = tasks.Max(task => task.Finish);
+            double span = Math.Max((last - first).TotalSeconds, 1);
+            float left = Inset + LabelWidth;
+            float width = Math.Max(Width - left - Inset, 1);
+            float rowHeight = Math.Min(22f, Math.Max(Height - 2 * Inset, 1) / (float)tasks.Count);
+            using (Brush text = new SolidBrush(ForeColor))
+            {
+                float y = Inset;
+                foreach ((string group, string label, DateTime start, DateTime finish) in tasks)
+                {
+                    float x0 = left + (float)((start - first).TotalSeconds / span * width);
+                    float x1 = left + (float)((finish - first).TotalSeconds / span * width);
+                    e.Graphics.FillRectangle(Brushes.SteelBlue, x0, y + 2, Math.Max(x1 - x0, 1), rowHeight - 4);
+                    string caption = string.IsNullOrEmpty(group) ? label : group + ": " + label;
+                    e.Graphics.DrawString(caption, Font, text, new RectangleF(Inset, y, LabelWidth - 4, rowHeight));
+                    y += rowHeight;
+                }
+            }
+        }
+    }
+}
