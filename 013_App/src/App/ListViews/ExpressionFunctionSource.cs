@@ -73,6 +73,124 @@ namespace App.ListViews
         }
 
         /// <summary>
+        /// Cut is offered for a selected function of this model, which cut removes.
+        /// </summary>
+        public bool i()
+        {
+            return GetSelectedItem()?.Item is ExpressionFunctionItem function && function.IsOwnedBy(SelectionContext);
+        }
+
+        /// <summary>
+        /// Copy is offered for any selected function.
+        /// </summary>
+        public bool J()
+        {
+            return GetSelectedItem()?.Item is ExpressionFunctionItem;
+        }
+
+        /// <summary>
+        /// Cut: the copy is written first, and the undoable remove follows.
+        /// </summary>
+        public void A(ISessionProvider sessionProvider)
+        {
+            CopyToSession(sessionProvider, function => GetController().GetProjectContext().HUX.A(new RemoveFunctionCommand(functions, facility, function)));
+        }
+
+        /// <summary>
+        /// Copy: the selected function's XML goes to the clipboard.
+        /// </summary>
+        public void a(ISessionProvider sessionProvider)
+        {
+            CopyToSession(sessionProvider, null);
+        }
+
+        private void CopyToSession(ISessionProvider sessionProvider, Action<ExpressionFunctionItem> onCopied)
+        {
+            if (GetSelectedItem()?.Item is ExpressionFunctionItem function)
+            {
+                using (StringWriter stringWriter = new StringWriter())
+                {
+                    // The writer must be disposed before the StringWriter is read.
+                    using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, Parsing.XmlSettings.FragmentWriterSettings))
+                    {
+                        xmlWriter.WriteStartElement(FunctionElementName);
+                        xmlWriter.WriteAttributeString("Name", function.Name);
+                        xmlWriter.WriteAttributeString("Description", function.Description);
+                        xmlWriter.WriteAttributeString("Expression", function.ExpressionText);
+                        Parsing.XmlHelper.A(xmlWriter, "ResultType", function.ResultType);
+                        Parsing.XmlHelper.A(xmlWriter, "UnitType", function.UnitType);
+                        Parsing.XmlHelper.A(xmlWriter, "IsPublic", function.IsPublic);
+                        Parsing.XmlHelper.A(xmlWriter, "IsDeprecated", function.IsDeprecated);
+                        xmlWriter.WriteEndElement();
+                    }
+                    using (IClipboardPayload session = sessionProvider.GetSession())
+                    {
+                        session.SetString(stringWriter.ToString());
+                    }
+                }
+                if (onCopied != null)
+                {
+                    onCopied(function);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Paste: a function read from the clipboard XML is added at the end of the model's
+        /// functions, under its name or, when the model has one by that name, a name not yet used;
+        /// Undo removes it. A null clipboard string, other XML or a failing read changes nothing
+        /// and is only traced.
+        /// </summary>
+        public void B(ISessionProvider sessionProvider)
+        {
+            string text;
+            using (IClipboardPayload session = sessionProvider.GetSession())
+            {
+                text = session.GetString();
+            }
+            if (text == null)
+            {
+                return;
+            }
+            try
+            {
+                using (StringReader stringReader = new StringReader(text))
+                {
+                    using (XmlReader xmlReader = XmlReader.Create(stringReader, Parsing.XmlSettings.ReaderSettings))
+                    {
+                        xmlReader.MoveToContent();
+                        ExpressionFunctionItem function = null;
+                        Parsing.XmlHelper.A(xmlReader, FunctionElementName, attributes =>
+                        {
+                            Parsing.XmlHelper.A(attributes, "Name", (string name) => function = new ExpressionFunctionItem(facility.GetUniqueName(name, false)));
+                            if (function == null)
+                            {
+                                return;
+                            }
+                            Parsing.XmlHelper.A(attributes, "Description", (string description) => function.Description = description);
+                            Parsing.XmlHelper.A(attributes, "Expression", (string expression) => function.ExpressionText = expression);
+                            Parsing.XmlHelper.A(attributes, "ResultType", (ExpressionResultType type) => function.ResultType = type);
+                            Parsing.XmlHelper.A(attributes, "UnitType", (Dorvetec.DorvetecEnums.UnitType unit) => function.UnitType = unit);
+                            Parsing.XmlHelper.A(attributes, "IsPublic", (bool value) => function.IsPublic = value);
+                            Parsing.XmlHelper.A(attributes, "IsDeprecated", (bool value) => function.IsDeprecated = value);
+                        }, null);
+                        if (function != null)
+                        {
+                            GetController().GetProjectContext().HUX.A(new AddFunctionCommand(functions, facility, function));
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Exception pasting into functions view. Message " + ex.Message + ", Stack trace: " + ex.StackTrace);
+            }
+        }
+
+        /// <summary>The element a function is copied to the clipboard as.</summary>
+        private const string FunctionElementName = "Function";
+
+        /// <summary>
         /// Adds a function at the end of the model's functions; Undo removes it.
         /// </summary>
         private class AddFunctionCommand : IUndoableAction
