@@ -122,6 +122,20 @@ namespace AgentModel
             }
         }
 
+        /// <summary>
+        /// Whether the window takes its model's name when the model's views are renamed together
+        /// (UpdateNameWithParent); a window titled with a name of its own says no.
+        /// </summary>
+        protected virtual bool UpdateNameForParent => true;
+
+        internal void UpdateNameWithParent(IWorkbenchServices services, string name)
+        {
+            if (UpdateNameForParent)
+            {
+                UpdateName(services, name);
+            }
+        }
+
         /// <summary>Called after the window closed: only the reference is dropped.</summary>
         public virtual bool CheckCloseView(object view)
         {

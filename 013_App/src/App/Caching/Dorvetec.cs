@@ -360,7 +360,13 @@ namespace App.ResourceLogs {
             public ViewNameUpdater() { }
 
             internal void ApplyName(IViewDescriptor aa) {
-                aa.UpdateName(context, title);
+                // A window with a name of its own (an object's dashboard) keeps it.
+                if (aa is global::AgentModel.ExperimentViewItem item) {
+                    item.UpdateNameWithParent(context, title);
+                }
+                else {
+                    aa.UpdateName(context, title);
+                }
             }
         }
 
