@@ -38,6 +38,30 @@ namespace AddInRegistry
 
         public List<ExperimentRunner> Runs => models;
 
+        /// <summary>
+        /// A model was validated: its counts go into the counts of the project's models with an
+        /// element made from it, so those are validated again, sharing the pass's counts.
+        /// </summary>
+        public void A(global::App.Facility.FacilityModel validated, global::App.Bindings.ModelValidator.ValidationContext context)
+        {
+            foreach (ExperimentRunner runner in models.ToArray())
+            {
+                global::App.Facility.FacilityModel model = runner.aY();
+                if (model == null || model == validated)
+                {
+                    continue;
+                }
+                foreach (global::App.Facility.AttachedObjectType element in model.Elements2)
+                {
+                    if (element.definition == validated)
+                    {
+                        model.ApplyEdit(context);
+                        break;
+                    }
+                }
+            }
+        }
+
         public List<ExperimentRunner> Children => models;
 
         /// <summary>The project's model of the name (names compare as the model compares names); null when it has none.</summary>
