@@ -561,10 +561,10 @@ namespace App.Drawing
                     MaterialBase old_c = _entityRef.hAM.HzN;
                     // The previous material and intensity are returned so the change can be
                     // undone; null is returned when hAM is absent.
-                    _entityRef.hAM.HzN = value.CwB;
-                    if (value.Cwb != null)
+                    _entityRef.hAM.HzN = value.Material;
+                    if (value.Tag != null)
                     {
-                        _entityRef.hAM.G((bool)value.Cwb);
+                        _entityRef.hAM.G((bool)value.Tag);
                     }
                     ((ChangeKind)_entityRef.gDN).A(_entityRef, ChangeKind.ObjectChangeKind.EfD, true);
                     return new Nullable<ObjectHandle>(new ObjectHandle(old_c, old_intensity)); ;
