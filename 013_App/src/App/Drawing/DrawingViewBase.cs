@@ -1205,7 +1205,7 @@ namespace App.Drawing
 			double maxStackHeight = 0.0;
 			for (int index = 0; index < hitObjects.Length; index++)
 			{
-				IDrawingElement hitElement = hitObjects[index].CWV;
+				IDrawingElement hitElement = hitObjects[index].Element;
 				IDisplayContainer hitObject = hitElement.Object as IDisplayContainer;
 				bool canStack = false;
 				// Objects that are themselves selected are skipped, so the selection never stacks
