@@ -418,7 +418,7 @@ namespace App.Drawing
                 {
                     // A new symbol is taken from the lookup only when one is returned and differs
                     // from the current one.
-                    result = ModelObject.A(ent, GetParentRunSpace(run_space), this._instanceCount);
+                    result = ModelObject.FindSymbol(ent, GetParentRunSpace(run_space), this._instanceCount);
                     if ((result.Cuy != null) && (result.Cuy != this._symbol))
                     {
                         _symbol = result.Cuy;
@@ -561,10 +561,10 @@ namespace App.Drawing
                     MaterialBase old_c = _entityRef.hAM.HzN;
                     // The previous material and intensity are returned so the change can be
                     // undone; null is returned when hAM is absent.
-                    _entityRef.hAM.HzN = value.CwB;
-                    if (value.Cwb != null)
+                    _entityRef.hAM.HzN = value.Material;
+                    if (value.Tag != null)
                     {
-                        _entityRef.hAM.G((bool)value.Cwb);
+                        _entityRef.hAM.G((bool)value.Tag);
                     }
                     ((ChangeKind)_entityRef.gDN).A(_entityRef, ChangeKind.ObjectChangeKind.EfD, true);
                     return new Nullable<ObjectHandle>(new ObjectHandle(old_c, old_intensity)); ;
