@@ -1303,7 +1303,7 @@ namespace App.Tables
         protected internal abstract object GetValueFrom(App.Definitions.TargetResult result);
 
         /// <summary>The column's value for a row of the table, by the row's index.</summary>
-        public object GetValueAt(int row) => this.GetValueFrom(this.cache.GetResult(row, this.target));
+        public virtual object GetValueAt(int row) => this.GetValueFrom(this.cache.GetResult(row, this.target));
 
         public override object GetValue(object component)
         {
@@ -1392,6 +1392,125 @@ namespace App.Tables
         protected internal override object GetValueFrom(App.Definitions.TargetResult result) => this.GetTarget().GetValueForFormat(result.Mean());
 
         public override Type PropertyType => this.GetFormatType();
+    }
+
+    /// <summary>
+    /// The target's display name beside one of its columns (named after that column), so a view
+    /// of the rows can caption the column's values; the target refreshes its columns when its
+    /// display name changes.
+    /// </summary>
+    internal class DisplayNameDescriptor : TargetColumnDescriptor
+    {
+        public DisplayNameDescriptor(string columnName, global::Targets.TableTarget target, App.Definitions.TargetResultCache cache)
+            : base(target, cache, columnName.Substring(target.Name.Length) + "DisplayName") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => this.GetTarget().GetDisplayOrName();
+
+        public override Type PropertyType => typeof(string);
+    }
+
+    /// <summary>
+    /// A column of a nested run's table that sets the target's result for a row beside the same
+    /// target's result for the same row in the parent run's table.
+    /// </summary>
+    internal abstract class ComparisonColumnDescriptor : TargetColumnDescriptor
+    {
+        private readonly App.Definitions.TargetResultCache cache;
+        private readonly global::Targets.TableTarget parentTarget;
+        private readonly App.Definitions.TargetResultCache parentCache;
+
+        protected ComparisonColumnDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, global::Targets.TableTarget parentTarget, App.Definitions.TargetResultCache parentCache, string suffix)
+            : base(target, cache, suffix)
+        {
+            this.cache = cache;
+            this.parentTarget = parentTarget;
+            this.parentCache = parentCache;
+        }
+
+        public global::Targets.TableTarget GetParentTarget() => this.parentTarget;
+
+        /// <summary>The part of the comparison of a row's result with the parent's the column shows.</summary>
+        protected internal abstract object GetValueFrom(App.Definitions.TargetResult result, App.Definitions.TargetResult parentResult);
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result) => this.GetValueFrom(result, App.Definitions.TargetResult.Empty);
+
+        public override object GetValueAt(int row) => this.GetValueFrom(this.cache.GetResult(row, this.GetTarget()), this.parentCache.GetResult(row, this.parentTarget));
+
+        /// <summary>A plan value as the target shows it (in its display unit), NaN when it is not a number.</summary>
+        protected static double GetShownNumber(global::Targets.TableTarget target, double value)
+        {
+            object shown = double.IsNaN(value) ? null : target.GetValueForFormat(value);
+            return shown is double || shown is int ? Convert.ToDouble(shown) : double.NaN;
+        }
+    }
+
+    /// <summary>The parent run's plan value of the target.</summary>
+    internal class ComparisonDescriptor : ComparisonColumnDescriptor
+    {
+        public ComparisonDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, global::Targets.TableTarget parentTarget, App.Definitions.TargetResultCache parentCache)
+            : base(target, cache, parentTarget, parentCache, App.Support.BoundsProbabilitySuffixes.GetValueSuffix() + "Parent") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result, App.Definitions.TargetResult parentResult) => this.GetParentTarget().GetValueForFormat(parentResult.PlanValue);
+
+        public override Type PropertyType => this.GetFormatType();
+    }
+
+    /// <summary>The plan value less the parent run's, in the target's display unit.</summary>
+    internal class ComparisonUnitsDescriptor : ComparisonColumnDescriptor
+    {
+        public ComparisonUnitsDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, global::Targets.TableTarget parentTarget, App.Definitions.TargetResultCache parentCache)
+            : base(target, cache, parentTarget, parentCache, App.Support.BoundsProbabilitySuffixes.GetValueSuffix() + "Difference") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result, App.Definitions.TargetResult parentResult) => GetShownNumber(this.GetTarget(), result.PlanValue) - GetShownNumber(this.GetParentTarget(), parentResult.PlanValue);
+
+        public override Type PropertyType => typeof(double);
+    }
+
+    /// <summary>The plan value's change from the parent run's, in percent of the parent's.</summary>
+    internal class ComparisonPercentDescriptor : ComparisonColumnDescriptor
+    {
+        public ComparisonPercentDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, global::Targets.TableTarget parentTarget, App.Definitions.TargetResultCache parentCache)
+            : base(target, cache, parentTarget, parentCache, App.Support.BoundsProbabilitySuffixes.GetValueSuffix() + "PercentDifference") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result, App.Definitions.TargetResult parentResult) => parentResult.PlanValue == 0.0 ? double.NaN : (result.PlanValue - parentResult.PlanValue) / Math.Abs(parentResult.PlanValue) * 100.0;
+
+        public override Type PropertyType => typeof(double);
+    }
+
+    /// <summary>The parent run's expected value of the target (the mean of its observations).</summary>
+    internal class ComparisonSharedDescriptor : ComparisonColumnDescriptor
+    {
+        public ComparisonSharedDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, global::Targets.TableTarget parentTarget, App.Definitions.TargetResultCache parentCache)
+            : base(target, cache, parentTarget, parentCache, App.Support.BoundsProbabilitySuffixes.GetExpectedSuffix() + "Parent") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result, App.Definitions.TargetResult parentResult) => this.GetParentTarget().GetValueForFormat(parentResult.Mean());
+
+        public override Type PropertyType => this.GetFormatType();
+    }
+
+    /// <summary>
+    /// The parent run's probability of the target staying within its bounds, at the parent
+    /// target's confidence interval.
+    /// </summary>
+    internal class TargetCompareDescriptor : ComparisonColumnDescriptor
+    {
+        public TargetCompareDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, global::Targets.TableTarget parentTarget, App.Definitions.TargetResultCache parentCache)
+            : base(target, cache, parentTarget, parentCache, App.Support.BoundsProbabilitySuffixes.GetProbabilitySuffix(target.WithinBoundsLabel != null, target.GetWithinBoundsLabelOrDefault()) + "Parent") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result, App.Definitions.TargetResult parentResult) => parentResult.InBoundsConfidenceBound(this.GetParentTarget().GetConfidenceIntervalType());
+
+        public override Type PropertyType => typeof(double);
+    }
+
+    /// <summary>The flag (threshold colour) of the parent run's within-bounds probability.</summary>
+    internal class TargetCompareFlagDescriptor : ComparisonColumnDescriptor
+    {
+        public TargetCompareFlagDescriptor(global::Targets.TableTarget target, App.Definitions.TargetResultCache cache, global::Targets.TableTarget parentTarget, App.Definitions.TargetResultCache parentCache)
+            : base(target, cache, parentTarget, parentCache, App.Support.BoundsProbabilitySuffixes.GetProbabilitySuffix(target.WithinBoundsLabel != null, target.GetWithinBoundsLabelOrDefault()) + "ParentFlag") { }
+
+        protected internal override object GetValueFrom(App.Definitions.TargetResult result, App.Definitions.TargetResult parentResult) => parentResult.GetBoundsColor(this.GetParentTarget().GetConfidenceIntervalType(), global::Dorvetec.Containers.BoundsType.WithinBounds);
+
+        public override Type PropertyType => typeof(System.Drawing.Color);
     }
 }
 
