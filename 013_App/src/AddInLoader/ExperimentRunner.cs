@@ -172,3 +172,50 @@ internal class ExperimentRunner : IExperimentRunner
         internal IScenario ScenarioToRun;
     }
 }
+
+/// <summary>
+/// The experimentation add-in the host supplies itself beside the add-ins found on disk: it
+/// defines no parameters of its own, accepts every value, and runs each active scenario that
+/// satisfies its constraints up to its required replications.
+/// </summary>
+internal class ExperimentationAddInDefinition : IExperimentationAddInDefinition
+{
+    private static readonly Guid AddInId = new Guid("{5b0d6f0e-7a3c-4d51-9a0e-2f6c1d8e4b73}");
+
+    public ExperimentationAddInDefinition(AgentStatistics.ModelContext services)
+    {
+    }
+
+    public string Name => "Run Scenarios";
+
+    public string Description => "Runs each active scenario that satisfies its constraints until it has its required replications.";
+
+    public System.Drawing.Image Icon => null;
+
+    public Guid UniqueID => AddInId;
+
+    public IExperimentationAddIn CreateExperimentationAddIn(IExperiment experiment) => new RunScenariosAddIn();
+
+    private class RunScenariosAddIn : IExperimentationAddIn
+    {
+        public string LoadTimeMessage => null;
+        public void Initialize(IExperimentationAddInInitializationContext context) { }
+        public bool ExperimentParameterValueChanging(IExperiment experiment, IExperimentParameter parameter, string proposedValue, ref string failureReason) => true;
+        public void ExperimentParameterValueChanged(IExperiment experiment, IExperimentParameter parameter) { }
+        public IEnumerable<string> GetExperimentParameterListValues(IExperiment experiment, IExperimentParameter parameter) => new string[0];
+        public void ControlAdded(IControlParametersDefinitionContext context) { }
+        public void ControlRemoved(IExperimentControl control) { }
+        public bool ControlValueChanging(IExperimentControl control, string proposedValue, ref string failureReason) => true;
+        public void ControlValueChanged(IExperimentControl control) { }
+        public bool ControlParameterValueChanging(IExperimentControl control, IExperimentParameter parameter, string proposedValue, ref string failureReason) => true;
+        public void ControlParameterValueChanged(IExperimentControl control, IExperimentParameter parameter) { }
+        public IEnumerable<string> GetControlParameterListValues(IExperimentControl control, IExperimentParameter parameter) => new string[0];
+        public void ResponseAdded(IResponseParametersDefinitionContext context) { }
+        public void ResponseRemoved(IExperimentResponse response) { }
+        public bool ResponseParameterValueChanging(IExperimentResponse response, IExperimentParameter parameter, string proposedValue, ref string failureReason) => true;
+        public void ResponseParameterValueChanged(IExperimentResponse response, IExperimentParameter parameter) { }
+        public IEnumerable<string> GetResponseParameterListValues(IExperimentResponse response, IExperimentParameter parameter) => new string[0];
+        public IExperimentRunner ExperimentRunner => new ExperimentRunner(null, 0);
+        public void Terminate() { }
+    }
+}
