@@ -145,7 +145,7 @@ namespace Dorvetec
          ApplyDockPanelState(chartViewPanel, ref chartViewRefs, false, chartViewVisible);
          ApplyDockPanelState(errorPanel, ref messagePanelRefs, false);
          ApplyDockPanelState(outputPanel, ref propertyGridRefs, propertyGridHidden);
-         ApplyDockPanelState(toolboxPanel, ref toolboxPanelRefs, false);
+         ApplyDockPanelState(breakpointPanel, ref toolboxPanelRefs, false);
          ApplyDockPanelState(progressPanel, ref propertyPanelRefs, false);
          ApplyDockPanelState(propertiesPanel, ref objectTreeRefs, false);
          ApplyDockPanelState(standardLibraryPanel, ref documentViewRefs, false);
@@ -403,7 +403,7 @@ namespace Dorvetec
          // Panels start hidden and are shown later through the pending counters.
          statusPanel.Visibility = DockVisibility.Hidden;
          outputPanel.Visibility = DockVisibility.Hidden;
-         toolboxPanel.Visibility = DockVisibility.Hidden;
+         breakpointPanel.Visibility = DockVisibility.Hidden;
          chartViewPanel.Visibility = DockVisibility.Hidden;
          errorPanel.Visibility = DockVisibility.Hidden;
          progressPanel.Visibility = DockVisibility.Hidden;
