@@ -57,6 +57,22 @@ namespace Csv
         /// </summary>
         public static string C(string path) => NormalizePath(path);
 
+        /// <summary>The files the application writes outside its install folder.</summary>
+        internal enum lya
+        {
+            /// <summary>The renderer's log file.</summary>
+            euz,
+        }
+
+        /// <summary>
+        /// The path of one of the application's own files, in the user's temporary folder (the
+        /// render engine hands the renderer its log file path from here).
+        /// </summary>
+        public static string A(lya file)
+        {
+            return NormalizePath(Path.Combine(Path.GetTempPath(), "Ogre.log"));
+        }
+
         /// <summary>
         /// True when the path, split at the separator, stays inside the folder it is unpacked or
         /// packed under: it is not rooted, and no part of it is empty, "." or "..", or holds a
