@@ -732,7 +732,7 @@ namespace App.Tables
         {
             // The key lookup for a column is built once per column index and reused until
             // RemoveCachedRows drops it.
-            return rowCache.GetOrAdd(prop.dup, (integer, propertyObjectLookupHolder) => ((ForeignKeyProperty)propertyObjectLookupHolder.Bv()).HZs, GetNameStore());
+            return rowCache.GetOrAdd(prop.dup, CachedCallbacks.Instance.BuildLookup, GetNameStore());
         }
 
         public TableRow FindRowByKey(PropertyDefinition prop, string key)
