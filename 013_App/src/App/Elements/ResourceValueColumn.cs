@@ -98,7 +98,7 @@ namespace App.Elements {
 				}
 				else if (changeType == ChangeKind.DayPatternRename)
 				{
-					A(null, null);
+					NotifyChanged(null, null);
 				}
 			}
 			else
