@@ -476,7 +476,7 @@ namespace App.Definitions
             }
             var item = new PendingRebuild(table, runSpace, spec, num, context, run?.GetNodeManager());
             List<SortKey> list = [];
-            table.A(num, runSpace, list);
+            table.AddColumnReferences(num, runSpace, list);
             if (num != -1 && CanAddRow(table, num, list))
             {
                 AddRowReference(table, (FenceSpec)num, runSpace);
