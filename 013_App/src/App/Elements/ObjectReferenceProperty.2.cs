@@ -64,6 +64,70 @@ namespace App.Elements
         }
 
         /// <summary>
+        /// The process the value names and the objects made from its lists: the values the
+        /// reference passes to the process's input arguments, and the states that take its return
+        /// values. They are made from the process's own lists when first asked for, and made again
+        /// once the value names another process.
+        /// </summary>
+        private App.Facility.ProcessElement argumentsProcess;
+        private ObjectInstance inputArguments;
+        private ObjectInstance returnValues;
+
+        private App.Facility.ProcessElement MatchNamedProcess()
+        {
+            App.Facility.ProcessElement process = bh() as App.Facility.ProcessElement;
+            if (!ReferenceEquals(process, argumentsProcess))
+            {
+                argumentsProcess = process;
+                inputArguments = null;
+                returnValues = null;
+            }
+            return process;
+        }
+
+        /// <summary>
+        /// The values passed to the input arguments of the process the value names (one property
+        /// per argument the process lists); null when the definition allows no arguments or the
+        /// process lists none.
+        /// </summary>
+        public ObjectInstance GetInputArguments()
+        {
+            App.Facility.ProcessElement process = MatchNamedProcess();
+            if (inputArguments == null && process != null && (GetDefinition() as ElementReferenceProperty)?.AllowProcessInputArguments != false && process.RepeatGroupA().Rows.Count > 0)
+                inputArguments = process.StateVariableListenerAccess().CreateInstance(GetDefinition().Name);
+            return inputArguments;
+        }
+
+        /// <summary>
+        /// The states that take the return values of the process the value names (one state
+        /// reference per return value the process lists, in its order); null when the definition
+        /// allows no return values or the process lists none.
+        /// </summary>
+        public ObjectInstance bT()
+        {
+            App.Facility.ProcessElement process = MatchNamedProcess();
+            if (returnValues == null && process != null && (GetDefinition() as ElementReferenceProperty)?.AllowProcessReturnValues != false && process.RepeatGroupB().Rows.Count > 0)
+                returnValues = process.RepeatGroupListenerAccess().CreateInstance(GetDefinition().Name);
+            return returnValues;
+        }
+
+        /// <summary>
+        /// The input arguments' values for a token the process is about to run: each argument's
+        /// name with its value evaluated for the token and the object; null when there are no
+        /// arguments.
+        /// </summary>
+        public AddInContexts.LabelAndKind[] GetStateAssignments(App.Tokens.TokenRunSpace token, App.Facility.ObjectRunSpace objectRunSpace)
+        {
+            ObjectInstance arguments = GetInputArguments();
+            if (arguments == null)
+                return null;
+            System.Collections.Generic.List<AddInContexts.LabelAndKind> assignments = new System.Collections.Generic.List<AddInContexts.LabelAndKind>();
+            foreach (PropertyInstance argument in arguments.propertyGroup.BY())
+                assignments.Add(new AddInContexts.LabelAndKind(argument.GetDefinition().Name, argument.F(token, objectRunSpace)));
+            return assignments.ToArray();
+        }
+
+        /// <summary>
         /// Checks the value; null when it names no element (and none is required) or names an
         /// element of the model, else the message to show.
         /// </summary>
