@@ -442,13 +442,25 @@ namespace App.Model
         /// <summary>The properties of the model the object stands in of the given kind of definition that match.</summary>
         protected PropertyReference[] FindCandidateReferences(System.Type definitionType, System.Predicate<PropertyDefinition> match)
         {
+            return A(HXm, definitionType, match, null, true);
+        }
+
+        /// <summary>
+        /// The properties of the given kind of definition that match (each one when no match is
+        /// given): those of the repeat group given (its child definitions), then, when asked, the
+        /// model's own (none without a model).
+        /// </summary>
+        public static PropertyReference[] A(FacilityModel model, System.Type definitionType, System.Predicate<PropertyDefinition> match, App.Properties.RepeatingPropertyDefinition repeatGroup, bool includeModelProperties)
+        {
             System.Collections.Generic.List<PropertyReference> references = new System.Collections.Generic.List<PropertyReference>();
-            FacilityModel model = HXm;
-            if (model == null)
-                return references.ToArray();
-            foreach (PropertyDefinition candidate in model.Bw())
+            System.Collections.Generic.List<PropertyDefinition> candidates = new System.Collections.Generic.List<PropertyDefinition>();
+            if (repeatGroup?.ChildDefinitions != null)
+                candidates.AddRange(repeatGroup.ChildDefinitions);
+            if (includeModelProperties && model != null)
+                candidates.AddRange(model.Bw());
+            foreach (PropertyDefinition candidate in candidates)
             {
-                if (definitionType.IsInstanceOfType(candidate) && match(candidate))
+                if (definitionType.IsInstanceOfType(candidate) && (match == null || match(candidate)))
                     references.Add(new PropertyReference { ReferenceName = candidate.Name });
             }
             return references.ToArray();
