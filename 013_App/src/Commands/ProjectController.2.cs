@@ -215,6 +215,13 @@ namespace Commands
             }
         }
 
+        /// <summary>
+        /// Whether the active model is running, so that it cannot be changed (CanContinue is
+        /// false): the facility view hides its library of objects to place meanwhile, checking
+        /// again whenever the run state changes.
+        /// </summary>
+        public bool CX() => ActiveRun != null && !ActiveRun.CanContinue();
+
         #endregion
 
         #region Run
