@@ -801,5 +801,17 @@ namespace App.Facility
             this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             base.NotifyStateReplaced(hostEntity, replaceIndex, originalState, state);
         }
+
+        private sealed partial class DelegateCache
+        {
+            /// <summary>
+            /// A property was removed from a model: each model of the project is validated again,
+            /// since objects made from the model may have used the property.
+            /// </summary>
+            internal void ClearObjectClass(AddInRegistry.ExperimentRunner runner)
+            {
+                runner.aY().ClearValidation();
+            }
+        }
     }
 }
