@@ -651,11 +651,11 @@ namespace Dorvetec
 			tertiaryHost = new RibbonGalleryBinder(ribbonControl, linkSymbolGallery.Gallery, new CompositeListView(new List<IObjectListView> { sessionManager.ProjectPathDecoratorsView(), sessionManager.PathDecoratorLibraryView() }), pac, true, null);
 
 			// One synchronized list feeds both label galleries, so they show the same items.
-			var pad = new SynchronizedListView(new CompositeListView(new List<IObjectListView> { sessionManager.LabelLookProvider(), sessionManager.SymbolLabelLook() }));
+			var pad = new SynchronizedListView(new CompositeListView(new List<IObjectListView> { sessionManager.ProjectMaterialsView(), sessionManager.MaterialLibraryView() }));
 			labelGalleryBinder = new RibbonGalleryBinder(ribbonControl, labelGallery.Gallery, pad, pac, true, null);
 			contextLabelGalleryBinder = new RibbonGalleryBinder(ribbonControl, contextLabelGallery.Gallery, pad, pac, true, null);
 
-			var pae = new SynchronizedListView(new CompositeListView(new List<IObjectListView> { sessionManager.TransporterLook(), sessionManager.AgentLook(), sessionManager.FixedObjectLook(), sessionManager.NodeLook() }));
+			var pae = new SynchronizedListView(new CompositeListView(new List<IObjectListView> { sessionManager.SkyBoxLibraryView(), sessionManager.ProjectSkyBoxesView(), sessionManager.FooterListView(), sessionManager.SideListView() }));
 			objectGalleryBinder = new RibbonGalleryBinder(ribbonControl, objectSymbolGallery.Gallery, pae, pac, false, null);
 			barGalleryBinder = new RibbonGalleryBinder(ribbonControl, barChartGallery.Gallery, sessionManager.BarLookProvider(), pac, false, null);
 			circleGaugeGalleryBinder = new RibbonGalleryBinder(ribbonControl, circleGaugeGallery.Gallery, sessionManager.CircleGaugeLookProvider(), pac, false, null);
