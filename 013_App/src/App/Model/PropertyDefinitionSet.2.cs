@@ -265,6 +265,28 @@ namespace App.Model
                 Owner?.NotifyPropertyRemoved(this, definition, index, values);
         }
 
+        /// <summary>
+        /// Puts a definition in place of the one at the index and tells the definition whose
+        /// properties these are, with the handler that carries each row's old value to its new one.
+        /// </summary>
+        public void A(int index, PropertyDefinition replacement, PropertyDefinition.joo customPropHandler)
+        {
+            PropertyDefinition original = this[index];
+            Replace(index, replacement, null);
+            Owner?.NotifyPropertyReplaced(this, index, original, replacement, customPropHandler);
+        }
+
+        /// <summary>
+        /// A property's default changed from previousDefault to newDefault for set (as a derived
+        /// model passes it on): the set's default takes the new one where it still holds the old,
+        /// so a default given there is kept.
+        /// </summary>
+        public void A(PropertyDefinition property, PropertyDefinitionSet set, string previousDefault, string newDefault)
+        {
+            if (property.GetDefaultString(set) == previousDefault)
+                property.SetLocalDefaultString(newDefault, set);
+        }
+
         // The object type, node or creation state of an object reference property (or the reference
         // type of an element reference property) changed through a restorable grid set (previous and
         // current values): the owning definition is told as for an object type change and an
