@@ -991,7 +991,7 @@ internal class ExpressionCompiler
 		{
 			if (definitions != null)
 			{
-				return definitions.FindAllByName(name).FirstOrDefault(p => p.IsShared() || p.DefinitionSet?.Owner is TableDefinition || (object)p.DefinitionSet?.Owner == gridContext);
+				return definitions.FindAllByName(name).FirstOrDefault(p => p.IsShared() || p.Owner?.Owner is TableDefinition || (object)p.Owner?.Owner == gridContext);
 			}
 			return null;
 		}

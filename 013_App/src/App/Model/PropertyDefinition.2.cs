@@ -86,6 +86,12 @@ namespace App.Model
         public bool ba() => HXb != null;
 
         /// <summary>
+        /// Whether the property belongs to no one definition: its set has no owning definition, so
+        /// every definition's expressions may name it.
+        /// </summary>
+        public bool IsShared() => Owner?.Owner == null;
+
+        /// <summary>
         /// Whether the property's value may name an input parameter: only expression properties can
         /// (the property grid's input-parameter commands take the parameter as the expression).
         /// </summary>
