@@ -14,5 +14,11 @@ namespace App.Containers {
 		protected DashboardElementBase(ObjectHost host) : base(host) {
 			efw = host;
 		}
+
+		/// <summary>
+		/// Whether the view shows its link labels: the setting the link label toggle flips (read as
+		/// the toggle reads it back), which the object view's link animation then follows.
+		/// </summary>
+		public bool y() => GetLinkLabelsVisible();
 	}
 }
