@@ -225,39 +225,66 @@ namespace App.Definitions
 		{
 			lock (lockObject)
 			{
-				foreach (StateVariable2 state in new List<StateVariable2>(storedValues.Keys))
+				CopyRunSpaceValues(runSpaces, storedValues, keep);
+			}
+		}
+
+		/// <summary>
+		/// The run's state values are harvested (as the runner does each time the run's state
+		/// changes, in whatever mode it runs): the values the run's rows hold become the current
+		/// values the table shows, row by row, in every column. Without a run there are no current
+		/// values to take them.
+		/// </summary>
+		public void A(RunSpaceManager runSpaces, AddInRegistry.ExperimentRunner.RunMode runMode)
+		{
+			lock (lockObject)
+			{
+				if (runValues != null)
 				{
-					if (!keep(state))
+					CopyRunSpaceValues(runSpaces, runValues, state => true);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes the values the run's rows hold in each column keep accepts into the columns
+		/// given, row by row. Key columns give the row index they refer to; number and string
+		/// columns their value.
+		/// </summary>
+		private static void CopyRunSpaceValues(RunSpaceManager runSpaces, Dictionary<StateVariable2, List<object>> columns, Func<StateVariable2, bool> keep)
+		{
+			foreach (StateVariable2 state in new List<StateVariable2>(columns.Keys))
+			{
+				if (!keep(state))
+				{
+					continue;
+				}
+				List<object> values = columns[state];
+				for (int i = 0; i < runSpaces.GetCount(); i++)
+				{
+					StateRunSpace cell = runSpaces.GetRunSpace(i).StateRunSpaces[state.IntegerValue];
+					object value;
+					if (cell is KeyStateElement key)
+					{
+						value = key.N();
+					}
+					else if (cell.ExpressionType == ExpressionResultType.Number)
+					{
+						value = cell.ExpressionValue.GetNumber();
+					}
+					else if (cell.ExpressionType == ExpressionResultType.String)
+					{
+						value = cell.ExpressionValue.GetString();
+					}
+					else
 					{
 						continue;
 					}
-					List<object> values = storedValues[state];
-					for (int i = 0; i < runSpaces.GetCount(); i++)
+					while (values.Count <= i)
 					{
-						StateRunSpace cell = runSpaces.GetRunSpace(i).StateRunSpaces[state.IntegerValue];
-						object value;
-						if (cell is KeyStateElement key)
-						{
-							value = key.N();
-						}
-						else if (cell.ExpressionType == ExpressionResultType.Number)
-						{
-							value = cell.ExpressionValue.GetNumber();
-						}
-						else if (cell.ExpressionType == ExpressionResultType.String)
-						{
-							value = cell.ExpressionValue.GetString();
-						}
-						else
-						{
-							continue;
-						}
-						while (values.Count <= i)
-						{
-							values.Add(null);
-						}
-						values[i] = value;
+						values.Add(null);
 					}
+					values[i] = value;
 				}
 			}
 		}
