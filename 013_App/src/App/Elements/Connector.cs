@@ -177,6 +177,8 @@ namespace App.Elements
 
         public void Transfer(TokenRunSpace token) => A(token);
 
+        public void Exit(TokenRunSpace token) => A(token);
+
         public void ExecuteStep(TokenRunSpace token, bool resumed) => A(token, resumed);
 
         public void ReceiveToken(TokenRunSpace token, bool resumed) => A(token, resumed);

@@ -184,6 +184,12 @@ namespace App.Tokens
 
         /// <summary>The process flow that runs the token's current step again when the token is resumed where it stands.</summary>
         public ProcessFlow GetResumeTarget() => GetProcessFlow();
+
+        /// <summary>
+        /// The exit a token leaves its current step by when the step's requests all end without
+        /// resuming it: the step's primary exit, which queues the token to go on.
+        /// </summary>
+        public Connector GetExitHandler() => simulationHost.PrimaryExit;
         public ProcessFlow aO() => GetProcessFlow();
         private void SetProcessFlow(ProcessFlow value) => processFlow = value;
 
