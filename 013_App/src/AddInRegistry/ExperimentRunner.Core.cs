@@ -929,4 +929,9 @@ internal sealed partial class ExperimentRunner
 	/// Whether this runtime is not one of its project's models.
 	/// </summary>
 	public bool IsDetached() => this.Model == null || !this.Model.Runners.Contains(this);
+
+	/// <summary>
+	/// The run whose execution a bulk change of the model holds back; null while none is built.
+	/// </summary>
+	public SimulationRun GetActiveSet() => this.ActiveModel;
 }

@@ -3030,6 +3030,12 @@ namespace AddInRegistry
             return new BatchScope(this);
         }
 
+        /// <summary>
+        /// Holds back the run's token execution while the model is changed in bulk: tokens that
+        /// become ready meanwhile are deferred and go first once the scope ends (a batch scope).
+        /// </summary>
+        public IDisposable SuspendExecution() => BeginBatchScope();
+
         internal BreakpointHitState GetKeyedCounter(Breakpoint breakpoint)
         {
             BreakpointHitState hitState = null;
