@@ -1510,38 +1510,24 @@ namespace AddInRegistry
 
             /// <summary>
             /// The port is shared, as the runners on this machine bind it too; the request is sent
-            /// once the listener is up, so no answer is missed.
+            /// once the listener is up, so no answer is missed. A network that can't be reached
+            /// ends discovery with the error told to the observers.
             /// </summary>
             public void StartDiscovery()
             {
-                listener = new System.Net.Sockets.UdpClient();
-                listener.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
-                listener.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, UdpDiscovery.BroadcastPort));
-                listener.BeginReceive(OnReceived, null);
-
-                byte[] request = System.Text.Encoding.ASCII.GetBytes(UdpDiscovery.DiscoverReplicationRunnersRequest);
-                using (System.Net.Sockets.UdpClient sender = new System.Net.Sockets.UdpClient())
-                {
-                    sender.EnableBroadcast = true;
-                    sender.Send(request, request.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, UdpDiscovery.BroadcastPort));
-                }
-            }
-
-            /// <summary>
-            /// Packets that are not a runner's address (the discovery request itself among them) are
-            /// passed over; packets of 2048 bytes or more are not decoded, as the runners ignore them.
-            /// </summary>
-            private void OnReceived(IAsyncResult result)
-            {
-                System.Net.IPEndPoint sender = null;
-                byte[] packet;
                 try
                 {
-                    packet = listener.EndReceive(result, ref sender);
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
+                    listener = new System.Net.Sockets.UdpClient();
+                    listener.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
+                    listener.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, UdpDiscovery.BroadcastPort));
+                    listener.BeginReceive(OnReceived, null);
+
+                    byte[] request = System.Text.Encoding.ASCII.GetBytes(UdpDiscovery.DiscoverReplicationRunnersRequest);
+                    using (System.Net.Sockets.UdpClient sender = new System.Net.Sockets.UdpClient())
+                    {
+                        sender.EnableBroadcast = true;
+                        sender.Send(request, request.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, UdpDiscovery.BroadcastPort));
+                    }
                 }
                 catch (System.Net.Sockets.SocketException ex)
                 {
@@ -1549,14 +1535,37 @@ namespace AddInRegistry
                     {
                         observer.OnError(ex);
                     }
-                    return;
                 }
+            }
 
-                if (packet != null && packet.Length < 2048 && UdpDiscovery.TryParseReplicationRunnerUriPayload(System.Text.Encoding.ASCII.GetString(packet), out Uri address))
+            /// <summary>
+            /// Packets that are not a runner's address (the discovery request itself among them) are
+            /// passed over; packets of 2048 bytes or more are not decoded, as the runners ignore them.
+            /// Listening ends when the discoverer is disposed; a failure ends it with the error told
+            /// to the observers.
+            /// </summary>
+            private void OnReceived(IAsyncResult result)
+            {
+                try
                 {
-                    AddNode(address);
+                    System.Net.IPEndPoint sender = null;
+                    byte[] packet = listener.EndReceive(result, ref sender);
+                    if (packet != null && packet.Length < 2048 && UdpDiscovery.TryParseReplicationRunnerUriPayload(System.Text.Encoding.ASCII.GetString(packet), out Uri address))
+                    {
+                        AddNode(address);
+                    }
+                    listener.BeginReceive(OnReceived, null);
                 }
-                listener.BeginReceive(OnReceived, null);
+                catch (ObjectDisposedException)
+                {
+                }
+                catch (Exception ex)
+                {
+                    foreach (IObserver<ReplicationNode> observer in Observers())
+                    {
+                        observer.OnError(ex);
+                    }
+                }
             }
 
             private void AddNode(Uri address)
