@@ -66,9 +66,6 @@ namespace App.Caching
         private readonly Dictionary<string, object> savedStates = new Dictionary<string, object>();
         internal readonly UpdateLock refreshGuard = new UpdateLock(null);
 
-        /// <summary>The deferred guard (selections made while it is held are applied once on release), as the project controller holds it around a command run on the selection.</summary>
-        internal UpdateLock eKn => deferredRefreshGuard;
-
         private event EventHandler StateChanged;
 
         private event EventHandler Refreshed;
