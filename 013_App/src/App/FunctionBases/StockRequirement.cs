@@ -228,7 +228,7 @@ namespace App.FunctionBases
                 {
                     SetQuantityAllocated(QuantityAllocated + quantity);
                     GetStockData().ProcessOrderAllocation(this, quantity, m_allocationFlag, m_process,
-                        m_stateAssignments?.Evaluate(TokenRunSpace, TokenRunSpace.ParentObjectRunSpace2));
+                        m_stateAssignments?.GetStateAssignments(TokenRunSpace, TokenRunSpace.ParentObjectRunSpace2));
                     // This returns early without dequeuing or marking the batch. It can only
                     // happen if IsCompleted and CanComplete diverge during ProcessOrderAllocation,
                     // for example through a Completed handler that re-enters.
