@@ -588,6 +588,16 @@ namespace AgentModel
 		}
 
 		/// <summary>
+		/// True when symbols are attached to the object (the attached queues and status graphics a
+		/// moving display carries as its children), so a running object of it is drawn as moving
+		/// and its display keeps its label.
+		/// </summary>
+		public bool HasDynamicAgents()
+		{
+			return attachedObjects != null && attachedObjects.Count > 0;
+		}
+
+		/// <summary>
 		/// A number that changes each time a symbol is attached or detached, so displays compare
 		/// their children with the attached symbols only after a change.
 		/// </summary>
