@@ -633,7 +633,7 @@ namespace App.Commands.Tables
                     {
                         if (obj != null)
                         {
-                            items.Add(new ItemNode(obj));
+                            items.Add(new ConnectorItem(obj));
                         }
                     }
                 }
