@@ -851,7 +851,7 @@ namespace App.Properties
             FacilityModel facility = propertyBagDefinition as FacilityModel;
             if (facility != null)
             {
-                RefSetCache resourceRows = facility.GetRowReferences().Find(this.ResourceName);
+                RefSetCache resourceRows = facility.GetTables().BuildRunSpace(this.ResourceName);
                 if (resourceRows.GetRows() != null)
                 {
                     foreach (RowRef row in resourceRows.GetRows())

@@ -482,7 +482,7 @@ namespace App.Tables {
           rowRef.Table.GetNameStore().CollectCategories(propertyBagDefinition, list);
       }
       if (null != model) {
-        RefSetCache transporterRows = model.GetRowReferences().ForName(TransporterName);
+        RefSetCache transporterRows = model.GetTables().BuildRunSpace(TransporterName);
         if (transporterRows.GetRows() != null) {
           foreach (RowRef rowRef in transporterRows.GetRows())
             rowRef.Table.GetNameStore().CollectCategories(propertyBagDefinition, list);
@@ -500,7 +500,7 @@ namespace App.Tables {
           rowRef.Table.GetNameStore().AttachValueHandlers(gpil, propertyBagDefinition, rowRef.Row, EntityName, dynamicOnly ? TableGridBinder.ValueMode.Both : TableGridBinder.ValueMode.DynamicOnly, ref pos);
       }
       if (null != model) {
-        RefSetCache transporterRows = model.GetRowReferences().ForName(TransporterName);
+        RefSetCache transporterRows = model.GetTables().BuildRunSpace(TransporterName);
         if (transporterRows.GetRows() != null) {
           foreach (RowRef rowRef in transporterRows.GetRows())
             rowRef.Table.GetNameStore().AttachValueHandlers(gpil, propertyBagDefinition, rowRef.Row, TransporterName, dynamicOnly ? TableGridBinder.ValueMode.Both : TableGridBinder.ValueMode.DynamicOnly, ref pos);
