@@ -53,6 +53,10 @@ namespace Targets
 
         private Action<PropertyDescriptor, string, string> categoryRenamed;
 
+        private Action<PropertyDescriptor, bool, bool> ganttVisibilityChanging;
+
+        private Action<PropertyDescriptor, bool, bool> ganttVisibilityChanged;
+
         public ElementCollection(bool input, Table2 owner)
         {
             this.input = input;
@@ -363,6 +367,15 @@ namespace Targets
         {
             return states.Count;
         }
+
+        /// <summary>The property column as the plan views and add-ins see a table column (see TableColumn).</summary>
+        public GalteZa.ITableColumn GetColumn(PropertyDefinition property)
+        {
+            return property == null ? null : new TableColumn(this, property);
+        }
+
+        /// <summary>The property column a table column view stands for (GetColumn's reverse); null for a column of another kind.</summary>
+        public PropertyDefinition A(GalteZa.ITableColumn column) => (column as TableColumn)?.GetProperty();
 
         /// <summary>The state column at an index among the state columns.</summary>
         public StateVariable2 GetColumn(int index)
@@ -1017,13 +1030,27 @@ namespace Targets
 
         public void UnsubscribeToggled(Action<PropertyDescriptor, bool, bool> handler) => a(handler);
 
-        public void AddVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => A(handler);
+        /// <summary>Raised after a property column is shown in or taken out of the Gantt views (whether it was shown, whether it is).</summary>
+        public void AddVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            ganttVisibilityChanged += handler;
+        }
 
-        public void RemoveVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => a(handler);
+        public void RemoveVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            ganttVisibilityChanged -= handler;
+        }
 
-        public void AddVisibilityChangingHandler(Action<PropertyDescriptor, bool, bool> handler) => A(handler);
+        /// <summary>Raised before a property column is shown in or taken out of the Gantt views (whether it is shown, whether it will be).</summary>
+        public void AddVisibilityChangingHandler(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            ganttVisibilityChanging += handler;
+        }
 
-        public void RemoveVisibilityChangingHandler(Action<PropertyDescriptor, bool, bool> handler) => a(handler);
+        public void RemoveVisibilityChangingHandler(Action<PropertyDescriptor, bool, bool> handler)
+        {
+            ganttVisibilityChanging -= handler;
+        }
 
         /// <summary>Raised when a column turns editable or read-only.</summary>
         public void B(Action<PropertyDescriptor, bool, bool> handler)
@@ -1203,7 +1230,7 @@ namespace Targets
             });
         }
 
-        /// <summary>Raised when a property column is put in another category (the old and the new category name).</summary>
+        /// <summary>Raised when a property column is put in another category of the Gantt views (the old and the new category name).</summary>
         public void AddCategoryRenamedHandler(Action<PropertyDescriptor, string, string> handler)
         {
             categoryRenamed += handler;
@@ -1212,17 +1239,6 @@ namespace Targets
         public void RemoveCategoryRenamedHandler(Action<PropertyDescriptor, string, string> handler)
         {
             categoryRenamed -= handler;
-        }
-
-        /// <summary>Puts the property column in the named category.</summary>
-        public void SetCategoryName(PropertyDefinition property, string name)
-        {
-            string old = property.CategoryName;
-            property.CategoryName = name;
-            if (old != property.CategoryName)
-            {
-                categoryRenamed?.Invoke(DescriptorOf(property), old, property.CategoryName);
-            }
         }
 
         /// <summary>What names the run spaces of the table's states: the table itself (GetHierarchicalName).</summary>
@@ -1305,9 +1321,18 @@ namespace Targets
             return SettingsOf(property).Imported;
         }
 
+        /// <summary>Shows the property column in the Gantt views or takes it out of them.</summary>
         public void b(PropertyDefinition property, bool value)
         {
-            SettingsOf(property).Imported = value;
+            PropertySettings settings = SettingsOf(property);
+            bool old = settings.Imported;
+            if (old == value)
+            {
+                return;
+            }
+            ganttVisibilityChanging?.Invoke(new ColumnPropertyDescriptor(property), old, value);
+            settings.Imported = value;
+            ganttVisibilityChanged?.Invoke(new ColumnPropertyDescriptor(property), old, value);
         }
 
         public bool o(PropertyDefinition property)
@@ -1325,9 +1350,16 @@ namespace Targets
             return SettingsOf(property).OwnerName;
         }
 
+        /// <summary>Puts the property column in the named category of the Gantt views.</summary>
         public void B(PropertyDefinition property, string value)
         {
-            SettingsOf(property).OwnerName = value ?? string.Empty;
+            PropertySettings settings = SettingsOf(property);
+            string old = settings.OwnerName;
+            settings.OwnerName = value ?? string.Empty;
+            if (old != settings.OwnerName)
+            {
+                categoryRenamed?.Invoke(new ColumnPropertyDescriptor(property), old, settings.OwnerName);
+            }
         }
 
         public bool n(PropertyDefinition property)
@@ -1500,6 +1532,157 @@ namespace Targets
         }
 
         /// <summary>The table's targets, in order, with lookups by index and name.</summary>
+        /// <summary>
+        /// A property column as the plan views and add-ins see a table column: the property's
+        /// definition, whether it is the table's key, and its planning settings, which are the
+        /// table's settings for the column in the tables, the Gantt views and the target views.
+        /// Two views of the same column are equal.
+        /// </summary>
+        internal sealed class TableColumn : GalteZa.ITableColumn, GalteZa.ITableColumnPlanningSettings
+        {
+            private readonly ElementCollection columns;
+
+            private readonly PropertyDefinition property;
+
+            public TableColumn(ElementCollection columns, PropertyDefinition property)
+            {
+                this.columns = columns;
+                this.property = property;
+            }
+
+            public PropertyDefinition GetProperty() => property;
+
+            public string Name => property.Name;
+
+            public string Description
+            {
+                get => property.Description;
+                set => property.Description = value;
+            }
+
+            public bool Required
+            {
+                get => property.Required;
+                set => property.Required = value;
+            }
+
+            public string DisplayName
+            {
+                get => property.DisplayName;
+                set => property.DisplayName = value;
+            }
+
+            public string DefaultString
+            {
+                get => property.DefaultString;
+                set => property.DefaultString = value;
+            }
+
+            public string GetDefaultString(GalteZa.IPropertyDefinitions context) => property.GetDefaultString(context);
+
+            public void SetDefaultString(GalteZa.IPropertyDefinitions context, string defaultString) => property.SetDefaultString(context, defaultString);
+
+            public string CategoryName
+            {
+                get => property.CategoryName;
+                set => property.CategoryName = value;
+            }
+
+            public string ParentPropertyName
+            {
+                get => property.ParentPropertyName;
+                set => property.ParentPropertyName = value;
+            }
+
+            public bool Visible
+            {
+                get => property.Visible;
+                set => property.Visible = value;
+            }
+
+            public string SwitchPropertyName
+            {
+                get => property.SwitchPropertyName;
+                set => property.SwitchPropertyName = value;
+            }
+
+            public string SwitchValues
+            {
+                get => property.SwitchValues;
+                set => property.SwitchValues = value;
+            }
+
+            public bool IsKey
+            {
+                get => columns.J(property);
+                set
+                {
+                    if (value)
+                    {
+                        columns.SetKeyProperty(property);
+                    }
+                    else
+                    {
+                        columns.ClearKeyProperty(property);
+                    }
+                }
+            }
+
+            public GalteZa.ITableColumnPlanningSettings PlanningSettings => this;
+
+            public bool VisibleInTables
+            {
+                get => !columns.m(property);
+                set => columns.A(property, !value);
+            }
+
+            public bool EditableInTables
+            {
+                get => columns.N(property);
+                set => columns.a(property, value);
+            }
+
+            public string CategoryNameInTables
+            {
+                get => property.CategoryName;
+                set => property.CategoryName = value;
+            }
+
+            public bool VisibleInGanttViews
+            {
+                get => columns.O(property);
+                set => columns.b(property, value);
+            }
+
+            public bool EditableInGanttViews
+            {
+                get => columns.o(property);
+                set => columns.C(property, value);
+            }
+
+            public string CategoryNameInGanttViews
+            {
+                get => columns.P(property);
+                set => columns.B(property, value);
+            }
+
+            public bool VisibleInTargetViews
+            {
+                get => columns.n(property);
+                set => columns.B(property, value);
+            }
+
+            public override bool Equals(object obj)
+            {
+                return obj is TableColumn other && ReferenceEquals(other.property, property);
+            }
+
+            public override int GetHashCode()
+            {
+                return property.GetHashCode();
+            }
+        }
+
         internal class TargetList : IReadOnlyList<TableTarget>
         {
             private readonly BindingList<TableTarget> items = new BindingList<TableTarget>();

@@ -597,7 +597,7 @@ namespace App.Tables
 
 			private void SetCategoryName(string value)
 			{
-				this.tableBindings.GetScopeContext().SetCategoryName(this.gridObject, value);
+				this.gridObject.CategoryName = value;
 			}
 
 			private bool IsNotOwnedByAnyCategory()
