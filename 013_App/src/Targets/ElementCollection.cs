@@ -1108,10 +1108,10 @@ namespace Targets
                 XmlHelper.a(writer, "Name", pair.Key.Name);
                 XmlHelper.A(writer, "Hidden", pair.Value.Hidden);
                 XmlHelper.A(writer, "Editable", pair.Value.Editable);
-                XmlHelper.A(writer, "Imported", pair.Value.Imported);
-                XmlHelper.A(writer, "Source", pair.Value.Source);
-                XmlHelper.a(writer, "OwnerName", pair.Value.OwnerName);
-                XmlHelper.A(writer, "Named", pair.Value.Named);
+                XmlHelper.A(writer, "VisibleInGanttViews", pair.Value.Imported);
+                XmlHelper.A(writer, "EditableInGanttViews", pair.Value.Source);
+                XmlHelper.a(writer, "CategoryNameInGanttViews", pair.Value.OwnerName);
+                XmlHelper.A(writer, "VisibleInTargetViews", pair.Value.Named);
                 XmlHelper.A(writer, "Binding", pair.Value.Binding);
                 writer.WriteEndElement();
             }
@@ -1140,10 +1140,10 @@ namespace Targets
                     PropertySettings settings = SettingsOf(property);
                     XmlHelper.A(element, "Hidden", (bool value) => settings.Hidden = value);
                     XmlHelper.A(element, "Editable", (bool value) => settings.Editable = value);
-                    XmlHelper.A(element, "Imported", (bool value) => settings.Imported = value);
-                    XmlHelper.A(element, "Source", (bool value) => settings.Source = value);
-                    XmlHelper.A(element, "OwnerName", (string value) => settings.OwnerName = value ?? string.Empty);
-                    XmlHelper.A(element, "Named", (bool value) => settings.Named = value);
+                    XmlHelper.A(element, "VisibleInGanttViews", (bool value) => settings.Imported = value);
+                    XmlHelper.A(element, "EditableInGanttViews", (bool value) => settings.Source = value);
+                    XmlHelper.A(element, "CategoryNameInGanttViews", (string value) => settings.OwnerName = value ?? string.Empty);
+                    XmlHelper.A(element, "VisibleInTargetViews", (bool value) => settings.Named = value);
                     XmlHelper.A(element, "Binding", (bool value) => settings.Binding = value);
                 }, null)
                 || XmlHelper.A(child, "StateColumn", element =>
