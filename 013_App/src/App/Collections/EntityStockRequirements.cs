@@ -2,6 +2,8 @@ using System.Collections.Generic;
 
 using App.Containers;
 using App.Inventory;
+using App.Storage;
+using Dorvetec.Engine.Materials.Storage;
 
 namespace App.Collections;
 
@@ -69,6 +71,29 @@ internal class EntityStockRequirements
 				return false;
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// The hit count of all requirements on a storage area: how many reservations of the type
+	/// made for them the area holds (the entity's StockRequirements.HitCount function).
+	/// </summary>
+	public double A(StockReservationType reservationType, StorageGroup area)
+	{
+		double hits = 0d;
+		foreach (StockRequirement requirement in requirements)
+			hits += requirement.A(reservationType, area);
+		return hits;
+	}
+
+	/// <summary>
+	/// The hit count of all requirements on a single storage.
+	/// </summary>
+	public double A(StockReservationType reservationType, StorageRunSpaceBase bin)
+	{
+		double hits = 0d;
+		foreach (StockRequirement requirement in requirements)
+			hits += requirement.A(reservationType, bin);
+		return hits;
 	}
 
 	/// <summary>

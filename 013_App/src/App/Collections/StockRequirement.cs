@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+
 using App.Inventory;
+using App.Storage;
+using Dorvetec.Engine.Materials.Storage;
 
 namespace App.Collections;
 
@@ -73,5 +77,34 @@ internal class StockRequirement
 	public double c()
 	{
 		return unreservedQuantity;
+	}
+
+	/// <summary>
+	/// The requirement's hit count on a storage area: how many reservations of the type made for
+	/// it the area holds (the StockRequirement.HitCount function's value).
+	/// </summary>
+	public double A(StockReservationType reservationType, StorageGroup area)
+	{
+		return CountHits(area.Markers(), reservationType);
+	}
+
+	/// <summary>
+	/// The requirement's hit count on a single storage: how many reservations of the type made
+	/// for it the storage holds.
+	/// </summary>
+	public double A(StockReservationType reservationType, StorageRunSpaceBase bin)
+	{
+		return CountHits(bin.Allocations, reservationType);
+	}
+
+	private double CountHits(IEnumerable<Marker> reservations, StockReservationType reservationType)
+	{
+		int hits = 0;
+		foreach (Marker reservation in reservations)
+		{
+			if (ReferenceEquals(reservation.C(), this) && reservation.B() == reservationType)
+				hits++;
+		}
+		return hits;
 	}
 }
