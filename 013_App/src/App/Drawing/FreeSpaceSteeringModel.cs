@@ -146,7 +146,7 @@ namespace App.Drawing
         /// Gantt, resource information): none without a licence, as the program's other view
         /// gates (ExportSettings) decide.
         /// </summary>
-        private bool IsViewFeatureLicensed() => global::Engine.ExportSettings.GetInstance(this.ay()).IsLicenseValid();
+        internal bool IsViewFeatureLicensed() => global::Engine.ExportSettings.GetInstance(this.ay()).IsLicenseValid();
 
         public bool aJ() => IsViewFeatureLicensed();
 

@@ -584,7 +584,7 @@ namespace App.Grid.TimeEditors {
                 panel.Controls.Add(this.moreLessButton);
                 // The search box is created only when the host enables it. ShowCurrentSearchResult
                 // checks the same condition.
-                if (this.controller.Host().b().BK()) {
+                if (this.controller.Host().b().IsViewFeatureLicensed()) {
                     const int
                         width = 24;
                     // Fills the panel to the right of the 24-pixel button area, with a 4-pixel
@@ -2317,7 +2317,7 @@ namespace App.Grid.TimeEditors {
         }
 
         private void ShowCurrentSearchResult() {
-            if (!this.controller.Host().b().BK()) {
+            if (!this.controller.Host().b().IsViewFeatureLicensed()) {
                 return;
             }
             // With no hits nothing is selected, and the current selection stays.
