@@ -100,7 +100,7 @@ namespace App.Definitions
             var mainTable = currentTableKey;
             var mainTableView = currentRunSpace;
             var scope = run?.GetProfileTimer()
-                ?.a(PerformanceMonitor.A() + " Rebuilding table references for updated output table '" + table.Name + "'", null);
+                ?.a(element?.HierarchicalName + " Rebuilding table references for updated output table '" + table.Name + "'", null);
 
             try
             {
