@@ -283,17 +283,17 @@ namespace App.Elements2
 
         private void OnColumnAdded(PropertyDefinition definition, Table2 table, int index)
         {
-            resourceGantt.HandleColumnAdded(table.GetScopeContext().GetColumn(definition), table, index);
+            resourceGantt.HandleColumnAdded(table.Columns[definition.Name], table, index);
         }
 
         private void OnColumnRemoved(PropertyDefinition definition, Table2 table)
         {
-            resourceGantt.HandleColumnRemoved(table.GetScopeContext().GetColumn(definition), table);
+            resourceGantt.HandleColumnRemoved(table.Columns[definition.Name], table);
         }
 
         private void OnColumnValueChanged(PropertyDefinition definition, Table2 table, string value)
         {
-            resourceGantt.HandleColumnValueChanged(table.GetScopeContext().GetColumn(definition), table, value);
+            resourceGantt.HandleColumnValueChanged(table.Columns[definition.Name], table, value);
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace App.Elements2
             PropertyDefinition definition = definitionDescriptor.GetDefinition();
             if (definition == null) return;
             Table2 table = FindTableFor(definition);
-            if (table != null) resourceGantt.HandleColumnVisibilityChanged(table, table.GetScopeContext().GetColumn(definition), visible, immediate);
+            if (table != null) resourceGantt.HandleColumnVisibilityChanged(table, table.Columns[definition.Name], visible, immediate);
         }
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace App.Elements2
             PropertyDefinition definition = definitionDescriptor.GetDefinition();
             if (definition == null) return;
             Table2 ownerTable = definition.OwnerTable;
-            resourceGantt.HandleColumnCategoryRenamed(ownerTable.GetScopeContext().GetColumn(definition), oldName, newName);
+            resourceGantt.HandleColumnCategoryRenamed(ownerTable.Columns[definition.Name], oldName, newName);
         }
 
         /// <summary>
