@@ -562,7 +562,7 @@ namespace App.Elements2
                             {
                                 xmlReader.MoveToContent();
                                 LoadContext loadContext = new LoadContext(GetController().GetServices(), LoadContext.ExperimentFormat.Current);
-                                repeatGroup.ChildDefinitions.ReadXml(xmlReader, loadContext, parent, true);
+                                repeatGroup.ChildDefinitions.ReadXml(xmlReader, loadContext, null, true);
                             }
                         }
                         parent.GetTableList().Insert(num, table);
