@@ -1123,6 +1123,12 @@ namespace AddInRegistry
 
 
 		/// <summary>
+		/// The key size in bytes that Encrypt and DecryptString draw from the password: 256 bits, the
+		/// cipher's largest and default key.
+		/// </summary>
+		private const int EncryptionKeyLength = 32;
+
+		/// <summary>
 		///    <para>Encrypt a string using the provided password</para>
 		/// </summary>
 		public static String Encrypt(String aa, String Password = null)
