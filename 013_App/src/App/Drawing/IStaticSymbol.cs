@@ -57,6 +57,7 @@ namespace App.Drawing
         private List<SurfaceAddress> surfaces = new List<SurfaceAddress>();
         private Vector3 direction = Vector3.UNIT_X;
         private Vector3 scale = Vector3.UNIT_SCALE;
+        private bool addedBySelection;
 
         public IStaticSymbol(Vector3 center, SymbolDefinition symbol, ChangeKind owner, ModelContext context)
         {
@@ -82,6 +83,18 @@ namespace App.Drawing
             {
                 return symbol;
             }
+        }
+
+        /// <summary>
+        /// The element a display of the instance reports itself for (the group's object); null when
+        /// the instance stands for itself.
+        /// </summary>
+        public IDisplayContainer HzM { get; set; }
+
+        /// <summary>Whether the instance was added by a symbol selection (ObjectSelection sets it on each object it adds).</summary>
+        public void f(bool value)
+        {
+            addedBySelection = value;
         }
 
         /// <summary>The symbol definition under the name the surface paths use.</summary>
