@@ -189,6 +189,16 @@ namespace App.Drawing
 
 		public override IDisplayInstance G(IDisplayContainer element) => GetDisplay(element);
 
+		/// <summary>
+		/// The number of vertices a link graphic is drawn through: its link's points, begin and end
+		/// included (the line takes all of them); zero for an element that is no link graphic.
+		/// </summary>
+		protected int GetVertexCount(IDisplayContainer element)
+		{
+			IPathSegment segment = element as IPathSegment;
+			return segment != null ? segment.GetLink().AllPoints().Count() : 0;
+		}
+
 		/// <summary>The graphics shown, one per element.</summary>
 		public IEnumerable<IDisplayInstance> GetGraphics()
 		{
