@@ -30,6 +30,15 @@ namespace App.Drawing
 			return selectedObject;
 		}
 
+		/// <summary>
+		/// What the symbol's list shows as its object type: the number of graphics the symbol is
+		/// made of, as a texture shows its file size.
+		/// </summary>
+		public string n()
+		{
+			return $"{l().Count} objects";
+		}
+
 		protected override IGridObject DefaultSelectedObject
 		{
 			get
