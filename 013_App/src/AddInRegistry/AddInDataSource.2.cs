@@ -137,6 +137,22 @@ namespace AddInRegistry
         public void A(Func<object, ReferenceList, System.Threading.Tasks.Task> handler) => referenceUpdatesFound += handler;
 
         /// <summary>
+        /// Applies the accepted updates of the libraries the project refers to: each listed
+        /// library is announced as changed to those listening on the project's libraries, then the
+        /// project counts as changed and its listeners are told.
+        /// </summary>
+        public void A(IEnumerable<ReferenceItem> items, global::Parsing.ExportChoice choice)
+        {
+            foreach (ReferenceItem item in items)
+            {
+                if (item.GetModel() != null)
+                    GetModel().NotifyLibraryChanged(item.GetModel());
+            }
+            MarkModified();
+            Refresh();
+        }
+
+        /// <summary>
         /// Sets what a long change of the project reports its progress through: it gives a
         /// reporter of a text and a fraction, and the scope that ends the report when disposed.
         /// </summary>

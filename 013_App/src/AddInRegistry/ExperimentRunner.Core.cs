@@ -629,6 +629,15 @@ internal sealed partial class ExperimentRunner
 	public void AddCompleted(Action<ExperimentRunner> value) => this.AddMoved(value);
 
 	/// <summary>
+	/// Adds a handler told of each message the runner logs (the export messages around a run),
+	/// with the message's text.
+	/// </summary>
+	public void AddCompleted(Action<string> value)
+	{
+		this.AutomationScriptLogEvent += (sender, e) => value(e.Message);
+	}
+
+	/// <summary>
 	/// Adds a handler asked before each run starts; setting Cancel stops the run (ConfirmRun).
 	/// </summary>
 	public void A(System.ComponentModel.CancelEventHandler value)

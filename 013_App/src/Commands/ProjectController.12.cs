@@ -2017,5 +2017,24 @@ namespace Commands
 				GetHost().ApplySkyBox(((ObjectItem)item).GetObject());
 			}
 		}
+
+		/// <summary>
+		/// The sky box gallery's footer list, shown after the library and project sky boxes. No
+		/// source feeds it, so it lists nothing.
+		/// </summary>
+		private sealed class FooterObjectListView : CompositeListView
+		{
+			public FooterObjectListView(ProjectController controller) : base(new List<IObjectListView>())
+			{
+			}
+		}
+
+		/// <summary>The sky box gallery's side list. No source feeds it, so it lists nothing.</summary>
+		private sealed class SideObjectListView : CompositeListView
+		{
+			public SideObjectListView(ProjectController controller) : base(new List<IObjectListView>())
+			{
+			}
+		}
 	}
 }

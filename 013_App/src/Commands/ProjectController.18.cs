@@ -852,4 +852,14 @@ internal sealed partial class ProjectController : IDisposable
 			view.SetAxisVisible(isChecked);
 		}, (SceneView view) => view.GetAxisVisible());
 	}
+
+	/// <summary>
+	/// The add-ins the global binding selection treats as known: their table bindings are left out
+	/// of the global selection menus and their object bindings are listed beside the native ones.
+	/// Nothing registers one, so the set stays empty.
+	/// </summary>
+	private static class KnownAddIns
+	{
+		public static readonly HashSet<ImporterBase> Identifiers = new HashSet<ImporterBase>();
+	}
 }

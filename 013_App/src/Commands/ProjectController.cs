@@ -1093,6 +1093,21 @@ namespace Commands
                 eEj.host?.NotifyInformationPassive(e.GetHeading(), e.GetContent(), e.Details, null);
             }
 
+            /// <summary>The runner logged a message (an export's message around a run): it goes to the log.</summary>
+            internal void A(string message)
+            {
+                eEj.WriteLog(message);
+            }
+
+            /// <summary>
+            /// A model helper add-in is being enabled for the model: the commands take their state
+            /// again once it is there. No scope is held for the add-in's lifetime.
+            /// </summary>
+            internal void A(object sender, App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs e)
+            {
+                eEj.RaiseStateChanged();
+            }
+
             /// <summary>
             /// A model helper add-in cancelled an enable or import in the interactive environment:
             /// its title, message and details are shown to the user.
