@@ -504,7 +504,7 @@ namespace Commands
             return;
         }
 
-        aY().A((int)oa.GetCurrentValue());
+        aY().E(((int)oa.GetCurrentValue()).ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     private void EnableWhenMultiSymbol(CommandItem oa)

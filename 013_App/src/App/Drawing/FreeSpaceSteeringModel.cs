@@ -50,8 +50,18 @@ namespace App.Drawing
     /// <summary>
     /// Model data source that adds free space steering to the default entity.
     /// </summary>
-    internal sealed class FreeSpaceSteeringModel : AddInDataSource, IDisposable
+    internal sealed class FreeSpaceSteeringModel : AddInDataSource, IDisposable, IGridObject
     {
+        /// <summary>The project as the property grid shows it (ReloadModels): its class and its name.</summary>
+        public string GetGridObjectClassName() => "Project";
+
+        public string GetGridObjectDescription() => string.Empty;
+
+        public string GetGridObjectInstanceName() => Name;
+
+        /// <summary>The project adds no items of its own to the grid's list.</summary>
+        public GridItemList GetGridPropertyItemList(GridItemList initialList, PropertyGridContext propertyBagDefinition) => initialList;
+
         /// <summary>
         /// The symbols of this model
         /// </summary>
