@@ -1031,7 +1031,7 @@ namespace Commands
                                 SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.H(), target.d(), target.G(), target.g(), GetServices());
                                 break;
                             case ImportMode2.Detailed:
-                                GetActiveLink().A(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.H(), target.d(), target.G(), target.g());
+                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.H(), target.d(), target.G(), target.g());
                                 break;
                             case ImportMode2.Tree:
                                 // A newly created symbol becomes the pending selection, which
