@@ -95,6 +95,20 @@ namespace AgentStatistics
             AllowInvalidPropertyNames,
         }
 
+        /// <summary>Where a model's scripts hash is handed when its scripts' network access is turned off.</summary>
+        public ScriptsHashRecord CjM { get; } = new ScriptsHashRecord();
+
+        /// <summary>Keeps the last scripts hash handed to it.</summary>
+        public sealed class ScriptsHashRecord
+        {
+            private string hash;
+
+            public void a(string value)
+            {
+                hash = value;
+            }
+        }
+
         /// <summary>The value kept under the key, or the default of T when there is none (or it is of another type).</summary>
         public T A<T>(ModelKeys key)
         {

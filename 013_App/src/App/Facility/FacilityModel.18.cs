@@ -294,6 +294,9 @@ namespace App.Facility
 			get { return CreateDefaultAuthor().IncludesPlan() ? this.GetPlan() : null; }
 		}
 
+		/// <summary>The plan of the model's run, over the run's plan logs.</summary>
+		public IPlan GetPlan() => new ModelPlan(this.Runtime);
+
 		public IImportDataConnectors ImportDataConnectors
 		{
 			get { return this.GetImportDataConnectors(); }
@@ -1477,5 +1480,47 @@ namespace App.Facility
 		{
 			get { return typeof(AttachedObjectType); }
 		}
+	}
+
+	/// <summary>
+	/// The plan of a model's run: runs the plan or a risk analysis on the run and gives the logs
+	/// the plan run fills.
+	/// </summary>
+	internal sealed class ModelPlan : IPlan
+	{
+		private readonly AddInRegistry.ExperimentRunner runner;
+
+		public ModelPlan(AddInRegistry.ExperimentRunner runner)
+		{
+			this.runner = runner;
+		}
+
+		private App.Diagnostics.IModelLogs Logs => runner.PlanResultsWriter();
+
+		public void RunPlan() => RunPlan(null);
+
+		public void RunPlan(RunPlanOptions options) => runner.RunPlanning(null, options);
+
+		public void RunRiskAnalysis() => runner.RunAnalysisAsync(null);
+
+		public IResourceStateLog ResourceStateLog => Logs.c();
+		public IResourceCapacityLog ResourceCapacityLog => Logs.D();
+		public IResourceUsageLog ResourceUsageLog => Logs.C();
+		public IResourceInfoLog ResourceInfoLog => Logs.h();
+		public IConstraintLog ConstraintLog => Logs.d();
+		public ITransporterUsageLog TransporterUsageLog => Logs.E();
+		public IMaterialUsageLog MaterialUsageLog => Logs.f();
+		public IInventoryReviewLog InventoryReviewLog => Logs.G();
+		public ITaskLog TaskLog => Logs.g();
+		public ITaskStateLog TaskStateLog => Logs.H();
+		public IStateObservationLog StateObservationLog => Logs.e();
+		public ITallyObservationLog TallyObservationLog => Logs.F();
+		public IPeriodicOutputStatisticLog PeriodicOutputStatisticLog => Logs.I();
+		public IPeriodicStateStatisticLog PeriodicStateStatisticLog => Logs.i();
+		public IPeriodicTallyStatisticLog PeriodicTallyStatisticLog => Logs.J();
+		public ITargetResults TargetResults => Logs.C();
+
+		public IEnumerable<IExportableLog> AllExportableLogs =>
+			new object[] { Logs.C(), Logs.c(), Logs.D(), Logs.h(), Logs.d(), Logs.E(), Logs.f(), Logs.G(), Logs.g(), Logs.H(), Logs.e(), Logs.F(), Logs.I(), Logs.i(), Logs.J() }.OfType<IExportableLog>();
 	}
 }

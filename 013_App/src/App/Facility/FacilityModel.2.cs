@@ -539,6 +539,28 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		networkAccessEnabled = value;
 	}
 
+	/// <summary>The hash of the model's script files, taken while its scripts may reach the network.</summary>
+	private string scriptsHash;
+
+	public bool UsesScriptsHash() => Ew();
+
+	/// <summary>Takes the hash of the model's step, import and export script files anew.</summary>
+	public void EditScriptsHash()
+	{
+		var content = new System.Text.StringBuilder();
+		foreach (IScriptedObject script in GetSteps().Cast<IScriptedObject>().Concat(GetImportScripts()).Concat(GetExportScripts()))
+		{
+			string path = script.BuildFilePath();
+			content.Append(path).Append('\n').Append(System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : string.Empty).Append('\n');
+		}
+		using (var sha = System.Security.Cryptography.SHA256.Create())
+			scriptsHash = Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(content.ToString())));
+	}
+
+	public void Ex() => EditScriptsHash();
+
+	public string EX() => scriptsHash;
+
 	/// <summary>
 	/// Whether replacing a table's rows (an import, a rebuilt link table) keeps the old rows so the
 	/// change can be undone; on unless turned off for the model.
