@@ -137,7 +137,7 @@ namespace App.Adapters2
             {
                 // Category numbering for the mapped table rows begins at 1000.
                 var categoriseForGrid = 1000;
-                var propertyMappings = element.Schema().ResolveInstancePropertyMappings(subject.InstanceName, null, null);
+                var propertyMappings = element.GetTables().BuildRunSpaceWithModel(subject.InstanceName, null, null);
                 // A null row set means there are no mappings, and the list is returned as given.
                 if (propertyMappings.GetRows() != null)
                 {

@@ -128,6 +128,15 @@ namespace App.Elements
         }
 
         /// <summary>
+        /// The object the value made was replaced by <paramref name="replacement"/>: the value names
+        /// the new object, as ObjectNameProperty.b does for the objects it made.
+        /// </summary>
+        public void b(App.Facility.AttachedObjectType replacement)
+        {
+            HXJ = replacement.InstanceName;
+        }
+
+        /// <summary>
         /// Checks the value; null when it names no element (and none is required) or names an
         /// element of the model, else the message to show.
         /// </summary>

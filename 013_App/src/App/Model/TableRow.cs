@@ -205,6 +205,12 @@ namespace App.Model
             PropertyValueChanged?.Invoke(property, change);
         }
 
+        /// <summary>Tells the row's listeners that a value changed, for the change source given.</summary>
+        public void A(PropertyInstance property, bool byUser, object source, PropertyInstance.ChangeArgs changeSource, bool notifyOwner)
+        {
+            RaisePropertyChanged(property, byUser, source, ChangeKind.Value, notifyOwner);
+        }
+
         /// <summary>
         /// Checks each value again now that the row's object has its place in a model (added,
         /// registered, given a new rule or restored), so what the values refer to is found again.

@@ -69,6 +69,9 @@ namespace App.Storage
 
         public ExpressionValue A(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace foreignElement) => Evaluate(context, objectRunSpace, element, foreignElement);
 
+        /// <summary>The value with the filter's candidate object as the foreign element (a selection condition tested against a candidate).</summary>
+        public ExpressionValue A(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, App.Expressions2.ConstraintFilter filter) => Evaluate(context, objectRunSpace, element, filter.A() as ElementRunSpace);
+
         public ExpressionValue GetValue(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
 
         public ExpressionValue EvaluateValue(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
