@@ -652,6 +652,33 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		savedInFutureVersion = value;
 	}
 
+	/// <summary>Whether the model was saved by a later version than this one (read from its file's header).</summary>
+	public bool dF() => savedInFutureVersion;
+
+	/// <summary>Whether the model's table states were read from its file's table-state store.</summary>
+	private bool tableStatesLoaded;
+
+	public void k(bool value)
+	{
+		tableStatesLoaded = value;
+	}
+
+	/// <summary>The data providers the model's table bindings use, by id.</summary>
+	private readonly ProviderIdRegistry providerIds = new ProviderIdRegistry();
+
+	public ProviderIdRegistry GetElementRegistry() => providerIds;
+
+	/// <summary>Keeps the ids of the data providers a model's table bindings use.</summary>
+	public sealed class ProviderIdRegistry
+	{
+		private readonly HashSet<Guid> ids = new HashSet<Guid>();
+
+		public void RegisterProviderId(Guid id)
+		{
+			ids.Add(id);
+		}
+	}
+
 	public void IncrementModificationCount()
 	{
 		modificationCount++;
