@@ -175,6 +175,9 @@ namespace App.Storage
         /// <summary>The compiled value, with no run to resolve a reference in (as GetIntegerValue).</summary>
         public bool bK() => GetIntegerValue();
 
+        /// <summary>The value, under the name the resource-usage record reads the object's IncludeInPlanResourceConstraints by.</summary>
+        public bool HasSchedule() => bK();
+
         #endregion
 
         #region Private Methods
