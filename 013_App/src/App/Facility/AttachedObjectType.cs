@@ -169,6 +169,9 @@ namespace App.Facility
         /// <summary>Whether the object's resource usage is logged, under its short name.</summary>
         public global::App.Storage.BooleanProperty CJ() => propertyGroup["LogResourceUsage"] as global::App.Storage.BooleanProperty;
 
+        /// <summary>Whether the object's resource usage is logged (and so shown in the schedule), under the name the schedule's object descriptor uses.</summary>
+        public global::App.Storage.BooleanProperty GridOptions() => CJ();
+
         /// <summary>Whether the object's resource usage counts among the plan's resource constraints (IncludeInPlanResourceConstraints).</summary>
         public global::App.Storage.BooleanProperty GetProjectSymbolType() => propertyGroup["IncludeInPlanResourceConstraints"] as global::App.Storage.BooleanProperty;
 

@@ -178,6 +178,9 @@ namespace App.Storage
         /// <summary>The value, under the name the resource-usage record reads the object's IncludeInPlanResourceConstraints by.</summary>
         public bool HasSchedule() => bK();
 
+        /// <summary>The value, under the name the schedule's object descriptor reads the object's LogResourceUsage by.</summary>
+        public bool ExpandInGrid() => bK();
+
         #endregion
 
         #region Private Methods
