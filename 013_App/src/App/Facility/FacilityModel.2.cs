@@ -539,6 +539,28 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		networkAccessEnabled = value;
 	}
 
+	/// <summary>The hash of the model's script files, taken while its scripts may reach the network.</summary>
+	private string scriptsHash;
+
+	public bool UsesScriptsHash() => Ew();
+
+	/// <summary>Takes the hash of the model's step, import and export script files anew.</summary>
+	public void EditScriptsHash()
+	{
+		var content = new System.Text.StringBuilder();
+		foreach (IScriptedObject script in GetSteps().Cast<IScriptedObject>().Concat(GetImportScripts()).Concat(GetExportScripts()))
+		{
+			string path = script.BuildFilePath();
+			content.Append(path).Append('\n').Append(System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : string.Empty).Append('\n');
+		}
+		using (var sha = System.Security.Cryptography.SHA256.Create())
+			scriptsHash = Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(content.ToString())));
+	}
+
+	public void Ex() => EditScriptsHash();
+
+	public string EX() => scriptsHash;
+
 	/// <summary>
 	/// Whether replacing a table's rows (an import, a rebuilt link table) keeps the old rows so the
 	/// change can be undone; on unless turned off for the model.
@@ -628,6 +650,33 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public void SetSavedInFutureVersion(bool value)
 	{
 		savedInFutureVersion = value;
+	}
+
+	/// <summary>Whether the model was saved by a later version than this one (read from its file's header).</summary>
+	public bool dF() => savedInFutureVersion;
+
+	/// <summary>Whether the model's table states were read from its file's table-state store.</summary>
+	private bool tableStatesLoaded;
+
+	public void k(bool value)
+	{
+		tableStatesLoaded = value;
+	}
+
+	/// <summary>The data providers the model's table bindings use, by id.</summary>
+	private readonly ProviderIdRegistry providerIds = new ProviderIdRegistry();
+
+	public ProviderIdRegistry GetElementRegistry() => providerIds;
+
+	/// <summary>Keeps the ids of the data providers a model's table bindings use.</summary>
+	public sealed class ProviderIdRegistry
+	{
+		private readonly HashSet<Guid> ids = new HashSet<Guid>();
+
+		public void RegisterProviderId(Guid id)
+		{
+			ids.Add(id);
+		}
 	}
 
 	public void IncrementModificationCount()
