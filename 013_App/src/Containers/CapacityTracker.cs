@@ -902,7 +902,7 @@ internal class CapacityTracker
 	{
 		if (!allocationEvent.IsLinked())
 		{
-			Owner.GetTimeSource().d(allocationEvent);
+			Owner.GetTimeSource().ScheduleLast(allocationEvent);
 		}
 	}
 

@@ -463,6 +463,16 @@ namespace App.Containers
         /// <summary>The traveler's trailing link (TrailingLink): its tail link.</summary>
         public LinkRuntime bK() => GetTailLink();
 
+        /// <summary>
+        /// The run space of the traveler's OnVisitingNode process (the one a visit node step runs);
+        /// null when its definition has none, as the object's other interface processes are found.
+        /// </summary>
+        public ProcessFlow GetVisitProcess()
+        {
+            ProcessElement visitProcess = (this.Definition.definition as FacilityModel)?.GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnVisitingNode);
+            return ((global::App.Elements.Element)visitProcess)?.GetRunSpace(this) as ProcessFlow;
+        }
+
         /// <summary>True while the traveler is in the parking station of a node.</summary>
         public bool IsParked()
         {

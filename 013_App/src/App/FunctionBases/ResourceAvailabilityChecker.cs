@@ -129,7 +129,7 @@ namespace App.FunctionBases
             for (int i = 0; i < this.resourceCandidates.Count; i++)
             {
                 // Notifies each candidate's observer right after activation with no other details.
-                this.resourceCandidates[i].Resource().GetResourceState().Observer()?.Notify(this.Context().AssociatedObject(), null, null, null, null, default, false, false);
+                this.resourceCandidates[i].Resource().GetResourceState().OnNewSeizeProcess?.ExecuteProcess(this.Context().AssociatedObject(), null, null, null, null, default, false, false);
             }
         }
         [System.Runtime.CompilerServices.SpecialName]

@@ -76,6 +76,13 @@ namespace App.ResourceLocations
             return new PenStyle(buffers);
         }
 
+        /// <summary>
+        /// Whether the drawing met ACIS / 3DSOLID objects it could not convert. The drawing hands
+        /// this builder only the colours, segments, polylines, triangles and quads it draws, never
+        /// the solids it skips, so none are seen here.
+        /// </summary>
+        public bool FoundAcisSolids() => false;
+
         protected override GeometryBuffer DataFor(AldaLix.GeometryType type, int requiredCapacity)
         {
             return DataForInternal(type, requiredCapacity, new ByteBuffer()

@@ -175,6 +175,12 @@ namespace App.Storage
         /// <summary>The compiled value, with no run to resolve a reference in (as GetIntegerValue).</summary>
         public bool bK() => GetIntegerValue();
 
+        /// <summary>
+        /// Whether the value's text names a numeric property of the model its object stands in: the
+        /// reference CompileValue accepts in place of True or False.
+        /// </summary>
+        public bool IsBoundToReference() => IsPropertyReference<NumericPropertyDefinition>(o(ExpressionText), PropertyInstance.PropertyFlags.Boolean);
+
         #endregion
 
         #region Private Methods
