@@ -12,6 +12,15 @@ namespace AddInContexts
         private global::Containers.IContainerStore container;
         private readonly System.Collections.Generic.List<FacilityModel> definitionsRead = new System.Collections.Generic.List<FacilityModel>();
 
+        /// <summary>The names the model being read into gives other definitions (its definition registry); null when none is set.</summary>
+        private global::AgentStatistics.IDefinitionLookup definitionLookup;
+
+        /// <summary>Sets the names the read references resolve against besides the definitions read (a paste into a facility view gives its model's registry).</summary>
+        public void A(global::AgentStatistics.IDefinitionLookup lookup)
+        {
+            definitionLookup = lookup;
+        }
+
         /// <summary>A context for opening a project file: the project, and with it the model's services, are given before the load.</summary>
         public LoadContext()
             : this(null, ExperimentFormat.Default)
@@ -115,6 +124,8 @@ namespace AddInContexts
             bool byId = System.Guid.TryParse(reference, out id);
             System.Predicate<FacilityModel> matches = definition => definition != null && (byId ? definition.GetModelId() == id : global::Csv.NameComparer.AreEqual(definition.Name, reference));
             FacilityModel found = context.definitionsRead.Find(matches);
+            if (found == null && !byId && !readOnly)
+                found = context.definitionLookup?.GetDefinitionByName(reference);
             if (found == null && !readOnly && project != null)
             {
                 found = project.Models.Select(model => model.GetFacilityModel()).FirstOrDefault(definition => matches(definition));
