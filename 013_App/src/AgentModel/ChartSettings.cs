@@ -399,6 +399,28 @@ namespace AgentModel
 		}
 
 		/// <summary>
+		/// Makes the look shown now show <paramref name="symbol"/> (SetLookSymbol) and returns what it
+		/// showed before: its symbol, its surface materials and, for a link, the link's vertices, which
+		/// the add-symbol undo puts back.
+		/// </summary>
+		public SymbolRecord A(SymbolDefinition symbol, string lookName, List<SurfaceAddress> surfaces)
+		{
+			global::App.Containers.NetworkLink link = element as global::App.Containers.NetworkLink;
+			List<AldaLix.Vector3> vertices = link?.InteriorPoints != null ? new List<AldaLix.Vector3>(Array.ConvertAll(link.InteriorPoints, point => point.ToVector3())) : null;
+			SymbolRecord replaced = new SymbolRecord(hAj, null, vertices, currentLook != null ? new List<SurfaceAddress>(currentLook.GetSurfaces()) : null);
+			SetLookSymbol(symbol, lookName, surfaces);
+			return replaced;
+		}
+
+		/// <summary>Puts a link's vertices back as a symbol record saved them; nothing for an object that is no link or a record without vertices.</summary>
+		public void A(List<AldaLix.Vector3> vertices)
+		{
+			global::App.Containers.NetworkLink link = element as global::App.Containers.NetworkLink;
+			if (link != null && vertices != null)
+				link.SetInteriorPoints(vertices.ConvertAll(GeometryConverter.ToEq).ToArray());
+		}
+
+		/// <summary>
 		/// Turns the looks by <paramref name="angle"/> degrees about the vertical axis, the way the
 		/// facility turns the object.
 		/// </summary>

@@ -262,6 +262,12 @@ namespace Displays
 		// Reading and Writing
 		///////////////////////////////////////////////////////////////
 
+		// Adds a graphic that draws the geometry at the center and scale given (as a read "Geometry" element is made) and returns it
+		public RectangleGraphic A( Vector3 center, double scale, PenStyle geometry )
+		{
+			return A( new RectangleGraphic( center, scale, geometry, this ), true );
+		}
+
 		// Create the graphics object that matches the element name
 		protected override IXmlPersistable CreateReaderFromName( string name, XmlReader r, ModelReader iContext )
 		{
