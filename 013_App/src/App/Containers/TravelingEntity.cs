@@ -158,6 +158,20 @@ namespace App.Containers
         /// </summary>
         new public global::App.Support.AccumulatedValue GetHierarchicalNameWithDisplay() => (global::App.Support.AccumulatedValue)StateRunSpaces[8];
 
+        private global::App.Expressions3.CrossTimeTracker cellRangeTracker;
+
+        /// <summary>
+        /// Starts the traveler's cell range at the given distance, run down at the given rate; when
+        /// it falls to 0 the traveler's movement event fires (a token held on it goes on), the state
+        /// going with the pending crossing, as a link schedules its own movement.
+        /// </summary>
+        public void A(double distance, double rate, object state)
+        {
+            GetHierarchicalNameWithDisplay().B(distance, rate);
+            cellRangeTracker ??= new global::App.Expressions3.CrossTimeTracker(GetHierarchicalNameWithDisplay());
+            cellRangeTracker.Start(0, Dorvetec.DorvetecEnums.CrossDirection.Negative, item => IsReportable().Fire(), state);
+        }
+
         /// <summary>Puts the traveler on the given network, or on none.</summary>
         public void SetCurrentNetwork(global::App.Inventory.NetworkRunSpace network)
         {
