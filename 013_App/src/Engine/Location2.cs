@@ -105,5 +105,8 @@ namespace Engine
 
         /// <summary>The text A(string, out Location2) reads back, as a node's Location attribute is saved.</summary>
         public string A() => ToString();
+
+        /// <summary>The location as a value of its own, as a link keeps each interior point it is given.</summary>
+        public Location2 b() => new Location2(x, y, z);
     }
 }
