@@ -158,6 +158,20 @@ namespace App.Containers
         /// </summary>
         new public global::App.Support.AccumulatedValue GetHierarchicalNameWithDisplay() => (global::App.Support.AccumulatedValue)StateRunSpaces[8];
 
+        private global::App.Expressions3.CrossTimeTracker cellRangeTracker;
+
+        /// <summary>
+        /// Starts the traveler's cell range at the given distance, run down at the given rate; when
+        /// it falls to 0 the traveler's movement event fires (a token held on it goes on), the state
+        /// going with the pending crossing, as a link schedules its own movement.
+        /// </summary>
+        public void A(double distance, double rate, object state)
+        {
+            GetHierarchicalNameWithDisplay().B(distance, rate);
+            cellRangeTracker ??= new global::App.Expressions3.CrossTimeTracker(GetHierarchicalNameWithDisplay());
+            cellRangeTracker.Start(0, Dorvetec.DorvetecEnums.CrossDirection.Negative, item => IsReportable().Fire(), state);
+        }
+
         /// <summary>Puts the traveler on the given network, or on none.</summary>
         public void SetCurrentNetwork(global::App.Inventory.NetworkRunSpace network)
         {
@@ -462,6 +476,16 @@ namespace App.Containers
 
         /// <summary>The traveler's trailing link (TrailingLink): its tail link.</summary>
         public LinkRuntime bK() => GetTailLink();
+
+        /// <summary>
+        /// The run space of the traveler's OnVisitingNode process (the one a visit node step runs);
+        /// null when its definition has none, as the object's other interface processes are found.
+        /// </summary>
+        public ProcessFlow GetVisitProcess()
+        {
+            ProcessElement visitProcess = (this.Definition.definition as FacilityModel)?.GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnVisitingNode);
+            return ((global::App.Elements.Element)visitProcess)?.GetRunSpace(this) as ProcessFlow;
+        }
 
         /// <summary>True while the traveler is in the parking station of a node.</summary>
         public bool IsParked()

@@ -181,6 +181,12 @@ namespace App.Storage
         /// <summary>The value, under the name the schedule's object descriptor reads the object's LogResourceUsage by.</summary>
         public bool ExpandInGrid() => bK();
 
+        /// <summary>
+        /// Whether the value's text names a numeric property of the model its object stands in: the
+        /// reference CompileValue accepts in place of True or False.
+        /// </summary>
+        public bool IsBoundToReference() => IsPropertyReference<NumericPropertyDefinition>(o(ExpressionText), PropertyInstance.PropertyFlags.Boolean);
+
         #endregion
 
         #region Private Methods
