@@ -1573,4 +1573,24 @@ namespace AddInRegistry
 			writer.WriteEndElement();
 		}
 	}
+
+	/// <summary>
+	/// Copies the model file of an experiment runner so that the replications of a risk analysis
+	/// open the copy rather than the model being edited.
+	/// </summary>
+	internal static class ModelFileSnapshot
+	{
+		/// <summary>
+		/// Copies the runner's model file into the folder (the temp folder when null) and hands back
+		/// the open copy; its Name is the copy's path. With deleteOnClose the copy goes when the
+		/// stream is closed.
+		/// </summary>
+		public static FileStream Create(ExperimentRunner runner, string folder, bool deleteOnClose, ExperimentRunner.RunMode runMode)
+		{
+			string source = runner.Model.FilePath;
+			string copy = Path.Combine(folder ?? Path.GetTempPath(), Guid.NewGuid().ToString() + Path.GetExtension(source));
+			File.Copy(source, copy);
+			return new FileStream(copy, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, deleteOnClose ? FileOptions.DeleteOnClose : FileOptions.None);
+		}
+	}
 }

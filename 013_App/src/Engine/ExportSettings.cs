@@ -126,6 +126,9 @@ namespace Engine
 
         public string GetLicenseeName() => Licensed ? license.Organization ?? string.Empty : string.Empty;
 
+        /// <summary>The licensee's name, which the contact panel shows as its display name.</summary>
+        public string Hsa => GetLicenseeName();
+
         public string GetUserName() => string.IsNullOrEmpty(license?.UserName) ? Environment.UserName : license.UserName;
 
         /// <summary>
