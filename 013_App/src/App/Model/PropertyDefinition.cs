@@ -360,6 +360,8 @@ namespace App.Model
         /// <summary>Whether the property's row starts expanded in the property grid (a grid row starts expanded unless told otherwise).</summary>
         public bool Expanded { get; set; } = true;
 
+        public void E(bool value) => Expanded = value;
+
         /// <summary>Whether the property's row is shown in bold in the property grid: a property that requires a value stands out.</summary>
         public bool IsBolded() => Required;
 
