@@ -119,12 +119,12 @@ namespace AgentModel
 
             // The start node is always added at the origin with the given angle and a fixed
             // rotation applied after the node is created.
-            symbol.GetGraph().A(Vector3.ZERO, angleInDegrees, startNode).Rotation = mirrorFixedAngleInDegrees;
+            symbol.GetGraph().CreateGeometry(Vector3.ZERO, angleInDegrees, startNode).Rotation = mirrorFixedAngleInDegrees;
 
             // A null end node gives a single-node symbol; only the start node is then added.
             if (endNode != null)
             {
-                symbol.GetGraph().A(Vector3.ZERO, angleInDegrees, endNode).Rotation = mirrorFixedAngleInDegrees;
+                symbol.GetGraph().CreateGeometry(Vector3.ZERO, angleInDegrees, endNode).Rotation = mirrorFixedAngleInDegrees;
             }
 
             symbol.Name = name;
