@@ -424,6 +424,9 @@ namespace AgentModel
 			}
 		}
 
+		/// <summary>True when the look shown now shows a symbol of its own (<see cref="hAj"/>), whose center then places the graphic.</summary>
+		public bool CK() => hAj != null;
+
 		/// <summary>A new graphic starts with one look, shown, that shows no symbol of its own.</summary>
 		public void Initialize()
 		{

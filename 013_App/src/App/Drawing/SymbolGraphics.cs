@@ -324,7 +324,7 @@ namespace App.Drawing
             }
 
             // Make sure entity surface material is up-to-date
-            ModelObject.CR();
+            ModelObject.RefreshSymbol();
             _symbolDefUserData = ModelObject.Cm().cA();
             // Design-time branch: run-time extras and instance count are dropped and the symbol
             // follows the definition again.
@@ -456,7 +456,7 @@ namespace App.Drawing
                 {
                     _hsd?.SetLayout(LayoutVertices, CurrentScale);
                     var cous = _static_geometry as IDisplayUpdater;
-                    if (cous != null && ModelObject.Cl())
+                    if (cous != null && ModelObject.IsAnimated())
                     {
                         AnimationTarget other_geometry = ModelObject.A(ent, GetParentRunSpace(run_space));
                         cous.UpdateGraphics(animation, host, context,
