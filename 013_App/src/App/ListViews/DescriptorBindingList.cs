@@ -17,12 +17,30 @@ namespace App.ListViews
         private readonly ProjectController controller;
         private readonly PropertyGridContext context;
         private readonly List<IBindingList> lists = new List<IBindingList>();
+        private readonly ListMode mode;
+
+        /// <summary>
+        /// How the given lists' items make the entries: the table schedule list takes them as
+        /// given, the states view merges the children in, the events view names the third.
+        /// </summary>
+        public enum ListMode
+        {
+            Direct,
+            MergeChildren,
+            eHo
+        }
 
         /// <summary>
         /// The lists may hold nulls, which are skipped.
         /// </summary>
         public DescriptorBindingList(ProjectController controller, PropertyGridContext context, IBindingList[] lists)
+            : this(controller, context, lists, ListMode.Direct)
         {
+        }
+
+        public DescriptorBindingList(ProjectController controller, PropertyGridContext context, IBindingList[] lists, ListMode mode)
+        {
+            this.mode = mode;
             this.controller = controller;
             this.context = context;
             if (lists != null)

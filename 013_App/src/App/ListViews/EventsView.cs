@@ -55,7 +55,7 @@ namespace App.ListViews
             Items = new DescriptorBindingList(parent, 
                 (PropertyGridContext)project.aY(), 
                 new IBindingList[] { events }, 
-                DescriptorBindingList.lnh.eHo);
+                DescriptorBindingList.ListMode.eHo);
 
             facility = project.aY();
         }

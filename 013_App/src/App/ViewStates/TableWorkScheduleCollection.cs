@@ -26,7 +26,7 @@ namespace App.ViewStates
         {
             _facility = facility;
             _onChanged = onChanged;
-            _items = new DescriptorBindingList(Controller, facility, new IBindingList[] { tableSchedules }, DescriptorBindingList.SourceMode.Direct);
+            _items = new DescriptorBindingList(Controller, facility, new IBindingList[] { tableSchedules }, DescriptorBindingList.ListMode.Direct);
         }
 
         protected override IBindingList ListViewItemsCore
