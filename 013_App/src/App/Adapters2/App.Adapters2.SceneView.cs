@@ -460,6 +460,16 @@ namespace App.Adapters2
 				pendingViewState.SetSnapToGrid(value);
 			}
 		}
+		private bool perViewVisibility = true;
+		/// <summary>The view's own visibility flag, which the view visibility command toggles.</summary>
+		public bool GetPerViewVisibility()
+		{
+			return perViewVisibility;
+		}
+		public void SetPerViewVisibility(bool value)
+		{
+			perViewVisibility = value;
+		}
 		public Color GetBackgroundColor()
 		{
 			if (viewControl != null)
