@@ -467,7 +467,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void QueryBindingValidity(CommandItem command)
 	{
-		ApplyBindingValidity(command, (Table2 table) => table.ActiveLogBinding);
+		ApplyBindingValidity(command, (Table2 table) => table.ActiveExportBinding);
 	}
 
 	private void RefreshExportView(CommandItem command)

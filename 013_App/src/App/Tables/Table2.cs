@@ -111,6 +111,19 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     private int columnCount;
 
+    private global::App.ResourceLocations.UpdateLock indexReloadLock;
+
+    /// <summary>
+    /// While the returned handle is held, the table's indexes are kept from reloading the table on
+    /// each edit; disposing it ends that.
+    /// </summary>
+    public IDisposable StopTableIndexesFromTriggeringReloadOfTable()
+    {
+        if (indexReloadLock == null)
+            indexReloadLock = new global::App.ResourceLocations.UpdateLock(null);
+        return (IDisposable)indexReloadLock.b();
+    }
+
     private const int DefaultRunIndex = 1;
 
     private const int NoRunIndex = 0;
