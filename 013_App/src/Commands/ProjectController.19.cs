@@ -467,7 +467,7 @@ namespace Commands
                         {
                             break;
                         }
-                        mappedSymbols = staticData.Cd();
+                        mappedSymbols = staticData.GetListValues();
                         break;
                     }
                     oModel = oModel.ParentFacility;
