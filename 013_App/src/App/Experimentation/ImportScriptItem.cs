@@ -130,6 +130,12 @@ def TableImporting(parameters: dict[str, str], context: IImportContext):
 def TablesImporting(parameters: dict[str, str], context: IImportContext):
     pass";
 
+        /// <summary>The data sources of the script's model, which the script's imports run for.</summary>
+        public App.Support.GridExporterCollection GetDataSourceInstances()
+        {
+            return ParentObjDef.GetDataSources();
+        }
+
         public override string RemoveBackingScriptFile()
         {
             return ScriptFileOperations.ReadAndDeleteScript(this, (Action<string, LogLevel>)((s, level) => this.LogMessage3(s, level)));
