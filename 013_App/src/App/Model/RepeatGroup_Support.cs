@@ -750,7 +750,7 @@ namespace App.Bindings
             var expressionResolver = reso as ExpressionResolver;
             if (expressionResolver != null && expressionResolver.GetTarget() != null)
             {
-                return ReferenceEquals(expressionResolver.GetTarget(), (found as ViewBinding)?.Target);
+                return ReferenceEquals(expressionResolver.GetTarget(), (found as ViewBinding)?.ValueObject);
             }
             return false;
         }
