@@ -15,17 +15,17 @@ namespace AgentModel
             initialDesiredSpeed.DisplayName = global::AddInContexts.ResourceStrings.ap(); initialDesiredSpeed.Description = global::AddInContexts.ResourceStrings.aP(); initialDesiredSpeed.CategoryName = global::AddInContexts.ResourceStrings.dE();
             // The default is an expression string, parsed later, and not a number. Its unit comes
             // from the travel-rate unit type set below.
-            initialDesiredSpeed.DefaultString = "2.0"; initialDesiredSpeed.E(false);
+            initialDesiredSpeed.DefaultString = "2.0"; initialDesiredSpeed.RequiredValue = false;
             initialDesiredSpeed.SetUnitType(global::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.TravelRate);
             initialDesiredSpeed.SetDefaultUnitSubType(1);
             global::App.Properties.NumericPropertyDefinition initialNumberInSystem = new global::App.Properties.NumericPropertyDefinition("InitialNumberInSystem", Dorvetec.DorvetecEnums.NumericDataType.Integer); initialNumberInSystem.DisplayName = global::AddInContexts.ResourceStrings.aq(); initialNumberInSystem.Description = global::AddInContexts.ResourceStrings.aQ(); initialNumberInSystem.CategoryName = global::AddInContexts.ResourceStrings.DO();
-            initialNumberInSystem.DefaultString = "0"; initialNumberInSystem.E(false);
+            initialNumberInSystem.DefaultString = "0"; initialNumberInSystem.RequiredValue = false;
             global::App.Properties.NumericPropertyDefinition maximumNumberInSystemLimit = new global::App.Properties.NumericPropertyDefinition("MaximumNumberInSystemLimit", Dorvetec.DorvetecEnums.NumericDataType.Integer); maximumNumberInSystemLimit.DisplayName = global::AddInContexts.ResourceStrings.ar(); maximumNumberInSystemLimit.Description = global::AddInContexts.ResourceStrings.aR(); maximumNumberInSystemLimit.CategoryName = global::AddInContexts.ResourceStrings.DO();
             // This is the default cap on the agent population, an integer like
             // InitialNumberInSystem.
-            maximumNumberInSystemLimit.DefaultString = "2500"; maximumNumberInSystemLimit.E(false);
+            maximumNumberInSystemLimit.DefaultString = "2500"; maximumNumberInSystemLimit.RequiredValue = false;
             global::App.Storage.BooleanPropertyDefinition destroyable = new global::App.Storage.BooleanPropertyDefinition("Destroyable"); destroyable.DisplayName = global::AddInContexts.ResourceStrings.aN(); destroyable.Description = global::AddInContexts.ResourceStrings.am(); destroyable.CategoryName = global::AddInContexts.ResourceStrings.DO();
-            destroyable.DefaultString = "True"; destroyable.E(false);
+            destroyable.DefaultString = "True"; destroyable.RequiredValue = false;
             // The order of these Add calls is the order
             // AgentInstance.BindPropertyInstanceReferences reads them back by index. Keep the two
             // in step.
