@@ -872,7 +872,7 @@ namespace App.Experimentation
                 var state = args.UserState as fw;
                 if (state != null && state.A() != null && state.A().D() != null)
                 {
-                    this.A(scenario.Name, args.a(), state.A().D());
+                    this.RaiseResponseChanged(scenario.Name, args.a(), state.A().GetWarning());
                 }
             }
         }
@@ -1135,5 +1135,21 @@ namespace App.Diagnostics
             cancelSource?.Dispose();
             cancelSource = null;
         }
+    }
+
+    /// <summary>
+    /// The user state a replication message carries: the replication's result, whose warning the
+    /// experiment passes on for the scenario and replication.
+    /// </summary>
+    internal class fw
+    {
+        private readonly ReplicationResult result;
+
+        public fw(ReplicationResult result)
+        {
+            this.result = result;
+        }
+
+        public ReplicationResult A() => result;
     }
 }
