@@ -266,6 +266,15 @@ namespace ValueProviders
 		}
 
 		/// <summary>
+		/// The text of the given property's value with the given name ("Name.Units", as
+		/// PropertyInstance.AddInitialValue names it); null when the list holds none.
+		/// </summary>
+		public string GetValue(PropertyInstance property, TableRow row, string name)
+		{
+			return a(property.Name + "." + name);
+		}
+
+		/// <summary>
 		/// Adds one value under the given name.
 		/// </summary>
 		public void Add(string name, string value)

@@ -30,6 +30,9 @@ namespace App.Model
 
         IEnumerator<GalteZa.IProperty> IEnumerable<GalteZa.IProperty>.GetEnumerator() => values.Cast<GalteZa.IProperty>().GetEnumerator();
 
+        /// <summary>The initial values the row's values take their settings from (a value's unit among them), or null when it has none.</summary>
+        public global::ValueProviders.PendingOperation InitialValues { get; set; }
+
         /// <summary>The object instance that owns the row, or null when a table or an element owns it.</summary>
         public ObjectInstance Instance => dvn as ObjectInstance;
 
