@@ -870,7 +870,7 @@ namespace App.Experimentation
             if (scenario != null)
             {
                 var state = args.UserState as fw;
-                if (state != null && state.A() != null && state.A().D() != null)
+                if (state != null && state.A() != null && state.A().GetWarning() != null)
                 {
                     this.RaiseResponseChanged(scenario.Name, args.a(), state.A().GetWarning());
                 }
