@@ -59,6 +59,15 @@ namespace App.Storage
             return compiledExpression == null ? 0.0 : compiledExpression.StaticValue;
         }
 
+        /// <summary>True when the value depends on the run, not a constant known before it (<see cref="bK"/> is NaN).</summary>
+        public bool bL() => compiledExpression != null && double.IsNaN(compiledExpression.StaticValue);
+
+        /// <summary>
+        /// 1 when the expression has something compiled to evaluate, 0 when it is empty (an empty
+        /// condition limits nothing).
+        /// </summary>
+        public double GetFlag(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => compiledExpression == null ? 0.0 : 1.0;
+
         /// <summary>The constant value (<see cref="bK"/>) as a whole number.</summary>
         public int GetIntegerValue() => (int)bK();
 
