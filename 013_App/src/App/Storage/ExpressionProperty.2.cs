@@ -15,6 +15,17 @@ namespace App.Storage
     {
         private IExpressionEvaluator compiledExpression;
 
+        private int integerValue;
+
+        /// <summary>
+        /// Stores the whole number the step builders pass with the expression (an assign step's
+        /// rank, a tally step's intervals), as NumericProperty stores its integer value.
+        /// </summary>
+        public void D(int value)
+        {
+            integerValue = value;
+        }
+
         /// <summary>
         /// Checks the value and compiles the expression; null when it compiles, else the compiler's
         /// message. An expression that does not compile leaves nothing compiled.
