@@ -111,7 +111,7 @@ namespace ValueProviders
 		{
 			get
 			{
-				return this.property.Bv().bA();
+				return this.property.Bv().CanBeModified();
 			}
 		}
 
