@@ -1457,8 +1457,8 @@ namespace App.Caching
             var parameter = new App.Properties.ExpressionProperty(projectController.ActiveRun.GetModel());
             parameter.Name = name;
             parameter.ExpressionTextValue = expression.ExpressionText;
-            parameter.UnitType = ((NumericProperty)expression).GetUnitType();
-            parameter.SetUnitsIndex(((NumericProperty)expression).GetIntegerValue());
+            parameter.UnitType = expression.GetUnitType();
+            parameter.SetUnitsIndex(expression.GetUnitsIndex());
             if (CurrentObject == null)
             {
                 return;

@@ -18,13 +18,19 @@ namespace App.Storage
         private int integerValue;
 
         /// <summary>
-        /// Stores the whole number the step builders pass with the expression (an assign step's
-        /// rank, a tally step's intervals), as NumericProperty stores its integer value.
+        /// Stores the units index passed with the expression (the step builders pass it after the
+        /// text), as NumericProperty.SetIntegerValue stores its unit code.
         /// </summary>
         public void D(int value)
         {
             integerValue = value;
         }
+
+        /// <summary>The units index D stored.</summary>
+        public int GetUnitsIndex() => integerValue;
+
+        /// <summary>The unit type of the value: the one its definition resolves for the row, as NumericProperty gives it.</summary>
+        public UnitType GetUnitType() => (GetDefinition() as App.Properties.NumericPropertyDefinition).ResolveUnitType(GetRow());
 
         /// <summary>
         /// Checks the value and compiles the expression; null when it compiles, else the compiler's
