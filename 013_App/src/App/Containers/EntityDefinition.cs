@@ -92,7 +92,7 @@ namespace App.Containers
             ganttVisibility.DefaultString = "True";
             // This expression carries E(false); all other properties keep their defaults for that
             // setting.
-            ganttVisibility.E(false);
+            ganttVisibility.RequiredValue = false;
             // These are added after all setup above, in the order the properties are listed.
             this.Bw().Add(initialTravelMode);
             this.Bw().Add(initialNetwork);
