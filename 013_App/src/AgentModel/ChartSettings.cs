@@ -109,6 +109,23 @@ namespace AgentModel
 			}
 		}
 
+		/// <summary>Where the graphic is placed: its object's location as the origin.</summary>
+		public Placement GetPlacement()
+		{
+			return new Placement(element.Position);
+		}
+
+		/// <summary>A graphic's placement: the point its symbol stands at.</summary>
+		internal struct Placement
+		{
+			public readonly Engine.Location2 Origin;
+
+			public Placement(Engine.Location2 origin)
+			{
+				Origin = origin;
+			}
+		}
+
 		/// <summary>Moves the object by <paramref name="delta"/>; the facility moves what is attached to it.</summary>
 		public void Offset(AldaLix.Vector3 delta, SymbolAlignment alignment)
 		{
