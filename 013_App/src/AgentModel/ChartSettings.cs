@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AddInRegistry;
 using AgentPopulations;
 using AgentStatistics;
@@ -443,6 +444,20 @@ namespace AgentModel
 
 		/// <summary>True when the look shown now shows a symbol of its own (<see cref="hAj"/>), whose center then places the graphic.</summary>
 		public bool CK() => hAj != null;
+
+		/// <summary>
+		/// The animations of the animated geometry in the symbol of the look shown now, as each
+		/// one's index and name; null when that symbol holds no animated geometry.
+		/// </summary>
+		public IEnumerable<Tuple<int, string>> hAK
+		{
+			get
+			{
+				RectangleGraphic geometry = hAj?.GetDisplayObjects().OfType<RectangleGraphic>().FirstOrDefault(graphic => graphic.IsAnimated);
+				AnimationClip[] animations = geometry?.GetDefinition().HtT.Animations();
+				return animations?.Select((animation, index) => Tuple.Create(index, animation.Name)).ToList();
+			}
+		}
 
 		/// <summary>A new graphic starts with one look, shown, that shows no symbol of its own.</summary>
 		public void Initialize()
