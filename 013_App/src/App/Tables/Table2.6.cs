@@ -538,7 +538,7 @@ namespace App.Tables
 
             // The column itself is handed to the scope context only after all rows have been
             // cleared.
-            GetScopeContext().A(column);
+            GetScopeContext().ClearKeyProperty(column);
         }
 
         internal void HandleColumnUpdate(TableKeyProperty column)
