@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AddInRegistry;
 using AgentPopulations;
 using AgentStatistics;
@@ -106,6 +107,23 @@ namespace AgentModel
 			get
 			{
 				return GeometryConverter.FromEqVector(element.Position);
+			}
+		}
+
+		/// <summary>Where the graphic is placed: its object's location as the origin.</summary>
+		public Placement GetPlacement()
+		{
+			return new Placement(element.Position);
+		}
+
+		/// <summary>A graphic's placement: the point its symbol stands at.</summary>
+		internal struct Placement
+		{
+			public readonly Engine.Location2 Origin;
+
+			public Placement(Engine.Location2 origin)
+			{
+				Origin = origin;
 			}
 		}
 
@@ -443,6 +461,23 @@ namespace AgentModel
 			get
 			{
 				return currentLook?.Symbol;
+			}
+		}
+
+		/// <summary>True when the look shown now shows a symbol of its own (<see cref="hAj"/>), whose center then places the graphic.</summary>
+		public bool CK() => hAj != null;
+
+		/// <summary>
+		/// The animations of the animated geometry in the symbol of the look shown now, as each
+		/// one's index and name; null when that symbol holds no animated geometry.
+		/// </summary>
+		public IEnumerable<Tuple<int, string>> hAK
+		{
+			get
+			{
+				RectangleGraphic geometry = hAj?.GetDisplayObjects().OfType<RectangleGraphic>().FirstOrDefault(graphic => graphic.IsAnimated);
+				AnimationClip[] animations = geometry?.GetDefinition().HtT.Animations();
+				return animations?.Select((animation, index) => Tuple.Create(index, animation.Name)).ToList();
 			}
 		}
 

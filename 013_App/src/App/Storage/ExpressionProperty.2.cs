@@ -15,6 +15,23 @@ namespace App.Storage
     {
         private IExpressionEvaluator compiledExpression;
 
+        private int integerValue;
+
+        /// <summary>
+        /// Stores the units index passed with the expression (the step builders pass it after the
+        /// text), as NumericProperty.SetIntegerValue stores its unit code.
+        /// </summary>
+        public void D(int value)
+        {
+            integerValue = value;
+        }
+
+        /// <summary>The units index D stored.</summary>
+        public int GetUnitsIndex() => integerValue;
+
+        /// <summary>The unit type of the value: the one its definition resolves for the row, as NumericProperty gives it.</summary>
+        public UnitType GetUnitType() => (GetDefinition() as App.Properties.NumericPropertyDefinition).ResolveUnitType(GetRow());
+
         /// <summary>
         /// Checks the value and compiles the expression; null when it compiles, else the compiler's
         /// message. An expression that does not compile leaves nothing compiled.
@@ -58,6 +75,15 @@ namespace App.Storage
         {
             return compiledExpression == null ? 0.0 : compiledExpression.StaticValue;
         }
+
+        /// <summary>True when the value depends on the run, not a constant known before it (<see cref="bK"/> is NaN).</summary>
+        public bool bL() => compiledExpression != null && double.IsNaN(compiledExpression.StaticValue);
+
+        /// <summary>
+        /// 1 when the expression has something compiled to evaluate, 0 when it is empty (an empty
+        /// condition limits nothing).
+        /// </summary>
+        public double GetFlag(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => compiledExpression == null ? 0.0 : 1.0;
 
         /// <summary>The constant value (<see cref="bK"/>) as a whole number.</summary>
         public int GetIntegerValue() => (int)bK();
