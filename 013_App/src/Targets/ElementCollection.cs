@@ -181,6 +181,9 @@ namespace Targets
 
         public global::App.Facility.TableStateDefinition GetDefinition() => Bx();
 
+        /// <summary>The definition that owns the table's state columns (Bx), as the model's completion list asks for it.</summary>
+        public global::App.Facility.TableStateDefinition GetOwnerDefinition() => Bx();
+
         public int bF()
         {
             return states.Count;

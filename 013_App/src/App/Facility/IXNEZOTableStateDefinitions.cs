@@ -58,6 +58,20 @@ internal ElementCollection Table() { return table; }
 			}
 		}
 
+		/// <summary>
+		/// Whether the reduced completion listing offers the table: it has a state column that
+		/// listing shows (a statistic, or one with statistic members), as Table2 lists them.
+		/// </summary>
+		public bool IsAccessible()
+		{
+			foreach (StateVariable2 state in GetStates())
+			{
+				if (state.IsStatisticState() || state.HasStatisticVariablesOrFunctions)
+					return true;
+			}
+			return false;
+		}
+
 		public override bool IsJustAFactory
 		{
 			get
