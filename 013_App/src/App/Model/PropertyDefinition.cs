@@ -317,6 +317,17 @@ namespace App.Model
 
         public void d(double value) => SetSwitchNumericValue(value);
 
+        /// <summary>
+        /// A yes/no setting the step and element definitions turn on for some of their properties
+        /// (the operation resource and material switches, the bill of materials, the required
+        /// materials, the shortest-path update event); nothing here reads it yet.
+        /// </summary>
+        public bool Flag { get; private set; }
+
+        public void SetFlag(bool value) => Flag = value;
+
+        public void d(bool value) => SetFlag(value);
+
         public void RequiredWhenPropertyHasValue(double value) => SetSwitchNumericValue(value);
 
         public void SetUIUpdateFrequency(double value) => SetSwitchNumericValue(value);
