@@ -146,7 +146,7 @@ namespace App.Experimentation {
 					run.al().AddContentChanged(new EventHandler(this.OnExperimentChanged));
 					run.al().PropertyChanged += new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
 					run.al().AddStateHandler(new EventHandler<global::App.Diagnostics.fm>(this.OnExperimentStateChanged));
-					smoreView1.DHL.HRK = run.am();
+					smoreView1.TargetsComboBoxEdit.Label.Text = run.am();
 					statisticsBindingSource.DataSource = run.aN();
 					smoreView1.TargetsComboBoxEdit.DataSource = run.an();
 				}

@@ -265,6 +265,9 @@ internal sealed class ExperimentResponseSource : SMOREViewBase, IDisposable
     /// <summary>The experiment whose responses are shown.</summary>
     public Experiment2 al() => _experiment;
 
+    /// <summary>The caption of the response combo above the plots: the experiment's name.</summary>
+    public string am() => _experiment.Name;
+
     /// <summary>The responses, one plot each.</summary>
     public BindingList<ExperimentResponse> an() => _experiment.Responses();
 
