@@ -37,6 +37,9 @@ namespace Displays
         /// <summary>True for a reader made over a live model (see <see cref="Create"/>) rather than over a file.</summary>
         public bool IsInMemory { get; private set; }
 
+        /// <summary>Marks the reader as reading what was just written from the live model (a symbol's round trip).</summary>
+        public void b(bool inMemory) => IsInMemory = inMemory;
+
         #region Constructors
 
         public ModelReader(AgentStatistics.ModelContext aa)
