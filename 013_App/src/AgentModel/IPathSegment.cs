@@ -20,6 +20,7 @@ namespace AgentModel
 	{
 		private readonly NetworkLink link;
 		private readonly ObjectView view;
+		private bool flagged;
 
 		public IPathSegment(NetworkLink link, ObjectView view)
 		{
@@ -38,6 +39,12 @@ namespace AgentModel
 		{
 			return link;
 		}
+
+		/// <summary>The segment's on/off setting, as the selection commands read it (IsPathSegmentFlagSet, IsPathSegmentFlagChecked).</summary>
+		public bool Cm() => flagged;
+
+		/// <summary>Sets the segment's on/off setting (SetPathSegmentFlag).</summary>
+		public void f(bool value) => flagged = value;
 
 		/// <summary>The link under the name the command code uses.</summary>
 		public NetworkLink ObjectInstance
@@ -129,6 +136,16 @@ namespace AgentModel
 			ILinkConnector line = scene.CreateLinkLine();
 			line.Object = this;
 			return new ElementDisplay(this, line, offset, at => line.SetVertices(link.AllPoints().Select(point => GeometryConverter.FromEqVector(point) + at).ToList()));
+		}
+
+		/// <summary>
+		/// Styles a link line: a solid line of the given colour, with the given extrusions, surface
+		/// kind, width, pixel width and texture offset (the line's SetParameters, whose colour is
+		/// the packed ARGB value), scaled with the scene or not.
+		/// </summary>
+		public static void ApplyLineStyle(ILinkConnector line, IList<App.Model2.Extrusion> extrusions, ElementKind surface, double width, double pixelWidth, System.Drawing.Color color, double textureOffset, bool scaleWithScene)
+		{
+			line.SetParameters(width, EvlaRex.LineStyle.Solid, (uint)color.ToArgb(), extrusions, pixelWidth, surface, 0d, textureOffset, scaleWithScene);
 		}
 
 		/// <summary>The box round the link's begin node, interior points and end node.</summary>
