@@ -295,6 +295,23 @@ namespace App.Tokens
 			}
 		}
 
+		private bool flagState;
+
+		/// <summary>The view's on/off setting the controller's flag command shows checked (UpdateFlagState).</summary>
+		public bool bg() => this.flagState;
+
+		/// <summary>Sets the view's on/off setting (the controller's ToggleFlagState).</summary>
+		public void g(bool value) => this.flagState = value;
+
+		/// <summary>
+		/// Tells whoever shows the view that it changed as a whole, as after a link is drawn and
+		/// given its bends.
+		/// </summary>
+		public void RefreshProperties()
+		{
+			base.RefreshDisplay();
+		}
+
 		/// <summary>
 		/// True while the view shows a run: its host view has an active model.
 		/// </summary>
