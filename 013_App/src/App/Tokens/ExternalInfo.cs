@@ -52,6 +52,33 @@ namespace App.Tokens {
             }
         }
 
+        private string symbolName;
+
+        /// <summary>The symbol name the external view's property shows: the one set, else the default (aw).</summary>
+        public string aL() {
+            return string.IsNullOrEmpty(symbolName) ? aw() : symbolName;
+        }
+
+        /// <summary>The property's default: the name of the symbol built from the external view's graphics.</summary>
+        public string aw() {
+            App.Adapters.SymbolDefinition symbol = BW();
+            return symbol != null ? symbol.Name : string.Empty;
+        }
+
+        /// <summary>
+        /// Puts the look an instance of the model shows where it is placed into the external view:
+        /// its current symbol, with the instance's surface materials, at the view's origin (the
+        /// instance's place).
+        /// </summary>
+        public void SetFromInstance(AttachedObjectType instance, bool notify) {
+            AgentModel.ChartSettings node = ObjectView.FindObjectNode(instance);
+            IStaticSymbol look = node != null ? node.CurrentLook : null;
+            if (look == null || look.Symbol == null)
+                return;
+            IStaticSymbol placed = A(new IStaticSymbol(AldaLix.Vector3.ZERO, look.Symbol, this, C()), notify);
+            placed.A(look.GetSurfaces().ToList());
+        }
+
         /// <summary>Takes every graphic out of the external view.</summary>
         public void Clear() {
             foreach (IDisplayContainer element in l().ToList())
