@@ -949,6 +949,55 @@ namespace AgentPopulations
         }
 
         /// <summary>
+        /// Turns the whole geometry by <paramref name="turn"/>: the pieces' vertices and normals,
+        /// and, with a skeleton, the root bones in the bind pose and in every animation frame, so
+        /// the skinned geometry turns with them.
+        /// </summary>
+        public void Rotate(Quaternion turn)
+        {
+            foreach (GeometryBuffer buffer in Buffers.Where(o => o.Vertices != null))
+            {
+                for (int i = 0; i < buffer.Vertices.Count; i++)
+                {
+                    PNTCVert vertex = buffer.Vertices[i];
+                    vertex.Position = turn * vertex.Position;
+                    vertex.Normal = turn * vertex.Normal;
+                    buffer.Vertices[i] = vertex;
+                }
+            }
+            if (HtT != null && HtT.ParentIndices() != null)
+            {
+                ushort[] parents = HtT.ParentIndices();
+                SkeletonBonePosition[] pose = (SkeletonBonePosition[])HtT.BindingPositions().Clone();
+                for (int bone = 0; bone < parents.Length && bone < pose.Length; bone++)
+                {
+                    if (parents[bone] == ushort.MaxValue)
+                    {
+                        pose[bone].Position = turn * pose[bone].Position;
+                        pose[bone].Orientation = turn * pose[bone].Orientation;
+                    }
+                }
+                HtT.SetBindingPositions(pose);
+                foreach (AnimationClip clip in HtT.Animations())
+                {
+                    SkeletonAnimationFrame[] frames = clip.Frames();
+                    for (int f = 0; f < frames.Length; f++)
+                    {
+                        for (int bone = 0; frames[f].Positions != null && bone < parents.Length && bone < frames[f].Positions.Length; bone++)
+                        {
+                            if (parents[bone] == ushort.MaxValue)
+                            {
+                                frames[f].Positions[bone].Position = turn * frames[f].Positions[bone].Position;
+                                frames[f].Positions[bone].Orientation = turn * frames[f].Positions[bone].Orientation;
+                            }
+                        }
+                    }
+                }
+            }
+            version++;
+        }
+
+        /// <summary>
         /// The version, moved on when the skeleton changes, which graphics compare to know when to
         /// refresh their cached sizes and definitions.
         /// </summary>

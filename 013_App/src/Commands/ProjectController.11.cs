@@ -1730,6 +1730,21 @@ namespace App.ListViews
         /// <summary>Whether there is backface data to use.</summary>
         public bool f() => backfaceData != null;
 
+        /// <summary>Stands the geometry up by turning it a quarter turn about the X axis (the form's standup-X command).</summary>
+        public void E() => StandUp(Vector3.UNIT_X);
+
+        /// <summary>Stands the geometry up by turning it a quarter turn about the Z axis (the form's standup-Z command).</summary>
+        public void e() => StandUp(Vector3.UNIT_Z);
+
+        private void StandUp(Vector3 axis)
+        {
+            Quaternion turn = default(Quaternion);
+            turn.FromAngleAxis(new Radian(new Degree(90.0)), axis);
+            data?.Rotate(turn);
+            backfaceData?.Rotate(turn);
+            graphic.SetDefinition(data);
+        }
+
         /// <summary>The vertex and triangle counts of the geometry, for the status line.</summary>
         public string i()
         {
@@ -1825,6 +1840,53 @@ namespace App.ListViews
             /// from the geometry, whose display plays clips by name.
             /// </summary>
             public void aQ() => graphic.SetDefinition(data);
+
+            /// <summary>Puts the geometry's animations in order of their names; the shown graphic is rebuilt.</summary>
+            public void al()
+            {
+                data.HtT.FilterAnimations(data.HtT.Animations().Select(clip => clip.Name).OrderBy(name => name, StringComparer.CurrentCulture).ToArray());
+                graphic.SetDefinition(data);
+            }
+
+            /// <summary>
+            /// Takes the bones' influence off the geometry: the skeleton, its animations and the
+            /// pieces' skeletal vertices go, and the geometry stays in its bind pose.
+            /// </summary>
+            public void aM()
+            {
+                selected = null;
+                graphic.SetAnimation(null);
+                data.b();
+                graphic.SetDefinition(data);
+            }
+
+            /// <summary>
+            /// Squares the bones' orientations in the bind pose: each bone keeps its place and
+            /// scale and loses its turn, and every clip is re-expressed against the new pose, as
+            /// when a clip's first frame is made the bind pose.
+            /// </summary>
+            public void am()
+            {
+                Skeleton skeleton = data.HtT;
+                SkeletonBonePosition[] pose = (SkeletonBonePosition[])skeleton.BindingPositions().Clone();
+                for (int bone = 0; bone < pose.Length; bone++)
+                {
+                    pose[bone].Orientation = AldaLix.Quaternion.IDENTITY;
+                }
+                skeleton.ApplyBindingPose(pose);
+                skeleton.SetBindingPositions(pose);
+                graphic.SetDefinition(data);
+            }
+
+            /// <summary>
+            /// Uses every second frame of the clip (the first and last always kept), halving its
+            /// frame rate over the same length; the shown graphic is rebuilt.
+            /// </summary>
+            public void B(AnimationClip animation)
+            {
+                animation.KeepEveryNthFrame(2);
+                graphic.SetDefinition(data);
+            }
 
             /// <summary>A clip lost its first frame: the shown graphic is rebuilt from the geometry.</summary>
             public void aq() => graphic.SetDefinition(data);

@@ -134,6 +134,18 @@ namespace Presentation
         }
 
         /// <summary>
+        /// Keeps every <paramref name="n"/>-th frame, the first and the last always kept, so the
+        /// clip plays at a lower frame rate over the same length.
+        /// </summary>
+        public void KeepEveryNthFrame(int n)
+        {
+            if (n > 1 && frames.Length > 2)
+            {
+                frames = frames.Where((frame, index) => index % n == 0 || index == frames.Length - 1).ToArray();
+            }
+        }
+
+        /// <summary>
         /// True when the clip loops: every bone the first frame moves is back in the same pose in
         /// the last frame.
         /// </summary>
