@@ -404,7 +404,7 @@ namespace App.Facility
         }
 
         /// <summary>
-        /// Exports every table, then every intelligent object whose Path is not empty. The result
+        /// Exports every table, then every intelligent object with an active export binding. The result
         /// is Aborted if anything was cancelled, or carries the collected messages if any were
         /// reported. Export scripts run only when neither happens and at least one item exported
         /// cleanly. With none of these, the result is Skipped.
@@ -444,7 +444,7 @@ namespace App.Facility
                         exportedNames.Add(table.Name);
                     }
                 }
-                foreach (ITableBindings bindings in EnumerateIntelligentObjects().Where(item => !string.IsNullOrEmpty(item.Path.Value)))
+                foreach (ITableBindings bindings in EnumerateIntelligentObjects().Where(item => item.ActiveExportBinding != null))
                 {
                     // Exportable logs go through ExportInternal with the log bindings. They count
                     // as exported only if they also have an active export binding.
