@@ -293,21 +293,46 @@ namespace App.Drawing
         /// </summary>
         public void A(IDisplayStaticFormation graphic, IModelScene scene, IDisplayInstance display)
         {
+            A(graphic, scene, display, null, surfaces);
+        }
+
+        /// <summary>
+        /// Collects the surface materials a symbol shows by default into <paramref name="addresses"/>:
+        /// those of its first look; nothing when it has no look.
+        /// </summary>
+        public static void A(SymbolDefinition symbol, List<SurfaceAddress> addresses)
+        {
+            SymbolLook look = symbol != null ? symbol.GetLooks().FirstOrDefault() : null;
+            if (look != null)
+            {
+                addresses.AddRange(look.GetMaterials());
+            }
+        }
+
+        /// <summary>
+        /// Sets <paramref name="addresses"/>' materials on the symbol's formation
+        /// <paramref name="graphic"/>: a surface of a subpart is reached through the path of the
+        /// subparts' elements, found first among <paramref name="children"/> (the child displays of
+        /// <paramref name="display"/> when null), then among each found display's children; a
+        /// surface whose subparts have no display is skipped.
+        /// </summary>
+        public static void A(IDisplayStaticFormation graphic, IModelScene scene, IDisplayInstance display, IEnumerable<IDisplayInstance> children, IEnumerable<SurfaceAddress> addresses)
+        {
             IMaterialAssigner assigner = graphic as IMaterialAssigner;
             if (assigner == null)
             {
                 return;
             }
-            foreach (SurfaceAddress surface in surfaces)
+            foreach (SurfaceAddress surface in addresses)
             {
                 List<IDrawingElement> path = null;
                 if (surface.Subparts != null && surface.Subparts.Count > 0)
                 {
                     path = new List<IDrawingElement>();
-                    IEnumerable<IDisplayInstance> children = display?.ChildDisplays;
+                    IEnumerable<IDisplayInstance> candidates = children ?? display?.ChildDisplays;
                     foreach (IDisplayContainer subpart in surface.Subparts)
                     {
-                        IDisplayInstance child = children?.FirstOrDefault(candidate => candidate.Source == subpart);
+                        IDisplayInstance child = candidates?.FirstOrDefault(candidate => candidate.Source == subpart);
                         IDrawingElement element = child?.TopLevelDisplays.FirstOrDefault();
                         if (element == null)
                         {
@@ -315,7 +340,7 @@ namespace App.Drawing
                             break;
                         }
                         path.Add(element);
-                        children = child.ChildDisplays;
+                        candidates = child.ChildDisplays;
                     }
                     if (path == null)
                     {
