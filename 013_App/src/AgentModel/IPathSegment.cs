@@ -5,6 +5,7 @@ using AgentPopulations;
 using AgentStatistics;
 using App.Containers;
 using App.Drawing;
+using App.Expressions;
 using App.ModelHelper;
 using App.Tokens;
 using Displays;
@@ -130,12 +131,50 @@ namespace AgentModel
 			}
 		}
 
-		/// <summary>A link line through the link's points (moved by the offset).</summary>
+		/// <summary>
+		/// A link line through the link's points (moved by the offset), with the link's name in a
+		/// label that goes with the line.
+		/// </summary>
 		public IDisplayInstance CreateDisplayInstance(IModelScene scene, ChangeKind displayOwner, DisplayRole role, AldaLix.Vector3 offset)
 		{
 			ILinkConnector line = scene.CreateLinkLine();
 			line.Object = this;
-			return new ElementDisplay(this, line, offset, at => line.SetVertices(link.AllPoints().Select(point => GeometryConverter.FromEqVector(point) + at).ToList()));
+			ITextBounds label = scene.CreateLabel(line);
+			label.Object = this;
+			return new kos(this, line, label, offset, at =>
+			{
+				line.SetVertices(link.AllPoints().Select(point => GeometryConverter.FromEqVector(point) + at).ToList());
+				label.SetParameters(link.InstanceName);
+			});
+		}
+
+		/// <summary>
+		/// The display of a link segment: its line, and the label with the link's name, which the
+		/// facility view's rename in place edits over (g).
+		/// </summary>
+		internal sealed class kos : ElementDisplay, IDisplayInstance
+		{
+			private ITextBounds label;
+
+			public kos(IPathSegment source, ILinkConnector line, ITextBounds label, AldaLix.Vector3 offset, System.Action<AldaLix.Vector3> redraw)
+				: base(source, line, offset, redraw)
+			{
+				this.label = label;
+			}
+
+			/// <summary>The label with the link's name; null once the display is destroyed.</summary>
+			public ITextBounds g() => label;
+
+			/// <summary>The label goes with the line.</summary>
+			public new void DestroyGraphics(IDisplayTransform transform)
+			{
+				if (label != null)
+				{
+					label.Destroy();
+					label = null;
+				}
+				base.DestroyGraphics(transform);
+			}
 		}
 
 		/// <summary>
