@@ -52,6 +52,15 @@ namespace App.Tokens {
             }
         }
 
+        /// <summary>
+        /// Where an object of <paramref name="definition"/> stands when placed at
+        /// <paramref name="point"/> (a click or a drop): the point itself, since an object's
+        /// external view is drawn round the object's location.
+        /// </summary>
+        public static Engine.Location2 A(FacilityModel definition, Engine.Location2 point) {
+            return point;
+        }
+
         private string symbolName;
 
         /// <summary>The symbol name the external view's property shows: the one set, else the default (aw).</summary>
