@@ -11,6 +11,13 @@ namespace AddInContexts
         private IArchive archive;
         private global::Containers.IContainerStore container;
         private readonly System.Collections.Generic.List<FacilityModel> definitionsRead = new System.Collections.Generic.List<FacilityModel>();
+        private global::ValueProviders.ReferenceStore definitionRegistry;
+
+        /// <summary>Sets the registry of definitions the objects read refer to (FacilityView gives its model's for a paste).</summary>
+        public void A(global::ValueProviders.ReferenceStore registry)
+        {
+            definitionRegistry = registry;
+        }
 
         /// <summary>A context for opening a project file: the project, and with it the model's services, are given before the load.</summary>
         public LoadContext()
