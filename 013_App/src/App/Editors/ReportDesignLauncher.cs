@@ -362,4 +362,21 @@ namespace App.Editors
 			}
 		}
 	}
+
+	/// <summary>
+	/// The report designers' link to the session: the controller set once at start-up
+	/// (ReportDesignLauncher.ApplyOptions), whose updates a designer holds back while it is open.
+	/// </summary>
+	internal sealed class ReportStorage
+	{
+		private static readonly ReportStorage options = new ReportStorage();
+		private ProjectController provider;
+
+		public static void SetProvider(ProjectController controller) => options.provider = controller;
+
+		public static ReportStorage GetOptions() => options;
+
+		/// <summary>Holds the controller's batch-update lock for the life of the returned scope.</summary>
+		public UpdateLock.UpdateScope GetEngine() => (UpdateLock.UpdateScope)provider.BeginBatchUpdate();
+	}
 }
