@@ -339,6 +339,15 @@ namespace App.Diagnostics
         public int GetMaxConcurrentReplications() => GetReplicationLimit();
 
         /// <summary>
+        /// Called as a run restarts, between the release of the old run and the build of the new
+        /// (the runner's FlushFrames): the run setup keeps nothing from a run, so there is nothing
+        /// to let go of.
+        /// </summary>
+        public void Flush()
+        {
+        }
+
+        /// <summary>
         /// The replications a risk analysis runs.
         /// </summary>
         public int GetReplicationCount()
