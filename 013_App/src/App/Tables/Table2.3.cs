@@ -41,7 +41,7 @@ namespace App.Tables
 
         public void ClearRows()
         {
-            using (Parent?.Runtime?.GetProviderManager()?.Synchronize())
+            using (Parent?.Runtime?.GetValidationErrors()?.SuspendUpdates())
             using (Parent?.BeginBatch())
             {
                 GetNameStore().GetRows().Clear();
@@ -483,7 +483,7 @@ namespace App.Tables
             int count = 0;
             
             using (Parent.GetDataStore().BeginUpdate())
-            using (Parent?.Runtime?.GetProviderManager()?.Synchronize())
+            using (Parent?.Runtime?.GetValidationErrors()?.SuspendUpdates())
             using (Parent?.BeginSuspendListChanges())
             using (Parent?.BeginBulkUpdate())
             using (Parent?.BeginBatch())
