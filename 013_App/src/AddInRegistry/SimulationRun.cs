@@ -318,6 +318,8 @@ namespace AddInRegistry
         private bool doubleStorageUsed;
         private bool stockQuantCreated;
         private bool stockConstraintDemand;
+        private bool fullScanEnabled;
+        private bool deferredRollbackEnabled;
         private readonly PerformanceMonitor profileTimer;
         private DependencyLookup seizeRuleLookup;
         private MO releaseRuleLookup;
@@ -3655,6 +3657,21 @@ namespace AddInRegistry
         void SetStockConstraintDemand(bool value)
         {
             stockConstraintDemand = value;
+        }
+
+        /// <summary>
+        /// Whether a material allocation line that allows no partial allocation tries all its
+        /// groups after one fails (full scan) and undoes the allocated ones only at the end
+        /// (deferred rollback); a line stops at the first failure unless both are on.
+        /// </summary>
+        public bool IsFullScanEnabled()
+        {
+            return fullScanEnabled;
+        }
+
+        public bool IsDeferredRollbackEnabled()
+        {
+            return deferredRollbackEnabled;
         }
 
         public PerformanceMonitor GetProfileTimer()
