@@ -14,14 +14,6 @@ namespace App.Storage
         {
         }
 
-        private int unitsIndex;
-
-        /// <summary>The index of the units the expression's value is given in (a step builder sets it with the expression).</summary>
-        public void D(int value)
-        {
-            unitsIndex = value;
-        }
-
         /// <summary>
         /// The expression's text as entered.
         /// </summary>
