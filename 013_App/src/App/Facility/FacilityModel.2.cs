@@ -176,16 +176,12 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	}
 
 	/// <summary>
-	/// Each table binding is created on first access through its getter, so enumerating here
-	/// materializes all five.
+	/// The model's owners of table bindings besides its tables: the exportable logs, in
+	/// EnumerateElements' order (the export after a run sends them through their log bindings).
 	/// </summary>
 	public IEnumerable<ITableBindings> EnumerateIntelligentObjects()
 	{
-		yield return GetRateTables();
-		yield return GetLists();
-		yield return GetTokenDefinitions();
-		yield return GetInputParameters();
-		yield return GetGridExporters();
+		return EnumerateElements();
 	}
 
 	/// <summary>
