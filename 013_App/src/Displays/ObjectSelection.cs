@@ -286,7 +286,7 @@ namespace Displays
 
 			private void SetValue( string iValue )
 			{
-				info.a( iValue );
+				info.SetSymbolName( iValue );
 			}
 
 			private string GetDefaultValue()

@@ -68,6 +68,11 @@ namespace App.Tokens {
             return string.IsNullOrEmpty(symbolName) ? aw() : symbolName;
         }
 
+        /// <summary>Sets the symbol name the external view's property shows (the value aL reads).</summary>
+        public void SetSymbolName(string value) {
+            symbolName = value;
+        }
+
         /// <summary>The property's default: the name of the symbol built from the external view's graphics.</summary>
         public string aw() {
             App.Adapters.SymbolDefinition symbol = BW();
