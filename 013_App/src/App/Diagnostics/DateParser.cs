@@ -347,6 +347,9 @@ namespace App.Diagnostics
         {
         }
 
+        /// <summary>Called before a run is built (the runner's Run and StepRun, an experiment's PrepareRun): the same as Flush.</summary>
+        public void d() => Flush();
+
         /// <summary>
         /// The replications a risk analysis runs.
         /// </summary>
