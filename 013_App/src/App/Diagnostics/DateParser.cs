@@ -347,6 +347,9 @@ namespace App.Diagnostics
         {
         }
 
+        /// <summary>Called before a run is built (the runner's Run and StepRun, an experiment's PrepareRun): the same as Flush.</summary>
+        public void d() => Flush();
+
         /// <summary>
         /// Called before a new run is built (the runner's start, step and experiment start), as Flush
         /// is on a restart: the same letting go of the last run.
