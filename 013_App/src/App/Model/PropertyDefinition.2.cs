@@ -144,9 +144,6 @@ namespace App.Model
         /// <summary>Whether the selected column may be changed (bound, replaced, moved): it is not read-only.</summary>
         public bool CanBeModified() => !IsReadOnly;
 
-        /// <summary>Whether the property grid may set the value to a reference to a property of the parent (CanBeModified: it is not read-only).</summary>
-        public bool bA() => CanBeModified();
-
         /// <summary>
         /// Whether this property is one of a repeating property's own (its set belongs to that
         /// definition): such a property is no control of its own, and its default units are the
