@@ -106,3 +106,19 @@ class ScriptedStepBinding : ScriptedStepBase
         return null;
     }
 }
+
+/// <summary>
+/// Keeps the processes that use a scripted step in step with its definition.
+/// </summary>
+static class ScriptSyncService
+{
+    /// <summary>
+    /// Tells each process holding an instance of the step that the step's type changed (a rename
+    /// changes the type name its instances show and are saved under).
+    /// </summary>
+    internal static void RefreshStep(Step2 step)
+    {
+        foreach (var instance in step.GetInstances())
+            (instance as StepBase)?.Process?.OnStepTypeChanged(step);
+    }
+}
