@@ -71,10 +71,10 @@ namespace Displays
 		protected abstract void CreateAdditionalGraphics(IModelScene view_node, ChangeKind context);
 
 		/// <summary>
-		/// A label is shown only in the normal role and only when the object has no Cm().CQ()
-		/// value; with a null ModelObject the chain yields null, so the label stays on.
+		/// A label is shown only in the normal role and only when the object is not placed on
+		/// another object; with a null ModelObject the chain yields null, so the label stays on.
 		/// </summary>
-		protected virtual bool UseLabel { get { return (ViewMode == DisplayRole.Primary && ModelObject?.Cm()?.CQ() == null); } }
+		protected virtual bool UseLabel { get { return (ViewMode == DisplayRole.Primary && ModelObject?.Cm()?.GetAttachmentParent() == null); } }
 
 		protected virtual bool UseIndicator { get { return ViewMode == DisplayRole.CWw; } }
 
