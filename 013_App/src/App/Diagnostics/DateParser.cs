@@ -351,12 +351,6 @@ namespace App.Diagnostics
         public void d() => Flush();
 
         /// <summary>
-        /// Called before a new run is built (the runner's start, step and experiment start), as Flush
-        /// is on a restart: the same letting go of the last run.
-        /// </summary>
-        public void d() => Flush();
-
-        /// <summary>
         /// The replications a risk analysis runs.
         /// </summary>
         public int GetReplicationCount()
