@@ -615,6 +615,26 @@ namespace AddInRegistry
         /// <summary>Whether a model from a library may be copied into the project under this name: no model of the project has it yet.</summary>
         public bool N(string name) => FindModel(name) == null;
 
+        /// <summary>Asks of a library model whether the project may take it.</summary>
+        public delegate bool idr(global::App.Facility.FacilityModel view);
+
+        /// <summary>Adds a subclass of the library model of the name when the check passes (null otherwise).</summary>
+        public ExperimentRunner A(string name, idr check) => FromLibrary(name, check, null);
+
+        /// <summary>Adds a copy of the library model under its own name when the check passes (null otherwise).</summary>
+        public ExperimentRunner a(string name, idr check) => FromLibrary(name, check, name);
+
+        /// <summary>Adds a copy of the library model to be modified when the check passes (null otherwise).</summary>
+        public ExperimentRunner B(string name, idr check) => FromLibrary(name, check, name);
+
+        private ExperimentRunner FromLibrary(string name, idr check, string newName)
+        {
+            foreach (global::App.Facility.FacilityModel definition in GetModel().ListOfAll<global::App.Facility.FacilityModel>(true, true))
+                if (global::Csv.NameComparer.AreEqual(definition.Name, name) && check(definition))
+                    return CreateSubclass(definition, newName, null, SubclassMode.Default);
+            return null;
+        }
+
         /// <summary>Checks every model of the project as a run does, failing on the first one with validation errors (a load asked to validate).</summary>
         public void Validate()
         {

@@ -807,6 +807,18 @@ namespace Commands {
             return null;
         }
 
+        bool IsViewEditable(App.Facility.FacilityModel view) {
+            return !view.IsReadOnly() && (view.Runtime == null || !view.Runtime.IsRunning());
+        }
+
+        bool IsViewSelectable(App.Facility.FacilityModel view) {
+            return view.IsEnabled();
+        }
+
+        bool IsViewVisible(App.Facility.FacilityModel view) {
+            return !view.IsHidden();
+        }
+
         void AddModelFromLibrary(CommandItem command) {
             object from, to;
             // The current view is captured before the model is added and passed with the undo
