@@ -183,6 +183,9 @@ namespace AddInRegistry
 
         public ExperimentRunner c(int index) => GetAt(index);
 
+        /// <summary>A copy of the model's run, not yet in the project: a new runner on the same definition.</summary>
+        public ExperimentRunner c(ExperimentRunner model) => new ExperimentRunner(this, ay(), null, model.GetFacilityModel());
+
         /// <summary>Holds the project's update lock for the life of the returned scope (a stretch of reading or adding models).</summary>
         public UpdateLock.UpdateScope BeginUpdate() => updateLock.BeginUpdate();
 

@@ -745,6 +745,11 @@ namespace Commands
                 AddNamedObjectOfClass(ObjectClass.Fixed, "Processor", BuildProcessingModel);
             }
         }
+        private void BuildProcessingModel(ExperimentRunner oa)
+        {
+            // The new "Processor" model works as a resource, so its resource logic is turned on.
+            oa.GetFacilityModel().ResourceLogic = true;
+        }
         public void AddAgentObject(CommandItem oa)
         {
             AddObjectOfClass(ObjectClass.Agent);
