@@ -905,6 +905,18 @@ namespace AgentPopulations
         }
 
         /// <summary>
+        /// Readies imported geometry: a skeleton without any animation is removed with its
+        /// skeletal vertices.
+        /// </summary>
+        public void F()
+        {
+            if (HtT != null && !h())
+            {
+                b();
+            }
+        }
+
+        /// <summary>
         /// One attempt to lower the bone count: the skeleton keeps only the bones some skeletal
         /// vertex gives a weight to (the others' motion passes to the kept descendants), and the
         /// skeletal vertices are renumbered to the kept bones.
