@@ -193,6 +193,18 @@ namespace App.Facility
         /// <summary>The cost rate the object starts a run with, under its short name.</summary>
         public global::App.Storage.ExpressionProperty CH() => propertyGroup["InitialCostRate"] as global::App.Storage.ExpressionProperty;
 
+        /// <summary>Whether the object's definition has changed (is dirty), so an interactive run of it is stale.</summary>
+        public bool bU() => definition != null && definition.HasChanges();
+
+        /// <summary>The user's notes on the object (its description), shown with its symbol's user data.</summary>
+        public string cA() => Description;
+
+        /// <summary>The object this one is attached to, which shows the label in its place; null when it stands alone.</summary>
+        public AttachedObjectType CQ() => attachmentParent;
+
+        /// <summary>The dynamic agent the object is attached to; null when it is not an agent's.</summary>
+        public AttachedObjectType GetDynamicAgent() => attachmentParent;
+
         /// <summary>The object's nodes, one for each external node of its definition and in the same order.</summary>
         public List<App.Containers.FacilityNode> LocalNodes => AttachedNodes;
 
