@@ -105,6 +105,9 @@ namespace App.Model
 
         public PropertyDefinition Bv() => definition;
 
+        /// <summary>Whether the property may name objects of other definitions: its definition has a model context to look them up in.</summary>
+        public bool SupportsDynamicObjectPropertyReferences => definition.DynamicRoot != null;
+
         public PropertyDefinition Prop() => definition;
 
         public TableRow GetRow() => row;
