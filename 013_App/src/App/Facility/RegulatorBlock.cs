@@ -1563,8 +1563,8 @@ namespace App.Facility
         }
 
         /// <summary>
-        /// This is true only when more than one source exists and none of them reports runtime data
-        /// on its effective flow.
+        /// This is true only when more than one source exists and none of its traveling entities
+        /// (its effective flows) is on a link.
         /// </summary>
         private bool HasMultipleFreeSources()
         {
@@ -1572,7 +1572,7 @@ namespace App.Facility
             {
                 foreach (ReceiverLink flowSource in flowSources)
                 {
-                    if (flowSource.GetEffectiveVolumeFlow()?.GetRuntimeData() ?? false)
+                    if (flowSource.GetEffectiveVolumeFlow()?.IsOnLink() ?? false)
                     {
                         return false;
                     }
