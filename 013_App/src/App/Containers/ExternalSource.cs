@@ -19,6 +19,18 @@ namespace App.Containers
       return GetProject() as ExternalInfo;
     }
 
+    /// <summary>Whether the external view can be reset: it has graphics to take out.</summary>
+    public bool an()
+    {
+      return aN().GetItems().Count > 0;
+    }
+
+    /// <summary>Resets the external view: every graphic is taken out of it.</summary>
+    public void aO()
+    {
+      aN().Clear();
+    }
+
     /// <summary>
     /// The adding of an external node to a facility model, as an undoable step beside the command
     /// that binds it (the facility view's CreateNodeCommand): the node is already added when the
