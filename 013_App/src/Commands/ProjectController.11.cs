@@ -175,7 +175,7 @@ namespace Commands
 
         private void RunCommandAy(CommandItem command)
         {
-            GetActiveObject().au();
+            GetActiveObject().aT();
         }
 
         private void UpdateImportEnabled(CommandItem command)
