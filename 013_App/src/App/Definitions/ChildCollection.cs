@@ -83,6 +83,9 @@ namespace App.Definitions
 			return a(row, state);
 		}
 
+		/// <summary>The error a table cell shows for its state value: none, as state values are not checked.</summary>
+		internal string A(TableRow row, string columnName) => null;
+
 		/// <summary>A state column was added: it starts with no values.</summary>
 		public void A(StateVariable2 state, int index)
 		{
