@@ -162,12 +162,6 @@ namespace App.Definitions
 			}
 		}
 
-		/// <summary>The error shown for a row's cell of the named column: the state values hold none of their own, so none.</summary>
-		internal string A(TableRow row, string propertyName)
-		{
-			return null;
-		}
-
 		/// <summary>A row was removed from the table: its value goes from every column.</summary>
 		public void a(TableRow row)
 		{
