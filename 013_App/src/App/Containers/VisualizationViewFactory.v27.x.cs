@@ -477,8 +477,8 @@ namespace App.Containers {
 namespace App.Gauges {
     internal class PropertyViewHost : ItemViewBase {
         public PropertyViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
-            propertyView = new PropertySource(controller, (System.ComponentModel.BindingList<PropertyDefinition>)model.aY()
-                    .Bw(),
+            propertyView = new PropertySource(controller, new System.ComponentModel.BindingList<PropertyDefinition>(new System.Collections.Generic.List<PropertyDefinition>(model.aY()
+                    .Bw().GetList())),
                 model);
         }
 
