@@ -328,6 +328,11 @@ namespace App.Model
 
         public void d(bool value) => SetFlag(value);
 
+        /// <summary>Set on the property the table's change-type command creates; nothing reads it yet.</summary>
+        public bool CreatedByTypeChange { get; private set; }
+
+        public void F(bool value) => CreatedByTypeChange = value;
+
         public void RequiredWhenPropertyHasValue(double value) => SetSwitchNumericValue(value);
 
         public void SetUIUpdateFrequency(double value) => SetSwitchNumericValue(value);
