@@ -146,7 +146,7 @@ namespace App.FunctionBases
                 return false;
             }
 
-            if (!this.Node.OnRunSpaceSet(this.Batch.AssociatedObject))
+            if (!this.Node.A(this.Batch.AssociatedObject))
             {
                 if (this.Batch.Token.TraceFlag)
                 {
