@@ -269,7 +269,7 @@ internal class ModelHelperAddInManager
         if (!scope.IsCompleted())
         {
             // The model passed in must be a FacilityModel or this cast throws.
-            string str = ((FacilityModel) model).A(((FacilityModel) model).Runtime, reason, (Action<string>) null, pyRunSpace);
+            string str = ((FacilityModel) model).GetImportScripts().ImportTables(null, (FacilityModel) model, reason, null, null, (Action<string>) null, pyRunSpace);
             if (!string.IsNullOrEmpty(str))
                 scope.CompleteWithError(str);
         }
@@ -291,7 +291,7 @@ internal class ModelHelperAddInManager
         {
             // Same as the multi-table case, but the reload goes through the table's parent, so the
             // table must be a Table2.
-            string str = ((Table2) table).Parent.A(table.Name, ((Table2) table).Parent, reason, (Action<string>) null, pyRunSpace);
+            string str = ((Table2) table).Parent.GetImportScripts().ImportTables(table.Name, ((Table2) table).Parent, reason, null, null, (Action<string>) null, pyRunSpace);
             if (!string.IsNullOrEmpty(str))
                 scope.CompleteWithError(str);
         }
