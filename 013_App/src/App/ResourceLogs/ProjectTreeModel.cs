@@ -990,7 +990,7 @@ namespace App.ResourceLogs
 					// The follow-up call is made only when a model view was actually shown.
 					if (controller.ShowModelView(modelViewType) != null)
 					{
-						controller.A(false);
+						controller.FocusActiveView(false);
 					}
 				}
 			}
