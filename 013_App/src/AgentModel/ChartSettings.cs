@@ -467,6 +467,9 @@ namespace AgentModel
 		/// <summary>True when the look shown now shows a symbol of its own (<see cref="hAj"/>), whose center then places the graphic.</summary>
 		public bool CK() => hAj != null;
 
+		/// <summary>True when the look shown now already shows the object's external symbol (its definition's external view symbol), so there is nothing to reset it to.</summary>
+		public bool CL() => hAj != null && hAj == (element?.Definition?.GetSecondaryContext() as ExternalInfo)?.GetReferenceSymbol();
+
 		/// <summary>
 		/// The animations of the animated geometry in the symbol of the look shown now, as each
 		/// one's index and name; null when that symbol holds no animated geometry.
