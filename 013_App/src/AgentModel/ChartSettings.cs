@@ -380,6 +380,9 @@ namespace AgentModel
 			return currentLook != null && currentLook.IsAnimated;
 		}
 
+		/// <summary>The animation a running object of this graphic's object is asked to play; the graphic holds no animation setting, so none (the default the symbol display uses).</summary>
+		public AnimationTarget A(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace) => AnimationTarget.None;
+
 		/// <summary>Adds a look that shows no symbol yet.</summary>
 		public void AddLook()
 		{
