@@ -380,6 +380,9 @@ namespace AgentModel
 			return currentLook != null && currentLook.IsAnimated;
 		}
 
+		/// <summary>The animation a running object of this graphic's object is asked to play; the graphic holds no animation setting, so none (the default the symbol display uses).</summary>
+		public AnimationTarget A(ObjectRunSpace runSpace, ObjectRunSpace parentRunSpace) => AnimationTarget.None;
+
 		/// <summary>Adds a look that shows no symbol yet.</summary>
 		public void AddLook()
 		{
@@ -466,6 +469,9 @@ namespace AgentModel
 
 		/// <summary>True when the look shown now shows a symbol of its own (<see cref="hAj"/>), whose center then places the graphic.</summary>
 		public bool CK() => hAj != null;
+
+		/// <summary>True when the look shown now already shows the object's external symbol (its definition's external view symbol), so there is nothing to reset it to.</summary>
+		public bool CL() => hAj != null && hAj == (element?.Definition?.GetSecondaryContext() as ExternalInfo)?.GetReferenceSymbol();
 
 		/// <summary>
 		/// The animations of the animated geometry in the symbol of the look shown now, as each
