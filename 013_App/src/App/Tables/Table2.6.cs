@@ -1318,4 +1318,12 @@ namespace App.Tables
             return new GridDataExporter.ColumnInfo(prop.Name, prop.DisplayName, nativeType, GridDataExportColumnType.FromAddInObject, GetScopeContext().J(prop), defaultValue, prop.DefaultString);
         }
     }
+    /// <summary>
+    /// The category of the hub columns: a table column in it whose name is the name search key
+    /// gives its row's colour (Table2.GetCellColor).
+    /// </summary>
+    internal static class Hub
+    {
+        public const string CategoryName = "Hub";
+    }
 }
