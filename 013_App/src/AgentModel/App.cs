@@ -401,6 +401,13 @@ namespace AgentModel
         public global::App.Storage.BooleanProperty LimitProperty() { return destroyableProperty; }
 
         /// <summary>
+        /// Whether the agent is referenced by an absolute or a relative path; the auto-complete
+        /// hint is shown for an agent with either flag set.
+        /// </summary>
+        public bool AbsolutePathReferencingSet() { return absolutePathReferencingSet; }
+        public bool RelativePathReferencingSet() { return relativePathReferencingSet; }
+
+        /// <summary>
         /// Statically created run spaces get no state initializer. Dynamically created ones in
         /// CreateDynamicRunSpace pass theirs through.
         /// </summary>
@@ -417,6 +424,8 @@ namespace AgentModel
         private global::App.Properties.NumericProperty initialNumberInSystemProperty;
         private global::App.Properties.NumericProperty maximumNumberInSystemLimitProperty;
         private global::App.Storage.BooleanProperty destroyableProperty;
+        private bool absolutePathReferencingSet;
+        private bool relativePathReferencingSet;
         public AgentInstance(global::AgentModel.AgentDefinition definingObject, string name, Dorvetec.DorvetecEnums.ElementScope propertyScope)
             : base(definingObject, name, propertyScope)
         { }
