@@ -540,4 +540,20 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 	{
 		this.isLocked = locked;
 	}
+
+	private readonly ImportState importState = new ImportState();
+
+	/// <summary>The import state the runner keeps between imports; DataImporter resets it before each import.</summary>
+	public ImportState GetImportState() => this.importState;
+
+	/// <summary>
+	/// The import progress kept between imports. Nothing in the tree records progress into it
+	/// yet, so Reset has nothing to clear.
+	/// </summary>
+	public class ImportState
+	{
+		public void Reset()
+		{
+		}
+	}
 }
