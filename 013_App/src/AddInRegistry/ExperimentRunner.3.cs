@@ -1594,3 +1594,33 @@ namespace AddInRegistry
 		}
 	}
 }
+
+namespace AddInRegistry
+{
+	/// <summary>
+	/// One table's target results from a replication, by target name with one result per row, in
+	/// the form the table's export tracker takes them in UpdateRows.
+	/// </summary>
+	internal class ResultLookup
+	{
+		public Dictionary<string, ResultItem[]> resultsByName;
+
+		/// <summary>The target's result for the row; a target or row without a result gives the empty result.</summary>
+		public ResultItem GetResult(Targets.TableTarget target, int row)
+		{
+			ResultItem[] results;
+			if (resultsByName.TryGetValue(target.Name, out results) && row < results.Length)
+				return results[row];
+			return ResultItem.CSO;
+		}
+
+		/// <summary>The number of rows the results cover: the longest of the targets' result lists.</summary>
+		public int GetResultCount(App.Tables.Table2 table)
+		{
+			int count = 0;
+			foreach (ResultItem[] results in resultsByName.Values)
+				count = Math.Max(count, results.Length);
+			return count;
+		}
+	}
+}

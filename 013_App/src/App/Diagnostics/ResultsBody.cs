@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using App.Definitions;
 
 namespace App.Diagnostics {
     /// <summary>
@@ -15,6 +17,15 @@ namespace App.Diagnostics {
         /// </summary>
         public void A(Stream stream, CancellationToken cancellationToken) {
             tableTargetResults = IRowFilter.ReadAll(stream, cancellationToken) ?? tableTargetResults;
+        }
+
+        /// <summary>
+        /// The results of one table's targets by target name, one result per row; null when the
+        /// body holds no section for the table. Nothing in the tree writes table target results
+        /// to this stream, so no section is known and no table is found.
+        /// </summary>
+        public Dictionary<string, ResultItem[]> GetByTable(string tableName) {
+            return null;
         }
     }
 }
