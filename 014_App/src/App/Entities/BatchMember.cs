@@ -181,7 +181,7 @@ namespace ValueProviders
                 batchMembersQueue.LocationObject.au().A(owner.btQ.A(Entity), Location().r().d());
                 Entity?.SetNewLocation(batchMembersQueue.LocationObject, Dorvetec.EntityLocationType.BatchMembersQueue,
                   global::Engine.Location2.Zero);
-                Entity?.@as().A((global::App.Facility.ObjectRunSpace)Entity);
+                Entity?.GetHierarchicalDisplayName().A((global::App.Facility.ObjectRunSpace)Entity);
             }
             else
             {
