@@ -436,6 +436,8 @@ namespace AgentStatistics
 
 		public void PlaceAt(Location2 value) => this.SetVector(value);
 
+		public void Clear(Location2 value) => this.SetVector(value);
+
 		public double i() => this.Level();
 
 		public void A(double value) => this.SetLevel(value);

@@ -56,6 +56,7 @@ namespace App.Containers
         private bool admittedRegardlessOfCapacity;
         private EntityLocationTransitionState locationState;
         private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
+        private bool waitFlag;
         private global::App.Expressions2.ProcessingSegment processingSegment;
         private global::App.Transporters.TransporterRunSpace reservedTransporter;
         private global::App.Storage.RouterRunSpace currentRouter;
@@ -841,6 +842,9 @@ namespace App.Containers
 
         /// <summary>True while the traveler's leading edge is at the end of its link.</summary>
         public bool BX() => atEndOfLink;
+
+        /// <summary>The traveler's wait flag, which the transporter load step passes to its primary exit.</summary>
+        public bool GetWaitFlag() => waitFlag;
 
         /// <summary>True while the traveler is engaged to its link and moves at the link's rate (the engaged flag a conveyor's entry sets and a disengage clears).</summary>
         public bool BW() => ((ObjectRunSpace)this).IsParentCostCenterStale();
