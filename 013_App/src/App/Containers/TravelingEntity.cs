@@ -95,6 +95,8 @@ namespace App.Containers
             ((Agent2)this).IsReportable().SetMovingState(((Agent2)this).IsReportable().i(), velocity, acceleration);
         }
 
+        public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, double acceleration) => A(parent, newLocationType, location, velocity, acceleration);
+
         /// <summary>True while the traveler is on a link.</summary>
         public bool IsOnLink()
         {
