@@ -97,6 +97,13 @@ namespace App.Containers
 
         public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, double acceleration) => A(parent, newLocationType, location, velocity, acceleration);
 
+        /// <summary>Takes the traveler out of its batch parent's members queue to where the parent is: into free space when enterFreeSpace is set, else at the parent's own location type.</summary>
+        public void A(TravelingEntity parent, bool enterFreeSpace)
+        {
+            parent.au().RemoveQueueItem(this);
+            SetNewLocation(parent.ParentObjectRunSpace2, enterFreeSpace ? EntityLocationType.FreeSpace : parent.CurrentLocationType, parent.Location);
+        }
+
         /// <summary>True while the traveler is on a link.</summary>
         public bool IsOnLink()
         {
