@@ -56,6 +56,7 @@ namespace App.Containers
         private bool admittedRegardlessOfCapacity;
         private EntityLocationTransitionState locationState;
         private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
+        private bool waitFlag;
         private global::App.Expressions2.ProcessingSegment processingSegment;
         private global::App.Transporters.TransporterRunSpace reservedTransporter;
         private global::App.Storage.RouterRunSpace currentRouter;
@@ -92,6 +93,15 @@ namespace App.Containers
         {
             SetNewLocation(parent, newLocationType, location);
             ((Agent2)this).IsReportable().SetMovingState(((Agent2)this).IsReportable().i(), velocity, acceleration);
+        }
+
+        public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, double acceleration) => A(parent, newLocationType, location, velocity, acceleration);
+
+        /// <summary>Takes the traveler out of its batch parent's members queue to where the parent is: into free space when enterFreeSpace is set, else at the parent's own location type.</summary>
+        public void A(TravelingEntity parent, bool enterFreeSpace)
+        {
+            parent.au().RemoveQueueItem(this);
+            SetNewLocation(parent.ParentObjectRunSpace2, enterFreeSpace ? EntityLocationType.FreeSpace : parent.CurrentLocationType, parent.Location);
         }
 
         /// <summary>True while the traveler is on a link.</summary>
@@ -841,6 +851,9 @@ namespace App.Containers
 
         /// <summary>True while the traveler's leading edge is at the end of its link.</summary>
         public bool BX() => atEndOfLink;
+
+        /// <summary>The traveler's wait flag, which the transporter load step passes to its primary exit.</summary>
+        public bool GetWaitFlag() => waitFlag;
 
         /// <summary>True while the traveler is engaged to its link and moves at the link's rate (the engaged flag a conveyor's entry sets and a disengage clears).</summary>
         public bool BW() => ((ObjectRunSpace)this).IsParentCostCenterStale();
