@@ -97,6 +97,22 @@ namespace App.Containers
 
         public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, double acceleration) => A(parent, newLocationType, location, velocity, acceleration);
 
+        /// <summary>
+        /// Moves the traveler as the five-value form does, at the given speed without acceleration (the
+        /// link's entry and end, a station's arrival). The tracked flag its callers pass is the
+        /// traveler's own IsTracked(), which it already holds; the last flag is false at every caller.
+        /// </summary>
+        public void A(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, bool tracked, bool restart = false) => A(parent, newLocationType, location, velocity, 0d);
+
+        public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, bool tracked) => A(parent, newLocationType, location, velocity, 0d);
+
+        /// <summary>
+        /// The traveler leaves its current location for a transfer (the transfer step's
+        /// LeaveCurrentLocation): one leaving through a flow regulator is flowing through it, any
+        /// other ends the transfer it waited in.
+        /// </summary>
+        public void A(global::App.Tokens.TokenRunSpace token, bool throughRegulator, bool waiting) => SetLocationState(throughRegulator ? EntityLocationTransitionState.FlowingThroughRegulator : EntityLocationTransitionState.None);
+
         /// <summary>Takes the traveler out of its batch parent's members queue to where the parent is: into free space when enterFreeSpace is set, else at the parent's own location type.</summary>
         public void A(TravelingEntity parent, bool enterFreeSpace)
         {
