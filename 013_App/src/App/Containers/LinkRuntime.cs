@@ -1766,7 +1766,7 @@ internal class LinkRuntime : BreakpointRunSpace
                         }
                         else
                         {
-                            link_Data.GetEntity().GetMaximumSize().e();
+                            link_Data.GetEntity().BU();
                         }
 
                         needAggregateUpdate = true;

@@ -372,6 +372,9 @@ namespace App.Containers
 		/// </summary>
 		public AddInRegistry.ExperimentRunner ActiveModel => this.Parent?.Runtime;
 
+		/// <summary>The object that holds the link, when one that takes notice of its links holds it (FacilityModel.RemoveLink); a link stands in its model.</summary>
+		public IObjectContainer GetContainer() => null;
+
 		public override object PropertyUpdated(PropertyInstance property, bool isLoading, object value)
 		{
 			if (this.Parent != null && !isLoading)

@@ -202,6 +202,9 @@ namespace App.Facility
         /// <summary>The object this one is attached to, which shows the label in its place; null when it stands alone.</summary>
         public AttachedObjectType CQ() => attachmentParent;
 
+        /// <summary>The object that holds this one, when it is one that takes notice of what it holds (FacilityModel's restore).</summary>
+        public IObjectContainer GetContainer() => attachmentParent as IObjectContainer;
+
         /// <summary>The dynamic agent the object is attached to; null when it is not an agent's.</summary>
         public AttachedObjectType GetDynamicAgent() => attachmentParent;
 

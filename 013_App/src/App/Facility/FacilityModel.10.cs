@@ -1236,4 +1236,15 @@ namespace App.Facility
 			return new RestorationBase(this, node, values, collector.Results, previousIndex);
 		}
 	}
+
+	/// <summary>
+	/// An object that holds others of a model and is told when one of them comes back (an undone
+	/// removal) or a link it holds is removed (FacilityModel's restore and RemoveLink).
+	/// </summary>
+	internal interface IObjectContainer
+	{
+		void OnObjectRestored(AttachedObjectType restored);
+
+		void OnLinkRemoved(App.Containers.NetworkLink link, LinkRemovalMode mode, FacilityModel model);
+	}
 }
