@@ -749,3 +749,43 @@ namespace AddInLoader
         }
     }
 }
+
+namespace AddInRegistry
+{
+    internal partial class ReplicationResult
+    {
+        public string ErrorMessage;
+
+        public ExperimentRunner ResultTables;
+
+        public static async Task<ReplicationResult> Create(Func<Stream> getModelStream, string modelName, IArchiveFactory archiveFactory, string modelFileName,
+            RunReplicationActiveTableExportBinding[] activeTableExportBindings, RunReplicationActiveExportDataConnectorConfiguration[] activeExportDataConnectorConfigurations,
+            Action<string> traceInfo, Func<ExperimentRunner, Task> importDataAction, ModelContext applicationContext, DateTime startingTime, double endingTimeHours, double confidenceInterval)
+        {
+            var result = new ReplicationResult(null, null, 0);
+            try
+            {
+                var context = new LoadContext();
+                using (var stream = getModelStream())
+                using (context.Container = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(modelFileName).OpenContainerForRead(stream))
+                {
+                    context.Project = new global::App.Drawing.FreeSpaceSteeringModel(applicationContext);
+                    context.Project.FileName = modelFileName;
+                    if (!context.Load().Succeeded())
+                    {
+                        result.ErrorMessage = context.Project.GetLoadMessage() ?? modelFileName;
+                        return result;
+                    }
+                }
+                result.ResultTables = context.Project.FindModel(modelName);
+                traceInfo($"Loaded model '{modelName}' from {modelFileName}");
+                await importDataAction(result.ResultTables);
+            }
+            catch (Exception ex)
+            {
+                result.ErrorMessage = ex.Message;
+            }
+            return result;
+        }
+    }
+}

@@ -12,7 +12,7 @@ namespace AddInRegistry;
 /// its response and input parameter values, its times and the results it produced (statistics, plan
 /// results, table target results).
 /// </summary>
-internal class ReplicationResult : RunnerEvent
+internal partial class ReplicationResult : RunnerEvent
 {
     private readonly string experimentName;
     private readonly string scenarioName;
