@@ -787,5 +787,13 @@ namespace AddInRegistry
             }
             return result;
         }
+
+        public global::App.Facility.AttachedObjectType GetControls(string scenarioName, RunReplicationRequestControl[] controls)
+        {
+            var instance = (global::App.Facility.AttachedObjectType)ResultTables.GetFacility().CreateInstance(scenarioName);
+            foreach (var control in controls)
+                instance.Properties.GetProperty(control.Name)?.SetCultureInvariantStringValue(control.Value, null);
+            return instance;
+        }
     }
 }
