@@ -795,5 +795,64 @@ namespace AddInRegistry
                 instance.Properties.GetProperty(control.Name)?.SetCultureInvariantStringValue(control.Value, null);
             return instance;
         }
+
+        public RunOutcome RunReplication(ReplicationContext wr, CancellationToken cancellationToken, CancellationToken monitorCancellationToken, TimeSpan timeout,
+            Action<double, double, bool, int> statusCallback, Action<double, string, string, string> warningCallback, Action<string> exportStarted,
+            Action<string, IDataExportResult> exportCompleted, Action<string> outputWindowMessage)
+        {
+            var outcome = new RunOutcome { InputParameterSamplesIndex = wr.GetInputParameterSamplesIndex() };
+            try
+            {
+                if (!ResultTables.ExecuteRun(wr.ReplicationNumber, wr.ReplicationsRequired, ExperimentRunner.RunMode.ExperimentMode))
+                    throw new InvalidOperationException(ResultTables.HaltReason ?? "The replication could not be started.");
+                ResultTables.ActiveModel.AddWarningHandler((run, args) => warningCallback(args.GetTime(), args.GetHeading(), args.GetContent(), args.Details));
+                ResultTables.RunSilent(() =>
+                {
+                    var run = ResultTables.ActiveModel;
+                    if (run != null)
+                    {
+                        endSimulationTime = run.GetRunClock().CurrentTime();
+                        statusCallback(endSimulationTime, run.GetRunClock().EndTime(), true, run.GetTokenCount());
+                    }
+                    if (cancellationToken.IsCancellationRequested || monitorCancellationToken.IsCancellationRequested)
+                        ResultTables.CancelRun();
+                }, ExperimentRunner.RunMode.ExperimentMode);
+                if (cancellationToken.IsCancellationRequested || monitorCancellationToken.IsCancellationRequested)
+                {
+                    outcome.Status = ExperimentationStatus.Cancelled;
+                    return outcome;
+                }
+                if (ResultTables.ActiveModel != null)
+                    endSimulationTime = ResultTables.ActiveModel.GetRunClock().CurrentTime();
+                outcome.Status = ExperimentationStatus.Completed;
+                outcome.Responses = GetResponseResults();
+                outcome.InputParameters = GetInputParameterResults();
+                outcome.EndSimulationTime = endSimulationTime;
+                outcome.RowFilter = HWN;
+                outcome.ResultsBody = HWn;
+                outcome.StatisticsArchive = statistics;
+                outcome.WrittenFiles = dAd;
+            }
+            catch (Exception ex)
+            {
+                outcome.Status = ExperimentationStatus.Failed;
+                outcome.Message = ex.Message;
+            }
+            return outcome;
+        }
+
+        internal class RunOutcome
+        {
+            public ExperimentationStatus Status;
+            public string Message;
+            public List<RunReplicationResponseResult> Responses = new List<RunReplicationResponseResult>();
+            public List<RunReplicationInputParameterResult> InputParameters = new List<RunReplicationInputParameterResult>();
+            public double EndSimulationTime;
+            public IRowFilter RowFilter;
+            public ResultsBody ResultsBody;
+            public IStatisticsArchive StatisticsArchive;
+            public RunReplicationWrittenFiles[] WrittenFiles;
+            public int InputParameterSamplesIndex;
+        }
     }
 }
