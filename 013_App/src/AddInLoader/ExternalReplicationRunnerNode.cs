@@ -845,8 +845,8 @@ namespace AddInRegistry
         {
             public ExperimentationStatus Status;
             public string Message;
-            public List<RunReplicationResponseResult> Responses = new List<RunReplicationResponseResult>();
-            public List<RunReplicationInputParameterResult> InputParameters = new List<RunReplicationInputParameterResult>();
+            public System.Collections.Generic.List<RunReplicationResponseResult> Responses = new System.Collections.Generic.List<RunReplicationResponseResult>();
+            public System.Collections.Generic.List<RunReplicationInputParameterResult> InputParameters = new System.Collections.Generic.List<RunReplicationInputParameterResult>();
             public double EndSimulationTime;
             public IRowFilter RowFilter;
             public ResultsBody ResultsBody;
