@@ -12,7 +12,7 @@ namespace Dorvetec.Tests.Model
         [Fact]
         public void The_update_interval_reaches_the_runner_in_hours_whatever_unit_it_is_set_in()
         {
-            var setup = new DateParser();
+            var setup = new DateParser(() => null);
             setup.SetUpdateInterval(90);
             setup.SetTimeUnitIndex((int)TimeUnit.Minutes);
             Assert.Equal(1.5, setup.GetUpdateIntervalHours(), 9);
@@ -25,7 +25,7 @@ namespace Dorvetec.Tests.Model
         [Fact]
         public void A_model_placed_on_the_map_turns_its_points_into_latitude_and_longitude_and_back()
         {
-            var setup = new DateParser();
+            var setup = new DateParser(() => null);
             setup.SetLatitude(45.0);
             setup.SetLongitude(7.0);
             var projection = setup.GetCoordinateSystem();
