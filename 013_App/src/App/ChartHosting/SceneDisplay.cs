@@ -2008,55 +2008,32 @@ namespace App.ChartHosting
 	}
 
 	/// <summary>
-	/// A textured panel that draws a circular gauge; the gauge comes from the engine host and the
-	/// texture is redrawn whenever its settings or value change.
+	/// What the circular and linear gauge panels share: the gauge the engine host makes on first
+	/// use, drawn as the panel's texture, with its value and its disposal.
 	/// </summary>
-	internal class CircularGaugeObject : DynamicTextureMoveable, IDisplayGauge, IDrawingElement, IDisposable
+	internal abstract class GaugeObject<TAxis> : DynamicTextureMoveable, IDisposable where TAxis : class, IChartAxis
 	{
-		private static int nameCounter;
-		private IChartAxis gauge;
+		private TAxis gauge;
 
-		public CircularGaugeObject(SceneDisplay scene) : base(scene)
+		protected GaugeObject(SceneDisplay scene) : base(scene)
 		{
 		}
 
-		protected override string NextObjectName
+		/// <summary>The gauge the engine host makes for the panel's owner.</summary>
+		protected abstract TAxis CreateGauge();
+
+		protected TAxis GetGauge()
 		{
-			get { return "CircularGauge3D" + (++nameCounter).ToString(); }
+			if (this.gauge == null)
+			{
+				this.gauge = this.CreateGauge();
+			}
+			return this.gauge;
 		}
 
 		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
 		{
 			return this.GetGauge().CreateImageGenerator(width, height);
-		}
-
-		private IChartAxis GetGauge()
-		{
-			if (this.gauge == null)
-			{
-				this.gauge = this.GetContext().GetEngine().GetHost()?.CreateCircularGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
-			}
-			return this.gauge;
-		}
-
-		public void SetParameters(double width, double length, double rotation, double minimum, double maximum, int ticks, string lookIndex, double height)
-		{
-			bool changed = this.SetDimensions(width, length, rotation, height);
-			IChartAxis axis = this.GetGauge();
-			if (axis.Min != minimum || axis.Max != maximum || axis.Ticks != ticks || axis.LookIndex != lookIndex)
-			{
-				axis.Min = minimum;
-				axis.Max = maximum;
-				axis.Ticks = ticks;
-				axis.LookIndex = lookIndex;
-				this.MarkTextureDirty();
-				changed = true;
-			}
-			this.Rebuild(false);
-			if (changed)
-			{
-				this.GetContext().RaiseFrame();
-			}
 		}
 
 		public double Value
@@ -2080,12 +2057,54 @@ namespace App.ChartHosting
 	}
 
 	/// <summary>
-	/// A textured panel that draws a linear gauge lying or standing as its orientation says.
+	/// A textured panel that draws a circular gauge; the gauge comes from the engine host and the
+	/// texture is redrawn whenever its settings or value change.
 	/// </summary>
-	internal class LinearGaugeObject : DynamicTextureMoveable, IDisplayGaugeValue, IDrawingElement, IDisposable
+	internal class CircularGaugeObject : GaugeObject<IChartAxis>, IDisplayGauge, IDrawingElement
 	{
 		private static int nameCounter;
-		private IOrientable gauge;
+
+		public CircularGaugeObject(SceneDisplay scene) : base(scene)
+		{
+		}
+
+		protected override string NextObjectName
+		{
+			get { return "CircularGauge3D" + (++nameCounter).ToString(); }
+		}
+
+		protected override IChartAxis CreateGauge()
+		{
+			return this.GetContext().GetEngine().GetHost()?.CreateCircularGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
+		}
+
+		public void SetParameters(double width, double length, double rotation, double minimum, double maximum, int ticks, string lookIndex, double height)
+		{
+			bool changed = this.SetDimensions(width, length, rotation, height);
+			IChartAxis axis = this.GetGauge();
+			if (axis.Min != minimum || axis.Max != maximum || axis.Ticks != ticks || axis.LookIndex != lookIndex)
+			{
+				axis.Min = minimum;
+				axis.Max = maximum;
+				axis.Ticks = ticks;
+				axis.LookIndex = lookIndex;
+				this.MarkTextureDirty();
+				changed = true;
+			}
+			this.Rebuild(false);
+			if (changed)
+			{
+				this.GetContext().RaiseFrame();
+			}
+		}
+	}
+
+	/// <summary>
+	/// A textured panel that draws a linear gauge lying or standing as its orientation says.
+	/// </summary>
+	internal class LinearGaugeObject : GaugeObject<IOrientable>, IDisplayGaugeValue, IDrawingElement
+	{
+		private static int nameCounter;
 
 		public LinearGaugeObject(SceneDisplay scene) : base(scene)
 		{
@@ -2096,18 +2115,9 @@ namespace App.ChartHosting
 			get { return "LinearGauge3D" + (++nameCounter).ToString(); }
 		}
 
-		protected override IChartImageGenerator CreateImageGenerator(double width, double height)
+		protected override IOrientable CreateGauge()
 		{
-			return this.GetGauge().CreateImageGenerator(width, height);
-		}
-
-		private IOrientable GetGauge()
-		{
-			if (this.gauge == null)
-			{
-				this.gauge = this.GetContext().GetEngine().GetHost()?.CreateLinearGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
-			}
-			return this.gauge;
+			return this.GetContext().GetEngine().GetHost()?.CreateLinearGaugeProviderFunc?.Invoke(this.GetContext().GetOwner());
 		}
 
 		public void SetParameters(double width, double length, double rotation, double minimum, double maximum, int ticks, string lookIndex, ShapeKind orientation, double height)
@@ -2129,25 +2139,6 @@ namespace App.ChartHosting
 			{
 				this.GetContext().RaiseFrame();
 			}
-		}
-
-		public double Value
-		{
-			get { return this.GetGauge().Value; }
-			set
-			{
-				if (this.GetGauge().Value != value)
-				{
-					this.GetGauge().Value = value;
-					this.RequestRedraw();
-				}
-			}
-		}
-
-		public void Dispose()
-		{
-			(this.gauge as IDisposable)?.Dispose();
-			this.gauge = null;
 		}
 	}
 
