@@ -50,20 +50,7 @@ namespace App.Tables
         /// </summary>
         public object GetReferencedItem(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, ref ObjectRunSpace ownerRunSpace)
         {
-            PropertyInstance property = this;
-            ObjectRunSpace runSpace = objectRunSpace;
-            while (runSpace != null && property.IsAReference())
-            {
-                PropertyInstance referenced = property.ResolveReference(runSpace.MyElementInstance);
-                if (referenced == null)
-                    break;
-                property = referenced;
-                ownerRunSpace = runSpace.ParentObjectRunSpace2;
-                if (ReferenceEquals(runSpace.ParentObjectRunSpace2, runSpace))
-                    break;
-                runSpace = runSpace.ParentObjectRunSpace2;
-            }
-            return property.GetObjectValue;
+            return A(context, objectRunSpace, ref ownerRunSpace).GetObjectValue;
         }
 
         public ObjectInstance InnerRulePropertyBag
