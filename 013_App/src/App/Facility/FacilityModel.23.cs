@@ -1321,9 +1321,7 @@ namespace App.Facility
             }
 
             /// <summary>
-            /// Order is the value itself, then its nested sources, then its own listeners. The
-            /// direct cast requires the value to implement IParentObjectListener; otherwise it
-            /// throws InvalidCastException before any listener is reached.
+            /// Order is the value itself, then its nested sources, then its own listeners.
             /// </summary>
             internal void Dispatch(global::App.Model.PropertyInstance value)
             {
