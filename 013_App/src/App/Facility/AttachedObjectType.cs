@@ -37,6 +37,16 @@ namespace App.Facility
             this.definition = definition;
         }
 
+        /// <summary>
+        /// The slots of the model's own properties (the twenty FacilityModel.DefineSchema declares,
+        /// ParentCostCenter to CurrentSizeIndex) follow the element's; the object reads them by
+        /// name, so a subclass binds its own slots past them.
+        /// </summary>
+        protected override int BindPropertyInstanceReferences(int index)
+        {
+            return base.BindPropertyInstanceReferences(index) + 20;
+        }
+
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
 
