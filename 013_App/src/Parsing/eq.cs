@@ -56,6 +56,18 @@ namespace Parsing
 		internal IEnumerable<TokenDefinition> FindAllByName(string name) => a(name);
 
 		//================================================================================================
+		/// <summary>
+		/// A new token definition of the model, under the default token name made unique among
+		/// this list's names (a view's Add Token, a token read from a file, a project's own tokens).
+		/// </summary>
+		protected override object AddNewCore()
+		{
+			TokenDefinition item = TokenDefinition.Create(NameValidator.MakeUniqueName(TokenDefinition.DefaultTokenName, name => A(name) != null), mModule);
+			Add(item);
+			return item;
+		}
+
+		//================================================================================================
 		protected override void InsertItem(int index, TokenDefinition item)
 		{
 			// The item is placed first so the model is told about an index that already holds it.
