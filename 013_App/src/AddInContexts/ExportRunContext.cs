@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AddInRegistry;
 using App.Experimentation;
 using App.Facility;
@@ -36,12 +37,16 @@ internal class ExportRunContext : IDisposable
     }
 
     /// <summary>
-    /// Starts the run's script host. A simulation run calls this while it is built, so a host that
-    /// cannot start stops the run before it begins.
+    /// Starts the run's script host when the model has a script the run uses (an import script run
+    /// with every run, or a scripted step a process uses, as ExperimentRunner.HasPendingItems finds
+    /// them). A simulation run calls this while it is built, so a host that cannot start stops the
+    /// run before it begins.
     /// </summary>
     public void B()
     {
-        GetScriptRunner();
+        if (model.EY().Any<ImportScriptItem>(item => item.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
+            || model.Eu().Any(step => step.ParentObjDef != null && Enumerable.Any(step.ParentObjDef.Experiments2, process => process.Steps().Any(instance => (object)instance.definition == step))))
+            GetScriptRunner();
     }
 
     /// <summary>
