@@ -136,12 +136,12 @@ namespace App.Model
         }
 
         /// <summary>
-        /// Adds only to the list. Unlike Insert, it does not set the owner, create instance values,
-        /// renumber, or notify.
+        /// Adds at the end as Insert does (a definition's schema, a state added to a token), so the
+        /// state is owned and numbered for the run spaces that find it by its number.
         /// </summary>
         public void Add(StateVariable2 state )
         {
-            Items.Add(state );
+            Insert(Items.Count, state );
         }
 
         public void Append(

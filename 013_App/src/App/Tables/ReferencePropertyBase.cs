@@ -233,6 +233,16 @@ namespace App.Tables
             return ResourceStrings.nx();
         }
 
+        /// <summary>
+        /// The value as a number, as the run's rule bindings test it (SelectionRuleEntry,
+        /// SteeringBinding): 1 when the text names a rule (or a property giving one), so a rule that
+        /// does not resolve is reported; 0 when it names none (empty or the null string).
+        /// </summary>
+        protected override Engine.ExpressionValue GetValueCore( AutoCompleteProviders.IRunSpaceContext context , ObjectRunSpace objectRunSpace , App.Elements.ElementRunSpace element , App.Elements.ElementRunSpace otherElement , bool strict )
+        {
+            return new Engine.ExpressionValue( this.n( null ) || NameComparer.AreEqual( HXF.Trim(), Bv().NullString ) ? 0.0 : 1.0 );
+        }
+
         public override object GetObjectValue
         {
             get { return _rule; }
