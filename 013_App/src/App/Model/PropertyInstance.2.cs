@@ -381,9 +381,17 @@ namespace App.Model
         }
 
         /// <summary>The value as a number in the given run spaces at the given index.</summary>
+        /// <summary>
+        /// The value as a number, as ResolvedSlot.TestCondition compares it with 1; a value that is no
+        /// number (the text of a name it refers to) counts 1 when it names something and 0 when blank,
+        /// so a name that does not resolve is reported and an empty one is not.
+        /// </summary>
         public double GetNumericPropertyAsDouble(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, App.Expressions2.ConstraintFilter filter, int index)
         {
-            return (double)EvaluateValue(context, objectRunSpace, null, null, false, index);
+            Engine.ExpressionValue value = EvaluateValue(context, objectRunSpace, null, null, false, index);
+            if (value.ResultType == Dorvetec.ExpressionResultType.Number || value.ResultType == Dorvetec.ExpressionResultType.Any)
+                return value.GetNumber();
+            return n(null) ? 0.0 : 1.0;
         }
 
         /// <summary>The value as text in the given run spaces at the given index (a plain value has no units to show or leave out).</summary>
