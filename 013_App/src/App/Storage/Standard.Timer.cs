@@ -33,7 +33,7 @@ namespace App.Storage
             // The state value takes its unit type from whatever state variable is chosen, so the
             // unit follows that selection.
             stateValue.SetUnitTypeProperty(stateVariableName);
-            App.Tables.TableProperty rateTable = new App.Tables.TableProperty("RateTable") { DisplayName = @"Rate Table", Description = @"The table to reference for timer interval rates.", CategoryName = @"Timing", DefaultString = @"", HXa = (App.Properties.NumericPropertyDefinition)intervalType, };
+            Dorvetec.SMX.PropertyDefinitions.RateTablePropertyDefinition rateTable = new Dorvetec.SMX.PropertyDefinitions.RateTablePropertyDefinition("RateTable") { DisplayName = @"Rate Table", Description = @"The table to reference for timer interval rates.", CategoryName = @"Timing", DefaultString = @"", HXa = (App.Properties.NumericPropertyDefinition)intervalType, };
             rateTable.d(2d);
             rateTable.RequiredValue = false;
             ExpressionPropertyDefinition rateScaleFactor = new ExpressionPropertyDefinition("RateScaleFactor") { DisplayName = @"Rate Scale Factor", Description = @"The amount to multiply the rate table value by to obtain a scaled rate value.  Should be set to 1.0 if rates are specified per time unit.", CategoryName = @"Timing", DefaultString = @"1.0", };

@@ -34,7 +34,7 @@ namespace Dorvetec.SMX.PropertyDefinitions
 
         public override PropertyInstance CreateInstance(TableRow row)
         {
-            return new RateTableProperty(this, row);
+            return new App.Experimentation.ReferenceObject(this, row);
         }
 
         /// <summary>
