@@ -322,6 +322,7 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ResetPlanAndRisk, ExecuteResetPlan, UpdateSimulationActive, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SimulationInfinteProgressStatus, (CommandItem.ExecuteHandler)null, UpdateCompletionCommandState, (CommandItem.ExecutedHandler)null));
             // The status bar units (each with the unit names of its unit type)
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, (CommandItem.ExecuteHandler)null, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelName, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));
@@ -461,7 +462,7 @@ namespace Commands
             // Labels, queues and the selected objects' display settings
             commands.Add(new CommandItem(DorvetecCommand.LabelText, PromptAndApplyText, ReportHasSelection, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.LabelCharacterWidth, ApplyIntegerValue, ReportIntegerValue, (CommandItem.ExecutedHandler)null));
-            commands.Add(new CommandItem(DorvetecCommand.LabelBackColor, ApplyOptionalValue, ReportColorValue, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyLabelBackColor, ApplyOptionalValue, ReportColorValue, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.LabelDefaultFontProportional, ApplyProportionalFont, ReportProportionalFont, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.LabelDefaultFontMonospace, ApplyMonospacedFont, ReportMonospacedFont, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.QueueAlignmentNone, ApplyAlignmentType, ReportAlignmentType, (CommandItem.ExecutedHandler)null));
@@ -594,6 +595,8 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.Cut, ExecuteCopy, UpdateRunState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Copy, ExecutePaste, UpdatePasteState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.Paste, ExecuteExport, UpdateSaveState, (CommandItem.ExecutedHandler)null));
+            // The property grid: editable unless a run is busy
+            commands.Add(new CommandItem(DorvetecCommand.EnablePropertyGrid, (CommandItem.ExecuteHandler)null, UpdateEditProperties, (CommandItem.ExecutedHandler)null));
             // Trace
             commands.Add(new CommandItem(DorvetecCommand.ToggleTrace, ToggleTraceEnabled, UpdateTraceEnabledState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.TraceTypeOptions, (CommandItem.ExecuteHandler)null, UpdateTraceActiveState, (CommandItem.ExecutedHandler)null));

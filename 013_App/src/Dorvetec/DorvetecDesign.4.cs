@@ -741,7 +741,7 @@ namespace Dorvetec
 
 			BindCommand(toggleButton, DorvetecCommand.RunPause, SetToggleCaption);
 			BindCommand(marqueeItem, DorvetecCommand.SimulationInfinteProgressStatus, SetProgressStopped);
-			BindCommand(layoutButton, DorvetecCommand.GanttViewZoomRange, SetLayoutGlyph);
+			BindCommand(layoutButton, DorvetecCommand.GanttGoToCurrentHome, SetLayoutGlyph);
 			BindCommand(stopButton, DorvetecCommand.SelectMaterialColor, SetStopGlyph);
 			BindCommand(exportButton, DorvetecCommand.ApplyLabelBackColor, SetExportGlyph);
 			BindCommand(printButton, DorvetecCommand.ApplyViewBackgroundColor, SetPrintGlyph);

@@ -160,6 +160,7 @@ namespace Dorvetec
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("100")]
         public int FontScalePercent
         {
             get { return (int)this["FontScalePercent"]; }

@@ -1,0 +1,102 @@
+extern alias DorvetecApp;
+
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DevExpress.XtraBars;
+using DorvetecApp::AgentStatistics;
+using DorvetecApp::App.EditHelpers;
+using DorvetecApp::App.Editors;
+using DorvetecApp::App.FunctionBases;
+using DorvetecApp::App.Resources;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec;
+using DorvetecApp::Engine;
+using DorvetecApp::Timeline;
+using Xunit;
+
+namespace Dorvetec.Tests.MainWindow
+{
+    public class MainWindowTests
+    {
+        /// <summary>
+        /// Runs the action on an STA thread of its own, as the program runs its window, and hands on
+        /// what it throws.
+        /// </summary>
+        static void OnWindowThread(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try { action(); }
+                catch (Exception e) { error = e; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw new Exception("On the window's thread", error);
+        }
+
+        /// <summary>
+        /// Does what Main does: the settings and the licence gate, which refuses here; then what
+        /// Main does past the gate, up to the main window it creates.
+        /// </summary>
+        static DorvetecDesign CreateMainWindow(string folder)
+        {
+            var startupContext = new StartupContext();
+            var logger = new FileLogger(Path.Combine(folder, "DorvetecLog.txt"));
+            var context = new ModelContext();
+            ReleaseOptions.Create(context).SetMaxCount(Thread.CurrentThread.ManagedThreadId);
+            ExportSettings settings = ExportSettings.GetInstance(context);
+            settings.SetInitialized(true);
+            settings.DatedItem = new RegistryDateStore();
+            var configCallback = new Action<ExportSettings>(startupContext.Configure);
+            FontScaling.SetScaleFactor((float)Settings.Default.FontScalePercent / 100f);
+            Assert.False(LicenseStartup.TryStart(context, configCallback, out _, out _));
+
+            NativeLoader.EnsureCrtOnPath();
+            Application.EnableVisualStyles();
+            DevExpress.Utils.DeserializationSettings.RegisterTrustedClass(typeof(DorvetecApp::Dorvetec.Containers.TableInnerJoinView));
+            ConstructorInfo constructor = typeof(DorvetecDesign).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null,
+                new[] { typeof(FileLogger), typeof(ModelContext), typeof(Action<ExportSettings>) }, null);
+            return (DorvetecDesign)constructor.Invoke(new object[] { logger, context, configCallback });
+        }
+
+        static T Field<T>(DorvetecDesign window, string name) =>
+            (T)typeof(DorvetecDesign).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+
+        [Fact]
+        public void The_main_window_shows_makes_a_new_project_through_its_command_and_closes()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "MainWindow-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                OnWindowThread(() =>
+                {
+                    using (DorvetecDesign window = CreateMainWindow(folder))
+                    {
+                        window.Show();
+                        Application.DoEvents();
+                        ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                        object before = controller.GetProjectContext();
+
+                        Field<BarButtonItem>(window, "newButton").PerformClick();
+                        Application.DoEvents();
+
+                        Assert.NotSame(before, controller.GetProjectContext());
+                        window.Close();
+                        Assert.True(window.IsDisposed);
+                    }
+                });
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
