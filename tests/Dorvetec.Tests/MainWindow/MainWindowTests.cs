@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
+using DevExpress.XtraBars.Ribbon;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.EditHelpers;
 using DorvetecApp::App.Editors;
@@ -30,8 +31,10 @@ namespace Dorvetec.Tests.MainWindow
             Exception error = null;
             var thread = new Thread(() =>
             {
+                // What the window's message handling throws is reported here, as Main reports it.
+                Application.ThreadException += (sender, e) => error = error ?? e.Exception;
                 try { action(); }
-                catch (Exception e) { error = e; }
+                catch (Exception e) { error = error ?? e; }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -81,14 +84,21 @@ namespace Dorvetec.Tests.MainWindow
                     {
                         window.Show();
                         Application.DoEvents();
+                        Assert.True(window.Visible);
                         ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                        object before = controller.GetProjectContext();
+                        object before = controller.GetProjectContext().Document;
 
-                        Field<BarButtonItem>(window, "newButton").PerformClick();
+                        // The New item stays off without a licence; the command it is bound to runs as the
+                        // controller runs a command.
+                        var newItem = Field<BackstageViewButtonItem>(window, "backstageViewButtonItem1");
+                        Assert.False(newItem.Enabled);
+                        controller.RunCommand(Field<CommandBinder>(window, "commandExtender").GetCommand(newItem));
                         Application.DoEvents();
 
-                        Assert.NotSame(before, controller.GetProjectContext());
-                        window.Close();
+                        Assert.NotNull(controller.GetProjectContext().Document);
+                        Assert.NotSame(before, controller.GetProjectContext().Document);
+                        Field<BackstageViewButtonItem>(window, "backstageViewButtonItem7").PerformClick();
+                        Application.DoEvents();
                         Assert.True(window.IsDisposed);
                     }
                 });

@@ -22,6 +22,8 @@ namespace App.Support2 {
             get {
                 if ((resourceManager == null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("App.Support2.LocalizedStrings", typeof(LocalizedStrings).Assembly);
+                    // The build keeps one of two keys that differ only in case (Kr and KR); the other is read through it.
+                    temp.IgnoreCase = true;
                     resourceManager = temp;
                 }
                 return resourceManager;
