@@ -1,6 +1,8 @@
 extern alias DorvetecApp;
 
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -14,6 +16,7 @@ using DorvetecApp::App.FunctionBases;
 using DorvetecApp::App.Resources;
 using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec;
+using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Engine;
 using DorvetecApp::Timeline;
 using Xunit;
@@ -100,6 +103,51 @@ namespace Dorvetec.Tests.MainWindow
                         Field<BackstageViewButtonItem>(window, "backstageViewButtonItem7").PerformClick();
                         Application.DoEvents();
                         Assert.True(window.IsDisposed);
+                    }
+                });
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void The_ribbon_pages_items_run_their_commands_and_show_their_state()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "MainWindow-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                OnWindowThread(() =>
+                {
+                    using (DorvetecDesign window = CreateMainWindow(folder))
+                    {
+                        window.Show();
+                        Application.DoEvents();
+                        CommandManager manager = Field<ProjectController>(window, "sessionManager").GetCommandDispatcher();
+                        var binder = Field<CommandBinder>(window, "commandExtender");
+                        var ribbon = Field<RibbonControl>(window, "ribbonControl");
+                        var ran = new List<DorvetecCommand>();
+                        foreach (RibbonPage page in ribbon.PageCategories.Cast<RibbonPageCategory>().SelectMany(category => category.Pages.Cast<RibbonPage>()))
+                        {
+                            List<BarItem> items = page.Groups.Cast<RibbonPageGroup>().SelectMany(group => group.ItemLinks.Cast<BarItemLink>())
+                                .Select(link => link.Item).Where(item => binder.GetCommand(item) != default(DorvetecCommand)).ToList();
+                            // Each item shows its command's state; without a licence most are off.
+                            foreach (BarItem item in items)
+                                Assert.Equal(manager.GetCommands()[binder.GetCommand(item)].IsEnabled(), item.Enabled);
+                            BarItem runnable = items.FirstOrDefault(item => item.Enabled);
+                            if (runnable == null)
+                                continue;
+                            DorvetecCommand command = binder.GetCommand(runnable);
+                            Assert.NotEqual(command, manager.GetActiveCommand());
+                            runnable.PerformClick();
+                            Application.DoEvents();
+                            Assert.Equal(command, manager.GetActiveCommand());
+                            ran.Add(command);
+                        }
+                        Assert.Contains(DorvetecCommand.ViewAll3DObjects, ran);
+                        Field<BackstageViewButtonItem>(window, "backstageViewButtonItem7").PerformClick();
                     }
                 });
             }
