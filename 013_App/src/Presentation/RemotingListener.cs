@@ -20,17 +20,17 @@ namespace Presentation
         {
             Null = 1,
             Object = 1,
-            Bool = 3,
-            Char = 4,
-            Byte = 6,
-            Int = 9,
-            Int64 = 11,
-            Float = 13,
-            Double = 14,
-            DateTime = 16,
-            String = 18,
-            ProxyForRemoteObject = 4097,
-            Array = 8193,
+            Bool = 11,
+            Char = 8,
+            Byte = 7,
+            Int = 5,
+            Int64 = 6,
+            Float = 10,
+            Double = 9,
+            DateTime = 12,
+            String = 4,
+            ProxyForRemoteObject = 2,
+            Array = 3,
         }
 
         private const int Handle_Async_Completion_Key = -100;
@@ -1250,7 +1250,7 @@ namespace Presentation
     /// Stands for an object of the other process behind one of its interfaces: each call of the
     /// interface is sent to the other process and its result returned.
     /// </summary>
-    internal class RemoteProxy : DispatchProxy
+    public class RemoteProxy : DispatchProxy
     {
         private static readonly MethodInfo CreateMethod = typeof(DispatchProxy).GetMethods(BindingFlags.Public | BindingFlags.Static)
             .First(method => method.Name == nameof(DispatchProxy.Create) && method.IsGenericMethodDefinition && method.GetGenericArguments().Length == 2);
@@ -1262,7 +1262,7 @@ namespace Presentation
         private Action<string> log = message => { };
 
         /// <summary>The listener the calls go through; it must be set before the first call.</summary>
-        public RemotingListener Listener { get; set; }
+        internal RemotingListener Listener { get; set; }
 
         /// <summary>A proxy implementing the interface (or object's methods alone for object).</summary>
         public static object Create(Type interfaceType)
