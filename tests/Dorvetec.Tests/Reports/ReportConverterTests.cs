@@ -1,7 +1,11 @@
+extern alias DorvetecApp;
+
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using DorvetecApp::App.Views;
+using DevExpress.XtraReports.UI;
 using Xunit;
 
 namespace Dorvetec.Tests.Reports
@@ -118,6 +122,20 @@ namespace Dorvetec.Tests.Reports
             Assert.Equal(-1, result.ExitCode);
             Assert.Contains("Failed to convert file", result.Output);
             Assert.Contains("Exception when attempting to re-save report", result.Error);
+        }
+
+        [Fact]
+        public void The_Apps_converter_starts_the_converter_on_a_code_layout_and_the_report_loads_from_its_xml()
+        {
+            using (var converter = new CodeDomReportConverter())
+            {
+                Assert.True(converter.ConvertToXml(CodeDomReport));
+
+                var report = XtraReport.FromStream(converter.OpenXmlStream(), true);
+
+                Assert.Equal("SalesReport", report.Name);
+                Assert.Equal("Someone", report.Parameters["Author"].Value);
+            }
         }
     }
 }

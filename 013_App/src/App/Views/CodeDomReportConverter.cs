@@ -48,6 +48,7 @@ internal class CodeDomReportConverter : IDisposable
                 FileName = text,
                 ArgumentList = { tempFileToConvert.Name, TempFile.Name },
                 CreateNoWindow = true,
+                UseShellExecute = false,
                 RedirectStandardError = true
             });
             try
