@@ -1,11 +1,17 @@
 extern alias DorvetecApp;
 
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
+using BrideLin.DTO;
+using BrideLin.Queries;
 using DorvetecApp::App.OwnerGantt;
+using DorvetecApp::Querying;
+using DorvetecApp::ScriptHost;
 using Portal;
 using Xunit;
 
@@ -57,6 +63,34 @@ namespace Dorvetec.Tests.Portal
                 Assert.False(result.Succeeded);
                 Assert.Contains("Personal Access Token", result.Error);
                 Assert.Empty(portal.Commands);
+            }
+        }
+
+        [Fact]
+        public async Task Results_staged_without_publishing_are_queried_back_by_their_id_through_the_Apps_query_client()
+        {
+            using (var portal = new PortalServer(FreeRoot()))
+            using (var client = new ApiClient(TimeSpan.FromMinutes(1)))
+            {
+                var errors = new List<string>();
+                string publishUrl = null, publishedId = null;
+                var token = (await PublishService.RequestTokenAsync(client.HttpClient, portal.RootUrl, "personal-access-token", errors.Add, errors.Add, null)).Token;
+
+                await PublishService.PublishAsync(PublishService.PublishOption.Skip, portal.RootUrl, errors.Add, url => publishUrl = url, id => publishedId = id,
+                    client, token, null, new MemoryStream(new byte[] { 1, 2, 3 }), "Model", "Plan B", "staged only");
+
+                Assert.Empty(errors);
+                Assert.Null(publishedId);
+                Assert.Empty(portal.Published);
+                Assert.Equal(portal.RootUrl + "/Published/ByName/PlanB", publishUrl);
+                using (var queries = client.CreateStreamClient(new Uri(portal.RootUrl + "/api/query"), token))
+                using (var back = await queries.ExecuteUntypedAsync(new GetStagedPlanResultsByGuid { UniqueId = portal.Staged.Keys.Single() }))
+                {
+                    var staged = (StagedPlanResultDTO)back.Items.Single();
+                    Assert.Equal("Model", staged.ModelToPublish);
+                    Assert.Equal("staged only", staged.PublishDescription);
+                    Assert.Equal(publishUrl, staged.PublishUrl);
+                }
             }
         }
     }
