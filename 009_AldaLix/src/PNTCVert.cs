@@ -23,5 +23,13 @@ namespace AldaLix
          Color = color;
          TexCoord = texCoord;
       }
+
+      /// <summary>
+      /// The same vertex moved by <paramref name="offset"/>.
+      /// </summary>
+      public PNTCVert Offset( Vector3 offset )
+      {
+         return new PNTCVert( Position + offset, Normal, Color, TexCoord );
+      }
    }
 }

@@ -766,6 +766,8 @@ namespace Displays
 
         public IList<SkeletalVert> SkeletalVertices;
 
+        public IList<Vector4> Tangents;
+
         public IList<ushort> Indices;
 
         public GeometryType GeometryType;

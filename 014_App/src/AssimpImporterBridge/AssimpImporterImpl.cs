@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Display;
-using Collections;
-using Charts;
+using AgentPopulations;
+using Presentation;
+using Displays;
 using AldaLix;
-using Curves;
+using AgentModel;
+using App.Tokens;
 
 namespace AssimpImporterBridge
 {
@@ -13,7 +14,7 @@ namespace AssimpImporterBridge
 	/// Adapts the native model importer to the dispatcher: one import run per instance, using the
 	/// file, split file and flags given at construction.
 	/// </summary>
-	public class AssimpImporterImpl : IImportDispatcher
+	internal class AssimpImporterImpl : IGraphicsImporter
 	{
 		private string m_sFileName;
 		private string m_sSplitFile;
@@ -47,28 +48,28 @@ namespace AssimpImporterBridge
 			// A non-empty error from the importer wins over any pieces it returned.
 			if (!String.IsNullOrEmpty(result.Error))
 			{
-				return ImportResult.Error(result.Error);
+				return ImportResult.WithError(result.Error);
 			}
 			if(result.Pieces == null)
 			{
-				return ImportResult.Error("Could not resolve any content for this 3d model.");
+				return ImportResult.WithError("Could not resolve any content for this 3d model.");
 			}
-			Dictionary<string, FlowMaterial> materialDict = new Dictionary<string, FlowMaterial>();
+			Dictionary<string, MaterialBase> materialDict = new Dictionary<string, MaterialBase>();
 			// Pieces sharing all six texture file names form one group and one material; a null
 			// name becomes empty in the key, so a missing map and an empty name land in the same
 			// group.
 			var geometries = result.Pieces.GroupBy(p => $"{p.BitmapFileName}::{p.NormalMapFileName}::{p.RoughnessMapFileName}::{p.MetalnessMapFileName}::{p.AmbientOcclusionMapFileName}::{p.DisplacementMapFileName}").SelectMany(p => BuildGroupGeometry(p, materialDict)).ToList();
-			SkeletonData anim = null;
+			Skeleton anim = null;
 			// Skeleton data is carried over only when at least one animation exists; a bone
 			// hierarchy without animations is dropped.
 			if(result.SkeletonInformation != null && result.SkeletonInformation.Animations != null && result.SkeletonInformation.Animations.Count > 0)
 			{
-				anim = new SkeletonData(result.SkeletonInformation.BoneHierarchy, result.SkeletonInformation.BoneNames, result.SkeletonInformation.BindingPose, result.SkeletonInformation.Animations.Select(a => new SkeletonAnimation(a.Name, a.TimeInSeconds, a.Frames) { DistanceInMeters = a.DistanceInMeters }).ToArray());
+				anim = new Skeleton(result.SkeletonInformation.BoneHierarchy, result.SkeletonInformation.BoneNames, result.SkeletonInformation.BindingPose, result.SkeletonInformation.Animations.Select(a => { var clip = new AnimationClip(a.Name, a.TimeInSeconds, a.Frames); clip.A(a.DistanceInMeters); return clip; }).ToArray());
 			}
-			IGeometrySource o = new rc(geometries, anim);
+			PenStyle o = new PenStyle(geometries, anim);
 			return new ImportResult(o, System.IO.Path.GetFileName(this.m_sFileName), string.Empty)
 			{
-				Information = result.Information,
+				InformationText = result.Information,
 			};
 		}
 
@@ -76,7 +77,7 @@ namespace AssimpImporterBridge
 		/// Builds the material for one texture group and the batches that use it. A group whose
 		/// first piece has no bitmap gets a null material.
 		/// </summary>
-		private IEnumerable<rD> BuildGroupGeometry(IGrouping<string, AssimpImporter.AssimpGeometryPiece> group, Dictionary<string, FlowMaterial> materialDict)
+		private IEnumerable<GeometryBuffer> BuildGroupGeometry(IGrouping<string, AssimpImporter.AssimpGeometryPiece> group, Dictionary<string, MaterialBase> materialDict)
 		{
 			var pieces = group.AsEnumerable();
 			var first = pieces?.FirstOrDefault();
@@ -87,7 +88,7 @@ namespace AssimpImporterBridge
 			string metalnessMap = first?.MetalnessMapFileName;
 			string occlusionMap = first?.AmbientOcclusionMapFileName;
 			string displacementMap = first?.DisplacementMapFileName;
-			FlowMaterial material = null;
+			MaterialBase material = null;
 			string key = $"{bitmapFile}::{normalMap}::{roughnessMap}::{metalnessMap}::{occlusionMap}::{displacementMap}";
 			// Only the bitmap name gates material creation; a group with maps but no bitmap stays
 			// untextured.
@@ -96,9 +97,9 @@ namespace AssimpImporterBridge
 				// Without normal, roughness or metalness maps a plain single-texture material is
 				// enough; occlusion or displacement alone does not make it PBR.
 				if (normalMap == null && roughnessMap == null && metalnessMap == null)
-					material = new SingleTextureMaterial(bitmapFile, bitmapName ?? "Unknown");
+					material = new FileTextureMaterial(bitmapFile, bitmapName ?? "Unknown");
 				else
-					material = PbrMaterial.A(bitmapName ?? "Unknown", bitmapFile, normalMap, roughnessMap, metalnessMap, occlusionMap, displacementMap);
+					material = PbrTextureMaterial.CreateFromFiles(bitmapName ?? "Unknown", bitmapFile, normalMap, metalnessMap, roughnessMap, occlusionMap, displacementMap);
 				// The lookup above uses the full six-name key but the store uses the bitmap name
 				// alone, so a later lookup by full key only hits when both strings match.
 				materialDict[bitmapFile] = material;
@@ -111,7 +112,7 @@ namespace AssimpImporterBridge
 		/// has a uniform vertex layout, and packs each split into batches kept under the 16-bit
 		/// index range.
 		/// </summary>
-		private IEnumerable<rD> ConvertMaterialAssimpToGeometry(IEnumerable<AssimpImporter.AssimpGeometryPiece> materials, FlowMaterial matType)
+		private IEnumerable<GeometryBuffer> ConvertMaterialAssimpToGeometry(IEnumerable<AssimpImporter.AssimpGeometryPiece> materials, MaterialBase matType)
 		{
             foreach (var group in materials.GroupBy(p => p.Type).AsEnumerable())
             {
@@ -124,7 +125,7 @@ namespace AssimpImporterBridge
 						// Vertex offset of the next piece inside the current batch; added to that
 						// piece's indices so they point past the vertices already merged.
 						ushort index = 0;
-						rD ret = null;
+						GeometryBuffer ret = null;
                         foreach (AssimpImporter.AssimpGeometryPiece k in tan.AsEnumerable())
                         {
                             // Starts a new batch when none is open or when the combined count
@@ -134,15 +135,15 @@ namespace AssimpImporterBridge
                                 if (ret != null)
                                     yield return ret;
                                 index = 0;
-                                ret = new rD(null);
+                                ret = new GeometryBuffer(null);
                                 // The first piece's lists are taken over as the batch's own lists,
                                 // so later appends also grow that piece's collections.
                                 ret.Vertices = k.Vertices;
                                 ret.Indices = k.Indices;
                                 ret.SkeletalVertices = k.SkeletalVertices;
 								ret.Tangents = k.Tangents;
-                                ret.Type = group.Key;
-                                ret.MaterialHandle = matType;
+                                ret.GeometryType = group.Key;
+                                ret.Material = matType;
                             }
                             else
                             {

@@ -1,7 +1,7 @@
-using Display;
-using Collections;
-using Charts;
-using Curves;
+using AgentPopulations;
+using Presentation;
+using Displays;
+using AgentModel;
 using AldaLix;
 using SketchUpImporterCLI;
 using System;
@@ -9,14 +9,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Diagnostics;
-using Materials;
+using App.Drawing;
 
 namespace SketchUpImporter {
   /// <summary>
   /// Imports a SketchUp file into mesh data, with a separate pick mesh built from faces that have
   /// no back material.
   /// </summary>
-  public class SketchUpImporter : IImportDispatcher {
+  internal class SketchUpImporter : IGraphicsImporter {
     public SketchUpImporter(string fileName, string origName) {
       m_fileName = fileName;
       m_origName = origName;
@@ -59,7 +59,7 @@ namespace SketchUpImporter {
           // An empty model is rejected before traversal, which also keeps the progress division
           // below from dividing by zero.
           if (m_totalNumFaces == 0) {
-            return ImportResult.FromError("No faces defined in file. Dorvetec can only import triangular faces from a Sketchup file.");
+            return ImportResult.WithError("No faces defined in file. Dorvetec can only import triangular faces from a Sketchup file.");
           }
 
           this.m_textures = String.Empty;
@@ -79,16 +79,16 @@ namespace SketchUpImporter {
           modelResults.OffsetVertices(min);
           pickMeResults.OffsetVertices(min);
 
-          ImportResult result = new ImportResult(new MeshGeometry(modelResults.Geometries), modelName, modelDescription, this.m_textures);
+          ImportResult result = new ImportResult(new PenStyle(modelResults.Geometries), modelName, modelDescription, this.m_textures);
           if (pickMeResults.Geometries.Count > 0) {
-            result.PickmeMesh = new MeshGeometry(pickMeResults.Geometries);
+            result.BackfaceData = new PenStyle(pickMeResults.Geometries);
           }
           return result;
         }
       }
       catch(Exception e) {
         System.Diagnostics.Trace.TraceError(string.Format("EXCEPTION:\n\n{0}, {1}", e.Message, e.StackTrace));
-        return ImportResult.FromError(e.Message);
+        return ImportResult.WithError(e.Message);
       }
     }
 
@@ -100,13 +100,13 @@ namespace SketchUpImporter {
     /// </summary>
     class ImportTarget {
       public void OffsetVertices(Vector3 offset) {
-        foreach(MeshData mesh in Geometries) {
-          for(int i=0; i<mesh.vertex_data.Count; i++) {
-            mesh.vertex_data[i] = mesh.vertex_data[i].Offset(offset);
+        foreach(GeometryBuffer mesh in Geometries) {
+          for(int i=0; i<mesh.Vertices.Count; i++) {
+            mesh.Vertices[i] = mesh.Vertices[i].Offset(offset);
           }
         }
       }
-      public List<MeshData> Geometries = new List<MeshData>();
+      public List<GeometryBuffer> Geometries = new List<GeometryBuffer>();
       /// <summary>
       /// The index of the line-list mesh that edges currently append to, or -1 until one exists.
       /// </summary>
@@ -256,19 +256,19 @@ namespace SketchUpImporter {
 
           System.Collections.Generic.IList<PNTCVert> vertices;
           int currmeshindex = results.CurrentOpenIndex;
-          if (currmeshindex == -1 || (results.Geometries[currmeshindex].vertex_data.Count + 2) > 65535)
+          if (currmeshindex == -1 || (results.Geometries[currmeshindex].Vertices.Count + 2) > 65535)
           {
-            MeshData md = new MeshData(null);
-            md.m_meshtype = GeometryType.LineList;
-            md.index_data = new System.Collections.Generic.List<ushort>();
-            md.vertex_data = new System.Collections.Generic.List<PNTCVert>();
+            GeometryBuffer md = new GeometryBuffer(null);
+            md.GeometryType = GeometryType.LineList;
+            md.Indices = new System.Collections.Generic.List<ushort>();
+            md.Vertices = new System.Collections.Generic.List<PNTCVert>();
             results.Geometries.Add(md);
             currmeshindex = results.Geometries.Count - 1;
             results.CurrentOpenIndex = currmeshindex;
           }
-          MeshData edgemesh = results.Geometries[currmeshindex];
-          vertices = edgemesh.vertex_data;
-          System.Collections.Generic.IList<ushort> indices = edgemesh.index_data;
+          GeometryBuffer edgemesh = results.Geometries[currmeshindex];
+          vertices = edgemesh.Vertices;
+          System.Collections.Generic.IList<ushort> indices = edgemesh.Indices;
 
           indices.Add((ushort)vertices.Count);
           indices.Add((ushort)(vertices.Count + 1));
@@ -300,11 +300,11 @@ namespace SketchUpImporter {
         double width = imageSize[0];
         double height = imageSize[1];
 
-        MeshData md = new MeshData(null);
-        md.m_meshtype = GeometryType.Triangles;
-        md.index_data = new System.Collections.Generic.List<ushort>();
-        md.vertex_data = new System.Collections.Generic.List<PNTCVert>();
-        md.drawable = null;
+        GeometryBuffer md = new GeometryBuffer(null);
+        md.GeometryType = GeometryType.Triangles;
+        md.Indices = new System.Collections.Generic.List<ushort>();
+        md.Vertices = new System.Collections.Generic.List<PNTCVert>();
+        md.Material = null;
 
         Matrix4 inverse_original = global_xform;
 
@@ -327,26 +327,26 @@ namespace SketchUpImporter {
         normal = diff.NormalisedCopy;
 
         // V is flipped, so local (0,0) samples the bottom of the texture.
-        md.vertex_data.Add(new PNTCVert(origin, normal, ColourValue.White, new Vector2(0, 1)));
-        md.vertex_data.Add(new PNTCVert(p1, normal, ColourValue.White, new Vector2(1, 1)));
-        md.vertex_data.Add(new PNTCVert(p2, normal, ColourValue.White, new Vector2(1, 0)));
-        md.vertex_data.Add(new PNTCVert(p3, normal, ColourValue.White, new Vector2(0, 0)));
+        md.Vertices.Add(new PNTCVert(origin, normal, ColourValue.White, new Vector2(0, 1)));
+        md.Vertices.Add(new PNTCVert(p1, normal, ColourValue.White, new Vector2(1, 1)));
+        md.Vertices.Add(new PNTCVert(p2, normal, ColourValue.White, new Vector2(1, 0)));
+        md.Vertices.Add(new PNTCVert(p3, normal, ColourValue.White, new Vector2(0, 0)));
 
-        md.index_data.Add(0);
-        md.index_data.Add(1);
-        md.index_data.Add(2);
-        md.index_data.Add(2);
-        md.index_data.Add(3);
-        md.index_data.Add(0);
+        md.Indices.Add(0);
+        md.Indices.Add(1);
+        md.Indices.Add(2);
+        md.Indices.Add(2);
+        md.Indices.Add(3);
+        md.Indices.Add(0);
 
         // A filler of uint.MaxValue gives opaque white when the texture cannot be written.
-        md.drawable = GetTextureInfo(imageIndex, images.GetImageFileNameAt(imageIndex), images.WriteImageAtToFile, uint.MaxValue, ref m_textures);
+        md.Material = GetTextureInfo(imageIndex, images.GetImageFileNameAt(imageIndex), images.WriteImageAtToFile, uint.MaxValue, ref m_textures);
         results.Geometries.Add(md);
       }
     }
 
     //generic function to create a Drawable from something with a file on disk
-    private static FlowMaterial GetTextureInfo<T>(T item, string origFileName, Action<T, string> fileWriter,
+    private static MaterialBase GetTextureInfo<T>(T item, string origFileName, Action<T, string> fileWriter,
                                                 uint fillerColor, ref string textures) {
       string textureFileName = null;
       try {
@@ -390,14 +390,14 @@ namespace SketchUpImporter {
         string err;
         // A texture that fails the size check is left on disk, and its reason and path are added
         // to the report text.
-        SingleTextureMaterial.SizeOK(textureFileName, out x, out y, out err);
+        FileTextureMaterial.TryGetImageSize(textureFileName, out x, out y, out err);
         if(err != null) {
           textures += string.Format("Did not use texture '{0}'\n" +
                                      "Reason: {1}\n" +
                                      "The texture was written to file '{2}'. You can choose " +
                                      "to resize it and import it separately to apply it to your symbol.\n\n", origBaseName, err, textureFileName);
         } else {
-          return new SingleTextureMaterial(textureFileName, origBaseName);
+          return new FileTextureMaterial(textureFileName, origBaseName);
         }
       }
       //failed to create the texture... try to just a solid color
@@ -405,12 +405,12 @@ namespace SketchUpImporter {
     }
 
     // helper function to get a Drawable for a face or image
-    private FlowMaterial GetTextureInfo(SkpMaterial skpMaterial) {
+    private MaterialBase GetTextureInfo(SkpMaterial skpMaterial) {
       System.Diagnostics.Debug.Assert(skpMaterial != null);
       string materialName = skpMaterial.Name;
 
       // try to reuse previously loaded textures if I can
-      FlowMaterial result = null;
+      MaterialBase result = null;
       // Materials with blank names are never cached, so each use of one writes a new temp file.
       if(!String.IsNullOrWhiteSpace(materialName) && m_textureToTextureData.TryGetValue(materialName, out result)) {
         return result;
@@ -459,15 +459,15 @@ namespace SketchUpImporter {
       // A new mesh is started when none exists for this material or when the points would push it
       // past 65535 vertices. The map then points at the newest mesh.
       if (!isChosenGroupIndexValid || 
-          (results.Geometries[found_index].vertex_data.Count + mesh.NumPoints) > 65535) {
-        MeshData md = new MeshData(null);
-        md.index_data = new System.Collections.Generic.List<ushort>();
-        md.vertex_data = new System.Collections.Generic.List<PNTCVert>();
+          (results.Geometries[found_index].Vertices.Count + mesh.NumPoints) > 65535) {
+        GeometryBuffer md = new GeometryBuffer(null);
+        md.Indices = new System.Collections.Generic.List<ushort>();
+        md.Vertices = new System.Collections.Generic.List<PNTCVert>();
         if(currMaterial != null) {
           if(currMaterial.IsTexture) {
-            md.drawable = GetTextureInfo(currMaterial);
+            md.Material = GetTextureInfo(currMaterial);
           } else if(HasValidColor(currMaterial.Color)) {
-            md.drawable = new ColorMaterial(Color.FromArgb((int)currMaterial.Color));
+            md.Material = new ColorMaterial(Color.FromArgb((int)currMaterial.Color));
           }
         }
 
@@ -483,10 +483,10 @@ namespace SketchUpImporter {
         }
       }
 
-      MeshData currentMesh = results.Geometries[found_index];
+      GeometryBuffer currentMesh = results.Geometries[found_index];
 
-      vertices = currentMesh.vertex_data;
-      indices = currentMesh.index_data;
+      vertices = currentMesh.Vertices;
+      indices = currentMesh.Indices;
 
       Vector3 row0 = new Vector3(transformation.m00, transformation.m01, transformation.m02);
       Vector3 row1 = new Vector3(transformation.m10, transformation.m11, transformation.m12);
@@ -542,7 +542,7 @@ namespace SketchUpImporter {
 
         ColourValue color = ColourValue.White;
         // if no texture, then we need to use the material color
-        if(currentMesh.drawable == null && currMaterial != null) {
+        if(currentMesh.Material == null && currMaterial != null) {
           color = ConvertSkpColor(currMaterial.Color);
         }
 
@@ -570,6 +570,6 @@ namespace SketchUpImporter {
     private string m_textures = string.Empty; // list of textures we did not write to bin
 
     //shared textures keyed by the material name to reduce texture memory usage
-    private readonly Dictionary<string, FlowMaterial> m_textureToTextureData = new Dictionary<string, FlowMaterial>();
+    private readonly Dictionary<string, MaterialBase> m_textureToTextureData = new Dictionary<string, MaterialBase>();
   }
 }

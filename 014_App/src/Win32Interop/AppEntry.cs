@@ -1,5 +1,5 @@
-using Display;
-using Collections;
+using AgentPopulations;
+using Presentation;
 using Configuration;
 using Packaging2;
 
