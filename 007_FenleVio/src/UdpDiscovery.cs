@@ -11,6 +11,13 @@ public static class UdpDiscovery
 
   public const int BroadcastPort = 15143;
 
+  /// <summary>
+  /// Where the discovery request and the runners' answers are broadcast: the local network
+  /// (255.255.255.255) unless the DORVETEC_DISCOVERY_ADDRESS setting names another broadcast address,
+  /// such as the loopback network's 127.255.255.255, which keeps discovery on this machine.
+  /// </summary>
+  public static System.Net.IPAddress BroadcastAddress => System.Net.IPAddress.Parse(Environment.GetEnvironmentVariable("DORVETEC_DISCOVERY_ADDRESS") ?? "255.255.255.255");
+
   public static string FormatReplicationRunnerUriPayload(Uri uri)
   {
     return $"Dorvetec_ReplicationRunner_Address::{uri}";

@@ -1526,7 +1526,7 @@ namespace AddInRegistry
                     using (System.Net.Sockets.UdpClient sender = new System.Net.Sockets.UdpClient())
                     {
                         sender.EnableBroadcast = true;
-                        sender.Send(request, request.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, UdpDiscovery.BroadcastPort));
+                        sender.Send(request, request.Length, new System.Net.IPEndPoint(UdpDiscovery.BroadcastAddress, UdpDiscovery.BroadcastPort));
                     }
                 }
                 catch (System.Net.Sockets.SocketException ex)

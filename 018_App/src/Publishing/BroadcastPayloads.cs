@@ -13,7 +13,7 @@ namespace Publishing
             using (var client = new UdpClient())
             {
                 client.EnableBroadcast = true;
-                client.Send(payload, payload.Length, new IPEndPoint(IPAddress.Broadcast, port));
+                client.Send(payload, payload.Length, new IPEndPoint(FenleVio.UdpDiscovery.BroadcastAddress, port));
             }
         }
     }

@@ -1,0 +1,115 @@
+extern alias DorvetecApp;
+
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DorvetecApp::AddInRegistry;
+using DorvetecApp::AgentStatistics;
+using DorvetecApp::App.Diagnostics;
+using DorvetecApp::App.Experimentation;
+using FenleVio;
+using GalteZa;
+using Xunit;
+
+namespace Dorvetec.Tests.Distributed
+{
+    /// <summary>
+    /// Starts the replication runner beside the App on a net.tcp address of 127.0.0.1, with discovery kept on this
+    /// machine (the DORVETEC_DISCOVERY_ADDRESS setting names the loopback network's broadcast address), and sends it
+    /// replications through the App's ReplicationDispatcher with the external run type, as an experiment does.
+    /// </summary>
+    public class ReplicationRunnerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "runner-" + Guid.NewGuid().ToString("N"));
+        readonly Process runner;
+
+        public ReplicationRunnerTests()
+        {
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("DORVETEC_DISCOVERY_ADDRESS", "127.255.255.255");
+            var info = new ProcessStartInfo("mono", string.Format("\"{0}\" net.tcp://127.0.0.1:{1}/ReplicationRunner", RunnerPath(), FreePort()))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            };
+            runner = Process.Start(info);
+            // The runner announces its address once its host is open.
+            var announced = new ManualResetEventSlim();
+            runner.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("Broadcasting")) announced.Set(); };
+            runner.BeginOutputReadLine();
+            Assert.True(announced.Wait(TimeSpan.FromSeconds(30)));
+        }
+
+        public void Dispose()
+        {
+            runner.StandardInput.WriteLine();
+            if (!runner.WaitForExit(5000))
+                runner.Kill();
+            Environment.SetEnvironmentVariable("DORVETEC_DISCOVERY_ADDRESS", null);
+            Directory.Delete(dir, true);
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static string RunnerPath()
+        {
+            var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var root = bin;
+            while (root != null && !File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
+                root = root.Parent;
+            Assert.NotNull(root);
+            return Path.Combine(root.FullName, "013_App", "bin", bin.Name, "DorvetecReplicationRunner.exe");
+        }
+
+        /// <summary>Sends one replication of the model file and returns its final result.</summary>
+        ReplicationResult Run(string modelFile, string modelName)
+        {
+            var results = new BlockingCollection<ReplicationResult>();
+            using (var dispatcher = ReplicationDispatcher.Create(new ModelContext(), Experiment2.ReplicationRunType.External, false, new StatisticsSummarizer.ArchiveFactory2(), 1))
+            {
+                dispatcher.SubmitReplication(new RunReplicationRequest
+                {
+                    ID = Guid.NewGuid().ToString(),
+                    FileName = modelFile,
+                    ModelName = modelName,
+                    ExperimentName = "Experiment1",
+                    ScenarioName = "Scenario1",
+                    ReplicationNumber = 1,
+                    ReplicationsRequired = 1,
+                    Controls = new RunReplicationRequestControl[0],
+                    Responses = new RunReplicationResponseRequest[0],
+                    StartingTime = new DateTime(2026, 1, 1),
+                    EndingTimeHours = 8,
+                }, CancellationToken.None, null, e =>
+                {
+                    var result = e as ReplicationResult;
+                    if (result != null && result.GetStatus() != ExperimentationStatus.Running && result.GetStatus() != ExperimentationStatus.Warning)
+                        results.Add(result);
+                });
+                Assert.True(results.TryTake(out var final, TimeSpan.FromSeconds(60)));
+                return final;
+            }
+        }
+
+        [Fact]
+        public void A_model_the_runner_cannot_load_comes_back_as_a_failed_replication()
+        {
+            var result = Run(Path.Combine(dir, "missing.spfx"), "Model");
+
+            Assert.Equal(ExperimentationStatus.Failed, result.GetStatus());
+            Assert.False(string.IsNullOrEmpty(result.GetMessage()));
+        }
+    }
+}
