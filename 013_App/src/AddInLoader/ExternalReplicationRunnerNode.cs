@@ -806,6 +806,9 @@ namespace AddInRegistry
                 if (!ResultTables.ExecuteRun(wr.ReplicationNumber, wr.ReplicationsRequired, ExperimentRunner.RunMode.ExperimentMode))
                     throw new InvalidOperationException(ResultTables.HaltReason ?? "The replication could not be started.");
                 ResultTables.ActiveModel.AddWarningHandler((run, args) => warningCallback(args.GetTime(), args.GetHeading(), args.GetContent(), args.Details));
+                // A run still going when the timeout has passed is stopped and fails.
+                DateTime started = DateTime.UtcNow;
+                bool timedOut = false;
                 ResultTables.RunSilent(() =>
                 {
                     var run = ResultTables.ActiveModel;
@@ -816,16 +819,26 @@ namespace AddInRegistry
                     }
                     if (cancellationToken.IsCancellationRequested || monitorCancellationToken.IsCancellationRequested)
                         ResultTables.CancelRun();
+                    else if (DateTime.UtcNow - started > timeout)
+                    {
+                        timedOut = true;
+                        ResultTables.CancelRun();
+                    }
                 }, ExperimentRunner.RunMode.ExperimentMode);
                 if (cancellationToken.IsCancellationRequested || monitorCancellationToken.IsCancellationRequested)
                 {
                     outcome.Status = ExperimentationStatus.Cancelled;
                     return outcome;
                 }
+                if (timedOut)
+                    throw new TimeoutException($"The replication did not end within {timeout}.");
                 if (ResultTables.ActiveModel != null)
                     endSimulationTime = ResultTables.ActiveModel.GetRunClock().CurrentTime();
                 outcome.Status = ExperimentationStatus.Completed;
-                outcome.Responses = GetResponseResults();
+                // This result is the model's, cached for every replication of it; each run's responses are its outcome's own.
+                outcome.Responses = GetResponses(wr);
+                ResultTables.GetFacility().ExportTables(GalteZa.Extensions.TableExportReason.ExperimentRun, null, null, null, wr.ReplicationNumber, wr.ScenarioName, wr.ExperimentName, wr,
+                    exportStarted, (name, result) => exportCompleted(name, result), null, outputWindowMessage);
                 outcome.InputParameters = GetInputParameterResults();
                 outcome.EndSimulationTime = endSimulationTime;
                 outcome.RowFilter = HWN;
@@ -839,6 +852,33 @@ namespace AddInRegistry
                 outcome.Message = ex.Message;
             }
             return outcome;
+        }
+
+        /// <summary>
+        /// The value of each response the request asks for, its expression evaluated on the ended run's
+        /// model; a response whose expression does not compile or evaluate carries the error instead.
+        /// </summary>
+        private System.Collections.Generic.List<RunReplicationResponseResult> GetResponses(ReplicationContext wr)
+        {
+            var responses = new System.Collections.Generic.List<RunReplicationResponseResult>();
+            foreach (var response in wr.GetResponses() ?? new RunReplicationResponseRequest[0])
+            {
+                var result = new RunReplicationResponseResult { Name = response.Name, DisplayName = response.DisplayName };
+                try
+                {
+                    var evaluator = global::App.Memory.ExpressionCompiler.Compile(response.Expression, ResultTables.GetFacilityModel(), false, false, true, out string error);
+                    if (evaluator == null)
+                        result.Error = error;
+                    else
+                        result.Value = evaluator.GetExpressionValue(null, ResultTables.ActiveModel.GetRootRunSpace(), null, global::Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, null, false, new global::AutoCompleteProviders.ThrowingErrorSink());
+                }
+                catch (Exception ex)
+                {
+                    result.Error = ex.Message;
+                }
+                responses.Add(result);
+            }
+            return responses;
         }
 
         internal class RunOutcome
