@@ -74,7 +74,7 @@ namespace Timeline
 					// Input and output switches are quoted whole so paths with spaces survive.
 					// Extra options are appended unquoted.
 					string arguments = string.Format( "\"/input:{0}\" \"/output:{1}\" {2}", this.inputPath, tempFile, this.additionalOptions );
-					string directoryName = System.IO.Path.GetDirectoryName( System.Diagnostics.Process.GetCurrentProcess().MainModule!.FileName );
+					string directoryName = AppDomain.CurrentDomain.BaseDirectory;
 					// A 64-bit OS prefers the 64-bit converter. A 32-bit host falls back to the
 					// 32-bit one if the 64-bit file is absent. A 64-bit host has no fallback and
 					// fails the existence check below.
