@@ -697,6 +697,12 @@ namespace AddInRegistry
         {
             if (!Bp())
                 throw new global::App.Diagnostics.WarningException();
+            return WriteProject(stream, factory, writeModel, writeExperiment, saveMode, createContext, signed, beginScope, mode);
+        }
+
+        /// <summary>The save of the project once its licence gate has let it through.</summary>
+        internal ieb WriteProject(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
+        {
             var warnings = new List<string>();
             using (beginScope?.Invoke())
             using (global::Containers.IContainerStore container = factory.OpenContainerForWrite(stream, signed ? global::Containers.ContainerSigningMode.Signed : global::Containers.ContainerSigningMode.Unsigned))
