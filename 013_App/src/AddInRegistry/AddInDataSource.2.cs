@@ -688,7 +688,7 @@ namespace AddInRegistry
         /// <summary>
         /// Saves the project into a container the factory opens on the stream: the main stream holds
         /// the project element (the file version, the program version, the project's id and licence
-        /// state), the libraries it refers to, the definitions of its models (a base before the models
+        /// state), the libraries it refers to, the definitions of its models (a base, and the class of an object, before the models
         /// derived from it), each model with its experiments (the handlers add the views' state of
         /// each), then the project's own lists and the items the content referred to. Refused
         /// without a licence that lets the project be saved.
@@ -756,6 +756,10 @@ namespace AddInRegistry
             bool baseInProject = baseDefinition != null && models.Exists(model => model.GetFacilityModel() == baseDefinition);
             if (baseInProject)
                 WriteDefinition(writer, context, baseDefinition, written);
+            // So are the project's classes its objects are made from, so the objects reopen on them.
+            foreach (global::App.Facility.AttachedObjectType instance in definition.Elements2 ?? new List<global::App.Facility.AttachedObjectType>())
+                if (models.Exists(model => model.GetFacilityModel() == instance.Definition))
+                    WriteDefinition(writer, context, instance.Definition, written);
             // A base from a library the project refers to (not a built-in one) is named too, so
             // the subclass reopens on it once the library is read.
             bool baseInLibrary = !baseInProject && baseDefinition != null && System.Linq.Enumerable.Contains(GetModel().ListOfAll<global::App.Facility.FacilityModel>(true, true), baseDefinition);

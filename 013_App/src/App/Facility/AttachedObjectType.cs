@@ -545,7 +545,8 @@ namespace App.Facility
             string typeName = reader.GetAttribute("Type");
             if (string.IsNullOrEmpty(typeName))
                 return null;
-            FacilityModel objectDefinition = facility.FindDefinition(typeName, true);
+            // A class of the project's being read is not one of its models yet: the load knows it.
+            FacilityModel objectDefinition = facility.FindDefinition(typeName, true) ?? context.ResolveDefinition(typeName, context, null, true, false);
             if (objectDefinition == null)
                 return null;
             // The temporary unique name is replaced by the saved name in ReadFromXml.
