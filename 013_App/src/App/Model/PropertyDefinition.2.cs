@@ -20,7 +20,7 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource
+    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener
     {
         /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
         public string ProjectItemName()
@@ -280,6 +280,66 @@ namespace App.Model
         }
 
         public virtual void UpdateForParentObjectTableColumnChange(Table2 table, PropertyDefinition column, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectMemberElementChange(Element element, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTableKeyChange(Table2 table, TableRow row, PropertyInstance key, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule workSchedule, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectDayPatternChange(AutoCompleteProviders.DayPattern2 dayPattern, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectLookupTableChange(AutoCompleteProviders.UserFunctionTable lookupTable, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectRateTableChange(AutoCompleteProviders.RateTable rateTable, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition token, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectTransferPointChange(ExternalNode transferPoint, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentElementFunctionHasDuplicateName(string name)
         {
         }
 

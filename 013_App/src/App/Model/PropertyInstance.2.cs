@@ -14,7 +14,7 @@ namespace App.Model
     /// and its reading by add-ins (IPropertyReader) in the run spaces of their execution context,
     /// and as a property of an object's Properties (IProperty: its name, value text and unit).
     /// </summary>
-    internal partial class PropertyInstance : GalteZa.IPropertyReader, GalteZa.IProperty
+    internal partial class PropertyInstance : GalteZa.IPropertyReader, GalteZa.IProperty, IParentObjectListener
     {
         /// <summary>How the value is edited in the property grid unless a kind of property says otherwise.</summary>
         protected virtual PropertyGridFeel DefaultFeelName => PropertyGridFeel.edit;
@@ -105,6 +105,54 @@ namespace App.Model
         }
 
         public virtual void NotifyObjectParentChanged(FacilityModel parent)
+        {
+        }
+
+        public virtual void Refresh(ReferenceKind kind)
+        {
+        }
+
+        public virtual void UpdateForParentObjectPropertyChange(PropertyDefinition property, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectMemberElementChange(Element element, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectListChange(App.Properties.ListDefinition list, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectListTupleChange(App.Properties.ListDefinition list, TableRow row, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectLookupTableChange(UserFunctionTable lookupTable, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change)
+        {
+        }
+
+        public virtual void UpdateForParentElementFunctionHasDuplicateName(string name)
         {
         }
 
