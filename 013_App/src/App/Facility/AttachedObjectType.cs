@@ -37,6 +37,13 @@ namespace App.Facility
             this.definition = definition;
         }
 
+        /// <summary>
+        /// Steps past the twenty properties FacilityModel.DefineSchema adds after the element's own
+        /// (ParentCostCenter to CurrentSizeIndex): the object reads those by name, and a kind of
+        /// object binds its own from the index returned.
+        /// </summary>
+        protected override int BindPropertyInstanceReferences(int index) => base.BindPropertyInstanceReferences(index) + 20;
+
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
 
