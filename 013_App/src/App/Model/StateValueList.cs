@@ -12,9 +12,12 @@ namespace App.Model
     {
         public readonly Element Element;
 
+        /// <summary>One value for each state its element's definition has, at the state's index (StateCollection.Insert keeps them aligned after).</summary>
         public StateValueList(Element element)
         {
             this.Element = element;
+            foreach (StateVariable2 state in ((ElementDefinitionBase)element.definition).GetStates())
+                Add(state.CreateInstance(this));
         }
 
         public Element OwnerObject => this.Element;
