@@ -56,6 +56,18 @@ namespace Parsing
 		internal IEnumerable<TokenDefinition> FindAllByName(string name) => a(name);
 
 		//================================================================================================
+		protected override object AddNewCore()
+		{
+			// Created against the owning model under the default name, which the caller renames or
+			// reads over; Add routes through InsertItem, which notifies the model.
+			TokenDefinition item = TokenDefinition.Create(TokenDefinition.DefaultTokenName, mModule);
+
+			this.Add(item);
+
+			return item;
+		}
+
+		//================================================================================================
 		protected override void InsertItem(int index, TokenDefinition item)
 		{
 			// The item is placed first so the model is told about an index that already holds it.
