@@ -20,7 +20,7 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource
+    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener
     {
         /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
         public string ProjectItemName()
@@ -282,6 +282,23 @@ namespace App.Model
         public virtual void UpdateForParentObjectTableColumnChange(Table2 table, PropertyDefinition column, ChangeKind change)
         {
         }
+
+        // The other changes of the owner, which a plain text property does not react to either.
+        void IParentObjectListener.UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectMemberElementChange(Element element, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectTableKeyChange(Table2 table, TableRow row, PropertyInstance key, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule schedule, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectDayPatternChange(AutoCompleteProviders.DayPattern2 dayPattern, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectLookupTableChange(AutoCompleteProviders.UserFunctionTable lookupTable, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectRateTableChange(AutoCompleteProviders.RateTable rateTable, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition token, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectTransferPointChange(ExternalNode node, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentElementFunctionHasDuplicateName(string name) { }
 
         /// <summary>
         /// Reads the definition from its element (the reader is on it): the settings WriteToXml wrote,

@@ -14,7 +14,7 @@ namespace App.Model
     /// and its reading by add-ins (IPropertyReader) in the run spaces of their execution context,
     /// and as a property of an object's Properties (IProperty: its name, value text and unit).
     /// </summary>
-    internal partial class PropertyInstance : GalteZa.IPropertyReader, GalteZa.IProperty
+    internal partial class PropertyInstance : GalteZa.IPropertyReader, GalteZa.IProperty, IParentObjectListener
     {
         /// <summary>How the value is edited in the property grid unless a kind of property says otherwise.</summary>
         protected virtual PropertyGridFeel DefaultFeelName => PropertyGridFeel.edit;
@@ -147,6 +147,20 @@ namespace App.Model
         public virtual void UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change)
         {
         }
+
+        // The other changes of the parent definition, which a plain value does not react to either.
+        void IParentObjectListener.Refresh(ReferenceKind kind) { }
+        void IParentObjectListener.UpdateForParentObjectPropertyChange(PropertyDefinition property, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectMemberElementChange(Element element, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectListChange(App.Properties.ListDefinition list, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectListTupleChange(App.Properties.ListDefinition list, TableRow row, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectLookupTableChange(UserFunctionTable lookupTable, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentElementFunctionHasDuplicateName(string name) { }
 
         /// <summary>Gives each listener the value holds of its own (beside itself) to the action; a plain value holds none.</summary>
         public virtual void ForEachListener(System.Action<IParentObjectListener> action)
