@@ -40,6 +40,13 @@ namespace App.Facility
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
 
+        /// <summary>
+        /// The twenty properties FacilityModel.DefineSchema adds (ParentCostCenter to
+        /// CurrentSizeIndex) take the slots after the element's; the object reads them by name, so
+        /// the binding passes over them to the slots of a kind of object (AgentInstance).
+        /// </summary>
+        protected override int BindPropertyInstanceReferences(int idx) => base.BindPropertyInstanceReferences(idx) + 20;
+
         private FacilityModel resolvedDefinition;
 
         /// <summary>
