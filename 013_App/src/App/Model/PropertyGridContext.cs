@@ -24,6 +24,7 @@ namespace App.Model
             this.name = name ?? throw new ArgumentNullException(nameof(name));
             this.context = context;
             properties = new PropertyDefinitionSet(name);
+            properties.a(this);
         }
 
         public virtual string Name
