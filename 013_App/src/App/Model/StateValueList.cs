@@ -15,6 +15,9 @@ namespace App.Model
         public StateValueList(Element element)
         {
             this.Element = element;
+            // A value for each state its definition already has; StateCollection inserts those added later.
+            foreach (StateVariable2 state in ((ElementDefinitionBase)element.ParentDefinition).GetStates())
+                this.Add(state.CreateInstance(this));
         }
 
         public Element OwnerObject => this.Element;
