@@ -91,5 +91,20 @@ namespace Dorvetec.Tests.AddIns
             Assert.Contains("missing.xlsx", result.Message);
             Assert.Empty(GridDataProviderTests.Rows(table));
         }
+
+        [Fact]
+        public void A_DDMRP_calculator_reads_no_model_table_without_the_planning_licence()
+        {
+            // The calculators read the model's tables through GetLocalTableRecords, which the
+            // program grants to importers only under the RPS licence; here there is none.
+            Table2 table = GridDataProviderTests.NewTable("Inventory", "#AverageDailyUsage");
+            table.Name = "AverageDailyUsage";
+            Bind(table, GridDataProviderTests.LoadAddIn(folder, "DdmrpCalculators"), "AverageDailyUsageCalculatorDefinition");
+
+            var result = Import(table);
+
+            Assert.False(result.Complete);
+            Assert.Contains("non-RPS licensed software", result.Message);
+        }
     }
 }
