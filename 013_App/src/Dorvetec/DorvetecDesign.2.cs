@@ -1383,7 +1383,11 @@ namespace App.ResourceLocations
 
 		public bool FileExistsAndCanBeWrittenTo(string path) => File.Exists(path) && (File.GetAttributes(path) & FileAttributes.ReadOnly) == 0;
 
-		public Stream CreateReadStream(string path) => File.OpenRead(path);
+		/// <summary>
+		/// Null when there is no such file: the open command tells the user so, and the optional
+		/// files beside a project (its write dependencies, a template) are passed over.
+		/// </summary>
+		public Stream CreateReadStream(string path) => File.Exists(path) ? File.OpenRead(path) : null;
 
 		public Stream CreateWriteStream(string path) => File.Create(path);
 

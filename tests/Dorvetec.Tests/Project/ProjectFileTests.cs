@@ -113,5 +113,24 @@ namespace Dorvetec.Tests.Project
             Assert.Equal("DocumentLoadException", failure.InnerException.GetType().Name);
             Assert.Same(project, controller.GetProjectContext().A());
         }
+
+        [Fact]
+        public void Opening_a_file_that_is_not_there_tells_the_user_and_opens_nothing()
+        {
+            // The window's services (no window is made: the path taken needs none), their notices
+            // written out as in a batch run; their automatic recovery folder goes in the test's folder.
+            var messages = new List<string>();
+            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            var host = new ServiceHost(null, null, null, null, null, null, null);
+            host.SuppressInteractiveNotifications(messages.Add);
+            var withHost = new ProjectController(host, controller.GetServices());
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            string path = Path.Combine(folder, "Gone.spfx");
+
+            Assert.False(withHost.TryOpenProject(path));
+            Assert.Equal(new[] { string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToOpenProject(), path) }, messages);
+            Assert.Null(withHost.GetProjectContext().A());
+        }
     }
 }
