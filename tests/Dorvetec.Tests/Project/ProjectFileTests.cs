@@ -54,13 +54,16 @@ namespace Dorvetec.Tests.Project
             return controller.GetProjectContext().A();
         }
 
-        // As the facility view drops a class dragged from the library: the object is placed, then
-        // its addition is recorded for undo.
+        // As the facility view drops a class dragged from the library on the model's graphics (made
+        // as its view host makes them): the object is placed, drawn, and its addition recorded.
         private AttachedObjectType Drop(AddInDataSource project, double x)
         {
             FacilityModel model = project.Models[0].GetFacilityModel();
+            if (!(model.co() is DorvetecApp::App.Tokens.ObjectView graphics))
+                model.A((DorvetecApp::PropertyGrid.IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(project.Models[0], controller.GetOptionsLink())));
             FacilityModel definition = project.GetModel().ObjectDefinitionFor(project.Models[1].GetFacilityModel().GetModelId().ToString());
-            AttachedObjectType placed = model.A(definition, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(x, 0, 0), null);
+            AttachedObjectType placed = graphics.X().A(definition, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(x, 0, 0), null);
+            graphics.RefreshObject(placed);
             controller.GetProjectContext().HUX.Record(new FacilityView.AddObjectCommand(controller, placed, model), null, null);
             return placed;
         }
@@ -87,6 +90,7 @@ namespace Dorvetec.Tests.Project
             Assert.Equal(new[] { "Model2_1", "Model2_2" }, objects.Select(o => o.Name));
             Assert.Equal(new[] { "12.5", "0.0" }, objects.Select(o => Value(o, "InitialCost")));
             Assert.Equal(new[] { "", "Press" }, objects.Select(o => Value(o, "DisplayName")));
+            Assert.Equal(new[] { new Location2(1, 0, 0), new Location2(2, 0, 0) }, objects.Select(o => o.InitialLocation));
         }
 
         [Fact]

@@ -521,9 +521,16 @@ namespace App.Facility
             WriteBodyToXml(writer, context);
         }
 
-        /// <summary>Writes the attributes a kind of object saves on its element; the base saves none of its own.</summary>
+        /// <summary>Writes the attributes a kind of object saves on its element; the base saves where it stands.</summary>
         protected virtual void WriteAttributesToXml(XmlWriter writer, XmlWriteContext context)
         {
+            global::Parsing.XmlHelper.WriteAttribute(writer, "Location", location.ToString());
+        }
+
+        /// <summary>Reads where the object stands, as WriteAttributesToXml saved it.</summary>
+        protected override void ReadAttributesFromXml(XmlReader reader, LoadContext context, Dictionary<string, string> readOnlyItems)
+        {
+            global::Parsing.XmlHelper.ReadAttribute(reader, "Location", (string text) => { if (global::Engine.Location2.A(text, out global::Engine.Location2 saved)) a(saved, global::PropertyGrid.ValueMode.Alternate); });
         }
 
         /// <summary>Writes the child elements a kind of object saves: the base writes what the kind of save keeps beside the object.</summary>
