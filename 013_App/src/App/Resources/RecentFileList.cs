@@ -99,9 +99,8 @@ namespace App.Resources
             // An existing label keeps its own pin state, which overrides any marker on the
             // incoming path.
             pinned = existingLabel.Checked;
-            // This removal matches the stored string exactly, so a differently written path that
-            // matched above can leave its old string in the list.
-            this.Remove( filePath );
+            // The entry goes as it was stored, which may be written differently from the new path.
+            this.Remove( existingLabel.Tag );
             existingLabel.LabelClick -= this.OnLabelClick;
             existingLabel.Dispose();
             // Stop at once, since the panel's control collection was changed by the dispose.
