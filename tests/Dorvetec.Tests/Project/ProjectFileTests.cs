@@ -119,9 +119,9 @@ namespace Dorvetec.Tests.Project
         }
 
         [Fact]
-        public void Opening_a_file_that_is_not_there_tells_the_user_and_opens_nothing()
+        public void Opening_a_file_that_is_not_there_of_the_old_kind_or_of_no_known_kind_tells_the_user_why_and_opens_nothing()
         {
-            // The window's services (no window is made: the path taken needs none), their notices
+            // The window's services (no window is made: these paths need none), their notices
             // written out as in a batch run; their automatic recovery folder goes in the test's folder.
             var messages = new List<string>();
             string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
@@ -130,10 +130,17 @@ namespace Dorvetec.Tests.Project
             host.SuppressInteractiveNotifications(messages.Add);
             var withHost = new ProjectController(host, controller.GetServices());
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-            string path = Path.Combine(folder, "Gone.spfx");
+            string gone = Path.Combine(folder, "Gone.spfx"), old = Path.Combine(folder, "Old.spf"), notes = Path.Combine(folder, "Notes.txt");
+            File.WriteAllText(old, string.Empty);
+            File.WriteAllText(notes, string.Empty);
 
-            Assert.False(withHost.TryOpenProject(path));
-            Assert.Equal(new[] { string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToOpenProject(), path) }, messages);
+            Assert.False(withHost.TryOpenProject(gone));
+            Assert.False(withHost.TryOpenProject(old));
+            Assert.False(withHost.TryOpenProject(notes));
+            Assert.Equal(new[] {
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToOpenProject(), gone),
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.OldFileNotSupportedMessage(), old, ".spf"),
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToLoadFile_UnknownExtension(), notes) }, messages);
             Assert.Null(withHost.GetProjectContext().A());
         }
     }
