@@ -54,18 +54,19 @@ namespace Dorvetec.Tests.Project
             return controller.GetProjectContext().A();
         }
 
-        // As the facility view drops a class dragged from the library on the model's graphics (made
-        // as its view host makes them): the object is placed, drawn, and its addition recorded.
+        // A class dragged from the library and dropped on the model's facility view, made as its
+        // view host makes it (the model's graphics, the view over them and the project's libraries).
         private AttachedObjectType Drop(AddInDataSource project, double x)
         {
-            FacilityModel model = project.Models[0].GetFacilityModel();
-            if (!(model.co() is DorvetecApp::App.Tokens.ObjectView graphics))
-                model.A((DorvetecApp::PropertyGrid.IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(project.Models[0], controller.GetOptionsLink())));
-            FacilityModel definition = project.GetModel().ObjectDefinitionFor(project.Models[1].GetFacilityModel().GetModelId().ToString());
-            AttachedObjectType placed = graphics.X().A(definition, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(x, 0, 0), null);
-            graphics.RefreshObject(placed);
-            controller.GetProjectContext().HUX.Record(new FacilityView.AddObjectCommand(controller, placed, model), null, null);
-            return placed;
+            ExperimentRunner model = project.Models[0];
+            if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
+                model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink())));
+            var view = new FacilityView(graphics, project.bd());
+            view.SetEditorContext(controller);
+            var ray = new AldaLix.Ray(new AldaLix.Vector3(x, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
+            Assert.True(view.DragEnter(ray, project.Models[1].GetFacilityModel().GetModelId().ToString(), null));
+            view.DragDrop(ray, null);
+            return model.GetFacilityModel().Elements2.Last();
         }
 
         private static string Value(AttachedObjectType instance, string property) => ((GalteZa.IIntelligentObject)instance).Properties[property].Value;
