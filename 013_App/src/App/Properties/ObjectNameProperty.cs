@@ -10,7 +10,7 @@ namespace App.Properties
     /// A property whose value names an object instance (an entity type, a node, a link, a
     /// dispatcher). The text is matched against the instances of the referenced definition.
     /// </summary>
-    internal partial class ObjectNameProperty : PropertyInstance
+    internal partial class ObjectNameProperty : PropertyInstance, GalteZa.IIntelligentObjectReferencePropertyReader
     {
         public ObjectNameProperty(ObjectReferenceProperty definition, TableRow row)
             : base(definition, row)
@@ -63,6 +63,13 @@ namespace App.Properties
         public global::App.Elements.ElementRunSpace GetReferencedObject(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace runSpace, global::App.Elements.ElementRunSpace elementRunSpace)
         {
             return A(context, runSpace, elementRunSpace, -1);
+        }
+
+        /// <summary>The named object's run-time data in the run spaces an add-in's execution context gives (an object reference property of an add-in step); null when it names none.</summary>
+        public GalteZa.IIntelligentObjectRuntimeData GetIntelligentObjectReference(GalteZa.IExecutionContext context)
+        {
+            global::App.Memory.ExecutionContextBase executionContext = (global::App.Memory.ExecutionContextBase)context;
+            return GetReferenceRunSpaceProperty(executionContext.GetModelObject(), executionContext.GetParentObject(), -1, null)?.GetRuntimeData();
         }
 
         /// <summary>The value used when the user gave none; the definition's default unless a kind of name property knows better.</summary>

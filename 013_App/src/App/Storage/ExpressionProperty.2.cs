@@ -11,7 +11,7 @@ namespace App.Storage
     /// The rest of ExpressionProperty: the text compiled against the model when the value compiles,
     /// and its value while a model runs.
     /// </summary>
-    internal partial class ExpressionProperty
+    internal partial class ExpressionProperty : GalteZa.IExpressionPropertyReader
     {
         private IExpressionEvaluator compiledExpression;
 
@@ -24,6 +24,25 @@ namespace App.Storage
         public void D(int value)
         {
             integerValue = value;
+        }
+
+        /// <summary>
+        /// The value in the run spaces an add-in's execution context gives, as the add-in reads it:
+        /// a number as a double, text as a string, an element as its run-time data.
+        /// </summary>
+        public object GetExpressionValue(GalteZa.IExecutionContext context)
+        {
+            ExecutionContextBase executionContext = (ExecutionContextBase)context;
+            ExpressionValue value = F(executionContext.GetModelObject(), executionContext.GetParentObject());
+            switch (value.ResultType)
+            {
+                case Dorvetec.ExpressionResultType.Number:
+                    return value.GetNumber();
+                case Dorvetec.ExpressionResultType.String:
+                    return value.GetString();
+                default:
+                    return value.GetElement()?.GetElementData();
+            }
         }
 
         /// <summary>The units index D stored.</summary>
