@@ -12,9 +12,12 @@ namespace App.Elements
     {
         private readonly Element element;
 
+        /// <summary>One binding for each event its element's definition has, in the definition's order.</summary>
         public kb(Element element)
         {
             this.element = element;
+            foreach (App.FunctionBases.EventDefinition eventDefinition in ((ElementDefinitionBase)element.definition).GetEvents())
+                Add(eventDefinition.CreateBinding(this));
         }
     }
 }
