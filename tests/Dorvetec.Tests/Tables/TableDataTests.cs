@@ -1,0 +1,72 @@
+extern alias DorvetecApp;
+
+using System;
+using System.IO;
+using DorvetecApp::App.Tables;
+using Dorvetec.Tests.AddIns;
+using LumenWorks.Framework.IO.Csv;
+using Xunit;
+
+namespace Dorvetec.Tests.Tables
+{
+    /// <summary>
+    /// A new model's table as the table view and its commands use it: columns of its schema, rows
+    /// typed in, and the CSV import and export commands' reading and writing.
+    /// </summary>
+    public class TableDataTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "Tables-" + Guid.NewGuid().ToString("N"));
+
+        public TableDataTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>The CSV import command's reading of a file into the selected table (ProjectController.ImportCsvFile).</summary>
+        static void ImportCsv(Table2 table, string file)
+        {
+            using (var streamReader = new StreamReader(file))
+            using (var csv = new CsvReader(streamReader, false))
+            {
+                csv.DefaultParseErrorAction = ParseErrorAction.AdvanceToNextLine;
+                csv.MissingFieldAction = MissingFieldAction.ReplaceByEmpty;
+                csv.SkipEmptyLines = true;
+                var colMap = new int[csv.FieldCount];
+                if (csv.ReadNextRecord())
+                    for (var i = 0; i < csv.FieldCount; i++)
+                        colMap[i] = table.GetScopeContext().G(csv[i])?.ColumnIndex ?? -1;
+                var tableRows = table.GetNameStore().GetRows();
+                if (tableRows.Count > 0)
+                    tableRows.CancelNew(tableRows.Count - 1);
+                while (csv.ReadNextRecord())
+                {
+                    var tableRow = table.GetNameStore().GetRows().AddNew();
+                    for (var i = 0; i < csv.FieldCount; i++)
+                        if (colMap[i] != -1)
+                            tableRow[colMap[i]].NewCellValue = csv[i];
+                }
+            }
+        }
+
+        [Fact]
+        public void A_CSV_file_imports_into_a_table_and_exports_back_the_same()
+        {
+            string file = Path.Combine(folder, "orders.csv");
+            File.WriteAllLines(file, new[] { "Id,Qty", "A1,3", "\"B,2\",5.5" });
+            Table2 table = GridDataProviderTests.NewTable("Id", "#Qty");
+
+            ImportCsv(table, file);
+            string exported = Path.Combine(folder, "exported.csv");
+            using (var writer = File.CreateText(exported))
+                table.WriteCsv(writer, ',', false);
+
+            Assert.Equal(new[] { "A1 3", "B,2 5.5" }, GridDataProviderTests.Rows(table));
+            Assert.Equal(File.ReadAllText(file), File.ReadAllText(exported));
+        }
+    }
+}
