@@ -7,8 +7,10 @@ using System.Linq;
 using System.Reflection;
 using DorvetecApp::AddInLoader;
 using DorvetecApp::AgentStatistics;
-using DorvetecApp::App.Drawing;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::App.Tables;
+using DorvetecApp::Timeline;
 using GalteZa.Extensions;
 using Npgsql;
 using Xunit;
@@ -51,12 +53,19 @@ namespace Dorvetec.Tests.AddIns
             return AssemblyLoader.LoadTypes(Path.Combine(copy, name + ".dll"), null).Item2;
         }
 
-        /// <summary>A new project's model with a table of the given columns (text columns, and a real column per name starting with a '#').</summary>
+        /// <summary>
+        /// The New Project and New Model commands' model (behind the licence gate, which refuses
+        /// here), with a table as the table view's Add Data Table command adds it, of the given
+        /// columns: text columns, and a real column per name starting with a '#'.
+        /// </summary>
         internal static Table2 NewTable(params string[] columns)
         {
-            var project = new FreeSpaceSteeringModel(new ModelContext());
-            project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
-            Table2 table = project.Models.Last().GetFacility().AddNewTable();
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            Table2 table = controller.GetProjectContext().A().Models[0].GetFacility().AddNewTable();
             foreach (string column in columns)
                 table.GetScopeContext().AddPropertyDefinition(column.StartsWith("#")
                     ? new DorvetecApp::App.Properties.NumericPropertyDefinition(column.Substring(1), NumericDataType.Real)
