@@ -78,6 +78,16 @@ namespace Dorvetec.Tests.AddIns
             return table.GetNameStore().GetRows().OfType<DorvetecApp::App.Model.TableRow>().Select(row => string.Join(" ", row.GetValues().Cast<DorvetecApp::App.Model.PropertyInstance>().Select(value => value.RawValue))).ToArray();
         }
 
+        static string[] Import(Table2 table)
+        {
+            using (var cache = new DataCache())
+            {
+                var result = table.ImportFromProvider(TableImportReason.UI, DorvetecApp::StepDefinitions.LogLevel2.Member0, cache, null);
+                Assert.True(result.Complete, result.Message);
+            }
+            return Rows(table);
+        }
+
         static string[] BindAndImport(Type[] addIn, Table2 table, string settingsType, params (string Name, object Value)[] settings)
         {
             var provider = (IGridDataProvider)Activator.CreateInstance(addIn.First(type => typeof(IGridDataProvider).IsAssignableFrom(type)), true);
@@ -88,27 +98,41 @@ namespace Dorvetec.Tests.AddIns
             var bytes = (byte[])type.GetMethod("ToBytes", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(values, null);
 
             Assert.True(table.ImportFromProvider(provider, "Binding", bytes).Complete);
-            using (var cache = new DataCache())
-            {
-                var result = table.ImportFromProvider(TableImportReason.UI, DorvetecApp::StepDefinitions.LogLevel2.Member0, cache, null);
-                Assert.True(result.Complete, result.Message);
-            }
-            return Rows(table);
+            return Import(table);
+        }
+
+        string[] BindToXml(Table2 table)
+        {
+            File.WriteAllText(Path.Combine(folder, "rows.xslt"),
+                "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><Rows>" +
+                "<xsl:for-each select='orders/order'><Row><Id><xsl:value-of select='@id'/></Id><Qty><xsl:value-of select='@qty'/></Qty></Row></xsl:for-each>" +
+                "</Rows></xsl:template></xsl:stylesheet>");
+            return BindAndImport(LoadAddIn(folder, "XMLGridDataProvider"), table, "XMLGridDataSettings",
+                ("InputFileOrFolderName", Path.Combine(folder, "orders.xml")), ("StylesheetFileName", Path.Combine(folder, "rows.xslt")));
         }
 
         [Fact]
         public void The_XML_provider_fills_a_table_with_the_rows_a_stylesheet_makes_of_an_XML_file()
         {
             File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='A1' qty='3'/><order id='B2' qty='5.5'/></orders>");
-            File.WriteAllText(Path.Combine(folder, "rows.xslt"),
-                "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><Rows>" +
-                "<xsl:for-each select='orders/order'><Row><Id><xsl:value-of select='@id'/></Id><Qty><xsl:value-of select='@qty'/></Qty></Row></xsl:for-each>" +
-                "</Rows></xsl:template></xsl:stylesheet>");
 
-            string[] rows = BindAndImport(LoadAddIn(folder, "XMLGridDataProvider"), NewTable("Id", "#Qty"), "XMLGridDataSettings",
-                ("InputFileOrFolderName", Path.Combine(folder, "orders.xml")), ("StylesheetFileName", Path.Combine(folder, "rows.xslt")));
+            Assert.Equal(new[] { "A1 3", "B2 5.5" }, BindToXml(NewTable("Id", "#Qty")));
+        }
 
-            Assert.Equal(new[] { "A1 3", "B2 5.5" }, rows);
+        [Fact]
+        public void A_keyed_table_imported_again_updates_the_rows_whose_key_comes_again_appends_the_new_and_deletes_the_rest()
+        {
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='A1' qty='3'/><order id='B2' qty='5.5'/></orders>");
+            Table2 table = NewTable("Id", "#Qty");
+            table.GetScopeContext().SetKeyProperty(table.GetScopeContext().G("Id"));
+            table.ImportType = Table2.TableImportType.UpdateAppendDelete;
+            BindToXml(table);
+            var kept = table.GetNameStore().GetRows()[1];
+
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='C3' qty='1'/><order id='B2' qty='7'/></orders>");
+
+            Assert.Equal(new[] { "B2 7", "C3 1" }, Import(table));
+            Assert.Same(kept, table.GetNameStore().GetRows()[0]);
         }
 
         [Fact]
