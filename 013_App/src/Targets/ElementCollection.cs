@@ -793,7 +793,7 @@ namespace Targets
             {
                 action(state);
             }
-            foreach (TableTarget target in targets.ToArray())
+            foreach (TableTarget target in targets.ToArray<TableTarget>())
             {
                 action(target);
             }
@@ -980,7 +980,7 @@ namespace Targets
 
         public void A(Action<TableTarget> action)
         {
-            foreach (TableTarget target in targets.ToArray())
+            foreach (TableTarget target in targets.ToArray<TableTarget>())
             {
                 action(target);
             }
@@ -1686,7 +1686,7 @@ namespace Targets
             }
         }
 
-        internal class TargetList : IReadOnlyList<TableTarget>
+        internal class TargetList : IReadOnlyList<TableTarget>, GalteZa.ITableTargets
         {
             private readonly BindingList<TableTarget> items = new BindingList<TableTarget>();
 
@@ -1706,6 +1706,10 @@ namespace Targets
             public int Count => items.Count;
 
             public TableTarget this[int index] => items[index];
+
+            GalteZa.ITarget GalteZa.IDorvetecCollection<GalteZa.ITarget>.this[int index] => items[index];
+
+            IEnumerator<GalteZa.ITarget> IEnumerable<GalteZa.ITarget>.GetEnumerator() => items.Cast<GalteZa.ITarget>().GetEnumerator();
 
             /// <summary>The targets as a list that bound views follow.</summary>
             public BindingList<TableTarget> GetBindingList()

@@ -68,5 +68,18 @@ namespace Dorvetec.Tests.Tables
             Assert.Equal(new[] { "A1 3", "B,2 5.5" }, GridDataProviderTests.Rows(table));
             Assert.Equal(File.ReadAllText(file), File.ReadAllText(exported));
         }
+
+        [Fact]
+        public void A_target_added_to_a_table_is_listed_to_add_ins_with_its_expression()
+        {
+            // As the table view's Add Target command adds it.
+            Table2 table = GridDataProviderTests.NewTable("Id", "#Qty");
+            GalteZa.ITarget target = table.GetScopeContext().CreateTarget(null);
+            target.ValueExpression = table.Name + ".Qty * 2";
+
+            GalteZa.ITarget listed = Assert.Single(((GalteZa.ITable)table).Targets);
+            Assert.Same(target, listed);
+            Assert.Equal(table.Name + ".Qty * 2", listed.ValueExpression);
+        }
     }
 }

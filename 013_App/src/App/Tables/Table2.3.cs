@@ -139,7 +139,7 @@ namespace App.Tables
         {
             ConnectedBindingSource source = new ConnectedBindingSource();
             source.Reason = exportReason;
-            return GetScopeContext().GetTargets().SelectMany(source.EnumerateExportColumnsDefault);
+            return GetScopeContext().GetTargets().SelectMany<TableTarget, GridDataExporter.ColumnInfo>(source.EnumerateExportColumnsDefault);
         }
 
         /// <summary>
