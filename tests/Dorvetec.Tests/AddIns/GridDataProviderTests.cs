@@ -10,6 +10,7 @@ using DorvetecApp::AgentStatistics;
 using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::App.Tables;
+using DorvetecApp::PropertyGrid;
 using DorvetecApp::Timeline;
 using GalteZa.Extensions;
 using Npgsql;
@@ -188,6 +189,19 @@ namespace Dorvetec.Tests.AddIns
             {
                 Environment.SetEnvironmentVariable("FACTMES_DATA", null);
             }
+        }
+
+        [Fact]
+        public void A_bound_table_is_imported_anew_when_its_model_imports_its_tables_before_a_run()
+        {
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='A1' qty='3'/><order id='B2' qty='5.5'/></orders>");
+            Table2 table = NewTable("Id", "#Qty");
+            BindToXml(table);
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='C3' qty='1'/></orders>");
+
+            // As the run does before it starts (ExperimentRunner.ExecuteRun).
+            Assert.Equal(LoadState.Completed, table.Parent.Runtime.ImportTables(Table2.ColumnRole.Key, 1, null, true, null, null));
+            Assert.Equal(new[] { "C3 1" }, Rows(table));
         }
     }
 }
