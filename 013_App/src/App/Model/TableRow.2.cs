@@ -221,7 +221,7 @@ namespace App.Model
     {
         GalteZa.IRow GalteZa.IDorvetecCollection<GalteZa.IRow>.this[int index] => this[index];
 
-        IEnumerator<GalteZa.IRow> IEnumerable<GalteZa.IRow>.GetEnumerator() => this.Cast<GalteZa.IRow>().GetEnumerator();
+        IEnumerator<GalteZa.IRow> IEnumerable<GalteZa.IRow>.GetEnumerator() => Items.Cast<GalteZa.IRow>().GetEnumerator();
 
         GalteZa.IRow GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Create() => AddNew();
 

@@ -14,7 +14,7 @@ namespace App.Properties
     /// child definition. The rows are saved inside the property's element, each as a Row element
     /// holding its Properties.
     /// </summary>
-    internal partial class RepeatGroup : PropertyInstance
+    internal partial class RepeatGroup : PropertyInstance, GalteZa.IRepeatingProperty
     {
         private readonly PropertyDefinitionSet childDefinitions;
         private readonly RowCollection rows;
@@ -36,6 +36,12 @@ namespace App.Properties
         /// change of the rows renumbers them and tells the owning row.
         /// </summary>
         public RowCollection Rows => rows;
+
+        GalteZa.IRows GalteZa.IRepeatingProperty.Rows => rows;
+
+        GalteZa.IProperties GalteZa.IRepeatingProperty.AddRow() => AddRow();
+
+        void GalteZa.IRepeatingProperty.RemoveRow(int index) => RemoveRowAt(index);
 
         public RowCollection HXN => Rows;
 
