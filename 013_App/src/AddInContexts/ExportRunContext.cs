@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AddInRegistry;
 using App.Experimentation;
 using App.Facility;
@@ -36,12 +37,16 @@ internal class ExportRunContext : IDisposable
     }
 
     /// <summary>
-    /// Starts the run's script host. A simulation run calls this while it is built, so a host that
-    /// cannot start stops the run before it begins.
+    /// Readies the run's scripts: each step, import and export script of the model is compiled in
+    /// the run's script host. A simulation run calls this while it is built, so a host that cannot
+    /// start stops the run before it begins; a model without scripts starts no host.
     /// </summary>
     public void B()
     {
-        GetScriptRunner();
+        foreach (IScriptedObject script in model.GetSteps().Cast<IScriptedObject>().Concat(model.GetImportScripts()).Concat(model.GetExportScripts()))
+        {
+            A(script);
+        }
     }
 
     /// <summary>
