@@ -20,6 +20,8 @@ namespace AddInContexts {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("AddInContexts.ResourceStrings", typeof(ResourceStrings).Assembly);
+                    // The build keeps one of two keys that differ only in case; the other is read through it.
+                    temp.IgnoreCase = true;
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -37,6 +37,8 @@ namespace App.Interop {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("App.Interop.LicenseMessages", typeof(LicenseMessages).Assembly);
+                    // The build keeps one of two keys that differ only in case; the other is read through it.
+                    temp.IgnoreCase = true;
                     resourceMan = temp;
                 }
                 return resourceMan;
