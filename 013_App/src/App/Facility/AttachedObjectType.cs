@@ -40,6 +40,13 @@ namespace App.Facility
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
 
+        /// <summary>
+        /// The twenty properties FacilityModel.DefineSchema adds (ParentCostCenter to
+        /// CurrentSizeIndex) take the slots after the element's; the object reads them by name, so
+        /// the binding passes over them to the slots of a kind of object (AgentInstance).
+        /// </summary>
+        protected override int BindPropertyInstanceReferences(int idx) => base.BindPropertyInstanceReferences(idx) + 20;
+
         private FacilityModel resolvedDefinition;
 
         /// <summary>
@@ -538,7 +545,8 @@ namespace App.Facility
             string typeName = reader.GetAttribute("Type");
             if (string.IsNullOrEmpty(typeName))
                 return null;
-            FacilityModel objectDefinition = facility.FindDefinition(typeName, true);
+            // A class of the project's being read is not one of its models yet: the load knows it.
+            FacilityModel objectDefinition = facility.FindDefinition(typeName, true) ?? context.ResolveDefinition(typeName, context, null, true, false);
             if (objectDefinition == null)
                 return null;
             // The temporary unique name is replaced by the saved name in ReadFromXml.
