@@ -29,7 +29,7 @@ namespace Dorvetec.Tests.MainWindow
         /// Runs the action on an STA thread of its own, as the program runs its window, and hands on
         /// what it throws.
         /// </summary>
-        static void OnWindowThread(Action action)
+        internal static void OnWindowThread(Action action)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -50,7 +50,7 @@ namespace Dorvetec.Tests.MainWindow
         /// Does what Main does: the settings and the licence gate, which refuses here; then what
         /// Main does past the gate, up to the main window it creates.
         /// </summary>
-        static DorvetecDesign CreateMainWindow(string folder)
+        internal static DorvetecDesign CreateMainWindow(string folder)
         {
             var startupContext = new StartupContext();
             var logger = new FileLogger(Path.Combine(folder, "DorvetecLog.txt"));
@@ -71,7 +71,7 @@ namespace Dorvetec.Tests.MainWindow
             return (DorvetecDesign)constructor.Invoke(new object[] { logger, context, configCallback });
         }
 
-        static T Field<T>(DorvetecDesign window, string name) =>
+        internal static T Field<T>(DorvetecDesign window, string name) =>
             (T)typeof(DorvetecDesign).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
 
         [Fact]
