@@ -77,15 +77,6 @@ namespace Parsing
 		}
 
 		//================================================================================================
-		// A new token definition of the model, added at the end (the callers name it).
-		protected override object AddNewCore()
-		{
-			TokenDefinition item = TokenDefinition.Create(TokenDefinition.DefaultTokenName, mModule);
-			Add(item);
-			return item;
-		}
-
-		//================================================================================================
 		protected override void RemoveItem(int index)
 		{
 			TokenDefinition item = this[index];
