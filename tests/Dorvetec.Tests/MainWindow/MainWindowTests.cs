@@ -1,6 +1,7 @@
 extern alias DorvetecApp;
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -25,23 +26,41 @@ namespace Dorvetec.Tests.MainWindow
 {
     public class MainWindowTests
     {
+        // The one STA thread the windows run on, as the program runs them all on its one UI thread: Mono's
+        // WinForms hands what a worker posts back (a BackgroundWorker's completion) to the thread that made
+        // the process's first control.
+        static readonly BlockingCollection<Action> windowThreadWork = new BlockingCollection<Action>();
+
+        static MainWindowTests()
+        {
+            var thread = new Thread(() =>
+            {
+                foreach (Action work in windowThreadWork.GetConsumingEnumerable())
+                    work();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
         /// <summary>
-        /// Runs the action on an STA thread of its own, as the program runs its window, and hands on
-        /// what it throws.
+        /// Runs the action on the windows' STA thread and hands on what it throws.
         /// </summary>
         internal static void OnWindowThread(Action action)
         {
             Exception error = null;
-            var thread = new Thread(() =>
+            // What the window's message handling throws is reported here, as Main reports it.
+            ThreadExceptionEventHandler report = (sender, e) => error = error ?? e.Exception;
+            using (var done = new ManualResetEventSlim())
             {
-                // What the window's message handling throws is reported here, as Main reports it.
-                Application.ThreadException += (sender, e) => error = error ?? e.Exception;
-                try { action(); }
-                catch (Exception e) { error = error ?? e; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+                windowThreadWork.Add(() =>
+                {
+                    Application.ThreadException += report;
+                    try { action(); }
+                    catch (Exception e) { error = error ?? e; }
+                    finally { Application.ThreadException -= report; done.Set(); }
+                });
+                done.Wait();
+            }
             if (error != null)
                 throw new Exception("On the window's thread", error);
         }
