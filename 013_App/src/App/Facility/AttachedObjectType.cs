@@ -37,18 +37,15 @@ namespace App.Facility
             this.definition = definition;
         }
 
-        /// <summary>
-        /// The slots of the model's own properties (the twenty FacilityModel.DefineSchema declares,
-        /// ParentCostCenter to CurrentSizeIndex) follow the element's; the object reads them by
-        /// name, so a subclass binds its own slots past them.
-        /// </summary>
-        protected override int BindPropertyInstanceReferences(int index)
-        {
-            return base.BindPropertyInstanceReferences(index) + 20;
-        }
-
         /// <summary>The object definition this is an instance of.</summary>
         public FacilityModel Definition => definition;
+
+        /// <summary>
+        /// The twenty properties FacilityModel.DefineSchema adds (ParentCostCenter to
+        /// CurrentSizeIndex) take the slots after the element's; the object reads them by name, so
+        /// the binding passes over them to the slots of a kind of object (AgentInstance).
+        /// </summary>
+        protected override int BindPropertyInstanceReferences(int idx) => base.BindPropertyInstanceReferences(idx) + 20;
 
         private FacilityModel resolvedDefinition;
 
@@ -524,9 +521,16 @@ namespace App.Facility
             WriteBodyToXml(writer, context);
         }
 
-        /// <summary>Writes the attributes a kind of object saves on its element; the base saves none of its own.</summary>
+        /// <summary>Writes the attributes a kind of object saves on its element; the base saves where it stands.</summary>
         protected virtual void WriteAttributesToXml(XmlWriter writer, XmlWriteContext context)
         {
+            global::Parsing.XmlHelper.WriteAttribute(writer, "Location", location.ToString());
+        }
+
+        /// <summary>Reads where the object stands, as WriteAttributesToXml saved it.</summary>
+        protected override void ReadAttributesFromXml(XmlReader reader, LoadContext context, Dictionary<string, string> readOnlyItems)
+        {
+            global::Parsing.XmlHelper.ReadAttribute(reader, "Location", (string text) => { if (global::Engine.Location2.A(text, out global::Engine.Location2 saved)) a(saved, global::PropertyGrid.ValueMode.Alternate); });
         }
 
         /// <summary>Writes the child elements a kind of object saves: the base writes what the kind of save keeps beside the object.</summary>
@@ -548,7 +552,8 @@ namespace App.Facility
             string typeName = reader.GetAttribute("Type");
             if (string.IsNullOrEmpty(typeName))
                 return null;
-            FacilityModel objectDefinition = facility.FindDefinition(typeName, true);
+            // A class of the project's being read is not one of its models yet: the load knows it.
+            FacilityModel objectDefinition = facility.FindDefinition(typeName, true) ?? context.ResolveDefinition(typeName, context, null, true, false);
             if (objectDefinition == null)
                 return null;
             // The temporary unique name is replaced by the saved name in ReadFromXml.

@@ -283,65 +283,22 @@ namespace App.Model
         {
         }
 
-        public virtual void UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectMemberElementChange(Element element, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectTableKeyChange(Table2 table, TableRow row, PropertyInstance key, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule schedule, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectDayPatternChange(AutoCompleteProviders.DayPattern2 dayPattern, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectLookupTableChange(AutoCompleteProviders.UserFunctionTable lookupTable, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectRateTableChange(AutoCompleteProviders.RateTable rateTable, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition token, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectTransferPointChange(ExternalNode node, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentElementFunctionHasDuplicateName(string name)
-        {
-        }
+        // The other changes of the owner, which a plain text property does not react to either.
+        void IParentObjectListener.UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectMemberElementChange(Element element, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectTableKeyChange(Table2 table, TableRow row, PropertyInstance key, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectWorkScheduleChange(App.Experimentation.WorkSchedule schedule, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectDayPatternChange(AutoCompleteProviders.DayPattern2 dayPattern, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectLookupTableChange(AutoCompleteProviders.UserFunctionTable lookupTable, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectRateTableChange(AutoCompleteProviders.RateTable rateTable, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectTokenDefinitionChange(App.Tokens.TokenDefinition token, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectTransferPointChange(ExternalNode node, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentElementFunctionHasDuplicateName(string name) { }
 
         /// <summary>
         /// Reads the definition from its element (the reader is on it): the settings WriteToXml wrote,

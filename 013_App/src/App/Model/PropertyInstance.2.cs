@@ -108,54 +108,6 @@ namespace App.Model
         {
         }
 
-        public virtual void Refresh(ReferenceKind kind)
-        {
-        }
-
-        public virtual void UpdateForParentObjectPropertyChange(PropertyDefinition property, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectMemberElementChange(Element element, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectListChange(App.Properties.ListDefinition list, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectListTupleChange(App.Properties.ListDefinition list, TableRow row, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectLookupTableChange(UserFunctionTable lookupTable, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change)
-        {
-        }
-
-        public virtual void UpdateForParentElementFunctionHasDuplicateName(string name)
-        {
-        }
-
         public virtual void UpdateForParentObjectDayPatternChange(DayPattern2 dayPattern, ChangeKind change)
         {
         }
@@ -195,6 +147,20 @@ namespace App.Model
         public virtual void UpdateForParentObjectNeuralNetworkModelChange(App.FunctionBases.NeuralNetworkModel model, ChangeKind change)
         {
         }
+
+        // The other changes of the parent definition, which a plain value does not react to either.
+        void IParentObjectListener.Refresh(ReferenceKind kind) { }
+        void IParentObjectListener.UpdateForParentObjectPropertyChange(PropertyDefinition property, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectStateChange(StateVariable2 state, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectEventChange(App.FunctionBases.EventDefinition eventDefinition, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectMemberElementChange(Element element, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectListChange(App.Properties.ListDefinition list, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectListTupleChange(App.Properties.ListDefinition list, TableRow row, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectChangeoverMatrixChange(ChangeoverMatrix2 matrix, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectLookupTableChange(UserFunctionTable lookupTable, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectExpressionFunctionChange(ExpressionFunctionItem function, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentObjectInputParameterChange(InputParameter2 parameter, ChangeKind change) { }
+        void IParentObjectListener.UpdateForParentElementFunctionHasDuplicateName(string name) { }
 
         /// <summary>Gives each listener the value holds of its own (beside itself) to the action; a plain value holds none.</summary>
         public virtual void ForEachListener(System.Action<IParentObjectListener> action)

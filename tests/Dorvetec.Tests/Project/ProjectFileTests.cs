@@ -1,0 +1,148 @@
+extern alias DorvetecApp;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DorvetecApp::AgentStatistics;
+using DorvetecApp::AddInRegistry;
+using DorvetecApp::App.Containers;
+using DorvetecApp::App.Facility;
+using DorvetecApp::App.ResourceLocations;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec.Subdermal;
+using DorvetecApp::Engine;
+using DorvetecApp::Timeline;
+using Xunit;
+
+namespace Dorvetec.Tests.Project
+{
+    public class ProjectFileTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "ProjectFileTests-" + Guid.NewGuid().ToString("N"));
+        private readonly ProjectController controller;
+
+        public ProjectFileTests()
+        {
+            Directory.CreateDirectory(folder);
+            // Behind the licence gate (here it refuses): the controller the main window makes, with
+            // no window for its services (their dialogs and cursor need the window).
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            controller = new ProjectController(null, context);
+        }
+
+        // The open command's reading of the file, below its dialogs and notices.
+        private AddInDataSource Open(string path)
+        {
+            using (Stream stream = File.OpenRead(path))
+                return controller.ReadProjectStreamAsync(path, stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), true).Result;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        // The New command, then two model classes from the New Model command: the first is the
+        // model objects are placed in, the second the class they are made from.
+        private AddInDataSource NewProject()
+        {
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            return controller.GetProjectContext().A();
+        }
+
+        // A class dragged from the library and dropped on the model's facility view, made as its
+        // view host makes it (the model's graphics, the view over them and the project's libraries).
+        private AttachedObjectType Drop(AddInDataSource project, double x)
+        {
+            ExperimentRunner model = project.Models[0];
+            if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
+                model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink())));
+            var view = new FacilityView(graphics, project.bd());
+            view.SetEditorContext(controller);
+            var ray = new AldaLix.Ray(new AldaLix.Vector3(x, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
+            Assert.True(view.DragEnter(ray, project.Models[1].GetFacilityModel().GetModelId().ToString(), null));
+            view.DragDrop(ray, null);
+            return model.GetFacilityModel().Elements2.Last();
+        }
+
+        private static string Value(AttachedObjectType instance, string property) => ((GalteZa.IIntelligentObject)instance).Properties[property].Value;
+
+        [Fact]
+        public void A_new_project_with_two_objects_saved_and_opened_again_holds_the_same_objects_and_values()
+        {
+            AddInDataSource project = NewProject();
+            ((GalteZa.IIntelligentObject)Drop(project, 1)).Properties["InitialCost"].Value = "12.5";
+            ((GalteZa.IIntelligentObject)Drop(project, 2)).Properties["DisplayName"].Value = "Press";
+
+            // The Save command refuses without a licence; the file is written by the save below its gate.
+            string path = Path.Combine(folder, "Two objects.spfx");
+            Assert.False(controller.SaveProject(path, false, false));
+            using (Stream stream = File.Create(path))
+                project.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource opened = Open(path);
+            Assert.Same(opened, controller.GetProjectContext().A());
+            List<AttachedObjectType> objects = opened.Models[0].GetFacilityModel().Elements2;
+            Assert.Equal(new[] { "Model2_1", "Model2_2" }, objects.Select(o => o.Name));
+            Assert.Equal(new[] { "12.5", "0.0" }, objects.Select(o => Value(o, "InitialCost")));
+            Assert.Equal(new[] { "", "Press" }, objects.Select(o => Value(o, "DisplayName")));
+            Assert.Equal(new[] { new Location2(1, 0, 0), new Location2(2, 0, 0) }, objects.Select(o => o.InitialLocation));
+        }
+
+        [Fact]
+        public void Undoing_an_added_object_removes_it_and_redoing_brings_it_back()
+        {
+            AddInDataSource project = NewProject();
+            AttachedObjectType placed = Drop(project, 1);
+            List<AttachedObjectType> objects = project.Models[0].GetFacilityModel().Elements2;
+
+            controller.RunCommand(DorvetecCommand.Undo);
+            Assert.DoesNotContain(placed, objects);
+            controller.RunCommand(DorvetecCommand.Redo);
+            Assert.Contains(placed, objects);
+        }
+
+        [Fact]
+        public void Opening_a_file_that_is_not_a_project_fails_as_a_document_load_and_keeps_the_open_project()
+        {
+            AddInDataSource project = NewProject();
+            string path = Path.Combine(folder, "Notes.xml");
+            File.WriteAllText(path, "<Notes>not a project</Notes>");
+
+            var failure = Assert.Throws<AggregateException>(() => Open(path));
+            Assert.Equal("DocumentLoadException", failure.InnerException.GetType().Name);
+            Assert.Same(project, controller.GetProjectContext().A());
+        }
+
+        [Fact]
+        public void Opening_a_file_that_is_not_there_of_the_old_kind_or_of_no_known_kind_tells_the_user_why_and_opens_nothing()
+        {
+            // The window's services (no window is made: these paths need none), their notices
+            // written out as in a batch run; their automatic recovery folder goes in the test's folder.
+            var messages = new List<string>();
+            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            var host = new ServiceHost(null, null, null, null, null, null, null);
+            host.SuppressInteractiveNotifications(messages.Add);
+            var withHost = new ProjectController(host, controller.GetServices());
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            string gone = Path.Combine(folder, "Gone.spfx"), old = Path.Combine(folder, "Old.spf"), notes = Path.Combine(folder, "Notes.txt");
+            File.WriteAllText(old, string.Empty);
+            File.WriteAllText(notes, string.Empty);
+
+            Assert.False(withHost.TryOpenProject(gone));
+            Assert.False(withHost.TryOpenProject(old));
+            Assert.False(withHost.TryOpenProject(notes));
+            Assert.Equal(new[] {
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToOpenProject(), gone),
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.OldFileNotSupportedMessage(), old, ".spf"),
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToLoadFile_UnknownExtension(), notes) }, messages);
+            Assert.Null(withHost.GetProjectContext().A());
+        }
+    }
+}
