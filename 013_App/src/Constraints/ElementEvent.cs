@@ -262,6 +262,15 @@ namespace App.Elements
 		{
 			App.FunctionBases.EventDefinition definition = bh();
 			ElementRunSpace runSpace = objectRunSpace ?? context?.ParentObjectRunSpace;
+			// "Element.Event" names the event of one of the object's elements (a timer's Event).
+			string name = HXJ?.Trim();
+			int dot = name?.IndexOf('.') ?? -1;
+			if (definition == null && dot > 0 && runSpace is App.Facility.ObjectRunSpace owner && owner.ElementRunSpaces != null)
+			{
+				ElementRunSpace element = System.Linq.Enumerable.FirstOrDefault(owner.ElementRunSpaces, item => Csv.NameComparer.AreEqual(item.Name, name.Substring(0, dot)));
+				int position = element == null ? -1 : element.Definition.Events.FindIndex(binding => Csv.NameComparer.AreEqual(binding.definition.Name, name.Substring(dot + 1)));
+				return position < 0 ? null : element.EventRunSpaces[position];
+			}
 			if (definition == null || runSpace == null || definition.index < 0 || definition.index >= runSpace.EventRunSpaces.Length)
 				return null;
 			return runSpace.EventRunSpaces[definition.index];
