@@ -244,7 +244,7 @@ namespace StepDefinitions
                 {
                     // Only a Time delay whose value is 0 is known, before running, to always pass
                     // straight through the main exit.
-                    if (DelayTimeProperty.GetIntegerValue() == 0)
+                    if (DelayTimeProperty.bK() == 0)
                     {
                         return StepBase.ExitRouting.MainExit;
                     }

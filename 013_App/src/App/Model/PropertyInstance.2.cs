@@ -380,10 +380,13 @@ namespace App.Model
 
         public object E(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => A(context, objectRunSpace, null, -1);
 
-        /// <summary>Whether the value is the same for every run of the given object: it refers to nothing that changes while a model runs.</summary>
+        /// <summary>
+        /// Whether the value names nothing for the given object (blank), so a step whose only
+        /// target it is passes straight through (the Assign, Execute and Fire steps' static routing).
+        /// </summary>
         public bool IsConstantFor(ObjectRunSpace objectRunSpace)
         {
-            return !HasDynamicReferences;
+            return n(null);
         }
 
         public bool A(ObjectRunSpace objectRunSpace) => IsConstantFor(objectRunSpace);
