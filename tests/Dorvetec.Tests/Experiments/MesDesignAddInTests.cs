@@ -96,8 +96,16 @@ namespace Dorvetec.Tests.Experiments
                 new[] { "Press", "1/2/2026 8:00:00 AM", "1/2/2026 9:30:00 AM", "Jam" },
                 new[] { "Lathe", "1/2/2026 8:00:00 AM", "1/2/2026 9:00:00 AM", "Setup" });
 
-            // It ends by showing the count in a message box, which needs a display that the tests do not have.
-            Assert.Throws<TypeInitializationException>(() => AddIn("Import Downtime").Execute(new Design { ActiveModel = facility }));
+            // It ends by showing the count in a message box, closed here once shown, on the windows' thread.
+            Dorvetec.Tests.MainWindow.MainWindowTests.OnWindowThread(() =>
+            {
+                using (var close = new System.Windows.Forms.Timer { Interval = 100 })
+                {
+                    close.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault(form => form.Modal)?.Close();
+                    close.Start();
+                    AddIn("Import Downtime").Execute(new Design { ActiveModel = facility });
+                }
+            });
 
             var exceptions = (IRepeatingProperty)press.Properties["WorkPeriodExceptions"];
             Assert.Equal(1, exceptions.Rows.Count);

@@ -2,7 +2,8 @@ extern alias DorvetecApp;
 
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using DoWorkEventArgs = System.ComponentModel.DoWorkEventArgs;
+using RunWorkerCompletedEventArgs = System.ComponentModel.RunWorkerCompletedEventArgs;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -16,6 +17,9 @@ namespace Dorvetec.Tests.Licensing
 {
     public class LicenseScreenTests
     {
+        static void Invoke(LicenseManagementForm screen, string handler, EventArgs e) =>
+            typeof(LicenseManagementForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(screen, new object[] { screen, e });
+
         [Fact]
         public void The_licence_screen_given_a_key_shows_the_refusal_the_licence_manager_reports()
         {
@@ -40,12 +44,11 @@ namespace Dorvetec.Tests.Licensing
                         {
                             screen.Show(window);
                             Application.DoEvents();
-                            // Past the confirmation box: the activation runs on the screen's worker.
-                            typeof(LicenseManagementForm).GetMethod("OnAuthenticateThread", BindingFlags.Instance | BindingFlags.NonPublic)
-                                .Invoke(screen, new object[] { key });
-                            var clock = Stopwatch.StartNew();
-                            while (notices.Count == 0 && clock.Elapsed < TimeSpan.FromSeconds(20))
-                                Application.DoEvents();
+                            // Past the confirmation box: the activation the screen's worker runs, then its completion on
+                            // the window's thread, as the worker hands it back.
+                            var work = new DoWorkEventArgs(key);
+                            Invoke(screen, "authenticateThread_DoWork", work);
+                            Invoke(screen, "authenticateThread_RunWorkerCompleted", new RunWorkerCompletedEventArgs(work.Result, null, false));
                         }
                         Assert.Single(notices);
                         Assert.Contains(refusal, notices[0]);
