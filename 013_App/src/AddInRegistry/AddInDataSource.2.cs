@@ -688,10 +688,10 @@ namespace AddInRegistry
         /// <summary>
         /// Saves the project into a container the factory opens on the stream: the main stream holds
         /// the project element (the file version, the program version, the project's id and licence
-        /// state), the libraries it refers to, the definitions of its models (a base, and the class of an object, before the models
-        /// derived from it), each model with its experiments (the handlers add the views' state of
-        /// each), then the project's own lists and the items the content referred to. Refused
-        /// without a licence that lets the project be saved.
+        /// state), the libraries it refers to, the definitions of its models (a base before the models
+        /// derived from it, an object's class before the model holding it), each model with its
+        /// experiments (the handlers add the views' state of each), then the project's own lists and
+        /// the items the content referred to. Refused without a licence that lets the project be saved.
         /// </summary>
         public ieb A(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool notify, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
         {
