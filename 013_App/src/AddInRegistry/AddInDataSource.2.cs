@@ -778,10 +778,14 @@ namespace AddInRegistry
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
             definition.GetStates().WriteXml(writer, context);
-            if (definition.GetEvents().Count > 0)
+            var ownEvents = new List<global::App.FunctionBases.EventDefinition>();
+            foreach (global::App.FunctionBases.EventDefinition eventDefinition in definition.GetEvents())
+                if (ReferenceEquals(eventDefinition.doG, definition.GetEvents()))
+                    ownEvents.Add(eventDefinition);
+            if (ownEvents.Count > 0)
             {
                 writer.WriteStartElement("Events");
-                foreach (global::App.FunctionBases.EventDefinition eventDefinition in definition.GetEvents())
+                foreach (global::App.FunctionBases.EventDefinition eventDefinition in ownEvents)
                     eventDefinition.WriteXml(writer);
                 writer.WriteEndElement();
             }
@@ -797,7 +801,7 @@ namespace AddInRegistry
             {
                 writer.WriteStartElement("Processes");
                 XmlHelper.WriteAttribute(writer, "Order", string.Join(",", definition.Experiments2.ConvertAll(process => process.Name)));
-                foreach (global::App.Facility.ProcessElement process in definition.Experiments2)
+                foreach (global::App.Facility.ProcessElement process in definition.Experiments2.FindAll(process => ReferenceEquals(process.Parent, definition)))
                     process.WriteXml3(writer, context);
                 writer.WriteEndElement();
             }

@@ -77,6 +77,8 @@ namespace Dorvetec.Tests.Project
             AddInDataSource project = NewProject();
             ((GalteZa.IIntelligentObject)Drop(project, 1)).Properties["InitialCost"].Value = "12.5";
             ((GalteZa.IIntelligentObject)Drop(project, 2)).Properties["DisplayName"].Value = "Press";
+            FacilityModel model = project.Models[0].GetFacilityModel();
+            int processes = model.Experiments2.Count, events = model.GetEvents().Count;
 
             // The Save command refuses without a licence; the file is written by the save below its gate.
             string path = Path.Combine(folder, "Two objects.spfx");
@@ -87,7 +89,9 @@ namespace Dorvetec.Tests.Project
             controller.RunCommand(DorvetecCommand.NewProject);
             AddInDataSource opened = Open(path);
             Assert.Same(opened, controller.GetProjectContext().A());
-            List<AttachedObjectType> objects = opened.Models[0].GetFacilityModel().Elements2;
+            FacilityModel reopened = opened.Models[0].GetFacilityModel();
+            Assert.Equal(new[] { processes, events }, new[] { reopened.Experiments2.Count, reopened.GetEvents().Count });
+            List<AttachedObjectType> objects = reopened.Elements2;
             Assert.Equal(new[] { "Model2_1", "Model2_2" }, objects.Select(o => o.Name));
             Assert.Equal(new[] { "12.5", "0.0" }, objects.Select(o => Value(o, "InitialCost")));
             Assert.Equal(new[] { "", "Press" }, objects.Select(o => Value(o, "DisplayName")));

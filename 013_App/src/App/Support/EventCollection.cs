@@ -91,12 +91,15 @@ namespace App.Support
         }
 
         /// <summary>
-        /// Adds an event while the model defines its own schema: the event is owned here, but
-        /// nobody is notified.
+        /// Adds an event while the model defines its own schema (owned here) or takes in its
+        /// base's (which stay the base's), but nobody is notified.
         /// </summary>
         public void Add(EventDefinition eventDefinition)
         {
-            eventDefinition.ownerLink = this;
+            if (eventDefinition.ownerLink == null)
+            {
+                eventDefinition.ownerLink = this;
+            }
             Cky.Add(eventDefinition);
         }
 
