@@ -688,10 +688,10 @@ namespace AddInRegistry
         /// <summary>
         /// Saves the project into a container the factory opens on the stream: the main stream holds
         /// the project element (the file version, the program version, the project's id and licence
-        /// state), the libraries it refers to, the definitions of its models (a base, and the class of an object, before the models
-        /// derived from it), each model with its experiments (the handlers add the views' state of
-        /// each), then the project's own lists and the items the content referred to. Refused
-        /// without a licence that lets the project be saved.
+        /// state), the libraries it refers to, the definitions of its models (a base before the models
+        /// derived from it, an object's class before the model holding it), each model with its
+        /// experiments (the handlers add the views' state of each), then the project's own lists and
+        /// the items the content referred to. Refused without a licence that lets the project be saved.
         /// </summary>
         public ieb A(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool notify, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
         {
@@ -778,10 +778,14 @@ namespace AddInRegistry
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
             definition.GetStates().WriteXml(writer, context);
-            if (definition.GetEvents().Count > 0)
+            var ownEvents = new List<global::App.FunctionBases.EventDefinition>();
+            foreach (global::App.FunctionBases.EventDefinition eventDefinition in definition.GetEvents())
+                if (ReferenceEquals(eventDefinition.doG, definition.GetEvents()))
+                    ownEvents.Add(eventDefinition);
+            if (ownEvents.Count > 0)
             {
                 writer.WriteStartElement("Events");
-                foreach (global::App.FunctionBases.EventDefinition eventDefinition in definition.GetEvents())
+                foreach (global::App.FunctionBases.EventDefinition eventDefinition in ownEvents)
                     eventDefinition.WriteXml(writer);
                 writer.WriteEndElement();
             }
@@ -797,7 +801,7 @@ namespace AddInRegistry
             {
                 writer.WriteStartElement("Processes");
                 XmlHelper.WriteAttribute(writer, "Order", string.Join(",", definition.Experiments2.ConvertAll(process => process.Name)));
-                foreach (global::App.Facility.ProcessElement process in definition.Experiments2)
+                foreach (global::App.Facility.ProcessElement process in definition.Experiments2.FindAll(process => ReferenceEquals(process.Parent, definition)))
                     process.WriteXml3(writer, context);
                 writer.WriteEndElement();
             }
