@@ -77,12 +77,6 @@ namespace App.Elements
             this.scope = scope;
             this.States = new StateValueList(this);
             this.Events = new kb(this);
-            // One value per state and one binding per event the definition has now; states and
-            // events added later are inserted into each instance by their collections.
-            foreach (global::App.Model.StateVariable2 state in type_definition.bO())
-                this.States.Add(state.CreateInstance(this.States));
-            foreach (global::App.FunctionBases.EventDefinition eventDefinition in type_definition.bo())
-                this.Events.Add(eventDefinition.CreateBinding(this.Events));
             // Index 0 is this class's own slot in the property group; subclasses bind their slots
             // after it.
             this.BindPropertyInstanceReferences(0);
