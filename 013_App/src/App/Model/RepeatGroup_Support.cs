@@ -633,11 +633,9 @@ namespace App.Bindings
 
         public bool TestConditionWith(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ConstraintFilter filter, int execIndex)
         {
-            using (BeginResolve(tokenRunSpace, null))
-            {
-                // The condition holds only when the numeric value is exactly 1.
-                return element.GetNumericPropertyAsDouble(tokenRunSpace, objectRunSpace, filter, execIndex) == 1;
-            }
+            // The condition holds when the property is given: the value it stands for in the run
+            // (references followed) has text.
+            return !string.IsNullOrWhiteSpace(GetElementAt(tokenRunSpace, objectRunSpace, execIndex)?.HXJ);
         }
 
         public string EvaluateText(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace)
