@@ -372,10 +372,13 @@ namespace App.Model
 
         public object E(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => A(context, objectRunSpace, null, -1);
 
-        /// <summary>Whether the value is the same for every run of the given object: it refers to nothing that changes while a model runs.</summary>
+        /// <summary>
+        /// Whether the value names nothing for the given object: the value it stands for there
+        /// (references followed) is empty, so a step that acts on the name it gives has nothing to do.
+        /// </summary>
         public bool IsConstantFor(ObjectRunSpace objectRunSpace)
         {
-            return !HasDynamicReferences;
+            return string.IsNullOrWhiteSpace(GetElementProperty(null, objectRunSpace, -1, true, false)?.HXJ);
         }
 
         public bool A(ObjectRunSpace objectRunSpace) => IsConstantFor(objectRunSpace);
