@@ -19,16 +19,13 @@ namespace PropertyGrid
 
         public PropertyGridItem FindItem(string name) => Find(name);
 
-        /// <summary>The top-level category with this name, or null.</summary>
-        public PropertyGridItem GetCategory(string name)
-        {
-            return Find(item => item.IsCategory && item.GetParent() == null && NameComparer.AreEqual(item.Name, name));
-        }
+        /// <summary>The top-level category with this name, added when the list has none yet (its callers put their items under it).</summary>
+        public PropertyGridItem GetCategory(string name) => AddCategory(name);
 
         /// <summary>Adds a top-level category with this name (or returns the one already there).</summary>
         public PropertyGridItem AddCategory(string name)
         {
-            PropertyGridItem category = GetCategory(name);
+            PropertyGridItem category = Find(item => item.IsCategory && item.GetParent() == null && NameComparer.AreEqual(item.Name, name));
             if (category == null)
             {
                 category = PropertyGridItem.A(name);

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DorvetecApp::AddInLoader;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Drawing;
@@ -66,6 +67,33 @@ namespace Dorvetec.Tests.Experiments
                 .Where(type => typeof(IDesignAddIn).IsAssignableFrom(type)).Select(type => (IDesignAddIn)Activator.CreateInstance(type)).Single(addIn => addIn.Name == name);
         }
 
+        /// <summary>
+        /// Runs the add-in on a window thread of its own, as the main window runs it, closing the message
+        /// box it ends with (the number of records it handled) once it shows; hands on what it throws.
+        /// </summary>
+        static void Execute(IDesignAddIn addIn, IModel model)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
+                    {
+                        closer.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList().ForEach(form => form.Close());
+                        closer.Start();
+                        addIn.Execute(new Design { ActiveModel = model });
+                    }
+                }
+                catch (Exception e) { error = e; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw new Exception("On the window's thread", error);
+        }
+
         void WriteMesTable(string name, params string[][] rows)
         {
             var table = new DataTable(name);
@@ -96,11 +124,41 @@ namespace Dorvetec.Tests.Experiments
                 new[] { "Press", "1/2/2026 8:00:00 AM", "1/2/2026 9:30:00 AM", "Jam" },
                 new[] { "Lathe", "1/2/2026 8:00:00 AM", "1/2/2026 9:00:00 AM", "Setup" });
 
-            // It ends by showing the count in a message box, which needs a display that the tests do not have.
-            Assert.Throws<TypeInitializationException>(() => AddIn("Import Downtime").Execute(new Design { ActiveModel = facility }));
+            Execute(AddIn("Import Downtime"), facility);
 
             var exceptions = (IRepeatingProperty)press.Properties["WorkPeriodExceptions"];
             Assert.Equal(1, exceptions.Rows.Count);
+        }
+
+        [Fact]
+        public void Export_schedule_sends_each_planned_job_to_MES_with_its_entity_and_times()
+        {
+            var project = new FreeSpaceSteeringModel(context);
+            project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
+            var model = project.Models.Last().GetFacility();
+            Table2 table = model.AddNewTable();
+            table.Name = "Jobs";
+            foreach (string column in new[] { "wo_id", "oper_id", "seq_no", "state_cd", "first_job" })
+                table.GetScopeContext().AddPropertyDefinition(new DorvetecApp::App.Model.PropertyDefinition(column));
+            foreach (string column in new[] { "sched_start_time_local", "sched_finish_time_local", "sched_ent_name" })
+                table.GetScopeContext().AddState(new DorvetecApp::App.Tables.StringStateDefinition(column, true, false));
+            IRow job = ((IModel)model).Tables["Jobs"].Rows.Create();
+            foreach (var value in new[] { ("wo_id", "WO1"), ("oper_id", "10"), ("seq_no", "1"), ("state_cd", "1"), ("first_job", "True") })
+                job.Properties[value.Item1].Value = value.Item2;
+            // The planned times and entity, read in as a project's load reads a row's stored state values (a plan's values while no run holds any).
+            using (var reader = System.Xml.XmlReader.Create(new StringReader("<StateValues><StateValue State='sched_start_time_local'>2026-01-02T08:00:00</StateValue><StateValue State='sched_finish_time_local'>2026-01-02T09:30:00</StateValue><StateValue State='sched_ent_name'>Press</StateValue></StateValues>")))
+            {
+                reader.MoveToContent();
+                table.GetChildCollection().A(reader, null, table, 0);
+            }
+            WriteMesTable("ent", new[] { "ent_id", "ent_name" }, new[] { "7", "Press" });
+
+            Execute(AddIn("Export Schedule to MES"), model);
+
+            Assert.Equal(new[] { "<exec session=\"\" object=\"job\" method=\"UpdateSpecific\"><param name=\"wo_id\">WO1</param><param name=\"oper_id\">10</param><param name=\"seq_no\">1</param>" +
+                "<param name=\"sched_start_time_local\">01/02/2026 08:00:00 AM</param><param name=\"sched_finish_time_local\">01/02/2026 09:30:00 AM</param>" +
+                "<param name=\"target_sched_ent_id\">7</param><param name=\"spare1\">Press</param><param name=\"state_cd\">2</param></exec>" },
+                File.ReadAllLines(Path.Combine(mesData, "commands.log")).Select(line => System.Text.RegularExpressions.Regex.Replace(line, "session=\"[^\"]*\"", "session=\"\"")));
         }
     }
 }
