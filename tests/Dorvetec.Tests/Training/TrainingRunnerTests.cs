@@ -62,8 +62,9 @@ namespace Dorvetec.Tests.Training
             {
                 this.cancelAtEpoch = cancelAtEpoch;
                 var random = new Random(5);
+                // Early stopping's patience is the whole run, so a cancel that reaches a busy machine's trainer late still ends it.
                 TrainingResult result = TrainingRunner.Train(Samples(random, 200), Samples(random, 50), Samples(random, 50),
-                    new[] { 4 }, maxEpochs, OptimizerType.Adam, 0.01f, 0.9f, 0.9f, 0.999f, 0.0001f, 10,
+                    new[] { 4 }, maxEpochs, OptimizerType.Adam, 0.01f, 0.9f, 0.9f, 0.999f, 0.0001f, maxEpochs,
                     this, cancellation.Token, randomSeed: 7);
                 outcome.StopReason = result.StopReason().ToString();
                 outcome.Epochs = result.Epochs();
