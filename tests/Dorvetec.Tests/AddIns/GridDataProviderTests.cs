@@ -7,8 +7,11 @@ using System.Linq;
 using System.Reflection;
 using DorvetecApp::AddInLoader;
 using DorvetecApp::AgentStatistics;
-using DorvetecApp::App.Drawing;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::App.Tables;
+using DorvetecApp::PropertyGrid;
+using DorvetecApp::Timeline;
 using GalteZa.Extensions;
 using Npgsql;
 using Xunit;
@@ -51,12 +54,19 @@ namespace Dorvetec.Tests.AddIns
             return AssemblyLoader.LoadTypes(Path.Combine(copy, name + ".dll"), null).Item2;
         }
 
-        /// <summary>A new project's model with a table of the given columns (text columns, and a real column per name starting with a '#').</summary>
+        /// <summary>
+        /// The New Project and New Model commands' model (behind the licence gate, which refuses
+        /// here), with a table as the table view's Add Data Table command adds it, of the given
+        /// columns: text columns, and a real column per name starting with a '#'.
+        /// </summary>
         internal static Table2 NewTable(params string[] columns)
         {
-            var project = new FreeSpaceSteeringModel(new ModelContext());
-            project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
-            Table2 table = project.Models.Last().GetFacility().AddNewTable();
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            Table2 table = controller.GetProjectContext().A().Models[0].GetFacility().AddNewTable();
             foreach (string column in columns)
                 table.GetScopeContext().AddPropertyDefinition(column.StartsWith("#")
                     ? new DorvetecApp::App.Properties.NumericPropertyDefinition(column.Substring(1), NumericDataType.Real)
@@ -69,6 +79,16 @@ namespace Dorvetec.Tests.AddIns
             return table.GetNameStore().GetRows().OfType<DorvetecApp::App.Model.TableRow>().Select(row => string.Join(" ", row.GetValues().Cast<DorvetecApp::App.Model.PropertyInstance>().Select(value => value.RawValue))).ToArray();
         }
 
+        static string[] Import(Table2 table)
+        {
+            using (var cache = new DataCache())
+            {
+                var result = table.ImportFromProvider(TableImportReason.UI, DorvetecApp::StepDefinitions.LogLevel2.Member0, cache, null);
+                Assert.True(result.Complete, result.Message);
+            }
+            return Rows(table);
+        }
+
         static string[] BindAndImport(Type[] addIn, Table2 table, string settingsType, params (string Name, object Value)[] settings)
         {
             var provider = (IGridDataProvider)Activator.CreateInstance(addIn.First(type => typeof(IGridDataProvider).IsAssignableFrom(type)), true);
@@ -79,27 +99,41 @@ namespace Dorvetec.Tests.AddIns
             var bytes = (byte[])type.GetMethod("ToBytes", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(values, null);
 
             Assert.True(table.ImportFromProvider(provider, "Binding", bytes).Complete);
-            using (var cache = new DataCache())
-            {
-                var result = table.ImportFromProvider(TableImportReason.UI, DorvetecApp::StepDefinitions.LogLevel2.Member0, cache, null);
-                Assert.True(result.Complete, result.Message);
-            }
-            return Rows(table);
+            return Import(table);
+        }
+
+        string[] BindToXml(Table2 table)
+        {
+            File.WriteAllText(Path.Combine(folder, "rows.xslt"),
+                "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><Rows>" +
+                "<xsl:for-each select='orders/order'><Row><Id><xsl:value-of select='@id'/></Id><Qty><xsl:value-of select='@qty'/></Qty></Row></xsl:for-each>" +
+                "</Rows></xsl:template></xsl:stylesheet>");
+            return BindAndImport(LoadAddIn(folder, "XMLGridDataProvider"), table, "XMLGridDataSettings",
+                ("InputFileOrFolderName", Path.Combine(folder, "orders.xml")), ("StylesheetFileName", Path.Combine(folder, "rows.xslt")));
         }
 
         [Fact]
         public void The_XML_provider_fills_a_table_with_the_rows_a_stylesheet_makes_of_an_XML_file()
         {
             File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='A1' qty='3'/><order id='B2' qty='5.5'/></orders>");
-            File.WriteAllText(Path.Combine(folder, "rows.xslt"),
-                "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><Rows>" +
-                "<xsl:for-each select='orders/order'><Row><Id><xsl:value-of select='@id'/></Id><Qty><xsl:value-of select='@qty'/></Qty></Row></xsl:for-each>" +
-                "</Rows></xsl:template></xsl:stylesheet>");
 
-            string[] rows = BindAndImport(LoadAddIn(folder, "XMLGridDataProvider"), NewTable("Id", "#Qty"), "XMLGridDataSettings",
-                ("InputFileOrFolderName", Path.Combine(folder, "orders.xml")), ("StylesheetFileName", Path.Combine(folder, "rows.xslt")));
+            Assert.Equal(new[] { "A1 3", "B2 5.5" }, BindToXml(NewTable("Id", "#Qty")));
+        }
 
-            Assert.Equal(new[] { "A1 3", "B2 5.5" }, rows);
+        [Fact]
+        public void A_keyed_table_imported_again_updates_the_rows_whose_key_comes_again_appends_the_new_and_deletes_the_rest()
+        {
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='A1' qty='3'/><order id='B2' qty='5.5'/></orders>");
+            Table2 table = NewTable("Id", "#Qty");
+            table.GetScopeContext().SetKeyProperty(table.GetScopeContext().G("Id"));
+            table.ImportType = Table2.TableImportType.UpdateAppendDelete;
+            BindToXml(table);
+            var kept = table.GetNameStore().GetRows()[1];
+
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='C3' qty='1'/><order id='B2' qty='7'/></orders>");
+
+            Assert.Equal(new[] { "B2 7", "C3 1" }, Import(table));
+            Assert.Same(kept, table.GetNameStore().GetRows()[0]);
         }
 
         [Fact]
@@ -155,6 +189,19 @@ namespace Dorvetec.Tests.AddIns
             {
                 Environment.SetEnvironmentVariable("FACTMES_DATA", null);
             }
+        }
+
+        [Fact]
+        public void A_bound_table_is_imported_anew_when_its_model_imports_its_tables_before_a_run()
+        {
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='A1' qty='3'/><order id='B2' qty='5.5'/></orders>");
+            Table2 table = NewTable("Id", "#Qty");
+            BindToXml(table);
+            File.WriteAllText(Path.Combine(folder, "orders.xml"), "<orders><order id='C3' qty='1'/></orders>");
+
+            // As the run does before it starts (ExperimentRunner.ExecuteRun).
+            Assert.Equal(LoadState.Completed, table.Parent.Runtime.ImportTables(Table2.ColumnRole.Key, 1, null, true, null, null));
+            Assert.Equal(new[] { "C3 1" }, Rows(table));
         }
     }
 }

@@ -1,9 +1,10 @@
 extern alias DorvetecApp;
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -25,23 +26,41 @@ namespace Dorvetec.Tests.MainWindow
 {
     public class MainWindowTests
     {
-        /// <summary>
-        /// Runs the action on an STA thread of its own, as the program runs its window, and hands on
-        /// what it throws.
-        /// </summary>
-        static void OnWindowThread(Action action)
+        // The one STA thread the windows run on, as the program runs them all on its one UI thread: Mono's
+        // WinForms hands what a worker posts back (a BackgroundWorker's completion) to the thread that made
+        // the process's first control.
+        static readonly BlockingCollection<Action> windowThreadWork = new BlockingCollection<Action>();
+
+        static MainWindowTests()
         {
-            Exception error = null;
             var thread = new Thread(() =>
             {
-                // What the window's message handling throws is reported here, as Main reports it.
-                Application.ThreadException += (sender, e) => error = error ?? e.Exception;
-                try { action(); }
-                catch (Exception e) { error = error ?? e; }
-            });
+                foreach (Action work in windowThreadWork.GetConsumingEnumerable())
+                    work();
+            }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
+        }
+
+        /// <summary>
+        /// Runs the action on the windows' STA thread and hands on what it throws.
+        /// </summary>
+        internal static void OnWindowThread(Action action)
+        {
+            Exception error = null;
+            // What the window's message handling throws is reported here, as Main reports it.
+            ThreadExceptionEventHandler report = (sender, e) => error = error ?? e.Exception;
+            using (var done = new ManualResetEventSlim())
+            {
+                windowThreadWork.Add(() =>
+                {
+                    Application.ThreadException += report;
+                    try { action(); }
+                    catch (Exception e) { error = error ?? e; }
+                    finally { Application.ThreadException -= report; done.Set(); }
+                });
+                done.Wait();
+            }
             if (error != null)
                 throw new Exception("On the window's thread", error);
         }
@@ -50,7 +69,7 @@ namespace Dorvetec.Tests.MainWindow
         /// Does what Main does: the settings and the licence gate, which refuses here; then what
         /// Main does past the gate, up to the main window it creates.
         /// </summary>
-        static DorvetecDesign CreateMainWindow(string folder)
+        internal static DorvetecDesign CreateMainWindow(string folder)
         {
             var startupContext = new StartupContext();
             var logger = new FileLogger(Path.Combine(folder, "DorvetecLog.txt"));
@@ -71,7 +90,7 @@ namespace Dorvetec.Tests.MainWindow
             return (DorvetecDesign)constructor.Invoke(new object[] { logger, context, configCallback });
         }
 
-        static T Field<T>(DorvetecDesign window, string name) =>
+        internal static T Field<T>(DorvetecDesign window, string name) =>
             (T)typeof(DorvetecDesign).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
 
         [Fact]
