@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using DorvetecApp::AddInLoader;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Drawing;
@@ -68,30 +67,21 @@ namespace Dorvetec.Tests.Experiments
         }
 
         /// <summary>
-        /// Runs the add-in on a window thread of its own, as the main window runs it, closing the message
-        /// box it ends with (the number of records it handled) once it shows; hands on what it throws.
+        /// Runs the add-in on the windows' thread, as the main window runs it, closing the message box it
+        /// ends with (the number of records it handled) once it shows.
         /// </summary>
         static void Execute(IDesignAddIn addIn, IModel model)
         {
-            Exception error = null;
-            var thread = new Thread(() =>
+            MainWindow.MainWindowTests.OnWindowThread(() =>
             {
-                try
+                var open = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList();
+                using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
                 {
-                    using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
-                    {
-                        closer.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList().ForEach(form => form.Close());
-                        closer.Start();
-                        addIn.Execute(new Design { ActiveModel = model });
-                    }
+                    closer.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Except(open).ToList().ForEach(form => form.Close());
+                    closer.Start();
+                    addIn.Execute(new Design { ActiveModel = model });
                 }
-                catch (Exception e) { error = e; }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null)
-                throw new Exception("On the window's thread", error);
         }
 
         void WriteMesTable(string name, params string[][] rows)
