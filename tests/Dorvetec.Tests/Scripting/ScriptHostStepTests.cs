@@ -80,5 +80,22 @@ namespace Dorvetec.Tests.Scripting
                 Assert.Equal(5.0, context.ReturnValue);
             }
         }
+
+        [Fact]
+        public void A_step_script_that_raises_hands_its_error_back_and_the_host_keeps_serving()
+        {
+            string script = Path.Combine(folder, "Raising.py");
+            File.WriteAllText(script, "def Execute(propertyReaders, context):\n    raise ValueError(\"the buffer has no room left\")\n");
+            var environment = new HostEnvironment(new HostOptions(-1, false, false, false), new HostPaths(HostDirectory(), PythonLibrary), null, folder, "");
+            IScriptRunner runner = environment.CreateValidatingScriptRunner(false, out ScriptHostProcess host, false);
+            using (host)
+            {
+                int id = runner.PrepareStepScript(script);
+                var error = Assert.ThrowsAny<Exception>(() => runner.RunStepScript(id, new Readers(), new StepContext()));
+
+                Assert.Contains("the buffer has no room left", error.Message);
+                Assert.Matches(@"^\d+\.\d+\.\d+$", runner.GetDotNetVersion());
+            }
+        }
     }
 }
