@@ -17,9 +17,10 @@ using Xunit;
 namespace Dorvetec.Tests.Experiments
 {
     /// <summary>
-    /// 024's two design add-ins, loaded from a copy of the App's UserExtensions folder as the App's
-    /// AddInCollection loads them, run on a new project's model against the FactMES stand-in's data in a
-    /// folder of the test's own (FACTMES_DATA).
+    /// 024's two design add-ins, loaded from a copy of the App's UserExtensions folder with the add-in
+    /// loader's AssemblyLoader (the App's AddInCollection, above it, loads an unsigned add-in only under a
+    /// licence), run on a new project's model against the FactMES stand-in's data in a folder of the
+    /// test's own (FACTMES_DATA).
     /// </summary>
     public class MesDesignAddInTests : IDisposable
     {
@@ -34,11 +35,9 @@ namespace Dorvetec.Tests.Experiments
             while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
                 root = root.Parent;
             string built = Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "UserExtensions", "WonderwareMES");
+            Directory.CreateDirectory(Path.Combine(folder, "UserExtensions", "WonderwareMES"));
             foreach (string file in Directory.GetFiles(built))
-            {
-                Directory.CreateDirectory(Path.Combine(folder, "UserExtensions", "WonderwareMES"));
                 File.Copy(file, Path.Combine(folder, "UserExtensions", "WonderwareMES", Path.GetFileName(file)));
-            }
             mesData = Path.Combine(folder, "FactMES");
             Directory.CreateDirectory(mesData);
             Environment.SetEnvironmentVariable("FACTMES_DATA", mesData);
