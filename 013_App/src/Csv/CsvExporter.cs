@@ -13,7 +13,7 @@ namespace Csv
     /// <summary>
     /// Writes rows to a CSV stream: a header line of the columns' display names, then one line per
     /// row with each column's value as text, every field escaped for the separator. The columns
-    /// are the typed list's item properties, or the browsable properties of the row type. The
+    /// are the typed list's browsable item properties, or the browsable properties of the row type. The
     /// stream is left open for the caller to close.
     /// </summary>
     internal static class CsvExporter
@@ -62,7 +62,7 @@ namespace Csv
 
         private static void WriteRows(PropertyDescriptorCollection columns, IEnumerable rows, Stream stream, char separator, IFormatProvider formatProvider)
         {
-            List<PropertyDescriptor> columnList = columns.Cast<PropertyDescriptor>().ToList();
+            List<PropertyDescriptor> columnList = columns.Cast<PropertyDescriptor>().Where(column => column.IsBrowsable).ToList();
             using (StreamWriter writer = new StreamWriter(stream, Encoding.UTF8, 4096, true))
             {
                 writer.WriteLine(string.Join(separator.ToString(), columnList.Select(column => CsvEscaping.Escape(column.DisplayName, separator))));
