@@ -100,7 +100,7 @@ namespace AutoCompleteProviders
 			// Assembly.Load throws if the assembly cannot be found. Because this runs in the type
 			// initialiser, every later use of EnumProvider would then fail with a
 			// TypeInitializationException.
-			EnumProvider.EnumsAssembly = Assembly.Load("DorvetecEnums");
+			EnumProvider.EnumsAssembly = Assembly.Load("Dorvetec.Enums");
 		}
 		
 		private EnumProvider()

@@ -436,7 +436,7 @@ namespace Parsing {
             else if (checkForEnumValueAssignment && length == 2) {
                 string enumValueName = chunk;
                 try {
-                    System.Reflection.Assembly dorvetecEnumsAssembly = System.Reflection.Assembly.Load("DorvetecEnums");
+                    System.Reflection.Assembly dorvetecEnumsAssembly = System.Reflection.Assembly.Load("Dorvetec.Enums");
                     // A missing assembly or type throws and lands in the catch below, so every
                     // lookup failure gives the same message.
                     Type dorvetecEnum = dorvetecEnumsAssembly.GetType($"Dorvetec.DorvetecEnums.{enumName}", throwOnError: true, ignoreCase: true);
