@@ -791,7 +791,7 @@ namespace AddInRegistry
         public global::App.Facility.AttachedObjectType GetControls(string scenarioName, RunReplicationRequestControl[] controls)
         {
             var instance = (global::App.Facility.AttachedObjectType)ResultTables.GetFacility().CreateInstance(scenarioName);
-            foreach (var control in controls)
+            foreach (var control in controls ?? new RunReplicationRequestControl[0])
                 instance.Properties.GetProperty(control.Name)?.SetCultureInvariantStringValue(control.Value, null);
             return instance;
         }

@@ -1309,7 +1309,9 @@ namespace AddInRegistry
 
             public void ReplicationRunning(string reqID) => pool.dispatcher.OnReplicationRunning(reqID);
 
-            public void ReplicationStatus(RunReplicationStatus status) => pool.dispatcher.OnReplicationStatus(status);
+            // The dispatcher asks the node whether it is still alive on each status, a call the node
+            // answers on the channel this status came on, so it is handled once the status is taken.
+            public void ReplicationStatus(RunReplicationStatus status) => System.Threading.Tasks.Task.Run(() => pool.dispatcher.OnReplicationStatus(status));
 
             public void ReplicationWarning(string reqID, string warningMessage) => pool.dispatcher.OnReplicationWarning(reqID, warningMessage);
 

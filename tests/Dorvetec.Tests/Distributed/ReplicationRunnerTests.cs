@@ -11,6 +11,10 @@ using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Diagnostics;
 using DorvetecApp::App.Experimentation;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec.Subdermal;
+using DorvetecApp::Packaging2;
+using DorvetecApp::Timeline;
 using FenleVio;
 using GalteZa;
 using Xunit;
@@ -73,8 +77,8 @@ namespace Dorvetec.Tests.Distributed
             return Path.Combine(root.FullName, "013_App", "bin", bin.Name, "DorvetecReplicationRunner.exe");
         }
 
-        /// <summary>Sends one replication of the model file and returns its final result.</summary>
-        ReplicationResult Run(string modelFile, string modelName)
+        /// <summary>Sends one replication of the model file, asking for the responses, and returns its final result.</summary>
+        ReplicationResult Run(string modelFile, string modelName, params RunReplicationResponseRequest[] responses)
         {
             var results = new BlockingCollection<ReplicationResult>();
             using (var dispatcher = ReplicationDispatcher.Create(new ModelContext(), Experiment2.ReplicationRunType.External, false, new StatisticsSummarizer.ArchiveFactory2(), 1))
@@ -88,8 +92,7 @@ namespace Dorvetec.Tests.Distributed
                     ScenarioName = "Scenario1",
                     ReplicationNumber = 1,
                     ReplicationsRequired = 1,
-                    Controls = new RunReplicationRequestControl[0],
-                    Responses = new RunReplicationResponseRequest[0],
+                    Responses = responses,
                     StartingTime = new DateTime(2026, 1, 1),
                     EndingTimeHours = 8,
                 }, CancellationToken.None, null, e =>
@@ -101,6 +104,42 @@ namespace Dorvetec.Tests.Distributed
                 Assert.True(results.TryTake(out var final, TimeSpan.FromSeconds(60)));
                 return final;
             }
+        }
+
+        /// <summary>
+        /// A new project with one model that runs 8 hours (the New and New Model commands behind the licence gate, which
+        /// refuses here), written by the project's save below its gate; returns the model's name.
+        /// </summary>
+        static string WriteModel(string path)
+        {
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            ExperimentRunner model = project.Models[project.Models.Count - 1];
+            model.GetSettings().RunEndType = global::Dorvetec.RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 8;
+            using (Stream stream = File.Create(path))
+                project.WriteProject(stream, PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+            return model.Name;
+        }
+
+        [Fact]
+        public void A_replication_of_a_small_model_runs_on_the_runner_and_its_result_comes_back()
+        {
+            string model = Path.Combine(dir, "Plain.spfx");
+            string name = WriteModel(model);
+
+            var result = Run(model, name, new RunReplicationResponseRequest { Name = "End", DisplayName = "End", Expression = "Run.TimeNow" });
+
+            Assert.Equal(ExperimentationStatus.Completed, result.GetStatus());
+            Assert.Equal(8.0, result.GetEndSimulationTime());
+            var response = Assert.Single(result.GetResponseResults());
+            Assert.Equal("End", response.Name);
+            Assert.Null(response.Error);
+            Assert.Equal(8.0, response.Value);
         }
 
         [Fact]
