@@ -74,8 +74,10 @@ namespace Dorvetec.Tests.MainWindow
         static T Field<T>(DorvetecDesign window, string name) =>
             (T)typeof(DorvetecDesign).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
 
-        [Fact]
-        public void The_main_window_shows_makes_a_new_project_through_its_command_and_closes()
+        /// <summary>
+        /// Shows the main window, hands it to the job, and closes it through its Exit item.
+        /// </summary>
+        static void WithMainWindow(Action<DorvetecDesign> job)
         {
             string folder = Path.Combine(Path.GetTempPath(), "MainWindow-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
@@ -88,18 +90,7 @@ namespace Dorvetec.Tests.MainWindow
                         window.Show();
                         Application.DoEvents();
                         Assert.True(window.Visible);
-                        ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                        object before = controller.GetProjectContext().Document;
-
-                        // The New item stays off without a licence; the command it is bound to runs as the
-                        // controller runs a command.
-                        var newItem = Field<BackstageViewButtonItem>(window, "backstageViewButtonItem1");
-                        Assert.False(newItem.Enabled);
-                        controller.RunCommand(Field<CommandBinder>(window, "commandExtender").GetCommand(newItem));
-                        Application.DoEvents();
-
-                        Assert.NotNull(controller.GetProjectContext().Document);
-                        Assert.NotSame(before, controller.GetProjectContext().Document);
+                        job(window);
                         Field<BackstageViewButtonItem>(window, "backstageViewButtonItem7").PerformClick();
                         Application.DoEvents();
                         Assert.True(window.IsDisposed);
@@ -113,47 +104,75 @@ namespace Dorvetec.Tests.MainWindow
         }
 
         [Fact]
+        public void The_main_window_shows_makes_a_new_project_through_its_command_and_closes()
+        {
+            WithMainWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                object before = controller.GetProjectContext().Document;
+
+                // The New item stays off without a licence; the command it is bound to runs as the
+                // controller runs a command.
+                var newItem = Field<BackstageViewButtonItem>(window, "backstageViewButtonItem1");
+                Assert.False(newItem.Enabled);
+                controller.RunCommand(Field<CommandBinder>(window, "commandExtender").GetCommand(newItem));
+                Application.DoEvents();
+
+                Assert.NotNull(controller.GetProjectContext().Document);
+                Assert.NotSame(before, controller.GetProjectContext().Document);
+            });
+        }
+
+        [Fact]
         public void The_ribbon_pages_items_run_their_commands_and_show_their_state()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "MainWindow-" + Guid.NewGuid());
-            Directory.CreateDirectory(folder);
+            WithMainWindow(window =>
+            {
+                CommandManager manager = Field<ProjectController>(window, "sessionManager").GetCommandDispatcher();
+                var binder = Field<CommandBinder>(window, "commandExtender");
+                var ribbon = Field<RibbonControl>(window, "ribbonControl");
+                var ran = new List<DorvetecCommand>();
+                foreach (RibbonPage page in ribbon.PageCategories.Cast<RibbonPageCategory>().SelectMany(category => category.Pages.Cast<RibbonPage>()))
+                {
+                    List<BarItem> items = page.Groups.Cast<RibbonPageGroup>().SelectMany(group => group.ItemLinks.Cast<BarItemLink>())
+                        .Select(link => link.Item).Where(item => binder.GetCommand(item) != default(DorvetecCommand)).ToList();
+                    // Each item shows its command's state; without a licence most are off.
+                    foreach (BarItem item in items)
+                        Assert.Equal(manager.GetCommands()[binder.GetCommand(item)].IsEnabled(), item.Enabled);
+                    BarItem runnable = items.FirstOrDefault(item => item.Enabled);
+                    if (runnable == null)
+                        continue;
+                    DorvetecCommand command = binder.GetCommand(runnable);
+                    Assert.NotEqual(command, manager.GetActiveCommand());
+                    runnable.PerformClick();
+                    Application.DoEvents();
+                    Assert.Equal(command, manager.GetActiveCommand());
+                    ran.Add(command);
+                }
+                Assert.Contains(DorvetecCommand.ViewAll3DObjects, ran);
+            });
+        }
+
+        [Fact]
+        public void The_quick_access_toolbar_holds_the_items_of_the_commands_its_setting_names_in_order()
+        {
+            string saved = Settings.Default.QuickAccessToolbarItems;
+            // Names that are no command, or whose command no ribbon item runs, are passed over.
+            Settings.Default.QuickAccessToolbarItems = "Redo,NoSuchCommand,Undo,Stop,SaveProject";
             try
             {
-                OnWindowThread(() =>
+                WithMainWindow(window =>
                 {
-                    using (DorvetecDesign window = CreateMainWindow(folder))
-                    {
-                        window.Show();
-                        Application.DoEvents();
-                        CommandManager manager = Field<ProjectController>(window, "sessionManager").GetCommandDispatcher();
-                        var binder = Field<CommandBinder>(window, "commandExtender");
-                        var ribbon = Field<RibbonControl>(window, "ribbonControl");
-                        var ran = new List<DorvetecCommand>();
-                        foreach (RibbonPage page in ribbon.PageCategories.Cast<RibbonPageCategory>().SelectMany(category => category.Pages.Cast<RibbonPage>()))
-                        {
-                            List<BarItem> items = page.Groups.Cast<RibbonPageGroup>().SelectMany(group => group.ItemLinks.Cast<BarItemLink>())
-                                .Select(link => link.Item).Where(item => binder.GetCommand(item) != default(DorvetecCommand)).ToList();
-                            // Each item shows its command's state; without a licence most are off.
-                            foreach (BarItem item in items)
-                                Assert.Equal(manager.GetCommands()[binder.GetCommand(item)].IsEnabled(), item.Enabled);
-                            BarItem runnable = items.FirstOrDefault(item => item.Enabled);
-                            if (runnable == null)
-                                continue;
-                            DorvetecCommand command = binder.GetCommand(runnable);
-                            Assert.NotEqual(command, manager.GetActiveCommand());
-                            runnable.PerformClick();
-                            Application.DoEvents();
-                            Assert.Equal(command, manager.GetActiveCommand());
-                            ran.Add(command);
-                        }
-                        Assert.Contains(DorvetecCommand.ViewAll3DObjects, ran);
-                        Field<BackstageViewButtonItem>(window, "backstageViewButtonItem7").PerformClick();
-                    }
+                    var binder = Field<CommandBinder>(window, "commandExtender");
+                    DorvetecCommand[] shown = Field<RibbonControl>(window, "ribbonControl").Toolbar.ItemLinks.Cast<BarItemLink>()
+                        .Select(link => binder.GetCommand(link.Item)).ToArray();
+
+                    Assert.Equal(new[] { DorvetecCommand.Redo, DorvetecCommand.Undo, DorvetecCommand.SaveProject }, shown);
                 });
             }
             finally
             {
-                Directory.Delete(folder, true);
+                Settings.Default.QuickAccessToolbarItems = saved;
             }
         }
     }
