@@ -35,9 +35,11 @@ namespace Dorvetec.Tests.MainWindow
             var thread = new Thread(() =>
             {
                 // What the window's message handling throws is reported here, as Main reports it.
-                Application.ThreadException += (sender, e) => error = error ?? e.Exception;
+                ThreadExceptionEventHandler report = (sender, e) => error = error ?? e.Exception;
+                Application.ThreadException += report;
                 try { action(); }
                 catch (Exception e) { error = error ?? e; }
+                finally { Application.ThreadException -= report; }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
