@@ -54,15 +54,19 @@ namespace Dorvetec.Tests.Project
             return controller.GetProjectContext().A();
         }
 
-        // As the facility view drops a class dragged from the library: the object is placed, then
-        // its addition is recorded for undo.
+        // A class dragged from the library and dropped on the model's facility view, made as its
+        // view host makes it (the model's graphics, the view over them and the project's libraries).
         private AttachedObjectType Drop(AddInDataSource project, double x)
         {
-            FacilityModel model = project.Models[0].GetFacilityModel();
-            FacilityModel definition = project.GetModel().ObjectDefinitionFor(project.Models[1].GetFacilityModel().GetModelId().ToString());
-            AttachedObjectType placed = model.A(definition, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(x, 0, 0), null);
-            controller.GetProjectContext().HUX.Record(new FacilityView.AddObjectCommand(controller, placed, model), null, null);
-            return placed;
+            ExperimentRunner model = project.Models[0];
+            if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
+                model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink())));
+            var view = new FacilityView(graphics, project.bd());
+            view.SetEditorContext(controller);
+            var ray = new AldaLix.Ray(new AldaLix.Vector3(x, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
+            Assert.True(view.DragEnter(ray, project.Models[1].GetFacilityModel().GetModelId().ToString(), null));
+            view.DragDrop(ray, null);
+            return model.GetFacilityModel().Elements2.Last();
         }
 
         private static string Value(AttachedObjectType instance, string property) => ((GalteZa.IIntelligentObject)instance).Properties[property].Value;
@@ -87,6 +91,7 @@ namespace Dorvetec.Tests.Project
             Assert.Equal(new[] { "Model2_1", "Model2_2" }, objects.Select(o => o.Name));
             Assert.Equal(new[] { "12.5", "0.0" }, objects.Select(o => Value(o, "InitialCost")));
             Assert.Equal(new[] { "", "Press" }, objects.Select(o => Value(o, "DisplayName")));
+            Assert.Equal(new[] { new Location2(1, 0, 0), new Location2(2, 0, 0) }, objects.Select(o => o.InitialLocation));
         }
 
         [Fact]
@@ -112,6 +117,32 @@ namespace Dorvetec.Tests.Project
             var failure = Assert.Throws<AggregateException>(() => Open(path));
             Assert.Equal("DocumentLoadException", failure.InnerException.GetType().Name);
             Assert.Same(project, controller.GetProjectContext().A());
+        }
+
+        [Fact]
+        public void Opening_a_file_that_is_not_there_of_the_old_kind_or_of_no_known_kind_tells_the_user_why_and_opens_nothing()
+        {
+            // The window's services (no window is made: these paths need none), their notices
+            // written out as in a batch run; their automatic recovery folder goes in the test's folder.
+            var messages = new List<string>();
+            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            var host = new ServiceHost(null, null, null, null, null, null, null);
+            host.SuppressInteractiveNotifications(messages.Add);
+            var withHost = new ProjectController(host, controller.GetServices());
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            string gone = Path.Combine(folder, "Gone.spfx"), old = Path.Combine(folder, "Old.spf"), notes = Path.Combine(folder, "Notes.txt");
+            File.WriteAllText(old, string.Empty);
+            File.WriteAllText(notes, string.Empty);
+
+            Assert.False(withHost.TryOpenProject(gone));
+            Assert.False(withHost.TryOpenProject(old));
+            Assert.False(withHost.TryOpenProject(notes));
+            Assert.Equal(new[] {
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToOpenProject(), gone),
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.OldFileNotSupportedMessage(), old, ".spf"),
+                string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToLoadFile_UnknownExtension(), notes) }, messages);
+            Assert.Null(withHost.GetProjectContext().A());
         }
     }
 }
