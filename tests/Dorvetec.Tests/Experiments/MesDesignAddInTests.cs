@@ -96,8 +96,13 @@ namespace Dorvetec.Tests.Experiments
                 new[] { "Press", "1/2/2026 8:00:00 AM", "1/2/2026 9:30:00 AM", "Jam" },
                 new[] { "Lathe", "1/2/2026 8:00:00 AM", "1/2/2026 9:00:00 AM", "Setup" });
 
-            // It ends by showing the count in a message box, which needs a display that the tests do not have.
-            Assert.Throws<TypeInitializationException>(() => AddIn("Import Downtime").Execute(new Design { ActiveModel = facility }));
+            // It ends by showing the count in a message box (the tests run under Xvfb), closed here once it shows.
+            using (var closer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                closer.Tick += (sender, e) => { foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList()) form.Close(); };
+                closer.Start();
+                AddIn("Import Downtime").Execute(new Design { ActiveModel = facility });
+            }
 
             var exceptions = (IRepeatingProperty)press.Properties["WorkPeriodExceptions"];
             Assert.Equal(1, exceptions.Rows.Count);
