@@ -499,6 +499,15 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ClearPathDecorator, ExecuteRemovePathDecorator, UpdateApplyPathDecorator, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddPathDecoratorRepeatPart, ExecuteAddPathDecoratorItem, UpdatePathDecoratorCommand, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RemovePathDecoratorRepeatPart, ExecuteRemovePathDecoratorItem, UpdateRemovePathDecoratorItem, (CommandItem.ExecutedHandler)null));
+            // External symbols: from a file the user picks or from the registered geometry source, made
+            // as a project symbol (Compact), made and placed (Tree) or applied to the selection (Detailed)
+            commands.Add(new CommandItem(DorvetecCommand.OpenWebSiteToDownloadExternalSymbol, OpenWarehouseLink, SetGeometrySourcesAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DownloadExternalSymbol, ImportRegisteredAsGeometry, SetGeometrySourcesAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportExternalSymbol, ImportAsGeometry, SetCanDrawState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DownloadAndPlaceExternalSymbol, ImportRegisteredAsSymbol, SetGeometrySourcesAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAndPlaceExternalSymbol, ImportAsSymbol, SetCanDrawState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DownloadAndApplyExternalSymbol, ImportRegisteredAsAnimatedModel, SetGeometrySourcesAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAndApplyExternalSymbol, ImportAsAnimatedModel, SetCanDrawState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddStep, ExecuteAddNewStep, UpdateStepSetCommand, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RemoveStep, ExecuteRemoveSelectedSteps, UpdateRemoveSelectedSteps, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SetStepColor, ExecuteStepColor, UpdateStepColor, (CommandItem.ExecutedHandler)null));
