@@ -381,12 +381,12 @@ namespace App.Model
         public object E(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => A(context, objectRunSpace, null, -1);
 
         /// <summary>
-        /// Whether the value names nothing for the given object (blank), so a step whose only
-        /// target it is passes straight through (the Assign, Execute and Fire steps' static routing).
+        /// Whether the value names nothing for the given object: the value it stands for there
+        /// (references followed) is empty, so a step that acts on the name it gives has nothing to do.
         /// </summary>
         public bool IsConstantFor(ObjectRunSpace objectRunSpace)
         {
-            return n(null);
+            return string.IsNullOrWhiteSpace(GetElementProperty(null, objectRunSpace, -1, true, false)?.HXJ);
         }
 
         public bool A(ObjectRunSpace objectRunSpace) => IsConstantFor(objectRunSpace);
