@@ -463,10 +463,14 @@ namespace Engine
             public StepCreationResult CreateAndInitStep(ProcessElement procInstance, ProcessContext procBuilder)
             {
                 // Creates the step in the process under the name found by GetStepName. The
-                // initializer, if given, then sets its properties.
+                // initializer, if given, then sets its properties, which are compiled again as
+                // the process compiled the defaults when it added the step.
                 T stp = procInstance.p<T, V>(stepName);
                 if (stepInitializer != null)
+                {
                     stepInitializer(stp);
+                    stp.propertyGroup.Bz();
+                }
                 return new StepCreationResult
                 {
                     CreatedStep = stp.InputPort,
