@@ -360,10 +360,15 @@ namespace App.Model
             return n(null) ? 0.0 : 1.0;
         }
 
-        /// <summary>The value as text in the given run spaces at the given index (a plain value has no units to show or leave out).</summary>
+        /// <summary>
+        /// The value as text in the given run spaces at the given index (a plain value has no units to
+        /// show or leave out); a value that is no text (a name's number for the resolvers) gives the
+        /// text entered, what the run's unresolved-name messages show.
+        /// </summary>
         public string GetStringProperty(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int index, bool units, bool rawValue)
         {
-            return (string)EvaluateValue(context, objectRunSpace, null, null, false, index);
+            Engine.ExpressionValue value = EvaluateValue(context, objectRunSpace, null, null, false, index);
+            return value.ResultType == Dorvetec.ExpressionResultType.String ? value.GetString() : HXJ;
         }
 
         public string e(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => EvaluateString(context, objectRunSpace);

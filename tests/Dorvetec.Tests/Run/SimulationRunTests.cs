@@ -1,0 +1,85 @@
+extern alias DorvetecApp;
+
+using System.Linq;
+using DorvetecApp::AddInRegistry;
+using DorvetecApp::AgentStatistics;
+using DorvetecApp::App.Elements;
+using DorvetecApp::App.Facility;
+using DorvetecApp::App.Model;
+using DorvetecApp::App.Storage;
+using DorvetecApp::AutoCompleteProviders;
+using GalteZa;
+using Xunit;
+using ElementScope = DorvetecApp::Dorvetec.DorvetecEnums.ElementScope;
+using RunEndType = Dorvetec.RunEndType;
+
+namespace Dorvetec.Tests.Run
+{
+    /// <summary>
+    /// Runs a new project's model through its run (ExperimentRunner, as the main window's Run,
+    /// Step and Stop commands drive it, below the project's licence gate): entities arrive from a
+    /// timer every hour, are served for half an hour and leave, counted as they go. The standard
+    /// library's Source, Server and Sink are not in the tree, so the model is built of the
+    /// program's own timer element and process steps.
+    /// </summary>
+    public class SimulationRunTests
+    {
+        static ExperimentRunner NewModel(string triggeringEvent = "Arrivals.Event")
+        {
+            var context = new ModelContext();
+            var project = new AddInDataSource(context);
+            project.C(null);
+            ExperimentRunner model = project.c(project.Bh() - 1);
+            FacilityModel facility = model.aY();
+            facility.GetStates().Add(new StateVariable2("Served", false, false));
+            facility.CreateElement(ElementDefinitionBase.GetDefinition<TimerElement>(context), "Arrivals", ElementScope.Public);
+            FlowBuilder.StartBuilder(facility, "Serve", ElementScope.Public, triggeringEvent, null).Begin
+                .Delay("0.5")
+                .Assign("Served", "Served + 1")
+                .End();
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 10;
+            return model;
+        }
+
+        static double Served(ExperimentRunner model) =>
+            System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().StateRunSpaces.Single(state => state.Name == "Served").ExportTableValue());
+
+        static CalendarCore Clock(ExperimentRunner model) => model.ActiveModel.GetRunClock();
+
+        [Fact]
+        public void A_run_to_its_stop_time_serves_the_entities_the_arrival_rate_and_service_time_imply()
+        {
+            ExperimentRunner model = NewModel();
+            model.RunFast(null);
+
+            // Arrivals at 0 to 10 hours; those of 0 to 9 have left by 9.5, the one of 10 is still served.
+            Assert.Equal(10.0, Clock(model).CurrentTime(), 9);
+            Assert.Equal(10.0, Served(model));
+        }
+
+        [Fact]
+        public void A_run_paused_at_three_hours_steps_one_event_at_a_time_and_stops()
+        {
+            ExperimentRunner model = NewModel();
+            model.RunFast(() => { if (model.ActiveModel != null && Clock(model).CurrentTime() >= 3.0) model.CancelRun(); }, ExperimentRunner.RunMode.InteractiveMode, 1);
+            Assert.True(model.IsRunning());
+            Assert.Equal(3.0, Clock(model).CurrentTime(), 9);
+            Assert.Equal(3.0, Served(model));
+
+            int events = Clock(model).GetGeneration();
+            model.StepRun();
+            Assert.Equal(events + 1, Clock(model).GetGeneration());
+
+            model.EndRunSafely();
+            Assert.False(model.IsRunning());
+        }
+
+        [Fact]
+        public void A_run_of_a_process_whose_triggering_event_names_nothing_is_refused_with_the_run_error()
+        {
+            ExperimentRunner model = NewModel("Missing.Event");
+            Assert.Throws<DorvetecRuntimeException>(() => model.RunFast(null));
+        }
+    }
+}
