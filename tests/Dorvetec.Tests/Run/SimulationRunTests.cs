@@ -59,7 +59,7 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
-        public void A_run_paused_at_three_hours_steps_one_event_at_a_time_and_stops()
+        public void A_run_paused_at_three_hours_steps_one_event_resumes_to_its_end_and_stops()
         {
             ExperimentRunner model = NewModel();
             model.RunFast(() => { if (model.ActiveModel != null && Clock(model).CurrentTime() >= 3.0) model.CancelRun(); }, ExperimentRunner.RunMode.InteractiveMode, 1);
@@ -70,6 +70,8 @@ namespace Dorvetec.Tests.Run
             int events = Clock(model).GetGeneration();
             model.StepRun();
             Assert.Equal(events + 1, Clock(model).GetGeneration());
+            model.RunFast(null);
+            Assert.Equal(10.0, Served(model));
 
             model.EndRunSafely();
             Assert.False(model.IsRunning());

@@ -1052,7 +1052,8 @@ namespace App.Facility
 				if (this.TryDeferToken(token, null))
 					return false;
 
-				this.GetTimeSource().RequestHalt(null);
+				// The halted token goes on from its step when the run resumes.
+				this.GetTimeSource().RequestHalt(() => this.QueueTokenStart(token));
 				return true;
 			}
 
