@@ -139,9 +139,13 @@ namespace Dorvetec.Tests.Project
             File.WriteAllText(old, string.Empty);
             File.WriteAllText(notes, string.Empty);
 
-            Assert.False(withHost.TryOpenProject(gone));
-            Assert.False(withHost.TryOpenProject(old));
-            Assert.False(withHost.TryOpenProject(notes));
+            // Past the file's kind the open shows its progress, a window: on the windows' thread.
+            Dorvetec.Tests.MainWindow.MainWindowTests.OnWindowThread(() =>
+            {
+                Assert.False(withHost.TryOpenProject(gone));
+                Assert.False(withHost.TryOpenProject(old));
+                Assert.False(withHost.TryOpenProject(notes));
+            });
             Assert.Equal(new[] {
                 string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToOpenProject(), gone),
                 string.Format(DorvetecApp::App.Support2.LocalizedStrings.OldFileNotSupportedMessage(), old, ".spf"),

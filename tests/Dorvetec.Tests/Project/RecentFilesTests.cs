@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using DevExpress.XtraEditors;
 using DorvetecApp::App.Resources;
+using Dorvetec.Tests.MainWindow;
 using Xunit;
 
 namespace Dorvetec.Tests.Project
@@ -34,8 +35,9 @@ namespace Dorvetec.Tests.Project
             return path;
         }
 
+        // The list's entries are controls: they are made on the windows' thread.
         [Fact]
-        public void A_project_opened_again_by_another_spelling_of_its_path_moves_to_the_top_once()
+        public void A_project_opened_again_by_another_spelling_of_its_path_moves_to_the_top_once() => MainWindowTests.OnWindowThread(() =>
         {
             RecentFileList recent = List(new StringCollection());
             string first = Project(1);
@@ -46,10 +48,10 @@ namespace Dorvetec.Tests.Project
 
             Assert.Equal(2, recent.Count);
             Assert.Equal(Path.Combine(folder, ".", "Project1.spfx"), recent[0]);
-        }
+        });
 
         [Fact]
-        public void The_list_keeps_twelve_projects_dropping_the_oldest_unpinned_and_the_next_start_restores_order_and_pins()
+        public void The_list_keeps_twelve_projects_dropping_the_oldest_unpinned_and_the_next_start_restores_order_and_pins() => MainWindowTests.OnWindowThread(() =>
         {
             var saved = new StringCollection();
             RecentFileList recent = List(saved);
@@ -67,6 +69,6 @@ namespace Dorvetec.Tests.Project
             Assert.Equal(recent.Cast<string>(), next.Cast<string>());
             Assert.True(next.IsPinned(Project(0)));
             Assert.False(next.IsPinned(Project(12)));
-        }
+        });
     }
 }
