@@ -86,6 +86,12 @@ namespace App.Storage
 
         public ExpressionValue F(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
 
+        /// <summary>The value while a model runs is the expression's result (its text is only what was entered).</summary>
+        protected override ExpressionValue GetValueCore(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict)
+        {
+            return Evaluate(context, objectRunSpace, element, otherElement, strict);
+        }
+
         /// <summary>
         /// The expression's value when it is a constant, known before a run: 0 for an empty
         /// expression, NaN when the value depends on the run.
