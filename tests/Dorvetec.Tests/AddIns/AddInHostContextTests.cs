@@ -9,7 +9,13 @@ using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Experimentation;
 using DorvetecApp::App.Inventory;
 using DorvetecApp::App.Model;
+using DorvetecApp::App.Elements;
 using DorvetecApp::App.Tokens;
+using DorvetecApp::Dorvetec;
+using DorvetecApp::Dorvetec.Containers;
+using DorvetecApp::Dorvetec.DorvetecEnums;
+using DorvetecApp::Engine;
+using GalteZa;
 using GalteZa.Extensions;
 using Xunit;
 
@@ -53,20 +59,29 @@ namespace Dorvetec.Tests.AddIns
         }
 
         [Fact]
-        public void The_Relocate_Object_step_joins_a_process_of_a_new_model_with_the_object_and_the_X_Y_Z_it_moves_it_to()
+        public void The_Relocate_Object_step_run_by_a_models_process_moves_the_object_it_names_to_the_X_Y_Z_given()
         {
             var project = new AddInDataSource(context);
             DorvetecApp::AddInRegistry.ExperimentRunner model = null;
             project.C(created => model = created);
-            var process = model.GetFacilityModel().AddProcess();
+            var definition = model.GetFacilityModel();
+            var box = project.A(ObjectClass.Fixed, "Box", null).GetFacilityModel();
+            var placed = definition.PlaceObject(box, ElementScope.Public, new Location2(0, 0, 0));
+            var process = definition.GetOrCreateInterfaceProcess(ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized);
 
             var step = process.AddStep(new StepDefinition(AddIns<IStepDefinition>("TeleportObject").Single(), context).Factory, "Relocate1");
+            process.ConnectStepExitOfType(step, process.BeginStep(), StepExitType.Main);
+            step.PrimaryExit.A(process.EndStep());
+            step.propertyGroup["ObjectToMove"].HXJ = placed.InstanceName;
             step.propertyGroup["LocationX"].HXJ = "5";
+            step.propertyGroup["LocationY"].HXJ = "3";
+            step.propertyGroup["LocationZ"].HXJ = "1";
+            step.propertyGroup["IncludeAssociatedNodes"].HXJ = "False";
+            step.propertyGroup.Bz();
 
-            Assert.Contains(step, process.Steps());
-            Assert.IsAssignableFrom<GalteZa.IIntelligentObjectReferencePropertyReader>(step.propertyGroup["ObjectToMove"]);
-            Assert.Equal(new[] { "5", "0.0", "0.0" }, new[] { "LocationX", "LocationY", "LocationZ" }.Select(name => step.propertyGroup[name].HXJ));
-            Assert.Null(step.propertyGroup["LocationX"].CompileValue());
+            Assert.True(model.ExecuteRun());
+            var moved = ((IIntelligentObjectRuntimeData)((ElementRunSpace)placed.GetRunSpace(model.ActiveModel.GetRootRunSpace())).GetElementData()).Location;
+            Assert.Equal(new[] { 5.0, 3.0, 1.0 }, new[] { moved.X, moved.Y, moved.Z });
         }
 
         [Fact]
