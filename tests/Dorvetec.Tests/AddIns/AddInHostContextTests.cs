@@ -8,7 +8,6 @@ using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Experimentation;
 using DorvetecApp::App.Inventory;
-using DorvetecApp::App.Model;
 using DorvetecApp::App.Elements;
 using DorvetecApp::App.Tokens;
 using DorvetecApp::Dorvetec;
@@ -87,9 +86,9 @@ namespace Dorvetec.Tests.AddIns
         [Fact]
         public void Each_replenishment_policy_makes_its_policy_from_the_values_of_the_App_s_policy_property()
         {
-            var adapters = AddIns<IReplenishmentPolicyDefinition>("DorvetecReplenishmentPolicies")
-                .ToDictionary(definition => definition.Name, definition => (ReplenishmentPolicyAdapter)new ReplenishmentPolicyFactory(definition, context).CreateInstance("Policy1"));
-            Assert.All(adapters.Values, adapter => Assert.NotNull(adapter.GetPolicy()));
+            var definitions = AddIns<IReplenishmentPolicyDefinition>("DorvetecReplenishmentPolicies");
+            Assert.Equal(5, definitions.Length);
+            Assert.All(definitions, definition => Assert.NotNull(((ReplenishmentPolicyAdapter)new ReplenishmentPolicyFactory(definition, context).CreateInstance("Policy1")).GetPolicy()));
         }
     }
 }
