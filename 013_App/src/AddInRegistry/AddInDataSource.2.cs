@@ -810,12 +810,14 @@ namespace AddInRegistry
                 writer.WriteEndElement();
             }
             WriteExternal(writer, context, definition);
+            // The importers and exporters come before the tables, whose bindings name them and
+            // are read with the ones already read (Table2's ReadImportBinding).
+            definition.GetImportDataConnectors().WriteXml(writer, context);
+            definition.GetGridExporters().WriteExporters(writer, context);
             definition.GetTables().WriteXml(writer, context);
             definition.GetChangeoverMatrices().WriteXml(writer);
             definition.GetUserFunctionTables().WriteXml(writer);
             definition.GetInputParameters().WriteXml(writer, context);
-            definition.GetImportDataConnectors().WriteXml(writer, context);
-            definition.GetGridExporters().WriteExporters(writer, context);
             definition.GetFileConnections().WriteXml(writer, context);
             definition.GetImportScripts().WriteToXml(writer, context);
             definition.GetExportScripts().WriteToXml(writer, context);

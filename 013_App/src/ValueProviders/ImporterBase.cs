@@ -304,9 +304,9 @@ namespace ValueProviders
 		internal void InsertImportBinding(int low, Table2 table)
 		{
 			items.Add(table);
-			// The row position is the table's index among its parent's intelligent objects, so
-			// list rows keep model order; low is not used.
-			propertyBindings.SetPropertyItemAt(table.Parent!.EnumerateIntelligentObjects().ToList<ITableBindings>().IndexOf(table), table);
+			// The row position is the table's index among its parent's tables and intelligent
+			// objects, so list rows keep model order; low is not used.
+			propertyBindings.SetPropertyItemAt(table.Parent!.GetTables().Concat<ITableBindings>(table.Parent.EnumerateIntelligentObjects()).ToList().IndexOf(table), table);
 		}
 
 		/// <summary>A table starting a run takes this connector: it is listed among its tables (the run number does not place it).</summary>
@@ -324,7 +324,7 @@ namespace ValueProviders
 		internal void AddItemLink(NamedDataBinding binding)
 		{
 			items.Add(binding.GetTable());
-			propertyBindings.SetPropertyItemAt(binding.GetTable().Parent!.EnumerateIntelligentObjects().ToList<ITableBindings>().IndexOf(binding.GetTable()), binding.GetTable());
+			propertyBindings.SetPropertyItemAt(binding.GetTable().Parent!.GetTables().Concat<ITableBindings>(binding.GetTable().Parent.EnumerateIntelligentObjects()).ToList().IndexOf(binding.GetTable()), binding.GetTable());
 		}
 
 		internal void NotifyItemValueAt(ITableBindings item, object value, int index)

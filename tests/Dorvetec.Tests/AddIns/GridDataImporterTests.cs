@@ -3,11 +3,13 @@ extern alias DorvetecApp;
 using System;
 using System.IO;
 using System.Linq;
+using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Definitions;
 using DorvetecApp::App.Properties;
 using DorvetecApp::App.Support;
 using DorvetecApp::App.Tables;
+using DorvetecApp::Commands;
 using DorvetecApp::ValueProviders;
 using GalteZa.Extensions;
 using OfficeOpenXml;
@@ -39,6 +41,7 @@ namespace Dorvetec.Tests.AddIns
             var definition = (IGridDataImporterDefinition)Activator.CreateInstance(addIn.First(type => type.Name == definitionName), true);
             var facility = table.Parent;
             var importer = new DataImporter(new ImporterWrapper(definition, facility.ModelContext), definition.UniqueID, facility, facility.ModelContext);
+            importer.Name = definition.Name;
             facility.cE().Add(importer);
             return (importer, table.AddImportBinding(importer));
         }
@@ -105,6 +108,29 @@ namespace Dorvetec.Tests.AddIns
 
             Assert.False(result.Complete);
             Assert.Contains("non-RPS licensed software", result.Message);
+        }
+
+        [Fact]
+        public void A_saved_table_opens_bound_to_its_importer_which_ends_in_the_hosts_error_while_its_add_in_is_not_loaded()
+        {
+            Table2 table = GridDataProviderTests.NewTable(out ProjectController controller, "Id", "#Qty");
+            Bind(table, GridDataProviderTests.LoadAddIn(folder, "ExcelGridData"), "ImporterDefinition");
+            string path = Path.Combine(folder, "Bound.spfx");
+            var format = DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path);
+            using (Stream stream = File.Create(path))
+                table.Parent.Runtime.Model.WriteProject(stream, format, null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+
+            // The open command's reading of the file; the add-in loader loads no add-in without a
+            // licence or the maker's signature, so the importer's definition stays unresolved.
+            AddInDataSource opened;
+            using (Stream stream = File.OpenRead(path))
+                opened = controller.ReadProjectStreamAsync(path, stream, format, true).Result;
+            Table2 reopened = opened.Models[0].GetFacility().GetTables()[0];
+
+            Assert.True(reopened.HasImportBinding());
+            var result = Import(reopened);
+            Assert.False(result.Complete);
+            Assert.Equal("Could not create importer for type 'Excel Data Importer'", result.Message);
         }
     }
 }

@@ -59,11 +59,13 @@ namespace Dorvetec.Tests.AddIns
         /// here), with a table as the table view's Add Data Table command adds it, of the given
         /// columns: text columns, and a real column per name starting with a '#'.
         /// </summary>
-        internal static Table2 NewTable(params string[] columns)
+        internal static Table2 NewTable(params string[] columns) => NewTable(out _, columns);
+
+        internal static Table2 NewTable(out ProjectController controller, params string[] columns)
         {
             var context = new ModelContext();
             LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            controller = new ProjectController(null, context);
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             Table2 table = controller.GetProjectContext().A().Models[0].GetFacility().AddNewTable();

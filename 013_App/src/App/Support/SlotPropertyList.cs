@@ -34,7 +34,7 @@ namespace App.Support
 			_doubleLinkedList = doubleLinkedList;
 			_parentTable = parentTable;
 
-			foreach(ITableBindings p in dorvetecIAddInResources.EnumerateIntelligentObjects())
+			foreach(ITableBindings p in dorvetecIAddInResources.GetTables().Concat<ITableBindings>(dorvetecIAddInResources.EnumerateIntelligentObjects()))
 			{
 				var hsp = p.GetBindingInfoFor(GetSchemaSource());
 				if(hsp != null)
@@ -67,7 +67,7 @@ namespace App.Support
         /// Uses the object's position among all model objects; InsertPropertyItemAt maps that to a
         /// row index.
         /// </summary>
-        public void AddPropertyItem(ITableBindings input) => InsertPropertyItemAt(GetContext().EnumerateIntelligentObjects().ToList().IndexOf(input), input);
+        public void AddPropertyItem(ITableBindings input) => InsertPropertyItemAt(GetContext().GetTables().Concat<ITableBindings>(GetContext().EnumerateIntelligentObjects()).ToList().IndexOf(input), input);
 
         internal void SetModelElement(Table2 table)
 		{
@@ -91,7 +91,7 @@ namespace App.Support
             var hsp = input.GetBindingInfoFor(GetSchemaSource());
 			if (hsp != null)
 			{
-				List<IndexedItem<int, ITableBindings>> proj = GetContext().EnumerateIntelligentObjects().Select((x, index) => new IndexedItem<int, ITableBindings>(index, x)).ToList();
+				List<IndexedItem<int, ITableBindings>> proj = GetContext().GetTables().Concat<ITableBindings>(GetContext().EnumerateIntelligentObjects()).Select((x, index) => new IndexedItem<int, ITableBindings>(index, x)).ToList();
 				// If the object is not yet enumerated by the model, it is spliced in at the
 				// requested position and the list is renumbered, so the indexes match what the
 				// model will hold.
