@@ -40,6 +40,9 @@ namespace Dorvetec.Tests.AddIns
         {
             var definition = (IGridDataImporterDefinition)Activator.CreateInstance(addIn.First(type => type.Name == definitionName), true);
             var facility = table.Parent;
+            // As the connector list's CreateImporter makes and names it; the list finds the
+            // definition by id among the registered ones, which the add-in loader fills only under a
+            // licence or the maker's signature.
             var importer = new DataImporter(new ImporterWrapper(definition, facility.ModelContext), definition.UniqueID, facility, facility.ModelContext);
             importer.Name = definition.Name;
             facility.cE().Add(importer);
