@@ -67,7 +67,7 @@ namespace Dorvetec.Tests.Portal
         }
 
         [Fact]
-        public async Task Results_staged_without_publishing_are_queried_back_by_their_id_through_the_Apps_query_client()
+        public async Task Published_results_are_queried_back_by_their_staged_id_through_the_Apps_query_client()
         {
             using (var portal = new PortalServer(FreeRoot()))
             using (var client = new ApiClient(TimeSpan.FromMinutes(1)))
@@ -76,19 +76,19 @@ namespace Dorvetec.Tests.Portal
                 string publishUrl = null, publishedId = null;
                 var token = (await PublishService.RequestTokenAsync(client.HttpClient, portal.RootUrl, "personal-access-token", errors.Add, errors.Add, null)).Token;
 
-                await PublishService.PublishAsync(PublishService.PublishOption.Skip, portal.RootUrl, errors.Add, url => publishUrl = url, id => publishedId = id,
-                    client, token, null, new MemoryStream(new byte[] { 1, 2, 3 }), "Model", "Plan B", "staged only");
+                await PublishService.PublishAsync(PublishService.PublishOption.Publish, portal.RootUrl, errors.Add, url => publishUrl = url, id => publishedId = id,
+                    client, token, null, new MemoryStream(new byte[] { 1, 2, 3 }), "Model", "Plan B", "weekly plan");
 
                 Assert.Empty(errors);
-                Assert.Null(publishedId);
-                Assert.Empty(portal.Published);
+                Assert.Equal("PlanB", publishedId);
+                Assert.Contains("PlanB", portal.Published.Keys);
                 Assert.Equal(portal.RootUrl + "/Published/ByName/PlanB", publishUrl);
                 using (var queries = client.CreateStreamClient(new Uri(portal.RootUrl + "/api/query"), token))
                 using (var back = await queries.ExecuteUntypedAsync(new GetStagedPlanResultsByGuid { UniqueId = portal.Staged.Keys.Single() }))
                 {
                     var staged = (StagedPlanResultDTO)back.Items.Single();
                     Assert.Equal("Model", staged.ModelToPublish);
-                    Assert.Equal("staged only", staged.PublishDescription);
+                    Assert.Equal("weekly plan", staged.PublishDescription);
                     Assert.Equal(publishUrl, staged.PublishUrl);
                 }
             }
