@@ -159,7 +159,7 @@ namespace AutoCompleteProviders
 		//================================================================================================
 		IEnumerator<IWorkSchedule> IEnumerable<IWorkSchedule>.GetEnumerator()
 		{
-			return this.Cast<IWorkSchedule>().GetEnumerator();
+			return this.Items.Cast<IWorkSchedule>().GetEnumerator();
 		}
 
 		#endregion

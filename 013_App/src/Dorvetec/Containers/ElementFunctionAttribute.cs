@@ -22,8 +22,8 @@ internal class ElementFunctionAttribute : ElementFunctionAttributeBase
 
 
 
-    // ElementFunctionAttribute
-    public ElementFunctionAttribute(string name, string description) : base(name, description)
+    // ElementFunctionAttribute: a function of one argument, as each of its users names it
+    public ElementFunctionAttribute(string name, string argument) : base(name, new[] { argument })
     {
     }
 
