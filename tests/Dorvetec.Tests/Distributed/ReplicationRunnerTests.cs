@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -80,6 +81,12 @@ namespace Dorvetec.Tests.Distributed
         /// <summary>Sends one replication of the model file, asking for the responses, and returns its final result.</summary>
         ReplicationResult Run(string modelFile, string modelName, params RunReplicationResponseRequest[] responses)
         {
+            return Run(modelFile, modelName, null, responses);
+        }
+
+        /// <summary>As Run, with the source (if any) that cancels the replication once the runner says it runs.</summary>
+        ReplicationResult Run(string modelFile, string modelName, CancellationTokenSource cancelWhenRunning, params RunReplicationResponseRequest[] responses)
+        {
             var results = new BlockingCollection<ReplicationResult>();
             using (var dispatcher = ReplicationDispatcher.Create(new ModelContext(), Experiment2.ReplicationRunType.External, false, new StatisticsSummarizer.ArchiveFactory2(), 1))
             {
@@ -95,9 +102,11 @@ namespace Dorvetec.Tests.Distributed
                     Responses = responses,
                     StartingTime = new DateTime(2026, 1, 1),
                     EndingTimeHours = 8,
-                }, CancellationToken.None, null, e =>
+                }, cancelWhenRunning?.Token ?? CancellationToken.None, null, e =>
                 {
                     var result = e as ReplicationResult;
+                    if (result != null && result.GetStatus() == ExperimentationStatus.Running && cancelWhenRunning != null)
+                        ThreadPool.QueueUserWorkItem(_ => cancelWhenRunning.Cancel());
                     if (result != null && result.GetStatus() != ExperimentationStatus.Running && result.GetStatus() != ExperimentationStatus.Warning)
                         results.Add(result);
                 });
@@ -107,10 +116,10 @@ namespace Dorvetec.Tests.Distributed
         }
 
         /// <summary>
-        /// A new project with one model that runs 8 hours (the New and New Model commands behind the licence gate, which
-        /// refuses here), written by the project's save below its gate; returns the model's name.
+        /// A new project with one model that runs 8 hours, or without end (the New and New Model commands behind the
+        /// licence gate, which refuses here), written by the project's save below its gate; returns the model's name.
         /// </summary>
-        static string WriteModel(string path)
+        static string WriteModel(string path, global::Dorvetec.RunEndType end = global::Dorvetec.RunEndType.RunLength)
         {
             var context = new ModelContext();
             LicenseStartup.TryStart(context, settings => { }, out _, out _);
@@ -119,7 +128,7 @@ namespace Dorvetec.Tests.Distributed
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             AddInDataSource project = controller.GetProjectContext().A();
             ExperimentRunner model = project.Models[project.Models.Count - 1];
-            model.GetSettings().RunEndType = global::Dorvetec.RunEndType.RunLength;
+            model.GetSettings().RunEndType = end;
             model.GetSettings().EndTimeHours = 8;
             using (Stream stream = File.Create(path))
                 project.WriteProject(stream, PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
@@ -132,14 +141,27 @@ namespace Dorvetec.Tests.Distributed
             string model = Path.Combine(dir, "Plain.spfx");
             string name = WriteModel(model);
 
-            var result = Run(model, name, new RunReplicationResponseRequest { Name = "End", DisplayName = "End", Expression = "Run.TimeNow" });
+            var result = Run(model, name, new RunReplicationResponseRequest { Name = "End", DisplayName = "End", Expression = "Run.TimeNow" },
+                new RunReplicationResponseRequest { Name = "Unknown", DisplayName = "Unknown", Expression = "Run.NoSuchValue" });
 
             Assert.Equal(ExperimentationStatus.Completed, result.GetStatus());
             Assert.Equal(8.0, result.GetEndSimulationTime());
-            var response = Assert.Single(result.GetResponseResults());
-            Assert.Equal("End", response.Name);
-            Assert.Null(response.Error);
-            Assert.Equal(8.0, response.Value);
+            Assert.Equal(new[] { "End", "Unknown" }, result.GetResponseResults().Select(r => r.Name));
+            Assert.Null(result.GetResponseResults()[0].Error);
+            Assert.Equal(8.0, result.GetResponseResults()[0].Value);
+            // A response whose expression does not compile comes back with its error.
+            Assert.False(string.IsNullOrEmpty(result.GetResponseResults()[1].Error));
+        }
+
+        [Fact]
+        public void A_replication_without_end_is_cancelled_on_the_runner()
+        {
+            string model = Path.Combine(dir, "Endless.spfx");
+            string name = WriteModel(model, global::Dorvetec.RunEndType.Infinite);
+
+            var result = Run(model, name, new CancellationTokenSource());
+
+            Assert.Equal(ExperimentationStatus.Cancelled, result.GetStatus());
         }
 
         [Fact]
