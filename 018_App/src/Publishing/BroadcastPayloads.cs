@@ -4,7 +4,8 @@ namespace Publishing
     using System.Net.Sockets;
 
     /// <summary>
-    /// Sends a discovery payload to every machine of the local network.
+    /// Sends a discovery payload to the discovery broadcast address (FenleVio.UdpDiscovery.BroadcastAddress):
+    /// every machine of the local network unless the setting names another.
     /// </summary>
     internal static class BroadcastPayloads
     {
