@@ -78,10 +78,6 @@ namespace App.Tables
             PropertyDefinitionSet gridObjectTag ,
             GridItemList listToAddTo )
         {
-            base.AlternateGetGridItemProperties(
-             gridObjectTag ,
-             listToAddTo );
-
             var propertyChoices = new PropertyGridItem(
              Bv().Name ,
              Bv().GetCategory( gridObjectTag ) ,
