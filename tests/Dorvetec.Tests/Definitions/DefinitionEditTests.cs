@@ -17,9 +17,16 @@ using Xunit;
 
 namespace Dorvetec.Tests.Definitions
 {
-    public class DefinitionEditTests
+    public class DefinitionEditTests : IDisposable
     {
+        private readonly string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DefinitionEditTests-" + Guid.NewGuid().ToString("N"));
         private readonly ProjectController controller;
+
+        public void Dispose()
+        {
+            if (System.IO.Directory.Exists(folder))
+                System.IO.Directory.Delete(folder, true);
+        }
 
         public DefinitionEditTests()
         {
@@ -39,7 +46,7 @@ namespace Dorvetec.Tests.Definitions
         }
 
         // A class dropped on the model's facility view, as its view host makes it.
-        private AttachedObjectType Drop(AddInDataSource project, ExperimentRunner definition)
+        private AttachedObjectType Drop(AddInDataSource project, FacilityModel definition)
         {
             ExperimentRunner model = project.Models[0];
             if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
@@ -47,7 +54,7 @@ namespace Dorvetec.Tests.Definitions
             var view = new FacilityView(graphics, project.bd());
             view.SetEditorContext(controller);
             var ray = new AldaLix.Ray(new AldaLix.Vector3(1, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
-            Assert.True(view.DragEnter(ray, definition.GetFacilityModel().GetModelId().ToString(), null));
+            Assert.True(view.DragEnter(ray, definition.GetModelId().ToString(), null));
             view.DragDrop(ray, null);
             return model.GetFacilityModel().Elements2.Last();
         }
@@ -67,12 +74,35 @@ namespace Dorvetec.Tests.Definitions
             actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(),
                 new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
 
-            AttachedObjectType placed = Drop(project, project.Models[1]);
+            AttachedObjectType placed = Drop(project, definition);
             PropertyGridItem row = Rows(placed, project.Models[0].GetFacilityModel()).Find("RealProperty1");
             actions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), project.Models[0], (IGridObject)placed, project.Models[0].GetFacilityModel(), row, "4.5", false, false));
 
             Assert.Equal("4.5", ((GalteZa.IIntelligentObject)placed).Properties["RealProperty1"].Value);
             Assert.Equal("4.5", row.GetGridProperty().GetProperty().ToString());
+        }
+
+        [Fact]
+        public void A_saved_project_added_as_a_library_lets_an_object_of_its_class_be_placed()
+        {
+            // The library: a saved project whose second model is the class, written below the Save command's licence gate.
+            AddInDataSource library = NewProject();
+            string path = System.IO.Path.Combine(folder, "Parts.spfx");
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.IO.Stream stream = System.IO.File.Create(path))
+                library.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+
+            // A new project of one model, which has no class Model2 but the library's.
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(path, null);
+            FacilityModel definition = project.GetExternalLibraries().FindObjectDefinitionByName("Model2");
+            AttachedObjectType placed = Drop(project, definition);
+
+            Assert.Single(project.Models);
+            Assert.Equal("Model2_1", placed.Name);
+            Assert.Same(definition, placed.Definition);
         }
     }
 }

@@ -784,7 +784,7 @@ namespace App.FunctionBases
             : base(manager, context)
         {
             this.source = source;
-            factory = loadOptions?.GetFactoryForFileName(source.Name);
+            factory = loadOptions?.GetFactoryForFileName(source.FullyQualifiedPathName);
             project = new global::App.Drawing.FreeSpaceSteeringModel(context);
             project.FileName = source.FullyQualifiedPathName;
             projectId = factory != null ? ReadProjectId() : null;
