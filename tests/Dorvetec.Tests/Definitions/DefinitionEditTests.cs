@@ -104,5 +104,25 @@ namespace Dorvetec.Tests.Definitions
             Assert.Equal("Model2_1", placed.Name);
             Assert.Same(definition, placed.Definition);
         }
+
+        [Fact]
+        public void A_schedule_of_one_day_pattern_gives_the_value_of_its_work_period_in_a_run_and_none_outside_it()
+        {
+            var project = new AddInDataSource(new ModelContext());
+            ExperimentRunner model = null;
+            project.C(created => model = created);
+            FacilityModel definition = model.GetFacilityModel();
+            var pattern = new DorvetecApp::AutoCompleteProviders.DayPattern2(definition, "DayShift");
+            pattern.WorkPeriods.Add(new DorvetecApp::AutoCompleteProviders.WorkPeriod(definition) { Start = TimeSpan.FromHours(8), End = TimeSpan.FromHours(16), Value = 3 });
+            var schedule = new DorvetecApp::App.Experimentation.WorkSchedule(definition) { Days = 1 };
+            schedule.DayPatterns[0].DayPattern = pattern;
+
+            Assert.True(model.ExecuteRun());
+            var run = model.ActiveModel;
+            schedule.StartDate = run.GetRunClock().f();
+            var inRun = run.GetSearchManager().GetSchedule(schedule);
+
+            Assert.Equal(new[] { 0.0, 3.0, 0.0, 3.0 }, new[] { inRun.B(7), inRun.B(10), inRun.B(20), inRun.B(24 + 9) });
+        }
     }
 }
