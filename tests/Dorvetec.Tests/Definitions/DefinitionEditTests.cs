@@ -1,0 +1,128 @@
+extern alias DorvetecApp;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DorvetecApp::AgentStatistics;
+using DorvetecApp::AddInRegistry;
+using DorvetecApp::App.Containers;
+using DorvetecApp::App.Facility;
+using DorvetecApp::App.Model;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec.Subdermal;
+using DorvetecApp::Engine;
+using DorvetecApp::Timeline;
+using DorvetecApp::PropertyGrid;
+using Xunit;
+
+namespace Dorvetec.Tests.Definitions
+{
+    public class DefinitionEditTests : IDisposable
+    {
+        private readonly string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DefinitionEditTests-" + Guid.NewGuid().ToString("N"));
+        private readonly ProjectController controller;
+
+        public void Dispose()
+        {
+            if (System.IO.Directory.Exists(folder))
+                System.IO.Directory.Delete(folder, true);
+        }
+
+        public DefinitionEditTests()
+        {
+            // Behind the licence gate (here it refuses): the main window's controller without a window.
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            controller = new ProjectController(null, context);
+        }
+
+        // The New command, then the model objects are placed in and the class they are made from.
+        private AddInDataSource NewProject()
+        {
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            return controller.GetProjectContext().A();
+        }
+
+        // A class dropped on the model's facility view, as its view host makes it.
+        private AttachedObjectType Drop(AddInDataSource project, FacilityModel definition)
+        {
+            ExperimentRunner model = project.Models[0];
+            if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
+                model.GetFacilityModel().A((IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink())));
+            var view = new FacilityView(graphics, project.bd());
+            view.SetEditorContext(controller);
+            var ray = new AldaLix.Ray(new AldaLix.Vector3(1, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
+            Assert.True(view.DragEnter(ray, definition.GetModelId().ToString(), null));
+            view.DragDrop(ray, null);
+            return model.GetFacilityModel().Elements2.Last();
+        }
+
+        // The rows the property grid shows for an object selected in the model.
+        private static GridItemList Rows(AttachedObjectType instance, FacilityModel model)
+        {
+            return ((IGridObject)instance).GetGridPropertyItemList(new GridItemList(), model);
+        }
+
+        [Fact]
+        public void A_property_added_to_a_class_appears_in_the_grid_of_its_object_and_keeps_a_value_set_there()
+        {
+            AddInDataSource project = NewProject();
+            FacilityModel definition = project.Models[1].GetFacilityModel();
+            UndoManager actions = controller.GetProjectContext().AppActions;
+            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(),
+                new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
+
+            AttachedObjectType placed = Drop(project, definition);
+            PropertyGridItem row = Rows(placed, project.Models[0].GetFacilityModel()).Find("RealProperty1");
+            actions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), project.Models[0], (IGridObject)placed, project.Models[0].GetFacilityModel(), row, "4.5", false, false));
+
+            Assert.Equal("4.5", ((GalteZa.IIntelligentObject)placed).Properties["RealProperty1"].Value);
+            Assert.Equal("4.5", row.GetGridProperty().GetProperty().ToString());
+        }
+
+        [Fact]
+        public void A_saved_project_added_as_a_library_lets_an_object_of_its_class_be_placed()
+        {
+            // The library: a saved project whose second model is the class, written below the Save command's licence gate.
+            AddInDataSource library = NewProject();
+            string path = System.IO.Path.Combine(folder, "Parts.spfx");
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.IO.Stream stream = System.IO.File.Create(path))
+                library.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+
+            // A new project of one model, which has no class Model2 but the library's.
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(path, null);
+            FacilityModel definition = project.GetExternalLibraries().FindObjectDefinitionByName("Model2");
+            AttachedObjectType placed = Drop(project, definition);
+
+            Assert.Single(project.Models);
+            Assert.Equal("Model2_1", placed.Name);
+            Assert.Same(definition, placed.Definition);
+        }
+
+        [Fact]
+        public void A_schedule_of_one_day_pattern_gives_the_value_of_its_work_period_in_a_run_and_none_outside_it()
+        {
+            var project = new AddInDataSource(new ModelContext());
+            ExperimentRunner model = null;
+            project.C(created => model = created);
+            FacilityModel definition = model.GetFacilityModel();
+            var pattern = new DorvetecApp::AutoCompleteProviders.DayPattern2(definition, "DayShift");
+            pattern.WorkPeriods.Add(new DorvetecApp::AutoCompleteProviders.WorkPeriod(definition) { Start = TimeSpan.FromHours(8), End = TimeSpan.FromHours(16), Value = 3 });
+            var schedule = new DorvetecApp::App.Experimentation.WorkSchedule(definition) { Days = 1 };
+            schedule.DayPatterns[0].DayPattern = pattern;
+
+            Assert.True(model.ExecuteRun());
+            var run = model.ActiveModel;
+            schedule.StartDate = run.GetRunClock().f();
+            var inRun = run.GetSearchManager().GetSchedule(schedule);
+
+            Assert.Equal(new[] { 0.0, 3.0, 0.0, 3.0 }, new[] { inRun.B(7), inRun.B(10), inRun.B(20), inRun.B(24 + 9) });
+        }
+    }
+}
