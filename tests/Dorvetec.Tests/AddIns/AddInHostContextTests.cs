@@ -32,17 +32,7 @@ namespace Dorvetec.Tests.AddIns
 
         public AddInHostContextTests()
         {
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            string built = Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "UserExtensions");
-            foreach (string file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(userExtensions, file.Substring(built.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            BuiltOutput.CopyUserExtensions(userExtensions);
         }
 
         public void Dispose()

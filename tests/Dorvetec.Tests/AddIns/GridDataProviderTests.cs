@@ -42,16 +42,8 @@ namespace Dorvetec.Tests.AddIns
         internal static Type[] LoadAddIn(string folder, string name)
         {
             // The build copies each add-in beside the App: 013_App/bin/<Configuration>/UserExtensions.
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            string built = Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "UserExtensions", name);
-            string copy = Path.Combine(folder, "UserExtensions", name);
-            Directory.CreateDirectory(copy);
-            foreach (string file in Directory.GetFiles(built))
-                File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-            return AssemblyLoader.LoadTypes(Path.Combine(copy, name + ".dll"), null).Item2;
+            BuiltOutput.CopyUserExtensions(Path.Combine(folder, "UserExtensions"), name);
+            return AssemblyLoader.LoadTypes(Path.Combine(folder, "UserExtensions", name, name + ".dll"), null).Item2;
         }
 
         /// <summary>

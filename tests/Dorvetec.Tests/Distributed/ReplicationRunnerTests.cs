@@ -68,15 +68,7 @@ namespace Dorvetec.Tests.Distributed
             return port;
         }
 
-        static string RunnerPath()
-        {
-            var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var root = bin;
-            while (root != null && !File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            Assert.NotNull(root);
-            return Path.Combine(root.FullName, "013_App", "bin", bin.Name, "DorvetecReplicationRunner.exe");
-        }
+        static string RunnerPath() => BuiltOutput.App("DorvetecReplicationRunner.exe");
 
         /// <summary>Sends one replication of the model file, asking for the responses, and returns its final result.</summary>
         ReplicationResult Run(string modelFile, string modelName, params RunReplicationResponseRequest[] responses)

@@ -37,14 +37,7 @@ namespace Dorvetec.Tests.Experiments
         public void Without_a_licence_the_add_in_registrar_registers_no_unsigned_experiment_add_in_only_the_programs_own()
         {
             string userExtensions = Path.Combine(Path.GetTempPath(), "UserExtensions-" + Guid.NewGuid().ToString("N"));
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            string built = Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "UserExtensions", "BiPass");
-            Directory.CreateDirectory(Path.Combine(userExtensions, "BiPass"));
-            foreach (string file in Directory.GetFiles(built))
-                File.Copy(file, Path.Combine(userExtensions, "BiPass", Path.GetFileName(file)));
+            BuiltOutput.CopyUserExtensions(userExtensions, "BiPass");
             try
             {
                 var context = new ModelContext();

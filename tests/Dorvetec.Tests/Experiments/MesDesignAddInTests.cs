@@ -30,14 +30,7 @@ namespace Dorvetec.Tests.Experiments
 
         public MesDesignAddInTests()
         {
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            string built = Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "UserExtensions", "WonderwareMES");
-            Directory.CreateDirectory(Path.Combine(folder, "UserExtensions", "WonderwareMES"));
-            foreach (string file in Directory.GetFiles(built))
-                File.Copy(file, Path.Combine(folder, "UserExtensions", "WonderwareMES", Path.GetFileName(file)));
+            BuiltOutput.CopyUserExtensions(Path.Combine(folder, "UserExtensions"), "WonderwareMES");
             mesData = Path.Combine(folder, "FactMES");
             Directory.CreateDirectory(mesData);
             Environment.SetEnvironmentVariable("FACTMES_DATA", mesData);

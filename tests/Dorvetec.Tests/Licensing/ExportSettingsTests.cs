@@ -61,11 +61,7 @@ namespace Dorvetec.Tests.Licensing
         [Fact]
         public void Without_a_license_an_unsigned_add_in_is_refused()
         {
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            string userExtensions = Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "UserExtensions");
+            string userExtensions = BuiltOutput.App("UserExtensions");
             var log = new MessageLog();
 
             var loader = new ExperimentAddInLoader(new[] { userExtensions }, log, RefusedStart());

@@ -23,11 +23,7 @@ namespace Dorvetec.Tests.NeuralNetworks
         static string TrainerPath()
         {
             // The build puts the trainer beside the App: 013_App/bin/<Configuration>/NeuralNetworkTrainer.
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            return Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "NeuralNetworkTrainer", "DorvetecNeuralNetworkTrainer.exe");
+            return BuiltOutput.App("NeuralNetworkTrainer", "DorvetecNeuralNetworkTrainer.exe");
         }
 
         static (float[] x, float[] y) Samples(Random random, int count)

@@ -43,15 +43,7 @@ namespace Dorvetec.Tests.Reports
         }
 
         /// <summary>The converter's path in the App's output folder of the same configuration as these tests.</summary>
-        static string ConverterPath()
-        {
-            var bin = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var root = bin;
-            while (root != null && !File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            Assert.NotNull(root);
-            return Path.Combine(root.FullName, "013_App", "bin", bin.Name, "ReportConverter", "QualaVex.exe");
-        }
+        static string ConverterPath() => BuiltOutput.App("ReportConverter", "QualaVex.exe");
 
         static (int ExitCode, string Output, string Error) Run(params string[] args)
         {

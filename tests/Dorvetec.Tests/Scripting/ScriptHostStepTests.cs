@@ -32,11 +32,7 @@ namespace Dorvetec.Tests.Scripting
 
         static string HostDirectory()
         {
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            return Path.Combine(root.FullName, "020_IxriZo", "bin", testDirectory.Name);
+            return Path.Combine(BuiltOutput.Root, "020_IxriZo", "bin", BuiltOutput.Configuration);
         }
 
         static string PythonLibrary => "/usr/lib/" + (RuntimeInformation.OSArchitecture == Architecture.Arm64 ? "aarch64" : "x86_64") + "-linux-gnu/libpython3.11.so.1.0";

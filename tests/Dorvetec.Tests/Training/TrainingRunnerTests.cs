@@ -79,11 +79,7 @@ namespace Dorvetec.Tests.Training
 
         static Outcome TrainInHost(int maxEpochs, int? cancelAtEpoch = null)
         {
-            var testDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = testDirectory;
-            while (!File.Exists(Path.Combine(root.FullName, "Dorvetec.sln")))
-                root = root.Parent;
-            string trainerDirectory = Path.Combine(root.FullName, "013_App", "bin", testDirectory.Name, "NeuralNetworkTrainer");
+            string trainerDirectory = BuiltOutput.App("NeuralNetworkTrainer");
 
             string hostDirectory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(hostDirectory, "NeuralNetworkTrainer"));
