@@ -704,6 +704,13 @@ namespace Commands
             // Moving the selected table property left or right (one handler pair for both)
             commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyLeft, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.MoveTablePropertyRight, ExecuteTableMoveLeft, SetTableMoveLeftEnabled, (CommandItem.ExecutedHandler)null));
+            // Adding a data table, or tables from a schema chosen in the schemas menu (its items carry the schema)
+            commands.Add(new CommandItem(DorvetecCommand.AddDataTable, ExecuteCurrentActionA, SetSelectionEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ListAvailableDataTableSchemas, (CommandItem.ExecuteHandler)null, SetSelectionEnabled, new CommandItem.ValueHandler(BuildDataTableMenuItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddDataTableFromSchema, SetCurrentContext, SetSelectionEnabled, (CommandItem.ExecutedHandler)null));
+            // The selected table's CSV import and export
+            commands.Add(new CommandItem(DorvetecCommand.ImportToTable, ImportCsvFile, QueryTableExportAllowed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportFromTable, ExportTableToCsv, QueryHasActiveTable, (CommandItem.ExecutedHandler)null));
             // The import and export definitions offered for the table in the tree (each menu's
             // items carry the definition to the command that binds it)
             commands.Add(new CommandItem(DorvetecCommand.ListImportTableBindings, (CommandItem.ExecuteHandler)null, UpdateImportTableEnabled, new CommandItem.ValueHandler(GetImportTableMenuItems)));
