@@ -323,6 +323,9 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SimulationInfinteProgressStatus, (CommandItem.ExecuteHandler)null, UpdateCompletionCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SimulationProgressStatus, (CommandItem.ExecuteHandler)null, UpdateProgressCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SimulationTimeStatus, (CommandItem.ExecuteHandler)null, UpdateRunTimeCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunStatus, (CommandItem.ExecuteHandler)null, UpdateIconCommandState, (CommandItem.ExecutedHandler)null));
             // The status bar units (each with the unit names of its unit type)
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, (CommandItem.ExecuteHandler)null, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelName, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));

@@ -11,6 +11,7 @@ using DorvetecApp::AutoCompleteProviders;
 using GalteZa;
 using Xunit;
 using ElementScope = DorvetecApp::Dorvetec.DorvetecEnums.ElementScope;
+using ReplicationState = DorvetecApp::App.Diagnostics.ReplicationState;
 using RunEndType = Dorvetec.RunEndType;
 
 namespace Dorvetec.Tests.Run
@@ -75,6 +76,21 @@ namespace Dorvetec.Tests.Run
 
             model.EndRunSafely();
             Assert.False(model.IsRunning());
+        }
+
+        [Fact]
+        public void A_run_at_its_end_keeps_its_clock_and_states_until_it_is_stopped_then_shows_stopped()
+        {
+            ExperimentRunner model = NewModel();
+            model.RunFast(null);
+            // The run status command shows End of run (Member5) and Stopped (Member4).
+            Assert.Equal(ReplicationState.Member5, model.GetRunState());
+            Assert.Equal(10.0, model.GetSimulatedTime(), 9);
+            Assert.Equal(10.0, Served(model));
+
+            model.EndRunSafely();
+            Assert.False(model.IsRunning());
+            Assert.Equal(ReplicationState.Member4, model.GetRunState());
         }
 
         [Fact]
