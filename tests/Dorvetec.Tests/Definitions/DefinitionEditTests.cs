@@ -13,6 +13,7 @@ using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Engine;
 using DorvetecApp::Timeline;
 using DorvetecApp::PropertyGrid;
+using Dorvetec.Tests.Project;
 using Xunit;
 
 namespace Dorvetec.Tests.Definitions
@@ -36,28 +37,9 @@ namespace Dorvetec.Tests.Definitions
             controller = new ProjectController(null, context);
         }
 
-        // The New command, then the model objects are placed in and the class they are made from.
-        private AddInDataSource NewProject()
-        {
-            controller.RunCommand(DorvetecCommand.NewProject);
-            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-            return controller.GetProjectContext().A();
-        }
+        private AddInDataSource NewProject() => ProjectFileTests.NewProject(controller);
 
-        // A class dropped on the model's facility view, as its view host makes it.
-        private AttachedObjectType Drop(AddInDataSource project, FacilityModel definition)
-        {
-            ExperimentRunner model = project.Models[0];
-            if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
-                model.GetFacilityModel().A((IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink())));
-            var view = new FacilityView(graphics, project.bd());
-            view.SetEditorContext(controller);
-            var ray = new AldaLix.Ray(new AldaLix.Vector3(1, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
-            Assert.True(view.DragEnter(ray, definition.GetModelId().ToString(), null));
-            view.DragDrop(ray, null);
-            return model.GetFacilityModel().Elements2.Last();
-        }
+        private AttachedObjectType Drop(AddInDataSource project, FacilityModel definition) => ProjectFileTests.Drop(controller, project, definition, 1);
 
         // The rows the property grid shows for an object selected in the model.
         private static GridItemList Rows(AttachedObjectType instance, FacilityModel model)

@@ -46,7 +46,9 @@ namespace Dorvetec.Tests.Project
 
         // The New command, then two model classes from the New Model command: the first is the
         // model objects are placed in, the second the class they are made from.
-        private AddInDataSource NewProject()
+        private AddInDataSource NewProject() => NewProject(controller);
+
+        internal static AddInDataSource NewProject(ProjectController controller)
         {
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
@@ -56,7 +58,9 @@ namespace Dorvetec.Tests.Project
 
         // A class dragged from the library and dropped on the model's facility view, made as its
         // view host makes it (the model's graphics, the view over them and the project's libraries).
-        private AttachedObjectType Drop(AddInDataSource project, double x)
+        private AttachedObjectType Drop(AddInDataSource project, double x) => Drop(controller, project, project.Models[1].GetFacilityModel(), x);
+
+        internal static AttachedObjectType Drop(ProjectController controller, AddInDataSource project, FacilityModel definition, double x)
         {
             ExperimentRunner model = project.Models[0];
             if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
@@ -64,7 +68,7 @@ namespace Dorvetec.Tests.Project
             var view = new FacilityView(graphics, project.bd());
             view.SetEditorContext(controller);
             var ray = new AldaLix.Ray(new AldaLix.Vector3(x, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
-            Assert.True(view.DragEnter(ray, project.Models[1].GetFacilityModel().GetModelId().ToString(), null));
+            Assert.True(view.DragEnter(ray, definition.GetModelId().ToString(), null));
             view.DragDrop(ray, null);
             return model.GetFacilityModel().Elements2.Last();
         }

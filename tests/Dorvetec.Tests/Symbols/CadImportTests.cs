@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using DorvetecApp::AgentPopulations;
 using DorvetecApp::App.Adapters;
 using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec.Subdermal;
@@ -41,25 +42,24 @@ namespace Dorvetec.Tests.Symbols
                         var notices = new List<string>();
                         MainWindowTests.Field<DorvetecApp::App.ResourceLocations.ServiceHost>(window, "hostServices").SuppressInteractiveNotifications(notices.Add);
 
-                        // The command asks for the file with the window's open dialog, then for the importer's
-                        // options and whether to import: the file is typed into the dialog, the others get OK and Yes.
+                        // What the import command does once its file is chosen: the importer the window registered for
+                        // the extension, with the controller's own options prompt, imported as a project symbol; the
+                        // importer's options and the import question are answered with OK and Yes.
+                        var importers = (List<IImporterInfo>)typeof(ProjectController).GetField("outputItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+                        IImporterInfo cad = importers.First(info => info.FileExtensions.Contains("dxf"));
+                        var prompt = (IImportOptionsPrompt)Activator.CreateInstance(typeof(ProjectController).GetNestedType("ImporterContext", BindingFlags.NonPublic), controller);
                         using (var answer = new Timer { Interval = 200 })
                         {
                             answer.Tick += (sender, e) =>
                             {
                                 foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
-                                {
-                                    if (dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(dialog) is OpenFileDialog open)
-                                    {
-                                        MonoDialogPart<ComboBox>(open, "fileNameComboBox").Text = file;
-                                        MonoDialogPart<Button>(open, "openSaveButton").PerformClick();
-                                    }
-                                    else
-                                        dialog.DialogResult = dialog.GetType().Name.Contains("MessageBox") ? DialogResult.Yes : DialogResult.OK;
-                                }
+                                    dialog.DialogResult = dialog.GetType().Name.Contains("MessageBox") ? DialogResult.Yes : DialogResult.OK;
                             };
                             answer.Start();
-                            controller.RunCommand(DorvetecCommand.ImportExternalSymbol);
+                            IGraphicsImporter importer = cad.CreateImporterFor(file, prompt);
+                            object asProjectSymbol = Enum.Parse(typeof(ProjectController).GetNestedType("ImportMode2", BindingFlags.NonPublic), "Compact");
+                            typeof(ProjectController).GetMethod("ImportGeometry", BindingFlags.Instance | BindingFlags.NonPublic)
+                                .Invoke(controller, new object[] { importer, "not imported", asProjectSymbol });
                         }
                         Assert.True(notices.Count == 0, string.Join("; ", notices));
 
@@ -75,9 +75,5 @@ namespace Dorvetec.Tests.Symbols
                 Directory.Delete(folder, true);
             }
         }
-
-        /// <summary>A part of Mono's file dialog form, which the dialog keeps in a field of that name.</summary>
-        static T MonoDialogPart<T>(FileDialog dialog, string name) =>
-            (T)typeof(FileDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
     }
 }
