@@ -952,7 +952,7 @@ namespace App.ResourceLocations
 	/// The main window's views as the idle loop drives them: on each idle pass and each tick of
 	/// the render timer the 3D views are drawn, unless the device is lost.
 	/// </summary>
-	internal class IIdleTarget
+	internal partial class IIdleTarget
 	{
 		private readonly ControlHostFactory hostFactory;
 		private readonly App.RenderEngine engine;
@@ -968,6 +968,7 @@ namespace App.ResourceLocations
 			this.renderTimer = renderTimer;
 			this.renderTimer.Tick += A;
 			idleBinder = new App.Resources.IdleBinder(this);
+			viewHost = hostFactory.CreatePrimary();
 		}
 
 		/// <summary>
@@ -984,6 +985,7 @@ namespace App.ResourceLocations
 		public void Attach(global::Commands.ProjectController controller)
 		{
 			idleBinder.Attach(controller);
+			this.controller = controller;
 		}
 
 		public void Attach(ServiceHost serviceHost)
@@ -1965,10 +1967,9 @@ namespace App.ResourceLocations
 		}
 
 		/// <summary>
-		/// The factory of the views shown in the window's document area; null until the window's
-		/// views are made (the callers test it for null).
+		/// The factory of the views shown in the window's views area.
 		/// </summary>
-		public global::Commands.IViewFactory PrimaryViewContainer { get; set; }
+		public global::Commands.IViewFactory PrimaryViewContainer => idleTarget;
 
 		/// <summary>
 		/// No view layout of the window's own: the built-in layouts are used (see ModelViewManager).
