@@ -19,6 +19,7 @@ namespace Dorvetec.Tests.Model
             public ArrivalsDefinition(PropertyDefinitionSet columns) : base("Arrivals")
             {
                 this.columns = columns;
+                RequiredValue = false;
             }
 
             public override PropertyInstance CreateInstance(TableRow row) => new RepeatGroup(this, row, columns);

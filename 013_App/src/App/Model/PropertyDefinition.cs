@@ -141,8 +141,8 @@ namespace App.Model
         /// <summary>The text a list of choices for this property shows first for "no value" (null: none is shown).</summary>
         public string NullString { get; set; }
 
-        /// <summary>When set, an empty value does not compile.</summary>
-        public bool RequiredValue { get; set; }
+        /// <summary>When set, an empty value does not compile; set unless a definition clears it.</summary>
+        public bool RequiredValue { get; set; } = true;
 
         /// <summary>Whether a value is required (RequiredValue, as add-ins name it).</summary>
         public bool Required
