@@ -53,6 +53,12 @@ namespace App.Properties
             return target.GetRunSpace(runSpace ?? context?.ParentObjectRunSpace);
         }
 
+        /// <summary>The value while a model runs, as ElementResolver casts it: the named object's run space (see <see cref="A"/>); no element when it names none.</summary>
+        protected override Engine.ExpressionValue GetValueCore(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, global::App.Elements.ElementRunSpace element, global::App.Elements.ElementRunSpace otherElement, bool strict)
+        {
+            return new Engine.ExpressionValue(A(context, objectRunSpace, element, -1));
+        }
+
         /// <summary>The run space of the named object as an object run space (see <see cref="A"/>); null when it is none.</summary>
         public ObjectRunSpace GetReferenceRunSpaceProperty(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace runSpace, int index, global::App.Elements.ElementRunSpace elementRunSpace)
         {
