@@ -1,6 +1,7 @@
 extern alias DorvetecApp;
 
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DorvetecApp::AddInLoader;
@@ -9,6 +10,9 @@ using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Experimentation;
 using DorvetecApp::App.Inventory;
 using DorvetecApp::App.Elements;
+using DorvetecApp::App.Facility;
+using DorvetecApp::App.Model;
+using DorvetecApp::App.Bindings;
 using DorvetecApp::App.Tokens;
 using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Containers;
@@ -73,12 +77,74 @@ namespace Dorvetec.Tests.AddIns
             Assert.Equal(new[] { 5.0, 3.0, 1.0 }, new[] { moved.X, moved.Y, moved.Z });
         }
 
-        [Fact]
-        public void Each_replenishment_policy_makes_its_policy_from_the_values_of_the_App_s_policy_property()
+        // The registrar's policy list with the policies loaded from the add-in's file (its scan
+        // refuses unsigned add-ins without a licence; the gate stays, the load below it is the same).
+        sealed class LoadedPolicies : ReplenishmentPolicyDefinitionList
         {
-            var definitions = AddIns<IReplenishmentPolicyDefinition>("DorvetecReplenishmentPolicies");
-            Assert.Equal(5, definitions.Length);
-            Assert.All(definitions, definition => Assert.NotNull(((ReplenishmentPolicyAdapter)new ReplenishmentPolicyFactory(definition, context).CreateInstance("Policy1")).GetPolicy()));
+            public LoadedPolicies(IEnumerable<IReplenishmentPolicyDefinition> definitions) : base(new string[0], null, null)
+            {
+                loadedItems.AddRange(definitions.Select(definition => new LoadedItem<IReplenishmentPolicyDefinition>(definition, false)));
+            }
+        }
+
+        // A model with a material, a site and an inventory of the material at the site, reviewed
+        // continuously by the named policy with the values given; returns the inventory element and
+        // the policy's parameters.
+        (Element inventory, TableRow policy) NewInventory(out DorvetecApp::AddInRegistry.ExperimentRunner model, string policyName, string initialQuantity)
+        {
+            ReplenishmentPolicyFactory.SetDefinitionList(context, new LoadedPolicies(AddIns<IReplenishmentPolicyDefinition>("DorvetecReplenishmentPolicies")));
+            var project = new AddInDataSource(context);
+            DorvetecApp::AddInRegistry.ExperimentRunner created = null;
+            project.C(made => created = made);
+            model = created;
+            var definition = model.GetFacilityModel();
+            var site = definition.PlaceObject(project.A(ObjectClass.Fixed, "Warehouse", null).GetFacilityModel(), ElementScope.Public, new Location2(0, 0, 0));
+            Element material = definition.CreateElement(ElementDefinitionBase.GetDefinition<MaterialElement>(context), "Material1", ElementScope.Public);
+            material.propertyGroup["LocationBasedInventory"].HXJ = "True";
+            material.propertyGroup.Bz();
+            Element inventory = definition.CreateElement(ElementDefinitionBase.GetDefinition<InventoryElement2>(context), "Inventory1", ElementScope.Public);
+            inventory.propertyGroup["MaterialName"].HXJ = "Material1";
+            inventory.propertyGroup["SiteObjectName"].HXJ = site.InstanceName;
+            inventory.propertyGroup["InitialQuantity"].HXJ = initialQuantity;
+            inventory.propertyGroup["ReviewPeriod"].HXJ = "Continuous";
+            inventory.propertyGroup["ReplenishmentPolicy"].HXJ = policyName;
+            inventory.propertyGroup.Bz();
+            return (inventory, ((ReplenishmentPolicyInstance)inventory.propertyGroup["ReplenishmentPolicy"]).GetPolicy().propertyGroup);
+        }
+
+        [Theory]
+        [InlineData("Min/Max", "20", "ReorderPoint=20;OrderUpToLevel=100", 80.0)]
+        [InlineData("Min/Max", "21", "ReorderPoint=20;OrderUpToLevel=100", 0.0)]
+        [InlineData("Order-Up-To", "47", "OrderUpToLevel=50", 3.0)]
+        [InlineData("Reorder Point/Reorder Qty", "5", "ReorderPoint=20;ReorderQuantity=10", 20.0)]
+        [InlineData("Custom Reorder Condition", "5", "ReorderCondition=Inventory1.InventoryPosition < 10;ReorderQuantity=30", 30.0)]
+        [InlineData("Custom Reorder Condition", "15", "ReorderCondition=Inventory1.InventoryPosition < 10;ReorderQuantity=30", 0.0)]
+        [InlineData("Demand-Driven MRP", "25", "RedZoneSize=10;YellowZoneSize=20;GreenZoneSize=30;QualifiedSpikeDemand=0", 35.0)]
+        public void Each_replenishment_policy_reviewing_an_inventory_in_a_run_orders_what_its_rule_says_for_the_stock_level(string policyName, string stock, string values, double ordered)
+        {
+            var (inventory, policy) = NewInventory(out var model, policyName, stock);
+            foreach (string[] value in values.Split(';').Select(pair => pair.Split('=')))
+                policy[value[0]].HXJ = value[1];
+            policy.Bz();
+
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+
+            var buffer = ((InventoryElementRunSpace2)inventory.GetRunSpace(model.ActiveModel.GetRootRunSpace())).InventoryLogic();
+            Assert.Equal(ordered, buffer.NetBackorders);
+            Assert.Equal(double.Parse(stock) + ordered, buffer.InventoryPosition());
+        }
+
+        [Fact]
+        public void A_policy_value_left_empty_is_refused_by_its_property_s_check_unless_the_policy_leaves_it_optional()
+        {
+            TableRow minMax = NewInventory(out _, "Min/Max", "0").policy;
+            minMax["ReorderPoint"].HXJ = "";
+            Assert.Equal("ReorderPoint", minMax.FindFirstError()?.Item1.Name);
+
+            TableRow custom = NewInventory(out _, "Custom Reorder Condition", "0").policy;
+            Assert.Equal("", custom["ReorderCondition"].HXJ);
+            Assert.Null(custom.FindFirstError());
         }
     }
 }
