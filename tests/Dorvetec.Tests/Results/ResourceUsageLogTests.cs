@@ -12,20 +12,27 @@ using DorvetecApp::App.Bindings;
 using DorvetecApp::App.Expressions2;
 using DorvetecApp::App.Facility;
 using DorvetecApp::App.Tables;
+using DorvetecApp::AutoCompleteProviders;
+using DorvetecApp::Dorvetec;
+using DorvetecApp::Dorvetec.Containers;
+using DorvetecApp::Dorvetec.DorvetecEnums;
 using DorvetecApp::Commands;
 using DorvetecApp::Csv;
 using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Engine;
 using DorvetecApp::Timeline;
 using Xunit;
+using ObjectSeizeType = Dorvetec.DorvetecEnums.ObjectSeizeType;
+using OwnerType = Dorvetec.DorvetecEnums.OwnerType;
 using ScheduledItem = DorvetecApp::AgentStatistics.ScheduledItem;
 
 namespace Dorvetec.Tests.Results
 {
     /// <summary>
-    /// A run's resource usage log, fed by the run layer's own calls (SimulationRun.LogObjectTransfer when an
-    /// object seizes a tracked resource, LogObjectMove when it releases it) on the run's calendar, in a new
-    /// project of two placed objects: the resource and its owner. Behind the licence gate, which refuses here.
+    /// A run's resource usage log, in a new project of two placed objects: filled by a full planning run
+    /// whose process seizes and releases a tracked resource (ExperimentRunner's run, below the project's
+    /// licence gate, which refuses here), or fed by the calls a seize and a release make
+    /// (SimulationRun.LogObjectTransfer, LogObjectMove) on the run's calendar.
     /// </summary>
     public class ResourceUsageLogTests
     {
@@ -70,12 +77,21 @@ namespace Dorvetec.Tests.Results
         [Fact]
         public void A_planning_runs_resource_usage_log_holds_the_usage_the_run_made_and_exports_it_as_the_log_view_does()
         {
-            Run(ExperimentRunner.RunMode.OperationalPlanningMode);
+            // The resource logs its usage; the model's process seizes it as the run starts and releases
+            // it two hours later.
+            AttachedObjectType resource = model.FindElements2("Model2_1").Single();
+            resource.CJ().HXJ = "True";
+            resource.propertyGroup.Bz();
+            FlowBuilder.StartBuilder(model, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Seize(OwnerType.ParentObject, ObjectSeizeType.Specific, "Model2_1").Delay("2").Release(OwnerType.ParentObject, ObjectSeizeType.Specific, "Model2_1").End()
+                .Steps().ForEach(step => step.propertyGroup.Bz());
+            Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
+            runner.RunSilent(() => { });
 
             ResourceUsageLog log = runner.CS().C();
             Assert.Equal(1, log.Count);
             var record = log[0];
-            Assert.Equal(("Model2_1", "Model2_2", 7), (record.ResourceId, record.OwnerId, record.TaskId));
+            Assert.Equal(("Model2_1", "Model1", 0), (record.ResourceId, record.OwnerId, record.TaskId));
             Assert.Equal(TimeSpan.FromHours(2), record.EndTime - record.StartTime);
             var csv = new MemoryStream();
             CsvExporter.A(log, log, csv, ',', CsvExporter.CsvOptions.etL, CultureInfo.InvariantCulture);
@@ -84,7 +100,7 @@ namespace Dorvetec.Tests.Results
             Assert.StartsWith("Resource Id,Resource,Resource List,", lines[0]);
             Assert.DoesNotContain("Expressions", lines[0].Split(','));
             Assert.StartsWith("Model2_1,Model2_1,", lines[1]);
-            Assert.Contains(",Model2_2,Model2_2,7,", lines[1]);
+            Assert.Contains(",Model1,Model1,0,", lines[1]);
         }
 
         [Fact]
