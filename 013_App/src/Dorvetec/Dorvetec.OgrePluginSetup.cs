@@ -68,8 +68,9 @@ namespace Dorvetec
                 {
                     var pluginDirectory = GetPluginDirectory();
                     // Lets the native libraries that the plugin assembly depends on resolve from
-                    // the plugin folder.
-                    SetDllDirectory( pluginDirectory );
+                    // the plugin folder (a Windows call: elsewhere the loader has no such folder).
+                    if ( OperatingSystem.IsWindows() )
+                        SetDllDirectory( pluginDirectory );
                     AppDomain.CurrentDomain.AppendPrivatePath( pluginDirectory );
                     Type[] types = Assembly.LoadFrom(Path.Combine(pluginDirectory, PluginName + ".dll")).GetTypes();
                     foreach ( Type type in types )
@@ -111,7 +112,8 @@ namespace Dorvetec
             {
                 // Reset before each load, since the native plugin's own dependencies are resolved
                 // from this folder.
-                SetDllDirectory( directory );
+                if ( OperatingSystem.IsWindows() )
+                    SetDllDirectory( directory );
                 try
                 {
                     root.LoadPlugin( pluginPath );
