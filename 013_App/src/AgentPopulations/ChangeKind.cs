@@ -483,7 +483,7 @@ namespace AgentPopulations
             {
                 if (displays.ContainsKey(element))
                     continue;
-                IDisplayInstance display = element.CreateDisplayInstance(Host, this, CreateReasonFor(element), AldaLix.Vector3.UNIT_SCALE);
+                IDisplayInstance display = element.CreateDisplayInstance(Host, this, CreateReasonFor(element), AldaLix.Vector3.ZERO);
                 if (display != null)
                     displays[element] = display;
             }

@@ -223,7 +223,7 @@ namespace App.Drawing
 			DestroyGraphics(element);
 			if (RenderTarget != null && ExistingObjects.Contains(element))
 			{
-				IDisplayInstance display = element.CreateDisplayInstance(RenderTarget, this, CreateReasonFor(element), Vector3.UNIT_SCALE);
+				IDisplayInstance display = element.CreateDisplayInstance(RenderTarget, this, CreateReasonFor(element), Vector3.ZERO);
 				if (display != null)
 				{
 					displays[element] = display;
