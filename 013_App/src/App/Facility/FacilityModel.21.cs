@@ -1486,6 +1486,8 @@ namespace App.Facility
             if (ReadChangeDescriptions(reader)) { return true; }
             if (ReadTaskLogExpressions(reader)) { return true; }
             if (ReadSaveHistories(reader)) { return true; }
+            // What the kind of load keeps beside the model (its graphics with their named views).
+            if (context.ReadAdditionalInformationFor(reader, this)) { return true; }
             return false;
         }
 
