@@ -1,0 +1,128 @@
+extern alias DorvetecApp;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using AldaLix;
+using DorvetecApp::AddInRegistry;
+using DorvetecApp::AgentPopulations;
+using DorvetecApp::AgentStatistics;
+using DorvetecApp::App;
+using DorvetecApp::App.ChartHosting;
+using DorvetecApp::App.Containers;
+using DorvetecApp::App.Facility;
+using DorvetecApp::App.Tokens;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec;
+using DorvetecApp::Engine;
+using DorvetecApp::Timeline;
+using Dorvetec.Tests.MainWindow;
+using Dorvetec.Tests.Project;
+using OgreBindingInterfaces;
+using Xunit;
+
+namespace Dorvetec.Tests.Views
+{
+    /// <summary>
+    /// The facility view over the renderer plug-in (the stand-in, loaded as OgrePluginSetup loads it) and the render
+    /// engine the main window makes; the view is made below the licence gate that keeps it off without a licence.
+    /// </summary>
+    public class FacilitySceneTests
+    {
+        // The main window's host of the render engine, its program folder the tests' own (the test host runs from another).
+        private sealed class WindowHost : RenderWindowHost, IPlatformServices
+        {
+            public WindowHost(Form window) : base(window, new OgrePluginSetup())
+            {
+            }
+
+            string IPlatformServices.StartupPath => AppDomain.CurrentDomain.BaseDirectory;
+        }
+
+        // A new project's model shown in a facility view, as its view host makes the view and a 3D control shows
+        // it: the model's graphics, the view over them, a scene of the engine and the control's camera viewport.
+        private static void WithFacilityView(Action<ProjectController, AddInDataSource, FacilityView, CameraViewport> job)
+        {
+            MainWindowTests.OnWindowThread(() =>
+            {
+                var context = new ModelContext();
+                LicenseStartup.TryStart(context, settings => { }, out _, out _);
+                var controller = new ProjectController(null, context);
+                using (var form = new Form { ClientSize = new System.Drawing.Size(800, 600) })
+                {
+                    var view3D = new View3DControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(view3D);
+                    form.Show();
+                    var engine = new RenderEngine(new WindowHost(form), new InputControllerFactory());
+                    var scene = (SceneDisplay)new ChartHostFactory(engine).CreateHost(HostKind.Standard);
+
+                    AddInDataSource project = ProjectFileTests.NewProject(controller);
+                    ExperimentRunner model = project.Models[0];
+                    var graphics = new ObjectView(model, controller.GetOptionsLink());
+                    model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
+                    var view = new FacilityView(graphics, project.bd());
+                    view.SetEditorContext(controller);
+                    graphics.Host = scene;
+                    view3D.ViewportWidth().A(scene, view);
+                    view.SetViewControl(view3D.ViewportWidth());
+                    view3D.Dock = DockStyle.Fill;
+                    job(controller, project, view, view3D.ViewportWidth());
+                }
+            });
+        }
+
+        private static IEnumerable<IOgreSceneNode> Children(IOgreSceneNode node) =>
+            Enumerable.Range(0, node.NumChildren()).Select(node.GetSceneNodeChild);
+
+        [Fact]
+        public void Objects_dropped_in_the_facility_view_stand_in_the_renderers_scene_at_their_locations()
+        {
+            WithFacilityView((controller, project, view, viewport) =>
+            {
+                FacilityModel definition = project.Models[1].GetFacilityModel();
+                ProjectFileTests.Drop(controller, project, definition, 1);
+                ProjectFileTests.Drop(controller, project, definition, 3);
+
+                // One node under the scene's root per object (the view's grid has a node of its own, with no children).
+                IOgreSceneNode root = viewport.SceneHost.GetSceneManager().RootSceneNode;
+                List<Vector3> placed = Children(root).Where(n => n.NumChildren() > 0).Select(n => n.Position).ToList();
+                Assert.Equal(project.Models[0].GetFacilityModel().Elements2.Select(o => DorvetecApp::App.ModelHelper.GeometryConverter.FromEqVector(o.InitialLocation)), placed);
+                Assert.Equal(new[] { 1.0, 3.0 }, placed.Select(p => p.x));
+            });
+        }
+
+        [Fact]
+        public void A_named_view_saved_with_the_project_sets_the_camera_back_when_gone_to_in_the_opened_project()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NamedView-" + Guid.NewGuid().ToString("N") + ".spfx");
+            WithFacilityView((controller, project, view, viewport) =>
+            {
+                viewport.SetDefaultView(DorvetecApp::EvlaRex.DisplayOrientation.Perspective);
+                viewport.RotateAroundTarget(new Radian(0.5));
+                Vector3 position = viewport.CameraObject.Position, direction = viewport.CameraObject.Direction;
+                view.NamedViews.AddNamedView("Entrance");
+                // Saved below the Save command's licence gate, as the project tests save.
+                var format = DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path);
+                using (var stream = System.IO.File.Create(path))
+                    project.WriteProject(stream, format, null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+
+                AddInDataSource opened;
+                using (var stream = System.IO.File.OpenRead(path))
+                    opened = controller.ReadProjectStreamAsync(path, stream, format, true).Result;
+                var graphics = (ObjectView)opened.Models[0].GetFacilityModel().co();
+                var reopened = new FacilityView(graphics, opened.bd());
+                var scene = (SceneDisplay)viewport.SceneHost.GetOwner().CreateHost(HostKind.Standard);
+                graphics.Host = scene;
+                viewport.A(scene, reopened);
+                reopened.SetViewControl(viewport);
+                Assert.NotEqual(position, viewport.CameraObject.Position);
+
+                reopened.NamedViews.GoToView(reopened.NamedViews.ViewList.Single(v => v.Name == "Entrance"));
+                Assert.Equal(0, (viewport.CameraObject.Position - position).Length, 6);
+                Assert.Equal(0, (viewport.CameraObject.Direction - direction).Length, 6);
+            });
+            System.IO.File.Delete(path);
+        }
+    }
+}
