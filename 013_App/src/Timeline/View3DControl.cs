@@ -206,9 +206,13 @@ namespace Timeline
 			ClientSize = new Size(width, height);
 		}
 
+		/// <summary>
+		/// True while the control stands in a designer: the viewport then renders no frame and
+		/// keeps no camera state (its callers skip both while this is true).
+		/// </summary>
 		public bool IsVisible
 		{
-			get { return Visible; }
+			get { return DesignMode; }
 		}
 
 		/// <summary>

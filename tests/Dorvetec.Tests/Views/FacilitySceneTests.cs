@@ -76,7 +76,7 @@ namespace Dorvetec.Tests.Views
             Enumerable.Range(0, node.NumChildren()).Select(node.GetSceneNodeChild);
 
         [Fact]
-        public void Objects_dropped_in_the_facility_view_stand_in_the_renderers_scene_at_their_locations()
+        public void Objects_dropped_in_the_facility_view_stand_in_the_renderers_scene_at_their_locations_and_the_view_renders_them()
         {
             WithFacilityView((controller, project, view, viewport) =>
             {
@@ -89,6 +89,12 @@ namespace Dorvetec.Tests.Views
                 List<Vector3> placed = Children(root).Where(n => n.NumChildren() > 0).Select(n => n.Position).ToList();
                 Assert.Equal(project.Models[0].GetFacilityModel().Elements2.Select(o => DorvetecApp::App.ModelHelper.GeometryConverter.FromEqVector(o.InitialLocation)), placed);
                 Assert.Equal(new[] { 1.0, 3.0 }, placed.Select(p => p.x));
+
+                // A paint of the shown view renders a frame of its viewport through the engine.
+                int frames = 0;
+                viewport.ViewportObject.PreViewportUpdate += v => frames++;
+                Assert.True(viewport.TryRenderFrame());
+                Assert.Equal(1, frames);
             });
         }
 
