@@ -223,12 +223,12 @@ namespace OgreBindingCLI
             return false;
         }
 
-        /// <summary>A frame through this camera: the rendering listeners of the visible entities are told.</summary>
+        /// <summary>A frame through this camera: the rendering listeners of the visible entities are told (nothing else is drawn).</summary>
         internal void NotifyRendering()
         {
             foreach (OgreEntity entity in manager.Entities)
             {
-                if (IsVisible(entity))
+                if (entity.HasRenderingListeners && IsVisible(entity))
                     entity.NotifyRendering(this);
             }
         }

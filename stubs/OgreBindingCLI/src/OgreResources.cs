@@ -187,18 +187,22 @@ namespace OgreBindingCLI
         public IEnumerable<string> Names => textures.Keys.ToList();
     }
 
-    /// <summary>A mesh made of a geometry source: its bounds and the material of each sub-mesh.</summary>
+    /// <summary>
+    /// A mesh made of a geometry source: its bounds and the material of each sub-mesh. As a manually loaded mesh
+    /// it reads the source when it is loaded (Load, Reload, UpdateInPlace) or first needed, not when it is set up.
+    /// </summary>
     internal sealed class OgreMesh : IOgreMeshInfo
     {
         private readonly OgreMeshCreator creator;
         private readonly IGeometrySource source;
+        private AxisAlignedBox bounds = new AxisAlignedBox();
+        private List<string> subMeshMaterials = new List<string>();
 
         public OgreMesh(OgreMeshCreator creator, string name, IGeometrySource source)
         {
             this.creator = creator;
             this.source = source;
             MeshName = name;
-            Load();
         }
 
         public string Name => MeshName;
@@ -207,23 +211,43 @@ namespace OgreBindingCLI
 
         public bool HasSkeleton => source.BoneHierarchy != null && source.BoneHierarchy.Length > 0;
 
-        internal AxisAlignedBox Bounds { get; private set; } = new AxisAlignedBox();
-
-        internal List<string> SubMeshMaterials { get; private set; } = new List<string>();
-
         internal bool Loaded { get; private set; }
+
+        internal AxisAlignedBox Bounds
+        {
+            get
+            {
+                Load();
+                return bounds;
+            }
+        }
+
+        internal List<string> SubMeshMaterials
+        {
+            get
+            {
+                Load();
+                return subMeshMaterials;
+            }
+        }
 
         public void Invalidate()
         {
             Loaded = false;
         }
 
-        public void Reload() => Load();
+        public void Reload()
+        {
+            Loaded = false;
+            Load();
+        }
 
-        /// <summary>Reads the geometry's pieces: their vertices make the bounds, their materials the sub-meshes.</summary>
+        /// <summary>Reads the geometry's pieces, unless loaded: their vertices make the bounds, their materials the sub-meshes.</summary>
         public void Load()
         {
-            var bounds = new AxisAlignedBox();
+            if (Loaded)
+                return;
+            var box = new AxisAlignedBox();
             var materials = new List<string>();
             foreach (IGeometryPieceSource piece in source.Pieces ?? Enumerable.Empty<IGeometryPieceSource>())
             {
@@ -231,15 +255,15 @@ namespace OgreBindingCLI
                 {
                     materials.Add(data.MaterialName);
                     foreach (PNTCVert vertex in data.Vertices ?? Enumerable.Empty<PNTCVert>())
-                        bounds.Merge(vertex.Position);
+                        box.Merge(vertex.Position);
                 }
             }
-            Bounds = bounds;
-            SubMeshMaterials = materials;
+            bounds = box;
+            subMeshMaterials = materials;
             Loaded = true;
         }
 
-        public void UpdateInPlace() => Load();
+        public void UpdateInPlace() => Reload();
 
         public void Dispose()
         {
@@ -280,10 +304,11 @@ namespace OgreBindingCLI
             return mesh != null && subMeshIndex >= 0 && subMeshIndex < mesh.SubMeshMaterials.Count ? mesh.SubMeshMaterials[subMeshIndex] : null;
         }
 
+        /// <summary>The meshes are read again when next needed.</summary>
         public void NotifyDeviceRestored()
         {
             foreach (OgreMesh mesh in meshes.Values)
-                mesh.Reload();
+                mesh.Invalidate();
         }
     }
 

@@ -228,21 +228,34 @@ namespace OgreBindingCLI
     internal sealed class OgreEntity : OgreMoveableObject, IOgreEntity
     {
         private readonly OgreMesh mesh;
-        private readonly List<OgreSubEntity> subEntities;
+        private readonly List<OgreSubEntity> subEntities = new List<OgreSubEntity>();
         private readonly Dictionary<object, IOgreEntityRenderingListener> listeners = new Dictionary<object, IOgreEntityRenderingListener>();
+        private string materialName;
 
         public OgreEntity(string name, OgreMesh mesh, uint visibilityFlags) : base(name, visibilityFlags)
         {
             this.mesh = mesh;
-            subEntities = mesh.SubMeshMaterials.Select(material => new OgreSubEntity { MaterialName = material }).ToList();
         }
 
         public string MeshName => mesh.Name;
 
         internal override AxisAlignedBox LocalBounds => mesh.Bounds;
 
+        /// <summary>One per sub-mesh of the mesh as loaded, with the sub-mesh's material unless the entity was given one.</summary>
+        private List<OgreSubEntity> SubEntities
+        {
+            get
+            {
+                List<string> materials = mesh.SubMeshMaterials;
+                while (subEntities.Count < materials.Count)
+                    subEntities.Add(new OgreSubEntity { MaterialName = materialName ?? materials[subEntities.Count] });
+                return subEntities;
+            }
+        }
+
         public void SetMaterialName(string materialName)
         {
+            this.materialName = materialName;
             foreach (OgreSubEntity sub in subEntities)
                 sub.MaterialName = materialName;
         }
@@ -251,9 +264,9 @@ namespace OgreBindingCLI
         {
         }
 
-        public int NumSubEntities => subEntities.Count;
+        public int NumSubEntities => SubEntities.Count;
 
-        public IOgreSubEntity GetSubEntity(int index) => subEntities[index];
+        public IOgreSubEntity GetSubEntity(int index) => SubEntities[index];
 
         public object SetRenderingListener(IOgreEntityRenderingListener listener)
         {
@@ -266,6 +279,8 @@ namespace OgreBindingCLI
         {
             listeners.Remove(handle);
         }
+
+        internal bool HasRenderingListeners => listeners.Count > 0;
 
         internal void NotifyRendering(IOgreCamera camera)
         {
