@@ -534,6 +534,17 @@ namespace Commands {
             }
         }
 
+        /// <summary>
+        /// The plan results' status label: shown, with the reason, while the active run's plan
+        /// results are out of date (its planning or data revision changed since the plan run).
+        /// </summary>
+        void UpdatePlanResultsStatus(CommandItem command) {
+            string reason = this.ActiveRun?.StaleReason;
+            command.SetVisible(reason != null);
+            command.SetEnabled(reason != null);
+            command.SetCaption(reason ?? string.Empty);
+        }
+
         void UpdateProgressIndicator(CommandItem command) {
             // A fresh setting is built on every update. If neither a run nor an experiment
             // applies, its default state is published.

@@ -20,6 +20,8 @@ namespace DevExpress.XtraWaitForm
 
         public ProgressPanel()
         {
+            // The panel lays itself half see-through over the view it waits on.
+            SetStyle(ControlStyles.SupportsTransparentBackColor, true);
             Controls.Add(bar);
             Controls.Add(captionLabel);
             Controls.Add(descriptionLabel);

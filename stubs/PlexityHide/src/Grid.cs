@@ -689,7 +689,8 @@ namespace PlexityHide.GTP
       public bool BackgroundUse { get; set; }
       public Color SelectedColor { get; set; } = SystemColors.Highlight;
       public Color DeSelectedColor { get; set; } = SystemColors.Control;
-      public Font Font { get; set; }
+      /// <summary>A new layout draws in the default control font until one is given.</summary>
+      public Font Font { get; set; } = Control.DefaultFont;
       public Color FontColor { get; set; } = SystemColors.ControlText;
       public Color FontColorSelected { get; set; } = SystemColors.HighlightText;
       public Color HeaderBackgroundGradiantColor { get; set; } = SystemColors.Control;

@@ -49,11 +49,11 @@ namespace App.Tables
 				{
 					return GetTable().Name;
 				}
-				return ValueString;
+				return base.StringValue;
 			}
 			set
 			{
-				ValueString = value;
+				base.StringValue = value;
 			}
 		}
 		public override string CompileValue()
