@@ -56,6 +56,10 @@ namespace StepDefinitions
 		private readonly System.EventHandler ownerDestroyedHandler;
 		private readonly System.EventHandler ownerInitializedHandler;
 		private TaskSequenceExecution nextInPool;
+		/// <summary>
+		/// The open log record of each task running while the sequence logs its tasks.
+		/// </summary>
+		private readonly System.Collections.Generic.Dictionary<Entity2, object> taskRecords = new System.Collections.Generic.Dictionary<Entity2, object>();
 
 
 		public TaskSequenceExecution()
@@ -880,11 +884,44 @@ namespace StepDefinitions
 					break;
 				}
 			}
+			// The sequence's LogTasks setting, which BuildTaskSequence reads into IsCancelled.
+			if (this.IsCancelled())
+			{
+				this.LogTask((Entity2)sender, e);
+			}
 			// The completion check is deferred to a scheduled item rather than run inline, so
 			// several changes at one instant lead to one check after they settle.
 			if (!this.checkItem.IsLinked())
 			{
 				this.simulationRun.GetRunClock().Schedule(this.checkItem);
+			}
+		}
+
+
+		/// <summary>
+		/// Logs a task's run in the run's task and task state logs: a record opens when the task
+		/// starts executing, takes its state changes and closes when it finishes or is cancelled.
+		/// </summary>
+		private void LogTask(Entity2 task, TaskStateChangedEventArgs e)
+		{
+			Dorvetec.Engine.TaskSequences.TaskState state = e.GetToState();
+			if (state == Dorvetec.Engine.TaskSequences.TaskState.Executing && e.GetFromState() == Dorvetec.Engine.TaskSequences.TaskState.NotReady)
+			{
+				this.simulationRun.LogSequence(task.GetIdNumber());
+				this.taskRecords[task] = this.simulationRun.StartTask(this.GetToken(), this.GetOwnerObject(), this.GetTaskSequence(), task.GetIdNumber(), task.GetName(), state);
+			}
+			if (!this.taskRecords.TryGetValue(task, out object record))
+			{
+				return;
+			}
+			if (state == Dorvetec.Engine.TaskSequences.TaskState.Finished || state == Dorvetec.Engine.TaskSequences.TaskState.Cancelled)
+			{
+				this.taskRecords.Remove(task);
+				this.simulationRun.EndTask(record, this.GetToken(), this.GetOwnerObject(), this.GetTaskSequence(), task.GetIdNumber());
+			}
+			else
+			{
+				this.simulationRun.LogTaskState(this.GetOwnerObject(), task.GetIdNumber(), state);
 			}
 		}
 
@@ -999,6 +1036,7 @@ namespace StepDefinitions
 			this.initialTasks.Clear();
 			this.taskIndexByNumber.Clear();
 			this.taskIndexByKey.Clear();
+			this.taskRecords.Clear();
 			for (int i = 0; i < this.GetLoopbackCursor(); i++)
 			{
 				this.loopbacks[i].Reset();

@@ -1,12 +1,18 @@
 extern alias DorvetecApp;
 
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentModel;
 using DorvetecApp::AgentStatistics;
+using DorvetecApp::App.Model;
+using DorvetecApp::AutoCompleteProviders;
+using DorvetecApp::Dorvetec;
+using DorvetecApp::Dorvetec.Containers;
+using DorvetecApp::Steps;
 using DorvetecApp::App.Elements;
 using DorvetecApp::App.Experimentation;
 using DorvetecApp::App.Facility;
@@ -19,15 +25,13 @@ using Dorvetec.Tests.Project;
 using PlexityHide.GTP;
 using Xunit;
 using ElementScope = DorvetecApp::Dorvetec.DorvetecEnums.ElementScope;
-using TaskState = DorvetecApp::Dorvetec.Engine.TaskSequences.TaskState;
 
 namespace Dorvetec.Tests.Plans
 {
     /// <summary>
     /// The plan Gantt (PlanAndRiskGanttView over the owner Gantt control the view factory makes for it)
     /// of a model planned below the licence gate (ExperimentRunner's planning run, as RunPlan drives it
-    /// past Model.BU()): an entity placed in the model runs two tasks of a task sequence, logged by the
-    /// run's own task calls (SimulationRun.StartTask and EndTask) on its calendar.
+    /// past Model.BU()): an entity runs the two tasks of its class's task sequence, which logs them.
     /// </summary>
     public class PlanGanttTests
     {
@@ -48,21 +52,34 @@ namespace Dorvetec.Tests.Plans
                         AddInDataSource project = ProjectFileTests.NewProject(controller);
                         controller.RunCommand(DorvetecCommand.AddNewEntityModel);
                         ExperimentRunner runner = project.Models[0];
-                        ProjectFileTests.Drop(controller, project, project.Models[2].GetFacilityModel(), 1);
-                        runner.GetFacilityModel().CreateElement(ElementDefinitionBase.GetDefinition<TaskSequenceDefinition>(project.ay()), "Sequence", ElementScope.Public);
                         var start = new DateTime(2026, 1, 5);
                         runner.GetSettings().StartTime = start;
+                        // One entity at the start of the run, whose class's task sequence logs its
+                        // two tasks, run one after the other (sequence numbers 10 and 20) by a process
+                        // of one delay each; the entity starts the sequence when the run begins.
+                        FacilityModel entityClass = project.Models[2].GetFacilityModel();
+                        AttachedObjectType placed = ProjectFileTests.Drop(controller, project, entityClass, 1);
+                        ((GalteZa.IIntelligentObject)placed).Properties["InitialNumberInSystem"].Value = "1";
+                        var sequence = (TaskSequenceElement)entityClass.CreateElement(ElementDefinitionBase.GetDefinition<TaskSequenceDefinition>(project.ay()), "Sequence", ElementScope.Public);
+                        sequence.LoopbackFlagSetting().StringValue = "True";
+                        var processes = new List<ProcessElement>();
+                        foreach (var (number, name, hours) in new[] { ("10", "Task1", "2"), ("20", "Task2", "1.5") })
+                        {
+                            processes.Add(FlowBuilder.StartBuilder(entityClass, "Work" + name, ElementScope.Public, null, null).Begin.Delay(hours).End());
+                            TableRow task = sequence.PredecessorsExpression().AddRow();
+                            task["TaskSequenceNumber"].StringValue = number;
+                            task["TaskName"].StringValue = name;
+                            task["TaskProcessName"].StringValue = "Work" + name;
+                        }
+                        processes.Add(FlowBuilder.StartBuilder(entityClass, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                            .Step<StartTasksInstance, StartTasksStep>(step => { step.GetTaskSequenceNameProperty().StringValue = "Sequence"; step.GetObjectTypeProperty().StringValue = "ParentObject"; }).End());
+                        // The values are checked once placed, as the program checks a step placed in a model.
+                        processes.ForEach(process => process.Steps().ForEach(step => step.propertyGroup.Bz()));
+                        sequence.propertyGroup.Bz();
+                        placed.propertyGroup.Bz();
 
                         Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
-                        SimulationRun run = runner.ActiveModel;
-                        ObjectRunSpace entity = run.GetRootRunSpace().ChildRunSpaces.Single();
-                        TaskSequenceRunSpace sequence = run.GetRootRunSpace().ElementRunSpaces.OfType<TaskSequenceRunSpace>().Single();
-                        foreach (var (id, from, to) in new[] { (1, 1.0, 3.0), (2, 3.0, 4.5) })
-                        {
-                            object record = null;
-                            At(run, from, () => record = run.StartTask(null, entity, sequence, id, "Task" + id, TaskState.Executing));
-                            At(run, to, () => run.EndTask(record, null, entity, sequence, id));
-                        }
+                        ObjectRunSpace entity = ((Agent2)runner.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single()).GetHierarchicalDisplayName().RunSpaces.Single();
                         runner.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
 
                         var presenter = new PlanAndRiskGanttView(runner, controller, null);
@@ -75,7 +92,7 @@ namespace Dorvetec.Tests.Plans
                         Assert.Equal(entity.Name, owner.GetCell(0).Content.Value);
                         GridNode tasks = owner.SubNodes.Cast<GridNode>().Single(row => (string)row.GetCell(0).Content.Value == "Tasks");
                         var bars = GanttRow.FromGridNode(tasks).Layers.Cast<Layer>().SelectMany(layer => layer.Cast<TimeItem>()).OrderBy(bar => bar.Start).ToList();
-                        Assert.Equal(new[] { (start.AddHours(1), start.AddHours(3)), (start.AddHours(3), start.AddHours(4.5)) }, bars.Select(bar => (bar.Start, bar.Stop)));
+                        Assert.Equal(new[] { (start, start.AddHours(2)), (start.AddHours(2), start.AddHours(3.5)) }, bars.Select(bar => (bar.Start, bar.Stop)));
                         Assert.Equal(new[] { "Task1", "Task2" }, bars.Select(bar => ((TaskItem)bar.UserReference).GetRecord().TaskName));
                     }
                 });
@@ -86,12 +103,5 @@ namespace Dorvetec.Tests.Plans
             }
         }
 
-        private static void At(SimulationRun run, double hours, Action action)
-        {
-            var item = new ScheduledItem(run.GetRunClock());
-            item.DueTime(hours);
-            item.Handler(_ => action());
-            run.GetRunClock().A(item);
-        }
     }
 }

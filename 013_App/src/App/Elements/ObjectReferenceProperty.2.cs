@@ -43,6 +43,16 @@ namespace App.Elements
         public bool BelongsTo(App.Facility.ObjectRunSpace objectRunSpace) => A(objectRunSpace);
 
         /// <summary>
+        /// The value while a model runs: the run space of the element it names in the given
+        /// object's run space (the context's parent object when none is given), which the element
+        /// resolver casts it to.
+        /// </summary>
+        protected override Engine.ExpressionValue GetValueCore(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict)
+        {
+            return new Engine.ExpressionValue(bh()?.GetRunSpace(objectRunSpace ?? context.ParentObjectRunSpace));
+        }
+
+        /// <summary>
         /// The run space of the element the value names, looked up from the given object's run
         /// space (the context's parent object when none is given); null when it names none.
         /// </summary>
