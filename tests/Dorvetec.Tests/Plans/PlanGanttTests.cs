@@ -35,8 +35,47 @@ namespace Dorvetec.Tests.Plans
     /// </summary>
     public class PlanGanttTests
     {
+        private static readonly DateTime Start = new DateTime(2026, 1, 5);
+
         [Fact]
         public void The_plan_gantt_of_a_planned_model_shows_one_bar_per_task_at_its_times()
+        {
+            WithPlannedModel(true, (runner, entity, presenter, gantt) =>
+            {
+                // One row for the entity, its Tasks row holding a bar per task from its start to its end.
+                GridNode owner = gantt.Grid.RootNodes.Cast<GridNode>().Single();
+                Assert.Equal(entity.Name, owner.GetCell(0).Content.Value);
+                GridNode tasks = owner.SubNodes.Cast<GridNode>().Single();
+                Assert.Equal("Tasks", tasks.GetCell(0).Content.Value);
+                var bars = GanttRow.FromGridNode(tasks).Layers.Cast<Layer>().SelectMany(layer => layer.Cast<TimeItem>()).OrderBy(bar => bar.Start).ToList();
+                Assert.Equal(new[] { (Start, Start.AddHours(2)), (Start.AddHours(2), Start.AddHours(3.5)) }, bars.Select(bar => (bar.Start, bar.Stop)));
+                Assert.Equal(new[] { "Task1", "Task2" }, bars.Select(bar => ((TaskItem)bar.UserReference).GetRecord().TaskName));
+
+                // Without a licence the advanced logs' rows (constraints, summaries) stay off and the
+                // task rows, then the only task detail, cannot be hidden.
+                Assert.False(presenter.GetCommandState(DorvetecCommand.OwnerGanttViewConstraintRows));
+                presenter.SetCommandState(DorvetecCommand.OwnerGanttViewTaskRows, false);
+                Assert.True(presenter.GetCommandState(DorvetecCommand.OwnerGanttViewTaskRows));
+            });
+        }
+
+        [Fact]
+        public void A_task_sequence_that_does_not_log_its_tasks_leaves_the_plan_gantt_empty()
+        {
+            WithPlannedModel(false, (runner, entity, presenter, gantt) =>
+            {
+                Assert.Equal(0, runner.CS().g().Count);
+                Assert.Empty(gantt.Grid.RootNodes);
+            });
+        }
+
+        /// <summary>
+        /// A model planned below the licence gate, in a new project of the main window: one entity at
+        /// the start of the run, whose class's task sequence (logging its tasks or not) runs two tasks
+        /// one after the other (sequence numbers 10 and 20), each by a process of one delay, started
+        /// by a StartTasks step when the run begins; then its plan Gantt loaded into the owner Gantt view.
+        /// </summary>
+        private static void WithPlannedModel(bool logTasks, Action<ExperimentRunner, ObjectRunSpace, PlanAndRiskGanttView, Gantt> job)
         {
             string folder = Path.Combine(Path.GetTempPath(), "PlanGantt-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
@@ -52,16 +91,12 @@ namespace Dorvetec.Tests.Plans
                         AddInDataSource project = ProjectFileTests.NewProject(controller);
                         controller.RunCommand(DorvetecCommand.AddNewEntityModel);
                         ExperimentRunner runner = project.Models[0];
-                        var start = new DateTime(2026, 1, 5);
-                        runner.GetSettings().StartTime = start;
-                        // One entity at the start of the run, whose class's task sequence logs its
-                        // two tasks, run one after the other (sequence numbers 10 and 20) by a process
-                        // of one delay each; the entity starts the sequence when the run begins.
+                        runner.GetSettings().StartTime = Start;
                         FacilityModel entityClass = project.Models[2].GetFacilityModel();
                         AttachedObjectType placed = ProjectFileTests.Drop(controller, project, entityClass, 1);
                         ((GalteZa.IIntelligentObject)placed).Properties["InitialNumberInSystem"].Value = "1";
                         var sequence = (TaskSequenceElement)entityClass.CreateElement(ElementDefinitionBase.GetDefinition<TaskSequenceDefinition>(project.ay()), "Sequence", ElementScope.Public);
-                        sequence.LoopbackFlagSetting().StringValue = "True";
+                        sequence.LoopbackFlagSetting().StringValue = logTasks.ToString();
                         var processes = new List<ProcessElement>();
                         foreach (var (number, name, hours) in new[] { ("10", "Task1", "2"), ("20", "Task2", "1.5") })
                         {
@@ -81,19 +116,13 @@ namespace Dorvetec.Tests.Plans
                         Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
                         ObjectRunSpace entity = ((Agent2)runner.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single()).GetHierarchicalDisplayName().RunSpaces.Single();
                         runner.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
+                        Assert.Equal(3.5, runner.ActiveModel.GetRunClock().CurrentTime(), 9);
 
                         var presenter = new PlanAndRiskGanttView(runner, controller, null);
                         var view = new OwnerGanttView();
                         view.Attach(presenter, controller.GetCommandDispatcher());
                         presenter.LoadAsync(view).Wait();
-
-                        // One row for the entity, its Tasks row holding a bar per task from its start to its end.
-                        GridNode owner = view.Controls.OfType<Gantt>().Single().Grid.RootNodes.Cast<GridNode>().Single();
-                        Assert.Equal(entity.Name, owner.GetCell(0).Content.Value);
-                        GridNode tasks = owner.SubNodes.Cast<GridNode>().Single(row => (string)row.GetCell(0).Content.Value == "Tasks");
-                        var bars = GanttRow.FromGridNode(tasks).Layers.Cast<Layer>().SelectMany(layer => layer.Cast<TimeItem>()).OrderBy(bar => bar.Start).ToList();
-                        Assert.Equal(new[] { (start, start.AddHours(2)), (start.AddHours(2), start.AddHours(3.5)) }, bars.Select(bar => (bar.Start, bar.Stop)));
-                        Assert.Equal(new[] { "Task1", "Task2" }, bars.Select(bar => ((TaskItem)bar.UserReference).GetRecord().TaskName));
+                        job(runner, entity, presenter, view.Controls.OfType<Gantt>().Single());
                     }
                 });
             }
@@ -102,6 +131,5 @@ namespace Dorvetec.Tests.Plans
                 Directory.Delete(folder, true);
             }
         }
-
     }
 }
