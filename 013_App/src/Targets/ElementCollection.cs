@@ -21,7 +21,7 @@ namespace Targets
     /// table editor shows. Adding, removing or moving a state column tells the table, which passes
     /// the change on to its values, rows and bindings.
     /// </summary>
-    internal class ElementCollection : global::PropertyGrid.IParentObjectListener
+    internal partial class ElementCollection : global::PropertyGrid.IParentObjectListener
     {
         private readonly TableDefinition definition;
 
@@ -377,8 +377,8 @@ namespace Targets
             return property == null ? null : new TableColumn(this, property);
         }
 
-        /// <summary>The property column a table column view stands for (GetColumn's reverse); null for a column of another kind.</summary>
-        public PropertyDefinition A(GalteZa.ITableColumn column) => (column as TableColumn)?.GetProperty();
+        /// <summary>The property column a table column stands for: the column itself, or the property a view of GetColumn shows; null for a column of another kind.</summary>
+        public PropertyDefinition A(GalteZa.ITableColumn column) => column as PropertyDefinition ?? (column as TableColumn)?.GetProperty();
 
         /// <summary>The state column at an index among the state columns.</summary>
         public StateVariable2 GetColumn(int index)

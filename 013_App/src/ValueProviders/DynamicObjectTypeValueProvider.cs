@@ -216,7 +216,7 @@ namespace App.Properties
     /// Property whose value is the name of a model type, chosen from a list.
     /// </summary>
     [PropertyDefinitionName("ObjectTypeProperty")]
-    internal class ObjectTypePropertyDefinition : PropertyDefinition, GalteZa.IObjectTypeReferencePropertyDefinition, GalteZa.IPropertyDefinition
+    internal class ObjectTypePropertyDefinition : PropertyDefinition, GalteZa.IObjectTypeReferencePropertyDefinition, GalteZa.IPropertyDefinition, GalteZa.IObjectTypeReferenceTableColumn
     {
         public ObjectTypePropertyDefinition(string categoryName) : base(categoryName)
         {

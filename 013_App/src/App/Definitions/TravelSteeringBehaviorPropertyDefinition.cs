@@ -13,7 +13,7 @@ namespace App.Definitions
     /// with "None" as both the null value and the default.
     /// </summary>
     [Dorvetec.Containers.PropertyDefinitionName("TravelSteeringBehaviorProperty")]
-    internal class TravelSteeringBehaviorPropertyDefinition : GridPropertyDefinitionBase<TravelSteeringType>, GalteZa.ISteeringBehaviorReferencePropertyDefinition, GalteZa.IPropertyDefinition
+    internal class TravelSteeringBehaviorPropertyDefinition : GridPropertyDefinitionBase<TravelSteeringType>, GalteZa.ISteeringBehaviorReferencePropertyDefinition, GalteZa.IPropertyDefinition, GalteZa.ISteeringBehaviorReferenceTableColumn
     {
         public TravelSteeringBehaviorPropertyDefinition(string name) : base(name)
         {

@@ -19,7 +19,7 @@ using ValueProviders;
 /// matrices, with a blank entry first.
 /// </summary>
 [PropertyDefinitionName("ChangeoverMatrixProperty")]
-class ChangeoverMatrixPropertyDefinition : PropertyDefinition, IChangeoverMatrixReferencePropertyDefinition
+class ChangeoverMatrixPropertyDefinition : PropertyDefinition, IChangeoverMatrixReferencePropertyDefinition, GalteZa.IChangeoverMatrixReferenceTableColumn
 {
     public ChangeoverMatrixPropertyDefinition(string name) : base (name)
     {

@@ -15,7 +15,7 @@ namespace App.Elements
     /// Property definition whose value names a day pattern, chosen from a list.
     /// </summary>
     [PropertyDefinitionName("DayPatternProperty")]
-    class DayPatternPropertyDefinition : PropertyDefinition, IDayPatternReferencePropertyDefinition
+    class DayPatternPropertyDefinition : PropertyDefinition, IDayPatternReferencePropertyDefinition, GalteZa.IDayPatternReferenceTableColumn
     {
         public DayPatternPropertyDefinition(string name) : base(name)
         {

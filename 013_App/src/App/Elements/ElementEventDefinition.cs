@@ -6,7 +6,7 @@ namespace App.Elements
     /// A property that names an event (the event a process, timer, step or element waits for or
     /// fires).
     /// </summary>
-    internal class ElementEventDefinition : PropertyDefinition, GalteZa.IEventReferencePropertyDefinition
+    internal class ElementEventDefinition : PropertyDefinition, GalteZa.IEventReferencePropertyDefinition, GalteZa.IEventReferenceTableColumn
     {
         public ElementEventDefinition(string name) : base(name)
         {

@@ -2,7 +2,7 @@ namespace App.Elements;
 
 [Dorvetec.Containers.PropertyDefinitionName("ElementProperty")]
 [Dorvetec.Containers.PropertyDefinitionFactory(typeof(ValueProviders.PropertyDescriptorProvider))]
-internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.IElementReferencePropertyDefinition, GalteZa.IPropertyDefinition
+internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.IElementReferencePropertyDefinition, GalteZa.IPropertyDefinition, GalteZa.IElementReferenceTableColumn
 {
 	private System.Type elementClassType;
 

@@ -6,7 +6,7 @@ namespace App.Experimentation
     /// A task's property that names the tasks it depends on: its immediate predecessors or its
     /// immediate successors in the task sequence.
     /// </summary>
-    internal class TaskListDefinition : PropertyDefinition, GalteZa.ITaskDependencyPropertyDefinition
+    internal class TaskListDefinition : PropertyDefinition, GalteZa.ITaskDependencyPropertyDefinition, GalteZa.ITaskDependencyTableColumn
     {
         public TaskListDefinition(string name) : base(name)
         {

@@ -1,7 +1,7 @@
 namespace App.Facility
 {
     [Dorvetec.Containers.PropertyDefinitionName("ListProperty")]
-    internal class ListPropertyDefinition : global::App.Properties.NumericPropertyDefinition, GalteZa.IListReferencePropertyDefinition, GalteZa.IPropertyDefinition
+    internal class ListPropertyDefinition : global::App.Properties.NumericPropertyDefinition, GalteZa.IListReferencePropertyDefinition, GalteZa.IPropertyDefinition, GalteZa.IListReferenceTableColumn
     {
         /// <summary>
         /// The native value is the entered text, while RealValue holds the resolved position.

@@ -449,7 +449,7 @@ namespace App.Bindings
     using GalteZa;
 
     [Dorvetec.Containers.PropertyDefinitionName("SelectionRuleProperty")]
-    internal class SelectionRulePropertyDefinition : GridPropertyDefinitionBase<SelectionRuleType>, ISelectionRuleReferencePropertyDefinition
+    internal class SelectionRulePropertyDefinition : GridPropertyDefinitionBase<SelectionRuleType>, ISelectionRuleReferencePropertyDefinition, GalteZa.ISelectionRuleReferenceTableColumn
     {
         public SelectionRulePropertyDefinition(string name)
             : base(name)

@@ -27,7 +27,7 @@ using GalteZa;
 namespace App.Facility
 {
 	[PropertyDefinitionName("StateProperty")]
-	internal class StateReferenceProperty : NumericPropertyDefinition, IStateReferencePropertyDefinition
+	internal class StateReferenceProperty : NumericPropertyDefinition, IStateReferencePropertyDefinition, GalteZa.IStateReferenceTableColumn
 	{
 		#region Private State
 		private bool _isAssignable;

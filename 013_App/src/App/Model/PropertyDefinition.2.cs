@@ -20,7 +20,7 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener
+    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener, GalteZa.ITableColumn
     {
         /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
         public string ProjectItemName()
@@ -140,6 +140,39 @@ namespace App.Model
 
         /// <summary>Whether this property is the key column of its table (a property of no table is none).</summary>
         public bool bk() => HXb != null && HXb.GetScopeContext().IsKeyColumn(this);
+
+        /// <summary>Whether this column is its table's key (ITableColumn); setting it makes it the key or drops it as the key.</summary>
+        public bool IsKey
+        {
+            get => bk();
+            set
+            {
+                if (value)
+                    HXb?.GetScopeContext().SetKeyProperty(this);
+                else
+                    HXb?.GetScopeContext().ClearKeyProperty(this);
+            }
+        }
+
+        /// <summary>
+        /// Whether the rows of this element or object reference column set the table row reference
+        /// of the element or object they name when the run starts (the column's binding flag, which
+        /// Table2.PropagateToRunSpace reads).
+        /// </summary>
+        public bool AutoSetTableRowReference
+        {
+            get => HXb != null && HXb.GetScopeContext().k(this);
+            set
+            {
+                if (value)
+                    HXb?.GetScopeContext().j(this);
+                else
+                    HXb?.GetScopeContext().K(this);
+            }
+        }
+
+        /// <summary>The table's settings for this column in the tables, Gantt and target views; null for a property of no table.</summary>
+        public GalteZa.ITableColumnPlanningSettings PlanningSettings => HXb?.GetScopeContext().GetColumn(this).PlanningSettings;
 
         /// <summary>Whether the selected column may be changed (bound, replaced, moved): it is not read-only.</summary>
         public bool CanBeModified() => !IsReadOnly;

@@ -20,7 +20,7 @@ namespace App.Properties
     /// "Table.Column".
     /// </summary>
     [PropertyDefinitionName("ForeignKeyProperty")]
-    internal class ForeignKeyProperty : PropertyDefinition
+    internal class ForeignKeyProperty : PropertyDefinition, GalteZa.IForeignKeyTableColumn
     {
         /// <summary>
         /// Holds the text last assigned, even if it did not resolve. This lets a broken reference

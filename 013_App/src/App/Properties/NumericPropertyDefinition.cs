@@ -23,7 +23,7 @@ using UnitConverter = Csv.UnitConverter;
 namespace App.Properties
 {
     [Dorvetec.Containers.PropertyDefinitionFactory(typeof(NumericPropertyProvider))]
-    internal class NumericPropertyDefinition : PropertyDefinition, GalteZa.IRealPropertyDefinition, GalteZa.IUnitizedPropertyDefinition, GalteZa.IPropertyDefinition
+    internal class NumericPropertyDefinition : PropertyDefinition, GalteZa.IRealPropertyDefinition, GalteZa.IUnitizedPropertyDefinition, GalteZa.IPropertyDefinition, GalteZa.IRealTableColumn, GalteZa.IIntegerTableColumn
     {
         public NumericPropertyDefinition(string name, Dorvetec.DorvetecEnums.NumericDataType dataType) : base(name)
         {
@@ -894,6 +894,18 @@ namespace App.Properties
                 this.SetUnitType(NumericPropertyUnitType.PropertyReferenced);
                 this.SetUnitTypePropertyName(value);
             }
+        }
+
+        GalteZa.DorvetecUnitType GalteZa.IUnitizedTableColumn.UnitType
+        {
+            get => ((GalteZa.IUnitizedPropertyDefinition)this).UnitType;
+            set => ((GalteZa.IUnitizedPropertyDefinition)this).UnitType = value;
+        }
+
+        string GalteZa.IUnitizedTableColumn.UnitTypeProperty
+        {
+            get => ((GalteZa.IUnitizedPropertyDefinition)this).UnitTypeProperty;
+            set => ((GalteZa.IUnitizedPropertyDefinition)this).UnitTypeProperty = value;
         }
 
         //End of IUnitizedPropertyDefinition

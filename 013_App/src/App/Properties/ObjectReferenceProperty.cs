@@ -29,7 +29,7 @@ using App.Links;
 
 namespace App.Properties {
   [Dorvetec.Containers.PropertyDefinitionName( "ObjectInstanceProperty" )]
-  internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInstanceReferencePropertyDefinition, GalteZa.INodeInstanceReferencePropertyDefinition {
+  internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInstanceReferencePropertyDefinition, GalteZa.INodeInstanceReferencePropertyDefinition, GalteZa.IObjectInstanceReferenceTableColumn, GalteZa.INodeInstanceReferenceTableColumn {
     private Dorvetec.DorvetecEnums.ValidObjectType validObjectType;
     private bool filterToResources = false;
     private string objectTypeName;

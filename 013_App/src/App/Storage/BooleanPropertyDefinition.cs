@@ -11,7 +11,7 @@ using ValueProviders;
 
 namespace App.Storage {
     [Dorvetec.Containers.PropertyDefinitionName("BooleanProperty")]
-    internal class BooleanPropertyDefinition : NumericPropertyDefinition, GalteZa.IBooleanPropertyDefinition, GalteZa.IPropertyDefinition {
+    internal class BooleanPropertyDefinition : NumericPropertyDefinition, GalteZa.IBooleanPropertyDefinition, GalteZa.IPropertyDefinition, GalteZa.IBooleanTableColumn {
         /// <summary>
         /// The default is stored as the text "False" or "True".
         /// </summary>

@@ -8,7 +8,7 @@ namespace App.Storage
     /// A property whose value is a color (a material's or an object type's display color); a row's
     /// value of it is an IRideLogItemColorSource, which the logs and charts read the color through.
     /// </summary>
-    internal class ColorProperty : NumericPropertyDefinition, GalteZa.IColorPropertyDefinition
+    internal class ColorProperty : NumericPropertyDefinition, GalteZa.IColorPropertyDefinition, GalteZa.IColorTableColumn
     {
         public ColorProperty(string name) : base(name, NumericDataType.None)
         {

@@ -22,7 +22,7 @@ namespace App.Storage
     /// the time unit type rather than a numeric data type.
     /// </summary>
     [PropertyDefinitionName("DateTimeProperty")]
-    class DateTimePropertyDefinition : NumericPropertyDefinition, IDateTimePropertyDefinition
+    class DateTimePropertyDefinition : NumericPropertyDefinition, IDateTimePropertyDefinition, GalteZa.IDateTimeTableColumn
     {
         /// <summary>
         /// Formatted with the current culture when the class loads, so this default text follows

@@ -14,7 +14,7 @@ namespace App.Storage {
     /// names the value at the same position. The labels are the enum's names unless other texts
     /// are given for them.
     /// </summary>
-    internal class EnumPropertyDefinition : NumericPropertyDefinition, GalteZa.IEnumPropertyDefinition {
+    internal class EnumPropertyDefinition : NumericPropertyDefinition, GalteZa.IEnumPropertyDefinition, GalteZa.IEnumTableColumn {
         private Type enumType;
         private int[] values;
         private string[] labelsOverride;
@@ -25,9 +25,10 @@ namespace App.Storage {
             duY = DataFormat.List;
         }
 
+        /// <summary>A table column an add-in adds is made without a type (ITableColumns.AddEnumColumn): it has no values until EnumTypeName gives one.</summary>
         private void SetEnumType(Type enumType) {
-            this.enumType = enumType ?? throw new ArgumentNullException(nameof(enumType));
-            Array enumValues = Enum.GetValues(enumType);
+            this.enumType = enumType;
+            Array enumValues = enumType == null ? Array.Empty<int>() : Enum.GetValues(enumType);
             values = new int[enumValues.Length];
             for (int i = 0; i < enumValues.Length; i++)
                 values[i] = Convert.ToInt32(enumValues.GetValue(i));
@@ -36,7 +37,7 @@ namespace App.Storage {
         /// <summary>The enum's type by its assembly-qualified name, as add-ins see it; setting it takes that type's values.</summary>
         string GalteZa.IEnumPropertyDefinition.EnumTypeName {
             get {
-                return enumType.AssemblyQualifiedName;
+                return enumType?.AssemblyQualifiedName;
             }
             set {
                 SetEnumType(Type.GetType(value, true));
@@ -91,7 +92,7 @@ namespace App.Storage {
 
         /// <summary>The labels of the values, parallel to Cc().</summary>
         public string[] Cb() {
-            return labelsOverride ?? Enum.GetNames(enumType);
+            return labelsOverride ?? (enumType == null ? new string[0] : Enum.GetNames(enumType));
         }
 
         /// <summary>The texts the property offers (its labels).</summary>
@@ -107,6 +108,8 @@ namespace App.Storage {
         /// it names neither.
         /// </summary>
         public Enum CB() {
+            if (enumType == null)
+                return null;
             string[] labels = Cb();
             for (int i = 0; i < labels.Length && i < values.Length; i++) {
                 if (NameComparer.AreEqual(DefaultString, labels[i]))

@@ -8,7 +8,7 @@ namespace App.Storage {
     /// property's units.
     /// </summary>
     [Dorvetec.Containers.PropertyDefinitionName("ExpressionProperty")]
-    internal class ExpressionPropertyDefinition : NumericPropertyDefinition, GalteZa.IExpressionPropertyDefinition, GalteZa.IPropertyDefinition {
+    internal class ExpressionPropertyDefinition : NumericPropertyDefinition, GalteZa.IExpressionPropertyDefinition, GalteZa.IPropertyDefinition, GalteZa.IExpressionTableColumn {
         public ExpressionPropertyDefinition(string name) : base(name, NumericDataType.Real) {
         }
 

@@ -16,7 +16,7 @@ using ValueProviders;
 namespace App.Storage
 {
     [PropertyDefinitionName("DynamicObjectInstanceProperty")]
-    internal class ObjectInstanceReferenceProperty : ObjectReferenceProperty, IEntityInstanceReferencePropertyDefinition, IObjectInstanceReferencePropertyDefinition, IPropertyDefinition
+    internal class ObjectInstanceReferenceProperty : ObjectReferenceProperty, IEntityInstanceReferencePropertyDefinition, IObjectInstanceReferencePropertyDefinition, IPropertyDefinition, GalteZa.IEntityInstanceReferenceTableColumn
     {
         private bool useDefaultEntity;
         /// <summary>

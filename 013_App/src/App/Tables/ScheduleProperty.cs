@@ -23,7 +23,7 @@ namespace App.Tables
   /// A reference to a schedule object
   /// </summary>
   [Dorvetec.Containers.PropertyDefinitionName("ScheduleProperty")]
-  internal class ScheduleProperty : PropertyDefinition, GalteZa.IScheduleReferencePropertyDefinition
+  internal class ScheduleProperty : PropertyDefinition, GalteZa.IScheduleReferencePropertyDefinition, GalteZa.IScheduleReferenceTableColumn
   {
     /// <summary>
     /// Type of schedule this references (defaults to capacity schedule)

@@ -12,7 +12,7 @@ namespace App.Tables
 {
     [Dorvetec.Containers.PropertyDefinitionName( "SequenceDestinationProperty" )]
     [Dorvetec.Containers.PropertyDefinitionFactory( typeof( DestinationPropertyDefinitions ) )]
-    internal class SequenceDestinationDefinition : PropertyDefinition
+    internal class SequenceDestinationDefinition : PropertyDefinition, GalteZa.ISequenceDestinationTableColumn
     {
         /// <summary>
         /// The attribute is written only when the value differs from the default of true, so files
@@ -75,6 +75,12 @@ namespace App.Tables
                  () => new[ ] { "True" , "False" } ) ) );
 
             return listToAddTo;
+        }
+
+        public bool AcceptsAnyNode
+        {
+            get { return GetAcceptsAnyNode(); }
+            set { SetAcceptsAnyNode( value ); }
         }
 
         public bool GetAcceptsAnyNode()

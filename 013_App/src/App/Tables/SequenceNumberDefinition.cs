@@ -8,7 +8,7 @@ using StepDefinitions;
 namespace App.Tables
 {
     [Dorvetec.Containers.PropertyDefinitionName( "SequenceNumberProperty" )]
-    internal class SequenceNumberDefinition : PropertyDefinition , GalteZa.ISequenceNumberPropertyDefinition
+    internal class SequenceNumberDefinition : PropertyDefinition , GalteZa.ISequenceNumberPropertyDefinition, GalteZa.ISequenceNumberTableColumn
     {
         public SequenceNumberDefinition( string nullString )
 	    : base( nullString )

@@ -10,7 +10,7 @@ namespace App.Tables
     /// its class name.
     /// </summary>
     [Dorvetec.Containers.PropertyDefinitionName("TableProperty")]
-    internal class TableProperty : PropertyDefinition, GalteZa.ITableReferencePropertyDefinition
+    internal class TableProperty : PropertyDefinition, GalteZa.ITableReferencePropertyDefinition, GalteZa.ITableReferenceTableColumn
     {
         public TableProperty(string name) : base(name)
         {

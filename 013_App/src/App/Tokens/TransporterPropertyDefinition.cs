@@ -9,7 +9,7 @@ namespace App.Tokens
     /// Property type that refers to a single transporter instance.
     /// </summary>
     [Dorvetec.Containers.PropertyDefinitionName("TransporterProperty")]
-    internal class TransporterPropertyDefinition : App.Properties.ObjectReferenceProperty, GalteZa.ITransporterInstanceReferencePropertyDefinition
+    internal class TransporterPropertyDefinition : App.Properties.ObjectReferenceProperty, GalteZa.ITransporterInstanceReferencePropertyDefinition, GalteZa.ITransporterInstanceReferenceTableColumn
     {
         public TransporterPropertyDefinition (string name) : base(name, Dorvetec.DorvetecEnums.ValidObjectType.Transporter)
         {

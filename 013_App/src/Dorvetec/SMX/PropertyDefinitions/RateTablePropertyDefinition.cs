@@ -14,7 +14,7 @@ namespace Dorvetec.SMX.PropertyDefinitions
     /// looked up.
     /// </summary>
     [PropertyDefinitionName("RateTableProperty")]
-    class RateTablePropertyDefinition : PropertyDefinition, IRateTableReferencePropertyDefinition, IPropertyDefinition
+    class RateTablePropertyDefinition : PropertyDefinition, IRateTableReferencePropertyDefinition, IPropertyDefinition, GalteZa.IRateTableReferenceTableColumn
     {
         public RateTablePropertyDefinition(string name)
             : base(name)
