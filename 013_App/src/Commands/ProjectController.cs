@@ -711,6 +711,62 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.AddDataTable, ExecuteCurrentActionA, SetSelectionEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ListAvailableDataTableSchemas, (CommandItem.ExecuteHandler)null, SetSelectionEnabled, new CommandItem.ValueHandler(BuildDataTableMenuItems)));
             commands.Add(new CommandItem(DorvetecCommand.AddDataTableFromSchema, SetCurrentContext, SetSelectionEnabled, (CommandItem.ExecutedHandler)null));
+            // Adding a sequence or output table, the selected table's targets, and the schema viewer of the tables
+            commands.Add(new CommandItem(DorvetecCommand.AddSequenceTable, ExecuteCurrentActionB, SetSelectionEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddOutputTable, ExecuteCurrentActionC, SetSelectionEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableTarget, ExecuteCurrentActionD, SetOwnedItemEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableTarget, ExecuteCurrentActionE, SetOwnedItemEnabledAlt, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowTableSchemaViewer, ExecuteCurrentCommand, SetSelectionEnabledAlt, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectTableCategory, SetNoteText, QueryNoteText, new CommandItem.ValueHandler(GetNoteOptions)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectThisTableCategory, SetNoteValue, SetSelectionActionsEnabled, (CommandItem.ExecutedHandler)null));
+            // The selected table's property columns: adding one of a kind (each menu's items carry
+            // the kind's factory to AddTableProperty) or a foreign key, changing the selected
+            // column's kind, removing it, making it the key, moving columns
+            commands.Add(new CommandItem(DorvetecCommand.AddTableProperty, CreateTableReference, SetReferenceEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableStandardProperty, (CommandItem.ExecuteHandler)null, SetReferenceEnabled, new CommandItem.ValueHandler(GetAddTablePropertyItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableElementReferenceProperty, (CommandItem.ExecuteHandler)null, SetReferenceEnabled, new CommandItem.ValueHandler(GetAddTablePropertyItemsAlt)));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableObjectReferenceProperty, (CommandItem.ExecuteHandler)null, SetReferenceEnabled, new CommandItem.ValueHandler(GetAddTablePropertyItemsOther)));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableForeignKeyProperty, CreateTableReferenceNamed, SetReferenceEmptyState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeTableColumnType, (CommandItem.ExecuteHandler)null, SetTableBindingEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableProperty, AssignTableReference, SetTableSelectionEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableStandardProperty, (CommandItem.ExecuteHandler)null, SetTableSelectionEnabled, new CommandItem.ValueHandler(GetChangeToTablePropertyItems)));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableElementReferenceProperty, (CommandItem.ExecuteHandler)null, SetTableSelectionEnabled, new CommandItem.ValueHandler(GetChangeToTablePropertyItemsAlt)));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableObjectReferenceProperty, (CommandItem.ExecuteHandler)null, SetTableSelectionEnabled, new CommandItem.ValueHandler(GetChangeToTablePropertyItemsOther)));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableForeignKeyProperty, ClearTableReference, SetTableEmptyState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableProperty, ExecuteTableMove, SetTableMoveEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTableColumnAsKey, ExecuteTableAction, SetTablePropertyState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTableColumnLeft, ExecuteMoveTableColumn, QueryMoveTableColumn, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTableColumnLeftmost, ExecuteMoveTableColumn, QueryMoveTableColumn, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTableColumnRight, ExecuteMoveTableColumn, QueryMoveTableColumn, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTableColumnRightmost, ExecuteMoveTableColumn, QueryMoveTableColumn, (CommandItem.ExecutedHandler)null));
+            // The selected table's state columns: adding one of a kind (the element and object
+            // reference menus' items carry the definition to AddTableReferenceState), changing the
+            // selected state's kind, removing and moving it
+            foreach (DorvetecCommand addState in new[] { DorvetecCommand.AddTableDiscreteState, DorvetecCommand.AddTableIntegerState, DorvetecCommand.AddTableBooleanState, DorvetecCommand.AddTableDateTimeState, DorvetecCommand.AddTableLevelState, DorvetecCommand.AddTableLevelWithAccelerationState, DorvetecCommand.AddTableListState, DorvetecCommand.AddTableStringState, DorvetecCommand.AddTableForeignKeyState, DorvetecCommand.AddTableListReferenceState, DorvetecCommand.AddTableStockReservationReferenceState, DorvetecCommand.AddTableStockQuantReferenceState })
+                commands.Add(new CommandItem(addState, ExecuteAddTableState, QueryAddTableState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableReferenceState, ExecuteAddTableElementState, QueryAddTableState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableElementReferenceState, (CommandItem.ExecuteHandler)null, QueryAddTableState, new CommandItem.ValueHandler(QueryAddTableReferenceState)));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableObjectReferenceState, (CommandItem.ExecuteHandler)null, QueryAddTableState, new CommandItem.ValueHandler(GetAddTableReferenceState)));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableState, ApplyChangeToTable, SetChangeToTableEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableStandardState, (CommandItem.ExecuteHandler)null, SetChangeToTableEnabled, new CommandItem.ValueHandler(GetChangeToTableStateItems)));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableElementReferenceState, (CommandItem.ExecuteHandler)null, SetChangeToTableEnabled, new CommandItem.ValueHandler(GetChangeToTableElementItems)));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableObjectReferenceState, (CommandItem.ExecuteHandler)null, SetChangeToTableEnabled, new CommandItem.ValueHandler(GetChangeToTableObjectItems)));
+            commands.Add(new CommandItem(DorvetecCommand.ChangeToTableForeignKeyState, ChangeToNewTableState, SetChangeToTableEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableState, ExecuteRemoveTableState, QueryRemoveTableState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTableStateLeft, ExecuteMoveTableState, QueryMoveTableState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveTableStateRight, ExecuteMoveTableState, QueryMoveTableState, (CommandItem.ExecutedHandler)null));
+            // The selected table's rows: inserting one, removing the selected ones, and removing
+            // whatever is selected (rows, else the property column, else the state column)
+            commands.Add(new CommandItem(DorvetecCommand.InsertTableRow, ExecuteRefreshTable, QueryImportTableEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableRow, ExecuteImportTable, QueryTableImportEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableSelection, ExecuteTableImportOptions, QueryTableImportOptions, (CommandItem.ExecutedHandler)null));
+            // Binding the selected table to a grid data provider, or to an import binding of the
+            // model (the menu's items), and importing it again through its import binding
+            commands.Add(new CommandItem(DorvetecCommand.SelectBindGridData, (CommandItem.ExecuteHandler)null, UpdateApplyBindingState, new CommandItem.ValueHandler(GetBindGridDataItems)));
+            commands.Add(new CommandItem(DorvetecCommand.BindGridData, SetGridDataProvider, UpdateDataProviderState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyTableBinding, ApplyBindingSelection, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CreateAndApplyImportTableBinding, CreateImportBinding, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportBoundGridData, RefreshSelectedTable, UpdateBindingOwnership, (CommandItem.ExecutedHandler)null));
             // The selected table's CSV import and export
             commands.Add(new CommandItem(DorvetecCommand.ImportToTable, ImportCsvFile, QueryTableExportAllowed, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportFromTable, ExportTableToCsv, QueryHasActiveTable, (CommandItem.ExecutedHandler)null));
