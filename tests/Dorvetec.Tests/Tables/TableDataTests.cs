@@ -81,5 +81,24 @@ namespace Dorvetec.Tests.Tables
             Assert.Same(target, listed);
             Assert.Equal(table.Name + ".Qty * 2", listed.ValueExpression);
         }
+
+        [Fact]
+        public void A_key_cell_edited_to_another_rows_key_alone_shows_the_duplicate_error_until_it_is_given_a_free_key()
+        {
+            Table2 table = GridDataProviderTests.NewTable("Id");
+            var id = table.GetScopeContext().G("Id");
+            table.GetScopeContext().SetKeyProperty(id);
+            var rows = table.GetNameStore().GetRows();
+            foreach (string key in new[] { "A1", "B2" })
+                rows.AddNew()[0].NewCellValue = key;
+            // As the table view's grid edits a cell.
+            var cell = new DorvetecApp::App.Model.ColumnPropertyDescriptor(id);
+
+            cell.SetValue(rows[1], "A1");
+            Assert.NotNull(rows[1][0].ErrorText);
+            Assert.Null(rows[0][0].ErrorText);
+            cell.SetValue(rows[1], "C3");
+            Assert.Null(rows[1][0].ErrorText);
+        }
     }
 }

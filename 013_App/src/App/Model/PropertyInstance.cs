@@ -157,8 +157,21 @@ namespace App.Model
             if (string.Equals(text, HXJ, StringComparison.Ordinal))
                 return previous;
             HXJ = text;
+            Recompile(previous);
             row?.RaisePropertyChanged(this, true, instance, TableRow.ChangeKind.Value, true);
             return previous;
+        }
+
+        /// <summary>
+        /// Compiles the new text and lets the object owning the row check it against the text it
+        /// replaced (a table refuses a key value another row holds); what is left is the value's
+        /// error.
+        /// </summary>
+        private void Recompile(string previousText)
+        {
+            string error = CompileValue();
+            (row?.Owner as ObjectInstance)?.PostCompileCheck(this, previousText, ref error);
+            H(error);
         }
 
         /// <summary>Tells the row that the value changed though its text stayed (what it stands for changed).</summary>
@@ -376,7 +389,9 @@ namespace App.Model
         /// </summary>
         public virtual void SetImportValue(string importValue, bool forceImport = false)
         {
+            string previous = HXJ;
             HXJ = importValue ?? string.Empty;
+            Recompile(previous);
         }
 
         /// <summary>A cell's value as a table's text import gives it (see SetImportValue).</summary>

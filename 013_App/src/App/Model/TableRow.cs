@@ -199,10 +199,12 @@ namespace App.Model
             return values[columnIndex].SetNativeObject(value);
         }
 
-        /// <summary>Tells the row's listeners that a value changed.</summary>
+        /// <summary>Tells the row's listeners that a value changed, and with notifyOwner the object that owns the row (a table's rows tell the table).</summary>
         public void RaisePropertyChanged(PropertyInstance property, bool byUser, object source, ChangeKind change, bool notifyOwner)
         {
             PropertyValueChanged?.Invoke(property, change);
+            if (notifyOwner)
+                (dvn as ObjectInstance)?.PropertyUpdated(property, byUser, source);
         }
 
         /// <summary>Tells the row's listeners that a value changed, for the change source given.</summary>
