@@ -22,9 +22,10 @@ namespace Targets
     /// <summary>
     /// The property columns as add-ins and scripts see a table's columns (Table2.Columns): each
     /// column is its property definition, found by name or position, and each Add method adds a
-    /// property column of its kind at the end, as the table view's add-property commands do.
+    /// property column of its kind at the end, as the table view's add-property commands do. The
+    /// state columns likewise (Table2.StateColumns), each a state of its registered kind.
     /// </summary>
-    internal partial class ElementCollection : ITableColumns
+    internal partial class ElementCollection : ITableColumns, ITableStateColumns
     {
         public int Count => properties.Count;
 
@@ -182,5 +183,65 @@ namespace Targets
         public ISequenceDestinationTableColumn AddSequenceDestinationColumn(string name) => AddColumn(new SequenceDestinationDefinition(name));
 
         public IForeignKeyTableColumn AddForeignKeyColumn(string name) => AddColumn(new ForeignKeyProperty(name));
+
+        int IDorvetecCollection<ITableStateColumn>.Count => states.Count;
+
+        ITableStateColumn IDorvetecCollection<ITableStateColumn>.this[int index] => states[index];
+
+        ITableStateColumn INamedDorvetecCollection<ITableStateColumn>.this[string name] => FindState(name);
+
+        IEnumerator<ITableStateColumn> IEnumerable<ITableStateColumn>.GetEnumerator() => states.Cast<ITableStateColumn>().GetEnumerator();
+
+        /// <summary>A discrete state column under the next free "DiscreteState" name.</summary>
+        ITableStateColumn IMutableDorvetecCollection<ITableStateColumn>.Create() => AddStateColumn<ITableStateColumn>("DiscreteState", GetUniqueName("DiscreteState"));
+
+        ITableStateColumn INamedMutableDorvetecCollection<ITableStateColumn>.Create(string name) => AddStateColumn<ITableStateColumn>("DiscreteState", name);
+
+        bool IMutableDorvetecCollection<ITableStateColumn>.Remove(ITableStateColumn item) => RemoveState(item as StateVariable2) != null;
+
+        void IMutableDorvetecCollection<ITableStateColumn>.RemoveAt(int index) => RemoveState(states[index]);
+
+        void IMutableDorvetecCollection<ITableStateColumn>.RemoveRange(int index, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                RemoveState(states[index]);
+            }
+        }
+
+        void IMutableDorvetecCollection<ITableStateColumn>.Clear()
+        {
+            while (states.Count > 0)
+            {
+                RemoveState(states[states.Count - 1]);
+            }
+        }
+
+        /// <summary>
+        /// A state of the kind the registry holds under the XML name, as the table view's add-state
+        /// commands make it, added at the end; the table's state definition (Bx) holds it, so the
+        /// state knows its table.
+        /// </summary>
+        private T AddStateColumn<T>(string xmlName, string name) where T : class
+        {
+            StateVariable2 state = StateVariable2.StateRegistry.First(registration => registration.XmlName == xmlName).Creator(name);
+            Bx();
+            AddState(state);
+            return state as T;
+        }
+
+        IRealTableStateColumn ITableStateColumns.AddRealColumn(string Name) => AddStateColumn<IRealTableStateColumn>("DiscreteState", Name);
+
+        IIntegerTableStateColumn ITableStateColumns.AddIntegerColumn(string Name) => AddStateColumn<IIntegerTableStateColumn>("IntegerState", Name);
+
+        IBooleanTableStateColumn ITableStateColumns.AddBooleanColumn(string Name) => AddStateColumn<IBooleanTableStateColumn>("BooleanState", Name);
+
+        IDateTimeTableStateColumn ITableStateColumns.AddDateTimeColumn(string Name) => AddStateColumn<IDateTimeTableStateColumn>("DateTimeState", Name);
+
+        IStringTableStateColumn ITableStateColumns.AddStringColumn(string Name) => AddStateColumn<IStringTableStateColumn>("StringState", Name);
+
+        IListTableStateColumn ITableStateColumns.AddListColumn(string Name) => AddStateColumn<IListTableStateColumn>("ListState", Name);
+
+        IForeignKeyTableStateColumn ITableStateColumns.AddForeignKeyColumn(string name) => AddStateColumn<IForeignKeyTableStateColumn>("ForeignKeyState", name);
     }
 }

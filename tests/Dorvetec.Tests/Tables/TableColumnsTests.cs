@@ -27,5 +27,20 @@ namespace Dorvetec.Tests.Tables
             Assert.Same(count, columns[2]);
             Assert.Equal(new[] { " 0.0 4" }, GridDataProviderTests.Rows(table));
         }
+
+        [Fact]
+        public void A_state_column_an_add_in_adds_is_listed_by_kind_and_the_tables_XML_schema_names_every_column()
+        {
+            Table2 table = GridDataProviderTests.NewTable("Id", "#Qty");
+            IIntegerTableStateColumn count = ((ITable)table).StateColumns.AddIntegerColumn("Count");
+            count.IsKey = true;
+
+            Assert.Same(table.GetScopeContext().GetKeyColumn(), Assert.Single(((ITable)table).StateColumns));
+            // The XSD the XML binding's settings offer for the table (PropertyBindingList.GetAdditionalStringOf).
+            Table2.ColumnFactory schema = table.GetXmlSchema();
+            Assert.Equal(table.Name, schema.SecondName);
+            foreach (string column in new[] { "Id", "Qty", "Count" })
+                Assert.Contains("name=\"" + column + "\"", schema.FirstName);
+        }
     }
 }

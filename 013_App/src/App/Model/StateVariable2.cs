@@ -34,7 +34,7 @@ using Csv;
 
 namespace App.Model
 {
-    internal class StateVariable2 : IGridItemProvider, IGridObject, IOwnershipCheck, INotifyPropertyChanged, IItemDescriptor, GalteZa.IStateDefinition, IAutoCompleteSource, IParentObjectListener, ISearchable, GalteZa.IUnitizedStateDefinition
+    internal class StateVariable2 : IGridItemProvider, IGridObject, IOwnershipCheck, INotifyPropertyChanged, IItemDescriptor, GalteZa.IStateDefinition, IAutoCompleteSource, IParentObjectListener, ISearchable, GalteZa.IUnitizedStateDefinition, GalteZa.IRealTableStateColumn, GalteZa.IIntegerTableStateColumn, GalteZa.IBooleanTableStateColumn, GalteZa.IDateTimeTableStateColumn, GalteZa.IUnitizedTableStateColumn, GalteZa.ITableStateColumnPlanningSettings
     {
         public string StateName;
         public double NumericValue;
@@ -2137,6 +2137,71 @@ namespace App.Model
             {
                 SetUnitTypePropertyName(value);
             }
+        }
+
+        // A state column of a table as add-ins see it: whether it is the table's key, its settings
+        // in the table's view, and its initial value as the kind of state it holds.
+        public bool IsKey
+        {
+            get => GetContainingTable()?.GetScopeContext().b(this) == true;
+            set
+            {
+                if (value)
+                    GetContainingTable()?.GetScopeContext().SetKeyState(this);
+                else
+                    GetContainingTable()?.GetScopeContext().ClearKeyState(this);
+            }
+        }
+
+        /// <summary>The table's settings for this state column; null for a state of no table.</summary>
+        public GalteZa.ITableStateColumnPlanningSettings PlanningSettings => GetContainingTable() == null ? null : this;
+
+        bool GalteZa.ITableStateColumnPlanningSettings.VisibleInTables
+        {
+            get => !GetContainingTable().GetScopeContext().e(this);
+            set => GetContainingTable().GetScopeContext().A(this, !value);
+        }
+
+        string GalteZa.ITableStateColumnPlanningSettings.CategoryNameInTables
+        {
+            get => CategoryName;
+            set => CategoryName = value;
+        }
+
+        double GalteZa.IRealStateDefinition.InitialValue
+        {
+            get => Value;
+            set => Value = value;
+        }
+
+        int GalteZa.IIntegerStateDefinition.InitialValue
+        {
+            get => (int)Value;
+            set => Value = value;
+        }
+
+        bool GalteZa.IBooleanStateDefinition.InitialValue
+        {
+            get => Value > 0d;
+            set => Value = value ? 1d : 0d;
+        }
+
+        DateTime? GalteZa.IDateTimeStateDefinition.InitialValue
+        {
+            get => GetInitialDateTime();
+            set => SetInitialDateTime(value);
+        }
+
+        GalteZa.DorvetecUnitType GalteZa.IUnitizedTableStateColumn.UnitType
+        {
+            get => ((GalteZa.IUnitizedStateDefinition)this).UnitType;
+            set => ((GalteZa.IUnitizedStateDefinition)this).UnitType = value;
+        }
+
+        string GalteZa.IUnitizedTableStateColumn.UnitTypeProperty
+        {
+            get => ((GalteZa.IUnitizedStateDefinition)this).UnitTypeProperty;
+            set => ((GalteZa.IUnitizedStateDefinition)this).UnitTypeProperty = value;
         }
 
         private static readonly Func<ModelContext, Dictionary<Type, ReadOnlyDictionary<string, FunctionInfo>>> functionCacheFactory =

@@ -21,7 +21,7 @@ using AgentStatistics;
     /// Integer state whose value is a row index into a table, resolved through a "Table.Column"
     /// key.
     /// </summary>
-    internal class TableKeyProperty : StateVariable2
+    internal class TableKeyProperty : StateVariable2, GalteZa.IForeignKeyTableStateColumn
     {
         internal Table2 ParentTable
         {

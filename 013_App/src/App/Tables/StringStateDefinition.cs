@@ -16,7 +16,7 @@ namespace App.Tables
     /// <summary>
     /// A state that holds text. It supports dimensions but has no unit type or display format.
     /// </summary>
-    internal class StringStateDefinition : StateVariable2, GalteZa.IStringStateDefinition, GalteZa.IStateDefinition
+    internal class StringStateDefinition : StateVariable2, GalteZa.IStringStateDefinition, GalteZa.IStateDefinition, GalteZa.IStringTableStateColumn
     {
         public StringStateDefinition(string strName, bool isTableState, bool isTimeDriven)
             : base(strName, isTableState, isTimeDriven, NumericDataType.None)
