@@ -257,7 +257,7 @@ namespace Targets
                     }
                 }
             }
-            properties.RemoveAt(index);
+            properties.a(index, null, false);
             return index;
         }
 
@@ -309,7 +309,7 @@ namespace Targets
             {
                 index = oldIndex;
             }
-            properties.Insert(Math.Max(0, Math.Min(index, properties.Count)), property);
+            properties.a(Math.Max(0, Math.Min(index, properties.Count)), property, null);
             foreach (KeyValuePair<TableRow, global::App.Expressions2.IPropertyStringSource> entry in rowValues)
             {
                 entry.Key[property.Name]?.SetCultureInvariantStringValue(entry.Value.PropertyStringValue, null);
@@ -599,10 +599,10 @@ namespace Targets
         /// <summary>Whether the table has a key column (rows added at run time must then give a key value).</summary>
         public bool Ba() => GetKeyColumn() != null;
 
+        /// <summary>Adds a property column at the end; the table definition gives each row a value of it and tells the table (A).</summary>
         public void AddPropertyDefinition(PropertyDefinition property)
         {
-            properties.Add(property);
-            property.HXb = owner;
+            properties.a(properties.Count, property, null);
         }
 
         public void AddProperty(PropertyDefinition property) => AddPropertyDefinition(property);
@@ -660,8 +660,7 @@ namespace Targets
         {
             foreach (PropertyDefinition property in properties.GetItems().ToArray())
             {
-                properties.Remove(property);
-                property.HXb = null;
+                properties.a(properties.IndexOf(property), null, false);
             }
             propertySettings.Clear();
             keyProperty = null;
@@ -764,9 +763,12 @@ namespace Targets
         /// <summary>Moves a property column to a new index; the other columns close up.</summary>
         public void MoveProperty(int index, PropertyDefinition property)
         {
-            if (properties.Remove(property))
+            int oldIndex = properties.IndexOf(property);
+            if (oldIndex >= 0)
             {
-                properties.Insert(Math.Max(0, Math.Min(index, properties.Count)), property);
+                int newIndex = Math.Max(0, Math.Min(index, properties.Count - 1));
+                properties.A(oldIndex, newIndex);
+                definition.NotifyPropertyMoved(properties, oldIndex, newIndex);
             }
         }
 

@@ -12,16 +12,16 @@ namespace Dorvetec.Tests.Tables
     public class TableColumnsTests
     {
         [Fact]
-        public void An_add_in_reads_a_tables_columns_by_kind_sets_the_key_and_adds_a_column_a_new_row_takes_with_its_default()
+        public void An_add_in_reads_a_tables_columns_by_kind_sets_the_key_and_adds_a_column_the_rows_take_with_its_default()
         {
             Table2 table = GridDataProviderTests.NewTable("Id", "#Qty");
+            table.GetNameStore().GetRows().AddNew();
             ITableColumns columns = ((ITable)table).Columns;
 
             Assert.Equal(new[] { "Id", "Qty" }, columns.Select(column => column.Name));
             Assert.IsAssignableFrom<IRealTableColumn>(columns["Qty"]);
             columns["Id"].IsKey = true;
             IIntegerTableColumn count = columns.AddIntegerColumn("Count", 4);
-            table.GetNameStore().GetRows().AddNew();
 
             Assert.True(table.GetScopeContext().IsKeyColumn(table.GetScopeContext().G("Id")));
             Assert.Same(count, columns[2]);
@@ -41,6 +41,23 @@ namespace Dorvetec.Tests.Tables
             Assert.Equal(table.Name, schema.SecondName);
             foreach (string column in new[] { "Id", "Qty", "Count" })
                 Assert.Contains("name=\"" + column + "\"", schema.FirstName);
+        }
+
+        [Fact]
+        public void A_column_moved_or_removed_as_the_table_views_commands_do_leaves_each_rows_values_under_their_columns()
+        {
+            Table2 table = GridDataProviderTests.NewTable("Id", "#Qty");
+            var row = table.GetNameStore().GetRows().AddNew();
+            row[0].NewCellValue = "A1";
+            row[1].NewCellValue = "3";
+            var scope = table.GetScopeContext();
+
+            scope.MoveProperty(0, scope.G("Qty"));
+            Assert.Equal(new[] { "3 A1" }, GridDataProviderTests.Rows(table));
+            scope.SetKeyProperty(scope.G("Id"));
+            scope.RemoveProperty(scope.G("Id"), new System.Collections.Generic.Dictionary<DorvetecApp::App.Model.TableRow, DorvetecApp::App.Expressions2.IPropertyStringSource>());
+            Assert.Equal(new[] { "3" }, GridDataProviderTests.Rows(table));
+            Assert.Null(scope.aZ());
         }
     }
 }

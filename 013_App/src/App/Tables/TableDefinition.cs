@@ -48,6 +48,7 @@ namespace App.Tables
             // runs.
             if (ReferenceEquals(Set, TableGroup))
             {
+                ForEachRow(row => row.RemoveAt(Index));
                 Engine.d(Property);
             }
             base.NotifyPropertyRemoved(Set, Property, Index, Values);
@@ -57,6 +58,7 @@ namespace App.Tables
         {
             if (ReferenceEquals(Set, TableGroup))
             {
+                ForEachRow(row => row.Insert(Index, Property.CreateInstance(row)));
                 Engine.A(Property, Index);
             }
             base.NotifyPropertyInserted(Set, Property, Index, Values);
@@ -66,6 +68,12 @@ namespace App.Tables
         {
             if (ReferenceEquals(Set, TableGroup))
             {
+                ForEachRow(row =>
+                {
+                    PropertyInstance value = row[OldIndex];
+                    row.RemoveAt(OldIndex);
+                    row.Insert(NewIndex, value);
+                });
                 // After the move the column is at NewIndex, so it is read from there.
                 Engine.E(Set[NewIndex]);
             }
@@ -112,6 +120,20 @@ namespace App.Tables
             }
         }
         #endregion
+
+        /// <summary>The table's rows, whose values follow the columns slot for slot.</summary>
+        private void ForEachRow(System.Action<TableRow> action)
+        {
+            Table2 table = Engine?.ax();
+            if (table == null)
+            {
+                return;
+            }
+            foreach (TableRow row in table.GetNameStore().d())
+            {
+                action(row);
+            }
+        }
 
         #region Accessors.
         internal PropertyDefinitionSet TableGroup
