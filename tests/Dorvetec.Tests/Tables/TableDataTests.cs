@@ -100,5 +100,21 @@ namespace Dorvetec.Tests.Tables
             cell.SetValue(rows[1], "C3");
             Assert.Null(rows[1][0].ErrorText);
         }
+
+        [Fact]
+        public void A_date_imported_into_a_date_time_column_is_read_as_that_date_with_or_without_the_columns_import_format()
+        {
+            Table2 table = GridDataProviderTests.NewTable();
+            var column = new DorvetecApp::App.Storage.DateTimePropertyDefinition("Due");
+            table.GetScopeContext().AddPropertyDefinition(column);
+            var rows = table.GetNameStore().GetRows();
+
+            rows.AddNew()[0].NewCellValue = "2024-01-02";
+            column.ImportDateTimeFormat = "dd.MM.yyyy";
+            rows.AddNew()[0].NewCellValue = "03.01.2024";
+
+            Assert.Equal(new DateTime(2024, 1, 2), rows[0][0].GetNativeObject());
+            Assert.Equal(new DateTime(2024, 1, 3), rows[1][0].GetNativeObject());
+        }
     }
 }

@@ -167,7 +167,7 @@ namespace App.Model
         /// replaced (a table refuses a key value another row holds); what is left is the value's
         /// error.
         /// </summary>
-        private void Recompile(string previousText)
+        protected void Recompile(string previousText)
         {
             string error = CompileValue();
             (row?.Owner as ObjectInstance)?.PostCompileCheck(this, previousText, ref error);

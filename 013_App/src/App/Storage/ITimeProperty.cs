@@ -140,11 +140,14 @@ namespace App.Storage {
 
 		public override void SetImportValue(string importValue, bool forceImport = false)
 		{
+			// As in SetStringValue, the imported text is parsed again by the compile that follows.
+			_compiledValue = null;
 			if (string.IsNullOrWhiteSpace(GetImportFormat()) || forceImport)
 			{
 				base.SetImportValue(importValue, forceImport);
 				return;
 			}
+			string previous = HXJ;
 			if (DateTime.TryParseExact(importValue, GetImportFormat(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result))
 			{
 				// With an import format set, a matching value is stored as round-trip "O" text. A
@@ -155,6 +158,7 @@ namespace App.Storage {
 			{
 				HXJ = "CantImport(" + importValue + ")";
 			}
+			Recompile(previous);
 		}
 
 		public override bool HasEquivalentStringValueToDefaultString(string defaultValueString)
