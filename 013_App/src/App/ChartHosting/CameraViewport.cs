@@ -289,7 +289,7 @@ namespace App.ChartHosting
                 // The camera reference is dropped before the viewports are removed. The viewport
                 // is disposed last, after everything that used it is gone.
                 camera = null;
-                renderWindow.RemoveAllViewports();
+                renderWindow?.RemoveAllViewports();
                 if (viewport != null)
                 {
                     ((IDisposable)viewport).Dispose();
