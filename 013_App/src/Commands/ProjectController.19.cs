@@ -40,6 +40,17 @@ namespace Commands
 	{
     private const ModelViewType ActiveEditorViewType = (ModelViewType)24;
 
+    /// <summary>The grid of the active view: the primary view setting (DelegateCache's SetPrimaryFlag sets the grid).</summary>
+    public void ViewGrid(CommandItem oa)
+	{
+		A(DelegateCache.Instance.SetPrimaryFlag, DelegateCache.Instance.IsPrimaryFlag, true);
+	}
+
+    public void EnableWhenGrid(CommandItem oa)
+	{
+		A(oa, DelegateCache.Instance.IsPrimaryEnabled);
+	}
+
     public void EnableWhenSelected(CommandItem oa)
 	{
 		A(oa, DelegateCache.Instance.IsSecondaryEnabled);

@@ -1619,6 +1619,121 @@ namespace Commands
             }
         }
 
+        /// <summary>The definition of the instance selected first in the active facility view; null when none.</summary>
+        private FacilityModel SelectedInstanceDefinition() => GetActiveLink()?.GetSelectedObjects().FirstOrDefault()?.dVy;
+
+        /// <summary>Deletes the selected objects of the facility view as one undo step (the view removes each instance).</summary>
+        private void DeleteSelectedObject(CommandItem command)
+        {
+            if (GetActiveLink() == null)
+            {
+                return;
+            }
+            using (GetProjectContext().HUX.CreateScope(null, null))
+            {
+                foreach (IDisplayContainer item in GetActiveLink().GetProject().O().C().OfType<IDisplayContainer>().ToList())
+                {
+                    GetActiveLink().GetProject().Remove(item, true);
+                }
+            }
+        }
+
+        private void UpdateDeleteSelectedObject(CommandItem command)
+        {
+            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().a() && GetActiveLink().GetProject().SelectedObjectsCanBeDeleted);
+        }
+
+        /// <summary>Opens the name of the selected object for editing in place, over its label in the view.</summary>
+        private void RenameSelectedFacilityObject(CommandItem command)
+        {
+            if (GetActiveLink()?.GetViewControl() is App.Model2.IConstructionHost view)
+            {
+                GetActiveLink().BeginRenameInPlace(view);
+            }
+        }
+
+        private void UpdateRenameSelectedFacilityObject(CommandItem command)
+        {
+            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().B() && ResolveTarget(GetActiveLink().GetProject().O().b())?.CanChangeName == true);
+        }
+
+        private void BindToExternalInputNode(CommandItem command) => GetActiveLink()?.HookCreateNamingHandler();
+
+        private void UpdateBindToExternalInputNode(CommandItem command) => SetVisibleWhenEnabled(command, GetActiveLink()?.HasUnconnectedSelection() == true);
+
+        private void BindToExternalOutputNode(CommandItem command) => GetActiveLink()?.HookRenameHandler();
+
+        private void UpdateBindToExternalOutputNode(CommandItem command) => SetVisibleWhenEnabled(command, GetActiveLink()?.IsSelectionUnnamed() == true);
+
+        private void ResizeInstanceToGraphicSize(CommandItem command) => GetActiveLink()?.UpdateSelectionState();
+
+        private void UpdateResizeInstanceToGraphicSize(CommandItem command) => SetVisibleWhenEnabled(command, GetActiveLink()?.HasSelectedTipObject() == true);
+
+        /// <summary>Shows the dashboard view of the model the selected instance is an instance of.</summary>
+        private void OpenDashboardViewOfInstance(CommandItem command)
+        {
+            if (TryActivateRunFor(SelectedInstanceDefinition()))
+            {
+                ShowModelView(ModelViewType.Dashboard);
+            }
+        }
+
+        private void UpdateOpenDashboardViewOfInstance(CommandItem command)
+        {
+            FacilityModel definition = SelectedInstanceDefinition();
+            SetVisibleWhenEnabled(command, definition?.Runtime != null && (object)definition.Runtime.GetModel() == definition && GetProjectContext().GetProject().ContainsRun(definition.Runtime));
+        }
+
+        /// <summary>Lists the instances of the selected object's definition in the object list window.</summary>
+        private void ShowObjectDataList(CommandItem command) => ActivateObjectList(SelectedInstanceDefinition());
+
+        private void UpdateShowObjectDataList(CommandItem command) => command.SetEnabled(SelectedInstanceDefinition() != null);
+
+        /// <summary>
+        /// No list of objects the camera tracks stands in the tree (the camera follows only the
+        /// object its runtime camera control names), so the toggle is offered nowhere.
+        /// </summary>
+        private void UpdateTrackWithCameraList(CommandItem command)
+        {
+            command.SetAvailable(false);
+            command.SetVisible(false);
+            command.SetEnabled(false);
+        }
+
+        /// <summary>The link definitions of the libraries, each item carrying its definition to the given command.</summary>
+        private List<IMenuItem> BuildLinkDefinitionItems(DorvetecCommand command)
+        {
+            return GetActiveLink()?.aN().B().ListOfAll<LinkElement>(false, false).Where(link => !link.IsRootClass()).Select(link => (IMenuItem)new CommandMenuItem(link.Name, command, link)).ToList();
+        }
+
+        private object BuildPlacedNodesLinkItems(CommandItem command) => BuildLinkDefinitionItems(DorvetecCommand.CreateLinksBetweenPlacedNodes);
+
+        private void CreateLinksBetweenPlacedNodes(CommandItem command) => GetActiveLink()?.CreateChainedLinks(command.GetCurrentValue() as LinkElement);
+
+        private void UpdateCreateLinksBetweenPlacedNodes(CommandItem command) => SetVisibleWhenEnabled(command, GetActiveLink()?.CanChainLinks() == true);
+
+        private object BuildRouteLinkItems(CommandItem command) => BuildLinkDefinitionItems(DorvetecCommand.CreateLinkByRouteBetweenSelectedNodesWithLinkDef);
+
+        private void CreateLinkByRouteBetweenSelectedNodesWithLinkDef(CommandItem command) => GetActiveLink()?.CreateGeoRoute(command.GetCurrentValue() as LinkElement);
+
+        private void UpdateCreateLinkByRoute(CommandItem command) => SetVisibleWhenEnabled(command, GetActiveLink()?.CanRouteSelection() == true);
+
+        /// <summary>The route menu is captioned with the two nodes the route joins.</summary>
+        private void UpdateCreateLinkByRouteMenu(CommandItem command)
+        {
+            UpdateCreateLinkByRoute(command);
+            if (command.IsEnabled())
+            {
+                command.SetCaption(GetActiveLink().GetRouteDescription());
+            }
+        }
+
+        private static void SetVisibleWhenEnabled(CommandItem command, bool enabled)
+        {
+            command.SetEnabled(enabled);
+            command.SetVisible(enabled);
+        }
+
         /// <summary>
         /// Reads whether each selected object is in the watch list (ReadWatchState): a placed
         /// object by its element, a running agent by itself. Any other selected object makes the

@@ -494,7 +494,36 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SetAsDefaultEntity, SetDefaultEntity, UpdateDefaultEntityState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SelectDefinitionToReplaceInstance, (CommandItem.ExecuteHandler)null, EnableWhenHasItems, new CommandItem.ValueHandler(BuildReplaceInstanceItems)));
             commands.Add(new CommandItem(DorvetecCommand.ReplaceInstanceWithDefinition, RunMultiSelectAction, EnableWhenHasItems, (CommandItem.ExecutedHandler)null));
-            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedFacilityObject, PromptRenameSelected, UpdateCanEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ReplaceInstanceWithDefinitionFromInstance, PromptRenameSelected, UpdateCanEditState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameSelectedFacilityObject, RenameSelectedFacilityObject, UpdateRenameSelectedFacilityObject, (CommandItem.ExecutedHandler)null));
+            // The facility view's context menu: delete, breakpoint, the instance's dashboard and
+            // object list, external nodes, the resize, the node, object and transporter lists the
+            // selection is added to or removed from (each menu's items carry the list), and the
+            // links made between the placed nodes or along a route (each item carries the link
+            // definition)
+            commands.Add(new CommandItem(DorvetecCommand.DeleteSelectedObject, DeleteSelectedObject, UpdateDeleteSelectedObject, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BreakpointSet, ExecuteToggleBreakpoint, UpdateStateFlags, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OpenDashboardViewOfInstance, OpenDashboardViewOfInstance, UpdateOpenDashboardViewOfInstance, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ShowObjectDataList, ShowObjectDataList, UpdateShowObjectDataList, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ToggleTrackWithCameraList, (CommandItem.ExecuteHandler)null, UpdateTrackWithCameraList, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BindToExternalInputNode, BindToExternalInputNode, UpdateBindToExternalInputNode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BindToExternalOutputNode, BindToExternalOutputNode, UpdateBindToExternalOutputNode, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ResizeInstanceToGraphicSize, ResizeInstanceToGraphicSize, UpdateResizeInstanceToGraphicSize, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForAddToNodeList, (CommandItem.ExecuteHandler)null, UpdateNodeListState, new CommandItem.ValueHandler(BuildNodeListItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddToNodeList, ExecuteNodeList, UpdateNodeListEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddToCreatedNodeList, CreateNodeList, UpdateNodeListEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForAddToObjectList, (CommandItem.ExecuteHandler)null, UpdateNodeListAvailability, new CommandItem.ValueHandler(BuildObjectListItems2)));
+            commands.Add(new CommandItem(DorvetecCommand.AddToObjectList, ExecuteObjectList, UpdateObjectListAvailability, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddToCreatedObjectList, CreateObjectList, UpdateObjectListAvailability, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForAddToTransporterList, (CommandItem.ExecuteHandler)null, UpdateSelectedItemsState, new CommandItem.ValueHandler(BuildTransporterListItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddToTransporterList, ExecuteTransporterList, UpdateTransporterListEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddToCreatedTransporterList, CreateTransporterList, UpdateTransporterListEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForRemoveFromList, (CommandItem.ExecuteHandler)null, UpdateRemoveState, new CommandItem.ValueHandler(BuildRemoveItems)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveFromList, RemoveFromListItems, UpdateHasRemovable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CreateLinksBetweenPlacedNodesSelection, (CommandItem.ExecuteHandler)null, UpdateCreateLinksBetweenPlacedNodes, new CommandItem.ValueHandler(BuildPlacedNodesLinkItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CreateLinksBetweenPlacedNodes, CreateLinksBetweenPlacedNodes, UpdateCreateLinksBetweenPlacedNodes, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.CreateLinkByRouteBetweenSelectedNodes, (CommandItem.ExecuteHandler)null, UpdateCreateLinkByRouteMenu, new CommandItem.ValueHandler(BuildRouteLinkItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CreateLinkByRouteBetweenSelectedNodesWithLinkDef, CreateLinkByRouteBetweenSelectedNodesWithLinkDef, UpdateCreateLinkByRoute, (CommandItem.ExecutedHandler)null));
             // Materials, path decorators and process steps
             commands.Add(new CommandItem(DorvetecCommand.AddNewMaterial, ExecuteImportMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddAndUseNewMaterial, ExecuteImportAndApplyMaterial, UpdateImportMaterial, (CommandItem.ExecutedHandler)null));
@@ -621,6 +650,7 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationPerspective, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewOrientationWalking, SetViewOrientation, QueryViewOrientation, (CommandItem.ExecutedHandler)null));
             // View display toggles (each handler pair sets and reads one setting of the active view)
+            commands.Add(new CommandItem(DorvetecCommand.ViewGrid, ViewGrid, EnableWhenGrid, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewAxis, ToggleViewVisibilityFlag, EnableWhenSelected, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewLabels, ToggleModifierState, EnableWhenValid, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ViewLinkLabels, UpdateViewOnSelect, EnableWhenConnected, (CommandItem.ExecutedHandler)null));

@@ -15,6 +15,7 @@ using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Subdermal;
 using Xunit;
 using static Dorvetec.Tests.MainWindow.MainWindowTests;
+using static Dorvetec.Tests.Project.ProjectFileTests;
 
 namespace Dorvetec.Tests.Views
 {
@@ -23,8 +24,8 @@ namespace Dorvetec.Tests.Views
         static T Find<T>(Control control) where T : Control =>
             control as T ?? control.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(found => found != null);
 
-        [Fact]
-        public void A_models_tables_view_opens_in_its_container_in_the_window_with_its_title_and_closes()
+        /// <summary>Runs the test on the window thread with the main window shown.</summary>
+        static void InWindow(Action<DorvetecDesign> test)
         {
             string folder = Path.Combine(Path.GetTempPath(), "Views-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
@@ -36,38 +37,7 @@ namespace Dorvetec.Tests.Views
                     {
                         window.Show();
                         Application.DoEvents();
-                        var views = Field<Control>(window, "viewportPanel");
-                        // The start page is the first view the window opens.
-                        Assert.True(Find<StartPage>(views).Visible);
-
-                        ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                        controller.RunCommand(DorvetecCommand.NewProject);
-                        controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                        ExperimentRunner model = controller.GetProjectContext().A().Models[0];
-
-                        // Below the licence gate of the model's view layout: a container and the
-                        // tables view in it, as the layout makes them, opened with the window's services.
-                        var services = Field<ServiceHost>(window, "hostServices");
-                        var container = new CustomTitleView(null, "{0}", ViewContainerKind.Option0);
-                        var tables = new TableView(controller, model, container);
-                        tables.ShowView(services);
-                        tables.UpdateName(services, model.Name);
-                        Application.DoEvents();
-
-                        var tableView = (DorvetecApp::Timeline.TableView)tables.HostView;
-                        Assert.Same(tables.Model(), tableView.TableProvider);
-                        // The view is in its container's content panel, the container in the window's views.
-                        var navBar = (NavBarContainer)tableView.Parent.Parent;
-                        Assert.True(views.Contains(navBar));
-                        Assert.Equal(string.Format(LocalizedStrings.TableViewTitle(), model.Name), navBar.aNb.Groups[0].ItemLinks.Cast<NavBarItemLink>().Single().Item.Caption);
-                        Assert.True(tableView.Visible && navBar.Visible);
-                        Assert.False(Find<StartPage>(views).Visible);
-
-                        tables.CloseView(services);
-                        Assert.True(tableView.IsDisposed);
-                        Assert.Empty(navBar.aNb.Groups[0].ItemLinks);
-                        container.CloseView(services);
-                        Assert.True(navBar.IsDisposed);
+                        test(window);
                     }
                 });
             }
@@ -75,6 +45,75 @@ namespace Dorvetec.Tests.Views
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void A_models_tables_view_opens_in_its_container_in_the_window_with_its_title_and_closes()
+        {
+            InWindow(window =>
+            {
+                var views = Field<Control>(window, "viewportPanel");
+                // The start page is the first view the window opens.
+                Assert.True(Find<StartPage>(views).Visible);
+
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                controller.RunCommand(DorvetecCommand.NewProject);
+                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+
+                // Below the licence gate of the model's view layout: a container and the
+                // tables view in it, as the layout makes them, opened with the window's services.
+                var services = Field<ServiceHost>(window, "hostServices");
+                var container = new CustomTitleView(null, "{0}", ViewContainerKind.Option0);
+                var tables = new TableView(controller, model, container);
+                tables.ShowView(services);
+                tables.UpdateName(services, model.Name);
+                Application.DoEvents();
+
+                var tableView = (DorvetecApp::Timeline.TableView)tables.HostView;
+                Assert.Same(tables.Model(), tableView.TableProvider);
+                // The view is in its container's content panel, the container in the window's views.
+                var navBar = (NavBarContainer)tableView.Parent.Parent;
+                Assert.True(views.Contains(navBar));
+                Assert.Equal(string.Format(LocalizedStrings.TableViewTitle(), model.Name), navBar.aNb.Groups[0].ItemLinks.Cast<NavBarItemLink>().Single().Item.Caption);
+                Assert.True(tableView.Visible && navBar.Visible);
+                Assert.False(Find<StartPage>(views).Visible);
+
+                tables.CloseView(services);
+                Assert.True(tableView.IsDisposed);
+                Assert.Empty(navBar.aNb.Groups[0].ItemLinks);
+                container.CloseView(services);
+                Assert.True(navBar.IsDisposed);
+            });
+        }
+
+        [Fact]
+        public void A_models_facility_view_opens_in_the_window_over_the_objects_dropped_into_it()
+        {
+            InWindow(window =>
+            {
+                var views = Field<Control>(window, "viewportPanel");
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = NewProject(controller);
+                var dropped = new[] { Drop(controller, project, project.Models[1].GetFacilityModel(), 1), Drop(controller, project, project.Models[1].GetFacilityModel(), 3) };
+
+                // Below the licence gate of the model's view layout: its facility view host,
+                // opened with the window's services, makes the control over the model's view.
+                var services = Field<ServiceHost>(window, "hostServices");
+                var facility = new DorvetecApp::App.Gauges.FacilityViewHost(null, controller, project.Models[0], project.bd());
+                facility.ShowView(services);
+                Application.DoEvents();
+
+                // The control's 3D view is over the model's facility view, whose graphics
+                // hold each dropped object where it was dropped.
+                var control = (DorvetecApp::App.Dashboards.FacilityView)facility.HostView;
+                Assert.True(control.Visible && views.Contains(control));
+                Assert.Same(facility.GetFacilityView(), control.Facility3DView.ViewportWidth().SceneContextProperty);
+                Assert.Equal(new[] { 1.0, 3.0 }, dropped.Select(instance => Math.Round(facility.GetFacilityView().GetFacilityHost().GetObjectNode(instance).Position.x, 3)));
+
+                facility.CloseView(services);
+                Assert.True(control.IsDisposed);
+            });
         }
     }
 }
