@@ -781,6 +781,10 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.EnableAppendAndUpdateTableImportingType, ApplyImportType, UpdateImportTypeUpdateAppend, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableImportOnModelLoad, ApplyImportDataOnModelLoad, UpdateImportDataOnModelLoad, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.EnableImportForExperimentScenarios, ApplyImportForExperimentScenarios, UpdateImportForScenariosState, (CommandItem.ExecutedHandler)null));
+            // The report designer over sample data of the results or of a log (one handler for the
+            // four, which reads the kind from the command)
+            foreach (DorvetecCommand designer in new[] { DorvetecCommand.OpenReportDesignerForResults, DorvetecCommand.OpenReportDesignerForResourceUsageLog, DorvetecCommand.OpenReportDesignerForResourceStateLog, DorvetecCommand.OpenReportDesignerForConstraintLog })
+                commands.Add(new CommandItem(designer, OpenReportDesignerFor, SyncFlagPair, (CommandItem.ExecutedHandler)null));
             // Result exports, named pivot views and dashboard reports
             commands.Add(new CommandItem(DorvetecCommand.ExportModelResults, ExportResultsSummary, UpdateHasResultsSet, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportExperimentResultsDetail, ExportExperimentResultsDetail, UpdateCanExportResultsDetail, (CommandItem.ExecutedHandler)null));

@@ -115,5 +115,30 @@ namespace Dorvetec.Tests.Views
                 Assert.True(control.IsDisposed);
             });
         }
+
+        [Fact]
+        public void A_models_interactive_report_view_opens_in_the_window_over_its_report_and_closes()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                controller.RunCommand(DorvetecCommand.NewProject);
+                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+
+                // Below the licence gate of the model's view layout: its interactive report view,
+                // opened with the window's services, makes the report control over its source.
+                var services = Field<ServiceHost>(window, "hostServices");
+                var report = new DorvetecApp::App.Views2.akv(null, controller, model);
+                report.ShowView(services);
+                Application.DoEvents();
+
+                var control = (DorvetecApp::App.Grid.TimeEditors.ReportView)report.HostView;
+                Assert.True(control.Visible && Field<Control>(window, "viewportPanel").Contains(control));
+                Assert.Same(report.G(), control.ReportSource);
+                report.CloseView(services);
+                Assert.True(control.IsDisposed);
+            });
+        }
     }
 }
