@@ -793,6 +793,8 @@ namespace AddInRegistry
             var instance = (global::App.Facility.AttachedObjectType)ResultTables.GetFacility().CreateInstance(scenarioName);
             foreach (var control in controls ?? new RunReplicationRequestControl[0])
                 instance.Properties.GetProperty(control.Name)?.SetCultureInvariantStringValue(control.Value, null);
+            // Its values are compiled once set, as the model's own instance's are (ExperimentRunner.InitializeModelInstance).
+            instance.propertyGroup.Initialize();
             return instance;
         }
 
@@ -801,8 +803,14 @@ namespace AddInRegistry
             Action<string, IDataExportResult> exportCompleted, Action<string> outputWindowMessage)
         {
             var outcome = new RunOutcome { InputParameterSamplesIndex = wr.GetInputParameterSamplesIndex() };
+            // Each replication is the loaded model's own run, so the replications of one model run
+            // one at a time.
+            lock (this)
             try
             {
+                // The run's model instance is the scenario's, which holds its control values.
+                if (wr.Source != null)
+                    ResultTables.GetFacility().ParentElement = wr.Source;
                 if (!ResultTables.ExecuteRun(wr.ReplicationNumber, wr.ReplicationsRequired, ExperimentRunner.RunMode.ExperimentMode))
                     throw new InvalidOperationException(ResultTables.HaltReason ?? "The replication could not be started.");
                 ResultTables.ActiveModel.AddWarningHandler((run, args) => warningCallback(args.GetTime(), args.GetHeading(), args.GetContent(), args.Details));
