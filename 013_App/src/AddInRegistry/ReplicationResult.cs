@@ -4,15 +4,16 @@ using App.Diagnostics;
 using App.Expressions3;
 using FenleVio;
 using GalteZa;
+using GalteZa.Extensions;
 
 namespace AddInRegistry;
 
 /// <summary>
 /// What one replication of an experiment scenario reports: its status, and once it has completed,
 /// its response and input parameter values, its times and the results it produced (statistics, plan
-/// results, table target results).
+/// results, table target results). An experiment's runner reads it as IReplicationResults.
 /// </summary>
-internal partial class ReplicationResult : RunnerEvent
+internal partial class ReplicationResult : RunnerEvent, IReplicationResults
 {
     private readonly string experimentName;
     private readonly string scenarioName;
@@ -58,6 +59,10 @@ internal partial class ReplicationResult : RunnerEvent
     public int g() => replicationNumber;
 
     public ExperimentationStatus GetStatus() => status;
+
+    public ExperimentationStatus Status => status;
+
+    public int ReplicationNumber => replicationNumber;
 
     public void A(ExperimentationStatus value) => status = value;
 

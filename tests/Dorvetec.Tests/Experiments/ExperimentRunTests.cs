@@ -3,21 +3,43 @@ extern alias DorvetecApp;
 using System;
 using System.IO;
 using System.Linq;
+using Dorvetec.Tests.Run;
 using DorvetecApp::AddInLoader;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Diagnostics;
 using DorvetecApp::App.Drawing;
+using DorvetecApp::App.Experimentation;
+using DorvetecApp::App.Properties;
+using DorvetecApp::Packaging2;
+using DorvetecApp::Parsing;
 using GalteZa;
+using GalteZa.Extensions;
 using Xunit;
+using AddInDataSource = DorvetecApp::AddInRegistry.AddInDataSource;
+using ExperimentRunner = DorvetecApp::AddInRegistry.ExperimentRunner;
+using NumericDataType = DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType;
 
 namespace Dorvetec.Tests.Experiments
 {
     /// <summary>
     /// What the licence gate leaves of the experiments without a licence: the run of an experiment and the
-    /// experiment add-ins of UserExtensions (the BiPass pair) are both refused.
+    /// experiment add-ins of UserExtensions (the BiPass pair) are both refused. Below the gate, an experiment
+    /// runs its scenarios' replications through its add-in's runner.
     /// </summary>
-    public class ExperimentRunTests
+    public class ExperimentRunTests : IDisposable
     {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ExperimentRunTests-" + Guid.NewGuid().ToString("N"));
+
+        public ExperimentRunTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
         [Fact]
         public void Without_a_licence_an_experiment_of_two_scenarios_is_refused_its_run()
         {
@@ -50,6 +72,81 @@ namespace Dorvetec.Tests.Experiments
             {
                 Directory.Delete(userExtensions, true);
             }
+        }
+
+        /// <summary>
+        /// A new project's model (the run tests' model, which runs ten hours) with the model property Increment, which
+        /// the experiment shows as a control, saved to a file (the experiment's replications read a copy of the project's
+        /// file); an experiment of it with the maximized response Served, the model's value of the expression given,
+        /// and the scenarios Low and High, whose Increment is 1 and 2.
+        /// </summary>
+        Experiment2 NewExperiment(string served)
+        {
+            ExperimentRunner model = SimulationRunTests.NewModel();
+            model.aY().Bw().Add(new NumericPropertyDefinition("Increment", NumericDataType.Real, "1"));
+            string path = Path.Combine(folder, "Experiment.spfx");
+            var project = (AddInDataSource)model.Model;
+            using (Stream stream = File.Create(path))
+                project.WriteProject(stream, PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, XmlWriteContext.XmlWriteModes.DQn);
+            project.FileName = path;
+
+            IExperiment experiment = model.aY().Experiments.Create("Experiment1");
+            IExperimentResponse response = experiment.Responses.Create("Served");
+            response.Expression = served;
+            response.Objective = ResponseObjective.Maximize;
+            foreach (IScenario scenario in experiment.Scenarios)
+                scenario.Active = false;
+            foreach (var (name, value) in new[] { ("Low", "1"), ("High", "2") })
+            {
+                IScenario scenario = experiment.Scenarios.Create(name);
+                Assert.True(scenario.SetControlValue(experiment.Controls["Increment"], value));
+                scenario.ReplicationsRequired = 2;
+            }
+            return (Experiment2)experiment;
+        }
+
+        static double Response(IExperiment experiment, string scenario, int replication)
+        {
+            double value = double.NaN;
+            Assert.True(experiment.Scenarios[scenario].GetResponseValueForReplication(experiment.Responses["Served"], replication, ref value));
+            return value;
+        }
+
+        [Fact]
+        public void An_experiment_of_two_scenarios_runs_their_replications_and_gives_each_the_response_its_control_value_makes()
+        {
+            IExperiment experiment = NewExperiment("Increment * Run.TimeNow");
+
+            // Below the Run Experiment command's licence gate (Experiment2.CanRun): the experiment's own run, through
+            // the host's runner (no add-in is chosen).
+            ((Experiment2)experiment).Execute();
+
+            Assert.Equal(new[] { 2, 2 }, new[] { "Low", "High" }.Select(name => experiment.Scenarios[name].ReplicationsCompleted));
+            Assert.Equal(new[] { 10.0, 10.0, 20.0, 20.0 }, new[] { Response(experiment, "Low", 1), Response(experiment, "Low", 2), Response(experiment, "High", 1), Response(experiment, "High", 2) });
+        }
+
+        [Theory]
+        [InlineData("BiPassAddInDefinition")]
+        [InlineData("BiPassWithRinottAddInDefinition")]
+        public void A_BiPass_add_in_runs_the_experiment_until_only_the_better_scenario_is_left_active(string definitionType)
+        {
+            // Loaded from UserExtensions as the registrar loads an add-in, below its licence check, which refuses the
+            // unsigned library without a licence; the experiment holds the add-in as its chosen one.
+            Type type = AssemblyLoader.LoadTypes(BuiltOutput.App("UserExtensions", "BiPass", "BiPass.dll"), null).Item2.Single(t => t.Name == definitionType);
+            var definition = (IExperimentationAddInDefinition)Activator.CreateInstance(type, true);
+            // The response varies from replication to replication with the run's own random numbers.
+            Experiment2 experiment = NewExperiment("Increment * Run.TimeNow + Random.Uniform(0, 1)");
+            var chosen = new NamedIdentifier(definition.UniqueID, definition.Name);
+            chosen.A(definition.CreateExperimentationAddIn(experiment));
+            experiment.SwapAddInSource(chosen);
+            IExperiment run = experiment;
+            if (run.Parameters["Indifference Zone"] != null)
+                run.Parameters["Indifference Zone"].Value = "1";
+
+            experiment.Execute();
+
+            Assert.Equal(new[] { false, true }, new[] { "Low", "High" }.Select(name => run.Scenarios[name].Active));
+            Assert.True(run.Scenarios["High"].ReplicationsCompleted >= 6);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Dorvetec.Tests.Run
     /// </summary>
     public class SimulationRunTests
     {
-        static ExperimentRunner NewModel(string triggeringEvent = "Arrivals.Event")
+        internal static ExperimentRunner NewModel(string triggeringEvent = "Arrivals.Event")
         {
             var context = new ModelContext();
             var project = new AddInDataSource(context);

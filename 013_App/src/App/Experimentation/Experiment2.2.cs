@@ -985,17 +985,20 @@ namespace App.Experimentation
 namespace App.Diagnostics
 {
     /// <summary>
-    /// Runs an experiment's scenarios: it submits each active scenario's replications still to run
-    /// to the dispatcher, as the risk analysis runner submits its replications, waits for their
-    /// results and tells the experiment as each replication starts and ends and as the run starts
-    /// and ends.
+    /// Runs an experiment's scenarios as the experiment's add-in runner directs (the host's own
+    /// runner, AddInLoader.ExperimentRunner, without an add-in): it is the runner's context, which
+    /// submits each replication to the dispatcher, as the risk analysis runner submits its
+    /// replications, hands back their results and records them, and tells the experiment as each
+    /// replication starts and ends and as the run starts and ends.
     /// </summary>
-    internal class fS : IDisposable
+    internal class fS : IDisposable, IExperimentationContext
     {
         private readonly App.Experimentation.Experiment2 experiment;
         private readonly IReplicationRunner dispatcher;
         private readonly bool forceHighFidelityStats;
         private CancellationTokenSource cancelSource;
+        private System.Collections.Concurrent.BlockingCollection<RunnerEvent> results;
+        private System.IO.FileStream modelFile;
 
         /// <summary>Progress of the run (the experiment passes it on as progress).</summary>
         public EventHandler<StatusMessageEventArgs> bqV;
@@ -1051,65 +1054,25 @@ namespace App.Diagnostics
         }
 
         /// <summary>
-        /// Runs the replications and returns when all have ended or the run is cancelled: for each
-        /// active scenario, those it still needs, or, for a given scenario, <paramref name="count"/>
-        /// more. The configurations are the input samples the caller passes for the run.
+        /// Runs the replications and returns when all have ended or the run is cancelled: for a
+        /// given scenario, <paramref name="count"/> of it, else those the experiment's add-in
+        /// runner submits. The configurations are the input samples the caller passes for the run.
         /// </summary>
         public void A(CancellationToken token, ParameterItem[] configurations, App.Experimentation.ExperimentScenario scenario, int count)
         {
             cancelSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            results = new System.Collections.Concurrent.BlockingCollection<RunnerEvent>(new System.Collections.Concurrent.ConcurrentQueue<RunnerEvent>());
             DateTime startTime = DateTime.Now;
             runStarted?.Invoke(this, new GalteZa.RunStartedEventArgs());
             Exception error = null;
             bool cancelled = false;
             try
             {
-                var results = new System.Collections.Concurrent.BlockingCollection<RunnerEvent>(new System.Collections.Concurrent.ConcurrentQueue<RunnerEvent>());
-                AddInRegistry.ExperimentRunner model = experiment.ModelDocument();
-                string fileName = model?.Model?.FilePath;
-                string fileNameId = Guid.NewGuid().ToString();
-                int submitted = 0;
-                foreach (App.Experimentation.ExperimentScenario run in ScenariosToRun(scenario).ToList())
-                {
-                    int first = run.ReplicationsCompleted + 1;
-                    int last = scenario != null && count > 0 ? run.ReplicationsCompleted + count : run.ReplicationsRequired;
-                    for (int replication = first; replication <= last; replication++)
-                    {
-                        var request = new FenleVio.RunReplicationRequest()
-                        {
-                            ID = Guid.NewGuid().ToString(),
-                            FileName = fileName,
-                            FileNameID = fileNameId,
-                            ProjectPath = string.IsNullOrEmpty(fileName) ? null : System.IO.Path.GetDirectoryName(fileName),
-                            ProjectName = model?.Model?.Name,
-                            ScenarioName = run.InstanceName,
-                            ModelName = model?.Name,
-                            ExperimentName = experiment.Name,
-                            ReplicationNumber = replication,
-                            ReplicationsRequired = run.ReplicationsRequired
-                        };
-                        replicationStarted?.Invoke(this, new ft(run.InstanceName, replication, null));
-                        dispatcher.SubmitReplication(request, cancelSource.Token, null, results.Add);
-                        submitted++;
-                    }
-                }
-
-                // Results come in completion order; each ends one replication.
-                for (int received = 0; received < submitted; )
-                {
-                    RunnerEvent runnerEvent = results.Take(cancelSource.Token);
-                    AddInRegistry.ReplicationResult result = runnerEvent as AddInRegistry.ReplicationResult;
-                    if (result == null)
-                        continue;
-                    received++;
-                    bool replicationCancelled = result.GetStatus() == ExperimentationStatus.Canceled;
-                    var args = new ft(result.ScenarioName, result.g(), result.GetUserState());
-                    if (replicationCancelled)
-                        replicationCanceled?.Invoke(this, args);
-                    else
-                        replicationCompleted?.Invoke(this, args);
-                    replicationEnded?.Invoke(this, new fT(result, null, replicationCancelled));
-                }
+                // The replications read a copy of the model file, as the risk analysis runs.
+                modelFile = ModelFileSnapshot.Create(experiment.ModelDocument(), null, true, ExperimentRunner.RunMode.None);
+                IExperimentRunner runner = scenario != null ? new AddInLoader.ExperimentRunner(scenario, count)
+                    : experiment.AddIn()?.ExperimentRunner ?? new AddInLoader.ExperimentRunner(null, 0);
+                runner.Run(this);
             }
             catch (OperationCanceledException)
             {
@@ -1120,8 +1083,95 @@ namespace App.Diagnostics
                 error = ex;
                 runFailed?.Invoke(this, new ProgressStatus(ex.Message));
             }
+            finally
+            {
+                modelFile?.Dispose();
+                modelFile = null;
+            }
             cancelled = cancelled || cancelSource.IsCancellationRequested;
             runCompleted?.Invoke(this, new GalteZa.RunCompletedEventArgs(error, cancelled, DateTime.Now - startTime, error?.Message));
+        }
+
+        public IExperiment Experiment => experiment;
+
+        public int NumberOfSimultaneousReplications => dispatcher.NumberOfSimultaneousReplications;
+
+        /// <summary>
+        /// Sends one replication of the scenario to the dispatcher, with the scenario's control
+        /// values and the experiment's responses.
+        /// </summary>
+        public void SubmitReplication(IScenario scenario, int replicationNumber, object userState = null)
+        {
+            AddInRegistry.ExperimentRunner model = experiment.ModelDocument();
+            var controls = new List<FenleVio.RunReplicationRequestControl>();
+            foreach (IExperimentControl control in ((IExperiment)experiment).Controls)
+            {
+                string value = null;
+                if (scenario.GetControlValue(control, ref value))
+                    controls.Add(new FenleVio.RunReplicationRequestControl { Name = control.Name, Value = value });
+            }
+            var request = new FenleVio.RunReplicationRequest()
+            {
+                ID = Guid.NewGuid().ToString(),
+                FileName = modelFile.Name,
+                FileNameID = System.IO.Path.GetFileNameWithoutExtension(modelFile.Name),
+                ProjectPath = string.IsNullOrEmpty(model.Model?.FilePath) ? null : System.IO.Path.GetDirectoryName(model.Model.FilePath),
+                ProjectName = model.Model?.Name,
+                ScenarioName = scenario.Name,
+                ModelName = model.Name,
+                ExperimentName = experiment.Name,
+                ReplicationNumber = replicationNumber,
+                ReplicationsRequired = scenario.ReplicationsRequired,
+                Controls = controls.ToArray(),
+                Responses = experiment.Responses().Select(response => new FenleVio.RunReplicationResponseRequest { Name = response.Name, DisplayName = response.DisplayName, Expression = response.Expression }).ToArray(),
+                StartingTime = model.GetSettings().StartTime,
+                EndingTimeHours = model.GetSettings().EndTimeHours
+            };
+            replicationStarted?.Invoke(this, new ft(scenario.Name, replicationNumber, userState));
+            dispatcher.SubmitReplication(request, cancelSource.Token, userState, results.Add);
+        }
+
+        /// <summary>
+        /// Waits for the next replication to end and tells the experiment it completed or was
+        /// cancelled; null once the run is cancelled.
+        /// </summary>
+        public IReplicationResults WaitForResults()
+        {
+            try
+            {
+                while (true)
+                {
+                    AddInRegistry.ReplicationResult result = results.Take(cancelSource.Token) as AddInRegistry.ReplicationResult;
+                    if (result == null || result.GetStatus() == ExperimentationStatus.Running || result.GetStatus() == ExperimentationStatus.Warning)
+                        continue;
+                    var args = new ft(result.ScenarioName, result.g(), result.GetUserState());
+                    if (result.GetStatus() == ExperimentationStatus.Canceled)
+                        replicationCanceled?.Invoke(this, args);
+                    else
+                        replicationCompleted?.Invoke(this, args);
+                    return result;
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The experiment takes the replication's result into its scenario.</summary>
+        public void RecordReplicationResults(IReplicationResults results)
+        {
+            replicationEnded?.Invoke(this, new fT((AddInRegistry.ReplicationResult)results, null, results.Status == ExperimentationStatus.Canceled));
+        }
+
+        public void ReportProgress(int percentComplete, string message = null)
+        {
+            bqV?.Invoke(this, new StatusMessageEventArgs(message ?? percentComplete + "%", ScriptLanguage.Default));
+        }
+
+        public void WriteLogMessage(string message)
+        {
+            bqv?.Invoke(this, new StatusMessageEventArgs(message, ScriptLanguage.Default));
         }
 
         /// <summary>Stops the run: replications not yet ended are cancelled.</summary>
