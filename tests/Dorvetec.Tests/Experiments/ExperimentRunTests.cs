@@ -125,20 +125,27 @@ namespace Dorvetec.Tests.Experiments
             Assert.Equal(new[] { 10.0, 10.0, 20.0, 20.0 }, new[] { Response(experiment, "Low", 1), Response(experiment, "Low", 2), Response(experiment, "High", 1), Response(experiment, "High", 2) });
         }
 
+        /// <summary>
+        /// The BiPass add-in of the type given, loaded from UserExtensions as the registrar loads an add-in, below its
+        /// licence check, which refuses the unsigned library without a licence, made the experiment's chosen add-in.
+        /// </summary>
+        static void ChooseBiPass(Experiment2 experiment, string definitionType)
+        {
+            Type type = AssemblyLoader.LoadTypes(BuiltOutput.App("UserExtensions", "BiPass", "BiPass.dll"), null).Item2.Single(t => t.Name == definitionType);
+            var definition = (IExperimentationAddInDefinition)Activator.CreateInstance(type, true);
+            var chosen = new NamedIdentifier(definition.UniqueID, definition.Name);
+            chosen.A(definition.CreateExperimentationAddIn(experiment));
+            experiment.SwapAddInSource(chosen);
+        }
+
         [Theory]
         [InlineData("BiPassAddInDefinition")]
         [InlineData("BiPassWithRinottAddInDefinition")]
         public void A_BiPass_add_in_runs_the_experiment_until_only_the_better_scenario_is_left_active(string definitionType)
         {
-            // Loaded from UserExtensions as the registrar loads an add-in, below its licence check, which refuses the
-            // unsigned library without a licence; the experiment holds the add-in as its chosen one.
-            Type type = AssemblyLoader.LoadTypes(BuiltOutput.App("UserExtensions", "BiPass", "BiPass.dll"), null).Item2.Single(t => t.Name == definitionType);
-            var definition = (IExperimentationAddInDefinition)Activator.CreateInstance(type, true);
             // The response varies from replication to replication with the run's own random numbers.
             Experiment2 experiment = NewExperiment("Increment * Run.TimeNow + Random.Uniform(0, 1)");
-            var chosen = new NamedIdentifier(definition.UniqueID, definition.Name);
-            chosen.A(definition.CreateExperimentationAddIn(experiment));
-            experiment.SwapAddInSource(chosen);
+            ChooseBiPass(experiment, definitionType);
             IExperiment run = experiment;
             if (run.Parameters["Indifference Zone"] != null)
                 run.Parameters["Indifference Zone"].Value = "1";
@@ -147,6 +154,21 @@ namespace Dorvetec.Tests.Experiments
 
             Assert.Equal(new[] { false, true }, new[] { "Low", "High" }.Select(name => run.Scenarios[name].Active));
             Assert.True(run.Scenarios["High"].ReplicationsCompleted >= 6);
+        }
+
+        [Fact]
+        public void The_BiPass_add_in_with_Rinott_and_no_indifference_zone_runs_nothing_and_tells_why_in_the_experiments_messages()
+        {
+            Experiment2 experiment = NewExperiment("Increment * Run.TimeNow");
+            ChooseBiPass(experiment, "BiPassWithRinottAddInDefinition");
+            var messages = new System.Collections.Generic.List<string>();
+            experiment.MessagePosted += (sender, e) => messages.Add(e.Output);
+
+            experiment.Execute();
+
+            IExperiment run = experiment;
+            Assert.Equal(new[] { 0, 0 }, new[] { "Low", "High" }.Select(name => run.Scenarios[name].ReplicationsCompleted));
+            Assert.Contains("Indifference zone must be greater than zero.", messages);
         }
     }
 }
