@@ -777,6 +777,7 @@ namespace AddInRegistry
                 XmlHelper.WriteAttribute(writer, "ResourceLogic", "True");
             if (definition.EnableAutomaticBoundTableLogExporting)
                 XmlHelper.WriteAttribute(writer, "AutomaticallyExportBoundTableLog", "True");
+            definition.Bw().WriteXml(writer, context, property => ReferenceEquals(property.Owner, definition.Bw()), false);
             definition.GetStates().WriteXml(writer, context);
             var ownEvents = new List<global::App.FunctionBases.EventDefinition>();
             foreach (global::App.FunctionBases.EventDefinition eventDefinition in definition.GetEvents())

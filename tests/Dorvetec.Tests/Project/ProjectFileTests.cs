@@ -103,6 +103,26 @@ namespace Dorvetec.Tests.Project
         }
 
         [Fact]
+        public void A_property_added_to_a_class_is_saved_and_opened_again_with_its_default_value()
+        {
+            AddInDataSource project = NewProject();
+            var property = new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "2.5" };
+            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, project.Models[1].GetFacilityModel().Bw(), property));
+            Drop(project, 1);
+
+            string path = Path.Combine(folder, "Property.spfx");
+            using (Stream stream = File.Create(path))
+                project.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource opened = Open(path);
+
+            var definitions = opened.Models[1].GetFacilityModel().Bw();
+            Assert.Equal(project.Models[1].GetFacilityModel().Bw().Count, definitions.Count);
+            Assert.Equal("2.5", definitions["RealProperty1"].DefaultString);
+            Assert.Equal("2.5", Value(opened.Models[0].GetFacilityModel().Elements2.Single(), "RealProperty1"));
+        }
+
+        [Fact]
         public void Undoing_an_added_object_removes_it_and_redoing_brings_it_back()
         {
             AddInDataSource project = NewProject();

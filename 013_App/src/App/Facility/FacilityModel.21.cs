@@ -1453,6 +1453,7 @@ namespace App.Facility
             if (XmlHelper.A(reader, ChangeDescriptions, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadLocationSection))) { return true; }
             if (XmlHelper.A(reader, ChangeStringReplacements, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadFileSection))) { return true; }
             if (XmlHelper.A(reader, UsedObjects, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(content.ReadFlaggedSection))) { return true; }
+            if (Bw().ReadXml(reader, context, null, false)) { return true; }
             if (GetStates().ReadXml(reader, context)) { return true; }
             if (XmlHelper.A(reader, "Events", (XmlHelper.ElementReadAction)null, new XmlHelper.ElementHandler(child => EventDefinition.ReadEventDefinition(child, context, this) != null))) { return true; }
             if (XmlHelper.A(reader, ElementsName, (XmlHelper.ElementReadAction)null, new XmlHelper.ElementStarter(content.BeginDbScope), new XmlHelper.ElementHandler(content.ReadAssociatedObject))) { return true; }

@@ -77,7 +77,9 @@ namespace App.Model
                 throw new ArgumentException(string.Format("The property '{0}' is already defined.", definition.Name), nameof(definition));
             definitions.Insert(index, definition);
             byName.Add(definition.Name, definition);
-            definition.Owner = this;
+            // A base's definition taken in by a derived model's set (FacilityModel.CopyFrom) stays the base's.
+            if (definition.Owner == null)
+                definition.Owner = this;
             OnChanged(ListChangedType.ItemAdded, index, -1);
         }
 
@@ -116,7 +118,8 @@ namespace App.Model
             PropertyDefinition definition = definitions[index];
             definitions.RemoveAt(index);
             byName.Remove(definition.Name);
-            definition.Owner = null;
+            if (ReferenceEquals(definition.Owner, this))
+                definition.Owner = null;
             OnChanged(ListChangedType.ItemDeleted, index, -1);
         }
 
