@@ -94,6 +94,28 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_timer_on_a_rate_table_fires_at_the_rate_of_each_row_in_turn()
+        {
+            // Rows of one hour at 2 and 4 events an hour, the table repeating after its last row;
+            // without randomness each gap is one event's worth of the rate (1/2 hour, then 1/4 hour).
+            ExperimentRunner model = NewModel();
+            FacilityModel facility = model.aY();
+            var rates = new RateTable("Rates") { IntervalSize = 1, NumberOfIntervals = 2 };
+            rates.Intervals[0].Rate = 2;
+            rates.Intervals[1].Rate = 4;
+            facility.GetRateTables().Add(rates);
+            var timer = (IPropertyObject)facility.Elements3.OfType<TimerInstance>().Single();
+            timer.Properties["IntervalType"].Value = "RateTable";
+            timer.Properties["RateTable"].Value = "Rates";
+            model.GetSettings().DisableRandomness = true;
+            model.GetSettings().EndTimeHours = 4;
+            model.RunFast(null);
+
+            // Arrivals at 0.5, 1, 1.25, 1.5, 1.75, 2, 2.5, 3, 3.25, 3.5 (3.75 and 4 still in service).
+            Assert.Equal(10.0, Served(model));
+        }
+
+        [Fact]
         public void A_run_of_a_process_whose_triggering_event_names_nothing_is_refused_with_the_run_error()
         {
             ExperimentRunner model = NewModel("Missing.Event");

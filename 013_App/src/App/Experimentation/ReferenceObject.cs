@@ -41,11 +41,11 @@ namespace App.Experimentation
                 // Once resolved, the table's own name is shown instead of the raw entered text.
                 if (m_unitrate != null)
                     return m_unitrate.Name;
-                return base.Value;
+                return base.StringValue;
             }
             set
             {
-                base.Value = value;
+                base.StringValue = value;
             }
         }
         public override string CompileValue()

@@ -149,7 +149,7 @@ namespace App.Model
             set => SetStringValue(value, null, ChangeArgs.A());
         }
 
-        /// <summary>Sets the value's text and tells the row; returns the text it replaced (for undo).</summary>
+        /// <summary>Sets the value's text, compiles it (its message, if any, is the value's error) and tells the row; returns the text it replaced (for undo).</summary>
         public virtual object SetStringValue(string value, object instance, ChangeArgs changeSource)
         {
             string previous = HXJ;
@@ -157,6 +157,7 @@ namespace App.Model
             if (string.Equals(text, HXJ, StringComparison.Ordinal))
                 return previous;
             HXJ = text;
+            H(CompileValue());
             row?.RaisePropertyChanged(this, true, instance, TableRow.ChangeKind.Value, true);
             return previous;
         }
