@@ -344,6 +344,20 @@ namespace Commands {
             }
         }
 
+        /// <summary>
+        /// The Manage Licenses command: the licence screen over the licence manager the licence
+        /// gate handed over (activation keys, the licence server, roaming); the licence status is
+        /// shown anew once it closes. Without a licence manager there is nothing to manage.
+        /// </summary>
+        void ManageLicenses(CommandItem command) {
+            if(this.GetEngine().GetLicense() is Timeline.LicenseManager manager) {
+                using(var screen = new App.Interop.LicenseManagementForm(manager, null)) {
+                    screen.ShowDialog();
+                }
+                this.OnStateChanged(this, EventArgs.Empty);
+            }
+        }
+
         #region License Utility Functions
 
         // The extra entropy the stored secrets were protected with is not part of the source;

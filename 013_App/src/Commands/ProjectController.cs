@@ -360,6 +360,7 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.Redo, Redo, UpdateRedoState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExitApplication, ExitApplication, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ManageApplicationSettings, SaveApplicationSettings, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ManageLicenses, ManageLicenses, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
             // Experiments
             commands.Add(new CommandItem(DorvetecCommand.AddExperimentToModel, OpenSelectedModel, WriteOpenFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.DuplicateExperiment, OpenDetails, WriteDetailsFlag, (CommandItem.ExecutedHandler)null));
