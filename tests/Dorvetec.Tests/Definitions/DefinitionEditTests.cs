@@ -65,6 +65,27 @@ namespace Dorvetec.Tests.Definitions
         }
 
         [Fact]
+        public void A_list_property_added_to_a_class_offers_its_lists_items_in_the_grid_of_its_object_and_keeps_the_one_chosen_there()
+        {
+            // The class's string list, then a List property of the class naming it, as the definition's grid sets it.
+            AddInDataSource project = NewProject();
+            FacilityModel definition = project.Models[1].GetFacilityModel();
+            definition.CreateStringList("Colors").SetItems(new[] { "Red", "Green" });
+            var property = new ListPropertyDefinition("Color");
+            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(), property));
+            property.ListName = "Colors";
+
+            AttachedObjectType placed = Drop(project, definition);
+            FacilityModel model = project.Models[0].GetFacilityModel();
+            PropertyGridItem row = Rows(placed, model).Find("Color");
+            Assert.Equal(new[] { "Red", "Green" }, row.GetGridProperty().DisplayedValuesNeeded().Where(choice => !string.IsNullOrEmpty(choice)));
+            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), project.Models[0], (IGridObject)placed, model, row, "Green", false, false));
+
+            Assert.Equal("Green", ((GalteZa.IIntelligentObject)placed).Properties["Color"].Value);
+            Assert.Equal("Green", Rows(placed, model).Find("Color").GetGridProperty().GetProperty());
+        }
+
+        [Fact]
         public void A_saved_project_added_as_a_library_lets_an_object_of_its_class_be_placed()
         {
             // The library: a saved project whose second model is the class, written below the Save command's licence gate.

@@ -547,7 +547,11 @@ namespace App.Properties
 }
 namespace ValueProviders
 {
-    /// <summary>The names a list property offers: the model's lists, sorted, with the property's NullString first.</summary>
+    /// <summary>
+    /// The values a list property offers (an object's value, the default): the captions of its
+    /// list's shown items in list order, which ListPropertyInstance.CompileValue matches, with the
+    /// property's NullString first. The list itself is chosen among the model's lists (GetListValues).
+    /// </summary>
     internal class xt : global::App.Expressions2.IValueSource
     {
         private readonly global::App.Facility.ListPropertyDefinition property;
@@ -559,7 +563,13 @@ namespace ValueProviders
 
         public string[] GetValuesUnder(global::App.Facility.FacilityModel model)
         {
-            return property.GetListValues();
+            var values = new System.Collections.Generic.List<string>();
+            if (property.NullString != null)
+                values.Add(property.NullString);
+            for (int i = 0; property.DisplayNames != null && i < property.DisplayNames.Length; i++)
+                if (property.VisibleFlags[i])
+                    values.Add(property.DisplayNames[i]);
+            return values.ToArray();
         }
     }
 }
