@@ -149,7 +149,7 @@ namespace App.Model
             set => SetStringValue(value, null, ChangeArgs.A());
         }
 
-        /// <summary>Sets the value's text and tells the row; returns the text it replaced (for undo).</summary>
+        /// <summary>Sets the value's text, compiles it (its message, if any, is the value's error) and tells the row; returns the text it replaced (for undo).</summary>
         public virtual object SetStringValue(string value, object instance, ChangeArgs changeSource)
         {
             string previous = HXJ;
