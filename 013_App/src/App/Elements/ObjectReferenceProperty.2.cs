@@ -61,16 +61,6 @@ namespace App.Elements
             return App.Bindings.ElementResolver.ResolveSpecificElementInParent<ElementRunSpace>(context, this, objectRunSpace);
         }
 
-        /// <summary>
-        /// The value while a model runs, as ElementResolver casts it to the element's run space: the
-        /// run space of the element the value names, in the given object's run space; no element when
-        /// it names none.
-        /// </summary>
-        protected override Engine.ExpressionValue GetValueCore(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict)
-        {
-            return new Engine.ExpressionValue(bh()?.GetRunSpace(objectRunSpace));
-        }
-
         /// <summary>The run space of the element the value names, as Evaluate finds it (StipulateLogic reads its name).</summary>
         public ElementRunSpace GetReferencedObject(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace)
         {
