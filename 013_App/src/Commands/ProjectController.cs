@@ -804,8 +804,6 @@ namespace Commands
             // The selected table's CSV import and export
             commands.Add(new CommandItem(DorvetecCommand.ImportToTable, ImportCsvFile, QueryTableExportAllowed, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportFromTable, ExportTableToCsv, QueryHasActiveTable, (CommandItem.ExecutedHandler)null));
-            // The tables view's category menu: its caption shows the selected category, its items list the categories
-            commands.Add(new CommandItem(DorvetecCommand.SelectTableCategory, SetNoteValue, QueryNoteText, new CommandItem.ValueHandler(GetNoteOptions)));
             // The import and export definitions offered for the table in the tree (each menu's
             // items carry the definition to the command that binds it)
             commands.Add(new CommandItem(DorvetecCommand.ListImportTableBindings, (CommandItem.ExecuteHandler)null, UpdateImportTableEnabled, new CommandItem.ValueHandler(GetImportTableMenuItems)));
