@@ -103,11 +103,13 @@ namespace Dorvetec.Tests.Project
         }
 
         [Fact]
-        public void A_property_added_to_a_class_is_saved_and_opened_again_with_its_default_value()
+        public void Properties_added_to_a_class_are_saved_and_opened_again_of_their_kinds_with_their_default_values()
         {
             AddInDataSource project = NewProject();
-            var property = new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "2.5" };
-            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, project.Models[1].GetFacilityModel().Bw(), property));
+            var real = new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "2.5" };
+            var flag = new DorvetecApp::App.Storage.BooleanPropertyDefinition("Flag") { DefaultString = "True" };
+            foreach (var property in new DorvetecApp::App.Model.PropertyDefinition[] { real, flag })
+                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, project.Models[1].GetFacilityModel().Bw(), property));
             Drop(project, 1);
 
             string path = Path.Combine(folder, "Property.spfx");
@@ -118,7 +120,8 @@ namespace Dorvetec.Tests.Project
 
             var definitions = opened.Models[1].GetFacilityModel().Bw();
             Assert.Equal(project.Models[1].GetFacilityModel().Bw().Count, definitions.Count);
-            Assert.Equal("2.5", definitions["RealProperty1"].DefaultString);
+            Assert.Equal(new[] { "2.5", "True" }, new[] { definitions["RealProperty1"].DefaultString, definitions["Flag"].DefaultString });
+            Assert.IsType<DorvetecApp::App.Storage.BooleanPropertyDefinition>(definitions["Flag"]);
             Assert.Equal("2.5", Value(opened.Models[0].GetFacilityModel().Elements2.Single(), "RealProperty1"));
         }
 

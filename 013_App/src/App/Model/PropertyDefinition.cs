@@ -521,8 +521,8 @@ namespace App.Model
         {
         }
 
-        /// <summary>The element name a definition of this kind is saved under.</summary>
-        public virtual string XmlTypeName => "Property";
+        /// <summary>The element name a definition of this kind is saved under: the name its kind is registered under (PropertyDefinitionName), else "Property".</summary>
+        public virtual string XmlTypeName => ((Dorvetec.Containers.PropertyDefinitionNameAttribute)Attribute.GetCustomAttribute(GetType(), typeof(Dorvetec.Containers.PropertyDefinitionNameAttribute)))?.Name ?? "Property";
 
         /// <summary>The display name as shown in lists (a kind of property adds its units or format).</summary>
         public virtual string FormattedDisplayName => DisplayName;
@@ -667,12 +667,10 @@ namespace App.Model
         {
         }
 
-        /// <summary>Reads the definition's settings from its element and moves past it; the name is the definition's own.</summary>
+        /// <summary>Reads the definition's settings and the child elements its kind reads from its element (ReadFromXml) and moves past it; the name is the definition's own.</summary>
         public void ReadSettingsFromXml(XmlReader reader, LoadContext context, PropertyDefinitionSet definitions)
         {
-            ReadXmlAttributes(reader, context, definitions);
-            reader.Skip();
-            NotifyPropertyLoaded();
+            ReadFromXml(reader, context, definitions, null);
         }
 
         public bool IsNamed(string candidate)

@@ -3,6 +3,7 @@ namespace App.Model
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.Linq;
     using App.Bindings;
     using App.Definitions;
     using App.Elements;
@@ -375,6 +376,14 @@ namespace App.Model
             { "Property", name => new ExpressionPropertyDefinition(name) },
         };
 
+        /// <summary>The other kinds by the name each is registered under (PropertyDefinitionName), which is also the element it saves itself under.</summary>
+        private static readonly Lazy<Dictionary<string, Type>> RegisteredKinds = new Lazy<Dictionary<string, Type>>(() => typeof(PropertyDefinition).Assembly.GetTypes()
+            .Where(type => typeof(PropertyDefinition).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(new[] { typeof(string) }) != null)
+            .Select(type => new { type, attribute = (Dorvetec.Containers.PropertyDefinitionNameAttribute)Attribute.GetCustomAttribute(type, typeof(Dorvetec.Containers.PropertyDefinitionNameAttribute), false) })
+            .Where(kind => kind.attribute != null)
+            .GroupBy(kind => kind.attribute.Name)
+            .ToDictionary(kinds => kinds.Key, kinds => kinds.First().type));
+
         /// <summary>
         /// Writes the definitions the filter lets through (all without one), each as its kind saves
         /// itself, inside one element; nothing at all when none passes. True when some were written.
@@ -402,8 +411,11 @@ namespace App.Model
             return Parsing.XmlHelper.ReadElement(reader, DefinitionsElementName, null, element =>
             {
                 Func<string, PropertyDefinition> create;
+                Type kind;
                 string name = element.GetAttribute("Name");
-                if (string.IsNullOrEmpty(name) || !DefinitionCreators.TryGetValue(element.Name, out create))
+                if (!DefinitionCreators.TryGetValue(element.Name, out create) && RegisteredKinds.Value.TryGetValue(element.Name, out kind))
+                    create = unique => (PropertyDefinition)Activator.CreateInstance(kind, unique);
+                if (string.IsNullOrEmpty(name) || create == null)
                     return false;
                 PropertyDefinition definition = create(this[name] == null ? name : GetUniqueName(name));
                 Add(definition);
