@@ -514,6 +514,18 @@ namespace Commands {
 
         }
 
+        /// <summary>
+        /// The interactive results' status label (the results grid's and the interactive logs'):
+        /// shown, with the reason, while the active run's interactive results are out of date
+        /// (InteractiveStaleReason: the model changed since the run that made them).
+        /// </summary>
+        void UpdateInteractiveResultsStatus(CommandItem command) {
+            string reason = this.ActiveRun?.InteractiveStaleReason;
+            command.SetVisible(reason != null);
+            command.SetEnabled(reason != null);
+            command.SetCaption(reason ?? string.Empty);
+        }
+
         void UpdateCompletionCommandState(CommandItem command) {
             // This is the complement of the progress command: it is shown only when the ratio is
             // positive infinity.

@@ -326,6 +326,7 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SimulationProgressStatus, (CommandItem.ExecuteHandler)null, UpdateProgressCommandState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SimulationTimeStatus, (CommandItem.ExecuteHandler)null, UpdateRunTimeCommandState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunStatus, (CommandItem.ExecuteHandler)null, UpdateIconCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.InteractiveResultsStatus, (CommandItem.ExecuteHandler)null, UpdateInteractiveResultsStatus, (CommandItem.ExecutedHandler)null));
             // The status bar units (each with the unit names of its unit type)
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, (CommandItem.ExecuteHandler)null, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelName, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));

@@ -117,7 +117,7 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
-        public void A_models_interactive_report_view_opens_in_the_window_over_its_report_and_closes()
+        public void A_models_interactive_report_and_results_views_open_in_the_window_and_close()
         {
             InWindow(window =>
             {
@@ -126,18 +126,23 @@ namespace Dorvetec.Tests.Views
                 controller.RunCommand(DorvetecCommand.AddNewFixedModel);
                 ExperimentRunner model = controller.GetProjectContext().A().Models[0];
 
-                // Below the licence gate of the model's view layout: its interactive report view,
-                // opened with the window's services, makes the report control over its source.
+                // Below the licence gate of the model's view layout: its interactive report and
+                // results views, opened with the window's services, make the report control over
+                // the report source and the results grid.
                 var services = Field<ServiceHost>(window, "hostServices");
                 var report = new DorvetecApp::App.Views2.akv(null, controller, model);
+                var results = new DorvetecApp::App.Views2.akW(null, controller, model);
                 report.ShowView(services);
+                results.ShowView(services);
                 Application.DoEvents();
 
-                var control = (DorvetecApp::App.Grid.TimeEditors.ReportView)report.HostView;
-                Assert.True(control.Visible && Field<Control>(window, "viewportPanel").Contains(control));
-                Assert.Same(report.G(), control.ReportSource);
+                var reportView = (DorvetecApp::App.Grid.TimeEditors.ReportView)report.HostView;
+                var resultsView = (DorvetecApp::App.Experimentation.InteractiveResultsGridView)results.HostView;
+                Assert.Same(report.G(), reportView.ReportSource);
+                Assert.True(resultsView.Visible && Field<Control>(window, "viewportPanel").Contains(resultsView) && Field<Control>(window, "viewportPanel").Contains(reportView));
                 report.CloseView(services);
-                Assert.True(control.IsDisposed);
+                results.CloseView(services);
+                Assert.True(reportView.IsDisposed && resultsView.IsDisposed);
             });
         }
     }
