@@ -98,9 +98,9 @@ namespace OgreBindingCLI
             if (ActiveRenderSystem == null)
                 throw new InvalidOperationException("No render system is chosen.");
             initialized = true;
-            RenderSystemEventOccured?.Invoke("DeviceCreated");
         }
 
+        /// <summary>The render system's device events; the stand-in has no device, so it raises none.</summary>
         public event Action<string> RenderSystemEventOccured;
 
         public IEnumerable<IOgreRenderSystem> AvailableRenderSystems => new IOgreRenderSystem[] { renderSystem };
