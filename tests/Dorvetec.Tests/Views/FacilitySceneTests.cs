@@ -33,7 +33,7 @@ namespace Dorvetec.Tests.Views
         // The main window's host of the render engine, its program folder the tests' own (the test host runs from another).
         private sealed class WindowHost : RenderWindowHost, IPlatformServices
         {
-            public WindowHost(Form window) : base(window, new OgrePluginSetup())
+            public WindowHost(Form window, string pluginName = null) : base(window, new OgrePluginSetup { PluginName = pluginName })
             {
             }
 
@@ -129,6 +129,36 @@ namespace Dorvetec.Tests.Views
                 Assert.Equal(0, (viewport.CameraObject.Direction - direction).Length, 6);
             });
             System.IO.File.Delete(path);
+        }
+    
+        [Fact]
+        public void Without_its_renderer_plugin_the_engine_records_why_and_a_3D_view_stands_and_closes_without_a_render_window()
+        {
+            MainWindowTests.OnWindowThread(() =>
+            {
+                try
+                {
+                    using (var form = new Form())
+                    {
+                        var view3D = new View3DControl();
+                        form.Controls.Add(view3D);
+                        form.Show();
+                        // The -ogre-plugin switch names a plug-in that is not there.
+                        var engine = new RenderEngine(new WindowHost(form, "Missing"), new InputControllerFactory());
+                        Assert.Null(engine.EnsureRoot());
+                        Assert.Single(RenderEngine.initErrors);
+
+                        view3D.ViewportWidth().A((SceneDisplay)new ChartHostFactory(engine).CreateHost(HostKind.Standard), null);
+                        Assert.False(view3D.ViewportWidth().IsSetupCorrectly);
+                        Assert.False(view3D.ViewportWidth().TryRenderFrame());
+                    }
+                }
+                finally
+                {
+                    // Failures are kept for the process: the other views of these tests start the engine afresh.
+                    RenderEngine.initErrors.Clear();
+                }
+            });
         }
     }
 }

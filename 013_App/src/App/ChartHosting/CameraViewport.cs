@@ -287,9 +287,10 @@ namespace App.ChartHosting
                     boxSelection = null;
                 }
                 // The camera reference is dropped before the viewports are removed. The viewport
-                // is disposed last, after everything that used it is gone.
+                // is disposed last, after everything that used it is gone. A scene shown while the
+                // renderer could not start has no render window.
                 camera = null;
-                renderWindow.RemoveAllViewports();
+                renderWindow?.RemoveAllViewports();
                 if (viewport != null)
                 {
                     ((IDisposable)viewport).Dispose();
