@@ -66,7 +66,6 @@ namespace Dorvetec.Tests.Views
                     graphics.Host = scene;
                     view3D.ViewportWidth().A(scene, view);
                     view.SetViewControl(view3D.ViewportWidth());
-                    view3D.Dock = DockStyle.Fill;
                     job(controller, project, view, view3D.ViewportWidth());
                 }
             });
