@@ -287,7 +287,8 @@ namespace App.ChartHosting
                     boxSelection = null;
                 }
                 // The camera reference is dropped before the viewports are removed. The viewport
-                // is disposed last, after everything that used it is gone.
+                // is disposed last, after everything that used it is gone. A scene shown while the
+                // renderer could not start has no render window.
                 camera = null;
                 renderWindow?.RemoveAllViewports();
                 if (viewport != null)
