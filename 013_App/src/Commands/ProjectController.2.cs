@@ -590,6 +590,54 @@ namespace Commands
             ActiveRun.ResetAndInitialize(App.Tables.Table2.ColumnRole.Value, true);
         }
 
+        /// <summary>
+        /// Stop is offered while a run is built, paused or at its end, and while replications run.
+        /// </summary>
+        private void UpdateStopState(CommandItem oa)
+        {
+            oa.SetEnabled(ActiveRun != null && (ActiveRun.IsRunning() || ActiveRun.IsRunning2()));
+        }
+
+        /// <summary>
+        /// Ends the run: its ending processes run and the run is released; the results harvested
+        /// from it stay until they are cleared.
+        /// </summary>
+        private void ExecuteStop(CommandItem oa)
+        {
+            try
+            {
+                WriteLog("Stop");
+                ActiveRun.EndRunSafely();
+            }
+            catch (DorvetecRuntimeException ob)
+            {
+                HandleRuntimeError(ob);
+            }
+            catch (Exception oc)
+            {
+                HandleUnrecoverableException(oc);
+            }
+        }
+
+        private void ExecuteRunRiskAnalysis(CommandItem oa)
+        {
+            try
+            {
+                WriteLog("Run Risk Analysis");
+                ActiveRun.RunAnalysisAsync(null);
+            }
+            catch (ExperimentRunner.PlanningException ob)
+            {
+                HandleRuntimeError(ob);
+            }
+        }
+
+        private void ExecuteClearInteractiveResults(CommandItem oa)
+        {
+            WriteLog("Clear Interactive Results");
+            ActiveRun.ResetForPlanning();
+        }
+
         #endregion
 
         #region Exception Handling

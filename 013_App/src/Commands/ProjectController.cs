@@ -320,6 +320,9 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.Reset, ExecuteReset, UpdateStepState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunPlan, ExecuteRunPlanCommand, UpdateRunPlanState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ResetPlanAndRisk, ExecuteResetPlan, UpdateSimulationActive, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.Stop, ExecuteStop, UpdateStopState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RunRiskAnalysis, ExecuteRunRiskAnalysis, UpdateRunPlanState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ClearInteractiveResults, ExecuteClearInteractiveResults, UpdateSimulationActive, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningNormal, (CommandItem.ExecuteHandler)null, UpdateInteractiveState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunningPlan, (CommandItem.ExecuteHandler)null, UpdatePlanningState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SimulationInfinteProgressStatus, (CommandItem.ExecuteHandler)null, UpdateCompletionCommandState, (CommandItem.ExecutedHandler)null));

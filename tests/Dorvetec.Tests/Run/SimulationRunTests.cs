@@ -8,6 +8,10 @@ using DorvetecApp::App.Facility;
 using DorvetecApp::App.Model;
 using DorvetecApp::App.Storage;
 using DorvetecApp::AutoCompleteProviders;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec.Subdermal;
+using DorvetecApp::Timeline;
+using Dorvetec.Tests.Project;
 using GalteZa;
 using Xunit;
 using ElementScope = DorvetecApp::Dorvetec.DorvetecEnums.ElementScope;
@@ -30,7 +34,12 @@ namespace Dorvetec.Tests.Run
             var context = new ModelContext();
             var project = new AddInDataSource(context);
             project.C(null);
-            ExperimentRunner model = project.c(project.Bh() - 1);
+            return Build(project.c(project.Bh() - 1), triggeringEvent);
+        }
+
+        static ExperimentRunner Build(ExperimentRunner model, string triggeringEvent = "Arrivals.Event")
+        {
+            ModelContext context = model.Model.ay();
             FacilityModel facility = model.aY();
             facility.GetStates().Add(new StateVariable2("Served", false, false));
             facility.CreateElement(ElementDefinitionBase.GetDefinition<TimerElement>(context), "Arrivals", ElementScope.Public);
@@ -91,6 +100,29 @@ namespace Dorvetec.Tests.Run
             model.EndRunSafely();
             Assert.False(model.IsRunning());
             Assert.Equal(ReplicationState.Member4, model.GetRunState());
+        }
+
+        [Fact]
+        public void Stop_ends_the_run_and_keeps_its_results_until_they_are_cleared()
+        {
+            // The main window's controller (the licence gate refuses here) with a new project.
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            ExperimentRunner model = Build(ProjectFileTests.NewProject(controller).Models[0]);
+            Assert.Same(model, controller.ActiveRun);
+            var statistic = (StateStatisticElement)model.aY().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(context), "ServedCount", ElementScope.Public);
+            statistic.GetStateVariableName().HXJ = "Served";
+            model.RunFast(null);
+
+            controller.RunCommand(DorvetecCommand.Stop);
+            Assert.False(model.IsRunning());
+            Assert.Null(model.ActiveModel);
+            var results = model.GetPrimaryDispatcher().a();
+            Assert.Contains(results, result => result.Value == 10.0);
+
+            controller.RunCommand(DorvetecCommand.ClearInteractiveResults);
+            Assert.Empty(results);
         }
 
         [Fact]
