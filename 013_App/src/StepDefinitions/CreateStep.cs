@@ -433,9 +433,10 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                 return;
             }
         }
-        // A population member is replaced by its defining type, so the new objects are of the type
-        // rather than copies of that one member.
-        Agent2 entityType = ElementResolver.ResolveSpecificElement<Agent2>(token, EntityTypeProperty(), true, false);
+        // The entity type is the entity object the property names (the static parent of its
+        // population); a population member is replaced by its defining type, so the new objects
+        // are of the type rather than copies of that one member.
+        Agent2 entityType = ElementResolver.ResolveSpecificElement<Agent2>(token, EntityTypeProperty(), true, true);
         if (entityType != null && entityType.IsAgentPopulationMember)
         {
             entityType = entityType.GetHierarchicalDisplayName().A();

@@ -37,6 +37,21 @@ namespace App.Elements
         }
 
         /// <summary>
+        /// The value while a model runs, as the run's resolvers read it (ElementResolver's
+        /// GetObjectRunSpace): the run space of the element the value names among the elements of
+        /// the object's run space (the context's parent object when none is given); nothing when it
+        /// names none or none of that name runs there.
+        /// </summary>
+        protected override Engine.ExpressionValue GetValueCore(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict)
+        {
+            App.Facility.ObjectRunSpace owner = objectRunSpace ?? context?.ParentObjectRunSpace;
+            if (NamesNoElement || owner?.ElementRunSpaces == null)
+                return Engine.ExpressionValue.NothingValue;
+            ElementRunSpace named = System.Linq.Enumerable.FirstOrDefault(owner.ElementRunSpaces, item => NameComparer.AreEqual(item.Name, HXJ.Trim()));
+            return named == null ? Engine.ExpressionValue.NothingValue : new Engine.ExpressionValue(named);
+        }
+
+        /// <summary>
         /// The check a step makes on its process name before it routes its tokens past itself
         /// (PropertyInstance.A on the object, as SubscribeStep makes it on its process name).
         /// </summary>

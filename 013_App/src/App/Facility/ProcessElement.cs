@@ -1201,6 +1201,9 @@ namespace App.Facility
                 }
             })))
             {
+                // The values read are checked once the whole file is read (the nodes and elements
+                // they name come later), as AddStep checks a new step's defaults.
+                context.AddPostLoadAction(() => stepsRead.ForEach(step => step.propertyGroup.Bz()));
                 readSteps = stepsRead;
                 unresolvedConnections = missingConnection;
                 int index;

@@ -53,6 +53,17 @@ namespace App.Properties
             return target.GetRunSpace(runSpace ?? context?.ParentObjectRunSpace);
         }
 
+        /// <summary>
+        /// The value while a model runs, as the run's resolvers read it (ElementResolver's
+        /// GetObjectRunSpace): the run space of the object the value names (see <see cref="A"/>);
+        /// nothing when it names none.
+        /// </summary>
+        protected override Engine.ExpressionValue GetValueCore(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, global::App.Elements.ElementRunSpace element, global::App.Elements.ElementRunSpace otherElement, bool strict)
+        {
+            global::App.Elements.ElementRunSpace named = A(context, objectRunSpace, element, -1);
+            return named == null ? Engine.ExpressionValue.NothingValue : new Engine.ExpressionValue(named);
+        }
+
         /// <summary>The run space of the named object as an object run space (see <see cref="A"/>); null when it is none.</summary>
         public ObjectRunSpace GetReferenceRunSpaceProperty(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace runSpace, int index, global::App.Elements.ElementRunSpace elementRunSpace)
         {

@@ -580,6 +580,12 @@ namespace App.Tokens
         /// </summary>
         public override ObjectRunSpace ParentObjectRunSpace => GetProcessFlow() == null ? ParentObjectRunSpace2 : GetProcessFlow().ParentObjectRunSpace2;
 
+        /// <summary>
+        /// The object the token's steps act for: the object of the process it runs in (tokens are
+        /// pooled under the run's root), the root while it is in no process.
+        /// </summary>
+        public override ObjectRunSpace ParentObjectRunSpace2 => GetProcessFlow() == null ? base.ParentObjectRunSpace2 : GetProcessFlow().ParentObjectRunSpace2;
+
         public override RefSetCache GetTableRowReferences() => TableRows;
 
         public override bool TraceFlag
