@@ -633,6 +633,7 @@ namespace Dorvetec
 			pq.SetValue(ModelContext.ModelKeys.ThumbnailSourceKey, pab);
 			sessionManager.SetSyncContext(SynchronizationContext.Current);
 			sessionManager.AddViewRefreshed(OnActiveViewChanged);
+			sessionManager.AddModelChanged(LoadLibrariesOfSettings);
 			InitializeCommandHandlers();
 
 			InitializePanels();
@@ -750,6 +751,27 @@ namespace Dorvetec
 		}
 
 		private readonly CancellationTokenSource cancellationTokenSource;
+
+		/// <summary>
+		/// Loads into a project made new or opened the libraries the settings ask for: the standard,
+		/// flow and extras libraries in the install folder's Libraries folder (where the library
+		/// loader looks), each one that is there.
+		/// </summary>
+		private void LoadLibrariesOfSettings(global::App.Drawing.FreeSpaceSteeringModel project)
+		{
+			if (project == null)
+				return;
+			LoadLibraryOfSettings(project, Settings.Default.LoadStandardLibrary, StandardLibraryFileName);
+			LoadLibraryOfSettings(project, Settings.Default.LoadFlowLibrary, FlowLibraryFileName);
+			LoadLibraryOfSettings(project, Settings.Default.LoadExtrasLibrary, ExtrasLibraryFileName);
+		}
+
+		private static void LoadLibraryOfSettings(global::App.Drawing.FreeSpaceSteeringModel project, bool load, string fileName)
+		{
+			string path = Path.Combine(Application.StartupPath, "Libraries", fileName);
+			if (load && File.Exists(path))
+				project.GetExternalLibraries().LoadFromFile(path, null);
+		}
 
 		/// <summary>
 		/// Holds the Ogre plug-in set-up the constructor makes, so the mesh importer can ask it for

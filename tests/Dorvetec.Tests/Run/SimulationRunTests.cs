@@ -103,6 +103,29 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void The_standard_librarys_source_placed_in_a_new_project_creates_an_entity_each_hour_to_the_stop_time()
+        {
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            // The library the main window loads into a new project when its setting asks for it.
+            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            Assert.All(new[] { "Source", "Server", "Sink" }, name => Assert.NotNull(project.GetExternalLibraries().FindObjectDefinitionByName(name)));
+            ExperimentRunner model = project.Models[0];
+            Assert.NotNull(((IIntelligentObjects)model.aY()).CreateObject("Source", new FacilityLocation(1, 0, 0)));
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 10;
+            model.RunFast(null);
+
+            // Its timer fires at 0 to 10 hours; each entity it creates leaves through its Output node.
+            var entities = (DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single().ChildRunSpaces.Single();
+            Assert.Equal(11, entities.GetHierarchicalDisplayName().GetRunSpaceCount());
+        }
+
+        [Fact]
         public void Stop_ends_the_run_and_keeps_its_results_until_they_are_cleared()
         {
             // The main window's controller (the licence gate refuses here) with a new project.
