@@ -8,6 +8,10 @@ using DorvetecApp::App.Facility;
 using DorvetecApp::App.Model;
 using DorvetecApp::App.Storage;
 using DorvetecApp::AutoCompleteProviders;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec.Subdermal;
+using DorvetecApp::Timeline;
+using Dorvetec.Tests.Project;
 using GalteZa;
 using Xunit;
 using ElementScope = DorvetecApp::Dorvetec.DorvetecEnums.ElementScope;
@@ -30,7 +34,12 @@ namespace Dorvetec.Tests.Run
             var context = new ModelContext();
             var project = new AddInDataSource(context);
             project.C(null);
-            ExperimentRunner model = project.c(project.Bh() - 1);
+            return Build(project.c(project.Bh() - 1), triggeringEvent);
+        }
+
+        static ExperimentRunner Build(ExperimentRunner model, string triggeringEvent = "Arrivals.Event")
+        {
+            ModelContext context = model.Model.ay();
             FacilityModel facility = model.aY();
             facility.GetStates().Add(new StateVariable2("Served", false, false));
             facility.CreateElement(ElementDefinitionBase.GetDefinition<TimerElement>(context), "Arrivals", ElementScope.Public);
@@ -113,6 +122,52 @@ namespace Dorvetec.Tests.Run
 
             // Arrivals at 0.5, 1, 1.25, 1.5, 1.75, 2, 2.5, 3, 3.25, 3.5 (3.75 and 4 still in service).
             Assert.Equal(10.0, Served(model));
+        }
+
+        [Fact]
+        public void The_standard_librarys_source_placed_in_a_new_project_creates_an_entity_each_hour_to_the_stop_time()
+        {
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            // The library the main window loads into a new project when its setting asks for it.
+            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            Assert.All(new[] { "Source", "Server", "Sink" }, name => Assert.NotNull(project.GetExternalLibraries().FindObjectDefinitionByName(name)));
+            ExperimentRunner model = project.Models[0];
+            Assert.NotNull(((IIntelligentObjects)model.aY()).CreateObject("Source", new FacilityLocation(1, 0, 0)));
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 10;
+            model.RunFast(null);
+
+            // Its timer fires at 0 to 10 hours; each entity it creates leaves through its Output node.
+            var entities = (DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single().ChildRunSpaces.Single();
+            Assert.Equal(11, entities.GetHierarchicalDisplayName().GetRunSpaceCount());
+        }
+
+        [Fact]
+        public void Stop_ends_the_run_and_keeps_its_results_until_they_are_cleared()
+        {
+            // The main window's controller (the licence gate refuses here) with a new project.
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            ExperimentRunner model = Build(ProjectFileTests.NewProject(controller).Models[0]);
+            Assert.Same(model, controller.ActiveRun);
+            var statistic = (StateStatisticElement)model.aY().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(context), "ServedCount", ElementScope.Public);
+            statistic.GetStateVariableName().HXJ = "Served";
+            model.RunFast(null);
+
+            controller.RunCommand(DorvetecCommand.Stop);
+            Assert.False(model.IsRunning());
+            Assert.Null(model.ActiveModel);
+            var results = model.GetPrimaryDispatcher().a();
+            Assert.Contains(results, result => result.Value == 10.0);
+
+            controller.RunCommand(DorvetecCommand.ClearInteractiveResults);
+            Assert.Empty(results);
         }
 
         [Fact]
