@@ -29,18 +29,18 @@ using ElementScope = DorvetecApp::Dorvetec.DorvetecEnums.ElementScope;
 namespace Dorvetec.Tests.Plans
 {
     /// <summary>
-    /// The plan Gantt (PlanAndRiskGanttView over the owner Gantt control the view factory makes for it)
-    /// of a model planned below the licence gate (ExperimentRunner's planning run, as RunPlan drives it
-    /// past Model.BU()): an entity runs the two tasks of its class's task sequence, which logs them.
+    /// The plan Gantts (PlanAndRiskGanttView and PlanRiskResultsPresenter over the owner and resource Gantt
+    /// controls) of a model planned below the licence gate (ExperimentRunner's planning run, as RunPlan
+    /// drives it past Model.BU()): an entity runs the two tasks of its class's task sequence, which logs them.
     /// </summary>
     public class PlanGanttTests
     {
         private static readonly DateTime Start = new DateTime(2026, 1, 5);
 
         [Fact]
-        public void The_plan_gantt_of_a_planned_model_shows_one_bar_per_task_at_its_times()
+        public void The_plan_gantts_of_a_planned_model_show_one_bar_per_task_at_its_times()
         {
-            WithPlannedModel(true, (runner, entity, presenter, gantt) =>
+            WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
             {
                 // One row for the entity, its Tasks row holding a bar per task from its start to its end.
                 GridNode owner = gantt.Grid.RootNodes.Cast<GridNode>().Single();
@@ -50,6 +50,17 @@ namespace Dorvetec.Tests.Plans
                 var bars = GanttRow.FromGridNode(tasks).Layers.Cast<Layer>().SelectMany(layer => layer.Cast<TimeItem>()).OrderBy(bar => bar.Start).ToList();
                 Assert.Equal(new[] { (Start, Start.AddHours(2)), (Start.AddHours(2), Start.AddHours(3.5)) }, bars.Select(bar => (bar.Start, bar.Stop)));
                 Assert.Equal(new[] { "Task1", "Task2" }, bars.Select(bar => ((TaskItem)bar.UserReference).GetRecord().TaskName));
+
+                // The plan's resource Gantt shows the entity's tasks the same way.
+                var resources = new PlanRiskResultsPresenter(runner, controller, null);
+                var resourceView = new DorvetecApp::App.Experimentation.ResourceGanttView();
+                resourceView.BindPresenter(resources, controller.GetCommandDispatcher());
+                resources.LoadAsync(resourceView).Wait();
+                GridNode resourceRow = resourceView.Controls.OfType<Gantt>().Single().Grid.RootNodes.Cast<GridNode>().Single();
+                Assert.Equal(entity.Name, resourceRow.GetCell(0).Content.Value);
+                GridNode resourceTasks = resourceRow.SubNodes.Cast<GridNode>().Single();
+                Assert.Equal("Tasks", resourceTasks.GetCell(0).Content.Value);
+                Assert.Equal(bars.Select(bar => (bar.Start, bar.Stop)), GanttRow.FromGridNode(resourceTasks).Layers.Cast<Layer>().SelectMany(layer => layer.Cast<TimeItem>()).OrderBy(bar => bar.Start).Select(bar => (bar.Start, bar.Stop)));
 
                 // Without a licence the advanced logs' rows (constraints, summaries) stay off and the
                 // task rows, then the only task detail, cannot be hidden.
@@ -62,7 +73,7 @@ namespace Dorvetec.Tests.Plans
         [Fact]
         public void A_task_sequence_that_does_not_log_its_tasks_leaves_the_plan_gantt_empty()
         {
-            WithPlannedModel(false, (runner, entity, presenter, gantt) =>
+            WithPlannedModel(false, (controller, runner, entity, presenter, gantt) =>
             {
                 Assert.Equal(0, runner.CS().g().Count);
                 Assert.Empty(gantt.Grid.RootNodes);
@@ -75,7 +86,7 @@ namespace Dorvetec.Tests.Plans
         /// one after the other (sequence numbers 10 and 20), each by a process of one delay, started
         /// by a StartTasks step when the run begins; then its plan Gantt loaded into the owner Gantt view.
         /// </summary>
-        private static void WithPlannedModel(bool logTasks, Action<ExperimentRunner, ObjectRunSpace, PlanAndRiskGanttView, Gantt> job)
+        private static void WithPlannedModel(bool logTasks, Action<ProjectController, ExperimentRunner, ObjectRunSpace, PlanAndRiskGanttView, Gantt> job)
         {
             string folder = Path.Combine(Path.GetTempPath(), "PlanGantt-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
@@ -122,7 +133,7 @@ namespace Dorvetec.Tests.Plans
                         var view = new OwnerGanttView();
                         view.Attach(presenter, controller.GetCommandDispatcher());
                         presenter.LoadAsync(view).Wait();
-                        job(runner, entity, presenter, view.Controls.OfType<Gantt>().Single());
+                        job(controller, runner, entity, presenter, view.Controls.OfType<Gantt>().Single());
                     }
                 });
             }
