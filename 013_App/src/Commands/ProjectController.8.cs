@@ -539,7 +539,18 @@ namespace Commands {
         /// results are out of date (its planning or data revision changed since the plan run).
         /// </summary>
         void UpdatePlanResultsStatus(CommandItem command) {
-            string reason = this.ActiveRun?.StaleReason;
+            ShowResultsStatus(command, this.ActiveRun?.StaleReason);
+        }
+
+        /// <summary>
+        /// The interactive results' status label: shown, with the reason, while the active run
+        /// gives one for its interactive results being out of date (InteractiveStaleReason).
+        /// </summary>
+        void UpdateInteractiveResultsStatus(CommandItem command) {
+            ShowResultsStatus(command, this.ActiveRun?.InteractiveStaleReason);
+        }
+
+        private static void ShowResultsStatus(CommandItem command, string reason) {
             command.SetVisible(reason != null);
             command.SetEnabled(reason != null);
             command.SetCaption(reason ?? string.Empty);

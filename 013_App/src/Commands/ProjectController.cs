@@ -584,7 +584,8 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTargets, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskResourceUsageRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskConstraintRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
-            // The plan views' status labels (the owner Gantt's, the plan logs', the target results')
+            // The plan and interactive results views' status labels (the Gantts', the logs', the target results')
+            commands.Add(new CommandItem(DorvetecCommand.InteractiveResultsStatus, (CommandItem.ExecuteHandler)null, UpdateInteractiveResultsStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.PlanResultsStatus, (CommandItem.ExecuteHandler)null, UpdatePlanResultsStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.PlanAndRiskAnalysisResultsStatus, (CommandItem.ExecuteHandler)null, UpdatePlanResultsStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnMainRow, SetRiderMainRow, UpdateRiderMainRowState, (CommandItem.ExecutedHandler)null));

@@ -13,6 +13,7 @@ using DorvetecApp::AutoCompleteProviders;
 using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Containers;
 using DorvetecApp::Steps;
+using DorvetecApp::App.Drawing;
 using DorvetecApp::App.Elements;
 using DorvetecApp::App.Experimentation;
 using DorvetecApp::App.Facility;
@@ -80,13 +81,23 @@ namespace Dorvetec.Tests.Plans
             });
         }
 
+        [Fact]
+        public void Without_a_licence_an_interactive_run_logs_no_tasks_and_its_gantt_opens_empty()
+        {
+            WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
+            {
+                Assert.Equal(0, runner.GetInteractiveLogs().g().Count);
+                Assert.Empty(gantt.Grid.RootNodes);
+            }, ExperimentRunner.RunMode.InteractiveMode);
+        }
+
         /// <summary>
         /// A model planned below the licence gate, in a new project of the main window: one entity at
         /// the start of the run, whose class's task sequence (logging its tasks or not) runs two tasks
         /// one after the other (sequence numbers 10 and 20), each by a process of one delay, started
         /// by a StartTasks step when the run begins; then its plan Gantt loaded into the owner Gantt view.
         /// </summary>
-        private static void WithPlannedModel(bool logTasks, Action<ProjectController, ExperimentRunner, ObjectRunSpace, PlanAndRiskGanttView, Gantt> job)
+        private static void WithPlannedModel(bool logTasks, Action<ProjectController, ExperimentRunner, ObjectRunSpace, GanttViewBase, Gantt> job, ExperimentRunner.RunMode mode = ExperimentRunner.RunMode.OperationalPlanningMode)
         {
             string folder = Path.Combine(Path.GetTempPath(), "PlanGantt-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
@@ -124,12 +135,15 @@ namespace Dorvetec.Tests.Plans
                         sequence.propertyGroup.Bz();
                         placed.propertyGroup.Bz();
 
-                        Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
+                        runner.GetSettings().LogInteractiveRuntimeData = true;
+                        Assert.True(runner.ExecuteRun(runMode: mode));
                         ObjectRunSpace entity = ((Agent2)runner.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single()).GetHierarchicalDisplayName().RunSpaces.Single();
-                        runner.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
+                        runner.RunFast(null, mode);
                         Assert.Equal(3.5, runner.ActiveModel.GetRunClock().CurrentTime(), 9);
 
-                        var presenter = new PlanAndRiskGanttView(runner, controller, null);
+                        GanttViewBase presenter = mode == ExperimentRunner.RunMode.OperationalPlanningMode
+                            ? new PlanAndRiskGanttView(runner, controller, null)
+                            : (GanttViewBase)new InteractiveGanttView(runner, controller, null);
                         var view = new OwnerGanttView();
                         view.Attach(presenter, controller.GetCommandDispatcher());
                         presenter.LoadAsync(view).Wait();
