@@ -514,6 +514,18 @@ namespace Commands {
 
         }
 
+        /// <summary>
+        /// The interactive results' status label (the results grid's and the interactive logs'):
+        /// shown, with the reason, while the active run's interactive results are out of date
+        /// (InteractiveStaleReason: the model changed since the run that made them).
+        /// </summary>
+        void UpdateInteractiveResultsStatus(CommandItem command) {
+            string reason = this.ActiveRun?.InteractiveStaleReason;
+            command.SetVisible(reason != null);
+            command.SetEnabled(reason != null);
+            command.SetCaption(reason ?? string.Empty);
+        }
+
         void UpdateCompletionCommandState(CommandItem command) {
             // This is the complement of the progress command: it is shown only when the ratio is
             // positive infinity.
@@ -539,18 +551,7 @@ namespace Commands {
         /// results are out of date (its planning or data revision changed since the plan run).
         /// </summary>
         void UpdatePlanResultsStatus(CommandItem command) {
-            ShowResultsStatus(command, this.ActiveRun?.StaleReason);
-        }
-
-        /// <summary>
-        /// The interactive results' status label: shown, with the reason, while the active run
-        /// gives one for its interactive results being out of date (InteractiveStaleReason).
-        /// </summary>
-        void UpdateInteractiveResultsStatus(CommandItem command) {
-            ShowResultsStatus(command, this.ActiveRun?.InteractiveStaleReason);
-        }
-
-        private static void ShowResultsStatus(CommandItem command, string reason) {
+            string reason = this.ActiveRun?.StaleReason;
             command.SetVisible(reason != null);
             command.SetEnabled(reason != null);
             command.SetCaption(reason ?? string.Empty);

@@ -326,6 +326,7 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SimulationProgressStatus, (CommandItem.ExecuteHandler)null, UpdateProgressCommandState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SimulationTimeStatus, (CommandItem.ExecuteHandler)null, UpdateRunTimeCommandState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RunStatus, (CommandItem.ExecuteHandler)null, UpdateIconCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.InteractiveResultsStatus, (CommandItem.ExecuteHandler)null, UpdateInteractiveResultsStatus, (CommandItem.ExecutedHandler)null));
             // The status bar units (each with the unit names of its unit type)
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaUnits, (CommandItem.ExecuteHandler)null, WriteModelName, new CommandItem.ValueHandler(GetEnumUnitValue)));
             commands.Add(new CommandItem(DorvetecCommand.StatusAreaFlowRateUnits, SetModelName, WriteModelNote, new CommandItem.ValueHandler(GetAltUnitValue)));
@@ -584,8 +585,7 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTargets, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskResourceUsageRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.OwnerGanttViewTaskConstraintRows, ToggleViewFlagA, UpdateViewFlagA, (CommandItem.ExecutedHandler)null));
-            // The plan and interactive results views' status labels (the Gantts', the logs', the target results')
-            commands.Add(new CommandItem(DorvetecCommand.InteractiveResultsStatus, (CommandItem.ExecuteHandler)null, UpdateInteractiveResultsStatus, (CommandItem.ExecutedHandler)null));
+            // The plan views' status labels (the owner Gantt's, the plan logs', the target results')
             commands.Add(new CommandItem(DorvetecCommand.PlanResultsStatus, (CommandItem.ExecuteHandler)null, UpdatePlanResultsStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.PlanAndRiskAnalysisResultsStatus, (CommandItem.ExecuteHandler)null, UpdatePlanResultsStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnMainRow, SetRiderMainRow, UpdateRiderMainRowState, (CommandItem.ExecutedHandler)null));
