@@ -450,26 +450,8 @@ namespace AgentPopulations
 
         public IList<IDisplayContainer> GetComponents() => l();
 
-        /// <summary>
-        /// What shows the elements (a 3D scene, a symbol editor's view), set by whoever shows the
-        /// container: the elements' graphics are built in it (those of the host before go with it).
-        /// </summary>
-        public global::App.ModelHelper.IModelScene Host
-        {
-            get => host;
-            set
-            {
-                if (ReferenceEquals(host, value))
-                    return;
-                foreach (IDisplayInstance display in displays.Values)
-                    display.DestroyGraphics(null);
-                displays.Clear();
-                host = value;
-                BindToExistingObjects();
-            }
-        }
-
-        private global::App.ModelHelper.IModelScene host;
+        /// <summary>What shows the elements (a 3D scene, a symbol editor's view), set by whoever shows the container.</summary>
+        public global::App.ModelHelper.IModelScene Host { get; set; }
 
         public global::App.ModelHelper.IModelScene Htr => Host;
 
