@@ -582,12 +582,19 @@ namespace DevExpress.XtraGrid.Views.Base
             return false;
         }
 
+        /// <summary>The columns and orders of the last sort, which the sort events announce when they change.</summary>
+        private string appliedSort = string.Empty;
+
         private void Sort()
         {
             var sortColumns = Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex).ToList();
+            var sort = string.Join(";", sortColumns.Select(c => c.FieldName + " " + c.SortOrder));
+            var sortChanged = sort != appliedSort;
+            appliedSort = sort;
             if (sortColumns.Count == 0)
                 return;
-            StartSorting?.Invoke(this, EventArgs.Empty);
+            if (sortChanged)
+                StartSorting?.Invoke(this, EventArgs.Empty);
             var values = sortColumns.Select(c => FindProperty(c.FieldName)).ToList();
             rows.Sort((a, b) =>
             {
@@ -615,7 +622,8 @@ namespace DevExpress.XtraGrid.Views.Base
                 }
                 return a.CompareTo(b);
             });
-            EndSorting?.Invoke(this, EventArgs.Empty);
+            if (sortChanged)
+                EndSorting?.Invoke(this, EventArgs.Empty);
         }
 
         internal void OnSortChanged() => RefreshData();

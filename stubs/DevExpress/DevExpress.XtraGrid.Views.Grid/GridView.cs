@@ -417,7 +417,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                 if (RowHeight > 0)
                     table.RowTemplate.Height = RowHeight;
                 table.RowCount = 0;
-                table.RowCount = RowCount;
+                // A DataGridView holds no rows without columns; the rows show once the view has columns.
+                table.RowCount = table.Columns.Count > 0 ? RowCount : 0;
                 if (IsDataRow(FocusedRowHandle) && table.Columns.Count > 0)
                 {
                     var columnIndex = FocusedColumn != null ? columnsByIndex.FirstOrDefault(p => p.Value == FocusedColumn).Key : 0;

@@ -117,6 +117,35 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
+        public void A_models_properties_view_opens_in_the_window_and_lists_a_property_added_to_the_model()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                controller.RunCommand(DorvetecCommand.NewProject);
+                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, model.GetFacilityModel().Bw(),
+                    new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
+
+                // Below the licence gate of the model's view layout: its properties view host,
+                // opened with the window's services, makes the item list control over its source.
+                var services = Field<ServiceHost>(window, "hostServices");
+                var properties = new DorvetecApp::App.Gauges.PropertyViewHost(null, controller, model);
+                properties.ShowView(services);
+                Application.DoEvents();
+
+                var view = (DorvetecApp::App.Dashboards.InterfaceView)properties.HostView;
+                Assert.Same(properties.GetPropertyView(), view.CurrentItems);
+                Assert.True(view.Visible && Field<Control>(window, "viewportPanel").Contains(view));
+                var grid = (DevExpress.XtraGrid.Views.Grid.GridView)Find<DevExpress.XtraGrid.GridControl>(view).MainView;
+                Assert.Contains("RealProperty1", Enumerable.Range(0, grid.RowCount).Select(row => ((IItemDescriptor)grid.GetRow(row)).Name));
+                properties.CloseView(services);
+                Assert.True(view.IsDisposed);
+            });
+        }
+
+        [Fact]
         public void A_models_interactive_report_and_results_views_open_in_the_window_and_close()
         {
             InWindow(window =>

@@ -104,9 +104,15 @@ namespace App.Editors
             base.Dispose(disposing);
         }
 
+        /// <summary>
+        /// A command the manager does not hold leaves the component unbound.
+        /// </summary>
         private void Register(Component component, DorvetecCommand command)
         {
-            this.commandManager?.GetCommands()[command].GetInstances().Add(component);
+            if (this.commandManager != null && this.commandManager.GetCommands().Contains(command))
+            {
+                this.commandManager.GetCommands()[command].GetInstances().Add(component);
+            }
         }
 
         private void UnregisterAll()
@@ -118,7 +124,10 @@ namespace App.Editors
 
             foreach (var binding in this.bindings)
             {
-                this.commandManager.GetCommands()[binding.Value].GetInstances().Remove(binding.Key);
+                if (this.commandManager.GetCommands().Contains(binding.Value))
+                {
+                    this.commandManager.GetCommands()[binding.Value].GetInstances().Remove(binding.Key);
+                }
             }
         }
     }
