@@ -1,6 +1,6 @@
 // Stand-in for DevExpress XtraGrid.Views.Base: BaseView and ColumnView, a view of a grid's data source (the rows in
-// view order, their column values and display text, focus, selection, sorting and the in-place editor). Each kind
-// of view shows the rows through a WinForms control of its own.
+// view order that the find text and the filter criteria leave, their column values and display text, focus,
+// selection, sorting and the in-place editor). Each kind of view shows the rows through a WinForms control of its own.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,6 +10,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Data;
+using DevExpress.Data.Filtering;
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
@@ -223,6 +224,8 @@ namespace DevExpress.XtraGrid.Views.Base
         private GridColumn editingColumn;
         private int editingRowHandle;
         private string findText = string.Empty;
+        private string activeFilterString = string.Empty;
+        private CriteriaOperator activeFilter;
 
         protected ColumnView()
         {
@@ -250,7 +253,21 @@ namespace DevExpress.XtraGrid.Views.Base
         public ColumnViewOptionsBehavior OptionsBehavior { get; } = new ColumnViewOptionsBehavior();
         public ColumnViewOptionsFind OptionsFind { get; } = new ColumnViewOptionsFind();
         public ColumnViewOptionsFilter OptionsFilter { get; } = new ColumnViewOptionsFilter();
-        public string ActiveFilterString { get; set; } = string.Empty;
+        /// <summary>The filter criteria: the view shows the rows that meet them.</summary>
+        public string ActiveFilterString
+        {
+            get => activeFilterString;
+            set
+            {
+                if ((value ?? string.Empty) == activeFilterString)
+                    return;
+                activeFilterString = value ?? string.Empty;
+                activeFilter = CriteriaOperator.Parse(activeFilterString);
+                RefreshData();
+                ColumnFilterChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
         public bool ActiveFilterEnabled { get; set; } = true;
         public BaseEdit ActiveEditor => activeEditor;
         public object EditingValue { get => activeEditor?.EditValue; set { if (activeEditor != null) activeEditor.EditValue = value; } }
@@ -541,7 +558,7 @@ namespace DevExpress.XtraGrid.Views.Base
                 RefreshData();
         }
 
-        /// <summary>Reads the rows anew from the list, filters them by the find text and sorts them.</summary>
+        /// <summary>Reads the rows anew from the list, filters them by the find text and the filter criteria and sorts them.</summary>
         public override void RefreshData()
         {
             if (IsUpdating)
@@ -551,7 +568,7 @@ namespace DevExpress.XtraGrid.Views.Base
             rows.Clear();
             if (list != null)
                 for (int i = 0; i < list.Count; i++)
-                    if (MatchesFind(i))
+                    if (MatchesFind(i) && (ReferenceEquals(activeFilter, null) || !ActiveFilterEnabled || Equals(CriteriaEvaluator.Evaluate(activeFilter, list[i]), true)))
                         rows.Add(i);
             Sort();
             selected.RemoveWhere(handle => handle >= rows.Count);
@@ -644,11 +661,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public void ClearFindFilter() => ApplyFindFilter(string.Empty);
 
-        public void ClearColumnsFilter()
-        {
-            ActiveFilterString = string.Empty;
-            ColumnFilterChanged?.Invoke(this, EventArgs.Empty);
-        }
+        public void ClearColumnsFilter() => ActiveFilterString = string.Empty;
 
         public bool IsRowSelected(int rowHandle) => selected.Contains(rowHandle);
 

@@ -8,6 +8,7 @@ using DevExpress.XtraNavBar;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::App.Containers;
 using DorvetecApp::App.Editors;
+using DorvetecApp::App.Facility;
 using DorvetecApp::App.ResourceLocations;
 using DorvetecApp::App.Support2;
 using DorvetecApp::Commands;
@@ -141,6 +142,49 @@ namespace Dorvetec.Tests.Views
                 var grid = (DevExpress.XtraGrid.Views.Grid.GridView)Find<DevExpress.XtraGrid.GridControl>(view).MainView;
                 Assert.Contains("RealProperty1", Enumerable.Range(0, grid.RowCount).Select(row => ((IItemDescriptor)grid.GetRow(row)).Name));
                 properties.CloseView(services);
+                Assert.True(view.IsDisposed);
+            });
+        }
+
+        [Fact]
+        public void After_a_planning_run_a_models_resource_usage_log_view_opens_in_the_window_over_the_usage_the_run_logged()
+        {
+            InWindow(window =>
+            {
+                // As in Results/ResourceUsageLogTests: the resource logs its usage; the model's process
+                // seizes it as the run starts and releases it two hours later.
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = NewProject(controller);
+                ExperimentRunner model = project.Models[0];
+                AttachedObjectType resource = Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
+                AttachedObjectType other = Drop(controller, project, project.Models[1].GetFacilityModel(), 2);
+                resource.CJ().HXJ = "True";
+                resource.propertyGroup.Bz();
+                DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(model.GetFacilityModel(), ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null).Begin
+                    .Seize(Dorvetec.DorvetecEnums.OwnerType.ParentObject, Dorvetec.DorvetecEnums.ObjectSeizeType.Specific, resource.Name).Delay("2")
+                    .Release(Dorvetec.DorvetecEnums.OwnerType.ParentObject, Dorvetec.DorvetecEnums.ObjectSeizeType.Specific, resource.Name).End()
+                    .Steps().ForEach(step => step.propertyGroup.Bz());
+                Assert.True(model.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
+                model.RunSilent(() => { });
+
+                // Below the licence gate of the model's view layout: its planning resource usage log
+                // view, opened with the window's services, makes the log grid over the log's presenter.
+                var services = Field<ServiceHost>(window, "hostServices");
+                var usage = new DorvetecApp::App.Views2.ale(null, controller, model);
+                usage.ShowView(services);
+                Application.DoEvents();
+
+                var view = (DorvetecApp::App.Drawing.LogGridView)usage.HostView;
+                Assert.True(view.Visible && Field<Control>(window, "viewportPanel").Contains(view));
+                var log = model.CS().C();
+                Assert.Equal(1, log.Count);
+                Assert.Equal(log.Cast<object>(), view.GetFilteredRows().Cast<object>());
+                // A filter on another resource's name leaves the grid no rows; cleared, the row is back.
+                usage.G().FilterByResourceName(other.Name);
+                Assert.Empty(view.GetFilteredRows());
+                usage.G().ClearFilter();
+                Assert.Equal(log.Cast<object>(), view.GetFilteredRows().Cast<object>());
+                usage.CloseView(services);
                 Assert.True(view.IsDisposed);
             });
         }

@@ -228,25 +228,29 @@ namespace App.ResourceLocations
 			((FlowDiagramControl)element).LocateNode(figure, out _);
 		}
 
-		// No control of the tree shows these presenters (the log grids' IFilterableRows, the plan
-		// results grid, the target summaries, the experiment design and uncertainty views, the
-		// start page's SimBits and the planning contact page): no view opens for them.
+		/// <summary>The logs, each in the log grid control over its presenter.</summary>
+		private object AddLog(App.Adapters2.IExpressionLogView log) => AddControl(new LogGridView(log, Commands));
+
+		public object CreateResourceUsageLogView(FilterableLogReport log) => AddLog(log);
+		public object CreateResourceStateLogView(ResourceStateLogPresenter log) => AddLog(log);
+		public object CreateResourceCapacityLogView(ResourceCapacitySource log) => AddLog(log);
+		public object CreateConstraintLogView(global::Commands.ConstraintLogGrid log) => AddLog(log);
+		public object CreateTransporterUsageLogView(GroupingExpressionView log) => AddLog(log);
+		public object CreateStateObservationLogView(StateObservationSource log) => AddLog(log);
+		public object CreateTallyObservationLogView(ExpressionLogViewBase log) => AddLog(log);
+		public object CreateMaterialUsageLogView(MaterialUsageLogView log) => AddLog(log);
+		public object CreateInventoryReviewLogView(ExpressionLogBase log) => AddLog(log);
+		public object CreateTaskLogView(ExpressionLogView log) => AddLog(log);
+		public object CreateTaskStateLogView(TaskStateLogView log) => AddLog(log);
+		public object CreateResourceInfoLogView(ResourceInfoLogPresenter log) => AddLog(log);
+		public object CreatePeriodicOutputStatisticLogView(ExpressionLogViewModel log) => AddLog(log);
+		public object CreatePeriodicStateStatisticLogView(StateLogViewModel log) => AddLog(log);
+		public object CreatePeriodicTallyStatisticLogView(TallyLogViewBase log) => AddLog(log);
+
+		// No control of the tree shows these presenters (the interface view, the plan results
+		// grid, the target summaries, the experiment design and uncertainty views, the start
+		// page's SimBits and the planning contact page): no view opens for them.
 		public object CreateInterfaceView(global::Commands.InterfaceSource ui) => null;
-		public object CreateResourceUsageLogView(FilterableLogReport log) => null;
-		public object CreateResourceStateLogView(ResourceStateLogPresenter log) => null;
-		public object CreateResourceCapacityLogView(ResourceCapacitySource log) => null;
-		public object CreateConstraintLogView(global::Commands.ConstraintLogGrid log) => null;
-		public object CreateTransporterUsageLogView(GroupingExpressionView log) => null;
-		public object CreateStateObservationLogView(StateObservationSource log) => null;
-		public object CreateTallyObservationLogView(ExpressionLogViewBase log) => null;
-		public object CreateMaterialUsageLogView(MaterialUsageLogView log) => null;
-		public object CreateInventoryReviewLogView(ExpressionLogBase log) => null;
-		public object CreateTaskLogView(ExpressionLogView log) => null;
-		public object CreateTaskStateLogView(TaskStateLogView log) => null;
-		public object CreateResourceInfoLogView(ResourceInfoLogPresenter log) => null;
-		public object CreatePeriodicOutputStatisticLogView(ExpressionLogViewModel log) => null;
-		public object CreatePeriodicStateStatisticLogView(StateLogViewModel log) => null;
-		public object CreatePeriodicTallyStatisticLogView(TallyLogViewBase log) => null;
 		public object CreatePlanResultsGridView(PlanResultsSource planResultsGrid) => null;
 		public object CreateTargetPerformanceSummaryView(PerformanceSummaryProvider targetSummary) => null;
 		public object CreateTargetPerformanceDetailView(PerformanceDetailProvider targetSummary) => null;
