@@ -13,6 +13,7 @@ using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Engine;
 using DorvetecApp::Timeline;
+using Dorvetec.Tests.Run;
 using Xunit;
 
 namespace Dorvetec.Tests.Project
@@ -123,6 +124,23 @@ namespace Dorvetec.Tests.Project
             Assert.Equal(new[] { "2.5", "True" }, new[] { definitions["RealProperty1"].DefaultString, definitions["Flag"].DefaultString });
             Assert.IsType<DorvetecApp::App.Storage.BooleanPropertyDefinition>(definitions["Flag"]);
             Assert.Equal("2.5", Value(opened.Models[0].GetFacilityModel().Elements2.Single(), "RealProperty1"));
+        }
+
+        [Fact]
+        public void A_model_saved_and_opened_again_runs_as_it_ran_before_saving()
+        {
+            // The run tests' model: a timer whose event starts a process that counts the entities it serves.
+            ExperimentRunner model = SimulationRunTests.NewModel();
+            var project = (AddInDataSource)model.Model;
+            string path = Path.Combine(folder, "Served.spfx");
+            using (Stream stream = File.Create(path))
+                project.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+            model.RunFast(null);
+
+            ExperimentRunner opened = Open(path).Models.Last();
+            opened.RunFast(null);
+
+            Assert.Equal(new[] { 10.0, 10.0 }, new[] { SimulationRunTests.Served(model), SimulationRunTests.Served(opened) });
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace Dorvetec.Tests.Run
             return model;
         }
 
-        static double Served(ExperimentRunner model) =>
+        internal static double Served(ExperimentRunner model) =>
             System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().StateRunSpaces.Single(state => state.Name == "Served").ExportTableValue());
 
         static CalendarCore Clock(ExperimentRunner model) => model.ActiveModel.GetRunClock();
