@@ -75,10 +75,11 @@ namespace Dorvetec.Tests.Experiments
         }
 
         /// <summary>
-        /// A new project's model (the run tests' model, which runs ten hours) with the model property Increment, which
-        /// the experiment shows as a control, saved to a file (the experiment's replications read a copy of the project's
-        /// file); an experiment of it with the maximized response Served, the model's value of the expression given,
-        /// and the scenarios Low and High, whose Increment is 1 and 2.
+        /// A new project's model (the run tests' model, whose process counts the ten entities it serves in ten hours in
+        /// the state Served) with the model property Increment, which the experiment shows as a control, saved to a file
+        /// (the experiment's replications read a copy of the project's file); an experiment of it with the maximized
+        /// response Served, the model's value of the expression given, and the scenarios Low and High, whose Increment is
+        /// 1 and 2.
         /// </summary>
         Experiment2 NewExperiment(string served)
         {
@@ -115,7 +116,7 @@ namespace Dorvetec.Tests.Experiments
         [Fact]
         public void An_experiment_of_two_scenarios_runs_their_replications_and_gives_each_the_response_its_control_value_makes()
         {
-            IExperiment experiment = NewExperiment("Increment * Run.TimeNow");
+            IExperiment experiment = NewExperiment("Increment * Served");
 
             // Below the Run Experiment command's licence gate (Experiment2.CanRun): the experiment's own run, through
             // the host's runner (no add-in is chosen).
@@ -144,7 +145,7 @@ namespace Dorvetec.Tests.Experiments
         public void A_BiPass_add_in_runs_the_experiment_until_only_the_better_scenario_is_left_active(string definitionType)
         {
             // The response varies from replication to replication with the run's own random numbers.
-            Experiment2 experiment = NewExperiment("Increment * Run.TimeNow + Random.Uniform(0, 1)");
+            Experiment2 experiment = NewExperiment("Increment * Served + Random.Uniform(0, 1)");
             ChooseBiPass(experiment, definitionType);
             IExperiment run = experiment;
             if (run.Parameters["Indifference Zone"] != null)
@@ -159,7 +160,7 @@ namespace Dorvetec.Tests.Experiments
         [Fact]
         public void The_BiPass_add_in_with_Rinott_and_no_indifference_zone_runs_nothing_and_tells_why_in_the_experiments_messages()
         {
-            Experiment2 experiment = NewExperiment("Increment * Run.TimeNow");
+            Experiment2 experiment = NewExperiment("Increment * Served");
             ChooseBiPass(experiment, "BiPassWithRinottAddInDefinition");
             var messages = new System.Collections.Generic.List<string>();
             experiment.MessagePosted += (sender, e) => messages.Add(e.Output);
