@@ -31,7 +31,7 @@ namespace Dorvetec.Tests.Views
     public class FacilitySceneTests
     {
         // The main window's host of the render engine, its program folder the tests' own (the test host runs from another).
-        private sealed class WindowHost : RenderWindowHost, IPlatformServices
+        internal sealed class WindowHost : RenderWindowHost, IPlatformServices
         {
             public WindowHost(Form window, string pluginName = null) : base(window, new OgrePluginSetup { PluginName = pluginName })
             {

@@ -36,6 +36,10 @@ namespace Dorvetec.Tests.Views
                 {
                     using (DorvetecDesign window = CreateMainWindow(folder))
                     {
+                        // The window's render engine takes the renderer's Scripts folders from the program's folder:
+                        // the tests' own (the test host runs from another, where the engine's start would fail for the process).
+                        typeof(DorvetecApp::App.RenderEngine).GetField("platformServices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                            .SetValue(Field<DorvetecApp::App.RenderEngine>(window, "messageHub"), new FacilitySceneTests.WindowHost(window));
                         window.Show();
                         Application.DoEvents();
                         test(window);
