@@ -475,7 +475,7 @@ namespace AgentPopulations
         public IEnumerable<IDisplayInstance> y() => displays.Values.ToList();
 
         /// <summary>Builds the graphic in the host's scene of each element shown that has none yet.</summary>
-        protected virtual void BindToExistingObjects()
+        protected internal virtual void BindToExistingObjects()
         {
             if (Host == null)
                 return;

@@ -222,5 +222,45 @@ namespace Dorvetec.Tests.Views
                 Assert.True(reportView.IsDisposed && resultsView.IsDisposed);
             });
         }
+
+        [Fact]
+        public void After_a_run_an_objects_dashboard_opens_in_the_window_with_its_gauge_and_plot_showing_the_value_the_run_set()
+        {
+            InWindow(window =>
+            {
+                // The class's state, set as its object's run starts; the class's dashboard, as its view host makes it,
+                // holds a gauge and a plot of the state.
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = NewProject(controller);
+                FacilityModel definition = project.Models[1].GetFacilityModel();
+                AttachedObjectType instance = Drop(controller, project, definition, 1);
+                definition.GetStates().Add(new DorvetecApp::App.Model.StateVariable2("Level", false, false));
+                DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null).Begin
+                    .Assign("Level", "0.75").End().Steps().ForEach(step => step.propertyGroup.Bz());
+                var dashboard = new DorvetecApp::App.Gauges.DashboardViewHost(null, controller, project.Models[1]).GetDashboardView().GetDashboardView();
+                var gauge = dashboard.D(new AldaLix.Vector3(0, 0, 0), new AldaLix.Vector3(2, 0, 2));
+                gauge.SetExpression("Level");
+                var plot = dashboard.CreateStatusChartObject(new AldaLix.Vector3(3, 0, 0), new AldaLix.Vector3(6, 0, 2));
+                plot.GetGridBinder().C().GetValueExpression().A("Level");
+                ExperimentRunner model = project.Models[0];
+                model.RunFast(null);
+
+                // Below the licence gate of the result document command: the object's dashboard view, opened with the
+                // window's services, shows its gauge and plot in the view's scene, at the value the run left.
+                var services = Field<ServiceHost>(window, "hostServices");
+                var view = new DisplayView(null, controller, model, instance);
+                view.ShowView(services);
+                Application.DoEvents();
+                var shown = view.Model().GetProject().y().ToList();
+                Assert.Equal(0.75, ((DorvetecApp::Displays.IDisplayGauge)shown.Single(d => d.Source == gauge).TopLevelDisplays.Single()).Value);
+                object plotted = shown.Single(d => d.Source == plot).TopLevelDisplays.Single(d => d is DorvetecApp::App.ChartHosting.StatusPlotObject);
+                // The plot's line is a series of the chart its plot draws with (the plot, its chart adapter, the adapter's chart).
+                foreach (string field in new[] { "plot", "chart", "chart" })
+                    plotted = plotted.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(plotted);
+                Assert.Equal(0.75, ((DevExpress.XtraCharts.Native.Chart)plotted).Series.Cast<DevExpress.XtraCharts.Series>().Single().Points.Single().Values.Single());
+                view.CloseView(services);
+                model.EndRunSafely();
+            });
+        }
     }
 }

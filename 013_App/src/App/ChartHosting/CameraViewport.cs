@@ -371,6 +371,8 @@ namespace App.ChartHosting
                     drawingView.AddStateChangedHandler(OnDrawStateChanged);
                 }
                 ApplyViewType(ViewType.TopDown, false);
+                // The view's graphics are built in the scene the viewport now shows.
+                sceneView?.GetProject().BindToExistingObjects();
             }
             Invalidate();
         }

@@ -43,7 +43,7 @@ namespace App.Expressions
 			this.Subscribe();
 		}
 
-		protected override void BindToExistingObjects()
+		protected internal override void BindToExistingObjects()
 		{
 			base.BindToExistingObjects();
 			// When a run is already active, push its state at once instead of waiting for the next
