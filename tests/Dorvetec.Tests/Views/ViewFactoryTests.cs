@@ -116,6 +116,7 @@ namespace Dorvetec.Tests.Views
                 Assert.Same(facility.GetFacilityView(), control.Facility3DView.ViewportWidth().SceneContextProperty);
                 Assert.Equal(new[] { 1.0, 3.0 }, dropped.Select(instance => Math.Round(facility.GetFacilityView().GetFacilityHost().GetObjectNode(instance).Position.x, 3)));
 
+                Assert.Equal(2, ((DorvetecApp::AgentPopulations.ChangeKind)facility.GetFacilityView().GetFacilityHost()).y().Count());
                 facility.CloseView(services);
                 Assert.True(control.IsDisposed);
             });
