@@ -37,8 +37,6 @@ namespace Commands
 
             public CommandItem this[DorvetecCommand message] => this.commands[message];
 
-            public bool Contains(DorvetecCommand message) => this.commands.ContainsKey(message);
-
             // The same add and lookup under the names callers use.
             public CommandItem A(CommandItem command) => this.Add(command);
 

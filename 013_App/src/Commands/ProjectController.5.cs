@@ -346,6 +346,31 @@ namespace Commands
             }
         }
         /// <summary>
+        /// The properties view's rename and delete: enabled and shown while it is the active view
+        /// and its selected property is the model's own (the one its cut may remove).
+        /// </summary>
+        private void UpdatePropertyOwnership(CommandItem state)
+        {
+            state.SetEnabled(ad() != null && ad().m());
+            state.SetVisible(state.IsEnabled());
+        }
+        private void RenameProperty(CommandItem state)
+        {
+            UpdatePropertyOwnership(state);
+            if (state.IsEnabled())
+            {
+                ad().GetViewState().BeginRenameItemInPlace();
+            }
+        }
+        private void DeleteProperty(CommandItem state)
+        {
+            UpdatePropertyOwnership(state);
+            if (state.IsEnabled())
+            {
+                ad().DeleteSelectedProperty();
+            }
+        }
+        /// <summary>
         /// Returns the events view only while it is the active view; otherwise null, which turns
         /// the event commands into no-ops.
         /// </summary>
@@ -673,6 +698,13 @@ namespace Commands
             if (GetGridViewController() != null)
             {
                 GetGridViewController().TableSchedules.GetViewState().BeginRenameItemInPlace();
+            }
+        }
+        private void AddTableWorkSchedule(CommandItem state)
+        {
+            if (GetGridViewController() != null)
+            {
+                GetGridViewController().TableSchedules.CreateTableSchedule();
             }
         }
         private void SetSelectionActionsEnabled(CommandItem state)

@@ -448,6 +448,32 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SetActiveLayer, SetCurrentName, UpdateDisplayName, new CommandItem.ValueHandler(BuildSortedNameList)));
             commands.Add(new CommandItem(DorvetecCommand.LayerVisible, ClearCurrent, UpdateFlagFromValue, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.LayerLocked, CommitCurrent, UpdateFlagFromValueInverse, (CommandItem.ExecutedHandler)null));
+            // The model's properties, states, events, functions and input parameters (each list
+            // view's add, rename, delete and move), its work schedules, day patterns and table
+            // work schedules
+            commands.Add(new CommandItem(DorvetecCommand.RenameProperty, RenameProperty, UpdatePropertyOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteProperty, DeleteProperty, UpdatePropertyOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameState, BeginRenameSelectedItem, UpdateOwnershipState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteState, ExecuteSelectedTertiaryAction, UpdateOwnershipState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveStateUp, ExecuteSelectedPrimaryAction, SetSelectedPrimaryState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveStateDown, ExecuteSelectedSecondaryAction, SetSelectedSecondaryState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddEvent, RefreshPrimaryView, SetPrimaryViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameEvent, BeginRenamePrimaryItem, UpdatePrimaryViewOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteEvent, ExecutePrimaryViewAction, UpdatePrimaryViewOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddExpressionFunction, RefreshTertiaryView, SetTertiaryViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameExpressionFunction, BeginRenameTertiaryItem, UpdateTertiaryViewOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteExpressionFunction, ExecuteTertiaryViewAction, UpdateTertiaryViewOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddInputParameter, ExportSecondaryView, SetSecondaryViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddInputParameterDistribution, RefreshSecondaryView, SetSecondaryViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddInputParameterTableColumn, ResetSecondaryView, SetSecondaryViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameInputParameter, BeginRenameSecondaryItem, UpdateSecondaryViewOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteInputParameter, ExecuteSecondaryViewAction, UpdateSecondaryViewOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddWorkSchedule, AddGridRowForElement, SetGridViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddDayPattern, AddGridRowForObject, SetGridViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveSchedule, RefreshGridView, SetGridSelectionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddTableWorkSchedule, AddTableWorkSchedule, SetGridViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameTableWorkSchedule, BeginRenameGridRow, UpdateGridSelectionEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableWorkSchedule, DeleteGridRow, UpdateGridSelectionEnabled, (CommandItem.ExecutedHandler)null));
             // Tokens and their states
             commands.Add(new CommandItem(DorvetecCommand.AddToken, CommitActiveEditor, UpdateModelViewFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.RemoveToken, ExecuteActiveEditor, EnableWhenOwnedSelection, (CommandItem.ExecutedHandler)null));

@@ -104,15 +104,9 @@ namespace App.Editors
             base.Dispose(disposing);
         }
 
-        /// <summary>
-        /// A command the manager does not hold leaves the component unbound.
-        /// </summary>
         private void Register(Component component, DorvetecCommand command)
         {
-            if (this.commandManager != null && this.commandManager.GetCommands().Contains(command))
-            {
-                this.commandManager.GetCommands()[command].GetInstances().Add(component);
-            }
+            this.commandManager?.GetCommands()[command].GetInstances().Add(component);
         }
 
         private void UnregisterAll()
@@ -124,10 +118,7 @@ namespace App.Editors
 
             foreach (var binding in this.bindings)
             {
-                if (this.commandManager.GetCommands().Contains(binding.Value))
-                {
-                    this.commandManager.GetCommands()[binding.Value].GetInstances().Remove(binding.Key);
-                }
+                this.commandManager.GetCommands()[binding.Value].GetInstances().Remove(binding.Key);
             }
         }
     }

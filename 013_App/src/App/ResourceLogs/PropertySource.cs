@@ -84,6 +84,17 @@ namespace App.ResourceLogs
         }
 
         /// <summary>
+        /// Delete: the selected property of this context is removed as cut removes it, undoably.
+        /// </summary>
+        public void DeleteSelectedProperty()
+        {
+            if (m() && GetSelectedItem().Item is PropertyDefinition definition)
+            {
+                GetController().GetProjectContext().HUX.A(new PropertyListEdit(definition.Owner, definition, false));
+            }
+        }
+
+        /// <summary>
         /// Copy: the selected property's definition goes to the clipboard as its set saves it.
         /// </summary>
         public void a(ISessionProvider sessionProvider)
