@@ -571,6 +571,25 @@ namespace Commands {
             command.SetCaption(reason ?? string.Empty);
         }
 
+        /// <summary>
+        /// The experiment results' status label (the response, results grid and input sensitivity
+        /// views'): shown, with each such scenario and its status, while scenarios of the active
+        /// experiment hold results their run left stale (IsResultsStale: the run was ended early).
+        /// </summary>
+        void UpdateExperimentResultsStatus(CommandItem command) {
+            List<string> stale = new List<string>();
+            if (this.GetActiveExperiment() != null) {
+                foreach (ExperimentScenario scenario in this.GetActiveExperiment().GetScenarios()) {
+                    if (scenario.IsResultsStale) {
+                        stale.Add(scenario.Name + " (" + scenario.StatusWrapper + ")");
+                    }
+                }
+            }
+            command.SetVisible(stale.Count > 0);
+            command.SetEnabled(stale.Count > 0);
+            command.SetCaption(string.Join(", ", stale));
+        }
+
         void UpdateProgressIndicator(CommandItem command) {
             // A fresh setting is built on every update. If neither a run nor an experiment
             // applies, its default state is published.

@@ -647,6 +647,7 @@ namespace Commands
             // The plan views' status labels (the owner Gantt's, the plan logs', the target results')
             commands.Add(new CommandItem(DorvetecCommand.PlanResultsStatus, (CommandItem.ExecuteHandler)null, UpdatePlanResultsStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.PlanAndRiskAnalysisResultsStatus, (CommandItem.ExecuteHandler)null, UpdatePlanResultsStatus, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExperimentResultsStatus, (CommandItem.ExecuteHandler)null, UpdateExperimentResultsStatus, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnMainRow, SetRiderMainRow, UpdateRiderMainRowState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.GanttViewTransporterRidersOnSubRow, SetRiderSubRow, UpdateRiderSubRowState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.GanttViewShowFilteredOutItems, SetGanttToggle, UpdateGanttEnabled, (CommandItem.ExecutedHandler)null));
