@@ -22,11 +22,11 @@ namespace Dorvetec.Tests.Views
 {
     public class ViewFactoryTests
     {
-        static T Find<T>(Control control) where T : Control =>
+        internal static T Find<T>(Control control) where T : Control =>
             control as T ?? control.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(found => found != null);
 
         /// <summary>Runs the test on the window thread with the main window shown.</summary>
-        static void InWindow(Action<DorvetecDesign> test)
+        internal static void InWindow(Action<DorvetecDesign> test)
         {
             string folder = Path.Combine(Path.GetTempPath(), "Views-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);

@@ -20,7 +20,7 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener, GalteZa.ITableColumn
+    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener, GalteZa.ITableColumn, IOwnershipCheck
     {
         /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
         public string ProjectItemName()

@@ -65,8 +65,10 @@ namespace App.Commands{
 		public virtual void SelectItem(T0 descriptor) {
 			T0 item;
 			item = null;
+			// An entry over an item that is no descriptor itself (a property of the properties
+			// view's list) is selected as the entry.
 			if (descriptor != null) {
-				item = descriptor.Item as T0;
+				item = descriptor.Item as T0 ?? descriptor;
 			}
 			// Reselecting the current item still pushes it to the app-wide selection if that has
 			// moved elsewhere, but does not touch the view.
