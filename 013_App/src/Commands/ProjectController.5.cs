@@ -225,7 +225,33 @@ namespace Commands
             // ElementDefinitionBase becomes null.
             this.CreateDataItem(new ObjectCreationRequest(state.GetCurrentValue() as ElementDefinitionBase, ActiveRun?.GetFacilityModel()));
         }
-        private void CreateDataItem(IDataItemFactory factory) => this.ExecuteEditCommand(factory);
+        /// <summary>
+        /// Adds the state the factory makes to the model through its states view, when that is
+        /// the active view.
+        /// </summary>
+        private void CreateDataItem(IDataItemFactory factory) => this.GetStatesViewController()?.AddNewState(factory);
+
+        /// <summary>
+        /// Adds a state of the command's kind to the model (the kinds of the table's add-state
+        /// commands, in their order; a stock quant reference of the model).
+        /// </summary>
+        private void AddModelState(CommandItem state)
+        {
+            this.CreateDataItem(state.GetCommand() switch
+            {
+                DorvetecCommand.AddDiscreteState => new DiscreteStateFactory(),
+                DorvetecCommand.AddIntegerState => new IntegerStateFactory(),
+                DorvetecCommand.AddBooleanState => new BooleanStateFactory(),
+                DorvetecCommand.AddDateTimeState => new DateTimeStateFactory(),
+                DorvetecCommand.AddLevelState => new LevelStateFactory(),
+                DorvetecCommand.AddContinuousState => new LevelWithAccelerationStateFactory(),
+                DorvetecCommand.AddListState => new ListStateFactory(),
+                DorvetecCommand.AddStringState => new StringStateFactory(),
+                DorvetecCommand.AddListReferenceState => new ListReferenceStateFactory(),
+                DorvetecCommand.AddStockReservationReferenceState => new StockReservationReferenceStateFactory(),
+                _ => (IDataItemFactory)new ObjectCreationRequest(StockQuantDefinition.Resolve(GetServices()), ActiveRun?.GetFacilityModel()),
+            });
+        }
 
         /// <summary>
         /// A registry entry whose definition comes from the active model's own library: a local

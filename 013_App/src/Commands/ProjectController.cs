@@ -453,6 +453,11 @@ namespace Commands
             // work schedules
             commands.Add(new CommandItem(DorvetecCommand.RenameProperty, RenameProperty, UpdatePropertyOwnership, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.DeleteProperty, DeleteProperty, UpdatePropertyOwnership, (CommandItem.ExecutedHandler)null));
+            foreach (DorvetecCommand addState in new[] { DorvetecCommand.AddDiscreteState, DorvetecCommand.AddIntegerState, DorvetecCommand.AddBooleanState, DorvetecCommand.AddDateTimeState, DorvetecCommand.AddLevelState, DorvetecCommand.AddContinuousState, DorvetecCommand.AddListState, DorvetecCommand.AddStringState, DorvetecCommand.AddListReferenceState, DorvetecCommand.AddStockReservationReferenceState, DorvetecCommand.AddStockQuantReferenceState })
+                commands.Add(new CommandItem(addState, AddModelState, SetStatesViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddReferenceState, ApplyNewItem, SetStatesViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddElementReferenceState, (CommandItem.ExecuteHandler)null, SetStatesViewEnabled, new CommandItem.ValueHandler(GetElementTypeItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddObjectReferenceState, (CommandItem.ExecuteHandler)null, SetStatesViewEnabled, new CommandItem.ValueHandler(GetObjectAndLinkItems)));
             commands.Add(new CommandItem(DorvetecCommand.RenameState, BeginRenameSelectedItem, UpdateOwnershipState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.DeleteState, ExecuteSelectedTertiaryAction, UpdateOwnershipState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.MoveStateUp, ExecuteSelectedPrimaryAction, SetSelectedPrimaryState, (CommandItem.ExecutedHandler)null));

@@ -97,6 +97,29 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
+        public void In_the_states_view_an_add_command_adds_a_state_of_its_kind_and_delete_removes_the_selected_one()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                ExperimentRunner model = NewModel(controller);
+                var states = new StateViewHost(null, controller, model);
+                controller.GetModelViewContainer().StatesView = states.GetStateView();
+                ShowActive(window, controller, states);
+
+                var before = model.GetFacilityModel().GetStates().Items.ToList();
+                controller.RunCommand(DorvetecCommand.AddIntegerState);
+                var added = Assert.Single(model.GetFacilityModel().GetStates().Items.Except(before));
+                Assert.Equal(DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Integer, added.DataType);
+
+                var source = states.GetStateView();
+                source.SelectItem(source.ListItems.Single(item => item.Item == added));
+                controller.RunCommand(DorvetecCommand.DeleteState);
+                Assert.Equal(before, model.GetFacilityModel().GetStates().Items);
+            });
+        }
+
+        [Fact]
         public void An_experiments_response_view_opens_in_the_window_with_its_results_status_shown_while_a_scenarios_results_are_stale()
         {
             InWindow(window =>
