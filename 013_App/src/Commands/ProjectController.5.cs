@@ -225,7 +225,33 @@ namespace Commands
             // ElementDefinitionBase becomes null.
             this.CreateDataItem(new ObjectCreationRequest(state.GetCurrentValue() as ElementDefinitionBase, ActiveRun?.GetFacilityModel()));
         }
-        private void CreateDataItem(IDataItemFactory factory) => this.ExecuteEditCommand(factory);
+        /// <summary>
+        /// Adds the state the factory makes to the model through its states view, when that is
+        /// the active view.
+        /// </summary>
+        private void CreateDataItem(IDataItemFactory factory) => this.GetStatesViewController()?.AddNewState(factory);
+
+        /// <summary>
+        /// Adds a state of the command's kind to the model (the kinds of the table's add-state
+        /// commands, in their order; a stock quant reference of the model).
+        /// </summary>
+        private void AddModelState(CommandItem state)
+        {
+            this.CreateDataItem(state.GetCommand() switch
+            {
+                DorvetecCommand.AddDiscreteState => new DiscreteStateFactory(),
+                DorvetecCommand.AddIntegerState => new IntegerStateFactory(),
+                DorvetecCommand.AddBooleanState => new BooleanStateFactory(),
+                DorvetecCommand.AddDateTimeState => new DateTimeStateFactory(),
+                DorvetecCommand.AddLevelState => new LevelStateFactory(),
+                DorvetecCommand.AddContinuousState => new LevelWithAccelerationStateFactory(),
+                DorvetecCommand.AddListState => new ListStateFactory(),
+                DorvetecCommand.AddStringState => new StringStateFactory(),
+                DorvetecCommand.AddListReferenceState => new ListReferenceStateFactory(),
+                DorvetecCommand.AddStockReservationReferenceState => new StockReservationReferenceStateFactory(),
+                _ => (IDataItemFactory)new ObjectCreationRequest(StockQuantDefinition.Resolve(GetServices()), ActiveRun?.GetFacilityModel()),
+            });
+        }
 
         /// <summary>
         /// A registry entry whose definition comes from the active model's own library: a local
@@ -343,6 +369,31 @@ namespace Commands
             if (GetStatesViewController() != null)
             {
                 GetStatesViewController().RunTertiaryAction();
+            }
+        }
+        /// <summary>
+        /// The properties view's rename and delete: enabled and shown while it is the active view
+        /// and its selected property is the model's own (the one its cut may remove).
+        /// </summary>
+        private void UpdatePropertyOwnership(CommandItem state)
+        {
+            state.SetEnabled(ad() != null && ad().m());
+            state.SetVisible(state.IsEnabled());
+        }
+        private void RenameProperty(CommandItem state)
+        {
+            UpdatePropertyOwnership(state);
+            if (state.IsEnabled())
+            {
+                ad().GetViewState().BeginRenameItemInPlace();
+            }
+        }
+        private void DeleteProperty(CommandItem state)
+        {
+            UpdatePropertyOwnership(state);
+            if (state.IsEnabled())
+            {
+                ad().DeleteSelectedProperty();
             }
         }
         /// <summary>
@@ -673,6 +724,13 @@ namespace Commands
             if (GetGridViewController() != null)
             {
                 GetGridViewController().TableSchedules.GetViewState().BeginRenameItemInPlace();
+            }
+        }
+        private void AddTableWorkSchedule(CommandItem state)
+        {
+            if (GetGridViewController() != null)
+            {
+                GetGridViewController().TableSchedules.CreateTableSchedule();
             }
         }
         private void SetSelectionActionsEnabled(CommandItem state)
