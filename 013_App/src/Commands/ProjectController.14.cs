@@ -515,9 +515,9 @@ namespace Commands
             if (cmd.GetCurrentValue() is IGridDataImporterDefinition importer && this.ActiveRun != null)
             {
                 PropertyGridController binding = new PropertyGridController(this, false);
-                // The saved import binding is looked up by the definition's UniqueID, edited in
-                // the modal grid, and then applied.
-                DataImporter savedSetting = this.ActiveRun.GetModel().GetImportBindings().Find(importer.UniqueID);
+                // A new importer of the definition is added to the model's import bindings,
+                // edited in the modal grid, and then applied.
+                DataImporter savedSetting = this.ActiveRun.GetModel().GetImportBindings().CreateImporter(importer.UniqueID);
                 IPropertyEditorHost item = this.CreatePropertyEditorHost(binding);
                 binding.AttachPropertyGrid(item.PropertyEditor);
                 item.PropertyEditor.PropertySource = binding;
@@ -549,9 +549,9 @@ namespace Commands
             if (cmd.GetCurrentValue() is IGridDataExporterDefinition exporter && this.ActiveRun != null)
             {
                 PropertyGridController binding = new PropertyGridController(this, false);
-                // The saved export binding is looked up by the definition's UniqueID, the same way
-                // as for imports.
-                GridDataExporter savedSetting = this.ActiveRun.GetModel().GetExportBindings().Find(exporter.UniqueID);
+                // A new exporter of the definition is added to the model's export bindings, the
+                // same way as for imports.
+                GridDataExporter savedSetting = this.ActiveRun.GetModel().GetExportBindings().CreateExporter(exporter.UniqueID);
                 IPropertyEditorHost item = this.CreatePropertyEditorHost(binding);
                 binding.AttachPropertyGrid(item.PropertyEditor);
                 item.PropertyEditor.PropertySource = binding;

@@ -805,6 +805,12 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ApplyTableBinding, ApplyBindingSelection, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.CreateAndApplyImportTableBinding, CreateImportBinding, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ImportBoundGridData, RefreshSelectedTable, UpdateBindingOwnership, (CommandItem.ExecutedHandler)null));
+            // Binding the selected table (or log) to an export binding of the model or to a new
+            // one of an exporter (the menu's items), and taking its import or export binding away
+            commands.Add(new CommandItem(DorvetecCommand.SelectExportBindGridData, (CommandItem.ExecuteHandler)null, UpdateEnabledWhenLicensed, new CommandItem.ValueHandler(GetExportGridDataItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CreateAndApplyExportTableBinding, CreateExportBinding, UpdateEnabledWhenLicensed, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.UnbindImportGridData, ExecuteTableRefresh, QueryTableRefresh, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.UnbindExportGridData, ClearActiveExportBinding, UpdateExportEnabled, (CommandItem.ExecutedHandler)null));
             // The selected table's CSV import and export
             commands.Add(new CommandItem(DorvetecCommand.ImportToTable, ImportCsvFile, QueryTableExportAllowed, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportFromTable, ExportTableToCsv, QueryHasActiveTable, (CommandItem.ExecutedHandler)null));

@@ -871,7 +871,7 @@ namespace App.Elements2
         {
             if (GetController().ActiveRun != null && table.IsOwnedBy(GetController().ActiveRun.GetFacility()))
             {
-                GetController().GetProjectContext().UndoManager.Execute(new UnbindTableCommand(table));
+                GetController().GetProjectContext().UndoManager.Execute(new App.EditHelpers.BoundCommand(table));
             }
         }
 
@@ -1797,35 +1797,6 @@ namespace App.Elements2
             public override string ToString()
             {
                 return string.Format(LocalizedStrings.RemoveTableTarget(), target.Name, table.Name);
-            }
-        }
-
-        /// <summary>Takes a table's active import binding away; undo puts it back.</summary>
-        private class UnbindTableCommand : IUndoableAction
-        {
-            private readonly Table2 table;
-
-            private NamedDataBinding binding;
-
-            public UnbindTableCommand(Table2 table)
-            {
-                this.table = table;
-            }
-
-            public void Do()
-            {
-                binding = table.ImportBinding;
-                table.SetImportBinding(null);
-            }
-
-            public void Undo()
-            {
-                table.SetImportBinding(binding);
-            }
-
-            public override string ToString()
-            {
-                return LocalizedStrings.ActionUnbindExternalDataFromItem();
             }
         }
 

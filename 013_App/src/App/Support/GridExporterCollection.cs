@@ -35,14 +35,6 @@ namespace App.Support
 
         public global::App.Properties.GridDataExporter A(System.Guid uniqueID) => CreateExporter(uniqueID);
 
-        /// <summary>
-        /// The first exporter made from the exporter definition with this id, or null when none is.
-        /// </summary>
-        public global::App.Properties.GridDataExporter Find(System.Guid uniqueID)
-        {
-            return this.Items.FirstOrDefault(x => x.Definition()?.Definition().UniqueID == uniqueID);
-        }
-
         protected override void InsertItem(int index, global::App.Properties.GridDataExporter item)
         {
             base.InsertItem(index, item);

@@ -40,9 +40,6 @@ namespace App.Support
 
         public DataImporter A(Guid definitionId) => CreateImporter(definitionId);
 
-        /// <summary>The importer bound to the definition of that id; null when none is.</summary>
-        public DataImporter Find(Guid definitionId) => this.FirstOrDefault<DataImporter>(importer => importer.GetDefinition()?.ImporterDefinition.UniqueID == definitionId);
-
         protected override void InsertItem(int index, DataImporter item)
         {
             base.InsertItem(index, item);
