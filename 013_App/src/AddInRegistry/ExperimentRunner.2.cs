@@ -1155,21 +1155,23 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     void SetPlanningStart(DateTime value) => planningStartTime = value;
 
     /// <summary>
-    /// Call when starting an interactive run
+    /// Call when starting an interactive run: a new result set, its logs emptied.
     /// </summary>
     void InitializeInteractiveRun()
     {
         SetInteractiveRunId(Guid.NewGuid());
         SetInteractiveStart(DateTime.UtcNow);
+        ResultsWriter().Clear();
     }
 
     /// <summary>
-    /// Call when starting a planning run.
+    /// Call when starting a planning run: a new result set, its logs emptied.
     /// </summary>
     void InitializePlanningRun()
     {
         SetPlanningRunId(Guid.NewGuid());
         SetPlanningStart(DateTime.UtcNow);
+        PlanResultsWriter().Clear();
     }
 
     /// <summary>

@@ -72,6 +72,20 @@ namespace Dorvetec.Tests.Plans
         }
 
         [Fact]
+        public void The_plan_reset_empties_the_plans_task_log_and_a_new_plan_logs_each_task_once()
+        {
+            WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
+            {
+                controller.RunCommand(DorvetecCommand.ResetPlanAndRisk);
+                Assert.Empty(runner.CS().g());
+
+                Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
+                runner.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
+                Assert.Equal(new[] { "Task1", "Task2" }, runner.CS().g().Cast<DorvetecApp::App.FunctionBases.TaskRecord>().Select(task => task.TaskName));
+            });
+        }
+
+        [Fact]
         public void A_task_sequence_that_does_not_log_its_tasks_leaves_the_plan_gantt_empty()
         {
             WithPlannedModel(false, (controller, runner, entity, presenter, gantt) =>

@@ -193,6 +193,29 @@ namespace App.Diagnostics {
         }
 
         /// <summary>
+        /// Empties every log: a run that starts a new result set (ExperimentRunner's
+        /// InitializePlanningRun and InitializeInteractiveRun, which the plan reset and the clear
+        /// of the interactive results run too) keeps none of the records of the set before.
+        /// </summary>
+        public void Clear() {
+            resourceUsageLog.Clear();
+            resourceCapacityLog.Clear();
+            transporterUsageLog.Clear();
+            tallyObservationLog.Clear();
+            inventoryReviewLog.Clear();
+            taskStateLog.Clear();
+            periodicOutputStatisticLog.Clear();
+            periodicTallyStatisticLog.Clear();
+            resourceStateLog.Clear();
+            constraintLog.Clear();
+            stateObservationLog.Clear();
+            materialUsageLog.Clear();
+            taskLog.Clear();
+            resourceInfoLog.Clear();
+            periodicStateStatisticLog.Clear();
+        }
+
+        /// <summary>
         /// Writes the logs that are stored as XML, each as its own block (an empty log writes
         /// none). The prefix is the archive folder of this result set ("Results\Model\" or
         /// "PlanResults\Model\Model_"), where the set's binary statistics are kept beside it.
