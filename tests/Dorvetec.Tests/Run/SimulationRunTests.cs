@@ -3,7 +3,9 @@ extern alias DorvetecApp;
 using System.Linq;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
+using DorvetecApp::App.Containers;
 using DorvetecApp::App.Elements;
+using DorvetecApp::App.Links;
 using DorvetecApp::App.Facility;
 using DorvetecApp::App.Model;
 using DorvetecApp::App.Storage;
@@ -145,6 +147,39 @@ namespace Dorvetec.Tests.Run
             // Its timer fires at 0 to 10 hours; each entity it creates leaves through its Output node.
             var entities = (DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single().ChildRunSpaces.Single();
             Assert.Equal(11, entities.GetHierarchicalDisplayName().GetRunSpaceCount());
+        }
+
+        [Fact]
+        public void A_source_linked_to_a_server_and_a_sink_sends_each_entity_along_the_links_to_be_served_and_destroyed()
+        {
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            ExperimentRunner model = project.Models[0];
+            FacilityModel facility = model.aY();
+            var objects = (IIntelligentObjects)facility;
+            objects.CreateObject("Source", new FacilityLocation(0, 0, 0));
+            objects.CreateObject("Server", new FacilityLocation(0.2, 0, 0));
+            objects.CreateObject("Sink", new FacilityLocation(0.4, 0, 0));
+            // The window's link tool joins two nodes by a link of the model's link class.
+            FacilityNode Node(string name) => facility.Connectors.Single(node => node.Name == name);
+            facility.AddConnector(LinkElement.GetFromContext(context), Node("Output@Source1"), Node("Input@Server1"), ElementScope.Public);
+            facility.AddConnector(LinkElement.GetFromContext(context), Node("Output@Server1"), Node("Input@Sink1"), ElementScope.Public);
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 10;
+            model.RunFast(null);
+
+            // Entities leave the source at 0 to 10 hours and take 0.1 hours along each link and half
+            // an hour in the server: those of 0 to 9 hours have been served and destroyed by 9.7.
+            var placed = model.ActiveModel.GetRootRunSpace().ChildRunSpaces;
+            var processing = (Station2)placed.Single(o => o.Name == "Server1").ElementRunSpaces.Single(e => e.Name == "Processing");
+            Assert.Equal(10.0, processing.ExitedCount());
+            var destroyed = placed.Single(o => o.Name == "Sink1").StateRunSpaces.Single(state => state.Name == "NumberDestroyed");
+            Assert.Equal(10.0, System.Convert.ToDouble(destroyed.ExportTableValue()));
         }
 
         [Fact]

@@ -1009,6 +1009,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 t.DestinationNode = StartNode();
         }
 
+        t.LinkToken = token;
         // The arriving traveller becomes the pending entity, which blocks further admissions until
         // it is cleared.
         this.SetPendingEntity(t);
@@ -1486,6 +1487,14 @@ internal class LinkRuntime : BreakpointRunSpace
         }
 
         this.ClearDeferred(t);
+
+        // A traveller held at the end goes on into the node there, as a transfer from the end of a
+        // link takes it.
+        if (t.bj() == this && t.BX() && !t.BW())
+        {
+            t.C(this);
+            t.OutgoingNode.AcceptEntity(t, t.LinkToken);
+        }
     }
 
     // Queue position changed.
@@ -1543,7 +1552,7 @@ internal class LinkRuntime : BreakpointRunSpace
             t.UpdateLogResourceUsage();
         }
 
-        if (t.bK() == this && t.ApplyPendingCostTransfers() != null)
+        if (t.bK() == this && t.ApplyPendingCostTransfers()?.GetQueue() == this.MovementItems())
         {
             next = t.ApplyPendingCostTransfers().g();
             if (next != null)

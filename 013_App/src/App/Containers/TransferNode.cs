@@ -189,9 +189,34 @@ internal class TransferNode : BreakpointRunSpace
                 token.traceMethod(token, ExperimentPhase.Member0, message);
             }
             entity.B(this);
+            CrossNode(entity, token);
             return true;
         }
         return false;
+    }
+
+    /// <summary>
+    /// An entity accepted at the node crosses it: the node's OnEntered process runs, then an entity
+    /// with no destination but this node enters the node's associated object through its input
+    /// logic, and any other leaves by the outbound link the node's link rule selects (with none it
+    /// stays at the node).
+    /// </summary>
+    private void CrossNode(TravelingEntity entity, TokenRunSpace token)
+    {
+        entity.SetNewLocation(ParentObjectRunSpace2, EntityLocationType.Node, Location);
+        entity.OutgoingNode = this;
+        // A traveler on a global network travels on the global network of the facility it enters.
+        if (entity.RaiseInitialized()?.Name == NetworkElementDefinition.GlobalScopeName) { entity.SetCurrentNetwork(CurrentFacilityRunSpace.GetHierarchicalDisplayName()); }
+        FireOnEntered(entity);
+        if (ReferenceEquals(entity.DestinationNode, this)) { entity.DestinationNode = null; }
+        if (NeedsDefaultCostCenter() && entity.DestinationNode is null)
+        {
+            FireOnEnteredToAssociated(entity);
+            RouteEntity(token, entity, null);
+            return;
+        }
+        var selection = LinkSelector.CreateSelection(LinkSelector.SelectionReason.DiscreteTransfer, entity, this, entity.BY() ? null : entity.DestinationNode);
+        LinkSelector.SelectLink(entity, this, selection)?.BeginTransfer(entity, token);
     }
 
     public void RouteEntity(TokenRunSpace token, TravelingEntity entity, RegulatorBlock regulator)

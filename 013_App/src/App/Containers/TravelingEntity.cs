@@ -274,6 +274,13 @@ namespace App.Containers
             if (link != null && !linkList.Contains(link))
             {
                 linkList.Insert(0, link);
+                link.ComputeForwardDistance(this);
+                link.FireOnEntered(this);
+            }
+            // On the link it moves at the link's rate while engaged to it, else at its desired speed.
+            if (link != null)
+            {
+                ((Agent2)this).IsReportable().SetVelocity(BW() ? link.GetHierarchicalDisplayName().K() : GetDesiredSpeed());
             }
             linkChanged?.Invoke(this, new LinkEventArgs(this, link));
         }
@@ -284,7 +291,11 @@ namespace App.Containers
         /// </summary>
         public void a(LinkRuntime link)
         {
-            linkList.Remove(link);
+            if (linkList.Remove(link))
+            {
+                link.ComputeReverseDistance(this);
+                link.FireOnExited(this);
+            }
             if (currentLink == link)
             {
                 previousLink = link;
@@ -322,6 +333,9 @@ namespace App.Containers
 
         /// <summary>The tracer that follows this traveler along its planned path.</summary>
         public LinkDirectionTracer TraversalHandler { get; set; }
+
+        /// <summary>The token that sent the traveler onto its link; it goes on into the node at the link's end under it.</summary>
+        internal global::App.Tokens.TokenRunSpace LinkToken { get; set; }
 
         /// <summary>The station the traveler is in; null when it is in none.</summary>
         public Station2 CurrentStation()
@@ -683,6 +697,13 @@ namespace App.Containers
             currentJobStep = -1;
             dueDate = null;
             base.Initialize(addToDrawnSystem, initializeMembersOfAgentPopulation);
+            // The traveler starts on the network and in the travel mode its definition's
+            // InitialNetwork and InitialTravelMode give.
+            if (Definition is VolumetricEntityElement entity)
+            {
+                SetCurrentNetwork(global::App.Bindings.ElementResolver.ResolveSpecificElement<global::App.Inventory.NetworkRunSpace>(this, entity.InitialCostProperty()));
+                ReleaseChildrenOnRun().C((int)entity.ParentCostCenterProperty().A(this, ParentObjectRunSpace2));
+            }
         }
 
         /// <summary>Ends the transfer the traveler is in or waits for between locations.</summary>
@@ -1073,13 +1094,20 @@ namespace App.Containers
         public void B(TransferNode node)
         {
             if (!nodeQueue.Contains(node))
+            {
                 nodeQueue.Add(node);
+                node.ComputeReverseDistance(this);
+            }
         }
 
         /// <summary>The traveler's tail has left the node: it no longer occupies it.</summary>
         public void b(TransferNode node)
         {
-            nodeQueue.Remove(node);
+            if (nodeQueue.Remove(node))
+            {
+                node.RecordExit(this, Bz());
+                node.FireOnExited(this);
+            }
         }
 
         /// <summary>The traveler leaves its location on the network: off every link it lies on, out of the nodes it occupies.</summary>

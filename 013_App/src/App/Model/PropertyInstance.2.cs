@@ -304,7 +304,15 @@ namespace App.Model
             return (double)F(context, objectRunSpace);
         }
 
-        public double A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => GetDoubleValue(context, objectRunSpace);
+        /// <summary>
+        /// The value as a number; a reference as 1 when it refers to an element and 0 when to
+        /// nothing (as a node's input tests that its node, station or container is given).
+        /// </summary>
+        public double A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
+        {
+            Engine.ExpressionValue value = F(context, objectRunSpace);
+            return value.ResultType == Dorvetec.ExpressionResultType.ElementReference ? (value.GetElement() != null ? 1d : 0d) : value.GetNumber();
+        }
 
         public double Eval(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => GetDoubleValue(context, objectRunSpace);
 
