@@ -183,6 +183,17 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void The_new_node_class_command_adds_a_node_class_to_the_project()
+        {
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewNodeModel);
+            Assert.Contains(controller.GetProjectContext().A().Models, model => model.aY() is NodeObject);
+        }
+
+        [Fact]
         public void Stop_ends_the_run_and_keeps_its_results_until_they_are_cleared()
         {
             // The main window's controller (the licence gate refuses here) with a new project.

@@ -652,7 +652,8 @@ internal class ExpressionCompiler
 		private ResolveResult ResolveIdentifier(EvalCursor scope, FacilityModel facility, IDefinitionLookup lookup, Token2[] tokens, int index, int depth, bool isFirst, bool specifiers, bool tokenReferences, bool modelReferences)
 		{
 			ElementDefinitionBase owner = scope.GetSourceNode();
-			ResolveResult result = default(ResolveResult);
+			// With no scope to look in (no facility), the name is unknown.
+			ResolveResult result = new ResolveResult(string.Format(ResourceStrings.UnknownName(), tokens[index].Text));
 			string bestError = null;
 			int bestPriority = 0;
 			foreach (ElementDefinitionBase candidate in SequenceHelper.Unfold<ElementDefinitionBase>(owner, d => (d as FacilityModel)?.ParentFacility, d => d != null))
