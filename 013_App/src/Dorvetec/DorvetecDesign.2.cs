@@ -761,16 +761,23 @@ namespace Dorvetec
 		{
 			if (project == null)
 				return;
-			LoadLibraryOfSettings(project, Settings.Default.LoadStandardLibrary, StandardLibraryFileName);
-			LoadLibraryOfSettings(project, Settings.Default.LoadFlowLibrary, FlowLibraryFileName);
-			LoadLibraryOfSettings(project, Settings.Default.LoadExtrasLibrary, ExtrasLibraryFileName);
+			LoadLibraryOfSettings(project, Settings.Default.LoadStandardLibrary, StandardLibraryName, StandardLibraryFileName);
+			LoadLibraryOfSettings(project, Settings.Default.LoadFlowLibrary, FlowLibraryName, FlowLibraryFileName);
+			LoadLibraryOfSettings(project, Settings.Default.LoadExtrasLibrary, ExtrasLibraryName, ExtrasLibraryFileName);
 		}
 
-		private static void LoadLibraryOfSettings(global::App.Drawing.FreeSpaceSteeringModel project, bool load, string fileName)
+		private static void LoadLibraryOfSettings(global::App.Drawing.FreeSpaceSteeringModel project, bool load, string name, string fileName)
 		{
 			string path = Path.Combine(Application.StartupPath, "Libraries", fileName);
 			if (load && File.Exists(path))
-				project.GetExternalLibraries().LoadFromFile(path, null);
+			{
+				var libraries = project.GetExternalLibraries();
+				int count = libraries.NumberOfLibraries;
+				libraries.LoadFromFile(path, null);
+				// The library loaded (the last, unless refused as one already there) goes by its name here.
+				if (libraries.NumberOfLibraries > count)
+					(libraries[count] as global::App.FunctionBases.LoadableLibrary)?.SetName(name);
+			}
 		}
 
 		/// <summary>

@@ -813,7 +813,13 @@ namespace App.FunctionBases
             }
         }
 
-        public override string Name => AddInDataSource.l(source.Name);
+        private string name;
+
+        /// <summary>The name the library goes by: the one it was loaded under (see SetName), else its file's.</summary>
+        public override string Name => name ?? AddInDataSource.l(source.Name);
+
+        /// <summary>Names the library as the window names the libraries it loads (Standard Library for StandardLibrary.spfx).</summary>
+        public void SetName(string value) => name = value;
 
         public override Guid? ProjectID => projectId;
 
