@@ -477,9 +477,30 @@ namespace App.Containers {
 namespace App.Gauges {
     internal class PropertyViewHost : ItemViewBase {
         public PropertyViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
-            propertyView = new PropertySource(controller, new System.ComponentModel.BindingList<PropertyDefinition>(new System.Collections.Generic.List<PropertyDefinition>(model.aY()
-                    .Bw().GetList())),
-                model);
+            // The list shown follows the model's properties: each change of the set is made to it
+            // at the same place.
+            definitions = model.aY().Bw();
+            properties = new System.ComponentModel.BindingList<PropertyDefinition>(new System.Collections.Generic.List<PropertyDefinition>(definitions.GetList()));
+            definitions.ListChanged += OnDefinitionsChanged;
+            propertyView = new PropertySource(controller, properties, model);
+        }
+
+        private void OnDefinitionsChanged(object sender, System.ComponentModel.ListChangedEventArgs e) {
+            switch (e.ListChangedType) {
+            case System.ComponentModel.ListChangedType.ItemAdded:
+                properties.Insert(e.NewIndex, definitions[e.NewIndex]);
+                break;
+            case System.ComponentModel.ListChangedType.ItemDeleted:
+                properties.RemoveAt(e.NewIndex);
+                break;
+            case System.ComponentModel.ListChangedType.ItemMoved:
+                properties.RemoveAt(e.OldIndex);
+                properties.Insert(e.NewIndex, definitions[e.NewIndex]);
+                break;
+            case System.ComponentModel.ListChangedType.ItemChanged:
+                properties[e.NewIndex] = definitions[e.NewIndex];
+                break;
+            }
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -535,6 +556,7 @@ namespace App.Gauges {
         /// </summary>
         protected override void Dispose(System.Boolean disposing) {
             if (disposing && propertyView != null) {
+                definitions.ListChanged -= OnDefinitionsChanged;
                 propertyView.Dispose();
                 propertyView = null;
             }
@@ -543,6 +565,10 @@ namespace App.Gauges {
         }
 
         private PropertySource propertyView;
+
+        private PropertyDefinitionSet definitions;
+
+        private System.ComponentModel.BindingList<PropertyDefinition> properties;
     }
 
     internal class StateViewHost : ItemViewBase {

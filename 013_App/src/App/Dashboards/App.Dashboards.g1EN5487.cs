@@ -775,7 +775,10 @@ namespace App.Dashboards
                 pendingPosition = dataMemberRowIndex >= 0 ? dataMemberRowIndex : (int?)null;
                 if (BindingContext[dataSource] is CurrencyManager currentManager)
                 {
-                    if (currentManager.Position != dataMemberRowIndex)
+                    // A selection made while the list tells of a removal, before the manager has
+                    // heard of it, finds the manager's position past the list's end, where Mono's
+                    // manager can't leave it: it is left for the manager to move on the removal.
+                    if (currentManager.Position != dataMemberRowIndex && currentManager.Position < currentManager.Count)
                     {
                         currentManager.Position = dataMemberRowIndex;
                     }
