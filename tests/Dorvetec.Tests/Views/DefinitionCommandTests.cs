@@ -79,6 +79,45 @@ namespace Dorvetec.Tests.Views
             });
         }
 
+        /// <summary>The properties view of a new model, open and active.</summary>
+        static PropertySource ShowProperties(DorvetecDesign window, ProjectController controller, ExperimentRunner model)
+        {
+            var properties = new PropertyViewHost(null, controller, model);
+            controller.GetModelViewContainer().PropertiesView = properties.GetPropertyView();
+            ShowActive(window, controller, properties);
+            return properties.GetPropertyView();
+        }
+
+        [Fact]
+        public void Renaming_a_property_through_the_properties_views_entry_renames_the_models_property_and_refuses_a_taken_name()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                ExperimentRunner model = NewModel(controller);
+                var definitions = model.GetFacilityModel().Bw();
+                foreach (string name in new[] { "Kept", "Other" })
+                    controller.GetProjectContext().AppActions.Do(new PropertySource.lqv(controller, definitions,
+                        new DorvetecApp::App.Properties.NumericPropertyDefinition(name, DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
+                PropertySource source = ShowProperties(window, controller, model);
+
+                IItemDescriptor entry = source.Items.Single(item => item.Name == "Kept");
+                string reason = null;
+                Assert.False(entry.CanRenameTo("Other", ref reason));
+                Assert.NotNull(reason);
+                Assert.True(entry.CanRenameTo("Renamed", ref reason));
+                entry.Rename("Renamed");
+                Assert.NotNull(definitions["Renamed"]);
+                Assert.Null(definitions["Kept"]);
+                Assert.Contains(source.Items, item => item.Name == "Renamed");
+
+                // The model's names follow: the old name is free, the new one taken.
+                IItemDescriptor other = source.Items.Single(item => item.Name == "Other");
+                Assert.True(other.CanRenameTo("Kept", ref reason));
+                Assert.False(other.CanRenameTo("Renamed", ref reason));
+            });
+        }
+
         [Fact]
         public void In_the_events_view_the_add_command_adds_an_event_to_the_model()
         {

@@ -20,8 +20,42 @@ namespace App.Model
     /// definition, reading it with a name check, and the changes of its owner that a kind of
     /// property reacts to (a plain text property reacts to none).
     /// </summary>
-    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener, GalteZa.ITableColumn, IOwnershipCheck
+    internal partial class PropertyDefinition : IGridObject, ISearchable, IAutoCompleteSource, IParentObjectListener, GalteZa.ITableColumn, IOwnershipCheck, IItemDescriptor
     {
+        // The property as the list views show it (an entry of the properties view): its name,
+        // category and kind, renamed through its Name.
+        public object Item => this;
+
+        string IItemDescriptor.Group => null;
+
+        public int GroupImportance => 0;
+
+        public string Category => CategoryName;
+
+        public int StateIconIndex => 0;
+
+        public System.Drawing.Image Icon => null;
+
+        public string Summary => null;
+
+        public void Rename(string newName)
+        {
+            Name = newName;
+        }
+
+        /// <summary>
+        /// A well-formed name that nothing else of its definition (its model's names, else its
+        /// set's properties) carries; the same name in another case is the property's own.
+        /// </summary>
+        public bool CanRenameTo(string newName, ref string failureReason)
+        {
+            if (!global::Parsing.NameValidator.TryValidateName(newName, ref failureReason))
+                return false;
+            if (Csv.NameComparer.IsSameName(Name, newName))
+                return true;
+            return Owner?.Owner != null ? Owner.Owner.IsValidIdentifier(newName, ref failureReason) : Owner == null || Owner.IsValidIdentifier(newName, ref failureReason);
+        }
+
         /// <summary>The project item the property is found under: its model's runner, else its model (a table column's model is its table's).</summary>
         public string ProjectItemName()
         {

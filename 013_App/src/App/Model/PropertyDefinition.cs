@@ -50,8 +50,10 @@ namespace App.Model
                     throw new ArgumentNullException(nameof(value));
                 if (string.Equals(value, name, StringComparison.Ordinal))
                     return;
+                string oldName = name;
                 Owner?.Rename(this, name, value);
                 name = value;
+                Owner?.Owner?.NotifyPropertyDefinitionRenamed(this, oldName);
                 OnPropertyChanged(nameof(Name));
             }
         }

@@ -221,7 +221,7 @@ namespace App.ResourceLogs
 
         /// <summary>
         /// Adds a property definition at the end of a set of definitions (the model's properties,
-        /// the list this view shows); Undo removes it.
+        /// the list this view shows), told to the set's definition as an insert; Undo removes it.
         /// </summary>
         internal class lqv : IUndoableAction
         {
@@ -236,12 +236,12 @@ namespace App.ResourceLogs
 
             public void Do()
             {
-                definitions.Add(property);
+                definitions.a(definitions.Count, property, null);
             }
 
             public void Undo()
             {
-                definitions.Remove(property);
+                definitions.a(definitions.IndexOf(property), new Dictionary<TableRow, App.Expressions2.IPropertyStringSource>(), false);
             }
 
             public override string ToString()
