@@ -397,6 +397,64 @@ namespace Commands
             }
         }
         /// <summary>
+        /// The properties view's add commands, on while it is the active view: AddProperty adds a
+        /// property of the type its menu item carries (the standard, element reference and object
+        /// reference menus list the table's property types), AddRepeatingProperty a repeat group.
+        /// </summary>
+        private void SetPropertiesViewEnabled(CommandItem state)
+        {
+            state.SetEnabled(ad() != null);
+        }
+        private void AddModelProperty(CommandItem state)
+        {
+            if (state.GetCurrentValue() is PropertyTypeFactory type)
+            {
+                ad()?.AddProperty(type);
+            }
+        }
+        private void AddModelRepeatingProperty(CommandItem state)
+        {
+            ad()?.AddProperty(new PropertyTypeFactory("RepeatingProperty", name => new RepeatingPropertyDefinition(name, ActiveRun.aY())));
+        }
+        private object GetStandardPropertyItems(CommandItem state)
+        {
+            List<IMenuItem> items = new List<IMenuItem>();
+            this.AddCompositeReferencePropertyTypes(items, DorvetecCommand.AddProperty);
+            return items;
+        }
+        private object GetElementReferencePropertyItems(CommandItem state)
+        {
+            List<IMenuItem> items = new List<IMenuItem>();
+            this.AddRowReferencePropertyTypes(items, DorvetecCommand.AddProperty);
+            return items;
+        }
+        private object GetObjectReferencePropertyItems(CommandItem state)
+        {
+            List<IMenuItem> items = new List<IMenuItem>();
+            this.AddScenarioPropertyTypes(items, DorvetecCommand.AddProperty);
+            return items;
+        }
+        /// <summary>
+        /// Move up and down: on while the selected property of the properties view is the model's
+        /// own and has a place above (below) it among the model's properties.
+        /// </summary>
+        private void SetMovePropertyUpEnabled(CommandItem state)
+        {
+            state.SetEnabled(ad() != null && ad().CanMoveSelectedProperty(-1));
+        }
+        private void SetMovePropertyDownEnabled(CommandItem state)
+        {
+            state.SetEnabled(ad() != null && ad().CanMoveSelectedProperty(1));
+        }
+        private void MovePropertyUp(CommandItem state)
+        {
+            ad()?.MoveSelectedProperty(-1);
+        }
+        private void MovePropertyDown(CommandItem state)
+        {
+            ad()?.MoveSelectedProperty(1);
+        }
+        /// <summary>
         /// Returns the events view only while it is the active view; otherwise null, which turns
         /// the event commands into no-ops.
         /// </summary>
@@ -1444,6 +1502,12 @@ namespace Commands
         public PropertyDefinition Create(ElementCollection scope)
         {
             return creator(scope.GetUniqueName(baseName));
+        }
+
+        /// <summary>The same type as a property of a definition (a model), named uniquely among its names.</summary>
+        public PropertyDefinition Create(PropertyGridContext definition)
+        {
+            return creator(definition.GetUniqueName(baseName, false));
         }
     }
 

@@ -453,6 +453,13 @@ namespace Commands
             // work schedules
             commands.Add(new CommandItem(DorvetecCommand.RenameProperty, RenameProperty, UpdatePropertyOwnership, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.DeleteProperty, DeleteProperty, UpdatePropertyOwnership, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddProperty, AddModelProperty, SetPropertiesViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.AddStandardProperty, (CommandItem.ExecuteHandler)null, SetPropertiesViewEnabled, new CommandItem.ValueHandler(GetStandardPropertyItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddElementReferenceProperty, (CommandItem.ExecuteHandler)null, SetPropertiesViewEnabled, new CommandItem.ValueHandler(GetElementReferencePropertyItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddObjectReferenceProperty, (CommandItem.ExecuteHandler)null, SetPropertiesViewEnabled, new CommandItem.ValueHandler(GetObjectReferencePropertyItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddRepeatingProperty, AddModelRepeatingProperty, SetPropertiesViewEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MovePropertyUp, MovePropertyUp, SetMovePropertyUpEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MovePropertyDown, MovePropertyDown, SetMovePropertyDownEnabled, (CommandItem.ExecutedHandler)null));
             foreach (DorvetecCommand addState in new[] { DorvetecCommand.AddDiscreteState, DorvetecCommand.AddIntegerState, DorvetecCommand.AddBooleanState, DorvetecCommand.AddDateTimeState, DorvetecCommand.AddLevelState, DorvetecCommand.AddContinuousState, DorvetecCommand.AddListState, DorvetecCommand.AddStringState, DorvetecCommand.AddListReferenceState, DorvetecCommand.AddStockReservationReferenceState, DorvetecCommand.AddStockQuantReferenceState })
                 commands.Add(new CommandItem(addState, AddModelState, SetStatesViewEnabled, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.AddReferenceState, ApplyNewItem, SetStatesViewEnabled, (CommandItem.ExecutedHandler)null));

@@ -89,6 +89,45 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
+        public void In_the_properties_view_a_property_added_from_a_menu_shows_in_the_list_moves_and_leaves_it_when_deleted()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                ExperimentRunner model = NewModel(controller);
+                var definitions = model.GetFacilityModel().Bw();
+                PropertySource source = ShowProperties(window, controller, model);
+
+                var menu = (List<IMenuItem>)controller.GetCommandDispatcher().GetCommands()[DorvetecCommand.AddStandardProperty].EvaluateValue();
+                foreach (string type in new[] { "Integer", "Real" })
+                {
+                    IMenuItem item = menu.Single(candidate => candidate.Text == type);
+                    controller.SetCommandValue(item.Command, item.CommandParameter);
+                }
+                string[] added = { "IntegerProperty", "RealProperty" };
+                Assert.Equal(added, definitions.GetList().Select(definition => definition.Name).Where(added.Contains));
+                Assert.Equal(added, source.Items.Select(item => item.Name).Where(added.Contains));
+
+                // The list follows a move of the model's properties; the first of the model's own
+                // can't move above those it inherits.
+                source.SelectItem(source.Items.Single(item => item.Name == "RealProperty"));
+                controller.RunCommand(DorvetecCommand.MovePropertyUp);
+                string[] moved = { "RealProperty", "IntegerProperty" };
+                Assert.Equal(moved, definitions.GetList().Select(definition => definition.Name).Where(added.Contains));
+                Assert.Equal(moved, source.Items.Select(item => item.Name).Where(added.Contains));
+                source.SelectItem(source.Items.Single(item => item.Name == "RealProperty"));
+                CommandItem up = controller.GetCommandDispatcher().GetCommands()[DorvetecCommand.MovePropertyUp];
+                controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
+                Assert.False(up.IsEnabled());
+
+                source.SelectItem(source.Items.Single(item => item.Name == "IntegerProperty"));
+                controller.RunCommand(DorvetecCommand.DeleteProperty);
+                Assert.DoesNotContain(source.Items, item => item.Name == "IntegerProperty");
+                Assert.Null(definitions["IntegerProperty"]);
+            });
+        }
+
+        [Fact]
         public void Renaming_a_property_through_the_properties_views_entry_renames_the_models_property_and_refuses_a_taken_name()
         {
             InWindow(window =>

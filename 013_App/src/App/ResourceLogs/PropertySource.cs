@@ -95,6 +95,36 @@ namespace App.ResourceLogs
         }
 
         /// <summary>
+        /// Adds a property of the given type after this context's own, undoably.
+        /// </summary>
+        public void AddProperty(PropertyTypeFactory type)
+        {
+            GetController().GetProjectContext().HUX.A(new lqv(GetController(), context.Bw(), type.Create(context)));
+        }
+
+        /// <summary>
+        /// Whether the selected property of this context can move by offset (-1 up, 1 down): onto
+        /// the place of another of the context's own properties, never above those it inherits.
+        /// </summary>
+        public bool CanMoveSelectedProperty(int offset)
+        {
+            int index = m() ? context.Bw().IndexOf((PropertyDefinition)GetSelectedItem().Item) + offset : -1;
+            return index >= 0 && index < context.Bw().Count && context.Bw()[index].IsOwnedBy(context);
+        }
+
+        /// <summary>
+        /// Moves the selected property of this context by offset, undoably.
+        /// </summary>
+        public void MoveSelectedProperty(int offset)
+        {
+            if (CanMoveSelectedProperty(offset))
+            {
+                int index = context.Bw().IndexOf((PropertyDefinition)GetSelectedItem().Item);
+                GetController().GetProjectContext().HUX.A(new PropertyMoveEdit(context.Bw(), index, index + offset));
+            }
+        }
+
+        /// <summary>
         /// Copy: the selected property's definition goes to the clipboard as its set saves it.
         /// </summary>
         public void a(ISessionProvider sessionProvider)
@@ -212,6 +242,36 @@ namespace App.ResourceLogs
                 if (definitions.IndexOf(definition) < 0)
                     definitions.a(Math.Min(index, definitions.Count), definition, values);
             }
+        }
+
+        /// <summary>
+        /// Moves a property of a definition set to another place and tells the set's definition;
+        /// Undo moves it back.
+        /// </summary>
+        private sealed class PropertyMoveEdit : IUndoableAction
+        {
+            private readonly PropertyDefinitionSet definitions;
+            private readonly int oldIndex;
+            private readonly int newIndex;
+
+            public PropertyMoveEdit(PropertyDefinitionSet definitions, int oldIndex, int newIndex)
+            {
+                this.definitions = definitions;
+                this.oldIndex = oldIndex;
+                this.newIndex = newIndex;
+            }
+
+            public void Do() => Move(oldIndex, newIndex);
+
+            public void Undo() => Move(newIndex, oldIndex);
+
+            private void Move(int from, int to)
+            {
+                definitions.A(from, to);
+                definitions.Owner?.NotifyPropertyMoved(definitions, from, to);
+            }
+
+            public override string ToString() => global::App.Support2.LocalizedStrings.MoveProperty();
         }
 
         /// <summary>
