@@ -770,14 +770,8 @@ namespace Dorvetec
 		{
 			string path = Path.Combine(Application.StartupPath, "Libraries", fileName);
 			if (load && File.Exists(path))
-			{
-				var libraries = project.GetExternalLibraries();
-				int count = libraries.NumberOfLibraries;
-				libraries.LoadFromFile(path, null);
-				// The library loaded (the last, unless refused as one already there) goes by its name here.
-				if (libraries.NumberOfLibraries > count)
-					(libraries[count] as global::App.FunctionBases.LoadableLibrary)?.SetName(name);
-			}
+				// The library loaded (none when refused as one already there) goes by its name here.
+				(project.GetExternalLibraries().LoadFromFile(path, null) as global::App.FunctionBases.LoadableLibrary)?.SetName(name);
 		}
 
 		/// <summary>

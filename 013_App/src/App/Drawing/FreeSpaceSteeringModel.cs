@@ -769,7 +769,7 @@ namespace App.FunctionBases
     /// opened, and the library describes the project's models and resolves their definitions.
     /// A project refers to it by its id, name and path.
     /// </summary>
-    internal sealed class LoadableLibrary : LibraryBase, IDisposable
+    internal sealed class LoadableLibrary : LibraryBase, IDisposable, GalteZa.ILibrary
     {
         private const string LibraryElementName = "Library";
 
@@ -820,6 +820,20 @@ namespace App.FunctionBases
 
         /// <summary>Names the library as the window names the libraries it loads (Standard Library for StandardLibrary.spfx).</summary>
         public void SetName(string value) => name = value;
+
+        /// <summary>The path of the file the library was read from.</summary>
+        public string FileName => source.FullyQualifiedPathName;
+
+        /// <summary>Brings the model's definitions that came from the library up to the library's own.</summary>
+        public void Update(GalteZa.IModel model)
+        {
+            ReferenceStore registry = ((FacilityModel)model).GetDefinitionRegistry();
+            foreach (var obj in Objects)
+            {
+                if (registry.CanUpdateDefinition(obj.ObjectDefinition))
+                    registry.UpdateDefinition(obj.ObjectDefinition);
+            }
+        }
 
         public override Guid? ProjectID => projectId;
 
