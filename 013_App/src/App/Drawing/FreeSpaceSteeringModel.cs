@@ -824,14 +824,14 @@ namespace App.FunctionBases
         /// <summary>The path of the file the library was read from.</summary>
         public string FileName => source.FullyQualifiedPathName;
 
-        /// <summary>Brings the model's definitions that came from the library up to the library's own.</summary>
+        /// <summary>Makes each object of the model whose definition the library holds in a later update an instance of the library's.</summary>
         public void Update(GalteZa.IModel model)
         {
-            ReferenceStore registry = ((FacilityModel)model).GetDefinitionRegistry();
-            foreach (var obj in Objects)
+            foreach (AttachedObjectType instance in ((FacilityModel)model).Elements2.ToList())
             {
-                if (registry.CanUpdateDefinition(obj.ObjectDefinition))
-                    registry.UpdateDefinition(obj.ObjectDefinition);
+                FacilityModel definition = TryResolveToObject(instance.Definition.GetModelId());
+                if (instance.Definition.IsCompatibleWith(definition))
+                    instance.ChangeDefinition(definition);
             }
         }
 
