@@ -837,12 +837,32 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ApplyTableBinding, ApplyBindingSelection, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.CreateAndApplyImportTableBinding, CreateImportBinding, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ImportBoundGridData, RefreshSelectedTable, UpdateBindingOwnership, (CommandItem.ExecutedHandler)null));
+            // The import binding options button; the selected table imported through its import
+            // binding by the operational planning scheduler; every bound table imported, and the
+            // tables bound to the selected table's active import binding (each also for the
+            // operational planning scheduler, only where the table allows manual import for it)
+            commands.Add(new CommandItem(DorvetecCommand.BindingOptions, (CommandItem.ExecuteHandler)null, UpdateSelectionState5, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportBoundGridDataIfYouAreAnOperationalPlanningSchedulerKindOfUser, ApplyPlanningSetting, UpdateTableAutoCommitState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllBoundGridData, ApplyOperationalPlanningSetting, UpdateHasBoundTablesState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllBoundGridDataIfYouAreAnOperationalPlanningSchedulerKindOfUser, ApplyOperationalPlanningSetting, UpdateAnyBoundTableState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllActiveBoundGridData, ApplyExportLogSetting, UpdateTableImportEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllActiveBoundGridDataIfYouAreAnOperationalPlanningSchedulerKindOfUser, ApplyExportLogSetting, UpdateTableAutoCommitState, (CommandItem.ExecutedHandler)null));
             // Binding the selected table (or log) to an export binding of the model or to a new
             // one of an exporter (the menu's items), and taking its import or export binding away
             commands.Add(new CommandItem(DorvetecCommand.SelectExportBindGridData, (CommandItem.ExecuteHandler)null, UpdateEnabledWhenLicensed, new CommandItem.ValueHandler(GetExportGridDataItems)));
             commands.Add(new CommandItem(DorvetecCommand.CreateAndApplyExportTableBinding, CreateExportBinding, UpdateEnabledWhenLicensed, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.UnbindImportGridData, ExecuteTableRefresh, QueryTableRefresh, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.UnbindExportGridData, ClearActiveExportBinding, UpdateExportEnabled, (CommandItem.ExecutedHandler)null));
+            // The export binding options button; the selected table (or log) exported through its
+            // export binding; the tables bound to the selected table's active export binding
+            // exported for the interactive run, or from the plan's tables for the plan
+            commands.Add(new CommandItem(DorvetecCommand.ExportBindingOptions, (CommandItem.ExecuteHandler)null, UpdateEnabledWhenPermitted, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportBoundGridData, ExecuteExport2, UpdateExportLabels, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportAllActiveBoundGridDataForInteractive, ExportSelectedTable, UpdateExportTableEnabled2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportAllActiveBoundGridDataForPlan, ExportSecondarySelectedTable, UpdateSecondaryExportEnabled, (CommandItem.ExecutedHandler)null));
+            // The import and export order of the bound tables, each edited in a row editor
+            commands.Add(new CommandItem(DorvetecCommand.EditImportSequence, OpenFirstSelectionDialog, SetHasFirstItemsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EditExportSequence, OpenSecondSelectionDialog, SetHasSecondItemsState, (CommandItem.ExecutedHandler)null));
             // The selected table's CSV import and export
             commands.Add(new CommandItem(DorvetecCommand.ImportToTable, ImportCsvFile, QueryTableExportAllowed, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportFromTable, ExportTableToCsv, QueryHasActiveTable, (CommandItem.ExecutedHandler)null));

@@ -83,7 +83,7 @@ namespace Dorvetec.Tests.AddIns
             return Rows(table);
         }
 
-        static string[] BindAndImport(Type[] addIn, Table2 table, string settingsType, params (string Name, object Value)[] settings)
+        internal static string[] BindAndImport(Type[] addIn, Table2 table, string settingsType, params (string Name, object Value)[] settings)
         {
             var provider = (IGridDataProvider)Activator.CreateInstance(addIn.First(type => typeof(IGridDataProvider).IsAssignableFrom(type)), true);
             Type type = addIn.First(t => t.Name == settingsType);

@@ -26,7 +26,7 @@ namespace Dorvetec.Tests.Views
         /// model's view manager as the layout holds it, opened with the window's services and made
         /// the controller's active view.
         /// </summary>
-        static void ShowActive(DorvetecDesign window, ProjectController controller, IViewDescriptor host)
+        internal static void ShowActive(DorvetecDesign window, ProjectController controller, IViewDescriptor host)
         {
             var views = controller.GetModelViewContainer();
             var held = views.GetType().BaseType.GetField("views", BindingFlags.Instance | BindingFlags.NonPublic);
