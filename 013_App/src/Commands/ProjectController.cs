@@ -872,9 +872,24 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.CreateImportTableBinding, ApplyImportDefinition, UpdateImportDefinitionState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ListExportTableBindings, (CommandItem.ExecuteHandler)null, UpdateExportTableEnabled, new CommandItem.ValueHandler(GetExportTableMenuItems)));
             commands.Add(new CommandItem(DorvetecCommand.CreateExportTableBinding, ApplyExportDefinition, UpdateExportDefinitionState, (CommandItem.ExecutedHandler)null));
-            // Opening the model's import or export script data folder (one handler for both)
-            commands.Add(new CommandItem(DorvetecCommand.OpenImportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
-            commands.Add(new CommandItem(DorvetecCommand.OpenExportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            // The bindings view's selected item removed (a table's binding, an importer, exporter,
+            // file store or script) or renamed in place
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableBinding, ResetTreeView, UpdateSelectionState3, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameTableBinding, BeginRenameTreeItem, UpdateSelectionState3, (CommandItem.ExecutedHandler)null));
+            // The bindings view's selected importer's configurations (add, the active one chosen by
+            // name, remove, rename), and the data connectors' import and interactive or plan export
+            commands.Add(new CommandItem(DorvetecCommand.AddGridDataConfiguration, ExecuteTreeAction, UpdateTreeFlagState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveGridDataConfiguration, SetTreeValueFromText, UpdateTreeSelectionValue, new CommandItem.ValueHandler(GetTreeValue)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveActiveGridDataConfiguration, ResetTreeLayout, UpdateTreeRState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameActiveGridDataConfiguration, ExecuteTreeCommandS, UpdateTreeSState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportForDataConnector, ExecuteTreeCommandU, UpdateTreeUState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportInteractiveForDataConnector, ExecuteTreeCommandV, UpdateExportInteractiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportPlanForDataConnector, ExecuteTreeCommandW, UpdateExportInteractiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportExportForDataConnectorCommandsShown, (CommandItem.ExecuteHandler)null, UpdateSetEnabledBM, (CommandItem.ExecutedHandler)null));
+            // Opening the model's import or export script data folder (one handler for both), from the
+            // bindings view
+            commands.Add(new CommandItem(DorvetecCommand.OpenImportScriptDataFolder, OpenScriptDataFolder, UpdateTreeAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OpenExportScriptDataFolder, OpenScriptDataFolder, UpdateTreeAvailable, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
