@@ -356,7 +356,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void QueryBindingSelectionState(CommandItem command)
 	{
-		ApplyBindingSelectionState(command, (Table2 table) => table.ActiveExportBinding, (Table2 table) => table.GetImportBindings(), requireModelScope: true);
+		ApplyBindingSelectionState(command, (Table2 table) => table.ImportBinding, (Table2 table) => table.GetImportBindings(), requireModelScope: true);
 	}
 
 	private void SelectExportBinding(CommandItem command)
@@ -441,7 +441,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private object ListPlanBindingNames(CommandItem command)
 	{
-		return GetBindingNames(command, (Table2 table) => table.GetExportBindings(), anyScope: false);
+		return GetBindingNames(command, (Table2 table) => table.GetImportBindings(), anyScope: false);
 	}
 
 	private object ListAllBindingNames(CommandItem command)
@@ -450,7 +450,7 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			return FindActiveExpressionTarget().ExportableLog.ExportBindings?.Select((NamedDataBinding binding) => binding.Name)?.ToList();
 		}
-		return GetBindingNames(command, (Table2 table) => table.GetImportBindings(), anyScope: true);
+		return GetBindingNames(command, (Table2 table) => table.GetExportBindings(), anyScope: true);
 	}
 
 	private void ApplyBindingValidity(CommandItem command, Func<Table2, NamedDataBinding> getBinding)
@@ -459,7 +459,7 @@ internal sealed partial class ProjectController : IDisposable
 		if (command.IsEnabled())
 		{
 			TableSelectionControllerBase controller = ActiveSelectionView;
-			// Enabled only for a model-scope table whose log binding is native, meaning its AddIn
+			// Enabled only for a model-scope table whose binding is native, meaning its AddIn
 			// is null.
 			command.SetEnabled(controller.GetSelectedTable() != null && controller.GetSelectedTable().IsOwnedBy(controller.SelectionContext) && controller.GetSelectedTable().GetScopeContext().IsModelScope() && getBinding(controller.GetSelectedTable()) != null && getBinding(controller.GetSelectedTable()).AddIn == null);
 		}
@@ -467,7 +467,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void QueryBindingValidity(CommandItem command)
 	{
-		ApplyBindingValidity(command, (Table2 table) => table.ActiveExportBinding);
+		ApplyBindingValidity(command, (Table2 table) => table.ImportBinding);
 	}
 
 	private void RefreshExportView(CommandItem command)

@@ -726,8 +726,9 @@ namespace Commands
             // The active import and export binding of the selected table or log, with their names,
             // and the export binding set on every table and object by name
             commands.Add(new CommandItem(DorvetecCommand.SelectActiveTableDataImportBinding, SelectExportBinding, QueryBindingSelectionState, new CommandItem.ValueHandler(ListPlanBindingNames)));
+            commands.Add(new CommandItem(DorvetecCommand.RenameActiveTableDataImportBinding, RefreshExportView, QueryBindingValidity, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SelectActiveDataExportBinding, ActivateFirstExportBinding, QueryExportBindingSelection, new CommandItem.ValueHandler(ListAllBindingNames)));
-            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalTableDataImportBinding, (CommandItem.ExecuteHandler)null, QueryPlanExportBindings, new CommandItem.ValueHandler(ListGlobalTableImportBindings)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalTableDataImportBinding, WriteCommandMessage, QueryPlanExportBindings, new CommandItem.ValueHandler(ListGlobalTableImportBindings)));
             commands.Add(new CommandItem(DorvetecCommand.SelectGlobalDataExportBinding, RebindAllExportBindings, QueryGlobalExportBindings, new CommandItem.ValueHandler(QueryPlanningState)));
             // The definition of the selected instance updated from it (property defaults, external
             // view), and the watch on the selected objects

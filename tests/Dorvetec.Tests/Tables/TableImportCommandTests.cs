@@ -2,6 +2,7 @@ extern alias DorvetecApp;
 
 using System;
 using System.IO;
+using System.Linq;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::App.Tables;
 using DorvetecApp::Commands;
@@ -14,13 +15,17 @@ using static Dorvetec.Tests.Views.ViewFactoryTests;
 
 namespace Dorvetec.Tests.Tables
 {
-    /// <summary>The tables view's import commands over a table bound to the XML grid data add-in.</summary>
+    /// <summary>The tables view's import binding commands over a table bound to the XML grid data add-in.</summary>
     public class TableImportCommandTests
     {
-        [Fact]
-        public void The_import_all_bound_grid_data_command_imports_a_bound_table_again()
+        /// <summary>
+        /// In the window, a new model's table bound (bindings times) to the XML add-in as
+        /// GridDataProviderTests binds it, importing the file the test gets, and the model's tables
+        /// view, the active view, with the table selected.
+        /// </summary>
+        static void InTablesView(int bindings, Action<ProjectController, Table2, string> test)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ImportAll-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "TableImport-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try
             {
@@ -33,33 +38,59 @@ namespace Dorvetec.Tests.Tables
                     Table2 table = model.GetFacility().AddNewTable();
                     table.GetScopeContext().AddPropertyDefinition(new DorvetecApp::App.Model.PropertyDefinition("Id"));
 
-                    // The table bound to the XML add-in as GridDataProviderTests binds it.
                     string xml = Path.Combine(folder, "orders.xml"), xslt = Path.Combine(folder, "rows.xslt");
                     File.WriteAllText(xml, "<orders><order id='A1'/></orders>");
                     File.WriteAllText(xslt, "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><Rows>" +
                         "<xsl:for-each select='orders/order'><Row><Id><xsl:value-of select='@id'/></Id></Row></xsl:for-each></Rows></xsl:template></xsl:stylesheet>");
-                    Assert.Equal(new[] { "A1" }, GridDataProviderTests.BindAndImport(GridDataProviderTests.LoadAddIn(folder, "XMLGridDataProvider"), table,
-                        "XMLGridDataSettings", ("InputFileOrFolderName", xml), ("StylesheetFileName", xslt)));
+                    Type[] addIn = GridDataProviderTests.LoadAddIn(folder, "XMLGridDataProvider");
+                    for (int i = 0; i < bindings; i++)
+                        GridDataProviderTests.BindAndImport(addIn, table, "XMLGridDataSettings", ("InputFileOrFolderName", xml), ("StylesheetFileName", xslt));
 
-                    // The model's tables view, the active view.
                     var tables = new DorvetecApp::App.Containers.TableView(controller, model, null);
                     controller.GetModelViewContainer().TablesView = tables.Model();
                     ShowActive(window, controller, tables);
-
-                    File.WriteAllText(xml, "<orders><order id='B2'/><order id='C3'/></orders>");
-                    controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
-                    Assert.True(controller.IsCommandEnabled(DorvetecCommand.ImportAllBoundGridData));
-                    controller.RunCommand(DorvetecCommand.ImportAllBoundGridData);
-
-                    Assert.Equal(new[] { "B2", "C3" }, GridDataProviderTests.Rows(table));
-                    controller.RunCommand(DorvetecCommand.Undo);
-                    Assert.Equal(new[] { "A1" }, GridDataProviderTests.Rows(table));
+                    tables.Model().SelectItem(table);
+                    test(controller, table, xml);
                 });
             }
             finally
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void The_import_all_bound_grid_data_command_imports_a_bound_table_again()
+        {
+            InTablesView(1, (controller, table, xml) =>
+            {
+                Assert.Equal(new[] { "A1" }, GridDataProviderTests.Rows(table));
+                File.WriteAllText(xml, "<orders><order id='B2'/><order id='C3'/></orders>");
+                controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
+                Assert.True(controller.IsCommandEnabled(DorvetecCommand.ImportAllBoundGridData));
+                controller.RunCommand(DorvetecCommand.ImportAllBoundGridData);
+
+                Assert.Equal(new[] { "B2", "C3" }, GridDataProviderTests.Rows(table));
+                controller.RunCommand(DorvetecCommand.Undo);
+                Assert.Equal(new[] { "A1" }, GridDataProviderTests.Rows(table));
+            });
+        }
+
+        [Fact]
+        public void The_import_binding_pickers_show_the_selected_tables_import_bindings_and_make_the_chosen_one_active()
+        {
+            InTablesView(2, (controller, table, xml) =>
+            {
+                string[] names = table.GetImportBindings().Select(binding => binding.Name).ToArray();
+                controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
+                // The second binding, made last, is the active one.
+                Assert.Equal(names[1], controller.GetCommandValue(DorvetecCommand.SelectActiveTableDataImportBinding));
+                Assert.Equal(names, ((System.Collections.IEnumerable)controller.GetCommandDefault(DorvetecCommand.SelectActiveTableDataImportBinding)).Cast<string>());
+
+                // The model's picker sets the binding of that name active on every table that has one.
+                controller.SetCommandValue(DorvetecCommand.SelectGlobalTableDataImportBinding, names[0]);
+                Assert.Equal(names[0], table.ImportBinding.Name);
+            });
         }
     }
 }

@@ -1173,7 +1173,7 @@ namespace App.Elements2
 
         public void WriteMessage(string bindingName) => SelectBindingByName(bindingName);
 
-        public void RefreshView() => RefreshDiagram();
+        public void RefreshView() => HasTablesInCategory();
 
         /// <summary>Imports the selected table again through its import binding.</summary>
         public void az()
