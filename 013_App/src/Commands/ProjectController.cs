@@ -733,8 +733,9 @@ namespace Commands
             // The active import and export binding of the selected table or log, with their names,
             // and the export binding set on every table and object by name
             commands.Add(new CommandItem(DorvetecCommand.SelectActiveTableDataImportBinding, SelectExportBinding, QueryBindingSelectionState, new CommandItem.ValueHandler(ListPlanBindingNames)));
+            commands.Add(new CommandItem(DorvetecCommand.RenameActiveTableDataImportBinding, RefreshExportView, QueryBindingValidity, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SelectActiveDataExportBinding, ActivateFirstExportBinding, QueryExportBindingSelection, new CommandItem.ValueHandler(ListAllBindingNames)));
-            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalTableDataImportBinding, (CommandItem.ExecuteHandler)null, QueryPlanExportBindings, new CommandItem.ValueHandler(ListGlobalTableImportBindings)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectGlobalTableDataImportBinding, WriteCommandMessage, QueryPlanExportBindings, new CommandItem.ValueHandler(ListGlobalTableImportBindings)));
             commands.Add(new CommandItem(DorvetecCommand.SelectGlobalDataExportBinding, RebindAllExportBindings, QueryGlobalExportBindings, new CommandItem.ValueHandler(QueryPlanningState)));
             // The definition of the selected instance updated from it (property defaults, external
             // view), and the watch on the selected objects
@@ -844,12 +845,32 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ApplyTableBinding, ApplyBindingSelection, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.CreateAndApplyImportTableBinding, CreateImportBinding, UpdateApplyBindingState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ImportBoundGridData, RefreshSelectedTable, UpdateBindingOwnership, (CommandItem.ExecutedHandler)null));
+            // The import binding options button; the selected table imported through its import
+            // binding by the operational planning scheduler; every bound table imported, and the
+            // tables bound to the selected table's active import binding (each also for the
+            // operational planning scheduler, only where the table allows manual import for it)
+            commands.Add(new CommandItem(DorvetecCommand.BindingOptions, (CommandItem.ExecuteHandler)null, UpdateSelectionState5, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportBoundGridDataIfYouAreAnOperationalPlanningSchedulerKindOfUser, ApplyPlanningSetting, UpdateTableAutoCommitState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllBoundGridData, ApplyOperationalPlanningSetting, UpdateHasBoundTablesState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllBoundGridDataIfYouAreAnOperationalPlanningSchedulerKindOfUser, ApplyOperationalPlanningSetting, UpdateAnyBoundTableState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllActiveBoundGridData, ApplyExportLogSetting, UpdateTableImportEnabled, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportAllActiveBoundGridDataIfYouAreAnOperationalPlanningSchedulerKindOfUser, ApplyExportLogSetting, UpdateTableAutoCommitState, (CommandItem.ExecutedHandler)null));
             // Binding the selected table (or log) to an export binding of the model or to a new
             // one of an exporter (the menu's items), and taking its import or export binding away
             commands.Add(new CommandItem(DorvetecCommand.SelectExportBindGridData, (CommandItem.ExecuteHandler)null, UpdateEnabledWhenLicensed, new CommandItem.ValueHandler(GetExportGridDataItems)));
             commands.Add(new CommandItem(DorvetecCommand.CreateAndApplyExportTableBinding, CreateExportBinding, UpdateEnabledWhenLicensed, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.UnbindImportGridData, ExecuteTableRefresh, QueryTableRefresh, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.UnbindExportGridData, ClearActiveExportBinding, UpdateExportEnabled, (CommandItem.ExecutedHandler)null));
+            // The export binding options button; the selected table (or log) exported through its
+            // export binding; the tables bound to the selected table's active export binding
+            // exported for the interactive run, or from the plan's tables for the plan
+            commands.Add(new CommandItem(DorvetecCommand.ExportBindingOptions, (CommandItem.ExecuteHandler)null, UpdateEnabledWhenPermitted, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportBoundGridData, ExecuteExport2, UpdateExportLabels, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportAllActiveBoundGridDataForInteractive, ExportSelectedTable, UpdateExportTableEnabled2, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportAllActiveBoundGridDataForPlan, ExportSecondarySelectedTable, UpdateSecondaryExportEnabled, (CommandItem.ExecutedHandler)null));
+            // The import and export order of the bound tables, each edited in a row editor
+            commands.Add(new CommandItem(DorvetecCommand.EditImportSequence, OpenFirstSelectionDialog, SetHasFirstItemsState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.EditExportSequence, OpenSecondSelectionDialog, SetHasSecondItemsState, (CommandItem.ExecutedHandler)null));
             // The selected table's CSV import and export
             commands.Add(new CommandItem(DorvetecCommand.ImportToTable, ImportCsvFile, QueryTableExportAllowed, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportFromTable, ExportTableToCsv, QueryHasActiveTable, (CommandItem.ExecutedHandler)null));
@@ -859,9 +880,24 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.CreateImportTableBinding, ApplyImportDefinition, UpdateImportDefinitionState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ListExportTableBindings, (CommandItem.ExecuteHandler)null, UpdateExportTableEnabled, new CommandItem.ValueHandler(GetExportTableMenuItems)));
             commands.Add(new CommandItem(DorvetecCommand.CreateExportTableBinding, ApplyExportDefinition, UpdateExportDefinitionState, (CommandItem.ExecutedHandler)null));
-            // Opening the model's import or export script data folder (one handler for both)
-            commands.Add(new CommandItem(DorvetecCommand.OpenImportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
-            commands.Add(new CommandItem(DorvetecCommand.OpenExportScriptDataFolder, OpenScriptDataFolder, (CommandItem.UpdateHandler)null, (CommandItem.ExecutedHandler)null));
+            // The bindings view's selected item removed (a table's binding, an importer, exporter,
+            // file store or script) or renamed in place
+            commands.Add(new CommandItem(DorvetecCommand.RemoveTableBinding, ResetTreeView, UpdateSelectionState3, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameTableBinding, BeginRenameTreeItem, UpdateSelectionState3, (CommandItem.ExecutedHandler)null));
+            // The bindings view's selected importer's configurations (add, the active one chosen by
+            // name, remove, rename), and the data connectors' import and interactive or plan export
+            commands.Add(new CommandItem(DorvetecCommand.AddGridDataConfiguration, ExecuteTreeAction, UpdateTreeFlagState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectActiveGridDataConfiguration, SetTreeValueFromText, UpdateTreeSelectionValue, new CommandItem.ValueHandler(GetTreeValue)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveActiveGridDataConfiguration, ResetTreeLayout, UpdateTreeRState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.RenameActiveGridDataConfiguration, ExecuteTreeCommandS, UpdateTreeSState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportForDataConnector, ExecuteTreeCommandU, UpdateTreeUState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportInteractiveForDataConnector, ExecuteTreeCommandV, UpdateExportInteractiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ExportPlanForDataConnector, ExecuteTreeCommandW, UpdateExportInteractiveState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ImportExportForDataConnectorCommandsShown, (CommandItem.ExecuteHandler)null, UpdateSetEnabledBM, (CommandItem.ExecutedHandler)null));
+            // Opening the model's import or export script data folder (one handler for both), from the
+            // bindings view
+            commands.Add(new CommandItem(DorvetecCommand.OpenImportScriptDataFolder, OpenScriptDataFolder, UpdateTreeAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.OpenExportScriptDataFolder, OpenScriptDataFolder, UpdateTreeAvailable, (CommandItem.ExecutedHandler)null));
             // Named views
             commands.Add(new CommandItem(DorvetecCommand.AddNamedView, AddNamedView2, UpdateHasNamedViewState, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ApplyCameraToNamedView, RenameNamedView, UpdateHasNamedViewState, new CommandItem.ValueHandler(BuildNamedViewItems)));
