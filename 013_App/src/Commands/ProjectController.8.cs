@@ -537,7 +537,7 @@ namespace Commands {
             string reason = this.ActiveRun?.InteractiveStaleReason;
             command.SetVisible(reason != null);
             command.SetEnabled(reason != null);
-            command.SetCaption(reason ?? string.Empty);
+            command.SetCurrentValue(reason ?? string.Empty);
         }
 
         void UpdateCompletionCommandState(CommandItem command) {
@@ -568,7 +568,7 @@ namespace Commands {
             string reason = this.ActiveRun?.StaleReason;
             command.SetVisible(reason != null);
             command.SetEnabled(reason != null);
-            command.SetCaption(reason ?? string.Empty);
+            command.SetCurrentValue(reason ?? string.Empty);
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ namespace Commands {
             }
             command.SetVisible(stale.Count > 0);
             command.SetEnabled(stale.Count > 0);
-            command.SetCaption(string.Join(", ", stale));
+            command.SetCurrentValue(string.Join(", ", stale));
         }
 
         void UpdateProgressIndicator(CommandItem command) {

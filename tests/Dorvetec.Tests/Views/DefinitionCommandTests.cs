@@ -223,6 +223,7 @@ namespace Dorvetec.Tests.Views
                 scenario.IsResultsStale = true;
                 controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
                 Assert.True(status.Visible);
+                Assert.StartsWith(scenario.Name + " (", status.Text);
                 responses.CloseView(services);
             });
         }
