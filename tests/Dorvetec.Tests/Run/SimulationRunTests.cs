@@ -149,8 +149,12 @@ namespace Dorvetec.Tests.Run
             Assert.Equal(11, entities.GetHierarchicalDisplayName().GetRunSpaceCount());
         }
 
-        [Fact]
-        public void A_source_linked_to_a_server_and_a_sink_sends_each_entity_along_the_links_to_be_served_and_destroyed()
+        /// <summary>
+        /// A new project's model with the standard library's objects placed along the x axis at the
+        /// given metres, each joined to the next by a link (the window's link tool joins two nodes
+        /// by a link of the model's link class), run to the stop time.
+        /// </summary>
+        static ExperimentRunner RunLinked(double endTimeHours, params (string Name, double X)[] placed)
         {
             var context = new ModelContext();
             LicenseStartup.TryStart(context, settings => { }, out _, out _);
@@ -161,25 +165,41 @@ namespace Dorvetec.Tests.Run
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
             ExperimentRunner model = project.Models[0];
             FacilityModel facility = model.aY();
-            var objects = (IIntelligentObjects)facility;
-            objects.CreateObject("Source", new FacilityLocation(0, 0, 0));
-            objects.CreateObject("Server", new FacilityLocation(0.2, 0, 0));
-            objects.CreateObject("Sink", new FacilityLocation(0.4, 0, 0));
-            // The window's link tool joins two nodes by a link of the model's link class.
             FacilityNode Node(string name) => facility.Connectors.Single(node => node.Name == name);
-            facility.AddConnector(LinkElement.GetFromContext(context), Node("Output@Source1"), Node("Input@Server1"), ElementScope.Public);
-            facility.AddConnector(LinkElement.GetFromContext(context), Node("Output@Server1"), Node("Input@Sink1"), ElementScope.Public);
+            for (int i = 0; i < placed.Length; i++)
+            {
+                ((IIntelligentObjects)facility).CreateObject(placed[i].Name, new FacilityLocation(placed[i].X, 0, 0));
+                if (i > 0)
+                    facility.AddConnector(LinkElement.GetFromContext(context), Node($"Output@{placed[i - 1].Name}1"), Node($"Input@{placed[i].Name}1"), ElementScope.Public);
+            }
             model.GetSettings().RunEndType = RunEndType.RunLength;
-            model.GetSettings().EndTimeHours = 10;
+            model.GetSettings().EndTimeHours = endTimeHours;
             model.RunFast(null);
+            return model;
+        }
 
-            // Entities leave the source at 0 to 10 hours and take 0.1 hours along each link and half
-            // an hour in the server: those of 0 to 9 hours have been served and destroyed by 9.7.
+        static double Destroyed(ExperimentRunner model) => System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().ChildRunSpaces
+            .Single(o => o.Name == "Sink1").StateRunSpaces.Single(state => state.Name == "NumberDestroyed").ExportTableValue());
+
+        [Fact]
+        public void A_source_linked_to_a_server_and_a_sink_sends_each_entity_along_the_links_to_be_served_and_destroyed()
+        {
+            ExperimentRunner model = RunLinked(10, ("Source", 0), ("Server", 0.2), ("Sink", 0.4));
+
+            // Entities leave the source at 0 to 10 hours and take a moment along each link and half
+            // an hour in the server: those of 0 to 9 hours have been served and destroyed.
             var placed = model.ActiveModel.GetRootRunSpace().ChildRunSpaces;
             var processing = (Station2)placed.Single(o => o.Name == "Server1").ElementRunSpaces.Single(e => e.Name == "Processing");
             Assert.Equal(10.0, processing.ExitedCount());
-            var destroyed = placed.Single(o => o.Name == "Sink1").StateRunSpaces.Single(state => state.Name == "NumberDestroyed");
-            Assert.Equal(10.0, System.Convert.ToDouble(destroyed.ExportTableValue()));
+            Assert.Equal(10.0, Destroyed(model));
+        }
+
+        [Fact]
+        public void An_entity_crosses_a_link_at_its_desired_speed_in_metres_per_second()
+        {
+            // The entity's speed of 2 metres per second takes it along 720 metres in 0.1 hours: the
+            // one of 0 hours is destroyed at 0.1, the one of 1 hour not before 1.1.
+            Assert.Equal(1.0, Destroyed(RunLinked(1.05, ("Source", 0), ("Sink", 720))));
         }
 
         [Fact]

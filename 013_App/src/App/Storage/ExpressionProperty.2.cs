@@ -15,7 +15,7 @@ namespace App.Storage
     {
         private IExpressionEvaluator compiledExpression;
 
-        private int integerValue;
+        private int integerValue = -1;
 
         /// <summary>
         /// Stores the units index passed with the expression (the step builders pass it after the
@@ -45,8 +45,8 @@ namespace App.Storage
             }
         }
 
-        /// <summary>The units index D stored.</summary>
-        public int GetUnitsIndex() => integerValue;
+        /// <summary>The units index D stored, else the definition's default units for the row.</summary>
+        public int GetUnitsIndex() => integerValue >= 0 ? integerValue : (GetDefinition() as App.Properties.NumericPropertyDefinition).GetDefaultUnitSubTypeFor(GetRow()?.DefinitionSet);
 
         /// <summary>The unit type of the value: the one its definition resolves for the row, as NumericProperty gives it.</summary>
         public UnitType GetUnitType() => (GetDefinition() as App.Properties.NumericPropertyDefinition).ResolveUnitType(GetRow());
@@ -68,15 +68,19 @@ namespace App.Storage
         /// <summary>
         /// The expression's value for the run context and object run space, evaluated for an
         /// element run space and, when given, a foreign one. An empty expression (nothing compiled)
-        /// is 0; an evaluation error stops it with an ExpressionException.
+        /// is 0; an evaluation error stops it with an ExpressionException. A number is read in the
+        /// property's units and given in base units, as NumericProperty gives its value.
         /// </summary>
         public ExpressionValue Evaluate(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace foreignElement, bool evaluationFlag = false)
         {
             if (compiledExpression == null)
                 return 0.0;
-            return foreignElement == null
+            ExpressionValue value = foreignElement == null
                 ? compiledExpression.GetExpressionValue(context, objectRunSpace, element, UnitType.Unspecified, 0, null, evaluationFlag, new ThrowingErrorSink())
                 : compiledExpression.GetForeignExpressionValue(context, objectRunSpace, element, foreignElement, UnitType.Unspecified, 0, null, evaluationFlag, new ThrowingErrorSink());
+            if (value.ResultType != Dorvetec.ExpressionResultType.Number)
+                return value;
+            return Csv.UnitConverter.ConvertToBase(GetUnitType(), GetUnitsIndex(), (Csv.IUnitFilterSource)(objectRunSpace as ElementRunSpace)?.GetRunSpaceContext().GetUnitConversions(), value.GetNumber());
         }
 
         public ExpressionValue Evaluate(IRunSpaceContext context, ObjectRunSpace objectRunSpace, bool evaluationFlag = false)
