@@ -203,6 +203,18 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_link_longer_than_the_gap_between_arrivals_holds_several_entities_at_once()
+        {
+            // Each entity takes two hours along the 14,400 metres, one entering every hour once the
+            // one before it is wholly on the link: all eleven of 0 to 10 hours have entered it, and
+            // those of 0 to 8 hours have left it.
+            ExperimentRunner model = RunLinked(10, ("Source", 0), ("Sink", 14400));
+            var link = model.ActiveModel.GetRootRunSpace().ChildRunSpaces.OfType<LinkRuntime>().Single();
+            Assert.Equal(11, link.RunInitializationSequence());
+            Assert.Equal(9, link.RaiseInitialized());
+        }
+
+        [Fact]
         public void The_new_node_class_command_adds_a_node_class_to_the_project()
         {
             var context = new ModelContext();

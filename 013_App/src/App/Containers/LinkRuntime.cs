@@ -1026,7 +1026,10 @@ internal class LinkRuntime : BreakpointRunSpace
             return;
 
         if (t.BS())
+        {
             this.ScheduleMovement(base.GetMaximumSize(), -((Agent2)t).IsReportable().j(), t.GetIsInitialized());
+            this.ScheduleTrailingEdgeEntered(t);
+        }
 
         t.bj().AdvanceHead();
 
@@ -2533,6 +2536,30 @@ internal class LinkRuntime : BreakpointRunSpace
         var item = scheduled.State() as Tuple<TravelingEntity, double>;
 
         this.CompleteEndOfLink(item.Item1, item.Item2);
+    }
+
+    /// <summary>
+    /// The traveller's trailing edge enters the link once its head has moved the length of it that
+    /// still lies behind the link (bQ) at its speed: then it has left where it came from, the link
+    /// takes the next traveller from its entry queue and the link's OnTrailingEdgeEntered process runs.
+    /// </summary>
+    private void ScheduleTrailingEdgeEntered(TravelingEntity t)
+    {
+        ScheduledItem csPendingEvent = this.GetTimeSource().a().A();
+        csPendingEvent.DueTime(this.GetTimeSource().d() + t.bQ() / ((Agent2)t).IsReportable().GetVelocity());
+        csPendingEvent.State(t);
+        csPendingEvent.Handler(new BreakpointHandler(this.OnTrailingEdgeEntered));
+        this.GetTimeSource().A(csPendingEvent);
+    }
+
+    private void OnTrailingEdgeEntered(ScheduledItem scheduled)
+    {
+        var t = (TravelingEntity)scheduled.State();
+        if (this.PendingEntity() != t)
+            return;
+
+        this.ClearPendingEntity();
+        this.FireOnTrailingEdgeEntered(t);
     }
 
     private void OnLeaderDeferredEndOfLink(ScheduledItem scheduled)
