@@ -208,6 +208,9 @@ internal class TransferNode : BreakpointRunSpace
         // A traveler on a global network travels on the global network of the facility it enters.
         if (entity.RaiseInitialized()?.Name == NetworkElementDefinition.GlobalScopeName) { entity.SetCurrentNetwork(CurrentFacilityRunSpace.GetHierarchicalDisplayName()); }
         FireOnEntered(entity);
+        // The OnEntered process may already have moved the entity on (a transfer step took it off
+        // the node) or begun destroying it: then it crosses no further.
+        if (entity.CurrentLocationType != EntityLocationType.Node || !ReferenceEquals(entity.OutgoingNode, this) || entity.IsDestroyPending()) { return; }
         if (ReferenceEquals(entity.DestinationNode, this)) { entity.DestinationNode = null; }
         if (NeedsDefaultCostCenter() && entity.DestinationNode is null)
         {
