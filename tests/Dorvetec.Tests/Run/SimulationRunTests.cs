@@ -207,11 +207,12 @@ namespace Dorvetec.Tests.Run
         {
             // Each entity takes two hours along the 14,400 metres, one entering every hour once the
             // one before it is wholly on the link: all eleven of 0 to 10 hours have entered it, and
-            // those of 0 to 8 hours have left it.
+            // those of 0 to 8 hours have left it and been destroyed in the sink.
             ExperimentRunner model = RunLinked(10, ("Source", 0), ("Sink", 14400));
             var link = model.ActiveModel.GetRootRunSpace().ChildRunSpaces.OfType<LinkRuntime>().Single();
             Assert.Equal(11, link.RunInitializationSequence());
             Assert.Equal(9, link.RaiseInitialized());
+            Assert.Equal(9.0, Destroyed(model));
         }
 
         [Fact]

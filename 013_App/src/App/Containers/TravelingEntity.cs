@@ -688,6 +688,8 @@ namespace App.Containers
         internal override void Destroy()
         {
             destroyed = true;
+            // The traveler leaves the station it is in, which admits the next one waiting to enter.
+            bH()?.a(this);
             base.Destroy();
         }
 
