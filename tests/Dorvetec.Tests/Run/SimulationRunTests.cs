@@ -154,7 +154,10 @@ namespace Dorvetec.Tests.Run
         /// given metres, each joined to the next by a link (the window's link tool joins two nodes
         /// by a link of the model's link class), run to the stop time.
         /// </summary>
-        static ExperimentRunner RunLinked(double endTimeHours, params (string Name, double X)[] placed)
+        static ExperimentRunner RunLinked(double endTimeHours, params (string Name, double X)[] placed) => RunLinked(endTimeHours, null, placed);
+
+        /// <summary>As above, with the library's definitions first edited (their elements' properties set).</summary>
+        static ExperimentRunner RunLinked(double endTimeHours, System.Action<DorvetecApp::App.FunctionBases.LibraryManager> edit, params (string Name, double X)[] placed)
         {
             var context = new ModelContext();
             LicenseStartup.TryStart(context, settings => { }, out _, out _);
@@ -163,6 +166,7 @@ namespace Dorvetec.Tests.Run
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             AddInDataSource project = controller.GetProjectContext().A();
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            edit?.Invoke(project.GetExternalLibraries());
             ExperimentRunner model = project.Models[0];
             FacilityModel facility = model.aY();
             FacilityNode Node(string name) => facility.Connectors.Single(node => node.Name == name);
@@ -192,6 +196,23 @@ namespace Dorvetec.Tests.Run
             var processing = (Station2)placed.Single(o => o.Name == "Server1").ElementRunSpaces.Single(e => e.Name == "Processing");
             Assert.Equal(10.0, processing.ExitedCount());
             Assert.Equal(10.0, Destroyed(model));
+        }
+
+        [Fact]
+        public void A_server_whose_station_holds_two_takes_in_the_next_entity_while_it_serves_one()
+        {
+            // An entity every quarter hour, each served half an hour in turn (the server seizes
+            // itself): by 2.1 hours those of 0 to 0.75 have left, one is served, one waits in the
+            // station for the server and the three others wait to enter it.
+            ExperimentRunner model = RunLinked(2.1, library =>
+            {
+                ((IPropertyObject)library.FindObjectDefinitionByName("Source").Elements3.Single(e => e.Name == "EntityArrivals")).Properties["TimeInterval"].Value = "0.25";
+                ((IPropertyObject)library.FindObjectDefinitionByName("Server").Elements3.Single(e => e.Name == "Processing")).Properties["InitialCapacity"].Value = "2";
+            }, ("Source", 0), ("Server", 0.2), ("Sink", 0.4));
+            var processing = (Station2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == "Server1").ElementRunSpaces.Single(e => e.Name == "Processing");
+            Assert.Equal(2.0, processing.EntryQueue().NumberInQueue);
+            Assert.Equal(3.0, processing.ServerQueue().NumberInQueue);
+            Assert.Equal(4.0, Destroyed(model));
         }
 
         [Fact]

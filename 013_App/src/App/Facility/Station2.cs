@@ -335,7 +335,14 @@ namespace App.Facility
 						ReservedEntity().CurrentLocationObject().ReleaseEntity( ReservedEntity());
 					}
 
-					EnterStation( ReservedEntity(), token);
+					TravelingEntity entered = ReservedEntity();
+					EnterStation( entered, token);
+					// Once entered the entity is wholly in the station: its transfer ends (unless its
+					// entered logic already ended it or moved it on), freeing the entry for the next.
+					if (ReservedEntity() == entered)
+					{
+						GetRunSpaceContext();
+					}
 
 					return true;
 				}
