@@ -837,9 +837,9 @@ namespace Commands
 		}
 
 		/// <summary>
-		/// Writes the active model's documentation as the expression reference guide (its
-		/// builtin functions, states, elements and objects, as one HTML page) to the user's
-		/// documentation folder, and opens it. Nothing is written when no model is active.
+		/// Writes the active model's documentation report (the items its class owns, as the options
+		/// choose) as one HTML page to the user's documentation folder, and opens it; with Output XML,
+		/// the report XML too, beside it. Nothing is written when no model is active.
 		/// </summary>
 		internal void GenerateDocumentationReport(global::Parsing.XmlWriteContext writeContext, DocumentationOptions options)
 		{
@@ -860,9 +860,15 @@ namespace Commands
 				fileName = fileName.Replace(invalid, '_');
 			}
 			string path = Path.Combine(folder, fileName);
+			var report = new DocumentationReportWriter(run.GetFacilityModel(), options);
+			System.Xml.Linq.XDocument documentation = report.WriteXml(writeContext);
 			using (StreamWriter writer = new StreamWriter(path))
 			{
-				new ReferenceGuideWriter(run, this).WriteGuide(writer);
+				report.WriteHtml(writer, documentation);
+			}
+			if (options.OutputXml)
+			{
+				documentation.Save(Path.ChangeExtension(path, ".xml"));
 			}
 			host?.OpenLink(path);
 		}
