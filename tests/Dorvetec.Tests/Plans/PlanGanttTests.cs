@@ -23,6 +23,7 @@ using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Timeline;
 using Dorvetec.Tests.MainWindow;
 using Dorvetec.Tests.Project;
+using Dorvetec.Tests.Views;
 using PlexityHide.GTP;
 using Xunit;
 using ElementScope = DorvetecApp::Dorvetec.DorvetecEnums.ElementScope;
@@ -103,6 +104,40 @@ namespace Dorvetec.Tests.Plans
                 Assert.Equal(0, runner.GetInteractiveLogs().g().Count);
                 Assert.Empty(gantt.Grid.RootNodes);
             }, ExperimentRunner.RunMode.InteractiveMode);
+        }
+
+        [Fact]
+        public void The_plans_resource_gantt_shows_an_object_that_logs_its_usage_with_its_usage_bar_at_its_times()
+        {
+            ViewFactoryTests.InWindow(window =>
+            {
+                // As in Results/ResourceUsageLogTests: the placed object logs its usage; the model's
+                // process seizes it as the run starts and releases it three hours later.
+                var controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = ProjectFileTests.NewProject(controller);
+                ExperimentRunner runner = project.Models[0];
+                DateTime start = new DateTime(2026, 3, 2, 8, 0, 0);
+                runner.GetSettings().StartTime = start;
+                AttachedObjectType resource = ProjectFileTests.Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
+                resource.CJ().HXJ = "True";
+                resource.propertyGroup.Bz();
+                FlowBuilder.StartBuilder(runner.GetFacilityModel(), ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                    .Seize(Dorvetec.DorvetecEnums.OwnerType.ParentObject, Dorvetec.DorvetecEnums.ObjectSeizeType.Specific, resource.Name).Delay("3")
+                    .Release(Dorvetec.DorvetecEnums.OwnerType.ParentObject, Dorvetec.DorvetecEnums.ObjectSeizeType.Specific, resource.Name).End()
+                    .Steps().ForEach(step => step.propertyGroup.Bz());
+                Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
+                runner.RunSilent(() => { });
+
+                var resources = new PlanRiskResultsPresenter(runner, controller, null);
+                var resourceView = new DorvetecApp::App.Experimentation.ResourceGanttView();
+                resourceView.BindPresenter(resources, controller.GetCommandDispatcher());
+                resources.LoadAsync(resourceView).Wait();
+                GridNode row = resourceView.Controls.OfType<Gantt>().Single().Grid.RootNodes.Cast<GridNode>().Single();
+                Assert.Equal(resource.Name, row.GetCell(0).Content.Value);
+                var bars = GanttRow.FromGridNode(row).Layers.Cast<Layer>().SelectMany(layer => layer.Cast<TimeItem>());
+                // Its usage bar, from the seize to the release (its row's summary range spans the same).
+                Assert.Equal(new[] { (start, start.AddHours(3)) }, bars.Where(bar => bar.UserReference is UsageItem).Select(bar => (bar.Start, bar.Stop)));
+            });
         }
 
         /// <summary>

@@ -40,12 +40,12 @@ namespace App.Adapters2
         {
             get
             {
-                // A referenced owner gets no category, so an empty string is shown.
-                if (subject.Owner.IsAReference())
+                // A display category given by reference gets no category, so an empty string is shown.
+                if (subject.GetDisplayInfo().IsAReference())
                 {
                     return string.Empty;
                 }
-                return subject.Owner.Category;
+                return subject.GetDisplayInfo().Category;
             }
         }
 
