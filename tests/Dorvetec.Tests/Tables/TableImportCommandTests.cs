@@ -3,6 +3,7 @@ extern alias DorvetecApp;
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::App.Tables;
 using DorvetecApp::Commands;
@@ -15,7 +16,7 @@ using static Dorvetec.Tests.Views.ViewFactoryTests;
 
 namespace Dorvetec.Tests.Tables
 {
-    /// <summary>The tables view's import binding commands over a table bound to the XML grid data add-in.</summary>
+    /// <summary>The tables view's import commands: its binding commands over a table bound to the XML grid data add-in, and its CSV import.</summary>
     public class TableImportCommandTests
     {
         /// <summary>
@@ -90,6 +91,36 @@ namespace Dorvetec.Tests.Tables
                 // The model's picker sets the binding of that name active on every table that has one.
                 controller.SetCommandValue(DorvetecCommand.SelectGlobalTableDataImportBinding, names[0]);
                 Assert.Equal(names[0], table.ImportBinding.Name);
+            });
+        }
+
+        [Fact]
+        public void A_row_an_add_in_made_stays_when_a_CSV_file_is_imported_into_its_table()
+        {
+            InTablesView(0, (controller, table, xml) =>
+            {
+                table.Name = "Orders";
+                // The add-in's row, made through the API of the design context the window hands a design add-in.
+                new DesignContext(controller).ActiveModel.Tables["Orders"].Rows.Create().Properties["Id"].Value = "A1";
+                string csv = Path.Combine(Path.GetDirectoryName(xml), "orders.csv");
+                File.WriteAllText(csv, "Id\nB2\nC3\n");
+
+                // The command's file dialog is answered with the file, typed into its file name box and opened.
+                using (var answer = new Timer { Interval = 200 })
+                {
+                    answer.Tick += (sender, e) =>
+                    {
+                        foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
+                        {
+                            dialog.ActiveControl.Text = csv;
+                            ((Button)dialog.AcceptButton).PerformClick();
+                        }
+                    };
+                    answer.Start();
+                    controller.RunCommand(DorvetecCommand.ImportToTable);
+                }
+
+                Assert.Equal(new[] { "A1", "B2", "C3" }, GridDataProviderTests.Rows(table));
             });
         }
     }

@@ -223,7 +223,13 @@ namespace App.Model
 
         IEnumerator<GalteZa.IRow> IEnumerable<GalteZa.IRow>.GetEnumerator() => Items.Cast<GalteZa.IRow>().GetEnumerator();
 
-        GalteZa.IRow GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Create() => AddNew();
+        /// <summary>An add-in's new row is a row of the list at once, as one a grid commits (no pending row a later CancelNew takes out).</summary>
+        GalteZa.IRow GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Create()
+        {
+            TableRow row = AddNew();
+            EndNew(Count - 1);
+            return row;
+        }
 
         bool GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Remove(GalteZa.IRow item) => item is TableRow row && Remove(row);
 
