@@ -224,6 +224,69 @@ namespace Dorvetec.Tests.Views
             });
         }
 
+        // The values a plot's line shows: a series of the chart its plot draws with (the plot, its chart adapter, the adapter's chart).
+        static double[] Plotted(DorvetecApp::AgentPopulations.IDisplayInstance display)
+        {
+            object plotted = display.TopLevelDisplays.Single(d => d is DorvetecApp::App.ChartHosting.StatusPlotObject);
+            foreach (string field in new[] { "plot", "chart", "chart" })
+                plotted = plotted.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(plotted);
+            return ((DevExpress.XtraCharts.Native.Chart)plotted).Series.Cast<DevExpress.XtraCharts.Series>().SelectMany(series => series.Points.Cast<DevExpress.XtraCharts.SeriesPoint>()).Select(point => point.Values.Single()).ToArray();
+        }
+
+        [Fact]
+        public void A_label_gauge_and_plot_on_a_models_facility_view_and_dashboard_in_the_window_show_its_state_during_and_after_a_run()
+        {
+            InWindow(window =>
+            {
+                // The model's state, set to 3 an hour into its run and to 7 an hour later; the run ends at three hours.
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = NewProject(controller);
+                ExperimentRunner model = project.Models[0];
+                FacilityModel facility = model.GetFacilityModel();
+                facility.GetStates().Add(new DorvetecApp::App.Model.StateVariable2("Level", false, false));
+                DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(facility, ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null).Begin
+                    .Delay("1").Assign("Level", "3").Delay("1").Assign("Level", "7").End().Steps().ForEach(step => step.propertyGroup.Bz());
+                model.GetSettings().RunEndType = global::Dorvetec.RunEndType.RunLength;
+                model.GetSettings().EndTimeHours = 3;
+
+                // Below the licence gate of the model's view layout: its facility view and dashboard, opened with
+                // the window's services, each with a label, a gauge and a plot of the state.
+                var services = Field<ServiceHost>(window, "hostServices");
+                var facilityView = new DorvetecApp::App.Gauges.FacilityViewHost(null, controller, model, project.bd());
+                var dashboard = new DorvetecApp::App.Gauges.DashboardViewHost(null, controller, model);
+                facilityView.ShowView(services);
+                dashboard.ShowView(services);
+                Application.DoEvents();
+                var shown = new DorvetecApp::App.Drawing.ObjectHost[] { facilityView.GetFacilityView().GetFacilityHost(), dashboard.GetDashboardView().GetDashboardView() }.Select(graphics =>
+                {
+                    var label = graphics.CreateStatusLabel(new AldaLix.Vector3(0, 0, 0), new AldaLix.Vector3(2, 0, 1));
+                    label.SetExpressionText("Level");
+                    var gauge = graphics.D(new AldaLix.Vector3(3, 0, 0), new AldaLix.Vector3(5, 0, 2));
+                    gauge.SetExpression("Level");
+                    var plot = graphics.CreateStatusChartObject(new AldaLix.Vector3(6, 0, 0), new AldaLix.Vector3(9, 0, 2));
+                    plot.GetGridBinder().C().GetValueExpression().A("Level");
+                    return new[] { graphics.GetDisplay(label), graphics.GetDisplay(gauge), graphics.GetDisplay(plot) };
+                }).ToList();
+
+                void ShowsLevel(double level)
+                {
+                    foreach (var displays in shown)
+                    {
+                        Assert.Equal(level.ToString(), ((DorvetecApp::Displays.IDisplayText)displays[0].TopLevelDisplays.Single()).Text);
+                        Assert.Equal(level, ((DorvetecApp::Displays.IDisplayGauge)displays[1].TopLevelDisplays.Single()).Value);
+                        Assert.Equal(level, Plotted(displays[2]).Last());
+                    }
+                }
+                model.RunFast(() => { if (model.ActiveModel != null && model.ActiveModel.GetRunClock().CurrentTime() >= 1) model.CancelRun(); }, ExperimentRunner.RunMode.InteractiveMode, 1);
+                ShowsLevel(3);
+                model.RunFast(null);
+                ShowsLevel(7);
+                facilityView.CloseView(services);
+                dashboard.CloseView(services);
+                model.EndRunSafely();
+            });
+        }
+
         [Fact]
         public void After_a_run_an_objects_dashboard_opens_in_the_window_with_its_gauge_and_plot_showing_the_value_the_run_set()
         {
@@ -254,11 +317,7 @@ namespace Dorvetec.Tests.Views
                 Application.DoEvents();
                 var shown = view.Model().GetProject().y().ToList();
                 Assert.Equal(0.75, ((DorvetecApp::Displays.IDisplayGauge)shown.Single(d => d.Source == gauge).TopLevelDisplays.Single()).Value);
-                object plotted = shown.Single(d => d.Source == plot).TopLevelDisplays.Single(d => d is DorvetecApp::App.ChartHosting.StatusPlotObject);
-                // The plot's line is a series of the chart its plot draws with (the plot, its chart adapter, the adapter's chart).
-                foreach (string field in new[] { "plot", "chart", "chart" })
-                    plotted = plotted.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(plotted);
-                Assert.Equal(0.75, ((DevExpress.XtraCharts.Native.Chart)plotted).Series.Cast<DevExpress.XtraCharts.Series>().Single().Points.Single().Values.Single());
+                Assert.Equal(new[] { 0.75 }, Plotted(shown.Single(d => d.Source == plot)));
                 view.CloseView(services);
                 model.EndRunSafely();
             });

@@ -86,9 +86,53 @@ namespace App.Drawing
 			return runner ?? facility?.Runtime;
 		}
 
+		/// <summary>
+		/// Shows the graphics for the run: as a placed object's dashboard (RunSpaceDisplay) follows its
+		/// runner, each new and each refreshed run updates them with its run space, a reset takes them back.
+		/// </summary>
 		public void AttachRunner(ExperimentRunner runner)
 		{
+			if (this.runner != null)
+			{
+				Unsubscribe();
+			}
 			this.runner = runner;
+			if (runner != null)
+			{
+				Subscribe();
+			}
+		}
+
+		private void Subscribe()
+		{
+			runner.AddReplacementRequested(new EventHandler(OnRunSpaceChanged));
+			runner.E(OnRunSpaceChanged);
+			runner.B(OnRunSpaceReset);
+		}
+
+		private void Unsubscribe()
+		{
+			runner.RemoveReplacementRequested(new EventHandler(OnRunSpaceChanged));
+			runner.e(OnRunSpaceChanged);
+			runner.b(OnRunSpaceReset);
+		}
+
+		private void OnRunSpaceChanged(object sender, EventArgs e)
+		{
+			UpdateGraphics(DisplayGroupKind.Animated, ((ExperimentRunner)sender).ActiveModel?.O(), AnimationUpdateContext);
+		}
+
+		private void OnRunSpaceReset(object sender, EventArgs e)
+		{
+			UpdateGraphics(DisplayGroupKind.Static, null, null);
+		}
+
+		private void UpdateGraphics(DisplayGroupKind kind, ObjectRunSpace runSpace, PlacementContext placement)
+		{
+			foreach (IDisplayInstance display in y())
+			{
+				display.UpdateGraphics(kind, RenderTarget, this, Vector3.UNIT_SCALE, null, runSpace, placement);
+			}
 		}
 
 		public void AttachRuntime(ExperimentRunner runtime)
@@ -341,6 +385,13 @@ namespace App.Drawing
 			}
 		}
 
+		/// <summary>An element that enters the container comes with its graphic.</summary>
+		protected override void OnObjectAdded(IDisplayContainer element)
+		{
+			base.OnObjectAdded(element);
+			RefreshGraphics(element);
+		}
+
 		/// <summary>An element that leaves the container leaves with its graphic.</summary>
 		protected override void OnObjectRemoving(IDisplayContainer element, AgentPopulations.ChangeKind.RemoveKind kind)
 		{
@@ -543,6 +594,7 @@ namespace App.Drawing
 		{
 			if (disposing)
 			{
+				AttachRunner(null);
 				facility?.DetachListenerSource(new Action<Action<IParentObjectListener>>(ForEachChildObjectChangeListener));
 			}
 		}
