@@ -65,7 +65,6 @@ namespace Dorvetec.Tests.Views
                     view.SetEditorContext(controller);
                     graphics.Host = scene;
                     view3D.ViewportWidth().A(scene, view);
-                    view.SetViewControl(view3D.ViewportWidth());
                     job(controller, project, view, view3D.ViewportWidth());
                 }
             });
@@ -97,12 +96,26 @@ namespace Dorvetec.Tests.Views
             });
         }
 
+        // The model's facility view, opened in the window below the licence gate of the model's view layout, as
+        // ViewFactoryTests opens it: its view and the camera viewport of the 3D control the window shows it in.
+        private static FacilityView ShowFacilityView(DorvetecDesign window, ProjectController controller, ExperimentRunner model, out CameraViewport viewport)
+        {
+            var facility = new DorvetecApp::App.Gauges.FacilityViewHost(null, controller, model, model.Model.bd());
+            facility.ShowView(MainWindowTests.Field<DorvetecApp::App.ResourceLocations.ServiceHost>(window, "hostServices"));
+            Application.DoEvents();
+            viewport = ((DorvetecApp::App.Dashboards.FacilityView)facility.HostView).Facility3DView.ViewportWidth();
+            return facility.GetFacilityView();
+        }
+
         [Fact]
         public void A_named_view_saved_with_the_project_sets_the_camera_back_when_gone_to_in_the_opened_project()
         {
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NamedView-" + Guid.NewGuid().ToString("N") + ".spfx");
-            WithFacilityView((controller, project, view, viewport) =>
+            ViewFactoryTests.InWindow(window =>
             {
+                ProjectController controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = ProjectFileTests.NewProject(controller);
+                FacilityView view = ShowFacilityView(window, controller, project.Models[0], out CameraViewport viewport);
                 viewport.SetDefaultView(DorvetecApp::EvlaRex.DisplayOrientation.Perspective);
                 viewport.RotateAroundTarget(new Radian(0.5));
                 Vector3 position = viewport.CameraObject.Position, direction = viewport.CameraObject.Direction;
@@ -115,12 +128,7 @@ namespace Dorvetec.Tests.Views
                 AddInDataSource opened;
                 using (var stream = System.IO.File.OpenRead(path))
                     opened = controller.ReadProjectStreamAsync(path, stream, format, true).Result;
-                var graphics = (ObjectView)opened.Models[0].GetFacilityModel().co();
-                var reopened = new FacilityView(graphics, opened.bd());
-                var scene = (SceneDisplay)viewport.SceneHost.GetOwner().CreateHost(HostKind.Standard);
-                graphics.Host = scene;
-                viewport.A(scene, reopened);
-                reopened.SetViewControl(viewport);
+                FacilityView reopened = ShowFacilityView(window, controller, opened.Models[0], out viewport);
                 Assert.NotEqual(position, viewport.CameraObject.Position);
 
                 reopened.NamedViews.GoToView(reopened.NamedViews.ViewList.Single(v => v.Name == "Entrance"));

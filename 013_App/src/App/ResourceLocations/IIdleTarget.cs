@@ -127,6 +127,7 @@ namespace App.ResourceLocations
 			if (graphics.Host == null)
 				graphics.Host = controller.ThumbnailSource().CreateHost(HostKind.Standard);
 			control.ViewportWidth().Initialize(graphics.Scene, view);
+			view.SetViewControl(control.ViewportWidth());
 		}
 
 		/// <summary>The definitions and other item lists, in the tree's item list control.</summary>
