@@ -760,13 +760,16 @@ namespace AgentPopulations
 
         public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
+            IDisplayContainer element = changed as IDisplayContainer;
+            // The changed element's graphic shows it as it now is (its place, look and text).
+            if (refresh && element != null && displays.TryGetValue(element, out IDisplayInstance display))
+                display.UpdateGraphics(DisplayGroupKind.Static, Host, this, AldaLix.Vector3.UNIT_SCALE, null, null, null);
             if (changeBatchCount > 0)
             {
                 changedInBatch = true;
                 return;
             }
             this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));
-            IDisplayContainer element = changed as IDisplayContainer;
             objectsChanged?.Invoke(this, new ObjectsChangedEventArgs(element == null ? null : new[] { new ObjectChange(element) }));
             graphChanged?.Invoke(this, new kgz());
         }

@@ -108,6 +108,25 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
+        public void An_object_moved_in_the_facility_view_shown_in_the_window_stands_at_its_new_location_in_the_renderers_scene()
+        {
+            ViewFactoryTests.InWindow(window =>
+            {
+                ProjectController controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = ProjectFileTests.NewProject(controller);
+                AttachedObjectType placed = ProjectFileTests.Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
+                FacilityView view = ShowFacilityView(window, controller, project.Models[0], out CameraViewport viewport);
+
+                // The move commands end with the view's move of its one selected object.
+                view.GetFacilityHost().SelectObject(view.GetFacilityHost().GetObjectNode(placed));
+                view.MoveSingleObjectTo(new AldaLix.Vector3(12, 0, 9));
+                Assert.True(viewport.TryRenderFrame());
+                IOgreSceneNode node = Children(viewport.SceneHost.GetSceneManager().RootSceneNode).Single(n => n.NumChildren() > 0);
+                Assert.Equal(new[] { 12.0, 0, 9 }, new[] { node.Position.x, node.Position.y, node.Position.z }.Select(c => Math.Round(c, 6)));
+            });
+        }
+
+        [Fact]
         public void A_named_view_saved_with_the_project_sets_the_camera_back_when_gone_to_in_the_opened_project()
         {
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NamedView-" + Guid.NewGuid().ToString("N") + ".spfx");
