@@ -248,6 +248,8 @@ namespace App.Facility
             if (ee != null && Runtime != null && Runtime.IsActiveModel(this) && Runtime.Model != null)
             {
                 Runtime.Model.GetSearchIndex().SetSearchItem(ee, SearchKeys.Definitions, Runtime);
+                // An object (a placed object, element, process or step) hands in its name and its property values too.
+                (ed as ObjectInstance)?.SubmitToSearch(Runtime.Model.GetSearchIndex(), Runtime);
             }
         }
         private void UnregisterName(string ec, object ed)
