@@ -380,6 +380,9 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.SelectExperimentationAddIn, LoadAddInDefinition, WriteAddInFlag, new CommandItem.ValueHandler(BuildAddInMenu)));
             commands.Add(new CommandItem(DorvetecCommand.CurrentExperimentationAddIn, (CommandItem.ExecuteHandler)null, WriteAddInCaption, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ClearExperimentationAddIn, OpenAddInSettings, WriteAddInEnabled, (CommandItem.ExecutedHandler)null));
+            // The design add-ins' menu (its items, one a loaded add-in) and the run of the item chosen
+            commands.Add(new CommandItem(DorvetecCommand.SelectDesignAddIn, (CommandItem.ExecuteHandler)null, UpdateDesignAddInsState, new CommandItem.ValueHandler(BuildDesignAddInItems)));
+            commands.Add(new CommandItem(DorvetecCommand.RunDesignAddIn, ExecuteDesignAddIn, ShowDesignAddInsMenu, (CommandItem.ExecutedHandler)null));
             // Financials, resource work exceptions and plan baselines
             commands.Add(new CommandItem(DorvetecCommand.FinancialsOptions, (CommandItem.ExecuteHandler)null, WriteCanSaveFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.SetDefaultCurrency, WriteCurrencyDefault, WriteCurrencyFilter, new CommandItem.ValueHandler(GetCurrencyCodes)));

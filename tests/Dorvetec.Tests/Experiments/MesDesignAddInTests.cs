@@ -64,16 +64,18 @@ namespace Dorvetec.Tests.Experiments
         /// </summary>
         static void Execute(IDesignAddIn addIn, IModel model)
         {
-            MainWindow.MainWindowTests.OnWindowThread(() =>
+            MainWindow.MainWindowTests.OnWindowThread(() => ClosingWhatOpens(() => addIn.Execute(new Design { ActiveModel = model })));
+        }
+
+        static void ClosingWhatOpens(Action run)
+        {
+            var open = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList();
+            using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
             {
-                var open = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList();
-                using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
-                {
-                    closer.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Except(open).ToList().ForEach(form => form.Close());
-                    closer.Start();
-                    addIn.Execute(new Design { ActiveModel = model });
-                }
-            });
+                closer.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Except(open).ToList().ForEach(form => form.Close());
+                closer.Start();
+                run();
+            }
         }
 
         void WriteMesTable(string name, params string[][] rows)
@@ -91,25 +93,62 @@ namespace Dorvetec.Tests.Experiments
         [Fact]
         public void Import_downtime_fills_each_listed_objects_work_period_exceptions_from_the_MES_log()
         {
-            var project = new FreeSpaceSteeringModel(context);
+            IIntelligentObject press = PressListedWithDowntime(new FreeSpaceSteeringModel(context), out IModel facility);
+
+            Execute(AddIn("Import Downtime"), facility);
+
+            var exceptions = (IRepeatingProperty)press.Properties["WorkPeriodExceptions"];
+            Assert.Equal(1, exceptions.Rows.Count);
+        }
+
+        /// <summary>
+        /// A new model of the project holding the object Press, of a class of its own, listed in the model's table Ents, and the
+        /// MES log of its downtime (and of another's).
+        /// </summary>
+        IIntelligentObject PressListedWithDowntime(DorvetecApp::AddInRegistry.AddInDataSource project, out IModel facility)
+        {
             string machine = project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, "Machine", null).Name;
             project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
             var model = project.Models.Last().GetFacility();
             Table2 table = model.AddNewTable();
             table.Name = "Ents";
             table.GetScopeContext().AddPropertyDefinition(new DorvetecApp::App.Model.PropertyDefinition("ent_name"));
-            IModel facility = model;
+            facility = model;
             facility.Tables["Ents"].Rows.Create().Properties["ent_name"].Value = "Press";
             IIntelligentObject press = facility.Facility.IntelligentObjects.CreateObject(machine, FacilityLocation.Zero);
             press.ObjectName = "Press";
             WriteMesTable("Dorvetec_Util_Log_View", new[] { "ent_name", "event_time_local", "event_end_time", "reas_desc" },
                 new[] { "Press", "1/2/2026 8:00:00 AM", "1/2/2026 9:30:00 AM", "Jam" },
                 new[] { "Lathe", "1/2/2026 8:00:00 AM", "1/2/2026 9:00:00 AM", "Setup" });
+            return press;
+        }
 
-            Execute(AddIn("Import Downtime"), facility);
+        // The window's design add-ins with the add-in loaded from the add-in's file (the scan of UserExtensions refuses
+        // unsigned add-ins without a licence; the gate stays, the load below it is the same).
+        sealed class LoadedDesignAddIns : DorvetecApp::App.ResourceLocations.AddInCollection
+        {
+            public LoadedDesignAddIns(IDesignAddIn addIn) : base(new string[0], null, null)
+            {
+                loadedItems.Add(new LoadedItem<IDesignAddIn>(addIn, false));
+            }
+        }
 
-            var exceptions = (IRepeatingProperty)press.Properties["WorkPeriodExceptions"];
-            Assert.Equal(1, exceptions.Rows.Count);
+        [Fact]
+        public void A_design_add_in_loaded_from_UserExtensions_runs_on_the_active_model_through_the_windows_run_design_add_in_command()
+        {
+            Views.ViewFactoryTests.InWindow(window =>
+            {
+                var controller = MainWindow.MainWindowTests.Field<DorvetecApp::Commands.ProjectController>(window, "sessionManager");
+                controller.RunCommand(DorvetecApp::Dorvetec.Subdermal.DorvetecCommand.NewProject);
+                IIntelligentObject press = PressListedWithDowntime(controller.GetProjectContext().A(), out IModel facility);
+                controller.SetActiveRun(controller.GetProjectContext().A().Models.Last());
+                DorvetecApp::Commands.DesignContextAccessor.SetModelViewState(controller.GetServices(), new LoadedDesignAddIns(AddIn("Import Downtime")));
+
+                // The design add-ins menu's item of the first add-in.
+                ClosingWhatOpens(() => controller.SetCommandValue(DorvetecApp::Dorvetec.Subdermal.DorvetecCommand.RunDesignAddIn, 0));
+
+                Assert.Equal(1, ((IRepeatingProperty)press.Properties["WorkPeriodExceptions"]).Rows.Count);
+            });
         }
 
         [Fact]
