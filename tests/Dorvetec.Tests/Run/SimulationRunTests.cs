@@ -161,7 +161,13 @@ namespace Dorvetec.Tests.Run
         {
             var context = new ModelContext();
             LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            return RunLinked(new ProjectController(null, context), endTimeHours, edit, placed);
+        }
+
+        /// <summary>As above, in a new project of the controller given (the main window's).</summary>
+        internal static ExperimentRunner RunLinked(ProjectController controller, double endTimeHours, System.Action<DorvetecApp::App.FunctionBases.LibraryManager> edit, params (string Name, double X)[] placed)
+        {
+            ModelContext context = controller.GetServices();
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             AddInDataSource project = controller.GetProjectContext().A();

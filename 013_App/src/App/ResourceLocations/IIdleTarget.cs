@@ -195,7 +195,7 @@ namespace App.ResourceLocations
 		public object CreateTableReportsView(TableReportController reports) => AddReport(reports);
 		public object CreateInteractiveDashboardReportView(DashboardReportBase report) => AddControl(new App.Dashboards.DashboardReportView(report, Commands));
 
-		public object CreateInteractiveResultGridView(ResultGridSource results) => AddControl(new App.Experimentation.InteractiveResultsGridView(Commands));
+		public object CreateInteractiveResultGridView(ResultGridSource results) => AddControl(new App.Experimentation.InteractiveResultsGridView(Commands) { Results = results });
 		public object CreateExperimentResultGridView(ExperimentResultSource history) => AddControl(new App.Experimentation.ExperimentResultsGridView(Commands));
 		public object CreateTargetResultsView(TargetResultsView table) => AddControl(new Timeline.TargetResultsView(Commands) { Analysis = table });
 		public object CreateExperimentResponseView(ExperimentResponseSource manager) => AddControl(new App.Experimentation.ExperimentResponseView(Commands) { Run = manager });

@@ -17,6 +17,7 @@ namespace App.Grid.TimeEditors
         private readonly IContainer components = new Container();
         private readonly CommandBinder commandBinder;
         private readonly LabelControl statusLabel;
+        private App.Caching.NamedViewsHolder results;
         protected PivotGridControl ResultsPivot;
         protected PivotGridField ResultField;
         protected PivotGridField AggAverage;
@@ -47,6 +48,20 @@ namespace App.Grid.TimeEditors
             this.commandBinder = new CommandBinder(this.components);
             this.commandBinder.SetCommand(this.statusLabel, this.LabelUpdateCommand);
             this.commandBinder.CommandManager = commandManager;
+        }
+
+        /// <summary>
+        /// The results the grid shows: the pivot summarises the source's summary data.
+        /// </summary>
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public App.Caching.NamedViewsHolder Results
+        {
+            get { return this.results; }
+            set
+            {
+                this.results = value;
+                this.ResultsPivot.DataSource = value.SummaryData;
+            }
         }
 
         /// <summary>
