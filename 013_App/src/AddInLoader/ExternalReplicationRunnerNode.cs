@@ -850,6 +850,11 @@ namespace AddInRegistry
                 outcome.InputParameters = GetInputParameterResults();
                 outcome.EndSimulationTime = endSimulationTime;
                 outcome.RowFilter = HWN;
+                // The table target results the request asks for, evaluated at the run's end.
+                HWn = wr.GetGenerateTableTargetData() ? new ResultsBody() : null;
+                if (HWn != null)
+                    foreach (Table2 table in ResultTables.GetFacility().GetTables())
+                        HWn.Add(table, ResultTables.ActiveModel.GetRootRunSpace());
                 outcome.ResultsBody = HWn;
                 outcome.StatisticsArchive = statistics;
                 outcome.WrittenFiles = dAd;

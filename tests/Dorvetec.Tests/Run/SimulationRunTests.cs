@@ -39,7 +39,7 @@ namespace Dorvetec.Tests.Run
             return Build(project.c(project.Bh() - 1), triggeringEvent);
         }
 
-        static ExperimentRunner Build(ExperimentRunner model, string triggeringEvent = "Arrivals.Event")
+        internal static ExperimentRunner Build(ExperimentRunner model, string triggeringEvent = "Arrivals.Event")
         {
             ModelContext context = model.Model.ay();
             FacilityModel facility = model.aY();

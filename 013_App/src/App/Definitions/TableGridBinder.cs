@@ -514,10 +514,10 @@ namespace App.Definitions
                     {
                         using (ParentElement.Parent.BeginBulkUpdate())
                         {
-                            // Row data may sit in a separate file referenced from this element;
-                            // that is tried first, and only if it reports nothing read are the
-                            // rows read inline.
-                            if (XmlHelper.A(R, XmlContext, (XmlReader R2, LoadContext X2) => ReadRowElements(R2, X2, ParentElement), false))
+                            // Row data may sit in a separate file referenced from this element
+                            // (its rows one after another); that is tried first, and only if it
+                            // reports nothing read are the rows read inline.
+                            if (XmlHelper.A(R, XmlContext, (XmlReader R2, LoadContext X2) => ReadRowFile(R2, X2, ParentElement), false))
                             {
                                 return true;
                             }
@@ -532,6 +532,16 @@ namespace App.Definitions
         {
             RowReader RowState = new(XmlContext, ParentElement, Rows);
             return XmlHelper.A(Reader, "Row", in RowState);
+        }
+
+        private bool ReadRowFile(XmlReader Reader, LoadContext XmlContext, Table2 ParentElement)
+        {
+            bool read = false;
+            while (Reader.MoveToContent() == XmlNodeType.Element && ReadRowElements(Reader, XmlContext, ParentElement))
+            {
+                read = true;
+            }
+            return read;
         }
         #endregion
 
