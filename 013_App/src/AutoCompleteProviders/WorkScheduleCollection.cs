@@ -82,6 +82,15 @@ namespace AutoCompleteProviders
 		}
 
 		//================================================================================================
+		// Each new schedule is made with this list's model as its owner.
+		protected override object AddNewCore()
+		{
+			WorkSchedule item = new WorkSchedule(mModule, this);
+			Add(item);
+			return item;
+		}
+
+		//================================================================================================
 		protected override void InsertItem(int index, WorkSchedule item)
 		{
 			// The item is placed first so the model is told about an index that already holds it.

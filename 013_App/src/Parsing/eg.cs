@@ -28,6 +28,15 @@ namespace Parsing
 		}
 
 		//================================================================================================
+		// Each new pattern is made with this list's model as its owner, under the model's first free name.
+		protected override object AddNewCore()
+		{
+			DayPattern2 item = new DayPattern2(mModule, mModule.GetUniqueName("DayPattern"));
+			Add(item);
+			return item;
+		}
+
+		//================================================================================================
 		protected override void InsertItem(int index, DayPattern2 item)
 		{
 			// The item is placed first so the model is told about an index that already holds it.

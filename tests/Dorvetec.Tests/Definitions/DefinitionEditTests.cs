@@ -15,6 +15,9 @@ using DorvetecApp::Timeline;
 using DorvetecApp::PropertyGrid;
 using Dorvetec.Tests.Project;
 using Xunit;
+using static Dorvetec.Tests.MainWindow.MainWindowTests;
+using static Dorvetec.Tests.Views.DefinitionCommandTests;
+using static Dorvetec.Tests.Views.ViewFactoryTests;
 
 namespace Dorvetec.Tests.Definitions
 {
@@ -127,5 +130,33 @@ namespace Dorvetec.Tests.Definitions
 
             Assert.Equal(new[] { 0.0, 3.0, 0.0, 3.0 }, new[] { inRun.B(7), inRun.B(10), inRun.B(20), inRun.B(24 + 9) });
         }
+
+        [Fact]
+        public void In_the_schedules_view_add_work_schedule_and_add_day_pattern_add_to_the_view_and_the_model_and_a_later_edit_takes()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = ProjectFileTests.NewProject(controller);
+                ExperimentRunner model = project.Models[0];
+                AttachedObjectType placed = ProjectFileTests.Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
+                var schedules = new alX(controller, model, null);
+                controller.GetModelViewContainer().SchedulesView = schedules.Model();
+                ShowActive(window, controller, schedules);
+                var data = model.GetModelData().GetSchedule();
+                int before = data.GetWorkSchedules().Count, patterns = data.GetDayPatterns().Count;
+
+                controller.RunCommand(DorvetecCommand.AddWorkSchedule);
+                controller.RunCommand(DorvetecCommand.AddDayPattern);
+                Assert.Equal(new[] { before + 1, patterns + 1 }, new[] { data.GetWorkSchedules().Count, data.GetDayPatterns().Count });
+                Assert.Same(data.GetWorkSchedules()[before], schedules.Model().WorkScheduleList[before]);
+                Assert.Same(data.GetDayPatterns()[patterns], schedules.Model().DayPatternList[patterns]);
+
+                PropertyGridItem row = Rows(placed, model.GetFacilityModel()).Find("LogResourceUsage");
+                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), model, (IGridObject)placed, model.GetFacilityModel(), row, "True", false, false));
+                Assert.Equal("True", ((GalteZa.IIntelligentObject)placed).Properties["LogResourceUsage"].Value);
+            });
+        }
+
     }
 }
