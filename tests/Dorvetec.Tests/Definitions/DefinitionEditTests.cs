@@ -158,5 +158,25 @@ namespace Dorvetec.Tests.Definitions
             });
         }
 
+        [Fact]
+        public void In_the_lookup_tables_view_add_function_table_adds_a_table_and_the_project_still_saves()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = ProjectFileTests.NewProject(controller);
+                ExperimentRunner model = project.Models[0];
+                var tables = new LookupTableView(controller, model, null);
+                controller.GetModelViewContainer().LookupTablesView = tables.Model();
+                ShowActive(window, controller, tables);
+
+                controller.RunCommand(DorvetecCommand.AddFunctionTable);
+                var added = Assert.Single(model.GetFacilityModel().GetLookupTables());
+                Assert.NotNull(added);
+                using (var stream = new System.IO.MemoryStream())
+                    project.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName("Tables.spfx"), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+            });
+        }
+
     }
 }

@@ -6,13 +6,14 @@ namespace App.Commands
 {
     /// <summary>
     /// Undoable add of an item to one of a model's lists. Subclasses pick the list and the undo
-    /// text; Do appends the item and Undo takes it out again.
+    /// text; Do appends the item (a command given none has the list make a new one, its AddNew)
+    /// and Undo takes it out again.
     /// </summary>
     internal abstract class ListInsertCommand<T> : IUndoableAction
     {
         private readonly FacilityModel owner;
 
-        private readonly T item;
+        private T item;
 
         private bool applied;
 
@@ -54,7 +55,16 @@ namespace App.Commands
 
         public virtual void Do()
         {
-            this.GetBindingListUnder(this.owner).Add(this.item);
+            BindingList<T> list = this.GetBindingListUnder(this.owner);
+            if (this.item == null)
+            {
+                this.item = list.AddNew();
+                list.EndNew(list.IndexOf(this.item));
+            }
+            else
+            {
+                list.Add(this.item);
+            }
             this.applied = true;
             this.OnRedidOrUndid();
         }
