@@ -178,5 +178,19 @@ namespace Dorvetec.Tests.Definitions
             });
         }
 
+        [Fact]
+        public void A_unit_type_set_in_a_real_propertys_grid_takes()
+        {
+            AddInDataSource project = NewProject();
+            FacilityModel definition = project.Models[1].GetFacilityModel();
+            var speed = new DorvetecApp::App.Properties.NumericPropertyDefinition("Speed", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real);
+            UndoManager actions = controller.GetProjectContext().AppActions;
+            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(), speed));
+
+            PropertyGridItem row = speed.GetGridPropertyItemList(new GridItemList(), definition).Find(DorvetecApp::AddInContexts.ResourceStrings.Ps());
+            actions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), project.Models[1], speed, definition, row, DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, false, false));
+
+            Assert.Equal(DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, speed.GetUnitType());
+        }
     }
 }

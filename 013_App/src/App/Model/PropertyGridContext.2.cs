@@ -65,12 +65,25 @@ namespace App.Model
         {
         }
 
+        /// <summary>A property put in the set puts a value of it in each instance's row over the set, as a table's rows take a new column.</summary>
         public virtual void NotifyPropertyInserted(PropertyDefinitionSet set, PropertyDefinition property, int index, Dictionary<TableRow, IPropertyStringSource> values)
         {
+            ForEachInstanceRow(set, row => row.Insert(index, property.CreateInstance(row)));
         }
 
         public virtual void NotifyPropertyRemoved(PropertyDefinitionSet set, PropertyDefinition property, int index, Dictionary<TableRow, IPropertyStringSource> values)
         {
+            ForEachInstanceRow(set, row => row.RemoveAt(index));
+        }
+
+        /// <summary>The property groups of the instances whose values follow the set's definitions slot for slot.</summary>
+        protected void ForEachInstanceRow(PropertyDefinitionSet set, Action<TableRow> action)
+        {
+            foreach (ObjectInstance instance in instances)
+            {
+                if (ReferenceEquals(instance.propertyGroup.DefinitionSet, set))
+                    action(instance.propertyGroup);
+            }
         }
 
         /// <summary>

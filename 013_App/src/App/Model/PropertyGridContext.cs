@@ -93,6 +93,12 @@ namespace App.Model
 
         public virtual void NotifyPropertyMoved(PropertyDefinitionSet set, int oldIndex, int newIndex)
         {
+            ForEachInstanceRow(set, row =>
+            {
+                PropertyInstance value = row[oldIndex];
+                row.RemoveAt(oldIndex);
+                row.Insert(newIndex, value);
+            });
         }
 
         /// <summary>The library category the definition is listed under.</summary>
