@@ -192,5 +192,48 @@ namespace Dorvetec.Tests.Definitions
 
             Assert.Equal(DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, speed.GetUnitType());
         }
+
+        // The state Reading of the run's object Model2_1 once the model has run to its end.
+        private static double Reading(ExperimentRunner model)
+        {
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+            return System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == "Model2_1").StateRunSpaces.Single(state => state.Name == "Reading").ExportTableValue());
+        }
+
+        [Fact]
+        public void A_class_whose_own_OnRunInitialized_sets_a_state_from_a_property_runs_it_saved_and_opened_again_and_keeps_it_loaded_as_a_library()
+        {
+            // The class Model2 with a state, a property and its own OnRunInitialized, made as the program makes processes; an object of it placed.
+            AddInDataSource library = NewProject();
+            FacilityModel definition = library.Models[1].GetFacilityModel();
+            Drop(library, definition);
+            definition.bO().b(new DorvetecApp::App.Model.StateVariable2("Reading", false, false));
+            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(),
+                new DorvetecApp::App.Properties.NumericPropertyDefinition("Level", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "4.5" }));
+            DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(definition, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null)
+                .Begin.Assign("Reading", "Level").End().Steps().ForEach(step => step.propertyGroup.Bz());
+            Assert.Equal(4.5, Reading(library.Models[0]));
+            string path = System.IO.Path.Combine(folder, "Reading.spfx");
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.IO.Stream stream = System.IO.File.Create(path))
+                library.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+
+            // Opened again by the open command's reading of the file, below its dialogs.
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource opened;
+            using (System.IO.Stream stream = System.IO.File.OpenRead(path))
+                opened = controller.ReadProjectStreamAsync(path, stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), true).Result;
+            Assert.Equal(4.5, Reading(opened.Models[0]));
+
+            // Loaded as a library into a new project of one model: the class's processes are those it was saved with, its own
+            // OnRunInitialized in the place of the inherited one (an object of a class with logic of its own is placed under a licence).
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(path, null);
+            Assert.Equal(definition.Experiments2.Select(process => process.InstanceName + " " + process.Steps().Count),
+                project.GetExternalLibraries().FindObjectDefinitionByName("Model2").Experiments2.Select(process => process.InstanceName + " " + process.Steps().Count));
+        }
     }
 }

@@ -1871,9 +1871,10 @@ namespace App.Facility
         {
             DesktopCopyPaste = 0,
             Normal = 1,
-            // The same modes under the names the model's reader (a process read with the model)
-            // and the selection's paste call them.
-            gvF = Normal,
+            // The same modes under the names the model's reader (a process read with the model,
+            // which maps an overriding or interface process onto the one it stands for) and the
+            // selection's paste call them.
+            gvF = DesktopCopyPaste,
             Copy = DesktopCopyPaste
         }
 

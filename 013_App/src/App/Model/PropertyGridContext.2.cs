@@ -65,10 +65,15 @@ namespace App.Model
         {
         }
 
-        /// <summary>A property put in the set puts a value of it in each instance's row over the set, as a table's rows take a new column.</summary>
+        /// <summary>A property put in the set puts a value of it, compiled, in each instance's row over the set, as a table's rows take a new column.</summary>
         public virtual void NotifyPropertyInserted(PropertyDefinitionSet set, PropertyDefinition property, int index, Dictionary<TableRow, IPropertyStringSource> values)
         {
-            ForEachInstanceRow(set, row => row.Insert(index, property.CreateInstance(row)));
+            ForEachInstanceRow(set, row =>
+            {
+                PropertyInstance value = property.CreateInstance(row);
+                row.Insert(index, value);
+                value.CompileValue();
+            });
         }
 
         public virtual void NotifyPropertyRemoved(PropertyDefinitionSet set, PropertyDefinition property, int index, Dictionary<TableRow, IPropertyStringSource> values)
