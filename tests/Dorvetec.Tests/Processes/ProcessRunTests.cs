@@ -50,7 +50,7 @@ namespace Dorvetec.Tests.Processes
         }
 
         [Fact]
-        public void A_breakpoint_on_a_step_stops_the_run_there_and_the_watch_shows_the_value_then()
+        public void A_breakpoint_on_a_step_stops_the_run_there_the_watch_shows_the_value_then_and_running_on_ends_the_run()
         {
             var model = NewModel(out ProcessElement process);
             new BreakpointCommand(process.Steps().Single(step => step.InstanceName == "Decide")).Do();
@@ -61,6 +61,10 @@ namespace Dorvetec.Tests.Processes
             Assert.Equal(2.0, model.ActiveModel.GetRunClock().CurrentTime());
             var watched = new ElementListModel(null, model).RootItem.Children.Single(node => node.Name == "Count");
             Assert.Equal("1", watched.DisplayValue);
+
+            // Run again, as after a pause: the run goes on from the step, past its breakpoint, to its end.
+            model.RunSilent(() => { });
+            Assert.Equal(11.0, Count(model).StateValue);
         }
     }
 }

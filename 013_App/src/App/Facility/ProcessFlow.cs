@@ -1111,6 +1111,9 @@ namespace App.Facility
 							if (this.TryDeferToken(token, nextStep.Breakpoint))
 								return false;
 
+							// The run halts here; the token goes on from this step, past its
+							// breakpoint, when the run resumes.
+							this.GetTimeSource().RequestHalt(() => this.QueueTokenStart(token), nextStep.Breakpoint);
 							return true;
 						}
 					}
