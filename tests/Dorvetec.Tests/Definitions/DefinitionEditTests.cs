@@ -155,6 +155,7 @@ namespace Dorvetec.Tests.Definitions
                 PropertyGridItem row = Rows(placed, model.GetFacilityModel()).Find("LogResourceUsage");
                 controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), model, (IGridObject)placed, model.GetFacilityModel(), row, "True", false, false));
                 Assert.Equal("True", ((GalteZa.IIntelligentObject)placed).Properties["LogResourceUsage"].Value);
+                schedules.CloseView(Field<DorvetecApp::App.ResourceLocations.ServiceHost>(window, "hostServices"));
             });
         }
 
@@ -175,6 +176,7 @@ namespace Dorvetec.Tests.Definitions
                 Assert.NotNull(added);
                 using (var stream = new System.IO.MemoryStream())
                     project.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName("Tables.spfx"), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+                tables.CloseView(Field<DorvetecApp::App.ResourceLocations.ServiceHost>(window, "hostServices"));
             });
         }
 
