@@ -15,6 +15,9 @@ using DorvetecApp::Timeline;
 using DorvetecApp::PropertyGrid;
 using Dorvetec.Tests.Project;
 using Xunit;
+using static Dorvetec.Tests.MainWindow.MainWindowTests;
+using static Dorvetec.Tests.Views.DefinitionCommandTests;
+using static Dorvetec.Tests.Views.ViewFactoryTests;
 
 namespace Dorvetec.Tests.Definitions
 {
@@ -126,6 +129,113 @@ namespace Dorvetec.Tests.Definitions
             var inRun = run.GetSearchManager().GetSchedule(schedule);
 
             Assert.Equal(new[] { 0.0, 3.0, 0.0, 3.0 }, new[] { inRun.B(7), inRun.B(10), inRun.B(20), inRun.B(24 + 9) });
+        }
+
+        [Fact]
+        public void In_the_schedules_view_add_work_schedule_and_add_day_pattern_add_to_the_view_and_the_model_and_a_later_edit_takes()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = ProjectFileTests.NewProject(controller);
+                ExperimentRunner model = project.Models[0];
+                AttachedObjectType placed = ProjectFileTests.Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
+                var schedules = new alX(controller, model, null);
+                controller.GetModelViewContainer().SchedulesView = schedules.Model();
+                ShowActive(window, controller, schedules);
+                var data = model.GetModelData().GetSchedule();
+                int before = data.GetWorkSchedules().Count, patterns = data.GetDayPatterns().Count;
+
+                controller.RunCommand(DorvetecCommand.AddWorkSchedule);
+                controller.RunCommand(DorvetecCommand.AddDayPattern);
+                Assert.Equal(new[] { before + 1, patterns + 1 }, new[] { data.GetWorkSchedules().Count, data.GetDayPatterns().Count });
+                Assert.Same(data.GetWorkSchedules()[before], schedules.Model().WorkScheduleList[before]);
+                Assert.Same(data.GetDayPatterns()[patterns], schedules.Model().DayPatternList[patterns]);
+
+                PropertyGridItem row = Rows(placed, model.GetFacilityModel()).Find("LogResourceUsage");
+                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), model, (IGridObject)placed, model.GetFacilityModel(), row, "True", false, false));
+                Assert.Equal("True", ((GalteZa.IIntelligentObject)placed).Properties["LogResourceUsage"].Value);
+                schedules.CloseView(Field<DorvetecApp::App.ResourceLocations.ServiceHost>(window, "hostServices"));
+            });
+        }
+
+        [Fact]
+        public void In_the_lookup_tables_view_add_function_table_adds_a_table_and_the_project_still_saves()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                AddInDataSource project = ProjectFileTests.NewProject(controller);
+                ExperimentRunner model = project.Models[0];
+                var tables = new LookupTableView(controller, model, null);
+                controller.GetModelViewContainer().LookupTablesView = tables.Model();
+                ShowActive(window, controller, tables);
+
+                controller.RunCommand(DorvetecCommand.AddFunctionTable);
+                var added = Assert.Single(model.GetFacilityModel().GetLookupTables());
+                Assert.NotNull(added);
+                using (var stream = new System.IO.MemoryStream())
+                    project.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName("Tables.spfx"), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+                tables.CloseView(Field<DorvetecApp::App.ResourceLocations.ServiceHost>(window, "hostServices"));
+            });
+        }
+
+        [Fact]
+        public void A_unit_type_set_in_a_real_propertys_grid_takes()
+        {
+            AddInDataSource project = NewProject();
+            FacilityModel definition = project.Models[1].GetFacilityModel();
+            var speed = new DorvetecApp::App.Properties.NumericPropertyDefinition("Speed", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real);
+            UndoManager actions = controller.GetProjectContext().AppActions;
+            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(), speed));
+
+            PropertyGridItem row = speed.GetGridPropertyItemList(new GridItemList(), definition).Find(DorvetecApp::AddInContexts.ResourceStrings.Ps());
+            actions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), project.Models[1], speed, definition, row, DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, false, false));
+
+            Assert.Equal(DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, speed.GetUnitType());
+        }
+
+        // The state Reading of the run's object Model2_1 once the model has run to its end.
+        private static double Reading(ExperimentRunner model)
+        {
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+            return System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == "Model2_1").StateRunSpaces.Single(state => state.Name == "Reading").ExportTableValue());
+        }
+
+        [Fact]
+        public void A_class_whose_own_OnRunInitialized_sets_a_state_from_a_property_runs_it_saved_and_opened_again_and_keeps_it_loaded_as_a_library()
+        {
+            // The class Model2 with a state, a property and its own OnRunInitialized, made as the program makes processes; an object of it placed.
+            AddInDataSource library = NewProject();
+            FacilityModel definition = library.Models[1].GetFacilityModel();
+            Drop(library, definition);
+            definition.bO().b(new DorvetecApp::App.Model.StateVariable2("Reading", false, false));
+            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(),
+                new DorvetecApp::App.Properties.NumericPropertyDefinition("Level", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "4.5" }));
+            DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(definition, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null)
+                .Begin.Assign("Reading", "Level").End().Steps().ForEach(step => step.propertyGroup.Bz());
+            Assert.Equal(4.5, Reading(library.Models[0]));
+            string path = System.IO.Path.Combine(folder, "Reading.spfx");
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.IO.Stream stream = System.IO.File.Create(path))
+                library.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+
+            // Opened again by the open command's reading of the file, below its dialogs.
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource opened;
+            using (System.IO.Stream stream = System.IO.File.OpenRead(path))
+                opened = controller.ReadProjectStreamAsync(path, stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), true).Result;
+            Assert.Equal(4.5, Reading(opened.Models[0]));
+
+            // Loaded as a library into a new project of one model: the class's processes are those it was saved with, its own
+            // OnRunInitialized in the place of the inherited one (an object of a class with logic of its own is placed under a licence).
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(path, null);
+            Assert.Equal(definition.Experiments2.Select(process => process.InstanceName + " " + process.Steps().Count),
+                project.GetExternalLibraries().FindObjectDefinitionByName("Model2").Experiments2.Select(process => process.InstanceName + " " + process.Steps().Count));
         }
     }
 }
