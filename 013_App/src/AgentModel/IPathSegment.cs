@@ -84,8 +84,12 @@ namespace AgentModel
 			link.WriteElementXml(writer, context);
 		}
 
-		/// <summary>The graphic is saved as its object's element (WriteToXml), as the view writes it.</summary>
-		public void WriteXml(System.Xml.XmlWriter writer, ModelWriter context) => WriteToXml(writer, context);
+		/// <summary>
+		/// Saves the graphic inside its link's element, as the view writes it: an empty graphic
+		/// element, as ChartSettings writes for an object without a graphic (the link's points are
+		/// the link's own values; its element is the caller's).
+		/// </summary>
+		public void WriteXml(System.Xml.XmlWriter writer, ModelWriter context) => ChartSettings.WriteEmpty(writer, context);
 
 		/// <summary>
 		/// Reads nothing: ObjectView read the object's element when it made the graphic for the object.
@@ -95,22 +99,18 @@ namespace AgentModel
 		}
 
 		/// <summary>
-		/// Reads the graphic's saved element (WriteXml, its link's Element): the link's values were
-		/// read with the object, so the element is passed over; false, with nothing read, when the
-		/// reader is on another element.
+		/// Reads the graphic's saved element (WriteXml): it holds nothing, so it is passed over;
+		/// false, with nothing read, when the reader is on another element.
 		/// </summary>
 		public bool ReadXml(System.Xml.XmlReader reader, ModelReader context)
 		{
-			if (reader.NodeType != System.Xml.XmlNodeType.Element || reader.Name != LinkElementName)
+			if (reader.NodeType != System.Xml.XmlNodeType.Element || reader.Name != ChartSettings.GraphicElementName)
 			{
 				return false;
 			}
 			reader.Skip();
 			return true;
 		}
-
-		/// <summary>The name of the element WriteXml writes (the link's Element, see Element.WriteElementXml).</summary>
-		private const string LinkElementName = "Element";
 
 		#region IDisplayContainer
 

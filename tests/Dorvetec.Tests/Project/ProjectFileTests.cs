@@ -15,6 +15,7 @@ using DorvetecApp::Engine;
 using DorvetecApp::Timeline;
 using Dorvetec.Tests.Run;
 using Xunit;
+using RunEndType = Dorvetec.RunEndType;
 
 namespace Dorvetec.Tests.Project
 {
@@ -141,6 +142,34 @@ namespace Dorvetec.Tests.Project
             opened.RunFast(null);
 
             Assert.Equal(new[] { 10.0, 10.0 }, new[] { SimulationRunTests.Served(model), SimulationRunTests.Served(opened) });
+        }
+
+        [Fact]
+        public void A_linked_model_with_its_facility_graphics_saved_and_opened_again_runs_to_the_same_counts()
+        {
+            // The run tests' Source, Server and Sink joined by links, with the graphics the facility
+            // view makes when shown, and the first link's desired speed in units other than its default.
+            ExperimentRunner model = SimulationRunTests.Linked(controller, null, ("Source", 0), ("Server", 0.2), ("Sink", 0.4));
+            FacilityModel facility = model.GetFacilityModel();
+            facility.A((DorvetecApp::PropertyGrid.IErrorTracker)new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink()));
+            var speed = (DorvetecApp::App.Storage.ExpressionProperty)facility.Elements2.Single(o => o.Name == "Link1").propertyGroup.GetProperty("InitialDesiredSpeed");
+            speed.SetStringValue("7.2", null, DorvetecApp::App.Model.PropertyInstance.ChangeArgs.A());
+            speed.D(speed.GetUnitsIndex() + 1);
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 10;
+            string path = Path.Combine(folder, "Linked.spfx");
+            using (Stream stream = File.Create(path))
+                ((AddInDataSource)model.Model).WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+            model.RunFast(null);
+            double destroyed = SimulationRunTests.Destroyed(model);
+
+            controller.RunCommand(DorvetecCommand.NewProject);
+            ExperimentRunner opened = Open(path).Models.Single(m => m.Name == model.Name);
+            opened.RunFast(null);
+
+            Assert.Equal(new[] { 10.0, 10.0 }, new[] { destroyed, SimulationRunTests.Destroyed(opened) });
+            var reopened = (DorvetecApp::App.Storage.ExpressionProperty)opened.GetFacilityModel().Elements2.Single(o => o.Name == "Link1").propertyGroup.GetProperty("InitialDesiredSpeed");
+            Assert.Equal(new object[] { "7.2", speed.GetUnitsIndex() }, new object[] { reopened.StringValue, reopened.GetUnitsIndex() });
         }
 
         [Fact]

@@ -161,7 +161,17 @@ namespace Dorvetec.Tests.Run
         {
             var context = new ModelContext();
             LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            ExperimentRunner model = Linked(new ProjectController(null, context), edit, placed);
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = endTimeHours;
+            model.RunFast(null);
+            return model;
+        }
+
+        /// <summary>The model of RunLinked, made through the controller, before it runs.</summary>
+        internal static ExperimentRunner Linked(ProjectController controller, System.Action<DorvetecApp::App.FunctionBases.LibraryManager> edit, params (string Name, double X)[] placed)
+        {
+            ModelContext context = controller.GetServices();
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             AddInDataSource project = controller.GetProjectContext().A();
@@ -176,13 +186,10 @@ namespace Dorvetec.Tests.Run
                 if (i > 0)
                     facility.AddConnector(LinkElement.GetFromContext(context), Node($"Output@{placed[i - 1].Name}1"), Node($"Input@{placed[i].Name}1"), ElementScope.Public);
             }
-            model.GetSettings().RunEndType = RunEndType.RunLength;
-            model.GetSettings().EndTimeHours = endTimeHours;
-            model.RunFast(null);
             return model;
         }
 
-        static double Destroyed(ExperimentRunner model) => System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().ChildRunSpaces
+        internal static double Destroyed(ExperimentRunner model) => System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().ChildRunSpaces
             .Single(o => o.Name == "Sink1").StateRunSpaces.Single(state => state.Name == "NumberDestroyed").ExportTableValue());
 
         [Fact]

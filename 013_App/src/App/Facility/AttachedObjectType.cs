@@ -556,8 +556,11 @@ namespace App.Facility
             FacilityModel objectDefinition = facility.FindDefinition(typeName, true) ?? context.ResolveDefinition(typeName, context, null, true, false);
             if (objectDefinition == null)
                 return null;
-            // The temporary unique name is replaced by the saved name in ReadFromXml.
-            AttachedObjectType instance = facility.AddElement(objectDefinition, facility.GetUniqueName(objectDefinition.Name), ElementScope.Private);
+            // The temporary unique name is replaced by the saved name in ReadFromXml; a link is
+            // placed between the nodes its element names.
+            AttachedObjectType instance = objectDefinition is global::App.Links.LinkElement link
+                ? global::App.Containers.NetworkLink.CreateFromXml(reader, context, link, facility)
+                : facility.AddElement(objectDefinition, facility.GetUniqueName(objectDefinition.Name), ElementScope.Private);
             instance?.ReadFromXml(reader, context);
             return instance;
         }

@@ -52,6 +52,30 @@ namespace App.Storage
         public UnitType GetUnitType() => (GetDefinition() as App.Properties.NumericPropertyDefinition).ResolveUnitType(GetRow());
 
         /// <summary>
+        /// Whether the units index is saved, as NumericProperty saves its unit code: the value has
+        /// a unit type and its units are not the definition's default.
+        /// </summary>
+        private bool ShouldWriteUnits() => integerValue >= 0 && GetUnitType() != UnitType.Unspecified && integerValue != (GetDefinition() as App.Properties.NumericPropertyDefinition).GetDefaultUnitSubTypeFor(GetRow()?.DefinitionSet);
+
+        public override bool ShouldWriteOutToXMLUnder(App.Model.PropertyDefinitionSet definitions, Parsing.XmlWriteContext context) => ShouldWriteUnits() || base.ShouldWriteOutToXMLUnder(definitions, context);
+
+        protected override void WriteAttributesToXML(System.Xml.XmlWriter writer)
+        {
+            base.WriteAttributesToXML(writer);
+            if (ShouldWriteUnits())
+                Parsing.XmlHelper.WriteAttribute(writer, App.Properties.NumericProperty.UnitsAttributeName, Csv.UnitConverter.ToName(GetUnitType(), integerValue));
+        }
+
+        /// <summary>Reads back the units WriteAttributesToXML saved (units it does not know leave the default).</summary>
+        protected override void ReadAttributesFromXML(System.Xml.XmlReader reader)
+        {
+            base.ReadAttributesFromXML(reader);
+            string units = reader.GetAttribute(App.Properties.NumericProperty.UnitsAttributeName);
+            if (units != null)
+                D(Csv.UnitConverter.FromName(GetUnitType(), units, false));
+        }
+
+        /// <summary>
         /// Checks the value and compiles the expression; null when it compiles, else the compiler's
         /// message. An expression that does not compile leaves nothing compiled.
         /// </summary>
