@@ -145,6 +145,19 @@ namespace Dorvetec.Tests.Project
         }
 
         [Fact]
+        public void New_past_its_check_makes_the_projects_first_model_with_the_standard_library_loaded()
+        {
+            // New's project, with the library the window loads into it, and the first model New
+            // makes past its check: the entity class the project starts with, then the model.
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            project.C(null);
+
+            Assert.Equal(new[] { "ModelEntity1", "Model1" }, project.Models.Select(model => model.Name));
+        }
+
+        [Fact]
         public void A_linked_model_with_its_facility_graphics_saved_and_opened_again_runs_to_the_same_counts()
         {
             // The run tests' Source, Server and Sink joined by links, with the graphics the facility

@@ -637,7 +637,7 @@ namespace App.Drawing
                 .BranchTo(branch => branch.Step<TravelInstance, TravelStep>(travel =>
                 {
                     travel.InstanceName = "FollowNetworkPath";
-                    travel.Q().HXJ = "Follow Network Path";
+                    travel.Q().SetStringValue("Follow Network Path", null, PropertyInstance.ChangeArgs.A());
                     travel.Q().c().A("NetworkName", "CurrentNetwork");
                     travel.Q().c().A("StartingNode", "PreviousNode");
                     travel.Q().c().A("EndingNode", "DestinationNode");

@@ -56,8 +56,11 @@ internal class TravelSteeringType : global::App.Model.PropertyGridContext
     {
         var result = new Dictionary<Guid, TravelSteeringType>();
         GalteZa.Extensions.ITravelSteeringBehaviorDefinition fixedMovementSpeed = new global::AddInLoader.DefaultTravelSteeringDefinition();
-        // Added first, so a loaded definition with the same id replaces it.
+        // Added first, so a loaded definition with the same id replaces it; so are the standard
+        // steerings the project's default entity names in its travel steps.
         result[fixedMovementSpeed.UniqueID] = new TravelSteeringType(fixedMovementSpeed, context);
+        result[global::AddInLoader.DirectToDestinationSteeringDefinition.TypeId] = new TravelSteeringType(new global::AddInLoader.DirectToDestinationSteeringDefinition(), context);
+        result[global::AddInLoader.FollowNetworkPathSteeringDefinition.TypeId] = new TravelSteeringType(new global::AddInLoader.FollowNetworkPathSteeringDefinition(), context);
         var standardTravelSteeringBehaviors = GetDefinitionList(context);
         if (standardTravelSteeringBehaviors != null)
         {
