@@ -1,36 +1,50 @@
 extern alias DorvetecApp;
 
+using System;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::AutoCompleteProviders;
 using DorvetecApp::App.Adapters;
 using DorvetecApp::App.Facility;
 using DorvetecApp::App.Model;
+using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Containers;
 using DorvetecApp::Dorvetec.DorvetecEnums;
+using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Editing;
+using Dorvetec.Tests.MainWindow;
+using Dorvetec.Tests.Project;
 using GalteZa;
 using Xunit;
+using RunEndType = Dorvetec.RunEndType;
 
 namespace Dorvetec.Tests.Processes
 {
     public class ProcessRunTests
     {
-        // A new project's model with a state Count and, made as the program makes its own
-        // processes, a run-initialized process that sets Count to 1, waits 2 and adds 10 if Count is 1.
-        static DorvetecApp::AddInRegistry.ExperimentRunner NewModel(out ProcessElement process)
+        static DorvetecApp::AddInRegistry.ExperimentRunner NewModel()
         {
             var project = new AddInDataSource(new ModelContext());
             DorvetecApp::AddInRegistry.ExperimentRunner model = null;
             project.C(created => model = created);
+            AddProcess(model);
+            return model;
+        }
+
+        // Gives the model a state Count and, made as the program makes its own processes, a
+        // run-initialized process that sets Count to 1, waits 2 and adds 10 if Count is 1.
+        static ProcessElement AddProcess(DorvetecApp::AddInRegistry.ExperimentRunner model)
+        {
             var definition = model.GetFacilityModel();
             definition.bO().b(new StateVariable2("Count", false, false));
-            process = FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+            ProcessElement process = FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
                 .Assign("Count", "1").Delay("2").Decide("Count == 1").Assign("Count", "Count + 10").End();
             process.Steps().ForEach(step => step.propertyGroup.Bz());
-            return model;
+            return process;
         }
 
         static IState Count(DorvetecApp::AddInRegistry.ExperimentRunner model) =>
@@ -39,7 +53,7 @@ namespace Dorvetec.Tests.Processes
         [Fact]
         public void A_process_of_assign_delay_and_decide_steps_runs_on_the_model_and_leaves_the_values_its_steps_set()
         {
-            var model = NewModel(out _);
+            var model = NewModel();
 
             Assert.True(model.ExecuteRun());
             Assert.Equal(1.0, Count(model).StateValue);
@@ -50,21 +64,43 @@ namespace Dorvetec.Tests.Processes
         }
 
         [Fact]
-        public void A_breakpoint_on_a_step_stops_the_run_there_the_watch_shows_the_value_then_and_running_on_ends_the_run()
+        public void A_breakpoint_on_a_step_stops_the_window_s_run_there_the_watch_shows_the_value_then_and_running_on_ends_the_run()
         {
-            var model = NewModel(out ProcessElement process);
-            new BreakpointCommand(process.Steps().Single(step => step.InstanceName == "Decide")).Do();
+            string folder = Path.Combine(Path.GetTempPath(), "Breakpoint-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                MainWindowTests.OnWindowThread(() =>
+                {
+                    using (var window = MainWindowTests.CreateMainWindow(folder))
+                    {
+                        window.Show();
+                        Application.DoEvents();
+                        var controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
+                        var model = ProjectFileTests.NewProject(controller).Models[0];
+                        ProcessElement process = AddProcess(model);
+                        // An interactive run animates on while it has no end: this one is ten hours long.
+                        model.GetSettings().RunEndType = RunEndType.RunLength;
+                        model.GetSettings().EndTimeHours = 10;
+                        new BreakpointCommand(process.Steps().Single(step => step.InstanceName == "Decide")).Do();
 
-            Assert.True(model.ExecuteRun());
-            model.RunSilent(() => { });
+                        // The Run command's own licence check is its state; it runs as the controller runs a command.
+                        controller.RunCommand(DorvetecCommand.RunPause);
+                        Assert.Equal(2.0, model.ActiveModel.GetRunClock().CurrentTime());
+                        var watched = new ElementListModel(null, model).RootItem.Children.Single(node => node.Name == "Count");
+                        Assert.Equal("1", watched.DisplayValue);
 
-            Assert.Equal(2.0, model.ActiveModel.GetRunClock().CurrentTime());
-            var watched = new ElementListModel(null, model).RootItem.Children.Single(node => node.Name == "Count");
-            Assert.Equal("1", watched.DisplayValue);
-
-            // Run again, as after a pause: the run goes on from the step, past its breakpoint, to its end.
-            model.RunSilent(() => { });
-            Assert.Equal(11.0, Count(model).StateValue);
+                        // Run again: the run goes on from the step, past its breakpoint, to its end.
+                        controller.RunCommand(DorvetecCommand.RunPause);
+                        Assert.Equal(11.0, Count(model).StateValue);
+                        Assert.Equal(10.0, model.ActiveModel.GetRunClock().CurrentTime());
+                    }
+                });
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -248,9 +248,10 @@ namespace App.Diagnostics
         public bool g() => ReportsEnabled;
 
         /// <summary>
-        /// The simulated time between animation frames of an interactive run.
+        /// The simulated time between animation frames of an interactive run, in hours: a minute
+        /// unless set.
         /// </summary>
-        public double FrameInterval { get; set; }
+        public double FrameInterval { get; set; } = 1.0 / 60;
 
         /// <summary>
         /// The fewest callbacks an interactive run makes per second; zero or less sets no interval.
