@@ -8,7 +8,9 @@ namespace AddInLoader;
 /// The steering a Travel step names "Direct To Destination" (TravelSteeringType adds it beside the
 /// fixed speed one): the traveler moves straight to the object its DestinationObject names, at its
 /// DesiredSpeed, as TrapezoidalSteering plans the movement (no acceleration limits). Its
-/// properties are those the project's default entity sets on its DirectToDestination step.
+/// properties are those the project's default entity sets on its DirectToDestination step. The
+/// properties are read in the travel's execution context with no candidate (WithCandidate), the
+/// kind of context the program's property readers read in.
 /// </summary>
 internal class DirectToDestinationSteeringDefinition : GalteZa.Extensions.ITravelSteeringBehaviorDefinition
 {
@@ -29,8 +31,8 @@ internal class DirectToDestinationSteeringDefinition : GalteZa.Extensions.ITrave
     public GalteZa.Extensions.ITravelSteeringBehavior CreateTravelSteeringBehavior(GalteZa.IPropertyReaders properties, GalteZa.Extensions.ITravelSteeringBehaviorCreationContext context)
     {
         return new NetworkTravelSteering(
-            travel => new[] { ((GalteZa.IIntelligentObjectReferencePropertyReader)properties.GetProperty("DestinationObject")).GetIntelligentObjectReference(travel).Location },
-            travel => properties.GetProperty("DesiredSpeed").GetDoubleValue(travel));
+            travel => new[] { ((GalteZa.IIntelligentObjectReferencePropertyReader)properties.GetProperty("DestinationObject")).GetIntelligentObjectReference(travel.WithCandidate(null)).Location },
+            travel => properties.GetProperty("DesiredSpeed").GetDoubleValue(travel.WithCandidate(null)));
     }
 }
 
@@ -62,7 +64,7 @@ internal class FollowNetworkPathSteeringDefinition : GalteZa.Extensions.ITravelS
     {
         return new NetworkTravelSteering(travel =>
         {
-            GalteZa.INodeRuntimeData Node(string name) => ((GalteZa.IIntelligentObjectReferencePropertyReader)properties.GetProperty(name)).GetIntelligentObjectReference(travel) as GalteZa.INodeRuntimeData;
+            GalteZa.INodeRuntimeData Node(string name) => ((GalteZa.IIntelligentObjectReferencePropertyReader)properties.GetProperty(name)).GetIntelligentObjectReference(travel.WithCandidate(null)) as GalteZa.INodeRuntimeData;
             return Node("StartingNode").GetShortestPathTo(Node("EndingNode"), travel.EntityData.CurrentNetwork).Select(step => step.EndingNode.Location).ToArray();
         }, travel => travel.EntityData.DesiredVelocity);
     }

@@ -321,16 +321,18 @@ namespace Steps
         public GalteZa.IEntityRuntimeData EntityData => ((ElementRunSpace)agent).GetElementData() as GalteZa.IEntityRuntimeData;
 
         /// <summary>
-        /// The entity moves in the direction at the velocity, accelerating for the duration; it is
-        /// first placed at the starting location when asked (a NaN location leaves it where it is).
+        /// The entity is first placed at the starting location when asked, then moves straight in
+        /// the direction (the trajectory's first vector, the one its motion follows; no curve) at
+        /// the velocity, accelerating for the duration.
         /// </summary>
         public void SetPreferredMovement( GalteZa.Extensions.TravelSteeringMovement movement )
         {
-            DoubleVector3 location = movement.SetStartingLocation
-                ? new DoubleVector3( movement.StartingLocation.X, movement.StartingLocation.Y, movement.StartingLocation.Z )
-                : new DoubleVector3( double.NaN, double.NaN, double.NaN );
+            if( movement.SetStartingLocation )
+            {
+                agent.IsReportable().SetVector( (Engine.Location2)movement.StartingLocation );
+            }
             DoubleVector3 direction = new DoubleVector3( movement.Direction.dX, movement.Direction.dY, movement.Direction.dZ );
-            agent.IsReportable().SetTrajectory( location, movement.OrientInTheSameDirection, movement.Velocity, movement.Acceleration, movement.AccelerationDuration, direction );
+            agent.IsReportable().SetTrajectory( direction, movement.OrientInTheSameDirection, movement.Velocity, movement.Acceleration, movement.AccelerationDuration, DoubleVector3.Zero );
         }
 
         /// <summary>The travel is over: a waiting token goes on through the step it waits in.</summary>

@@ -237,6 +237,45 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_travel_step_takes_an_entity_of_a_new_project_straight_to_its_destination_at_its_speed()
+        {
+            // New's project with the standard library, its first model as New makes it: as the run
+            // starts the model creates an entity of the project's entity class at the origin and
+            // sends it by a Travel step, on the step's own steering (Direct To Destination), to a
+            // sink's input node 50 metres away, at a speed of 2 (the steering's speed has no units:
+            // metres an hour), so it arrives at 25 hours.
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            project.C(null);
+            ExperimentRunner model = project.Models.Single(m => m.Name == "Model1");
+            FacilityModel facility = model.aY();
+            ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
+            IIntelligentObject entity = ((IIntelligentObjects)facility).CreateObject("ModelEntity1", new FacilityLocation(0, 0, 0));
+            facility.GetStates().Add(new StateVariable2("Arrived", false, false));
+            FlowBuilder.StartBuilder(facility, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Create(entity.ObjectName)
+                .BranchTo(created => created.Step<DorvetecApp::Steps.TravelInstance, DorvetecApp::Steps.TravelStep>(travel =>
+                {
+                    travel.Q().c().A("DestinationObject", "Input@Sink1");
+                    travel.Q().c().A("DesiredSpeed", "2");
+                }).Assign("Arrived", "Run.TimeNow").GoTo("End"))
+                .Label("End")
+                .Delay("0")
+                .End();
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 30;
+            model.RunFast(null);
+
+            var traveller = ((DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == entity.ObjectName)).GetHierarchicalDisplayName().Members.Single();
+            Assert.Equal(25.0, System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().StateRunSpaces.Single(state => state.Name == "Arrived").ExportTableValue()), 9);
+            Assert.Equal(new[] { 30.0, 0.0, 40.0 }, new[] { traveller.Location.X, traveller.Location.Y, traveller.Location.Z }.Select(v => System.Math.Round(v, 9)));
+        }
+
+        [Fact]
         public void A_link_longer_than_the_gap_between_arrivals_holds_several_entities_at_once()
         {
             // Each entity takes two hours along the 14,400 metres, one entering every hour once the
