@@ -126,6 +126,24 @@ namespace Dorvetec.Tests.Experiments
             Assert.Equal(new[] { 10.0, 10.0, 20.0, 20.0 }, new[] { Response(experiment, "Low", 1), Response(experiment, "Low", 2), Response(experiment, "High", 1), Response(experiment, "High", 2) });
         }
 
+        [Fact]
+        public void After_an_experiment_runs_its_results_grid_in_the_window_shows_the_experiments_statistics()
+        {
+            Views.ViewFactoryTests.InWindow(window =>
+            {
+                var experiment = NewExperiment("Served");
+                experiment.Execute();
+
+                // The experiment's results tab, opened with the window's services.
+                var services = MainWindow.MainWindowTests.Field<DorvetecApp::App.ResourceLocations.ServiceHost>(window, "hostServices");
+                var results = new DorvetecApp::App.Gauges.ResultGridItem(null, null, experiment);
+                results.ShowView(services);
+                var grid = Views.ViewFactoryTests.Find<DevExpress.XtraPivotGrid.PivotGridControl>((System.Windows.Forms.Control)results.HostView);
+                Assert.Same(experiment.StatisticsSummaries(), grid.DataSource);
+                results.CloseView(services);
+            });
+        }
+
         /// <summary>
         /// The BiPass add-in of the type given, loaded from UserExtensions as the registrar loads an add-in, below its
         /// licence check, which refuses the unsigned library without a licence, made the experiment's chosen add-in.

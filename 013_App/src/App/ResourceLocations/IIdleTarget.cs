@@ -197,7 +197,7 @@ namespace App.ResourceLocations
 		public object CreateInteractiveDashboardReportView(DashboardReportBase report) => AddControl(new App.Dashboards.DashboardReportView(report, Commands));
 
 		public object CreateInteractiveResultGridView(ResultGridSource results) => AddControl(new App.Experimentation.InteractiveResultsGridView(Commands) { Results = results });
-		public object CreateExperimentResultGridView(ExperimentResultSource history) => AddControl(new App.Experimentation.ExperimentResultsGridView(Commands));
+		public object CreateExperimentResultGridView(ExperimentResultSource history) => AddControl(new App.Experimentation.ExperimentResultsGridView(Commands) { Results = history });
 		public object CreateTargetResultsView(TargetResultsView table) => AddControl(new Timeline.TargetResultsView(Commands) { Analysis = table });
 		public object CreateExperimentResponseView(ExperimentResponseSource manager) => AddControl(new App.Experimentation.ExperimentResponseView(Commands) { Run = manager });
 		public object CreateExperimentInputSensitivityView(ExperimentSensitivity planner) => AddControl(new App.Grid.TimeEditors.ExperimentInputSensitivityView(Commands) { SensitivityData = planner });
