@@ -204,7 +204,7 @@ namespace Dorvetec.Tests.Definitions
         }
 
         [Fact]
-        public void A_class_whose_own_OnRunInitialized_sets_a_state_from_a_property_runs_it_saved_and_opened_again_and_keeps_it_loaded_as_a_library()
+        public void A_class_whose_own_OnRunInitialized_sets_a_state_from_a_property_runs_it_saved_and_opened_again_and_loaded_as_a_library_with_an_object_of_it_placed()
         {
             // The class Model2 with a state, a property and its own OnRunInitialized, made as the program makes processes; an object of it placed.
             AddInDataSource library = NewProject();
@@ -228,14 +228,15 @@ namespace Dorvetec.Tests.Definitions
                 opened = controller.ReadProjectStreamAsync(path, stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), true).Result;
             Assert.Equal(4.5, Reading(opened.Models[0]));
 
-            // Loaded as a library into a new project of one model: the class's processes are those it was saved with, its own
-            // OnRunInitialized in the place of the inherited one (an object of a class with logic of its own is placed under a licence).
+            // Loaded as a library into a new project of one model, an object of the class placed as the facility view places a
+            // dropped class past its licence check (a class with logic of its own is placed under a licence).
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             AddInDataSource project = controller.GetProjectContext().A();
             project.GetExternalLibraries().LoadFromFile(path, null);
-            Assert.Equal(definition.Experiments2.Select(process => process.InstanceName + " " + process.Steps().Count),
-                project.GetExternalLibraries().FindObjectDefinitionByName("Model2").Experiments2.Select(process => process.InstanceName + " " + process.Steps().Count));
+            FacilityModel loaded = project.GetExternalLibraries().FindObjectDefinitionByName("Model2");
+            project.Models[0].GetFacilityModel().A(loaded, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, DorvetecApp::App.Tokens.ExternalInfo.A(loaded, DorvetecApp::App.ModelHelper.GeometryConverter.ToEq(new AldaLix.Vector3(1, 0, 0))));
+            Assert.Equal(4.5, Reading(project.Models[0]));
         }
     }
 }
