@@ -105,15 +105,20 @@ namespace Dorvetec.Tests.Tables
                 string csv = Path.Combine(Path.GetDirectoryName(xml), "orders.csv");
                 File.WriteAllText(csv, "Id\nB2\nC3\n");
 
-                // The command's file dialog is answered with the file, typed into its file name box and opened.
+                // The command's file dialog is answered with the file as its Open button answers (a click there can hang
+                // under Mono): the dialog, the form's owner, takes the file's name, and the form closes with OK.
                 using (var answer = new Timer { Interval = 200 })
                 {
                     answer.Tick += (sender, e) =>
                     {
                         foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
                         {
-                            dialog.ActiveControl.Text = csv;
-                            ((Button)dialog.AcceptButton).PerformClick();
+                            answer.Stop();
+                            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                            var owner = (FileDialog)dialog.GetType().GetField("owner", flags).GetValue(dialog);
+                            owner.FileName = csv;
+                            typeof(FileDialog).GetField("disable_form_closed_event", flags).SetValue(owner, true);
+                            dialog.DialogResult = DialogResult.OK;
                         }
                     };
                     answer.Start();
