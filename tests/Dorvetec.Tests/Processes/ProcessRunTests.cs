@@ -1,9 +1,6 @@
 extern alias DorvetecApp;
 
-using System;
-using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::AutoCompleteProviders;
@@ -66,41 +63,27 @@ namespace Dorvetec.Tests.Processes
         [Fact]
         public void A_breakpoint_on_a_step_stops_the_window_s_run_there_the_watch_shows_the_value_then_and_running_on_ends_the_run()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "Breakpoint-" + Guid.NewGuid());
-            Directory.CreateDirectory(folder);
-            try
+            Views.ViewFactoryTests.InWindow(window =>
             {
-                MainWindowTests.OnWindowThread(() =>
-                {
-                    using (var window = MainWindowTests.CreateMainWindow(folder))
-                    {
-                        window.Show();
-                        Application.DoEvents();
-                        var controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
-                        var model = ProjectFileTests.NewProject(controller).Models[0];
-                        ProcessElement process = AddProcess(model);
-                        // An interactive run animates on while it has no end: this one is ten hours long.
-                        model.GetSettings().RunEndType = RunEndType.RunLength;
-                        model.GetSettings().EndTimeHours = 10;
-                        new BreakpointCommand(process.Steps().Single(step => step.InstanceName == "Decide")).Do();
+                var controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
+                var model = ProjectFileTests.NewProject(controller).Models[0];
+                ProcessElement process = AddProcess(model);
+                // An interactive run animates on while it has no end: this one is ten hours long.
+                model.GetSettings().RunEndType = RunEndType.RunLength;
+                model.GetSettings().EndTimeHours = 10;
+                new BreakpointCommand(process.Steps().Single(step => step.InstanceName == "Decide")).Do();
 
-                        // The Run command's own licence check is its state; it runs as the controller runs a command.
-                        controller.RunCommand(DorvetecCommand.RunPause);
-                        Assert.Equal(2.0, model.ActiveModel.GetRunClock().CurrentTime());
-                        var watched = new ElementListModel(null, model).RootItem.Children.Single(node => node.Name == "Count");
-                        Assert.Equal("1", watched.DisplayValue);
+                // The Run command's own licence check is its state; it runs as the controller runs a command.
+                controller.RunCommand(DorvetecCommand.RunPause);
+                Assert.Equal(2.0, model.ActiveModel.GetRunClock().CurrentTime());
+                var watched = new ElementListModel(null, model).RootItem.Children.Single(node => node.Name == "Count");
+                Assert.Equal("1", watched.DisplayValue);
 
-                        // Run again: the run goes on from the step, past its breakpoint, to its end.
-                        controller.RunCommand(DorvetecCommand.RunPause);
-                        Assert.Equal(11.0, Count(model).StateValue);
-                        Assert.Equal(10.0, model.ActiveModel.GetRunClock().CurrentTime());
-                    }
-                });
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
+                // Run again: the run goes on from the step, past its breakpoint, to its end.
+                controller.RunCommand(DorvetecCommand.RunPause);
+                Assert.Equal(11.0, Count(model).StateValue);
+                Assert.Equal(10.0, model.ActiveModel.GetRunClock().CurrentTime());
+            });
         }
     }
 }
