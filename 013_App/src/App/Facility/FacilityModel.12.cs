@@ -66,6 +66,12 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
         {
             return;
         }
+        // The active model hands the step's name and property values to the search, as it hands
+        // in a placed object when it registers its name.
+        if (Runtime != null && Runtime.IsActiveModel(this) && Runtime.Model != null)
+        {
+            step.SubmitToSearch(Runtime.Model.GetSearchIndex(), Runtime);
+        }
         objectCreatedHandler?.Invoke(this, new FunctionEventArgs(context.Target));
         // Listeners on this model run first, then every related model relinks the new step through
         // the shared context, so handlers here never see other models already updated.
@@ -84,6 +90,10 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
         context.Target = step;
         // Unlike creation, deletion ignores the suppress flag, so removing a step while object
         // events are suppressed still reaches listeners and related models.
+        if (Runtime != null && Runtime.IsActiveModel(this) && Runtime.Model != null)
+        {
+            Runtime.Model.GetSearchIndex().RemoveSearchItem(step);
+        }
         objectDeletedHandler?.Invoke(this, new FunctionEventArgs(context.Target));
         ForEachObject(new Action<FacilityModel>(context.Relink));
     }

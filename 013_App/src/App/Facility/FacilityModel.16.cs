@@ -248,7 +248,7 @@ namespace App.Facility
             if (ee != null && Runtime != null && Runtime.IsActiveModel(this) && Runtime.Model != null)
             {
                 Runtime.Model.GetSearchIndex().SetSearchItem(ee, SearchKeys.Definitions, Runtime);
-                // An object (a placed object, element, process or step) hands in its name and its property values too.
+                // An object (a placed object, element or process) hands in its name and its property values too; a step is handed in when it is added to a process (RaiseObjectCreated).
                 (ed as ObjectInstance)?.SubmitToSearch(Runtime.Model.GetSearchIndex(), Runtime);
             }
         }
