@@ -7,6 +7,7 @@ using DorvetecApp::AutoCompleteProviders;
 using DorvetecApp::App.Adapters;
 using DorvetecApp::App.Facility;
 using DorvetecApp::App.Model;
+using DorvetecApp::App.Tables;
 using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Containers;
@@ -83,6 +84,42 @@ namespace Dorvetec.Tests.Processes
                 controller.RunCommand(DorvetecCommand.RunPause);
                 Assert.Equal(11.0, Count(model).StateValue);
                 Assert.Equal(10.0, model.ActiveModel.GetRunClock().CurrentTime());
+            });
+        }
+
+        [Fact]
+        public void Assign_sets_a_tables_state_column_for_the_row_set_row_chose_in_an_interactive_and_a_planning_run()
+        {
+            Views.ViewFactoryTests.InWindow(window =>
+            {
+                var controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
+                var model = ProjectFileTests.NewProject(controller).Models[0];
+                FacilityModel definition = model.GetFacilityModel();
+                // A table Jobs of three rows with a discrete state column Done, added as the table view's Add State adds it.
+                Table2 table = definition.AddNewTable();
+                table.Name = "Jobs";
+                table.GetScopeContext().AddPropertyDefinition(new PropertyDefinition("wo_id"));
+                StateVariable2 done = new DiscreteStateFactory().Create(table.GetScopeContext());
+                done.Name = "Done";
+                table.GetScopeContext().AddState(done);
+                foreach (string id in new[] { "WO-1", "WO-2", "WO-3" })
+                    ((IModel)definition).Tables["Jobs"].Rows.Create().Properties["wo_id"].Value = id;
+                FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                    .SetRow("Jobs", "2").Assign("Jobs.Done", "7").Delay("0.5").SetRow("Jobs", "3").Assign("Jobs.Done", "Jobs.Done + 4").End()
+                    .Steps().ForEach(step => step.propertyGroup.Bz());
+                model.GetSettings().RunEndType = RunEndType.RunLength;
+                model.GetSettings().EndTimeHours = 1;
+
+                controller.RunCommand(DorvetecCommand.RunPause);
+                Assert.Equal(1.0, model.ActiveModel.GetRunClock().CurrentTime());
+                Assert.Equal(new[] { 0.0, 7.0, 4.0 }, Enumerable.Range(0, 3).Select(row => table.GetRowElement(model.ActiveModel.GetRootRunSpace(), row).StateRunSpaces[done.IntegerValue].ExpressionValue.GetNumber()));
+
+                // A planning run after the plan's reset, started below the plan command's licence check (Model.BU()) as
+                // the Plans tests start it: the rows' plan values.
+                controller.RunCommand(DorvetecCommand.ResetPlanAndRisk);
+                Assert.True(model.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
+                model.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
+                Assert.Equal(new object[] { 0.0, 7.0, 4.0 }, table.StateRows.Select(row => row.StateValues["Done"].PlanValue));
             });
         }
     }

@@ -1177,15 +1177,27 @@ namespace App.Facility
 		/// <summary>
 		/// The run space of the state the value names in the object run space given: the state's
 		/// slot in its StateRunSpaces (the state's IntegerValue); owner is that object run space.
-		/// Null when the value names no state or there is no object run space.
+		/// A value "Table.State" names a state column of the model's table: its slot in the run
+		/// space of the row the context references now, found as an expression finds the row of
+		/// "Table.State" (RowReferenceInfo.ResolveElement). Null when the value names no state or
+		/// there is no run space to hold it.
 		/// </summary>
 		public StateRunSpace ResolveStateRunSpace(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int parameterIndex, out ObjectRunSpace owner, App.Elements.ElementRunSpace element)
 		{
 			owner = objectRunSpace;
 			StateVariable2 state = bl();
-			if (state == null || objectRunSpace?.StateRunSpaces == null || state.IntegerValue < 0 || state.IntegerValue >= objectRunSpace.StateRunSpaces.Length)
+			App.Elements.ElementRunSpace holder = objectRunSpace;
+			string name = HXJ?.Trim() ?? string.Empty;
+			int dot = name.IndexOf('.');
+			Table2 table = state == null && dot > 0 ? HXm?.GetTables().FindTable(name.Substring(0, dot).Trim()) : null;
+			if (table != null)
+			{
+				state = table.GetScopeContext().FindState(name.Substring(dot + 1).Trim());
+				holder = new RowReferenceInfo(table, null, null, null).ResolveElement(context, objectRunSpace, element, this);
+			}
+			if (state == null || holder?.StateRunSpaces == null || state.IntegerValue < 0 || state.IntegerValue >= holder.StateRunSpaces.Length)
 				return null;
-			return objectRunSpace.StateRunSpaces[state.IntegerValue];
+			return holder.StateRunSpaces[state.IntegerValue];
 		}
 
 		/// <summary>
