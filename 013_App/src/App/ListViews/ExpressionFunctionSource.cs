@@ -471,7 +471,7 @@ namespace App.ListViews
                 double[] samples = new double[HistogramSampleCount];
                 for (int i = 0; i < samples.Length; i++)
                 {
-                    samples[i] = distribution.ComputeSample(random, true);
+                    samples[i] = distribution.ComputeSample(random, false);
                 }
                 double min = double.MaxValue;
                 double max = double.MinValue;

@@ -62,7 +62,7 @@ namespace App.Properties
 		/// <summary> Returns a sampled value from the distribution.</summary>
 		/// <returns> The sampled value.</returns>
 		/// <param name="random">An RNG</param>
-		/// <param name="forceSample">If true, force a sample</param>
+		/// <param name="forceSample">If true, randomness is disabled: the distribution's expected value is returned and the stream does not advance</param>
 		public double ComputeSample(RandomNumberSource random,
 			bool forceSample)
 		{
