@@ -428,7 +428,7 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 
 	public Table2 CreateNew() => AddNew();
 
-	public Table2 CreateNext() => AddNew();
+	public Table2 CreateNext() => NewOutputTable();
 
 	public void ReplaceAt(int index, Table2 table) => SetTable(index, table);
 
