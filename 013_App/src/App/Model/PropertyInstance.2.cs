@@ -583,7 +583,7 @@ namespace App.Model
 
             public object B() => GetReferencedElement();
 
-            public override string ToString() => fbH;
+            public override string ToString() => fbH.ToString();
         }
 
         /// <summary>

@@ -112,7 +112,11 @@ namespace App.Storage
             return Evaluate(context, objectRunSpace, null, null, evaluationFlag);
         }
 
-        public ExpressionValue F(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => Evaluate(context, objectRunSpace);
+        /// <summary>
+        /// The value as its callers read it: an empty expression (nothing compiled) is AnyValue, 0 as
+        /// a number and empty as text, so a value not given (an Add Row step's key) is told apart.
+        /// </summary>
+        public ExpressionValue F(IRunSpaceContext context, ObjectRunSpace objectRunSpace) => compiledExpression == null ? ExpressionValue.AnyValue : Evaluate(context, objectRunSpace);
 
         /// <summary>The value while a model runs (what PropertyInstance's readers take): the expression's result.</summary>
         protected override ExpressionValue GetValueCore(IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace otherElement, bool strict) => Evaluate(context, objectRunSpace, element, otherElement, strict);
