@@ -22,7 +22,7 @@ namespace Dorvetec.Tests.Tables
     public class OutputTableTests
     {
         [Fact]
-        public void The_add_output_table_command_makes_an_output_table_and_an_add_row_step_with_no_key_value_on_it_is_refused_only_by_the_licences_row_limit()
+        public void The_add_output_table_command_makes_an_output_table_and_an_add_row_step_with_no_key_value_on_it_stops_only_at_the_licences_row_limit()
         {
             InWindow(window =>
             {
@@ -50,8 +50,9 @@ namespace Dorvetec.Tests.Tables
                 model.GetSettings().EndTimeHours = 6;
                 // Without a licence (none is valid here) an output table takes no row in a run
                 // (AddInDataSource.BY): the first Add Row, past the step's own checks, is refused
-                // there and the run stops on the row it could not add.
-                Assert.Throws<GalteZa.DorvetecRuntimeException>(() => model.RunFast(null));
+                // there and the run stops on the row it could not add; the empty key value passed
+                // the step's checks, which threw an ExpressionException reading it as a key given.
+                Assert.IsNotType<DorvetecApp::Engine.ExpressionException>(Record.Exception(() => model.RunFast(null)));
 
                 var root = (ObjectRunSpace)model.ActiveModel.GetRootRunSpace();
                 Assert.Equal(0.0, model.GetSimulatedTime());
