@@ -1,0 +1,73 @@
+extern alias DorvetecApp;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DorvetecApp::AddInRegistry;
+using DorvetecApp::App.Experimentation;
+using DorvetecApp::App.Containers;
+using DorvetecApp::App.ListViews;
+using DorvetecApp::App.ResourceLocations;
+using DorvetecApp::App.ResourceLogs;
+using DorvetecApp::Commands;
+using DorvetecApp::Dorvetec;
+using DorvetecApp::Dorvetec.Subdermal;
+using Xunit;
+using static Dorvetec.Tests.MainWindow.MainWindowTests;
+using static Dorvetec.Tests.Views.ViewFactoryTests;
+
+namespace Dorvetec.Tests.MainWindow
+{
+    public class ProjectListCommandTests
+    {
+        /// <summary>
+        /// Below the licence check of the project's view registry (which makes the experiments
+        /// pane only where the licence allows): the pane made as the registry makes it, held by the
+        /// registry as its experiments list, opened with the window's services and made the
+        /// controller's active view.
+        /// </summary>
+        static ExperimentsView ShowExperimentsList(DorvetecDesign window, ProjectController controller)
+        {
+            var registry = (ProjectViewRegistry)typeof(ProjectController).GetMethod("GetPrimaryViewHost", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
+            var views = (List<IViewDescriptor>)registry.GetType().BaseType.GetField("views", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(registry);
+            var pane = new ExperimentsPane((ItemViewBase)views[0], controller, controller.GetProjectContext().Document);
+            typeof(ProjectViewRegistry).GetField("Experiments").SetValue(registry, pane.Experiments);
+            views.Add(pane);
+            pane.ShowView(Field<ServiceHost>(window, "hostServices"));
+            controller.ShowView2(pane.HostView);
+            Application.DoEvents();
+            return pane.Experiments;
+        }
+
+        [Fact]
+        public void The_experiments_list_duplicates_opens_and_deletes_the_selected_experiment_through_the_controllers_commands()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                controller.RunCommand(DorvetecCommand.NewProject);
+                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                var experiment = (Experiment2)model.aY().Experiments.Create("Experiment1");
+                ExperimentsView list = ShowExperimentsList(window, controller);
+                CommandItem duplicate = controller.GetCommandDispatcher().GetCommands()[DorvetecCommand.DuplicateSelectedExperiment];
+
+                list.SelectItem(list.ListViewItems.Cast<IItemDescriptor>().Single(item => item.Item == experiment));
+                controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
+                Assert.True(duplicate.IsEnabled());
+                controller.RunCommand(DorvetecCommand.DuplicateSelectedExperiment);
+                Assert.Equal(2, model.aY().Experiments.Count);
+
+                controller.RunCommand(DorvetecCommand.DeleteSelectedExperiment);
+                Assert.DoesNotContain(experiment, model.aY().Experiments.Cast<object>());
+                Assert.Single(model.aY().Experiments.Cast<object>());
+
+                list.SelectItem(list.ListViewItems.Cast<IItemDescriptor>().Single());
+                controller.RunCommand(DorvetecCommand.OpenSelectedExperiment);
+                Assert.Same(list.ListViewItems.Cast<IItemDescriptor>().Single().Item, controller.GetActiveExperiment());
+            });
+        }
+    }
+}
