@@ -8,6 +8,10 @@ using System.Windows.Forms;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::App.Experimentation;
 using DorvetecApp::App.Containers;
+using DorvetecApp::App.EditHelpers;
+using DorvetecApp::App.Facility;
+using DorvetecApp::App.Views2;
+using DorvetecApp::Displays;
 using DorvetecApp::App.ListViews;
 using DorvetecApp::App.ResourceLocations;
 using DorvetecApp::App.ResourceLogs;
@@ -16,6 +20,7 @@ using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Subdermal;
 using Xunit;
 using static Dorvetec.Tests.MainWindow.MainWindowTests;
+using static Dorvetec.Tests.Views.DefinitionCommandTests;
 using static Dorvetec.Tests.Views.ViewFactoryTests;
 
 namespace Dorvetec.Tests.MainWindow
@@ -67,6 +72,41 @@ namespace Dorvetec.Tests.MainWindow
                 list.SelectItem(list.ListViewItems.Cast<IItemDescriptor>().Single());
                 controller.RunCommand(DorvetecCommand.OpenSelectedExperiment);
                 Assert.Same(list.ListViewItems.Cast<IItemDescriptor>().Single().Item, controller.GetActiveExperiment());
+            });
+        }
+        /// <summary>The process a model runs in the place of the one given: its own override, or the inherited one.</summary>
+        static ProcessElement InPlaceOf(ExperimentRunner model, ProcessElement process) => model.aY().Experiments2[process.RunSpaceIndex];
+
+        [Fact]
+        public void In_the_process_view_a_subclass_overrides_the_selected_inherited_process_and_restores_it()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                controller.RunCommand(DorvetecCommand.NewProject);
+                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+                ExperimentRunner parent = controller.GetProjectContext().A().Models[0];
+                ProcessElement process = parent.aY().AddProcess("Shared", DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public);
+                // The subclass as the models list's Subclass command makes it.
+                controller.GetProjectContext().HUX.Execute(new AddObjectCommand(controller.GetProjectContext().A(), parent.aY()));
+                ExperimentRunner subclass = controller.GetProjectContext().A().Models.Single(model => model != parent);
+                controller.SetActiveRun(subclass);
+                var processes = new ProcessListView(null, controller, subclass, controller.GetHostWindow());
+                controller.GetModelViewContainer().ProcessView = processes.Model();
+                ShowActive(window, controller, processes);
+
+                SelectionManager document = controller.CurrentStepSetPanel().Document;
+                document.A(process, null, default, false);
+                CommandItem restore = controller.GetCommandDispatcher().GetCommands()[DorvetecCommand.RestoreProcess];
+                controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
+                Assert.False(restore.IsEnabled());
+                controller.RunCommand(DorvetecCommand.OverrideProcess);
+                Assert.True(InPlaceOf(subclass, process).IsInHierarchyOf(subclass.aY()).IsLinked);
+
+                controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
+                Assert.True(restore.IsEnabled());
+                controller.RunCommand(DorvetecCommand.RestoreProcess);
+                Assert.Same(process, InPlaceOf(subclass, process));
             });
         }
     }
