@@ -621,21 +621,19 @@ namespace AddInRegistry
         /// <summary>Asks of a library model whether the project may take it.</summary>
         public delegate bool idr(global::App.Facility.FacilityModel view);
 
-        /// <summary>Adds a subclass of the library model of the name when the check passes (null otherwise).</summary>
-        public ExperimentRunner A(string name, idr check) => FromLibrary(name, check, null);
+        /// <summary>Adds a subclass of the library model of the drag-and-drop id (the value the library menus and panel give) when the check passes (null otherwise).</summary>
+        public ExperimentRunner A(string id, idr check) => FromLibrary(id, check);
 
-        /// <summary>Adds a copy of the library model under its own name when the check passes (null otherwise).</summary>
-        public ExperimentRunner a(string name, idr check) => FromLibrary(name, check, name);
+        /// <summary>Adds a copy of the library model of the drag-and-drop id under its own name when the check passes (null otherwise).</summary>
+        public ExperimentRunner a(string id, idr check) => FromLibrary(id, check);
 
-        /// <summary>Adds a copy of the library model to be modified when the check passes (null otherwise).</summary>
-        public ExperimentRunner B(string name, idr check) => FromLibrary(name, check, name);
+        /// <summary>Adds a copy of the library model of the drag-and-drop id to be modified when the check passes (null otherwise).</summary>
+        public ExperimentRunner B(string id, idr check) => FromLibrary(id, check);
 
-        private ExperimentRunner FromLibrary(string name, idr check, string newName)
+        private ExperimentRunner FromLibrary(string id, idr check)
         {
-            foreach (global::App.Facility.FacilityModel definition in GetModel().ListOfAll<global::App.Facility.FacilityModel>(true, true))
-                if (global::Csv.NameComparer.AreEqual(definition.Name, name) && check(definition))
-                    return CreateSubclass(definition, newName, null, SubclassMode.Default);
-            return null;
+            global::App.Facility.FacilityModel definition = GetModel().ObjectDefinitionFor(id);
+            return definition != null && check(definition) ? CreateSubclass(definition, null, null, SubclassMode.Default) : null;
         }
 
         /// <summary>Checks every model of the project as a run does, failing on the first one with validation errors (a load asked to validate).</summary>

@@ -864,7 +864,9 @@ namespace Commands {
         }
 
         bool IsViewEditable(App.Facility.FacilityModel view) {
-            return !view.IsReadOnly() && (view.Runtime == null || !view.Runtime.IsRunning());
+            // A library's model is subclassed unless its run is going (IsReadOnly reads the
+            // model's parse option for element functions, not whether it may be subclassed).
+            return view.Runtime == null || !view.Runtime.IsRunning();
         }
 
         bool IsViewSelectable(App.Facility.FacilityModel view) {

@@ -968,6 +968,37 @@ namespace Commands
             commands.Add(new CommandItem(DorvetecCommand.ZoomAllSMORE, ZoomAllPlot, WriteActiveFlag, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportResponseSummaryData, ExportResponseSummary, UpdateHasPivotView, (CommandItem.ExecutedHandler)null));
             commands.Add(new CommandItem(DorvetecCommand.ExportResponseDetailData, ExportResponseDetail, UpdateHasPivotView, (CommandItem.ExecutedHandler)null));
+            // The commands the menus, views and panels name: a library's object subclassed or copied, an experiment added to a model, gauge styles, a texture or sky box deleted, a step's alternate exit, modelling helpers, moving an object by map position, layers, networks, additional symbols, target ranges
+            commands.Add(new CommandItem(DorvetecCommand.ChooseSubclassModelFromLibrary, (CommandItem.ExecuteHandler)null, UpdateLibraryCommandState, new CommandItem.ValueHandler(GetLibraryCommandItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SubclassModelFromLibrary, AddModelFromLibrary, UpdateLibraryCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChooseCopyModelFromLibrary, (CommandItem.ExecuteHandler)null, UpdateLibraryCommandState, new CommandItem.ValueHandler(GetLibraryCommandItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CopyModelFromLibrary, SubclassModelFromLibrary, UpdateLibraryCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChooseCopyModelFromLibraryForModification, (CommandItem.ExecuteHandler)null, UpdateLibraryCommandState, new CommandItem.ValueHandler(GetLibraryCommandItems)));
+            commands.Add(new CommandItem(DorvetecCommand.CopyModelFromLibraryForModification, CopyLibraryModel, UpdateLibraryCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ChooseAddNewExperimentForModel, (CommandItem.ExecuteHandler)null, UpdateExperimentCommandState, new CommandItem.ValueHandler(GetExperimentCommandItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddNewExperimentForModel, OpenExperiment, UpdateExperimentCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyCircleGaugeStyle, ApplyToModelNodesCommand, SetHasModelNodes, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ApplyLinearGaugeStyle, ApplyToCompositeNodesCommand, SetHasCompositeNodes, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteSelectedTexture, ApplyLayoutChanges, UpdateLayoutCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DeleteSelectedSkyBox, RefreshDataView, UpdateDataCommandState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.DisconnectSelectedStepAlternateExit, ExecuteDisconnectExit, UpdateDisconnectExit, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SelectModelingHelperAddIn, (CommandItem.ExecuteHandler)null, UpdateModelHelperState, new CommandItem.ValueHandler(BuildModelHelperItems)));
+            commands.Add(new CommandItem(DorvetecCommand.EnableModelingHelperAddIn, ToggleModelHelperAddIn, ShowModelHelperMenu, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveObjectViaLatitudeLongitude, EditGeoPosition, ReportHasModel, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveObjectViaCurrentLocation, ApplyGeoPosition, ReportHasModel, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveSelectedObjectsToSpecificLayer, SetCurrentLayerName, UpdateCountAndCheck, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.MoveSelectedObjectsToNewLayer, ExecuteAn, UpdateCountState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForAddLinkToNetwork, (CommandItem.ExecuteHandler)null, SetNetworkVisibleState, new CommandItem.ValueHandler(BuildQuickAddNetworkItems)));
+            commands.Add(new CommandItem(DorvetecCommand.AddLinkToNetwork, AddNetworkMenuItems, SetNetworkAvailableForType1, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.QuickAddNewNetwork, PromptAndCreateNetwork, SetQuickAddAvailable, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForRemoveLinkFromNetwork, (CommandItem.ExecuteHandler)null, SetNetworkListAvailable, new CommandItem.ValueHandler(BuildNetworkListItems)));
+            commands.Add(new CommandItem(DorvetecCommand.RemoveLinkFromNetwork, AddNetworkCommandItems, SetNetworkAvailableForType1, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.NoNetworksToDisplay, (CommandItem.ExecuteHandler)null, EnableNetworkCommand, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.BuildMenuForViewingNetworks, (CommandItem.ExecuteHandler)null, UpdateHasSelectionState, new CommandItem.ValueHandler(BuildNetworkViewItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SetNetworkViewState, ToggleNetworkViewItem, UpdateHasSelectionState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.ListAdditionalExternalSymbol, (CommandItem.ExecuteHandler)null, UpdateThumbnailCaption, new CommandItem.ValueHandler(BuildThumbnailItems)));
+            commands.Add(new CommandItem(DorvetecCommand.SelectAdditionalExternalSymbol, SelectThumbnail, UpdateThumbnailState, (CommandItem.ExecutedHandler)null));
+            commands.Add(new CommandItem(DorvetecCommand.SetTargetRangeLimits, ApplyViewScrollPosition, QueryViewScrollPosition, (CommandItem.ExecutedHandler)null));
         }
 
         /// <summary>

@@ -186,11 +186,13 @@ namespace Dorvetec.Tests.Run
             ExperimentRunner model = project.Models[0];
             FacilityModel facility = model.aY();
             FacilityNode Node(string name) => facility.Connectors.Single(node => node.Name == name);
+            IIntelligentObject previous = null;
             for (int i = 0; i < placed.Length; i++)
             {
-                ((IIntelligentObjects)facility).CreateObject(placed[i].Name, new FacilityLocation(placed[i].X, 0, 0));
+                IIntelligentObject next = ((IIntelligentObjects)facility).CreateObject(placed[i].Name, new FacilityLocation(placed[i].X, 0, 0));
                 if (i > 0)
-                    facility.AddConnector(LinkElement.GetFromContext(context), Node($"Output@{placed[i - 1].Name}1"), Node($"Input@{placed[i].Name}1"), ElementScope.Public);
+                    facility.AddConnector(LinkElement.GetFromContext(context), Node($"Output@{previous.ObjectName}"), Node($"Input@{next.ObjectName}"), ElementScope.Public);
+                previous = next;
             }
             return model;
         }

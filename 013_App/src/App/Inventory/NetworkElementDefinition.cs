@@ -705,8 +705,7 @@ namespace App.Inventory
 			foreach (TableRow entry in GetMemberLinks().fdk)
 			{
 				// Membership is tested by name, so a row still matches even when its stored
-				// reference is unresolved. RemoveMemberLink, by contrast, matches on the resolved
-				// reference.
+				// reference is unresolved; RemoveMemberLink removes the same rows.
 				if (NameComparer.a(entry[0].HXJ, link.Name))
 					return true;
 			}
@@ -723,7 +722,7 @@ namespace App.Inventory
 			List<TableRow> listEntries = new List<TableRow>();
 			foreach (TableRow entry in GetMemberLinks().fdk)
 			{
-				if (entry[0].HXK as NetworkLink == link)
+				if (NameComparer.a(entry[0].HXJ, link.Name))
 					listEntries.Add(entry);
 			}
 
