@@ -185,6 +185,16 @@ namespace DevExpress.XtraBars.Ribbon
         private int maxItemId;
         private int updateCount;
 
+        /// <summary>The screen's dots per inch, which menus scale their widths by (Mono's Control has no DeviceDpi).</summary>
+        public new int DeviceDpi
+        {
+            get
+            {
+                using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+                    return (int)graphics.DpiX;
+            }
+        }
+
         public RibbonControl()
         {
             Items = new BarItems(this);

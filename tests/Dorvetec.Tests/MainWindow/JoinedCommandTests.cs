@@ -107,8 +107,14 @@ namespace Dorvetec.Tests.MainWindow
                 var network = facility.Elements3.OfType<NetworkElementInstance>().Single(n => n.InstanceName == "Network1");
                 view.GetFacilityHost().SelectObject(view.GetFacilityHost().GetLinkNode(link));
 
-                // The add menu lists the networks the link is not in, then the item that makes a new network.
+                // The add menu lists the networks the link is not in, then the item that makes a new network;
+                // the window's popup bound to its command shows them as it opens (PopupMenuBinding).
+                var popup = new DevExpress.XtraBars.PopupMenu { Ribbon = Field<DevExpress.XtraBars.Ribbon.RibbonControl>(window, "ribbonControl") };
+                Field<DorvetecApp::App.Editors.CommandBinder>(window, "commandExtender").SetCommand(popup, DorvetecCommand.BuildMenuForAddLinkToNetwork);
+                popup.ShowPopup(System.Drawing.Point.Empty);
+                popup.HidePopup();
                 IList<IMenuItem> add = Open(controller, DorvetecCommand.BuildMenuForAddLinkToNetwork);
+                Assert.Equal(add.Count(i => !i.IsSeparator), popup.ItemLinks.Count());
                 Assert.Equal(DorvetecCommand.QuickAddNewNetwork, add.Last().Command);
                 Click(controller, add.Single(i => i.Text == "Network1"));
                 Assert.True(network.ContainsLink(link));
