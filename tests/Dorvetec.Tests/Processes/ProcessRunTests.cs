@@ -114,11 +114,11 @@ namespace Dorvetec.Tests.Processes
                 Assert.Equal(1.0, model.ActiveModel.GetRunClock().CurrentTime());
                 Assert.Equal(new[] { 0.0, 7.0, 4.0 }, Enumerable.Range(0, 3).Select(row => table.GetRowElement(model.ActiveModel.GetRootRunSpace(), row).StateRunSpaces[done.IntegerValue].ExpressionValue.GetNumber()));
 
-                // A planning run after the plan's reset, started below the plan command's licence check (Model.BU()) as
-                // the Plans tests start it: the rows' plan values.
-                controller.RunCommand(DorvetecCommand.ResetPlanAndRisk);
-                Assert.True(model.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
-                model.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
+                // The Run Plan command's path below its licence check (Model.BU(), in RunPlanning): its reset (no
+                // table role applied), the end of the run in progress, the planning run; the rows' plan values.
+                model.ResetAndInitialize(Table2.ColumnRole.Key, false);
+                model.EndRunSafely();
+                model.RunSilent(null, ExperimentRunner.RunMode.OperationalPlanningMode, true);
                 Assert.Equal(new object[] { 0.0, 7.0, 4.0 }, table.StateRows.Select(row => row.StateValues["Done"].PlanValue));
             });
         }

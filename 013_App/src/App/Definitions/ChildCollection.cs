@@ -235,13 +235,18 @@ namespace App.Definitions
 		/// <summary>
 		/// The run's state values are harvested (as the runner does each time the run's state
 		/// changes, in whatever mode it runs): the values the run's rows hold become the current
-		/// values the table shows, row by row, in every column. Without a run there are no current
-		/// values to take them.
+		/// values the table shows, row by row, in every column. A planning run's values are the
+		/// plan values: they start (see E) when no Reset Plan started them, as Run Plan resets
+		/// without applying the tables' role.
 		/// </summary>
 		public void A(RunSpaceManager runSpaces, AddInRegistry.ExperimentRunner.RunMode runMode)
 		{
 			lock (lockObject)
 			{
+				if (runValues == null && runMode == AddInRegistry.ExperimentRunner.RunMode.OperationalPlanningMode)
+				{
+					E();
+				}
 				if (runValues != null)
 				{
 					CopyRunSpaceValues(runSpaces, runValues, state => true);
