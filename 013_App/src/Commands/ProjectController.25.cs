@@ -310,6 +310,7 @@ namespace Commands
                     context.Project = new FreeSpaceSteeringModel(GetServices());
                     context.Project.FileName = filePath;
                     context.Restorer.SetCurrentModel(context.Project);
+                    BeforeProjectRead?.Invoke(context.Project);
                     var operation = new Func<AddInDataSource.LoadResult>(context.Load);
 
                     AddInDataSource.LoadResult result;

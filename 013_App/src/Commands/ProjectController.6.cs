@@ -909,6 +909,12 @@ namespace Commands
             add { UpdateHandler(ref ProjectSwitched, value, true); }
             remove { UpdateHandler(ref ProjectSwitched, value, false); }
         }
+        /// <summary>Raised with the project a file is opened into, before the file is read.</summary>
+        public event Action<FreeSpaceSteeringModel> ProjectReading
+        {
+            add { UpdateHandler(ref BeforeProjectRead, value, true); }
+            remove { UpdateHandler(ref BeforeProjectRead, value, false); }
+        }
 
         // The same subscriptions under the names callers use.
         public void AddModelChanging(Action<FreeSpaceSteeringModel> handler) => ProjectSwitching += handler;

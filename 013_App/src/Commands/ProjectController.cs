@@ -86,6 +86,7 @@ namespace Commands
         private string searchText;
         private Action<FreeSpaceSteeringModel> BeforeProjectSwitch;
         private Action<FreeSpaceSteeringModel> ProjectSwitched;
+        private Action<FreeSpaceSteeringModel> BeforeProjectRead;
         private Action<ExperimentRunner> onElementSelected;
         private Action<Experiment2> experimentChanged;
         private Action<SymbolDefinition> ExperimentRemoved;

@@ -634,6 +634,7 @@ namespace Dorvetec
 			sessionManager.SetSyncContext(SynchronizationContext.Current);
 			sessionManager.AddViewRefreshed(OnActiveViewChanged);
 			sessionManager.AddModelChanged(LoadLibrariesOfSettings);
+			sessionManager.ProjectReading += LoadLibrariesOfSettings;
 			InitializeCommandHandlers();
 
 			InitializePanels();
@@ -753,9 +754,10 @@ namespace Dorvetec
 		private readonly CancellationTokenSource cancellationTokenSource;
 
 		/// <summary>
-		/// Loads into a project made new or opened the libraries the settings ask for: the standard,
-		/// flow and extras libraries in the install folder's Libraries folder (where the library
-		/// loader looks), each one that is there.
+		/// Loads into a project made new, or into one opened before its file is read (the file names
+		/// no standard or flow library, and its objects of their classes are read by their names), the
+		/// libraries the settings ask for: the standard, flow and extras libraries in the install
+		/// folder's Libraries folder (where the library loader looks), each one that is there.
 		/// </summary>
 		private void LoadLibrariesOfSettings(global::App.Drawing.FreeSpaceSteeringModel project)
 		{
@@ -768,7 +770,7 @@ namespace Dorvetec
 
 		private static void LoadLibraryOfSettings(global::App.Drawing.FreeSpaceSteeringModel project, bool load, string name, string fileName)
 		{
-			string path = Path.Combine(Application.StartupPath, "Libraries", fileName);
+			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Libraries", fileName);
 			if (load && File.Exists(path))
 				// The library loaded (none when refused as one already there) goes by its name here.
 				(project.GetExternalLibraries().LoadFromFile(path, null) as global::App.FunctionBases.LoadableLibrary)?.SetName(name);
