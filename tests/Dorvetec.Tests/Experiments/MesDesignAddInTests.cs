@@ -25,7 +25,7 @@ namespace Dorvetec.Tests.Experiments
     public class MesDesignAddInTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "Mes-" + Guid.NewGuid().ToString("N"));
-        readonly string mesData;
+        internal readonly string mesData;
         readonly ModelContext context = new ModelContext();
 
         public MesDesignAddInTests()
@@ -52,7 +52,7 @@ namespace Dorvetec.Tests.Experiments
             public void ExecuteUICommand(string commandName, object argument) { }
         }
 
-        IDesignAddIn AddIn(string name)
+        internal IDesignAddIn AddIn(string name)
         {
             return AssemblyLoader.LoadTypes(Path.Combine(folder, "UserExtensions", "WonderwareMES", "WonderwareMES.dll"), null).Item2
                 .Where(type => typeof(IDesignAddIn).IsAssignableFrom(type)).Select(type => (IDesignAddIn)Activator.CreateInstance(type)).Single(addIn => addIn.Name == name);
@@ -67,7 +67,7 @@ namespace Dorvetec.Tests.Experiments
             MainWindow.MainWindowTests.OnWindowThread(() => ClosingWhatOpens(() => addIn.Execute(new Design { ActiveModel = model })));
         }
 
-        static void ClosingWhatOpens(Action run)
+        internal static void ClosingWhatOpens(Action run)
         {
             var open = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList();
             using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
@@ -78,7 +78,7 @@ namespace Dorvetec.Tests.Experiments
             }
         }
 
-        void WriteMesTable(string name, params string[][] rows)
+        internal void WriteMesTable(string name, params string[][] rows)
         {
             var table = new DataTable(name);
             foreach (string column in rows[0])
@@ -125,7 +125,7 @@ namespace Dorvetec.Tests.Experiments
 
         // The window's design add-ins with the add-in loaded from the add-in's file (the scan of UserExtensions refuses
         // unsigned add-ins without a licence; the gate stays, the load below it is the same).
-        sealed class LoadedDesignAddIns : DorvetecApp::App.ResourceLocations.AddInCollection
+        internal sealed class LoadedDesignAddIns : DorvetecApp::App.ResourceLocations.AddInCollection
         {
             public LoadedDesignAddIns(IDesignAddIn addIn) : base(new string[0], null, null)
             {

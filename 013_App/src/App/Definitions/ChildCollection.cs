@@ -256,8 +256,8 @@ namespace App.Definitions
 
 		/// <summary>
 		/// Writes the values the run's rows hold in each column keep accepts into the columns
-		/// given, row by row. Key columns give the row index they refer to; number and string
-		/// columns their value.
+		/// given, row by row. Key columns give the row index they refer to; date-and-time columns
+		/// their date (as tables see it, not the run's hours); number and string columns their value.
 		/// </summary>
 		private static void CopyRunSpaceValues(RunSpaceManager runSpaces, Dictionary<StateVariable2, List<object>> columns, Func<StateVariable2, bool> keep)
 		{
@@ -275,6 +275,10 @@ namespace App.Definitions
 					if (cell is KeyStateElement key)
 					{
 						value = key.N();
+					}
+					else if (state.DataType == Dorvetec.DorvetecEnums.NumericDataType.DateTime)
+					{
+						value = cell.TableValue(null);
 					}
 					else if (cell.ExpressionType == ExpressionResultType.Number)
 					{
