@@ -9,6 +9,7 @@ using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Subdermal;
 using Dorvetec.Tests.Run;
+using GalteZa;
 using Xunit;
 using static Dorvetec.Tests.MainWindow.MainWindowTests;
 using static Dorvetec.Tests.Views.ViewFactoryTests;
@@ -32,9 +33,13 @@ namespace Dorvetec.Tests.Project
                 InWindow(window =>
                 {
                     // The window's new project with the library its setting has it load (the file names no library
-                    // for it): Source, Server and Sink 20 metres apart joined by links, saved as Save saves past its check.
+                    // for it): Source, Server and Sink 20 metres apart joined by links, an entity every 0.2 hours
+                    // served 0.15 hours (the placed objects' own values), saved as Save saves past its check.
                     ProjectController controller = Field<ProjectController>(window, "sessionManager");
                     ExperimentRunner model = SimulationRunTests.Linked(controller, null, ("Source", 0), ("Server", 20), ("Sink", 40));
+                    var placed = (IIntelligentObjects)model.GetFacilityModel();
+                    placed.Single(o => o.ObjectName == "Source1").Properties["InterarrivalTime"].Value = "0.2";
+                    placed.Single(o => o.ObjectName == "Server1").Properties["ProcessingTime"].Value = "0.15";
                     model.GetSettings().RunEndType = RunEndType.RunLength;
                     model.GetSettings().EndTimeHours = 6;
                     using (Stream stream = File.Create(path))
@@ -51,7 +56,7 @@ namespace Dorvetec.Tests.Project
                     ExperimentRunner opened = controller.GetProjectContext().A().Models.Single(m => m.Name == model.Name);
                     Assert.Equal(Placed(model), Placed(opened));
                     opened.RunFast(null);
-                    Assert.Equal(new[] { 6.0, 6.0 }, new[] { destroyed, SimulationRunTests.Destroyed(opened) });
+                    Assert.Equal(new[] { 30.0, 30.0 }, new[] { destroyed, SimulationRunTests.Destroyed(opened) });
                     opened.EndRunSafely();
                 });
             }
