@@ -909,7 +909,7 @@ namespace Commands
             add { UpdateHandler(ref ProjectSwitched, value, true); }
             remove { UpdateHandler(ref ProjectSwitched, value, false); }
         }
-        /// <summary>Raised with the project a file is opened into, before the file is read.</summary>
+        /// <summary>Raised with a project made new, and with the project a file is opened into before the file is read.</summary>
         public event Action<FreeSpaceSteeringModel> ProjectReading
         {
             add { UpdateHandler(ref BeforeProjectRead, value, true); }

@@ -253,6 +253,7 @@ internal sealed partial class ProjectController : IDisposable
 			return;
 		}
 		FreeSpaceSteeringModel project = new FreeSpaceSteeringModel(GetServices());
+		BeforeProjectRead?.Invoke(project);
 		SwitchProject(project, string.Empty);
 		this.OpenProject(project);
 	}

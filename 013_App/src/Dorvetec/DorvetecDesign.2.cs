@@ -633,7 +633,6 @@ namespace Dorvetec
 			pq.SetValue(ModelContext.ModelKeys.ThumbnailSourceKey, pab);
 			sessionManager.SetSyncContext(SynchronizationContext.Current);
 			sessionManager.AddViewRefreshed(OnActiveViewChanged);
-			sessionManager.AddModelChanged(LoadLibrariesOfSettings);
 			sessionManager.ProjectReading += LoadLibrariesOfSettings;
 			InitializeCommandHandlers();
 
@@ -761,8 +760,6 @@ namespace Dorvetec
 		/// </summary>
 		private void LoadLibrariesOfSettings(global::App.Drawing.FreeSpaceSteeringModel project)
 		{
-			if (project == null)
-				return;
 			LoadLibraryOfSettings(project, Settings.Default.LoadStandardLibrary, StandardLibraryName, StandardLibraryFileName);
 			LoadLibraryOfSettings(project, Settings.Default.LoadFlowLibrary, FlowLibraryName, FlowLibraryFileName);
 			LoadLibraryOfSettings(project, Settings.Default.LoadExtrasLibrary, ExtrasLibraryName, ExtrasLibraryFileName);
