@@ -622,18 +622,18 @@ namespace AddInRegistry
         public delegate bool idr(global::App.Facility.FacilityModel view);
 
         /// <summary>Adds a subclass of the library model of the drag-and-drop id (the value the library menus and panel give) when the check passes (null otherwise).</summary>
-        public ExperimentRunner A(string id, idr check) => FromLibrary(id, check);
+        public ExperimentRunner A(string id, idr check) => FromLibrary(id, check, false);
 
         /// <summary>Adds a copy of the library model of the drag-and-drop id under its own name when the check passes (null otherwise).</summary>
-        public ExperimentRunner a(string id, idr check) => FromLibrary(id, check);
+        public ExperimentRunner a(string id, idr check) => FromLibrary(id, check, true);
 
         /// <summary>Adds a copy of the library model of the drag-and-drop id to be modified when the check passes (null otherwise).</summary>
-        public ExperimentRunner B(string id, idr check) => FromLibrary(id, check);
+        public ExperimentRunner B(string id, idr check) => FromLibrary(id, check, true);
 
-        private ExperimentRunner FromLibrary(string id, idr check)
+        private ExperimentRunner FromLibrary(string id, idr check, bool ownName)
         {
             global::App.Facility.FacilityModel definition = GetModel().ObjectDefinitionFor(id);
-            return definition != null && check(definition) ? CreateSubclass(definition, null, null, SubclassMode.Default) : null;
+            return definition != null && check(definition) ? CreateSubclass(definition, ownName ? definition.Name : null, null, SubclassMode.Default) : null;
         }
 
         /// <summary>Checks every model of the project as a run does, failing on the first one with validation errors (a load asked to validate).</summary>
