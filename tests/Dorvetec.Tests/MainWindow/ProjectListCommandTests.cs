@@ -52,9 +52,7 @@ namespace Dorvetec.Tests.MainWindow
             InWindow(window =>
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                controller.RunCommand(DorvetecCommand.NewProject);
-                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                ExperimentRunner model = NewModel(controller);
                 var experiment = (Experiment2)model.aY().Experiments.Create("Experiment1");
                 ExperimentsView list = ShowExperimentsList(window, controller);
                 CommandItem duplicate = controller.GetCommandDispatcher().GetCommands()[DorvetecCommand.DuplicateSelectedExperiment];
@@ -83,9 +81,7 @@ namespace Dorvetec.Tests.MainWindow
             InWindow(window =>
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                controller.RunCommand(DorvetecCommand.NewProject);
-                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                ExperimentRunner parent = controller.GetProjectContext().A().Models[0];
+                ExperimentRunner parent = NewModel(controller);
                 ProcessElement process = parent.aY().AddProcess("Shared", DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public);
                 // The subclass as the models list's Subclass command makes it.
                 controller.GetProjectContext().HUX.Execute(new AddObjectCommand(controller.GetProjectContext().A(), parent.aY()));

@@ -27,9 +27,7 @@ namespace Dorvetec.Tests.Tables
             InWindow(window =>
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                controller.RunCommand(DorvetecCommand.NewProject);
-                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                ExperimentRunner model = NewModel(controller);
                 var tables = new DorvetecApp::App.Containers.TableView(controller, model, null);
                 controller.GetModelViewContainer().TablesView = tables.Model();
                 ShowActive(window, controller, tables);

@@ -33,9 +33,7 @@ namespace Dorvetec.Tests.Tables
                 InWindow(window =>
                 {
                     ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                    controller.RunCommand(DorvetecCommand.NewProject);
-                    controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                    ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                    ExperimentRunner model = NewModel(controller);
                     Table2 table = model.GetFacility().AddNewTable();
                     table.GetScopeContext().AddPropertyDefinition(new DorvetecApp::App.Model.PropertyDefinition("Id"));
 

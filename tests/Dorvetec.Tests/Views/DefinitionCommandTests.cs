@@ -36,7 +36,8 @@ namespace Dorvetec.Tests.Views
             Application.DoEvents();
         }
 
-        static ExperimentRunner NewModel(ProjectController controller)
+        /// <summary>The window's New, then its New Model: the new project's model.</summary>
+        internal static ExperimentRunner NewModel(ProjectController controller)
         {
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);

@@ -24,9 +24,7 @@ namespace Dorvetec.Tests.Views
             InWindow(window =>
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                controller.RunCommand(DorvetecCommand.NewProject);
-                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                ExperimentRunner model = DefinitionCommandTests.NewModel(controller);
 
                 // Below the licence gate of the model's view layout: its input parameters view, as the layout makes it,
                 // opened with the window's services; Add Input Parameter Distribution twice (what the command calls on

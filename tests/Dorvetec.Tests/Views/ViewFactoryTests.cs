@@ -62,9 +62,7 @@ namespace Dorvetec.Tests.Views
                 Assert.True(Find<StartPage>(views).Visible);
 
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                controller.RunCommand(DorvetecCommand.NewProject);
-                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                ExperimentRunner model = DefinitionCommandTests.NewModel(controller);
 
                 // Below the licence gate of the model's view layout: a container and the
                 // tables view in it, as the layout makes them, opened with the window's services.
@@ -128,9 +126,7 @@ namespace Dorvetec.Tests.Views
             InWindow(window =>
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                controller.RunCommand(DorvetecCommand.NewProject);
-                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                ExperimentRunner model = DefinitionCommandTests.NewModel(controller);
                 controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, model.GetFacilityModel().Bw(),
                     new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
 
@@ -200,9 +196,7 @@ namespace Dorvetec.Tests.Views
             InWindow(window =>
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                controller.RunCommand(DorvetecCommand.NewProject);
-                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
-                ExperimentRunner model = controller.GetProjectContext().A().Models[0];
+                ExperimentRunner model = DefinitionCommandTests.NewModel(controller);
 
                 // Below the licence gate of the model's view layout: its interactive report and
                 // results views, opened with the window's services, make the report control over
