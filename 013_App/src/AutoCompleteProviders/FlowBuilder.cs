@@ -337,9 +337,11 @@ namespace AutoCompleteProviders
 					nodeToReturn.EntryLink().HXJ = PrimaryTag;
 				}
 
+				// The token class is set as its value is edited, so the class it names is found
+				// (a plain text would leave the process on the default token class).
 				if (SecondaryTag != null)
 				{
-					nodeToReturn.StateVariables().HXJ = SecondaryTag;
+					nodeToReturn.StateVariables().SetStringValue(SecondaryTag, null, App.Model.PropertyInstance.ChangeArgs.A());
 				}
 			}
 			// Thrown when no process node was given and the model lookup produced none, or no

@@ -689,6 +689,7 @@ namespace Steps
             entity.GetHierarchicalDisplayName().A((ObjectRunSpace)entity);
             entity.A(Dorvetec.EntityLocationTransitionState.None);
             entity.bf();
+            entity.EnterFreeSpace();
         }
 
         /// <summary>

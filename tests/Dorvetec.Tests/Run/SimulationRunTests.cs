@@ -278,6 +278,49 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void An_entity_sent_into_free_space_from_a_node_runs_its_entered_free_space_process_on_its_token_class()
+        {
+            // The window's New and New Model, an entity class and a node class: the model creates
+            // an entity and transfers it to node A, whose OnEntered process sends it on into free
+            // space; the entity class's
+            // OnEnteredFreeSpace process, on a token class of its own, sets the token's state and
+            // from it the entity's, and the entity has A as its previous node.
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            ExperimentRunner model = Dorvetec.Tests.Views.DefinitionCommandTests.NewModel(controller);
+            controller.RunCommand(DorvetecCommand.AddNewEntityModel);
+            controller.RunCommand(DorvetecCommand.AddNewNodeModel);
+            var classes = controller.GetProjectContext().A().Models.Select(m => m.aY()).ToList();
+            FacilityModel entityClass = classes.OfType<EntityDefinition>().Single(), facility = model.aY();
+            var token = entityClass.cc().AddNew();
+            token.Name = "Steering";
+            token.bO().b(new StateVariable2("Seen", false, false));
+            entityClass.GetStates().Add(new StateVariable2("Entered", false, false));
+            FlowBuilder.StartBuilder(entityClass, DorvetecApp::Dorvetec.ObjectClass.Entity, (int)DorvetecApp::Dorvetec.Containers.EntityInterfaceProcess.OnEnteredFreeSpace, ElementScope.Private, "Steering").Begin
+                .Assign("Steering.Seen", "2").Assign("Entered", "Steering.Seen + 1").End();
+            FacilityModel nodeClass = classes.OfType<NodeObject>().Single();
+            FlowBuilder.StartBuilder(nodeClass, DorvetecApp::Dorvetec.ObjectClass.Node, (int)DorvetecApp::Dorvetec.Containers.NodeInterfaceProcess.OnEntered, ElementScope.Private, null).Begin
+                .Transfer(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, Dorvetec.DorvetecEnums.TransferToType.FreeSpace).End();
+            var objects = (IIntelligentObjects)facility;
+            string a = objects.CreateObject(nodeClass.Name, new FacilityLocation(0, 0, 0)).ObjectName;
+            IIntelligentObject entity = objects.CreateObject(entityClass.Name, new FacilityLocation(0, 0, 0));
+            FlowBuilder.StartBuilder(facility, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Create(entity.ObjectName)
+                .BranchTo(created => created.Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"))
+                .Label("End")
+                .Delay("0")
+                .End();
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 1;
+            model.RunFast(null);
+
+            var traveller = (TravelingEntity)((DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == entity.ObjectName)).GetHierarchicalDisplayName().Members.Single();
+            Assert.Equal(3.0, System.Convert.ToDouble(traveller.StateRunSpaces.Single(state => state.Name == "Entered").ExportTableValue()));
+            Assert.Equal(a, traveller.bJ().Name);
+        }
+
+        [Fact]
         public void A_link_longer_than_the_gap_between_arrivals_holds_several_entities_at_once()
         {
             // Each entity takes two hours along the 14,400 metres, one entering every hour once the

@@ -118,6 +118,8 @@ namespace App.Containers
         {
             parent.au().RemoveQueueItem(this);
             SetNewLocation(parent.ParentObjectRunSpace2, enterFreeSpace ? EntityLocationType.FreeSpace : parent.CurrentLocationType, parent.Location);
+            if (enterFreeSpace)
+                EnterFreeSpace();
         }
 
         /// <summary>True while the traveler is on a link.</summary>
@@ -525,6 +527,20 @@ namespace App.Containers
         {
             ProcessElement visitProcess = (this.Definition.definition as FacilityModel)?.GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnVisitingNode);
             return ((global::App.Elements.Element)visitProcess)?.GetRunSpace(this) as ProcessFlow;
+        }
+
+        /// <summary>
+        /// The traveler has entered free space (a Transfer step to free space, also from a node whose
+        /// outbound travel mode sends it there, or an unbatched member detached into it): it is at no
+        /// node now, the node it left becoming its previous node, and its OnEnteredFreeSpace process
+        /// runs, found as its OnVisitingNode process is.
+        /// </summary>
+        public void EnterFreeSpace()
+        {
+            OutgoingNode = null;
+            ProcessElement process = (this.Definition.definition as FacilityModel)?.GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnEnteredFreeSpace);
+            if (((global::App.Elements.Element)process)?.GetRunSpace(this) is ProcessFlow flow && flow.HasRoutableExits)
+                flow.ExecuteProcess(this, null, null, null, null, default(global::App.Expressions2.ConstraintFilter), false, false);
         }
 
         /// <summary>True while the traveler is in the parking station of a node.</summary>

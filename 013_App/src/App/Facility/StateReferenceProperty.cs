@@ -1179,8 +1179,11 @@ namespace App.Facility
 		/// slot in its StateRunSpaces (the state's IntegerValue); owner is that object run space.
 		/// A value "Table.State" names a state column of the model's table: its slot in the run
 		/// space of the row the context references now, found as an expression finds the row of
-		/// "Table.State" (RowReferenceInfo.ResolveElement). Null when the value names no state or
-		/// there is no run space to hold it.
+		/// "Table.State" (RowReferenceInfo.ResolveElement). A value "State.Parameter" names the
+		/// state's slot (its parameter is ParameterIndex); a value "TokenClass.State" names a state
+		/// of the model's token class in the run space of the token the context is, as an
+		/// expression reads it. Null when the value names no state or there is no run space to
+		/// hold it.
 		/// </summary>
 		public StateRunSpace ResolveStateRunSpace(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int parameterIndex, out ObjectRunSpace owner, App.Elements.ElementRunSpace element)
 		{
@@ -1194,6 +1197,15 @@ namespace App.Facility
 			{
 				state = table.GetScopeContext().FindState(name.Substring(dot + 1).Trim());
 				holder = new RowReferenceInfo(table, null, null, null).ResolveElement(context, objectRunSpace, element, this);
+			}
+			else if (state == null && dot > 0 && ParameterIndex() >= 0)
+			{
+				state = HXm.GetStates().FindByName(name.Substring(0, dot).Trim());
+			}
+			else if (state == null && dot > 0 && HXm?.GetTokenClasses().A(name.Substring(0, dot).Trim()) is App.Tokens.TokenDefinition tokenClass)
+			{
+				state = tokenClass.GetStates().FindByName(name.Substring(dot + 1).Trim());
+				holder = context as App.Tokens.TokenRunSpace;
 			}
 			if (state == null || holder?.StateRunSpaces == null || state.IntegerValue < 0 || state.IntegerValue >= holder.StateRunSpaces.Length)
 				return null;

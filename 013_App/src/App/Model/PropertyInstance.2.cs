@@ -306,12 +306,13 @@ namespace App.Model
 
         /// <summary>
         /// The value as a number; a reference as 1 when it refers to an element and 0 when to
-        /// nothing (as a node's input tests that its node, station or container is given).
+        /// nothing or when no name is given (as a node's input tests that its node, station or
+        /// container is given, and a Transfer step to free space its facility).
         /// </summary>
         public double A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace)
         {
             Engine.ExpressionValue value = F(context, objectRunSpace);
-            return value.ResultType == Dorvetec.ExpressionResultType.ElementReference ? (value.GetElement() != null ? 1d : 0d) : value.GetNumber();
+            return value.ResultType == Dorvetec.ExpressionResultType.ElementReference ? (value.GetElement() != null ? 1d : 0d) : value.ResultType == Dorvetec.ExpressionResultType.Nothing ? 0d : value.GetNumber();
         }
 
         public double Eval(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace) => GetDoubleValue(context, objectRunSpace);

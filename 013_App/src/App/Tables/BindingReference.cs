@@ -47,14 +47,15 @@ namespace App.Tables
                 return null;
             }
             // The default token name is tried before the model lookup, and if it does not resolve,
-            // the same text is still searched among the model's elements.
+            // the same text is still searched among the model's token classes, then the element
+            // definitions.
             if (global::Csv.NameComparer.AreEqual(text, App.Tokens.TokenDefinition.DefaultTokenName))
             {
                 this.resolvedToken = App.Tokens.TokenDefinition.Resolve(this.ModelContext);
             }
             if (this.resolvedToken == null)
             {
-                this.resolvedToken = App.Elements.ElementDefinitionBase.FindDefinition(text, this.ModelContext);
+                this.resolvedToken = (App.Elements.ElementDefinitionBase)this.HXm?.GetTokenClasses().A(text) ?? App.Elements.ElementDefinitionBase.FindDefinition(text, this.ModelContext);
             }
             if (this.resolvedToken == null)
             {
