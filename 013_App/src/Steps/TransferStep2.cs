@@ -1196,8 +1196,9 @@ namespace Steps
         /// <returns>The configured wait action.</returns>
         private Dorvetec.DorvetecEnums.TransferTokenWaitAction ApplyTokenWaitAction(TokenRunSpace exc, TravelingEntity entity)
         {
-            // Other wait actions release the token with no hold. The value is re-evaluated on
-            // every call, so it can depend on the current state.
+            // NoWait releases the token with no hold: it leaves by the primary exit once the step
+            // returns (as the Ride step's NoWait token does), and an open exit ends it. The value
+            // is re-evaluated on every call, so it can depend on the current state.
             Dorvetec.DorvetecEnums.TransferTokenWaitAction waitAction = (Dorvetec.DorvetecEnums.TransferTokenWaitAction)this.GetTokenWaitAction().GetEnumValue(exc, exc.ParentObjectRunSpace2);
             if (waitAction == Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferring)
             {
@@ -1206,6 +1207,10 @@ namespace Steps
             else if (waitAction == Dorvetec.DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferred)
             {
                 PrimaryExit.A(exc, entity.GetHierarchicalDisplayName());
+            }
+            else if (waitAction == Dorvetec.DorvetecEnums.TransferTokenWaitAction.NoWait)
+            {
+                PrimaryExit.A(exc, false);
             }
             return waitAction;
         }

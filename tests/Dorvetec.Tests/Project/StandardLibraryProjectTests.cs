@@ -66,5 +66,25 @@ namespace Dorvetec.Tests.Project
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void The_tokens_of_a_line_run_six_hours_are_only_those_of_the_entities_still_in_it()
+        {
+            InWindow(window =>
+            {
+                // Source, Server and Sink linked in the window's new project, an entity every 0.2 hours served
+                // 0.15 hours: each Transfer step (its token waits for nothing) ends its token once it has moved
+                // the entity on, so after 6 hours no token is left of the 30 entities served and destroyed.
+                ExperimentRunner model = SimulationRunTests.Linked(Field<ProjectController>(window, "sessionManager"), null, ("Source", 0), ("Server", 20), ("Sink", 40));
+                var placed = (IIntelligentObjects)model.GetFacilityModel();
+                placed.Single(o => o.ObjectName == "Source1").Properties["InterarrivalTime"].Value = "0.2";
+                placed.Single(o => o.ObjectName == "Server1").Properties["ProcessingTime"].Value = "0.15";
+                model.GetSettings().RunEndType = RunEndType.RunLength;
+                model.GetSettings().EndTimeHours = 6;
+                model.RunFast(null);
+                Assert.Equal(new[] { 30.0, 0 }, new[] { SimulationRunTests.Destroyed(model), model.ActiveModel.GetTokenCount() });
+                model.EndRunSafely();
+            });
+        }
     }
 }
