@@ -784,7 +784,9 @@ namespace AgentStatistics
                     current.IsLinked(false);
                     return current;
                 }
-                if (futureEvents.Count == 0)
+                // A run with no end is over, as with an empty calendar, once it holds only an item
+                // of Temporary status: the animation frame, which schedules itself again each frame.
+                if (futureEvents.Count == 0 || isInfinite && futureEvents.Count == 1 && futureEvents.Peek().Status() == BreakpointKind.Temporary)
                 {
                     // An empty calendar may still start the next candidate run of a plan.
                     if (tryStartNext != null && tryStartNext() && (HasCurrentEvents() || futureEvents.Count > 0))

@@ -750,8 +750,10 @@ namespace Dorvetec
 			BindCommand(barChartButton, DorvetecCommand.BarChartType, OnBarChartTypeChanged);
 			BindCommand(plotChartButton, DorvetecCommand.PlotChartType, OnPlotChartTypeChanged);
 
-			// Command states are brought up to date whenever the application goes idle.
+			// Command states are brought up to date whenever the application goes idle, and on each
+			// callback of a run on the window's thread, where the window takes its messages meanwhile.
 			Application.Idle += OnIdleUpdate;
+			sessionManager.AddViewRefreshed(new EventHandler(OnIdleUpdate));
 		}
 
 		/// <summary>

@@ -330,5 +330,51 @@ namespace Dorvetec.Tests.Run
             ExperimentRunner model = NewModel("Missing.Event");
             Assert.Throws<DorvetecRuntimeException>(() => model.RunFast(null));
         }
+
+        [Fact]
+        public void The_windows_Run_button_runs_a_model_with_no_end_while_the_window_takes_its_messages_so_Pause_Run_and_Stop_work()
+        {
+            Views.ViewFactoryTests.InWindow(window =>
+            {
+                // The window's new model: Source, Server and Sink linked, an entity every 0.2 hours served 0.15 hours, no end.
+                var controller = MainWindow.MainWindowTests.Field<ProjectController>(window, "sessionManager");
+                ExperimentRunner model = Linked(controller, null, ("Source", 0), ("Server", 20), ("Sink", 40));
+                var placed = (IIntelligentObjects)model.GetFacilityModel();
+                placed.Single(o => o.ObjectName == "Source1").Properties["InterarrivalTime"].Value = "0.2";
+                placed.Single(o => o.ObjectName == "Server1").Properties["ProcessingTime"].Value = "0.15";
+
+                // Run as its button runs it, from the window's message loop, until a timer of the window presses
+                // the button again (Pause) or Stop.
+                var timer = new System.Windows.Forms.Timer { Interval = 500 };
+                DorvetecCommand pressed = DorvetecCommand.RunPause;
+                int ticks = 0;
+                timer.Tick += (sender, e) => { timer.Stop(); ticks++; controller.RunCommand(pressed); };
+                double RunUntilTick()
+                {
+                    window.BeginInvoke((System.Action)(() => controller.RunCommand(DorvetecCommand.RunPause)));
+                    timer.Start();
+                    for (int before = ticks; ticks == before;)
+                        System.Windows.Forms.Application.DoEvents();
+                    return model.ActiveModel?.GetRunClock().CurrentTime() ?? -1;
+                }
+                double paused = RunUntilTick();
+                SimulationRun run = model.ActiveModel;
+                double served = Destroyed(model);
+                Assert.True(paused > 0 && served > 0 && !model.IsRunEnding());
+                // Run again goes on in the same run from there; Stop ends it and the window takes New.
+                Assert.True(RunUntilTick() > paused && Destroyed(model) >= served);
+                Assert.Same(run, model.ActiveModel);
+                pressed = DorvetecCommand.Stop;
+                RunUntilTick();
+                Assert.Null(model.ActiveModel);
+                controller.RunCommand(DorvetecCommand.NewProject);
+                Assert.NotSame(model.Model, controller.GetProjectContext().A());
+
+                // A model with nothing in it, no end either: its run ends, its calendar holding only the animation frame.
+                controller.RunCommand(DorvetecCommand.AddNewFixedModel);
+                controller.RunCommand(DorvetecCommand.RunPause);
+                Assert.True(controller.ActiveRun.ActiveModel.GetRunClock().r());
+            });
+        }
     }
 }

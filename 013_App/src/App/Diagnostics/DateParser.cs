@@ -258,7 +258,11 @@ namespace App.Diagnostics
         /// </summary>
         public double MinCallbacksPerSecond { get; set; }
 
-        public int CalendarEventsBetweenCallbacksForInteractiveRun { get; set; }
+        /// <summary>
+        /// The events an interactive run takes between its callbacks, where the window takes its
+        /// messages and draws: one unless set (a fast run takes 10000).
+        /// </summary>
+        public int CalendarEventsBetweenCallbacksForInteractiveRun { get; set; } = 1;
 
         public ModelLoadAction LoadAction { get; set; }
 
