@@ -677,7 +677,7 @@ namespace Dorvetec.DorvetecEnums
 		Directed = 3,
 		Extended = 4,
 		Links = 5,
-		Nodes = 6,
+		Nodes = LinkTypes,
 		SP_Map_Length = 7,
 		SP_None = 8,
 		SP_Queue_Weighted = 9,

@@ -8,14 +8,19 @@ namespace Csv
     internal static class ArrayGrowth
     {
         /// <summary>
-        /// Makes the array hold at least size items: a null or shorter array is replaced by one of
-        /// that length that keeps the items it had; a long enough array is left as it is.
+        /// Makes the array hold at least size items, its first size items cleared, so a reused work
+        /// array starts empty (NodeSearchState.Resize relies on it for a new path search): a null or
+        /// shorter array is replaced by a new one of that length.
         /// </summary>
         public static void A<T>(ref T[] array, int size)
         {
             if (array == null || array.Length < size)
             {
-                Array.Resize(ref array, size);
+                array = new T[size];
+            }
+            else
+            {
+                Array.Clear(array, 0, size);
             }
         }
     }

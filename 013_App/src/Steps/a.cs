@@ -270,7 +270,9 @@ namespace Steps
             this.waitAction = waitAction;
             this.agent = agent;
             this.steering = steering;
-            context = new global::Targets.ElementExecutionContext( agent );
+            // The steering's properties are read as the step's own are, for the object of the
+            // token's process (an entity's own process names its states: DestinationNode).
+            context = new global::Targets.ElementExecutionContext( token );
         }
 
         public void Clear()

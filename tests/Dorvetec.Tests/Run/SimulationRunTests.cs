@@ -320,6 +320,71 @@ namespace Dorvetec.Tests.Run
             Assert.Equal(a, traveller.bJ().Name);
         }
 
+        /// <summary>
+        /// The window's New (its project given its first model and default entity class as New
+        /// gives them past its licence check) and two node classes: node A (at the origin) sends an
+        /// entity entering it into free space, nodes M (7, 0, sqrt 51) and B (14 m from A) keep the
+        /// time they were entered. As the run starts the model creates an entity of the default
+        /// entity class, with the steering given, sets its destination node B and transfers it into
+        /// A, from where its OnEnteredFreeSpace process takes it on; with links A to M to B when
+        /// asked. The time B was entered, in seconds.
+        /// </summary>
+        static double EnteredDestinationAfterFreeSpace(string steering, bool linked)
+        {
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.GetProjectContext().A().C(null);
+            controller.RunCommand(DorvetecCommand.AddNewNodeModel);
+            controller.RunCommand(DorvetecCommand.AddNewNodeModel);
+            ExperimentRunner model = controller.GetProjectContext().A().Models.Single(m => m.Name == "Model1");
+            var classes = controller.GetProjectContext().A().Models.Select(m => m.aY()).ToList();
+            FacilityModel facility = model.aY(), sender = classes.OfType<NodeObject>().First(), arrival = classes.OfType<NodeObject>().Last();
+            FlowBuilder.StartBuilder(sender, DorvetecApp::Dorvetec.ObjectClass.Node, (int)DorvetecApp::Dorvetec.Containers.NodeInterfaceProcess.OnEntered, ElementScope.Private, null).Begin
+                .Transfer(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, Dorvetec.DorvetecEnums.TransferToType.FreeSpace).End();
+            arrival.GetStates().Add(new StateVariable2("EnteredAt", false, false));
+            FlowBuilder.StartBuilder(arrival, DorvetecApp::Dorvetec.ObjectClass.Node, (int)DorvetecApp::Dorvetec.Containers.NodeInterfaceProcess.OnEntered, ElementScope.Private, null).Begin
+                .Assign("EnteredAt", "Run.TimeNow").End();
+            var objects = (IIntelligentObjects)facility;
+            string a = objects.CreateObject(sender.Name, new FacilityLocation(0, 0, 0)).ObjectName;
+            string m = objects.CreateObject(arrival.Name, new FacilityLocation(7, 0, System.Math.Sqrt(51))).ObjectName;
+            string b = objects.CreateObject(arrival.Name, new FacilityLocation(14, 0, 0)).ObjectName;
+            FacilityNode Node(string name) => facility.Connectors.Single(node => node.Name == name);
+            if (linked)
+            {
+                facility.AddConnector(LinkElement.GetFromContext(context), Node(a), Node(m), ElementScope.Public);
+                facility.AddConnector(LinkElement.GetFromContext(context), Node(m), Node(b), ElementScope.Public);
+            }
+            IIntelligentObject entity = objects.CreateObject(classes.OfType<EntityDefinition>().Single().Name, new FacilityLocation(0, 0, 0));
+            entity.Properties["FreeSpaceSteeringBehavior"].Value = steering;
+            FlowBuilder.StartBuilder(facility, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Create(entity.ObjectName)
+                .BranchTo(created => created.SetNode(b).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"))
+                .Label("End")
+                .Delay("0")
+                .End();
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 1;
+            model.RunFast(null);
+            return 3600 * System.Convert.ToDouble(((ObjectRunSpace)facility.FindElements2(b).Single().GetRunSpace(model.ActiveModel.GetRootRunSpace())).StateRunSpaces.Single(state => state.Name == "EnteredAt").ExportTableValue());
+        }
+
+        [Fact]
+        public void The_default_entity_sent_into_free_space_at_a_node_travels_direct_to_its_destination_node_at_its_desired_speed()
+        {
+            // 14 m at 1.4 m/s.
+            Assert.Equal(10.0, EnteredDestinationAfterFreeSpace("Direct To Destination", false), 6);
+        }
+
+        [Fact]
+        public void The_default_entity_sent_into_free_space_at_a_node_follows_the_network_path_to_its_destination_node_when_there_is_one()
+        {
+            // Along A to M to B, 10 m each, at 1.4 m/s; with no links, straight on.
+            Assert.Equal(20 / 1.4, EnteredDestinationAfterFreeSpace("Follow Network Path If Possible", true), 6);
+            Assert.Equal(10.0, EnteredDestinationAfterFreeSpace("Follow Network Path If Possible", false), 6);
+        }
+
         [Fact]
         public void A_link_longer_than_the_gap_between_arrivals_holds_several_entities_at_once()
         {

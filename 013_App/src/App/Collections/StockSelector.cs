@@ -398,7 +398,7 @@ namespace App.Collections
                     if (resolveRulesByRankValue)
                     {
                         // Slots for rules of another type or sub-type are not written here and
-                        // keep whatever they held before; a rule of the other kind still takes
+                        // stay 0 (ArrayGrowth clears them); a rule of the other kind still takes
                         // part in the comparison that follows.
                         for (int i = 0; i < resolvedRules.Count; ++i)
                         {

@@ -648,17 +648,17 @@ namespace App.Drawing
                 .Step<TravelInstance, TravelStep>(travel =>
                 {
                     travel.InstanceName = "DirectToDestination";
-                    travel.Q().HXJ = "Direct To Destination";
-                    travel.R().HXJ = default(TravelDestinationType).ToString();
-                    travel.r().HXJ = "DestinationNode";
-                    travel.V().HXJ = "DesiredSpeed";
+                    travel.Q().StringValue = "Direct To Destination";
+                    travel.R().StringValue = default(TravelDestinationType).ToString();
+                    travel.r().StringValue = "DestinationNode";
+                    travel.V().StringValue = "DesiredSpeed";
                 })
                 .Label("TransferToDestinationNode")
                 .Step<TransferStep2, TransferStep>(transfer =>
                 {
                     transfer.InstanceName = "ToDestinationNode";
                     transfer.GetFromType().HXJ = default(TransferFromType).ToString();
-                    transfer.GetToType().HXJ = TransferToType.Object.ToString();
+                    transfer.GetToType().HXJ = TransferToType.Node.ToString();
                     transfer.GetNodeName().HXJ = "FreeSpaceSteeringToken.DestinationNode";
                 })
                 .End();

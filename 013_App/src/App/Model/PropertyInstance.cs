@@ -30,7 +30,7 @@ namespace App.Model
         {
             this.definition = definition ?? throw new ArgumentNullException(nameof(definition));
             this.row = row;
-            HXJ = definition.DefaultString;
+            HXJ = definition.GetDefaultString(row?.dvo);
         }
 
         /// <summary>Where an initial value comes from when initial values are gathered or applied.</summary>

@@ -38,18 +38,31 @@ namespace App.Properties
         /// <summary>The object whose row holds the value; null for a row no placed object holds.</summary>
         public AttachedObjectType HXk => GetRow()?.Owner as AttachedObjectType;
 
+        /// <summary>The value compiled as an expression when it names no object (a state or function that gives one, as a token's DestinationNode); else null.</summary>
+        private Engine.IExpressionEvaluator expression;
+
+        /// <summary>Checks the value and, when it names no object, compiles it as an expression against the model, as ExpressionProperty compiles its value.</summary>
+        public override string CompileValue()
+        {
+            string error = base.CompileValue();
+            expression = error == null && HXm != null && !string.IsNullOrWhiteSpace(HXJ) && !NameComparer.A(HXJ, GetDefinition().NullString) && bL() == null
+                ? global::App.Memory.ExpressionCompiler.Compile(HXJ, HXm, true, true, true, out _) : null;
+            return error;
+        }
+
         /// <summary>
         /// The run space of the object the value names, in the run of the given object run space
         /// (the context's parent object when none is given): the named object's own run space among
-        /// those of the model it is placed in (Element.GetRunSpace walks up to it). Null when the
-        /// value names no object. A name names the same object in every row, so the row index is
-        /// not read; the callers pass no element run space.
+        /// those of the model it is placed in (Element.GetRunSpace walks up to it); for a value that
+        /// names no object, the element its expression gives. Null when it gives none. A name names
+        /// the same object in every row, so the row index is not read; the callers pass no element
+        /// run space.
         /// </summary>
         public global::App.Elements.ElementRunSpace A(global::AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace runSpace, global::App.Elements.ElementRunSpace elementRunSpace, int index)
         {
             AttachedObjectType target = bL();
             if (target == null)
-                return null;
+                return expression?.GetExpressionValue(context, runSpace ?? context?.ParentObjectRunSpace, elementRunSpace, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, null, false, new global::AutoCompleteProviders.ThrowingErrorSink()).GetElement();
             return target.GetRunSpace(runSpace ?? context?.ParentObjectRunSpace);
         }
 
