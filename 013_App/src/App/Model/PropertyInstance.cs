@@ -234,7 +234,7 @@ namespace App.Model
         /// <summary>The definition's default as this property holds it, under the given definitions.</summary>
         public virtual string b(PropertyDefinitionSet definitions)
         {
-            return definition.DefaultString;
+            return definition.GetDefaultString(definitions);
         }
 
         public string GetDefaultValue(PropertyDefinitionSet definitions) => b(definitions);
