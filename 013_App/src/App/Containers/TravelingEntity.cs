@@ -523,10 +523,13 @@ namespace App.Containers
         /// The run space of the traveler's OnVisitingNode process (the one a visit node step runs);
         /// null when its definition has none, as the object's other interface processes are found.
         /// </summary>
-        public ProcessFlow GetVisitProcess()
+        public ProcessFlow GetVisitProcess() => GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnVisitingNode);
+
+        /// <summary>The run space of the traveler's interface process given; null when its definition has none.</summary>
+        private ProcessFlow GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess which)
         {
-            ProcessElement visitProcess = (this.Definition.definition as FacilityModel)?.GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnVisitingNode);
-            return ((global::App.Elements.Element)visitProcess)?.GetRunSpace(this) as ProcessFlow;
+            ProcessElement process = (this.Definition.definition as FacilityModel)?.GetInterfaceProcess(which);
+            return ((global::App.Elements.Element)process)?.GetRunSpace(this) as ProcessFlow;
         }
 
         /// <summary>
@@ -538,8 +541,8 @@ namespace App.Containers
         public void EnterFreeSpace()
         {
             OutgoingNode = null;
-            ProcessElement process = (this.Definition.definition as FacilityModel)?.GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnEnteredFreeSpace);
-            if (((global::App.Elements.Element)process)?.GetRunSpace(this) is ProcessFlow flow && flow.HasRoutableExits)
+            ProcessFlow flow = GetInterfaceProcess(Dorvetec.Containers.EntityInterfaceProcess.OnEnteredFreeSpace);
+            if (flow != null && flow.HasRoutableExits)
                 flow.ExecuteProcess(this, null, null, null, null, default(global::App.Expressions2.ConstraintFilter), false, false);
         }
 
