@@ -36,10 +36,7 @@ namespace Dorvetec.Tests.Project
                     // for it): Source, Server and Sink 20 metres apart joined by links, an entity every 0.2 hours
                     // served 0.15 hours (the placed objects' own values), saved as Save saves past its check.
                     ProjectController controller = Field<ProjectController>(window, "sessionManager");
-                    ExperimentRunner model = SimulationRunTests.Linked(controller, null, ("Source", 0), ("Server", 20), ("Sink", 40));
-                    var placed = (IIntelligentObjects)model.GetFacilityModel();
-                    placed.Single(o => o.ObjectName == "Source1").Properties["InterarrivalTime"].Value = "0.2";
-                    placed.Single(o => o.ObjectName == "Server1").Properties["ProcessingTime"].Value = "0.15";
+                    ExperimentRunner model = SimulationRunTests.Line(controller);
                     model.GetSettings().RunEndType = RunEndType.RunLength;
                     model.GetSettings().EndTimeHours = 6;
                     using (Stream stream = File.Create(path))
@@ -75,10 +72,7 @@ namespace Dorvetec.Tests.Project
                 // Source, Server and Sink linked in the window's new project, an entity every 0.2 hours served
                 // 0.15 hours: each Transfer step (its token waits for nothing) ends its token once it has moved
                 // the entity on, so after 6 hours no token is left of the 30 entities served and destroyed.
-                ExperimentRunner model = SimulationRunTests.Linked(Field<ProjectController>(window, "sessionManager"), null, ("Source", 0), ("Server", 20), ("Sink", 40));
-                var placed = (IIntelligentObjects)model.GetFacilityModel();
-                placed.Single(o => o.ObjectName == "Source1").Properties["InterarrivalTime"].Value = "0.2";
-                placed.Single(o => o.ObjectName == "Server1").Properties["ProcessingTime"].Value = "0.15";
+                ExperimentRunner model = SimulationRunTests.Line(Field<ProjectController>(window, "sessionManager"));
                 model.GetSettings().RunEndType = RunEndType.RunLength;
                 model.GetSettings().EndTimeHours = 6;
                 model.RunFast(null);

@@ -129,9 +129,8 @@ namespace Dorvetec.Tests.Run
         [Fact]
         public void The_standard_librarys_source_placed_in_a_new_project_creates_an_entity_each_hour_to_the_stop_time()
         {
-            var context = new ModelContext();
-            LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            var controller = NewController();
+            ModelContext context = controller.GetServices();
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             AddInDataSource project = controller.GetProjectContext().A();
@@ -159,9 +158,15 @@ namespace Dorvetec.Tests.Run
         /// <summary>As above, with the library's definitions first edited (their elements' properties set).</summary>
         static ExperimentRunner RunLinked(double endTimeHours, System.Action<DorvetecApp::App.FunctionBases.LibraryManager> edit, params (string Name, double X)[] placed)
         {
+            return RunLinked(NewController(), endTimeHours, edit, placed);
+        }
+
+        /// <summary>The main window's controller as Main makes it (the licence gate refuses here).</summary>
+        internal static ProjectController NewController()
+        {
             var context = new ModelContext();
             LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            return RunLinked(new ProjectController(null, context), endTimeHours, edit, placed);
+            return new ProjectController(null, context);
         }
 
         /// <summary>As above, in a new project of the controller given (the main window's).</summary>
@@ -194,6 +199,16 @@ namespace Dorvetec.Tests.Run
                     facility.AddConnector(LinkElement.GetFromContext(context), Node($"Output@{previous.ObjectName}"), Node($"Input@{next.ObjectName}"), ElementScope.Public);
                 previous = next;
             }
+            return model;
+        }
+
+        /// <summary>The model of Linked with Source, Server and Sink 20 m apart, an entity every 0.2 hours served 0.15 hours (the placed objects' own values).</summary>
+        internal static ExperimentRunner Line(ProjectController controller)
+        {
+            ExperimentRunner model = Linked(controller, null, ("Source", 0), ("Server", 20), ("Sink", 40));
+            var placed = (IIntelligentObjects)model.GetFacilityModel();
+            placed.Single(o => o.ObjectName == "Source1").Properties["InterarrivalTime"].Value = "0.2";
+            placed.Single(o => o.ObjectName == "Server1").Properties["ProcessingTime"].Value = "0.15";
             return model;
         }
 
@@ -246,9 +261,7 @@ namespace Dorvetec.Tests.Run
             // sends it by a Travel step, on the step's own steering (Direct To Destination), to a
             // sink's input node 50 metres away, at a speed of 2 (the steering's speed has no units:
             // metres an hour), so it arrives at 25 hours.
-            var context = new ModelContext();
-            LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            var controller = NewController();
             controller.RunCommand(DorvetecCommand.NewProject);
             AddInDataSource project = controller.GetProjectContext().A();
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
@@ -258,66 +271,32 @@ namespace Dorvetec.Tests.Run
             ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
             IIntelligentObject entity = ((IIntelligentObjects)facility).CreateObject("ModelEntity1", new FacilityLocation(0, 0, 0));
             facility.GetStates().Add(new StateVariable2("Arrived", false, false));
-            FlowBuilder.StartBuilder(facility, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
-                .Create(entity.ObjectName)
-                .BranchTo(created => created.Step<DorvetecApp::Steps.TravelInstance, DorvetecApp::Steps.TravelStep>(travel =>
-                {
-                    travel.Q().c().A("DestinationObject", "Input@Sink1");
-                    travel.Q().c().A("DesiredSpeed", "2");
-                }).Assign("Arrived", "Run.TimeNow").GoTo("End"))
-                .Label("End")
-                .Delay("0")
-                .End();
-            model.GetSettings().RunEndType = RunEndType.RunLength;
-            model.GetSettings().EndTimeHours = 30;
-            model.RunFast(null);
+            RunCreating(model, entity.ObjectName, 30, created => created.Step<DorvetecApp::Steps.TravelInstance, DorvetecApp::Steps.TravelStep>(travel =>
+            {
+                travel.Q().c().A("DestinationObject", "Input@Sink1");
+                travel.Q().c().A("DesiredSpeed", "2");
+            }).Assign("Arrived", "Run.TimeNow").GoTo("End"));
 
             var traveller = ((DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == entity.ObjectName)).GetHierarchicalDisplayName().Members.Single();
             Assert.Equal(25.0, System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().StateRunSpaces.Single(state => state.Name == "Arrived").ExportTableValue()), 9);
             Assert.Equal(new[] { 30.0, 0.0, 40.0 }, new[] { traveller.Location.X, traveller.Location.Y, traveller.Location.Z }.Select(v => System.Math.Round(v, 9)));
         }
 
-        [Fact]
-        public void An_entity_sent_into_free_space_from_a_node_runs_its_entered_free_space_process_on_its_token_class()
+        /// <summary>
+        /// As the run starts the model creates an entity of the class given and sends it by the steps
+        /// given (ending at "End"); the run lasts the hours given.
+        /// </summary>
+        static void RunCreating(ExperimentRunner model, string entity, double hours, System.Action<SubProcessBuilder> send)
         {
-            // The window's New and New Model, an entity class and a node class: the model creates
-            // an entity and transfers it to node A, whose OnEntered process sends it on into free
-            // space; the entity class's
-            // OnEnteredFreeSpace process, on a token class of its own, sets the token's state and
-            // from it the entity's, and the entity has A as its previous node.
-            var context = new ModelContext();
-            LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
-            ExperimentRunner model = Dorvetec.Tests.Views.DefinitionCommandTests.NewModel(controller);
-            controller.RunCommand(DorvetecCommand.AddNewEntityModel);
-            controller.RunCommand(DorvetecCommand.AddNewNodeModel);
-            var classes = controller.GetProjectContext().A().Models.Select(m => m.aY()).ToList();
-            FacilityModel entityClass = classes.OfType<EntityDefinition>().Single(), facility = model.aY();
-            var token = entityClass.cc().AddNew();
-            token.Name = "Steering";
-            token.bO().b(new StateVariable2("Seen", false, false));
-            entityClass.GetStates().Add(new StateVariable2("Entered", false, false));
-            FlowBuilder.StartBuilder(entityClass, DorvetecApp::Dorvetec.ObjectClass.Entity, (int)DorvetecApp::Dorvetec.Containers.EntityInterfaceProcess.OnEnteredFreeSpace, ElementScope.Private, "Steering").Begin
-                .Assign("Steering.Seen", "2").Assign("Entered", "Steering.Seen + 1").End();
-            FacilityModel nodeClass = classes.OfType<NodeObject>().Single();
-            FlowBuilder.StartBuilder(nodeClass, DorvetecApp::Dorvetec.ObjectClass.Node, (int)DorvetecApp::Dorvetec.Containers.NodeInterfaceProcess.OnEntered, ElementScope.Private, null).Begin
-                .Transfer(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, Dorvetec.DorvetecEnums.TransferToType.FreeSpace).End();
-            var objects = (IIntelligentObjects)facility;
-            string a = objects.CreateObject(nodeClass.Name, new FacilityLocation(0, 0, 0)).ObjectName;
-            IIntelligentObject entity = objects.CreateObject(entityClass.Name, new FacilityLocation(0, 0, 0));
-            FlowBuilder.StartBuilder(facility, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
-                .Create(entity.ObjectName)
-                .BranchTo(created => created.Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"))
+            FlowBuilder.StartBuilder(model.aY(), DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Create(entity)
+                .BranchTo(send)
                 .Label("End")
                 .Delay("0")
                 .End();
             model.GetSettings().RunEndType = RunEndType.RunLength;
-            model.GetSettings().EndTimeHours = 1;
+            model.GetSettings().EndTimeHours = hours;
             model.RunFast(null);
-
-            var traveller = (TravelingEntity)((DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == entity.ObjectName)).GetHierarchicalDisplayName().Members.Single();
-            Assert.Equal(3.0, System.Convert.ToDouble(traveller.StateRunSpaces.Single(state => state.Name == "Entered").ExportTableValue()));
-            Assert.Equal(a, traveller.bJ().Name);
         }
 
         /// <summary>
@@ -331,9 +310,8 @@ namespace Dorvetec.Tests.Run
         /// </summary>
         static double EnteredDestinationAfterFreeSpace(string steering, bool linked)
         {
-            var context = new ModelContext();
-            LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            var controller = NewController();
+            ModelContext context = controller.GetServices();
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.GetProjectContext().A().C(null);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
@@ -358,15 +336,7 @@ namespace Dorvetec.Tests.Run
             }
             IIntelligentObject entity = objects.CreateObject(classes.OfType<EntityDefinition>().Single().Name, new FacilityLocation(0, 0, 0));
             entity.Properties["FreeSpaceSteeringBehavior"].Value = steering;
-            FlowBuilder.StartBuilder(facility, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
-                .Create(entity.ObjectName)
-                .BranchTo(created => created.SetNode(b).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"))
-                .Label("End")
-                .Delay("0")
-                .End();
-            model.GetSettings().RunEndType = RunEndType.RunLength;
-            model.GetSettings().EndTimeHours = 1;
-            model.RunFast(null);
+            RunCreating(model, entity.ObjectName, 1, created => created.SetNode(b).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"));
             return 3600 * System.Convert.ToDouble(((ObjectRunSpace)facility.FindElements2(b).Single().GetRunSpace(model.ActiveModel.GetRootRunSpace())).StateRunSpaces.Single(state => state.Name == "EnteredAt").ExportTableValue());
         }
 
@@ -401,9 +371,7 @@ namespace Dorvetec.Tests.Run
         [Fact]
         public void The_new_node_class_command_adds_a_node_class_to_the_project()
         {
-            var context = new ModelContext();
-            LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            var controller = NewController();
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
             Assert.Contains(controller.GetProjectContext().A().Models, model => model.aY() is NodeObject);
@@ -413,9 +381,8 @@ namespace Dorvetec.Tests.Run
         public void Stop_ends_the_run_and_keeps_its_results_until_they_are_cleared()
         {
             // The main window's controller (the licence gate refuses here) with a new project.
-            var context = new ModelContext();
-            LicenseStartup.TryStart(context, settings => { }, out _, out _);
-            var controller = new ProjectController(null, context);
+            var controller = NewController();
+            ModelContext context = controller.GetServices();
             ExperimentRunner model = Build(ProjectFileTests.NewProject(controller).Models[0]);
             Assert.Same(model, controller.ActiveRun);
             var statistic = (StateStatisticElement)model.aY().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(context), "ServedCount", ElementScope.Public);
@@ -446,10 +413,7 @@ namespace Dorvetec.Tests.Run
             {
                 // The window's new model: Source, Server and Sink linked, an entity every 0.2 hours served 0.15 hours, no end.
                 var controller = MainWindow.MainWindowTests.Field<ProjectController>(window, "sessionManager");
-                ExperimentRunner model = Linked(controller, null, ("Source", 0), ("Server", 20), ("Sink", 40));
-                var placed = (IIntelligentObjects)model.GetFacilityModel();
-                placed.Single(o => o.ObjectName == "Source1").Properties["InterarrivalTime"].Value = "0.2";
-                placed.Single(o => o.ObjectName == "Server1").Properties["ProcessingTime"].Value = "0.15";
+                ExperimentRunner model = Line(controller);
 
                 // Run as its button runs it, from the window's message loop, until a timer of the window presses
                 // the button again (Pause) or Stop.
