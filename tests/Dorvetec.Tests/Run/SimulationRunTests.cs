@@ -304,11 +304,11 @@ namespace Dorvetec.Tests.Run
         /// gives them past its licence check) and two node classes: node A (at the origin) sends an
         /// entity entering it into free space, nodes M (7, 0, sqrt 51) and B (14 m from A) keep the
         /// time they were entered. As the run starts the model creates an entity of the default
-        /// entity class, with the steering given, sets its destination node B and transfers it into
-        /// A, from where its OnEnteredFreeSpace process takes it on; with links A to M to B when
-        /// asked. The time B was entered, in seconds.
+        /// entity class, with the steering given, sets its destination node B (unless asked not to)
+        /// and transfers it into A, from where its OnEnteredFreeSpace process takes it on; with
+        /// links A to M to B when asked. The time B was entered, in seconds.
         /// </summary>
-        static double EnteredDestinationAfterFreeSpace(string steering, bool linked)
+        static double EnteredDestinationAfterFreeSpace(string steering, bool linked, bool destination = true)
         {
             var controller = NewController();
             ModelContext context = controller.GetServices();
@@ -336,7 +336,7 @@ namespace Dorvetec.Tests.Run
             }
             IIntelligentObject entity = objects.CreateObject(classes.OfType<EntityDefinition>().Single().Name, new FacilityLocation(0, 0, 0));
             entity.Properties["FreeSpaceSteeringBehavior"].Value = steering;
-            RunCreating(model, entity.ObjectName, 1, created => created.SetNode(b).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"));
+            RunCreating(model, entity.ObjectName, 1, created => (destination ? created.SetNode(b) : created).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"));
             return 3600 * System.Convert.ToDouble(((ObjectRunSpace)facility.FindElements2(b).Single().GetRunSpace(model.ActiveModel.GetRootRunSpace())).StateRunSpaces.Single(state => state.Name == "EnteredAt").ExportTableValue());
         }
 
@@ -353,6 +353,13 @@ namespace Dorvetec.Tests.Run
             // Along A to M to B, 10 m each, at 1.4 m/s; with no links, straight on.
             Assert.Equal(20 / 1.4, EnteredDestinationAfterFreeSpace("Follow Network Path If Possible", true), 6);
             Assert.Equal(10.0, EnteredDestinationAfterFreeSpace("Follow Network Path If Possible", false), 6);
+        }
+
+        [Fact]
+        public void The_default_entity_sent_into_free_space_with_no_destination_walks_to_the_nearest_node_and_crosses_its_next_link_in_full()
+        {
+            // 10 m in free space to M, then the 10 m link to B, at 1.4 m/s.
+            Assert.Equal(20 / 1.4, EnteredDestinationAfterFreeSpace("Direct To Destination", true, false), 6);
         }
 
         [Fact]
