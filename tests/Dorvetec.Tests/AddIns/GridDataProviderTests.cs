@@ -5,6 +5,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Transactions;
 using DorvetecApp::AddInLoader;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::Commands;
@@ -136,6 +137,11 @@ namespace Dorvetec.Tests.AddIns
             // The role and database that .ci/run creates on the local PostgreSQL server.
             string table = "orders_" + Guid.NewGuid().ToString("N");
             const string connection = "Host=127.0.0.1;Port=5432;Database=dorvetec_tests;Username=dorvetec;Password=dorvetec";
+            // Under Mono, a NetTcpBinding channel factory (the replication dispatcher's, in earlier
+            // tests on this thread) leaves its thread in a transaction that never ends; the connections
+            // here would enlist in it, and the rows written here would stay uncommitted, unseen by
+            // the add-in's connection, which would hold the table from the DROP.
+            using (new TransactionScope(TransactionScopeOption.Suppress))
             using (var database = new NpgsqlConnection(connection))
             {
                 database.Open();
