@@ -363,6 +363,35 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void An_entity_crossing_two_links_keeps_its_state_and_distance_travelled_at_each_links_end()
+        {
+            // New's project and a node class: nodes A, M and B 10 m apart, linked A to M to B. The
+            // entity class's OnCreated process sets its state to the hour it runs plus 1. The entity
+            // created at 0 and sent from A to B is not created again at a link's end, and its
+            // distance travelled counts both links.
+            var controller = NewController();
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.GetProjectContext().A().C(null);
+            controller.RunCommand(DorvetecCommand.AddNewNodeModel);
+            ExperimentRunner model = controller.GetProjectContext().A().Models.Single(m => m.Name == "Model1");
+            var classes = controller.GetProjectContext().A().Models.Select(m => m.aY()).ToList();
+            FacilityModel facility = model.aY(), entityClass = classes.OfType<EntityDefinition>().Single();
+            entityClass.GetStates().Add(new StateVariable2("CreatedAt", false, false));
+            FlowBuilder.StartBuilder(entityClass, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnCreated, ElementScope.Private, null).Begin
+                .Assign("CreatedAt", "Run.TimeNow + 1").End();
+            var objects = (IIntelligentObjects)facility;
+            string[] nodes = new[] { 0, 10, 20 }.Select(x => objects.CreateObject(classes.OfType<NodeObject>().Single().Name, new FacilityLocation(x, 0, 0)).ObjectName).ToArray();
+            for (int i = 1; i < nodes.Length; i++)
+                facility.AddConnector(LinkElement.GetFromContext(controller.GetServices()), facility.Connectors.Single(n => n.Name == nodes[i - 1]), facility.Connectors.Single(n => n.Name == nodes[i]), ElementScope.Public);
+            IIntelligentObject entity = objects.CreateObject(entityClass.Name, new FacilityLocation(0, 0, 0));
+            RunCreating(model, entity.ObjectName, 1, created => created.SetNode(nodes[2]).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, nodes[0]).GoTo("End"));
+
+            var traveller = (TravelingEntity)((DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == entity.ObjectName)).GetHierarchicalDisplayName().Members.Single();
+            Assert.Equal(1.0, System.Convert.ToDouble(traveller.StateRunSpaces.Single(state => state.Name == "CreatedAt").ExportTableValue()));
+            Assert.Equal(20.0, traveller.GetTraveledDistance(), 6);
+        }
+
+        [Fact]
         public void A_link_longer_than_the_gap_between_arrivals_holds_several_entities_at_once()
         {
             // Each entity takes two hours along the 14,400 metres, one entering every hour once the

@@ -1233,8 +1233,6 @@ internal class LinkRuntime : BreakpointRunSpace
             this.IsReportable().SetIntegerValue(1);
 
             this.FireOnTurnedAround(t);
-
-            t.RunInitializationSequence();
         }
     }
 
@@ -1396,8 +1394,6 @@ internal class LinkRuntime : BreakpointRunSpace
                 network?.HandleQueueChanged(this);
 
         this.FireOnReachedEnd(t);
-
-        t.RunInitializationSequence();
 
         t.bV();
 

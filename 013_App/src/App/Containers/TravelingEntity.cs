@@ -275,7 +275,7 @@ namespace App.Containers
             // The head's link joins the links the traveler lies on, at the head end (the tail's is the last).
             if (link != null && !linkList.Contains(link))
             {
-                // Its head starts at the link's start, whatever distance it moved in free space before.
+                // Its head starts at the link's start, whatever distance it moved before (on a link or in free space).
                 ((Agent2)this).IsReportable().d(0d);
                 linkList.Insert(0, link);
                 link.ComputeForwardDistance(this);
