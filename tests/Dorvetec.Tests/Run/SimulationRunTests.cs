@@ -246,6 +246,28 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void An_entity_in_a_station_with_costs_is_charged_its_cost_per_use_once_and_its_holding_cost_rate_while_there()
+        {
+            // The server's processing station charges 3 a use and 10 an hour. Each entity enters it
+            // 10 s after it leaves the source (20 m at 2 m/s) and is served 0.15 hours: at 0.3 hours
+            // the one of 0.2 hours is in it, and the model's cost is its cost and the 3 + 1.5 of the
+            // one of 0 hours, which has left.
+            var controller = NewController();
+            ExperimentRunner model = Line(controller);
+            var processing = (IPropertyObject)controller.GetProjectContext().A().GetExternalLibraries().FindObjectDefinitionByName("Server").Elements3.Single(e => e.Name == "Processing");
+            processing.Properties["CostPerUse"].Value = "3";
+            processing.Properties["HoldingCostRate"].Value = "10";
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 0.3;
+            model.RunFast(null);
+
+            ObjectRunSpace root = model.ActiveModel.GetRootRunSpace();
+            var entity = (ObjectRunSpace)((DorvetecApp::AgentModel.Agent2)root.ChildRunSpaces.Single(o => o.Name == "Source1").ChildRunSpaces.Single()).GetHierarchicalDisplayName().Members.Single();
+            Assert.Equal(3 + 10 * (0.1 - 10 / 3600.0), entity.Cost.j(), 9);
+            Assert.Equal(4.5 + entity.Cost.j(), root.Cost.j(), 9);
+        }
+
+        [Fact]
         public void An_entity_crosses_a_link_at_its_desired_speed_in_metres_per_second()
         {
             // The entity's speed of 2 metres per second takes it along 720 metres in 0.1 hours: the

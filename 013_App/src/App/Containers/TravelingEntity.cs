@@ -56,6 +56,8 @@ namespace App.Containers
         private bool admittedRegardlessOfCapacity;
         private EntityLocationTransitionState locationState;
         private EntityLocationType currentLocationType = EntityLocationType.FreeSpace;
+        /// <summary>The holding cost rate of the location the traveler is at, part of its cost rate while it is there.</summary>
+        private double locationCostRate;
         private bool waitFlag;
         private global::App.Expressions2.ProcessingSegment processingSegment;
         private global::App.Transporters.TransporterRunSpace reservedTransporter;
@@ -82,29 +84,43 @@ namespace App.Containers
         /// </summary>
         public override EntityLocationType CurrentLocationType => currentLocationType;
 
-        public override void SetNewLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location)
+        /// <summary>Moves the traveler to a location that charges it nothing (the five-value form with no costs).</summary>
+        public override void SetNewLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location) => A(parent, newLocationType, location, 0d, 0d);
+
+        /// <summary>
+        /// Moves the traveler to its new location and charges it the location's costs: the cost per
+        /// use once, and the holding cost rate in place of the last location's while it is there (a
+        /// station's; a location with none holds 0). The changes go up its cost-center chain.
+        /// </summary>
+        public void A(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double costPerUse, double holdingCostRate)
         {
             currentLocationType = newLocationType;
             base.SetNewLocation(parent, newLocationType, location);
+            double rateChange = holdingCostRate - locationCostRate;
+            locationCostRate = holdingCostRate;
+            if (costPerUse != 0d || rateChange != 0d)
+            {
+                Cost.b(Cost.j() + costPerUse);
+                Cost.B(global::App.Support2.FloatComparer.A(Cost.K() + rateChange, 1e-8));
+                using (global::Engine.CostUpdateIterator iterator = global::Engine.CostCenterEnumeration.A(this).A())
+                {
+                    while (iterator.A())
+                        iterator.a().UpdateCostStateAndRate(costPerUse, rateChange);
+                }
+            }
         }
 
-        /// <summary>Moves the traveler to its new location, its movement state held at the given speed and acceleration where it stands (a container holds it still).</summary>
-        public void A(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, double acceleration)
-        {
-            SetNewLocation(parent, newLocationType, location);
-            ((Agent2)this).IsReportable().SetMovingState(((Agent2)this).IsReportable().i(), velocity, acceleration);
-        }
-
-        public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, double acceleration) => A(parent, newLocationType, location, velocity, acceleration);
+        public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double costPerUse, double holdingCostRate) => A(parent, newLocationType, location, costPerUse, holdingCostRate);
 
         /// <summary>
-        /// Moves the traveler as the five-value form does, at the given speed without acceleration (the
-        /// link's entry and end, a station's arrival). The tracked flag its callers pass is the
-        /// traveler's own IsTracked(), which it already holds; the last flag is false at every caller.
+        /// Moves the traveler as the five-value form does, with the cost per use given (0 at every
+        /// caller: the link's entry and end, a station's arrival back) and no holding cost rate. The
+        /// tracked flag its callers pass is the traveler's own IsTracked(), which it already holds;
+        /// the last flag is false at every caller.
         /// </summary>
-        public void A(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, bool tracked, bool restart = false) => A(parent, newLocationType, location, velocity, 0d);
+        public void A(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double costPerUse, bool tracked, bool restart = false) => A(parent, newLocationType, location, costPerUse, 0d);
 
-        public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double velocity, bool tracked) => A(parent, newLocationType, location, velocity, 0d);
+        public void SetLocation(ObjectRunSpace parent, EntityLocationType newLocationType, Location2 location, double costPerUse, bool tracked) => A(parent, newLocationType, location, costPerUse, 0d);
 
         /// <summary>
         /// The traveler leaves its current location for a transfer (the transfer step's
@@ -718,6 +734,7 @@ namespace App.Containers
         {
             destroyed = false;
             currentJobStep = -1;
+            locationCostRate = 0d;
             dueDate = null;
             base.Initialize(addToDrawnSystem, initializeMembersOfAgentPopulation);
             // The traveler starts on the network and in the travel mode its definition's
