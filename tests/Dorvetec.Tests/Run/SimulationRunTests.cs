@@ -385,12 +385,12 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
-        public void An_entity_crossing_two_links_keeps_its_state_and_distance_travelled_at_each_links_end()
+        public void An_entity_crossing_two_links_keeps_its_state_size_and_distance_travelled_at_each_links_end()
         {
             // New's project and a node class: nodes A, M and B 10 m apart, linked A to M to B. The
             // entity class's OnCreated process sets its state to the hour it runs plus 1. The entity
-            // created at 0 and sent from A to B is not created again at a link's end, and its
-            // distance travelled counts both links.
+            // created at 0 and sent from A to B is not created again at a link's end, keeps its
+            // size (1 m high), and its distance travelled counts both links.
             var controller = NewController();
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.GetProjectContext().A().C(null);
@@ -411,6 +411,7 @@ namespace Dorvetec.Tests.Run
             var traveller = (TravelingEntity)((DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == entity.ObjectName)).GetHierarchicalDisplayName().Members.Single();
             Assert.Equal(1.0, System.Convert.ToDouble(traveller.StateRunSpaces.Single(state => state.Name == "CreatedAt").ExportTableValue()));
             Assert.Equal(20.0, traveller.GetTraveledDistance(), 6);
+            Assert.Equal(1.0, ((ObjectRunSpace)traveller).GetMinimumSize());
         }
 
         [Fact]

@@ -1384,7 +1384,6 @@ internal class LinkRuntime : BreakpointRunSpace
         t.E(true);
 
         double travelDistance = ((Agent2)t).IsReportable().j();
-        t.SetMinimumSize(travelDistance);
 
         t.A(ParentObjectRunSpace2, EntityLocationType.EndOfLink, t.OutgoingNode.Location, 0, t.IsTracked(), false);
 
