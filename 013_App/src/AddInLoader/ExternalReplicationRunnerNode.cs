@@ -758,11 +758,13 @@ namespace AddInRegistry
 
         public ExperimentRunner ResultTables;
 
+        private IArchiveFactory archiveFactory;
+
         public static async Task<ReplicationResult> Create(Func<Stream> getModelStream, string modelName, IArchiveFactory archiveFactory, string modelFileName,
             RunReplicationActiveTableExportBinding[] activeTableExportBindings, RunReplicationActiveExportDataConnectorConfiguration[] activeExportDataConnectorConfigurations,
             Action<string> traceInfo, Func<ExperimentRunner, Task> importDataAction, ModelContext applicationContext, DateTime startingTime, double endingTimeHours, double confidenceInterval)
         {
-            var result = new ReplicationResult(null, null, 0);
+            var result = new ReplicationResult(null, null, 0) { archiveFactory = archiveFactory };
             try
             {
                 var context = new LoadContext();
@@ -856,7 +858,9 @@ namespace AddInRegistry
                     foreach (Table2 table in ResultTables.GetFacility().GetTables())
                         HWn.Add(table, ResultTables.ActiveModel.GetRootRunSpace());
                 outcome.ResultsBody = HWn;
-                outcome.StatisticsArchive = statistics;
+                // The ended run's statistics, reported into an archive of the scenario's replication.
+                outcome.StatisticsArchive = archiveFactory.CreateArchive(wr.ScenarioName, wr.ReplicationNumber);
+                ResultTables.ActiveModel.GetRootRunSpace().GetReportedStatistics(outcome.StatisticsArchive);
                 outcome.WrittenFiles = dAd;
             }
             catch (Exception ex)
