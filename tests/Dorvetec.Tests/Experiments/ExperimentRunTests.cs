@@ -17,6 +17,7 @@ using GalteZa.Extensions;
 using Xunit;
 using AddInDataSource = DorvetecApp::AddInRegistry.AddInDataSource;
 using ExperimentRunner = DorvetecApp::AddInRegistry.ExperimentRunner;
+using RunEndType = Dorvetec.RunEndType;
 using NumericDataType = DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType;
 
 namespace Dorvetec.Tests.Experiments
@@ -79,11 +80,11 @@ namespace Dorvetec.Tests.Experiments
         /// the state Served) with the model property Increment, which the experiment shows as a control, saved to a file
         /// (the experiment's replications read a copy of the project's file); an experiment of it with the maximized
         /// response Served, the model's value of the expression given, and the scenarios Low and High, whose Increment is
-        /// 1 and 2.
+        /// 1 and 2. Of the model given in place of the run tests' model when one is.
         /// </summary>
-        Experiment2 NewExperiment(string served)
+        Experiment2 NewExperiment(string served, ExperimentRunner model = null)
         {
-            ExperimentRunner model = SimulationRunTests.NewModel();
+            model ??= SimulationRunTests.NewModel();
             model.aY().Bw().Add(new NumericPropertyDefinition("Increment", NumericDataType.Real, "1"));
             string path = Path.Combine(folder, "Experiment.spfx");
             var project = (AddInDataSource)model.Model;
@@ -142,6 +143,22 @@ namespace Dorvetec.Tests.Experiments
                 Assert.Same(experiment.StatisticsSummaries(), grid.DataSource);
                 results.CloseView(services);
             });
+        }
+
+        [Fact]
+        public void An_experiment_of_the_standard_librarys_line_gives_each_scenario_the_statistics_of_its_replications()
+        {
+            ExperimentRunner model = SimulationRunTests.Line(SimulationRunTests.NewController());
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 10;
+            IExperiment experiment = NewExperiment("Increment", model);
+            ((Experiment2)experiment).Execute();
+            model.RunFast(null);
+
+            // Each scenario's rows of the results grid: the Sink's input buffer took in, on average over the two
+            // replications, the entities a single run destroys.
+            Assert.All(new[] { "Low", "High" }, name => Assert.Equal(SimulationRunTests.Destroyed(model), ((IScenarioResults)experiment.Scenarios[name])
+                .Single(row => row.ObjectName == "Sink1" && row.DataSource == "InputBuffer" && row.DataItem == "NumberEntered").Average));
         }
 
         /// <summary>

@@ -941,7 +941,6 @@ namespace App.Expressions3
         private readonly string scenarioName;
         private readonly int replicationNumber;
         private readonly List<StatisticsReturnValue> results = new List<StatisticsReturnValue>();
-        private GalteZa.IScenario scenario;
 
         public ArchiveBase(string scenarioName, int replicationNumber)
         {
@@ -974,7 +973,8 @@ namespace App.Expressions3
 
         public void SetScenario(GalteZa.IScenario scenario)
         {
-            this.scenario = scenario;
+            foreach (StatisticsReturnValue result in results)
+                result.Scenario = scenario;
         }
 
         /// <summary>The results reported so far, in the order they were reported.</summary>

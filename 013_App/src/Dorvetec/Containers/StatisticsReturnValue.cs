@@ -50,7 +50,7 @@ internal class StatisticsReturnValue : IScenarioResult, IComparable< StatisticsR
     internal ResultKey Identifier => _identifier;
 
     [Browsable( false )]
-    public IScenario? Scenario { get; private set; }
+    public IScenario? Scenario { get; internal set; }
 
     [DisplayName( "Scenario" )]
     public string? ScenarioName => _identifier.CQY;
