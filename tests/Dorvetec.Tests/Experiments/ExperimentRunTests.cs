@@ -161,6 +161,20 @@ namespace Dorvetec.Tests.Experiments
                 .Single(row => row.ObjectName == "Sink1" && row.DataSource == "InputBuffer" && row.DataItem == "NumberEntered").Average));
         }
 
+        [Fact]
+        public void An_experiment_response_naming_a_placed_objects_element_function_gives_each_replication_its_value()
+        {
+            ExperimentRunner model = SimulationRunTests.Line(SimulationRunTests.NewController());
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 10;
+            IExperiment experiment = NewExperiment("Sink1.InputBuffer.NumberEntered", model);
+            ((Experiment2)experiment).Execute();
+            model.RunFast(null);
+
+            // Every replication's Sink took in the entities a single run destroys.
+            Assert.All(new[] { "Low", "High" }, name => Assert.Equal(SimulationRunTests.Destroyed(model), Response(experiment, name, 1)));
+        }
+
         /// <summary>
         /// The BiPass add-in of the type given, loaded from UserExtensions as the registrar loads an add-in, below its
         /// licence check, which refuses the unsigned library without a licence, made the experiment's chosen add-in.

@@ -867,13 +867,13 @@ namespace App.Facility
         }
 
         /// <summary>
-        /// The model's elements and processes of that name (names compare as the model compares
-        /// names), of the given type when one is given, and made from the user element definition
-        /// of the given id when the id is not empty.
+        /// The model's objects, nodes, elements and processes of that name (names compare as the
+        /// model compares names), of the given type when one is given, and made from the user
+        /// element definition of the given id when the id is not empty.
         /// </summary>
         public IEnumerable<global::App.Elements.Element> EnumerateElements(string elementName, Type elementType, Guid id)
         {
-            foreach (global::App.Elements.Element element in this.Elements3.Cast<global::App.Elements.Element>().Concat(this.Experiments2))
+            foreach (global::App.Elements.Element element in this.Elements2.Cast<global::App.Elements.Element>().Concat(this.Connectors).Concat(this.Elements3.Cast<global::App.Elements.Element>()).Concat(this.Experiments2))
             {
                 if (!global::Csv.NameComparer.AreEqual(element.InstanceName, elementName))
                     continue;
