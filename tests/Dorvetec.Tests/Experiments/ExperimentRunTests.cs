@@ -146,23 +146,7 @@ namespace Dorvetec.Tests.Experiments
         }
 
         [Fact]
-        public void An_experiment_of_the_standard_librarys_line_gives_each_scenario_the_statistics_of_its_replications()
-        {
-            ExperimentRunner model = SimulationRunTests.Line(SimulationRunTests.NewController());
-            model.GetSettings().RunEndType = RunEndType.RunLength;
-            model.GetSettings().EndTimeHours = 10;
-            IExperiment experiment = NewExperiment("Increment", model);
-            ((Experiment2)experiment).Execute();
-            model.RunFast(null);
-
-            // Each scenario's rows of the results grid: the Sink's input buffer took in, on average over the two
-            // replications, the entities a single run destroys.
-            Assert.All(new[] { "Low", "High" }, name => Assert.Equal(SimulationRunTests.Destroyed(model), ((IScenarioResults)experiment.Scenarios[name])
-                .Single(row => row.ObjectName == "Sink1" && row.DataSource == "InputBuffer" && row.DataItem == "NumberEntered").Average));
-        }
-
-        [Fact]
-        public void An_experiment_response_naming_a_placed_objects_element_function_gives_each_replication_its_value()
+        public void An_experiment_of_the_standard_librarys_line_gives_each_scenario_the_statistics_and_responses_of_its_replications()
         {
             ExperimentRunner model = SimulationRunTests.Line(SimulationRunTests.NewController());
             model.GetSettings().RunEndType = RunEndType.RunLength;
@@ -171,7 +155,11 @@ namespace Dorvetec.Tests.Experiments
             ((Experiment2)experiment).Execute();
             model.RunFast(null);
 
-            // Every replication's Sink took in the entities a single run destroys.
+            // Each scenario's rows of the results grid: the Sink's input buffer took in, on average over the two
+            // replications, the entities a single run destroys.
+            Assert.All(new[] { "Low", "High" }, name => Assert.Equal(SimulationRunTests.Destroyed(model), ((IScenarioResults)experiment.Scenarios[name])
+                .Single(row => row.ObjectName == "Sink1" && row.DataSource == "InputBuffer" && row.DataItem == "NumberEntered").Average));
+            // A response naming a placed object's element function: every replication's Sink took in as many.
             Assert.All(new[] { "Low", "High" }, name => Assert.Equal(SimulationRunTests.Destroyed(model), Response(experiment, name, 1)));
         }
 
