@@ -849,8 +849,10 @@ namespace AddInRegistry
             {
                 NetTcpBinding netTcpBinding = new NetTcpBinding();
                 // Result streams can be large, so the receive limit is raised to the maximum a
-                // message can have.
+                // message can have, and so is the length of text read from it (Mono's WCF reads a
+                // stream body as one base64 text).
                 netTcpBinding.MaxReceivedMessageSize = int.MaxValue;
+                netTcpBinding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
                 netTcpBinding.Security.Mode = SecurityMode.None;
                 binding = netTcpBinding;
             }

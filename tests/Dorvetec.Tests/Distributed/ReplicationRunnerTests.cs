@@ -8,10 +8,12 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Dorvetec.Tests.Run;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Diagnostics;
 using DorvetecApp::App.Experimentation;
+using DorvetecApp::App.Expressions3;
 using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Packaging2;
@@ -120,10 +122,16 @@ namespace Dorvetec.Tests.Distributed
             controller.RunCommand(DorvetecCommand.AddNewFixedModel);
             AddInDataSource project = controller.GetProjectContext().A();
             ExperimentRunner model = project.Models[project.Models.Count - 1];
+            return WriteModel(path, model, end);
+        }
+
+        /// <summary>The model given set to run 8 hours, or without end, written by its project's save.</summary>
+        static string WriteModel(string path, ExperimentRunner model, global::Dorvetec.RunEndType end = global::Dorvetec.RunEndType.RunLength)
+        {
             model.GetSettings().RunEndType = end;
             model.GetSettings().EndTimeHours = 8;
             using (Stream stream = File.Create(path))
-                project.WriteProject(stream, PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+                ((AddInDataSource)model.Model).WriteProject(stream, PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
             return model.Name;
         }
 
@@ -143,6 +151,22 @@ namespace Dorvetec.Tests.Distributed
             Assert.Equal(8.0, result.GetResponseResults()[0].Value);
             // A response whose expression does not compile comes back with its error.
             Assert.False(string.IsNullOrEmpty(result.GetResponseResults()[1].Error));
+        }
+
+        [Fact]
+        public void A_replication_of_the_standard_librarys_line_on_the_runner_brings_back_its_statistics()
+        {
+            ExperimentRunner line = SimulationRunTests.Line(SimulationRunTests.NewController());
+            string model = Path.Combine(dir, "Line.spfx");
+            string name = WriteModel(model, line);
+
+            var result = Run(model, name);
+            line.RunFast(null);
+
+            // The Sink's input buffer took in, in the runner's replication, the entities a single run destroys.
+            Assert.Equal(ExperimentationStatus.Completed, result.GetStatus());
+            Assert.Equal(SimulationRunTests.Destroyed(line), ((ArchiveBase)result.A()).GetResults()
+                .Single(r => r.ObjectName == "Sink1" && r.DataSource == "InputBuffer" && r.DataItem == "NumberEntered").Value);
         }
 
         [Fact]
