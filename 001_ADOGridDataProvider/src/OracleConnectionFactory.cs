@@ -1,4 +1,6 @@
 using System;
+using System.Data.Common;
+using System.Text;
 
 namespace ADOGridDataProvider
 {
@@ -26,10 +28,28 @@ namespace ADOGridDataProvider
 
         public string GetConnectionString(ConnectionInfo info)
         {
-            string connString = "User Id={0};Password={1};Data Source=" +
-            "(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={2})(PORT={3}))(CONNECT_DATA=(SID={4})));";            
+            string descriptor = "(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={0})(PORT={1}))(CONNECT_DATA=(SID={2})))";
 
-            return String.Format(connString, info.UserID, info.Password, info.Server, info.Port, info.DbName);
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+            builder["User Id"] = info.UserID;
+            builder["Password"] = info.Password;
+            builder["Data Source"] = String.Format(descriptor, EscapeDescriptorValue(info.Server),
+                EscapeDescriptorValue(Convert.ToString(info.Port)), EscapeDescriptorValue(info.DbName));
+            return builder.ConnectionString;
+        }
+
+        private static string EscapeDescriptorValue(string value)
+        {
+            if (value == null)
+                return value;
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in value)
+            {
+                if (c == '(' || c == ')' || c == '=' || c == '\\' || c == '"' || c == '\'')
+                    sb.Append('\\');
+                sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         /// <summary>
