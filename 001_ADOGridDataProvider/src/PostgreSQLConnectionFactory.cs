@@ -25,10 +25,17 @@ namespace ADOGridDataProvider
 
         public string GetConnectionString(ConnectionInfo info)
         {
-            // Values are inserted as is, so a semicolon in the password would split the string.
+            // Database, user name and password are quoted, so a semicolon in the password stays part of the value.
             string connString = "Host={0};Port={1};Database={2};Username={3};Password={4};";
 
-            return String.Format(connString, info.Server, info.Port, info.DbName, info.UserID, info.Password);
+            return String.Format(connString, info.Server, info.Port, QuoteValue(info.DbName), QuoteValue(info.UserID), QuoteValue(info.Password));
+        }
+
+        private static string QuoteValue(string value)
+        {
+            if (value == null)
+                return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
