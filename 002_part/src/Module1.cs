@@ -986,7 +986,7 @@ internal partial class Module1
 
 	internal static unsafe bool IsEqualFv(std.fv* _Left, std.fv* _Right)
 	{
-		return *(long*)_Left != *(long*)_Right;
+		return *(long*)_Left == *(long*)_Right;
 	}
 
 	internal static unsafe void ResetBzRange(std.bz* _First, std.bz* _Last)
