@@ -243,7 +243,7 @@ namespace BiPass
                 {
                     UpdateStatistics(out sampleMean, out pooledVariance);
                 }
-                while (!TryEliminateScenarios(sampleMean, pooledVariance));
+                while (_statistics.Count > 0 && !TryEliminateScenarios(sampleMean, pooledVariance));
 
                 if (_useRinott)
                 {
