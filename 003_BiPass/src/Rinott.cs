@@ -149,7 +149,7 @@ namespace BiPass
             {
                 // With pooled variance, each scenario needs the same count, so the total is that
                 // count times the scenario count.
-                totalRinottAdditionalReplications = statistics.Count * RinottAdditionalReplications(statistics.Count,
+                totalRinottAdditionalReplications = (long)statistics.Count * RinottAdditionalReplications(statistics.Count,
                                                                                                     pooledVariance,
                                                                                                     completedReplications);
 
@@ -196,12 +196,12 @@ namespace BiPass
         // This number is never negative, and equaling zero is a signal for switching to the Bi-Pass version of Pooled Variance.
         private int RinottAdditionalReplications(int scenarioCount, double variance, int completedReplications)
         {
-            // Rinott's total is ceil(h^2 * variance^2 / IZ^2), with h taken at
+            // Rinott's total is ceil(h^2 * variance / IZ^2), with h taken at
             // completedReplications - 1 degrees of freedom. For example, h = 3, variance = 2 and
-            // IZ = 1 give ceil(9 * 4 / 1) = 36, so with 10 replications done, 26 more are
+            // IZ = 1 give ceil(9 * 2 / 1) = 18, so with 10 replications done, 8 more are
             // required.
             int requiredReplications = (int)Math.Ceiling(Math.Pow(EstimateRinottConstant(scenarioCount, _confidenceLevel, completedReplications - 1), 2)
-                                                          * Math.Pow(variance, 2) / Math.Pow(_indifferenceZone, 2));
+                                                          * variance / Math.Pow(_indifferenceZone, 2));
             // A requirement too large for int wraps to a negative value after the cast, so a
             // negative result is clamped to int.MaxValue rather than being read as "nothing more
             // needed".
