@@ -31,7 +31,15 @@ namespace DdmrpCalculators
         public static bool TryConvertToNonNegativeDouble(this DataRow dataRow, DataColumn column, out double value, out string failureMessage)
         {
             failureMessage = null;
-            value = Convert.ToDouble(dataRow[column]);
+            try
+            {
+                value = Convert.ToDouble(dataRow[column]);
+            }
+            catch (Exception exception) when (exception is FormatException || exception is InvalidCastException || exception is OverflowException)
+            {
+                // An empty or unreadable cell is reported in the same way as NaN.
+                value = double.NaN;
+            }
 
             // NaN is rejected explicitly because it fails every comparison and would otherwise get
             // through the range check.
@@ -58,7 +66,15 @@ namespace DdmrpCalculators
         public static bool TryConvertToPositiveDouble(this DataRow dataRow, DataColumn column, out double value, out string failureMessage)
         {
             failureMessage = null;
-            value = Convert.ToDouble(dataRow[column]);
+            try
+            {
+                value = Convert.ToDouble(dataRow[column]);
+            }
+            catch (Exception exception) when (exception is FormatException || exception is InvalidCastException || exception is OverflowException)
+            {
+                // An empty or unreadable cell is reported in the same way as NaN.
+                value = double.NaN;
+            }
 
             if (double.IsNaN(value) || value <= 0)
             {
