@@ -211,6 +211,14 @@ namespace DdmrpCalculators
                         // only popped once it is finished.
                         var inventory = stack.Peek();
 
+                        // A row pushed more than once may already have been finished through
+                        // another parent.
+                        if (resultDictionary.ContainsKey(inventory))
+                        {
+                            stack.Pop();
+                            continue;
+                        }
+
                         // The first visit of a row expands its components, and a later visit,
                         // after they are done, computes its result.
                         if (!childRowDictionary.TryGetValue(inventory, out DataRow[] childRows))
@@ -260,10 +268,10 @@ namespace DdmrpCalculators
 
                                 if (!resultDictionary.ContainsKey(childRow))
                                 {
-                                    // A component that is still on the stack but has no result yet
-                                    // is an ancestor of the current row, which signals a cycle or
-                                    // a repeated component line.
-                                    if (stack.Contains(childRow))
+                                    // The row itself, or a component that is already expanded but
+                                    // has no result yet (an ancestor of the row), signals a cycle; one
+                                    // listed earlier in the same rows signals a repeated component line.
+                                    if (childRow == inventory || childRowDictionary.ContainsKey(childRow) || Array.IndexOf(childRows, childRow, 0, j) >= 0)
                                     {
                                         return OpenImportDataResult.Failed(string.Format(Resources.Error_CircularOrDuplicateReferenceDetected,
                                                                                          childRow[GetDataColumn(InventoriesTableColumn.MaterialName)],
