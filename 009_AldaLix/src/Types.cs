@@ -799,7 +799,7 @@ namespace AldaLix
       {
          // Both sides are normalised so lengths are ignored; a zero vector gives a dot of 0 and
          // therefore an angle of 90 degrees.
-         var angle = new Radian( System.Math.Acos( NormalisedCopy.DotProduct( rhs.NormalisedCopy ) ) );
+         var angle = new Radian( System.Math.Acos( System.Math.Max( -1.0, System.Math.Min( 1.0, NormalisedCopy.DotProduct( rhs.NormalisedCopy ) ) ) ) );
 
          return System.Math.Abs( angle.ValueRadians ) <= tolerance.ValueRadians;
       }
