@@ -208,15 +208,16 @@ internal class ScriptHostProcess : IAsyncDisposable, IDisposable
             return;
         }
         var connection = new ScriptHostConnection(ScriptHostConnection.ConnectionKind.Client, pipeName, useVmSocket);
-        remoting = new RemotingListener(connection, null, null, new[]
+        var newRemoting = new RemotingListener(connection, null, null, new[]
         {
             typeof(IModel).Assembly,
             typeof(IGridDataExporterDefinition).Assembly,
             typeof(IModelGraphics).Assembly,
             typeof(IScriptRunner).Assembly
         }, null);
-        remoting.SetName("Local");
+        newRemoting.SetName("Local");
         connection.Connect();
+        remoting = newRemoting;
         receiveTask = TaskRunner.RunLongRunning(RunReceiveLoop, null);
         // The bridge runs only for a sandboxed Windows AppContainer process with TCP bridging and
         // pipe forwarding turned on.
