@@ -31,7 +31,7 @@ namespace AddInLoader
           {
             // Only a library whose name matches the folder name is loaded, e.g. folder
             // 'Acme.Tools' loads only 'Acme.Tools.dll'.
-            LoadFromDirectory(assemblyFolder, System.IO.Path.GetFileNameWithoutExtension(assemblyFolder), modelMonitor, kernel);
+            LoadFromDirectory(assemblyFolder, System.IO.Path.GetFileName(assemblyFolder), modelMonitor, kernel);
           }
         }
       }
