@@ -99,15 +99,16 @@ namespace AddInLoader
               else if (pieces[0] == DateTimeRegionNowPrefix)
               {
                 // Get the format string specified
-                string format_string = pieces[1];
+                string format_string = string.Join(":", pieces.Skip(1));
 
                 // Default to no time addition
                 double addTime = 0;
-                // The third piece is an hour offset; e.g. datetimeregionnow:HH:mm gives no offset
-                // because "mm" fails to parse.
-                if (pieces.Length > 2 && double.TryParse(pieces[2], out double timeParse))
+                // The last piece is an hour offset when it parses; e.g. datetimeregionnow:HH:mm gives
+                // no offset because "mm" fails to parse, and keeps "HH:mm" as the format.
+                if (pieces.Length > 2 && double.TryParse(pieces[pieces.Length - 1], out double timeParse))
                 {
                   addTime = timeParse;
+                  format_string = string.Join(":", pieces.Skip(1).Take(pieces.Length - 2));
                 }
                 DateTime addedtime = _effective_simtime + TimeSpan.FromHours(addTime);
 
