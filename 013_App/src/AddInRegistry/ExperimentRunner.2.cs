@@ -457,7 +457,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
             {
                 if (ActiveModel != null)
                 {
-                    ActiveModel.SetCurrentPhase(SimulationRun.RunPhase.Setup);
+                    ActiveModel.SetCurrentPhase(SimulationRun.RunPhase.Running);
                     // A run meant to pause is marked Completed during execution. The finally block
                     // always returns the phase to Setup, even when execution throws.
                     if (isIntentionToPause)
