@@ -928,6 +928,7 @@ namespace AddInRegistry
         public void OnReplicationCompleted(RunReplicationResult replicationResult)
         {
             string requestID = replicationResult.RequestID;
+            GetInfoForCallback(requestID, "ReplicationCompleted");
             PendingReplication pending = RemoveRunningRequest(requestID);
             if (pending != null)
             {
