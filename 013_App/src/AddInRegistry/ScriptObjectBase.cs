@@ -91,8 +91,8 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         // the list through it.
         parametersView = new ReadOnlyList<ScriptParameter>(parameters);
         this.parentObjDef = parentObjDef;
-        // A script built without a model has no logger or log options. In that case logging
-        // through LogMessage3 would fail on the null options.
+        // A script built without a model has no logger or log options. In that case
+        // LogMessage3 writes nothing.
         if (parentObjDef != null)
         {
             logger = LogFactory.A(parentObjDef.HXo);
@@ -114,7 +114,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
     {
         // Debug messages are written only when the log options allow them. Any level above Debug
         // is always written.
-        if (GetLogOptions().b() || level > LogLevel.Debug)
+        if (GetLogOptions()?.b() == true || level > LogLevel.Debug)
         {
             logger?.LogMessage(message);
         }
@@ -194,7 +194,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         // With no instance given, tokens are looked up in the parent element of the owning model.
         if (propertyBagInstance == null)
         {
-            propertyBagInstance = ParentObjDef.ParentElement;
+            propertyBagInstance = ParentObjDef?.ParentElement;
         }
 
         Func<string, string> lookup = null;
