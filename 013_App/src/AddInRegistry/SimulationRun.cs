@@ -1070,7 +1070,7 @@ namespace AddInRegistry
                     return false;
                 }
 
-                ConstraintRecord record = constraintRecorder.CreateRecord(entity, index, state, element.HierarchicalName, element.GetHierarchicalDisplayName(), element.GetDisplayTitle(), GetRunClock().e(), conversionContext);
+                ConstraintRecord record = constraintRecorder.CreateRecord(entity, index, state, element?.HierarchicalName, element?.GetHierarchicalDisplayName(), element?.GetDisplayTitle(), GetRunClock().e(), conversionContext);
                 openStateIntervals.Add(key, record);
             }
 
