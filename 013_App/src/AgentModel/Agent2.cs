@@ -319,8 +319,8 @@ namespace AgentModel
             try
             {
                 // On a re-entrant call the outer call is still walking the backup list, so this
-                // call walks its own array snapshot instead. It also clears both lists, and the
-                // outer foreach then throws when it moves to its next element.
+                // call walks its own array snapshot instead. It also clears both lists, which
+                // does not disturb the array the outer call is walking.
                 if (this.raisingStatisticsReportEnded)
                 {
                     // Process a re-entrant call. Copy all the delegates to an array and call them.
@@ -345,7 +345,7 @@ namespace AgentModel
                         this.statisticsReportEndedDelegateBackup.Add(container);
                     }
 
-                    foreach (Subscription container in this.statisticsReportEndedDelegateBackup)
+                    foreach (Subscription container in this.statisticsReportEndedDelegateBackup.ToArray())
                     {
                         container.GetHandler()(container.GetTarget(), this);
                     }
@@ -455,16 +455,16 @@ namespace AgentModel
                 GetHierarchicalDisplayName().ClearRunSpaces(forceClearStage);
             }
 
-            // The Member3 stage keeps the table rows, the suspension count and the logging flags.
-            // Every stage resets the saved suspension speed to NaN.
+            // The Member3 stage keeps the table rows, the suspension count, the saved suspension
+            // speed and the logging flags.
             if (forceClearStage != ResultKind.Member3)
             {
                 TableRows.Clear();
                 movementSuspensions = 0;
                 GetRunSpaceOwner();
+                movementSuspensionSpeed = double.NaN;
             }
 
-            movementSuspensionSpeed = double.NaN;
             base.Clear(forceClearStage);
         }
 
