@@ -179,7 +179,7 @@ internal class RangeColumnFunction : TableColumnFunction
     {
         RepeatGroup dt = (RepeatGroup)tableBase.b().Definition.dVz[tableBase.B().dup];
         element = tableBase.b().ParentObjectRunSpace2 ?? tableBase.b();
-        int rows = dt.A(tokenRunSpace, element, null);
+        int rows = dt.A(tokenRunSpace, element, tableElementRunSpace);
         // Row indexes here are zero-based and the same r goes to the cursor and to Evaluate.
         for (int r = 0; r < rows; ++r)
         {
