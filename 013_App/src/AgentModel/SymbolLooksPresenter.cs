@@ -87,7 +87,7 @@ namespace AgentModel
 		{
 			// The first entry is always the default look, with a null look and the symbol's own
 			// thumbnail.
-			yield return Tuple.Create<SymbolLook, string, Image>(null, LocalizedStrings.NoSelectedSymbolLookTitle(), _host.GetModel().GetOrCreateThumbnail(source, width, height));
+			yield return Tuple.Create<SymbolLook, string, Image>(null, LocalizedStrings.NoSelectedSymbolLookTitle(), _host.GetModel() != null ? _host.GetModel().GetOrCreateThumbnail(source, width, height) : null);
 
 			if (_host.GetModel() != null)
 			{
@@ -121,7 +121,7 @@ namespace AgentModel
 				{
 					return _host.GetSymbolLook().GetImage(source, width, height);
 				}
-				return _host.GetModel().GetOrCreateThumbnail(source, width, height);
+				return _host.GetModel() != null ? _host.GetModel().GetOrCreateThumbnail(source, width, height) : null;
 			}
 			return null;
 		}
