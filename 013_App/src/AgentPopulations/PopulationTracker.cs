@@ -307,7 +307,7 @@ namespace Displays
 					// The square side is the larger of the X and Z drags, e.g. a drag of (3, 0,
 					// -5) gives extent (5, 0, -5) and size 5.
 					AldaLix.Vector3 vector = GetSquareExtent(point);
-					double size = Math.Abs(vector.x);
+					double size = Math.Max(Math.Abs(vector.x), Math.Abs(vector.z));
 					AldaLix.Vector3 vector2 = style.GetSize();
 					// The imported style is scaled so its larger footprint side matches the
 					// square; with a 2 by 4 style and size 5 the scale is 1.25.
@@ -328,7 +328,10 @@ namespace Displays
 			if (previewLine != null)
 			{
 				previewLine.Destroy();
+				previewLine = null;
 			}
+			hasFirstPoint = false;
+			firstPoint = AldaLix.Vector3.ZERO;
 			if (created != null)
 			{
 				return TargetSet.Create(created);
@@ -354,7 +357,7 @@ namespace Displays
 					previewLine = graphics.Display.CreateBoundingBox();
 				}
 				AldaLix.Vector3 vector = GetSquareExtent(point);
-				previewLine.SetParameters(firstPoint, firstPoint + vector, Math.Abs(vector.x));
+				previewLine.SetParameters(firstPoint, firstPoint + vector, Math.Max(Math.Abs(vector.x), Math.Abs(vector.z)));
 			}
 		}
 
