@@ -162,11 +162,11 @@ namespace AgentStatistics
 					offset = straightVelocity * elapsed;
 					double curveTime = 0;
 					double afterCurveTime = 0;
-					if (time < this.ProfileFinish())
+					if (time < curveEndTime)
 						curveTime = elapsed;
 					else
 					{
-						curveTime = this.ProfileFinish() - motion.GetStartTime();
+						curveTime = curveEndTime - motion.GetStartTime();
 						if (curveTime > 0)
 						{
 							afterCurveTime = time - curveEndTime;
