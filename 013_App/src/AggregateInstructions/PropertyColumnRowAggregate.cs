@@ -65,9 +65,12 @@ namespace AggregateInstructions
 			// The row count comes from the rows visible to the referenced object, not from the
 			// whole name store.
 			var totalObjectCount = fj.a().FindRowIndex( runSpaceContext, elementRunSpace, fj.b() );
-			// An empty row set is only reported; execution continues.
+			// An empty row set is reported and ends execution of this node.
 			if( totalObjectCount == 0 )
+			{
 				errorReporter.ReportError( string.Format( ResourceStrings.mS(), this.property.Name, PropertyNames.RandomValueName, fj.a().Name ), runSpaceContext, objectRunSpace, contextElement );
+				return Handle.Zero;
+			}
 
 			var object_index_to_get = ( int )System.Math.Ceiling( ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetRandomStreams().A( obj_start_index ).A( 0, totalObjectCount, isEquationEvaluation ) );
 
