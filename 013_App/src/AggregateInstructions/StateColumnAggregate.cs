@@ -70,10 +70,12 @@ namespace AggregateInstructions
 			}
 
 			var totalObjectCount = fj.a().FindRowIndex( runSpaceContext, elementRunSpace, fj.b() );
-			// Unlike the property variant, an empty row set is only reported and execution
-			// continues.
+			// An empty row set is reported and evaluation stops.
 			if( totalObjectCount == 0 )
+			{
 				errorReporter.ReportError( string.Format( ResourceStrings.mS(), fj.a().Name + "." + this.state.Name, PropertyNames.RandomValueName, fj.a().Name ), runSpaceContext, objectRunSpace, contextElement );
+				return Handle.Zero;
+			}
 
 			var object_index_to_get = ( int )System.Math.Ceiling( ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetRandomStreams().A( obj_start_index ).A( 0, totalObjectCount, isEquationEvaluation ) );
 
