@@ -411,14 +411,14 @@ namespace App.Tokens
 
             // The five-second timeout bounds the run time of a costly pattern. Invalid patterns
             // throw ArgumentException and are reported together with the message.
-            // RegexMatchTimeoutException derives from ArgumentException, so a timeout is reported
+            // RegexMatchTimeoutException is caught alongside ArgumentException, so a timeout is reported
             // here as well. On error, the input string stays in the result slot.
             try
             {
                 // Pop the operands
                 valueStack[index] = (ExpressionValue)(Regex.IsMatch(valueStack[index].GetString(), valueStack[stackPointer].GetString(), RegexOptions.None, TimeSpan.FromSeconds(5)) ? 1.0 : 0.0);
             }
-            catch (ArgumentException ae)
+            catch (Exception ae) when (ae is ArgumentException || ae is RegexMatchTimeoutException)
             {
                 errorReporter.ReportError(string.Format(ResourceStrings.mO(), InfixText, ae.Message), tokenRunSpace, objectRunSpace, tokenRun);
             }
@@ -457,13 +457,13 @@ namespace App.Tokens
             // Both of those slots lie above the new stack pointer.
             int index = stackPointer - 1;
 
-            // Pattern errors and timeouts both arrive as ArgumentException. The input string is
+            // Pattern errors arrive as ArgumentException and timeouts as RegexMatchTimeoutException. The input string is
             // left in place when either happens.
             try
             {
                 valueStack[index] = new ExpressionValue(Regex.Replace(valueStack[index].GetString(), valueStack[index + 1].GetString(), valueStack[index + 2].GetString(), RegexOptions.None, TimeSpan.FromSeconds(5)));
             }
-            catch (ArgumentException ae)
+            catch (Exception ae) when (ae is ArgumentException || ae is RegexMatchTimeoutException)
             {
                 errorReporter.ReportError(string.Format(ResourceStrings.mO(), InfixText, ae.Message), tokenRunSpace, objectRunSpace, tokenRun);
             }
