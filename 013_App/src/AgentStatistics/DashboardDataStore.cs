@@ -338,6 +338,11 @@ namespace AgentStatistics
             FieldRenamed += handler;
         }
 
+        public void a(EventHandler<FieldRenamedArgs> handler)
+        {
+            FieldRenamed -= handler;
+        }
+
         #endregion
 
         /// <summary>

@@ -227,8 +227,10 @@ namespace App.Adapters
             dashboardStore.n(Instance_NewModelLoaded);
             dashboardStore.A(DashboardType).a(Instance_NameChanged);
             dashboardStore.A(DashboardType).a(Instance_RenameDataSources);
+            dashboardStore.A(DashboardType).a(Instance_RenameDataFields);
             dashboardStore.RemoveReplacementRequested(Instance_DashboardDataRegistered);
             dashboardStore.d(Instance_ModelLoadAttempted);
+            dashboardStore.RemoveStateChanged2(Instance_NewDashboardCreated);
             StopReload();
         }
 
@@ -289,7 +291,7 @@ namespace App.Adapters
                 return;
             }
 
-            host.GetProjectContext().HUX.A(new AddDashboardCommand(dashboardStore, dashboardName, layout, this));
+            host.GetProjectContext().HUX.A(new AddDashboardCommand(dashboardStore, dashboardName, new DashboardDataStore.DashboardDefinition(layout, null, dataFields), this));
         }
         public void DesignDashboard()
         {
@@ -495,7 +497,7 @@ namespace App.Adapters
 
             if (result)
             {
-                host.GetProjectContext().HUX.A(new SetDataSourcesCommand(host.ActiveRun, traitNames.ToList(), parsedTraits, DashboardType));
+                host.GetProjectContext().HUX.A(new SetDataSourcesCommand(dashboardStore, traitNames.ToList(), parsedTraits, DashboardType));
             }
 
             return result;
@@ -839,6 +841,13 @@ namespace App.Adapters
             private readonly byte[] content;
             private readonly DashboardReportBase owner;
             private readonly string oldName;
+            private readonly DashboardDataStore.DashboardDefinition definition;
+
+            public AddDashboardCommand(ExperimentRunner t, string name, DashboardDataStore.DashboardDefinition definition, DashboardReportBase owner)
+                : this(t, name, (byte[])null, owner)
+            {
+                this.definition = definition;
+            }
 
             public AddDashboardCommand(ExperimentRunner t, string name, byte[] content, DashboardReportBase owner)
             {
@@ -853,7 +862,7 @@ namespace App.Adapters
 
             public void Do()
             {
-                service.A(owner.DashboardType).A(name, new DashboardDataStore.DashboardDefinition(content, null, null));
+                service.A(owner.DashboardType).A(name, definition ?? new DashboardDataStore.DashboardDefinition(content, null, null));
                 owner.SetDashboardName(name);
             }
 
