@@ -53,6 +53,10 @@ namespace App.Adapters
         protected override void Dispose(bool disposing)
         {
             presimDiagram.GetGrid().RemoveImageRequested(OnRenderDiagram);
+            presimDiagram.GetGrid().RemoveInvalidated(OnPropertyChanged);
+            presimDiagram.GetGrid().RemoveInvalidated(OnGridInvalidated);
+            if (presimDiagram.GetGrid().Cursor() == this)
+            { presimDiagram.GetGrid().Cursor(null); }
 
             base.Dispose(disposing);
         }
@@ -256,9 +260,9 @@ namespace App.Adapters
         private void ChangeViewOffset(int delta)
         {
             int oldOffset = ViewOffsetX;
-            // Clamps the offset to [Width - ContentWidth, 0]. With Width 400 and ContentWidth
-            // 1000, the offset stays between -600 and 0.
-            ViewOffsetX = System.Math.Max(Width - renderer.ContentWidth, System.Math.Min(0, ViewOffsetX + delta));
+            // Clamps the offset to [Width - ContentWidth, 0], or to 0 when the content is narrower
+            // than the view. With Width 400 and ContentWidth 1000, the offset stays between -600 and 0.
+            ViewOffsetX = System.Math.Max(System.Math.Min(0, Width - renderer.ContentWidth), System.Math.Min(0, ViewOffsetX + delta));
 
             // Repaints only when the clamp leaves a real change.
             if (oldOffset != ViewOffsetX)
