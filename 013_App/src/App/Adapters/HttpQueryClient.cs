@@ -57,7 +57,7 @@ internal class HttpQueryClient: Querying.IQueryExecutor2, IDisposable
                 var hex = reader.Value?.ToString() ?? string.Empty;
                 if (hex.Length == 6)
                 {
-                    return System.Drawing.Color.FromArgb(Convert.ToInt32(hex, 16));
+                    return System.Drawing.Color.FromArgb(255, System.Drawing.Color.FromArgb(Convert.ToInt32(hex, 16)));
                 }
             }
             
@@ -99,6 +99,8 @@ internal class HttpQueryClient: Querying.IQueryExecutor2, IDisposable
         var resultType = typeof(Querying.QueryResult2<>).MakeGenericType(dataType!);
         // Result is read only after the await, so reading it never blocks.
         var result = typeof(Task<>).MakeGenericType(resultType).GetProperty(nameof(Task<int>.Result))!.GetValue(task);
+        if (result == null)
+            return null;
         return resultType.GetMethod(nameof(Querying.QueryResult2<int>.AsUntyped))!.Invoke(result, null) as Querying.QueryResult2<object>;
     }
     public Task<Querying.QueryResult2<TData>?> ExecuteAsync<TData>(BrideLin.IQuery<TData> query)
@@ -157,6 +159,8 @@ internal class HttpQueryClient: Querying.IQueryExecutor2, IDisposable
 
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
+                    if (refreshAuthToken != null)
+                        authToken = await refreshAuthToken();
                     var responseText = await response.Content.ReadAsStringAsync() ?? "[No content]";
                     throw new Querying.UnauthorizedException($"[{DateTime.UtcNow.ToShortTimeString()}] Failed when sending query '{queryType.Name}'. Unauthorized. Response:\n\n{responseText}");
                 }
