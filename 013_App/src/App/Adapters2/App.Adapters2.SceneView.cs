@@ -789,7 +789,7 @@ namespace App.Adapters2
 					ILockable lockable = candidate as ILockable;
 					if (lockable == null || !lockable.EditsLocked)
 					{
-						IDisplayContainer container = lockable as IDisplayContainer;
+						IDisplayContainer container = candidate as IDisplayContainer;
 						if (container == null || !Project.F(container))
 						{
 							hits.Add(candidate);
