@@ -75,6 +75,23 @@ namespace App.Adapters2
             _app.RemoveSelectionChanged(new Action<IGridObject>(OnSelectionChanged));
         }
 
+        /// <summary>
+        /// Lets go of the experiment's events when the design item is destroyed; a closed view keeps
+        /// them, as it opens again on this manager.
+        /// </summary>
+        internal void DetachExperiment()
+        {
+            _experiment.RunStarted -= Experiment_RunStarted;
+            _experiment.ReplicationStarted -= Experiment_ReplicationStarted;
+            _experiment.ReplicationEnded -= Experiment_ReplicationEnded;
+            _experiment.ScenarioEnded -= Experiment_ScenarioEnded;
+            _experiment.RemoveStateHandler(new EventHandler<ProgressStatus>(Experiment_StatusChanged));
+            _experiment.RunCompleted -= Experiment_RunCompleted;
+            _experiment.RemoveStateHandler(new EventHandler<Experiment2.ExperimentEntry>(Experiment_Warning));
+            _experiment.RemoveStateHandler(new EventHandler<ResultsResetEventArgs>(Experiment_ResultsReset));
+            (_data as ControlBindingList)?.DetachExperiment(_experiment);
+        }
+
         private void OnSelectionChanged(IGridObject item)
         {
             if (_selectionPanel == null)
@@ -558,6 +575,12 @@ namespace App.Adapters2
             {
                 experiment.RunStarted += Experiment_RunStarted;
                 experiment.RunCompleted += Experiment_RunCompleted;
+            }
+
+            public void DetachExperiment(Experiment2 experiment)
+            {
+                experiment.RunStarted -= Experiment_RunStarted;
+                experiment.RunCompleted -= Experiment_RunCompleted;
             }
 
             private PropertyDefinition GetPropertyDefinition(PropertyDescriptor descriptor)

@@ -60,6 +60,7 @@ internal class ExperimentDesignItem : ExperimentItemBase
             if (this._ctrl != null)
             {
                 this._ctrl.Dispose();
+                this._ctrl.DetachExperiment();
                 // Set to null so a later Dispose call skips the disposed manager.
                 this._ctrl = null!;
             }
