@@ -84,6 +84,7 @@ namespace App.Adapters2
 							newItem.D(newItem.d() != null);
 						}
 					}
+					newItem.a(!table.GetScopeContext().o(column));
 					listToReuse.Add(newItem);
 				}
 				return listToReuse;
