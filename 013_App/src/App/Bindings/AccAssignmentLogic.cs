@@ -59,8 +59,8 @@ namespace App.Bindings
 			AccelCurveStartValue = accelCurveStartValue;
 			AccelCurveStartRate = accelCurveStartRate;
 			AssignIsTemporary = false;
-			// The running distance starts from the initial position, not from zero.
-			RunningDistance = AssignValue;
+			// The running distance starts from zero.
+			RunningDistance = 0;
 		}
 
 		/// <summary>
@@ -400,6 +400,8 @@ namespace App.Bindings
 					// With equal accelerations the relative motion is linear, so gap divided by
 					// rate difference gives the catch-up time.
 					firstSolutionTime = newValDif / rateDif;
+					if (firstSolutionTime < 0)
+						firstSolutionTime = double.PositiveInfinity;
 				}
 				else
 				{
@@ -415,7 +417,7 @@ namespace App.Bindings
 				// time.
 				if (firstSolutionTime <= ftime)
 				{
-					return 0.5 * GetAcceleration() * (double)firstSolutionTime * (double)firstSolutionTime + newRate * (double)firstSolutionTime;
+					return 0.5 * (assign1CrossesZeroRate ? GetAcceleration() : 0) * (double)firstSolutionTime * (double)firstSolutionTime + newRate * (double)firstSolutionTime;
 				}
 
 				double secondSolutionTime = 0;
@@ -576,6 +578,9 @@ namespace App.Bindings
 				double x1;
 				double x2;
 
+				if (acceleration == 0)
+					return LinearAccumulator.ComputeTimeToCross(value, direction, currentVal, currentRate);
+
 				// calculate time to hit value with acceleration
 				var nullableZeroVal = SolveTimeToReach(acceleration, delta, currentRate, out x1, out x2);
 
@@ -642,7 +647,7 @@ namespace App.Bindings
 			}
 
 			// constant rate
-			return LinearAccumulator.ComputeTimeToCross(value, direction, currentVal, GetSpeed());
+			return LinearAccumulator.ComputeTimeToCross(value, direction, currentVal, currentRate);
 		}
 
 		/// <summary>
