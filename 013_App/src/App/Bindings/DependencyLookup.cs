@@ -182,7 +182,9 @@ namespace App.Bindings
                             return true;
                         }
 
-                        return null;
+                        // At a seize location the lookup without one still follows; without one, pending
+                        // rules hold.
+                        return seizeLocationName == null ? false : (bool?)null;
                     }
                 }
             }
