@@ -114,7 +114,7 @@ namespace App.Bindings
             // Matches a word followed by a bracketed number, e.g. "Crane[3]" gives list "Crane"
             // and index "[3]". The timeout bounds matching time on long input.
             Match match = Regex.Match(
-                m_resourceOrListName,
+                m_resourceOrListName ?? string.Empty,
                 @"(\w+)(\[\d+\])",
                 RegexOptions.None,
                 TimeSpan.FromSeconds(5));
