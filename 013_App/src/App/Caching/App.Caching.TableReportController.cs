@@ -310,7 +310,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 
 	public void ImportReport(string key)
 	{
-		if (!GetSettings().aS() || reportContext.GetHostWindow() == null)
+		if (!GetSettings().aS() || reportContext.ActiveRun == null || reportContext.GetHostWindow() == null)
 		{
 			return;
 		}
