@@ -177,7 +177,7 @@ namespace App.Caching
                 // construct and evenly space values between min and max, but result needs to always be integers and unique.
                 // so, for _Levels desired, create a HashSet with at most that many entries.
                 // build them using even spacing.
-                double interval = ((double)(_Max - _Min) / (double)(_Levels - 1));
+                double interval = ((double)(_Max - _Min) / ((double)_Levels - 1));
                 // Min and max are always seeded, so both ends appear even when rounding of the
                 // stepped values would miss one; e.g. 0 to 10 in 4 levels steps 0, 3.33, 6.67, 10
                 // and yields 0, 3, 7, 10.
