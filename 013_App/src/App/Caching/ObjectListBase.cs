@@ -209,7 +209,7 @@ namespace App.Caching
 
             // Changes apply only when all three arrays are non-null. Use empty arrays, not null,
             // for parts that did not change.
-            if (changes.added != null && changes.removed != null && changes.refreshed != null)
+            if (currentView != null && changes.added != null && changes.removed != null && changes.refreshed != null)
             {
                 if (changes.added.Length > 0 || changes.removed.Length > 0 || changes.refreshed.Length > 0)
                 {
@@ -282,9 +282,21 @@ namespace App.Caching
 
         public void SetView(IObjectHost view)
         {
-            // Setting the same view again adds nothing. Switching to a different view re-adds
-            // everything without removing the rows from the old view.
+            // Setting the same view again adds nothing. Switching to a different view removes the
+            // rows from the old view before re-adding everything.
             bool changed = currentView == null || (currentView as object) != (view as object);
+            if (changed && currentView != null && list != null)
+            {
+                for (int i = 0; i < list.Number; ++i)
+                {
+                    T obj = list.GetAt(i);
+                    RemoveRows(obj);
+                    obj.Changed -= changedHandler;
+                }
+                rowObjects.Clear();
+                additionalRowObjects.Clear();
+                additionalInfos.Clear();
+            }
             currentView = view;
             if (changed && currentView != null)
                 AddAllObjects();
