@@ -232,7 +232,8 @@ namespace App.Caching
                 info = infoCache[resource];
 
             //Remove its rows from the view
-            RemoveRow(info);
+            if (currentView != null)
+                RemoveRow(info);
 
             //Remove from collection
             lock (infosLock)
@@ -297,8 +298,8 @@ namespace App.Caching
         /// </summary>
         private void RemoveRow(ResourceListBase<T>.ResourceItem info)
         {
-            // RemoveRow assumes a current view. It is reached from RemoveResource even when no
-            // view has been set.
+            // RemoveRow assumes a current view. RemoveResource only calls it when a view has
+            // been set.
             object resourceObject = info.viewObject;
             currentView.RemoveObject(resourceObject);
             info.viewObject = null;
