@@ -660,7 +660,7 @@ namespace App
             if (first.first)
             {
                 var firstPoint = ray.GetPoint(first.second);
-                if ((d1 - p1).Length < (firstPoint - p1).Length)
+                if ((firstPoint - p1).Length < (d1 - p1).Length)
                 {
                     d1 = firstPoint;
                 }
