@@ -33,7 +33,8 @@ namespace App.ChartHosting
 			edit.Properties.Items.Clear();
 			// Only an object[] value produces items.
 			var items = GetCommand(edit).EvaluateValue() as object[];
-			edit.Properties.Items.AddRange(items);
+			if (items != null)
+				edit.Properties.Items.AddRange(items);
 		}
 
 		public override void Enable(object internalItem, bool enabled)
