@@ -142,12 +142,12 @@ internal abstract class DisplayItem : IDrawingElement
     }
 
     /// <summary>
-    /// Runs only once: manager is cleared afterwards, and later calls see a null shape. The host is
+    /// Runs only once: manager is cleared afterwards, and later calls see a null manager. The host is
     /// read before that, so a frame can still be raised.
     /// </summary>
     public void Destroy()
     {
-        if (this.shape != null)
+        if (this.manager != null)
         {
             var viz = this.manager.GetHost();
             this.manager.RemoveDisplayable(this);
