@@ -72,6 +72,10 @@ namespace App.ChartHosting
             }
             if ( this.referenceCount <= 0 )
             {
+                if ( this.meshInfo == null )
+                {
+                    return true;
+                }
                 if ( this.disposed )
                 {
                     ( (IDisposable)this.meshInfo ).Dispose();
@@ -99,7 +103,7 @@ namespace App.ChartHosting
         public void Dispose()
         {
             this.disposed = true;
-            if ( this.referenceCount == 0 )
+            if ( this.referenceCount == 0 && this.meshInfo != null )
             {
                 ( (IDisposable)this.meshInfo ).Dispose();
             }
