@@ -173,7 +173,9 @@ namespace App.ChartHosting
 				var mesh = new Displays.GeometryBuffer( null )
 				{
 					Vertices = positions,
-					Indices	 = subsetIndices[ i ]
+					SkeletalVertices = lastMesh.SkeletalVertices?.Skip( skip ).Take( positions.Count ).ToList(),
+					Indices	 = subsetIndices[ i ],
+					Material = lastMesh.Material
 				};
 				// The first group overwrites the last buffer, the one just added by the caller;
 				// later groups are appended in order.
@@ -205,10 +207,13 @@ namespace App.ChartHosting
 					newIndices.Add( oldToNewMap[ oldIndex ] );
 				}
 
+				var skelVerts = lastMesh.SkeletalVertices?.ToList();
 				var subMesh = new Displays.GeometryBuffer( null )
 				{
 					Vertices = newVerts,
+					SkeletalVertices = skelVerts?.Count > 0 ? oldToNewMap.OrderBy( p => p.Value ).Select( p => skelVerts[ (int) p.Key ] ).ToList() : skelVerts,
 					Indices	 = new List<ushort>(),
+					Material = lastMesh.Material,
 				};
 				aMeshData.Add( subMesh );
 
