@@ -60,7 +60,7 @@ namespace App.ChartHosting
 
         public void ShowLabels()
         {
-            this.series.LabelsVisibility = DefaultBoolean.False;
+            this.series.LabelsVisibility = DefaultBoolean.True;
             this.chart.Legend.Visibility = DefaultBoolean.False;
         }
 
@@ -203,7 +203,7 @@ namespace App.ChartHosting
                     graphics.ScaleTransform((float) zoom, (float) zoom);
                     graphics.SmoothingMode = SmoothingMode.None;
                     double num = 1.0 / zoom;
-                    Rectangle rect = new Rectangle((int) bounds.Left, (int) bounds.Top, (int) (bounds.Width * num), (int) (bounds.Height * num));
+                    Rectangle rect = new Rectangle((int) (bounds.Left * num), (int) (bounds.Top * num), (int) (bounds.Width * num), (int) (bounds.Height * num));
                     try
                     {
                         chart.DrawContent(graphics, rect);
