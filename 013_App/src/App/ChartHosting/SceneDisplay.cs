@@ -454,18 +454,12 @@ namespace App.ChartHosting
 						AldaLix.Ray rLocal = r;
 
 						// The ray is moved into the parent node's local frame by inverting its
-						// derived position and orientation. Unlike PickScene, scale is not applied
-						// here.
+						// derived position, orientation and scale, as in PickScene.
 						if (sceneObject.ParentSceneNode != this.GetSceneManager().RootSceneNode)
 						{
 							OgreBindingInterfaces.IOgreSceneNode ackSceneNode = sceneObject.ParentSceneNode;
 
-							AldaLix.Quaternion ackInverseOrientation = ackSceneNode._getDerivedOrientation().Inverse();
-
-							AldaLix.Vector3 localOrigin = ackInverseOrientation * (r.Origin - ackSceneNode._getDerivedPosition());
-							AldaLix.Vector3 localDirection = ackInverseOrientation * r.Direction;
-
-							rLocal = new AldaLix.Ray(localOrigin, localDirection);
+							rLocal = CameraGeometry.ToLocalRay(r, ackSceneNode._getDerivedPosition(), ackSceneNode._getDerivedOrientation(), ackSceneNode._getDerivedScale());
 						}
 
 						if (sceneObject.IntersectedBy(rLocal, v).IsHit)
