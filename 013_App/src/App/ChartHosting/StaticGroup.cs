@@ -229,9 +229,9 @@ namespace App.ChartHosting
         }
 
         /// <summary>
-        /// Tests every item in its own local space and keeps the hit closest to the local ray
-        /// origin. The reported path starts with the item and continues with the nested elements
-        /// hit.
+        /// Tests every item in its own local space and keeps the hit closest to the ray origin,
+        /// measured in group space. The reported path starts with the item and continues with
+        /// the nested elements hit.
         /// </summary>
         public SceneDisplay.HitResult IntersectRay(Ray ray, IOgreViewport viewport)
         {
@@ -252,7 +252,7 @@ namespace App.ChartHosting
                     }
                     var transform = new Matrix4();
                     transform.MakeTransform(item.Translation - offset, item.Scale, item.Orientation);
-                    var distance = (hit.HitPoint - localRay.Origin).Length;
+                    var distance = (transform * hit.HitPoint - ray.Origin).Length;
                     if (distance < closest)
                     {
                         closest = distance;
