@@ -28,6 +28,10 @@ namespace App.ChartHosting
 			{
 				Ray ray = new Ray(camera.Position, camera.Direction);
 				Pair<bool, double> hit = ray.Intersects(new AldaLix.Plane(Vector3.UNIT_Y, 0.0));
+				if (!hit.first)
+				{
+					return base.Tick(camera);
+				}
 				Vector3 pivot = ray.GetPoint(hit.second);
 				Vector3 position = new Quaternion(new Radian(new Degree(0.5)), Vector3.UNIT_Y).ToRotationMatrix() * (camera.Position - pivot);
 				position += pivot;
