@@ -81,9 +81,9 @@ namespace App.Collections
 
             // Each pass moves into the child area chosen by a best rule, and SelectCandidate
             // writes that choice back into parentStorage. The loop ends when no child is chosen
-            // (null) or the same area comes back. currentStorageArea keeps its value after the
-            // call returns, so a later call that starts on that same area skips the loop entirely
-            // until ClearRules resets it.
+            // (null) or the same area comes back. currentStorageArea is reset before the descent
+            // so every call starts by evaluating the configured area.
+            currentStorageArea = null;
             while (parentStorage != null && !ReferenceEquals(currentStorageArea, parentStorage))
             {
                 currentStorageArea = (StorageGroup)parentStorage;
