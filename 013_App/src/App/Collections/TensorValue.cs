@@ -16,8 +16,8 @@ namespace App.Collections
         {
             this._tensor = tensor;
 
-            // Without a tensor the value is treated as double
-            this._elementType = tensor != null ? tensor.GetTypeInfo().ElementType : TensorElementType.Double;
+            // Without a tensor the value is treated as an unlisted element type
+            this._elementType = tensor != null ? tensor.GetTypeInfo().ElementType : TensorElementType.String;
         }
 
         public Tensor<T> AsTensor<T>()
