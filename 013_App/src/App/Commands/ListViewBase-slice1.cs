@@ -77,9 +77,9 @@ namespace App.Commands
         {
             // The index is captured on every Do, because earlier undo steps may have shifted
             // positions.
-            this.index = this.expressions.IndexOf(this.item);
-            // Items not owned by this facility are left in place. The index is still kept for
-            // Undo.
+            this.index = this.item.GetOwner() == this.owner ? this.expressions.IndexOf(this.item) : -1;
+            // Items not owned by this facility are left in place. Their index is set to -1 so
+            // Undo does not reinsert them.
             if (this.item.GetOwner() == this.owner)
             {
                 this.state = this.expressions.RemoveAndNotify(this.item);
