@@ -390,18 +390,20 @@ namespace App.ResourceLogs
                 string openFileName = GetController().A().GetOpenFileName(global::Commands.FileDialogMode.Option12, global::Commands.FileFilterKind.Option0);
                 if (!string.IsNullOrEmpty(openFileName))
                 {
-                    // Parsing happens outside the try, so a bad file is not caught here.
-                    Onnx.ModelProto modelProto = Onnx.MessageParserExtensions.ParseFromFile<Onnx.ModelProto>(Onnx.ModelProto.Parser, openFileName);
-                    App.EditHelpers.ReplaceModelCommand command = new App.EditHelpers.ReplaceModelCommand(nnm, modelProto);
+                    // Parsing happens inside the try, so a bad file is reported like a failed update.
+                    App.EditHelpers.ReplaceModelCommand command = null;
                     try
                     {
+                        Onnx.ModelProto modelProto = Onnx.MessageParserExtensions.ParseFromFile<Onnx.ModelProto>(Onnx.ModelProto.Parser, openFileName);
+                        command = new App.EditHelpers.ReplaceModelCommand(nnm, modelProto);
                         // If running the command throws, the command's Undo is called directly to
                         // roll back any part already applied before reporting the error.
                         aD().g().HUX.A(command);
                     }
                     catch (Exception ex)
                     {
-                        command.Undo();
+                        if (command != null)
+                            command.Undo();
                         aD().A().NotifyError(String.Format(App.Support2.LocalizedStrings.Error_UpdateNeuralNetworkModelFromOnnx(), nnm.Name, openFileName, ex.Message), false);
                     }
                 }
@@ -703,8 +705,7 @@ namespace App.ResourceLogs
         /// <summary>
         /// Moves a process within the flat list. When the moved element is not listed yet, it goes
         /// before the first listed process whose RunSpaceIndex exceeds the one reported by e.a().
-        /// That found index is reduced by one and clamped at 0: for example a match at 3 inserts at
-        /// 2, and a match at 0 inserts at 0.
+        /// It is inserted at that found index, or appended when no later process is listed.
         /// </summary>
         private void OnItemPositionChanged(object sender, App.Facility.FacilityModel.PairChangedArgs e)
         {
@@ -713,13 +714,12 @@ namespace App.ResourceLogs
                 int originalIndex = this.items.IndexOf((App.Model.ObjectInstance)e.A());
 
                 int previousIndex = originalIndex;
-                // With neither the element listed nor a later process found, previousIndex stays
-                // -1 and nothing is inserted.
+                // When the element is not listed, it goes before the first later process, or at
+                // the end when there is none.
                 if (previousIndex == -1)
                 {
                     int oldIdx = Csv.SequenceHelper.A(this.items.OfType<App.Facility.ProcessElement>(), (o => (o.RunSpaceIndex > e.a().RunSpaceIndex)));
-                    if (oldIdx != -1)
-                        previousIndex = Math.Max(0, oldIdx - 1);
+                    previousIndex = oldIdx != -1 ? oldIdx : this.items.Count;
                 }
 
                 // remove the item from its original position
