@@ -390,14 +390,16 @@ namespace App.Commands.Tables
             if (forceUpdate || lastUpdateCount != designTree.GetTimeSource().H())
             {
                 var result = (String) null;
+                this.stockOrder = null;
+                this.taskRecord = null;
                 try
                 {
                     var value = memberDefinition.Invoke(designTree, null);
                     if (value.ResultType == ExpressionResultType.StockReplenishmentOrderReference)
                     {
-                        // stockOrder and taskRecord are only ever assigned, never reset. Once a
-                        // node has shown an order or a task, it keeps showing that record's
-                        // details even if a later evaluation returns a plain value.
+                        // stockOrder and taskRecord are cleared before each evaluation, so a node
+                        // shows an order's or task's details only while the latest evaluation
+                        // returns one.
                         stockOrder = value.GetStockOrder();
                     }
                     else if (value.ResultType == ExpressionResultType.TaskReference)
