@@ -31,6 +31,7 @@ namespace App.Commands.Tables
             ContainedUnit = _Requirement.I();
             lastRunCounter = -1;
             _subItems = new BindingList<IValueNode>();
+            RebuildSubItems(ContainedUnit);
         }
 
         public Marker Item
