@@ -177,6 +177,8 @@ namespace App.Commands.Tables
                     {
                         this.currentValue = new ConnectorItem(element);
                     }
+                    else
+                        this.currentValue = null;
                     break;
                 case Dorvetec.ExpressionResultType.StorageStockReservationReference:
                     var storageReservation = getObject()?.GetStorageReservation();
@@ -184,6 +186,8 @@ namespace App.Commands.Tables
                     {
                         this.currentValue = new StockReservationNode(storageReservation);
                     }
+                    else
+                        this.currentValue = null;
                     break;
                 case Dorvetec.ExpressionResultType.InventoryStockReservationReference:
                     var inventoryReservation = getObject()?.GetInventoryReservation();
@@ -191,6 +195,8 @@ namespace App.Commands.Tables
                     {
                         this.currentValue = new ReservationNode(inventoryReservation);
                     }
+                    else
+                        this.currentValue = null;
                     break;
 
             }
