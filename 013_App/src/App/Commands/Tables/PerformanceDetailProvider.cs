@@ -40,6 +40,7 @@ namespace App.Commands.Tables
         public void SetDetailState(IViewStateful2 viewable)
         {
             this.detailView = viewable;
+            RestorePendingState();
         }
 
         public string GetInstanceName(object obj)
