@@ -248,6 +248,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         if (viewManager == null && viewHost != null)
         {
             DetachListHandlers();
+            model?.RemoveStateChanged3(OnModelRefreshed);
         }
 
         // True only on the null-to-host transition; it guards both list handler attachment and the
@@ -270,8 +271,8 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             RestorePendingViewState();
         }
 
-        // The refresh handler is added only on the first attach and is never removed here, so
-        // repeated attach and detach cycles each add it again.
+        // The refresh handler is added on each attach and removed on detach and on dispose, so
+        // repeated attach and detach cycles keep a single subscription.
         if (shouldSetLocationListHandler && model != null)
         {
             model.AddStateChanged3(OnModelRefreshed);
@@ -1598,7 +1599,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         // Matches the old name at the start, case-insensitively, followed by a dot or the end. $1
         // puts the dot back. For example, with old "Orders" and new "Sales", "orders.Qty" becomes
         // "Sales.Qty" and "Orders" becomes "Sales", while "OrdersX.Qty" is left as it was.
-        string originaltableNamepart = @"^(?i)" + eventArg.Name() + @"(\.|$)";
+        string originaltableNamepart = @"^(?i)" + Regex.Escape(eventArg.Name()) + @"(\.|$)";
         string newtableNamepart = tblSo_.Name + @"$1";
 
         foreach (Table2 table in GetTables())
@@ -1693,6 +1694,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 table.RemoveRecordAdded(OnPropertyRemoved);
                 table.RemoveAttributeChanged(OnPropertyRenamed);
             }
+            model?.RemoveStateChanged3(OnModelRefreshed);
         }
 
         base.Dispose(disposing);
