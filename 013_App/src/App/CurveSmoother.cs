@@ -27,15 +27,13 @@ namespace App
 				return null;
 			}
 			List<Vector3> list = new List<Vector3>();
-			Vector3 previous = Vector3.ZERO;
-			bool hasPrevious = false;
 			// An open path has Count - 1 spans; a closed one adds a span from the last point back
 			// to the first.
 			for (int i = 0; i < ((!closed) ? (points.Count - 1) : points.Count); i++)
 			{
 				// Consecutive duplicate points are skipped, so zero-length spans add no samples;
 				// each span's end sample repeats the next span's start sample.
-				if (!hasPrevious || !(previous == points[i]))
+				if (!(points[i] == points[(i + 1) % points.Count]))
 				{
 					for (int j = 0; j < SegmentsPerSpan; j++)
 					{
@@ -43,8 +41,6 @@ namespace App
 						list.Add(Interpolate(points, i, t));
 					}
 					list.Add(Interpolate(points, i, 1.0));
-					previous = points[i];
-					hasPrevious = true;
 				}
 			}
 			return list;
