@@ -181,6 +181,11 @@ namespace App.Dashboards
                 // stale position handler stays attached.
                 if (dataSource != null)
                 {
+                    IBindingList oldBindingList = dataSource as IBindingList;
+                    if (oldBindingList != null)
+                    {
+                        oldBindingList.ListChanged -= OnBindingListChanged;
+                    }
                     CurrencyManager binding_manager = BindingContext[dataSource] as CurrencyManager;
                     if (binding_manager != null)
                     {
@@ -208,8 +213,8 @@ namespace App.Dashboards
                     IBindingList bindingList = dataSource as IBindingList;
                     if (bindingList != null)
                     {
-                        // This handler is added on every assignment and is never removed in the
-                        // shown code, so assigning the same list twice attaches it twice.
+                        // The handler on the previous source is removed above, so each list
+                        // holds it once.
                         bindingList.ListChanged += OnBindingListChanged;
                     }
 
@@ -606,7 +611,7 @@ namespace App.Dashboards
 
         /// <summary>
         /// Does nothing during ISupportInitialize, so designer property setters do not each rebuild
-        /// the grid. EndInit does not call this method.
+        /// the grid. EndInit calls this method once initialization ends.
         /// </summary>
         private void ResetState()
         {
@@ -675,6 +680,7 @@ namespace App.Dashboards
         {
             initializing = false;
             ((ISupportInitialize)bindingSource).EndInit();
+            ResetState();
         }
 
         public object GetFocusedRow()
