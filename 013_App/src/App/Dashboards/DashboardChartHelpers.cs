@@ -135,8 +135,8 @@ namespace App.Dashboards
                     }
                     else if (ae != null && ae.ValueScaleType == Scale.DateTime)
                     {
-                        af.WholeRange.MinValue = af.GetScaleInternalValue(Convert.ToDateTime(aa.YAxis.MinWholeRange));
-                        af.WholeRange.MaxValue = af.GetScaleInternalValue(Convert.ToDateTime(aa.YAxis.MaxWholeRange));
+                        af.WholeRange.MinValue = Convert.ToDateTime(aa.YAxis.MinWholeRange);
+                        af.WholeRange.MaxValue = Convert.ToDateTime(aa.YAxis.MaxWholeRange);
                     }
                     else
                     {
@@ -154,8 +154,8 @@ namespace App.Dashboards
                     }
                     else if (ae != null && ae.ValueScaleType == Scale.DateTime)
                     {
-                        af.VisualRange.MinValue = af.GetScaleInternalValue(Convert.ToDateTime(aa.YAxis.MinVisualRange));
-                        af.VisualRange.MaxValue = af.GetScaleInternalValue(Convert.ToDateTime(aa.YAxis.MaxVisualRange));
+                        af.VisualRange.MinValue = Convert.ToDateTime(aa.YAxis.MinVisualRange);
+                        af.VisualRange.MaxValue = Convert.ToDateTime(aa.YAxis.MaxVisualRange);
                     }
                     else
                     {
