@@ -446,8 +446,12 @@ namespace App.Dashboards
                 {
                     // Only non-empty filters are saved and translated; empty ones stay as they
                     // were.
-                    originalFilters[dashboardDataSource] = dashboardDataSource.Filter;
-                    dashboardDataSource.Filter = translator.Translate(dashboardDataSource.Filter);
+                    if (!originalFilters.ContainsKey(dashboardDataSource))
+                    {
+                        originalFilters[dashboardDataSource] = dashboardDataSource.Filter;
+                    }
+
+                    dashboardDataSource.Filter = translator.Translate(originalFilters[dashboardDataSource]);
                 }
             }
 
@@ -456,8 +460,12 @@ namespace App.Dashboards
                 DataDashboardItem dataDashboardItem = dashboardItem as DataDashboardItem;
                 if (dataDashboardItem != null && !string.IsNullOrWhiteSpace(dataDashboardItem.FilterString))
                 {
-                    originalFilters[dashboardItem] = dataDashboardItem.FilterString;
-                    dataDashboardItem.FilterString = translator.Translate(dataDashboardItem.FilterString);
+                    if (!originalFilters.ContainsKey(dashboardItem))
+                    {
+                        originalFilters[dashboardItem] = dataDashboardItem.FilterString;
+                    }
+
+                    dataDashboardItem.FilterString = translator.Translate(originalFilters[dashboardItem]);
                 }
             }
         }
