@@ -91,6 +91,11 @@ namespace App.Dashboards
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && this.selection != null)
+            {
+                this.selection.ModelHost().RemoveSelectedHandler(this.OnSelected);
+                this.selection.ModelHost().RemoveDeselectedHandler(this.OnDeselected);
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
