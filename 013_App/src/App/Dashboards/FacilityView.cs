@@ -333,7 +333,6 @@ namespace App.Dashboards
             this.snapToolStripMenuItem,
             this.deleteToolStripMenuItem});
             this.contextMenuStrip1.Name = "contextMenuStrip1";
-            this.commandBinder.A(this.contextMenuStrip1, DorvetecCommand.ChangeToDifferentStartingNode);
             this.contextMenuStrip1.Size = new System.Drawing.Size(301, 892);
             this.contextMenuStrip1.Opening += new System.ComponentModel.CancelEventHandler(this.contextMenuStrip1_Opening);
 
