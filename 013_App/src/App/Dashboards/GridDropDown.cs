@@ -53,7 +53,10 @@ namespace App.Dashboards
             DateTimeEditingPicker editTimeControl = DataGridView.EditingControl as DateTimeEditingPicker;
 
             // Set the value of the editing control to the current cell value.
-            editTimeControl.Value = DateTime.Parse(this.Value.ToString());
+            if (this.Value == null || this.Value is DBNull)
+                editTimeControl.Value = (DateTime)this.DefaultNewRowValue;
+            else
+                editTimeControl.Value = DateTime.Parse(this.Value.ToString());
 
         }
 
