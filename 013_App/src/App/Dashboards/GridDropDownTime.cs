@@ -37,10 +37,11 @@ namespace App.Grid.TimeEditors
             if (value is DateTime)
                 return ((DateTime)value).ToShortTimeString();
 
-            // When parsing fails, TryParse leaves DateTime.MinValue here and that is returned.
+            // When there is no value or parsing fails, a blank is shown.
             System.DateTime returnDate = DateTime.MinValue;
-            System.DateTime.TryParse(value.ToString(), out returnDate);
-            return returnDate;
+            if (value != null && System.DateTime.TryParse(value.ToString(), out returnDate))
+                return returnDate.ToShortTimeString();
+            return string.Empty;
         }
 
         public override Type EditType
