@@ -721,12 +721,12 @@ namespace App.Dashboards
                     global::AldaLix.SkeletonBonePosition[] bonePositions = source.b();
                     foreach (global::Presentation.AnimationClip anim in anims)
                     {
-                        if (anim.Name.ToUpperInvariant().Contains("ANIMATION") && !string.IsNullOrWhiteSpace(source.G()))
+                        if (anim.Name != null && anim.Name.ToUpperInvariant().Contains("ANIMATION") && !string.IsNullOrWhiteSpace(source.G()))
                         {
                             anim.Name = source.G();
                         }
 
-                        if (anim.Name.Length > 1)
+                        if (anim.Name != null && anim.Name.Length > 1)
                         {
                             anim.Name = char.ToUpperInvariant(anim.Name[0]) + anim.Name.Substring(1);
                         }
