@@ -352,7 +352,7 @@ namespace App.Dashboards
 
         private void AddItems()
         {
-            foreach (object entity in bindingList)
+            foreach (object entity in (IList) ListBindingHelper.GetList(dataSource, dataMember))
             {
                 AddItem(entity);
             }
@@ -360,9 +360,9 @@ namespace App.Dashboards
 
         private void AddItem(object entity)
         {
-            // New items carry no description here; text is only set later through UpdateItem when
-            // the display property changes.
-            ImageComboBoxItem item = new ImageComboBoxItem(entity, GetIsPrimary(entity) ? 0 : -1);
+            // New items take their description from the display property; UpdateItem refreshes it
+            // when the display property changes.
+            ImageComboBoxItem item = new ImageComboBoxItem(GetResponseDescription(entity), entity, GetIsPrimary(entity) ? 0 : -1);
             responseComboBox.Properties.Items.Add(item);
             OnDataChanged();
         }
