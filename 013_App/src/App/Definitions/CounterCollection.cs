@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using AddInLoader;
@@ -642,7 +643,7 @@ namespace App.Definitions
                     }
                     else
                     {
-                        string stringValue = kvp.Value?.ToString();
+                        string stringValue = kvp.Value == null ? null : Convert.ToString(kvp.Value, CultureInfo.InvariantCulture);
                         if (stringValue != null)
                             XmlHelper.WriteElement(writer, "Value", stringValue);
                     }
@@ -740,7 +741,7 @@ namespace App.Definitions
                     {
                         try
                         {
-                            v = Convert.ChangeType(value, t);
+                            v = Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
                         }
                         catch when (!FeatureFlags.DebugEnabled)
                         {
