@@ -104,14 +104,13 @@ namespace App.Definitions
 
             try
             {
-                var originalReferences = pending.ConvertAll(item => Tuple.Create(item.Table, item.Spec, item.RunSpace));
+                var originalReferences = pending.ConvertAll(item => Tuple.Create(item.Table, item.Spec, item.RunSpace, item.Context));
                 var other = bindings.ToArray();
                 Reset();
                 foreach (var obj in originalReferences)
                 {
-                    // Context is passed as null because PendingRebuild keeps it, but the tuple
-                    // built above leaves it out.
-                    TrackReferenceCore(obj.Item1, obj.Item2, null, obj.Item3);
+                    // Context is taken from the PendingRebuild, carried in the tuple built above.
+                    TrackReferenceCore(obj.Item1, obj.Item2, obj.Item4, obj.Item3);
                 }
                 currentTable = anchor;
                 currentTableKey = mainTable;
@@ -1105,6 +1104,7 @@ namespace App.Definitions
 
         public Dictionary<Table2, int> GetRowCounts()
         {
+            FlushDeferred();
             if (references.Count == 0)
             {
                 return null;
