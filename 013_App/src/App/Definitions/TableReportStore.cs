@@ -228,15 +228,22 @@ namespace App.Definitions
 				argPersistent.WriteStartElement(ReportsElementName);
 				XmlHelper.B(argPersistent, "SelectedTableReport", selectedName);
 				XmlHelper.B(argPersistent, "PresentationOrder", string.Join(",", this.GetPresentationOrder()));
+				var usedEntries = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 				foreach (var TableReportData in reports)
 				{
 					argPersistent.WriteStartElement(ReportElementName);
 					XmlHelper.B(argPersistent, "Name", TableReportData.Key);
 					XmlHelper.B(argPersistent, "DataSourceName", TableReportData.Value.GetSourceName());
 					// Only letters, digits and '_' survive, so "Run 1" and "Orders-A" give
-					// "Run1_OrdersA". Names differing only in other characters map to the same
-					// entry path.
+					// "Run1_OrdersA". Names differing only in other characters get a numeric
+					// suffix so each report keeps its own entry path.
 					var DynamicFile = new string((string.Format("{0}_{1}", runner.Name, TableReportData.Key)).Where(NameFilters.IsNameChar).ToArray());
+					var baseFile = DynamicFile;
+					var suffix = 1;
+					while (!usedEntries.Add(DynamicFile))
+					{
+						DynamicFile = baseFile + "_" + (++suffix);
+					}
 					var tr = argSaver.g().CreateEntry("Data\\TableReports\\" + DynamicFile + ".xml");
 					using (var strm = tr.OpenWriteStream())
 					{
