@@ -245,10 +245,9 @@ namespace App.Diagnostics
                         }
                         else if (arcStat.GetSignal() != null)
                         {
-                            // The event is set before it goes back to the pool. The waiter may
-                            // also return it, and ReturnSignal ignores the duplicate.
+                            // The event is only set here. The waiter returns it to the pool
+                            // once it has been woken by it.
                             arcStat.GetSignal().Set();
-                            this.ReturnSignal(arcStat.GetSignal());
                         }
                     }
                 }
@@ -380,8 +379,8 @@ namespace App.Diagnostics
         /// <returns>If a cycle happened in the requested timeout period.</returns>
         public bool WaitForSignal(int timeout)
         {
-            // If the wait times out, the event is still queued. The worker will set it later and
-            // return it to the pool itself, so it is not returned here.
+            // If the wait times out, the event is still queued and the worker will set it later,
+            // so it is not returned to the pool.
             AutoResetEvent onEventOccurred = this.TakeSignal();
             this.EnqueueSignal(onEventOccurred);
             bool occurred = onEventOccurred.WaitOne(timeout);
@@ -424,8 +423,7 @@ namespace App.Diagnostics
         {
             lock (this.signals)
             {
-                // Both the worker and the waiter may return the same event, so duplicates are
-                // skipped.
+                // Duplicates are skipped.
                 if (!this.signals.Contains(signal))
                 {
                     this.signals.Add(signal);
@@ -523,7 +521,10 @@ namespace App.Diagnostics
             else
             {
                 // The load runs first so that results still in the unread stream are also removed.
-                this.LoadResults();
+                lock (this.summaries)
+                {
+                    this.LoadResults();
+                }
                 // Scenario names are matched against the key's DataSource without regard to case.
                 var setNames = new HashSet<string>(experiments.Select(rs => rs.Name), StringComparer.InvariantCultureIgnoreCase);
                 try
