@@ -71,7 +71,7 @@ namespace App.Diagnostics
 				// reading restores -1 because that is the default in
 				// DeserializeObservationInternal.
 				if (observation.GetReplication() != -1)
-					XmlHelper.WriteNonDefaultAttribute(xmlWriter, "RepNum", observation.GetReplication(), 0);
+					XmlHelper.WriteNonDefaultAttribute(xmlWriter, "RepNum", observation.GetReplication(), -1);
 
 				xmlWriter.WriteEndElement();
 			}
