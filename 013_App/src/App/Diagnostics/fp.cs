@@ -350,7 +350,7 @@ namespace App.Diagnostics
 				// parameter reads 1. A zero total or a zero best benefit gives non-finite values.
 				results[i] = new Dorvetec.Experimentation.ExperimentInputUncertaintyAnalysisResultEntry(
 					writeEntry.InputParameterName, writeEntry.ContributionToUncertainty / totalVariance,
-					-writeEntry.BenefitOfAdditionalSamples / bestBenefit);
+					writeEntry.BenefitOfAdditionalSamples / bestBenefit);
 			}
 
 			// Input variance is scaled from replications per bootstrap to the scenario's required
@@ -647,8 +647,8 @@ namespace App.Diagnostics
 				{
 					xmlWriter.WriteStartElement(ObservationElement);
 
-					// A value of 0 is written without a Value attribute. On read the observation
-					// is then added to nothing, so zeros are lost in a round trip.
+					// A value of 0 is written without a Value attribute. On read a missing Value
+					// is taken as 0, so zeros survive a round trip.
 					XmlHelper.WriteNonDefaultAttribute(xmlWriter, "Value", value, 0.0);
 
 					xmlWriter.WriteEndElement();
@@ -714,10 +714,12 @@ namespace App.Diagnostics
 				m_values[responseName] = values;
 			}
 
+			double observed = 0.0;
 			XmlHelper.ReadAttribute(xmlReader, "Value", delegate (double value)
 			{
-				values.Add(value);
+				observed = value;
 			});
+			values.Add(observed);
 		}
 
 		private bool DeserializeResponseObservationInternal(XmlReader xmlReader, string elementName, string responseName)
