@@ -125,8 +125,13 @@ namespace App.Drawing
         {
             // The component is the table row data DTO - the type is Object to avoid support reference from client. 
             var row = (TableRowDataDTO)component;
-            // No type conversion is applied here, unlike the plan value column.
-            return row?.TargetValues?.FirstOrDefault(this.MatchingName)?.RiskExpectedValue;
+            // Integer and boolean targets are converted as in the plan value column.
+            var value = row?.TargetValues?.FirstOrDefault(this.MatchingName)?.RiskExpectedValue;
+            if (value is double d && GetTargetSchema().DataType == TableTargetDataType.Integer)
+                return (int)d;
+            if (value is double db && GetTargetSchema().DataType == TableTargetDataType.Boolean)
+                return db > 0.0;
+            return value;
         }
 
         protected override Attribute[] AttributeArray
