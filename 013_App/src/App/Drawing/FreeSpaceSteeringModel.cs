@@ -694,6 +694,7 @@ namespace App.Drawing
 
                 if (options.HasFlag(AddInDataSource.idq.FPg))
                 {
+                    base.BootstrapModel(runner, options);
                     return;
                 }
 
