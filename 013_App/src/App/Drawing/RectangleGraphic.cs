@@ -190,7 +190,10 @@ namespace App.Drawing
                 {
                     if (!prevAppliedRandom)
                     {
-                        animationStartTime = DateTime.MaxValue;
+                        if (speed == 0 && owner.GetDefinition() != null)
+                        {
+                            animationStartTime = DateTime.MaxValue;
+                        }
                         idleAnimation = PickIdleAnimation(speed);
                         idleEnd = 0;
                         nextIdleStart = double.MaxValue;
@@ -385,8 +388,9 @@ namespace App.Drawing
             {
                 get
                 {
-                    // Decorations whose material resolves to null without a provider are left out.
-                    return owner.decorations.Select(o => o.Decorator.GetMaterial(null)).Where(o => o != null);
+                    // Decorations without a decorator, or whose material resolves to null without a
+                    // provider, are left out.
+                    return owner.decorations.Select(o => o.Decorator?.GetMaterial(null)).Where(o => o != null);
                 }
             }
 
@@ -1067,9 +1071,12 @@ namespace App.Drawing
                 {
                     foreach (SurfaceAddress d in decorations)
                     {
-                        // Entries with a null decorator are counted here. ApplyDecorations removes
+                        // Entries with a null decorator are skipped here. ApplyDecorations removes
                         // such entries only when it runs.
-                        byteCount += d.Decorator.ByteCount;
+                        if (d.Decorator != null)
+                        {
+                            byteCount += d.Decorator.ByteCount;
+                        }
                     }
                 }
 
