@@ -215,7 +215,7 @@ namespace App.EditHelpers
                 float unitScale = 1;      // UnitScale
                 // A unit chosen in the options wins. Only when it is Unitless does the drawing
                 // header's insertion unit apply.
-                if (importOptions.Units != WW.Cad.Model.DrawingUnits.Unitless)      // If default, 0
+                if (importOptions != null && importOptions.Units != WW.Cad.Model.DrawingUnits.Unitless)      // If default, 0
                 {
                     unitScale = ScaleToMeters(importOptions.Units);
                 }
@@ -255,7 +255,7 @@ namespace App.EditHelpers
                 // The minimum corner becomes the origin, so the converted geometry starts at zero.
                 // AlignToTop takes the height from the maximum corner instead.
                 var wSize = counter.MinCorner();
-                if (importOptions.AlignToTop)
+                if (importOptions != null && importOptions.AlignToTop)
                 {
                     wSize.Z = counter.MaxCorner().Z;
                 }
