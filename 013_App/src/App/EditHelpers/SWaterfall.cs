@@ -71,6 +71,7 @@ namespace App.ResourceLocations
         }
         private Dictionary<string,  ResourceFile> resourcesByPath = new Dictionary<string,  ResourceFile>();
         private List<IResourceFile> resources = new List<IResourceFile>();
+        private readonly object resourcesLock = new object();
         private System.Threading.CancellationToken loadingToken = System.Threading.CancellationToken.None;
         public ResourceLocation( string path,  string filter,  System.Threading.SynchronizationContext synchronizationContext,  bool loadExisting,  ILogSink log,  bool includeSubdirectories = true )
         {
@@ -199,8 +200,11 @@ namespace App.ResourceLocations
             ResourceFile resourceFile = new ResourceFile( this, fullPath, synchronizationContext );
             // Assigning by key lets a second add for the same path replace the map entry, while
             // the list gains another item.
-            resourcesByPath[fullPath] = resourceFile;
-            resources.Add( resourceFile );
+            lock ( resourcesLock )
+            {
+                resourcesByPath[fullPath] = resourceFile;
+                resources.Add( resourceFile );
+            }
             return resourceFile;
         }
         private void OnCreated( object sender,  System.IO.FileSystemEventArgs e )
@@ -221,7 +225,12 @@ namespace App.ResourceLocations
                 // Normalised to the same full-path form used as the dictionary key.
                 string fullPath = System.IO.Path.GetFullPath(   e.FullPath );
                 ResourceFile resourceFile = null;
-                if ( resourcesByPath.TryGetValue(   fullPath,  out resourceFile ) )
+                bool found;
+                lock ( resourcesLock )
+                {
+                    found = resourcesByPath.TryGetValue(   fullPath,  out resourceFile );
+                }
+                if ( found )
                 {
                     resourceFile.C();
                 }
@@ -261,25 +270,36 @@ namespace App.ResourceLocations
             if ( MatchesFilter( path ) )
             {
                 string fullPath = System.IO.Path.GetFullPath( path );
-                if ( resourcesByPath.ContainsKey(   fullPath ) )
+                ResourceFile resourceFile = null;
+                lock ( resourcesLock )
                 {
-                    ResourceFile resourceFile = resourcesByPath[fullPath];
-                    // Removed from both collections before the file object is told, so it is no
-                    // longer listed when notified.
-                    resources.Remove( resourceFile );
-                    resourcesByPath.Remove( fullPath );
+                    if ( resourcesByPath.ContainsKey(   fullPath ) )
+                    {
+                        resourceFile = resourcesByPath[fullPath];
+                        // Removed from both collections before the file object is told, so it is no
+                        // longer listed when notified.
+                        resources.Remove( resourceFile );
+                        resourcesByPath.Remove( fullPath );
+                    }
+                }
+                if ( resourceFile != null )
+                {
                     resourceFile.c();
                 }
             }
         }
         /// <summary>
-        /// Returns the live list, which watcher threads may change while a caller enumerates it.
+        /// Returns a copy of the list taken under the lock, so watcher threads cannot change it
+        /// while a caller enumerates it.
         /// </summary>
         public IEnumerable<IResourceFile> Resources
         {
             get
             {
-                return resources;
+                lock ( resourcesLock )
+                {
+                    return resources.ToArray();
+                }
             }
         }
         public event System.Action<IResourceFile> ResourceAddedOnThread;
