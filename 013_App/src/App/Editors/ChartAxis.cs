@@ -270,7 +270,7 @@ namespace App.Editors
         private List<double> CollectMedians() {
             var medians = new List<double>();
             // Drawing happens as a side effect here. Medians are stored by slot index rather than
-            // in enumeration order, and gaps are filled with 0 so that indices stay aligned.
+            // in enumeration order, and gaps are filled with NaN so that indices stay aligned.
             this.ForEachPoint((point, index) => {
                 this.DrawPoint(point, this.GetSlotCenter(index));
                 EnsureCount(medians, index + 1);
@@ -280,7 +280,7 @@ namespace App.Editors
         }
         private static void EnsureCount( List<double> values, int count ) {
             while (values.Count < count) {
-                values.Add(0);
+                values.Add(double.NaN);
             }
         }
         private void DrawLimits() {
