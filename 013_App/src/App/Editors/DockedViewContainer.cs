@@ -66,6 +66,7 @@ namespace App.Editors
 				// Unhooks the static Application.Idle handler so the disposed control is no longer
 				// kept alive or called by it.
 				Application.Idle -= OnIdle;
+				UserLookAndFeel.Default.StyleChanged -= OnCurrentLookAndFeelStyleChanged;
 			}
 		}
 		void OnIdle(object sender, EventArgs e)
