@@ -26,7 +26,8 @@ internal class PivotFieldNameRestorer : IDisposable
 		snapshots = fields.Select((PivotGridField field) => new FieldSnapshot
 		{
 			Caption = field.Caption,
-			FieldName = field.FieldName
+			FieldName = field.FieldName,
+			Field = field
 		}).ToArray();
 	}
 
@@ -35,9 +36,9 @@ internal class PivotFieldNameRestorer : IDisposable
 		// BeginUpdate and EndUpdate bracket the renames so the grid refreshes once after all of
 		// them.
 		pivotGrid.BeginUpdate();
-		// Only the first field with a matching caption is restored, so duplicate captions leave
-		// later fields unchanged; snapshots whose caption no longer matches any field are skipped.
-		foreach (FieldPair<FieldSnapshot, PivotGridField> item in from hcol in snapshots.GroupJoin(fields, (FieldSnapshot index) => index.Caption, (PivotGridField field) => field.Caption, (FieldSnapshot index, IEnumerable<PivotGridField> fcoll) => new FieldPair<FieldSnapshot, PivotGridField>(index, fcoll.FirstOrDefault()))
+		// Each snapshot is restored only onto the field it was taken from, among the fields with a
+		// matching caption; snapshots whose caption no longer matches that field are skipped.
+		foreach (FieldPair<FieldSnapshot, PivotGridField> item in from hcol in snapshots.GroupJoin(fields, (FieldSnapshot index) => index.Caption, (PivotGridField field) => field.Caption, (FieldSnapshot index, IEnumerable<PivotGridField> fcoll) => new FieldPair<FieldSnapshot, PivotGridField>(index, fcoll.FirstOrDefault((PivotGridField f) => f == index.Field)))
 			where hcol.Field != null && hcol.Field.FieldName != hcol.OldValue.FieldName
 			select hcol)
 		{
@@ -51,5 +52,7 @@ internal class PivotFieldNameRestorer : IDisposable
 		public string Caption;
 
 		public string FieldName;
+
+		public PivotGridField Field;
 	}
 }
