@@ -125,7 +125,7 @@ namespace App.Editors
                 dataSource = value;
                 // A source that is not itself enumerable leaves dataList null, so the item count
                 // is 0 unless labels are set.
-                dataList = dataSource as IEnumerable;
+                dataList = ListBindingHelper.GetList(dataSource, dataMember) as IEnumerable;
                 UpdateBindings();
             }
         }
@@ -137,6 +137,7 @@ namespace App.Editors
             set
             {
                 dataMember = value;
+                dataList = ListBindingHelper.GetList(dataSource, dataMember) as IEnumerable;
                 UpdateBindings();
             }
         }
@@ -909,7 +910,7 @@ namespace App.Editors
                 // When labels are set, records are grouped by their N text. Only the first record
                 // for each label is used, in the order of the labels array. Labels with no
                 // matching record are left out.
-                Dictionary<string, IGrouping<string, object>> groups = dataList.Cast<object>().GroupBy(GetTextN).ToDictionary(group => group.Key);
+                Dictionary<string, IGrouping<string, object>> groups = dataList.Cast<object>().GroupBy(GetTextN).Where(group => group.Key != null).ToDictionary(group => group.Key);
                 items = labels.Where(groups.ContainsKey).Select(label => groups[label].FirstOrDefault());
             }
             // This is an iterator, so items are read from the bound properties when the axis
@@ -928,7 +929,7 @@ namespace App.Editors
         {
             if (labels != null)
             {
-                return labels.Skip(ScrollOffset).Take(GetVisibleCount());
+                return labels.Skip(AllItemsVisible() ? 0 : ScrollOffset).Take(GetVisibleCount());
             }
             return null;
         }
@@ -1202,7 +1203,7 @@ namespace App.Editors
         {
             // This gives the scroll position as an integer from 0 to the scale. It is truncated,
             // so fine positions round down.
-            get { return (int)(GetScale() * GetScrollFraction()); }
+            get { return IsZoomed() ? (int)(GetScale() * GetScrollFraction()) : 0; }
             set
             {
                 // The setter does nothing when the view is not zoomed. In that case the scroll
