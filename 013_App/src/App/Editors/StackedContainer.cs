@@ -107,12 +107,19 @@ namespace App.Editors
         /// </summary>
         private void OnItemBoundsChanged(object sender, DiagramItemBoundsChangedEventArgs args)
         {
-            // A child added at index 0 restarts the stack height, the same as the first item
-            // during attach.
+            // A child added to an empty container restarts the stack height, the same as the first
+            // item during attach. Otherwise it is placed at its index and its followers move down.
             if (object.Equals(args.NewParent, this) && !object.Equals(args.OldParent, this))
             {
                 // a new item has been added to this control
-                this.LayoutItem(args.Item, args.NewIndex == 0);
+                bool isFirst = !Items.Any(other => !object.Equals(other, args.Item));
+                this.LayoutItem(args.Item, isFirst);
+                float offset = Items.Take(args.NewIndex).Where(other => !object.Equals(other, args.Item)).Sum(other => other.Height);
+                args.Item.Position = new PointFloat(0f, offset);
+                foreach(DiagramItem following in Items.Skip(args.NewIndex).Where(other => !object.Equals(other, args.Item)))
+                {
+                    following.Position = new PointFloat(following.Position.X, following.Position.Y + args.Item.Height);
+                }
                 return;
             }
             // The removed child's height is subtracted, and every item that followed it moves up
