@@ -40,9 +40,9 @@ namespace App.Editors
                 var item = info.Node as WatchNode;
                 if (item != null)
                 {
-                    // Cells are chosen by visible index rather than by column object, so
-                    // reordering or hiding a column changes which value appears under it.
-                    switch (info.Column.VisibleIndex)
+                    // Cells are chosen by the column's absolute index, so reordering a column
+                    // keeps its value under it.
+                    switch (info.Column.AbsoluteIndex)
                     {
                         case 0:
                             info.CellData = item.Name;
@@ -328,9 +328,13 @@ namespace App.Editors
                         children.RemoveAt(e.NewIndex);
                         break;
                     case ListChangedType.Reset:
-                        // After a reset the cache is only emptied, not refilled from the source,
-                        // so it stays empty until new items are added.
+                        // After a reset the cache is emptied and refilled from the source.
                         children.Clear();
+                        foreach (var childItem in Record.Children)
+                        {
+                            children.Add(new WatchNode(childItem));
+                        }
+
                         break;
                     default:
                         break;
@@ -633,19 +637,36 @@ namespace App.Editors
 
         private void OnItemChanged(object sender, ListChangedEventArgs e)
         {
+            var offset = HubOffset();
             switch (e.ListChangedType)
             {
                 case ListChangedType.ItemAdded:
-                    // Hub indices are shifted by one because records[0] is the root row. This
-                    // assumes the root is present; without one the index is off by one.
-                    records.Insert(e.NewIndex + 1, new WatchNode(watchSource.Hub[e.NewIndex]));
+                    // Hub indices are shifted by one when records[0] is the root row.
+                    records.Insert(e.NewIndex + offset, new WatchNode(watchSource.Hub[e.NewIndex]));
                     break;
                 case ListChangedType.ItemDeleted:
-                    records.RemoveAt(e.NewIndex + 1);
+                    records.RemoveAt(e.NewIndex + offset);
+                    break;
+                case ListChangedType.Reset:
+                    while (records.Count > offset)
+                    {
+                        records.RemoveAt(records.Count - 1);
+                    }
+
+                    foreach (var modelEntity in watchSource.Hub)
+                    {
+                        records.Add(new WatchNode(modelEntity));
+                    }
+
                     break;
                 default:
                     break;
             }
+        }
+
+        private int HubOffset()
+        {
+            return records.Count > 0 && watchSource.IsModelRoot(records[0].Record) ? 1 : 0;
         }
 
         protected override void Dispose(bool disposing)
