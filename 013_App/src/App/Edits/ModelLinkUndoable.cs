@@ -53,9 +53,9 @@ namespace App.Edits
 
         public void Undo()
         {
-            // With no previous skybox, Undo leaves the setting as is and only removes the
+            // Undo restores the previous skybox, even when there was none, and then removes the
             // material.
-            if (ModelOwner != null && PreviousElement != null)
+            if (ModelOwner != null)
             {
                 ModelOwner.GetSkyBoxSetting().SetValue(PreviousElement);
             }
