@@ -172,7 +172,7 @@ namespace App.Edits
                 new KeyValuePair<string, string>(LocalizedStrings.Histogram_Max(), max.ToString())
             };
             // Sturges' rule: 100 values give 1 + 3.322*2 = 7.644, truncated to 7 bins.
-            int numBins = (int)(1.0 + 3.322 * Math.Log10((double)array.Length));
+            int numBins = (int)(1.0 + 3.322 * Math.Log10((double)Math.Max(1, array.Length)));
             ctx.GetCommandManager().GetController().GetHostWindow()?.ShowHistogram(array, numBins, list, string.Format(LocalizedStrings.Histogram_Title(), dataTable.Name, columnDescription));
         };
     }
