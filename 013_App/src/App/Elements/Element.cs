@@ -383,9 +383,9 @@ namespace App.Elements
         internal bool GetBoolValue()
         {
             string expression = booleanProperty.HXJ;
-            // True only when the stored expression is set and compares as "False", so null gives
+            // True only when the stored expression is set and compares as "True", so null gives
             // false.
-            return expression != null && NameComparer.A(expression, "False");
+            return expression != null && NameComparer.A(expression, "True");
         }
 
         public virtual UnitType GetUnits()
