@@ -390,6 +390,9 @@ namespace App.Elements
                 // With no filter, rows come from one of two log sets, chosen by whether the reason
                 // counts as an export reason for the grid exporter. The rows are the same object
                 // used as the column source.
+                if (this.Parent.Runtime == null)
+                    return Array.Empty<object>();
+
                 IModelLogs foundTableSet = GridDataExporter.IsExportReason(exportReason) ? this.Parent.Runtime.CS() : this.Parent.Runtime.Cs();
                 items = this.columnsFunc(foundTableSet) as IEnumerable<object>;
             }
@@ -755,10 +758,10 @@ namespace App.Elements
             if (table is GridDataExporter)
             {
                 var booleans = new List<SavedBinding>();
-                // The loop walks backwards but records each original index.
-                // RestoreExportDataBindings inserts in that list order, so the highest index goes
+                // The loop walks forwards and records each original index.
+                // RestoreExportDataBindings inserts in that list order, so the lowest index goes
                 // back first.
-                for (int i = this.bindings.Count - 1; i >= 0; i--)
+                for (int i = 0; i < this.bindings.Count; i++)
                 {
                     NamedDataBinding item = this.bindings[i];
                     if (item.AddIn == table)
