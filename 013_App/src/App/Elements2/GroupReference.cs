@@ -81,6 +81,11 @@ namespace App.Elements2
                     formation = group;
                     // Overrides are keyed by piece index of the old formation and would not match
                     // the new one.
+                    if (materialOverrides.Count > 0)
+                    {
+                        // The entity carries the old overrides; a fresh one restores the defaults.
+                        currentMesh = null;
+                    }
                     materialOverrides.Clear();
                     if (formation != null)
                     {
