@@ -21,6 +21,10 @@ namespace App.Elements2
             // SetParameters is called.
             baseColor = System.Drawing.Color.Empty;
             baseColor = DefaultColor;
+            selectedColor = System.Drawing.Color.FromArgb(
+                Math.Min(255, (baseColor.R != 0 ? baseColor.R : 32) * 2),
+                Math.Min(255, (baseColor.G != 0 ? baseColor.G : 32) * 2),
+                Math.Min(255, (baseColor.B != 0 ? baseColor.B : 32) * 2));
         }
 
         private System.Drawing.Color baseColor;
