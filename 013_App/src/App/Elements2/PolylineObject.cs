@@ -259,7 +259,7 @@ namespace App.Elements2
 				{
 					// Only segments between consecutive vertices are tested; a line with one
 					// vertex never hits.
-					var rayIntersection = CameraGeometry.ClosestPointsOnRay(ray,m_centeredVertices[i],m_centeredVertices[i+1]);
+					var rayIntersection = CameraGeometry.ClosestPointsOnRay(ray,m_inputVertices[i],m_inputVertices[i+1]);
 					if( rayIntersection.cYD <= maxDist )
 				    {
 				        // perform accurate hit detection using the two line points we've found to be close to the ray
@@ -272,7 +272,7 @@ namespace App.Elements2
 						// find the cross product of the line direction and the first cross product; sure to be orthogonal
 						var p_dir = dir.CrossProduct(r_dir.NormalisedCopy);
 						// create a plane with that normal through one of the line vertices
-						var p = new AldaLix.Plane(p_dir,m_centeredVertices[i]); // normal canonical, doesn't matter
+						var p = new AldaLix.Plane(p_dir,m_inputVertices[i]); // normal canonical, doesn't matter
 						var intersection = ray.Intersects( p );
 						if( intersection.first )
 						{
