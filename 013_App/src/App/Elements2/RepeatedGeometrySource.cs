@@ -306,15 +306,15 @@ namespace App.Elements2
                 var position = placement.Position;
                 var orientation = placement.Orientation2;
                 //transform ray into local coordinates
-                var localRay = CameraGeometry.ToLocalRay(ray, position, orientation, Vector3.UNIT_SCALE);
-                // The local ray is built with unit scale while the nodes use relativeScale, so
-                // hits are tested against the unscaled group. The first placement that hits wins,
+                var localRay = CameraGeometry.ToLocalRay(ray, position, orientation, Vector3.UNIT_SCALE * this.relativeScale);
+                // The local ray is built with relativeScale, matching the nodes, so hits are
+                // tested against the scaled group. The first placement that hits wins,
                 // which is not necessarily the nearest one.
                 result = this.staticGroup.IntersectRay(localRay, viewport);
                 if (result.IsHit)
                 {
                     var transform = new Matrix4();
-                    transform.MakeTransform(position, Vector3.UNIT_SCALE, orientation);
+                    transform.MakeTransform(position, Vector3.UNIT_SCALE * this.relativeScale, orientation);
                     // The hit point is mapped back from placement-local space to world space.
                     result = new SceneDisplay.HitResult(result.HitDisplayables, result.HitChildIndex, transform * result.HitPoint);
                     break;
@@ -662,8 +662,7 @@ namespace App.Elements2
                         var position = placement.Position;
                         var orientation = placement.Orientation2;
                         var transform = new Matrix4();
-                        // The mesh is scaled by relativeScale here, even though picking tests
-                        // against the unscaled group.
+                        // The mesh is scaled by relativeScale here, as picking also does.
                         transform.MakeTransform(position, Vector3.UNIT_SCALE * this.owner.relativeScale, orientation);
 
                         foreach (var vertex in this.inner.Vertices)
