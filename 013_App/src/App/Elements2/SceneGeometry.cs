@@ -98,6 +98,7 @@ namespace App.Elements2
                     // Per-piece materials are keyed by piece index, which only means something for
                     // the old geometry, so they are cleared.
                     this.materialAssignments.Clear();
+                    this.renderPieces = null;
                     if ( this.myDefSource != null )
                     {
                         this.SetupPieceRuntime( this.sceneUI.GetPointHitTester().SetupGeometryRuntime( this.myDefSource ) );
@@ -181,8 +182,8 @@ namespace App.Elements2
         {
             get
             {
-                // The cache is built once, from the first definition seen. It is not cleared when
-                // the definition changes.
+                // The cache is built from the current definition. It is cleared when the
+                // definition changes.
                 if ( this.renderPieces == null && this.myDefSource != null )
                 {
                     this.renderPieces = new List<GeometryPiece>();
