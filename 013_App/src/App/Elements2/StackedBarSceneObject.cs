@@ -155,10 +155,10 @@ namespace App.Elements2
             scaleType = newScaleType;
             floorDisplayType = newFloorDisplayType;
 
-            // A scale-type change alone only rescales the heights of existing parts. A shape or
+            // A scale-type or dimension change alone only rebuilds the existing parts. A shape or
             // floor change rebuilds every part, because AddPart decides at creation time whether a
             // part gets a floor mesh.
-            if (scaleTypeChanged && !shapeChanged)
+            if ((scaleTypeChanged || barChanged) && !(shapeChanged || floorChanged))
             {
                 this.UpdateParts(true);
             }
@@ -603,7 +603,7 @@ namespace App.Elements2
 
         /// <summary>
         /// The order matters. The entity and outline are detached before the node is removed and
-        /// destroyed, and meshInfo is disposed last. Segment parts are not removed here.
+        /// destroyed, and meshInfo is disposed last. Segment parts are removed before the node goes.
         /// </summary>
         public void Destroy()
         {
@@ -611,6 +611,8 @@ namespace App.Elements2
             {
                 display.UnregisterObject(this);
             }
+
+            this.RemoveAllParts();
 
             sceneNode.DetachObject(entity);
             display?.GetSceneManager().DestroyEntity(entity);
@@ -832,7 +834,7 @@ namespace App.Elements2
                             }
                             if (floorDisplayType == StackedBarFloorDisplayType.Right)
                             {
-                                if (end.x > -0.0001 || start.x > -0.0001)
+                                if (end.x > 0.0001 || start.x > 0.0001)
                                 {
                                     hasFloorLink = true;
                                     vertices.Add(new PNTCVert(new Vector3(width, 0, end.y * depth) * 0.5, 
