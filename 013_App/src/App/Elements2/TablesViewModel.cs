@@ -441,10 +441,9 @@ namespace App.Elements2
                             list = GetModel().GetFacility().CreateStringList(listProperty.ListName);
                             GetController().GetProjectContext().UndoManager.Record(new ListsView.AddListCommand(GetModel().GetFacility(), list), null, null);
                             ListDefinition sourceList;
-                            // The cast assumes the schema owner is a FacilityModel whenever a list
-                            // column's list is missing here. A schema owned by an element
-                            // definition would fail this cast.
-                            if ((sourceList = ((FacilityModel)schema.Owner).GetLists().Find(listProperty.ListName)) != null)
+                            // Items are copied only when the schema owner is a FacilityModel. A
+                            // schema owned by an element definition leaves the new list empty.
+                            if ((sourceList = (schema.Owner as FacilityModel)?.GetLists().Find(listProperty.ListName)) != null)
                             {
                                 list.SetItems(sourceList.GetItems());
                             }
@@ -1062,7 +1061,7 @@ namespace App.Elements2
                         // column label is the part after the dot.
                         string[] array = foreignKey.TableKey?.Split('.') ?? Array.Empty<string>();
 
-                        if (array.Length == 2 && tablesByName.TryGetValue(foreignKey.ParentTable.Name, out Table2 parentTable))
+                        if (array.Length == 2 && tablesByName.TryGetValue(array[0], out Table2 parentTable))
                         {
                             Dorvetec.Subdermal.TableDiagrammer_Relation item = new Dorvetec.Subdermal.TableDiagrammer_Relation(parentTable, foreignKey.Name, SeriesKind.One, table, array[1], SeriesKind.Many);
                             this.RelationNodes.Add(item);
