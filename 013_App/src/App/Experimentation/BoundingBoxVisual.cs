@@ -41,12 +41,12 @@ namespace App.Experimentation
 
         /// <summary>
         /// Corners 0-3 form the base at y = 0, corners 4-7 the top at y = height; min.y and max.y
-        /// are ignored apart from the first corner. Index order must match this corner order.
+        /// are ignored. Index order must match this corner order.
         /// </summary>
         void BuildGeometry(Vector3 min, Vector3 max, double height)
         {
-            // This corner keeps min.y, unlike the other base corners, which use 0.
-            manualObject.Position(min);
+            // This corner uses 0 for y, like the other base corners.
+            manualObject.Position(new Vector3(min.x, 0, min.z));
             manualObject.Position(new Vector3(max.x, 0, min.z));
             manualObject.Position(new Vector3(min.x, 0, max.z));
             manualObject.Position(new Vector3(max.x, 0, max.z));
