@@ -653,7 +653,15 @@ namespace App.Experimentation
             ExperimentInputList.RemoveAll(analysis => analysis.Scenario == scenario);
             PrepareRun(scenario, null, false);
             var inputAnalysis = GetOrAddExperimentInput(scenario);
-            GenerateBootstrapSamples(scenario, inputAnalysis, ComputeBootstrapSize(scenario));
+            try
+            {
+                GenerateBootstrapSamples(scenario, inputAnalysis, ComputeBootstrapSize(scenario));
+            }
+            catch
+            {
+                FinishRun();
+                throw;
+            }
             inputAnalysis.SetReplicationsPerBootstrap(Replications());
             inputAnalysis.SetInputParameterInfos(this.GetSamplesFor(scenario).Select(parameter => new InputParameterInfo(parameter.Name, parameter.GetNumberOfDataSamplesForBootstrap(scenario), parameter.CalculateMoments(scenario))).ToArray());
             return RunReplicationsAsync(inputAnalysis.GetEntries().Select(entry => entry.GetCollector()).ToArray(), scenario, Replications());
