@@ -416,7 +416,7 @@ namespace App.Experimentation
             // responses removes the items that started at 2, 3 and 4.
             for (int i = 0; i < count; i++)
             {
-                Responses().RemoveAt(index);
+                RemoveResponse(Responses()[index]);
             }
         }
 
