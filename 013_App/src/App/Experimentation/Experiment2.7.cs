@@ -415,9 +415,9 @@ namespace App.Experimentation
 				RunCancellationContext context = null;
 				int num = state;
 				Experiment2 owner = experiment;
+				bool alreadyRunning = false;
 				try
 				{
-					bool alreadyRunning = false;
 					if (num != 0)
 					{
 						context = new RunCancellationContext();
@@ -488,7 +488,7 @@ namespace App.Experimentation
 						}
 						pendingLock = null;
 						// The cancellation source is cleared after the run so the next run can
-						// start. This is skipped when the run throws.
+						// start, also when the run throws.
 						if (owner.cancellation != null)
 						{
 							owner.cancellation.Dispose();
@@ -498,6 +498,11 @@ namespace App.Experimentation
 				}
 				catch (Exception exception)
 				{
+					if (!alreadyRunning && owner.cancellation != null)
+					{
+						owner.cancellation.Dispose();
+						owner.cancellation = null;
+					}
 					state = -2;
 					builder.SetException(exception);
 					return;
@@ -532,11 +537,11 @@ namespace App.Experimentation
 			{
 				int num = state;
 				Experiment2 owner = experiment;
+				bool alreadyRunning = false;
 				try
 				{
 					SampleRunContext context;
 					TaskAwaiter taskAwaiter = default(TaskAwaiter);
-					bool alreadyRunning = false;
 					// Shares the same single-run guard as the replication run. Its background task
 					// gets no cancellation token, only the token stored on the context.
 					if (num != 0)
@@ -586,6 +591,11 @@ namespace App.Experimentation
 				}
 				catch (Exception exception)
 				{
+					if (!alreadyRunning && owner.cancellation != null)
+					{
+						owner.cancellation.Dispose();
+						owner.cancellation = null;
+					}
 					state = -2;
 					builder.SetException(exception);
 					return;
