@@ -721,8 +721,9 @@ namespace App.Experimentation
 				return;
 			}
 			App.Model.PropertyDefinition control = Bw()[oldIndex];
+			int oldVisibleIndex = GetVisibleIndex(oldIndex, null);
 			Bw().A(oldIndex, newIndex);
-			oldIndex = GetVisibleIndex(oldIndex, null);
+			oldIndex = oldVisibleIndex;
 			newIndex = GetVisibleIndex(newIndex, null);
 			NotifyControlRemoved(oldIndex, control);
 			NotifyControlAdded(newIndex, control);
