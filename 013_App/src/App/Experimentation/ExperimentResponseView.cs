@@ -285,7 +285,9 @@ namespace App.Experimentation {
 						// it would start at the end and fail.
 						memoryStream.Seek(0L, SeekOrigin.Begin);
 					}
-					return Image.FromStream(memoryStream);
+					using (Image streamImage = Image.FromStream(memoryStream)) {
+						return new Bitmap(streamImage);
+					}
 				}
 			}
 		}
