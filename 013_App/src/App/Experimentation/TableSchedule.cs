@@ -1258,6 +1258,10 @@ namespace App.Experimentation
             {
                 return DateTime.MaxValue;
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                return DateTime.MaxValue;
+            }
         }
 
         /// <summary>
