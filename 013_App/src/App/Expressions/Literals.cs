@@ -128,8 +128,8 @@ namespace AggregateInstructions
             // Three operands collapse into one. The color replaces R's slot, which becomes the top
             // after the pointer drops by two.
             stackPointer -= 2;
-            // Color.FromArgb throws ArgumentException for a component outside 0–255. The range
-            // error reported above does not stop execution from reaching this call.
+            // Color.FromArgb throws ArgumentException for a component outside 0–255, so
+            // GetValidValue clamps each component after reporting the range error.
             System.Drawing.Color c = System.Drawing.Color.FromArgb(r, g, b);
             valueStack[stackPointer - 1] = (ExpressionValue)(double)c.ToArgb();
 
@@ -151,6 +151,7 @@ namespace AggregateInstructions
             if (num4 < 0 || num4 > 255)
             {
                 errorReporter.ReportError(string.Format(ResourceStrings.aHC(), color, num4), tokenRunSpace, objectRunSpace, null);
+                num4 = Math.Max(0, Math.Min(255, num4));
             }
             return num4;
         }
