@@ -195,10 +195,9 @@ namespace App.Expressions2
 
 		public string QualifiedName()
 		{
-			// Every reference with no global list, including a table-column reference, is
-			// formatted as the nothing name, so the column-info branch below is reached only when
-			// both a list and column info are set.
-			if (this.List() == null)
+			// An unbound reference is formatted as the nothing name; a table-column reference is
+			// formatted by its own name.
+			if (this.IsUnbound())
 				return PropertyNames.NothingName;
 			else if (this.Scope() == null)
 				return this.Name();
