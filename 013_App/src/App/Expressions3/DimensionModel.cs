@@ -141,7 +141,7 @@ internal class DimensionModel : ParameterElementBase<BoxSize, BoxSizeConverter> 
 	protected override void NotifyRunSpaceSubscribersOfChangeCore(StateRunSpace.ChangeKind kind, int index, StateRunSpace.ArrayIndex arrayIndex) {
 		// The owner hears of the change before the base notifies the other subscribers.
 		if (kind == StateRunSpace.ChangeKind.None) {
-			(GetRunSpace() as ObjectRunSpace).NotifySizeChanged(this);
+			(GetRunSpace() as ObjectRunSpace)?.NotifySizeChanged(this);
 		}
 		base.NotifyRunSpaceSubscribersOfChangeCore(kind, index, arrayIndex);
 	}
