@@ -10,8 +10,8 @@ namespace App.Expressions3
     using Dorvetec;
 
     /// <summary>
-    /// Array state of optional dates. Non-numeric initial values become 0 rather than NaN, so they
-    /// give a date instead of no date.
+    /// Array state of optional dates. Non-numeric initial values become NaN, so they
+    /// give no date.
     /// </summary>
     internal class NullableDateTimeArrayTable
         : ArrayInitializationBase<DateTime?, NullableDateTimeHandler>
@@ -24,22 +24,22 @@ namespace App.Expressions3
         protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
         {
             ExpressionValue value = (ExpressionValue)property.F(null, runSpace);
-            // The fallback is 0, not NaN, so a non-numeric table cell still produces a date.
+            // The fallback is NaN, so a non-numeric table cell produces no date.
             return (value.ResultType == ExpressionResultType.Number)
                 ? value
-                : (ExpressionValue)0.0
+                : (ExpressionValue)double.NaN
                 ;
         }
 
         protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ResolvedSlot<PropertyInstance> prop, int index, ObjectRunSpace runSpace)
         {
             ExpressionValue alternative = (ExpressionValue)prop.Evaluate(null, runSpace, index);
-            // Non-numeric repeat-group results also fall back to 0.
+            // Non-numeric repeat-group results also fall back to NaN.
             if (alternative.ResultType == ExpressionResultType.Number)
             {
                 return alternative;
             }
-            return (ExpressionValue)0.0;
+            return (ExpressionValue)double.NaN;
         }
     }
 }
