@@ -247,6 +247,7 @@ namespace App.Expressions3
                     current.A(other);
                     this.version += 1;
                 }
+                this.indexCache.Clear();
                 this.rowSetCache.Clear();
             }
         }
