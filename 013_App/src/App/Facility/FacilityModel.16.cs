@@ -296,10 +296,9 @@ namespace App.Facility
             {
                 ec.Group.Listener.RenameInRows(ec, ed, GetPropertyDefinitions());
             }
-            if (ParentElement != null)
+            if (ParentElement != null && ec.Group != null)
             {
-                // This dereferences ec.Group without a null check here, unlike the listener check
-                // just above.
+                // Only properties that belong to a group have a group instance row to refresh.
                 TableRow ef = ParentElement.GetPropertyGroupInstance(ec.Group.Key);
                 // The row is refreshed only when GroupIndex falls inside the group instance's
                 // rows.
@@ -764,11 +763,10 @@ namespace App.Facility
 
             foreach (AttachedObjectType k in GetAttachedObjects())
             {
-                // Stops the whole scan at the first attached object without local nodes. Any later
-                // objects are not renamed.
+                // Attached objects without local nodes are skipped, and the scan goes on.
                 if (k.LocalNodes == null)
                 {
-                    break;
+                    continue;
                 }
                 var v = k.LocalNodes.FirstOrDefault(new Func<FacilityNode, bool>(ee.Matches));
                 if (v != null)
