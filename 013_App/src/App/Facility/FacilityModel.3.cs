@@ -231,8 +231,8 @@ namespace App.Facility
       FacilityModel.CountSelector<TL2> getCountRight,
       FacilityModel.ItemSelector<T, TL2> getRight)
     {
-      // Counts are read once up front. The trim loop at the end relies on num1 still being the
-      // left count from before any inserts or moves.
+      // Counts are read once up front. The trim loop at the end reads the left count again, since
+      // inserts change it.
       int num1 = getCount(tl1);
       int num2 = getCountRight(tl2);
       // numArray[r] holds the current left index matched to right index r, or -1 when no left item
@@ -252,16 +252,17 @@ namespace App.Facility
         }
         else
         {
-          // This scan does not break on a match. With duplicates, the last unclaimed equal left
-          // item wins, and every earlier equal one it passed is left unclaimed. For example, if
-          // left has two equal items at 0 and 1, right index 1 claims left 1 and left 0 stays free
-          // for a later right item.
+          // This scan breaks on the first match. With duplicates, the first unclaimed equal left
+          // item wins, and every later equal one is left unclaimed. For example, if left has two
+          // equal items at 0 and 1, right index 1 claims left 0 and left 1 stays free for a later
+          // right item.
           for (int i = 0; i < num1; ++i)
           {
             if (!flagArray[i] && compare(getLeft(tl1, i), getRight(tl2, index)) == 0)
             {
               numArray[index] = i;
               flagArray[i] = true;
+              break;
             }
           }
         }
@@ -316,7 +317,7 @@ namespace App.Facility
       // Any left items left unclaimed now sit after position num2. Removing from the end keeps the
       // indices of the items still to be removed valid. When the right list is empty, every left
       // item is removed.
-      for (; num1 > num2; --num1)
+      for (num1 = getCount(tl1); num1 > num2; --num1)
         removeLeft(tl1, num1 - 1);
     }
 
