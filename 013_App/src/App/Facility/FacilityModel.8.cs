@@ -656,6 +656,10 @@ namespace App.Facility
             }
             nodeLocations.Insert(index, null);
             initialValueOverrides.Insert(index, null);
+            for (int position = 0, count = Nodes.Count; position < count; ++position)
+            {
+                Nodes[position].elementIndex = position;
+            }
             RegisterInsertedNode(node, index, links);
         }
 
@@ -781,9 +785,8 @@ namespace App.Facility
             {
                 if (element.Gqx == null)
                 {
-                    // Stops at the first attached object without a connector list, so later
-                    // objects are not examined.
-                    break;
+                    // Attached objects without a connector list are skipped.
+                    continue;
                 }
                 var connector = element.Gqx.FirstOrDefault(copy.Matches);
                 if (connector != null)
@@ -957,7 +960,7 @@ namespace App.Facility
             var definition = node.Parent.GetDefinitionRegistry().B((FacilityModel)(nodeClass ?? node.NodeClassName)) as NodeObject;
             if (definition != null)
             {
-                GetDefinitionRegistry().A(definition, owner.definition as FacilityModel, null);
+                GetDefinitionRegistry().A(definition, owner?.definition as FacilityModel, null);
             }
             if (definition == null)
             {
@@ -970,7 +973,7 @@ namespace App.Facility
             instance.SetRotationChanges(node.GetRotationChangesLocation());
             // Initial values come from the owner's model, falling back to the node's own values
             // when that model has none.
-            var values = (owner.definition as FacilityModel).GetInitialValues(node) ?? node.GetInitialValues();
+            var values = (owner?.definition as FacilityModel)?.GetInitialValues(node) ?? node.GetInitialValues();
             values?.Apply(instance.propertyGroup, TableRow.ApplyMode.fDA);
             RegisterNode(instance, true, -1);
             if (owner != null)
