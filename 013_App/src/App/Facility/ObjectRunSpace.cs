@@ -238,10 +238,10 @@ namespace App.Facility
         [System.Runtime.CompilerServices.CompilerGenerated()]
         private global::App.Inventory.NetworkRunSpace FindNetworkRunSpace()
         {
-            // Only index 0 is cast and returned even though the match is searched over all
-            // elements, so the global-scope network run space is expected to be the first element.
+            // The first element that is the global-scope network run space is returned, wherever
+            // it sits in the element list.
             if (this.ElementRunSpaces.Where(aElement => aElement is global::App.Inventory.NetworkRunSpace && aElement.Name == global::App.Inventory.NetworkElementDefinition.GlobalScopeName).Count() > 0)
-                return (global::App.Inventory.NetworkRunSpace)(object)this.ElementRunSpaces[0];
+                return (global::App.Inventory.NetworkRunSpace)(object)this.ElementRunSpaces.First(aElement => aElement is global::App.Inventory.NetworkRunSpace && aElement.Name == global::App.Inventory.NetworkElementDefinition.GlobalScopeName);
             return null;
         }
 
