@@ -173,7 +173,7 @@ namespace App.Facility
         /// </summary>
         public int InterfaceProcessRepeatCount()
         {
-            ProcessFlow processFlow = Parent?.Runtime?.DtE?.O().InterfaceProcessRunSpaces[RunSpaceIndex];
+            ProcessFlow processFlow = Parent?.Runtime?.DtE?.O().InterfaceProcessRunSpaces?[RunSpaceIndex];
             if (processFlow != null)
             {
                 return processFlow.TokenCount;
@@ -467,6 +467,7 @@ namespace App.Facility
                     state.Exit = predecessorStep.SecondAlternateExit;
                     break;
             }
+            state.Target = state.Exit.FXK;
             state.Exit.A(step);
             NotifyStepsChanged();
             return state;
@@ -807,8 +808,8 @@ namespace App.Facility
 
         /// <summary>
         /// Changing the state-variable property outside undo replaces the token definition and
-        /// instance. A non-empty value creates a fresh instance. An empty value destroys the old
-        /// instance, so undo paths never create or destroy tokens here.
+        /// instance. The old instance is destroyed, and a non-empty value creates a fresh one.
+        /// Undo paths never create or destroy tokens here.
         /// </summary>
         public override object PropertyUpdated(PropertyInstance property, bool isUndo, object data)
         {
@@ -820,6 +821,10 @@ namespace App.Facility
             {
                 if (property.HXJ != null && property.HXJ != string.Empty)
                 {
+                    if (tokenInstance != null && tokenDefinition != null)
+                    {
+                        tokenDefinition.DestroyInstance(tokenInstance);
+                    }
                     tokenDefinition = (TokenDefinition)StateVariables().bK();
                     tokenInstance = tokenDefinition.CreateInstance(TokenInstanceName) as TokenInstance;
                 }
@@ -1035,9 +1040,9 @@ namespace App.Facility
             {
                 XmlHelper.a(writer, "Scope", "Public");
             }
-            if (!string.IsNullOrEmpty(ProcessCategory))
+            if (!string.IsNullOrEmpty(processCategory))
             {
-                XmlHelper.a(writer, "Category", ProcessCategory);
+                XmlHelper.a(writer, "Category", processCategory);
             }
             if (!string.IsNullOrEmpty(Description))
             {
@@ -1251,10 +1256,9 @@ namespace App.Facility
         }
 
         /// <summary>
-        /// Depth-first walk from the given step along the primary and first alternate exits.
+        /// Depth-first walk from the given step along the primary and both alternate exits.
         /// processedSteps stops the walk from looping on cycles, since a step can feed back into
-        /// its own input. Steps reachable only through the second alternate exit are never visited
-        /// by this walk.
+        /// its own input.
         /// </summary>
         private void VisitSteps(StepBase step, Action<StepBase> action, List<StepBase> processedSteps)
         {
@@ -1269,6 +1273,10 @@ namespace App.Facility
                 if (step.AlternateExit != null && step.AlternateExit.FXK != null)
                 {
                     VisitSteps(step.AlternateExit.FXK.Source, action, processedSteps);
+                }
+                if (step.SecondAlternateExit != null && step.SecondAlternateExit.FXK != null)
+                {
+                    VisitSteps(step.SecondAlternateExit.FXK.Source, action, processedSteps);
                 }
             }
         }
