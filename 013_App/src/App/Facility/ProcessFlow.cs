@@ -1046,6 +1046,8 @@ namespace App.Facility
 			}
 
 			if (this.GetRunSpaceContext().GetCurrentPhase() == SimulationRun.RunPhase.Running
+				&& this.GetRunSpaceContext().GetModelObject() != null
+				&& this.GetRunSpaceContext().GetModelObject().IsHalting()
 				&& !token.IsPaused()
 				&& this.CanInterrupt)
 			{
