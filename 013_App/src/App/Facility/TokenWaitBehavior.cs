@@ -289,8 +289,9 @@ namespace App.Facility
             {
                 IsBusy = false;
                 SetBusyStartTime(double.NaN);
-                // The queue is drained on a state reset; this does not cancel a resume item
-                // already scheduled, which Clear does.
+                // The queue is drained on a state reset, and a resume item already scheduled is
+                // cancelled as well, as Clear does.
+                GetTimeSource().Cancel(resumeItem);
                 pendingTokens.Drain(QueueRanking.FirstInFirstOut);
                 failureProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, failureElement.GetFailureProcess(), false, false);
                 repairProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, failureElement.GetRepairProcess(), false, false);
