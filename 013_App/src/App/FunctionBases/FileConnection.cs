@@ -172,8 +172,8 @@ namespace App.FunctionBases
                     return false;
                 }
                 // Uniqueness is checked case-insensitively against the owner's connections; the
-                // lookup matches on the requested name rather than the candidate passed in.
-                if (!NameValidator.TryValidateUniqueName(arenameTo, ref asuggestRenameTo, (string candidate) => this.GetOwner().cF().FirstOrDefault(xp => xp.Name.Equals(arenameTo, StringComparison.OrdinalIgnoreCase))))
+                // lookup matches on the candidate passed in.
+                if (!NameValidator.TryValidateUniqueName(arenameTo, ref asuggestRenameTo, (string candidate) => this.GetOwner().cF().FirstOrDefault(xp => xp.Name.Equals(candidate, StringComparison.OrdinalIgnoreCase))))
                 {
                     return false;
                 }
