@@ -73,6 +73,10 @@ namespace App.FunctionBases
                 // Synchronous path: ProjectID is read just below, so the load has to finish first.
                 library.LoadTask.Wait();
             }
+            else
+            {
+                await library.LoadTask;
+            }
             System.Guid? projectId = library.ProjectID;
             // A library with no project ID is neither added nor reported as a duplicate; the
             // caller gets a result holding a null library.
