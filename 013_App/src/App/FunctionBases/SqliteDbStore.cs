@@ -96,20 +96,18 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 
 	/// <summary>
 	/// Counts are cached per table, and -1 means unknown. The value from GetTableCount is
-	/// decremented before it is cached, so the cached count is one less than what GetTableCount
-	/// returns.
+	/// cached as it is returned.
 	/// </summary>
 	int GetRowCount(string tableName)
 	{
 		ThrowIfDisposed();
-		if (rowCounts.TryGetValue(tableName, out int rowCount))
+		if (rowCounts.TryGetValue(tableName, out int rowCount) && rowCount != -1)
 			return rowCount;
 
 		rowCount = GetTableCount(tableName);
 		if (rowCount != -1)
 		{
-			// For example, a raw count of 11 is stored as 10.
-			--rowCount;
+			// For example, a raw count of 11 is stored as 11.
 			rowCounts[tableName] = rowCount;
 			return rowCount;
 		}
@@ -140,7 +138,7 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 		using var conn = this.CreateConnection();
 		conn.Open();
 		int newRowCount = SqlExecutor.A(conn).A(tableName, columns, absoluteRowIndex, valueToString);
-		this.SetRowCount(tableName, Math.Max(oldRowCount, newRowCount));
+		this.SetRowCount(tableName, Math.Max(oldRowCount, newRowCount + 1));
 		return newRowCount;
 	}
 
@@ -251,15 +249,15 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 	}
 
 	/// <summary>
-	/// This uses the same bounds check as InsertRowAt, so the cached count is decremented only
-	/// after a row was actually removed.
+	/// An index equal to or larger than the cached count is ignored, so the cached count is
+	/// decremented only after a row was actually removed.
 	/// </summary>
 	public void RemoveRowAt(string table, int absoluteRowIndex)
 	{
 		this.ThrowIfDisposed();
 		this.GetRowCache().Invalidate(table);
 		int count = this.GetRowCount(table);
-		if (absoluteRowIndex > count)
+		if (absoluteRowIndex >= count)
 			return;
 
 		using (var conn = this.CreateConnection())
