@@ -32,7 +32,7 @@ namespace App.FunctionBases
 
         /// <summary>
         /// Keyed by the observable. The event is kept along with the record so that
-        /// NotifySimulationEnded can pass it to Record again when it closes leftover records.
+        /// NotifySimulationEnded can pass it to SetEnd when it closes leftover records.
         /// </summary>
         private Dictionary<ElementRunSpace, Tuple<StateRecord, ObjectRunSpace>> _openRecords = new Dictionary<ElementRunSpace, Tuple<StateRecord, ObjectRunSpace>>();
 
@@ -60,17 +60,16 @@ namespace App.FunctionBases
         public bool NotifySimulationEnded(DateTime runEndedTime, ConversionContext seed)
         {
             // Records still open at run end are closed in start-time order, with display name
-            // breaking ties, so the rows appended at run end come out in a repeatable order. The
-            // array is taken first because Record rewrites _openRecords while the loop runs.
+            // breaking ties, so they are closed in a repeatable order. The
+            // array is taken first because the loop removes entries from _openRecords.
             var allRemaining = _openRecords.OrderBy(i => i.Value.Item1.StartTime).ThenBy(i => i.Key.DisplayName).ToArray();
             foreach (var keyValuePairs in allRemaining)
             {
                 var record = keyValuePairs.Value.Item1;
                 var sourceEvent = keyValuePairs.Value.Item2;
-                // Record closes the open entry at runEndedTime and then opens a new record with
-                // the same state from runEndedTime with no end time. So every still-open
-                // observable leaves one extra zero-length open row at the end of the log.
-                Record(sourceEvent, runEndedTime, keyValuePairs.Key, record.ObjectType, record.ObjectName, record.DataSource, record.Category, record.DataItem, record.Value, record.Rate, record.Acceleration, record.ValueUnits, record.StringValue, seed, record.DisplayCategory);
+                // The open entry is closed at runEndedTime; no new record is opened.
+                record.SetEnd(runEndedTime, _expressions, sourceEvent);
+                _openRecords.Remove(keyValuePairs.Key);
             }
             // Returns true only when at least one record was still open at the end of the run.
             return allRemaining.Length > 0;
