@@ -260,10 +260,10 @@ namespace App.FunctionBases
             writer.Write(facilityLocationId ?? string.Empty);
             writer.Write(facilityLocationName ?? string.Empty);
             writer.Write(stationName ?? string.Empty);
-            // Unlike the fields above, these two have no null fallback. BinaryWriter.Write(string)
-            // throws on null, and the XML reader only accepts records where they are set.
-            writer.Write(taskSequenceName);
-            writer.Write(taskName);
+            // Like the fields above, these two fall back to an empty string, as
+            // BinaryWriter.Write(string) throws on null.
+            writer.Write(taskSequenceName ?? string.Empty);
+            writer.Write(taskName ?? string.Empty);
             writer.Write(showEntityInGantt);
             // The states are written before the custom columns. A reader must take them in the
             // same order.
@@ -280,10 +280,9 @@ namespace App.FunctionBases
                 if (stateChanges[lastIndex].StartTime == changeTime)
                 {
                     // Same timestamp as the last entry: the new state replaces it instead of
-                    // adding a zero-length entry. The replacement starts at the task's StartTime,
-                    // not at changeTime, so the entry keeps the task start only when it was the
-                    // first one.
-                    stateChanges[lastIndex] = new TaskStateEntry(name, StartTime);
+                    // adding a zero-length entry. The replacement starts at changeTime, the same
+                    // start as the entry it replaces.
+                    stateChanges[lastIndex] = new TaskStateEntry(name, changeTime);
                     // If the replaced entry now has the same name as the one before it, the two
                     // would show as one state split in two. The replacement is dropped, so the
                     // earlier entry stays open.
