@@ -128,14 +128,13 @@ namespace App.FunctionBases
 
 		public bool NotifySimulationEnded(System.DateTime simTime, ConversionContext cachedEntityProperties)
 		{
-			// The array is copied first because RecordState changes activeRecords during the loop;
+			// The array is copied first because StopTracking changes activeRecords during the loop;
 			// sorting by start time, then task id, keeps the order of closed records repeatable.
 			TaskStateRecord[] recordsToEnd = activeRecords.Values.OrderBy(record => record.StartTime).ThenBy(record => record.TaskId).ToArray();
 			foreach (TaskStateRecord record in recordsToEnd)
 			{
-				// forceNewRecord together with the record's own state name forces the close even
-				// though the state has not changed.
-				this.RecordState(record.TaskId, TaskState.Finished, null, null, record.EntityId, record.EntityName, simTime, cachedEntityProperties, true, record.StateName);
+				// Stopping the task closes its open record at the end time without opening another.
+				this.StopTracking(record.TaskId, null, null, simTime);
 			}
 
 			// True only if some record was still open at the end.
