@@ -519,6 +519,7 @@ namespace App.Gauges
 			copy.SetBackColor(GetBackColor());
 			copy.Rotation = Rotation;
 			copy.SetYHeight(GetYHeight());
+			copy.SetDefaultFont(GetDefaultFont());
 			CopyRotationSettingsTo(copy);
 			copy.Offset(offset, SymbolAlignment.Relative);
 			return copy;
