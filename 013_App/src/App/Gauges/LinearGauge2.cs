@@ -134,8 +134,8 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
     protected override void WriteAttributesToXml(XmlWriter writer, ModelWriter modelWriter)
     {
         base.WriteAttributesToXml(writer, modelWriter);
-        // The look, height and expression are written only when they differ from their defaults,
-        // which keeps saved XML short; Min, Max and Ticks are always written.
+        // The look, orientation, height and expression are written only when they differ from
+        // their defaults, which keeps saved XML short; Min, Max and Ticks are always written.
         if (!string.IsNullOrEmpty(this.LookIndex))
         {
             XmlHelper.a(writer, "Look", this.LookIndex);
@@ -143,6 +143,10 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         XmlHelper.A(writer, "Min", this.MinimumValue);
         XmlHelper.A(writer, "Max", this.MaximumValue);
         XmlHelper.A(writer, "Ticks", this.Ticks, 0);
+        if (this.GetOrientation() != DefaultOrientation)
+        {
+            XmlHelper.A(writer, "Orientation", this.GetOrientation());
+        }
         if (this.GetHeight() != 0.0)
         {
             XmlHelper.A(writer, "YHeight", this.GetHeight(), 0.0);
@@ -166,6 +170,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         XmlHelper.A(reader, "Min", new Action<float>(ReadMinimumValue));
         XmlHelper.A(reader, "Max", new Action<float>(ReadMaximumValue));
         XmlHelper.A(reader, "Ticks", ReadTicks);
+        XmlHelper.A<ShapeKind>(reader, "Orientation", SetOrientation);
         XmlHelper.A(reader, "YHeight", ReadHeight);
         // The expression is set last, so it compiles against a gauge whose other attributes are
         // already loaded; a missing attribute passes null and compiles as empty.
