@@ -426,7 +426,7 @@ namespace App.Gauges
 
 		/// <summary>
 		/// Builds a copy under the destination parent bound to attachedObject. Summarization and
-		/// aggregation are not copied. Offset is applied last, after center and rotation are set.
+		/// aggregation are copied. Offset is applied last, after center and rotation are set.
 		/// </summary>
 		public IDisplayContainer CreateAttachedVersion(ObjectHost destParentObject, AttachedObjectType attachedObject, AldaLix.Vector3 localOffset)
 		{
@@ -441,6 +441,8 @@ namespace App.Gauges
 			attached.Rotation = base.Rotation;
 			attached.SetChartType(this.GetChartType());
 			attached.SetYHeight(this.GetYHeight());
+			attached.SetSummarization(this.GetSummarization());
+			attached.SetAggregation(this.GetAggregation());
 			this.GetDataSource().A(attached.GetDataSource());
 			this.CopyRotationSettingsTo(attached);
 			attached.Offset(localOffset, SymbolAlignment.CWv);
