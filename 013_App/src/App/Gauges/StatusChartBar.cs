@@ -435,9 +435,8 @@ namespace App.Gauges
 
         public IDisplayContainer CreateAttachedVersion(ObjectHost host, AttachedObjectType attachedObject, Vector3 offset)
         {
-            // The copy takes the same bounds, center, text, look, rotation, type, height and
-            // points. Summarization and aggregation are not copied here, so the copy keeps its own
-            // values for them.
+            // The copy takes the same bounds, center, text, look, rotation, type, height,
+            // summarization, aggregation and points.
             StatusChartBar attachedVersion = host.c(GetMinCorner(), GetMaxCorner(), false);
             attachedVersion.SetCenter(GetCenter());
             attachedVersion.SetAssociatedObject(attachedObject);
@@ -450,6 +449,8 @@ namespace App.Gauges
             attachedVersion.Rotation = Rotation;
             attachedVersion.SetChartType(GetChartType());
             attachedVersion.SetYHeight(GetYHeight());
+            attachedVersion.SetSummarization(GetSummarization());
+            attachedVersion.SetAggregation(GetAggregation());
             GetElements().A(attachedVersion.GetElements());
             CopyRotationSettingsTo(attachedVersion);
             // The attachment offset is applied last, after the center and rotation have been
