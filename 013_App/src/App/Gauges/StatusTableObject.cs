@@ -618,11 +618,11 @@ namespace App.Gauges
                                 if (columnValue is double)
                                 {
                                     double columnDouble = (double)columnValue;
-                                    if (!string.IsNullOrEmpty(format))
+                                    if (!string.IsNullOrEmpty(format) && !double.IsNaN(columnDouble) && Math.Abs(columnDouble) < (double)decimal.MaxValue)
                                     {
-                                        // A double is converted to decimal before formatting. This
-                                        // throws for NaN, infinity or values beyond the decimal
-                                        // range.
+                                        // A double is converted to decimal before formatting. NaN,
+                                        // infinity or values beyond the decimal range are shown
+                                        // unformatted.
                                         rowValues[cellIndex] = (ExpressionValue)((decimal)columnDouble).ToString(format);
                                     }
                                     else
@@ -710,6 +710,7 @@ namespace App.Gauges
             copy.AttachedInstance = instance;
             // The table name of the copy is qualified by the name of the model that owns this object.
             copy.TableName = $"{GetModel().Name}.{TableName}";
+            copy.FilterExpression = FilterExpression;
             copy.SetTextColor(GetTextColor());
             copy.SetBackColor(GetBackColor());
             copy.SetHeaderTextColor(GetHeaderTextColor());
