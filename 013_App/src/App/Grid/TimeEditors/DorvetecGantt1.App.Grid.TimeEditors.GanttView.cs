@@ -435,6 +435,10 @@ namespace App.Grid.TimeEditors {
                 // Inside one row the check is repeated on every move step, so the subclass can
                 // stop a drag partway through.
                 e.Allow = this.QueryCanMoveItemInSameRow(e.TimeItem.UserReference);
+                if (e.NewGanttRow == e.TimeItem.GanttRow) {
+                    this.moveSourceRow = null;
+                    this.moveTargetRow = null;
+                }
             }
         }
 
@@ -559,6 +563,8 @@ namespace App.Grid.TimeEditors {
             if (this.searchControl != null) {
                 this.searchControl.Dispose();
             }
+
+            DevExpress.LookAndFeel.UserLookAndFeel.Default.StyleChanged -= new System.EventHandler(this.UserLookAndFeel_Default_StyleChanged);
         }
 
         #region Show More/Less button
@@ -1888,7 +1894,10 @@ namespace App.Grid.TimeEditors {
             // were never stored may be left out.
             PlexityHide.GTP.GridNode node = this.GanttControl.Grid.GridStructure.TopNode;
             while (node != null) {
-                viewState.rows.Add(this.FindGridNodeState(node));
+                App.ListViews.GanttRowState rowState = this.FindGridNodeState(node);
+                if (rowState != null) {
+                    viewState.rows.Add(rowState);
+                }
                 node = this.GanttControl.Grid.GridStructure.NextNode(node);
             }
         }
