@@ -198,6 +198,19 @@ namespace Dorvetec.Tests.AddIns
         }
 
         [Fact]
+        public void With_the_planning_licence_the_decoupled_lead_times_calculator_takes_a_component_that_a_parent_uses_directly_and_through_another_component()
+        {
+            Table2 table = Fill(GridDataProviderTests.NewTable(), "DecoupledLeadTimes", "Inventory Name,#DLT");
+            AddTable(table.Parent, "Materials", "Material Name", "Bike", "Wheel", "Spoke");
+            AddTable(table.Parent, "ProductStructure", "Parent Material Name,Component Material Name", "Bike,Spoke", "Bike,Wheel", "Wheel,Spoke");
+            AddTable(table.Parent, "Inventories", "Inventory Name,Material Name,Site Object Name,?Manufactured,?Decoupling Point,#LT",
+                "BikeStock,Bike,Plant,True,True,2", "WheelStock,Wheel,Plant,True,False,1", "SpokeStock,Spoke,Plant,False,False,7");
+
+            // The spokes are no cycle: the bike takes the longer of 7 and the wheel's 1 + 7.
+            Assert.Equal(new[] { "SpokeStock 7", "WheelStock 8", "BikeStock 10" }, Calculate(table, "DecoupledLeadTimesCalculatorDefinition"));
+        }
+
+        [Fact]
         public void With_the_planning_licence_the_buffer_zone_sizes_calculator_sizes_each_decoupling_points_zones_by_day()
         {
             Table2 table = Fill(GridDataProviderTests.NewTable(), "BufferZoneSizes", "Inventory Name,@Date,#Red Zone Size,#Yellow Zone Size,#Green Zone Size");
