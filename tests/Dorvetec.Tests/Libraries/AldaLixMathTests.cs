@@ -185,5 +185,13 @@ namespace Dorvetec.Tests.Libraries
             Assert.Equal(0x80FF0040u, colour.GetAsARGB());
             Assert.Equal(0xFFFFFFFFu, new ColourValue(2, 1, 1, 1).GetAsARGB());
         }
+
+        [Fact]
+        public void A_direction_equals_itself_when_its_normalised_dot_product_rounds_above_one()
+        {
+            // The diagonal's normalised copy dotted with itself gives 1.0000000000000002.
+            var diagonal = new Vector3(1, 1, 1);
+            Assert.True(diagonal.DirectionEquals(diagonal, new Radian(new Degree(1))));
+        }
     }
 }
