@@ -83,6 +83,8 @@ namespace App.Adapters
 					}
 					else if (httpResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
 					{
+						if (_refreshAuthToken != null)
+							_authToken = await _refreshAuthToken();
 						var response = await (httpResponse.Content?.ReadAsStringAsync()) ?? "[No content]";
 						throw new Querying.UnauthorizedException($"[{DateTime.UtcNow.ToShortTimeString()}] Failed when sending command '{typeof(T).Name}'. Unauthorized. Response:\n\n{response}");
 					}
