@@ -1379,6 +1379,10 @@ namespace App.ChartHosting
             {
                 Ray view = new Ray(camera.Position, camera.Direction);
                 Pair<bool, double> hit = view.Intersects(new Plane(Vector3.UNIT_Y, 0d));
+                if (!hit.first)
+                {
+                    return;
+                }
                 Vector3 target = view.GetPoint(hit.second);
                 Vector3 position = new Quaternion(angle, Vector3.UNIT_Y).ToRotationMatrix() * (camera.Position - target);
                 position += target;
