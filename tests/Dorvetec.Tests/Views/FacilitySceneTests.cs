@@ -96,6 +96,26 @@ namespace Dorvetec.Tests.Views
             });
         }
 
+        [Fact]
+        public void A_perspective_camera_aimed_above_the_horizon_keeps_its_place_and_aim_when_orbited_by_a_drag_or_the_turntable()
+        {
+            WithFacilityView((controller, project, view, viewport) =>
+            {
+                viewport.SetDefaultView(DorvetecApp::EvlaRex.DisplayOrientation.Perspective);
+                IOgreCamera camera = viewport.CameraObject;
+                camera.Position = new Vector3(0, 10, 0);
+                camera.LookAt(new Vector3(0, 20, -30));
+                Vector3 position = camera.Position, direction = camera.Direction;
+
+                // Its view ray meets no ground to orbit about: a drag's orbit and a tick of the turntable leave it be.
+                viewport.RotateAroundTarget(new Radian(0.5));
+                new TurntableCameraTicker(null).Tick(camera);
+
+                Assert.Equal(0, (camera.Position - position).Length, 6);
+                Assert.Equal(0, (camera.Direction - direction).Length, 6);
+            });
+        }
+
         // The model's facility view, opened in the window below the licence gate of the model's view layout, as
         // ViewFactoryTests opens it: its view and the camera viewport of the 3D control the window shows it in.
         private static FacilityView ShowFacilityView(DorvetecDesign window, ProjectController controller, ExperimentRunner model, out CameraViewport viewport)
