@@ -206,5 +206,15 @@ namespace Dorvetec.Tests.Views
                 }
             });
         }
+
+        [Fact]
+        public void A_path_smoothed_for_its_repeated_objects_runs_along_each_span_after_a_repeated_point()
+        {
+            // Points at x 0, 0, 10 and 20: the curve runs from 0 to 10 as well as from 10 to 20.
+            var path = new[] { 0.0, 0, 10, 20 }.Select(x => new Vector3(x, 0, 0)).ToList();
+            List<Vector3> curve = new CurveSmoother(false).Smooth(path);
+            Assert.Contains(curve, p => p.x > 0 && p.x < 10);
+            Assert.Equal(20.0, curve.Last().x, 6);
+        }
     }
 }
