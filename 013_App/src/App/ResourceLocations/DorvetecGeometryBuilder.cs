@@ -184,7 +184,7 @@ namespace App.ResourceLocations
         /// </summary>
         private AldaLix.Vector3 AsVec3(WW.Math.Vector4D v)
         {
-            if (Options.FlattenToGround)
+            if (Options != null && Options.FlattenToGround)
             {
                 v.Z = 0;
             }
@@ -206,7 +206,7 @@ namespace App.ResourceLocations
         /// </summary>
         private AldaLix.Vector3 AsVec3(WW.Math.Vector3D v)
         {
-            return new AldaLix.Vector3((float)v.X, Options.FlattenToGround ? 0.0 : (float)v.Z, -(float)v.Y);
+            return new AldaLix.Vector3((float)v.X, Options != null && Options.FlattenToGround ? 0.0 : (float)v.Z, -(float)v.Y);
         }
 
         private AldaLix.Vector2 AsVec2(Point2D v)
