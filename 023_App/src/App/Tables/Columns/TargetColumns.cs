@@ -141,8 +141,14 @@ namespace App.Tables.Columns
         public override object GetValue(object component)
         {
             var result = (TableRowDataDTO)component;
-            return result?.TargetValues?
+            var value = result?.TargetValues?
                 .FirstOrDefault(v => v.Name == GetTargetSchema().Name)?.RiskExpectedValue;
+            // Integer and boolean targets are converted as in the plan value column.
+            if (value is double d && GetTargetSchema().DataType == TableTargetDataType.Integer)
+                return (int)d;
+            if (value is double db && GetTargetSchema().DataType == TableTargetDataType.Boolean)
+                return db > 0;
+            return value;
         }
 
         #region AttributeArray
