@@ -128,6 +128,26 @@ namespace Dorvetec.Tests.Project
         }
 
         [Fact]
+        public void Two_table_reports_whose_names_differ_only_in_spaces_and_punctuation_are_saved_and_opened_again_each_with_its_own_data()
+        {
+            AddInDataSource project = NewProject();
+            var reports = project.Models[0].ResourceConstraints();
+            reports.ReplaceTable("Orders A", new DorvetecApp::App.Definitions.TableData(new byte[] { 1, 2 }, "Table.Orders"), out _);
+            reports.ReplaceTable("Orders-A", new DorvetecApp::App.Definitions.TableData(new byte[] { 3 }, "Table.Orders"), out _);
+
+            string path = Path.Combine(folder, "Reports.spfx");
+            using (Stream stream = File.Create(path))
+                project.WriteProject(stream, DorvetecApp::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, DorvetecApp::Parsing.XmlWriteContext.XmlWriteModes.DQn);
+            controller.RunCommand(DorvetecCommand.NewProject);
+            var reopened = Open(path).Models[0].ResourceConstraints();
+
+            Assert.True(reopened.TryGetTable("Orders A", out var first));
+            Assert.True(reopened.TryGetTable("Orders-A", out var second));
+            Assert.Equal(new byte[] { 1, 2 }, first.GetData());
+            Assert.Equal(new byte[] { 3 }, second.GetData());
+        }
+
+        [Fact]
         public void A_model_saved_and_opened_again_runs_as_it_ran_before_saving()
         {
             // The run tests' model: a timer whose event starts a process that counts the entities it serves.
