@@ -417,9 +417,9 @@ namespace App.Tables
         static object SaveDataBindingsFor(List<NamedDataBinding> bindings, NamedDataBinding activeBinding, ImporterBase bindingSpecifier)
         {
             var save = new List<ExportBindingItem>();
-            // Indexes are collected from the end backwards. Restore then inserts them in that
+            // Indexes are collected from the start forwards. Restore then inserts them in that
             // order, so each saved index is valid as it goes in.
-            for (var i = bindings.Count - 1; i >= 0; --i)
+            for (var i = 0; i < bindings.Count; ++i)
             {
                 var binding = bindings[i];
                 if (binding.AddIn == bindingSpecifier)
