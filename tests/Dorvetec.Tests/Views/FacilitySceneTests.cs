@@ -178,6 +178,26 @@ namespace Dorvetec.Tests.Views
         }
     
         [Fact]
+        public void A_sky_box_imported_into_a_facility_without_one_is_taken_off_it_again_by_undo()
+        {
+            var context = new ModelContext();
+            LicenseStartup.TryStart(context, settings => { }, out _, out _);
+            var controller = new ProjectController(null, context);
+            ExperimentRunner model = ProjectFileTests.NewProject(controller).Models[0];
+            var graphics = new ObjectView(model, controller.GetOptionsLink());
+            model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
+
+            // As the Import New Sky Box command adds a sky box file to the project and applies it.
+            var sky = new DorvetecApp::AgentModel.CubicSkybox((System.Drawing.Bitmap[])null, "Sky", context);
+            var history = controller.GetProjectContext().History;
+            history.AddChange(new DorvetecApp::App.Edits.ModelLinkUndoable(sky, controller.GetProjectContext().GetProject(), model));
+            Assert.Same(sky, graphics.GetSkyBoxSetting().GetValue());
+
+            history.Undo2();
+            Assert.Null(graphics.GetSkyBoxSetting().GetValue());
+        }
+
+        [Fact]
         public void Without_its_renderer_plugin_the_engine_records_why_and_a_3D_view_stands_and_closes_without_a_render_window()
         {
             MainWindowTests.OnWindowThread(() =>
