@@ -564,8 +564,8 @@ namespace App.Gauges
 
         public IDisplayContainer CreateAttachedVersion(ObjectHost host, AttachedObjectType attachedObject, Vector3 offset)
         {
-            // The host creates the copy. Geometry, labels, range, look, rotation and height are
-            // copied onto it, and the binder contents are copied last.
+            // The host creates the copy. Geometry, labels, range, look, rotation, height, summarization
+            // and aggregation are copied onto it, and the binder contents are copied last.
             var attached = host.b(GetMinCorner(), GetMaxCorner(), false) as StatusChart;
 
             attached.SetCenter(GetCenter());
@@ -579,6 +579,8 @@ namespace App.Gauges
             attached.SetLook(GetLook());
             attached.Rotation = Rotation;
             attached.SetYHeight(GetYHeight());
+            attached.SetSummarization(GetSummarization());
+            attached.SetAggregation(GetAggregation());
 
             GetGridBinder().A(attached.GetGridBinder());
             CopyRotationSettingsTo(attached);
