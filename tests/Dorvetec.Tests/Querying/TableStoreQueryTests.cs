@@ -118,5 +118,25 @@ namespace Dorvetec.Tests.Querying
             Assert.Equal(new object[] { 3L, "c" }, rows[2]);
             Assert.Equal(3, rows.Count);
         }
+
+        [Fact]
+        public void A_row_inserted_before_rows_added_one_by_one_to_a_cleared_state_table_moves_them_down()
+        {
+            using var factory = new DorvetecApp::App.FunctionBases.SqliteStoreFactory(1, null, false);
+            using var store = factory.CreateTempDbStore();
+            store.TryCreateTable("States", new[] { new DorvetecApp::Constraints.ColumnDefinition("Name", typeof(string)) });
+            store.ClearTable("States");
+            // As a table's state columns take a new row: inserted at its index, then its value set.
+            foreach (var (row, name) in new[] { (0, "a"), (1, "b"), (0, "z") })
+            {
+                store.InsertRowAt("States", row);
+                store.SetValueAt("States", "Name", row, name);
+            }
+            store.RemoveRowAt("States", 2);
+
+            var values = new object[1];
+            string Name(int row) => store.TryGetValuesAt("States", row, new[] { "Name" }, values) ? (string)values[0] : null;
+            Assert.Equal(new[] { "z", "a", null }, new[] { Name(0), Name(1), Name(2) });
+        }
     }
 }
