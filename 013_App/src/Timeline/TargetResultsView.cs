@@ -261,9 +261,12 @@ namespace Timeline
 						plotStream.Seek(0, SeekOrigin.Begin);
 					}
 
-					// The image is decoded while the stream is still open, since GDI+ images read
-					// lazily from their source stream.
-					return Image.FromStream(plotStream);
+					// GDI+ images read lazily from their source stream, so the decoded image is
+					// copied before the stream is disposed.
+					using (var streamImage = Image.FromStream(plotStream))
+					{
+						return new Bitmap(streamImage);
+					}
 				}
 			}
 		}
