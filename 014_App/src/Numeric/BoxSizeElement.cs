@@ -154,7 +154,7 @@ namespace Numeric
             // the base.
             if (y == ModelValue.ChangeKind.DnV)
             {
-                (this.Q() as global::App.Facility.ObjectRunSpace).NotifySizeChanged(this);
+                (this.Q() as global::App.Facility.ObjectRunSpace)?.NotifySizeChanged(this);
             }
             base.NotifyRunSpaceSubscribersOfChangeCore(y, z, aa);
         }
