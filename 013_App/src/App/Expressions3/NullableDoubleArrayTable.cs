@@ -11,7 +11,7 @@ namespace App.Expressions3
     using Dorvetec;
 
     /// <summary>
-    /// Array state of numeric dates. Non-numeric initial values become 0 rather than NaN.
+    /// Array state of numeric dates. Non-numeric initial values become NaN, so they give no value.
     /// </summary>
     internal class NullableDoubleArrayTable
         : ArrayInitializationBase<Nullable, NullableDoubleHandler>
@@ -24,23 +24,22 @@ namespace App.Expressions3
         protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
         {
             ExpressionValue value = (ExpressionValue)property.F(null, runSpace);
-            // The fallback is 0, not NaN, so a non-numeric cell yields the base date instead of no
-            // value.
+            // The fallback is NaN, so a non-numeric cell yields no value.
             return (value.ResultType == ExpressionResultType.Number)
                 ? value
-                : (ExpressionValue)0.0
+                : (ExpressionValue)double.NaN
                 ;
         }
 
         protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ResolvedSlot<PropertyInstance> prop, int index, ObjectRunSpace runSpace)
         {
-            // Non-numeric repeat-group results also fall back to 0.
+            // Non-numeric repeat-group results also fall back to NaN.
             ExpressionValue alternative = (ExpressionValue)prop.Evaluate(null, runSpace, index);
             if (alternative.ResultType == ExpressionResultType.Number)
             {
                 return alternative;
             }
-            return (ExpressionValue)0.0;
+            return (ExpressionValue)double.NaN;
         }
     }
 }
