@@ -3508,12 +3508,13 @@ internal class ExpressionCompiler
 					double? blue = (instructions[2] as NumberLiteralNode)?.GetValue();
 					if (red.HasValue && green.HasValue && blue.HasValue)
 					{
-						// The components are truncated to int. Color.FromArgb throws for values
-						// outside 0–255.
+						// The components are truncated to int. A component outside 0–255 is left to
+						// the instruction, which reports it when the expression runs.
 						int r = (int)red.Value;
 						int g = (int)green.Value;
 						int b = (int)blue.Value;
-						return (double)System.Drawing.Color.FromArgb(r, g, b).ToArgb();
+						if (r >= 0 && r <= 255 && g >= 0 && g <= 255 && b >= 0 && b <= 255)
+							return (double)System.Drawing.Color.FromArgb(r, g, b).ToArgb();
 					}
 				}
 			}
