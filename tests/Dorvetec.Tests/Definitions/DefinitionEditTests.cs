@@ -132,6 +132,26 @@ namespace Dorvetec.Tests.Definitions
         }
 
         [Fact]
+        public void A_table_schedule_whose_row_ends_past_the_last_date_gives_a_period_open_to_the_end_in_a_run()
+        {
+            var project = new AddInDataSource(new ModelContext());
+            ExperimentRunner model = null;
+            project.C(created => model = created);
+            FacilityModel definition = model.GetFacilityModel();
+            DorvetecApp::App.Tables.Table2 table = definition.AddNewTable();
+            table.Name = "Shifts";
+            table.GetScopeContext().AddPropertyDefinition(new PropertyDefinition("Id"));
+            ((GalteZa.IModel)definition).Tables["Shifts"].Rows.Create();
+            var schedule = new DorvetecApp::App.Experimentation.TableSchedule(definition) { TableName = "Shifts", StartDateTime = "8", EndDateTime = "100000000" };
+
+            Assert.True(model.ExecuteRun());
+            var root = model.ActiveModel.GetRootRunSpace();
+            var period = schedule.GetNonOverlappingWorkPeriods(root, root).Single();
+
+            Assert.Equal((model.ActiveModel.GetRunSettings().GetStartTime().AddHours(8), DateTime.MaxValue), (period.StartTime(), period.EndTime()));
+        }
+
+        [Fact]
         public void In_the_schedules_view_add_work_schedule_and_add_day_pattern_add_to_the_view_and_the_model_and_a_later_edit_takes()
         {
             InWindow(window =>
