@@ -76,6 +76,8 @@ namespace App.Tables.Columns
 			await task;
 			Type resultType = typeof(PagedResult<>).MakeGenericType(new Type[] { dataType });
 			object result = typeof(Task<>).MakeGenericType(new Type[] { resultType }).GetProperty("Result").GetValue(task);
+			if (result == null)
+				return null;
 			return resultType.GetMethod("AsUntyped").Invoke(result, null) as PagedResult<object>;
 		}
 
@@ -132,6 +134,8 @@ namespace App.Tables.Columns
 						// from other failures and refresh the token.
 						if (response.StatusCode == HttpStatusCode.Unauthorized)
 						{
+							if (this._refreshAuthToken != null)
+								this._authToken = await this._refreshAuthToken();
 							string body = await response.Content?.ReadAsStringAsync() ?? "[No content]";
 							throw new UnauthorizedException("[" + DateTime.UtcNow.ToShortTimeString() + "] Failed when sending query '" + queryType.Name + "'. Unauthorized. Response:\n\n" + body);
 						}
@@ -283,11 +287,11 @@ namespace App.Tables.Columns
 				if (reader.TokenType == JsonToken.String)
 				{
 					string text = reader.Value?.ToString() ?? string.Empty;
-					// Only six-digit hex text is accepted; with no alpha digits the alpha is 0, so
-					// the color is fully transparent. Other values give null.
+					// Only six-digit hex text is accepted; with no alpha digits the color is opaque.
+					// Other values give null.
 					if (text.Length == 6)
 					{
-						return Color.FromArgb(Convert.ToInt32(text, 16));
+						return Color.FromArgb(255, Color.FromArgb(Convert.ToInt32(text, 16)));
 					}
 				}
 				return null;
