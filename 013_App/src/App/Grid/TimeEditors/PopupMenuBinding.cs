@@ -207,8 +207,8 @@ namespace App.Grid.TimeEditors
                     firstEven = maxW;
             }
 
-            // Text with a single word has no split point and returns int.MaxValue.
-            return firstEven;
+            // Text with a single word has no split point and returns its whole width.
+            return firstEven == int.MaxValue ? TextRenderer.MeasureText(s, font).Width : firstEven;
         }
     }
 }
