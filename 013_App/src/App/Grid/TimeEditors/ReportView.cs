@@ -198,7 +198,7 @@ namespace App.Grid.TimeEditors
         private void LoadReport(string reportPath, byte[] buffer)
         {
             // The old worker is only asked to stop, and its completion handler stays attached. It
-            // can still finish, and its result is dropped only when it reports Cancelled.
+            // can still finish, and its result is dropped because it is no longer the current worker.
             if (worker != null)
             {
                 worker.CancelAsync();
@@ -399,6 +399,9 @@ namespace App.Grid.TimeEditors
 
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (!ReferenceEquals(sender, worker))
+                return;
+
             if (e.Error != null)
             {
                 // Errors are reported but not thrown. The branch below then clears the report and
