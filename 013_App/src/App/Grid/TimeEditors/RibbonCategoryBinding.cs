@@ -110,6 +110,10 @@ namespace App.Grid.TimeEditors
                             }
                         }
                     }
+                    foreach (RibbonPage key in _pageToCategoryMap.Where(kv => kv.Value == category).Select(kv => kv.Key).ToList())
+                    {
+                        _pageToCategoryMap.Remove(key);
+                    }
                     category.Tag = null;
                 }
             }
