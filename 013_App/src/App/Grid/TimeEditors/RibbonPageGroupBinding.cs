@@ -75,6 +75,12 @@ namespace App.Grid.TimeEditors
             if (group is not null && value is bool)
             {
                 var on = (bool)value;
+                if (on)
+                {
+                    RibbonPageGroupEventHandler captionButtonClickHandler = CaptionButtonClicked;
+                    group.CaptionButtonClick -= captionButtonClickHandler;
+                    group.CaptionButtonClick += captionButtonClickHandler;
+                }
                 group.CaptionButtonVisible = on ? DefaultBoolean.True : DefaultBoolean.False;
             }
         }
