@@ -49,8 +49,8 @@ internal class TaskStateIndex
         // the source must be sorted by start time.
         while (hasMore && enumerator.Current.StartTime < usage.EndTime)
         {
-            // With no filter every record is skipped, because the null result falls back to false.
-            if (filter?.Invoke(enumerator.Current) ?? false)
+            // With no filter every record is kept, because the null result falls back to true.
+            if (filter?.Invoke(enumerator.Current) ?? true)
             {
                 var slot = 0;
                 // Reuses a freed slot so the slot list does not keep growing over a long run.
