@@ -92,6 +92,10 @@ internal class TimeIndexedRowList : System.ComponentModel.BindingList<Timeline.T
                 for (var index = e.NewIndex; index < Items.Count; index++)
                     Items[index].UpdateRowIndex(index);
                 break;
+            case System.ComponentModel.ListChangedType.Reset:
+            case System.ComponentModel.ListChangedType.ItemMoved:
+                RebuildItems();
+                break;
         }
     }
 
@@ -105,6 +109,29 @@ internal class TimeIndexedRowList : System.ComponentModel.BindingList<Timeline.T
                 bindingList.ListChanged -= OnRowsListChanged;
         }
         disposed = true;
+    }
+    private void RebuildItems()
+    {
+        ClearItems();
+        var columnIndex =
+            global::Csv.SequenceHelper.A<
+                GalteZa.ITableColumn>(table.Columns, MatchesColumn);
+        var rowIndex = 0;
+        foreach (GalteZa.IRow row in (System.Collections.Generic.IEnumerable<GalteZa.IRow>)table.Rows)
+        {
+            var cellThing =
+                modelResults.
+                CreateActualTimeIndexTableCellThing(
+                    table,
+                    column,
+                    row.Properties[columnIndex]);
+            InsertItem(rowIndex,
+                       new Timeline.TimeIndexedRowItem(this,
+                                                       row.Properties[columnIndex],
+                                                       rowIndex,
+                                                       cellThing));
+            rowIndex++;
+        }
     }
     private bool MatchesColumn(GalteZa.ITableColumn candidate) => candidate.Name == column.Name;
     private readonly IModelResults modelResults;
