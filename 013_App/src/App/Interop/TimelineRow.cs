@@ -68,8 +68,8 @@ namespace App.Interop
 
 		private void AddToLayer(ValueItem item)
 		{
-			minValue = Math.Min(minValue, item.ValueAtStart());
-			maxValue = Math.Max(maxValue, item.ValueAtEnd());
+			minValue = Math.Min(minValue, Math.Min(item.ValueAtStart(), item.ValueAtEnd()));
+			maxValue = Math.Max(maxValue, Math.Max(item.ValueAtStart(), item.ValueAtEnd()));
 
 			// Zero-length segments still widen the bounds but are not drawn.
 			if (item.Duration > TimeSpan.Zero)
