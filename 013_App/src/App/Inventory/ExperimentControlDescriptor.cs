@@ -23,9 +23,8 @@ namespace App.Inventory
 		{
 			get
 			{
-				// The suffix is added again on top of the base name, which was built with the same
-				// suffix in the constructor.
-				return base.Name + "_ExperimentControl";
+				// The base name already carries the suffix, which was added in the constructor.
+				return base.Name;
 			}
 		}
 
