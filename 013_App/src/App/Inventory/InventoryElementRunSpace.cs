@@ -313,12 +313,15 @@ namespace App.Inventory
 		}
 		/// <summary>
 		/// Resets the cached activation rule, stock logic, connections and supplier links so the
-		/// next initialize rebuilds them. The cached level values are not reset here, and
-		/// initialize re-reads them only when they are unset.
+		/// next initialize rebuilds them. The cached level values are also reset, so initialize
+		/// re-reads and validates them.
 		/// </summary>
 		public override void Clear(ResultKind kind)
 		{
 			isActive = default(System.Nullable<System.Boolean>);
+			reorderLevel = default(System.Nullable<System.Double>);
+			safetyStockLevel = default(System.Nullable<System.Double>);
+			maximumStockLevel = default(System.Nullable<System.Double>);
 			GetRunLogic().Reset();
 			connections.Clear();
 			supplierLinkList.Clear();
