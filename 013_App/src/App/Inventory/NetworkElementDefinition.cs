@@ -641,10 +641,13 @@ namespace App.Inventory
 				if (member != null)
 				{
 					var networkLink = ((Element)link).GetRunSpace(facility.Runtime.DtE.GetRootRunSpace()) as LinkRuntime;
-					// The running copy only drops the link here, and no shortest-path update is
-					// requested, unlike in OnLinkAdded.
+					// The running copy drops the link here and then recalculates its shortest
+					// paths, as in OnLinkAdded.
 					if (networkLink != null && member.LinksView.Contains(networkLink))
+					{
 						member.RemoveLink(networkLink);
+						member.Update(NetworkShortestPathsUpdateType.Deferred, true);
+					}
 				}
 			}
 		}
