@@ -49,9 +49,8 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
     private void SetPrediction(NeuralNetworkModel value) => _prediction = value;
 
     /// <summary>
-    /// Fills values with one evaluated input expression per slot; a count mismatch is reported but
-    /// evaluation still runs for featureCount entries, so more inputs than slots can index past the
-    /// array.
+    /// Fills values with one evaluated input expression per slot; a count mismatch is reported and
+    /// evaluation runs only for the entries that fit the array.
     /// </summary>
     private void GetFeatures(IRunSpaceContext entity, ObjectRunSpace node, double[] values)
     {
@@ -61,7 +60,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
             if (featureCount != values.Length)
                 ErrorReporter.Report(entity, string.Format(ResourceStrings.lr(), HierarchicalName, featureCount.ToString(), values.Length.ToString()));
 
-            for (int i = 0; i < featureCount; i++)
+            for (int i = 0; i < Math.Min(featureCount, values.Length); i++)
             {
                 using (TableCellCursor args = _element.InputValueExpressions().A(i, variableResolver, ParentObjectRunSpace2, this, DefinitionKind.CRg))
                 {
