@@ -148,9 +148,9 @@ namespace App.Inventory {
                     if ((elementProperty.GetCachedDefinition().GetType() != elementDefinition.GetType())) {
                         return true;
                     }
+                    return false;
                 }
-                // Non-reference states, and reference kinds that reached here, expect a plain
-                // expression definition.
+                // Non-reference states expect a plain expression definition.
                 if (!(definition is global::App.Storage.ExpressionPropertyDefinition)) {
                     return true;
                 }
