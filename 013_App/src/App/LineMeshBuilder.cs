@@ -379,7 +379,7 @@ namespace App
 
             // Solid profiled lines get the profile's filled cross-section at each open end that
             // has no join directions. The cap faces away along the first or last segment.
-            if (style == EvlaRex.LineStyle.Solid && profile != null && points != null && points.Count >= 2)
+            if (!closed && style == EvlaRex.LineStyle.Solid && profile != null && points != null && points.Count >= 2)
             {
                 if (startDirections == null)
                 {
@@ -669,7 +669,8 @@ namespace App
                                 if (crossing != start)
                                 {
                                     AddProfileQuad(start, crossing, layerColour, vertices, indices, center, height,
-                                        startPlanes[0], endPlanes[0], startOuter, endOuter, direction, side,
+                                        startPlanes[start.X < 0f ? 1 : 0], endPlanes[start.X < 0f ? 1 : 0],
+                                        startOuter, endOuter, direction, side,
                                         textureOffset, profileDistance, ref vertexCount, ref startHit, ref startPoint,
                                         ref endHit, ref endPoint);
                                 }
@@ -677,7 +678,8 @@ namespace App
                                 if (crossing != end)
                                 {
                                     AddProfileQuad(crossing, end, layerColour, vertices, indices, center, height,
-                                        startPlanes[1], endPlanes[1], startOuter, endOuter, direction, side,
+                                        startPlanes[end.X < 0f ? 1 : 0], endPlanes[end.X < 0f ? 1 : 0],
+                                        startOuter, endOuter, direction, side,
                                         textureOffset, profileDistance + firstLength, ref vertexCount, ref startHit,
                                         ref startPoint, ref endHit, ref endPoint);
                                 }
