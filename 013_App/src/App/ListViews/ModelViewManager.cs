@@ -369,7 +369,7 @@ namespace App.ListViews
 					displayView.CloseView(services);
 					views.Remove(displayView);
 					displayView.Dispose();
-					GetFacilityContainer().g().Remove(displayView);
+					GetFacilityContainer()?.g().Remove(displayView);
 				}
 			}
 
