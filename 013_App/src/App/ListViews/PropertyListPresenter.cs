@@ -48,9 +48,9 @@ namespace App.ListViews
                     // Only resets, adds and deletes refresh; in-place item changes are ignored.
                     parent.bK();
 
-                    // HasProperties is passed as the skip flag, which means the warning never
-                    // appears from this handler whenever errors exist.
-                    this.ShowPassiveNotification(this.HasProperties());
+                    // The warning is not skipped, so it appears from this handler whenever
+                    // errors exist.
+                    this.ShowPassiveNotification(false);
 
                     return;
             }
