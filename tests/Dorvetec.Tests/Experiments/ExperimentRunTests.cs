@@ -128,6 +128,15 @@ namespace Dorvetec.Tests.Experiments
         }
 
         [Fact]
+        public void The_scenario_grids_column_of_a_control_has_the_name_its_lookups_strip_the_suffix_from_once()
+        {
+            Experiment2 experiment = NewExperiment("Served");
+
+            var columns = ((System.ComponentModel.ITypedList)experiment).GetItemProperties(null);
+            Assert.NotNull(columns.Find("Increment_ExperimentControl", false));
+        }
+
+        [Fact]
         public void After_an_experiment_runs_its_results_grid_in_the_window_shows_the_experiments_statistics()
         {
             Views.ViewFactoryTests.InWindow(window =>
