@@ -89,6 +89,10 @@ namespace App.Model
                     select kv)
             {
                 ItemGroup group = pair.Value; 
+                if (merged.Exists(e => e.Item.HtE == pair.Key))
+                {
+                    continue;
+                }
                 IndexedItem entry = MergeGroup(group.ParentPath, group.Children, groups, merged, objectCount);
                 if(!entry.IsSentinel())
                 {
@@ -176,8 +180,7 @@ namespace App.Model
                                 string[] path = category.Split('\\');
                                 // The category node may sort after its child in key order, so it
                                 // is merged here on demand and added to merged before the child
-                                // refers to it. It can later be merged again when its own key
-                                // comes up in the outer loop.
+                                // refers to it. The outer loop skips its own key once it is merged.
                                 IndexedItem parentEntry = MergeGroup(path[path.Length - 1], parentGroup.Children, groups, merged, objectCount);
                                 if (parentEntry.IsSentinel())
                                 {
