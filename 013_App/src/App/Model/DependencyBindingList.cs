@@ -52,9 +52,10 @@ namespace App.Model
 
         protected override void OnListChanged(ListChangedEventArgs e)
         {
-            // Any row add, edit, delete or move marks model references as changed, so reference
-            // users update.
-            if (e.ListChangedType == ListChangedType.ItemAdded ||
+            // Any row add, edit, delete, move or list reset marks model references as changed, so
+            // reference users update.
+            if (e.ListChangedType == ListChangedType.Reset ||
+                e.ListChangedType == ListChangedType.ItemAdded ||
                 e.ListChangedType == ListChangedType.ItemChanged ||
                 e.ListChangedType == ListChangedType.ItemDeleted ||
                 e.ListChangedType == ListChangedType.ItemMoved)
