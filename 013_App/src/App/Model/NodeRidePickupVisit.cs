@@ -126,7 +126,7 @@ namespace App.Model
 					// fails.
 					using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = ((ElementRunSpace)this.entity).GetRunSpaceContext().an().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
 					{
-						if (this.selectionCondition.A(touchpointChoicesAvoidDeadlockForVisit, this.process.ParentObjectRunSpace2, (ElementRunSpace)null, transporter) <= 0.0)
+						if (this.selectionCondition.A(touchpointChoicesAvoidDeadlockForVisit, this.process.ParentObjectRunSpace2, (ElementRunSpace)transporter, ConstraintFilter.None) <= 0.0)
 						{
 							if (traceToken.TraceFlag)
 							{
