@@ -123,7 +123,7 @@ namespace App.Model
                     // (Main)".
                     return $"{repeatGroup.InstanceName} - {name} {{0}} ({repeatGroup.Process.Name})";
                 }
-                else if (!string.IsNullOrWhiteSpace(itemizedRowCollection.Owner.InstanceName))
+                else if (itemizedRowCollection.Owner != null && !string.IsNullOrWhiteSpace(itemizedRowCollection.Owner.InstanceName))
                 {
                     return itemizedRowCollection.Owner.InstanceName + " - " + name + " {0}";
                 }
