@@ -448,7 +448,7 @@ namespace App.Bindings
         {
             // Anything that is not a DefaultTupleRow is passed on as null, so Remove returns
             // false.
-            return Remove(defaultTuple as DefaultTupleRow);
+            return base.Remove(defaultTuple as DefaultTupleRow);
         }
 
         /// <summary>
