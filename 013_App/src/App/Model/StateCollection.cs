@@ -218,7 +218,7 @@ namespace App.Model
             )
         {
             if (fromIndex >= Count
-                && toIndex >= Count)
+                || toIndex >= Count)
             {
                 throw new global::System.ArgumentException(@"Bad index for move");
             }
@@ -311,12 +311,13 @@ namespace App.Model
                 return;
             }
             Items[index] = state;
+            state.IntegerValue = index;
             // Instance values are rebound to the new definition in place rather than recreated, so
             // stored values are kept.
             foreach (ObjectInstance instance in Model.BX())
             {
                 (instance
-                as global::App.Elements.Element).States[state.IntegerValue].SetElement(state);
+                as global::App.Elements.Element).States[index].SetElement(state);
             }
             Model.NotifyStateReplaced(this, index, previous, state);
         }
