@@ -676,9 +676,8 @@ namespace App.Model
                     sizes[i] = DefaultDimensionSize;
                 }
             }
-            // The old sizes are copied only when the length changes. When the length stays the
-            // same, the fresh defaults replace the old sizes.
-            if (DimensionSizes != null && sizes != null && DimensionSizes.Length != sizes.Length)
+            // The old sizes are copied for every dimension that both arrays share.
+            if (DimensionSizes != null && sizes != null)
             {
                 for (int i = 0; i < DimensionSizes.Length && i < sizes.Length; i++)
                 {
@@ -800,6 +799,9 @@ namespace App.Model
                 case NumericDataType.Boolean:
                     return new PropertyGridItem(StateName, ResourceStrings.GeneralCategory(), NumericValue != 0d, false, PropertyGridFeel.none, DisplayName, Description,
                         new GridPropertyBase<bool>(() => NumericValue != 0d, value => NumericValue = value ? 1d : 0d, null, null, null, null, null, null, null));
+                case NumericDataType.DateTime:
+                    return new PropertyGridItem(StateName, ResourceStrings.GeneralCategory(), GetInitialDateTime(), null, PropertyGridFeel.dateTime, DisplayName, Description,
+                        new GridPropertyBase<DateTime?>(() => GetInitialDateTime(), value => SetInitialDateTime(value), null, null, null, null, null, null, null));
                 default:
                     throw new InvalidOperationException();
             }
