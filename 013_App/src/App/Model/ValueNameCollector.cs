@@ -316,7 +316,7 @@ namespace App.Model
     private void CollectTokenStates(TokenDefinition tokenDefinition, HashSet<string> names)
     {
       foreach (StateVariable2 state in tokenDefinition.GetStates())
-        this.AddQualifiedStateNames(names, this.QuoteName(tokenDefinition.Name), state);
+        this.AddQualifiedStateNames(names, tokenDefinition.Name, state);
     }
   }
 }
