@@ -317,6 +317,7 @@ namespace App.Model2
             var exit = FirstIncoming(source);
             exit.SetTarget(newNode);
             source.exits.Remove(exit);
+            newNode.exits.Add(exit);
             newNode.exitMain = new FlowLink(newNode, source, StepExitType.Main, null);
             source.exits.Add(newNode.GetExitMain());
 
@@ -383,12 +384,13 @@ namespace App.Model2
                 var preNode = node.GetExitMain().GetTarget();
                 preNode.GetExits().Remove(node.GetExitMain());
 
-                var headNext = FirstIncoming(node);
+                foreach (var headNext in new List<FlowLink>(node.exits))
+                {
+                    preNode.GetExits().Add(headNext);
+                    node.exits.Remove(headNext);
 
-                preNode.GetExits().Add(headNext);
-                node.exits.Remove(headNext);
-
-                headNext.SetTarget(preNode);
+                    headNext.SetTarget(preNode);
+                }
 
                 return node;
             }
@@ -429,12 +431,20 @@ namespace App.Model2
                 if (ne != null)
                 {
                     var preNode = ne.GetTarget();
+                    FlowNode futureNode = null;
+                    if (futureStep != null)
+                    {
+                        futureNode = parent.Find(futureStep);
+                        if (futureNode == null)
+                        {
+                            return null;
+                        }
+                    }
 
                     preNode.exits.Remove(ne);
 
                     if (futureStep != null)
                     {
-                        var futureNode = parent.Find(futureStep);
                         ne.SetTarget(futureNode);
                         futureNode.exits.Add(ne);
                     }
