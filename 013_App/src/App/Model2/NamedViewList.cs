@@ -26,9 +26,9 @@ namespace App.Model2
         protected override void InsertItem(int index, NamedView item)
         {
             base.InsertItem(index, item);
-            // The view is told about each insertion, with its index, after the base list has
+            // The view is told about each insertion after the base list has
             // changed.
-            view.OnViewMoved(item, index);
+            view.OnViewAdded(item);
         }
 
         protected override void RemoveItem(int index)
