@@ -171,7 +171,7 @@ internal class PathWalker
 		{
 			remainingSegmentLength -= consumed;
 		}
-		freeDistance += distance;
+		freeDistance += consumed;
 		return new PathPose(position, heading);
 	}
 }
