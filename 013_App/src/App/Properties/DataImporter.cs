@@ -131,7 +131,7 @@ namespace App.Properties
             OverallSettings settings = new OverallSettings(table, this, configuration, null, useConfiguration, instance);
             // Import state is reset before the context is built and before the importer opens any
             // data.
-            table.Parent.Runtime.GetImportState().Reset();
+            table.Parent.Runtime?.GetImportState().Reset();
             OpenImportContext context = new OpenImportContext(settings, table.Name, table.Parent.Runtime?.Project?.FileName, reason, cache, sessionCache, fileServices,
                 tableName => GetLocalTableRecords(project, tableName, exportMode, getOpenTableInMemoryGridDataRecordsStreamByNameFunc),
                 new RunSetupSnapshot((IRunSetup)table.Parent));
