@@ -189,7 +189,7 @@ namespace App.Properties
 
 					return new SampleMoments(
 						erVar,
-						erVar * erMean * 2 / (erK * erK),
+						erVar * erMean * 2 / erK,
 						erVar * erVar * (3 + 6 / erK)
 						);
 
@@ -318,7 +318,7 @@ namespace App.Properties
 
 					return new SampleMoments(
 							negBinV,
-							negBinV * (negBinP - 2) / (negBinP),
+							negBinV * (2 - negBinP) / (negBinP),
 							(negBinV / (negBinP * negBinP)) * (6 - 6 * negBinP + negBinP * negBinP + 3 * negBinR - 3 * negBinR * negBinP)
 						);
 
@@ -475,7 +475,7 @@ namespace App.Properties
 				double E4;
 				double E1;
 				var Bi = new double[6];
-				Routine(gamma, delta, Bi, 0);
+				Routine(Math.Abs(gamma), delta, Bi, 0);
 				E4 = Bi[0] * Bi[0];
 				E1 = Bi[1] - E4;
 				double D2 = Math.Sqrt(E1) * E1;
