@@ -36,6 +36,8 @@ namespace App.Properties
 
     private IUnitBase unit;
 
+    private UnitType unitTypeOfUnit;
+
     public int GetIntegerValue()
     {
       return this.integerValue;
@@ -216,7 +218,7 @@ namespace App.Properties
         PropertyGridItem gridItem = new PropertyGridItem(ResourceStrings.UnitsName(), (PropertyGridItem)null, UnitConverter.ToName(unitType, this.GetIntegerValue()), UnitConverter.ToName(unitType, defaultUnits), PropertyGridFeel.list, ResourceStrings.UnitsDescription(), (IGridProperty)new GridPropertyBase<string>(() => UnitConverter.ToName(unitType, this.GetIntegerValue()), delegate(string value)
         {
           this.SetIntegerValue(UnitConverter.FromName(unitType, value, false));
-        }, (PropertyValidator<string>)null, () => UnitConverter.GetNames(unitType, (IUnitFilterHolder)this.Facility.GetEventHub(), UnitConverter.NameFilter.Filtered), (Func<string>)null, () => !this.IsAReference() && this.IsEditable() && this.GetDefinition().AreUnitsEditable(this.GetRow().DefinitionSet), () => !this.IsAReference(), (Func<IObjectCollection>)null, (Func<Color>)null));
+        }, (PropertyValidator<string>)null, () => UnitConverter.GetNames(unitType, (IUnitFilterHolder)this.Facility?.GetEventHub(), UnitConverter.NameFilter.Filtered), (Func<string>)null, () => !this.IsAReference() && this.IsEditable() && this.GetDefinition().AreUnitsEditable(this.GetRow().DefinitionSet), () => !this.IsAReference(), (Func<IObjectCollection>)null, (Func<Color>)null));
         aa.Add(gridItem);
       }
     }
@@ -335,11 +337,12 @@ namespace App.Properties
     {
       get
       {
-        // The unit wrapper is created once and cached; it reads and writes the unit code through
-        // this instance rather than copying it.
-        if (this.unit == null)
+        // The unit wrapper is created on first use and again whenever the unit type changes, and is
+        // cached otherwise; it reads and writes the unit code through this instance rather than copying it.
+        UnitType aa = (GetDefinition() as NumericPropertyDefinition).ResolveUnitType(GetRow());
+        if (this.unit == null || this.unitTypeOfUnit != aa)
         {
-          UnitType aa = (GetDefinition() as NumericPropertyDefinition).ResolveUnitType(GetRow());
+          this.unitTypeOfUnit = aa;
           this.unit = UnitFactory<NumericProperty>.Create(aa, this, (NumericProperty property) => property.GetIntegerValue(), delegate(NumericProperty property, int value)
           {
             property.SetIntegerValue(value);
@@ -471,6 +474,8 @@ namespace App.Properties
         {
           this.SetIntegerValue(UnitConverter.FromName(t, ab, false));
         }
+
+        this.unitsResolved = true;
       }
 
       // -1 is the not-found unit code; it is replaced by the default so the property never keeps
