@@ -1245,9 +1245,9 @@ namespace App.Properties {
           if ( GetValidObjectType() == Dorvetec.DorvetecEnums.ValidObjectType.Node
           ||   GetValidObjectType() == Dorvetec.DorvetecEnums.ValidObjectType.None )
             return true;
-        // A property of any other type that gets past the base check makes the 'as' cast null and
-        // throws here.
-        return ( property as ObjectReferenceProperty ).IsCompatibleWith( this.validObjectType );
+        // A property of any other type that gets past the base check must be an object reference
+        // whose type this one accepts.
+        return property is ObjectReferenceProperty reference && this.IsCompatibleWith( reference.GetValidObjectType() );
       }
       return false;
     }
@@ -1400,7 +1400,7 @@ namespace App.Properties {
       return this.symbolIndex.HasLinkedObject() || this.offsetX.HasLinkedObject() || this.offsetY.HasLinkedObject() || this.offsetZ.HasLinkedObject()
           || this.latitude.HasLinkedObject() || this.longitude.HasLinkedObject() || this.elevation.HasLinkedObject() || this.yaw.HasLinkedObject()
           || this.length.HasLinkedObject() || this.width.HasLinkedObject() || this.height.HasLinkedObject()
-          || this.startingNode.GetNodeName() != null || this.endingNode.GetNodeName() != null
+          || !string.IsNullOrEmpty( this.startingNode.GetNodeName() ) || !string.IsNullOrEmpty( this.endingNode.GetNodeName() )
           || this.vertexX.HasLinkedObject() || this.vertexY.HasLinkedObject() || this.vertexZ.HasLinkedObject()
           || GetAssociatedNodes().HasAssociatedNodes();
     }
