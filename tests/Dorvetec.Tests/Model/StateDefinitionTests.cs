@@ -19,5 +19,18 @@ namespace Dorvetec.Tests.Model
             Assert.IsType<ArgumentException>(Record.Exception(() => states.Move(0, names.Length)));
             Assert.Equal(names, states.Cast<StateVariable2>().Select(state => state.StateName));
         }
+
+        [Fact]
+        public void A_states_dimension_sizes_are_kept_when_its_dimension_count_is_chosen_again()
+        {
+            var state = new StateVariable2("Levels", false, false);
+            state.SetDimensions(2);
+            state.SetDimensionSize(0, 5);
+            state.SetDimensionSize(1, 7);
+
+            state.SetDimensions(2);
+
+            Assert.Equal(new uint[] { 5, 7 }, new[] { state.GetDimensionSize(0, null), state.GetDimensionSize(1, null) });
+        }
     }
 }
