@@ -255,11 +255,11 @@ namespace App.Properties
 
 			List<int> valid = new List<int>(tableDefinition.GetNameStore().GetRows().Count);
 			// Rows are taken from a 1-based inclusive range: start 3 and end 5 read table rows 2,
-			// 3 and 4. The loop drops every row whose value is 0.0, whether or not ignore-zeroes
+			// 3 and 4. The loop drops rows whose value is 0.0 only when ignore-zeroes
 			// is set.
 			for (int i = start - 1; i <= end - 1; i++)
 			{
-				if ((double)GetCellValue(i, localContext) != 0.0)
+				if (!GetIgnoreZeroValues() || (double)GetCellValue(i, localContext) != 0.0)
 					valid.Add(i);
 			}
 
@@ -436,8 +436,7 @@ namespace App.Properties
 
 			// Get the number of random instances
 			int totalInstances = GetNumberOfValidCells(localContext);
-			// Zero valid cells is reported, but execution goes on; averaging then divides 0 by 0
-			// and returns NaN.
+			// Zero valid cells is reported; the report throws a run error, so execution stops here.
 			if (totalInstances == 0)
 				ReportInvalidCellsError();
 
@@ -454,9 +453,9 @@ namespace App.Properties
 
 			// Get a random instance
 			int selected = (int)(randomNumber.Next() * totalInstances);
-			// The clamp is to totalInstances, so a draw of exactly 1.0 still gives an index one
-			// past the end.
-			selected = Math.Min(selected, totalInstances);
+			// Next() * totalInstances can equal totalInstances when Next() returns 1.0, so it is
+			// clamped to the last index.
+			selected = Math.Min(selected, totalInstances - 1);
 
 			selected = GetTableIndexForRandomSample(selected, localContext);
 			return GetSingleCellValue(selected, localContext);
