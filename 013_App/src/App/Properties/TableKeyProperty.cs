@@ -269,7 +269,7 @@ using AgentStatistics;
         /// </summary>
         public PropertyInstance GetColumnAt(int index)
         {
-            if (((this.ParentTable == null) || (index < 0)) || (this.ParentTable == null))
+            if (((this.ParentTable == null) || (index < 0)) || (this.Column == null))
             {
                 return null;
             }
