@@ -185,10 +185,12 @@ namespace App.ResourceLocations
 
         private void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            // An error is shown, but the dialog still closes with OK below.
+            // An error is shown and the dialog closes as if it had been cancelled.
             if (e.Error != null)
             {
                 MessageBox.Show(string.Format("There was an error downloading the file. Exception message: {0}\n\nStack Trace:\n{1}", e.Error.Message, e.Error.StackTrace));
+                cancelButton_Click(this, EventArgs.Empty);
+                return;
             }
 
             if (webClient != null && webClient.ResponseHeaders != null)
