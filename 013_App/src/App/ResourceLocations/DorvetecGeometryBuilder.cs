@@ -134,21 +134,21 @@ namespace App.ResourceLocations
 
                 if (drawProps.Payload != null)
                 {
-                    // The payload is read in 4-byte groups, one per pixel. Each group a,r,g,b is
-                    // rewritten in place as b,a,r,g before it is copied into the Format32bppArgb
+                    // The payload is read in 4-byte groups, one per pixel. Each group r,g,b,a is
+                    // rewritten in place as b,g,r,a before it is copied into the Format32bppArgb
                     // bitmap. The caller's array is changed by this loop.
                     for (int i = 0; i < drawProps.Payload.Length; i += 4)
                     {
-                        // Convert ARGB to RGBA.
-                        byte a = drawProps.Payload[i];
-                        byte r = drawProps.Payload[i + 1];
-                        byte g = drawProps.Payload[i + 2];
-                        byte b = drawProps.Payload[i + 3];
+                        // Convert RGBA to the BGRA memory order of Format32bppArgb.
+                        byte r = drawProps.Payload[i];
+                        byte g = drawProps.Payload[i + 1];
+                        byte b = drawProps.Payload[i + 2];
+                        byte a = drawProps.Payload[i + 3];
 
                         drawProps.Payload[i] = b;
-                        drawProps.Payload[i + 1] = a;
+                        drawProps.Payload[i + 1] = g;
                         drawProps.Payload[i + 2] = r;
-                        drawProps.Payload[i + 3] = g;
+                        drawProps.Payload[i + 3] = a;
                     }
 
                     // Callers put the image width in PayloadOffset and the image height in
