@@ -137,11 +137,11 @@ namespace App.ResourceLogs
             {
                 if (this.projectController.GetHostWindow().AskYesNoQuestionAndPreferNo(LocalizedStrings.jy(), null, null))
                 {
-                    // This deletes every scanned folder, including ones that were skipped and ones
-                    // owned by running instances.
-                    foreach (var directory in recoverInfoDirs)
+                    // This deletes only the folders that were offered; skipped folders and ones
+                    // owned by running instances are left alone.
+                    foreach (var directory in recoverFromFilePaths)
                     {
-                        Directory.Delete(directory, true);
+                        Directory.Delete(directory.DirectoryPath, true);
                     }
                 }
 
@@ -262,8 +262,8 @@ namespace App.ResourceLogs
             var interval = projectController.GetHostWindow()?.AppSettingsStorage?.MinutesBetweenAutoRecoverySave ?? 0;
             if (interval > 0)
             {
-                // The handle StartCountdown returns is not kept, so countdownHandle stays null.
-                projectController.GetHostWindow()?.StartCountdown(interval * 60 * 1000, null, this.OnCountdownElapsed);
+                // The handle StartCountdown returns is kept so the countdown can be cancelled later.
+                this.countdownHandle = projectController.GetHostWindow()?.StartCountdown(interval * 60 * 1000, null, this.OnCountdownElapsed);
             }
         }
 
