@@ -13,8 +13,8 @@ namespace App.Resources
         /// </summary>
         public static IEnumerable<T> AsLazyEnumerable<T>(this IEnumerable<T> source)
         {
-            // The enumerator itself is never disposed; only the items are.
-            IEnumerator<T> enumerator = source.GetEnumerator();
+            // The enumerator is disposed when enumeration ends or the caller stops; each item is disposed as well.
+            using (IEnumerator<T> enumerator = source.GetEnumerator())
             while (enumerator.MoveNext())
             {
                 // An item that is not IDisposable gives a null using target, which is skipped.
