@@ -38,9 +38,9 @@ namespace App.Resources
 				string jsonString = null;
 				try
 				{
-					// A non-blank ArcGISSolveUrl setting is used as the token endpoint in place of
+					// A non-blank ArcGISTokenUrl setting is used as the token endpoint in place of
 					// the default token URL.
-					jsonString = web.Post((string.IsNullOrWhiteSpace(Settings.Default.ArcGISSolveUrl) ? _tokenUrl : Settings.Default.ArcGISSolveUrl), args, "application/x-www-form-urlencoded");
+					jsonString = web.Post((string.IsNullOrWhiteSpace(Settings.Default.ArcGISTokenUrl) ? _tokenUrl : Settings.Default.ArcGISTokenUrl), args, "application/x-www-form-urlencoded");
 				}
 				catch
 				{
@@ -50,8 +50,10 @@ namespace App.Resources
 				}
 
 				var jsonResult = JObject.Parse(jsonString);
-				_accessToken = jsonResult["access_token"].ToString();
-				var expiresIn = jsonResult["expires_in"].ToString();
+				_accessToken = jsonResult["access_token"]?.ToString();
+				if (_accessToken == null)
+					return null;
+				var expiresIn = jsonResult["expires_in"]?.ToString();
 
 				// One minute is subtracted from expires_in, e.g. 7200 seconds gives reuse for 7140
 				// seconds; an unparsable value keeps the token for one minute only.
