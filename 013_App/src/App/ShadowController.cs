@@ -143,7 +143,7 @@ namespace App
 
         public void OnPreViewportUpdate(OgreBindingInterfaces.IOgreViewport view)
         {
-            if (this.shadowTechnique != null)
+            if (this.shadowTechnique != null && view.ShadowsEnabled)
             {
                 this.shadowTechnique.UpdateCamera(view.Camera);
             }
@@ -151,7 +151,7 @@ namespace App
 
         public void OnPostViewportUpdate(OgreBindingInterfaces.IOgreViewport view)
         {
-            if (this.shadowTechnique != null)
+            if (this.shadowTechnique != null && view.ShadowsEnabled)
             {
                 this.shadowTechnique.EndUpdateCamera(view.Camera);
             }
