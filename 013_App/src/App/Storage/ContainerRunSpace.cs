@@ -1128,10 +1128,10 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		if (base.IsReportable())
 		{
 			var indexer = StatisticFlag.Member1;
-			reportStatistics.ReportStatistic(QueueStatisticNames.bJy, StatisticGroup.bjj, StatisticSubject.bJc, this, this.SecondaryInflowDelta(), null, indexer, UnitType.Volume);
+			reportStatistics.ReportStatistic(QueueStatisticNames.bJy, StatisticGroup.bjj, StatisticSubject.bJc, this, this.SecondaryInflowDelta(), null, indexer, UnitType.Weight);
 			reportStatistics.ReportStatistic(QueueStatisticNames.bJz, StatisticGroup.bjj, StatisticSubject.bJc, this, this.SecondaryOutflowDelta(), null, indexer, UnitType.Weight);
 			reportStatistics.ReportStatistic(QueueStatisticNames.bJY, StatisticGroup.bjj, StatisticSubject.bJc, this, this.PrimaryInflowDelta(), null, indexer, UnitType.Volume);
-			reportStatistics.ReportStatistic(QueueStatisticNames.bJZ, StatisticGroup.bjj, StatisticSubject.bJc, this, this.PrimaryOutflowDelta(), null, indexer, UnitType.Weight);
+			reportStatistics.ReportStatistic(QueueStatisticNames.bJZ, StatisticGroup.bjj, StatisticSubject.bJc, this, this.PrimaryOutflowDelta(), null, indexer, UnitType.Volume);
 
 			base.GetReportedStatistics(reportStatistics);
 		}
