@@ -367,9 +367,8 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 		public override void Initialize(bool initializeValues, bool initializeStatistics)
 		{
 			base.Initialize(initializeValues, initializeStatistics);
-			// Values have to be initialized before statistics. The statistics branch dereferences
-			// timeCollector, which is created only here; calling with initializeStatistics alone
-			// before any value initialization throws.
+			// Values have to be initialized before statistics. Both branches create a fresh
+			// timeCollector, so initializing statistics alone also discards earlier observations.
 			if(initializeValues)
 			{
 				SetUnitType((UnitType)statisticElement.UnitsSetting().GetEnumValue(this, ParentObjectRunSpace2));
@@ -431,6 +430,7 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 				{
 					interval = StatisticConfidenceIntervalType.None;
 				}
+				timeCollector = new TimeCollector(this);
 				timeCollector.SetConfidenceIntervalType(interval);
 				SetLastObservation(double.NaN);
 			}
@@ -438,7 +438,7 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 
 		/// <summary>
 		/// Clear drops the collector and every observer. After it, statistics read as Count 0 and
-		/// NaN elsewhere, and RecordValue ignores input until values are initialized again.
+		/// NaN elsewhere, and RecordValue ignores input until it is initialized again.
 		/// </summary>
 		public override void Clear(ResultKind kind)
 		{
