@@ -59,10 +59,11 @@ get
 if (IsAReference()==false && RealValue >= 0)
 {
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
-// The index is bounds-checked because RealValue may come from a definition that has since changed.
-if (RealValue < ac.Cb().Length)
+// The name is found by the value's position in the value array, which is bounds-checked because RealValue may come from a definition that has since changed.
+int ae= System.Array.IndexOf(ac.Cc(),(int)RealValue);
+if (ae >= 0 && ae < ac.Cb().Length)
 {
-string ad= ac.Cb()[(int)RealValue];
+string ad= ac.Cb()[ae];
 if (string.IsNullOrEmpty(ad)==false)
 return ad;
 }
