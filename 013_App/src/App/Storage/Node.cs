@@ -216,7 +216,7 @@ namespace App.Storage
                         bool allBlocked = true;
                         foreach (TransferNode node in _routeMonitors.Keys)
                         {
-                            if (!CanRouteTo(entity, node))
+                            if (CanRouteTo(entity, node))
                             {
                                 allBlocked = false;
                                 break;
