@@ -428,7 +428,7 @@ namespace App.Storage
             }
 
             // The stopping condition is evaluated on every recorded snapshot, but only when
-            // Initialize found it set to 1. Any positive result asks the time source to stop the
+            // Initialize found it set. Any positive result asks the time source to stop the
             // run.
             if (_checkStoppingCondition && (double)_instance.GetStoppingCondition().Evaluate(this, ParentObjectRunSpace2) > 0d)
             {
@@ -561,10 +561,9 @@ namespace App.Storage
                     }
 
                     _logObservations = _instance.GetLogObservations().GetValue(this, ParentObjectRunSpace2);
-                    // This flag is cached once per design initialization, so the condition's
-                    // numeric value is compared with exactly 1 here. The stop test at each
-                    // snapshot accepts any positive value.
-                    _checkStoppingCondition = _instance.GetStoppingCondition().GetNumericValue(this, ParentObjectRunSpace2) == 1d;
+                    // This flag is cached once per design initialization and only records whether
+                    // a condition is set. The stop test at each snapshot accepts any positive value.
+                    _checkStoppingCondition = !string.IsNullOrWhiteSpace(_instance.GetStoppingCondition().GetExpressionText());
                     _collector = new StateCollector(this);
                 }
             }
