@@ -920,6 +920,7 @@ namespace App.Storage
       adjusted.Clear();
 
       placementEntries.Clear();
+      markers.Clear();
       levelColors.Clear();
       levelsDirty = false;
 
