@@ -87,7 +87,8 @@ namespace App.Storage
 		{
 			// Walks up the parent chain; meeting this instance again means the links form a cycle,
 			// which is reported once.
-			for (global::Engine.ICostCenter costCenter = ParentCostCenter; costCenter != null; costCenter = costCenter.ParentCostCenter)
+			System.Collections.Generic.HashSet<global::Engine.ICostCenter> visited = new System.Collections.Generic.HashSet<global::Engine.ICostCenter>();
+			for (global::Engine.ICostCenter costCenter = ParentCostCenter; costCenter != null && visited.Add(costCenter); costCenter = costCenter.ParentCostCenter)
 			{
 				if ((object)costCenter == (object)this)
 				{
