@@ -241,8 +241,8 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 			}
 			if(stopRunEnabled)
 			{
-				// Stopping requires two things: the flag was exactly 1.0 at initialization, and
-				// the same expression, evaluated again at this observation, is above zero.
+				// Stopping requires two things: a condition is set, and it is above zero at this
+				// observation.
 				if(statisticElement.ReportingFlagSetting().Evaluate(this, ParentObjectRunSpace2) > 0)
 				{
 					if(TraceFlag)
@@ -397,9 +397,8 @@ using IResultsIdentity = global::Containers.IResultsIdentity;
 				SetResultsObjectName(info.Description);
 				SetResultsFullDataSource(info.Title);
 				SetTallyEnabled(statisticElement.TallyEnabledSetting().GetValue(this, ParentObjectRunSpace2));
-				// This check is an exact equality with 1.0, while RecordValue uses "> 0". A value
-				// such as 2 here leaves stopping disabled.
-				stopRunEnabled = statisticElement.ReportingFlagSetting().GetValue(this, ParentObjectRunSpace2) == 1.0;
+				// This only records whether a stopping condition is set; RecordValue evaluates it.
+				stopRunEnabled = !global::System.String.IsNullOrWhiteSpace(statisticElement.ReportingFlagSetting().GetExpressionText());
 				// A new collector is created on each value initialization, which discards
 				// everything counted before. Observers are kept.
 				timeCollector = new TimeCollector(this);
