@@ -459,6 +459,20 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_state_statistics_stopping_condition_that_holds_later_in_the_run_stops_the_run_then()
+        {
+            ExperimentRunner model = NewModel();
+            var statistic = (StateStatisticElement)model.aY().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(model.Model.ay()), "ServedCount", ElementScope.Public);
+            statistic.GetStateVariableName().HXJ = "Served";
+            statistic.GetStoppingCondition().StringValue = "Served >= 3";
+            model.RunFast(null);
+
+            // False when the run starts; the third entity leaves at 2.5 hours.
+            Assert.Equal(2.5, Clock(model).CurrentTime(), 9);
+            Assert.Equal(3.0, Served(model));
+        }
+
+        [Fact]
         public void A_run_of_a_process_whose_triggering_event_names_nothing_is_refused_with_the_run_error()
         {
             ExperimentRunner model = NewModel("Missing.Event");
