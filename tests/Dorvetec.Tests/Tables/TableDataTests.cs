@@ -116,5 +116,21 @@ namespace Dorvetec.Tests.Tables
             Assert.Equal(new DateTime(2024, 1, 2), rows[0][0].GetNativeObject());
             Assert.Equal(new DateTime(2024, 1, 3), rows[1][0].GetNativeObject());
         }
+
+        [Fact]
+        public void A_table_column_input_parameter_over_a_row_range_keeps_its_zero_rows_while_ignore_zeroes_is_off()
+        {
+            Table2 table = GridDataProviderTests.NewTable(out DorvetecApp::Commands.ProjectController controller, "#Qty");
+            foreach (string qty in new[] { "0", "2", "4" })
+                table.GetNameStore().GetRows().AddNew()[0].NewCellValue = qty;
+            var model = controller.GetProjectContext().A().Models[0].GetFacility();
+            var parameter = new DorvetecApp::App.Properties.TableColumnParameter(model);
+            model.GetInputParameters().Add(parameter);
+            parameter.SetTableColumnText(table.Name + ".Qty");
+            parameter.SetStartRow("1");
+            parameter.SetEndRow("3");
+
+            Assert.Equal(3, parameter.GetNumberOfDataSamplesForBootstrap(model.ParentElement));
+        }
     }
 }
