@@ -82,13 +82,13 @@ namespace App.Support
 		/// </summary>
 		private IEnumerable<NamedDataBinding> GetAllTableDataBindings()
 		{
-			// If Table or its parent is null, both sequences are null and the Concat below throws.
+			// If Table or its parent is null, both sequences are null and are treated as empty.
 			var tables = Table?.Parent?.cC().OfType<Table2>().Select(this.GetBindingInfoFor).Where(t => t != null);
 			var elements = Table?.Parent?.EnumerateIntelligentObjects().Select(this.GetBindingInfoFor).Where(t => t != null);
 
 			// Tables come before intelligent objects, matching the lookup order of the name
 			// indexer.
-			return tables.Concat(elements);
+			return (tables ?? Enumerable.Empty<NamedDataBinding>()).Concat(elements ?? Enumerable.Empty<NamedDataBinding>());
 		}
 
 		public Int32 Count
