@@ -237,11 +237,12 @@ namespace App.Support
                     if (followNode)
                     {
                         TransferNode targetNode = this.GetLogicNode();
-                        // A node that targets itself is reported as an error. The walk still
-                        // continues after the report.
+                        // A node that targets itself is reported as an error. The walk stops
+                        // after the report.
                         if ((targetNode != null) && (targetNode == this.nodeRunSpace))
                         {
                             ErrorReporter.Report(this.nodeRunSpace, (PropertyInstance)this.externalNode.GetNodeProperty(), string.Format(ResourceStrings.kZ(), targetNode.HierarchicalName, this.externalNode.Name));
+                            return null;
                         }
                         if (targetNode != null && targetNode.NeedsDefaultCostCenter())
                         {
