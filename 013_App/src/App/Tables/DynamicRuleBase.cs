@@ -109,11 +109,14 @@ namespace App.Tables
             PropertyDefinitionSet context = backup.Item3;
             object modDefault = backup.Item4;
 
-            DynamicPropertyDefaultValueList defaultVals = GetBagFor(context);
-            defaultVals.Clear();
-            foreach (DefaultSubPropertyValue val in old)
+            if (old != null)
             {
-               defaultVals.Add(val);
+               DynamicPropertyDefaultValueList defaultVals = GetBagFor(context);
+               defaultVals.Clear();
+               foreach (DefaultSubPropertyValue val in old)
+               {
+                  defaultVals.Add(val);
+               }
             }
 
             modDefault = base.RestoreDefaultValue(modDefault);
