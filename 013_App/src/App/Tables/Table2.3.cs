@@ -535,9 +535,9 @@ namespace App.Tables
                                     // resolves to the same row. The search stops on the first key
                                     // column that is missing from the source, has no value, has no
                                     // cached row for its value, or points to a different row than
-                                    // the earlier key columns did. If key columns after the first
-                                    // one fail, the row found by the earlier ones is still kept as
-                                    // the match.
+                                    // the earlier key columns did. In the first three cases the
+                                    // row found by the earlier key columns is still kept as the
+                                    // match; in the last, no existing row is matched.
                                     foreach (PropertyDefinition col in indexingColumns)
                                     {
                                         int i = columnIndices[col.RowIndex];
@@ -565,11 +565,13 @@ namespace App.Tables
                                             break;
 
                                         // Two key columns pointing at different rows means the key
-                                        // is ambiguous. The row matched by the earlier columns is
-                                        // kept, and the loop stops.
+                                        // is ambiguous. No existing row is matched, and the loop
+                                        // stops.
                                         if (matchingRow != null && matched != matchingRow)
                                         {
                                             // reject the match...
+                                            matchingRow = null;
+                                            matchColumn = null;
                                             break;
                                         }
 
