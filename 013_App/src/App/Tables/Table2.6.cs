@@ -437,7 +437,9 @@ namespace App.Tables
         {
             // Row indexes are refreshed only when a tracker actually moved rows and there are
             // targets or states that depend on those indexes.
-            if ((GetExportTracker().A(fromIndex, toIndex, count) && GetScopeContext().bG().Count > 0) || (GetChildCollection().A(fromIndex, toIndex, count) && GetScopeContext().bF() > 0))
+            bool exportMoved = GetExportTracker().A(fromIndex, toIndex, count);
+            bool childMoved = GetChildCollection().A(fromIndex, toIndex, count);
+            if ((exportMoved && GetScopeContext().bG().Count > 0) || (childMoved && GetScopeContext().bF() > 0))
             {
                 GetNameStore().Rows.i();
             }
