@@ -51,6 +51,8 @@ namespace App.Tables
                 {
                     var cell = row[column.dup];
                     var value = cell.HXJ;
+                    if (value == null)
+                        continue;
                     PropertyInstance first = null;
                     if (firstByValue.TryGetValue(value, out first))
                     {
