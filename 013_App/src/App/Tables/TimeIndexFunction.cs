@@ -39,9 +39,8 @@ namespace App.Tables
             if (!objectReference.a().TimeIndexed)
             {
                 errorReporter.ReportError(String.Format(ResourceStrings.Ly(), objectReference.a().Name, PropertyNames.TimeIndexedRowName), tokenRunSpace, objectRunSpace, globalToken);
-                // The value is written above the table reference and the index is advanced, which
-                // differs from the other error paths.
-                valueStack[valueStackRowIndex++] = new ExpressionValue(0.0);
+                // The value replaces the table reference in place, keeping the stack aligned.
+                valueStack[pushStackRowIndex] = new ExpressionValue(0.0);
                 return Handle.Zero;
             }
 
