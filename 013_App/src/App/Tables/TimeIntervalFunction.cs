@@ -127,10 +127,12 @@ namespace App.Tables
             }
 
             int recordNumber = objectReference.a().A(objectReference.b(), tokenRunSpace, tableElementRunSpace, destinationTimeReference);
-            // A negative row is reported, but indexing still uses it below.
+            // A negative row is reported and a zero value is pushed instead.
             if (recordNumber < 0)
             {
                 errorReporter.ReportError(String.Format(ResourceStrings.mS(), objectReference.a().Name + "." + this.dur.Name, PropertyNames.TimeIndexedValueName, objectReference.a().Name), tokenRunSpace, objectRunSpace, globalToken);
+                valueStack[pushStackRowIndex] = new ExpressionValue(0.0);
+                return Handle.Zero;
             }
 
             if (objectReference.a().bZ().aX())
