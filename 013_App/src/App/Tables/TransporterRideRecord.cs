@@ -497,13 +497,13 @@ namespace App.Tables {
 
       if (tableRows != null) {
         foreach (RowRef rowRef in tableRows)
-          rowRef.Table.GetNameStore().AttachValueHandlers(gpil, propertyBagDefinition, rowRef.Row, EntityName, dynamicOnly ? TableGridBinder.ValueMode.Both : TableGridBinder.ValueMode.DynamicOnly, ref pos);
+          rowRef.Table.GetNameStore().AttachValueHandlers(gpil, propertyBagDefinition, rowRef.Row, EntityName, dynamicOnly ? TableGridBinder.ValueMode.DynamicOnly : TableGridBinder.ValueMode.Both, ref pos);
       }
       if (null != model) {
         RefSetCache transporterRows = model.GetTables().BuildRunSpace(TransporterName);
         if (transporterRows.GetRows() != null) {
           foreach (RowRef rowRef in transporterRows.GetRows())
-            rowRef.Table.GetNameStore().AttachValueHandlers(gpil, propertyBagDefinition, rowRef.Row, TransporterName, dynamicOnly ? TableGridBinder.ValueMode.Both : TableGridBinder.ValueMode.DynamicOnly, ref pos);
+            rowRef.Table.GetNameStore().AttachValueHandlers(gpil, propertyBagDefinition, rowRef.Row, TransporterName, dynamicOnly ? TableGridBinder.ValueMode.DynamicOnly : TableGridBinder.ValueMode.Both, ref pos);
         }
       }
 
