@@ -1695,7 +1695,8 @@ namespace App.Tokens
 					{
 						this.SetObjectVisible(node, true);
 						// Should have a graphic this time
-						return this.ReadObjectXml(reader, A0, node);
+						if (this.ContainsObject(node))
+							return this.ReadObjectXml(reader, A0, node);
 					}
 				}
 			}
@@ -2349,6 +2350,8 @@ namespace App.Tokens
 					agentSymbol = null;
 				}
 			}
+
+			base.Dispose(disposing);
 		}
 
 		#region Look-up link elements
