@@ -157,8 +157,8 @@ namespace App.Tokens
                     }
                 }
 
-                // Only the rescaled copies made above are disposed. When no rescale was needed,
-                // the scaled reference is the same object as the loaded bitmap and is left alone.
+                // The rescaled copies made above are disposed here. When no rescale was needed,
+                // the scaled reference is the same object as the loaded bitmap, disposed below.
                 if ((object)image1Scaled != image1)
                 {
                     image1Scaled?.Dispose();
@@ -173,6 +173,10 @@ namespace App.Tokens
                 {
                     image3Scaled?.Dispose();
                 }
+
+                image1?.Dispose();
+                image2?.Dispose();
+                image3?.Dispose();
 
                 // The packed result goes to a new temporary .png, and the returned path is what
                 // the caller loads.
