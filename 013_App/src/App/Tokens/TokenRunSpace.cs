@@ -428,6 +428,7 @@ namespace App.Tokens
             subscriptions.Clear();
 
             SetProcessFlow(null);
+            ActiveResource = null;
 
             simulationHost = null;
             Phase = -1;
