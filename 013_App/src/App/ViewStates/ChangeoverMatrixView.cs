@@ -114,8 +114,8 @@ namespace App.ViewStates
         }
 
         /// <summary>
-        /// Disposes the matrix only while the removal is not applied; once applied, the matrix
-        /// stays alive for undo.
+        /// Disposes the matrix only once the removal is applied; while unapplied, the matrix
+        /// is still in the facility list.
         /// </summary>
         private class DeleteMatrixCommand : ListRemoveCommand<ChangeoverMatrix2>, IDisposable
         {
@@ -135,7 +135,7 @@ namespace App.ViewStates
 
             public void Dispose()
             {
-                if (!IsApplied()) GetItem().Dispose();
+                if (IsApplied()) GetItem().Dispose();
             }
         }
 
