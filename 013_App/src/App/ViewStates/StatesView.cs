@@ -118,7 +118,10 @@ namespace App.ViewStates
 
 		public void Cut(ISessionProvider clipboard)
 		{
-			CopySelectedState(clipboard, DeleteState);
+			if (CanCreateState())
+			{
+				CopySelectedState(clipboard, DeleteState);
+			}
 		}
 
 		public bool HasSelection()
@@ -208,7 +211,7 @@ namespace App.ViewStates
 				StateVariable2 state = GetSelectedDescriptor().Item as StateVariable2;
 				// Moves apply only to states owned by this context; inherited states are never
 				// reordered from here.
-				if (state.IsOwnedBy(mContext))
+				if (state != null && state.IsOwnedBy(mContext))
 				{
 					StateCollection container = state.Owner;
 					if (container != null)
