@@ -50,9 +50,8 @@ namespace Targets
                     if (!tableRefInfo.Table.TimeIndexed)
                     {
                         errorReporter.ReportError(String.Format(ResourceStrings.Ly(), tableRefInfo.Table.Name, PropertyNames.TimeIndexedRowName), tokenRunSpace, objectRunSpace, globalToken);
-                        // This writes above the element slot and advances the index, leaving the
-                        // element slot unchanged.
-                        valueStack[valueStackRowIndex++] = new ExpressionValue(0.0);
+                        // The value replaces the element slot in place, keeping the stack aligned.
+                        valueStack[nextRowIndex] = new ExpressionValue(0.0);
                         return Handle.Zero;
                     }
 
