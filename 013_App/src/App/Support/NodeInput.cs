@@ -166,7 +166,7 @@ namespace App.Support
                 case NodeInputLogicType.Node:
                 {
                     TransferNode targetNode = this.GetLogicNode();
-                    if (targetNode == null)
+                    if (targetNode == null || targetNode == this.nodeRunSpace)
                     {
                         return false;
                     }
