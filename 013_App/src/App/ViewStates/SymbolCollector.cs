@@ -213,7 +213,7 @@ namespace App.ViewStates
 			{
 				// The symbol is already in the store at this point. AddSymbolCommand.Do is
 				// expected to run only after an Undo has set the location.
-				GetController().GetProjectContext().CommandManager.Execute(new AddSymbolCommand(_model, symbol), null, null);
+				GetController().GetProjectContext().CommandManager.Execute(new AddSymbolCommand(model, symbol), null, null);
 			}
 		}
 
