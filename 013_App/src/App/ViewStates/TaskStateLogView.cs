@@ -24,7 +24,7 @@ namespace App.ViewStates
     internal abstract class TaskStateLogView : LogViewBase<TaskStateRecord, TaskStateLog, ProcessCollection>, IDisposable
     {
         private string _filter;
-        private int _taskId;
+        private int _taskId = -1;
         private string _stateName;
         private ProcessCollection _column;
         private string _expressionValue;
@@ -125,8 +125,8 @@ namespace App.ViewStates
 
             IEnumerable<TaskStateRecord> result = ((IEnumerable<TaskStateRecord>)CurrentLog()).AsEnumerable();
 
-            // _taskId is 0 by default and after every clear, and 0 passes this >= 0 test. So the
-            // task id filter is applied even when no task filter was set.
+            // _taskId is -1 by default and after every clear, so the task id filter is applied
+            // only when a task filter was set.
             if (_taskId >= 0)
             {
                 result = result.Where(Filter_TaskID);
@@ -236,8 +236,8 @@ namespace App.ViewStates
         {
             // clear out any previous programmatic filters
             _filter = null;
-            // The id is reset to 0, not to a negative value.
-            _taskId = 0;
+            // The id is reset to -1, meaning no task filter.
+            _taskId = -1;
             _stateName = null;
             _column = null;
             _expressionValue = null;
