@@ -312,7 +312,15 @@ internal class NeuralNetworkTrainerForm : DevExpress.XtraBars.Ribbon.RibbonForm
                 };
             }
         }, _trainingCancellationTokenSource.Token);
-        var trainedModel = await localTask;
+        TrainingOutcome trainedModel;
+        try
+        {
+            trainedModel = await localTask;
+        }
+        catch (OperationCanceledException)
+        {
+            trainedModel = default;
+        }
         // Training has already returned. Cancelling this token only stops the progress poller,
         // which would otherwise loop forever. The source is disposed below, so nothing may hold
         // its token after this method ends.
