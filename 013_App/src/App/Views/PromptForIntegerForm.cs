@@ -28,8 +28,13 @@ namespace App.Views
 			if ((validator_ != null) && (newIntegerTextBox_.Text != string.Empty))
 			{
 				int integerValue;
-                // If parsing fails, integerValue stays 0 and the rule is checked against 0.
-                int.TryParse(newIntegerTextBox_.Text, out integerValue);
+                // If parsing fails, the text is rejected before the rule is checked.
+                if (!int.TryParse(newIntegerTextBox_.Text, out integerValue))
+                {
+                    errorProvider_.SetError(newIntegerTextBox_, "Enter a whole number.");
+                    e.Cancel = true;
+                    return;
+                }
 
 				string msg = validator_(integerValue);
 				// A null or empty message means the value is accepted; any other text blocks
