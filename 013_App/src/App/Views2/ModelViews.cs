@@ -1106,12 +1106,13 @@ namespace App.Containers
 			// manager and keeps reacting to its events.
 			runningProcess.AddProcessAdded(OnProcessAdded);
 			runningProcess.AddProcessRemoved(OnProcessRemoved);
-			// OnProcessReplaced is registered through AddProcessAdded, the same hook as
-			// OnProcessAdded, and CheckCloseView removes it through RemoveProcessAdded, so any
-			// change to how it is registered must be mirrored on close.
+			// OnProcessReplaced goes through the AddProcessAdded overload for PairEventArgs, which
+			// hooks the replaced event, and CheckCloseView removes it through the matching
+			// RemoveProcessAdded overload, so any change to how it is registered must be mirrored
+			// on close.
 			runningProcess.AddProcessAdded(OnProcessReplaced);
-			// OnProcessShown is registered through AddProcessAdded as well, and it is removed
-			// through RemoveProcessAdded in CheckCloseView.
+			// OnProcessShown goes through the overload for ChangeEventArgs, which hooks the
+			// selection event, and it is removed through the matching overload in CheckCloseView.
 			runningProcess.AddProcessAdded(OnProcessShown);
 			_stepSetPanel = new StepSetPanel(projectInfo, runningProcess);
 
@@ -1191,10 +1192,9 @@ namespace App.Containers
 						object viewObject = null;
 						if (e.First != null)
 						{
-							// The outgoing process is looked up with the indexer rather than
-							// TryGetValue, so it has to have been recorded by an earlier add or
-							// replace.
-							viewObject = _processViews[e.First];
+							// The outgoing process is looked up with TryGetValue, so one with no
+							// recorded view leaves viewObject null.
+							_processViews.TryGetValue(e.First, out viewObject);
 							_processViews.Remove(e.First);
 						}
 
