@@ -145,7 +145,7 @@ namespace AutoCompleteProviders
 		{
 			// If two enum types match the identifier under NameComparer.A, the first one in
 			// AllEnumTypes wins.
-			Type type = Dorvetec.DorvetecEnums.DorvetecDefaultEnums.AllEnumTypes.FirstOrDefault((Type x) => NameComparer.A(identifier, x.Name));
+			Type type = Dorvetec.DorvetecEnums.DorvetecDefaultEnums.AllEnumTypes.FirstOrDefault((Type x) => x != null && NameComparer.A(identifier, x.Name));
 			if (!(type != null))
 			{
 				return null;
