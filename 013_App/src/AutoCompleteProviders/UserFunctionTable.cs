@@ -156,8 +156,9 @@ namespace AutoCompleteProviders
 				_sortedEntries.Sort( entryComparison );
 				break;
 			case ListChangedType.ItemChanged:
-				// An edit to X can move an entry, so the copy is sorted again. No entries are
-				// added or removed here.
+				// An edit to X can move an entry, and an entry may be replaced by index, so the
+				// copy is rebuilt from the list and sorted again.
+				_sortedEntries = new List<FunctionTableEntry>( this );
 				_sortedEntries.Sort( entryComparison );
 				break;
 			case ListChangedType.Reset:
