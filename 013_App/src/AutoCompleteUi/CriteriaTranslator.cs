@@ -32,7 +32,12 @@ namespace AutoCompleteUi {
             /// dropped, the result is an empty string, meaning no filter.
             /// </summary>
             public string Translate(string filter) {
-                var criteria = CriteriaOperator.Parse(filter, out _);
+                CriteriaOperator criteria;
+                try {
+                    criteria = CriteriaOperator.Parse(filter, out _);
+                } catch(CriteriaParserException) {
+                    return filter;
+                }
                 if(criteria is null)
                     return filter;
                 var res = criteria.Accept(this);
@@ -45,9 +50,9 @@ namespace AutoCompleteUi {
             /// when any child is dropped.
             /// </summary>
             public CriteriaOperator Visit(JoinOperand theOperand) {
-                CriteriaOperator containerExpressionConverted = theOperand.Condition.Accept(this);
-                CriteriaOperator aggregatedExpressionConverted = theOperand.AggregatedExpression.Accept(this);
-                if(containerExpressionConverted is null || aggregatedExpressionConverted is null)
+                CriteriaOperator containerExpressionConverted = theOperand.Condition?.Accept(this);
+                CriteriaOperator aggregatedExpressionConverted = theOperand.AggregatedExpression?.Accept(this);
+                if((theOperand.Condition is not null && containerExpressionConverted is null) || (theOperand.AggregatedExpression is not null && aggregatedExpressionConverted is null))
                     return null;
                 return new JoinOperand(theOperand.JoinTypeName, containerExpressionConverted, theOperand.AggregateType, aggregatedExpressionConverted);
             }
@@ -56,11 +61,11 @@ namespace AutoCompleteUi {
             }
             public CriteriaOperator Visit(AggregateOperand theOperand) {
                 // A collection property that is missing, or that does not stay an OperandProperty,
-                // drops the aggregate, as does a missing condition or expression.
+                // drops the aggregate, as does a condition or expression that is dropped.
                 var collectionProperty = theOperand.CollectionProperty?.Accept(this) as OperandProperty;
                 CriteriaOperator condition = theOperand.Condition?.Accept(this);
                 CriteriaOperator expression = theOperand.AggregatedExpression?.Accept(this);
-                if(condition is null || expression is null || collectionProperty is null)
+                if((theOperand.Condition is not null && condition is null) || (theOperand.AggregatedExpression is not null && expression is null) || collectionProperty is null)
                     return null;
                 return new AggregateOperand(collectionProperty, expression, theOperand.AggregateType, condition);
             }
