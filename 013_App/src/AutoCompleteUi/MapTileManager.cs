@@ -88,17 +88,24 @@ internal class MapTileManager : IDisposable
 			}
 			requests = requests.Where((TileRequest request) => !hashSet2.Contains(request.Key)).ToArray();
 		}
-		// Layers are built after the lock is released, so these additions to the dictionary happen
-		// outside syncRoot.
+		// Each layer is built and added to the dictionary under syncRoot, skipping keys that
+		// already have a layer.
 		TileRequest[] array2 = requests;
 		foreach (TileRequest request in array2)
 		{
-			Vector3 vector = projection.B(request.MinPoint);
-			Vector3 vector2 = projection.B(request.MaxPoint);
-			// Only x and z of the projected points are used, giving the tile's corners on the
-			// ground plane.
-			ViewportMapLayer value = new ViewportMapLayer(this.sceneDisplay, this.sceneManager, new Vector2(vector.x, vector.z), new Vector2(vector2.x, vector2.z), this, request);
-			this.layers[request.Key] = value;
+			lock (this.syncRoot)
+			{
+				if (this.layers.ContainsKey(request.Key))
+				{
+					continue;
+				}
+				Vector3 vector = projection.B(request.MinPoint);
+				Vector3 vector2 = projection.B(request.MaxPoint);
+				// Only x and z of the projected points are used, giving the tile's corners on the
+				// ground plane.
+				ViewportMapLayer value = new ViewportMapLayer(this.sceneDisplay, this.sceneManager, new Vector2(vector.x, vector.z), new Vector2(vector2.x, vector2.z), this, request);
+				this.layers[request.Key] = value;
+			}
 		}
 		this.sceneDisplay.RaiseFrame();
 	}
