@@ -136,7 +136,11 @@ namespace AutoCompleteUi
                                 // DrawTexture uses before drawing.
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                 {
-                                    System.Drawing.Image loadedImage = System.Drawing.Image.FromStream((System.IO.Stream)stream);
+                                    System.Drawing.Image loadedImage;
+                                    using (System.Drawing.Image decoded = System.Drawing.Image.FromStream((System.IO.Stream)stream))
+                                    {
+                                        loadedImage = new System.Drawing.Bitmap(decoded);
+                                    }
                                     this.image = loadedImage;
                                     this.display.GetEngine().GetTextureManager().UpdateDynamicTexture(this.texture);
                                     this.display.RaiseFrame();
@@ -279,10 +283,14 @@ namespace AutoCompleteUi
             ((IDisposable)this.overlay).Dispose();
             this.cancellation.Cancel();
             this.cancellation.Dispose();
-            // The load task is waited on after cancellation and before the texture is removed, so
-            // the loader cannot update a removed texture. The loader swallows all exceptions, so
-            // this wait does not throw from them.
-            this.loadTask.Wait();
+            // Without a synchronization context the load task is waited on after cancellation and
+            // before the texture is removed, so the loader cannot update a removed texture. With a
+            // context the loader resumes here and sees cancellation first. The loader swallows all
+            // exceptions, so this wait does not throw from them.
+            if (SynchronizationContext.Current == null)
+            {
+                this.loadTask.Wait();
+            }
             this.display.GetEngine().GetMaterialManager().RemoveMaterial(this.materialName);
             this.display.GetEngine().GetTextureManager().RemoveTexture(this.texture);
         }
