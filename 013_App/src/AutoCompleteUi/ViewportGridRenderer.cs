@@ -23,6 +23,7 @@ namespace AutoCompleteUi
         private IOgreCamera lastCamera;
         private bool lastParallel;
         private Vector3 lastCameraPosition;
+        private Vector3 lastCameraDirection;
         private double lastNearClipDistance;
         private Radian lastFovY;
         private double lastAspectRatio;
@@ -75,7 +76,7 @@ namespace AutoCompleteUi
         {
         new UnitScale
         {
-        Factor = 10000.0,
+        Factor = 1000000.0,
         Suffix = "um",
         },
         new UnitScale
@@ -393,7 +394,7 @@ namespace AutoCompleteUi
         {
             if (measureOverlay == null)
             {
-                measureOverlay = sceneDisplay.GetEngine().j().CreateOverlay(viewport.TargetName + "::GridMeasureOverlay");
+                measureOverlay = sceneDisplay.GetEngine().j().CreateOverlay(viewport.TargetName + "::" + viewport.ZOrder + "::GridMeasureOverlay");
                 measureOverlay.Show();
             }
 
@@ -576,6 +577,11 @@ namespace AutoCompleteUi
         private void BuildGrid()
         {
             int actualWidth = (int)viewport.ActualWidth;
+            if (actualWidth <= 0)
+            {
+                return;
+            }
+
             CameraGeometry.ViewBounds bounds = CameraGeometry.ComputeViewBounds(viewport.Camera);
             double width = bounds.Width;
             double height = bounds.Height;
@@ -615,7 +621,7 @@ namespace AutoCompleteUi
             {
                 while (density < 10.0)
                 {
-                    density *= 10.0;
+                    density *= majorEvery;
                     steps++;
                 }
 
@@ -626,7 +632,7 @@ namespace AutoCompleteUi
                 while (density > (double)(majorEvery * 10))
                 {
                     steps++;
-                    density /= 10.0;
+                    density /= majorEvery;
                 }
 
                 spacing = Math.Pow(1.0 / (double)majorEvery, steps);
@@ -742,6 +748,12 @@ namespace AutoCompleteUi
             if (camera.Position != lastCameraPosition)
             {
                 lastCameraPosition = camera.Position;
+                result = true;
+            }
+
+            if (camera.Direction != lastCameraDirection)
+            {
+                lastCameraDirection = camera.Direction;
                 result = true;
             }
 
