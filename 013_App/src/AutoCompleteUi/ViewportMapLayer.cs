@@ -56,9 +56,6 @@ internal class ViewportMapLayer {
             var result = this.tile_load.Result;
             cached_texture = result.Item2;
         }
-        else {
-            this.ApplyTileAsync();
-        }
 
         var texture_unit_id = string.Empty;
         var alpha = 0.25;
@@ -86,6 +83,9 @@ internal class ViewportMapLayer {
         this.scene_node.Position = new(0, -0.05, 0);
         this.scene_node.AttachObject(this.manual_object);
 
+        if (cached_texture is null) {
+            this.ApplyTileAsync();
+        }
     }
 
 
