@@ -195,7 +195,7 @@ namespace Commands
             }
 
             // Generating data while a run is busy is refused.
-            if (this.ActiveRun.IsBusy())
+            if (this.ActiveRun?.IsBusy() == true)
             {
                 return false;
             }
