@@ -836,12 +836,12 @@ namespace Commands
 			}
 		}
 		/// <summary>
-		/// Unlike ExportSelectedTable, this does not check ActiveRun for null, creates no run
-		/// context, and uses RunStop with the save and filtered paths.
+		/// Unlike ExportSelectedTable, this creates no run context, and uses RunStop with the
+		/// save and filtered paths.
 		/// </summary>
 		private void ExportSecondarySelectedTable(CommandItem command)
 		{
-			if (!GetEngine().Bk() || GetViewForType42() == null)
+			if (!GetEngine().Bk() || GetViewForType42() == null || ActiveRun == null)
 			{
 				return;
 			}
