@@ -759,11 +759,15 @@ internal sealed partial class ProjectController : IDisposable
 				}
 				if (useTempFile)
 				{
-					// The result still reports success even when the copy over the target fails;
-					// only the error notification signals it.
-					if (saved && !host.CopyFile(tempPath, path) && notify)
+					// When the copy over the target fails, the result reports failure and the
+					// error notification signals it.
+					if (saved && !host.CopyFile(tempPath, path))
 					{
-						host.NotifyError(string.Format("There was a problem saving '{0}'.\nCould not copy '{1}' to '{0}'.\nThe file (if it exists), still holds its old contents.", path, tempPath), false);
+						saved = false;
+						if (notify)
+						{
+							host.NotifyError(string.Format("There was a problem saving '{0}'.\nCould not copy '{1}' to '{0}'.\nThe file (if it exists), still holds its old contents.", path, tempPath), false);
+						}
 					}
 					host.RemoveTemporaryFile(tempPath);
 				}
