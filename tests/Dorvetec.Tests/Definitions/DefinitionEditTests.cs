@@ -201,6 +201,16 @@ namespace Dorvetec.Tests.Definitions
         }
 
         [Fact]
+        public void A_lookup_table_row_replaced_in_place_is_the_one_interpolated()
+        {
+            var table = NewProject().Models[0].GetFacilityModel().GetLookupTables().AddNew();
+            table.Add(new DorvetecApp::AutoCompleteProviders.FunctionTableEntry { X = 0, Fx = 10 });
+            table.Add(new DorvetecApp::AutoCompleteProviders.FunctionTableEntry { X = 4, Fx = 30 });
+            table[1] = new DorvetecApp::AutoCompleteProviders.FunctionTableEntry { X = 4, Fx = 50 };
+            Assert.Equal(30, table.Interpolate(2));
+        }
+
+        [Fact]
         public void A_unit_type_set_in_a_real_propertys_grid_takes()
         {
             AddInDataSource project = NewProject();
