@@ -34,7 +34,8 @@ namespace Dorvetec.Tests.Results
 
         public void Dispose()
         {
-            Directory.Delete(folder, true);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
         }
 
         static T Field<T>(object owner, string name) =>
@@ -77,6 +78,15 @@ namespace Dorvetec.Tests.Results
                     Assert.Equal(new[] { "Summary", "", "Start Time: " + model.GetSettings().StartTime }, pages.Single());
                 }
             });
+        }
+
+        [Fact]
+        public void A_report_filter_that_does_not_parse_or_counts_a_collection_is_kept_when_its_parameters_are_filled_in()
+        {
+            // As ReportView fills a report's filter from its parameters, here none.
+            var filter = new DorvetecApp::AutoCompleteUi.CriteriaTranslator(new Dictionary<string, string>(), null, false);
+            Assert.Equal("[Name] =", filter.Translate("[Name] ="));
+            Assert.Equal("[Orders].Count() > 2 And [<Parts>][].Count() > 0", filter.Translate("[Orders].Count() > 2 And [<Parts>][].Count() > 0"));
         }
     }
 }
