@@ -150,9 +150,12 @@ namespace Commands {
             // Each reference item gets its own row so the user can tick items one by one; the rows
             // keep the original order of the list.
             ChangeRowBindingList rows = new ChangeRowBindingList();
-            foreach (AddInDataSource.ReferenceItem item in libraries.A())
+            if (libraries.A() != null)
             {
-                rows.Add(new ChangeSelectionRow(item));
+                foreach (AddInDataSource.ReferenceItem item in libraries.A())
+                {
+                    rows.Add(new ChangeSelectionRow(item));
+                }
             }
 
             // Only confirming the dialog applies anything; cancelling leaves every object as it
