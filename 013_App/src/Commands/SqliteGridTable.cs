@@ -268,12 +268,11 @@ internal readonly struct SqliteGridTable
 
 	public void DeleteRow(int rowIndex)
 	{
-		SqliteTableExtensions.InsertRowAt(_connection, _tableName, (SqlIdentifier)"dorvetec_row_number", rowIndex);
+		SqliteTableExtensions.DeleteRowAt(_connection, _tableName, (SqlIdentifier)"dorvetec_row_number", rowIndex);
 	}
 
 	/// <summary>
-	/// PurgeRow deletes the row through DeleteRowAt, while DeleteRow above goes through
-	/// InsertRowAt.
+	/// PurgeRow deletes the row through DeleteRowAt, as DeleteRow above also does.
 	/// </summary>
 	public void PurgeRow(int rowIndex)
 	{
