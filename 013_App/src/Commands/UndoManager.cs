@@ -285,16 +285,17 @@ namespace Commands
                 // top level, and the group is reopened.
                 if (pendingCommands.Count > 0)
                 {
-                    // This only closes the group when groupDepth is 1. At deeper nesting the depth
-                    // just drops, the recursive Record below sees grouping still open, and the
-                    // command lands in recordedCommands.
+                    // At deeper nesting each recursive Record lowers the depth again, until the
+                    // outermost group commits; every level is then reopened.
                     EndGroup((Func<IDisposable>)null, (Func<IDisposable>)null, (String)null);
                     Record(command, (Object)null, (Object)null);
                     BeginGroup();
                 }
-                // This line also runs after the flush above, so the command is added to
-                // recordedCommands as well as pushed to the undo stack.
-                recordedCommands.Add(command);
+                else
+                {
+                    // With nothing queued, the command joins the open group.
+                    recordedCommands.Add(command);
+                }
             }
             else
             {
@@ -410,30 +411,36 @@ namespace Commands
                 // Only the outermost EndGroup commits. Inner ones just lower the depth.
                 if (!IsGrouping() && (pendingCommands.Count > 0 || recordedCommands.Count > 0))
                 {
-                    using (executeScope?.Invoke())
+                    try
                     {
-                        // A single queued command with nothing recorded is executed directly, so
-                        // no one-item composite is made.
-                        if (pendingCommands.Count == 1 && recordedCommands.Count == 0)
+                        using (executeScope?.Invoke())
                         {
-                            Execute(pendingCommands[0]);
-                        }
-                        else if (pendingCommands.Count > 0 || recordedCommands.Count > 0)
-                        {
-                            // Queued commands are performed now. The composite lists recorded
-                            // commands before queued ones, since the recorded ones already took
-                            // effect earlier.
-                            pendingCommands.ForEach(delegate (IUndoableAction command)
+                            // A single queued command with nothing recorded is executed directly, so
+                            // no one-item composite is made.
+                            if (pendingCommands.Count == 1 && recordedCommands.Count == 0)
                             {
-                                command.Do();
-                            });
-                            Record(new CompositeCommand(recordedCommands.Concat(pendingCommands).ToList(), description, commandScope ?? executeScope), (Object)null, (Object)null);
+                                Execute(pendingCommands[0]);
+                            }
+                            else if (pendingCommands.Count > 0 || recordedCommands.Count > 0)
+                            {
+                                // Queued commands are performed now. The composite lists recorded
+                                // commands before queued ones, since the recorded ones already took
+                                // effect earlier.
+                                pendingCommands.ForEach(delegate (IUndoableAction command)
+                                {
+                                    command.Do();
+                                });
+                                Record(new CompositeCommand(recordedCommands.Concat(pendingCommands).ToList(), description, commandScope ?? executeScope), (Object)null, (Object)null);
+                            }
                         }
                     }
-                    // The lists are replaced rather than cleared, because the composite keeps a
-                    // reference to the old ones.
-                    pendingCommands = new List<IUndoableAction>();
-                    recordedCommands = new List<IUndoableAction>();
+                    finally
+                    {
+                        // The lists are replaced rather than cleared, because the composite keeps a
+                        // reference to the old ones.
+                        pendingCommands = new List<IUndoableAction>();
+                        recordedCommands = new List<IUndoableAction>();
+                    }
                 }
             }
         }
