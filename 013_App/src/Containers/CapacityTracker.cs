@@ -1512,7 +1512,7 @@ internal class CapacityTracker
 		if (hasActivityUsageCost && proxy.AssociatedObjectRunSpace is TravelingEntity traveler && traveler.NeedsDefaultCostCenter()?.b().aa() == Owner)
 		{
 			ActivityRunSpace activity = traveler.NeedsDefaultCostCenter().A(traveler.NeedsDefaultCostCenter().e())?.B();
-			cost += activity.ComputeResourceUsageCost(traveler, proxy);
+			cost += activity?.ComputeResourceUsageCost(traveler, proxy) ?? 0.0;
 		}
 		return cost * CostMultiplier;
 	}
@@ -1735,10 +1735,10 @@ internal class CapacityTracker
 								}
 								WorkPeriodException periodException = new WorkPeriodException(facility, null, false, false);
 								periodExceptions.Add(periodException);
-								// Missing dates are reported first and then read with .Value, so a
-								// null date still throws here after the report.
-								periodException.Start = start.Value;
-								periodException.End = end.Value;
+								// Missing dates are reported first, and a missing date leaves the
+								// period's default value in place.
+								periodException.Start = start ?? periodException.Start;
+								periodException.End = end ?? periodException.End;
 								periodException.Value = value;
 								periodException.CostMultiplier = costMultiplier;
 							}
