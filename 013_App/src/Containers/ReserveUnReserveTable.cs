@@ -163,9 +163,9 @@ namespace Containers
 				if (NameComparer.a(name, "ReservationsSiteObjectName"))
 					return ReservationsInstance.fdk[ReservationsInstance.fdk.Count - 1][6];
 				if (NameComparer.a(name, "ReservationsQuantity"))
-					return ReservationsInstance.fdk[ReservationsInstance.fdk.Count - 1][7];
+					return ReservationsInstance.fdk[ReservationsInstance.fdk.Count - 1][9];
 				if (NameComparer.a(name, "ReservationsLotID"))
-					return ReservationsInstance.fdk[ReservationsInstance.fdk.Count - 1][8];
+					return ReservationsInstance.fdk[ReservationsInstance.fdk.Count - 1][10];
 			}
 			return base.GetPropertyForLoad(name, context);
 		}
