@@ -175,6 +175,7 @@ namespace Displays
                                 data.Orientation = EvlaRex.DisplayOrientation.Perspective;
                             }
                         }
+                        return true;
                     }
                 }
             }
