@@ -390,7 +390,8 @@ namespace Displays
         {
             // This uses the same rule as accepting an end node, so hover feedback matches what a
             // click would do.
-            return element is ChartSettings settings && StartElementValid( settings.GetElement() as FacilityNode );
+            return element is ChartSettings settings && settings.GetElement() is FacilityNode node &&
+                node.IsOwnedBy( _editor.SelectionContext ) && StartElementValid( node );
         }
 
         /// <summary>
