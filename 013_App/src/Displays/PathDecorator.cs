@@ -719,9 +719,9 @@ namespace Displays
         }
 
         /// <summary>
-        /// Gets whether the decorator already has repeat parts and extrusions.
+        /// Gets whether the decorator already has repeat parts or extrusions.
         /// </summary>
-        private bool HasContent => GetRepeatParts().Count > 0 && GetExtrusions().Count > 0;
+        private bool HasContent => GetRepeatParts().Count > 0 || GetExtrusions().Count > 0;
 
         /// <summary>  
         /// Deserializes the decorator from the specified context.  
