@@ -47,7 +47,10 @@ namespace Displays
             double maximumSize = runSpace.GetMaximumSize();
             double minimumSize = runSpace.GetMinimumSize();
             double nominalSize = runSpace.GetNominalSize();
-            // Expects a symbol definition, which is set only when the constructor found a symbol.
+            // A symbol definition is set only when the constructor found a symbol; without one
+            // there is nothing to scale.
+            if (symbolDefinition == null)
+                return;
             AldaLix.Vector3 newScale = symbolDefinition.ComputeNormalizedScale(maximumSize, minimumSize, nominalSize) / scale;
             // The scale is set only when it changes, to avoid repeated updates to the scene.
             if (newScale != currentScale)
