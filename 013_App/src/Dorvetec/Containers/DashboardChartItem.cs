@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Reflection;
 using System.Xml;
 using Parsing;
@@ -258,7 +259,7 @@ namespace Dorvetec.Containers
                         {
                             // The type is tried as double first, so a whole number written from an
                             // int reads back as a double rather than an int.
-                            if (double.TryParse(stringValueFromXml, out double d))
+                            if (double.TryParse(stringValueFromXml, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
                             {
                                 MinWholeRange = d;
                             }
@@ -284,7 +285,7 @@ namespace Dorvetec.Containers
                         });
                         if (!string.IsNullOrEmpty(stringValueFromXml))
                         {
-                            if (double.TryParse(stringValueFromXml, out double d))
+                            if (double.TryParse(stringValueFromXml, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
                             {
                                 MaxWholeRange = d;
                             }
@@ -313,7 +314,7 @@ namespace Dorvetec.Containers
                         });
                         if (!string.IsNullOrEmpty(stringValueFromXml))
                         {
-                            if (double.TryParse(stringValueFromXml, out double d))
+                            if (double.TryParse(stringValueFromXml, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
                             {
                                 MinVisualRange = d;
                             }
@@ -336,7 +337,7 @@ namespace Dorvetec.Containers
                         });
                         if (!string.IsNullOrEmpty(stringValueFromXml))
                         {
-                            if (double.TryParse(stringValueFromXml, out double d))
+                            if (double.TryParse(stringValueFromXml, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
                             {
                                 MaxVisualRange = d;
                             }
