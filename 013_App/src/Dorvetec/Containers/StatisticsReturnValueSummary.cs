@@ -555,9 +555,8 @@ internal class StatisticsReturnValueCollection( IUnitContext context )
     public void WriteXml( XmlWriter writer )
     {
         writer.WriteStartElement( StatisticsElementName );
-        // Assumes the list exists; a pending source stream is not loaded first, so its values are
-        // not written.
-        foreach ( var returnValue in _returnValues! )
+        // GetReturnValues creates the list if needed and loads any pending source stream first.
+        foreach ( var returnValue in GetReturnValues() )
         {
             returnValue.WriteToXml( writer ); //handles start and end element for return value
         }
