@@ -467,7 +467,8 @@ namespace Dorvetec.Containers
 				fullPath.Add(fk);
 
 				var tbl = getToTableRef(fk);
-				if (tbl != null)
+				if (tbl != null && !EqualityComparer<TTableRef>.Default.Equals(tbl, t) &&
+					(incomingPath == null || !incomingPath.Any(r => EqualityComparer<TTableRef>.Default.Equals(getToTableRef(r), tbl))))
 				{
 					relatedTableList.Add(Tuple.Create(tbl, fullPath));
 					HarvestRelatedTablesCore(tbl, relatedTableList, getRelationsFromTableFunc, getToTableRef, fullPath);
