@@ -870,7 +870,7 @@ namespace Dorvetec
             // are never treated this way.
             if (previousPage != defaultPage && previousPage != startPage && previousPage.Category != null && previousPage.Category != page.Category)
             {
-               if (!page.Category.Pages.Any(p => p.Visible))
+               if (page.Category == null || !page.Category.Pages.Any(p => p.Visible))
                   previousPage.Category.Visible = false;
             }
             if (page.Category?.Visible == false)
