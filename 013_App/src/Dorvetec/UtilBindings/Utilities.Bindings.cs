@@ -26,11 +26,12 @@ namespace Dorvetec.UtilBindings
         {
             if (lists != null)
             {
-                _WatchedLists = new List<IBindingList>(lists);
+                _WatchedLists = new List<IBindingList>();
                 foreach (IBindingList list in lists)
                 {
                     if (list != null)
                     {
+                        _WatchedLists.Add(list);
                         using (AquireAggrSuppression())
                         {
                             BuildInternalAggrList(list);
