@@ -420,11 +420,14 @@ internal partial class ElementListModel
 			RemoveTracked(args.A());
 			return;
 		}
-		pendingConnectors.Add(args.A());
-		if (!postPending)
+		lock (pendingConnectors)
 		{
-			postPending = true;
-			syncContext.Post(OnPosted, null);
+			pendingConnectors.Add(args.A());
+			if (!postPending)
+			{
+				postPending = true;
+				syncContext.Post(OnPosted, null);
+			}
 		}
 	}
 
@@ -432,13 +435,17 @@ internal partial class ElementListModel
 	{
 		// Cleared before the loop, so a change arriving during the flush posts a new callback
 		// instead of being dropped.
-		postPending = false;
-		foreach (Agent2 item in pendingConnectors)
+		Agent2[] snapshot;
+		lock (pendingConnectors)
+		{
+			postPending = false;
+			snapshot = pendingConnectors.ToArray();
+			pendingConnectors.Clear();
+		}
+		foreach (Agent2 item in snapshot)
 		{
 			RemoveTracked(item);
 		}
-
-		pendingConnectors.Clear();
 	}
 
 	private void OnReset(object sender, EventArgs args)
