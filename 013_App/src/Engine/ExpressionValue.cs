@@ -956,10 +956,10 @@ namespace Engine
 				case ExpressionResultType.StockReplenishmentOrderReference:
 					return (((object)left.AsStockOrder())==((object)right.AsStockOrder()));
 				case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference:
-					// Row kinds use the row object's own Equals, called on the left value's row.
-					return left.AsTableRow().Equals(right.AsTableRow());
+					// Row kinds use the row object's own Equals, through object.Equals so a missing row is allowed.
+					return object.Equals(left.AsTableRow(), right.AsTableRow());
 				case ExpressionResultType.ExplicitRowReference:
-					return left.AsExplicitRow().Equals(right.AsExplicitRow());
+					return object.Equals(left.AsExplicitRow(), right.AsExplicitRow());
 				case ExpressionResultType.StockRequirementReference:
 					return (((object)left.AsStockRequirement())==((object)right.AsStockRequirement()));
 				case ExpressionResultType.InventoryStockReservationReference:
@@ -997,9 +997,9 @@ namespace Engine
 				case ExpressionResultType.StockReplenishmentOrderReference:
 					return (((object)left.AsStockOrder())==((object)right.AsStockOrder()));
 				case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference:
-					return left.AsTableRow().Equals(right.AsTableRow());
+					return object.Equals(left.AsTableRow(), right.AsTableRow());
 				case ExpressionResultType.ExplicitRowReference:
-					return left.AsExplicitRow().Equals(right.AsExplicitRow());
+					return object.Equals(left.AsExplicitRow(), right.AsExplicitRow());
 				case ExpressionResultType.StockRequirementReference:
 					return (((object)left.AsStockRequirement())==((object)right.AsStockRequirement()));
 				case ExpressionResultType.InventoryStockReservationReference:
@@ -1104,7 +1104,7 @@ namespace Engine
 			hash=hash*23^number.GetHashCode();
 			if (reference!=null)
 			{
-				hash=hash*23^reference.GetHashCode();
+				hash=hash*23^(AsListHolder()!=null?(object)AsListHolder().GetList():reference).GetHashCode();
 			}
 
 			if (location!=Location2.Unset)
