@@ -353,6 +353,10 @@ namespace Engine
                     else if ((flags & ReferenceFlags.Member) == ReferenceFlags.Member)
                     {
                         ChainStep result = ResolveChainStep(parentObjectDefinition, flags, tokens, ref nextIdx, false);
+                        if (result.ErrorMessage != null)
+                        {
+                            return new ElementPathResult(state, nextIdx, result.ErrorMessage);
+                        }
                         if (result.ResultObject.element != null)
                         {
                             state.SetPath(result.ResultObject);
