@@ -225,6 +225,30 @@ namespace Dorvetec.Tests.Definitions
             Assert.Equal(DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, speed.GetUnitType());
         }
 
+        // An edit that counts its undos.
+        private sealed class CountedEdit : IUndoableAction
+        {
+            public int Undone;
+            public void Do() { }
+            public void Undo() => Undone++;
+        }
+
+        [Fact]
+        public void An_edit_recorded_in_a_group_after_a_queued_one_is_undone_once()
+        {
+            UndoManager actions = controller.GetProjectContext().AppActions;
+            CountedEdit queued = new CountedEdit(), recorded = new CountedEdit();
+            using (actions.CreateScope())
+            {
+                actions.Do(queued);
+                actions.Record(recorded);
+            }
+
+            actions.Undo2();
+            actions.Undo2();
+            Assert.Equal(new[] { 1, 1 }, new[] { queued.Undone, recorded.Undone });
+        }
+
         // The state Reading of the run's object Model2_1 once the model has run to its end.
         private static double Reading(ExperimentRunner model)
         {
