@@ -425,8 +425,8 @@ namespace Commands
         public async Task ProcessTextAsync(AddInDataSource.ReferenceList libraries, string label)
         {
             // Only libraries whose model is loaded are awaited. Shared load tasks are awaited
-            // once. An empty list completes at once.
-            var loadTask = Task.WhenAll(libraries.GetItems()
+            // once. An empty or missing list completes at once.
+            var loadTask = Task.WhenAll((libraries.GetItems() ?? Enumerable.Empty<AddInDataSource.ReferenceItem>())
                 .Where(DelegateCache.Instance.IsModelLoaded)
                 .Select(DelegateCache.Instance.GetLoadTask)
                 .Distinct()
