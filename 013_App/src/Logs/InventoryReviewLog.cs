@@ -160,7 +160,7 @@ namespace Logs
 				returnList.Add(pd);
 
 			// Add any expressions
-			if (m_hasLogExpressions != null)
+			if (m_hasLogExpressions != null && m_hasLogExpressions.GetFacilityModel() != null)
 				foreach (var logExpression in m_hasLogExpressions.GetFacilityModel().GetStateSet())
 					returnList.Add(new ExpressionPropertyDescriptor<InventoryReviewExpression, InventoryRecord>(logExpression, m_hasLogExpressions));
 
