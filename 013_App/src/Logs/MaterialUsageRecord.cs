@@ -173,10 +173,10 @@ namespace Logs
 		{
 			w.Write(SER_VERSION);
 			w.Write(m_dtime.ToBinary());
-			w.Write(m_materialName);
-			w.Write(m_lotId);
-			w.Write(m_entityId);
-			w.Write(m_entityName);
+			w.Write(m_materialName ?? string.Empty);
+			w.Write(m_lotId ?? string.Empty);
+			w.Write(m_entityId ?? string.Empty);
+			w.Write(m_entityName ?? string.Empty);
 			// Nulls are written as empty strings because BinaryWriter.Write(string) throws on
 			// null.
 			w.Write(m_siteId ?? string.Empty);
