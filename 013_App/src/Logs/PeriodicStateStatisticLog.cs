@@ -59,8 +59,8 @@ namespace Logs
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                // The changed expression is looked up by the event's OldIndex in the work set.
-                PeriodicStateLogExpression expression = _runner.aY().GetWorkSet()[e.OldIndex];
+                // The changed expression is looked up by the event's NewIndex in the work set.
+                PeriodicStateLogExpression expression = _runner.aY().GetWorkSet()[e.NewIndex];
                 foreach (PeriodicStateStatisticRecord record in this)
                 {
                     // Stale results for that expression are dropped from every row before the grid
