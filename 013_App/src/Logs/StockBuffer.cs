@@ -549,11 +549,11 @@ internal sealed class StockBuffer
             onHandByName.Add(lotId, quantity);
         }
         // Both extremes are compared against the new level after every change.
-        if (PeakLevel > OnHand)
+        if (PeakLevel < OnHand)
         {
             PeakLevel = OnHand;
         }
-        if (TroughLevel < OnHand)
+        if (TroughLevel > OnHand)
         {
             TroughLevel = OnHand;
         }
