@@ -99,7 +99,13 @@ namespace Parsing
 			string patternName =
 				(value != null) ? value.ToString() : null;
 
-			sched.DayPatterns[mDayOfWeekIndex].DayPatternName = patternName;
+			DayPatternEntry entry = sched.DayPatterns[mDayOfWeekIndex];
+			if (entry == null)
+			{
+				return;
+			}
+
+			entry.DayPatternName = patternName;
 			// Refreshes the schedule after the name changes so the stored pattern matches the new
 			// name.
 			sched.RefreshDayPattern(mDayOfWeekIndex);
