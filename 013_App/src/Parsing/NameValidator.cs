@@ -17,7 +17,7 @@ namespace Parsing
         /// <summary>
         /// Also allows "@" between word runs, as in "a@b". Dots are still rejected.
         /// </summary>
-        private const string QualifiedIdentifierPattern = "(?!^[0-9]*$|^[0-9]e[0-9]+$)^(\\w+|\\w+@\\w+)*$";
+        private const string QualifiedIdentifierPattern = "(?!^[0-9]*$|^[0-9]e[0-9]+$)^(?:\\w|(?<=\\w)(?<!@\\w)@(?=\\w))*$";
         /// <summary>
         /// Not anchored, and allows dots and "@" after a leading word character, e.g. "a.b@c".
         /// </summary>
