@@ -69,9 +69,10 @@ internal class ExpressionProperty
             expressionText = value;
             errorText = null;
             // Null means unset: no compile is attempted and the previous compiled expression is
-            // left in place.
+            // cleared.
             if (expressionText is null)
             {
+                expression = null;
                 owner.NotifyExpressionChanged(this, valueWasEdited);
                 return;
             }
