@@ -401,12 +401,14 @@ namespace Presentation
             // Verify if the cell / visual / model has been created before, if not then create one
             DisplayController animate = null;
             // When the list is exactly as long as the handed-out count, every existing display is
-            // taken and a new one is appended. The index is not advanced on this branch, so a
-            // second request for the same item in one pass returns the display just created.
+            // taken and a new one is appended. The index is advanced on this branch too, so a
+            // second request for the same item in one pass gets its own display.
             if (visualsList.Count == index)
             {
                 animate = new DisplayController(item.Definition as AttachedObjectType, context.Htr, context, item, orientationRoot, null, new Func<AttachedObjectType, ChartSettings>(context.GetObjectNodeFor), false);
                 visualsList.Add(animate);
+                index++;
+                cellIndexes[item] = index;
             }
             else //take an existing enabled item for this particular index
             {
