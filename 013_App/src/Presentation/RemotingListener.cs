@@ -283,8 +283,7 @@ namespace Presentation
                         Log($"Handling RemoteEvent");
 
                         object? obj = null;
-                        var weakRef = this.remoteIdToProxy[remoteObjectId];
-                        if (weakRef.Target is not null)
+                        if (this.remoteIdToProxy.TryGetValue(remoteObjectId, out var weakRef) && weakRef.Target is not null)
                             obj = weakRef.Target;
 
                         if (eventId == Handle_Async_Completion_Key &&
