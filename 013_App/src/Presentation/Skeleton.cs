@@ -68,9 +68,9 @@ namespace Presentation
                 suffix++;
             }
             list.Add(animation);
-            // The name lookup in FindAnimation is built once and is not cleared here, so it can
-            // miss animations added or removed after the first lookup.
+            // The name lookup in FindAnimation is cleared here so it is rebuilt on the next lookup.
             animations = list.ToArray();
+            animationsByName = null;
         }
 
         public void RemoveAnimation(AnimationTrack animation)
@@ -78,6 +78,7 @@ namespace Presentation
             List<AnimationTrack> list = animations.ToList();
             list.Remove(animation);
             animations = list.ToArray();
+            animationsByName = null;
         }
 
         /// <summary>
@@ -122,7 +123,7 @@ namespace Presentation
                     Matrix4 current = new Matrix4();
                     current.MakeTransform(currentAbsolute[i].Position, currentAbsolute[i].Scale, currentAbsolute[i].Orientation);
                     Matrix4 binding = new Matrix4();
-                    binding.MakeTransform(bindingAbsolute[i].Position, currentAbsolute[i].Scale, bindingAbsolute[i].Orientation);
+                    binding.MakeTransform(bindingAbsolute[i].Position, bindingAbsolute[i].Scale, bindingAbsolute[i].Orientation);
                     // Multiplying by the inverse bind transform gives the change from the bind
                     // pose to the current pose, so a bone still in its bind pose produces the
                     // identity matrix.
