@@ -63,7 +63,7 @@ namespace App.Bindings
        {
            if (args.ListChangedType == ListChangedType.ItemChanged)
            {
-               var expression = runner.GetModel().GetCapacityLogExpressions()[args.OldIndex];
+               var expression = runner.GetModel().GetCapacityLogExpressions()[args.NewIndex];
                
                // Cached results for the changed expression are dropped from every record before
                // the grid is told that the column descriptor changed, so the grid re-reads the
