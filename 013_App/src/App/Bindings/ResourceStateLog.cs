@@ -83,7 +83,7 @@ namespace App.Bindings {
       // the resource state handlers.
       if (e.ListChangedType == ListChangedType.ItemChanged) {
         // Get the resource state log expression that got the set value.
-        ResourceStateLogExpression rslog = _parent.aY().GetProcessDefinitions()[e.OldIndex];
+        ResourceStateLogExpression rslog = _parent.aY().GetProcessDefinitions()[e.NewIndex];
         // Rebind the entity states list for each item in the state log.
         foreach (IResourceStateRecordImpl r in this) {
           // Every record is rebound to the changed expression; the property name is passed through
