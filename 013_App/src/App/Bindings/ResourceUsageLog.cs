@@ -257,8 +257,8 @@ namespace App.Bindings {
 
         private void OnLogExpressionListChanged(object sender, ListChangedEventArgs e) {
             if (e.ListChangedType == ListChangedType.ItemChanged) {
-                // OldIndex is used to find the expression that changed in the model's list.
-                ResourceUsageLogExpression expression = this.runner.GetModel().GetResourceUsageLogExpressions()[e.OldIndex];
+                // NewIndex is used to find the expression that changed in the model's list.
+                ResourceUsageLogExpression expression = this.runner.GetModel().GetResourceUsageLogExpressions()[e.NewIndex];
                 foreach (ResourceUsageRecord record in this) {
                     record.Expressions.Invalidate(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
                 }
