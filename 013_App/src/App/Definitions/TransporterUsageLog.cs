@@ -90,9 +90,9 @@ namespace App.Definitions
         {
             if(e.ListChangedType == ListChangedType.ItemChanged)
             {
-                // For ItemChanged, OldIndex is used as the position of the changed expression in
+                // For ItemChanged, NewIndex is used as the position of the changed expression in
                 // the run setup.
-                var modifiedExpression = m_saeModel.GetUserDataSource().GetRunSetup()[e.OldIndex];
+                var modifiedExpression = m_saeModel.GetUserDataSource().GetRunSetup()[e.NewIndex];
 
                 foreach (TransporterRideRecord row in this)
                 {
