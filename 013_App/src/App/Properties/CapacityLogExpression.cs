@@ -230,10 +230,10 @@ namespace App.Bindings
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                // For an ItemChanged event, OldIndex is used to find the changed expression in the
+                // For an ItemChanged event, NewIndex is used to find the changed expression in the
                 // registry. Cached values for it are cleared in every row, limited to the changed
                 // property when one is named, before grids are told the column changed.
-                var expressionChanged = site.aY().GetObjectRegistry()[e.OldIndex];
+                var expressionChanged = site.aY().GetObjectRegistry()[e.NewIndex];
                 foreach (var r in this)
                     r.ExpressionValues.RemoveMatching(expressionChanged, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
 
