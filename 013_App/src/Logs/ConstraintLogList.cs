@@ -75,10 +75,10 @@ namespace Logs
 		{
 			if (args.ListChangedType == ListChangedType.ItemChanged)
 			{
-				// OldIndex names the changed expression; the cached per-record result for that
+				// NewIndex names the changed expression; the cached per-record result for that
 				// expression (and the changed property, if any) is dropped so it is evaluated
 				// again.
-				ConstraintLogExpression logExpression = this.model.aY().GetInitialSetup()[args.OldIndex];
+				ConstraintLogExpression logExpression = this.model.aY().GetInitialSetup()[args.NewIndex];
 				foreach (ConstraintRecord record in this)
 				{
 					record.ExpressionLog.RemoveMatching(logExpression, args.PropertyDescriptor != null ? args.PropertyDescriptor.Name : null);
