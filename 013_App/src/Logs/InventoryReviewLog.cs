@@ -63,9 +63,9 @@ namespace Logs
 		{
 			if (e.ListChangedType == ListChangedType.ItemChanged)
 			{
-				// The changed expression is looked up by e.OldIndex, so the state set must still
+				// The changed expression is looked up by e.NewIndex, so the state set must still
 				// hold it at that position when the event fires.
-				var le = m_hasLogExpressions.GetFacilityModel().GetStateSet()[e.OldIndex];
+				var le = m_hasLogExpressions.GetFacilityModel().GetStateSet()[e.NewIndex];
 
 				// Cached results keyed on the changed expression (or only the changed property,
 				// when one is named) are dropped so they are not shown stale.
