@@ -64,9 +64,9 @@ namespace Logs
 		{
 			if (e.ListChangedType == ListChangedType.ItemChanged)
 			{
-				// The expression is fetched by e.OldIndex, so it must still be at that index in
+				// The expression is fetched by e.NewIndex, so it must still be at that index in
 				// the queue set.
-				var le = m_hasLogExpressions.GetFacilityModel().GetQueueSet()[e.OldIndex];
+				var le = m_hasLogExpressions.GetFacilityModel().GetQueueSet()[e.NewIndex];
 
 				foreach (var row in this)
 					row.ExpressionValues.RemoveMatching(le, (e.PropertyDescriptor != null) ? e.PropertyDescriptor.Name : null);
