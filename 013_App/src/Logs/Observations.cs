@@ -390,10 +390,10 @@ namespace Logs
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                // For ItemChanged, OldIndex is used to look up the expression that changed. Each
+                // For ItemChanged, NewIndex is used to look up the expression that changed. Each
                 // record's cached result is then dropped only where RemoveMatching matches it
                 // against the changed property name.
-                StateObservationLogExpression expression = _experiment.GetModel().GetStateObservationExpressions()[e.OldIndex];
+                StateObservationLogExpression expression = _experiment.GetModel().GetStateObservationExpressions()[e.NewIndex];
                 foreach (var observable in this)
                 {
                     observable.Expressions.RemoveMatching(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
