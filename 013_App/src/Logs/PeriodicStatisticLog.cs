@@ -63,9 +63,9 @@ namespace Logs {
 
         private void OnExpressionListChanged(object sender, ListChangedEventArgs e) {
             if (e.ListChangedType == ListChangedType.ItemChanged) {
-                // OldIndex is used to find the changed expression. Its cached results are cleared
+                // NewIndex is used to find the changed expression. Its cached results are cleared
                 // on every record, and the grid is then told the column changed.
-                PeriodicOutputStatisticLogExpression expression = this.runContext.aY().GetDelaySet()[e.OldIndex];
+                PeriodicOutputStatisticLogExpression expression = this.runContext.aY().GetDelaySet()[e.NewIndex];
                 foreach (PeriodicStatisticRecord record in this) {
                     record.ExpressionValues.RemoveMatching(expression, (e.PropertyDescriptor != null) ? e.PropertyDescriptor.Name : null);
                 }
