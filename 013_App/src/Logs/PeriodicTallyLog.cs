@@ -76,7 +76,7 @@ namespace Logs
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                PeriodicTallyLogExpression expression = owner.aY().GetElementSet()[e.OldIndex];
+                PeriodicTallyLogExpression expression = owner.aY().GetElementSet()[e.NewIndex];
                 foreach (PeriodicTallyRecord item in this)
                 {
                     item.ExpressionValues.RemoveMatching(expression, e.PropertyDescriptor?.Name);
