@@ -130,7 +130,7 @@ namespace Logs
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                var se = _owner.GetModel().GetCapacitySet()[e.OldIndex];
+                var se = _owner.GetModel().GetCapacitySet()[e.NewIndex];
                 foreach (var item in this)
                 {
                     item.ExpressionValues.RemoveMatching(se, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
