@@ -81,7 +81,7 @@ namespace Logs
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
                 // ReSharper disable once PossibleNullReferenceException
-                TaskLogExpression expression = myExpressionHook.GetFacility().GetExperimentsStore()[e.OldIndex];
+                TaskLogExpression expression = myExpressionHook.GetFacility().GetExperimentsStore()[e.NewIndex];
 
                 foreach (TaskRecord record in this)
                 {
