@@ -105,7 +105,7 @@ namespace Logs
 				return;
 			}
 
-			ProcessCollection logColulmnExpression = taskStateLogbook.aY().GetCatalog()[e.OldIndex];
+			ProcessCollection logColulmnExpression = taskStateLogbook.aY().GetCatalog()[e.NewIndex];
 			foreach (var record in this)
 			{
 				record.ExpressionValues.RemoveMatching(logColulmnExpression, e.PropertyDescriptor?.Name);
