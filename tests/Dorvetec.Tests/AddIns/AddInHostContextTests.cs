@@ -136,6 +136,21 @@ namespace Dorvetec.Tests.AddIns
         }
 
         [Fact]
+        public void An_inventory_lowered_and_raised_in_a_run_reports_its_lowest_and_highest_stock_as_min_and_max()
+        {
+            var (inventory, policy) = NewInventory(out var model, "Custom Reorder Condition", "20");
+            policy["ReorderCondition"].HXJ = "Inventory1.InventoryPosition < 10";
+            policy.Bz();
+            Assert.True(model.ExecuteRun());
+
+            // As an Assign step sets the inventory's QuantityInStock state.
+            var runSpace = (InventoryElementRunSpace2)inventory.GetRunSpace(model.ActiveModel.GetRootRunSpace());
+            runSpace.InputPort().SetValue(15);
+            runSpace.InputPort().SetValue(30);
+            Assert.Equal((15.0, 30.0), (runSpace.InventoryLogic().MinimumQuantityInStock(), runSpace.InventoryLogic().MaximumQuantityInStock()));
+        }
+
+        [Fact]
         public void A_policy_value_left_empty_is_refused_by_its_property_s_check_unless_the_policy_leaves_it_optional()
         {
             TableRow minMax = NewInventory(out _, "Min/Max", "0").policy;
