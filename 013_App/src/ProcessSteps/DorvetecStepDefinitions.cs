@@ -300,10 +300,10 @@ namespace ProcessSteps
 					// so the loop condition stays true.
 					for (int index = range.MinIndex; index <= range.MaxIndex; index++)
 					{
-						// Offset is 0 only for ascending ranges, so a reversed range whose first
-						// and last sum to zero, such as 3 down to -3, is walked upward from -3
-						// instead of downward from 3.
-						range.SetCurrentValue((double)(range.Offset == 0 ? index : range.Offset - index));
+						// A reversed range, where first is greater than last, is mirrored through
+						// Offset, so 3 down to -3 is walked downward from 3 even though Offset
+						// is zero.
+						range.SetCurrentValue((double)(range.FirstIndex <= range.LastIndex ? index : range.Offset - index));
 						if (FindFirst(token, expression, ranges, ref values, level + 1))
 						{
 							return true;
@@ -314,7 +314,7 @@ namespace ProcessSteps
 				{
 					for (int index = range.MinIndex; index <= range.MaxIndex; index++)
 					{
-						range.SetCurrentValue((double)(range.Offset == 0 ? index : range.Offset - index));
+						range.SetCurrentValue((double)(range.FirstIndex <= range.LastIndex ? index : range.Offset - index));
 						// Only a result strictly greater than zero counts as a match; zero,
 						// negative and NaN do not.
 						if ((double)expression.F(token, token.ParentObjectRunSpace2) > 0)
@@ -351,7 +351,7 @@ namespace ProcessSteps
 				{
 					for (int index = range.MinIndex; index <= range.MaxIndex; index++)
 					{
-						range.SetCurrentValue((double)(range.Offset == 0 ? index : range.Offset - index));
+						range.SetCurrentValue((double)(range.FirstIndex <= range.LastIndex ? index : range.Offset - index));
 						// The recursion is not cut short on success, because a later combination
 						// may still improve bestValue; found only records that some improvement
 						// happened.
@@ -365,7 +365,7 @@ namespace ProcessSteps
 				{
 					for (int index = range.MinIndex; index <= range.MaxIndex; index++)
 					{
-						range.SetCurrentValue((double)(range.Offset == 0 ? index : range.Offset - index));
+						range.SetCurrentValue((double)(range.FirstIndex <= range.LastIndex ? index : range.Offset - index));
 						double value = (double)expression.F(token, token.ParentObjectRunSpace2);
 						// NaN compares false both ways, so a NaN result never becomes the best
 						// value and never marks a match.
