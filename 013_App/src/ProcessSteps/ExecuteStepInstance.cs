@@ -114,6 +114,7 @@ namespace ProcessSteps
 				}
 
 				process.ExecuteToken(createdToken);
+				return;
 			}
 			else
 			{
@@ -125,8 +126,8 @@ namespace ProcessSteps
 				process.StartToken(createdToken);
 			}
 
-			// The step completes the same way in both branches; any waiting is handled through the
-			// subscription, not here.
+			// Only the non-waiting branch completes the step here; a waiting token is completed
+			// through the subscription.
 			PrimaryExit.A(token, false);
 		}
 
@@ -134,7 +135,7 @@ namespace ProcessSteps
 		private void OnProcessCompleted(System.Object sender, ElementEventArgs e)
 		{
 			// Runs when a waited-for token completes. It merges that token's statistics into the
-			// parent and copies return values and table rows to the parent.
+			// parent, copies return values and table rows to the parent, then sends the parent on.
 			TokenRunSpace parentToken = e.bsm.ParentTokenRunSpace;
 			TokenRunSpace completedToken = e.bsm;
 			ProcessFlow process = e.bsm.aO();
@@ -163,6 +164,8 @@ namespace ProcessSteps
 			{
 				parentToken.TableRows.A(completedToken.TableRows);
 			}
+
+			PrimaryExit.A(parentToken, true);
 		}
 
 		protected internal override StepBase.ExitRouting GetStaticExitRoutingFor(ObjectRunSpace runSpace)
