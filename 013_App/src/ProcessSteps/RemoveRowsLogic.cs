@@ -93,11 +93,13 @@ namespace ProcessSteps
                 text = tableSource.DataTable.Name;
             }
 
-            // Only a report is made here and execution carries on, so the switch below still
-            // dereferences tableSource.Table even when this condition held.
+            // A report is made here and the token moves on, so the switch below never
+            // dereferences tableSource.Table when this condition held.
             if (tableSource.Table == null || tableSource.Table.bZ().q())
             {
                 ErrorReporter.Report(token, TableNameProperty, string.Format(ResourceStrings.TheElementStepAttemptedToRemoveObjectFromIProcessModelObjectOrElementTypeRemoval, text));
+                PrimaryExit.A(token, false);
+                return;
             }
 
             // The removal type is evaluated against the parent object's run space, so it can
