@@ -128,14 +128,14 @@ namespace ProcessSteps
 				if (NameComparer.a(propertyName, "ReservationsQuantity"))
 				{
 					Int32 index = Reservations.fdk.Count - 1;
-					// For the quantity, the legacy entry maps to row slot 7, a different slot from
-					// the one MaterialQuantity uses in Execute.
-					return Reservations.fdk[index][7];
+					// For the quantity, the legacy entry maps to row slot 9, the same slot that
+					// MaterialQuantity uses in Execute.
+					return Reservations.fdk[index][9];
 				}
 				if (NameComparer.a(propertyName, "ReservationsLotID"))
 				{
 					Int32 index = Reservations.fdk.Count - 1;
-					return Reservations.fdk[index][8];
+					return Reservations.fdk[index][10];
 				}
 			}
 			return base.GetPropertyForLoad(propertyName, premises);
