@@ -209,15 +209,19 @@ namespace ProcessSteps
         public override void Execute(TokenRunSpace iet)
         {
             TravelingEntity et = ElementResolver.ResolveElement<TravelingEntity>(iet, ElementResolver.ObjectType.AssociatedObject, null, false, false);
-            // Both checks only report an error. Execution still goes on, so OutgoingNode may be
-            // null further down.
+            // Both checks report an error and complete the token at once, so OutgoingNode is
+            // never null further down.
             if (et.bG() != 0)
             {
                 ErrorReporter.Report(iet, String.Format(ResourceStrings.MQ(), et.HierarchicalName, et.bG().ToString()));
+                PrimaryExit.A(iet, false);
+                return;
             }
             else if (et.OutgoingNode == null)
             {
                 ErrorReporter.Report(iet, String.Format(ResourceStrings.Mq(), et.HierarchicalName, et.CurrentLocationDescriptionString));
+                PrimaryExit.A(iet, false);
+                return;
             }
 
             TransporterType transporterType = (TransporterType)TransporterTypeProperty().GetEnumValue(iet, iet.ParentObjectRunSpace2);
