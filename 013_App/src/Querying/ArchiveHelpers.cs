@@ -303,20 +303,26 @@ namespace Querying {
     }
     
     /// <summary>
-    /// Recurses through class-typed properties and array element types. A self-referencing type
-    /// recurses with no cycle guard.
+    /// Recurses through class-typed properties and array element types. Each type is visited at
+    /// most once, so self-referencing types terminate.
     /// </summary>
     public static bool TypeContainsFileInfo(Type type) {
+      return TypeContainsFileInfo(type, new HashSet<Type>());
+    }
+    
+    static bool TypeContainsFileInfo(Type type, HashSet<Type> visited) {
+      if (!visited.Add(type))
+        return false;
       foreach (var property in type.GetProperties()) {
         if (property.PropertyType == typeof(FileInfoDTO) || property.PropertyType == typeof(FileInfoDTO[])) {
           return true;
         }
         if (property.PropertyType.IsArray && property.PropertyType.GetElementType().IsClass && property.PropertyType.GetElementType() != typeof(string)) {
-          if (ArchiveHelpers.TypeContainsFileInfo(property.PropertyType.GetElementType())) {
+          if (ArchiveHelpers.TypeContainsFileInfo(property.PropertyType.GetElementType(), visited)) {
             return true;
           }
         }
-        else if (property.PropertyType.IsClass && property.PropertyType != typeof(string) && ArchiveHelpers.TypeContainsFileInfo(property.PropertyType)) {
+        else if (property.PropertyType.IsClass && property.PropertyType != typeof(string) && ArchiveHelpers.TypeContainsFileInfo(property.PropertyType, visited)) {
           return true;
         }
       }
