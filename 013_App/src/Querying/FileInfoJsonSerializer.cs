@@ -87,7 +87,7 @@ namespace Querying
                             DeclaringType = type,
                             PropertyType = typeof(string),
                             PropertyName = jsonProperty.PropertyName + "__Path",
-							ValueProvider = new FileInfoJsonSerializer.FileInfoPathValueProvider(type, jsonProperty.PropertyName, FileInfoFactory, GetPathSelector()),
+							ValueProvider = new FileInfoJsonSerializer.FileInfoPathValueProvider(type, jsonProperty.UnderlyingName, FileInfoFactory, GetPathSelector()),
                             Readable = true,
                             Writable = true
                         });
@@ -102,7 +102,7 @@ namespace Querying
                             DeclaringType = type,
                             PropertyType = typeof(string[]),
                             PropertyName = jsonProperty.PropertyName + "__Paths",
-							ValueProvider = new FileInfoJsonSerializer.FileInfoPathsValueProvider(type, jsonProperty.PropertyName, FileInfoFactory, GetPathSelector()),
+							ValueProvider = new FileInfoJsonSerializer.FileInfoPathsValueProvider(type, jsonProperty.UnderlyingName, FileInfoFactory, GetPathSelector()),
                             Readable = true,
                             Writable = true
                         });
