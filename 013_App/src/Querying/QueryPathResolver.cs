@@ -57,6 +57,7 @@ internal class QueryPathResolver : IDisposable
         var pathParts = path.Split('/');            // Alternating query names and object ids
         var currentPath = string.Empty;
         object? currentObject = null;
+        ErrorMessage = null;
 
         var options = BuildOptions(GetContext().GetQueries(null), currentPath);
         var rootSelection = new SelectionSet();
