@@ -375,11 +375,11 @@ internal class QueryTable : ITypedList, IEnumerable<TableRowDataDTO>, IEnumerabl
 				TableRowDataDTO[] rows = null;
 				if (SyncQuery != null)
 				{
-					rows = QueryResultExtensions.InvokeAs<TableRowDataDTO>(SyncQuery, query).Data;
+					rows = QueryResultExtensions.InvokeAs<TableRowDataDTO>(SyncQuery, query)?.Data;
 				}
 				else if (AsyncQuery != null)
 				{
-					rows = (await QueryResultAsyncExtensions.InvokeAsync<TableRowDataDTO>(AsyncQuery, query)).Data;
+					rows = (await QueryResultAsyncExtensions.InvokeAsync<TableRowDataDTO>(AsyncQuery, query))?.Data;
 				}
 				int rowCount = rows?.Length ?? 0;
 				bool[] filled = new bool[rowCount];
