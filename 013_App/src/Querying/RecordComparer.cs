@@ -159,10 +159,10 @@ namespace Querying {
                 }
             }
 
-            // Colors compare by ARGB integer; a missing right value counts as Color.Empty, whose
+            // Colors compare by ARGB integer; a missing value on either side counts as Color.Empty, whose
             // ARGB is 0.
-            if (xValue is Color) {
-                return System.Collections.Generic.Comparer<int>.Default.Compare(((Color)xValue).ToArgb(), ((Color)(yValue ?? Color.Empty)).ToArgb());
+            if (xValue is Color || (xValue == null && yValue is Color)) {
+                return System.Collections.Generic.Comparer<int>.Default.Compare(((Color)(xValue ?? Color.Empty)).ToArgb(), ((Color)(yValue ?? Color.Empty)).ToArgb());
             }
 
             // Two strings use the name comparison; a mix of types falls through to
