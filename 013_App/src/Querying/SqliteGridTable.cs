@@ -69,8 +69,8 @@ namespace Querying
 
 		public int? ToNullableInt(object recordObj)
 		{
-			// Convert.ToInt32 gives 0 for null and throws for DBNull.
-			return Convert.ToInt32(recordObj);
+			// Null and DBNull give null; other values go through Convert.ToInt32.
+			return recordObj == null || recordObj is DBNull ? (int?)null : Convert.ToInt32(recordObj);
 		}
 
 		public void CreateTable()
