@@ -136,7 +136,7 @@ namespace Querying
 
             var parameterNames = CreateParameterNames(names);
 
-            var assignments = names.Zip(parameterNames, static (name, parameterName) => $"[{name}] = {parameterName}");
+            var assignments = names.Zip(parameterNames, static (name, parameterName) => $"[{new SqlIdentifier(name).A()}] = {parameterName}");
             var sql = $"UPDATE [{table}] SET {string.Join(", ", assignments)} WHERE [{rowIndexColumn}] = $row_index_param";
 
             int result;
