@@ -131,10 +131,10 @@ namespace Querying
                 cmd.CommandText += $"ORDER BY main.{this.TableNames[0]}.dorvetec_row_number ";
             }
 
-            if (topRows.HasValue)
+            if (topRows.HasValue || skipRows.HasValue)
             {
                 // LIMIT is written before OFFSET, which is the order SQLite's grammar requires.
-                cmd.CommandText += $"LIMIT {topRows} ";
+                cmd.CommandText += $"LIMIT {topRows ?? -1} ";
             }
 
             if (skipRows.HasValue)
@@ -204,7 +204,8 @@ namespace Querying
             }
             else if (errorColumns != null && errorColumns.Any())
             {
-                this.QueryableGeneratedQuery(cmd, false, duplicateKeys, errorColumns, innerJoinInfoList, false);
+                bool hasWhere = BuildBaseTableListQuery(cmd, this.TableNames);
+                this.QueryableGeneratedQuery(cmd, hasWhere, duplicateKeys, errorColumns, innerJoinInfoList, false);
                 if (string.IsNullOrEmpty(cmd.CommandText))
                 {
                     return 0;
@@ -352,6 +353,7 @@ namespace Querying
                             // Keeps only rows whose key value is one of the reported duplicates
                             // for that column. Each requested column adds its own AND condition.
                             cmd.CommandText += $"{(foundErrorColumns ? "AND" : "WHERE")} {(SqlIdentifier)groupColumn} IN ({string.Join(",", parameterList)}) ";
+                            foundErrorColumns = true;
                         }
                     }
                 }
