@@ -102,6 +102,12 @@ namespace Querying {
                 if (Double.IsNaN(doubleValue)) {
                     return Int32.MinValue;
                 }
+                if (doubleValue >= Int32.MaxValue) {
+                    return Int32.MaxValue;
+                }
+                if (doubleValue <= Int32.MinValue) {
+                    return Int32.MinValue;
+                }
                 // The cast truncates toward zero: 2.9 gives 2 and -2.9 gives -2.
                 return (Int32)doubleValue;
             }
