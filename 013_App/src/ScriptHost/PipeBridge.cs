@@ -72,8 +72,10 @@ internal class PipeBridge
 			NetworkStream stream = client.GetStream();
 			Task pipeToSocket = Pipe().CopyToAsync(stream);
 			Task socketToPipe = stream.CopyToAsync(Pipe());
-			// Ends only when both directions have finished copying.
-			await Task.WhenAll(pipeToSocket, socketToPipe);
+			// When one direction ends, both ends are closed, so the other copy stops too.
+			await Task.WhenAny(pipeToSocket, socketToPipe);
+			client.Close();
+			Pipe().Disconnect();
 		}
 	}
 }
