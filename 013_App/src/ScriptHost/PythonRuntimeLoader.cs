@@ -103,7 +103,11 @@ internal static class PythonRuntimeLoader
                     {
                         // Linux virtual environments nest packages under a versioned lib folder,
                         // unlike Windows.
-                        sitePackages = "lib/python3.12/site-packages";
+                        using (Py.GIL())
+                        {
+                            dynamic sys = Py.Import("sys");
+                            sitePackages = $"lib/python{sys.version_info.major}.{sys.version_info.minor}/site-packages";
+                        }
                     }
 
                     sitePackages = Path.Combine(environmentPath, sitePackages);
