@@ -337,7 +337,7 @@ namespace StepDefinitions
 				return OwnerType();
 			}
 			// Below version 137 the cost settings had other names. The per-row setting maps to
-			// column 4 of the last row loaded so far.
+			// column 8 of the last row loaded so far.
 			if (context.L() < 137)
 			{
 				if (NameComparer.a(propertyName, "AccrueMaterialCosts"))
@@ -347,7 +347,7 @@ namespace StepDefinitions
 				if (NameComparer.a(propertyName, "MaterialsAccrueMaterialCosts"))
 				{
 					int lastIndex = Materials().fdk.Count - 1;
-					return Materials().fdk[lastIndex][4];
+					return Materials().fdk[lastIndex][8];
 				}
 			}
 			return base.GetPropertyForLoad(propertyName, context);
