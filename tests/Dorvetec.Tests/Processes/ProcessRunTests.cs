@@ -62,6 +62,25 @@ namespace Dorvetec.Tests.Processes
         }
 
         [Fact]
+        public void An_execute_step_that_waits_lets_its_token_go_on_only_once_the_process_it_runs_ends()
+        {
+            var project = new AddInDataSource(new ModelContext());
+            DorvetecApp::AddInRegistry.ExperimentRunner model = null;
+            project.C(created => model = created);
+            var definition = model.GetFacilityModel();
+            definition.bO().b(new StateVariable2("Count", false, false));
+            // A process Sub that waits 2 and sets Count to 1, run by an Execute step that then adds 10.
+            FlowBuilder.StartBuilder(definition, "Sub", ElementScope.Private, null, null).Begin
+                .Delay("2").Assign("Count", "1").End().Steps().ForEach(step => step.propertyGroup.Bz());
+            FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Execute("Sub").Assign("Count", "Count + 10").End().Steps().ForEach(step => step.propertyGroup.Bz());
+
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+            Assert.Equal(11.0, Count(model).StateValue);
+        }
+
+        [Fact]
         public void A_breakpoint_on_a_step_stops_the_window_s_run_there_the_watch_shows_the_value_then_and_running_on_ends_the_run()
         {
             Views.ViewFactoryTests.InWindow(window =>
