@@ -89,6 +89,30 @@ namespace Dorvetec.Tests.Querying
         }
 
         [Fact]
+        public void A_page_with_a_skip_count_and_no_row_limit_reads_the_rows_after_the_skipped_ones()
+        {
+            var columns = new[] { new TableCursor.InsertColumn("Name", "Text") };
+            using var connection = OpenTable(columns, new object[] { "a" }, new object[] { "b" }, new object[] { "c" });
+
+            var page = ReadRows(connection.ForTableGroup(new[] { Table }, new List<string>()).BuildSelectCommand(skipRows: 1, selectedColumns: new[] { "Name" }));
+
+            Assert.Equal(new[] { "b", "c" }, page.ConvertAll(row => (string)row[0]).ToArray());
+        }
+
+        [Fact]
+        public void Counting_the_rows_duplicated_in_two_key_columns_without_a_filter_counts_the_rows_duplicated_in_both()
+        {
+            var columns = new[] { new TableCursor.InsertColumn("Name", "Text"), new TableCursor.InsertColumn("Code", "Text") };
+            using var connection = OpenTable(columns,
+                new object[] { "a", "p" }, new object[] { "a", "q" }, new object[] { "b", "p" }, new object[] { "c", "q" });
+            var duplicates = new Dictionary<string, HashSet<string>> { ["Name"] = new HashSet<string> { "a" }, ["Code"] = new HashSet<string> { "p" } };
+
+            var query = connection.ForTableGroup(new[] { Table }, new List<string>());
+
+            Assert.Equal(1, query.CountRows(duplicateKeys: duplicates, errorColumns: new[] { "Name", "Code" }));
+        }
+
+        [Fact]
         public void A_rows_date_nan_and_infinite_cells_read_back_as_the_values_written()
         {
             var columns = new[] { new TableCursor.InsertColumn("Due", "DateTime"), new TableCursor.InsertColumn("Level", "Level"), new TableCursor.InsertColumn("Count", "Integer") };
