@@ -283,6 +283,13 @@ namespace RecordExport
         }
         public static bool TypeContainsFileDtos(Type type)
         {
+            return TypeContainsFileDtos(type, new HashSet<Type>());
+        }
+        // Each type is visited at most once, so self-referencing types terminate.
+        static bool TypeContainsFileDtos(Type type, HashSet<Type> visited)
+        {
+            if (!visited.Add(type))
+                return false;
             foreach (var prop in type.GetProperties())
             {
                 if ((prop.PropertyType == typeof(BrideLin.DTO.FileInfoDTO)) || (prop.PropertyType == typeof(BrideLin.DTO.FileInfoDTO[])))
@@ -293,12 +300,12 @@ namespace RecordExport
                 // excluded, so nested DTOs are found.
                 if (prop.PropertyType.IsArray && prop.PropertyType.GetElementType().IsClass && prop.PropertyType.GetElementType() != typeof(string))
                 {
-                    if (TypeContainsFileDtos(prop.PropertyType.GetElementType()))
+                    if (TypeContainsFileDtos(prop.PropertyType.GetElementType(), visited))
                         return true;
                 }
                 else if (prop.PropertyType.IsClass && prop.PropertyType != typeof(string))
                 {
-                    if (TypeContainsFileDtos(prop.PropertyType))
+                    if (TypeContainsFileDtos(prop.PropertyType, visited))
                         return true;
                 }
             }
