@@ -114,12 +114,15 @@ namespace IxriZo
                     if (!String.IsNullOrWhiteSpace(venvDir))
                     {
                         // This is the relative site-packages location inside a venv on Windows; on
-                        // Linux the path below names python3.12, so a venv built with another
-                        // Python version is not found there.
+                        // Linux the folder is named after the running Python's version.
                         string sitePackagesPath = "Lib\\site-packages";
                         if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                         {
-                            sitePackagesPath = "lib/python3.12/site-packages";
+                            using (Py.GIL())
+                            {
+                                dynamic sys = Py.Import("sys");
+                                sitePackagesPath = $"lib/python{sys.version_info.major}.{sys.version_info.minor}/site-packages";
+                            }
                         }
                         sitePackagesPath = Path.Combine(venvDir, sitePackagesPath);
                         // The folder is kept so that SetupSitePackages can add it again later

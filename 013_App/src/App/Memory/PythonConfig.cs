@@ -96,15 +96,18 @@ namespace App.Memory
 
                     if (!string.IsNullOrWhiteSpace(dir))
                     {
-                        // Relative to the virtual environment root in dir. On Linux it assumes a
-                        // python3.12 layout, so another minor version gives a path that does not
-                        // exist.
+                        // Relative to the virtual environment root in dir. On Linux the folder is
+                        // named after the running Python's version.
                         string path2site = "Lib\\site-packages"; //Assume Windows deployment
 
                         if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                         {
                             //Linux deployment has different path
-                            path2site = "lib/python3.12/site-packages";
+                            using (Py.GIL())
+                            {
+                                dynamic sys = Py.Import("sys");
+                                path2site = $"lib/python{sys.version_info.major}.{sys.version_info.minor}/site-packages";
+                            }
                         }
 
                         path2site = Path.Combine(dir, path2site);
