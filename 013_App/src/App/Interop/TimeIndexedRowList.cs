@@ -18,30 +18,7 @@ internal class TimeIndexedRowList : System.ComponentModel.BindingList<Timeline.T
         this.modelResults = modelResults;
         this.table = table;
         this.column = column;
-        // The column is located by name, so its position is looked up again whenever a row is
-        // added.
-        var columnIndex =
-            global::Csv.SequenceHelper.A<GalteZa.ITableColumn>(
-                this.table.Columns,
-                candidate => candidate.Name == column.Name);
-        var rowIndex = 0;
-        // The rows are copied in table order, so each item's index matches its table row at the
-        // start.
-        foreach (GalteZa.IRow row in (System.Collections.Generic.IEnumerable<GalteZa.IRow>)this.table.Rows)
-        {
-            var cellThing =
-                this.modelResults.
-                CreateActualTimeIndexTableCellThing(
-                    table,
-                    column,
-                    row.Properties[columnIndex]);
-            InsertItem(rowIndex,
-                       new Timeline.TimeIndexedRowItem(this,
-                                                       row.Properties[columnIndex],
-                                                       rowIndex,
-                                                       cellThing));
-            rowIndex++;
-        }
+        RebuildItems();
         if (this.table.Rows is
             System.ComponentModel.IBindingList bindingList)
             bindingList.ListChanged += OnRowsListChanged;
@@ -113,14 +90,19 @@ internal class TimeIndexedRowList : System.ComponentModel.BindingList<Timeline.T
     private void RebuildItems()
     {
         ClearItems();
+        // The column is located by name, so its position is looked up again whenever a row is
+        // added.
         var columnIndex =
-            global::Csv.SequenceHelper.A<
-                GalteZa.ITableColumn>(table.Columns, MatchesColumn);
+            global::Csv.SequenceHelper.A<GalteZa.ITableColumn>(
+                this.table.Columns,
+                candidate => candidate.Name == column.Name);
         var rowIndex = 0;
-        foreach (GalteZa.IRow row in (System.Collections.Generic.IEnumerable<GalteZa.IRow>)table.Rows)
+        // The rows are copied in table order, so each item's index matches its table row at the
+        // start.
+        foreach (GalteZa.IRow row in (System.Collections.Generic.IEnumerable<GalteZa.IRow>)this.table.Rows)
         {
             var cellThing =
-                modelResults.
+                this.modelResults.
                 CreateActualTimeIndexTableCellThing(
                     table,
                     column,
