@@ -690,9 +690,12 @@ namespace StepDefinitions
 						{
 							this.AddTaskRoute(task);
 						}
-						if (task.GetPredecessors().Count == 0)
+					}
+					for (int n = 0; n < this.GetTaskCursor(); n++)
+					{
+						if (this.tasks[n].GetPredecessors().Count == 0)
 						{
-							this.initialTasks.Add(task);
+							this.initialTasks.Add(this.tasks[n]);
 						}
 					}
 					break;
@@ -722,7 +725,7 @@ namespace StepDefinitions
 				this.initialTasks[i].Start();
 			}
 			// With no wait action the token is dropped right after launch, so completion will not
-			// resume it, and ReportMessage's Warning and Trace paths cannot be used afterwards.
+			// resume it, and ReportMessage's Trace path cannot be used afterwards.
 			if (waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.NoWait)
 			{
 				this.SetToken(null);
@@ -871,6 +874,10 @@ namespace StepDefinitions
 				}
 				case Dorvetec.Engine.TaskSequences.TaskState.Cancelled:
 				{
+					if (e.GetFromState() == Dorvetec.Engine.TaskSequences.TaskState.Executing)
+					{
+						this.SetActiveCount(this.GetActiveCount() - 1);
+					}
 					int count = this.GetCancelledCount();
 					this.SetCancelledCount(count + 1);
 					break;
@@ -992,9 +999,8 @@ namespace StepDefinitions
 				}
 				case Dorvetec.DorvetecEnums.NotificationType.Warning:
 				{
-					// Warning and Trace read the token without a null check, so they require a
-					// held token.
-					this.GetTaskSequence().runtimeWarningHandler(this.GetToken().GetRunSpaceContext().GetRootRunSpace(), new App.Diagnostics.RuntimeWarning(this.GetTaskSequence().HierarchicalName + ".InvalidTaskDependency"), this.GetToken(), string.Empty, message, null);
+					// Trace reads the token without a null check, so it requires a held token.
+					this.GetTaskSequence().runtimeWarningHandler(this.GetTaskSequence().GetRunSpaceContext().GetRootRunSpace(), new App.Diagnostics.RuntimeWarning(this.GetTaskSequence().HierarchicalName + ".InvalidTaskDependency"), this.GetToken(), string.Empty, message, null);
 					break;
 				}
 				case Dorvetec.DorvetecEnums.NotificationType.Trace:
