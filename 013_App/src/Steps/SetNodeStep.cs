@@ -300,9 +300,17 @@ namespace Steps
             }
 
             // When routing does not succeed at once, the token does not leave here. Any later
-            // continuation comes from the run's connector, and if there is no connector, nothing
-            // resumes in this method.
-            pSetNode.Connector()?.Resume();
+            // continuation comes from the run's connector. If there is no connector, the run goes
+            // back to the pool and the token moves on.
+            var connector = pSetNode.Connector();
+            if (connector == null)
+            {
+                pSetNode.Dispose();
+                PrimaryExit.Continue(pToken, false);
+                return;
+            }
+
+            connector.Resume();
         }
 
         /// <summary>
