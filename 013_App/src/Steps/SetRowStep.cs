@@ -209,8 +209,8 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 		// Complete differently if static vs dynamic table.
 		if (table.IsSharedTable())
 		{
-			// Shared tables can only be set on a dynamic entity; other targets are reported here,
-			// but the code still goes on to use entity.
+			// Shared tables can only be set on a dynamic entity; other targets are reported here
+			// and the step exits.
 			App.Containers.TravelingEntity entity = element as App.Containers.TravelingEntity;
 			if (entity == null || entity.IsAgentPopulationStaticParent)
 			{
@@ -226,6 +226,8 @@ internal class SetRowInstance : App.Facility.DefinitionBase<SetRowStep>
 					(rowNumber == 0) ? "<BeforeFirst>" : rowNumber.ToString(),
 					table.QualifiedName
 				}));
+				PrimaryExit.A(token, false);
+				return;
 			}
 
 			if (token.TraceFlag)
