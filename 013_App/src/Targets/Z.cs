@@ -157,11 +157,12 @@ namespace App.Expressions
             int top;
             int resultIndex = top = (stackTop - 1);
             SimulationRun run = VariateStreamResolver.ResolveStreamSet(valueStack[top].GetElement() as ObjectRunSpace, context);
-            // After the error is reported, a null run is still dereferenced below unless the
-            // reporter throws.
+            // When no run is available the error is reported, and the result becomes AnyValue.
             if (run == null)
             {
                 errorReporter.ReportError(ResourceStrings.ScheduleRunUnavailable(), context, objectRunSpace, errorRunSpace);
+                valueStack[resultIndex] = ExpressionValue.AnyValue;
+                return Handle.Zero;
             }
             Schedule2 result = run.GetSearchManager().GetSchedule(schedule);
             valueStack[resultIndex] = new ExpressionValue(result);
@@ -831,11 +832,13 @@ namespace App.Expressions
                     // A negative or fractional operand is truncated by the double-to-uint cast, so
                     // 0.9 becomes 0 and fails the lower bound.
                     uint position = (uint)(double)valueStack[firstIndex + dimension];
-                    // After an error is reported, execution continues, so the subtraction below
-                    // can wrap an index of 0 to uint.MaxValue unless the reporter throws.
+                    // An out-of-range index is reported, and the result becomes AnyValue.
                     if (position < 1u || position > stateVariable.GetDimensionSize((uint)dimension, value))
                     {
                         errorReporter.ReportError(ResourceStrings.ArrayIndexOutOfRange(), context, objectRunSpace, errorRunSpace);
+                        valueStack[firstIndex - 1] = ExpressionValue.AnyValue;
+                        stackTop = stackTop - (int)stateVariable.GetDimensions();
+                        return Handle.Zero;
                     }
                     position -= 1u;
                     flatIndex += position * stride;
