@@ -355,11 +355,15 @@ internal partial class BandedGridHost : ResizingUserControl {
                             var dfa = propertyDescriptor.Attributes[typeof(DisplayFormatAttribute)] as DisplayFormatAttribute;
                             if (dfa != null) {
                                 gridColumn.DisplayFormat.FormatType = FormatType.Numeric;
-                                var format = dfa.DataFormatString;
-                                // Strips whitespace and outer braces from the annotation format.
-                                // For example, "{0:N2}" becomes "0:N2". The format type is set to
-                                // Numeric whatever the property type is.
-                                format = format.Trim().TrimStart('{').TrimEnd('}');
+                                var format = dfa.DataFormatString ?? string.Empty;
+                                // Strips whitespace, outer braces and the placeholder index from the
+                                // annotation format. For example, "{0:N2}" becomes "N2". The format
+                                // type is set to Numeric whatever the property type is.
+                                format = format.Trim();
+                                if (format.StartsWith("{") && format.Contains(":")) {
+                                    format = format.Substring(format.IndexOf(':') + 1);
+                                }
+                                format = format.TrimStart('{').TrimEnd('}');
                                 gridColumn.DisplayFormat.FormatString = format;
                             }
 
@@ -399,7 +403,10 @@ internal partial class BandedGridHost : ResizingUserControl {
                     // store paths below the preferred directory relative to it
                     if (preferredDirectory != null && selectedPath != null &&
                         selectedPath.StartsWith(preferredDirectory, StringComparison.OrdinalIgnoreCase) &&
-                        selectedPath != preferredDirectory) {
+                        selectedPath != preferredDirectory &&
+                        selectedPath.Length > preferredDirectory.Length &&
+                        (selectedPath[preferredDirectory.Length] == Path.DirectorySeparatorChar ||
+                         preferredDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))) {
                         // Paths under the preferred directory are stored relative to it. For
                         // example, "C:\Data" and "C:\Data\Runs" give "\Runs", with the leading
                         // separator kept. The match ignores case, and a path equal to the
@@ -442,7 +449,10 @@ internal partial class BandedGridHost : ResizingUserControl {
                     // store files below the preferred directory relative to it
                     if (preferredDirectory != null && fileName != null &&
                         fileName.StartsWith(preferredDirectory, StringComparison.OrdinalIgnoreCase) &&
-                        fileName != preferredDirectory) {
+                        fileName != preferredDirectory &&
+                        fileName.Length > preferredDirectory.Length &&
+                        (fileName[preferredDirectory.Length] == Path.DirectorySeparatorChar ||
+                         preferredDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))) {
                         // Same relative rule as for folders. For example, "C:\Data" and
                         // "C:\Data\a.csv" give "\a.csv".
                         fileName = fileName.Substring(preferredDirectory.Length);
