@@ -5,8 +5,10 @@ using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::AutoCompleteProviders;
 using DorvetecApp::App.Adapters;
+using DorvetecApp::App.Elements;
 using DorvetecApp::App.Facility;
 using DorvetecApp::App.Model;
+using DorvetecApp::App.Storage;
 using DorvetecApp::App.Tables;
 using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec;
@@ -14,6 +16,7 @@ using DorvetecApp::Dorvetec.Containers;
 using DorvetecApp::Dorvetec.DorvetecEnums;
 using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Editing;
+using DorvetecApp::Steps;
 using Dorvetec.Tests.MainWindow;
 using Dorvetec.Tests.Project;
 using GalteZa;
@@ -78,6 +81,34 @@ namespace Dorvetec.Tests.Processes
             Assert.True(model.ExecuteRun());
             model.RunSilent(() => { });
             Assert.Equal(11.0, Count(model).StateValue);
+        }
+
+        [Fact]
+        public void A_task_named_as_successor_only_by_a_later_task_starts_once_that_task_finishes()
+        {
+            var project = new AddInDataSource(new ModelContext());
+            DorvetecApp::AddInRegistry.ExperimentRunner model = null;
+            project.C(created => model = created);
+            var definition = model.GetFacilityModel();
+            // Task 1 works 2 and task 2 works 1.5; task 2 names task 1 as its successor.
+            var sequence = (TaskSequenceElement)definition.CreateElement(ElementDefinitionBase.GetDefinition<TaskSequenceDefinition>(project.ay()), "Sequence", ElementScope.Public);
+            sequence.SequenceTypeSetting().StringValue = global::Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediateSuccessorsMethod.ToString();
+            foreach (var (id, hours, successors) in new[] { ("1", "2", ""), ("2", "1.5", "1") })
+            {
+                FlowBuilder.StartBuilder(definition, "Work" + id, ElementScope.Public, null, null).Begin.Delay(hours).End().Steps().ForEach(step => step.propertyGroup.Bz());
+                TableRow task = sequence.PredecessorsExpression().AddRow();
+                task["TaskIDNumber"].StringValue = id;
+                task["TaskProcessName"].StringValue = "Work" + id;
+                task["TaskImmediateSuccessors"].StringValue = successors;
+            }
+            FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Step<StartTasksInstance, StartTasksStep>(step => { step.GetTaskSequenceNameProperty().StringValue = "Sequence"; step.GetObjectTypeProperty().StringValue = "ParentObject"; }).End()
+                .Steps().ForEach(step => step.propertyGroup.Bz());
+            sequence.propertyGroup.Bz();
+
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+            Assert.Equal(3.5, model.ActiveModel.GetRunClock().CurrentTime(), 9);
         }
 
         [Fact]
