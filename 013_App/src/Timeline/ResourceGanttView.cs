@@ -231,6 +231,12 @@ namespace Timeline
                     RemoveVisibleColumns(table);
                 }
 
+                ResetAll();
+                foreach (var label in resources.Keys.ToArray())
+                {
+                    RemoveResource(label);
+                }
+
                 afterCleared?.Invoke();
             }
 
@@ -324,7 +330,7 @@ namespace Timeline
                     ApplyExceptionVisibility(resourceModel);
                 }
 
-                if (!newResource)
+                if (!newResource && resourceModel != null)
                 {
                     if (UpdateDisplayName(resourceModel))
                     {
