@@ -553,8 +553,10 @@ namespace Timeline
                     }
                     else
                     {
-                        document = tabControlViewContainer1.documentManager.View.AddDocument(new TableViewPage() { Name = entry.Key });
+                        document = tabControlViewContainer1.documentManager.View.AddDocument(new TableViewPage() { Name = entry.Key,
+                            TableModel = tableProvider, SuppressTableImport = entry.Value.Item1.SuppressTableImport, TableBinding = entry.Value.Item1.TableBinding });
                         document.Caption = GetCaption(entry.Value.Item1.TableBinding);
+                        document.Image = entry.Value.Item2;
                     }
                 }
                 // Documents are collected first and closed afterwards, so the collection is not
