@@ -165,7 +165,7 @@ namespace ValueProviders
 		[Obfuscation(Exclude = true)]
 		public string ProjectItem
 		{
-			get => this.Manager.GetBreakpointState().Name;
+			get => this.Manager.GetBreakpointState()?.Name;
 			set { /* ignored */
 			}
 		}
@@ -325,9 +325,10 @@ namespace ValueProviders
 			{
 				try
 				{
-					// The project is read through objectRunSpace, so this line expects it to be
-					// non-null whenever an expression is compiled.
-					value = this.compiledExpression.GetExpressionValue(element, objectRunSpace, elementRunSpace, default(UnitType), 0, ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().GetProject(), false, new ThrowingErrorSink());
+					// The project is read through objectRunSpace when it has a context, otherwise
+					// through the element's parent run space, where the state was found.
+					var projectRunSpace = objectRunSpace != null && ((ElementRunSpace)objectRunSpace).GetRunSpaceContext() != null ? (ElementRunSpace)objectRunSpace : (ElementRunSpace)element.ParentObjectRunSpace;
+					value = this.compiledExpression.GetExpressionValue(element, objectRunSpace, elementRunSpace, default(UnitType), 0, projectRunSpace.GetRunSpaceContext().GetProject(), false, new ThrowingErrorSink());
 
 					switch (this.when)
 					{
