@@ -1066,21 +1066,24 @@ namespace ValueProviders
 				return null;
 			}, (XmlReader childReader) => XmlHelper.A(childReader, "Changeover", (XmlReader changeoverReader) =>
 			{
-				// A missing From or To attribute maps to index 0. A label not found in the list
-				// gives -1 from Array.IndexOf.
+				// A missing From or To attribute maps to index 0. A label not found in the list,
+				// or any label when no list is attached, gives -1 and the entry is skipped.
 				string from = changeoverReader.GetAttribute("From");
 				int fromIndex = 0;
 				if (!string.IsNullOrEmpty(from))
 				{
-					fromIndex = Array.IndexOf(rowLabels, from);
+					fromIndex = rowLabels != null ? Array.IndexOf(rowLabels, from) : -1;
 				}
 				string to = changeoverReader.GetAttribute("To");
 				int toIndex = 0;
 				if (!string.IsNullOrEmpty(to))
 				{
-					toIndex = Array.IndexOf(rowLabels, to);
+					toIndex = rowLabels != null ? Array.IndexOf(rowLabels, to) : -1;
 				}
-				XmlHelper.A(reader, "Value", (double value) => values.SetCell(fromIndex, toIndex, value));
+				if (fromIndex >= 0 && toIndex >= 0)
+				{
+					XmlHelper.A(reader, "Value", (double value) => values.SetCell(fromIndex, toIndex, value));
+				}
 			}, null), null);
 		}
 
