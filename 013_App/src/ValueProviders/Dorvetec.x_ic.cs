@@ -76,8 +76,8 @@ namespace ValueProviders
             }
             else if (full)
             {
-                names.AddRange(model.Elements2.Select(item => item.InstanceName));
-                names.AddRange(model.Connectors.Select(node => node.InstanceName));
+                names.AddRange(model.Elements2.Where(item => includePrivate || item.IsPublic()).Select(item => prefix + item.InstanceName));
+                names.AddRange(model.Connectors.Where(node => includePrivate || node.IsPublic()).Select(node => prefix + node.InstanceName));
             }
             else
             {
