@@ -119,12 +119,12 @@ namespace ValueProviders
 		}
 		/// <summary>
 		/// Returns null on success or when the name is left as a local list, and an error string on
-		/// a type mismatch. The table fields are cleared on entry, but the list field is not, so a
-		/// list from an earlier call stays set unless this call replaces it or Clear runs first.
+		/// a type mismatch. The list and table fields are cleared on entry.
 		/// </summary>
 		public string Resolve(string name, FacilityModel owner, Dorvetec.ListType listType, out bool isLocal)
 		{
 			isLocal = false;
+			list = null;
 			table = null;
 			tableDefinition = null;
 			property = null;
