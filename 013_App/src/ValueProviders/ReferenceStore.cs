@@ -773,10 +773,10 @@ namespace ValueProviders
 				ReferenceEntry entry = associatedReferences.FirstOrDefault((ReferenceEntry item) => item.Definition.HasSameIdentity(original));
 				if (entry != null)
 				{
-					// A replacement that refers back to the owner is added as a new associated
-					// entry under the old name, and the old entry stays. Otherwise the entry is
-					// repointed and any other entry with the same identity is removed, so the
-					// identity appears only once.
+					// While the owner still holds instances of the original, the replacement is
+					// added as a new associated entry under the old name, and the old entry stays.
+					// Otherwise the entry is repointed and any other entry with the same identity
+					// is removed, so the identity appears only once.
 					if (entry.Definition.ReferencesModel(owner))
 					{
 						AddReference(replacement as NodeObject, null, entry.Name);
