@@ -73,6 +73,24 @@ namespace Dorvetec.Tests.Plans
         }
 
         [Fact]
+        public void The_plans_resource_gantt_loaded_into_a_second_view_shows_its_rows_there()
+        {
+            WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
+            {
+                var resources = new PlanRiskResultsPresenter(runner, controller, null);
+                var first = new DorvetecApp::App.Experimentation.ResourceGanttView();
+                first.BindPresenter(resources, controller.GetCommandDispatcher());
+                resources.LoadAsync(first).Wait();
+                var second = new DorvetecApp::App.Experimentation.ResourceGanttView();
+                second.BindPresenter(resources, controller.GetCommandDispatcher());
+                resources.LoadAsync(second).Wait();
+                GridNode row = second.Controls.OfType<Gantt>().Single().Grid.RootNodes.Cast<GridNode>().Single();
+                Assert.Equal(entity.Name, row.GetCell(0).Content.Value);
+                Assert.Empty(first.Controls.OfType<Gantt>().Single().Grid.RootNodes);
+            });
+        }
+
+        [Fact]
         public void The_plan_reset_empties_the_plans_task_log_and_a_new_plan_logs_each_task_once()
         {
             WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
