@@ -83,14 +83,19 @@ namespace Timeline
 
         /// <summary>
         /// The caller must enumerate the result for the load to happen, because only the returned
-        /// steps do the work. The detach action runs only when a renderer was attached before, and
-        /// columns are defined again on each attach.
+        /// steps do the work. The detach action runs only when a renderer was attached before, the
+        /// rows built for that renderer are removed, and columns are defined again on each attach.
         /// </summary>
         public IEnumerable<int> AttachToSteps(IGanttRenderer ganttRenderer, Action detachAction, Action attachAction)
         {
             if (renderer != null && detachAction != null)
             {
                 detachAction();
+            }
+
+            if (renderer != null)
+            {
+                ResetRows();
             }
 
             SetTimeline(ganttRenderer);
@@ -112,8 +117,8 @@ namespace Timeline
                     this.AddExpressionColumn(expression);
                 }
 
-                // Passing false means an attach with unchanged result versions loads nothing,
-                // because the versions saved by the last load still match.
+                // Passing false is enough: the versions start unset and are reset when a previous
+                // renderer is detached, so every attach loads.
                 return SetAllVisibility(false);
             }
 
