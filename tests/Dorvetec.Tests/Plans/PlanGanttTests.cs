@@ -73,6 +73,20 @@ namespace Dorvetec.Tests.Plans
         }
 
         [Fact]
+        public void The_plan_gantt_loaded_into_a_second_view_shows_its_rows_there()
+        {
+            WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
+            {
+                var second = new OwnerGanttView();
+                second.Attach(presenter, controller.GetCommandDispatcher());
+                presenter.LoadAsync(second).Wait();
+                GridNode owner = second.Controls.OfType<Gantt>().Single().Grid.RootNodes.Cast<GridNode>().Single();
+                Assert.Equal(entity.Name, owner.GetCell(0).Content.Value);
+                Assert.Empty(gantt.Grid.RootNodes);
+            });
+        }
+
+        [Fact]
         public void The_plans_resource_gantt_loaded_into_a_second_view_shows_its_rows_there()
         {
             WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
