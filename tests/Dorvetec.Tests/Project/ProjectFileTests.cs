@@ -105,6 +105,30 @@ namespace Dorvetec.Tests.Project
         }
 
         [Fact]
+        public void A_changeover_matrix_read_with_a_label_its_list_no_longer_has_reads_the_other_changeovers()
+        {
+            AddInDataSource project = NewProject();
+            FacilityModel model = project.Models[0].GetFacilityModel();
+            model.CreateStringList("Colors").SetItems(new[] { "Red", "Green" });
+            var matrix = model.CreateLinkEntry();
+            matrix.StringListName = "Colors";
+            matrix.SetCell(0, 0, 5);
+            matrix.SetCell(0, 1, 7);
+            var text = new StringWriter();
+            using (var writer = System.Xml.XmlWriter.Create(text))
+                matrix.WriteXml(writer);
+
+            // The file names Green as Yellow, a label the list does not have.
+            var read = model.CreateLinkEntry();
+            using (var reader = System.Xml.XmlReader.Create(new StringReader(text.ToString().Replace("\"Green\"", "\"Yellow\""))))
+            {
+                reader.MoveToContent();
+                read.ReadXml(reader, project.CreateReadingContext());
+            }
+            Assert.Equal(new[] { 5.0, 0.0 }, new[] { read.PeekCell(0, 0), read.PeekCell(0, 1) });
+        }
+
+        [Fact]
         public void Properties_added_to_a_class_are_saved_and_opened_again_of_their_kinds_with_their_default_values()
         {
             AddInDataSource project = NewProject();
