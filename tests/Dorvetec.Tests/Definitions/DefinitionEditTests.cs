@@ -89,6 +89,22 @@ namespace Dorvetec.Tests.Definitions
         }
 
         [Fact]
+        public void A_list_reference_resolved_again_to_a_name_that_is_no_list_no_longer_refers_to_the_list()
+        {
+            AddInDataSource project = NewProject();
+            FacilityModel model = project.Models[0].GetFacilityModel();
+            model.CreateStringList("Colors").SetItems(new[] { "Red", "Green" });
+            var binding = new DorvetecApp::ValueProviders.ReferenceBinding(kind => { }, kind => { });
+            Assert.Null(binding.Resolve("Colors", model, DorvetecApp::Dorvetec.ListType.String, out bool isLocal));
+            Assert.True(binding.HasReference());
+
+            Assert.Null(binding.Resolve("Shapes", model, DorvetecApp::Dorvetec.ListType.String, out isLocal));
+            Assert.True(isLocal);
+            Assert.False(binding.HasReference());
+            Assert.False(binding.ContainsValue("Red"));
+        }
+
+        [Fact]
         public void A_saved_project_added_as_a_library_lets_an_object_of_its_class_be_placed()
         {
             // The library: a saved project whose second model is the class, written below the Save command's licence gate.
