@@ -30,7 +30,7 @@ namespace a.d
                 // Empty and optional passes with no values.
                 return null;
             }
-            if (IntegerListPattern.IsMatch(text))
+            if (IntegerListPattern.IsMatch(text) && text.Split(',').All((string c) => { int v; return int.TryParse(c, out v); }))
             {
                 parsedValues = text.Split(',').Select((string c) =>
                 {
@@ -54,8 +54,8 @@ namespace a.d
         public override object GetObjectValue => parsedValues;
 
         /// <summary>
-        /// Digits only, without sign or spaces, e.g. "3,10,42"; a run beyond int range makes
-        /// int.Parse throw.
+        /// Digits only, without sign or spaces, e.g. "3,10,42"; a run beyond int range is
+        /// not accepted as a list.
         /// </summary>
         private static readonly Regex IntegerListPattern = new Regex("^\\d+(\\,\\d+)*$", RegexOptions.Compiled);
 
