@@ -257,13 +257,20 @@ namespace ValueProviders
 
         /// <summary>
         /// Raised when the held entity is removed elsewhere. The member is marked handled so no
-        /// batch tries to join it, and its token still resumes.
+        /// batch tries to join it; a member still waiting also leaves the queue and its token
+        /// resumes.
         /// </summary>
         private void OnEntityRemoved(object sender, EventArgs e)
         {
             // The entity has been removed from the queue before the queuing step was reset.
+            bool wasQueued = IsQueued();
             SetIsQueued(true);
             Entity = null;
+            if (wasQueued)
+            {
+                return;
+            }
+            Location().aB().a(ListNode());
 
             RunSpaceToken().dSI.DOV.A(RunSpaceToken());
             ScheduleRelease();
