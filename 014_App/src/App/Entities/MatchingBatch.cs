@@ -486,6 +486,10 @@ namespace App.Entities
         private void OnEntityRemoved(object sender, EventArgs e)
         {
             // The entity has been removed from the queue before the batching step was reset.
+            if (IsQueued())
+            {
+                return;
+            }
             SetIsQueued(true);
             Entity = null;
 
