@@ -392,6 +392,8 @@ namespace App.Entities
             connection.Open();
             if (SqliteTable.Wrap(connection)!.DropTable(tableName))
             {
+                this.GetRowCache().A(tableName, true);
+                this.lastRowIndexes.Remove(tableName);
                 System.Diagnostics.Trace.WriteLine($"Removed table '{(Conversion.Identifier)tableName}' from db '{this.GetConnectionString()}'");
                 return true;
             }
@@ -493,9 +495,17 @@ namespace App.Entities
 
             if (value is long longValue)
             {
-                // Every integer read narrows to int, including for long columns. Values beyond the
-                // int range wrap around without any error.
-                value = (int)longValue;
+                // Integers read narrow to int when they fit and a long is not requested. Values
+                // beyond the int range stay long.
+                if (requestedType == typeof(bool))
+                {
+                    return longValue != 0;
+                }
+
+                if (requestedType != typeof(long) && requestedType != typeof(long?) && longValue >= int.MinValue && longValue <= int.MaxValue)
+                {
+                    value = (int)longValue;
+                }
             }
 
             // Booleans are stored as integers, so any non-zero value reads as true. This runs
