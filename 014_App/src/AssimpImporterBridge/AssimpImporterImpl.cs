@@ -130,7 +130,7 @@ namespace AssimpImporterBridge
                         {
                             // Starts a new batch when none is open or when the combined count
                             // would reach 65535, so indices fit in a ushort.
-                            if (ret == null || ret.Vertices.Count + index >= ushort.MaxValue)
+                            if (ret == null || ret.Vertices.Count + k.Vertices.Count >= ushort.MaxValue)
                             {
                                 if (ret != null)
                                     yield return ret;
@@ -151,8 +151,9 @@ namespace AssimpImporterBridge
                                     ret.Vertices.Add(v);
 								// Pieces in this split all have tangents or all lack them; for the
 								// no-tangent split a piece's list may be null.
-								foreach (var v in k.Tangents)
-                                    ret.Tangents.Add(v);
+								if (k.Tangents != null)
+									foreach (var v in k.Tangents)
+                                        ret.Tangents.Add(v);
                                 foreach (var idx in k.Indices)
                                     ret.Indices.Add((ushort)(idx + index));
                                 if (k.SkeletalVertices != null)
