@@ -114,7 +114,7 @@ namespace CollectionWrappers
 
         public void RecalculateState()
         {
-            ContinuousStateStore = new RateState(ContinuousStateStore.GetLevel(), ContinuousStateStore.GetRate(), ContinuousStateStore.GetTarget(), ContinuousStateStore.GetValue(ClockAccess.Current().GetTime()), ContinuousStateStore.GetRate()); 
+            ContinuousStateStore = new RateState(ContinuousStateStore.GetLevel(), ContinuousStateStore.GetRate(), ClockAccess.Current().GetTime(), ContinuousStateStore.GetValue(ClockAccess.Current().GetTime()), ContinuousStateStore.GetRate()); 
         }
 
         public void ReplaceSegment(double level, double rate)
