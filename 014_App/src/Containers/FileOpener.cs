@@ -173,7 +173,7 @@ namespace Containers
                 {
                     // We are compressing by about 3, so multiply by this ratio.
                     // The length just needs to be "in the ballpark"
-                    return base.Length * 3;
+                    return BaseStream.Length * 3;
                 }
             }
         }
