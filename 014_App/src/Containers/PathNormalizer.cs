@@ -42,7 +42,7 @@ namespace Containers
                     {
                         tokenizedPath2.Add(tokenizedPath[i]);
                     }
-                    lastToken = tokenizedPath[i];
+                    lastToken = "";
                     isPreviousLastTokenRootUNC = false;
                 }
             }
