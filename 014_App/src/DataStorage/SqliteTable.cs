@@ -357,7 +357,7 @@ internal readonly struct SqlExecutor
     {
       // Selecting with no rows only tests whether the column name resolves. Any other SQLite error
       // still propagates.
-      exists.CommandText = $"SELECT {(Identifier)columnName} FROM {(Identifier)tableName} WHERE 1=0";
+      exists.CommandText = $"SELECT [{(Identifier)columnName}] FROM [{(Identifier)tableName}] WHERE 1=0";
       using var existsReader = exists.ExecuteReader();
       return true;
     }
