@@ -27,7 +27,7 @@ namespace TempDirectories
         /// <summary>
         /// Accepts only unsigned digit runs joined by single commas, with no spaces or signs. So
         /// "3,10,42" matches, while "3, 10", "-1" and "3," go to the expression check. A digit run
-        /// beyond int range still matches, and int.Parse then throws.
+        /// beyond int range also goes to the expression check.
         /// </summary>
         private static readonly Regex IntegerListPattern = new Regex(@"^\d+(\,\d+)*$", RegexOptions.Compiled, TimeSpan.FromSeconds(5));
 
@@ -52,7 +52,7 @@ namespace TempDirectories
             }
 
             // Test for integer list
-            if (IntegerListPattern.IsMatch(value))
+            if (IntegerListPattern.IsMatch(value) && value.Split(',').All(item => int.TryParse(item, out _)))
             {
                 // Process integer value list
                 values = value.Split(',').Select(item => { return int.Parse(item); }).ToArray();
