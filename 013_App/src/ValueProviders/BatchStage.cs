@@ -653,7 +653,8 @@ namespace ValueProviders
 
         /// <summary>
         /// Deleting the location completes the stage before the location is cleared, so later
-        /// matching passes return at once.
+        /// matching passes return at once. A stage already completed is left as it is, so its token
+        /// does not resume twice.
         /// </summary>
         private void OnLocationDeleted
         (
@@ -661,6 +662,10 @@ namespace ValueProviders
             EventArgs e
         )
         {
+            if (this.IsCompleted())
+            {
+                return;
+            }
             this.SetCompleted(true);
             this.LocationObject = null;
             this.GetToken().simulationHost.ffS.A(this.GetToken());
