@@ -219,8 +219,14 @@ public class MemberTransfer : ITokenContext
 	/// </summary>
 	private void OnMemberEntityRemoved(object sender, EventArgs e)
 	{
+		bool wasFinished = IsFinished();
 		SetFinished(true);
 		MemberEntity = null;
+		if (wasFinished)
+		{
+			return;
+		}
+		GetSpace().aB().a(GetMemberNode());
 		GetRunSpace().daS.DCe.A(GetRunSpace());
 		ScheduleEvent();
 	}
