@@ -373,6 +373,8 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 			conn.Open();
 			if (SqlExecutor.A(conn).a(table))
 			{
+				this.GetRowCache().Invalidate(table, true);
+				this.rowCounts.Remove(table);
 				Trace.WriteLine($@"Removed table '{(SqlIdentifier)table}' from db '{this.GetConnectionString()}'");
 				return true;
 			}
