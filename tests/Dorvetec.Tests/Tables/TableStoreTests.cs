@@ -44,5 +44,18 @@ namespace Dorvetec.Tests.Tables
                 Assert.Null(store.GetValueAt("Log", 0, 0, () => columns));
             }
         }
+
+        [Fact]
+        public void A_column_named_order_is_removed_from_its_table()
+        {
+            using (var store = factory.CreateTempDbStore())
+            {
+                store.TryCreateTable("Log", new[] { new ColumnDefinition("Order", typeof(int)) });
+
+                store.RemoveTableColumn("Log", "Order");
+
+                Assert.True(store.TryAddTableColumn("Log", "Order", typeof(int)));
+            }
+        }
     }
 }
