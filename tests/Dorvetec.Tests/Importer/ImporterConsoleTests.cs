@@ -2,6 +2,8 @@ extern alias DorvetecApp;
 
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading;
 using DorvetecApp::AgentPopulations;
 using DorvetecApp::AgentStatistics;
@@ -68,6 +70,26 @@ namespace Dorvetec.Tests.Importer
             Assert.Equal(1.0, piece.Vertices[0].Color.r);
             Assert.Equal(0.0, piece.Vertices[0].Color.g);
             Assert.Equal(1.0, piece.Vertices[0].Normal.z);
+        }
+
+        [Fact]
+        public void Two_materials_whose_pieces_together_pass_the_16_bit_index_range_come_back_as_two_buffers()
+        {
+            string input = Path.Combine(dir, "large.obj");
+            var obj = new StringBuilder("mtllib large.mtl\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 0\n");
+            foreach (var (material, quads) in new[] { ("red", 5000), ("green", 6000) })
+            {
+                obj.Append("usemtl ").Append(material).Append('\n');
+                for (int i = 0; i < quads; i++)
+                    obj.Append("f 1 2 3 4\n");
+            }
+            File.WriteAllText(input, obj.ToString());
+            File.WriteAllText(Path.Combine(dir, "large.mtl"), "newmtl red\nKd 1 0 0\nnewmtl green\nKd 0 1 0\n");
+
+            ImportResult result = Import(input, "/type:assimp /ignoreuncoloredfaces:False /loadmaterial:True");
+
+            Assert.Null(result.ErrorText);
+            Assert.Equal(new[] { 30000, 36000 }, result.Data.Buffers.Select(piece => piece.Vertices.Count).ToArray());
         }
 
         [Theory]
