@@ -206,11 +206,11 @@ namespace Display
 
         /// <summary>
         /// Decides whether WriteSky emits an Environment element at all. Day/night on its own is
-        /// not enough, so that flag is lost on save when there is no sky or map.
+        /// enough, so that flag is kept on save even when there is no sky or map.
         /// </summary>
         public bool HasAnyContent
         {
-            get { return StaticSkyMaterial != null || HasDynamicSky || MapName != null; }
+            get { return StaticSkyMaterial != null || HasDynamicSky || MapName != null || DayNightEnabled; }
         }
 
         /// <summary>
