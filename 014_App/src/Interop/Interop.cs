@@ -156,13 +156,13 @@ namespace Interop
     {
         public const int OpenReadOnly = 0;
 
-        public const int OpenCreate = 0b00000000_00000001__00000000_00000000;
+        public const int OpenCreate = 0b00000000_00000000__00000000_01000000;
 
         public const int LockShared = 0b00000000_00000000__00000000_00000001;
 
         public const int LockExclusive = 0b00000000_00000000__00000000_00000010;
 
-        public const int LockUnlock = 0b00000000_00000000__00000000_00000100;
+        public const int LockUnlock = 0b00000000_00000000__00000000_00001000;
 
         [global::System.Runtime.InteropServices.DllImport("libc", EntryPoint = "open", SetLastError = true)]
         public static extern int OpenFile(string p0, int p1);
@@ -207,17 +207,17 @@ namespace Interop
     [global::System.Runtime.Versioning.SupportedOSPlatform("windows")]
     internal static class NativeProcessMethods
     {
-        public const uint CreateSuspended = 0b00000000_00000000_00000000_00100000;
+        public const uint CreateSuspended = 0b00000000_00000000_00000000_00000100;
 
-        public const uint CreateNoWindow = 0b00000000_00000000_01000000_00000000;
+        public const uint CreateNoWindow = 0b00001000_00000000_00000000_00000000;
 
-        public const uint BelowNormalPriority = 0b00000000_00000000_00000000_00001000;
+        public const uint BelowNormalPriority = 0b00000000_00000000_01000000_00000000;
 
-        public const uint AboveNormalPriority = 0b00000000_00000000_00000000_00010000;
+        public const uint AboveNormalPriority = 0b00000000_00000000_10000000_00000000;
 
-        public const uint HighPriority = 0b00000001_00000000_00000000_00000000;
+        public const uint HighPriority = 0b00000000_00000000_00000000_10000000;
 
-        public const uint RealtimePriority = 0b00001000_00000000_00000000_00000000;
+        public const uint RealtimePriority = 0b00000000_00000000_00000001_00000000;
 
         [global::System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "CreateProcess")]
         public static extern bool CreateProcess(string p0, string lpCommandLine, ref ProcessSecurity p2, ref ProcessSecurity p3, bool p4, uint p5, nint p6, string p7, [global::System.Runtime.InteropServices.In] ref StartupInfo p8, out ProcessInformation p9);
