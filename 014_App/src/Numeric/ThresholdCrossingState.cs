@@ -124,7 +124,7 @@ public class ThresholdCrossingState : Factories.ValueElement<JF, Jf>
         double time = ClockAccess.r().d();
         // If any one of the three values differs, all three are rewritten and a single
         // notification is raised.
-        if (this.DOB.b(time) != rate || this.DOB.b() != driftRate || this.DOB.c(time) != targetValue)
+        if (this.DOB.b(time) != rate || this.DOB.b() != driftRate || this.DOB.C() != targetValue)
         {
             DOB.a(rate, time);
             DOB.B(driftRate, time);
