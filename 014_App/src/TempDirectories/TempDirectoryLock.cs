@@ -32,7 +32,7 @@ namespace TempDirectories
         protected override string TransformLockFileToObjectPath(string lockFilePath)
         {
             // Removing the extension maps a lock file path back to its directory path.
-            return Path.ChangeExtension(lockFilePath, string.Empty);
+            return Path.ChangeExtension(lockFilePath, null);
         }
 
         protected override void DeleteFileObject(string path)
