@@ -242,6 +242,10 @@ namespace DalroBex
                     catch(Exception ex)
                     {
                         DebugLog($"Exception handling MethodCall for call {methodCallId}, object {objectid}, method {methodid}. Exception {ex}");
+                        using var errorMemoryOwner = MemoryPool<byte>.Shared.Rent(MAX_MESSAGE_SIZE_BYTES);
+                        var errorByteView = errorMemoryOwner.Memory.Span;
+                        var errorBytesWritten = CreateReturnMessage(errorByteView, methodCallId, $"Exception returning value. Message: {ex.Message}", Task.CompletedTask, typeof(string), MessageTypes.MethodCallException);
+                        MessageTransport.PutMessage(errorByteView.Slice(0, errorBytesWritten));
                         throw;
                     }
                 });
@@ -456,7 +460,7 @@ namespace DalroBex
             }
             else if (value is Array arrayValue)
             {
-                var arrayElementType = incomingValueType.GetElementType();
+                var arrayElementType = incomingValueType.GetElementType() ?? typeof(object);
                 var arrayLen = arrayValue.Length;
                 if (arrayLen > MAX_ARRAY_LENGTH)
                 {                    
@@ -746,7 +750,7 @@ namespace DalroBex
                             throw new InvalidOperationException($"Cannot receive arrays with length outside 0..{MAX_ARRAY_LENGTH} elements. Array length: {arrayLen}.");
                         }
                         buffer = buffer.Slice(4);
-                        var arrayElementType = interfaceType?.GetElementType();
+                        var arrayElementType = interfaceType?.GetElementType() ?? typeof(object);
                         var resolvedArray = Array.CreateInstance(arrayElementType!, arrayLen);
                         value = resolvedArray;
                         var numTypedBytes = 2 + 4;
