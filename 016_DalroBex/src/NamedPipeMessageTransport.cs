@@ -10,10 +10,19 @@ namespace DalroBex
 
 			if (side == Side.Server)
 			{
-				// Server names are suffixed so the client's "remote_out" pipe pairs with the
-				// server's in-stream and its "remote_in" pipe with the server's out-stream.
-				PipeStreamIn = new NamedPipeServerStream(pipeName + "remote_in", PipeDirection.InOut);
-				PipeStreamOut = new NamedPipeServerStream(pipeName + "remote_out", PipeDirection.InOut);
+				if (Bidirectional)
+				{
+					var sharedPipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut);
+					PipeStreamIn = sharedPipe;
+					PipeStreamOut = sharedPipe;
+				}
+				else
+				{
+					// Server names are suffixed so the client's "remote_out" pipe pairs with the
+					// server's in-stream and its "remote_in" pipe with the server's out-stream.
+					PipeStreamIn = new NamedPipeServerStream(pipeName + "remote_in", PipeDirection.InOut);
+					PipeStreamOut = new NamedPipeServerStream(pipeName + "remote_out", PipeDirection.InOut);
+				}
 			}
 			else // Client Side
 			{
@@ -55,7 +64,8 @@ namespace DalroBex
 			Console.WriteLine("Server connecting to named pipes...");
 
 			((NamedPipeServerStream)PipeStreamIn).WaitForConnection();
-			((NamedPipeServerStream)PipeStreamOut).WaitForConnection();
+			if (PipeStreamOut != PipeStreamIn)
+				((NamedPipeServerStream)PipeStreamOut).WaitForConnection();
 			Console.WriteLine("Server connected to named pipes.");
 		}
 
