@@ -54,7 +54,7 @@ public class TcpMessageTransport : StreamMessageTransport, IDisposable
             sock.Send([42]);
 
             Console.WriteLine("Server creating network stream...");
-            NetworkStream = new(sock);
+            NetworkStream = new(sock, true);
 
             Console.WriteLine("Server connected.");
         }
