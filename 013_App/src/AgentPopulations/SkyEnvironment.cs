@@ -215,7 +215,7 @@ namespace AgentPopulations
 
         public void SetValue(MaterialBase aa) => SetStaticMaterial(aa);
 
-        public bool HasEnvironment() => StaticMaterial() != null || IsDynamicSkyActive() || MapSetupName() != null;
+        public bool HasEnvironment() => StaticMaterial() != null || IsDynamicSkyActive() || MapSetupName() != null || DayNightCycle();
 
         public void WriteXml(XmlWriter aa, ModelWriter ab)
         {
