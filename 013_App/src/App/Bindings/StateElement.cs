@@ -164,7 +164,7 @@ namespace App.Bindings
             double timeOfChange = CurrentTime;
             if (segment.GetSpeedAt(timeOfChange) != initialPosition
                 || segment.GetAcceleration() != initialSpeed
-                || segment.GetAccelerationAt(timeOfChange) != accel)
+                || segment.GetDuration() != accel)
             {
                 segment.SetSpeedAtTime(initialPosition, timeOfChange);
                 segment.SetAccelerationAtTime(initialSpeed, timeOfChange);
