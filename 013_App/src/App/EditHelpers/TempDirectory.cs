@@ -28,7 +28,7 @@ namespace App.EditHelpers
         protected override string TransformLockFileToObjectPath(string lockFilePath)
 		{
 			// Strips the lock file's extension to get the directory path it guards.
-			return Path.ChangeExtension(lockFilePath, string.Empty);
+			return Path.ChangeExtension(lockFilePath, null);
 		}
 
 		protected override void DeleteFileObject(string path)
