@@ -10,10 +10,10 @@ namespace DalroBex;
 [DataContract]
 public readonly record struct PropertyOrMethodReference
 (
-    [property: Key(0)]
+    [property: Key(0), DataMember(Order = 0)]
     int InterfaceIndex,
-    [property: Key(1)]
+    [property: Key(1), DataMember(Order = 1)]
     int InterfaceTypeNameHash,
-    [property: Key(2)]
+    [property: Key(2), DataMember(Order = 2)]
     string MemberName
 );
