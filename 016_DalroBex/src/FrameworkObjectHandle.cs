@@ -21,19 +21,19 @@ public record class FrameworkObjectHandle
     /// Key numbers fix each member's slot in the MessagePack array; renumbering breaks exchange
     /// with peers using the old layout.
     /// </summary>
-    [Key(0)]
+    [Key(0), DataMember(Order = 0)]
     public int DomainId { get; init; }
 
-    [Key(1)]
+    [Key(1), DataMember(Order = 1)]
     public UInt128 ObjectId { get; init; }
 
-    [Key(2)]
+    [Key(2), DataMember(Order = 2)]
     public PropertyReference? Property { get; init; }
 
-    [Key(3)]
+    [Key(3), DataMember(Order = 3)]
     public MethodReference? Method { get; init; }
 
-    [Key(4)]
+    [Key(4), DataMember(Order = 4)]
     public PropertyOrMethodReference? MemberOfUnknownType { get; init; }
 
     /// <summary>
