@@ -198,6 +198,19 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
+        public void A_day_night_cycle_on_its_own_is_saved_with_the_view()
+        {
+            var sky = new SkyEnvironment(null);
+            sky.SetDayNightCycle(true);
+            var text = new System.IO.StringWriter();
+            using (var writer = System.Xml.XmlWriter.Create(text, new System.Xml.XmlWriterSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment }))
+            {
+                sky.WriteXml(writer, null);
+            }
+            Assert.Contains("<DayNightCycle Enabled=\"True\"", text.ToString(), StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
         public void Without_its_renderer_plugin_the_engine_records_why_and_a_3D_view_stands_and_closes_without_a_render_window()
         {
             MainWindowTests.OnWindowThread(() =>
