@@ -59,6 +59,19 @@ namespace Dorvetec.Tests.Scripting
         }
 
         [Fact]
+        public void A_scripts_folder_in_use_is_kept_when_another_run_clears_stale_ones()
+        {
+            using (var first = DorvetecApp::App.EditHelpers.TempDirectory.Create("PythonScripts", folder))
+            {
+                string scripts = first.CreateTempFile(null);
+                using (DorvetecApp::App.EditHelpers.TempDirectory.Create("PythonScripts", folder))
+                {
+                    Assert.True(Directory.Exists(scripts));
+                }
+            }
+        }
+
+        [Fact]
         public void A_step_script_runs_in_the_script_host_and_gives_back_its_value_and_exit()
         {
             string script = Path.Combine(folder, "Step.py");
