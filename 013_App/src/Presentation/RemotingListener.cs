@@ -257,6 +257,9 @@ namespace Presentation
                     catch (Exception ex)
                     {
                         Log($"Exception handling MethodCall for call {callId}, object {objId}, method {methodKey}. Exception {ex}");
+                        using var errorBuffer = MemoryPool<byte>.Shared.Rent(1024 * 1024);
+                        var errorLen = WriteTypeAndRetvalMessage(errorBuffer.Memory.Span, callId, $"Exception returning value. Message: {ex.Message}", Task.CompletedTask, typeof(string), ProcessNodeKind.MethodCallException);
+                        dorvetecSocket.PutMessage(errorBuffer.Memory.Span[..errorLen]);
                         throw;
                     }
                 });
@@ -448,7 +451,7 @@ namespace Presentation
             }
             else if (value is Array arrayVal)
             {
-                var arrayElementType = expectedType.GetElementType()!;
+                var arrayElementType = expectedType.GetElementType() ?? typeof(object);
 
                 var arrayLength = arrayVal.Length;
                 if (arrayLength > MaxArraySize)
@@ -724,7 +727,7 @@ namespace Presentation
                     if (arrayLength < 0 || arrayLength > MaxArraySize)
                         throw new InvalidOperationException($"Cannot receive arrays larger than {MaxArraySize} elements. Array length: {arrayLength}.");
                     typeMessage = typeMessage[sizeof(int)..];
-                    var arrayElementType = expectedType?.GetElementType();
+                    var arrayElementType = expectedType?.GetElementType() ?? typeof(object);
                     var newArr = Array.CreateInstance(arrayElementType!, arrayLength);
                     value = newArr;
                     var totalBytes = sizeof(ushort) + sizeof(int); // MessageType.Array encoding
