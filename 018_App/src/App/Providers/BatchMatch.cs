@@ -420,6 +420,10 @@ public class BatchMatch : ITokenContext
 
 	private void OnBatchEntityRemoved(object sender, EventArgs e)
 	{
+		if (!IsFinished() && GetBatchNode() != null)
+		{
+			GetSpace().aa().a(GetBatchNode());
+		}
 		SetFinished(true);
 		BatchEntity = null;
 		GetRunSpace().daS.DCe.A(GetRunSpace());
