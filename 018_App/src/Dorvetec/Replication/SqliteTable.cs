@@ -202,6 +202,8 @@ internal readonly struct SqliteTable
 				{
 					fastReadActions[i] = static (sqlite3_stmt handle, int index) =>
 					{
+						if (raw.sqlite3_column_type(handle, index) == raw.SQLITE_NULL)
+							return null!;
 						var value = raw.sqlite3_column_int(handle, index);
 						return value;
 					};
@@ -212,6 +214,8 @@ internal readonly struct SqliteTable
 					// than forced to a number.
 					fastReadActions[i] = static (sqlite3_stmt handle, int index) =>
 					{
+						if (raw.sqlite3_column_type(handle, index) == raw.SQLITE_NULL)
+							return null!;
 						var value = raw.sqlite3_column_double(handle, index);
 						if (raw.sqlite3_column_type(handle, index) == raw.SQLITE_TEXT)
 							return raw.sqlite3_column_text(handle, index).utf8_to_string();
@@ -230,6 +234,8 @@ internal readonly struct SqliteTable
 				{
 					fastReadActions[i] = static (sqlite3_stmt handle, int index) =>
 					{
+						if (raw.sqlite3_column_type(handle, index) == raw.SQLITE_NULL)
+							return null!;
 						var value = raw.sqlite3_column_int(handle, index) != 0;
 						return value;
 					};
@@ -436,7 +442,7 @@ internal readonly struct SqliteTable
 			{
 				// WHERE 1=0 prepares the query without returning rows, so only the name lookup is
 				// tested. Errors other than a missing column are still thrown.
-				cmd.CommandText = $"SELECT {(lU)columnName} FROM {(lU)tableName} WHERE 1=0";
+				cmd.CommandText = $"SELECT [{(lU)columnName}] FROM [{(lU)tableName}] WHERE 1=0";
 				using (var reader = cmd.ExecuteReader())
 					return true;
 			}
