@@ -125,7 +125,7 @@ namespace GridData
             lock (this.syncRoot)
             {
                 // Only configurations that hold at least one value are returned.
-                return this.settingsByConfig.Where(x => x.Value.GetValues().Count > 0).Select(x => global::System.Tuple.Create(x.Key, x.Value));
+                return this.settingsByConfig.Where(x => x.Value.GetValues().Count > 0).Select(x => global::System.Tuple.Create(x.Key, x.Value)).ToList();
             }
         }
     }
