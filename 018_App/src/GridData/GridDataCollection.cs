@@ -107,7 +107,7 @@ namespace GridData
         {
             foreach (Statistics.TableBinding bindingInfo in this.GetBindings())
             {
-                yield return new GridDataSettings(bindingInfo, this.GetConfig(), this.GetExportReason(), this.GetElement());
+                yield return new GridDataSettings(bindingInfo, this.GetConfig(), this.GetExportReason(), this.GetElement(), this.GetIgnoreConfig());
             }
         }
 
