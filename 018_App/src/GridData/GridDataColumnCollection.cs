@@ -60,7 +60,7 @@ namespace GridData
         /// <summary>
         /// A null column array counts as zero.
         /// </summary>
-        public int Count { get { return this.GetBinding().GetDataTable().GetColumns()?.Length ?? 0; } }
+        public int Count { get { return this.GetBinding().GetDataTable()?.GetColumns()?.Length ?? 0; } }
 
         public IEnumerator<GalteZa.Extensions.IGridDataColumnSettings> GetEnumerator()
         {
@@ -70,7 +70,7 @@ namespace GridData
                 foreach (object obj in columns)
                 {
                     // Columns are yielded in the order the data table returns them.
-                    yield return new ColumnSettings(obj, this.GetBinding(), this.GetConfig(), this.GetElement());
+                    yield return new ColumnSettings(obj, this.GetBinding(), this.GetConfig(), this.GetElement(), this.GetIgnoreConfig());
                 }
             }
         }
