@@ -138,7 +138,7 @@ namespace GridData
             lock (syncRoot)
             {
                 // Configurations whose settings hold no values are left out.
-                return settingsByConfig.Where(x => x.Value.GetValues().Count > 0).Select(x => global::System.Tuple.Create(x.Key, x.Value));
+                return settingsByConfig.Where(x => x.Value.GetValues().Count > 0).Select(x => global::System.Tuple.Create(x.Key, x.Value)).ToList();
             }
         }
     }
