@@ -12,12 +12,12 @@ class TimerDefinition : Q.ElementDefinitionBase
     // Every interval-dependent property below points its dwx at this enum, so this definition must
     // be created before any of them.
     App.Processing.EnumPropertyDefinition intervalType = new App.Processing.EnumPropertyDefinition("IntervalType", typeof(Dorvetec.DorvetecEnums.TimerIntervalType)) { DisplayName = Extensibility.StringResources.apX(), Description = Extensibility.StringResources.apw(), CategoryName = Extensibility.StringResources.cs(), DefaultString = default(Dorvetec.DorvetecEnums.TimerIntervalType).ToString() };
-    // TimeOffset and TimeInterval are tied to interval-type value 2 and use an Equal match, so
-    // they apply only when IntervalType equals that value.
+    // TimeOffset and TimeInterval are tied to interval-type value 2 and use a LessThan match, so
+    // they apply in the time and time-in-state modes (values 0 and 1).
     App.Processing.ConditionPropertyDefinition timeOffsetDefinition = new App.Processing.ConditionPropertyDefinition("TimeOffset") { DisplayName = Extensibility.StringResources.aQI(), Description = Extensibility.StringResources.aQh(), CategoryName = Extensibility.StringResources.cs(), DefaultString = "0.0" };
     ((Outflow.BaseProperty)timeOffsetDefinition).dwx = intervalType;
     ((Outflow.BaseProperty)timeOffsetDefinition).a(2d);
-    timeOffsetDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
+    timeOffsetDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.LessThan;
     // Time-unit values; the b(0) call that follows is applied the same way to every time-valued
     // property here.
     timeOffsetDefinition.A(ParameterGrid.IntegerPropertyDefinition.NumericPropertyUnitType.Time);
@@ -26,11 +26,11 @@ class TimerDefinition : Q.ElementDefinitionBase
     App.Processing.ConditionPropertyDefinition timeIntervalDefinition = new App.Processing.ConditionPropertyDefinition("TimeInterval") { DisplayName = Extensibility.StringResources.aQH(), Description = Extensibility.StringResources.aQg(), CategoryName = Extensibility.StringResources.cs(), DefaultString = "1.0" };
     ((Outflow.BaseProperty)timeIntervalDefinition).dwx = intervalType;
     ((Outflow.BaseProperty)timeIntervalDefinition).a(2d);
-    timeIntervalDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
+    timeIntervalDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.LessThan;
     timeIntervalDefinition.A(ParameterGrid.IntegerPropertyDefinition.NumericPropertyUnitType.Time);
     timeIntervalDefinition.b(0);
     App.Processing.ConditionPropertyDefinition timeInterval = timeIntervalDefinition;
-    // StateVariableName and StateValue share value 1 with an Any match, unlike the Equal match
+    // StateVariableName and StateValue share value 1 with an Any match, unlike the LessThan match
     // used for the time pair.
     U.FlagDefinition stateVariableNameDefinition = new U.FlagDefinition("StateVariableName") { DisplayName = Extensibility.StringResources.aQG(), Description = Extensibility.StringResources.aQf(), CategoryName = Extensibility.StringResources.cs(), DefaultString = string.Empty };
     ((Outflow.BaseProperty)stateVariableNameDefinition).dwx = intervalType;
@@ -46,8 +46,7 @@ class TimerDefinition : Q.ElementDefinitionBase
     // Links StateValue to the state variable property so the value is read against that variable.
     stateValueDefinition.d(stateVariableName);
     App.Processing.ConditionPropertyDefinition stateValue = stateValueDefinition;
-    // Rate table mode shares value 2 with the time pair; RateScaleFactor below uses the same
-    // value.
+    // Rate table mode uses value 2; RateScaleFactor below uses the same value.
     p.TableProperty rateTableDefinition = new p.TableProperty("RateTable") { DisplayName = Extensibility.StringResources.aQC(), Description = Extensibility.StringResources.aQb(), CategoryName = Extensibility.StringResources.cs(), DefaultString = string.Empty, dwx = intervalType };
     rateTableDefinition.a(2d);
     rateTableDefinition.RequiredValue = false;
