@@ -652,9 +652,9 @@ namespace ValueProviders
         }
 
         /// <summary>
-        /// Deleting the location completes the stage before the location is cleared, so later
-        /// matching passes return at once. A stage already completed is left as it is, so its token
-        /// does not resume twice.
+        /// Deleting the location takes the stage out of the parent queue and completes it before
+        /// the location is cleared, so no later matching pass reaches it. A stage already completed
+        /// is left as it is, so its token does not resume twice.
         /// </summary>
         private void OnLocationDeleted
         (
@@ -666,6 +666,7 @@ namespace ValueProviders
             {
                 return;
             }
+            this.GetRunSpace().ParentQueue.a(this.GetCompletionToken());
             this.SetCompleted(true);
             this.LocationObject = null;
             this.GetToken().simulationHost.ffS.A(this.GetToken());
