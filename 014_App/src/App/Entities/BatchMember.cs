@@ -262,7 +262,7 @@ namespace ValueProviders
         /// </summary>
         private void OnEntityRemoved(object sender, EventArgs e)
         {
-            // The entity has been removed from the queue before the queuing step was reset.
+            // A member still waiting is taken off the queue below, so no later scan reaches it.
             bool wasQueued = IsQueued();
             SetIsQueued(true);
             Entity = null;
