@@ -167,16 +167,20 @@ internal readonly struct SqlExecutor
         var column = columns[i];
         if (column.GetColumnType() == typeof(int))
         {
-            handlers[i] = static (handle, x) => raw.sqlite3_column_int(handle, x);
+            handlers[i] = static (handle, x) => raw.sqlite3_column_type(handle, x) == raw.SQLITE_NULL ? null! : raw.sqlite3_column_int(handle, x);
         }
         else if (column.GetColumnType() == typeof(double))
         {
             handlers[i] = static (handle, x) =>
             {
                 // A REAL column can still hold text because SQLite typing is per value, so the
-                // stored type is checked and text comes back as a string.
+                // stored type is checked and text comes back as a string, an empty cell as null.
                 double value = raw.sqlite3_column_double(handle, x);
                 int type = raw.sqlite3_column_type(handle, x);
+                if (type == raw.SQLITE_NULL)
+                {
+                    return null!;
+                }
                 if (type == raw.SQLITE_TEXT)
                 {
                     return raw.sqlite3_column_text(handle, x).utf8_to_string();
@@ -193,7 +197,7 @@ internal readonly struct SqlExecutor
         }
         else if (column.GetColumnType() == typeof(bool))
         {
-            handlers[i] = static (handle, x) => raw.sqlite3_column_int(handle, x) != 0;
+            handlers[i] = static (handle, x) => raw.sqlite3_column_type(handle, x) == raw.SQLITE_NULL ? null! : raw.sqlite3_column_int(handle, x) != 0;
         }
         else if (column.GetColumnType() == typeof(DateTime) || column.GetColumnType() == typeof(DateTime?))
         {
