@@ -108,9 +108,8 @@ namespace App.Support
 			var textTables = GetAllTableDataBindings();
 			foreach (var tableBinding in textTables)
 			{
-				// Enumerated settings always pass forConfig as false, unlike the name indexer,
-				// which passes the collection's flag.
-				yield return new GridDataSettings(tableBinding, this.Configuration, this._reason, this._instance, false);
+				// Enumerated settings pass the collection's forConfig flag, as the name indexer does.
+				yield return new GridDataSettings(tableBinding, this.Configuration, this._reason, this._instance, _forConfig);
 			}
 		}
 
