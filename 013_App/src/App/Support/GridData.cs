@@ -240,9 +240,9 @@ namespace App.Support
 			{
 				foreach (var column in columns)
 				{
-					// Enumerated settings always pass forConfig as false, unlike the name indexer,
-					// which passes the collection's flag.
-					yield return new GridDataColumnSettings(column, _bindingInfo, _configuration, this._instance, false);
+					// Enumerated settings pass the collection's forConfig flag, as the name indexer
+					// does.
+					yield return new GridDataColumnSettings(column, _bindingInfo, _configuration, this._instance, _forConfig);
 				}
 			}
 		}
