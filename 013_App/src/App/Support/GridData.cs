@@ -544,10 +544,10 @@ namespace App.Support
 			{
 				lock (this.lockCurrentSettings)
 				{
-					// The query is deferred, so it runs after the lock is released; enumerating it
-					// while another thread adds a configuration can fail. Only configurations
-					// whose store holds at least one value are returned.
-					return this.configurationSettings.Where(p => p.Value.GetValues().Count > 0).Select(p => Tuple.Create(p.Key, p.Value));
+					// The list is taken inside the lock, so a configuration added by another
+					// thread cannot break its enumeration. Only configurations whose store holds
+					// at least one value are returned.
+					return this.configurationSettings.Where(p => p.Value.GetValues().Count > 0).Select(p => Tuple.Create(p.Key, p.Value)).ToList();
 				}
 			}
 
