@@ -162,5 +162,24 @@ namespace Dorvetec.Tests.Querying
             string Name(int row) => store.TryGetValuesAt("States", row, new[] { "Name" }, values) ? (string)values[0] : null;
             Assert.Equal(new[] { "z", "a", null }, new[] { Name(0), Name(1), Name(2) });
         }
+
+        [Fact]
+        public void A_rows_empty_integer_real_and_flag_cells_read_back_as_empty()
+        {
+            using var factory = new DorvetecApp::App.FunctionBases.SqliteStoreFactory(1, null, false);
+            using var store = factory.CreateTempDbStore();
+            var columns = new[]
+            {
+                new DorvetecApp::Constraints.ColumnDefinition("Name", typeof(string)), new DorvetecApp::Constraints.ColumnDefinition("Count", typeof(int)),
+                new DorvetecApp::Constraints.ColumnDefinition("Level", typeof(double)), new DorvetecApp::Constraints.ColumnDefinition("Done", typeof(bool)),
+            };
+            store.TryCreateTable("States", columns);
+            // Only the name is set on the new row: its other cells stay empty.
+            store.SetValueAt("States", "Name", 0, "a");
+
+            object Cell(int column) => store.GetValueAt("States", 0, column, () => columns);
+            Assert.Equal("a", Cell(0));
+            Assert.Equal(new object[] { null, null, null }, new[] { Cell(1), Cell(2), Cell(3) });
+        }
     }
 }
