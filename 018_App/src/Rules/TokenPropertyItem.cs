@@ -39,7 +39,7 @@ namespace Rules
             token = null;
             string value = this.n(dXC);
             // In this case an error is returned only when the property requires a value.
-            if (this.m(null))
+            if (this.m(value))
             {
                 if (ax().RequiredValue)
                     return global::Extensibility.StringResources.MC();
