@@ -92,9 +92,11 @@ namespace ZalviRio
             }
             catch (System.Exception ex)
             {
-                // the sending machine may fail or the endpoint may time out during the transfer; the stale part file
-                // is left behind and removed when the directory is cleaned up
+                // the sending machine may fail or the endpoint may time out during the transfer; the part file
+                // is removed so that a retry of the same file is not dropped as a duplicate
                 Trace.WriteLine($"ERROR: Exception while trying to copy {messageFileName} to {tempFileName} on the local machine. Exception message: {ex.Message}");
+                fileStream.Dispose();
+                File.Delete(tempFileName);
                 return;
             }
 
