@@ -241,11 +241,13 @@ namespace EltaLin.FileRecords
         public static TableStatePlanValue ReadTableRowFromBinary(BinaryReader reader, Int32 rownum)
         {
             var version = reader.ReadInt32();
-            var rowCount = reader.ReadInt32();
+            var rowCount = version == 1 ? reader.ReadInt32() : 0;
             CollectibleStringCache sc = new CollectibleStringCache();
             TableStatePlanValue tr = null;
             for (int i = 0; i <= rownum; i++)
             {
+                if (version == 2 && reader.ReadByte() != 1)
+                    return null;
                 tr = TableStatePlanValue.CreateFromBinary(reader, sc);
             }
 
