@@ -41,7 +41,7 @@ namespace BrideLin
         /// object[]; value types are boxed into a new array.
         /// </summary>
         public override object[] ObjectData =>
-            Data == null ? null : (object)Data is object[] objs ? objs : Data.OfType<object>().ToArray();
+            Data == null ? null : (object)Data is object[] objs ? objs : Data.Cast<object>().ToArray();
 
         public static implicit operator QueryResult<T>(T[] data) => new QueryResult<T>(data);
         public static implicit operator T[](QueryResult<T> qr) => qr.Data;
