@@ -518,6 +518,21 @@ namespace Annotations
                     // this list's listeners.
                     this.OnListChanged(e);
                     break;
+                case ListChangedType.Reset:
+                    {
+                        // The row collection was replaced or cleared, so every slot is rebuilt
+                        // from the current rows.
+                        this.ClearItems();
+                        int columnIndex = EnumerableIndexer.IndexOf(this.table.Columns, MatchesColumn);
+                        int rowIndex = 0;
+                        foreach (IRow row in this.table.Rows)
+                        {
+                            object obj = this.host.CreateActualTimeIndexTableCellThing(this.table, this.column, row.Properties[columnIndex]);
+                            this.InsertItem(rowIndex, new TimeSlot(this, row.Properties[columnIndex], rowIndex, obj));
+                            ++rowIndex;
+                        }
+                    }
+                    break;
             }
         }
 
