@@ -139,7 +139,7 @@ namespace BrideLin.DTO
                     ? new Dictionary<string, object>()
                     : ExpressionValues.Where(x => x?.Name != null).ToDictionary(
                         x => x.Name,
-                        x => x.Value is Color ? JsonDocument.Parse((x.Value as Color?).Value.ToArgb().ToString()).RootElement : x.Value);
+                        x => x.Value is Color ? JsonDocument.Parse((x.Value as Color?).Value.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value);
             }
         }
 
