@@ -156,7 +156,7 @@ namespace BrideLin.DTO
 		/// </summary>
 		[JsonExtensionData]
 		[Browsable(false)]
-		public Dictionary<string, object?> AdditionalExpressions => ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color clr ? JsonDocument.Parse(clr.ToArgb().ToString()).RootElement : x.Value)
+		public Dictionary<string, object?> AdditionalExpressions => ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color clr ? JsonDocument.Parse(clr.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value)
 																			?? new Dictionary<string, object?>();
 
 		/// <summary>
