@@ -48,6 +48,6 @@ namespace BrideLin.DTO
             ExpressionValues == null
                 ? new Dictionary<string, object>()
                 : ExpressionValues.Where(x => x?.Name != null)
-                    .ToDictionary(x => x.Name, x => x.Value is Color ? JsonDocument.Parse((x.Value as Color?).Value.ToArgb().ToString()).RootElement : x.Value);
+                    .ToDictionary(x => x.Name, x => x.Value is Color ? JsonDocument.Parse((x.Value as Color?).Value.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value);
     }
 }
