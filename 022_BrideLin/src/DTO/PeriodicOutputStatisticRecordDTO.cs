@@ -118,7 +118,7 @@ namespace BrideLin.DTO
                         if (x.Value is Color c)
                         {
 #pragma warning disable CA1416
-                            return (object)JsonDocument.Parse(c.ToArgb().ToString()).RootElement;
+                            return (object)JsonDocument.Parse(c.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement;
 #pragma warning restore CA1416
                         }
                         return x.Value;
