@@ -185,7 +185,7 @@ namespace BrideLin.DTO
                     ? new Dictionary<string, object>()
                     : ExpressionValues.Where(x => x?.Name != null).ToDictionary(
                         x => x.Name,
-                        x => x.Value is Color color ? JsonDocument.Parse(color.ToArgb().ToString()).RootElement : x.Value);
+                        x => x.Value is Color color ? JsonDocument.Parse(color.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value);
             }
         }
 
