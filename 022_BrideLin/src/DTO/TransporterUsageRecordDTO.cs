@@ -196,7 +196,7 @@ namespace BrideLin.DTO
         /// </summary>
         [JsonExtensionData]
         [Browsable(false)]
-        public Dictionary<string, object> AdditionalExpressions => ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color c ? System.Text.Json.JsonDocument.Parse(c.ToArgb().ToString()).RootElement : x.Value) ?? new Dictionary<string, object>();
+        public Dictionary<string, object> AdditionalExpressions => ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color c ? System.Text.Json.JsonDocument.Parse(c.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value) ?? new Dictionary<string, object>();
 
         public object GetLogExpressionValue(string columnName)
         {
