@@ -338,7 +338,7 @@ namespace BrideLin.DTO
             {
                 // Entries with a null name are dropped, and a Color becomes a JSON number from
                 // ToArgb. ToDictionary throws on duplicate names.
-                return ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is System.Drawing.Color color ? (object)JsonDocument.Parse(color.ToArgb().ToString()).RootElement : x.Value) ?? new Dictionary<string, object>();
+                return ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is System.Drawing.Color color ? (object)JsonDocument.Parse(color.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value) ?? new Dictionary<string, object>();
             }
         }
 
