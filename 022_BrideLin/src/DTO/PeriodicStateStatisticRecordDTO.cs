@@ -145,7 +145,7 @@ namespace BrideLin.DTO
         [JsonExtensionData]
         [Browsable(false)]
         public Dictionary<string, object> AdditionalExpressions =>
-            ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color color ? JsonDocument.Parse(color.ToArgb().ToString()).RootElement : x.Value) ?? new Dictionary<string, object>();
+            ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color color ? JsonDocument.Parse(color.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value) ?? new Dictionary<string, object>();
 
         /// <summary>
         /// Returns a shallow copy with new times; other fields, including the ExpressionValues
