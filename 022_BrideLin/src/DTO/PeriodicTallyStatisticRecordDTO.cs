@@ -128,7 +128,7 @@ namespace BrideLin.DTO
         [JsonExtensionData]
         [Browsable(false)]
         public Dictionary<string, object> AdditionalExpressions =>
-            ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color color ? JsonDocument.Parse(color.ToArgb().ToString()).RootElement : x.Value) ?? new Dictionary<string, object>();
+            ExpressionValues?.Where(x => x?.Name != null).ToDictionary(x => x.Name, x => x.Value is Color color ? JsonDocument.Parse(color.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value) ?? new Dictionary<string, object>();
 
         /// <summary>
         /// The copy is shallow, so ExpressionValues stays shared with the source record.
