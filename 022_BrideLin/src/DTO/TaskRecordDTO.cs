@@ -163,7 +163,7 @@ namespace BrideLin.DTO
         public Dictionary<string, object> AdditionalExpressions => ExpressionValues == null ? new Dictionary<string, object>() : ExpressionValues
                                                                             .Where(x => x?.Name != null)
                                                                             .ToDictionary(x => x.Name,
-                                                                                          x => x.Value is Color c ? JsonDocument.Parse(c.ToArgb().ToString()).RootElement : x.Value);
+                                                                                          x => x.Value is Color c ? JsonDocument.Parse(c.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value);
 
         [JsonIgnore]
         public TaskRecordStateDetailsDTO[] StateDetails { get; set; }
@@ -306,7 +306,7 @@ namespace BrideLin.DTO
         public Dictionary<string, object> AdditionalExpressions => ExpressionValues == null ? new Dictionary<string, object>() : ExpressionValues
                                                                             .Where(x => x?.Name != null)
                                                                             .ToDictionary(x => x.Name,
-                                                                                          x => x.Value is Color c ? JsonDocument.Parse(c.ToArgb().ToString()).RootElement : x.Value);
+                                                                                          x => x.Value is Color c ? JsonDocument.Parse(c.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value);
 
 
         public object GetLogExpressionValue(string columnName)
