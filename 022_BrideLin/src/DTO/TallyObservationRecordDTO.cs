@@ -81,6 +81,6 @@ namespace BrideLin.DTO
         public Dictionary<string, object> AdditionalExpressions => ExpressionValues == null ? new Dictionary<string, object>() : ExpressionValues
                                                                             .Where(x => x?.Name != null)
                                                                             .ToDictionary(x => x.Name,
-                                                                                          x => x.Value is Color c ? JsonDocument.Parse(c.ToArgb().ToString()).RootElement : x.Value);
+                                                                                          x => x.Value is Color c ? JsonDocument.Parse(c.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture)).RootElement : x.Value);
     }
 }
