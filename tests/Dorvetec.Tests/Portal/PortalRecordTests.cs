@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using BrideLin.DTO;
 using Newtonsoft.Json;
@@ -118,6 +119,29 @@ namespace Dorvetec.Tests.Portal
             Assert.False(fields.TryGetProperty("AdditionalExpressions", out _));
             Assert.Equal(3.5, fields.GetProperty("Duration").GetDouble());
             Assert.Empty(TaskRecord(End).AdditionalExpressions);
+        }
+
+        [Fact]
+        public void Colour_expression_values_are_argb_numbers_under_a_culture_with_another_minus_sign()
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NegativeSign = "\u2212";
+            var saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var colour = new[] { new LogExpressionValueDTO { Name = "Colour", ColorValue = Color.Red } };
+                var review = new InventoryReviewRecordDTO(ResultSetStart, Start, "M1", "S1", "Site 1", 5, 0, 0, 0, 5, null, null, null, null, null, 0) { ExpressionValues = colour };
+                var task = TaskRecord(End);
+                task.ExpressionValues = colour;
+
+                Assert.Equal(Color.Red.ToArgb(), ((System.Text.Json.JsonElement)review.AdditionalExpressions["Colour"]).GetInt32());
+                Assert.Equal(Color.Red.ToArgb(), ((System.Text.Json.JsonElement)task.AdditionalExpressions["Colour"]).GetInt32());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
         }
     }
 }
