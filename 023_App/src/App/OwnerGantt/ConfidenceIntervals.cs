@@ -179,9 +179,9 @@ namespace App.OwnerGantt
 			Double plus4 = 1 + (1.0 / sampleCount) * z2;
 			Double average = (proportion + (1.0 / (2 * sampleCount)) * z2) / plus4;
 
-			// This is the Wilson half-width before dividing by plus4, so it is not scaled like the
+			// This is the Wilson half-width divided by plus4, so it is scaled like the
 			// centre.
-			Double halfWidth = z * Math.Sqrt(((proportion * (1 - proportion)) / sampleCount) + (z2 / (4.0 * sampleCount * sampleCount)));
+			Double halfWidth = z * Math.Sqrt(((proportion * (1 - proportion)) / sampleCount) + (z2 / (4.0 * sampleCount * sampleCount))) / plus4;
 			return new ProportionStatistics(average, halfWidth);
 
 		}
