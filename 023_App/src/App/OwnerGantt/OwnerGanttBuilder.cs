@@ -94,7 +94,7 @@ namespace App.OwnerGantt
                 foreach (var l in Model.get_UsageLogExpressionsOwner())
                     this.AddUsageColumn(l);
                 // The visibility and load steps are returned for the caller to drive.
-                return SetVisibility(false);
+                return SetVisibility(true);
             }
 
             return Enumerable.Empty<int>();
