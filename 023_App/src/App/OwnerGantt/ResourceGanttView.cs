@@ -980,6 +980,13 @@ namespace App.OwnerGantt
             if (row == null)
                 return null;
 
+            if (row.showAvailability && parent == null)
+            {
+                int bracket = locationId.IndexOf('[');
+                if (bracket != -1)
+                    resourceRows.TryGetValue(locationId.Substring(0, bracket), out parent);
+            }
+
             if (row.showAvailability && parent != null)
             {
                 if (onlyRow != null && onlyRow != parent)
