@@ -31,11 +31,13 @@ namespace App.OwnerGantt
         }
 		/// <summary>
 		/// Each call reloads and rewrites the whole file; concurrent writers can lose each other's
-		/// changes. Returns false if the write fails.
+		/// changes. Returns false if the read or the write fails.
 		/// </summary>
 		public bool SetValue(string key, string value)
 		{
 			Dictionary<string, string> settings = GetSettings();
+			if (settings == null)
+				return false;
 			settings[key] = value;
 			return SaveSettings(settings);
 		}
@@ -46,7 +48,7 @@ namespace App.OwnerGantt
 		public string GetValue(string key)
 		{
 			Dictionary<string, string> settings = GetSettings();
-			if (settings.ContainsKey(key))
+			if (settings != null && settings.ContainsKey(key))
 				return settings[key];
 			return null;
 		}
@@ -57,6 +59,8 @@ namespace App.OwnerGantt
 		public void RemoveValue(string key)
 		{
 			Dictionary<string, string> settings = GetSettings();
+			if (settings == null)
+				return;
 			settings.Remove(key);
 			SaveSettings(settings);
 		}
@@ -93,6 +97,7 @@ namespace App.OwnerGantt
 			catch (Exception e)
 			{
 				Trace.TraceError("Exception loading settings file. Message " + e.Message);
+				return null;
 			}
 
 			return settings;
