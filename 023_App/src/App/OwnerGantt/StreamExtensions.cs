@@ -14,8 +14,14 @@ namespace App.OwnerGantt
 		{
 			// Stream.Read may return fewer bytes than asked, so reading loops until the buffer is
 			// full.
-			for (int i = 0; i < buffer.Length; i += stream.Read(buffer, i, buffer.Length - i))
+			for (int i = 0; i < buffer.Length;)
 			{
+				int n = stream.Read(buffer, i, buffer.Length - i);
+				if (n == 0)
+				{
+					throw new EndOfStreamException();
+				}
+				i += n;
 			}
 		}
 	}
@@ -46,10 +52,15 @@ namespace App.OwnerGantt
 		public int ReadInt32()
 		{
 			int i = 0;
-			// A stream that ends early returns 0 from Read and this loop never exits.
+			// A stream that ends early returns 0 from Read, which ends the loop with EndOfStreamException.
 			while (i < 4)
 			{
-				i += this.stream.Read(this.buffer, i, 4 - i);
+				int n = this.stream.Read(this.buffer, i, 4 - i);
+				if (n == 0)
+				{
+					throw new EndOfStreamException();
+				}
+				i += n;
 			}
 			return BitConverter.ToInt32(this.buffer, 0);
 		}
@@ -59,7 +70,12 @@ namespace App.OwnerGantt
 			int i = 0;
 			while (i < 8)
 			{
-				i += this.stream.Read(this.buffer, i, 8 - i);
+				int n = this.stream.Read(this.buffer, i, 8 - i);
+				if (n == 0)
+				{
+					throw new EndOfStreamException();
+				}
+				i += n;
 			}
 			return BitConverter.ToDouble(this.buffer, 0);
 		}
@@ -69,7 +85,12 @@ namespace App.OwnerGantt
 			int i = 0;
 			while (i < 1)
 			{
-				i += this.stream.Read(this.buffer, i, 1 - i);
+				int n = this.stream.Read(this.buffer, i, 1 - i);
+				if (n == 0)
+				{
+					throw new EndOfStreamException();
+				}
+				i += n;
 			}
 			return BitConverter.ToBoolean(this.buffer, 0);
 		}
