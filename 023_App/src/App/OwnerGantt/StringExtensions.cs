@@ -155,11 +155,12 @@ namespace App.OwnerGantt
 				{
 					string text = "Line";
 					// Takes up to maxLength characters ending before a character that is not a
-					// word character or one of = > < \ ; & #, or at line end, so lines break
-					// there. With maxLength 10, "{1,10}" is the resulting quantifier.
-					string pattern = string.Format("(?<{0}>.{{1,{1}}})(?:[^\\w=><\\\\;&#]|$)", text, maxLength);
-					// Text with no such break point inside the limit can return fewer pieces than
-					// expected or none at all.
+					// word character or one of = > < \ ; & #, ending on punctuation, or at line
+					// end, so lines break there. With maxLength 10, "{1,10}" is the resulting
+					// quantifier.
+					string pattern = string.Format("(?<{0}>.{{1,{1}}}(?:(?<=[^\\w\\s=><\\\\;&#])|(?=[^\\w=><\\\\;&#]|$))|.{{1,{1}}})\\s?", text, maxLength);
+					// Text with no such break point inside the limit is cut at maxLength
+					// characters.
 					MatchCollection matchCollection = Regex.Matches(value, pattern, RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase | RegexOptions.Multiline, TimeSpan.FromSeconds(5));
 					if (matchCollection != null && matchCollection.Count > 0)
 					{
