@@ -184,7 +184,7 @@ namespace App.Reports
 
         internal TaskRecordStateDetailsDTO[] GetStateDetails() { return mpTaskRecord.StateDetails; }
 
-        internal bool IsRuntimeLog() { return mIsRuntimeLog; }
+        public bool IsRuntimeLog() { return mIsRuntimeLog; }
 
         readonly TaskRecordDTO mpTaskRecord;
         readonly LogExpressionDTO[] mpLogExpressionDTOs;
