@@ -265,8 +265,7 @@ namespace App.Reports
                         else
                         {
                             Log("Waiting for multi-core task to finish...");
-                            // A failure other than cancellation propagates out of the loop and
-                            // faults the listener task.
+                            // A failure other than cancellation is traced and the loop carries on.
                             await assignResult.RunTask.ConfigureAwait(false);
                             Log("Multi-core task finished");
                         }
@@ -282,6 +281,10 @@ namespace App.Reports
                 }
                 catch (OperationCanceledException)
                 {
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine($"Exception while running compute work. Message: {ex.Message}. Stack: {ex.StackTrace}");
                 }
             }
         }
@@ -455,8 +458,7 @@ namespace App.Reports
         /// </summary>
         public void Wake()
         {
-            var tcs = _workSignal;
-            _workSignal = CreateTaskCompletionSource();
+            var tcs = Interlocked.Exchange(ref _workSignal, CreateTaskCompletionSource());
             // The signal is swapped before the old one is completed, so a woken listener that
             // loops back waits on a fresh, unset signal. A Wake that arrives while the listener
             // isn't waiting is not remembered, and the retry delay then bounds the wait.
