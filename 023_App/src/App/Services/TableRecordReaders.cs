@@ -1910,6 +1910,7 @@ namespace App.Services
         public static int ReadStationHeader(BinaryReader reader)
         {
             reader.ReadInt32();
+            reader.ReadInt64();
             short nameCount = reader.ReadInt16();
             for (short i = 0; i < nameCount; i++)
                 reader.ReadString();
@@ -2006,6 +2007,7 @@ namespace App.Services
         public static int ReadPathHeader(BinaryReader reader)
         {
             reader.ReadInt32();
+            reader.ReadInt64();
             short nameCount = reader.ReadInt16();
             for (short i = 0; i < nameCount; i++)
                 reader.ReadString();
@@ -2100,6 +2102,7 @@ namespace App.Services
         public static int ReadRouteHeader(BinaryReader reader)
         {
             reader.ReadInt32();
+            reader.ReadInt64();
             short nameCount = reader.ReadInt16();
             for (short i = 0; i < nameCount; i++)
                 reader.ReadString();
