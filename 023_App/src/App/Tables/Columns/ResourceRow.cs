@@ -159,10 +159,10 @@ namespace App.Tables.Columns
 
         private void OnResourcePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only a change to "Name" is forwarded, and it is forwarded under the same property
-            // name.
+            // Only a change to "Name" is forwarded, and it is forwarded as a change to
+            // ResourceName.
             if (StringExtensions.EqualsIgnoreCaseOrdinal(e.PropertyName, "Name"))
-                RaisePropertyChanged("Name");
+                RaisePropertyChanged(nameof(ResourceName));
         }
 
         internal void ClearLayerOf(object layer)
@@ -198,6 +198,7 @@ namespace App.Tables.Columns
             stateUsages.Clear();
             capacityBars.Clear();
             constraintUsages.Clear();
+            hasTransporterUsage = false;
             transporterUsages.Clear();
             // Reset so the maximum is rebuilt from the capacity records added afterwards.
             maxCapacity = 0d;
