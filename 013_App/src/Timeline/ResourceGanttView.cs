@@ -1288,6 +1288,15 @@ namespace Timeline
                 return null;
             }
 
+            if (parentResourceGanttModel.isExpanded && indexedParent == null)
+            {
+                var bracketIndex = facName.IndexOf('[');
+                if (bracketIndex != -1)
+                {
+                    resources.TryGetValue(facName.Substring(0, bracketIndex), out indexedParent);
+                }
+            }
+
             if (parentResourceGanttModel.isExpanded &&
                 indexedParent != null)
             {
