@@ -834,6 +834,7 @@ internal class ResourceRow : INotifyPropertyChanged, IDisposable, ISummaryRangeP
 		namedStateBlocks.Clear();
 		capacityBlocks.Clear();
 		constraints.Clear();
+		hasTransporterUsages = false;
 		transporters.Clear();
 		maxCapacity = 0.0;
 		disposables.Clear();
