@@ -795,7 +795,7 @@ internal class ResourceRow : INotifyPropertyChanged, IDisposable, ISummaryRangeP
 	{
 		if (NameComparer.AreEqual(e.PropertyName, "Name"))
 		{
-			OnPropertyChanged("Name");
+			OnPropertyChanged(nameof(Label));
 		}
 	}
 
