@@ -47,7 +47,7 @@ namespace App.Tables.Columns
             // Self-owned usages are skipped, as in the parent schedule.
             if (StringExtensions.EqualsIgnoreCaseOrdinal(record.OwnerName, record.ResourceName)) return;
 
-            var item = new ResourceUsageItem(record, host, ResourceUsageKind.Summary, timeRanges);
+            var item = new ResourceUsageItem(record, host, UsageViewKind.Summary, timeRanges);
             summaryTimeRange = summaryTimeRange.Extend(item.StartTime).Extend(item.EndTime);
 
             if (addToCollection) resourceUsages.Add(item);
