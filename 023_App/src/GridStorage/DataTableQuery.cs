@@ -105,8 +105,13 @@ namespace GridStorage
             // 6) OFFSET Section
             if (skip.HasValue)
             {
-                // SQLite only accepts OFFSET after LIMIT, so a skip without a take produces
-                // invalid SQL.
+                // SQLite only accepts OFFSET after LIMIT, so a skip without a take uses
+                // LIMIT -1, which means no limit.
+                if (!take.HasValue)
+                {
+                    command.CommandText += "LIMIT -1 ";
+                }
+
                 command.CommandText += $"OFFSET {skip} ";
             }
 
@@ -157,6 +162,7 @@ namespace GridStorage
                 }
                 else if (errorColumns != null && errorColumns.Any())
                 {
+                    BuildTableJoins(command, this.TableNames);
                     UpdateConnectionCommandWithFilterOrErrorColumns(
                         command, false, duplicateKeys, errorColumns, innerJoinInfoList);
                     if (string.IsNullOrEmpty(command.CommandText))
@@ -308,9 +314,9 @@ namespace GridStorage
             if (filter != null)
             {
                 string whereClause = CreateFilterClause(filter, command);
-                // When every sub-condition is dropped, the clause is null and the text becomes
-                // "WHERE  ", which is not valid SQL.
-                command.CommandText += $"WHERE {whereClause} ";
+                // When every sub-condition is dropped, the clause is null and an always-true
+                // condition keeps the WHERE valid for any conditions added after it.
+                command.CommandText += $"WHERE {whereClause ?? "1"} ";
             }
         }
 
