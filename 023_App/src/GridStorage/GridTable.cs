@@ -192,7 +192,7 @@ namespace GridStorage
 
         public void InsertRowNumber(int rowIndex)
         {
-            SqliteTableOps.DeleteRow(this._connection, this._seriesColumnName, (CodeIdentifier)"dorvetec_row_number", rowIndex);
+            SqliteTableOps.A(this._connection, this._seriesColumnName, (CodeIdentifier)"dorvetec_row_number", rowIndex);
         }
 
         public void DeleteRowNumber(int rowIndex)
