@@ -117,8 +117,12 @@ namespace GridStorage
         /// <returns>An integer that was converted from the queried Object.</returns>
         public int? ToNullableInt(object aggregatedQuery)
         {
-            // A null argument gives 0. DBNull throws InvalidCastException, and a long outside the
-            // int range throws OverflowException.
+            // A null argument gives 0 and DBNull gives null. A long outside the int range throws
+            // OverflowException.
+            if (aggregatedQuery is DBNull)
+            {
+                return null;
+            }
             return Convert.ToInt32(aggregatedQuery);
         }
         
