@@ -188,7 +188,7 @@ namespace GridStorage
             }
 
             object obj = ToDouble(e);
-            return obj?.ToString();
+            return obj == null ? null : Convert.ToString(obj, CultureInfo.InvariantCulture);
         }
     }
 
