@@ -134,9 +134,10 @@ namespace RecordExport
 					{
 						return (int)value == batchNum;
 					}
-					// Non-int keys are compared as strings against the unescaped id, so "a$$b"
-					// matches the key "a/b".
-					return value.ToString() == ObjectQueryResolver.UnescapePath(batchId2);
+					// Non-int keys are compared as strings against the id as given and unescaped, so
+					// "a$$b" matches the key "a/b".
+					string? key = value.ToString();
+					return key == batchId2 || key == ObjectQueryResolver.UnescapePath(batchId2);
 				}
 				return false;
 			}) : null);
