@@ -669,6 +669,7 @@ namespace RecordExport
                 long curPos = reader.BaseStream.Position;
                 var actualPos = origin == null ? 0 : origin.BaseStream.Seek(0, SeekOrigin.End);
 
+                long rawLong;
                 var item = new StateObservationRecordDTO
                 {
                     LogTime = timeOffset.AddHours(time),
@@ -708,7 +709,7 @@ namespace RecordExport
                     LogExpressionValue = CreateLogExpressionValue(
                         "", 
                         (GalteZa.ExpressionDataFormat)reader.ReadInt32(),
-                        reader.ReadDouble(), reader.ReadInt64(), reader.ReadString()
+                        reader.ReadDouble(), rawLong = reader.ReadInt64(), reader.ReadString()
                     ),
                 };
                 if (origin != null)
@@ -763,11 +764,12 @@ namespace RecordExport
                     }
                     else
                         origin.Write(false);
-                    // Missing value members are written as zero or an empty string, so the copy
-                    // always keeps the fixed four-field tail the reader expects.
+                    // Missing real and string members are written as zero or an empty string, and
+                    // the 64-bit value is copied as read, so the copy always keeps the fixed
+                    // four-field tail the reader expects.
                     origin.Write((int)item.LogExpressionValue.DataFormat);
                     origin.Write(item.LogExpressionValue.RealValue ?? 0);
-                    origin.Write(item.LogExpressionValue.IntValue ?? 0L);
+                    origin.Write(rawLong);
                     origin.Write(item.LogExpressionValue.StringValue ?? "");
                 }
                 if (filter == null || filter(item))
@@ -811,6 +813,7 @@ namespace RecordExport
                 long curPos = reader.BaseStream.Position;
                 var actualPos = origin == null ? 0 : origin.BaseStream.Seek(0, SeekOrigin.End);
 
+                long rawLong;
                 var item = new TallyObservationRecordDTO
                 {
                     LogTime = timeOffset.AddHours(time),
@@ -850,7 +853,7 @@ namespace RecordExport
                     LogExpressionValue = CreateLogExpressionValue(
                         "",
                         (GalteZa.ExpressionDataFormat)reader.ReadInt32(),
-                        reader.ReadDouble(), reader.ReadInt64(), reader.ReadString()
+                        reader.ReadDouble(), rawLong = reader.ReadInt64(), reader.ReadString()
                     ),
                 };
                 if (origin != null)
@@ -907,7 +910,7 @@ namespace RecordExport
                         origin.Write(false);
                     origin.Write((int)item.LogExpressionValue.DataFormat);
                     origin.Write(item.LogExpressionValue.RealValue ?? 0);
-                    origin.Write(item.LogExpressionValue.IntValue ?? 0L);
+                    origin.Write(rawLong);
                     origin.Write(item.LogExpressionValue.StringValue ?? "");
                 }
                 if (filter == null || filter(item))
