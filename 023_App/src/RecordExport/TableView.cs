@@ -402,6 +402,10 @@ namespace RecordExport
                 {
                     result = QueryResultExtensions.ToQueryResult<TableRowDataDTO>(this.QueryFunc, fetchRowsQuery);
                 }
+                else if (this.AsyncQueryFunc != null)
+                {
+                    result = QueryResultAsyncExtensions.ToQueryResultAsync<TableRowDataDTO>(this.AsyncQueryFunc, fetchRowsQuery).GetAwaiter().GetResult();
+                }
             }
             else
             {
@@ -439,8 +443,8 @@ namespace RecordExport
                 }
             }
 
-            // Gives an empty result when no function matches the requested path, for example a
-            // synchronous fetch when only an async function is set.
+            // Gives an empty result when no function matches the requested path, for example an
+            // async fetch when only a synchronous function is set.
             return result ?? new QueryResult<TableRowDataDTO>(null, null, null);
         }
         public IEnumerator<TableRowDataDTO> GetEnumerator()
