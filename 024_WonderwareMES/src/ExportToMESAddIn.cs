@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 
 using GalteZa;
@@ -91,8 +92,8 @@ namespace WonderwareMES
             
             if (ent_id.Length > 0) // if linked , update the job
             {
-                string st = start_time.ToString("MM/dd/yyyy hh:mm:ss tt");
-                string et = end_time.ToString("MM/dd/yyyy hh:mm:ss tt");
+                string st = start_time.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
+                string et = end_time.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
                 XMLExecBuilder jobXML = new XMLExecBuilder(session.SessionId, "job", "UpdateSpecific");
                 jobXML.AddParam("wo_id", wo_id);
                 jobXML.AddParam("oper_id", oper_id);
