@@ -92,7 +92,7 @@ namespace App.Tables.Columns
             // and does not widen the time range.
             if (StringExtensions.EqualsIgnoreCaseOrdinal(rueInstance.OwnerName, rueInstance.ResourceName)) return;
 
-            var riViewModel = new ResourceUsageItem(rueInstance, ctx, ResourceUsageKind.Summary, tu);
+            var riViewModel = new ResourceUsageItem(rueInstance, ctx, UsageViewKind.Summary, tu);
             // The range is widened even when the item is not stored and no layer exists, so the
             // overall span covers every usage offered.
             summaryTimeRange = summaryTimeRange.Extend(riViewModel.StartTime).Extend(riViewModel.EndTime);
