@@ -246,7 +246,7 @@ namespace App.Tables.Columns
         {
             if (StringExtensions.EqualsIgnoreCaseOrdinal(record.OwnerName, record.ResourceName)) return;
 
-            var item = new ResourceUsageItem(record, host, ResourceUsageKind.Resource, timeRanges);
+            var item = new ResourceUsageItem(record, host, UsageViewKind.Resource, timeRanges);
             summaryTimeRange = summaryTimeRange.Extend(item.StartTime).Extend(item.EndTime);
             // Set even when no layer exists, so it reflects data held rather than what is drawn.
             hasResourceUsage = true;
