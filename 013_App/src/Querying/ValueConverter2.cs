@@ -147,8 +147,9 @@ namespace Querying {
                     return "Infinity";
                 }
             }
-            // Object.ToString formats the double with the current culture.
-            return ToDouble(value)?.ToString();
+            // The double is formatted with the invariant culture, the one ToDouble parses with.
+            var result = ToDouble(value);
+            return result == null ? null : Convert.ToString(result, CultureInfo.InvariantCulture);
         }
     }
 } // Querying
