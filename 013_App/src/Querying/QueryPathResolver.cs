@@ -276,10 +276,11 @@ internal class QueryPathResolver : IDisposable
                         return false;
 
                     // Integer keys are compared numerically, so "007" or " 7" still matches key 7.
-                    // Other keys are compared as strings against the unescaped id.
+                    // Other keys are compared as strings against the id as given and unescaped.
                     if (keyInfo.KeyProperty?.PropertyType == typeof(int))
                         return (int)o == targetInt;
-                    return o.ToString() == UnescapePathSegment(target);
+                    string? key = o.ToString();
+                    return key == target || key == UnescapePathSegment(target);
                 }
             ), serverResult);
     }
