@@ -505,13 +505,16 @@ internal class QueryTable : ITypedList, IEnumerable<TableRowDataDTO>, IEnumerabl
 			EndRow = pageStart + PageSize - 1
 		});
 		QueryResult<TableRowDataDTO> queryResult = null;
-		// The synchronous path uses only SyncQuery. With only an async query, no page is fetched
-		// and the row stays unfilled.
+		// The synchronous path uses SyncQuery, and with only an async query waits for that one.
 		if (runSynchronously)
 		{
 			if (SyncQuery != null)
 			{
 				queryResult = QueryResultExtensions.InvokeAs<TableRowDataDTO>(SyncQuery, query);
+			}
+			else if (AsyncQuery != null)
+			{
+				queryResult = QueryResultAsyncExtensions.InvokeAsync<TableRowDataDTO>(AsyncQuery, query).GetAwaiter().GetResult();
 			}
 		}
 		else if (AsyncQuery != null)
