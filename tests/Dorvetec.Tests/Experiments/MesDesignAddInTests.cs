@@ -3,6 +3,7 @@ extern alias DorvetecApp;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DorvetecApp::AddInLoader;
@@ -180,6 +181,22 @@ namespace Dorvetec.Tests.Experiments
                 "<param name=\"sched_start_time_local\">01/02/2026 08:00:00 AM</param><param name=\"sched_finish_time_local\">01/02/2026 09:30:00 AM</param>" +
                 "<param name=\"target_sched_ent_id\">7</param><param name=\"spare1\">Press</param><param name=\"state_cd\">2</param></exec>" },
                 File.ReadAllLines(Path.Combine(mesData, "commands.log")).Select(line => System.Text.RegularExpressions.Regex.Replace(line, "session=\"[^\"]*\"", "session=\"\"")));
+        }
+
+        [Fact]
+        public void Export_schedule_sends_the_same_MES_times_under_a_culture_with_other_date_separators_and_no_AM_PM()
+        {
+            // The add-in runs on the windows' thread, so that thread takes the culture.
+            CultureInfo culture = null;
+            MainWindow.MainWindowTests.OnWindowThread(() => { culture = CultureInfo.CurrentCulture; CultureInfo.CurrentCulture = new CultureInfo("de-DE"); });
+            try
+            {
+                Export_schedule_sends_each_planned_job_to_MES_with_its_entity_and_times();
+            }
+            finally
+            {
+                MainWindow.MainWindowTests.OnWindowThread(() => CultureInfo.CurrentCulture = culture);
+            }
         }
     }
 }
