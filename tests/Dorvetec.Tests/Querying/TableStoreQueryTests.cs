@@ -2,6 +2,7 @@ extern alias DorvetecApp;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using BrideLin.Queries;
 using DorvetecApp::Commands;
 using DorvetecApp::Querying;
@@ -180,6 +181,21 @@ namespace Dorvetec.Tests.Querying
             object Cell(int column) => store.GetValueAt("States", 0, column, () => columns);
             Assert.Equal("a", Cell(0));
             Assert.Equal(new object[] { null, null, null }, new[] { Cell(1), Cell(2), Cell(3) });
+        }
+
+        [Fact]
+        public void A_real_cells_text_keeps_its_decimal_point_under_a_culture_with_a_decimal_comma()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.5", ValueConverter2.ToNumberString("1.5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
