@@ -3,6 +3,10 @@ extern alias DorvetecApp;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using BrideLin;
+using BrideLin.DTO;
 using BrideLin.Queries;
 using DorvetecApp::Commands;
 using DorvetecApp::Querying;
@@ -195,6 +199,28 @@ namespace Dorvetec.Tests.Querying
             finally
             {
                 CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public async Task A_row_past_the_first_page_of_a_table_read_through_an_async_query_is_fetched_when_read_by_index()
+        {
+            var rows = new[] { new TableRowDataDTO { RowIndex = 0 }, new TableRowDataDTO { RowIndex = 1 }, new TableRowDataDTO { RowIndex = 2 } };
+            var cache = new TableQueryCache { TableName = "Jobs", RowQueryFactory = (name, range, detail, joined, sorts, filter, errors, columns) => new GetExperimentRunTableRowData { TableName = name, RowRange = range } };
+            Func<IQuery, Task<QueryResult<object>>> query = q => Task.FromResult(q is GetExperimentRunTableRowData { RowRange: { } range }
+                ? new QueryResult<object>(rows.Skip(range.StartRow).Take(range.EndRow - range.StartRow + 1).ToArray(), rows.Length)
+                : new QueryResult<object>(null));
+            QueryTable.pageSizeOverride = 2;
+            try
+            {
+                QueryTable table = await QueryTable.CreateAsync(query, cache);
+
+                Assert.Equal(3, await table.CountAsync());
+                Assert.Same(rows[2], table[2]);
+            }
+            finally
+            {
+                QueryTable.pageSizeOverride = null;
             }
         }
     }
