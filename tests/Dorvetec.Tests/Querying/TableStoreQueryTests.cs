@@ -223,5 +223,16 @@ namespace Dorvetec.Tests.Querying
                 QueryTable.pageSizeOverride = null;
             }
         }
+
+        [Fact]
+        public async Task A_record_whose_name_holds_a_double_underscore_is_found_by_that_name_in_a_query_path()
+        {
+            var addIn = new AvailableExperimentationAddInsDTO { Name = "Bi__Pass" };
+            using var resolver = new QueryPathResolver();
+
+            await resolver.ResolveAsync("/GetAvailableExperimentationAddIns/Bi__Pass", query => Task.FromResult(new QueryResult2<object>(new object[] { addIn }, 1, null)));
+
+            Assert.Null(resolver.ErrorMessage);
+        }
     }
 }
