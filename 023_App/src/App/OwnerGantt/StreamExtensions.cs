@@ -12,11 +12,17 @@ namespace App.OwnerGantt
 
 		public static void ReadAll(this Stream stream, byte[] buffer)
 		{
-			// Stream.Read may return fewer bytes than asked, so reading loops until the buffer is
-			// full.
-			for (int i = 0; i < buffer.Length;)
+			stream.ReadAll(buffer, buffer.Length);
+		}
+
+		public static void ReadAll(this Stream stream, byte[] buffer, int count)
+		{
+			// Stream.Read may return fewer bytes than asked, so reading loops until count bytes are
+			// read. A stream that ends early returns 0 from Read, which ends the loop with
+			// EndOfStreamException.
+			for (int i = 0; i < count;)
 			{
-				int n = stream.Read(buffer, i, buffer.Length - i);
+				int n = stream.Read(buffer, i, count - i);
 				if (n == 0)
 				{
 					throw new EndOfStreamException();
@@ -51,47 +57,19 @@ namespace App.OwnerGantt
 
 		public int ReadInt32()
 		{
-			int i = 0;
-			// A stream that ends early returns 0 from Read, which ends the loop with EndOfStreamException.
-			while (i < 4)
-			{
-				int n = this.stream.Read(this.buffer, i, 4 - i);
-				if (n == 0)
-				{
-					throw new EndOfStreamException();
-				}
-				i += n;
-			}
+			this.stream.ReadAll(this.buffer, 4);
 			return BitConverter.ToInt32(this.buffer, 0);
 		}
 
 		public double ReadDouble()
 		{
-			int i = 0;
-			while (i < 8)
-			{
-				int n = this.stream.Read(this.buffer, i, 8 - i);
-				if (n == 0)
-				{
-					throw new EndOfStreamException();
-				}
-				i += n;
-			}
+			this.stream.ReadAll(this.buffer, 8);
 			return BitConverter.ToDouble(this.buffer, 0);
 		}
 
 		public bool ReadBoolean()
 		{
-			int i = 0;
-			while (i < 1)
-			{
-				int n = this.stream.Read(this.buffer, i, 1 - i);
-				if (n == 0)
-				{
-					throw new EndOfStreamException();
-				}
-				i += n;
-			}
+			this.stream.ReadAll(this.buffer, 1);
 			return BitConverter.ToBoolean(this.buffer, 0);
 		}
 
