@@ -401,12 +401,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                     string selectedPath = dialog.SelectedPath;
                     selectedPath = FolderAccessChecker.B(selectedPath);
                     // store paths below the preferred directory relative to it
-                    if (preferredDirectory != null && selectedPath != null &&
-                        selectedPath.StartsWith(preferredDirectory, StringComparison.OrdinalIgnoreCase) &&
-                        selectedPath != preferredDirectory &&
-                        selectedPath.Length > preferredDirectory.Length &&
-                        (selectedPath[preferredDirectory.Length] == Path.DirectorySeparatorChar ||
-                         preferredDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))) {
+                    if (IsBelowDirectory(selectedPath, preferredDirectory)) {
                         // Paths under the preferred directory are stored relative to it. For
                         // example, "C:\Data" and "C:\Data\Runs" give "\Runs", with the leading
                         // separator kept. The match ignores case, and a path equal to the
@@ -425,6 +420,16 @@ internal partial class BandedGridHost : ResizingUserControl {
                 }
             }
         }
+    }
+
+    // A path inside the directory, not the directory itself nor a sibling whose name only starts
+    // with it; the match ignores case.
+    private static bool IsBelowDirectory(string path, string directory) {
+        return directory != null && path != null &&
+            path.StartsWith(directory, StringComparison.OrdinalIgnoreCase) &&
+            path.Length > directory.Length &&
+            (path[directory.Length] == Path.DirectorySeparatorChar ||
+             directory.EndsWith(Path.DirectorySeparatorChar.ToString()));
     }
 
     private void BrowseForFile(DevExpress.XtraGrid.Views.Grid.GridView gridView, string fieldName) {
@@ -447,12 +452,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                 if (dialog.ShowDialog(this) == DialogResult.OK) {
                     string fileName = dialog.FileName;
                     // store files below the preferred directory relative to it
-                    if (preferredDirectory != null && fileName != null &&
-                        fileName.StartsWith(preferredDirectory, StringComparison.OrdinalIgnoreCase) &&
-                        fileName != preferredDirectory &&
-                        fileName.Length > preferredDirectory.Length &&
-                        (fileName[preferredDirectory.Length] == Path.DirectorySeparatorChar ||
-                         preferredDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))) {
+                    if (IsBelowDirectory(fileName, preferredDirectory)) {
                         // Same relative rule as for folders. For example, "C:\Data" and
                         // "C:\Data\a.csv" give "\a.csv".
                         fileName = fileName.Substring(preferredDirectory.Length);
