@@ -29,10 +29,17 @@ namespace Dorvetec.Tests.Processes
     {
         static DorvetecApp::AddInRegistry.ExperimentRunner NewModel()
         {
-            var project = new AddInDataSource(new ModelContext());
+            var model = EmptyModel(out _);
+            AddProcess(model);
+            return model;
+        }
+
+        // The model of a new project, caught as the project makes it.
+        static DorvetecApp::AddInRegistry.ExperimentRunner EmptyModel(out AddInDataSource project)
+        {
+            project = new AddInDataSource(new ModelContext());
             DorvetecApp::AddInRegistry.ExperimentRunner model = null;
             project.C(created => model = created);
-            AddProcess(model);
             return model;
         }
 
@@ -67,9 +74,7 @@ namespace Dorvetec.Tests.Processes
         [Fact]
         public void An_execute_step_that_waits_lets_its_token_go_on_only_once_the_process_it_runs_ends()
         {
-            var project = new AddInDataSource(new ModelContext());
-            DorvetecApp::AddInRegistry.ExperimentRunner model = null;
-            project.C(created => model = created);
+            var model = EmptyModel(out _);
             var definition = model.GetFacilityModel();
             definition.bO().b(new StateVariable2("Count", false, false));
             // A process Sub that waits 2 and sets Count to 1, run by an Execute step that then adds 10.
@@ -86,9 +91,7 @@ namespace Dorvetec.Tests.Processes
         [Fact]
         public void A_task_named_as_successor_only_by_a_later_task_starts_once_that_task_finishes()
         {
-            var project = new AddInDataSource(new ModelContext());
-            DorvetecApp::AddInRegistry.ExperimentRunner model = null;
-            project.C(created => model = created);
+            var model = EmptyModel(out var project);
             var definition = model.GetFacilityModel();
             // Task 1 works 2 and task 2 works 1.5; task 2 names task 1 as its successor.
             var sequence = (TaskSequenceElement)definition.CreateElement(ElementDefinitionBase.GetDefinition<TaskSequenceDefinition>(project.ay()), "Sequence", ElementScope.Public);
