@@ -390,7 +390,7 @@ internal sealed partial class ProjectController : IDisposable
 	private Task OpenProjectCommandAsync(CommandItem command) => OpenProjectAsync();
 
 	// SaveFileAsync, OpenFileAsync, LoadProjectAsync, LoadProjectFromSource, LoadProjectWithSource and
-	// ReadProjectStreamAsync stand as async methods in ProjectController.25.cs.
+	// ReadProjectStreamAsync stand as async methods in ProjectController.AsyncLoading.cs.
 	public bool TryOpenProject(string path)
 	{
 		// The task is never awaited. The result is true only when loading finished synchronously
