@@ -1,6 +1,0 @@
-namespace App.Tables
-{
-    abstract partial class StepBase
-    {
-    }
-}
