@@ -123,7 +123,7 @@ namespace AddInRegistry
         private CancellationToken cancellationToken;
         private RandomStreamCache randomStreams;
         private bool randomnessDisabled;
-        private GN expressionCompiler;
+        private TokenPools expressionCompiler;
         private FencePool stateAccessor;
         private AllocationBatchPool processController;
         private StagePool tokenController;
@@ -1372,11 +1372,11 @@ namespace AddInRegistry
             return GetRunClock().a();
         }
 
-        public GN GetExpressionCompiler()
+        public TokenPools GetExpressionCompiler()
         {
             if (expressionCompiler == null)
             {
-                expressionCompiler = new GN(this);
+                expressionCompiler = new TokenPools(this);
             }
 
             return expressionCompiler;
@@ -4127,7 +4127,7 @@ namespace AddInRegistry
 
         public ExperimentRunner n() => GetModelObject();
 
-        public GN z() => GetExpressionCompiler();
+        public TokenPools z() => GetExpressionCompiler();
 
         public bool be() => IsPerformanceOptimized();
 
@@ -4336,12 +4336,12 @@ namespace AddInRegistry
     /// The token pools of one run, one per token definition, made on first request. A process
     /// takes its tokens from the pool of its token definition and hands them back there.
     /// </summary>
-    internal class GN
+    internal class TokenPools
     {
         private readonly SimulationRun run;
         private readonly Dictionary<TokenDefinition, DataStorage.RunSpacePool> pools = new Dictionary<TokenDefinition, DataStorage.RunSpacePool>();
 
-        public GN(SimulationRun run)
+        public TokenPools(SimulationRun run)
         {
             this.run = run;
         }
