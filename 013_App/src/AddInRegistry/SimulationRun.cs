@@ -185,7 +185,7 @@ namespace AddInRegistry
         public readonly NodePool<IVisitRequest> ItemSet;
         public readonly NodePool<App.FunctionBases.StockRequirement> FlowSet;
         public readonly NodePool<NodeRidePickupVisit> QueueSet;
-        public readonly NodePool<wC> StatusSet;
+        public readonly NodePool<StationTransferRequest> StatusSet;
         public readonly NodePool<LinkTraversal> TaskSet;
         public readonly NodePool<BatchStage> AssignmentSet;
         public readonly NodePool<MemberEntity> RuleSet;
@@ -362,7 +362,7 @@ namespace AddInRegistry
             ItemSet = new NodePool<IVisitRequest>();
             FlowSet = new NodePool<App.FunctionBases.StockRequirement>();
             QueueSet = new NodePool<NodeRidePickupVisit>();
-            StatusSet = new NodePool<wC>();
+            StatusSet = new NodePool<StationTransferRequest>();
             TaskSet = new NodePool<LinkTraversal>();
             AssignmentSet = new NodePool<BatchStage>();
             RuleSet = new NodePool<MemberEntity>();
@@ -637,7 +637,7 @@ namespace AddInRegistry
             components.Add(typeof(IVisitRequest), (PoolBase)ItemSet);
             components.Add(typeof(App.FunctionBases.StockRequirement), (PoolBase)FlowSet);
             components.Add(typeof(NodeRidePickupVisit), (PoolBase)QueueSet);
-            components.Add(typeof(wC), (PoolBase)StatusSet);
+            components.Add(typeof(StationTransferRequest), (PoolBase)StatusSet);
             components.Add(typeof(LinkTraversal), (PoolBase)TaskSet);
             components.Add(typeof(BatchStage), (PoolBase)AssignmentSet);
             components.Add(typeof(MemberEntity), (PoolBase)RuleSet);
@@ -4363,19 +4363,19 @@ namespace AddInRegistry
     /// An entity waiting in a station's entry queue, with the token that moves it. Release hands
     /// it back to the run's pool once it has left the queue.
     /// </summary>
-    internal class wC
+    internal class StationTransferRequest
     {
         private readonly FS pool;
         private TokenRunSpace token;
         private TravelingEntity entity;
         private Station2 station;
 
-        internal wC(FS pool)
+        internal StationTransferRequest(FS pool)
         {
             this.pool = pool;
         }
 
-        internal wC NextPooled { get; set; }
+        internal StationTransferRequest NextPooled { get; set; }
 
         internal void Initialize(TokenRunSpace token, TravelingEntity entity, Station2 station)
         {
@@ -4405,14 +4405,14 @@ namespace AddInRegistry
     /// </summary>
     internal class FS
     {
-        private wC firstFree;
+        private StationTransferRequest firstFree;
 
-        public wC CreateTransferRequest(TokenRunSpace token, TravelingEntity entity, Station2 station)
+        public StationTransferRequest CreateTransferRequest(TokenRunSpace token, TravelingEntity entity, Station2 station)
         {
-            wC request;
+            StationTransferRequest request;
             if (firstFree == null)
             {
-                request = new wC(this);
+                request = new StationTransferRequest(this);
             }
             else
             {
@@ -4424,7 +4424,7 @@ namespace AddInRegistry
             return request;
         }
 
-        internal void Return(wC request)
+        internal void Return(StationTransferRequest request)
         {
             request.NextPooled = firstFree;
             firstFree = request;

@@ -337,7 +337,7 @@ namespace App.Facility
       };
       // CanRemove is set so that pending entries can be taken out of the entry queue before they
       // are admitted, for example when they renege.
-      QueueDefinition<AddInRegistry.wC> entryQueue = new QueueDefinition<AddInRegistry.wC>("EntryQueue", QueueStateType.StationEntryQueue)
+      QueueDefinition<AddInRegistry.StationTransferRequest> entryQueue = new QueueDefinition<AddInRegistry.StationTransferRequest>("EntryQueue", QueueStateType.StationEntryQueue)
       {
         Description = ResourceStrings.StationEntryQueueStateDescription(),
         CanRemove = true

@@ -33,7 +33,7 @@ using Parsing;
 using Resources;
 using StepDefinitions;
 using ResourceSeizing;
-using TransferRequest = AddInRegistry.wC;
+using TransferRequest = AddInRegistry.StationTransferRequest;
 
 
 namespace App.Facility
