@@ -138,7 +138,7 @@ namespace AddInRegistry
         private RouterPool taskHelper;
         private RoutingRequestFactory routingRequestFactory;
         private IP processWaiter;
-        private FS scheduleHelper;
+        private StationTransferRequestPool scheduleHelper;
         private LinkTraversalPool entityHelper;
         private IW containerHelper;
         private ResourceSeizurePool scheduledEventQueue;
@@ -1522,11 +1522,11 @@ namespace AddInRegistry
             return processWaiter;
         }
 
-        public FS GetScheduleHelper()
+        public StationTransferRequestPool GetScheduleHelper()
         {
             if (scheduleHelper == null)
             {
-                scheduleHelper = new FS();
+                scheduleHelper = new StationTransferRequestPool();
             }
 
             return scheduleHelper;
@@ -4365,12 +4365,12 @@ namespace AddInRegistry
     /// </summary>
     internal class StationTransferRequest
     {
-        private readonly FS pool;
+        private readonly StationTransferRequestPool pool;
         private TokenRunSpace token;
         private TravelingEntity entity;
         private Station2 station;
 
-        internal StationTransferRequest(FS pool)
+        internal StationTransferRequest(StationTransferRequestPool pool)
         {
             this.pool = pool;
         }
@@ -4403,7 +4403,7 @@ namespace AddInRegistry
     /// Reuses the entry requests of stations; released ones form a stack linked through
     /// NextPooled.
     /// </summary>
-    internal class FS
+    internal class StationTransferRequestPool
     {
         private StationTransferRequest firstFree;
 
