@@ -149,7 +149,7 @@ namespace AddInRegistry
         private TokenPool pathFinder;
         private CursorPool reservationManager;
         private FlowTransferPool reservationTracker;
-        private IF capacityManager;
+        private WaitSubscriptionPool capacityManager;
         private ProcessingSegmentPool changeoverManager;
         private eL searchManager;
         private RunSpacePool routeManager;
@@ -1632,11 +1632,11 @@ namespace AddInRegistry
             return reservationTracker;
         }
 
-        public IF GetCapacityManager()
+        public WaitSubscriptionPool GetCapacityManager()
         {
             if (capacityManager == null)
             {
-                capacityManager = new IF();
+                capacityManager = new WaitSubscriptionPool();
             }
 
             return capacityManager;
@@ -4434,7 +4434,7 @@ namespace AddInRegistry
     /// <summary>
     /// Reuses the wait contexts of Wait steps; released ones form a stack linked through Parent.
     /// </summary>
-    internal class IF
+    internal class WaitSubscriptionPool
     {
         private Containers.WaitSubscription firstFree;
 
