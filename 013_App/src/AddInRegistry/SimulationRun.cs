@@ -151,7 +151,7 @@ namespace AddInRegistry
         private FlowTransferPool reservationTracker;
         private WaitSubscriptionPool capacityManager;
         private ProcessingSegmentPool changeoverManager;
-        private eL searchManager;
+        private WorkScheduleCache searchManager;
         private RunSpacePool routeManager;
         private RunSpaceContextPool routeRequestManager;
         private TravelWaitPool batchManager;
@@ -1652,11 +1652,11 @@ namespace AddInRegistry
             return changeoverManager;
         }
 
-        public eL GetSearchManager()
+        public WorkScheduleCache GetSearchManager()
         {
             if (searchManager == null)
             {
-                searchManager = new eL(this);
+                searchManager = new WorkScheduleCache(this);
             }
 
             return searchManager;
@@ -4019,7 +4019,7 @@ namespace AddInRegistry
 
         internal AllocationGroupPool GetGroupPool() => GetArrivalTracker();
 
-        public eL aN() => GetSearchManager();
+        public WorkScheduleCache aN() => GetSearchManager();
 
         public SequenceCounter az() => GetTokenIdSequence();
 
@@ -4468,12 +4468,12 @@ namespace AddInRegistry
     /// The run-time schedules of the work schedules that need no per-object exceptions, one per
     /// work schedule for the whole run, evaluated in the root run space.
     /// </summary>
-    internal class eL
+    internal class WorkScheduleCache
     {
         private readonly SimulationRun run;
         private readonly Dictionary<App.Experimentation.WorkSchedule, Schedule2> schedules = new Dictionary<App.Experimentation.WorkSchedule, Schedule2>();
 
-        public eL(SimulationRun run)
+        public WorkScheduleCache(SimulationRun run)
         {
             this.run = run;
         }
