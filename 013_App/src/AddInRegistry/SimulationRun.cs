@@ -145,7 +145,7 @@ namespace AddInRegistry
         private TravelRequestPool timeEventQueue;
         private LotAllocationPool resourceSelector;
         private EdgeNodePool materialManager;
-        private lp stockManager;
+        private EntryTravelerFactory stockManager;
         private TokenPool pathFinder;
         private CursorPool reservationManager;
         private FlowTransferPool reservationTracker;
@@ -1592,11 +1592,11 @@ namespace AddInRegistry
             return materialManager;
         }
 
-        public lp GetStockManager()
+        public EntryTravelerFactory GetStockManager()
         {
             if (stockManager == null)
             {
-                stockManager = new lp();
+                stockManager = new EntryTravelerFactory();
             }
 
             return stockManager;
@@ -4501,7 +4501,7 @@ namespace AddInRegistry
     /// <summary>
     /// Makes the entries of a node's entry queue: the traveler waiting to enter and its token.
     /// </summary>
-    internal class lp
+    internal class EntryTravelerFactory
     {
         public EntryTraveler A(TokenRunSpace token, TravelingEntity entity, TransferNode node) => new EntryTraveler(entity, token);
     }
