@@ -166,7 +166,7 @@ namespace AddInRegistry
         private LinkTransferPool stateEvaluator;
         private LinkDirectionTracerPool stateTracker;
         private readonly StockQuantPool stateRunner;
-        private iW stateLogger;
+        private StockRequirementsFactory stateLogger;
         private iV stateCounter;
         private iX stateCache;
         private StockReserverPool moveTracker;
@@ -1797,11 +1797,11 @@ namespace AddInRegistry
             return stateRunner;
         }
 
-        internal iW GetStateLogger()
+        internal StockRequirementsFactory GetStateLogger()
         {
             if (stateLogger == null)
             {
-                stateLogger = new iW(this);
+                stateLogger = new StockRequirementsFactory(this);
             }
 
             return stateLogger;
@@ -4007,7 +4007,7 @@ namespace AddInRegistry
 
         public TravelRequestPool ai() => GetTimeEventQueue();
 
-        internal iW au() => GetStateLogger();
+        internal StockRequirementsFactory au() => GetStateLogger();
 
         internal StockReserverPool aW() => GetMoveTracker();
 
@@ -4510,11 +4510,11 @@ namespace AddInRegistry
     /// Makes the stock requirements an entity carries, on the first requirement a Create step
     /// gives it.
     /// </summary>
-    internal class iW
+    internal class StockRequirementsFactory
     {
         private readonly SimulationRun run;
 
-        public iW(SimulationRun run)
+        public StockRequirementsFactory(SimulationRun run)
         {
             this.run = run;
         }
