@@ -168,7 +168,7 @@ namespace AddInRegistry
         private readonly StockQuantPool stateRunner;
         private StockRequirementsFactory stateLogger;
         private iV stateCounter;
-        private iX stateCache;
+        private StockReservationFactory stateCache;
         private StockReserverPool moveTracker;
         private CandidatePool elementCounter;
         private StockReservationPool elementMover;
@@ -1817,11 +1817,11 @@ namespace AddInRegistry
             return stateCounter;
         }
 
-        internal iX GetStateCache()
+        internal StockReservationFactory GetStateCache()
         {
             if (stateCache == null)
             {
-                stateCache = new iX(this);
+                stateCache = new StockReservationFactory(this);
             }
 
             return stateCache;
@@ -4045,7 +4045,7 @@ namespace AddInRegistry
 
         public void B(bool suspended) => SetIsSuspended(suspended);
 
-        internal iX av() => GetStateCache();
+        internal StockReservationFactory av() => GetStateCache();
 
         public StagePool aB() => GetTokenController();
 
@@ -4526,11 +4526,11 @@ namespace AddInRegistry
     /// Makes the storage reservations of a run: a quantity reserved at a stock quant for a stock
     /// requirement.
     /// </summary>
-    internal class iX
+    internal class StockReservationFactory
     {
         private readonly SimulationRun run;
 
-        public iX(SimulationRun run)
+        public StockReservationFactory(SimulationRun run)
         {
             this.run = run;
         }
