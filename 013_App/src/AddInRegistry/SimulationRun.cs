@@ -322,9 +322,9 @@ namespace AddInRegistry
         private bool deferredRollbackEnabled;
         private readonly PerformanceMonitor profileTimer;
         private DependencyLookup seizeRuleLookup;
-        private MO releaseRuleLookup;
+        private RequirementRuleLookup releaseRuleLookup;
         private ls routeRuleLookup;
-        private MO nodeRuleLookup;
+        private RequirementRuleLookup nodeRuleLookup;
         private readonly ContextPool nodeManager;
         private readonly ArrayPool<TableReferenceTracker.PotentialRow> arrayPool;
         private LinkedQueue<ConditionWatcher> candidateQueue;
@@ -3733,7 +3733,7 @@ namespace AddInRegistry
             return releaseRuleLookup != null;
         }
 
-        private MO GetReleaseRuleLookup()
+        private RequirementRuleLookup GetReleaseRuleLookup()
         {
             if (releaseRuleLookup == null)
             {
@@ -3745,7 +3745,7 @@ namespace AddInRegistry
 
         private void CreateReleaseRuleLookup(ExperimentRunner source)
         {
-            releaseRuleLookup = new MO(source.GetEntityLists());
+            releaseRuleLookup = new RequirementRuleLookup(source.GetEntityLists());
         }
 
         public void AddReleaseRule(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation)
@@ -3813,7 +3813,7 @@ namespace AddInRegistry
             return nodeRuleLookup != null;
         }
 
-        private MO GetNodeRuleLookup()
+        private RequirementRuleLookup GetNodeRuleLookup()
         {
             if (nodeRuleLookup == null)
             {
@@ -3824,7 +3824,7 @@ namespace AddInRegistry
 
         private void CreateNodeRuleLookup(ExperimentRunner source)
         {
-            nodeRuleLookup = new MO(source.GetReportViews());
+            nodeRuleLookup = new RequirementRuleLookup(source.GetReportViews());
         }
 
         public void AddNodeRule(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
@@ -4582,11 +4582,11 @@ namespace AddInRegistry
     /// a node list) a candidate entity must take, at a location (the seize location, the routing
     /// group) or anywhere when the rule names none. A candidate with no rule may take any member.
     /// </summary>
-    internal class MO
+    internal class RequirementRuleLookup
     {
         private readonly Dictionary<string, HashSet<string>> required = new Dictionary<string, HashSet<string>>();
 
-        public MO(EntityListCollection rules)
+        public RequirementRuleLookup(EntityListCollection rules)
         {
             foreach (ResourceListRequirement rule in rules)
             {
@@ -4594,7 +4594,7 @@ namespace AddInRegistry
             }
         }
 
-        public MO(ReportViewCollection rules)
+        public RequirementRuleLookup(ReportViewCollection rules)
         {
             foreach (lq rule in rules)
             {
