@@ -323,7 +323,7 @@ namespace AddInRegistry
         private readonly PerformanceMonitor profileTimer;
         private DependencyLookup seizeRuleLookup;
         private RequirementRuleLookup releaseRuleLookup;
-        private ls routeRuleLookup;
+        private RouteRuleLookup routeRuleLookup;
         private RequirementRuleLookup nodeRuleLookup;
         private readonly ContextPool nodeManager;
         private readonly ArrayPool<TableReferenceTracker.PotentialRow> arrayPool;
@@ -3768,7 +3768,7 @@ namespace AddInRegistry
             return routeRuleLookup != null;
         }
 
-        private ls GetRouteRuleLookup()
+        private RouteRuleLookup GetRouteRuleLookup()
         {
             if (routeRuleLookup == null)
             {
@@ -3780,7 +3780,7 @@ namespace AddInRegistry
 
         private void CreateRouteRuleLookup(ExperimentRunner source)
         {
-            routeRuleLookup = new ls(source.GetDataTables());
+            routeRuleLookup = new RouteRuleLookup(source.GetDataTables());
         }
 
         public void AddRouteRule(string nodeListName, string candidateEntity, string followsEntity, int priorUsageCount, string routingGroup)
@@ -4655,12 +4655,12 @@ namespace AddInRegistry
     /// list PriorUsageCount times, within the routing group or anywhere when the rule names none.
     /// Each recorded route strikes one occurrence of the routed entity from the lists waiting on it.
     /// </summary>
-    internal class ls
+    internal class RouteRuleLookup
     {
         private readonly Dictionary<string, List<string>> followers = new Dictionary<string, List<string>>();
         private readonly Dictionary<string, List<List<string>>> waiting = new Dictionary<string, List<List<string>>>();
 
-        public ls(DataTableCollection rules)
+        public RouteRuleLookup(DataTableCollection rules)
         {
             foreach (lr rule in rules)
             {
