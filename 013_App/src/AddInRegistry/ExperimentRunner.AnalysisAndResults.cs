@@ -1304,12 +1304,12 @@ namespace AddInRegistry
 	/// (ResourceAllocationDependency), with the node list for the resource or list and the routing
 	/// group for the seize location.
 	/// </summary>
-	internal class lr
+	internal class NodeListRoutingDependency
 	{
 		private const string SerializationName = "NodeListRoutingDependency";
 		private int priorUsageCount = 1;
 
-		public lr(FacilityModel context)
+		public NodeListRoutingDependency(FacilityModel context)
 		{
 		}
 
@@ -1381,7 +1381,7 @@ namespace AddInRegistry
 	/// The node list routing rules of one model; the run builds its route rule lookup from them.
 	/// The rules hold names only, so there is nothing to bind again once the model has loaded.
 	/// </summary>
-	internal sealed class DataTableCollection : BindingList<lr>
+	internal sealed class DataTableCollection : BindingList<NodeListRoutingDependency>
 	{
 		private const string SerializationName = "NodeListRoutingDependencies";
 		private readonly FacilityModel context;
@@ -1455,7 +1455,7 @@ namespace AddInRegistry
 		{
 			for (int i = Count - 1; i >= 0; i--)
 			{
-				lr entry = this[i];
+				NodeListRoutingDependency entry = this[i];
 				if (entry.FollowsEntity == followsEntity && entry.CandidateEntity == candidateName && entry.NodeListName == nodeListName && entry.RoutingGroup == routingGroup)
 				{
 					if (entry.PriorUsageCount > 1)
@@ -1479,14 +1479,14 @@ namespace AddInRegistry
 		{
 			for (int i = Count - 1; i >= 0; i--)
 			{
-				lr entry = this[i];
+				NodeListRoutingDependency entry = this[i];
 				if (entry.FollowsEntity == followsEntity && entry.CandidateEntity == candidateName && entry.NodeListName == nodeListName && entry.RoutingGroup == routingGroup)
 				{
 					entry.PriorUsageCount++;
 					return;
 				}
 			}
-			lr rule = new lr(context);
+			NodeListRoutingDependency rule = new NodeListRoutingDependency(context);
 			rule.FollowsEntity = followsEntity;
 			rule.CandidateEntity = candidateName;
 			rule.NodeListName = nodeListName;
@@ -1501,7 +1501,7 @@ namespace AddInRegistry
 		public void WriteXml(System.Xml.XmlWriter writer, XmlWriteContext ctx)
 		{
 			writer.WriteStartElement(SerializationName);
-			foreach (lr row in this)
+			foreach (NodeListRoutingDependency row in this)
 			{
 				row.WriteXml(writer, ctx);
 			}

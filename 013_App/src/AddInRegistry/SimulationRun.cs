@@ -3785,7 +3785,7 @@ namespace AddInRegistry
 
         public void AddRouteRule(string nodeListName, string candidateEntity, string followsEntity, int priorUsageCount, string routingGroup)
         {
-            lr rule = new lr(GetSourceModel().aY());
+            NodeListRoutingDependency rule = new NodeListRoutingDependency(GetSourceModel().aY());
             rule.NodeListName = nodeListName;
             rule.CandidateEntity = candidateEntity;
             rule.FollowsEntity = followsEntity;
@@ -4662,7 +4662,7 @@ namespace AddInRegistry
 
         public RouteRuleLookup(DataTableCollection rules)
         {
-            foreach (lr rule in rules)
+            foreach (NodeListRoutingDependency rule in rules)
             {
                 A(rule, false);
             }
@@ -4672,7 +4672,7 @@ namespace AddInRegistry
         /// Rules with a blank node list, candidate or followed entity are not indexed. A rule
         /// added twice adds its names twice.
         /// </summary>
-        public void A(lr rule, bool fromRun)
+        public void A(NodeListRoutingDependency rule, bool fromRun)
         {
             if (string.IsNullOrWhiteSpace(rule.NodeListName) || string.IsNullOrWhiteSpace(rule.CandidateEntity) || string.IsNullOrWhiteSpace(rule.FollowsEntity))
             {
