@@ -1350,11 +1350,11 @@ namespace AddInRegistry
 	/// A node list requirement of a plan: a candidate entity routed by the node list takes the
 	/// required node, within the routing group when one is named.
 	/// </summary>
-	internal class lq
+	internal class NodeListRequirement
 	{
 		private const string SerializationName = "NodeListRequirement";
 
-		public lq(FacilityModel context)
+		public NodeListRequirement(FacilityModel context)
 		{
 		}
 
@@ -1513,7 +1513,7 @@ namespace AddInRegistry
 	/// The node list requirements of one model; the run builds its node rule lookup from them.
 	/// The rules hold names only, so there is nothing to bind again once the model has loaded.
 	/// </summary>
-	internal sealed class ReportViewCollection : BindingList<lq>
+	internal sealed class ReportViewCollection : BindingList<NodeListRequirement>
 	{
 		private const string SerializationName = "NodeListRequirements";
 
@@ -1532,8 +1532,8 @@ namespace AddInRegistry
 		/// </summary>
 		public void A(string candidateEntity, string plannedNode, string oldNode, string newNode, string nodeListName, string routingGroup)
 		{
-			lq requirement = null;
-			foreach (lq row in this)
+			NodeListRequirement requirement = null;
+			foreach (NodeListRequirement row in this)
 			{
 				if (Csv.NameComparer.a(row.CandidateEntity, candidateEntity) && Csv.NameComparer.a(row.NodeListName, nodeListName) && Csv.NameComparer.a(row.RoutingGroup, routingGroup) && Csv.NameComparer.a(row.RequiredNode, oldNode))
 				{
@@ -1555,7 +1555,7 @@ namespace AddInRegistry
 			}
 			else
 			{
-				Add(new lq(context) { CandidateEntity = candidateEntity, NodeListName = nodeListName, RequiredNode = newNode, RoutingGroup = routingGroup });
+				Add(new NodeListRequirement(context) { CandidateEntity = candidateEntity, NodeListName = nodeListName, RequiredNode = newNode, RoutingGroup = routingGroup });
 			}
 		}
 
@@ -1566,7 +1566,7 @@ namespace AddInRegistry
 		public void WriteXml(System.Xml.XmlWriter writer, XmlWriteContext ctx)
 		{
 			writer.WriteStartElement(SerializationName);
-			foreach (lq row in this)
+			foreach (NodeListRequirement row in this)
 			{
 				row.WriteXml(writer, ctx);
 			}

@@ -3829,7 +3829,7 @@ namespace AddInRegistry
 
         public void AddNodeRule(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
         {
-            lq rule = new lq(GetSourceModel().aY());
+            NodeListRequirement rule = new NodeListRequirement(GetSourceModel().aY());
             rule.CandidateEntity = candidateEntity;
             rule.NodeListName = nodeListName;
             rule.RequiredNode = requiredNode;
@@ -4596,7 +4596,7 @@ namespace AddInRegistry
 
         public RequirementRuleLookup(ReportViewCollection rules)
         {
-            foreach (lq rule in rules)
+            foreach (NodeListRequirement rule in rules)
             {
                 A(rule);
             }
@@ -4604,7 +4604,7 @@ namespace AddInRegistry
 
         public void A(ResourceListRequirement rule) => Add(rule.ResourceListName, rule.CandidateEntity, rule.RequiredResource, rule.SeizeLocation);
 
-        public void A(lq rule) => Add(rule.NodeListName, rule.CandidateEntity, rule.RequiredNode, rule.RoutingGroup);
+        public void A(NodeListRequirement rule) => Add(rule.NodeListName, rule.CandidateEntity, rule.RequiredNode, rule.RoutingGroup);
 
         /// <summary>
         /// Rules with a blank list, candidate or member are not indexed.
