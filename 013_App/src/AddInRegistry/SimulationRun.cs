@@ -1998,13 +1998,13 @@ namespace AddInRegistry
 
         public void CheckMemoryUsage()
         {
-            switch (ti.A())
+            switch (MemoryCheck.A())
             {
-                case ti.lyx.eyE:
+                case MemoryCheck.lyx.eyE:
                     // In this state the run is aborted with an exception. The other handled state
                     // only warns, and only once.
                     throw new GalteZa.DorvetecRuntimeException(ResourceStrings.kf());
-                case ti.lyx.eye:
+                case MemoryCheck.lyx.eye:
                     if (memoryWarningIssued == false)
                     {
                         memoryWarningIssued = true;
@@ -4759,7 +4759,7 @@ namespace AddInRegistry
     /// The memory check a run makes while its agent count is high: whether the machine still has
     /// a margin of free memory to go on with (a smaller margin to go on at all).
     /// </summary>
-    internal static class ti
+    internal static class MemoryCheck
     {
         internal enum lyx
         {
