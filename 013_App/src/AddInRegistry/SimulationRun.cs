@@ -2000,11 +2000,11 @@ namespace AddInRegistry
         {
             switch (MemoryCheck.A())
             {
-                case MemoryCheck.lyx.eyE:
+                case MemoryCheck.MemoryState.eyE:
                     // In this state the run is aborted with an exception. The other handled state
                     // only warns, and only once.
                     throw new GalteZa.DorvetecRuntimeException(ResourceStrings.kf());
-                case MemoryCheck.lyx.eye:
+                case MemoryCheck.MemoryState.eye:
                     if (memoryWarningIssued == false)
                     {
                         memoryWarningIssued = true;
@@ -4761,7 +4761,7 @@ namespace AddInRegistry
     /// </summary>
     internal static class MemoryCheck
     {
-        internal enum lyx
+        internal enum MemoryState
         {
             None,
             // Close to running out: the run warns once.
@@ -4773,18 +4773,18 @@ namespace AddInRegistry
         private const ulong WarningMarginBytes = 1024UL * 1024 * 1024;
         private const ulong FailureMarginBytes = 128UL * 1024 * 1024;
 
-        public static lyx A()
+        public static MemoryState A()
         {
             ulong available = new Microsoft.VisualBasic.Devices.ComputerInfo().AvailablePhysicalMemory;
             if (available < FailureMarginBytes)
             {
-                return lyx.eyE;
+                return MemoryState.eyE;
             }
             if (available < WarningMarginBytes)
             {
-                return lyx.eye;
+                return MemoryState.eye;
             }
-            return lyx.None;
+            return MemoryState.None;
         }
     }
 
