@@ -159,7 +159,7 @@ namespace AddInRegistry
         private EventTriggerPool tokenFinder;
         private ConditionWatcherPool tableLinkManager;
         private ReservationPool processTracker;
-        private II objectFinder;
+        private PeriodicSamplesFactory objectFinder;
         private StepRunFactory tableCatalog;
         private TriggerSubscriptionPool spaceCounter;
         private ShortestPathNodePool valueCounter;
@@ -1732,11 +1732,11 @@ namespace AddInRegistry
             return processTracker;
         }
 
-        public II GetObjectFinder()
+        public PeriodicSamplesFactory GetObjectFinder()
         {
             if (objectFinder == null)
             {
-                objectFinder = new II(GetRunClock());
+                objectFinder = new PeriodicSamplesFactory(GetRunClock());
             }
 
             return objectFinder;
@@ -4791,11 +4791,11 @@ namespace AddInRegistry
     /// <summary>
     /// Makes the period schedules of periodic statistics on the run's clock.
     /// </summary>
-    internal class II
+    internal class PeriodicSamplesFactory
     {
         private readonly CalendarCore calendar;
 
-        public II(CalendarCore calendar)
+        public PeriodicSamplesFactory(CalendarCore calendar)
         {
             this.calendar = calendar;
         }
