@@ -116,7 +116,7 @@ namespace AddInRegistry
         private InventoryRecordAdder inventoryRecordAdder;
         private TaskRecordManager taskRecordManager;
         private TaskStateLogTracker sequenceRecorder;
-        private Yk objectEventRecorder;
+        private ResourceInfoLogger objectEventRecorder;
         private PeriodicStatisticLoader periodicStatisticLoader;
         private StatisticRecordSink statisticRecordSink;
         private PeriodicTallyRecordSink periodicTallyRecordSink;
@@ -345,7 +345,7 @@ namespace AddInRegistry
         {
         }
 
-        public SimulationRun(ExperimentRunner modelObject, DateParser runSetup, int seed, AttachedObjectType instance, IReplicationInfo experimentationInfo, int executionNumber, ExperimentRunner.RunMode mode, ResourceUsageTracker usageTracker, YM exitTracker, ResourceCapacityTracker capacity, ConstraintRecorder constraints, TransporterUsageRecorder transporterUsage, StateRecorder states, TallyRecordSink tallies, MaterialUsageHandler materialUsage, InventoryRecordAdder inventory, TaskRecordManager tasks, TaskStateLogTracker sequences, Yk objectEvents, PeriodicStatisticLoader periodicStatistics, StatisticRecordSink statistics, PeriodicTallyRecordSink periodicTallies, bool disableRandomness, bool bypassDisplayData, bool reportStatistics = true)
+        public SimulationRun(ExperimentRunner modelObject, DateParser runSetup, int seed, AttachedObjectType instance, IReplicationInfo experimentationInfo, int executionNumber, ExperimentRunner.RunMode mode, ResourceUsageTracker usageTracker, YM exitTracker, ResourceCapacityTracker capacity, ConstraintRecorder constraints, TransporterUsageRecorder transporterUsage, StateRecorder states, TallyRecordSink tallies, MaterialUsageHandler materialUsage, InventoryRecordAdder inventory, TaskRecordManager tasks, TaskStateLogTracker sequences, ResourceInfoLogger objectEvents, PeriodicStatisticLoader periodicStatistics, StatisticRecordSink statistics, PeriodicTallyRecordSink periodicTallies, bool disableRandomness, bool bypassDisplayData, bool reportStatistics = true)
         {
             stringParameters = new Dictionary<string, string>();
             conversionContext = new ConversionContext();
@@ -679,7 +679,7 @@ namespace AddInRegistry
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.CS().G(), GetModelObject().aY().GetStateSet(), modelObject);
                     taskRecordManager = new TaskRecordManager(modelObject.CS().g(), GetModelObject().aY().GetExperimentsStore(), modelObject);
                     sequenceRecorder = new TaskStateLogTracker(modelObject.CS().H(), GetModelObject().aY().GetCatalog(), modelObject);
-                    objectEventRecorder = new Yk(modelObject.CS().h(), GetModelObject().aY().GetObjectRegistry(), modelObject);
+                    objectEventRecorder = new ResourceInfoLogger(modelObject.CS().h(), GetModelObject().aY().GetObjectRegistry(), modelObject);
                     periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.CS().I(), GetModelObject().aY().GetDelaySet(), modelObject);
                     statisticRecordSink = new StatisticRecordSink(modelObject.CS().i(), GetModelObject().aY().GetWorkSet(), modelObject);
                     periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.CS().J(), GetModelObject().aY().GetElementSet(), modelObject);
@@ -701,7 +701,7 @@ namespace AddInRegistry
                             taskRecordManager = new TaskRecordManager(modelObject.Cs().g(), GetModelObject().aY().GetExperimentsStore(), modelObject);
                             transporterUsageRecorder = new TransporterUsageRecorder(modelObject.Cs().E(), GetModelObject().aY().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
                             materialUsageHandler = new MaterialUsageHandler(modelObject.Cs().f(), GetModelObject().aY().GetQueueSet(), modelObject);
-                            objectEventRecorder = new Yk(modelObject.Cs().h(), GetModelObject().aY().GetObjectRegistry(), modelObject);
+                            objectEventRecorder = new ResourceInfoLogger(modelObject.Cs().h(), GetModelObject().aY().GetObjectRegistry(), modelObject);
                         }
 
                         if (logResources)
@@ -4949,14 +4949,14 @@ namespace AddInRegistry
     /// the resource usage records take them, and the information expressions evaluated then), and
     /// the end-time expressions evaluated for every record when the run ends.
     /// </summary>
-    internal class Yk : ISimulationEndListener
+    internal class ResourceInfoLogger : ISimulationEndListener
     {
         private readonly ResourceRecordList2 log;
         private readonly InfoLogExpressionCollection expressions;
         private readonly IUnitContext unitContext;
         private readonly Dictionary<ObjectRunSpace, ResourceRecord2> records = new Dictionary<ObjectRunSpace, ResourceRecord2>();
 
-        public Yk(ResourceRecordList2 log, InfoLogExpressionCollection expressions, IUnitContext unitContext)
+        public ResourceInfoLogger(ResourceRecordList2 log, InfoLogExpressionCollection expressions, IUnitContext unitContext)
         {
             this.log = log;
             this.expressions = expressions;
