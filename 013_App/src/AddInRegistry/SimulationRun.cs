@@ -101,7 +101,7 @@ namespace AddInRegistry
         private readonly bool statisticsReportingEnabled;
         private readonly ConversionContext conversionContext;
         private ResourceUsageTracker resourceUsageTracker;
-        private YM objectExitTracker;
+        private ResourceStateLogger objectExitTracker;
         private ResourceCapacityTracker capacityTracker;
         private ObjectMoveEventArgs moveEventArgs;
         private EventHandler<ObjectMoveEventArgs> objectMovedHandlers;
@@ -345,7 +345,7 @@ namespace AddInRegistry
         {
         }
 
-        public SimulationRun(ExperimentRunner modelObject, DateParser runSetup, int seed, AttachedObjectType instance, IReplicationInfo experimentationInfo, int executionNumber, ExperimentRunner.RunMode mode, ResourceUsageTracker usageTracker, YM exitTracker, ResourceCapacityTracker capacity, ConstraintRecorder constraints, TransporterUsageRecorder transporterUsage, StateRecorder states, TallyRecordSink tallies, MaterialUsageHandler materialUsage, InventoryRecordAdder inventory, TaskRecordManager tasks, TaskStateLogTracker sequences, ResourceInfoLogger objectEvents, PeriodicStatisticLoader periodicStatistics, StatisticRecordSink statistics, PeriodicTallyRecordSink periodicTallies, bool disableRandomness, bool bypassDisplayData, bool reportStatistics = true)
+        public SimulationRun(ExperimentRunner modelObject, DateParser runSetup, int seed, AttachedObjectType instance, IReplicationInfo experimentationInfo, int executionNumber, ExperimentRunner.RunMode mode, ResourceUsageTracker usageTracker, ResourceStateLogger exitTracker, ResourceCapacityTracker capacity, ConstraintRecorder constraints, TransporterUsageRecorder transporterUsage, StateRecorder states, TallyRecordSink tallies, MaterialUsageHandler materialUsage, InventoryRecordAdder inventory, TaskRecordManager tasks, TaskStateLogTracker sequences, ResourceInfoLogger objectEvents, PeriodicStatisticLoader periodicStatistics, StatisticRecordSink statistics, PeriodicTallyRecordSink periodicTallies, bool disableRandomness, bool bypassDisplayData, bool reportStatistics = true)
         {
             stringParameters = new Dictionary<string, string>();
             conversionContext = new ConversionContext();
@@ -669,7 +669,7 @@ namespace AddInRegistry
                 if (modelObject.aY() != null && mode == ExperimentRunner.RunMode.OperationalPlanningMode)
                 {
                     resourceUsageTracker = new ResourceUsageTracker(modelObject.CS().C(), GetModelObject().aY().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
-                    objectExitTracker = new YM(modelObject.CS().c(), GetModelObject().aY().GetProcessDefinitions(), modelObject);
+                    objectExitTracker = new ResourceStateLogger(modelObject.CS().c(), GetModelObject().aY().GetProcessDefinitions(), modelObject);
                     capacityTracker = new ResourceCapacityTracker(modelObject.CS().D(), GetModelObject().aY().Ck(), modelObject);
                     constraintRecorder = new ConstraintRecorder(modelObject.CS().d(), GetModelObject().aY().GetInitialSetup(), modelObject);
                     transporterUsageRecorder = new TransporterUsageRecorder(modelObject.CS().E(), GetModelObject().aY().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
@@ -706,7 +706,7 @@ namespace AddInRegistry
 
                         if (logResources)
                         {
-                            objectExitTracker = new YM(modelObject.Cs().c(), GetModelObject().aY().GetProcessDefinitions(), modelObject);
+                            objectExitTracker = new ResourceStateLogger(modelObject.Cs().c(), GetModelObject().aY().GetProcessDefinitions(), modelObject);
                             capacityTracker = new ResourceCapacityTracker(modelObject.Cs().D(), GetModelObject().aY().Ck(), modelObject);
                             constraintRecorder = new ConstraintRecorder(modelObject.Cs().d(), GetModelObject().aY().GetInitialSetup(), modelObject);
                             sequenceRecorder = new TaskStateLogTracker(modelObject.Cs().H(), GetModelObject().aY().GetCatalog(), modelObject);
@@ -4995,14 +4995,14 @@ namespace AddInRegistry
     /// resource's state may have changed; a record opened and changed at the same time is
     /// replaced; the records still open are closed when the run ends.
     /// </summary>
-    internal class YM : ISimulationEndListener
+    internal class ResourceStateLogger : ISimulationEndListener
     {
         private readonly ResourceStateLog log;
         private readonly ResourceStateExpressionList expressions;
         private readonly IUnitContext unitContext;
         private readonly Dictionary<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>> openRecords = new Dictionary<ObjectRunSpace, Tuple<App.Properties.IResourceStateRecordImpl, ObjectRunSpace>>();
 
-        public YM(ResourceStateLog log, ResourceStateExpressionList expressions, IUnitContext unitContext)
+        public ResourceStateLogger(ResourceStateLog log, ResourceStateExpressionList expressions, IUnitContext unitContext)
         {
             this.log = log;
             this.expressions = expressions;
