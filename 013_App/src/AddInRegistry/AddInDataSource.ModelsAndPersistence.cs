@@ -348,7 +348,7 @@ namespace AddInRegistry
             var runner = new ExperimentRunner(this, ay(), null, definition);
             definition.Runtime = runner;
             runner.InitializeModelInstance();
-            BootstrapModel(runner, idq.None);
+            BootstrapModel(runner, ModelSetupOptions.None);
             AddModel(runner);
             MarkModified();
             created?.Invoke(runner);
@@ -382,7 +382,7 @@ namespace AddInRegistry
         }
 
         /// <summary>Sets up a model newly added to the project; a kind of project adds what its models carry.</summary>
-        protected virtual void BootstrapModel(ExperimentRunner runner, idq options)
+        protected virtual void BootstrapModel(ExperimentRunner runner, ModelSetupOptions options)
         {
         }
 

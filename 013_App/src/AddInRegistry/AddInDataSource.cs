@@ -215,7 +215,7 @@ namespace AddInRegistry
 
         /// <summary>How a new model of the project is set up (FPg: without a copy of its parent's graphics).</summary>
         [Flags]
-        public enum idq
+        public enum ModelSetupOptions
         {
             None = 0,
             FPg = 1,

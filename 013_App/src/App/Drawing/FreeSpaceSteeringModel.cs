@@ -679,7 +679,7 @@ namespace App.Drawing
         }
 
         /// <inheritdoc />
-        protected override void BootstrapModel(ExperimentRunner runner, AddInDataSource.idq options)
+        protected override void BootstrapModel(ExperimentRunner runner, AddInDataSource.ModelSetupOptions options)
         {
             // Runs only when the parent facility has a graphics container. The target container is
             // created even when the flag below skips the copy.
@@ -692,7 +692,7 @@ namespace App.Drawing
                     runner.aY().a((IErrorTracker)target);
                 }
 
-                if (options.HasFlag(AddInDataSource.idq.FPg))
+                if (options.HasFlag(AddInDataSource.ModelSetupOptions.FPg))
                 {
                     base.BootstrapModel(runner, options);
                     return;
