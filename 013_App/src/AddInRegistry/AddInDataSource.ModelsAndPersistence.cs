@@ -929,7 +929,7 @@ namespace AddInRegistry
         }
 
         /// <summary>Reads the project from its file (a library project read by path); the container's kind follows the file's extension.</summary>
-        public virtual iec ReadFromXml(string path)
+        public virtual ProjectReadResult ReadFromXml(string path)
         {
             global::Containers.IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(path);
             if (factory == null)
@@ -941,11 +941,11 @@ namespace AddInRegistry
         }
 
         /// <summary>Reads the project from a container the factory opens on the stream, the experiments' extra elements going to the handler (when given); the three flags the readers of a file by path pass are off.</summary>
-        public iec A(System.IO.Stream stream, global::Containers.IContainerFactory factory, idx options, CustomReaderHandler readExperiment, bool firstFlag, bool secondFlag, bool thirdFlag, GalteZa.Extensions.ModelAddInEnvironment environment)
+        public ProjectReadResult A(System.IO.Stream stream, global::Containers.IContainerFactory factory, idx options, CustomReaderHandler readExperiment, bool firstFlag, bool secondFlag, bool thirdFlag, GalteZa.Extensions.ModelAddInEnvironment environment)
         {
             using (global::Containers.IContainerStore container = factory.OpenContainerForRead(stream))
             {
-                return new iec(ReadProject(container, null, readExperiment, environment));
+                return new ProjectReadResult(ReadProject(container, null, readExperiment, environment));
             }
         }
 

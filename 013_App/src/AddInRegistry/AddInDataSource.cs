@@ -222,9 +222,9 @@ namespace AddInRegistry
         }
 
         /// <summary>A project read from a file: the outcome of reading it.</summary>
-        public class iec
+        public class ProjectReadResult
         {
-            public iec(LoadResult result)
+            public ProjectReadResult(LoadResult result)
             {
                 Result = result;
             }

@@ -376,7 +376,7 @@ namespace App.Drawing
         #region Serialization
 
         /// <inheritdoc />
-        public override AddInDataSource.iec ReadFromXml(string path)
+        public override AddInDataSource.ProjectReadResult ReadFromXml(string path)
         {
             // The reader factory depends on the file name, so an unknown extension fails before
             // the file is opened.
