@@ -222,14 +222,14 @@ namespace AddInRegistry
             return removal.Model;
         }
 
-        public ids E(ExperimentRunner model)
+        public RemovedModel E(ExperimentRunner model)
         {
             ModelRemoval removal = RemoveModel(model);
-            return removal == null ? null : new ids { Model = removal.Model, Index = removal.Index };
+            return removal == null ? null : new RemovedModel { Model = removal.Model, Index = removal.Index };
         }
 
         /// <summary>Undoes a removal E recorded; nothing for no record.</summary>
-        public ExperimentRunner A(ids removal)
+        public ExperimentRunner A(RemovedModel removal)
         {
             return removal == null ? null : RestoreModel(new ModelRemoval { Model = removal.Model, Index = removal.Index });
         }
@@ -440,7 +440,7 @@ namespace AddInRegistry
             internal int Index;
         }
 
-        public sealed partial class ids
+        public sealed partial class RemovedModel
         {
             internal ExperimentRunner Model;
             internal int Index;

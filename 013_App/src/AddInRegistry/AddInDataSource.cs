@@ -235,7 +235,7 @@ namespace AddInRegistry
         }
 
         /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
-        public sealed partial class ids
+        public sealed partial class RemovedModel
         {
         }
 

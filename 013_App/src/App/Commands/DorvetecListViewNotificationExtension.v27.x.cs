@@ -561,7 +561,7 @@ namespace App.ListViews {
                     System.Linq.Enumerable.Where(
                         controller.GetProjectContext().A().DXe,
                         (ExperimentRunner candidate) => candidate.IsChildOf(targetModel));
-                removedDependentsData = new System.Collections.Generic.List<AddInDataSource.ids>();
+                removedDependentsData = new System.Collections.Generic.List<AddInDataSource.RemovedModel>();
                 foreach (var dependent in System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Reverse(dependents))) {
                     removedDependentsData.Add(controller.GetProjectContext().A().E(dependent));
                 }
@@ -623,7 +623,7 @@ namespace App.ListViews {
                     restoredModel = ((AddInDataSource)controller.GetProjectContext().A()).A(removedModelData);
                     using (var enumerator = SequenceHelper.A(removedDependentsData).A()) {
                         while (enumerator.MoveNext()) {
-                            AddInDataSource.ids dependentData = enumerator.Current;
+                            AddInDataSource.RemovedModel dependentData = enumerator.Current;
                             ((AddInDataSource)controller.GetProjectContext().A()).A(dependentData);
                         }
                     }
@@ -644,9 +644,9 @@ namespace App.ListViews {
 
             private string modelName;
 
-            private System.Collections.Generic.List<AddInDataSource.ids> removedDependentsData;
+            private System.Collections.Generic.List<AddInDataSource.RemovedModel> removedDependentsData;
 
-            private AddInDataSource.ids removedModelData;
+            private AddInDataSource.RemovedModel removedModelData;
 
             private System.Collections.Generic.List<ExperimentRunner> relinkedModels;
         }
@@ -692,7 +692,7 @@ namespace App.ListViews {
 
             private ExperimentRunner model;
 
-            private AddInDataSource.ids modelData;
+            private AddInDataSource.RemovedModel modelData;
 
             private System.String description;
 

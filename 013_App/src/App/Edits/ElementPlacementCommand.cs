@@ -317,13 +317,13 @@ namespace App.Edits
 
         private global::AddInRegistry.ExperimentRunner createdRunner;
 
-        private global::AddInRegistry.AddInDataSource.ids createdState;
+        private global::AddInRegistry.AddInDataSource.RemovedModel createdState;
 
         private bool createPair;
 
         private global::AddInRegistry.ExperimentRunner pairedRunner;
 
-        private global::AddInRegistry.AddInDataSource.ids pairedState;
+        private global::AddInRegistry.AddInDataSource.RemovedModel pairedState;
 
         private Action<global::AddInRegistry.ExperimentRunner> callback;
 
@@ -424,7 +424,7 @@ namespace App.Edits
 
         private readonly global::AddInRegistry.AddInDataSource source;
 
-        private global::AddInRegistry.AddInDataSource.ids removedState;
+        private global::AddInRegistry.AddInDataSource.RemovedModel removedState;
 
         private global::AddInRegistry.ExperimentRunner runner;
 
