@@ -936,12 +936,12 @@ namespace AddInRegistry
                 throw new ArgumentException("Unknown file type", path);
             using (System.IO.Stream stream = System.IO.File.OpenRead(path))
             {
-                return A(stream, factory, (idx)null, (CustomReaderHandler)null, false, false, false, default(GalteZa.Extensions.ModelAddInEnvironment));
+                return A(stream, factory, (ProjectReadOptions)null, (CustomReaderHandler)null, false, false, false, default(GalteZa.Extensions.ModelAddInEnvironment));
             }
         }
 
         /// <summary>Reads the project from a container the factory opens on the stream, the experiments' extra elements going to the handler (when given); the three flags the readers of a file by path pass are off.</summary>
-        public ProjectReadResult A(System.IO.Stream stream, global::Containers.IContainerFactory factory, idx options, CustomReaderHandler readExperiment, bool firstFlag, bool secondFlag, bool thirdFlag, GalteZa.Extensions.ModelAddInEnvironment environment)
+        public ProjectReadResult A(System.IO.Stream stream, global::Containers.IContainerFactory factory, ProjectReadOptions options, CustomReaderHandler readExperiment, bool firstFlag, bool secondFlag, bool thirdFlag, GalteZa.Extensions.ModelAddInEnvironment environment)
         {
             using (global::Containers.IContainerStore container = factory.OpenContainerForRead(stream))
             {

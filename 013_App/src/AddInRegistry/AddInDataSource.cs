@@ -336,7 +336,7 @@ namespace AddInRegistry
         }
 
         /// <summary>An option given to reading a project file from a stream (the callers give none).</summary>
-        public class idx
+        public class ProjectReadOptions
         {
         }
 

@@ -388,7 +388,7 @@ namespace App.Drawing
 
             using (var stream = File.OpenRead(path))
             {
-                return this.A(stream, factory, (AddInDataSource.idx)null, (AddInDataSource.CustomReaderHandler)null, false, false, false, default(ModelAddInEnvironment));
+                return this.A(stream, factory, (AddInDataSource.ProjectReadOptions)null, (AddInDataSource.CustomReaderHandler)null, false, false, false, default(ModelAddInEnvironment));
             }
         }
 
@@ -810,7 +810,7 @@ namespace App.FunctionBases
         {
             using (System.IO.Stream stream = source.OpenReadStream())
             {
-                loaded = project.A(stream, factory, (AddInDataSource.idx)null, (AddInDataSource.CustomReaderHandler)null, false, false, false, default(ModelAddInEnvironment)).Succeeded();
+                loaded = project.A(stream, factory, (AddInDataSource.ProjectReadOptions)null, (AddInDataSource.CustomReaderHandler)null, false, false, false, default(ModelAddInEnvironment)).Succeeded();
             }
         }
 
